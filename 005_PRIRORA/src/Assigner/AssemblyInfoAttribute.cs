@@ -1,0 +1,16 @@
+using System;
+
+namespace Assigner
+{
+    /// <summary>
+    /// The constructor ignores its argument, so applying this attribute records nothing at run
+    /// time.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+
+        }
+    }
+}

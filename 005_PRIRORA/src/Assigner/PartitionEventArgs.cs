@@ -1,0 +1,20 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace Assigner {
+    /// <summary>
+    /// Divider entry with no function id, forbidding input and output; only its display position
+    /// matters.
+    /// </summary>
+    class PartitionEventArgs : AssignerFunction {
+        internal PartitionEventArgs() : base(CommonFunctionIds.NoFunctionId, DisplayAs.Partition, null, InputValidity.Forbidden, OutputValidity.Forbidden, DisplayUnits.None, LedColourType.Green, true) { }
+        protected internal override void Input(ValueEventArgs e) { }
+        /// <summary>
+        /// Touch state is reset after the base fills the data so a divider never reports a touch.
+        /// </summary>
+        protected override void CollatePrepareData() {
+            base.CollatePrepareData();
+            AssignerFunction.ResetTouch(PrepareData);
+        }
+    }
+}

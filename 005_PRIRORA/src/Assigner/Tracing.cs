@@ -1,0 +1,13 @@
+using PRIRORA.Severity;
+
+namespace Assigner
+{
+    internal static class Tracing
+    {
+        public static SeverityTraceSource Trace { get { return traceSource; } }
+        /// <summary>
+        /// One shared trace source named for this library.
+        /// </summary>
+        static readonly SeverityTraceSource traceSource = new SeverityTraceSource("EnumToReal");
+    }
+}

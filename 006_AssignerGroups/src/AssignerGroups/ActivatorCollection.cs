@@ -1,0 +1,12 @@
+namespace AssignerGroups
+{
+  /// <summary>
+  /// Exposes two integer values through the properties BatchBuild and EditClient.
+  /// </summary>
+  internal interface ActivatorCollection
+  {
+    int BatchBuild { get; }
+
+    int EditClient { get; }
+  }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
+
+[assembly: CLSCompliant(false)]
+
+[assembly: ComVisible(false)]
+namespace AssignerGroups {
+	internal class AssemblyInfoAttribute : Attribute {
+		[SuppressMessage("Microsoft.MSInternal", "CA903:InternalsShouldNotBeExposed")]
+		public AssemblyInfoAttribute(string str) {
+		} // ctor
+	} // class AssemblyInfoAttribute
+} // namespace AssignerGroups

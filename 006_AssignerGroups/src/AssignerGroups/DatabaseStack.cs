@@ -1,0 +1,41 @@
+using PRIRORA.AssignerGroups;
+using PRIRORA.UtilsLib;
+
+namespace AssignerGroups
+{
+    /// <summary>
+    /// A queued request for a node's children, identified by root type and node guid.
+    /// </summary>
+    internal class DatabaseStack : VectorTable
+    {
+        private RootNodeType activeManager;
+        private int wrapperSet;
+
+        #region Construction
+
+        public DatabaseStack(RootNodeType activeManager, int wrapperSet)
+        {
+            RootNodeType = activeManager;
+            NodeGuid = wrapperSet;
+        }
+
+        #endregion
+
+        private RootNodeType RootNodeType
+        {
+            get { return activeManager; }
+            set { activeManager = value; }
+        }
+
+        private int NodeGuid
+        {
+            get { return wrapperSet; }
+            set { wrapperSet = value; }
+        }
+
+        public void ReplaceControl()
+        {
+            Singleton<PageInfo>.Instance.HideAndDisconnectNetwork(RootNodeType, NodeGuid);
+        }
+    }
+}

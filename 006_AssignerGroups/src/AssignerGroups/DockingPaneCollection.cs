@@ -1,0 +1,52 @@
+using System.Diagnostics;
+using System.Linq;
+using PRIRORA.NetworkTypes;
+
+namespace AssignerGroups
+{
+    public class DockingPaneCollection : PartitionResolver
+    {
+        public DockingPaneCollection(string name, AssignerRegularity regularity, int regular, int index, string[] legends, NetworkFunctionId[] functionIds)
+            : base(name, regularity, regular, index, legends, functionIds)
+        { }
+
+        /// <summary>
+        /// Shows one LED event when any contained function's LED is solidly on, and the other
+        /// otherwise.
+        /// </summary>
+        protected override void PrintResource()
+        {
+            if (idMap)
+            {
+                var childFound = activeCancel.Any(IsLedOn);
+                SendToDisplays(childFound?namesList:firstOptions);
+            }
+        }
+
+        /// <summary>
+        /// Switch input is forwarded only to the first contained function. An empty set ignores it.
+        /// </summary>
+        protected override void Input(ValueEventArgs e)
+        {
+            var ce = e as SwitchValueEventArgs;
+            if (ce != null)
+            {
+                // switch is pressed or released - simply forward input to the first contained function
+                if (activeCancel.Length > 0)
+                    activeCancel[0].CheckPlugin(ce);
+            }
+            else
+            {
+                childHandler.TraceEvent(TraceEventType.Error, 0, "Received invalid input of type {0}", e.GetType());
+            }
+        }
+
+        /// <summary>
+        /// A function with no display data counts as off.
+        /// </summary>
+        private static bool IsLedOn(EmulatorFactory function)
+        {
+            return function.DisplayData != null && function.DisplayData.LedStatus == LedStatus.On;
+        }
+    }
+}

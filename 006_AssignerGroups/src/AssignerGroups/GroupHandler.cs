@@ -1,0 +1,21 @@
+using System;
+
+namespace AssignerGroups
+{
+    internal interface GroupLayout
+    {
+        event EventHandler GroupClicked;
+
+        bool IsEnabled();
+
+        void Update();
+    }
+
+    /// <summary>
+    /// A unit of work that the debugger worker thread runs through LoadEditor.
+    /// </summary>
+    internal interface MethodAttribute
+    {
+        void LoadEditor();
+    }
+}

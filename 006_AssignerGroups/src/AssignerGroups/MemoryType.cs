@@ -1,0 +1,8 @@
+namespace AssignerGroups
+{
+    interface MemoryType
+    {
+        int GenerateImage { get; }
+        int DisposeRegistry { get; }
+    }
+}

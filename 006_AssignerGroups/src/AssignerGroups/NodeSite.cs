@@ -1,0 +1,13 @@
+namespace AssignerGroups
+{
+    using System;
+
+    interface NodeSite
+    {
+        event EventHandler managerID;
+
+        bool RegisterLine();
+
+        void GenerateProject();
+    }
+}

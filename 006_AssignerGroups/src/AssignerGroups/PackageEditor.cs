@@ -1,0 +1,11 @@
+namespace AssignerGroups
+{
+    interface PackageEditor
+	{
+		int GeneratePage { get; }
+		
+		int ExitProcess { get; }
+		
+		
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace AssignerGroups
+{
+    interface SelectionQueue
+    {
+        event EventHandler timerHeader;
+        bool RegisterAddin();
+        void RebuildBookmark();
+    }
+}

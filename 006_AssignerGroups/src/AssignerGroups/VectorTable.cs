@@ -1,0 +1,7 @@
+namespace AssignerGroups
+{
+    interface VectorTable
+    {
+        void ReplaceControl();
+    }
+}

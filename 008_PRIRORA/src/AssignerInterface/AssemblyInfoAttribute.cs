@@ -1,0 +1,11 @@
+namespace AssignerInterface
+{
+	using System;
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AssignerLatencyManager
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{ public AssemblyInfoAttribute(string str)
+        {} }
+
+} // namespace

@@ -1,0 +1,14 @@
+using System;
+
+namespace AssignerNetworked
+{
+    /// <summary>
+    /// The constructor argument is taken but never stored.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

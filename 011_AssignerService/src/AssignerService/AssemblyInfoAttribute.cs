@@ -1,0 +1,13 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+[assembly: AssemblyVersion("5.2.29.57176")]
+namespace AssignerService
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using PRIRORA.NetworkTypes;
+
+namespace AssignerService
+{
+    public static class ContextQueue
+    {
+        /// <summary>
+        /// Named-pipe address on localhost for each component type; null for any type not listed.
+        /// </summary>
+        public static string LoadMenuItem(this ComponentType c)
+        {
+            switch (c)
+            {
+                case ComponentType.VDD: return "net.pipe://localhost/Assigner/pipe";
+                case ComponentType.PreviewVDD: return "net.pipe://localhost/Assigner/pipePreview";
+                case ComponentType.CSDisk: return "net.pipe://localhost/Assigner/pipecs";
+                case ComponentType.FullPanel: return "net.pipe://localhost/Assigner/pipefp";
+                case ComponentType.OttoButton: return "net.pipe://localhost/Assigner/pipeos";
+                case ComponentType.ScriptingService: return "net.pipe://localhost/Assigner/pipess";
+                case ComponentType.HspDisk: return "net.pipe://localhost/Assigner/pipeth";
+                default: return null;
+            }
+        }
+        /// <summary>
+        /// Port for each component type; 0 when the type has none.
+        /// </summary>
+        public static int RebuildNode(this ComponentType c)
+        {
+            switch (c)
+            {
+                case ComponentType.VDD: return 8001;
+                case ComponentType.PreviewVDD: return 8002;
+                default: return 0;
+            }
+        }
+    }
+}

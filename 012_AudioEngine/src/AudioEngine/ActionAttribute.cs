@@ -1,0 +1,7 @@
+namespace AudioEngine
+{
+    internal class ActionAttribute
+    {
+        public static int outputCollection;
+    }
+}

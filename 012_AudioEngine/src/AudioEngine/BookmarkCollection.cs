@@ -1,0 +1,76 @@
+using PRIRORA.NetworkTypes.Redundancy;
+
+namespace AudioEngine
+{
+	/// <summary>
+	/// Holds the clock and sample rate values last reported for one redundancy rank; null means not
+	/// yet reported.
+	/// </summary>
+	internal class BookmarkCollection
+	{
+		private readonly RedundancyRank redundancyRank;
+
+		private int? actualClockSource;
+
+		private int? actualClockInput;
+
+		private uint? actualClockSubInput;
+
+		private double? actualSampleRate;
+
+		public BookmarkCollection(RedundancyRank redundancyRank)
+		{
+			this.redundancyRank = redundancyRank;
+		}
+
+		public RedundancyRank RedundancyRank => redundancyRank;
+
+		public int? ActualClockSource
+		{
+			get
+			{
+				return actualClockSource;
+			}
+			set
+			{
+				actualClockSource = value;
+			}
+		}
+
+		public int? ActualClockInput
+		{
+			get
+			{
+				return actualClockInput;
+			}
+			set
+			{
+				actualClockInput = value;
+			}
+		}
+
+		public uint? ActualClockSubInput
+		{
+			get
+			{
+				return actualClockSubInput;
+			}
+			set
+			{
+				actualClockSubInput = value;
+			}
+		}
+
+		public double? ActualSampleRate
+		{
+			get
+			{
+				return actualSampleRate;
+			}
+			set
+			{
+				actualSampleRate = value;
+			}
+		}
+	}
+}

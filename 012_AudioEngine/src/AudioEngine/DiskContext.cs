@@ -1,0 +1,7 @@
+namespace AudioEngine
+{
+    internal interface DiskContext
+    {
+        bool FindDeployment { set; }
+    }
+}

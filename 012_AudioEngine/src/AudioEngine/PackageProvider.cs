@@ -1,0 +1,10 @@
+namespace AudioEngine
+{
+    internal interface PackageProvider
+    {
+        /// <summary>
+        /// This is a write-only property.
+        /// </summary>
+        bool TestToolbar { set; }
+    }
+}

@@ -1,0 +1,20 @@
+#region Using Directives
+
+
+using Utils;
+
+#endregion // Using Directives
+
+
+namespace AudioEngine
+{
+	public class PathQueue : DatabaseAttribute
+	{
+		/// <summary>
+		/// Same as TextFileType except that it passes 2 to the base.
+		/// </summary>
+		public PathQueue( ComponentSerializer XmlNode, int deviceHeader )
+			: base( XmlNode, deviceHeader, 2 )
+		{ }
+	}
+}

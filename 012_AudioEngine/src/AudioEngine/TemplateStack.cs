@@ -1,0 +1,37 @@
+namespace AudioEngine
+{
+	using PRIRORA.RalneRen.Platform;
+
+	/// <summary>
+	/// Applies template changes to both the form token and the group site, always in that order.
+	/// </summary>
+	internal class TemplateStack
+	{
+		private readonly FormToken		formToken;
+		private readonly GroupSite		groupSite;
+
+		public TemplateStack(string name, string owner)
+		{
+			this.formToken	= new FormToken(name, owner);
+			this.groupSite	= new GroupSite(name, owner);
+		}
+
+		private FormToken VersionListFunc				{ get { return formToken; } }
+		private GroupSite UpdateFunc				{ get { return groupSite; } }
+
+		/// <summary>
+		/// Both members receive the same hardware variant so they stay in step.
+		/// </summary>
+		public void BuildAssistant(ConsoleHardwareConfiguration.DspSoundCardHardwareVariant variant)
+		{
+			VersionListFunc.ChangeTemplate(variant);
+			UpdateFunc.ChangeTemplate(variant);
+		}
+
+		public void FreeCondition()
+		{
+			VersionListFunc.IncreaseQueue();
+			UpdateFunc.IncreaseQueue();
+		}
+	}
+}

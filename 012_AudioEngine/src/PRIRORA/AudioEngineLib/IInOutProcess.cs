@@ -1,0 +1,10 @@
+namespace PRIRORA.AudioEngineLib
+{
+    /// <summary>
+    /// Write-only switch putting the process in or out.
+    /// </summary>
+    public interface IInOutProcess
+    {
+        bool InState { set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AudioServer
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str) {}
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.DisplayUtils;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Input gain in dB, ±40 in 0.1 steps. This matches the INPUT_AXIS span, so the curve lookup
+    /// stays within the calibrated points.
+    /// </summary>
+    internal class BlitzerInGainRealGenericFunction : RealGenericFunction
+    {
+        private readonly BlitzerBlock _mMasterBlock;
+
+        public BlitzerInGainRealGenericFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular, int innerAssigner,
+                                                 BlitzerBlock masterBlock)
+            : base(DefaultValue, -40, 40, Double.NaN, Double.NaN)
+        {
+            _mMasterBlock = masterBlock;
+
+            SetFunctions(new KnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner, DisplayAs.InGainKnob,
+                                                         StandardLegends.FxInGainLegends, this, false, ScaleType.Default, Double.NaN, Double.NaN,
+                                                         0.1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                         new OffsetRealSnapshotStorageGenericStorage(this, _mMasterBlock.AutoSection),
+                         new OffsetRelativeMasterSlaveGenericGrouping(this));
+        }
+
+        private static readonly RealValueEventArgs DefaultValue = new RealValueEventArgs(0.0);
+
+        protected override void UpdateHardware()
+        {
+            // Goes through UpdateInputGain, which also recomputes the automatic output gain.
+            _mMasterBlock.UpdateInputGain();
+        }
+    }
+
+    /// <summary>
+    /// Manual output gain in dB, ±24. It is ignored by the DSP while automatic output gain is on.
+    /// </summary>
+    internal class BlitzerOutputGainRealGenericFunction : RealGenericFunction
+    {
+        private readonly BlitzerBlock mMasterBlock;
+
+        public BlitzerOutputGainRealGenericFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular, int innerAssigner, BlitzerBlock masterBlock)
+            : base(DefaultValue, -24, 24, Double.NaN, Double.NaN)
+        {
+            mMasterBlock = masterBlock;
+
+            SetFunctions(new BlitzerOutputGainKnobGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
+                                                            DisplayAs.BlitzerOutputKnob, StandardLegends.FxBlitzerOutputLegends,
+                                                            this, false, ScaleType.Default, Double.NaN, Double.NaN,
+                                                            0.1, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.Free),
+                         new OffsetRealSnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
+                         new OffsetRelativeMasterSlaveGenericGrouping(this));
+        }
+
+        private static readonly RealValueEventArgs DefaultValue = new RealValueEventArgs(0.0);
+
+        protected override void UpdateHardware()
+        {
+            mMasterBlock.UpdateOutputGain();
+        }
+    }
+
+    /// <summary>
+    /// Automatic output gain toggle, off by default. Snapshots store it as a plain on or off value,
+    /// and linked blocks follow it.
+    /// </summary>
+    internal class BlitzerAutoOutputGainEnableBoolGenericFunction : BoolGenericFunction
+    {
+        private readonly BlitzerBlock mMasterBlock;
+        public BlitzerAutoOutputGainEnableBoolGenericFunction(string name, AssignerRegularity assignerRegularity, int assignerRegular,
+                                                               int innerAssigner, BlitzerBlock masterBlock)
+            : base(BoolValueEventArgs.False)
+        {
+            mMasterBlock = masterBlock;
+
+            SetFunctions(new ToggleBoolGenericAssignerFunction(name, assignerRegularity, assignerRegular, innerAssigner,
+                                                               StandardLegends.FxBypassModeLegends, this),
+                         new SnapshotStorageGenericStorage(this, mMasterBlock.AutoSection),
+                         new LinkToMasterSlaveGenericGrouping(this));
+        }
+
+
+        protected override void UpdateHardware()
+        {
+            // Each change re-evaluates which output gain the DSP receives.
+            mMasterBlock.EnableBlitzerDryWetMode();
+        }
+    }
+   
+}

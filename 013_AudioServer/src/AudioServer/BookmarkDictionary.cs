@@ -1,0 +1,38 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioEngineLib.LoudnessMeterProcess;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Switch function that pauses the loudness meter; input is never valid, output always is.
+    /// </summary>
+    internal class BookmarkDictionary : DisableableAssignerFunction
+    {
+        public BookmarkDictionary(string name, AssignerRegularity regularity, int regular, int subIndex, TreeNodeDesigner meter)
+            : base(name, regularity, regular, subIndex, DisplayAs.SwitchUnits, null, InputValidity.Never, OutputValidity.Always, DisplayUnits.None, LedColourType.Binary)
+        {
+            AddLegends(legends);
+            meterBlock = meter;
+        }
+
+        private static readonly string[] legends = { "Paus", "Pause" };
+
+        private readonly TreeNodeDesigner meterBlock;
+
+        protected override void Input(ValueEventArgs e)
+        {
+            SwitchValueEventArgs sw = e as SwitchValueEventArgs;
+
+            if (sw != null)
+            {
+                // Activated or Down both send the pause trigger; other switch events do nothing.
+                if (sw.SwitchValue == SwitchEventType.Activated || 
+                    sw.SwitchValue == SwitchEventType.Down)
+                {
+                    meterBlock.ReduceOptions(DspTrigger.Pause);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace AudioServer
+{
+  /// <summary>
+  /// Receives an integer argument.
+  /// </summary>
+  internal interface CommandAttribute
+  {
+    void JoinClient(int activeSession);
+  }
+}

@@ -1,0 +1,26 @@
+using PRIRORA.AudioServer.Common.ProcessingBlockLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
+
+namespace AudioServer
+{
+    internal class ComponentOptions : ProcessingBlock
+    {
+        private readonly BuilderSerializer ralvodorFunction;
+
+        /// <summary>
+        /// The LED is off for this block, and its only function is a text label that starts empty.
+        /// </summary>
+        public ComponentOptions(AssignerRegularity regularity,
+             int regular, AutoSection autoSection)
+           : base(regularity, regular, autoSection, LedColourType.Off, false, false )
+        {
+            StoreFunction(ralvodorFunction = new BuilderSerializer("PathRalvodor", regularity, regular, 0,
+                new TextValueEventArgs(""), this));
+        }
+
+
+        public static readonly SeverityTraceSource nameToken = new SeverityTraceSource("RalvodorBlock");
+
+    }
+}

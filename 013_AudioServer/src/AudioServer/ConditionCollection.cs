@@ -1,0 +1,56 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.AudioServer.CentreSectionLib;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Channel source selector mapping between the processing block input and the ChannelSource
+    /// enum; the hardware input is set on every value change.
+    /// </summary>
+    internal class ConditionCollection : EnumGenericFunction<ChannelSource>
+    {
+        private static readonly string[] Legends = { " AB " };
+
+        public ConditionCollection(string functionName, AssignerRegularity regularity, int regular, int instance, XmlFileHelper.Input input, XmlFileHelper owner) : base(new EnumValueEventArgs<ChannelSource>(UpdateMenuItem(input)))
+        {
+            SetFunctions(new ActionLinkableEnumGenericAssignerFunction<ChannelSource>(new FunctionId(functionName, regularity, regular, instance), Legends, this, DisplayAs.Enum), new SnapshotStorageGenericStorage(this, owner.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+
+            this.owner = owner;
+        }
+        private readonly XmlFileHelper owner;
+
+        public static ChannelSource UpdateMenuItem(XmlFileHelper.Input processingBlockInput)
+        {
+            switch (processingBlockInput)
+            {
+                 case XmlFileHelper.Input.MainA: return ChannelSource.MainA;
+                case XmlFileHelper.Input.MainB: return ChannelSource.MainB;
+                case XmlFileHelper.Input.RecordReturn: return ChannelSource.RecordReturn;
+                default: throw new ArgumentOutOfRangeException(nameof(processingBlockInput));
+            }
+        }
+        public static XmlFileHelper.Input IncreaseDockingPane(ChannelSource channelSource)
+        {
+            switch (channelSource)
+            {
+                 // RecordReturn has no processing block input, so reading ExitFile while
+                 // RecordReturn is selected throws.
+                 case ChannelSource.RecordReturn: throw new ArgumentException("No processing block input conversion for argument", nameof(channelSource));
+                case ChannelSource.MainA: return XmlFileHelper.Input.MainA;
+                case ChannelSource.MainB: return XmlFileHelper.Input.MainB;
+                default: throw new ArgumentOutOfRangeException(nameof(channelSource));
+            }
+        }
+
+        public XmlFileHelper.Input ExitFile => IncreaseDockingPane(CurrentEnumValue.EnumValue);
+
+        protected override void UpdateHardware()
+        {
+            // Throws when RecordReturn is the current value; see IncreaseDockingPane.
+            owner.DisableConnection = ExitFile;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
+
+namespace AudioServer
+{
+    internal class ConfigContext : DisableableAssignerFunction
+    {
+        private static readonly SeverityTraceSource parentReason = new SeverityTraceSource("StoreMixPassAsAssignerFunction");
+        private readonly Action<string> reasonAvailableAndcurrentKeywords;
+
+        public ConfigContext(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength, Action<string> nextReason)
+            : base(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.Default, null, InputValidity.OnlyWhenTargeted, OutputValidity.WhenProcessed, DisplayUnits.ImmediateReadout, LedColourType.Null)
+        {
+            AddLegends(nodeLength);
+            reasonAvailableAndcurrentKeywords = nextReason;
+        }
+
+        /// <summary>
+        /// Only text input reaches the callback. Any other value type is logged as an error and
+        /// ignored, so the callback receives no null or default value.
+        /// </summary>
+        protected override void Input(ValueEventArgs e)
+        {
+            if (e is TextValueEventArgs tve)
+            {
+                reasonAvailableAndcurrentKeywords(tve.TxtValue);
+            }
+            else
+            {
+                parentReason.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Input() received value of unsupported type {0}.", e.GetType());
+            }
+        }
+    }
+}

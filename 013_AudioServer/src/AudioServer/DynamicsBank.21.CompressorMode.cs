@@ -1,0 +1,55 @@
+namespace AudioServer
+{
+    using System;
+    using System.Collections.Generic;
+    using PRIRORA.NetworkTypes;
+    using PRIRORA.GenericFunctionLib;
+    using PRIRORA.ModalDialog;
+    using PRIRORA.DisplayUtils;
+
+    /// <summary>
+    /// Dynamics filter type selector.
+    /// </summary>
+    internal class MenuQueue : ContextSerializer
+    {
+        /// <summary>
+        /// Same filter list and default as the other filter type selector. The only difference is
+        /// the pane calls made on update.
+        /// </summary>
+        public MenuQueue(String nameToken, AssignerRegularity reasonCount, Int32 syncObjectLength, Int32 activeKeywords, AssistantStream activeNames)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, windowCount, activeNames, nextQuery)
+        {
+            base.SetFunctions(new EnumGenericAssignerFunction<DynamicsFilterType>(nameToken, reasonCount, syncObjectLength, activeKeywords, StandardLegends.FilterTypeLegends, this, DisplayAs.ListCustomIndex | DisplayAs.KnobList),
+                new SnapshotStorageGenericStorage(this, DisconnectDockingPane.AutoSection),
+                new LinkToMasterSlaveGenericGrouping(this));
+        }
+
+        /// <summary>
+        /// Must keep the same order as any code that reads the selection by index, because the
+        /// display uses ListCustomIndex.
+        /// </summary>
+        public static readonly List<DynamicsFilterType> nextQuery = new List<DynamicsFilterType>
+        {
+            DynamicsFilterType.None,
+            DynamicsFilterType.PreHPF,
+            DynamicsFilterType.HPF,
+            DynamicsFilterType.LPF,
+            DynamicsFilterType.PostLPF,
+            DynamicsFilterType.INF,
+            DynamicsFilterType.OUTF,
+        };
+
+        private static readonly EnumValueEventArgs<DynamicsFilterType> windowCount = new EnumValueEventArgs<DynamicsFilterType>(DynamicsFilterType.None);
+
+
+        /// <summary>
+        /// The base update runs before the two static pane calls.
+        /// </summary>
+        protected override void UpdateHardware()
+        {
+            base.UpdateHardware();
+            DisconnectDockingPane.AddActivity();
+            DisconnectDockingPane.SaveEditor();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using PRIRORA.Assigner;
+using PRIRORA.AssignerLib.GenericFunctionModels;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+using ScaleType = PRIRORA.NetworkTypes.ScaleType;
+using System.Diagnostics;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Treble knob, -12..+12 dB with default 0, shown to one decimal place.
+    /// </summary>
+    class FileSerializer : RealGenericFunction
+    {
+        private static readonly string[] legends = { "Treb", "Treble" };
+        private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
+
+        public FileSerializer(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+            : base(defaultValue, -12, +12, double.NaN, double.NaN)
+        {
+            this.ampCab = ampCab;
+            SetFunctions(
+                // assigner function
+                new KnobGenericAssignerFunction(id, regularity, regular, resetId, DisplayAs.dB_1, legends,
+                    this),
+                // storage
+                new OffsetRealSnapshotStorageGenericStorage(this, ampCab.AutoSection),
+                // linkToMasteringSlave
+                new OffsetRelativeMasterSlaveGenericGrouping(this));
+
+        }
+
+        readonly ActivatorQueue ampCab;
+
+        // Called whenever this function changes
+        protected override void UpdateHardware()
+        {
+            ActivatorQueue.sessionPosition.TraceEvent(TraceEventType.Verbose, 0,
+                "AmpCabHighFunction: Update Hardware called with value {0}", CurrentRealValue.RealValue);
+            // ExtractDirectory divides by 12, so the processor sees -1..1; for example +6 dB is
+            // written as 0.5.
+            ampCab.ExtractDirectory();
+        }
+
+    }
+}

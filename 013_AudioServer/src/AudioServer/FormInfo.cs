@@ -1,0 +1,20 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// This class manages the CueMixer
+    /// </summary>
+    class FormInfo : AssignerFunction
+    {
+        public FormInfo(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords)
+            : base(nameToken, reasonCount,
+                   syncObjectLength, activeKeywords, DisplayAs.CueMixerDisplay, null,
+                   InputValidity.PreferSpill, OutputValidity.PreferSpill,
+                   DisplayUnits.None, LedColourType.Green, true)
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace AudioServer;
+
+/// <summary>
+/// Contract of three parameterless actions.
+/// </summary>
+internal interface ImageConverter
+{
+    void ExtractAddin();
+    void EnableActivity();
+    void AttachDialog();
+}

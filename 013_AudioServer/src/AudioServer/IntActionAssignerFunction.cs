@@ -1,0 +1,32 @@
+using System;
+
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Int function that forwards every hardware input to the supplied action over the full int
+    /// range.
+    /// </summary>
+    internal class IntActionAssignerFunction : IntAssignerFunction
+    {
+        private readonly Action<int> inputAction;
+
+        public IntActionAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
+                                       string[] legends, Action<int> inputAction)
+            : base(name, regularity, regular, index, DisplayAs.HoldableModal6BitNumberLedButton,
+                    null, int.MinValue, int.MaxValue, InputValidity.HardwareOnly, OutputValidity.ValidityRequired)
+        {
+            AddLegends(legends);
+            this.inputAction = inputAction;
+        }
+        /// <summary>
+        /// Values are not checked here; inputAction receives whatever the hardware sends.
+        /// </summary>
+        protected override void IntInput(IntValueEventArgs e)
+        {
+            inputAction(e.IntValue);
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using PRIRORA.AudioEngine.LevelTrim;
+using PRIRORA.AudioServer.Common.AudioUtils;
+using PRIRORA.AudioServer.Project;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.GenericSettingsLib;
+using PRIRORA.Network;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Enums;
+using PRIRORA.RoutingEngine.Source;
+using PRIRORA.RoutingEngineLib;
+using PRIRORA.RoutingEngineLib.AudioRouting;
+using PRIRORA.UtilsLib;
+
+namespace AudioServer
+{
+  /// <summary>
+  /// Default panner gains built from the gain-compensated pan law downmix.
+  /// </summary>
+  internal class MemoryEditor : Singleton<MemoryEditor>, IDefaultXyPanner
+  {
+    private readonly DefaultXyPannerLogic nameEnabledAndparentLock;
+
+    public MemoryEditor()
+    {
+      this.nameEnabledAndparentLock = new DefaultXyPannerLogic(Singleton<ControlEditor>.Instance.ExtractDatabase(PannerDownmix.PanLawGainCompensated));
+    }
+
+    /// <summary>
+    /// Forwards subscriptions to the inner logic, so handlers are raised by that object as the
+    /// sender.
+    /// </summary>
+    public event EventHandler DefaultGainsChanged
+    {
+      add { this.nameEnabledAndparentLock.DefaultGainsChanged += value; }
+      remove { this.nameEnabledAndparentLock.DefaultGainsChanged -= value; }
+    }
+
+    public double GetGain(FormatComponent sourceFormatComponent, FormatComponent destFormatComponent)
+    {
+      return this.nameEnabledAndparentLock.GetGain(sourceFormatComponent, destFormatComponent);
+    }
+  }
+}

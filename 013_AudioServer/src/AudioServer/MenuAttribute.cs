@@ -1,0 +1,30 @@
+namespace AudioServer
+{
+    /// <summary>
+    /// Pairs a control stream with a processing block type; when no type is given, the block type
+    /// is InvalidBlock.
+    /// </summary>
+    internal struct MenuAttribute
+    {
+        public enum ControlStream
+        {
+            captionID,
+            firstAddress,
+            rootLog,
+            namesMap,
+        }
+
+        private FunctionFactory.ProcessingBlockType blockType;
+        private ControlStream controlStream;
+
+        public MenuAttribute(ControlStream controlStream, FunctionFactory.ProcessingBlockType blockType = FunctionFactory.ProcessingBlockType.InvalidBlock )
+        {
+            this.controlStream = controlStream;
+            this.blockType = blockType;
+        }
+
+        public ControlStream ConnectToolbox => controlStream;
+
+        public FunctionFactory.ProcessingBlockType SortStore => blockType;
+    }
+}

@@ -1,0 +1,32 @@
+using AudioServer;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Left invert switch, off by default; it uses NoGenericStorage, so it is not saved in the show
+    /// file.
+    /// </summary>
+    internal class MenuEditor : BoolGenericFunction
+    {
+        private readonly BitmapInfo processing;
+        private static readonly BoolValueEventArgs defaultArgs = BoolValueEventArgs.False;
+
+        public MenuEditor(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, false)
+        {
+            processing = target;
+            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legends, this), new NoGenericStorage(this), new NoGenericGrouping(this));
+        }
+
+        private static readonly string[] legends = new[] {"Inv", "Left Invert"};
+
+        /// <summary>
+        /// Called whenever the switch changes; it passes the change on to the audio processing.
+        /// </summary>
+        protected override void UpdateHardware()
+        {
+            processing.CloneDevice();
+        }
+    }
+}

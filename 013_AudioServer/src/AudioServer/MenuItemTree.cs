@@ -1,0 +1,60 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.AssignerLib.Common.NetworkAssigner;
+using PRIRORA.AssignerLib.NetworkAssigner;
+using PRIRORA.FunctionalObject;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.DisplayUtils;
+
+namespace AudioServer
+{
+    internal class BuilderSet : BoolGenericFunction
+    {
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
+        private readonly MenuItemTree owner;
+
+        public BuilderSet( string name,
+             AssignerRegularity regularity, int regular, int subIndex, MenuItemTree tree)
+           : base(defaultValue, false)
+        {
+            // This switch is stored in the showfile as a DualDomainRoutingInput item.
+            SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, subIndex,
+                new[] { "Auto", "Auto Dim" }, this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.DualDomainRoutingInput),
+                new BoolRelativeMasterSlaveGenericGrouping(this));
+            this.owner = tree;
+        }
+
+        protected override void UpdateHardware()
+        {
+            // Passes this switch's index to the owning tree.
+            this.owner.LoadPlugin(GenericAssignerFunction.Index);
+        }
+    }
+
+    internal class ImageDictionary : BoolGenericFunction
+    {
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
+        private readonly MenuItemTree owner;
+
+        public ImageDictionary( string name,
+             AssignerRegularity regularity, int regular, int subIndex, MenuItemTree tree)
+           : base(defaultValue, false)
+        {
+            // With NoGenericStorage this switch is not saved, so it comes back False after a
+            // reload.
+            SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, subIndex,
+                StandardLegends.DimLegends, this),
+                new NoGenericStorage(this),
+                new BoolRelativeMasterSlaveGenericGrouping(this));
+            this.owner = tree;
+        }
+
+        protected override void UpdateHardware()
+        {
+            // Any change makes the owner run BatchBuildConnection.
+            this.owner.BatchBuildConnection();
+        }
+    }
+}

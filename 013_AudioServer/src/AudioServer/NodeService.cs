@@ -1,0 +1,12 @@
+namespace AudioServer
+{
+    /// <summary>
+    /// Contract with two parameterless operations.
+    /// </summary>
+    interface NodeService
+    {
+        void InsertPane();
+
+        void SaveDeployment();
+    }
+}

@@ -1,0 +1,42 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.CentreSectionLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+  /// <summary>
+  /// Integer assigner function shown as a legend; input values are forwarded to the matrix and its
+  /// current value is echoed back.
+  /// </summary>
+  internal class OptionsQueue
+    : IntAssignerFunction
+  {
+    static readonly string[] legends =
+      new[]
+      {
+        "Out"
+      };
+
+    readonly Matrix matrix;
+
+    public OptionsQueue(string name, AssignerRegularity regularity, int regular, int instance, Matrix matrix, int minValue, int maxValue)
+      : base(name, regularity, regular, instance, DisplayAs.Legend, null, minValue, maxValue, InputValidity.Default, OutputValidity.Default)
+    {
+      this.matrix = matrix;
+      AddLegends(legends);
+      // Pushes the matrix's current value to the displays straight away so they are correct before
+      // any input.
+      DisconnectReference();
+    }
+
+    protected override void IntInput(IntValueEventArgs e)
+    {
+      matrix.AddDirectory(e.IntValue);
+    }
+
+    public void DisconnectReference()
+    {
+      SendToDisplays(new IntValueEventArgs(matrix.JoinServer));
+    }
+  }
+}

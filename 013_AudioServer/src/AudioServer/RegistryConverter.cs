@@ -1,0 +1,43 @@
+using AudioServer;
+using PRIRORA.AssignerLib.Helpers;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Main solo switch for one channel, off by default and not saved in the show file; the
+    /// assigner index is used as the channel.
+    /// </summary>
+    internal class RegistryConverter : BoolGenericFunction
+    {
+        private readonly BitmapInfo processing;
+        private readonly int channel;
+        private static readonly BoolValueEventArgs defaultArgs = BoolValueEventArgs.False;
+        private static readonly FormattedLegendCache legendCache = new FormattedLegendCache(new[] { "{0}", "Main Solo {0}" });
+        private static readonly string noLegend = "-";
+
+        public RegistryConverter(string assignerName, AssignerRegularity regularity, int assignerGroup, int assignerIndex, BitmapInfo target) : base(defaultArgs, false)
+        {
+            processing = target;
+            channel = assignerIndex;
+            // The legend starts as "-" until UnregisterPackage supplies a name.
+            SetFunctions(new SwitchGenericAssignerFunction(assignerName, regularity, assignerGroup, assignerIndex, legendCache.GetLegends(new object[] { noLegend }), this), new NoGenericStorage(this), new NoGenericGrouping(this));
+        }
+
+        /// <summary>
+        /// Relabels the switch; passing null goes back to "-". For example, "L" gives the legends
+        /// "L" and "Main Solo L".
+        /// </summary>
+        public void UnregisterPackage(string legend)
+        {
+            GenericAssignerFunction.ReplaceLegends(legendCache.GetLegends(new object[] { legend ?? noLegend }));
+        }
+
+        protected override void UpdateHardware()
+        {
+            // Sends this instance's channel to the audio processing.
+            processing.DeployReference(channel);
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using PRIRORA.AudioServer.PathLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Selector store used for the live family; it has the same four source options as the
+    /// broadcast store, but different sections and post-trim block types.
+    /// </summary>
+    internal class ResourceConverter : SymbolFactory
+    {
+        #region member variables
+
+        private static readonly string[] inputNames = { "In", "Input" };
+        private static readonly string[] postNames = { "Post", "Post All" };
+        private static readonly string[] preNames = { "Pre", "Pre Fader" };
+        private static readonly string[] trimNames = { "Trim", "Post Trim" };
+
+        private readonly CommandLoader channelSelector;
+        private readonly CommandLoader auxSelector;
+        private readonly CommandLoader busSelector;
+        private readonly CommandLoader talkbackSelector;
+        private readonly CommandLoader matrixSelector;
+        private readonly CommandLoader soloSelector;
+
+        #endregion
+
+        /// <summary>
+        /// Only the channel selector defaults to post trim; every other selector defaults to post
+        /// processing.
+        /// </summary>
+        public ResourceConverter()
+        {
+            channelSelector = new CommandLoader();
+            new ConfigTree("ChanMeterSourceInput", inputNames, channelSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+            new ConfigTree("ChanMeterSourcePostProc", postNames, channelSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard));
+            new ConfigTree("ChanMeterSourcePreFader", preNames, channelSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("ChanMeterSourcePostTrim", trimNames, channelSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimMeterable), true);
+
+            auxSelector = new CommandLoader();
+            new ConfigTree("AuxMeterSourceInput", inputNames, auxSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+            new ConfigTree("AuxMeterSourcePostProc", postNames, auxSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+            new ConfigTree("AuxMeterSourcePreFader", preNames, auxSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("AuxMeterSourcePostTrim", trimNames, auxSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PlainMeterable));
+
+            busSelector = new CommandLoader();
+            new ConfigTree("BusMeterSourceInput", inputNames, busSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+            new ConfigTree("BusMeterSourcePostProc", postNames, busSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+            new ConfigTree("BusMeterSourcePreFader", preNames, busSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("BusMeterSourcePostTrim", trimNames, busSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PlainMeterable));
+
+            soloSelector = new CommandLoader();
+            new ConfigTree("SoloChanMeterSourceInput", inputNames, soloSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+            new ConfigTree("SoloChanMeterSourcePostProc", postNames, soloSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+            new ConfigTree("SoloChanMeterSourcePreFader", preNames, soloSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("SoloChanMeterSourcePostTrim", trimNames, soloSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimHidden));
+
+            // Talkback has no input option, and its post-trim option uses the post meterable block
+            // type.
+            talkbackSelector = new CommandLoader();
+            new ConfigTree("TalkbackMeterSourcePostProc", postNames, talkbackSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+            new ConfigTree("TalkbackMeterSourcePreFader", preNames, talkbackSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("TalkbackMeterSourcePostTrim", trimNames, talkbackSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostMeterable));
+
+            matrixSelector = new CommandLoader();
+            new ConfigTree("MatrixMeterSourceInput", inputNames, matrixSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.nameToken, Path.ProcessingBlockType.Standard));
+            new ConfigTree("MatrixMeterSourcePostProc", postNames, matrixSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.reasonCount, Path.ProcessingBlockType.Standard), true);
+            new ConfigTree("MatrixMeterSourcePreFader", preNames, matrixSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.syncObjectLength, Path.ProcessingBlockType.StandardMeterable));
+            new ConfigTree("MatrixMeterSourcePostTrim", trimNames, matrixSelector,
+                           new TreeNodeSite(TreeNodeSite.ViewDesigner.activeKeywords, Path.ProcessingBlockType.PostTrimHidden));
+        }
+
+        /// <summary>
+        /// Maps each live regularity to a section selector. Several display and control-room
+        /// regularities all share the bus selector, so changing one source changes it for all of
+        /// them.
+        /// </summary>
+        public override CommandLoader ExitPackage(AssignerRegularity nameToken)
+        {
+            CommandLoader selector;
+            // Studio VU master meters share the channel selector with group master meters.
+            if (nameToken == AssignerRegularity.vuGroupMasterOn ||
+                nameToken == AssignerRegularity.vuGroupMasterOff ||
+                nameToken == AssignerRegularity.vuDisplayStudioVUMasterOn ||
+                nameToken == AssignerRegularity.vuDisplayStudioVUMasterOff)
+            {
+                selector = channelSelector;
+            }
+            else if (nameToken == AssignerRegularity.vuGroupSlaveOn ||
+                     nameToken == AssignerRegularity.vuGroupSlaveOff ||
+                     nameToken == AssignerRegularity.vuDisplayStudioVUSlaveOn ||
+                     nameToken == AssignerRegularity.vuDisplayStudioVUSlaveOff)
+            {
+                selector = auxSelector;
+            }
+            else if (nameToken == AssignerRegularity.vuDisplayMasterOn ||
+                     nameToken == AssignerRegularity.vuDisplayMasterOff ||
+                     nameToken == AssignerRegularity.vuDisplaySlaveOn ||
+                     nameToken == AssignerRegularity.vuDisplaySlaveOff ||
+                     nameToken == AssignerRegularity.vuDisplayStudioDisplayMasterOn ||
+                     nameToken == AssignerRegularity.vuDisplayStudioDisplayMasterOff ||
+                     nameToken == AssignerRegularity.vuDisplayStudioDisplaySlaveOn ||
+                     nameToken == AssignerRegularity.vuDisplayStudioDisplaySlaveOff ||
+                     nameToken == AssignerRegularity.vuGroupControlRoomOn ||
+                     nameToken == AssignerRegularity.vuGroupControlRoomOff ||
+                     nameToken == AssignerRegularity.vuDisplayControlRoomOn ||
+                     nameToken == AssignerRegularity.vuDisplayControlRoomOff)
+            {
+                selector = busSelector;
+            }
+            else if (nameToken == AssignerRegularity.vuDisplayTalkbackOn ||
+                     nameToken == AssignerRegularity.vuDisplayTalkbackOff)
+            {
+                selector = talkbackSelector;
+            }
+            else if (nameToken == AssignerRegularity.vuDisplaySoloOn ||
+                     nameToken == AssignerRegularity.vuDisplaySoloOff)
+            {
+                selector = soloSelector;
+            }
+            else if (nameToken == AssignerRegularity.vuGroupHeadphonesOn ||
+                     nameToken == AssignerRegularity.vuGroupHeadphonesOff)
+            {
+                selector = matrixSelector;
+            }
+            else
+            {
+                TeltanexDesigner.nameToken.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "LiveMeterSourceSelectorStore.GetMeterSourceSelector() doesn't support regularity {0}", nameToken);
+                // Unsupported regularities are logged and get the base store's default selector,
+                // so the caller never receives null.
+                selector = nameInstance;
+            }
+
+            return selector;
+        }
+    }
+}

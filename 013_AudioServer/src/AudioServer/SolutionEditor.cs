@@ -1,0 +1,93 @@
+#region Using Directives
+
+using System;
+
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioEngine;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.OSC;
+using PRIRORA.UtilsLib;
+
+using GenericFunction = PRIRORA.GenericFunctionLib.GenericFunction;
+using GenericAssignerFunction = PRIRORA.GenericFunctionLib.GenericAssignerFunction;
+using Action = System.Action;
+
+#endregion
+
+namespace AudioServer
+{
+	/// <summary>
+	/// Integer knob spanning the full Int32 range; it forwards changes through a callback instead
+	/// of sending OSC itself.
+	/// </summary>
+	internal class SolutionEditor : IntRealGenericFunction
+	{
+        
+		public SolutionEditor(string name, AssignerRegularity panner, int number, int index,
+			string[] assignerLegends, Action cacheMessage, DockingPaneDesigner audioServer)
+			: base (defaultValue, minValue, maxValue, minValue, maxValue, false)
+		{ 
+            oscFunction = audioServer;
+			sendValue = cacheMessage;
+
+            var kgaf = new KnobGenericAssignerFunction(new FunctionId(name, panner, number, index), 
+				DisplayAs.Hidden, assignerLegends, this);
+			SetFunctions (kgaf, new ShowfileStorageGenericStorage (this, GenericStorageProjectItemType.DisplayStationNumber),
+				new NoGenericGrouping(this));
+		}
+
+
+        private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0.0);
+        private static readonly double minValue = Int32.MinValue;
+        private static readonly double maxValue = Int32.MaxValue;
+
+        protected override void UpdateHardware ()
+		{
+			// The callback is copied to a local before the null check.
+			var onSendValue = sendValue;
+			if (onSendValue != null)
+			{
+				onSendValue();
+			}
+		}
+		
+		
+		/// <summary>
+		/// On MAD devices this always reads 0; otherwise it reads the knob's current integer.
+		/// </summary>
+		internal int ClearTextFile
+		{
+			get { return oscFunction.AttachMethod == OscDeviceType.MAD ? 0 : CurrentIntValue; }
+		}
+		
+		
+		/// <summary>
+		/// MAD disables the knob both ways. Audition disables it only for the AuditionPanner
+		/// regularity. Every other device enables it.
+		/// </summary>
+		internal void ClearProject(OscDeviceType deviceType)
+		{
+			if (deviceType.Equals (OscDeviceType.MAD))
+			{
+				GenericAssignerFunction.SetInputValidity (InputValidity.Dummy, true);
+				GenericAssignerFunction.SetOutputValidity (OutputValidity.Dummy, true);
+			} else if(deviceType.Equals (OscDeviceType.Audition))
+			{
+				
+				var requestOption = GenericAssignerFunction.Regularity;
+				GenericAssignerFunction.SetInputValidity (
+                    requestOption == AssignerRegularity.AuditionPanner ? InputValidity.Dummy : InputValidity.Valid, true);
+				GenericAssignerFunction.SetOutputValidity (
+                    requestOption == AssignerRegularity.AuditionPanner ? OutputValidity.Dummy : OutputValidity.Valid, true);
+			} else
+			{
+				GenericAssignerFunction.SetInputValidity (InputValidity.Valid, true);
+				GenericAssignerFunction.SetOutputValidity (OutputValidity.Valid, true);
+			}
+		}
+
+		readonly Action sendValue;
+		readonly DockingPaneDesigner oscFunction;
+	}
+}

@@ -1,0 +1,55 @@
+using System.Diagnostics;
+
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+namespace AudioServer
+{
+	/// <summary>
+	/// Gate level mode selector, defaulting to Expand.
+	/// </summary>
+	internal class TeltanexInvoker : EnumGenericFunction<RackGateLevelMode>
+	{
+		private MethodList valuesToken;
+		private static readonly EnumValueEventArgs<RackGateLevelMode> currentReason = new EnumValueEventArgs<RackGateLevelMode>(RackGateLevelMode.Expand);
+		/// <summary>
+		/// These legends run from shortest to longest, so the assigner can choose one that fits the
+		/// display width.
+		/// </summary>
+		private static readonly string[] nextUri = new[]
+		{
+			"Lvl",
+			"Lvl Mode",
+			"Level Mode",
+		};
+
+		public TeltanexInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+			: base(currentReason, null, false)
+		{
+			// valuesToken is only set afterwards, so an UpdateHardware fired from within
+			// SetFunctions would dereference null.
+			SetFunctions(
+				new EnumGenericAssignerFunction<RackGateLevelMode>(nameToken,
+																	syncObjectLength,
+																	reasonCount,
+																	activeKeywords,
+																	nextUri,
+																	this,
+																	DisplayAs.RackGateLevelModeStyle),
+				new SnapshotStorageGenericStorage(this, activeNames.AutoSection),
+				new LinkToMasterSlaveGenericGrouping(this));
+			valuesToken = activeNames;
+		}
+
+		private void DeployAssistant()
+		{
+		}
+
+		protected override void UpdateHardware()
+		{
+			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateLevelModeFunction: Update Hardware called with value {0}", CurrentEnumValue);
+			// Runs on every mode change and on snapshot recall.
+			valuesToken.CleanAddin();
+		}
+	}
+}

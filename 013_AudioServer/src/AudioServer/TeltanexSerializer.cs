@@ -1,0 +1,460 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.AudioServer.Common.PathLib;
+using PRIRORA.AudioServer.Common.ProcessingBlockLib;
+using PRIRORA.AudioServer.Common.Xml;
+using PRIRORA.AudioServer.PathLib.Path;
+using PRIRORA.AudioServer.ProcessingBlockLib;
+using PRIRORA.Common.Serialization;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Enums;
+using PRIRORA.UtilsLib;
+
+namespace AudioServer
+{
+    /// <summary>
+    /// Builds the processing block for each block type and channel regularity, choosing its panel
+    /// section, indicator colour and routing data from the FunctionContext config.
+    /// </summary>
+    internal class TeltanexSerializer : PathProcessingBlockBuilder, ClientOptions
+    {
+        public TeltanexSerializer(FunctionContext pathConfig) : base(pathConfig)
+        {
+        }
+
+        private FunctionContext Config => PathConfig as FunctionContext;
+
+        /// <summary>
+        /// Returns the first block type linked to the first usable processing-order element for
+        /// this regularity, or 0 when none is found.
+        /// </summary>
+        public ProcessingBlockType AddCommand(AssignerRegularity regularity)
+        {
+            ProcessingBlockType result = 0;
+
+            ProcessingOrderElement[] array;
+            if (Config.ReplaceResource.TryGetValue(FunctionContext.IncreaseNode(regularity), out array) && array.Length > 0)
+            {
+                var processingOrderElement = array[0];
+                // Solo and Fader at the head of the list are passed over for the second entry;
+                // with only one entry the element becomes 0 and the result stays 0.
+                if (processingOrderElement == ProcessingOrderElement.Solo || processingOrderElement == ProcessingOrderElement.Fader)
+                {
+                    processingOrderElement = ((array.Length <= 1) ? ((ProcessingOrderElement)0) : array[1]);
+                }
+                if (processingOrderElement != 0)
+                {
+                    var list = OutlineContext.ConnectResource(processingOrderElement);
+                    // A null or empty block list leaves the result at 0 rather than throwing.
+                    if (list != null && list.Count > 0)
+                    {
+                        result = list[0];
+                    }
+                }
+            }
+            return result;
+        }
+
+        public override ProcessingBlock MakeBlock(ProcessingBlockType blockType, AssignerRegularity regularity, int regular, Path parentPath, out bool blockDeliberatelyNotMade)
+        {
+            blockDeliberatelyNotMade = false;
+
+            ProcessingBlock processingBlock = null;
+            // serverPath is null whenever parentPath is not a BuilderInvoker; the helpers that
+            // take it receive that null unchanged.
+            var serverPath = parentPath as BuilderInvoker;
+
+            switch (blockType)
+            {
+                case ProcessingBlockType.Path:
+                    // Slave regularities get the opposite value of the sixth argument to every
+                    // other regularity.
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.DiskPanelPedal, FunctionContext.RebuildBookmark(regularity), true, !AssignerRegularityHelper.IsSlaveRegularity(regularity), null, LedColourType.Black, FunctionContext.SaveStub(regularity), Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    break;
+                case ProcessingBlockType.Automation:
+                    processingBlock = new DirectoryInvoker(regularity, regular, AutoSection.ControlPanelPedal, 0.0, false, false, "2", LedColourType.Grey, false, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    break;
+				case ProcessingBlockType.Aspect:
+			        processingBlock = new AspectOptions(regularity, regular, AutoSection.ModalPathPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.MediumGreen);
+					break;
+                case ProcessingBlockType.Vector:
+					processingBlock = new VectorInfo(regularity, regular, AutoSection.FormatActionPedal, FunctionContext.RemoveResource(regularity, blockType), LedColourType.BrightMagenta);
+					break;
+					
+                case ProcessingBlockType.BusFeed:
+                    processingBlock = new Vector(regularity, regular, AutoSection.FaderBankPedal, LedColourType.BrightYellow, false);
+                    break;
+                case ProcessingBlockType.ComponentOptions:
+                    processingBlock = new TeltanexTable(regularity, regular, AutoSection.SourceBusPedal, FunctionContext.ListXmlFile(regularity), LedColourType.SkyBlue);
+                    break;
+                case ProcessingBlockType.BusMaster:
+                    processingBlock = new ContextList(regularity, regular, AutoSection.SurroundPanelPedal, LedColourType.BrightRed);
+                    break;
+                case ProcessingBlockType.ComponentQueue:
+	                processingBlock = new ViewType(regularity, regular, AutoSection.AudioBayPedal, FunctionContext.RemoveResource(regularity, blockType));
+                    break;
+                case ProcessingBlockType.Serverboard:
+	                processingBlock = new NetworkTree(regularity, regular, AutoSection.FrameBufferPedal, FunctionContext.RemoveResource(regularity, blockType));
+                    break;
+                case ProcessingBlockType.Feed:
+                    // Channels whose base regularity is MiscPaths get a BookmarkInvoker on
+                    // WorkingCommandPanel; all others get an EditorStream on DpAcroReplyPedal.
+                    processingBlock = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths ? new BookmarkInvoker(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, Options.Options.CollatesAndSortsPathFlowDspWrites) : (ProcessingBlock)new EditorStream(regularity, regular, AutoSection.DpAcroReplyPedal, Options.Options.CollatesAndSortsPathFlowDspWrites);
+                    break;
+                case ProcessingBlockType.Outline:
+                    processingBlock = MakeRoutingBlock(regularity, regular, serverPath);
+                    break;
+				case ProcessingBlockType.TeltanexCollection:
+					processingBlock = MakeBusRoutingGroupMaster(regularity, regular, parentPath);
+					break;
+				case ProcessingBlockType.ProcessCollection:
+					processingBlock = new TeltanexDesigner(regularity, regular, serverPath, AutoSection.SelectionWindowPedal);
+                    break;
+                case ProcessingBlockType.Directory:
+					processingBlock = new XmlFileHelper(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    break;
+				case ProcessingBlockType.LogicSwitch:
+					processingBlock = new BookmarkManager(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+                    break;
+                case ProcessingBlockType.IconBuilder:
+					processingBlock = new BuilderLoader(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    break;
+				case ProcessingBlockType.ViewBuilder:
+	                processingBlock = new DockingPaneAttribute(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
+                    break;
+                case ProcessingBlockType.Function:
+	                processingBlock = new TreeNodeSet(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    break;
+				case ProcessingBlockType.Architecture:
+					processingBlock = new DockingPaneFactory(regularity, regular, AutoSection.ActivityConnectPedal, parentPath);
+					break;
+				case ProcessingBlockType.EditorFeed:
+					processingBlock = MakeOutlineContext(regularity, regular, serverPath);
+                    break;
+                case ProcessingBlockType.ModalPath:
+					processingBlock = new TextFileSettings(regularity, regular, AutoSection.LogicLiftPedal, FunctionContext.CloseXmlFile(regularity));
+                    break;
+                case ProcessingBlockType.PathQueue:
+					processingBlock = new ComponentSettings(regularity, regular, parentPath, AutoSection.LogicLiftPedal);
+                    break;
+                case ProcessingBlockType.MainPath:
+	                processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "A", LedColourType.BrightGreen);
+		            break;
+                case ProcessingBlockType.SidePath:
+                    processingBlock = new WindowEditor(regularity, regular, AutoSection.ConductTrackPedal, "B", LedColourType.BrightCyan);
+                    break;
+                case ProcessingBlockType.MainSoloFeed:
+                    processingBlock = new TeltanexCollection(regularity, regular, AutoSection.GateActionPanel, FunctionContext.RemoveResource(regularity, blockType), DelayProcessingBlockType.Path, LedColourType.BrightBlue);
+                    break;
+                case ProcessingBlockType.BuildQueue:
+	                processingBlock = new ComponentQueue(regularity, regular, AutoSection.SendStudioPanel, LedColourType.MediumGreen);
+                    break;
+                case ProcessingBlockType.OutputBlock:
+                    processingBlock = new TreeNode(regularity, regular, parentPath, AutoSection.SmartCommandPedal, LedColourType.BrightCyan);
+                    break;
+                case ProcessingBlockType.LogicSplit:
+		            processingBlock = MakeOutputBlock(regularity, regular, serverPath, AutoSection.EqEntryAssistant);
+                    break;
+                case ProcessingBlockType.Package:
+                    processingBlock = new PackageResolver(regularity, regular, AutoSection.ActivityConnectPedal, LedColourType.Grey);
+                    break;
+                case ProcessingBlockType.SortVector:
+                    processingBlock = MakeIconSettingsBlock(regularity, regular, AutoSection.ActivityConnectPedal);
+                    break;
+                case ProcessingBlockType.IconSettings:
+                    processingBlock = new IconSettings(regularity, regular, AutoSection.ActivityConnectPedal, false, false, true, LedColourType.Grey);
+                    break;
+                case ProcessingBlockType.PanBuilder:
+                    processingBlock = new PanProcessingBlock(regularity, regular, AutoSection.OutgoingRoutingAssistant, true, Options.Options.SupportsThetaPan, false, false);
+                    break;
+                case ProcessingBlockType.EmulatorCollection:
+                    // The indexer throws if AddTemplate has no entry for the base regularity; the
+                    // flag is true only when that entry lists a PanBuilder block.
+                    processingBlock = new EmulatorQueue(regularity, regular, parentPath, Config.AddTemplate[FunctionContext.IncreaseNode(regularity)].Contains(ProcessingBlockType.PanBuilder));
+                    break;
+                case ProcessingBlockType.Settings:
+                    processingBlock = new ComponentOptions(regularity, regular, AutoSection.LogicLiftPedal);
+                    break;
+                case ProcessingBlockType.Accessor:
+                    processingBlock = MakePathCollection(regularity, regular);
+                    break;
+                case ProcessingBlockType.Deployment:
+                    processingBlock = MakeDeploymentBlock(regularity, regular, serverPath);
+                    break;
+                case ProcessingBlockType.FormBuilder:
+                    processingBlock = new WindowQueue(regularity, regular, parentPath, AutoSection.BatchBuildPanel, LedColourType.Black);
+                    break;
+                case ProcessingBlockType.FeedDispatch:
+	                // CloseXmlFile picks the constructor overload that also takes
+	                // ProcessScope.OrderStub().
+	                processingBlock = FunctionContext.CloseXmlFile(regularity) ? new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity), ProcessScope.OrderStub()) : new PageStack(regularity, regular, DeploymentTree.CloneMethod(regularity), ProcessScope.CloneMethod(regularity));
+	                break;
+                case ProcessingBlockType.UiOptions:
+					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, FunctionContext.FindToolbox(regularity));
+		            break;
+                case ProcessingBlockType.ArrayAssignment:
+                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.DiskPanelPedal, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MiscPaths);
+                    break;
+                case ProcessingBlockType.Project:
+                    processingBlock = new ProjectTree(regularity, regular, AutoSection.ArrayImportPedal, parentPath);
+		            break;
+				case ProcessingBlockType.RegularityScope:
+					processingBlock = new MenuSettings(regularity, regular, AutoSection.RootFormatPedal, parentPath);
+					break;
+				case ProcessingBlockType.BookmarkContext:
+                    processingBlock = new BuilderCollection(regularity, regular, AutoSection.EqEntryAssistant);
+					break;
+                case ProcessingBlockType.TreeNodeDesigner:
+                    processingBlock = new MemoryStack(regularity, regular, parentPath);
+                    break;
+                case ProcessingBlockType.OutputBlockDesigner:
+					processingBlock = new MemorySerializer(regularity, regular);
+                    break;
+                // Built the same way as OutputBlockDesigner.
+                case ProcessingBlockType.ComponentDesigner:
+                    processingBlock = new MemorySerializer(regularity, regular);
+                    break;
+                case ProcessingBlockType.MainMenu:
+                    processingBlock = new PageLayout(regularity, regular, AutoSection.ComputePlaceholderAssistant, parentPath, LedColourType.SkyBlue);
+					break;
+                case ProcessingBlockType.MediaBuilder:
+                    processingBlock = new MenuCollection(regularity, regular, AutoSection.FrameGrabberAssistant, parentPath, FunctionContext.SearchPath(regularity), true, LedColourType.Black);
+                    break;
+                case ProcessingBlockType.Condition:
+                    processingBlock = new Condition(regularity, regular, ProcessScope.CleanTemplate());
+                    break;
+				case ProcessingBlockType.DecisionElement:
+					processingBlock = new NodeDesigner(regularity, regular, parentPath);
+                    break;
+                case ProcessingBlockType.RecordState:
+                    processingBlock = new DatabaseEventArgs(regularity, regular, parentPath);
+                    break;
+                case ProcessingBlockType.IconDesigner:
+                    processingBlock = new ImageEditor(regularity, regular);
+                    break;
+                case ProcessingBlockType.ProtocolDesigner:
+                    processingBlock = new MethodDictionary(regularity, regular);
+                    break;
+                case ProcessingBlockType.ModeBuilder:
+                    processingBlock = new VectorDictionary(regularity, regular, AutoSection.ActivityConnectPedal, parentPath, LedColourType.Grey);
+                    break;
+                case ProcessingBlockType.ContextPage:
+                    processingBlock = new BookmarkContext(regularity, regular, parentPath, AutoSection.BookmarkIndicator, new[] { AssignerRegularity.BookmarkSections }, LedColourType.BrightGreen);
+                    break;
+                case ProcessingBlockType.ContextAssistant:
+                    processingBlock = new ReferenceContext(regularity, regular, serverPath, AutoSection.BookmarkIndicator, LedColourType.Grey);
+                    break;
+                case ProcessingBlockType.SelectorCollection:
+                    processingBlock = new SelectionProvider(regularity, regular, AutoSection.ModalPathPedal, serverPath);
+                    break;
+                case ProcessingBlockType.LayoutDesigner:
+                    processingBlock = new StoreTable(regularity, regular);
+                    break;
+                case ProcessingBlockType.DockingPage:
+                    processingBlock = MakeDockingPage(regularity, regular);
+                    break;
+                default:
+                    // Unknown block types are logged here and then fall through to the base
+                    // builder.
+                    PathProcessingBlockBuilder.s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Don't know how to create processing block {0} for {1}", new object[] { blockType, parentPath });
+                    break;
+            }
+
+            // A null block, from a failed helper or the default case, is handed to the base
+            // builder, so the error trace does not by itself mean no block is made; only the base
+            // call may set blockDeliberatelyNotMade to true.
+            return processingBlock ?? base.MakeBlock(blockType, regularity, regular, parentPath, out blockDeliberatelyNotMade);
+        }
+
+
+        /// <summary>
+        /// Returns null, after logging, when ExitGroup has no routings for the base regularity, so
+        /// the caller falls back to the base builder.
+        /// </summary>
+        private DirectoryContext MakeRoutingBlock(AssignerRegularity regularity, int regular, BuilderInvoker parentPath)
+        {
+            DirectoryContext result;
+            DirectoryContext.AssistantManager[] routings;
+            Config.ExitGroup.TryGetValue(FunctionContext.IncreaseNode(regularity), out routings);
+            if (routings == null)
+            {
+                PathProcessingBlockBuilder.s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Don't know which regularities to route onto from {0}", new object[] { parentPath });
+                result = null;
+            }
+            else
+            {
+                // UncheckBitmap is the default feed-point map; it is replaced only when
+                // CloseBookmark has a feed point for the base regularity.
+                var dictionary = Config.UncheckBitmap;
+                BusFeedPoint busFeedPoint;
+                if (Config.CloseBookmark.TryGetValue(FunctionContext.IncreaseNode(regularity), out busFeedPoint))
+                {
+                    var busFeedPoints = new[]
+                    {
+                        busFeedPoint
+                    };
+                    // Every destination master regularity then maps to the same one-element array,
+                    // so all routings share that single feed point. ToDictionary throws if two
+                    // routings name the same DestMasterRegularity.
+                    dictionary = routings.ToDictionary(routing => routing.DestMasterRegularity, routing => busFeedPoints);
+                }
+                result = new DirectoryContext(regularity, regular, parentPath, AutoSection.DpAcroReplyPedal, routings, dictionary, FunctionContext.DisableIcon(regularity));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Chooses the IconSettings subtype: ProcessCollection when RemoveXmlFile holds, else
+        /// ContextTree when either ReduceProcess or BatchBuildGroup holds, else a plain
+        /// IconSettings.
+        /// </summary>
+        private IconSettings MakeIconSettingsBlock(AssignerRegularity regularity, int regular, AutoSection autoSection)
+        {
+            IconSettings result;
+            // False only for channels whose base regularity is MiscPaths.
+            var flag = FunctionContext.IncreaseNode(regularity) != AssignerRegularity.MiscPaths;
+            var flag2 = FunctionContext.ReduceProcess(FunctionContext.IncreaseNode(regularity));
+            var flag3 = FunctionContext.BatchBuildGroup(FunctionContext.IncreaseNode(regularity));
+            if (FunctionContext.RemoveXmlFile(FunctionContext.IncreaseNode(regularity)))
+            {
+                // RemoveXmlFile is checked before flag2 and flag3, so it wins even when either of
+                // them is also set.
+                result = new ProcessCollection(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+            }
+            else if (flag2 || flag3)
+            {
+                result = new ContextTree(regularity, regular, autoSection, flag, true, flag2, flag3, false, LedColourType.Grey);
+            }
+            else
+            {
+                result = new IconSettings(regularity, regular, autoSection, flag, true, false, LedColourType.Grey);
+            }
+            return result;
+        }
+        
+        /// <summary>
+        /// Returns null, after logging, when ViewActivator has no routings for the base regularity.
+        /// </summary>
+        private OutlineStack MakeBusRoutingGroupMaster(AssignerRegularity regularity, int regular, Path parentPath)
+        {
+            OutlineStack result;
+            OutlineStack.BuilderOptions[] routings;
+            Config.ViewActivator.TryGetValue(FunctionContext.IncreaseNode(regularity), out routings);
+            if (routings == null)
+            {
+                PathProcessingBlockBuilder.s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Don't know which bus regularities to create Bus Routing Group Master sections for from {0}", new object[] { parentPath });
+                result = null;
+            }
+            else
+            {
+
+                result = new OutlineStack(regularity, regular, parentPath, AutoSection.DpAcroReplyPedal, routings);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Builds the PathCollection from the base regularity's feed points; bypass of point and
+        /// range is on only when NavigateTextFile lists that regularity.
+        /// </summary>
+        private PathCollection MakePathCollection(AssignerRegularity regularity, int regular)
+        {
+            var assignerRegularity = FunctionContext.IncreaseNode(regularity);
+            var bypassPointAndRange = Config.NavigateTextFile.Contains(assignerRegularity);
+            var busFeedPoints = Config.HideTreeNode.TryGetValueOrDefault(assignerRegularity, null);
+            BusFeedPoint? busFeedPoint = null;
+            // The first feed point is the default; an empty non-null array would throw here.
+            if (busFeedPoints != null)
+            {
+                busFeedPoint = busFeedPoints[0];
+            }
+            // The last argument is true only for the Siders base regularity.
+            return new PathCollection(regularity, regular, AutoSection.ConnectIndicatorPedal, busFeedPoint, busFeedPoints, bypassPointAndRange, FunctionContext.AllocateMemory(regularity), FunctionContext.AllocateToolbar(regularity), FunctionContext.FreeNode(regularity), FunctionContext.ReplaceProcess(regularity), assignerRegularity == AssignerRegularity.Siders);
+        }
+
+        /// <summary>
+        /// Each lookup that finds nothing leaves its array or dictionary null, and those nulls are
+        /// passed to OutlineContext unchanged.
+        /// </summary>
+        private OutlineContext MakeOutlineContext(AssignerRegularity regularity, int regular, BuilderInvoker parentPath)
+        {
+	        var assignerRegularity = FunctionContext.IncreaseNode(regularity);
+            Config.ReplaceResource.TryGetValue(assignerRegularity, out ProcessingOrderElement[] commonRegularities);
+            Config.ExtractSolution.TryGetValue(assignerRegularity, out ProcessingOrderElement[] headphoneRegularities);
+            Config.ViewControl.TryGetValue(assignerRegularity, out ProcessingOrderElement[] additionalRegularities);
+            Config.EditProject.TryGetValue(assignerRegularity, out Dictionary<ProcessingOrderElement, PathProcessingLocation[]> routeLocationsByPointType);
+            return new OutlineContext(regularity, regular, parentPath, AutoSection.EqGreyPanelPedal, commonRegularities, headphoneRegularities, additionalRegularities, routeLocationsByPointType);
+        }
+
+        /// <summary>
+        /// Returns null, after logging, when ShowBitmap has no feed points for the base regularity.
+        /// </summary>
+        private DeploymentSite MakeOutputBlock(AssignerRegularity regularity, int regular, BuilderInvoker parentPath, AutoSection autoSection)
+        {
+            DeploymentSite result;
+            if (Config.ShowBitmap.TryGetValue(FunctionContext.IncreaseNode(regularity), out BusFeedPoint[] commonOutputPointages))
+            {
+                PathProcessingLocation? dimOperationLocation = null;
+                // DiskTextFilter is used as the dim location only when EditProject has an entry
+                // for the base regularity and CloseReference holds DiskTextFilter; otherwise it
+                // stays null.
+                if (Config.EditProject.ContainsKey(FunctionContext.IncreaseNode(regularity)) && Config.CloseReference.Contains(PathProcessingLocation.DiskTextFilter))
+                {
+                    dimOperationLocation = PathProcessingLocation.DiskTextFilter;
+                }
+
+                // MediaPaths takes the first flag set; otherwise TestRegistry picks the all-false
+                // set, and every other regularity gets the third set.
+                result = FunctionContext.IncreaseNode(regularity) == AssignerRegularity.MediaPaths ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: true, queueOutputPoints: false, trackPaths: true, trackUiOnOutputPoints: true, queueUiOnOutputPoints: false, allocateNoVisualMemory: false, centerTextualMemory: false, zoomBackgroundMemory: false, dimOperationLocation: dimOperationLocation) : (FunctionContext.TestRegistry(regularity) ? new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: false, queueOutputPoints: false, trackPaths: false, trackUiOnOutputPoints: false, queueUiOnOutputPoints: false, allocateNoVisualMemory: false, centerTextualMemory: false, zoomBackgroundMemory: false, dimOperationLocation: dimOperationLocation) : new DeploymentSite(regularity, regular, parentPath, autoSection, commonOutputPointages, headphoneStreams: true, queueOutputPoints: true, trackPaths: false, trackUiOnOutputPoints: false, queueUiOnOutputPoints: true, allocateNoVisualMemory: true, centerTextualMemory: true, zoomBackgroundMemory: true, dimOperationLocation: dimOperationLocation));
+            }
+            else
+            {
+                PathProcessingBlockBuilder.s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to find feed points for Output Block for regularity {0}", new object[]
+                {
+                    regularity
+                });
+                result = null;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// With AFL/PFL bus paths a StubDictionary is built, otherwise a FormLayout; both take the
+        /// ViewBuilder value for this regularity.
+        /// </summary>
+        private ProcessingBlock MakeDeploymentBlock(AssignerRegularity regularity, int regular, BuilderInvoker parentPath)
+        {
+            ProcessingBlock result;
+            if (Options.Options.HasAflPflBusPaths)
+            {
+                var flag = false;
+                // A Mute entry in ViewControl for the base regularity selects PflSolo as the solo
+                // feed point; otherwise FaderOn.
+                if (Config.ViewControl.TryGetValue(FunctionContext.IncreaseNode(regularity), out ProcessingOrderElement[] regularityProcessingOrders) && regularityProcessingOrders.Contains(ProcessingOrderElement.Mute))
+                {
+                    flag = true;
+                }
+                result = new StubDictionary(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity), flag ? PathMainSoloFeedPoint.PflSolo : PathMainSoloFeedPoint.FaderOn);
+            }
+            else
+            {
+                result = new FormLayout(regularity, regular, parentPath, AutoSection.WorkingCommandPanel, LedColourType.BrightGreen, FunctionContext.ViewBuilder(regularity));
+            }
+            return result;
+        }
+        
+        /// <summary>
+        /// Only BookmarkSelection gets a SelectionTable; every other regularity gets a
+        /// DockingPaneDesigner on AssignersFlag.
+        /// </summary>
+        private static DockingPaneDesigner MakeDockingPage(AssignerRegularity regularity, int regular)
+        {
+            if (regularity.Equals(AssignerRegularity.BookmarkSelection))
+            {
+                return new SelectionTable(regularity, regular);
+            }
+            return new DockingPaneDesigner(regularity, regular, AutoSection.AssignersFlag);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using PRIRORA.DspIO;
+
+namespace AudioServer;
+
+/// <summary>
+/// Binds a DSP destination at an index.
+/// </summary>
+internal interface TemplateOptions
+{
+    void InsertTextFile(int index, IDspDest dest);
+}

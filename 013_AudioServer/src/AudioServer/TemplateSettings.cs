@@ -1,0 +1,10 @@
+namespace AudioServer
+{
+    /// <summary>
+    /// Contract with one parameterless operation.
+    /// </summary>
+    interface TemplateSettings
+    {
+        void EditNode();
+    }
+}

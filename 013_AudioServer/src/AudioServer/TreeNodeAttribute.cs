@@ -1,0 +1,12 @@
+namespace AudioServer
+{
+    /// <summary>
+    /// Builds pane info and control info.
+    /// </summary>
+    interface TreeNodeAttribute
+    {
+        PaneInfo IncreaseAssistant();
+
+        ControlInfo ShowToolbox();
+    }
+}

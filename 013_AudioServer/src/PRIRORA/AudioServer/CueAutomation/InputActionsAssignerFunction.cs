@@ -1,0 +1,28 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.AudioServer.CueAutomation
+{
+    public class InputActionsAssignerFunction : AssignerFunction
+    {
+        /// <summary>
+        /// Input actions use a green LED and their own display type; only InputActionCmdEventArgs
+        /// is acted on.
+        /// </summary>
+        public InputActionsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
+            : base(name, regularity, regular, index, DisplayAs.InputActions, null, InputValidity.AssignerFunction, OutputValidity.AssignerFunction, DisplayUnits.AssignerFunction, LedColourType.Green, true)
+        {
+        }
+
+        protected override void Input(ValueEventArgs valEventArgs)
+        {
+            // Any other event args are ignored silently.
+            if (valEventArgs is InputActionCmdEventArgs)
+            {
+                Singleton<AudioServer.CueAutomation.CueManager>.Instance.ExecuteInputActionCmd(
+                    valEventArgs as InputActionCmdEventArgs);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using PRIRORA.EventManagement.Hosts.AudioServerInterfaces;
+using PRIRORA.NetworkTypes;
+using global::AudioServer;
+
+namespace PRIRORA.AudioServer.EventManagement
+{
+   public class EventManagerPathAccess : IEventManagerPathAccessor
+   {
+      static readonly DiskLoader psuPaths = DiskLoader.IncreaseProject;
+
+      /// <summary>
+      /// Returns null when no path matches the regularity and regular. A new wrapper is created on
+      /// each call.
+      /// </summary>
+      IEventManagerAccessiblePath IEventManagerPathAccessor.GetPath(AssignerRegularity assignerRegularity, int regular)
+      {
+         PathLib.Path path = psuPaths.FindPath(assignerRegularity, regular);
+         if (path != null)
+         {
+            return new FunctionFactory(path);
+         }
+         return null;
+      }
+   }
+}

@@ -1,0 +1,35 @@
+using System.ComponentModel.Composition;
+using PRIRORA.AudioServer.ScreenIO;
+using PRIRORA.AudioServer.ScreenIO.AudioServerMementos;
+using PRIRORA.BulkIO.HdaCaptureControl;
+using PRIRORA.BulkIO.PortAssignmentControl;
+using PRIRORA.BulkIO.PortAssignmentControl.PortAssignmentMementos;
+using PRIRORA.BulkIO.RelayPowerControl;
+using PRIRORA.BulkIO.SetProcessing;
+using PRIRORA.SolraLor;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.ProjectLib;
+using PRIRORA.RoutingEngine;
+using PRIRORA.StatusBarLib;
+using PRIRORA.UtilsLib;
+ 
+namespace PRIRORA.AudioServer.IO
+{
+	/// <summary>
+	/// Forwards user messages to the status bar.
+	/// </summary>
+	public class UserMessageReporter : IReportsUserMessages
+	{
+		public UserMessageReporter()
+		{
+		}
+ 
+		public void SendMessage(MsgEventArgs msg)
+		{
+			// Null messages are asserted against before being passed on.
+			PriroraAssert.Assert(msg != null, "msg is null.");
+			StatusBar.SendMessage(msg);
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.AudioServer.LicenceManager.AssignerFunctions
+{
+    /// <summary>
+    /// Assigner switch that echoes its state to the LED displays and, on press, asks the licence
+    /// manager singleton to act on disk.
+    /// </summary>
+    public class DeleteExpiredLicencesFunction : AssignerFunction
+    {
+        public DeleteExpiredLicencesFunction()
+            : base("DeleteExpiredLicences", AssignerRegularity.DEFAULT,
+                  AssignerRegularityHelper.Min(AssignerRegularity.DEFAULT), 0, DisplayAs.SWITCH, null,
+                  InputValidity.OPTIONAL, OutputValidity.MANDATORY, DisplayUnits.NONE, LedColourType.Default, true)
+        {
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
+            // Anything other than a switch event is ignored without logging.
+            if (!(e is SwitchValueEventArgs switchValueEventArgs))
+            {
+                return;
+            }
+
+            switch (switchValueEventArgs.SwitchValue)
+            {
+                case SwitchEventType.On:
+                    SendToDisplays(LedValueEventArgs.On);
+                    // The LED is set before the manager call, so it shows On even if the call
+                    // fails.
+                    Singleton<LicenceManager>.Instance.UpdateDisk();
+                    break;
+
+                case SwitchEventType.Off:
+                    SendToDisplays(LedValueEventArgs.Off);
+                    break;
+            }
+        }
+    }
+}

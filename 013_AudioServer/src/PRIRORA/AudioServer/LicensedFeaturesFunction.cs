@@ -1,0 +1,38 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.LicenceManager;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.AudioServer
+{
+    /// <summary>
+    /// Output-only function that pushes licensed-feature updates from the manager to displays.
+    /// </summary>
+    internal class LicensedFeaturesFunction : AssignerFunction
+    {
+        public LicensedFeaturesFunction(LicenceManager.LicenceManager manager)
+               : base("LicensedFeatures", AssignerRegularity.DEFAULT, 0, 0, DisplayAs.LICENSED_FEATURES, null,
+                  InputValidity.MANDATORY, OutputValidity.OPTIONAL, DisplayUnits.NONE, LedColourType.Default, true)
+        {
+            // Subscription is never removed; the manager keeps this instance reachable.
+            manager.handlerEnabled += OnLicensedFeaturesChanged;
+        }
+
+        private void OnLicensedFeaturesChanged(object sender, EventArgs e)
+        {
+            // Other event args types are dropped without logging.
+            if (e is LicenceManagerArgs.LicensedFeaturesValueEventArgs licencedFeaturesValueEventArgs)
+            {
+                SendToDisplays(licencedFeaturesValueEventArgs);
+            }
+        }
+
+        /// <summary>
+        /// Intentionally empty; displays cannot change licensed features.
+        /// </summary>
+        protected override void Input(ValueEventArgs e)
+        {
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using PRIRORA.ConsoleIO;
+
+namespace PRIRORA.AudioServer.ProcessingBlockLib
+{
+    /// <summary>
+    /// Shortens IO index names per subhost. Exact, case-sensitive matches only; a null name throws.
+    /// </summary>
+    public static class LocalIoIndexNameDisplayHandler
+    {
+        public static string GetLocalIOIndexCompactString(SubHostID subHost, string ioIndexName)
+        {
+            string result;
+            switch (subHost)
+            {
+                case SubHostID.AssignerAssignerPrimary:
+                case SubHostID.AssignerAutomationPrimary:
+                case SubHostID.AssignerAssignerSecondary:
+
+                    // For these subhosts a plain output is implied, so callers omit it when the
+                    // result is empty.
+                    if (ioIndexName.Equals("Output"))
+                    {
+                        result = string.Empty;
+                    }else if (ioIndexName.Equals("Insert Send"))
+                    {
+                        result = "Ins";
+                    }
+                    else 
+                    {
+                        result = ioIndexName;
+                    }
+                    break;
+                // Unlike the other subhosts, the console primary shows outputs explicitly as "Op".
+                case SubHostID.AssignerConsolePrimary:
+                    if (ioIndexName.Equals("Output"))
+                    {
+                        result = "Op";
+                    }
+                    else if (ioIndexName.Equals("Insert Send"))
+                    {
+                        result = "Ins";
+                    }else if (ioIndexName.Equals("Record Send"))
+                    {
+                        result = "Rec";
+                    }
+                    else
+                    {
+                        result = ioIndexName;
+                    }
+                    break;
+
+                case SubHostID.AssignerPowerPrimary:
+                    if (ioIndexName.Equals("Output"))
+                    {
+                        result = string.Empty;
+                    }
+                    else if (ioIndexName.Equals("Insert Send"))
+                    {
+                        result = "Ins";
+                    }
+                    else if (ioIndexName.Equals("Monitor Output"))
+                    {
+                        result = "Mon";
+                    }
+                    else
+                    {
+                        result = ioIndexName;
+                    }
+                    break;
+
+                case SubHostID.AssignerStudioPrimary:
+                    if (ioIndexName.Equals("Output"))
+                    {
+                        result = string.Empty;
+                    }
+                    else if (ioIndexName.Equals("Insert Send"))
+                    {
+                        result = "Ins";
+                    }else if (ioIndexName.Equals("Record Send"))
+                    {
+                        result = "Rec";
+                    }
+                    else
+                    {
+                        result = ioIndexName;
+                    }
+                    break;
+
+                case SubHostID.AssignerPowerSecondary:
+                    // Substring replace, so "Insert Return" becomes "Ins Return".
+                    result = ioIndexName.Replace("Insert", "Ins");
+                    break;
+                default:
+                    result = ioIndexName;
+                    break;
+            }
+            return result;
+        }
+    }
+}

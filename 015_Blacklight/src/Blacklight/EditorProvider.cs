@@ -1,0 +1,29 @@
+using PRIRORA.UtilsLib;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Blacklight
+{
+    using PRIRORA.BulkIO;
+
+    class EditorProvider : BuilderEditor
+    {
+        public EditorProvider()
+            : base()
+        {
+        }
+
+        /// <summary>
+        /// ToArray takes a snapshot first, so the input is enumerated only once even if configuring
+        /// connectors changes the source.
+        /// </summary>
+        public override void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors)
+        {
+            PriroraAssert.Assert(madiConnectors != null);
+            foreach (var madiConnector in madiConnectors.ToArray())
+            {
+                madiConnector.ConfigureConnectionsToTdmSlots();
+            }
+        }
+    }
+}

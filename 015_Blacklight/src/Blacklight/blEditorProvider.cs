@@ -1,0 +1,59 @@
+using System;
+using System.ComponentModel.Composition;
+
+using PRIRORA.BulkIO;
+using System.Collections.Generic;
+using PRIRORA.UtilsLib;
+
+namespace Blacklight
+{
+    /// <summary>   A base builder. </summary>
+    abstract class BuilderEditor: DisposableObject
+    {
+        /// <summary>   Check icon and add command. </summary>
+        /// <param name="madiConnectors">    The MADI connectors. </param>
+        public abstract void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors);
+    }
+
+    /// <summary>   Creates builders for a TDM scheme. </summary>
+    static class ReferenceAttribute
+    {
+        /// <summary>   Gets a builder. </summary>
+        /// <param name="tdmScheme">                The TDM scheme. </param>
+        /// <param name="netConfigurationIndex">    Zero-based index of the network configuration. </param>
+        /// <param name="sampleRateStatus">         The sample rate status. </param>
+        /// <returns>   The builder. </returns>
+        public static BuilderEditor OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
+        {
+            // The TDM scheme is only fully checked when locking to MADI over blacklight is
+            // allowed. Without that option, any scheme other than Passive gets a ControlQueue.
+            if(Options.Options.CanLockToMadiOverBlacklight)
+            {
+                switch(tdmScheme)
+                {
+                    case TdmScheme.Passive:
+                    {
+                        return new EditorProvider();
+                    }
+                    case TdmScheme.Active:
+                    {
+                        // A missing sample rate falls back to the default value of its type
+                        // instead of failing.
+                        return new NetworkProvider(sampleRateStatus.SampleRate.GetValueOrDefault());
+                    }
+                    default:
+                        // Only Passive and Active are accepted on this path. Any other enum value
+                        // throws.
+                        throw new ArgumentException("Unexpected TdmScheme.");
+                }
+            }
+            else 
+            {
+                // Without the MADI lock option a Passive scheme has no builder, so callers must
+                // handle null.
+                if(tdmScheme == TdmScheme.Passive) return null;
+                else return new ControlQueue(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());
+            }
+        }
+    }
+}

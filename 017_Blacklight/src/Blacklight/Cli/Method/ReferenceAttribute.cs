@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Blacklight.GenericControl;
+using PRIRORA.Blacklight;
+using PRIRORA.Blacklight.GenericControl;
+using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.UtilsLib;
+
+namespace Blacklight.Cli.Method
+{
+    /// <summary>
+    /// Adds the Set command for a port's configured mode.
+    /// </summary>
+    internal class ReferenceAttribute
+    {
+        private readonly IEnumerable<MemoryOptions> _controllers;
+
+        public ReferenceAttribute(CmdLevel parentCmdLevel, IEnumerable<MemoryOptions> controllers)
+        {
+            PriroraAssert.Assert(parentCmdLevel != null, "parentCmdLevel != null");
+
+            _controllers = controllers;
+
+            // The valid mode list is read once when the command is built and placed in its help
+            // text.
+            string validModes = BlacklightPortModeHelper.DisplayValidConfiguredBlacklightPortModes();
+
+            Argument[] argumentsSet = new Argument[]
+                                      {
+                                          new MandatoryArgument("index", "BlacklightPortController index in collection of all available BlacklightPortControllers."),
+                                          new MandatoryArgument("mode", string.Format("Configured BlacklightPortMode to set from one of the following valid BlacklightPortModes: {0}.", validModes))
+                                      };
+
+            parentCmdLevel.AddCmd(new Cmd("Set", "Set the Configured BlacklightPortMode for the BlacklightPortController at specified index.", ExecuteSetCmd, argumentsSet));
+        }
+
+        private void ExecuteSetCmd(UserArgumentValues argumentValues)
+        {
+            try
+            {
+                Set(argumentValues);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Encountered an error setting Configured BlacklightPortMode: {0}", e.Message);
+            }
+        }
+
+        public void Set(UserArgumentValues argumentValues)
+        {
+            int index;
+            argumentValues.GetInt32ValueForArgument("index", out index);
+
+            BlacklightPortMode blacklightPortMode;
+            argumentValues.GetEnumValueForArgument("mode", out blacklightPortMode);
+
+            // The index counts all controllers, secondary ones included, unlike the List command
+            // numbering.
+            MemoryOptions controller = GetController(index);
+            if (controller == null)
+            {
+                return;
+            }
+
+            // The mode is checked against the valid list on each call, not only at command setup.
+            if (!BlacklightPortModeHelper.ValidConfiguredBlacklightPortModes().Contains(blacklightPortMode))
+            {
+                Console.WriteLine(string.Format("BlacklightPortMode: {0} is not currently valid.", blacklightPortMode));
+                return;
+            }
+
+            // A secondary controller at the index is skipped without any message.
+            var physicalController = controller as EditorDesigner;
+            if (physicalController != null)
+            {
+                ((PrimaryBlacklightPortDriver)physicalController.MatrixController).ConfiguredBlacklightPortMode.BlacklightPortMode = blacklightPortMode;
+                Console.WriteLine(string.Format("Updating BlacklightPortController at index {0} to BlacklightPortMode.{1}", index, blacklightPortMode));
+            }
+        }
+
+        /// <summary>
+        /// Prints a message and returns null when the index is outside the collection.
+        /// </summary>
+        private MemoryOptions GetController(int index)
+        {
+            MemoryOptions controller = null;
+            try
+            {
+                controller = _controllers.ElementAt(index);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                Console.WriteLine(string.Format("BlacklightPortController at index {0} does not exist.", index));
+            }
+
+            return controller;
+        }
+    }
+}

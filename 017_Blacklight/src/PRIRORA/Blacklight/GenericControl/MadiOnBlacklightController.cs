@@ -1,0 +1,83 @@
+using PRIRORA.BulkIO;
+using PRIRORA.BulkIO.GenericControl;
+using PRIRORA.NetworkTypes.IODevice;
+
+namespace PRIRORA.Blacklight.GenericControl
+{
+    public class MadiOnBlacklightController : MadiPortRangeController
+    {
+        /**************************************************************************************************/
+
+        public MadiOnBlacklightController(MadiPortRangeDriver madiPortRangeDriver, DeviceManager deviceManager = null) 
+            : base(madiPortRangeDriver, deviceManager)
+        { }
+
+        /**************************************************************************************************/
+
+        public void ApplyDeviceType(BlacklightDeviceType blacklightDeviceType)
+        {
+            switch (blacklightDeviceType)
+            {
+                case BlacklightDeviceType.SearchGroup:
+                    SearchGroupAndAddCommand();
+                    break;
+
+                case BlacklightDeviceType.ToggleDrive:
+                    ToggleDriveAndAddCommand();
+                    break;
+
+                case BlacklightDeviceType.CopyDrive:
+                    CopyDriveAndAddCommand();
+                    break;
+
+                case BlacklightDeviceType.SnRegister:
+                // Both register types share one handler.
+                case BlacklightDeviceType.TrackRegister:
+                    RegisterViewAndAddCommand();
+                    break;
+
+                // Device types not listed here get the same call as SearchGroup and the register
+                // views, so an unrecognised type never turns reporting on for any port.
+                default:
+                    DisableAllMadiPortStatusReporting();
+                    break;
+            }
+        }
+
+        private void SearchGroupAndAddCommand()
+        {
+            DisableAllMadiPortStatusReporting();
+        }
+
+        private void ToggleDriveAndAddCommand()
+        {
+            foreach (var madiPortController in PrimaryMadiPortControllers)
+            {
+                madiPortController.EnableStatusReporting();
+            }
+
+            // Secondary ports are switched off here, not just left alone, because an earlier
+            // CopyDrive call may have enabled them. In this mode only primary ports report.
+            foreach (var madiPortController in SecondaryMadiPortControllers)
+            {
+                madiPortController.DisableStatusReporting();
+            }
+        }
+        private void CopyDriveAndAddCommand()
+        {
+            foreach (var madiPortController in AllMadiPortControllers)
+            {
+                madiPortController.EnableStatusReporting();
+            }
+        }
+
+        private void RegisterViewAndAddCommand()
+        {
+            DisableAllMadiPortStatusReporting();
+        }
+
+
+    }
+
+
+}

@@ -1,0 +1,3 @@
+using BlacklightIIBridge.DualDomain;
+
+[assembly: AssemblyInfo("Macros: jdoe 09Jan2013")]

@@ -1,0 +1,11 @@
+using System;
+
+namespace BlacklightIIBridge.ViewModels
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace BridgeDevice
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips.DawControl
+{
+    /// <summary>
+    /// Interaction logic for DawControlPopoutView.xaml
+    /// </summary>
+    public partial class DawControlPopoutView
+    {
+        /// <summary>
+        /// Creates the popout view from its XAML; this class has no code-behind logic of its own.
+        /// </summary>
+        public DawControlPopoutView()
+        {
+            InitializeComponent();
+        }
+    }
+}

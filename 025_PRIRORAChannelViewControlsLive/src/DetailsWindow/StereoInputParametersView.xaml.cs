@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
+{
+	public partial class StereoInputParametersView : UserControl
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML; the view holds no state.
+		/// </summary>
+		public StereoInputParametersView()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ChannelView.ViewModels.Common
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,5 @@
+namespace CmdInterp
+{
+    /// <summary>Defines a parameterless function with no return value</summary>
+    public delegate void TeltanexService();
+}

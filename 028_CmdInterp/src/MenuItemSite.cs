@@ -1,0 +1,7 @@
+namespace CmdInterp
+{
+    /// <summary>
+    /// Takes no arguments and returns nothing.
+    /// </summary>
+    public delegate void MenuItemSite();
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Communication.Ftdi
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

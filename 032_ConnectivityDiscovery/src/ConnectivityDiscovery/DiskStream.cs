@@ -1,0 +1,22 @@
+namespace ConnectivityDiscovery
+{
+    /// <summary>
+    /// Used for signalling between various components of the software, this 
+    /// class captures the registration data.
+    /// </summary>
+    public class DiskStream : System.EventArgs
+    {
+        /// <summary>
+        /// Used for signalling between various components of the software, this 
+        /// class captures the registration data.
+        /// </summary>
+        public DiskStream()
+        {
+        }
+
+        /// <summary>
+        /// Registration data
+        /// </summary>
+        public XmlFileDesigner.LineLoader Data { get; set; }
+    }
+}

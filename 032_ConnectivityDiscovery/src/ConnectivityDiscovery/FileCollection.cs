@@ -1,0 +1,11 @@
+namespace ConnectivityDiscovery
+{
+    /// <summary>
+    /// Values are 0 and 1.
+    /// </summary>
+    public enum FileCollection
+    {
+        queryID = 0,
+        activeFont = 1
+    }    
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel.Discovery;
+
+namespace ConnectivityDiscovery
+{
+    public class LineLoader<TContract> : ConnectionProvider
+    {
+        private const int FindDurationSeconds = 5;
+        private readonly DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
+
+        public LineLoader()
+        {
+            discoveryClient.FindCompleted += UncheckEmulator;
+            discoveryClient.FindProgressChanged += CloneMenu;
+        } 
+        
+        public sealed override void ReplaceDeployment()
+        {
+            // Check-and-set under one lock so two callers cannot both start a find.
+            lock (this)
+            {
+                if (sessionCache)
+                {
+                    return;
+                }
+                
+                sessionCache = true;
+            }
+
+            FindCriteria criteria = new FindCriteria(typeof(TContract))
+            {
+                Duration = TimeSpan.FromSeconds(FindDurationSeconds),
+            };
+
+            lock (PrintWindow)
+            {
+                // A fresh list per call keeps each pass's endpoints separate.
+                discoveryClient.FindAsync(criteria, new List<EndpointDiscoveryMetadata>());
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using PRIRORA.AssignerClientLib;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkAuthenticationLib;
+using PRIRORA.NetworkTypes;
+using System;
+using PRIRORA.RalneRen.Platform.Settings;
+using PRIRORA.NetworkClientManagerLib;
+
+
+namespace PRIRORA.ConnectivityDiscoveryLib
+{
+    /// <summary>
+    /// A Boolean switch whose presses are forwarded to a caller-supplied action.
+    /// </summary>
+    public class ConnectivitySwitchAssignerFunction : AssignerFunction
+    {
+        public ConnectivitySwitchAssignerFunction(string name, AssignerRegularity regularity,
+                                     int regular, int index,Action<SwitchValueEventArgs> connectivitySwitchAction)
+            : base(name, regularity, regular, index,
+                   DisplayAs.Bool, LedValueEventArgs.Off, InputValidity.Observer,
+                   OutputValidity.Anyone, DisplayUnits.NoUnits, LedColourType.Red, true)
+        {
+            this.connectivitySwitchAction = connectivitySwitchAction;
+        }
+
+
+        protected override void Input(ValueEventArgs e)
+        {
+            // Only switch events reach the action; any other value type is dropped silently. A
+            // null action is tolerated.
+            SwitchValueEventArgs reader = e as SwitchValueEventArgs;
+            if (reader != null)
+            {
+                connectivitySwitchAction?.Invoke(reader);
+            }
+        }
+
+
+        private readonly Action<SwitchValueEventArgs> connectivitySwitchAction;
+    }
+}

@@ -1,0 +1,41 @@
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Platform.Composition;
+using System;
+using System.ComponentModel.Composition;
+
+namespace PRIRORA.ConsoleIO
+{
+    /// <summary>
+    /// Exported through MEF so the bootstrap composition creates it; the private constructor is
+    /// reached by MEF, not by callers.
+    /// </summary>
+    [Export(typeof(IServerBootstrapComponent))]
+    internal sealed class ViewLoader : ServerBootstrapComponent
+    {
+        private readonly Host firstGeneratorAndfirstAddress;
+
+        private ViewLoader()
+        {
+            firstGeneratorAndfirstAddress = Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost;
+
+            // Subscribe before the first sync so a change raised afterwards is not lost.
+            ConsoleSampleRateStatus.Instance.SampleRateChanged += OpenQueue;
+
+            SelectBookmark();
+        }
+
+        private void SelectBookmark()
+        {
+            // When the console reports no sample rate yet, the local host gets the default value
+            // of the rate type.
+            firstGeneratorAndfirstAddress.AudioSampleRate = ConsoleSampleRateStatus.Instance.SampleRate.GetValueOrDefault();
+        }
+
+        private void OpenQueue(Object captionID, IODevice.SampleRateEventArgs firstAddress)
+        {
+            SelectBookmark();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.ComponentModel.Composition;
+using PRIRORA.CmdInterp;
+using PRIRORA.SolraLor;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Platform.Composition;
+
+namespace PRIRORA.ConsoleRouting
+{
+    /// <summary>
+    /// Exported as a bootstrap component so the command level is registered at server start.
+    /// </summary>
+    [Export(typeof(IServerBootstrapComponent))]
+    internal sealed class ConsoleRoutingCommands : ServerBootstrapComponent
+    {
+        private ConsoleRoutingCommands()
+        {
+            // The level groups the console routing commands; LOCKDOWN is its only member.
+            var lockdown = new CmdLevel("ConsoleRouting", "Commands related to ConsoleRouting.");
+
+            Singleton<Interp>.Instance.AddCmd(lockdown);
+
+            lockdown.AddCmd(new LockdownCommand(NetManager.Instance).Command);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.ComponentModel.Composition;
+
+namespace PRIRORA.DanteDotNet
+{
+    public class Environment : SolteRen.Environment
+    {
+        internal Environment()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Shared creation means the container builds one instance; a second construction throws.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export]
+    public class EnvironmentAccessor
+    {
+        [ImportingConstructor]
+        private EnvironmentAccessor()
+        {
+            // The guard and the assignment share a lock, so two racing constructors cannot both
+            // register.
+            lock (_syncRoot)
+            {
+                if (_instance != null)
+                {
+                    throw new InvalidOperationException(GetType() + " has already been initialised");
+                }
+
+                _instance = this;
+            }
+            // The environment is created after the lock is released, so it is not built while
+            // other callers wait on the lock.
+            _Environment = new Environment();
+        }
+
+        private static readonly object _syncRoot = new object();
+
+        private static EnvironmentAccessor _instance;
+
+        public static EnvironmentAccessor Instance
+        {
+            get
+            {
+                lock (_syncRoot)
+                {
+                    // Constructing here assigns _instance, so later reads return the same object.
+                    return _instance ?? new EnvironmentAccessor();
+                }
+            }
+        }
+
+        private readonly Environment _Environment;
+
+        public Environment Environment => _Environment;
+    }
+}

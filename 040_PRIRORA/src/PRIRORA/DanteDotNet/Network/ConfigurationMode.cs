@@ -1,0 +1,13 @@
+namespace PRIRORA.DanteDotNet.Network
+{
+    /// <summary>
+    /// None is first and so is the default value.
+    /// </summary>
+    public enum ConfigurationMode
+    {
+        None,
+        CmmDefaults,
+        StandardConfigFile,
+        ToSpecification
+    }
+}

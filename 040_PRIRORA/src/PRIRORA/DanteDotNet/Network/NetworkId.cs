@@ -1,0 +1,11 @@
+namespace PRIRORA.DanteDotNet.Network
+{
+    public enum NetworkId
+    {
+        /// <summary>
+        /// Primary is first and so is the default value.
+        /// </summary>
+        Primary,
+        Secondary
+    }
+}

@@ -1,0 +1,24 @@
+using PRIRORA.CmdInterp;
+using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Diagnostics.Routing;
+using PRIRORA.DanteDotNet.Routing;
+
+namespace DanteDotNet.Diagnostics
+{
+    internal sealed class DisplayStatsCommand : Command
+    {
+        public override Cmd Cmd => new Cmd("DisplaySTats", "Display Routing.Devices DAPI request stats", Execute);
+
+
+        /// <summary>
+        /// Does nothing when the devices object has not been created.
+        /// </summary>
+        private static void Execute(UserArgumentValues args)
+        {
+            if (DanteAPI.DevicesExists)
+            {
+                DanteAPI.Devices.DisplayStats();
+            }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using PRIRORA.CmdInterp;
+using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Diagnostics.ConMon;
+using PRIRORA.UtilsLib;
+
+namespace DanteDotNet.Diagnostics
+{
+    internal class ManagerCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
+    {
+        const string CommandName = "MANager";
+
+
+        static readonly OptionalArgument SetActiveInterfacesArgument =
+            new OptionalArgument("SetActiveInterfaces", "Set the active network interface(s); comma-separate in quotes, i.e. \"primary, secondary\".");
+
+        static readonly SwitchArgument VerboseArgument =
+            new SwitchArgument('v', "Verbose", "Display verbose output.");
+
+
+        public ManagerCommand()
+        {
+        }
+
+        public override CmdBase Cmd
+        {
+            get
+            {
+                return new Cmd(CommandName, "Interact with the ConMon Manager; provide no args for status.", InteractWithManager, SetActiveInterfacesArgument, VerboseArgument);
+            }
+        }
+
+        /// <summary>
+        /// Sets active interfaces on a temporary manager client; verbose tracing is enabled only
+        /// for this call.
+        /// </summary>
+        void InteractWithManager(UserArgumentValues args)
+        {
+            // The trace level is saved first so the finally block can restore it, even on early
+            // return or exception.
+            System.Diagnostics.SourceLevels oldLevel = Trace.Switch.Level;
+
+            if (args.ArgumentIsPresent(VerboseArgument.Name))
+            {
+                Trace.Switch.Level = System.Diagnostics.SourceLevels.Verbose;
+            }
+
+            try
+            {
+                // Without the interface argument nothing further happens; only the trace level
+                // change is undone.
+                if (!args.GetValueForArgument(SetActiveInterfacesArgument.Name, out string interfaceString))
+                {
+                    return;
+                }
+
+                // The manager client is disposed once the interfaces are set and printed.
+                using (var manager = DanteAPI.CreateConMonManagerClientInstance())
+                {
+                    // Empty pieces are dropped before trimming, so a piece of only spaces survives
+                    // as an empty name; for example "a, ,b" gives "a", "", "b".
+                    string[] interfaces = interfaceString.Split(',')
+                        .Where(iface => iface.Length > 0)
+                        .Select(iface => iface.Trim())
+                        .ToArray();
+
+                    Console.WriteLine("Setting interfaces to {0}...", interfaces.AsString(false, true, " "));
+                    manager.SetActiveInterfaces(interfaces);
+                    ManagerPrinter.PrintManager(manager);
+                }
+            }
+            finally
+            {
+                Trace.Switch.Level = oldLevel;
+            }
+        }
+    }
+}

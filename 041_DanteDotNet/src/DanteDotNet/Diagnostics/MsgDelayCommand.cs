@@ -1,0 +1,37 @@
+using System;
+using PRIRORA.CmdInterp;
+using PRIRORA.DanteDotNet.ConMon;
+using PRIRORA.DanteDotNet.Diagnostics.ConMon;
+using PRIRORA.UtilsLib;
+using Client = PRIRORA.DanteDotNet.ConMon.Client;
+
+namespace DanteDotNet.Diagnostics
+{
+    /// <summary>
+    /// Sets the delay applied by the client's message thread diagnostics.
+    /// </summary>
+    internal sealed class MsgDelayCommand : Command
+    {
+        public MsgDelayCommand()
+        {
+        }
+
+        public override CmdBase Cmd => new Cmd("MsgDelay", "Set Diagnostic Message Delay in MS.", SetMessageDelay);
+
+        private void SetMessageDelay()
+        {
+            // Reads the value straight from the interpreter's remaining input rather than declared
+            // arguments, so a missing value is checked by hand.
+            if (Singleton<Interp>.Instance.EndOfLine())
+            {
+                Console.WriteLine("Missing time in ms paramaeter");
+                return;
+            }
+            int delayMs;
+            Singleton<Interp>.Instance.GetInt(out delayMs);
+            // The cast to uint turns a negative entry into a large delay; for example -1 becomes
+            // 4294967295.
+            Client.SetMessageThreadDiagnosticDelay((uint) delayMs);
+        }
+    }
+}

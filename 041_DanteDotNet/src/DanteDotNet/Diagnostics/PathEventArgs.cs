@@ -1,0 +1,33 @@
+namespace DanteDotNet.Diagnostics
+{
+    using PRIRORA.CmdInterp.OutputFormatting;
+    using SolteRen.ConMon;
+    using PRIRORA.DanteDotNet.Routing;
+    using PRIRORA.UtilsLib;
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Table of device names and whether each device is marked as preferred clock master.
+    /// </summary>
+    internal static class PathEventArgs
+    {
+        private static readonly Tabulator<RoutingDevice> deviceTable =
+            new Tabulator<RoutingDevice>(
+                new ColumnDefinition<RoutingDevice>(
+                    "name",
+                    device => device.Names),
+                ColumnDefinition<RoutingDevice>.Build<ClockingStatus>(
+                    "preferred master",
+                    device => device.ClockingStatusHandler.LatestStatus,
+                    status => status.PreferredMaster));
+
+        public static void SaveStream(IEnumerable<RoutingDevice> allDevices, bool verbose)
+        {
+            // A null sequence fails the assertion; an empty one prints a table with no rows.
+            PriroraAssert.Assert(allDevices != null, "allDevices != null");
+            Console.WriteLine(PathEventArgs.deviceTable.Tabulate(allDevices, verbose));
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel.Composition;
+using PRIRORA.CmdInterp;
+using PRIRORA.DanteDotNet.Browsing;
+using PRIRORA.DanteDotNet.Diagnostics.Routing;
+using PRIRORA.UtilsLib;
+
+namespace DanteDotNet.Diagnostics
+{
+    [Export(typeof(Command))]
+    internal sealed class RoutingDelayCommand : Command
+    {
+        readonly IProvidesBrowser browserProvider;
+
+        [ImportingConstructor]
+        RoutingDelayCommand(
+            [Import(RequiredCreationPolicy = CreationPolicy.Shared)] IProvidesBrowser browser) 
+            => browserProvider = browser;
+
+        public override Cmd Cmd => new Cmd(
+            "RoutingDelay",
+            "Set Diagnostic Routing Delay in MS.",
+            Execute);
+
+        /// <summary>
+        /// Reads its argument straight from the interpreter, unlike the commands that take declared
+        /// arguments.
+        /// </summary>
+        void Execute()
+        {
+            if (Singleton<Interp>.Instance.EndOfLine())
+            {
+                Console.WriteLine("Missing time in ms paramaeter");
+                return;
+            }
+
+            // A negative value is cast to uint and wraps round, so -1 becomes 4294967295 ms.
+            Singleton<Interp>.Instance.GetInt(out int msec);
+            DeviceFactory.SetDevicesRoutingThreadDiagnosticDelay((uint)msec);
+        }
+    }
+}

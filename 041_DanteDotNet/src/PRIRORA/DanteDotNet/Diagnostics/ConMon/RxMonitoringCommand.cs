@@ -1,0 +1,31 @@
+using CmdInterp;
+
+namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
+{
+	/// <summary>
+	/// Groups the START and STOP subcommands under "RXMONitoring".
+	/// </summary>
+	[System.ComponentModel.Composition.Export(typeof(Command))]
+	internal class RxMonitoringCommand : CommandGroup<RxMonitoringCommand.SubCommand>
+	{
+        public RxMonitoringCommand()
+		{
+		}
+
+		public override SymbolScope GroupScope
+		{
+			get
+			{
+				return new SymbolScope("RXMONitoring",
+					"Commands that configure the reception of monitoring messages.");
+			}
+		}
+
+		/// <summary>
+		/// Only types derived from this are imported into the group.
+		/// </summary>
+		public abstract class SubCommand : ConMon.Command
+		{
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using CmdInterp;
+using System.ComponentModel.Composition;
+using SolteRen.ConMon;
+
+namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
+{
+	/// <summary>
+	/// Sends a broadcast monitoring message, optionally with data.
+	/// </summary>
+	[Export(typeof(TxSendCommand.SubCommand))]
+	internal class TxBroadcastCommand : TxCommand
+	{
+		public TxBroadcastCommand()
+		{
+		}
+
+		public override ToolbarStream Cmd
+		{
+			get
+			{
+				string command = "BROADcast";
+				string description = "Send a broadcast message using PRIRORA vendor ID, optionally with data.";
+				StoreSet acceptor = Execute;
+				SolutionLoader[] layout = new SolutionLoader[]
+				{
+					ConMon.Command.OptionalDataArgument,
+				};
+				return new TeltanexScope(command, description, acceptor, layout);
+			}
+		}
+
+		private void Execute(IconDesigner args)
+		{
+			// The channel is always Broadcast, and the data comes from the optional argument.
+			SendMonitoringMessage(ChannelType.Broadcast, ConMon.Command.ExtractOptionalData(args));
+		}
+	}
+}

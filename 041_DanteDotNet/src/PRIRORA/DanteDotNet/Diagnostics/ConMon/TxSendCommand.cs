@@ -1,0 +1,33 @@
+using CmdInterp;
+using System.ComponentModel.Composition;
+
+namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
+{
+	/// <summary>
+	/// Groups the subcommands that send ConMon messages under "SEND".
+	/// </summary>
+	[Export(typeof(Command))]
+	internal class TxSendCommand : CommandGroup<TxSendCommand.SubCommand>
+	{
+		public TxSendCommand()
+		{
+		}
+
+		public override SymbolScope GroupScope
+		{
+			get
+			{
+				return new SymbolScope("SEND",
+					"Commands that send ConMon messages.");
+			}
+		}
+
+		/// <summary>
+		/// Only types derived from this are imported into the group.
+		/// </summary>
+		public abstract class SubCommand : ConMon.Command
+		{
+		}
+	}
+
+}

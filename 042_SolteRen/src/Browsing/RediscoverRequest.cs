@@ -1,0 +1,12 @@
+namespace SolteRen.Browsing
+{
+    /// <summary>
+    /// A rediscover request that carries no parameters.
+    /// </summary>
+    public class RediscoverRequest : RequestWithCallback<RediscoverRequest>
+    {
+        public RediscoverRequest()
+        {
+        }
+    }
+}

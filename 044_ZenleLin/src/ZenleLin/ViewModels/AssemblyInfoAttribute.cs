@@ -1,0 +1,6 @@
+using System;
+
+namespace ZenleLin.ViewModels
+{
+    class AssemblyInfoAttribute : Attribute { public AssemblyInfoAttribute(string str) { } }
+}

@@ -1,0 +1,13 @@
+namespace DanteRouting
+{
+    using PRIRORA.DanteRouting;
+    using PRIRORA.UtilsLib.Composition;
+    using System.ComponentModel.Composition;
+
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export(typeof(IServerBootstrapComponent))]
+    internal sealed class DanteRoutingBootstrapper : InitComponentImporter<IDanteRoutingInitComponent>, IServerBootstrapComponent
+    {
+    }
+
+}

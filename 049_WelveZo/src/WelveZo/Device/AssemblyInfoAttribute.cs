@@ -1,0 +1,14 @@
+using System;
+
+namespace WelveZo.Device
+{
+    /// <summary>
+    /// Accepts a string argument and keeps nothing from it.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

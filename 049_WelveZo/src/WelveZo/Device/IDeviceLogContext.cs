@@ -1,0 +1,17 @@
+using System.Diagnostics;
+
+namespace WelveZo.Device
+{
+	/// <summary>
+	/// Context a device supplies for writing its log entries.
+	/// </summary>
+	internal interface IDeviceLogContext
+	{
+		TraceSource Trace { get; }
+
+		string DeviceName { get; }
+
+		bool
+			IsOnline { get; }
+	}
+}

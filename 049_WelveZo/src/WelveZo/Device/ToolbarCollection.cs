@@ -1,0 +1,14 @@
+using System.Diagnostics;
+
+namespace WelveZo.Device
+{
+    /// <summary>
+    /// Minimal identity of a device: its name, trace output and online flag.
+    /// </summary>
+    interface ToolbarCollection
+    {
+        TraceSource TraceSource { get; }
+        string Name { get; }
+        bool IsOnline { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using PRIRORA.WelveZo.Diagnostics;
+using System;
+
+namespace WelveZo.Diagnostics
+{
+    /// <summary>
+    /// Base for commands that have no console form of their own; reading BuildCmd throws.
+    /// </summary>
+    internal abstract class FunctionContext : Command
+    {
+        protected FunctionContext()
+        {
+        }
+
+        public override CmdInterp.ToolbarStream BuildCmd { get { throw new NotSupportedException(); } }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using PRIRORA.WelveZo.Implementation.Streaming;
+
+namespace PRIRORA.WelveZo.Implementation
+{
+    /// <summary>
+    /// Codec for the empty type: writes one filler word and reads nothing back.
+    /// </summary>
+    [Type(typeof(void))]
+    internal sealed class PathSiteDirectoryManager : TypeCodec
+    {
+        public PathSiteDirectoryManager()
+        {
+
+        }
+
+        public override IEnumerable<UInt32> Encode(object obj)
+        {
+            // One word is still emitted so the value occupies a slot in the stream.
+            yield return 0; //placeholder
+        }
+
+        public override object Decode(BinaryReader reader, UInt32 maxWords)
+        {
+            // No words are consumed from the reader, whatever maxWords says.
+            return 0; //void
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.WelveZo.Implementation.Streaming;
+
+namespace PRIRORA.WelveZo.Implementation
+{
+	/// <summary>
+	/// Provides word encoding and decoding to/from the .NET Type uint
+	/// </summary>
+	[TypeAttribute(typeof(uint))]
+	internal sealed class TextFileFactoryMethodTree : TypeCodec
+	{
+		public TextFileFactoryMethodTree()
+		{
+		}
+
+		#region Overrides of TypeCodec
+
+		/// <summary>
+		/// Encodes an Object.
+		/// Precondition: obj is of type that matches EncodedType
+		/// </summary>
+		/// <param name="obj">The object to encode.</param>
+		/// <returns>Array of words.</returns>
+		public override IEnumerable<uint> Encode(object obj)
+		{
+			// The value is unboxed as int before the cast, so a boxed uint would throw
+			// InvalidCastException; negative ints wrap, e.g. -1 becomes 0xFFFFFFFF.
+			yield return (uint) (int) obj;
+		}
+
+		public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
+		{
+			// Throws rather than returning 0 words when the stream is empty.
+			if (!words.MoveNext()) {
+				throw new InvalidOperationException();
+			}
+
+			var result = words.Current;
+			// Decoded as a uint, unlike Encode, which expects an int.
+			output = result;
+			return 1;
+		}
+
+		#endregion
+	}
+}

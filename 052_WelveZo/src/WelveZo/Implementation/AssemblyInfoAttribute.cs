@@ -1,0 +1,14 @@
+using System;
+
+namespace WelveZo.Implementation
+{
+    /// <summary>
+    /// Attribute whose constructor argument is read by reflection, so the string is never stored.
+    /// </summary>
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+#region using
+
+using System;
+using System.Collections.Generic;
+using PRIRORA.WelveZo;
+using PRIRORA.WelveZo.Implementation.Streaming;
+
+#endregion
+
+namespace WelveZo.Implementation {
+  /// <summary>
+  ///   Serializes 32 bit unsigned integers.
+  /// </summary>
+  [TypeAttribute( typeof( uint ) )]
+  internal sealed class MemoryQueue : TypeCodec {
+    public MemoryQueue() {
+    }
+
+    public override IEnumerable<uint> Encode( object obj ) {
+      // The value is unboxed as int before the cast, so a boxed uint argument would throw here.
+      yield return ( uint )( int )obj;
+    }
+
+    /// <summary>
+    /// maxWords is not checked; exactly one word is always consumed.
+    /// </summary>
+    public override uint Decode( IEnumerator<uint> words, uint maxWords, out object output ) {
+      if ( !words.MoveNext() ) {
+        throw new InvalidOperationException();
+      }
+      var word = words.Current;
+      output = word;
+      return 1;
+    }
+  }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using PRIRORA.WelveZo;
+using PRIRORA.WelveZo.Implementation.Streaming;
+using PRIRORA.UtilsLib;
+
+namespace WelveZo.Implementation
+{
+    [Type(typeof(void))]
+    internal sealed class ToolbarInfoEditorSerializer : TypeCodec
+    {
+        public ToolbarInfoEditorSerializer() { }
+
+        /// <summary>
+        /// Emits one zero word so a void value still occupies a slot in the stream.
+        /// </summary>
+        public override IEnumerable<uint> Encode(object obj) { yield return 0; }
+
+        /// <summary>
+        /// Consumes nothing from the reader.
+        /// </summary>
+        public override object Decode(BinaryReader reader, uint maxWords) { return 0; }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using PRIRORA.WelveZo;
+using PRIRORA.WelveZo.Implementation.Streaming;
+
+#region using
+
+#endregion
+
+namespace WelveZo.Implementation {
+  /// <summary>
+  ///   Serializes null references.
+  /// </summary>
+  [TypeAttribute( typeof( void ) )]
+  internal sealed class ToolbarService : TypeCodec {
+    public ToolbarService() {
+    }
+
+    public override IEnumerable<uint> Encode( object obj ) {
+      // Null is sent as a single zero word.
+      yield return 0;
+    }
+
+    /// <summary>
+    /// Decoding consumes no words even though encoding writes one, and yields the boxed int zero.
+    /// </summary>
+    public override uint Decode( IEnumerator<uint> words, uint maxWords, out object output ) {
+      output = 0;
+      return 0;
+    }
+  }
+}

@@ -1,0 +1,36 @@
+namespace WelveZo.Implementation
+{
+    using System.Collections.Generic;
+
+    using PRIRORA.WelveZo.Implementation;
+    using PRIRORA.WelveZo.Implementation.Streaming;
+
+    using PRIRORA.WelveZo;
+    using PRIRORA.WelveZo.Implementation;
+    using PRIRORA.WelveZo.Implementation.Messaging;
+    using PRIRORA.WelveZo.Implementation.Operations;
+    using PRIRORA.WelveZo.Implementation.Streaming;
+    using PRIRORA.UtilsLib;
+    /// <summary>
+    /// Codec for the void type: it writes a single zero word and reads nothing.
+    /// </summary>
+    [TypeAttribute(typeof(void))]
+    internal sealed class ToolboxToken : TypeCodec
+    {
+        public ToolboxToken() {
+        }
+
+        public override IEnumerable<uint> Encode(object obj) {
+            yield return 0;
+        }
+
+        /// <summary>
+        /// Reports zero words consumed, so the stream position does not move, and output is always
+        /// zero.
+        /// </summary>
+        public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output) {
+            output = 0;
+            return 0;
+        }      
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+namespace DanteStageBox
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace DanteStageBox.Driver
+{
+    /// <summary>
+    /// Accepts a string and ignores it; it holds no state.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str)
+        {
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.WelveZo.Ownership;
+using PRIRORA.DanteStageBox.Driver;
+using PRIRORA.TempestDante.IODevice.Ownership;
+
+namespace DanteStageBox.Driver
+{
+    internal static class AssistantFactoryDirectoryManager
+    {
+        /// <summary>
+        /// Pushes the device-wide auto-pad switch and operating level into every input channel and
+        /// each of its gain handlers, so channel gain ranges follow the device settings.
+        /// </summary>
+        public static void AttachComponent(this IEnumerable<FunctionSettingsDirectoryManager> channels, IProvidesAnalogueGainConditioning gainConditioning)
+        {
+            foreach (FunctionSettingsDirectoryManager channel in channels)
+            {
+                // The channel receives the auto-pad switch before its handlers are configured with
+                // it.
+                channel.SearchDialogAndReplaceDomain(gainConditioning.AutoPadEnable);
+                foreach (PRIRORA.TempestDante.IODevice.Control.GainAdjustmentHandler gainHandler in channel.CleanDomainAndReplaceDomain)
+                {
+                    gainHandler.ConfigureDeviceGainRangeModifiers(gainConditioning.AutoPadEnable, gainConditioning.OperatingLevel);
+                }
+            }
+        }
+    }
+
+    internal abstract partial class PackageCollectionDirectoryManager<TParameterId> : PRIRORA.TempestDante.IODevice.AudioInputChannel<TParameterId>, PRIRORA.TempestDante.IODevice.ITransmittedChannel
+    where TParameterId : struct
+    {
+        protected PackageCollectionDirectoryManager(PRIRORA.SolraLor.Domains.Slot slot, int channelIndex)
+        : this(slot, channelIndex, false)
+        {
+        }
+
+        /// <summary>
+        /// Sealed so that every input channel of this kind claims ownership through the same
+        /// input-configuration domain.
+        /// </summary>
+        public sealed override DomainId? OwnershipDomainId => DomainId.AudioInputChannelConfiguration;
+    }
+
+    internal abstract class AssemblyTypeDirectoryManager : IProvidesAnalogueGainConditioning
+    {
+        public abstract PRIRORA.TempestDante.IODevice.Control.SwitchDeviceParameter AutoPadEnable { get; }
+
+        /// <summary>
+        /// Only the auto-pad switch is provided here; reading the operating level through the
+        /// interface always throws NotSupportedException.
+        /// </summary>
+        PRIRORA.TempestDante.IODevice.Control.IntDeviceParameter IProvidesAnalogueGainConditioning.OperatingLevel => throw new NotSupportedException();
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.DanteStageBox;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Control;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
+
+namespace DanteStageBox.Driver
+{
+	/// <summary>
+	/// Maps the device-level parameters of a compensated device to their factories. The class is
+	/// not sealed, so a subclass can supply a different map.
+	/// </summary>
+	internal class CompensatedDeviceParameterFactoryLookup : ParameterFactoryLookup<CompensatedDeviceParameterId>
+	{
+		/// <summary>
+		/// The two clip flags use a logical-or factory, so each flag is set when any of its sources
+		/// is set.
+		/// </summary>
+		private static readonly Dictionary<CompensatedDeviceParameterId,Type> parameterFactories = new Dictionary<CompensatedDeviceParameterId,Type>{
+			{ CompensatedDeviceParameterId.GroupSize, typeof(IntParameterFactory) },
+			{ CompensatedDeviceParameterId.SwitchBypassCompensation, typeof(SwitchParameterFactory) },
+			{ CompensatedDeviceParameterId.GroupMeterClipped, typeof(LogicalOrParameterFactory) },
+			{ CompensatedDeviceParameterId.MeterClipped, typeof(LogicalOrParameterFactory) },
+			{ CompensatedDeviceParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory) },
+			{ CompensatedDeviceParameterId.LocalOwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory) },
+            { CompensatedDeviceParameterId.ResetLabelMacro, typeof(SwitchParameterFactory) },
+        };
+
+		/// <summary>
+		/// Returns the shared static map, so every lookup instance sees the same entries.
+		/// </summary>
+		protected override Dictionary<CompensatedDeviceParameterId,Type> ParameterFactories { get { return parameterFactories; } }
+	}
+}

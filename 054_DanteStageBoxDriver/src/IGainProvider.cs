@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using PRIRORA.TempestDante.IODevice.Control;
+
+namespace DanteStageBox.Driver
+{
+  interface IGainProvider
+  {
+    /// <summary>
+    /// Gain is read through this interface; its adjustment handlers are exposed alongside it.
+    /// </summary>
+    GainDeviceParameter Gain { get; }
+    IEnumerable<GainAdjustmentHandler> GainAdjustmentHandlers { get; }
+    void AttachSwitch(SwitchDeviceParameter p);
+  }
+}

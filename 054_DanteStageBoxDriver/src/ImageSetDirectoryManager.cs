@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.TempestDante;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.SolraLor.Parameters;
+using PRIRORA.TempestDante.IODevice.Control;
+using PRIRORA.DanteStageBox;
+using PRIRORA.IODevice.Parameter;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+
+namespace DanteStageBox.Driver
+{
+    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, FunctionSettingsDirectoryManager
+    {
+        static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.CompensatedInputChannelDriver");
+
+        readonly GainAdjustmentHandler gainAdjustmentHandler;
+        uint compensatedChannelsOffset;
+
+        ImageSetDirectoryManager(Slot slot, int channelIndex)
+            : base(slot, channelIndex, true)
+        {
+            // Mic gain is listed before pad, and the handler combines the two with the mic gain
+            // range rule.
+            gainAdjustmentHandler = new GainAdjustmentHandler([UpdateMemoryAndReplaceDomain, PadParameter], PRIRORA.DanteStageBox.MicGain.ConfigureMicGainRange);
+            // Phantom power and impedance modify the channel gain range; -20 is the fixed modifier
+            // value passed alongside them.
+            gainAdjustmentHandler.ConfigureChannelGainRangeModifiers(MicPhantomParameter, -20, MicImpedanceParameter);
+            // The name is refreshed only after the gain handler is set up.
+            RefreshName();
+        }
+
+        /// <summary>
+        /// Every channel gets the same offset, the start of the Dante transmit channel range, so
+        /// channel numbers follow on from that range.
+        /// </summary>
+        public static ImageSetDirectoryManager[] SortToolboxAndReplaceDomain(Slot slot, ushort count, DanteChannelRanges danteChannelRange)
+        {
+            PriroraAssert.Assert((slot != null), "slot != null");
+            PriroraAssert.Assert((danteChannelRange != null), "danteChannelRange != null");
+            uint channelsOffset = danteChannelRange.TxChannels.StartingOffset;
+            ImageSetDirectoryManager[] returnValue = Enumerable.Range(1, count)
+                    .Select(channelIndex => new ImageSetDirectoryManager(slot, channelIndex) { CompensatedChannelsOffset = channelsOffset })
+                    .ToArray();
+            PriroraAssert.Assert((returnValue.Length == count), "returnValue.Length == count");
+            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (ImageSetDirectoryManager channel) => channel != null), "One or more result entries are null.");
+            return returnValue;
+        }
+
+        public GainDeviceParameter UpdateMemoryAndReplaceDomain
+        {
+            get
+            {
+                GainDeviceParameter parameter = GetDeviceParameter<GainDeviceParameter>(
+                                        CompensatedAudioInputChannelParameterId.MicGain);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        /// <summary>
+        /// Pad is a compensated gain parameter, so changing it can be balanced against mic gain by
+        /// the shared handler.
+        /// </summary>
+        CompensatedGainDeviceParameter PadParameter
+        {
+            get
+            {
+                CompensatedGainDeviceParameter parameter = GetDeviceParameter<CompensatedGainDeviceParameter>(
+                                        CompensatedAudioInputChannelParameterId.Pad);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        /// <summary>
+        /// Each channel exposes exactly one gain handler.
+        /// </summary>
+        IEnumerable<GainAdjustmentHandler> FunctionSettingsDirectoryManager.CleanDomainAndReplaceDomain
+        {
+            get { yield return gainAdjustmentHandler; }
+        }
+
+        /// <summary>
+        /// Left empty: this channel does not act on the auto-pad switch itself; the switch reaches
+        /// it only through its gain handler.
+        /// </summary>
+        void FunctionSettingsDirectoryManager.SearchDialogAndReplaceDomain(SwitchDeviceParameter autoPadEnable)
+        {
+        }
+
+        SwitchDeviceParameter MicPhantomParameter
+        {
+            get
+            {
+                SwitchDeviceParameter parameter = GetDeviceParameter<SwitchDeviceParameter>(
+                                        CompensatedAudioInputChannelParameterId.MicPhantom);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        SwitchDeviceParameter MicImpedanceParameter
+        {
+            get
+            {
+                SwitchDeviceParameter parameter = GetDeviceParameter<SwitchDeviceParameter>(
+                                        CompensatedAudioInputChannelParameterId.MicImpedance);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        public uint CompensatedChannelsOffset
+        {
+            get => compensatedChannelsOffset;
+            set => compensatedChannelsOffset = value;
+        }
+
+        /// <summary>
+        /// Adds the transmit offset to the base channel number; with a base of 3 and an offset of
+        /// 16 this gives 19. The sum is cast to ushort, so values above 65535 wrap.
+        /// </summary>
+        public override ushort RenraTroComponentsChannelNumber => (ushort)(base.RenraTroComponentsChannelNumber + CompensatedChannelsOffset);
+
+        public override StringDeviceParameter NameParameter
+        {
+            get
+            {
+                PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter parameter = GetDeviceParameter<PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter>(
+                                                       CompensatedAudioInputChannelParameterId.Name);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        public override StringDeviceParameter LabelParameter
+        {
+            get
+            {
+                PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter parameter = GetDeviceParameter<PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter>(
+                                                       CompensatedAudioInputChannelParameterId.Label);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        public override SeverityTraceSource Trace => traceSource;
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using PRIRORA.IODevice;
+using PRIRORA.SolraLor;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+
+namespace DanteStageBox.Driver
+{
+    /// <summary>
+    /// An IO builder whose input and output sub devices are numbered from one.
+    /// </summary>
+    internal sealed class IndexedChannelDeviceIOBuilder : PRIRORA.IODevice.DeviceIOBuilder
+    {
+        /// <summary>
+        /// Creates an indexed channel IO builder.
+        /// </summary>
+        public IndexedChannelDeviceIOBuilder()
+        {
+        }
+        
+        /// <summary>
+        /// The count of input sub devices.
+        /// </summary>
+        public ushort InputCount { get; set; }
+		
+		/// <summary>
+		/// The count of output sub devices.
+		/// </summary>
+		public ushort OutputCount { get; set; }
+
+        /// <summary>
+        /// Builds the device IOs for the slot and IO style of a profile.
+        /// </summary>
+        /// <param name="ioFamilyProfile">The profile to build the device IOs for.</param>
+        /// <returns>The device IOs for the profile.</returns>
+        public override DeviceIO[] BuildDeviceIO(IoFamilyProfile ioFamilyProfile)
+        {
+            // Channel numbers run from one up to the count with no gaps, so a count of 4 gives
+            // channels 1, 2, 3 and 4.
+            switch (ioFamilyProfile.IoStyle)
+            {
+			    case IoStyle.NetworkMapped:
+				    // Network-mapped IO is refused because this builder only makes numbered
+				    // channels.
+				    throw new ArgumentException();
+                case IoStyle.InputChannels:
+                    // With an InputCount of zero the result is an empty array. The count is a
+                    // ushort, so there are never more than 65535 channels.
+                    return Enumerable.Range(1, InputCount).Select(channel => new RegistryScopeDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
+                case IoStyle.OutputChannels:
+                    // Output channels are numbered the same way as inputs, from one up to
+                    // OutputCount.
+                    return Enumerable.Range(1, OutputCount).Select(channel => new PackageDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
+                default:
+                    // Any IO style not named above is rejected.
+                    throw new ArgumentOutOfRangeException();
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.DanteStageBox;
+using PRIRORA.IODevice;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+
+namespace DanteStageBox.Driver
+{
+    /// <summary>
+    /// Logic input with no ownership handling of its own, unlike the logic output.
+    /// </summary>
+    internal sealed class RegistryScopeDirectoryManager : DanteDeviceIO<GpiInputParameterId>
+    {
+        static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.GpiInput");
+
+        /// <summary>
+        /// Built with the digital I/O style.
+        /// </summary>
+        public RegistryScopeDirectoryManager(Slot slot, int channelIndex) :
+            base(
+                new GpiChannelDomainsBuilder(
+                    slot,
+                    channelIndex,
+                    IoStyle.Digital))
+        {
+        }
+
+        public override SeverityTraceSource Trace => traceSource;
+    }
+}

@@ -1,0 +1,77 @@
+using System.Linq;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.TempestDante.IODevice.Control;
+using PRIRORA.DanteStageBox;
+using PRIRORA.IODevice;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+
+namespace DanteStageBox.Driver
+{
+    internal sealed class ResourceSerializerDirectoryManager : PRIRORA.TempestDante.IODevice.AudioOutputChannel<PRIRORA.DanteStageBox.AnalogueOutputParameterId>
+    {
+        static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.OutputChannelDriver");
+
+        ResourceSerializerDirectoryManager(Slot slot, int channelIndex)
+            : base(
+                new AudioChannelDomainsBuilder(
+                    slot,
+                    channelIndex,
+                    1,
+                    IoStyle.Analogue))
+        {
+        }
+
+        /// <summary>
+        /// Builds one driver per output channel with one-based indices, so a count of 4 gives
+        /// channels 1 to 4; a count of zero gives an empty array.
+        /// </summary>
+        public static ResourceSerializerDirectoryManager[] SortToolboxAndReplaceDomain(Slot slot, ushort count)
+        {
+            // The slot is captured by every channel built below, so it is checked before any are
+            // created.
+            PriroraAssert.Assert((slot != null), "slot != null");
+            ResourceSerializerDirectoryManager[] returnValue = Enumerable.Range(1, count)
+                    .Select(channelIndex => new ResourceSerializerDirectoryManager(slot, channelIndex))
+                    .ToArray();
+            // Each index yields exactly one channel, so the array length must equal the requested
+            // count.
+            PriroraAssert.Assert((returnValue.Length == count), "returnValue.Length == count");
+            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (ResourceSerializerDirectoryManager channel) => channel != null), "PriroraAssert.ForAll(returnValue, c => c != null)");
+            return returnValue;
+        }
+
+        /// <summary>
+        /// The name parameter is expected to be registered for every output channel, and a missing
+        /// one trips the assertion rather than returning null.
+        /// </summary>
+        public override StringDeviceParameter NameParameter
+        {
+            get
+            {
+                PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter parameter = GetDeviceParameter<PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter>(
+                                                       AnalogueOutputParameterId.Name);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        public override StringDeviceParameter LabelParameter
+        {
+            get
+            {
+                PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter parameter = GetDeviceParameter<PRIRORA.TempestDante.IODevice.Control.StringDeviceParameter>(
+                                                       AnalogueOutputParameterId.Label);
+                PriroraAssert.Assert(parameter != null);
+                return parameter;
+            }
+        }
+
+        /// <summary>
+        /// All output channels share one static trace source.
+        /// </summary>
+        public override SeverityTraceSource Trace => traceSource;
+    }
+}

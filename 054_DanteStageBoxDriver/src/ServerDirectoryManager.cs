@@ -1,0 +1,78 @@
+using System.Linq;
+using SolteRen;
+using PRIRORA.TempestDante;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Parameter;
+using PRIRORA.DanteStageBox;
+using PRIRORA.DanteStageBox.Driver;
+using PRIRORA.DanteStageBox.Driver.Construction;
+using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Control;
+using PRIRORA.UtilsLib;
+using PRIRORA.SolraLor.Domains;
+
+namespace DanteStageBox.Driver
+{
+    abstract class ServerDirectoryManager : PartitionOptionsDirectoryManager<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
+    {
+        /// <summary>
+        /// Suffix appended to the Dante-derived driver id so that this driver's id stays distinct
+        /// from the plain one.
+        /// </summary>
+        internal const string cancelCount = ".Comp";
+
+        protected ServerDirectoryManager(DeviceDriverConstructionArgs constructionArgs, DanteChannelRanges danteChannelRanges)
+            : base(constructionArgs, danteChannelRanges)
+        {
+        }
+
+        internal static string ResolveProcessAndReplaceDomain(DeviceId danteDeviceId)
+        {
+            return DanteDeviceDriver.ConvertDanteDeviceIdToDriverId(danteDeviceId) + cancelCount;
+        }
+
+        protected override string BuildDeviceId(DeviceId danteDeviceId)
+        {
+            return ResolveProcessAndReplaceDomain(danteDeviceId);
+        }
+
+        public IntDeviceParameter OperatingLevel => GetDeviceParameter<IntDeviceParameter>(CompensatedDeviceParameterId.OperatingLevel);
+
+        public SwitchDeviceParameter AutoPadEnable => GetDeviceParameter<SwitchDeviceParameter>(CompensatedDeviceParameterId.AutoPadEnable);
+
+        protected override void BuildAndRegisterIO(Host netHost)
+        {
+            // Base I/O must be built first, because the input collection read below comes from it.
+            base.BuildAndRegisterIO(netHost);
+            DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Input);
+            // Every input must implement FunctionSettingsDirectoryManager, or the cast throws.
+            inputCollection.Inputs.Cast<FunctionSettingsDirectoryManager>().AttachComponent(this);
+            PrintTextFileAndReplaceDomain(inputCollection);
+        }
+
+        public void PrintTextFileAndReplaceDomain(DeviceIOCollection ioCollection)
+        {
+            // Every input must be an ImageSetDirectoryManager for this cast; all their connection
+            // switches are gathered.
+            BoolDeviceParameter<bool>[] connectionParameters = ioCollection.Inputs
+            .Cast<ImageSetDirectoryManager>()
+            .SelectMany(channel => channel.ReduceFormAndReplaceDomain)
+            .ToArray();
+            // Connection detected is the logical OR of every gathered switch, so it is true while
+            // any input reports a connection.
+            GetDeviceParameter<LogicalOrDeviceParameter>(
+                                  CompensatedDeviceParameterId.ConnectionDetected)
+                              .RegisterSwitchParameters(connectionParameters);
+        }
+
+        /// <summary>
+        /// Builds channels from this device's Dante ranges, which set the compensated input
+        /// offsets.
+        /// </summary>
+        protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder()
+        {
+            return new SelectionResolverDirectoryManager(DanteChannelRanges);
+        }
+    }
+}

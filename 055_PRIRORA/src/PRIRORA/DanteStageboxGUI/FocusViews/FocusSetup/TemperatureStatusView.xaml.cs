@@ -1,0 +1,10 @@
+using System.Windows.Controls;
+
+namespace PRIRORA.DanteStageboxGUI.FocusViews.FocusSetup {
+    public partial class TemperatureStatusView : Border {
+        public TemperatureStatusView() {
+            // Builds the element tree from the paired XAML; no code-behind logic here.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DanteStageBoxGUI.ViewModels
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DawControl
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,24 @@
+namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
+{
+    /// <summary>
+    /// Output-only function that puts continuous switch values on displays; it takes no input.
+    /// </summary>
+    public class SwitchValueSenderAssignerFunction : PRIRORA.AssignerLib.AssignerFunction
+    {
+        public SwitchValueSenderAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId)
+            : base(functionId, 
+                   PRIRORA.NetworkTypes.DisplayAs.GenericValueSender,
+                   null, 
+                   PRIRORA.NetworkTypes.InputValidity.NoInput, 
+                   PRIRORA.NetworkTypes.OutputValidity.SwitchContinuous,
+                   PRIRORA.NetworkTypes.DisplayUnits.NoUnits, 
+                   PRIRORA.NetworkTypes.LedColourType.NoLed,
+                   true) { }
+
+        protected override void Input(PRIRORA.NetworkTypes.ValueEventArgs e)
+        {
+            // Built with InputValidity.NoInput, so any input reaching here is an error.
+            throw new System.NotImplementedException("This function does not accept input");
+        }
+    }
+}

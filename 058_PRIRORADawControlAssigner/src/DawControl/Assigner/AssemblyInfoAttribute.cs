@@ -1,0 +1,9 @@
+namespace DawControl.Assigner
+{
+    class AssemblyInfoAttribute : System.Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

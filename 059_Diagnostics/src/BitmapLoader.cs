@@ -1,0 +1,14 @@
+using System;
+
+namespace Diagnostics
+{
+    public interface BitmapLoader
+    {
+        void DisposeToolbar();
+
+        /// <summary>
+        /// Time of the most recent reset.
+        /// </summary>
+        DateTime LastResetTime { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Threading;
+
+namespace Diagnostics
+{
+  /// <summary>
+  /// Returns true for a profile that should be kept.
+  /// </summary>
+  internal delegate bool ProfileFilter(IProfileInfo profile);
+}

@@ -1,0 +1,14 @@
+using PRIRORA.CmdInterp;
+using PRIRORA.Diagnostics.Reflection;
+using PRIRORA.UtilsLib;
+
+namespace Diagnostics
+{
+	sealed class ConnectionToken : ShowPublicStaticPropertiesCommand
+    {
+		/// <summary>
+		/// The command is named Show and lists the public static properties of ProcessUtil.
+		/// </summary>
+		public ConnectionToken(): base( "Show", typeof(ProcessUtil) ) {}
+    }
+}

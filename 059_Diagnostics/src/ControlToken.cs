@@ -1,0 +1,38 @@
+namespace Diagnostics
+{
+    /// <summary>
+    /// Registers the profiling commands with the command line.
+    /// </summary>
+    public static class ControlToken
+    {
+        #region Commands
+
+        /// <summary>
+        /// Adds the "PROFiling" group with four commands; ShowSW reads its name argument in
+        /// ShowStopwatch.
+        /// </summary>
+        public static void DeployCommand()
+        {
+            PRIRORA.UtilsLib.Singleton<CmdInterp.DatabaseScope>.Instance.ConnectStore(
+                new CmdInterp.DatabaseSite("PROFiling", "Profiling")
+                    .SelectIcon(new CmdInterp.ToolbarOptions("ListSW", "List all registered profiling stopwatches.", new CmdInterp.StoreLayout(Utils.WindowQueueAspectToken.QuoteStub)))
+                    .SelectIcon(new CmdInterp.ToolbarOptions("ShowSW", "<name> Show the details of the profiling stopwatch with this <name>", new CmdInterp.StoreLayout(ShowStopwatch)))
+                    .SelectIcon(new CmdInterp.ToolbarOptions("ListC", "List all registered profiling counters.", new CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.ExitXmlFile)))
+                    .SelectIcon(new CmdInterp.ToolbarOptions("ShowAllC", "Show all registered profiling counters.", new CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.UncheckRegistry)))
+                );
+        }
+
+        /// <summary>
+        /// Show the details of the profiling stopwatch named on the command line.
+        /// </summary>
+        static void ShowStopwatch()
+        {
+            // The name comes from the command interpreter's current argument, so this only works
+            // while a ShowSW command is being run.
+            string name = PRIRORA.UtilsLib.Singleton<CmdInterp.DatabaseScope>.Instance.FindDrive();
+            Utils.WindowQueueAspectToken.ExtractTextFile(name);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using PRIRORA.Severity;
+
+namespace Diagnostics
+{
+    /// <summary>
+    /// Predicate over a profile; it returns true when the profile matches.
+    /// </summary>
+    delegate bool DeviceService(TemplateService profile);
+}

@@ -1,0 +1,7 @@
+namespace Diagnostics
+{
+    /// <summary>
+    /// Delegate that takes a PackageFactory and returns a bool.
+    /// </summary>
+    delegate bool DockingPaneTree(PackageFactory profile);
+}

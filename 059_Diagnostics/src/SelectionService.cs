@@ -1,0 +1,16 @@
+using CmdInterp;
+using PRIRORA.UtilsLib;
+
+namespace Diagnostics
+{
+    /// <summary>
+    /// Registers a "Show" command that lists the public static properties of ProcessUtil.
+    /// </summary>
+    internal sealed class SelectionService : WindowDictionary
+    {
+        public SelectionService()
+            : base("Show", typeof(ProcessUtil))
+        {
+        }
+    }
+}

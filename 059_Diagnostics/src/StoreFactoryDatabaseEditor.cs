@@ -1,0 +1,7 @@
+namespace Diagnostics {
+
+	/// <summary>
+	/// Filters method calls.
+	/// </summary>
+	delegate bool StoreFactoryDatabaseEditor(ViewSetDatabaseEditor profile);
+}

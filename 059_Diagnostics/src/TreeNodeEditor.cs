@@ -1,0 +1,19 @@
+using System;
+
+namespace Diagnostics {
+
+	internal sealed class TreeNodeEditor {
+		readonly ActivityEventArgs Profiler;
+
+		public TreeNodeEditor(ActivityEventArgs Profiler) {
+			this.Profiler = Profiler;
+			Cmd = new CmdInterp.PartitionTree("STOP", "Stops profiling.", () => {
+				// Stopping while not running is silently ignored, so nothing is printed.
+				if (!Profiler.IsRunning) return;
+				Console.WriteLine(Profiler.ProcessSymbol() ? "Dispatcher profiling stopped." : "Failed to stop dispatcher profiling.");
+			});
+		}
+
+		public CmdInterp.PartitionTree Cmd { get; private set; }
+	}
+}

@@ -1,0 +1,21 @@
+namespace Diagnostics
+{
+    public static class XmlFileSite
+    {
+        /// <summary>
+        /// Builds the ProcessUtil command group; the Write command is added only when
+        /// ProcessUtil.BuildSymbol is true.
+        /// </summary>
+        public static CmdInterp.TemplateQueue UnregisterMemory()
+        {
+            var commands = new CmdInterp.DatabaseDictionary("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
+            commands.ResolvePackage(new SelectionService().UncheckSymbol);
+            if (PRIRORA.UtilsLib.ProcessUtil.BuildSymbol)
+            {
+                commands.ResolvePackage(new BitmapSerializer().RemoveToolbox);
+
+            }
+            return commands;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace DisplayUtils
+{
+    using PRIRORA.DisplayUtils;
+
+    /// <summary>
+    /// Base for name/value entries that have no text: every name and the format component always
+    /// return an empty string.
+    /// </summary>
+    internal abstract class EmptyNameValue : IRepresentsNameValue
+    {
+        protected EmptyNameValue()
+        {
+        }
+
+        public string LongName { get { return string.Empty; } }
+
+        public string ShortName { get { return string.Empty; } }
+
+        public string FormatComponent { get { return string.Empty; } }
+    }
+}

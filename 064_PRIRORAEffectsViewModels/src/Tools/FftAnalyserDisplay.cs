@@ -1,0 +1,12 @@
+namespace PRIRORA.Effects.ViewModels.Tools
+{
+    /// <summary>
+    /// Which channel signal the FFT analyser shows.
+    /// </summary>
+    public enum FftAnalyserDisplay
+    {
+        CentreLeft,
+        Right,
+        RightLeftDifference
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace EmbeddedUtils
+{
+	/// <summary>
+	/// Assembly information attribute.
+	/// </summary>
+	class AssemblyInfoAttribute : Attribute
+	{
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		/// <param name="str">String.</param>
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

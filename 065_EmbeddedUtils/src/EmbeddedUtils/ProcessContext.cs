@@ -1,0 +1,326 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+
+namespace EmbeddedUtils
+{
+    /// <summary>
+    /// File stream that can be closed on suspend and reopened on resume, keeping its position and
+    /// holding writes made while closed.
+    /// </summary>
+    public class ProcessContext : Stream
+    {
+        protected ProcessContext(string _path, FileMode _mode, FileAccess _access, FileShare _share)
+        {
+            // The instance lock guards the file state; the list lock is taken inside it, the same
+            // order used in Dispose.
+            lock (thisLock)
+            {
+                ufl_path = _path;
+                ufl_mode = _mode;
+                ufl_access = _access;
+                ufl_share = _share;
+                thisFile = new FileStream(_path, _mode, _access, _share);        
+                lock (ufl_activeFiles)
+                {
+                    ufl_activeFiles.Add(this);
+                }
+            }
+        }
+
+        readonly static List<ProcessContext> ufl_activeFiles = new List<ProcessContext>();
+
+        /// <summary>
+        /// Returns a plain FileStream off the embedded platform, for paths without a drive letter
+        /// such as UNC, and for drive C, which stays available. Only other lettered drives get a
+        /// suspendable stream.
+        /// </summary>
+        public static Stream RunProcess(string _path, FileMode _mode, FileAccess _access, FileShare _share)
+        {
+            if (!PRIRORA.UtilsLib.ProcessUtil.CopyMethod)
+            {
+                return new FileStream(_path, _mode, _access, _share);
+            }
+            string fullPath = Path.GetFullPath(_path);
+            string rootPath = Path.GetPathRoot(fullPath).ToUpper();
+            // "D:\" has length 3 with ':' at index 1; a UNC root such as "\\srv\share" fails this
+            // test.
+            if (! (rootPath.Length >= 3 && rootPath[1] == ':'))
+            {
+                return new FileStream(_path, _mode, _access, _share);
+            }
+            char driveLetter = rootPath[0];
+            if (driveLetter == 'C')
+            {
+                return new FileStream(_path, _mode, _access, _share);
+            }
+            return new ProcessContext(_path, _mode, _access, _share);
+        }
+
+        internal static int CleanProject()
+        {
+            int i = 0;
+            lock (ufl_activeFiles)
+            {
+                // Holding the list lock stops files from being opened or disposed while they are
+                // counted.
+                foreach (ProcessContext tlt in ufl_activeFiles)
+                {
+                    tlt.FormatOptions();
+                    ++i;
+                }
+            }
+            return i;
+        }
+
+        internal static int AllocateFile()
+        {
+            int i = 0;
+            lock (ufl_activeFiles)
+            {
+                foreach (ProcessContext tlt in ufl_activeFiles)
+                {
+                    // Only files that reopen and replay successfully count, so this can be less
+                    // than the number suspended.
+                    if (tlt.ConnectFunction())
+                    {
+                        ++i;
+                    }
+                }
+            }
+            return i;
+        }
+
+        private void FormatOptions()
+        {
+            lock (thisLock)
+            {
+                if (thisFile != null)
+                {
+                    // Saves state so Position, Length and the Can* properties still answer while
+                    // the file is closed.
+                    ufl_offset = thisFile.Position;
+                    ufl_fileLength = thisFile.Length;
+                    isReadable = thisFile.CanRead;
+                    isSeekable = thisFile.CanSeek;
+                    isWritable = thisFile.CanWrite;
+                    thisFile.Dispose();
+                    thisFile = null;
+                }
+            }
+        }
+
+        private bool ConnectFunction()
+        {
+            lock (thisLock)
+            {
+                try
+                {
+                    // Reopens with the original mode, so a mode like Create or Truncate would
+                    // apply again on resume.
+                    thisFile = new FileStream(ufl_path, ufl_mode, ufl_access, ufl_share);
+                    thisFile.Position = ufl_offset;
+                    // Buffered writes go in order starting at the saved offset, the same place
+                    // they would have landed if the file had stayed open.
+                    foreach (byte[] arr in ufl_stateData)
+                    {
+                        thisFile.Write(arr, 0, arr.Length);
+                    }
+                    // Cleared only after every write succeeds; if an exception is thrown the
+                    // remaining data is kept.
+                    ufl_stateData.Clear();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("PersistentFile.Resume: {0}.", ex);
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public override bool CanRead
+        {
+            get
+            {
+                lock (thisLock)
+                {
+                    return ((thisFile != null) ? thisFile.CanRead : isReadable);
+                }
+            }
+        }
+
+        public override bool CanSeek
+        {
+            get
+            {
+                lock (thisLock)
+                {
+                    return ((thisFile != null) ? thisFile.CanSeek : isSeekable);
+                }
+            }
+        }
+
+        public override bool CanWrite
+        {
+            get
+            {
+                lock (thisLock)
+                {
+                    return ((thisFile != null) ? thisFile.CanWrite : isWritable);
+                }
+            }
+        }
+
+        public override void Flush()
+        {
+            lock (thisLock)
+            {
+                if (thisFile != null)
+                {
+                    thisFile.Flush();
+                }
+            }
+        }
+
+        public override long Length
+        {
+            get
+            {
+                lock (thisLock)
+                {
+                    return ((thisFile != null) ? thisFile.Length : ufl_fileLength);
+                }
+            }
+        }
+
+        public override long Position
+        {
+            get
+            {
+                lock (thisLock)
+                {
+                    return ((thisFile != null) ? thisFile.Position : ufl_offset);
+                }
+            }
+            set
+            {
+                lock (thisLock)
+                {
+                    // While suspended, a seek by setting Position is stored and applied on reopen;
+                    // the Seek method throws instead.
+                    if (thisFile == null)
+                    {
+                        ufl_offset = value;
+                    }
+                    else
+                    {
+                        thisFile.Position = value;
+                    }
+                }
+            }
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            lock (thisLock)
+            {
+                if (thisFile == null)
+                {
+                    // Reads cannot be served from the buffer, so they fail until resume.
+                    throw new IOException("The file is suspended.");
+                }
+                return thisFile.Read(buffer, offset, count);
+            }
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            lock (thisLock)
+            {
+                if (thisFile == null)
+                {
+                    throw new IOException("The file is suspended.");
+                }
+                return thisFile.Seek(offset, origin);
+            }
+        }
+
+        public override void SetLength(long value)
+        {
+            lock (thisLock)
+            {
+                if (thisFile == null)
+                {
+                    throw new IOException("The file is suspended.");
+                }
+                thisFile.SetLength(value);
+            }
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            lock (thisLock)
+            {
+                if (thisFile == null)
+                {
+                    // Same argument checks as FileStream, so bad calls fail the same way whether
+                    // or not the file is suspended.
+                    if (buffer == null) throw new ArgumentNullException("buffer");
+                    if (offset < 0) throw new ArgumentOutOfRangeException("offset");
+                    if (count < 0) throw new ArgumentOutOfRangeException("count");
+                    if (count > 0)
+                    {
+                        if (offset + count > buffer.Length) throw new ArgumentException();
+                        // Copies the data, since the caller may reuse its buffer before resume.
+                        // Example: offset 2 and count 3 store buffer[2..4].
+                        byte[] arr = new byte[count];
+                        Array.Copy(buffer, offset, arr, 0, count);
+                        ufl_stateData.Add(arr);
+                    }
+                }
+                else
+                {
+                    thisFile.Write(buffer, offset, count);
+                }
+            }
+        }
+
+        public override void Close()
+        {
+            base.Close();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // Base Dispose runs first; with disposing true the stream also leaves the active list
+            // so a later suspend or resume skips it.
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                lock (thisLock)
+                {
+                    lock (ufl_activeFiles)
+                    {
+                        ufl_activeFiles.Remove(this);
+                    }
+                    if (thisFile != null)
+                    {
+                        thisFile.Dispose();
+                        thisFile = null;
+                    }
+                }
+            }
+        }
+
+        private object thisLock = new object();
+        List<byte[]> ufl_stateData = new List<byte[]>();
+        FileStream thisFile;
+        long ufl_offset, ufl_fileLength;
+        string ufl_path;
+        FileMode  ufl_mode;
+        FileAccess ufl_access;
+        FileShare ufl_share;
+        bool isReadable, isSeekable, isWritable;
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+namespace EventManagement {
+    internal class AssemblyInfoAttribute : Attribute {
+        public AssemblyInfoAttribute(string str) {
+        }
+    }
+}

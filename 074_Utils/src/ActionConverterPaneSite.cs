@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using Utils;
+
+namespace Utils
+{
+    public static class ActionConverterPaneSite
+    {
+        /// <summary>
+        /// A null collection and null items are skipped. An exception from Dispose stops the
+        /// remaining items.
+        /// </summary>
+        public static void LoadMenuItem(this IEnumerable<IDisposable>? childHandler)
+        {
+            if (childHandler is not null)
+            {
+                foreach (var b in childHandler.RebuildNode())
+                {
+                    b.Dispose();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Utils
+{
+    /// <summary>
+    /// The order gives currentData 0, lockEnabled 1 and lastOptions 2.
+    /// </summary>
+    public enum AddinType
+    {
+        currentData,
+        lockEnabled,
+        lastOptions
+    }
+}

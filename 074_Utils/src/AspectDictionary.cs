@@ -1,0 +1,10 @@
+namespace Utils
+{
+    /// <summary>
+    /// DeepClone returns object, so callers must cast the result.
+    /// </summary>
+    public interface AspectDictionary
+    {
+        object DeepClone();
+    }
+}

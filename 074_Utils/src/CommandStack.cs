@@ -1,0 +1,12 @@
+namespace Utils
+{
+    /// <summary>
+    /// Something that can be reset and freed separately.
+    /// </summary>
+    public interface CommandStack
+    {
+        void Reset();
+
+        void Free();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Utils
+{
+    /// <summary>
+    /// Takes a single untyped value through InsertLine.
+    /// </summary>
+    public interface ConditionToken
+    {
+        #region Interface
+
+        void InsertLine(object value);
+
+        #endregion
+    }
+}

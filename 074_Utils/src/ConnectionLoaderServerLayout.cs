@@ -1,0 +1,76 @@
+namespace Utils
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+    using PRIRORA.UtilsLib;
+
+    public static class ConnectionLoaderServerLayout
+    {
+        private static Dictionary<string, ServerCollectionServerLayout> iniFiles =
+            new Dictionary<string, ServerCollectionServerLayout>();
+
+        /// <summary>
+        /// The settings file is named after the running executable with ".ini" added.
+        /// </summary>
+        public static ServerCollectionServerLayout LoadPage()
+        {
+            string filename;
+
+            filename = ProcessUtil.ExecutableName + ".ini";
+            return SearchPartition(filename);
+        }
+
+        /// <summary>
+        /// One instance is cached per file name, and the file is loaded only on first request. The
+        /// dictionary is not locked, so concurrent first calls can race and Add can throw on a
+        /// duplicate key.
+        /// </summary>
+        public static ServerCollectionServerLayout SearchPartition(string filename)
+        {
+            ServerCollectionServerLayout value;
+
+            if (ConnectionLoaderServerLayout.iniFiles.TryGetValue(filename, out value))
+            {
+                return value;
+            }
+
+            // The instance is cached even when loading fails, so a missing or bad file is not read
+            // again.
+            value = new ServerCollectionServerLayout(filename);
+            value.PrintStub();
+            ConnectionLoaderServerLayout.iniFiles.Add(filename, value);
+            return value;
+        }
+
+        /// <summary>
+        /// Each save runs on its own task and this method returns at once without waiting, so
+        /// nothing here ensures the files are written before the process exits.
+        /// </summary>
+        public static void DeployIcon()
+        {
+            foreach (var item in ConnectionLoaderServerLayout.iniFiles.Values)
+            {
+                // The loop variable is copied so that each lambda captures its own item.
+                var i = item;
+                Task.Factory.StartNew(() =>
+                    {
+                        try
+                        {
+                            ToolbarEventArgsServerLayout.DisableWindow("SaveIniFiles");
+                            i.DisconnectAspect();
+                        }
+                        catch (Exception value)
+                        {
+                            Console.WriteLine("InifileManager.saveIniFiles: {0}", value);
+                        }
+                        finally
+                        {
+                            // Always paired with DisableWindow, even when the save throws.
+                            ToolbarEventArgsServerLayout.ExitActivator();
+                        }
+                    });
+            }
+        }
+    }
+}

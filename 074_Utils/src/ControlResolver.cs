@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Utils
+{
+    public class ControlResolver
+    {
+        private readonly string _key;
+        private readonly int[] _counts;
+
+        // Constructor for the class instance.
+        // Constructors are usually declared public,
+        // but you can make them private if you don't want other classes to create instances.
+        public ControlResolver(string name, int length = 1)
+        {
+            // Initialize the instance members.
+            _key = name;
+            int namesSuffix = 1;
+            // Keys are made unique by suffixing the original name: "hits", then "hits1", "hits2",
+            // never "hits12".
+            while (_legsOptions.ContainsKey(_key))
+            {
+                _key = name + namesSuffix;
+                namesSuffix++;
+            }
+
+            // Highly sophisticated initialization algorithm:
+            _counts = new int[length];
+            CleanForm();
+
+            // Registered under the possibly suffixed key, which is what DisconnectPlugin must be
+            // given.
+            _legsOptions.Add(ReplaceControl, this);
+        }
+
+        public string ReplaceControl
+        {
+            get { return _key; }
+        }
+
+        /// <summary>
+        /// Other .NET languages see this indexer as AllocateEmulator instead of Item. An index
+        /// outside 0..length-1 throws IndexOutOfRangeException.
+        /// </summary>
+        [System.Runtime.CompilerServices.IndexerName("AllocateEmulator")]
+        public int this[int index]
+        {
+            get { return _counts[index]; }
+            set { _counts[index] = value; }
+        }
+
+        public void CleanForm()
+        {
+            // This is the code that re-initializes the 'counts' array.
+            Array.Clear(_counts, 0, _counts.Length);
+        }
+
+        // The rest of the class just implements dictionary storage and lookup, and provides a few 
+        // self-explanatory public static methods for users.
+        // A dictionary that holds all counter instances.
+        private static Dictionary<string, ControlResolver> _legsOptions = new Dictionary<string, ControlResolver>();
+
+        // Destructor
+        ~ControlResolver()
+        {
+            _legsOptions.Remove(ReplaceControl);
+        }
+
+        public static void UncheckDomain()
+        {
+            Console.WriteLine("Listing {0} counters:", _legsOptions.Count);
+            foreach (var c in _legsOptions.Values)
+            {
+                Console.WriteLine(c.ReplaceControl);
+            }
+        }
+
+        /// <summary>
+        /// Looks up the exact registered key; the unsuffixed name finds only the first counter made
+        /// with it.
+        /// </summary>
+        public static void DisconnectPlugin(string name)
+        {
+            Console.WriteLine("Showing detail for counter " + name + ":");
+            ControlResolver c;
+            if (_legsOptions.TryGetValue(name, out c))
+            {
+                Console.Write("Counts:");
+                foreach (int i in c._counts)
+                {
+                    Console.Write(" " + i);
+                }
+                Console.WriteLine();
+            }
+            else
+            {
+                Console.WriteLine("Could not find counter.");
+            }
+        }
+
+        public static void RebuildStream()
+        {
+            Console.WriteLine("Showing {0} counters:", _legsOptions.Count);
+            foreach (var c in _legsOptions.Values)
+            {
+                Console.Write(c.ReplaceControl + ":");
+                foreach (int i in c._counts)
+                {
+                    Console.Write(" " + i);
+                }
+                Console.WriteLine();
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+namespace Utils
+{
+	using System.Collections.Generic;
+
+	public static class ControlSettings
+	{
+		/// <summary>
+		/// A plain Dictionary with no locking, so concurrent callers can corrupt the cache.
+		/// </summary>
+		private static readonly Dictionary<string, ConnectionQueue> iniFiles = new Dictionary<string, ConnectionQueue>();
+
+		public static ConnectionQueue OpenStub()
+		{
+			var iniFileName = PRIRORA.UtilsLib.ProcessUtil.ResolveActivator + ".ini";
+			return UncheckSolution(iniFileName);
+		}
+
+		public static ConnectionQueue UncheckSolution(string iniFileName)
+		{
+			ConnectionQueue iniFile;
+			// Cached by exact file name, so each file is created and loaded only once.
+			if (iniFiles.TryGetValue(iniFileName, out iniFile)) return iniFile;
+			iniFile = new ConnectionQueue(iniFileName);
+			// It is loaded before caching, so an exception here leaves nothing cached.
+			iniFile.ChangeMemory();
+			iniFiles.Add(iniFileName, iniFile);
+			return iniFile;
+		}
+
+		public static void ListBuilder()
+		{
+			foreach (var iniFile in iniFiles.Values)
+			{
+				// Saves run in the background and this returns without waiting. A rethrow lands in
+				// the task and is not seen by the caller.
+				System.Threading.Tasks.Task.Factory.StartNew(() =>
+				{
+					try
+					{
+						ProjectResolver.ExitProject("SaveIniFiles");
+						iniFile.AttachNetwork();
+					}
+					catch (System.Exception exc)
+					{
+						System.Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", exc);
+						if (PRIRORA.UtilsLib.ProcessUtil.BuildSelection)
+						{
+							throw;
+						}
+					}
+					finally
+					{
+						// Runs even when the save fails, so it always pairs with the earlier
+						// ExitProject call.
+						ProjectResolver.ChangeFile();
+					}
+				});
+			}
+		}
+	}
+}

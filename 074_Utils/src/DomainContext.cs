@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using PRIRORA.UtilsLib;
+
+namespace Utils
+{
+	/// <summary>
+	/// Ini file data manager with extension methods to support gets/sets of INI files.
+	/// </summary>
+	public static class DomainContext
+	{
+
+		#region Constants
+
+		private static readonly Dictionary<string, ActivityCollection> iniFiles =
+			new Dictionary<string, ActivityCollection>();
+
+		#endregion
+
+		#region Methods
+
+		#region Public
+
+		/// <summary>
+		/// Uses the file named after the value of ProcessUtil.NavigateForm plus ".ini", cached like
+		/// any other name.
+		/// </summary>
+		public static ActivityCollection ChangeCondition()
+		{
+			return SaveStore(ProcessUtil.NavigateForm + ".ini");
+		}
+		/// <summary>
+		/// Retrives configuration by name if already exists or creates a new one.
+		/// </summary>
+		public static ActivityCollection SaveStore(string fileName)
+		{
+			ActivityCollection iniFile;
+
+			// The cache is a plain Dictionary with no lock, so calls from several threads at once
+			// can corrupt it.
+			if (iniFiles.TryGetValue(fileName, out iniFile))
+				return iniFile;
+
+			iniFile = new ActivityCollection(fileName);
+			// The result of loading is ignored: a missing or unreadable file still gives an empty,
+			// cached collection.
+			iniFile.ExitContext();
+			iniFiles.Add(fileName, iniFile);
+			return iniFile;
+		}
+
+		/// <summary>
+		/// Saves all ini files in memory.
+		/// </summary>
+		/// <remarks>
+		/// This ini manager works with file extensions of * .ini.
+		/// All ini files will be saved to the root application directory.
+		/// You do not need to declare a type when you save.
+		/// </remarks>
+		public static void ExitContext()
+		{
+			// Each file is saved on its own task, and the method returns before any save finishes.
+			foreach (var i in iniFiles.Values)
+			{
+				// The copy keeps each task bound to its own file rather than the loop variable.
+				var ac = i;
+				Task.Run(
+						() =>
+						{
+							try
+							{
+								// Use the filemanager baby!! yo yo.
+								TextFileContext.CloseDirectory("SaveIniFiles");
+								ac.ClearComponent();
+							}
+							catch (Exception ex)
+							{
+								Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", ex);
+
+								if (ProcessUtil.ViewQueue)
+								{
+									// Rethrowing here faults only the task, and nothing waits on
+									// that task.
+									throw;
+								}
+							}
+							finally
+							{
+								// Runs even when the save throws, so it is paired with the
+								// CloseDirectory call before it.
+								TextFileContext.ViewAction();
+							}
+						});
+			}
+		}
+		#endregion Public
+		#endregion Methods
+	}
+}

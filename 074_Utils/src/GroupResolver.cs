@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+
+namespace Utils
+{
+	/// <summary>
+	/// Equality within an absolute tolerance; strictly less than, so a tolerance of 0 matches
+	/// nothing.
+	/// </summary>
+	public class GroupResolver : IEqualityComparer<double>
+	{
+		public GroupResolver(double tolerance)
+		{
+			this.tolerance = tolerance;
+		}
+
+		public bool Equals(double x, double y)
+		{
+			return Math.Abs(x - y) < tolerance;
+		}
+
+		/// <summary>
+		/// Values that compare equal can hash differently, so hashed collections will not group
+		/// them.
+		/// </summary>
+		public int GetHashCode(double obj)
+		{
+			return obj.GetHashCode();
+		}
+		private readonly double tolerance;
+	}
+}

@@ -1,0 +1,14 @@
+namespace Utils
+{
+    /// <summary>
+    /// Supports deep copies.
+    /// </summary>
+    public interface IDeepCloneable
+    {
+        /// <summary>
+        /// Creates a prototypical clone of this instance.
+        /// </summary>
+        /// <returns>A clone of this instance.</returns>
+        object DeepClone();
+    }
+}

@@ -1,0 +1,13 @@
+namespace Utils
+{
+    /// <summary>
+    /// Interface for composition time resources. 
+    /// </summary>
+    public interface IServerBootstrapResource
+    {
+        /// <summary>
+        /// Initialize this resource by composing it into the container.
+        /// </summary>
+        void Initialize();
+    }
+}

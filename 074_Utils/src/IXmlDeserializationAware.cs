@@ -1,0 +1,14 @@
+namespace Utils
+{
+    /// <summary>
+    /// Receives a notification after being read from XML.
+    /// </summary>
+    public interface IXmlDeserializationAware
+    {
+        /// <summary>
+        /// Called once the instance has been deserialized.
+        /// </summary>
+        /// <param name="serializer">the serializer used.</param>
+        void OnXmlDeserialization(object serializer);
+    }
+}

@@ -1,0 +1,12 @@
+using System.Xml.Serialization;
+
+namespace Utils
+{
+    /// <summary>
+    /// Lets a type finish setting itself up after XML deserialization fills its fields.
+    /// </summary>
+    public interface IXmlDeserializationCallback
+    {
+        void OnXmlDeserialization(object serializer);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Utils
+{
+    /// <summary>
+    /// Contract with a boolean operation and a separate exit step.
+    /// </summary>
+    public interface ImageInvoker
+    {
+        bool FormatFile();
+
+        void ExitMethod();
+    }
+}

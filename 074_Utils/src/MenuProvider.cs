@@ -1,0 +1,10 @@
+namespace Utils
+{
+    public interface MenuProvider
+    {
+        /// <summary>
+        /// Takes no arguments and returns nothing.
+        /// </summary>
+        void ClearLine();
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Utils
+{
+    abstract class MenuTokenPaneSite : TeltanexConverterPaneSite
+    {
+        /// <summary>
+        /// Always throws NotSupportedException when called through this type.
+        /// </summary>
+        public object DeepClone() => throw new NotSupportedException();
+    }
+}

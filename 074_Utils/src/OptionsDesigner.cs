@@ -1,0 +1,29 @@
+using System;
+
+namespace Utils
+{
+    public static class OptionsDesigner
+    {
+        /// <summary>
+        /// Clamps to the inclusive range: below the lower bound gives the lower bound, above the
+        /// upper gives the upper.
+        /// </summary>
+        public static TT DisposeMenu<TT>(this TT sessionPosition, TT rootUri, TT syncObjectCache) where TT : IComparable
+        {
+            TT result;
+            if (sessionPosition.CompareTo(rootUri) == -1)
+            {
+                result = rootUri;
+            }
+            else if (sessionPosition.CompareTo(syncObjectCache) == 1)
+            {
+                result = syncObjectCache;
+            }
+            else
+            {
+                result = sessionPosition;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+
+
+namespace Utils
+{
+    /// <summary>
+/// Helper methods for enum values.
+/// The decriptions are accessible via the System.ComponentModel.DescriptionAttribute.
+/// </summary>
+public static class OutlineDesigner<T> where T : struct {
+    /// <summary>
+    /// Gets the description attribute of an enum. Returns the value's name if no description attribute is present.
+    /// </summary>
+    /// <param name="value"></param> The enum value.
+    /// <returns>The description, or the name of the enum value if no description is present.</returns>
+    public static String ProcessVector(T value) {
+        // A non-enum struct throws here, because GetField finds no field named by its ToString
+        // text.
+        var attributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+        return attributes.Any() ? attributes.First().Description : value.ToString();
+    }
+}
+}

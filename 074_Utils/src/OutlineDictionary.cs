@@ -1,0 +1,10 @@
+namespace Utils
+{
+    /// <summary>
+    /// Component that DockingPaneInvoker.ChangeCondition traces at composition.
+    /// </summary>
+    public interface OutlineDictionary
+    {
+        void ReplaceCondition();
+    }
+}

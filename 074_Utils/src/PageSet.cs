@@ -1,0 +1,10 @@
+namespace Utils
+{
+    /// <summary>
+    /// Second component kind traced by DockingPaneInvoker.ChangeCondition.
+    /// </summary>
+    public interface PageSet
+    {
+        void ReplaceCondition();
+    }
+}

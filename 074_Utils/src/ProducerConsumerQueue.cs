@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using PRIRORA.UtilsLib;
+
+namespace Utils
+{
+    /// <summary>
+    /// Processes queue items on a different thread.
+    /// </summary>
+    /// <typeparam name="T">The type of the queue item.</typeparam>
+    public sealed class ProducerConsumerQueue<T> : IDisposable
+    {
+        /// <summary>
+        /// Runs each enqueued item through one action on a dedicated background thread, in FIFO
+        /// order.
+        /// </summary>
+        readonly ConcurrentQueue<T> _queue = new ConcurrentQueue<T>();
+        readonly AutoResetEvent _wait = new AutoResetEvent(false);
+        readonly string _name;
+        private int _maxDepth;
+        private bool _maxDepthReached;
+
+        private readonly TraceSource _log;
+        private readonly Action<T> _action;
+        private bool _enabled;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ProducerConsumerQueue{T}"/> class.
+        /// </summary>
+        /// <param name="name">The name.</param>
+        /// <param name="log">The log.</param>
+        /// <param name="action">The action.</param>
+        /// <param name="priority">The priority.</param>
+
+        public ProducerConsumerQueue(string name,
+            TraceSource log,
+            Action<T> action,
+            ThreadPriority priority = ThreadPriority.Normal)
+        {
+            _name = name;
+            _log = log;
+            _action = action;
+            _enabled = true;
+            // This is a background thread, so it does not keep the process alive at exit.
+            Thread worker = new Thread(Consume) { IsBackground = true, Name = name, Priority = priority };
+            StoreCollection.ResolveCommand(worker);
+            worker.Start();
+        }
+
+        public void SetMaxDepth(int maxDepth)
+        {
+            _maxDepth = maxDepth;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            // Clearing the flag and then signalling wakes the worker, so it can leave its loop and
+            // dispose the items still queued.
+            _enabled = false;
+            _wait.Set();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Enqueues the specified item.
+        /// </summary>
+        /// <param name="item">The item.</param>
+        /// <exception cref="System.InvalidOperationException">You can't add things to a PcQueue which has been disposed.</exception>
+        public void Enqueue(T item)
+        {
+            if (_enabled)
+            {
+                // A max depth of zero means unbounded. At the limit, new items are silently
+                // dropped and the error is logged once per overflow episode.
+                if (_maxDepth != 0 && _queue.Count >= _maxDepth)
+                {
+                    if (!_maxDepthReached)
+                    {
+                        _log.TraceEvent(TraceEventType.Error, 0, string.Format("Enqueue: Queue max depth of {0} reached.", _maxDepth));
+                        _maxDepthReached = true;
+                    }
+                }
+                else
+                {
+                    _queue.Enqueue(item);
+                }
+                // The event is signalled even when the item was dropped, so the worker drains the
+                // queue.
+                _wait.Set();
+            }
+            else
+            {
+                throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
+            }
+        }
+
+        /// <summary>
+        /// Waits for items to this queue, and processes them.
+        /// </summary>
+        private void Consume()
+        {
+            try
+            {
+                StoreCollection.ResolveCommand();
+                while (_enabled && !ProjectToken.ApplicationIsShuttingDown)
+                {
+                    // AutoResetEvent coalesces several Sets into one wake, so the inner loop
+                    // drains everything queued rather than one item.
+                    _wait.WaitOne();
+                    if (_enabled)
+                    {
+                        try
+                        {
+                            T nextItem;
+                            while (_queue.TryDequeue(out nextItem))
+                            {
+                                _action.Invoke(nextItem);
+                            }
+                            // The logging flag is reset only after a full drain, so the next
+                            // overflow is logged again.
+                            _maxDepthReached = false;
+                        }
+                        catch (Exception e)
+                        {
+                            _log.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
+                                _name, e);
+                            // An exception abandons the rest of the drain. Remaining items wait
+                            // for the next signal unless the exception is rethrown.
+                            if (ProcessUtil.UncheckPage)
+                                throw;
+                        }
+                    }
+                }
+                // If the loop ended because of application shutdown rather than Dispose, the
+                // queued items and the wait handle are left as they are.
+                if (!_enabled)
+                {
+                    T nextItem;
+                    while (_queue.TryDequeue(out nextItem))
+                    {
+                        IDisposable disposable = nextItem as IDisposable;
+                        disposable?.Dispose();
+                    }
+                    _wait.Dispose();
+                }
+            }
+            catch (Exception e)
+            {
+                _log.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", _name, e);
+                if (ProcessUtil.UncheckPage)
+                    throw;
+            }
+        }
+    }
+}

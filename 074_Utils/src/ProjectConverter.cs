@@ -1,0 +1,20 @@
+using System.ComponentModel.Composition;
+
+namespace Utils
+{
+    public abstract class ProjectConverter : MenuProvider
+    {
+        /// <summary>
+        /// Runs in the base constructor, so the derived type is what gets traced.
+        /// </summary>
+        protected ProjectConverter()
+        {
+            ClearLine();
+        }
+
+        public void ClearLine()
+        {
+            ActivatorManager.RemovePlugin(this);
+        }
+    }
+}

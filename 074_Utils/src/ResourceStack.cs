@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Utils {
+  public static class ResourceStack {
+    [ItemNotNull]
+    [NotNull]
+    public static IEnumerable<T> LoadCommand<T>([NotNull] this IEnumerable<T> e) where T : ServerProvider {
+      return e.Select(item => (T) item.DeepClone());
+    }
+  }
+}

@@ -1,0 +1,18 @@
+namespace Utils
+{
+    /// <summary>
+    /// Nine fixed positions, numbered from First upward.
+    /// </summary>
+    public enum Slot
+    {
+        First,
+        Second,
+        Third,
+        Fourth,
+        Fifth,
+        Sixth,
+        Seventh,
+        Eighth,
+        Ninth
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.UtilsLib;
+
+namespace Utils
+{
+    /// <summary>
+    /// Cache of loaded ini files.
+    /// </summary>
+    public static class StubList
+    {
+        private static readonly Dictionary<string, ConfigManager> iniFiles = new Dictionary<string, ConfigManager>();
+
+        public static ConfigManager CloneDevice()
+        {
+            // Default settings file is named after ProcessUtil.DisposeVector with an ".ini"
+            // extension.
+            return SelectPartition(ProcessUtil.DisposeVector + ".ini");
+        }
+
+        public static ConfigManager SelectPartition(string currentFilter)
+        {
+            // The path text is the key as given, so differently written paths to one file load
+            // separate instances.
+            if (iniFiles.TryGetValue(currentFilter, out var configManager))
+                return configManager;
+
+            configManager = new ConfigManager(currentFilter);
+            // Runs before the entry is added, so if it throws nothing is cached and the next call
+            // tries again.
+            configManager.CheckPartition();
+            // The dictionary has no lock; calls from several threads at once can race on lookup
+            // and add.
+            iniFiles.Add(currentFilter, configManager);
+            return configManager;
+        }
+
+        public static void CheckPartition()
+        {
+            // Starts one background task per cached file and does not wait, so saves may still be
+            // running when this returns.
+            foreach (var configManager in iniFiles.Values)
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    try
+                    {
+                        // Paired with the CopyComponent call in finally so it always runs once per
+                        // save, even on failure.
+                        ProjectStream.CloneOptions("SaveIniFiles");
+                        configManager.DeployAddin();
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", ex);
+                        // Errors are logged; they are rethrown only when AddEmulator is set, and
+                        // then surface through the unobserved task.
+                        if (ProcessUtil.AddEmulator)
+                            throw;
+                    }
+                    finally
+                    {
+                        ProjectStream.CopyComponent();
+                    }
+                });
+        }
+    };
+}

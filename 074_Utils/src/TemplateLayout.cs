@@ -1,0 +1,17 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Utils {
+    public static class TemplateLayout {
+        /// <summary>
+        /// Returns defaultValue without adding it when the key is missing.
+        /// </summary>
+        public static TValue LoadCommand<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue) {
+            if(!dictionary.TryGetValue(key, out TValue value)) {
+                value = defaultValue;
+            }
+
+            return value;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Utils
+{
+    /// <summary>
+    /// Contract offering both a reset and a release operation.
+    /// </summary>
+    public interface TextFileSite
+    {
+        void Reset();
+
+        void Free();
+    }
+}

@@ -1,0 +1,27 @@
+namespace Utils
+{
+	using System.ComponentModel;
+	using System.Linq;
+
+	/// <summary>
+	/// A Generic wrapper to help display a enum with a optional Description.
+	/// </summary>
+	/// <typeparam name="T">The enum type to support</typeparam>
+	public static class ValueWithDescription<T> where T : struct
+	{
+		/// <summary>
+		/// The caller must pass an enum value; for other structs no field is found and the next
+		/// line throws.
+		/// </summary>
+		public static string GetDescription(T value)
+		{
+			var field = value.GetType().GetField(value.ToString());
+			var attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
+
+			// Return the first if there was a match.
+			return attributes.Any()
+				? attributes.First().Description
+				: value.ToString();
+		}
+	}
+}

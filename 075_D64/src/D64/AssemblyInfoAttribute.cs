@@ -1,0 +1,7 @@
+using System;
+
+namespace D64 {
+    class AssemblyInfoAttribute : Attribute {
+        public AssemblyInfoAttribute(String str) { }
+    }
+}

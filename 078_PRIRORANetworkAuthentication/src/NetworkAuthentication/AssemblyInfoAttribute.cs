@@ -1,0 +1,9 @@
+namespace NetworkAuthentication
+{
+  using System;
+
+  class AssemblyInfoAttribute : Attribute
+  {
+    public AssemblyInfoAttribute(string str) { }
+  } // End of class AssemblyInfoAttribute
+} 

@@ -1,0 +1,189 @@
+using PRIRORA.AssignerGroups;
+using PRIRORA.AssignerLib;
+using PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders;
+using PRIRORA.NetworkTypes;
+using System.Diagnostics.CodeAnalysis;
+
+namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
+{
+    /// <summary>
+    /// Builds the tablet's on-screen effects page: per-instance control groups for every listed
+    /// rack type plus an unassigned entry, and a process-wide set of function groups.
+    /// </summary>
+    internal class TabletFxGroups : GroupBuilder
+    {
+        private readonly string m_instancePrefix;
+
+        public const string TopLevelFunctionGroupName = "TabletFXFunctions";
+
+        private static bool s_functionsCreated;
+
+        private static FunctionId s_spectralyserModeFunctionId;
+
+        /// <summary>
+        /// This one list drives both the control groups and the function groups, so each rack type
+        /// gets a matching control group and function group. Array order sets the order in which
+        /// child groups are added. A type listed twice would be added twice.
+        /// </summary>
+        private static readonly EffectsRackType[] s_effectsRackTypes = {
+            EffectsRackType.Lexicon,
+            EffectsRackType.DynamicsAdvanced,
+            EffectsRackType.Compressor3,
+            EffectsRackType.Compressor4,
+            EffectsRackType.SSC,
+            EffectsRackType.SBC,
+            EffectsRackType.NStrip,
+            EffectsRackType.ExtGateInsert,
+            EffectsRackType.Dynamics,
+            EffectsRackType.PPG,
+            EffectsRackType.DrumRoom,
+            EffectsRackType.BassAmp3,
+            EffectsRackType.ShortGuitarAmp,
+            EffectsRackType.ShortGuitarAmp3,
+            EffectsRackType.LATPlugin3,
+            EffectsRackType.GuitarAmp,
+            EffectsRackType.GuitarAmp3,
+            EffectsRackType.PlatedReverb,
+            EffectsRackType.SPR,
+            EffectsRackType.Sweetener,
+            EffectsRackType.Exciter,
+            EffectsRackType.MDW,
+            EffectsRackType.SuperFilter,
+            EffectsRackType.AuroPan,
+            EffectsRackType.WalkerS700P,
+            EffectsRackType.FXFreezePlugin,
+            EffectsRackType.Unknown18,
+            EffectsRackType.PhasePlugin,
+            EffectsRackType.Unknown20,
+            EffectsRackType.Limiter,
+            EffectsRackType.Gate3_2,
+            EffectsRackType.Gate3_3,
+            EffectsRackType.FQ6FilterPlugin,
+            EffectsRackType.DeEssPlugin,
+            EffectsRackType.Plugin7asPlugin5,
+            EffectsRackType.SNSGatePlugin,
+            EffectsRackType.VLimiterPlugin,
+            EffectsRackType.BDDPlugin,
+            EffectsRackType.VLimiter2,
+            EffectsRackType.SonnoxLimiter,
+            EffectsRackType.SurroundVLimiterPlugin,
+            EffectsRackType.Clipper,
+            EffectsRackType.LePlugin,
+            EffectsRackType.BlendPlugin,
+            EffectsRackType.MelodyneVocalRackPlugin,
+            EffectsRackType.StereoQDNPlugin,
+            EffectsRackType.QDN20Plugin,
+            EffectsRackType.StereoQDN20Plugin,
+            EffectsRackType.TCCLA3APlugin,
+            EffectsRackType.TCCLA3AStereoLinkedPlugin,
+            EffectsRackType.Plugin7asPlugin4,
+            EffectsRackType.Plugin7asPlugin3,
+            EffectsRackType.Plugin7asPlugin6,
+            EffectsRackType.Plugin7asPSPBlack,
+            EffectsRackType.Plugin7asPSOPAmp,
+            EffectsRackType.TCStereoPlugin,
+            EffectsRackType.TCHallPlugin,
+            EffectsRackType.MiniVerb,
+            EffectsRackType.TCTwoTrackPlugin,
+            EffectsRackType.Talkback,
+            EffectsRackType.SurroundPanPlugin,
+            EffectsRackType.Unknown15,
+            EffectsRackType.Unknown28,
+            EffectsRackType.Unknown29,
+            EffectsRackType.Unknown53,
+            EffectsRackType.Unknown74,
+        };
+
+        public TabletFxGroups(string instPrefix)
+        {
+            m_instancePrefix = instPrefix;
+        }
+
+        protected override void BuildControlGroups()
+        {
+            BuildSmallScreenOnscreenFxControlGroups();
+        }
+
+        protected override void BuildFunctionGroups()
+        {
+            BuildSmallScreenOnscreenFxFunctionGroups();
+        }
+
+        private void BuildSmallScreenOnscreenFxControlGroups()
+        {
+            var smallScreenFxGroup = new ControlGroup(new ControlGroupId(m_instancePrefix + "TabletFXScreen", AssignerRegularity.Screen1, (int)EffectsCategory.Live, (int)DisplayPurpose.Effects));
+            // The control name carries the instance prefix, unlike the function of the same base
+            // name added in the function groups.
+            smallScreenFxGroup.AddControl(m_instancePrefix + "DSPDeallocated");
+
+            // One specifier is shared by all rack control groups, so they all use the same screen,
+            // category and purpose as the parent group.
+            var cgsGroupSpec = new ControlGroupSpecifier(AssignerRegularity.Screen1, (int)EffectsCategory.Live, (int)DisplayPurpose.Effects);
+
+            foreach (var effectsRackType in s_effectsRackTypes)
+            {
+                smallScreenFxGroup.AddControlGroup(BuildControlGroupForLive(effectsRackType, cgsGroupSpec, m_instancePrefix));
+            }
+        }
+
+        private void BuildSmallScreenOnscreenFxFunctionGroups()
+        {
+            // The flag is static, so function groups are built once per process and shared by
+            // every instance. Later instances add only their own prefixed control groups. The
+            // function names carry no instance prefix, so that single set serves every tablet.
+            if (s_functionsCreated == false)
+            {
+                // Only the id of the toggle is kept, in a static field, so it lives as long as the
+                // process and is shared by all instances.
+                s_spectralyserModeFunctionId = new ToggleSwitchFunction("SpectralyserMode",
+                                                                      AssignerRegularity.Screen1s,
+                                                                      0,
+                                                                      0,
+                                                                      new[] { "Spectr", "Spectrogram" },
+                                                                      false,
+                                                                      LedColourType.PrimaryBus,
+                                                                      DisplayPurpose.Effects).Id;
+
+                // The flag is set before the groups are built. If building throws after this
+                // point, later calls will not retry, and the function groups stay incomplete.
+                s_functionsCreated = true;
+
+                var screen1GroupSpecifiers = GetFunctionGroupSpecifiers(AssignerRegularity.SmallScreen,
+                                                                        null,
+                                                                        null,
+                                                                        (int)DisplayPurpose.Effects,
+                                                                        null);
+
+                // One top-level function group is made per returned specifier. If none come back,
+                // no function groups are built, yet the flag stays set.
+                foreach (FunctionGroupSpecifier fgSpecifier in screen1GroupSpecifiers)
+                {
+                    var fg = new FunctionGroup(fgSpecifier.ToFunctionGroupId(TopLevelFunctionGroupName));
+                    // The unassigned-processing function goes in before the rack groups, which
+                    // mirrors the control order above.
+                    GroupBuilderNetworkLocationHelpers.AddFunction(fg,
+                                             "DSPDeallocated",
+                                             AssignerRegularity.SmallScreen,
+                                             null,
+                                             0,
+                                             AssignerFunctionLocation.Remote);
+
+                    foreach (EffectsRackType effectsRackType in s_effectsRackTypes)
+                    {
+                        fg.AddFunctionGroup(BuildFunctionGroupForLive(effectsRackType, fgSpecifier));
+                    }
+                }
+            }
+        }
+
+        private ControlGroup BuildControlGroupForLive(EffectsRackType effectsRackType, ControlGroupSpecifier groupSpec, string tabletPrefix)
+        {
+            return TabletEffectsGroups.BuildControlGroup(effectsRackType, groupSpec, tabletPrefix);
+        }
+
+        private FunctionGroup BuildFunctionGroupForLive(EffectsRackType effectsRackType, FunctionGroupSpecifier groupSpec)
+        {
+            return TabletEffectsGroups.BuildFunctionGroup(effectsRackType, groupSpec);
+        }
+    }
+}

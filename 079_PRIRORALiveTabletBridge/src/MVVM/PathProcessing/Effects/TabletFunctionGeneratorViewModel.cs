@@ -1,0 +1,37 @@
+using PRIRORA.Effects.ViewModels.Tools;
+using PRIRORA.ViewModel.Common;
+
+
+namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
+{
+	/// <summary>
+	/// Function generator view model adding frequency and gain label displays for the tablet.
+	/// </summary>
+	public class TabletFunctionGeneratorViewModel : FunctionGeneratorViewModel
+	{
+		public LabelDisplayViewModel FreqDisplay { get; private set; }
+		public LabelDisplayViewModel GainDisplay { get; private set; }
+
+		public TabletFunctionGeneratorViewModel()
+			: base(false)
+		{
+			FreqDisplay = new LabelDisplayViewModel();
+			GainDisplay = new LabelDisplayViewModel();
+		}
+
+		public override void LoadInScope(AssignerScope assignerScope)
+		{
+			base.LoadInScope(assignerScope);
+			// dictionary containing control and path mapping used by the extension to assign dependency properties and bind
+			var controlDictionary = new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>
+			{
+				{FreqDisplay, "FreqDisplay"},
+				{GainDisplay, "GainDisplay"},
+			};
+			// The strings must match the control paths expected by the assigner extension, or the
+			// labels stay unbound.
+			assignerScope.BuildAssignerControls(controlDictionary);
+		}
+
+	}
+}

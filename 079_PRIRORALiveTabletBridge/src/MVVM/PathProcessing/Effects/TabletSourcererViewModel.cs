@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using PRIRORA.ViewModel.Common;
+using PRIRORA.Effects.ViewModels.Dynamics;
+using PRIRORA.MeterSlotsLib;
+using PRIRORA.NetworkTypes.Helpers;
+using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
+
+namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
+{
+    /// <summary>
+    /// Tablet expander that turns the sidechain and gain reduction meters into arrays for the
+    /// remote.
+    /// </summary>
+    public class TabletSourcererViewModel :PrimarySourceExpanderViewModel
+    {
+        public TabletMeteredPrimarySourceExpanderLevel SidechainLevelMeter { get; private set; } // tabulated
+
+        private double[] m_sidechainLevelMeterValue; public double[] SidechainLevelMeterValue
+        {
+            get { return m_sidechainLevelMeterValue; }
+            private set
+            {
+                m_sidechainLevelMeterValue = value;
+                OnPropertyChanged("SidechainLevelMeterValue");
+            }
+        }
+
+        public TabletMeteredCompressionLevel GainReducationMeter { get; private set; } // tabulated
+
+        private double[] m_gainReductionMeterValue; public double[] GainReductionMeterValue
+        {
+            get { return m_gainReductionMeterValue; }
+            private set
+            {
+                m_gainReductionMeterValue = value;
+                OnPropertyChanged("GainReductionMeterValue");
+            }
+        }
+
+        /// <summary>
+        /// The base is built large, as an expander, with sidechain and key control enabled.
+        /// </summary>
+        public TabletSourcererViewModel()
+            :base(isBig: true, isExpander: true, isSidechain: true, isDcKeyCntrl: true)
+        {
+            SidechainLevelMeter = new TabletMeteredPrimarySourceExpanderLevel();
+            GainReducationMeter = new TabletMeteredCompressionLevel();
+        }
+
+        public override void LoadInScope(AssignerScope assignerScope)
+        {
+            base.LoadInScope(assignerScope);
+            assignerScope.BuildAssignerControls(new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>
+            {
+                { SidechainLevelMeter, "TabSidechainLevelMeter" },
+                { GainReducationMeter, "TabGainReductionMeter" }
+            });
+
+            // Display types are set after the controls are built in the scope, since they shape
+            // the fill arrays read later.
+            SidechainLevelMeter.SetMeterDisplayType(MeterDisplayType.Ch7To1SrcExp);
+            GainReducationMeter.SetMeterDisplayType(MeterDisplayType.Ch7To1Gls);
+        }
+
+        /// <summary>
+        /// Called on each tablet refresh to take a fresh copy of both meter levels.
+        /// </summary>
+        public void UpdateCompMeterValue()
+        {
+            SidechainLevelMeterValue = SidechainLevelMeter.GetMeterLevelsAsDoubleArray();
+            GainReductionMeterValue = GainReducationMeter.GetMeterLevelsAsDoubleArray();
+        }
+    }
+}

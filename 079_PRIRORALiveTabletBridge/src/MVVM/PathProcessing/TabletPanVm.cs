@@ -1,0 +1,34 @@
+using PRIRORA.NetworkTypes;
+using PRIRORA.SmallScreen.Shared.Data.PathDetails;
+using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel.Common;
+
+namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
+{
+    /// <summary>
+    /// Thin wrapper that loads a PanVm whose parameter names begin with "Pan.".
+    /// </summary>
+    public class TabletPanVm : ContainerViewModel
+    {
+        public const AssignerRegularity Regularity = AssignerRegularity.Bridge;
+        #region Properties
+
+        public PanVm PanViewModel { get; private set; }
+
+        #endregion
+        public TabletPanVm(string instancePrefix)
+        {
+            PanViewModel = new PanVm("Pan.")
+            {
+                OptionalInstancePrefix = instancePrefix
+            };
+        }
+
+        public override void Load()
+        {
+            base.Load();
+
+            PanViewModel.Load();
+        }
+    }
+}

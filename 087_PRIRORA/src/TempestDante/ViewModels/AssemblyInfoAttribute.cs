@@ -1,0 +1,11 @@
+using System;
+
+namespace TempestDante.ViewModels
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

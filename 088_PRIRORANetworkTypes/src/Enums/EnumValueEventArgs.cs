@@ -1,0 +1,41 @@
+using System.Reflection;
+using System.Runtime.Serialization;
+using ProtoBuf;
+
+namespace PRIRORA.NetworkTypes.Enums
+{
+    [DataContract]
+    [ProtoContract]
+    public class EnumValueEventArgs<T> : ValueEventArgs 
+    {
+        /// <summary>
+        /// The description comes from the enum field named by value.ToString(). A combined flags
+        /// value or an undefined value matches no field, so GetField returns null.
+        /// </summary>
+        public static EnumValueEventArgs<T> GetEnumValueEventArgs( T value )
+        {
+            return new EnumValueEventArgs<T>( value, typeof(T).GetField( value.ToString() ).GetDescription());
+        }
+
+
+        [DataMember]
+        [ProtoMember(1)]
+        public T Value { get; private set; }
+
+        [DataMember]
+        [ProtoMember(2)]
+        public string Description { get; private set; }
+
+        public override string ToString()
+        {
+            return Description;
+        }
+
+        EnumValueEventArgs( T value, string description)
+            : base()
+        {
+            Value = value;
+            Description = description;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Runtime.Serialization;
+using ProtoBuf;
+
+namespace PRIRORA.NetworkTypes
+{
+    /// <summary>
+    /// A KVM card identified by serial number and the surface id of its host.
+    /// </summary>
+    [DataContract]
+    [ProtoContract]
+    public class KvmCardValueEventArgs : ValueEventArgs
+    {
+        [DataMember]
+        [ProtoMember(1)]
+        public string Serial { get; private set; }
+
+        [DataMember]
+        [ProtoMember(2)]
+        public short HostSurfaceId { get; private set; }
+
+        public KvmCardValueEventArgs(string serial, short surfaceId)
+        {
+            Serial = serial;
+            HostSurfaceId = surfaceId;
+        }
+
+        /// <summary>
+        /// Parameterless constructor for serialisation; leaves serial null and surface id zero.
+        /// </summary>
+        public KvmCardValueEventArgs()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PRIRORA.NetworkTypes
+{
+    /// <summary>
+    /// MuteOnly = 0 is the default.
+    /// </summary>
+    public enum MasterTileMuteOrMuteUserMode
+    {
+        MuteOnly,
+        MuteUser,
+    }
+}

@@ -1,0 +1,11 @@
+namespace PRIRORA.NetworkTypes
+{
+    /// <summary>
+    /// MergeAbsolute = 0 is the default.
+    /// </summary>
+    public enum MergeType
+    {
+        MergeAbsolute,
+        MergeRelative,
+    }
+}

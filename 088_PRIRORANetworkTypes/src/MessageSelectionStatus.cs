@@ -1,0 +1,4 @@
+namespace PRIRORA.NetworkTypes
+{
+	public enum MessageSelectionStatus { Unknown, Off, On, Partial }
+}

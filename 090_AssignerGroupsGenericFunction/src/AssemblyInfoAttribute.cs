@@ -1,0 +1,12 @@
+using System;
+
+namespace AssignerGroups.GenericFunction
+{
+   class AssemblyInfoAttribute : Attribute
+   {
+      public AssemblyInfoAttribute(string str)
+      {
+
+      }
+   }
+}

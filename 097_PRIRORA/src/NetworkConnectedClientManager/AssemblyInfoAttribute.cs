@@ -1,0 +1,14 @@
+using System;
+
+namespace NetworkConnectedClientManager
+{
+    /// <summary>
+    /// Takes a string argument and keeps nothing from it.
+    /// </summary>
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

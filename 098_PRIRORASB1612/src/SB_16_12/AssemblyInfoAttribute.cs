@@ -1,0 +1,14 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace SB_16_12
+{
+    [AttributeUsage(AttributeTargets.Assembly)]
+    [ExcludeFromCodeCoverage]
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SolteRen.ConMon {
+/// <summary>
+/// Has no members yet, so creating one does nothing.
+/// </summary>
+public sealed class ManufacturerVersionsQueryMessageFactory {
+  public ManufacturerVersionsQueryMessageFactory() {
+  }
+
+}
+
+}

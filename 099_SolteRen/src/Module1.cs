@@ -1,0 +1,1689 @@
+#define TRACE
+
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using Browser = SolteRen.Browsing.Browser;
+using BrowsingDevice = SolteRen.Browsing.Device;
+using ConMonClient = SolteRen.ConMon.Client;
+using ManagerClient = SolteRen.ConMon.ManagerClient;
+using DomainHandler = SolteRen.Domains.DomainHandler;
+using RoutingDevice = SolteRen.Routing.Device;
+using RxChannel = SolteRen.Routing.RxChannel;
+
+internal static unsafe partial class Module1
+{
+    #region Native functions
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_restart(db_browse* browse);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_using_localhost(db_browse* browse);
+
+    [DllImport("kernel32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern int WideCharToMultiByte(uint codePage, uint flags, char* wideString, int wideLength, sbyte* multiByteString, int multiByteLength, sbyte* defaultChar, int* usedDefaultChar);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint aud_interface_get_identifiers(aud_env* env, aud_interface_identifier_t* identifiers, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_rediscover(db_browse* browse, uint flags);
+
+    [DllImport("kernel32.dll", EntryPoint = "GetTickCount64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern ulong GetTickCount64();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_network_get_num_devices(db_browse_network* network);
+
+    [DllImport("kernel32.dll", EntryPoint = "MultiByteToWideChar", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern int MultiByteToWideChar(uint codePage, uint flags, sbyte* multiByteString, int multiByteLength, char* wideString, int wideLength);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern db_browse_device* db_browse_network_device_with_name(db_browse_network* network, sbyte* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* aud_error_message(uint error, sbyte* buffer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void db_browse_config_init_defaults(db_browse_config_t* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern db_browse_network* db_browse_get_network(db_browse* browse);
+
+    [DllImport("msvcrt.dll", EntryPoint = "mbstowcs", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern ulong mbstowcs(char* destination, sbyte* source, ulong count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void db_browse_delete(db_browse* browse);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void db_browse_stop(db_browse* browse);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_new_dapi(dapi* api, uint types, db_browse** browse);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_start_config(db_browse* browse, db_browse_config_t* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* db_browse_device_get_router_info(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_device_get_browse_types(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_id64* db_browse_device_get_manufacturer_id(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_instance_id* db_browse_device_get_instance_id(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort db_browse_device_get_upgrade_mode_version(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_device_reconfirm(db_browse_device* device, uint timeout, uint flags);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_id64* db_browse_device_get_vendor_id(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_version* db_browse_device_get_arcp_version(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_version* db_browse_device_get_router_version(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* db_browse_device_get_default_name(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_version* db_browse_device_get_arcp_min_version(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_id64* db_browse_device_get_model_id(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* db_browse_device_get_name(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_device_reresolve(db_browse_device* device, uint flags);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort db_browse_device_get_safe_mode_version(db_browse_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dante_sdp_get_origin_username(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dante_sdp_get_session_name(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_sdp_get_mdesc_stream_port(dante_sdp_descriptor* sdp, byte mediaIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_clock_grandmaster_uuid_t* dante_sdp_get_network_clock_ref(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_get_mdesc_conn_addr(dante_sdp_descriptor* sdp, byte mediaIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dante_sdp_get_mdesc_id(dante_sdp_descriptor* sdp, byte mediaIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void db_browse_sdp_get_descriptor(db_browse_sdp* browseSdp, dante_sdp_descriptor** sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dante_sdp_get_mdesc_title(dante_sdp_descriptor* sdp, byte mediaIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_get_session_conn_addr(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_get_origin_addr(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_source_is_dante(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_sdp_get_stream_num_chans(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_sdp_get_stream_encoding(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_clock_subdomain_name_t* dante_sdp_get_network_clock_ref_domain(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte dante_sdp_get_stream_payload_type(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_get_stream_sample_rate(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dante_sdp_get_session_information(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_sdp_get_mdesc_clock_offset(dante_sdp_descriptor* sdp, byte mediaIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte dante_sdp_get_group_mdesc_count(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_sdp_stream_get_port(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ulong dante_sdp_get_session_id(dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_clocking_control(conmon_message_body_t* body, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_clocking_control_set_preferred(conmon_message_body_t* body, byte preferred);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_control_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_clocking_control_set_source(conmon_message_body_t* body, ushort source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_message_get_type(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_routing_ready_status_is_ready(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_routing_ready_status_num_txchannels(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_routing_ready_status_num_rxchannels(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_interface_status_num_interfaces(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_status_get_reboot_config_id(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_id_set_element_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_routing_ready_status_link(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_status_get_current_config_id(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_status_num_configs(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_id_set_num_elements(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_message_head_get_body_size(conmon_message_head* head);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_status_max_vlans(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_audio_interface_get_alignment(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_audio_interface_get_chans_per_tdm(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_audio_interface_get_framing(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_audio_interface_get_channel_mapping(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_client_subscription* conmon_client_subscription_at_index(conmon_client* client, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_get_ddm_is_connected(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_vendor_id_t* conmon_message_head_get_vendor_id(conmon_message_head* head);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_disconnect(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_client_get_dns_domain_name(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_is_subscribed_global(conmon_client* client, ushort channelType);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_delete(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_version* conmon_client_get_server_version(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_metering_message_parse(conmon_message_body_t* body, byte* version, ushort* numTxChannels, ushort* numRxChannels);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_instance_id* conmon_client_get_instance_id(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_new_dapi(dapi* api, conmon_client_config* config, conmon_client** client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_client* conmon_client_event_get_client(conmon_client_event* clientEvent);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_client_max_subscriptions(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_client_state conmon_client_state(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_requests_pending(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_event_get_flags(conmon_client_event* clientEvent);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_client_get_dante_device_name(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_is_metering_channel_active(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_set_request_limit(conmon_client* client, uint limit);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_client_auto_connect(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_request_cancel(conmon_client* client, void* requestId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte* conmon_metering_message_get_peaks_const(conmon_message_body_t* body, ushort offset);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ulong conmon_client_control_message_max_body_size(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ulong conmon_client_monitoring_message_max_body_size(conmon_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_set_vendor_broadcast_channel_enabled(conmon_client_config* config, uint enabled);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_delete(conmon_client_config* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_set_metering_channel_port(conmon_client_config* config, ushort port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_set_metering_channel_enabled(conmon_client_config* config, uint enabled);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_set_vendor_broadcast_channel_address(conmon_client_config* config, uint address);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_set_serial_channel_enabled(conmon_client_config* config, uint enabled);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_client_config_allow_metering_channel_init_failure(conmon_client_config* config, uint allow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_client_config* conmon_client_config_new(sbyte* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_client_subscription_get_device_name(conmon_client_subscription* subscription);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_endpoint_addresses_t* conmon_client_subscription_get_addresses(conmon_client_subscription* subscription);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_instance_id* conmon_client_subscription_get_instance_id(conmon_client_subscription* subscription);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_client_subscription* conmon_client_get_subscription(conmon_client* client, ushort channelType, sbyte* deviceName);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_client_subscription_get_rxstatus(conmon_client_subscription* subscription);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_client_subscription_get_channel_type(conmon_client_subscription* subscription);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_clock_stratum(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_user_disabled(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_clocking_status_get_unicast_delay_requests(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_unicast_delay_request(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_clocking_status_get_subdomain_name(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_ext_wc_state(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_port_status_get_port_state(conmon_fenrovo_port_status* port, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_port_status* conmon_fenrovo_clocking_status_port_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_clocking_status_get_slave_only_enabled(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_servo_state(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_port_status_ext2* conmon_fenrovo_port_status_ext2_get_port_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_link_down(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_port_network_index(conmon_message_body_t* body, conmon_fenrovo_port_status_ext3* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_subdomain_index(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_clocking_status_is_clock_preferred(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_clocking_status_get_port_interface_index(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_master_uuid(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_clock_source_string(ushort source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_total_num_ports(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_clock_source(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern int conmon_fenrovo_clocking_status_get_drift(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_port_status_ext3* conmon_fenrovo_port_status_ext3_get_port_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_num_ports(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_clock_state(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_clocking_status_get_multicast_ports_enabled(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_transport_layer(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_grandmaster_uuid(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_path_type(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_clock_state_string(ushort state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_port_state_string(ushort state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_capabilities(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_mute_flags(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_clocking_status_get_port_ptp_version(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_port_id(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_servo_state_string(ushort state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern int conmon_fenrovo_clocking_status_get_max_drift(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_uuid(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_clocking_status_get_port_state(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_model_version_string(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_model_name(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_manf_versions_status_get_software_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_vendor_id_t* conmon_fenrovo_manf_versions_status_get_manufacturer(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_manf_versions_status_get_model_version(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_device_id* conmon_fenrovo_manf_versions_status_get_serial_id(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_manf_versions_status_get_firmware_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_manf_versions_status_get_capabilities(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_manufacturer_name(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_srate_get_available(conmon_message_body_t* body, uint index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_srate_get_current(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_srate_get_mode(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_srate_get_new(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_srate_get_available_count(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_versions_status_get_dante_software_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_versions_status_get_capability_flags(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_versions_status_get_dante_model_name(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_model_id_t* conmon_fenrovo_versions_status_get_dante_model_id(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_versions_status_get_dante_firmware_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_versions_status_get_dante_api_version(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_versions_status_get_uboot_version(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_query_message_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_query_message(conmon_message_body_t* body, ushort messageType, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_get_tx_util(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_ifstats* conmon_fenrovo_ifstats_status_interface_port_at_index(conmon_message_body_t* body, ushort interfaceIndex, ushort portIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_ifstats_get_port_type_index(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_get_link_speed(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_status_get_capabilities(conmon_message_body_t* body, ulong bodySize);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte conmon_fenrovo_ifstats_get_port_type(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_ifstats_get_flags(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_ifstats_status_num_interfaces(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_get_tx_errors(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_get_rx_util(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_ifstats_get_rx_errors(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_ifstats_status_num_interface_ports(conmon_message_body_t* body, ushort interfaceIndex);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_interface_control_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_interface_control(conmon_message_body_t* body, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void cmm_info_get_version(cmm_info* info, dante_version* version);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_config* cmm_client_get_temp_config(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_set_system_config(cmm_client* client, cmm_system_config_t* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void cmm_config_reset(cmm_config* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort cmm_info_max_dante_networks(cmm_info* info);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_connect(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_init(cmm_client* client, sbyte* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_config* cmm_state_get_pending_config(cmm_state* state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_has_active_request(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_interface* cmm_config_interface_at_index(cmm_config* config, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void cmm_client_delete(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_config* cmm_state_get_current_config(cmm_state* state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_interface* cmm_options_interface_with_name(cmm_options* options, char* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_state* cmm_client_get_system_state(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort cmm_config_num_interfaces(cmm_config* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort cmm_options_num_interfaces(cmm_options* options);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_interface* cmm_options_interface_at_index(cmm_options* options, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_connection_state_t cmm_client_get_connection_state(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_client* cmm_client_new_dapi(dapi* api);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void cmm_client_terminate(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_cancel_active_request(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern char* cmm_interface_get_name(cmm_interface* networkInterface);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_info* cmm_client_get_system_info(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_client_disconnect(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern cmm_options* cmm_client_get_system_options(cmm_client* client);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_config_add_null_interface(cmm_config* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte* cmm_interface_get_mac_address(cmm_interface* networkInterface);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_interface_is_configured(cmm_interface* networkInterface);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint cmm_config_add_interface(cmm_config* config, cmm_options* options, byte* macAddress);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_master_status_port_state_at_index(conmon_message_body_t* body, uint index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_master_status_num_ports(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_master_status_get_clock_subdomain_name(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_message_head_get_instance_id(conmon_message_head* head, dante_instance_id* instanceId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_message_head_get_process_id(conmon_message_head* head);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_message_head_get_seqnum(conmon_message_head* head);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_device_id* conmon_message_head_get_source_id(conmon_message_head* head);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_interface_get_dns_server(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_interface* conmon_fenrovo_interface_status_interface_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_interface_get_netmask(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_interface_get_ip_address(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_interface_get_link_speed(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_interface_get_gateway(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte* conmon_fenrovo_interface_get_mac_address(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_interface_get_flags(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_srate_control_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_srate_control_set_rate(conmon_message_body_t* body, uint rate);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_srate_control(conmon_message_body_t* body, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_switch_vlan_config* conmon_fenrovo_switch_vlan_status_config_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint conmon_fenrovo_switch_vlan_config_get_vlan_port_mask(conmon_fenrovo_switch_vlan_config* config, ushort vlanIndex, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* conmon_fenrovo_switch_vlan_config_get_name(conmon_fenrovo_switch_vlan_config* config, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_config_get_id(conmon_fenrovo_switch_vlan_config* config, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_switch_vlan_control_set_config_id(conmon_message_body_t* body, ushort configId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_switch_vlan_control_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_switch_vlan_control(conmon_message_body_t* body, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_sys_reset_control_get_size(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_init_sys_reset_control(conmon_message_body_t* body, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void conmon_fenrovo_sys_reset_control_set_mode(conmon_message_body_t* body, ushort mode);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern conmon_fenrovo_unicast_port_status* conmon_fenrovo_unicast_clocking_status_port_at_index(conmon_message_body_t* body, ushort index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_unicast_port_status_max_devices(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_unicast_port_status_num_devices(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_unicast_clocking_status_num_ports(conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort conmon_fenrovo_unicast_port_status_get_port_state(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern int dante_domain_uuid_cmp(dante_domain_uuid first, dante_domain_uuid second);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_runtime_get_sockets_and_timeout(dante_runtime* runtime, dante_sockets* sockets, timeval* timeout);
+
+    [DllImport("ws2_32.dll", EntryPoint = "select", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern int select(int maxDescriptor, fd_set* readSet, fd_set* writeSet, fd_set* exceptSet, timeval* timeout);
+
+    [DllImport("kernel32.dll", EntryPoint = "SleepEx", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern uint SleepEx(uint milliseconds, int alertable);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint aud_error_from_system_error(uint systemError);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_runtime_process_with_sockets(dante_runtime* runtime, dante_sockets* sockets);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_runtime* dapi_get_runtime(dapi* api);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint aud_system_error_get_last();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint aud_utime_get_for_timing(timeval* time);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_runtime_sockets_have_changed(dante_runtime* runtime);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_runtime_process(dante_runtime* runtime);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dapi_delete(dapi* api);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dapi_new(dapi** api);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dapi_version_info__version_str();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint ddh_changes_get_change_flags(ddh_changes* changes);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ddh_state dante_domain_handler_get_state(dante_domain_handler* handler);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_disconnect(dante_domain_handler* handler);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_domain_handler* dapi_get_domain_handler(dapi* api);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_stop_discovery(dante_domain_handler* handler);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint ddh_changes_get_error_code(ddh_changes* changes);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_domain_handler* ddh_changes_get_domain_handler(ddh_changes* changes);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_num_available_domains(dante_domain_handler* handler);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_connect(dante_domain_handler* handler, sbyte* username, sbyte* password);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_set_current_domain_by_name(dante_domain_handler* handler, sbyte* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_domain_handler_start_discovery(dante_domain_handler* handler, uint* discoveryId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_formats_get_native_pcm(dante_formats* formats);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_formats_get_preferred_format(dante_formats* first, dante_formats* second, dante_format* format);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_formats_get_samplerate(dante_formats* formats);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_formats_has_format(dante_formats* formats, dante_format* format);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_formats_non_pcm_encoding_at_index(dante_formats* formats, uint index);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_formats_get_preferred_encoding(dante_formats* first, dante_formats* second);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dante_formats_num_non_pcm_encodings(dante_formats* formats);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_config_set_rensavia67_params_from_sap(dr_rxflow_config* config, dante_sdp_descriptor* sdp);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_num_txchannels(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_clock_subdomain_name(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_get_flow_class(dr_handle* flow, ushort* flowClass);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_open_with_config(dr_devices* devices, dr_device_open* config, dr_device** device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_num_rxflows(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_is_request_active(dr_device* device, void* requestId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dr_device_open* dr_device_open_config_new(sbyte* name);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_device_open_config_free(dr_device_open* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_device_mark_component_stale(dr_device* device, dr_device_component_t component);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_status_flags(dr_device* device, uint* flags);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_addresses(dr_device* device, uint* count, dante_ipv4_address* addresses);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dr_device_state_t dr_device_get_state(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_config_discard(dr_rxflow_config* config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_release(dr_handle** flow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_config_new_rensavia67_multicast(dr_device* device, ushort flowId, ushort numSlots, dr_rxflow_config** config);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_rxflow_at_index(dr_device* device, ushort index, dr_handle** flow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_cancel_request(dr_device* device, void* requestId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_get_rensavia67_sdp_session_id(dr_handle* flow, ulong* sessionId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dante_name_copy(sbyte* destination, sbyte* source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_get_id(dr_handle* flow, ushort* id);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_num_rxchannels(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_is_component_stale(dr_device* device, dr_device_component_t component);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_device_close(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_error_state_action(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_rxchannels(dr_device* device, ushort* count, dr_rxchannel*** channels);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_has_network_loopback(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_network_loopback(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_is_rtp_enabled(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_num_interfaces(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_is_rtp_supported(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_close_rename(dr_device* device, sbyte* newName);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_txchannels(dr_device* device, ushort* count, dr_txchannel*** channels);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_protocol_version(dr_device* device, dante_version* version);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_error_state_error(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxflow_config_add_rensavia67_channel(dr_rxflow_config* config, dr_rxchannel* channel, ushort slot);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_delete(dr_devices* devices);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_new_dapi(dapi* api, dr_devices** devices);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_set_num_handles(dr_devices* devices, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_num_requests_pending(dr_devices* devices);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_set_request_limit(dr_devices* devices, uint limit);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_devices_get_request_limit(dr_devices* devices);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_can_rename(dr_device* device, uint* canRename);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_name(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_actual_name(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_connect_name(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_device_get_advertised_name(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_rx_latency_network_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_get_rx_fpp_min(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_rx_latency_min_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_rx_latency_max_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_get_rx_fpp(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_rx_latency_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_device_get_tx_fpp(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_tx_latency_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_get_tx_latency_min_us(dr_device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dr_device* dr_rxchannel_get_device(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_device_rxflow_with_channel(dr_device* device, dr_rxchannel* channel, dr_handle** flow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_rxchannel_get_flow_slot_id(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_rxchannel_get_id(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxchannel_is_muted(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_rxchannel_get_name(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_rxchannel_mark_stale(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxchannel_can_subscribe_to_self(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte dr_rxchannel_get_connections_active(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_rxchannel_is_stale(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte dr_rxchannel_get_status(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern byte dr_rxchannel_get_connections_available(dr_rxchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_txchannel_get_default_name(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dr_device* dr_txchannel_get_device(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_txchannel_is_stale(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_txchannel_is_enabled(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern dante_formats* dr_txchannel_get_formats(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_txchannel_is_muted(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern ushort dr_txchannel_get_id(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void dr_txchannel_mark_stale(dr_txchannel* channel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* dr_txchannel_get_name(dr_txchannel* channel);
+
+    [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(uint milliseconds);
+
+    #endregion
+
+    #region String helpers
+
+    /// <summary>
+    /// Returns the number of wide characters (including the terminator) needed for a multi-byte string.
+    /// </summary>
+    internal static ulong GetWideCharCount(sbyte* str, ulong count)
+    {
+        // MultiByteToWideChar takes the length as an int, so larger counts cannot be passed
+        // through without truncation.
+        if (count > int.MaxValue)
+            throw new ArgumentOutOfRangeException("Size of string exceeds INT_MAX.");
+
+        // 3 = CP_THREAD_ACP
+        ulong length = (ulong)MultiByteToWideChar(3u, 0u, str, (int)count, null, 0);
+        // A result of zero for a non-empty input means the conversion failed. Zero for an empty
+        // input is a valid length.
+        if (length == 0 && count != 0)
+            throw new ArgumentException("Conversion from MultiByte to WideChar failed.  Please check the content of the string and/or locale settings.");
+
+        // The extra slot is for the terminating null. The count passed in covers only the given
+        // bytes, so the result does not include it. For example, 5 bytes that convert to 5 chars
+        // yield 6.
+        return length + 1;
+    }
+
+    internal static string GetResultMessage(uint error)
+    {
+        // The native error code is reinterpreted bit for bit as the managed Result enum through
+        // int, so the two must share numbering.
+        return ResultToString((SolteRen.Result)(int)error);
+    }
+
+    #endregion
+
+    #region Browsing
+
+    internal static void OnBrowseNetworkChanged(db_browse* browseId)
+    {
+        // This runs as a native callback. Exceptions are caught and logged so that none unwind
+        // into native code.
+        try
+        {
+            // The managed browser is found by the native handle's address, so it must be
+            // registered under exactly this pointer.
+            Browser browser = Browser.Instances.Get(new IntPtr(browseId));
+            if (browser != null)
+                browser.HandleNetworkChanged();
+            else
+                Browser.Trace.TraceEvent(TraceEventType.Error, 0, "Browse_NetworkChangedHandler: browser is nullptr");
+        }
+        catch (Exception ex)
+        {
+            Browser.Trace.TraceEvent(TraceEventType.Error, 0, "Browse_NetworkChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnBrowseNodeChanged(db_browse* browseId, db_node_t* nodeId, db_node_change_t change)
+    {
+        try
+        {
+            Browser browser = Browser.Instances.Get(new IntPtr(browseId));
+            if (browser != null)
+                browser.HandleNodeChanged(nodeId, change);
+            else
+                Browser.Trace.TraceEvent(TraceEventType.Error, 0, "Browse_NodeChangedHandler: browser is nullptr");
+        }
+        catch (Exception ex)
+        {
+            Browser.Trace.TraceEvent(TraceEventType.Error, 0, "Browse_NodeChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static SolteRen.InstanceId GetInstanceId(IntPtr dapiResourceId)
+    {
+        // The resource id is treated as a raw browse-device pointer. It must point to a live
+        // db_browse_device, since only null is checked.
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        dante_instance_id* instanceId = db_browse_device_get_instance_id(device);
+        // A null native result is mapped to null instead of an empty id.
+        return instanceId != null ? new SolteRen.InstanceId(instanceId) : null;
+    }
+
+    internal static SolteRen.Id64 GetModelId(IntPtr dapiResourceId)
+    {
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        dante_id64* modelId = db_browse_device_get_model_id(device);
+        return modelId != null ? new SolteRen.Id64((byte*)modelId) : null;
+    }
+
+    internal static SolteRen.Id64 GetVendorId(IntPtr dapiResourceId)
+    {
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        dante_id64* vendorId = db_browse_device_get_vendor_id(device);
+        return vendorId != null ? new SolteRen.Id64((byte*)vendorId) : null;
+    }
+
+    internal static string GetDeviceName(IntPtr dapiResourceId)
+    {
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        sbyte* name = db_browse_device_get_name(device);
+        // The native name is read as a null-terminated byte string. A null pointer yields null,
+        // not an empty string.
+        return name != null ? new string(name) : null;
+    }
+
+    internal static string GetDefaultName(IntPtr dapiResourceId)
+    {
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        sbyte* name = db_browse_device_get_default_name(device);
+        return name != null ? new string(name) : null;
+    }
+
+    internal static string GetRouterInfo(IntPtr dapiResourceId)
+    {
+        var device = (db_browse_device*)dapiResourceId.ToPointer();
+        if (device == null)
+            return null;
+
+        sbyte* routerInfo = db_browse_device_get_router_info(device);
+        return routerInfo != null ? new string(routerInfo) : null;
+    }
+
+    /// <summary>
+    /// Returns whether the given device and the native browse device share the same Dante device id.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsSameDanteDevice(BrowsingDevice device, IntPtr otherDeviceDapiResourceId)
+    {
+        // Each side must have both an instance id and a device id. If either is missing, the
+        // result is false and never a match by default.
+        SolteRen.InstanceId instanceId = device.DanteInstanceId;
+        if (instanceId == null)
+            return false;
+
+        SolteRen.DeviceId deviceId = instanceId.DanteDeviceId;
+        // The casts to ByteArrayId make the comparison use that type's equality rather than
+        // reference equality on DeviceId.
+        if ((SolteRen.ByteArrayId)deviceId == (SolteRen.ByteArrayId)null)
+            return false;
+
+        SolteRen.InstanceId otherInstanceId = GetInstanceId(otherDeviceDapiResourceId);
+        if (otherInstanceId == null)
+            return false;
+
+        SolteRen.DeviceId otherDeviceId = otherInstanceId.DanteDeviceId;
+        if ((SolteRen.ByteArrayId)otherDeviceId == (SolteRen.ByteArrayId)null)
+            return false;
+
+        // Only the device id part of the instance ids is compared, so two instances on the same
+        // device count as the same device.
+        return (SolteRen.ByteArrayId)deviceId == (SolteRen.ByteArrayId)otherDeviceId;
+    }
+
+    #endregion
+
+    #region Connection monitoring
+
+    internal static byte[] GetIdBytes(conmon_message_body_t* messageBody)
+    {
+        // The array is sized from the element count reported by the message, and each element is
+        // read by index within that range.
+        ushort count = conmon_fenrovo_id_set_num_elements(messageBody);
+        byte[] ids = new byte[count];
+        // The index is narrowed to ushort, which is lossless because count is itself a ushort.
+        for (int i = 0; i < count; i++)
+            ids[i] = conmon_fenrovo_id_set_element_at_index(messageBody, (ushort)i);
+
+        return ids;
+    }
+
+    /// <summary>
+    /// A plain pointer cast. Nothing is validated and ownership is not transferred.
+    /// </summary>
+    internal static conmon_client* ToClientHandle(IntPtr dapiResourceId)
+    {
+        return (conmon_client*)dapiResourceId.ToPointer();
+    }
+
+    internal static void OnClientConnectionStateChanged(conmon_client* handle)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client != null)
+                client.ProcessConnectionStateChanged();
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_ConnectionStateChangedHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_ConnectionStateChangedHandler: failed with " + ex);
+        }
+    }
+
+    /// <summary>
+    /// This handler only confirms that the client is registered and logs when it is not. No
+    /// processing is forwarded.
+    /// </summary>
+    internal static void OnClientNetworksChanged(conmon_client* handle)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client == null)
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_NetworksChangedHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_NetworksChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientDanteNameChanged(conmon_client* handle)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client == null)
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_DanteDeviceNameChangedHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_DanteDeviceNameChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientDnsDomainChanged(conmon_client* handle)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client == null)
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_DnsDomainNameChangedHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_DnsDomainNameChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientEvent(conmon_client_event* clientEvent)
+    {
+        try
+        {
+            // Event callbacks carry no client handle, so the handle is taken from the event before
+            // the lookup.
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(conmon_client_event_get_client(clientEvent)));
+            if (client != null)
+                client.ProcessEvent(clientEvent);
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_EventHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_EventHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientSubscriptionsChanged(conmon_client* handle, uint numChanges, conmon_client_subscription** changes)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client != null)
+                client.ProcessSubscriptionsChanged(numChanges, changes);
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_SubscriptionsChangedHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_SubscriptionsChangedHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientRequestResponse(conmon_client* handle, void* requestId, uint error)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client != null)
+                client.ProcessRequestResponse(requestId, error);
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_RequestResponseHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_RequestResponseHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientControlMessage(conmon_client* handle, conmon_message_head* head, conmon_message_body_t* body)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client != null)
+                client.ProcessControlMessage(head, body);
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_ControlMessageHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_ControlMessageHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnClientMonitoringMessage(conmon_client* handle, ushort channelType, ushort channelDirection, conmon_message_head* head, conmon_message_body_t* body)
+    {
+        try
+        {
+            ConMonClient client = ConMonClient.Instances.Get(new IntPtr(handle));
+            if (client != null)
+                client.ProcessMonitoringMessage(channelType, channelDirection, head, body);
+            else
+                ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_MonitoringMessageHandler: client is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ConMonClient.Trace.TraceEvent(TraceEventType.Error, 0, "Client_MonitoringMessageHandler: failed with " + ex);
+        }
+    }
+
+    internal static void OnManagerClientEvent(cmm_client* handle, cmm_client_event_info_t* eventInfo)
+    {
+        try
+        {
+            ManagerClient managerClient = ManagerClient.Instances.Get(new IntPtr(handle));
+            if (managerClient != null)
+                managerClient.ProcessEventCallback(eventInfo);
+            else
+                ManagerClient.Trace.TraceEvent(TraceEventType.Error, 0, "ManagerClient_EventCallback: managerClient is nullptr");
+        }
+        catch (Exception ex)
+        {
+            ManagerClient.Trace.TraceEvent(TraceEventType.Error, 0, "ManagerClient_EventCallback: failed with " + ex);
+        }
+    }
+
+    internal static string ConnectionStateToString(cmm_connection_state_t connectionState)
+    {
+        switch (connectionState)
+        {
+            case cmm_connection_state_t.CMM_CONNECTION_STATE_INITIALISED:
+                return "INITIALISED";
+            case cmm_connection_state_t.CMM_CONNECTION_STATE_CONNECTING:
+                return "CONNECTING";
+            case cmm_connection_state_t.CMM_CONNECTION_STATE_CONNECTED:
+                return "CONNECTED";
+        }
+        // Any state other than the three listed, including unknown values, maps to "?".
+        return "?";
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ShouldNotThrottle(SolteRen.IThrottles throttler)
+    {
+        // Inverts the throttler's answer so callers get true when work may go ahead.
+        return !throttler.ShouldThrottle();
+    }
+
+    #endregion
+
+    #region Domains
+
+    internal static void OnDomainHandlerEvent(ddh_changes* ddhChanges)
+    {
+        try
+        {
+            // Domain events carry only the change set, so the handler pointer is taken from it. A
+            // null pointer is logged and nothing further happens.
+            dante_domain_handler* danteDomainHandler = ddh_changes_get_domain_handler(ddhChanges);
+            if (danteDomainHandler == null)
+            {
+                DomainHandler.Trace.TraceEvent(TraceEventType.Error, 0, "DomainHandler_EventCallback: danteDomainHandler is NULL");
+                return;
+            }
+
+            DomainHandler domainHandler = DomainHandler.Instances.Get(new IntPtr(danteDomainHandler));
+            if (domainHandler == null)
+            {
+                DomainHandler.Trace.TraceEvent(TraceEventType.Error, 0, "DomainHandler_EventCallback: domainHandler is nullptr");
+                return;
+            }
+
+            domainHandler.ProcessEventCallback(ddhChanges);
+        }
+        catch (Exception ex)
+        {
+            DomainHandler.Trace.TraceEvent(TraceEventType.Error, 0, "DomainHandler_EventCallback: failed with " + ex);
+        }
+    }
+
+    #endregion
+
+    #region Routing
+
+    /// <summary>
+    /// Formats a sorted list of indices as ranges, e.g. "1-4,6,8,9".
+    /// </summary>
+    internal static string FormatIndexRanges(uint[] indices)
+    {
+        string result = string.Empty;
+        // An empty array yields an empty string. A null array throws at Length.
+        if (indices.Length > 0)
+        {
+            int rangeStart = 0;
+            bool startNewRange = true;
+            for (int i = 0; i < indices.Length; i++)
+            {
+                uint index = indices[i];
+                // The first index of each run is appended as soon as the run opens. The closing
+                // step below adds only the end of the run, and only when it differs from the
+                // start.
+                if (startNewRange)
+                {
+                    // A comma separates runs only after the first one, so the result never starts
+                    // with a separator.
+                    result = result != string.Empty
+                        ? string.Concat(result, ",", index.ToString())
+                        : string.Concat(result, index.ToString());
+                    rangeStart = i;
+                    startNewRange = false;
+                }
+
+                // A run ends at the last element or where the next index is not exactly one
+                // greater than this one, e.g. 3 followed by 5. Duplicates also end a run: for
+                // {2,2} the second 2 is neither equal to 2+1 nor at the end of a run, so the
+                // output is "2,2".
+                if (i + 1 == indices.Length || indices[i + 1] != indices[i] + 1u)
+                {
+                    // span counts the steps from the first to the last index of the run. 0 means a
+                    // single index that was already written. 1 means two neighbours, written as
+                    // "a,b" rather than "a-b". Anything larger collapses to "first-last". For
+                    // {1,2,3,4,6,8,9} this gives "1-4,6,8,9".
+                    int span = i - rangeStart;
+                    if (span == 1)
+                        result = string.Concat(result, ",", index.ToString());
+                    else if (span != 0)
+                        result = string.Concat(result, "-", index.ToString());
+
+                    startNewRange = true;
+                }
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// A plain pointer cast with no validation.
+    /// </summary>
+    internal static dr_device* ToDeviceHandle(IntPtr dapiResourceId)
+    {
+        return (dr_device*)dapiResourceId.ToPointer();
+    }
+
+    internal static void OnRoutingDeviceChanged(dr_device* handle, uint changeFlags)
+    {
+        try
+        {
+            RoutingDevice device = RoutingDevice.Instances.Get(new IntPtr(handle));
+            if (device != null)
+                device.HandleChanged(changeFlags);
+            else
+                RoutingDevice.Trace.TraceEvent(TraceEventType.Error, 0, "RoutingDevice_ChangedHandler: device is nullptr");
+        }
+        catch (Exception ex)
+        {
+            // Unlike the other handlers, these messages use a format argument rather than string
+            // concatenation.
+            RoutingDevice.Trace.TraceEvent(TraceEventType.Error, 0, "RoutingDevice_ChangedHandler: failed with {0}", ex);
+        }
+    }
+
+    internal static void OnRoutingDeviceRequestResponse(dr_device* handle, void* requestId, uint result)
+    {
+        try
+        {
+            RoutingDevice device = RoutingDevice.Instances.Get(new IntPtr(handle));
+            if (device != null)
+                device.HandleRequestResponse(requestId, result);
+            else
+                RoutingDevice.Trace.TraceEvent(TraceEventType.Error, 0, "RoutingDevice_RequestResponseHandler: device is nullptr");
+        }
+        catch (Exception ex)
+        {
+            RoutingDevice.Trace.TraceEvent(TraceEventType.Error, 0, "RoutingDevice_RequestResponseHandler: failed with {0}", ex);
+        }
+    }
+
+    /// <summary>
+    /// Unlike the other callbacks, this has no try/catch and logs nothing when no device is
+    /// registered, so an exception from the handler reaches the native caller.
+    /// </summary>
+    internal static void OnSetPerformanceResponse(dr_device* deviceHandle, void* requestId, uint result)
+    {
+        RoutingDevice device = RoutingDevice.Instances.Get(new IntPtr(deviceHandle));
+        if (device != null)
+            device.RxProperties.HandleSetPerformanceResponse(requestId, result);
+    }
+
+    /// <summary>
+    /// Same pattern as above, with no exception guard and a silent skip for an unregistered device.
+    /// </summary>
+    internal static void OnSetNetworkLatencyResponse(dr_device* deviceHandle, void* requestId, uint result)
+    {
+        RoutingDevice device = RoutingDevice.Instances.Get(new IntPtr(deviceHandle));
+        if (device != null)
+            device.RxProperties.HandleSetNetworkLatencyResponse(requestId, result);
+    }
+
+    /// <summary>
+    /// Same pattern, but routed to the transmit properties instead of the receive properties.
+    /// </summary>
+    internal static void OnSetMulticastPerformanceResponse(dr_device* deviceHandle, void* requestId, uint result)
+    {
+        RoutingDevice device = RoutingDevice.Instances.Get(new IntPtr(deviceHandle));
+        if (device != null)
+            device.TxProperties.HandleSetMulticastPerformanceResponse(requestId, result);
+    }
+
+    internal static RoutingDevice GetHostDevice(RxChannel rxChannel, TraceSource traceSource)
+    {
+        // The channel's host handle is the lookup key. A missing device is logged through the
+        // caller's trace source and null is returned.
+        RoutingDevice device = RoutingDevice.Instances.Get(rxChannel.GetHostDeviceHandle());
+        if (device == null)
+            traceSource.TraceEvent(TraceEventType.Error, 0, "SolteRen.Routing.GetHostDevice: got nullptr when trying to get host Device for {0}", rxChannel);
+
+        return device;
+    }
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+using SolteRen.Routing;
+
+namespace SolteRen.Routing
+{
+    //-------------------------------------------------------------------------------------------
+
+    public class PingRequest : RequestWithCallback<PingRequest>
+    {
+    };
+
+    //-------------------------------------------------------------------------------------------
+}

@@ -1,0 +1,5 @@
+using SolteRen;
+
+namespace b
+{
+}

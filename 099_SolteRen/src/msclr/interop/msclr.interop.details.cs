@@ -1,0 +1,7 @@
+namespace msclr.interop
+{
+    namespace details
+    {
+    
+    }
+}

@@ -1,0 +1,21 @@
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.ProjectLib
+{
+    /// <summary>
+    /// Runs quietly in the background: no modal dialog and no status bar indicator.
+    /// </summary>
+    public class CheckClientsUnsavedCommand : ServerCommand
+    {
+        public CheckClientsUnsavedCommand()
+            : base("Check clients for unsaved data", Singleton<Project>.Instance.Server.Clients.UpdateStub())
+        {
+            NeedsModalDialog = false;
+            NeedsStatusBarIndicator = false;
+        }
+        protected override void CreateMainWorkElement()
+        {
+            MainWorkElement = new CheckAllUnsavedWorkElement(JobId, Description, TargetProxies);
+        }
+    }
+}

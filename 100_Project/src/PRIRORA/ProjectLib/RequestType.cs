@@ -1,0 +1,11 @@
+namespace PRIRORA.ProjectLib
+{
+    /// <summary>
+    /// Add is the first member, so it is the default value.
+    /// </summary>
+    public enum RequestType
+    {
+        Add,
+        Remove
+    }
+}

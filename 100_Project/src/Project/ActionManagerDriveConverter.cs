@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.IO;
+using PRIRORA.ProjectLib;
+using PRIRORA.TempestUtils;
+using Directory = System.IO.Directory;
+using ThreadPriority = System.Threading.ThreadPriority;
+using SaveRequestDataMode = PRIRORA.NetworkTypes.SaveRequestDataMode;
+
+namespace Project {
+    /// <summary>
+    /// Base class for whole-project saves. It runs one client save per proxy, then builds the
+    /// metadata, then writes everything to the temp folder.
+    /// </summary>
+    internal abstract class ActionManagerDriveConverter : WorkElement {
+        private readonly WorkElement outputCollection;
+        private readonly WorkElement syncObject;
+        private readonly List<OutlineHelperDriveConverter> generatorDisposed = new List<OutlineHelperDriveConverter>();
+        private List<ProxyClient> parentGenerator;
+
+        protected ActionManagerDriveConverter(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords = null)
+        : base(nameToken, reasonCount, activeKeywords) {
+            ClientsToSave = syncObjectLength;
+            // Client saves are created in the constructor. Later changes to ClientsToSave do not
+            // add or remove save elements, though the final log does read the current list.
+            DisconnectPartition();
+            // The metadata element receives a snapshot of the client details taken at construction
+            // time.
+            syncObject = new TeltanexConverterDriveConverter(this, "Create file metadata for save", SystemFilePaths.ProjectTempDir,
+            ClientsToSave.Select(proxy => proxy.Details).ToList());
+            outputCollection = new ToolbarHelperDriveConverter(this, SystemFilePaths.ProjectTempDir, activeKeywords);
+        }
+
+        public List<ProxyClient> ClientsToSave {
+            get { return parentGenerator; }
+            set { parentGenerator = value; }
+        }
+
+        protected override void DoTheWork() {
+            // Every client save finishes before any output is collected, so the file-system writer
+            // receives complete data.
+            generatorDisposed.ForEach(group => group.Run());
+            generatorDisposed.ForEach(ProcessStub);
+            syncObject.Run();
+            // Metadata is written last, after client data, through the same writer.
+            outputCollection.InputData.AddRange(syncObject.OutputData);
+            outputCollection.Run();
+            var names = ClientsToSave.Select(proxy => proxy.Details.TagName).ToList();
+            FeedbackData.Add(new ClientModificationLogData {
+                ModificationType = Modification.Save,
+                DataModificationTime = System.DateTime.Now,
+                ModifiedClientNames = names
+            });
+        }
+
+        protected void GenerateQueue(string nameToken) {
+            var thatWorkElement = new ArchiveNotesWrapper { Notes = new ArchiveNotes { UserEditableNotes = nameToken} };
+            outputCollection.InputData.Add(thatWorkElement);
+        }
+
+        private void DisconnectPartition() {
+            foreach(var workElement in ClientsToSave) {
+                // A client that already has a folder in the temp dir gets an incremental save. A
+                // client without one gets a full save.
+                var saveRequestDataMode = Directory.Exists(Path.Combine(SystemFilePaths.ProjectTempDir, workElement.Details.TagName))
+                ? SaveRequestDataMode.Incremental
+                : SaveRequestDataMode.Normal;
+                generatorDisposed.Add(new OutlineHelperDriveConverter(this, "Save proxy client " + workElement.Details?.ToString(),
+                workElement, saveRequestDataMode));
+            }
+        }
+
+        private void ProcessStub(OutlineHelperDriveConverter nameToken) {
+            outputCollection.InputData.AddRange(nameToken.OutputData);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using PRIRORA.ProjectLib;
+using PRIRORA.UtilsLib;
+
+namespace Project
+{
+    /// <summary>
+    /// Four members with implicit values 0 to 3. Reordering changes stored numbers.
+    /// </summary>
+    public enum BitmapTableServerLayout
+    {
+        nextPropStore,
+        syncObjectCache,
+        activeManager,
+        wrapperDisposed,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Project
+{
+    /// <summary>
+    /// Normal is first, so it is the default value.
+    /// </summary>
+    enum CommandPriority { Normal, High }
+}

@@ -1,0 +1,11 @@
+namespace Project
+{
+  /// <summary>
+  /// Whether a disk is present or removed.
+  /// </summary>
+  enum DiskState
+  {
+    Present,
+    Removed
+  }
+}

@@ -1,0 +1,17 @@
+namespace Project
+{
+    /// <summary>
+    /// Аргумент при сообщении о завершении процесса.
+    /// </summary>
+    public enum EditorEditor
+    {
+        /// <summary>
+        /// Произошла ошибка при вычислении.
+        /// </summary>
+        Error,
+        /// <summary>
+        /// Результат вычислений получен и выведен на экран.
+        /// </summary>
+        Success,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Project
+{
+	/// <summary>
+	/// Kinds of editor.
+	/// </summary>
+	internal enum EditorKind
+	{
+		FileEditor,
+		TextEditor,
+	}
+}

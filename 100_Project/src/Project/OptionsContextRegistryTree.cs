@@ -1,0 +1,9 @@
+using System;
+
+namespace Project
+{
+    /// <summary>
+    /// Callback raised with the current connected state.
+    /// </summary>
+    public delegate void OptionsContextRegistryTree(Boolean connected);
+}

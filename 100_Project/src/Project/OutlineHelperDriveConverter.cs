@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.ProjectLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TempestUtils;
+
+namespace Project {
+    /// <summary>
+    /// Saves one proxy client into the project temp folder. It queues child work elements and then
+    /// runs them strictly in the order they were added.
+    /// </summary>
+    internal class OutlineHelperDriveConverter : WorkElement {
+        private readonly ProxyClient nameToken;
+        private readonly SaveRequestDataMode optionsInitialized;
+        private readonly string generatorHandle;
+        private IEnumerable<ProjectItemStatusData> categoryHeader;
+
+        private readonly List<ProjectItemStatusData> optionsSet = new List<ProjectItemStatusData>();
+
+        private readonly List<ProjectItemStatusData> uriPosition = new List<ProjectItemStatusData>();
+
+        private readonly List<ProjectItemFileData> lastValues = new List<ProjectItemFileData>();
+
+        private readonly List<WorkElement> parentAddress = new List<WorkElement>();
+
+        public OutlineHelperDriveConverter(WorkElement nameToken, string reasonCount, ProxyClient syncObjectLength,
+        SaveRequestDataMode activeKeywords)
+        : base(nameToken, reasonCount) {
+            this.nameToken = syncObjectLength;
+            optionsInitialized = activeKeywords;
+            generatorHandle = SystemFilePaths.ProjectTempDir;
+        }
+
+        /// <summary>
+        /// The queue opens with a SaveStart callback and a save registration, and closes with
+        /// SaveEnd and unregister. Every save request and deletion sits between those two pairs.
+        /// </summary>
+        protected override void DoTheWork() {
+            parentAddress.Add(new ViewStreamDriveConverter(this, CallbackOpType.SaveStart, nameToken.Details));
+            parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
+            CommandMode.RegisterForSaveToFile)));
+            BatchBuildContext();
+            QuoteActivator();
+            QuoteSolution();
+            CloseProcess();
+            parentAddress.Add(new ViewStreamDriveConverter(this, CallbackOpType.SaveEnd, nameToken.Details));
+            parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
+            CommandMode.Unregister)));
+
+            // Only BinaryProjectItemData is passed on. Output of any other type is added as null,
+            // because the "as" cast yields null for it.
+            foreach(var outlineHelperDriveConverter in parentAddress) {
+                outlineHelperDriveConverter.Run();
+                foreach(var workElementData in outlineHelperDriveConverter.OutputData) {
+                    var projectItemData = workElementData as BinaryProjectItemData;
+                    OutputData.Add(projectItemData);
+                }
+
+                FeedbackData.Add(new WorkElementStringData {
+                    StringData = outlineHelperDriveConverter.Info.UserDescription
+                });
+            }
+
+        }
+
+        /// <summary>
+        /// Existing items are saved in the mode this converter was given, so an incremental save
+        /// only covers the items that PrintVector selected.
+        /// </summary>
+        private void QuoteActivator() {
+            foreach(var projectItemStatusData in optionsSet) {
+                var thatWorkElement = new ClientWorkElement(this, nameToken,
+                new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, optionsInitialized));
+                parentAddress.Add(thatWorkElement);
+            }
+        }
+
+        /// <summary>
+        /// New items and items missing on disk are always requested in Normal mode, because there
+        /// is no earlier copy to save against.
+        /// </summary>
+        private void QuoteSolution() {
+            foreach(var projectItemStatusData in uriPosition) {
+                var thatWorkElement = new ClientWorkElement(this, nameToken,
+                new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, SaveRequestDataMode.Normal));
+                parentAddress.Add(thatWorkElement);
+            }
+        }
+
+        /// <summary>
+        /// Deletions happen at once, while the queue is being built, before any child element runs.
+        /// Each one is logged with the full temp-dir path.
+        /// </summary>
+        private void CloseProcess() {
+            foreach(var projectItemData in lastValues) {
+                projectItemData.DeleteInFileSystem(generatorHandle);
+                FeedbackData.Add(new FileModificationLogData {
+                    ModificationType = FileModificationType.DeletionInTempDir,
+                    ModificationTime = System.DateTime.Now,
+                    FsPath = projectItemData.GetFullPath(generatorHandle)
+                });
+            }
+        }
+
+        /// <summary>
+        /// Sorts each item into exactly one list. The first matching branch wins, so a DELETED item
+        /// is never also saved.
+        /// </summary>
+        private void BatchBuildContext() {
+            categoryHeader = CopyProject();
+            foreach(var projectItemStatusData in categoryHeader) {
+                var fileData = new ProjectItemFileData {
+                    ClientTagName = nameToken.Details.TagName,
+                    ItemFileName = projectItemStatusData.ItemName
+                };
+                var itemExists = fileData.ExistsInFileSystem(generatorHandle);
+                // An Incoming save lists only the items on disk, so deletions are not applied to
+                // it.
+                if(projectItemStatusData.ModStatus == ModificationStatus.DELETED && optionsInitialized != SaveRequestDataMode.Incoming) {
+                    lastValues.Add(fileData);
+                }
+                else if(projectItemStatusData.ModStatus == ModificationStatus.ADDED || !itemExists) {
+                    uriPosition.Add(projectItemStatusData);
+                }
+                else if(PrintVector(projectItemStatusData)) {
+                    optionsSet.Add(projectItemStatusData);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs synchronously, because the sorting below needs the status list before any save
+        /// request can be queued.
+        /// </summary>
+        private IEnumerable<ProjectItemStatusData> CopyProject() {
+            var getMode = optionsInitialized == SaveRequestDataMode.Incoming ? ItemsGetMode.OnDiskList : ItemsGetMode.FullList;
+            var thatWorkElement = new ClientWorkElement(this, nameToken, new GetItemsStatusWorkRequest(nameToken.Details.TagName,
+            getMode));
+            thatWorkElement.Run();
+            return thatWorkElement.OutputData.OfType<ProjectItemStatusData>();
+        }
+
+        /// <summary>
+        /// Incremental mode keeps only MODIFIED items. Every other mode keeps anything not DELETED,
+        /// so UNCHANGED items are rewritten as well.
+        /// </summary>
+        private bool PrintVector(ProjectItemStatusData nameToken) {
+            return optionsInitialized == SaveRequestDataMode.Incremental
+            ? nameToken.ModStatus == ModificationStatus.MODIFIED
+            : nameToken.ModStatus != ModificationStatus.DELETED;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Project
+{
+    /// <summary>
+    /// Holds information on DataMessage Packet types for emulated packets.
+    /// </summary>
+    enum PacketType { Command, Broadcast }
+}

@@ -1,0 +1,11 @@
+namespace Project
+{
+    /// <summary>
+    /// Distinguishes status traffic from command traffic.
+    /// </summary>
+    public enum PluginEditorRegistryTree
+    {
+        Status,
+        Commands,
+    }
+}

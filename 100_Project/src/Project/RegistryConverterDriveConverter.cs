@@ -1,0 +1,11 @@
+namespace Project
+{
+	/// <summary>
+	/// Empty is the first member, so it is the default value.
+	/// </summary>
+	internal enum RegistryConverterDriveConverter
+	{
+		Empty,
+		Full,
+	}
+}

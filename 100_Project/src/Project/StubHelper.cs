@@ -1,0 +1,25 @@
+namespace Project
+{
+    /// <summary>
+    /// Аргумент при сообщении о завершении процесса.
+    /// </summary>
+    public enum StubHelper
+    {
+        /// <summary>
+        /// Произошла ошибка при вычислении.
+        /// </summary>
+        Error,
+        /// <summary>
+        /// Результат вычислений получен и выведен на экран.
+        /// </summary>
+        Success,
+        /// <summary>
+        /// нечего делать.
+        /// </summary>
+        NothingToDo,
+        /// <summary>
+        /// нечего делать.
+        /// </summary>
+        Idle
+    }
+}

@@ -1,0 +1,14 @@
+namespace Project
+{
+    /// <summary>
+    /// Four-state enum; SymbolSet acts only on userDataAvailable.
+    /// </summary>
+    public enum TemplateSettings
+    {
+
+        childHandler,
+        sessionPosition,
+        idInstance,
+        userDataAvailable
+    }
+}

@@ -1,0 +1,7 @@
+namespace Project
+{
+	enum ToolbarOptionsConditionInfo
+	{
+		activeManager, wrapperSet
+	}
+}

@@ -1,0 +1,51 @@
+using PRIRORA.NetworkTypes;
+
+namespace Project
+{
+    /// <summary>
+    /// One queued change to a child item: which item and whether it is to be added or removed.
+    /// </summary>
+    class TreeNodeSiteDriveConverter
+    {
+        private IProjectItem requestedItem;
+        private PRIRORA.ProjectLib.RequestType requestType;
+
+        public TreeNodeSiteDriveConverter()
+        {
+        }
+
+        public IProjectItem RequestedItem
+        {
+            get
+            {
+                return requestedItem;
+            }
+
+            set
+            {
+                requestedItem = value;
+            }
+        }
+
+        public PRIRORA.ProjectLib.RequestType ItemRequestType
+        {
+            get
+            {
+                return requestType;
+            }
+
+            set
+            {
+                requestType = value;
+            }
+        }
+
+        /// <summary>
+        /// Throws if RequestedItem is null, since Name() is called on it directly.
+        /// </summary>
+        public override string ToString()
+        {
+            return RequestedItem.Name() + ":" + ItemRequestType.ToString();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace A16_D16.ViewModels
+{
+    internal class AssemblyInfoAttribute : System.Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Helper;
+
+namespace PRIRORA.FrontPanel.AssignerFunctions
+{
+    /// <summary>
+    /// A surface switch that toggles focus-lock mode through the manager. Its legend reads "Link
+    /// Channel Control Tile".
+    /// </summary>
+    public class FocusLockModeAssignerFunction : AssignerFunction
+    {
+        private static readonly string[] s_legends = new[] { "Link Channel Control Tile" };
+        private readonly FocusLockModeManager m_masterFadersManager;
+
+        public FocusLockModeAssignerFunction(FocusLockModeManager masterFadersManager)
+            : base("FocusLockMode", AssignerRegularity.Regular, 0, 0, DisplayAs.SwitchState, null, InputValidity.NonNullable, OutputValidity.NonNullable, DisplayUnits.TrueValue, LedColourType.None)
+        {
+            AddLegends(s_legends);
+            m_masterFadersManager = masterFadersManager;
+        }
+
+        /// <summary>
+        /// Handle the incoming switch message.
+        /// </summary>
+        /// <param name="a_item">The SwitchValueEventArgs received.</param>
+        protected override void Input(ValueEventArgs a_item)
+        {
+            // Input that is not a switch value is ignored.
+            if (!(a_item is SwitchValueEventArgs switchValueEventArgs))
+            {
+                return;
+            }
+
+            switch (switchValueEventArgs.SwitchValue)
+            {
+                case SwitchEventType.None:
+                    break;
+                // Only a momentary press acts. Set and Reset are ignored, so a switch can flip the
+                // mode but never force it to a given state.
+                case SwitchEventType.Momentary:
+                    m_masterFadersManager.ToggleMode();
+                    break;
+                case SwitchEventType.Set:
+                    break;
+                case SwitchEventType.Reset:
+                    break;
+            }
+        }
+
+    }
+}

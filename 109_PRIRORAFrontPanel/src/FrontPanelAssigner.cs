@@ -1,0 +1,74 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.AssignerNetworked;
+using PRIRORA.NetworkDatabaseLib;
+using PRIRORA.StatusBarLib;
+using PRIRORA.TalbeVik;
+using PRIRORA.TempestUtils;
+using PRIRORA.ConnectivityDiscoveryLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkUtils;
+using PRIRORA.UtilsLib;
+using PRIRORA.AssignerLatencyManagerLib;
+
+namespace PRIRORA.FrontPanel
+{
+	public class FrontPanelAssigner : ConnectedAssigner, IReportsAssignerDictionarySizes
+	{
+		private readonly AssignerDictionarySizeManager m_dictionarySizeManager;
+
+		/// <summary>
+		/// Acts as server to the panel and as client to four stacks; a latency manager is created
+		/// only on, or pretending to be on, a console.
+		/// </summary>
+		public FrontPanelAssigner()
+			: base(ServerLocation.TheRack, ComponentType.FrontPanel,
+				Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
+				AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new AssignerLatencyManager() : null,
+				isServer: true, useMultipleServers: true, reportConnectivity: true, serverCreationInfo: new ClientCreationInfo[]
+				{
+					new ClientCreationInfo { ServerLocation = ServerLocation.BlueCharonIIStack, ServerNetworkComponentType = NetworkComponentType.BlueCharonDawCore },
+					new ClientCreationInfo { ServerLocation = ServerLocation.SrcStack, ServerNetworkComponentType = NetworkComponentType.SrcSet },
+					new ClientCreationInfo { ServerLocation = ServerLocation.Dlc, ServerNetworkComponentType = NetworkComponentType.DlcSet },
+					new ClientCreationInfo { ServerLocation = ServerLocation.Lexy, ServerNetworkComponentType = NetworkComponentType.XSet }
+				})
+		{
+			// Created after the base constructor so the manager can read this assigner's
+			// dictionaries.
+			m_dictionarySizeManager = new AssignerDictionarySizeManager(this);
+			AssignerControl.SetDefaultDefaultMessageDisplay(new StatusBarMessageDisplay());
+			// Assigner status messages are forwarded to the status bar for the life of this
+			// object.
+			AssignerStatusEvent += HandleAssignerStatusEvent;
+		}
+
+		public FrontPanelConnectivityFunctions FrontPanelConnectivity { get; set; }
+
+		private static void HandleAssignerStatusEvent(object sender, MsgEventArgs e)
+		{
+			StatusBar.SendMessage(e);
+		}
+
+		/// <summary>
+		/// This is part of the IReportsAssignerDictionarySizes interface. The object being interacted with is
+		/// a class held inside the assigner that is publicly accessible. Why not just make that class
+		/// publicly accessible?
+		/// </summary>
+		/// <returns></returns>
+		public int GetControlDictionarySize()
+		{
+			// The explicit interface cast reaches internals that are not public on this class.
+			return ((IAssignerInternals)this).GetControlDictionarySize();
+		}
+
+		/// <summary>
+		/// This is part of the IReportsAssignerDictionarySizes interface. The object being interacted with is
+		/// a class held inside the assigner that is publicly accessible. Why not just make that class
+		/// publicly accessible?
+		/// </summary>
+		/// <returns></returns>
+		public int GetFunctionDictionarySize()
+		{
+			return ((IAssignerInternals)this).GetFunctionDictionarySize();
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.FrontPanel.Shared.Functions;
+
+namespace PRIRORA.FrontPanel.Helper
+{
+    /// <summary>
+    /// Creates the tile setup functions once at startup; the instances are not stored here.
+    /// </summary>
+    public static class TileSetupFunctions
+    {
+        #region public methods
+
+        /// <summary>
+        /// The constructed function objects are not kept in this method, so their constructors must
+        /// register them wherever they are used.
+        /// </summary>
+        public static void MakeFunctions()
+        {
+            new ScreenFollowSelectStateFunction("ScreenFollowSelectMode", AssignerRegularity.Level3, 0, 0);
+            new ChanTileBitmapDisplayShowFunction("ChanTileLcdShowType", AssignerRegularity.Level3, 0, 0, new EnumValueEventArgs<PathLabelLcd>(PathLabelLcd.Name), null);
+            new KeypadLockStateFunction("KeypadLockMode", AssignerRegularity.Level3, 0, 0);
+            new TileConfigurationStateGenericFunction("TileCalibrationState", AssignerRegularity.Level3, 0, 0);
+
+            // this depends on the set option and is not always set.
+            if( Options.Options.HasPathLayerLock )
+            {
+                // Creates one path-lock function per Level1 regular, all under the same name and
+                // told apart by pathMasterIndex.
+                foreach( int pathMasterIndex in AssignerRegularityHelper.AllRegulars( AssignerRegularity.Level1 ) )
+                {
+                    new PathLockedRegularityRegularFunction( "PathLockFunctions.PathLockedFunc", AssignerRegularity.Level1, pathMasterIndex );
+                }
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PRIRORA.FrontPanel.IOSetup.Details.Devices;
+
+/// <summary>
+/// Interaction logic for D3232View.xaml
+/// </summary>
+public partial class D3232View
+{
+	public D3232View()
+	{
+		InitializeComponent();
+	}
+	/// <summary>
+	/// Null when no TabItem is selected, so RefreshNamingSchemes leaves the schemes unchanged.
+	/// </summary>
+	protected override DependencyObject CurrentTab => TabControl.SelectedItem as TabItem;
+	private void TabControl_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+	{
+		// The view menu is enabled on every tab except Setup.
+		ViewMenuIsEnabled = !SetupTabItem.IsSelected;
+		RefreshNamingSchemes();
+	}
+}

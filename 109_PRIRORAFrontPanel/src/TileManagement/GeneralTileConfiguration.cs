@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using PRIRORA.AssignerLib;
+using PRIRORA.AssignerLib.FunctionViewer;
+using PRIRORA.CmdInterp;
+using PRIRORA.FrontPanel.Shared.Functions;
+using PRIRORA.GraphicsAssignerLib.SelectSwitchManager;
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.FrontPanel.TileManagement
+{
+    /// <summary>
+    /// Wiring shared by all tiles: test mode monitor, backlight colour, select switch base
+    /// functions, brightness controls and the settings command level.
+    /// </summary>
+    public static class GeneralTileConfiguration
+    {
+        private const double DefaultBitmapDisplayContrast = 50;
+        private static SeverityTraceSource s_trace = new SeverityTraceSource("GeneralTileConfiguration");
+
+        #region methods
+        /// <summary>
+        /// Each call adds another ValueChanged subscription and adds cmdLevelTile to the command
+        /// level again.
+        /// </summary>
+        public static void Configure(object sender, EventArgs eventArgs)
+        {
+            s_trace.TraceEvent(TraceEventType.Information, 0, "CONFIGURE");
+
+            var cmdLevelTile = new CmdLevel("SETtings", "General Tile Configuration Settings");
+
+            Assigner.TheAssigner.AssignById(
+                new NetworkControlId(
+                    "TileTestModeMonitor",
+                    AssignerRegularity.System, 0, 0,
+                    AssignerControlLocation.Tile),
+                new NetworkFunctionId(
+                    "TileTestMode",
+                    AssignerRegularity.System, 0, 0,
+                    AssignerFunctionLocation.Tile));
+            // Starts at Normal and registers under cmdLevelTile; the assignment below finds it by
+            // name and indices, not by this reference.
+            var backlightFn = new BacklightColourFunction(
+                "BacklightColour",
+                AssignerRegularity.System,
+                0,
+                0,
+                new EnumValueEventArgs<BacklightColour>(BacklightColour.Normal), cmdLevelTile);
+            Assigner.TheAssigner.AssignById(
+                new NetworkControlId("BacklightColourCtrl", AssignerRegularity.System, 0, 0,
+                    AssignerControlLocation.Tile), new FunctionId("BacklightColour", AssignerRegularity.System, 0, 0));
+
+            TileSelectSwitchManager.Instance.SetBaseFuncs(
+                "StripControls",
+                0,
+                true,
+                SelectSwitchManager.SelectSwitchMode.Solo,
+                AssignerFunctionLocation.Tile);
+
+            AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ValueChanged += AppModeDataOnValueChanged;
+            // Applies the current mode now; the handler ignores the sender, so null is fine.
+            AppModeDataOnValueChanged(null, EventArgs.Empty);
+
+            // Added after the backlight function has been created with cmdLevelTile.
+            Singleton<Interp>.Instance.FindOrAddLevel("TIleconfig").AddCmd(cmdLevelTile);
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "CONFIG DONE");
+        }
+
+        private static void AppModeDataOnValueChanged(object sender, EventArgs e)
+        {
+            var vs = AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ModeDataValue;
+            // Without mode data the brightness controls keep their current assignments.
+            if (vs == null) return;
+            // Defaults for every mode except stereo or multichannel plus control: System
+            // regularity, connection 0, functions on the Tile.
+            int connectionIndex = 0;
+            var regularity = AssignerRegularity.System;
+            var functionLocation = AssignerFunctionLocation.Tile;
+            if (vs.Mode == AppNetworkMode.StereoPlusControl)
+            {
+                // A missing connection index falls back to connection 0.
+                connectionIndex = vs.ConnectionIndex ?? 0;
+                regularity = (AssignerRegularity) SurfaceAppLevels.StereoPlusControl;
+                functionLocation = AssignerFunctionLocation.Online;
+            }
+            else if (vs.Mode == AppNetworkMode.MultichannelPlusControl)
+            {
+                connectionIndex = vs.ConnectionIndex ?? 0;
+                regularity = (AssignerRegularity) SurfaceAppLevels.MultichannelPlusControl;
+                functionLocation = AssignerFunctionLocation.Online;
+            }
+
+            // control the brightness function values
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SurfaceBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SmallScreenBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("LightsBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, functionLocation));
+        }
+        #endregion methods
+    }
+}

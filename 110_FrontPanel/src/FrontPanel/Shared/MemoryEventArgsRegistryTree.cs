@@ -1,0 +1,59 @@
+namespace FrontPanel.Shared
+{
+    using System.ComponentModel;
+    using System.Windows;
+
+    using PRIRORA.NetworkTypes;
+
+    using PRIRORA.ViewModel.Routing;
+
+    /// <summary>
+    /// Routing context for a whole signal path, selected by PathId.
+    /// </summary>
+    public class MemoryEventArgsRegistryTree : MemoryListRegistryTree
+    {
+        public static readonly DependencyProperty PathIdProperty = DependencyProperty.Register(
+            "PathId", typeof(RegularityRegularValueEventArgs), typeof(MemoryEventArgsRegistryTree),
+            new PropertyMetadata((d, e) => ((MemoryEventArgsRegistryTree)d).HandlePathIdChanged()));
+
+        public RegularityRegularValueEventArgs PathId
+        {
+            get
+            {
+                return (RegularityRegularValueEventArgs)GetValue(PathIdProperty);
+            }
+            set
+            {
+                SetValue(PathIdProperty, value);
+            }
+        }
+
+        void HandlePathIdChanged()
+        {
+            ApplyContextToViewModel();
+        }
+
+        void ApplyContextToViewModel()
+        {
+            if (!DesignerProperties.GetIsInDesignMode(this))
+                ValidateDisplayState();
+
+            // Runs whenever PathId changes. The designer check only skips display-state
+            // validation.
+            InsertPane();
+        }
+
+        protected override void InsertPane()
+        {
+            base.InsertPane();
+
+            var viewModel = RoutingViewModel as SingleSubjectRoutingViewModel;
+            if (viewModel == null)
+                return;
+
+            var pathId = PathId;
+            if (pathId != null)
+                viewModel.SetRoutingProperties(pathId.Regularity, pathId.Regular, 0);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.FrontPanel.Shared.Helper
+{
+    /// <summary>
+    /// OnPressReceived is raised only on a switch release. Presses and other value types are
+    /// ignored.
+    /// </summary>
+    public class StripHighlightAssignerFunction : AssignerFunction
+    {
+        public delegate void OnPressReceivedDelegate(StripHighlightAssignerFunction func);
+
+        public event OnPressReceivedDelegate OnPressReceived;
+
+        public StripHighlightAssignerFunction(int stripIndex, int screenNumber)
+            : base("StripHighlight",
+                AssignerRegularity.TheChannelsRegularity,
+                stripIndex,
+                screenNumber, 
+                DisplayAs.BankSelect, 
+                new IntValueEventArgs(0),
+                InputValidity.Valid,
+                OutputValidity.Normal, 
+                DisplayUnits.Hardware, 
+                LedColourType.Off, 
+                true)
+        {
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
+            var switchArg = e as SwitchValueEventArgs;
+            if (switchArg != null && switchArg.SwitchValue == SwitchEventType.Released)
+            {
+                // The handler is copied to a local so that an unsubscribe between the check and
+                // the call cannot leave it null.
+                var handler = OnPressReceived;
+                if (handler != null)
+                {
+                    handler(this);
+                }
+            }
+        }
+    }
+}

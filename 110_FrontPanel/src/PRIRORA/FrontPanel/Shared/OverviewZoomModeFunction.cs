@@ -1,0 +1,32 @@
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.FrontPanel.Shared
+{
+    /// <summary>
+    /// Boolean overview-screen zoom mode, defaulting to off and stored with the showfile's overview
+    /// screen attributes.
+    /// </summary>
+    public class OverviewZoomModeFunction : BoolGenericFunction
+    {
+        private static readonly BoolValueEventArgs defaultValue = new BoolValueEventArgs(false);
+        private static readonly string[] functionNames = { "OvZm", "Overview screen zoom mode" };
+
+        public OverviewZoomModeFunction() : base(defaultValue, false)
+        {
+            SetFunctions(new SwitchGenericAssignerFunction("OverviewZoomModeFunction",
+                AssignerRegularity.DawControlsGroup, 0, 0,
+                functionNames, this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.OverviewScreenAttributes),
+                new NoGenericGrouping(this));
+        }
+
+        /// <summary>
+        /// The value is only stored and switched; there is no panel hardware to drive.
+        /// </summary>
+        protected override void UpdateHardware()
+        {
+            // No implementation
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using PRIRORA.Severity;
+using PRIRORA.NetworkTypes;
+
+namespace GenericFunction
+{
+    internal static class ActionSite
+    {
+        /// <summary>
+        /// Shared trace source, created once per process.
+        /// </summary>
+        public static SeverityTraceSource Tracer = new SeverityTraceSource("EnumGenericAssignerFunction", true);
+    }
+
+}

@@ -1,0 +1,11 @@
+using GenericFunction;
+
+namespace GenericFunction {
+    /// <summary>
+    /// Two values, 0 and 1, by default numbering.
+    /// </summary>
+    public enum BuilderDictionary {
+        queryID,
+        activeFont
+    }
+}

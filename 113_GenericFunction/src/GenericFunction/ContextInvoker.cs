@@ -1,0 +1,11 @@
+namespace GenericFunction
+{
+    /// <summary>
+    /// Stored as int, so keep the existing numeric values.
+    /// </summary>
+    public enum ContextInvoker : int
+    {
+        childHandler = 0,
+        sessionPosition = 1
+    }
+}

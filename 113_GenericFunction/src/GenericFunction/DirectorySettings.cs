@@ -1,0 +1,10 @@
+namespace GenericFunction
+{
+    /// <summary>
+    /// Exposes a sequence of PartitionStream values.
+    /// </summary>
+    public interface DirectorySettings
+    {
+        System.Collections.Generic.IEnumerable<PartitionStream> NavigateDialog { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GenericFunction
+{
+	///<summary>Base type for the items passed to PublishClient</summary>
+	public abstract class DomainProvider
+	{
+		protected DomainProvider()
+		{
+		}
+	}
+}

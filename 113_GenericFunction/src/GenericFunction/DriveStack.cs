@@ -1,0 +1,20 @@
+#region
+
+using GenericFunction;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+
+#endregion
+
+namespace GenericFunction {
+    /// <summary>
+    /// Legacy load-only item; any attempt to store a change throws InvalidOperationException.
+    /// </summary>
+    public class DriveStack : ControlStream {
+        public DriveStack(ComponentContext queryID) :
+            base(queryID,
+                 GenericStorageProjectItemType.LegacyLoadOnly,
+                 false, true) {
+        }
+    }
+}

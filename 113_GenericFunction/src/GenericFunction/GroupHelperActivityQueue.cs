@@ -1,0 +1,15 @@
+using PRIRORA.GenericFunctionLib;
+using System.Collections.Generic;
+using System.Linq;
+namespace GenericFunction
+{
+    abstract class GroupHelperActivityQueue
+        : IHasActionLinkableFunctions
+    {
+        protected GroupHelperActivityQueue() { }
+        /// <summary>
+        /// Always empty; not virtual, so derived types cannot override it.
+        /// </summary>
+        public IEnumerable<GenericAssignerFunction> ActionLinkableFunctions => Enumerable.Empty<GenericAssignerFunction>();
+    }
+}

@@ -1,0 +1,12 @@
+using GenericFunction;
+using PRIRORA.NetworkTypes;
+
+namespace GenericFunction {
+    /// <summary>
+    /// Two values, 0 and 1, by default numbering.
+    /// </summary>
+    public enum GroupProvider {
+        queryID,
+        activeFont
+    }
+}

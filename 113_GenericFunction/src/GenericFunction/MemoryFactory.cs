@@ -1,0 +1,14 @@
+using GenericFunction;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using System.Collections.Generic;
+
+namespace GenericFunction {
+    /// <summary>
+    /// Exposes a sequence of FunctionContext items.
+    /// </summary>
+    public interface MemoryFactory {
+        IEnumerable<FunctionContext> ListPath { get; }
+
+    }
+}

@@ -1,0 +1,12 @@
+using PRIRORA.Severity;
+
+namespace GenericFunction
+{
+  internal static class MethodConverter
+  {
+    /// <summary>
+    /// Shared trace source, reachable from other classes in this assembly.
+    /// </summary>
+    public static SeverityTraceSource traceSource = new SeverityTraceSource(@"EnumGenericAssignerFunction", true);
+  }
+}

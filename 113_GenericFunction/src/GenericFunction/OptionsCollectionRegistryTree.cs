@@ -1,0 +1,24 @@
+namespace GenericFunction
+{
+  /// <summary>
+  /// The order of these members sets their numeric values.
+  /// </summary>
+  public enum OptionsCollectionRegistryTree
+  {
+    urlList, 
+
+    cancelInitialized, 
+
+    parentVersion, 
+
+    childUrl, 
+
+    userDataID,
+
+    categoryID,
+
+    keywordsCount, 
+
+    queryCache,
+  }
+}

@@ -1,0 +1,18 @@
+using PRIRORA.NetworkTypes;
+
+namespace GenericFunction
+{
+    /// <summary>
+    /// A <see cref="IconDesigner"/> with a simple <see cref="TextValueEventArgs"/> for its
+    /// <see cref="ValueEventArgs"/>.
+    /// </summary>
+    public abstract class Plugin : IconDesigner
+    {
+        protected Plugin(TextValueEventArgs nextPropStore) : base(nextPropStore) { }
+
+        /// <summary>
+        /// Throws InvalidCastException if CurrentValue is not text.
+        /// </summary>
+        public TextValueEventArgs BatchBuildAssistant { get { return (TextValueEventArgs)CurrentValue; } }
+    }
+}

@@ -1,0 +1,12 @@
+namespace GenericFunction
+{
+  /// <summary>
+  /// The order of these members sets their numeric values.
+  /// </summary>
+  public enum ReferenceAttributeRegistryTree
+  {
+    urlList,
+
+    cancelInitialized
+  }
+}

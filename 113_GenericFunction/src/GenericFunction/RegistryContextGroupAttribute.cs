@@ -1,0 +1,12 @@
+namespace GenericFunction
+{
+    using PRIRORA.Severity;
+
+    static class RegistryContextGroupAttribute
+    {
+        /// <summary>
+        /// Shared trace source; every user logs under the same source name.
+        /// </summary>
+        public static SeverityTraceSource handlerCount = new SeverityTraceSource("EnumGenericAssignerFunction");
+    }
+}

@@ -1,0 +1,16 @@
+namespace GenericFunction
+{
+  using System.Collections.Generic;
+
+  /// <summary>
+  /// Exposes a read-only sequence of entries.
+  /// </summary>
+  public interface ResourceStreamRegistryTree
+  {
+    #region Public Properties
+
+    IEnumerable<PathInfoRegistryTree> FindServer { get; }
+
+    #endregion
+  }
+}

@@ -1,0 +1,7 @@
+namespace GenericFunction
+{
+    public interface ServerManager
+    {
+        PartitionStream LinkedPartner { get; set; }
+    }
+}

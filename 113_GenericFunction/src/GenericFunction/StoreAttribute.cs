@@ -1,0 +1,29 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Commands;
+
+namespace GenericFunction
+{
+	/// <summary>
+	/// Adapter whose ClearPlugin and QuoteStub both ignore the inputs and return its own value.
+	/// </summary>
+	public class StoreAttribute : PluginLayout
+	{
+		public StoreAttribute( ComponentContext queryID )
+			: base( queryID, true, false )
+		{
+		}
+
+		///<summary>Does nothing to your RealValueEventArgs</summary>
+		protected override ValueEventArgs ClearPlugin( ValueEventArgs queryID, ValueEventArgs activeFont, ValueEventArgs sessionCache )
+		{
+			return sessionCache;
+		}
+
+		///<summary>Does nothing to your RealValueEventArgs</summary>
+		protected override ValueEventArgs QuoteStub( ValueEventArgs queryID, ValueEventArgs activeFont, ValueEventArgs sessionCache )
+		{
+			return sessionCache;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace GenericFunction
+{
+  /// <summary>
+  /// Exposes a single read-only resolver.
+  /// </summary>
+  public interface TextFileSiteRegistryTree
+  {
+    #region Public Properties
+
+    PathResolverRegistryTree AttachConfig { get; }
+
+    #endregion
+  }
+}

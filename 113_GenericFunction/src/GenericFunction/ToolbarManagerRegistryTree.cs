@@ -1,0 +1,14 @@
+namespace GenericFunction
+{
+  /// <summary>
+  /// The order of these members sets their numeric values.
+  /// </summary>
+  public enum ToolbarManagerRegistryTree
+  {
+    urlList,
+
+    cancelInitialized,
+
+    parentVersion
+  }
+}

@@ -1,0 +1,12 @@
+using GenericFunction;
+
+namespace GenericFunction {
+    /// <summary>
+    /// Three values, 0 to 2, by default numbering.
+    /// </summary>
+    public enum ToolboxAttribute {
+        queryID,
+        activeFont,
+        sessionCache
+    }
+}

@@ -1,0 +1,13 @@
+using PRIRORA.Severity;
+
+namespace GenericFunction
+{
+    internal static class TreeNodeTokenMemoryResolver
+    {
+        /// <summary>
+        /// One trace source shared by every enumeration-based function, so they all log under the
+        /// same name.
+        /// </summary>
+        public static SeverityTraceSource previousKeywords = new SeverityTraceSource("EnumGenericAssignerFunction");
+    }
+}

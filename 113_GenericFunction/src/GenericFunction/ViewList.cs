@@ -1,0 +1,12 @@
+using GenericFunction;
+
+
+namespace GenericFunction {
+    /// <summary>
+    /// Read-write link to one FunctionContext.
+    /// </summary>
+    public interface ViewList {
+        FunctionContext LinkedPartner { get; set; }
+
+    }
+}

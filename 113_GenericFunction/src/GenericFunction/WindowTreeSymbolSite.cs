@@ -1,0 +1,13 @@
+using PRIRORA.Severity;
+
+namespace GenericFunction
+{
+    internal static class WindowTreeSymbolSite
+	{
+		/// <summary>
+		/// Shared trace source for all users of this class; it is created once, when the class is
+		/// first used.
+		/// </summary>
+		public static SeverityTraceSource activeSession = new SeverityTraceSource("EnumGenericAssignerFunction");
+	}
+}

@@ -1,0 +1,11 @@
+namespace PRIRORA.GenericFunctionLib
+{
+    /// <summary>
+    /// Direction of a snapshot format conversion.
+    /// </summary>
+    public enum UpgradeDowngrade
+    {
+        Upgrade,
+        Downgrade
+    }
+}

@@ -1,0 +1,13 @@
+using PRIRORA.NetworkTypes.GpioLib;
+using System.Runtime.CompilerServices;
+
+namespace GpiIO
+{
+    /// <summary>
+    /// Class implements the SolraLorInstanceInstance interface
+    /// </summary>
+    public sealed class AspectToken : RoutingEngine.TreeNodeConverterServerLayout<DiskInvoker, PluginEventArgs>
+    {
+
+    } // Class AspectToken definition
+} // Namespace GpiIO

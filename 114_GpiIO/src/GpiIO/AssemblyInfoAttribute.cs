@@ -1,0 +1,14 @@
+using System;
+
+namespace GpiIO
+{
+	/// <summary>
+	/// The constructor ignores its string, so the attribute holds no data.
+	/// </summary>
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

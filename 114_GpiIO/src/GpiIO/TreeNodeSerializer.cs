@@ -1,0 +1,24 @@
+using System;
+using RoutingEngine;
+using PRIRORA.NetworkTypes.GpioLib;
+
+namespace GpiIO
+{
+	/// <summary>
+	/// A GPI selrifen.
+	/// </summary>
+	public interface TreeNodeSerializer : DriveListAspectToken<ComponentTree>,
+		NetworkFactoryAspectToken, StreamSerializerAspectToken, MenuContextAspectToken<int>,
+		BitmapAttributeAspectToken
+	{
+		/// <summary>
+		/// Gets the GPI states.
+		/// </summary>
+		GpioCollection States { get; }
+
+		/// <summary>
+		/// Raised when the states change.
+		/// </summary>
+		event EventHandler<GpiStatesEventArgs> valuesList;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GPIO32.ViewModels
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(String str) { }
+	}
+}

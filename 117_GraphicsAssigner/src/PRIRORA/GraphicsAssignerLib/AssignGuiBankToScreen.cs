@@ -1,0 +1,31 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.GraphicsAssignerLib {
+  public class AssignGuiBankToScreen : AssignerFunction {
+    private readonly int channelView;
+    private readonly LayerManager manager;
+    private readonly AutoEventAssignerControl bankToScreenControl;
+
+    public AssignGuiBankToScreen(int channelViewNumber, LayerManager layerManager) : base(
+      "AssignGuiBankToScreen", AssignerRegularity.ASSIGNERGROUPNAMES, 0, channelViewNumber, DisplayAs.PATH_NAME_VIA_FUNC_NAMES,
+      inputValidity: InputValidity.SPECIFIED_VALUES, outputValidity: OutputValidity.SPECIFIED_VALUES) {
+      channelView = channelViewNumber;
+      manager = layerManager;
+      bankToScreenControl = new AutoEventAssignerControl("AssignGuiBankToScreenControl",
+        AssignerRegularity.ASSIGNERFUNCTIONS, 0, 0);
+      // Binds the internal control to the driver config's AssignBankToScreen for the same channel
+      // view.
+      Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignBankToScreen", AssignerRegularity.ASSIGNERGROUPNAMES, 0,
+        channelViewNumber, AssignerFunctionLocation.DRIVER_CONFIG);
+    }
+
+    /// <summary>
+    /// Forwards the value to the bank-to-screen control first, then refreshes this channel view.
+    /// </summary>
+    protected override void Input(ValueEventArgs e) {
+      bankToScreenControl.Send(e);
+      manager.TileCalledToChannelView(channelView, -1);
+    }
+  }
+}

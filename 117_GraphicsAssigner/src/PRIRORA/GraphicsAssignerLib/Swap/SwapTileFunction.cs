@@ -1,0 +1,51 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.GraphicsAssignerLib.Swap
+{
+	public class SwapTileFunction : DisableableAssignerFunction
+	{
+		public SwapTileFunction( string name, AssignerRegularity regularity, int regular, int index )
+			: base( name, regularity, regular, index, DisplayAs.Button, LedValueEventArgs.Off, InputValidity.Button, OutputValidity.Button, DisplayUnits.Straight, LedColourType.RED )
+		{
+		}
+
+		/// <summary>
+		/// Maps a tile switch event to a swap request; OffDown and unknown events are ignored.
+		/// </summary>
+		protected override void Input( ValueEventArgs e )
+		{
+			if( !( e is TileSwitchValueEventArgs switchArgs ) )
+				return;
+
+			bool swapper;
+			switch( switchArgs.SwitchValue )
+			{
+				default:
+					return;
+
+				case SwitchEventType.OnDown:
+					// OnDown toggles: it asks to swap when the tile LED is currently off, and to
+					// swap back when lit.
+					swapper = ( (LedValueEventArgs) LastDisplayedValue ).LedStatus == LedStatus.Off;
+					break;
+
+				case SwitchEventType.OnUp:
+					swapper = true;
+					break;
+
+				case SwitchEventType.OffUp:
+					swapper = false;
+					break;
+
+				case SwitchEventType.OffDown:
+					return;
+			}
+
+			// The swap decision is handed to the shared SwapManager together with the tile that
+			// was pressed.
+			Singleton<SwapManager>.Instance.SwapFromTile( swapper, switchArgs.OriginatingTileInfo.TileId );
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.GUIUtils
+{
+    /// <summary>
+    /// Maps a DisplayUnits value to its unit abbreviation.
+    /// </summary>
+    public sealed class DisplayUnitsConverter : IValueConverter
+    {
+        public DisplayUnitsConverter() { }
+        private static readonly DisplayUnitsConverter s_instance = new DisplayUnitsConverter();
+        public static DisplayUnitsConverter Instance { get { return s_instance; } }
+
+
+        public object Convert(object        value,
+                              Type          targetType,
+                              object        parameter,
+                              CultureInfo   culture)
+        {
+            // Non-DisplayUnits input is traced and gives UnsetValue, while an unknown enum value
+            // gives an empty string.
+            if (value is  DisplayUnits)
+            {
+                switch ((DisplayUnits) value)
+                {
+                    case DisplayUnits.Nothing:       
+                        return "";
+                    case DisplayUnits.Second:        
+                        return "s";
+                    case DisplayUnits.Millisecond:   
+                        return "ms";
+                    case DisplayUnits.Meter:         
+                        return "m";
+                    case DisplayUnits.Centimeter:    
+                        return "cm";
+                    case DisplayUnits.Foot:          
+                        return "ft";
+                    case DisplayUnits.Inch:          
+                        return "in";
+                    // Enum values without a case show no unit instead of failing.
+                    default:
+                        return "";
+                }
+            }
+            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                "DisplayUnitsConverter: Cannot convert non-DisplayUnits value");
+            return DependencyProperty.UnsetValue;
+        }
+
+
+        /// <summary>
+        /// Abbreviation text cannot be mapped back to a unit.
+        /// </summary>
+        public object ConvertBack(object        value, 
+                                  Type          targetType, 
+                                  object        parameter,
+                                  CultureInfo   culture)
+        {
+            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                            "DisplayUnitsConverter: ConvertBack not supported");
+            return DependencyProperty.UnsetValue;
+        }
+    }
+}

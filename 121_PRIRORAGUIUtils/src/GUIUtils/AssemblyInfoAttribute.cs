@@ -1,0 +1,11 @@
+using System;
+
+namespace GUIUtils
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

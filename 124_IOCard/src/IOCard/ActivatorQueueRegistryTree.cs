@@ -1,0 +1,31 @@
+namespace IOCard
+{
+    /// <summary>
+    /// Enumerated list of all user-facing parameters within an IOCard.
+    /// </summary>
+    internal enum ActivatorQueueRegistryTree
+    {
+        /// <summary>
+        /// Order is shared with the first two members of PathTokenRegistryTree.
+        /// </summary>
+        Gain,
+
+        AchievedGain,
+
+        HighSensitivity,
+
+        PhantomPower,
+
+        Attention,
+
+        Pad,
+
+        HpfIn,
+
+        Limiter,
+
+        GainOffset,
+
+        AchievedGainOffset
+    }
+}

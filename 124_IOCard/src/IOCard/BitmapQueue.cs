@@ -1,0 +1,11 @@
+namespace IOCard
+{
+    /// <summary>
+    /// Used as the keys of ResourceCollection.EditCondition.
+    /// </summary>
+    internal enum BitmapQueue
+    {
+        Gain,
+        AchievedGain
+    }
+}

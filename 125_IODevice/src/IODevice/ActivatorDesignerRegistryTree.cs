@@ -1,0 +1,6 @@
+namespace IODevice {
+  /// <summary>
+  /// Handler that receives an element and a status flag.
+  /// </summary>
+  public delegate void ActivatorDesignerRegistryTree(CommandHelperRegistryTree element, bool status);
+}

@@ -1,0 +1,14 @@
+using PRIRORA.SolraLor.Juncture;
+
+namespace IODevice
+{
+    /// <summary>
+    /// Member of a chain, exposing its index in that chain.
+    /// </summary>
+    public interface AddinStreamRegistryTree
+    {
+        bool SplitQueue { get; set; }
+
+        ushort IndexInChain { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using Utils;
+using PRIRORA.SolraLor;
+
+namespace IODevice
+{
+    public abstract class ClientResolverServerLayout : StubInfoServerLayout
+    {
+        public abstract MenuContextServerLayout[] BuildAddin(IoFamilyProfile profile);
+    }
+}

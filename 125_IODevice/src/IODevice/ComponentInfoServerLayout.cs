@@ -1,0 +1,16 @@
+using System;
+
+namespace IODevice
+{
+    internal abstract class ComponentInfoServerLayout : FileTokenServerLayout
+    {
+        protected ComponentInfoServerLayout()
+        {
+        }
+
+        protected override GroupEventArgsServerLayout EnablePane(ConnectionTreeServerLayout node, object[] attributes)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

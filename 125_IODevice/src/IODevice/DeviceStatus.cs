@@ -1,0 +1,14 @@
+namespace IODevice
+{
+	/// <summary>
+	/// Unknown is the default, being the first member with value zero.
+	/// </summary>
+	public enum DeviceStatus
+	{
+        Unknown,
+        Offline,
+        Starting,
+        Online,
+		Faulted
+	}
+}

@@ -1,0 +1,10 @@
+namespace IODevice
+{
+    public interface IChannelNameProvider
+    {
+        /// <summary>
+        /// Index selects the channel whose display name is returned.
+        /// </summary>
+        string GetChannelName(int index);
+    }
+}

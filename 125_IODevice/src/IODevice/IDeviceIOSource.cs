@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace IODevice
+{
+	public interface IDeviceIOSource
+	{
+		/// <summary>
+		/// Sequence of IO collections the device makes available to callers.
+		/// </summary>
+		IEnumerable<TemplateSerializerRegistryTree> DeviceIOCollections { get; }
+	}
+}

@@ -1,0 +1,13 @@
+using PRIRORA.SolraLor;
+
+namespace IODevice
+{
+	/// <summary>
+	/// Identifies the local host and exposes its sample rate status.
+	/// </summary>
+	public interface ILocalHostInfo
+	{
+		HostID LocalHostId { get; }
+		PathTreeRegistryTree SampleRateStatus { get; }
+	}
+}

@@ -1,0 +1,14 @@
+using PRIRORA.NetworkTypes.IODevice;
+using System;
+
+namespace IODevice
+{
+	/// <summary>
+	/// LockStatusChanged fires when LockStatus changes, so subscribers need no polling.
+	/// </summary>
+	public interface ILockableDevice : INamedDevice
+	{
+		event EventHandler<ConnectionCollectionRegistryTree> LockStatusChanged;
+		PortLock LockStatus { get; }
+	}
+}

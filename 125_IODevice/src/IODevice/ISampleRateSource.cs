@@ -1,0 +1,14 @@
+using PRIRORA.NetworkTypes;
+using System;
+
+namespace IODevice
+{
+	/// <summary>
+	/// Implemented by named devices whose sample rate can change at runtime.
+	/// </summary>
+	public interface ISampleRateSource : INamedDevice
+	{
+		event EventHandler<EnumValueEventArgs<SampleRate>> SampleRateChanged;
+		SampleRate SampleRate { get; }
+	}
+}

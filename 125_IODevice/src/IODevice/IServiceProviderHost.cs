@@ -1,0 +1,10 @@
+namespace IODevice
+{
+	/// <summary>
+	/// Gives consumers the shared service container without a concrete host type.
+	/// </summary>
+	public interface IServiceProviderHost
+	{
+		Utils.RegistrySerializerStubLoader Services { get; }
+	}
+}

@@ -1,0 +1,14 @@
+using Utils;
+
+using PRIRORA.SolraLor;
+
+namespace IODevice
+{
+    /// <summary>
+    /// Builds the I/O pane list for a slot from its family profile.
+    /// </summary>
+    public abstract class MenuCollectionRegistryTree : OutlineContextStubLoader
+    {
+        public abstract PaneContextRegistryTree[] BuildDeviceIO(IoFamilyProfile ioFamilyProfile);
+    }
+}

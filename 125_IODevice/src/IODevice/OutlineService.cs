@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using CmdInterp;
+using IODevice;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.Severity;
+
+namespace IODevice
+{
+    /// <summary>
+    /// Provides console output helpers
+    /// </summary>
+    /// 
+    public static class OutlineService
+    {
+        /// <summary>
+        /// One item per line with a leading space; null items print as the word null.
+        /// </summary>
+        public static void DeployCommand(this IEnumerable<Object> array)
+        {
+            foreach (var e in array)
+            {
+                Console.WriteLine(" {0}", e ?? "null");
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace IODevice
+{
+    public interface PathDesignerServerLayout
+    {
+        /// <summary>
+        /// Returns a bool, so a request to change redundancy can be refused.
+        /// </summary>
+        bool RequestSetRedundancyEnabled(bool redundancyEnabled);
+    }
+}

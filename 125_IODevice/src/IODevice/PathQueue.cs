@@ -1,0 +1,28 @@
+using System;
+using CmdInterp;
+using PRIRORA.SolraLor.Parameters;
+using PRIRORA.SolraLor.Domains;
+using Utils;
+
+namespace IODevice
+{
+   /// <summary>
+   /// Services always throws NotSupportedException; derived types cannot rely on it.
+   /// </summary>
+   abstract class PathQueue : VectorResolver
+    {
+        #region Life Cycle
+        protected PathQueue()
+        {
+        }
+        #endregion
+
+        #region Properties
+        /// <summary>
+        /// Get host interface object for contained device record(s)
+        /// </summary>
+        public ClientTypeAspectToken Services { get { throw new NotSupportedException(); } }
+
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using PRIRORA.NetworkTypes.IODevice;
+using System;
+
+namespace IODevice
+{
+    /// <summary>
+    /// Event arguments carrying a redundancy value.
+    /// </summary>
+    public class TreeNodeContextRegistryTree : EventArgs
+    {
+        public TreeNodeContextRegistryTree(Redundancy redundancy)
+        {
+            Redundancy = redundancy;
+        }
+
+        public Redundancy Redundancy { get; private set; }
+    }
+}

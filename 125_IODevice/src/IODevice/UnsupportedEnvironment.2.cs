@@ -1,0 +1,17 @@
+using System;
+using PRIRORA.IODevice;
+using PRIRORA.UtilsLib;
+
+namespace IODevice
+{
+	internal abstract class UnsupportedEnvironment : IEnvironment
+	{
+		/// <summary>
+		/// Reading services always throws until a subclass overrides it.
+		/// </summary>
+		public Container Services
+		{
+			get { throw new NotSupportedException(); }
+		}
+	}
+}

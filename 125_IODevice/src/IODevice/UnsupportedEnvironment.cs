@@ -1,0 +1,17 @@
+using System;
+using PRIRORA.IODevice;
+using PRIRORA.UtilsLib;
+
+namespace IODevice;
+
+internal abstract class UnsupportedEnvironment : IEnvironment
+{
+	/// <summary>
+	/// Throws for any caller asking for services.
+	/// </summary>
+	public Container Services => throw new NotSupportedException();
+
+	protected UnsupportedEnvironment()
+	{
+	}
+}

@@ -1,0 +1,21 @@
+using PRIRORA.NetworkTypes;
+
+namespace IODevice.GenericControl
+{
+  /// <summary>
+  /// Base for factories whose TestStream is always unsupported and throws.
+  /// </summary>
+  internal abstract class FormServiceRegistryTree : ProcessQueueRegistryTree
+  {
+    protected FormServiceRegistryTree()
+    {
+    }
+
+    public FileServiceRegistryTree TestStream(
+      AssignerRegularity regularity,
+      int index)
+    {
+      throw new System.NotSupportedException();
+    }
+  }
+}

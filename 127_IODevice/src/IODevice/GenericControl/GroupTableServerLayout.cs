@@ -1,0 +1,12 @@
+using PRIRORA.NetworkTypes;
+
+namespace IODevice.GenericControl
+{
+    /// <summary>
+    /// Factory that creates a function for an assigner aspect and state.
+    /// </summary>
+    public interface GroupTableServerLayout
+    {
+        SymbolStreamServerLayout EnablePane(AssignerRegularity assignerAspect, int boundaryState);
+    }
+}

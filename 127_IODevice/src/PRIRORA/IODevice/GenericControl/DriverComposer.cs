@@ -1,0 +1,15 @@
+namespace PRIRORA.IODevice.GenericControl
+{
+    public static class DriverComposer
+    {
+        public static void ComposeDriver()
+        {
+            // Registers the factories that build per-device control components; this must run
+            // before any controllers are created.
+            DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(
+                new global::IODevice.GenericControl.MenuItemContextDriveConverter.ControlStreamDriveConverter(),
+                new DeviceIsOnlineAssignerFunction.Factory(),
+                new DeviceNameAssignerFunction.Factory());
+        }
+    }
+}

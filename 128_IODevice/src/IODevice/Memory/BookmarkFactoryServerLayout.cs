@@ -1,0 +1,16 @@
+using System;
+
+namespace IODevice.Memory
+{
+    /// <summary>
+    /// Gives memory controllers by index, with DeployIcon as their count.
+    /// </summary>
+    public interface BookmarkFactoryServerLayout
+	{
+		int DeployIcon 
+		{ 
+			get; 
+		}
+		StubInvokerServerLayout PrintStub(int index);
+	}
+}

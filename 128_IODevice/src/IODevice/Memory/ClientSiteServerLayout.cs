@@ -1,0 +1,12 @@
+using System;
+
+namespace IODevice.Memory
+{
+    /// <summary>
+    /// Takes values from a memory window; returns whether it succeeded.
+    /// </summary>
+    public interface ClientSiteServerLayout 
+	{
+		bool DeploySolution(StubSiteServerLayout window);
+	}
+}

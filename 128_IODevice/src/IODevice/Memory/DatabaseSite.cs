@@ -1,0 +1,25 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using Utils;
+
+#pragma warning disable 1591
+
+
+namespace IODevice.Memory
+{
+	[SuppressMessage( "Microsoft.Maintainability", "CA1501:AvoidExcessiveInheritance", Justification = "Design requirement" )]
+	internal abstract class DatabaseSite : NetworkHelper
+	{
+		/// <summary>
+		/// Only the single-word write is real; block and named writes below always return false.
+		/// </summary>
+		public abstract bool AttachContext( uint childHandler, ushort sessionPosition );
+
+
+		protected DatabaseSite() {}
+		
+		
+		public bool AttachContext( uint childHandler, ushort[] sessionPosition ) { return false; }
+		public bool CloseConfig( uint childHandler, string sessionPosition, ushort idInstance, TeltanexType userDataAvailable ) { return false; }
+	}
+}

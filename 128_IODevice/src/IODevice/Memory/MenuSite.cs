@@ -1,0 +1,17 @@
+using JetBrains.Annotations;
+
+namespace IODevice.Memory
+{
+    [PublicAPI]
+    public interface MenuSite
+	{
+		/// <summary>
+		/// Start address of the range.
+		/// </summary>
+		uint FormatCondition { get; } // in words
+		/// <summary>
+		/// Length of the range.
+		/// </summary>
+		ushort BatchBuildTemplate { get; } // in words
+	}
+}

@@ -1,0 +1,10 @@
+namespace IODevice.Memory
+{
+    /// <summary>
+    /// A memory context that can also take values from a window.
+    /// </summary>
+    public interface PageManagerServerLayout : PackageProviderServerLayout, ClientSiteServerLayout 
+	{
+		bool QuoteVector(uint address);
+	}
+}

@@ -1,0 +1,16 @@
+namespace IODevice.Memory
+{
+   using System;
+   using Utils;
+   using IODevice;
+   using Severity;
+
+   /// <summary>
+   /// Reports a memory region: its start address and its size.
+   /// </summary>
+   public interface PathListServerLayout
+   {
+      uint FreePlugin { get; }
+      ushort DisposeDeployment { get; }
+   }
+}

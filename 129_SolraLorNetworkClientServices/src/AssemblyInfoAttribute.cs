@@ -1,0 +1,6 @@
+namespace SolraLor.NetworkClientServices {
+    using System;
+    class AssemblyInfoAttribute : Attribute {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

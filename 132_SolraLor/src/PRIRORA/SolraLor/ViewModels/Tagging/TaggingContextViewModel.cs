@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using AttachedCommandBehavior;
+using PRIRORA.SolraLor.Remote;
+using PRIRORA.SolraLor.Remote.Tagging;
+using PRIRORA.SolraLor.Tagging;
+using PRIRORA.RemotingFramework;
+using PRIRORA.UIFramework;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.SolraLor.ViewModels.Tagging
+{
+    /// <summary>
+    /// Keeps the master tag list matched to the server: every tag create, destroy, reorder or
+    /// resubscription reloads the whole list rather than patching it, and a cache invalidation
+    /// clears it.
+    /// </summary>
+    public class TaggingContextViewModel
+        : ViewModel
+    {
+        private readonly ObservableCollection<TagViewModel> masterTags = new ObservableCollection<TagViewModel>();
+        private NetQueryServiceCallback serviceCallback;
+        private GlobalTagsCache cache;
+        /// <summary>
+        /// Per-number user tag collections; read under a lock on this dictionary, and a number with
+        /// no entry yields null from GetUserTags.
+        /// </summary>
+        private readonly Dictionary<int, ObservableCollection<TagViewModel>> syncObject = new Dictionary<int, ObservableCollection<TagViewModel>>();
+
+        public TaggingContextViewModel()
+        {
+            // Commands are built before the ready callback is queued, so bound views never see
+            // them null.
+            LoadOptionsAndAddCommand();
+
+            //  subscribe to events that are triggered when the Network 
+            //  becomes ready or stops being ready
+
+            Imports.Instance.CallWhenReady(CheckNetworkAndAddCommand);
+        }
+
+        private void CheckNetworkAndAddCommand(Container components)
+        {
+            var callback = components.Get<NetQueryServiceCallback>();
+
+            if (callback != null)
+            {
+                serviceCallback = callback;
+
+                // Each handler added here is removed in NavigateAssemblyAndAddCommand; keep the
+                // two lists identical so a disposed view model is not kept alive by the callback.
+                serviceCallback.SubscriptionStateChanged += EnableReferenceAndAddCommand;
+                serviceCallback.TagCreated += InsertPageAndAddCommand;
+                serviceCallback.TagDestroyed += LoadEditorAndAddCommand;
+                serviceCallback.TagsReordered += DetachBuilderAndAddCommand;
+            }
+
+
+            var iCache = components.Get<GlobalTagsCache>();
+
+            if (iCache != null)
+            {
+                cache = iCache;
+                cache.Invalidated += ExitReferenceAndAddCommand;
+            }
+
+
+            // Loads the initial list right away when the query service is already present, since
+            // no event may arrive to trigger it.
+            if (components.Contains<INetQueryService>())
+                DisableXmlFileAndAddCommand();
+        }
+
+        private void NavigateAssemblyAndAddCommand()
+        {
+            if (serviceCallback != null)
+            {
+                serviceCallback.SubscriptionStateChanged -= EnableReferenceAndAddCommand;
+                serviceCallback.TagCreated -= InsertPageAndAddCommand;
+                serviceCallback.TagDestroyed -= LoadEditorAndAddCommand;
+                serviceCallback.TagsReordered -= DetachBuilderAndAddCommand;
+            }
+
+            if (cache != null)
+            {
+                cache.Invalidated -= ExitReferenceAndAddCommand;
+            }
+        }
+
+
+        public ObservableCollection<TagViewModel> MasterTagList => masterTags;
+
+        public List<string> MasterTagListNames
+        {
+            get
+            {
+                // Builds a new list on every read, so callers get a snapshot that later tag events
+                // do not change.
+                var newMasterTags = new List<string>(masterTags.Count);
+                newMasterTags.AddRange(masterTags.Select(xx=>xx.Value));
+
+                return newMasterTags;
+            }
+        }
+
+
+        public ObservableCollection<TagViewModel> GetUserTags(int number)
+        {
+            lock (syncObject)
+            {
+                return syncObject.TryGetValue(number, out var tags) ? tags : null;
+            }
+        }
+
+
+        public ICommand CreateTagCommand { get; private set; }
+        public ICommand DeleteTagCommand { get; private set; }
+
+        public Task CreateTagAsync(string name, bool isTopLevel) =>
+            Imports.Instance.AccessServiceAsync<ITagFactoryService>(s => s.CreateGlobalTag(name, isTopLevel));
+
+        public Task DeleteTagAsync(string name) =>
+            Imports.Instance.AccessServiceAsync<ITagFactoryService>(s => s.DeleteGlobalTag(name));
+
+        public Task MoveTagAsync(string name, int newIndex) =>
+            Imports.Instance.AccessServiceAsync<ITagFactoryService>(s => s.MoveGlobalTag(name, newIndex));
+
+        public Task SortTagsAsync(bool orderTopLevelTags, bool orderGeneralLevelTags) =>
+            Imports.Instance.AccessServiceAsync<ITagFactoryService>(s =>
+                s.SortGlobalTags(orderTopLevelTags, orderGeneralLevelTags));
+
+
+        private void DisableXmlFileAndAddCommand() =>
+            Imports.Instance.AccessService<INetQueryService>(HideViewAndAddCommand);
+
+        private void BuildPluginAndAddCommand()
+        {
+            // Clears the list through UpdateUI so the collection bound to the view is changed the
+            // same way as in the reload path.
+            UpdateUI(RemoveActivityAndAddCommand, false);
+        }
+
+        private void LoadOptionsAndAddCommand()
+        {
+            CreateTagCommand = new SimpleCommand 
+                { ExecuteDelegate = FormatTemplateAndAddCommand };
+            DeleteTagCommand = new SimpleCommand
+                { ExecuteDelegate = UnregisterTextFileAndAddCommand };
+        }
+
+        private void ExitReferenceAndAddCommand(object sender, EventArgs e) => BuildPluginAndAddCommand();
+
+        private void EnableReferenceAndAddCommand(object sender, EventArgs e)
+        {
+            // Only a transition to subscribed triggers a reload; losing the subscription leaves
+            // the current list as shown.
+            if (((NetQueryServiceCallback)sender).IsSubscribed)
+                DisableXmlFileAndAddCommand();
+        }
+
+        private void InsertPageAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+
+        private void LoadEditorAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+
+        private void DetachBuilderAndAddCommand(object sender, EventArgs e) => DisableXmlFileAndAddCommand();
+
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                if (disposing)
+                    NavigateAssemblyAndAddCommand();
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
+
+        private void HideViewAndAddCommand(INetQueryService s)
+        {
+            // Tags are converted before UpdateUI is called, so the conversion and shared cache
+            // lookups run on the calling thread and only Sync touches the bound collection.
+            var tags = s.GetGlobalTags().Select(TagViewModel.ToggleDeviceAndAddCommand).ToArray();
+            UpdateUI(() => MasterTagList.Sync(tags), false);
+        }
+
+        private void RemoveActivityAndAddCommand() => masterTags.Clear();
+
+        /// <summary>
+        /// The returned task is dropped; a failed create is not surfaced by the command.
+        /// </summary>
+        private void FormatTemplateAndAddCommand(object value) => CreateTagAsync((string)value, false);
+
+        private void UnregisterTextFileAndAddCommand(object value) => DeleteTagAsync((string)value);
+    }
+}

@@ -1,0 +1,58 @@
+namespace KvmCard
+{
+    using System.Collections.Generic;
+    using PRIRORA.AssignerLib;
+    using PRIRORA.NetworkTypes;
+
+    /// <summary>
+    ///     The kvm screen position function.
+    /// </summary>
+    internal class KvmScreenPositionFunction : AssignerFunction
+    {
+        #region Constructors and Destructors
+
+        /// <summary>
+        /// Count is passed straight to the base as the number of destination ports this function
+        /// covers.
+        /// </summary>
+        public KvmScreenPositionFunction(int count)
+            : base(
+                "KVM Screen Position",
+                AssignerRegularity.DestinationPort,
+                count,
+                0,
+                DisplayAs.Text,
+                null,
+                InputValidity.Valid,
+                OutputValidity.OutputOnly,
+                DisplayUnits.AsMaster,
+                LedColourType.NoLed,
+                true)
+        {
+        }
+
+        #endregion
+        #region Methods
+
+        protected override void Input(ValueEventArgs e)
+        {
+        }
+
+        internal void SendScreenPosition(int first, int second)
+        {
+            // The two values always go as an ordered pair, first then second, in a single list.
+            SendToDisplays(new IntListValueEventArgs(new List<int> { first, second }));
+        }
+
+        internal void SetScreenPositionValid(bool isValid)
+        {
+            // An invalid position turns into Undetermined rather than Invalid, so displays show it
+            // as unknown instead of wrong.
+            var outputValidity = isValid ? OutputValidity.OutputOnly : OutputValidity.Undetermined;
+            SetOutputValidity(outputValidity, true);
+        }
+
+
+        #endregion
+    }
+}

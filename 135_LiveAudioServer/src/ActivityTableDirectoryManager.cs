@@ -1,0 +1,68 @@
+using System.Diagnostics;
+using PRIRORA.A16_D16.Driver;
+using PRIRORA.A32.Driver;
+using PRIRORA.BlacklightIIBridge.Driver;
+using PRIRORA.D64.Driver;
+using PRIRORA.ZenleLin.Driver;
+using PRIRORA.DanteStageBox.Driver;
+using PRIRORA.GenericDanteDevice;
+using PRIRORA.GPIO32.Driver;
+using PRIRORA.IODevice.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
+using PRIRORA.LiveDanteExpansion.Driver;
+using PRIRORA.MadiBridge.Driver;
+using PRIRORA.MixedFormatStageBox.Driver;
+using PRIRORA.PatchR.Driver;
+using PRIRORA.SB_16_12.Driver;
+using PRIRORA.SB_32_24.Driver;
+using PRIRORA.Severity;
+using PRIRORA.VelneVio.Driver;
+using PRIRORA.TempestDante.GenericControl;
+using PRIRORA.TempestDante.IODevice.GenericControl;
+using PRIRORA.UtilsLib;
+using PRIRORA.XLightBridge.Driver;
+
+namespace LiveAudioServer
+{
+    /// <summary>
+    /// Registers the driver for every supported stage and network device. A device type whose
+    /// ComposeDriver call is removed from this list will no longer have a driver registered.
+    /// </summary>
+    static class ActivityTableDirectoryManager
+    {
+        private static SeverityTraceSource trace = new SeverityTraceSource("LiveDriverComposer", SourceLevels.Information);
+
+        /// <summary>
+        /// <para>Register all the device driver readers with the Audioserver.</para>
+        /// </summary>
+        internal static void ReplaceDomain()
+        {
+            // The start and end trace messages bracket the whole registration, so a missing end
+            // message in the log points to one of the calls below failing.
+            trace.TraceEvent(TraceEventType.Information, 0, "Started Composing Live Dante Device Drivers.");
+
+            PRIRORA.A16_D16.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.A32.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.BlacklightIIBridge.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.D64.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.ZenleLin.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.DanteStageBox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.GenericDanteDevice.DriverComposer.ComposeDriver();
+            PRIRORA.GPIO32.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.IODevice.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.SolraLor.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.LiveDanteExpansion.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.MadiBridge.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.MixedFormatStageBox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.PatchR.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.SB_16_12.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.SB_32_24.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.VelneVio.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.TempestDante.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.TempestDante.IODevice.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.XLightBridge.Driver.DriverComposer.ComposeDriver();
+
+            trace.TraceEvent(TraceEventType.Information, 0, "Finished Composing Live Dante Device Drivers.");
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.Diagnostics;
+using PRIRORA.Severity;
+
+namespace LiveAudioServer
+{
+    /// <summary>
+    /// Composes every device driver in a fixed sequence. The start and finish trace messages
+    /// bracket the run, so a missing finish message points to a composer that threw.
+    /// </summary>
+    internal static class ContextSerializerDriveConverter
+    {
+        private static SeverityTraceSource s_trace = new SeverityTraceSource("LiveDriverComposer", SourceLevels.Information);
+
+        /// <summary>
+        /// Each ComposeDriver call is static and has no arguments. A driver added to the console
+        /// needs its own line here, otherwise it is never composed.
+        /// </summary>
+        internal static void AddCommand()
+        {
+            ((TraceSource)s_trace).TraceEvent(TraceEventType.Information, 0, "Started Composing Live Dante Device Drivers.");
+            PRIRORA.A16_D16.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.A32.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.BlacklightIIBridge.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.D64.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.ZenleLin.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.DanteStageBox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.GenericDanteDevice.DriverComposer.ComposeDriver();
+            PRIRORA.GPIO32.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.IODevice.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.SolraLor.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.LiveDanteExpansion.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.MadiBridge.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.MixedFormatStageBox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.PatchR.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.BrineLinStageBox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.SB_16_12.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.SB_32_24.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.VelneVio.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.RenveliaWirelessStagebox.Driver.DriverComposer.ComposeDriver();
+            PRIRORA.TempestDante.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.TempestDante.IODevice.GenericControl.DriverComposer.ComposeDriver();
+            PRIRORA.XLightBridge.Driver.DriverComposer.ComposeDriver();
+            ((TraceSource)s_trace).TraceEvent(TraceEventType.Information, 0, "Finished Composing Live Dante Device Drivers.");
+        }
+    }
+}

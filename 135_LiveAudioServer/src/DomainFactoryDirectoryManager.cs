@@ -1,0 +1,124 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Diagnostics;
+using System.Linq;
+using PRIRORA.BulkIO;
+using PRIRORA.Blacklight;
+using PRIRORA.Blacklight.Bridge.Config;
+using PRIRORA.DualDomainRouting.Reporting;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.RoutingEngine;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Platform.Composition;
+
+namespace LiveAudioServer
+{
+    /// <summary>
+    /// Clears audio routes when a port mode change takes a port out of its current mode.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export(typeof (IServerBootstrapComponent))]
+    sealed class DomainFactoryDirectoryManager : ServerBootstrapComponent
+    {
+        /// <summary>
+        /// Holds one mode for all ports and starts at the enum's default value; a change on any
+        /// port is compared with the last mode seen on any port.
+        /// </summary>
+        private BlacklightPortMode currentPortMode;
+
+        private readonly BlacklightPortDriversManager portDriversManager;
+        private readonly AggregatedDualDomainRoutesReporter dualDomainRoutesReporter;
+
+        [ImportingConstructor]
+        private DomainFactoryDirectoryManager(
+            BlacklightPortDriversManager portDriversManager, AggregatedDualDomainRoutesReporter dualDomainRoutesReporter)
+            : base()
+        {
+            this.portDriversManager = portDriversManager;
+            this.dualDomainRoutesReporter = dualDomainRoutesReporter;
+            this.portDriversManager.AddPortDriversBuiltHandlerOrCall(OnPortDriversBuilt);
+        }
+
+        private static readonly SeverityTraceSource Tracer = new SeverityTraceSource("LiveAudioServer.DomainFactoryDirectoryManager", 
+				SourceLevels.Warning);
+
+        private void OnPortDriversBuilt(object sender, EventArgs e)
+        {
+            foreach (PrimaryBlacklightPortDriver driver in portDriversManager.AllPrimaryBlacklightPortDrivers)
+            {
+                driver.ConfiguredBlacklightPortMode.BlacklightPortModeChanged += OnBlacklightPortModeChanged;
+            }
+        }
+
+        private void ChangePortMode(BlacklightPortMode portMode, Int32 portNumber)
+        {
+            // Only Concentrator, Bridge and BridgePassive are expected as targets; Unavailable is
+            // expected only as the starting state.
+            PriroraAssert.Assert(portMode == BlacklightPortMode.Concentrator || portMode == BlacklightPortMode.Bridge ||
+                             portMode == BlacklightPortMode.BridgePassive);
+            if (currentPortMode == portMode)
+            {
+                return;
+            }
+            if (currentPortMode.IsConcentratorMode())
+            {
+                UnmakeLocalRoutes(portNumber);
+            }
+            else if (currentPortMode.IsBridgeMode())
+            {
+                // Leaving bridge mode removes dual-domain routes first and then the local routes
+                // of the port that changed.
+                UnmakeDualDomainRoutes();
+                UnmakeLocalRoutes(portNumber);
+            }
+            else
+            {
+                PriroraAssert.Assert(currentPortMode == BlacklightPortMode.Unavailable);
+            }
+            currentPortMode = portMode;
+        }
+
+        private void OnBlacklightPortModeChanged(object sender, EventArgs e)
+        {
+            var args = e as BlacklightPortModeEventArgs;
+            if (args != null)
+            {
+                ChangePortMode(args.EnumValue, args.PortNumber);
+            }
+        }
+
+        private void UnmakeDualDomainRoutes()
+        {
+            // Reported routes missing from the route database are skipped, so an empty result
+            // returns with no unmake request.
+            var routes =
+                dualDomainRoutesReporter.Routes.Select(route => RouteDatabase.Instance.GetRoute(route.Source.Address, route.Destination.Address)).WhereNotNull()
+                                          .ToArray();
+            if (routes.Length == 0)
+            {
+                return;
+            }
+            Tracer.TraceInformation(String.Format("Starting to unmake {0} dual-domain route(s) in advance of the configured blacklight port mode changing.", routes.Length));
+            // A partial failure is only traced; the mode change still goes ahead.
+            if (Router.Instance.RoutingServer.UnmakeRoutes(routes, "RemoveDdrRoutes").Any(result => result.Value != Result.Success))
+            {
+                Tracer.TraceEvent(TraceEventType.Error, 0, "Failed to unmake all DDR routes.");
+            }
+            Tracer.TraceInformation("Finished unmaking dual-domain route(s) in advance of the configured blacklight port mode changing.");
+        }
+
+        private void UnmakeLocalRoutes(int portNumber)
+        {
+            // Each main DSP MADI port driver on this Blacklight port has all routes within its net
+            // slot domain removed; the cast throws if MadiOnBlacklight is not a
+            // MadiPortRangeDriver.
+            PrimaryBlacklightPortDriver driver = portDriversManager.GetMainDspPrimaryBlacklightPortDriver(portNumber);
+            PriroraAssert.Assert(driver != null);
+            ((MadiPortRangeDriver) driver.MadiOnBlacklight).PrimaryMadiPortDrivers.OfType<MainDspCorePrimaryMadiPortDriver>().Select(madiPortDriver => madiPortDriver.MadiPortNetDomains).ForEach
+                (netDomains => Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(((Domain) netDomains.NetSlot).Address, "RemoveLocalRoutes"));
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace LiveAudioServer
+{
+	using PRIRORA.AssignerLib;
+	using PRIRORA.AudioServer.GPIOLogic;
+	using PRIRORA.GenericFunctionLib;
+	using PRIRORA.NetworkTypes;
+
+	/// <summary>
+	/// Links the remote "FaderDim" function of one group to a local GPIO input, starting in the
+	/// false state.
+	/// </summary>
+	public sealed class ServerResolverConditionInfo : LocalGpioLinkGenericFuncion
+	{
+		private static readonly BoolValueEventArgs InitialValue = BoolValueEventArgs.False;
+
+		public ServerResolverConditionInfo(
+			int groupNumber,
+			bool linkEnabled,
+			ushort gpioNumber)
+			: base(
+			InitialValue,
+			new NetworkFunctionId(
+				"FaderDim",
+				AssignerRegularity.Group,
+				groupNumber,
+				0,
+				AssignerFunctionLocation.Remote),
+			gpioNumber)
+		{
+			SwitchGenericAssignerFunction assignerFunction;
+			this.SetFunctions(
+				assignerFunction = new SwitchGenericAssignerFunction(
+					"SoloGpiDimLink",
+					AssignerRegularity.Group,
+					groupNumber,
+					0,
+					new[] { "GLNK", "Link to GPI " + gpioNumber },
+					this),
+				new ShowfileStorageGenericStorage(
+					this,
+					GenericStorageProjectItemType.Gpio),
+				new NoGenericGrouping(
+					this));
+
+			// When linking is disabled the assigner switch stays registered but is marked invalid.
+			if (!linkEnabled)
+				assignerFunction.SetValidity(false);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace LiveDanteExpansion.DualDomain
+{
+  using Diagnostics;
+
+  /// <summary>
+  /// Base for commands; reading Cmd through ICommand always throws NotSupportedException.
+  /// </summary>
+  internal abstract class LdeCommandBase : ICommand
+  {
+    protected LdeCommandBase() {}
+    CmdInterp.CmdBase ICommand.Cmd { get { throw new System.NotSupportedException(); } }
+  }
+}

@@ -1,0 +1,8 @@
+using System;
+namespace LiveRecorder
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

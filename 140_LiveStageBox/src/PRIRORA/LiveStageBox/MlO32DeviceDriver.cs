@@ -1,0 +1,73 @@
+using System.Diagnostics;
+using System.Linq;
+using PRIRORA.Severity;
+using PRIRORA.RouterCard;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes.IODevice.StageBox;
+using PRIRORA.IOCard;
+using PRIRORA.IODevice;
+using PRIRORA.SolraLor;
+
+namespace PRIRORA.LiveStageBox
+{
+    [DeviceClassification("Live I/O ML O.32", true)]
+    sealed internal class MlO32DeviceDriver : global::LiveStageBox.MlDeviceDriver
+    {
+        private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("LiveStageBox.MlO32DeviceDriver");
+        private static readonly SeverityTraceSource s_infoTrace = new SeverityTraceSource("LiveStageBox.MlO32DeviceDriver(info)", SourceLevels.Information);
+        /// <summary>
+        /// Two cards, both outputs-only, so the device exposes DAC settings and 32 outputs but no
+        /// inputs.
+        /// </summary>
+        public static readonly PRIRORA.RouterCard.Configuration RouterCardConfiguration = new PRIRORA.RouterCard.Configuration(new PRIRORA.IOCard.Configuration[] { PRIRORA.IOCard.Configuration.Standard023OutputsOnly, PRIRORA.IOCard.Configuration.Standard023OutputsOnly });
+
+        /// <summary>
+        /// FinishInit runs last in the constructor, after the base has taken the router card
+        /// configuration.
+        /// </summary>
+        internal MlO32DeviceDriver(IHostsDevices host, ushort indexOnHost) : base(host, indexOnHost, RouterCardConfiguration)
+        {
+            FinishInit();
+        }
+
+        public override DeviceSettings Settings
+        {
+            get
+            {
+                MlO32Settings settings = new MlO32Settings();
+                FillDeviceSettings(settings);
+                
+                // Only DAC settings are filled in because this model has no inputs.
+                settings.Dacs = IOCards.DacSettings().ToArray();
+
+                return settings;
+            }
+        }
+
+        public override SeverityTraceSource Trace { get { return s_trace; } }
+        public override SeverityTraceSource InfoTrace { get { return s_infoTrace; } }
+
+        #region IO
+        private DeviceIOCollection m_bulkIOCollection;
+        protected override DeviceIOCollection BulkDeviceIO
+        {
+            get { return m_bulkIOCollection; }
+        }
+
+        protected override void BuildAndRegisterIO(SolraLor.Domains.Host netHost)
+        {
+            base.BuildAndRegisterIO(netHost);
+
+            // Card IO is registered after the base IO and before the bulk collection is created.
+            BuildAndRegisterCardIO(netHost);
+
+            // bulk IO
+            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 0, 32, Signals.Analogue);
+            AttachIO(m_bulkIOCollection);
+            // The inputs enumerator is still passed, over an empty collection, because zero inputs
+            // were requested.
+            IOCards.BuildAnalogueIO(m_bulkIOCollection.Inputs.GetEnumerator(), m_bulkIOCollection.Outputs.GetEnumerator());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LocalIO
+{
+    // LocalIO
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute( String str ) { }
+    }
+}

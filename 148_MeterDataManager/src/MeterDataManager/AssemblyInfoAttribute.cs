@@ -1,0 +1,7 @@
+using System;
+
+namespace MeterDataManager;
+
+class AssemblyInfoAttribute(String str) : Attribute
+{
+}

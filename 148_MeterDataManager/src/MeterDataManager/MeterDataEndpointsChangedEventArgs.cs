@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace MeterDataManager;
+
+internal sealed class MeterDataEndpointsChangedEventArgs(HashSet<string> meterDataEndpoints) : EventArgs
+{
+    public HashSet<string> MeterDataEndpoints { get; } = meterDataEndpoints;
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MeterDataReceiverLib
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true, Inherited = false)]
+internal class AssemblyInfoAttribute : Attribute
+{
+    public AssemblyInfoAttribute(string str)
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+using PRIRORA.ViewModel.Channel;
+
+namespace MetersDisplay
+{
+    public partial class MainWindow : ISelectionManager, ISelectionBank
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MeterSlots
+{
+	class AssemblyInfoAttribute
+		: Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using PRIRORA.GenericFunctionLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Enums.Displays;
+
+namespace MeterSlots
+{
+    /// <summary>
+    /// Enum-valued function for the meter scale, stored through console storage with no grouping.
+    /// </summary>
+    internal class MeterScaleFunction : EnumGenericFunction<MeterScale>
+    {
+        public MeterScaleFunction(FunctionId functionId, string[] legends, MeterScale defaultValue, IReadOnlyList<MeterScale> allValues)
+        : base(new EnumValueEventArgs<MeterScale>(defaultValue), allValues)
+        {
+            this.SetFunctions(new EnumGenericAssignerFunction<MeterScale>(functionId, legends, this),
+                new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
+        }
+
+        /// <summary>
+        /// Left empty: changing the scale drives no hardware from here.
+        /// </summary>
+        protected override void UpdateHardware()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MeterSlots
+{
+    /// <summary>
+    /// Two named states; nothing here gives them an order or number beyond declaration.
+    /// </summary>
+    public enum PackageLoaderRegistryTree
+    {
+        urlList,
+        cancelInitialized
+    }
+}

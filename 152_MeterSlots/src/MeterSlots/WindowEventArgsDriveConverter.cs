@@ -1,0 +1,55 @@
+using System.Diagnostics;
+using PRIRORA.MeterSlotsLib;
+using PRIRORA.UtilsLib;
+
+namespace MeterSlots
+{
+	class WindowEventArgsDriveConverter
+		: ConfigQueueDriveConverter
+	{
+		protected const double sequenceLimit = 1.0;
+		long peakHoldElapsedTicks;
+		long overloadElapsedTicks;
+
+		public WindowEventArgsDriveConverter()
+		{
+		}
+
+		public override void ReplacePage(double pageHeight, double currentHeight, double minOffset)
+		{
+			base.ReplacePage(pageHeight, currentHeight, minOffset);
+
+			if (!this.ManuallyUpdatedFields.HasFlag(ManuallyUpdatedFields.PeakHoldVal))
+				this.UpdatePeakHold(currentHeight);
+			if (!this.ManuallyUpdatedFields.HasFlag(ManuallyUpdatedFields.Overload))
+				this.UpdateOverload(minOffset);
+		}
+
+		protected void UpdatePeakHold(double pageHeight)
+		{
+			// A NaN hold is replaced at once; after the hold time the hold drops to the current
+			// value even if that is lower.
+			if (this.SlotVal > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) ||
+				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > CopyCondition(pageHeight))
+			{
+				this.PeakHoldVal = this.SlotVal;
+				this.peakHoldElapsedTicks = Stopwatch.GetTimestamp();
+			}
+		}
+
+		protected void UpdateOverload(double pageHeight)
+		{
+			// A full-scale linear value of 1.0 latches overload, and each new overload restarts
+			// the hold timer.
+			if (this.SlotVal >= 1.0)
+			{
+				this.Overload = true;
+				this.overloadElapsedTicks = Stopwatch.GetTimestamp();
+			}
+			else if (this.Overload && (Stopwatch.GetTimestamp() - this.overloadElapsedTicks) > CopyCondition(pageHeight))
+			{
+				this.Overload = false;
+			}
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace MidiIO
+{
+    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
+    using System;
+
+    /// <summary>
+    /// MidiSignalRouter
+    /// Provides MEF interface for the implementation
+    /// </summary>
+    public interface DeploymentListRegistryTree : FunctionInvokerRegistryTree<LineCollectionRegistryTree, ServerProviderRegistryTree>
+	{
+        /// <summary>
+        /// Implementers raise this event with a ServerProviderRegistryTree message.
+        /// </summary>
+        event EventHandler<ServerProviderRegistryTree> managerListAndcancelInitialized;
+    }
+}

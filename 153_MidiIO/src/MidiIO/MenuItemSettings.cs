@@ -1,0 +1,11 @@
+using RoutingEngine;
+
+namespace MidiIO
+{
+   /// <summary>
+   /// Collects the MIDI sources that feed a MIDI destination.
+   /// </summary>
+   public sealed class MenuItemSettings : MemoryConverterAspectToken<OptionsLoader, CommandToken>
+   {
+   }
+}

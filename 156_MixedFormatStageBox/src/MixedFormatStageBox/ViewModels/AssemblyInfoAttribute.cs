@@ -1,0 +1,9 @@
+using System;
+
+namespace MixedFormatStageBox.ViewModels
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

@@ -1,0 +1,22 @@
+using PRIRORA.MixedFormatStageBox;
+using PRIRORA.UIFramework.Assigner.Annotations;
+using TempestDante.IODevice.Components;
+using TempestDante.IODevice.Components.Annotations;
+using TempestDante.IODevice.ViewModels;
+
+namespace MixedFormatStageBox.ViewModels
+{
+    /// <summary>
+    /// Marks a control that edits a digital input pair parameter.
+    /// </summary>
+    class DiskContextMemoryResolver : AssignableControlAttribute
+    {
+        /// <summary>
+        /// Only this id type is accepted, and both arguments pass unchanged to the base.
+        /// </summary>
+        public DiskContextMemoryResolver(string previousKeywords, DigitalInputPairParameterId urlInstance)
+            : base(previousKeywords, urlInstance)
+        {
+        }
+    }
+}

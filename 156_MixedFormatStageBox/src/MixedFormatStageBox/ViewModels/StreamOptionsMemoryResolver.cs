@@ -1,0 +1,22 @@
+using PRIRORA.MixedFormatStageBox;
+using PRIRORA.UIFramework.Assigner.Annotations;
+using TempestDante.IODevice.Components;
+using TempestDante.IODevice.Components.Annotations;
+using TempestDante.IODevice.ViewModels;
+
+namespace MixedFormatStageBox.ViewModels
+{
+    /// <summary>
+    /// Marks a control that edits a digital input parameter.
+    /// </summary>
+    class StreamOptionsMemoryResolver : AssignableControlAttribute
+    {
+        /// <summary>
+        /// Only this id type is accepted, and both arguments pass unchanged to the base.
+        /// </summary>
+        public StreamOptionsMemoryResolver(string previousKeywords, DigitalInputParameterId urlInstance)
+            : base(previousKeywords, urlInstance)
+        {
+        }
+    }
+}

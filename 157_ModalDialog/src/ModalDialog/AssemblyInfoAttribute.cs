@@ -1,0 +1,13 @@
+using System;
+using Options;
+
+namespace ModalDialog
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        /// <summary>
+        /// The argument is accepted and discarded; nothing is stored.
+        /// </summary>
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ModalDialog
+{
+  /// <summary>
+  /// Handler that receives a user's response to a dialog.
+  /// </summary>
+  public delegate void TextFileDictionaryServerLayout(PRIRORA.ModalDialogLib.DialogResponseData responseData);
+}

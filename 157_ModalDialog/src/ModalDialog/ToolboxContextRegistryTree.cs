@@ -1,0 +1,18 @@
+using System;
+using PRIRORA.ModalDialogLib;
+
+
+namespace ModalDialog
+{
+    /// <summary>
+    /// A single dialog window that can be updated, opened and closed, and that reports responses
+    /// through ResponseCallback.
+    /// </summary>
+    public interface ToolboxContextRegistryTree
+    {
+        event EventHandler<DeviceOptionsRegistryTree> ResponseCallback;
+        void UpdateDialog(FormLoaderRegistryTree data);
+        bool? OpenDialog();
+        void CloseDialog();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+namespace NetworkDatabase
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+#region
+
+using System.Runtime.Serialization;
+using ProtoBuf;
+
+#endregion
+
+namespace PRIRORA.NetworkTypes.Events
+{
+  /// <summary>
+  /// Carries only the event id from the base class. The source to add is not part of this message.
+  /// </summary>
+  [DataContract]
+  [ProtoContract]
+  public class AddEventSourceValueEventArgs : EventCmdValueEventArgs
+  {
+    /// <summary>
+    /// Create a new event command value event.
+    /// </summary>
+    /// <param name="uniqueId">The unique id of the event.</param>
+    public AddEventSourceValueEventArgs(int uniqueId) : base(uniqueId)
+    {
+    }
+
+    /// <summary>
+    /// Lets the serializers create an instance before they fill the fields.
+    /// </summary>
+    public AddEventSourceValueEventArgs()
+    {
+    }
+  }
+}

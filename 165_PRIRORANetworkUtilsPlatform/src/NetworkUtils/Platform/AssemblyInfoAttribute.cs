@@ -1,0 +1,11 @@
+using System;
+
+namespace NetworkUtils.Platform
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using PRIRORA.NetworkTypes.OSC;
+using PRIRORA.OscControl.Assigner;
+using PRIRORA.OscControl.Interfaces;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.OscControl.Assigner
+{
+    /// <summary>
+    /// Picks the translator between the double values of the control system and the OSC wire values
+    /// for a parameter type; null means unsupported.
+    /// </summary>
+    internal static class ValueTranslation
+    {
+        public static ITranslatesOscValues<double, float> GetFloatTranslator(ParameterType type)
+        {
+            switch (type)
+            {
+                case ParameterType.Float:
+                // Integer types may still be sent as floats; the mute and solo settings above do
+                // this.
+                case ParameterType.UInt:
+                case ParameterType.Int:
+                    return Singleton<FloatPercentageTranslator>.Instance;
+                case ParameterType.Double:
+                    return Singleton<FloatDoubleStraightThroughTranslator>.Instance;
+                default:
+                    return null;
+            }
+        }
+
+        public static ITranslatesOscValues<double, int> GetIntegerTranslator(ParameterType type)
+        {
+            switch (type)
+            {
+                case ParameterType.UInt:
+                case ParameterType.Int:
+                    return Singleton<IntPercentageTranslator>.Instance;
+                // Float, Double and String parameters have no integer translator.
+                default:
+                    return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PatchR.Driver
+{
+  class AssemblyInfoAttribute : System.Attribute
+  {
+    public AssemblyInfoAttribute(string str) { }
+  }
+}

@@ -1,0 +1,9 @@
+namespace PatchRouting
+{
+    internal class AssemblyInfoAttribute : System.Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes;
+
+namespace RehearseMode
+{
+    /// <summary>
+    /// Keeps the list of registered recorders
+    /// </summary>
+    internal class ProjectTypeSymbolSite
+    {
+        #region Private fields
+        /// <summary>
+        /// Static and shared by every instance, so all instances see one list and one lock.
+        /// </summary>
+        private static readonly List<PRIRORA.RehearseMode.Recorder> registeredRecorders = new List<PRIRORA.RehearseMode.Recorder>();
+        #endregion
+        #region Public properties
+        /// <summary>
+        /// List of registered recorders
+        /// </summary>
+        public static PRIRORA.RehearseMode.Recorder[] DisposeFunction
+        {
+            get
+            {
+                lock (registeredRecorders)
+                {
+                    // A copy, so callers can iterate without the lock.
+                    return registeredRecorders.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// List of enabled recorders
+        /// </summary>
+        public static PRIRORA.RehearseMode.Recorder[] ConnectNode
+        {
+            get
+            {
+                lock (registeredRecorders)
+                {
+                    // Number 0 means disabled; enabled ones come in ascending number order.
+                    return registeredRecorders.Where(recorder => recorder.RecorderNumber != 0).OrderBy(recorder => recorder.RecorderNumber).ToArray();
+                }
+            }
+        }
+        #endregion
+
+        #region Public Methods
+        /// <summary>
+        /// Adds a recorder
+        /// </summary>
+        /// <param name="recorder"></param>
+        public void ChangeCommand(PRIRORA.RehearseMode.Recorder recorder)
+        {
+            lock (registeredRecorders)
+            {
+                // No duplicate check; adding a recorder twice lists it twice and subscribes twice.
+                registeredRecorders.Add(recorder);
+                recorder.RecorderNumberChanged += IncreaseSolution;
+            }
+            // Events are raised outside the lock so handlers can read the lists without deadlock.
+            ConnectPane(recorder);
+            UnregisterXmlFile();
+        }
+
+        /// <summary>
+        /// Removes a recorder
+        /// </summary>
+        /// <param name="recorder"></param>
+        public void UncheckAssembly(PRIRORA.RehearseMode.Recorder recorder)
+        {
+            lock (registeredRecorders)
+            {
+                recorder.RecorderNumberChanged -= IncreaseSolution;
+                // Removes only the first occurrence if it was added more than once.
+                registeredRecorders.Remove(recorder);
+            }
+            ProcessDrive(recorder);
+            UnregisterXmlFile();
+        }
+        #endregion
+
+        #region Private Methods
+        /// <summary>
+        /// Recorder's recorder number changed event handler
+        /// </summary>
+        /// <param name="sender">Recorder</param>
+        /// <param name="e"></param>
+        private void IncreaseSolution(object sender, IntValueEventArgs e)
+        {
+            var recorder = (PRIRORA.RehearseMode.Recorder)sender;
+            // Reaching 0 raises the disabled event; a nonzero change raises only the global
+            // changed event.
+            if (recorder.RecorderNumber == 0)
+            {
+                ReduceAction(recorder);
+            }
+            UnregisterXmlFile();
+        }
+
+        /// <summary>
+        /// Recorder added event
+        /// </summary>
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> parentLock;
+
+        private void ConnectPane(PRIRORA.RehearseMode.Recorder e)
+        {
+            parentLock?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+        }
+
+        /// <summary>
+        /// Recorder removed event
+        /// </summary>
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> optionsCache;
+
+        private void ProcessDrive(PRIRORA.RehearseMode.Recorder e)
+        {
+            optionsCache?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+        }
+
+        /// <summary>
+        /// Recorder disabled event, raised when a recorder's number becomes zero
+        /// </summary>
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> managerCollection;
+
+        private void ReduceAction(PRIRORA.RehearseMode.Recorder e)
+        {
+            managerCollection?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+        }
+        /// <summary>
+        /// Recorders changed global event handler.
+        /// Raised if any recorder is added to/removed from the list, or if any recorder has its recorder number changed
+        /// </summary>
+        public static event EventHandler valuesPosition;
+
+        /// <summary>
+        /// Raises the recorders changed event
+        /// </summary>
+        public void UnregisterXmlFile()
+        {
+            // Raised after every add, remove and number change.
+            valuesPosition?.Invoke(this, EventArgs.Empty);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+
+using Utils;
+
+
+using PRIRORA.NetworkTypes.MidiLib;
+
+
+using IODevice;
+
+
+using GpiIO;
+using MidiIO;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor;
+
+namespace RouterCard
+{
+	/// <summary>
+	/// MIDI port bound to a card, identified by the card partition's index.
+	/// </summary>
+	internal sealed class ConditionInvokerAspectToken : StubTable
+	{
+		public ConditionInvokerAspectToken(VectorDictionary queryID, PRIRORA.Severity.SeverityTraceSource activeFont)
+			:
+			base((Int32)queryID.EditPartition.Index, activeFont)
+		{
+			card = queryID;
+		}
+
+
+
+		public VectorDictionary ClearAspect
+		{
+			get { return card; }
+		}
+
+
+
+		private readonly VectorDictionary card;
+	}
+}

@@ -1,0 +1,25 @@
+using PRIRORA.IODevice;
+using PRIRORA.MidiIO;
+using PRIRORA.Severity;
+
+namespace RouterCard
+{
+    /// <summary>
+    /// Input port whose driver index comes from the device I/O's net index, narrowed to int.
+    /// </summary>
+    internal sealed class MidiInputDriver : InputDriverBase
+    {
+        private readonly DeviceIO deviceIO;
+
+        public MidiInputDriver( DeviceIO deviceIO, SeverityTraceSource trace)
+            : base((int)deviceIO.NetIO.Index, trace)
+        {
+            this.deviceIO = deviceIO;
+        }
+
+        public DeviceIO DeviceIO
+        {
+            get { return deviceIO; }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Routing.Remote
+{
+    /// <summary>
+    /// Both properties throw NotSupportedException whenever they are read.
+    /// </summary>
+    internal abstract class UnsupportedServiceTypeMapping : IServiceTypeMapping
+    {
+        protected UnsupportedServiceTypeMapping()
+        {
+        }
+
+        public Type ImplementationType { get { throw new NotSupportedException(); } }
+        public Type ContractType       { get { throw new NotSupportedException(); } }
+    }
+}

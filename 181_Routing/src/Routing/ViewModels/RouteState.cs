@@ -1,0 +1,13 @@
+namespace Routing.ViewModels
+{
+
+    /// <summary>
+    /// The three display states of a route.
+    /// </summary>
+    public enum RouteState
+    {
+        NotRouted,
+        Pending,
+        Routed
+    }
+}

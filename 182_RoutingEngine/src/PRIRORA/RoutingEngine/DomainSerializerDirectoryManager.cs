@@ -1,0 +1,68 @@
+using PRIRORA.SolraLor;
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.RoutingEngine
+{
+    /// <summary>
+    /// Tracks links in both directions per address; an address is present only while it has at
+    /// least one linked address.
+    /// </summary>
+    internal sealed class DomainSerializerDirectoryManager
+    {
+        private readonly Dictionary<Address, HashSet<Address>> links = new Dictionary<Address, HashSet<Address>>();
+        public DomainSerializerDirectoryManager() { }
+        /// <summary>
+        /// Returns null, not an empty array, when the address has no links.
+        /// </summary>
+        public Address[] ReplaceDomain(Address address) =>
+            this.links.TryGetValueOrDefault(address, null)?.ToArray();
+        public bool ConnectToolbox(Address address) =>
+            this.links.TryGetValueOrDefault(address, null)?.Count > 0;
+        /// <summary>
+        /// Missing addresses count as zero because empty sets are removed in RemoveLink.
+        /// </summary>
+        public uint SortStore(Address address) =>
+            (uint?)this.links.TryGetValueOrDefault(address, null)?.Count ?? 0;
+        /// <summary>
+        /// Both directions are added so either end of a route reports the link.
+        /// </summary>
+        public void DisconnectEditor(Route route)
+        {
+            AddLink(route.Source.Address, route.Destination.Address);
+            AddLink(route.Destination.Address, route.Source.Address);
+        }
+        /// <summary>
+        /// Removes both directions, mirroring DisconnectEditor; removing an absent link does
+        /// nothing.
+        /// </summary>
+        public void BatchBuildServer(Route route)
+        {
+            RemoveLink(route.Source.Address, route.Destination.Address);
+            RemoveLink(route.Destination.Address, route.Source.Address);
+        }
+        private void AddLink(Address address, Address linkedAddress)
+        {
+            if (!this.links.TryGetValue(address, out HashSet<Address> linkedAddresses)) {
+                // no linked addresses yet, create the set
+                this.links[address] = new HashSet<Address>() { linkedAddress };
+            }
+            else {
+                // already have linked addresses, add one more
+                linkedAddresses.Add(linkedAddress);
+            }
+        }
+        private void RemoveLink(Address address, Address linkedAddress)
+        {
+            if (!this.links.TryGetValue(address, out HashSet<Address> linkedAddresses))
+                return;
+            linkedAddresses.Remove(linkedAddress);
+            // Drop the empty set so ConnectToolbox and SortStore see the address as unlinked.
+            if (linkedAddresses.Count == 0) {
+                this.links.Remove(address);
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace RoutingEngine
+{
+    internal class AssemblyInfoAttribute : System.Attribute
+    {
+        /// <summary>
+        /// The argument is accepted but not stored or exposed anywhere.
+        /// </summary>
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

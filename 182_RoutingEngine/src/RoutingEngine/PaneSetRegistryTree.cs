@@ -1,0 +1,11 @@
+namespace RoutingEngine
+{
+    /// <summary>
+    /// Two-valued direction passed to every SolutionOptionsRegistryTree call.
+    /// </summary>
+    public enum PaneSetRegistryTree
+    {
+        urlList,
+        cancelInitialized
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using PRIRORA.SolraLor;
+using PRIRORA.RoutingEngine;
+
+namespace RoutingEngine
+{
+	/// <summary>
+	/// The explicit GetRoutingBehaviour always throws NotSupportedException, so derived classes
+	/// must provide their own.
+	/// </summary>
+	internal abstract class RoutingBehaviourSpecifierBase : ISpecifiesRoutingBehaviour
+	{
+		protected RoutingBehaviourSpecifierBase()
+		{
+		}
+
+		RoutingBehaviour ISpecifiesRoutingBehaviour.GetRoutingBehaviour(Address source, Address destination)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using SolraLor;
+using SolraLor.Domains;
+using JetBrains.Annotations;
+using RoutingEngine.Validation;
+
+namespace RoutingEngine {
+  internal class SourceValidator : AddressValidator {
+    public SourceValidator(IRoutingContext ctx, HostID self) : base(ctx, self) {
+    }
+
+    protected override Result UnknownResult {
+      get { return Result.UnknownSource; }
+    }
+
+    protected override Result NoPermissionResult {
+      get { return Result.InsufficientSourcePermission; }
+    }
+
+    /// <summary>
+    /// Sources have no capacity limit, so any permitted source is accepted.
+    /// </summary>
+    protected override Result CheckPermittedDomain(Domain domain, ClientValidator validator) {
+      return Result.Ok;
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using PRIRORA.SolraLor;
+
+namespace RoutingEngine
+{
+    internal sealed class ValidatedDestinationAddresses : ValidatedAddressSet
+    {
+        /// <summary>
+        /// Runs the lazy validation straight away through the base constructor.
+        /// </summary>
+        public ValidatedDestinationAddresses(DatabaseAttributeMethodTree validator, IEnumerable<Address> addresses)
+            : base(validator.ValidateAddresses(addresses))
+        {
+        }
+    }
+}

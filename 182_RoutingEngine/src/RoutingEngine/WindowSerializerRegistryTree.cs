@@ -1,0 +1,13 @@
+using PRIRORA.RoutingEngine;
+
+namespace RoutingEngine
+{
+    public interface WindowSerializerRegistryTree
+    {
+        /// <summary>
+        /// Returns a plain bool rather than a Result.
+        /// </summary>
+        bool JoinAspect(Route route);
+        void UnregisterEditor(Route route, TeltanexFactoryRegistryTree context);
+    }
+}

@@ -1,0 +1,35 @@
+using System.ComponentModel.Composition;
+using System.ServiceModel;
+using RoutingEngine.ClientServices;
+using PRIRORA.Routing.Remote;
+using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.RemotingFramework;
+using PRIRORA.RoutingEngine.ClientServices.Querying.Sessions;
+using PRIRORA.Severity;
+
+namespace PRIRORA.RoutingEngine.ClientServices.Querying
+{
+    /// <summary>
+    /// A service that delivers terms of reference for routes of
+    /// incoming and outgoing domains.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    public sealed class RoutesQueryService : QueryService<RoutesQuerySession>,
+        IRoutesQueryService
+    {
+        private static readonly SeverityTraceSource Tracer = new("RoutesQueryService");
+
+        public RoutesQueryService() : base("RoutesQueryService", Tracer)
+        {
+        }
+
+        protected override RoutesQuerySession BuildSession(SubjectStyle style)
+        {
+            var context = style.GetRoutingContext(this);
+            return new RoutesQuerySession(this, context);
+        }
+
+        [Export(typeof(IDescribesService))]
+        class Descriptor : ServiceDescriptor<RoutesQueryService, IRoutesQueryService> { }
+    }
+}

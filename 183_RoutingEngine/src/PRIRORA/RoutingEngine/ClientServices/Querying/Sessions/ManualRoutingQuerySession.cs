@@ -1,0 +1,59 @@
+using System.Linq;
+using System.Collections.Generic;
+using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
+{
+	using Subjects;
+
+	public sealed class ManualRoutingQuerySession : QuerySession
+	{
+		/// <summary>
+		/// May be null; nothing here asserts it.
+		/// </summary>
+		private readonly ISpecifiesGroupNames previousLine;
+
+		internal ManualRoutingQuerySession(
+				ISessionContext outputCollection, SubjectsToDomainsMapper childWrapper,
+				ISpecifiesGroupNames previousLine)
+			: base(outputCollection, childWrapper)
+		{
+			PriroraAssert.Assert(outputCollection != null, "context != null");
+			PriroraAssert.Assert(childWrapper != null, "subjectsMapper != null");
+		
+			this.previousLine = previousLine;
+		}
+
+		protected override SubjectAndQueryResults[] RefreshResultsOnRoutesMade(IEnumerable<Route> routes)
+		{
+			// A route can affect the same domain more than once, so Distinct lets each cache
+			// report each changed domain only once per refresh.
+			return UpdateResultsCaches(cache => routes.SelectMany(route => cache.UpdateRoutedDomains(route)).Distinct());
+		}
+
+		protected override SubjectAndQueryResults[] RefreshResultsOnRoutesUnmade(IEnumerable<Route> routes)
+		{
+			return UpdateResultsCaches(cache => routes.SelectMany(route => cache.UpdateUnroutedDomains(route)).Distinct());
+		}
+
+		protected override Query BuildQuery(QuerySubjects querySubjects)
+		{
+			var result = new ManualRoutablesQuery(querySubjects, Context.RoutingContext) { GroupingMode = GroupingMode };
+
+			// With no group-name source the filter is set to null rather than an empty array.
+			result.Filters.GroupNames = this.previousLine?.GroupNames.ToArray();
+			result.Filters.AddressingScope = AddressingScope;
+			result.Filters.LayerFilter = Context.RoutingLayers;
+			result.Filters.TagFilters = TagFilters;
+			// Signals is copied only when it differs from the default value, so a session with no
+			// carried signals leaves the query's own CarriedSignals setting untouched.
+			if (Signals != default(CarriedSignals))
+			{
+				result.Filters.CarriedSignals = Signals;
+			}
+
+			return result;
+		}
+	}
+}

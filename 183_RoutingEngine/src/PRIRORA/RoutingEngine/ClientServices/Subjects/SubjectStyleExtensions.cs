@@ -1,0 +1,35 @@
+using System;
+using PRIRORA.SolraLor;
+using PRIRORA.Routing.Remote;
+using PRIRORA.Routing.Remote.Properties;
+
+namespace PRIRORA.RoutingEngine.ClientServices.Subjects
+{
+    internal static class SubjectStyleExtensions
+    {
+        /// <summary>
+        /// Factory method for subject to domain mapper based on the style of given subjects
+        /// </summary>
+        /// <param name="style">Style of subjects to create mapper for</param>
+        /// <param name="sessionContext">Session context the mapper works with</param>
+        /// <returns>Specialized subject mapper</returns>
+        public static SubjectsToDomainsMapper CreateMapper(this SubjectStyle style, ISessionContext sessionContext)
+        {
+            // None is rejected with an explicit message so an unset style is reported differently
+            // from an unknown value.
+            switch (style)
+            {
+                case SubjectStyle.None:
+                    throw new InvalidOperationException("Style of routing must be specified.");
+                case SubjectStyle.Subject:
+                    return new SingleSubjectToDomainsMapper(sessionContext);
+                case SubjectStyle.Range:
+                    return new SubjectRangeToDomainsMapper(sessionContext);
+                case SubjectStyle.Many:
+                    return new ArbitrarySubjectsToDomainsMapper(sessionContext);
+                default:
+                    throw new ArgumentOutOfRangeException();
+            }
+        }
+    }
+}

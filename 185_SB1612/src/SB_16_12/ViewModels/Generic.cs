@@ -1,0 +1,95 @@
+using PRIRORA.SB_16_12;
+using PRIRORA.UIFramework.Assigner.Annotations;
+
+namespace SB_16_12.ViewModels
+{
+    /// <summary>
+    /// Ties a control to one analogue-input parameter; the third base argument is always null here,
+    /// as in every attribute in this file, so only the output ID and parameter ID identify the
+    /// binding.
+    /// </summary>
+    class DeviceContextDatabaseEditor : AssignableControlAttribute
+    {
+        public DeviceContextDatabaseEditor(string outputID, AnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Same binding pattern for analogue-output parameters; only the enum type of the second
+    /// argument differs between these attributes.
+    /// </summary>
+    class EditorScopeDatabaseEditor : AssignableControlAttribute
+    {
+        public EditorScopeDatabaseEditor(string outputID, AnalogueOutputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    class ResourceTypeDatabaseEditor : AssignableControlAttribute
+    {
+        public ResourceTypeDatabaseEditor(string outputID, ChannelSwitchInputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Sealed, unlike most siblings, so no further attribute can narrow compensated analogue-input
+    /// bindings.
+    /// </summary>
+    sealed class ResourceAttributeDatabaseEditor : AssignableControlAttribute
+    {
+        public ResourceAttributeDatabaseEditor(string outputID, CompensatedAnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Also sealed; binds compensated device parameters, which use a separate enum from plain
+    /// device parameters.
+    /// </summary>
+    sealed class XmlFileDesignerDatabaseEditor : AssignableControlAttribute
+    {
+        public XmlFileDesignerDatabaseEditor(string outputID, CompensatedDeviceParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    class MenuItemProviderDatabaseEditor : AssignableControlAttribute
+    {
+        public MenuItemProviderDatabaseEditor(string outputID, DanteModuleParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    class SolutionOptionsDatabaseEditor : AssignableControlAttribute
+    {
+        public SolutionOptionsDatabaseEditor(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Binds plain device parameters, distinct from the compensated ones above.
+    /// </summary>
+    class NodeInfoDatabaseEditor : AssignableControlAttribute
+    {
+        public NodeInfoDatabaseEditor(string outputID, DeviceParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    class TreeNodeSerializerDatabaseEditor : AssignableControlAttribute
+    {
+        public TreeNodeSerializerDatabaseEditor(string outputID, DigitalInputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+
+    class AddinServiceDatabaseEditor : AssignableControlAttribute
+    {
+        public AddinServiceDatabaseEditor(string outputID, DigitalOutputParameterId firstLog) : base(outputID, firstLog, null)
+        {
+        }
+    }
+}

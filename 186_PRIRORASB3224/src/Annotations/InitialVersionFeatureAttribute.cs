@@ -1,0 +1,16 @@
+using PRIRORA.WelveZo;
+using PRIRORA.WelveZo.Annotations;
+
+namespace PRIRORA.SB_32_24.Annotations
+{
+    public sealed class InitialVersionFeatureAttribute : VersionActionAttribute
+    {
+        /// <summary>
+        /// Marks a feature as present from contract 1.0, with VersionedAction.Mask applied to older
+        /// contracts.
+        /// </summary>
+        public InitialVersionFeatureAttribute() : base(ContractVersions.VersionOnePointZero, VersionedAction.Mask)
+        {
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.IODevice.Control;
+using PRIRORA.SB_32_24;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Control;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
+
+
+
+using PRIRORA.SB_32_24;
+
+
+namespace SB_32_24.Driver
+{
+    /// <summary>
+    ///     The Digital Input card slot parameter key lookup. This returns the Type of
+    ///     the parameter Factory using a card version number and parameter function id.
+    /// </summary>
+    internal sealed class FileManagerDatabaseEditor: ParameterFactoryLookup<DigitalInputParameterId>
+    {
+        /// <summary>
+        ///     Constructor
+        /// </summary>
+        public FileManagerDatabaseEditor()
+        {
+        }
+
+
+        /// <summary>
+        /// Returns the static table shared by all instances, so it must not be changed at run time.
+        /// </summary>
+        protected override Dictionary<DigitalInputParameterId, Type> ParameterFactories { get { return outputID; } }
+        /// <summary>
+        /// This is like the compensated input table without the gain, pad, phantom-power, polarity
+        /// and input-mode entries. The only controls are labels, meter, overload, mute and
+        /// ownership.
+        /// </summary>
+        private static readonly Dictionary<DigitalInputParameterId, Type> outputID = new Dictionary<DigitalInputParameterId, Type>()
+        {
+            {DigitalInputParameterId.SecondaryLabel,  typeof(StringParameterFactory)},
+            {DigitalInputParameterId.PrimaryLabel,  typeof(StringParameterFactory)},
+            {DigitalInputParameterId.ResetPrimaryAndSecondaryLabels,  typeof(ResetLabelMacroDeviceParameter.Factory)},
+            {DigitalInputParameterId.MeterSlot,  typeof(MeterSlotParameterFactory)},
+            {DigitalInputParameterId.SignalOverload,  typeof(SignalOverloadFlagParameterFactory)},
+            {DigitalInputParameterId.Mute,  typeof(SwitchParameterFactory)},
+            {DigitalInputParameterId.Owner,  typeof(OwnerNameDeviceParameter.Factory)},
+            {DigitalInputParameterId.Ownership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
+        };
+    }
+}

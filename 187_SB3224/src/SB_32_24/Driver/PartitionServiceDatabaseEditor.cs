@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.SB_32_24;
+using PRIRORA.TempestDante.IODevice.Construction;
+
+
+using PRIRORA.TempestDante.IODevice;
+using PRIRORA.SB_32_24;
+
+namespace SB_32_24.Driver
+{
+    /// <summary>
+    ///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
+    /// </summary>
+    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<QueueAttributeDatabaseEditor, IconTreeDatabaseEditor>
+    {
+        /// <summary>
+        ///     Constructor
+        /// </summary>
+        #region PartitionServiceDatabaseEditor() ...
+        public PartitionServiceDatabaseEditor()
+        {
+        }
+        #endregion
+
+
+        #region protected override IEnumerable<QueueAttributeDatabaseEditor> BuildInputChannels(Slot slot) ...
+        /// <summary>
+        /// Inputs and outputs here both use channel types that no other builder uses.
+        /// </summary>
+        protected override IEnumerable<QueueAttributeDatabaseEditor> BuildInputChannels(Slot slot)
+        {
+			// Input construction is handed on, using the base builder's InputCount.
+			return QueueAttributeDatabaseEditor.NavigateFunctionAndExtractControl(slot, InputCount);
+        }
+        #endregion
+        #region protected override IEnumerable<IconTreeDatabaseEditor> BuildOutputChannels(Slot slot) ...
+        /// <summary>
+        /// Builds the output channels for the slot with the base builder's OutputCount.
+        /// </summary>
+        protected override IEnumerable<IconTreeDatabaseEditor> BuildOutputChannels(Slot slot)
+        {
+			return IconTreeDatabaseEditor.NavigateFunctionAndExtractControl(slot, OutputCount);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.TempestDante.IODevice.ViewModels;
+
+namespace PRIRORA.SB_32_24.ViewModels
+{
+    /// <summary>
+    /// Maps the "SB 32.24 B" classification to the B-variant view model; the string must match the
+    /// one on SB_32_24_B_ViewModel.
+    /// </summary>
+    [DeviceClassification("SB 32.24 B", false)]
+    public sealed class SB_32_24_B_ClassificationHandler : DanteDeviceClassificationsHandler
+    {
+        protected override DanteDeviceViewModel BuildDanteDeviceViewModel()
+        {
+            return new SB_32_24_B_ViewModel();
+        }
+    }
+}

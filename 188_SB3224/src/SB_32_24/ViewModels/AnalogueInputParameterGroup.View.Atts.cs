@@ -1,0 +1,18 @@
+using PRIRORA.SB_32_24;
+using PRIRORA.UIFramework.Assigner.Annotations;
+
+namespace SB_32_24.ViewModels
+{
+    /// <summary>
+    /// Задает привязку <see cref="AnalogueInputParameterViewModel"/> к элементам UI определенным в xaml.
+    /// </summary>
+    class BuilderInfoGroupAttribute
+        : AssignableControlAttribute
+    {
+        /// <summary>
+        /// Only an analogue input id compiles here; both arguments pass unchanged to the base.
+        /// </summary>
+        public BuilderInfoGroupAttribute(string controlName, AnalogueInputParameterId parameterId)
+            : base(controlName, parameterId) { }
+    }
+}

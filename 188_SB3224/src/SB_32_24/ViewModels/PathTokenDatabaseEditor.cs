@@ -1,0 +1,15 @@
+using PRIRORA.SB_32_24;
+using PRIRORA.UIFramework.Assigner;
+using PRIRORA.UIFramework.Assigner.Annotations;
+
+namespace SB_32_24.ViewModels
+{
+    /// <summary>
+    /// Links a control to a Dante module parameter taken from the with-source id set.
+    /// </summary>
+    internal class PathTokenDatabaseEditor : AssignableControlAttribute
+    {
+        public PathTokenDatabaseEditor(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PRIRORA.SerialFramework
+{
+	/// <summary>
+	/// Lets a component expose a readable and writable status text.
+	/// </summary>
+	public interface IStatusListener
+	{
+		string StatusString { get; set; }
+	}
+}

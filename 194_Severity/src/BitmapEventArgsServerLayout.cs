@@ -1,0 +1,19 @@
+using System.Diagnostics;
+
+namespace Severity
+{
+    /// <summary>
+    /// Class that corresponding to "FileTraceListener".
+    /// </summary>
+    public class BitmapEventArgsServerLayout : TextWriterTraceListener
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        /// <param name="path">Path to output file.</param>
+        public BitmapEventArgsServerLayout(string path)
+            : base(EmbeddedUtils.DriveSettings.SortReference(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.Read))
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Diagnostics;
+using System.IO;
+
+namespace Severity
+{
+    /// <summary>
+    /// FileShare.Read lets other processes read the log while this listener holds write access.
+    /// </summary>
+    public class BitmapSet : TextWriterTraceListener
+    {
+        private readonly string _filePath;
+        public BitmapSet(string filePath) : base(new FileStream(filePath, FileMode.OpenOrCreate,
+            FileAccess.Write, FileShare.Read))
+        {
+            _filePath = filePath;
+        }
+
+        public string FilePath => _filePath;
+    }
+}

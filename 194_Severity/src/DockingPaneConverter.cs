@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using PRIRORA.Severity;
+using Utils;
+
+namespace Severity
+{
+    public class DockingPaneConverter : SeverityTraceSource
+    {
+        /// <summary>
+        /// Keyed by trace level; a level with no entry is never filtered out.
+        /// </summary>
+        private readonly Dictionary<int, ImageInvoker> _levels = new Dictionary<int, ImageInvoker>();
+
+        public DockingPaneConverter(string name, ImageInvoker defaultTraceLevel = null)
+            : base(name)
+        {
+            // Level 0 always gets a switch, which the SortForm overloads consult.
+            CloseDirectory(0, defaultTraceLevel ?? new VectorEditor());
+        }
+
+        public DockingPaneConverter(string name, SourceLevels levels, ImageInvoker defaultTraceLevel = null) :
+            base(name, levels)
+        {
+            CloseDirectory(0, defaultTraceLevel ?? new VectorEditor());
+        }
+
+        public void CloseDirectory(int level, ImageInvoker levelSwitch)
+        {
+            // Replaces any switch already registered for this level.
+            _levels[level] = levelSwitch;
+        }
+
+        public void ViewAction(int level)
+        {
+            // Unregistered levels are ignored rather than added.
+            if (_levels.TryGetValue(level, out ImageInvoker image)) image.ExitMethod();
+        }
+
+        /// <summary>
+        /// Calls compile away when TRACE is undefined at the call site, arguments included; the
+        /// level also becomes the event id.
+        /// </summary>
+        [Conditional("TRACE")]
+        public void FormatFile(TraceEventType eventType, int level)
+        {
+            if (ShouldTrace(level))
+                base.TraceEvent(eventType, level);
+        }
+
+        [Conditional("TRACE")]
+        public void FormatFile(TraceEventType eventType, int level, string format)
+        {
+            if (ShouldTrace(level))
+                base.TraceEvent(eventType, level, format);
+        }
+
+        [Conditional("TRACE")]
+        public void FormatFile(TraceEventType eventType, int level, string format, params object[] content)
+        {
+            if (ShouldTrace(level))
+                base.TraceEvent(eventType, level, format, content);
+        }
+
+        [Conditional("TRACE")]
+        public void ExitMethod(TraceEventType eventType, int level, object content)
+        {
+            if (ShouldTrace(level))
+                base.TraceData(eventType, level, content);
+        }
+
+        [Conditional("TRACE")]
+        public void ExitMethod(TraceEventType eventType, int level, params object[] content)
+        {
+            if (ShouldTrace(level))
+                base.TraceData(eventType, level, content);
+        }
+
+        [Conditional("TRACE")]
+        public void SortForm(string text)
+        {
+            if (ShouldTrace(0))
+                base.TraceInformation(text);
+        }
+
+        [Conditional("TRACE")]
+        public void SortForm(string format, params object[] content)
+        {
+            if (ShouldTrace(0))
+                base.TraceInformation(format, content);
+        }
+
+        [Conditional("TRACE")]
+        public void SelectForm(int level, string message, Guid relatedActivity)
+        {
+            if (ShouldTrace(level))
+                base.TraceTransfer(level, message, relatedActivity);
+        }
+
+        /// <summary>
+        /// Traces when no switch exists for the level, or when that switch's FormatFile returns
+        /// false.
+        /// </summary>
+        private bool ShouldTrace(int level) => !_levels.TryGetValue(level, out ImageInvoker levelSw) ||
+                                               !levelSw.FormatFile();
+    }
+}

@@ -1,0 +1,21 @@
+using System.Diagnostics;
+using System.IO;
+
+using EmbeddedUtils;
+
+namespace Severity
+{
+    /// <summary>
+    /// A text listener on a file opened for writing while others may read it. OpenOrCreate writes
+    /// from the start of any file that already exists.
+    /// </summary>
+    public class DomainCollectionAspectToken : TextWriterTraceListener
+    {
+
+        public DomainCollectionAspectToken(string path)
+            : base(FileEditor.SortVector(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+        {
+        }
+    }
+
+}

@@ -1,0 +1,20 @@
+using System.Diagnostics;
+using System.IO;
+
+namespace Severity
+{
+    /// <summary>
+    /// Opens the log file without truncating it, so new output overwrites existing bytes from the
+    /// start; FileShare.Read lets other readers open it meanwhile.
+    /// </summary>
+    public class WindowSerializer : TextWriterTraceListener
+    {
+        private readonly string filePath;
+
+        public WindowSerializer(string filePath) :
+            base(new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+            => (this.filePath) = (filePath);
+
+        public string FilePath => filePath;
+    }
+}

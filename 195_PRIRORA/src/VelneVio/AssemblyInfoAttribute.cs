@@ -1,0 +1,11 @@
+using System;
+
+namespace VelneVio
+{
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VelneVio.Driver
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using PRIRORA.IODevice.Control;
+using PRIRORA.VelneVio;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Control;
+using System;
+using System.Collections.Generic;
+
+namespace VelneVio.Driver
+{
+    /// <summary>
+    /// Maps each analogue input parameter to the factory type that creates it; ids missing here get
+    /// no factory from this lookup.
+    /// </summary>
+    internal sealed class TemplateQueueDirectoryManager : ParameterFactoryLookup<AnalogueInputParameterId>
+    {
+        /// <summary>
+        /// CoupledGain is a boolean, while Gain uses its own serial factory.
+        /// </summary>
+        private static readonly Dictionary<AnalogueInputParameterId, Type> parameterFactories =
+            new Dictionary<AnalogueInputParameterId, Type>
+            {
+                {AnalogueInputParameterId.Name, typeof(StringParameterFactory)},
+                {AnalogueInputParameterId.Label, typeof(StringParameterFactory)},
+                {AnalogueInputParameterId.Gain, typeof(GainSerialParameterFactory)},
+                {AnalogueInputParameterId.CoupledGain, typeof(BoolSerialParameterFactory)},
+            };
+        protected override Dictionary<AnalogueInputParameterId, Type> ParameterFactories => parameterFactories;
+    }
+}

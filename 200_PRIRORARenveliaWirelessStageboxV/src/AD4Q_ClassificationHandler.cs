@@ -1,0 +1,19 @@
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.TempestDante.IODevice.ViewModels;
+
+namespace PRIRORA.RenveliaWirelessStagebox.ViewModels
+{
+    /// <summary>
+    /// Handler for devices classified as "AD4Q"; it only builds the four-input view model for them.
+    /// </summary>
+    [DeviceClassification("AD4Q", false)]
+    public class AD4Q_ClassificationHandler: DanteDeviceClassificationsHandler
+    {
+        protected override DanteDeviceViewModel BuildDanteDeviceViewModel ()
+        {
+            // A new view model is built on each call, so every receiver found gets its own
+            // instance.
+            return new AD4Q_ViewModel();
+        }
+    }
+}

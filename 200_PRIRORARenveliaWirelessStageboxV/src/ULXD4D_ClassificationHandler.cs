@@ -1,0 +1,20 @@
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.TempestDante.IODevice.ViewModels;
+
+namespace PRIRORA.RenveliaWirelessStagebox.ViewModels
+{
+    /// <summary>
+    /// Handler for devices classified as "ULXD4D"; it only builds the two-input view model for
+    /// them.
+    /// </summary>
+    [DeviceClassification("ULXD4D", false)]
+    public class ULXD4D_ClassificationHandler : DanteDeviceClassificationsHandler
+    {
+        protected override DanteDeviceViewModel BuildDanteDeviceViewModel()
+        {
+            // A new view model is built on each call, so every receiver found gets its own
+            // instance.
+            return new ULXD4D_ViewModel();
+        }
+    }
+}

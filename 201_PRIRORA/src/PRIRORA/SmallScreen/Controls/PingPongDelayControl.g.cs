@@ -1,0 +1,61 @@
+#pragma warning disable CS1591
+
+namespace PRIRORA.SmallScreen.Controls {
+    
+    
+    /// <summary>
+    /// PingPongDelayControl
+    /// </summary>
+    public partial class PingPongDelayControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+        
+        #line hidden
+        
+        internal PRIRORA.GUIFramework.Assigner.LedSwitchHoldButtonView DynamicsButton;
+        
+        private bool _contentLoaded;
+        
+        public PingPongDelayControl() {
+            InitializeComponent();
+        }
+        
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "5.0.13.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/SmallScreen;component/controls/fx/delay/pingpongdelaycontrol.xaml", System.UriKind.Relative);
+            
+            #line 1 "..\..\..\..\Controls\FX\Delay\PingPongDelayControl.xaml"
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+            
+            #line default
+            #line hidden
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "5.0.13.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCode()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "5.0.13.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId)
+            {
+            case 1:
+            this.DynamicsButton = ((PRIRORA.GUIFramework.Assigner.LedSwitchHoldButtonView)(target));
+            return;
+            }
+            this._contentLoaded = true;
+        }
+    }
+}
+
+#pragma warning restore CS1591

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace PRIRORA.SmallScreen.Controls
+{
+    public partial class SSCompControl : UserControl
+    {
+        /// <summary>
+        /// Layout and plot come from the XAML; this class adds no behaviour of its own.
+        /// </summary>
+        public SSCompControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

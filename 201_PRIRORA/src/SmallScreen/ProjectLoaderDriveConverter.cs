@@ -1,0 +1,25 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.AssignerNetworked;
+using PRIRORA.NetworkTypes;
+using PRIRORA.ControlSurfaceInfo;
+
+namespace SmallScreen
+{
+    class ProjectLoaderDriveConverter
+    {
+        public ProjectLoaderDriveConverter()
+        {
+            // Assigner.TheAssigner must be a ConnectedAssigner, or this cast throws.
+            TileInfo tileInfo = new(((ConnectedAssigner)Assigner.TheAssigner).RemakeRemoteAssignmentsForLocation);
+            // Pushbutton and select-path tiles get the same assignment. Other tile types get none.
+            tileInfo.RegisterTileAddedCallback(TileType.Pushbutton, CreateTileAssignment);
+            tileInfo.RegisterTileAddedCallback(TileType.SelectPath, CreateTileAssignment);
+            tileInfo.MonitorControlSurfaceTiles();
+        }
+
+        private TileAssignment CreateTileAssignment(TileValueEventArgs e)
+        {
+            return new ServerLayoutDriveConverter(e.TileId);
+        }
+    }
+}

@@ -1,0 +1,263 @@
+using PRIRORA.AssignerGroups;
+using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
+using PRIRORA.NetworkTypes;
+using static PRIRORA.AssignerGroups.GroupBuilderNetworkLocationHelpers;
+
+namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
+{
+    /// <summary>
+    /// Builds the control and function groups for three effects panels: graphic EQ, phase scope and
+    /// reverb. Each control group is laid out in the same order and count as its function group, so
+    /// entry n in one list sits opposite entry n in the other.
+    /// </summary>
+    public class SharedSmallScreenEffectsGroups : GroupBuilder
+    {
+        /// <summary>
+        /// Control side of the graphic EQ panel. It holds 12 fixed controls plus 5 per band for 32
+        /// bands, 12 + 32 × 5 = 172 entries. QuoteCondition must produce the same 172 in the same
+        /// order.
+        /// </summary>
+        private static ControlGroup JoinIcon(ControlGroupSpecifier nameToken)
+        {
+            string groupName = "FxGraphicEQ";
+
+            var joinIconGroup = new ControlGroup(nameToken.ToControlGroupId(groupName))
+                .AddControl(groupName + ".ConstButton")
+                .AddControl(groupName + ".PropButton")
+                .AddControl(groupName + ".6dBButton")
+                .AddControl(groupName + ".12dBButton")
+                .AddControl(groupName + ".18dBButton")
+                .AddControl(groupName + ".GainFader")
+                .AddControl(groupName + ".GainFaderDisplay")
+                .AddControl(groupName + ".SelectGainFader")
+                .AddControl(groupName + ".GainLabel")
+                .AddControl(groupName + ".Group1Select")
+                .AddControl(groupName + ".Group2Select")
+                .AddControl(groupName + ".Group3Select");
+
+            // Bands are numbered from 1 to 32, not from 0. The suffix must match the index passed
+            // to the functions in QuoteCondition's band loop.
+            for (int i = 1; i <= 32; ++i)
+            {
+                // These five per-band controls line up with the five per-band functions in
+                // QuoteCondition. Adding, removing or reordering one here shifts every later band
+                // unless the same change is made there.
+                joinIconGroup
+                    .AddControl(groupName + ".EQGainFader"    + i)
+                    .AddControl(groupName + ".EQGainLabel"    + i)
+                    .AddControl(groupName + ".EQFrequencyLabel"    + i)
+                    .AddControl(groupName + ".SelectEQGainFader" + i)
+                    .AddControl(groupName + ".BandIsNode" + i);
+            }
+
+            return joinIconGroup;
+        }
+
+
+
+        
+        /// <summary>
+        /// Function side of the graphic EQ panel, in step with JoinIcon.
+        /// </summary>
+        private static FunctionGroup QuoteCondition(FunctionGroupSpecifier nameToken)
+        {
+            var quoteConditionGroup = new EffectFunctionGroup(
+                nameToken.ToFunctionGroupId("FxGraphicEQFunctions"),
+                EffectsRackType.GraphicEQ
+            );
+
+            new SelectionGroup("SelectSSFxGraphicEQThumb", 32, nameToken.Regularity, nameToken.Regular);
+
+            // Opposite the 12 fixed controls in JoinIcon. GraphicEQInputGain appears twice so the
+            // gain fader and its display both reach the same parameter. The two NoFunctionId
+            // entries fill the SelectGainFader and GainLabel slots, so that the three page
+            // selections still land on Group1Select to Group3Select.
+            quoteConditionGroup
+                .AddFunction("GraphicEQTypeConstantQ", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQTypeProportionalQ", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQGainRange6dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQGainRange12dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQGainRange18dB", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("GraphicEQInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction(NoFunctionId)
+                .AddFunction(NoFunctionId)
+
+                .AddFunction("SelectSSFxGraphicEQPage1")
+                .AddFunction("SelectSSFxGraphicEQPage2")
+                .AddFunction("SelectSSFxGraphicEQPage3");
+
+            // Band index i is the same value appended to the control names in JoinIcon, from 1 to
+            // 32.
+            for (int i = 1; i <= 32; ++i)
+            {
+                // GraphicEQGain is listed twice to match the fader and its gain label.
+                // SelectSSFxGraphicEQThumb is the only per-band entry added without a regularity
+                // or network location.
+                quoteConditionGroup
+                    .AddFunction("GraphicEQGain", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
+                    .AddFunction("GraphicEQGain", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
+                    .AddFunction("GraphicEQFreqLabel", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network)
+                    .AddFunction("SelectSSFxGraphicEQThumb", null, null, i)
+                    .AddFunction("GraphicEQBandIsActive", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network);
+            }
+
+            return quoteConditionGroup;
+        }
+
+
+
+        /// <summary>
+        /// Control side of the phase scope panel: 16 fixed controls plus 8 leg select buttons, 24
+        /// entries. FreeToolbox must produce the same 24 in the same order.
+        /// </summary>
+        private static ControlGroup ViewSelection
+            (ControlGroupSpecifier nameToken)
+        {
+            var viewSelectionControlGroup = new ControlGroup(nameToken.ToControlGroupId("FxJellyfishPhaseScope"))
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.ReferenceBar")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.ReferenceDisplay")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.CorrelationMeter")  
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.LeqMeter")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.MeterTypeInput")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.PeakHoldTimeInput")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.LeqIntegrationInput")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.ReferenceMarker")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeter")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeterAttack")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeterRelease")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeterReference")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeterType")
+                .AddControl("FxJellyfishPhaseScope.BasicPanel.SignalMeterPeakHoldTime")
+                .AddControl("FxJellyfishPhaseScope.JellyfishGraph.Graph")
+                .AddControl("FxJellyfishPhaseScope.JellyfishGraph.Zoom");
+
+            // Leg buttons are numbered from 0 to 7, unlike the graphic EQ bands, which start at 1.
+            // The function loop in FreeToolbox uses the same 0-based index.
+            for (int i = 0; i < 8; ++i)
+            {
+                viewSelectionControlGroup
+                    .AddControl("FxJellyfishPhaseScope.JellyfishGraph.LegSelectButton" + i);
+            }
+
+            return viewSelectionControlGroup;
+        }
+
+
+
+        /// <summary>
+        /// Function side of the phase scope panel, in step with ViewSelection.
+        /// </summary>
+        private static FunctionGroup FreeToolbox(FunctionGroupSpecifier nameToken)
+        {
+            var effectFunctionGroup = new EffectFunctionGroup(
+                nameToken.ToFunctionGroupId("FxJellyfishPhaseScopeFunctions"),
+                EffectsRackType.JellyfishPhaseScope
+            );
+
+            // Several controls share one parameter, so names repeat. JellyfishPhaseScopeReference
+            // appears four times, opposite ReferenceBar, ReferenceDisplay, ReferenceMarker and
+            // SignalMeterReference. MeterType and PeakHoldTime appear twice each, once for the
+            // basic panel input and once for the signal meter. Removing a repeat shifts every
+            // later pairing.
+            var freeToolboxFunctionGroup = effectFunctionGroup.
+                AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeCorrelationMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)  
+                .AddFunction("JellyfishPhaseScopeLeqMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeLeqIntegration", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeSignalMeter", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeAttackRate", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeReleaseRate", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeReference", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeMeterType", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopePeakHoldTime", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeGraph", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("JellyfishPhaseScopeZoom", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network);
+
+            // One leg select function for each leg button from ViewSelection, with the same
+            // 0-based index i.
+            for (int i = 0; i < 8; ++i)
+            {
+                freeToolboxFunctionGroup
+                    .AddFunction("JellyfishPhaseScopeLegSelect", AssignerRegularity.Some, 0, i, AssignerFunctionLocation.Network);
+            }
+
+            return freeToolboxFunctionGroup;
+        }
+
+        /// <summary>
+        /// Control side of the reverb panel. There are eight parameters, each with a control
+        /// followed by its display, giving 16 entries. JoinImage lists the functions in the same
+        /// order.
+        /// </summary>
+        private static ControlGroup SplitMenu 
+            (ControlGroupSpecifier nameToken)
+        {
+            var splitMenuControlGroup = new ControlGroup(nameToken.ToControlGroupId("FxLeVerb"))
+                .AddControl("FxLeVerb.Input")
+                .AddControl("FxLeVerb.InputDisplay")
+                .AddControl("FxLeVerb.Pre")
+                .AddControl("FxLeVerb.PreDisplay")
+                .AddControl("FxLeVerb.Room")
+                .AddControl("FxLeVerb.RoomDisplay")
+                .AddControl("FxLeVerb.Reflect")
+                .AddControl("FxLeVerb.ReflectDisplay")
+                .AddControl("FxLeVerb.LowPass")
+                .AddControl("FxLeVerb.LowPassDisplay")
+                .AddControl("FxLeVerb.HighPass")
+                .AddControl("FxLeVerb.HighPassDisplay")
+                .AddControl("FxLeVerb.Output")
+                .AddControl("FxLeVerb.OutputDisplay")
+                .AddControl("FxLeVerb.Mix")
+                .AddControl("FxLeVerb.MixDisplay");
+
+            return splitMenuControlGroup;
+        }
+        
+
+        /// <summary>
+        /// Function side of the reverb panel. Each parameter is added twice so that both the
+        /// control and its display in SplitMenu are paired with it. The order follows SplitMenu:
+        /// Reflect is paired with ReverbDamp, and Mix with ReverbDryWet.
+        /// </summary>
+        private static FunctionGroup JoinImage
+            (FunctionGroupSpecifier nameToken)
+        {
+            var effectFunctionGroup = new EffectFunctionGroup(
+                nameToken.ToFunctionGroupId("FxLeVerbFunctions"),
+                EffectsRackType.LeVerb);
+
+            FunctionGroup joinImageFunctionGroup = effectFunctionGroup
+                .AddFunction("ReverbInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbInputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbPreDelay", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbPreDelay", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbRoomSize", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbRoomSize", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbDamp", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbDamp", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbLPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbLPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbHPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbHPFFreq", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbOutputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbOutputGain", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+
+                .AddFunction("ReverbDryWet", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network)
+                .AddFunction("ReverbDryWet", AssignerRegularity.Some, 0, 0, AssignerFunctionLocation.Network);
+
+            return joinImageFunctionGroup;
+        }
+    }
+}

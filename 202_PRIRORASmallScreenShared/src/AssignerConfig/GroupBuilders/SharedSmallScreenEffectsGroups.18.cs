@@ -1,0 +1,258 @@
+using PRIRORA.AssignerGroups;
+using PRIRORA.NetworkTypes;
+using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
+
+namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
+{
+    public partial class SharedSmallScreenEffectsGroups : GroupBuilder
+    {
+        /// <summary>
+        /// Builds the small-screen function group for one equalizer rack. A Parametric6EQ rack gets
+        /// the six-band layout. Every other rack type falls through to the ten-band layout, so a
+        /// new EQ variant will land in the ten-band branch unless it gets its own branch.
+        /// </summary>
+        private static FunctionGroup GenerateRegistry(FunctionGroupSpecifier nameToken, EffectsRackType reasonCount)
+        {
+            // The group id comes from the rack type's name. For example, Parametric6EQ yields
+            // "FxParametric6EQFunctions". Renaming an enum member therefore changes the id that
+            // other configuration may look up.
+            var parametricConfiguration = new EffectFunctionGroup(nameToken.ToFunctionGroupId("Fx" + reasonCount + "Functions"), reasonCount);
+
+            if (reasonCount == EffectsRackType.Parametric6EQ)
+            {
+                #region GroupsAndFunctions
+
+                // The selection group is constructed but not kept in a variable. Its size of 6
+                // matches the thumb numbers 1 to 6 used below.
+                new SelectionGroup("SelectSSFxParametric6EQThumb", 6, nameToken.Regularity, nameToken.Regular);
+
+                parametricConfiguration
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQGraph", AssignerRegularity.SmallScreen, 0, 6, AssignerFunctionLocation.Screen);
+
+                // Inner bands 2 to 5 get their graph entries here. Bands 1 and 6 were added just
+                // above, so the loop starts at 2 and stops at 5 to avoid adding the edge bands
+                // twice.
+                for (int j = 2; j <= 5; j++)
+                {
+                    parametricConfiguration.AddFunction("Parametric6EQGraph", AssignerRegularity.SmallScreen, 0, j, AssignerFunctionLocation.Screen);
+                }
+
+                // Every inner band gets its thumb selector, frequency, gain, Q and the shared In
+                // control. Unlike the edge bands, they have a gain and a Q.
+                for (int i = 2; i <= 5; i++)
+                {
+                    parametricConfiguration.AddFunction("SelectSSFxParametric6EQThumb", thumb: i)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen);
+                }
+
+                // The edge bands differ from the inner ones. Band 1 and band 6 get only frequency
+                // and In. Their filter type is limited to high-pass on band 1 and low-pass on band
+                // 6, each at 6 or 12 dB.
+                parametricConfiguration.AddFunction("SelectSSFxParametric6EQThumb", thumb: 1)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+
+                    .AddFunction("SelectSSFxParametric6EQThumb", thumb: 6)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, 6, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, 6, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeHighPass6dB", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeHighPass12dB", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeLowPass6dB", AssignerRegularity.SmallScreen, 0, 6, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeLowPass12dB", AssignerRegularity.SmallScreen, 0, 6, AssignerFunctionLocation.Screen);
+
+                // Page 1 holds the per-band controls for bands 2 to 5 together with their
+                // filter-type choices. It is nested inside the main group.
+                var page1 = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxParametric6EQFunctions.Page1"), reasonCount);
+                parametricConfiguration.AddFunctionGroup(page1);
+
+                // This loop gives page 1 its thumb selectors for bands 2 to 5 before their full
+                // control sets are added.
+                for (int i = 2; i <= 5; i++)
+                {
+                    page1.AddFunction("SelectSSFxParametric6EQThumb", thumb: i);
+                }
+
+                for (int i = 2; i <= 5; i++)
+                {
+                    page1.AddFunction("SelectSSFxParametric6EQThumb", thumb: i)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen);
+                }
+
+                // Band 2 is the lowest inner band. Its type choices include a low shelf but no
+                // notch.
+                page1.AddFunction("Parametric6EQTypeLowShelve", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen);
+
+                // Only the middle bands 3 and 4 offer a notch type. If the band count changes,
+                // this range must be kept between the two shelf bands.
+                for (int i = 3; i <= 4; i++)
+                {
+                    page1.AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQTypeNotch", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen);
+                }
+
+                // Band 5 is the highest inner band. Its type choices include a high shelf,
+                // mirroring band 2.
+                page1.AddFunction("Parametric6EQTypeHighShelve", AssignerRegularity.SmallScreen, 0, 5, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeConstantQ", AssignerRegularity.SmallScreen, 0, 5, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeParametric", AssignerRegularity.SmallScreen, 0, 5, AssignerFunctionLocation.Screen)
+                    .AddFunction("Parametric6EQTypeLabel", AssignerRegularity.SmallScreen, 0, 5, AssignerFunctionLocation.Screen);
+
+                #endregion
+            }
+            else
+            {
+                // The ten-band layout uses thumbs 1 to 10. The inner bands run from 2 to 9, and
+                // the two edge bands are 1 and 10.
+                new SelectionGroup("SelectSSFxParametricEQThumb", 10, nameToken.Regularity, nameToken.Regular);
+                // The two page selectors come first in the main group, ahead of the In and graph
+                // controls for the edge bands.
+                parametricConfiguration
+                    .AddFunction("SelectSSFxParametricEQ.Page1")
+                    .AddFunction("SelectSSFxParametricEQ.Page2")
+                    .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQGraph", AssignerRegularity.SmallScreen, 0, 10, AssignerFunctionLocation.Screen)
+                    ;
+
+                #region AppendParametricEQFunctions
+                // Inner bands 2 to 9 get their graph entries. Bands 1 and 10 were added just
+                // above.
+                for (int j = 2; j <= 9; j++)
+                {
+                    parametricConfiguration.AddFunction("ParametricEQGraph", AssignerRegularity.SmallScreen, 0, j, AssignerFunctionLocation.Screen);
+                }
+
+                // Each inner band gets the same control set as in the six-band layout: frequency,
+                // gain, Q and In.
+                for (int i = 2; i <= 9; i++)
+                {
+                    parametricConfiguration.AddFunction("SelectSSFxParametricEQThumb", thumb: i)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen);
+                }
+
+                // Bands 1 and 10 mirror the six-band edges. They have frequency and In only, with
+                // high-pass types on band 1 and low-pass types on band 10.
+                parametricConfiguration.AddFunction("SelectSSFxParametricEQThumb", thumb: 1)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+
+                    .AddFunction("SelectSSFxParametricEQThumb", thumb: 10)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, 10, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, 10, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeHighPass6dB", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeHighPass12dB", AssignerRegularity.SmallScreen, 0, 1, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeLowPass6dB", AssignerRegularity.SmallScreen, 0, 10, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeLowPass12dB", AssignerRegularity.SmallScreen, 0, 10, AssignerFunctionLocation.Screen)
+                    .AddBlankFunctionGroup("PageFunctions");
+
+                // Page 1 covers bands 2 to 5, the lower half of the eight inner bands.
+                var page1 = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxParametricEQFunctions.Page1"), reasonCount);
+                for (int i = 2; i <= 5; i++)
+                {
+                    page1.AddFunction("SelectSSFxParametricEQThumb", thumb: i);
+                }
+
+                for (int i = 2; i <= 5; i++)
+                {
+                    page1.AddFunction("SelectSSFxParametricEQThumb", thumb: i)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen);
+                }
+
+                // On page 1, band 2 takes the low-shelf choice in place of a notch.
+                page1.AddFunction("ParametricEQTypeLowShelve", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.SmallScreen, 0, 2, AssignerFunctionLocation.Screen);
+
+                // Bands 3 to 5 offer notch. On this layout that is one band more than on the
+                // six-band page 1, because the high shelf moves to band 9 on page 2.
+                for (int i = 3; i <= 5; i++)
+                {
+                    page1.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen);
+                }
+
+                // Page 2 covers bands 6 to 9. Together with page 1, each inner band appears on
+                // exactly one page.
+                var page2 = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxParametricEQFunctions.Page2"), reasonCount);
+                for (int i = 6; i <= 9; i++)
+                {
+                    page2.AddFunction("SelectSSFxParametricEQThumb", thumb: i);
+                }
+
+                for (int i = 6; i <= 9; i++)
+                {
+                    page2.AddFunction("SelectSSFxParametricEQThumb", thumb: i)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQFreq", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQGain", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQIn", AssignerRegularity.SmallScreen, 0, 0, AssignerFunctionLocation.Screen);
+                }
+
+                // Bands 6 to 8 offer notch. Band 9 is left out because it takes the high shelf
+                // below.
+                for (int i = 6; i <= 8; i++)
+                {
+                    page2.AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeParametric", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeNotch", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen)
+                        .AddFunction("ParametricEQTypeLabel", AssignerRegularity.SmallScreen, 0, i, AssignerFunctionLocation.Screen);
+                }
+
+                // Band 9 is the highest inner band, so it takes the high-shelf choice.
+                page2.AddFunction("ParametricEQTypeHighShelve", AssignerRegularity.SmallScreen, 0, 9, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeConstantQ", AssignerRegularity.SmallScreen, 0, 9, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeParametric", AssignerRegularity.SmallScreen, 0, 9, AssignerFunctionLocation.Screen)
+                    .AddFunction("ParametricEQTypeLabel", AssignerRegularity.SmallScreen, 0, 9, AssignerFunctionLocation.Screen);
+                #endregion
+            }
+
+            // Only the top-level group is returned. The pages are reached only through whatever
+            // links them to it.
+            return parametricConfiguration;
+        }
+    }
+}

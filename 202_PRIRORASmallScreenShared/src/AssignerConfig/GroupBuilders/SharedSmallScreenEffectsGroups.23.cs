@@ -1,0 +1,156 @@
+using PRIRORA.AssignerGroups;
+using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.NetworkTypes;
+using static PRIRORA.AssignerGroups.GroupBuilderNetworkLocationHelpers;
+
+namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
+{
+	/// <summary>
+	/// Group builder for effects functions and controls.
+	/// </summary>
+	public partial class SharedSmallScreenEffectsGroups : GroupBuilder
+	{
+		/// <summary>
+		/// Tape echo effect functions.
+		/// </summary>
+		static FunctionGroup SplitClient (FunctionGroupSpecifier nameToken)
+		{
+			// Every entry uses Normal regularity, most names are listed twice, and TapeEchoTime
+			// appears both near the start and near the end.
+			return
+			((FunctionGroup) new
+				EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxTapeEchoFunctions"), EffectsRackType.DelayMono)).AddFunction ("TapeEchoTempoLink", AssignerRegularity.Normal).AddFunction ("TapeEchoTime", AssignerRegularity.Normal).AddFunction ("TapeEchoMix", AssignerRegularity.Normal).AddFunction ("TapeEchoMix", AssignerRegularity.Normal).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.Normal).AddFunction ("TapeEchoDspDelayTime", AssignerRegularity.Normal).AddFunction ("TapeEchoRepeats", AssignerRegularity.Normal).AddFunction ("TapeEchoRepeats", AssignerRegularity.Normal).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.Normal).AddFunction ("TapeEchoWowAndFlutter", AssignerRegularity.Normal).AddFunction ("TapeEchoDrive", AssignerRegularity.Normal).AddFunction ("TapeEchoDrive", AssignerRegularity.Normal).AddFunction ("TapeEchoBass", AssignerRegularity.Normal).AddFunction ("TapeEchoBass", AssignerRegularity.Normal).AddFunction ("TapeEchoTreble", AssignerRegularity.Normal).AddFunction ("TapeEchoTreble", AssignerRegularity.Normal).AddFunction ("TapeEchoOutputGain", AssignerRegularity.Normal).AddFunction ("TapeEchoOutputGain", AssignerRegularity.Normal).AddFunction ("TapeEchoTime", AssignerRegularity.Normal).AddFunction ("TapeEchoNoteValue", AssignerRegularity.Normal);
+		}
+
+		/// <summary>
+		/// Template for the controls of a generic delay effect.
+		/// </summary>
+		static ControlGroup DisconnectRegistry (ControlGroupSpecifier nameToken, EffectsRackType rackType)
+		{
+			// Any rack type other than ShortSimpleDelay maps to the plain FxSimpleDelay control
+			// names, so the caller decides which delay is meant.
+			var effectType = (rackType == EffectsRackType.ShortSimpleDelay) ? "FxShortSimpleDelay" : "FxSimpleDelay";
+
+			// Each adjustable parameter is followed by its Display control, while the
+			// tempo-related controls at the end have no display counterpart.
+			var group = new ControlGroup (nameToken.ToControlGroupId (effectType))
+				.AddControl (effectType + ".Mix")
+				.AddControl (effectType + ".MixDisplay")
+				.AddControl (effectType + ".DelayTime")
+				.AddControl (effectType + ".DelayTimeDisplay")
+				.AddControl (effectType + ".Feedback")
+				.AddControl (effectType + ".FeedbackDisplay")
+				.AddControl (effectType + ".LowPass")
+				.AddControl (effectType + ".LowPassDisplay")
+				.AddControl (effectType + ".HighPass")
+				.AddControl (effectType + ".HighPassDisplay")
+				.AddControl (effectType + ".ModRate")
+				.AddControl (effectType + ".ModRateDisplay")
+				.AddControl (effectType + ".ModDepth")
+				.AddControl (effectType + ".ModDepthDisplay")
+				.AddControl (effectType + ".TempoLink")
+				.AddControl (effectType + ".DelayTimeTempo")
+				.AddControl (effectType + ".BPM")
+				.AddControl (effectType + ".NoteValue");
+
+			return group;
+		}
+
+		/// <summary>
+		/// Template for the functions of a generic delay effect.
+		/// </summary>
+		static FunctionGroup FormatFunction (FunctionGroupSpecifier nameToken, EffectsRackType rackType)
+		{
+			// The prefix is "Short" only for ShortSimpleDelay; every other rack type gets an empty
+			// prefix. For example, the group id becomes "FxShortSimpleDelayFunctions" or
+			// "FxSimpleDelayFunctions", and a function becomes "ShortSimpleDelayMix" or
+			// "SimpleDelayMix".
+			var format = (rackType == EffectsRackType.ShortSimpleDelay) ? "Short" : "";
+			// Most parameters appear as a pair: first with the default regularity, then with
+			// Normal. When adding a parameter, keep both entries next to each other so the list
+			// stays consistent with the others.
+			return
+			((FunctionGroup) new
+				EffectFunctionGroup (nameToken.ToFunctionGroupId ("Fx" + format + "SimpleDelayFunctions"), rackType))
+				.AddFunction (format + "SimpleDelayMix")
+				.AddFunction (format + "SimpleDelayMix", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayDspDelayTime")
+				.AddFunction (format + "SimpleDelayDspDelayTime", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayFeedback")
+				.AddFunction (format + "SimpleDelayFeedback", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayLowPass")
+				.AddFunction (format + "SimpleDelayLowPass", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayHighPass")
+				.AddFunction (format + "SimpleDelayHighPass", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayModRate")
+				.AddFunction (format + "SimpleDelayModRate", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayModDepth")
+				.AddFunction (format + "SimpleDelayModDepth", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayTempoLink")
+				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayDelayTime", AssignerRegularity.Normal)
+				.AddFunction (format + "SimpleDelayNoteValue");
+		}
+
+		/// <summary>
+		/// Template for the controls of the Stereo Downmixer effect.
+		/// </summary>
+		static ControlGroup AddStub (ControlGroupSpecifier nameToken)
+		{
+			// Concatenating the enum uses its member name, so renaming StereoDownMixer changes
+			// every control id built here.
+			var effectType = "Fx" + EffectsRackType.StereoDownMixer;
+			// Levels and talkback dim come as Real/Label pairs, and the meters and switches are
+			// single controls.
+			var group = new ControlGroup (nameToken.ToControlGroupId (effectType))
+				.AddControl (effectType + ".LeftRightLevel.Real")
+				.AddControl (effectType + ".LeftRightLevel.Label")
+				.AddControl (effectType + ".CentreLevel.Real")
+				.AddControl (effectType + ".CentreLevel.Label")
+				.AddControl (effectType + ".SurroundLevel.Real")
+				.AddControl (effectType + ".SurroundLevel.Label")
+				.AddControl (effectType + ".OutputLevel.Real")
+				.AddControl (effectType + ".OutputLevel.Label")
+				.AddControl (effectType + ".Meter1")
+				.AddControl (effectType + ".Meter2")
+				.AddControl (effectType + ".TbDim.Real")
+				.AddControl (effectType + ".TbDim.Label")
+				.AddControl (effectType + ".TbToOutput")
+				.AddControl (effectType + ".Tone")
+				.AddControl (effectType + ".DefaultFoldDown")
+				.AddControl (effectType + ".AlternateFoldDown")
+				.AddControl (effectType + ".Solo");
+			return group;
+		}
+
+		/// <summary>
+		/// Template for the functions of the Stereo Downmixer effect.
+		/// </summary>
+		static FunctionGroup RebuildToolbox (FunctionGroupSpecifier nameToken)
+		{
+			// The visibility key is also built from the enum name, while the group id is a
+			// literal; the two stay aligned only while the enum member keeps its current name.
+			var function = (FunctionGroup) new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxStereoDownMixer"), EffectsRackType.StereoDownMixer, EffectsRackType.StereoDownMixer + ".Visible");
+			// The parameters follow the same default-then-Normal pairing, except that the meter's
+			// second entry is placed on layer ordinal 1 and the enable and fold-down switches have
+			// a single entry.
+			return function.AddFunction ("DownMixerStereoFrontTrim")
+				.AddFunction ("DownMixerStereoFrontTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoCentreTrim")
+				.AddFunction ("DownMixerStereoCentreTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoSurroundTrim")
+				.AddFunction ("DownMixerStereoSurroundTrim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoOutputLevel")
+				.AddFunction ("DownMixerStereoOutputLevel", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoMeter")
+				.AddFunction ("DownMixerStereoMeter", AssignerRegularity.Normal, layerOrdinal: 1)
+				.AddFunction ("DownMixerStereoTalkbackDim")
+				.AddFunction ("DownMixerStereoTalkbackDim", AssignerRegularity.Normal)
+				.AddFunction ("DownMixerStereoTalkbackEnable")
+				.AddFunction ("DownMixerStereoToneEnable")
+				.AddFunction ("DownMixerStereoDefaultFolddown")
+				.AddFunction ("DownMixerStereoAlternateFolddown")
+				.AddFunction ("DownMixerStereoSoloEnable");
+		}
+	}
+}

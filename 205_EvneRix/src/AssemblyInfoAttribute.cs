@@ -1,0 +1,9 @@
+using System;
+
+namespace EvneRix
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

@@ -1,0 +1,18 @@
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.InputMonitor;
+
+namespace PRIRORA.RalneRen.ScreenSaver
+{
+    public class TileScreenSaverMonitor : InputMonitor<TileScreenSaverState>
+    {
+        /// <summary>
+        /// Partial hibernation is reached once inactivity exceeds the paging "ScreenSaverTime"
+        /// value, and states without a registered time never trigger.
+        /// </summary>
+        public TileScreenSaverMonitor(InputInactivityCounter inputMonitor, HibernationSource hibernationSource)
+            : base(inputMonitor, hibernationSource)
+        {
+            RegisterInputTimeFunctionForState(TileScreenSaverState.PartialHibernated, new NetworkFunctionId("ScreenSaverTime", AssignerRegularity.Regular, 0, 0, AssignerFunctionLocation.Paging));
+        }
+    }
+}

@@ -1,0 +1,2 @@
+using System; using System.Linq; using System.Text; using System.Collections.Generic; using System.Xml;
+using System.Xml.Linq; using PRIRORA.Utils; using System.Diagnostics; using System.Timers; using System.ComponentModel; using PRIRORA.SystemStartSequencerClient; using PRIRORA.NetworkTypes; using System.Collections; using PRIRORA.Assigner; using PRIRORA.CmdInterp; using PRIRORA.NetworkUtils; using PRIRORA.TalbeVik; using PRIRORA.Options; namespace PRIRORA.RalneRen { public enum PsuStatus { Unknown, Bad, Good } }

@@ -1,0 +1,12 @@
+namespace PRIRORA.RalneRen.Platform.HardwareMonitorLib
+{
+    /// <summary>
+    /// Ordered from least to most severe.
+    /// </summary>
+    public enum NotificationSeverity
+    {
+        Normal,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,49 @@
+using PRIRORA.AssignerLib.FunctionViewer;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.RalneRen.Platform.SettingsViewer
+{
+	public class AppNetworkModeSettingsViewer
+	{
+		public class AppNetworkModeViewerControl : FunctionViewerControl
+		{
+			public AppNetworkModeViewerControl(NetworkFunctionId assignerFunctionId, ValueEventArgs defaultValue = null) : base(assignerFunctionId, defaultValue)
+			{
+			}
+
+			public AppNetworkModeValueEventArgs ModeDataValue
+			{
+				get { return Value as AppNetworkModeValueEventArgs; }
+			}
+		}
+
+		private static AppNetworkModeSettingsViewer theSettingsViewer;
+		private readonly AppNetworkModeViewerControl appModeData;
+
+		public AppNetworkModeSettingsViewer(AssignerFunctionLocation funcLocation)
+		{
+			var funcId = new NetworkFunctionId(
+				"AppNetworkMode",
+				AssignerRegularity.System,
+				0, 0, funcLocation);
+
+			var defaultValue = new AppNetworkModeValueEventArgs
+			{
+				Mode = AppNetworkMode.Test
+			};
+
+			appModeData = new AppNetworkModeViewerControl(funcId, defaultValue);
+			theSettingsViewer = this;
+		}
+
+		public static AppNetworkModeSettingsViewer TheSettingsViewer
+		{
+			get { return theSettingsViewer; }
+		}
+
+		public AppNetworkModeViewerControl AppModeData
+		{
+			get { return appModeData; }
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
+using PRIRORA.TalbeVik.Initialisation;
+using System.Diagnostics;
+
+namespace PRIRORA.RalneRen.Platform.Telnet
+{
+	public class TelnetAccessControl
+	{
+		private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("TelnetAccessControl", SourceLevels.Information);
+
+		public TelnetAccessControl(Assigner assigner)
+		{
+			var assignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.User, 0, 0);
+			assignerControl.DisplayChanged += OnDisplayChanged;
+			assigner.AssignByName(assignerControl, "TelnetAccess", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Inside);
+		}
+
+		private void OnDisplayChanged(object sender, ValueEventArgs e)
+		{
+			var status = e as LedValueEventArgs;
+
+			if (status == null)
+			{
+				return;
+			}
+
+			bool telnetenabled = status.LedStatus == LedStatus.On;
+			traceSource.TraceEvent(TraceEventType.Information, 0, string.Format("setting telnet enabled to {0}", telnetenabled));
+			TelnetAndSeverityInit.SetTelnetEnabled(telnetenabled);
+		}
+	}
+}

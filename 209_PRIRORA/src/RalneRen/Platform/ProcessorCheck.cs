@@ -1,0 +1,15 @@
+using PRIRORA.RalneRen.Platform;
+
+namespace RalneRen.Platform
+{
+    internal static class ProcessorCheck
+    {
+        public static readonly string TargetProcessorName = "Intel(R) Core(TM) i7-4790S CPU @ 3.20GHz";
+
+        public static bool IsTargetProcessor()
+        {
+            HardwareInformation.BuildData();
+            return HardwareInformation.ProcessorName.Value == TargetProcessorName;
+        }
+    }
+}

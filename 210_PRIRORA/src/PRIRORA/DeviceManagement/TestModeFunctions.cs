@@ -1,0 +1,227 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.DeviceManagement
+{
+    /// <summary>
+    /// One switch LED under test: off in off, interactive and soak modes, on in lamp test, toggled
+    /// by presses in interactive mode.
+    /// </summary>
+    public class TestPushSwitchFunction : TileTestFunction
+    {
+        private bool _functionState;
+
+        public TestPushSwitchFunction(string name, AssignerRegularity regularity, int regular, int index)
+            : base(name, regularity, regular, index, DisplayAs.DISPLAY_AS_OFF_ON, null)
+        {
+        }
+
+        /// <summary>
+        /// Called whenever the mode is set, so each mode change resets the LED to the mode's
+        /// default.
+        /// </summary>
+        internal override void PublishMenuItem()
+        {
+            switch (TestMode)
+            {
+                case TileTestModeType.TTMT_OFF:
+                case TileTestModeType.TTMT_INTERACTIVE:
+                case TileTestModeType.TTMT_SOAK:
+                    _functionState = false;
+                    break;
+                case TileTestModeType.TTMT_LAMP_TEST:
+                    _functionState = true;
+                    break;
+            }
+
+            OrderVector(_functionState);
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
+            if (!(e is SwitchValueEventArgs switchEvent))
+            {
+                return;
+            }
+
+            switch (TestMode)
+            {
+                case TileTestModeType.TTMT_INTERACTIVE:
+                {
+                    // Release toggles, remote on and off set directly; a press leaves the state as
+                    // it is, and only a real change is sent.
+                    var tmpState = _functionState;
+
+                    switch (switchEvent.SwitchValue)
+                    {
+                        case SwitchEventType.SWITCH_RELEASED:
+                            tmpState = !tmpState;
+                            break;
+                        case SwitchEventType.SWITCH_REMOTE_ON:
+                            tmpState = true;
+                            break;
+                        case SwitchEventType.SWITCH_REMOTE_OFF:
+                            tmpState = false;
+                            break;
+                    }
+
+                    if (tmpState != _functionState)
+                    {
+                        s_testModeTrace.TraceEvent(
+                            TraceEventType.Information,
+                            $@"TestPushSwitchFunction.Input: Set state of {Name} to {tmpState} in {TestMode} from {switchEvent.SwitchValue}");
+                        _functionState = tmpState;
+                        OrderVector(_functionState);
+                    }
+                }
+                    break;
+                // In lamp test a release or remote on turns the lit LED off, so each button can be
+                // checked by hand.
+                case TileTestModeType.TTMT_LAMP_TEST:
+                    // Note that we sometimes get a SWITCH_PRESSED value as part of changing mode, so we don't act on it
+                    if (switchEvent.SwitchValue == SwitchEventType.SWITCH_RELEASED || switchEvent.SwitchValue == SwitchEventType.SWITCH_REMOTE_ON)
+                    {
+                        s_testModeTrace.TraceEvent(
+                            TraceEventType.Information,
+                            $@"TestPushSwitchFunctio.Input: Set state of {Name} to {false} in {TestMode}");
+                        OrderVector(false);
+                    }
+                    break;
+            }
+        }
+
+        internal virtual void OrderVector(bool state)
+        {
+            SendToDisplays(state ? LedArgsOn : LedArgsOff);
+        }
+    }
+
+    /// <summary>
+    /// A switch with extra LEDs that a release steps through one at a time. With 2 extras, _ledNum
+    /// runs 0,1 (extra LEDs), 2 (switch LED), 3 (all off), then wraps to 0.
+    /// </summary>
+    public class TestPushSwitchFunctionWithExtraLeds : TestPushSwitchFunction
+    {
+        private readonly int _numExtraLeds;
+        private readonly List<TestPushSwitchFunction> _extraLeds = new List<TestPushSwitchFunction>();
+        private int _ledNum;
+
+        public TestPushSwitchFunctionWithExtraLeds(string name, AssignerRegularity regularity, int regular, int index, int numExtraLeds)
+            : base(name, regularity, regular, index)
+        {
+            // With fewer than 1 extra LED this behaves like a plain switch, cycling _ledNum
+            // between 0 and 1.
+            if (numExtraLeds < 1)
+            {
+                return;
+            }
+
+            _numExtraLeds = numExtraLeds;
+
+            for (int i = 1; i <= numExtraLeds; i++)
+            {
+                _extraLeds.Add(new TestPushSwitchFunction(name + @".LED" + i, regularity, regular, index));
+            }
+        }
+
+        /// <summary>
+        /// Extra LEDs follow the parent mode, each republishing its own default state.
+        /// </summary>
+        public override TileTestModeType TestMode
+        {
+            get => base.TestMode;
+
+            set
+            {
+                base.TestMode = value;
+
+                foreach (var led in _extraLeds)
+                {
+                    led.TestMode = value;
+                }
+            }
+        }
+
+        internal override void PublishMenuItem()
+        {
+            // Restarts the step sequence whenever the mode changes.
+            _ledNum = 0;
+
+            base.PublishMenuItem();
+
+            foreach (var led in _extraLeds)
+            {
+                led.PublishMenuItem();
+            }
+        }
+
+        protected override void Input(ValueEventArgs e)
+        {
+            if (!(e is SwitchValueEventArgs switchEvent))
+            {
+                return;
+            }
+
+            // Only releases advance the sequence; presses and remote events are ignored.
+            if (switchEvent.SwitchValue != SwitchEventType.SWITCH_RELEASED)
+            {
+                return;
+            }
+
+            switch (TestMode)
+            {
+                case TileTestModeType.TTMT_INTERACTIVE:
+                {
+                    if (_ledNum < _numExtraLeds)
+                    {
+                        OrderVector(false/*I.e. do not include pushswitch LED in set*/);
+
+                        for (int i = 0; i < _extraLeds.Count; i++)
+                        {
+                            _extraLeds[i].OrderVector(_ledNum == i);
+                        }
+                    }
+                    else
+                    {
+                        OrderVector(_ledNum == _numExtraLeds);
+
+                        foreach (var led in _extraLeds)
+                        {
+                            led.OrderVector(false);
+                        }
+                    }
+                }
+                    break;
+                case TileTestModeType.TTMT_LAMP_TEST:
+                    // Lamp test turns off one LED per release in step order; the final step turns
+                    // off nothing.
+                    if (_ledNum < _numExtraLeds)
+                    {
+                        _extraLeds[_ledNum].OrderVector(false);
+                    }
+                    else if (_ledNum == _numExtraLeds)
+                    {
+                        OrderVector(false);
+                    }
+                    break;
+            }
+
+            _ledNum++;
+            if (_ledNum > _numExtraLeds + 1)
+            {
+                _ledNum = 0;
+            }
+        }
+
+        public override void UpdateSoakColour(LedColourType colour)
+        {
+            base.UpdateSoakColour(colour);
+
+            foreach (var led in _extraLeds)
+            {
+                led.UpdateSoakColour(colour);
+            }
+        }
+    }
+}

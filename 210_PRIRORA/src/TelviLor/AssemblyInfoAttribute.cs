@@ -1,0 +1,13 @@
+using System;
+
+namespace TelviLor
+{
+    /// <summary>
+    /// Accepts a string argument and ignores it.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        { }
+    }
+}

@@ -1,0 +1,19 @@
+using PRIRORA.AssignerLib;
+using PRIRORA.DisplayUtils;
+using PRIRORA.NetworkTypes;
+
+namespace TelviLor
+{
+    /// <summary>
+    /// Registers as a normally closed switch; incoming values are ignored.
+    /// </summary>
+    class SwitchAssignerFunction : AssignerFunction
+	{
+		public SwitchAssignerFunction(string name, AssignerRegularity regularity, int channel, int index) : base(name, regularity, channel, index, DisplayAs.Switch_NC, null, InputValidity.Validated, OutputValidity.Validated, DisplayUnits.CountsPersecond_2dp, LedColourType.Default, true)
+		{
+		}
+		protected override void Input(ValueEventArgs e)
+		{
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using PRIRORA.NetworkTypes;
+
+namespace BrariTor
+{
+    internal class RegistrySetConditionSet : IValueConverter
+    {
+        public RegistrySetConditionSet()
+        {
+        }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The box is checked only when the value is the same object as the parameter.
+            return (value == parameter);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Checking returns the parameter; unchecking returns SaveStatus.Invalid.
+            return ((bool)value) ? parameter : SaveStatus.Invalid;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ValdaRio
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str) { }
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ValdaRio.Platform
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

@@ -1,0 +1,444 @@
+using System;
+using System.Xml.Serialization;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.TalbeVik
+{
+    /// <summary>
+    /// Older DSP capacity record read from XML attributes: a cost and an available count for each
+    /// effect type, looked up by the two methods below.
+    /// </summary>
+    [Serializable]
+    [Obsolete("This class is deprecated, please use RalneRen.DspContract instead")]
+    public class DSP
+    {
+        /// <summary>
+        /// XmlSerializer needs a public parameterless constructor.
+        /// </summary>
+        public DSP() {}
+
+        /// <summary>
+        /// An attribute missing from the XML leaves its property at 0.
+        /// </summary>
+        [XmlAttribute] public int HardwareVariant { get; set;}
+		#region Insert Processors
+		[XmlAttribute] public int NumSampleMeters { get; set; }
+		[XmlAttribute] public int NumAdders { get; set;}
+		[XmlAttribute] public int NumFaders { get; set;}
+		#endregion
+		#region Process Effects
+		/// <summary>
+		/// The default branch of DspResourceCost multiplies this by 100 to price unknown effect
+		/// types out of reach.
+		/// </summary>
+		[XmlAttribute] public double TotalAvailableResource{ get; set; }
+		[XmlAttribute] public int NumEQs { get; set;}
+		[XmlAttribute] public int NumAllPasses { get; set;}
+		[XmlAttribute] public int NumComps { get; set;}
+		[XmlAttribute] public int NumGates { get; set;}
+		[XmlAttribute] public int NumLongDelays { get; set;}
+		[XmlAttribute] public int NumBuses { get; set;}
+        #region Legacy FX
+        /// <summary>
+        /// Each legacy effect has a double cost property and an int Num count property; both names
+        /// are XML attribute names, so renaming either breaks reading stored files.
+        /// </summary>
+        [XmlAttribute] public double NoType { get; set; }
+        [XmlAttribute] public double GraphicEQ { get; set; }
+        [XmlAttribute] public int NumGraphicEQs { get; set; }
+        [XmlAttribute] public double Reverb { get; set; }
+        [XmlAttribute] public int NumReverbs { get; set; }
+        [XmlAttribute] public double DeEsser { get; set; }
+        [XmlAttribute] public int NumDeEssers { get; set; }
+        [XmlAttribute] public double ParametricEQ { get; set; }
+        [XmlAttribute] public int NumParametricEQs { get; set; }
+        [XmlAttribute] public double Parametric6EQ { get; set; }
+        [XmlAttribute] public int NumParametric6EQs { get; set; }
+        [XmlAttribute] public double BusComp { get; set; }
+        [XmlAttribute] public int NumBusComps { get; set; }
+        [XmlAttribute] public double SimpleDelay { get; set; }
+        [XmlAttribute] public int NumSimpleDelays { get; set; }
+        [XmlAttribute] public double ShortSimpleDelay { get; set; }
+        [XmlAttribute] public int NumShortSimpleDelays { get; set; }
+        [XmlAttribute] public double MultiTapDelay { get; set; }
+        [XmlAttribute] public int NumMultiTapDelays { get; set; }
+        [XmlAttribute] public double Multi4TapDelay { get; set; }
+        [XmlAttribute] public int NumMulti4TapDelays { get; set; }
+        [XmlAttribute] public double Multi2TapDelay { get; set; }
+        [XmlAttribute] public int NumMulti2TapDelays { get; set; }
+        [XmlAttribute] public double DynamicEQ { get; set; }
+        [XmlAttribute] public int NumDynamicEQs { get; set; }
+        [XmlAttribute] public double DynamicEQ2 { get; set; }
+        [XmlAttribute] public int NumDynamicEQ2s { get; set; }
+        [XmlAttribute] public double DynamicEQ1 { get; set; }
+        [XmlAttribute] public int NumDynamicEQ1s { get; set; }
+        [XmlAttribute] public double FuncGen { get; set; }
+        [XmlAttribute] public int NumFuncGens { get; set; }
+        [XmlAttribute] public double ChorusVocal { get; set; }
+        [XmlAttribute] public int NumChorusVocals { get; set; }
+        [XmlAttribute] public double ChorusGuitar { get; set; }
+        [XmlAttribute] public int NumChorusGuitars { get; set; }
+        [XmlAttribute] public double ChorusStereo { get; set; }
+        [XmlAttribute] public int NumChorusStereos { get; set; }
+        [XmlAttribute] public double ChorusBandSplit { get; set; }
+        [XmlAttribute] public int NumChorusBandSplits { get; set; }
+        [XmlAttribute] public double DeNoiser { get; set; }
+        [XmlAttribute] public int NumDeNoisers { get; set; }
+        [XmlAttribute] public double PhaserClassic { get; set; }
+        [XmlAttribute] public int NumPhaserClassics { get; set; }
+        [XmlAttribute] public double FlangerClassic { get; set; }
+        [XmlAttribute] public int NumFlangerClassics { get; set; }
+        [XmlAttribute] public double FlangerEnvelope { get; set; }
+        [XmlAttribute] public int NumFlangerEnvelopes { get; set; }
+        [XmlAttribute] public double FlangerBandsplit { get; set; }
+        [XmlAttribute] public int NumFlangerBandsplits { get; set; }
+        [XmlAttribute] public double FlangerPanning { get; set; }
+        [XmlAttribute] public int NumFlangerPannings { get; set; }
+        [XmlAttribute] public double ListenMicComp { get; set; }
+        [XmlAttribute] public int NumListenMicComps { get; set; }
+        [XmlAttribute] public double PitchShifter { get; set; }
+        [XmlAttribute] public int NumPitchShifters { get; set; }
+        [XmlAttribute] public double VHD { get; set; }
+        [XmlAttribute] public int NumVHDs { get; set; }
+        [XmlAttribute] public double TransientShaper { get; set; }
+        [XmlAttribute] public int NumTransientShapers { get; set; }
+        [XmlAttribute] public double Enhancer { get; set; }
+        [XmlAttribute] public int NumEnhancers { get; set; }
+        [XmlAttribute] public double RTA { get; set; }
+        [XmlAttribute] public int NumRTAs { get; set; }
+        [XmlAttribute] public double FFTAnalyser { get; set; }
+        [XmlAttribute] public int NumFFTAnalysers { get; set; }
+        [XmlAttribute] public double ReverbGated { get; set; }
+        [XmlAttribute] public int NumReverbGateds { get; set; }
+        [XmlAttribute] public double ReverbHall { get; set; }
+        [XmlAttribute] public int NumReverbHalls { get; set; }
+        [XmlAttribute] public double ReverbHallRecordingRoom { get; set; }
+        [XmlAttribute] public int NumReverbHallRecordingRooms { get; set; }
+        [XmlAttribute] public double ReverbHallStadium { get; set; }
+        [XmlAttribute] public int NumReverbHallStadiums { get; set; }
+        [XmlAttribute] public double ReverbHallCathedral { get; set; }
+        [XmlAttribute] public int NumReverbHallCathedrals { get; set; }
+        [XmlAttribute] public double ReverbHallTight { get; set; }
+        [XmlAttribute] public int NumReverbHallTights { get; set; }
+        [XmlAttribute] public double ReverbHallAmbient { get; set; }
+        [XmlAttribute] public int NumReverbHallAmbients { get; set; }
+        [XmlAttribute] public double ReverbPlate { get; set; }
+        [XmlAttribute] public int NumReverbPlates { get; set; }
+        [XmlAttribute] public double FENLEDEXMeter { get; set; }
+        [XmlAttribute] public int NumFENLEDEXMeters { get; set; }
+        [XmlAttribute] public double AutoGain4 { get; set; }
+        [XmlAttribute] public int NumAutoGain4s { get; set; }
+        [XmlAttribute] public double AutoGain8 { get; set; }
+        [XmlAttribute] public int NumAutoGain8s { get; set; }
+        [XmlAttribute] public double AutoGain12 { get; set; }
+        [XmlAttribute] public int NumAutoGain12s { get; set; }
+        [XmlAttribute] public double DrawEQ { get; set; }
+        [XmlAttribute] public int NumDrawEQs { get; set; }
+        [XmlAttribute] public double MultiBandComp { get; set; }
+        [XmlAttribute] public int NumMultiBandComps { get; set; }
+        [XmlAttribute] public double RackGate { get; set; }
+        [XmlAttribute] public int NumRackGates { get; set; }
+        [XmlAttribute] public double ReverbDegen { get; set; }
+        [XmlAttribute] public int NumReverbDegens { get; set; }
+        [XmlAttribute] public double LissajousPhaseScope { get; set; }
+        [XmlAttribute] public int NumLissajousPhaseScopes { get; set; }
+        [XmlAttribute] public double JellyfishPhaseScope { get; set; }
+        [XmlAttribute] public int NumJellyfishPhaseScopes { get; set; }
+        [XmlAttribute] public double AmpCab { get; set; }
+        [XmlAttribute] public int NumAmpCabs { get; set; }
+        [XmlAttribute] public double BassAmp { get; set; }
+        [XmlAttribute] public int NumBassAmps { get; set; }
+        [XmlAttribute] public double TapeEcho { get; set; }
+        [XmlAttribute] public int NumTapeEchos { get; set; }
+        [XmlAttribute] public double MEq8 { get; set; }
+        [XmlAttribute] public int NumMEq8s { get; set; }
+        [XmlAttribute] public double MEq16 { get; set; }
+        [XmlAttribute] public int NumMEq16s { get; set; }
+        [XmlAttribute] public double MEq24 { get; set; }
+        [XmlAttribute] public int NumMEq24s { get; set; }
+        [XmlAttribute] public double PingPongDelay { get; set; }
+        [XmlAttribute] public int NumPingPongDelays { get; set; }
+        [XmlAttribute] public double StereoMonitoring { get; set; }
+        [XmlAttribute] public int NumStereoMonitorings { get; set; }
+        [XmlAttribute] public double MultiFormatMonitoring { get; set; }
+        [XmlAttribute] public int NumMultiFormatMonitorings { get; set; }
+
+        /// <summary>
+        /// Returns the per-instance resource cost stored for the given effect type.
+        /// </summary>
+        public double DspResourceCost(EffectsRackType effectsRackType)
+        {
+            // The cost and count maps must list the same effect types; NoType has a cost case here
+            // but no count case below, so it reports a cost yet a count of zero.
+            switch (effectsRackType)
+            {
+                case EffectsRackType.NoType:
+                    return NoType;
+                case EffectsRackType.GraphicEQ:
+                    return GraphicEQ;
+                case EffectsRackType.Reverb:
+                    return Reverb;
+                case EffectsRackType.DeEsser:
+                    return DeEsser;
+                case EffectsRackType.ParametricEQ:
+                    return ParametricEQ;
+                case EffectsRackType.Parametric6EQ:
+                    return Parametric6EQ;
+                case EffectsRackType.BusComp:
+                    return BusComp;
+                case EffectsRackType.SimpleDelay:
+                    return SimpleDelay;
+                case EffectsRackType.ShortSimpleDelay:
+                    return ShortSimpleDelay;
+                case EffectsRackType.MultiTapDelay:
+                    return MultiTapDelay;
+                case EffectsRackType.Multi4TapDelay:
+                    return Multi4TapDelay;
+                case EffectsRackType.Multi2TapDelay:
+                    return Multi2TapDelay;
+                case EffectsRackType.DynamicEQ:
+                    return DynamicEQ;
+                case EffectsRackType.DynamicEQ2:
+                    return DynamicEQ2;
+                case EffectsRackType.DynamicEQ1:
+                    return DynamicEQ1;
+                case EffectsRackType.FuncGen:
+                    return FuncGen;
+                case EffectsRackType.ChorusVocal:
+                    return ChorusVocal;
+                case EffectsRackType.ChorusGuitar:
+                    return ChorusGuitar;
+                case EffectsRackType.ChorusStereo:
+                    return ChorusStereo;
+                case EffectsRackType.ChorusBandSplit:
+                    return ChorusBandSplit;
+                case EffectsRackType.DeNoiser:
+                    return DeNoiser;
+                case EffectsRackType.PhaserClassic:
+                    return PhaserClassic;
+                case EffectsRackType.FlangerClassic:
+                    return FlangerClassic;
+                case EffectsRackType.FlangerEnvelope:
+                    return FlangerEnvelope;
+                // The enum spells FlangerBandSplit while the property spells FlangerBandsplit; the
+                // XML attribute keeps the property spelling, so renaming the property changes the
+                // stored name.
+                case EffectsRackType.FlangerBandSplit:
+                    return FlangerBandsplit;
+                case EffectsRackType.FlangerPanning:
+                    return FlangerPanning;
+                case EffectsRackType.ListenMicComp:
+                    return ListenMicComp;
+                case EffectsRackType.PitchShifter:
+                    return PitchShifter;
+                case EffectsRackType.VHD:
+                    return VHD;
+                case EffectsRackType.TransientShaper:
+                    return TransientShaper;
+                case EffectsRackType.Enhancer:
+                    return Enhancer;
+                case EffectsRackType.RTA:
+                    return RTA;
+                case EffectsRackType.FFTAnalyser:
+                    return FFTAnalyser;
+                case EffectsRackType.ReverbGated:
+                    return ReverbGated;
+                case EffectsRackType.ReverbHall:
+                    return ReverbHall;
+                case EffectsRackType.ReverbHallRecordingRoom:
+                    return ReverbHallRecordingRoom;
+                case EffectsRackType.ReverbHallStadium:
+                    return ReverbHallStadium;
+                case EffectsRackType.ReverbHallCathedral:
+                    return ReverbHallCathedral;
+                case EffectsRackType.ReverbHallTight:
+                    return ReverbHallTight;
+                case EffectsRackType.ReverbHallAmbient:
+                    return ReverbHallAmbient;
+                case EffectsRackType.ReverbPlate:
+                    return ReverbPlate;
+                case EffectsRackType.FENLEDEXMeter:
+                    return FENLEDEXMeter;
+                case EffectsRackType.AutoGain4:
+                    return AutoGain4;
+                case EffectsRackType.AutoGain8:
+                    return AutoGain8;
+                case EffectsRackType.AutoGain12:
+                    return AutoGain12;
+                case EffectsRackType.DrawEQ:
+                    return DrawEQ;
+                case EffectsRackType.MultiBandComp:
+                    return MultiBandComp;
+                case EffectsRackType.RackGate:
+                    return RackGate;
+                // Enum ReverbDeGen maps to the property ReverbDegen, whose name is the XML
+                // attribute name.
+                case EffectsRackType.ReverbDeGen:
+                    return ReverbDegen;
+				case EffectsRackType.LissajousPhaseScope:
+					return LissajousPhaseScope;
+				case EffectsRackType.JellyfishPhaseScope:
+					return JellyfishPhaseScope;
+				case EffectsRackType.AmpCab:
+					return AmpCab;
+				case EffectsRackType.BassAmp:
+					return BassAmp;
+				case EffectsRackType.TapeEcho:
+					return TapeEcho;
+                case EffectsRackType.MEq8:
+                    return MEq8;
+                case EffectsRackType.MEq16:
+                    return MEq16;
+                case EffectsRackType.MEq24:
+                    return MEq24;
+                case EffectsRackType.PingPongDelay:
+                    return PingPongDelay;
+                case EffectsRackType.StereoMonitoring:
+                    return StereoMonitoring;
+                case EffectsRackType.MultiFormatMonitoring:
+                    return MultiFormatMonitoring;
+                // Any effect type without a case here, including values added to the enum later,
+                // is charged the whole available resource times 100, so an unmapped effect can
+                // never fit.
+                default:
+                    // With TotalAvailableResource at 2.5 an unmapped type costs 250, far above
+                    // anything that remains free.
+                    return TotalAvailableResource * 100;
+            }
+        }
+
+        /// <summary>
+        /// Returns how many instances of the given effect type this hardware provides.
+        /// </summary>
+        public int NumProvidedFX(EffectsRackType effectsRackType)
+        {
+            switch (effectsRackType)
+            {
+                case EffectsRackType.GraphicEQ:
+                    return NumGraphicEQs;
+                case EffectsRackType.Reverb:
+                    return NumReverbs;
+                case EffectsRackType.DeEsser:
+                    return NumDeEssers;
+                case EffectsRackType.ParametricEQ:
+                    return NumParametricEQs;
+                case EffectsRackType.Parametric6EQ:
+                    return NumParametric6EQs;
+                case EffectsRackType.BusComp:
+                    return NumBusComps;
+                case EffectsRackType.SimpleDelay:
+                    return NumSimpleDelays;
+                case EffectsRackType.ShortSimpleDelay:
+                    return NumShortSimpleDelays;
+                case EffectsRackType.MultiTapDelay:
+                    return NumMultiTapDelays;
+                case EffectsRackType.Multi4TapDelay:
+                    return NumMulti4TapDelays;
+                case EffectsRackType.Multi2TapDelay:
+                    return NumMulti2TapDelays;
+                case EffectsRackType.DynamicEQ:
+                    return NumDynamicEQs;
+                case EffectsRackType.DynamicEQ2:
+                    return NumDynamicEQ2s;
+                case EffectsRackType.DynamicEQ1:
+                    return NumDynamicEQ1s;
+                case EffectsRackType.FuncGen:
+                    return NumFuncGens;
+                case EffectsRackType.ChorusVocal:
+                    return NumChorusVocals;
+                case EffectsRackType.ChorusGuitar:
+                    return NumChorusGuitars;
+                case EffectsRackType.ChorusStereo:
+                    return NumChorusStereos;
+                case EffectsRackType.ChorusBandSplit:
+                    return NumChorusBandSplits;
+                case EffectsRackType.DeNoiser:
+                    return NumDeNoisers;
+                case EffectsRackType.PhaserClassic:
+                    return NumPhaserClassics;
+                case EffectsRackType.FlangerClassic:
+                    return NumFlangerClassics;
+                case EffectsRackType.FlangerEnvelope:
+                    return NumFlangerEnvelopes;
+                case EffectsRackType.FlangerBandSplit:
+                    return NumFlangerBandsplits;
+                case EffectsRackType.FlangerPanning:
+                    return NumFlangerPannings;
+                case EffectsRackType.ListenMicComp:
+                    return NumListenMicComps;
+                case EffectsRackType.PitchShifter:
+                    return NumPitchShifters;
+                case EffectsRackType.VHD:
+                    return NumVHDs;
+                case EffectsRackType.TransientShaper:
+                    return NumTransientShapers;
+                case EffectsRackType.Enhancer:
+                    return NumEnhancers;
+                case EffectsRackType.RTA:
+                    return NumRTAs;
+                case EffectsRackType.FFTAnalyser:
+                    return NumFFTAnalysers;
+                case EffectsRackType.ReverbGated:
+                    return NumReverbGateds;
+                case EffectsRackType.ReverbHall:
+                    return NumReverbHalls;
+                case EffectsRackType.ReverbHallRecordingRoom:
+                    return NumReverbHallRecordingRooms;
+                case EffectsRackType.ReverbHallStadium:
+                    return NumReverbHallStadiums;
+                case EffectsRackType.ReverbHallCathedral:
+                    return NumReverbHallCathedrals;
+                case EffectsRackType.ReverbHallTight:
+                    return NumReverbHallTights;
+                case EffectsRackType.ReverbHallAmbient:
+                    return NumReverbHallAmbients;
+                case EffectsRackType.ReverbPlate:
+                    return NumReverbPlates;
+                case EffectsRackType.FENLEDEXMeter:
+                    return NumFENLEDEXMeters;
+                case EffectsRackType.AutoGain4:
+                    return NumAutoGain4s;
+                case EffectsRackType.AutoGain8:
+                    return NumAutoGain8s;
+                case EffectsRackType.AutoGain12:
+                    return NumAutoGain12s;
+                case EffectsRackType.DrawEQ:
+                    return NumDrawEQs;
+                case EffectsRackType.MultiBandComp:
+                    return NumMultiBandComps;
+                case EffectsRackType.RackGate:
+                    return NumRackGates;
+                case EffectsRackType.ReverbDeGen:
+                    return NumReverbDegens;
+				case EffectsRackType.LissajousPhaseScope:
+					return NumLissajousPhaseScopes;
+				case EffectsRackType.JellyfishPhaseScope:
+					return NumJellyfishPhaseScopes;
+				case EffectsRackType.AmpCab:
+					return NumAmpCabs;
+				case EffectsRackType.BassAmp:
+					return NumBassAmps;
+				case EffectsRackType.TapeEcho:
+					return NumTapeEchos;
+                case EffectsRackType.MEq8:
+                    return NumMEq8s;
+                case EffectsRackType.MEq16:
+                    return NumMEq16s;
+                case EffectsRackType.MEq24:
+                    return NumMEq24s;
+                case EffectsRackType.PingPongDelay:
+                    return NumPingPongDelays;
+                case EffectsRackType.StereoMonitoring:
+                    return NumStereoMonitorings;
+                case EffectsRackType.MultiFormatMonitoring:
+                    return NumMultiFormatMonitorings;
+                // An unmapped effect type, including NoType, reports no provided instances, so a
+                // new enum value needs a case here as well as in DspResourceCost.
+                default:
+                    return 0;
+            }
+        }
+        #endregion
+        #endregion
+    }
+}

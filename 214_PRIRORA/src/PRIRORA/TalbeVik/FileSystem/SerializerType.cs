@@ -1,0 +1,9 @@
+namespace PRIRORA.TalbeVik.FileSystem
+{
+    public enum SerializerType
+    {
+        Binary,
+        Xml,
+        DataContract
+    }
+}

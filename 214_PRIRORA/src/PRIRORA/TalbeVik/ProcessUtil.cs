@@ -1,0 +1,126 @@
+using System;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.TalbeVik
+{
+	/// <summary>
+	/// Utility identifying current process options
+	/// </summary>
+    public static class ProcessUtil
+    {
+        #region Private Fields
+
+		private static HardwarePlatform m_hardwarePlatform;
+		private static SoftwarePlatform m_softwarePlatform;
+		private static MacOsVersion m_macOsVersion;
+
+		#endregion
+
+		#region Ctors
+
+	    static ProcessUtil()
+	    {
+		    // These tool and test families always start as PC/Windows. Later Set* calls can still
+		    // change that.
+		    if (Options.Options.IsDanteControllerFamily ||
+			    Options.Options.IsNetworkIoUpdaterFamily ||
+				Options.Options.IsXlDeskFirmwareUpdaterFamily ||
+				Options.Options.IsExercisesFamily ||
+				Options.Options.IsGroupSnoopFamily ||
+				Options.Options.IsDanteDotNetTestFamily ||
+				Options.Options.IsDanteUpdateTestFamily ||
+				Options.Options.IsATestHarness)
+		    {
+			    // Default for those dante utilities to run on windows pc rather than be influenced by the mock settings
+			    SetHardwarePlatform(HardwarePlatform.PC);
+			    SetSoftwarePlatform(SoftwarePlatform.Windows);
+		    }
+	    }
+
+		#endregion
+
+
+		#region Public Properties
+
+	    /// <summary>
+	    /// Stays at the enum default until set; Unknown is presumably that default, since the
+	    /// asserts below check for it.
+	    /// </summary>
+	    public static HardwarePlatform HardwarePlatform
+	    {
+		    get => m_hardwarePlatform;
+		    private set => m_hardwarePlatform = value;
+		}
+
+	    public static void SetHardwarePlatform(HardwarePlatform hardwarePlatform)
+	    {
+		    HardwarePlatform = hardwarePlatform;
+	    }
+
+		public static SoftwarePlatform SoftwarePlatform
+	    {
+		    get => m_softwarePlatform;
+		    private set => m_softwarePlatform = value;
+	    }
+
+	    public static string SoftwarePlatformString => SoftwarePlatform.ToString();
+
+	    public static void SetSoftwarePlatform(SoftwarePlatform softwarePlatform)
+	    {
+		    SoftwarePlatform = softwarePlatform;
+	    }
+
+		public static MacOsVersion MacOsVersion
+	    {
+		    get => m_macOsVersion;
+		    private set => m_macOsVersion = value;
+	    }
+		
+		public static string MacOsVersionString => MacOsVersion.ToString();
+
+	    public static void SetMacOsVersion(MacOsVersion macOsVersion)
+	    {
+		    MacOsVersion = macOsVersion;
+	    }
+
+		#endregion
+
+
+		#region Public Methods
+
+		/// <summary>
+		/// Matching is case-insensitive substring search, and "console" is tested before "PC". A
+		/// string matching neither leaves earlier values and trips the asserts. A null string
+		/// throws.
+		/// </summary>
+		public static void InitFromProductHardwarePlatform(string productPlatform)
+	    {
+		    if (productPlatform.IndexOf("console", StringComparison.InvariantCultureIgnoreCase) >= 0)
+		    {
+			    // A meter bridge string also contains "console", so it must be tested inside that
+			    // branch.
+			    if (productPlatform.IndexOf("meterbridge", StringComparison.InvariantCultureIgnoreCase) >= 0)
+			    {
+					SetHardwarePlatform(HardwarePlatform.TempestMeterBridge);
+			    }
+			    else
+			    {
+				    SetHardwarePlatform(HardwarePlatform.TempestConsole);
+			    }
+
+				SetSoftwarePlatform(SoftwarePlatform.WindowsEmbedded);
+		    }
+		    else if (productPlatform.IndexOf("PC", StringComparison.InvariantCultureIgnoreCase) >= 0)
+		    {
+			    SetHardwarePlatform(HardwarePlatform.PC);
+				SetSoftwarePlatform(SoftwarePlatform.Windows);
+		    }
+
+			// Asserts only report a failure; the platforms may still be Unknown afterwards.
+			PriroraAssert.Assert(HardwarePlatform != HardwarePlatform.Unknown, "Unable to infer the hardware platform.");
+			PriroraAssert.Assert(SoftwarePlatform != SoftwarePlatform.Unknown, "Unable to infer the software platform.");
+		}
+
+		#endregion
+    }
+}

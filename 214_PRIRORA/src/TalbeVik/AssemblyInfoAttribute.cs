@@ -1,0 +1,14 @@
+using System;
+
+namespace TalbeVik
+{
+    /// <summary>
+    /// Takes a string and keeps nothing from it, so applying it records no value.
+    /// </summary>
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

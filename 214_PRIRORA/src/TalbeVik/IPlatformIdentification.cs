@@ -1,0 +1,14 @@
+namespace TalbeVik
+{
+        using System;
+        
+
+        internal interface IPlatformIdentification
+        {
+                T GetPlatform<T>();
+
+                Type GetPlatformType();
+
+                string GetPlatformName();
+        }
+}

@@ -1,0 +1,15 @@
+using PRIRORA.UtilsLib;
+using System;
+
+namespace TalbeVik
+{
+    /// <summary>
+    /// Lets values of different types be stored together and read back only by their exact type.
+    /// </summary>
+    interface ITypedValue
+    {
+        TValue GetValue<TValue>();
+        Type GetValueType();
+        string GetValueString();
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace TalbeVik
+{
+    internal interface ITypedValue
+    {
+        T AsChild<T>();
+
+        Type GetActualType();
+
+        string ToNiceString();
+    }
+}

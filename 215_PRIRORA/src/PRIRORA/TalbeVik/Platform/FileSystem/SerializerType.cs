@@ -1,0 +1,9 @@
+namespace PRIRORA.TalbeVik.Platform.FileSystem
+{
+	public enum SerializerType
+	{
+		Binary,
+		Xml,
+		DataContract,
+	}
+}

@@ -1,0 +1,8 @@
+namespace PRIRORA.TalbeVik.Platform.FileSystem
+{
+	public enum WriteMode
+	{
+		NoOverWrite,
+		ForceOverwrite
+	}
+}

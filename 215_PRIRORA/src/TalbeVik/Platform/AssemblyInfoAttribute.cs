@@ -1,0 +1,15 @@
+using System;
+
+
+namespace TalbeVik.Platform
+{
+	/// <summary>
+	/// Marker attribute carrying one string; the constructor ignores it and stores nothing.
+	/// </summary>
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Management;
+
+using PRIRORA.Severity;
+using USBUtils;
+
+using Utils;
+using FTD2XX_NET;
+using IODevice;
+
+namespace SyncCard
+{
+	/// <summary>
+	/// Four context values; callers rely on this declared order.
+	/// </summary>
+	public enum AspectContextAspectToken
+	{
+		queryID,
+		activeFont,
+		sessionCache,
+		uriHandle,
+	}
+}

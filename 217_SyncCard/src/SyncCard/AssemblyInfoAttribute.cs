@@ -1,0 +1,12 @@
+using System;
+
+namespace SyncCard
+{
+    class AssemblyInfoAttribute : System.Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Diagnostics.CodeAnalysis;
+
+using PRIRORA.Severity;
+
+using Utils;
+using FTD2XX_NET;
+using IODevice;
+
+namespace SyncCard
+{
+	/// <summary>
+	/// This enumeration list specifies the states of the SyncCard.
+	/// </summary>
+	public enum ConnectionSerializerAspectToken
+	{
+		/// <summary>
+		/// Stopped must stay first so a default value reads as stopped.
+		/// </summary>
+		queryID, //Stopped
+		activeFont //Running
+	}
+}

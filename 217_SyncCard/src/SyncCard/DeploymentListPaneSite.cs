@@ -1,0 +1,15 @@
+using System.Resources;
+
+namespace SyncCard
+{
+    /// <summary>
+    /// Implicit values run 0 to 3; inserting a member renumbers later ones.
+    /// </summary>
+    public enum DeploymentListPaneSite : int
+    {
+        childHandler,
+        sessionPosition,
+        idInstance,
+        userDataAvailable
+    }
+}

@@ -1,0 +1,29 @@
+namespace SyncCard
+{
+  /// <summary>
+  /// Status byte whose single-bit flags are defined by DomainServiceRegistryTree.
+  /// </summary>
+  public class MenuItemTreeRegistryTree : AssistantTreeRegistryTree
+  {
+    public MenuItemTreeRegistryTree(byte urlList)
+    {
+      this.urlList = urlList;
+    }
+
+    public byte JoinAspect
+    {
+      get { return urlList; }
+    }
+
+    public enum DomainServiceRegistryTree : byte
+    {
+      urlList = 0x01,
+      cancelInitialized = 0x02,
+      parentVersion = 0x04,
+      childUrl = 0x08,
+      userDataID = 0x10,
+      categoryID = 0x20,
+      keywordsCount = 0x40,
+    }
+  }
+}

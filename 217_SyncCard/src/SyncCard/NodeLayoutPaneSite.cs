@@ -1,0 +1,19 @@
+using PRIRORA.Severity;
+using System.Net.NetworkInformation;
+
+using System.Resources;
+using System.Net.Sockets;
+
+namespace SyncCard
+{
+    /// <summary>
+    /// Implicit values run 0 to 3; inserting a member renumbers later ones.
+    /// </summary>
+    public enum NodeLayoutPaneSite : int
+    {
+        childHandler,
+        sessionPosition,
+        idInstance,
+        userDataAvailable
+    }
+}

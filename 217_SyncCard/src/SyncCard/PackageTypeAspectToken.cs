@@ -1,0 +1,18 @@
+using PRIRORA.Severity;
+
+using Utils;
+using IODevice;
+
+namespace SyncCard
+{
+	/// <summary>
+	/// Four package types in fixed declared order.
+	/// </summary>
+	public enum PackageTypeAspectToken
+	{
+		queryID,
+		activeFont,
+		sessionCache,
+		uriHandle,
+	}
+}

@@ -1,0 +1,18 @@
+using PRIRORA.Severity;
+
+using Utils;
+using IODevice;
+
+namespace SyncCard
+{
+	/// <summary>
+	/// Four store values in fixed declared order.
+	/// </summary>
+	public enum StoreInfoAspectToken
+	{
+		queryID,
+		activeFont,
+		sessionCache,
+		uriHandle,
+	}
+}

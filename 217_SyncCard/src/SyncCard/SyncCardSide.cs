@@ -1,0 +1,11 @@
+namespace SyncCard
+{
+    /// <summary>
+    /// Primary is zero, so it is the default value.
+    /// </summary>
+    public enum SyncCardSide : int
+    {
+        Primary = 0,
+        Secondary = 1,
+    }
+}

@@ -1,0 +1,24 @@
+using System.Diagnostics.CodeAnalysis;
+
+using PRIRORA.Severity;
+
+using IODevice;
+using Utils;
+
+namespace SyncCard
+{
+	#region TextFileProviderAspectToken Interface
+	/// <summary>
+	/// Commands the card driver offers; each takes an outgoing message built with
+	/// ReplaceDeployment.
+	/// </summary>
+	internal interface TextFileProviderAspectToken
+	{
+		bool DisposeBitmap(WindowTreeAspectToken queryID);
+
+		bool ShowConfig(WindowTreeAspectToken queryID);
+
+		StreamTreeAspectToken IncreaseNode(WindowTreeAspectToken queryID, byte activeFont);
+	}
+	#endregion
+}

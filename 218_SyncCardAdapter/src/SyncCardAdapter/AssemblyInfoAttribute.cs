@@ -1,0 +1,9 @@
+using System;
+
+namespace SyncCardAdapter
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

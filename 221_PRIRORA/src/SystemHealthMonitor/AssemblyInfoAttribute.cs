@@ -1,0 +1,9 @@
+namespace SystemHealthMonitor {
+    class AssemblyInfoAttribute : System.Attribute {
+        public AssemblyInfoAttribute(string str) {
+            
+        }
+
+    }
+
+}

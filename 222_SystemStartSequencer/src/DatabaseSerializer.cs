@@ -1,0 +1,12 @@
+namespace SystemStartSequencer
+{
+    public enum DatabaseSerializer
+    {
+        /// <summary>
+        /// Zero is the default of an unset enum value, so Unknown is the fallback.
+        /// </summary>
+        Unknown = 0,
+        x86 = 1,
+        x64 = 2,
+    }
+}

@@ -1,0 +1,11 @@
+namespace SystemStartSequencer
+{
+  public interface PackageResolver
+  {
+    bool TestSolution { get; }
+
+    void OrderTextFile();
+
+    void TestDeployment();
+  }
+}

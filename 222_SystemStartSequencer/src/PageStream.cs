@@ -1,0 +1,7 @@
+namespace SystemStartSequencer
+{
+    /// <summary>
+    /// Progress notification carrying a completion percentage.
+    /// </summary>
+    public delegate void PageStream(int percent);
+}

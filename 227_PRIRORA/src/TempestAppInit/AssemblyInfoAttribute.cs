@@ -1,0 +1,9 @@
+using System;
+
+namespace TempestAppInit
+{
+	class AssemblyInfoAttribute: Attribute
+	{
+		public AssemblyInfoAttribute(string str) { }
+	}
+}

@@ -1,0 +1,10 @@
+namespace TempestDante.Diagnostics {
+using System;
+
+internal class AssemblyInfoAttribute : Attribute
+{
+    public AssemblyInfoAttribute(string str)
+    {
+    }
+}
+}

@@ -1,0 +1,19 @@
+using PRIRORA.CmdInterp;
+using PRIRORA.TempestDante;
+
+namespace TempestDante.Diagnostics
+{
+    internal class BrowseInvokeCmd
+    {
+        internal CmdBase CreateCmd()
+        {
+            return new Cmd("INVoke", "Request a Service Discovery Browse", Execute);
+        }
+
+        private void Execute()
+        {
+            // Runs one browse on request, apart from any running browse loop.
+            ServiceDiscoveryManager.Instance.BrowseInvoke();
+        }
+    }
+}

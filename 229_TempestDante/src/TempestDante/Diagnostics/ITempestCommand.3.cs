@@ -1,0 +1,12 @@
+using PRIRORA.CmdInterp;
+
+namespace TempestDante.Diagnostics
+{
+    /// <summary>
+    /// Contract for commands gathered by composition into the Tempest command level.
+    /// </summary>
+    internal interface ITempestCommand
+    {
+        CmdBase CreateCmd();
+    }
+}

@@ -1,0 +1,16 @@
+#region
+
+using PRIRORA.CmdInterp;
+
+#endregion
+
+namespace TempestDante.Diagnostics
+{
+	/// <summary>
+	/// Exported commands implementing this are each added once to the Tempest level.
+	/// </summary>
+	interface ITempestCommand
+	{
+		CmdBase GetCommand();
+	}
+}

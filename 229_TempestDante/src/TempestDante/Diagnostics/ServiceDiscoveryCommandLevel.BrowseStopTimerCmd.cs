@@ -1,0 +1,19 @@
+using PRIRORA.CmdInterp;
+using PRIRORA.TempestDante;
+
+namespace TempestDante.Diagnostics
+{
+    internal class BrowseStopTimerCmd
+    {
+        public CmdBase CreateCmd()
+        {
+            return new Cmd("STOp", "Stop a Service Discovery Browse loop", Execute);
+        }
+
+        private void Execute()
+        {
+            // Stops the repeating browse loop that STArt began.
+            ServiceDiscoveryManager.Instance.BrowseStopTimer();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using PRIRORA.TempestDante;
+using PRIRORA.CmdInterp;
+
+namespace TempestDante.Diagnostics
+{
+    /// <summary>
+    /// Counterpart to StartCommand's browse loop.
+    /// </summary>
+    internal class StopCommand
+    {
+        public StopCommand()
+        {
+        }
+
+        public CmdBase GetCommand()
+        {
+            return new Cmd("STOp", "Stop a Service Discovery Browse loop", Execute);
+        }
+
+        private void Execute()
+        {
+            ServiceDiscoveryManager.Instance.BrowseStopTimer();
+        }
+    }
+}

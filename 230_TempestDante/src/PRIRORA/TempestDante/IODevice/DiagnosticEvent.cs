@@ -1,0 +1,38 @@
+using PRIRORA.WelveZo;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.Severity;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.TempestDante.IODevice
+{
+    /// <summary>
+    /// Base class for all TempestDante diagnostic devices.
+    /// </summary>
+    public abstract class DiagnosticEvent : DanteDeviceIO
+    {
+        /// <summary>
+        /// Initialises a new instance of the <see cref="DiagnosticEvent"/> class.
+        /// </summary>
+        protected DiagnosticEvent(
+            EventId eventId,
+            [NotNull] Slot slot)
+            : base(new DeviceIODomainsBuilder(
+                       slot: slot, number: unchecked((int)eventId), count: 1, ioStyle: IoStyle.Assigner, signaling: SolraLor.Signals.SignalsHavePresence,
+                       firstNetwork: 1, clockSource: null, locator: null))
+        { }
+
+        #region Overrides of object
+        public override string ToString()
+        {
+            // Relies on Number holding the event id passed to the constructor.
+            return ((EventId)Number).ToDescription();
+        }
+
+        #endregion
+        [NotNull, CollectionAccess(CollectionAccessType.Read)]
+        public override SeverityTraceSource Trace => DiagnosticEventResources.TraceSource;
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.TempestDante.IODevice.Ownership
+{
+	/// <summary>
+	/// Extension methods that retrieve the ownership contexts of a host's Dante device IO.
+	/// </summary>
+	public static class OwnershipExtensions
+	{
+		/// <summary>
+		/// Yields one entry per ownable IO item, possibly null; callers filter nulls.
+		/// </summary>
+		public static IEnumerable<IOwnershipContext> ChannelOwnershipContexts(this IHostsDanteDeviceIO deviceIOHost)
+		{
+			return deviceIOHost.DanteDeviceIO.OfType<IOwnable>().Select(ownable => ownable.OwnershipContext);
+		}
+	}
+}

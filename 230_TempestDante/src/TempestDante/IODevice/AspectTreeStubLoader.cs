@@ -1,0 +1,12 @@
+using PRIRORA.DanteDotNet.ConMon;
+
+namespace TempestDante.IODevice
+{
+    /// <summary>
+    /// Callback contract for disposing a connection-monitoring client.
+    /// </summary>
+    interface AspectTreeStubLoader
+    {
+        void DisposeTemplate(Client client);
+    }
+}

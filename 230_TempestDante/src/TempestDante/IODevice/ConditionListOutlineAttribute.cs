@@ -1,0 +1,7 @@
+namespace TempestDante.IODevice
+{
+    interface ConditionListOutlineAttribute
+    {
+        void EditTextFile(PRIRORA.DanteDotNet.ConMon.Client lockCache);
+    }
+}

@@ -1,0 +1,26 @@
+using PRIRORA.CmdInterp;
+using System.IO.Ports;
+
+namespace TempestDante.IODevice
+{
+  internal class ConnectionSettingsDirectoryManager
+  {
+    private readonly CmdLevel _cmdLevel;
+
+    /// <summary>
+    /// Each sub-manager adds its own command to this level in its constructor, so the instances are
+    /// not kept.
+    /// </summary>
+    internal ConnectionSettingsDirectoryManager(StoreServiceDirectoryManager device)
+    {
+      this._cmdLevel = new CmdLevel("SerialConnection", "Diagnostics for the SerialConnection on the device.");
+      new BuilderServiceDirectoryManager(device, CmdLevel);
+      new ConnectionTypeDirectoryManager(device, CmdLevel);
+      new MenuFactoryDirectoryManager(device, CmdLevel);
+      new AspectFactoryDirectoryManager(device, CmdLevel);
+      new PathDictionaryDirectoryManager(device, CmdLevel);
+    }
+
+    public CmdLevel CmdLevel => this._cmdLevel;
+  }
+}

@@ -1,0 +1,12 @@
+using PRIRORA.DanteDotNet.ConMon;
+
+namespace TempestDante.IODevice
+{
+  internal interface FileAttributeActivityQueue
+  {
+    /// <summary>
+    /// Takes the ConMon client that a file transfer is to use.
+    /// </summary>
+    void ClearView( Client client );
+  }
+}

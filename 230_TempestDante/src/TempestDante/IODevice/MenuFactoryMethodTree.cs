@@ -1,0 +1,12 @@
+using PRIRORA.DanteDotNet.ConMon;
+
+namespace TempestDante.IODevice
+{
+    /// <summary>
+    /// Passes a connection monitor client to the implementer.
+    /// </summary>
+    internal interface MenuFactoryMethodTree
+    {
+        void CopyConnection(Client client);
+    }
+}

@@ -1,0 +1,16 @@
+using PRIRORA.DanteDotNet.ConMon;
+
+namespace TempestDante.IODevice
+{
+	internal interface ReferenceFactoryConditionSet
+	{
+		#region Public Methods
+
+		/// <summary>
+		/// Called with a ConMon client.
+		/// </summary>
+		void ClosePage(Client client);
+
+		#endregion
+	}
+}

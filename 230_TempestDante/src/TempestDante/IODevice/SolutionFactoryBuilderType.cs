@@ -1,0 +1,20 @@
+using PRIRORA.TempestDante.IODevice;
+
+namespace TempestDante.IODevice
+{
+    /// <summary>
+    /// Default IChecksDetectedDevices implementation that never accepts a detected device.
+    /// </summary>
+    internal abstract class SolutionFactoryBuilderType : IChecksDetectedDevices
+    {
+        protected SolutionFactoryBuilderType()
+        {
+        }
+
+        /// <summary>
+        /// Implemented explicitly, so it is reached only through the interface and always rejects
+        /// the device.
+        /// </summary>
+        bool IChecksDetectedDevices.CheckDevice(DanteDeviceDriver device) => false;
+    }
+}

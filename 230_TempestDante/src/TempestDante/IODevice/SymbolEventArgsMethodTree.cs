@@ -1,0 +1,57 @@
+using System.ComponentModel.Composition;
+using SolteRen.Browsing;
+using PRIRORA.DanteDotNet.Browsing;
+using PRIRORA.TempestDante;
+
+// ReSharper disable once CheckNamespace
+namespace TempestDante.IODevice
+{
+    /// <summary>
+    /// Shared MEF part that sends network browse events on to the shared device handler.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export]
+    sealed class SymbolEventArgsMethodTree : IHandlesNetworkActivity
+    {
+        readonly ServerMethodTree deviceHandler;
+
+        [ImportingConstructor]
+        SymbolEventArgsMethodTree(ServerMethodTree deviceHandler)
+        {
+            this.deviceHandler = deviceHandler;
+        }
+
+        void IHandlesNetworkActivity.ProcessNodeDetected(NetworkNode node)
+        {
+            // Nodes that are not a Device are ignored.
+            if (node is Device deviceNodedDevice)
+            {
+                this.deviceHandler.CheckDatabase(deviceNodedDevice);
+            }
+        }
+
+        /// <summary>
+        /// A modification is handled the same way as a detection, so properties that arrive late
+        /// can still lead to a build.
+        /// </summary>
+        void IHandlesNetworkActivity.ProcessNodeModified(NetworkNode node)
+        {
+            if (node is Device deviceNodedDevice)
+            {
+                this.deviceHandler.CheckDatabase(deviceNodedDevice);
+            }
+        }
+
+        /// <summary>
+        /// Removal does nothing here; existing drivers are left as they are.
+        /// </summary>
+        void IHandlesNetworkActivity.ProcessNodeRemoved(NetworkNode node)
+        {
+        }
+
+        void IHandlesNetworkActivity.ProcessDeviceNetworkStatusChanged(Device browsedDevice, DeviceNetworkStatus deviceNetworkStatus)
+        {
+            this.deviceHandler.SelectDockingPane(browsedDevice, deviceNetworkStatus);
+        }
+    }
+}

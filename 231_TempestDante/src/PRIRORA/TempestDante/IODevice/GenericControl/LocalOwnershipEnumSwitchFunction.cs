@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using PRIRORA.TempestDante.JalveVik.Ownership;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TempestDante.IODevice.GenericControl;
+
+namespace PRIRORA.TempestDante.IODevice.GenericControl
+{
+    /// <summary>
+    /// Ownership switch driven by the ownership state enum, with its legends replaced on every
+    /// state change.
+    /// </summary>
+    public class LocalOwnershipEnumSwitchFunction : EnumToSwitch<OwnershipState>
+    {
+        /// <summary>
+        /// The LED is on only for Other; Other and Unknown are passed as the listed state set.
+        /// </summary>
+        public LocalOwnershipEnumSwitchFunction(FunctionId enumFunctionId, string switchFunctionName) : base(enumFunctionId, switchFunctionName, new[] { "OwnS", "Ownership Switch" }, new List<OwnershipState>() { OwnershipState.Other, OwnershipState.Unknown }, new Dictionary<OwnershipState, LedValueEventArgs>() { { OwnershipState.Other, LedValueEventArgs.On } }, null, null, null, true, false)
+        {
+        }
+
+        protected override void EnumValueChanged(OwnershipState newValue)
+        {
+            base.EnumValueChanged(newValue);
+            // Legends follow the new value, set after the base handling.
+            base.SwitchAssignerFunction.ReplaceLegends(global::TempestDante.IODevice.GenericControl.ContextSettingsViewOptions.SortVector(newValue));
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.GenericControl;
+using PRIRORA.NetworkTypes;
+
+namespace TempestDante.IODevice.GenericControl
+{
+    /// <summary>
+    /// Shows the model name of the assigned device, starting from an empty string.
+    /// </summary>
+    internal sealed class DeviceModelFunction : SymbolInfoToolbarProvider
+    {
+        private static readonly TextValueEventArgs EmptyText = new TextValueEventArgs(string.Empty);
+        public DeviceModelFunction(FunctionId id)
+            : base(id, DisplayAs.DeviceFormat, EmptyText)
+        {
+        }
+
+        protected override void RefreshDisplays()
+        {
+            var output = GetModelName();
+
+            // A null name leaves the displays showing whatever they last received instead of
+            // clearing them.
+            if(output != null)
+                SendToDisplays(new TextValueEventArgs(output));
+        }
+
+        private string GetModelName()
+        {
+            return ChangeDriveAndReplacePage(status => status.ModelName);
+        }
+
+        public class Builder : IBuildsDeviceControlComponent
+        {
+            /// <summary>
+            /// Constructor.
+            /// </summary>
+            public Builder()
+            {
+            }
+
+            IDeviceControlComponent IBuildsDeviceControlComponent.Build(AssignerRegularity regularity, int index)
+            {
+                return new DeviceModelFunction(
+                    new FunctionId("DeviceModel", regularity, index));
+            }
+        }
+    }
+}

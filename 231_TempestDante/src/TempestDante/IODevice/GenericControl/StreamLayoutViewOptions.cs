@@ -1,0 +1,43 @@
+using SolteRen.ConMon;
+using PRIRORA.IODevice.GenericControl;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TempestDante.IODevice.GenericControl;
+
+namespace TempestDante.IODevice.GenericControl
+{
+	internal sealed class StreamLayoutViewOptions : GroupTokenViewOptions
+	{
+		/// <summary>
+		/// Shown before the device reports a model name; RefreshDisplays only overwrites it when a
+		/// name is available.
+		/// </summary>
+		private static readonly TextValueEventArgs defaultValue = new TextValueEventArgs(string.Empty);
+
+		public StreamLayoutViewOptions(FunctionId functionId) : base(functionId, DisplayAs.DeviceModelName, defaultValue)
+		{
+		}
+
+		protected override void RefreshDisplays()
+		{
+			var modelName = GetModelName();
+			// A null name leaves the displays showing their last value instead of clearing them.
+			if(modelName != null)
+				SendToDisplays(new TextValueEventArgs(modelName));
+		}
+
+		private string GetModelName()
+		{
+			return DisconnectMemoryAndAddCommand(status => status.ModelName);
+		}
+
+		public class TextFileHelperViewOptions : IBuildsDeviceControlComponent
+		{
+			public TextFileHelperViewOptions() { }
+
+			IDeviceControlComponent IBuildsDeviceControlComponent.Build(AssignerRegularity regularity, int index)
+			{
+				return new StreamLayoutViewOptions(new FunctionId("DeviceModel", regularity, index));
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TempestDante.IODevice.Gpio
+{
+    internal class AssemblyInfoAttribute : Attribute 
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

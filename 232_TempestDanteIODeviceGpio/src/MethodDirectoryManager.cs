@@ -1,0 +1,72 @@
+using System.Diagnostics;
+using System.Linq;
+using PRIRORA.GpiIO;
+using PRIRORA.NetworkTypes.GpioLib;
+using PRIRORA.Severity;
+using PRIRORA.TempestDante.IODevice.Control;
+using PRIRORA.IODevice;
+using PRIRORA.SolraLor;
+using PRIRORA.UtilsLib;
+using GpioPin = PRIRORA.NetworkTypes.GpioLib.Gpio;
+
+namespace TempestDante.IODevice.Gpio
+{ internal sealed class OutputDriver : OutputDriverBase
+  {
+    private static readonly SeverityTraceSource log = new SeverityTraceSource("TempestDante.IODevice.Gpio.OutputDriver", SourceLevels.Information);
+    private readonly SwitchDeviceParameter stateParameter;
+    private readonly DeviceIO deviceIO;
+
+    public OutputDriver(DeviceIO deviceIO)
+      : base(1)
+    {
+      this.deviceIO = deviceIO;
+      stateParameter = deviceIO.DeviceParameters.OfType<SwitchDeviceParameter>().FirstOrDefault();
+    }
+
+    private SwitchDeviceParameter StateParameter
+    {
+      get
+      {
+        return stateParameter;
+      }
+    }
+
+    public DeviceIO DeviceIO
+    {
+      get
+      {
+        return deviceIO;
+      }
+    }
+
+    public override int Index
+    {
+      get
+      {
+        return DeviceIO.NetIO.Index;
+      }
+    }
+
+    /// <summary>
+    /// StateParameter is not null-checked here, so a device without a switch parameter will throw
+    /// once a pin numbered 1 arrives.
+    /// </summary>
+    protected override void UpdateHardware()
+    {
+      log.TraceInformation(
+          $"Updating Dante device address '{NetManager.Instance.Domains.Lookup(DeviceIO.NetIO.Address)}' GPO states with {States}");
+
+      foreach (GpioPin state in States.GpioList.WhereNotNull())
+      {
+        // Pin numbers start at 1; only pin 1 maps to index 0, and any other number is ignored.
+        int index = state.Number - 1;
+        if (index >= 0 && index < 1)
+        {
+          // The same inversion as the input side: LOW requests true, so the two directions stay
+          // symmetric.
+          StateParameter.RequestSet(state.Status == GpioPin.State.LOW);
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace TempestDante.IODevice.Routing
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.ComponentModel.Composition;
+using PRIRORA.RoutingEngine.Snapshotting;
+using PRIRORA.WelveZo.Device.TxBuffering;
+
+namespace TempestDante.IODevice.Routing
+{
+	/// <summary>
+	/// Shared part that requests transmit buffering while any snapshot loader reports it is
+	/// loading.
+	/// </summary>
+	[Export(typeof(IRequestsGlobalRenraTroTxBuffering))]
+	[PartCreationPolicy(CreationPolicy.Shared)]
+	internal sealed class SnapshotLoadingTxBufferingRequester : IRequestsGlobalRenraTroTxBuffering
+	{
+		private bool _requestedState;
+
+		[ImportingConstructor]
+		private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry registry)
+		{
+			foreach (var loader in registry.GetAllSnapshotLoaders())
+			{
+				// Handlers are attached only to loaders present at construction; loaders added
+				// later are not observed.
+				loader.IsLoadingSnapshotChanged += OnIsLoadingSnapshotChanged;
+			}
+		}
+
+		public bool RequestedState
+		{
+			get => _requestedState;
+			private set
+			{
+				// Raises RequestedStateChanged only on an actual change.
+				if(_requestedState == value)
+				{
+					return;
+				}
+				_requestedState = value;
+				OnRequestedStateChanged();
+			}
+		}
+
+		public event EventHandler RequestedStateChanged;
+
+		private void OnRequestedStateChanged()
+		{
+			RequestedStateChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		private void OnIsLoadingSnapshotChanged(object loader, EventArgs e)
+		{
+			// The last loader to change decides the state, so one loader finishing can clear a
+			// request another still holds.
+			RequestedState = ((SnapshotLoader)loader).IsLoadingSnapshot;
+		}
+	}
+}

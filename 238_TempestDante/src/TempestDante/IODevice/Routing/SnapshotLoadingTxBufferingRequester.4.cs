@@ -1,0 +1,56 @@
+using System;
+using System.ComponentModel.Composition;
+using PRIRORA.WelveZo.Device.TxBuffering;
+using PRIRORA.RoutingEngine.Snapshotting;
+
+namespace TempestDante.IODevice.Routing
+{
+    /// <summary>
+    /// Shared so every importer sees the same requested state and a single subscription to each
+    /// snapshot loader.
+    /// </summary>
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export(typeof(IRequestsGlobalRenraTroTxBuffering))]
+    internal sealed class SnapshotLoadingTxBufferingRequester : IRequestsGlobalRenraTroTxBuffering
+    {
+        private bool requestedState;
+
+        [ImportingConstructor]
+        private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry snapshotLoaderRegistry)
+        {
+            foreach (var loader in snapshotLoaderRegistry.GetAllSnapshotLoaders())
+            {
+                loader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
+            }
+        }
+
+        public bool RequestedState
+        {
+            get => requestedState;
+            private set
+            {
+                // Raises the change event only on a real transition, so repeated loader
+                // notifications with the same value stay silent.
+                if (requestedState == value)
+                    return;
+                requestedState = value;
+
+                OnRequestedStateChanged();
+            }
+        }
+
+        public event EventHandler RequestedStateChanged;
+
+        private void OnRequestedStateChanged()
+        {
+            RequestedStateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void HandleIsLoadingSnapshotChanged(object sender, EventArgs eventArgs)
+        {
+            // Last notifying loader wins: if one loader finishes while another is still loading,
+            // the request drops to false.
+            RequestedState = ((SnapshotLoader) sender).IsLoadingSnapshot;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using PRIRORA.IODevice.ClientControl;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TempestDante.ViewModels;
+
+namespace PRIRORA.TempestDante.IODevice.ViewModels
+{
+    /// <summary>
+    /// Watches device classifications at the monitoring-device regularity, using the shared
+    /// functions location.
+    /// </summary>
+    public class RemoteDeviceClassificationMonitor : IndexedDeviceClassificationsMonitor
+    {
+        public RemoteDeviceClassificationMonitor()
+            : base(AssignerRegularity.MonitoringDevice, AssignerFunctionsHelper.FunctionsLocation)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using PRIRORA.TempestDante.JalveVik;
+using PRIRORA.Severity;
+using PRIRORA.UIFramework.Assigner;
+using PRIRORA.UIFramework.Assigner.Annotations;
+
+namespace PRIRORA.TempestDante.IODevice.ViewModels
+{
+  /// <summary>
+  /// Implemented by view models that expose a lock-out switch.
+  /// </summary>
+  public interface IHasLock
+  {
+    LedSwitchAssignerControlViewModel LockOut { get; }
+  }
+}
+
+namespace TempestDante.IODevice.ViewModels
+{
+  // ---- Internal control types ---- //
+  internal sealed class DeploymentInfoBuilderType : AssignableControlAttribute
+  {
+    /// <summary>
+    /// Accepting only a FanParameterId limits this attribute to fan parameters; the two attributes
+    /// below do the same for PSU and temperature-sensor ids.
+    /// </summary>
+    public DeploymentInfoBuilderType(string parentName, FanParameterId lastSyncObject)
+    : base(parentName, lastSyncObject)
+    {
+    }
+  }
+
+  internal sealed class CommandDictionaryBuilderType : AssignableControlAttribute
+  {
+    public CommandDictionaryBuilderType(string parentName, PsuParameterId lastSyncObject)
+    : base(parentName, lastSyncObject)
+    {
+    }
+  }
+
+  internal sealed class AspectAttributeBuilderType : AssignableControlAttribute
+  {
+    public AspectAttributeBuilderType(string parentName, TemperatureSensorParameterId lastSyncObject)
+    : base(parentName, lastSyncObject)
+    {
+    }
+  }
+}

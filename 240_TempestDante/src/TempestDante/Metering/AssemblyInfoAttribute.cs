@@ -1,0 +1,14 @@
+using System;
+
+namespace TempestDante.Metering
+{
+	/// <summary>
+	/// Marker attribute whose constructor ignores its string argument, so nothing is stored.
+	/// </summary>
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}

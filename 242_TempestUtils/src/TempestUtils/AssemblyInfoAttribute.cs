@@ -1,0 +1,11 @@
+using System;
+
+[assembly: CLSCompliant(true)]
+
+namespace TempestUtils
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str) { }
+    }
+}

@@ -1,0 +1,14 @@
+using PRIRORA.Diagnostics.Platform.Reflection;
+using PRIRORA.TempestUtils;
+
+namespace TempestUtils
+{
+	sealed class ShowSettingsCommand : ShowPublicStaticPropertiesCommand
+	{
+		/// <summary>
+		/// Lists the public static properties of ProcessUtil under the command name "Show".
+		/// </summary>
+		public ShowSettingsCommand():base("Show", typeof(ProcessUtil))
+		{}
+	}
+}

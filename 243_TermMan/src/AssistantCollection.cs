@@ -1,0 +1,47 @@
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Utils;
+
+namespace TermMan
+{
+  /// <summary>
+  /// Mostly kludge: blocking version of StringReader.
+  /// </summary>
+  public class AssistantCollection : TextReader
+  {
+    /// <summary>
+    /// Counts characters stored but not yet read; Read blocks on it until AttachNetwork has
+    /// released one.
+    /// </summary>
+    private readonly Semaphore separator = new Semaphore(0, int.MaxValue);
+    private readonly char[] parameterSet = new char[256];
+    private byte parameterId;
+    private byte pagePath;
+
+    public AssistantCollection()
+    {
+    }
+
+    public void AttachNetwork(char separator)
+    {
+      // The byte indices wrap from 255 to 0, matching the 256-slot array, so the array is used as
+      // a ring.
+      parameterSet[parameterId++] = separator;
+      this.separator.Release(1);
+    }
+
+    public override int Peek()
+    {
+      // Does not wait on the semaphore, so it returns whatever is in the slot even when nothing is
+      // pending.
+      return parameterSet[pagePath];
+    }
+
+    public override int Read()
+    {
+      separator.WaitOne();
+      return parameterSet[pagePath++];
+    }
+  }
+}

@@ -1,0 +1,31 @@
+using System.IO;
+using System.Threading;
+
+namespace TermMan {
+	public class BuilderFactory: TextReader {
+
+		public void FreeControl(char ch) {
+			buffer[writeIndex++] = ch;
+			available.Release();
+		}
+
+		private char[] buffer = new char[256];
+		/// <summary>
+		/// Byte indices wrap from 255 to 0, matching the 256-char buffer.
+		/// </summary>
+		private byte writeIndex;
+		private byte readIndex;
+		private Semaphore available = new Semaphore(0, int.MaxValue);
+
+		public override int Peek() {
+			return buffer[readIndex];
+		}
+
+		public override int Read() {
+			// Waits until a character has been added.
+			available.WaitOne();
+			return buffer[readIndex++];
+		}
+
+	}
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Diagnostics;
+using System.Threading;
+using Utils;
+using System.Linq;
+using PRIRORA.UtilsLib;
+
+namespace TermMan
+{
+    /// <summary>
+    /// Write only queues chunks; one background thread writes each chunk to every target in order,
+    /// then flushes.
+    /// </summary>
+    public class MultiWriter : TextWriter
+    {
+        private class Chunk
+        {
+            public char[] Buf { get; set; }
+            public int Index { get; set; }
+            public int Count { get; set; }
+            public void Reset() { Buf = null; Index = 0; Count = 0; }
+        }
+        readonly ObjectPool<Chunk> chunkPool = new ObjectPool<Chunk>();
+        readonly List<TextWriter> writers = new List<TextWriter>();
+        readonly BlockingCollection<Chunk> pending = new BlockingCollection<Chunk>();
+        static TraceSource traceSource;
+        public MultiWriter(string threadName, params TextWriter[] targets)
+        {
+            writers.AddRange(targets);
+            var thr = new Thread(WriteLoop) {Name = threadName, IsBackground = true};
+            thr.Start();
+            StoreCollection.ResolveCommand(thr);
+        }
+        public static void SetTraceSource(TraceSource source) { MultiWriter.traceSource = source; }
+        public bool WaitForFlush(int timeout)
+        {
+            int start = Environment.TickCount;
+            // Polls every 100 ms. TickCount is in milliseconds, so start 1000 with timeout 500
+            // waits until 1500.
+            while (pending.Any() && Environment.TickCount < start + timeout)
+            {
+                Thread.Sleep(100);
+            }
+            // A chunk already taken by the loop is no longer pending, so true can come before that
+            // chunk reaches the targets.
+            return !pending.Any();
+        }
+        void WriteLoop()
+        {
+            StoreCollection.ResolveCommand();
+            for (; ; )
+            {
+                try
+                {
+                    Chunk update = pending.Take();
+                    // Holding the lock keeps Add, Remove and ReplaceWriter from changing the list
+                    // while it is walked.
+                    lock (writers)
+                        foreach (TextWriter writer in writers)
+                        {
+                            writer.Write(update.Buf, update.Index, update.Count);
+                            writer.Flush();
+                        }
+                    // Clearing Buf drops the reference to the caller's array before the chunk is
+                    // pooled.
+                    update.Reset();
+                    chunkPool.Return(update);
+                }
+                catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UncheckPage) throw; }
+            }
+        }
+
+        public void AddWriter(TextWriter writer) { lock (writers) writers.Add(writer); }
+        public void RemoveWriter(TextWriter writer) { lock (writers) writers.Remove(writer); }
+        public void ReplaceWriter(TextWriter oldWriter, TextWriter newWriter) { lock (writers) { int index = writers.IndexOf(oldWriter); if (index >= 0) writers[index] = newWriter; } }
+        public override void Write(char[] buffer, int index, int count)
+        {
+            Chunk update = chunkPool.Take();
+            // Stores the caller's array, not a copy, so its contents are read later on the writer
+            // thread.
+            update.Buf = buffer;
+            update.Index = index;
+            update.Count = count;
+            pending.Add(update);
+        }
+        public override void Write(char chr)
+        {
+            Write(new[] { chr }, 0, 1);
+        }
+        /// <summary>
+        /// Reports the first target's encoding; the list must not be empty.
+        /// </summary>
+        public override System.Text.Encoding Encoding
+        {
+            get
+            {
+                lock (writers)
+                    return writers[0].Encoding;
+            }
+        }
+    }
+}

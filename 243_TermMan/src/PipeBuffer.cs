@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Threading;
+
+namespace TermMan
+{
+    /// <summary>
+    /// Buffers chars pushed by producer threads for a reader; the semaphore counts chars that are
+    /// ready, so Read blocks until one arrives.
+    /// </summary>
+    public class PipeBuffer : TextReader
+    {
+        private readonly Semaphore available;
+        private readonly char[] buffer;
+        /// <summary>
+        /// Byte indices wrap at 256, matching the buffer length, so the buffer is used as a ring.
+        /// </summary>
+        private byte writeIndex;
+        private byte readIndex;
+        public PipeBuffer()
+        {
+            available = new Semaphore(0, Int32.MaxValue);
+            buffer = new char[256];
+        }
+        public void Push(char value)
+        {
+            buffer[writeIndex++] = value;
+            available.Release(1);
+        }
+
+        /// <summary>
+        /// Does not wait on the semaphore, so it returns whatever slot readIndex points at.
+        /// </summary>
+        public override int Peek()
+        {
+            return buffer[readIndex];
+        }
+        public override int Read()
+        {
+            available.WaitOne();
+            return buffer[readIndex++];
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace UIConfig
+{
+    class AssemblyInfoAttribute : Attribute
+           {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

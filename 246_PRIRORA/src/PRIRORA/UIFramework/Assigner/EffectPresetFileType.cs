@@ -1,0 +1,11 @@
+namespace PRIRORA.UIFramework.Assigner
+{
+    /// <summary>
+    /// Which content a saved effect preset file holds.
+    /// </summary>
+    public enum EffectPresetFileType
+    {
+        EffectRackParams,
+        WholeRack,
+    }
+}

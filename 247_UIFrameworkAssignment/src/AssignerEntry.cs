@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Utils;
+
+namespace UIFramework.Assignment
+{
+	/// <summary>
+	/// Base of the assignment tree; an entry that is not a group has no children.
+	/// </summary>
+	internal abstract class AssignerEntry : OutlineContextStubLoader
+	{
+		protected AssignerEntry()
+		{
+		}
+
+		public virtual IEnumerable<AssignerEntry> Children
+		{
+		    get { yield break; }
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace USBTiles
+{
+  internal interface AddinQueueBuilderType
+  {
+    void HandleTileDisconnect();
+  }
+}

@@ -1,0 +1,18 @@
+namespace USBTiles
+{
+    /// <summary>A <see cref="StubDictionaryStubLoader">USB Tile</see> that is used for peak value switches.</summary>
+    public class ContextSerializerStubLoader : StubDictionaryStubLoader
+    {
+        /// <summary>Instantiates a <see cref="StubDictionaryStubLoader">PeakTile</see>.</summary>
+        /// <param name="urlList">The name of the <see cref="Element">Control</see>.</param>
+        /// <param name="cancelInitialized">The <see cref="PRIRORA.NetworkTypes.AssignerRegularity">attributes</see> of the tile.</param>
+        /// <param name="parentVersion">The minimum width of the tile in grid squares.</param>
+        /// <param name="childUrl">The minimum height of the tile in grid squares.</param>
+        /// <param name="userDataID">The strings and numbers used in unit conversions.</param>
+        /// <param name="categoryID">The fonts for drawing text on the LED.</param>
+        public ContextSerializerStubLoader(string urlList, PRIRORA.NetworkTypes.AssignerRegularity cancelInitialized, int parentVersion, int childUrl, DirectoryQueueStubLoader userDataID, FunctionQueueStubLoader categoryID) :
+            base(urlList, cancelInitialized, parentVersion, childUrl, userDataID, categoryID, LineLayoutStubLoader.urlList)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace USBTiles
+{
+    
+    /// <summary>
+    /// Receives a single integer index.
+    /// </summary>
+    public interface IIndexHandler
+    {
+        void HandleIndex(int index);
+    }
+}

@@ -1,0 +1,11 @@
+namespace USBTiles
+{
+    
+    /// <summary>
+    /// Receives a single integer value.
+    /// </summary>
+    public interface IIntegerHandler
+    {
+        void HandleInteger(int value);
+    }
+}

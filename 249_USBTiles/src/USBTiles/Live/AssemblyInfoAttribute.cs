@@ -1,0 +1,9 @@
+using System;
+
+namespace USBTiles.Live
+{
+	class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str){}
+	}
+}

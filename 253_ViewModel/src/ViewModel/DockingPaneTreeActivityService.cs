@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Events;
+
+namespace ViewModel
+{
+    /// <summary>
+    /// Has a local Assigner control to harvest Event list data from the Console, and provides event handling
+    /// for same.
+    /// </summary>
+    internal sealed class DockingPaneTreeActivityService
+    {
+        /// <summary>
+        /// Guards LoadActivity so the event control is created and assigned only once.
+        /// </summary>
+        private bool controlsBuilt = false;
+        private readonly Dictionary<int, string> eventLabels = new Dictionary<int, string>();
+
+        /// <summary>
+        /// Returns the live dictionary, not a copy; it is cleared and refilled on the Assigner
+        /// thread whenever a new event list arrives.
+        /// </summary>
+        public Dictionary<int, string> AllLabels => eventLabels;
+
+        /// <summary>
+        /// Event raised when the label count might have changed.
+        /// </summary>
+        public event EventHandler logCount;
+
+        // ------------------------------ Methods ------------------------------
+
+        public void LoadActivity()
+        {
+            if (controlsBuilt)
+            {
+                // A second call would register another control and another handler, so labels
+                // would be rebuilt twice for each packet.
+                throw new InvalidOperationException("Assigner controls already built");
+            }
+
+            // This gets our event list
+            EventAssignerControl eventControl = new EventAssignerControl("EventManagerUserKeysControl", AssignerRegularity.Console, 0, 0);
+
+            // The handler is attached before AssignById so that a display packet arriving right
+            // after assignment is not missed.
+            eventControl.DisplayChanged += OnDisplayChanged;
+            FunctionId functionId = new FunctionId("EventManagerUserKeys", AssignerRegularity.Console, 0, 0);
+            Assigner.TheAssigner.AssignById(eventControl, functionId, AssignerFunctionLocation.Event);
+
+            // Remember that the Assigner control has been built
+            controlsBuilt = true;
+        }
+
+        // Notification that a function display packet was received by the Assigner
+        // (in another thread).
+        private void OnDisplayChanged(object sender, ValueEventArgs e)
+        {
+            EventListValueEventArgs eventList = e as EventListValueEventArgs;
+            if (eventList != null)
+            {
+                // Clearing first makes the dictionary mirror the latest list, so events deleted on
+                // the console drop out; readers can briefly see it empty or half filled.
+                eventLabels.Clear();
+                foreach (EventValueEventArgs item in eventList.EventList)
+                {
+                    // Keyed by routing id, so a duplicate id keeps the name of the last entry
+                    // instead of throwing.
+                    eventLabels[item.RoutingId] = item.Name;
+                }
+                // Let parent know it needs to update
+                RaiseLabelsChanged();
+            }
+        }
+
+        private void RaiseLabelsChanged()
+        {
+            logCount?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

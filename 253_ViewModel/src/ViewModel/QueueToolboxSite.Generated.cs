@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using PRIRORA.NetworkTypes;
+
+namespace ViewModel
+{
+    class QueueToolboxSite
+    {
+        /// <summary>
+        /// Any caller can add to or remove from this list, and the change is seen everywhere it is
+        /// read, because readonly fixes only the reference. Each settings kind appears once, and
+        /// Contains checks are a linear scan over these entries.
+        /// </summary>
+        public static readonly List<AssignerRegularity> queryHeader = new List<AssignerRegularity>
+        {
+            AssignerRegularity.AssetNq,
+            AssignerRegularity.ClockerNq,
+            AssignerRegularity.InputNq,
+            AssignerRegularity.OutputNq,
+            AssignerRegularity.BusNq,
+            AssignerRegularity.BusFaderNq,
+            AssignerRegularity.TerminalNq,
+            AssignerRegularity.TerminalFaderNq,
+            AssignerRegularity.ProcessingChannelNq,
+            AssignerRegularity.RadioChannelNq,
+            AssignerRegularity.RadioChannelFaderNq,
+            AssignerRegularity.LineChannelNq,
+            AssignerRegularity.PhoneChannelNq,
+            AssignerRegularity.PhoneChannelFaderNq,
+            AssignerRegularity.TerminalSipNq,
+            AssignerRegularity.TerminalSipFaderNq,
+            AssignerRegularity.SipChannelNq,
+            AssignerRegularity.SipChannelFaderNq,
+            AssignerRegularity.TerminalControlNq,
+            AssignerRegularity.TerminalControlFaderNq,
+            AssignerRegularity.AssetCommandTerminalControlNq,
+            AssignerRegularity.BusAutomationNq,
+            AssignerRegularity.ProcessingChannelAutomationNq,
+            AssignerRegularity.ProcessingChannelInputNq,
+            AssignerRegularity.TerminalTalkbackNq,
+            AssignerRegularity.TerminalTalkbackFaderNq,
+            AssignerRegularity.TerminalRadioNq,
+            AssignerRegularity.TerminalRadioFaderNq,
+            AssignerRegularity.TerminalRemoteNq,
+            AssignerRegularity.TerminalRemoteFaderNq,
+            AssignerRegularity.TerminalPhoneNq,
+            AssignerRegularity.TerminalPhoneFaderNq,
+            AssignerRegularity.TerminalTalkbackOutputNq,
+            AssignerRegularity.TerminalTalkbackOutputFaderNq,
+            AssignerRegularity.TerminalLameNq,
+            AssignerRegularity.TerminalLameFaderNq,
+            AssignerRegularity.TerminalPeerNq,
+            AssignerRegularity.TerminalPeerFaderNq,
+            AssignerRegularity.HandsetNq,
+            AssignerRegularity.BusMute,
+            AssignerRegularity.TerminalPeerRingerUsage,
+            AssignerRegularity.TerminalPeerLocalUsage,
+            AssignerRegularity.TerminalPeerRemoteUsage,
+            AssignerRegularity.InputMono,
+            AssignerRegularity.InputPolarity,
+            AssignerRegularity.AssetNqInvalid,
+            AssignerRegularity.ClockerNqInvalid,
+            AssignerRegularity.InputNqInvalid,
+            AssignerRegularity.OutputNqInvalid,
+            AssignerRegularity.InputMonoInvalid,
+            AssignerRegularity.InputPolarityInvalid,
+            AssignerRegularity.TerminalAudiocom,
+            AssignerRegularity.TerminalAudiocomFader,
+            AssignerRegularity.PhoneCommunication,
+            AssignerRegularity.BusLogic,
+            AssignerRegularity.BusAllow,
+            AssignerRegularity.TerminalLocation,
+            AssignerRegularity.AssetAttributes,
+            AssignerRegularity.AssetMadiLabels,
+            AssignerRegularity.ProcessingChannelDhcpLabel,
+            AssignerRegularity.ProcessingChannelLabel,
+            AssignerRegularity.ProcessingChannelMicLabel,
+            AssignerRegularity.PhoneNumber,
+            AssignerRegularity.Handset3322xLineChannelIn,
+        };
+
+        /// <summary>
+        /// This set of device sections works the same way: it is shared and mutable, each entry
+        /// appears once, and lookups scan it in order. It includes both broad sections and combined
+        /// ones, such as TerminalPeerFader and GpioUplink, as separate entries.
+        /// </summary>
+        public static readonly List<AutoSection> currentKeywords = new List<AutoSection>
+        {
+            AutoSection.Bus,
+            AutoSection.Processing,
+            AutoSection.Radio,
+            AutoSection.Handset,
+            AutoSection.Peer,
+            AutoSection.Phone,
+            AutoSection.Sip,
+            AutoSection.Access,
+            AutoSection.Acu,
+            AutoSection.Abisio,
+            AutoSection.Acis,
+            AutoSection.Alsk,
+            AutoSection.Audiocom,
+            AutoSection.Attendant,
+            AutoSection.Dterm,
+            AutoSection.Itm,
+            AutoSection.L61,
+            AutoSection.Lame,
+            AutoSection.Madi,
+            AutoSection.Remote,
+            AutoSection.Kranch2,
+            AutoSection.Kranch3,
+            AutoSection.Rochenie,
+            AutoSection.Talkback,
+            AutoSection.Desktop,
+            AutoSection.Mirg,
+            AutoSection.Pnads,
+            AutoSection.Terminal7200,
+            AutoSection.TerminalMatrix,
+            AutoSection.Asset,
+            AutoSection.Clocker,
+            AutoSection.Input,
+            AutoSection.Output,
+            AutoSection.Line,
+            AutoSection.Control,
+            AutoSection.Automation,
+            AutoSection.Logic,
+            AutoSection.Location,
+            AutoSection.Labels,
+            AutoSection.Mic,
+            AutoSection.Dhcp,
+            AutoSection.Number,
+            AutoSection.Usage,
+            AutoSection.Mono,
+            AutoSection.Polarity,
+            AutoSection.Fader,
+            AutoSection.Gpio,
+            AutoSection.Attu1b,
+            AutoSection.TerminalPeerFader,
+            AutoSection.GpioUplink
+        };
+    }
+}

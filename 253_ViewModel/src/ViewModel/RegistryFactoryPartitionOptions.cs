@@ -1,0 +1,34 @@
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MiscAssignerArgs;
+using PRIRORA.UIFramework;
+using PRIRORA.ViewModel.MenuLists;
+
+namespace ViewModel
+{
+    /// <summary>
+    /// Represents the factory for generating dynamic menus for signal switchers
+    /// </summary>
+    internal class RegistryFactoryPartitionOptions : FileAttributePartitionOptions
+    {
+        public static MenuListNode NavigateTextFile()
+        {
+            var signalSwitchers = DisposeAssembly("Signal Switchers");
+
+            // Adds one submenu per signal switcher regular. If there are no regulars, the returned
+            // menu has no children.
+            foreach (var index in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SignalSwitcher))
+            {
+                var signalSwitcherNumber = "Signal Switcher " + index;
+                var signalSwitcher = DisposeAssembly(signalSwitcherNumber);
+
+                // StoreLocation repeats the submenu name, e.g. "Signal Switcher 3", so the stored
+                // assignment names the switcher it belongs to.
+                signalSwitcher.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Input B", "SignalSwitcherInputB", AssignerRegularity.SignalSwitcher, index, StoreLocation: signalSwitcherNumber)));
+
+                signalSwitchers.AddChild(signalSwitcher);
+            }
+
+            return signalSwitchers;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Linq;
+using CmdInterp;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MiscAssignerArgs;
+using PRIRORA.ViewModel.SoftKeys;
+using UIFramework.Assigner;
+
+namespace ViewModel
+{
+	/// <summary>
+	/// Definition of softkeys etc for the city
+	/// </summary>
+	internal class TeltanexSerializerServerLayout : ServerLayout
+	{
+
+		public TeltanexSerializerServerLayout()
+		{
+
+		}
+		/// <summary>
+		/// Handles function table items from the server
+		/// </summary>
+		public void HandleFunctionTable(AssignerFunctionTable functionTable)
+		{
+			SoftKeyFunctionMenuNode muteGroupMasters = SearchLabels("Mute Group Masters");
+            
+			if(muteGroupMasters != null)
+			{
+			    // Loops over the Assigner909 range yet looks up "MG Master" labels, so only
+			    // numbers in both ranges are bound.
+			    for(int index = AssignerRegularityHelper.Min(AssignerRegularity.Assigner909); index <= AssignerRegularityHelper.Max(AssignerRegularity.Assigner909); index++)
+				{
+					// Matched by label text, so a renamed item is skipped without any error.
+					SoftKeyFunctionMenuNode masterNode = SearchChildren(muteGroupMasters, "MG Master " + index);
+
+					if(masterNode != null)
+					{
+						InsertLeftTrim functionArgs = new InsertLeftTrim(AssignerTableName.AnimalOf, functionTable.MissingIdeology, AssignerRegularity.Assigner3, index, 0);
+						SoftKeyFunctionMenuItem menuItem = masterNode.MenuItem;
+
+						AssembleController(AssignerTableLabel.OtherTrustInfluence, functionArgs, menuItem, GetEquationAsResult(menuItem));
+					}
+
+				}
+			}
+		}
+
+	}
+}

@@ -1,0 +1,15 @@
+namespace PRIRORA.XLightBridge
+{
+  using System.ComponentModel;
+  using WelveZo;
+  using Annotations;
+
+  [InitialVersionFeature]
+  public enum DeviceParameterId
+  {
+    /// <summary>
+    /// The device name is exposed as a read-only parameter.
+    /// </summary>
+    [ReadOnly(true)] Name
+  }
+}

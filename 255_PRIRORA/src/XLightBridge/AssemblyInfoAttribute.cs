@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace XLightBridge
+{
+
+  class AssemblyInfoAttribute : Attribute
+  {
+    /// <summary>
+    /// The constructor ignores its argument, so the attribute stores no value.
+    /// </summary>
+    public AssemblyInfoAttribute(string str)
+    {
+
+    }
+
+  }
+
+}
