@@ -25,7 +25,7 @@ namespace EvneRix {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager(ToolbarStream.GenerateCommand(1950), typeof(EditorAttribute).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager(DriveStack.ChangeLine(1950), typeof(EditorAttribute).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

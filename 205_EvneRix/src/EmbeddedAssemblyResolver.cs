@@ -28,7 +28,7 @@ namespace EvneRix
             if (SymbolType.EditOutline(DeviceToken.EditOutline(args), name))
             {
                 System.IO.Stream stream = FormService.EditOutline(executing, name);
-                byte[] data = Reference.AllocateClient(97L, stream);
+                byte[] data = ActionSettings.ExitDrive(97L, stream);
                 return DeviceStack.EditOutline(data);
             }
             return null;

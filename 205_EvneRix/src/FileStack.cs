@@ -117,7 +117,7 @@ namespace EvneRix
                 SetProgress(10);
 
                 // A server certificate is accepted only when there are no PRIRORA policy errors.
-                XmlFileConverter.ChangeLine((sender, certificate, chain, errors) => errors == PriroraPolicyErrors.None);
+                XmlFileConverter.ChangeLine((sender, certificate, chain, errors) => errors == SslPolicyErrors.None);
                 WebClient webClient = FunctionProvider.ChangeLine();
                 var ret = "";
 
@@ -251,7 +251,7 @@ namespace EvneRix
                 ResourceSerializer.ChangeLine(components);
             }
 
-            FunctionStack.ChangeLine(this, disposing);
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -9,11 +9,11 @@ namespace EvneRix
 		[System.STAThread]
 		private static int Main()
 		{
-			DatabaseSet.EditOutline(AssemblyFactory.EditOutline(1792));
+			DatabaseSet.EditOutline(DriveStack.ChangeLine(1792));
 			ImageScope.EditOutline();
 			OutlineSerializer.EditOutline(false);
-			PluginScope.EditOutline(new DatabaseDictionary());
-			ComponentSerializer.EditOutline(AssemblyFactory.EditOutline(1809), (object)exitCode);
+			PluginScope.EditOutline(new FileStack());
+			ComponentSerializer.EditOutline(DriveStack.ChangeLine(1809), (object)exitCode);
 			return exitCode;
 		}
 
