@@ -12,6 +12,16 @@ namespace SolteRen
     {
         private IntPtr m_id;
 
+        /// <summary>
+        /// Sets up the native audio environment; the id stays zero when that fails.
+        /// </summary>
+        public unsafe Environment()
+        {
+            aud_env* env = null;
+            Module1.aud_env_setup( &env );
+            m_id = new IntPtr( env );
+        }
+
         #region IDisposable Support
         private unsafe void ReleaseEnvironment()
         {

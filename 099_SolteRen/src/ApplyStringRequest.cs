@@ -7,7 +7,7 @@ namespace SolteRen
     {
         //-------------------------------------------------------------------------------------------
 
-        public class ApplyStringRequest : SolteRen.Routing.RequestWithCallback<ApplyStringRequest>, IDisposable
+        public class ApplyStringRequest : SolteRen.RequestWithCallback<ApplyStringRequest>, IDisposable
         {
             private string m_string;
             private msclr.interop.marshal_context m_marshalContext;
@@ -17,6 +17,13 @@ namespace SolteRen
             /// Clears the character pointer before disposing the context, because the characters
             /// belong to that context and are invalid after it is released.
             /// </summary>
+            public unsafe ApplyStringRequest(string str)
+            {
+                m_string = str;
+                m_marshalContext = new msclr.interop.marshal_context();
+                m_stringChars = m_marshalContext.marshal_as(str);
+            }
+
             private unsafe void ReleaseMarshalContext()
             {
                 msclr.interop.marshal_context t = m_marshalContext;

@@ -10,13 +10,18 @@ namespace SolteRen
         /// <summary>
         /// Invalid Dante Clock grandmaster UUID.
         /// </summary>
-        public static DanteClockGrandmasterUuid Empty;
+        public static DanteClockGrandmasterUuid Empty = new DanteClockGrandmasterUuid(new byte[6]);
 
         /// <summary>
         /// Creates an instances of a Dante Clock grandmaster.
         /// </summary>
         private DanteClockGrandmasterUuid(byte[] bytes)
             : base(bytes)
+        {
+        }
+
+        internal unsafe DanteClockGrandmasterUuid(dante_clock_grandmaster_uuid_t uuid)
+            : base(uuid.data, 6)
         {
         }
     }

@@ -23,6 +23,15 @@ namespace SolteRen
             /// Nulls both name pointers before disposing the context that owns their characters, so
             /// neither is left dangling.
             /// </summary>
+            public unsafe DanteSubscription(String deviceName, String channelName)
+            {
+                m_deviceName = deviceName;
+                m_channelName = channelName;
+                m_marshalContext = new msclr.interop.marshal_context();
+                m_deviceNameChars = m_marshalContext.marshal_as(deviceName);
+                m_channelNameChars = m_marshalContext.marshal_as(channelName);
+            }
+
             private unsafe void ReleaseMarshalContext()
             {
                 msclr.interop.marshal_context t = m_marshalContext;

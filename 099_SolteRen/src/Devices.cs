@@ -38,7 +38,7 @@ namespace SolteRen
             /// when unchanged, otherwise success or range depending on what the library reports
             /// back.
             /// </summary>
-            protected unsafe void SetRequestLimit(SolteRen.Threading.ValueRequest<UInt32> request)
+            protected unsafe void SetRequestLimit(SolteRen.ValueRequest<UInt32> request)
             {
                 dr_devices* devicesHandle = (dr_devices*)m_handle.ToPointer();
 
@@ -121,7 +121,7 @@ namespace SolteRen
                     if (result != (UInt32)Result.AUD_SUCCESS)
                     {
                         var args = new Object[1];
-                        string resultText = Module1.hl((SolteRen.Result)(int)result);
+                        string resultText = Module1.ResultToString((SolteRen.Result)(int)result);
                         args[0] = resultText;
 
                         s_traceSource.TraceEvent(TraceEventType.Error, 0,

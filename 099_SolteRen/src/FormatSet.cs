@@ -17,17 +17,17 @@ namespace SolteRen
 
         public unsafe uint SampleRate
         {
-            get { return ThisAssembly.dante_formats_get_samplerate(m_id); }
+            get { return Module1.dante_formats_get_samplerate(m_id); }
         }
 
         public unsafe Encoding NativePcmEncoding
         {
-            get { return new Encoding(ThisAssembly.dante_formats_get_native_pcm(m_id)); }
+            get { return new Encoding(Module1.dante_formats_get_native_pcm(m_id)); }
         }
 
         public unsafe ushort NumNonPcmEncodings
         {
-            get { return ThisAssembly.dante_formats_num_non_pcm_encodings(m_id); }
+            get { return Module1.dante_formats_num_non_pcm_encodings(m_id); }
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace SolteRen
         /// </summary>
         public unsafe Encoding GetNonPcmEncoding(int index)
         {
-            return new Encoding(ThisAssembly.dante_formats_non_pcm_encoding_at_index(m_id, unchecked((uint)index)));
+            return new Encoding(Module1.dante_formats_non_pcm_encoding_at_index(m_id, unchecked((uint)index)));
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace SolteRen
         /// </summary>
         public unsafe Encoding GetPreferredEncoding(FormatSet other)
         {
-            return new Encoding(ThisAssembly.dante_formats_get_preferred_encoding(m_id, other.m_id));
+            return new Encoding(Module1.dante_formats_get_preferred_encoding(m_id, other.m_id));
         }
 
         /// <summary>
@@ -54,8 +54,8 @@ namespace SolteRen
         public override unsafe string ToString()
         {
             var builder = new StringBuilder();
-            Encoding encoding = new Encoding(ThisAssembly.dante_formats_get_native_pcm(m_id));
-            var val = ThisAssembly.dante_formats_get_samplerate(m_id);
+            Encoding encoding = new Encoding(Module1.dante_formats_get_native_pcm(m_id));
+            var val = Module1.dante_formats_get_samplerate(m_id);
             return builder.Append(val)
                 .Append("Hz ")
                 .Append(encoding)

@@ -19,6 +19,36 @@ namespace SolteRen
         }
 
         /// <summary>
+        /// Copies length bytes from a native id.
+        /// </summary>
+        internal unsafe ByteArrayId(byte* bytes, ushort length)
+        {
+            if (bytes == null)
+            {
+                throw new ArgumentNullException("bytes");
+            }
+
+            m_bytes = new byte[length];
+            Marshal.Copy((IntPtr)bytes, m_bytes, 0, length);
+            m_hashCode = CalculateHashCode();
+        }
+
+        /// <summary>
+        /// Copies the id into a native id of length bytes; false when there is nowhere to copy to
+        /// or the lengths differ.
+        /// </summary>
+        protected unsafe bool CopyToUnmanagedArray(byte* destination, ushort length)
+        {
+            if (destination == null || length != m_bytes.Length)
+            {
+                return false;
+            }
+
+            Marshal.Copy(m_bytes, 0, (IntPtr)destination, length);
+            return true;
+        }
+
+        /// <summary>
         /// Returns a copy so that callers cannot alter the identity.
         /// </summary>
         public byte[] Bytes { get { return (byte[])m_bytes.Clone(); } }
@@ -209,6 +239,17 @@ namespace SolteRen
 
     public class InstanceId
     {
+        internal unsafe InstanceId(dante_instance_id* danteInstanceId)
+            : this(*danteInstanceId)
+        {
+        }
+
+        internal unsafe InstanceId(dante_instance_id danteInstanceId)
+        {
+            m_deviceId = new DeviceId(&danteInstanceId.device_id);
+            m_processId = danteInstanceId.process_id;
+        }
+
         public DeviceId DanteDeviceId { get { return m_deviceId; } }
         public UInt16 DanteProcessId { get { return m_processId; } }
 

@@ -15,11 +15,54 @@ using RxChannel = SolteRen.Routing.RxChannel;
 
 internal static unsafe partial class Module1
 {
+    /// <summary>
+    /// The native Dante API library that the functions below are imported from.
+    /// </summary>
+    internal const string DanteLibrary = "dapi";
+
     #region Native functions
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_restart(db_browse* browse);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint aud_env_setup(aud_env** env);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern void aud_env_release(aud_env* env);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint dr_txflow_release(dr_handle** flow);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* db_browse_channel_get_canonical_name(db_browse_channel* channel);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_channel_reconfirm(db_browse_channel* channel, uint includeChildren);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_channel_get_num_labels(db_browse_channel* channel);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern db_browse_label* db_browse_channel_label_at_index(db_browse_channel* channel, uint index);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* db_browse_label_get_name(db_browse_label* label);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    internal static extern uint db_browse_label_reconfirm(db_browse_label* label);
+
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_using_localhost(db_browse* browse);
 
@@ -27,9 +70,11 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern int WideCharToMultiByte(uint codePage, uint flags, char* wideString, int wideLength, sbyte* multiByteString, int multiByteLength, sbyte* defaultChar, int* usedDefaultChar);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_interface_get_identifiers(aud_env* env, aud_interface_identifier_t* identifiers, uint count);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_rediscover(db_browse* browse, uint flags);
 
@@ -37,6 +82,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern ulong GetTickCount64();
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_network_get_num_devices(db_browse_network* network);
 
@@ -44,15 +90,19 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern int MultiByteToWideChar(uint codePage, uint flags, sbyte* multiByteString, int multiByteLength, char* wideString, int wideLength);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern db_browse_device* db_browse_network_device_with_name(db_browse_network* network, sbyte* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* aud_error_message(uint error, sbyte* buffer);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void db_browse_config_init_defaults(db_browse_config_t* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern db_browse_network* db_browse_get_network(db_browse* browse);
 
@@ -60,717 +110,955 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern ulong mbstowcs(char* destination, sbyte* source, ulong count);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void db_browse_delete(db_browse* browse);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void db_browse_stop(db_browse* browse);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_new_dapi(dapi* api, uint types, db_browse** browse);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_start_config(db_browse* browse, db_browse_config_t* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* db_browse_device_get_router_info(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_device_get_browse_types(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_id64* db_browse_device_get_manufacturer_id(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_instance_id* db_browse_device_get_instance_id(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort db_browse_device_get_upgrade_mode_version(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_device_reconfirm(db_browse_device* device, uint timeout, uint flags);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_id64* db_browse_device_get_vendor_id(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_version* db_browse_device_get_arcp_version(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_version* db_browse_device_get_router_version(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* db_browse_device_get_default_name(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_version* db_browse_device_get_arcp_min_version(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_id64* db_browse_device_get_model_id(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* db_browse_device_get_name(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_device_reresolve(db_browse_device* device, uint flags);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort db_browse_device_get_safe_mode_version(db_browse_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dante_sdp_get_origin_username(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dante_sdp_get_session_name(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_sdp_get_mdesc_stream_port(dante_sdp_descriptor* sdp, byte mediaIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_clock_grandmaster_uuid_t* dante_sdp_get_network_clock_ref(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_get_mdesc_conn_addr(dante_sdp_descriptor* sdp, byte mediaIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dante_sdp_get_mdesc_id(dante_sdp_descriptor* sdp, byte mediaIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void db_browse_sdp_get_descriptor(db_browse_sdp* browseSdp, dante_sdp_descriptor** sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dante_sdp_get_mdesc_title(dante_sdp_descriptor* sdp, byte mediaIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_get_session_conn_addr(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_get_origin_addr(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_source_is_dante(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_sdp_get_stream_num_chans(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_sdp_get_stream_encoding(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_clock_subdomain_name_t* dante_sdp_get_network_clock_ref_domain(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dante_sdp_get_stream_payload_type(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_get_stream_sample_rate(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dante_sdp_get_session_information(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_sdp_get_mdesc_clock_offset(dante_sdp_descriptor* sdp, byte mediaIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dante_sdp_get_group_mdesc_count(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_sdp_stream_get_port(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ulong dante_sdp_get_session_id(dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_clocking_control(conmon_message_body_t* body, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_clocking_control_set_preferred(conmon_message_body_t* body, byte preferred);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_control_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_clocking_control_set_source(conmon_message_body_t* body, ushort source);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_message_get_type(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_routing_ready_status_is_ready(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_routing_ready_status_num_txchannels(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_routing_ready_status_num_rxchannels(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_interface_status_num_interfaces(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_status_get_reboot_config_id(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_id_set_element_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_routing_ready_status_link(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_status_get_current_config_id(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_status_num_configs(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_id_set_num_elements(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_message_head_get_body_size(conmon_message_head* head);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_status_max_vlans(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_audio_interface_get_alignment(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_audio_interface_get_chans_per_tdm(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_audio_interface_get_framing(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_audio_interface_get_channel_mapping(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client_subscription* conmon_client_subscription_at_index(conmon_client* client, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_get_ddm_is_connected(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_vendor_id_t* conmon_message_head_get_vendor_id(conmon_message_head* head);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_disconnect(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_client_get_dns_domain_name(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_is_subscribed_global(conmon_client* client, ushort channelType);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_delete(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_version* conmon_client_get_server_version(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_metering_message_parse(conmon_message_body_t* body, byte* version, ushort* numTxChannels, ushort* numRxChannels);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_instance_id* conmon_client_get_instance_id(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_new_dapi(dapi* api, conmon_client_config* config, conmon_client** client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client* conmon_client_event_get_client(conmon_client_event* clientEvent);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_client_max_subscriptions(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client_state conmon_client_state(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_requests_pending(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_event_get_flags(conmon_client_event* clientEvent);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_client_get_dante_device_name(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_is_metering_channel_active(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_set_request_limit(conmon_client* client, uint limit);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_auto_connect(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_request_cancel(conmon_client* client, void* requestId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte* conmon_metering_message_get_peaks_const(conmon_message_body_t* body, ushort offset);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ulong conmon_client_control_message_max_body_size(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ulong conmon_client_monitoring_message_max_body_size(conmon_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_vendor_broadcast_channel_enabled(conmon_client_config* config, uint enabled);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_delete(conmon_client_config* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_metering_channel_port(conmon_client_config* config, ushort port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_metering_channel_enabled(conmon_client_config* config, uint enabled);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_vendor_broadcast_channel_address(conmon_client_config* config, uint address);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_serial_channel_enabled(conmon_client_config* config, uint enabled);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_allow_metering_channel_init_failure(conmon_client_config* config, uint allow);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client_config* conmon_client_config_new(sbyte* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_client_subscription_get_device_name(conmon_client_subscription* subscription);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_endpoint_addresses_t* conmon_client_subscription_get_addresses(conmon_client_subscription* subscription);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_instance_id* conmon_client_subscription_get_instance_id(conmon_client_subscription* subscription);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client_subscription* conmon_client_get_subscription(conmon_client* client, ushort channelType, sbyte* deviceName);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_client_subscription_get_rxstatus(conmon_client_subscription* subscription);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_client_subscription_get_channel_type(conmon_client_subscription* subscription);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_clock_stratum(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_user_disabled(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_clocking_status_get_unicast_delay_requests(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_unicast_delay_request(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_clocking_status_get_subdomain_name(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_ext_wc_state(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_port_status_get_port_state(conmon_fenrovo_port_status* port, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_port_status* conmon_fenrovo_clocking_status_port_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_clocking_status_get_slave_only_enabled(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_servo_state(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_port_status_ext2* conmon_fenrovo_port_status_ext2_get_port_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_flag_link_down(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_port_network_index(conmon_message_body_t* body, conmon_fenrovo_port_status_ext3* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_subdomain_index(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_clocking_status_is_clock_preferred(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_clocking_status_get_port_interface_index(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_master_uuid(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_clock_source_string(ushort source);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_total_num_ports(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_clock_source(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern int conmon_fenrovo_clocking_status_get_drift(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_port_status_ext3* conmon_fenrovo_port_status_ext3_get_port_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_num_ports(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_clock_state(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_clocking_status_get_multicast_ports_enabled(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_transport_layer(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_grandmaster_uuid(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_path_type(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_clock_state_string(ushort state);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_port_state_string(ushort state);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_capabilities(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_mute_flags(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_clocking_status_get_port_ptp_version(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_port_id(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_servo_state_string(ushort state);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern int conmon_fenrovo_clocking_status_get_max_drift(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_clock_uuid_t* conmon_fenrovo_clocking_status_get_uuid(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_clocking_status_get_port_state(conmon_message_body_t* body, conmon_fenrovo_port_status_ext2* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_model_version_string(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_model_name(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_manf_versions_status_get_software_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_vendor_id_t* conmon_fenrovo_manf_versions_status_get_manufacturer(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_manf_versions_status_get_model_version(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_device_id* conmon_fenrovo_manf_versions_status_get_serial_id(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_manf_versions_status_get_firmware_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_manf_versions_status_get_capabilities(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_manf_versions_status_get_manufacturer_name(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_srate_get_available(conmon_message_body_t* body, uint index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_srate_get_current(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_srate_get_mode(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_srate_get_new(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_srate_get_available_count(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_versions_status_get_dante_software_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_versions_status_get_capability_flags(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_versions_status_get_dante_model_name(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_model_id_t* conmon_fenrovo_versions_status_get_dante_model_id(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_versions_status_get_dante_firmware_version_build(conmon_message_body_t* body, dante_version* version, dante_version_build* build);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_versions_status_get_dante_api_version(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_versions_status_get_uboot_version(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_query_message_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_query_message(conmon_message_body_t* body, ushort messageType, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_get_tx_util(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_ifstats* conmon_fenrovo_ifstats_status_interface_port_at_index(conmon_message_body_t* body, ushort interfaceIndex, ushort portIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_ifstats_get_port_type_index(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_get_link_speed(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_status_get_capabilities(conmon_message_body_t* body, ulong bodySize);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_ifstats_get_port_type(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_ifstats_get_flags(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_ifstats_status_num_interfaces(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_get_tx_errors(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_get_rx_util(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_ifstats_get_rx_errors(conmon_fenrovo_ifstats* stats, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_ifstats_status_num_interface_ports(conmon_message_body_t* body, ushort interfaceIndex);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_interface_control_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_interface_control(conmon_message_body_t* body, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void cmm_info_get_version(cmm_info* info, dante_version* version);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_config* cmm_client_get_temp_config(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_set_system_config(cmm_client* client, cmm_system_config_t* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void cmm_config_reset(cmm_config* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort cmm_info_max_dante_networks(cmm_info* info);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_connect(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_init(cmm_client* client, sbyte* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_config* cmm_state_get_pending_config(cmm_state* state);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_has_active_request(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_interface* cmm_config_interface_at_index(cmm_config* config, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void cmm_client_delete(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_config* cmm_state_get_current_config(cmm_state* state);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_interface* cmm_options_interface_with_name(cmm_options* options, char* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_state* cmm_client_get_system_state(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort cmm_config_num_interfaces(cmm_config* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort cmm_options_num_interfaces(cmm_options* options);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_interface* cmm_options_interface_at_index(cmm_options* options, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_connection_state_t cmm_client_get_connection_state(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_client* cmm_client_new_dapi(dapi* api);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void cmm_client_terminate(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_cancel_active_request(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern char* cmm_interface_get_name(cmm_interface* networkInterface);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_info* cmm_client_get_system_info(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_client_disconnect(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern cmm_options* cmm_client_get_system_options(cmm_client* client);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_config_add_null_interface(cmm_config* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte* cmm_interface_get_mac_address(cmm_interface* networkInterface);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_interface_is_configured(cmm_interface* networkInterface);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint cmm_config_add_interface(cmm_config* config, cmm_options* options, byte* macAddress);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_master_status_port_state_at_index(conmon_message_body_t* body, uint index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_master_status_num_ports(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_master_status_get_clock_subdomain_name(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_message_head_get_instance_id(conmon_message_head* head, dante_instance_id* instanceId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_message_head_get_process_id(conmon_message_head* head);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_message_head_get_seqnum(conmon_message_head* head);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_device_id* conmon_message_head_get_source_id(conmon_message_head* head);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_interface_get_dns_server(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_interface* conmon_fenrovo_interface_status_interface_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_interface_get_netmask(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_interface_get_ip_address(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_interface_get_link_speed(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_interface_get_gateway(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte* conmon_fenrovo_interface_get_mac_address(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_interface_get_flags(conmon_fenrovo_interface* networkInterface, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_srate_control_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_srate_control_set_rate(conmon_message_body_t* body, uint rate);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_srate_control(conmon_message_body_t* body, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_switch_vlan_config* conmon_fenrovo_switch_vlan_status_config_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_fenrovo_switch_vlan_config_get_vlan_port_mask(conmon_fenrovo_switch_vlan_config* config, ushort vlanIndex, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_fenrovo_switch_vlan_config_get_name(conmon_fenrovo_switch_vlan_config* config, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_config_get_id(conmon_fenrovo_switch_vlan_config* config, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_switch_vlan_control_set_config_id(conmon_message_body_t* body, ushort configId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_switch_vlan_control_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_switch_vlan_control(conmon_message_body_t* body, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_sys_reset_control_get_size(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_sys_reset_control(conmon_message_body_t* body, uint size);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_sys_reset_control_set_mode(conmon_message_body_t* body, ushort mode);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_fenrovo_unicast_port_status* conmon_fenrovo_unicast_clocking_status_port_at_index(conmon_message_body_t* body, ushort index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_unicast_port_status_max_devices(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_unicast_port_status_num_devices(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_unicast_clocking_status_num_ports(conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_fenrovo_unicast_port_status_get_port_state(conmon_fenrovo_unicast_port_status* port, conmon_message_body_t* body);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern int dante_domain_uuid_cmp(dante_domain_uuid first, dante_domain_uuid second);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_runtime_get_sockets_and_timeout(dante_runtime* runtime, dante_sockets* sockets, timeval* timeout);
 
@@ -782,354 +1070,471 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern uint SleepEx(uint milliseconds, int alertable);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_error_from_system_error(uint systemError);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_runtime_process_with_sockets(dante_runtime* runtime, dante_sockets* sockets);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_runtime* dapi_get_runtime(dapi* api);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_system_error_get_last();
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_utime_get_for_timing(timeval* time);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_runtime_sockets_have_changed(dante_runtime* runtime);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_runtime_process(dante_runtime* runtime);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dapi_delete(dapi* api);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dapi_new(dapi** api);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dapi_version_info__version_str();
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint ddh_changes_get_change_flags(ddh_changes* changes);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ddh_state dante_domain_handler_get_state(dante_domain_handler* handler);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_disconnect(dante_domain_handler* handler);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_handler* dapi_get_domain_handler(dapi* api);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_stop_discovery(dante_domain_handler* handler);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint ddh_changes_get_error_code(ddh_changes* changes);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_handler* ddh_changes_get_domain_handler(ddh_changes* changes);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_num_available_domains(dante_domain_handler* handler);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_connect(dante_domain_handler* handler, sbyte* username, sbyte* password);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_set_current_domain_by_name(dante_domain_handler* handler, sbyte* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_start_discovery(dante_domain_handler* handler, uint* discoveryId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_formats_get_native_pcm(dante_formats* formats);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_formats_get_preferred_format(dante_formats* first, dante_formats* second, dante_format* format);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_formats_get_samplerate(dante_formats* formats);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_formats_has_format(dante_formats* formats, dante_format* format);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_formats_non_pcm_encoding_at_index(dante_formats* formats, uint index);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_formats_get_preferred_encoding(dante_formats* first, dante_formats* second);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dante_formats_num_non_pcm_encodings(dante_formats* formats);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_set_rensavia67_params_from_sap(dr_rxflow_config* config, dante_sdp_descriptor* sdp);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_num_txchannels(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_clock_subdomain_name(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_get_flow_class(dr_handle* flow, ushort* flowClass);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_open_with_config(dr_devices* devices, dr_device_open* config, dr_device** device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_num_rxflows(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_request_active(dr_device* device, void* requestId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dr_device_open* dr_device_open_config_new(sbyte* name);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_device_open_config_free(dr_device_open* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_device_mark_component_stale(dr_device* device, dr_device_component_t component);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_status_flags(dr_device* device, uint* flags);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_addresses(dr_device* device, uint* count, dante_ipv4_address* addresses);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dr_device_state_t dr_device_get_state(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_discard(dr_rxflow_config* config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_release(dr_handle** flow);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_new_rensavia67_multicast(dr_device* device, ushort flowId, ushort numSlots, dr_rxflow_config** config);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_rxflow_at_index(dr_device* device, ushort index, dr_handle** flow);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_cancel_request(dr_device* device, void* requestId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_get_rensavia67_sdp_session_id(dr_handle* flow, ulong* sessionId);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_name_copy(sbyte* destination, sbyte* source);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_get_id(dr_handle* flow, ushort* id);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_num_rxchannels(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_component_stale(dr_device* device, dr_device_component_t component);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_device_close(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_error_state_action(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_rxchannels(dr_device* device, ushort* count, dr_rxchannel*** channels);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_has_network_loopback(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_network_loopback(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_rtp_enabled(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_num_interfaces(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_rtp_supported(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_close_rename(dr_device* device, sbyte* newName);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_txchannels(dr_device* device, ushort* count, dr_txchannel*** channels);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_protocol_version(dr_device* device, dante_version* version);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_error_state_error(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_add_rensavia67_channel(dr_rxflow_config* config, dr_rxchannel* channel, ushort slot);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_delete(dr_devices* devices);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_new_dapi(dapi* api, dr_devices** devices);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_set_num_handles(dr_devices* devices, uint count);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_num_requests_pending(dr_devices* devices);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_set_request_limit(dr_devices* devices, uint limit);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_get_request_limit(dr_devices* devices);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_can_rename(dr_device* device, uint* canRename);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_name(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_actual_name(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_connect_name(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_advertised_name(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_rx_latency_network_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_get_rx_fpp_min(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_rx_latency_min_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_rx_latency_max_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_get_rx_fpp(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_rx_latency_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_get_tx_fpp(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_tx_latency_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_tx_latency_min_us(dr_device* device);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dr_device* dr_rxchannel_get_device(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_rxflow_with_channel(dr_device* device, dr_rxchannel* channel, dr_handle** flow);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_rxchannel_get_flow_slot_id(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_rxchannel_get_id(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxchannel_is_muted(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_rxchannel_get_name(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_rxchannel_mark_stale(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxchannel_can_subscribe_to_self(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dr_rxchannel_get_connections_active(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxchannel_is_stale(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dr_rxchannel_get_status(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dr_rxchannel_get_connections_available(dr_rxchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_txchannel_get_default_name(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dr_device* dr_txchannel_get_device(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_txchannel_is_stale(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_txchannel_is_enabled(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_formats* dr_txchannel_get_formats(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_txchannel_is_muted(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_txchannel_get_id(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void dr_txchannel_mark_stale(dr_txchannel* channel);
 
+    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_txchannel_get_name(dr_txchannel* channel);
 
@@ -1171,6 +1576,32 @@ internal static unsafe partial class Module1
         return ResultToString((SolteRen.Result)(int)error);
     }
 
+    /// <summary>
+    /// The library's text for a result code.
+    /// </summary>
+    internal static string ResultToString(SolteRen.Result result)
+    {
+        sbyte* buffer = stackalloc sbyte[256];
+        return new string(aud_error_message((uint)result, buffer));
+    }
+
+    #endregion
+
+    #region Memory
+
+    /// <summary>
+    /// Allocates a native buffer of the given size, to be released with FreeMemory.
+    /// </summary>
+    internal static void* AllocateMemory(ulong size)
+    {
+        return Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
+    }
+
+    internal static void FreeMemory(void* memory)
+    {
+        Marshal.FreeHGlobal(new IntPtr(memory));
+    }
+
     #endregion
 
     #region Browsing
@@ -1209,6 +1640,47 @@ internal static unsafe partial class Module1
         {
             Browser.Trace.TraceEvent(TraceEventType.Error, 0, "Browse_NodeChangedHandler: failed with " + ex);
         }
+    }
+
+    /// <summary>
+    /// The managed node that already wraps a native browse node, or null.
+    /// </summary>
+    internal static SolteRen.Browsing.NetworkNode hn(db_node_t* nodeId)
+    {
+        switch (nodeId->type)
+        {
+            case db_node_type_t.DB_NODE_TYPE_DEVICE:
+                return BrowsingDevice.GetValidDevice(new IntPtr(nodeId->node));
+            case db_node_type_t.DB_NODE_TYPE_CHANNEL:
+                return SolteRen.Browsing.Channel.Instances.Get(new IntPtr(nodeId->node));
+            case db_node_type_t.DB_NODE_TYPE_LABEL:
+                return SolteRen.Browsing.Label.Instances.Get(new IntPtr(nodeId->node));
+            case db_node_type_t.DB_NODE_TYPE_SDP:
+                return SolteRen.Browsing.Sdp.Instances.Get(new IntPtr(nodeId->node));
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The managed node for a native browse node that has none yet: an earlier one matched to it,
+    /// or a new one, in which case newlyAdded is set.
+    /// </summary>
+    internal static SolteRen.Browsing.NetworkNode ho(db_node_t* nodeId, ref bool newlyAdded)
+    {
+        switch (nodeId->type)
+        {
+            case db_node_type_t.DB_NODE_TYPE_DEVICE:
+                return BrowsingDevice.RevalidateOrBuild(new IntPtr(nodeId->node), ref newlyAdded);
+            case db_node_type_t.DB_NODE_TYPE_CHANNEL:
+                newlyAdded = true;
+                return new SolteRen.Browsing.Channel(new IntPtr(nodeId->node));
+            case db_node_type_t.DB_NODE_TYPE_LABEL:
+                newlyAdded = true;
+                return new SolteRen.Browsing.Label(new IntPtr(nodeId->node));
+            case db_node_type_t.DB_NODE_TYPE_SDP:
+                return SolteRen.Browsing.Sdp.RevalidateOrBuild(new IntPtr(nodeId->node), ref newlyAdded);
+        }
+        return null;
     }
 
     internal static SolteRen.InstanceId GetInstanceId(IntPtr dapiResourceId)
@@ -1311,6 +1783,33 @@ internal static unsafe partial class Module1
 
     #region Connection monitoring
 
+    /// <summary>
+    /// The vendor id that Fenrovo's own messages carry: the vendor name, NUL-padded to the id's
+    /// eight bytes.
+    /// </summary>
+    internal static readonly conmon_vendor_id_t* CONMON_VENDOR_ID_FENROVO = NewVendorId("Fenrovo");
+
+    private static conmon_vendor_id_t* NewVendorId(string vendorName)
+    {
+        var vendorId = (conmon_vendor_id_t*)AllocateMemory((ulong)sizeof(conmon_vendor_id_t));
+        for (int i = 0; i < sizeof(conmon_vendor_id_t); ++i)
+            vendorId->data[i] = i < vendorName.Length ? (byte)vendorName[i] : (byte)0;
+        return vendorId;
+    }
+
+    /// <summary>
+    /// 1 when both vendor ids hold the same bytes, otherwise 0.
+    /// </summary>
+    internal static uint conmon_vendor_id_equals(conmon_vendor_id_t* one, conmon_vendor_id_t* two)
+    {
+        for (int i = 0; i < sizeof(conmon_vendor_id_t); ++i)
+        {
+            if (one->data[i] != two->data[i])
+                return 0;
+        }
+        return 1;
+    }
+
     internal static byte[] GetIdBytes(conmon_message_body_t* messageBody)
     {
         // The array is sized from the element count reported by the message, and each element is
@@ -1322,6 +1821,22 @@ internal static unsafe partial class Module1
             ids[i] = conmon_fenrovo_id_set_element_at_index(messageBody, (ushort)i);
 
         return ids;
+    }
+
+    /// <summary>
+    /// A plain pointer cast from a browse channel's resource id.
+    /// </summary>
+    internal static db_browse_channel* bhy(IntPtr dapiResourceId)
+    {
+        return (db_browse_channel*)dapiResourceId.ToPointer();
+    }
+
+    /// <summary>
+    /// A plain pointer cast from a browse label's resource id.
+    /// </summary>
+    internal static db_browse_label* bia(IntPtr dapiResourceId)
+    {
+        return (db_browse_label*)dapiResourceId.ToPointer();
     }
 
     /// <summary>

@@ -104,6 +104,20 @@ namespace SolteRen
 
         IntPtr m_id;
 
+        /// <summary>
+        /// Creates the native context; the id stays zero when that fails.
+        /// </summary>
+        public unsafe DapiEnvironment()
+        {
+            dapi* api = null;
+            uint result = Module1.dapi_new(&api);
+            if (result != 0 && s_traceSource != null)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed creating the Dante API context: {0}", Module1.ResultToString((Result)result));
+            }
+            m_id = new IntPtr(api);
+        }
+
         void Destroy()
         {
             ReleaseUnmanaged();
@@ -115,7 +129,7 @@ namespace SolteRen
             // Dispose, a no-op instead of a double delete.
             if (m_id != IntPtr.Zero)
             {
-                NativeMethods.dapi_delete((dapi*)m_id.ToPointer());
+                Module1.dapi_delete((dapi*)m_id.ToPointer());
                 m_id = IntPtr.Zero;
             }
             GC.KeepAlive(this);
@@ -176,10 +190,18 @@ namespace SolteRen
         ulong m_prevTickCount;
         double m_temp;
 
+        public HotThrottler(double heatUpAmount, ulong coolDownDelayMs, double coolDownRate)
+        {
+            m_heatUpAmount = heatUpAmount;
+            m_coolDownDelayMs = coolDownDelayMs;
+            m_coolDownRate = coolDownRate;
+            ResetState();
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool ShouldThrottle()
         {
-            ulong currTickCount = NativeMethods.GetTickCount64();
+            ulong currTickCount = Win32.GetTickCount64();
             // The first call after ResetState sees a delta equal to the full tick count, which
             // cools the temperature to zero.
             ulong delta = currTickCount - m_prevTickCount;

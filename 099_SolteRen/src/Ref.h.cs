@@ -122,10 +122,12 @@ namespace SolteRen
             BugFix = bugFix;
         }
 
-        /// <summary>
-        /// Boxed as ValueType, so comparisons against it use Equals, not ==.
-        /// </summary>
-        public static readonly ValueType Null = new Version(0, 0, 0);
+        internal Version(dante_version version)
+            : this(version.major, version.minor, version.bugfix)
+        {
+        }
+
+        public static readonly Version Null = new Version(0, 0, 0);
 
         public uint Packed
         {

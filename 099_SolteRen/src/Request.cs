@@ -42,7 +42,7 @@ namespace SolteRen
         {
             get
             {
-                var result = Module1.GetResultString(m_result);
+                var result = Module1.ResultToString(m_result);
                 GC.KeepAlive(this);
                 return result;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 
 using SolteRen.Routing;
-using SolteRen.Threading;
 
 namespace SolteRen
 {
@@ -151,7 +150,7 @@ namespace SolteRen
                 }
             }
 
-            public unsafe SolteRen.Routing.RxStatus SubscriptionStatus
+            public unsafe SolteRen.RxStatus SubscriptionStatus
             {
                 get
                 {
@@ -159,13 +158,13 @@ namespace SolteRen
                     {
                         if (!Invalidated)
                         {
-                            SolteRen.Routing.RxStatus result;
-                            result = (SolteRen.Routing.RxStatus)Module1.dr_rxchannel_get_status((dr_rxchannel*)((IntPtr)m_id.ToPointer()).ToPointer());
+                            SolteRen.RxStatus result;
+                            result = (SolteRen.RxStatus)Module1.dr_rxchannel_get_status((dr_rxchannel*)((IntPtr)m_id.ToPointer()).ToPointer());
                             GC.KeepAlive(this);
                             return result;
                         }
 
-                        return SolteRen.Routing.RxStatus.None;
+                        return SolteRen.RxStatus.None;
                     }
                 }
             }

@@ -1,11 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace SolteRen
 {
     /// <summary>
-    /// Holds only the static P/Invoke declaration and no fields.
+    /// Holds only the static tick count and no fields.
     /// </summary>
     internal struct Win32
     {
@@ -13,8 +14,10 @@ namespace SolteRen
         /// GetTickCount64 returns milliseconds since system start as a 64-bit count, so unlike the
         /// 32-bit GetTickCount it does not wrap after about 49.7 days.
         /// </summary>
-        [DllImport("kernel32.dll")]
-        [MethodImplAttribute(MethodImplOptions.ForwardRef)]
-        public static extern UInt64 GetTickCount64();
+        public static UInt64 GetTickCount64()
+        {
+            // Read from the monotonic Stopwatch clock, so the count also runs where kernel32 does not.
+            return (UInt64)(Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000));
+        }
     }
 }

@@ -18,8 +18,8 @@ namespace SolteRen.Browsing
         /// </summary>
         private IntPtr m_dapiResourceId;
 
-        internal static BrowserInstanceDictionary Instances =
-            new BrowserInstanceDictionary(IntPtrEqualityComparer.Instance);
+        internal static BrowserRegistry Instances =
+            new BrowserRegistry(IntPtrEqualityComparer.Instance);
 
         private bool m_browseForSdps;
         private string[] m_interfaceNames;
@@ -74,6 +74,15 @@ namespace SolteRen.Browsing
 
         
         /// <summary>
+        /// Entry point for native network change notifications.
+        /// </summary>
+        internal void HandleNetworkChanged()
+        {
+            OnNetworkChanged();
+        }
+
+
+        /// <summary>
         /// Entry point for native node notifications. Added and updated are treated alike: a node
         /// already known is refreshed and reported as modified, otherwise one is created and
         /// reported as added only when Create says it is new.
@@ -90,12 +99,12 @@ namespace SolteRen.Browsing
                 {
                     // Looking up the existing node first keeps a repeated ADDED notification from
                     // creating a second wrapper for the same native node.
-                    if ((node = NetworkNode.ValidNodes.Get(nodeId)) != null)
+                    if ((node = Module1.hn(nodeId)) != null)
                     {
                         node.Refresh();
                         OnNodeModified(node);
                     }
-                    else if ((node = NetworkNode.Create(nodeId, out wasNew)) != null)
+                    else if ((node = Module1.ho(nodeId, ref wasNew)) != null)
                     {
                         if (wasNew)
                         {
@@ -113,7 +122,7 @@ namespace SolteRen.Browsing
                 // raises no second callback.
                 case db_node_change_t.DB_NODE_REMOVED:
                 {
-                    if ((node = NetworkNode.ValidNodes.Get(nodeId)) != null)
+                    if ((node = Module1.hn(nodeId)) != null)
                     {
                         // Subscribers are told before Invalidate, so they still see the node while
                         // it is valid.

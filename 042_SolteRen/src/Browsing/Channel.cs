@@ -29,6 +29,11 @@ namespace SolteRen.Browsing
 
         internal IntPtr Id { get => m_id; }
 
+        /// <summary>
+        /// A zero id marks an invalidated channel.
+        /// </summary>
+        private bool IdIsValid { get => m_id != IntPtr.Zero; }
+
         public override bool IsInvalidated
         {
             [return: MarshalAs( UnmanagedType.U1 )]
@@ -212,6 +217,6 @@ namespace SolteRen.Browsing
         }
         #endregion
 
-        internal static g Instances = new g();
+        internal static StaticAssociations<Channel> Instances = new StaticAssociations<Channel>( IntPtrEqualityComparer.Instance );
     }
 }

@@ -3,6 +3,7 @@ using System.Text;
 
 using Version=SolteRen.Version;
 using Id64=SolteRen.Id64;
+using static Module1;
 
 
 namespace SolteRen.Browsing
@@ -37,8 +38,8 @@ namespace SolteRen.Browsing
             // fresh instance from a reused one.
             built = false;
 
-            string name = db_browse_device.Name(dapiResourceId);
-            string defaultName = db_browse_device.DefaultName(dapiResourceId);
+            string name = Module1.GetDeviceName(dapiResourceId);
+            string defaultName = Module1.GetDefaultName(dapiResourceId);
             // Without a name and a default name there is nothing to match on, so the resource is
             // neither matched nor built.
             if (name != null && !string.IsNullOrEmpty(defaultName))
@@ -48,7 +49,7 @@ namespace SolteRen.Browsing
                 // after, so the list is never enumerated after being changed.
                 foreach (Device invalidated in InvalidatedInstances)
                 {
-                    if (string.Equals(invalidated.Name, name) || string.Equals(invalidated.DefaultName, defaultName) || db_browse_device.MatchUsingDantePrimaryIp(invalidated, dapiResourceId))
+                    if (string.Equals(invalidated.Name, name) || string.Equals(invalidated.DefaultName, defaultName) || Module1.IsSameDanteDevice(invalidated, dapiResourceId))
                     {
                         // Revalidate must come before Refresh, because Refresh does nothing while
                         // the resource pointer is not registered as valid.
@@ -67,7 +68,7 @@ namespace SolteRen.Browsing
                     // A valid instance may already hold this same pointer, or may be the same
                     // device reappearing under a new pointer. In both cases the resource ID is
                     // moved over to the new pointer.
-                    if (valid.m_dapiResourceId == dapiResourceId || string.Equals(valid.Name, name) || string.Equals(valid.DefaultName, defaultName) || db_browse_device.MatchUsingDantePrimaryIp(valid, dapiResourceId))
+                    if (valid.m_dapiResourceId == dapiResourceId || string.Equals(valid.Name, name) || string.Equals(valid.DefaultName, defaultName) || Module1.IsSameDanteDevice(valid, dapiResourceId))
                     {
                         valid.ReplaceDapiResourceId(dapiResourceId);
                         valid.Refresh();
@@ -76,7 +77,7 @@ namespace SolteRen.Browsing
                 }
 
                 // Check that the device has a Dante instance ID before we build a device with this pointer - this reduces the risk of weird number devices on the network causing spurious device pointers.
-                InstanceId danteInstanceId = db_browse_device.IdInstance(dapiResourceId);
+                InstanceId danteInstanceId = Module1.GetInstanceId(dapiResourceId);
                 // Both the instance ID and its device ID must be present before a Device is built.
                 if (danteInstanceId != null &&
                     danteInstanceId.DanteDeviceId != null)
@@ -226,7 +227,7 @@ namespace SolteRen.Browsing
         /// <summary>
         /// The device's friendly name, as it appears in DNS.
         /// </summary>
-        public string Name
+        public override string Name
         {
             get
             {
@@ -519,7 +520,7 @@ namespace SolteRen.Browsing
         /// Triggers a reconfirmation of the device and its links, and, optionally, the links of its children.
         /// </summary>
         /// <param name="includeChildren">True if nested links (browse type 'bridged links') are to be reconfirmed.</param>
-        public uint Reconfirm(bool includeChildren)
+        public override uint Reconfirm(bool includeChildren)
         {
             unsafe
             {
@@ -594,6 +595,18 @@ namespace SolteRen.Browsing
                 ValidInstances.Deregister(m_dapiResourceId);
                 m_dapiResourceId = newDapiResourceId;
                 ValidInstances.Register(m_dapiResourceId, this);
+            }
+        }
+
+
+        /// <summary>
+        /// A zero resource pointer marks an invalidated device.
+        /// </summary>
+        private bool DapiResourceIdIsValid
+        {
+            get
+            {
+                return m_dapiResourceId != IntPtr.Zero;
             }
         }
 
@@ -674,7 +687,7 @@ namespace SolteRen.Browsing
                     DateTime refreshTime = DateTime.Now;
                     m_lastRefreshTime = refreshTime;
 
-                    InstanceId danteInstanceId = db_browse_device.IdInstance(m_dapiResourceId);
+                    InstanceId danteInstanceId = Module1.GetInstanceId(m_dapiResourceId);
                     if (danteInstanceId == null)
                     {
                         // Lost contact is only reported for a device that has been in contact
@@ -697,7 +710,7 @@ namespace SolteRen.Browsing
                                 db_browse_device* device = (db_browse_device*)(dapiResourceId.ToPointer());
                                 if (device != null)
                                 {
-                                    sbyte* manufacturerId = db_browse_device_get_manufacturer_id(device);
+                                    sbyte* manufacturerId = (sbyte*)db_browse_device_get_manufacturer_id(device);
                                     if (manufacturerId != null)
                                     {
                                         m_manufacturerId = new Id64((byte*)manufacturerId);
@@ -711,21 +724,21 @@ namespace SolteRen.Browsing
 
                         if (m_modelId == null)
                         {
-                            m_modelId = db_browse_device.ModelId(m_dapiResourceId);
+                            m_modelId = Module1.GetModelId(m_dapiResourceId);
                         }
 
                         if (m_conMonVendorId == null)
                         {
-                            m_conMonVendorId = db_browse_device.ConMonVendorId(m_dapiResourceId);
+                            m_conMonVendorId = Module1.GetVendorId(m_dapiResourceId);
                         }
 
                         if (string.IsNullOrEmpty(m_routerInfo))
                         {
-                            m_routerInfo = db_browse_device.RouterInfo(m_dapiResourceId);
+                            m_routerInfo = Module1.GetRouterInfo(m_dapiResourceId);
                         }
 
-                        m_name = db_browse_device.Name(m_dapiResourceId); // Friendly name: "Set Device Name" operation can change this, and the network can also change it if there's a name clash
-                        m_defaultName = db_browse_device.DefaultName(m_dapiResourceId);
+                        m_name = Module1.GetDeviceName(m_dapiResourceId); // Friendly name: "Set Device Name" operation can change this, and the network can also change it if there's a name clash
+                        m_defaultName = Module1.GetDefaultName(m_dapiResourceId);
                     }
                 }
             }
@@ -736,7 +749,7 @@ namespace SolteRen.Browsing
         /// Keyed by native resource pointer. A Device is found either here or in
         /// InvalidatedInstances, never in both, as long as Register succeeds.
         /// </summary>
-        private static StaticAssociations<Device> ValidInstances = new StaticAssociations<Device>(IntPtrEqualityComparer.Instance);
+        private static DeviceRegistry3 ValidInstances = new DeviceRegistry3(IntPtrEqualityComparer.Instance);
         private static System.Collections.Generic.List<Device> InvalidatedInstances = new System.Collections.Generic.List<Device>();
 
         private IntPtr m_dapiResourceId;

@@ -29,6 +29,11 @@ namespace SolteRen.Browsing
 
         internal IntPtr Id { get => m_id; }
 
+        /// <summary>
+        /// A zero id marks an invalidated label.
+        /// </summary>
+        private bool IdIsValid { get => m_id != IntPtr.Zero; }
+
         internal override unsafe void Invalidate()
         {
             lock ( m_lock )
@@ -147,6 +152,6 @@ namespace SolteRen.Browsing
         }
         #endregion
 
-        internal static e Instances = new e();
+        internal static StaticAssociations<Label> Instances = new StaticAssociations<Label>( IntPtrEqualityComparer.Instance );
     }
 }

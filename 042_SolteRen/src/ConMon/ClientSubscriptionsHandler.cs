@@ -53,7 +53,7 @@ namespace SolteRen.ConMon
                 {
                     if (m_dapiClientResourceId.ToPointer() != null)
                     {
-                        return ConMon.conmon_client_max_subscriptions((conmon_client*)m_dapiClientResourceId);
+                        return Module1.conmon_client_max_subscriptions((conmon_client*)m_dapiClientResourceId);
                     }
                     return 0;
                 }
@@ -73,13 +73,13 @@ namespace SolteRen.ConMon
                 {
                     if (m_dapiClientResourceId.ToPointer() != null)
                     {
-                        ushort maxSubscriptions = ConMon.conmon_client_max_subscriptions((conmon_client*)m_dapiClientResourceId);
+                        ushort maxSubscriptions = Module1.conmon_client_max_subscriptions((conmon_client*)m_dapiClientResourceId);
                         
                         // Scans every slot up to the maximum, because occupied slots need not be
                         // contiguous; empty slots come back as null and are skipped.
                         for (int index = 0; index < maxSubscriptions; index++)
                         {
-                            conmon_client_subscription* nativeSubscriptionPtr = ConMon.conmon_client_subscription_at_index((conmon_client*)m_dapiClientResourceId, (ushort)index);
+                            conmon_client_subscription* nativeSubscriptionPtr = Module1.conmon_client_subscription_at_index((conmon_client*)m_dapiClientResourceId, (ushort)index);
                             if (nativeSubscriptionPtr != null)
                             {
                                 // create a ClientSubscription wrapper from native pointer
@@ -118,7 +118,7 @@ namespace SolteRen.ConMon
                 {
                     // The channel type is passed as its underlying ushort value; any non-zero
                     // native result counts as subscribed.
-                    return ConMon.conmon_client_is_subscribed_global((conmon_client*)m_dapiClientResourceId, (ushort)channelType) != 0;
+                    return Module1.conmon_client_is_subscribed_global((conmon_client*)m_dapiClientResourceId, (ushort)channelType) != 0;
                 }
                 return false;
             }

@@ -1,5 +1,3 @@
-using SolteRen.Dex;
-using SolteRen.Dex.Protocol;
 using System;
 
 using System.Runtime.InteropServices;

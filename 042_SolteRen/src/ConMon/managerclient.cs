@@ -240,7 +240,7 @@ namespace SolteRen.ConMon
                 uint retc = Module1.cmm_client_cancel_active_request(instance);
                 if (retc != 0)
                 {
-                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to cancel request to set system config: {0}", new object[] { Module1.hk((Result)(int)retc) });
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to cancel request to set system config: {0}", new object[] { Module1.ResultToString((Result)(int)retc) });
                     return false;
                 }
             }
@@ -284,7 +284,7 @@ namespace SolteRen.ConMon
             // Any nonzero native code is failure. True only means the call returned success.
             if (retc != 0)
             {
-                string resultStr = Module1.hk((Result)(int)retc);
+                string resultStr = Module1.ResultToString((Result)(int)retc);
                 s_traceSource.TraceEvent(TraceEventType.Error, 0, string.Format("Error connecting CMM Client: {0}", resultStr));
                 return false;
             }
@@ -329,6 +329,67 @@ namespace SolteRen.ConMon
                 m_lastKnownConnectionState = currentState;
                 HandleConnectionStateChanged(oldState, currentState);
             }
+        }
+
+        /// <summary>
+        /// The version of the conmon manager, or Version.Null when no system info is available.
+        /// </summary>
+        unsafe protected Version ManagerVersion
+        {
+            get
+            {
+                cmm_info* systemInfo = Module1.cmm_client_get_system_info((cmm_client*)m_id.ToPointer());
+                if (systemInfo == null)
+                {
+                    return Version.Null;
+                }
+                dante_version version;
+                Module1.cmm_info_get_version(systemInfo, &version);
+                return new Version(version);
+            }
+        }
+
+        /// <summary>
+        /// Wraps a native interface, indexed as the system indexes the network adapter with its MAC
+        /// address; null for a null interface.
+        /// </summary>
+        private unsafe ManagerInterface MakeManagerInterface(cmm_interface* networkInterface)
+        {
+            if (networkInterface == null)
+            {
+                return null;
+            }
+
+            char* name = Module1.cmm_interface_get_name(networkInterface);
+            byte* macAddress = Module1.cmm_interface_get_mac_address(networkInterface);
+            int index = ManagerInterface.InvalidIndex;
+            if (macAddress != null)
+            {
+                byte[] macBytes = new byte[NetworkInterfaceStatus.MacAddressSize];
+                Marshal.Copy((IntPtr)macAddress, macBytes, 0, macBytes.Length);
+                var physicalAddress = new System.Net.NetworkInformation.PhysicalAddress(macBytes);
+                foreach (var adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (adapter.GetPhysicalAddress().Equals(physicalAddress) && adapter.Supports(System.Net.NetworkInformation.NetworkInterfaceComponent.IPv4))
+                    {
+                        index = adapter.GetIPProperties().GetIPv4Properties().Index;
+                        break;
+                    }
+                }
+            }
+            return new ManagerInterface(name != null ? new string(name) : string.Empty, index, macAddress);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private unsafe bool SystemOptionsValid()
+        {
+            return Module1.cmm_client_get_system_options((cmm_client*)m_id.ToPointer()) != null;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private unsafe bool SystemStateValid()
+        {
+            return Module1.cmm_client_get_system_state((cmm_client*)m_id.ToPointer()) != null;
         }
 
         unsafe private void HandleOptionsChanged()
@@ -396,7 +457,7 @@ namespace SolteRen.ConMon
             StringBuilder sb = new StringBuilder();
             // Each property read here (state, MaxDanteNetworks, the interface summary) queries the
             // native client again. Values can differ between lines if the state changes meanwhile.
-            string status = Module1.it((cmm_connection_state_t)ConnectionState);
+            string status = Module1.ConnectionStateToString((cmm_connection_state_t)ConnectionState);
             Version dantePluginVersion = ManagerVersion;
             sb.Append("Dante CMM Client \"").Append(m_processName).Append("\" [").Append(status).AppendLine("]");
             sb.Append("Manager v").Append(dantePluginVersion).Append(", max networks: ").Append(MaxDanteNetworks).AppendLine();
@@ -418,7 +479,7 @@ namespace SolteRen.ConMon
         /// <summary>
         /// Instance registry.
         /// </summary>
-        internal static InstanceRegistry Instances = new InstanceRegistry(IntPtrEqualityComparer.Instance);
+        internal static IntPtrDictionary Instances = new IntPtrDictionary(IntPtrEqualityComparer.Instance);
        
         private static TraceSource s_traceSource;
         private string m_processName;

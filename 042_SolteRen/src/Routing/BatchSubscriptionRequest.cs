@@ -57,7 +57,7 @@ namespace SolteRen.Routing
                     sizeInBytes = UInt64.MaxValue;
                 }
 
-                dr_batch_subscription* batchSubscriptions = (dr_batch_subscription*)DanteLib.conmon_alloc(sizeInBytes);
+                dr_batch_subscription* batchSubscriptions = (dr_batch_subscription*)Module1.AllocateMemory(sizeInBytes);
     
                 // The pointer is kept so that FreeResources can release the block. Calling this
                 // again before that overwrites and leaks the previous block.
@@ -70,14 +70,14 @@ namespace SolteRen.Routing
         /// <summary>
         /// frees these subscriptions, in the DataManager (native) thread.
         /// </summary>
-        unsafe internal override void FreeResources()
+        unsafe internal void FreeResources()
         {
             dr_batch_subscription* nativeSubscriptions = (dr_batch_subscription*)this.m_pointerToBatch.ToPointer();
             // Zeroing the pointer after the free makes a second call do nothing instead of freeing
             // the block twice.
             if (nativeSubscriptions != null)
             {
-                DanteLib.conmon_free((void*)nativeSubscriptions);
+                Module1.FreeMemory((void*)nativeSubscriptions);
                 m_pointerToBatch = IntPtr.Zero;
             }
         }

@@ -10,12 +10,30 @@ namespace SolteRen.Routing
     /// </summary>
     public abstract partial class RxFlow : Flow, IDisposable
     {
+        protected RxFlow(IntPtr id)
+            : base(id)
+        {
+        }
+
         /// <summary>
         /// not implemented
         /// </summary>
         public override bool RefreshProperties()
         {
             return false;
+        }
+
+        /// <summary>
+        /// Releases this object's reference to the native flow; its id is then invalid.
+        /// </summary>
+        private unsafe void ReleaseReference()
+        {
+            dr_handle* handle = (dr_handle*)GetId().ToPointer();
+            if (handle != null)
+            {
+                Module1.dr_rxflow_release(&handle);
+                ProcessIdInvalidated();
+            }
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool solteRenDisposing)

@@ -7,6 +7,18 @@ namespace SolteRen.Routing
     /// </summary>
     public class Subscription
     {
+        /// <summary>
+        /// A subscription to the named channel of the named device; the names are kept in native
+        /// form for as long as this object lives.
+        /// </summary>
+        public unsafe Subscription(string deviceName, string channelName)
+        {
+            m_deviceName = deviceName;
+            m_channelName = channelName;
+            m_marshalContext = new msclr.interop.marshal_context();
+            m_deviceNameChars = m_marshalContext.marshal_as(deviceName);
+            m_channelNameChars = m_marshalContext.marshal_as(channelName);
+        }
 
         /// <summary>
         /// used internally by PInvoke to make a native dapi_batch_subscription_t

@@ -1,6 +1,5 @@
 using System;
 
-using DanteFormat;
 
 namespace SolteRen.Routing
 {

@@ -10,6 +10,11 @@ namespace SolteRen.Routing
     /// </summary>
     public abstract partial class TxFlow : Flow, IDisposable
     {
+        protected TxFlow(IntPtr id)
+            : base(id)
+        {
+        }
+
 
         abstract protected TxChannel GetTxChannel(IntPtr handle);
 
@@ -20,6 +25,19 @@ namespace SolteRen.Routing
         {
             // not implemented
             return false;
+        }
+
+        /// <summary>
+        /// Releases this object's reference to the native flow; its id is then invalid.
+        /// </summary>
+        private unsafe void ReleaseReference()
+        {
+            dr_handle* handle = (dr_handle*)GetId().ToPointer();
+            if (handle != null)
+            {
+                Module1.dr_txflow_release(&handle);
+                ProcessIdInvalidated();
+            }
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool solteRenDisposing)

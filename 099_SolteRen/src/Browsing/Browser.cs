@@ -334,6 +334,16 @@ namespace SolteRen.Browsing
         }
 
         /// <summary>
+        /// Handles a change to the Dante network.
+        /// </summary>
+        internal void HandleNetworkChanged()
+        {
+            OnNetworkChanged();
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
         /// Handles a change to the status of a node of interest.
         /// </summary>
         internal unsafe void HandleNodeChanged(db_node_t* nodeId, db_node_change_t change)

@@ -157,7 +157,7 @@ namespace SolteRen.Browsing
                     }
                     GC.KeepAlive(this);
                 }
-                return BrowseTypes.DANTE_BROWSE_NONE;
+                return (BrowseTypes)0;
             }
         }
 
@@ -346,6 +346,11 @@ namespace SolteRen.Browsing
         }
 
         internal nint DapiResourceId { get { return m_dapiResourceId; } }
+
+        /// <summary>
+        /// A zero handle marks an invalidated device.
+        /// </summary>
+        private bool DapiResourceIdIsValid { get { return m_dapiResourceId != 0; } }
 
         /// <summary>
         /// Only reachable from RevalidateOrBuild. Identity fields stay null until the first

@@ -113,6 +113,44 @@ namespace SolteRen.Browsing
             }
         }
 
+        /// <summary>
+        /// Returns the descriptor already registered with this SDP's GUID, moved over to the new
+        /// native resource, otherwise a new one; built is true only in the last case. Returns null
+        /// when the resource has no descriptor.
+        /// </summary>
+        internal static unsafe Sdp RevalidateOrBuild(IntPtr dapiResourceId, ref bool built)
+        {
+            built = false;
+            dante_sdp_descriptor* sdpDescriptor = null;
+            Module1.db_browse_sdp_get_descriptor((db_browse_sdp*)dapiResourceId.ToPointer(), &sdpDescriptor);
+            if (sdpDescriptor == null)
+            {
+                return null;
+            }
+
+            Sdp sdp = Get(GetGuid(sdpDescriptor));
+            if (sdp != null)
+            {
+                sdp.ReplaceDapiResourceId(dapiResourceId);
+                return sdp;
+            }
+
+            built = true;
+            sdp = new Sdp(dapiResourceId);
+            sdp.Refresh();
+            return sdp;
+        }
+
+        /// <summary>
+        /// Gets the native descriptor of this SDP's resource.
+        /// </summary>
+        private unsafe dante_sdp_descriptor* GetDanteSdpDescriptor()
+        {
+            dante_sdp_descriptor* sdpDescriptor = null;
+            Module1.db_browse_sdp_get_descriptor((db_browse_sdp*)m_dapiResourceId.ToPointer(), &sdpDescriptor);
+            return sdpDescriptor;
+        }
+
         private unsafe static string GetGuid(dante_sdp_descriptor* sdpDescriptor)
         {
             StringBuilder guid = new StringBuilder();

@@ -20,10 +20,10 @@ namespace SolteRen.ConMon
         {
             StringBuilder sb = new StringBuilder();
 
-            byte audio_chans_per_tdm = NativeMethods.conmon_fenrovo_audio_interface_get_chans_per_tdm(messageBody);
-            byte audio_framing = NativeMethods.conmon_fenrovo_audio_interface_get_framing(messageBody);
-            byte audio_alignment = NativeMethods.conmon_fenrovo_audio_interface_get_alignment(messageBody);
-            byte audio_channel_mapping = NativeMethods.conmon_fenrovo_audio_interface_get_channel_mapping(messageBody);
+            byte audio_chans_per_tdm = Module1.conmon_fenrovo_audio_interface_get_chans_per_tdm(messageBody);
+            byte audio_framing = Module1.conmon_fenrovo_audio_interface_get_framing(messageBody);
+            byte audio_alignment = Module1.conmon_fenrovo_audio_interface_get_alignment(messageBody);
+            byte audio_channel_mapping = Module1.conmon_fenrovo_audio_interface_get_channel_mapping(messageBody);
 
             sb.AppendFormat("  audio chans per tdm = {0}", audio_chans_per_tdm).AppendLine();
             sb.AppendFormat("  audio framing = {0}", audio_framing).AppendLine();

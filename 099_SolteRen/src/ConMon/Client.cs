@@ -114,9 +114,9 @@ namespace SolteRen.ConMon {
                 }
 
                 conmon_client* clientPtr = (conmon_client*)m_dapiResourceId;
-                uint hr = DCMA.conmon_client_auto_connect(clientPtr);
+                uint hr = Module1.conmon_client_auto_connect(clientPtr);
                 if (hr != 0u) {
-                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed auto-connecting client: {0}", new object[] { DCMA.hl((Result)hr) });
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed auto-connecting client: {0}", new object[] { Module1.ResultToString((Result)hr) });
                 }
 
                 GC.KeepAlive(this);
@@ -136,12 +136,12 @@ namespace SolteRen.ConMon {
                 }
 
                 conmon_client* clientPtr = (conmon_client*)m_dapiResourceId;
-                uint hr = DCMA.conmon_client_disconnect(clientPtr);
+                uint hr = Module1.conmon_client_disconnect(clientPtr);
                 if (hr == 0u) {
                     ProcessConnectionStateChanged();
                 }
                 else {
-                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed disconnecting client: {0}", new object[] { DCMA.hl((Result)hr) });
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed disconnecting client: {0}", new object[] { Module1.ResultToString((Result)hr) });
                 }
 
                 GC.KeepAlive(this);
@@ -163,7 +163,7 @@ namespace SolteRen.ConMon {
 
         public unsafe Version ServerVersion {
             get {
-                dante_version* v = DCMA.conmon_client_get_server_version((conmon_client*)m_dapiResourceId);
+                dante_version* v = Module1.conmon_client_get_server_version((conmon_client*)m_dapiResourceId);
                 GC.KeepAlive(this);
                 // A null native pointer means no server version is known, and Version.Null is
                 // returned in that case.
@@ -173,7 +173,7 @@ namespace SolteRen.ConMon {
 
         public unsafe string DanteDeviceName {
             get {
-                string danteDevicName = new string(DCMA.conmon_client_get_dante_device_name((conmon_client*)m_dapiResourceId));
+                string danteDevicName = new string(Module1.conmon_client_get_dante_device_name((conmon_client*)m_dapiResourceId));
                 GC.KeepAlive(this);
                 return danteDevicName;
             }
@@ -181,7 +181,7 @@ namespace SolteRen.ConMon {
 
         public unsafe InstanceId InstanceId {
             get {
-                dante_instance_id* instanceId = DCMA.conmon_client_get_instance_id((conmon_client*)m_dapiResourceId);
+                dante_instance_id* instanceId = Module1.conmon_client_get_instance_id((conmon_client*)m_dapiResourceId);
                 GC.KeepAlive(this);
                 // Returns null when the native call gives no instance id.
                 return instanceId != null ? new InstanceId(*instanceId) : null;
@@ -190,7 +190,7 @@ namespace SolteRen.ConMon {
 
         public unsafe string DnsDomainName {
             get {
-                string dnsDomainName = new string(DCMA.conmon_client_get_dns_domain_name((conmon_client*)m_dapiResourceId));
+                string dnsDomainName = new string(Module1.conmon_client_get_dns_domain_name((conmon_client*)m_dapiResourceId));
                 GC.KeepAlive(this);
                 return dnsDomainName;
             }
@@ -200,7 +200,7 @@ namespace SolteRen.ConMon {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
                 // Only a native value of exactly 1 counts as active.
-                bool activeMeteringChannel = DCMA.conmon_client_is_metering_channel_active((conmon_client*)m_dapiResourceId) == 1u;
+                bool activeMeteringChannel = Module1.conmon_client_is_metering_channel_active((conmon_client*)m_dapiResourceId) == 1u;
                 GC.KeepAlive(this);
                 return activeMeteringChannel;
             }
@@ -243,7 +243,7 @@ namespace SolteRen.ConMon {
             s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "RECV: Connection State Changed.");
 
             ClientState prevState = m_connectionState;
-            ClientState state = (ClientState)DCMA.conmon_client_state((conmon_client*)m_dapiResourceId);
+            ClientState state = (ClientState)Module1.conmon_client_state((conmon_client*)m_dapiResourceId);
             if (state == m_connectionState) {
                 GC.KeepAlive(this);
                 return;
@@ -253,6 +253,49 @@ namespace SolteRen.ConMon {
             s_traceSource.TraceEvent(TraceEventType.Information, 0, "Connection state changed to {0}.", new object[] { state });
             HandleStateChanged(prevState);
 
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Completes the tracked request with this native request id and counts its response time.
+        /// Responses for ids not tracked are traced and dropped.
+        /// </summary>
+        internal unsafe void ProcessRequestResponse(void* requestId, uint error) {
+            lock (m_requests) {
+                Request request = m_requests.GetById(requestId);
+                if (request == null) {
+                    s_traceSource.TraceEvent(TraceEventType.Warning, 0, "RECV: Response for unknown request ({0}).", new object[] { Module1.ResultToString((Result)error) });
+                    GC.KeepAlive(this);
+                    return;
+                }
+
+                m_requests.Remove(request);
+                uint responseTime = (uint)request.Age;
+                lock (m_diagnosticSummaryLock) {
+                    ++m_diagResponseCountDelta;
+                    m_diagResponseTimeDelta += responseTime;
+                    if (responseTime > m_diagResponseTimeDeltaMax) {
+                        m_diagResponseTimeDeltaMax = responseTime;
+                    }
+                }
+
+                request.ProcessResponse(error);
+            }
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Wraps each changed native subscription and passes them all to the override at once.
+        /// </summary>
+        internal unsafe void ProcessSubscriptionsChanged(uint numChanges, conmon_client_subscription** changes) {
+            s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "RECV: Subscriptions Changed ({0}).", new object[] { numChanges });
+            ClientSubscription[] changedSubscriptions = new ClientSubscription[numChanges];
+            for (uint i = 0; i < numChanges; ++i) {
+                changedSubscriptions[i] = new ClientSubscription(new IntPtr(changes[i]));
+            }
+
+            ProcessSubscriptionChanges(changedSubscriptions);
             GC.KeepAlive(this);
         }
 
@@ -282,7 +325,7 @@ namespace SolteRen.ConMon {
             }
             else {
                 uint limit = config.RequestLimit;
-                uint achievedLimit = DCMA.conmon_client_set_request_limit((conmon_client*)m_dapiResourceId, limit);
+                uint achievedLimit = Module1.conmon_client_set_request_limit((conmon_client*)m_dapiResourceId, limit);
                 if (achievedLimit == limit) {
                     s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "Request limit of {0} was successfully configured.", new object[] { limit });
                 }
@@ -298,7 +341,7 @@ namespace SolteRen.ConMon {
         }
 
         internal unsafe void ProcessEvent(conmon_client_event* ev) {
-            uint evFlags = DCMA.conmon_client_event_get_flags(ev);
+            uint evFlags = Module1.conmon_client_event_get_flags(ev);
 
             if ((evFlags & DomainChangingFlag) != 0u) {
                 HandleDomainChangingEvent();
@@ -311,7 +354,7 @@ namespace SolteRen.ConMon {
             if ((evFlags & DdmConnectionChangedFlag) != 0u) {
                 // The DDM connection state is read from the client at the time the event is
                 // handled, not taken from the event itself.
-                HandleDdmConnectionChangedEvent(DCMA.conmon_client_get_ddm_is_connected((conmon_client*)m_dapiResourceId) != 0u);
+                HandleDdmConnectionChangedEvent(Module1.conmon_client_get_ddm_is_connected((conmon_client*)m_dapiResourceId) != 0u);
             }
 
             if ((evFlags & MaxBodySizeChangedFlag) != 0u) {
@@ -353,7 +396,7 @@ namespace SolteRen.ConMon {
                 ++m_diagMonitorRecvDelta;
             }
 
-            if (DCMA.conmon_vendor_id_equals(DCMA.conmon_message_head_get_vendor_id(head), DCMA.CONMON_VENDOR_ID_FENROVO) != 0u) {
+            if (Module1.conmon_vendor_id_equals(Module1.conmon_message_head_get_vendor_id(head), Module1.CONMON_VENDOR_ID_FENROVO) != 0u) {
                 s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "RECV: Monitoring Message ({0}, {1}).", new object[] { chType, chDirection });
                 if (chType == ChannelType.Metering) {
                     ProcessMeteringMessage(chDirection, new MeteringRxMessage(head, body));
@@ -393,7 +436,7 @@ namespace SolteRen.ConMon {
 
         protected unsafe uint PendingRequestCount {
             get {
-                uint requests = DCMA.conmon_client_requests_pending((conmon_client*)m_dapiResourceId);
+                uint requests = Module1.conmon_client_requests_pending((conmon_client*)m_dapiResourceId);
                 GC.KeepAlive(this);
                 return requests;
             }
@@ -417,9 +460,9 @@ namespace SolteRen.ConMon {
         protected unsafe void CancelRequest(Request request, [MarshalAs(UnmanagedType.U1)]bool isTimeOut) {
             s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "CancelRequest: cancelling {0}.", new object[] { request });
             lock (m_requests) {
-                DCMA.conmon_client_request_cancel((conmon_client*)m_dapiResourceId, request.Id);
+                Module1.conmon_client_request_cancel((conmon_client*)m_dapiResourceId, request.Id);
                 m_requests.Remove(request);
-                Result code = isTimeOut ? Result.AUD_ERR_TIMED_OUT : Result.AUD_ERR_CANCELLED;
+                Result code = isTimeOut ? Result.AUD_ERR_TIMEDOUT : Result.AUD_ERR_CANCELLED;
                 request.ProcessResponse(code);
             }
 
@@ -428,7 +471,7 @@ namespace SolteRen.ConMon {
 
         protected unsafe ushort MaxSubscriptions {
             get {
-                ushort subscriptions = DCMA.conmon_client_max_subscriptions((conmon_client*)m_dapiResourceId);
+                ushort subscriptions = Module1.conmon_client_max_subscriptions((conmon_client*)m_dapiResourceId);
                 GC.KeepAlive(this);
                 return subscriptions;
             }
@@ -441,8 +484,8 @@ namespace SolteRen.ConMon {
 
                 // The native client keeps subscriptions in fixed slots up to MaxSubscriptions,
                 // with null marking an empty slot, so every index must be checked.
-                for (int i = 0, maxS = DCMA.conmon_client_max_subscriptions(pThis); i < maxS; ++i) {
-                    if (DCMA.conmon_client_subscription_at_index(pThis, (ushort)i) != null) {
+                for (int i = 0, maxS = Module1.conmon_client_max_subscriptions(pThis); i < maxS; ++i) {
+                    if (Module1.conmon_client_subscription_at_index(pThis, (ushort)i) != null) {
                         n = (ushort)(n + 1u);
                     }
                 }
@@ -457,8 +500,8 @@ namespace SolteRen.ConMon {
                 List<ClientSubscription> subs = new List<ClientSubscription>();
                 conmon_client* pThis = (conmon_client*)m_dapiResourceId;
 
-                for (int i = 0, maxS = DCMA.conmon_client_max_subscriptions(pThis); i < maxS; ++i) {
-                    conmon_client_subscription* pSub = DCMA.conmon_client_subscription_at_index(pThis, (ushort)i);
+                for (int i = 0, maxS = Module1.conmon_client_max_subscriptions(pThis); i < maxS; ++i) {
+                    conmon_client_subscription* pSub = Module1.conmon_client_subscription_at_index(pThis, (ushort)i);
                     if (pSub != null) {
                         IntPtr s = new IntPtr(pSub);
                         subs.Add(new ClientSubscription(s));
@@ -479,7 +522,7 @@ namespace SolteRen.ConMon {
 
         [return: MarshalAs(UnmanagedType.U1)]
         protected unsafe bool IsGloballySubscribedOnChannel(ChannelType channelType) {
-            bool result = DCMA.conmon_client_is_subscribed_global((conmon_client*)m_dapiResourceId, (ushort)channelType) != 0u;
+            bool result = Module1.conmon_client_is_subscribed_global((conmon_client*)m_dapiResourceId, (ushort)channelType) != 0u;
             GC.KeepAlive(this);
             return result;
         }
@@ -505,8 +548,8 @@ namespace SolteRen.ConMon {
             // Body sizes are refreshed on each connection, because the limits come from the server
             // the client has just connected to.
             if (connectionState == ClientState.Connected) {
-                s_controlMessageMaxBodySize = (uint)DCMA.conmon_client_control_message_max_body_size((conmon_client*)m_dapiResourceId);
-                s_monitoringMessageMaxBodySize = (uint)DCMA.conmon_client_monitoring_message_max_body_size((conmon_client*)m_dapiResourceId);
+                s_controlMessageMaxBodySize = (uint)Module1.conmon_client_control_message_max_body_size((conmon_client*)m_dapiResourceId);
+                s_monitoringMessageMaxBodySize = (uint)Module1.conmon_client_monitoring_message_max_body_size((conmon_client*)m_dapiResourceId);
                 Version ver = ServerVersion;
                 s_traceSource.TraceInformation("ConMon server v" + ver);
             }
@@ -661,7 +704,7 @@ namespace SolteRen.ConMon {
         private unsafe void ReleaseNativeClient() {
             if (m_dapiResourceId != IntPtr.Zero) {
                 conmon_client* pResource = (conmon_client*)m_dapiResourceId;
-                    DCMA.conmon_client_delete(pResource);
+                    Module1.conmon_client_delete(pResource);
                     Instances.Deregister(m_dapiResourceId);
                     m_dapiResourceId = IntPtr.Zero;
             }
@@ -670,8 +713,8 @@ namespace SolteRen.ConMon {
 
         private unsafe void HandleMaxBodySizeChangedEvent() {
             // Both limits are static, so the new values apply to every client.
-            s_controlMessageMaxBodySize = (uint)DCMA.conmon_client_control_message_max_body_size((conmon_client*)m_dapiResourceId);
-            s_monitoringMessageMaxBodySize = (uint)DCMA.conmon_client_monitoring_message_max_body_size((conmon_client*)m_dapiResourceId);
+            s_controlMessageMaxBodySize = (uint)Module1.conmon_client_control_message_max_body_size((conmon_client*)m_dapiResourceId);
+            s_monitoringMessageMaxBodySize = (uint)Module1.conmon_client_monitoring_message_max_body_size((conmon_client*)m_dapiResourceId);
             GC.KeepAlive(this);
         }
 

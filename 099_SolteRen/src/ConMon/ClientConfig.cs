@@ -52,31 +52,31 @@ namespace SolteRen.ConMon
         /// </summary>
         public unsafe void SetMeteringChannelEnabled([MarshalAs(UnmanagedType.U1)] bool state)
         {
-            ThisAssembly.conmon_client_config_set_metering_channel_enabled(m_handle, (!state) ? 0u : 1u);
+            Module1.conmon_client_config_set_metering_channel_enabled(m_handle, (!state) ? 0u : 1u);
             GC.KeepAlive(this);
         }
 
         public unsafe void SetMeteringChannelPort(ushort portNumber)
         {
-            ThisAssembly.conmon_client_config_set_metering_channel_port(m_handle, portNumber);
+            Module1.conmon_client_config_set_metering_channel_port(m_handle, portNumber);
             GC.KeepAlive(this);
         }
 
         public unsafe void SetAllowMeteringChannelInitFailure([MarshalAs(UnmanagedType.U1)] bool state)
         {
-            ThisAssembly.conmon_client_config_allow_metering_channel_init_failure(m_handle, (!state) ? 0u : 1u);
+            Module1.conmon_client_config_allow_metering_channel_init_failure(m_handle, (!state) ? 0u : 1u);
             GC.KeepAlive(this);
         }
 
         public unsafe void SetSerialChannelEnabled([MarshalAs(UnmanagedType.U1)] bool state)
         {
-            ThisAssembly.conmon_client_config_set_serial_channel_enabled(m_handle, (!state) ? 0u : 1u);
+            Module1.conmon_client_config_set_serial_channel_enabled(m_handle, (!state) ? 0u : 1u);
             GC.KeepAlive(this);
         }
 
         public unsafe void SetVendorBroadcastChannelEnabled([MarshalAs(UnmanagedType.U1)] bool state)
         {
-            ThisAssembly.conmon_client_config_set_vendor_broadcast_channel_enabled(m_handle, (!state) ? 0u : 1u);
+            Module1.conmon_client_config_set_vendor_broadcast_channel_enabled(m_handle, (!state) ? 0u : 1u);
             GC.KeepAlive(this);
         }
 
@@ -96,7 +96,7 @@ namespace SolteRen.ConMon
             // Clearing the handle makes a repeated dispose call do nothing.
             if (handle != null)
             {
-                ThisAssembly.conmon_client_config_delete(handle);
+                Module1.conmon_client_config_delete(handle);
                 m_handle = null;
             }
 

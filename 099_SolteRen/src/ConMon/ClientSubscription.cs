@@ -57,6 +57,26 @@ namespace SolteRen.ConMon {
         }
 
         /// <summary>
+        /// The client's subscription to the given channel type of the named device; the name is
+        /// kept in native form for as long as this object lives.
+        /// </summary>
+        internal unsafe ClientSubscription(IntPtr dapiClientResourceId, ChannelType channelType, String deviceName) {
+            this.m_channelType = channelType;
+            this.m_deviceName = deviceName;
+            this.m_marshalContext = new marshal_context();
+            this.m_deviceNameChars = this.m_marshalContext.marshal_as(deviceName);
+            this.m_isValid = false;
+            this.m_instanceId = null;
+            this.m_addresses = null;
+            this.m_rxStatus = RxStatus.None;
+
+            conmon_client_subscription* handle = Module1.conmon_client_get_subscription(
+                (conmon_client*)dapiClientResourceId.ToPointer(), (ushort)channelType, this.m_deviceNameChars);
+            this.Validate(new IntPtr(handle));
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
         /// Invalidate runs first so the object is already unusable before the marshalling context
         /// and its string are released.
         /// </summary>

@@ -45,6 +45,43 @@ namespace SolteRen.ConMon
             ExtractData(bodySize, messageBody);
         }
 
+        /// <summary>
+        /// Reads the clock source, clock and servo states, preferred flag, mute flags and the state
+        /// of each port, and keeps a text description of them.
+        /// </summary>
+        private void ExtractData(ushort bodySize, conmon_message_body_t* messageBody)
+        {
+            this.m_clockSource = Module1.conmon_fenrovo_clocking_status_get_clock_source(messageBody);
+            this.m_clockState = Module1.conmon_fenrovo_clocking_status_get_clock_state(messageBody);
+            this.m_servoState = Module1.conmon_fenrovo_clocking_status_get_servo_state(messageBody);
+            this.m_preferredMaster = Module1.conmon_fenrovo_clocking_status_is_clock_preferred(messageBody);
+
+            // Any mute flag set means the clock is muted; the reason names the flags.
+            ushort muteFlags = Module1.conmon_fenrovo_clocking_status_get_mute_flags(messageBody);
+            this.m_muteReason = muteFlags != 0 ? string.Format("mute flags 0x{0:X4}", muteFlags) : string.Empty;
+
+            var builder = new System.Text.StringBuilder();
+            builder.AppendFormat("  clock source = {0}", new string(Module1.conmon_fenrovo_clock_source_string(this.m_clockSource))).AppendLine();
+            builder.AppendFormat("  clock state = {0}", new string(Module1.conmon_fenrovo_clock_state_string(this.m_clockState))).AppendLine();
+            builder.AppendFormat("  servo state = {0}", new string(Module1.conmon_fenrovo_servo_state_string(this.m_servoState))).AppendLine();
+            builder.AppendFormat("  preferred = {0}", this.m_preferredMaster).AppendLine();
+            builder.AppendFormat("  mute flags = 0x{0:X4}", muteFlags).AppendLine();
+
+            ushort numPorts = Module1.conmon_fenrovo_clocking_status_num_ports(messageBody);
+            builder.AppendFormat("  num ports = {0}", numPorts).AppendLine();
+            this.m_clockPortData = new List<ClkPortData>(numPorts);
+            for (ushort index = 0; index < numPorts; ++index)
+            {
+                ushort state = Module1.conmon_fenrovo_clocking_status_get_port_state(messageBody, Module1.conmon_fenrovo_port_status_ext2_get_port_at_index(messageBody, index));
+                ushort networkIndex = Module1.conmon_fenrovo_clocking_status_get_port_network_index(messageBody, Module1.conmon_fenrovo_port_status_ext3_get_port_at_index(messageBody, index));
+                this.m_clockPortData.Add(new ClkPortData(state, networkIndex));
+                builder.AppendFormat("    {0} : {1} (network {2})", index, new string(Module1.conmon_fenrovo_port_state_string(state)), networkIndex).AppendLine();
+            }
+
+            this.m_description = builder.ToString();
+            GC.KeepAlive(this);
+        }
+
         public ushort ClockSource
         {
             get { return this.m_clockSource; }

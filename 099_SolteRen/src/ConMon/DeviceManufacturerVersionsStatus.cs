@@ -22,6 +22,29 @@ namespace SolteRen.ConMon
         private uint m_firmwareVersionBuild;
         private uint m_capabilities;
 
+        internal DeviceManufacturerVersionsStatus(conmon_message_body_t* body)
+        {
+            if (body == null) { throw new ArgumentNullException("body"); }
+
+            this.m_manufacturerId = new VendorId(Module1.conmon_fenrovo_manf_versions_status_get_manufacturer(body));
+            this.m_manufacturerName = new string(Module1.conmon_fenrovo_manf_versions_status_get_manufacturer_name(body));
+            this.m_modelName = new string(Module1.conmon_fenrovo_manf_versions_status_get_model_name(body));
+            // The model version comes packed as major.minor.bugfix in 8, 8 and 16 bits.
+            uint packed = Module1.conmon_fenrovo_manf_versions_status_get_model_version(body);
+            this.m_modelVersion = new Version((byte)(packed >> 24), (byte)(packed >> 16), (ushort)packed);
+            this.m_modelVersionString = new string(Module1.conmon_fenrovo_manf_versions_status_get_model_version_string(body));
+            this.m_serialId = new DeviceId(Module1.conmon_fenrovo_manf_versions_status_get_serial_id(body));
+            dante_version version;
+            dante_version_build build;
+            Module1.conmon_fenrovo_manf_versions_status_get_software_version_build(body, &version, &build);
+            this.m_softwareVersion = new Version(version);
+            this.m_softwareVersionBuild = build.build_number;
+            Module1.conmon_fenrovo_manf_versions_status_get_firmware_version_build(body, &version, &build);
+            this.m_firmwareVersion = new Version(version);
+            this.m_firmwareVersionBuild = build.build_number;
+            this.m_capabilities = Module1.conmon_fenrovo_manf_versions_status_get_capabilities(body);
+        }
+
         #region Properties
         public VendorId ManufacturerId
         {

@@ -23,18 +23,18 @@ namespace SolteRen.ConMon
         {
             if (body == null) { throw new ArgumentNullException("body"); }
             
-            this.m_currentRate = NativeMethods.conmon_fenrovo_srate_get_current(body);
-            this.m_newRate = NativeMethods.conmon_fenrovo_srate_get_new(body);
-            this.m_mode = (DeviceSampleRateMode)NativeMethods.conmon_fenrovo_srate_get_mode(body);
+            this.m_currentRate = Module1.conmon_fenrovo_srate_get_current(body);
+            this.m_newRate = Module1.conmon_fenrovo_srate_get_new(body);
+            this.m_mode = (DeviceSampleRateMode)Module1.conmon_fenrovo_srate_get_mode(body);
 
-            uint numAvailable = NativeMethods.conmon_fenrovo_srate_get_available_count(body);
+            uint numAvailable = Module1.conmon_fenrovo_srate_get_available_count(body);
             this.m_availableRates = new uint[numAvailable];
 
             for (uint index = 0; index < numAvailable; ++index)
             {
                 // m_availableRates is a list of sample rates with no carried meaning as to the index being a
                 //  particular rate index, the index here is simply for iteration
-                this.m_availableRates[index] = NativeMethods.conmon_fenrovo_srate_get_available(body, index);
+                this.m_availableRates[index] = Module1.conmon_fenrovo_srate_get_available(body, index);
             }
         }
 

@@ -24,6 +24,28 @@ namespace SolteRen.ConMon
         /// Every bit of the capability must be set. For example, with capability 0x6 and
         /// capabilities 0x4 the result is false.
         /// </summary>
+        internal DeviceVersionsStatus(conmon_message_body_t* body)
+        {
+            if (body == null) { throw new ArgumentNullException("body"); }
+
+            dante_version version;
+            dante_version_build build;
+            Module1.conmon_fenrovo_versions_status_get_dante_software_version_build(body, &version, &build);
+            this.m_danteSoftwareVersion = new Version(version);
+            this.m_danteSoftwareVersionBuild = build.build_number;
+            Module1.conmon_fenrovo_versions_status_get_dante_firmware_version_build(body, &version, &build);
+            this.m_danteFirmwareVersion = new Version(version);
+            this.m_danteFirmwareVersionBuild = build.build_number;
+            // The API and uboot versions come packed as major.minor.bugfix in 8, 8 and 16 bits.
+            uint packed = Module1.conmon_fenrovo_versions_status_get_dante_api_version(body);
+            this.m_danteApiVersion = new Version((byte)(packed >> 24), (byte)(packed >> 16), (ushort)packed);
+            packed = Module1.conmon_fenrovo_versions_status_get_uboot_version(body);
+            this.m_ubootVersion = new Version((byte)(packed >> 24), (byte)(packed >> 16), (ushort)packed);
+            this.m_modelId = new FenrovoModelId(Module1.conmon_fenrovo_versions_status_get_dante_model_id(body));
+            this.m_modelName = new string(Module1.conmon_fenrovo_versions_status_get_dante_model_name(body));
+            this.m_capabilities = Module1.conmon_fenrovo_versions_status_get_capability_flags(body);
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         private bool CheckCapability(conmon_capability capability)
         {

@@ -74,7 +74,7 @@ namespace SolteRen.ConMon
         internal unsafe void ProcessMessage(ChannelType channelType, ChannelDirection direction, conmon_message_head* head,
             conmon_message_body_t* body)
         {
-            ushort messageType = ThisAssembly.conmon_fenrovo_message_get_type(body);
+            ushort messageType = Module1.conmon_fenrovo_message_get_type(body);
             switch (messageType)
             {
                 // The topology change carries no payload, so only the source device is passed on.
@@ -173,8 +173,8 @@ namespace SolteRen.ConMon
             messageHead_ = new MessageHead(messageHead);
             DeviceId sourceDeviceId = messageHead_.SourceDeviceId;
             // The head's body size is passed to each interface so its parse stays inside the body.
-            bodyMaxSize = ThisAssembly.conmon_message_head_get_body_size(messageHead);
-            n_1 = ThisAssembly.conmon_fenrovo_interface_status_num_interfaces(messageBody);
+            bodyMaxSize = Module1.conmon_message_head_get_body_size(messageHead);
+            n_1 = Module1.conmon_fenrovo_interface_status_num_interfaces(messageBody);
             // When n_1 is 0, the handler still receives an empty array.
             networkInterfaces = new NetworkInterfaceStatus[(int)n_1];
             n = n_1;
@@ -191,8 +191,8 @@ namespace SolteRen.ConMon
             int j, n;
             var messageHead_ = new MessageHead(messageHead);
             DeviceId sourceDeviceId = messageHead_.SourceDeviceId;
-            ushort bodyMaxSize = ThisAssembly.conmon_message_head_get_body_size(messageHead);
-            ushort numConfigs = ThisAssembly.conmon_fenrovo_switch_vlan_status_num_configs(messageBody);
+            ushort bodyMaxSize = Module1.conmon_message_head_get_body_size(messageHead);
+            ushort numConfigs = Module1.conmon_fenrovo_switch_vlan_status_num_configs(messageBody);
             // When there are no configs, no update is raised at all, unlike the interface status
             // message, which still reports an empty array.
             if (numConfigs != 0)
@@ -200,10 +200,10 @@ namespace SolteRen.ConMon
                 ushort maxVlans;
                 SwitchVlanConfig[] configs;
                 SwitchVlanId id =
-                    (SwitchVlanId)ThisAssembly.conmon_fenrovo_switch_vlan_status_get_current_config_id(messageBody);
+                    (SwitchVlanId)Module1.conmon_fenrovo_switch_vlan_status_get_current_config_id(messageBody);
                 SwitchVlanId id_ =
-                    (SwitchVlanId)ThisAssembly.conmon_fenrovo_switch_vlan_status_get_reboot_config_id(messageBody);
-                maxVlans = ThisAssembly.conmon_fenrovo_switch_vlan_status_max_vlans(messageBody);
+                    (SwitchVlanId)Module1.conmon_fenrovo_switch_vlan_status_get_reboot_config_id(messageBody);
+                maxVlans = Module1.conmon_fenrovo_switch_vlan_status_max_vlans(messageBody);
                 configs = new SwitchVlanConfig[numConfigs];
                 n = numConfigs;
                 for (j = 0; j < n; ++j)
@@ -219,26 +219,26 @@ namespace SolteRen.ConMon
         {
             var messageHead_ = new MessageHead(messageHead);
             ProcessClockingStatus(messageHead_.SourceDeviceId,
-                new ClockingStatus(ThisAssembly.conmon_message_head_get_body_size(messageHead), messageBody));
+                new ClockingStatus(Module1.conmon_message_head_get_body_size(messageHead), messageBody));
         }
 
         private unsafe void ProcessMasterStatusMessage(conmon_message_head* head, conmon_message_body_t* body)
         {
             var messageHead_ = new MessageHead(head);
-            ProcessMasterStatus(messageHead_.SourceDeviceId, new MasterStatus(ThisAssembly.conmon_message_head_get_body_size(head), body));
+            ProcessMasterStatus(messageHead_.SourceDeviceId, new MasterStatus(Module1.conmon_message_head_get_body_size(head), body));
         }
 
         private unsafe void ProcessUnicastClockingStatusMessage(conmon_message_head* head, conmon_message_body_t* body)
         {
             var messageHead_ = new MessageHead(head);
-            ProcessUnicastClockingStatus(messageHead_.SourceDeviceId, new UnicastClockingStatus(ThisAssembly.conmon_message_head_get_body_size(head), body));
+            ProcessUnicastClockingStatus(messageHead_.SourceDeviceId, new UnicastClockingStatus(Module1.conmon_message_head_get_body_size(head), body));
         }
 
         unsafe void ProcessIfStatsStatusMessage(conmon_message_head* messageHead, conmon_message_body_t* messageBody)
         {
             var messageHead_ = new MessageHead(messageHead);
             ProcessInterfaceStatsStatus(messageHead_.SourceDeviceId,
-                new IfStatsStatus(ThisAssembly.conmon_message_head_get_body_size(messageHead), messageBody));
+                new IfStatsStatus(Module1.conmon_message_head_get_body_size(messageHead), messageBody));
         }
 
         unsafe void ProcessRoutingDeviceComponentChangeStatusMessage(ushort messageType, conmon_message_head* head,
@@ -283,7 +283,7 @@ namespace SolteRen.ConMon
                 case 259:
                 case 260:
                 case 261:
-                    indices = ThisAssembly.GetIdBytes(body);
+                    indices = Module1.GetIdBytes(body);
                     break;
                 default:
                     indices = null;
@@ -303,10 +303,10 @@ namespace SolteRen.ConMon
             DeviceId sourceDeviceId = messageHead.SourceDeviceId;
             // Only a native value of exactly 1 counts as ready. Any other nonzero value means not
             // ready.
-            ready = (ThisAssembly.conmon_fenrovo_routing_ready_status_is_ready(body) == 1u) ? 1 : 0;
-            numTx = ThisAssembly.conmon_fenrovo_routing_ready_status_num_txchannels(body);
-            numRx = ThisAssembly.conmon_fenrovo_routing_ready_status_num_rxchannels(body);
-            link = ThisAssembly.conmon_fenrovo_routing_ready_status_link(body);
+            ready = (Module1.conmon_fenrovo_routing_ready_status_is_ready(body) == 1u) ? 1 : 0;
+            numTx = Module1.conmon_fenrovo_routing_ready_status_num_txchannels(body);
+            numRx = Module1.conmon_fenrovo_routing_ready_status_num_rxchannels(body);
+            link = Module1.conmon_fenrovo_routing_ready_status_link(body);
             ProcessDeviceRoutingReadyUpdate(sourceDeviceId,
                 new RoutingReadyStatus(ready != 0, numTx, numRx, link));
         }
@@ -334,7 +334,7 @@ namespace SolteRen.ConMon
         {
             var messageHead_ = new MessageHead(head);
             ProcessAudioInterfaceStatus(messageHead_.SourceDeviceId,
-                new AudioInterfaceStatus(ThisAssembly.conmon_message_head_get_body_size(head), body));
+                new AudioInterfaceStatus(Module1.conmon_message_head_get_body_size(head), body));
         }
 
         unsafe void ProcessRxFlowErrorChangeMessage(conmon_message_head* head, conmon_message_body_t* body)
@@ -346,7 +346,7 @@ namespace SolteRen.ConMon
         unsafe void ProcessRxChannelRxErrorMessage(conmon_message_head* head, conmon_message_body_t* body)
         {
             var messageHead_ = new MessageHead(head);
-            ProcessRxChannelRxError(messageHead_.SourceDeviceId, new RxChannelRxErrorMessage(ThisAssembly.GetIdBytes(body)));
+            ProcessRxChannelRxError(messageHead_.SourceDeviceId, new RxChannelRxErrorMessage(Module1.GetIdBytes(body)));
         }
     }
 }

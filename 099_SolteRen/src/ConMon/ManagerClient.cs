@@ -7,7 +7,7 @@ using System.Runtime.ExceptionServices;
 using msclr.interop;
 
 using SolteRen.ConMon;
-using SolteRen.Utils;
+using static SolteRen.Utils;
 
 using System.Runtime.InteropServices;
 using System.Security;

@@ -54,6 +54,23 @@ namespace SolteRen.ConMon
             m_description = BuildDescription(name, index, macAddress);
         }
 
+        /// <summary>
+        /// The name, the index in brackets and, when there is one, the MAC address.
+        /// </summary>
+        private static unsafe string BuildDescription(string name, int index, byte* macAddress)
+        {
+            var description = new System.Text.StringBuilder();
+            description.Append(name).Append(" [").Append(index).Append("]");
+            if (macAddress != null)
+            {
+                for (int i = 0; i < NetworkInterfaceStatus.MacAddressSize; ++i)
+                {
+                    description.Append(i == 0 ? " " : ":").Append(macAddress[i].ToString("x2"));
+                }
+            }
+            return description.ToString();
+        }
+
         public sealed override string ToString()
         {
             return m_description;

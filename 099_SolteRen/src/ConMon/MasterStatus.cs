@@ -16,7 +16,7 @@ namespace SolteRen.ConMon
         {
             StringBuilder sb = new StringBuilder();
 
-            sbyte* pClockSubdomainName = NativeMethods.conmon_fenrovo_master_status_get_clock_subdomain_name(messageBody);
+            sbyte* pClockSubdomainName = Module1.conmon_fenrovo_master_status_get_clock_subdomain_name(messageBody);
 
             string readClockSubdomainName;
             if (pClockSubdomainName != null)
@@ -29,15 +29,15 @@ namespace SolteRen.ConMon
             }
 
             sb.Append("  clock subdomain name = ").Append(readClockSubdomainName).AppendLine();
-            ushort num_ports = NativeMethods.conmon_fenrovo_master_status_num_ports(messageBody);
+            ushort num_ports = Module1.conmon_fenrovo_master_status_num_ports(messageBody);
             sb.AppendFormat("  num ports = {0}", num_ports).AppendLine();
 
             // The loop counter is a Byte, so a port count above 255 would never end the loop
             // because the counter wraps.
             for (Byte port_num = 0; port_num < num_ports; ++port_num)
             {
-                ushort port_state = NativeMethods.conmon_fenrovo_master_status_port_state_at_index(messageBody, port_num);
-                sb.AppendFormat("    {0} : {1}", port_num, new string(NativeMethods.conmon_fenrovo_port_state_string(port_state))).AppendLine();
+                ushort port_state = Module1.conmon_fenrovo_master_status_port_state_at_index(messageBody, port_num);
+                sb.AppendFormat("    {0} : {1}", port_num, new string(Module1.conmon_fenrovo_port_state_string(port_state))).AppendLine();
             }
 
 

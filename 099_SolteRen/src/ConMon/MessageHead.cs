@@ -21,7 +21,7 @@ namespace SolteRen.ConMon
         {
             get
             {
-                var sequenceNumber = ThisAssembly.conmon_message_head_get_seqnum(m_handle);
+                var sequenceNumber = Module1.conmon_message_head_get_seqnum(m_handle);
                 GC.KeepAlive(this);
                 return sequenceNumber;
             }
@@ -31,7 +31,7 @@ namespace SolteRen.ConMon
         {
             get
             {
-                var num = ThisAssembly.conmon_message_head_get_body_size(m_handle);
+                var num = Module1.conmon_message_head_get_body_size(m_handle);
                 GC.KeepAlive(this);
                 return num;
             }
@@ -41,7 +41,7 @@ namespace SolteRen.ConMon
         {
             get
             {
-                VendorId type = new VendorId(ThisAssembly.conmon_message_head_get_vendor_id(m_handle));
+                VendorId type = new VendorId(Module1.conmon_message_head_get_vendor_id(m_handle));
                 GC.KeepAlive(this);
                 return type;
             }
@@ -51,7 +51,7 @@ namespace SolteRen.ConMon
         {
             get
             {
-                DeviceId id = new DeviceId(ThisAssembly.conmon_message_head_get_source_id(m_handle));
+                DeviceId id = new DeviceId(Module1.conmon_message_head_get_source_id(m_handle));
                 GC.KeepAlive(this);
                 return id;
             }
@@ -61,7 +61,7 @@ namespace SolteRen.ConMon
         {
             get
             {
-                var num = ThisAssembly.conmon_message_head_get_process_id(m_handle);
+                var num = Module1.conmon_message_head_get_process_id(m_handle);
                 GC.KeepAlive(this);
                 return num;
             }

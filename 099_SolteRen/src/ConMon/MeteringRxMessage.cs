@@ -49,6 +49,41 @@ namespace SolteRen.ConMon
         private unsafe byte* m_rxPeaks;
 
         /// <summary>
+        /// Reads the channel counts and the native peak buffers of a metering message; a message
+        /// that does not parse holds no channels.
+        /// </summary>
+        internal unsafe MeteringRxMessage(conmon_message_head* head, conmon_message_body_t* body)
+            : base(head, body)
+        {
+            byte version;
+            UInt16 numTxChannels;
+            UInt16 numRxChannels;
+            if (Module1.conmon_metering_message_parse(body, &version, &numTxChannels, &numRxChannels) != 0)
+            {
+                numTxChannels = 0;
+                numRxChannels = 0;
+            }
+
+            m_numTxChannels = numTxChannels;
+            m_numRxChannels = numRxChannels;
+            m_txPeaks = Module1.conmon_metering_message_get_peaks_const(body, (UInt16)ChannelDirection.TX);
+            m_rxPeaks = Module1.conmon_metering_message_get_peaks_const(body, (UInt16)ChannelDirection.RX);
+        }
+
+        /// <summary>
+        /// One meter value per peak byte.
+        /// </summary>
+        private unsafe MeterValue[] BuildArrayOfValues(byte* peaks, UInt16 count)
+        {
+            MeterValue[] values = new MeterValue[count];
+            for (int i = 0; i < count; ++i)
+            {
+                values[i] = ConvertPeakToDecibels(peaks[i]);
+            }
+            return values;
+        }
+
+        /// <summary>
         /// The peak byte codes 0 as overload at 0 dB, 254 as the floor of -126 dB, and 1 to 253 in
         /// 0.5 dB steps downward from 0 dB.
         /// </summary>

@@ -21,6 +21,19 @@ namespace SolteRen.ConMon
         /// <remarks>
         /// This is equivalent to the length of <see cref="Addresses"/>
         /// </remarks>
+        internal unsafe MultiNetworkEndpoint(conmon_endpoint_addresses_t* addresses)
+        {
+            m_networkCount = addresses->num_networks;
+            m_networkMask = addresses->network_mask;
+            m_endPoints = new IPEndPoint[m_networkCount];
+            dante_ipv4_address* address = &addresses->addresses;
+            for (int i = 0; i < m_networkCount; ++i)
+            {
+                // The host is in network order, as IPAddress takes it; the port is in host order.
+                m_endPoints[i] = new IPEndPoint(new IPAddress(address[i].host), address[i].port);
+            }
+        }
+
         public ushort NumNetworks
         {
             get { return m_networkCount; }

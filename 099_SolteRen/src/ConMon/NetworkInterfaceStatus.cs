@@ -49,6 +49,31 @@ namespace SolteRen.ConMon
             m_linkSpeedMbps = 0;
         }
 
+        /// <summary>
+        /// Reads the interface at the given index of an interface status message; an index the
+        /// message does not hold gives the values of None.
+        /// </summary>
+        internal unsafe NetworkInterfaceStatus(int index, conmon_message_body_t* body, ushort bodyMaxSize)
+            : this()
+        {
+            conmon_fenrovo_interface* networkInterface = Module1.conmon_fenrovo_interface_status_interface_at_index(body, (ushort)index);
+            if (networkInterface == null)
+            {
+                return;
+            }
+
+            byte[] macAddress = new byte[MacAddressSize];
+            Marshal.Copy((IntPtr)Module1.conmon_fenrovo_interface_get_mac_address(networkInterface, body), macAddress, 0, MacAddressSize);
+            m_macAddress = new PhysicalAddress(macAddress);
+            m_statusFlags = (Flags)Module1.conmon_fenrovo_interface_get_flags(networkInterface, body);
+            // Addresses are in network order, as IPAddress takes them.
+            m_ipAddress = new IPAddress(Module1.conmon_fenrovo_interface_get_ip_address(networkInterface, body));
+            m_netMask = new IPAddress(Module1.conmon_fenrovo_interface_get_netmask(networkInterface, body));
+            m_gateway = new IPAddress(Module1.conmon_fenrovo_interface_get_gateway(networkInterface, body));
+            m_dnsServer = new IPAddress(Module1.conmon_fenrovo_interface_get_dns_server(networkInterface, body));
+            m_linkSpeedMbps = Module1.conmon_fenrovo_interface_get_link_speed(networkInterface, body);
+        }
+
         #region Properties
         public PhysicalAddress MacAddress
         {

@@ -18,6 +18,17 @@ namespace SolteRen.ConMon {
         private unsafe sbyte* m_deviceNameChars;
 
         /// <summary>
+        /// A request about the given channel type of the named device; the name is kept in native
+        /// form until the request is disposed.
+        /// </summary>
+        public unsafe SubscriptionRequest(ChannelType channel, String deviceName) {
+            this.m_channel = channel;
+            this.m_deviceName = deviceName;
+            this.m_marshalContext = new marshal_context();
+            this.m_deviceNameChars = this.m_marshalContext.marshal_as(deviceName);
+        }
+
+        /// <summary>
         /// Does nothing if no context was created, so disposing more than once is harmless.
         /// </summary>
         private unsafe void FinalizeUnmanagedThings() {

@@ -19,10 +19,10 @@ namespace SolteRen.ConMon
         /// </summary>
         internal unsafe SwitchVlanConfig(int index, conmon_message_body_t* messageBody, ushort maxVlans)
         {
-            conmon_fenrovo_switch_vlan_config* config = ThisAssembly.conmon_fenrovo_switch_vlan_status_config_at_index(messageBody, (ushort)index);
+            conmon_fenrovo_switch_vlan_config* config = Module1.conmon_fenrovo_switch_vlan_status_config_at_index(messageBody, (ushort)index);
 
-            m_id = (SwitchVlanId)ThisAssembly.conmon_fenrovo_switch_vlan_config_get_id(config, messageBody);
-            m_name = new string(ThisAssembly.conmon_fenrovo_switch_vlan_config_get_name(config, messageBody));
+            m_id = (SwitchVlanId)Module1.conmon_fenrovo_switch_vlan_config_get_id(config, messageBody);
+            m_name = new string(Module1.conmon_fenrovo_switch_vlan_config_get_name(config, messageBody));
 
             int j, n;
             ushort vlanPortMask;
@@ -31,7 +31,7 @@ namespace SolteRen.ConMon
             m_vlanPortMasks = new ushort[count];
             for (j = 0, n = maxVlans; j < n; ++j)
             {
-                vlanPortMask = (ushort)ThisAssembly.conmon_fenrovo_switch_vlan_config_get_vlan_port_mask(config, (ushort)j, messageBody);
+                vlanPortMask = (ushort)Module1.conmon_fenrovo_switch_vlan_config_get_vlan_port_mask(config, (ushort)j, messageBody);
                 m_vlanPortMasks[j] = vlanPortMask;
             }
 

@@ -22,7 +22,7 @@ namespace SolteRen.ConMon
             object[] args;
             var builder = new StringBuilder();
             byte _num;
-            ushort numPorts = ThisAssembly.conmon_fenrovo_unicast_clocking_status_num_ports(messageBody);
+            ushort numPorts = Module1.conmon_fenrovo_unicast_clocking_status_num_ports(messageBody);
             builder.AppendFormat("  num ports = {0}", numPorts)
                 .AppendLine();
             _num = 0;
@@ -34,20 +34,20 @@ namespace SolteRen.ConMon
                 num = 0;
                 do
                 {
-                    portStatus = ThisAssembly.conmon_fenrovo_unicast_clocking_status_port_at_index(messageBody, num);
+                    portStatus = Module1.conmon_fenrovo_unicast_clocking_status_port_at_index(messageBody, num);
                     // A null port entry is printed as "???" so that the later indices still line
                     // up with the port numbers.
                     if (portStatus != null)
                     {
                         ushort maxDevices;
-                        ushort numDevices = ThisAssembly.conmon_fenrovo_unicast_port_status_num_devices(portStatus, messageBody);
-                        maxDevices = ThisAssembly.conmon_fenrovo_unicast_port_status_max_devices(portStatus, messageBody);
-                        portState = ThisAssembly.conmon_fenrovo_unicast_port_status_get_port_state(portStatus, messageBody);
+                        ushort numDevices = Module1.conmon_fenrovo_unicast_port_status_num_devices(portStatus, messageBody);
+                        maxDevices = Module1.conmon_fenrovo_unicast_port_status_max_devices(portStatus, messageBody);
+                        portState = Module1.conmon_fenrovo_unicast_port_status_get_port_state(portStatus, messageBody);
                         args = new object[4];
                         args[0] = _num;
                         args[1] = numDevices;
                         args[2] = maxDevices;
-                        args[3] = new string(ThisAssembly.conmon_fenrovo_port_state_string(portState));
+                        args[3] = new string(Module1.conmon_fenrovo_port_state_string(portState));
 
                         // The format string ends in "\n" and is followed by AppendLine, so each
                         // port line is followed by a blank line.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using SolteRen.Utils;
+using static SolteRen.Utils;
 
 namespace SolteRen.Domains
 {

@@ -2,9 +2,27 @@ namespace SolteRen.Domains
 {
     public class DanteDomainUuid : ByteArrayId
     {
-        public static DanteDomainUuid AdHoc;
+        public static DanteDomainUuid AdHoc = new DanteDomainUuid(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF });
 
-        public static DanteDomainUuid None;
+        public static DanteDomainUuid None = new DanteDomainUuid(new byte[16]);
+
+        /// <summary>
+        /// A domain UUID from its bytes; fewer than 16 are padded with zeros.
+        /// </summary>
+        public DanteDomainUuid(byte[] bytes)
+            : base(ValidateAndPad(bytes, 16))
+        {
+        }
+
+        /// <summary>
+        /// Whether this is the UUID every device in ad hoc mode has.
+        /// </summary>
+        public bool IsAdHocDomainUuid { get { return Equals(AdHoc); } }
+
+        /// <summary>
+        /// Whether this names a managed domain: neither blank nor ad hoc.
+        /// </summary>
+        public bool IsManagedDomainUuid { get { return !Equals(None) && !Equals(AdHoc); } }
 
 
         /// <summary>

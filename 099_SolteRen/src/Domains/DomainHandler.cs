@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 
-using SolteRen.Utils;
+using static SolteRen.Utils;
 
 namespace SolteRen.Domains
 {
@@ -92,6 +92,33 @@ namespace SolteRen.Domains
     /// Notifies overrides only when the native state differs from the last recorded one, and
     /// records the new state before the handler runs.
     /// </summary>
+    /// <summary>
+    /// Change flags of a domain handler event.
+    /// </summary>
+    private const uint ErrorChangeFlag = 1;
+    private const uint StateChangeFlag = 2;
+    private const uint CurrentDomainChangeFlag = 4;
+    private const uint AvailableDomainsChangeFlag = 8;
+
+    /// <summary>
+    /// Traces an error event, reports a state change, and reports a change to the current or
+    /// available domains as domain data changed.
+    /// </summary>
+    internal unsafe void ProcessEventCallback(ddh_changes* changes) {
+      uint changeFlags = Module1.ddh_changes_get_change_flags(changes);
+      if ((changeFlags & ErrorChangeFlag) != 0) {
+        object[] errorArgs = { Module1.ResultToString((Result)Module1.ddh_changes_get_error_code(changes)) };
+        s_traceSource.TraceEvent(TraceEventType.Error, 0, "Domain handler error: {0}", errorArgs);
+      }
+      if ((changeFlags & StateChangeFlag) != 0) {
+        CheckForStateChanged();
+      }
+      if ((changeFlags & (CurrentDomainChangeFlag | AvailableDomainsChangeFlag)) != 0) {
+        HandleDomainDataChanged();
+      }
+      GC.KeepAlive(this);
+    }
+
     private unsafe DomainHandlerState CheckForStateChanged() {
       DomainHandlerState currentState;
       DomainHandlerState oldState = m_lastKnownState;

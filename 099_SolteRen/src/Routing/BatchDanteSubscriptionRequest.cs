@@ -43,7 +43,7 @@ namespace SolteRen.Routing
             // overflow, the size saturates at ulong.MaxValue rather than wrapping to a small
             // buffer. A negative count casts to a huge ulong and also saturates.
             ulong size = count <= ulong.MaxValue / 66ul ? count * 66ul : ulong.MaxValue;
-            m_pointerToBatch = new IntPtr(Native.AllocateMemory(size));
+            m_pointerToBatch = new IntPtr(Module1.AllocateMemory(size));
             // Keeps this object reachable until the native call returns, so the finalizer cannot
             // free the buffer mid-allocation.
             GC.KeepAlive(this);
@@ -66,7 +66,7 @@ namespace SolteRen.Routing
             var ptr = (dr_batch_subscription*)m_pointerToBatch.ToPointer();
             if (ptr != null)
             {
-                Native.FreeMemory((void*)ptr);
+                Module1.FreeMemory((void*)ptr);
                 // Clearing the pointer makes a second call a no-op, so Dispose followed by the
                 // finalizer never frees twice.
                 m_pointerToBatch = IntPtr.Zero;

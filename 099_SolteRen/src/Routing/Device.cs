@@ -7,7 +7,6 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using SolteRen.ConMon;
-using SolteRen.Utilities;
 
 namespace SolteRen.Routing
 {
@@ -25,7 +24,7 @@ namespace SolteRen.Routing
         /// <summary>
         /// Registry of all open device objects, keyed by Dante API resource ID.
         /// </summary>
-        internal static DeviceRegistry Instances = new DeviceRegistry(IntPtrEqualityComparer.Instance);
+        internal static DeviceRegistry2 Instances = new DeviceRegistry2(IntPtrEqualityComparer.Instance);
 
         /// <summary>
         /// Value assigned to time vars indicating no time has been assigned.
@@ -777,8 +776,8 @@ namespace SolteRen.Routing
                 switch (m_state)
                 {
                     case DeviceState.RequestingOpen:
-                    case DeviceState.Opening:
-                    case DeviceState.Open:
+                    case DeviceState.Resolving:
+                    case DeviceState.AwaitingRetry:
                     case DeviceState.RequestingQuery:
                     case DeviceState.Resolved:
                     case DeviceState.Querying:
@@ -1678,8 +1677,8 @@ namespace SolteRen.Routing
         /// </summary>
         /// <param name="request">request to cancel.</param>
         /// <param name="isTimeOut">true if request timed out before being cancelled, false otherwise.</param>
-        /// <remarks>Processes the request with either an <see cref="Result.AUD_ERR_INTERNAL"/> if it
-        /// timed out, and <see cref="Result.AUD_ERR_OPCANCELLED"/> otherwise.</remarks>
+        /// <remarks>Processes the request with either an <see cref="Result.PRIRORA_ERR_CANCELLED_TIMEDOUT"/> if it
+        /// timed out, and <see cref="Result.PRIRORA_ERR_CANCELLED"/> otherwise.</remarks>
         /// <remarks>Dante API request: dr_device_responder_cancel</remarks>
         protected unsafe void CancelRequest(Request request, [MarshalAs(UnmanagedType.U1)] bool isTimeOut)
         {
@@ -1710,9 +1709,9 @@ namespace SolteRen.Routing
                     // fails or the device has no handle.
                     m_requests.Remove(request);
 
-                    // A timeout is reported as AUD_ERR_INTERNAL and an explicit cancel as
-                    // AUD_ERR_OPCANCELLED.
-                    Result processReturn = isTimeOut ? Result.AUD_ERR_INTERNAL : Result.AUD_ERR_OPCANCELLED;
+                    // A timeout is reported as PRIRORA_ERR_CANCELLED_TIMEDOUT and an explicit cancel as
+                    // PRIRORA_ERR_CANCELLED.
+                    Result processReturn = isTimeOut ? Result.PRIRORA_ERR_CANCELLED_TIMEDOUT : Result.PRIRORA_ERR_CANCELLED;
                     request.ProcessResponse(processReturn);
                 } // end lock
             } // end lock
@@ -1801,6 +1800,104 @@ namespace SolteRen.Routing
 
                     GC.KeepAlive(this);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Device status flags that mark a device as unlicensed or in lockdown.
+        /// </summary>
+        private const uint UnlicensedStatusFlag = 2;
+        private const uint LockdownStatusFlag = 4;
+
+        /// <summary>
+        /// Re-reads whether the device is unlicensed or in lockdown.
+        /// </summary>
+        private unsafe void RefreshStatus()
+        {
+            uint statusFlags = 0;
+            uint result = Module1.dr_device_get_status_flags(GetHandle(), &statusFlags);
+            if (result != (uint)Result.AUD_SUCCESS)
+            {
+                TraceEvent(TraceEventType.Warning, 0, "RefreshStatus {0}: failed with {1}.", DebugName, Module1.ResultToString((Result)result));
+                GC.KeepAlive(this);
+                return;
+            }
+
+            m_unlicensed = (statusFlags & UnlicensedStatusFlag) != 0;
+            m_inLockdown = (statusFlags & LockdownStatusFlag) != 0;
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Opens the device with the given browsed name on the configured network interfaces and
+        /// registers it under its new Dante API resource ID.
+        /// </summary>
+        /// <returns>The Dante API result.</returns>
+        private unsafe uint OpenRemote(string browsedName, bool isInManagedDomain)
+        {
+            lock (m_dapiResourceIdLock)
+            {
+                TraceEvent(TraceEventType.Verbose, 0, "OpenRemote {0}", browsedName);
+                ++m_openAttemptsCount;
+
+                uint result;
+                using (var marshalContext = new msclr.interop.marshal_context())
+                {
+                    dr_device_open* config = Module1.dr_device_open_config_new(marshalContext.marshal_as(browsedName));
+                    ManagerInterface[] networkInterfaces = FetchConfiguredNetworkInterfaces();
+                    // The configured interfaces come in network order: primary first, then secondary.
+                    if (networkInterfaces != null)
+                    {
+                        for (uint i = 0; i < networkInterfaces.Length; ++i)
+                        {
+                            fixed (char* interfaceName = networkInterfaces[i].Name)
+                            {
+                                Module1.dr_device_open_config_enable_interface_by_name(config, i, interfaceName);
+                            }
+                        }
+                    }
+
+                    dr_device* handle = null;
+                    result = Module1.dr_device_open_with_config(m_devices.GetDevicesHandle(), config, &handle);
+                    Module1.dr_device_open_config_free(config);
+
+                    if (result == (uint)Result.AUD_SUCCESS)
+                    {
+                        m_dapiResourceId = new IntPtr(handle);
+                        Instances.Register(m_dapiResourceId, this);
+                        m_resolvedInManagedDomain = isInManagedDomain;
+                        m_names = new DeviceNameSet(m_dapiResourceId, browsedName);
+                        m_txProperties = new DeviceTxProperties(m_dapiResourceId);
+                        m_rxProperties = new DeviceRxProperties(m_dapiResourceId);
+                    }
+                    else
+                    {
+                        TraceEvent(TraceEventType.Warning, 0, "OpenRemote {0}: failed with {1}.", browsedName, Module1.ResultToString((Result)result));
+                    }
+                }
+
+                GC.KeepAlive(this);
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Completes the tracked request with this Dante API request ID. Responses for IDs not
+        /// tracked are traced and dropped.
+        /// </summary>
+        internal unsafe void HandleRequestResponse(void* requestId, uint result)
+        {
+            lock (m_requests)
+            {
+                Request request = m_requests.GetById(requestId);
+                if (request == null)
+                {
+                    TraceEvent(TraceEventType.Warning, 0, "HandleRequestResponse {0}: no request for the response ({1}).", DebugName, Module1.ResultToString((Result)result));
+                    return;
+                }
+
+                m_requests.Remove(request);
+                request.ProcessResponse(result);
             }
         }
 

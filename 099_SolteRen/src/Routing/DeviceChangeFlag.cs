@@ -18,11 +18,11 @@ namespace SolteRen.Routing
         Stale,
         Status,
         Addresses,
-        RxFlowError,
+        RxFlowErrorFlags,
         RxFlowEarlyPackets,
         RxFlowLatePackets,
         RxFlowDroppedPackets,
         RxFlowOutOfOrderPackets,
-        RxFlowLatency
+        RxFlowMaxLatency
     }
 }

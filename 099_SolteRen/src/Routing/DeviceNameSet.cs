@@ -248,10 +248,10 @@ namespace SolteRen.Routing
         {
             using (new Lock(m_lock))
             {
-                var deviceHandle = Native.ToDeviceHandle(m_dapiResourceId);
+                var deviceHandle = Module1.ToDeviceHandle(m_dapiResourceId);
                 if (deviceHandle != null)
                 {
-                    var nameUnSafe = Native.dr_device_get_name(deviceHandle);
+                    var nameUnSafe = Module1.dr_device_get_name(deviceHandle);
                     // A null name is only logged; the value is still stored below.
                     if (nameUnSafe == null)
                     {
@@ -264,21 +264,21 @@ namespace SolteRen.Routing
                         Device.Trace.TraceEvent(TraceEventType.Warning, 0, "DeviceNameSet->Refresh: device handle was not null, but m_name is null or empty.");
                     }
 
-                    var actual = new string(Native.dr_device_get_actual_name(deviceHandle));
+                    var actual = new string(Module1.dr_device_get_actual_name(deviceHandle));
                     m_actualName = actual;
                     if (string.IsNullOrEmpty(actual))
                     {
                         Device.Trace.TraceEvent(TraceEventType.Warning, 0, "DeviceNameSet->Refresh: m_actualName is null or empty for {0}.", ToString());
                     }
 
-                    var advertised = new string(Native.dr_device_get_advertised_name(deviceHandle));
+                    var advertised = new string(Module1.dr_device_get_advertised_name(deviceHandle));
                     m_advertisedName = advertised;
                     if (string.IsNullOrEmpty(advertised))
                     {
                         Device.Trace.TraceEvent(TraceEventType.Warning, 0, "DeviceNameSet->Refresh: m_advertisedName is null or empty for {0}.", ToString());
                     }
 
-                    var onOpen = new string(Native.dr_device_get_connect_name(deviceHandle));
+                    var onOpen = new string(Module1.dr_device_get_connect_name(deviceHandle));
                     m_nameOnOpen = onOpen;
                     if (string.IsNullOrEmpty(onOpen))
                     {

@@ -169,13 +169,13 @@ namespace SolteRen.Routing
             {
                 if (m_dapiResourceId != IntPtr.Zero)
                 {
-                    dr_device* deviceHandle = Native.ToDeviceHandle(m_dapiResourceId);
-                    m_defaultLatency = Native.dr_device_get_rx_latency_us(deviceHandle);
-                    m_maximumLatency = Native.dr_device_get_rx_latency_max_us(deviceHandle);
-                    m_minimumLatency = Native.dr_device_get_rx_latency_min_us(deviceHandle);
-                    m_defaultNetworkLatency = Native.dr_device_get_rx_latency_network_us(deviceHandle);
-                    m_preferredFramesPerPacket = Native.dr_device_get_rx_fpp(deviceHandle);
-                    m_minimumFramesPerPacket = Native.dr_device_get_rx_fpp_min(deviceHandle);
+                    dr_device* deviceHandle = Module1.ToDeviceHandle(m_dapiResourceId);
+                    m_defaultLatency = Module1.dr_device_get_rx_latency_us(deviceHandle);
+                    m_maximumLatency = Module1.dr_device_get_rx_latency_max_us(deviceHandle);
+                    m_minimumLatency = Module1.dr_device_get_rx_latency_min_us(deviceHandle);
+                    m_defaultNetworkLatency = Module1.dr_device_get_rx_latency_network_us(deviceHandle);
+                    m_preferredFramesPerPacket = Module1.dr_device_get_rx_fpp(deviceHandle);
+                    m_minimumFramesPerPacket = Module1.dr_device_get_rx_fpp_min(deviceHandle);
                 }
             }
             GC.KeepAlive(this);

@@ -105,9 +105,9 @@ namespace SolteRen.Routing
                 // Once invalidated, the last read values are kept rather than cleared.
                 if (m_dapiResourceId != IntPtr.Zero)
                 {
-                    m_defaultLatency = Native.dr_device_get_tx_latency_us(Native.ToDeviceHandle(m_dapiResourceId));
-                    m_minimumLatency = Native.dr_device_get_tx_latency_min_us(Native.ToDeviceHandle(m_dapiResourceId));
-                    m_framesPerPacket = Native.dr_device_get_tx_fpp(Native.ToDeviceHandle(m_dapiResourceId));
+                    m_defaultLatency = Module1.dr_device_get_tx_latency_us(Module1.ToDeviceHandle(m_dapiResourceId));
+                    m_minimumLatency = Module1.dr_device_get_tx_latency_min_us(Module1.ToDeviceHandle(m_dapiResourceId));
+                    m_framesPerPacket = Module1.dr_device_get_tx_fpp(Module1.ToDeviceHandle(m_dapiResourceId));
                 }
             }
             GC.KeepAlive(this);

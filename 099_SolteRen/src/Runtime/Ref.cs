@@ -78,7 +78,7 @@ namespace SolteRen.Runtime
             // Only the runtime pointer is kept; the environment must outlive this object, because
             // no reference to it is stored.
             dapi* nativeDapi = (dapi*)dapiEnvironment.Id.ToPointer();
-            m_runtime = NativeMethods.dapi_get_runtime(nativeDapi);
+            m_runtime = Module1.dapi_get_runtime(nativeDapi);
 
             GC.KeepAlive(this);
         }
@@ -98,15 +98,15 @@ namespace SolteRen.Runtime
                         // A nonzero result is traced as an error, subject to the throttle, and the
                         // loop continues.
                         uint result = RuntimeStep(m_runtime);
-                        if (result != 0 && NativeMethods.ShouldNotThrottle(m_hotThrottler))
+                        if (result != 0 && Module1.ShouldNotThrottle(m_hotThrottler))
                         {
-                            object[] messageArgs = { NativeMethods.ResultToString((Result)result) };
+                            object[] messageArgs = { Module1.ResultToString((Result)result) };
                             m_trace.TraceEvent(TraceEventType.Error, 0, "RuntimeStep returned: {0}", messageArgs);
                         }
                     }
                     catch (Exception e)
                     {
-                        if (NativeMethods.ShouldNotThrottle(m_hotThrottler))
+                        if (Module1.ShouldNotThrottle(m_hotThrottler))
                         {
                             object[] messageArgs = new object[] { e };
                             m_trace.TraceEvent(TraceEventType.Error, 0, "Dante Event Loop: failed with {0}", messageArgs);
@@ -168,7 +168,7 @@ namespace SolteRen.Runtime
 
         private void InitRuntime(dapi* dapi)
         {
-            m_runtime = NativeMethods.dapi_get_runtime(dapi);
+            m_runtime = Module1.dapi_get_runtime(dapi);
 
             GC.KeepAlive(this);
         }
@@ -216,6 +216,75 @@ namespace SolteRen.Runtime
                 }
             }
             m_runtimeStepTickPrev = currTickCount;
+        }
+
+        // One pass of the event loop: submits the owner's queued requests, waits for socket
+        // activity for what is left of the step, then lets the library process it.
+        private uint RuntimeStep(dante_runtime* runtime)
+        {
+            CheckRuntimeStepPunctuality();
+
+            timeval startTimeval;
+            Module1.aud_utime_get_for_timing(&startTimeval);
+
+            if (RuntimeWorkIsAvailable())
+            {
+                ulong preSubmitTickCount = Win32.GetTickCount64();
+                RuntimeSubmitExternalRequests(MaxDanteTimeoutMs);
+                ulong submitDurationMs = Win32.GetTickCount64() - preSubmitTickCount;
+                m_submitDurationStats.AddReading(submitDurationMs);
+
+                if (submitDurationMs > MaxDanteTimeoutMs)
+                {
+                    ulong overrunMs = submitDurationMs - MaxDanteTimeoutMs;
+                    m_submitOverrunStats.AddReading(overrunMs);
+                    if (overrunMs > SubmitExternalRequestsOverrunWarningThreadsholdMs)
+                    {
+                        object[] messageArgs = { overrunMs, m_submitOverrunStats.Max };
+                        m_trace.TraceEvent(TraceEventType.Warning, 0, "submitting external requests overran by {0} ms (max {1} ms).", messageArgs);
+                        OnSubmitExternalRequestsOverrunWarning(overrunMs);
+                    }
+                }
+            }
+
+            dante_sockets sockets;
+            timeval timeout;
+            uint result = Module1.dante_runtime_get_sockets_and_timeout(runtime, &sockets, &timeout);
+            if (result != 0)
+            {
+                return result;
+            }
+
+            // Wait no longer than the library asks, nor than is left of this step, but at least the
+            // minimum.
+            uint timeoutMs = (uint)(timeout.tv_sec * 1000 + timeout.tv_usec / 1000);
+            timeoutMs = Math.Max(Math.Min(timeoutMs, GetRemainingTimeMs(MaxDanteTimeoutMs, startTimeval)), MinDanteTimeoutMs);
+            timeout.tv_sec = (int)(timeoutMs / 1000);
+            timeout.tv_usec = (int)(timeoutMs % 1000 * 1000);
+
+            if (sockets.n == 0)
+            {
+                Module1.SleepEx(timeoutMs, 1);
+            }
+            else if (Module1.select(sockets.n, &sockets.read_fds, null, null, &timeout) < 0)
+            {
+                return Module1.aud_error_from_system_error(Module1.aud_system_error_get_last());
+            }
+
+            ulong preProcessTickCount = Win32.GetTickCount64();
+            result = Module1.dante_runtime_process_with_sockets(runtime, &sockets);
+            CheckProcessPunctuality(preProcessTickCount);
+
+            return result;
+        }
+
+        // Milliseconds since the given start time.
+        private uint GetElapsedMs(timeval startTimeval)
+        {
+            timeval nowTimeval;
+            Module1.aud_utime_get_for_timing(&nowTimeval);
+            long elapsedMs = (long)(nowTimeval.tv_sec - startTimeval.tv_sec) * 1000 + (nowTimeval.tv_usec - startTimeval.tv_usec) / 1000;
+            return elapsedMs > 0 ? (uint)elapsedMs : 0;
         }
 
         // Checks that the captured time does not exceed the permitted.

@@ -10,7 +10,7 @@ namespace msclr.interop
     }
 
     /// <summary>
-    /// Owns a native buffer and releases it through NativeMethods.FreeMemory whether disposed
+    /// Owns a native buffer and releases it through Module1.FreeMemory whether disposed
     /// explicitly or finalized.
     /// </summary>
     unsafe class NativeHandleHolder : context_node_base, IDisposable
@@ -18,11 +18,22 @@ namespace msclr.interop
         sbyte* _ptr;
 
         /// <summary>
+        /// Converts a managed string to an unmanaged narrow-character string owned by this instance.
+        /// </summary>
+        /// <param name="_from_object">The object being converted to an unmanaged string</param>
+        public NativeHandleHolder(sbyte** _to_object, string _from_object)
+        {
+            // A null string gives a null pointer, which FreeMemory accepts.
+            _ptr = (sbyte*)Marshal.StringToHGlobalAnsi(_from_object).ToPointer();
+            *_to_object = _ptr;
+        }
+
+        /// <summary>
         /// Clean up unmanaged resources.
         /// </summary>
         void Destroy()
         {
-            NativeMethods.FreeMemory((void*)_ptr);
+            Module1.FreeMemory((void*)_ptr);
             // Keeps this instance reachable until the native free has returned, so the finalizer
             // cannot run concurrently with it.
             GC.KeepAlive(this);
@@ -33,7 +44,7 @@ namespace msclr.interop
         /// </summary>
         void ReleaseUnmanaged()
         {
-            NativeMethods.FreeMemory((void*)_ptr);
+            Module1.FreeMemory((void*)_ptr);
             GC.KeepAlive(this);
         }
 
@@ -165,6 +176,16 @@ namespace msclr.interop
                 while (_enum_entries.MoveNext());
             }
 
+        }
+
+        /// <summary>
+        /// A native copy of the string that this context owns until it is disposed.
+        /// </summary>
+        public unsafe sbyte* marshal_as(string _from_object)
+        {
+            sbyte* _to_object;
+            _clean_up_list.AddLast(new NativeHandleHolder(&_to_object, _from_object));
+            return _to_object;
         }
 
         #region IDisposable Members
