@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace CmdInterp
 {

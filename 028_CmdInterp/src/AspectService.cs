@@ -11,7 +11,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using System.Linq;
 
-using Utils;
 
 #endregion
 

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using System.Globalization;
-using Utils;
 
 namespace CmdInterp
 {

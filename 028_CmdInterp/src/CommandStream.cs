@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
-using Utils;
 
 namespace CmdInterp
 {

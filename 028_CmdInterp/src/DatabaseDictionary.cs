@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace CmdInterp
 {

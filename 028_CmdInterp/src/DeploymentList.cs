@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace CmdInterp {
   /// <summary>

@@ -3,7 +3,7 @@ namespace CmdInterp
     using System;
     using System.Linq;
     using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
     /// <summary>
     /// A command entry within a menu level

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace CmdInterp
 {

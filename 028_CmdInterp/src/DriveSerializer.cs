@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using PRIRORA.CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace CmdInterp
 {

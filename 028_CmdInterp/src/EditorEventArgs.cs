@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace CmdInterp
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace CmdInterp
 {

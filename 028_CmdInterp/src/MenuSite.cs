@@ -4,7 +4,6 @@ using System.Linq;
 using CmdInterp;
 using ng = System.Collections.Generic;
 using PRIRORA.UtilsLib;
-using Utils;
 using System.Diagnostics;
 using System.Globalization;
 

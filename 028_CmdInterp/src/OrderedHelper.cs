@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Timers;
-using Utils;
+using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 using TraceEventType = System.Diagnostics.TraceEventType;
 

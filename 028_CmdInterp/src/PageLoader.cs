@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 

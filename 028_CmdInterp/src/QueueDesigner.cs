@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Linq;
 
 namespace CmdInterp

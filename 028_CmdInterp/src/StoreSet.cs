@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Utils;
 using PRIRORA.UtilsLib;
     
 namespace CmdInterp

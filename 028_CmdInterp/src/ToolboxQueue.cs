@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace CmdInterp
 {

@@ -1,5 +1,4 @@
 using PRIRORA.UtilsLib;
-using Utils;
 using CmdInterp;
 
 namespace CmdInterp {

@@ -2,7 +2,7 @@
 
 using System.ComponentModel.Composition;
 using PRIRORA.ZenleLin.Driver;
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Diagnostics
 {

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Annotations;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace DanteStageBox.Driver
 {
 /// <summary>

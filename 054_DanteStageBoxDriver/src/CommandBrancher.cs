@@ -6,7 +6,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 
 namespace DanteStageBox.Driver

@@ -21,7 +21,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteStageBox.Driver
 {

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace DanteStageBox.Driver
 {
 /// <summary>

@@ -7,7 +7,6 @@ using CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.Threading;
-using Utils;
 
 namespace Diagnostics
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using CmdInterp;
-using Utils;
 
 namespace Diagnostics
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

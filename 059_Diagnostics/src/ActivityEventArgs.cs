@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using CmdInterp;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace Diagnostics

@@ -9,7 +9,6 @@ using System.Threading;
 using CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

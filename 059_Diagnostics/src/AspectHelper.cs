@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

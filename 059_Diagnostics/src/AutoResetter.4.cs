@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Timers;
 using PRIRORA.UtilsLib;
-using Utils;
 
 using PRIRORA.Severity;
 

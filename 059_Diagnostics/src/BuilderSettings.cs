@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Windows.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics {
 

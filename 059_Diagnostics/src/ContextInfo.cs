@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using System.Security;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

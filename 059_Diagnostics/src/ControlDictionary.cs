@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

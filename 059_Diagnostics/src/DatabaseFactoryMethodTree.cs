@@ -3,7 +3,7 @@ using PRIRORA.Diagnostics.DispatcherWork;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Severity;
-using Utils;
 
 namespace Diagnostics
 {

@@ -11,7 +11,6 @@ using System.Linq;
 using CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics {
     /// <summary>

@@ -5,7 +5,7 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

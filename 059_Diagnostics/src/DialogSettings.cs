@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Timers;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace Diagnostics

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using PRIRORA.UtilsLib;
-using Utils;
 using PRIRORA.Severity;
 using System.Threading;
 using System.Diagnostics;

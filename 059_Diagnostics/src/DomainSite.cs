@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using System.Runtime;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

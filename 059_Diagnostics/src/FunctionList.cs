@@ -1,6 +1,5 @@
 using CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

@@ -9,7 +9,6 @@ using PerformanceCounterCategory = System.Diagnostics.PerformanceCounterCategory
 
 using CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 using PRIRORA.Severity;
 
 namespace Diagnostics

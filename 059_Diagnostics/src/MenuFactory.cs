@@ -7,7 +7,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Runtime;
 using CmdInterp;
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using Timer = System.Threading.Timer;
 
 namespace Diagnostics

@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using static System.Linq.Enumerable;
 namespace Diagnostics;
 

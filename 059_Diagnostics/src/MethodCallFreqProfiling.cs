@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Timers;
-using Utils;
 
 using CmdInterp;
 using PRIRORA.UtilsLib;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Timers;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using CmdInterp;

@@ -7,7 +7,6 @@ using System.Threading;
 
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using CmdInterp;
 
 namespace Diagnostics

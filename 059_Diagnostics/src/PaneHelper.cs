@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CmdInterp.ServerType;
 using CmdInterp;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

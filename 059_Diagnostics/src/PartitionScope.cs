@@ -5,7 +5,6 @@ using System.Threading;
 using CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

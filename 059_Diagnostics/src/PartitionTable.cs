@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
-using Utils;
 using CmdInterp;
 using PRIRORA.Severity;
 using System.Runtime;

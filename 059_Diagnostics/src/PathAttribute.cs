@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

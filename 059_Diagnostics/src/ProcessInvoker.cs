@@ -3,7 +3,6 @@ using System.Timers;
 
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
-using Utils;
 
 namespace Diagnostics
 {

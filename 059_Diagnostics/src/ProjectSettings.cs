@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Timers;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 { 

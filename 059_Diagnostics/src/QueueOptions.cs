@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

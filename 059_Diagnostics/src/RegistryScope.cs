@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Timers;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Linq;
 using CmdInterp;
-using Utils;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 
 using PRIRORA.Severity;
-using Utils;
 using CmdInterp;
 using PRIRORA.UtilsLib;
 

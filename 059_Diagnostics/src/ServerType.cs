@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics {
 	/// <summary>

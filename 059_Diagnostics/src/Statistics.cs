@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Timers;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

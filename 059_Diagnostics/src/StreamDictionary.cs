@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Timers;
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 

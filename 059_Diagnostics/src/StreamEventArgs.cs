@@ -1,7 +1,6 @@
 using System;
 using CmdInterp;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

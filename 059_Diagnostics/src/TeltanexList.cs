@@ -15,7 +15,6 @@ using CmdInterp;
 
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 #endregion
 

@@ -5,7 +5,7 @@ using System;
 
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

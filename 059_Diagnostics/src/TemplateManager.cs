@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Diagnostics
 {

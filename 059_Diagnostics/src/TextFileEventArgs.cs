@@ -7,7 +7,6 @@ using CmdInterp;
 
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 #endregion
 

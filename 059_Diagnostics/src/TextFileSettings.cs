@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Utils;
 using CmdInterp;
 using PRIRORA.UtilsLib;
 

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Timers;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
-using Utils;
 using System.Linq;
 
 namespace Diagnostics

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using CmdInterp;
 using Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Diagnostics
 {

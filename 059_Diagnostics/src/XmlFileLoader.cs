@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 using System.Windows.Threading;
 

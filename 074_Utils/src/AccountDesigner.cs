@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class MemoryToken
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ActionConverterPaneSite
     {

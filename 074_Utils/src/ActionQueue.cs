@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// A processing queue based on BlockQueue, but asychronous instead of synchronous.
 	/// This class implements an asynchronous work queue.
@@ -40,7 +40,7 @@ namespace Utils {
 				};
 			threadB = threadA;
 			threadB.Start();
-			CommandTableAspectToken.ExitXmlFile(threadB);
+			ThreadManager.Add(threadB);
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace Utils {
 		}
 
 		private void Consume() {
-			CommandTableAspectToken.ExitXmlFile();
+			ThreadManager.Add();
 			// The loop restarts the enumeration after an action throws, so later actions still
 			// run. The exception is rethrown, ending the thread, only when
 			// ProcessUtil.UnhandledExceptionsTerminateProcess is set.

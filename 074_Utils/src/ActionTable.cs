@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public class ActionTable {
     /// <summary>
     /// Hex dump: 8-digit offset, generatorHeader bytes per row with an extra space after each 8,

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Deletes rotated files that fall outside the retention set, and records the outcome of each
   /// delete.

@@ -11,7 +11,7 @@ using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A DataTable that also reports its row and column changes through INotifyCollectionChanged.

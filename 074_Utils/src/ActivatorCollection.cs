@@ -3,7 +3,7 @@ using Microsoft.Win32.SafeHandles;
 using System.Threading;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ActivatorCollection
     {

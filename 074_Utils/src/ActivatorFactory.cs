@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Hook invoked after an object is deserialized from XML.

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class ActivatorInfo
 	{
 		static readonly Dictionary<string, PaneService> pnis = new Dictionary<string, PaneService>();
 		
         public static PaneService ConnectStream() {
-            return FormatAction(PRIRORA.UtilsLib.ProcessUtil.ReduceDialog+".ini");
+            return FormatAction(PRIRORA.UtilsLib.ProcessUtil.ExecutableName+".ini");
 		}
 		
         public static PaneService FormatAction(string path) {
@@ -29,14 +29,14 @@ namespace Utils
 				// Each save runs on its own task and this method does not wait for it.
 				Task.Run( () => {
                     try {
-                        StoreCollection.FreeClient("SaveIniFiles");
+                        ThreadManager.AddAndSetDebugName("SaveIniFiles");
                         ifmLocal.AddDrive();
                     } catch (Exception e) {
                         Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", e);
-                        if (PRIRORA.UtilsLib.ProcessUtil.UncheckPage) { throw; }
+                        if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) { throw; }
                     } finally {
                         // Runs after every save attempt, even after an exception.
-                        StoreCollection.CloseAction();                        
+                        ThreadManager.ClearDebugName();                        
                     }
 				});
 			}

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Represents a component for batching data.</summary>
     /// <typeparam name="T0">The type of the data to batch.</typeparam>
@@ -171,7 +171,7 @@ namespace Utils
         {
             try
             {
-                TextFileContext.CloseDirectory(_name + " Batcher");
+                ThreadManager.AddAndSetDebugName(_name + " Batcher");
 
                 if (_traceSource != null && _traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
@@ -254,7 +254,7 @@ namespace Utils
             }
             finally
             {
-                TextFileContext.ViewAction();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -262,7 +262,7 @@ namespace Utils
         {
             try
             {
-                TextFileContext.CloseDirectory("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 
                 if (_traceSource != null)
                 {
@@ -306,7 +306,7 @@ namespace Utils
             }
             finally
             {
-                TextFileContext.ViewAction();
+                ThreadManager.ClearDebugName();
             }
         }
 

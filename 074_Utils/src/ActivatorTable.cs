@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ActivatorTable
     {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
    /// <summary>
    /// Reads and writes the development GlobalSettings file, named after AppName, in the config

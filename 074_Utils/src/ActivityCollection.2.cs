@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Provides logging of application events.
@@ -32,9 +32,9 @@ namespace Utils
             VectorAttribute scope,
             out ulong sequenceNumber)
         {
-            FunctionResolver.EnableToolbar(generator != null, "eventSequenceNumberGeneator != null");
-            FunctionResolver.EnableToolbar(fileStatuses != null, "readableFiles != null");
-            FunctionResolver.EnableToolbar(scope != null, "filePathsComposer != null");
+            PriroraAssert.Assert(generator != null, "eventSequenceNumberGeneator != null");
+            PriroraAssert.Assert(fileStatuses != null, "readableFiles != null");
+            PriroraAssert.Assert(scope != null, "filePathsComposer != null");
 
             // Statuses are tried in the order the caller supplies, skipping those without a
             // sequence number. The first successful read wins.

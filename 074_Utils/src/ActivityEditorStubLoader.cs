@@ -2,7 +2,7 @@ using System.Reflection;
 using System.Linq;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class ActivityEditorStubLoader
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     // Keeps the minimum and maximum of the measurements as well.
     // NOTE: Internal values are counts of clock ticks. Normalize against Stopwatch.Frequency.

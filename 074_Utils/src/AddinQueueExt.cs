@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class DriveEventArgs
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Describes the functionality for enumerating addins.
     /// </summary>

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// Caches a PropertyInfo instance and additional custom attribute information 
 	/// for it.

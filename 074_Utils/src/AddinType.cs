@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// The order gives currentData 0, lockEnabled 1 and lastOptions 2.

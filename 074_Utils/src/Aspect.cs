@@ -3,7 +3,7 @@ using System.IO;
 using PRIRORA.UtilsLib;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// "Extension" methods to get argument types from binary streams.

@@ -1,5 +1,5 @@
 using System;using System.Collections.Generic;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Thread-safe object pool; the enabled flag is stored but never read here.

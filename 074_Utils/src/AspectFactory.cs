@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A stopwatch that also records min, max and count of timed intervals and registers itself by

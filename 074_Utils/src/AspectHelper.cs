@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class AspectHelper
 	{

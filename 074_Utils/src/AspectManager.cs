@@ -5,7 +5,7 @@ using System.Management;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Watches WMI for USB controller devices being added or removed and forwards the events to

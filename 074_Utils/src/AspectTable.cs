@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Cubic Hermite-style curve between (x0, y0) and (x1, y1) with end slopes k0 and k1, in

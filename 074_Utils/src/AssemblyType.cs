@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Thread-safe cache of reflected properties and their attributes, filled lazily per type and per
   /// property. Each cache has its own lock.

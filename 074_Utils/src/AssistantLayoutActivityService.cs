@@ -2,7 +2,7 @@ using PRIRORA.UtilsLib.FileRotate;
 using System;
 using System.Collections.Generic;
 
-namespace Utils 
+namespace PRIRORA.UtilsLib 
 {
 	/// <summary>
 	/// Both explicit members throw NotSupportedException, so the interface gives no sequence

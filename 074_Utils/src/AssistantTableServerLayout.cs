@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     internal abstract class AssistantTableServerLayout<TCortex>
         : PaneSetServerLayout<TCortex>

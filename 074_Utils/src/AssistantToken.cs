@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class AssistantToken<T> : ToolboxDictionary, IPartImportsSatisfiedNotification
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Pairs an attribute instance with an action of any type; both fields are set only at

@@ -6,7 +6,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.CodeDom.Compiler;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public class AutoInitializer
 	{

@@ -6,7 +6,7 @@ using System.Reflection;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Any class deriving from this will get initialized along with the defining assembly, if you run <see

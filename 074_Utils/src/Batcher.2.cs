@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Batches work that should be done at a specific interval into a single operation.
@@ -131,7 +131,7 @@ namespace Utils
         {
             try
             {
-                ControlProviderPaneSite.CloseConfig(_name + " Batcher");
+                ThreadManager.AddAndSetDebugName(_name + " Batcher");
 
                 if (_traceSource.Switch.ShouldTrace(TraceEventType.Start))
                     _traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", _processName,
@@ -180,7 +180,7 @@ namespace Utils
             }
             finally
             {
-                ControlProviderPaneSite.DisableNode();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -190,7 +190,7 @@ namespace Utils
             try
 
             {
-                ControlProviderPaneSite.CloseConfig("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 
                 _traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", _processName,
                                         Stopwatch.GetTimestamp());
@@ -236,7 +236,7 @@ namespace Utils
             }
             finally
             {
-                ControlProviderPaneSite.DisableNode();
+                ThreadManager.ClearDebugName();
             }
         }
 

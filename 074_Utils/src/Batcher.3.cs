@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Collects items from any thread and, after a quiet period with no new adds, hands them to
@@ -92,7 +92,7 @@ namespace Utils
     {
       try
       {
-        CommandTableAspectToken.UncheckRegistry(this.name + " Batcher");
+        ThreadManager.AddAndSetDebugName(this.name + " Batcher");
         if (this.traceSource.Switch.ShouldTrace(TraceEventType.Start))
           this.traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", (object) this.processName, (object) Stopwatch.GetTimestamp());
         do
@@ -134,7 +134,7 @@ namespace Utils
       }
       finally
       {
-        CommandTableAspectToken.ShowDevice();
+        ThreadManager.ClearDebugName();
       }
     }
 
@@ -146,7 +146,7 @@ namespace Utils
     {
       try
       {
-        CommandTableAspectToken.UncheckRegistry("Batcher.TaskContinuationAction");
+        ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
         this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", (object) this.processName, (object) Stopwatch.GetTimestamp());
         bool lockTaken = false;
         try
@@ -179,7 +179,7 @@ namespace Utils
       }
       finally
       {
-        CommandTableAspectToken.ShowDevice();
+        ThreadManager.ClearDebugName();
       }
     }
 

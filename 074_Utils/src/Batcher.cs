@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	using System;
 	using System.Collections.Generic;
@@ -115,7 +115,7 @@ namespace Utils
 			{
 				// Paired with DisconnectDialog in the finally block, so both run once on every
 				// pass through the task.
-				StoreEventArgsStubLoader.SplitStore(this.displayName + " Batcher");
+				ThreadManager.AddAndSetDebugName(this.displayName + " Batcher");
 				if (this.traceSource.Switch.ShouldTrace(TraceEventType.Start))
 					this.traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", this.processName, Stopwatch.GetTimestamp());
 
@@ -162,7 +162,7 @@ namespace Utils
 			}
 			finally
 			{
-				StoreEventArgsStubLoader.DisconnectDialog();
+				ThreadManager.ClearDebugName();
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace Utils
 		{
 			try
 			{
-				StoreEventArgsStubLoader.SplitStore("Batcher.TaskContinuationAction");
+				ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 				this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", this.processName, Stopwatch.GetTimestamp());
 
                 lock (this.taskLock)
@@ -199,7 +199,7 @@ namespace Utils
 			}
 			finally
 			{
-				StoreEventArgsStubLoader.DisconnectDialog();
+				ThreadManager.ClearDebugName();
 			}
 		}
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class BigEndianReaderExtensions
   {

@@ -5,7 +5,7 @@ using System.IO;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Provides convenience extension methods to BinaryReader, to support

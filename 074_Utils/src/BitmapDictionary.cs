@@ -4,7 +4,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Builds a MEF container from the application directory and composes a bootstrap part into it.
@@ -56,7 +56,7 @@ namespace Utils
         {
             // Both DLLs and the executable in the same directory are scanned, so exports defined
             // in the main program are found too.
-            var directory = ProcessUtil.BatchBuildNetwork;
+            var directory = ProcessUtil.ExecutableDirectory;
             return new CompositionContainer(new AggregateCatalog(
                 new DriveCollection(directory, "*.dll", traceSource),
                 // Add the main exe in case an assembly exports something

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class BitmapSettingsServerLayout<TCortex>
         : FileServiceServerLayout

@@ -3,7 +3,7 @@ using System.IO;
 using PRIRORA.UtilsLib;
 using Options;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Works out every per-product folder from a single process-wide choice of product file
@@ -124,7 +124,7 @@ namespace Utils
 				CurrentProductFileStructure = LineStream.Unknown;
 		}
 
-		static EditorSite ViewQueue => ProcessUtil.Check ? EditorSite.Desktop : EditorSite.ApplicationData;
+		static EditorSite ViewQueue => ProcessUtil.IsOnAConsole ? EditorSite.Desktop : EditorSite.ApplicationData;
 
 		public static LineStream CurrentProductFileStructure
 		{
@@ -351,27 +351,27 @@ namespace Utils
 		/// </summary>
 		public static string ViewMemory		=>
 				Path.Combine (
-						ProcessUtil.BatchBuildNetwork,
+						ProcessUtil.ExecutableDirectory,
 						(CurrentProductFileStructure == LineStream.Broadcast ? @"Images\Ralvodor\" : @"Ralvodor"));
-		public static string CleanQueue		=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\FX");
-		public static string BuildReference			=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\Automation");
-		public static string OrderAction				=> Path.Combine (ProcessUtil.BatchBuildNetwork, "Images");
-		public static string ListAction				=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\IoSetup");
-		public static string ConnectProject			=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\StatusBar");
-		public static string SaveEmulator				=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\ManualRouting");
-		public static string DisablePartition			=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\Interop");
-		public static string EditDomain		=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\ChannelStrip");
-		public static string ExitAspect			=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\ModalDialog");
-		public static string EditWindow				=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\Events");
-		public static string GenerateMenuItem	=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\IoSetupRedundancy");
-		public static string ClearNetwork		=> Path.Combine (ProcessUtil.BatchBuildNetwork, @"Images\Buttons");
+		public static string CleanQueue		=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\FX");
+		public static string BuildReference			=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\Automation");
+		public static string OrderAction				=> Path.Combine (ProcessUtil.ExecutableDirectory, "Images");
+		public static string ListAction				=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\IoSetup");
+		public static string ConnectProject			=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\StatusBar");
+		public static string SaveEmulator				=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\ManualRouting");
+		public static string DisablePartition			=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\Interop");
+		public static string EditDomain		=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip");
+		public static string ExitAspect			=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\ModalDialog");
+		public static string EditWindow				=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\Events");
+		public static string GenerateMenuItem	=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\IoSetupRedundancy");
+		public static string ClearNetwork		=> Path.Combine (ProcessUtil.ExecutableDirectory, @"Images\Buttons");
 
-		public static string ReduceBuilder				=> Path.Combine (ProcessUtil.BatchBuildNetwork, PRIRORAShowfilesDir);
+		public static string ReduceBuilder				=> Path.Combine (ProcessUtil.ExecutableDirectory, PRIRORAShowfilesDir);
 
 		public static string DetachActivator			=> Path.Combine (NavigateMenuItem,  UserShowfilesDir);
 		public static string HideResource		=> Path.Combine (NavigateMenuItem,  UserTemplateshowfilesDir);
 
-		public static string SortStub					=> Path.Combine (ProcessUtil.BatchBuildNetwork, PRIRORAPresetsDir);
+		public static string SortStub					=> Path.Combine (ProcessUtil.ExecutableDirectory, PRIRORAPresetsDir);
 		public static string SearchOutline				=> Path.Combine (NavigateMenuItem,  UserPresetsDir);
 		public static string PublishPartition		=> Path.Combine (NavigateMenuItem,  UserImportExportFolder);
 		public static string PrintOutline				=> Path.Combine (NavigateMenuItem,  UserPatchFilesDir);

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Queries and sets network identity: main IP address, MAC addresses and host name.

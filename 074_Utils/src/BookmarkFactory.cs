@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
    /// <summary>
    /// Interpolates between the red and yellow points across [start, end] using a cubic Hermite

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Reads the newest loadable copy, trying disks in the order given and recording each outcome

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Settling On Paths for resources

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// One-shot background task runner. A subclass supplies HideStore, and its result is kept in
@@ -86,7 +86,7 @@ namespace Utils
 		{
 			try
 			{
-				LineContext.PublishTreeNode( this.name );
+				ThreadManager.AddAndSetDebugName( this.name );
 
 				// Completed fires only after the result is stored, so handlers can read
 				// PendingResult.
@@ -98,7 +98,7 @@ namespace Utils
 			catch ( Exception e )
 			{
 				Console.WriteLine( "TaskRunner '{0}' RunTask: Exception {1}", this.name, e );
-				if ( PRIRORA.UtilsLib.ProcessUtil.NavigateGroup )
+				if ( PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess )
 					throw;
 
 				// When NavigateGroup is off, the task finishes normally with default(T), and
@@ -109,7 +109,7 @@ namespace Utils
 			{
 				// Runs on every path so that the PublishTreeNode call at the start is always
 				// paired with this one.
-				LineContext.PublishDialog();
+				ThreadManager.ClearDebugName();
 			}
 		}
 		protected abstract T HideStore();

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Base type for any implementation of a bootstraped server.

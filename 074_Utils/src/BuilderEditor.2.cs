@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Immutable pair of an attribute instance and the property value it annotates.
   /// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class BuilderInfoAspectToken {
         /// <summary>
         /// Cache keyed by file name, one settings object per file; not synchronised.
@@ -31,7 +31,7 @@ namespace Utils {
                 // ends, and errors are only written to the console.
                 Task.Factory.StartNew(() => {
                     try {
-                        CommandTableAspectToken.UncheckRegistry("SaveIniFiles");
+                        ThreadManager.AddAndSetDebugName("SaveIniFiles");
 
                         iniFile.SortPlugin();
                     } catch (Exception exc) {
@@ -39,7 +39,7 @@ namespace Utils {
                     } finally {
                         // Runs in finally so it pairs with the call above whether saving fails or
                         // not.
-                        CommandTableAspectToken.ShowDevice();
+                        ThreadManager.ClearDebugName();
                     }
                 });
             }

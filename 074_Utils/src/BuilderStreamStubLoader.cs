@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Gives each distinct item a reusable int id and keeps lookups both ways under one lock.

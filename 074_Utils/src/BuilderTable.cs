@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Represents a class that supports the <c>Dispose</c> pattern.</summary>
     public abstract class BuilderTable : IDisposable

@@ -4,7 +4,7 @@ using System.Diagnostics.Contracts;
 using System.Management;
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Provide extensions to compare double values for near equality

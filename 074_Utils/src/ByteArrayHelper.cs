@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class ByteArrayHelper
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class ClientAspectToken {
         #region Handler
 

@@ -1,6 +1,7 @@
+using JetBrains.Annotations;
 using System;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   internal abstract class ClientHelper : ServerProvider {
     protected ClientHelper() {
     }

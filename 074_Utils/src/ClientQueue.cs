@@ -1,7 +1,7 @@
 using System.Threading;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Named thread implementation for NameThreads helper function.

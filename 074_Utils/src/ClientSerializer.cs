@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System.Text;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Utilities for ICollection and IList.
@@ -17,8 +17,8 @@ namespace Utils
         {
             // Items are added in enumeration order with no duplicate check, so any duplicate rules
             // are left to the target collection.
-            FunctionResolver.EnableToolbar(collection != null, "collection != null");
-            FunctionResolver.EnableToolbar(newItems != null, "newItems != null");
+            PriroraAssert.Assert(collection != null, "collection != null");
+            PriroraAssert.Assert(newItems != null, "newItems != null");
 
             foreach (T y in newItems)
             {

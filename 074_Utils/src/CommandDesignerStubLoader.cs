@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A plain holder of managed and native thread details. Each member is read and written without

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// Collects events into a batch that is processed once no new events have arrived for the delay time.
@@ -129,7 +129,7 @@ public class CommandFactory<T> : IDisposable {
     /// </summary>
     private void OpenWindow() {
         try {
-            StoreCollection.FreeClient(applicationName + " Batcher");
+            ThreadManager.AddAndSetDebugName(applicationName + " Batcher");
 
             if (traceSource != null && traceSource.Switch.ShouldTrace(TraceEventType.Start)) {
                 traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", processName, Stopwatch.GetTimestamp());
@@ -174,7 +174,7 @@ public class CommandFactory<T> : IDisposable {
         catch (Exception ex) {
             traceSource?.TraceEvent(TraceEventType.Error,0,"TaskAction: {0}",ex);
         } finally {
-            StoreCollection.CloseAction();
+            ThreadManager.ClearDebugName();
         }
     }
 
@@ -184,7 +184,7 @@ public class CommandFactory<T> : IDisposable {
     /// <param name="task"></param>
     private void RegisterProcess(Task task) {
         try {
-            StoreCollection.FreeClient("Batcher.TaskContinuationAction");
+            ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 
             traceSource?.TraceEvent(TraceEventType.Information,0,"{0} {1}: update task finished", processName, Stopwatch.GetTimestamp());
 
@@ -208,7 +208,7 @@ public class CommandFactory<T> : IDisposable {
         catch (Exception ex) {
             traceSource?.TraceEvent(TraceEventType.Error,0,"TaskContinuationAction: {0}",ex);
         } finally {
-            StoreCollection.CloseAction();
+            ThreadManager.ClearDebugName();
         }
     }
 

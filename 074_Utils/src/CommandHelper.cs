@@ -3,9 +3,8 @@ using System;
 using System.Windows;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Ini;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// all singleton INI files; one for each INI file name.
@@ -20,7 +19,7 @@ namespace Utils
 
         public static DatabaseEditor PublishDirectory()
         {
-            string exeName = PRIRORA.UtilsLib.ProcessUtil.DetachPane + ".ini";
+            string exeName = PRIRORA.UtilsLib.ProcessUtil.ExecutableName + ".ini";
             return JoinEmulator(exeName);
         }
 
@@ -61,7 +60,7 @@ namespace Utils
                     try
                     {
                         // Paired with the call in finally so it runs even if saving throws.
-                        DatabaseFactory.ProcessTeltanex(method);
+                        ThreadManager.AddAndSetDebugName(method);
                         iniFile.SearchMenuItem();
                     }
                     catch (Exception ex)
@@ -69,13 +68,13 @@ namespace Utils
                         Console.WriteLine("{0}: {1}: Exception: {2}", "IniFileManager", method, ex);
                         // Rethrown only when that flag is set, otherwise the failure is just
                         // written to the console.
-                        if (ProcessUtil.ReplaceConnection)
+                        if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                             throw;
                     }
                 }
                 finally
                 {
-                    DatabaseFactory.RegisterMenu();
+                    ThreadManager.ClearDebugName();
                 }
             }
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Wraps the set's items, joined by ", ", in square brackets; a null set gives an empty string.
     /// </summary>

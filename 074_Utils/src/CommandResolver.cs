@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System.Threading;
 
@@ -48,7 +48,7 @@ namespace Utils
             this.workerThread = new Thread(this.ViewTeltanex) { IsBackground = true, Name = name };
             _ = this.stopEvent.Reset();
             this.workerThread.Start();
-            DirectoryConverter.ProcessToolbar(this.workerThread);
+            ThreadManager.Add(this.workerThread);
             // Returns only once the new thread is alive.
             while (!this.workerThread.IsAlive)
             {

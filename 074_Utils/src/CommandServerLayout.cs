@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class CommandServerLayout<TCortex>
         : FileServiceServerLayout

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Collects items and hands them to the batch action in one array after a quiet period of at
@@ -103,7 +103,7 @@ namespace Utils
         {
             try
             {
-                ToolbarEventArgsServerLayout.DisableWindow(this.name + " Batcher");
+                ThreadManager.AddAndSetDebugName(this.name + " Batcher");
                 if (this.traceSource.Switch.ShouldTrace(TraceEventType.Start))
                     this.traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started",
                                             this.processName, Stopwatch.GetTimestamp());
@@ -148,7 +148,7 @@ namespace Utils
             finally
             {
                 // Paired with the DisableWindow call at the start of the task.
-                ToolbarEventArgsServerLayout.ExitActivator();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -157,7 +157,7 @@ namespace Utils
         {
             try
             {
-                ToolbarEventArgsServerLayout.DisableWindow("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished",
                                         this.processName, Stopwatch.GetTimestamp());
 
@@ -187,7 +187,7 @@ namespace Utils
             }
             finally
             {
-                ToolbarEventArgsServerLayout.ExitActivator();
+                ThreadManager.ClearDebugName();
             }
         }
         /// <summary>

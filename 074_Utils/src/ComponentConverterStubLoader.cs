@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs UnregisterDomainAndTestStream once on the thread pool and raises the completion event
@@ -95,7 +95,7 @@ namespace Utils
         {
             try
             {
-                StoreEventArgsStubLoader.SplitStore(taskName);
+                ThreadManager.AddAndSetDebugName(taskName);
                 PendingResult = UnregisterDomainAndTestStream();
 
                 // An exception from a subscriber is caught below and makes the task return the
@@ -113,7 +113,7 @@ namespace Utils
             }
             finally
             {
-                StoreEventArgsStubLoader.DisconnectDialog();
+                ThreadManager.ClearDebugName();
             }
         }
     }

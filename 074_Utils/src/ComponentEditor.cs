@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// State for one slot: the sequence number currently stored there and its event history.

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Timer that keeps at most maxSamples intervals. Beyond that, stored samples form a uniform

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Every instance refuses deep copying.
     /// </summary>

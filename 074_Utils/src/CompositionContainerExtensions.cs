@@ -3,7 +3,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Extensions to the CompositionContainer.
@@ -24,7 +24,7 @@ namespace Utils
         public static CompositionContainer Compose<T>(this CompositionContainer container,
                                                                     TraceSource traceSource)
         {
-            FunctionResolver.EnableToolbar(container != null);
+            PriroraAssert.Assert(container != null);
 
             try
             {
@@ -62,7 +62,7 @@ namespace Utils
         public static CompositionContainer CreateContainer(TraceSource traceSource)
         {
             // Both catalogs scan the same folder, one for libraries and one for executables.
-            string e = ProcessUtil.CopyStore;
+            string e = ProcessUtil.ExecutableDirectory;
 
             CompositionContainer container = new CompositionContainer(
                 new AggregateCatalog(

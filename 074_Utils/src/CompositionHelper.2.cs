@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class CompositionHelper
   {

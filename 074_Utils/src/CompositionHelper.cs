@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Builds a container and runs one import pass for a chosen kind of part.

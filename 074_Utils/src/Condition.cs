@@ -7,7 +7,7 @@ using System.Runtime.Versioning;
 using System.Security.Permissions;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Implements producer / consumer queue for Action delegates, which produce / consume xml related work
@@ -35,7 +35,7 @@ namespace Utils
 			this.log = log;
 			this.isOpen = true;
 			var thread = new Thread( processPending ) { IsBackground = true, Name = name, Priority = priority };
-			LineContext.EnableToolbar( thread );
+			ThreadManager.Add( thread );
 			thread.Start();
 		}
 
@@ -98,9 +98,9 @@ namespace Utils
 		{
 			try
 			{
-				LineContext.EnableToolbar();
+				ThreadManager.Add();
 
-				while ( this.isOpen && !PathScope.ApplicationIsShuttingDown )
+				while ( this.isOpen && !LifetimeManagement.ApplicationIsShuttingDown )
 				{
 					// Re-checked after waking so that Dispose's Set stops the thread instead of
 					// running any leftover actions.
@@ -124,7 +124,7 @@ namespace Utils
 							this.log.TraceEvent( TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception in action: {1}", this.name, ex );
 							// When NavigateGroup is set, the exception escapes the thread and ends
 							// the consumer permanently.
-							if ( PRIRORA.UtilsLib.ProcessUtil.NavigateGroup )
+							if ( PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess )
 								throw;
 						} // all action exceptions (&, so, some client object exceptions) are caught here, so NA
 					} // all queue exceptions are caught here
@@ -138,7 +138,7 @@ namespace Utils
 			catch ( Exception e )
 			{
 				this.log.TraceEvent( TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", this.name, e );
-				if ( PRIRORA.UtilsLib.ProcessUtil.NavigateGroup )
+				if ( PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess )
 					throw;
 			}
 		}

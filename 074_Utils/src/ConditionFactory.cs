@@ -8,7 +8,7 @@ using System.Management;
 using System.Text;
 using System.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class ConditionFactory {
 
 

@@ -1,8 +1,7 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.IO;
-    using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
     public static partial class ConditionInvoker
     {
@@ -42,9 +41,9 @@ namespace Utils
                 // Only the firstUserData structure nests this folder under Images. Every other
                 // structure puts it directly under the root.
                 var extraDir = AddResource == PathQueue.firstUserData ? @"Images\Ralvodor\" : "Ralvodor";
-                // Image folders are rooted at ProcessUtil.UnregisterActivator, not at the product
+                // Image folders are rooted at ProcessUtil.ExecutableDirectory, not at the product
                 // data folders, so they do not depend on CurrentStorage.
-                return Path.Combine(ProcessUtil.UnregisterActivator, extraDir);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, extraDir);
             }
         }
 
@@ -52,67 +51,67 @@ namespace Utils
         /// Gets the FX image directory.
         /// </summary>
         /// <value>The FX image directory.</value>
-        public static string LoadDeployment { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\FX"); } }
+        public static string LoadDeployment { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\FX"); } }
 
         /// <summary>
         /// Gets the automation image directory.
         /// </summary>
         /// <value>The automation image directory.</value>
-        public static string QuoteView { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\Automation"); } }
+        public static string QuoteView { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Automation"); } }
 
         /// <summary>
         /// Gets the image directory.
         /// </summary>
         /// <value>The image directory.</value>
-        public static string UpdateSymbol { get { return Path.Combine(ProcessUtil.UnregisterActivator, "Images"); } }
+        public static string UpdateSymbol { get { return Path.Combine(ProcessUtil.ExecutableDirectory, "Images"); } }
 
         /// <summary>
         /// Gets the IO setup image directory.
         /// </summary>
         /// <value>The IO setup image directory.</value>
-        public static string EditMenuItem { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\IoSetup"); } }
+        public static string EditMenuItem { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetup"); } }
 
         /// <summary>
         /// Gets the status bar image directory.
         /// </summary>
         /// <value>The status bar image directory.</value>
-        public static string LoadActivator { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\StatusBar"); } }
+        public static string LoadActivator { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\StatusBar"); } }
 
         /// <summary>
         /// Gets the manual routing image directory.
         /// </summary>
         /// <value>The manual routing image directory.</value>
-        public static string ExitDirectory { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\ManualRouting"); } }
+        public static string ExitDirectory { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ManualRouting"); } }
 
         /// <summary>
         /// Gets the interop image directory.
         /// </summary>
         /// <value>The interop image directory.</value>
-        public static string ShowResource { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\Interop"); } }
+        public static string ShowResource { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Interop"); } }
 
         /// <summary>
         /// Gets the channel strip image directory.
         /// </summary>
         /// <value>The channel strip image directory.</value>
-        public static string FormatDrive { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\ChannelStrip"); } }
+        public static string FormatDrive { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip"); } }
 
         /// <summary>
         /// Gets the modal dialog image directory.
         /// </summary>
         /// <value>The modal dialog image directory.</value>
-        public static string SelectDomain { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\ModalDialog"); } }
+        public static string SelectDomain { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ModalDialog"); } }
 
         /// <summary>
         /// Gets the events image directory.
         /// </summary>
         /// <value>The events image directory.</value>
-        public static string FreeAssembly { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\Events"); } }
+        public static string FreeAssembly { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Events"); } }
 
         /// <summary>
         /// Gets the IO setup redundancy image directory.
         /// </summary>
         /// <value>The IO setup redundancy image directory.</value>
-        public static string UnregisterGroup { get { return Path.Combine(ProcessUtil.UnregisterActivator, @"Images\IoSetupRedundancy"); } }
+        public static string UnregisterGroup { get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetupRedundancy"); } }
 
         /// <summary>
         /// Gets the name of the PRIRORA showfiles directory.
@@ -122,7 +121,7 @@ namespace Utils
         {
             // Shipped showfiles sit under the same root as the images. User showfiles below sit
             // under SplitActivity.
-            get { return Path.Combine(ProcessUtil.UnregisterActivator, PRIRORAShowfiles); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, PRIRORAShowfiles); }
         }
 
         /// <summary>
@@ -151,7 +150,7 @@ namespace Utils
         /// <value>The name of the PRIRORA presets directory.</value>
         public static string EditDockingPane
         {
-            get { return Path.Combine(ProcessUtil.UnregisterActivator, PRIRORAPresets); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, PRIRORAPresets); }
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.IO;
-    using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
     public static partial class ConditionInvoker
     {
@@ -65,10 +64,10 @@ namespace Utils
         }
 
         /// <summary>
-        /// When ProcessUtil.CloseNetwork is true, the data-drive roots are used. Otherwise per-user
+        /// When ProcessUtil.IsOnAConsole is true, the data-drive roots are used. Otherwise per-user
         /// and ProgramData locations are used.
         /// </summary>
-        static StorageLocation CurrentStorage { get { return ProcessUtil.CloseNetwork ? StorageLocation.DataDrive : StorageLocation.SystemDrive; } }
+        static StorageLocation CurrentStorage { get { return ProcessUtil.IsOnAConsole ? StorageLocation.DataDrive : StorageLocation.SystemDrive; } }
 
         /// <summary>
         /// Read on every path access, so changing it changes all derived paths from then on.

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class ConditionManagerStubLoader
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class ConditionOptions {
         public static int LoadCommand<TItem, TArg>(this IList<TItem> list, TArg arg, Func<TItem, TArg, bool> predicate) {
             if(list == null) {

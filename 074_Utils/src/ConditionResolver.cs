@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// Abstract class to implement the basic dispose pattern according to Sutter/Alexandrescu in "Exceptional C++ Style".

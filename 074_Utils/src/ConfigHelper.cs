@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Management;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Starts a WMI event watcher for the given WQL query at construction; start failures are only

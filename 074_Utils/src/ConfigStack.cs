@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///   Holds configuration values that are persisted to an XML file.
@@ -14,7 +14,7 @@ namespace Utils
     {
         /// <summary>
         /// Only a file name; ListView and CleanFunction combine it with
-        /// StoreSerializer.ReplaceToolbox to get the full path.
+        /// SystemFilePaths.IniFileDir to get the full path.
         /// </summary>
         private readonly string fileName;
 
@@ -41,7 +41,7 @@ namespace Utils
         public bool ListView()
         {
             // A missing file is reported as false and leaves the stored values untouched.
-            string filePath = Path.Combine(StoreSerializer.ReplaceToolbox, PublishProject);
+            string filePath = Path.Combine(SystemFilePaths.IniFileDir, PublishProject);
             if (!File.Exists(filePath))
             {
                 return false;
@@ -89,8 +89,8 @@ namespace Utils
             try
             {
                 // Called before the save on the same folder, ahead of building the path.
-                StoreSerializer.LoadMenu(StoreSerializer.ReplaceToolbox);
-                string filePath = Path.Combine(StoreSerializer.ReplaceToolbox, PublishProject);
+                SystemFilePaths.CheckCreateDataDir(SystemFilePaths.IniFileDir);
+                string filePath = Path.Combine(SystemFilePaths.IniFileDir, PublishProject);
                 XDocument document;
                 // The document is built under the lock so a snapshot of the values is written; the
                 // file save itself runs outside the lock.

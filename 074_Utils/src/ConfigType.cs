@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Immutable record of one file event, with its sequence number, file name, event kind and local
   /// time.

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>Defines methods for resetting and freeing an object.</summary>
     public interface ConnectionDesigner {
         /// <summary>Resets the object.

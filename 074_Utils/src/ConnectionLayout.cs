@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ConnectionLayout
     {

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;
@@ -57,7 +57,7 @@ namespace Utils
                     {
                         try
                         {
-                            ToolbarEventArgsServerLayout.DisableWindow("SaveIniFiles");
+                            ThreadManager.AddAndSetDebugName("SaveIniFiles");
                             i.DisconnectAspect();
                         }
                         catch (Exception value)
@@ -67,7 +67,7 @@ namespace Utils
                         finally
                         {
                             // Always paired with DisableWindow, even when the save throws.
-                            ToolbarEventArgsServerLayout.ExitActivator();
+                            ThreadManager.ClearDebugName();
                         }
                     });
             }

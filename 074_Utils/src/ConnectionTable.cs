@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Plain option flags with no rules among them. Each one defaults to false until it is set or

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 
 	/// <summary>
 	/// Immutable pair: both values are set once in the constructor, and equality and hashing depend

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A single background consumer thread that runs the action on queued items in FIFO order.
@@ -26,7 +26,7 @@ namespace Utils
             _action = action;
             _running = true;
             var e = new Thread(Consume) { IsBackground = true, Name = name, Priority = priority };
-            LineContext.EnableToolbar(e);
+            ThreadManager.Add(e);
             e.Start();
         }
 
@@ -68,8 +68,8 @@ namespace Utils
         {
             try
             {
-                LineContext.EnableToolbar();
-                while (_running && !PathScope.ApplicationIsShuttingDown)
+                ThreadManager.Add();
+                while (_running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // An AutoResetEvent collapses several Sets into one wake-up, so the inner loop
                     // drains everything queued, not just one item.
@@ -85,7 +85,7 @@ namespace Utils
                     catch (Exception x)
                     {
                         _trace.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", _name, x);
-                        if (PRIRORA.UtilsLib.ProcessUtil.NavigateGroup) throw;
+                        if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
                     }
                 }
 
@@ -98,7 +98,7 @@ namespace Utils
             catch (Exception x)
             {
                 _trace.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", _name, x);
-                if (PRIRORA.UtilsLib.ProcessUtil.NavigateGroup) throw;
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
             }
         }
     }

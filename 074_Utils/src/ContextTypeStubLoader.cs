@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Cubic Hermite interpolation between two points, using the given slope at each end.

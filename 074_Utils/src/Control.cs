@@ -1,15 +1,15 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-	public class Control
+	public class MouseTouchSettings
 	{
 		/// <summary>
-		/// Default press-and-hold duration is 500. The value is static, so RemoveToolbox changes it
+		/// Default press-and-hold duration is 500. The value is static, so SetPressHoldDuration changes it
 		/// process-wide.
 		/// </summary>
 		private static double _nextMs = 500;
 		public static double PressHoldDuration { get { return _nextMs; } private set { _nextMs = value; } }
 
-		public static void RemoveToolbox(double next)
+		public static void SetPressHoldDuration(double next)
 		{
 			PressHoldDuration = next;
 		}

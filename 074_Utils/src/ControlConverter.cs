@@ -1,8 +1,9 @@
+using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>open ini files manager with central changes saving</summary>
   public static class ControlConverter {
     #region Static and Readonly Fields
@@ -17,7 +18,7 @@ namespace Utils {
 
     [CanBeNull]
     public static ConfigStack CleanEditor() {
-      return PublishProject(PRIRORA.UtilsLib.ProcessUtil.DeleteImage + ".ini");
+      return PublishProject(PRIRORA.UtilsLib.ProcessUtil.ExecutableName + ".ini");
     }
 
     [CanBeNull]
@@ -38,17 +39,17 @@ namespace Utils {
         Task.Run(
           () => {
             try {
-              ToolboxList.JoinMemory("SaveIniFiles");
+              ThreadManager.AddAndSetDebugName("SaveIniFiles");
               iniFile.CleanFunction();
             }
             catch (Exception ex) {
               Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", ex);
-              if (PRIRORA.UtilsLib.ProcessUtil.EnablePath) {
+              if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) {
                 throw;
               }
             }
             finally {
-              ToolboxList.UpdateDirectory();
+              ThreadManager.ClearDebugName();
             }
           });
       }

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Milliseconds since system start, 64-bit so it does not wrap like the 32-bit tick count.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Static class containing useful options for a Dictionary lookup.

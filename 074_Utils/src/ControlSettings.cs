@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	using System.Collections.Generic;
 
@@ -11,7 +11,7 @@ namespace Utils
 
 		public static ConnectionQueue OpenStub()
 		{
-			var iniFileName = PRIRORA.UtilsLib.ProcessUtil.ResolveActivator + ".ini";
+			var iniFileName = PRIRORA.UtilsLib.ProcessUtil.ExecutableName + ".ini";
 			return UncheckSolution(iniFileName);
 		}
 
@@ -37,13 +37,13 @@ namespace Utils
 				{
 					try
 					{
-						ProjectResolver.ExitProject("SaveIniFiles");
+						ThreadManager.AddAndSetDebugName("SaveIniFiles");
 						iniFile.AttachNetwork();
 					}
 					catch (System.Exception exc)
 					{
 						System.Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", exc);
-						if (PRIRORA.UtilsLib.ProcessUtil.BuildSelection)
+						if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
 						{
 							throw;
 						}
@@ -52,7 +52,7 @@ namespace Utils
 					{
 						// Runs even when the save fails, so it always pairs with the earlier
 						// ExitProject call.
-						ProjectResolver.ChangeFile();
+						ThreadManager.ClearDebugName();
 					}
 				});
 			}

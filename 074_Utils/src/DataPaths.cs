@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// The roots are chosen on every access from ProcessUtil.IsOnAConsole. On a console, user and
 	/// common data both resolve to D:\PRIRORA\L500. Standalone user data goes under local application

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public static class DatabaseConverter {
     /// <summary>
     ///   Jenkins Lookup3 hash algorithm Note: translation from C++ to C# required

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Background size watcher: registered file and folder checks run on one shared polling thread
@@ -147,8 +147,8 @@ namespace Utils
     #region Polling thread
     private void LoadConnection() {
       try {
-        StoreCollection.ResolveCommand();
-        while (!ProjectToken.ApplicationHasBegunShuttingDown && !ProjectToken.ApplicationIsShuttingDown) {
+        ThreadManager.Add();
+        while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !LifetimeManagement.ApplicationIsShuttingDown) {
           // The checks are run from a copy taken under the lock, so handlers may register or
           // remove checks without deadlocking or breaking the enumeration.
           var copyList = new List<ActionContext>(lockList.Count);

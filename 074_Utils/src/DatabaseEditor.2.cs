@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     // read-only collection of distinct values
     public sealed class DatabaseEditor<T> : ICollection<T>

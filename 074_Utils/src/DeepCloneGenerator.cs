@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 
 	/// <summary>
 	///  Reads and writes the ProcessUtil development settings file.

@@ -3,9 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Management;
 using Options;
-using Options.Page;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// This class provides extension methods for the IComparable interface.

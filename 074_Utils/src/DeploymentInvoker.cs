@@ -1,7 +1,6 @@
 using System;
-using PRIRORA.UtilsLib.OS;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Both interface members throw, so derived classes must not rely on them.

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public abstract class DeploymentQueue
 	{

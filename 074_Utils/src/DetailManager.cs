@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using Options;
 using Options.Page;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A stopwatch that keeps the number of recorded intervals and their running mean, in Stopwatch

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// The <c>Equals</c> and <c>GetHashCode</c> methods for this class provide a simple object comparison, thereby enabling FileInfo objects to be used as keys in a Dictionary.

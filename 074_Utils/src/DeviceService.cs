@@ -4,7 +4,7 @@ using System.Data;
 using System.Collections;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A DataTable that also raises CollectionChanged and exposes its default row view through

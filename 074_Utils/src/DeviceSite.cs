@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class DeviceSite
 	{

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Describes an action taken by the sequenced file rotator.

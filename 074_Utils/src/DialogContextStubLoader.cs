@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class DialogContextStubLoader
     {

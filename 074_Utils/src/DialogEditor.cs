@@ -2,7 +2,7 @@ using System.IO;
 
 using PRIRORA.UtilsLib;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Reads and writes the single settings file, returning null or false instead of throwing on
     /// failure.
@@ -13,7 +13,7 @@ namespace Utils {
 
         static DialogEditor() {
             // Resolved once, so every call in the process reads and writes the same path.
-            settingsFilePath = Path.Combine(StoreSerializer.ToggleOutline, "ProcessUtil.cfg");
+            settingsFilePath = Path.Combine(SystemFilePaths.ConfigFileDir, "ProcessUtil.cfg");
         }
 
         public static string PublishProject => settingsFilePath;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Holds a named set of integer counters. Each instance is kept in a static index under a

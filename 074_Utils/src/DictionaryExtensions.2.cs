@@ -4,12 +4,12 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Utility methods for use with dictionaries
     /// </summary>
-    public static class DictionaryExtensions
+    public static partial class DictionaryExtensions
     {
         #region Public Methods
 

@@ -1,8 +1,8 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System.Collections.Generic;
 
-    public static class DictionaryExtensions
+    public static partial class DictionaryExtensions
     {
         /// <summary>
         /// A null key throws for Dictionary; the default is returned only when the key is absent,

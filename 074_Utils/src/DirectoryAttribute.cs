@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class DirectoryAttribute
     {

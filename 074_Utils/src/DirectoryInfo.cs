@@ -5,13 +5,13 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics.Contracts;
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Base for disposable parts; the finalizer calls Dispose(false) so subclasses only release
     /// managed state when disposing is true.
     /// </summary>
-    public abstract class DirectoryInfo : IDisposable
+    public abstract class DisposableObject : IDisposable
     {
         public void Dispose()
         {
@@ -22,13 +22,13 @@ namespace Utils
         {
         }
 
-        ~DirectoryInfo()
+        ~DisposableObject()
         {
             Dispose(false);
         }
     }
 
-    public class BookmarkTree<I> : DirectoryInfo, IPartImportsSatisfiedNotification
+    public class BookmarkTree<I> : DisposableObject, IPartImportsSatisfiedNotification
     {
         /// <summary>
         /// Filled by MEF composition with every exported I; null until imports are satisfied and

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Tracks application lifecycle state and passes system power and session events on as static
     /// events.

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Concurrent;
@@ -53,7 +53,7 @@ namespace Utils
                              };
 
             // Called with the thread before it starts; its effect is defined elsewhere.
-            ToolboxList.ListView(holder);
+            ThreadManager.Add(holder);
 
             // Start the processing thread
             holder.Start();
@@ -115,10 +115,10 @@ namespace Utils
         {
             try
             {
-                ToolboxList.ListView();
+                ThreadManager.Add();
 
                 // This will loop until we're signaled to shutdown
-                while (running && !DirectoryList.ApplicationIsShuttingDown)
+                while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Wait for something to be added to the queue
                     itemAdded.WaitOne();
@@ -144,9 +144,9 @@ namespace Utils
                     catch (Exception ex)
                     {
                         traceSource.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", threadName, ex);
-                        // When Util.EnablePath is set the exception escapes and ends the consumer
+                        // When Util.UnhandledExceptionsTerminateProcess is set the exception escapes and ends the consumer
                         // thread; otherwise the loop keeps going.
-                        if (Util.EnablePath)
+                        if (Util.UnhandledExceptionsTerminateProcess)
                         {
                             throw;
                         }
@@ -176,7 +176,7 @@ namespace Utils
             catch (Exception ex)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", threadName, ex);
-                if (Util.EnablePath)
+                if (Util.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }

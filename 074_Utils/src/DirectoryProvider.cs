@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	// Helper for clone Enumerable
 	public static class DirectoryProvider

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// LINQy extension methods to Enumerable.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class ServerSite
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// This is an assert and debugging mechanism similar to the Debug class.

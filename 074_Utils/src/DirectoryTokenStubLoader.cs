@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     abstract class DirectoryTokenStubLoader<T> : DomainAttributeStubLoader<T> where T : class
     {

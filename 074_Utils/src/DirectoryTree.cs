@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public abstract class DirectoryTree
 	{

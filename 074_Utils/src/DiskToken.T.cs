@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Threading;
@@ -127,7 +127,7 @@ namespace Utils
         {
             try
             {
-                DirectoryConverter.BuildQueue(this.name);
+                ThreadManager.AddAndSetDebugName(this.name);
 
                 this.PendingResult = this.ExitStub();
 
@@ -139,7 +139,7 @@ namespace Utils
             catch (Exception x)
             {
                 Console.WriteLine("TaskRunner '{0}' RunTask: Exception {1}", this.name, x);
-                if (ProcessUtil.HideEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     // catch exceptions during debug so that the offending code is shown in VS
                     throw;
@@ -151,7 +151,7 @@ namespace Utils
             finally
             {
                 // Runs on every exit path, including the rethrow in debug.
-                DirectoryConverter.ChangeToolbox();
+                ThreadManager.ClearDebugName();
             }
         }
     }

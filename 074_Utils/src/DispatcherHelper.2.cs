@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-  public static class DispatcherHelper
+  public static partial class DispatcherHelper
   {
     /// <summary>
     /// Does nothing when there is no WPF Application; otherwise runs directly on the UI thread or

@@ -6,9 +6,9 @@ using System.Windows.Threading;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-    public static class DispatcherHelper
+    public static partial class DispatcherHelper
     {
         #region Methods
 

@@ -1,5 +1,5 @@
 using System;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public abstract class DisposableBase : IDisposable
 	{

@@ -4,7 +4,7 @@ using System;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Base type for disposable components.

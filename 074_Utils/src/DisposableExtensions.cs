@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;
@@ -18,9 +18,8 @@ namespace Utils
         {
             if (items != null)
             {
-                // A null collection is silently ignored; a null element in it would throw on
-                // Dispose.
-                foreach (IDisposable disposable in ProjectToken.ChangePath<IDisposable>(items))
+                // A null collection is silently ignored, and so are null elements.
+                foreach (IDisposable disposable in EnumerableExtensions.WhereNotNull<IDisposable>(items))
                 {
                     disposable.Dispose();
                 }

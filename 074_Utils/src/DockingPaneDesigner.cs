@@ -1,5 +1,5 @@
 using System;using System.Collections.Generic;using System.Linq;using System.Reflection;using System.Threading;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class DockingPaneDesigner
     {

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Times an activity that runs for the specified number of intervals, also tracking the minimum and maximum durations.

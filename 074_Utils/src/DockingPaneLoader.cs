@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	// This class is intended to aggregate certain information.
 	public class DockingPaneLoader

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class Domain : INotifyPropertyChanged
     {

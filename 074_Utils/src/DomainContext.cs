@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Ini file data manager with extension methods to support gets/sets of INI files.
@@ -24,12 +24,12 @@ namespace Utils
 		#region Public
 
 		/// <summary>
-		/// Uses the file named after the value of ProcessUtil.NavigateForm plus ".ini", cached like
+		/// Uses the file named after the value of ProcessUtil.ExecutableName plus ".ini", cached like
 		/// any other name.
 		/// </summary>
 		public static ActivityCollection ChangeCondition()
 		{
-			return SaveStore(ProcessUtil.NavigateForm + ".ini");
+			return SaveStore(ProcessUtil.ExecutableName + ".ini");
 		}
 		/// <summary>
 		/// Retrives configuration by name if already exists or creates a new one.
@@ -72,14 +72,14 @@ namespace Utils
 							try
 							{
 								// Use the filemanager baby!! yo yo.
-								TextFileContext.CloseDirectory("SaveIniFiles");
+								ThreadManager.AddAndSetDebugName("SaveIniFiles");
 								ac.ClearComponent();
 							}
 							catch (Exception ex)
 							{
 								Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", ex);
 
-								if (ProcessUtil.ViewQueue)
+								if (ProcessUtil.UnhandledExceptionsTerminateProcess)
 								{
 									// Rethrowing here faults only the task, and nothing waits on
 									// that task.
@@ -90,7 +90,7 @@ namespace Utils
 							{
 								// Runs even when the save throws, so it is paired with the
 								// CloseDirectory call before it.
-								TextFileContext.ViewAction();
+								ThreadManager.ClearDebugName();
 							}
 						});
 			}

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class DomainDictionary
     {

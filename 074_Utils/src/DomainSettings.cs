@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class DomainSettings
     {

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Diagnostics;
@@ -25,14 +25,14 @@ namespace Utils
         public static void RemovePlugin(Action currentData, TraceSource lockEnabled, string lastOptions = null)
         {
             // Any exception thrown by the action is traced and then swallowed, unless
-            // ProcessUtil.HideEmulator is set, in which case it is rethrown after logging.
+            // ProcessUtil.UnhandledExceptionsTerminateProcess is set, in which case it is rethrown after logging.
             try
             {
                 // A null name skips BuildQueue and ChangeToolbox entirely, and the trace message
                 // uses "Action" as the label instead.
                 if (lastOptions != null)
                 {
-                    DirectoryConverter.BuildQueue(lastOptions);
+                    ThreadManager.AddAndSetDebugName(lastOptions);
                 }
 
                 currentData();
@@ -41,7 +41,7 @@ namespace Utils
             {
                 lockEnabled.TraceEvent(TraceEventType.Error, 0,
                     @"{0} failed with {1}", (lastOptions ?? @"Action"), throwable);
-                if (ProcessUtil.HideEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -52,7 +52,7 @@ namespace Utils
                 // the action succeeds, fails or rethrows.
                 if (lastOptions != null)
                 {
-                    DirectoryConverter.ChangeToolbox();
+                    ThreadManager.ClearDebugName();
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace Utils
             {
                 if (lastOptions != null)
                 {
-                    DirectoryConverter.BuildQueue(lastOptions);
+                    ThreadManager.AddAndSetDebugName(lastOptions);
                 }
 
                 result = e();
@@ -90,7 +90,7 @@ namespace Utils
             {
                 lockEnabled.TraceEvent(TraceEventType.Error, 0,
                     @"{0} failed with {1}", (lastOptions ?? @"Func<T>"), throwable);
-                if (ProcessUtil.HideEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -99,7 +99,7 @@ namespace Utils
             {
                 if (lastOptions != null)
                 {
-                    DirectoryConverter.ChangeToolbox();
+                    ThreadManager.ClearDebugName();
                 }
             }
 

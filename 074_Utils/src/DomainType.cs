@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     #region PcQueue
 
@@ -44,7 +44,7 @@ namespace Utils
                 Name = userDataMap,
                 Priority = nameCollection,
             };
-            ToolboxList.ListView(windowsThread);
+            ThreadManager.Add(windowsThread);
             windowsThread.Start();
         }
 
@@ -97,8 +97,8 @@ namespace Utils
         {
             try
             {
-                ToolboxList.ListView();
-                while (running && !DirectoryList.ApplicationIsShuttingDown)
+                ThreadManager.Add();
+                while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Wait until I am signalled.
                     signal.WaitOne();
@@ -132,7 +132,7 @@ namespace Utils
                             // catch, which logs it again and rethrows. An unhandled exception on a
                             // thread ends the process. Otherwise the loop keeps waiting for
                             // signals.
-                            if (PRIRORA.UtilsLib.ProcessUtil.EnablePath)
+                            if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                             {
                                 throw;
                             }
@@ -156,7 +156,7 @@ namespace Utils
                     name,
                     e);
 
-                if (PRIRORA.UtilsLib.ProcessUtil.EnablePath)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }

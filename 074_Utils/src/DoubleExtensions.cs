@@ -1,11 +1,11 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	using System;
 	using System.Runtime.InteropServices;
 
 	public static class DoubleExtensions
 	{
-		public static bool AlmostEquals(this double left, double right, long maxDeltaBits = 5L)
+		public static bool ApproximatelyEquals(this double left, double right, long maxDeltaBits = 5L)
 		{
 			return AlmostEqualsCore(left, right, maxDeltaBits);
 		}

@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel.Composition.Primitives;
 using System.ComponentModel.Composition.Hosting;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Catalog over every matching library in one folder where a library that fails to load is

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Batched work manager that aggregates work until a gap is reached, then executes all
@@ -118,7 +118,7 @@ namespace Utils
         {
             try
             {
-                ProjectResolver.ExitProject(identifier + " Batcher");
+                ThreadManager.AddAndSetDebugName(identifier + " Batcher");
                 if (traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
                     traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", processName, Stopwatch.GetTimestamp());
@@ -171,7 +171,7 @@ namespace Utils
             finally
             {
                 // Runs even after a failure, pairing the ExitProject call made at the start.
-                ProjectResolver.ChangeFile();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -180,7 +180,7 @@ namespace Utils
             try
             {
                 // after the working task finishes, this task will trigger to decide if the batcher task needs to wait again
-                ProjectResolver.ExitProject("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", processName, Stopwatch.GetTimestamp());
 
                 lock (taskLock)
@@ -215,7 +215,7 @@ namespace Utils
             }
             finally
             {
-                ProjectResolver.ChangeFile();
+                ThreadManager.ClearDebugName();
             }
         }
 

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     abstract class SelectionLoader<TItem> : PaneCollection<TItem>
         where TItem : class {
         protected SelectionLoader() {

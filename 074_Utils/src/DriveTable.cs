@@ -6,7 +6,7 @@ using System.Data;
 using System.Net.NetworkInformation;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// DataTable that raises INotifyCollectionChanged for row and column changes, and exposes its

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Class used as a proxy to access the global settings file

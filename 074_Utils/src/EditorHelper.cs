@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Helper class to manage the algorithm to abbreviate text.
@@ -92,7 +92,7 @@ namespace Utils
             {
                 // reduce the end of the string by one character and add an ellipse
 
-                e = ToolbarHelper.ReduceBuilder(text, text.Length - (text.Last() != 8230 ? 1 : 2)) + Ellipsis;
+                e = StringHelperFunctions.Truncate(text, text.Length - (text.Last() != 8230 ? 1 : 2)) + Ellipsis;
             }
 
             // 8230 is the code of '…'. A string that already ends with it loses that too, so the

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 
     /// <summary>

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using PRIRORA.UtilsLib;
 using Options;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Some product-specific knowledge about directory and filenames
@@ -12,7 +12,7 @@ namespace Utils
     public static class EditorTable
     {
         /// <summary>
-        /// Embedded is chosen when ProcessUtil.IncreaseDisk is true; it moves the user and settings
+        /// Embedded is chosen when ProcessUtil.IsOnAConsole is true; it moves the user and settings
         /// roots to the D: drive.
         /// </summary>
         private enum MenuList {Embedded, Windows}
@@ -118,7 +118,7 @@ namespace Utils
 
         static private MenuList Platform
         {
-            get { return ProcessUtil.IncreaseDisk ? MenuList.Embedded : MenuList.Windows; }
+            get { return ProcessUtil.IsOnAConsole ? MenuList.Embedded : MenuList.Windows; }
         }
 
         #endregion Private Properties
@@ -424,14 +424,14 @@ namespace Utils
 
         /// <summary>
         /// Broadcast keeps these images under Images\Ralvodor, while every other product uses
-        /// Ralvodor directly under ProcessUtil.DisconnectEmulator.
+        /// Ralvodor directly under ProcessUtil.ExecutableDirectory.
         /// </summary>
         static public string BuildMemory
         {
             get
             {
                 var s = PublishDisk == EmulatorStack.Broadcast ? @"Images\Ralvodor\" : "Ralvodor";
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator,s);
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory,s);
             }
         }
 
@@ -439,7 +439,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\FX");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\FX");
             }
         }
 
@@ -447,7 +447,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\Automation");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Automation");
             }
         }
 
@@ -455,7 +455,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images");
             }
         }
 
@@ -463,7 +463,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\IoSetup");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetup");
             }
         }
 
@@ -471,7 +471,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\StatusBar");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\StatusBar");
             }
         }
 
@@ -479,7 +479,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\ManualRouting");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ManualRouting");
             }
         }
 
@@ -487,19 +487,19 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, @"Images\Interop");
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Interop");
             }
         }
 
         /// <summary>
-        /// Factory shows and presets live under ProcessUtil.DisconnectEmulator, while user shows
+        /// Factory shows and presets live under ProcessUtil.ExecutableDirectory, while user shows
         /// and presets live under the per-user GenerateNode.
         /// </summary>
         static public string IncreaseNetwork
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, PriroraShowfiles);
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, PriroraShowfiles);
             }
         }
 
@@ -516,7 +516,7 @@ namespace Utils
         {
             get
             {
-                return System.IO.Path.Combine(ProcessUtil.DisconnectEmulator, PriroraPresets);
+                return System.IO.Path.Combine(ProcessUtil.ExecutableDirectory, PriroraPresets);
             }
 
         }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 { 
     /// <summary>
     /// Maps a value through a quadratic curve controlled by factor, offset and width.

@@ -7,7 +7,7 @@ using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// DataTable that also raises INotifyCollectionChanged events so row and column changes can be

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// A cubic curve from (StartX, StartY) to (EndX, EndY), with slopes StartD and EndD at its two
   /// ends.

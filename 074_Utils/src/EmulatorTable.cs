@@ -3,7 +3,7 @@ using System.Collections;
 using System.Linq;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Two-way map between values and int keys, all guarded by one lock so both maps stay in step.

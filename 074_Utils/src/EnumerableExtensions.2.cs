@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System.Collections.Generic;
     using System.Linq;
@@ -6,7 +6,7 @@ namespace Utils
     /// <summary>
     /// Generic operations for IEnumerables
     /// </summary>
-    public static class EnumerableExtensions
+    public static partial class EnumerableExtensions
     {
         /// <summary>
         /// Combines the specified collections into one.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System.Collections;
     using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace Utils
     /// Sequence helpers for diagnostics output and for walking trees whose nodes enumerate their
     /// own children.
     /// </summary>
-    public static class EnumerableExtensions
+    public static partial class EnumerableExtensions
     {
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class
         {

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// The first three names and values match Window.FunctionList, but the two are distinct types

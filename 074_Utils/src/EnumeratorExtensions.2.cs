@@ -5,9 +5,9 @@ using System.Linq;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-    public static class EnumeratorExtensions
+    public static partial class EnumeratorExtensions
     {
         #region Methods
 

@@ -2,9 +2,9 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-	public static class EnumeratorExtensions
+	public static partial class EnumeratorExtensions
 	{
 		/// <summary>
 		/// Slots past the end of the enumerator are null; for example, two items and a count of 3

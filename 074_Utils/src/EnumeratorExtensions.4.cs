@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-  public static class EnumeratorExtensions
+  public static partial class EnumeratorExtensions
   {
     /// <summary>
     /// Always returns count elements; slots past the end of the sequence are null. For example, 3

@@ -1,9 +1,9 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	using System.Collections.Generic;
 	using System.Linq;
 
-	public static class EnumeratorExtensions
+	public static partial class EnumeratorExtensions
 	{
 		public static T[] Next<T>(this IEnumerator<T> enumerator, int count)
 		{

@@ -12,7 +12,7 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class DatabaseSettings
     {

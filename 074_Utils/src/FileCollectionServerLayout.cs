@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Receives every T export through ImportMany when composed.

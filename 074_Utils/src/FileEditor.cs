@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public sealed class FileEditor
     {

@@ -4,9 +4,9 @@ using System.IO;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-    public static class FileHelper
+    public partial class FileHelper
     {
         #region Methods
 

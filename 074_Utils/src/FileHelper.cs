@@ -2,9 +2,9 @@ using System;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
-    public class FileHelper
+    public partial class FileHelper
     {
         /// <summary>
         /// Produces lines of an 8-digit hex offset, hex bytes with an extra space after every

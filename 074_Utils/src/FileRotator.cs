@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Type responsible for rotating a file.
@@ -43,7 +43,7 @@ namespace Utils
         public FileRotator(TContext context, Func<TContext, string, bool> rotate, ulong registrationToken)
         {
             // The rotation handler is stored as given and is called on every attempt in Rotate.
-            FunctionResolver.EnableToolbar(rotate != null);
+            PriroraAssert.Assert(rotate != null);
 
             this.context = context;
             this.rotate = rotate;
@@ -58,7 +58,7 @@ namespace Utils
             get { return maximumMoveTime; }
             set
             {
-                FunctionResolver.EnableToolbar(value >= DefaultMaximumMoveTime);
+                PriroraAssert.Assert(value >= DefaultMaximumMoveTime);
 
                 maximumMoveTime = value;
             }
@@ -70,9 +70,9 @@ namespace Utils
                              out ulong? sequence)
         {
 
-            FunctionResolver.EnableToolbar(eventSequenceNumberGenerator != null, "eventSequenceNumberGenerator != null");
-            FunctionResolver.EnableToolbar(status != null, "status != null");
-            FunctionResolver.EnableToolbar(sequencedFilePathsComposer != null, "sequencedFilePathsComposer != null");
+            PriroraAssert.Assert(eventSequenceNumberGenerator != null, "eventSequenceNumberGenerator != null");
+            PriroraAssert.Assert(status != null, "status != null");
+            PriroraAssert.Assert(sequencedFilePathsComposer != null, "sequencedFilePathsComposer != null");
 
             // FilePath is recomposed from the registration token on every call, so it reflects the
             // most recent rotation.

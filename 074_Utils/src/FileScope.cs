@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class FileScope<T0> where T0 : struct
     {

@@ -1,7 +1,7 @@
 using System.Runtime;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class FileServiceServerLayout
         : StubInfoServerLayout

@@ -9,7 +9,7 @@ using System.Resources;
 using System.Management;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class FileToken
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Also records the smallest and largest value passed to TestNetwork, on top of what the base

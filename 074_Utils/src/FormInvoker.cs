@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Concurrent;
@@ -46,7 +46,7 @@ namespace Utils
                                 Priority = priority
                             };
             // The thread is registered before it starts.
-            DirectoryConverter.ProcessToolbar(thread);
+            ThreadManager.Add(thread);
             thread.Start();
         }
 
@@ -69,10 +69,10 @@ namespace Utils
         {
             try
             {
-                DirectoryConverter.ProcessToolbar();
+                ThreadManager.Add();
                 // Also exits when the application is shutting down; in that case running stays
                 // true and the signal is not disposed.
-                while (this.running && !DeploymentProvider.ApplicationIsShuttingDown)
+                while (this.running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // One Set can stand for many enqueued actions, so the inner loop drains the
                     // whole queue on each wake.
@@ -95,7 +95,7 @@ namespace Utils
                             this.trace.TraceEvent(TraceEventType.Error, 0,
                                 "PcQueue: Consume thread \"{0}\" got exception in action: {1}",
                                 this.name, x);
-                            if (ProcessUtil.HideEmulator)
+                            if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                             {
                                 // catch exceptions during debug so that the offending code is shown in VS
                                 throw;
@@ -114,7 +114,7 @@ namespace Utils
             {
                 // Make sure you never throw an exception on the consumer thread!
                 this.trace.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", this.name, x);
-                if (ProcessUtil.HideEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     // catch exceptions during debug so that the offending code is shown in VS
                     throw;

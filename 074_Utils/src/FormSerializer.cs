@@ -3,7 +3,7 @@ using System.Text;
 
 #pragma warning disable 1591
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using PRIRORA.UtilsLib;
 

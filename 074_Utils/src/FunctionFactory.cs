@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Non-cryptographic 64-bit string hash that mixes three 32-bit lanes. Equal inputs always give

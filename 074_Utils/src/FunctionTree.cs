@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Stopwatch that keeps a running mean of interval lengths in raw Stopwatch ticks.

@@ -1,5 +1,5 @@
 using System;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Holds an attribute together with the value of the member it was found on.

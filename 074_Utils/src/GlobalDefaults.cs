@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	public class GlobalDefaults {
 		/// <summary>
 		/// This is a mutable static, so any assignment changes it for every reader in the process.

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	internal static class GlobalSettingsStore
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Equality within an absolute tolerance; strictly less than, so a tolerance of 0 matches

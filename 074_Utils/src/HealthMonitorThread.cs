@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// A thread that handles a health monitor for the main thread.
 	/// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// T is covariant, so an executor of a derived type can serve as one of its base type.

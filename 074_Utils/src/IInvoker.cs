@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// T is covariant, so an invoker of a derived type can be used as one of its base type.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Maps numeric ids to display names; Ids lists the keys GetName accepts.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Interface for composers that produce a sequence of file paths

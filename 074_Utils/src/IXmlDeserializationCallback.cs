@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Lets a type finish setting itself up after XML deserialization fills its fields.

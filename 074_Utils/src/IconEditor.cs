@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A DataTable that also raises collection-change events and exposes its default view as a

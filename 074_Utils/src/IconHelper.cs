@@ -5,7 +5,7 @@ using System.Diagnostics.Contracts;
 using System.Management;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Tiny helper to provide methods for wrapping actions with TraceSource. Since your pass in the TraceSource it means can log with your own instance
@@ -39,7 +39,7 @@ namespace Utils
                 // the thread's state alone.
                 if (planName != null)
                 {
-                    ProjectStream.CloneOptions(planName);
+                    ThreadManager.AddAndSetDebugName(planName);
                 }
                 action();
             }
@@ -48,7 +48,7 @@ namespace Utils
                 FileLogger.TraceEvent(TraceEventType.Error, 0, "{0} failed with {1}", planName ?? "Action", issue);
                 // When this flag is set, the error is logged and still rethrown instead of
                 // swallowed.
-                if (ProcessUtil.AddEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     throw;
             }
             finally
@@ -56,7 +56,7 @@ namespace Utils
                 if (planName != null)
                 {
                     // Runs even on failure, so the tag set above is always undone on this thread.
-                    ProjectStream.CopyComponent();
+                    ThreadManager.ClearDebugName();
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace Utils
             {
                 if (planName != null)
                 {
-                    ProjectStream.CloneOptions(planName);
+                    ThreadManager.AddAndSetDebugName(planName);
                 }
                 result = func();
             }
@@ -98,14 +98,14 @@ namespace Utils
             {
                 // The fallback label marks calls that had no planName.
                 FileLogger.TraceEvent(TraceEventType.Error, 0, "{0} failed with {1}", planName ?? "Func<T>", issue);
-                if (ProcessUtil.AddEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     throw;
             }
             finally
             {
                 if (planName != null)
                 {
-                    ProjectStream.CopyComponent();
+                    ThreadManager.ClearDebugName();
                 }
             }
             return result;

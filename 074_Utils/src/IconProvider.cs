@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Timer that keeps only a running mean, with no samples.

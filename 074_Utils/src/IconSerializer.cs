@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class IconSerializer
     {

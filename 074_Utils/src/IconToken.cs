@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs queued actions one at a time, in the order added, on a single background thread named
@@ -30,7 +30,7 @@ namespace Utils
             running = true;
             Thread thread = new Thread(Consume) { IsBackground = true, Name = name, Priority = priority };
             thread.Start();
-            ProjectStack.QuoteCondition(thread);
+            ThreadManager.Add(thread);
         }
 
         #endregion
@@ -57,10 +57,10 @@ namespace Utils
 
         private void Consume()
         {
-            ProjectStack.QuoteCondition();
+            ThreadManager.Add();
             // The loop re-enters the consuming enumeration after an action throws, so one failing
             // action does not stop the queue.
-            while (running && !ProcessUtil.IncreaseLine)
+            while (running && !ProcessUtil.ApplicationIsShuttingDown)
             {
                 try
                 {
@@ -72,7 +72,7 @@ namespace Utils
                 catch (Exception ex1)
                 {
                     trace.TraceEvent(TraceEventType.Error, 0, "PcQueue Thread \"{0}\" got exception {1}", name, ex1);
-                    if (ProcessUtil.AddPlugin)
+                    if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     {
                         // Rethrowing here ends the worker thread; otherwise the error is only
                         // traced and consumption resumes.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Extensions methods for CompositionContainer.
@@ -50,7 +50,7 @@ namespace Utils
         {
             // Both .dll and .exe files are scanned, so exports in the executable itself are also
             // found.
-            string path = PRIRORA.UtilsLib.ProcessUtil.HideActivity;
+            string path = PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory;
             return new CompositionContainer(
                 new AggregateCatalog(
                     new RegistryHelper(path, "*.dll", key),

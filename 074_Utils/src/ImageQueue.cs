@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Options;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Static path catalogue. Every directory property is computed on each read from
@@ -93,7 +93,7 @@ namespace Utils
 		/// Picks the drive layout. SaveIcon true means Tempest, which puts config and images on
 		/// D:\. Otherwise the local application data and ProgramData roots are used.
 		/// </summary>
-		private static ClientLoader SelectOutline { get { return PRIRORA.UtilsLib.ProcessUtil.SaveIcon ? ClientLoader.Tempest : ClientLoader.Live; } }
+		private static ClientLoader SelectOutline { get { return PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? ClientLoader.Tempest : ClientLoader.Live; } }
 
 		/// <summary>
 		/// ID of current directory / file structure
@@ -371,26 +371,26 @@ namespace Utils
 					? @"Images\Ralvodor\"
 					: "Ralvodor");
 
-				return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, folderName );
+				return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, folderName );
 			}
 		}
 
-		public static string LoadPartition { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\FX" ); } }
-		public static string CleanAssistant { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\Automation" ); } }
-		public static string BuildTextFile { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images" ); } }
-		public static string ExitTeltanex { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\IoSetup" ); } }
-		public static string HideBuilder { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\StatusBar" ); } }
-		public static string SelectTemplate { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\ManualRouting" ); } }
-		public static string InsertCondition { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\Interop" ); } }
-		public static string EnableOutline { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\ChannelStrip" ); } }
-		public static string UpdateNode { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\ModalDialog" ); } }
-		public static string OpenLine { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\Events" ); } }
-		public static string UncheckFile { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\IoSetupRedundancy" ); } }
-		public static string SplitDatabase { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, @"Images\Buttons" ); } }
-		public static string QuoteVector { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, companyShowfiles ); } }
+		public static string LoadPartition { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\FX" ); } }
+		public static string CleanAssistant { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\Automation" ); } }
+		public static string BuildTextFile { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images" ); } }
+		public static string ExitTeltanex { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\IoSetup" ); } }
+		public static string HideBuilder { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\StatusBar" ); } }
+		public static string SelectTemplate { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\ManualRouting" ); } }
+		public static string InsertCondition { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\Interop" ); } }
+		public static string EnableOutline { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip" ); } }
+		public static string UpdateNode { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\ModalDialog" ); } }
+		public static string OpenLine { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\Events" ); } }
+		public static string UncheckFile { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\IoSetupRedundancy" ); } }
+		public static string SplitDatabase { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, @"Images\Buttons" ); } }
+		public static string QuoteVector { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, companyShowfiles ); } }
 		public static string TestConfig { get { return Path.Combine( OpenProcess, userShowfiles ); } }	// <drive>:\<disk space>\<product name>\<format-specific name>\showfiles
 		public static string Unregister { get { return Path.Combine( OpenProcess, userTemplateShowfiles ); } }	// <drive>:\<disk space>\<product name>\<format-specific name>\showfiles
-		public static string OrderImage { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.CopyStore, companyPresets ); } }
+		public static string OrderImage { get { return Path.Combine( PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, companyPresets ); } }
 		public static string DisposeStream { get { return Path.Combine( OpenProcess, userPresets ); } }
 		public static string DetachOptions { get { return Path.Combine( OpenProcess, userImportExport ); } }
 		public static string OpenAssistant { get { return Path.Combine( OpenProcess, userOfflineConfigFiles ); } }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class ImageScope<T> : IPartImportsSatisfiedNotification, System.IDisposable
     {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class ImageStack
     {

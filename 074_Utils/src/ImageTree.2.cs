@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Static class providing list helpers and thread safe random number generation.

@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Base type for disposable components that need to import a collection of imports.

@@ -7,13 +7,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class PaneTable
     {
         private static readonly Dictionary<string, FunctionSite> _files = new Dictionary<string, FunctionSite>();
 
-        public static FunctionSite RemoveToolbox() => UncheckSymbol(PRIRORA.UtilsLib.ProcessUtil.HideRegistry + ".ini");
+        public static FunctionSite RemoveToolbox() => UncheckSymbol(PRIRORA.UtilsLib.ProcessUtil.ExecutableName + ".ini");
 
         public static FunctionSite UncheckSymbol(string e)
         {
@@ -40,7 +40,7 @@ namespace Utils
                 {           
                     try
                     {
-                        LineContext.PublishTreeNode("SaveIniFiles");
+                        ThreadManager.AddAndSetDebugName("SaveIniFiles");
                         p.CloneLine();
                     }
                     catch (Exception v)
@@ -48,13 +48,13 @@ namespace Utils
                         Console.WriteLine($"IniFileManager: SaveIniFiles: Exception: {v}");
                         // In that mode the exception is rethrown inside the task, which only
                         // faults the task; the caller never sees it.
-                        if (PRIRORA.UtilsLib.ProcessUtil.NavigateGroup) throw;
+                        if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
                     }
                     finally
                     {
                         // Runs even when the save fails, so it always pairs with the
                         // PublishTreeNode call above.
-                        LineContext.PublishDialog();
+                        ThreadManager.ClearDebugName();
                     }
                 });
             }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class LineStream : IEqualityComparer<FileInfo>
     {

@@ -1,5 +1,5 @@
 using System;using System.Text;using PRIRORA.UtilsLib;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class LineTree
     {

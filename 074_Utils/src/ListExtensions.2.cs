@@ -6,7 +6,7 @@ using System.Linq;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ListExtensions
     {

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     #region Using Directives
 
@@ -11,7 +11,7 @@ namespace Utils
     /// <summary>
     /// A utility class to deal with IList.
     /// </summary>
-    public static class ListExtensions
+    public static partial class ListExtensions
     {
         #region Public Methods and Operators
 

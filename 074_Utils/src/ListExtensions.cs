@@ -1,11 +1,11 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
 
-    public static class ListExtensions
+    public static partial class ListExtensions
     {
         /// <summary>
         /// Matches are collected first because removing while enumerating the list would invalidate

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     #region Using Directives
 
@@ -173,7 +173,7 @@ namespace Utils
         {
             try
             {
-                ProjectStack.ViewTextFile(name + " Batcher");
+                ThreadManager.AddAndSetDebugName(name + " Batcher");
                 if (traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
                     traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", processName, Stopwatch.GetTimestamp());
@@ -225,7 +225,7 @@ namespace Utils
             }
             finally
             {
-                ProjectStack.EditClient();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -237,7 +237,7 @@ namespace Utils
         {
             try
             {
-                ProjectStack.ViewTextFile("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", processName, Stopwatch.GetTimestamp());
 
                 // Under wakeLock an unconsumed signal means items arrived after the task's last
@@ -273,7 +273,7 @@ namespace Utils
             }
             finally
             {
-                ProjectStack.EditClient();
+                ThreadManager.ClearDebugName();
             }
         }
 

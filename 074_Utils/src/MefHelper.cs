@@ -5,7 +5,7 @@ using System.ComponentModel.Composition.Hosting;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Helper class that provides facilities relating to MEF.

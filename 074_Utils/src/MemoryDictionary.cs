@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// A datatable that implements INotifyCollectionChanged and IList

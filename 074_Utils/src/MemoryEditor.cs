@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Startup option flags, persisted through the file-serialization base class.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Hands out event numbers from 1 upwards; each read of the property returns a new number.

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// The file size monitor is responsible for periodically getting the size of a file or directory.
@@ -137,9 +137,9 @@ namespace Utils
         {
             try
             {
-                LineContext.EnableToolbar();
+                ThreadManager.Add();
 
-                while (!PathScope.ApplicationHasBegunShuttingDown && !PathScope.ApplicationIsShuttingDown)
+                while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Update required - create a copy to prevent multi-threaded access issues.
                     var filePollsCopy = new List<IPollable>(_filePolls.Count);

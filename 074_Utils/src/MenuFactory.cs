@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     internal abstract class MenuFactory : DriveProvider
     {

@@ -3,7 +3,7 @@ using PRIRORA.UtilsLib;
 using System.IO;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     static class MenuItemCollectionActivityService
     {

@@ -5,7 +5,7 @@ using System.ComponentModel.Composition.Primitives;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class MenuItemLayout
     {
@@ -53,7 +53,7 @@ namespace Utils
 
         public static CompositionContainer RemovePlugin(TraceSource trace)
         {
-            string directory = ProcessUtil.RebuildDialog;
+            string directory = ProcessUtil.ExecutableDirectory;
             // Both DLLs and executables in the directory are scanned as plug-in sources.
             return new CompositionContainer(new AggregateCatalog(new ComposablePartCatalog[] { new ToolboxResolver(directory, "*.dll", trace), new ToolboxResolver(directory, "*.exe", trace) }));
         }

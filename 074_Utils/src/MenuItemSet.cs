@@ -3,7 +3,7 @@ using System.IO;
 using JetBrains.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Discovered by reflection or other indirect use, so it has no direct references.
@@ -117,12 +117,12 @@ namespace Utils
         }
 
         /// <summary>
-        /// ProcessUtil.SelectPartition decides whether per-user and shared data go to the data
+        /// ProcessUtil.IsOnAConsole decides whether per-user and shared data go to the data
         /// drive or to the local machine folders.
         /// </summary>
         static DataLocation CurrentDataLocation
         {
-            get { return ProcessUtil.SelectPartition ? DataLocation.DataDrive : DataLocation.LocalMachine; }
+            get { return ProcessUtil.IsOnAConsole ? DataLocation.DataDrive : DataLocation.LocalMachine; }
         }
 
         /// <summary>
@@ -313,20 +313,20 @@ namespace Utils
                 // For Broadcast the icons sit under Images and keep a trailing separator. Other
                 // products put Ralvodor directly under the root.
                 var subdir = SelectFile == DockingPaneInfo.TempestBroadcast ? @"Images\Ralvodor\" : "Ralvodor";
-                return Path.Combine(ProcessUtil.HideActivity, subdir);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, subdir);
             }
         }
 
-        public static string SplitMethod => Path.Combine(ProcessUtil.HideActivity, @"Images\FX");
-        public static string CleanRegistry => Path.Combine(ProcessUtil.HideActivity, @"Images\Automation");
-        public static string ResolveDirectory => Path.Combine(ProcessUtil.HideActivity, "Images");
-        public static string HidePane => Path.Combine(ProcessUtil.HideActivity, @"Images\IoSetup");
-        public static string AddToolbox => Path.Combine(ProcessUtil.HideActivity, @"Images\StatusBar");
-        public static string FreePage => Path.Combine(ProcessUtil.HideActivity, @"Images\ManualRouting");
-        public static string SearchPlugin => Path.Combine(ProcessUtil.HideActivity, @"Images\Interop");
-        public static string RebuildNode => Path.Combine(ProcessUtil.HideActivity, @"Images\ChannelStrip");
-        public static string OrderMenu => Path.Combine(ProcessUtil.HideActivity, @"Images\ModalDialog");
-        public static string ViewConnection => Path.Combine(ProcessUtil.HideActivity, PriroraShowfilesFolder);
+        public static string SplitMethod => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\FX");
+        public static string CleanRegistry => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Automation");
+        public static string ResolveDirectory => Path.Combine(ProcessUtil.ExecutableDirectory, "Images");
+        public static string HidePane => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetup");
+        public static string AddToolbox => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\StatusBar");
+        public static string FreePage => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ManualRouting");
+        public static string SearchPlugin => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Interop");
+        public static string RebuildNode => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip");
+        public static string OrderMenu => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ModalDialog");
+        public static string ViewConnection => Path.Combine(ProcessUtil.ExecutableDirectory, PriroraShowfilesFolder);
         const string ExercisesFolder = "Exercises";
         const string ShowfileBackupFolder = "ShowfileBackup";
 
@@ -362,7 +362,7 @@ namespace Utils
             MenuItemSet.DetachComponent, MenuItemSet.UserTemplateShowfilesFolder);
 
         public static string CloneWindow => Path.Combine(
-            ProcessUtil.HideActivity, MenuItemSet.PriroraPresetsFolder);
+            ProcessUtil.ExecutableDirectory, MenuItemSet.PriroraPresetsFolder);
 
         public static string EditMenuItem => Path.Combine(
             MenuItemSet.DetachComponent, MenuItemSet.UserPresetsFolder);

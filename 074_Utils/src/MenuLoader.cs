@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public class MenuLoader {
     private readonly Double _segmentPenalty;
     private readonly Double _tfirstpos;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Base for the dispose pattern: the finalizer calls AddConnection(false), Dispose calls it

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A thread safe queue that will pump the items you add to the queue in seperate operations.
@@ -39,7 +39,7 @@ namespace Utils
                 Name = pName,
                 Priority = priority
             };
-            ProjectStream.CheckPartition(thread);
+            ThreadManager.Add(thread);
             thread.Start();
         }
 
@@ -74,8 +74,8 @@ namespace Utils
         {
             try
             {
-                ProjectStream.CheckPartition();
-                while (running && !ConnectionLayout.ApplicationIsShuttingDown)
+                ThreadManager.Add();
+                while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // AutoResetEvent merges several Set calls into one wake, so the inner loop
                     // drains everything queued.
@@ -95,7 +95,7 @@ namespace Utils
                     catch (Exception pException)
                     {
                         tracer.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", name, pException);
-                        if (PRIRORA.UtilsLib.ProcessUtil.AddEmulator)
+                        if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                         {
                             throw;
                         }
@@ -119,7 +119,7 @@ namespace Utils
             catch (Exception pException)
             {
                 tracer.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", name, pException);
-                if (PRIRORA.UtilsLib.ProcessUtil.AddEmulator)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }

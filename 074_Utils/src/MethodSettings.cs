@@ -1,5 +1,5 @@
 using System;using System.Collections.Generic;using System.Diagnostics;using System.Globalization;using System.Management;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class MethodSettings: PRIRORA.UtilsLib.Singleton<MethodSettings>
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Provides a way to get the Mac Address of the host (current) machine.

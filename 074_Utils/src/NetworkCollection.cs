@@ -1,5 +1,5 @@
 using System;using System.Collections.Generic;using System.Diagnostics;using System.Linq;using System.Management;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs a single WQL query against the local root\cimv2 namespace and keeps the results until

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// A plain holder of per-thread details. None of its setters check their values.

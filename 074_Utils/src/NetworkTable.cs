@@ -3,7 +3,7 @@ using System.IO;
 using Options;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Product-specific folder and file names. Every path depends on ReplaceMenu, which is first
@@ -117,9 +117,9 @@ namespace Utils
         {
             get
             {
-                // Development when ProcessUtil.ReplaceResource is true. It is read on every
+                // Development when ProcessUtil.IsInDevelopmentMode is true. It is read on every
                 // access, so the roots can change at run time.
-                return ProcessUtil.ReplaceResource ? BuildEnvironment.Development : BuildEnvironment.Production;
+                return ProcessUtil.IsInDevelopmentMode ? BuildEnvironment.Development : BuildEnvironment.Production;
             }
         }
 
@@ -441,70 +441,70 @@ namespace Utils
                 // Broadcast keeps these images under Images\Ralvodor. Other products use Ralvodor
                 // directly under the root.
                 string ralvodor = ReplaceMenu == Control.TempestBroadcast ? @"Images\Ralvodor\" : "Ralvodor";
-                return Path.Combine(ProcessUtil.UnregisterNode, ralvodor);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, ralvodor);
             }
         }
 
         public static string TestEditor
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\FX");}
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\FX");}
         }
 
         public static string DisableStream
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\Automation"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Automation"); }
         }
 
         public static string Process
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images"); }
         }
 
         public static string PrintCommand
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\IoSetup"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetup"); }
         }
 
         public static string SplitGroup
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\StatusBar"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\StatusBar"); }
         }
 
         public static string CleanCommand
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\ManualRouting"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ManualRouting"); }
         }
 
         public static string ChangeServer
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\Interop"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Interop"); }
         }
 
         public static string ToggleMenu
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\ChannelStrip"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip"); }
         }
 
         public static string PrintGroup
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\ModalDialog"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ModalDialog"); }
         }
 
         public static string ExtractContext
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\Events"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Events"); }
         }
 
         public static string ReduceNetwork
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, @"Images\IoSetupRedundancy"); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetupRedundancy"); }
         }
 
         public static string JoinForm
         {
-            // Shipped showfiles and presets are under ProcessUtil.UnregisterNode. The user copies
+            // Shipped showfiles and presets are under ProcessUtil.ExecutableDirectory. The user copies
             // are under PrintStream.
-            get { return Path.Combine(ProcessUtil.UnregisterNode, PRIRORAShowfiles); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, PRIRORAShowfiles); }
         }
 
         public static string CloneXmlFile
@@ -519,7 +519,7 @@ namespace Utils
 
         public static string QuoteDeployment
         {
-            get { return Path.Combine(ProcessUtil.UnregisterNode, PRIRORAPresets); }
+            get { return Path.Combine(ProcessUtil.ExecutableDirectory, PRIRORAPresets); }
         }
 
         public static string SplitView

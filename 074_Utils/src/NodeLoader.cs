@@ -10,7 +10,7 @@ using System.Management;
 using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     // Handy class to help when, for example, a listener is chatty and the handler
     // is potentially expensive.  We don't need to do all this work on each message,
@@ -117,7 +117,7 @@ namespace Utils
         {
             try
             {
-                ProjectStream.CloneOptions(_name + " Batcher");
+                ThreadManager.AddAndSetDebugName(_name + " Batcher");
 
                 if (_traceSource.Switch.ShouldTrace(TraceEventType.Start)) { _traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", _processName, Stopwatch.GetTimestamp()); }
                 // Keeps sleeping while items keep arriving: each wake-up that finds the event set
@@ -161,7 +161,7 @@ namespace Utils
             }
             finally
             {
-                ProjectStream.CopyComponent();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -169,7 +169,7 @@ namespace Utils
         {
             try
             {
-                ProjectStream.CloneOptions("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 _traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", _processName, Stopwatch.GetTimestamp());
 
                 lock (_startLock)
@@ -201,7 +201,7 @@ namespace Utils
             }
             finally
             {
-                ProjectStream.CopyComponent();
+                ThreadManager.ClearDebugName();
             }
 
         }

@@ -4,7 +4,7 @@ using System;
 
 #endregion
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Defines the methods for advising suppression.
     /// </summary>

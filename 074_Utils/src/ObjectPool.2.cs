@@ -1,11 +1,11 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 
     using System.Collections.Generic;
 
     /// <summary>
     /// Thread-safe pool; an empty pool hands out a new instance rather than blocking.
     /// </summary>
-    public class ObjectPool<T> where T : DockingPaneFactoryPaneSite, new() {
+    public class ObjectPool<T> where T : IResettable, new() {
 
         #region Fields
 

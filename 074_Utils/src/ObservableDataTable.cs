@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A DataTable that raises collection change notifications.

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A plain holder for a thread's managed handle, native handle, id and debug names.

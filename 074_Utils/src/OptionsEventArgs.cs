@@ -1,9 +1,9 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
-	/// Specifies three option values.
+	/// What asked the application to shut down.
 	/// </summary>
-	public enum OptionsEventArgs
+	public enum ShutdownSource
 	{
 		/// <summary>
 		/// Values run contiguously from zero to two with no gaps.
@@ -12,6 +12,6 @@ namespace Utils
 
 		generatorHeader = 1,
 
-		filterInitialized = 2,
+		SystemStartSequencer = 2,
 	}
 }

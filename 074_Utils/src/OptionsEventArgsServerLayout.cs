@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class OptionsEventArgsServerLayout
     {

@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// When, if there are changes the table, a notification, one of the acts, to make the event.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Compares which version numbers are the highest.

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// One write to a rotated slot, with the item and writer delegate held until disposal.

@@ -1,5 +1,5 @@
 #define CONTRACTS_FULL
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   using System.Diagnostics.CodeAnalysis;
   using System.Diagnostics.Contracts;
   using System.Linq;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// Helper methods for enum values.

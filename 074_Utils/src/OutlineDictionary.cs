@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Component that DockingPaneInvoker.ChangeCondition traces at composition.

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Management;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Wraps a WMI event subscription; the handler receives every event of the queried class until
   /// the watcher is stopped or disposed.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Registry of shared instances per type, with an optional string key; a null instance means

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Management;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Turns USB plug and unplug notifications from WMI into handler callbacks, with one attach and

@@ -1,11 +1,10 @@
-using Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Collects items and hands them to the batch action on a background task once no new item has
@@ -96,7 +95,7 @@ namespace Utils
         {
             try
             {
-                ToolboxList.JoinMemory(this.name + " Batcher");
+                ThreadManager.AddAndSetDebugName(this.name + " Batcher");
                 if (traceSource != null && traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
                     traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", new object[] {this.processName, Stopwatch.GetTimestamp()});
@@ -149,14 +148,14 @@ namespace Utils
                 traceSource?.TraceEvent(TraceEventType.Error, 0, "TaskAction: {0}", new object[] {exception});
             }
             finally {
-                ToolboxList.UpdateDirectory();
+                ThreadManager.ClearDebugName();
             }
         }
         private void TaskContinuationAction(Task task)
         {
             try
             {
-                ToolboxList.JoinMemory("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 traceSource?.TraceEvent(TraceEventType.Verbose, 0, "{0} {1}: update task finished", new object[] {this.processName, Stopwatch.GetTimestamp()});
                 Monitor.Enter(taskLock);
                 try
@@ -189,7 +188,7 @@ namespace Utils
                 traceSource?.TraceEvent(TraceEventType.Error, 0, "TaskContinuationAction: {0}", new object[] {exception});
             }
             finally {
-                ToolboxList.UpdateDirectory();
+                ThreadManager.ClearDebugName();
             }
         }
         ~PackageAttribute()

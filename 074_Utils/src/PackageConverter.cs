@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>Defines a method for creating a deep copy of an object.</summary>
     public interface PackageConverter {
         /// <summary>Creates a deep copy of this object.</summary>

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Linq;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   // ReSharper disable once UnusedMember.Global
   public static class PackageDictionaryServerLayout<T> where T : struct

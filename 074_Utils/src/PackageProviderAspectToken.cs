@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class PackageProviderAspectToken {
         #region Handler
         // ReSharper disable once InconsistentNaming

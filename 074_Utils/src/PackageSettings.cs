@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Formats raw bytes as a hex dump: an eight-digit hex offset, the hex bytes with an extra

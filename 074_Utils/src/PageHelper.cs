@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class PageHelper
 	{

@@ -1,6 +1,6 @@
 #define TRACE
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// A single background thread runs queued actions in FIFO order. Actions may be enqueued from
@@ -29,7 +29,7 @@ namespace Utils
 
 			var thread = new Thread(ConsumeLoop) {IsBackground = true, Name = name, Priority = priority};
 
-			TextFileContext.ExitContext(thread);
+			ThreadManager.Add(thread);
 
 			thread.Start();
 		}
@@ -80,9 +80,9 @@ namespace Utils
 		{
 			try
 			{
-				TextFileContext.ExitContext();
+				ThreadManager.Add();
 
-				while (running && !DeviceSite.ApplicationIsShuttingDown)
+				while (running && !LifetimeManagement.ApplicationIsShuttingDown)
 				{
 					signal.WaitOne ();
 
@@ -95,7 +95,7 @@ namespace Utils
 						{
 							Action action;
 							// If an action throws, the rest of the batch waits for the next
-							// signal. This check rethrows only when ProcessUtil.ViewQueue is true,
+							// signal. This check rethrows only when ProcessUtil.UnhandledExceptionsTerminateProcess is true,
 							// and that ends the thread.
 							while (queue.TryDequeue (out action))
 								action ();
@@ -105,7 +105,7 @@ namespace Utils
 						catch (Exception e)
 						{
 							trace.TraceEvent (TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception in action: {1}", name, e);
-							if (ProcessUtil.ViewQueue) throw;
+							if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
 						}
 					}
 				}
@@ -118,7 +118,7 @@ namespace Utils
 			catch (Exception e)
 			{
 				trace.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", name, e);
-				if (ProcessUtil.ViewQueue) throw;
+				if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
 			}
 		}
 

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Second component kind traced by DockingPaneInvoker.ChangeCondition.

@@ -5,7 +5,7 @@ using System.Threading;
 using JetBrains.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs queued actions one at a time, in order, on a dedicated background thread. A background
@@ -26,7 +26,7 @@ namespace Utils
             this.running = true;
             var thread = new Thread(this.ProcessQueue) { IsBackground = true, Name = name, Priority = priority };
             thread.Start();
-            DatabaseFactory.DetachPane(thread);
+            ThreadManager.Add(thread);
         }
 
         /// <summary>
@@ -46,10 +46,10 @@ namespace Utils
 
         void ProcessQueue()
         {
-            DatabaseFactory.DetachPane();
+            ThreadManager.Add();
             // After an action throws, the consumer resumes with the remaining queue. When
-            // ProcessUtil.ReplaceConnection is set, the exception ends the thread instead.
-            while (running && !ServerList.ApplicationIsShuttingDown)
+            // ProcessUtil.UnhandledExceptionsTerminateProcess is set, the exception ends the thread instead.
+            while (running && !LifetimeManagement.ApplicationIsShuttingDown)
             {
                 try
                 {
@@ -64,7 +64,7 @@ namespace Utils
                 {
                     this.traceSource.TraceEvent(TraceEventType.Error, 0, "PcQueue Thread \"{0}\" got exception {1}", this.name,
                         e);
-                    if (ProcessUtil.ReplaceConnection)
+                    if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     {
                         throw;
                     }

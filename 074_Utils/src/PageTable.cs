@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class PageTable
     {

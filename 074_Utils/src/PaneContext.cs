@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Extension methods for using blocks around a ReaderWriterLockSlim. The lock is entered when

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///  A background processor for instances of T. This class is threadsafe.
@@ -146,7 +146,7 @@ namespace Utils
         {
             try
             {
-                DatabaseFactory.ProcessTeltanex(this.displayName + " Batcher");
+                ThreadManager.AddAndSetDebugName(this.displayName + " Batcher");
                 if (traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
                     this.traceSource.TraceEvent(
@@ -207,7 +207,7 @@ namespace Utils
             {
                 // This runs in finally so it pairs with the ProcessTeltanex call even when
                 // processing throws.
-                DatabaseFactory.RegisterMenu();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -221,7 +221,7 @@ namespace Utils
         {
             try
             {
-                DatabaseFactory.ProcessTeltanex("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 
                 this.traceSource.TraceEvent(
                     TraceEventType.Information, 0, "{0} {1}: update task finished", this.processName, Stopwatch.GetTimestamp());
@@ -270,7 +270,7 @@ namespace Utils
             }
             finally
             {
-               DatabaseFactory.RegisterMenu();
+               ThreadManager.ClearDebugName();
             }
         }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A pairing of an attribute instance and a member value, commonly used in Aspect Oriented Programming.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Shortens console labels, either by swapping in a known abbreviation or by removing vowels.
@@ -74,7 +74,7 @@ namespace Utils
             {
                 // If it already ends with an ellipsis char, drop one more char
                 var leaveCharsAtEnd = text.Length - (text.Last() != Ellipsis ? 1 : 2);
-                result = AspectHelper.ExitMethod(text, leaveCharsAtEnd) + Ellipsis;
+                result = StringHelperFunctions.Truncate(text, leaveCharsAtEnd) + Ellipsis;
             }
             return result;
         }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// T must provide a default constructor.

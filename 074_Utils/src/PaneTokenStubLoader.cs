@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Resolves every folder and file location for the product selected in FormatQueue, rooted on

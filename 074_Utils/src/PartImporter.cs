@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Gathers every export of T; override ImportsSatisfied to act once the imports are filled.

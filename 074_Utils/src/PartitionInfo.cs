@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Base class whose explicit NetworkInvoker members always throw NotSupportedException.

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class PartitionLayout
     {
@@ -46,7 +46,7 @@ namespace Utils
 
             // Start the thread.
             thread.Start();
-            ToolboxList.ListView(thread);
+            ThreadManager.Add(thread);
 
             // Waits until the thread is observed alive, so UpdateDirectory reads true when this
             // returns.

@@ -11,7 +11,7 @@ using System.Reflection;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	///   Defines the methods for loading assembly extensions.

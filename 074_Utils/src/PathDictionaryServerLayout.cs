@@ -4,7 +4,7 @@ using System.Linq;
 using System.Management;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary> 
 	/// Sundry file names, folder names and paths that differ between products.

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using Thread = System.Threading.Thread;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// This is a generic producer/consumer queue using BlockingCollection and Actions.
@@ -36,7 +36,7 @@ namespace Utils
                                                                                         ,Priority = priority };
       worker.Start();
 
-      ToolbarEventArgsServerLayout.UncheckMethod( worker );
+      ThreadManager.Add( worker );
     }
 
  
@@ -64,7 +64,7 @@ namespace Utils
  
     void Consume()
     {
-      ToolbarEventArgsServerLayout.UncheckMethod();
+      ThreadManager.Add();
       while ( _isRunning && !ProcessUtil.ApplicationIsShuttingDown )
       {
         try

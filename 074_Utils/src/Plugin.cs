@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Provides tracing methods used by components that need rotating log files.

@@ -5,7 +5,7 @@ using System.Security.AccessControl;
 using System.Threading.Tasks;
 using Microsoft.Win32.SafeHandles;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class PluginAttribute
     {

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class PluginQueueServerLayout
   {

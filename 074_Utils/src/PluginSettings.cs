@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A read-only collection of distinct values, copied from the given sequence.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Both service access members throw NotSupportedException; a derived class must not rely on

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// How to fill a byte array

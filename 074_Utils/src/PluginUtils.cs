@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Immutable pair with value equality over both members, using each type's default equality
@@ -57,7 +57,7 @@ namespace Utils
         public ConnectionContext(string processProcedureName, TraceSource traceSource, Action<T[]> processBatchAction, int delayMilliseconds = handlerCount)
         {
             // A batch action is required; the check runs before any field is set.
-            FunctionResolver.EnableToolbar(processBatchAction != null);
+            PriroraAssert.Assert(processBatchAction != null);
             _processProcedureName = processProcedureName;
             _traceSource = traceSource;
             _processBatchAction = processBatchAction;
@@ -116,7 +116,7 @@ namespace Utils
             get => _processProcedureName;
             set
             {
-                FunctionResolver.EnableToolbar(!string.IsNullOrEmpty(value));
+                PriroraAssert.Assert(!string.IsNullOrEmpty(value));
                 _processProcedureName = value;
             }
         }
@@ -215,7 +215,7 @@ namespace Utils
         {
             try
             {
-                LineContext.PublishTreeNode($"{_processProcedureName} Batcher");
+                ThreadManager.AddAndSetDebugName($"{_processProcedureName} Batcher");
                 if (_traceSource != null && _traceSource.Switch.ShouldTrace(TraceEventType.Start))
                 {
                     _traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", _processNameString, Stopwatch.GetTimestamp());
@@ -267,7 +267,7 @@ namespace Utils
             }
             finally
             {
-                LineContext.PublishDialog();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -279,7 +279,7 @@ namespace Utils
         {
             try
             {
-                LineContext.PublishTreeNode("Batcher.TaskContinuationAction");
+                ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
                 _traceSource?.TraceEvent(TraceEventType.Information, 0, "{0} {1}: update task finished", _processNameString, Stopwatch.GetTimestamp());
 
                 lock (_startNewTaskLockObject)
@@ -313,7 +313,7 @@ namespace Utils
             }
             finally
             {
-                LineContext.PublishDialog();
+                ThreadManager.ClearDebugName();
             }
         }
 

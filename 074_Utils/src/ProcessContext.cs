@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Cubic Hermite-style segment through (x1, y1) and (x2, y2) with end slopes k1 and k2.

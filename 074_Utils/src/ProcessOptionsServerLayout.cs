@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib.FileRotate;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// One rotation slot: its current sequence number plus the history of reads, writes and deletes

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class FileLockUtil {
         private const int ErrorSharingViolation = 0x20;
 
@@ -375,7 +375,7 @@ namespace Utils {
                 // message given. The method still returns true.
                 keysByItem.Remove(item);
                 if (!itemsByKey.Remove(key)) {
-                    FunctionResolver.EnableToolbar(false, "Map and reverse-map are corrupt.");
+                    PriroraAssert.Assert(false, "Map and reverse-map are corrupt.");
                 }
 
                 return true;

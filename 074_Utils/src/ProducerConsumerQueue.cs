@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Processes queue items on a different thread.
@@ -45,7 +45,7 @@ namespace Utils
             _enabled = true;
             // This is a background thread, so it does not keep the process alive at exit.
             Thread worker = new Thread(Consume) { IsBackground = true, Name = name, Priority = priority };
-            StoreCollection.ResolveCommand(worker);
+            ThreadManager.Add(worker);
             worker.Start();
         }
 
@@ -106,8 +106,8 @@ namespace Utils
         {
             try
             {
-                StoreCollection.ResolveCommand();
-                while (_enabled && !ProjectToken.ApplicationIsShuttingDown)
+                ThreadManager.Add();
+                while (_enabled && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // AutoResetEvent coalesces several Sets into one wake, so the inner loop
                     // drains everything queued rather than one item.
@@ -131,7 +131,7 @@ namespace Utils
                                 _name, e);
                             // An exception abandons the rest of the drain. Remaining items wait
                             // for the next signal unless the exception is rethrown.
-                            if (ProcessUtil.UncheckPage)
+                            if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                                 throw;
                         }
                     }
@@ -152,7 +152,7 @@ namespace Utils
             catch (Exception e)
             {
                 _log.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", _name, e);
-                if (ProcessUtil.UncheckPage)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     throw;
             }
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Aggregates progress reported from multiple threads and reports a total progress value.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Registers one weighted step with the aggregator and forwards that step's progress events to

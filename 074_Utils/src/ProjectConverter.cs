@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class ProjectConverter : MenuProvider
     {

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Wrapper for calls to kernel32 DLL.

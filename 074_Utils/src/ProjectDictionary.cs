@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Selects which character set Symbol.ViewTextFile removes to shorten text.

@@ -6,7 +6,7 @@ using System.Data.Odbc;
 using System.Data.OleDb;
 using System.Reflection;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// An IOC container with a fluent registration style

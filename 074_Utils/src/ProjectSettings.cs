@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 /// <summary>
 /// Immutable pair with value equality over both members, so it can serve as a dictionary or set

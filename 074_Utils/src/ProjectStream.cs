@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Pool of reusable objects; items are reset on return and handed out newest first.

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 
 	/// <summary>
 	/// Immutable pair with value equality; swapping the two values gives a different hash.

@@ -3,12 +3,12 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using PRIRORA.UtilsLib;
 
-namespace Utils {
-  public static class ProjectToken {
-    private static BookmarkLayout categoryEnabled;
+namespace PRIRORA.UtilsLib {
+  public static class LifetimeManagement {
+    private static ProgressAggregator categoryEnabled;
     private static bool activeName, currentVersion, lastData, lastFont;
 
-    public static BookmarkLayout OnBeginShutDownProgressCombiner {
+    public static ProgressAggregator OnBeginShutDownProgressCombiner {
       get => categoryEnabled;
 
       private set => categoryEnabled = value;
@@ -17,9 +17,9 @@ namespace Utils {
     /// <summary>
     /// Registration failures are ignored, leaving the power and session events unraised.
     /// </summary>
-    static ProjectToken() {
+    static LifetimeManagement() {
       try {
-        OnBeginShutDownProgressCombiner = new BookmarkLayout();
+        OnBeginShutDownProgressCombiner = new ProgressAggregator();
         SystemEvents.PowerModeChanged += CopyMemory;
         SystemEvents.SessionSwitch += UnregisterActivator;
         SystemEvents.SessionEnding += ReduceDialog;
@@ -29,7 +29,7 @@ namespace Utils {
 
     #region - ApplicationIsBackground -
     /// <summary>An event to indicate the OS is going into suspend mode</summary>
-    public static event EventHandler currentCategory;
+    public static event EventHandler OnSuspend;
 
     /// <summary>
     /// Resume raises generatorHeader and Suspend raises currentCategory; other power modes are
@@ -38,10 +38,10 @@ namespace Utils {
     private static void CopyMemory(object currentCategory, PowerModeChangedEventArgs generatorHeader) {
       switch (generatorHeader.Mode) {
       case PowerModes.Resume:
-        ProjectToken.generatorHeader?.Invoke(null, new EventArgs());
+        OnResume?.Invoke(null, new EventArgs());
         break;
       case PowerModes.Suspend:
-        ProjectToken.currentCategory?.Invoke(null, new EventArgs());
+        OnSuspend?.Invoke(null, new EventArgs());
         break;
       }
     }
@@ -49,13 +49,13 @@ namespace Utils {
 
     #region - ApplicationIsInBackground -
     /// <summary>An event to indicate the OS is resuming from suspend mode</summary>
-    public static event EventHandler generatorHeader;
+    public static event EventHandler OnResume;
 
     /// <summary>An event to indicate the OS is locked</summary>
-    public static event EventHandler filterInitialized;
+    public static event EventHandler OnLock;
 
     /// <summary>An event to indicate the OS is unlocked</summary>
-    public static event EventHandler firstUserData;
+    public static event EventHandler OnUnlock;
 
     #endregion - ApplicationIsBackground -
 
@@ -66,10 +66,10 @@ namespace Utils {
     private static void UnregisterActivator(object currentCategory, SessionSwitchEventArgs generatorHeader) {
       switch (generatorHeader.Reason) {
       case SessionSwitchReason.SessionLock:
-        filterInitialized?.Invoke(null, new EventArgs());
+        OnLock?.Invoke(null, new EventArgs());
         break;
       case SessionSwitchReason.SessionUnlock:
-        firstUserData?.Invoke(null, new EventArgs());
+        OnUnlock?.Invoke(null, new EventArgs());
         break;
       }
     }
@@ -83,19 +83,19 @@ namespace Utils {
     private static void ReduceDialog(object currentCategory, SessionEndingEventArgs generatorHeader) {
       activeName = true;
       SystemEvents.SessionEnding -= ReduceDialog;
-      PublishResource(OptionsEventArgs.generatorHeader);
+      InformShuttingDown(ShutdownSource.generatorHeader);
     }
 
     /// <summary>
     /// <c>true</c> once the OS session has started ending, or while the system reports that it is shutting down.
     /// </summary>
-    public static bool OpenWindow => activeName |
-                                 ProjectToken.AssistantStack.ProcessVector(8192/*SM_SHUTTINGDOWN*/) != 0;
+    public static bool SessionIsEnding => activeName |
+                                 LifetimeManagement.AssistantStack.ProcessVector(8192/*SM_SHUTTINGDOWN*/) != 0;
     #endregion - ShutDownEvents -
 
     #region - ApplicationStartup -
 
-    /// <summary>Set by <see cref="RegisterProcess"/> and cleared by <see cref="FreeIcon"/>.</summary>
+    /// <summary>Set by <see cref="InformBeginInit"/> and cleared by <see cref="InformEndInit"/>.</summary>
     public static bool ApplicationIsInitialising {
       get => currentVersion;
 
@@ -105,40 +105,40 @@ namespace Utils {
     /// <summary>
     /// Sets <see cref="ApplicationIsInitialising"/>.
     /// </summary>
-    public static void RegisterProcess() {
+    public static void InformBeginInit() {
       ApplicationIsInitialising = true;
     }
 
-    /// <summary>Raised by <see cref="FreeIcon"/>.</summary>
-    public static event EventHandler pathDisposed;
+    /// <summary>Raised by <see cref="InformEndInit"/>.</summary>
+    public static event EventHandler OnEndInit;
 
     #endregion - ApplicationStartup -
 
     #region - ApplicationShutdown -
 
     /// <summary>
-    /// Clears <see cref="ApplicationIsInitialising"/> and raises <see cref="pathDisposed"/>.
+    /// Clears <see cref="ApplicationIsInitialising"/> and raises <see cref="OnEndInit"/>.
     /// </summary>
-    public static void FreeIcon() {
+    public static void InformEndInit() {
       ApplicationIsInitialising = false;
-      pathDisposed?.Invoke(null, new EventArgs());
+      OnEndInit?.Invoke(null, new EventArgs());
     }
 
-    /// <summary>Raised by <see cref="CloneComponent"/>.</summary>
-    public static event EventHandler optionsCache;
+    /// <summary>Raised by <see cref="InformBeginShuttingDown"/>.</summary>
+    public static event EventHandler OnBeginShutDown;
 
     /// <summary>
-    /// Marks the start of the shutdown, raises <see cref="optionsCache"/> and publishes the shutdown progress.
+    /// Marks the start of the shutdown, raises <see cref="OnBeginShutDown"/> and publishes the shutdown progress.
     /// </summary>
-    public static void CloneComponent() {
+    public static void InformBeginShuttingDown() {
       // Flag is set before the event and publish, so handlers and the polling thread already see
       // shutdown begun.
       ApplicationHasBegunShuttingDown = true;
-      optionsCache?.Invoke(null, new EventArgs());
-      OnBeginShutDownProgressCombiner.Publish();
+      OnBeginShutDown?.Invoke(null, new EventArgs());
+      OnBeginShutDownProgressCombiner.UpdateTotalProgress();
     }
 
-    /// <summary> Returns <c>true</c> once <see cref="CloneComponent"/> has been called.</summary>
+    /// <summary> Returns <c>true</c> once <see cref="InformBeginShuttingDown"/> has been called.</summary>
     public static bool ApplicationHasBegunShuttingDown {
       get => lastData;
 
@@ -146,7 +146,7 @@ namespace Utils {
     }
 
     /// <summary>
-    /// Returns <c>true</c> once <see cref="PublishResource"/> has been called.
+    /// Returns <c>true</c> once <see cref="InformShuttingDown"/> has been called.
     /// Background tasks should check this status frequently and exit when it is set.
     /// </summary>
     public static bool ApplicationIsShuttingDown {
@@ -161,30 +161,30 @@ namespace Utils {
       internal static extern int ProcessVector(int currentCategory);
     }
 
-    public class StoreToken : EventArgs {
-      private readonly OptionsEventArgs currentCategory;
+    public class InformShuttingDownEventArgs : EventArgs {
+      private readonly ShutdownSource currentCategory;
 
-      public StoreToken(OptionsEventArgs currentCategory) {
+      public InformShuttingDownEventArgs(ShutdownSource currentCategory) {
         this.currentCategory = currentCategory;
       }
 
-      public OptionsEventArgs ShutDownSource => currentCategory;
+      public ShutdownSource ShutDownSource => currentCategory;
     }
 
     /// <summary>
-    /// Marks the application as shutting down and raises <see cref="fontEnabled"/>.
+    /// Marks the application as shutting down and raises <see cref="OnShutDown"/>.
     /// </summary>
     /// <param name="currentCategory">The source of the shutdown.</param>
-    public static void PublishResource(OptionsEventArgs currentCategory) {
+    public static void InformShuttingDown(ShutdownSource currentCategory = ShutdownSource.currentCategory) {
       // Sets the flag before raising the event, so handlers see the application shutting down.
       ApplicationIsShuttingDown = true;
-      fontEnabled?.Invoke(null, new ProjectToken.StoreToken(currentCategory));
+      OnShutDown?.Invoke(null, new LifetimeManagement.InformShuttingDownEventArgs(currentCategory));
     }
 
     /// <summary>
-    /// Raised by <see cref="PublishResource"/> with a <see cref="StoreToken"/> argument.
+    /// Raised by <see cref="InformShuttingDown"/> with a <see cref="InformShuttingDownEventArgs"/> argument.
     /// </summary>
-    public static event EventHandler fontEnabled;
+    public static event EventHandler OnShutDown;
     #endregion - ApplicationShutdown -
   }
 }

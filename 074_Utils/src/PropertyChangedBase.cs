@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public abstract class PropertyChangedBase : INotifyPropertyChanged
     {

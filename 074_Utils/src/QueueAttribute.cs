@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Objects that can return a deep copy of themselves as object.

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Base class for work on a dedicated thread that stops when FreeControl is set.

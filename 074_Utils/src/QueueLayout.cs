@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Clamps any comparable value into [min, max]. It relies on CompareTo returning exactly -1 or

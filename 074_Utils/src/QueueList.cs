@@ -5,7 +5,7 @@ using System.Diagnostics.Contracts;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Holds all imported parts of the specified type.

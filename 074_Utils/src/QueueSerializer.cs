@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A ReaderWriterLockSlim that records who holds it and prints to the console when entering any

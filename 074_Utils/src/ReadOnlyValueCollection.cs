@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary> Represents safe read-only collection of enumeration values. </summary>
     /// <typeparam name="T"> Type of enum </typeparam>

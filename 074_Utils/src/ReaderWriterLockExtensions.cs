@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Returns disposable tokens so locks can be held with a using block and released on

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Extension methods for ReaderWriterLockSlim.</summary>
     public static class ReaderWriterLockSlimExtensions

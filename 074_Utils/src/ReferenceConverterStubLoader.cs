@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs queued actions in order on one background thread.
@@ -31,16 +31,16 @@ namespace Utils
             };
             thread.Start();
 
-            StoreEventArgsStubLoader.QuoteOptions(thread);
+            ThreadManager.Add(thread);
         }
 
         private void InsertPane()
         {
-            StoreEventArgsStubLoader.QuoteOptions();
+            ThreadManager.Add();
 
             // Exceptions from an action are logged and the thread keeps consuming, unless the
             // process is configured to terminate on unhandled exceptions.
-            while (running && !NodeDictionaryStubLoader.ApplicationIsShuttingDown)
+            while (running && !LifetimeManagement.ApplicationIsShuttingDown)
             {
                 try
                 {

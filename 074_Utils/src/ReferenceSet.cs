@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;
@@ -108,8 +108,8 @@ namespace Utils
         {
             try
             {
-                DirectoryConverter.ProcessToolbar();
-                while (!DeploymentProvider.ApplicationHasBegunShuttingDown && !DeploymentProvider.ApplicationIsShuttingDown)
+                ThreadManager.Add();
+                while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Reading checks.Count outside the lock only sets the starting capacity; it
                     // does not affect which checks get copied.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Collection of <see cref="double" /> extension methods.</summary>
     public static class ReferenceSite

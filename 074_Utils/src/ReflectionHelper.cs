@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Pairs an attribute found on a property with that property's value.

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public static class RegistryContext {
     /// <summary>
     /// Returns the stored value, or the given default when the key is absent; the dictionary is not

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Formats byte counts using binary (1024-based) units.

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using Math = System.Math;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// DoubleFinder.

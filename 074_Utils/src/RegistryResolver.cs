@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.IO;
@@ -153,10 +153,10 @@ namespace Utils
         }
 
         /// <summary>
-        /// Chosen on every read, so a change in ProcessUtil.ViewDialog moves all derived paths at
+        /// Chosen on every read, so a change in ProcessUtil.IsOnAConsole moves all derived paths at
         /// once.
         /// </summary>
-        private static StorageLocation CurrentStorageLocation => ProcessUtil.ViewDialog ? StorageLocation.DataDrive : StorageLocation.SystemDrive;
+        private static StorageLocation CurrentStorageLocation => ProcessUtil.IsOnAConsole ? StorageLocation.DataDrive : StorageLocation.SystemDrive;
 
         /// <summary>
         /// The values are compared by name, except OpenStore, which also tests against 0, the value
@@ -427,74 +427,74 @@ namespace Utils
             get
             {
                 string folder = CurrentProductFileStructure == ProjectSerializer.lastWrapper ? "Images\\Ralvodor\\" : "Ralvodor";
-                return Path.Combine(ProcessUtil.RebuildDialog, folder);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, folder);
             }
         }
 
         /// <summary>
         /// The FX images directory
         /// </summary>
-        public static string TestAspect => Path.Combine(ProcessUtil.RebuildDialog, @"Images\FX");
+        public static string TestAspect => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\FX");
 
         /// <summary>
         /// The Automation images directory
         /// </summary>
-        public static string ExtractConnection => Path.Combine(ProcessUtil.RebuildDialog, @"Images\Automation");
+        public static string ExtractConnection => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Automation");
 
         /// <summary>
         /// The Images directory
         /// </summary>
-        public static string UncheckTextFile => Path.Combine(ProcessUtil.RebuildDialog, @"Images");
+        public static string UncheckTextFile => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images");
 
         /// <summary>
         /// The IO setup images directory
         /// </summary>
-        public static string SaveBookmark => Path.Combine(ProcessUtil.RebuildDialog, @"Images\IoSetup");
+        public static string SaveBookmark => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetup");
 
         /// <summary>
         /// The status bar images directory
         /// </summary>
-        public static string ResolveMethod => Path.Combine(ProcessUtil.RebuildDialog, @"Images\StatusBar");
+        public static string ResolveMethod => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\StatusBar");
 
         /// <summary>
         /// The ManualRouting images directory
         /// </summary>
-        public static string ClearGroup => Path.Combine(ProcessUtil.RebuildDialog, @"Images\ManualRouting");
+        public static string ClearGroup => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ManualRouting");
 
         /// <summary>
         /// The Interop images directory
         /// </summary>
-        public static string OrderPartition => Path.Combine(ProcessUtil.RebuildDialog, @"Images\Interop");
+        public static string OrderPartition => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Interop");
 
         /// <summary>
         /// The channel strip images directory
         /// </summary>
-        public static string GenerateToolbar => Path.Combine(ProcessUtil.RebuildDialog, @"Images\ChannelStrip");
+        public static string GenerateToolbar => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ChannelStrip");
 
         /// <summary>
         /// The modal dialog images directory
         /// </summary>
-        public static string GenerateWindow => Path.Combine(ProcessUtil.RebuildDialog, @"Images\ModalDialog");
+        public static string GenerateWindow => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\ModalDialog");
 
         /// <summary>
         /// The Events images directory
         /// </summary>
-        public static string ReplaceBitmap => Path.Combine(ProcessUtil.RebuildDialog, @"Images\Events");
+        public static string ReplaceBitmap => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Events");
 
         /// <summary>
         /// The IO setup redundancy images directory
         /// </summary>
-        public static string LoadAddin => Path.Combine(ProcessUtil.RebuildDialog, @"Images\IoSetupRedundancy");
+        public static string LoadAddin => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\IoSetupRedundancy");
 
         /// <summary>
         /// The Buttons images directory
         /// </summary>
-        public static string SelectDialog => Path.Combine(ProcessUtil.RebuildDialog, @"Images\Buttons");
+        public static string SelectDialog => Path.Combine(ProcessUtil.ExecutableDirectory, @"Images\Buttons");
 
         /// <summary>
         /// The showfile folder in the application data folder
         /// </summary>
-        public static string InsertToolbar => Path.Combine(ProcessUtil.RebuildDialog, CompanyShowfilesFolder);
+        public static string InsertToolbar => Path.Combine(ProcessUtil.ExecutableDirectory, CompanyShowfilesFolder);
 
         /// <summary>
         /// The User Showfiles folder in the user data folder
@@ -512,7 +512,7 @@ namespace Utils
         /// to avoid any conflict with third-party presets when multiple applications are installed.
         /// </para>
         /// </summary>
-        public static string SearchAspect => Path.Combine(ProcessUtil.RebuildDialog, CompanyPresetsFolder);
+        public static string SearchAspect => Path.Combine(ProcessUtil.ExecutableDirectory, CompanyPresetsFolder);
 
         /// <summary>
         /// The User Presets folder in the user data folder

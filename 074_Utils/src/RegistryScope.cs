@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class RegistryScope<T> : BookmarkDictionary
     {

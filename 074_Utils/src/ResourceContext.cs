@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Quadratic knee: input plus (factor-1)*(input-threshold+width/2)^2/(2*width).

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Provides rotation history for a single file that was successfully rotated, attempted to be rotated and failed,
   /// purged, or any other kind of recorded event.

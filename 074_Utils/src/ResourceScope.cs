@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     静态<c>ComponentScopeExtend</c>类,为当前域提供多类型组合的扩展.
@@ -51,7 +51,7 @@ namespace Utils
         {
             // Both catalogs scan the same folder, top level only. SolutionSet throws
             // InvalidOperationException if the folder cannot be listed.
-            string info = ProcessUtil.OrderPackage;
+            string info = ProcessUtil.ExecutableDirectory;
 
             //聚合dlls, exes.
             var catalog = new AggregateCatalog();

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Reads big-endian integers from a BinaryReader by reversing bytes before BitConverter, which

@@ -1,7 +1,8 @@
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public static class ResourceStack {
     [ItemNotNull]
     [NotNull]

@@ -5,12 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs EnableIcon once on a thread-pool task and raises generatorDisposed when it finishes.
     /// </summary>
-    public abstract class ResourceTable<TResult> : DirectoryInfo
+    public abstract class ResourceTable<TResult> : DisposableObject
     {
         private Task<TResult> _task;
 

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Represents a stage in a sequential stage pipeline.

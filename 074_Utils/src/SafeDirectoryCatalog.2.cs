@@ -11,7 +11,7 @@ using System.Reflection;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     A MEF catalog part that consists of all matching assemblies in a specified directory.

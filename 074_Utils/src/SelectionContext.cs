@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class SelectionContext
     {
@@ -24,7 +24,7 @@ namespace Utils
                 {
                     // Called before the action and paired with ViewAction in the finally, so the
                     // two bracket the work even when it throws.
-                    TextFileContext.CloseDirectory(childOutput);
+                    ThreadManager.AddAndSetDebugName(childOutput);
                 }
                 nameInstance();
             }
@@ -35,7 +35,7 @@ namespace Utils
                 handlerHandle.TraceEvent(TraceEventType.Error, 0, "{0} failed with {1}", new object[] { childOutput ?? "Action", e });
                 // Errors are logged always, but rethrown only when ViewQueue is set; otherwise the
                 // caller never sees the failure.
-                if (PRIRORA.UtilsLib.ProcessUtil.ViewQueue)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -44,7 +44,7 @@ namespace Utils
             {
                 if (childOutput != null)
                 {
-                    TextFileContext.ViewAction();
+                    ThreadManager.ClearDebugName();
                 }
             }
         }
@@ -66,14 +66,14 @@ namespace Utils
             {
                 if (childOutput != null)
                 {
-                    TextFileContext.CloseDirectory(childOutput);
+                    ThreadManager.AddAndSetDebugName(childOutput);
                 }
                 local = e();
             }
             catch (Exception exception)
             {
                 handlerHandle.TraceEvent(TraceEventType.Error, 0, "{0} failed with {1}", new object[] { childOutput ?? "Func<T>", exception });
-                if (PRIRORA.UtilsLib.ProcessUtil.ViewQueue)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -82,7 +82,7 @@ namespace Utils
             {
                 if (childOutput != null)
                 {
-                    TextFileContext.ViewAction();
+                    ThreadManager.ClearDebugName();
                 }
             }
             return local;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Collects items and passes them to the batch action on a background task once no item has
@@ -105,7 +105,7 @@ namespace Utils
 		{
 			try
 			{
-				DirectoryConverter.BuildQueue(name + " Batcher");
+				ThreadManager.AddAndSetDebugName(name + " Batcher");
 				if (traceSource != null && traceSource.Switch.ShouldTrace(TraceEventType.Start))
 				{
 					traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", new object[]
@@ -189,7 +189,7 @@ namespace Utils
 			}
 			finally
 			{
-				DirectoryConverter.ChangeToolbox();
+				ThreadManager.ClearDebugName();
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace Utils
 		{
 			try
 			{
-				DirectoryConverter.BuildQueue("Batcher.TaskContinuationAction");
+				ThreadManager.AddAndSetDebugName("Batcher.TaskContinuationAction");
 				TraceSource source = traceSource;
 				if (source != null)
 				{
@@ -262,7 +262,7 @@ namespace Utils
 			}
 			finally
 			{
-				DirectoryConverter.ChangeToolbox();
+				ThreadManager.ClearDebugName();
 			}
 		}
 

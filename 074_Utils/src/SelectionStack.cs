@@ -1,5 +1,5 @@
 using System.Diagnostics;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class SelectionStack
     {

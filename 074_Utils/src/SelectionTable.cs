@@ -1,7 +1,7 @@
 using System.Text;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class SelectionTable
     {

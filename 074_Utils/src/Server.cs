@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Runs SelectForm once on the thread pool. PendingResult is valid only after TaskCompleted
@@ -92,7 +92,7 @@ namespace Utils
 		{
 			try
 			{
-				TextFileContext.CloseDirectory(taskName);
+				ThreadManager.AddAndSetDebugName(taskName);
 			    PendingResult = SelectForm();
 
 			    // The event fires on the pool thread before the task finishes. A handler that
@@ -105,7 +105,7 @@ namespace Utils
 			{
 			    Console.WriteLine ("TaskRunner '{0}' RunTask: Exception {1}", taskName, e);
 
-				if (ProcessUtil.ViewQueue)
+				if (ProcessUtil.UnhandledExceptionsTerminateProcess)
 					throw;
 
 				// An exception that is swallowed gives a default result, and TaskCompleted is not
@@ -114,7 +114,7 @@ namespace Utils
 			}
 			finally
 			{
-				TextFileContext.ViewAction ();
+				ThreadManager.ClearDebugName ();
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     using System;
     using System.Collections.Generic;
@@ -35,7 +35,7 @@ namespace Utils
             bool value;
             string filename;
 
-            filename = Path.Combine(PathDictionaryServerLayout.OpenQueue, DeployIcon);
+            filename = Path.Combine(SystemFilePaths.IniFileDir, DeployIcon);
             if (File.Exists(filename))
             {
                 XDocument document;
@@ -87,8 +87,8 @@ namespace Utils
         {
             try
             {
-                PathDictionaryServerLayout.SearchToolbar(PathDictionaryServerLayout.OpenQueue, null, null, null);
-                var filename = Path.Combine(PathDictionaryServerLayout.OpenQueue, DeployIcon);
+                SystemFilePaths.CheckCreateDataDir(SystemFilePaths.IniFileDir, null, null, null);
+                var filename = Path.Combine(SystemFilePaths.IniFileDir, DeployIcon);
                 XDocument document;
                 // The document is built under the lock so that it is a consistent snapshot. The
                 // slow disk write happens outside the lock.

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// This (frighteningly simple) abstract base class is what you need to derive from to run your tasks.
@@ -128,7 +128,7 @@ namespace Utils
             try
             {
                 // Paired with the call in finally, which runs on every exit path.
-                ToolboxList.JoinMemory(name);
+                ThreadManager.AddAndSetDebugName(name);
                 // The result is stored before the event is raised, so handlers can read
                 // PendingResult.
                 PendingResult = ExitProject();
@@ -140,7 +140,7 @@ namespace Utils
             {
                 Console.WriteLine("TaskRunner '{0}' RunTask: Exception {1}", name, e);
 
-                if (PRIRORA.UtilsLib.ProcessUtil.EnablePath)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -151,7 +151,7 @@ namespace Utils
             }
             finally
             {
-                ToolboxList.UpdateDirectory();
+                ThreadManager.ClearDebugName();
             }
         }
     }

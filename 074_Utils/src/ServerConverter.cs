@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class ServerConverter {
     [DllImport("kernel32.dll", EntryPoint = "CreateFile", SetLastError = true, CharSet = CharSet.Auto)]

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Provides a set of events for capturing and handling Windows system events such as system suspend and resume events.

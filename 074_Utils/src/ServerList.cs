@@ -3,7 +3,7 @@ using System.Windows;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ServerList
     {

@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Start-up options that can be saved to and loaded from a file. Each flag defaults to false.

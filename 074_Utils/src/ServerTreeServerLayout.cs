@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib.FileRotate;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Event history for one slot, kept as one list per FileEvent value. Every member locks the

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Holds one instance per type, plus named instances per type; a null registration defers

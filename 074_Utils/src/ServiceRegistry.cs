@@ -6,7 +6,7 @@ using System.Threading;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     A container for services. Provides thread safe services for read operations requests (GetService),

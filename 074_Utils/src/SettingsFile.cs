@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Holds string settings in memory and persists them as child elements of one XML root; every
@@ -24,9 +24,9 @@ namespace Utils
 
         public bool Load()
         {
-            // The file always lives under BookmarkProvider.ChangeContext, so FileName is treated
+            // The file always lives under SystemFilePaths.IniFileDir, so FileName is treated
             // as a relative name.
-            var path = Path.Combine( BookmarkProvider.ChangeContext, FileName );
+            var path = Path.Combine( SystemFilePaths.IniFileDir, FileName );
 
             if( !File.Exists( path ) )
                 return false;
@@ -76,8 +76,8 @@ namespace Utils
             {
                 // Runs before the path is built so that the save goes to that folder; a failure
                 // here is caught and reported as false.
-                BookmarkProvider.EnableRegistry( BookmarkProvider.ChangeContext, null, null, null );
-                var path = Path.Combine( BookmarkProvider.ChangeContext, FileName );
+                SystemFilePaths.CheckCreateDataDir( SystemFilePaths.IniFileDir, null, null, null );
+                var path = Path.Combine( SystemFilePaths.IniFileDir, FileName );
                 XDocument document;
 
                 // The document is built under the lock so a concurrent SetValue cannot change the

@@ -13,7 +13,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.ComponentModel.Composition;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Wraps a ManagementEventWatcher that is started as soon as it is constructed. Its events keep

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Nine fixed positions, numbered from First upward.

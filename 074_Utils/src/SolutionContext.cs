@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class SolutionContext
 	{

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Class to find Directory, search dlls or other file extension.

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary> Linq-Collections-Extension
     /// </summary>

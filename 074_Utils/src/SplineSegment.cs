@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// This is a cubic segment from (x1,y1) to (x2,y2) with end slopes k1 and k2. At d=0 it gives
 	/// y1 and at d=1 it gives y2. x1 must differ from x2.

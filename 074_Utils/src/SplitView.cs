@@ -7,7 +7,7 @@ using global::PRIRORA.UtilsLib;
 using global::System.Collections.Generic;
 
 #endregion Using
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Keeps one attach watcher and one detach watcher per handler, so the same handler can later

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Tracks completion of a fixed number of equal stages and reports the percentage rounded up.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 // ReSharper disable once CheckNamespace
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Standard methods that should be on <see cref="Enumerable"/>.

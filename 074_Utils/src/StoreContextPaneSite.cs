@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
 
-namespace Utils;
+namespace PRIRORA.UtilsLib;
 
 public static class StoreContextPaneSite
 {
@@ -48,7 +48,7 @@ public static class StoreContextPaneSite
             {
                 try
                 {
-                    ControlProviderPaneSite.CloseConfig("SaveIniFiles");
+                    ThreadManager.AddAndSetDebugName("SaveIniFiles");
                     ini.RebuildStore();
                 }
                 catch (Exception e)
@@ -57,7 +57,7 @@ public static class StoreContextPaneSite
                 }
                 finally
                 {
-                    ControlProviderPaneSite.DisableNode();
+                    ThreadManager.ClearDebugName();
                 }
             });
         }

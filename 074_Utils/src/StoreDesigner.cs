@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel.Composition;
 using System.Collections.Generic;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Holds every export of T0 found by composition and lets subclasses react once imports are

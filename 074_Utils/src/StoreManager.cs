@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Keeps one list of file and directory size watchers and polls them all on a single background
@@ -98,9 +98,9 @@ namespace Utils
         {
             try
             {
-                ProjectStream.CheckPartition();
+                ThreadManager.Add();
 
-                while (!ConnectionLayout.ApplicationHasBegunShuttingDown && !ConnectionLayout.ApplicationIsShuttingDown)
+                while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // The capacity is read outside the lock, but it is only a size hint; the copy
                     // itself is taken under the lock.

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Like Stopwatch, maintains a running count of the ticks (rate of ticks-per-second in the Stopwatch.Frequency field)

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class StoreSerializer
     {
@@ -10,8 +10,8 @@ namespace Utils
         {
             try
             {
-                // The registry is left untouched when ProcessUtil.Check is true.
-                if (!PRIRORA.UtilsLib.ProcessUtil.Check)
+                // The registry is left untouched when ProcessUtil.IsOnAConsole is true.
+                if (!PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     // CreateSubKey opens the key if it already exists. Failures, including denied
                     // access, are caught below and written to the console, never thrown.

@@ -1,6 +1,6 @@
 using System;using System.Diagnostics;using System.Management;using static System.Diagnostics.TraceEventType;
 using static System.GC;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class StoreService: IDisposable
     {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   /// Tracks the sequence number of one rotated file and its event history.
   /// </summary>

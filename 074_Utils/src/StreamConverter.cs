@@ -1,4 +1,3 @@
-using PRIRORA.OptionsLib;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -7,7 +6,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class StreamConverter
     {

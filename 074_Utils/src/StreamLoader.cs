@@ -2,7 +2,7 @@ using Microsoft.Win32;
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class StreamLoader
     {
@@ -17,7 +17,7 @@ namespace Utils
             try
             {
                 // The key is only written when this flag is false.
-                if (!ProcessUtil.SaveIcon)
+                if (!ProcessUtil.IsOnAConsole)
                 {
                     // CreateSubKey opens the key if it exists; writing under ClassesRoot may need
                     // rights the process lacks, and any failure is only written to the console.

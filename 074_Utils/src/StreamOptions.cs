@@ -1,7 +1,7 @@
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// A restartable worker thread. ClearComponent should watch CloseDirectory and return once it
@@ -28,7 +28,7 @@ namespace Utils
 
 			stopEvent.Reset ();
 			thread.Start ();
-			TextFileContext.ExitContext(thread);
+			ThreadManager.Add(thread);
 			// Waits for the new thread to start, so ViewAction is true as soon as this method
 			// returns.
 			while (!thread.IsAlive)

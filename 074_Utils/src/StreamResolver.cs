@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class StreamResolver<T> : DirectoryTree
     {

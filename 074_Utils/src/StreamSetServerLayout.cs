@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class StreamSetServerLayout
   {

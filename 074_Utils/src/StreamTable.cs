@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class StreamTable
     {
@@ -44,7 +44,7 @@ namespace Utils
         /// </summary>
         public static CompositionContainer CleanEditor(TraceSource trace = null)
         {
-            string directory = PRIRORA.UtilsLib.ProcessUtil.OrderAspect;
+            string directory = PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory;
             // Both .dll and .exe files in the application folder are scanned, so parts exported
             // from executables are found as well.
             return new CompositionContainer(new System.ComponentModel.Composition.Hosting.AggregateCatalog(new EmulatorSet(directory, "*.dll", trace), new EmulatorSet(directory, "*.exe", trace)));

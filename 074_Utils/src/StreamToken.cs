@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Extension methods for reading big-endian values from <see cref="System.IO.BinaryReader" /> instances.</summary>
     public static class StreamToken

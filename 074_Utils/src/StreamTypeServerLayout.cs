@@ -8,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public class StreamTypeServerLayout : ComposablePartCatalog
   {

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	///   Helper functions for manipulation stings.
 	/// </summary>

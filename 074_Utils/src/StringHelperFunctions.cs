@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public static class StringHelperFunctions
   {
@@ -109,38 +109,38 @@ namespace Utils
 
 
 
-    public static string Compact( this string text, DeviceStackServerLayout mode, int targetLength )
+    public static string Compact( this string text, CompactMode mode, int targetLength )
     {
-      DeviceStackServerLayout compMODE = mode;
+      CompactMode compMODE = mode;
 
-      // Every mode keeps the first char except timerInstance, which may remove it too.
+      // Every mode keeps the first char except RemoveLetters, which may remove it too.
       switch ( compMODE )
       {
-        case DeviceStackServerLayout.nextPropStore:
+        case CompactMode.RemoveVowels:
           return Compact( text, vowelsVowelsU, targetLength, 1 );
 
-        case DeviceStackServerLayout.syncObjectCache:
+        case CompactMode.RemoveConsonants:
           return Compact( text, consonantsConsonantsU, targetLength, 1 );
 
-        case DeviceStackServerLayout.wrapperDisposed:
+        case CompactMode.RemoveLowercaseVowels:
           return Compact( text, vowels, targetLength, 1 );
 
-        case DeviceStackServerLayout.activeManager:
+        case CompactMode.RemoveUppercaseVowels:
           return Compact( text, vowelsU, targetLength, 1 );
 
-        case DeviceStackServerLayout.filterInitialized:
+        case CompactMode.RemoveLowercaseConsonants:
           return Compact( text, consonants, targetLength, 1 );
 
-        case DeviceStackServerLayout.firstName:
+        case CompactMode.RemoveUppercaseConsonants:
           return Compact( text, consonantsU, targetLength, 1 );
 
-        case DeviceStackServerLayout.timerInstance:
+        case CompactMode.RemoveLetters:
           return Compact( text, vowelsConsonantsVowelsConsonantsU, targetLength, 0 );
 
-        case DeviceStackServerLayout.firstKeywords:
+        case CompactMode.RemoveDigits:
           return Compact( text, digits, targetLength, 1 );
 
-        case DeviceStackServerLayout.outputLength:
+        case CompactMode.RemoveSpaces:
           return Compact( text, " ", targetLength, 1 );
 
         // An unknown mode returns text itself rather than a copy.
@@ -161,6 +161,14 @@ namespace Utils
 			// char.IsUpper also accepts uppercase letters outside A-Z. Example: "FX Rack Preset"
 			// gives "FXRP".
 			return new string( text.Where( char.IsUpper ).ToArray() );
+    }
+
+    /// <summary>
+    /// A copy of the string with its first character in uppercase; an empty string stays empty.
+    /// </summary>
+    public static string FirstToUpper( this string text )
+    {
+      return text.Length == 0 ? text : char.ToUpper( text[0] ) + text.Substring( 1 );
     }
 
    

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.UtilsLib;
 using Microsoft.Win32;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	public static class Stub
 	{
@@ -11,7 +11,7 @@ namespace Utils
 			try
 			{
 				// Registry is written only when this flag is false.
-				if (!ProcessUtil.ViewDialog)
+				if (!ProcessUtil.IsOnAConsole)
 				{
 					RegistryKey registryKey = Registry.ClassesRoot.CreateSubKey("Applications\\" + appName);
 					if (registryKey != null)

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net.NetworkInformation;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Get MAC address of the current machine.

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   public abstract class StubInfoServerLayout : IDisposable
   {

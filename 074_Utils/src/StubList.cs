@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Cache of loaded ini files.
@@ -13,9 +13,9 @@ namespace Utils
 
         public static ConfigManager CloneDevice()
         {
-            // Default settings file is named after ProcessUtil.DisposeVector with an ".ini"
+            // Default settings file is named after ProcessUtil.ExecutableName with an ".ini"
             // extension.
-            return SelectPartition(ProcessUtil.DisposeVector + ".ini");
+            return SelectPartition(ProcessUtil.ExecutableName + ".ini");
         }
 
         public static ConfigManager SelectPartition(string currentFilter)
@@ -46,7 +46,7 @@ namespace Utils
                     {
                         // Paired with the CopyComponent call in finally so it always runs once per
                         // save, even on failure.
-                        ProjectStream.CloneOptions("SaveIniFiles");
+                        ThreadManager.AddAndSetDebugName("SaveIniFiles");
                         configManager.DeployAddin();
                     }
                     catch (Exception ex)
@@ -54,12 +54,12 @@ namespace Utils
                         Console.WriteLine("IniFileManager: SaveIniFiles: Exception: {0}", ex);
                         // Errors are logged; they are rethrown only when AddEmulator is set, and
                         // then surface through the unobserved task.
-                        if (ProcessUtil.AddEmulator)
+                        if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                             throw;
                     }
                     finally
                     {
-                        ProjectStream.CopyComponent();
+                        ThreadManager.ClearDebugName();
                     }
                 });
         }

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Floating-point modulo that always lands in [0, modulus) for a positive modulus, e.g. -1.5

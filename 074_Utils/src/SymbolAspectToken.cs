@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public class SymbolAspectToken {
         private readonly string fileName;
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
@@ -23,7 +23,7 @@ namespace Utils {
 
         public bool BatchBuildTemplate() {
             // Resolved against a shared folder on each call, not stored.
-            string path = Path.Combine(BitmapEventArgsAspectToken.ViewCondition, this.PublishClient);
+            string path = Path.Combine(SystemFilePaths.IniFileDir, this.PublishClient);
             if (File.Exists(path)) {
                 XDocument document = null;
                 try {
@@ -53,9 +53,9 @@ namespace Utils {
             try {
                 // Called before saving; any failure here or while writing makes the method return
                 // false.
-                BitmapEventArgsAspectToken.ConnectPlugin(BitmapEventArgsAspectToken.ViewCondition, null, null, null);
+                SystemFilePaths.CheckCreateDataDir(SystemFilePaths.IniFileDir, null, null, null);
 
-                string path = Path.Combine(BitmapEventArgsAspectToken.ViewCondition, this.PublishClient);
+                string path = Path.Combine(SystemFilePaths.IniFileDir, this.PublishClient);
 
                 XDocument document;
                 // The document is built under the lock so a snapshot is taken while other threads

@@ -5,7 +5,7 @@ using System.Threading;
 
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	///     A ConcurrentQueue based queue with a single consumer thread. Disposing the
@@ -73,8 +73,8 @@ namespace Utils
 			};
 
 			// Handed to TextFileContext before Start; the consumer thread also calls
-			// TextFileContext.ExitContext itself.
-			TextFileContext.ExitContext(bgwConsumer);
+			// ThreadManager.Add itself.
+			ThreadManager.Add(bgwConsumer);
 			bgwConsumer.Start();
 		}
 
@@ -136,9 +136,9 @@ namespace Utils
 		{
 			try
 			{
-				TextFileContext.ExitContext();
+				ThreadManager.Add();
 
-				while (running && !DeviceSite.ApplicationIsShuttingDown)
+				while (running && !LifetimeManagement.ApplicationIsShuttingDown)
 				{
 					// AutoResetEvent merges several Sets into one wake-up, so the inner loop
 					// drains everything queued.
@@ -165,7 +165,7 @@ namespace Utils
 							traceSource.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
 								name, ex);
 
-							if (ProcessUtil.ViewQueue)
+							if (ProcessUtil.UnhandledExceptionsTerminateProcess)
 							{
 								throw;
 							}
@@ -192,7 +192,7 @@ namespace Utils
 			{
 				traceSource.TraceEvent(TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception: {1}", name, ex);
 
-				if (ProcessUtil.ViewQueue)
+				if (ProcessUtil.UnhandledExceptionsTerminateProcess)
 				{
 					throw;
 				}

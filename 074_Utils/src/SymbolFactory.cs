@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs SaveStream once on a task and stores the result in PendingResult.
@@ -73,9 +73,9 @@ namespace Utils
         {
             try
             {
-                DatabaseFactory.ProcessTeltanex(this.name);
+                ThreadManager.AddAndSetDebugName(this.name);
                 // On failure, callers see default(T) from the task and PendingResult is unchanged,
-                // unless ProcessUtil.ReplaceConnection rethrows.
+                // unless ProcessUtil.UnhandledExceptionsTerminateProcess rethrows.
                 this.PendingResult = SaveStream();
                 RaiseCompleted();
                 return this.PendingResult;
@@ -83,7 +83,7 @@ namespace Utils
             catch (Exception e)
             {
                 Console.WriteLine("TaskRunner '{0}' RunTask: Exception {1}", this.name, e);
-                if (ProcessUtil.ReplaceConnection)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -96,7 +96,7 @@ namespace Utils
             {
                 // This pairs with the ProcessTeltanex call at the start and runs even when
                 // SaveStream throws.
-                DatabaseFactory.RegisterMenu();
+                ThreadManager.ClearDebugName();
             }
         }
     }

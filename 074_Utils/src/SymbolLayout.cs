@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Nine slots numbered 0 to 8 in declaration order; reordering changes stored numeric values.

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Shared base for rotation readers and writers: holds the existence and delete callbacks and

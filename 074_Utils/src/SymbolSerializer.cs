@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// These helper methods can be used to consolidate basic exception handling.
@@ -30,7 +30,7 @@ public static class SymbolSerializer {
             if (name != null) {
                 // When a name is given, each call opens a StoreCollection scope that is closed in
                 // the finally block, so the two calls stay paired even on failure.
-                StoreCollection.FreeClient(name);
+                ThreadManager.AddAndSetDebugName(name);
             }
             action();
         }
@@ -38,12 +38,12 @@ public static class SymbolSerializer {
             traceSource.TraceEvent(TraceEventType.Error,0,@"{0} failed with {1}", name ?? "Action", ex);
             // Exceptions are rethrown only when this flag is set; otherwise they are logged and
             // swallowed. A null traceSource makes the logging itself throw.
-            if (PRIRORA.UtilsLib.ProcessUtil.UncheckPage) {
+            if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) {
                 throw;
             }
         } finally {
             if (name != null) {
-                StoreCollection.CloseAction();
+                ThreadManager.ClearDebugName();
             }
         }
     }
@@ -72,18 +72,18 @@ public static class SymbolSerializer {
         result = default(T);
         try {
             if (name != null) {
-                StoreCollection.FreeClient(name);
+                ThreadManager.AddAndSetDebugName(name);
             }
             result = func();
         }
         catch (Exception ex) {
             traceSource.TraceEvent(TraceEventType.Error,0,@"{0} failed with {1}", name ?? "Func<T>", ex);
-            if (PRIRORA.UtilsLib.ProcessUtil.UncheckPage) {
+            if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) {
                 throw;
             }
         } finally {
             if (name != null) {
-                StoreCollection.CloseAction();
+                ThreadManager.ClearDebugName();
             }
         }
         // When an exception is swallowed, the result is default(T), so callers cannot tell a

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Keeps one append-only list per event type; a new event is accepted only if its sequence

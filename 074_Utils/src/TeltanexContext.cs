@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class TeltanexContext
     {

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reflection;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class TeltanexHelper<T> where T : struct
     {

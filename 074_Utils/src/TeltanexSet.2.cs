@@ -1,5 +1,5 @@
 #define CONTRACTS_FULL
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   using System;
   using System.Collections.Generic;
   using System.Diagnostics.CodeAnalysis;

@@ -6,7 +6,7 @@ using System.Management;
 using System.Reflection;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// A simple dependency injection container.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// "Extension" methods to calculate adjusted buffer sizes

@@ -1,5 +1,5 @@
 using System;using System.Collections;using System.Collections.Generic;using System.Linq;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class TemplateEditor
     {

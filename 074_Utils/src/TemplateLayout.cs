@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     public static class TemplateLayout {
         /// <summary>
         /// Returns defaultValue without adding it when the key is missing.

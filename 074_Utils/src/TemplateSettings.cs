@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public class TemplateSettings
     {

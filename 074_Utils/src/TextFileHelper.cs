@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// This is the base disposable type. Subclasses override DeployBuilder, and the finaliser

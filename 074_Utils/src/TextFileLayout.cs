@@ -1,6 +1,6 @@
-using Utils;
+using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class TextFileLayout
     {

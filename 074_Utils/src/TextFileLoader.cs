@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// A Read/Write Lock for Linux and Windows

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>The interface for releasing the dictionary.</summary>
     public interface TextFileSerializer {
         /// <summary>Extracts the network.</summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>Extension methods for <see cref="System.Collections.Generic.IEnumerator{TValue}" /> instances.</summary>
     public static class TextFileToken

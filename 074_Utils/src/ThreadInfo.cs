@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// Information about a managed thread and its native counterpart.
 	/// </summary>

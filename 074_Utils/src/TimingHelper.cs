@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
   /// <summary>
   /// Utility static functions.

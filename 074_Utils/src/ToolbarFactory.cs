@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 
 	/// <summary>
 	/// Immutable pair; id and attribute are fixed at construction and both drive Equals and

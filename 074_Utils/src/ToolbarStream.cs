@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public sealed class ToolbarStream
     {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Rotates a fixed number of slots, with one ComponentEditor per slot and a shared event

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Keeps a running mean of the measurements; AddDockingPane() takes a measurement directly as an argument.

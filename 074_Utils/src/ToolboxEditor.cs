@@ -4,7 +4,7 @@ using System.ComponentModel.Composition.Primitives;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ToolboxEditor
     {
@@ -27,7 +27,7 @@ namespace Utils
 
         public static CompositionContainer CloneDevice(TraceSource trace = null)
         {
-            var processPath = ProcessUtil.UnregisterNode;
+            var processPath = ProcessUtil.ExecutableDirectory;
             // Scans both DLLs and EXEs, top-level only, in the process folder.
             var catalog = new AggregateCatalog(new TextFileTree(processPath, "*.dll", trace), new TextFileTree(processPath, "*.exe", trace));
             return new CompositionContainer(catalog, new ExportProvider[] { });

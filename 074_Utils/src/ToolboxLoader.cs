@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ToolboxLoader
     {
@@ -98,10 +98,10 @@ namespace Utils
 		{
 			try 
             {
-				TextFileContext.ExitContext();
+				ThreadManager.Add();
 				// The loop ends only on application shutdown; removing all monitors leaves the
 				// thread running and sleeping.
-				while (!DeviceSite.ApplicationHasBegunShuttingDown && !DeviceSite.ApplicationIsShuttingDown) 
+				while (!LifetimeManagement.ApplicationHasBegunShuttingDown && !LifetimeManagement.ApplicationIsShuttingDown) 
                 {
 					// The list is copied under the lock so checks run without holding it; adding
 					// or removing monitors never waits on slow file access.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Hands out increasing event numbers starting at 1, one per read of SelectPartition.

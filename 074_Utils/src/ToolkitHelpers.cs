@@ -11,7 +11,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Options;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	// DataTable that raises CollectionChanged when rows are created, deleted
 	// or cleared, so that WPF ItemsCollection is updated properly.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Derived types must replace DeepClone; this one always throws.

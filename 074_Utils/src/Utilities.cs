@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///     Static class that provides some utilities that can be called from anywhere.
@@ -121,7 +121,7 @@ namespace Utils
         /// </summary>
         public static PackageInvoker RemovePlugin()
         {
-            return PublishServer($@"{ProcessUtil.ConnectTreeNode}.ini");
+            return PublishServer($@"{ProcessUtil.ExecutableName}.ini");
         }
 
         /// <summary>
@@ -164,16 +164,16 @@ namespace Utils
                     {
                         try
                         {
-                            DirectoryConverter.BuildQueue(@"SaveIniFiles");
+                            ThreadManager.AddAndSetDebugName(@"SaveIniFiles");
                             settings.ViewTeltanex();
                         }
                         catch (Exception ex)
                         {
                             Console.WriteLine(@"IniFileManager: SaveIniFiles: Exception: {0}", ex);
-                            // The exception is rethrown only when ProcessUtil.HideEmulator is set;
+                            // The exception is rethrown only when ProcessUtil.UnhandledExceptionsTerminateProcess is set;
                             // the task is not awaited, so the rethrow ends up only on the faulted
                             // task.
-                            if (ProcessUtil.HideEmulator)
+                            if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                             {
                                 throw;
                             }
@@ -182,7 +182,7 @@ namespace Utils
                         {
                             // Runs whether or not the save succeeded, pairing with the BuildQueue
                             // call above.
-                            DirectoryConverter.ChangeToolbox();
+                            ThreadManager.ClearDebugName();
                         }
                     });
             }
@@ -1254,7 +1254,7 @@ namespace Utils
             {
                 IsBackground = true, Name = name, Priority = priority
             };
-            DirectoryConverter.ProcessToolbar(thread);
+            ThreadManager.Add(thread);
             thread.Start();
         }
 
@@ -1326,10 +1326,10 @@ namespace Utils
         {
             try
             {
-                DirectoryConverter.ProcessToolbar();
+                ThreadManager.Add();
 
                 // Loop for the entire lifetime of the queue
-                while (running && !DeploymentProvider.ApplicationIsShuttingDown)
+                while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Wait till there is some work, i.e. block if the signal isn't there...
                     dataAvailable.WaitOne();
@@ -1369,10 +1369,10 @@ namespace Utils
                             "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
                             name,
                             ex);
-                        // The exception is rethrown only when ProcessUtil.HideEmulator is set,
+                        // The exception is rethrown only when ProcessUtil.UnhandledExceptionsTerminateProcess is set,
                         // which ends the consumer thread; otherwise the loop carries on with the
                         // next signal.
-                        if (ProcessUtil.HideEmulator)
+                        if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                         {
                             throw;
                         }
@@ -1409,9 +1409,9 @@ namespace Utils
                     "PcQueue: Consume thread \"{0}\" got exception: {1}",
                     name,
                     ex);
-                // Same rule as for action errors: rethrow only when ProcessUtil.HideEmulator is
+                // Same rule as for action errors: rethrow only when ProcessUtil.UnhandledExceptionsTerminateProcess is
                 // set, which ends the consumer thread.
-                if (ProcessUtil.HideEmulator)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }

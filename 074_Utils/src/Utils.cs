@@ -14,7 +14,7 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Xml.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// List Utily Extentions

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     
     internal abstract class ViewOptionsBuilderType : PRIRORA.UtilsLib.FileRotate.IComposesSequencedFilePaths {
         

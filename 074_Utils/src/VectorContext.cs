@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     ///Handles the coordianting you need to keep track of which

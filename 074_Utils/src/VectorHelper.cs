@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class VectorHelper
     {

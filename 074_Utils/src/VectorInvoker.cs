@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.FileRotate;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// File rotator responsible for reading most recent chronology of given class.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   /// <summary>
   ///   A container storing reusable instances of type 'T' to alleviate burden
   ///   on the GC.

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Wraps value into the inclusive range [min, max], e.g. min 0, max 9, value -3 gives 7.

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Base class for Tasks with a need to run in their own 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Extension methods that return an IDisposable scope, so a ReaderWriterLockSlim is held for

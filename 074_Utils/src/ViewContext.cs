@@ -6,7 +6,7 @@ using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Management;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class ViewContext
     {

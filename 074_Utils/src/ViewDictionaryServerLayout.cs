@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Writes rotate over a fixed array of slots that all share one event sequence. Files are named

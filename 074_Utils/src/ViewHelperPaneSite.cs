@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// (Producer Consumer Queue)  Implements Producer Consumer design pattern with a single dedicated worker thread
@@ -62,7 +62,7 @@ namespace Utils
 			// start it running
 			worker.Start ();
 
-			ControlProviderPaneSite.DisconnectServer ( worker );
+			ThreadManager.Add ( worker );
 		}
 		#endregion
 
@@ -92,7 +92,7 @@ namespace Utils
 
 		private void RebuildStore()
 		{
-			ControlProviderPaneSite.DisconnectServer ();
+			ThreadManager.Add ();
 			// A task that throws ends the foreach. This outer loop then resumes consuming the
 			// remaining tasks.
 			while (isRunning && !ProcessUtil.ApplicationIsShuttingDown)

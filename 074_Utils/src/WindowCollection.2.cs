@@ -3,7 +3,7 @@ using System.IO;
 using PRIRORA.UtilsLib.FileRotate;
 using System.Diagnostics;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Writes one new copy under a fixed sequence number, retrying up to the set number of

@@ -1,4 +1,4 @@
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     /// <summary>
     /// The interface for window context.
     /// </summary>

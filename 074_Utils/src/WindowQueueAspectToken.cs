@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
 	/// <summary>
 	/// Stopwatch-based mechanism for checking how long events took,
 	/// and other similar timing tools. Useful for performance

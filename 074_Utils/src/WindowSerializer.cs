@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,7 +8,7 @@ using System.Linq;
 using System.Text;
 
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
   public static class WindowSerializer {
     public static IEnumerable<T> LoadCommand<T>(this IEnumerable<T> e)
       where T : class {

@@ -7,7 +7,7 @@ using System.Management;
 
 #endregion
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Runs one WQL query against the local root\cimv2 namespace and keeps the returned objects

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Management;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Starts listening as soon as it is constructed; the handler runs for every event that matches

@@ -5,7 +5,7 @@ using System.Reflection;
 using JetBrains.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class XmlFileConverter
     {

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// String shortening helpers and the character sets they remove.

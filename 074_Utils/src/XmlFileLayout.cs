@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class XmlFileLayout
     {
@@ -18,9 +18,9 @@ namespace Utils
             get
             {
 
-                // ProcessUtil.ListNetwork decides whether both roots go to the data drive or the
+                // ProcessUtil.IsOnAConsole decides whether both roots go to the data drive or the
                 // local defaults.
-                return ProcessUtil.ListNetwork ? StorageMode.DataDrive : StorageMode.Local;
+                return ProcessUtil.IsOnAConsole ? StorageMode.DataDrive : StorageMode.Local;
             }
         }
 
@@ -223,7 +223,7 @@ namespace Utils
         {
             get
             {
-                return Path.Combine(ProcessUtil.DisposeActivator, "Ralvodor");
+                return Path.Combine(ProcessUtil.ExecutableDirectory, "Ralvodor");
             }
         }
 
@@ -231,7 +231,7 @@ namespace Utils
         {
             get
             {
-                return Path.Combine(ProcessUtil.DisposeActivator, VendorShowfilesDir);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, VendorShowfilesDir);
             }
         }
 
@@ -247,7 +247,7 @@ namespace Utils
         {
             get
             {
-                return Path.Combine(ProcessUtil.DisposeActivator, VendorPresetsDir);
+                return Path.Combine(ProcessUtil.ExecutableDirectory, VendorPresetsDir);
             }
         }
 

@@ -1,4 +1,4 @@
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
    using System;
    using System.Collections.Generic;
@@ -32,11 +32,11 @@ namespace Utils
       /// <param name="traceSource">The trace source via which to issue events.</param>
       public XmlFileScope(VectorAttribute filePathsComposer, uint cycledFileCount, TraceSource traceSource)
       {
-         FunctionResolver.EnableToolbar(
+         PriroraAssert.Assert(
             filePathsComposer != null,
             "filePathsComposer != null");
-         FunctionResolver.EnableToolbar(cycledFileCount != 0, "cycledFileCount > 0");
-         FunctionResolver.EnableToolbar(traceSource != null, "traceSource != null");
+         PriroraAssert.Assert(cycledFileCount != 0, "cycledFileCount > 0");
+         PriroraAssert.Assert(traceSource != null, "traceSource != null");
 
          this.filePathsComposer = filePathsComposer;
          this.traceSource = traceSource;
@@ -47,7 +47,7 @@ namespace Utils
 
       public void PublishTreeNode<TData>(Func<string, TData> deserialiser) where TData : class
       {
-         FunctionResolver.EnableToolbar(deserialiser != null);
+         PriroraAssert.Assert(deserialiser != null);
 
          ulong[] cycleNumbers, failedCycleNumbers;
          // Loads every candidate file with the deserialiser and returns the sequence numbers that
@@ -78,7 +78,7 @@ namespace Utils
       /// <param name="filePath">The file path.</param>
       private void PublishDialog(string filePath)
       {
-         FunctionResolver.EnableToolbar(filePath != null);
+         PriroraAssert.Assert(filePath != null);
 
          this.traceSource.TraceEvent(
             TraceEventType.Verbose,
@@ -107,7 +107,7 @@ namespace Utils
          ActivityCollection<TData> dataType,
          out ulong cycleNumber) where TData : class
       {
-         FunctionResolver.EnableToolbar(dataType != null);
+         PriroraAssert.Assert(dataType != null);
 
          // Slots whose PublishDialog flag is set are left out as candidates for loading.
          var candidateFileInfo = ActivityHelper.EnableToolbar(this.userDataAvailable)
@@ -144,12 +144,12 @@ namespace Utils
          ProjectTree<TData> data,
          ActivityCollection<TData> deserialisableData = null) where TData : class
       {
-         FunctionResolver.EnableToolbar(data != null);
+         PriroraAssert.Assert(data != null);
 
          // The first slot returned by ActivityHelper.CloneLine is the one written next. A null
          // slot here breaks the precondition.
          var lastFileNumber = ActivityHelper.CloneLine(this.userDataAvailable).FirstOrDefault();
-         FunctionResolver.EnableToolbar(lastFileNumber != null);
+         PriroraAssert.Assert(lastFileNumber != null);
 
          // The flag is captured before the write, because RegisterQueue may change the slot's
          // state.

@@ -4,7 +4,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
 /// Helper methods for enum values.

@@ -1,14 +1,12 @@
-using Macros.Lib;
 using System;
-using Utils;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     public static class XmlFileSet
     {
         /// <summary>
-        /// Wraps the action so its failures are logged and swallowed unless ProcessUtil.EnablePath
+        /// Wraps the action so its failures are logged and swallowed unless ProcessUtil.UnhandledExceptionsTerminateProcess
         /// is set.
         /// </summary>
         public static Action LoadCommand(Action action, System.Diagnostics.TraceSource traceSource, string name = null)
@@ -24,7 +22,7 @@ namespace Utils
                 // given.
                 if (name != null)
                 {
-                    ToolboxList.JoinMemory(name);
+                    ThreadManager.AddAndSetDebugName(name);
                 }
                 action();
             }
@@ -33,7 +31,7 @@ namespace Utils
                 // traceSource must not be null here, or the logging call itself throws from inside
                 // the catch.
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "{0} failed with {1}", name ?? "Action", e);
-                if (ProcessUtil.EnablePath)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -42,7 +40,7 @@ namespace Utils
             {
                 if (name != null)
                 {
-                    ToolboxList.UpdateDirectory();
+                    ThreadManager.ClearDebugName();
                 }
             }
         }
@@ -62,14 +60,14 @@ namespace Utils
             {
                 if (name != null)
                 {
-                    ToolboxList.JoinMemory(name);
+                    ThreadManager.AddAndSetDebugName(name);
                 }
                 result = func();
             }
             catch (Exception ex)
             {
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "{0} failed with {1}", name ?? "Func<T>", ex);
-                if (ProcessUtil.EnablePath)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
@@ -78,7 +76,7 @@ namespace Utils
             {
                 if (name != null)
                 {
-                    ToolboxList.UpdateDirectory();
+                    ThreadManager.ClearDebugName();
                 }
             }
 

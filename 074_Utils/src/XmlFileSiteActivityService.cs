@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// DeepClone throws NotSupportedException, so instances cannot be cloned through this base.

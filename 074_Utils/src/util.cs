@@ -13,7 +13,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.Management;
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Base class of named stopwatches that are kept in a static registry.
@@ -524,7 +524,7 @@ namespace Utils
                 Priority = priority
             };
             thread.Start();
-            ProjectResolver.ResolveActivator(thread);
+            ThreadManager.Add(thread);
         }
 
         public void ChangeMemory(Action action)
@@ -535,10 +535,10 @@ namespace Utils
 
         private void ProcessQueue()
         {
-            ProjectResolver.ResolveActivator();
+            ThreadManager.Add();
             // After an action throws, the outer loop re-enters the enumeration so later actions
             // still run.
-            while (running && !ServerDesigner.ApplicationIsShuttingDown)
+            while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                 try
                 {
                     // A single thread consumes the queue in the order actions were added, so
@@ -552,7 +552,7 @@ namespace Utils
                     trace.TraceEvent(TraceEventType.Error,0,"PcQueue Thread \"{0}\" got exception {1}", threadName, e);
                     // Rethrowing leaves this thread with an unhandled exception, which ends the
                     // process.
-                    if (PRIRORA.UtilsLib.ProcessUtil.BuildSelection)
+                    if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                         throw;
                 }
         }
@@ -776,7 +776,7 @@ namespace Utils
         {
             try
             {
-                ProjectResolver.ExitProject(taskName);
+                ThreadManager.AddAndSetDebugName(taskName);
                 // PendingResult is set before the event fires, so handlers, which run on the task
                 // thread before the task completes, can read it.
                 PendingResult = UncheckQueue();
@@ -788,14 +788,14 @@ namespace Utils
                 // Without the flag the exception is swallowed and the task completes normally with
                 // default(TResult); when rethrown, it faults the task instead.
                 Console.WriteLine("TaskRunner '{0}' RunTask: Exception {1}", taskName, e);
-                if (PRIRORA.UtilsLib.ProcessUtil.BuildSelection)
+                if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                     throw;
                 return default(TResult);
             }
             finally
             {
                 // Runs whether UncheckQueue returns or throws.
-                ProjectResolver.ChangeFile();
+                ThreadManager.ClearDebugName();
             }
         }
 

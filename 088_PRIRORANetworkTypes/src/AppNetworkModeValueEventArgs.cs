@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Runtime.Serialization;
-using Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes

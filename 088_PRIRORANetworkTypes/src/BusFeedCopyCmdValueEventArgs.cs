@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

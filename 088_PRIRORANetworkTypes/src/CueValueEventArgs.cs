@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;

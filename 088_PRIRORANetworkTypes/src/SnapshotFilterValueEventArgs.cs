@@ -5,7 +5,7 @@ using System.Text;
 using ProtoBuf;
 using System.Runtime.Serialization;
 using Options;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes {
 

@@ -12,7 +12,7 @@ using PRIRORA.GUIUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.Severity;
 using PRIRORA.WpfCustomControls;
-using Utils;
+using PRIRORA.UtilsLib;
 using SingleMeterBarInfo = PRIRORA.DisplayUtils.MeterFormatConverter.SingleMeterBarInfo;
 
 

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor.Remote.Domains;
 using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SolraLor.NetworkClientServices
 {

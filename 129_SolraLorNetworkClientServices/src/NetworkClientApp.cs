@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using TraceEvents = Severity.OutlineConverterRegistryTree;
 

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA.SolraLor.Logicals;
 using RemotingFramework;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace SolraLor.NetworkClientServices

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Madi.GenericControl;
 using IODevice;
 

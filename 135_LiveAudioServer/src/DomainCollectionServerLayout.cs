@@ -7,7 +7,7 @@ using IODevice;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes.IODevice;
 using SyncCard;
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

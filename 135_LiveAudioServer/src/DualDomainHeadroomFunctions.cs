@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ConsoleRouting;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer
 {

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.BulkIO;
 using PRIRORA.Blacklight;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer
 {

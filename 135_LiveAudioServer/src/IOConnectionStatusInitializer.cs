@@ -9,7 +9,6 @@ using PRIRORA.LocalIO;
 using PRIRORA.Madi.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace LiveAudioServer
 {

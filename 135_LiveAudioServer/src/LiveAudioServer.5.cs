@@ -10,7 +10,6 @@ using GenericFunction;
 using IODevice;
 using SolraLor.GenericControl;
 using StatusBar;
-using Utils;
 using PRIRORA.AssignerLib;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;

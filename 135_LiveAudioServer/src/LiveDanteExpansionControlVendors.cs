@@ -12,7 +12,6 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.GenericControl;
-using Utils;
 using AudioServer;
 using SolraLor.GenericControl;
 using PRIRORA.SolraLor;

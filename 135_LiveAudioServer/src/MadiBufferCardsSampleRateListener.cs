@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using PRIRORA.Madi.GenericControl;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using PRIRORA.BulkIO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer
 {

@@ -4,7 +4,7 @@ using IODevice;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer
 {

@@ -25,7 +25,6 @@ using StatusBar;
 using SyncCard;
 using SystemStartSequencerClient;
 using Diagnostics;
-using Utils;
 
 namespace LiveAudioServer
 {

@@ -4,7 +4,6 @@ using IODevice;
 using PRIRORA.LiveDanteExpansion.Driver;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
-using Utils;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using SolraLor.GenericControl;
 using PRIRORA.ConsoleIO.Control;
 using PRIRORA.SolraLor.Parameters;

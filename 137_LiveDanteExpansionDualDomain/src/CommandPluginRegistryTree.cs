@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using CmdInterp;
 using PRIRORA.LiveDanteExpansion.DualDomain.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveDanteExpansion.DualDomain;
 

@@ -14,7 +14,6 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
-using Utils;
 
 namespace LiveMeterDataManager
 {

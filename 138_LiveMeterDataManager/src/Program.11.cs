@@ -14,7 +14,6 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
 using EmbeddedUtils;
-using Utils;
 namespace LiveMeterDataManager
 {
 	internal class Program

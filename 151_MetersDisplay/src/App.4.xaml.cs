@@ -23,7 +23,6 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
-using Utils;
 
 namespace MetersDisplay
 {

@@ -15,7 +15,6 @@ using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
-using Utils;
 using System.Threading.Tasks;
 using Diagnostics;
 using CmdInterp;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GraphicsAssigner;
 using AssignerGroups;
-using Utils;
+using PRIRORA.UtilsLib;
 using UIConfig;
 using System.Windows;
 using PRIRORA.NetworkTypes;

@@ -22,7 +22,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows;
-using Utils;
 #endregion
 
 namespace MetersDisplay

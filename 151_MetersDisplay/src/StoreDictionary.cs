@@ -18,7 +18,6 @@ using PRIRORA.MeterDataReceiverLib;
 using GraphicsAssigner;
 using MeterSlots;
 using Diagnostics;
-using Utils;
 
 namespace MetersDisplay
 {

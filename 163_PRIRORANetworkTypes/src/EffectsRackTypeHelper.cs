@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

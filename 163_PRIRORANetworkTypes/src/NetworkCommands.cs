@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using System;
 using System.ServiceModel;
 using System.Runtime.Serialization;

@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -19,6 +19,8 @@ namespace Options
             // that branches on family can expect exactly one of them to be true in this build, so
             // setting a second one would make those branches disagree.
             IsLiveFamily = true;
+            // The file structure follows the family.
+            HasLiveFileStructure = true;
             AlwaysShowKeyboardOnMainScreen = true;
             // UsesBroadcastDsp is left false, so the live DSP path is the only one selected.
             UsesLiveDsp = true;
@@ -107,6 +109,18 @@ namespace Options
         public static bool IsDanteDotNetTestFamily { get; }
         public static bool IsDanteUpdateTestFamily { get; }
         public static bool IsControlRoomCoreFamily { get; }
+
+        /// <summary>
+        /// Which product's folders and file names the program uses; at most one is true.
+        /// </summary>
+        public static bool HasLiveFileStructure { get; }
+        public static bool HasBroadcastFileStructure { get; }
+        public static bool HasDanteControllerFileStructure { get; }
+        public static bool HasNetworkIoUpdaterFileStructure { get; }
+        public static bool HasXlDeskFirmwareUpdaterFileStructure { get; }
+        public static bool HasExercisesFileStructure { get; }
+        public static bool HasGroupSnoopFileStructure { get; }
+        public static bool HasDanteDotNetTestFileStructure { get; }
 
         public static bool AlwaysShowKeyboardOnMainScreen { get; }
         public static bool UsesMouseVanishOnIdle { get; }

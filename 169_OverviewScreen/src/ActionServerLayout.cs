@@ -18,7 +18,6 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using StatusBar;
 using SystemStartSequencerClient;
-using Utils;
 
 namespace OverviewScreen
 {

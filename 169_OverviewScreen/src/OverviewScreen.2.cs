@@ -27,7 +27,6 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using StatusBar;
 using SystemStartSequencerClient;
-using Utils;
 
 namespace OverviewScreen
 {

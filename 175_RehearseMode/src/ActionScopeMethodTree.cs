@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using RoutingEngine;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RehearseMode
 {

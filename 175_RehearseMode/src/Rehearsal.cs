@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.EventArgs;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RehearseMode
 {

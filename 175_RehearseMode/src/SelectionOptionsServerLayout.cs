@@ -1,5 +1,5 @@
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;

@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using System.Security.AccessControl;
 using System.Threading.Tasks;
 
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

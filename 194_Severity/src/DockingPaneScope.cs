@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using ICSharpCode.SharpZipLib.Zip;
 
 using API = CmdInterp;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Severity
 {

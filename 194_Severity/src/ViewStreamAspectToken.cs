@@ -15,7 +15,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 namespace Severity
 {

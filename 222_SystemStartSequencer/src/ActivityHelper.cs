@@ -8,7 +8,6 @@ using System.Threading;
 using System.Collections.Generic;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

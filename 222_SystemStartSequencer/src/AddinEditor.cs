@@ -28,7 +28,6 @@ using Rectangle = System.Drawing.Rectangle;
 using Application = System.Windows.Application;
 using System.Security.Permissions;
 
-using Utils;
 
 namespace SystemStartSequencer
 {

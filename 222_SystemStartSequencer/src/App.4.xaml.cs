@@ -20,7 +20,6 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.TalbeVik.WinTimersLib;
-using Utils;
 using CmdInterp;
 using Cursor = System.Windows.Input.Cursor;
 using DriveInfo = System.IO.DriveInfo;

@@ -5,7 +5,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 using PRIRORA.ServiceProxy.Proxy;
 using PRIRORA.ServiceProxy.Virtual;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SystemStartSequencer
 {

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using ThreadPriority = System.Threading.ThreadPriority;
 
 /******************************************************************************/

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using CmdInterp;
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.Severity;

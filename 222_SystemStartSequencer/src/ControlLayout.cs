@@ -11,7 +11,6 @@ using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

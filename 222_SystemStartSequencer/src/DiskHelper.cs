@@ -15,7 +15,6 @@ using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer {
     public class DiskHelper: IDisposable {

@@ -16,7 +16,6 @@ using System.Threading;
 using System.Xml.Linq;
 using CmdInterp;
 using PRIRORA.NetworkTypes;
-using Utils;
 
 namespace SystemStartSequencer
 {

@@ -8,7 +8,6 @@ using System.ServiceModel.Description;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

@@ -15,7 +15,6 @@ using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
 using ControlLayout;
 using CmdInterp;
-using Utils;
 using Diagnostics;
 
 namespace SystemStartSequencer

@@ -6,7 +6,6 @@ using Microsoft.Win32;
 
 using CmdInterp;
 using Diagnostics;
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;

@@ -6,7 +6,6 @@ using System.Threading;
 
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.SimpleProtocols.EventMonitor;
-using Utils;
 
 #endregion
 

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.SystemStartSequencerLib.Properties;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;
-using Utils;
+using PRIRORA.UtilsLib;
 using static System.TimeSpan;
 
 namespace SystemStartSequencer

@@ -12,7 +12,6 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtilsLib;
 using PRIRORA.NetworkDatabaseLib;
-using Utils;
 using CmdInterp;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;

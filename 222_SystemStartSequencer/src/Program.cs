@@ -16,7 +16,6 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

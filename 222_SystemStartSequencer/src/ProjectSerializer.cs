@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SystemStartSequencer
 {

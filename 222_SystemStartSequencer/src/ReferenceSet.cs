@@ -16,7 +16,6 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

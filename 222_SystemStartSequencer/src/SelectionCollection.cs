@@ -10,7 +10,6 @@ using System.Threading;
 
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

@@ -11,7 +11,6 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
     {

@@ -9,7 +9,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using CmdInterp;
 using SystemStartSequencerService;
-using Utils;
+using PRIRORA.UtilsLib;
 using SystemStartSequencerPelberia;
 
 namespace SystemStartSequencer

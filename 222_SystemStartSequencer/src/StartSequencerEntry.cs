@@ -18,7 +18,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Utils;
 
 namespace SystemStartSequencer
 {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace SystemStartSequencer

@@ -6,7 +6,6 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Threading;
-using Utils;
 using Microsoft.Win32;
 using Process = System.Diagnostics.Process;
 using EmbeddedUtils;

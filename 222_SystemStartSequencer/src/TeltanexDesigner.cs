@@ -6,7 +6,7 @@ using System.ServiceModel.Discovery;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Net;
 
 namespace SystemStartSequencer

@@ -12,7 +12,6 @@ using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencer
 {

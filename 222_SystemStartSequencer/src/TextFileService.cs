@@ -5,7 +5,7 @@ using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.Threading.Tasks;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SystemStartSequencer
 {

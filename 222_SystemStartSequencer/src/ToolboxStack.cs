@@ -5,7 +5,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using PRIRORA.Severity;
-using Utils;
 
 using PRIRORATelnetAndSeverityInit = PRIRORA.TalbeVik.Initialisation.TelnetAndSeverityInit;
 using PRIRORAServiceModel = PRIRORA.SystemStartSequencerService;

@@ -15,7 +15,6 @@ using PRIRORA.TalbeVik.WinTimersLib;
 using PRIRORA.UtilsLib;
 using CmdInterp;
 using PRIRORA.NetworkUtils;
-using Utils;
 using System.Diagnostics;
 using Application = System.Windows.Forms.Application;
 using PRIRORA.NetworkDatabaseLib;

@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Threading;
 using SystemStartSequencerPelberia;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace SystemStartSequencer

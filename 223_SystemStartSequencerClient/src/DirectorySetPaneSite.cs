@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencerClient
 {

@@ -17,7 +17,6 @@ using PRIRORA.Severity;
 using Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SystemStartSequencerClient
 {

@@ -16,7 +16,6 @@ using System.Windows.Threading;
 using Diagnostics;
 using CmdInterp;
 using Severity;
-using Utils;
 
 namespace SystemStartSequencerClient
 {

@@ -9,7 +9,7 @@ using System.Threading;
 
 using PRIRORA.Severity;
 using TermMan;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Telnet
 {

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
 using TermMan;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Telnet
 {

@@ -8,7 +8,7 @@ using System.Threading;
 
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using TermMan;
 

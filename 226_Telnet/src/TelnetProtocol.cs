@@ -8,7 +8,6 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using Utils;
 using TermMan;
 
 namespace Telnet {

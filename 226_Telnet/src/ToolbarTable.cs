@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using System.Diagnostics;
 using System.Threading;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 using TermMan;
 
 namespace Telnet

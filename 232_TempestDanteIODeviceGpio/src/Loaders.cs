@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using GpiIO;
 using IODevice;
 using RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.Gpio
 {

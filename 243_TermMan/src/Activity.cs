@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace TermMan {
 	public class Activity: TextWriter {

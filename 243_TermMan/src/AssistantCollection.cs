@@ -1,7 +1,7 @@
 using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TermMan
 {

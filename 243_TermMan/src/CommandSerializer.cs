@@ -3,7 +3,6 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace TermMan

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace TermMan

@@ -6,7 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TermMan
 {

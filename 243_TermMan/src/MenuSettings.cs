@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace TermMan
 {

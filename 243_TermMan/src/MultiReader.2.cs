@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace TermMan
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using System.Linq;
 using PRIRORA.UtilsLib;
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace TermMan
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TermMan
 {

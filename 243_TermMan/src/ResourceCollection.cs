@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace TermMan

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TermMan
 {

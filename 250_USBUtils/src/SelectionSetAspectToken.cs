@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace USBUtils {
 	/// <summary>

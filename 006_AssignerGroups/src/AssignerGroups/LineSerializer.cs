@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace AssignerGroups

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using AssignerFunctionId = PRIRORA.NetworkTypes.NetworkFunctionId;
 
 namespace AssignerGroups

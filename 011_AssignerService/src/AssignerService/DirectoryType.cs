@@ -8,7 +8,6 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerService;
-using Utils;
 
 namespace AssignerService
 {

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Assigner;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -5,7 +5,7 @@ using NetworkTypes;
 using Sound;
 using RalneRen;
 using TalbeVik;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

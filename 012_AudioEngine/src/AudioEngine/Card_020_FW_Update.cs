@@ -10,7 +10,6 @@ using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using StatusBar;
-using Utils;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using DspIO;

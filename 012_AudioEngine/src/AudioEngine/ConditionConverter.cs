@@ -9,7 +9,7 @@ using OpenHardwareMonitor.Hardware.Cpu;
 using Sound;
 using RalneRen;
 using TalbeVik;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

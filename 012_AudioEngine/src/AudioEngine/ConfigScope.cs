@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using DspIO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine {
 /// <summary>

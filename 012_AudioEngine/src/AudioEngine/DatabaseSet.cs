@@ -4,7 +4,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 

@@ -20,7 +20,6 @@ using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
-using Utils;
 using FixedProcessingType = PRIRORA.RalneRen.ConsoleHardwareConfiguration.DspContract.FixedProcessingType;
 
 

@@ -7,7 +7,7 @@ using System.Threading;
 
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using Options;
 

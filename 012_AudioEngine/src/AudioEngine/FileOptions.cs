@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using NetworkUtils;
 using NetworkTypes;
 using IODevice;

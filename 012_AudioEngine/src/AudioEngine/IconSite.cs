@@ -6,7 +6,7 @@ using System.Text;
 using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

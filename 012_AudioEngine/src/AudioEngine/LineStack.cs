@@ -5,7 +5,7 @@ using AudioEngine;
 using PRIRORA.Assigner;
 using System.Collections.Generic;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using DspIO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine {
 	/// <summary>

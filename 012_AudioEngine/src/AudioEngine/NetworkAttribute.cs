@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 using NetworkUtils;
 using IODevice;
 using NetworkTypes;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 

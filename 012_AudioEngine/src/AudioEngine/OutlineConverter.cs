@@ -4,7 +4,7 @@ using AudioEngine;
 
 using PRIRORA.Assigner;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.Assigner;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -11,7 +11,6 @@ using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using StatusBar;
 using PRIRORA.NetworkTypes.IODevice;
 

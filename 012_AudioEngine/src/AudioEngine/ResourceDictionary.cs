@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Net;
 using Options;
 using PRIRORA;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using IODevice;
 using TalbeVik;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

@@ -5,7 +5,7 @@ using AudioEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Assigner;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine {
 	public static class SymbolLoader

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

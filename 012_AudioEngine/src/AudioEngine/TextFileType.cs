@@ -1,7 +1,7 @@
 #region Using Directives
 
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 

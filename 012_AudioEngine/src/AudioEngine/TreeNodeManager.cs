@@ -1,6 +1,6 @@
 using Assigner;
 using DspIO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioEngine
 {

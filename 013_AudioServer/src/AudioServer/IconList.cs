@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {

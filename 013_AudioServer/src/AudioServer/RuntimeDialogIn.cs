@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.AudioServer.IO;
 using System.Linq;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {

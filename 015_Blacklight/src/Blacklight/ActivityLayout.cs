@@ -7,7 +7,7 @@ using PRIRORA.BulkIO;
 
 using PRIRORA.NetworkTypes.IODevice;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {

@@ -6,7 +6,7 @@ using PRIRORA.Blacklight;
 using PRIRORA.BulkIO;
 using DspIO;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {

@@ -4,7 +4,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.Blacklight;
 using PRIRORA.NetworkTypes.IODevice;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {

@@ -7,7 +7,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA;
 using PRIRORA.BulkIO.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 
 namespace BulkIO

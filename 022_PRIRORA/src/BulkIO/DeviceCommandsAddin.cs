@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.BulkIO.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 
 namespace BulkIO

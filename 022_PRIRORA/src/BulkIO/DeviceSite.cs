@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.BulkIO;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO
 {

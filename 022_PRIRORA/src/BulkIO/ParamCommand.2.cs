@@ -5,7 +5,7 @@ using PRIRORA.BulkIO.Diagnostics;
 using CmdInterp;
 using System.Linq;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO
 {

@@ -5,7 +5,7 @@ using System.Linq;
 
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using IODevice;
 using CmdInterp;
 

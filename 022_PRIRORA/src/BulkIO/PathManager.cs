@@ -6,7 +6,7 @@ using System;
 using System.Linq;
 
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO
 {

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Connections;
 using IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO
 {

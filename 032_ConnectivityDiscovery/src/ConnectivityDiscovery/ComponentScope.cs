@@ -15,7 +15,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace ConnectivityDiscovery
 {

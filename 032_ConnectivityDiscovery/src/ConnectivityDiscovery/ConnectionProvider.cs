@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.ServiceModel.Discovery;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using EPM = System.ServiceModel.Discovery.EndpointDiscoveryMetadata;
 
 namespace ConnectivityDiscovery

@@ -11,7 +11,6 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
 
 using StatusBar;
-using Utils;
 
 
 

@@ -16,7 +16,6 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.TalbeVik.Networking;
 using PRIRORA.UtilsLib;
-using Utils;
 #endregion
 
 namespace ConnectivityDiscovery

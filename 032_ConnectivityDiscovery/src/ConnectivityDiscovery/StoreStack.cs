@@ -18,7 +18,6 @@ using PRIRORA.UtilsLib;
 
 using CmdInterp;
 
-using Utils;
 
 namespace ConnectivityDiscovery
 {

@@ -15,7 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib.FunctionViewer;
-using Utils;
+using PRIRORA.UtilsLib;
 using DevicePcpHandler = AudioEngine.DockingPaneFactory.SplitFile.ViewIcon;
 using LayoutEventArgs = AudioEngine.DockingPaneFactory.SplitFile.AllocatePane;
 using LayoutXRowUpdated = AudioEngine.DockingPaneFactory.SplitFile.DeployControl;

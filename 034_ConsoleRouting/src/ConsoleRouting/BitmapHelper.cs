@@ -4,7 +4,7 @@ using GpiIO;
 using MidiIO;
 using RoutingEngine;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ConsoleRouting
 {

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using RoutingEngine;
 using PRIRORA.RoutingEngine;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 using AuthenticatedAddress = PRIRORA.SolraLor.Permissions.AuthenticatedAddress;
 
 namespace ConsoleRouting

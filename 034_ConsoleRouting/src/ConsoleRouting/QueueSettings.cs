@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ConsoleRouting
 {

@@ -1,7 +1,7 @@
 using GpiIO;
 using PRIRORA.SolraLor;
 using MidiIO;
-using Utils;
+using PRIRORA.UtilsLib;
 using DspIO;
 using RoutingEngine;
 using System.ComponentModel.Composition;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Utils;
 using CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;

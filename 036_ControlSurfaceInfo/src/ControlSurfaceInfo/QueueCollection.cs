@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using USBTiles;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 
 namespace ControlSurfaceInfo

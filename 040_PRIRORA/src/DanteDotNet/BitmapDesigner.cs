@@ -7,7 +7,7 @@ using SolteRen;
 using SolteRen.Routing;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteDotNet
 {

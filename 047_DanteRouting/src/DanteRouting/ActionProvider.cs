@@ -11,7 +11,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 using static PRIRORA.RoutingEngine.Result;
 using Channel = SolteRen.Routing.Channel;
 using Subscription = SolteRen.Routing.Subscription;

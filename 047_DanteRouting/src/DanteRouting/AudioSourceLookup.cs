@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteRouting
 {

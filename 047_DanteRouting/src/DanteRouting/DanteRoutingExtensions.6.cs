@@ -5,7 +5,7 @@ using System.Linq;
 using RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteRouting
 {

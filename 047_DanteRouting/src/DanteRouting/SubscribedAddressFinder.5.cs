@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteRouting
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using Result = PRIRORA.RoutingEngine.Result;
 
 namespace DspIO

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 using RoutingEngine;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DspIO
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using CmdInterp;
 using RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.StreamFilters;
 using RoutingEngine;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DspIO
 {

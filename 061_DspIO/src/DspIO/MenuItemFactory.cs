@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DspIO
 {

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace DspIO

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 
 using RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DspIO
 {

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using CmdInterp;
 using RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

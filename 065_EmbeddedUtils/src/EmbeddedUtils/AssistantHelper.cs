@@ -4,7 +4,6 @@ using System.Threading;
 using CmdInterp;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace EmbeddedUtils {
 

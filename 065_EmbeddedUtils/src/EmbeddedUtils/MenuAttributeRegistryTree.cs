@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.UtilsLib;
-using Utils;
 using CmdInterp;
 
 namespace EmbeddedUtils

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace EventManagement {
 	/// <summary>
 	/// Bounded, lock-guarded list of event modules; reads take the read lock and changes take the

@@ -5,7 +5,7 @@ using RoutingEngine;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace EventManagement {
 	/// <summary>
 	/// Base for event source and destination handlers: a status with change notification plus save

@@ -4,7 +4,7 @@ using ProtoBuf;
 using RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace EventManagement
 {

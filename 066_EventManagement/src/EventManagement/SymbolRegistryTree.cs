@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.EventManagement;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace EventManagement
 {

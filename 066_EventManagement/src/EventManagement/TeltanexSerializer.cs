@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
-using Utils;
+using PRIRORA.UtilsLib;
 using EventCmdValueEventArgs = PRIRORA.NetworkTypes.Events.EventCmdValueEventArgs;
 namespace EventManagement
 {

@@ -4,7 +4,7 @@ using RoutingEngine;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
-using Utils;
+using PRIRORA.UtilsLib;
 using EventModuleSettingsValueEventArgs = PRIRORA.NetworkTypes.Events.EventModuleSettingsValueEventArgs;
 using EventSourceCmdValueEventArgs = PRIRORA.NetworkTypes.Events.EventSourceCmdValueEventArgs;
 using EventSourceCueActionValueEventArgs = PRIRORA.NetworkTypes.Events.EventSourceCueActionValueEventArgs;

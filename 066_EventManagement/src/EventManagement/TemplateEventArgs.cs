@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace EventManagement {
 	public class TemplateEventArgs : IconResolver {
 		public TemplateEventArgs(string applicationName, AssignerRegularity assignerRegularity, int inputCount,

@@ -6,7 +6,7 @@ using PRIRORA.EventManagement;
 
 using PRIRORA.NetworkTypes.Events;
 
-using Utils;
+using PRIRORA.UtilsLib;
 namespace EventManagement {
 	/// <summary>
 	/// Base that adds a follow-up action after each status notification, which subclasses can

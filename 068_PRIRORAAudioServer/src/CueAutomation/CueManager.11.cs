@@ -28,7 +28,7 @@ using Options;
 using PRIRORA.AudioServer.TakeList;
 using PRIRORA.AudioServer.Automation.VmixBooth.Response;
 using SrdToOrgXml;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Xml.Serialization;
 using ProtoBuf;
 using PRIRORA.DanteDotNet;

@@ -9,7 +9,7 @@ using System.Timers;
 
 using Options;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using Utils.IO;
 
 using ProtoBuf;

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.Severity;
 using System.Threading;
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestSerialProtocol
 {

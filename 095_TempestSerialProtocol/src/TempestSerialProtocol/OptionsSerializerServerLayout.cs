@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestSerialProtocol
 {

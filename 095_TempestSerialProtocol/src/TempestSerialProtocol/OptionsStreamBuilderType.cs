@@ -1,5 +1,5 @@
 using PRIRORA.TempestSerialProtocol;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestSerialProtocol
 {

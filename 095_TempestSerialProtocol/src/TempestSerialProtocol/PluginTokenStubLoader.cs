@@ -1,7 +1,7 @@
 using SerialFramework;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using System.Diagnostics;
 using System.Threading;

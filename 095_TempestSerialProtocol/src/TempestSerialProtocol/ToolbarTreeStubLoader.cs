@@ -1,6 +1,6 @@
 using SerialFramework;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.Severity;
 

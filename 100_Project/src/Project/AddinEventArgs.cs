@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using PRIRORA.TalbeVik.FileSystem;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

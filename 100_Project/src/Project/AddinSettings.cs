@@ -1,7 +1,6 @@
 using System.IO;
 
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

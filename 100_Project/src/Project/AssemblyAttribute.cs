@@ -5,7 +5,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using Utils;
 using PRIRORA.NetworkTypes;
 
 [assembly: AssemblyVersion(VersionInfo.AssemblyVersion)]

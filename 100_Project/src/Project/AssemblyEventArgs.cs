@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace Project

@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

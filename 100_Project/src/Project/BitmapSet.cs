@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.IO;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.AssignerLib.FunctionViewer;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

@@ -4,7 +4,6 @@ using CmdInterp;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 
 namespace Project

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.TalbeVik.FileSystem;
-using Utils;
 
 namespace Project
 {

@@ -8,7 +8,7 @@ using System.Threading;
 using LZ4;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

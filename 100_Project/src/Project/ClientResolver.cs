@@ -1,5 +1,5 @@
 using System.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

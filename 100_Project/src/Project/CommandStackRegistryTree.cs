@@ -8,7 +8,6 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 namespace Project
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

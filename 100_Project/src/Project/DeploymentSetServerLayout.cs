@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using ProtoBuf.Meta;
 using PRIRORA.ProjectLib;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ProjectLib = PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 using TalbeVik = PRIRORA.TalbeVik;
 using PRIRORA.NetworkTypes.DirectData;
 

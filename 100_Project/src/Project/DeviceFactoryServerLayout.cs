@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using LZ4;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

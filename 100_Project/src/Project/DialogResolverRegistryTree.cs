@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

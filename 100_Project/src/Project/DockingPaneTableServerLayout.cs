@@ -6,7 +6,6 @@ using PRIRORA.AssignerLib;
 using System;
 using System.Collections.Generic;
 
-using Utils;
 
 namespace Project
 {

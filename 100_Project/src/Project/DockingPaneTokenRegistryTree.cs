@@ -17,7 +17,6 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 namespace Project
 {

@@ -10,7 +10,6 @@ using PRIRORA.ProjectLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 namespace Project
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 using ProjectLib = PRIRORA.ProjectLib;
 using NetworkTypes = PRIRORA.NetworkTypes;
 using DirectData = PRIRORA.NetworkTypes.DirectData;

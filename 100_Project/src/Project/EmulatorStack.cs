@@ -9,7 +9,6 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.ModalDialog;
 using PRIRORA.TalbeVik.Networking;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

@@ -9,7 +9,6 @@ using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

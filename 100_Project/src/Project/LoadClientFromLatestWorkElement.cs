@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
-using Utils;
 using System.IO;
 
 namespace Project

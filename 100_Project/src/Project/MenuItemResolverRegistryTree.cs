@@ -6,7 +6,6 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using StatusBar;
-using Utils;
 
 namespace Project
 {

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

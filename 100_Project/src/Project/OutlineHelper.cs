@@ -10,7 +10,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik;
 using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.SettingsViewer;
-using Utils;
 using PRIRORA.StatusBar;
 using PRIRORA.NetworkTypes.DirectData;
 

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Collections.Concurrent;
 using PRIRORA.Severity;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

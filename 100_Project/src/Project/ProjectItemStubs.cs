@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.DirectData;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

@@ -8,7 +8,6 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 using StatusBar;
-using Utils;
 
 namespace Project
 {

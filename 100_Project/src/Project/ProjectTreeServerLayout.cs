@@ -11,7 +11,7 @@ using PRIRORA.RalneRen.ModelCompatibility;
 using PRIRORA.RalneRen.SettingsViewer;
 using Severity;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

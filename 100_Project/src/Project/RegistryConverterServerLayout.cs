@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

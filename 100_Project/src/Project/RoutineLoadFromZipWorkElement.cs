@@ -4,7 +4,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace Project
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes.Controls;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

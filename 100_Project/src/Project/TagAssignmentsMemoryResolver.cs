@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
-using Utils;
 using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -12,7 +12,6 @@ using PRIRORA.TalbeVik.Networking;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
-using Utils;
 using AssignerClient;
 
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 
 namespace Project

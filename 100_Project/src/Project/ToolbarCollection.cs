@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.ProjectLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Project
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using ProjectLib = PRIRORA.ProjectLib;
 using TalbeVik = PRIRORA.TalbeVik;
 using NetworkTypes = PRIRORA.NetworkTypes;

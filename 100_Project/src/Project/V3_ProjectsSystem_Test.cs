@@ -9,7 +9,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.UtilsLib;
 using CmdInterp;
-using Utils;
 using NETWORKTYPES = PRIRORA.NetworkTypes;
 using UTILS = PRIRORA.UtilsLib;
 

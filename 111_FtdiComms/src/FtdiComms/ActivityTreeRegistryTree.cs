@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace FtdiComms

@@ -8,7 +8,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.Options;
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GenericFunction
 {

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
-using Utils;
 
 namespace GenericFunction
 {

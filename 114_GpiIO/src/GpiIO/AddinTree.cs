@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes.GpioLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GpiIO
 {

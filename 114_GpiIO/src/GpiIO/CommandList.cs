@@ -5,7 +5,7 @@ using System.Linq;
 using RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GpiIO
 {

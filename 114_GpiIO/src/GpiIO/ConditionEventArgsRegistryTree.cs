@@ -6,7 +6,7 @@ using RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace GpiIO
 {
     /// <summary>

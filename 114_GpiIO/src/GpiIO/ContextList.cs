@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GpiIO
 {

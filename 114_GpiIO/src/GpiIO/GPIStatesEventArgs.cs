@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using RoutingEngine;
 using PRIRORA.TalbeVik;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace GpiIO
 {
 	#region Class GPIStateChangedEventArgs

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GpiIO
 {

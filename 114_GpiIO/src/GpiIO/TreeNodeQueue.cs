@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using PRIRORA.NetworkTypes.GpioLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GpiIO
 {

@@ -4,7 +4,7 @@ using PRIRORA.TalbeVik;
 using System.Threading;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.GpioLib;
-using Utils;
+using PRIRORA.UtilsLib;
 using RoutingEngine;
 namespace GpiIO
 {

@@ -5,7 +5,7 @@ using CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner
 {

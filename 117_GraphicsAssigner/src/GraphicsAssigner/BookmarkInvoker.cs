@@ -15,7 +15,6 @@ using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using AssignerGroups;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;

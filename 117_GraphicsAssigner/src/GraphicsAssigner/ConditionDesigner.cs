@@ -8,7 +8,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UIConfig;
 using AssignerGroups;
 using PRIRORA.ConnectivityDiscovery;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -8,7 +8,6 @@ using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using Utils;
 using AutoEventAssignerControl = PRIRORA.AssignerLib.AutoEventAssignerControl;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 

@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using AssignerGroups;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner
 {

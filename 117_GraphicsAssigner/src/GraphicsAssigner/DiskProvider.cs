@@ -8,7 +8,6 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib;
 using AssignerGroups;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using AssignerGroups;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner
 {

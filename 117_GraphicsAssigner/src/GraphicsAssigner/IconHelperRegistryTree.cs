@@ -5,7 +5,6 @@ using AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -1,7 +1,6 @@
 using System;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;
-using Utils;
 using System.Collections.Generic;
 using PRIRORA.RalneRen.SettingsViewer;
 using ConnectivityDiscovery;

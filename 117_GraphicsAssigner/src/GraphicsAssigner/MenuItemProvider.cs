@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Options;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.DisplayUtils;
 
 namespace GraphicsAssigner

@@ -1,7 +1,6 @@
 using System;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;
-using Utils;
 using PRIRORA.RalneRen.SettingsViewer;
 using ConnectivityDiscovery;
 using PRIRORA.UtilsLib;

@@ -4,7 +4,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 using System;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace GraphicsAssigner
 {

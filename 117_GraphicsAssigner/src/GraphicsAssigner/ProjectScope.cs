@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;

@@ -7,7 +7,6 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
-using Utils;
 using AssignerGroups;
 using System.Diagnostics;
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 using AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

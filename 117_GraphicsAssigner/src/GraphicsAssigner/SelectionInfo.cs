@@ -8,7 +8,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.UIConfig;
 using AssignerGroups;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -10,7 +10,6 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -8,7 +8,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
-using Utils;
 
 namespace GraphicsAssigner
 {

@@ -7,7 +7,6 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace GraphicsAssigner
 {

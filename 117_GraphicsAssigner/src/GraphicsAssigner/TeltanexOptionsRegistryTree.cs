@@ -8,7 +8,6 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
-using Utils;
 using AssignerGroups;
 
 namespace GraphicsAssigner

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using AssignerGroups;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
 namespace GraphicsAssigner

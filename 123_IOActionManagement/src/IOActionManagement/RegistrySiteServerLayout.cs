@@ -1,5 +1,5 @@
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.TalbeVik;

@@ -2,7 +2,7 @@ using IODevice;
 using PRIRORA.SolraLor.Parameters;
 using System;
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

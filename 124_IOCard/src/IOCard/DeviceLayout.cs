@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.Severity;
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using IODevice;
 
 namespace IOCard

@@ -1,5 +1,5 @@
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

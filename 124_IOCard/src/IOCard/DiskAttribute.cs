@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice.StageBox;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

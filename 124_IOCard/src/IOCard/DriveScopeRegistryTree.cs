@@ -6,7 +6,7 @@ using IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace IOCard

@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using Utils.TypeExtensions;
 
 namespace IOCard

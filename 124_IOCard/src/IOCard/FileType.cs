@@ -5,7 +5,7 @@ using IODevice;
 using IODevice.Memory;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using IODevice;
 using PRIRORA.SolraLor.Parameters;

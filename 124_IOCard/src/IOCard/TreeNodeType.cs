@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 using IODevice;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen;
 
 namespace IOCard

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 namespace IOCard
 {
     internal class RensaviaInputPair : CardIO<RensaviaInputPairSettings>

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using IODevice;
 using IODevice.Memory;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

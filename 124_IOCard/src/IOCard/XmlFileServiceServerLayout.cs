@@ -4,7 +4,7 @@ using IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IOCard
 {

@@ -2,7 +2,7 @@ using System;
 using SolraLorParameters = PRIRORA.SolraLor.Parameters;
 using SolraLor = PRIRORA.SolraLor;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice {
     /// <summary>

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Juncture;
 using PRIRORA.NetworkTypes.IODevice;
 using System;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

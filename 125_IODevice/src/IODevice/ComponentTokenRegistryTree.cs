@@ -1,6 +1,6 @@
 using System.Linq;
 using System.ComponentModel;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CmdInterp;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice {
     /// <summary>

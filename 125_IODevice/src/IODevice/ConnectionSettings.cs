@@ -9,7 +9,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
 
 namespace IODevice
 {

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Parameters;
 using System.Linq;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -4,7 +4,7 @@ using CmdInterp;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Exceptions;
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 using StreamResolver;
 
 namespace IODevice

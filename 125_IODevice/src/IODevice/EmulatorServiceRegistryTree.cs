@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 namespace IODevice

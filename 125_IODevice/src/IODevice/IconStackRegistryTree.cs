@@ -9,7 +9,6 @@ using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace IODevice
 {

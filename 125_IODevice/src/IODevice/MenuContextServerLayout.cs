@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using System.Collections.Generic;
 using System.Linq;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice {
 

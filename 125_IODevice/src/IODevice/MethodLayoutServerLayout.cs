@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Parameters;
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

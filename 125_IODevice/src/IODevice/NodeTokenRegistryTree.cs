@@ -1,7 +1,7 @@
 using CmdInterp;
 using PRIRORA.SolraLor.Domains;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -7,7 +7,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace IODevice
 {

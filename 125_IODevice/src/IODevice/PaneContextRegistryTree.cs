@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -2,7 +2,7 @@ using System;
 using CmdInterp;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Domains;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
 using System.Linq.Expressions;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice {
 

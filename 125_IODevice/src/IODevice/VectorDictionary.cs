@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using CmdInterp;
 using PRIRORA.SolraLor.Exceptions;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace IODevice

@@ -5,7 +5,7 @@ using System.Linq;
 using CmdInterp;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice
 {

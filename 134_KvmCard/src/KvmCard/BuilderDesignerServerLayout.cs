@@ -9,7 +9,6 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using TempestSerialProtocol;
-using Utils;
 
 namespace KvmCard
 {

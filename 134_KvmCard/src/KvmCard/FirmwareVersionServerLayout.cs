@@ -9,7 +9,6 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
-using Utils;
 using Component = PRIRORA.SolraLor.Domains.Component;
 using System.IO;
 using System.Text;

@@ -8,7 +8,6 @@ using CmdInterp;
 using Severity;
 using SerialFramework;
 using TempestSerialProtocol;
-using Utils;
 using System.Diagnostics;
 using System.Management;
 using PRIRORA.AssignerLib;

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace KvmCard
 {

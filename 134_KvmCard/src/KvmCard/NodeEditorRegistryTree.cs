@@ -15,7 +15,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography;
 using TempestSerialProtocol;
-using Utils;
 
 namespace KvmCard
 {

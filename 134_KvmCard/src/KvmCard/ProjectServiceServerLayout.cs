@@ -13,7 +13,6 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using TempestSerialProtocol;
-using Utils;
 
 namespace KvmCard
 {

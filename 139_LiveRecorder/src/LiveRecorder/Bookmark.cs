@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using IODevice;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveRecorder
 {

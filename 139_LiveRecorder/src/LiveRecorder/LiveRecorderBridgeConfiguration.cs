@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor.Domains;
 using IODevice;
 using RehearseMode;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveRecorder
 {

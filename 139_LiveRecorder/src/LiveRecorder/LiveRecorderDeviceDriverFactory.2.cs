@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.NetworkTypes.IODevice;
 using IODevice;
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveRecorder 
 {

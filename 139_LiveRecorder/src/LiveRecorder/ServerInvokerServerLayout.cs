@@ -9,7 +9,7 @@ using PRIRORA.Madi;
 using PRIRORA.RoutingEngine;
 using Host = PRIRORA.SolraLor.Domains.Host;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveRecorder
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.BulkIO;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

@@ -16,7 +16,7 @@ using PRIRORA.RouterCard.Midi;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.TalbeVik.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveStageBox
 {

@@ -11,7 +11,7 @@ using PRIRORA.RouterCard;
 using PRIRORA.RouterCard.Midi;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveStageBox
 {

@@ -10,7 +10,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RouterCard;
 using IOCard;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 using DeviceClassificationAttribute = PRIRORA.NetworkTypes.IODevice.DeviceClassificationAttribute;
 
 namespace LiveStageBox

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using IODevice;
 using IODevice.Memory;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Madi;
 using PRIRORA.RouterCard;
 

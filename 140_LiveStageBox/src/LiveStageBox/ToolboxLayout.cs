@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using IODevice;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveStageBox
 {

@@ -7,7 +7,6 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
 using CmdInterp;
-using Utils;
 
 namespace MeterDataManager
 {

@@ -15,7 +15,6 @@ using PRIRORA.UtilsLib;
 
 using SystemStartSequencerClient;
 
-using Utils;
 
 namespace MeterDataManager
 {

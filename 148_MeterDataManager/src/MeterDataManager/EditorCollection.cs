@@ -9,7 +9,6 @@ using PRIRORA.Severity;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace MeterDataManager
 {

@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace MeterDataManager
 {

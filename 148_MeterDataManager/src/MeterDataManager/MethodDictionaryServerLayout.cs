@@ -8,7 +8,7 @@ using Options;
 using Severity;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.Redundancy;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace MeterDataManager
 {

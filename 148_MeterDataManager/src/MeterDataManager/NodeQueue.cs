@@ -9,7 +9,6 @@ using SystemStartSequencerClient;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace MeterDataManager
 {

@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace MeterDataManager
 {

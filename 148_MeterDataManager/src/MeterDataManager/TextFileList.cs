@@ -11,7 +11,6 @@ using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace MeterDataManager
 {

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Timers;
 using MeterSlots;
-using Utils;
 using PRIRORA;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Timers;
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.MeterDataReceiverLib;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace MeterSlots
 {

@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace MidiIO
 {

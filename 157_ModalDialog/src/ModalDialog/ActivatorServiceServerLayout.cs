@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CmdInterp;
 using ModalDialog;
-using Utils;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Roles;
 using PRIRORA.NetworkTypes.ExtensionMethods;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.DirectData
 {

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 using ProtoBuf;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using Severity;
 using Options;
 

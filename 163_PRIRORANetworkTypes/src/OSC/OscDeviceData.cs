@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using NetworkCommons;
 using ProtoBuf;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.OSC
 {

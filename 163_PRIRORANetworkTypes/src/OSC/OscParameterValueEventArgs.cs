@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using PRIRORA.NetworkCommons;
 using NetworkTypes;
 using ProtoBuf;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.OSC
 {

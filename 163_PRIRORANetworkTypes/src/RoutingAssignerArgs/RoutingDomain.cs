@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
 {

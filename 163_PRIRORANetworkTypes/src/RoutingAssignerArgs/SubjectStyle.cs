@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
 {

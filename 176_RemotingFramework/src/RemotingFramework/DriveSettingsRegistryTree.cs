@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using PRIRORA.UtilsLib;
 
-using Utils;
 
 /// <summary>Base class for callbacks.  People who want to create their own callback classes
 ///    should derive from CallbackCommunication and override the subscribed method.

@@ -8,7 +8,6 @@ using System.Threading;
 using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib;
-using Utils;
 
 #endregion
 

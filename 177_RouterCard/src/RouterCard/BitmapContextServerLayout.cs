@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.RouterCard;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Linq;
 
 namespace RouterCard

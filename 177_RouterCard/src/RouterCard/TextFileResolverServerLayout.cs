@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.RouterCard;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RouterCard
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using IODevice;
 using GpiIO;
 using IODevice.Memory;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Madi;
 using RoutingEngine;
 using PRIRORA.SolraLor;

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Priority;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs.ext;
 using PRIRORA.RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

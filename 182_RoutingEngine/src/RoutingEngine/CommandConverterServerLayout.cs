@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using System.Diagnostics;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using Address = PRIRORA.SolraLor.Address;
 
 namespace RoutingEngine

@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

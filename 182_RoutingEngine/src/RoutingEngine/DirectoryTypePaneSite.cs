@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.Streams;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 

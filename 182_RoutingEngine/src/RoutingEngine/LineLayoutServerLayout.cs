@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using static PRIRORA.SolraLor.DecoratedStringFlags;
 
 namespace RoutingEngine

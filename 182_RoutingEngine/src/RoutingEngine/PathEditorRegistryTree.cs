@@ -6,7 +6,7 @@ using System.Text;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -9,7 +9,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

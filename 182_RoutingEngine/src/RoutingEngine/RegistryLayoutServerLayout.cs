@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

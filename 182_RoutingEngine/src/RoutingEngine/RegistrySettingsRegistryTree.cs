@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace RoutingEngine

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using CmdInterp;
 
 namespace RoutingEngine

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Hosts;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.Streams;
-using Utils;
+using PRIRORA.UtilsLib;
 using Result = PRIRORA.RoutingEngine.Result;
 using Route = PRIRORA.RoutingEngine.Route;
 using ConditionSetServerLayout = PRIRORA.RoutingEngine.Route.ConditionSetServerLayout;

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using CmdInterp;
 using PRIRORA.NetworkTypes;

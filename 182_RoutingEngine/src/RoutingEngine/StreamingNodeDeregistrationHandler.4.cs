@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

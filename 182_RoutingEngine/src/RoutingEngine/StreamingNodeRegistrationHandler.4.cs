@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 namespace RoutingEngine
 {

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Linq;
 using System;
 using PRIRORA.SolraLor;

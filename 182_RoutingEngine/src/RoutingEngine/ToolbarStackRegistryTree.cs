@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using Host = PRIRORA.SolraLor.Domains.Host;
 using Result = PRIRORA.RoutingEngine.Result;

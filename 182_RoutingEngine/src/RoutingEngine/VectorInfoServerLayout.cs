@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine.Route;
 using PRIRORA.RoutingEngine.Streams;
 

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 using static PRIRORA.SolraLor.DecoratedStringFlags;
 
 namespace RoutingEngine

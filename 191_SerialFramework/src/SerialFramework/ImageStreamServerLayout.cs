@@ -1,5 +1,5 @@
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.IO;
 
 namespace SerialFramework

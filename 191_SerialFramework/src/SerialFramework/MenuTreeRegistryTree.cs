@@ -1,7 +1,7 @@
 using System.IO;
 using System.Text;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SerialFramework
 {

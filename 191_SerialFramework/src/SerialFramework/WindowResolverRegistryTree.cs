@@ -1,6 +1,6 @@
 using System.IO;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SerialFramework
 {

@@ -5,7 +5,7 @@ using CmdInterp;
 using Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Assigner
 {

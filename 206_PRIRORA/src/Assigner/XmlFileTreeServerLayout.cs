@@ -8,7 +8,6 @@ using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using CmdInterp;
-using Utils;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkDatabase;

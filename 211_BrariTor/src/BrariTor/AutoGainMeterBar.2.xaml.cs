@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Timers;
 using MeterSlots;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;

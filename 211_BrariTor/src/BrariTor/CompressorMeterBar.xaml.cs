@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using PRIRORA.MeterSlotsLib;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BrariTor
 {

@@ -8,7 +8,6 @@ using PRIRORA.DisplayUtils.MeterFormatConverter;
 using MeterSlots;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace BrariTor

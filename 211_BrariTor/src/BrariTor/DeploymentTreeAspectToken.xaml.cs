@@ -11,7 +11,7 @@ using System.Windows.Input;
 
 
 
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.BrariTor.Helper;
 
 using System.Windows.Media;

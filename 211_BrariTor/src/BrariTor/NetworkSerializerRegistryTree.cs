@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BrariTor
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using MeterSlots;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.DisplayUtils.MeterFormatConverter;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils.MeterFormatConverter;
 using MeterSlots;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BrariTor
 {

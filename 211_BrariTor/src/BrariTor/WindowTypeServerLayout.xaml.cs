@@ -7,7 +7,6 @@ using MeterSlots;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace BrariTor

@@ -4,7 +4,7 @@ using System.Management;
 using PRIRORA.Severity;
 using USBUtils;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using FTD2XX_NET;
 using IODevice;
 

@@ -7,7 +7,6 @@ using System.Threading;
 using FTD2XX_NET;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace SyncCard
 {

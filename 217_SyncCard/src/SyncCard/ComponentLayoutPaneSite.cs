@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace SyncCard

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using FTD2XX_NET;
 using IODevice;
 

@@ -6,7 +6,6 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using Console = System.Console;
 
 namespace SyncCard

@@ -12,7 +12,6 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.AssignerLib;
 
-using Utils;
 
 namespace SyncCard
 {

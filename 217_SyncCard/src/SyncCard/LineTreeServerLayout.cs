@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
 using SerialFramework;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SyncCard
 {

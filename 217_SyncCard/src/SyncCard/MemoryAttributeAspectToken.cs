@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 
 using FTD2XX_NET;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SyncCard
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using Utils;
 using FTD2XX_NET;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;

@@ -8,7 +8,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using Debug = System.Diagnostics.Debug;
 using CSComp = SyncCard.ControlEditorPaneSite;
 

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
 namespace SyncCard

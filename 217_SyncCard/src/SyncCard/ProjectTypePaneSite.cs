@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 
 using USBUtils;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 using HashSet = System.Collections.Generic.HashSet<byte>;

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using IODevice;
 
 namespace SyncCard

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Threading;
 using SerialFramework;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace SyncCard

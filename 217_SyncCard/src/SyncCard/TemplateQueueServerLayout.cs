@@ -7,7 +7,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 using DisplayAs = PRIRORA.NetworkTypes.DisplayAs;
 using ValueEventArgs = PRIRORA.NetworkTypes.ValueEventArgs;
 

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.Severity;
 
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SyncCard
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
 using FtdiComms;
 using SerialFramework;
 using PRIRORA.UtilsLib;

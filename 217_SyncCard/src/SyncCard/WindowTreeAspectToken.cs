@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using USBUtils;
 
 namespace SyncCard

@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Utils;
 using Environment = System.Environment;
 
 namespace TempestDante

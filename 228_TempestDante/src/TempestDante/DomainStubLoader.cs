@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using System;
 using System.ComponentModel.Composition;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante
 {

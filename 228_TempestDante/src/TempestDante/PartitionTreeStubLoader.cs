@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante
 {

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Linq;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.Routing;
 
 namespace TempestDante {

@@ -6,7 +6,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using Environment = PRIRORA.DanteDotNet.Environment;
 
 namespace TempestDante

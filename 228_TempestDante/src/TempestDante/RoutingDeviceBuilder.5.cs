@@ -10,7 +10,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante
 {

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using TempestSerialProtocol;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace USBTiles
 {

@@ -3,7 +3,7 @@ using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 using ThreadPriority = System.Threading.ThreadPriority;
 
 namespace USBTiles

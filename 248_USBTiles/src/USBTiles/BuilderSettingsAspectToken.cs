@@ -14,7 +14,6 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.ModalDialog;
 using PRIRORA.UtilsLib;
 using USBUtils;
-using Utils;
 using Object = System.Object;
 
 namespace USBTiles

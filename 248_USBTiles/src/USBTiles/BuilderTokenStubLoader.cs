@@ -7,7 +7,6 @@ using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
-using Utils;
 using GenericFunction;
 using PRIRORA.UtilsLib;
 

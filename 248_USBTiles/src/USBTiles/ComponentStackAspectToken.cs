@@ -8,7 +8,6 @@ using PRIRORA.UtilsLib;
 using USBUtils;
 using Project;
 using Project.Interfaces;
-using Utils;
 namespace USBTiles
 {
     /// <summary>

@@ -9,7 +9,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.DisplayUtils.Laws;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace USBTiles {
 	////////////////////////////////////////////////////////////////////////

@@ -19,7 +19,6 @@ using PRIRORA.UtilsLib;
 
 using StatusBar;
 using TempestSerialProtocol;
-using Utils;
 
 namespace USBTiles
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace USBTiles {
     class ConfigSerializerServerLayout {

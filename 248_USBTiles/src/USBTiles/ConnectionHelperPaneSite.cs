@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;

@@ -11,7 +11,6 @@ using Severity;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using USBUtils;
-using Utils;
 using PRIRORA.TalbeVik.ModalDialog;
 using Display = PRIRORA.DisplayUtils;
 using Project;

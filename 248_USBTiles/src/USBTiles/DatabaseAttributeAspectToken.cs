@@ -1,7 +1,7 @@
 using System.Drawing;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace USBTiles
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using GenericFunction;
 using Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 using PRIRORA.NetworkTypes;
 

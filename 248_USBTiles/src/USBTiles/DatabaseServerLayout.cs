@@ -9,7 +9,6 @@ using PRIRORA.DisplayUtils.Laws;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace USBTiles
 {

@@ -7,7 +7,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
 using GenericFunction;
 using PRIRORA.MeterSlots;
-using Utils;
 
 namespace USBTiles
 {

@@ -5,7 +5,7 @@ using Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace USBTiles
 {

@@ -3,7 +3,6 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
-using Utils;
 
 
 namespace USBTiles {

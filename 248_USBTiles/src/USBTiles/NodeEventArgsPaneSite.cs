@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using TalbeVik;
-using Utils;
+using PRIRORA.UtilsLib;
 using GenericFunction;
 using StatusBar;
 using MeterSlots;

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using Utils;
+using PRIRORA.UtilsLib;
 using USBUtils;
 using PRIRORA;
 

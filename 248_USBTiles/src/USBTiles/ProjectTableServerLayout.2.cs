@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using Options;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace USBTiles
 {

@@ -15,7 +15,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
-using Utils;
 
 #endregion Using
 

@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using TempestSerialProtocol;
-using Utils;
 
 namespace USBTiles
 {

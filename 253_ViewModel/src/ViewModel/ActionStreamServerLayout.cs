@@ -11,7 +11,7 @@ using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
 
 using UIConfig;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;
 

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Auxes;
 using PRIRORA.ViewModel.SoftKeys;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

@@ -6,7 +6,7 @@ using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Auxes;
 using PRIRORA.ViewModel.MenuLists;
-using Utils;
+using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -9,7 +9,7 @@ using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 using UIConfig;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel {
 	/// <summary>

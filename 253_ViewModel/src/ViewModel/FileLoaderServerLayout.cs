@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

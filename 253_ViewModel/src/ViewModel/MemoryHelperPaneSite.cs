@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 #pragma warning disable 169,414
 

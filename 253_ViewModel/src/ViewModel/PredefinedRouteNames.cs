@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using Utils;
+using PRIRORA.UtilsLib;
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;
 using SoftKeyFunctionMenuNode = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuNode;
 

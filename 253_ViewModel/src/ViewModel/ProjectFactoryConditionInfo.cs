@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

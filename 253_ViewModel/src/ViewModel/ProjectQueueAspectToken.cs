@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.ViewModel.SoftKeys;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

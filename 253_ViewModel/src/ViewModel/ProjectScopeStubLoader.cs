@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.ViewModel.ProductionAutomation;

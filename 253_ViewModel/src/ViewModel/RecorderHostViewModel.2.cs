@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.IO;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.UIFramework.Assigner;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ViewModel
 {

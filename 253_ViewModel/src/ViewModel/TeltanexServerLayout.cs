@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.ViewModel.ProductionAutomation;
 using PRIRORA.ViewModel.SoftKeys;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace ViewModel

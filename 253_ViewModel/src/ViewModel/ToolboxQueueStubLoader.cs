@@ -10,7 +10,6 @@ using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Versioning;
 using PRIRORA.ViewModel.IO;
 using Options;
-using Utils;
 using PRIRORA.ViewModel.IO.Live;
 
 namespace ViewModel

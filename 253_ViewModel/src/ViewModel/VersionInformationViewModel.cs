@@ -5,7 +5,6 @@ using System.Linq;
 using PRIRORA.ViewModel.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using Utils;
 using Severity;
 using PRIRORA.ViewModel.Versioning;
 

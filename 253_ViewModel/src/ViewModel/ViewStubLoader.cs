@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.ViewModel.MenuLists;
-using Utils;
+using PRIRORA.UtilsLib;
 using ViewModel;
 
 namespace ViewModel

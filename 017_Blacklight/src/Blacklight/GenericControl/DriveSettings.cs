@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using CmdInterp;
 using Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
 namespace Blacklight.GenericControl

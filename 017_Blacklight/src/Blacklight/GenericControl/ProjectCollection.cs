@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.Blacklight.GenericControl.Diagnostics;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Blacklight.GenericControl
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO
 {

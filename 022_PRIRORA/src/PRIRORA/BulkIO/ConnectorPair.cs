@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DspIO;
 using IODevice.Memory;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO
 {

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO
 {

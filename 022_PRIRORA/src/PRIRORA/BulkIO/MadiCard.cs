@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor.Connections;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO
 {

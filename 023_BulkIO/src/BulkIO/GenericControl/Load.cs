@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO.GenericControl
 {

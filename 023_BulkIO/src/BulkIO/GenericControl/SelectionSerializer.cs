@@ -2,7 +2,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace BulkIO.GenericControl
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using PRIRORA.UIFramework;
 using System.Windows.Input;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Linq;
 
  

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ConfigImportExport.ViewModels
 {

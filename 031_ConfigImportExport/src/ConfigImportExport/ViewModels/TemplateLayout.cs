@@ -7,7 +7,7 @@ using System.Windows.Input;
 using PRIRORA.NetworkTypes;
  
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace ConfigImportExport.ViewModels
 {

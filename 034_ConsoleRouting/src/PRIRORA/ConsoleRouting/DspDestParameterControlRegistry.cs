@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using DspIO;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ConsoleRouting
 {

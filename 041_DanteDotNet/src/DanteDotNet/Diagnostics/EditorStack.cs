@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using CmdInterp;
 using SolteRen.ConMon;
 using ClientTable;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteDotNet.Diagnostics
 {

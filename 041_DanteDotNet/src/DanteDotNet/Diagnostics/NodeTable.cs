@@ -6,7 +6,7 @@ using Log = Severity.LogAggregator;
 using CmdInterp;
 using ReferenceLoader;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;

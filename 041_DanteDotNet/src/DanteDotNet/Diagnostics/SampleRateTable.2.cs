@@ -3,7 +3,7 @@ using CmdInterp;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace DanteDotNet.Diagnostics
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using SolteRen;
 using PRIRORA.WelveZo.Device;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Device
 {

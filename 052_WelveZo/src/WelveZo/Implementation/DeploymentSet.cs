@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using ParameterDeferencing = PRIRORA.WelveZo.Implementation.Streaming.ParameterDeferencing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Implementation
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolteRen.ConMon;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Implementation
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.WelveZo.Ownership;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Implementation
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace WelveZo.Implementation
 {

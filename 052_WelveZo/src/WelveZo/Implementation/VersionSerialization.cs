@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace WelveZo.Implementation

@@ -10,7 +10,7 @@ using System.Timers;
 using Cmd.Interpreter;
 using TempestDanteIODeviceViewModels;
 using DanteIPNetAssignerUI;
-using Utils;
+using PRIRORA.UtilsLib;
 using SoundSystemsUtils;
 using TempestUIFramework;
 using Microsoft.Win32;

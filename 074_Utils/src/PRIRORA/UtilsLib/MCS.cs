@@ -1,4 +1,4 @@
-namespace PRIRORA.TalbeVik
+namespace PRIRORA.UtilsLib
 {
         /// <summary>Enumeration describing the chassis 'personality' of system  (for instance Tempest has both CONSOLE and 
         /// METER_BRIDGE personalities.</summary>

@@ -1,7 +1,9 @@
 using System;
+using System.IO;
+using System.Reflection;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TalbeVik
+namespace PRIRORA.UtilsLib
 {
 	/// <summary>
 	/// Utility identifying current process options
@@ -117,9 +119,67 @@ namespace PRIRORA.TalbeVik
 		    }
 
 			// Asserts only report a failure; the platforms may still be Unknown afterwards.
-			PriroraAssert.Assert(HardwarePlatform != HardwarePlatform.Unknown, "Unable to infer the hardware platform.");
-			PriroraAssert.Assert(SoftwarePlatform != SoftwarePlatform.Unknown, "Unable to infer the software platform.");
+			PriroraAssert.Assert(HardwarePlatform != HardwarePlatform.Unset, "Unable to infer the hardware platform.");
+			PriroraAssert.Assert(SoftwarePlatform != SoftwarePlatform.Unset, "Unable to infer the software platform.");
 		}
+
+		#endregion
+
+		#region Process
+
+		private static GlobalSettings developmentSettings;
+		private static bool developmentSettingsRead;
+
+		/// <summary>
+		/// The development settings, read once the software platform is known (the settings file's
+		/// folder depends on it); null before that, and when there is no settings file.
+		/// </summary>
+		private static GlobalSettings DevelopmentSettings
+		{
+			get
+			{
+				if (!developmentSettingsRead && SoftwarePlatform != SoftwarePlatform.Unset)
+				{
+					developmentSettings = GlobalSettingsStore.Load();
+					developmentSettingsRead = true;
+				}
+				return developmentSettings;
+			}
+		}
+
+		private static Assembly Executable => Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+
+		/// <summary>The folder that holds the executable.</summary>
+		public static string ExecutableDirectory =>
+			Path.GetDirectoryName(Executable.Location) ?? AppDomain.CurrentDomain.BaseDirectory;
+
+		/// <summary>The executable's file name without its extension.</summary>
+		public static string ExecutableName => Path.GetFileNameWithoutExtension(Executable.Location);
+
+		/// <summary>
+		/// True when the development settings file (ProcessUtil.cfg, see <see cref="GlobalSettingsStore"/>)
+		/// is present: the process runs on a developer's machine.
+		/// </summary>
+		public static bool IsInDevelopmentMode => DevelopmentSettings != null;
+
+		/// <summary>
+		/// In development an unhandled exception ends the process so that it is seen; otherwise it is
+		/// logged and the work goes on.
+		/// </summary>
+		public static bool UnhandledExceptionsTerminateProcess => IsInDevelopmentMode;
+
+		/// <summary>A development switch: behave as if on a console.</summary>
+		public static bool PretendOnAConsole => DevelopmentSettings?.PretendOnAConsole ?? false;
+
+		/// <summary>True when the software platform is embedded Windows.</summary>
+		public static bool IsRunningOnWindowsEmbedded => SoftwarePlatform == SoftwarePlatform.WindowsEmbedded;
+
+		/// <summary>True when the hardware platform is a console (or its meter bridge).</summary>
+		public static bool IsOnAConsole =>
+			HardwarePlatform == HardwarePlatform.TempestConsole || HardwarePlatform == HardwarePlatform.TempestMeterBridge;
+
+		/// <summary>See <see cref="LifetimeManagement.ApplicationIsShuttingDown"/>.</summary>
+		public static bool ApplicationIsShuttingDown => LifetimeManagement.ApplicationIsShuttingDown;
 
 		#endregion
     }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace PRIRORA.TalbeVik
+namespace PRIRORA.UtilsLib
 {
     public static class SystemFilePaths
     {
@@ -397,6 +397,13 @@ namespace PRIRORA.TalbeVik
         public static string IniFileDir => Path.Combine(ProductApplicationDataDir, "IniFiles");
         public static string ConfigFileDir => Path.Combine(ProductApplicationDataDir, "ConfigFiles");
         public static string BaseLogFileDir => Path.Combine(ProductApplicationDataDir, "LogFiles");
+
+        /// <summary>
+        /// The directory made of the given parts, created when it does not exist; null when that fails
+        /// (see <see cref="DataPaths.CheckCreateDataDir"/>).
+        /// </summary>
+        public static DirectoryInfo CheckCreateDataDir(string path, string path2 = null, string path3 = null, string path4 = null)
+            => DataPaths.CheckCreateDataDir(path, path2, path3, path4);
 
 
         public const string CurrentLogFileDirName = "CurrentRun";

@@ -100,7 +100,7 @@ namespace PRIRORA.UtilsLib
     }
 }
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     using System;
     using System.Collections.Generic;
     using System.Data.Common;
@@ -194,7 +194,7 @@ namespace Utils {
     }
 }
 
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     #region Using directives
 
@@ -242,7 +242,7 @@ namespace Utils
     }
 }
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     using System;
     using System.Collections.Generic;
     using System.Data.Common;
@@ -275,7 +275,7 @@ namespace Utils {
         }
     }
 }
-namespace Utils
+namespace PRIRORA.UtilsLib
 {
     #region Using directives
 
@@ -318,7 +318,7 @@ namespace Utils
     }
 }
 
-namespace Utils {
+namespace PRIRORA.UtilsLib {
     using System;
     using System.Collections.Generic;
     using System.Data.Common;

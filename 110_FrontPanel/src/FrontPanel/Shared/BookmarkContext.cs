@@ -11,7 +11,6 @@ using GenericFunction;
 using GraphicsAssigner;
 using UIConfig;
 using Options;
-using Utils;
 
 namespace FrontPanel.Shared
 {

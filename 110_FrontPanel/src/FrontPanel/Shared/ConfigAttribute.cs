@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace FrontPanel.Shared
 {

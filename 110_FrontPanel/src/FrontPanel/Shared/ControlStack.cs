@@ -4,7 +4,7 @@ using GenericFunction;
 using Options;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace FrontPanel.Shared
 {

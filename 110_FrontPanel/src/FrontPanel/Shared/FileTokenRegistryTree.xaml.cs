@@ -9,7 +9,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using PRIRORA.ViewModel.Effects.Tools;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 using MeterSlots;
 
 namespace FrontPanel.Shared

@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using MeterSlots;
 using PRIRORA.NetworkTypes;
 using PRIRORA.WpfCustomControls;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Runtime.CompilerServices;
 using NodeInfo = PRIRORA.NetworkTypes.JellyfishGraphPrepareEventArgs.NodeInfo;
 

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.LissajousGraphViewModel;
 using System.Runtime.CompilerServices;
 using MeterSlots;

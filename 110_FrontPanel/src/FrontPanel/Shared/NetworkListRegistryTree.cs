@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using UIConfig;
-using Utils;
 using GraphicsAssigner;
 
 namespace FrontPanel.Shared

@@ -9,7 +9,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace FrontPanel.Shared
 {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace FrontPanel.Shared
 {

@@ -5,7 +5,7 @@ using SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 using OurDeviceEventArgs = PRIRORA.IODevice.DeviceEventArgs;
 
 namespace IODevice.GenericControl

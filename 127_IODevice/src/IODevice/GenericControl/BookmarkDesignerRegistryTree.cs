@@ -3,7 +3,7 @@ using SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl
 {

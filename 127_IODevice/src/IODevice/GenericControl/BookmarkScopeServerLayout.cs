@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl {
     internal static class BookmarkScopeServerLayout {

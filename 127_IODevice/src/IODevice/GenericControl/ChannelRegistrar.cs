@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using SolraLor.GenericControl;
 using PRIRORA.SolraLor;
-using Utils;
+using PRIRORA.UtilsLib;
 using DotParameter = PRIRORA.SolraLor.Parameters.Parameter;
 
 namespace IODevice.GenericControl

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SolraLor.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl
 {

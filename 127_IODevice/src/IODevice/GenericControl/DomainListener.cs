@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Network;
 using PRIRORA.NetworkTypes.IODevice;
 using DotParameter = PRIRORA.SolraLor.Parameters.Parameter;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl
 {

@@ -5,7 +5,7 @@ using SolraLor.GenericControl;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl
 {

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using GenericFunction;
 using Severity;
 using StatusBar;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl {
     /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using SolraLor.GenericControl;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl {
     /// <summary>

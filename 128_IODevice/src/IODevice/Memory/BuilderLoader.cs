@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.Memory
 {

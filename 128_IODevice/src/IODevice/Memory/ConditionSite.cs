@@ -4,7 +4,7 @@ using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Xml.Schema;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace IODevice.Memory

@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using CmdInterp;
 using PRIRORA.SolraLor.Parameters;
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

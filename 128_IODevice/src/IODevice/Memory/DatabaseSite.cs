@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Utils;
+using PRIRORA.UtilsLib;
 
 #pragma warning disable 1591
 

@@ -1,6 +1,6 @@
 using System;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.Memory
 {

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.Memory
 {

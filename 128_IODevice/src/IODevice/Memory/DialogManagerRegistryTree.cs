@@ -3,7 +3,7 @@
 using System;
 using System.Linq;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using Utils;
+using PRIRORA.UtilsLib;
 #pragma warning disable 1591
 
 

@@ -6,7 +6,7 @@ using Severity;
 using System;
 using System.Linq;
 using System.Text;
-using Utils;
+using PRIRORA.UtilsLib;
 using Utils.Memory;
 
 namespace IODevice.Memory

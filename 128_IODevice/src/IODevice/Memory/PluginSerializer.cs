@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using JetBrains.Annotations;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 using SolraLor = PRIRORA.SolraLor;
 
 namespace IODevice.Memory

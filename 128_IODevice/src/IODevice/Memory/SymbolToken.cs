@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace IODevice.Memory
 {

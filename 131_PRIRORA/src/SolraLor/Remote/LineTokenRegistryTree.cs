@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Remote.Domains;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Tagging;
 using System.ServiceModel;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace SolraLor.Remote
 {

@@ -1,5 +1,5 @@
 using KvmCard;
-using Utils;
+using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 using PRIRORA.AssignerLib;

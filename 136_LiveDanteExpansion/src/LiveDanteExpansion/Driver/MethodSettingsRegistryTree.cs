@@ -4,7 +4,7 @@ using IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.LiveDanteExpansion.Driver;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace LiveDanteExpansion.Driver
 {

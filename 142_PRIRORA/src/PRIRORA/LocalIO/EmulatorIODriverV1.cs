@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.AudioEngineLib;
 using PRIRORA.BulkIO;

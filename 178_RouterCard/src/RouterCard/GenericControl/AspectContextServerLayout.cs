@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RouterCard;
 using PRIRORA.RouterCard.GenericControl;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RouterCard.GenericControl
 {

@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using ProjectCollectionRegistryTree = RemotingFramework.ProjectCollectionRegistryTree;
 
 namespace Routing.NetworkClient

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Routing.NetworkClient
 {

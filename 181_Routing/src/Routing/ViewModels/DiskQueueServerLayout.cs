@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Utils;
+using PRIRORA.UtilsLib;
 using RoutingQueryResult = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingQueryResult;
 
 namespace Routing.ViewModels

@@ -9,7 +9,7 @@ using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.DisplayUtils.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 

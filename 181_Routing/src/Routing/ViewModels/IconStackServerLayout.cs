@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.SolraLor.ViewModels.Tagging;
 using System.Collections.ObjectModel;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Routing.Remote;
 using PRIRORA.NetworkTypes.Routing;

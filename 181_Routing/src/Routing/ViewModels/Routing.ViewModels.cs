@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Routing.Remote.Querying;
 using System.Collections;
 

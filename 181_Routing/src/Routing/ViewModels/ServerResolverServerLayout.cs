@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Routing;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
 using static PRIRORA.NetworkTypes.RoutingAssignerArgs;

@@ -8,7 +8,7 @@ using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace Routing.ViewModels {
     /// <summary>

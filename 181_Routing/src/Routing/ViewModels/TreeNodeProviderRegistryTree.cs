@@ -4,7 +4,7 @@ using RemotingFramework;
 using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UIFramework;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace Routing.ViewModels

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 using Utils.Extensions;
 using Utils.Sequences;
 

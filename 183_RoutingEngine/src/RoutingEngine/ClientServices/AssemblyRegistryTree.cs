@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;

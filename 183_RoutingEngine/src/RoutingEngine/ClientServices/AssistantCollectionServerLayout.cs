@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices
 {

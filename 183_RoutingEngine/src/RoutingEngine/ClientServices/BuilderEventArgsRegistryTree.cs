@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Routing.Remote;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices
 {

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices {
     /// <summary>Creates a multilevel hierarchical representation from a flat collection of nav links.</summary>

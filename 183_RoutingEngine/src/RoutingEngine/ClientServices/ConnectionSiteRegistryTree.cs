@@ -1,5 +1,5 @@
 using PRIRORA.Routing.Remote;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace RoutingEngine.ClientServices

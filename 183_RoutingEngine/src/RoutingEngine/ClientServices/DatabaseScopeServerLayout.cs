@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using Routing.Remote;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Routing.Remote;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkServiceManagerLib;
 
 namespace RoutingEngine.ClientServices

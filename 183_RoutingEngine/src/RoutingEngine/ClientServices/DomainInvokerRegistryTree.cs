@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace RoutingEngine.ClientServices
 {

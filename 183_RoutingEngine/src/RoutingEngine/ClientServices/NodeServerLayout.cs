@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Simulators;
 using PRIRORA.RoutingEngine;
-using Utils;
+using PRIRORA.UtilsLib;
 using Component = PRIRORA.SolraLor.Domains.Component;
 
 namespace RoutingEngine.ClientServices

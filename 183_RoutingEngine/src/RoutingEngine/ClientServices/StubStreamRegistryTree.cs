@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.Remote;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace RoutingEngine.ClientServices

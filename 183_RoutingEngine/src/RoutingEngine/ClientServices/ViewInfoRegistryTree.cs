@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
-using Utils;
+using PRIRORA.UtilsLib;
 using RoutingResult = PRIRORA.RoutingEngine.Result;
 
 

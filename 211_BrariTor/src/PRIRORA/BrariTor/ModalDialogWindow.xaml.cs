@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Utils;

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.Routing;
 using System.ComponentModel.Composition;
 using SolteRen;
 using SolteRen.Browsing;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice
 {

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.Metering;
 using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice.Control;
-using Utils;
+using PRIRORA.UtilsLib;
 using DeviceId = SolteRen.DeviceId;
 
 namespace TempestDante.IODevice

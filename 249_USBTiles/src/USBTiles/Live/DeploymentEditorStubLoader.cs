@@ -5,7 +5,6 @@ using System.Linq;
 using USBTiles;
 using System.IO;
 using PRIRORA.NetworkTypes;
-using Utils;
 using PRIRORA.USBTiles.Configuration;
 using System.Diagnostics;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using USBTiles;
 using System.Drawing.Drawing2D;
-using Utils;
 using PRIRORA.USBTiles.Configuration;
 using PRIRORA.AssignerLib;
 using System.Diagnostics;

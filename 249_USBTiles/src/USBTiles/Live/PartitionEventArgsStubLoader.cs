@@ -10,7 +10,6 @@ using PRIRORA.Severity;
 using PRIRORA.USBTiles.Configuration;
 using PRIRORA.UtilsLib;
 using TempestSerialProtocol;
-using Utils;
 
 namespace USBTiles.Live {
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CmdInterp;
 using IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 using CommandDescriptor = CmdInterp.Symbol;
 
 namespace PRIRORA.BulkIO.Diagnostics

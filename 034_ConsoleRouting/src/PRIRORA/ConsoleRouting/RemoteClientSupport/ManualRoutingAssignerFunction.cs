@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace PRIRORA.ConsoleRouting.RemoteClientSupport

@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
-using Utils;
+using PRIRORA.UtilsLib;
 
 
 namespace PRIRORA.ConsoleRouting.RemoteClientSupport

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using CmdInterp;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics
 {

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using PRIRORA.ViewModel;
 using System.Windows;
 using System.Windows.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.Solo;
 
 namespace PRIRORA.SetupMenu.Controls.Live

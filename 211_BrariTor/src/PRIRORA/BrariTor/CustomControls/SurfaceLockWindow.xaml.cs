@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Severity;
 using PRIRORA.WpfCustomControls;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using PRIRORA.UtilsLib;
-using Utils;
 using System.Diagnostics;
 
 using PRIRORA.Severity;

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using MeterSlots;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 using System.ComponentModel;
 
 namespace PRIRORA.BrariTor.HelperUserControls

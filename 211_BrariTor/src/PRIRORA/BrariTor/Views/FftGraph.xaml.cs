@@ -8,7 +8,7 @@ using System.Windows.Shapes;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ViewModel.Effects.Tools;
-using Utils;
+using PRIRORA.UtilsLib;
 using static PRIRORA.NetworkTypes.MeterGraphPrepareEventArgs;
 using System.Windows.Threading;
 using static MeterSlots.AddinLayout;

@@ -10,7 +10,7 @@ using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 using MeterSlots;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BrariTor.Views
 {

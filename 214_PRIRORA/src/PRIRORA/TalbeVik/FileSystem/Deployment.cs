@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace PRIRORA.TalbeVik.FileSystem
 {

@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TalbeVik.FileSystem
 {

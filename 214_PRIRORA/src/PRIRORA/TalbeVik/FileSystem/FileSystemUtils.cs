@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TalbeVik.FileSystem
 {

@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using Microsoft.Win32;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace PRIRORA.TalbeVik.Networking
 {

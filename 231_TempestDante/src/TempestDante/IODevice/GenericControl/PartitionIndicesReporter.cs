@@ -6,7 +6,7 @@ using IODevice.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.GenericControl {
     /// <summary>

@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.Routing
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
-using Utils;
+using PRIRORA.UtilsLib;
 using global::IODevice;
 
 namespace TempestDante.IODevice.Routing

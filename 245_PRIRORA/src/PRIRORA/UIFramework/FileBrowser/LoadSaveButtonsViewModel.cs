@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Utils;
+using PRIRORA.UtilsLib;
 using AttachedCommandBehavior;
 
 namespace PRIRORA.UIFramework.FileBrowser

@@ -1,5 +1,5 @@
 using System;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.UIFramework.FileBrowser
 {

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using AttachedCommandBehavior;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ViewModel.Routing
 {

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.ViewModel.Routing

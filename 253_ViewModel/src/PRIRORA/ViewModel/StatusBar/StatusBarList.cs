@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace PRIRORA.ViewModel.StatusBar
 {

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Versioning;
-using Utils;
+using PRIRORA.UtilsLib;
 using ViewModel;
 
 namespace PRIRORA.ViewModel.Versioning

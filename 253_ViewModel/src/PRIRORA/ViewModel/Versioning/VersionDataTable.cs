@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Data;
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.ViewModel.Versioning

@@ -1,7 +1,7 @@
 using CmdInterp;
 using System;
 using SolteRen.ConMon;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {

@@ -2,7 +2,7 @@ using CmdInterp;
 using System;
 using System.ComponentModel.Composition;
 using SolteRen.ConMon;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {

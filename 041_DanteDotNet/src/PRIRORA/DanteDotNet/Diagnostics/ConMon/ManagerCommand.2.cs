@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Utils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.ConMon

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.UtilsLib;
-using Utils;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {

@@ -1,4 +1,4 @@
-using Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics;
 using System.ComponentModel.Composition;
 

@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {

@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {

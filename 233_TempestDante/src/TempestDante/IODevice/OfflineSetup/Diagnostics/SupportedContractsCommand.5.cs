@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {

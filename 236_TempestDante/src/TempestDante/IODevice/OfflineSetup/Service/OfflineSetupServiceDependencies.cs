@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using PRIRORA.TempestDante.IODevice;
 using System.ComponentModel.Composition;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Service
 {

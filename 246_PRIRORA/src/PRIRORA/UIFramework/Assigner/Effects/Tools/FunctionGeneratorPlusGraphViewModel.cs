@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.UIFramework.Assigner.Effects.Tools
 {
