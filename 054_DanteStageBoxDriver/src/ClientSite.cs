@@ -3,7 +3,7 @@ using System.Text;
 
 using SolteRen.Browsing;
 
-using WelveZo.Ownership;
+using PRIRORA.WelveZo.Ownership;
 
 using IODevice.Control;
 using IODevice.Parameter;

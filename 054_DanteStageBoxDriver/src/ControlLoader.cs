@@ -5,7 +5,7 @@ using DanteDotNet.Diagnostics;
 
 using SolteRen;
 
-using WelveZo.Ownership;
+using PRIRORA.WelveZo.Ownership;
 
 using DanteStageBox.Driver.Construction;
 

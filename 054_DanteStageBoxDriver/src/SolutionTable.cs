@@ -1,6 +1,6 @@
 using DanteDotNet.Diagnostics;
 
-using WelveZo.Ownership;
+using PRIRORA.WelveZo.Ownership;
 
 using IODevice.Control;
 

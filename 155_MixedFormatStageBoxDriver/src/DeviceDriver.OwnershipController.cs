@@ -2,8 +2,8 @@ namespace MixedFormatStageBox.Driver
 {
   using System.Linq;
   using TempestDante.IODevice.Ownership;
-  using WelveZo.Ownership;
-  using WelveZo;
+  using PRIRORA.WelveZo.Ownership;
+  using PRIRORA.WelveZo;
   using TempestDante.IODevice;
   using TempestDante.IODevice.Ownership.Control;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     class ActivityTypeActivityQueue : IEnumerable<ParameterId>
     {

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     class BuilderOptions : IEnumerable<ParameterId>
     {

@@ -1,4 +1,4 @@
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     using System;
     using System.Collections;

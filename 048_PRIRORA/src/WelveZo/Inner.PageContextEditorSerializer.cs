@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     /// <summary>
     /// Instance holds a list of all parameter IDs sorted by dependencies.

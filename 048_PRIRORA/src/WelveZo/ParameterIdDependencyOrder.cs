@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo {
+namespace PRIRORA.WelveZo {
    internal class ParameterIdDependencyOrder : IEnumerable<ParameterId> {
       public ParameterIdDependencyOrder() => BuildOrder(new List<ParameterId>());
       private readonly List<ParameterId> orderedIds = new List<ParameterId>(parameterIdCount);
@@ -20,7 +20,7 @@ namespace WelveZo {
       private void BuildOrder(ICollection<ParameterId> visiting) {
          // OrderBy on the bool key puts false before true, so parameters not dereferenced by a
          // channel are visited first.
-         foreach (ParameterId i in ParameterIdHelpers.Defined.GroupBy(id => ParameterIdHelpers.IsDereferencedByChannel(id)).OrderBy(group => group.Key).SelectMany(group => group.AsEnumerable())) {
+         foreach (ParameterId i in ParameterIdHelpers.Defined.GroupBy(id => ParameterIdHelpers.IsDereferencedByChannel(id)).OrderBy(group => group.Key).SelectMany(group => group.AsEnumerable()).Where(IsNotOrdered)) {
             Visit(i, visiting);
          }
       }

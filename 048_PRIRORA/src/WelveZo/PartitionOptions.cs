@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     /// <summary>
     /// Sorts the parameters into the correct partition order.

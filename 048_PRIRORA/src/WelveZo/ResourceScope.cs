@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     /// <summary>
     /// Enumerates parameter ids so that each one's declared dependencies come before it.

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     internal class StreamDictionarySymbolSite : IEnumerable<ParameterId>
     {

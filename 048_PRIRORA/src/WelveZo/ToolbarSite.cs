@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
 	/// <summary>
 	/// Calculates a list of fields ordered by dependency i.e. fields processed earlier do not depend on fields processing later (see topologically sorted graphs)

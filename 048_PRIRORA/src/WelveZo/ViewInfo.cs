@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 {
     internal class ViewInfo : IEnumerable<ParameterId>
     {

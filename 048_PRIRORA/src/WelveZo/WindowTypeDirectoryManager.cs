@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 
 
-namespace WelveZo
+namespace PRIRORA.WelveZo
 
 {
 

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo;
 
-namespace BlacklightIIBridge
+namespace PRIRORA.BlacklightIIBridge
 {
     internal class AssemblyInfoAttribute : System.Attribute
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace XLightBridge
+namespace PRIRORA.XLightBridge
 {
 
   class AssemblyInfoAttribute : Attribute

@@ -2,7 +2,7 @@ namespace BlacklightIIBridge.Driver
 {
     using System.ComponentModel.Composition;
 
-    using BlacklightIIBridge;
+    using PRIRORA.BlacklightIIBridge;
 
     using PRIRORA.UtilsLib.Composition;
 

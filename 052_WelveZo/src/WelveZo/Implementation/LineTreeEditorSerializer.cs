@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using SolteRen;
 using SolteRen.ConMon;
-using WelveZo;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;

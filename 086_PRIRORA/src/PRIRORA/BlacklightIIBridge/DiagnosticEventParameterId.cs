@@ -11,7 +11,7 @@ namespace PRIRORA.BlacklightIIBridge
     {
         /// <summary>The count parameter of a diagnostic event.</summary>
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DiagnosticEvent_Count)]
+        [ParameterId(ParameterId.EventCount)]
         Count = 0
     }
 }

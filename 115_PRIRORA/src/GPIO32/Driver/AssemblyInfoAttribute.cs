@@ -1,4 +1,4 @@
-namespace GPIO32.Driver
+namespace PRIRORA.GPIO32.Driver
 {
 	using System;
 

@@ -1,6 +1,6 @@
 namespace PRIRORA.XLightBridge
 {
-  using WelveZo;
+  using PRIRORA.WelveZo;
   using System.Collections.Generic;
   public static class ContractVersions
   {

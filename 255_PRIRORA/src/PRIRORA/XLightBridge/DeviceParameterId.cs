@@ -1,7 +1,7 @@
 namespace PRIRORA.XLightBridge
 {
   using System.ComponentModel;
-  using WelveZo;
+  using PRIRORA.WelveZo;
   using Annotations;
 
   [InitialVersionFeature]

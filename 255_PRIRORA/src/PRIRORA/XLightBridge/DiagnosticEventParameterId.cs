@@ -10,7 +10,7 @@ namespace PRIRORA.XLightBridge
     /// <summary>
     /// Maps this counter onto the shared general diagnostic event count identifier.
     /// </summary>
-    [ParameterId(ParameterId.GeneralDiagnosticEventCount)]
+    [ParameterId(ParameterId.EventCount)]
     [ReadOnly(true)] Count
   }
 }

@@ -1,6 +1,6 @@
 namespace PRIRORA.SB_16_12.Driver
 {
-    using WelveZo;
+    using PRIRORA.WelveZo;
 
     using SolraLor.Domains;
 

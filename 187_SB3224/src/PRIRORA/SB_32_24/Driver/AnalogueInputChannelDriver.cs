@@ -20,7 +20,7 @@ namespace PRIRORA.SB_32_24.Driver {
 
   using SolteRen.Browsing;
 
-  using WelveZo.Ownership;
+  using PRIRORA.WelveZo.Ownership;
 
   using IODevice.Parameter;
 

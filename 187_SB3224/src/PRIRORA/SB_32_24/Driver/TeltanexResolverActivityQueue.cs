@@ -14,12 +14,12 @@ namespace PRIRORA.SB_32_24.Driver
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using WelveZo;
+    using PRIRORA.WelveZo;
     using IODevice.Parameter;
     using SolraLor.Domains;
     using TempestDante.IODevice.Snapshotting;
     using IODevice.Snapshotting;
-    using WelveZo.Ownership;
+    using PRIRORA.WelveZo.Ownership;
     using SolraLor;
     using DanteDotNet.Routing;
     using UtilsLib;

@@ -1,6 +1,6 @@
 namespace PRIRORA.XLightBridge.Annotations
 {
-  using WelveZo.Annotations;
+  using PRIRORA.WelveZo.Annotations;
   using System.Linq;
 
   public sealed class DeviceContractsAttribute : VersionsAttribute

@@ -1,14 +1,14 @@
 namespace PRIRORA.XLightBridge.Annotations
 {
-  using WelveZo;
-  using WelveZo.Annotations;
+  using PRIRORA.WelveZo;
+  using PRIRORA.WelveZo.Annotations;
 
   public sealed class InitialVersionFeatureAttribute : VersionActionAttribute
   {
     /// <summary>
     /// Internal constructor; marks a feature as appended in contract version two point zero.
     /// </summary>
-    internal InitialVersionFeatureAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.AppendThis)
+    internal InitialVersionFeatureAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.Add)
     {
     }
   }

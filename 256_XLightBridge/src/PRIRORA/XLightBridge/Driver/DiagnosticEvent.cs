@@ -1,6 +1,6 @@
 namespace PRIRORA.XLightBridge.Driver
 {
-    using WelveZo;
+    using PRIRORA.WelveZo;
     using SolraLor.Domains;
 
     public sealed class DiagnosticEvent :
