@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
     /// <summary>
     ///     Switch with additional argument past teh switch char
     ///     "/Example argument"

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Defines a method signature for an Action without any

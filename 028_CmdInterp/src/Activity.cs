@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Defines an optional argument (handlers only called after successful calls to their argument handlers)

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public delegate void QueueOptions( ActivityContext args );
 

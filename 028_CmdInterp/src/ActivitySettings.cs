@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Base for a command parameter; Name and Help are set once at construction.

@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Register commands.
@@ -726,7 +726,7 @@ namespace CmdInterp
         {
             // The loop also stops when the application as a whole is shutting down, not only on
             // EXIT.
-            get { return _continue && !DeploymentProvider.ApplicationIsShuttingDown; }
+            get { return _continue && !LifetimeManagement.ApplicationIsShuttingDown; }
         }
 
         /// <summary>

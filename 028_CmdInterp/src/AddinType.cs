@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A node in the command diectory structure, that nodes can move into and 

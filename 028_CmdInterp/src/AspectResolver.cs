@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public abstract class DirectoryLayout
 	{
@@ -51,8 +51,8 @@ namespace CmdInterp
 		public AspectResolver(string handlerCount, string generatorCollection, AddinInfo userDataAvailable)
 			: base(handlerCount, generatorCollection)
 		{
-			FunctionResolver.EnableToolbar(userDataAvailable != null);
-			FunctionResolver.EnableToolbar(!handlerCount.Contains(' '), "Command names must not have spaces");
+			PriroraAssert.Assert(userDataAvailable != null);
+			PriroraAssert.Assert(!handlerCount.Contains(' '), "Command names must not have spaces");
 
 			this.handlerCount = userDataAvailable;
 			this.generatorCollection = null;
@@ -65,9 +65,9 @@ namespace CmdInterp
 		/// </summary>
 		public AspectResolver(string handlerCount, string generatorCollection, QueueOptions userDataAvailable, params DirectoryLayout[] uriToken) : base(handlerCount, generatorCollection)
 		{
-			FunctionResolver.EnableToolbar(userDataAvailable != null);
-			FunctionResolver.EnableToolbar(uriToken != null);
-			FunctionResolver.EnableToolbar(!handlerCount.Contains(' '), "Command names must not have spaces");
+			PriroraAssert.Assert(userDataAvailable != null);
+			PriroraAssert.Assert(uriToken != null);
+			PriroraAssert.Assert(!handlerCount.Contains(' '), "Command names must not have spaces");
 
 			this.handlerCount = null;
 			this.generatorCollection = userDataAvailable;

@@ -14,31 +14,31 @@ using System.Linq;
 
 #endregion
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Represents the interpreter service which is a singleton. Its methods are accessed through the singleton instance.
     /// This class provides methods for parsing input, building command tree, and executing commands. It can also be embedded
     /// in other apps to provide a command line interface.
     /// </summary>
-    public class AspectService : Singleton<AspectService>
+    public class Interp : Singleton<Interp>
     {
         #region Construction
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public AspectService()
+        public Interp()
         {
             // The root level is the starting context, so the prompt shows no level names and
             // lookups begin at the top of the tree.
-            SortAddin = myRootLevel;
+            CurrentLevel = myRootLevel;
 
             // BATCH and PRIORITY are registered on the root level here; EXIT is added only by
             // ListAssistant, so a host that never calls it gives users no way to leave the loop
             // except end of input.
-            CleanAssembly(new StoreEditor(defaultBatchCommand, "<file path> Load and run a batch file.", UnregisterGroup));
-            CleanAssembly(new StoreEditor(priorityCodeHelper, "<Priority> Set the priority of the command interpreter", SaveStub));
+            AddCmd(new Cmd(defaultBatchCommand, "<file path> Load and run a batch file.", UnregisterGroup));
+            AddCmd(new Cmd(priorityCodeHelper, "<Priority> Set the priority of the command interpreter", SaveStub));
         }
 
         #endregion
@@ -77,7 +77,7 @@ namespace CmdInterp
                     return currentCategory[resultTree];
                 }
             }
-            // Null means the switch is absent, which LoadActivator treats the same as an empty
+            // Null means the switch is absent, which CmdInterpLoop treats the same as an empty
             // value: no batch file is run.
             return null;
         }
@@ -89,7 +89,7 @@ namespace CmdInterp
         /// <summary>
         /// Almost entirely for testing purposes, although there might be other uses
         /// </summary>
-        ~AspectService()
+        ~Interp()
         {
             // The finalizer flushes and closes the trace source so buffered trace output is
             // written even if the singleton is never disposed explicitly.
@@ -101,7 +101,7 @@ namespace CmdInterp
 
         #region Properties
 
-        public TraceSource ProcessBookmark { get { return traceSource; } }
+        public TraceSource Trace { get { return traceSource; } }
 
         #endregion
 
@@ -117,7 +117,7 @@ namespace CmdInterp
             {
                 // Adding a second command with the same name throws ArgumentException, so calling
                 // this method twice fails; the wrap keeps the original exception as the inner one.
-                CleanAssembly(new StoreEditor("EXIT", "Exit the interpreter.", AllocateToolbar));
+                AddCmd(new Cmd("EXIT", "Exit the interpreter.", AllocateToolbar));
             }
             catch (ArgumentException addCommandException)
             {
@@ -135,12 +135,12 @@ namespace CmdInterp
         /// <summary>
         /// Command context user display. This string is used when displaying the prompt
         /// </summary>
-        public string FormatMemory { get { return contextString; } set { contextString = value; } }
+        public string RootPrompt { get { return contextString; } set { contextString = value; } }
 
         /// <summary>
         /// Current command context management
         /// </summary>
-        public MenuSite SortAddin { get { return currentVersion; } internal set { currentVersion = value; } }
+        public CmdLevel CurrentLevel { get { return currentVersion; } internal set { currentVersion = value; } }
         
         /// <summary>
         /// Command execution context user display string. This string is used when displaying the prompt
@@ -161,7 +161,7 @@ namespace CmdInterp
         /// Sets the output writer to which each executed command line is echoed.
         /// </summary>
         /// <param name="currentCategory"></param>
-        public void DisableServer(TextWriter currentCategory)
+        public void SetWriter(TextWriter currentCategory)
         {
             // Once set, every non-empty command line run through ShowResource is echoed here,
             // including lines read from batch files. Null is rejected by the trace call below,
@@ -179,10 +179,10 @@ namespace CmdInterp
         /// Add a command to the command level
         /// </summary>
         /// <param name="currentCategory"> Command to add </param>
-        public void CleanAssembly(TreeNodeInvoker currentCategory)
+        public void AddCmd(CmdBase currentCategory)
         {
             // Every command is added to the root level, whatever the current context is.
-            myRootLevel.UnregisterActivator(currentCategory);
+            myRootLevel.AddCmd(currentCategory);
             traceSource.TraceEvent(TraceEventType.Verbose, 0, "Command {0} has been added", currentCategory.Name);
         }
 
@@ -192,17 +192,17 @@ namespace CmdInterp
         /// <param name="currentCategory"> Name of new command level </param>
         /// <param name="generatorHeader"> Description of the new command level </param>
         /// <returns></returns>
-        public MenuSite DisconnectPackage(string currentCategory, string generatorHeader = null)
+        public CmdLevel FindOrAddLevel(string currentCategory, string generatorHeader = null)
         {
             // New levels are always created under the root level.
-            return myRootLevel.OpenWindow(currentCategory, generatorHeader);
+            return myRootLevel.FindOrAddLevel(currentCategory, generatorHeader);
         }
 
         /// <summary>
         /// Remove a command from the command interpreter; not yet supported
         /// </summary>
         /// <param name="currentCategory"> Command to remove </param>
-        public void SelectConfig(StoreEditor currentCategory)
+        public void RemoveCmd(Cmd currentCategory)
         {
             throw new NotSupportedException("removal of commands is not supported yet");
         }
@@ -217,7 +217,7 @@ namespace CmdInterp
         /// <returns>Rest of the command</returns>
         /// <exception cref="ApplicationException"> if no argument is found
         /// </exception>
-        public string UncheckPath()
+        public string RestOfLine()
         {
             // Consumes all remaining tokens, so any argument reader called afterwards throws.
             // Tokens were split on single spaces with empty entries removed, so runs of spaces
@@ -249,7 +249,7 @@ namespace CmdInterp
         /// <param name="currentCategory"></param>
         /// <exception cref="InterpArgumentException"> if no argument is found
         /// </exception>
-        public void DeleteProject(out int currentCategory)
+        public void GetInt(out int currentCategory)
         {
             // The pointer advances before conversion, so a token that is not an integer is still
             // consumed when Convert.ToInt32 throws FormatException or OverflowException.
@@ -277,7 +277,7 @@ namespace CmdInterp
         /// <returns>Integer value</returns>
         /// <exception cref="InterpArgumentException"> if no argument is found
         /// </exception>
-        public int DeleteProject()
+        public int GetInt()
         {
             int result;
             if (commandTokenNumber < commandTokens.Length)
@@ -303,7 +303,7 @@ namespace CmdInterp
         /// <returns>Double argument</returns>
         /// <exception cref="InterpArgumentException"> if no argument is found
         /// </exception>
-        public double LoadDeployment()
+        public double GetDouble()
         {
             double result;
 
@@ -331,7 +331,7 @@ namespace CmdInterp
         /// <returns></returns>
         /// <exception cref="InterpArgumentException"> if no argument is found
         /// </exception>
-        public string QuoteView()
+        public string GetToken()
         {
             if (commandTokenNumber < commandTokens.Length)
             {
@@ -366,10 +366,10 @@ namespace CmdInterp
         /// <returns></returns>
         /// <exception cref="InterpArgumentException"> if no argument is found
         /// </exception>
-        public bool UpdateSymbol()
+        public bool GetBoolean()
         {
             // ToUpper uses the current culture, so the comparison below can depend on it.
-            string token = QuoteView().ToUpper();
+            string token = GetToken().ToUpper();
 
             if (token == "T" || token == "TRUE")
                 return true;
@@ -384,7 +384,7 @@ namespace CmdInterp
         /// </summary>
         /// <returns>True if all arguments have been "used up"
         /// </returns>
-        public bool EditMenuItem()
+        public bool EndOfLine()
         {
             // True also before any command has run only if commandTokens has been set; reading
             // this with no command processed dereferences a null array.
@@ -400,11 +400,11 @@ namespace CmdInterp
         /// Run the command interpreter loop.
         /// </summary>
         /// <param name="currentCategory">Command line arguments.</param>
-        /// <param name="generatorHeader">Switch naming a batch file to run before the loop, e.g. "-batch".</param>
+        /// <param name="optargs">Switch naming a batch file to run before the loop, e.g. "-batch".</param>
         /// <exception cref="Exception"> Exceptions that don't get handled inside of command interpreter loop
-        /// are bubbled upwards if ProcessUtil.UncheckPage is set to true.
+        /// are bubbled upwards if ProcessUtil.UnhandledExceptionsTerminateProcess is set to true.
         /// </exception>
-        public void LoadActivator(string[] currentCategory = null, string generatorHeader = null)
+        public void CmdInterpLoop(string[] currentCategory = null, string optargs = null)
         {
             // Stays null when the switch is missing or malformed; a malformed switch only prints
             // the exception and the loop still starts.
@@ -413,11 +413,11 @@ namespace CmdInterp
             // Handle a command line "-batch" switch. This is done if this method is being used within
             // a command tree (you have a method which uses this method under the batch command of another
             // command tree.
-            if (currentCategory != null && !string.IsNullOrEmpty(generatorHeader))
+            if (currentCategory != null && !string.IsNullOrEmpty(optargs))
             {
                 try
                 {
-                    filterInitialized = CleanProcess(currentCategory, generatorHeader);
+                    filterInitialized = CleanProcess(currentCategory, optargs);
                 }
                 catch (ArgumentException parseException)
                 {
@@ -434,7 +434,7 @@ namespace CmdInterp
                 if (!string.IsNullOrEmpty(filterInitialized))
                     ShowResource(defaultBatchCommand + " \"" + filterInitialized + "\"");
 
-                // The loop ends when EXIT or ExitDirectory clears the running flag, when the
+                // The loop ends when EXIT or ExitCmdInterpLoop clears the running flag, when the
                 // application starts shutting down, or when input ends.
                 while (EnableCondition)
                 {
@@ -453,8 +453,8 @@ namespace CmdInterp
                 // sees failures of the prompt, reading input, or parsing outside a command.
                 traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", exception);
 
-                // Throw the exception up to the caller, but only if PRIRORA.UtilsLib.ProcessUtil.UncheckPage is set.
-                if (ProcessUtil.UncheckPage)
+                // Throw the exception up to the caller, but only if ProcessUtil.UnhandledExceptionsTerminateProcess is set.
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     throw;
             }
         }
@@ -463,7 +463,7 @@ namespace CmdInterp
         /// Cause the command interpreter loop to exit; the loop checks running in the while loop
         /// checks quitFlag.
         /// </summary>
-        public void ExitDirectory()
+        public void ExitCmdInterpLoop()
         {
             // The flag is never set back to true, so after this the loop cannot be restarted and
             // batch files stop running.
@@ -516,18 +516,18 @@ namespace CmdInterp
 
             // Saved so a dotted or spaced call into a sub-level runs the command there and then
             // returns to where the user was.
-            MenuSite oldContext = SortAddin;
+            CmdLevel oldContext = CurrentLevel;
             bool contextChanged = false;
 
             try
             {
                 // We need to first traverse the command tree, setting the command string context appropriately. CommandTreeMember
                 // is either a PrefixCommand or a InputCommand. 
-                TreeNodeInvoker commandTreeMember = SortAddin.RegisterProcess(name);
+                CmdBase commandTreeMember = CurrentLevel.RegisterProcess(name);
 
                 // Check to see if the found command tree is a input command or a prefix node. We try and handle both cases
                 // here because we might want invoke only a leaf node.
-                StoreEditor inputCommand = commandTreeMember as StoreEditor;
+                Cmd inputCommand = commandTreeMember as Cmd;
 
                 /* If the command entered was a valid prefix command, traverse the tree further. This allows us to handle prefix
                  * commands entered with additional spaces between each. For example, each of these will be handled the same:
@@ -537,15 +537,15 @@ namespace CmdInterp
                  */
                 while (inputCommand == null && commandTreeMember != null)
                 {
-                    MenuSite prefixCommand = commandTreeMember as MenuSite;
+                    CmdLevel prefixCommand = commandTreeMember as CmdLevel;
                     if (prefixCommand != null)
                     {
                         // Set context up one node. Doing that prepares us to revert back to the original node once the input
                         // command has been executed.
-                        prefixCommand.LastLevel = SortAddin;
+                        prefixCommand.LastLevel = CurrentLevel;
                         // Each level entered records the level it came from; FormatDrive walks
                         // these links to build the prompt.
-                        SortAddin = prefixCommand;
+                        CurrentLevel = prefixCommand;
                         contextChanged = true;
 
                         // We move command argument pointer forward, so as to keep the sequence of command arguments lined up with the
@@ -554,8 +554,8 @@ namespace CmdInterp
                         {
                             name = commandTokens[commandTokenNumber];
                             commandTokenNumber++;
-                            commandTreeMember = SortAddin.RegisterProcess(name);
-                            inputCommand = commandTreeMember as StoreEditor;
+                            commandTreeMember = CurrentLevel.RegisterProcess(name);
+                            inputCommand = commandTreeMember as Cmd;
                         }
                         else
                         {
@@ -604,7 +604,7 @@ namespace CmdInterp
                     // stays at the last level entered.
                     if (contextChanged)
                     {
-                        SortAddin = oldContext;
+                        CurrentLevel = oldContext;
                     }
                 }
                 else if (!contextChanged && currentCategory != "")
@@ -633,10 +633,10 @@ namespace CmdInterp
         private void FormatDrive()
         {
             Console.Write(contextString);
-            Stack<MenuSite> stack = new Stack<MenuSite>();
+            Stack<CmdLevel> stack = new Stack<CmdLevel>();
             // Walks from the current level up to the root through the links set when entering
             // levels; the stack reverses them so names print root-first.
-            for (MenuSite context = SortAddin; context != null; context = context.LastLevel)
+            for (CmdLevel context = CurrentLevel; context != null; context = context.LastLevel)
             {
                 stack.Push(context);
             }
@@ -644,7 +644,7 @@ namespace CmdInterp
             // then A then B the prompt is ".A.B: " after the context string.
             stack.Pop(); // Root isn't shown in the prompt
 
-            foreach (MenuSite r in stack)
+            foreach (CmdLevel r in stack)
             {
                 Console.Write("." + r.Name);
             }
@@ -669,7 +669,7 @@ namespace CmdInterp
                 // InterpArgumentException is caught too only if it derives from
                 // ApplicationException; fileName is still empty in the message because the read
                 // failed.
-                fileName = QuoteView();
+                fileName = GetToken();
             }
             catch (ApplicationException applicationException)
             {
@@ -689,7 +689,7 @@ namespace CmdInterp
             }
             else
             {
-                SelectDomain(fileName);
+                RunFile(fileName);
             }
         }
 
@@ -698,7 +698,7 @@ namespace CmdInterp
         /// </summary>
         void SaveStub()
         {
-            string token = QuoteView();
+            string token = GetToken();
             // Enum.Parse is case-sensitive here, so names must match ThreadPriority members
             // exactly, e.g. "Highest"; numeric strings are also accepted.
             ThreadPriority priority = (ThreadPriority)Enum.Parse(typeof(ThreadPriority), token);
@@ -725,7 +725,7 @@ namespace CmdInterp
         /// Runs each line of a batch file as a command; lines starting with '#' are skipped.
         /// </summary>
         /// <param name="fileName"></param>
-        void SelectDomain(string fileName)
+        public void RunFile(string fileName)
         {
             // Checked first so a quit from a previous file stops a directory run before the next
             // file starts.
@@ -778,7 +778,7 @@ namespace CmdInterp
             // returns them; every file is treated as a batch file regardless of extension.
             foreach (FileInfo subFile in currentDirectory.GetFiles())
             {
-                SelectDomain(subFile.FullName);
+                RunFile(subFile.FullName);
             }
 
             foreach (DirectoryInfo subDirectory in currentDirectory.GetDirectories())
@@ -794,7 +794,7 @@ namespace CmdInterp
         {
             // Both conditions are re-read on every check, so a shutdown elsewhere stops the loop
             // and batch runs at their next check.
-            get { return pathDisposed && ProjectToken.ApplicationIsShuttingDown == false; }
+            get { return pathDisposed && LifetimeManagement.ApplicationIsShuttingDown == false; }
         }
 
         #endregion
@@ -821,7 +821,7 @@ namespace CmdInterp
         /// <summary>
         /// Current command context
         /// </summary>
-        private MenuSite currentVersion;
+        private CmdLevel currentVersion;
 
         private int lastData;
 
@@ -834,7 +834,7 @@ namespace CmdInterp
         /// <summary>
         /// Root of the command tree
         /// </summary>
-        private readonly MenuSite myRootLevel = new MenuSite("ROOT", "The root level", false);
+        private readonly CmdLevel myRootLevel = new CmdLevel("ROOT", "The root level", false);
 
         /// <summary>
         /// Indicates whether the command interpreter loop is running.

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using System.Globalization;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A command level holding its commands and sub-levels in a dictionary,

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>Defines a parameterless function with no return value</summary>
     public delegate void TeltanexService();

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     public class BitmapToken : AssemblyDesigner
     {

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     ///   Represents the base class for either a <see cref="ToolbarScope"/>, which can serve as a level of <see cref="BuilderEditor"/>s, or a <see cref="XmlFileTree"/>, which implements a command the users can enter.

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>Delegate definition of a switch function that takes the parsed user arguments as an arg</summary>
     public delegate void ReferenceLoader(PluginInvoker args);

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// A leaf command: either a plain action, or an action with argument definitions that is only
   /// called when parsing them succeeds.

@@ -7,7 +7,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// CommandStream contains all the necessary for an application to use a command interpreter interface.
@@ -752,7 +752,7 @@ namespace CmdInterp
         /// <summary>
         /// Either EXIT or application shutdown ends the loop and any batch run.
         /// </summary>
-        private bool IsRunning => keepRunning && !PathScope.ApplicationIsShuttingDown;
+        private bool IsRunning => keepRunning && !LifetimeManagement.ApplicationIsShuttingDown;
         /// <summary>
         /// A property to tweak the number of failures, which can occur
         /// while parsing the command line.

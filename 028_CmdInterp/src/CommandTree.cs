@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
     public class CommandTree {
         private readonly XmlFileHelper[] switches;
         private readonly Dictionary<string, string> values = new Dictionary<string, string> ( );

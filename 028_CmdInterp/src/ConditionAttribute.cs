@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Defines an optional switch that is followed by a value, e.g. "-n value".

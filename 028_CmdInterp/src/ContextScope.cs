@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public class ContextScope : XmlFileHelper {
 		/// <summary>
 		/// help is a format string; braces in it must match helpArgs or string.Format throws.

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public abstract class TemplateQueue
 	{

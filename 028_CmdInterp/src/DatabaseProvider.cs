@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using Console = System.Console;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// <see cref="DatabaseProvider"/> is a class that encapsulates Commands and levels.

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// Callback signature that receives a parsed argument object.

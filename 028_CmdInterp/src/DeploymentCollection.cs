@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// DeploymentCollection is a Singleton class
@@ -640,7 +640,7 @@ namespace CmdInterp
         /// <summary>
         /// Shared by the console loop and batch runs so both stop on EXIT or application shutdown.
         /// </summary>
-        private bool PublishCondition => lastId && !DirectoryList.ApplicationIsShuttingDown;
+        private bool PublishCondition => lastId && !LifetimeManagement.ApplicationIsShuttingDown;
 
         /// <summary>
         /// Gets or sets the command failure tally.

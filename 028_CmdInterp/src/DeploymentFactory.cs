@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public class DeploymentFactory : Singleton<DeploymentFactory> {
 		const string BatchCommandName = "BATCH";
 		const string PriorityCommandName = "PRIORITY";

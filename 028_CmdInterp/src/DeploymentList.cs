@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// A command level: a case-insensitive table of commands and sublevels, always holding Help and,
   /// unless add_back is false, Quit.

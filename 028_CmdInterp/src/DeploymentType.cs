@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public static class DeploymentType {
 		public const int categorySet = 100;
 

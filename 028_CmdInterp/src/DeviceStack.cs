@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Immutable pair with value equality; two instances are equal when both components compare

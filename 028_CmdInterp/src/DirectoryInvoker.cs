@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
   /// <summary>
   /// 表示由标头和值字符串组成的不可变对象。

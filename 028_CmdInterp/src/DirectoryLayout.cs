@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public class DirectoryLayout<T> : IDisposable
 	{

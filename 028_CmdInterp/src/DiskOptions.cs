@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// Singleton command interpreter that holds the verb tree, the current level, and a cursor over
@@ -646,7 +646,7 @@ namespace CmdInterp
 		{
 			// The loop keeps going only until EXIT or BuildEmulator clears the flag, or the
 			// application begins to shut down.
-			get { return nextValues && !ServerDesigner.ApplicationIsShuttingDown; }
+			get { return nextValues && !LifetimeManagement.ApplicationIsShuttingDown; }
 		}
 	}
 }

@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>DiskSet class (for extension methods)</summary>
     public static class DiskSet

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// A class to hold items from a command line
   /// </summary>

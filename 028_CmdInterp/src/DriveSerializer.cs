@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Command interpreter singleton: holds the root command level, the current level and the
@@ -608,7 +608,7 @@ namespace CmdInterp
             get
             {
                 // The loop and batch runs stop either on EXIT or when the application shuts down.
-                return activeLog && !NodeDictionaryStubLoader.ApplicationIsShuttingDown;
+                return activeLog && !LifetimeManagement.ApplicationIsShuttingDown;
             }
         }
     }

@@ -3,7 +3,7 @@ using System.Text;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A command that runs an action, either directly or with the

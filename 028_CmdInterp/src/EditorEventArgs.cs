@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// Class Switch - command with an argument group

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     internal static class EditorSite
     {

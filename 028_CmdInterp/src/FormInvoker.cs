@@ -1,4 +1,4 @@
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public abstract class FormInvoker {
 		protected FormInvoker(string name, string help) {
 			Name = name;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// Helpers for printing long result arrays in pages.
   /// </summary>

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Extends arrays to display a static number of items at a time.
     /// </summary>
-    public static class FunctionSite
+    public static class ResultOutput
     {
         #region delegates
         /// <summary>
@@ -17,14 +17,14 @@ namespace CmdInterp
         /// <typeparam name="T">Type of the items.</typeparam>
         /// <param name="filter">Filter to apply.</param>
         /// <returns>The filtered items.</returns>
-        public delegate T[] DatabaseType<T>(OptionsScope<T> filter);
+        public delegate T[] GetResults<T>(Filter<T> filter);
 
         /// <summary>
         /// Filters a sequence of items.
         /// </summary>
         /// <typeparam name="T">Type of the items.</typeparam>
         /// <param name="input">Items to filter.</param>
-        public delegate IEnumerable<T> OptionsScope<T>(IEnumerable<T> input);
+        public delegate IEnumerable<T> Filter<T>(IEnumerable<T> input);
         #endregion
         #region Functions
 
@@ -37,7 +37,7 @@ namespace CmdInterp
         /// <param name="a">The items.</param>
         /// <param name="display">Delegate to call to display each item in the array.</param>
         /// <param name="pageSize">Number of items to display at a time. Default = 100.</param>
-        public static void RebuildNode<T>(
+        public static void PrintInBlocks<T>(
             this T[] a,
             Action<T> display,
             int pageSize = 100) where T : class
@@ -93,8 +93,8 @@ namespace CmdInterp
                     // get items for this page and call the delegate on them
                     foreach (var node in
                             parent
-                                .LoadMenuItem(pageSize)
-                                .RebuildNode())
+                                .TakeNext(pageSize)
+                                .WhereNotNull())
                     {
                         display(node);
                         x++;

@@ -2,7 +2,7 @@ using System.Linq;
 using System;
 
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     #region DELEGATE
     /// <summary>

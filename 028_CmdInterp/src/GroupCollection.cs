@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A class for defining various utility extension methods for the library

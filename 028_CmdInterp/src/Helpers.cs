@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Immutable pair compared by value. Two instances are equal when both components are equal

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Base class for defining command

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	// =====================================================
 	// An object that parses the argument list: normally the actual Commmandline seen on entry.

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public class LineAttribute : FormInvoker {
 		public const string valuesHeader = "Help";
 		public const string timerList = "Quit";

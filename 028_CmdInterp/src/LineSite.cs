@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Holds items keyed by a single character and selects or lists

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A mandatory argument to a command.

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ng = System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
 using System.Globalization;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// 用来表示命令采集类。
   /// </summary>
-  public class MenuSite : TreeNodeInvoker {
+  public class CmdLevel : CmdBase {
     /// <summary>
     /// 显示本层帮助。
     /// </summary>
@@ -21,36 +21,36 @@ namespace CmdInterp {
     /// 退出当前层。
     /// </summary>
     public const string fontEnabled = "Quit";
-    private MenuSite activeName;
+    private CmdLevel activeName;
     
     /// <summary>
-    /// 实例化 CmdInterp.MenuSite。
+    /// 实例化 CmdInterp.CmdLevel。
     /// </summary>
     /// <param name="currentCategory">名字。</param>
     /// <param name="generatorHeader">帮助文档。</param>
-    public MenuSite(string currentCategory, string generatorHeader)
+    public CmdLevel(string currentCategory, string generatorHeader)
         : this(currentCategory, generatorHeader, true) {
     }
     /// <summary>
     /// Keys compare case-insensitively through ActionDictionary, so "help" and "Help" count as the
     /// same command.
     /// </summary>
-    private readonly Dictionary<string, TreeNodeInvoker> categoryEnabled = new Dictionary<string, TreeNodeInvoker>(new ActionDictionary());
+    private readonly Dictionary<string, CmdBase> categoryEnabled = new Dictionary<string, CmdBase>(new ActionDictionary());
     
     /// <summary>
-    /// 实例化 CmdInterp.MenuSite。
+    /// 实例化 CmdInterp.CmdLevel。
     /// </summary>
     /// <param name="currentCategory">名字。</param>
     /// <param name="generatorHeader">帮助文档。</param>
     /// <param name="filterInitialized">是否添加退出命令。</param>
-    public MenuSite(string currentCategory, string generatorHeader, bool filterInitialized)
+    public CmdLevel(string currentCategory, string generatorHeader, bool filterInitialized)
         : base(currentCategory, generatorHeader) {
       // Help is always added; Quit is added only when requested, so a level built with false
       // cannot be left through Quit.
-      UnregisterActivator(new StoreEditor(optionsCache, "Show help for commands at this level",
+      AddCmd(new Cmd(optionsCache, "Show help for commands at this level",
         FreeIcon));
       if (filterInitialized) {
-        UnregisterActivator(new StoreEditor(fontEnabled, "Return to the level below",
+        AddCmd(new Cmd(fontEnabled, "Return to the level below",
           CloneComponent));
       }
     }
@@ -66,7 +66,7 @@ namespace CmdInterp {
       }
     }
 
-    private static bool BuildGroup(TreeNodeInvoker currentCategory) {
+    private static bool BuildGroup(CmdBase currentCategory) {
       string f = currentCategory.Name;
       // This is an ordinal, case-sensitive check against the two built-in names.
       if (f == optionsCache || f == fontEnabled) {
@@ -79,7 +79,7 @@ namespace CmdInterp {
     /// 获取或设置下一层io类。
     /// </summary>
     /// <returns>下一层io类。</returns>
-    public MenuSite LastLevel {
+    public CmdLevel LastLevel {
       get { return this.activeName; }
       set { this.activeName = value; }
     }
@@ -101,18 +101,18 @@ namespace CmdInterp {
     /// </summary>
     /// <param name="currentCategory">命名采集类。</param>
     /// <returns>当前采集层实例。</returns>
-    public MenuSite UnregisterActivator(TreeNodeInvoker currentCategory) {
+    public CmdLevel AddCmd(CmdBase currentCategory) {
       try {
         lock (categoryEnabled) {
           // A name that already exists, ignoring case, makes Add throw; the error is traced and
-          // rethrown only when ProcessUtil.UncheckPage is set.
+          // rethrown only when ProcessUtil.UnhandledExceptionsTerminateProcess is set.
           categoryEnabled.Add(currentCategory.Name, currentCategory);
         }
       } catch (Exception h) {
-        Singleton<AspectService>.Instance.ProcessBookmark.TraceEvent(
+        Singleton<Interp>.Instance.Trace.TraceEvent(
           TraceEventType.Error, 0,
           "Attempt to add command with name {0} to level {1} but it already exists {2}.", currentCategory.Name, Name, h);
-        if (ProcessUtil.UncheckPage) {
+        if (ProcessUtil.UnhandledExceptionsTerminateProcess) {
           throw;
         }
       }
@@ -125,7 +125,7 @@ namespace CmdInterp {
     /// </summary>
     /// <param name="currentCategory">命名采集。</param>
     /// <returns>bool型结果。</returns>
-    public bool ReduceDialog(TreeNodeInvoker currentCategory) {
+    public bool RemoveCmd(CmdBase currentCategory) {
       // Help and Quit are protected, so FreeIcon always has at least Help to list.
       if (BuildGroup(currentCategory)) {
         throw new InvalidOperationException(currentCategory.Name + " command can not be removed from any level.");
@@ -141,26 +141,26 @@ namespace CmdInterp {
     /// <param name="currentCategory">命名采集层。</param>
     /// <param name="generatorHeader">帮助文档。</param>
     /// <returns>当前采集层实例。</returns>
-    public MenuSite OpenWindow(string currentCategory, string generatorHeader = null) {
-      MenuSite f;
-      // The lock is reentrant, so the nested RegisterProcess and UnregisterActivator calls on this
+    public CmdLevel FindOrAddLevel(string currentCategory, string generatorHeader = null) {
+      CmdLevel f;
+      // The lock is reentrant, so the nested RegisterProcess and AddCmd calls on this
       // thread do not deadlock.
       lock (categoryEnabled) {
-        TreeNodeInvoker i = RegisterProcess(currentCategory);
+        CmdBase i = RegisterProcess(currentCategory);
         if (i != null) {
-          f = i as MenuSite;
+          f = i as CmdLevel;
           if (f == null) {
             Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", currentCategory);
             // When a plain command already holds the name, a new level is added under a timestamp
             // name instead, and that level is what gets returned.
-            UnregisterActivator(f = new MenuSite(DateTime.Now.ToString(CultureInfo.InvariantCulture),
+            AddCmd(f = new CmdLevel(DateTime.Now.ToString(CultureInfo.InvariantCulture),
               generatorHeader ?? "Command with same name as level in FindOrAddLevel"));
           }
           if (generatorHeader != null) {
             f.Help = generatorHeader;
           }
         } else {
-          UnregisterActivator(f = new MenuSite(currentCategory,
+          AddCmd(f = new CmdLevel(currentCategory,
             generatorHeader ?? "No help specified by FindOrAddLevel"));
         }
       }
@@ -172,8 +172,8 @@ namespace CmdInterp {
     /// </summary>
     /// <param name="currentCategory">命名采集名。</param>
     /// <returns>当前采集层实例。</returns>
-    public TreeNodeInvoker RegisterProcess(string currentCategory) {
-      TreeNodeInvoker f;
+    public CmdBase RegisterProcess(string currentCategory) {
+      CmdBase f;
       lock (categoryEnabled) {
         // An exact lookup through the case-insensitive comparer is tried first; the key scan is
         // only a fallback.
@@ -182,7 +182,7 @@ namespace CmdInterp {
         }
         string i = currentCategory.ToUpper();
         foreach (string k in CopyMemory) {
-          if (i == PathStack.BuildGroup(k)) {
+          if (i == k.UppercaseOnly()) {
             return categoryEnabled[k];
           }
         }
@@ -206,9 +206,9 @@ namespace CmdInterp {
         if (categoryEnabled.Count == 0) {
           return;
         }
-        if (!Singleton<AspectService>.Instance.EditMenuItem()) {
-          string f = Singleton<AspectService>.Instance.QuoteView();
-          TreeNodeInvoker i = RegisterProcess(f);
+        if (!Singleton<Interp>.Instance.EndOfLine()) {
+          string f = Singleton<Interp>.Instance.GetToken();
+          CmdBase i = RegisterProcess(f);
           if (i != null) {
             Console.WriteLine(i);
           } else {
@@ -217,16 +217,16 @@ namespace CmdInterp {
         } else {
           // The padding width is the longest command name at this level.
           int currentCategory = categoryEnabled.Values.OrderBy(node => node.Name.Length).Last().Name.Length;
-          Action<IEnumerable<TreeNodeInvoker>> ConnectStream = delegate (IEnumerable<TreeNodeInvoker> filter) {
-            foreach (TreeNodeInvoker k in filter) {
+          Action<IEnumerable<CmdBase>> ConnectStream = delegate (IEnumerable<CmdBase> filter) {
+            foreach (CmdBase k in filter) {
               Console.WriteLine(k.RegisterToolbox(currentCategory));
             }
           };
 
-          TreeNodeInvoker[] filter1 = categoryEnabled.Values.OrderBy(node => node.Name).ToArray();
+          CmdBase[] filter1 = categoryEnabled.Values.OrderBy(node => node.Name).ToArray();
           // Built-in commands are listed first, then a blank line, then the rest; each group is
           // sorted by name.
-          TreeNodeInvoker[] j = filter1.Where(BuildGroup).ToArray();
+          CmdBase[] j = filter1.Where(BuildGroup).ToArray();
           ConnectStream(j);
           Console.WriteLine();
           ConnectStream(filter1.Except(j));
@@ -237,7 +237,7 @@ namespace CmdInterp {
     private void CloneComponent() {
       // At the outermost level LastLevel is null, so Quit does nothing there.
       if (LastLevel != null) {
-        Singleton<AspectService>.Instance.SortAddin = LastLevel;
+        Singleton<Interp>.Instance.CurrentLevel = LastLevel;
       }
     }
   }

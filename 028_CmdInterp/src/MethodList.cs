@@ -1,6 +1,6 @@
 using System;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary> Type class that defines the arguments that a class or method can accept</summary>
     /// Used in conjunction with ArgProvider so that you can verify that user arguments are valid.

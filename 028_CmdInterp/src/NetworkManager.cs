@@ -1,6 +1,6 @@
 using System;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   public abstract class NetworkManager {
     protected
     NetworkManager (String name, String help) {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	/// <summary>
 	/// A command runs either a plain action or an action that takes a parsed argument tree, never
 	/// both.

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Immutable pair with value equality: two instances are equal when both header and

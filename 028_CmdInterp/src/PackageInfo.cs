@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// A mandatory argument, shown as &lt;name&gt;.
   /// </summary>

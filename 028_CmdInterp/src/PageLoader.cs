@@ -9,7 +9,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// This class supports the use of the command interpreter loop for testing
@@ -637,7 +637,7 @@ namespace CmdInterp
         {
             // The loop also ends when the application is shutting down, even if EXIT was never
             // given.
-            get { return batching && !DeviceSite.ApplicationIsShuttingDown; }
+            get { return batching && !LifetimeManagement.ApplicationIsShuttingDown; }
         }
 
         /// <summary>

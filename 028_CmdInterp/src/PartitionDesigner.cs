@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// Base for one argument definition of a command; CopyAddin consumes a value from args into
   /// foundArgs and returns false when a usage error was already printed.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   ///<summary>Splits argument lists into flag groups and single-letter options with values.</summary>
   static class PartitionManager {
     /// <summary>

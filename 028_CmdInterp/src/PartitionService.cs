@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// This class denotes an optional parameter to the command

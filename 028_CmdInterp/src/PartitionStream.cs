@@ -1,6 +1,6 @@
 using System;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     public class PartitionStream<T>
     {

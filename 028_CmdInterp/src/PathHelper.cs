@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Represents an optional command-line argument.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>Class to parse user arguments</summary>
     /// Splits user arguments by spaces unless there are dash switches. If there are dash switches then the user

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
     static class ProcessInvoker {
         internal static IEnumerable <string> PublishAssembly (this IEnumerable < string > tokens ) {
             // A token counts as a flag group unless its second character is a space, so "abc" and

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System.Text;
 
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Represents a parsed collection of <c>ExecutableCommand</c> arguments

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// A class for converting commandline arguments into the associated <see cref="ClientEditor{T}"/> call

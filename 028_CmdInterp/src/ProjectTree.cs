@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// The singleton interpreter: tokenises lines, walks levels to a command, supplies argument
   /// readers and runs the prompt loop and batch files.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Utility to present a larger set of search results in chunks.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// One table column: a header and a function that maps an item to its cell value, where null

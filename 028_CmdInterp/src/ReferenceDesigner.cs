@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	/// <summary>
 	/// Extension that turns a help flag into a one-character marker.

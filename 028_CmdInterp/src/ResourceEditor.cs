@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public class ResourceEditor : Singleton<ResourceEditor> {
         private const string batchCommandName = "BATCH";
         private const string priorityCommandName = "PRIORITY";

@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Single command interpreter that holds the tokens of the line being run and the current
@@ -605,7 +605,7 @@ namespace CmdInterp
         {
             get
             {
-                return running && !ServerList.ApplicationIsShuttingDown;
+                return running && !LifetimeManagement.ApplicationIsShuttingDown;
             }
         }
 

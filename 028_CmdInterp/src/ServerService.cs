@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public class ServerService : XmlFileHelper {
 		/// <summary>
 		/// help is formatted with helpArgs like ContextScope.

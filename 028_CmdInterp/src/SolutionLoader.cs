@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public abstract class SolutionLoader
 	{

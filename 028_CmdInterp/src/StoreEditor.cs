@@ -1,22 +1,22 @@
 using System;
 using System.Linq;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// 用来表示命令编辑器。
   /// </summary>
-  public class StoreEditor : TreeNodeInvoker {
-    private readonly ViewScope currentCategory;
-    private readonly ReferenceEventArgs generatorHeader;
-    private readonly XmlFileResolver[] filterInitialized;
+  public class Cmd : CmdBase {
+    private readonly CmdDelegate currentCategory;
+    private readonly CmdArgsDelegate generatorHeader;
+    private readonly Argument[] filterInitialized;
     
     /// <summary>
-    /// 实例化 CmdInterp.StoreEditor。
+    /// 实例化 CmdInterp.Cmd。
     /// </summary>
     /// <param name="currentCategory">名字字符串。</param>
     /// <param name="generatorHeader">描述信息字符串。</param>
     /// <param name="filterInitialized">执行命令委托。</param>
-    public StoreEditor(string currentCategory, string generatorHeader, ViewScope filterInitialized) :
+    public Cmd(string currentCategory, string generatorHeader, CmdDelegate filterInitialized) :
       base(currentCategory, generatorHeader) {
       // Exactly one execution path is set: the plain delegate here, and no resolvers.
       this.currentCategory = filterInitialized;
@@ -25,14 +25,14 @@ namespace CmdInterp {
     }
 
     /// <summary>
-    /// 实例化 CmdInterp.StoreEditor。
+    /// 实例化 CmdInterp.Cmd。
     /// </summary>
     /// <param name="currentCategory">名字字符串。</param>
     /// <param name="generatorHeader">描述信息字符串。</param>
     /// <param name="filterInitialized">执行命令委托。</param>
     /// <param name="firstUserData">命令的参数解析器。</param>
-    public StoreEditor(string currentCategory, string generatorHeader, ReferenceEventArgs filterInitialized,
-                  params XmlFileResolver[] firstUserData) :
+    public Cmd(string currentCategory, string generatorHeader, CmdArgsDelegate filterInitialized,
+                  params Argument[] firstUserData) :
                     base(currentCategory, generatorHeader) {
       // The resolver path clears the plain delegate; AddDisk chooses the path by whether the
       // resolver array is null.
@@ -50,7 +50,7 @@ namespace CmdInterp {
       if (filterInitialized == null) {
         this.currentCategory();
       } else {
-        ImageType f = new ImageType(this.filterInitialized);
+        UserArgumentValues f = new UserArgumentValues(this.filterInitialized);
         // The handler runs only when the arguments parsed as valid; otherwise nothing runs, but
         // the blank line is still printed.
         if (f.Valid) {
@@ -73,7 +73,7 @@ namespace CmdInterp {
         // column.
         int g = filterInitialized.OrderBy(currentCategory => currentCategory.ToString().Length).
             Last().ToString().Length;
-        foreach (XmlFileResolver h in filterInitialized) {
+        foreach (Argument h in filterInitialized) {
           f.AppendLine(h.AddDrive(g));
         }
       }

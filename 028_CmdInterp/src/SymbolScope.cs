@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
 	public class SymbolScope : ToolbarStream
 	{

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// An optional positional argument. It takes the first remaining positional value if there is

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Represents a set of values keyed by a character, with a few methods of convenience.

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Convenience extension methods, call them directly from

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// An optional argument, shown as [name]; it never fails.
   /// </summary>

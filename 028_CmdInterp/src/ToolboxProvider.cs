@@ -1,4 +1,4 @@
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     public class ToolboxProvider<T>
     {

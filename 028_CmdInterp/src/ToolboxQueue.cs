@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// The Toolbox base class holding only a name and help text

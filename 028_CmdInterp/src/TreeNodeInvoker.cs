@@ -1,17 +1,17 @@
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
   /// <summary>
   /// 用来表示命令采集层。主要包含了该层的基本命令，以及子层。
   /// </summary>
-  public abstract class TreeNodeInvoker {
+  public abstract class CmdBase {
     /// <summary>
-    /// 初始化 CmdInterp.TreeNodeInvoker。
+    /// 初始化 CmdInterp.CmdBase。
     /// </summary>
     /// <param name="currentCategory">命令采集名字。</param>
     /// <param name="generatorHeader">命令采集帮助文档。</param>
-    protected TreeNodeInvoker(string currentCategory, string generatorHeader) {
+    protected CmdBase(string currentCategory, string generatorHeader) {
       Name = currentCategory;
       Help = generatorHeader;
     }

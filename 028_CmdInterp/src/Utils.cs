@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     internal static class Utils
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     ///     Class <see cref="ViewDesigner{T}"/> can be used to encapsulate a list of methods for accessing

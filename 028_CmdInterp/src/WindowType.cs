@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary> Class that collects methods or subroutine details with switches</summary>
     /// Contains a collection of MethodList items that represent functions and subroutines

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CmdInterp {
+namespace PRIRORA.CmdInterp {
 	public abstract class XmlFileHelper {
 		protected XmlFileHelper(string name, string help) {
 			Name = name;

@@ -5,13 +5,13 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     /// <summary>
     /// Positional command arguments are mandatory, and have the form &lt;name&gt;,
     /// e.g., &lt;filepath&gt;.
     /// </summary>
-    public class PartitionSerializer : XmlFileResolver
+    public class MandatoryArgument : Argument
     {
         /// <summary>
         /// 
@@ -19,7 +19,7 @@ namespace CmdInterp
         /// <param name="currentCategory"></param>
         /// <param name="generatorHeader"></param>
         /// <param name="filterInitialized"></param>
-        public PartitionSerializer(string currentCategory, string generatorHeader, params object[] filterInitialized)
+        public MandatoryArgument(string currentCategory, string generatorHeader, params object[] filterInitialized)
             : base(currentCategory, string.Format(generatorHeader, filterInitialized))
         {
         }
@@ -30,7 +30,7 @@ namespace CmdInterp
         /// <param name="currentCategory"></param>
         /// <param name="generatorHeader"></param>
         /// <param name="filterInitialized"></param>
-        internal override bool ResolveCommand(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
+        internal override bool ExtractArgumentValue(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
         {
             // A mandatory argument with no token left fails resolution after printing a usage
             // message; it does not throw.
@@ -64,7 +64,7 @@ namespace CmdInterp
     /// Optional prefix command arguments are square-bracket surrounded list of arguments, like "[&lt;inputFilePath&gt;].
     /// We only can support one of these, of course, and it must be the last one specified.
     /// </summary>
-    public class OutlineCollection : XmlFileResolver
+    public class OptionalArgument : Argument
     {
         /// <summary>
         /// 
@@ -72,7 +72,7 @@ namespace CmdInterp
         /// <param name="currentCategory"></param>
         /// <param name="generatorHeader"></param>
         /// <param name="filterInitialized"></param>
-        public OutlineCollection(string currentCategory, string generatorHeader, params object[] filterInitialized)
+        public OptionalArgument(string currentCategory, string generatorHeader, params object[] filterInitialized)
             : base(currentCategory, string.Format(generatorHeader, filterInitialized))
         {
         }
@@ -83,7 +83,7 @@ namespace CmdInterp
         /// <param name="currentCategory"></param>
         /// <param name="generatorHeader"></param>
         /// <param name="filterInitialized"></param>
-        internal override bool ResolveCommand(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
+        internal override bool ExtractArgumentValue(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
         {
             // An empty list is accepted, leaving the name absent from the dictionary; callers must
             // check for the key.
@@ -158,9 +158,9 @@ namespace CmdInterp
         }
     }
 
-    public class EditorStack : XmlFileResolver
+    public class SwitchArgument : Argument
     {
-        public EditorStack(Char currentCategory, string generatorHeader, string filterInitialized, params object[] firstUserData)
+        public SwitchArgument(Char currentCategory, string generatorHeader, string filterInitialized, params object[] firstUserData)
             : base(generatorHeader, string.Format(filterInitialized, firstUserData))
         {
             SwitchChar = currentCategory;
@@ -168,7 +168,7 @@ namespace CmdInterp
 
         public Char SwitchChar { get; private set; }
 
-        internal override bool ResolveCommand(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
+        internal override bool ExtractArgumentValue(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
         {
             if (generatorHeader.FormatAction(SwitchChar))
             {
@@ -217,14 +217,14 @@ namespace CmdInterp
         }
     }
 
-    public class ClientDictionary : EditorStack
+    public class SwitchValueArgument : SwitchArgument
     {
-        public ClientDictionary(Char currentCategory, string generatorHeader, string filterInitialized, params object[] firstUserData)
+        public SwitchValueArgument(Char currentCategory, string generatorHeader, string filterInitialized, params object[] firstUserData)
             : base(currentCategory, generatorHeader, string.Format(filterInitialized, firstUserData))
         {
         }
 
-        internal override bool ResolveCommand(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
+        internal override bool ExtractArgumentValue(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized)
         {
             string forwardBase;
             if (generatorHeader.ResolveCommand(SwitchChar, out forwardBase))

@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
   /// <summary>
   /// 表示解析器基类。
   /// </summary>
-  public abstract class XmlFileResolver {
+  public abstract class Argument {
     private string currentCategory;
     private string generatorHeader;
 
     /// <summary>
     /// Subclasses implement this; the base class gives no behaviour for it.
     /// </summary>
-    internal abstract bool ResolveCommand(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized);
+    internal abstract bool ExtractArgumentValue(List<string> currentCategory, List<string> generatorHeader, Dictionary<string, string> filterInitialized);
 
     /// <summary>
     /// 构造函数。
     /// </summary>
     /// <param name="currentCategory">名字。</param>
     /// <param name="generatorHeader">帮助信息。</param>
-    protected XmlFileResolver(string currentCategory, string generatorHeader) {
+    protected Argument(string currentCategory, string generatorHeader) {
       // Overflow wraps instead of throwing because of unchecked; the fields are folded into the
       // hash in a fixed order, so swapping the header and value gives a different hash.
       this.Name = currentCategory;

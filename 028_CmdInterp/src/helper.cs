@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace CmdInterp
+namespace PRIRORA.CmdInterp
 {
     public delegate void AssistantQueue(PathManager args);
 

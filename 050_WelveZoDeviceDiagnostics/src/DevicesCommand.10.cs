@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;

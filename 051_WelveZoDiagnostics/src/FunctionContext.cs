@@ -12,6 +12,6 @@ namespace WelveZo.Diagnostics
         {
         }
 
-        public override CmdInterp.ToolbarStream BuildCmd { get { throw new NotSupportedException(); } }
+        public override PRIRORA.CmdInterp.ToolbarStream BuildCmd { get { throw new NotSupportedException(); } }
     }
 }

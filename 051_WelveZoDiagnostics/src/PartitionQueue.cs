@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;

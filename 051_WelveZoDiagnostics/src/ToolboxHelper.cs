@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation;

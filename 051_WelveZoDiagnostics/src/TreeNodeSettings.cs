@@ -1,5 +1,5 @@
 using SolteRen.ConMon;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;
 using System;

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.Severity;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.DanteStageBox;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

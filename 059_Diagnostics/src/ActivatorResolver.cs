@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Runtime;
 using System.Text;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

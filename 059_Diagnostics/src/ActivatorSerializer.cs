@@ -25,11 +25,11 @@ namespace Diagnostics
       // The interpreter table is disposed once the text is built, so a new one is made for every
       // call.
       using (
-        CmdInterp.ProjectToken<AssemblySet> interp = new CmdInterp.ProjectToken<AssemblySet>(
+        PRIRORA.CmdInterp.ProjectToken<AssemblySet> interp = new PRIRORA.CmdInterp.ProjectToken<AssemblySet>(
           new[]
           {
-            new CmdInterp.ClientEditor<AssemblySet>("name", property => property.Name),
-            new CmdInterp.ClientEditor<AssemblySet>("value", property => property.CloneServer)
+            new PRIRORA.CmdInterp.ClientEditor<AssemblySet>("name", property => property.Name),
+            new PRIRORA.CmdInterp.ClientEditor<AssemblySet>("value", property => property.CloneServer)
           }))
       {
         // Enumerates the properties here, so their values are read at this point rather than when

@@ -30,13 +30,13 @@ namespace Diagnostics
     /// <summary>
     /// Builds an Interpreter Command that interrogates the environment as specified by the Constructor.
     /// </summary>
-    public CmdInterp.RegistrySite CloneServer
+    public PRIRORA.CmdInterp.RegistrySite CloneServer
     {
       // A new command object is built on every read, so callers that add it to a menu each get
       // their own instance.
       get
       {
-        return new CmdInterp.PartitionTree(this.name, $"Displays the public properties of {this.type}", ShowProperties);
+        return new PRIRORA.CmdInterp.PartitionTree(this.name, $"Displays the public properties of {this.type}", ShowProperties);
       }
     }
 

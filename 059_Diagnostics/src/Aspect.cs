@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
 
@@ -43,12 +43,12 @@ namespace Diagnostics
         public static void ReduceBuilder()
         {
             DatabaseDictionary commands = Singleton<CommandStream>.Instance.AddFile("Threadtest", "The Thread Tester.");
-            commands.ResolvePackage(new AspectResolver("List", "List all known threads (-r for just running threads)", Aspect.ListThreads, new CmdInterp.OptionsInvoker('r', "running", "Show just running threads"), new CmdInterp.OptionsInvoker('c', "ctime", "Show in cumulative time order")));
-            commands.ResolvePackage(new AspectResolver("Stack", "Stack dump to the terminal (-r for just running threads)", Aspect.DumpStacks, new CmdInterp.OptionsInvoker('r', "running", "Show just running threads")));
-            commands.ResolvePackage(new AspectResolver("Thread", "<ID> Show stack trace for thread with the given ID", Aspect.ShowThreadStack, new CmdInterp.PackageInvoker("ID", "ID of thread to stack trace")));
+            commands.ResolvePackage(new AspectResolver("List", "List all known threads (-r for just running threads)", Aspect.ListThreads, new PRIRORA.CmdInterp.OptionsInvoker('r', "running", "Show just running threads"), new PRIRORA.CmdInterp.OptionsInvoker('c', "ctime", "Show in cumulative time order")));
+            commands.ResolvePackage(new AspectResolver("Stack", "Stack dump to the terminal (-r for just running threads)", Aspect.DumpStacks, new PRIRORA.CmdInterp.OptionsInvoker('r', "running", "Show just running threads")));
+            commands.ResolvePackage(new AspectResolver("Thread", "<ID> Show stack trace for thread with the given ID", Aspect.ShowThreadStack, new PRIRORA.CmdInterp.PackageInvoker("ID", "ID of thread to stack trace")));
             commands.ResolvePackage(new AspectResolver("PROfile", "Start/stop a basic profiler", Aspect.ToggleProfiler));
-            commands.ResolvePackage(new AspectResolver("DepthWatcher", "Start/stop stack depth watcher", Aspect.ToggleDepthWatcher, new CmdInterp.Activity("depth", "Max depth before we warn")));
-            commands.ResolvePackage(new AspectResolver("SETinterval", "<milliseconds> Set the profiler interval", Aspect.SetInterval, new CmdInterp.PackageInvoker("Interval", "Interval between profiler runs")));
+            commands.ResolvePackage(new AspectResolver("DepthWatcher", "Start/stop stack depth watcher", Aspect.ToggleDepthWatcher, new PRIRORA.CmdInterp.Activity("depth", "Max depth before we warn")));
+            commands.ResolvePackage(new AspectResolver("SETinterval", "<milliseconds> Set the profiler interval", Aspect.SetInterval, new PRIRORA.CmdInterp.PackageInvoker("Interval", "Interval between profiler runs")));
         }
         
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics
@@ -63,7 +63,7 @@ namespace Diagnostics
         public static void AddOutline()
             {
             // Add our commands
-            CmdInterp.TreeNodeInfo definitions = PRIRORA.UtilsLib.Singleton<DeploymentCollection>.Instance.ToggleOutline(
+            PRIRORA.CmdInterp.TreeNodeInfo definitions = PRIRORA.UtilsLib.Singleton<DeploymentCollection>.Instance.ToggleOutline(
                 "Threadtest", "The Thread Tester.");
             // A command to list all the threads created through threadtest
             definitions.OrderAspect(

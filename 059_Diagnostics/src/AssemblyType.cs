@@ -10,7 +10,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="AssemblyType"/>.
@@ -18,7 +18,7 @@ namespace Diagnostics {
 		/// <param name="profiler">Profiling starter.</param>
 		public AssemblyType(ActionStack profiler) {
 			this.profiler = profiler;
-			Cmd = new CmdInterp.EditorAttribute("START", "Starts profiling.", Start);
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("START", "Starts profiling.", Start);
 		}
 
 		void Start() {

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 
 namespace Diagnostics
@@ -83,7 +83,7 @@ namespace Diagnostics
         /// </summary>
         public static void AllocateEmulator()
         {
-            LineAttribute command = PRIRORA.UtilsLib.Singleton<CmdInterp.DeploymentFactory>.Instance.ResolveToolbar("Threadtest", "The Thread Tester.");
+            LineAttribute command = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.DeploymentFactory>.Instance.ResolveToolbar("Threadtest", "The Thread Tester.");
             command.ConnectFunction(new OptionsSet("List", "List all known threads (-r for just running threads)", ListThreads,
                 new DriveTree('r', "running", "Show just running threads")));
             command.ConnectFunction(new OptionsSet("Stack", "Stack dump to the terminal (-r for just running threads)", StackDump,

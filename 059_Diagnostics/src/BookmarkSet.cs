@@ -7,18 +7,18 @@ namespace Diagnostics
     {
         private const    string FilePathArg = "filePath";
 
-        public CmdInterp.NetworkScope CleanEditor
+        public PRIRORA.CmdInterp.NetworkScope CleanEditor
         {
             get
             {
                 // The file path argument is optional; when it is omitted, Write passes null and
                 // the standard config file is used.
-                return new CmdInterp.PaneEventArgs("Write", $"Writes configurable properties of {typeof(ProcessUtil)}", o => Write(o),
-                                                   new CmdInterp.DiskLayout(FilePathArg, "Optional path of the file to write to; omit to create/overwrite the standard config file."));
+                return new PRIRORA.CmdInterp.PaneEventArgs("Write", $"Writes configurable properties of {typeof(ProcessUtil)}", o => Write(o),
+                                                   new PRIRORA.CmdInterp.DiskLayout(FilePathArg, "Optional path of the file to write to; omit to create/overwrite the standard config file."));
             }
         }
 
-        private static void Write(CmdInterp.PluginInvoker o)
+        private static void Write(PRIRORA.CmdInterp.PluginInvoker o)
         {
             string filePath;
 

@@ -4,7 +4,7 @@ namespace Diagnostics
     using System.Collections.Generic;
     using System.Threading;
     using System.Diagnostics;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

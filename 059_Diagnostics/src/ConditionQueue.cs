@@ -1,5 +1,5 @@
 using System;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
 	/// <summary>Profiler sub-command for displaying the profiling status.</summary>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics {

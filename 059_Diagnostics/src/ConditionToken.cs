@@ -12,10 +12,10 @@ namespace Diagnostics {
 		readonly Dispatcher dispatcher;
 		readonly Dictionary<DispatcherPriority, ToolboxConverter> stats = new Dictionary<DispatcherPriority, ToolboxConverter>();
 
-		public ConditionToken(CmdInterp.AssemblyInfo commands, Dispatcher dispatcher, int reserved = 0) {
+		public ConditionToken(PRIRORA.CmdInterp.AssemblyInfo commands, Dispatcher dispatcher, int reserved = 0) {
 			this.dispatcher = dispatcher;
-			commands.Edit(new CmdInterp.EditorAttribute("Show", "Show useful stats from Dispatcher latency test", Show));
-			commands.Edit(new CmdInterp.EditorAttribute("Clear", "Clear (reset) Dispatcher latency test stats", Clear));
+			commands.Edit(new PRIRORA.CmdInterp.EditorAttribute("Show", "Show useful stats from Dispatcher latency test", Show));
+			commands.Edit(new PRIRORA.CmdInterp.EditorAttribute("Clear", "Clear (reset) Dispatcher latency test stats", Clear));
 
 			// Timers start in the constructor, so latency is measured from creation onwards.
 			Start();

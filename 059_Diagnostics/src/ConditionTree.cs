@@ -4,7 +4,7 @@ namespace Diagnostics
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp.QueueDesigner;
+    using PRIRORA.CmdInterp.QueueDesigner;
 
     /// <summary>
     /// Encapsulates a list of existing processors and supplies an interface that will allow the passing of inputs to the list.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
     ///<summary>Prints unique methods that have been called by dispatcher operations.</summary>

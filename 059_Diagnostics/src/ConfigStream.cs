@@ -8,13 +8,13 @@ namespace Diagnostics {
 		public ConfigStream(ActivityEventArgs Profiler) {
 			this.Profiler = Profiler;
 
-			Cmd = new CmdInterp.PartitionTree("START", "Starts profiling.", () => {
+			Cmd = new PRIRORA.CmdInterp.PartitionTree("START", "Starts profiling.", () => {
 				// Starting while already running is silently ignored, so nothing is printed.
 				if (Profiler.IsRunning) return;
 				Console.WriteLine(Profiler.FreeAssembly() ? "Dispatcher profiling started." : "Failed to start dispatcher profiling.");
 			});
 		}
 
-		public CmdInterp.PartitionTree Cmd { get; private set; }
+		public PRIRORA.CmdInterp.PartitionTree Cmd { get; private set; }
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

@@ -13,12 +13,12 @@ namespace Diagnostics
         /// </summary>
         public static void DeployCommand()
         {
-            PRIRORA.UtilsLib.Singleton<CmdInterp.DatabaseScope>.Instance.ConnectStore(
-                new CmdInterp.DatabaseSite("PROFiling", "Profiling")
-                    .SelectIcon(new CmdInterp.ToolbarOptions("ListSW", "List all registered profiling stopwatches.", new CmdInterp.StoreLayout(Utils.WindowQueueAspectToken.QuoteStub)))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("ShowSW", "<name> Show the details of the profiling stopwatch with this <name>", new CmdInterp.StoreLayout(ShowStopwatch)))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("ListC", "List all registered profiling counters.", new CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.ExitXmlFile)))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("ShowAllC", "Show all registered profiling counters.", new CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.UncheckRegistry)))
+            PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.ConnectStore(
+                new PRIRORA.CmdInterp.DatabaseSite("PROFiling", "Profiling")
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("ListSW", "List all registered profiling stopwatches.", new PRIRORA.CmdInterp.StoreLayout(Utils.WindowQueueAspectToken.QuoteStub)))
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("ShowSW", "<name> Show the details of the profiling stopwatch with this <name>", new PRIRORA.CmdInterp.StoreLayout(ShowStopwatch)))
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("ListC", "List all registered profiling counters.", new PRIRORA.CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.ExitXmlFile)))
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("ShowAllC", "Show all registered profiling counters.", new PRIRORA.CmdInterp.StoreLayout(Utils.MenuItemContextAspectToken.UncheckRegistry)))
                 );
         }
 
@@ -29,7 +29,7 @@ namespace Diagnostics
         {
             // The name comes from the command interpreter's current argument, so this only works
             // while a ShowSW command is being run.
-            string name = PRIRORA.UtilsLib.Singleton<CmdInterp.DatabaseScope>.Instance.FindDrive();
+            string name = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.FindDrive();
             Utils.WindowQueueAspectToken.ExtractTextFile(name);
         }
 

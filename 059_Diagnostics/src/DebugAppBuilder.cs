@@ -14,9 +14,9 @@ namespace Diagnostics
     /// Builds an interpreter command menu for the settings of <see cref="ProcessUtil"/>.
     /// </summary>
     /// <returns>Interpreter command menu for the settings of <see cref="ProcessUtil"/>.</returns>
-    public static CmdInterp.RegistrySite ClearLine()
+    public static PRIRORA.CmdInterp.RegistrySite ClearLine()
     {
-      CmdInterp.EmulatorProvider menu = new CmdInterp.EmulatorProvider("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
+      PRIRORA.CmdInterp.EmulatorProvider menu = new PRIRORA.CmdInterp.EmulatorProvider("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
       menu.RebuildDialog(new PaneConverter().CloneServer);
 
       // The Write command is only added to the menu when ProcessUtil.ToggleDrive is true at the
@@ -34,11 +34,11 @@ namespace Diagnostics
   {
     private const string FilePathArgument = "filePath";
 
-    public CmdInterp.RegistrySite RemovePlugin
+    public PRIRORA.CmdInterp.RegistrySite RemovePlugin
     {
       get
       {
-        return new CmdInterp.PartitionTree("Write", $"Writes configurable properties of {typeof(ProcessUtil)}", WriteSettings, new CmdInterp.ResourceSite[] { new CmdInterp.DriveList(FilePathArgument, "Optional path of the file to write to; omit to create/overwrite the standard config file.", new object[0]) });
+        return new PRIRORA.CmdInterp.PartitionTree("Write", $"Writes configurable properties of {typeof(ProcessUtil)}", WriteSettings, new PRIRORA.CmdInterp.ResourceSite[] { new PRIRORA.CmdInterp.DriveList(FilePathArgument, "Optional path of the file to write to; omit to create/overwrite the standard config file.", new object[0]) });
       }
     }
 
@@ -46,7 +46,7 @@ namespace Diagnostics
     /// The file path argument is optional; when it is absent the path is null, which is passed on
     /// so that the standard location is used.
     /// </summary>
-    private static void WriteSettings(CmdInterp.StubLoader args)
+    private static void WriteSettings(PRIRORA.CmdInterp.StubLoader args)
     {
       string filePath;
       if (!args.BuildQueue(FilePathArgument, out filePath))

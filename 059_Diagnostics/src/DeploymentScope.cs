@@ -9,7 +9,7 @@ namespace Diagnostics {
 
 		public DeploymentScope(ActivityEventArgs Profiler) {
 			this.Profiler = Profiler;
-			Cmd = new CmdInterp.PartitionTree("STatus", "Reports profiling status", () => {
+			Cmd = new PRIRORA.CmdInterp.PartitionTree("STatus", "Reports profiling status", () => {
 				// The never-run check comes first, so the later branches can assume a reset time
 				// exists.
 				if (!Profiler.JoinWindow) {
@@ -41,7 +41,7 @@ namespace Diagnostics {
 			});
 		}
 
-		public CmdInterp.PartitionTree Cmd { get; private set; }
+		public PRIRORA.CmdInterp.PartitionTree Cmd { get; private set; }
 
 		// Run info
 		void PrintStartTime() {

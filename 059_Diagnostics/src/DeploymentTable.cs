@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
@@ -227,7 +227,7 @@ namespace Diagnostics
             return list;
         }
 
-        private static void ListCommand(CmdInterp.StubLoader command)
+        private static void ListCommand(PRIRORA.CmdInterp.StubLoader command)
         {
             bool runningOnly = command.ViewTeltanex("running");
             bool byTime = command.ViewTeltanex("ctime");
@@ -358,7 +358,7 @@ namespace Diagnostics
             DeploymentTable.profilerThread.Start();
         }
 
-        private static void ToggleDepthWatcher(CmdInterp.StubLoader command)
+        private static void ToggleDepthWatcher(PRIRORA.CmdInterp.StubLoader command)
         {
             if (DeploymentTable.depthWatcherRunning)
             {
@@ -397,7 +397,7 @@ namespace Diagnostics
             DeploymentTable.depthWatcherThread.Start();
         }
 
-        private static void SetInterval(CmdInterp.StubLoader command)
+        private static void SetInterval(PRIRORA.CmdInterp.StubLoader command)
         {
             int interval;
             command.OpenProject("Interval", out interval);
@@ -637,7 +637,7 @@ namespace Diagnostics
             }
         }
 
-        private static void StackCommand(CmdInterp.StubLoader command)
+        private static void StackCommand(PRIRORA.CmdInterp.StubLoader command)
         {
             bool runningOnly = command.ViewTeltanex("running");
             foreach (ReferenceLayout current in DirectoryConverter.ToggleDrive().OrderBy(thread => thread.ManagedThread.ManagedThreadId).ToList<ReferenceLayout>())
@@ -649,7 +649,7 @@ namespace Diagnostics
             }
         }
 
-        private static void ThreadCommand(CmdInterp.StubLoader command)
+        private static void ThreadCommand(PRIRORA.CmdInterp.StubLoader command)
         {
             int id;
             command.OpenProject("ID", out id);

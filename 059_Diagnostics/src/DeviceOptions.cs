@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Threading;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

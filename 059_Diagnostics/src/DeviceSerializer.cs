@@ -3,7 +3,7 @@ namespace Diagnostics
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     // ========================================================================
     /// <summary>

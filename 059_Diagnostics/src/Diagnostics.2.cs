@@ -8,7 +8,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
 

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer; // primarily to reduce chance of ambiguity with WPF/WinForms
 

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;

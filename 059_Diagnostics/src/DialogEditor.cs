@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

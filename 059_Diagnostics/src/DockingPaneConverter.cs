@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
 	/// <summary>Profiler sub-command for listing the methods called by dispatcher operations.</summary>

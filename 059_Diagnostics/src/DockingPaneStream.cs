@@ -137,7 +137,7 @@ namespace Diagnostics {
 	public static class AddinSite {
 		public const string colorEnabled = ".csv";
 		public const string handlerMap = "filepath";
-		public static readonly CmdInterp.ToolboxQueue childCategory = new CmdInterp.Server('f', handlerMap, "Path of CSV file to export to.");
+		public static readonly PRIRORA.CmdInterp.ToolboxQueue childCategory = new PRIRORA.CmdInterp.Server('f', handlerMap, "Path of CSV file to export to.");
 
 		/// <summary>
 		/// Ensures that the given <see cref="string"/> ends with the <see cref="colorEnabled"/> extension.
@@ -201,7 +201,7 @@ namespace Diagnostics {
 		/// <param name="e">Items to export, one line each.</param>
 		/// <param name="tokens">An object containing CLI tokens for filepath to write to.</param>
 		/// <see cref="DockingPaneStream"/>
-		public static bool AttachNetwork<T>(this IEnumerable<T> e, CmdInterp.ToolbarCollection tokens)
+		public static bool AttachNetwork<T>(this IEnumerable<T> e, PRIRORA.CmdInterp.ToolbarCollection tokens)
 			where T : class {
 			/* Null path; do not write. */
 			if (!tokens.ResolveActivator(handlerMap, out var path))

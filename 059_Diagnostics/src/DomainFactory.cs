@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using System.Threading;
 using System.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.Runtime;
 using System.Collections.Generic;
 using System.Text;

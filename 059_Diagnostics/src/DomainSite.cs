@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -76,7 +76,7 @@ namespace Diagnostics
         public DomainSite(int nextPropStore = 0)
         {
 
-            CmdInterp.PartitionSerializer topMenu = PRIRORA.UtilsLib.Singleton<PathConverter>.Instance.OrderStream("Threadtest", "The Thread Tester.");
+            PRIRORA.CmdInterp.PartitionSerializer topMenu = PRIRORA.UtilsLib.Singleton<PathConverter>.Instance.OrderStream("Threadtest", "The Thread Tester.");
 
             topMenu.CheckMenuItem(new TreeNodeSerializer("RUn", "Show minimum and maximum run times", () => ShowRunTimes()));
             topMenu.CheckMenuItem(new TreeNodeSerializer("REset", "Reset minimum and maximum runtimes", () => ResetRunTimes()));

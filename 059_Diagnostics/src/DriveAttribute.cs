@@ -13,7 +13,7 @@ namespace Diagnostics
         /// <summary>
         /// Shared option definition for commands that support exporting to a file.
         /// </summary>
-        public static readonly CmdInterp.BuilderStack FilepathOption = new CmdInterp.PartitionScope( 'f', OptionName,
+        public static readonly PRIRORA.CmdInterp.BuilderStack FilepathOption = new PRIRORA.CmdInterp.PartitionScope( 'f', OptionName,
             "Path of CSV file to export to."
             );
 
@@ -93,7 +93,7 @@ namespace Diagnostics
                 : str.Substring( 0, Int16.MaxValue );
             }
 
-        public static bool ExportCSV<T>( this IEnumerable<T> items, CmdInterp.DriveInfo options ) where T : class
+        public static bool ExportCSV<T>( this IEnumerable<T> items, PRIRORA.CmdInterp.DriveInfo options ) where T : class
             {
             string filepath;
             // Returns false when no file path option was given, so callers can tell that nothing

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
 	public static class EditorStack {

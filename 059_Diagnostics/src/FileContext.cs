@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
   /// <summary>

@@ -3,7 +3,7 @@ namespace Diagnostics
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp.BuilderStream;
+    using PRIRORA.CmdInterp.BuilderStream;
 
     /// <summary>
     /// Represents an input stream that can be formed by concatenating other

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlTypes;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

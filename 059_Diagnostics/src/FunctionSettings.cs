@@ -4,7 +4,7 @@ namespace Diagnostics
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

@@ -26,13 +26,13 @@ namespace Diagnostics
 
         ///// Methods.
 
-        public CmdInterp.NetworkScope PublishProject
+        public PRIRORA.CmdInterp.NetworkScope PublishProject
         {
             get
             {
                 // Builds a fresh command object on every read; the description names the type
                 // given to the constructor.
-                return new CmdInterp.PaneEventArgs(cmdName, $"Displays the public properties of {type}", ShowProperties);
+                return new PRIRORA.CmdInterp.PaneEventArgs(cmdName, $"Displays the public properties of {type}", ShowProperties);
             }
         }
 

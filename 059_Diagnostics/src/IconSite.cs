@@ -7,7 +7,7 @@ using System.Threading;
 
 using PerformanceCounterCategory = System.Diagnostics.PerformanceCounterCategory;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 

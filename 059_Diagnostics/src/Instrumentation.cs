@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using PRIRORA.UtilsLib;
 
@@ -14,7 +14,7 @@ namespace Diagnostics
     {
         public static void RemoveImage()
         {
-            PRIRORA.UtilsLib.Singleton<CmdInterp.StoreProvider>.Instance.LoadToolbar(new CmdInterp.ToolbarScope("PROFiling", "Profiling")
+            PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.StoreProvider>.Instance.LoadToolbar(new PRIRORA.CmdInterp.ToolbarScope("PROFiling", "Profiling")
                 .UnregisterNode(new XmlFileTree("ListSW", "List all registered profiling stopwatches.", Utils.FunctionSerializer.DetachContext))
                 .UnregisterNode(new XmlFileTree("ShowSW", "<name> Show the details of the profiling stopwatch with this <name>", Diagnostics.XmlFileEventArgs.ShowStopwatch))
                 .UnregisterNode(new XmlFileTree("ListC",  "List all registered profiling counters.", Utils.MenuStack.CopyComponent))
@@ -23,15 +23,15 @@ namespace Diagnostics
         }
         private static void ShowStopwatch()
         {
-            Utils.FunctionSerializer.InsertServer(PRIRORA.UtilsLib.Singleton<CmdInterp.StoreProvider>.Instance.Process());
+            Utils.FunctionSerializer.InsertServer(PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.StoreProvider>.Instance.Process());
         }
     }
 
     /// <summary>Applies a chain of filters to the items supplied by a pane token.</summary>
     public class MenuItemInfo<T0>:IDisposable
     {
-        private CmdInterp.ContextInfo.PaneToken<T0> source;
-        public MenuItemInfo(CmdInterp.ContextInfo.PaneToken<T0> paneToken)
+        private PRIRORA.CmdInterp.ContextInfo.PaneToken<T0> source;
+        public MenuItemInfo(PRIRORA.CmdInterp.ContextInfo.PaneToken<T0> paneToken)
         {
             this.source = paneToken;
         }

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.ComponentModel;
 using System.Runtime;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -14,7 +14,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="MenuItemOptions"/>.
@@ -23,14 +23,14 @@ namespace Diagnostics {
 		public MenuItemOptions(ActionStack profiler) {
 			// All subcommands share this one monitor collection taken from the profiler.
 			monitors = profiler.ProcessDrive.OrderPackage;
-			Cmd = new CmdInterp.EditorAttribute("MONitor", "Configures monitoring of calls to be made by operations on the dispatcher queue; provide no arguments to see a summary.", Execute,
-				new CmdInterp.PartitionService(MethodToken, "Displays monitoring data for a given partial method name."),
-				new CmdInterp.Server('r', RegisterToken, "Registers monitoring of calls to methods containing given string."),
-				new CmdInterp.Server('d', DeregisterToken, "Deregisters monitoring of calls to methods containing given string."),
-				new CmdInterp.BuilderTree('c', ClearToken, "Clear by deregistering all monitoring.")
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("MONitor", "Configures monitoring of calls to be made by operations on the dispatcher queue; provide no arguments to see a summary.", Execute,
+				new PRIRORA.CmdInterp.PartitionService(MethodToken, "Displays monitoring data for a given partial method name."),
+				new PRIRORA.CmdInterp.Server('r', RegisterToken, "Registers monitoring of calls to methods containing given string."),
+				new PRIRORA.CmdInterp.Server('d', DeregisterToken, "Deregisters monitoring of calls to methods containing given string."),
+				new PRIRORA.CmdInterp.BuilderTree('c', ClearToken, "Clear by deregistering all monitoring.")
 			);
 		}
-		void Execute(CmdInterp.ToolbarCollection tokens) {
+		void Execute(PRIRORA.CmdInterp.ToolbarCollection tokens) {
 			// Only the first matching option runs; the order is method, register, deregister,
 			// clear, then the list.
 			if (tokens.ResolveActivator(MethodToken, out var eStr))

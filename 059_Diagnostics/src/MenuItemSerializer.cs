@@ -12,7 +12,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="MenuItemSerializer"/>.
@@ -20,14 +20,14 @@ namespace Diagnostics {
 		/// <param name="resetTimer">Resetter to expose via the CLI.</param>
 		public MenuItemSerializer(WindowProvider resetTimer) {
 			this.resetTimer = resetTimer;
-			Cmd = new CmdInterp.EditorAttribute("AUTOreset", "Configures auto-resetting of Dispatcher profiling; provide no arguments to see a summary.", Execute,
-				new CmdInterp.PartitionService(ModeToken, "Set the profiler reset mode to {0}.", ModeValues),
-				new CmdInterp.Server('d', DurationToken, "Set the duration (in seconds) between auto-resets.")
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("AUTOreset", "Configures auto-resetting of Dispatcher profiling; provide no arguments to see a summary.", Execute,
+				new PRIRORA.CmdInterp.PartitionService(ModeToken, "Set the profiler reset mode to {0}.", ModeValues),
+				new PRIRORA.CmdInterp.Server('d', DurationToken, "Set the duration (in seconds) between auto-resets.")
 			);
 		}
 
 		/// <param name="tokens">Tokens from the CLI.</param>
-		void Execute(CmdInterp.ToolbarCollection tokens) {
+		void Execute(PRIRORA.CmdInterp.ToolbarCollection tokens) {
 			// Mode takes precedence; when a mode is given any duration is ignored.
 			if (tokens.ResolveActivator(ModeToken, out var mode)) {
 				switch (mode.ToLower()) {

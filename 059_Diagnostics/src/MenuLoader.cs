@@ -11,7 +11,7 @@ namespace Diagnostics
     using System.Runtime;
     using System.Text;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
     using PRIRORA.Severity;
 

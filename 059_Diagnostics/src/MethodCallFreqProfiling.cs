@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Timers;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics
@@ -67,7 +67,7 @@ namespace Diagnostics
         private readonly System.Collections.Generic.Dictionary<System.Threading.ThreadPriority, LatencyStats> latencies = new System.Collections.Generic.Dictionary<ThreadPriority, LatencyStats>();
         public ContextAttribute(int startDelaySec = 0)
         {
-            var toolbar = Singleton<CmdInterp.StoreProvider>.Instance.EditDockingPane("Threadtest", "The Thread Tester.");
+            var toolbar = Singleton<PRIRORA.CmdInterp.StoreProvider>.Instance.EditDockingPane("Threadtest", "The Thread Tester.");
             toolbar.UnregisterNode(new XmlFileTree("RUn", "Show minimum and maximum run times", ShowRunTimes));
             toolbar.UnregisterNode(new XmlFileTree("REset", "Reset minimum and maximum runtimes", ResetRunTimes));
             toolbar.UnregisterNode(new XmlFileTree("Chaos", "Try and cause an unhandled exception", CauseChaos));

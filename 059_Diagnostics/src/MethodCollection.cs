@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Text;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.Threading;
 
 namespace Diagnostics
@@ -444,7 +444,7 @@ namespace Diagnostics
             keywordsHeader = handlerMap;
             nameCache = childCategory;
 
-            var root = Singleton<CmdInterp.DiskOptions>.Instance.EditCondition( "Garbage", "Garbage collection tests" );
+            var root = Singleton<PRIRORA.CmdInterp.DiskOptions>.Instance.EditCondition( "Garbage", "Garbage collection tests" );
             root.Edit( new EditorAttribute( "Show", "Show garbage collector settings", RebuildClient ) );
             root.Edit( new EditorAttribute( "SETLatency", "Sets latency mode", NavigateDatabase, new LineService( "mode", "Latency mode to use (" + ChangeTemplate( typeof( System.Runtime.GCLatencyMode ) ) + ")" ) ) );
             root.Edit( new EditorAttribute( "COllect", "Force garbage collector to run", GenerateSymbol, 

@@ -3,7 +3,7 @@ namespace Diagnostics
     using System;
     using System.Diagnostics;
     using System.Timers;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

@@ -8,7 +8,7 @@ namespace Diagnostics
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
     using Utils;
 

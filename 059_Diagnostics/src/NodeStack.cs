@@ -5,7 +5,7 @@ namespace Diagnostics
 	using System.Diagnostics;
 	using System.Threading;
 	using PRIRORA.UtilsLib;
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 	using Utils;
 
 	/// <summary>

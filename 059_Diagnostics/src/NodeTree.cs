@@ -11,7 +11,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="NodeTree"/>.
@@ -19,13 +19,13 @@ namespace Diagnostics {
 		/// <param name="profiler">Delegate for resetting to expose via the CLI.</param>
 		public NodeTree(ActionStack profiler) {
 			this.profiler = profiler;
-			Cmd = new CmdInterp.EditorAttribute("Reset", "Resets profiling.", Execute,
-				new CmdInterp.BuilderTree('m', ModeToken, "Displays the reset mode.")
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("Reset", "Resets profiling.", Execute,
+				new PRIRORA.CmdInterp.BuilderTree('m', ModeToken, "Displays the reset mode.")
 			);
 		}
 
 		/// <param name="tokens">Tokens from CLI.</param>
-		void Execute(CmdInterp.ToolbarCollection tokens) {
+		void Execute(PRIRORA.CmdInterp.ToolbarCollection tokens) {
 			// With the mode flag only the reset mode is shown; no reset happens.
 			if (tokens.OrderPackage(ModeToken))
 				Console.WriteLine("Reset mode is {0}.", profiler.UncheckQueue.OrderPackage ? "automatic" : "manual");

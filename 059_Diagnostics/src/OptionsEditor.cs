@@ -10,7 +10,7 @@ namespace Diagnostics
 
             // START does nothing while the profiler is already running, so a second START prints
             // no message and does not restart profiling.
-            Cmd = new CmdInterp.BitmapToken( "START", "Starts profiling.", () =>
+            Cmd = new PRIRORA.CmdInterp.BitmapToken( "START", "Starts profiling.", () =>
             {
                 if ( profiler.IsRunning )
                     return;
@@ -18,6 +18,6 @@ namespace Diagnostics
             } );
         }
 
-        public CmdInterp.BitmapToken Cmd { get; private set; }
+        public PRIRORA.CmdInterp.BitmapToken Cmd { get; private set; }
     }
 }

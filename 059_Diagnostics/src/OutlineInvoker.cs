@@ -1,6 +1,6 @@
 using System;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using CmdInterp.DirectoryStream;
+using PRIRORA.CmdInterp.DirectoryStream;
 
 namespace Diagnostics
 {

@@ -10,7 +10,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="Page"/>.
@@ -18,7 +18,7 @@ namespace Diagnostics {
 		/// <param name="profiler">Profiling stopper.</param>
 		public Page(ActionStack profiler) {
 			this.profiler = profiler;
-			Cmd = new CmdInterp.EditorAttribute("STOP", "Stops profiling.", Stop);
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("STOP", "Stops profiling.", Stop);
 		}
 
 		void Stop() {

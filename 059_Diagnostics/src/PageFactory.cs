@@ -4,8 +4,8 @@ namespace Diagnostics
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp;
-    using CmdInterp.TreeNodeTable;
+    using PRIRORA.CmdInterp;
+    using PRIRORA.CmdInterp.TreeNodeTable;
 
     ///<summary>
     /// An asyncronous method finder. Create an expression tree from code provided from

@@ -7,7 +7,7 @@ using System.Threading;
 
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

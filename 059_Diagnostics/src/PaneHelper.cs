@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using CmdInterp.ServerType;
-using CmdInterp;
+using PRIRORA.CmdInterp.ServerType;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics

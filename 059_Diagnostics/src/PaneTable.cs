@@ -5,7 +5,7 @@ namespace Diagnostics
     using System.Diagnostics;
     using System.Linq;
     using System.Timers;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

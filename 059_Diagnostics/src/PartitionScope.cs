@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -1,7 +1,7 @@
 namespace Diagnostics
 {
     using PRIRORA.UtilsLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Utils;
 
     /// <summary>

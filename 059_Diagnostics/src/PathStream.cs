@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 

@@ -5,7 +5,7 @@ namespace Diagnostics
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Utils;
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace Diagnostics
 
             // STOP does nothing unless the profiler is running; if the stop call fails, a failure
             // message is printed instead.
-            Cmd = new CmdInterp.BitmapToken( "STOP", "Stops profiling.", () =>
+            Cmd = new PRIRORA.CmdInterp.BitmapToken( "STOP", "Stops profiling.", () =>
             {
                 if ( profiler.IsRunning == false )
                     return;
@@ -18,6 +18,6 @@ namespace Diagnostics
             } );
         }
 
-        public CmdInterp.BitmapToken Cmd { get; private set; }
+        public PRIRORA.CmdInterp.BitmapToken Cmd { get; private set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Diagnostics
     using System.Linq;
     using System.Timers;
     using System.Windows.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Timer = System.Timers.Timer;
 
     #region Automatic Reset

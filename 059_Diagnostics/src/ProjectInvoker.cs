@@ -1,6 +1,6 @@
 namespace Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
     using Utils;
 

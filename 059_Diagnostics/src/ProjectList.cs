@@ -1,6 +1,6 @@
 namespace Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

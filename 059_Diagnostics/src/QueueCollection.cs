@@ -1,6 +1,6 @@
 using System;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics {
     ///<summary>Configures monitoring of calls to be made by operations on the dispatcher queue.</summary>

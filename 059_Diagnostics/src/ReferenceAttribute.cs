@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime;
 using System.Text;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

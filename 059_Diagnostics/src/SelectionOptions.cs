@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 

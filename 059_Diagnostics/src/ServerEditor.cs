@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 
 using PRIRORA.Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics
@@ -97,7 +97,7 @@ namespace Diagnostics
       garbageCmd.ConnectFunction(
         new OptionsSet("GRAB", "Grab some memory", GrabMemory,
                        new ContextScope("bytes", "Size in bytes of chunk to grab"),
-                       new CmdInterp.ServerService("num", "Number of chunks to grab")));
+                       new PRIRORA.CmdInterp.ServerService("num", "Number of chunks to grab")));
 
       // Starting value for the 100 MB change report, so the first trace appears only after a real
       // change.

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics

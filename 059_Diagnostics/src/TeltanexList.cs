@@ -11,7 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 

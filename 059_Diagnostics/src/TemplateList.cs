@@ -1,5 +1,5 @@
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace Diagnostics
 {

@@ -20,13 +20,13 @@ namespace Diagnostics
     /// <param name="menu">Interpreter menu to which the Show and Clear commands are added.</param>
     /// <param name="dispatcher">Dispatcher on which latency will be measured. If null, nothing is measured.</param>
     /// <param name="windowSize">Window size in number of samples; not used.</param>
-    public TemplateResolver(CmdInterp.EmulatorProvider menu, Dispatcher dispatcher, int windowSize = 0)
+    public TemplateResolver(PRIRORA.CmdInterp.EmulatorProvider menu, Dispatcher dispatcher, int windowSize = 0)
     {
       // A null dispatcher still registers the menu commands; StartTimers then creates no timers,
       // so Show prints nothing and Clear does nothing.
       this.dispatcher = dispatcher;
-      menu.RebuildDialog(new CmdInterp.PartitionTree("Show", "Show useful stats from Dispatcher latency test", ShowStats));
-      menu.RebuildDialog(new CmdInterp.PartitionTree("Clear", "Clear (reset) Dispatcher latency test stats", ClearStats));
+      menu.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("Show", "Show useful stats from Dispatcher latency test", ShowStats));
+      menu.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("Clear", "Clear (reset) Dispatcher latency test stats", ClearStats));
 
       StartTimers();
     }

@@ -5,7 +5,7 @@ namespace Diagnostics
     using System.Linq;
     using System.Reflection;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// Provides name-value tables of static properties

@@ -3,7 +3,7 @@ namespace Diagnostics
 #region Using Directives
 
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 

@@ -5,7 +5,7 @@ namespace Diagnostics
     using System.Diagnostics;
     using System.Diagnostics.PerformanceData;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using Utils;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
 

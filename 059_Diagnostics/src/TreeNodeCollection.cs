@@ -19,12 +19,12 @@ namespace Diagnostics
 
         ///// (Con|De)structors.
 
-        public TreeNodeCollection(CmdInterp.TreeNodeInfo root, Dispatcher dispatcher, int unused = 0)
+        public TreeNodeCollection(PRIRORA.CmdInterp.TreeNodeInfo root, Dispatcher dispatcher, int unused = 0)
         {
             this.dispatcher = dispatcher;
 
-            root.OrderAspect(new CmdInterp.PaneEventArgs("Show", "Show useful stats from Dispatcher latency test", Show));
-            root.OrderAspect(new CmdInterp.PaneEventArgs("Clear", "Clear (reset) Dispatcher latency test stats", Clear));
+            root.OrderAspect(new PRIRORA.CmdInterp.PaneEventArgs("Show", "Show useful stats from Dispatcher latency test", Show));
+            root.OrderAspect(new PRIRORA.CmdInterp.PaneEventArgs("Clear", "Clear (reset) Dispatcher latency test stats", Clear));
 
             // With a null dispatcher the commands are still registered, but Show prints nothing.
             StartTimers();

@@ -7,13 +7,13 @@ namespace Diagnostics {
 
 		public TreeNodeEditor(ActivityEventArgs Profiler) {
 			this.Profiler = Profiler;
-			Cmd = new CmdInterp.PartitionTree("STOP", "Stops profiling.", () => {
+			Cmd = new PRIRORA.CmdInterp.PartitionTree("STOP", "Stops profiling.", () => {
 				// Stopping while not running is silently ignored, so nothing is printed.
 				if (!Profiler.IsRunning) return;
 				Console.WriteLine(Profiler.ProcessSymbol() ? "Dispatcher profiling stopped." : "Failed to stop dispatcher profiling.");
 			});
 		}
 
-		public CmdInterp.PartitionTree Cmd { get; private set; }
+		public PRIRORA.CmdInterp.PartitionTree Cmd { get; private set; }
 	}
 }

@@ -8,7 +8,7 @@ namespace Diagnostics
   using System.Reflection;
   using System.Runtime.CompilerServices;
   using System.Text;
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
 
   /// <summary>
   /// Provides a means of constructing a csv file representation of an <see cref="IEnumerable{T}"/>.

@@ -14,7 +14,7 @@ namespace Diagnostics {
 		/// <summary>
 		/// Gets the <see cref="CmdInterp.EditorAttribute"/> representing this console action.
 		/// </summary>
-		public CmdInterp.EditorAttribute Cmd { get; private set; }
+		public PRIRORA.CmdInterp.EditorAttribute Cmd { get; private set; }
 
 		/// <summary>
 		/// Initializes a new <see cref="WindowQueue"/>.
@@ -22,15 +22,15 @@ namespace Diagnostics {
 		/// <param name="profiler">Monitor to enumerate method calls for.</param>
 		public WindowQueue(ActionStack profiler) {
 			this.profiler = profiler;
-			Cmd = new CmdInterp.EditorAttribute("METHods", "Prints unique methods that have been called by dispatcher operations.", PrintMethods,
-				new CmdInterp.PartitionService(FilterToken, "Only methods containing the provided string will be displayed.")
+			Cmd = new PRIRORA.CmdInterp.EditorAttribute("METHods", "Prints unique methods that have been called by dispatcher operations.", PrintMethods,
+				new PRIRORA.CmdInterp.PartitionService(FilterToken, "Only methods containing the provided string will be displayed.")
 			);
 		}
 
 		readonly ActionStack profiler;
 
 		/// <param name="tokens">Tokens from CLI.</param>
-		void PrintMethods(CmdInterp.ToolbarCollection tokens) {
+		void PrintMethods(PRIRORA.CmdInterp.ToolbarCollection tokens) {
 			// The filter is case-sensitive because string.Contains uses ordinal comparison.
 			var methods = profiler.ConnectSymbol.DisposeToolbar.AsEnumerable();
 			if (tokens.ResolveActivator(FilterToken, out string str))

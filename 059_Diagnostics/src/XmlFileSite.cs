@@ -6,9 +6,9 @@ namespace Diagnostics
         /// Builds the ProcessUtil command group; the Write command is added only when
         /// ProcessUtil.BuildSymbol is true.
         /// </summary>
-        public static CmdInterp.TemplateQueue UnregisterMemory()
+        public static PRIRORA.CmdInterp.TemplateQueue UnregisterMemory()
         {
-            var commands = new CmdInterp.DatabaseDictionary("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
+            var commands = new PRIRORA.CmdInterp.DatabaseDictionary("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
             commands.ResolvePackage(new SelectionService().UncheckSymbol);
             if (PRIRORA.UtilsLib.ProcessUtil.BuildSymbol)
             {

@@ -3,7 +3,7 @@ namespace PRIRORA.UtilsLib
 	using System;
 	using System.IO;
 
-	public static class ByteArrayExtensions
+	public static class BinaryReaderHelpers
 	{
 		/// <summary>
 		/// Reverses the array in place and returns the same array, so callers must not reuse the

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.Blacklight.GenericControl.Diagnostics;
 using PRIRORA.ConsoleIO.Diagnostics;

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Globalization;
 using System.Linq;
 using AudioServer;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ConnectivityDiscovery;
 using GenericFunction;
 using IODevice;

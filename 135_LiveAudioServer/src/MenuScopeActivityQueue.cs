@@ -15,7 +15,7 @@ namespace LiveAudioServer
     internal sealed class MenuScopeActivityQueue : IProvidesBulkIoCmdLevel, IProvidesBlacklightCmdLevel
     {
         //--------------------------------------------------------------
-        CmdInterp.CmdLevel IProvidesBulkIoCmdLevel.CmdLevel
+        PRIRORA.CmdInterp.CmdLevel IProvidesBulkIoCmdLevel.CmdLevel
         //--------------------------------------------------------------
         {
             get
@@ -27,7 +27,7 @@ namespace LiveAudioServer
         }
 
         //--------------------------------------------------------------
-        CmdInterp.CmdLevel IProvidesBlacklightCmdLevel.CmdLevel
+        PRIRORA.CmdInterp.CmdLevel IProvidesBlacklightCmdLevel.CmdLevel
         //--------------------------------------------------------------
         {
             get

@@ -303,8 +303,8 @@ namespace LiveAudioServer
         TimeSpan startupDuration = DateTime.Now - startTime;
         Console.WriteLine("The service is ready! Startup took {0}", startupDuration.ToString("mm\\:ss\\.f"));
 
-        Singleton<CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(new CmdInterp.TeltanexScope("SHOWinit", "Show how long init took", new CmdInterp.PartitionInfo(ShowInitTimes)));
-        Singleton<CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(new CmdInterp.TeltanexScope("SHTEST", "shutdown feedback test", new CmdInterp.PartitionInfo(BeginClose)));
+        Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(new PRIRORA.CmdInterp.TeltanexScope("SHOWinit", "Show how long init took", new PRIRORA.CmdInterp.PartitionInfo(ShowInitTimes)));
+        Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(new PRIRORA.CmdInterp.TeltanexScope("SHTEST", "shutdown feedback test", new PRIRORA.CmdInterp.PartitionInfo(BeginClose)));
 
         // This is the only step started with AsyncInit; every other step uses Init.
         StartupTimer.AsyncInit("Thread Test", () =>
@@ -366,7 +366,7 @@ namespace LiveAudioServer
     private static void RunCommandInterpreter()
     {
       Utils.StoreEventArgsStubLoader.QuoteOptions();
-      Singleton<CmdInterp.DriveSerializer>.Instance.DetachDatabaseAndTestStream(Environment.GetCommandLineArgs(), "-B");
+      Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.DetachDatabaseAndTestStream(Environment.GetCommandLineArgs(), "-B");
     }
 
     private static void ReportThreadTest(string message)

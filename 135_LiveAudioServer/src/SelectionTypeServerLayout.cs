@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using AudioServer;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using EmbeddedUtils;
 using GenericFunction;
 using ModalDialog;

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.LiveDanteExpansion.DualDomain.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib;

@@ -8,6 +8,6 @@ namespace LiveDanteExpansion.DualDomain
   internal abstract class LdeCommandBase : ICommand
   {
     protected LdeCommandBase() {}
-    CmdInterp.CmdBase ICommand.Cmd { get { throw new System.NotSupportedException(); } }
+    PRIRORA.CmdInterp.CmdBase ICommand.Cmd { get { throw new System.NotSupportedException(); } }
   }
 }

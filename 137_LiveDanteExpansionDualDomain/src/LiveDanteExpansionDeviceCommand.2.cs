@@ -1,7 +1,7 @@
 namespace LiveDanteExpansion.DualDomain
 {
   using System.ComponentModel.Composition;
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
   using Diagnostics;
   using TempestDante.IODevice.Diagnostics;
   using UtilsLib.Composition;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Globalization;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using MeterDataManager;
 using PRIRORA.NetworkDatabaseLib;

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using AssignerGroups;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using EmbeddedUtils;
 using FrontPanel.Shared;

@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
 using System.Threading.Tasks;
 using Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace MetersDisplay
 {

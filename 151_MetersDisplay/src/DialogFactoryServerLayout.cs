@@ -1,6 +1,6 @@
 #region using
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using EmbeddedUtils;
 using GraphicsAssigner;

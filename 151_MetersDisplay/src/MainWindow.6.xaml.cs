@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using GraphicsAssigner;
 using System;
 using System.Windows;

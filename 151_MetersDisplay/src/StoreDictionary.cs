@@ -1,6 +1,6 @@
 using EmbeddedUtils;
 using PRIRORA.RalneRen;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System;
 using System.Runtime;
 using System.Windows;

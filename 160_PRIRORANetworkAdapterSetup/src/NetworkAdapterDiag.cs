@@ -5,7 +5,7 @@ namespace PRIRORA.NetworkAdapterSetup
     using System;
     using System.Linq;
     using NetworkUtils;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     #endregion // #using Directives
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Management;
 using System.Net;
 using System.Net.NetworkInformation;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;

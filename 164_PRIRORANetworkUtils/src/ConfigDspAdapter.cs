@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;

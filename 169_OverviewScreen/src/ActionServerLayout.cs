@@ -305,7 +305,7 @@ namespace OverviewScreen
             // Called from this thread, so this thread too is excluded from load balancing.
             ToolbarEventArgsServerLayout.UncheckMethod();
             // Does not return while the interpreter runs; the thread ends only with the process.
-            Singleton<CmdInterp.PathConverter>.Instance.DeleteCondition(null, null);
+            Singleton<PRIRORA.CmdInterp.PathConverter>.Instance.DeleteCondition(null, null);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace OverviewScreen
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Diagnostics;
     using EmbeddedUtils;
     using GraphicsAssigner;

@@ -300,7 +300,7 @@ namespace OverviewScreen
       private void UncheckRegistry()
       {
          CommandTableAspectToken.ExitXmlFile();
-         PRIRORA.UtilsLib.Singleton<CmdInterp.DatabaseScope>.Instance.SelectMethod(null);
+         PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.SelectMethod(null);
       }
 
       #region unhandled exception handlers

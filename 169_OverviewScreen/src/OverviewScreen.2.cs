@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;

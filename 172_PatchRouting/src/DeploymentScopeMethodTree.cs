@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PatchRouting;
 using System;
 using System.Linq;

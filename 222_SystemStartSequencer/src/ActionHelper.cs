@@ -13,7 +13,7 @@ namespace SystemStartSequencer
 	using System.Threading.Tasks;
 	using System.Windows.Forms;
 
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 
 	using Diagnostics;
 

@@ -13,7 +13,7 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.ScreenConfigurationLib;

@@ -20,7 +20,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.TalbeVik.WinTimersLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Cursor = System.Windows.Input.Cursor;
 using DriveInfo = System.IO.DriveInfo;
 

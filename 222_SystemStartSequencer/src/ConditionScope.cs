@@ -7,7 +7,7 @@ using System.ServiceModel.Discovery;
 using System.Threading;
 using System.Xml.Linq;
 using Microsoft.Win32;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.Severity;

@@ -887,24 +887,24 @@ namespace SystemStartSequencer
 
         private void AttachCommands()
         {
-            CmdInterp.DatabaseProvider parent = Singleton<CmdInterp.ResourceList>.Instance.ViewConnection("StartSequencer", null);
-            CmdInterp.DatabaseProvider commands = new CmdInterp.DatabaseProvider("SystemStartSequencer", "System Start Sequencer Commands");
+            PRIRORA.CmdInterp.DatabaseProvider parent = Singleton<PRIRORA.CmdInterp.ResourceList>.Instance.ViewConnection("StartSequencer", null);
+            PRIRORA.CmdInterp.DatabaseProvider commands = new PRIRORA.CmdInterp.DatabaseProvider("SystemStartSequencer", "System Start Sequencer Commands");
 
             // The command set is attached under the existing "StartSequencer" node of the shell.
             parent.ChangeAssembly(commands);
 
-            commands.ChangeAssembly(new CmdInterp.ProjectHelper("Callbacks", "List all the App IDs we have callbacks for", new CmdInterp.FormSite(this.ListCallbacks)));
+            commands.ChangeAssembly(new PRIRORA.CmdInterp.ProjectHelper("Callbacks", "List all the App IDs we have callbacks for", new PRIRORA.CmdInterp.FormSite(this.ListCallbacks)));
 
-            commands.ChangeAssembly(new CmdInterp.ProjectHelper("Metrics", "List the metrics for each App ID", new CmdInterp.FormSite(this.ProcessDrive)));
+            commands.ChangeAssembly(new PRIRORA.CmdInterp.ProjectHelper("Metrics", "List the metrics for each App ID", new PRIRORA.CmdInterp.FormSite(this.ProcessDrive)));
 
-            CmdInterp.DatabaseProvider dumpTarget = commands;
+            PRIRORA.CmdInterp.DatabaseProvider dumpTarget = commands;
             string name = "Dump";
             string help = "<appId> Ask app to dump its stack to its logfile";
-            CmdInterp.XmlFileEditor handler = new CmdInterp.XmlFileEditor(this.DumpStackCommand);
-            CmdInterp.LineInfo[] arguments = new CmdInterp.LineInfo[1];
+            PRIRORA.CmdInterp.XmlFileEditor handler = new PRIRORA.CmdInterp.XmlFileEditor(this.DumpStackCommand);
+            PRIRORA.CmdInterp.LineInfo[] arguments = new PRIRORA.CmdInterp.LineInfo[1];
             // Dump takes exactly one argument, the application ID.
-            arguments[0] = new CmdInterp.TreeNodeList("appid", "Application ID", new object[0]);
-            dumpTarget.ChangeAssembly(new CmdInterp.ProjectHelper(name, help, handler, arguments));
+            arguments[0] = new PRIRORA.CmdInterp.TreeNodeList("appid", "Application ID", new object[0]);
+            dumpTarget.ChangeAssembly(new PRIRORA.CmdInterp.ProjectHelper(name, help, handler, arguments));
         }
 
         /// <summary>
@@ -948,7 +948,7 @@ namespace SystemStartSequencer
         /// DEBUG: Asks the application to dump its stack to its logfile
         /// </summary>
         /// <param name="args">The list of arguments to parse</param>
-        private void DumpStackCommand(CmdInterp.StreamStack args)
+        private void DumpStackCommand(PRIRORA.CmdInterp.StreamStack args)
         {
             string text;
             args.DetachPane("appid", out text);

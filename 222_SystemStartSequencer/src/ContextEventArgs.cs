@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;

@@ -7,7 +7,7 @@ namespace SystemStartSequencer
     using System.Threading;
     using System.Xml.Linq;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Microsoft.Win32;
     using PRIRORA.Severity;
 

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NetworkStasher.Util;
 using PRIRORA;
 using PRIRORA.Remote;

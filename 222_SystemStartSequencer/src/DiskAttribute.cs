@@ -19,7 +19,7 @@ using SCUILib;
 using System.Xml.Linq;
 using System.Configuration;
 using System.Management;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 
 

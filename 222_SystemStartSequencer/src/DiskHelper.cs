@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Microsoft.Win32;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;

@@ -14,7 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 
 namespace SystemStartSequencer

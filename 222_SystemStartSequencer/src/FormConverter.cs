@@ -14,7 +14,7 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
 using ControlLayout;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 
 namespace SystemStartSequencer
@@ -46,7 +46,7 @@ namespace SystemStartSequencer
         private readonly SystemStartSequencerPelberiaServiceManager pelberiaServiceManager;
         private readonly SystemStartSequencerPelberia pelberia;
         private PluginSerializer sequencerService;
-        private CmdInterp.EmulatorProvider monitorCommands;
+        private PRIRORA.CmdInterp.EmulatorProvider monitorCommands;
         /// <summary>
         /// The value goes from 0 to 100 and is written by OnCloseProgress from the service's
         /// lastWindow event.

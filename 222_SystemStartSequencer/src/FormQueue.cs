@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Win32;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;

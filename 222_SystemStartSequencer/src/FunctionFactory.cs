@@ -5,7 +5,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;

@@ -8,7 +8,7 @@ namespace SystemStartSequencer
     using System.Linq;
     using System.Management;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using DiskHelper;
 

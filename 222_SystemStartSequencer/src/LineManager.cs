@@ -8,7 +8,7 @@ namespace SystemStartSequencer
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.ScreenConfigurationLib;
     using PRIRORA.Severity;
     using PRIRORA.TalbeVik;

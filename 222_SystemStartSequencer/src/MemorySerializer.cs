@@ -433,38 +433,38 @@ namespace SystemStartSequencer
         /// Registers this application's console command node. Dots are removed from the application
         /// id to form the node name, so "a.b" becomes "ab".
         /// </summary>
-        public void EditXmlFile(CmdInterp.TreeNodeInfo parent)
+        public void EditXmlFile(PRIRORA.CmdInterp.TreeNodeInfo parent)
         {
-            var treeNodeInfo = new CmdInterp.TreeNodeInfo(
+            var treeNodeInfo = new PRIRORA.CmdInterp.TreeNodeInfo(
                 QuoteCommand.Replace(".", string.Empty),
                 "Commands for application's process monitor");
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "Show",
                     "Show all info on this app's Sequencer Process Monitor",
                     PrintBookmark));
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "RestartOnCritical",
                     "Toggle the state of the RestartOnCritial flag",
                     ToggleRestartOnCritical));
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "RestartOnUnresponsive",
                     "Toggle the state of the RestartOnUnresponsive flag",
                     ToggleRestartOnUnresponsive));
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "AllowAttach",
                     "Toggle state of the Allow attach & get stack dump flag",
                     ToggleAllowAttach));
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "StartMonitor",
                     "Start this process monitor if it's not already started.",
                     StartMonitor));
             treeNodeInfo.OrderAspect(
-                new CmdInterp.PaneEventArgs(
+                new PRIRORA.CmdInterp.PaneEventArgs(
                     "STopMonitor",
                     "Stop this process monitor if started, and cleanly shut down the process if running.",
                     StopMonitor));

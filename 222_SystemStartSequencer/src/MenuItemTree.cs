@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtilsLib;
 using PRIRORA.NetworkDatabaseLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
 

@@ -4,7 +4,7 @@ namespace SystemStartSequencer
     using System.Diagnostics;
     using System.IO;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.SystemStartSequencerLib.Properties;
     using PRIRORA.SystemStartSequencerService;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using PRIRORA.SystemStartSequencerLib.Properties;
 using System.Threading;
 using System.IO;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace SystemStartSequencer
 {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Windows.Interop;
 using System.Xml.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;

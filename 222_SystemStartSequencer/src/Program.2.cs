@@ -7,7 +7,7 @@ namespace SystemStartSequencer
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using EmbeddedUtils;
     using PRIRORA.Severity;
     using PRIRORA.TalbeVik.Initialisation;

@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using EmbeddedUtils;
 using Severity;

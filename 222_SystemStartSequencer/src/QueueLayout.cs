@@ -1,6 +1,6 @@
 namespace SystemStartSequencer
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using Utils;
     using PRIRORA;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ConnectionHandler;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;

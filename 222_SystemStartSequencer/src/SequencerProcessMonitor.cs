@@ -7,7 +7,7 @@ using System.IO;
 using System.Threading;
 
 using PRIRORA.Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SystemStartSequencerService;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerPelberia;

@@ -280,7 +280,7 @@ namespace SystemStartSequencer
                     // initialization timing stage: add the command that shows the init timings
                     s_initTimer.Init(
                         "Add ShowInit Command", 
-                        () => Singleton<CmdInterp.StoreProvider>.Instance.LoadToolbar(new CmdInterp.XmlFileTree("SHOWinit", "Show how long init took", new CmdInterp.DirectoryType(ShowInitTimings))));
+                        () => Singleton<PRIRORA.CmdInterp.StoreProvider>.Instance.LoadToolbar(new PRIRORA.CmdInterp.XmlFileTree("SHOWinit", "Show how long init took", new PRIRORA.CmdInterp.DirectoryType(ShowInitTimings))));
 
                     // initialization timing stage: finished - log results
                     s_traceSource.DeployAddin(startTime);
@@ -449,7 +449,7 @@ namespace SystemStartSequencer
 
             // Runs on the background "Command Interpreter" thread started in Main, after that
             // thread has made itself known through ProjectStream.
-            Singleton<CmdInterp.StoreProvider>.Instance.CleanCommand(null, null);
+            Singleton<PRIRORA.CmdInterp.StoreProvider>.Instance.CleanCommand(null, null);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Management;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ScreenConfiguration;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;

@@ -129,7 +129,7 @@ namespace SystemStartSequencer
     {
       ConfigService.UncheckDomain();
 
-      Singleton<CmdInterp.DeploymentFactory>.Instance.UncheckTreeNode(null);
+      Singleton<PRIRORA.CmdInterp.DeploymentFactory>.Instance.UncheckTreeNode(null);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.TalbeVik.WinTimersLib;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkUtils;
 using System.Diagnostics;
 using Application = System.Windows.Forms.Application;

@@ -6,7 +6,7 @@ using System.ServiceModel.Discovery;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Microsoft.Win32;
 using PRIRORA.Severity;
 using PRIRORA.SystemStartSequencerService;

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Diagnostics;
 using Microsoft.Win32;
 using PRIRORA.NetworkDatabaseLib;

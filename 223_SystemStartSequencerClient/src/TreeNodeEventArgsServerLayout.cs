@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 
 namespace SystemStartSequencerClient

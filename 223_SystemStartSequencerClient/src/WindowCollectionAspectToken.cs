@@ -12,7 +12,7 @@ namespace SystemStartSequencerClient
     using PRIRORA.Severity;
     using PRIRORA.SystemStartSequencerService;
     using PRIRORA.UtilsLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Utils;
 
     /// <summary>

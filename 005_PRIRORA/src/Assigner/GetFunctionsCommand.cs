@@ -1,6 +1,6 @@
 using System.Linq;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.AssignerLib;
 

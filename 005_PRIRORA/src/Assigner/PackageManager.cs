@@ -4,7 +4,7 @@ namespace Assigner
     using PRIRORA.AssignerLib;
     using PRIRORA.AssignerLib.Diagnostics;
     using PRIRORA.CmdInterp;
-    using PRIRORA.CmdInterp.ResultOutput;
+    using static PRIRORA.CmdInterp.ResultOutput;
 
     /// <summary>
     /// Lists assignable functions under a caller-chosen command name and description, with the

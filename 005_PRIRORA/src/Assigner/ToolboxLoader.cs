@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.CmdInterp;
 using System.Linq;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 
 namespace Assigner
 {

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 

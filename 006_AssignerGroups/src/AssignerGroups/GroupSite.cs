@@ -13,7 +13,7 @@ namespace AssignerGroups
     /// </summary>
     public class GroupSite : PRIRORA.UtilsLib.Singleton<GroupSite>
     {
-        public CmdInterp.PartitionSerializer GroupCmdLevel
+        public PRIRORA.CmdInterp.PartitionSerializer GroupCmdLevel
         {
             get; private set;
         }
@@ -235,46 +235,46 @@ namespace AssignerGroups
             // The command tree is built in the constructor, so commands exist as soon as the
             // singleton is created; the group level is attached to the parent only after all four
             // commands are added to it.
-            var groupCommands = CmdInterp.PathConverter.Instance.OrderStream("ASSigner", null);
+            var groupCommands = PRIRORA.CmdInterp.PathConverter.Instance.OrderStream("ASSigner", null);
             {
-                GroupCmdLevel = new CmdInterp.PartitionSerializer("GROUP", "Assigner groups diagnostics");
+                GroupCmdLevel = new PRIRORA.CmdInterp.PartitionSerializer("GROUP", "Assigner groups diagnostics");
                 {
-                    GroupCmdLevel.CheckMenuItem(new CmdInterp.TreeNodeSerializer("FUNC", "<name> <regularity> <regular> <index> [a] [c] [s] [i] Show info on a FunctionGroup"
-                        , new CmdInterp.MethodAttribute(ShowFunctionGroup)
-                        , new CmdInterp.TextFileManager("name", "The name of the FunctionGroup")
-                        , new CmdInterp.TextFileManager("regularity", "The regularity of the FunctionGroup")
-                        , new CmdInterp.TextFileManager("regular", "The regularity of the FunctionGroup")
-                        , new CmdInterp.TextFileManager("index", "The regularity of the FunctionGroup")
-                        , new CmdInterp.ProjectTable('a', "assignments", "Show the FunctionGroup's assignments")
-                        , new CmdInterp.ProjectTable('c', "contents", "Show the FunctionGroup's contents")
-                        , new CmdInterp.ProjectTable('s', "swap", "Show the FunctionGroup's swap points")
-                        , new CmdInterp.ProjectTable('i', "info", "Show type-specific info for the FunctionGroup")
+                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("FUNC", "<name> <regularity> <regular> <index> [a] [c] [s] [i] Show info on a FunctionGroup"
+                        , new PRIRORA.CmdInterp.MethodAttribute(ShowFunctionGroup)
+                        , new PRIRORA.CmdInterp.TextFileManager("name", "The name of the FunctionGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("regularity", "The regularity of the FunctionGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("regular", "The regularity of the FunctionGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("index", "The regularity of the FunctionGroup")
+                        , new PRIRORA.CmdInterp.ProjectTable('a', "assignments", "Show the FunctionGroup's assignments")
+                        , new PRIRORA.CmdInterp.ProjectTable('c', "contents", "Show the FunctionGroup's contents")
+                        , new PRIRORA.CmdInterp.ProjectTable('s', "swap", "Show the FunctionGroup's swap points")
+                        , new PRIRORA.CmdInterp.ProjectTable('i', "info", "Show type-specific info for the FunctionGroup")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new CmdInterp.TreeNodeSerializer("CON", "<name> <regularity> <regular> <index> [a] [c] Show info on a ControlGroup"
-                        , new CmdInterp.MethodAttribute(ShowControlGroup)
-                        , new CmdInterp.TextFileManager("name", "The name of the ControlGroup")
-                        , new CmdInterp.TextFileManager("regularity", "The regularity of the ControlGroup")
-                        , new CmdInterp.TextFileManager("regular", "The regularity of the ControlGroup")
-                        , new CmdInterp.TextFileManager("index", "The regularity of the ControlGroup")
-                        , new CmdInterp.ProjectTable('a', "assignments", "Show the ControlGroup's assignments")
-                        , new CmdInterp.ProjectTable('c', "contents", "Show the ControlGroup's contents")
+                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("CON", "<name> <regularity> <regular> <index> [a] [c] Show info on a ControlGroup"
+                        , new PRIRORA.CmdInterp.MethodAttribute(ShowControlGroup)
+                        , new PRIRORA.CmdInterp.TextFileManager("name", "The name of the ControlGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("regularity", "The regularity of the ControlGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("regular", "The regularity of the ControlGroup")
+                        , new PRIRORA.CmdInterp.TextFileManager("index", "The regularity of the ControlGroup")
+                        , new PRIRORA.CmdInterp.ProjectTable('a', "assignments", "Show the ControlGroup's assignments")
+                        , new PRIRORA.CmdInterp.ProjectTable('c', "contents", "Show the ControlGroup's contents")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new CmdInterp.TreeNodeSerializer("LCGroups", "List LOCAL control groups (case sensitive)"
-                        , new CmdInterp.MethodAttribute(ListControlGroups)
-                        , new CmdInterp.PartitionScope('n', "name", "Control name enclosed in single quotes")
-                        , new CmdInterp.PartitionScope('a', "regularity", "Control AssignerRegularity")
-                        , new CmdInterp.PartitionScope('r', "regular", "Control regular")
-                        , new CmdInterp.PartitionScope('i', "index", "Control index")
+                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("LCGroups", "List LOCAL control groups (case sensitive)"
+                        , new PRIRORA.CmdInterp.MethodAttribute(ListControlGroups)
+                        , new PRIRORA.CmdInterp.PartitionScope('n', "name", "Control name enclosed in single quotes")
+                        , new PRIRORA.CmdInterp.PartitionScope('a', "regularity", "Control AssignerRegularity")
+                        , new PRIRORA.CmdInterp.PartitionScope('r', "regular", "Control regular")
+                        , new PRIRORA.CmdInterp.PartitionScope('i', "index", "Control index")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new CmdInterp.TreeNodeSerializer("LFGroups", "List LOCAL function groups (case sensitive)"
-                        , new CmdInterp.MethodAttribute(ListFunctionGroups)
-                        , new CmdInterp.PartitionScope('n', "name", "Function name enclosed in single quotes")
-                        , new CmdInterp.PartitionScope('a', "regularity", "Function AssignerRegularity")
-                        , new CmdInterp.PartitionScope('r', "regular", "Function regular")
-                        , new CmdInterp.PartitionScope('i', "index", "Function index")
+                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("LFGroups", "List LOCAL function groups (case sensitive)"
+                        , new PRIRORA.CmdInterp.MethodAttribute(ListFunctionGroups)
+                        , new PRIRORA.CmdInterp.PartitionScope('n', "name", "Function name enclosed in single quotes")
+                        , new PRIRORA.CmdInterp.PartitionScope('a', "regularity", "Function AssignerRegularity")
+                        , new PRIRORA.CmdInterp.PartitionScope('r', "regular", "Function regular")
+                        , new PRIRORA.CmdInterp.PartitionScope('i', "index", "Function index")
                         ));
 
                 }
@@ -286,7 +286,7 @@ namespace AssignerGroups
         /// <summary>
         /// Parses the arguments and retrieves information on a FunctionGroup.
         /// </summary>
-        private void ShowFunctionGroup(CmdInterp.DriveInfo arguments)
+        private void ShowFunctionGroup(PRIRORA.CmdInterp.DriveInfo arguments)
         {
             string name;
             AssignerRegularity regularity;
@@ -363,7 +363,7 @@ namespace AssignerGroups
         /// <summary>
         /// Parses the arguments and retrieves information on a ControlGroup.
         /// </summary>
-        private void ShowControlGroup(CmdInterp.DriveInfo arguments)
+        private void ShowControlGroup(PRIRORA.CmdInterp.DriveInfo arguments)
         {
             string name;
             AssignerRegularity regularity;
@@ -427,7 +427,7 @@ namespace AssignerGroups
         /// <summary>
         /// Applies filters to and writes information on visible ControlGroups.
         /// </summary>
-        private void ListControlGroups(CmdInterp.DriveInfo arguments)
+        private void ListControlGroups(PRIRORA.CmdInterp.DriveInfo arguments)
         {
             var fs = new List<Func<IEnumerable<ServerLayout>, IEnumerable<ServerLayout>>>();
             string nameFilter;
@@ -464,7 +464,7 @@ namespace AssignerGroups
 
                 // Printing also happens under the lock, so RegisterActivator calls wait until the
                 // whole paged listing finishes.
-                CmdInterp.ComponentProvider.LoadPage(filtered, PrintControlGroup, 100);
+                PRIRORA.CmdInterp.ComponentProvider.LoadPage(filtered, PrintControlGroup, 100);
             }
         }
 
@@ -479,7 +479,7 @@ namespace AssignerGroups
         /// <summary>
         /// Applies filters to and writes information on visible FunctionGroups.
         /// </summary>
-        private void ListFunctionGroups(CmdInterp.DriveInfo arguments)
+        private void ListFunctionGroups(PRIRORA.CmdInterp.DriveInfo arguments)
         {
             var fs = new List<Func<IEnumerable<PartitionEventArgs>, IEnumerable<PartitionEventArgs>>>();
             string nameFilter;
@@ -516,7 +516,7 @@ namespace AssignerGroups
 
                 // Paging runs under functionGroupsLock, so PrintBookmark and AllocatePlugin block
                 // until the listing ends.
-                CmdInterp.ComponentProvider.LoadPage(filtered, PrintFunctionGroup, 100);
+                PRIRORA.CmdInterp.ComponentProvider.LoadPage(filtered, PrintFunctionGroup, 100);
             }
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
@@ -204,8 +204,8 @@ namespace AssignerGroups
 
     private static void RegisterCommands()
     {
-      CmdInterp.SymbolScope groupLevel = Singleton<MenuService>.Instance.GroupCmdLevel;
-      CmdInterp.SymbolScope diagnostics = new CmdInterp.SymbolScope("SELection", "GroupSelectionFunction diagnostics");
+      PRIRORA.CmdInterp.SymbolScope groupLevel = Singleton<MenuService>.Instance.GroupCmdLevel;
+      PRIRORA.CmdInterp.SymbolScope diagnostics = new PRIRORA.CmdInterp.SymbolScope("SELection", "GroupSelectionFunction diagnostics");
       diagnostics.HideMethod(new TeltanexScope("SHOW", "Show info on a GroupSelectionFunction", ShowFunction,
         new ComponentCollection("name", "The name of the FunctionGroup"),
         new ComponentCollection("regularity", "The regularity of the FunctionGroup"),

@@ -132,18 +132,18 @@ namespace AssignerGroups
         private static void RegisterCommands()
         {
             // Get the GroupSelectionFunctions function group from toolbar and register commands
-            CmdInterp.AddinType groupCmdLevel = Singleton<ToolbarStack>.Instance.GroupCmdLevel;
-            CmdInterp.AddinType selectionGroup = new CmdInterp.AddinType("SELection", "GroupSelectionFunction diagnostics");
-            selectionGroup.ToggleConnection(new CmdInterp.Symbol("SHOW", "Show info on a GroupSelectionFunction", ShowFunction,
-                    new CmdInterp.MenuItemResolver("name", "The name of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("regularity", "The regularity of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("regular", "The regularity of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("index", "The regularity of the FunctionGroup")));
-            selectionGroup.ToggleConnection(new CmdInterp.Symbol("FIRE", "Swap a GroupSelectionFunction's groups as if user has pressed it.", FireFunction,
-                    new CmdInterp.MenuItemResolver("name", "The name of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("regularity", "The regularity of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("regular", "The regularity of the FunctionGroup"),
-                    new CmdInterp.MenuItemResolver("index", "The regularity of the FunctionGroup")));
+            PRIRORA.CmdInterp.AddinType groupCmdLevel = Singleton<ToolbarStack>.Instance.GroupCmdLevel;
+            PRIRORA.CmdInterp.AddinType selectionGroup = new PRIRORA.CmdInterp.AddinType("SELection", "GroupSelectionFunction diagnostics");
+            selectionGroup.ToggleConnection(new PRIRORA.CmdInterp.Symbol("SHOW", "Show info on a GroupSelectionFunction", ShowFunction,
+                    new PRIRORA.CmdInterp.MenuItemResolver("name", "The name of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("regularity", "The regularity of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("regular", "The regularity of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("index", "The regularity of the FunctionGroup")));
+            selectionGroup.ToggleConnection(new PRIRORA.CmdInterp.Symbol("FIRE", "Swap a GroupSelectionFunction's groups as if user has pressed it.", FireFunction,
+                    new PRIRORA.CmdInterp.MenuItemResolver("name", "The name of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("regularity", "The regularity of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("regular", "The regularity of the FunctionGroup"),
+                    new PRIRORA.CmdInterp.MenuItemResolver("index", "The regularity of the FunctionGroup")));
             groupCmdLevel.ToggleConnection(selectionGroup);
         }
 
@@ -153,7 +153,7 @@ namespace AssignerGroups
         /// registered function by the hash of the rebuilt id. Returns null when an argument is
         /// missing or nothing matches.
         /// </summary>
-        private static VectorStack FindFunction(CmdInterp.StreamStream args)
+        private static VectorStack FindFunction(PRIRORA.CmdInterp.StreamStream args)
         {
             VectorStack fn = null;
             string name;
@@ -177,7 +177,7 @@ namespace AssignerGroups
             return fn;
         }
 
-        private static void ShowFunction(CmdInterp.StreamStream args)
+        private static void ShowFunction(PRIRORA.CmdInterp.StreamStream args)
         {
             var fn = FindFunction(args);
             if (fn != null)
@@ -190,7 +190,7 @@ namespace AssignerGroups
         /// <summary>
         /// Drives the same path as a real press by sending a switch-on event.
         /// </summary>
-        private static void FireFunction(CmdInterp.StreamStream args)
+        private static void FireFunction(PRIRORA.CmdInterp.StreamStream args)
         {
             var fn = FindFunction(args);
             if (fn != null)

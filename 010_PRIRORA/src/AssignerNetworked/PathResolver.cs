@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AssignerClientLib;
 using AssignerLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NetworkTypes;
 using Severity;
 using UtilsLib;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using Options;
 using PRIRORA.Assigner;

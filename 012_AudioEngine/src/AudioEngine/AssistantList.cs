@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NetworkTypes;
 using Options;
 using TalbeVik.MetalUpdateParser;

@@ -309,49 +309,49 @@ namespace AudioEngine
         /// <summary>
         /// Adds the status, address, firmware, reboot and Blaster commands to the given group.
         /// </summary>
-        private void AddStub(CmdInterp.DatabaseSite jumpColor)
+        private void AddStub(PRIRORA.CmdInterp.DatabaseSite jumpColor)
         {
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("STATUS",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("STATUS",
                                         "Show DSP engine connection status",
                                         ConnectElement));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SHOWIP",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SHOWIP",
                                         "Show DSP engine ip address",
                                         LogModel));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SETIP",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETIP",
                                         "Set DSP engine ip address",
                                         InterceptPath));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SAVEMON",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SAVEMON",
                                         "Save monitor image",
                                         AttachProcess));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("UPSOUND",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("UPSOUND",
                                         "Update sound card firmware",
                                         WrapAspect));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("REBOOT",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("REBOOT",
                                         "Reboot DSP engine",
                                         ShrinkBuffer));
 
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("ENUMBLAST",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("ENUMBLAST",
                                         "Enumerate the USB Blaster cables",
                                         ProjectActivity));
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SETINTBLBLAST",
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETINTBLBLAST",
                                         "Set the enabled state of the internal 051 blacklight card Blasters",
                                         HexContext,
-                                        new CmdInterp.StubInfo("card 0 enabled", "true|false"),
-                                        new CmdInterp.StubInfo("card 1 enabled", "true|false")));
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SETEXTBLBLAST",
+                                        new PRIRORA.CmdInterp.StubInfo("card 0 enabled", "true|false"),
+                                        new PRIRORA.CmdInterp.StubInfo("card 1 enabled", "true|false")));
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETEXTBLBLAST",
                                         "Set the enabled state of the external 051 blacklight card Blasters",
                                         PreferredTable,
-                                        new CmdInterp.StubInfo("card 0 enabled", "true|false"),
-                                        new CmdInterp.StubInfo("card 1 enabled", "true|false")));
-            jumpColor.SelectIcon(new CmdInterp.ToolbarOptions("SETSOUNDCARDBLAST",
+                                        new PRIRORA.CmdInterp.StubInfo("card 0 enabled", "true|false"),
+                                        new PRIRORA.CmdInterp.StubInfo("card 1 enabled", "true|false")));
+            jumpColor.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETSOUNDCARDBLAST",
                                         "Set the enabled state of the 020 card Blaster",
                                         LogTipPath,
-                                        new CmdInterp.StubInfo("enabled", "true|false")));
+                                        new PRIRORA.CmdInterp.StubInfo("enabled", "true|false")));
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace AudioEngine
         /// </summary>
         private void InterceptPath()
         {
-            ipAddress = Singleton<CmdInterp.DatabaseScope>.Instance.FindDrive();
+            ipAddress = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.FindDrive();
             ExitPicture();
         }
         private void AttachProcess()
@@ -421,7 +421,7 @@ namespace AudioEngine
         /// Both flags must parse. If either fails nothing is applied, so one card is never changed
         /// on its own.
         /// </summary>
-        private void HexContext(CmdInterp.PluginTable jumpList)
+        private void HexContext(PRIRORA.CmdInterp.PluginTable jumpList)
         {
             bool currentState, commandInterpreterState;
 
@@ -434,7 +434,7 @@ namespace AudioEngine
                 IconToken.UncheckAction(mb, currentState, commandInterpreterState);
             }
         }
-        private void PreferredTable(CmdInterp.PluginTable jumpList)
+        private void PreferredTable(PRIRORA.CmdInterp.PluginTable jumpList)
         {
             bool currentState, commandInterpreterState;
 
@@ -450,7 +450,7 @@ namespace AudioEngine
         /// <summary>
         /// Applied only when the flag parses.
         /// </summary>
-        private void LogTipPath(CmdInterp.PluginTable jumpList)
+        private void LogTipPath(PRIRORA.CmdInterp.PluginTable jumpList)
         {
             bool softwareDSPState;
 
@@ -466,13 +466,13 @@ namespace AudioEngine
         /// <summary>
         /// Adds a TEST sub-menu under the given command group.
         /// </summary>
-        private void AddHelper(CmdInterp.DatabaseSite jumpColor)
+        private void AddHelper(PRIRORA.CmdInterp.DatabaseSite jumpColor)
         {
-            CmdInterp.DatabaseSite testJump = new CmdInterp.DatabaseSite("TEST", "DSP Test");
-            testJump.SelectIcon(new CmdInterp.ToolbarOptions("SH", "Show Load", UpdateLocation));
-            testJump.SelectIcon(new CmdInterp.ToolbarOptions("RES", "Reset Load Data", delegate { spStubModel.BatchBuildTemplate(); }));
-            testJump.SelectIcon(new CmdInterp.ToolbarOptions("CHECK", "Check DSP engine", CheckLocation));
-            testJump.SelectIcon(new CmdInterp.ToolbarOptions("CHECKLOOP", "Check DSP engine looping forever", CheckForever));
+            PRIRORA.CmdInterp.DatabaseSite testJump = new PRIRORA.CmdInterp.DatabaseSite("TEST", "DSP Test");
+            testJump.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SH", "Show Load", UpdateLocation));
+            testJump.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("RES", "Reset Load Data", delegate { spStubModel.BatchBuildTemplate(); }));
+            testJump.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("CHECK", "Check DSP engine", CheckLocation));
+            testJump.SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("CHECKLOOP", "Check DSP engine looping forever", CheckForever));
             jumpColor.SelectIcon(testJump);
 
         }
@@ -694,10 +694,10 @@ namespace AudioEngine
         /// </summary>
         private void AddController()
         {
-            CmdInterp.DatabaseSite dspJumpList =
-                new CmdInterp.DatabaseSite("AEC", "DSP Engine Configuration");
+            PRIRORA.CmdInterp.DatabaseSite dspJumpList =
+                new PRIRORA.CmdInterp.DatabaseSite("AEC", "DSP Engine Configuration");
 
-            Singleton<CmdInterp.DatabaseScope>.Instance.ConnectStore(dspJumpList);
+            Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.ConnectStore(dspJumpList);
 
             AddStub(dspJumpList);
             SearchTotal(dspJumpList);
@@ -707,29 +707,29 @@ namespace AudioEngine
         /// <summary>
         /// Adds an IO sub-menu. The connector index argument object is shared by PROG and SETRED.
         /// </summary>
-        private void SearchTotal(CmdInterp.DatabaseSite jumpColor)
+        private void SearchTotal(PRIRORA.CmdInterp.DatabaseSite jumpColor)
         {
-            CmdInterp.StubInfo connectorIndex =
-                new CmdInterp.StubInfo("connector index", "Zero-based index of the connector)");
+            PRIRORA.CmdInterp.StubInfo connectorIndex =
+                new PRIRORA.CmdInterp.StubInfo("connector index", "Zero-based index of the connector)");
 
             jumpColor.SelectIcon(
-                new CmdInterp.DatabaseSite("IO", "DSP IO")
+                new PRIRORA.CmdInterp.DatabaseSite("IO", "DSP IO")
                     .SelectIcon(new DeviceHelper(this).SearchComponent)
-                    .SelectIcon(new CmdInterp.ToolbarOptions("PROG",
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("PROG",
                                         "Program a device on a given connector with the latest",
                                         ProgramDevice,
                                         connectorIndex,
-                                        new CmdInterp.StubInfo("daisy chain index", "Zero-based index of any daisy chained device"),
-                                        new CmdInterp.StubInfo(columnLength, "Zero-based index of any specific card")))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("SETRED",
+                                        new PRIRORA.CmdInterp.StubInfo("daisy chain index", "Zero-based index of any daisy chained device"),
+                                        new PRIRORA.CmdInterp.StubInfo(columnLength, "Zero-based index of any specific card")))
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETRED",
                                         "Set I/O connector redundancy-enabled status",
                                         SetRedundancy,
                                         connectorIndex,
-                                        new CmdInterp.StubInfo(getColumn, hasMenu)))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("MIDI",
+                                        new PRIRORA.CmdInterp.StubInfo(getColumn, hasMenu)))
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("MIDI",
                                         "Send a [status][data][data] MIDI message on daisy-chain index of a particular controller",
                                         SendMidi))
-                    .SelectIcon(new CmdInterp.ToolbarOptions("SETCLK",
+                    .SelectIcon(new PRIRORA.CmdInterp.ToolbarOptions("SETCLK",
                                         "Set clock select: source input",
                                         SetClock)));
         }
@@ -738,7 +738,7 @@ namespace AudioEngine
         /// Returns without acting if any of the three indices fails to parse. The card index is
         /// cast to the GroupDictionary enum with no range check.
         /// </summary>
-        private void ProgramDevice(CmdInterp.PluginTable jumpList)
+        private void ProgramDevice(PRIRORA.CmdInterp.PluginTable jumpList)
         {
             int connector, daisyChain, card;
 
@@ -760,11 +760,11 @@ namespace AudioEngine
         {
             byte[] message = new byte[3];
 
-            int controller = Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            int daisyChainIndex = Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            message[0] = (byte)Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            message[1] = (byte)Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            message[2] = (byte)Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            int controller = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            int daisyChainIndex = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            message[0] = (byte)Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            message[1] = (byte)Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            message[2] = (byte)Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
 
             peakClic[controller].SendData(message, daisyChainIndex);
         }
@@ -772,7 +772,7 @@ namespace AudioEngine
         /// <summary>
         /// Both arguments must parse before redundancy is changed.
         /// </summary>
-        private void SetRedundancy(CmdInterp.PluginTable jumpList)
+        private void SetRedundancy(PRIRORA.CmdInterp.PluginTable jumpList)
         {
             int connector;
             bool state;
@@ -792,9 +792,9 @@ namespace AudioEngine
         /// </summary>
         private void SetClock()
         {
-            int clockSelect = Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            int source = Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
-            int input = Singleton<CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            int clockSelect = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            int source = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
+            int input = Singleton<PRIRORA.CmdInterp.DatabaseScope>.Instance.CloseDockingPane();
 
             rxStubModel.CheckForm(clockSelect, source, input);
         }

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using DspIO;
 using IODevice.Memory;
 using NetworkTypes;

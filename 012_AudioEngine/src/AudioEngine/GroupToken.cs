@@ -43,12 +43,12 @@ namespace AudioEngine
         /// Shared by most console commands so that "-m" picks the main DSP; SelectConnection reads
         /// the option back by this converter's Name.
         /// </summary>
-        private static readonly CmdInterp.SelectionConverter _mainSolution = new CmdInterp.SelectionConverter('m', "main", "Access Main DSP (rather than whichever is Active)");
+        private static readonly PRIRORA.CmdInterp.SelectionConverter _mainSolution = new PRIRORA.CmdInterp.SelectionConverter('m', "main", "Access Main DSP (rather than whichever is Active)");
         /// <summary>
         /// Shared by most console commands so that "-b" picks the backup DSP; giving both -m and -b
         /// is rejected by SelectConnection.
         /// </summary>
-        private static readonly CmdInterp.SelectionConverter _backupSolution = new CmdInterp.SelectionConverter('b', "backup", "Access Backup DSP (rather than whichever is Active)");
+        private static readonly PRIRORA.CmdInterp.SelectionConverter _backupSolution = new PRIRORA.CmdInterp.SelectionConverter('b', "backup", "Access Backup DSP (rather than whichever is Active)");
         private static readonly SeverityTraceSource TraceSource = new SeverityTraceSource("AudioEngine", true);
         /// <summary>
         /// Connectors 0 to 11 inclusive.
@@ -1098,87 +1098,87 @@ namespace AudioEngine
         /// </summary>
         private void BuildConsoleCommands()
         {
-            var engineSolution = new CmdInterp.SymbolScope("AEC", "DSP Engine Configuration");
-            Singleton<CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(engineSolution);
+            var engineSolution = new PRIRORA.CmdInterp.SymbolScope("AEC", "DSP Engine Configuration");
+            Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(engineSolution);
             this.AddConnectionCommands(engineSolution);
             this.AddIoCommands(engineSolution);
             this.AddTestCommands(engineSolution);
         }
 
-        private void AddConnectionCommands(CmdInterp.SymbolScope engineSolution)
+        private void AddConnectionCommands(PRIRORA.CmdInterp.SymbolScope engineSolution)
         {
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "STATUS",
                     "Show DSP engine connection status",
                     this.ShowStatus,
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SHOWIP",
                     "Show DSP engine IP address(es)",
                     this.ShowIpAddresses,
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SETIP",
                     "Set DSP engine IP address",
                     this.SetIpAddressCommand,
-                    new CmdInterp.ComponentCollection("ipaddr", "The DSP computer IP address"),
+                    new PRIRORA.CmdInterp.ComponentCollection("ipaddr", "The DSP computer IP address"),
                     _mainSolution,
                     _backupSolution,
-                    new CmdInterp.SelectionConverter('p', "primary", "set address for primary network connection to DSP rather than secondary"),
-                    new CmdInterp.SelectionConverter('s', "secondary", "set address for secondary network connection to DSP rather than primary")));
+                    new PRIRORA.CmdInterp.SelectionConverter('p', "primary", "set address for primary network connection to DSP rather than secondary"),
+                    new PRIRORA.CmdInterp.SelectionConverter('s', "secondary", "set address for secondary network connection to DSP rather than primary")));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SAVEMON",
                     "Save monitor image",
                     this.SaveMonitorImage,
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "REBOOT",
                     "Reboot DSP engine",
                     this.Reboot,
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "ENUMBLAST",
                     "Enumerate the USB Blaster cables",
-                    new CmdInterp.PartitionInfo(this.ListUsbBlasters)));
+                    new PRIRORA.CmdInterp.PartitionInfo(this.ListUsbBlasters)));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SETINTBLBLAST",
                     "Set the enabled state of the internal 051 blacklight card Blasters",
                     this.SetInternalBlacklightBlasters,
-                    new CmdInterp.ComponentCollection("card 0 enabled", "true|false"),
-                    new CmdInterp.ComponentCollection("card 1 enabled", "true|false"),
+                    new PRIRORA.CmdInterp.ComponentCollection("card 0 enabled", "true|false"),
+                    new PRIRORA.CmdInterp.ComponentCollection("card 1 enabled", "true|false"),
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SETEXTBLBLAST",
                     "Set the enabled state of the external 051 blacklight card Blasters",
                     this.SetExternalBlacklightBlasters,
-                    new CmdInterp.ComponentCollection("card 0 enabled", "true|false"),
-                    new CmdInterp.ComponentCollection("card 1 enabled", "true|false"),
+                    new PRIRORA.CmdInterp.ComponentCollection("card 0 enabled", "true|false"),
+                    new PRIRORA.CmdInterp.ComponentCollection("card 1 enabled", "true|false"),
                     _mainSolution,
                     _backupSolution));
             engineSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SETSOUNDCARDBLAST",
                     "Set the enabled state of the 020 card Blaster",
                     this.SetSoundCardBlaster,
-                    new CmdInterp.ComponentCollection("enabled", "true|false"),
+                    new PRIRORA.CmdInterp.ComponentCollection("enabled", "true|false"),
                     _mainSolution,
                     _backupSolution));
         }
 
-        private void ShowStatus(CmdInterp.IconDesigner operationInfo)
+        private void ShowStatus(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             MenuItemDesigner connectionManager = this.SelectConnectionManager(operationInfo);
@@ -1205,7 +1205,7 @@ namespace AudioEngine
             }
         }
 
-        private void ShowIpAddresses(CmdInterp.IconDesigner operationInfo)
+        private void ShowIpAddresses(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1217,7 +1217,7 @@ namespace AudioEngine
             }
         }
 
-        private void SetIpAddressCommand(CmdInterp.IconDesigner operationInfo)
+        private void SetIpAddressCommand(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             // With a redundant DSP the target must be named explicitly, so an address is never
             // changed on whichever DSP happens to be active.
@@ -1256,7 +1256,7 @@ namespace AudioEngine
             }
         }
 
-        private void SaveMonitorImage(CmdInterp.IconDesigner operationInfo)
+        private void SaveMonitorImage(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             MenuItemDesigner connectionManager = this.SelectConnectionManager(operationInfo);
             if (connectionManager != null)
@@ -1265,7 +1265,7 @@ namespace AudioEngine
             }
         }
 
-        private void Reboot(CmdInterp.IconDesigner operationInfo)
+        private void Reboot(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1291,7 +1291,7 @@ namespace AudioEngine
             }
         }
 
-        private void SetInternalBlacklightBlasters(CmdInterp.IconDesigner operationInfo)
+        private void SetInternalBlacklightBlasters(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo, !Options.Options.SupportsRedundantDsp);
             bool card0Enabled;
@@ -1304,7 +1304,7 @@ namespace AudioEngine
             }
         }
 
-        private void SetExternalBlacklightBlasters(CmdInterp.IconDesigner operationInfo)
+        private void SetExternalBlacklightBlasters(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo, !Options.Options.SupportsRedundantDsp);
             bool card0Enabled;
@@ -1315,7 +1315,7 @@ namespace AudioEngine
             }
         }
 
-        private void SetSoundCardBlaster(CmdInterp.IconDesigner operationInfo)
+        private void SetSoundCardBlaster(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo, !Options.Options.SupportsRedundantDsp);
             bool enabled;
@@ -1329,7 +1329,7 @@ namespace AudioEngine
         /// Returns null after printing a message when the options are invalid or the requested DSP
         /// does not exist; every caller checks for null.
         /// </summary>
-        private EditorConverter SelectConnection(CmdInterp.IconDesigner operationInfo, bool useActiveIfUnspecified = true)
+        private EditorConverter SelectConnection(PRIRORA.CmdInterp.IconDesigner operationInfo, bool useActiveIfUnspecified = true)
         {
             EditorConverter redundancyItem = null;
             bool main = operationInfo.LoadControl(_mainSolution.Name);
@@ -1365,7 +1365,7 @@ namespace AudioEngine
             return redundancyItem;
         }
 
-        private MenuItemDesigner SelectConnectionManager(CmdInterp.IconDesigner operationInfo, bool useActiveIfUnspecified = true)
+        private MenuItemDesigner SelectConnectionManager(PRIRORA.CmdInterp.IconDesigner operationInfo, bool useActiveIfUnspecified = true)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo, useActiveIfUnspecified);
             return redundancyItem != null ? this.GetConnectionManager(redundancyItem.DspRedundancyRank) : null;
@@ -1374,12 +1374,12 @@ namespace AudioEngine
         /// <summary>
         /// Adds the DSP test commands.
         /// </summary>
-        private void AddTestCommands(CmdInterp.SymbolScope engineSolution)
+        private void AddTestCommands(PRIRORA.CmdInterp.SymbolScope engineSolution)
         {
-            var testSolution = new CmdInterp.SymbolScope("TEST",
+            var testSolution = new PRIRORA.CmdInterp.SymbolScope("TEST",
                                         "DSP Test");
             testSolution.HideMethod(
-                new CmdInterp.TeltanexScope(
+                new PRIRORA.CmdInterp.TeltanexScope(
                     "SH",
                     "Show Load",
                     this.ShowLoad,
@@ -1387,7 +1387,7 @@ namespace AudioEngine
                     _backupSolution
                     )
                 ).HideMethod(
-                    new CmdInterp.TeltanexScope(
+                    new PRIRORA.CmdInterp.TeltanexScope(
                         "RES",
                         "Reset Load Data",
                         this.ResetLoadData,
@@ -1395,7 +1395,7 @@ namespace AudioEngine
                         _backupSolution
                         )
                     ).HideMethod(
-                        new CmdInterp.TeltanexScope(
+                        new PRIRORA.CmdInterp.TeltanexScope(
                             "CHECK",
                             "Check DSP engine",
                             this.CheckDspEngine,
@@ -1403,7 +1403,7 @@ namespace AudioEngine
                             _backupSolution
                             )
                             ).HideMethod(
-                            new CmdInterp.TeltanexScope(
+                            new PRIRORA.CmdInterp.TeltanexScope(
                                 "CHECKLOOP",
                                 "Check DSP engine looping forever",
                                  this.CheckDspEngineLoop,
@@ -1411,7 +1411,7 @@ namespace AudioEngine
                                 _backupSolution
                                 )
                                 ).HideMethod(
-                                new CmdInterp.TeltanexScope(
+                                new PRIRORA.CmdInterp.TeltanexScope(
                                     "NETworkstats",
                                     "Show network stats",
                                     this.ShowNetworkStats,
@@ -1419,7 +1419,7 @@ namespace AudioEngine
                                     _backupSolution
                                     )
                                     ).HideMethod(
-                                    new CmdInterp.TeltanexScope(
+                                    new PRIRORA.CmdInterp.TeltanexScope(
                                         "RESETNETworkstats",
                                         "Reset network stats",
                                         this.ResetNetworkStats,
@@ -1427,7 +1427,7 @@ namespace AudioEngine
                                         _backupSolution
                                         )
                                         ).HideMethod(
-                                        new CmdInterp.TeltanexScope(
+                                        new PRIRORA.CmdInterp.TeltanexScope(
                                             "ResendAllMessages",
                                             "Resends all messages to the DSP",
                                             this.ResendAllMessages,
@@ -1441,7 +1441,7 @@ namespace AudioEngine
         /// <summary>
         /// Resends all settings to the selected DSP
         /// </summary>
-        private void ResendAllMessages(CmdInterp.IconDesigner operationInfo)
+        private void ResendAllMessages(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1452,7 +1452,7 @@ namespace AudioEngine
             }
         }
 
-        private void ShowLoad(CmdInterp.IconDesigner operationInfo)
+        private void ShowLoad(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1462,7 +1462,7 @@ namespace AudioEngine
             }
         }
 
-        private void ResetLoadData(CmdInterp.IconDesigner operationInfo)
+        private void ResetLoadData(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1471,7 +1471,7 @@ namespace AudioEngine
             }
         }
 
-        private void ShowNetworkStats(CmdInterp.IconDesigner operationInfo)
+        private void ShowNetworkStats(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1480,7 +1480,7 @@ namespace AudioEngine
             }
         }
 
-        private void ResetNetworkStats(CmdInterp.IconDesigner operationInfo)
+        private void ResetNetworkStats(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1505,7 +1505,7 @@ namespace AudioEngine
         /// Runs every processing block's check against one DSP and prints OK or FAILED for each; a
         /// failure does not stop the rest.
         /// </summary>
-        private void CheckDspEngine(CmdInterp.IconDesigner operationInfo)
+        private void CheckDspEngine(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1611,7 +1611,7 @@ namespace AudioEngine
         /// Repeats the checks until one fails; with no failure the loop never ends and the console
         /// command never returns.
         /// </summary>
-        private void CheckDspEngineLoop(CmdInterp.IconDesigner operationInfo)
+        private void CheckDspEngineLoop(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             EditorConverter redundancyItem = this.SelectConnection(operationInfo);
             if (redundancyItem != null)
@@ -1707,46 +1707,46 @@ namespace AudioEngine
             }
         }
 
-        private void AddIoCommands(CmdInterp.SymbolScope engineSolution)
+        private void AddIoCommands(PRIRORA.CmdInterp.SymbolScope engineSolution)
         {
             // One parameter definition is shared by PROG and SETMADIRED, so both use the name
             // "connector index".
-            var connectorIndex = new CmdInterp.ComponentCollection("connector index", "Zero-based index of the connector)");
-            CmdInterp.SymbolScope ioSolution = new CmdInterp.SymbolScope("IO", "DSP IO").HideMethod(new IODevice.Memory.ControlTreeRegistryTree((IODevice.Memory.StoreSettingsRegistryTree)OptionsScope.urlList).NavigateSolution);
+            var connectorIndex = new PRIRORA.CmdInterp.ComponentCollection("connector index", "Zero-based index of the connector)");
+            PRIRORA.CmdInterp.SymbolScope ioSolution = new PRIRORA.CmdInterp.SymbolScope("IO", "DSP IO").HideMethod(new IODevice.Memory.ControlTreeRegistryTree((IODevice.Memory.StoreSettingsRegistryTree)OptionsScope.urlList).NavigateSolution);
             engineSolution.HideMethod(
                 ioSolution.HideMethod(
-                    new CmdInterp.TeltanexScope(
+                    new PRIRORA.CmdInterp.TeltanexScope(
                         "PROG",
                         "Program a device on a given connector with the latest",
                         this.ProgramDevice,
                         connectorIndex,
-                        new CmdInterp.ComponentCollection("daisy chain index", "Zero-based index of any daisy chained device"),
-                        new CmdInterp.ComponentCollection(CardIndexParam, "Zero-based index of any specific card"))
+                        new PRIRORA.CmdInterp.ComponentCollection("daisy chain index", "Zero-based index of any daisy chained device"),
+                        new PRIRORA.CmdInterp.ComponentCollection(CardIndexParam, "Zero-based index of any specific card"))
                     ).HideMethod(
-                        new CmdInterp.TeltanexScope(
+                        new PRIRORA.CmdInterp.TeltanexScope(
                             "MIDI",
                             "Send a [status][data][data] MIDI message on daisy-chain index of a particular controller",
-                            new CmdInterp.PartitionInfo(this.SendMidiMessage))
+                            new PRIRORA.CmdInterp.PartitionInfo(this.SendMidiMessage))
                     ).HideMethod(
-                        new CmdInterp.TeltanexScope(
+                        new PRIRORA.CmdInterp.TeltanexScope(
                             "SETCLK",
                             "Set clock select: source input",
-                            new CmdInterp.PartitionInfo(this.SetClockSelect))));
+                            new PRIRORA.CmdInterp.PartitionInfo(this.SetClockSelect))));
             // SETMADIRED is registered only when redundant MADI is enabled, matching whether its
             // controller exists.
             if (Options.Options.SupportsRedundantMadi)
             {
                 engineSolution.HideMethod(
-                    new CmdInterp.TeltanexScope(
+                    new PRIRORA.CmdInterp.TeltanexScope(
                         "SETMADIRED",
                         "Set Madi I/O connector redundancy-enabled status",
                         this.SetMadiRedundancy,
                         connectorIndex,
-                        new CmdInterp.ComponentCollection(StateParam, TrueOrFalseHelp)));
+                        new PRIRORA.CmdInterp.ComponentCollection(StateParam, TrueOrFalseHelp)));
             }
         }
 
-        private void ProgramDevice(CmdInterp.IconDesigner operationInfo)
+        private void ProgramDevice(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             int connector;
             int daisyChainIndex;
@@ -1767,19 +1767,19 @@ namespace AudioEngine
             byte[] midiMessage = new byte[3];
             // Arguments are read in order: connector, daisy-chain index, then the three message
             // bytes.
-            int connector = Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            int daisyChainIndex = Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            int connector = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            int daisyChainIndex = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
             // Values are cast to byte, so anything above 255 keeps only its low 8 bits, for
             // example 300 becomes 44.
-            midiMessage[0] = (byte)Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            midiMessage[1] = (byte)Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            midiMessage[2] = (byte)Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            midiMessage[0] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            midiMessage[1] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            midiMessage[2] = (byte)Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
             // The connector index is used without bounds checks, so a value outside 0 to 31 throws
             // here.
             this._midiControllers[connector].SendData(midiMessage, daisyChainIndex);
         }
 
-        private void SetMadiRedundancy(CmdInterp.IconDesigner operationInfo)
+        private void SetMadiRedundancy(PRIRORA.CmdInterp.IconDesigner operationInfo)
         {
             int connector;
             bool enabled;
@@ -1802,9 +1802,9 @@ namespace AudioEngine
 
         private void SetClockSelect()
         {
-            int first = Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            int second = Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
-            int third = Singleton<CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            int first = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            int second = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
+            int third = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.IncreaseMemoryAndTestStream();
             // Only the three read values are passed; the last three arguments are always null from
             // this command.
             this._commandController.PublishDockingPane(first, second, third, null, null, null);

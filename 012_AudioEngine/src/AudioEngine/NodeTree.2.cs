@@ -15,7 +15,7 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.TalbeVik.IO;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace AudioEngine
 {

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using IODevice.Memory;
 using Options;

@@ -5,7 +5,7 @@ using System.Text;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using GenericFunction;
 
 namespace AudioServer
@@ -58,7 +58,7 @@ namespace AudioServer
 			return sb.ToString();
 		}
 
-		private void OnSetCommand(CmdInterp.StreamStream command)
+		private void OnSetCommand(PRIRORA.CmdInterp.StreamStream command)
 		{
 			TValue value;
 			// The value is applied only when it parses; otherwise the setting is left as it was

@@ -17,7 +17,7 @@ namespace AudioServer {
         public event EventHandler NotAcknowledged;
 
         public ComponentToken(string controlName, string[] imprint, EnumValueEventArgs<EventMatrix> value,
-							  CmdInterp.PartitionSerializer setFrontPannelCommands = null,
+							  PRIRORA.CmdInterp.PartitionSerializer setFrontPannelCommands = null,
 							  AssemblyService assemblyID = AssemblyService.None, IEnumerable<EventMatrix> disabledValues = null)
 
             : base(value, disabledValues) {
@@ -33,11 +33,11 @@ namespace AudioServer {
             if (setFrontPannelCommands != null) {
 
                 setFrontPannelCommands.CheckMenuItem(
-                                new CmdInterp.TreeNodeSerializer(
+                                new PRIRORA.CmdInterp.TreeNodeSerializer(
                                     "SET" + controlName, 
                                     "Sets the " + controlName,
 									this.SplitStore, 
-									new CmdInterp.TextFileManager("value", "The new value for this setting:\n" + DisconnectDevice())));
+									new PRIRORA.CmdInterp.TextFileManager("value", "The new value for this setting:\n" + DisconnectDevice())));
 
             }
 
@@ -70,7 +70,7 @@ namespace AudioServer {
             return sb.ToString();
         }
 
-        private void SplitStore(CmdInterp.DriveInfo window) {
+        private void SplitStore(PRIRORA.CmdInterp.DriveInfo window) {
             EventMatrix value;
 
 			// A missing or unparsable argument leaves the value unchanged and prints a message

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using AssignerLib;
 using AudioEngine;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using GenericFunction;
 using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;

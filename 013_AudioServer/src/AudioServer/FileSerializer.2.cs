@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using AssignerLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using GenericFunction;
 using PRIRORA.AudioServer;
 using PRIRORA.DisplayUtils;

@@ -5,7 +5,7 @@ using System.Linq;
 
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 
 namespace BulkIO

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace BulkIO
 {

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes.IODevice;
 
 namespace BulkIO

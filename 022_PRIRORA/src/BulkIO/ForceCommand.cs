@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;

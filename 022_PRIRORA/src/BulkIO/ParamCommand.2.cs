@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.BulkIO.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.Linq;
 using IODevice;
 using PRIRORA.UtilsLib;

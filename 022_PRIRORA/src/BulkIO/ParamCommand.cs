@@ -7,7 +7,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.UtilsLib;
 using IODevice;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace BulkIO
 {

@@ -33,7 +33,7 @@ namespace PRIRORA
             /// Static, so the level is shared by every instance of this bootstrap; constructing it
             /// twice would add the same commands to it again.
             /// </summary>
-            static readonly CmdInterp.CmdLevel deviceCmdLevel = new CmdInterp.CmdLevel("DEVice", "Commands relating to bulk I/O devices.");
+            static readonly PRIRORA.CmdInterp.CmdLevel deviceCmdLevel = new PRIRORA.CmdInterp.CmdLevel("DEVice", "Commands relating to bulk I/O devices.");
         }
     }
 
@@ -45,7 +45,7 @@ namespace PRIRORA
             [ImportingConstructor]
             ClearCommand()
             {
-                cmd = new CmdInterp.Cmd
+                cmd = new PRIRORA.CmdInterp.Cmd
                 (
                     "CLEAR", "Clears device(s) from I/O ports.",
                     OnCommand,
@@ -55,10 +55,10 @@ namespace PRIRORA
                 );
             }
 
-            readonly CmdInterp.Cmd cmd;
-            public override CmdInterp.Cmd Cmd { get { return cmd; } }
+            readonly PRIRORA.CmdInterp.Cmd cmd;
+            public override PRIRORA.CmdInterp.Cmd Cmd { get { return cmd; } }
 
-            void OnCommand(CmdInterp.UserArgumentValues arguments)
+            void OnCommand(PRIRORA.CmdInterp.UserArgumentValues arguments)
             {
                 try
                 {
@@ -128,7 +128,7 @@ namespace PRIRORA
             [ImportingConstructor]
             ParamCommand()
             {
-                cmd = new CmdInterp.Cmd
+                cmd = new PRIRORA.CmdInterp.Cmd
                 (
                     "PARAM", "Gets/sets values of parameters of devices on MADI ports.",
                     OnCommand,
@@ -136,22 +136,22 @@ namespace PRIRORA
                 );
             }
 
-            public override CmdInterp.Cmd Cmd { get { return cmd; } }
-            readonly CmdInterp.Cmd cmd;
+            public override PRIRORA.CmdInterp.Cmd Cmd { get { return cmd; } }
+            readonly PRIRORA.CmdInterp.Cmd cmd;
 
-            static IEnumerable<CmdInterp.Argument> CommandArguments
+            static IEnumerable<PRIRORA.CmdInterp.Argument> CommandArguments
             {
                 get
                 {
-                    return UtilsLib.Enumerables.Flatten(new IEnumerable<CmdInterp.Argument>[]
+                    return UtilsLib.Enumerables.Flatten(new IEnumerable<PRIRORA.CmdInterp.Argument>[]
                     {
-                        new CmdInterp.Argument[] { MandatoryHostArgument, MandatoryPortArgument },
+                        new PRIRORA.CmdInterp.Argument[] { MandatoryHostArgument, MandatoryPortArgument },
                         IODevice.Parameter.DeviceParameterCommand.StandardArguments
                     });
                 }
             }
 
-            void OnCommand(CmdInterp.UserArgumentValues arguments)
+            void OnCommand(PRIRORA.CmdInterp.UserArgumentValues arguments)
             {
                 try
                 {
@@ -205,21 +205,21 @@ namespace PRIRORA
             [ImportingConstructor]
             ForceCommand()
             {
-                cmd = new CmdInterp.Cmd
+                cmd = new PRIRORA.CmdInterp.Cmd
                 (
                     "FORCE", "Forces instances of device drivers on I/O ports.",
                     OnCommand,
-                    new CmdInterp.MandatoryArgument("deviceType", "Type of device to configure (string - use \"supported\" switch to see valid input).", new object[0]),
+                    new PRIRORA.CmdInterp.MandatoryArgument("deviceType", "Type of device to configure (string - use \"supported\" switch to see valid input).", new object[0]),
                     OptionalHostArgument,
                     OptionalPortArgument,
                     SwitchAllArgument
                 );
             }
 
-            public override CmdInterp.Cmd Cmd { get { return cmd; } }
-            readonly CmdInterp.Cmd cmd;
+            public override PRIRORA.CmdInterp.Cmd Cmd { get { return cmd; } }
+            readonly PRIRORA.CmdInterp.Cmd cmd;
 
-            void OnCommand(CmdInterp.UserArgumentValues arguments)
+            void OnCommand(PRIRORA.CmdInterp.UserArgumentValues arguments)
             {
                 try
                 {

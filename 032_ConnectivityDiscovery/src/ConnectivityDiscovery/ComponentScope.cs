@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.AssignerService;
 using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.NetworkAuthentication;

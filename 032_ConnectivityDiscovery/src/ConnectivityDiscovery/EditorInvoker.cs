@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;

@@ -7,7 +7,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.AssignerService;
 

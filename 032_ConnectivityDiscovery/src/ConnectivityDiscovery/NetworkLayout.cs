@@ -14,7 +14,7 @@ namespace ConnectivityDiscovery
     using PRIRORA.UtilsLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.AssignerService;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     public class NetworkLayout
     {
         // Identifier appended to the names of the discovered services.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Project;
 using PRIRORA.AssignerService;
 using PRIRORA.NetworkAuthentication;

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.AssignerService;

@@ -16,7 +16,7 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 
 namespace ConnectivityDiscovery

@@ -8,7 +8,7 @@ using System.Threading;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.AssignerService;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

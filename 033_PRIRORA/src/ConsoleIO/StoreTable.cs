@@ -13,7 +13,7 @@ namespace ConsoleIO
 		/// Implemented explicitly, so Cmd is only reachable through the interface, and it always
 		/// throws.
 		/// </summary>
-		CmdInterp.ToolbarStream IConsoleIOCommand.Cmd
+		PRIRORA.CmdInterp.ToolbarStream IConsoleIOCommand.Cmd
 		{
 			get { throw new NotSupportedException(); }
 		}

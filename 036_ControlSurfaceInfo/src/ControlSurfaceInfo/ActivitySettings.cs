@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;

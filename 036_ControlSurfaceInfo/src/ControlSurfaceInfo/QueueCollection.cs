@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using USBTiles;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace ControlSurfaceInfo
 {

@@ -135,13 +135,13 @@ namespace ControlSurfaceInfo
 
         private void QuoteOptions()
         {
-            CmdInterp.SymbolScope symbolScope;
+            PRIRORA.CmdInterp.SymbolScope symbolScope;
 
-            symbolScope = new CmdInterp.SymbolScope("TIleinfo", "Tile info diagnostics");
-            symbolScope.HideMethod(new CmdInterp.TeltanexScope("MONitor", "Assign the tile monitor", ShowEventMonitor));
-            symbolScope.HideMethod(new CmdInterp.TeltanexScope("SHOW", "Show the tile list", ShowTileList));
+            symbolScope = new PRIRORA.CmdInterp.SymbolScope("TIleinfo", "Tile info diagnostics");
+            symbolScope.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("MONitor", "Assign the tile monitor", ShowEventMonitor));
+            symbolScope.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("SHOW", "Show the tile list", ShowTileList));
 
-            Singleton<CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(symbolScope);
+            Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.InsertConditionAndTestStream(symbolScope);
         }
 
         private void ShowEventMonitor()
@@ -303,13 +303,13 @@ namespace ControlSurfaceInfo
             this.SelectVectorAndTestStream(AssignerRegularity.Unit, 0);
 
 
-	        var commsSubTree = new CmdInterp.SymbolScope("TEST", "Tile test mode commands");
-	        commsSubTree.HideMethod(new CmdInterp.TeltanexScope("Off", "Disable Test Mode", LoadDatabaseAndTestStream));
-	        commsSubTree.HideMethod(new CmdInterp.TeltanexScope("Test", "Enable Interactive Test Mode", FindProjectAndTestStream));
-	        commsSubTree.HideMethod(new CmdInterp.TeltanexScope("Soak", "Enable Soak Test Mode", QuoteCommandAndTestStream));
-	        commsSubTree.HideMethod(new CmdInterp.TeltanexScope("Mole", "Enable Whack-A-Mole Test Mode", OrderPackageAndTestStream));
+	        var commsSubTree = new PRIRORA.CmdInterp.SymbolScope("TEST", "Tile test mode commands");
+	        commsSubTree.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("Off", "Disable Test Mode", LoadDatabaseAndTestStream));
+	        commsSubTree.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("Test", "Enable Interactive Test Mode", FindProjectAndTestStream));
+	        commsSubTree.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("Soak", "Enable Soak Test Mode", QuoteCommandAndTestStream));
+	        commsSubTree.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("Mole", "Enable Whack-A-Mole Test Mode", OrderPackageAndTestStream));
 
-	        Singleton<CmdInterp.DriveSerializer>.Instance.NavigateReferenceAndTestStream("TIleconfig",
+	        Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.NavigateReferenceAndTestStream("TIleconfig",
 				"Tile config diagnostics").HideMethod(commsSubTree);
         }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace ControlSurfaceInfo
 {

@@ -5,7 +5,7 @@ namespace DspIO
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;

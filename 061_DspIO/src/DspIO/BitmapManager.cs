@@ -6,7 +6,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 using RoutingEngine;
-using CmdInterp;
 
 namespace DspIO
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 

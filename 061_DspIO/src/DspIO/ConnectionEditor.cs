@@ -8,7 +8,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 using RoutingEngine;
-using CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace DspIO

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using RoutingEngine;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;

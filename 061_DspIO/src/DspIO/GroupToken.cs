@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;

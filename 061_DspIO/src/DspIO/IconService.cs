@@ -4,7 +4,7 @@ namespace DspIO
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using global::PRIRORA.SolraLor;
     using RoutingEngine;
     using PRIRORA.Severity;

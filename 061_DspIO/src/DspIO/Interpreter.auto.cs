@@ -198,14 +198,14 @@ namespace DspIO
             : base(manager, options.DetachBookmark, options.JoinAspect)
         { }
 
-        public CmdInterp.ToolbarStream TerminalSlotsCommand
+        public PRIRORA.CmdInterp.ToolbarStream TerminalSlotsCommand
         {
             get
             {
-                return new CmdInterp.TeltanexScope("DSPTERMinalSLOTs", "Displays assignments of DSP audio IO to terminal slots.", this.DisconnectDialog,
-                        new CmdInterp.PathHelper("domainName", "I/O Net Host domain within which to display assignments of DSP audio I/O to terminal slots."),
-                        new CmdInterp.PathHelper("terminalNumber", "Number of the terminal at the host(s) of interest."),
-                        new CmdInterp.PathHelper("terminalSlot", "Number of the slot at the terminal(s) of interest."));
+                return new PRIRORA.CmdInterp.TeltanexScope("DSPTERMinalSLOTs", "Displays assignments of DSP audio IO to terminal slots.", this.DisconnectDialog,
+                        new PRIRORA.CmdInterp.PathHelper("domainName", "I/O Net Host domain within which to display assignments of DSP audio I/O to terminal slots."),
+                        new PRIRORA.CmdInterp.PathHelper("terminalNumber", "Number of the terminal at the host(s) of interest."),
+                        new PRIRORA.CmdInterp.PathHelper("terminalSlot", "Number of the slot at the terminal(s) of interest."));
             }
         }
     }
@@ -214,19 +214,19 @@ namespace DspIO
     {
         const string IndexOption = "index";
 
-        public StoreSite(NetworkConverterRegistryTree network, CmdInterp.SymbolScope commands)
+        public StoreSite(NetworkConverterRegistryTree network, PRIRORA.CmdInterp.SymbolScope commands)
             : base(network)
         {
             var model = commands;
 
-            model.HideMethod(new CmdInterp.TeltanexScope("DSPIO", "Query associations between DSP and I/O Net domains.", this.ProcessSolution,
-                new CmdInterp.PathHelper(DomainNameOption, "I/O Net domain within which to display associated DSP I/O."),
-                new CmdInterp.DockingPaneEventArgs('i', IndexOption, "Zero-based index of DSP card I/O (trumped by domainName)."),
-                new CmdInterp.SelectionConverter('s', SourcesOption, "Show source(s)"),
-                new CmdInterp.SelectionConverter('d', DestsOption, "Show destination(s)")));
+            model.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("DSPIO", "Query associations between DSP and I/O Net domains.", this.ProcessSolution,
+                new PRIRORA.CmdInterp.PathHelper(DomainNameOption, "I/O Net domain within which to display associated DSP I/O."),
+                new PRIRORA.CmdInterp.DockingPaneEventArgs('i', IndexOption, "Zero-based index of DSP card I/O (trumped by domainName)."),
+                new PRIRORA.CmdInterp.SelectionConverter('s', SourcesOption, "Show source(s)"),
+                new PRIRORA.CmdInterp.SelectionConverter('d', DestsOption, "Show destination(s)")));
         }
 
-        private void ProcessSolution(CmdInterp.IconDesigner args)
+        private void ProcessSolution(PRIRORA.CmdInterp.IconDesigner args)
         {
             // Every failure from resolution, lookup or printing is reported as one console line
             // rather than propagated, so a bad query never escapes the command handler.

@@ -5,7 +5,6 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.StreamFilters;
 using RoutingEngine;
-using CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace DspIO

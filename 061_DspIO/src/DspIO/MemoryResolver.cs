@@ -1,6 +1,6 @@
 namespace DspIO
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// DSP output whose UncheckAction is the slot it is routed from. ExitXmlFile clears that route.

@@ -1,7 +1,7 @@
 namespace DspIO
 {
     using System.Collections.Generic;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// Snapshot of count inputs and outputs taken from the resolver starting at index; the arrays

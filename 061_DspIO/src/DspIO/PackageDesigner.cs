@@ -1,7 +1,7 @@
 namespace DspIO
 {
     using System;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// DSP input with two slot values. The uriCache event fires after every base SearchComponent

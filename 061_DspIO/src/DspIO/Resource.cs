@@ -2,7 +2,7 @@ namespace DspIO
 {
     using System;
     using System.ComponentModel.Composition;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.RoutingEngine;

@@ -224,7 +224,7 @@ namespace DspIO
             get { return dests; }
         }
 
-        public void RegisterCommands(CmdInterp.SymbolScope scope) {
+        public void RegisterCommands(PRIRORA.CmdInterp.SymbolScope scope) {
            // The constructed object is not kept; it is created here only for its effect on the
            // scope.
            new StoreSite(this, scope);

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using RoutingEngine;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;

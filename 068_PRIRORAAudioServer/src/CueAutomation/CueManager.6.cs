@@ -4,7 +4,7 @@ namespace PRIRORA.AudioServer.CueAutomation
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using IOActionManagement;
     using Snapshots;
     using NetworkTypes;

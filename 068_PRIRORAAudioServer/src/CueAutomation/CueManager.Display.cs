@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ConsoleIO;
 using PRIRORA.NetworkTypes;
 using Processing = PRIRORA.Utils.Prirora.Console.Processing;

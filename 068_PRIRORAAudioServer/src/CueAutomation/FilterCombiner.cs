@@ -62,10 +62,10 @@ namespace PRIRORA.AudioServer.CueAutomation
     internal void ShowCmd()
     {
       AssignerRegularity showRegularity = 0;
-      if (!Singleton<CmdInterp.Interp>.Instance.EndOfLine())
+      if (!Singleton<PRIRORA.CmdInterp.Interp>.Instance.EndOfLine())
       {
         int ar;
-        Singleton<CmdInterp.Interp>.Instance.GetInt(out ar);
+        Singleton<PRIRORA.CmdInterp.Interp>.Instance.GetInt(out ar);
         showRegularity = (AssignerRegularity) ar;
       }
 

@@ -7,9 +7,9 @@ namespace TempestSerialProtocol
     /// <summary>
     /// Serial connection that adds receiving of this protocol's messages.
     /// </summary>
-    public class DomainServiceServerLayout : SerialFramework.AddinScopeServerLayout
+    public class DomainServiceServerLayout : PRIRORA.SerialFramework.AddinScopeServerLayout
     {
-        public DomainServiceServerLayout(string nextPropStore, SerialFramework.IconSiteServerLayout syncObjectCache)
+        public DomainServiceServerLayout(string nextPropStore, PRIRORA.SerialFramework.IconSiteServerLayout syncObjectCache)
             : base(nextPropStore, syncObjectCache)
         {
         }

@@ -10,7 +10,7 @@ namespace TempestSerialProtocol
     /// Received message. Instances are pooled so as to avoid heap
     /// allocations which must be subsequently garbage collected.
     /// </summary>
-    public sealed class FormSettingsServerLayout : SerialFramework.ImageStreamServerLayout
+    public sealed class FormSettingsServerLayout : PRIRORA.SerialFramework.ImageStreamServerLayout
     {
         public FormSettingsServerLayout()
             : base(idxChecksumStart, idxChecksum, idxHeaderLengthByte, idxNetworkProtocolOffset)

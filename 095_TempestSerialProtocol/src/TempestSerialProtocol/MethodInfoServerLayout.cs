@@ -19,7 +19,7 @@ namespace TempestSerialProtocol
         /// <summary>
         /// Try to open and flush a connection to the port. Any problem will return with a null.
         /// </summary>
-        public static DomainServiceServerLayout ExitActivator(string nextPropStore, SerialFramework.IconSiteServerLayout syncObjectCache, out string activeManager)
+        public static DomainServiceServerLayout ExitActivator(string nextPropStore, PRIRORA.SerialFramework.IconSiteServerLayout syncObjectCache, out string activeManager)
         {
             DomainServiceServerLayout port = new DomainServiceServerLayout(nextPropStore, syncObjectCache);
 

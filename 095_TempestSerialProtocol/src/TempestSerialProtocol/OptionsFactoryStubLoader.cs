@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 
 namespace TempestSerialProtocol

@@ -9,7 +9,7 @@ namespace TempestSerialProtocol
     /// Message to be sent. Instances are pooled so as to avoid heap
     /// allocations which must be subsequently garbage collected.
     /// </summary>
-    public sealed class OptionsSerializerServerLayout : SerialFramework.EmulatorEventArgsServerLayout
+    public sealed class OptionsSerializerServerLayout : PRIRORA.SerialFramework.EmulatorEventArgsServerLayout
     {
         public OptionsSerializerServerLayout()
             : base(maxLength, true)

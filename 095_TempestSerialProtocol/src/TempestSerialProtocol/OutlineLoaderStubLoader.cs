@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using SerialFramework;
+using PRIRORA.SerialFramework;
 
 namespace TempestSerialProtocol
 {

@@ -1,4 +1,4 @@
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using System;
 
 namespace TempestSerialProtocol

@@ -3,7 +3,7 @@ namespace Project
     using System;
 using System.Collections.Generic;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using System.Linq;
 
     using PRIRORA.CmdInterp.CommandLibrary;
@@ -19,8 +19,8 @@ using System.Collections.Generic;
 
     using Utils;
 
-    using AvailableCommands = CmdInterp.AvailableCommands;
-    using DriveInfo = CmdInterp.DriveInfo;
+    using AvailableCommands = PRIRORA.CmdInterp.AvailableCommands;
+    using DriveInfo = PRIRORA.CmdInterp.DriveInfo;
     using PRIRORA.NetworkUtils;
 
     /// <remarks />

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

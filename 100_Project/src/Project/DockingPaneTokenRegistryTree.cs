@@ -6,7 +6,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;

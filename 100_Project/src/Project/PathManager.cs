@@ -8,7 +8,7 @@ using PRIRORA.AssignerService;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Project

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkConnectionManagerLib;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NETWORKTYPES = PRIRORA.NetworkTypes;
 using DIRECT = PRIRORA.NetworkTypes.DirectData;
 using UTILS = PRIRORA.UtilsLib;
@@ -91,7 +91,7 @@ namespace Project
 			m.QuoteDeployment();
 		}
 
-		private void NewProgressDialog(CmdInterp.PluginTable cmd)
+		private void NewProgressDialog(PRIRORA.CmdInterp.PluginTable cmd)
 		{
 			string strTitle = "";
 			cmd.ExitXmlFile("title", out strTitle);

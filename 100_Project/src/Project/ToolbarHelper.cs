@@ -3,7 +3,7 @@ namespace Project
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.NetworkTypes.DirectData;
     using PRIRORA.TalbeVik;
     using PRIRORA.TalbeVik.FileSystem;

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NETWORKTYPES = PRIRORA.NetworkTypes;
 using UTILS = PRIRORA.UtilsLib;
 

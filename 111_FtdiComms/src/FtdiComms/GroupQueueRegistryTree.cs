@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using FTD2XX_NET;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -10,7 +10,7 @@ namespace GenericFunction
     using System.Threading;
     using System.Linq;
     using PRIRORA.UtilsLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     
    /// <summary>
    /// Collection of generic function

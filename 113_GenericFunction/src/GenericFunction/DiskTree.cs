@@ -9,7 +9,7 @@ namespace GenericFunction
   using System.Threading.Tasks;
   using System.Xml;
 
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
 
   using PRIRORA.AssignerLib;
   using PRIRORA.GenericFunctionLib;

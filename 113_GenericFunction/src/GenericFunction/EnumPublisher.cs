@@ -5,7 +5,7 @@ namespace GenericFunction {
 	using System.Collections.Generic;
 	using System.Text;
 
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 	using PRIRORA.AssignerLib;
 	using PRIRORA.Severity;
 	using PRIRORA.NetworkTypes;

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.GenericFunctionLib.Commands;

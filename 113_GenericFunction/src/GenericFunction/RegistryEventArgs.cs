@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.UtilsLib;

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Contracts.PRIRORA.Assigner;
 using Util;
 using Util.Severity;
-using CmdInterp.Specification;
+using PRIRORA.CmdInterp.Specification;
 using NetworkType;
 
 namespace GenericFunction

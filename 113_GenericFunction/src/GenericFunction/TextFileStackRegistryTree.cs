@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.IO;
 using System.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using Severity;
 using PRIRORA.NetworkTypes;

@@ -7,7 +7,7 @@ namespace GraphicsAssigner
     using System.Diagnostics;
 
     // Ext.
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     // Proj.
     using PRIRORA.AssignerLib;

@@ -3,7 +3,7 @@ namespace GraphicsAssigner
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;

@@ -1,6 +1,6 @@
 namespace GraphicsAssigner {
     using AssignerGroups;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.AssignerLib;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;

@@ -1,7 +1,7 @@
 namespace GraphicsAssigner
 {
     using System.Diagnostics;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;

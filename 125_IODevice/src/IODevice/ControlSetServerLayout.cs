@@ -2,7 +2,7 @@
   using System.Collections.Generic;
   using System.Linq;
   using System.ComponentModel.Composition;
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
   using PRIRORA.SolraLor.Domains;
 
   namespace IODevice

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using StatusBar;
 using PRIRORA.SolraLor;

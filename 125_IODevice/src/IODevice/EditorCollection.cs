@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Exceptions;
 using System;

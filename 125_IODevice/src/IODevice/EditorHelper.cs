@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.SolraLor.Parameters;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Exceptions;
 
 namespace IODevice

@@ -1,6 +1,6 @@
 namespace IODevice
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using System;
 
     public class FormTypeRegistryTree

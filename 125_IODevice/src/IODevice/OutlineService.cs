@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;

@@ -11,12 +11,12 @@ namespace IODevice {
     public class PageEventArgsRegistryTree {
         private readonly StubOptionsRegistryTree devices;
 
-        public PageEventArgsRegistryTree(StubOptionsRegistryTree devices, CmdInterp.SymbolScope scope) {
+        public PageEventArgsRegistryTree(StubOptionsRegistryTree devices, PRIRORA.CmdInterp.SymbolScope scope) {
             this.devices = devices;
 
             // Registers INTEGRITY in the given scope; the argument list comes from SplitStore, so
             // its order must match the order SortForm reads arguments in.
-            scope.HideMethod(new CmdInterp.TeltanexScope(
+            scope.HideMethod(new PRIRORA.CmdInterp.TeltanexScope(
                 "INTEGRITY",
                 string.Format("Checks the integrity of device parameter values in {0}.", devices),
                 RunIntegrityCommand,
@@ -29,7 +29,7 @@ namespace IODevice {
         /// Arguments in the order SortForm consumes them: device name, slot, module index,
         /// parameter name.
         /// </summary>
-        public static IEnumerable<CmdInterp.SolutionLoader> SplitStore {
+        public static IEnumerable<PRIRORA.CmdInterp.SolutionLoader> SplitStore {
             get {
                 yield return NodeTokenRegistryTree.JoinAspect(TextFileTypeRegistryTree.urlList);
                 yield return NodeTokenRegistryTree.JoinAspect(TextFileTypeRegistryTree.cancelInitialized);
@@ -43,7 +43,7 @@ namespace IODevice {
         /// Errors from reading or writing parameters are printed rather than thrown, so a failing
         /// device never escapes the command interpreter.
         /// </summary>
-        private void RunIntegrityCommand(CmdInterp.IconDesigner args) {
+        private void RunIntegrityCommand(PRIRORA.CmdInterp.IconDesigner args) {
             try {
                 SortForm(args, this.devices);
             }
@@ -56,7 +56,7 @@ namespace IODevice {
         /// Each missing argument stops the narrowing there and prints everything at that level, so
         /// with no arguments every parameter of every device is shown.
         /// </summary>
-        public static void SortForm(CmdInterp.IconDesigner args, StubOptionsRegistryTree devices) {
+        public static void SortForm(PRIRORA.CmdInterp.IconDesigner args, StubOptionsRegistryTree devices) {
             string deviceName;
             if (!args.QuoteOptions(NodeTokenRegistryTree.TestStream(TextFileTypeRegistryTree.urlList), out deviceName)) {
                 // Modules are passed through a helper before listing; the listing only depends on

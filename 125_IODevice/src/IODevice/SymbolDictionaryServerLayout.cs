@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace IODevice
 {
@@ -18,7 +18,7 @@ namespace IODevice
         /// <param name="server">
         /// The parameter server to export the plugins into.
         /// </param>
-        public static void EnablePane(this OptionsAttributeServerLayout settings, CmdInterp.PartitionSerializer server)
+        public static void EnablePane(this OptionsAttributeServerLayout settings, PRIRORA.CmdInterp.PartitionSerializer server)
         {
             // The instances are not kept; presumably their constructors register with the server.
             new ControlSetServerLayout(settings, server);

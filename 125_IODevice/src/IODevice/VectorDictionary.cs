@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Domains;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Exceptions;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;

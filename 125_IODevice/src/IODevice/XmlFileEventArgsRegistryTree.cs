@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Domains;
 using System;
 using System.Collections.Generic;

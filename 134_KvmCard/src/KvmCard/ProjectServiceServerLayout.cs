@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using FTD2XX_NET;
 using FtdiComms;
 using PRIRORA.AssignerLib;

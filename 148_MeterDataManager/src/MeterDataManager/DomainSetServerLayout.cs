@@ -6,7 +6,7 @@ using Options;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace MeterDataManager
 {

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using EmbeddedUtils;
 

@@ -201,27 +201,27 @@ namespace MeterDataManager
         #region Command Interpreter Private Methods
         private void RegisterCommands()
         {
-            CmdInterp.AddinType type1 = new CmdInterp.AddinType("FORWarder", "Data forwarder diagnostics");
-            type1.ToggleConnection(new CmdInterp.Symbol("ADD", "Add IP address to send list",
-                                                                new CmdInterp.ComponentFactory(AddCommand), new CmdInterp.MenuItemResolver("Address", "IPaddress")));
-            type1.ToggleConnection(new CmdInterp.Symbol("REM", "Remove IP address from send list",
-                                                                new CmdInterp.ComponentFactory(RemoveCommand), new CmdInterp.MenuItemResolver("Address", "IPaddress")));
-            type1.ToggleConnection(new CmdInterp.Symbol("CLR", "Clear all IP addresses from list",
-                                                                new CmdInterp.MenuItemSite(ClearCommand)));
-            type1.ToggleConnection(new CmdInterp.Symbol("SHOW", "Show IP Address list",
-                                                                new CmdInterp.MenuItemSite(ShowCommand)));
+            PRIRORA.CmdInterp.AddinType type1 = new PRIRORA.CmdInterp.AddinType("FORWarder", "Data forwarder diagnostics");
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("ADD", "Add IP address to send list",
+                                                                new PRIRORA.CmdInterp.ComponentFactory(AddCommand), new PRIRORA.CmdInterp.MenuItemResolver("Address", "IPaddress")));
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("REM", "Remove IP address from send list",
+                                                                new PRIRORA.CmdInterp.ComponentFactory(RemoveCommand), new PRIRORA.CmdInterp.MenuItemResolver("Address", "IPaddress")));
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("CLR", "Clear all IP addresses from list",
+                                                                new PRIRORA.CmdInterp.MenuItemSite(ClearCommand)));
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("SHOW", "Show IP Address list",
+                                                                new PRIRORA.CmdInterp.MenuItemSite(ShowCommand)));
             // SOCK prints the remote end point and connected state of every channel socket. Its
             // help text is the same as the one for SHOW.
-            type1.ToggleConnection(new CmdInterp.Symbol("SOCK", "Show IP Address list",
-                                                                new CmdInterp.MenuItemSite(SocketCommand)));
-            type1.ToggleConnection(new CmdInterp.Symbol("TEST", "Send some test packets",
-                                                                new CmdInterp.MenuItemSite(TestCommand)));
-            type1.ToggleConnection(new CmdInterp.Symbol("RECIDX", "Show the current receive packet index",
-                                                                new CmdInterp.MenuItemSite(ReceiveIndexCommand)));
-            Singleton<CmdInterp.ControlToken>.Instance.ToggleStream(type1);
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("SOCK", "Show IP Address list",
+                                                                new PRIRORA.CmdInterp.MenuItemSite(SocketCommand)));
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("TEST", "Send some test packets",
+                                                                new PRIRORA.CmdInterp.MenuItemSite(TestCommand)));
+            type1.ToggleConnection(new PRIRORA.CmdInterp.Symbol("RECIDX", "Show the current receive packet index",
+                                                                new PRIRORA.CmdInterp.MenuItemSite(ReceiveIndexCommand)));
+            Singleton<PRIRORA.CmdInterp.ControlToken>.Instance.ToggleStream(type1);
         }
 
-        private void AddCommand(CmdInterp.StreamStream command)
+        private void AddCommand(PRIRORA.CmdInterp.StreamStream command)
         {
             string item;
             if (command.DisconnectServer("Address", out item))
@@ -230,7 +230,7 @@ namespace MeterDataManager
             }
         }
 
-        private void RemoveCommand(CmdInterp.StreamStream command)
+        private void RemoveCommand(PRIRORA.CmdInterp.StreamStream command)
         {
             string item;
             if (command.DisconnectServer("Address", out item))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.Severity;

@@ -76,7 +76,7 @@ namespace MeterDataManager
         private static void CommandInterpreterThread()
         {
             ControlProviderPaneSite.DisconnectServer();
-            Singleton<CmdInterp.ControlToken>.Instance.DisableEditor();
+            Singleton<PRIRORA.CmdInterp.ControlToken>.Instance.DisableEditor();
         }
 
         private static void OnSuspend()

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ModalDialog;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.Severity;

@@ -1,6 +1,6 @@
 #define TRACE
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA;
 using PRIRORA.ModalDialogLib;
 using System;
@@ -42,38 +42,38 @@ namespace ModalDialog
         {
 
             // All commands below hang off the MODAL node returned here.
-            var modelDiags = PRIRORA.UtilsLib.Singleton<CmdInterp.DriveSerializer>.Instance.NavigateReferenceAndTestStream("MODAL", "Modal dialog diagnostic");
+            var modelDiags = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.NavigateReferenceAndTestStream("MODAL", "Modal dialog diagnostic");
 
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope("SHOWMDM", "Show current state of modal dialog manager",
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("SHOWMDM", "Show current state of modal dialog manager",
                                    ShowMDM));
 
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope("NEWPROG", "New progress dialog",
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("NEWPROG", "New progress dialog",
                                           NewProgressDialog,
-                                          new CmdInterp.ComponentCollection("title", "title of dialog")
+                                          new PRIRORA.CmdInterp.ComponentCollection("title", "title of dialog")
                                           ));
 
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope("NEWPWD", "New password dialog",
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("NEWPWD", "New password dialog",
                                           NewPasswordDialog,
-                                          new CmdInterp.ComponentCollection("title", "title of dialog")
+                                          new PRIRORA.CmdInterp.ComponentCollection("title", "title of dialog")
                                           ));
 
 
             // Besides the title, NEWOK reads a "type" argument that is parsed as a
             // UserPromptButtonType.
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope("NEWOK", "New OK dialog",
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("NEWOK", "New OK dialog",
                                           NewOKDialog,
-                                          new CmdInterp.ComponentCollection("title", "title of dialog"),
-                                           new CmdInterp.ComponentCollection("type", "button type")));
+                                          new PRIRORA.CmdInterp.ComponentCollection("title", "title of dialog"),
+                                           new PRIRORA.CmdInterp.ComponentCollection("type", "button type")));
 
 
 
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope("NEWLOCK", "new surface lock window",
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("NEWLOCK", "new surface lock window",
                                           NewSurfaceLockDialog));
 
-            modelDiags.HideMethod(new CmdInterp.TeltanexScope(
+            modelDiags.HideMethod(new PRIRORA.CmdInterp.TeltanexScope(
                                          "HIDE", "Hide a current dialog",
                                          HideDialog,
-                                         new CmdInterp.ComponentCollection("guid", "GUID of dialog")));
+                                         new PRIRORA.CmdInterp.ComponentCollection("guid", "GUID of dialog")));
 
 
         }
@@ -93,7 +93,7 @@ namespace ModalDialog
             // response path for this request already exists.
             WaitForResponse(dlg);
         }
-        private void NewPasswordDialog(CmdInterp.IconDesigner args)
+        private void NewPasswordDialog(PRIRORA.CmdInterp.IconDesigner args)
         {
             string title = "";
             // If the "title" argument is absent, the title depends on what QuoteOptions writes to
@@ -107,7 +107,7 @@ namespace ModalDialog
             WaitForResponse(dlg);
         }
 
-        private void NewOKDialog(CmdInterp.IconDesigner args)
+        private void NewOKDialog(PRIRORA.CmdInterp.IconDesigner args)
         {
             string title = "";
             args.QuoteOptions("title", out title);
@@ -122,7 +122,7 @@ namespace ModalDialog
             ControllerReference.DisposeTemplate(dlg);
             WaitForResponse(dlg);
         }
-        private void HideDialog(CmdInterp.IconDesigner args)
+        private void HideDialog(PRIRORA.CmdInterp.IconDesigner args)
         {
             string guid = "";
             args.QuoteOptions("guid", out guid);
@@ -151,7 +151,7 @@ namespace ModalDialog
         }
 
 
-        private void NewProgressDialog(CmdInterp.IconDesigner args)
+        private void NewProgressDialog(PRIRORA.CmdInterp.IconDesigner args)
         {
             string title = "";
             args.QuoteOptions("title", out title);

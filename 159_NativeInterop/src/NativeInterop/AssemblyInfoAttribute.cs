@@ -1,6 +1,6 @@
 using System;
 
-namespace NativeInterop
+namespace PRIRORA.NativeInterop
 {
     /// <summary>
     /// The string passed to this attribute is not stored or used.

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using static System.Console;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streams;
 

@@ -1,5 +1,5 @@
 using PRIRORA.SolraLor;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 using System;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
@@ -22,36 +22,36 @@ namespace RoutingEngine
             this.context = context;
         }
 
-        public CmdInterp.TreeNodeSerializer DisconnectAspect
+        public PRIRORA.CmdInterp.TreeNodeSerializer DisconnectAspect
         {
             get
             {
                 // The -a switch bypasses every other filter; without it at least one switch must
                 // be given.
-                return new CmdInterp.TreeNodeSerializer("UNMAKE", "Unmake routes.", Unmake,
-                                                        new CmdInterp.BuilderStack[]
+                return new PRIRORA.CmdInterp.TreeNodeSerializer("UNMAKE", "Unmake routes.", Unmake,
+                                                        new PRIRORA.CmdInterp.BuilderStack[]
                                                             {
-                                                                new CmdInterp.PartitionScope('s', "source",
+                                                                new PRIRORA.CmdInterp.PartitionScope('s', "source",
                                                                                              "Domain of sources or specific source " +
                                                                                              "('host[.subhost.slot.name.component]')",
                                                                                              new object[] {}),
-                                                                new CmdInterp.PartitionScope('d', "destination",
+                                                                new PRIRORA.CmdInterp.PartitionScope('d', "destination",
                                                                                              "Domain of destinations or specific destination " +
                                                                                              "('host[.subhost.slot.name.component]')",
                                                                                              new object[] {}),
-                                                                new CmdInterp.PartitionScope('c', "client",
+                                                                new PRIRORA.CmdInterp.PartitionScope('c', "client",
                                                                                              "Client of the route(s) " +
                                                                                              "(LOCALHOST if not specified) " +
                                                                                              "(Host ID OR Host name)",
                                                                                              new object[] {}),
-                                                                new CmdInterp.ProjectTable('a', "all",
+                                                                new PRIRORA.CmdInterp.ProjectTable('a', "all",
                                                                                            "Unmake all routes; ignores " +
                                                                                            "all other flags", new object[] {})
                                                             });
             }
         }
 
-        private void Unmake(CmdInterp.DriveInfo args)
+        private void Unmake(PRIRORA.CmdInterp.DriveInfo args)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace RoutingEngine
             }
         }
 
-        private IEnumerable<Route> Filter(IEnumerable<Route> routes, CmdInterp.DriveInfo args)
+        private IEnumerable<Route> Filter(IEnumerable<Route> routes, PRIRORA.CmdInterp.DriveInfo args)
         {
             // Refuses to run with no switches so an empty filter never silently matches every
             // route.
@@ -117,7 +117,7 @@ namespace RoutingEngine
         /// The client filter always applies: with no -c value only routes owned by the local host
         /// are kept.
         /// </summary>
-        private IEnumerable<Route> FilterByClient(IEnumerable<Route> routes, CmdInterp.DriveInfo args)
+        private IEnumerable<Route> FilterByClient(IEnumerable<Route> routes, PRIRORA.CmdInterp.DriveInfo args)
         {
             NetManager netManager = this.context.UncheckMethod;
 
@@ -139,7 +139,7 @@ namespace RoutingEngine
             return routes.UncheckMethod(clientId);
         }
 
-        private IEnumerable<Route> FilterBySource(IEnumerable<Route> routes, CmdInterp.DriveInfo args)
+        private IEnumerable<Route> FilterBySource(IEnumerable<Route> routes, PRIRORA.CmdInterp.DriveInfo args)
         {
             NetManager netManager = this.context.UncheckMethod;
             string sourceArg;
@@ -162,7 +162,7 @@ namespace RoutingEngine
             return routes.QuoteReference(address, IoStyle.Source);
         }
 
-        private IEnumerable<Route> FilterByDestination(IEnumerable<Route> routes, CmdInterp.DriveInfo args)
+        private IEnumerable<Route> FilterByDestination(IEnumerable<Route> routes, PRIRORA.CmdInterp.DriveInfo args)
         {
             NetManager netManager = this.context.UncheckMethod;
             string destinationArg;

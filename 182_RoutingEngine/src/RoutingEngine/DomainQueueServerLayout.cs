@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace RoutingEngine
 {

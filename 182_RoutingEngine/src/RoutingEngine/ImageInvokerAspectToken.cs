@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Groups;

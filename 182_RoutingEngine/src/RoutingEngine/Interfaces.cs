@@ -107,7 +107,7 @@ namespace RoutingEngine{
         short RxSlot{get;}
     }
     public interface TeltanexAttributePaneSite{
-        CmdInterp.AddinType EnableAction{get;}
+        PRIRORA.CmdInterp.AddinType EnableAction{get;}
         ProcessScopePaneSite SortDockingPane{get;}
         DiskSettingsPaneSite NavigateNode{get;}
         PRIRORA.Severity.SeverityTraceSource dataMap{get;}

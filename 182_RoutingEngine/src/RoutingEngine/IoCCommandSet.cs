@@ -1,7 +1,7 @@
 namespace RoutingEngine
 {
     using System.ComponentModel.Composition;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using RoutingEngine.Streaming;
     using UtilsLib.Platform.Composition;
 

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace RoutingEngine
 {

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Diagnostics;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using static System.Console;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace RoutingEngine
 {

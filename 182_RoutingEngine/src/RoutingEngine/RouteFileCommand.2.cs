@@ -1,7 +1,7 @@
 namespace RoutingEngine
 {
     using System;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     // Command for reading or writing all routes from or to a file.
     internal sealed class RouteFileCommand

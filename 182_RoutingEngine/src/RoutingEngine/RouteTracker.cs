@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace RoutingEngine
 {
@@ -264,7 +264,7 @@ namespace RoutingEngine
 			get { throw new NotSupportedException(); }
 		}
 
-		public new CmdInterp.AddinType EnableAction
+		public new PRIRORA.CmdInterp.AddinType EnableAction
 		{
 			get { throw new NotSupportedException(); }
 		}

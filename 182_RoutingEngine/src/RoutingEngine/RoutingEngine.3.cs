@@ -1,6 +1,6 @@
 namespace RoutingEngine
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;

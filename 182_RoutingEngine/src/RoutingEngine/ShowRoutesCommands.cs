@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using System;

@@ -3,8 +3,8 @@ namespace RoutingEngine
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp;
+    using PRIRORA.CmdInterp.OutputFormatting;
     using SolraLor;
     using SolraLor.Domains;
     using RoutingEngine.Streaming;

@@ -3,7 +3,7 @@ namespace RoutingEngine
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp.OutputFormatting;
     using SolraLor;
     using SolraLor.Domains;
     using RoutingEngine.Streaming;

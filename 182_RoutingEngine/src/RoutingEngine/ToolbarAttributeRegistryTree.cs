@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine;
 using static System.Console;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine.Streams;
 
 namespace RoutingEngine

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Diagnostics;
 using PRIRORA.UtilsLib;
 

@@ -1,4 +1,4 @@
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   /// <summary>
   /// Wraps one IconSiteServerLayout. Calls that need an identifier pass this instance's string,

@@ -1,4 +1,4 @@
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   /// <summary>
   /// Implementers must allow EnablePane to be both read and assigned.

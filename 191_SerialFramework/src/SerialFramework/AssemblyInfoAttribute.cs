@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 [assembly: AssemblyFileVersion("5.2.29.57176")]
 [assembly: AssemblyInformationalVersion("5.2.29.57176+6b8f08c5c59ac705ea9d2fec47be335bf2ffacba")]
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
 	class AssemblyInfoAttribute : Attribute
 	{

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     /// <summary>
     /// Thread-safe byte queue for received data, with waits that give up after a timeout.

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   /// <summary>
   /// Byte queue shared between a producer and a waiting consumer. Each operation holds the

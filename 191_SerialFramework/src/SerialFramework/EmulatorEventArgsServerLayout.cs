@@ -1,7 +1,7 @@
 using System.Text;
 using System.IO;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   using Utils;
   /// <summary>

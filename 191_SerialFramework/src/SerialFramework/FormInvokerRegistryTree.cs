@@ -1,4 +1,4 @@
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     public interface FormInvokerRegistryTree
     {

@@ -1,4 +1,4 @@
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     /// <summary>
     /// Abstract connection to a device; a concrete subclass decides what each operation does on the

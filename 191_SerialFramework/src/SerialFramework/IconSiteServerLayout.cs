@@ -1,4 +1,4 @@
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   /// <summary>
   /// Backend for a connection. AddinScopeServerLayout forwards all of its calls to this type.

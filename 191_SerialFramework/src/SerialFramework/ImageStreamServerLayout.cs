@@ -2,7 +2,7 @@ using System.Text;
 using PRIRORA.UtilsLib;
 using System.IO;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
   /// <summary>
   /// Incoming packet: a header buffer and a payload buffer. The typed readers consume only the

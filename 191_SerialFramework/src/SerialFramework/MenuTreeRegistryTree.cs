@@ -3,7 +3,7 @@ using System.Text;
 
 using PRIRORA.UtilsLib;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     /// <summary>
     /// Builds one outgoing packet in a fixed buffer: a 3-byte header, the payload, then a one-byte

@@ -1,6 +1,6 @@
 using System;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     /// <summary>
     /// Wraps a device, identified by serial number, and forwards each operation to its connection.

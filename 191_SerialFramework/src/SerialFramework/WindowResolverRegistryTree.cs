@@ -2,7 +2,7 @@ using System.IO;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace SerialFramework
+namespace PRIRORA.SerialFramework
 {
     /// <summary>
     /// Holds one received packet: a header buffer and a body buffer, with a reader over the body.

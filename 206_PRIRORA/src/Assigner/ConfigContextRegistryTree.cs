@@ -3,7 +3,7 @@ namespace PRIRORA.Assigner {
   using System.Linq;
   using System.Collections.Generic;
   using AssignerLib;
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
   using Diagnostics;
   using NetworkTypes;
 

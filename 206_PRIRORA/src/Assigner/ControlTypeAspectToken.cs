@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
@@ -24,7 +24,7 @@ namespace PRIRORA.Assigner
 		private const string IndexOption = "index";
 
 		// Query returning the controls
-		private readonly CmdInterp.ServerResolver.StreamInvoker<PRIRORA.AssignerLib.AssignableControl> controlQuery;
+		private readonly PRIRORA.CmdInterp.ServerResolver.StreamInvoker<PRIRORA.AssignerLib.AssignableControl> controlQuery;
 
 		public ControlTypeAspectToken(DatabaseSite site,
 			string commandName,
@@ -116,7 +116,7 @@ namespace PRIRORA.Assigner
 		private const string IndexOption = "index";
 
 		// Query returning the functions
-		private readonly CmdInterp.ServerResolver.StreamInvoker<AssignableFunction> functionQuery;
+		private readonly PRIRORA.CmdInterp.ServerResolver.StreamInvoker<AssignableFunction> functionQuery;
 
 		public WindowInfoAspectToken(DatabaseSite site,
 			string commandName,

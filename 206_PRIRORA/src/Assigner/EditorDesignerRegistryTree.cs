@@ -4,7 +4,7 @@ namespace PRIRORA.Assigner {
   using System.Diagnostics;
   using System.Linq;
   using Severity;
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
   using NetworkTypes;
   using global::AssignerService;
   using AssignerLib;

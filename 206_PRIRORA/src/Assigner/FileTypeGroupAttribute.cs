@@ -125,7 +125,7 @@ namespace PRIRORA.Assigner
 
             // ToArray creates the queries at once so the finally block can dispose all of them,
             // even when listing throws part way through.
-            var queries = servers.Values.Select(server => new Query<AssignableFunction>(new CmdInterp.ResultOutput.GetResults<AssignableFunction>(server.LoadDomain))).ToArray();
+            var queries = servers.Values.Select(server => new Query<AssignableFunction>(new PRIRORA.CmdInterp.ResultOutput.GetResults<AssignableFunction>(server.LoadDomain))).ToArray();
 
             try
             {

@@ -10,7 +10,7 @@ namespace PRIRORA.Assigner
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using CmdInterp.QueueDesigner;
+    using PRIRORA.CmdInterp.QueueDesigner;
     using Diagnostics = System.Diagnostics;
     using StubUtils = global::Utils.StoreEventArgsStubLoader;
 
@@ -146,7 +146,7 @@ namespace PRIRORA.Assigner
         /// <param name="client">Connection to the assigner who tells us about proxy control handles.</param>
         /// <param name="trace">The trace source</param>
         /// <param name="parentScope">The command scope to add the diagnostic commands to.</param>
-        public IconSerializerRegistryTree(AssignerClient client, SeverityTraceSource trace, CmdInterp.SymbolScope parentScope)
+        public IconSerializerRegistryTree(AssignerClient client, SeverityTraceSource trace, PRIRORA.CmdInterp.SymbolScope parentScope)
         {
             assignerClient = client;
             traceSource = trace;
@@ -994,14 +994,14 @@ namespace PRIRORA.Assigner
         /// Register the diagnostic commands for the Assigner client.
         /// </summary>
         /// <param name="parentScope">The command scope to add the commands to.</param>
-        private void RegisterCommands(CmdInterp.SymbolScope parentScope)
+        private void RegisterCommands(PRIRORA.CmdInterp.SymbolScope parentScope)
         {
             // Parent command
-           CmdInterp.SymbolScope folder = new CmdInterp.SymbolScope(DeleteToolbox.CommandLevelName, "Assigner client diagnostics");
-            folder.HideMethod(new CmdInterp.TeltanexScope("LRass", "List remote assignments", ListRemoteAssignments));
-            folder.HideMethod(new CmdInterp.TeltanexScope("RRass", "Remake remote assignments", RemakeRemoteAssignmentsCommand));
-            folder.HideMethod(new CmdInterp.TeltanexScope("RPfuncs", "[async t/f] Reconnect all proxy functions.", ReconnectAllProxyFunctions));
-            folder.HideMethod(new CmdInterp.TeltanexScope("ShowRinfo", "Show the remote server info", ShowRemoteInfo));
+           PRIRORA.CmdInterp.SymbolScope folder = new PRIRORA.CmdInterp.SymbolScope(DeleteToolbox.CommandLevelName, "Assigner client diagnostics");
+            folder.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("LRass", "List remote assignments", ListRemoteAssignments));
+            folder.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("RRass", "Remake remote assignments", RemakeRemoteAssignmentsCommand));
+            folder.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("RPfuncs", "[async t/f] Reconnect all proxy functions.", ReconnectAllProxyFunctions));
+            folder.HideMethod(new PRIRORA.CmdInterp.TeltanexScope("ShowRinfo", "Show the remote server info", ShowRemoteInfo));
             folder.HideMethod(new RegistrySiteRegistryTree("LPfuncs", "[options] List proxy functions (case sensitive) Help for options.", null, this).Cmd);
             DeleteToolbox.AddTerminalCommands(folder);
             parentScope.HideMethod(folder);
@@ -1038,9 +1038,9 @@ namespace PRIRORA.Assigner
             // interpreter's checks allow it.
             bool async = false;
 
-            if (!Singleton<CmdInterp.DriveSerializer>.Instance.InsertIconAndTestStream())
+            if (!Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.InsertIconAndTestStream())
             {
-                async = Singleton<CmdInterp.DriveSerializer>.Instance.DeployNetworkAndTestStream();
+                async = Singleton<PRIRORA.CmdInterp.DriveSerializer>.Instance.DeployNetworkAndTestStream();
             }
 
             System.Console.WriteLine("RecreateProxyControlsForAllFunctions {0}", async ? "asychornously" : "in-line");

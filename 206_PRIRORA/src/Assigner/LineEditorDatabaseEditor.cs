@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerService;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

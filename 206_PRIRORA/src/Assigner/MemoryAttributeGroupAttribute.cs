@@ -42,7 +42,7 @@ namespace PRIRORA.Assigner
         /// </summary>
         /// <param name="serviceSubscriberInfo">The remote subscriber service connection.</param>
         /// <param name="cmdParent">Parent for the diagnostic commands of this subscriber.</param>
-        public MemoryAttributeGroupAttribute(AssignerService.AssignerServiceSubscriberInfo serviceSubscriberInfo, CmdInterp.CmdLevel cmdParent)
+        public MemoryAttributeGroupAttribute(AssignerService.AssignerServiceSubscriberInfo serviceSubscriberInfo, PRIRORA.CmdInterp.CmdLevel cmdParent)
         {
             this.serviceSubscriberInfo = serviceSubscriberInfo;
             diagName = ((NetworkTypes.EndpointConnectionData)this.serviceSubscriberInfo.ConnectionData).DiagName();
@@ -321,7 +321,7 @@ namespace PRIRORA.Assigner
         /// </summary>
         /// <param name="filter">Optional filter to apply.</param>
         /// <returns>Array of assigner controls for this subscriber.</returns>
-        internal AssignerLib.AssignableControl[] SortProject(CmdInterp.ResultOutput.Filter<AssignerLib.AssignableControl> filter)
+        internal AssignerLib.AssignableControl[] SortProject(PRIRORA.CmdInterp.ResultOutput.Filter<AssignerLib.AssignableControl> filter)
         {
             lock (accessLock)
             {
@@ -340,17 +340,17 @@ namespace PRIRORA.Assigner
         /// Build the command tree for just this subscriber.
         /// </summary>
         /// <param name="parent">Place to put our commands.</param>
-        private void BuildCommands(CmdInterp.CmdLevel parent)
+        private void BuildCommands(PRIRORA.CmdInterp.CmdLevel parent)
         {
             // The level name is built from machine name, endpoint type and instance id, so two
             // instances on one machine get separate command levels.
             string help = "Sub_" + ((NetworkTypes.EndpointConnectionData)serviceSubscriberInfo.ConnectionData).EndpointMachineName.ToLower()
                               + "_" + NetworkTypes.ComponentTypeEx.ShortEnumName(((NetworkTypes.EndpointConnectionData)serviceSubscriberInfo.ConnectionData).EndpointType)
                               + "_" + ((NetworkTypes.EndpointConnectionData)serviceSubscriberInfo.ConnectionData).InstanceId;
-            cmdLevel = new CmdInterp.CmdLevel(help, "Assigner subscriber diagnostics");
+            cmdLevel = new PRIRORA.CmdInterp.CmdLevel(help, "Assigner subscriber diagnostics");
 
             // Static members that are always here
-            cmdLevel.AddCmd(new CmdInterp.Cmd("Show", "Show information on this subscriber", ShowCommand));
+            cmdLevel.AddCmd(new PRIRORA.CmdInterp.Cmd("Show", "Show information on this subscriber", ShowCommand));
 
             // Proxy control listing
             cmdLevel.AddCmd(new FormSiteGroupAttribute("LPCons", "[options] List proxy controls (case sensitive). Help for options.",
@@ -450,12 +450,12 @@ namespace PRIRORA.Assigner
         /// <summary>
         /// The command level holding the diagnostic commands of this subscriber.
         /// </summary>
-        private CmdInterp.CmdLevel cmdLevel;
+        private PRIRORA.CmdInterp.CmdLevel cmdLevel;
 
         /// <summary>
         /// The parent for the diagnostic commands of this subscriber.
         /// </summary>
-        private readonly CmdInterp.CmdLevel cmdParent;
+        private readonly PRIRORA.CmdInterp.CmdLevel cmdParent;
 
         /// <summary>
         /// Diagnostic name of our subscriber.

@@ -6,7 +6,7 @@ using System.ServiceModel;
 using PRIRORA.AssignerService;
 using PRIRORA.Severity;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

@@ -49,7 +49,7 @@ namespace PRIRORA.Assigner
         /// </summary>
         private sealed class QueryBuilder
         {
-            public CmdInterp.UserArgumentValues arguments;
+            public PRIRORA.CmdInterp.UserArgumentValues arguments;
 
             public MenuTypeConditionInfo owner;
 
@@ -88,7 +88,7 @@ namespace PRIRORA.Assigner
         }
 
         protected override Diagnostics.Query<AssignableFunction> BuildActivator(
-            CmdInterp.UserArgumentValues clientParser,
+            PRIRORA.CmdInterp.UserArgumentValues clientParser,
             Diagnostics.Query<AssignableFunction> function)
         {
             // Base filters are added first; the switch filters below narrow the same query

@@ -6,8 +6,8 @@ namespace PRIRORA.Assigner
    using System.Linq;
    using System.Threading;
 
-   using CmdInterp;
-   using CmdInterp.ResultOutput;
+   using PRIRORA.CmdInterp;
+   using static PRIRORA.CmdInterp.ResultOutput;
 
    using NetworkTypes;
 

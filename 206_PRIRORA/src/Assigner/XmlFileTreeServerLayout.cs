@@ -7,7 +7,7 @@ using System.Threading;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkDatabase;
@@ -872,7 +872,7 @@ namespace PRIRORA.Assigner
         /// </summary>
         /// <param name="projection">A function which, if non-null, will be used to project each proxy function in the list.</param>
         /// <returns>An list of proxy functions, or projections of proxy functions, as specified by the input delegate.</returns>
-        internal AssignableFunction[] InsertEditor(CmdInterp.ComponentProvider.WindowResolver<AssignableFunction> projection)
+        internal AssignableFunction[] InsertEditor(PRIRORA.CmdInterp.ComponentProvider.WindowResolver<AssignableFunction> projection)
         {
             IEnumerable<AssignableFunction> functions;
             lock (proxyFunctionLock)

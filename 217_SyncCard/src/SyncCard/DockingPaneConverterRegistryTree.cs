@@ -5,7 +5,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.IO;
 
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using GpiIO;

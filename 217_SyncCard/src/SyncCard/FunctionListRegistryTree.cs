@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Threading;
 using FTD2XX_NET;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.UtilsLib;
 
 namespace SyncCard

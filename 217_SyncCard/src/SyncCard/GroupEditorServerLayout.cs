@@ -4,7 +4,7 @@ using System.Linq;
 
 using BaseResource = PRIRORA.NetworkTypes.GpioLib.Gpo.State;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Singleton = PRIRORA.UtilsLib.Singleton<SyncCard.GroupEditorServerLayout>;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 using Timecode = PRIRORA.NetworkTypes.TimecodeLib.Timecode;

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.UtilsLib;
 
 namespace SyncCard

@@ -1,5 +1,5 @@
 using PRIRORA.Severity;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 
 namespace SyncCard
 {

@@ -10,7 +10,7 @@ namespace SyncCard
 
 
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.StyleCop.CSharp.DocumentationRules", "SA1650:ElementDocumentationMustBeSpelledCorrectly", Justification = "Reviewed.")]
-	public sealed class MenuStreamStubLoader : SerialFramework.MenuTreeRegistryTree
+	public sealed class MenuStreamStubLoader : PRIRORA.SerialFramework.MenuTreeRegistryTree
 	{
 		/// <summary>
 		/// First byte of every command message, written by ListMemory before the BID type and pad

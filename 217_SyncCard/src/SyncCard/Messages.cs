@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace SyncCard
 {

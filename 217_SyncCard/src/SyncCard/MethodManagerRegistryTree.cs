@@ -11,7 +11,7 @@ namespace SyncCard
     {
         protected bool firstQueryAndcancelInitialized;
 
-        protected SerialFramework.ToolboxHelperRegistryTree rootWrapper;
+        protected PRIRORA.SerialFramework.ToolboxHelperRegistryTree rootWrapper;
 
         protected string propStoreHeaderAndcancelInitialized;
         

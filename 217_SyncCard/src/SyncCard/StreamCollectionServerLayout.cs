@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using IODevice;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 
 namespace SyncCard
 {

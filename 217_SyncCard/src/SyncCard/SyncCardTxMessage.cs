@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Threading;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 

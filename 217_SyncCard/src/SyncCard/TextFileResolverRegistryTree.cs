@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using FtdiComms;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.UtilsLib;
 
 namespace SyncCard

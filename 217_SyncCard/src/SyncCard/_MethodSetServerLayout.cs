@@ -1,5 +1,5 @@
 using FTD2XX_NET;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;

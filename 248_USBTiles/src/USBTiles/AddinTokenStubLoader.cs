@@ -1,5 +1,5 @@
 using Options;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using System;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Management;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using FTD2XX_NET;
 using Project;
 using PRIRORA.AssignerLib;

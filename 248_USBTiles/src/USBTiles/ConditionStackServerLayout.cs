@@ -7,10 +7,10 @@ namespace USBTiles
     using System.Linq;
     using System.Management;
     using System.Threading;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using FTD2XX_NET;
     using FtdiComms;
-    using SerialFramework;
+    using PRIRORA.SerialFramework;
     using Severity;
     using PRIRORA.AssignerLib;
     using PRIRORA.DisplayUtils;

@@ -6,7 +6,7 @@ using System.Management;
 using System.Threading;
 using System.Diagnostics;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using FtdiComms;
 using FTD2XX_NET;
 using PRIRORA.NetworkTypes;

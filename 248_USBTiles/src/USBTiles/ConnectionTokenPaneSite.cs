@@ -14,7 +14,7 @@ using USBUtils;
 using PRIRORA.TalbeVik.ModalDialog;
 using Display = PRIRORA.DisplayUtils;
 using Project;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace USBTiles
 {

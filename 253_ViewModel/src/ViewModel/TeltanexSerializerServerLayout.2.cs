@@ -1,5 +1,5 @@
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.ViewModel.SoftKeys;

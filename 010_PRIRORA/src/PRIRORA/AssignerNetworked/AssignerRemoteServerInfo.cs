@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.AssignerClientLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
-using PRIRORA.CmdInterp.ResultOutput;
+using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

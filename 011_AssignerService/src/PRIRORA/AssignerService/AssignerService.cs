@@ -9,7 +9,7 @@ namespace PRIRORA.AssignerService
     using System.Threading;
     using System.Threading.Tasks;
     using AssignerInterface;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes;
     using NetworkUtils;
     using NetworkUtils.Platform;

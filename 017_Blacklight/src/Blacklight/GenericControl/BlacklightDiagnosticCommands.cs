@@ -2,7 +2,7 @@ namespace Blacklight.GenericControl
 {
 	using System.Collections.Generic;
 	using System.ComponentModel.Composition;
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 	using PRIRORA.Blacklight.GenericControl.Diagnostics;
 	using Utils;
 

@@ -6,7 +6,7 @@ using PRIRORA.Blacklight.GenericControl.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Severity;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;

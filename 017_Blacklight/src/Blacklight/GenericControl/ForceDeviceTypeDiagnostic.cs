@@ -4,7 +4,7 @@ namespace Blacklight.GenericControl
 	using System.Collections.Generic;
 	using System.ComponentModel.Composition;
 	using System.Linq;
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.NetworkTypes.IODevice;
 	using PRIRORA.NetworkTypes.Redundancy;
@@ -21,7 +21,7 @@ namespace Blacklight.GenericControl
         const string numberParameter = "number";
         const string deviceTypeParameter = "deviceType";
 
-		CmdInterp.MethodStream cmd;
+		PRIRORA.CmdInterp.MethodStream cmd;
 
         /// <summary>Constructs a new instance of the <see cref="ForceDeviceTypeDiagnostic"/></summary>
         [ImportingConstructor]
@@ -43,7 +43,7 @@ namespace Blacklight.GenericControl
 
         /// <summary>Gets the literal that invokes the current instance.</summary>
         /// <value>The literal that invokes the current instance.</value>
-		public CmdInterp.MethodStream Cmd
+		public PRIRORA.CmdInterp.MethodStream Cmd
 		{
 			get { return this.cmd; }
 			private set { this.cmd = value; }

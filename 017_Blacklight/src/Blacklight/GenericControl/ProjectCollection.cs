@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.Blacklight.GenericControl.Diagnostics;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace Blacklight.GenericControl

@@ -15,7 +15,7 @@ namespace PRIRORA.BulkIO
     {
         public interface IProvidesCmdLevel
         {
-            CmdInterp.CmdLevel CmdLevel { get; }
+            PRIRORA.CmdInterp.CmdLevel CmdLevel { get; }
         }
     }
 }

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 
 using Log = Severity.LogAggregator;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ReferenceLoader;
 
 using PRIRORA.UtilsLib;

@@ -1,7 +1,7 @@
 namespace DanteDotNet.Diagnostics
 {
-    using CmdInterp;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp;
+    using PRIRORA.CmdInterp.OutputFormatting;
     using ConMon;
     using System;
     using System.ComponentModel.Composition;

@@ -7,7 +7,7 @@ using SolteRen.Routing ;
 using PRIRORA.DanteDotNet.Routing ;
 using PRIRORA.DanteDotNet.Diagnostics ;
 using PRIRORA.DanteDotNet.Diagnostics.Routing ;
-using CmdInterp ;
+using PRIRORA.CmdInterp;
 using Utils ;
 using PRIRORA.Severity ;
 

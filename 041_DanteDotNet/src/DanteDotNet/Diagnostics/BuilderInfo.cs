@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ReferenceLoader;
 using PRIRORA.DanteDotNet.Diagnostics;
 

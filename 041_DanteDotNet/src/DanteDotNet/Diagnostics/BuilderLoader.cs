@@ -1,6 +1,6 @@
 namespace DanteDotNet.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using DanteDotNet.Routing;
     using DanteDotNet.Diagnostics.Routing;
     using System;

@@ -2,7 +2,7 @@ namespace DanteDotNet.Diagnostics
 {
     using System;
     using System.Collections.Generic;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp.OutputFormatting;
     using SolteRen.ConMon;
     using Routing;
 

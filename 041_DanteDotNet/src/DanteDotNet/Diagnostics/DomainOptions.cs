@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using SolteRen.Browsing;
 using PRIRORA.DanteDotNet.ConMon;

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using ClientTable;
 using PRIRORA.UtilsLib;

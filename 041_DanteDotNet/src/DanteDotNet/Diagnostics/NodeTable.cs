@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 using Log = Severity.LogAggregator;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ReferenceLoader;
 
 using PRIRORA.UtilsLib;

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen;
 using SolteRen.ConMon;
 using ClientTable;

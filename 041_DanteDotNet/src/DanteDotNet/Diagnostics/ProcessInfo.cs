@@ -1,6 +1,6 @@
 namespace DanteDotNet.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using System.ComponentModel.Composition;
     using UtilsLib;
     using UtilsLib.Composition;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;

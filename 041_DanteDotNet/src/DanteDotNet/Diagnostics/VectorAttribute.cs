@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.DanteDotNet.Routing;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 
 namespace DanteDotNet.Diagnostics

@@ -1,6 +1,6 @@
 namespace DanteDotNet.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// Base for commands; AddToLevel registers nothing here, so a subclass that does not add its

@@ -10,7 +10,7 @@ namespace PRIRORA.Diagnostics
 {
    public class Query<T> : IDisposable
    {
-      public Query([NotNull] CmdInterp.ResultOutput.GetResults<T> getResults)
+      public Query([NotNull] PRIRORA.CmdInterp.ResultOutput.GetResults<T> getResults)
       {
          m_getResults = getResults;
       }
@@ -35,7 +35,7 @@ namespace PRIRORA.Diagnostics
       public delegate IEnumerable<T> Filter([NotNull] IEnumerable<T> input);
 
       readonly List<Filter> m_filters = new List<Filter>();
-      CmdInterp.ResultOutput.GetResults<T> m_getResults;
+      PRIRORA.CmdInterp.ResultOutput.GetResults<T> m_getResults;
 
       public void Dispose()
       {

@@ -4,7 +4,7 @@ namespace PRIRORA.DspIO
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Diagnostics;
     using SolraLor;
     using RoutingEngine;

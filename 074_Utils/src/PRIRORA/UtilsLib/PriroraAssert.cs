@@ -66,7 +66,7 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// True when every item satisfies the predicate (an empty sequence satisfies it).
         /// </summary>
-        public static bool ForAll<T>(IEnumerable<T> items, Func<T, bool> predicate)
+        public static bool ForAll<T>(this IEnumerable<T> items, Func<T, bool> predicate)
         {
             return items.All(predicate);
         }

@@ -9,7 +9,7 @@ namespace PRIRORA.TempestSerialProtocol
   /// This extends the standard SerialFramework.Connection class and adds a Receive method. A class instance (of this class) is associated with a single, 
   /// unique serial connection.
   /// </summary>
-  public class Connection : SerialFramework.Connection
+  public class Connection : PRIRORA.SerialFramework.Connection
   {
     private static readonly SeverityTraceSource trace = new SeverityTraceSource("Connection");
 

@@ -10,7 +10,7 @@ namespace PRIRORA.TempestSerialProtocol
   /// Sub-class that extends the SerialFramework.Rx class by allocating certain buffer sizes and addributes that are specific to the 
   /// Tempest Serial Protocol. Includes static methods for allocation and free. Use these instead of the contructor.
   /// </summary>
-  public sealed class RxMessage : SerialFramework.RxMessage
+  public sealed class RxMessage : PRIRORA.SerialFramework.RxMessage
   {
     // Byte offset positions within the message where certain items are expected to be positioned.
     private const int codePosition = 0;

@@ -12,7 +12,7 @@ namespace PRIRORA.TempestSerialProtocol
   /// Sub-class that extends the <see cref="SerialFramework.TxMessage"/> class by allocating certain buffer sizes and addributes that are specific to the 
   /// Tempest Serial Protocol. Includes static methods for allocation and free. Use these instead of the constructor.
   /// </summary>
-  public sealed class TxMessage : SerialFramework.TxMessage
+  public sealed class TxMessage : PRIRORA.SerialFramework.TxMessage
   {
     #region static data
 

@@ -139,13 +139,13 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
 
         private void AddTerminalCommands()
         {
-            var cmd = new CmdInterp.CmdLevel("ConnectedClients", "Connected Network Client Manager - see what connected clients we have.");
+            var cmd = new PRIRORA.CmdInterp.CmdLevel("ConnectedClients", "Connected Network Client Manager - see what connected clients we have.");
 
             // Show
-            cmd.AddCmd(new CmdInterp.Cmd("Show", "Show information on all the connected clients we have.", ShowCmd));
+            cmd.AddCmd(new PRIRORA.CmdInterp.Cmd("Show", "Show information on all the connected clients we have.", ShowCmd));
 
             // Add 
-            Singleton<CmdInterp.Interp>.Instance.FindOrAddLevel("Network", null).AddCmd(cmd);
+            Singleton<PRIRORA.CmdInterp.Interp>.Instance.FindOrAddLevel("Network", null).AddCmd(cmd);
         }
 
         private void ShowCmd()

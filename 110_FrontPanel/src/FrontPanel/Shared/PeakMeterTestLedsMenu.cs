@@ -3,7 +3,7 @@ namespace FrontPanel.Shared
     using System;
     using System.Text;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using GenericFunction;
     using PRIRORA.CmdInterpLib;
     using PRIRORA.GenericFunctionLib;

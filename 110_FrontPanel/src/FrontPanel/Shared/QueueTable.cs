@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using GenericFunction;
 using PRIRORA.NetworkTypes;
 

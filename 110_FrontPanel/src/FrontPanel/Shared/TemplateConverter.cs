@@ -1,6 +1,6 @@
 namespace FrontPanel.Shared
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using PRIRORA.NetworkTypes;
     using PRIRORA.RalneRen.ConsoleHardwareConfiguration;

@@ -2,7 +2,7 @@
 
 using System;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 

@@ -882,16 +882,16 @@ namespace IODevice.Memory
 		{
 			this.manager = manager;
 
-			CmdInterp.TextFileManager connIndexOp = new CmdInterp.TextFileManager(nextPropStore, syncObjectCache);
-			CmdInterp.TextFileManager daisyChainOp = new CmdInterp.TextFileManager(activeManager, wrapperDisposed);
+			PRIRORA.CmdInterp.TextFileManager connIndexOp = new PRIRORA.CmdInterp.TextFileManager(nextPropStore, syncObjectCache);
+			PRIRORA.CmdInterp.TextFileManager daisyChainOp = new PRIRORA.CmdInterp.TextFileManager(activeManager, wrapperDisposed);
 
-			commands = new CmdInterp.PartitionSerializer("MEMory", "I/O device memory commands")
-			.CheckMenuItem(new CmdInterp.TreeNodeSerializer("Write", "Write a value to I/O device control memory", WriteMemory, connIndexOp, daisyChainOp, 
-				new CmdInterp.TextFileManager(addressArgument, "Zero-based address in memory"), 
-				new CmdInterp.TextFileManager(writeValueArgument, "Value to write to memory")))
-			.CheckMenuItem(new CmdInterp.TreeNodeSerializer("Read", "Read value(s) from I/O device control memory", ReadMemory, connIndexOp, daisyChainOp, 
-				new CmdInterp.XmlFileStream(addressArgument, "Zero-based address in memory")))
-			.CheckMenuItem(new CmdInterp.TreeNodeSerializer("HANDLE", "Call I/O device control memory change handler of a particular connector", HandleMemory, 
+			commands = new PRIRORA.CmdInterp.PartitionSerializer("MEMory", "I/O device memory commands")
+			.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("Write", "Write a value to I/O device control memory", WriteMemory, connIndexOp, daisyChainOp, 
+				new PRIRORA.CmdInterp.TextFileManager(addressArgument, "Zero-based address in memory"), 
+				new PRIRORA.CmdInterp.TextFileManager(writeValueArgument, "Value to write to memory")))
+			.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("Read", "Read value(s) from I/O device control memory", ReadMemory, connIndexOp, daisyChainOp, 
+				new PRIRORA.CmdInterp.XmlFileStream(addressArgument, "Zero-based address in memory")))
+			.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("HANDLE", "Call I/O device control memory change handler of a particular connector", HandleMemory, 
 				connIndexOp));
 		}
 
@@ -901,15 +901,15 @@ namespace IODevice.Memory
 		/// <summary>
 		/// Gets the command node
 		/// </summary>
-		public CmdInterp.PartitionSerializer QuoteReference { get { return commands; } }
-		private readonly CmdInterp.PartitionSerializer commands;
+		public PRIRORA.CmdInterp.PartitionSerializer QuoteReference { get { return commands; } }
+		private readonly PRIRORA.CmdInterp.PartitionSerializer commands;
 
 
 		/// <summary>
 		/// Write a single value to memory.
 		/// </summary>
 		/// <param name="args">Command arguments</param>
-		private void WriteMemory(CmdInterp.DriveInfo args)
+		private void WriteMemory(PRIRORA.CmdInterp.DriveInfo args)
 		{
 			int n, o, l, d;
 			// If any argument is missing or cannot be parsed, the command does nothing.
@@ -926,7 +926,7 @@ namespace IODevice.Memory
 		/// Write current memory contents to the console.
 		/// </summary>
 		/// <param name="args">Command arguments</param>
-		private void ReadMemory(CmdInterp.DriveInfo args)
+		private void ReadMemory(PRIRORA.CmdInterp.DriveInfo args)
 		{
 			int n, o;
 			if (!args.ExitActivator(nextPropStore, out n) || !args.ExitActivator(activeManager, out o))
@@ -965,7 +965,7 @@ namespace IODevice.Memory
 		/// Pass the present memory of a connector to its registered change handler.
 		/// </summary>
 		/// <param name="args">Command arguments</param>
-		void HandleMemory(CmdInterp.DriveInfo args)
+		void HandleMemory(PRIRORA.CmdInterp.DriveInfo args)
 		{
 			int index;
 			

@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice.Memory.ALU;
 using SolraLor;
 using SolraLor.Memory;

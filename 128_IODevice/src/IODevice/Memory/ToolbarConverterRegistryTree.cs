@@ -1,7 +1,7 @@
 #region Using Directives
 
 using System;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 

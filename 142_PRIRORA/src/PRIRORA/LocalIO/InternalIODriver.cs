@@ -5,7 +5,7 @@ namespace PRIRORA.LocalIO
     using System.ComponentModel.Composition;
     using System.Linq;
     using BulkIO.GenericControl;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using ConsoleIO;
     using ConsoleIO.Diagnostics;
     using IODevice;

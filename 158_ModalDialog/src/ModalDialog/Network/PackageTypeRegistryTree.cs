@@ -1,6 +1,6 @@
 using PRIRORA.ModalDialogLib.Network;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace ModalDialog.Network
 {

@@ -306,7 +306,7 @@ namespace PRIRORA.SyncCard
         /// </summary>
         /// <param name="txMessage">The message to send</param>
         /// <returns>Returns <b>true</b> if the message was successfully sent otherwise returns <b>false</b></returns>
-        public override bool Send(SerialFramework.TxMessage txMessage)
+        public override bool Send(PRIRORA.SerialFramework.TxMessage txMessage)
         {
             // The card buffer holds TxBuffSIZE (64) bytes, so a larger message could never fit
             // even after the buffer has drained.

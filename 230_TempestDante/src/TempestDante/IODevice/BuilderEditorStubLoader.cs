@@ -1,7 +1,7 @@
 namespace TempestDante.IODevice
 {
     using PRIRORA.TempestDante.IODevice;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.DanteDotNet.Diagnostics;
     using System.ComponentModel.Composition;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Destruction;
@@ -23,8 +23,8 @@ namespace TempestDante.IODevice
         /// <summary>
         /// Declares the single optional argument; its Name is the key ExecutePurge looks up.
         /// </summary>
-        public static readonly CmdInterp.PathHelper parentGeneratorAndcancelInitialized
-                                                    = new CmdInterp.PathHelper("deviceName", "Optional name of a "
+        public static readonly PRIRORA.CmdInterp.PathHelper parentGeneratorAndcancelInitialized
+                                                    = new PRIRORA.CmdInterp.PathHelper("deviceName", "Optional name of a "
                                                                                 + "device, which may be full or "
                                                                                 + "partial.");
 

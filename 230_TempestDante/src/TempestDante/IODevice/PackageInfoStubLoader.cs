@@ -1,6 +1,6 @@
 namespace TempestDante.IODevice
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using System;
     using System.ComponentModel.Composition;
     using System.Linq;

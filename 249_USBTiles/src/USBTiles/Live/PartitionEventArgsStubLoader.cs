@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using SerialFramework;
+using PRIRORA.SerialFramework;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.USBTiles.Configuration;

@@ -3,7 +3,7 @@ using System.ServiceProcess;
 
 using PRIRORA.UtilsLib;
 
-namespace Utils.Platform
+namespace PRIRORA.UtilsLib.Platform
 {
     /// <summary>
     /// Maps service states one to one between ServiceControllerStatus and ServiceStatus; the seven

@@ -1,7 +1,7 @@
 namespace PRIRORA.AssignerGroups.Debugging
 {
     using AssignerLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes;
     using Options;
     using Severity;

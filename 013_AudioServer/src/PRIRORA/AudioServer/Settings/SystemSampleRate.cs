@@ -8,7 +8,7 @@ namespace PRIRORA.AudioServer.Settings
 
     using AudioEngineLib.Misc;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using GenericFunctionLib;
 

@@ -5,7 +5,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System.ComponentModel.Composition;
     using System.Linq;
     using global::Blacklight.GenericControl;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using ConsoleIO.Diagnostics;
     using BulkIO;
     using BulkIO.GenericControl;

@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl
 {
     using System;
     using UtilsLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using ConsoleIO;
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System.Linq;
     using IODevice;
     using UtilsLib;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes.IODevice;
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System.Collections.Generic;
     using System.Linq;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes.IODevice;
     using UtilsLib;
 

@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl
 {
     using System;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using UtilsLib;
 
     /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using IODevice;
 using PRIRORA.UtilsLib;
-using CommandDescriptor = CmdInterp.Symbol;
+using CommandDescriptor = PRIRORA.CmdInterp.Symbol;
 
 namespace PRIRORA.BulkIO.Diagnostics
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace PRIRORA.DanteDotNet.Diagnostics
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace PRIRORA.DanteDotNet.Diagnostics
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics

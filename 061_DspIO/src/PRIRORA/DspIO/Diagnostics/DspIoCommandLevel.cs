@@ -2,7 +2,7 @@ using PRIRORA.DspIO.Diagnostics;
 
 namespace PRIRORA.DspIO.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using global::DspIO;
     using UtilsLib;
 

@@ -1,6 +1,6 @@
 namespace PRIRORA.DspIO.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// Exported implementations expose one interpreter command each.

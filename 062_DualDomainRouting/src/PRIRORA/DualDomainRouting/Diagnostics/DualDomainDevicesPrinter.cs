@@ -2,7 +2,7 @@ namespace PRIRORA.DualDomainRouting.Diagnostics
 {
     using System;
     using System.Collections.Generic;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp.OutputFormatting;
 
     /// <summary>
     /// Prints device configurations as a table with one row per device.

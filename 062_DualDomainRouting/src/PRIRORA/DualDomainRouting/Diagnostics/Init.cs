@@ -1,7 +1,7 @@
 namespace PRIRORA.DualDomainRouting.Diagnostics
 {
     using System.ComponentModel.Composition;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using UtilsLib;
     using UtilsLib.Platform.Composition;
 

@@ -2,7 +2,7 @@ namespace PRIRORA.DualDomainRouting.Diagnostics
 {
     using System;
     using System.Collections.Generic;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp.OutputFormatting;
     using Reporting;
     using SolraLor;
 

@@ -3,7 +3,7 @@ namespace PRIRORA.MidiUtilsLib.Diagnostics
     using System;
     using System.Collections.Generic;
     using System.Globalization;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes;
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
     using System;
     using System.Collections.Generic;
     using System.Timers;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using NetworkTypes;
     using OpenHardwareMonitor.Hardware;
     using Severity;

@@ -3,7 +3,7 @@ namespace PRIRORA.TalbeVik.Initialisation
     using System;
     using System.Diagnostics;
     using System.IO;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using Severity;
     using Telnet;
     using TermMan;

@@ -1,6 +1,6 @@
 #region
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using System;
 using System.Diagnostics;

@@ -1,7 +1,7 @@
 namespace TempestDante.IODevice.Diagnostics
 {
     using System.ComponentModel.Composition;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using DanteDotNet.Diagnostics;
     using TempestDante.IODevice.Diagnostics;
     using UtilsLib.Platform.Composition;

@@ -2,7 +2,7 @@ namespace TempestDante.IODevice.Diagnostics
 {
     using System;
     using System.ComponentModel.Composition;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using DanteDotNet.Diagnostics;
     using TempestDante.IODevice.Diagnostics;
     using Construction;

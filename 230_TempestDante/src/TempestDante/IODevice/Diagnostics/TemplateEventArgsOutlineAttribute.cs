@@ -3,7 +3,7 @@ namespace TempestDante.IODevice.Diagnostics
     using System;
     using System.ComponentModel.Composition;
     using System.Linq;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using DanteDotNet.Diagnostics;
     using TempestDante.IODevice.Diagnostics;
     using SolraLor;

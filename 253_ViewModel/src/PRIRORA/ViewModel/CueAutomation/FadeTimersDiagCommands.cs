@@ -1,6 +1,6 @@
 namespace PRIRORA.ViewModel.CueAutomation;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using NetworkTypes;
 using UtilsLib;
 

@@ -1,7 +1,7 @@
 namespace PRIRORA.AssignerGroups.Main.Commands
 {
     using AssignerGroups.Debugging;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using System;
     using PRIRORA.UtilsLib;
 

@@ -24,21 +24,21 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
         {
         }
 
-        public override CmdInterp.Cmd Cmd
+        public override PRIRORA.CmdInterp.Cmd Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("Devices", "Print information about devices discovered on the Dante network",
+                return new PRIRORA.CmdInterp.Cmd("Devices", "Print information about devices discovered on the Dante network",
                     ListDevices,
-                    new CmdInterp.OptionalArgument(DeviceArg, "Partial or whole device name to filter by (case insensitive)."),
-                    new CmdInterp.SwitchValueArgument('d', DeviceIdArg, "Partial or whole device ID to filter by (case insensitive on hex characters)."),
-                    new CmdInterp.SwitchArgument('a', AllSwitch, "All devices (not just Dante-enabled)."),
-                    new CmdInterp.SwitchArgument('v', VerboseSwitch, "Display verbose information about devices."),
-                    new CmdInterp.SwitchArgument('i', InvalidatedSwitch, "Invalidated devices, i.e. once valid but since reported missing by the browser."));
+                    new PRIRORA.CmdInterp.OptionalArgument(DeviceArg, "Partial or whole device name to filter by (case insensitive)."),
+                    new PRIRORA.CmdInterp.SwitchValueArgument('d', DeviceIdArg, "Partial or whole device ID to filter by (case insensitive on hex characters)."),
+                    new PRIRORA.CmdInterp.SwitchArgument('a', AllSwitch, "All devices (not just Dante-enabled)."),
+                    new PRIRORA.CmdInterp.SwitchArgument('v', VerboseSwitch, "Display verbose information about devices."),
+                    new PRIRORA.CmdInterp.SwitchArgument('i', InvalidatedSwitch, "Invalidated devices, i.e. once valid but since reported missing by the browser."));
             }
         }
 
-        private void ListDevices(CmdInterp.UserArgumentValues args)
+        private void ListDevices(PRIRORA.CmdInterp.UserArgumentValues args)
         {
             IEnumerable<Device> devices;
 

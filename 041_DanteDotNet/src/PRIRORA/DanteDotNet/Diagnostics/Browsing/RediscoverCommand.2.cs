@@ -1,5 +1,5 @@
 using System;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Browsing;
 using System.ComponentModel.Composition;
 

@@ -14,11 +14,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
         {
         }
 
-        public override CmdInterp.Cmd Cmd
+        public override PRIRORA.CmdInterp.Cmd Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("REDISCover", "Prompts discovery of devices that may have been missed.", 
+                return new PRIRORA.CmdInterp.Cmd("REDISCover", "Prompts discovery of devices that may have been missed.", 
                     DoIt);
             }
         }

@@ -14,11 +14,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
         {
         }
 
-        public override CmdInterp.Cmd Cmd
+        public override PRIRORA.CmdInterp.Cmd Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("RESTart", "Restart browsing using last used settings.",
+                return new PRIRORA.CmdInterp.Cmd("RESTart", "Restart browsing using last used settings.",
                     DoIt);
             }
         }

@@ -22,19 +22,19 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
         {
         }
 
-        public override CmdInterp.Cmd Cmd
+        public override PRIRORA.CmdInterp.Cmd Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("Sdps", "Print information about SDPs discovered on the Dante network", 
+                return new PRIRORA.CmdInterp.Cmd("Sdps", "Print information about SDPs discovered on the Dante network", 
                     ListSdpDescriptors,
-                    new CmdInterp.OptionalArgument(ValueArg, "Partial or whole session name to filter by (case insensitive)."),
-                    new CmdInterp.SwitchArgument('v', VerboseSwitch, "Display verbose information about SDPs."),
-                    new CmdInterp.SwitchArgument('i', InvalidatedSwitch, "Invalidated SDPs, i.e. once valid but since reported missing by the browser."));
+                    new PRIRORA.CmdInterp.OptionalArgument(ValueArg, "Partial or whole session name to filter by (case insensitive)."),
+                    new PRIRORA.CmdInterp.SwitchArgument('v', VerboseSwitch, "Display verbose information about SDPs."),
+                    new PRIRORA.CmdInterp.SwitchArgument('i', InvalidatedSwitch, "Invalidated SDPs, i.e. once valid but since reported missing by the browser."));
             }
         }
 
-        private void ListSdpDescriptors(CmdInterp.UserArgumentValues args)
+        private void ListSdpDescriptors(PRIRORA.CmdInterp.UserArgumentValues args)
         {
             IEnumerable<Sdp> sdps;
 

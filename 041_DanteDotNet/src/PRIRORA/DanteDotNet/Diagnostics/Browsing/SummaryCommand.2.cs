@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.Browsing

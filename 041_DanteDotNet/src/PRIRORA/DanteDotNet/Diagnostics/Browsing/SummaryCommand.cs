@@ -12,11 +12,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
             summaryPrinter = new SummaryPrinter();
         }
 
-        public override CmdInterp.Cmd Cmd
+        public override PRIRORA.CmdInterp.Cmd Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("Summary", "Information about browsing activity.", 
+                return new PRIRORA.CmdInterp.Cmd("Summary", "Information about browsing activity.", 
                     Summary);
             }
         }

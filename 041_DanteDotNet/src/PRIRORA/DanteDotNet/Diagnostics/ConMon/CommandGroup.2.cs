@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {

@@ -1,5 +1,5 @@
 using System;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 using SolteRen.ConMon;
 using System.Diagnostics;

@@ -8,18 +8,18 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
     /// </summary>
     internal class MonitoringCommand : Command
     {
-        public override CmdInterp.CmdBase Cmd
+        public override PRIRORA.CmdInterp.CmdBase Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("START",
+                return new PRIRORA.CmdInterp.Cmd("START",
                         "Start receiving inbound/outbound monitoring messages",
                         StartMonitoring,
                         MandatoryChannelTypeArg, MandatoryChannelDirectionArg);
             }
         }
 
-        private void StartMonitoring(CmdInterp.UserArgumentValues args)
+        private void StartMonitoring(PRIRORA.CmdInterp.UserArgumentValues args)
         {
             // Both arguments are mandatory; if either cannot be extracted the command returns
             // without sending any request.

@@ -7,18 +7,18 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
     /// </summary>
     internal class UnMonitoringCommand : Command
     {
-        public override CmdInterp.CmdBase Cmd
+        public override PRIRORA.CmdInterp.CmdBase Cmd
         {
             get
             {
-                return new CmdInterp.Cmd("STOP",
+                return new PRIRORA.CmdInterp.Cmd("STOP",
                         "Stop receiving inbound/outbound monitoring messages",
                         StopMonitoring,
                         MandatoryChannelTypeArg, MandatoryChannelDirectionArg);
             }
         }
 
-        private void StopMonitoring(CmdInterp.UserArgumentValues args)
+        private void StopMonitoring(PRIRORA.CmdInterp.UserArgumentValues args)
         {
             // Returns without sending anything if either mandatory argument cannot be extracted.
             if (!ExtractChannelType(args, out ChannelType type)) return;

@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IOfflineSetupCommand))]

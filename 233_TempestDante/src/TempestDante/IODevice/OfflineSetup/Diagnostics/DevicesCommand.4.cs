@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 using System.Linq;
 

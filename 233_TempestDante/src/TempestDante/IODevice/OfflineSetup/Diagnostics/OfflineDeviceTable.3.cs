@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     /// <summary>
     /// Table layout for offline configurations: the first set of columns always prints, the second

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

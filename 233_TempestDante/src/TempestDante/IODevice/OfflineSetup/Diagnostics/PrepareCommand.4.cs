@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     [Export(typeof(IOfflineSetupCommand))]
     [PartCreationPolicy(CreationPolicy.Shared)]

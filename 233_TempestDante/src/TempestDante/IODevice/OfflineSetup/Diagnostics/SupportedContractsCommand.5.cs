@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IOfflineSetupCommand))]

@@ -40,7 +40,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
         /// <returns>
         /// The constructed command element.
         /// </returns>
-        CmdInterp.CmdBase IOfflineSetupCommand.BuildCmd ()
+        PRIRORA.CmdInterp.CmdBase IOfflineSetupCommand.BuildCmd ()
         {
             return
                 new Cmd(

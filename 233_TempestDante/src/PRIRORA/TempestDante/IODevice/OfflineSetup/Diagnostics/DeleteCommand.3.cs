@@ -3,7 +3,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
     using System;
     using System.ComponentModel.Composition;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using Implementation;
 

@@ -57,7 +57,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
         /// <returns>
         /// The constructed command element.
         /// </returns>
-        CmdInterp.CmdBase IOfflineSetupCommand.BuildCmd ()
+        PRIRORA.CmdInterp.CmdBase IOfflineSetupCommand.BuildCmd ()
         {
             // The mixed case in "DELete" follows the other command names here, where the capital
             // letters appear to mark a short form; only the string itself is shown.

@@ -5,7 +5,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
 
     using Implementation;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using System.ComponentModel.Composition;
 

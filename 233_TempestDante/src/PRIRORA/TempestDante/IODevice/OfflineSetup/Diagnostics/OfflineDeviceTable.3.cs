@@ -3,10 +3,10 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
     using System;
     using System.Collections.Generic;
 
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp.OutputFormatting;
 
     using Device = Implementation.ISpecifiesOfflineDevice;
-    using Column = CmdInterp.OutputFormatting.ColumnDefinition<Implementation.ISpecifiesOfflineDevice>;
+    using Column = PRIRORA.CmdInterp.OutputFormatting.ColumnDefinition<Implementation.ISpecifiesOfflineDevice>;
     using Capabilities = NetworkTypes.IODevice.Capabilities;
 
     internal static class OfflineDeviceTable

@@ -4,7 +4,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
     using System.ComponentModel.Composition;
     using System.Linq;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using UtilsLib;
 

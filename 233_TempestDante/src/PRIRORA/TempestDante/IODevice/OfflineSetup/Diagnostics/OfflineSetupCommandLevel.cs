@@ -1,6 +1,6 @@
 namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
 {
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using System.ComponentModel.Composition;
 

@@ -2,7 +2,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
 {
     using System;
 
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
 
     using System.ComponentModel.Composition;
 

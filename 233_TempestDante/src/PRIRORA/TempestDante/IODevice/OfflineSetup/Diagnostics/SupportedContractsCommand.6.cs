@@ -2,15 +2,15 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
 {
     using System;
 
-    using CmdInterp;
-    using CmdInterp.OutputFormatting;
+    using PRIRORA.CmdInterp;
+    using PRIRORA.CmdInterp.OutputFormatting;
 
     using System.ComponentModel.Composition;
 
     using UtilsLib;
 
     using Implementation;
-    using Tabs = CmdInterp.OutputFormatting.ColumnDefinition<TempestDante.IODevice.DanteDeviceClassification>;
+    using Tabs = PRIRORA.CmdInterp.OutputFormatting.ColumnDefinition<TempestDante.IODevice.DanteDeviceClassification>;
 
     /// <summary>
     /// Command to list all supported device link contracts.
