@@ -13,6 +13,28 @@ namespace SolteRen
         {
             public static Version RoutingVersion = new Version(4, 0, 0);
 
+            /// <summary>
+            /// Creates the native devices handle, registers this object for its device callbacks
+            /// and sets the request limit; the handle stays zero when the library refuses.
+            /// </summary>
+            protected unsafe Devices(DapiEnvironment dapiEnvironment, UInt32 requestLimit)
+            {
+                dr_devices* devicesHandle = null;
+                UInt32 result = Module1.dr_devices_new_dapi(dapiEnvironment.Dapi, &devicesHandle);
+                if (result != (UInt32)Result.AUD_SUCCESS)
+                {
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0,
+                        "Failed to create devices structure with {0}", Module1.ResultToString((SolteRen.Result)(int)result));
+                    return;
+                }
+
+                m_handle = new IntPtr(devicesHandle);
+                Instances.Register(m_handle, this);
+                Module1.dr_devices_set_device_changed_callback(devicesHandle, Module1.OnRoutingDeviceChanged);
+                Module1.dr_devices_set_request_limit(devicesHandle, requestLimit);
+                m_requestLimit = Module1.dr_devices_get_request_limit(devicesHandle);
+            }
+
             public UInt32 RequestLimit
             {
                 get { return m_requestLimit; }

@@ -16,15 +16,14 @@ using RxChannel = SolteRen.Routing.RxChannel;
 internal static unsafe partial class Module1
 {
     /// <summary>
-    /// The native Dante API library that the functions below are imported from.
+    /// The native Dante API library that the functions below are imported from; those with a body
+    /// forward to its managed stand-in (stubs/DanteApi).
     /// </summary>
     internal const string DanteLibrary = "dapi";
 
     #region Native functions
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_restart(db_browse* browse);
+    internal static uint db_browse_restart(db_browse* browse) => DanteApi.db_browse_restart(browse);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -62,9 +61,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_label_reconfirm(db_browse_label* label);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_using_localhost(db_browse* browse);
+    internal static uint db_browse_using_localhost(db_browse* browse) => DanteApi.db_browse_using_localhost(browse);
 
     [DllImport("kernel32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
@@ -74,9 +71,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_interface_get_identifiers(aud_env* env, aud_interface_identifier_t* identifiers, uint count);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_rediscover(db_browse* browse, uint flags);
+    internal static uint db_browse_rediscover(db_browse* browse, uint flags) => DanteApi.db_browse_rediscover(browse, flags);
 
     [DllImport("kernel32.dll", EntryPoint = "GetTickCount64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
@@ -94,13 +89,9 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern db_browse_device* db_browse_network_device_with_name(db_browse_network* network, sbyte* name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* aud_error_message(uint error, sbyte* buffer);
+    internal static sbyte* aud_error_message(uint error, sbyte* buffer) => DanteApi.aud_error_message(error, buffer);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void db_browse_config_init_defaults(db_browse_config_t* config);
+    internal static void db_browse_config_init_defaults(db_browse_config_t* config) => DanteApi.db_browse_config_init_defaults(config);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -110,81 +101,45 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern ulong mbstowcs(char* destination, sbyte* source, ulong count);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void db_browse_delete(db_browse* browse);
+    internal static void db_browse_delete(db_browse* browse) => DanteApi.db_browse_delete(browse);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void db_browse_stop(db_browse* browse);
+    internal static void db_browse_stop(db_browse* browse) => DanteApi.db_browse_stop(browse);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_new_dapi(dapi* api, uint types, db_browse** browse);
+    internal static uint db_browse_new_dapi(dapi* api, uint types, db_browse** browse) => DanteApi.db_browse_new_dapi(api, types, browse);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_start_config(db_browse* browse, db_browse_config_t* config);
+    internal static uint db_browse_start_config(db_browse* browse, db_browse_config_t* config) => DanteApi.db_browse_start_config(browse, config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* db_browse_device_get_router_info(db_browse_device* device);
+    internal static sbyte* db_browse_device_get_router_info(db_browse_device* device) => DanteApi.db_browse_device_get_router_info(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_device_get_browse_types(db_browse_device* device);
+    internal static uint db_browse_device_get_browse_types(db_browse_device* device) => DanteApi.db_browse_device_get_browse_types(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_id64* db_browse_device_get_manufacturer_id(db_browse_device* device);
+    internal static dante_id64* db_browse_device_get_manufacturer_id(db_browse_device* device) => DanteApi.db_browse_device_get_manufacturer_id(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_instance_id* db_browse_device_get_instance_id(db_browse_device* device);
+    internal static dante_instance_id* db_browse_device_get_instance_id(db_browse_device* device) => DanteApi.db_browse_device_get_instance_id(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort db_browse_device_get_upgrade_mode_version(db_browse_device* device);
+    internal static ushort db_browse_device_get_upgrade_mode_version(db_browse_device* device) => DanteApi.db_browse_device_get_upgrade_mode_version(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint db_browse_device_reconfirm(db_browse_device* device, uint timeout, uint flags);
+    internal static uint db_browse_device_reconfirm(db_browse_device* device, uint timeout, uint flags) => DanteApi.db_browse_device_reconfirm(device, timeout, flags);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_id64* db_browse_device_get_vendor_id(db_browse_device* device);
+    internal static dante_id64* db_browse_device_get_vendor_id(db_browse_device* device) => DanteApi.db_browse_device_get_vendor_id(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_version* db_browse_device_get_arcp_version(db_browse_device* device);
+    internal static dante_version* db_browse_device_get_arcp_version(db_browse_device* device) => DanteApi.db_browse_device_get_arcp_version(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_version* db_browse_device_get_router_version(db_browse_device* device);
+    internal static dante_version* db_browse_device_get_router_version(db_browse_device* device) => DanteApi.db_browse_device_get_router_version(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* db_browse_device_get_default_name(db_browse_device* device);
+    internal static sbyte* db_browse_device_get_default_name(db_browse_device* device) => DanteApi.db_browse_device_get_default_name(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_version* db_browse_device_get_arcp_min_version(db_browse_device* device);
+    internal static dante_version* db_browse_device_get_arcp_min_version(db_browse_device* device) => DanteApi.db_browse_device_get_arcp_min_version(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_id64* db_browse_device_get_model_id(db_browse_device* device);
+    internal static dante_id64* db_browse_device_get_model_id(db_browse_device* device) => DanteApi.db_browse_device_get_model_id(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* db_browse_device_get_name(db_browse_device* device);
+    internal static sbyte* db_browse_device_get_name(db_browse_device* device) => DanteApi.db_browse_device_get_name(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint db_browse_device_reresolve(db_browse_device* device, uint flags);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort db_browse_device_get_safe_mode_version(db_browse_device* device);
+    internal static ushort db_browse_device_get_safe_mode_version(db_browse_device* device) => DanteApi.db_browse_device_get_safe_mode_version(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -366,9 +321,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_vendor_id_t* conmon_message_head_get_vendor_id(conmon_message_head* head);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_disconnect(conmon_client* client);
+    internal static uint conmon_client_disconnect(conmon_client* client) => DanteApi.conmon_client_disconnect(client);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -378,13 +331,9 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_client_is_subscribed_global(conmon_client* client, ushort channelType);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_delete(conmon_client* client);
+    internal static uint conmon_client_delete(conmon_client* client) => DanteApi.conmon_client_delete(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_version* conmon_client_get_server_version(conmon_client* client);
+    internal static dante_version* conmon_client_get_server_version(conmon_client* client) => DanteApi.conmon_client_get_server_version(client);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -394,9 +343,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_instance_id* conmon_client_get_instance_id(conmon_client* client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_new_dapi(dapi* api, conmon_client_config* config, conmon_client** client);
+    internal static uint conmon_client_new_dapi(dapi* api, conmon_client_config* config, conmon_client** client) => DanteApi.conmon_client_new_dapi(api, config, client);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -406,13 +353,9 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort conmon_client_max_subscriptions(conmon_client* client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern conmon_client_state conmon_client_state(conmon_client* client);
+    internal static conmon_client_state conmon_client_state(conmon_client* client) => DanteApi.conmon_client_state(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_requests_pending(conmon_client* client);
+    internal static uint conmon_client_requests_pending(conmon_client* client) => DanteApi.conmon_client_requests_pending(client);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -422,17 +365,11 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_client_get_dante_device_name(conmon_client* client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_is_metering_channel_active(conmon_client* client);
+    internal static uint conmon_client_is_metering_channel_active(conmon_client* client) => DanteApi.conmon_client_is_metering_channel_active(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_set_request_limit(conmon_client* client, uint limit);
+    internal static uint conmon_client_set_request_limit(conmon_client* client, uint limit) => DanteApi.conmon_client_set_request_limit(client, limit);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_auto_connect(conmon_client* client);
+    internal static uint conmon_client_auto_connect(conmon_client* client) => DanteApi.conmon_client_auto_connect(client);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -442,45 +379,27 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte* conmon_metering_message_get_peaks_const(conmon_message_body_t* body, ushort offset);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ulong conmon_client_control_message_max_body_size(conmon_client* client);
+    internal static ulong conmon_client_control_message_max_body_size(conmon_client* client) => DanteApi.conmon_client_control_message_max_body_size(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ulong conmon_client_monitoring_message_max_body_size(conmon_client* client);
+    internal static ulong conmon_client_monitoring_message_max_body_size(conmon_client* client) => DanteApi.conmon_client_monitoring_message_max_body_size(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_set_vendor_broadcast_channel_enabled(conmon_client_config* config, uint enabled);
+    internal static void conmon_client_config_set_vendor_broadcast_channel_enabled(conmon_client_config* config, uint enabled) => DanteApi.conmon_client_config_set_vendor_broadcast_channel_enabled(config, enabled);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_delete(conmon_client_config* config);
+    internal static void conmon_client_config_delete(conmon_client_config* config) => DanteApi.conmon_client_config_delete(config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_set_metering_channel_port(conmon_client_config* config, ushort port);
+    internal static void conmon_client_config_set_metering_channel_port(conmon_client_config* config, ushort port) => DanteApi.conmon_client_config_set_metering_channel_port(config, port);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_set_metering_channel_enabled(conmon_client_config* config, uint enabled);
+    internal static void conmon_client_config_set_metering_channel_enabled(conmon_client_config* config, uint enabled) => DanteApi.conmon_client_config_set_metering_channel_enabled(config, enabled);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_client_config_set_vendor_broadcast_channel_address(conmon_client_config* config, uint address);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_set_serial_channel_enabled(conmon_client_config* config, uint enabled);
+    internal static void conmon_client_config_set_serial_channel_enabled(conmon_client_config* config, uint enabled) => DanteApi.conmon_client_config_set_serial_channel_enabled(config, enabled);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_config_allow_metering_channel_init_failure(conmon_client_config* config, uint allow);
+    internal static void conmon_client_config_allow_metering_channel_init_failure(conmon_client_config* config, uint allow) => DanteApi.conmon_client_config_allow_metering_channel_init_failure(config, allow);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern conmon_client_config* conmon_client_config_new(sbyte* name);
+    internal static conmon_client_config* conmon_client_config_new(sbyte* name) => DanteApi.conmon_client_config_new(name);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1058,37 +977,28 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern int dante_domain_uuid_cmp(dante_domain_uuid first, dante_domain_uuid second);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_runtime_get_sockets_and_timeout(dante_runtime* runtime, dante_sockets* sockets, timeval* timeout);
+    internal static uint dante_runtime_get_sockets_and_timeout(dante_runtime* runtime, dante_sockets* sockets, timeval* timeout) => DanteApi.dante_runtime_get_sockets_and_timeout(runtime, sockets, timeout);
 
     [DllImport("ws2_32.dll", EntryPoint = "select", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern int select(int maxDescriptor, fd_set* readSet, fd_set* writeSet, fd_set* exceptSet, timeval* timeout);
 
-    [DllImport("kernel32.dll", EntryPoint = "SleepEx", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    internal static extern uint SleepEx(uint milliseconds, int alertable);
+    // Sleeps in managed code, so the runtime loop also runs where kernel32 does not.
+    internal static uint SleepEx(uint milliseconds, int alertable) { System.Threading.Thread.Sleep((int)milliseconds); return 0; }
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_error_from_system_error(uint systemError);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_runtime_process_with_sockets(dante_runtime* runtime, dante_sockets* sockets);
+    internal static uint dante_runtime_process_with_sockets(dante_runtime* runtime, dante_sockets* sockets) => DanteApi.dante_runtime_process_with_sockets(runtime, sockets);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_runtime* dapi_get_runtime(dapi* api);
+    internal static dante_runtime* dapi_get_runtime(dapi* api) => DanteApi.dapi_get_runtime(api);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint aud_system_error_get_last();
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint aud_utime_get_for_timing(timeval* time);
+    internal static uint aud_utime_get_for_timing(timeval* time) => DanteApi.aud_utime_get_for_timing(time);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1098,13 +1008,9 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_runtime_process(dante_runtime* runtime);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dapi_delete(dapi* api);
+    internal static void dapi_delete(dapi* api) => DanteApi.dapi_delete(api);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dapi_new(dapi** api);
+    internal static uint dapi_new(dapi** api) => DanteApi.dapi_new(api);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1114,17 +1020,13 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint ddh_changes_get_change_flags(ddh_changes* changes);
+    internal static uint ddh_changes_get_change_flags(ddh_changes* changes) => DanteApi.ddh_changes_get_change_flags(changes);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ddh_state dante_domain_handler_get_state(dante_domain_handler* handler);
+    internal static ddh_state dante_domain_handler_get_state(dante_domain_handler* handler) => DanteApi.dante_domain_handler_get_state(handler);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1134,29 +1036,21 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_domain_handler* dapi_get_domain_handler(dapi* api);
+    internal static dante_domain_handler* dapi_get_domain_handler(dapi* api) => DanteApi.dapi_get_domain_handler(api);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_stop_discovery(dante_domain_handler* handler);
+    internal static uint dante_domain_handler_stop_discovery(dante_domain_handler* handler) => DanteApi.dante_domain_handler_stop_discovery(handler);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint ddh_changes_get_error_code(ddh_changes* changes);
+    internal static uint ddh_changes_get_error_code(ddh_changes* changes) => DanteApi.ddh_changes_get_error_code(changes);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_domain_handler* ddh_changes_get_domain_handler(ddh_changes* changes);
+    internal static dante_domain_handler* ddh_changes_get_domain_handler(ddh_changes* changes) => DanteApi.ddh_changes_get_domain_handler(changes);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1174,9 +1068,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_start_discovery(dante_domain_handler* handler, uint* discoveryId);
+    internal static uint dante_domain_handler_start_discovery(dante_domain_handler* handler, uint* discoveryId) => DanteApi.dante_domain_handler_start_discovery(handler, discoveryId);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1210,9 +1102,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_set_rensavia67_params_from_sap(dr_rxflow_config* config, dante_sdp_descriptor* sdp);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_num_txchannels(dr_device* device);
+    internal static ushort dr_device_num_txchannels(dr_device* device) => DanteApi.dr_device_num_txchannels(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1222,41 +1112,27 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_get_flow_class(dr_handle* flow, ushort* flowClass);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_open_with_config(dr_devices* devices, dr_device_open* config, dr_device** device);
+    internal static uint dr_device_open_with_config(dr_devices* devices, dr_device_open* config, dr_device** device) => DanteApi.dr_device_open_with_config(devices, config, device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_device_num_rxflows(dr_device* device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_is_request_active(dr_device* device, void* requestId);
+    internal static uint dr_device_is_request_active(dr_device* device, void* requestId) => DanteApi.dr_device_is_request_active(device, requestId);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dr_device_open* dr_device_open_config_new(sbyte* name);
+    internal static dr_device_open* dr_device_open_config_new(sbyte* name) => DanteApi.dr_device_open_config_new(name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_device_open_config_free(dr_device_open* config);
+    internal static void dr_device_open_config_free(dr_device_open* config) => DanteApi.dr_device_open_config_free(config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_device_mark_component_stale(dr_device* device, dr_device_component_t component);
+    internal static void dr_device_mark_component_stale(dr_device* device, dr_device_component_t component) => DanteApi.dr_device_mark_component_stale(device, component);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_status_flags(dr_device* device, uint* flags);
+    internal static uint dr_device_get_status_flags(dr_device* device, uint* flags) => DanteApi.dr_device_get_status_flags(device, flags);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_get_addresses(dr_device* device, uint* count, dante_ipv4_address* addresses);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dr_device_state_t dr_device_get_state(dr_device* device);
+    internal static dr_device_state_t dr_device_get_state(dr_device* device) => DanteApi.dr_device_get_state(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1290,17 +1166,11 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_get_id(dr_handle* flow, ushort* id);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_num_rxchannels(dr_device* device);
+    internal static ushort dr_device_num_rxchannels(dr_device* device) => DanteApi.dr_device_num_rxchannels(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_is_component_stale(dr_device* device, dr_device_component_t component);
+    internal static uint dr_device_is_component_stale(dr_device* device, dr_device_component_t component) => DanteApi.dr_device_is_component_stale(device, component);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_device_close(dr_device* device);
+    internal static void dr_device_close(dr_device* device) => DanteApi.dr_device_close(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1322,17 +1192,13 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_rtp_enabled(dr_device* device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_num_interfaces(dr_device* device);
+    internal static ushort dr_device_num_interfaces(dr_device* device) => DanteApi.dr_device_num_interfaces(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_is_rtp_supported(dr_device* device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName);
+    internal static void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName) => DanteApi.dr_device_open_config_enable_interface_by_name(config, index, interfaceName);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1354,85 +1220,49 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_rxflow_config_add_rensavia67_channel(dr_rxflow_config* config, dr_rxchannel* channel, ushort slot);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_devices_delete(dr_devices* devices);
+    internal static uint dr_devices_delete(dr_devices* devices) => DanteApi.dr_devices_delete(devices);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_devices_new_dapi(dapi* api, dr_devices** devices);
+    internal static uint dr_devices_new_dapi(dapi* api, dr_devices** devices) => DanteApi.dr_devices_new_dapi(api, devices);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_devices_set_num_handles(dr_devices* devices, uint count);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_devices_num_requests_pending(dr_devices* devices);
+    internal static uint dr_devices_num_requests_pending(dr_devices* devices) => DanteApi.dr_devices_num_requests_pending(devices);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_devices_set_request_limit(dr_devices* devices, uint limit);
+    internal static uint dr_devices_set_request_limit(dr_devices* devices, uint limit) => DanteApi.dr_devices_set_request_limit(devices, limit);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_devices_get_request_limit(dr_devices* devices);
+    internal static uint dr_devices_get_request_limit(dr_devices* devices) => DanteApi.dr_devices_get_request_limit(devices);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint dr_device_can_rename(dr_device* device, uint* canRename);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_device_get_name(dr_device* device);
+    internal static sbyte* dr_device_get_name(dr_device* device) => DanteApi.dr_device_get_name(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_device_get_actual_name(dr_device* device);
+    internal static sbyte* dr_device_get_actual_name(dr_device* device) => DanteApi.dr_device_get_actual_name(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_device_get_connect_name(dr_device* device);
+    internal static sbyte* dr_device_get_connect_name(dr_device* device) => DanteApi.dr_device_get_connect_name(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_device_get_advertised_name(dr_device* device);
+    internal static sbyte* dr_device_get_advertised_name(dr_device* device) => DanteApi.dr_device_get_advertised_name(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_rx_latency_network_us(dr_device* device);
+    internal static uint dr_device_get_rx_latency_network_us(dr_device* device) => DanteApi.dr_device_get_rx_latency_network_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_get_rx_fpp_min(dr_device* device);
+    internal static ushort dr_device_get_rx_fpp_min(dr_device* device) => DanteApi.dr_device_get_rx_fpp_min(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_rx_latency_min_us(dr_device* device);
+    internal static uint dr_device_get_rx_latency_min_us(dr_device* device) => DanteApi.dr_device_get_rx_latency_min_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_rx_latency_max_us(dr_device* device);
+    internal static uint dr_device_get_rx_latency_max_us(dr_device* device) => DanteApi.dr_device_get_rx_latency_max_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_get_rx_fpp(dr_device* device);
+    internal static ushort dr_device_get_rx_fpp(dr_device* device) => DanteApi.dr_device_get_rx_fpp(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_rx_latency_us(dr_device* device);
+    internal static uint dr_device_get_rx_latency_us(dr_device* device) => DanteApi.dr_device_get_rx_latency_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_device_get_tx_fpp(dr_device* device);
+    internal static ushort dr_device_get_tx_fpp(dr_device* device) => DanteApi.dr_device_get_tx_fpp(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_tx_latency_us(dr_device* device);
+    internal static uint dr_device_get_tx_latency_us(dr_device* device) => DanteApi.dr_device_get_tx_latency_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_tx_latency_min_us(dr_device* device);
+    internal static uint dr_device_get_tx_latency_min_us(dr_device* device) => DanteApi.dr_device_get_tx_latency_min_us(device);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1541,6 +1371,17 @@ internal static unsafe partial class Module1
     [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint milliseconds);
+
+    // The library's callback registrations, made by the owners of its objects when they start.
+    internal static void db_browse_set_network_changed_callback(db_browse* browse, db_browse_network_changed_fn callback) => DanteApi.db_browse_set_network_changed_callback(browse, callback);
+
+    internal static void db_browse_set_node_changed_callback(db_browse* browse, db_browse_node_changed_fn callback) => DanteApi.db_browse_set_node_changed_callback(browse, callback);
+
+    internal static void dr_devices_set_device_changed_callback(dr_devices* devices, dr_device_changed_fn callback) => DanteApi.dr_devices_set_device_changed_callback(devices, callback);
+
+    internal static void conmon_client_set_connection_state_changed_callback(conmon_client* client, conmon_client_connection_state_changed_fn callback) => DanteApi.conmon_client_set_connection_state_changed_callback(client, callback);
+
+    internal static void dante_domain_handler_set_event_callback(dante_domain_handler* handler, ddh_event_fn callback) => DanteApi.dante_domain_handler_set_event_callback(handler, callback);
 
     #endregion
 

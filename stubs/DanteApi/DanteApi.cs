@@ -1,9 +1,11 @@
-// Stand-in for the header types of the native Dante API library (dapi, conmon, cmm, dr_*, db_browse,
-// ddh, dante_sdp, ...), which no package registry serves. The managed wrapper SolteRen only holds
-// pointers to these types and hands them back to the library, so most are opaque here; the few the
-// wrapper reads by value carry their C layout. The library's functions are declared in SolteRen's
-// Module1 as P/Invokes into the native library; without that library a call into it throws
-// DllNotFoundException.
+// Stand-in for the native Dante API library (dapi, conmon, cmm, dr_*, db_browse, ddh, dante_sdp, ...),
+// which no package registry serves. This file holds its header types. The managed wrapper SolteRen
+// only holds pointers to most of these types and hands them back to the library, so most are opaque
+// here; the few the wrapper reads by value carry their C layout. The library's functions are declared
+// in SolteRen's Module1: those that SolteRen's jobs call (the runtime, browsing, routing devices, the
+// conmon client, the domain handler) forward to the managed stand-in in the other files of this
+// project, a device network with no devices until a test adds one (DanteNetwork); the rest stay
+// P/Invokes into the native library and throw DllNotFoundException where it is missing.
 
 // Opaque handles.
 public struct aud_env { }
@@ -40,7 +42,6 @@ public struct dante_sdp_descriptor { }
 public struct dapi { }
 public struct db_browse { }
 public struct db_browse_channel { }
-public struct db_browse_config_t { }
 public struct db_browse_device { }
 public struct db_browse_label { }
 public struct db_browse_network { }
@@ -61,6 +62,13 @@ public unsafe struct conmon_vendor_id_t { public fixed byte data[8]; }
 public unsafe struct conmon_fenrovo_model_id_t { public fixed byte data[8]; }
 public unsafe struct dante_domain_uuid { public fixed byte data[16]; }
 public unsafe struct dante_clock_grandmaster_uuid_t { public fixed byte data[6]; public ushort padding; }
+
+/// <summary>How a browse starts: the host's network interfaces to browse on, by index (none: all).</summary>
+public unsafe struct db_browse_config_t
+{
+    public uint interface_count;
+    public fixed int interface_indices[2];
+}
 
 /// <summary>A device id and the id of a process on that device.</summary>
 public struct dante_instance_id
@@ -202,3 +210,10 @@ public enum dr_device_state_t
     DR_DEVICE_STATE_QUERYING,
     DR_DEVICE_STATE_ACTIVE
 }
+
+// Callbacks, made from dante_runtime_process_with_sockets on the thread that runs it.
+public unsafe delegate void db_browse_network_changed_fn(db_browse* browse);
+public unsafe delegate void db_browse_node_changed_fn(db_browse* browse, db_node_t* node, db_node_change_t change);
+public unsafe delegate void dr_device_changed_fn(dr_device* device, uint changeFlags);
+public unsafe delegate void conmon_client_connection_state_changed_fn(conmon_client* client);
+public unsafe delegate void ddh_event_fn(ddh_changes* changes);

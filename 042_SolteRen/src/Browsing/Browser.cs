@@ -23,8 +23,53 @@ namespace SolteRen.Browsing
 
         private bool m_browseForSdps;
         private string[] m_interfaceNames;
+        private DapiEnvironment m_dapiEnvironment;
 
-        
+        /// <summary>
+        /// A browser over the given environment; browsing begins with Start.
+        /// </summary>
+        protected Browser(DapiEnvironment dapiEnvironment, bool browseForSdps)
+        {
+            m_dapiEnvironment = dapiEnvironment;
+            m_browseForSdps = browseForSdps;
+        }
+
+        /// <summary>
+        /// Creates the native browse, registers this browser for its callbacks and starts browsing
+        /// on the network interfaces with the given indices (on all of them for none); false when
+        /// the library refuses.
+        /// </summary>
+        public virtual unsafe bool Start(int[] networkInterfaceIndices)
+        {
+            db_browse* browse = null;
+            var dapiResult = Module1.db_browse_new_dapi(m_dapiEnvironment.Dapi, GetBrowseTypes(), &browse);
+            if (dapiResult == 0)
+            {
+                m_dapiResourceId = new IntPtr(browse);
+                Instances.Register(m_dapiResourceId, this);
+                Module1.db_browse_set_network_changed_callback(browse, Module1.OnBrowseNetworkChanged);
+                Module1.db_browse_set_node_changed_callback(browse, Module1.OnBrowseNodeChanged);
+
+                db_browse_config_t config;
+                Module1.db_browse_config_init_defaults(&config);
+                if (networkInterfaceIndices != null)
+                {
+                    config.interface_count = (uint)networkInterfaceIndices.Length;
+                    for (var i = 0; i < networkInterfaceIndices.Length && i < 2; ++i)
+                    {
+                        config.interface_indices[i] = networkInterfaceIndices[i];
+                    }
+                }
+                dapiResult = Module1.db_browse_start_config(browse, &config);
+            }
+
+            if (dapiResult != 0)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0,
+                    "Browser failed to start: {0}", Module1.ResultToString((Result)dapiResult));
+            }
+            return dapiResult == 0;
+        }
 
         protected abstract void OnNetworkChanged();
         protected abstract void OnNodeAdded(NetworkNode node);
@@ -234,6 +279,7 @@ namespace SolteRen.Browsing
         {
             var dapiResourceId = (db_browse*)m_dapiResourceId;
             Module1.db_browse_delete(dapiResourceId);
+            Instances.Deregister(m_dapiResourceId);
         }
 
         /// <summary>

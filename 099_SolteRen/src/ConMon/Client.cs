@@ -22,6 +22,27 @@ namespace SolteRen.ConMon {
         internal int ConnectionWaitDiagnosticPeriodMs;
 
         /// <summary>
+        /// Creates the native client from the config, registers this object for its callbacks and
+        /// applies the config's request limit; the handle stays zero when the library refuses.
+        /// </summary>
+        protected unsafe Client(ClientConfig config, DapiEnvironment dapiEnvironment) {
+            m_requests = new RequestCollection<Request>();
+            m_diagnosticSummaryLock = new object();
+
+            conmon_client* clientPtr = null;
+            uint hr = Module1.conmon_client_new_dapi(dapiEnvironment.Dapi, config.GetHandle(), &clientPtr);
+            if (hr != 0u) {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed creating client: {0}", new object[] { Module1.ResultToString((Result)hr) });
+                return;
+            }
+
+            m_dapiResourceId = new IntPtr(clientPtr);
+            Instances.Register(m_dapiResourceId, this);
+            Module1.conmon_client_set_connection_state_changed_callback(clientPtr, Module1.OnClientConnectionStateChanged);
+            ConfigureRequestLimit(config);
+        }
+
+        /// <summary>
         /// A managed dispose clears the tracked requests and then frees the native client. The
         /// finalizer path frees only the native client, because other managed objects may already
         /// have been collected.

@@ -18,6 +18,17 @@ namespace SolteRen.ConMon
         uint DefaultRequestLimit;
         private uint requestLimit;
 
+        /// <summary>
+        /// A native config for a client of the given name, which is kept marshaled until Dispose.
+        /// </summary>
+        public unsafe ClientConfig(string name)
+        {
+            m_name = name;
+            m_marshalContext = new marshal_context();
+            m_nameChars = m_marshalContext.marshal_as(name);
+            m_handle = Module1.conmon_client_config_new(m_nameChars);
+        }
+
 
         /// <summary>
         /// Releases the marshaled name buffer before deleting the native config. The name pointer

@@ -32,6 +32,37 @@ namespace SolteRen.Domains
             get { return m_lastKnownState; }
         }
 
+        /// <summary>
+        /// Takes the environment's native domain handler and registers this object for its events.
+        /// </summary>
+        protected unsafe DomainHandler(DapiEnvironment dapiEnvironment)
+        {
+            m_id = new IntPtr(Module1.dapi_get_domain_handler(dapiEnvironment.Dapi));
+            Instances.Register(m_id, this);
+            Module1.dante_domain_handler_set_event_callback(DanteDomainHandler, Module1.OnDomainHandlerEvent);
+        }
+
+        /// <summary>
+        /// Starts looking for a Dante Domain Manager; the state change follows as an event.
+        /// </summary>
+        protected unsafe void StartDiscovery(DomainHandlerRequest request)
+        {
+            uint discoveryId = 0;
+            uint result = Module1.dante_domain_handler_start_discovery(DanteDomainHandler, &discoveryId);
+            request.ProcessResponse((Result)result);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Stops looking for a Dante Domain Manager; the state change follows as an event.
+        /// </summary>
+        protected unsafe void StopDiscovery(DomainHandlerRequest request)
+        {
+            uint result = Module1.dante_domain_handler_stop_discovery(DanteDomainHandler);
+            request.ProcessResponse((Result)result);
+            GC.KeepAlive(this);
+        }
+
         #region Handler Methods that clients should override.
         ///<summary>
         /// Notification from underlying Dante Domain Handler API that the State  of the DhInstance has changed.

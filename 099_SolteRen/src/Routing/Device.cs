@@ -1629,6 +1629,23 @@ namespace SolteRen.Routing
         }
 
         /// <summary>
+        /// Opens the device with the given browsed name.
+        /// </summary>
+        /// <param name="request">Request to process as a response.</param>
+        protected void OpenRemote(OpenRemoteRequest request)
+        {
+            if (request == null)
+            {
+                TraceEvent(TraceEventType.Error, 0, "OpenRemote: null request");
+            }
+            else
+            {
+                UInt32 result = OpenRemote(request.BrowsedName, request.IsInManagedDomain);
+                request.ProcessResponse((Result)result);
+            }
+        }
+
+        /// <summary>
         /// Reopens the device using its <see cref="DeviceNameSet.BrowsedName">browsed name</see>.
         /// <para>Use this method when the device's current name was browsed on the network, but
         /// is not the desired name of the device. This name resolves the device, but if multiple

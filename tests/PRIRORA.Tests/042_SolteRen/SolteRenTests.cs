@@ -48,10 +48,12 @@ namespace PRIRORA.Tests.SolteRen
 
     }
 
+    [Collection("Dante network")]
     public class BrowsingTests
     {
         private sealed class TestBrowser : Browser
         {
+            public TestBrowser() : base(null, false) { }
             public void Confirm(ReconfirmRequest request) { Reconfirm(request); }
             protected override void OnNetworkChanged() { }
             protected override void OnNodeAdded(NetworkNode node) { }

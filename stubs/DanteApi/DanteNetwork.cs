@@ -1,0 +1,84 @@
+// Stand-in for the Dante device network that the native library browses and opens devices on. It
+// holds no devices until a test adds one; the stand-in library reports the devices added and removed
+// here to every started browse and resolves the routing devices opened under their names.
+
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// The device network of the stand-in library: empty until a device is added.
+/// </summary>
+public static class DanteNetwork
+{
+    internal static readonly List<NetworkDevice> Devices = new List<NetworkDevice>();
+
+    /// <summary>
+    /// Puts a Dante device of this name on the network. Started browses report it at their next
+    /// runtime step, and routing devices opened under its name resolve to it.
+    /// </summary>
+    public static void AddDevice(string name)
+    {
+        if (string.IsNullOrEmpty(name))
+            throw new ArgumentException("A device needs a name.", nameof(name));
+        lock (NativeObject.Sync)
+        {
+            if (Find(name) != null)
+                throw new InvalidOperationException("A device named " + name + " is already on the network.");
+            var device = new NetworkDevice(name);
+            Devices.Add(device);
+            foreach (Browse browse in Browse.All)
+                browse.Announce(device);
+        }
+    }
+
+    /// <summary>
+    /// Takes the device of this name off the network; false when there is none.
+    /// </summary>
+    public static bool RemoveDevice(string name)
+    {
+        lock (NativeObject.Sync)
+        {
+            NetworkDevice device = Find(name);
+            if (device == null)
+                return false;
+            Devices.Remove(device);
+            foreach (Browse browse in Browse.All)
+                browse.Withdraw(device);
+            return true;
+        }
+    }
+
+    internal static NetworkDevice Find(string name)
+    {
+        return Devices.Find(device => string.Equals(device.Name, name, StringComparison.Ordinal));
+    }
+}
+
+/// <summary>
+/// A device on the network: its names, its Dante instance id (a fresh device id, process 0) and the
+/// kinds of browse that find it (routing and conmon).
+/// </summary>
+internal sealed unsafe class NetworkDevice
+{
+    /// <summary>
+    /// The browse types a device answers: 1 (routing device) and 4 (conmon device).
+    /// </summary>
+    public const uint DeviceBrowseTypes = 1 | 4;
+
+    public NetworkDevice(string name)
+    {
+        Name = name;
+        DefaultName = name;
+        byte[] id = Guid.NewGuid().ToByteArray();
+        dante_instance_id instanceId = default;
+        for (int i = 0; i < 8; ++i)
+            instanceId.device_id.data[i] = id[i];
+        InstanceId = instanceId;
+    }
+
+    public string Name { get; }
+
+    public string DefaultName { get; }
+
+    public dante_instance_id InstanceId { get; }
+}

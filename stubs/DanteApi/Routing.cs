@@ -1,0 +1,367 @@
+// Stand-in for the native Dante library's routing (dr_devices, dr_device): a device opened by name
+// is resolving until a device of that name is on the stand-in's network (DanteNetwork); then it moves
+// on one state per runtime step, resolved, querying, active, and back to resolving when the device
+// leaves. Each move is told, before the next, through the device-changed callback, with the change
+// flags that the managed wrapper reads (bit n for its DeviceChangeFlag n). The stand-in's devices
+// have no channels, flows or latencies, and it takes no routing requests.
+
+using System.Collections.Generic;
+
+internal sealed class RoutingDevices : DapiObject
+{
+    public RoutingDevices(Dapi dapi)
+        : base(dapi)
+    {
+    }
+
+    public uint RequestLimit { get; set; }
+
+    public dr_device_changed_fn DeviceChanged { get; set; }
+
+    public List<RoutingDevice> Open { get; } = new List<RoutingDevice>();
+
+    public override void Release()
+    {
+        foreach (RoutingDevice device in Open.ToArray())
+            device.Release();
+        base.Release();
+    }
+}
+
+internal sealed class DeviceOpenConfig : NativeObject
+{
+    public DeviceOpenConfig(string name)
+    {
+        Name = name;
+    }
+
+    public string Name { get; }
+
+    /// <summary>
+    /// The primary and secondary network interfaces to open the device on, by name.
+    /// </summary>
+    public string[] InterfaceNames { get; } = new string[2];
+}
+
+internal sealed unsafe class RoutingDevice : DapiObject
+{
+    // Change flags: bit n is the managed wrapper's DeviceChangeFlag n.
+    private const uint ChangeProperties = 1u << 5;
+    private const uint ChangeName = 1u << 7;
+    private const uint ChangeState = 1u << 8;
+    private const uint ChangeStale = 1u << 9;
+    private const uint ChangeStatus = 1u << 10;
+    private const uint ChangeAddresses = 1u << 11;
+
+    /// <summary>
+    /// One bit per dr_device_component_t: all stale until the device has been queried.
+    /// </summary>
+    private const uint AllComponents = (1u << 6) - 1;
+
+    private int m_changesPending;
+
+    public RoutingDevice(RoutingDevices devices, DeviceOpenConfig config)
+        : base(devices.Dapi)
+    {
+        Devices = devices;
+        Name = config.Name;
+        foreach (string interfaceName in config.InterfaceNames)
+        {
+            if (interfaceName != null)
+                ++InterfaceCount;
+        }
+        State = dr_device_state_t.DR_DEVICE_STATE_RESOLVING;
+        StaleComponents = AllComponents;
+        devices.Open.Add(this);
+        PostChanged(ChangeState);
+    }
+
+    public RoutingDevices Devices { get; }
+
+    public string Name { get; }
+
+    public ushort InterfaceCount { get; }
+
+    public dr_device_state_t State { get; private set; }
+
+    public uint StaleComponents { get; set; }
+
+    public bool IsResolved => State >= dr_device_state_t.DR_DEVICE_STATE_RESOLVED;
+
+    public sbyte* NameText => Text(Name);
+
+    /// <summary>
+    /// The name the device answers to on the network, empty while it is not resolved.
+    /// </summary>
+    public sbyte* ResolvedNameText => Text(IsResolved ? Name : string.Empty);
+
+    /// <summary>
+    /// Moves on once every change so far has been told.
+    /// </summary>
+    public override void Step()
+    {
+        if (m_changesPending > 0)
+            return;
+        bool onNetwork = DanteNetwork.Find(Name) != null;
+        if (!onNetwork)
+        {
+            if (State != dr_device_state_t.DR_DEVICE_STATE_RESOLVING)
+            {
+                StaleComponents = AllComponents;
+                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVING, ChangeAddresses);
+            }
+            return;
+        }
+
+        switch (State)
+        {
+            case dr_device_state_t.DR_DEVICE_STATE_RESOLVING:
+                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVED, ChangeAddresses);
+                break;
+            case dr_device_state_t.DR_DEVICE_STATE_RESOLVED:
+                Move(dr_device_state_t.DR_DEVICE_STATE_QUERYING, 0);
+                break;
+            case dr_device_state_t.DR_DEVICE_STATE_QUERYING:
+                StaleComponents = 0;
+                Move(dr_device_state_t.DR_DEVICE_STATE_ACTIVE, ChangeProperties | ChangeName | ChangeStatus);
+                break;
+        }
+    }
+
+    public void MarkStale(dr_device_component_t component)
+    {
+        StaleComponents |= 1u << (int)component;
+        PostChanged(ChangeStale);
+    }
+
+    private void Move(dr_device_state_t state, uint otherChanges)
+    {
+        State = state;
+        PostChanged(ChangeState | otherChanges);
+    }
+
+    private void PostChanged(uint changeFlags)
+    {
+        ++m_changesPending;
+        Dapi.Runtime.Post(() =>
+        {
+            dr_device_changed_fn callback;
+            lock (Sync)
+            {
+                --m_changesPending;
+                callback = !IsReleased ? Devices.DeviceChanged : null;
+            }
+            callback?.Invoke((dr_device*)Handle, changeFlags);
+        });
+    }
+
+    public override void Release()
+    {
+        Devices.Open.Remove(this);
+        base.Release();
+    }
+}
+
+public static unsafe partial class DanteApi
+{
+    public static uint dr_devices_new_dapi(dapi* api, dr_devices** devices)
+    {
+        lock (NativeObject.Sync)
+        {
+            Dapi found = NativeObject.Find<Dapi>(api);
+            if (found == null || devices == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            *devices = (dr_devices*)new RoutingDevices(found).Handle;
+        }
+        return AUD_SUCCESS;
+    }
+
+    public static void dr_devices_set_device_changed_callback(dr_devices* devices, dr_device_changed_fn callback)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevices found = NativeObject.Find<RoutingDevices>(devices);
+            if (found != null)
+                found.DeviceChanged = callback;
+        }
+    }
+
+    public static uint dr_devices_delete(dr_devices* devices)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevices found = NativeObject.Find<RoutingDevices>(devices);
+            if (found == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            found.Release();
+        }
+        return AUD_SUCCESS;
+    }
+
+    public static uint dr_devices_set_request_limit(dr_devices* devices, uint limit)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevices found = NativeObject.Find<RoutingDevices>(devices);
+            if (found == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            found.RequestLimit = limit;
+        }
+        return AUD_SUCCESS;
+    }
+
+    public static uint dr_devices_get_request_limit(dr_devices* devices)
+    {
+        RoutingDevices found = NativeObject.Find<RoutingDevices>(devices);
+        return found != null ? found.RequestLimit : 0;
+    }
+
+    /// <summary>
+    /// The stand-in takes no routing requests, so none is ever pending.
+    /// </summary>
+    public static uint dr_devices_num_requests_pending(dr_devices* devices)
+    {
+        return 0;
+    }
+
+    public static dr_device_open* dr_device_open_config_new(sbyte* name)
+    {
+        if (name == null)
+            return null;
+        lock (NativeObject.Sync)
+        {
+            return (dr_device_open*)new DeviceOpenConfig(new string(name)).Handle;
+        }
+    }
+
+    public static void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName)
+    {
+        lock (NativeObject.Sync)
+        {
+            DeviceOpenConfig found = NativeObject.Find<DeviceOpenConfig>(config);
+            if (found != null && index < found.InterfaceNames.Length && interfaceName != null)
+                found.InterfaceNames[index] = new string(interfaceName);
+        }
+    }
+
+    public static void dr_device_open_config_free(dr_device_open* config)
+    {
+        lock (NativeObject.Sync)
+        {
+            NativeObject.Find<DeviceOpenConfig>(config)?.Release();
+        }
+    }
+
+    public static uint dr_device_open_with_config(dr_devices* devices, dr_device_open* config, dr_device** device)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevices foundDevices = NativeObject.Find<RoutingDevices>(devices);
+            DeviceOpenConfig foundConfig = NativeObject.Find<DeviceOpenConfig>(config);
+            if (foundDevices == null || foundConfig == null || string.IsNullOrEmpty(foundConfig.Name) || device == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            *device = (dr_device*)new RoutingDevice(foundDevices, foundConfig).Handle;
+        }
+        return AUD_SUCCESS;
+    }
+
+    public static void dr_device_close(dr_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            NativeObject.Find<RoutingDevice>(device)?.Release();
+        }
+    }
+
+    public static dr_device_state_t dr_device_get_state(dr_device* device)
+    {
+        RoutingDevice found = NativeObject.Find<RoutingDevice>(device);
+        return found != null ? found.State : dr_device_state_t.DR_DEVICE_STATE_ERROR;
+    }
+
+    public static sbyte* dr_device_get_name(dr_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            return NativeObject.Find<RoutingDevice>(device) is RoutingDevice found ? found.NameText : null;
+        }
+    }
+
+    public static sbyte* dr_device_get_connect_name(dr_device* device)
+    {
+        return dr_device_get_name(device);
+    }
+
+    public static sbyte* dr_device_get_actual_name(dr_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            return NativeObject.Find<RoutingDevice>(device) is RoutingDevice found ? found.ResolvedNameText : null;
+        }
+    }
+
+    public static sbyte* dr_device_get_advertised_name(dr_device* device)
+    {
+        return dr_device_get_actual_name(device);
+    }
+
+    public static uint dr_device_get_status_flags(dr_device* device, uint* flags)
+    {
+        if (NativeObject.Find<RoutingDevice>(device) == null || flags == null)
+            return AUD_ERR_INVALIDPARAMETER;
+        *flags = 0;
+        return AUD_SUCCESS;
+    }
+
+    public static uint dr_device_is_component_stale(dr_device* device, dr_device_component_t component)
+    {
+        RoutingDevice found = NativeObject.Find<RoutingDevice>(device);
+        return found != null && (found.StaleComponents & (1u << (int)component)) != 0 ? 1u : 0u;
+    }
+
+    public static void dr_device_mark_component_stale(dr_device* device, dr_device_component_t component)
+    {
+        lock (NativeObject.Sync)
+        {
+            NativeObject.Find<RoutingDevice>(device)?.MarkStale(component);
+        }
+    }
+
+    public static ushort dr_device_num_interfaces(dr_device* device)
+    {
+        RoutingDevice found = NativeObject.Find<RoutingDevice>(device);
+        return found != null ? found.InterfaceCount : (ushort)0;
+    }
+
+    /// <summary>
+    /// The stand-in takes no routing requests, so none is ever active.
+    /// </summary>
+    public static uint dr_device_is_request_active(dr_device* device, void* requestId)
+    {
+        return 0;
+    }
+
+    // What a device of the stand-in's network does not have: channels and latencies.
+
+    public static ushort dr_device_num_txchannels(dr_device* device) { return 0; }
+
+    public static ushort dr_device_num_rxchannels(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_rx_latency_us(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_rx_latency_min_us(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_rx_latency_max_us(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_rx_latency_network_us(dr_device* device) { return 0; }
+
+    public static ushort dr_device_get_rx_fpp(dr_device* device) { return 0; }
+
+    public static ushort dr_device_get_rx_fpp_min(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_tx_latency_us(dr_device* device) { return 0; }
+
+    public static uint dr_device_get_tx_latency_min_us(dr_device* device) { return 0; }
+
+    public static ushort dr_device_get_tx_fpp(dr_device* device) { return 0; }
+}
