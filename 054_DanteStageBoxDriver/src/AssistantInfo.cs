@@ -1,6 +1,6 @@
 using DanteDotNet.Diagnostics;
 
-using Severity;
+using PRIRORA.Severity;
 
 using SolraLor.Domains;
 

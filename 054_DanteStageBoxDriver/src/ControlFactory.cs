@@ -4,7 +4,7 @@ using DanteDotNet.Diagnostics;
 
 using NetworkTypes.RoutingAssignerArgs;
 
-using Severity;
+using PRIRORA.Severity;
 
 using SolraLor;
 using SolraLor.Domains;

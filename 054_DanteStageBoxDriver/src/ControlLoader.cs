@@ -18,7 +18,7 @@ using SolraLor.Domains;
 
 using NetworkTypes.RoutingAssignerArgs;
 
-using Severity;
+using PRIRORA.Severity;
 
 using TempestDante;
 using TempestDante.IODevice;

@@ -4,7 +4,7 @@ using DanteStageBox.Driver.Construction;
 
 using NetworkTypes.RoutingAssignerArgs;
 
-using Severity;
+using PRIRORA.Severity;
 
 using SolraLor;
 using SolraLor.Domains;

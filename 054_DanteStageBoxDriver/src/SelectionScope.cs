@@ -4,7 +4,7 @@ using System.Linq;
 
 using DanteDotNet.Diagnostics;
 
-using Severity;
+using PRIRORA.Severity;
 
 using IODevice.Control;
 using IODevice.Parameter;

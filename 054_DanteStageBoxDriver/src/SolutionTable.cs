@@ -6,7 +6,7 @@ using IODevice.Control;
 
 using NetworkTypes.RoutingAssignerArgs;
 
-using Severity;
+using PRIRORA.Severity;
 
 using SolraLor;
 using SolraLor.Domains;

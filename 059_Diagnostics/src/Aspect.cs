@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using PRIRORA.CmdInterp;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics
@@ -396,7 +396,7 @@ namespace Diagnostics
                     }
                 }
                 int elapsed = Environment.TickCount - start;
-                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", NodeDictionary.UnregisterMemory(DateTime.Now), runs, profiled, elapsed);
+                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", LogTimeFormatter.Format(DateTime.Now), runs, profiled, elapsed);
                 if (profiling)
                 {
                     // Aims for one frame per second. A run that took longer than a second starts

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
@@ -758,7 +758,7 @@ namespace Diagnostics
                 // Write the number of elements profiled in this run.
                 // By comparing the number of elements reported for 2 instances of threadtest
                 // we can tell if we're profiling different threads because of zombies.
-                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", TextFile.LoadCommand(DateTime.Now), runCount, profiled, runTime);
+                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", LogTimeFormatter.Format(DateTime.Now), runCount, profiled, runTime);
 
                 // Wait until fixed interval has elapsed
                 if (lastId)

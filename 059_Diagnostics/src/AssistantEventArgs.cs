@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp;
-using Severity;
+using PRIRORA.Severity;
 
 namespace Diagnostics
 {
@@ -416,7 +416,7 @@ namespace Diagnostics
                 int ms = end - start;
                 runs++;
 
-                System.Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", DiskFactory.HideFunction(DateTime.Now), runs, n, ms);
+                System.Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", LogTimeFormatter.Format(DateTime.Now), runs, n, ms);
 
                 if (profilerRunning) // Just to skip the delay if the stop flag has been set
                 {

@@ -14,7 +14,7 @@ namespace Diagnostics
         public const uint currentCategory = 250;
 
         // Readonly Fields
-        private static readonly Severity.SeverityTraceSource trace = new Severity.SeverityTraceSource("DispatcherProfiler");
+        private static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("DispatcherProfiler");
         private static readonly Dictionary<Dispatcher, DatabaseInvoker> profilers = new Dictionary<Dispatcher, DatabaseInvoker>();
         private readonly PaneTable paneTable;
         private readonly PluginHelper operations = new PluginHelper();

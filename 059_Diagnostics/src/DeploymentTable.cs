@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Severity;
+using PRIRORA.Severity;
 
 namespace Diagnostics
 {
@@ -447,7 +447,7 @@ namespace Diagnostics
                 int elapsed = Environment.TickCount - tickCount;
                 System.Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", new object[]
                 {
-                    StubList.ClearLine(DateTime.Now),
+                    LogTimeFormatter.Format(DateTime.Now),
                     runCount,
                     profiled,
                     elapsed

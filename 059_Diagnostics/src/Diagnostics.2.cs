@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using System.Linq;
 
 using PRIRORA.CmdInterp;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics {
@@ -387,7 +387,7 @@ namespace Diagnostics {
                 // Environment.TickCount wraps, but int subtraction still gives the right elapsed
                 // time across the wrap.
                 int elapsed = endTick - startTick;
-                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", GroupAttributeAspectToken.DeployCommand(DateTime.Now), runCount, threadCount, elapsed);
+                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", LogTimeFormatter.Format(DateTime.Now), runCount, threadCount, elapsed);
                 if (profiling) {
                     // Subtracts the time spent on this run so runs start about once per interval;
                     // a run longer than the interval starts the next one at once.

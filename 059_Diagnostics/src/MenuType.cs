@@ -342,7 +342,7 @@ public static class PluginConverter
             var end = Environment.TickCount;
             var diff = end - start;
 
-            Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", Severity.MenuType.RebuildDeployment(DateTime.Now), loop, total, diff);
+            Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now), loop, total, diff);
 
             if (profilerRunning)
             {

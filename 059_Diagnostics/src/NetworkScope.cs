@@ -533,7 +533,7 @@ namespace Diagnostics
                 int elapsed = Environment.TickCount - startTick;
 
                 Console.WriteLine(
-                    "{0} Profile run {1} profiled {2} threads in {3}ms", Severity.WindowContext.ReplaceCondition(DateTime.Now), run, threads, elapsed);
+                    "{0} Profile run {1} profiled {2} threads in {3}ms", PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now), run, threads, elapsed);
 
                 // Yield so that the profiler doesn't take over the CPU if we profile constantly
                 if (s_profilerRunning)

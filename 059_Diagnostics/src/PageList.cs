@@ -238,7 +238,7 @@ namespace Diagnostics
         /// </summary>
         public static void RemoveCondition()
         {
-            Severity.ViewConverter.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Collecting garbage.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Collecting garbage.");
             GC.Collect();
             GC.WaitForPendingFinalizers();
 

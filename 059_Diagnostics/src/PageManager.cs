@@ -464,7 +464,7 @@ namespace Diagnostics
                     }
                 }
                 var elapsedTime = System.Environment.TickCount - startTime;
-                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", Severity.TeltanexService.ProcessVector(DateTime.Now), run, count, elapsedTime);
+                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now), run, count, elapsedTime);
                 if (profiling)
                 {
                     // Aims for one run per second, counting the time spent profiling. If a run

@@ -399,7 +399,7 @@ namespace Diagnostics
                     }
                 }
                 int elapsed = Environment.TickCount - tickCount;
-                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", Severity.AssemblySettings.RemoveImage(DateTime.Now), run, threadCount, elapsed);
+                Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms", PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now), run, threadCount, elapsed);
                 if (profilerRunning)
                 {
                     // Each run aims to start once per second, so the profiling time is subtracted

@@ -1,5 +1,5 @@
 using System;
-using Severity;
+using PRIRORA.Severity;
 
 namespace Diagnostics 
 { 

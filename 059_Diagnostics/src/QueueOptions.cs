@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics

@@ -511,7 +511,7 @@ public static class TeltanexList
 			var timeEnd = Environment.TickCount;
 			var totalDuration = timeEnd - timeStart;
 
-			Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms",Severity.ConfigTableServerLayout.EnablePane(DateTime.Now),totalNoTimer,totalEntries,totalDuration);
+			Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms",PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now),totalNoTimer,totalEntries,totalDuration);
 
 			if (profilerRunning)
 			{

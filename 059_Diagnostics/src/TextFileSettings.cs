@@ -568,7 +568,7 @@ namespace Diagnostics
                 var profileTotalTime = profileEndTime - profileStartTime;
 
                 Console.WriteLine("{0} Profile run {1} profiled {2} threads in {3}ms",
-                    Severity.AddinTablePaneSite.LoadMenuItem(DateTime.Now),
+                    PRIRORA.Severity.LogTimeFormatter.Format(DateTime.Now),
                     loopCount,
                     processed,
                     profileTotalTime);

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using PRIRORA.CmdInterp;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace Diagnostics

@@ -29,6 +29,14 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
+        /// Deep clones of the items, made lazily on each enumeration.
+        /// </summary>
+        public static IEnumerable<T> DeepClones<T>(this IEnumerable<T> items) where T : IDeepCloneable
+        {
+            return items.Select(item => (T)item.DeepClone());
+        }
+
+        /// <summary>
         /// Clones an instance using the clone method.
         /// </summary>
         /// <typeparam name="T">

@@ -12,6 +12,33 @@ namespace PRIRORA.UtilsLib
     /// </summary>
     public static partial class EnumerableExtensions
     {
+        /// <summary>
+        /// The items as one line of text (or one per line), each optionally quoted, parted by the
+        /// delimiter; prefix and suffix, when given, enclose the whole. A null sequence gives
+        /// "NULL!".
+        /// </summary>
+        public static string AsString<T>(this IEnumerable<T> items, bool multiLine = false, bool useQuotes = false,
+            string delimiter = " ", string prefix = null, string suffix = null)
+        {
+            return (prefix ?? "") + items.RemoveToolbox(multiLine, useQuotes, delimiter) + (suffix ?? "");
+        }
+
+        /// <summary>
+        /// A hash of the items in order, matching SequenceEqual: equal sequences give equal
+        /// hashes. A null sequence gives 0.
+        /// </summary>
+        public static int GetHashCodeOfEnumerable<T>(this IEnumerable<T> items)
+        {
+            if (items == null) return 0;
+            unchecked
+            {
+                int hash = 17;
+                foreach (var item in items)
+                    hash = hash * 31 + (item == null ? 0 : EqualityComparer<T>.Default.GetHashCode(item));
+                return hash;
+            }
+        }
+
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class
         {
             return

@@ -18,7 +18,7 @@ namespace PRIRORA.KeygenLicensing
         private readonly string m_accountId;
         private readonly RestClient m_client;
 
-        private static readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("KeygenLicensing", SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("KeygenLicensing", SourceLevels.Information);
 
         public KeygenApiClient(string accountId) : this(accountId, DefaultServerUri)
         {

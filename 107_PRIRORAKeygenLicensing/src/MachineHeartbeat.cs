@@ -19,7 +19,7 @@ namespace PRIRORA.KeygenLicensing
         private readonly ExpBackoffThrottler m_logBackoffThrottler;
         private HeartbeatState m_heartbeatState;
 
-        private static readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("MachineHeartbeat", SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("MachineHeartbeat", SourceLevels.Information);
 
         public MachineHeartbeat(string machine, string licenceKey, KeygenApiClient client)
         {

@@ -24,14 +24,14 @@ namespace PRIRORA.GUIUtils
 			var list = value as IEnumerable<object>;
 			if (list == null)
 			{
-				Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: conversion requires an enumerable value argument", typeof(ElementRangeSelectionConverter));
+				PRIRORA.Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: conversion requires an enumerable value argument", typeof(ElementRangeSelectionConverter));
 				return DependencyProperty.UnsetValue;
 			}
 
 			// A boxed ElementRangeSpecifier is required; a string parameter from XAML is rejected.
 			if (!(parameter is ElementRangeSpecifier))
 			{
-				Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: {1} must be specified in parameter", typeof(ElementRangeSelectionConverter), typeof(ElementRangeSpecifier));
+				PRIRORA.Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: {1} must be specified in parameter", typeof(ElementRangeSelectionConverter), typeof(ElementRangeSpecifier));
 				return DependencyProperty.UnsetValue;
 			}
 			ElementRangeSpecifier rangeSelection = (ElementRangeSpecifier)parameter;
@@ -43,7 +43,7 @@ namespace PRIRORA.GUIUtils
 
 		public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
 		{
-			Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: convert-back is not supported", typeof(ElementRangeSelectionConverter));
+			PRIRORA.Severity.SeverityTraceSource.GetDefaultTrace().TraceEvent(TraceEventType.Error, 0, "{0}: convert-back is not supported", typeof(ElementRangeSelectionConverter));
 			return DependencyProperty.UnsetValue;
 		}
 	}

@@ -1,4 +1,4 @@
-using Severity;
+using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
 using System.Windows;

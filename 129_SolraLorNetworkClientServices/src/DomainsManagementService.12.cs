@@ -75,7 +75,7 @@ namespace SolraLor.NetworkClientServices
                 return false;
             }
 
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "Deleting offline host \"{0}\".", host.Name);
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "Deleting offline host \"{0}\".", host.Name);
             // True only when Deregister reports at least one removed domain.
             return DomainRegistry.Deregister(new[] { host.Address }).Any();
         }
@@ -94,7 +94,7 @@ namespace SolraLor.NetworkClientServices
                 return new Address[0];
             }
 
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(
                 TraceEventType.Information, 0, "Deleting offline hosts {0}.",
                 new object[] {
                     ProcessEventArgsStubLoader.DetachBookmark(
@@ -118,7 +118,7 @@ namespace SolraLor.NetworkClientServices
             // The lookup result is only used to identify the domain in the trace message.
             var alias = DomainRegistry.Lookup(domain.Address);
 
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(
                 TraceEventType.Information, 0, "Setting domain {0} name to \"{1}\".",
                 new object[]
                     {

@@ -9,7 +9,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 
-using TraceEvents = Severity.OutlineConverterRegistryTree;
+using TraceEvents = PRIRORA.Severity.SeverityTraces;
 using RemotingFramework;
 
 

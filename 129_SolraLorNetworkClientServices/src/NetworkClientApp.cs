@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using TraceEvents = Severity.OutlineConverterRegistryTree;
+using TraceEvents = PRIRORA.Severity.SeverityTraces;
 
 
 namespace SolraLor.NetworkClientServices

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 
-using TraceEvents = Severity.OutlineConverterRegistryTree;
+using TraceEvents = PRIRORA.Severity.SeverityTraces;
 
 namespace SolraLor.NetworkClientServices
 {

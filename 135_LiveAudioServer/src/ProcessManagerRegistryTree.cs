@@ -79,7 +79,7 @@ namespace LiveAudioServer
                 PreviewServerMode = true;
                 // The severity name is set here, before the logs are archived and before telnet
                 // starts.
-                Severity.PartitionTableRegistryTree.ResolvePageAndTestStream = "PreviewServer";
+                PRIRORA.Severity.PartitionTableRegistryTree.ResolvePageAndTestStream = "PreviewServer";
                 break;
               case "-R":
                 RestartSystem = true;
@@ -99,13 +99,13 @@ namespace LiveAudioServer
           Utils.NodeDictionaryStubLoader.keywordsCount += OnShutdown;
         });
 
-        StartupTimer.Init("Embedded Config", Singleton<EmbeddedUtils.MenuAttributeRegistryTree>.Instance.InsertConfigAndTestStream);
+        StartupTimer.Init("Embedded Config", Singleton<PRIRORA.EmbeddedUtils.MenuAttributeRegistryTree>.Instance.InsertConfigAndTestStream);
 
         // Logs are not archived when restarting with -R or when this process is run by the start
         // sequencer.
         if (!RestartSystem && !SystemStartSequencerClient.MenuSerializerStubLoader.CloneDevice)
         {
-          StartupTimer.Init("Archive Logs", Singleton<Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream);
+          StartupTimer.Init("Archive Logs", Singleton<PRIRORA.Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream);
         }
 
         StartupTimer.Init("Telnet & Interpreter", InitTelnetAndSeverity);
@@ -385,14 +385,14 @@ namespace LiveAudioServer
     /// </summary>
     private static void BeginClose()
     {
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
       Utils.NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID += OnShutdownProgress;
       Utils.NodeDictionaryStubLoader.ExtractBuilder();
     }
 
     private static void Close()
     {
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
       Utils.NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID -= OnShutdownProgress;
       Utils.NodeDictionaryStubLoader.DisposeDirectory();
     }
@@ -404,7 +404,7 @@ namespace LiveAudioServer
 
     private static void OnSuspending(object sender, EventArgs e)
     {
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Suspending.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Suspending.");
       // The preview server has no sync cards, so it skips this.
       if (!PreviewServerMode)
       {
@@ -418,16 +418,16 @@ namespace LiveAudioServer
       // The severity call comes before the "Resuming." trace.
       if (ProcessUtil.IsOnAConsole)
       {
-        Singleton<Severity.PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
+        Singleton<PRIRORA.Severity.PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
       }
 
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
 
       if (!PreviewServerMode)
       {
         if (ProcessUtil.IsOnAConsole)
         {
-          Singleton<Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream();
+          Singleton<PRIRORA.Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream();
         }
         SyncCard.MemoryLoaderRegistryTree.LoadWindow.CheckMenuItem();
       }
@@ -435,7 +435,7 @@ namespace LiveAudioServer
 
     private static void OnBeginShutdown(object sender, EventArgs e)
     {
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Beginning shutting down.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Beginning shutting down.");
 
       // Two progress trackers are set up here, one given 80 and one given 20.
       Utils.ToolboxCollectionStubLoader backgroundProgress = new Utils.ToolboxCollectionStubLoader(Utils.NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner, 80);
@@ -475,7 +475,7 @@ namespace LiveAudioServer
 
     private static void OnShutdown(object sender, EventArgs e)
     {
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
       shutdownEvent.Set();
     }
 

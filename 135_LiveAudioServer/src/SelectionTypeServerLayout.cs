@@ -7,11 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using AudioServer;
 using PRIRORA.CmdInterp;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using GenericFunction;
 using ModalDialog;
 using Project;
-using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkDatabaseLib;
@@ -167,11 +166,11 @@ namespace LiveAudioServer
             });
 
 #pragma warning disable 162
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.FormatProcess();
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.FormatProcess();
             // OnResume and OnSuspend use traceSource, so a suspend or resume raised before "Start
             // Severity" runs would find it null.
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.generatorMap += OnResume;
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.firstSyncObject += OnSuspend;
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.generatorMap += OnResume;
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.firstSyncObject += OnSuspend;
 #pragma warning restore 162
 
             // Logs are archived only on a fresh start, not when started with "-R" or when

@@ -38,7 +38,7 @@ namespace LiveAudioServer
         protected override void UpdateHardware()
         {
             // Logs the configured count before listeners are told of the change.
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Announcing change of configured VTL count on LDE to {0} in/out via UpdateHardware.", base.ExitCondition);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Announcing change of configured VTL count on LDE to {0} in/out via UpdateHardware.", base.ExitCondition);
             OnCountChanged();
         }
 

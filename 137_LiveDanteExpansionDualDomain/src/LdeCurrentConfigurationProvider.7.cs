@@ -5,7 +5,7 @@ namespace LiveDanteExpansion.DualDomain
   using System.Diagnostics;
   using Config;
   using DualDomainRouting;
-  using Severity;
+  using PRIRORA.Severity;
   using UtilsLib;
 
   /// <summary>

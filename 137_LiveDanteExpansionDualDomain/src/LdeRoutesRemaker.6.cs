@@ -8,7 +8,7 @@ namespace LiveDanteExpansion.DualDomain
   using Driver;
   using Reporting;
   using RoutingEngine;
-  using Severity;
+  using PRIRORA.Severity;
 
   /// <summary>
   /// Caches the routes across the expansion unit before a configuration change and remakes them

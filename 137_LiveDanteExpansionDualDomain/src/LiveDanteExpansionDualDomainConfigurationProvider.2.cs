@@ -107,7 +107,7 @@ internal sealed class LiveDanteExpansionDualDomainConfigurationProvider : IProvi
         if (configuration is not null && configuration.Equals(newConfiguration))
             return;
             
-        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
             "Storing {0}.", newConfiguration);
 
         // The order matters: Changing fires while the old configuration is still current, then

@@ -50,7 +50,7 @@ internal sealed class LiveDanteExpansionDualDomainRoutesRemaker : ILiveDanteExpa
             routes.Select(static route => route.Destination.Address));
         cachedAt = DateTime.Now;
 
-        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
             "Cached {0} dual-domain routes to be remade across LDE after coming change of VTL/DDR configuration.",
             routes.Count);
     }
@@ -62,12 +62,12 @@ internal sealed class LiveDanteExpansionDualDomainRoutesRemaker : ILiveDanteExpa
 
         var logEntry = $"dual-domain routes across LDE following change of VTL/DDR configuration at {cachedAt}.";
 
-        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Start, 0,
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Start, 0,
             "Starting to remake " + logEntry);
 
         routesMaker.SplitStore(cachedRoutes);
 
-        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Stop, 0,
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Stop, 0,
             "Finished remaking " + logEntry);
 
         // Clearing the cache stops a later apply with no preceding change from remaking the same

@@ -6,7 +6,7 @@ namespace LiveDanteExpansion.DualDomain
   using System.Linq;
   using DualDomainRouting;
   using Driver;
-  using Severity;
+  using PRIRORA.Severity;
 
   /// <summary>
   /// Not marked Shared, so MEF uses its default creation policy. When any requirer needs maximum

@@ -4,9 +4,8 @@ using System.Threading;
 using System.Globalization;
 using PRIRORA.CmdInterp;
 using Diagnostics;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using MeterDataManager;
-using Severity;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
@@ -109,7 +108,7 @@ namespace LiveMeterDataManager
         /// </summary>
         private static void OnSssBeginClose()
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                     "SSS BeginClose request.");
             NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID += OnBeginShutDownProgress;
             NodeDictionaryStubLoader.ExtractBuilder();
@@ -120,7 +119,7 @@ namespace LiveMeterDataManager
         /// </summary>
         private static void OnSssClose()
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                     "SSS Close request.");
             // Detach the progress handler that OnSssBeginClose attached, so no progress is
             // reported after Close.
@@ -141,12 +140,12 @@ namespace LiveMeterDataManager
             {
                 Singleton<PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
             }
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
         }
 
         private static void OnShuttingDown(object sender, EventArgs e)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
             // Releases the wait in Main.
             shutdownEvent.Set();
         }

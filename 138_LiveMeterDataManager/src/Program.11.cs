@@ -8,12 +8,11 @@ using MeterDataManager;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
-using Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 namespace LiveMeterDataManager
 {
 	internal class Program

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using AssignerGroups;
 using PRIRORA.CmdInterp;
 using Diagnostics;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
@@ -59,7 +59,7 @@ namespace MetersDisplay
 
             if (!MenuSerializerStubLoader.CloneDevice)
             {
-                Singleton<Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream();
+                Singleton<PRIRORA.Severity.PartitionTableRegistryTree>.Instance.CheckTemplateAndTestStream();
             }
 
             QueueSetRegistryTree.variableCountAndcancelInitialized = 10;
@@ -197,7 +197,7 @@ namespace MetersDisplay
 
         private static void OnSssBeginClose()
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
             // Shutdown progress is forwarded only between begin-close and close, and OnSssClose
             // removes this subscription again.
             NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID += SendCloseProgessToSss;
@@ -206,7 +206,7 @@ namespace MetersDisplay
 
         private static void OnSssClose()
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
             NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID -= SendCloseProgessToSss;
             NodeDictionaryStubLoader.DisposeDirectory();
         }
@@ -220,14 +220,14 @@ namespace MetersDisplay
         {
             if (ProcessUtil.IsOnAConsole)
             {
-                Singleton<Severity.PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
+                Singleton<PRIRORA.Severity.PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
             }
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
         }
 
         private void DoShutDownTasks(object sender, EventArgs e)
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
 
             // BeginInvoke lets this event be raised from any thread. Send priority puts the
             // shutdown ahead of other queued dispatcher work.

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
 using MeterSlots;
@@ -132,7 +132,7 @@ namespace MetersDisplay
         void OnResuming()
         {
             if (ProcessUtil.IsOnAConsole)
-                Singleton<Severity.ViewStreamAspectToken>.Instance.ShowComponent();
+                Singleton<PRIRORA.Severity.ViewStreamAspectToken>.Instance.ShowComponent();
 
             s_trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");
         }

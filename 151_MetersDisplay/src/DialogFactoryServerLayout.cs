@@ -2,11 +2,10 @@
 
 using PRIRORA.CmdInterp;
 using Diagnostics;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
 using MeterSlots;
-using Severity;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkConnectionManagerLib;

@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
 
-using Severity;
+using PRIRORA.Severity;
 
 namespace MetersDisplay
 {

@@ -1,4 +1,4 @@
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using PRIRORA.RalneRen;
 using PRIRORA.CmdInterp;
 using System;
@@ -145,7 +145,7 @@ namespace MetersDisplay
 
         private void OnResuming() {
             if (ProcessUtil.IsOnAConsole) {
-                Singleton<Severity.DomainSerializerPaneSite>.Instance.CheckAssembly();
+                Singleton<PRIRORA.Severity.DomainSerializerPaneSite>.Instance.CheckAssembly();
             }
 
             s_trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");

@@ -6,9 +6,9 @@ namespace PRIRORA.NetworkUtils.Platform
 {
 	public class OcpAdapterUtils
 	{
-		private readonly Severity.SeverityTraceSource m_trace;
+		private readonly PRIRORA.Severity.SeverityTraceSource m_trace;
 
-		public OcpAdapterUtils(Severity.SeverityTraceSource trace)
+		public OcpAdapterUtils(PRIRORA.Severity.SeverityTraceSource trace)
 		{
 			m_trace = trace;
 		}

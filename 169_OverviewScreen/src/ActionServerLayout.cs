@@ -68,15 +68,15 @@ namespace OverviewScreen
 
             // Register application-specific handling for the SelectionContext singleton so that
             // suspend and resume of the system are traced.
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.FormatProcess();
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.FormatProcess();
             // These handlers only trace the events; attach them before anything else so nothing is
             // missed.
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.firstSyncObject += OnSuspending;
-            Singleton<EmbeddedUtils.SelectionContext>.Instance.generatorMap += OnResuming;
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.firstSyncObject += OnSuspending;
+            Singleton<PRIRORA.EmbeddedUtils.SelectionContext>.Instance.generatorMap += OnResuming;
 
             if (!TreeNodeEventArgsServerLayout.CloseWindow)
             {
-                Singleton<Severity.ServerTableServerLayout>.Instance.HideToolbox();
+                Singleton<PRIRORA.Severity.ServerTableServerLayout>.Instance.HideToolbox();
             }
 
             // The meter slots control adaptors use a static variable for the peak hold time, thus
@@ -264,7 +264,7 @@ namespace OverviewScreen
         {
             if (ProcessUtil.IsOnAConsole)
             {
-                Singleton<Severity.ServerTableServerLayout>.Instance.DeleteActivity();
+                Singleton<PRIRORA.Severity.ServerTableServerLayout>.Instance.DeleteActivity();
             }
             s_trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");
         }

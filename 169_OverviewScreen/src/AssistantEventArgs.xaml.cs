@@ -14,7 +14,7 @@ namespace OverviewScreen
     using System.Windows.Threading;
     using PRIRORA.CmdInterp;
     using Diagnostics;
-    using EmbeddedUtils;
+    using PRIRORA.EmbeddedUtils;
     using GraphicsAssigner;
     using MeterDataReceiverLib;
     using MeterSlots;
@@ -281,7 +281,7 @@ namespace OverviewScreen
             // every case.
             if (ProcessUtil.IsOnAConsole)
             {
-                Singleton<Severity.DomainSerializerPaneSite>.Instance.CheckAssembly();
+                Singleton<PRIRORA.Severity.DomainSerializerPaneSite>.Instance.CheckAssembly();
             }
             
             s_trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");

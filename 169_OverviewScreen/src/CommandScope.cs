@@ -27,7 +27,7 @@ namespace OverviewScreen
    using StatusBar;
    using Diagnostics;
    using Utils;
-   using EmbeddedUtils;
+   using PRIRORA.EmbeddedUtils;
   
   
    public partial class CommandScope : Application
@@ -263,7 +263,7 @@ namespace OverviewScreen
       {
          if (ProcessUtil.IsOnAConsole)
          {
-            PRIRORA.UtilsLib.Singleton<Severity.ViewStreamAspectToken>.Instance.ShowComponent();
+            PRIRORA.UtilsLib.Singleton<PRIRORA.Severity.ViewStreamAspectToken>.Instance.ShowComponent();
          }
          
          s_trace.TraceEvent(TraceEventType.Critical, (int)SeveritySubSystem.General, "Resuming...");

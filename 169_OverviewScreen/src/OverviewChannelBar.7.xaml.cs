@@ -7,7 +7,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Diagnostics;
-using Severity.DTLibrary;
+using PRIRORA.Severity.DTLibrary;
 using PRIRORA.WpfCustomControls;
 
 namespace OverviewScreen

@@ -6,14 +6,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
 using MeterSlots;
 using ModalDialog;
 using ModalDialog.Network;
-using Severity;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkDatabaseLib;
@@ -273,14 +272,14 @@ namespace OverviewScreen
         /// </summary>
         private static void OnBeginCloseRequest()
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
             NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID += SendCloseProgessToSss;
             NodeDictionaryStubLoader.ExtractBuilder();
         }
 
         private static void OnCloseRequest()
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
             // Detached before final disposal so no progress is reported after close has begun.
             NodeDictionaryStubLoader.OnBeginShutDownProgressCombiner.userDataID -= SendCloseProgessToSss;
             NodeDictionaryStubLoader.DisposeDirectory();
@@ -298,12 +297,12 @@ namespace OverviewScreen
                 Singleton<PartitionTableRegistryTree>.Instance.GenerateResourceAndTestStream();
             }
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Resuming.");
         }
 
         private void DoShutDownTasks(object sender, EventArgs e)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Shutting down.");
             // Send is the highest dispatcher priority, so Shutdown runs ahead of queued UI work;
             // BeginInvoke also lets this be raised from any thread.
             Dispatcher.BeginInvoke(new Action(Shutdown), DispatcherPriority.Send, null);

@@ -5,7 +5,7 @@ using BulkIO;
 using IODevice;
 using SolraLor;
 using SolraLor.Domains;
-using Severity;
+using PRIRORA.Severity;
 
 namespace PatchRouting
 {

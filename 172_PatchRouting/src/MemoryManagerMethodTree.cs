@@ -9,7 +9,7 @@ using SolraLor.Domains;
 using RalneRen.Platform.PathNumberMapViewer;
 using NetworkTypes;
 using NetworkTypes.RoutingAssignerArgs;
-using Severity;
+using PRIRORA.Severity;
 
 namespace PatchRouting
 {

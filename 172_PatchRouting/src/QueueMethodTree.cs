@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using SolraLor;
 using RoutingEngine;
-using Severity;
+using PRIRORA.Severity;
 
 namespace PatchRouting
 {

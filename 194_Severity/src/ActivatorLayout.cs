@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Trace calls go through per-index settings objects; an index with no registered object always

@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     using System;
     using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace Severity
     using System.Security.AccessControl;
     using System.Threading;
     using System.Threading.Tasks;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using ICSharpCode.SharpZipLib.Zip;

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// FileShare.Read lets other processes read the log while this listener holds write access.

@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     using ICSharpCode.SharpZipLib.Zip;
     using Microsoft.Win32.SafeHandles;
@@ -67,17 +67,17 @@ namespace Severity
             captionCache = new Dictionary<string, TraceSource>();
 
             // Console menu services for controlling tracing
-            CmdInterp.ToolboxOptions firstHandle = new CmdInterp.ToolboxOptions("TRACE", "Control tracing from various subsystems");
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("SHOW", "[t/f] Show level of TraceSources [and list listeners].", this.AttachRegistry));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("SET", "<trace> <level> [t/f] Set level of specified trace [and add console trace listener - defaults to true].", this.CheckNode));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("SETName", "<name> <level> Set level of all traces which contain <name>", this.ReduceDialog));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("SETALL", "<level> Set level for all the traces (and add console trace listener).", this.ReplaceVector));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("CONSET", "<level> Set the level of the console trace listener itself.", this.EditMenuItem));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("LISTEN", "<trace> Add console trace listener to specified trace.", this.PrintDrive));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("UNLISTEN", "[trace] Remove console trace listener [from specified trace only].", this.DeleteSymbol));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("STOP", "Stop all traces which are marked as not for console on development systems", this.CleanResource));
-            firstHandle.ProcessMenuItem(new CmdInterp.BitmapToken("START", "Start all traces which are marked as not for console on development systems", this.ViewEditor));
-            Singleton<CmdInterp.ResourceEditor>.Instance.PrintNode(firstHandle);
+            PRIRORA.CmdInterp.ToolboxOptions firstHandle = new PRIRORA.CmdInterp.ToolboxOptions("TRACE", "Control tracing from various subsystems");
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("SHOW", "[t/f] Show level of TraceSources [and list listeners].", this.AttachRegistry));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("SET", "<trace> <level> [t/f] Set level of specified trace [and add console trace listener - defaults to true].", this.CheckNode));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("SETName", "<name> <level> Set level of all traces which contain <name>", this.ReduceDialog));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("SETALL", "<level> Set level for all the traces (and add console trace listener).", this.ReplaceVector));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("CONSET", "<level> Set the level of the console trace listener itself.", this.EditMenuItem));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("LISTEN", "<trace> Add console trace listener to specified trace.", this.PrintDrive));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("UNLISTEN", "[trace] Remove console trace listener [from specified trace only].", this.DeleteSymbol));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("STOP", "Stop all traces which are marked as not for console on development systems", this.CleanResource));
+            firstHandle.ProcessMenuItem(new PRIRORA.CmdInterp.BitmapToken("START", "Start all traces which are marked as not for console on development systems", this.ViewEditor));
+            Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.PrintNode(firstHandle);
         }
         [DataContract]
         private class SeveritySetterSettings
@@ -335,7 +335,7 @@ namespace Severity
 
         void PrintDrive()
         {
-            string str = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition();
+            string str = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition();
             lock (this.firstCancel)
             {
                 if (this.captionCache.ContainsKey(str))
@@ -358,7 +358,7 @@ namespace Severity
         {
             lock (this.firstCancel)
             {
-                if (Singleton<CmdInterp.ResourceEditor>.Instance.ShowAction())
+                if (Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ShowAction())
                 {
                     // The filter is evaluated as it goes while listeners are removed. This is safe
                     // because only listener lists change, not the keys.
@@ -368,7 +368,7 @@ namespace Severity
                     }
                     return;
                 }
-                string key2 = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition();
+                string key2 = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition();
                 if (this.captionCache.ContainsKey(key2))
                 {
                     TraceSource traceSource = this.captionCache[key2];
@@ -442,14 +442,14 @@ namespace Severity
 
         void CheckNode()
         {
-            string text = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition();
+            string text = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition();
             // The arguments are read in order: the trace name with its case kept, then the level.
-            string text2 = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
+            string text2 = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
             bool flag = true;
-            if (!Singleton<CmdInterp.ResourceEditor>.Instance.ShowAction())
+            if (!Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ShowAction())
             {
                 // The console listener is added by default unless a t/f argument is given.
-                flag = Singleton<CmdInterp.ResourceEditor>.Instance.FindPackage();
+                flag = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.FindPackage();
             }
             lock (this.firstCancel)
             {
@@ -475,8 +475,8 @@ namespace Severity
 
         void ReduceDialog()
         {
-            string name = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition();
-            string text2 = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
+            string name = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition();
+            string text2 = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
             SourceLevels level;
             if (!ComponentContext.ClearWindow(text2, out level))
             {
@@ -501,7 +501,7 @@ namespace Severity
 
         void ReplaceVector()
         {
-            string text = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
+            string text = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
             SourceLevels level;
             lock (this.firstCancel)
             {
@@ -523,7 +523,7 @@ namespace Severity
 
         void EditMenuItem()
         {
-            string previousCaption = Singleton<CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
+            string previousCaption = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ProcessCondition().ToUpper();
             SourceLevels url;
             if (ComponentContext.ClearWindow(previousCaption, out url))
             {
@@ -535,9 +535,9 @@ namespace Severity
         void AttachRegistry()
         {
             bool flag = false;
-            if (!Singleton<CmdInterp.ResourceEditor>.Instance.ShowAction())
+            if (!Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.ShowAction())
             {
-                flag = Singleton<CmdInterp.ResourceEditor>.Instance.FindPackage();
+                flag = Singleton<PRIRORA.CmdInterp.ResourceEditor>.Instance.FindPackage();
             }
             lock (this.firstCancel)
             {

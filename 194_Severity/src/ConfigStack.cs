@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Computes hash values of strings, which are faster to compare than

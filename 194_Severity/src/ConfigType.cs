@@ -12,13 +12,13 @@ using System.Threading.Tasks;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using EmbeddedUtils;
 
 using ICSharpCode.SharpZipLib.Zip;
 #endregion
 
-namespace Severity {
+namespace PRIRORA.Severity {
     public class ConfigType:Singleton<ConfigType> {
         private const long logCache = 1024 * 1024 * 1024;
         private const string queryMap = "SeveritySettings";

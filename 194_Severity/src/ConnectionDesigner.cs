@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     using System.Diagnostics;
     using System.IO;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 /// <summary>
 /// Writes each trace event as one timestamped line on the console, flushing after every event.
@@ -13,6 +13,8 @@ internal class ConsoleLogTraceListener : ConsoleTraceListener
 
     public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
     {
+        // The level set on the listener itself (TRACE SETCON) holds back the events below it.
+        if (Filter != null && !Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null)) return;
         // Id 0 leaves the id column out, so a line has four fields instead of five.
         if (id == 0)
         {

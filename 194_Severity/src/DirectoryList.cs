@@ -1,4 +1,4 @@
-namespace Severity {
+namespace PRIRORA.Severity {
   using System;
   using System.Collections.Generic;
   using System.Diagnostics;
@@ -9,7 +9,7 @@ namespace Severity {
   using System.Threading;
   using System.Threading.Tasks;
 
-  using CmdInterp;
+  using PRIRORA.CmdInterp;
   using ICSharpCode.SharpZipLib.Zip;
   using TermMan;
   using Utils;

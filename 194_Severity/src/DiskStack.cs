@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 	public class DiskStack : SeverityTraceSource
 	{

@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     public class DockingPaneConverter : SeverityTraceSource
     {

@@ -10,9 +10,9 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using ICSharpCode.SharpZipLib.Zip;
 
-using API = CmdInterp;
+using API = PRIRORA.CmdInterp;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// A click-through singleton to manage and configure all trace sources in a project
@@ -42,19 +42,19 @@ namespace Severity
     ///          [name]   - optionally remove the console trace listener from the named trace.
     /// trace beginnew    - close the current log file and begin a new one.
     /// </remarks>
-    public class DockingPaneScope : Singleton< DockingPaneScope >
+    public class SeveritySetter : Singleton< SeveritySetter >
     {
         #region Private Data
 
         private const long SmallMaxZipSize = 134217728L;
         private const long LargeMaxZipSize = 1073741824L;
 
-        private new readonly SeverityTraceSource              m_traceSource = SeverityTraceSource.ConnectStream();
+        private new readonly SeverityTraceSource              m_traceSource = new SeverityTraceSource("SeveritySetter", false);
         private readonly Dictionary<string, TraceSource> m_traces;
         private          VectorEditor                    m_traceLogFile;
-        private          TermMan.VectorSerializer        m_traceConfig;
+        private          PRIRORA.TermMan.MultiWriter     m_traceConfig;
         private          MemoryStream                    m_traceLogStream;
-        private          TeltanexFactory                  m_earlyListener;
+        private          MemoryLogTraceListener           m_earlyListener;
         private          ConsoleTraceListener            m_consoleListener;
         private          bool                            m_earlyLogging = true;
         private          object                          m_lock = new object();
@@ -67,7 +67,7 @@ namespace Severity
         /// </summary>
         private static VectorEditor CreateLogFile( bool continuation )
         {
-            string l_filePath = Path.Combine( ConditionInvoker.UncheckPath, String.Format( "{0}_{1}_{2}{3}.log", DockingPaneScope.LogName, DateTime.Now.ToString( "yyyy_MM_dd_HH_mm_ss" ), ProcessUtil.CloneComponent, continuation ? "_Cont" : "" ) );
+            string l_filePath = Path.Combine( CurrentLogFileDir, String.Format( "{0}_{1}_{2}{3}.log", SeveritySetter.LogName, DateTime.Now.ToString( "yyyy_MM_dd_HH_mm_ss" ), ProcessUtil.BuildType, continuation ? "_Cont" : "" ) );
             var l_logFile = new VectorEditor( l_filePath );
             Singleton<DatabaseDictionary>.Instance.ReduceResource( l_filePath, 4194304L, OnLogFileLimit );
 
@@ -98,7 +98,7 @@ namespace Severity
         /// </summary>
         private static void OnLogFileLimit(object sender, EventArgs e)
         {
-            Singleton<DockingPaneScope>.Instance.BeginNewLogFile();
+            Singleton<SeveritySetter>.Instance.BeginNewLogFile();
         }
         private void BeginNewLogFile()
         {
@@ -113,7 +113,7 @@ namespace Severity
                     // Each file names the other, so a reader can follow the chain of continuation
                     // files in either direction.
                     l_newLog.WriteLine( string.Format( "Transferred logging from file '{0}'", l_oldLog.FilePath ) );
-	                m_traceConfig.DisposeTemplate(l_oldLog.Writer, l_newLog.Writer);  // take over listeners
+	                m_traceConfig.ReplaceWriter(l_oldLog.Writer, l_newLog.Writer);  // take over listeners
 	                l_oldLog.WriteLine( string.Format( "Transferring logging to file '{0}'", l_newLog.FilePath ) );
 	                m_traceLogFile = l_newLog;
                 }
@@ -150,7 +150,7 @@ namespace Severity
 		                {
 			                // Runs on every exit path of the task, so it is paired with a call
 			                // made outside this method.
-			                StoreCollection.CloseAction();
+			                ThreadManager.ClearDebugName();
 		                }
                     } );
                 }
@@ -164,7 +164,7 @@ namespace Severity
         /// <summary>
         /// Archive and trim logs
         /// </summary>
-        public void FreeWindow()
+        public void ArchiveLogs()
         {
             try
             {
@@ -213,9 +213,9 @@ namespace Severity
         /// </summary>
         private void ArchiveLogFiles()
         {
-            var l_logDir = new DirectoryInfo(ConditionInvoker.UncheckPath);
+            var l_logDir = new DirectoryInfo(CurrentLogFileDir);
 
-            foreach (var l_conf in ProcessUtil.FreeIcon)
+            foreach (var l_conf in ProcessUtil.BuildTypes)
             {
                 var l_logFiles = l_logDir.EnumerateFiles( String.Format( "*{0}.log", l_conf ) ).ToList();
                 l_logFiles.AddRange( l_logDir.EnumerateFiles( String.Format( "*{0}_Cont.log", l_conf ) ) );
@@ -240,7 +240,7 @@ namespace Severity
                         return 0;
                     } );
                     var l_oldestLogDate = l_logFiles[ 0 ].CreationTime;
-                    var l_runDir = Directory.CreateDirectory( Path.Combine( ConditionInvoker.SelectConfig, String.Format( "Run_{0}_{1}", l_oldestLogDate.ToString( "yyyy_MM_dd_HH_mm_ss" ), l_conf ) ) );
+                    var l_runDir = Directory.CreateDirectory( Path.Combine( BaseLogFileDir, String.Format( "Run_{0}_{1}", l_oldestLogDate.ToString( "yyyy_MM_dd_HH_mm_ss" ), l_conf ) ) );
                     bool l_archived = false;
                     foreach ( var l_logFile in l_logFiles )
                     {
@@ -299,7 +299,7 @@ namespace Severity
         /// </summary>
         private void ArchiveMiniDumps()
         {
-            var l_rootDir = new DirectoryInfo( ConditionInvoker.UncheckPath );
+            var l_rootDir = new DirectoryInfo( CurrentLogFileDir );
             var l_dumpFiles = l_rootDir.EnumerateFiles( "*.dmp" ).ToList();
             if ( l_dumpFiles.Any() )
             {
@@ -313,7 +313,7 @@ namespace Severity
 	            var l_oldestLogDate = l_dumpFiles[ 0 ].CreationTime;
 	            // Dumps share one folder named after the oldest dump, independent of config, so
 	            // dumps from several configs go together.
-	            var l_runDir = Directory.CreateDirectory( Path.Combine( ConditionInvoker.SelectConfig, String.Format( "MiniDumps_{0}", l_oldestLogDate.ToString( "yyyy_MM_dd_HH_mm_ss" ) ) ) );
+	            var l_runDir = Directory.CreateDirectory( Path.Combine( BaseLogFileDir, String.Format( "MiniDumps_{0}", l_oldestLogDate.ToString( "yyyy_MM_dd_HH_mm_ss" ) ) ) );
 	            bool l_archived = false;
 	            foreach ( var l_dumpFile in l_dumpFiles )
 	            {
@@ -386,7 +386,7 @@ namespace Severity
 		{
 			try
 			{
-                StoreCollection.FreeClient("ArchiveDirectory");
+                ThreadManager.AddAndSetDebugName("ArchiveDirectory");
                 var l_dirPath = directory.FullName;
 				// The zip is written beside the folder, e.g. "Run_A" becomes "Run_A.zip", and the
 				// folder is then deleted recursively.
@@ -402,7 +402,7 @@ namespace Severity
             }
             finally
             {
-                StoreCollection.CloseAction();
+                ThreadManager.ClearDebugName();
             }
 		}
 
@@ -414,14 +414,14 @@ namespace Severity
             // all zips under the archive root including nested folders.
             try
             {
-                StoreCollection.FreeClient("TrimZips");
+                ThreadManager.AddAndSetDebugName("TrimZips");
                 
-                var l_confDir = new DirectoryInfo(ConditionInvoker.SelectConfig);
+                var l_confDir = new DirectoryInfo(BaseLogFileDir);
 	            var l_zipFiles = l_confDir.EnumerateFiles( "*.zip", SearchOption.AllDirectories ).ToList();
 	            l_zipFiles.Sort( ( info, fileInfo ) => { return ( ( info.CreationTime < fileInfo.CreationTime ) ? -1 : ( ( info.CreationTime > fileInfo.CreationTime ) ? 1 : 0 ) ); } );
 	            // The limit is 1073741824 bytes (1 GiB) or 134217728 bytes (128 MiB), depending on
-	            // ProcessUtil.CloseNetwork.
-	            var l_maxSize = ( ProcessUtil.CloseNetwork ? LargeMaxZipSize : SmallMaxZipSize );
+	            // ProcessUtil.IsOnAConsole.
+	            var l_maxSize = ( ProcessUtil.IsOnAConsole ? LargeMaxZipSize : SmallMaxZipSize );
                 var l_confSize = TemplateAttribute.ProcessVector(l_zipFiles.Sum(info => info.Length));
                 if ( l_confSize > l_maxSize )
                 {
@@ -459,7 +459,7 @@ namespace Severity
             }
             finally
             {
-                StoreCollection.CloseAction();
+                ThreadManager.ClearDebugName();
             }
         }
         
@@ -504,36 +504,44 @@ namespace Severity
         /// <summary>
         /// Construction
         /// </summary>
-        public DockingPaneScope()
+        public SeveritySetter()
         {
             // Open a command tree called "TRACE" to allow /X control of tracing. This will be hooked up
             // if and when the command API becomes available.
 
             // For early tracing that comes before a tracing configuration file is read in or created.
-            m_earlyListener = new TeltanexFactory( m_traceLogStream = new MemoryStream() );
+            m_earlyListener = new MemoryLogTraceListener( m_traceLogStream = new MemoryStream() );
 
             m_traces = new Dictionary<string, TraceSource>();
 
-            var l_traceTree = new API.MenuSite( "TRACE", "Control tracing from various subsystems." );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SHow", "[name] [t/f] Show level of traces [containing name] [and list listeners - defaults to false].",
+            var l_traceTree = new API.CmdLevel( "TRACE", "Control tracing from various subsystems." );
+            l_traceTree.AddCmd( new API.Cmd( "SHow", "[name] [t/f] Show level of traces [containing name] [and list listeners - defaults to false].",
                 this.ShowTraces,
-                new API.XmlFileResolver[] {
-                    new API.OutlineCollection( "ShowFilter", "Only traces containing the provided name will be displayed.", new object[0] ),
-                    new API.OutlineCollection( "ListListeners", "Whether to list the listeners also.", new object[0] ) } ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SHowLevels", "Show the available trace levels.", ShowLevels ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SET", "<trace> <level> [t/f] Set <trace> to <level> [and add console trace listener - defaults to true].", SetTrace ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SETName", "<name> <level> [t/f] Set all traces which contain <name> to <level> [and add console trace listener - defaults to true].", SetTracesByName ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SETAll", "<level> [t/f] Set all traces to <level> [and add console trace listener - defaults to true].", SetAllTraces ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SETCon", "<level> Set the console trace listener itself to <level>.", SetConsoleLevel ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "SHowCon", "Show level of the console trace listener itself.", this.ShowConsoleLevel ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "Listen", "<trace> Add console trace listener to <trace>.", ListenTrace ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "UNListen", "[trace] Remove console trace listener [from specified trace only].", UnlistenTrace ) );
-            l_traceTree.UnregisterActivator( new API.StoreEditor( "BEGinnew", "Close the current log file and begin a new one.", BeginNewLogFile ) );
+                new API.Argument[] {
+                    new API.OptionalArgument( "ShowFilter", "Only traces containing the provided name will be displayed.", new object[0] ),
+                    new API.OptionalArgument( "ListListeners", "Whether to list the listeners also.", new object[0] ) } ) );
+            l_traceTree.AddCmd( new API.Cmd( "SHowLevels", "Show the available trace levels.", ShowLevels ) );
+            l_traceTree.AddCmd( new API.Cmd( "SET", "<trace> <level> [t/f] Set <trace> to <level> [and add console trace listener - defaults to true].", SetTrace ) );
+            l_traceTree.AddCmd( new API.Cmd( "SETName", "<name> <level> [t/f] Set all traces which contain <name> to <level> [and add console trace listener - defaults to true].", SetTracesByName ) );
+            l_traceTree.AddCmd( new API.Cmd( "SETAll", "<level> [t/f] Set all traces to <level> [and add console trace listener - defaults to true].", SetAllTraces ) );
+            l_traceTree.AddCmd( new API.Cmd( "SETCon", "<level> Set the console trace listener itself to <level>.", SetConsoleLevel ) );
+            l_traceTree.AddCmd( new API.Cmd( "SHowCon", "Show level of the console trace listener itself.", this.ShowConsoleLevel ) );
+            l_traceTree.AddCmd( new API.Cmd( "Listen", "<trace> Add console trace listener to <trace>.", ListenTrace ) );
+            l_traceTree.AddCmd( new API.Cmd( "UNListen", "[trace] Remove console trace listener [from specified trace only].", UnlistenTrace ) );
+            l_traceTree.AddCmd( new API.Cmd( "BEGinnew", "Close the current log file and begin a new one.", BeginNewLogFile ) );
 
-            Singleton<API.AspectService>.Instance.CleanAssembly( l_traceTree );
+            Singleton<API.Interp>.Instance.AddCmd( l_traceTree );
         }
 
-        private static String s_logName = ProcessUtil.ReduceDialog;
+        private static String s_logName = ProcessUtil.ExecutableName;
+
+        private static String s_baseLogFileDir;
+
+        private static String s_currentLogFileDir;
+
+        private static String BaseLogFileDir => s_baseLogFileDir ?? SystemFilePaths.BaseLogFileDir;
+
+        private static String CurrentLogFileDir => s_currentLogFileDir ?? SystemFilePaths.CurrentLogFileDir;
 
         public static String LogName
         {
@@ -562,17 +570,21 @@ namespace Severity
         /// <summary>
         /// Call once tracing file/directory is known
         /// </summary>
+        /// <param name="baseLogFileDir">Directory of the archived logs</param>
+        /// <param name="currentLogFileDir">Directory of the logs of this run</param>
         /// <param name="runName">Name to distinguish between runs</param>
-        public void SortPackage( string runName = null)
+        public void EarlyInit( string baseLogFileDir, string currentLogFileDir, string runName = null)
         {
+            s_baseLogFileDir = baseLogFileDir;
+            s_currentLogFileDir = currentLogFileDir;
             // A null runName adds nothing, so LogName falls back to the base name.
-            LogName = ProcessUtil.ReduceDialog + runName;
+            LogName = ProcessUtil.ExecutableName + runName;
             // Ensure directory exists
-            if ( !Directory.Exists( ConditionInvoker.UncheckPath ) )
+            if ( !Directory.Exists( CurrentLogFileDir ) )
             {
                 try
                 {
-                    Directory.CreateDirectory( ConditionInvoker.UncheckPath );
+                    Directory.CreateDirectory( CurrentLogFileDir );
                 }
                 catch ( Exception e )
                 {
@@ -586,7 +598,7 @@ namespace Severity
         /// from the early listener to the console listener.
         /// </summary>
         /// <param name="traceConfig">Trace configuration</param>
-        public void SearchSolution(TermMan.VectorSerializer traceConfig)
+        public void LateInit(PRIRORA.TermMan.MultiWriter traceConfig)
         {
             // The log file is created under m_lock, the same lock that guards rollover, and
             // listeners are swapped under m_lockLogs, the lock that guards the trace table.
@@ -594,7 +606,7 @@ namespace Severity
             lock ( m_lock )
             {
                 m_traceLogFile = CreateLogFile( false );
-                m_traceConfig.Publish(m_traceLogFile.Writer);
+                m_traceConfig.AddWriter(m_traceLogFile.Writer);
             }
             lock ( m_lockLogs )
             {
@@ -607,13 +619,13 @@ namespace Severity
         /// Register a trace source and attach the current listeners to it
         /// </summary>
         /// <param name="traceSource">TraceSource scope for the current class library (DLL) or entry EXE</param>
-        public bool ExitAssembly( TraceSource traceSource )
+        public bool Add( TraceSource traceSource )
         {
-            ConnectionFactory.ResolveCommand(traceSource != null);
+            PriroraAssert.Assert(traceSource != null);
 
             // When ProcessUtil.ClearPage is set, nothing is registered and the method returns
             // false.
-            if ( ProcessUtil.ClearPage )
+            if ( ProcessUtil.IsInDesignMode )
 	            return false;
         	
             bool l_added = false;
@@ -648,9 +660,9 @@ namespace Severity
         /// Unregister a trace source and clear its listeners
         /// </summary>
         /// <param name="traceSource">TraceSource scope for the current class library (DLL) or entry EXE</param>
-        public bool UnregisterPage( TraceSource traceSource )
+        public bool Remove( TraceSource traceSource )
         {
-            ConnectionFactory.ResolveCommand(traceSource != null);
+            PriroraAssert.Assert(traceSource != null);
 
             bool l_removed = false;
             try
@@ -673,7 +685,7 @@ namespace Severity
         /// <summary>
         /// Registers this class's own trace
         /// </summary>
-        private void RegisterOwnTrace() { ExitAssembly(m_traceSource); }
+        private void RegisterOwnTrace() { Add(m_traceSource); }
         
         /// <summary>
         /// Set the console trace listener on all traces and remove the early trace listener
@@ -684,7 +696,7 @@ namespace Severity
             {
                 // Move early listener to console listener
 	            this.m_earlyLogging = false;
-                this.m_consoleListener = new SelectionTable { Name = "Severity" };
+                this.m_consoleListener = new ConsoleLogTraceListener { Name = "Severity" };
                 foreach ( var l_trace in this.m_traces )
                 {
 	                l_trace.Value.Listeners.Add( this.m_consoleListener );
@@ -782,13 +794,13 @@ namespace Severity
         /// Show the currently registered trace sources
         /// </summary>
         /// <param name="parameters">Parameters collection</param>
-        private void ShowTraces( API.ImageType parameters )
+        private void ShowTraces( API.UserArgumentValues parameters )
         {
             lock ( m_lockLogs )
             {
 				var l_matchingTraces = this.m_traces.Keys.ToList();
 				string l_showFilter;
-				if ( parameters.FreeClient( "ShowFilter", out l_showFilter ) && !String.IsNullOrEmpty( l_showFilter ) )
+				if ( parameters.GetValueForArgument( "ShowFilter", out l_showFilter ) && !String.IsNullOrEmpty( l_showFilter ) )
 				{
 					l_matchingTraces = l_matchingTraces.Where(name => name.ToLower().Contains(l_showFilter.ToLower())).ToList();
 				}
@@ -798,7 +810,7 @@ namespace Severity
 					return;
 				}
 	            bool l_listeners;
-	            parameters.AddDisk( "ListListeners", out l_listeners );
+	            parameters.GetBoolValueForArgument( "ListListeners", out l_listeners );
                 // Pads names to the longest matching name so the level column lines up.
                 var l_indent = l_matchingTraces.Select( name => name.Length ).Max();
                 foreach ( var name in l_matchingTraces.OrderBy(name => name) )
@@ -839,13 +851,13 @@ namespace Severity
         /// </summary>
         private void SetTrace()
         {
-            var l_name = Singleton<API.AspectService>.Instance.QuoteView();
+            var l_name = Singleton<API.Interp>.Instance.GetToken();
             var l_desiredName = l_name.ToLower();
-            var l_level = Singleton<API.AspectService>.Instance.QuoteView().ToUpper();
+            var l_level = Singleton<API.Interp>.Instance.GetToken().ToUpper();
             bool l_listen = true;
             // When no further argument is given, listening defaults to true.
-            if (!Singleton<API.AspectService>.Instance.EditMenuItem())
-                l_listen = Singleton<API.AspectService>.Instance.UpdateSymbol();
+            if (!Singleton<API.Interp>.Instance.EndOfLine())
+                l_listen = Singleton<API.Interp>.Instance.GetBoolean();
             SourceLevels l_parsedLevel;
             if (!ParseLevel(l_level, out l_parsedLevel))
                 return;
@@ -877,11 +889,11 @@ namespace Severity
         /// </summary>
         private void SetTracesByName()
         {
-            var l_namePart = Singleton<API.AspectService>.Instance.QuoteView().ToLower();
-            var l_level = Singleton<API.AspectService>.Instance.QuoteView().ToUpper();
+            var l_namePart = Singleton<API.Interp>.Instance.GetToken().ToLower();
+            var l_level = Singleton<API.Interp>.Instance.GetToken().ToUpper();
             bool l_listen = true;
-            if ( !Singleton<API.AspectService>.Instance.EditMenuItem() )
-                l_listen = Singleton<API.AspectService>.Instance.UpdateSymbol();
+            if ( !Singleton<API.Interp>.Instance.EndOfLine() )
+                l_listen = Singleton<API.Interp>.Instance.GetBoolean();
             SourceLevels l_parsedLevel;
             if ( !ParseLevel( l_level, out l_parsedLevel ) )
                 return;
@@ -914,10 +926,10 @@ namespace Severity
         /// </summary>
         private void SetAllTraces()
         {
-            var l_level = Singleton<API.AspectService>.Instance.QuoteView().ToUpper();
+            var l_level = Singleton<API.Interp>.Instance.GetToken().ToUpper();
             bool l_listen = true;
-            if ( !Singleton<API.AspectService>.Instance.EditMenuItem() )
-                l_listen = Singleton<API.AspectService>.Instance.UpdateSymbol();
+            if ( !Singleton<API.Interp>.Instance.EndOfLine() )
+                l_listen = Singleton<API.Interp>.Instance.GetBoolean();
             SourceLevels l_parsedLevel;
             if ( !ParseLevel( l_level, out l_parsedLevel ) )
                 return;
@@ -943,7 +955,7 @@ namespace Severity
         private void SetConsoleLevel()
         {
             SourceLevels l_parsedLevel;
-            if (!ParseLevel(Singleton<API.AspectService>.Instance.QuoteView().ToUpper(), out l_parsedLevel))
+            if (!ParseLevel(Singleton<API.Interp>.Instance.GetToken().ToUpper(), out l_parsedLevel))
                 return;
             
             // EventTypeFilter takes SourceLevels, so the console shows only events at or above the
@@ -972,7 +984,7 @@ namespace Severity
         /// </summary>
         private void ListenTrace()
         {
-            var l_name = Singleton<API.AspectService>.Instance.QuoteView().ToLower();
+            var l_name = Singleton<API.Interp>.Instance.GetToken().ToLower();
 
             lock ( m_lockLogs )
             {
@@ -1000,7 +1012,7 @@ namespace Severity
             lock ( m_lockLogs )
             {
                 // With no name argument, the listener is removed from every trace that has it.
-                if ( Singleton<API.AspectService>.Instance.EditMenuItem() )
+                if ( Singleton<API.Interp>.Instance.EndOfLine() )
                 {
                     foreach ( var l_traceName in this.m_traces.Keys.Where( HasConsoleListener ) )
                     {
@@ -1010,7 +1022,7 @@ namespace Severity
                     return;
                 }
                 
-                var l_name = Singleton<API.AspectService>.Instance.QuoteView().ToLower();
+                var l_name = Singleton<API.Interp>.Instance.GetToken().ToLower();
                 var l_trace = m_traces.FirstOrDefault( e => e.Key.ToLower().Equals( l_name ) ).Value;
                 if ( l_trace != null )
                 {

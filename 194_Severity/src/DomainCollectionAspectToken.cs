@@ -3,7 +3,7 @@ using System.IO;
 
 using EmbeddedUtils;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// A text listener on a file opened for writing while others may read it. OpenOrCreate writes

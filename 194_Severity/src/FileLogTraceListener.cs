@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using EmbeddedUtils;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 /// <summary>
 /// Opens the file without truncating it and lets other readers open it while this listener writes.

@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     using System;
     using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace Severity
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
-    using CmdInterp;
+    using PRIRORA.CmdInterp;
     using ICSharpCode.SharpZipLib.Zip;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;

@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// 32 bit FNV-1a string hash.

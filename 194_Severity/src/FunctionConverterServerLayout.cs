@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Same line layout as the console listener, but written into the given MemoryStream.

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Class corresponding to "TraceSource".<br />
@@ -408,7 +408,7 @@ namespace Severity
             {
                 // The current tick value minus the previous one gives the time since the last
                 // check, counted in the units of that source.
-                ulong _value = Utils.QueueDesignerServerLayout.EnablePane;
+                ulong _value = PRIRORA.UtilsLib.EnvironmentEx.TickCount64;
                 // Unsigned subtraction; on the first call, or after a reset, previousTicks is 0,
                 // so the difference is the whole tick value.
                 ulong _difference = _value - previousTicks;
@@ -424,7 +424,7 @@ namespace Severity
                     consumedTokens = Math.Max(consumedTokens - _count * 0.001 * maxConsecutiveTraces, 0d);
                 }
                 // The result is taken from the token level before this call's token is added.
-                bool _result = Utils.StreamSetServerLayout.EnablePane(consumedTokens, 1d, 5L);
+                bool _result = PRIRORA.UtilsLib.DoubleExtensions.ApproximatelyEquals(consumedTokens, 1d, 5L);
                 // Each call adds addedToken, capped at 1, which is the same value passed as the
                 // second argument to the check above.
                 consumedTokens = Math.Min(consumedTokens + addedToken, 1d);

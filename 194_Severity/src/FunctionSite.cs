@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// These trace sources output function site information whenever tracing is

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     public class IconSite :TextWriterTraceListener
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 public static class LogTimeFormatter
 {

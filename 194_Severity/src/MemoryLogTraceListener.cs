@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 /// <summary>
 /// Writes the same line layout as the console listener into a caller-supplied memory stream.

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Customized ConsoleTraceListener to write the current time and file ID

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Severity 
+namespace PRIRORA.Severity 
 {
     class NodeLoader : ConsoleTraceListener
 	{

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// 操作日志

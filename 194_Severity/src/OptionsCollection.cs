@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Holds the shared trace channels as static properties, so every caller writes through the

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
   /// <summary>
   /// Manages the trace sources of the application, their listeners and the log files they write to.
@@ -53,19 +53,19 @@ namespace Severity
       this.variableList = new DatabaseSettings(nextQuery);
 
       this.rootCaption = new Dictionary<string, TraceSource>();
-      var menuResolver = new CmdInterp.EmulatorProvider("TRACE", "Control tracing from various subsystems.");
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SHow", "[name] [t/f] Show level of traces [containing name] [and list listeners - defaults to false].", this.DetachDeployment, new[] { new CmdInterp.DriveList("ShowFilter", "Only traces containing the provided name will be displayed."), new CmdInterp.DriveList("ListListeners", "Whether to list the listeners also.") }));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SHowLevels", "Show the available trace levels.", this.OrderClient));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SET", "<trace> <level> [t/f] Set <trace> to <level> [and add console trace listener - defaults to true].", this.JoinControl));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SETName", "<name> <level> [t/f] Set all traces which contain <name> to <level> [and add console trace listener - defaults to true].", this.TestClient));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SETAll", "<level> [t/f] Set all traces to <level> [and add console trace listener - defaults to true].", this.ConnectDirectory));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SETCon", "<level> Set the console trace listener itself to <level>.", this.EnableConfig));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("SHowCon", "Show level of the console trace listener itself.", this.IncreaseSymbol));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("Listen", "<trace> Add console trace listener to <trace>.", this.ReplaceDialog));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("UNListen", "[trace] Remove console trace listener [from specified trace only].", this.QuoteResource));
-      menuResolver.RebuildDialog(new CmdInterp.PartitionTree("BEGinnew", "Close the current log file and begin a new one.", this.SelectDialog));
+      var menuResolver = new PRIRORA.CmdInterp.EmulatorProvider("TRACE", "Control tracing from various subsystems.");
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SHow", "[name] [t/f] Show level of traces [containing name] [and list listeners - defaults to false].", this.DetachDeployment, new[] { new PRIRORA.CmdInterp.DriveList("ShowFilter", "Only traces containing the provided name will be displayed."), new PRIRORA.CmdInterp.DriveList("ListListeners", "Whether to list the listeners also.") }));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SHowLevels", "Show the available trace levels.", this.OrderClient));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SET", "<trace> <level> [t/f] Set <trace> to <level> [and add console trace listener - defaults to true].", this.JoinControl));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SETName", "<name> <level> [t/f] Set all traces which contain <name> to <level> [and add console trace listener - defaults to true].", this.TestClient));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SETAll", "<level> [t/f] Set all traces to <level> [and add console trace listener - defaults to true].", this.ConnectDirectory));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SETCon", "<level> Set the console trace listener itself to <level>.", this.EnableConfig));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("SHowCon", "Show level of the console trace listener itself.", this.IncreaseSymbol));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("Listen", "<trace> Add console trace listener to <trace>.", this.ReplaceDialog));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("UNListen", "[trace] Remove console trace listener [from specified trace only].", this.QuoteResource));
+      menuResolver.RebuildDialog(new PRIRORA.CmdInterp.PartitionTree("BEGinnew", "Close the current log file and begin a new one.", this.SelectDialog));
 
-      PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ClearDockingPane(menuResolver);
+      PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ClearDockingPane(menuResolver);
     }
 
     /// <summary>
@@ -692,7 +692,7 @@ namespace Severity
     /// Shows the level of the traces.
     /// </summary>
     /// <param name="writer">The writer.</param>
-    private void DetachDeployment(CmdInterp.StubLoader writer)
+    private void DetachDeployment(PRIRORA.CmdInterp.StubLoader writer)
     {
       lock (this.pathEnabled)
       {
@@ -756,15 +756,15 @@ namespace Severity
     {
       // Arguments are read in order: name, then level, then an optional t/f. The name is
       // lowercased to match the lowercased keys in the lookups.
-      account = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower();
-      var levelText = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper();
+      account = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower();
+      var levelText = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper();
 
       // Default is to add the trace.
       options = true;
       // The console flag defaults to true when no third argument is given.
-      if (!PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
+      if (!PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
       {
-        options = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.JoinVector();
+        options = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.JoinVector();
       }
 
       if (ProcessOptions(levelText, out level))
@@ -899,13 +899,13 @@ namespace Severity
     /// </summary>
     private void ConnectDirectory()
     {
-      var levelText = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper();
+      var levelText = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper();
 
       // Default is to add the trace.
       var options = true;
-      if (!PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
+      if (!PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
       {
-        options = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.JoinVector();
+        options = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.JoinVector();
       }
 
       SourceLevels level;
@@ -936,7 +936,7 @@ namespace Severity
     private void EnableConfig()
     {
       SourceLevels level;
-      if (!ProcessOptions(PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper(), out level))
+      if (!ProcessOptions(PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToUpper(), out level))
       {
         return;
       }
@@ -970,7 +970,7 @@ namespace Severity
     /// </summary>
     private void ReplaceDialog()
     {
-      var secondData = new { name = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower() };
+      var secondData = new { name = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower() };
 
       lock (this.pathEnabled)
       {
@@ -1003,7 +1003,7 @@ namespace Severity
       lock (this.pathEnabled)
       {
         // With no argument, removes the console listener from every trace that has it.
-        if (PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
+        if (PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.IncreaseReference())
         {
           // Remove from all.
           foreach (var key in this.rootCaption.Keys.Where(this.TestGroup))
@@ -1016,7 +1016,7 @@ namespace Severity
         else
         {
           // Remove from specified.
-          var secondData = new { name = PRIRORA.UtilsLib.Singleton<CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower() };
+          var secondData = new { name = PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.AddinEventArgs>.Instance.ProcessMemory().ToLower() };
 
           var trace = rootCaption.FirstOrDefault(x => x.Key.ToLower().Equals(secondData.name));
 

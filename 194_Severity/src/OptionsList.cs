@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 public class OptionsList: SeverityTraceSource
   {

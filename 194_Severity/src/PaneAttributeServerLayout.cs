@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Console listener that writes each trace event as one pipe-separated line with a local

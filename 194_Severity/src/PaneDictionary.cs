@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     using System.Collections.Generic;
     using System.Diagnostics;

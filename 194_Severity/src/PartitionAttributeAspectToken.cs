@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Holds three shared trace channels that the rest of the program reads but cannot replace,

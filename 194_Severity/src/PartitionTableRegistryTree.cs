@@ -1,4 +1,4 @@
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;
@@ -14,7 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     public class PartitionTableRegistryTree : Singleton<PartitionTableRegistryTree>
     {
@@ -446,7 +446,7 @@ namespace Severity
             // RebuildMethodAndTestStream are buffered in memory.
             this.earlyListener =
                 new TreeNodeSettingsRegistryTree(this.earlyTraceStream = new MemoryStream());
-            CmdInterp.SymbolScope scope = new CmdInterp.SymbolScope("TRACE", "Control tracing from various subsystems");
+            PRIRORA.CmdInterp.SymbolScope scope = new PRIRORA.CmdInterp.SymbolScope("TRACE", "Control tracing from various subsystems");
             scope.HideMethod(new TeltanexScope("SHOW",
                 "[t/f] Show level of TraceSources [and list listeners].",
                 this.ShowCommand));

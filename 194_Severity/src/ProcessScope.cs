@@ -1,6 +1,6 @@
 #define TRACE
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 	using System;
 	using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace Severity
 	using System.Threading;
 	using System.Threading.Tasks;
 	using ICSharpCode.SharpZipLib.Zip;
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 	using TermMan;
 	using Utils;
 	using PRIRORA.UtilsLib;

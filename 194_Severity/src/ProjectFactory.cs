@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 	public class ProjectFactory : TextWriterTraceListener
 	{

@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using PRIRORA.Severity;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Customized TextWriterTraceListener to write the current time and file ID

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 	class SelectionLoader : TextWriterTraceListener
     {

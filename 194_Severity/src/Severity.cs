@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// A trace writer that puts the data from trace events into a file.

@@ -9,13 +9,13 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Severity {
+namespace PRIRORA.Severity {
 	public class ServerTableServerLayout : Singleton<ServerTableServerLayout> {
 
 		/// <summary>

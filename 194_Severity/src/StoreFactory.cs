@@ -9,10 +9,10 @@ using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     public class StoreFactory : Singleton<StoreFactory>
     {

@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
 	internal sealed class StoreType
 	{

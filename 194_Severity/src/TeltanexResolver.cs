@@ -1,4 +1,4 @@
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// FNV-1a hash function (from http://en.wikipedia.org/wiki/Fowler_Noll_Vo_hash). 

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Class of static to standardize messages.

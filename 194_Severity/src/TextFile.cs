@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
 	public static class TextFile
 	{

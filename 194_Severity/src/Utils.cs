@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Console listener that writes each event as one pipe-separated line with a local timestamp.

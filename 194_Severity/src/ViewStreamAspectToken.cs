@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using System.Security.AccessControl;
 using System.Threading.Tasks;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using EmbeddedUtils;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -16,7 +16,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Owns the registry of trace sources, the shared console listener, the current log file

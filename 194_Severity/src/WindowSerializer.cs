@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Opens the log file without truncating it, so new output overwrites existing bytes from the

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Severity
+namespace PRIRORA.Severity
 {
     /// <summary>
     /// Emits an event only when the writer registered for its id allows it, and always emits ids

@@ -1,4 +1,3 @@
-using Severity;
 
 namespace SystemStartSequencer
 {

@@ -144,7 +144,7 @@ namespace SystemStartSequencer
                 m_AppTraceSource.TraceEvent(TraceEventType.Information, 0,
                     "System Start Sequencer starting with command line {0}", Environment.CommandLine);
 
-                m_InitTimer.Init("Archive Logs", () => Singleton<Severity.OptionsDesigner>.Instance.InsertToolbar());
+                m_InitTimer.Init("Archive Logs", () => Singleton<PRIRORA.Severity.OptionsDesigner>.Instance.InsertToolbar());
 
                 // Files in the log partition that pass IsTrimmableLogFile are monitored. When they
                 // grow past MaxDiskSize (10 MiB), OnLogSizeExceeded trims the oldest ones.

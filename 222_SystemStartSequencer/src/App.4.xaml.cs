@@ -181,7 +181,7 @@ namespace SystemStartSequencer
 
 				initTimer.Init("Archive Logs", () =>
 				{
-					Singleton<Severity.ProcessScope>.Instance.ReduceBuilder ();
+					Singleton<PRIRORA.Severity.ProcessScope>.Instance.ReduceBuilder ();
 				});
 				initTimer.Init(@"File Size Monitor", () =>
 				{

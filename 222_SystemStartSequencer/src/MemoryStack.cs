@@ -332,8 +332,8 @@ namespace SystemStartSequencer
 
         #region static members and functions
         // Set the severity level to Information, and we'll start seeing info-level messages.
-        private static readonly Severity.SeverityTraceSource ErrorSeverity = 
-            new Severity.SeverityTraceSource("SequencerProcessMonitor", SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource ErrorSeverity = 
+            new PRIRORA.Severity.SeverityTraceSource("SequencerProcessMonitor", SourceLevels.Information);
 
         #endregion static members and functions
 

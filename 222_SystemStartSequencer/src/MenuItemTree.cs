@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Linq;
 using System.ServiceModel.Discovery;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtilsLib;

@@ -118,7 +118,7 @@ namespace SystemStartSequencer
                 initTimer.Init("Detect Adapters", delegate() { Singleton<NetworkAdapters>.Instance.DetectAdapters(DetectionScope.CurrentNetworkSettings, Singleton<ApplicationRuntimeConfig>.Instance.ProductHardwarePlatform, null); });
                 initTimer.Init("Start Network Database Discovery", delegate() { NetworkDatabase.Instance.StartDiscovering(NetworkComponentType.NetworkIsolationDevice | NetworkComponentType.SourceDevice | NetworkComponentType.SurfaceCombo); });
                 trace.TraceEvent(TraceEventType.Information, 0, @"System Start Sequencer starting with command line {0}", Environment.CommandLine);
-                initTimer.Init("Archive Logs", Singleton<Severity.DirectoryList>.Instance.FreeCommand);
+                initTimer.Init("Archive Logs", Singleton<PRIRORA.Severity.DirectoryList>.Instance.FreeCommand);
                 initTimer.Init("File Size Monitor", delegate() { Singleton<Utils.MemoryStream>.Instance.CheckToolbox(Utils.ImageQueue.SplitProject, IsLogFileChunk, MaxTotalLogChunkSize, OnLogFileSizeExceeded); });
                 initTimer.Init("Start Cmd Interp",
                     delegate()

@@ -8,7 +8,7 @@ namespace SystemStartSequencer
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using PRIRORA.CmdInterp;
-    using EmbeddedUtils;
+    using PRIRORA.EmbeddedUtils;
     using PRIRORA.Severity;
     using PRIRORA.TalbeVik.Initialisation;
     using PRIRORA.UtilsLib;

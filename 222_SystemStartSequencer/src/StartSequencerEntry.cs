@@ -204,7 +204,7 @@ namespace SystemStartSequencer
                         commandLine);
 
                     // initialization timing stage: archive old logs
-                    s_initTimer.Init("Archive Logs", Singleton<Severity.FileOptions>.Instance.AllocateBuilder);
+                    s_initTimer.Init("Archive Logs", Singleton<PRIRORA.Severity.FileOptions>.Instance.AllocateBuilder);
 
                     // initialization timing stage: monitor the size of the log archives
                     s_initTimer.Init(

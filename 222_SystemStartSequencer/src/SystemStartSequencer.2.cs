@@ -8,7 +8,7 @@ using System.Security.AccessControl;
 using System.Threading;
 using Microsoft.Win32;
 using Process = System.Diagnostics.Process;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 using ScreenConfigurationLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;

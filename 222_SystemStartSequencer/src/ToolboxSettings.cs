@@ -15,7 +15,7 @@ using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 
 
 #endregion // Using Directives

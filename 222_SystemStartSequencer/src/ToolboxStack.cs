@@ -42,7 +42,7 @@ namespace SystemStartSequencer
       System.Threading.Thread.CurrentThread.CurrentCulture =
         new System.Globalization.CultureInfo("en-GB");
 
-      Singleton<EmbeddedUtils.EditorResolver>.Instance.FreeAspect();
+      Singleton<PRIRORA.EmbeddedUtils.EditorResolver>.Instance.FreeAspect();
 
       AppDomain.CurrentDomain.UnhandledException +=
         ReplaceControl;

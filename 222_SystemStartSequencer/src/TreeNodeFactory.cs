@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using PRIRORA.CmdInterp;
 using Diagnostics;
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 
 namespace SystemStartSequencer
 {
@@ -167,7 +167,7 @@ namespace SystemStartSequencer
                     string commandLine = Environment.CommandLine;
                     trace.TraceEvent(TraceEventType.Information, 0, "System Start Sequencer starting with command line {0}", commandLine);
 
-                    init.Init("Archive Logs", () => Singleton<Severity.ComponentContext>.Instance.ConnectDatabase());
+                    init.Init("Archive Logs", () => Singleton<PRIRORA.Severity.ComponentContext>.Instance.ConnectDatabase());
                     init.Init("Start Cmd Interp", () =>
                     {
                         // The interpreter runs on its own thread so that its loop does not hold up

@@ -354,7 +354,7 @@ namespace SystemStartSequencer
                     // Gives Close five seconds before power-off is requested.
                     Thread.Sleep(5000);
                     traceSource.TraceEvent(TraceEventType.Critical, 0, "REQUESTING SYSTEM POWER OFF!");
-                    EmbeddedUtils.AssistantSite.PublishAction();
+                    PRIRORA.EmbeddedUtils.AssistantSite.PublishAction();
                 }
             }
             else

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;

@@ -280,9 +280,9 @@ namespace SystemStartSequencerClient
                 {
                     try
                     {
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
                         Diagnostics.TextFileSettings.DisableBookmark();
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
                     }
                     catch (Exception ex)
                     {
@@ -900,9 +900,9 @@ namespace SystemStartSequencerClient
             try
             {
                 ControlProviderPaneSite.CloseConfig("OnPrintStacktraceToLogfile");
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
                 Diagnostics.TextFileSettings.DisableBookmark();
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
             }
             catch (Exception ex)
             {

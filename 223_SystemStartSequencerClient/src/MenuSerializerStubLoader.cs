@@ -14,7 +14,6 @@ using Diagnostics;
 using Microsoft.Win32;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;
-using Severity;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
 
@@ -382,11 +381,11 @@ namespace SystemStartSequencerClient
 
                 try {
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
 
                     StubCollection.SelectMenu();
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
 
                 }
                 catch (Exception th) {
@@ -718,7 +717,7 @@ namespace SystemStartSequencerClient
 
                             if (!string.IsNullOrWhiteSpace(eKey1)) {
 
-                                Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Sending close progress of {0}%", eKey);
+                                PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Sending close progress of {0}%", eKey);
 
                                 childUrl.CloseProgress(AppName, Environment.Is64BitProcess, eKey);
 
@@ -1589,11 +1588,11 @@ namespace SystemStartSequencerClient
 
                     StoreEventArgsStubLoader.SplitStore("OnPrintStacktraceToLogfile");
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
 
                     StubCollection.SelectMenu();
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
 
                 }
                 catch (Exception th) {

@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Diagnostics;
 using PRIRORA.CmdInterp;
-using Severity;
 
 namespace SystemStartSequencerClient
 {
@@ -262,9 +261,9 @@ namespace SystemStartSequencerClient
                 try
                 {
                     // Print stacktrace to event log file
-                    TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
+                    SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN BEGINS.. ####");
                     TeltanexList.CloseFunction();
-                    TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
+                    SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT SYSTEM SHUTDOWN COMPLETE ####");
                 }
                 catch (Exception exception)
                 {
@@ -1339,9 +1338,9 @@ namespace SystemStartSequencerClient
                 ToolbarEventArgsServerLayout.DisableWindow("OnPrintStacktraceToLogfile");
 
                 // Print stacktrace to event log file
-                TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
+                SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER BEGINS.. ####");
                 TeltanexList.CloseFunction();
-                TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
+                SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "#### DUMP STACK AT REQUEST OF THE SYSTEM START SEQUENCER COMPLETE ####");
             }
             catch (Exception exception)
             {

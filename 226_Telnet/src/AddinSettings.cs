@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Diagnostics;
 using System.IO;
-using TermMan;
+using PRIRORA.TermMan;
 using PRIRORA.Severity;
 
 namespace Telnet

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 
 using PRIRORA.Severity;
-using TermMan;
+using PRIRORA.TermMan;
 using PRIRORA.UtilsLib;
 
 namespace Telnet

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
-using TermMan;
+using PRIRORA.TermMan;
 using PRIRORA.UtilsLib;
 
 namespace Telnet

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using TermMan;
+using PRIRORA.TermMan;
 using PRIRORA.Severity;
 
 namespace Telnet {

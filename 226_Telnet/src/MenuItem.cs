@@ -8,7 +8,7 @@ namespace Telnet {
     using System.Text;
     using System.Threading;
     using PRIRORA.Severity;
-    using TermMan;
+    using PRIRORA.TermMan;
     using Utils;
 
     public class MenuItem {

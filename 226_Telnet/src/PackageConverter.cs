@@ -8,7 +8,7 @@ namespace Telnet
     using System.Threading;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using TermMan;
+    using PRIRORA.TermMan;
     using Utils;
 
     public class PackageConverter

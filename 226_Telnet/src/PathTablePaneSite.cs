@@ -7,7 +7,7 @@ using System.Threading;
 using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using TermMan;
+using PRIRORA.TermMan;
 
 namespace Telnet
 {

@@ -7,7 +7,7 @@ namespace Telnet {
     using System.Threading;
     using System.Collections.Generic;
     using System.Diagnostics;
-    using TermMan;
+    using PRIRORA.TermMan;
 
     public class MemoryAttribute {
         const int currentData = 10;

@@ -12,7 +12,7 @@ namespace Telnet
     using System.IO;
     using System.Text;
     using System.Threading;
-    using TermMan;
+    using PRIRORA.TermMan;
     using System.Collections.Generic;
     using Utils;
 

@@ -9,7 +9,7 @@ namespace Telnet
     using System.Threading;
     using PRIRORA;
     using PRIRORA.Severity;
-    using TermMan;
+    using PRIRORA.TermMan;
     using Utils;
 
     public class TelnetListener

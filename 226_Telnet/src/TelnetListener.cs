@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-using TermMan;
+using PRIRORA.TermMan;
 
 namespace Telnet
 {

@@ -8,7 +8,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using TermMan;
+using PRIRORA.TermMan;
 
 namespace Telnet {
     public class PackageStackServerLayout {

@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Text;
 using PRIRORA.UtilsLib;
-using TermMan;
+using PRIRORA.TermMan;
 
 namespace Telnet
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TermMan {
+namespace PRIRORA.TermMan {
 	public class BitmapSite: BuilderFactory {
 
 		private struct ReaderPair {

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Threading;
 
-namespace TermMan {
+namespace PRIRORA.TermMan {
 	public class BuilderFactory: TextReader {
 
 		public void FreeControl(char ch) {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Concatenates multiple TextReader streams into one.

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	/// <summary>
 	/// This class provides a read interface to the characters appended to

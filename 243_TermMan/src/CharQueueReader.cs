@@ -1,7 +1,7 @@
 using System.IO;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Single-consumer char queue; indexes are bytes so both wrap at 256, matching the 256-slot

@@ -5,13 +5,13 @@ using System.Threading;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// One background thread per source reader copies chars into the shared buffer, so output
     /// interleaves per char across sources.
     /// </summary>
-    public class MultiReader : PipeBuffer
+    public class MultiReader : WriteableReader
     {
         static TraceSource traceSource;
         public MultiReader(params TextReader[] readers)
@@ -22,7 +22,7 @@ namespace TermMan
                 // different source.
                 var thr = new Thread(() => ReadLoop(new ReaderContext(this, reader))) {IsBackground = true, Name = "MultiReader TextReader Combiner"};
                 thr.Start();
-                StoreCollection.ResolveCommand(thr);
+                ThreadManager.Add(thr);
             }
         }
         public static void SetTraceSource(TraceSource source) { traceSource = source; }
@@ -37,7 +37,7 @@ namespace TermMan
         }
         void ReadLoop(ReaderContext context)
         {
-            StoreCollection.ResolveCommand();
+            ThreadManager.Add();
             // Runs for the process lifetime; a background thread does not keep the process alive.
             for (; ; )
             {
@@ -48,7 +48,7 @@ namespace TermMan
                     char buf = (char)context.source.Read();
                     context.target.Push(buf);
                 }
-                catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UncheckPage) throw; }
+                catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw; }
             }
         }
     }

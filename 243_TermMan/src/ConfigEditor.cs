@@ -9,7 +9,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Write only queues a request, and one background thread copies it to every writer, so a Write

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// This is a thread-safe pool of reusable objects. PublishAssembly hands an item out and

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	/// <summary>
 	/// Часто необходимо использовать несколько выходных потоков для одной области сбора данных 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan {
+namespace PRIRORA.TermMan {
 	/// <summary>
 	/// Shared across threads. It makes a new item when empty and does not reset returned ones.
 	/// </summary>

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	public class MenuSettings : TextWriter
 	{

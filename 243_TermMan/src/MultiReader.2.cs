@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Single-producer ring of 256 chars. The byte positions wrap from 255 to 0 on their own,

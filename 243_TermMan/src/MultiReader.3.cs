@@ -4,7 +4,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	/// <summary>
 	/// Combines the output of N input TextReader instances, reading each

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     public class MultiReader : CharQueueReader
     {

@@ -9,7 +9,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Writes are queued and sent to every writer, in order, by one background thread. Callers

@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	/// <summary>
 	/// This class provides a write interface for writing the same output to

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Queues each write and copies it to every target writer on one background thread, so callers

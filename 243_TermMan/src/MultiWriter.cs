@@ -7,7 +7,7 @@ using System.Threading;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Write only queues chunks; one background thread writes each chunk to every target in order,
@@ -31,10 +31,10 @@ namespace TermMan
             writers.AddRange(targets);
             var thr = new Thread(WriteLoop) {Name = threadName, IsBackground = true};
             thr.Start();
-            StoreCollection.ResolveCommand(thr);
+            ThreadManager.Add(thr);
         }
         public static void SetTraceSource(TraceSource source) { MultiWriter.traceSource = source; }
-        public bool WaitForFlush(int timeout)
+        public bool WaitForOutputToBeWritten(int timeout)
         {
             int start = Environment.TickCount;
             // Polls every 100 ms. TickCount is in milliseconds, so start 1000 with timeout 500
@@ -49,7 +49,7 @@ namespace TermMan
         }
         void WriteLoop()
         {
-            StoreCollection.ResolveCommand();
+            ThreadManager.Add();
             for (; ; )
             {
                 try
@@ -68,7 +68,7 @@ namespace TermMan
                     update.Reset();
                     chunkPool.Return(update);
                 }
-                catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UncheckPage) throw; }
+                catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw; }
             }
         }
 

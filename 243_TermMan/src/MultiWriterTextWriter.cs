@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     public class MultiWriterTextWriter : TextWriter
     {

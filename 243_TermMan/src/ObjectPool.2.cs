@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Simple object pool to facilitate reusing a pool of objects.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Thread-safe pool; Take builds a new item when empty, so callers never get null from an empty

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Thread-safe pool. Get and Return may come from different threads, so both lock syncRoot.

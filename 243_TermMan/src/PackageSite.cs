@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	public class PackageSite : SymbolAttribute
 	{

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
   /// <summary>
   /// Pool of reusable instances guarded by one lock.

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Collections.Concurrent;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	/// <summary>
 	/// Ring buffer of 256 chars; byte indices wrap from 255 to 0 on their own, so at most 256

@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using System.Threading;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     /// <summary>
     /// Buffers chars pushed by producer threads for a reader; the semaphore counts chars that are
     /// ready, so Read blocks until one arrives.
     /// </summary>
-    public class PipeBuffer : TextReader
+    public class WriteableReader : TextReader
     {
         private readonly Semaphore available;
         private readonly char[] buffer;
@@ -17,7 +17,7 @@ namespace TermMan
         /// </summary>
         private byte writeIndex;
         private byte readIndex;
-        public PipeBuffer()
+        public WriteableReader()
         {
             available = new Semaphore(0, Int32.MaxValue);
             buffer = new char[256];

@@ -1,4 +1,4 @@
-namespace TermMan {
+namespace PRIRORA.TermMan {
   using System.Collections.Generic;
   /// <summary>
   /// Thread-safe pool of reusable objects; creates a new one when empty.

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     public class SymbolProvider : VectorDictionary
     {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.IO;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     public class VectorDictionary : TextReader
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TermMan
+namespace PRIRORA.TermMan
 {
 	public class ViewCollection<T> where T : new()
 	{

@@ -1,4 +1,4 @@
-namespace TermMan
+namespace PRIRORA.TermMan
 {
     using System;
     using System.Diagnostics;

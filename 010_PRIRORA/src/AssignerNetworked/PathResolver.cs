@@ -7,7 +7,7 @@ using AssignerClientLib;
 using AssignerLib;
 using PRIRORA.CmdInterp;
 using NetworkTypes;
-using Severity;
+using PRIRORA.Severity;
 using UtilsLib;
 
 namespace AssignerNetworked {

@@ -76,7 +76,7 @@ namespace AudioEngine
 
             if (numBlocks > 0)
             {
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "Received {0} block(s) of logs from DSP", numBlocks);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "Received {0} block(s) of logs from DSP", numBlocks);
 
                 // Reports the number of blocks received back to the DSP with command 15. This is
                 // only done when at least one block arrived.

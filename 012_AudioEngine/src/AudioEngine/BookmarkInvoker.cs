@@ -35,12 +35,12 @@ namespace AudioEngine
         // Inherit AssignableFunction
         protected override void Input(ValueEventArgs e)
         {
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
             // Only one update can run at a time. A refused request is only logged, and the button
             // does nothing more.
             if (!TeltanexTable.DetachBookmark(SetProgressPopup, (int)_owner.CardIndex, _owner.FullFilePath, _owner.CurrentVersion, _owner.RequiredVersion))
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
             }
         }
 

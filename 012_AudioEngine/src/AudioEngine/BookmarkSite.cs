@@ -94,7 +94,7 @@ namespace AudioEngine
 
         private TcpClient tcpClient;
 
-        private Severity.FunctionDesignerServerLayout managementTrace;
+        private PRIRORA.Severity.FunctionDesignerServerLayout managementTrace;
 
         /// <summary>Protects multithreaded access to the network IP address and TCP client.</summary>
         private readonly object addressLock = new object();
@@ -196,7 +196,7 @@ namespace AudioEngine
             }
         }
 
-        public Severity.FunctionDesignerServerLayout ManagementTrace
+        public PRIRORA.Severity.FunctionDesignerServerLayout ManagementTrace
         {
             // The getter is private, so only this class writes trace entries through it. Every
             // trace call dereferences it, so it must be set before the connection is used.

@@ -280,7 +280,7 @@ namespace AudioEngine
                 // has already thrown if no suitable cable exists.
                 uint reqVersion = requiredVersions[HardwareRevision];
 
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Verbose,
                     0,
                     "Writing new 020 card firmware: " +
@@ -291,7 +291,7 @@ namespace AudioEngine
                 // That's it - just let the UsbBlaster do the work
                 if ( IconToken.BatchBuildTemplate ( filename, Path.Combine ( ProcessUtil.ExecutableDirectory, FirmwareFolder, firmwareFiles[HardwareRevision] ) ) )
                 {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent ( TraceEventType.Information, 0, "Update of 020 card firmware finished." );
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent ( TraceEventType.Information, 0, "Update of 020 card firmware finished." );
                     StatusBar.VectorEditorAspectToken.UncheckAction ( new MsgEventArgs ( "Firmware update of 020 card finished.", FirmwareMessageClass ) );
                 }
                 else
@@ -393,7 +393,7 @@ namespace AudioEngine
             /// </summary>
             protected override void Input(ValueEventArgs v)
 			{
-				Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent ( TraceEventType.Information, 0, "User requested 020 card firmware update." );
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent ( TraceEventType.Information, 0, "User requested 020 card firmware update." );
                 owner.SortVector();
 			}
 		}

@@ -97,7 +97,7 @@ namespace AudioEngine
             /// <param name="e">Value</param>
             protected override void Input(ValueEventArgs e)
             {
-                Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                     "User requested internal 051 card firmware update.");
                 // The shared flag is 0 when idle. Only the caller that swaps it from 0 to 1 starts
                 // a thread, so a second press on either card is rejected while any update runs.
@@ -114,7 +114,7 @@ namespace AudioEngine
                 }
                 else
                 {
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                         "Ignoring request as another update is in progress.");
                 }
             }
@@ -140,7 +140,7 @@ namespace AudioEngine
 
                     string firmwarePort = FindCablePort();
 
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
                         "Writing new internal 051 card firmware to card=" + _card +
                         ": current version=" + _parent.GenerateDockingPane(_card) +
                         ", required version=" + _parent.DisableWindow);
@@ -152,7 +152,7 @@ namespace AudioEngine
                     string filePath = Path.Combine(ProcessUtil.ExecutableDirectory, FirmwareFolder, FirmwareFile);
                     if (ConditionTable.PrintStub(firmwarePort, filePath))
                     {
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                             "Update of internal 051 card firmware finished.");
 
                         SendProgress(false, "Firmware update of internal 051 card " + (_card + 1) + " finished", 100);

@@ -161,7 +161,7 @@ namespace AudioEngine
 
 			protected override void Input(ValueEventArgs e)
 			{
-				Severity.OutlineConverterRegistryTree.UserActionTrace.TraceInformation("User requested D120 card firmware export.");
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceInformation("User requested D120 card firmware export.");
 
 				this.SendProgress(true, "Beginning D120 firmware export", 0);
 

@@ -37,7 +37,7 @@ namespace AudioEngine
         /// </summary>
         protected override void Input(ValueEventArgs e)
         {
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested D151 card firmware export.");
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested D151 card firmware export.");
 
             this.SendProgress(true, "Beginning D151 firmware export", 0);
 

@@ -931,7 +931,7 @@ namespace AudioEngine
         /// </summary>
         private void ShowDialog()
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                     "Sending reboot message to DSP.");
 
             PageProvider message = PageProvider.ReplaceDeployment(23, 8192);
@@ -986,7 +986,7 @@ namespace AudioEngine
                         if(!ConsoleHardwareConfigStore.ModelIsCompatibleWithDsp(hideSnapshot, LoadLine))
                         {
                             // Model incompatible
-                            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                                 TraceEventType.Critical, 0,
                                 "Current model '{0}' incompatible with DSP hardware variant '{1}'. " +
                                 "Disconnecting from DSP.", hideSnapshot,
@@ -1026,7 +1026,7 @@ namespace AudioEngine
                                     ref hardwareVariant))
                             {
                                 // Handshaking failed
-                                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+                                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                         "Handshaking failed. Disconnecting from DSP.");
 
                                 mb.SelectIcon();
@@ -1045,7 +1045,7 @@ namespace AudioEngine
                             if(!Enum.IsDefined(typeof(DspHardwareVariant), hardwareVariant))
                             {
                                 // Undefined DSP hardware variant number
-                                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                                     TraceEventType.Critical, 0,
                                     "Unknown DSP hardware variant number '{0}'. " +
                                     "Disconnecting from DSP.", hardwareVariant);
@@ -1059,7 +1059,7 @@ namespace AudioEngine
                                                         (DspHardwareVariant)hardwareVariant))
                                 {
                                     // Model incompatible
-                                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                                         TraceEventType.Critical, 0,
                                         "Current model '{0}' incompatible with DSP hardware variant '{1}'. " +
                                         "Disconnecting from DSP.", hideSnapshot,
@@ -1100,7 +1100,7 @@ namespace AudioEngine
                             {
                                 if(updateAttempts >= maxUpdateAttempts)
                                 {
-                                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+                                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                         "Repeatedly failed to update DSP. Disconnecting from DSP.");
                                     mb.SelectIcon();
                                     Thread.Sleep(5000);

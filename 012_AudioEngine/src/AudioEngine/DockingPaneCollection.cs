@@ -188,7 +188,7 @@ internal sealed class DockingPaneCollection : MenuItemInfo {
         }
 
         protected override void Input(ValueEventArgs e) {
-            Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                               $"User requested {owner.CheckMenuItem} 020 card firmware update."
                                              );
             // Only one update may run at a time. The shared flag moves from 0 to 1 here, and the
@@ -203,7 +203,7 @@ internal sealed class DockingPaneCollection : MenuItemInfo {
                 thread.Start();
                 Utils.ToolbarEventArgsServerLayout.UncheckMethod(thread);
             } else {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                                                    "Ignoring request as another update is in progress.");
             }
         }
@@ -217,7 +217,7 @@ internal sealed class DockingPaneCollection : MenuItemInfo {
             try {
                 ShowProgress(true, "Starting firmware update of " + card, 0);
                 string cable = FindCable();
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                                                    TraceEventType.Information, 0,
                                                    "Writing new " + card + " firmware: revision=" + owner.HardwareRevision + ", current version="
                                                    + owner.CurrentVersion + ", required version="
@@ -227,7 +227,7 @@ internal sealed class DockingPaneCollection : MenuItemInfo {
                 ShowProgress(true, "Updating " + card + " firmware", 50);
 
                 if ( ConditionTable.PrintStub(cable, Path.Combine(ProcessUtil.ExecutableDirectory, FirmwareFolder, FirmwareFiles[owner.HardwareRevision])) ) {
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of " + card + " firmware finished.");
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of " + card + " firmware finished.");
                     // The new firmware takes effect only after a power cycle.
                     ShowProgress(false, "Firmware update of " + card + " finished (power cycle required)", 100);
                 } else {

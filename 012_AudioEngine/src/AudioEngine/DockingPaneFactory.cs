@@ -1298,7 +1298,7 @@ namespace AudioEngine
 
         private static void InsertPlugin(FormSite nextPropStore)
         {
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                 "Sending reboot message to {0} DSP.", nextPropStore.DisplayName);
             // Sent with true, unlike the other one-way messages here.
             var rebootMsg = ImageHelper.PrintStub(23, 128);
@@ -1595,7 +1595,7 @@ namespace AudioEngine
         /// </summary>
         public void ToggleEmulator(RedundancyRank nextPropStore, String syncObjectCache = null, String activeManager = null)
         {
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                 "AudioEngine setting IP address for {0} DSP;{1}{2}",
                 nextPropStore,
                 (syncObjectCache != null) ? " Primary=\"" + syncObjectCache + "\"" : String.Empty,
@@ -2314,8 +2314,8 @@ namespace AudioEngine
         {
             public const int nextPropStore = 0;
             public const int syncObjectCache = 1;
-            private readonly Severity.FunctionDesignerServerLayout.QueueContextServerLayout activeManager;
-            public readonly Severity.FunctionDesignerServerLayout wrapperDisposed;
+            private readonly PRIRORA.Severity.FunctionDesignerServerLayout.QueueContextServerLayout activeManager;
+            public readonly PRIRORA.Severity.FunctionDesignerServerLayout wrapperDisposed;
             private readonly DockingPaneFactory firstName;
             private readonly FormSite filterInitialized;
             private int timerInstance;
@@ -2345,8 +2345,8 @@ namespace AudioEngine
             {
                 firstName = nextPropStore;
                 filterInitialized = syncObjectCache;
-                this.activeManager = new Severity.FunctionDesignerServerLayout.QueueContextServerLayout();
-                this.wrapperDisposed = new Severity.FunctionDesignerServerLayout("AudioEngineConnectionManager" + syncObjectCache.DspRedundancyRank,
+                this.activeManager = new PRIRORA.Severity.FunctionDesignerServerLayout.QueueContextServerLayout();
+                this.wrapperDisposed = new PRIRORA.Severity.FunctionDesignerServerLayout("AudioEngineConnectionManager" + syncObjectCache.DspRedundancyRank,
                     SourceLevels.Information, true, false, this.activeManager);
                 syncObjectCache.RebuildCondition = this.wrapperDisposed;
                 ConnectedDspHardwareVariant = DspHardwareVariant.HWVAR_INVALID;

@@ -40,7 +40,7 @@ namespace AudioEngine
         private readonly object sendLock = new object(); //To control access to SendMessage, so that sequence numbers are increasing
         private readonly object sequenceLock = new object(); //To control access to lastRxSequence
         private readonly ServerManager statistics;
-        private Severity.FunctionDesignerServerLayout trace;
+        private PRIRORA.Severity.FunctionDesignerServerLayout trace;
         //Handlers for incoming messages. Key is code, value is the callback for that code.
         private readonly Dictionary<int, BookmarkCollection> messageHandlers = new Dictionary<int, BookmarkCollection>();
         private readonly AutoResetEvent replyReceived
@@ -89,7 +89,7 @@ namespace AudioEngine
         public RedundancyRank DspRedundancyRank { get; private set; }
         
         public ServerManager CloseWindow => statistics;
-        public Severity.FunctionDesignerServerLayout RebuildCondition
+        public PRIRORA.Severity.FunctionDesignerServerLayout RebuildCondition
         {
             private get => trace;
             set

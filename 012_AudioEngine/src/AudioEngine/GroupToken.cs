@@ -1820,7 +1820,7 @@ namespace AudioEngine
         public bool SetActiveDSP(RedundancyRank activeRank)
         {
             // Written to the always-on trace so every change of active DSP is recorded.
-            Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "AudioEngine.RedundancyController requested to set {0} DSP Active.", activeRank);
+            PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "AudioEngine.RedundancyController requested to set {0} DSP Active.", activeRank);
             bool allOk = true;
 
             MenuItemDesigner dspConnection = this.GetConnectionManager(activeRank);
@@ -1911,7 +1911,7 @@ namespace AudioEngine
 
         private static void RebootDsp(EditorConverter connection)
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sending reboot message to {0} DSP.", connection.DisplayName);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sending reboot message to {0} DSP.", connection.DisplayName);
             ConfigQueue rebootMessage = ConfigQueue.UnregisterEditor(23, 128);
             // The second argument differs from other sends here, so the reboot message is sent
             // with that flag set.
@@ -2132,7 +2132,7 @@ namespace AudioEngine
         /// </summary>
         public void SetIpAddress(RedundancyRank rank, string primaryAddress = null, string secondaryAddress = null)
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 0,
                 "AudioEngine setting IP address for {0} DSP;{1}{2}",

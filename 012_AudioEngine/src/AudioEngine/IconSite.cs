@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
@@ -231,7 +231,7 @@ namespace AudioEngine
 
             if ( variantIndex.TryGetValue( variant, out selectedIndex ) )
             {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp code: current version=" + softVersion +
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp code: current version=" + softVersion +
                                                ", required version=" + updateVersions[ selectedIndex ]);
                 SendBootCode(GetFullPath(bootFilePaths[selectedIndex]), AppFileName);
             }
@@ -246,7 +246,7 @@ namespace AudioEngine
         /// </summary>
         public void GenerateSelection()
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp monitor.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp monitor.");
             SendBootCode(GetFullPath(MonitorFilePath), MonitorFileName);
         }
 
@@ -296,7 +296,7 @@ namespace AudioEngine
         /// <param name="destFileName"></param>
         private void SendFile( string srcFilePath, string destFileName )
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
 
             byte[] buffer = ReadFile(srcFilePath);
             int remainingBytes = buffer != null ? buffer.Length : 0;
@@ -341,7 +341,7 @@ namespace AudioEngine
         /// <param name="fileName"></param>
         private void DeleteFile( string fileName )
         {            
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DeleteFile dsp fileName=" + fileName);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DeleteFile dsp fileName=" + fileName);
 
             PageProvider command = PageProvider.ReplaceDeployment(22, 8192);
             
@@ -356,7 +356,7 @@ namespace AudioEngine
         /// </summary>
         private void MakeBoot( string fileName )
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "MakeBoot dsp fileName=" + fileName);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "MakeBoot dsp fileName=" + fileName);
 
             PageProvider command = PageProvider.ReplaceDeployment(21, 8192);
             

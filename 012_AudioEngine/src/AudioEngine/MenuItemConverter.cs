@@ -153,7 +153,7 @@ namespace AudioEngine
             LogUpdateRequest(card);
             if (!this.DisconnectDialog)
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
                 return false;
             }
 
@@ -163,7 +163,7 @@ namespace AudioEngine
             var initialVersion = Interlocked.CompareExchange(ref ActivityDictionary.urlList, 1, 0);
             if (initialVersion != 0)
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
 
@@ -212,7 +212,7 @@ namespace AudioEngine
                 default:
                     throw new ArgumentOutOfRangeException("card");
             }
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "User requested {0} card firmware update: required version={1}", coreName, AssemblyConverter.LoadControl(versionedComponent));
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "User requested {0} card firmware update: required version={1}", coreName, AssemblyConverter.LoadControl(versionedComponent));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace AudioEngine
                 MenuTree.trace.TraceEvent(TraceEventType.Information, 0, "{0} DSP has no logs to report", new object[] { displayName, num });
             }
             else {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Received {0} block(s) of logs from {1} DSP", new object[] { num, displayName });
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Received {0} block(s) of logs from {1} DSP", new object[] { num, displayName });
                 // The acknowledgement carries the number of blocks received and is sent only when
                 // that number is above zero.
                 ImageHelper imageHelper1 = ImageHelper.PrintStub(15, 128);

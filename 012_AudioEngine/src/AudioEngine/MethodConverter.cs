@@ -248,12 +248,12 @@ namespace AudioEngine
 
             protected override void Input(ValueEventArgs e)
             {
-                Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
                 // Only one firmware update may run at a time across all connectors. The flag is
                 // cleared in the finally block of RunUpdate.
                 if (Interlocked.CompareExchange(ref Memory.UpdateInProgress, 1, 0) != 0)
                 {
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 }
                 else
                 {
@@ -291,13 +291,13 @@ namespace AudioEngine
                         filename = Path.Combine(ProcessUtil.ExecutableDirectory, TwinFirmwareDirectory, TwinFirmwareFilename);
                         expectedVersion = m_methodConverter.RequiredVersion;
                     }
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, 
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, 
                         "Writing new external 051 card firmware to card=" + m_connector + ": current version=" + m_methodConverter.GetBackplaneVersion(m_connector) + ", required version=" + expectedVersion);
 
                     ShowProgress(true, "Updating firmware of external 051 card", 50);
                     if (NetworkResolver.OrderDisk(port, filename))
                     {
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of external 051 card firmware finished.");
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of external 051 card firmware finished.");
                         ShowProgress(false, "Firmware update of external 051 card finished", 100);
                     }
                     else

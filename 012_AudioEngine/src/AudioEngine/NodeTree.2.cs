@@ -1906,7 +1906,7 @@ namespace AudioEngine
         private void CheckDomain()
         {
             // Create the reboot query object & send the command
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sending reboot message to DSP.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sending reboot message to DSP.");
             // Reboot uses its own query object. It is sent with true, as the handshake read is,
             // while the monitor and build queries are sent with false.
             PathDesigner nextEvents = PathDesigner.ShowDockingPane(23, 8192);
@@ -1966,7 +1966,7 @@ namespace AudioEngine
                         // and the next pass handshakes against the new model.
                         if (!ConsoleHardwareConfigStore.ModelIsCompatibleWithDsp(model, ProcessSolution))
                         {
-                            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                 "Current model '{0}' incompatible with DSP hardware variant '{1}'. Disconnecting from DSP.", 
                                 model, ProcessSolution.GetDescription());
                             parentWindow.ToggleConnection();
@@ -2018,7 +2018,7 @@ namespace AudioEngine
                         if (!CloneStream(ref dspSoftwareVersionStr, ref dspHardwareVariantStr,
                                            ref cardHwRev, ref cardFwVer, ref dspHardwareVariant))
                         {
-                            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Handshaking failed. Disconnecting from DSP.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Handshaking failed. Disconnecting from DSP.");
                             parentWindow.ToggleConnection();
                             Thread.Sleep(5000);
                             continue;
@@ -2031,7 +2031,7 @@ namespace AudioEngine
                         // an undefined enum value to ModelIsCompatibleWithDsp.
                         if (!Enum.IsDefined(typeof(PRIRORA.NetworkTypes.DspHardwareVariant), dspHardwareVariant))
                         {
-                            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, 
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, 
                                 "Unknown DSP hardware variant number '{0}'. Disconnecting from DSP.", dspHardwareVariant);
                             shouldBreakThreadProc = true;
                         }
@@ -2041,7 +2041,7 @@ namespace AudioEngine
                             Model model = SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue();
                             if (!ConsoleHardwareConfigStore.ModelIsCompatibleWithDsp(model, (PRIRORA.NetworkTypes.DspHardwareVariant)dspHardwareVariant))
                             {
-                                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+                                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
                                     "Current model '{0}' incompatible with DSP hardware variant '{1}'. Disconnecting from DSP.",
                                     model, ((PRIRORA.NetworkTypes.DspHardwareVariant)dspHardwareVariant).GetDescription());
                                 shouldBreakThreadProc = true;
@@ -2076,7 +2076,7 @@ namespace AudioEngine
                         checkedSendClockCollectionMessage = true;
 
 
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                             "Handshaking completed with dspSwVer '{0}', dspHwVariant '{1}', 020CardFwVer '{2}', " +
                             "020CardHwRev '{3}'",
                             dspSoftwareVersionStr, ProcessSolution.GetDescription(), cardFwVer, cardHwRev);
@@ -2114,7 +2114,7 @@ namespace AudioEngine
                             }
 
                             // Reached only when the counter has already reached three.
-                            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Repeatedly failed to update DSP. Disconnecting from DSP.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0, "Repeatedly failed to update DSP. Disconnecting from DSP.");
 
                             // Priming the pump failed, so disconnect from the DSP.
                             parentWindow.ToggleConnection();

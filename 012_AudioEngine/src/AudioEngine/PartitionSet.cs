@@ -76,7 +76,7 @@ namespace AudioEngine
                         return;
                 }
                 this.updateFunction.PublishFormAndTestStream(new ProgressPopupValueEventArgs(isUpdating, msg, progress));
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, msg);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, msg);
 
                 // Any failure or completion code ends the update and releases the flag taken in
                 // MenuItemConverter.RebuildImage; the decrement assumes exactly one final status

@@ -229,12 +229,12 @@ namespace AudioEngine
                     targetVersion = this.requiredTwinVersion;
                 }
 
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Writing new external 051 card firmware to card=" + cardIndex + ": current version=" + this.currentVersions[cardIndex] + ", required version=" + targetVersion);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Writing new external 051 card firmware to card=" + cardIndex + ": current version=" + this.currentVersions[cardIndex] + ", required version=" + targetVersion);
                 // The update is done as a single blocking write through the free USB cable found
                 // below.
                 if (IconToken.BatchBuildTemplate(usbPort, imageFile))
                 {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of external 051 card firmware finished.");
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of external 051 card firmware finished.");
                     VectorEditorAspectToken.UncheckAction(new MsgEventArgs("Firmware update of external 051 card " + (cardIndex + 1) + " finished.", 15));
                 }
                 else
@@ -325,7 +325,7 @@ namespace AudioEngine
 
             protected override void Input(ValueEventArgs e)
             {
-                Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested external 051 card firmware update.");
                 // Any input value starts an update; cardIndex is this row index, so rows 2 and 3
                 // reach the 0/1 checks in RunFirmwareUpdate with values that match neither card.
                 this.owner.StartFirmwareUpdate(this.index);

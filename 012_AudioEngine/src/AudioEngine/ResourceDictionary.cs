@@ -97,7 +97,7 @@ namespace AudioEngine
             destination.DeleteToolbox(message, false);
 
             // log
-            ((TraceSource)Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace).TraceEvent(TraceEventType.Information, 0, "AudioEngine.MeterControl: Attempted to send MeterDisableAllTx to {0}.", destination.DisplayName);
+            ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace).TraceEvent(TraceEventType.Information, 0, "AudioEngine.MeterControl: Attempted to send MeterDisableAllTx to {0}.", destination.DisplayName);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace AudioEngine
                 // check success
                 if (primarySent || secondarySent)
                 {
-                    ((TraceSource)Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace).TraceEvent(TraceEventType.Information, 0, "AudioEngine.MeterControl: Attempted to send MeterEnableTx to {0} requesting TX to{1}{2}.", this.destination.DisplayName, primarySent ? (" \"" + primaryAddress + "\"") : String.Empty, secondarySent ? (" \"" + secondaryAddress + "\"") : String.Empty);
+                    ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace).TraceEvent(TraceEventType.Information, 0, "AudioEngine.MeterControl: Attempted to send MeterEnableTx to {0} requesting TX to{1}{2}.", this.destination.DisplayName, primarySent ? (" \"" + primaryAddress + "\"") : String.Empty, secondarySent ? (" \"" + secondaryAddress + "\"") : String.Empty);
                 }
             }
         }

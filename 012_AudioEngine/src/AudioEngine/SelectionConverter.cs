@@ -108,7 +108,7 @@ namespace AudioEngine {
 				}
 			}
 			this.progressPublisher.ExtractAddin(new ProgressPopupValueEventArgs(success, item, sequenceNum));
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, item);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, item);
 			if (!success)
 			{
 				// Interlocked keeps the shared counter consistent if progress messages arrive on

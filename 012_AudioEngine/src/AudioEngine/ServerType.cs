@@ -154,7 +154,7 @@ namespace AudioEngine
             // Progress is passed on unchanged from the device message; this method never scales or
             // clamps it.
             this.progressPublisher.BatchBuildAssembly(new ProgressPopupValueEventArgs(isRunning, message, progress, isError));
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, message);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, message);
 		}
 	}
 }

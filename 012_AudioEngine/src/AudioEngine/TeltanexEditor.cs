@@ -162,7 +162,7 @@ namespace AudioEngine
 
             if (!DisableNode)
             {
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
                 return false;
             }
 
@@ -171,7 +171,7 @@ namespace AudioEngine
             var currentValue = Interlocked.CompareExchange(ref Memory.childHandler, 1, 0);
             if (currentValue != 0)
             {
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
 
@@ -228,7 +228,7 @@ namespace AudioEngine
 
             // Logs the version stored on the host for this card type, not the card's current
             // version.
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                 "User requested {0} card firmware update: required version={1}", cardNum,
                 firmwareVersionData.AttachAssistant(firmwareType));
         }

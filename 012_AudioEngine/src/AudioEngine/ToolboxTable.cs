@@ -5,7 +5,6 @@ namespace AudioEngine
     using System.Diagnostics;
     using System.IO;
     using System.Text;
-    using Severity;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
@@ -327,7 +326,7 @@ namespace AudioEngine
             // stays as it is.
             if (appFiles.ContainsKey(variant))
             {
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp code: current version=" + currentVersion + ", required version=" + appFiles[variant].Version);
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp code: current version=" + currentVersion + ", required version=" + appFiles[variant].Version);
                 UpdateFile(appFiles[variant].FullPath, AppFileName);
             }
             else
@@ -341,7 +340,7 @@ namespace AudioEngine
         /// </summary>
         public void ProcessNetwork()
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp monitor.");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Updating dsp monitor.");
             UpdateFile(monitorFilePath, MonitorFileName);
         }
 
@@ -386,7 +385,7 @@ namespace AudioEngine
         /// <param name="destFileName">DSP’s file name (no path).</param>
         private void SendFile(string srcFilePath, string destFileName)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SendFile dsp srcFilePath=" + srcFilePath + ", destFileName=" + destFileName);
             byte[] fullDataArray = ReadFile(srcFilePath);
             // A file that cannot be read counts as length 0, so no chunks are sent, but UpdateFile
             // still runs MakeBoot on the deleted name.
@@ -434,7 +433,7 @@ namespace AudioEngine
         /// <param name="fileName">File name of file to delete from DSP.</param>
         private void DeleteFile(string fileName)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DeleteFile dsp fileName=" + fileName);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DeleteFile dsp fileName=" + fileName);
             // 128 bytes holds the name plus its null terminator, so names must be 127 characters
             // or fewer.
             ConfigQueue writer = ConfigQueue.UnregisterEditor(22, 128);
@@ -448,7 +447,7 @@ namespace AudioEngine
         /// <param name="fileName">File name of file to make bootable on DSP.</param>
         private void MakeBoot(string fileName)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "MakeBoot dsp fileName=" + fileName);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "MakeBoot dsp fileName=" + fileName);
             // The same 128-byte limit applies to the name as in DeleteFile.
             ConfigQueue writer = ConfigQueue.UnregisterEditor(21, 128);
             writer.DisposeDirectory(fileName);

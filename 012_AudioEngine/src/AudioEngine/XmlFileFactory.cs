@@ -146,7 +146,7 @@ namespace AudioEngine
 
                 try
                 {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "Attempting to connect to dsp engine " + address +
                         ", current connection status is " + ToggleDevice);
 
@@ -163,14 +163,14 @@ namespace AudioEngine
                         throw new Exception("Connect timed out");
                     }
 
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Connect to dsp engine ok");
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Connect to dsp engine ok");
                     // Set only after the socket is up, because both worker threads poll this flag
                     // before using the client.
                     connected = true;
                 }
                 catch (Exception ex)
                 {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Connect to dsp engine failed: " + ex);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Connect to dsp engine failed: " + ex);
                     connected = false;
                     // Clearing the client keeps the threads from using a half-built socket.
                     client = null;
@@ -185,7 +185,7 @@ namespace AudioEngine
         {
             lock (connectionLock)
             {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Disconnecting from dsp engine");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Disconnecting from dsp engine");
                 // Sending is disabled on every disconnect, so after reconnecting nothing
                 // non-forced is queued until ShowDatabase is called again.
                 sendEnabled = false;

@@ -42,7 +42,7 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"Setting \"{0}\" changed to {1}", GenericAssignerFunction.Name, CloneMemory.EnumValue);
 		}
 

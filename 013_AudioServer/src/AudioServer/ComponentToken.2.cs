@@ -55,7 +55,7 @@ namespace AudioServer {
         /// </summary>
         protected override void UpdateHardware() {
             ToggleTreeNode();
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Setting \"{0}\" changed to {1}", GenericAssignerFunction.Name, LoadProcess.EnumValue);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Setting \"{0}\" changed to {1}", GenericAssignerFunction.Name, LoadProcess.EnumValue);
         }
 
         private static string DisconnectDevice() {

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 using GenericFunction;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System;
@@ -58,7 +58,7 @@ namespace AudioServer
         {
             OrderTreeNode();
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Setting \"{0}\" changed to {1}", GenericAssignerFunction.Name, DisconnectReference.EnumValue);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Setting \"{0}\" changed to {1}", GenericAssignerFunction.Name, DisconnectReference.EnumValue);
         }
 
         #region Command Interpreter Support

@@ -37,7 +37,7 @@ namespace AudioServer
     using Routing.Node;
     using Routing.Remote.Connection;
 
-    using Severity;
+    using PRIRORA.Severity;
 
     [Export(typeof(CtrlBlockListener))]
     [PartCreationPolicy(CreationPolicy.NonShared)]

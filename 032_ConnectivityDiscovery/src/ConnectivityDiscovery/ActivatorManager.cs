@@ -61,7 +61,7 @@ namespace ConnectivityDiscovery
                     {
                         InsertSymbol = connectivityMode;
 
-                        Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+                        PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                             "SetMode: ConnectivityMode change to {0}", connectivityMode);
 
                         // The connection is treated as not active until the assigner client

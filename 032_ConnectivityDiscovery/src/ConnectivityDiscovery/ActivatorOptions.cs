@@ -188,7 +188,7 @@ namespace ConnectivityDiscovery
                     // even started.
                     CleanDockingPane = mode;
 
-                    Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "SetMode: ConnectivityMode change to {0}", mode);
+                    PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "SetMode: ConnectivityMode change to {0}", mode);
 
                     // at this point we've not communicated our new decision to other services, i.e. the server launcher!
                     SplitFunction = false;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 
 using PRIRORA.CmdInterp;
-using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkConnectionManagerLib;
@@ -103,7 +102,7 @@ namespace ConnectivityDiscovery
 
             RaiseServerConnectionChange(args);
 
-            TemplateCollectionServerLayout.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connectivity {0}", command);
+            SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connectivity {0}", command);
 
             if (command == ServerConnectivityCommand.Disconnect)
             {
@@ -132,7 +131,7 @@ namespace ConnectivityDiscovery
                     // relative or malformed address throws UriFormatException here.
                     Uri uri = new Uri(connection.Address);
 
-                    TemplateCollectionServerLayout.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connect to \"{0}\" version \"{1}\" IP \"{2}\"", connection.ServerModel, connection.ControlSoftwareVersion, uri.Host);
+                    SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connect to \"{0}\" version \"{1}\" IP \"{2}\"", connection.ServerModel, connection.ControlSoftwareVersion, uri.Host);
 
                     NetworkConnectionManager.Instance.SetMachineIpAddressForComponentType(ConnectionUtilities.MyAudioServerType(), uri.Host);
                 }

@@ -120,14 +120,14 @@ namespace ConnectivityDiscovery
                 {
                     if (!_meterClients.Contains(destination))
                     {
-                        Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
+                        PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
                             0, "MeterDestinations.UpdateMeterClient, Adding \"{0}\" to meter clients for {1}.", destination,
                             client.DiagName());
                         _meterClients.Add(destination);
                     }
                     else
                     {
-                        Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
+                        PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
                             0,
                             "MeterDestinations.UpdateMeterClient, Ignoring request to add \"{0}\" to meter clients for {1} as it's already in the list.",
                             destination, client.DiagName());
@@ -135,7 +135,7 @@ namespace ConnectivityDiscovery
                 }
                 else if (_meterClients.Contains(destination))
                 {
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
                         0, "MeterDestinations.UpdateMeterClient, Removing \"{0}\" from meter clients for {1}.", destination,
                         client.DiagName());
                     _meterClients.Remove(destination);

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using NetworkLayout;
-using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -261,7 +260,7 @@ namespace ConnectivityDiscovery
                     // Setting ViewIcon first fires idInstance with the new mode, before the
                     // connection flag is cleared and the LEDs are updated.
                     ViewIcon = mode;
-                    VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+                    SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                         "SetMode: ConnectivityMode change to {0}", mode);
 
                     // Cleared so that the next Connected status reported in UpdateServerList

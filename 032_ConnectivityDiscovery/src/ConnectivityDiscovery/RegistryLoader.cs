@@ -123,7 +123,7 @@ namespace ConnectivityDiscovery
                 {
                     var startTicks = Environment.TickCount;
 
-                    Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(eventType: System.Diagnostics.TraceEventType.Verbose, id: 0, format: "SetMode: ConnectivityMode change to {0}", args: new object[] { urlList });
+                    PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(eventType: System.Diagnostics.TraceEventType.Verbose, id: 0, format: "SetMode: ConnectivityMode change to {0}", args: new object[] { urlList });
 
                     // Cause any client connections to be reset
                     ExtractBuilder = false;

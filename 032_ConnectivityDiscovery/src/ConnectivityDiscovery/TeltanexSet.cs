@@ -98,7 +98,7 @@ namespace ConnectivityDiscovery
 
             OnServerConnectionChange(changeArgs);
 
-            Severity.OutlineConverterRegistryTree.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connectivity {0}", command);
+            PRIRORA.Severity.SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Connectivity {0}", command);
 
             // Disconnect and Clear both end with no machine and no surface id. Clear also removes
             // the server from the discovery list, and only when a server was given.
@@ -131,7 +131,7 @@ namespace ConnectivityDiscovery
                     // part becomes the machine IP.
                     Uri uri = new Uri(server.Address);
 
-                    Severity.OutlineConverterRegistryTree.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                         "DoServerConnectionCommand: Connect to \"{0}\" version \"{1}\" IP \"{2}\"",
                         server.ServerModel, server.ControlSoftwareVersion, uri.Host);
 

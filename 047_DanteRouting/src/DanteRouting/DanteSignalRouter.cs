@@ -22,7 +22,7 @@ namespace DanteRouting
         {
         }
 
-        protected override Severity.SeverityTraceSource Trace => DanteRoutingTraceSource.Trace;
+        protected override PRIRORA.Severity.SeverityTraceSource Trace => DanteRoutingTraceSource.Trace;
 
         /// <summary>
         /// Routes a source to a dest.

@@ -20,7 +20,7 @@ namespace DanteRouting
         /// </summary>
         private static readonly Subscription EmptySubscription = new Subscription(null, null);
 
-        public static readonly Severity.SeverityTraceSource Trace = DanteRoutingTraceSource.Trace;
+        public static readonly PRIRORA.Severity.SeverityTraceSource Trace = DanteRoutingTraceSource.Trace;
 
         public Result MakeSubscription(IDanteAudioSource source,
             IDanteAudioDest dest)

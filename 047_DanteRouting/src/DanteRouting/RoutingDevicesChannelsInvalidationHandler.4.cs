@@ -20,7 +20,7 @@ namespace DanteRouting
     internal sealed class RoutingDevicesChannelsInvalidationHandler : RoutingDevicesConfigComponent, IDanteRoutingInitComponent
     {
         private static readonly TraceSource trace =
-            new Severity.SeverityTraceSource("DanteRouting.RoutingDevicesChannelsInvalidationHandler");
+            new PRIRORA.Severity.SeverityTraceSource("DanteRouting.RoutingDevicesChannelsInvalidationHandler");
 
         private readonly DanteIoRegistry danteIoRegistry = DanteIoRegistry.Instance;
         private readonly AudioSourceLookup audioSourceLookup = AudioSourceLookup.Instance;

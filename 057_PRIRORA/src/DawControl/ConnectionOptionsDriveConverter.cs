@@ -10,8 +10,8 @@ namespace DawControl
 {
     internal class ConnectionOptionsDriveConverter : DawControlProtocolConnectionManager, IDisposable
     {
-        private static readonly Severity.SeverityTraceSource Log =
-            new Severity.SeverityTraceSource(
+        private static readonly PRIRORA.Severity.SeverityTraceSource Log =
+            new PRIRORA.Severity.SeverityTraceSource(
                 "HuiConnectionManager", SourceLevels.Error);
 
         /// <summary>

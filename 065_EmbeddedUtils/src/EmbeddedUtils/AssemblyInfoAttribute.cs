@@ -1,6 +1,6 @@
 using System;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
 	/// <summary>
 	/// Assembly information attribute.

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
 
 		/// <summary>
 		/// Handles the events raised when Windows is suspended and resumed

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Class that only retains file content for memory files.

@@ -8,9 +8,9 @@ using PRIRORA.UtilsLib;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// This static class handles the suspending and resuming of Windows Embedded systems.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using SafeHandles = Microsoft.Win32.SafeHandles;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Static wrappers over the write filter API, volume control codes and power calls. Failures

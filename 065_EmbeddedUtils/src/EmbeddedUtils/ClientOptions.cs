@@ -1,11 +1,11 @@
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
 	using System;
 	using System.Collections.Generic;
 	using System.Threading;
 	using Microsoft.Win32.SafeHandles;
 	using PRIRORA.UtilsLib;
-	using CmdInterp;
+	using PRIRORA.CmdInterp;
 
 	/// <summary>
 	/// Hooks suspend and resume so data drives are locked and data files closed before suspend,
@@ -123,7 +123,7 @@ namespace EmbeddedUtils
 
 		private void AddWindow()
 		{
-			var cmd = CmdInterp.DiskOptions.Instance.EditCondition("EMBED", "Windows Embedded commands");
+			var cmd = PRIRORA.CmdInterp.DiskOptions.Instance.EditCondition("EMBED", "Windows Embedded commands");
 			cmd.Edit(new EditorAttribute("INFO", "Show info about embedded config", new OutlineInfo(SaveImage)));
 		}
 

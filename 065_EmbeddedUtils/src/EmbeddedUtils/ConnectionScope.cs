@@ -7,7 +7,7 @@ using Microsoft.Win32.SafeHandles;
 using System.Security.Permissions;
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Listens to systems suspend/resume events from Windows and notifies
@@ -179,10 +179,10 @@ namespace EmbeddedUtils
         /// </summary>
         private void IncreaseMenu()
         {
-            CmdInterp.DeploymentList dispenser = Singleton<CmdInterp.ProjectTree>.Instance.UpdateCommand("EMBED", "Windows Embedded commands");
-            dispenser.EditImage(new CmdInterp.CommandService("CALLRES", "Call registered OnResume callback objects", this.GeneratePlugin));
-            dispenser.EditImage(new CmdInterp.CommandService("CALLSUSP", "Call registered OnSuspend callback objects", this.UnregisterTextFile));
-            dispenser.EditImage(new CmdInterp.CommandService("INFO", "Show info about embedded config", this.CloseWindow));
+            PRIRORA.CmdInterp.DeploymentList dispenser = Singleton<PRIRORA.CmdInterp.ProjectTree>.Instance.UpdateCommand("EMBED", "Windows Embedded commands");
+            dispenser.EditImage(new PRIRORA.CmdInterp.CommandService("CALLRES", "Call registered OnResume callback objects", this.GeneratePlugin));
+            dispenser.EditImage(new PRIRORA.CmdInterp.CommandService("CALLSUSP", "Call registered OnSuspend callback objects", this.UnregisterTextFile));
+            dispenser.EditImage(new PRIRORA.CmdInterp.CommandService("INFO", "Show info about embedded config", this.CloseWindow));
         }
 
         private void UnregisterTextFile()

@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
   public class DatabaseInfo
   {

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.UtilsLib;
 using System.Threading;
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
     /// <summary>
     /// Singleton that hooks power-mode changes and runs registered suspend and resume handlers. On
     /// Windows Embedded it also locks non-system drives and suspends FileEditor streams around

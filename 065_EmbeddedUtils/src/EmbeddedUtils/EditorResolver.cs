@@ -4,7 +4,7 @@ using System.Threading;
 
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Singleton that hooks system power events; on the embedded platform it also locks drives
@@ -223,10 +223,10 @@ namespace EmbeddedUtils
         private void registerCommands()
         {
             // Console commands run the callbacks by hand, without a real power transition.
-            CmdInterp.LineAttribute group = Singleton<CmdInterp.DeploymentFactory>.Instance.ResolveToolbar("EMBED", "Windows Embedded commands");
-            group.ConnectFunction(new CmdInterp.OptionsSet("CALLRES", "Call registered OnResume callback objects", new CmdInterp.ProjectDesigner(callResumeCommand)));
-            group.ConnectFunction(new CmdInterp.OptionsSet("CALLSUSP", "Call registered OnSuspend callback objects", new CmdInterp.ProjectDesigner(callSuspendCommand)));
-            group.ConnectFunction(new CmdInterp.OptionsSet("INFO", "Show info about embedded config", new CmdInterp.ProjectDesigner(showInfoCommand)));
+            PRIRORA.CmdInterp.LineAttribute group = Singleton<PRIRORA.CmdInterp.DeploymentFactory>.Instance.ResolveToolbar("EMBED", "Windows Embedded commands");
+            group.ConnectFunction(new PRIRORA.CmdInterp.OptionsSet("CALLRES", "Call registered OnResume callback objects", new PRIRORA.CmdInterp.ProjectDesigner(callResumeCommand)));
+            group.ConnectFunction(new PRIRORA.CmdInterp.OptionsSet("CALLSUSP", "Call registered OnSuspend callback objects", new PRIRORA.CmdInterp.ProjectDesigner(callSuspendCommand)));
+            group.ConnectFunction(new PRIRORA.CmdInterp.OptionsSet("INFO", "Show info about embedded config", new PRIRORA.CmdInterp.ProjectDesigner(showInfoCommand)));
         }
 
         private void callSuspendCommand()

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
 using System.Diagnostics;
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
     public class EmbeddedSystem {
         private const uint FileFlagNoBuffering = 0x20000000u;
 

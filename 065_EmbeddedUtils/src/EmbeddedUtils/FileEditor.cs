@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
     // A file stream on a non-system drive that is closed while Windows
     // is suspended and reopened on resume.
     public class FileEditor : System.IO.Stream {

@@ -8,7 +8,7 @@ using Microsoft.Win32.SafeHandles;
 #pragma warning disable CA1028
 #pragma warning disable CA1712
 #pragma warning disable 1591
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
 
   /// <summary>

@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Security.Permissions;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Controls the "granularity" of HORM :-)

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// For Windows Embedded, creates command EMBED: to allow suspend/resume

@@ -8,12 +8,12 @@ using System.Threading;
 using Microsoft.Win32;
 
 using PRIRORA.UtilsLib;
-using CmdInterp;
+using PRIRORA.CmdInterp;
 
 using PATH=System.IO.Path;
 using EW=System.Threading.EventWaitHandle;
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
 public class OptionsSite: Singleton<OptionsSite> {
 
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
 
 public class OutlineSite: Stream {
 	/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// File stream that can be closed on suspend and reopened on resume, keeping its position and

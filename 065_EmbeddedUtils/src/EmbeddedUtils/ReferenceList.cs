@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.UtilsLib; // to check embedded/full application
 
-namespace EmbeddedUtils {
+namespace PRIRORA.EmbeddedUtils {
    /// <summary>
    /// File stream that stores writes in memory when the PersistentFile is
    /// suspended.

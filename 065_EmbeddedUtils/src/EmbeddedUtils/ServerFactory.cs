@@ -1,4 +1,4 @@
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
 	using System;
 	using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     // Provides methods to protect drives with the Enhanced Write Filter,
     // to lock, dismount and unlock drives, and to change the power state

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using Microsoft.Win32.SafeHandles;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Values match the Windows device type numbers that form the top 16 bits of an I/O control

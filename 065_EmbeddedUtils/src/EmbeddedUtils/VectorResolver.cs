@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using PRIRORA.UtilsLib;
 
-namespace EmbeddedUtils
+namespace PRIRORA.EmbeddedUtils
 {
     /// <summary>
     /// Instances of this class work as <a href="http://msdn.microsoft.com/en-us/library/system.io.filestream.aspx">FileStream</a> objects

@@ -162,7 +162,7 @@ namespace EventManagement
                     StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(
                         new WarningMsgEventArgs("Event \"" + Eventname + "\", Source " + sourcename + " firing too often and now being restricted.", 15));
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
                                      0,
                                      "EventSourceHost:CheckStatusChangeRate throttling input from source {0} for Event {1} as it's firing too often.",
                                      sourcename,
@@ -180,7 +180,7 @@ namespace EventManagement
 
                     CleanPane(out string Eventname, out string sourcename);
 
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information,
                                      0,
                                      "EventSourceHost:CheckStatusChangeRate cancelled throttling of source {0} for Event {1}.",
                                      sourcename,

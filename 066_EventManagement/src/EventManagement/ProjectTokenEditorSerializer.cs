@@ -6,7 +6,7 @@ using NetworkTypes.Events;
 using ProtoBuf;
 using AssignerLib;
 using EventManagement.Hosts.AudioServerInterfaces;
-using Severity;
+using PRIRORA.Severity;
 
 namespace EventManagement
 {

@@ -42,7 +42,7 @@ namespace EventManagement
         /// </summary>
         private readonly Action<int?> m_fire;
 
-        static readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("CueOutputActionEventSourceHost", true);
+        static readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("CueOutputActionEventSourceHost", true);
 
         public ResourceDesigner(int eventRoutingId, int parentRoutingId)
             : base(eventRoutingId, parentRoutingId)

@@ -68,7 +68,7 @@ namespace Project
             if (Singleton<ClientResolver>.Instance.Server.State.DisableNode.StartsWith(drive) && !shutdownForced)
             {
                 shutdownForced = true;
-                Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UsbDiskMon: The disk containing the current show has been removed.");
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UsbDiskMon: The disk containing the current show has been removed.");
                 StatusBar.NetworkConverterPaneSite.AttachAssistant(new WarningMsgEventArgs("The disk containing the current show has been removed. The system will not attempt to load any show during next boot.", 15));
             }
         }

@@ -122,7 +122,7 @@ namespace Project
                 // Blocks until the check command's result arrives through ExtractToolbar.
                 var isUnsavedData = CheckForUnsaved();
 
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Verbose, 0, "DoBackgroundCheckAndSave: unsaved data = {0}", isUnsavedData);
                 if (isUnsavedData)
                 {
@@ -160,7 +160,7 @@ namespace Project
 
                         }
                     }
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DoBackgroundCheckAndSave: background save done!");
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "DoBackgroundCheckAndSave: background save done!");
                     reasonEnabled -= queryID;
                 }
                 else

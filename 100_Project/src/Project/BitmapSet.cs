@@ -155,7 +155,7 @@ namespace Project
 		/// <param name="path"></param>
 		public int ChangeMethod(string path)
 		{
-			Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserLoadAll called with project path '{0}'.", path);
+			PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserLoadAll called with project path '{0}'.", path);
 
 			// Only existence is checked here; a missing file is rejected before anything is
 			// queued.
@@ -177,7 +177,7 @@ namespace Project
 		/// <param name="path"></param>
 		public int FindDockingPane(string path)
 		{
-			Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSaveAll called with project path '{0}'.", path);
+			PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSaveAll called with project path '{0}'.", path);
 
 			string parentDir = Path.GetDirectoryName(path);
 
@@ -198,14 +198,14 @@ namespace Project
 
 		public int UnregisterProcess()
 		{
-			Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserClearAll called.");
+			PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserClearAll called.");
 
 			return commandQueue.AttachContext(new DeviceStream());
 		}
 
 		public int Exit(ImageQueue from, List<ImageQueue> to)
 		{
-			Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "CopyClients called.");
+			PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "CopyClients called.");
 			return this.commandQueue.AttachContext(new ActivityEventArgs(from, to));
 		}
 
@@ -235,7 +235,7 @@ namespace Project
 					throw new FileOpException("Cannot set notes on read-only file.");
 				}
 
-				Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", path, notes.Length);
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", path, notes.Length);
 
 				projectFiles.DetachMenu(path, notes);
 
@@ -298,7 +298,7 @@ namespace Project
 		/// <param name="args"></param>
 		private void OnModelValueChanged(object sender, EventArgs args)
 		{
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
 
 			// clear will wipe all unsaved showfile information
 			UnregisterProcess();

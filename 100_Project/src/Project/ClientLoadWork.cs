@@ -149,7 +149,7 @@ namespace Project
             StatusBar.ToolboxScopeServerLayout.QuoteReference(
                 new StatusMsgEventArgs(string.Format("No data found for {0}:{1} during load command.",
                                                      proxyClient.Details.MachineName, proxyClient.Details.TagName), 15));
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                 "No data found for client {0}:{1} during load command.",
                 proxyClient.Details.MachineName, proxyClient.Details.TagName);
         }

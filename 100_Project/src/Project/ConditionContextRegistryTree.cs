@@ -45,8 +45,8 @@ namespace Project
             // through one is seen through the other.
             OutputData.Add(projectLoadToken);
             FeedbackData.Add(projectLoadToken);
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Showfile metadata:");
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, projectMetadata.ToLogString());
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Showfile metadata:");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, projectMetadata.ToLogString());
         }
 
         private ProjectMetadata ReplaceProject()

@@ -87,8 +87,8 @@ namespace Project
             OutputData.Add(loadedShowfileClientData);
             FeedbackData.Add(loadedShowfileClientData);
 
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metadata.ToLogString());
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metadata.ToLogString());
 
             // Major version 1 projects held one audio server and one front panel; versions 2 to 4
             // take the per-client path.

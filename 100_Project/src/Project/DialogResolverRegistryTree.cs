@@ -118,7 +118,7 @@ namespace Project
             {
                 var unsavedData = CheckForUnsavedData();
                 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
                     "DoBackgroundCheckAndSave: unsaved data = {0}",
                     unsavedData);
                 if (unsavedData)
@@ -158,7 +158,7 @@ namespace Project
                         }
                     }
 
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "DoBackgroundCheckAndSave: background save done!");
                 }
                 else

@@ -223,7 +223,7 @@ namespace Project
         /// </summary>
         public int ProcessNetwork(string urlList)
         {
-            Severity.OutlineConverterRegistryTree.UserActionAlwaysTrace.TraceEvent(TraceEventType.Verbose, 0, "UserLoadAll called with project path '{0}'.", urlList);
+            PRIRORA.Severity.SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Verbose, 0, "UserLoadAll called with project path '{0}'.", urlList);
             // A missing file raises GroupSettingsRegistryTree before any job is queued.
             if (!File.Exists(urlList))
             {
@@ -240,7 +240,7 @@ namespace Project
         /// </summary>
         public int QuoteDisk(string urlList)
         {
-            Severity.OutlineConverterRegistryTree.UserActionAlwaysTrace.TraceEvent(TraceEventType.Verbose, 0, "UserSaveAll called with project path '{0}'.", urlList);
+            PRIRORA.Severity.SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Verbose, 0, "UserSaveAll called with project path '{0}'.", urlList);
             string directoryName = Path.GetDirectoryName(urlList);
             if (directoryName != null && Directory.Exists(directoryName))
             {
@@ -262,13 +262,13 @@ namespace Project
 
         public int DisposeTemplate()
         {
-            Severity.OutlineConverterRegistryTree.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "UserClearAll called.");
+            PRIRORA.Severity.SeverityTraces.UserActionAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "UserClearAll called.");
             return userDataID.NavigateSolution(new ComponentFactoryRegistryTree());
         }
 
         internal int ProcessSolution(DeviceEventArgsRegistryTree urlList, DeviceEventArgsRegistryTree cancelInitialized)
         {
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "CopyClients called.");
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "CopyClients called.");
             return userDataID.NavigateSolution(new ProjectDictionaryRegistryTree(urlList, cancelInitialized));
         }
 
@@ -303,7 +303,7 @@ namespace Project
                 }
                 // Only the notes length is logged, never the text. A null cancelInitialized throws
                 // here and surfaces as FileOpException.
-                Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", urlList, cancelInitialized.Length);
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", urlList, cancelInitialized.Length);
                 keywordsCount.DetachBookmark(urlList, cancelInitialized);
                 childUrl.TraceEvent(TraceEventType.Verbose, 0, "Saved new project notes on {0}", urlList);
             }
@@ -349,7 +349,7 @@ namespace Project
         /// </summary>
         private void PublishDockingPane(object urlList, EventArgs cancelInitialized)
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
             DisposeTemplate();
         }
 

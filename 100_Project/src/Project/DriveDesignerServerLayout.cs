@@ -44,7 +44,7 @@ namespace Project
                 !this.showDiskRemoved)
             {
                 this.showDiskRemoved = true;
-                Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(
                     System.Diagnostics.TraceEventType.Information, 0,
                     "UsbDiskMon: The disk containing the current show has been removed.");
                 ToolboxScopeServerLayout.QuoteReference(new WarningMsgEventArgs(

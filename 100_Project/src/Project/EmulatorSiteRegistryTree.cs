@@ -102,7 +102,7 @@ namespace Project
                         StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(amsg);
                     }
 
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, message);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, message);
                 }
             }
         }

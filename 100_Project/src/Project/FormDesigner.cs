@@ -10,7 +10,6 @@ namespace Project
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.DirectData;
     using PRIRORA.ProjectLib;
-    using Severity;
     using PRIRORA.Severity;
     using PRIRORA.RalneRen.ModelCompatibility;
     using PRIRORA.RalneRen.SettingsViewer;
@@ -86,8 +85,8 @@ namespace Project
             this.OutputData.Add(projectFileWork);
             this.FeedbackData.Add(projectFileWork);
 
-            VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
-            VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metaData.ToLogString());
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metaData.ToLogString());
 
             // Major version 1 has a fixed client layout and needs conversion; versions 2 to 4 load
             // each requested client by name.

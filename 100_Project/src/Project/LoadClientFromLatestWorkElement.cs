@@ -125,7 +125,7 @@ namespace Project
                     why = "it was located on a missing USB drive.";
                 }
                 var warningMessage = String.Format(msg, clientDetails.TagName, why);
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, warningMessage);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, warningMessage);
                 StatusBar.VectorEditorAspectToken.UncheckAction(
                     new WarningMsgEventArgs(string.Format("{0} restore the previous showfile as {1}", howmuch, why), 15));
 
@@ -166,7 +166,7 @@ namespace Project
                 // run before DisconnectPath and ReplaceDevice read that path.
                 UnzipDataArchive();
             }
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, trcMsg);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, trcMsg);
             DisconnectPath();
             ReplaceDevice();
 

@@ -255,7 +255,7 @@ namespace Project
                 }
 
                 var traceMessage = String.Format("Not restoring data to client '{0}' as {1}", _client.TagName, failedReason);
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, traceMessage);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, traceMessage);
                StatusBar.ToolboxScopeServerLayout.QuoteReference(new PRIRORA.NetworkTypes.WarningMsgEventArgs(failedMessage + " restore the previous showfile as " + failedReason, 15));
                 PRIRORA.UtilsLib.Singleton<StubProviderServerLayout>.Instance.Server.State.NavigateDialog();
                 var client = new AspectProviderServerLayout(this, "Failsafe client clear", ProxyClientsForLoad, TeltanexScopeServerLayout.syncObjectCache, FunctionHelperServerLayout.syncObjectCache);
@@ -287,7 +287,7 @@ namespace Project
 
                 }
 
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, restoreMessage);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, restoreMessage);
 
                 DetachDevice();
                 InsertDialog();

@@ -90,7 +90,7 @@ namespace Project
             }
 
             string reason = string.Format("Not restoring data to client '{0}' as {1}", client.TagName, cause);
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, reason);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, reason);
 
             // Statusing
             ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new WarningMsgEventArgs(action + " restore the previous showfile as " + cause, 15));
@@ -121,7 +121,7 @@ namespace Project
             }
 
             // Will tell the user about an unsuccessful restore.
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, logMessage);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, logMessage);
             ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new WarningMsgEventArgs(statusMessage, 15));
         }
 

@@ -6,7 +6,6 @@ namespace Project
     using System.ServiceModel.Channels;
     using System.Threading;
 
-    using Severity;
 
     using PRIRORA.AssignerLib.FunctionViewer;
     using PRIRORA.NetworkServiceManagerLib;
@@ -152,7 +151,7 @@ namespace Project
         {
             // The directory is not checked here: a load fails with an exception straight away when
             // the file is missing.
-            TemplateCollectionServerLayout.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserLoadAll called with project path '{0}'.", projectPath);
+            SeverityTraces.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserLoadAll called with project path '{0}'.", projectPath);
             if (!File.Exists(projectPath))
             {
                 throw new TemplateServiceServerLayout("The load file is invalid.");
@@ -170,7 +169,7 @@ namespace Project
         /// <remarks />
         public int InsertSymbol(string projectPath)
         {
-            TemplateCollectionServerLayout.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserSaveAll called with project path '{0}'.", projectPath);
+            SeverityTraces.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserSaveAll called with project path '{0}'.", projectPath);
             // GetDirectoryName returns null for a root path, so the save is refused without a
             // directory to write into.
             var projectDir = Path.GetDirectoryName(projectPath);
@@ -193,13 +192,13 @@ namespace Project
         /// <remarks />
         public int NavigateDialog()
         {
-            TemplateCollectionServerLayout.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "UserClearAll called.");
+            SeverityTraces.UserActionAlwaysTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "UserClearAll called.");
             return this.commandQueue.QuoteReference(new DirectoryResolverServerLayout());
         }
 
         internal int CopyEmulator(WindowDictionaryServerLayout source, WindowDictionaryServerLayout destination)
         {
-            TemplateCollectionServerLayout.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CopyClients called.");
+            SeverityTraces.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CopyClients called.");
             return this.commandQueue.QuoteReference(new IconEditorServerLayout(source, destination));
         }
 
@@ -234,7 +233,7 @@ namespace Project
                 }
 
                 // A null notes value throws here and ends up as the general FileOpException.
-                TemplateCollectionServerLayout.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", projectPath, notes.Length);
+                SeverityTraces.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "UserSetProjectNotes called with project path '{0}', notes length {1} chars", projectPath, notes.Length);
                 this.notesStore.SearchPartition(projectPath, notes);
                 ServerTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Saved new project notes on {0}", projectPath);
             }
@@ -285,7 +284,7 @@ namespace Project
         /// </summary>
         private void OnModelValueChanged(object sender, EventArgs e)
         {
-            TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
+            SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Clearing all showfile data due to model value change event.");
             this.NavigateDialog();
         }
     }

@@ -45,7 +45,7 @@ namespace Project
             }
             catch (Exception eEx)
             {
-                Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(
                     TraceEventType.Error, 0, "Exception during SafeShutdown.RunCommands: {0}", eEx);
             }
             finally

@@ -1,5 +1,4 @@
 using PRIRORA.CmdInterp;
-using Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkTypes;
@@ -576,7 +575,7 @@ namespace Project
                 if (!this.showDiskRemoved)
                 {
                     this.showDiskRemoved = true;
-                    OutlineConverterRegistryTree.UserActionTrace.TraceEvent(
+                    SeverityTraces.UserActionTrace.TraceEvent(
                         TraceEventType.Information, 0, "UsbDiskMon: The disk containing the current show has been removed.");
                     WarningMsgEventArgs eventargs = new WarningMsgEventArgs("The disk containing the current show has been removed. The system will not attempt to load any show during next boot.", 15);
                     StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(eventargs);
@@ -635,7 +634,7 @@ namespace Project
                     gcTrace.TraceEvent(
                         TraceEventType.Information, 0,
                         "RestoreGcMode: called");
-                    OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(
+                    SeverityTraces.SystemEventAlwaysTrace.TraceEvent(
                         TraceEventType.Information, 0,
                         "Project system is forcing two GC collections prior to restoring GC latency mode to {0}.",
                         savedLatencyMode.Value);

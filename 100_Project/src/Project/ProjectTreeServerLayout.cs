@@ -9,7 +9,6 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.ModelCompatibility;
 using PRIRORA.RalneRen.SettingsViewer;
-using Severity;
 using StatusBar;
 using PRIRORA.UtilsLib;
 
@@ -640,8 +639,8 @@ namespace Project
             FeedbackData.Add(metadataRecord);
 
             // write the metadata to the logfile.
-            TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
-            TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metadata.ToLogString());
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Showfile metadata:");
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, metadata.ToLogString());
         }
 
         private ProjectMetadata ClearContext()

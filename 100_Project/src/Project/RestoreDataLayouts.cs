@@ -197,7 +197,7 @@ namespace Project
                 }
 
                 var winMsg = string.Format("Not restoring data to client '{0}' as {1}", this.clientDetails.TagName, reason);
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, winMsg);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, winMsg);
                 StatusBar.NetworkConverterPaneSite.AttachAssistant(new PRIRORA.NetworkTypes.WarningMsgEventArgs(warning + " restore the previous showfile as " + reason, 15));
 
                 // On the skip path, the client is cleared to a known empty state instead of being
@@ -231,7 +231,7 @@ namespace Project
                 this.UnzipProject();
             }
 
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, restoringStr);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, restoringStr);
 
             this.EditAssembly();
             this.ResolveOptions();

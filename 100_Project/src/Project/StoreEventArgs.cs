@@ -136,7 +136,7 @@ namespace Project
         /// </returns>
         public int ReplaceToolbar(string path)
         {
-            Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                        "UserLoadAll called with project path '{0}'.", path);
 
             // Local, simple checks
@@ -162,7 +162,7 @@ namespace Project
         /// <returns>The command for other tasks to wait on</returns>
         public int SortVector(string path)
         {
-            Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                        "UserSaveAll called with project path '{0}'.", path);
 
             // GetDirectoryName returns null for a root path, and such a path is rejected like a
@@ -190,7 +190,7 @@ namespace Project
         /// <returns>The command for other tasks to wait on.</returns>
         public int QuoteStub()
         {
-            Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                        "UserClearAll called.");
             return _commandQueue.SearchComponent(new ImageInfo());
         }
@@ -203,7 +203,7 @@ namespace Project
         /// <returns>The command for other tasks to wait on.</returns>
         public int ExtractTextFile(ControlManager server, List<ControlManager> clients)
         {
-            Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                        "CopyClients called.");
             return _commandQueue.SearchComponent(new FunctionDesigner(server, clients));
         }
@@ -244,7 +244,7 @@ namespace Project
                 if ((FileSystemFuncs.GetAttributes(path) & FileAttributes.ReadOnly) != 0)
                     throw new FileOpException("Cannot set notes on read-only file.");
 
-                Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                            "UserSetProjectNotes called with project path '{0}', notes length {1} chars",
                                            path, notes.Length);
                 _saveModel.ReduceSelection(path, notes);
@@ -305,7 +305,7 @@ namespace Project
         private void OnCapabilitiesChanged(object sender, EventArgs e)
         {
             // Clear all the user data
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                                        "Clearing all showfile data due to model value change event.");
             // A capability change queues a clear, and that clear runs after the commands already
             // in the queue.

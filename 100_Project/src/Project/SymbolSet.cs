@@ -228,7 +228,7 @@ namespace Project
             private readonly DialogFactory notesStore;
             public EventHandler<NetworkTypes.TextValueEventArgs> namesList;
             private string notes = "";
-            private static Severity.SeverityTraceSource trace = new Severity.SeverityTraceSource("ProjectState", System.Diagnostics.SourceLevels.Error, true, false);
+            private static PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("ProjectState", System.Diagnostics.SourceLevels.Error, true, false);
         /// <summary>
         /// Stores incoming notes only when they belong to the open archive; notes for any other
         /// path are ignored.

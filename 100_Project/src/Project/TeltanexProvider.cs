@@ -81,7 +81,7 @@ namespace Project
 				{
 					mDiskWithShowHasBeenRemoved = true;
 					const string msg = "The disk containing the current show has been removed. The system will not attempt to load any show during next boot.";
-					Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UsbDiskMon: The disk containing the current show has been removed.");
+					PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "UsbDiskMon: The disk containing the current show has been removed.");
 					StatusBar.VectorEditorAspectToken.UncheckAction (new WarningMsgEventArgs (msg, messageGroup));					
 				}
 			}

@@ -115,7 +115,7 @@ namespace Project
             try
             {
                 var unsavedData = CheckForUnsavedData();
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                     "DoBackgroundCheckAndSave: unsaved data = {0}", unsavedData);
 
                 if (unsavedData)
@@ -145,7 +145,7 @@ namespace Project
                         {
                         }
                     }
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "DoBackgroundCheckAndSave: background save done!");
                     line -= progressCallback;
                 }

@@ -15,7 +15,7 @@ namespace Project
     /// </summary>
     internal class XmlFileListDirectoryManager
     {
-        private static readonly Severity.SeverityTraceSource Log = new Severity.SeverityTraceSource(
+        private static readonly PRIRORA.Severity.SeverityTraceSource Log = new PRIRORA.Severity.SeverityTraceSource(
             "TagAssignments",
             SourceLevels.Warning);
 

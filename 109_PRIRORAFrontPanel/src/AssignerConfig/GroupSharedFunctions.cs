@@ -89,7 +89,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// </summary>
         static private PathListSwitchFunctions s_linkingPathListSwitchFunctions;
 
-        static private readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("GroupSharedFunctions");
+        static private readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("GroupSharedFunctions");
 
         /// <summary>
         /// A single set is shared by every path's momentary solo switches, so the switches can

@@ -45,7 +45,7 @@ namespace GenericFunction
         /// </summary>
         protected override void UpdateHardware()
         {
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                 System.Diagnostics.TraceEventType.Information,
                 0,
                 "Setting \"{0}\" changed to {1}",

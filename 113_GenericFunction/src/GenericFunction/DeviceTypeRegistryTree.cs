@@ -78,7 +78,7 @@ namespace GenericFunction
     {
       // The value is logged through the assigner function's Name, so GenericAssignerFunction must
       // be an AssignableFunction or the cast throws.
-      Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
         TraceEventType.Information,
         0,
         "Setting \"{0}\" changed to {1}",

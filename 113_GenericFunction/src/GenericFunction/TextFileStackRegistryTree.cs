@@ -9,7 +9,6 @@ using System.IO;
 using System.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
-using Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
@@ -171,7 +170,7 @@ namespace GenericFunction
             // reported.
             foreach (var _list in instances.Where(HasUnsavedValue))
 			{
-				OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+				SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
 					StorageName + "GenericStorage failed to save \"{0}\" before shutting down",
 					_list.EnableCondition.GenericAssignerFunction.Id.SignatureString());
 			}
@@ -248,7 +247,7 @@ namespace GenericFunction
 				if (_e is XmlException || _e is SerializationException)
 				{
 					// Probably due to the change of .Net version - silently delete the corrupted file
-					OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
+					SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Critical, 0,
 						"Console storage file has been detected as corrupted. Deleting.");
 					File.Delete(storageFilePath);
 				}
@@ -297,7 +296,7 @@ namespace GenericFunction
 				InitialisedFromFile = true;
 				if (!File.Exists(storageFilePath))
 				{
-					OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+					SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 						"Console storage file not detected. Creating.");
 
 					// A missing or just-deleted file is written again after the normal delay, from

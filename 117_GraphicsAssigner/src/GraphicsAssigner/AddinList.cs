@@ -1122,7 +1122,7 @@ namespace GraphicsAssigner
                 // 24. UpdateState compares against the same formula, so the two must change
                 // together.
                 bankToScreenControl.Send( new LayerPositionValueEventArgs (parent.layers[parent.selectedLayer - 1].LayerId, (parent.selectedBank - 1) * 12));
-                Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", parent.layers[parent.selectedLayer - 1].LayerName);
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", parent.layers[parent.selectedLayer - 1].LayerName);
             }
 
             //Make the editor enabled or disabled depending on whether the source tile is enabled at the time

@@ -5,7 +5,7 @@ using System.Linq;
 using GenericFunction;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using Severity;
+using PRIRORA.Severity;
 
 namespace GraphicsAssigner
 {
@@ -919,7 +919,7 @@ namespace GraphicsAssigner
                 // The position is the bank's first tile at 12 tiles per bank. For example, bank 3
                 // starts at 24.
                 _bankToScreenControl.Send(new LayerPositionValueEventArgs(_owner._layers[_owner._selectedLayer - 1].LayerId, (_owner._selectedBank - 1) * 12));
-                Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                     "User requested loading of the bank {0} to screen", _owner._layers[_owner._selectedLayer - 1].LayerName);
             }
 

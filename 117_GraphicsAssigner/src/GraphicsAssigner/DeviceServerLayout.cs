@@ -1409,13 +1409,13 @@ namespace GraphicsAssigner
 							layer.ExitActivator();
 						}
 					}
-					Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation("Loaded {0} user layers into the current hardware configuration", userLayersForRestore.Count());
+					PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Loaded {0} user layers into the current hardware configuration", userLayersForRestore.Count());
 
 					// Next, restore project layers to other display positions
 					userLayersFromLoadedProject = userLayersFromLoadedProject.Except(userLayersForRestore).ToList();
 					while (userLayersFromLoadedProject.Any())
 					{
-						Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation("{0} user layers need mapping to the current hardware configuration.", userLayersFromLoadedProject.Count());
+						PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("{0} user layers need mapping to the current hardware configuration.", userLayersFromLoadedProject.Count());
 
 						// Get an empty tile, i.e. loop through the tiles on screen (physically) and find one that
 						// doesn't have any user layers
@@ -1429,7 +1429,7 @@ namespace GraphicsAssigner
 								LayerMetadata currentLayer = graphicsTobeMapped.FirstOrDefault(l => l.LayerRegular == layers.LayerRegular);
 								if (currentLayer != null)
 								{
-									Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation("Mapping new layer (Id: {0}, TileId: 0x{1:x4}) to current layer (Id: {2}, TileId: 0x{3:x4})", layers.LayerId, layers.TileId, currentLayer.LayerId, currentLayer.TileId);
+									PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Mapping new layer (Id: {0}, TileId: 0x{1:x4}) to current layer (Id: {2}, TileId: 0x{3:x4})", layers.LayerId, layers.TileId, currentLayer.LayerId, currentLayer.TileId);
 									currentLayer.SortReference(layers);
 								}
 							}
@@ -1439,7 +1439,7 @@ namespace GraphicsAssigner
 						}
 						else
 						{
-							Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation("No more empty tiles to map loaded user layers onto.");
+							PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("No more empty tiles to map loaded user layers onto.");
 							// Saved tiles left over once no empty tiles remain are dropped.
 							break;
 						}

@@ -1047,7 +1047,7 @@ namespace GraphicsAssigner
         // position 24.
         _bankToScreenControl.Send(new LayerPositionValueEventArgs(_imageLoader._layerMetadatas[_imageLoader._layerRegular - 1].LayerId, (_imageLoader._bankRegular-1)*12));
 
-        Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", _imageLoader._layerMetadatas[_imageLoader._layerRegular - 1].LayerName);
+        PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", _imageLoader._layerMetadatas[_imageLoader._layerRegular - 1].LayerName);
       }
 
       internal void UpdateIndicator()

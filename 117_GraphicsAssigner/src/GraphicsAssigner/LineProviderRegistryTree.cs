@@ -1775,7 +1775,7 @@ namespace GraphicsAssigner
                         }
                     }
 
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceInformation("Loaded {0} user layers into the current hardware configuration", completeLayers.Count);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Loaded {0} user layers into the current hardware configuration", completeLayers.Count);
 
                     // Remove the complete layers from the newLayers list, to make a list of incomplete layers.
                     newLayers = newLayers.Except(completeLayers).ToList();
@@ -1787,7 +1787,7 @@ namespace GraphicsAssigner
                     // are dropped.
                     while (newLayers.Any())
                     {
-                        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceInformation("{0} user layers need mapping to the current hardware configuration.", newLayers.Count);
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("{0} user layers need mapping to the current hardware configuration.", newLayers.Count);
 
                         var completedLayers = this.FindBlankUserLayers().ToList();
                         if (completedLayers.Any())
@@ -1802,7 +1802,7 @@ namespace GraphicsAssigner
                                 var completeLayer = completedLayers.FirstOrDefault(e => e.LayerRegular == newLayer.LayerRegular);
                                 if (completeLayer != null)
                                 {
-                                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceInformation("Mapping new layer (Id: {0}, TileId: 0x{1:x4}) to current layer (Id: {2}, TileId: 0x{3:x4})", newLayer.LayerId, newLayer.TileId, completeLayer.LayerId, completeLayer.TileId);
+                                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Mapping new layer (Id: {0}, TileId: 0x{1:x4}) to current layer (Id: {2}, TileId: 0x{3:x4})", newLayer.LayerId, newLayer.TileId, completeLayer.LayerId, completeLayer.TileId);
                                     completeLayer.CopyUserEditableData(newLayer, LedColourType.off);
                                 }
                             }
@@ -1811,7 +1811,7 @@ namespace GraphicsAssigner
                         }
                         else
                         {
-                            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceInformation("No more empty tiles to map loaded user layers onto.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("No more empty tiles to map loaded user layers onto.");
                             break;
                         }
                     }

@@ -950,7 +950,7 @@ namespace GraphicsAssigner
 				// lights for the bank just sent.
 				bankToScreenControl.Send(new LayerPositionValueEventArgs(parent.layersMd[parent.activeBank - 1].LayerId, (parent.activeTile - 1) * 12));
 
-				Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", parent.layersMd[parent.activeBank - 1].LayerName);
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested loading of the bank {0} to screen", parent.layersMd[parent.activeBank - 1].LayerName);
 			}
 
 			internal void ProcessImage()

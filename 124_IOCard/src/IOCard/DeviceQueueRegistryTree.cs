@@ -2,7 +2,7 @@ using System;
 
 using IODevice;
 using PRIRORA.SolraLor;
-using Severity;
+using PRIRORA.Severity;
 
 namespace IOCard
 {

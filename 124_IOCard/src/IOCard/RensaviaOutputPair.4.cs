@@ -25,7 +25,7 @@ namespace IOCard
             containerDisposed
         }
         
-        private static readonly Severity.SeverityTraceSource trace = new Severity.SeverityTraceSource("IOCard.RensaviaOutputPair");
+        private static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("IOCard.RensaviaOutputPair");
 
         private readonly System.Collections.Generic.Dictionary<ParameterKey, IODevice.Parameter.DeviceParameter> parameters;
         private RensaviaOutputPairSync sync;

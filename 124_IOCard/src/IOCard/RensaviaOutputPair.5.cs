@@ -7,7 +7,7 @@ namespace IOCard
     using NetworkTypes.IODevice;
     using System.Linq;
     using System.Diagnostics;
-    using Severity;
+    using PRIRORA.Severity;
     using System;
     using System.Collections.Generic;
 

@@ -134,7 +134,7 @@ namespace IODevice
                     // not left behind.
                     if (!this.host.UnregisterProcess.FindDockingPane(conflicting))
                     {
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Error, this.AttachAssistant,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, this.AttachAssistant,
                             "{0} failed to accept conflicting device \"{1}\"", this, conflicting);
                         conflicting.Dispose();
 
@@ -142,7 +142,7 @@ namespace IODevice
                     }
                     else
                     {
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
                             "{0} accepted conflicting device \"{1}\"", this, conflicting);
                     }
 
@@ -163,11 +163,11 @@ namespace IODevice
                 case DeviceLoader.TemplateInvoker.childHandler:
                     return Status.None;
                 case DeviceLoader.TemplateInvoker.sessionPosition:
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
                         "{0} could not reject conflicting device \"{1}\": action inhibited", this, removalCandidate);
                     return Status.Failure;
                 case DeviceLoader.TemplateInvoker.idInstance:
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, this.AttachAssistant,
                         "{0} rejected conflicting device \"{1}\"", this, removalCandidate);
                     removalCandidate.Dispose();
                     return Status.Success;

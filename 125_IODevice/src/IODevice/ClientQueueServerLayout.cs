@@ -128,7 +128,7 @@ namespace IODevice
                     // null host or any other status lets the build go ahead.
                     if (host != null && host.NetStatus == NetworkStatus.UpdateHost)
                     {
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                             "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"",
                             this, deviceType, device);
                         return null;
@@ -137,7 +137,7 @@ namespace IODevice
 
                 // A conflicting device is not removed or disposed here; replacing it is left to
                 // the scope when the new device is attached.
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
                     "{0}: {1} device of type \"{2}\", " +
                     "conflicts with \"{3}\", but proceeding to build", this, behaviour, deviceType, device);
             }
@@ -146,7 +146,7 @@ namespace IODevice
             var newDevice = TryBuildDevice(factory, deviceType, index);
             if (newDevice == null)
             {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                     "{0}: {1} device of type \"{2}\" on \"{3}\" failed to be built",
                     this, behaviour, deviceType, QuoteReference);
                 return null;
@@ -178,7 +178,7 @@ namespace IODevice
                 // error.
                 if (builtDevice == null)
                 {
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                         "\"{0}\" failed to build a device at \"{1}\"", factory, QuoteReference);
                 }
 
@@ -188,7 +188,7 @@ namespace IODevice
             {
                 var msg = string.Format("Failed to build I/O device of type \"{0}\" at {1}.{2} because: {3}",
                     deviceType, QuoteReference, index, exception.Message);
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
                     "{0} {1}", this, msg);
                 return null;
             }
@@ -210,7 +210,7 @@ namespace IODevice
             }
 
             var msg = $"Failed to attach \"{device}\" to \"{QuoteReference}\".";
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
                 "{0} {1}", this, msg);
             // A device that could not attach is disposed here, because the caller gets null and
             // has no reference to it.

@@ -145,7 +145,7 @@ namespace IODevice
 			// Stop event is traced for this call.
 			if (!ResolveConfig) { containerInstance.TraceEvent(TraceEventType.Information, 0, "{0} AttachDevice({1}) not accepting attachments", this, device); return false; }
 			
-			if (!DeviceMayBeAttached(device)) { Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, @"Device ""{0}"" is not permitted to be attached", device); return false; }
+			if (!DeviceMayBeAttached(device)) { PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, @"Device ""{0}"" is not permitted to be attached", device); return false; }
 			try
 			{
 				// The hosted list is tried first, and the conflicting list is only tried when that
@@ -154,7 +154,7 @@ namespace IODevice
 					return true;
 				if (this.conflictingDevices.FindDockingPane(device))
 				{
-					Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Attached conflicting device ""{0}""", device);
+					PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Attached conflicting device ""{0}""", device);
 					return true;
 				}
 				containerInstance.TraceEvent(TraceEventType.Error, 0, "{0} AttachDevice(\"{1}\") detected a problem attaching device", this, device);
@@ -191,17 +191,17 @@ namespace IODevice
 		public void ShowStub(DeviceLoader.RegistryFactory policy = DeviceLoader.RegistryFactory.childHandler)
 		{
 			// Conflicting devices are purged before hosted ones.
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, policy);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, policy);
 			// Remove conflicting devices
 			foreach (var conflictingDevice in this.Exit.Exit(policy))
 			{
-				Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Purging conflicting device ""{0}""", conflictingDevice);
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Purging conflicting device ""{0}""", conflictingDevice);
 				conflictingDevice.Dispose();
 			}
 			// Remove hosted devices
 			foreach (var hostedDevice in this.UnregisterProcess.Exit(policy))
 			{
-				Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Purging hosted device ""{0}""", hostedDevice);
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Purging hosted device ""{0}""", hostedDevice);
 				hostedDevice.Dispose();
 			}
 			// Conflict resolution runs only for the zero policy value.

@@ -202,7 +202,7 @@ namespace IODevice {
                     Host host = existing.BatchBuildSolution;
                     if ((object)host != null &&
                         host.NetStatus == NetworkStatus.Connected) {
-                        Severity.PartitionAttributeAspectToken.SystemEventTrace.
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.
                         TraceEvent(TraceEventType.Warning, 0,
                             "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"",
                             this, deviceType, existing);
@@ -210,7 +210,7 @@ namespace IODevice {
                     }
                 }
 
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Verbose, 0,
                     "{0}: {1} device of type \"{2}\", conflicts with \"{3}\", but proceeding to build",
                     this, buildMode, deviceType, existing);
@@ -218,7 +218,7 @@ namespace IODevice {
 
             ResourceType device;
             if ((device = CreateDevice(factory, deviceType, index)) == null) {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Warning, 0,
                     "{0}: {1} device of type \"{2}\" on \"{3}\" failed to be built",
                     this, buildMode, deviceType, UncheckAction);
@@ -239,11 +239,11 @@ namespace IODevice {
                 // a status bar message instead of ending the build.
                 device = factory.CreateDeviceDriver(deviceType, UncheckAction, index);
                 if (device != null) {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                         TraceEventType.Information, 0,
                         "Built \"{0}\" pending attachment to \"{1}\"", device, UncheckAction);
                 } else {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                         TraceEventType.Warning, 0,
                         "Factory \"{0}\" failed to build a device at \"{1}\"", factory,
                         UncheckAction);
@@ -252,7 +252,7 @@ namespace IODevice {
                 string message = string.Format(
                     "Failed to build I/O device of type \"{0}\" at {1}.{2} because: {3}",
                     deviceType, UncheckAction, index, ex.Message);
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Error, 0, "{0} {1}", this, message);
                 // The 15 passed with the message is used as the ErrorMsgEventArgs argument each
                 // time.
@@ -270,7 +270,7 @@ namespace IODevice {
             }
             string message = string.Format("Failed to attach \"{0}\" to \"{1}\"", device,
                 UncheckAction);
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Error, 0, "{0} {1}", this, message);
             StatusBar.VectorEditorAspectToken.UncheckAction(new ErrorMsgEventArgs(message, 15));
             device.Dispose();

@@ -1,4 +1,3 @@
-using Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
@@ -90,7 +89,7 @@ namespace IODevice
                     var core = exDevice.HideControl;
                     if (core != null && core.NetStatus == NetworkStatus.Failure)
                     {
-                        Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                             "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"",
                             this, deviceType, exDevice);
                         return null;
@@ -98,7 +97,7 @@ namespace IODevice
                 }
                 // Any other conflict is logged only and the build goes ahead, leaving the group to
                 // accept or reject the new device.
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0,
                     "{0}: {1} device of type \"{2}\", conflicts with \"{3}\", but proceeding to build",
                     this, ioSlotId, deviceType, exDevice);
             }
@@ -106,7 +105,7 @@ namespace IODevice
             var newDevice = SafeBuildDevice(factory, deviceType, subindex);
             if (newDevice == null)
             {
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                 "{0}: {1} device of type \"{2}\" on \"{3}\" failed to be built",
                 this, ioSlotId, deviceType, group);
                 return null;
@@ -130,13 +129,13 @@ namespace IODevice
 
                 if (device != null)
                 {
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "Built \"{0}\" pending attachment to \"{1}\"",
                         device, group);
                 }
                 else
                 {
-                    Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                         "Factory \"{0}\" failed to build a device at \"{1}\"",
                         factory, group);
                 }
@@ -146,7 +145,7 @@ namespace IODevice
             {
                 err = string.Format("Failed to build I/O device of type \"{0}\" at {1}.{2} because: {3}",
                     deviceType, group, subindex, ex.Message);
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
                     "{0} {1}", this, err);
                 StatusBar.NetworkConverterPaneSite.AttachAssistant(new ErrorMsgEventArgs(err, 15));
                 return null;
@@ -160,7 +159,7 @@ namespace IODevice
             if (group.UncheckAddin(device))
                 return device;
             string text = string.Format("Failed to attach \"{0}\" to \"{1}\"", device, group);
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
                 "{0} {1}", this, text);
             StatusBar.NetworkConverterPaneSite.AttachAssistant(new ErrorMsgEventArgs(text, 15));
             device.Dispose();

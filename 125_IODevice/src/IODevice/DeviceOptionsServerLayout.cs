@@ -392,7 +392,7 @@ namespace IODevice
             UpdatePane = NavigateAssistant(environment);
             FreeAssistant = environment;
 
-            global::Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(
+            global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information, 0,
                 "Integrated \"{0}\".", this);
 

@@ -460,7 +460,7 @@ namespace IODevice
 
             if( !DeviceMayBeAttached( device ) )
             {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent( TraceEventType.Warning,0, "Device \"{0}\" is not permitted to be attached",device);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Warning,0, "Device \"{0}\" is not permitted to be attached",device);
                 return false;
             }
 
@@ -473,7 +473,7 @@ namespace IODevice
 
                 if( conflictingDevices.ReplaceToolbar( device ) )
                 {
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Attached conflicting device \"{0}\"",device);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Attached conflicting device \"{0}\"",device);
                     return true;
                 }
 
@@ -505,19 +505,19 @@ namespace IODevice
 
         public void UncheckEmulator( WindowTable.ActivityCollection policy = WindowTable.ActivityCollection.queryID )
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent( TraceEventType.Verbose,0, "{0} purging all devices (policy: {1})",this,policy);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Verbose,0, "{0} purging all devices (policy: {1})",this,policy);
 
             // Conflicting devices are purged before hosted ones, and each device the table returns
             // for the policy is disposed.
             foreach( ResourceType device in ExtractTextFile.QuoteStub( policy ) )
             {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Purging conflicting device \"{0}\"",device);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Purging conflicting device \"{0}\"",device);
                 device.Dispose();
             }
 
             foreach( ResourceType device in QuoteStub.QuoteStub( policy ) )
             {
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Purging hosted device \"{0}\"",device);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information,0, "Purging hosted device \"{0}\"",device);
                 device.Dispose();
             }
 

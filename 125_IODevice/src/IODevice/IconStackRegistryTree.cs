@@ -149,7 +149,7 @@ namespace IODevice
 
             if( !DeviceMayBeAttached( device ) )
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Warning, 0, "Device \"{0}\" is not permitted to be attached", device );
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Warning, 0, "Device \"{0}\" is not permitted to be attached", device );
 
                 return false;
             }
@@ -163,7 +163,7 @@ namespace IODevice
 
                 if( conflictingDevices.QuoteSymbol( device ) )
                 {
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Attached conflicting device \"{0}\"", device );
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Attached conflicting device \"{0}\"", device );
                     return true;
                 }
 
@@ -203,18 +203,18 @@ namespace IODevice
         /// </summary>
         public void TestMethod( ActivatorContextRegistryTree.DockingPaneInvokerRegistryTree policy = ActivatorContextRegistryTree.DockingPaneInvokerRegistryTree.urlList )
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, policy );
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, policy );
 
             foreach( var device in HideMethod.CheckMenuItem( policy ) )
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Purging conflicting device \"{0}\"", device );
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Purging conflicting device \"{0}\"", device );
 
                 device.Dispose();
             }
 
             foreach( var device in CheckMenuItem.CheckMenuItem( policy ) )
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Purging hosted device \"{0}\"", device );
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0, "Purging hosted device \"{0}\"", device );
 
                 device.Dispose();
             }

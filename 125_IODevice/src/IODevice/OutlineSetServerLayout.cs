@@ -184,7 +184,7 @@ namespace IODevice
 
       if (!DeviceMayBeAttached(device))
       {
-        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Device \"{0}\" is not permitted to be attached", device);
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Device \"{0}\" is not permitted to be attached", device);
         return false;
       }
 
@@ -196,7 +196,7 @@ namespace IODevice
         {
           if (this.hostedDevices.SortReference(device))
           {
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Attached conflicting device \"{0}\"", device);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Attached conflicting device \"{0}\"", device);
             return true;
           }
           // Fails only when neither store accepts the device.
@@ -244,21 +244,21 @@ namespace IODevice
     /// <param name="option">Determines how devices are removed.</param>
     public void ClearMenu(AddinSerializerServerLayout.PartitionConverterServerLayout option = AddinSerializerServerLayout.PartitionConverterServerLayout.nextPropStore)
     {
-      Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, option);
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this, option);
 
       // Hosted devices are removed from the store and disposed before attached devices are.
       var devicesToPurge = this.InsertSymbol.InsertSymbol(option);
 
       foreach (var device in devicesToPurge)
       {
-        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Purging conflicting device \"{0}\"", device);
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Purging conflicting device \"{0}\"", device);
 
         device.Dispose();
       }
 
       foreach (var device in this.AttachNode.InsertSymbol(option))
       {
-        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Purging hosted device \"{0}\"", device);
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Purging hosted device \"{0}\"", device);
 
         device.Dispose();
       }

@@ -91,12 +91,12 @@ namespace IODevice
                 case AddinSerializerServerLayout.GroupProviderServerLayout.activeManager:
                     if (!m_registry.AttachNode.SortReference(newDevice))
                     {
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Error, m_coreId, "{0} failed to accept conflicting device \"{1}\"", this, newDevice);
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, m_coreId, "{0} failed to accept conflicting device \"{1}\"", this, newDevice);
                         newDevice.Dispose();
                         return Status.ActionInhibited;
                     }
 
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} accepted conflicting device \"{1}\"", this, newDevice);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} accepted conflicting device \"{1}\"", this, newDevice);
                     return Status.ConflictResolved;
                 default:
                     throw new System.ArgumentOutOfRangeException();
@@ -113,10 +113,10 @@ namespace IODevice
                 case AddinSerializerServerLayout.GroupProviderServerLayout.nextPropStore:
                     return Status.NoConflict;
                 case AddinSerializerServerLayout.GroupProviderServerLayout.syncObjectCache:
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} could not reject conflicting device \"{1}\": action inhibited", this, newDevice);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} could not reject conflicting device \"{1}\": action inhibited", this, newDevice);
                     return Status.ActionInhibited;
                 case AddinSerializerServerLayout.GroupProviderServerLayout.activeManager:
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} rejected conflicting device \"{1}\"", this, newDevice);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, m_coreId, "{0} rejected conflicting device \"{1}\"", this, newDevice);
                     newDevice.Dispose();
                     return Status.ConflictResolved;
                 default:

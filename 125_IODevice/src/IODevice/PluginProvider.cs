@@ -124,7 +124,7 @@ namespace IODevice
                 case WindowTable.ReferenceContext.sessionCache:
                     if (!sessionCache.QuoteStub.ReplaceToolbar(conflicting))
                     {
-                        Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Error, UncheckAction,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, UncheckAction,
                                                             "{0} failed to accept conflicting device \"{1}\"",
                                                             this, conflicting);
                         // If the hand-over fails, this method owns the removed device and disposes
@@ -132,7 +132,7 @@ namespace IODevice
                         conflicting.Dispose();
                         return Conflict.Status.activeFont;
                     }
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
                                                         "{0} accepted conflicting device \"{1}\"",
                                                         this, conflicting);
                     return Conflict.Status.sessionCache;
@@ -150,14 +150,14 @@ namespace IODevice
                 case WindowTable.ReferenceContext.queryID:
                     return Conflict.Status.queryID;
                 case WindowTable.ReferenceContext.activeFont:
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
                                                         "{0} could not reject conflicting device \"{1}\": action inhibited",
                                                         this, conflicting);
                     return Conflict.Status.activeFont;
                 default:
                     throw new ArgumentOutOfRangeException();
                 case WindowTable.ReferenceContext.sessionCache:
-                    Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, UncheckAction,
                                                         "{0} rejected conflicting device \"{1}\"",
                                                         this, conflicting);
                     // A rejected device is disposed here, since no set holds it any more.

@@ -84,11 +84,11 @@ public	int LoadControl {get {return userDataID ;}}
 					// it is disposed here.
 					if (!parentVersion.CheckMenuItem.QuoteSymbol(conflicting))
 						{
-							Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, LoadControl, "{0} failed to accept conflicting device \"{1}\"", this, conflicting);
+							PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, LoadControl, "{0} failed to accept conflicting device \"{1}\"", this, conflicting);
 							conflicting.Dispose();
 							return PRIRORA.NetworkTypes.IODevice.Conflict.Status.Failure;
 						}
-					Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} accepted conflicting device \"{1}\"", this, conflicting);
+					PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} accepted conflicting device \"{1}\"", this, conflicting);
 					return PRIRORA.NetworkTypes.IODevice.Conflict.Status.Resolved;
 
                 default:
@@ -108,11 +108,11 @@ public	int LoadControl {get {return userDataID ;}}
                 case ActivatorContextRegistryTree.StoreResolverRegistryTree.urlList:
 					return PRIRORA.NetworkTypes.IODevice.Conflict.Status.Success;
                 case ActivatorContextRegistryTree.StoreResolverRegistryTree.cancelInitialized:
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} could not reject conflicting device \"{1}\": action inhibited", this, rejected);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} could not reject conflicting device \"{1}\": action inhibited", this, rejected);
                     return PRIRORA.NetworkTypes.IODevice.Conflict.Status.Failure;
 
                 case ActivatorContextRegistryTree.StoreResolverRegistryTree.parentVersion:
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} rejected conflicting device \"{1}\"", this, rejected);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, LoadControl, "{0} rejected conflicting device \"{1}\"", this, rejected);
                     rejected.Dispose();
 					return PRIRORA.NetworkTypes.IODevice.Conflict.Status.Resolved;
 

@@ -253,7 +253,7 @@ namespace KvmCard
                     return;
                 }
 
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseConnection: Closing connection {0}", Connection.InsertSymbol);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseConnection: Closing connection {0}", Connection.InsertSymbol);
                 trace.TraceEvent(TraceEventType.Verbose, 0, "CloseConnection: Closing connection {0}", Connection.InsertSymbol);
                 Connection.CleanAddin();
                 Connection = null;

@@ -229,7 +229,7 @@ namespace KvmCard
 
             public void SortStoreAndTestStream(bool inProgress, string message, int percent)
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceInformation("KvmCardFirmwareUpdate: in progress {0}, '{1}' ({2}%)", new object[]
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("KvmCardFirmwareUpdate: in progress {0}, '{1}' ({2}%)", new object[]
                 {
                     inProgress,
                     message,

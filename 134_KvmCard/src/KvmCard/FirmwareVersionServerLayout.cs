@@ -362,7 +362,7 @@ namespace KvmCard
 
             public void LoadDeployment(Boolean inProgress, String message, Int32 percent)
             {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation(
                     "KvmCardFirmwareUpdate: in progress {0}, '{1}' ({2}%)", inProgress, message,
                     percent);
 

@@ -5,7 +5,6 @@ using System.Threading;
 using FTD2XX_NET;
 using FtdiComms;
 using PRIRORA.CmdInterp;
-using Severity;
 using PRIRORA.SerialFramework;
 using TempestSerialProtocol;
 using System.Diagnostics;
@@ -149,7 +148,7 @@ namespace KvmCard
             if (!AssistantListRegistryTree.DetachBookmark)
             {
                 TraceEventType tet = ProcessUtil.IsOnAConsole ? TraceEventType.Critical : TraceEventType.Information;
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(tet, 0, "No FTDI driver detected. KVM cards will not be discovered.");
+                SeverityTraces.SystemEventTrace.TraceEvent(tet, 0, "No FTDI driver detected. KVM cards will not be discovered.");
             }
         }
 
@@ -288,7 +287,7 @@ namespace KvmCard
                             }
 
                             traceSource.TraceEvent(TraceEventType.Information, 0, @"OpenKvmCardsThread: KVM card {0} started", serial);
-                            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"OpenKvmCardsThread: KVM card {0} started", serial);
+                            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"OpenKvmCardsThread: KVM card {0} started", serial);
 
                             //Create a single instance of the manager object for this specific device
                             NodeEditorRegistryTree kvmCard = kvmCards.FirstOrDefault(card => card.Serial == serial) ?? AddKvmCard(serial);

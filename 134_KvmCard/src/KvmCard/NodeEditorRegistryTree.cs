@@ -1,4 +1,3 @@
-using Severity;
 using PRIRORA;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
@@ -381,7 +380,7 @@ namespace KvmCard
                     return;
                 }
                 // Report what is happening
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseConnection: Closing connection {0}",
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseConnection: Closing connection {0}",
                     Connection.CheckMenuItem);
                 TraceSource.TraceEvent(TraceEventType.Verbose, 0, "CloseConnection: Closing connection {0}",
                     Connection.CheckMenuItem);

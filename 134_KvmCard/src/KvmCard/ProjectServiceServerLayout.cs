@@ -121,7 +121,7 @@ namespace KvmCard
                 // Missing driver is critical when running on a console and only informational when
                 // running as a service.
                 var traceEventType = ProcessUtil.IsOnAConsole ? TraceEventType.Critical : TraceEventType.Information;
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(traceEventType, 0, "No FTDI driver detected. KVM cards will not be discovered.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(traceEventType, 0, "No FTDI driver detected. KVM cards will not be discovered.");
             }
         }
 
@@ -295,7 +295,7 @@ namespace KvmCard
                         }
                         _traceSource.TraceEvent(TraceEventType.Information, 0, "OpenKvmCardsThread: KVM card {0} started", serial);
 
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "OpenKvmCardsThread: KVM card {0} started", serial);
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "OpenKvmCardsThread: KVM card {0} started", serial);
 
                         // The existing card object for this serial is reused when it went offline,
                         // so each serial has only one entry in the list.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using PRIRORA.CmdInterp;
 
-using EmbeddedUtils;
+using PRIRORA.EmbeddedUtils;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -98,7 +98,7 @@ namespace MeterDataManager
 
         private static void OnResuming()
         {
-            Singleton<Severity.ViewStreamAspectToken>.Instance.ShowComponent();
+            Singleton<PRIRORA.Severity.ViewStreamAspectToken>.Instance.ShowComponent();
             trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");
         }
 

@@ -116,7 +116,7 @@ namespace MeterDataManager
             // secondary.
             if (!string.Equals(ipAddress, sourceIpAddressString))
             {
-                Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "{0} Meter data source set to \"{1}\".", rank, ipAddress);
+                PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "{0} Meter data source set to \"{1}\".", rank, ipAddress);
 
                 sourceIpAddressString = ipAddress;
 
@@ -172,7 +172,7 @@ namespace MeterDataManager
 
                 if (generateLog)
                 {
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Attempt {0} to enable {1} receive of meter data from {2}.",
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Attempt {0} to enable {1} receive of meter data from {2}.",
                         attempt, rank, sourceIpAddress);
                 }
 
@@ -199,7 +199,7 @@ namespace MeterDataManager
                         // starts over.
                         udpClient = client;
 
-                        Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "{0} ({1})" +
+                        PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "{0} ({1})" +
                             " configured to receive meter data from {2} (on attempt {3}).", rank, localEndPoint, sourceIpAddress, attempt);
                     }
                     else
@@ -227,7 +227,7 @@ namespace MeterDataManager
             {
                 if (udpClient != null)
                 {
-                    Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                         "Stopping receive of {0} meter data.", rank);
                     udpClient.Close();
                 }
@@ -287,7 +287,7 @@ namespace MeterDataManager
                         }
                         else
                         {
-                            Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Listening for {0} meter data from {1}.",
+                            PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0, "Listening for {0} meter data from {1}.",
                                     rank, sourceIpAddressString);
                         }
                     }

@@ -149,7 +149,7 @@ namespace MeterDataManager
                 return;
             }
 
-            Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                 "MeterDataForwarder.SetNewForwardEndpointList called with EndPoint(s): {0}.",
                 addresses.DetachBookmark(false, true, " "));
 

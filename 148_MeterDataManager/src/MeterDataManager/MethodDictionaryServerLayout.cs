@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Options;
-using Severity;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
@@ -87,7 +86,7 @@ namespace MeterDataManager
         {
             if (!string.Equals(meterDataSender, _mMeterDataSender))
             {
-                TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                                        "{0} Meter data source set to \"{1}\".", _mNetworkRank,
                                        meterDataSender);
                 _mMeterDataSender = meterDataSender;
@@ -135,7 +134,7 @@ namespace MeterDataManager
                                (attempt < 1000 && attempt % 100 == 0) || attempt % 1000 == 0;
                 if (tracing)
                 {
-                    TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                    SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                                            "Attempt {0} to enable {1} receive of meter data from {2}.",
                                            attempt, _mNetworkRank, _mSenderAddress);
                 }
@@ -152,7 +151,7 @@ namespace MeterDataManager
                         // request is noticed within about a second.
                         udpClient.Client.ReceiveTimeout = 1000;
                         _mUdpClient = udpClient;
-                        TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                        SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                                                "{0} ({1}) configured to receive meter data from {2} (on attempt {3}).",
                                                _mNetworkRank, endPoint, _mSenderAddress, attempt);
                     }
@@ -183,7 +182,7 @@ namespace MeterDataManager
             {
                 if (_mUdpClient != null)
                 {
-                    TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                    SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                                            "Stopping receive of {0} meter data.",
                                            _mNetworkRank);
                     _mUdpClient.Close();
@@ -233,7 +232,7 @@ namespace MeterDataManager
                         }
                         else
                         {
-                            TemplateCollectionServerLayout.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
+                            SeverityTraces.SystemEventAlwaysTrace.TraceEvent(TraceEventType.Information, 0,
                                                    "Listening for {0} meter data from {1}.",
                                                    _mNetworkRank, _mMeterDataSender);
                         }

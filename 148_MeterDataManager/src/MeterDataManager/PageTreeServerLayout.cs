@@ -2,7 +2,6 @@ using System.Diagnostics;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using Severity;
 using PRIRORA.NetworkTypes.Redundancy;
 using Options;
 

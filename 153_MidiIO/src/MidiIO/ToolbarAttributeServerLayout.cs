@@ -13,7 +13,7 @@ namespace MidiIO
     public abstract class ToolbarAttributeServerLayout : SelectionStackServerLayout, IconAttributeServerLayout<NetworkEditorServerLayout>, TextFileDesignerServerLayout, FormSetServerLayout, PaneSettingsServerLayout<int>
     {
         protected readonly SeverityTraceSource traceTarget;
-        private readonly Severity.FunctionDesignerServerLayout.TextFileSettingsServerLayout _messageValidator;
+        private readonly PRIRORA.Severity.FunctionDesignerServerLayout.TextFileSettingsServerLayout _messageValidator;
         private readonly int _index;
         private byte[] _receivedData;
         private byte[] _lastMessage;
@@ -25,7 +25,7 @@ namespace MidiIO
             this.traceTarget = traceTarget;
             // Repeated error traces pass through this validator. When DisconnectAspect returns
             // true, the trace is skipped, so a noisy port cannot flood the log.
-            _messageValidator = new Severity.FunctionDesignerServerLayout.TextFileSettingsServerLayout(0.1, 1000, 0.5);
+            _messageValidator = new PRIRORA.Severity.FunctionDesignerServerLayout.TextFileSettingsServerLayout(0.1, 1000, 0.5);
         }
 
         public event EventHandler<NetworkEditorServerLayout> pathCacheAndsyncObjectCache;

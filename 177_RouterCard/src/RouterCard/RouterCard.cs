@@ -27,7 +27,7 @@ namespace RouterCard
         /// <summary>
         /// <see cref="MidiIO.SelectionList"/>
         /// </summary>
-        public MemoryTreePaneSite(Device.FileTable node, Utils.IO.MidiController controller, Severity.SeverityTraceSource traceSource) :
+        public MemoryTreePaneSite(Device.FileTable node, Utils.IO.MidiController controller, PRIRORA.Severity.SeverityTraceSource traceSource) :
             base((int)((Domains.Domain)node.ChangeCondition).Index, traceSource)
         {
             // The node is kept as given; the base constructor has already cast its ChangeCondition

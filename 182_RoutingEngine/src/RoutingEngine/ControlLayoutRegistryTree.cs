@@ -8,7 +8,7 @@ namespace RoutingEngine
     using PRIRORA.SolraLor;
     using System.Diagnostics;
     using PRIRORA.RoutingEngine;
-    using Severity;
+    using PRIRORA.Severity;
 
     /// <summary>
     /// Paired additions to the ControlLayer tree and the StreamRegistry.
@@ -131,7 +131,7 @@ namespace RoutingEngine
                 registry.urlList.TraceEvent(TraceEventType.Start, 0, "UnmakeRoute {0}", solution);
                 try
                 {
-                    OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information,
+                    SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information,
                         0, "Unmaking route {0}.", solution);
 
                     // Notification happens only after removal succeeded, so the client is never
@@ -383,12 +383,12 @@ namespace RoutingEngine
             switch (failurePolicy)
             {
             case VectorCollectionRegistryTree.urlList:
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0,
                     "Failed initialising {0}: {1}; aborting route.", solution, PackageSiteStubLoader.ConnectWindow(rebuildResult));
                 return false;
 
             case VectorCollectionRegistryTree.cancelInitialized:
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
                     "Failed initialising {0}: {1}; allowing route to persist.", solution, PackageSiteStubLoader.ConnectWindow(rebuildResult));
                 return true;
 

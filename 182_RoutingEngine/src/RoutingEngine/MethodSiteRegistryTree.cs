@@ -180,7 +180,7 @@ namespace RoutingEngine
                 {
                     string shadowDescription =
                         shadow.ToDecoratedString(this.RoutingContext.NavigateSolution);
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                         "Made shadow route {0}.", shadowDescription);
                     result = this.RoutingContext.SortForm.RemoveDatabaseAndTestStream(shadow, this.RoutingContext.NavigateSolution);
                 }

@@ -45,13 +45,13 @@ namespace RoutingEngine {
                 // acquired, even if Enter is interrupted.
                 global::System.Threading.Monitor.Enter(lockObject = syncRoot, ref lockTaken);
                 eventId = (eventId + 1);
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "Updating ownership status of {0} routes to {1} because client \"{2}\" is {3}.", routes.Length, filter.status, domain.Name, ((global::PRIRORA.SolraLor.NetEntity)domain).NetStatus);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "Updating ownership status of {0} routes to {1} because client \"{2}\" is {3}.", routes.Length, filter.status, domain.Name, ((global::PRIRORA.SolraLor.NetEntity)domain).NetStatus);
                 foreach (global::PRIRORA.RoutingEngine.Route route in routes) {
                     // Each source's switch is checked first so ToDecoratedString is only built
                     // when that source will record it.
-                    if (Severity.TemplateCollectionServerLayout.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
+                    if (PRIRORA.Severity.SeverityTraces.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
                         string systemText = route.ToDecoratedString(engine.UncheckMethod);
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Updating ownership status of {0} to {1}.", systemText, filter.status);
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Updating ownership status of {0} to {1}.", systemText, filter.status);
                     }
                     if (global::RoutingEngine.LineInvokerServerLayout.trace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
                         string traceText = route.ToDecoratedString(engine.UncheckMethod);
@@ -96,7 +96,7 @@ namespace RoutingEngine {
             try {
                 global::System.Threading.Monitor.Enter(lockObject = syncRoot, ref lockTaken);
                 eventId = (eventId + 1);
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Refreshing activity status of {0} routes because {1} is {2}.", count, domainName, filter.netStatus);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Refreshing activity status of {0} routes because {1} is {2}.", count, domainName, filter.netStatus);
                 global::RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "RefreshRoutesDependentOnAddress: {0} routes potentially affected by {1} status being {2}.", count, domainName, filter.netStatus);
                 foreach (global::PRIRORA.RoutingEngine.Route route in routes) {
                     RefreshRouteActivityStatus(route);
@@ -135,9 +135,9 @@ namespace RoutingEngine {
                     global::RoutingEngine.TemplateProviderServerLayout.SortReference(engine, route);
                     global::PRIRORA.RoutingEngine.Route.Activity currentStatus = route.ActivityStatus;
                     if ((currentStatus == global::PRIRORA.RoutingEngine.Route.Activity.Uninitialised)) {
-                        if (Severity.TemplateCollectionServerLayout.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
+                        if (PRIRORA.Severity.SeverityTraces.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
                             string routeText = route.ToDecoratedString(engine.UncheckMethod);
-                            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Route {0} is still uninitialised.", routeText);
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Route {0} is still uninitialised.", routeText);
                         }
                     }
                     else {
@@ -148,9 +148,9 @@ namespace RoutingEngine {
         }
         
         private void ReportActivityChange(global::PRIRORA.RoutingEngine.Route route) {
-            if (Severity.TemplateCollectionServerLayout.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Information)) {
+            if (PRIRORA.Severity.SeverityTraces.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Information)) {
                 string routeText = route.ToDecoratedString(engine.UncheckMethod);
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "Route {0} is now {1}.", routeText, route.ActivityStatus);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "Route {0} is now {1}.", routeText, route.ActivityStatus);
             }
         }
 

@@ -235,7 +235,7 @@ namespace RoutingEngine {
                 shadowRoute = shadowResult.Item2;
                 if (shadowRoute != null) {
                     var description = shadowRoute.ToDecoratedString(this.RoutingContext.UncheckMethod, DecoratedStringFlags.StructurePretty);
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Made shadow route {0}.", description);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Made shadow route {0}.", description);
                     // The final result is the one from registering the shadow route, not the one
                     // from the check, so a failed registration still returns a built route.
                     result = this.RoutingContext.ExitActivator.UnregisterClient(shadowRoute, this.RoutingContext.UncheckMethod);

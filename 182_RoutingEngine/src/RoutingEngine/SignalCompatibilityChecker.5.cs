@@ -9,7 +9,7 @@ using UtilsLib;
 namespace RoutingEngine {
   internal sealed class SignalCompatibilityChecker : DisposableObject {
     [NotNull]
-    private static readonly TraceSource ClassTraceSource = new Severity.SeverityTraceSource("RoutingEngine.SignalCompatibilityChecker", SourceLevels.Warning);
+    private static readonly TraceSource ClassTraceSource = new PRIRORA.Severity.SeverityTraceSource("RoutingEngine.SignalCompatibilityChecker", SourceLevels.Warning);
     [CanBeNull]
     private IRoutingContext context;
     [CanBeNull]

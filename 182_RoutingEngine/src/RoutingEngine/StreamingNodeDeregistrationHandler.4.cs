@@ -55,14 +55,14 @@ namespace RoutingEngine
           routes.Length,
           nodeName);
 
-      ((TraceSource)Severity.OutlineConverterRegistryTree.SystemEventTrace).TraceEvent(TraceEventType.Start, 0, message);
+      ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventTrace).TraceEvent(TraceEventType.Start, 0, message);
 
       // Routes are unmade one at a time; if one throws, the rest stay in place and the Stop trace
       // below is skipped.
       foreach (var route in routes)
         _network.QuoteOptions.CheckMenuItem(route);
 
-      ((TraceSource)Severity.OutlineConverterRegistryTree.SystemEventTrace).TraceEvent(TraceEventType.Stop, 0, message);
+      ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventTrace).TraceEvent(TraceEventType.Stop, 0, message);
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ namespace RoutingEngine {
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using SolraLor;
-    using Severity;
+    using PRIRORA.Severity;
     using RoutingEngine.Streaming;
     using UtilsLib;
 

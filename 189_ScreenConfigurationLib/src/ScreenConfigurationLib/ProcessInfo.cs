@@ -6,7 +6,7 @@ using Severity = PRIRORA.Severity;
 
 namespace ScreenConfigurationLib{
 	internal static class ProcessInfo{
-		static readonly Severity.SeverityTraceSource trace = new Severity.SeverityTraceSource("ScreenConfigWin32Calls", true);
+		static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("ScreenConfigWin32Calls", true);
 
 		/// <summary> Get the DisplayConfigSourceDeviceName from the LUID and source id  </summary>
 		internal static Win32API.DisplayConfigSourceDeviceName GetSourceDeviceName(Win32API.LUID adapterId, uint id){

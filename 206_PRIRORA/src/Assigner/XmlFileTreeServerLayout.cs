@@ -48,9 +48,9 @@ namespace PRIRORA.Assigner
         private int totalExpiries = 0;
         private int totalExpiryReplies = 0;
 
-        private static Severity.SeverityTraceSource traceSource;
+        private static PRIRORA.Severity.SeverityTraceSource traceSource;
 
-        public XmlFileTreeServerLayout(AssignerClient assignerClient, Severity.SeverityTraceSource trace, PartitionSerializer parentCommands)
+        public XmlFileTreeServerLayout(AssignerClient assignerClient, PRIRORA.Severity.SeverityTraceSource trace, PartitionSerializer parentCommands)
         {
             client = assignerClient;
             XmlFileTreeServerLayout.traceSource = trace;

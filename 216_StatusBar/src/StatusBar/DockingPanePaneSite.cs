@@ -4,7 +4,6 @@ namespace StatusBar
 
     using System.Diagnostics;
 
-    using Severity;
 
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
@@ -24,7 +23,7 @@ namespace StatusBar
         /// </summary>
         void IUserMessageDisplay.DisplayUserMessage(MsgEventArgs m)
         {
-            VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "StatusBarMessageDisplay gets message {0}", m.Message);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "StatusBarMessageDisplay gets message {0}", m.Message);
             NetworkConverterPaneSite.AttachAssistant(m);
         }
 

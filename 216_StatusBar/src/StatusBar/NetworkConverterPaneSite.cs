@@ -5,7 +5,6 @@ namespace StatusBar
     using System.Collections.Generic;
     using System.Diagnostics;
 
-    using Severity;
 
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
@@ -82,7 +81,7 @@ namespace StatusBar
                     level = TraceEventType.Information;
                 }
 
-                VectorScopePaneSite.SystemEventTrace.TraceEvent(level, 0, "Status bar got message {0}", m.Message);
+                SeverityTraces.SystemEventTrace.TraceEvent(level, 0, "Status bar got message {0}", m.Message);
             }
 
             // This flag is read outside the lock. A message added just as the flush finishes can

@@ -111,7 +111,7 @@ namespace StatusBar
                 else
                     traceEventType = TraceEventType.Information;
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(traceEventType, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(traceEventType, 0,
                     "StatusBar got message {0}", message.Message);
             }
 

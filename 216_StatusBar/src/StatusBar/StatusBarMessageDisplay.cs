@@ -12,7 +12,7 @@ namespace StatusBar
         /// </summary>
         void IUserMessageDisplay.DisplayUserMessage(MsgEventArgs message)
         {
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information,0, "StatusBarMessageDisplay gets message {0}", message.Message);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information,0, "StatusBarMessageDisplay gets message {0}", message.Message);
             
             StatusBarManager.SendMessage(message);
         }

@@ -12,7 +12,7 @@ namespace StatusBar
         /// </summary>
         void IUserMessageDisplay.DisplayUserMessage(MsgEventArgs message)
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "StatusBarMessageDisplay gets message {0}", message.Message);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "StatusBarMessageDisplay gets message {0}", message.Message);
             VectorEditorAspectToken.UncheckAction(message);
         }
     }

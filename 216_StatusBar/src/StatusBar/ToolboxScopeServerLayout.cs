@@ -79,7 +79,7 @@ namespace StatusBar
                     : eventArgs is WarningMsgEventArgs
                         ? TraceEventType.Warning
                         : TraceEventType.Information;
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(traceType, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(traceType, 0,
                     "Status bar got message {0}", eventArgs.Message);
             }
 

@@ -29,7 +29,7 @@ namespace StatusBar
         {
             // Traced at Verbose before QuoteReference, which logs the same message again at its
             // own severity.
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "StatusBarMessageDisplay gets message {0}", eventArgs.Message);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "StatusBarMessageDisplay gets message {0}", eventArgs.Message);
             ToolboxScopeServerLayout.QuoteReference(eventArgs);
         }
 

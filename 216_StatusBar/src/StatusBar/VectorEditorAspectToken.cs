@@ -103,7 +103,7 @@ namespace StatusBar
                 {
                     traceEventType = TraceEventType.Information;
                 }
-                Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(traceEventType, 0, "Status bar got message {0}", message.Message);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(traceEventType, 0, "Status bar got message {0}", message.Message);
             }
             // Read outside the lock; a message that sees true just before a flush is queued after
             // it.

@@ -336,7 +336,7 @@ namespace SyncCard
             {
                 this.managerToken = connection;
                 this.lineInitializedAndsyncObjectCache = name;
-                ((TraceSource)Severity.TemplateCollectionServerLayout.SystemEventTrace).TraceEvent(TraceEventType.Information, 0, "Connecting to sync card {0}", this.OrderAssembly);
+                ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventTrace).TraceEvent(TraceEventType.Information, 0, "Connecting to sync card {0}", this.OrderAssembly);
                 ((TraceSource)this.Trace).TraceEvent(TraceEventType.Verbose, 0, "Connecting to sync card {0}", this.OrderAssembly);
 
                 // Refreshes GPI states with a synchronous request before the reply handlers are
@@ -608,7 +608,7 @@ namespace SyncCard
                     return false;
                 }
 
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Starting update firmware from file \"{0}\"", fileName);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Starting update firmware from file \"{0}\"", fileName);
 
                 byte[] firmware;
                 try
@@ -707,7 +707,7 @@ namespace SyncCard
 
                         if (result)
                         {
-                            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Programming finished OK.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Programming finished OK.");
                         }
                         else
                         {

@@ -238,7 +238,7 @@ namespace SyncCard
 			ToolbarEventArgsServerLayout.UncheckMethod();
 			discoveryThreadActive = true;
 
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"Sync card discovery thread starts.");
 
 			// First do 5 polls 5 seconds apart - after that, poll every 30 seconds.
@@ -276,7 +276,7 @@ namespace SyncCard
 
 			discoveryThreadActive = false;
 
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"Sync card discovery thread exits.");
 		}
 
@@ -378,7 +378,7 @@ namespace SyncCard
 				DiscoveryTrace.TraceEvent(TraceEventType.Information, 0,
 					"TryDiscoverCard: Sync card {0} started", device.serial);
 				// Copy to the system event log too
-				Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 					"TryDiscoverCard: Sync card {0} started", device.serial);
 
 				// Reuses a registered unit with the same serial, otherwise registers a new one.

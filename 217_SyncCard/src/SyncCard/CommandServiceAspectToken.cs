@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using USBUtils;
 using IODevice;
-using Severity;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.SolraLor.Domains;
@@ -231,7 +230,7 @@ namespace SyncCard
             lock(logCache)
             {
                 firstMessage = queryID;
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Connecting to sync card {0}",
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Connecting to sync card {0}",
                     QuoteAddin);
                 variableMap.TraceEvent(TraceEventType.Verbose, 0, "Connecting to sync card {0}", QuoteAddin);
                 // GPI data is requested before handlers are registered. Its reply comes back
@@ -304,7 +303,7 @@ namespace SyncCard
                     variableMap.TraceEvent(TraceEventType.Error, 0, "CloseSyncCard: Asked to close alread closed card.");
                     return;
                 }
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseSyncCard: Closing sync card {0}",
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "CloseSyncCard: Closing sync card {0}",
                     firstMessage.UncheckEmulator);
                 // The connection is shut down before the field is cleared, all under the lock, so
                 // no send can use a half-closed connection.
@@ -511,7 +510,7 @@ namespace SyncCard
                     variableMap.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Connection null.");
                     return false;
                 }
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Starting update firmware from file \"{0}\"", queryID);
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "SyncCard: FirmwareUpdate: Starting update firmware from file \"{0}\"", queryID);
                 byte[] expectedLanguage;
                 try
                 {
@@ -594,7 +593,7 @@ namespace SyncCard
                         // alone decides what this method returns.
                         assigned = ClearWindow();
                         if(assigned)
-                            PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                                 "SyncCard: FirmwareUpdate: Programming finished OK.");
                         else
                             variableMap.TraceEvent(TraceEventType.Error, 0, "FirmwareUpdate: Programming failed to finish...");

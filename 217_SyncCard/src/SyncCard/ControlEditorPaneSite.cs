@@ -79,7 +79,7 @@ namespace SyncCard
 		/// </summary>
 		public bool DeleteTreeNode(object caller, EventHandler<ToolbarHelperPaneSite> progressHandler, string fileName)
 		{
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
 				"SyncCardManager: Sync card firmware update requested using file \"{0}\"", fileName);
 
 			var ok = false;

@@ -124,7 +124,7 @@ namespace SyncCard
         // Perform firmware update.
         public bool ExitPlugin(object queryID, EventHandler<DockingPaneAttributeAspectToken> activeFont, string sessionCache)
         {
-            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"SyncCardManager: Sync card firmware update requested using file ""{0}""",
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"SyncCardManager: Sync card firmware update requested using file ""{0}""",
                                                             sessionCache);
             bool returnValue = false;
 

@@ -178,7 +178,7 @@ namespace SyncCard
                 rootWrapper = urlList;
                 propStoreHeaderAndcancelInitialized = cancelInitialized;
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                     "Connecting to sync card {0}", FreeOptionsAndTestStream);
 
                 Trace.TraceEvent(TraceEventType.Verbose, 0, "Connecting to sync card {0}", FreeOptionsAndTestStream);
@@ -477,7 +477,7 @@ namespace SyncCard
                     return false;
                 }
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                     "SyncCard: FirmwareUpdate: Starting update firmware from file \"{0}\"", urlList);
 
                 byte[] firmware;
@@ -582,7 +582,7 @@ namespace SyncCard
 
                         if (currentModifierFlagAndcancelInitialized)
                         {
-                            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                                 "SyncCard: FirmwareUpdate: Programming finished OK.");
                         }
                         else

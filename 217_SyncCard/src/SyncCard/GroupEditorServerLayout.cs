@@ -180,7 +180,7 @@ namespace SyncCard
         {
         // This goes to the system-wide trace rather than this class's trace source, so that update
         // requests show up in the general system log.
-        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
           "SyncCardManager: Sync card firmware update requested using file \"{0}\"", fileName);
         var success = false;
 

@@ -185,7 +185,7 @@ namespace SyncCard
             ControlProviderPaneSite.DisconnectServer();
 
             scanRunning = true;
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
             // After a start or a plug-in, the first five scans come 5 seconds apart and later
             // scans 30 seconds apart.
@@ -219,7 +219,7 @@ namespace SyncCard
             }
 
             scanRunning = false;
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace SyncCard
             }
 
             DiscoveryTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.SerialNumber);
-            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.SerialNumber);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.SerialNumber);
             // A server already registered for this serial is reused, and a new one is created only
             // when none exists.
             var server = DirectoryInvokerPaneSite.AttachAssistant.ChangeMethod(matcher.SerialNumber) ?? CreateServer(matcher.SerialNumber);

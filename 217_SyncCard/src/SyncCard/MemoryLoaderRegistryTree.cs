@@ -151,7 +151,7 @@ namespace SyncCard
 		{
 			StoreEventArgsStubLoader.QuoteOptions();
 			discoveryThreadRunning = true;
-			Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
 			// This counts the short waits used since the last arrival; after 5 short waits of 5 s
 			// the loop polls every 30 s.
@@ -183,7 +183,7 @@ namespace SyncCard
 			}
 
 			discoveryThreadRunning = false;
-			Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
 		}
 
 		/// <summary>
@@ -273,7 +273,7 @@ namespace SyncCard
 			}
 
 			discoveryTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.serialNumber);
-			Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.serialNumber);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", matcher.serialNumber);
 
 			// An existing registry entry for this serial is reused, which lets a card that was
 			// re-plugged keep its object; a new card object is created only when none exists.

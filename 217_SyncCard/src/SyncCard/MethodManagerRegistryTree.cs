@@ -104,7 +104,7 @@ namespace SyncCard
                     return;
                 }
                 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information, 0, "CloseConnection: Closing connection {0}",
                     rootWrapper.CheckMenuItem);
                 userDataID.TraceEvent(TraceEventType.Verbose, 0, 

@@ -197,7 +197,7 @@ namespace SyncCard
             lock (activeHandler)
             {
                 nextGenerator = childHandler;
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"Connecting to sync card {DisconnectVector}");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"Connecting to sync card {DisconnectVector}");
         
                 dataCollection.TraceEvent (TraceEventType.Verbose, 0, $"Connecting to sync card {DisconnectVector}");
                 // Reads the GPI data first. DisconnectSolution takes activeHandler again, which is
@@ -257,7 +257,7 @@ namespace SyncCard
                     dataCollection.TraceEvent(TraceEventType.Error, 0, "CloseSyncCard: Asked to close alread closed card.");
                     return;
                 }
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, $"CloseSyncCard: Closing sync card {nextGenerator.ShowStub}");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, $"CloseSyncCard: Closing sync card {nextGenerator.ShowStub}");
                 dataCollection.TraceEvent(TraceEventType.Verbose, 0, $"CloseSyncCard: Closing sync card {nextGenerator.ShowStub}");
                 nextGenerator.UnregisterProcess();
                 nextGenerator = null;
@@ -447,7 +447,7 @@ namespace SyncCard
                     return false;
                 }
                 
-				Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"SyncCard: FirmwareUpdate: Starting update firmware from file \"{childHandler}\"");
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"SyncCard: FirmwareUpdate: Starting update firmware from file \"{childHandler}\"");
                 byte [] image;
                 
                 try
@@ -528,7 +528,7 @@ namespace SyncCard
 						retVal = ReplaceDockingPane ();
                         if (retVal)
                         {
-                            Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"SyncCard: FirmwareUpdate: Programming finished OK.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent (TraceEventType.Information, 0, $"SyncCard: FirmwareUpdate: Programming finished OK.");
                         }
                         else
                         {

@@ -150,7 +150,7 @@ namespace SyncCard
 			/// </summary>
 			protected override void Input(ValueEventArgs e)
 			{
-				Severity.VectorScopePaneSite.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested update of Sync Card firmware. Current version {0} Required version {1}", owner.DisconnectServer, owner.requiredVersion);
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested update of Sync Card firmware. Current version {0} Required version {1}", owner.DisconnectServer, owner.requiredVersion);
 				Task.Factory.StartNew(RunUpdateTask);
 			}
 
@@ -171,20 +171,20 @@ namespace SyncCard
 						// if it was actually acquired.
 						Monitor.Enter(obj, ref lockTaken);
 
-						Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Beginning update of Sync Card firmware.");
+						PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Beginning update of Sync Card firmware.");
 						updater.ShowProgress(true, "Update Sync Card firmware...", 0);
 
 						bool ok = Singleton<CSComp>.Instance.DeleteTreeNode(updater, OnProgress, updater.firmwarePath);
 						if (ok)
 						{
-							Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of Sync Card firmware successful.");
+							PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of Sync Card firmware successful.");
 							// The final progress message hides the popup by passing visible =
 							// false.
 							updater.ShowProgress(false, "Update of Sync Card firmware successful", 100);
 						}
 						else
 						{
-							Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
+							PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
 							updater.ShowProgress(false, "Update of Sync Card firmware failed", 0);
 						}
 					}

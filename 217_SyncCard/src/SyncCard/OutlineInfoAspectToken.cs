@@ -177,7 +177,7 @@ namespace SyncCard
 			Utils.CommandTableAspectToken.ExitXmlFile();
 
 			discoveryRunning = true;
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread starts.");
 
 			// Loop as long as we need to do startup discovery
 			int limit = 0;
@@ -207,7 +207,7 @@ namespace SyncCard
 			}
 
 			discoveryRunning = false;
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Sync card discovery thread exits.");
 		}
 
 		// locates all the cards using FT_D2XX library and expands the list of
@@ -286,7 +286,7 @@ namespace SyncCard
 			}
 
 			trace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", serialNumber);
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", serialNumber);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: Sync card {0} started", serialNumber);
 
 			// Create a SyncCard object from the new FTDI device
 			CommandServiceAspectToken user = PathDesignerAspectToken.UncheckAction.SaveStub(serialNumber) ?? CreateCard(serialNumber);

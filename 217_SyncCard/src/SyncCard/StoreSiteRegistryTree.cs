@@ -183,7 +183,7 @@ namespace SyncCard
       /// </summary>
       protected override void Input(ValueEventArgs e)
       {
-        Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(
+        PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(
           TraceEventType.Information,
           0,
           "User requested update of Sync Card firmware. Current version {0} Required version {1}",
@@ -210,7 +210,7 @@ namespace SyncCard
             // Enter with lockTaken ensures Exit runs only if the lock was actually acquired.
             System.Threading.Monitor.Enter(lockObject = UpdateLock, ref lockTaken);
 
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Beginning update of Sync Card firmware.");
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Beginning update of Sync Card firmware.");
 
             function.ShowProgress(true, "Update Sync Card firmware...", 0);
 
@@ -221,12 +221,12 @@ namespace SyncCard
 
             if (success)
             {
-              Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of Sync Card firmware successful.");
+              PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Update of Sync Card firmware successful.");
               function.ShowProgress(false, "Update of Sync Card firmware successful", 100);
             }
             else
             {
-              Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
+              PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
               // Hides the progress popup and shows the failure message with 0 percent.
               function.ShowProgress(false, "Update of Sync Card firmware failed", 0);
             }

@@ -132,7 +132,7 @@ namespace SyncCard
 					firstName.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "CloseConnection: Asked to close already closed card.");
 					return;
 				}
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Start, 0, "CloseConnection: Closing connection {0}", managerToken.InsertSymbol);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Start, 0, "CloseConnection: Closing connection {0}", managerToken.InsertSymbol);
                 firstName.TraceEvent(System.Diagnostics.TraceEventType.Stop, 0, "CloseConnection: Closing connection {0}", managerToken.InsertSymbol);
 
                 // The connection is released before the field is cleared, both under the lock, so

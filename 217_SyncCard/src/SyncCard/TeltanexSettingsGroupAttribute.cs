@@ -20,11 +20,11 @@ namespace SyncCard
 
     internal class TeltanexSettingsGroupAttribute : StreamFactoryGroupAttribute, IProvidesPortComms
     {
-        protected static readonly Severity.SeverityTraceSource handlerCount =
-            new Severity.SeverityTraceSource("SyncCard");
+        protected static readonly PRIRORA.Severity.SeverityTraceSource handlerCount =
+            new PRIRORA.Severity.SeverityTraceSource("SyncCard");
 
-        protected static readonly Severity.SeverityTraceSource generatorList =
-            new Severity.SeverityTraceSource("SyncCard(info)", System.Diagnostics.SourceLevels.Information);
+        protected static readonly PRIRORA.Severity.SeverityTraceSource generatorList =
+            new PRIRORA.Severity.SeverityTraceSource("SyncCard(info)", System.Diagnostics.SourceLevels.Information);
 
         private GpioPort gpioPort;
 		private MidiPort midiPort;

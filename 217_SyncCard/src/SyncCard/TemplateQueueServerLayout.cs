@@ -110,7 +110,7 @@ namespace SyncCard
             }
             protected override void Input(ValueEventArgs e)
             {
-                Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested update of Sync Card firmware. Current version {0} Required version {1}", updater.DisconnectAspect, updater.requiredVersion);
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested update of Sync Card firmware. Current version {0} Required version {1}", updater.DisconnectAspect, updater.requiredVersion);
                 // Runs on a background task so the input handler returns at once while the long
                 // update continues.
                 Task.Factory.StartNew(RunUpdateTask);
@@ -127,7 +127,7 @@ namespace SyncCard
                     // flashing the card concurrently.
                     lock (updateLock)
                     {
-                        Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                             "Beginning update of Sync Card firmware.");
 
                         assigner.ShowProgress(true, "Update Sync Card firmware...", 0);
@@ -137,13 +137,13 @@ namespace SyncCard
                         var success = Singleton<GroupEditorServerLayout>.Instance.GenerateDatabase(assigner, OnProgress, assigner.firmwareFilePath);
                         if (success)
                         {
-                            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                                 "Update of Sync Card firmware successful.");
                             assigner.ShowProgress(false, "Update of Sync Card firmware successful", 100);
                         }
                         else
                         {
-                            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Update of Sync Card firmware failed.");
                             assigner.ShowProgress(false, "Update of Sync Card firmware failed", 0);
                         }
                     }

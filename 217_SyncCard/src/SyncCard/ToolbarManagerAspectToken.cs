@@ -227,7 +227,7 @@ namespace SyncCard
             /// </summary>
             protected override void Input(ValueEventArgs e)
             {
-                Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0, @"User requested update of Sync Card firmware. Current version {0} Required version {1}",
+                PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, @"User requested update of Sync Card firmware. Current version {0} Required version {1}",
                     this.owner.ExitXmlFile, this.owner.requiredVersion);
                 // Perform the update in another thread.
                 Task.Factory.StartNew(this.PerformUpdate);
@@ -246,7 +246,7 @@ namespace SyncCard
                     // first update finishes.
                     lock (updateLock)     // Lock to prevent concurrent firmware updates.
                     {
-                        Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Beginning update of Sync Card firmware.");
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Beginning update of Sync Card firmware.");
 
                         // Show that the update is starting.
                         assigner.SendProgress(true, @"Update Sync Card firmware...", 0, false);
@@ -258,13 +258,13 @@ namespace SyncCard
                         // shows the failure message instead of hanging.
                         if (returnValue)
                         {
-                            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Update of Sync Card firmware successful.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, @"Update of Sync Card firmware successful.");
 
                             assigner.SendProgress(true, @"Update of Sync Card firmware successful", 100, true); // Show "update successful" message.
                         }
                         else
                         {
-                            Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, @"Update of Sync Card firmware failed.");
+                            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, @"Update of Sync Card firmware failed.");
 
                             assigner.SendProgress(true, @"Update of Sync Card firmware failed", 0, true); // Show "update failed" message.
                         }

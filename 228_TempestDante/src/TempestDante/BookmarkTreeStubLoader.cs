@@ -27,7 +27,7 @@ namespace TempestDante
     public BookmarkTreeStubLoader(SolteRen.Environment environment, string clientName)
     {
       this.clientName = clientName;
-      managerClient = new ManagerClient(environment, Severity.OutlineConverterRegistryTree.SystemEventTrace, clientName);
+      managerClient = new ManagerClient(environment, PRIRORA.Severity.SeverityTraces.SystemEventTrace, clientName);
     }
 
     protected ManagerClient SelectBitmapAndTestStream

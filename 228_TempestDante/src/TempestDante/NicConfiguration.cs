@@ -20,7 +20,7 @@ namespace TempestDante {
 		private readonly PRIRORA.DanteDotNet.Environment environment;
 		private PerNetworkResources<ManagerInterface> configuredInterfaces;
 		private bool hostEnvironmentSpecifiedConfiguration;
-		private static readonly TraceSource trace = Severity.OutlineConverterRegistryTree.SystemEventAlwaysTrace;
+		private static readonly TraceSource trace = PRIRORA.Severity.SeverityTraces.SystemEventAlwaysTrace;
 
 		[ImportingConstructor]
 		private NicConfiguration(EnvironmentAccessor environmentAccessor, [Import(AllowDefault = true)] IProvidesNicsSpecification specificationProvider) {

@@ -54,7 +54,7 @@ namespace TempestDante {
 			if(configured != null) {
 				var resources = configured;
 				ManagerInterface[] interfaces = resources.Select(GetInterface).ToArray();
-				Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: routing will use {0}.", interfaces.Select(GetName).DetachBookmark(false, true, " "));
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: routing will use {0}.", interfaces.Select(GetName).DetachBookmark(false, true, " "));
 				var ordered = interfaces;
 				// Card indexes keep the primary-then-secondary order of the configured resources,
 				// for example indexes 7 and 3 for primary and secondary.
@@ -62,15 +62,15 @@ namespace TempestDante {
 			}
 			// Only reached when nothing was configured.
 			if(nicConfiguration.HostEnvironmentSpecifiedConfiguration) {
-				Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: host environment specified a blank NIC configuration; Dante routing will not be undertaken.");
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: host environment specified a blank NIC configuration; Dante routing will not be undertaken.");
 				startProcessor = false;
-			} else { Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: explicit network interface configuration has not been carried out; Dante routing will use defaults."); }
+			} else { PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "TempestDante.Routing: explicit network interface configuration has not been carried out; Dante routing will use defaults."); }
 			return null;
 		}
 
 		private static Processor CreateProcessor(EnvironmentAccessor environmentAccessor, PerNetworkResources<int> interfaceIndexes) {
 			var processor = new Processor(environmentAccessor.Environment, DiagnosticResources.Trace, interfaceIndexes, CreateThread);
-			processor.SystemEventsTraceSource = Severity.OutlineConverterRegistryTree.SystemEventTrace;
+			processor.SystemEventsTraceSource = PRIRORA.Severity.SeverityTraces.SystemEventTrace;
 			return processor;
 		}
 

@@ -25,7 +25,7 @@ namespace TempestDante
     static readonly TraceSourcesProvider traceSources = new TraceSourcesProvider(
       new SeverityTraceSource("TempestDante.ConMonClient", SourceLevels.Warning, debugLoggingEnabled: true,
         fileLoggingEnabled: false),
-      Severity.OutlineConverterRegistryTree.SystemEventTrace);
+      PRIRORA.Severity.SeverityTraces.SystemEventTrace);
 
     readonly Environment environment;
     readonly VendorMessageHandlerCollection

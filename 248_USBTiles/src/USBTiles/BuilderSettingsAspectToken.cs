@@ -1177,7 +1177,7 @@ namespace USBTiles
          
         internal void CheckNode(int queryID)
         {
-            Severity.PartitionAttributeAspectToken.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                                                                 "User requested tile 0x{0:x4} firmware update.", queryID);
             int queryID2 = DisableFile(queryID);
             // Requests for unknown tile ids are ignored.

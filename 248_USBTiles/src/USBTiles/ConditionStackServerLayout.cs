@@ -11,7 +11,6 @@ namespace USBTiles
     using FTD2XX_NET;
     using FtdiComms;
     using PRIRORA.SerialFramework;
-    using Severity;
     using PRIRORA.AssignerLib;
     using PRIRORA.DisplayUtils;
     using PRIRORA.NetworkTypes;
@@ -190,7 +189,7 @@ namespace USBTiles
                 // Off a console a missing driver is reported as an error, on a console only as
                 // information.
                 var level = ProcessUtil.IsOnAConsole ? TraceEventType.Information : TraceEventType.Error;
-                TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(level, 0, "No FTDI driver detected. Fader tiles will not be discovered.");
+                SeverityTraces.SystemEventTrace.TraceEvent(level, 0, "No FTDI driver detected. Fader tiles will not be discovered.");
             }
         }
 
@@ -1338,7 +1337,7 @@ namespace USBTiles
         /// </summary>
         internal bool ExitBookmark(int nextPropStore, Action<bool, string, int> syncObjectCache)
         {
-            TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0,
                 "User requested tile 0x{0:x4} firmware update.", nextPropStore);
 
             var retVal = false;
@@ -1364,7 +1363,7 @@ namespace USBTiles
             }
             else
             {
-                TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning,
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning,
                                                                   0,
                                                                   "Ignoring request as another update is in progress.");
             }

@@ -96,7 +96,7 @@ namespace USBTiles
             DatabaseManagerStubLoader.DetachTextFileAndTestStream();
 
             if (!AssistantListRegistryTree.DetachBookmark)
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(ProcessUtil.IsOnAConsole
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(ProcessUtil.IsOnAConsole
                     ? TraceEventType.Critical
                     : TraceEventType.Information, 0, "No FTDI driver detected. Fader tiles will not be discovered.");
 
@@ -923,7 +923,7 @@ namespace USBTiles
 
         internal bool EnableOptions(int tileId, Action<bool, string, int> progress)
         {
-            Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested tile 0x{0:x4} firmware update.", tileId);
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested tile 0x{0:x4} firmware update.", tileId);
             bool result = false;
             // Only one firmware update may run at a time; a second request returns false without
             // waiting. The guard is released in finally so a throwing update does not block later
@@ -945,7 +945,7 @@ namespace USBTiles
                 }
             }
             else
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
             return result;
         }
 

@@ -67,7 +67,7 @@ namespace USBTiles {
                 HibernationState newState = idleSeconds < partialThresholdSeconds ? HibernationState.None :
                     idleSeconds < fullThresholdSeconds ? HibernationState.Partial : HibernationState.Full;
                 if(state != newState) {
-                    Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newState);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newState);
                     state = newState;
                     ApplyStateToAll();
                 }

@@ -7,7 +7,6 @@ using System.Threading;
 using FTD2XX_NET;
 using PRIRORA.NetworkTypes;
 using StatusBar;
-using Severity;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using USBUtils;
@@ -1507,7 +1506,7 @@ namespace USBTiles
 	/// <param name="childHandler">The tile ID.</param>
 	internal void SplitBitmap(int childHandler)
 	{
-	  SeverityTraceSource userActionTrace = VectorScopePaneSite.UserActionTrace;
+	  SeverityTraceSource userActionTrace = SeverityTraces.UserActionTrace;
 	  userActionTrace.TraceEvent(TraceEventType.Information, 0,
 		"User requested tile 0x{0:x4} firmware update.", childHandler);
 
@@ -1533,7 +1532,7 @@ namespace USBTiles
 	  else	
 
 		{
-		  VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
+		  SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0,
 				  "Ignoring request as another update is in progress.");
 		}
 	  

@@ -70,7 +70,7 @@ namespace USBTiles {
               duration < FullHibernationSeconds? HibernationState.Partial : HibernationState.Full;
           
           if (hibernationState != newState) {
-            ((TraceSource)Severity.OutlineConverterRegistryTree.SystemEventTrace).TraceInformation("Setting hibernation state to {0}", newState);
+            ((TraceSource)PRIRORA.Severity.SeverityTraces.SystemEventTrace).TraceInformation("Setting hibernation state to {0}", newState);
             hibernationState = newState;
             QuoteSymbol();
           }

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 
 using GenericFunction;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 using PRIRORA.NetworkTypes;
@@ -31,7 +31,7 @@ namespace USBTiles
         protected override void UpdateHardware()
         {
             StatusBar.ToolboxScopeServerLayout.QuoteReference(new DebugMsgEventArgs("Calibrating faders.", 15));
-            TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested fader calibration");
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested fader calibration");
 
             // The guard keeps a second calibration from starting while one is still running; the
             // flag is set back only after a run succeeds.

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Threading.Tasks;
 using GenericFunction;
-using Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using StatusBar;
@@ -29,7 +28,7 @@ namespace USBTiles
         protected override void UpdateHardware()
         {
             ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new DebugMsgEventArgs("Calibrating faders.", 15));
-            OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested fader calibration");
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested fader calibration");
             // The flag guards against starting a second calibration while one is still running.
             if (syncObjectHeader)
             {

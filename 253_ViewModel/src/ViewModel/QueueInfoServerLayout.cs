@@ -11,7 +11,7 @@ namespace ViewModel
     using PRIRORA.ViewModel.IO.Rack;
     using PRIRORA.ViewModel.Networking;
     using PRIRORA.ViewModel.Versioning;
-    using Severity;
+    using PRIRORA.Severity;
     using Utils;
     using Options;
 
@@ -135,7 +135,7 @@ namespace ViewModel
             // so no operating system row is shown.
             if (ProcessUtil.IsRunningOnWindowsEmbedded)
             {
-                String windowsVersionString = ProcessUtil.UncheckMethod(Severity.TemplateCollectionServerLayout.UserActionTrace);
+                String windowsVersionString = ProcessUtil.UncheckMethod(PRIRORA.Severity.SeverityTraces.UserActionTrace);
 
                 // The same string is used as both current and available version, so this row
                 // always reads "Up to date" and is passed false.
@@ -248,7 +248,7 @@ namespace ViewModel
                 }
                 // The log line is built before the list is stored, giving one Information event
                 // per real change, formatted as "{name: version} " for each entry.
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));
                 externalIOVersions[index] = newVersions;
             }
             // OnDataChanged is raised after the lock is released, so listeners that call
@@ -275,7 +275,7 @@ namespace ViewModel
                 {
                     return;
                 }
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
                 blacklight1Versions[index] = newVersions;
             }
             OnDataChanged();
@@ -299,7 +299,7 @@ namespace ViewModel
                     return;
                 }
 
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
                 blacklight2Versions[index] = newVersions;
             }
             OnDataChanged();

@@ -19,7 +19,7 @@ namespace ViewModel
     {
         public interface PluginLayoutServerLayout
         {
-            Severity.SeverityTraceSource Trace { get; }
+            PRIRORA.Severity.SeverityTraceSource Trace { get; }
             NetworkTypes.SceneFilterValueEventArgs ExitPane();
             bool PrintVector(AutomationStoreRecallFilterViewModelBase.FilterType filterType);
         }

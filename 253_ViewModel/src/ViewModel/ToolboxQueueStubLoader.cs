@@ -100,7 +100,7 @@ namespace ViewModel
         {
             if (ProcessUtil.IsRunningOnWindowsEmbedded)
             {
-                string operatingSystemVersion = ProcessUtil.UnregisterEditor(Severity.OutlineConverterRegistryTree.UserActionTrace);
+                string operatingSystemVersion = ProcessUtil.UnregisterEditor(PRIRORA.Severity.SeverityTraces.UserActionTrace);
                 var windowsEmbeddedData = new VersionData("Operating System", operatingSystemVersion, operatingSystemVersion, "Up to date");
 
                 // Replaces the empty list that the constructor created for WindowsEmbedded. Off
@@ -194,7 +194,7 @@ namespace ViewModel
                 // identical reports do not refresh the table.
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}",
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}",
                     datas.Aggregate("", (current, d) => string.Concat(current, "{", d.Name, ": ", d.CurrentVersion, "} ")));
 
                 madiBufferVersions[index] = datas;
@@ -223,7 +223,7 @@ namespace ViewModel
 
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}",
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}",
                     datas.Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 
                 blacklight1Versions[index] = datas;
@@ -248,7 +248,7 @@ namespace ViewModel
 
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}",
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}",
                     datas.Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 
                 blacklight2Versions[index] = datas;

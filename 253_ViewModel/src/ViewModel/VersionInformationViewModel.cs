@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.ViewModel.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.ViewModel.Versioning;
 
 namespace ViewModel
@@ -89,7 +89,7 @@ namespace ViewModel
             if (ProcessUtil.IsRunningOnWindowsEmbedded) {
                 // The result is shown as both current and required version with status "Up to
                 // date", so the OS row never asks for an update.
-                var osVersion = ProcessUtil.UncheckRegistry(PartitionAttributeAspectToken.UserActionTrace);
+                var osVersion = ProcessUtil.UncheckRegistry(SeverityTraces.UserActionTrace);
                 var data = new VersionData("Operating System", osVersion, osVersion, "Up to date", false, 0, 0, 0);
                 this.componentVersions[VersionedComponent.WindowsEmbedded] = new List<VersionData> { data };
             }
@@ -154,7 +154,7 @@ namespace ViewModel
                 if (ListsEqual(previousVersions, versions)) 
                     return false;
 
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     0,
                     "{0} Version Data: {1}",
@@ -215,7 +215,7 @@ namespace ViewModel
                 if (ListsEqual(previousVersions, versionData)) 
                     return;
 
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     0,
                     "External IO Version Data: {0}",
@@ -244,7 +244,7 @@ namespace ViewModel
                 if (ListsEqual(previousVersions, versionData)) 
                     return;
 
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     0,
                     "Blacklight 1 IO Version Data: {0}",
@@ -270,7 +270,7 @@ namespace ViewModel
                 if (ListsEqual(previousVersions, versionData)) 
                     return;
 
-                PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     0,
                     "Blacklight 2 IO Version Data: {0}",

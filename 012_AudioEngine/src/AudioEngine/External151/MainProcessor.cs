@@ -201,7 +201,7 @@ namespace AudioEngine.External151
 
             if (!this.GenerateDockingPane)
             {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Ignoring request as update is not enabled.");
                 return false;
             }
 
@@ -211,7 +211,7 @@ namespace AudioEngine.External151
 
             if (previous != 0)
             {
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Ignoring request as another update is in progress.");
                 return false;
             }
 
@@ -263,7 +263,7 @@ namespace AudioEngine.External151
                 default:
                     throw new ArgumentOutOfRangeException("card");
             }
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "User requested {0} card firmware update: required version={1}", cardName, ReferenceOptions.DisconnectAspect(firmware));
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "User requested {0} card firmware update: required version={1}", cardName, ReferenceOptions.DisconnectAspect(firmware));
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace AudioEngine.External151
         {
             // The user action is logged before any drive check, so every request shows up in the
             // trace even if it fails at once.
-            Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested D151 card firmware export.");
+            PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested D151 card firmware export.");
             this.SendProgress(true, "Beginning D151 firmware export", 0);
 
             var drives = DriveInfo.GetDrives();

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.CmdInterp;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
@@ -133,7 +133,7 @@ namespace Blacklight.GenericControl
 
             // The forced action is recorded in the user action trace as an informational event
             // with id 0.
-            OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "Forcing {0}", description);
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "Forcing {0}", description);
         }
 
         #endregion

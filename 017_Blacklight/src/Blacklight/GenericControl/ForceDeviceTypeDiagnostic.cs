@@ -80,12 +80,12 @@ namespace Blacklight.GenericControl
 			d.GenerateDockingPane(rankParameter, out rank);
 			// The attempt is traced before the call, so a failure produces both an information and
 			// a warning entry.
-			Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Setting BL II {0} to {1} on {2} DSP Core via command line", connectorNumber, deviceType, rank);
+			PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Setting BL II {0} to {1} on {2} DSP Core via command line", connectorNumber, deviceType, rank);
 
 			// The announcer takes a 0-based index, so connector 1 becomes index 0.
 			if (!announcer.SetDeviceType(rank, connectorNumber - 1, deviceType))
 			{
-				Severity.TemplateCollectionServerLayout.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Failed to set BL II {0} to {1} on {2} DSP Corevia command line", connectorNumber, deviceType, rank);
+				PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Failed to set BL II {0} to {1} on {2} DSP Corevia command line", connectorNumber, deviceType, rank);
 			}
 		}
 	}

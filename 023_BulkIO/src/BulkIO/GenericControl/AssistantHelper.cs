@@ -30,11 +30,11 @@ namespace BulkIO.GenericControl
 	        m_DeviceManager = deviceManager;
         }
 
-	    private static readonly PRIRORA.Severity.SeverityTraceSource s_DeviceTrace = Severity.TemplateCollectionServerLayout.UserActionTrace;
+	    private static readonly PRIRORA.Severity.SeverityTraceSource s_DeviceTrace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
 	    /// <summary>
 	    /// Errors go to the same user-action trace as normal device messages.
 	    /// </summary>
-	    private static readonly PRIRORA.Severity.SeverityTraceSource s_ErrorTrace = Severity.TemplateCollectionServerLayout.UserActionTrace;
+	    private static readonly PRIRORA.Severity.SeverityTraceSource s_ErrorTrace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
 
 	    private static int GetIndexOrDefault(int? index)
 	    {

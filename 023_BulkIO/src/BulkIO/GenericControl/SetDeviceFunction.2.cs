@@ -13,12 +13,12 @@ namespace BulkIO.GenericControl
 {
     sealed class SetDeviceFunction : AssignerFunction
     {
-        private static readonly SeverityTraceSource actionTrace = Severity.OutlineConverterRegistryTree.UserActionTrace;
+        private static readonly SeverityTraceSource actionTrace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
         /// <summary>
         /// Both traces use the same UserActionTrace source, so errors and actions are logged to one
         /// place.
         /// </summary>
-        private static readonly SeverityTraceSource errorTrace = Severity.OutlineConverterRegistryTree.UserActionTrace;
+        private static readonly SeverityTraceSource errorTrace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
         private readonly ActionCollectionRegistryTree port;
         private readonly DeviceManager deviceManager;
 

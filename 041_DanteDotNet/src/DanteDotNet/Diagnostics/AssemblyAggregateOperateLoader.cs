@@ -77,7 +77,7 @@ namespace DanteDotNet.Diagnostics
       // The command stops when the rate argument is not available as an unsigned value.
       if ( !args.SortForm( RateArg.Name , out rate ) ) return ;
 
-      Severity.OutlineConverterRegistryTree.UserActionTrace.TraceEvent( System.Diagnostics.TraceEventType.Information , 0 , "Attempting to change the sample rate of {0} to {1} via the command line." , device , rate ) ;
+      PRIRORA.Severity.SeverityTraces.UserActionTrace.TraceEvent( System.Diagnostics.TraceEventType.Information , 0 , "Attempting to change the sample rate of {0} to {1} via the command line." , device , rate ) ;
       var result = device.SampleRateHandler.RequestSetSampleRate( rate ) ;
       // The result is reported either way, labelled by whether it holds an error.
       Console.WriteLine( "{0}: {1}" , result.IsError() ? "Error" : "Success" , result.ConnectWindow() ) ;

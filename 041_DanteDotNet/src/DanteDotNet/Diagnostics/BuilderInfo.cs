@@ -8,7 +8,7 @@ using ReferenceLoader;
 using PRIRORA.DanteDotNet.Diagnostics;
 
 using ObjInsp = Utils.ProcessEventArgsStubLoader;
-using Log = Severity.LogAggregator;
+using Log = PRIRORA.Severity.LogAggregator;
 
 using SolteRen.ConMon;
 

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics;
-using Log = Severity.LogAggregator;
+using Log = PRIRORA.Severity.LogAggregator;
 
 using PRIRORA.CmdInterp;
 using ReferenceLoader;

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-using Log = Severity.LogAggregator;
+using Log = PRIRORA.Severity.LogAggregator;
 
 using PRIRORA.CmdInterp;
 using ReferenceLoader;

@@ -298,7 +298,7 @@ namespace WelveZo.Device
 			// instead.
 			object contract = (object) contractProvider?.Contract ?? "contract unknown";
 
-			Severity.OutlineConverterRegistryTree.SystemEventTrace
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace
 				.TraceEvent(TraceEventType.Information, 0, "Obtained initial bulk status of Corvane ConMon vendor parameters at " +
 					"Dante device \"{0}\" ({1}).",
 					AttachConfig, contract);
@@ -382,7 +382,7 @@ namespace WelveZo.Device
 
 			// Request initial states of parameters
 			if (!requestLogGate.QuoteOptions())
-				Severity.OutlineConverterRegistryTree.SystemEventTrace
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace
 					.TraceEvent(TraceEventType.Information, 0, "Requesting initial states of Corvane ConMon Protocol parameters at " +
 						"Dante device \"{0}\" ({1}).",
 						AttachConfig, commsContract);

@@ -139,14 +139,14 @@ namespace WelveZo.Device
 			switch (status)
 			{
 				case PRIRORA.WelveZo.Device.AgreementStatus.Agreed:
-					Severity.OutlineConverterRegistryTree.SystemEventTrace
+					PRIRORA.Severity.SeverityTraces.SystemEventTrace
 						.TraceEvent(TraceEventType.Information, 0, "Agreed Corvane ConMon Protocol contract with " +
 							"Dante device \"{0}\" ({1}).",
 							AttachConfig, ReceivedContract);
 					this.RaiseAgreementStatusChanged();
 					break;
 				case PRIRORA.WelveZo.Device.AgreementStatus.Failed:
-					Severity.OutlineConverterRegistryTree.SystemEventTrace
+					PRIRORA.Severity.SeverityTraces.SystemEventTrace
 						.TraceEvent(TraceEventType.Warning, 0, "Failed to agree Corvane ConMon Protocol contract with " +
 							"Dante device \"{0}\"; received {1}, support up to {2}, provisional contract was {3}.",
 							AttachConfig, ReceivedContract ?? (object) "none", CloneDevice, ExitIcon ?? (object) "none");

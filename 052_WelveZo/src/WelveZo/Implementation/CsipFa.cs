@@ -262,7 +262,7 @@ namespace WelveZo.Implementation {
     #region methods
 
 
-    private static readonly TraceSource trace = new Severity.SeverityTraceSource("WelveZo.Implementation.Streaming.Ownership.OwnerTypeCodec");
+    private static readonly TraceSource trace = new PRIRORA.Severity.SeverityTraceSource("WelveZo.Implementation.Streaming.Ownership.OwnerTypeCodec");
 
 
     public override IEnumerable<uint> Encode(object obj) {

@@ -1,6 +1,6 @@
 using System;
 
-using Severity;
+using PRIRORA.Severity;
 
 using SolteRen;
 using SolteRen.ConMon;

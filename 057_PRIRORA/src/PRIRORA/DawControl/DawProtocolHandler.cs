@@ -13,8 +13,8 @@ namespace PRIRORA.DawControl
     /// </summary>
     public abstract class DawProtocolHandler : IMidiInterface
     {
-        private static readonly Severity.SeverityTraceSource Log =
-            new Severity.SeverityTraceSource("DawProtocolHandler", SourceLevels.Warning);
+        private static readonly PRIRORA.Severity.SeverityTraceSource Log =
+            new PRIRORA.Severity.SeverityTraceSource("DawProtocolHandler", SourceLevels.Warning);
 
         /// <summary>
         /// The number of channels on one port, shared by every handler instance.

@@ -16,7 +16,7 @@ namespace PRIRORA.Diagnostics
     public class TimedStackDump : IDisposable
     {
         private readonly System.Timers.Timer timer;
-        private static readonly Severity.SeverityTraceSource traceSource = new Severity.SeverityTraceSource("TimedStackDump");
+        private static readonly PRIRORA.Severity.SeverityTraceSource traceSource = new PRIRORA.Severity.SeverityTraceSource("TimedStackDump");
 
         public TimedStackDump(double timeout)
         {

@@ -6,7 +6,7 @@ namespace PRIRORA.DisplayUtils
 {
     public class EQGraphCalc
     {
-        internal static readonly Severity.SeverityTraceSource Logger = new Severity.SeverityTraceSource(nameof(EQGraphCalc));
+        internal static readonly PRIRORA.Severity.SeverityTraceSource Logger = new PRIRORA.Severity.SeverityTraceSource(nameof(EQGraphCalc));
 
         //object to enforce single-threaded access to everything important
         private readonly object lockObject = new object();

@@ -123,6 +123,6 @@ namespace PRIRORA.DualDomainRouting
 			device.AudioSampleRateChanged += OnDeviceAudioSampleRateChanged;
 		}
 
-		private static readonly System.Diagnostics.TraceSource trace = new Severity.SeverityTraceSource( "DualDomainRouting.DeviceSampleRateHandler", System.Diagnostics.SourceLevels.Information );
+		private static readonly System.Diagnostics.TraceSource trace = new PRIRORA.Severity.SeverityTraceSource( "DualDomainRouting.DeviceSampleRateHandler", System.Diagnostics.SourceLevels.Information );
 	}
 }

@@ -176,7 +176,7 @@ namespace PRIRORA.DualDomainRouting
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	internal sealed class HostTdmSampleRateChangeHandler : IServerBootstrapComponent
 	{
-		private static readonly Severity.SeverityTraceSource trace = new Severity.SeverityTraceSource("DualDomainRouting.HostTdmSampleRateChangeHandler", SourceLevels.Information);
+		private static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("DualDomainRouting.HostTdmSampleRateChangeHandler", SourceLevels.Information);
 
 		private readonly RoutingEngine.IRoutingContext routingContext;
 		private readonly AggregatedDualDomainRoutesReporter routesReporter;

@@ -156,6 +156,12 @@ namespace PRIRORA.UtilsLib
 		/// <summary>The executable's file name without its extension.</summary>
 		public static string ExecutableName => Path.GetFileNameWithoutExtension(Executable.Location);
 
+		/// <summary>The executable's name and version, naming where a message or file came from.</summary>
+		public static string ExecutableInfoString => ExecutableName + " " + Executable.GetName().Version;
+
+		/// <summary>The id of this process.</summary>
+		public static int GetProcessId() => System.Diagnostics.Process.GetCurrentProcess().Id;
+
 		/// <summary>
 		/// True when the development settings file (ProcessUtil.cfg, see <see cref="GlobalSettingsStore"/>)
 		/// is present: the process runs on a developer's machine.
@@ -167,6 +173,19 @@ namespace PRIRORA.UtilsLib
 		/// logged and the work goes on.
 		/// </summary>
 		public static bool UnhandledExceptionsTerminateProcess => IsInDevelopmentMode;
+
+		/// <summary>
+		/// The build types that tag the log file names (dev, research, release); log archiving looks
+		/// for the logs of each.
+		/// </summary>
+		public static readonly string[] BuildTypes = { "Dev", "Research", "Release" };
+
+		/// <summary>The build type that tags this process's log file names.</summary>
+		public static string BuildType => IsInDevelopmentMode ? "Dev" : "Release";
+
+		/// <summary>True when the code runs inside a designer instead of the program.</summary>
+		public static bool IsInDesignMode =>
+			System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime;
 
 		/// <summary>A development switch: behave as if on a console.</summary>
 		public static bool PretendOnAConsole => DevelopmentSettings?.PretendOnAConsole ?? false;

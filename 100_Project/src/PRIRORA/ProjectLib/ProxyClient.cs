@@ -68,8 +68,8 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Trace object.
         /// </summary>
-        protected static readonly Severity.SeverityTraceSource s_trace =
-            new Severity.SeverityTraceSource("ProxyClient", SourceLevels.Error);
+        protected static readonly PRIRORA.Severity.SeverityTraceSource s_trace =
+            new PRIRORA.Severity.SeverityTraceSource("ProxyClient", SourceLevels.Error);
 
         protected RequestRxManager RxManager
         {

@@ -5,7 +5,7 @@ using NetworkTypes;
 using Options;
 using Platform.ModelCompatibility;
 using Platform.SettingsViewer;
-using Severity;
+using PRIRORA.Severity;
 using UtilsLib;
 
 namespace ProjectLib.FileCloner

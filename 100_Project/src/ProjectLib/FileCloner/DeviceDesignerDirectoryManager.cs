@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UtilsLib;
 using TempestUtils;
-using Severity;
+using PRIRORA.Severity;
 
 namespace ProjectLib.FileCloner
 {

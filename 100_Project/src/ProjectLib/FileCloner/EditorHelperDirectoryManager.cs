@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using UtilsLib;
 using System.Collections.Generic;
-using Severity;
+using PRIRORA.Severity;
 
 namespace ProjectLib.FileCloner
 {

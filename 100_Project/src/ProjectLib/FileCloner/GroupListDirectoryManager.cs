@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Severity;
+using PRIRORA.Severity;
  
 namespace ProjectLib.FileCloner
 {

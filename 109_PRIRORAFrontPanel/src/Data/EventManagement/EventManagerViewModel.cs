@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.ConnectivityDiscoveryLib;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-using Severity;
+using PRIRORA.Severity;
 using SystemStartSequencerClient;
 
 namespace FrontPanel.Shared
@@ -14,7 +14,7 @@ namespace FrontPanel.Shared
    {
       public static void ConnectWindow(string appId, string processName )
       {
-         OutlineConverterRegistryTree.UserActionTrace.TraceEvent(TraceEventType.Information,
+         SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information,
                                                                0,
                                                                "User requested kill process with ID {0}, name {1}",
                                                                appId, processName );
@@ -33,7 +33,7 @@ namespace FrontPanel.Shared
 
       private static void RequestRestart( string appId )
       {
-         OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( TraceEventType.Information,
+         SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information,
                                                                      0,
                                                                      "Requesting SSS restart app with ID {0}",
                                                                      appId );
@@ -43,7 +43,7 @@ namespace FrontPanel.Shared
 
       private static void KillProcesses( string processName )
       {
-            OutlineConverterRegistryTree.UserActionTrace.TraceEvent( TraceEventType.Information,
+            SeverityTraces.UserActionTrace.TraceEvent( TraceEventType.Information,
                                                                      0,
                                                                      "User requested kill processes with name {0}",
                                                                      processName );
@@ -56,7 +56,7 @@ namespace FrontPanel.Shared
             // if there is no match.
             foreach ( Process process in Process.GetProcessesByName( processName ) )
             {
-               OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( TraceEventType.Information,
+               SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information,
                                                                            0,
                                                                            "Manually killing process {0}",
                                                                            process.ProcessName );
@@ -66,7 +66,7 @@ namespace FrontPanel.Shared
          }
          catch ( Exception e )
          {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent( TraceEventType.Error,
+            SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Error,
                                                                         0,
                                                                         "Could not manually kill process {0} with {1}",
                                                                         processName, e );

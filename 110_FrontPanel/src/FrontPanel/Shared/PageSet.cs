@@ -2,7 +2,7 @@ namespace FrontPanel.Shared
 {
     using System;
     using System.Diagnostics;
-    using Severity;
+    using PRIRORA.Severity;
     using SystemStartSequencerClient;
 
     /// <summary>
@@ -17,7 +17,7 @@ namespace FrontPanel.Shared
         /// <param name="fallbackProcessName">The name of the processes to kill otherwise.</param>
         public static void EnablePane(string idToRestart, string fallbackProcessName)
         {
-            TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested kill process with ID {0}, name {1}", idToRestart, fallbackProcessName);
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested kill process with ID {0}, name {1}", idToRestart, fallbackProcessName);
 
             // A restart goes through the start sequencer when CloseWindow is true; only otherwise
             // are processes killed by name.
@@ -37,7 +37,7 @@ namespace FrontPanel.Shared
         /// <param name="idToRestart">The id to restart.</param>
         private static void RequestRestart(string idToRestart)
         {
-            TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Requesting SSS restart app with ID {0}", idToRestart);
+            SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Requesting SSS restart app with ID {0}", idToRestart);
 
             TreeNodeEventArgsServerLayout.DisconnectEditor.BuildDomain(idToRestart, "User requested restart");
         }
@@ -48,7 +48,7 @@ namespace FrontPanel.Shared
         /// <param name="nameOfProcess">name process</param>
         private static void KillProcessesByName(string nameOfProcess)
         {
-            TemplateCollectionServerLayout.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested kill processes with name {0}", nameOfProcess);
+            SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested kill processes with name {0}", nameOfProcess);
             // A single try wraps the whole loop, so the first process that fails to be killed
             // stops the rest and is logged once with the exception.
             try
@@ -58,14 +58,14 @@ namespace FrontPanel.Shared
                 foreach (var process in Process.GetProcessesByName(nameOfProcess))
                 {
                     // kill all the processes related to the named one
-                    TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Manually killing process {0}", process.ProcessName);
+                    SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Manually killing process {0}", process.ProcessName);
                     process.Kill();
                 }
             }
             catch (Exception ex)
             {
                 // couldn't kill the process
-                TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Could not manually kill process {0} with {1}", nameOfProcess, ex);
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Could not manually kill process {0} with {1}", nameOfProcess, ex);
             }
         }
     }

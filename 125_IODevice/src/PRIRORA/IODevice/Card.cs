@@ -46,9 +46,9 @@ namespace PRIRORA.IODevice
         private string name = string.Empty;
 
         /// <summary>
-        /// Gets <see cref="Severity.SeverityTraceSource"/> for given object type
+        /// Gets <see cref="PRIRORA.Severity.SeverityTraceSource"/> for given object type
         /// </summary>
-        public abstract Severity.SeverityTraceSource Trace { get; }
+        public abstract PRIRORA.Severity.SeverityTraceSource Trace { get; }
 
         /// <summary>
         /// Gets or sets the global index of this hardware item.

@@ -54,7 +54,7 @@ namespace PRIRORA.IODevice
         /// <summary>
         /// Trace source for this type
         /// </summary>
-        private static readonly Severity.SeverityTraceSource Trace = new Severity.SeverityTraceSource(
+        private static readonly PRIRORA.Severity.SeverityTraceSource Trace = new PRIRORA.Severity.SeverityTraceSource(
             "IODevice.ConflictResolver", 
             SourceLevels.Information);
 

@@ -115,18 +115,18 @@ namespace PRIRORA.IODevice
                     var existingFactory = device.TestComponentAndTestStream;
                     if (existingFactory != null && existingFactory.NetStatus == SolraLor.NetworkStatus.Online)
                     {
-                        Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"", this, deviceType, device);
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"", this, deviceType, device);
                         return null;
                     }
                 }
 
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0}: {1} device of type \"{2}\", conflicts with \"{3}\", but proceeding to build", this, buildMode, deviceType, device);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0}: {1} device of type \"{2}\", conflicts with \"{3}\", but proceeding to build", this, buildMode, deviceType, device);
             }
 
             var newDevice = CreateDevice(factory, deviceType, index);
 			if (newDevice == null)
             {
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "{0}: {1} device of type \"{2}\" on \"{3}\" failed to be built", this, buildMode, deviceType, Configuration);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "{0}: {1} device of type \"{2}\" on \"{3}\" failed to be built", this, buildMode, deviceType, Configuration);
 				return null;
             }
 
@@ -146,14 +146,14 @@ namespace PRIRORA.IODevice
             {
                 var result = factory.SortForm(deviceType, Configuration, index);
                 if (result == null)
-                    Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "\"{0}\" failed to build a device at \"{1}\"", factory, Configuration);
+                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, "\"{0}\" failed to build a device at \"{1}\"", factory, Configuration);
 
                 return result;
             }
             catch (Exception ex)
             {
                 var context = string.Format("Failed to build I/O device of type \"{0}\" at {1}.{2} because: {3}", deviceType, Configuration, index, ex.Message);
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "{0} {1}", this, context);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "{0} {1}", this, context);
                 return null;
             }
         }
@@ -170,7 +170,7 @@ namespace PRIRORA.IODevice
 			}
 
             var context = string.Format("Failed to attach \"{0}\" to \"{1}\".", device, Configuration);
-			Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "{0} {1}", this, context);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "{0} {1}", this, context);
 			device.Dispose();
 
 			return null;

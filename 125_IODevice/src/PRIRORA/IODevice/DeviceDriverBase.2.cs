@@ -366,7 +366,7 @@ namespace PRIRORA.IODevice
 			// if it is still null.
 			this.NetHost = BuildHost(environment);
 			this.Environment = environment;
-			TraceSources.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Integrated \"{0}\".", this);
+			SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Integrated \"{0}\".", this);
 			return true;
 		}
 

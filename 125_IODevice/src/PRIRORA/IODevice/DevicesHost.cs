@@ -11,7 +11,7 @@ using SolraLor.Domains;
 using NetworkTypes;
 using NetworkTypes.IODevice;
 
-using Severity;
+using PRIRORA.Severity;
 using UtilsLib;
 
 /// <summary>

@@ -23,7 +23,7 @@ namespace IODevice.GenericControl
         /// <summary>
         /// Logs actions requested in the UI
         /// </summary>
-        private static readonly SeverityTraceSource UserActionLog = Severity.TemplateCollectionServerLayout.UserActionTrace;
+        private static readonly SeverityTraceSource UserActionLog = PRIRORA.Severity.SeverityTraces.UserActionTrace;
 
         protected override void Input(ValueEventArgs valueEventArgs)
         {

@@ -18,7 +18,7 @@ namespace IODevice.GenericControl
         /// <summary>
         /// Logging level object shared by all instances of this class
         /// </summary>
-        static readonly SeverityTraceSource trace = Severity.PartitionAttributeAspectToken.UserActionTrace;
+        static readonly SeverityTraceSource trace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
 
         /// <summary>
         /// Device whose conflicts are resolved

@@ -65,7 +65,7 @@ namespace IODevice.GenericControl
                 trace.TraceEvent(TraceEventType.Information, 0, traceMessage);
 
                 // Don't think we'll ever have this, but let's log it to the network one.
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, traceMessage);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, traceMessage);
 
                 // Coming online is reported as a status message, and going offline as a warning;
                 // both use the same value of 15.
@@ -76,7 +76,7 @@ namespace IODevice.GenericControl
                 trace.TraceEvent(TraceEventType.Warning, 0, traceMessage);
 
                 // Don't think we'll ever have this, but let's log it to the network one.
-                Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, traceMessage);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, traceMessage);
 
                 NetworkConverterPaneSite.AttachAssistant(new WarningMsgEventArgs(statusText, 15));
             }

@@ -179,7 +179,7 @@ namespace IODevice.GenericControl
                         ClassificationsTrace.TraceEvent(
                             TraceEventType.Information,
                             0, logMessage);
-                        Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                             TraceEventType.Information,
                             0, logMessage);
                         StatusBar.VectorEditorAspectToken.
@@ -192,7 +192,7 @@ namespace IODevice.GenericControl
                         ClassificationsTrace.TraceEvent(
                            TraceEventType.Warning,
                            0, logMessage);
-                        Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                            TraceEventType.Warning,
                            0, logMessage);
                         StatusBar.VectorEditorAspectToken.

@@ -94,7 +94,7 @@ public sealed class ReferenceStack : AssignerFunction
         this.deviceController = deviceController;
     }
 
-    private static readonly SeverityTraceSource traceSource = Severity.VectorScopePaneSite.UserActionTrace;
+    private static readonly SeverityTraceSource traceSource = PRIRORA.Severity.SeverityTraces.UserActionTrace;
 
     protected override void Input(ValueEventArgs valueEventArgs) {
         // Any other ValueEventArgs type is rejected with an exception instead of being ignored,

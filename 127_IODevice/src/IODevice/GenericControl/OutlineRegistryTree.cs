@@ -20,7 +20,7 @@ namespace IODevice.GenericControl
     {
       this.host = host;
     }
-    private static readonly SeverityTraceSource trace = Severity.OutlineConverterRegistryTree.UserActionTrace;
+    private static readonly SeverityTraceSource trace = PRIRORA.Severity.SeverityTraces.UserActionTrace;
     protected override void Input(ValueEventArgs valueEventArgs)
     {
       var ddce = valueEventArgs as DeviceConflictValueEventArgs;

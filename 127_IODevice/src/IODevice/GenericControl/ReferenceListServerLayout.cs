@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using GenericFunction;
-using Severity;
+using PRIRORA.Severity;
 using StatusBar;
 using PRIRORA.UtilsLib;
 

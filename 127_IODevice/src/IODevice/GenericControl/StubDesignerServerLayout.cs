@@ -6,7 +6,6 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
-using Severity;
 using StatusBar;
 
 namespace IODevice.GenericControl {
@@ -59,11 +58,11 @@ namespace IODevice.GenericControl {
             // offline is logged as a warning and shown as a warning message.
             if (settings.IsOnline.Value) {
                 Tracer.TraceEvent(TraceEventType.Information, 0, logMessage);
-                TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, logMessage);
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, logMessage);
                 ToolboxScopeServerLayout.QuoteReference(new StatusMsgEventArgs(displayMessage, 15));
             } else {
                 Tracer.TraceEvent(TraceEventType.Warning, 0, logMessage);
-                TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, logMessage);
+                SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, logMessage);
                 ToolboxScopeServerLayout.QuoteReference(new WarningMsgEventArgs(displayMessage, 15));
             }
         }

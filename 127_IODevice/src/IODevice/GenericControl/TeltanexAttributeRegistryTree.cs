@@ -78,13 +78,13 @@ namespace IODevice.GenericControl
             if (deviceSettings.IsOnline.Value)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, traceText);
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, traceText);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, traceText);
                 StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new StatusMsgEventArgs(statusText, 0xf));
             }
             else
             {
                 trace.TraceEvent(TraceEventType.Warning, 0, traceText);
-                Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, traceText);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning, 0, traceText);
                 StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new WarningMsgEventArgs(statusText, 0xf));
             }
         }

@@ -706,7 +706,7 @@ namespace IODevice.Memory
 				// no device
 				return null;
 
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", deviceType, instanceId, QuoteReference);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", deviceType, instanceId, QuoteReference);
 
 			// at least we detected some device: build it...
 			DeviceOptionsServerLayout device = UncheckMethod(instanceId, builder, deviceType, QueueSerializerServerLayout.GetOrBuild);
@@ -717,7 +717,7 @@ namespace IODevice.Memory
 				return null;
 			}
 			
-			Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, device);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, device);
 
 			// must fully initialize it
 			InitializeDevice(device);

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using IODevice.Memory.ALU;
 using SolraLor;
 using SolraLor.Memory;
-using Severity;
+using PRIRORA.Severity;
 using System;
 using System.Linq;
 using System.Text;

@@ -3,7 +3,7 @@ namespace IODevice.Memory
    using System;
    using Utils;
    using IODevice;
-   using Severity;
+   using PRIRORA.Severity;
 
    /// <summary>
    /// Searches memory for a type; the found type is returned through the ref argument, and the bool

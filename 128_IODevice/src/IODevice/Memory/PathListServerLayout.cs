@@ -3,7 +3,7 @@ namespace IODevice.Memory
    using System;
    using Utils;
    using IODevice;
-   using Severity;
+   using PRIRORA.Severity;
 
    /// <summary>
    /// Reports a memory region: its start address and its size.

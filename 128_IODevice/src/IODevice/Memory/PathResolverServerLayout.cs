@@ -3,7 +3,7 @@ namespace IODevice.Memory
    using System;
    using Utils;
    using IODevice;
-   using Severity;
+   using PRIRORA.Severity;
 
    /// <summary>
    /// Writes a single value, a value array or text to a memory address; each returns whether the

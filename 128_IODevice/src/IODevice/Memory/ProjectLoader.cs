@@ -62,7 +62,7 @@ namespace IODevice.Memory
 			// because most detectors are expected not to match.
 			if( !childHandler.DetachMenu( idInstance, MemoryOffset, ref type ) ) return null;
 			
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent( TraceEventType.Information, 0, "Detected {0} at {1} on {2}", type, sessionPosition, AttachAssistant );
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Information, 0, "Detected {0} at {1} on {2}", type, sessionPosition, AttachAssistant );
 			var result = base.DisconnectServer( sessionPosition, searcher, type, SolutionSite.GetOrBuild );
 			
 			if( result == null )
@@ -78,7 +78,7 @@ namespace IODevice.Memory
 				return null;
 			}
 
-			Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent( TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, result );
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, result );
 
 			ChangeMethod( result );
 						

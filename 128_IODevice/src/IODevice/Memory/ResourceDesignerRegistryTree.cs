@@ -107,7 +107,7 @@ namespace IODevice.Memory
                 // No specific hardware detected
                 return null;
             }
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", type, chainIndex, this.LoadControl);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", type, chainIndex, this.LoadControl);
             
             // Attempt to get/build an instance of a device (may be a new connection to a Memory domain controller instance)
             ContextLayoutRegistryTree output = QuoteOptions(chainIndex, resolver, type, ContextContextRegistryTree.companyNameAndcancelInitialized);
@@ -116,7 +116,7 @@ namespace IODevice.Memory
                 trace.TraceEvent(TraceEventType.Information, 0, "Detected \"{0}\" at {1} but failed to get/build instance", type, LoadControl);
                 return null;
             }
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, output);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, output);
 
             // Configure hardware detection for this instance, if appropriate
             this.ConfigureDetection(output); 

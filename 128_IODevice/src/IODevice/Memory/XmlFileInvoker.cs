@@ -73,7 +73,7 @@ namespace IODevice.Memory
 				return null;
 			}
 
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", deviceType, connector, UncheckAction);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Detected {0} at {1} on {2}", deviceType, connector, UncheckAction);
 
 			// A null result means the type was recognised but no instance could be obtained.
 			ResourceType result = ExitXmlFile(connector, openDelegate, deviceType, OutlineDictionary.Open2);
@@ -86,7 +86,7 @@ namespace IODevice.Memory
 					UncheckAction);
 				return null;
 			}
-			Severity.PartitionAttributeAspectToken.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, result);
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} detected and got/built \"{1}\"", this, result);
 
 			// Only built devices get the memory dump loaded into them.
 			StoreDevice(result);

@@ -36,7 +36,7 @@ namespace PRIRORA.LocalIO
         /// as normal.
         /// </summary>
         AddinStreamRegistryTree PartitionSerializerRegistryTree.PrintImage { get { return null; } }
-        public Severity.SeverityTraceSource Trace { get { return InternalIODriver.Trace; } }
+        public PRIRORA.Severity.SeverityTraceSource Trace { get { return InternalIODriver.Trace; } }
 
     }
 }

@@ -110,7 +110,7 @@ namespace PRIRORA.LocalIO
             get { return m_environment.Services.Get<IProvidesOperatingLevel>(); }
         }
 
-        public Severity.SeverityTraceSource Trace
+        public PRIRORA.Severity.SeverityTraceSource Trace
         {
             get { return InternalIODriver.Trace; }
         }

@@ -21,7 +21,7 @@ namespace PRIRORA.NetworkUtils
         private readonly AdapterUtils m_adapterUtils;
         private AdapterConfig m_licenceAdapter;
         public DetectionScope AdapterDetectionScope { get; protected set; }
-        protected static Severity.SeverityTraceSource Trace { get; } = new Severity.SeverityTraceSource("AdapterHardware", SourceLevels.Information);
+        protected static PRIRORA.Severity.SeverityTraceSource Trace { get; } = new PRIRORA.Severity.SeverityTraceSource("AdapterHardware", SourceLevels.Information);
         public event EventHandler AdapterDetectionIsSlowWarning;
         public abstract bool AllAdaptersDetectionCompleted { get; }
 

@@ -18,7 +18,7 @@ namespace PRIRORA.NetworkUtils
         private const long OneGigaBits = 1000000000;
         private const int UpdatePeriodMs = 1000;
         private const float UtilisationReportDelta = 5.0f;
-        private static readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("AdapterMonitor", System.Diagnostics.SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("AdapterMonitor", System.Diagnostics.SourceLevels.Information);
 
         private readonly object m_networkInterfaceLock = new object();
         private readonly string m_connectionName;

@@ -10,7 +10,7 @@ namespace PRIRORA.NetworkUtils
     // wire it up to the client listeners to the Network changed handler
     internal static class AdapterMonitors
     {
-        private static readonly Severity.SeverityTraceSource s_trace = new Severity.SeverityTraceSource("AdapterMonitors", System.Diagnostics.SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource s_trace = new PRIRORA.Severity.SeverityTraceSource("AdapterMonitors", System.Diagnostics.SourceLevels.Information);
 
         private static readonly List<AdapterMonitor> s_adapterMonitors = new List<AdapterMonitor>();
         

@@ -18,7 +18,7 @@ namespace PRIRORA.IODevice
         /// </summary>
         readonly DeviceIO _deviceIO;
 
-        public DriveQueueDirectoryManager(DeviceIO deviceIO, Severity.SeverityTraceSource trace) : base((int)deviceIO.NetIO.Index, trace)
+        public DriveQueueDirectoryManager(DeviceIO deviceIO, PRIRORA.Severity.SeverityTraceSource trace) : base((int)deviceIO.NetIO.Index, trace)
         {
             this._deviceIO = deviceIO;
         }

@@ -18,7 +18,7 @@ namespace PRIRORA.IODevice
         readonly MidiController _midiController;
         int _hubCommPortIndex;
 
-        public MenuItemOptionsDirectoryManager(DeviceIO deviceIO, MidiController midiController, Severity.SeverityTraceSource trace) : base((int)deviceIO.NetIO.Index, trace)
+        public MenuItemOptionsDirectoryManager(DeviceIO deviceIO, MidiController midiController, PRIRORA.Severity.SeverityTraceSource trace) : base((int)deviceIO.NetIO.Index, trace)
         {
             this._deviceIO = deviceIO;
             this._midiController = midiController;

@@ -18,7 +18,7 @@ namespace PRIRORA.RouterCard
         /// <param name="memory">Block of DRAM being checked</param>
         /// <param name="trace">TraceSource for console output of diag information.</param>
         /// <returns>The detected configuration, or null if none could be detected</returns>
-        public static Configuration DetectRackConfiguration(uint[] memory, Severity.SeverityTraceSource trace)
+        public static Configuration DetectRackConfiguration(uint[] memory, PRIRORA.Severity.SeverityTraceSource trace)
         {
             // Both this method and ValidateAgainstHeaderId scan exactly 830 words, so the two
             // constants must change together.

@@ -36,7 +36,7 @@ namespace PRIRORA.RouterCard
             get { throw new NotSupportedException(); }
         }
 
-        public Severity.SeverityTraceSource Trace
+        public PRIRORA.Severity.SeverityTraceSource Trace
         {
             get { throw new NotSupportedException(); }
         }

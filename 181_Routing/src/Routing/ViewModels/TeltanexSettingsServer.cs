@@ -1,5 +1,5 @@
 using Routing.Remote;
-using Severity;
+using PRIRORA.Severity;
 using System;
 using UIFramework;
 using PRIRORA.Assigner;

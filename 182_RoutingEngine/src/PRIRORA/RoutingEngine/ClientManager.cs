@@ -12,7 +12,7 @@ namespace PRIRORA.RoutingEngine
 	[Export]
 	public sealed class ClientManager
 	{
-		private static readonly Severity.SeverityTraceSource trace = RoutingTraceSource.Trace;
+		private static readonly PRIRORA.Severity.SeverityTraceSource trace = RoutingTraceSource.Trace;
 
 		private readonly RouteDatabase routeDatabase;
 

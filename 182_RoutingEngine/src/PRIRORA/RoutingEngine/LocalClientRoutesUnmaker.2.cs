@@ -58,7 +58,7 @@ namespace PRIRORA.RoutingEngine
                 TraceEventType.Information,
                 orderingCount,
                 nameof(LocalClientRoutesUnmaker) + "." + nameof(this.UnmakeAllRoutes));
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 orderingCount,
                 "Starting to unmake all routes belonging to the local routing client.");
@@ -67,7 +67,7 @@ namespace PRIRORA.RoutingEngine
             // which filters and unmakes routes one by one.
             this.routeTransitionFactory.QuoteOptions.HideMethod(this.localHostId);
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 orderingCount,
                 "Finished unmaking all routes belonging to the local routing client.");
@@ -88,7 +88,7 @@ namespace PRIRORA.RoutingEngine
                 .Where(this.IsExternalRoute)
                 .ToArray();
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 orderingCount,
                 "Starting to unmake all external routes belonging to the local routing client.");
@@ -110,7 +110,7 @@ namespace PRIRORA.RoutingEngine
                 }
             }
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 orderingCount,
                 "Finished unmaking all external routes belonging to the local routing client.");

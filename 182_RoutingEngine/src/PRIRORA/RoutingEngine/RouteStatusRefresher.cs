@@ -65,7 +65,7 @@ namespace PRIRORA.RoutingEngine
             {
                 this.traceId++;
 
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     this.traceId,
                     "Updating ownership status of {0} routes to {1} because client \"{2}\" is {3}.",
@@ -78,14 +78,14 @@ namespace PRIRORA.RoutingEngine
                 {
                     // The route name is built only when verbose tracing is on, to avoid formatting
                     // it for every route.
-                    if (OutlineConverterRegistryTree.SystemEventTrace.Switch.ShouldTrace(
+                    if (SeverityTraces.SystemEventTrace.Switch.ShouldTrace(
                         TraceEventType.Verbose))
                     {
                         var name = route.ToDecoratedString(
                             this.routeTransitionFactory.NavigateSolution,
                             DecoratedStringFlags.StandardDecorators);
 
-                        OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                        SeverityTraces.SystemEventTrace.TraceEvent(
                             TraceEventType.Verbose,
                             this.traceId,
                             "Updating ownership status of {0} to {1}.",
@@ -167,7 +167,7 @@ namespace PRIRORA.RoutingEngine
 
                 var domainName = domainsManager.Lookup(address);
 
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Verbose,
                     this.traceId,
                     "Refreshing activity status of {0} routes because {1} is {2}.",
@@ -234,14 +234,14 @@ namespace PRIRORA.RoutingEngine
                     // verbosely and gives no status report.
                     if (route.ActivityStatus == Route.Activity.Uninitialised)
                     {
-                        if (OutlineConverterRegistryTree.SystemEventTrace.Switch.ShouldTrace(
+                        if (SeverityTraces.SystemEventTrace.Switch.ShouldTrace(
                             TraceEventType.Verbose))
                         {
                             var name = route.ToDecoratedString(
                                 this.routeTransitionFactory.NavigateSolution,
                                 DecoratedStringFlags.StandardDecorators);
 
-                            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                            SeverityTraces.SystemEventTrace.TraceEvent(
                                 TraceEventType.Verbose,
                                 this.traceId,
                                 "Route {0} is still uninitialised.",
@@ -260,13 +260,13 @@ namespace PRIRORA.RoutingEngine
 
         private void ReportActivityStatus(Route route)
         {
-            if (OutlineConverterRegistryTree.SystemEventTrace.Switch.ShouldTrace(TraceEventType.Information))
+            if (SeverityTraces.SystemEventTrace.Switch.ShouldTrace(TraceEventType.Information))
             {
                 var name = route.ToDecoratedString(
                     this.routeTransitionFactory.NavigateSolution,
                     DecoratedStringFlags.StandardDecorators);
 
-                OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information,
                     this.traceId,
                     "Route {0} is now {1}.",

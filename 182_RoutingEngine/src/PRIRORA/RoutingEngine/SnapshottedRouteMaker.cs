@@ -53,7 +53,7 @@ namespace PRIRORA.RoutingEngine
                         route,
                         scope);
 
-                    OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                    SeverityTraces.SystemEventTrace.TraceEvent(
                         TraceEventType.Information,
                         0,
                         "Making snapshotted route ({0}).",
@@ -75,7 +75,7 @@ namespace PRIRORA.RoutingEngine
                             errorReasons,
                             scope);
 
-                        OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                        SeverityTraces.SystemEventTrace.TraceEvent(
                             TraceEventType.Warning,
                             0,
                             "Failed to make snapshotted route for {0}: {1}.",

@@ -60,7 +60,7 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         private bool MakeRoutes(Route[] routes, SnapshottedHost[] hosts)
         {
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 0,
                 "Starting to make snapshotted routes (count: {0}).",
@@ -71,7 +71,7 @@ namespace PRIRORA.RoutingEngine
                 this.snapshottedRouteMaker.MakeRoute(route, hosts);
             }
 
-            OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+            SeverityTraces.SystemEventTrace.TraceEvent(
                 TraceEventType.Information,
                 0,
                 "Finished making snapshotted routes (count: {0}).",

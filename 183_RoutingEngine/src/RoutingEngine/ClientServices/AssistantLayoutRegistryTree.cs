@@ -68,7 +68,7 @@ namespace RoutingEngine.ClientServices
 			toMake.Behaviour=behaviour??DefaultBehaviour;
 			
 			var subjects=toMake.ToDecoratedString(services.NavigateSolution, Io.DecoratedStringFlags.Modes);
-			Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, 
+			PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, 
 					"Making routes: {0}", subjects);
 			
 			return
@@ -88,7 +88,7 @@ namespace RoutingEngine.ClientServices
 				var domainText=domain.ToDecoratedString(Net);
 				var message=String.Format("Attempting to unmake routes within {0} (redirected from {1}).", domainText, address);
 				trace.TraceEvent(TraceEventType.Verbose, 0, "UnmakeRoutes: {0}", message);
-				Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, message);
+				PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, message);
 				
 				yield return
 					Router.ResolveDockingPane(Net.LocalID, domain.Address);

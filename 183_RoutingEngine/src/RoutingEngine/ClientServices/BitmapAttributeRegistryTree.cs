@@ -19,7 +19,7 @@ namespace RoutingEngine.ClientServices
 	public sealed class BitmapAttributeRegistryTree: TemplateOptionsRegistryTree,
 		IAutoRoutingService
 	{
-		private static readonly Severity.SeverityTraceSource DebugTrace=new Severity.SeverityTraceSource("AutoRoutingService", true);
+		private static readonly PRIRORA.Severity.SeverityTraceSource DebugTrace=new PRIRORA.Severity.SeverityTraceSource("AutoRoutingService", true);
 
 		public BitmapAttributeRegistryTree()
 			: base("AutoRoutingService", DebugTrace) {}

@@ -12,7 +12,7 @@ namespace RoutingEngine.ClientServices
     using NetworkTypes;
     using RemotingFramework;
     using Routing.Remote;
-    using Severity;
+    using PRIRORA.Severity;
 
 
     /// <summary>

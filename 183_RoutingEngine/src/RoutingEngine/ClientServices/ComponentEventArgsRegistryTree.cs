@@ -21,7 +21,7 @@ namespace RoutingEngine.ClientServices
 	public sealed class ComponentEventArgsRegistryTree: TemplateOptionsRegistryTree,
 		IManualRoutingService
 	{
-		private static readonly Severity.SeverityTraceSource DebugTrace=new Severity.SeverityTraceSource("ManualRoutingService", true);
+		private static readonly PRIRORA.Severity.SeverityTraceSource DebugTrace=new PRIRORA.Severity.SeverityTraceSource("ManualRoutingService", true);
 
 		public ComponentEventArgsRegistryTree()
 			: base("ManualRoutingService", DebugTrace) {}

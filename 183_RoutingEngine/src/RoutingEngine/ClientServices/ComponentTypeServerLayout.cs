@@ -68,7 +68,7 @@ namespace RoutingEngine.ClientServices
             // The layout is rendered as verbose text only for the log entry, before the routes are
             // made.
             string textMsg = layout.ToDecoratedString(m_Creator.UncheckMethod, DecoratedStringFlags.Verbose);
-            Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0,
                 "Attempting to make routes: {0}", textMsg);
 
             return Server.QuoteReference(layout);
@@ -104,7 +104,7 @@ namespace RoutingEngine.ClientServices
                     (TraceEventType.Verbose, 0, "UnmakeRoutes: {0}", msg);
                 
                 
-                Severity.TemplateCollectionServerLayout.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, msg);
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, msg);
 
                 // One result array is yielded per address, in the same order as the constructor
                 // input.

@@ -10,8 +10,8 @@ namespace PRIRORA.SyncCardServer
   /// </summary>
   public class SyncCardSubscriberHandler : SyncCardInterface.ISyncCard
   {
-    private static readonly Severity.SeverityTraceSource s_severityTraceSource =
-      new Severity.SeverityTraceSource("SyncCardSubscriberHandler");
+    private static readonly PRIRORA.Severity.SeverityTraceSource s_severityTraceSource =
+      new PRIRORA.Severity.SeverityTraceSource("SyncCardSubscriberHandler");
 
     private readonly NetworkTypes.SurfaceId _surfaceId;
     private readonly SyncCardServiceManager _syncCardServiceManager;

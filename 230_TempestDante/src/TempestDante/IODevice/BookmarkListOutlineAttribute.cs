@@ -13,7 +13,7 @@ namespace TempestDante.IODevice
     using SolraLor.Groups;
     using SolraLor;
     using Metering;
-    using Severity;
+    using PRIRORA.Severity;
     using UtilsLib;
 
     [Export]

@@ -61,7 +61,7 @@ namespace TempestDante.IODevice
                 return;
             }
 
-            Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Automatically setting local ownership state of {0} to {1}.", parameter, targetState);
+            PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Automatically setting local ownership state of {0} to {1}.", parameter, targetState);
             parameter.RequestSet(targetState);
         }
 

@@ -45,7 +45,7 @@ namespace TempestDante.IODevice
 
             string deviceName = routingDevice.Names.ProvisionalName;
 
-            global::Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(TraceEventType.Warning,
+            global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Warning,
                                 0,
                                 "Forcing {0} offline and stopping its keepalive (follows closure of device due "
                                             + "to change of sample rate).", deviceName);

@@ -17,7 +17,7 @@ namespace TempestDante.IODevice
     using NetworkTypes;
     using Construction;
     using Snapshotting;
-    using Severity;
+    using PRIRORA.Severity;
     using UtilsLib;
     using Device = IODevice.Device;
 

@@ -1,5 +1,5 @@
 using System;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen;

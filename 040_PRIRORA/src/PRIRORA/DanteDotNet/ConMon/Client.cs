@@ -15,8 +15,8 @@ namespace PRIRORA.DanteDotNet.ConMon
 	// ReSharper disable once ClassNeverInstantiated.Global: instantiated internally
 	public class Client : SolteRen.ConMon.Client
 	{
-		private static readonly Severity.SeverityTraceSource s_traceSource =
-			new Severity.SeverityTraceSource("ConMonClient", SourceLevels.Information);
+		private static readonly PRIRORA.Severity.SeverityTraceSource s_traceSource =
+			new PRIRORA.Severity.SeverityTraceSource("ConMonClient", SourceLevels.Information);
 
 		private const int CONNECTING_OR_RECONNECTING_EVENTS_FOR_WEDGE = 5;
 		private const uint REQUEST_TIMEOUT_MS = 10000;

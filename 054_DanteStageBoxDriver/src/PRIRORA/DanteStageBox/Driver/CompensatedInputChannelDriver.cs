@@ -104,7 +104,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("DanteStageBox.Driver.CompensatedInputChannelDriver");
 
-        public override Severity.SeverityTraceSource Trace => trace;
+        public override PRIRORA.Severity.SeverityTraceSource Trace => trace;
 
         #endregion
     }

@@ -35,7 +35,7 @@ namespace PRIRORA.Diagnostics.Timing
 		/// <param name="traceWarningDurationMs">The threshold duration between the stopwatches creation and disposal to consider a perfomance problem.
 		/// If the timing is greater than this, a trace warning (and optionally the warningAction) will be performed.</param>
 		/// <param name="warningDurationAction">An optional action to be performed if the duration is greater than the traceWarningDurationMs parameter.</param>
-		public UsingStopwatch CreateUsingStopwatch(string identifer, Severity.SeverityTraceSource traceSource, int traceWarningDurationMs = 250, Action warningDurationAction = null)
+		public UsingStopwatch CreateUsingStopwatch(string identifer, PRIRORA.Severity.SeverityTraceSource traceSource, int traceWarningDurationMs = 250, Action warningDurationAction = null)
 		{
 			UsingStopwatch.UsingStopwatchData values;
 			// Callers with the same identifier share one data object, so their samples pool into
@@ -78,7 +78,7 @@ namespace PRIRORA.Diagnostics.Timing
 		readonly Dictionary<string, UsingStopwatch.UsingStopwatchData> timings = new Dictionary<string, UsingStopwatch.UsingStopwatchData>(); // Key - name of timing info, value durations in mS and counts
 		readonly System.Threading.Mutex loggingMutex = new System.Threading.Mutex();
 
-		void WriteMessage(Severity.SeverityTraceSource traceSource,string message)
+		void WriteMessage(PRIRORA.Severity.SeverityTraceSource traceSource,string message)
 		{
 			if (traceSource != null)
 			{
@@ -94,7 +94,7 @@ namespace PRIRORA.Diagnostics.Timing
 		/// Log all profilign information so far to the specified trace source.
 		/// </summary>
 		/// <param name="traceSource">The place to write the profiling information. If this parameter is null, it'll be written to Console.</param>
-		public void LogProfilingData(Severity.SeverityTraceSource traceSource)
+		public void LogProfilingData(PRIRORA.Severity.SeverityTraceSource traceSource)
 		{
 			// Don't log if trace source is below the information level.
 			if (traceSource != null && traceSource.Switch.Level < SourceLevels.Information)
@@ -194,7 +194,7 @@ namespace PRIRORA.Diagnostics.Timing
 		/// <param name="traceWarningDurationMs">The warning duration threshold. If the timing is between the creation and disposal of greater than this time, timing (warning)
 		/// information is written to traceSource, *and* warningDurationAction is performed if it's not null</param>
 		/// <param name="warningDurationAction">An optional action to be performed if the duration is greater than the traceWarningDurationMs parameter.</param>
-		public UsingStopwatch(string debugString, UsingStopwatchData allDurations = null, Severity.SeverityTraceSource traceSource = null,
+		public UsingStopwatch(string debugString, UsingStopwatchData allDurations = null, PRIRORA.Severity.SeverityTraceSource traceSource = null,
 			int traceWarningDurationMs = DefaultTraceWarningDurationMs,
 			Action warningDurationAction = null)
 		{
@@ -329,8 +329,8 @@ namespace PRIRORA.Diagnostics.Timing
 
 		#region Private
 
-		static readonly Severity.SeverityTraceSource DefaultTraceSource = new Severity.SeverityTraceSource("UsingStopwatch");
-		readonly Severity.SeverityTraceSource trace;
+		static readonly PRIRORA.Severity.SeverityTraceSource DefaultTraceSource = new PRIRORA.Severity.SeverityTraceSource("UsingStopwatch");
+		readonly PRIRORA.Severity.SeverityTraceSource trace;
 		readonly UsingStopwatchData durations;
 		readonly long startTimestamp;
 		readonly string description;

@@ -61,6 +61,6 @@ namespace PRIRORA.GenericFunctionLib.GenericStorageLib
             return fileId;
         }
 
-        private static readonly Severity.SeverityTraceSource traceSource = new Severity.SeverityTraceSource("MementoFileStorageFileIdMap", SourceLevels.Information);
+        private static readonly PRIRORA.Severity.SeverityTraceSource traceSource = new PRIRORA.Severity.SeverityTraceSource("MementoFileStorageFileIdMap", SourceLevels.Information);
     }
 }

@@ -150,7 +150,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         {
         }
 
-        public override Severity.SeverityTraceSource Trace
+        public override PRIRORA.Severity.SeverityTraceSource Trace
         {
             get
             {
@@ -182,7 +182,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             ownershipEnforcer = OwnershipExtensions.BuildLocalOwnershipEnforcer(this);
         }
 
-        public override Severity.SeverityTraceSource Trace
+        public override PRIRORA.Severity.SeverityTraceSource Trace
         {
             get
             {

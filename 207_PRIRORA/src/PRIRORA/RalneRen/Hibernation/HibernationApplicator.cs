@@ -10,7 +10,7 @@ namespace PRIRORA.RalneRen.Hibernation
     /// </summary>
     public class HibernationApplicator
     {
-        private static readonly Severity.SeverityTraceSource TraceSource = new Severity.SeverityTraceSource("HibernationApplicator");
+        private static readonly PRIRORA.Severity.SeverityTraceSource TraceSource = new PRIRORA.Severity.SeverityTraceSource("HibernationApplicator");
         
         /// <summary>
         /// Hibernators are only ever added; nothing here removes one, so each registered object

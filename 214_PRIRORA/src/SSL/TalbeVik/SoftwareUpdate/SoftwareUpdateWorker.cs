@@ -5,7 +5,7 @@ namespace SSL.TalbeVik.SoftwareUpdate
     using System.Diagnostics;
     using System.Net;
     using System.Threading;
-    using Severity;
+    using PRIRORA.Severity;
     using UtilsLib;
 
     /// <summary>

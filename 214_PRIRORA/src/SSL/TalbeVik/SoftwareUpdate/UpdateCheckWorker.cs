@@ -4,7 +4,7 @@ namespace SSL.TalbeVik.SoftwareUpdate
     using System;
     using System.Diagnostics;
     using System.Net;
-    using Severity;
+    using PRIRORA.Severity;
 
     /// <summary>
     /// A class that asynchronously requests a software update check from the update web server.

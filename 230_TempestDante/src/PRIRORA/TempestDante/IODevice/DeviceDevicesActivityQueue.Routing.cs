@@ -17,8 +17,8 @@ namespace PRIRORA.TempestDante.IODevice
     {
         #region Private Static Fields
 
-        private static readonly Severity.SeverityTraceSource Tracer =
-            new Severity.SeverityTraceSource("TempestDante.IODevice.Routing.RoutingDeviceAssigner",
+        private static readonly PRIRORA.Severity.SeverityTraceSource Tracer =
+            new PRIRORA.Severity.SeverityTraceSource("TempestDante.IODevice.Routing.RoutingDeviceAssigner",
                 SourceLevels.Information);
         #endregion
 

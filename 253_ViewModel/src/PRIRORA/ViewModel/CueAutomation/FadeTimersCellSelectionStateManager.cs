@@ -2,7 +2,7 @@ namespace PRIRORA.ViewModel.CueAutomation;
 
 using System.Diagnostics;
 using NetworkTypes;
-using Severity;
+using PRIRORA.Severity;
 using RalneRen.Platform;
 using UtilsLib;
 using UtilsLib.Collections;

@@ -82,7 +82,7 @@ namespace PRIRORA.ViewModel.Versioning
 			{
                 // On other systems the WindowsEmbedded entry stays an empty list, so it
                 // contributes no rows.
-                string osVersion = PRIRORA.UtilsLib.ProcessUtil.CloseConfig(global::Severity.VectorScopePaneSite.UserActionTrace);
+                string osVersion = PRIRORA.UtilsLib.ProcessUtil.CloseConfig(global::PRIRORA.Severity.SeverityTraces.UserActionTrace);
                 VersionData vd = new VersionData("Operating System", osVersion, osVersion, "Up to date", false, 0, 0, 0);
 				this.componentVersions[VersionedComponent.WindowsEmbedded] = new List<VersionData>(){ vd };
 			}
@@ -152,7 +152,7 @@ namespace PRIRORA.ViewModel.Versioning
 				if (CollectionsAreEquivalent(currentConfiguration, versions))
 					return false;
 
-                global::Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0,    
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent( System.Diagnostics.TraceEventType.Information, 0,    
 					"{0} Version Data: {1}",
 					component,
 					versions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
@@ -192,7 +192,7 @@ namespace PRIRORA.ViewModel.Versioning
 				if (CollectionsAreEquivalent(oldVersions, newVersions))
 					return;
 
-                global::Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     System.Diagnostics.TraceEventType.Information,
                     0,
 					"External IO Version Data: {0}",
@@ -220,7 +220,7 @@ namespace PRIRORA.ViewModel.Versioning
 				if (CollectionsAreEquivalent(oldVersions, newVersions))
 					return;
 
-                global::Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     System.Diagnostics.TraceEventType.Information,
                     0,
 					"Blacklight 1 IO Version Data: {0}",
@@ -246,7 +246,7 @@ namespace PRIRORA.ViewModel.Versioning
 				if (CollectionsAreEquivalent(oldVersions, newVersions))
 					return;
 
-                global::Severity.VectorScopePaneSite.SystemEventTrace.TraceEvent(
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                      System.Diagnostics.TraceEventType.Information,
                      0,
 

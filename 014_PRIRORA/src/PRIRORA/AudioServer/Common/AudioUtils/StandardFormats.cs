@@ -621,8 +621,8 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
       /// <summary>
       /// Shared by every addresser instance. The id in each message tells the addressers apart.
       /// </summary>
-      static readonly Severity.SeverityTraceSource traceSource
-        = new Severity.SeverityTraceSource("GainListAddresser", SourceLevels.Information);
+      static readonly PRIRORA.Severity.SeverityTraceSource traceSource
+        = new PRIRORA.Severity.SeverityTraceSource("GainListAddresser", SourceLevels.Information);
     }
 
 }

@@ -67,7 +67,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
             private static NetworkSettings networkSettings;
 
-            private static readonly Severity.SeverityTraceSource trace =
-                  new Severity.SeverityTraceSource("RoutingQueryService");
+            private static readonly PRIRORA.Severity.SeverityTraceSource trace =
+                  new PRIRORA.Severity.SeverityTraceSource("RoutingQueryService");
       }
 }

@@ -45,7 +45,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 
         #region Static Read-only Fields
 
-        private static readonly TraceSource Trace = new Severity.SeverityTraceSource(
+        private static readonly TraceSource Trace = new PRIRORA.Severity.SeverityTraceSource(
             "TempestDante.IODevice.Ownership.ActiveOwnerEnforcer");
 
         #endregion

@@ -379,7 +379,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         {
             if (!danteDeviceDriver.HasBeenBrowsed)
             {
-                global::Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Information, 0,
                     "Automatically purging Dante device {0} because it has not been browsed.", danteDeviceDriver);
                 purger.PurgeDevice(danteDeviceDriver);

@@ -7,7 +7,7 @@ using System.ServiceModel;
 using NetworkTypes.IODevice;
 using NetworkUtils;
 using RemotingFramework;
-using Severity;
+using PRIRORA.Severity;
 using TempestDante.IODevice.OfflineSetup.Implementation;
 using TempestDante.IODevice.OfflineSetup.Remote;
 using UtilsLib;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using DanteDotNet.Routing;
 using DanteRouting;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.IODevice.Routing

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using PRIRORA.NetworkTypes.IODevice;
-using Severity;
+using PRIRORA.Severity;
 using PRIRORA.RemotingFramework;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;

@@ -73,7 +73,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
             var routingDevice = deviceHost.RoutingDevice;
             if (routingDevice == null)
             {
-                global::Severity.OutlineConverterRegistryTree.SystemEventTrace.TraceEvent(
+                global::PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(
                     TraceEventType.Warning,
                     0,
                     "Dante device \"{0}\" is ready for routing but has no Dante routing device; routable audio sources and dests can not be built.",

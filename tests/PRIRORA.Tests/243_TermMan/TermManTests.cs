@@ -1,0 +1,194 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using PRIRORA.TermMan;
+using Xunit;
+
+namespace PRIRORA.Tests.TermMan
+{
+    [Collection("Console")]
+    public class MultiWriterTests
+    {
+        /// <summary>
+        /// A target that fails on its first write.
+        /// </summary>
+        private sealed class FailingOnceWriter : StringWriter
+        {
+            private bool failed;
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                if (!failed)
+                {
+                    failed = true;
+                    throw new IOException("target gone");
+                }
+                base.Write(buffer, index, count);
+            }
+        }
+
+        /// <summary>
+        /// A target whose writes wait until it is let go.
+        /// </summary>
+        private sealed class BlockingWriter : StringWriter
+        {
+            public readonly ManualResetEvent Go = new ManualResetEvent(false);
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                Go.WaitOne();
+                base.Write(buffer, index, count);
+            }
+        }
+
+        private static void Settle(MultiWriter writer)
+        {
+            Assert.True(writer.WaitForOutputToBeWritten(2000));
+            Thread.Sleep(50);
+        }
+
+        [Fact]
+        public void EveryTargetGetsTheTextInTheOrderItWasWritten()
+        {
+            var screen = new StringWriter();
+            var log = new StringWriter();
+            var writer = new MultiWriter("tests", screen, log);
+
+            writer.Write("first ");
+            writer.WriteLine("second");
+            Settle(writer);
+
+            Assert.Equal("first second" + writer.NewLine, screen.ToString());
+            Assert.Equal(screen.ToString(), log.ToString());
+        }
+
+        [Fact]
+        public void TargetsCanBeAddedRemovedAndReplacedWhileWriting()
+        {
+            var screen = new StringWriter();
+            var oldLog = new StringWriter();
+            var newLog = new StringWriter();
+            var telnet = new StringWriter();
+            var writer = new MultiWriter("tests", screen, oldLog);
+
+            writer.AddWriter(telnet);
+            writer.Write("a");
+            Settle(writer);
+            writer.ReplaceWriter(oldLog, newLog);
+            writer.ReplaceWriter(new StringWriter(), telnet);
+            writer.RemoveWriter(telnet);
+            writer.Write("b");
+            Settle(writer);
+
+            Assert.Equal("ab", screen.ToString());
+            Assert.Equal("a", oldLog.ToString());
+            Assert.Equal("b", newLog.ToString());
+            Assert.Equal("a", telnet.ToString());
+        }
+
+        [Fact]
+        public void WaitingForTheOutputGivesUpWhenATargetHoldsItBack()
+        {
+            var slow = new BlockingWriter();
+            var writer = new MultiWriter("tests", slow);
+
+            writer.Write("one");
+            writer.Write("two");
+
+            Assert.False(writer.WaitForOutputToBeWritten(300));
+            slow.Go.Set();
+            Assert.True(writer.WaitForOutputToBeWritten(2000));
+        }
+
+        [Fact]
+        public void AFailingTargetIsTracedAndLaterTextStillGoesOut()
+        {
+            var traced = new StringWriter();
+            var source = new TraceSource("Tests.MultiWriter", SourceLevels.All);
+            source.Listeners.Clear();
+            source.Listeners.Add(new TextWriterTraceListener(traced));
+            var target = new FailingOnceWriter();
+            var writer = new MultiWriter("tests", target);
+            MultiWriter.SetTraceSource(source);
+            try
+            {
+                writer.Write("lost");
+                Settle(writer);
+                writer.Write("kept");
+                Settle(writer);
+            }
+            finally
+            {
+                MultiWriter.SetTraceSource(null);
+            }
+
+            Assert.Equal("kept", target.ToString());
+            Assert.Contains("Unhandled exception: System.IO.IOException: target gone", traced.ToString());
+        }
+
+        [Fact]
+        public void TheEncodingIsThatOfTheFirstTarget()
+        {
+            var writer = new MultiWriter("tests", new StreamWriter(new MemoryStream(), Encoding.Unicode), new StringWriter());
+
+            Assert.Equal(Encoding.Unicode, writer.Encoding);
+        }
+    }
+
+    public class ReaderTests
+    {
+        [Fact]
+        public void AReaderWaitsForCharactersPushedFromAnotherThread()
+        {
+            var reader = new WriteableReader();
+
+            Task<int> read = Task.Run(() => reader.Read());
+            Assert.False(read.Wait(100));
+            reader.Push('x');
+            reader.Push('y');
+
+            Assert.True(read.Wait(2000));
+            Assert.Equal('x', read.Result);
+            Assert.Equal('y', reader.Peek());
+            Assert.Equal('y', reader.Read());
+        }
+
+        [Fact]
+        public void AMultiReaderMergesItsSourcesKeepingTheOrderOfEach()
+        {
+            var console = new WriteableReader();
+            var telnet = new WriteableReader();
+            var reader = new MultiReader(console, telnet);
+
+            telnet.Push('t');
+            console.Push('1');
+            console.Push('2');
+            console.Push('3');
+
+            var read = new StringBuilder();
+            for (int i = 0; i < 4; i++) read.Append((char)reader.Read());
+            string merged = read.ToString();
+            Assert.Equal(4, merged.Length);
+            Assert.Contains("t", merged);
+            Assert.Equal("123", merged.Replace("t", ""));
+        }
+
+        [Fact]
+        public void APoolHandsBackTheLastReturnedItemOrANewOne()
+        {
+            var pool = new ObjectPool<StringBuilder>();
+            var first = new StringBuilder();
+            var second = new StringBuilder();
+
+            pool.Return(first);
+            pool.Return(second);
+
+            Assert.Same(second, pool.Take());
+            Assert.Same(first, pool.Take());
+            Assert.NotNull(pool.Take());
+        }
+    }
+}
