@@ -226,6 +226,7 @@ namespace PRIRORA.KeygenLicensing
 
                     // This licence is bad, it's meant to require a heartbeat but we can't connect, so we need to treat it as a
                     // bad licence
+                    validation.Meta.Valid = false;
                     return validation;
                 }
 

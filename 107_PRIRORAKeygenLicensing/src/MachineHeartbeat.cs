@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using System.Diagnostics;
 
@@ -95,7 +95,7 @@ namespace PRIRORA.KeygenLicensing
         {
             try
             {
-                Utils.ThreadManager.AddAndSetDebugName("KeygenHeartbeatPing");
+                PRIRORA.UtilsLib.ThreadManager.AddAndSetDebugName("KeygenHeartbeatPing");
                 s_trace.TraceEvent(TraceEventType.Verbose, $"Sending heartbeat ping for licence {KeygenApiClient.MaskLicenceKey(LicenceKey)}, ping period {m_pingPeriodSeconds} seconds");
 
                 var heartbeat = m_client.SendHeartbeatPing(this);
@@ -118,7 +118,7 @@ namespace PRIRORA.KeygenLicensing
             }
             finally
             {
-                Utils.ThreadManager.ClearDebugName();
+                PRIRORA.UtilsLib.ThreadManager.ClearDebugName();
             }
         }
 

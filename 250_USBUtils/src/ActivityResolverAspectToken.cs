@@ -1,13 +1,14 @@
 using System.IO;
 using System.Text;
 using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.MemoryPool;
 
 namespace USBUtils {
 	/// <summary>
 	/// Receive buffer: a fixed header array plus a body array that a BinaryReader parses
 	/// sequentially.
 	/// </summary>
-	public class ActivityResolverAspectToken : SymbolFactoryAspectToken {
+	public class ActivityResolverAspectToken : IMemoryPoolable {
 		private readonly uint dataEnabled;
 
 		private readonly int childSession;
@@ -88,7 +89,7 @@ namespace USBUtils {
 		}
 
 		public ushort ReduceDomain() {
-			return XmlFileSerializerAspectToken.ReduceSelection(uriCache);
+			return BinaryReaderHelpers.ReadUInt16BigEndian(uriCache);
 		}
 
 		/// <summary>

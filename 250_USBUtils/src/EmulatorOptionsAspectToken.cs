@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
-using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.MemoryPool;
 
 namespace USBUtils {
 	/// <summary>
@@ -15,13 +15,13 @@ namespace USBUtils {
 
 		private static readonly SeverityTraceSource uriHandle = new("PRIRORA.USBTiles.TxMessage", true);
 
-		private static readonly ResourceListAspectToken<EmulatorOptionsAspectToken> session = new();
+		private static readonly MemoryPool<EmulatorOptionsAspectToken> session = new();
 
 		private static int cancelList;
 
 		public static EmulatorOptionsAspectToken ReplaceDeployment(byte queryID) {
 			Interlocked.Increment(ref cancelList);
-			var emulatorOptionsAspectToken = session.ReduceSelection();
+			var emulatorOptionsAspectToken = session.Get();
 			emulatorOptionsAspectToken.GenerateReference(categoryLength);
 			emulatorOptionsAspectToken.GenerateReference(queryID);
 			// Placeholder for the length; CloseEmulator overwrites it.
@@ -35,7 +35,7 @@ namespace USBUtils {
 		/// </summary>
 		public static EmulatorOptionsAspectToken ExtractGroup(byte[] queryID) {
 			Interlocked.Increment(ref cancelList);
-			var emulatorOptionsAspectToken = session.ReduceSelection();
+			var emulatorOptionsAspectToken = session.Get();
 
 			for (var i = 0; i < queryID.Length; i++) {
 				emulatorOptionsAspectToken.GenerateReference(queryID[i]);
@@ -45,7 +45,7 @@ namespace USBUtils {
 		}
 
 		public static void UncheckEmulator(EmulatorOptionsAspectToken queryID) {
-			session.PublishClient(queryID);
+			session.Free(queryID);
 			Interlocked.Decrement(ref cancelList);
 			if (cancelList > 16) uriHandle.TraceEvent(TraceEventType.Warning, 0, "Possible leak of TileTxMessages, count now {0}. Is someone not calling TileTxMessage.Return?", cancelList);
 			else if (cancelList < 0) uriHandle.TraceEvent(TraceEventType.Error, 0, "More TileTxMessages returned than have been allocated. Someone is returning messages they have not allocated.");

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Threading;
 using PRIRORA.Severity;
-using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.MemoryPool;
 
 namespace USBUtils {
 	/// <summary>
@@ -17,7 +17,7 @@ namespace USBUtils {
 
 		private const int windowToken = 255;
 
-		private static readonly ResourceListAspectToken<RegistryContextAspectToken> session = new();
+		private static readonly MemoryPool<RegistryContextAspectToken> session = new();
 
 		private static readonly SeverityTraceSource uriHandle = new("TileRxMessage", true);
 
@@ -25,11 +25,11 @@ namespace USBUtils {
 
 		public static RegistryContextAspectToken ReplaceDeployment() {
 			Interlocked.Increment(ref cancelList);
-			return session.ReduceSelection();
+			return session.Get();
 		}
 
 		public static void UncheckEmulator(RegistryContextAspectToken queryID) {
-			session.PublishClient(queryID);
+			session.Free(queryID);
 			Interlocked.Decrement(ref cancelList);
 			if (cancelList > 16) uriHandle.TraceEvent(TraceEventType.Warning, 0, "Possible leak of TileRxMessages, count now {0}. Is someone not calling TileRxMessage.Return?", cancelList);
 			else if (cancelList < 0) uriHandle.TraceEvent(TraceEventType.Error, 0, "More TileRxMessages returned than have been allocated. Someone is returning messages they have not allocated.");

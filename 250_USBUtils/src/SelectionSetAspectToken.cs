@@ -1,13 +1,13 @@
 using System.IO;
 using System.Text;
-using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.MemoryPool;
 
 namespace USBUtils {
 	/// <summary>
 	/// Transmit buffer written through a BinaryWriter. Byte 2 holds the body length and the last
 	/// byte holds a checksum.
 	/// </summary>
-	public class SelectionSetAspectToken : SymbolFactoryAspectToken {
+	public class SelectionSetAspectToken : IMemoryPoolable {
 		private const int reasonInstance = 2;
 
 		private const int childManager = 3;

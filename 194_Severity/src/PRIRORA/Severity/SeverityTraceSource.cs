@@ -125,6 +125,21 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
+        /// Writes an event with id 0.
+        /// </summary>
+        [Conditional("TRACE")]
+        public void TraceEvent(TraceEventType eventType, string message)
+        {
+            TraceEvent(eventType, 0, message);
+        }
+
+        [Conditional("TRACE")]
+        public void TraceEvent(TraceEventType eventType, string format, params object[] args)
+        {
+            TraceEvent(eventType, 0, format, args);
+        }
+
+        /// <summary>
         /// Writes the event to the listeners whatever the level of this source.
         /// </summary>
         public void TraceEventAlways(TraceEventType eventType, int id, string message)

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Utils.NativeInterop.Win32
+namespace PRIRORA.Utils.NativeInterop.Win32
 {
   /// <summary>
   /// Minimal winmm declarations used by WindowsTimers.

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
-using Utils.NativeInterop.Win32;
 
 namespace PRIRORA.Utils.NativeInterop.Win32
 {
