@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using SolraLor;
 using SolraLor.Domains;
 
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 
 using IODevice.Control;
 using IODevice.Parameter;

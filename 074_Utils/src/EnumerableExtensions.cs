@@ -24,6 +24,14 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
+        /// Runs the action on each item in turn.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, System.Action<T> action)
+        {
+            items.ReduceBuilder(action);
+        }
+
+        /// <summary>
         /// A hash of the items in order, matching SequenceEqual: equal sequences give equal
         /// hashes. A null sequence gives 0.
         /// </summary>

@@ -1,7 +1,7 @@
 namespace PRIRORA.NetworkTypes
 {
     using System.ComponentModel;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
 
     /// <summary>

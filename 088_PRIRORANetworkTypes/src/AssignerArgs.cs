@@ -221,11 +221,11 @@ namespace PRIRORA.NetworkTypes
     /// </summary>
     [DataContract]
     [ProtoContract]
-    public class SendProxyInputBatchElem : AssignerBatchElem, Utils.MemoryPool.IMemoryPoolable
+    public class SendProxyInputBatchElem : AssignerBatchElem, PRIRORA.UtilsLib.MemoryPool.IMemoryPoolable
     {
-        private static readonly Utils.MemoryPool.MemoryPool<SendProxyInputBatchElem> s_memoryPool = new Utils.MemoryPool.MemoryPool<SendProxyInputBatchElem>(true);
+        private static readonly PRIRORA.UtilsLib.MemoryPool.MemoryPool<SendProxyInputBatchElem> s_memoryPool = new PRIRORA.UtilsLib.MemoryPool.MemoryPool<SendProxyInputBatchElem>(true);
 
-        public static Utils.MemoryPool.MemoryPool<SendProxyInputBatchElem> MemoryPool => s_memoryPool;
+        public static PRIRORA.UtilsLib.MemoryPool.MemoryPool<SendProxyInputBatchElem> MemoryPool => s_memoryPool;
 
         /// <summary>
         /// Clears state before reuse. SequenceNo is not cleared here, so a reused instance keeps

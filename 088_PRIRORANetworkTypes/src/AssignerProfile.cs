@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using PRIRORA.Apps.Utils;
 
 namespace PRIRORA.NetworkTypes {
     /// <summary>

@@ -49,7 +49,7 @@ namespace PRIRORA.NetworkTypes
         public static readonly PriroraPartNumberAttribute Default = new PriroraPartNumberAttribute();
     }
 
-    public static class EnumExtensions
+    public static partial class EnumExtensions
     {
         /// <summary>
         /// Gets the Prirora Part Number of an <see cref="Enum"/>.

@@ -1,7 +1,6 @@
 // Ignore Spelling: Regularity
 
 using System;
-using PRIRORA.Apps.Utils;
 
 namespace PRIRORA.NetworkTypes {
     /// <summary>

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using ProtoBuf;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ProtoBuf;
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
 // ReSharper disable InconsistentNaming
-using PRIRORA.Options;
+using Options;
 
 namespace PRIRORA.NetworkTypes
 {

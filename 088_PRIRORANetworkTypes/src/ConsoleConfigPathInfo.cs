@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
-using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -3,8 +3,8 @@ using System.Globalization;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Hashing;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Hashing;
 
 namespace PRIRORA.NetworkTypes
 {

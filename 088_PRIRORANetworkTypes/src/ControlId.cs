@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using ProtoBuf;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Hashing;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Hashing;
 
 namespace PRIRORA.NetworkTypes
 {

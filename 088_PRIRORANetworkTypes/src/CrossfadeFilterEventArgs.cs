@@ -6,7 +6,7 @@ using System.Xml;
 
 using ProtoBuf;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

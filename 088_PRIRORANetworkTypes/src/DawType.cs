@@ -2,7 +2,7 @@ namespace PRIRORA.NetworkTypes {
     using System.Reflection;
     using ProtoBuf;
     using System.ComponentModel;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     [Obfuscation(Exclude = true)]
     public enum DawType

@@ -1,5 +1,5 @@
 using System;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 using System.Runtime.Serialization;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes {

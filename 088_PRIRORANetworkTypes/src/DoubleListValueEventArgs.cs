@@ -3,7 +3,7 @@ using System.Linq;
 
 using ProtoBuf;
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using ProtoBuf;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using System.Runtime.Serialization;
 
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkTypes

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 
 using ProtoBuf;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -6,7 +6,7 @@ namespace PRIRORA.NetworkTypes
     using System.ComponentModel;
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Documents the type of hardware that a DSP core is running on. Not all of

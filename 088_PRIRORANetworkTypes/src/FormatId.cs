@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

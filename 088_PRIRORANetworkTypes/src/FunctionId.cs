@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using ProtoBuf;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Hashing;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Hashing;
 
 namespace PRIRORA.NetworkTypes
 {
@@ -36,6 +36,14 @@ namespace PRIRORA.NetworkTypes
             m_regularity = regularity;
             m_index = index;
             m_hashU64 = GetHashCodeU64(name, regularity, regular, index);
+        }
+
+        /// <summary>
+        /// A copy of functionId with each given part replaced; a null part keeps functionId's.
+        /// </summary>
+        public FunctionId(FunctionId functionId, string name, AssignerRegularity? regularity = null, int? regular = null, int? index = null)
+            : this(name ?? functionId.m_name, regularity ?? functionId.m_regularity, regular ?? functionId.m_regular, index ?? functionId.m_index)
+        {
         }
 
         public FunctionId(FunctionId functionId)

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using ProtoBuf;
 
 using PRIRORA.NetworkTypes.InputActionLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

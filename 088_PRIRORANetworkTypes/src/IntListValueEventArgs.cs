@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using ProtoBuf;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes {
 	/// <summary>

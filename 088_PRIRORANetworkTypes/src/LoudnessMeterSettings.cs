@@ -2,7 +2,7 @@ using System;
 using ProtoBuf;
 using System.Runtime.Serialization;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {
@@ -65,12 +65,12 @@ namespace PRIRORA.NetworkTypes
         public double LraRelativeThreshold { get; set; }
 
         /// <summary>
-        /// Prefixes "L" to the units description, and appends "FS" only in AbsoluteOnlyRangeEnd
+        /// Prefixes "L" to the units description, and appends "FS" only in Absolute
         /// mode.
         /// </summary>
         public string GetLoudnessUnitsLabel()
         {
-            return "L" + UnitsStyle.ToDescription() + (DisplayMode == LoudnessDisplayMode.AbsoluteOnlyRangeEnd ? "FS" : "");
+            return "L" + UnitsStyle.ToDescription() + (DisplayMode == LoudnessDisplayMode.Absolute ? "FS" : "");
         }
 
         /// <summary>

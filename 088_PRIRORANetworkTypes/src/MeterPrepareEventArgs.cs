@@ -7,7 +7,7 @@ namespace PRIRORA.NetworkTypes
     using System.Runtime.Serialization;
 
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Meter setup listing individual meter sources plus display options.

@@ -2,7 +2,7 @@ namespace PRIRORA.NetworkTypes
 {
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Label, component type and position for one meter source.

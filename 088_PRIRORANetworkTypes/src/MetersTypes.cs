@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes {

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

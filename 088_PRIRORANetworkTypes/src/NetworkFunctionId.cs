@@ -25,6 +25,18 @@ namespace PRIRORA.NetworkTypes
             m_location = location;
         }
 
+        /// <summary>
+        /// A copy of functionId with each given part replaced; a null part keeps functionId's, and
+        /// a null location keeps its location when it has one.
+        /// </summary>
+        public NetworkFunctionId(FunctionId functionId, string name = null, AssignerRegularity? regularity = null,
+                                 int? regular = null, int? index = null, AssignerFunctionLocation? location = null)
+            :
+            base(functionId, name, regularity, regular, index)
+        {
+            m_location = location ?? (functionId as NetworkFunctionId)?.Location ?? default(AssignerFunctionLocation);
+        }
+
         // Parameterless constructor for XmlSerializer
         public NetworkFunctionId()
         {

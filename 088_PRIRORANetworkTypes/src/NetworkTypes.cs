@@ -4,7 +4,7 @@ namespace PRIRORA.NetworkTypes
     using System.Reflection;
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Labels come in up to three lengths: Description for full text, ShortDescription for narrow

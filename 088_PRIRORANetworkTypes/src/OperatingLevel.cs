@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 using ProtoBuf;
 

@@ -177,7 +177,7 @@ namespace PRIRORA.NetworkTypes
         /// Class constructor. Creates a reverse lookup table from int to LayeringTarget.
         /// </summary>
         static LayeringTargetEx() =>
-            s_dawRegularsToDawTargets = Utils.DictionaryHelperFunctions.MakeReverseLookup(s_dawTargetsToRegulars);
+            s_dawRegularsToDawTargets = PRIRORA.UtilsLib.DictionaryHelperFunctions.MakeReverseLookup(s_dawTargetsToRegulars);
 
         /// <summary>
         /// List of valid, non-nullable LayeringTargets DAW1..3.

@@ -5,7 +5,7 @@ using System.Text;
 
 using ProtoBuf;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using System.Runtime.Serialization;
 
 namespace PRIRORA.NetworkTypes
@@ -183,7 +183,7 @@ namespace PRIRORA.NetworkTypes
 
     public PathDisplayNumMapValueEventArgs( List<int> displayNumbers )
     {
-      PRIRORA.Utils.PriroraAssert.Assert( displayNumbers != null );
+      PRIRORA.UtilsLib.PriroraAssert.Assert( displayNumbers != null );
       // Copies the input, so later changes to the caller's list do not alter this message.
       m_displayNumbers = new List<int>( displayNumbers );
     }

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkTypes

@@ -40,7 +40,7 @@ namespace PRIRORA.NetworkTypes {
             PathArgument = pathArg;
 
             // Will uniquely identify who generated this file without the needed to refer to enums defined elsewhere
-            OriginInfoStr = $"{Utils.ProcessUtil.ExecutableInfoString} ({DateTime.Now})";
+            OriginInfoStr = $"{PRIRORA.UtilsLib.ProcessUtil.ExecutableInfoString} ({DateTime.Now})";
         }
 
         public ProjectCmdAssignerArgs(ProjectCommand cmd, string pathArg, string stringArg) : this(cmd, pathArg) {

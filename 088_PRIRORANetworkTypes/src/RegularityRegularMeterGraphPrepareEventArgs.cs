@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 
 using ProtoBuf;
-using Severity;
+using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkTypes
 {

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes

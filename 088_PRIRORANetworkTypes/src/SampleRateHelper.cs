@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {
@@ -50,7 +50,7 @@ namespace PRIRORA.NetworkTypes
         {
             // ToLegends returns one string for None and two for every other value, so callers must
             // not assume the length is 2.
-            if (sampleRate == SampleRate.None)
+            if (sampleRate == SampleRate.NoSampleRate)
             {
                 //Special case for SampleRate.None, to give a string that is suitable for the UI when no sample rate has been chosen.
                 return new[] { "None" };

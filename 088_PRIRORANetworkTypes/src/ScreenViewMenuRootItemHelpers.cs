@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes
 {

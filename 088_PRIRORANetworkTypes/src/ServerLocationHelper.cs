@@ -1,6 +1,4 @@
 using System.Text.RegularExpressions;
-using PRIRORA.Apps.Utils;
-using PRIRORA.Apps.Utils.Network;
 
 namespace PRIRORA.NetworkTypes {
     /// <summary>

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 using ProtoBuf;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 // ReSharper disable SuggestVarOrType_BuiltInTypes
 

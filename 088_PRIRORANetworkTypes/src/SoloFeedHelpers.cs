@@ -11,7 +11,7 @@ namespace PRIRORA.NetworkTypes
         public static bool FeedsSoloBus(this SoloBusToFeed soloBusToFeed, AssignerRegularity soloBusRegularity, int soloBusRegular)
         {
             bool result = false;
-            if (soloBusToFeed == SoloBusToFeed.Nothing)
+            if (soloBusToFeed == SoloBusToFeed.SoloBusNone)
             {
                 result = true;
             }

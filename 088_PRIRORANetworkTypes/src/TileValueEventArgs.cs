@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ProtoBuf;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 // ReSharper disable InconsistentNaming
 

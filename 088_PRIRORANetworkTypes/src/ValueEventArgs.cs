@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes {

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
-using Severity;
+using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkTypes
 {

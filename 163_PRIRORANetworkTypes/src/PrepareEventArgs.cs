@@ -6,14 +6,12 @@ using ProtoBuf;
 using PRIRORA.NetworkTypes.AudioProcessingAssignerArgs;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.NetworkTypes.Enums.FeedRemapper;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.OSC;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
-using Model = PRIRORA.NetworkTypes.Enums.Model;
+using Model = PRIRORA.NetworkTypes.Model;
 
 namespace PRIRORA.NetworkTypes
 {
@@ -76,7 +74,7 @@ namespace PRIRORA.NetworkTypes
     [ProtoInclude(151, typeof(EnumPrepareEventArgs<MiscLevelMode>))]
     [ProtoInclude(152, typeof(EnumPrepareEventArgs<DownMixerAttenuation>))]
     [ProtoInclude(153, typeof(EnumPrepareEventArgs<PathFaderType>))]
-    [ProtoInclude(154, typeof(BusFeedPrepareEventArgs))]
+    [ProtoInclude(154, typeof(EnumPrepareEventArgs<BusFeedPoint>))]
     [KnownType("GetKnownTypes")]
     [ProtoInclude(156, typeof(TimecodeSourcePrepareEventArgs))]
     [ProtoInclude(157, typeof(LissajousGraphPrepareEventArgs))]
@@ -325,7 +323,7 @@ namespace PRIRORA.NetworkTypes
             // writers. Adding a type that is already present does nothing.
             lock (_knownTypes)
             {
-                _knownTypes.AddRange(types);
+                _knownTypes.UnionWith(types);
             }
         }
 
@@ -469,7 +467,7 @@ namespace PRIRORA.NetworkTypes
             else if (compactLegendIfRequired && shortestLengthLegend != null)
             {
                 //Compact the legend
-                return StringHelperFunctions.Compact(shortestLengthLegend, maxChars);
+                return StringHelperFunctions.Compact(shortestLengthLegend, CompactMode.RemoveLowercaseVowels, maxChars);
             }
             else
             {

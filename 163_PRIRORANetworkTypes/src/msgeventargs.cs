@@ -157,8 +157,8 @@ namespace PRIRORA.NetworkTypes
 
     public static class StatusMessageDurationHelper
     {
-        private static readonly Severity.SeverityTraceSource s_trace =
-           new Severity.SeverityTraceSource("StatusMessageDurationHelper", SourceLevels.Warning);
+        private static readonly PRIRORA.Severity.SeverityTraceSource s_trace =
+           new PRIRORA.Severity.SeverityTraceSource("StatusMessageDurationHelper", SourceLevels.Warning);
 
         /// <summary>
         /// Seconds per duration; Persistent maps to 0, which callers have to treat as no timeout.

@@ -109,6 +109,19 @@ namespace Options
         public static bool IsDanteDotNetTestFamily { get; }
         public static bool IsDanteUpdateTestFamily { get; }
         public static bool IsControlRoomCoreFamily { get; }
+        public static bool IsOracleFamily { get; }
+
+        /// <summary>
+        /// Switches that the shared message types read and this build leaves off.
+        /// </summary>
+        public static bool IsInlineConsole { get; }
+        public static bool HasEffectsRack { get; }
+        public static bool HasFunctionPersistentLinks { get; }
+        public static bool HasSnapshottedPathFormat { get; }
+        public static bool HasPathNumMappedPaths { get; }
+        public static bool CrossfadeSingleDotLedRings { get; }
+        public static bool SupportsDistributedControlSurface { get; }
+        public static bool SupportsOscControlPaths { get; }
 
         /// <summary>
         /// Which product's folders and file names the program uses; at most one is true.

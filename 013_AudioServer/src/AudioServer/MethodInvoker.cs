@@ -3,7 +3,7 @@ using System.Linq;
 using Generic;
 using PRIRORA;
 using PRIRORA.NetworkTypes;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using TempestDante;
 using TempestDante.IODevice;
 using Routing;

@@ -21,7 +21,7 @@ using System.Diagnostics;
 using PRIRORA.GenericFunctionLib;
 using ProtoBuf;
 using PRIRORA.AudioServer.CueMidi;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 
 using Fan = PRIRORA.AudioServer.CommonLibrary.Fan;
 using Version = PRIRORA.AudioServer.Remote.Version;

@@ -6,7 +6,7 @@ namespace PRIRORA.NetworkTypes.AccessControlArgs
     using System.Runtime.Serialization;
     using System.Text;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Events and type wrappers of pre-existing types for use with the data wrap.

@@ -10,22 +10,13 @@ using System.Timers;
 using Options;
 
 using PRIRORA.UtilsLib;
-using Utils.IO;
 
 using ProtoBuf;
 
-using PRIRORA.NetworkTypes.EventManagement.Assigner;
-using PRIRORA.NetworkTypes.EventManagement.Control;
-using PRIRORA.NetworkTypes.EventManagement.Destination;
-using PRIRORA.NetworkTypes.EventManagement.Device;
 using PRIRORA.NetworkTypes.EventManagement.Display;
-using PRIRORA.NetworkTypes.EventManagement.Helpers;
-using PRIRORA.NetworkTypes.EventManagement.Part;
-using PRIRORA.NetworkTypes.EventManagement.Scene;
-using PRIRORA.NetworkTypes.EventManagement.Source;
 using PRIRORA.NetworkTypes.MidiLib;
 
-using Severity;
+using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkTypes.Events
 {

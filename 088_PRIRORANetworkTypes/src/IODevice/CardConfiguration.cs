@@ -2,7 +2,7 @@ namespace PRIRORA.NetworkTypes.IODevice {
     using System;
     using System.Linq;
     using System.Runtime.Serialization;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Container class for a HC card configuration and its port configurations

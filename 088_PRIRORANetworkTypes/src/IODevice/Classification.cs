@@ -2,7 +2,7 @@ namespace PRIRORA.NetworkTypes.IODevice {
     using System;
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Classification type information. For delegate and other code tied to specific classifications, local subclasses are the recommended approach.

@@ -3,7 +3,7 @@ namespace PRIRORA.NetworkTypes.IODevice {
     using System.Reflection;
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// DacSettings POD.

@@ -2,7 +2,7 @@ namespace PRIRORA.NetworkTypes.IODevice {
     using System;
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using Utils;
+    using PRIRORA.UtilsLib;
     
     /// <summary>
     /// Service event args for the conflict resolution status of a device.

@@ -1,7 +1,7 @@
 namespace PRIRORA.NetworkTypes.IODevice {
     using System.Runtime.Serialization;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// NetworkIODevice.IOSettings value args

@@ -5,8 +5,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.Serialization;
 using ProtoBuf;
 using PRIRORA.NetworkTypes.Redundancy;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Collections;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.IODevice
 {
@@ -379,7 +378,7 @@ namespace PRIRORA.NetworkTypes.IODevice
 
             // The resources status appears only when it is not Ok, which keeps the usual output
             // short.
-            if (this.ResourcesStatus != RedundantResourcesStatus.Ok)
+            if (this.ResourcesStatus != RedundantResourcesStatus.Safe)
                 builder.Append($"[{this.ResourcesStatus}]");
 
             return builder.ToString();
@@ -491,7 +490,7 @@ namespace PRIRORA.NetworkTypes.IODevice
         public static void AddKnownTypes(params Type[] types)
         {
             lock (s_knownTypes)
-                PRIRORA.Utils.Collections.CollectionExtension.AddRange<Type>(s_knownTypes, (IEnumerable<Type>) types);
+                PRIRORA.UtilsLib.CollectionExtensions.AddRange<Type>(s_knownTypes, (IEnumerable<Type>) types);
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace PRIRORA.NetworkTypes.IODevice {
     using System.Runtime.Serialization;
     using System.Text;
     using ProtoBuf;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// RENSAVIA output pair settings

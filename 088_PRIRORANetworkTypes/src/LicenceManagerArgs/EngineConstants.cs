@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using PRIRORA.NetworkTypes.Options;
+using Options;
 
 #endregion
 

@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using PRIRORA.NetworkTypes.Options;
-using PRIRORA.Utils;
+using Options;
+using PRIRORA.UtilsLib;
 
 #endregion
 

@@ -1,8 +1,8 @@
 #region using
 
 using System.Collections.Generic;
-using PRIRORA.NetworkTypes.Options;
-using PRIRORA.Utils;
+using Options;
+using PRIRORA.UtilsLib;
 
 #endregion
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.MeterBridgeConfig
 {

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 #endregion
 

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
-using PRIRORA.NetworkTypes.MeterConfig;
 
 namespace PRIRORA.NetworkTypes.MeterBridgeConfig
 {

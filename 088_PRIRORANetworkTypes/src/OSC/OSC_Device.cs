@@ -130,7 +130,7 @@ namespace PRIRORA.NetworkTypes.OSC
             address: string.Empty,
             parameterType: ParameterType.None,
             dataType: OscDataType.FloatData,
-            colour: LedColourType.Off,
+            colour: LedColourType.NotSet,
             min: float.MinValue,
             max: float.MinValue,
             id: DefaultId);
@@ -282,7 +282,7 @@ namespace PRIRORA.NetworkTypes.OSC
 
             foreach (var value in allAreas)
             {
-                if (value == DbSoundscapeMappingArea.None)
+                if (value == DbSoundscapeMappingArea.Invalid)
                 {
                     continue;
                 }

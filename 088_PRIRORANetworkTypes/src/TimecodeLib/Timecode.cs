@@ -40,7 +40,7 @@ namespace PRIRORA.NetworkTypes.TimecodeLib
         public Timecode(CFrameRate frameRate, byte hours, byte minutes, byte seconds, byte frames)
         {
             // Assert only; a null rate still fails on first use inside Set.
-            PRIRORA.Utils.PriroraAssert.Assert(frameRate != null);
+            PRIRORA.UtilsLib.PriroraAssert.Assert(frameRate != null);
             Set(frameRate, hours, minutes, seconds, frames);
         }
 
@@ -51,7 +51,7 @@ namespace PRIRORA.NetworkTypes.TimecodeLib
         /// <param name="timeAsString">Colon delimited time of form HH:MM:SS:FF</param>
         public Timecode(CFrameRate frameRate, string timeAsString)
         {
-            PRIRORA.Utils.PriroraAssert.Assert(frameRate != null);
+            PRIRORA.UtilsLib.PriroraAssert.Assert(frameRate != null);
             var parts = timeAsString.Split(':');
             // The length check rejects strings longer than "HH:MM:SS:FF"; each part must parse as
             // a byte, else Convert throws.

@@ -8,7 +8,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace KvmCard
 {

@@ -6,7 +6,7 @@ using FTD2XX_NET;
 using FtdiComms;
 using PRIRORA.CmdInterp;
 using PRIRORA.SerialFramework;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 using System.Diagnostics;
 using System.Management;
 using PRIRORA.AssignerLib;

@@ -13,7 +13,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace KvmCard
 {

@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace KvmCard
 {

@@ -1,8 +1,5 @@
 using System.ServiceModel;
-using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.Roles;
-using PRIRORA.NetworkTypes.ExtensionMethods;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.DirectData

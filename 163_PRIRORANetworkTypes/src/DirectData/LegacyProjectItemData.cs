@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
-using Dummy.Generic;
 
 namespace PRIRORA.NetworkTypes.DirectData
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using Dummy.Generic;
 
 namespace PRIRORA.NetworkTypes.DirectData
 {

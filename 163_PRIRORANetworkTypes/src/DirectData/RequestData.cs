@@ -18,7 +18,7 @@ namespace PRIRORA.NetworkTypes.DirectData
 		{
 			Init(type, titleText, bodyText);
 
-			DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.AllDevices;
+			DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.SystemWide;
 			DialogDisplayTarget = AppDisplayScope.All; 
 		}
 
@@ -40,7 +40,7 @@ namespace PRIRORA.NetworkTypes.DirectData
 		{
             Init(type, titleText, bodyText);
             
-            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.Custom;
+            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.MacAddressSpecific;
             DialogDisplayTarget = AppDisplayScope.All; 
 
 			MacAddressList = macAddressList;

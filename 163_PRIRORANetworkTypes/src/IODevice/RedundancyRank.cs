@@ -1,4 +1,4 @@
-namespace PRIRORA.NetworkTypes.IODevice
+namespace PRIRORA.NetworkTypes.Redundancy
 {
     /// <summary>
     /// The ranking levels i.e. Main or Backup, for IO devices that are configured in a redundancy scheme.

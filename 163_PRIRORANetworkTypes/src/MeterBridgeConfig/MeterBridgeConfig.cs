@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using ProtoBuf;
 
 using PRIRORA.UtilsLib;
-using Severity;
+using PRIRORA.Severity;
 using Options;
 
 namespace PRIRORA.NetworkTypes.MeterBridgeConfig {

@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 using PRIRORA.UtilsLib;
 
 namespace USBTiles

@@ -10,7 +10,7 @@ namespace USBTiles
     using System.Text;
     using FtdiComms;
     using PRIRORA.AssignerLib;
-    using TempestSerialProtocol;
+    using PRIRORA.TempestSerialProtocol;
 
     public abstract class ComponentTableStubLoader
     {

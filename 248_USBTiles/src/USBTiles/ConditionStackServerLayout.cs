@@ -18,7 +18,7 @@ namespace USBTiles
     using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
     using PRIRORA.UtilsLib;
     using StatusBar;
-    using TempestSerialProtocol;
+    using PRIRORA.TempestSerialProtocol;
     using Utils;
 
     using TileList = System.Collections.Generic.List<USBTiles.MenuItemAttributeServerLayout>;
@@ -41,7 +41,7 @@ namespace USBTiles
     /// When the monitor has finished, a list of all detected tiles is provided.
     /// 
     /// <see cref="FtdiTileCommander" />
-    /// <see cref="TempestSerialProtocol" />
+    /// <see cref="PRIRORA.TempestSerialProtocol" />
     /// <see cref="FtdiComms.FtdiCommsStateMachinePublisher" />
     /// 
     /// Summary description for TileManager.

@@ -18,7 +18,7 @@ using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib;
 
 using StatusBar;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace USBTiles
 {

@@ -2,7 +2,7 @@ namespace USBTiles {
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
-    using TempestSerialProtocol;
+    using PRIRORA.TempestSerialProtocol;
     using Utils;
 
     /// <summary>

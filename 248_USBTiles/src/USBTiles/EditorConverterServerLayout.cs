@@ -1,4 +1,4 @@
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 namespace USBTiles
 {
   public class EditorConverterServerLayout : BuilderResolverServerLayout

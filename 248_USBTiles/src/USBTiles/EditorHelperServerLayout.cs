@@ -4,7 +4,7 @@ namespace USBTiles {
     using System.Diagnostics;
     using System.Threading;
     using PRIRORA.UtilsLib;
-    using TempestSerialProtocol;
+    using PRIRORA.TempestSerialProtocol;
     using Utils;
 
     /// <summary>

@@ -1,5 +1,5 @@
 using USBTiles;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace USBTiles
 {

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 namespace USBTiles
 {
   public abstract class LineLoaderServerLayout : BuilderResolverServerLayout

@@ -13,7 +13,7 @@ namespace USBTiles
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using StatusBar;
-    using TempestSerialProtocol;
+    using PRIRORA.TempestSerialProtocol;
     using Utils;
     
     /// <summary>

@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace USBTiles
 {

@@ -1,4 +1,4 @@
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using DanteDotNet.Device;
 using DanteDotNet.Diagnostics;
 using OptionsList;

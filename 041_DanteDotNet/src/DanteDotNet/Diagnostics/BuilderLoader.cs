@@ -1,7 +1,7 @@
 namespace DanteDotNet.Diagnostics
 {
     using PRIRORA.CmdInterp;
-    using DanteDotNet.Routing;
+    using PRIRORA.DanteDotNet.Routing;
     using DanteDotNet.Diagnostics.Routing;
     using System;
 

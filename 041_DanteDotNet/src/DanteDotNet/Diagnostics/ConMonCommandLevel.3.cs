@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;

@@ -1,5 +1,5 @@
 using SolteRen.ConMon;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using DanteDotNet.Device;
 using OptionsList;
 using PRIRORA.CmdInterp;

@@ -5,7 +5,7 @@ namespace DanteDotNet.Diagnostics
     using System.Text;
 
     using PRIRORA.CmdInterp;
-    using DanteDotNet;
+    using PRIRORA.DanteDotNet;
     using SolteRen;
     using SolteRen.Browsing;
     using PRIRORA.DanteDotNet.Browsing;

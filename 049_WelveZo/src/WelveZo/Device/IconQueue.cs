@@ -3,7 +3,7 @@ using System.Linq;
 
 using SolteRen.ConMon;
 
-using DanteDotNet.ConMon;
+using PRIRORA.DanteDotNet.ConMon;
 
 using WelveZo.Implementation;
 using WelveZo.Implementation.Messaging;

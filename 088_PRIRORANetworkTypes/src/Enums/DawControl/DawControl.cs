@@ -1,4 +1,4 @@
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using System.ComponentModel;
 
 namespace PRIRORA.NetworkTypes.Enums.DawControl

@@ -242,9 +242,9 @@ namespace PRIRORA.KvmCard {
             }
         }
 
-        private static TempestSerialProtocol.Connection OpenNewKvmCardConnection(string serial) {
+        private static PRIRORA.TempestSerialProtocol.Connection OpenNewKvmCardConnection(string serial) {
             trace.TraceEvent(TraceEventType.Information, 0, "OpenNewKvmCardConnection " + serial);
-            var connection = new TempestSerialProtocol.Connection(serial, new FtdiCommsDriver());
+            var connection = new PRIRORA.TempestSerialProtocol.Connection(serial, new FtdiCommsDriver());
             // Close is called even when Open fails, so any partly acquired handle is released
             // before null is returned.
             if (!connection.Open()) {

@@ -1,6 +1,6 @@
 namespace PRIRORA.TempestDante
 {
-    using DanteDotNet;
+    using PRIRORA.DanteDotNet;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using DeviceNetworkStatus = DanteDotNet.Browsing.DeviceNetworkStatus;

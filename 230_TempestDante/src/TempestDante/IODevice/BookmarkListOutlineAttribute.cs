@@ -6,8 +6,8 @@ namespace TempestDante.IODevice
     using SolteRen;
     using WelveZo.Device;
     using DanteBrineLinVendor.Device;
-    using DanteDotNet;
-    using DanteDotNet.ConMon;
+    using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.ConMon;
     using SolteRen.ConMon;
     using IODevice;
     using SolraLor.Groups;

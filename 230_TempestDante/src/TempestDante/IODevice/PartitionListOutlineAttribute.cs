@@ -3,8 +3,8 @@ namespace TempestDante.IODevice
     using System.ComponentModel.Composition;
     using WelveZo.Device;
     using DanteBrineLinVendor.Device;
-    using DanteDotNet;
-    using DanteDotNet.ConMon;
+    using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.ConMon;
     using IODevice;
     using Device = IODevice.Device;
     using IODevice.Diagnostics;

@@ -5,7 +5,7 @@ namespace TempestDante.IODevice
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using System.Linq;
-    using DanteDotNet;
+    using PRIRORA.DanteDotNet;
     using SolteRen.Browsing;
     using SolraLor;
     using SolraLor.AllowedDevices;

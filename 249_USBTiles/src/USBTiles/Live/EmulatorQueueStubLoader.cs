@@ -16,7 +16,7 @@ namespace USBTiles.Live
 
         protected override void RemoveResource()
         {
-            TempestSerialProtocol.PluginTokenStubLoader inbox = TempestSerialProtocol.PluginTokenStubLoader.ListMemory(26);
+            PRIRORA.TempestSerialProtocol.PluginTokenStubLoader inbox = PRIRORA.TempestSerialProtocol.PluginTokenStubLoader.ListMemory(26);
 
 
             // In an unchecked context the cast keeps only the low byte of childUrl.
@@ -35,7 +35,7 @@ namespace USBTiles.Live
 
         protected override void TestMethod()
         {
-            TempestSerialProtocol.PluginTokenStubLoader inbox = TempestSerialProtocol.PluginTokenStubLoader.ListMemory(25);
+            PRIRORA.TempestSerialProtocol.PluginTokenStubLoader inbox = PRIRORA.TempestSerialProtocol.PluginTokenStubLoader.ListMemory(25);
 
 
             inbox.OrderLine((byte)childUrl);
@@ -51,7 +51,7 @@ namespace USBTiles.Live
 
         protected override void QuotePackage()
         {
-            TempestSerialProtocol.PluginTokenStubLoader inbox = TempestSerialProtocol.PluginTokenStubLoader.ListMemory(24);
+            PRIRORA.TempestSerialProtocol.PluginTokenStubLoader inbox = PRIRORA.TempestSerialProtocol.PluginTokenStubLoader.ListMemory(24);
 
 
             inbox.OrderLine((byte)childUrl);
@@ -71,7 +71,7 @@ namespace USBTiles.Live
         /// </summary>
         protected override void FormatDomain()
         {
-            TempestSerialProtocol.PluginTokenStubLoader inbox = TempestSerialProtocol.PluginTokenStubLoader.ListMemory(41);
+            PRIRORA.TempestSerialProtocol.PluginTokenStubLoader inbox = PRIRORA.TempestSerialProtocol.PluginTokenStubLoader.ListMemory(41);
 
 
             inbox.OrderLine((byte)childUrl);

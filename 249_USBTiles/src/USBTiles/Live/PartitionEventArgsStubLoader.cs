@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.USBTiles.Configuration;
 using PRIRORA.UtilsLib;
-using TempestSerialProtocol;
+using PRIRORA.TempestSerialProtocol;
 
 namespace USBTiles.Live {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace PRIRORA.WelveZo.Device
 {
-    using DanteDotNet;
+    using PRIRORA.DanteDotNet;
     using SolteRen;
 
     /// <summary>

@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace PRIRORA.WelveZo.Device
 {
-    using DanteDotNet.ConMon;
+    using PRIRORA.DanteDotNet.ConMon;
     using Implementation;
     using Implementation.Operations;
     using Severity;

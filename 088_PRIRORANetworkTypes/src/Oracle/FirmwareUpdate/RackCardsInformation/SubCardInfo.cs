@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkTypes.Oracle.FirmwareUpdate.RackCardsInformation
 {

@@ -21,7 +21,7 @@ namespace PRIRORA.SB_32_24.Driver
     using IODevice.Snapshotting;
     using PRIRORA.WelveZo.Ownership;
     using SolraLor;
-    using DanteDotNet.Routing;
+    using PRIRORA.DanteDotNet.Routing;
     using UtilsLib;
 
     [SB_32_24_Specification(32, 16, 0, 0, 8, 8, 2, 4, ImplementsRenraTroProtocol = true)]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using DanteDotNet.Routing;
+using PRIRORA.DanteDotNet.Routing;
 using DanteRouting;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using PRIRORA.NetworkTypes;
+using ProtoBuf;
+using Xunit;
+
+namespace PRIRORA.Tests.NetworkTypes
+{
+    public class MessageSerialisationTests
+    {
+        private static T RoundTrip<T>(T message)
+        {
+            using (var stream = new MemoryStream())
+            {
+                Serializer.Serialize(stream, message);
+                stream.Position = 0;
+                return Serializer.Deserialize<T>(stream);
+            }
+        }
+
+        [Fact]
+        public void A_batch_of_proxy_inputs_round_trips_through_protobuf_with_each_value_keeping_its_type()
+        {
+            var batch = new AssignerBatchSend(new List<AssignerBatchElem>
+            {
+                new SendProxyInputBatchElem { ControlHandle = 7, SequenceNo = 3, Value = new RealValueEventArgs(-12.5) },
+                new SendProxyInputBatchElem { ControlHandle = 8, Value = new TextValueEventArgs("Vox 1") },
+                new ReturnProxyDisplayBatchElem(9, EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate96000)),
+            });
+
+            var copy = RoundTrip(batch).Batch;
+
+            Assert.Equal(3, copy.Count);
+            var first = Assert.IsType<SendProxyInputBatchElem>(copy[0]);
+            Assert.Equal(7, first.ControlHandle);
+            Assert.Equal(3, first.SequenceNo);
+            Assert.Equal(-12.5, Assert.IsType<RealValueEventArgs>(first.Value).RealValue);
+            Assert.Equal("Vox 1", Assert.IsType<TextValueEventArgs>(((SendProxyInputBatchElem)copy[1]).Value).TxtValue);
+            var display = Assert.IsType<ReturnProxyDisplayBatchElem>(copy[2]);
+            Assert.Equal(9, display.FunctionHandle);
+            Assert.Equal(SampleRate.Rate96000, Assert.IsType<EnumValueEventArgs<SampleRate>>(display.Display).EnumValue);
+        }
+
+        [Fact]
+        public void A_value_round_trips_through_the_DataContract_serializer_by_its_known_types()
+        {
+            var serializer = new DataContractSerializer(typeof(ValueEventArgs));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, new RealValueEventArgs(3.25));
+                stream.Position = 0;
+                var copy = serializer.ReadObject(stream);
+                Assert.Equal(3.25, Assert.IsType<RealValueEventArgs>(copy).RealValue);
+            }
+        }
+
+        [Fact]
+        public void Every_subtype_listed_on_ValueEventArgs_is_a_known_type_with_a_distinct_wire_tag()
+        {
+            var includes = typeof(ValueEventArgs).GetCustomAttributes(typeof(ProtoIncludeAttribute), false).Cast<ProtoIncludeAttribute>().ToList();
+            Assert.Equal(includes.Count, includes.Select(i => i.Tag).Distinct().Count());
+            var known = new HashSet<System.Type>(ValueEventArgs.GetKnownTypes());
+            Assert.All(includes, i => Assert.Contains(i.KnownType, known));
+        }
+    }
+}
