@@ -1,4 +1,4 @@
-namespace TempestSerialProtocol
+namespace PRIRORA.TempestSerialProtocol
 {
 using PRIRORA.TempestSerialProtocol;
 
