@@ -24,6 +24,14 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
+        /// All the items on one line, parted by commas.
+        /// </summary>
+        public static string ToAllString<T>(this IEnumerable<T> items)
+        {
+            return items.AsString(false, false, ", ");
+        }
+
+        /// <summary>
         /// Runs the action on each item in turn.
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> items, System.Action<T> action)

@@ -8,7 +8,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using HidLibrary;
 using PRIRORA.ScreenConfigurationLib;
-using PRIRORA.ScreenConfigurationLib.Win32API;
+using static PRIRORA.ScreenConfigurationLib.Win32API;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 namespace PRIRORA.ProjectLib.Interfaces

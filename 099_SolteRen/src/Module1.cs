@@ -309,9 +309,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte conmon_fenrovo_audio_interface_get_channel_mapping(conmon_message_body_t* body);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern conmon_client_subscription* conmon_client_subscription_at_index(conmon_client* client, ushort index);
+    internal static conmon_client_subscription* conmon_client_subscription_at_index(conmon_client* client, ushort index) => DanteApi.conmon_client_subscription_at_index(client, index);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -327,9 +325,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* conmon_client_get_dns_domain_name(conmon_client* client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint conmon_client_is_subscribed_global(conmon_client* client, ushort channelType);
+    internal static uint conmon_client_is_subscribed_global(conmon_client* client, ushort channelType) => DanteApi.conmon_client_is_subscribed_global(client, channelType);
 
     internal static uint conmon_client_delete(conmon_client* client) => DanteApi.conmon_client_delete(client);
 
@@ -349,13 +345,29 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern conmon_client* conmon_client_event_get_client(conmon_client_event* clientEvent);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort conmon_client_max_subscriptions(conmon_client* client);
+    internal static ushort conmon_client_max_subscriptions(conmon_client* client) => DanteApi.conmon_client_max_subscriptions(client);
 
     internal static conmon_client_state conmon_client_state(conmon_client* client) => DanteApi.conmon_client_state(client);
 
     internal static uint conmon_client_requests_pending(conmon_client* client) => DanteApi.conmon_client_requests_pending(client);
+
+    internal static void conmon_client_set_subscriptions_changed_callback(conmon_client* client, conmon_client_subscriptions_changed_fn callback) => DanteApi.conmon_client_set_subscriptions_changed_callback(client, callback);
+
+    internal static uint conmon_client_subscribe(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType, sbyte* deviceName) => DanteApi.conmon_client_subscribe(client, response, requestId, channelType, deviceName);
+
+    internal static uint conmon_client_unsubscribe(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType, sbyte* deviceName) => DanteApi.conmon_client_unsubscribe(client, response, requestId, channelType, deviceName);
+
+    internal static uint conmon_client_subscribe_global(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType) => DanteApi.conmon_client_subscribe_global(client, response, requestId, channelType);
+
+    internal static uint conmon_client_unsubscribe_global(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType) => DanteApi.conmon_client_unsubscribe_global(client, response, requestId, channelType);
+
+    internal static uint conmon_client_register_control_messages(conmon_client* client, conmon_client_response_fn response, void** requestId, uint enabled) => DanteApi.conmon_client_register_control_messages(client, response, requestId, enabled);
+
+    internal static uint conmon_client_register_monitoring_messages(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType, ushort channelDirection, uint enabled) => DanteApi.conmon_client_register_monitoring_messages(client, response, requestId, channelType, channelDirection, enabled);
+
+    internal static uint conmon_client_send_control_message(conmon_client* client, conmon_client_response_fn response, void** requestId, sbyte* deviceName, conmon_vendor_id_t* vendorId, byte* body, ushort bodySize, uint timeoutUs) => DanteApi.conmon_client_send_control_message(client, response, requestId, deviceName, vendorId, body, bodySize, timeoutUs);
+
+    internal static uint conmon_client_send_monitoring_message(conmon_client* client, conmon_client_response_fn response, void** requestId, ushort channelType, conmon_vendor_id_t* vendorId, byte* body, ushort bodySize) => DanteApi.conmon_client_send_monitoring_message(client, response, requestId, channelType, vendorId, body, bodySize);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -371,9 +383,7 @@ internal static unsafe partial class Module1
 
     internal static uint conmon_client_auto_connect(conmon_client* client) => DanteApi.conmon_client_auto_connect(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void conmon_client_request_cancel(conmon_client* client, void* requestId);
+    internal static void conmon_client_request_cancel(conmon_client* client, void* requestId) => DanteApi.conmon_client_request_cancel(client, requestId);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -401,29 +411,17 @@ internal static unsafe partial class Module1
 
     internal static conmon_client_config* conmon_client_config_new(sbyte* name) => DanteApi.conmon_client_config_new(name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* conmon_client_subscription_get_device_name(conmon_client_subscription* subscription);
+    internal static sbyte* conmon_client_subscription_get_device_name(conmon_client_subscription* subscription) => DanteApi.conmon_client_subscription_get_device_name(subscription);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern conmon_endpoint_addresses_t* conmon_client_subscription_get_addresses(conmon_client_subscription* subscription);
+    internal static conmon_endpoint_addresses_t* conmon_client_subscription_get_addresses(conmon_client_subscription* subscription) => DanteApi.conmon_client_subscription_get_addresses(subscription);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_instance_id* conmon_client_subscription_get_instance_id(conmon_client_subscription* subscription);
+    internal static dante_instance_id* conmon_client_subscription_get_instance_id(conmon_client_subscription* subscription) => DanteApi.conmon_client_subscription_get_instance_id(subscription);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern conmon_client_subscription* conmon_client_get_subscription(conmon_client* client, ushort channelType, sbyte* deviceName);
+    internal static conmon_client_subscription* conmon_client_get_subscription(conmon_client* client, ushort channelType, sbyte* deviceName) => DanteApi.conmon_client_get_subscription(client, channelType, deviceName);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort conmon_client_subscription_get_rxstatus(conmon_client_subscription* subscription);
+    internal static ushort conmon_client_subscription_get_rxstatus(conmon_client_subscription* subscription) => DanteApi.conmon_client_subscription_get_rxstatus(subscription);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort conmon_client_subscription_get_channel_type(conmon_client_subscription* subscription);
+    internal static ushort conmon_client_subscription_get_channel_type(conmon_client_subscription* subscription) => DanteApi.conmon_client_subscription_get_channel_type(subscription);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -725,121 +723,63 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern void conmon_fenrovo_init_interface_control(conmon_message_body_t* body, uint size);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void cmm_info_get_version(cmm_info* info, dante_version* version);
+    internal static void cmm_info_get_version(cmm_info* info, dante_version* version) => DanteApi.cmm_info_get_version(info, version);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_config* cmm_client_get_temp_config(cmm_client* client);
+    internal static cmm_config* cmm_client_get_temp_config(cmm_client* client) => DanteApi.cmm_client_get_temp_config(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_set_system_config(cmm_client* client, cmm_system_config_t* config);
+    internal static uint cmm_client_set_system_config(cmm_client* client, cmm_system_config_t* config) => DanteApi.cmm_client_set_system_config(client, config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void cmm_config_reset(cmm_config* config);
+    internal static void cmm_config_reset(cmm_config* config) => DanteApi.cmm_config_reset(config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort cmm_info_max_dante_networks(cmm_info* info);
+    internal static ushort cmm_info_max_dante_networks(cmm_info* info) => DanteApi.cmm_info_max_dante_networks(info);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_connect(cmm_client* client);
+    internal static uint cmm_client_connect(cmm_client* client) => DanteApi.cmm_client_connect(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_init(cmm_client* client, sbyte* name);
+    internal static uint cmm_client_init(cmm_client* client, sbyte* name) => DanteApi.cmm_client_init(client, name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_config* cmm_state_get_pending_config(cmm_state* state);
+    internal static cmm_config* cmm_state_get_pending_config(cmm_state* state) => DanteApi.cmm_state_get_pending_config(state);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_has_active_request(cmm_client* client);
+    internal static uint cmm_client_has_active_request(cmm_client* client) => DanteApi.cmm_client_has_active_request(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_interface* cmm_config_interface_at_index(cmm_config* config, ushort index);
+    internal static cmm_interface* cmm_config_interface_at_index(cmm_config* config, ushort index) => DanteApi.cmm_config_interface_at_index(config, index);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void cmm_client_delete(cmm_client* client);
+    internal static void cmm_client_delete(cmm_client* client) => DanteApi.cmm_client_delete(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_config* cmm_state_get_current_config(cmm_state* state);
+    internal static cmm_config* cmm_state_get_current_config(cmm_state* state) => DanteApi.cmm_state_get_current_config(state);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_interface* cmm_options_interface_with_name(cmm_options* options, char* name);
+    internal static cmm_interface* cmm_options_interface_with_name(cmm_options* options, char* name) => DanteApi.cmm_options_interface_with_name(options, name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_state* cmm_client_get_system_state(cmm_client* client);
+    internal static cmm_state* cmm_client_get_system_state(cmm_client* client) => DanteApi.cmm_client_get_system_state(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort cmm_config_num_interfaces(cmm_config* config);
+    internal static ushort cmm_config_num_interfaces(cmm_config* config) => DanteApi.cmm_config_num_interfaces(config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort cmm_options_num_interfaces(cmm_options* options);
+    internal static ushort cmm_options_num_interfaces(cmm_options* options) => DanteApi.cmm_options_num_interfaces(options);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_interface* cmm_options_interface_at_index(cmm_options* options, ushort index);
+    internal static cmm_interface* cmm_options_interface_at_index(cmm_options* options, ushort index) => DanteApi.cmm_options_interface_at_index(options, index);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_connection_state_t cmm_client_get_connection_state(cmm_client* client);
+    internal static cmm_connection_state_t cmm_client_get_connection_state(cmm_client* client) => DanteApi.cmm_client_get_connection_state(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_client* cmm_client_new_dapi(dapi* api);
+    internal static cmm_client* cmm_client_new_dapi(dapi* api) => DanteApi.cmm_client_new_dapi(api);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void cmm_client_terminate(cmm_client* client);
+    internal static void cmm_client_terminate(cmm_client* client) => DanteApi.cmm_client_terminate(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_cancel_active_request(cmm_client* client);
+    internal static uint cmm_client_cancel_active_request(cmm_client* client) => DanteApi.cmm_client_cancel_active_request(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern char* cmm_interface_get_name(cmm_interface* networkInterface);
+    internal static char* cmm_interface_get_name(cmm_interface* networkInterface) => DanteApi.cmm_interface_get_name(networkInterface);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_info* cmm_client_get_system_info(cmm_client* client);
+    internal static cmm_info* cmm_client_get_system_info(cmm_client* client) => DanteApi.cmm_client_get_system_info(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_client_disconnect(cmm_client* client);
+    internal static uint cmm_client_disconnect(cmm_client* client) => DanteApi.cmm_client_disconnect(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern cmm_options* cmm_client_get_system_options(cmm_client* client);
+    internal static cmm_options* cmm_client_get_system_options(cmm_client* client) => DanteApi.cmm_client_get_system_options(client);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_config_add_null_interface(cmm_config* config);
+    internal static uint cmm_config_add_null_interface(cmm_config* config) => DanteApi.cmm_config_add_null_interface(config);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern byte* cmm_interface_get_mac_address(cmm_interface* networkInterface);
+    internal static byte* cmm_interface_get_mac_address(cmm_interface* networkInterface) => DanteApi.cmm_interface_get_mac_address(networkInterface);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_interface_is_configured(cmm_interface* networkInterface);
+    internal static uint cmm_interface_is_configured(cmm_interface* networkInterface) => DanteApi.cmm_interface_is_configured(networkInterface);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint cmm_config_add_interface(cmm_config* config, cmm_options* options, byte* macAddress);
+    internal static uint cmm_config_add_interface(cmm_config* config, cmm_options* options, byte* macAddress) => DanteApi.cmm_config_add_interface(config, options, macAddress);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1016,57 +956,37 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dapi_version_info__version_str();
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid);
+    internal static uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid) => DanteApi.dante_domain_handler_set_current_domain_by_uuid(handler, uuid);
 
     internal static uint ddh_changes_get_change_flags(ddh_changes* changes) => DanteApi.ddh_changes_get_change_flags(changes);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port);
+    internal static uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port) => DanteApi.dante_domain_handler_set_manual_ddm(handler, host, port);
 
     internal static ddh_state dante_domain_handler_get_state(dante_domain_handler* handler) => DanteApi.dante_domain_handler_get_state(handler);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_disconnect(dante_domain_handler* handler);
+    internal static uint dante_domain_handler_disconnect(dante_domain_handler* handler) => DanteApi.dante_domain_handler_disconnect(handler);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port);
+    internal static uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port) => DanteApi.dante_domain_handler_get_host(handler, host, port);
 
     internal static dante_domain_handler* dapi_get_domain_handler(dapi* api) => DanteApi.dapi_get_domain_handler(api);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler);
+    internal static dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler) => DanteApi.dante_domain_handler_get_current_domain(handler);
 
     internal static uint dante_domain_handler_stop_discovery(dante_domain_handler* handler) => DanteApi.dante_domain_handler_stop_discovery(handler);
 
     internal static uint ddh_changes_get_error_code(ddh_changes* changes) => DanteApi.ddh_changes_get_error_code(changes);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName);
+    internal static uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName) => DanteApi.dante_domain_handler_has_write_permission(handler, permission, deviceName);
 
     internal static dante_domain_handler* ddh_changes_get_domain_handler(ddh_changes* changes) => DanteApi.ddh_changes_get_domain_handler(changes);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_num_available_domains(dante_domain_handler* handler);
+    internal static uint dante_domain_handler_num_available_domains(dante_domain_handler* handler) => DanteApi.dante_domain_handler_num_available_domains(handler);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_connect(dante_domain_handler* handler, sbyte* username, sbyte* password);
+    internal static uint dante_domain_handler_connect(dante_domain_handler* handler, sbyte* username, sbyte* password) => DanteApi.dante_domain_handler_connect(handler, username, password);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dante_domain_handler_set_current_domain_by_name(dante_domain_handler* handler, sbyte* name);
+    internal static uint dante_domain_handler_set_current_domain_by_name(dante_domain_handler* handler, sbyte* name) => DanteApi.dante_domain_handler_set_current_domain_by_name(handler, name);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index);
+    internal static dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index) => DanteApi.dante_domain_handler_available_domain_at_index(handler, index);
 
     internal static uint dante_domain_handler_start_discovery(dante_domain_handler* handler, uint* discoveryId) => DanteApi.dante_domain_handler_start_discovery(handler, discoveryId);
 

@@ -50,6 +50,16 @@ namespace SolteRen
 
         public bool ReceivedResponse => m_receivedResponse;
 
+        /// <summary>
+        /// True once a response has arrived and it carried no error.
+        /// </summary>
+        public bool WasSuccessful => m_receivedResponse && m_result == Result.AUD_SUCCESS;
+
+        /// <summary>
+        /// The text of the result, for traces of a request that failed.
+        /// </summary>
+        public string ErrorString => ResultString;
+
         public uint ResponseCount => m_responseCount;
 
         /// <summary>

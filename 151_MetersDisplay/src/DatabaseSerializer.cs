@@ -3,7 +3,7 @@ using System.Linq;
 using GraphicsAssigner;
 using AssignerGroups;
 using PRIRORA.UtilsLib;
-using UIConfig;
+using PRIRORA.UIConfig;
 using System.Windows;
 using PRIRORA.NetworkTypes;
 

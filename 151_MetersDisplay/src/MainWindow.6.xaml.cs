@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using PRIRORA.Severity;
 using PRIRORA.WpfCustomControls;
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using AssignerGroups;
 using PRIRORA.RalneRen;

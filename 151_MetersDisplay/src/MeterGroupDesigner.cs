@@ -5,7 +5,7 @@ using GraphicsAssigner;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
-using UIConfig;
+using PRIRORA.UIConfig;
 #endregion
 
 namespace MetersDisplay

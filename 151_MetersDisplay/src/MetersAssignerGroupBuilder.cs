@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using GraphicsAssigner;
 using System.Collections.Generic;
 using System.Linq;
-using UIConfig;
+using PRIRORA.UIConfig;
 using AssignerGroups;
 
 namespace MetersDisplay

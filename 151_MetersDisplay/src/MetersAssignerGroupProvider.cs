@@ -3,7 +3,7 @@ using System.Linq;
 using AssignerGroups;
 using GraphicsAssigner;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace MetersDisplay
 {

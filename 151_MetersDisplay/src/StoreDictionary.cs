@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using PRIRORA.Severity;
 using SystemStartSequencerClient;
 using PRIRORA.TalbeVik;
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.MultiTouchDrivers;
 using MeterDataReceiverLib;
 using PRIRORA.MeterDataReceiverLib;

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Management;
 using System.Net;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -178,7 +179,7 @@ namespace PRIRORA.NetworkUtils
         {
             get
             {
-                return State != InitState.Unknown;
+                return State != InitState.HardwareNotDetected;
             }
         }
 
@@ -713,7 +714,7 @@ namespace PRIRORA.NetworkUtils
         bool CheckForCorrectHardwareInitialisation(HwSettings hwSettings)
         {
             bool ok = false;
-            if (hwSettings.ConfigManagerErrCode == ConfigManagerErrorCode.NoError &&
+            if (hwSettings.ConfigManagerErrCode == ConfigManagerErrorCode.DeviceOk &&
                 hwSettings.Availability == DeviceAvailablity.RunningOrFullPower)
             {
                 // State is set before the event fires, so handlers that read AvailableForUse see
@@ -744,7 +745,7 @@ namespace PRIRORA.NetworkUtils
                                m_currentIpSettings.IpAddr, m_currentIpSettings.NetMask,
                                m_currentHwSettings.MediaConnectionStatus);
 
-            if (m_currentHwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.NoError)
+            if (m_currentHwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.DeviceOk)
             {
                 s_trace.TraceEvent(TraceEventType.Warning, 0,
                                    "ValidateInitialSettings: adapter {0} has config manager error code of {1}",
@@ -931,7 +932,7 @@ namespace PRIRORA.NetworkUtils
 
                 }
 
-                if (hwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.NoError)
+                if (hwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.DeviceOk)
                 {
                     s_trace.TraceEvent(TraceEventType.Warning,
                                        0, "FixAdapterStatus: adapter {0} has ConfigManagerErrorCode '{1}'",

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
-using PRIRORA.NetworkTypes.Extensions;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -126,27 +125,26 @@ namespace PRIRORA.NetworkUtils
 
     private void SetupDetectionForPlatform()
     {
-      // Live and Desktop file structures count as embedded for the Talberen utilities, independent of
-      // the hardware platform chosen below.
-      var isEmbedded = SystemFilePaths.CurrentProductFileStructure == SystemFilePaths.ProductFileStructure.Live ||
-                       SystemFilePaths.CurrentProductFileStructure == SystemFilePaths.ProductFileStructure.Desktop;
+      // The Live file structure counts as embedded for the Talberen utilities, independent of the
+      // hardware platform chosen below.
+      var isEmbedded = SystemFilePaths.AppProductFileStructure == SystemFilePaths.ProductFileStructure.TempestLive;
       TalberenAdapters = new TalberenAdapterUtils(isEmbedded);
-      if (HardwarePlatform == ProductHardwarePlatform.Broadcast)
+      if (HardwarePlatform == ProductHardwarePlatform.BroadcastConsole)
       {
         DetectionInfo = new BroadcastAdapterDetection();
         return;
       }
-      if (HardwarePlatform == ProductHardwarePlatform.MeterBridge)
+      if (HardwarePlatform == ProductHardwarePlatform.BroadcastMeterbridge)
       {
         DetectionInfo = new MeterBridgeAdapterDetection();
         return;
       }
-      if (HardwarePlatform == ProductHardwarePlatform.Live)
+      if (HardwarePlatform == ProductHardwarePlatform.LiveConsole)
       {
         DetectionInfo = new LiveAdapterDetection();
         return;
       }
-      if (HardwarePlatform == ProductHardwarePlatform.TalberenOrDesktop)
+      if (HardwarePlatform == ProductHardwarePlatform.PC)
       {
         DetectionInfo = new TalberenAdapterDetection();
         return;

@@ -63,7 +63,7 @@ namespace PRIRORA.NetworkUtils
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Dsp adapter '{0}' not found!", id);
                 return false;
             }
-            if (configError == ConfigManagerErrorCode.NoErrorOccurred)
+            if (configError == ConfigManagerErrorCode.DeviceOk)
             {
                 return true;
             }
@@ -79,7 +79,7 @@ namespace PRIRORA.NetworkUtils
                 // Worst case, the call blocks for restartAttempts × (devcon time + 5 s).
                 Thread.Sleep(5000);
                 configError = adapterConfig.GetConfigManagerErrorCode();
-                if (configError == ConfigManagerErrorCode.NoErrorOccurred)
+                if (configError == ConfigManagerErrorCode.DeviceOk)
                 {
                     return true;
                 }

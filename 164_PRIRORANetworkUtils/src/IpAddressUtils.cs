@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace PRIRORA.NetworkUtils.Platform
+namespace PRIRORA.NetworkUtils
 {
     public static class IpAddressUtils
     {

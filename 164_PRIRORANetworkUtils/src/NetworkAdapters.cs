@@ -60,7 +60,7 @@ namespace PRIRORA.NetworkUtils
       {
         // Talberen/desktop platforms, and machines without embedded network hardware, always get
         // TalberenHardware, which ignores the restorable ids.
-        m_adapterHardware = ProcessUtil.HasEmbeddedNetworkHardware && platform != ProductHardwarePlatform.TalberenOrDesktop ?
+        m_adapterHardware = ProcessUtil.HasEmbeddedNetworkHardware && platform != ProductHardwarePlatform.PC ?
           (AdapterHardware)new EmbeddedHardware(platform, restorableAdapterIds) : 
           new TalberenHardware();
 

@@ -30,7 +30,7 @@ namespace PRIRORA.OscControl
         /// rate-limited together.
         /// </summary>
         protected readonly HotThrottler m_hotThrottler 
-            = new HotThrottler(threshold: 0.2, trottleTimeMillis: 1000, weightWindow:0.5);
+            = new HotThrottler(0.2, 1000, 0.5);
 
         protected internal static FilterableSeverityTraceSource TraceSource { get; } =
             new FilterableSeverityTraceSource("OscDevice", SourceLevels.Information);

@@ -5,7 +5,7 @@ namespace OverviewScreen
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using UIConfig;
+    using PRIRORA.UIConfig;
 
     /// <summary>
     /// Registers the overview screen's control groups and function groups: one group per bank and

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 using AssignerGroups;
 
 namespace OverviewScreen
@@ -84,7 +84,7 @@ namespace OverviewScreen
             // One function list is built per channel. Every branch below adds the same number of
             // pages whichever way it goes, so each list stays at twenty and stays aligned with the
             // controls.
-            foreach (EmulatorDesigner emulatorDesigner in UIConfig.DirectoryProviderPaneSite.RegisterContext.SelectMany(RegisterContext))
+            foreach (EmulatorDesigner emulatorDesigner in PRIRORA.UIConfig.DirectoryProviderPaneSite.RegisterContext.SelectMany(RegisterContext))
             {
                 ComponentSet componentSet2 = new ComponentSet(emulatorDesigner.SearchServer("OverviewFunctions"));
                 var paneSiteRegularity = emulatorDesigner.Regularity;
@@ -92,21 +92,21 @@ namespace OverviewScreen
                 // Page 1 goes to the dual LEDs. The entry changes when AttachSelection is true,
                 // which is the same test that selects the paired phantom and phase functions
                 // below.
-                componentSet2.ReplacePage(UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity) ? SelectionQueue.sessionPosition : SelectionQueue.idInstance);
+                componentSet2.ReplacePage(PRIRORA.UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity) ? SelectionQueue.sessionPosition : SelectionQueue.idInstance);
 
-                if (UIConfig.DirectoryProviderPaneSite.CloseMethod(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.CloseMethod(paneSiteRegularity))
                     componentSet2.ReplacePage("Meter", null, null, null, (AssignerFunctionLocation)2);
                 else
                     componentSet2.ReplacePage(SelectionQueue.childHandler);
 
                 // Pages 3 and 4 go to the phantom LED and phantom TB. A single-phantom channel
                 // fills the second slot with a blank, and a paired channel maps instances 1 and 2.
-                if (UIConfig.DirectoryProviderPaneSite.AddDomain(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.AddDomain(paneSiteRegularity))
                 {
                     componentSet2.ReplacePage("PhantomPower", null, null, null, (AssignerFunctionLocation)2);
                     componentSet2.ReplacePage(SelectionQueue.childHandler);
                 }
-                else if (UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity))
+                else if (PRIRORA.UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity))
                 {
                     componentSet2.ReplacePage("PhantomPower", null, null, 1, (AssignerFunctionLocation)2);
                     componentSet2.ReplacePage("PhantomPower", null, null, 2, (AssignerFunctionLocation)2);
@@ -118,9 +118,9 @@ namespace OverviewScreen
                 }
 
                 // Pages 5 and 6 go to phase, using the same single/paired/none layout as phantom.
-                if (UIConfig.DirectoryProviderPaneSite.UncheckBuilder(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.UncheckBuilder(paneSiteRegularity))
                 {
-                    if (UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity))
+                    if (PRIRORA.UIConfig.DirectoryProviderPaneSite.AttachSelection(paneSiteRegularity))
                     {
                         componentSet2.ReplacePage("InputPolarity", null, null, 1, (AssignerFunctionLocation)2);
                         componentSet2.ReplacePage("InputPolarity", null, null, 2, (AssignerFunctionLocation)2);
@@ -145,7 +145,7 @@ namespace OverviewScreen
 
                 // The compressor meter, gate meter and gate-in controls come as a set of three,
                 // either all mapped or all blank.
-                if (UIConfig.DirectoryProviderPaneSite.CloneTextFile(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.CloneTextFile(paneSiteRegularity))
                 {
                     componentSet2.ReplacePage("CompMeter", null, null, null, (AssignerFunctionLocation)2);
                     componentSet2.ReplacePage("GateStatusMeter", null, null, null, (AssignerFunctionLocation)2);
@@ -158,7 +158,7 @@ namespace OverviewScreen
                     componentSet2.ReplacePage(SelectionQueue.childHandler);
                 }
 
-                if (UIConfig.DirectoryProviderPaneSite.DisableStub(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.DisableStub(paneSiteRegularity))
                 {
                     componentSet2.ReplacePage("InsertInA", null, null, null, (AssignerFunctionLocation)2);
                     componentSet2.ReplacePage("InsertInB", null, null, null, (AssignerFunctionLocation)2);
@@ -172,14 +172,14 @@ namespace OverviewScreen
                 // The solo page refers to "Momentary.Solo", the name given to this
                 // latch-to-momentary switch, so the switch is constructed before either solo
                 // branch.
-                if (UIConfig.DirectoryProviderPaneSite.RemoveDatabase(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.RemoveDatabase(paneSiteRegularity))
                 {
                     new LatchToMomentarySwitch("Solo", paneSiteRegularity, paneSiteChannel, 0, "Momentary.Solo", true, (string[])null, (AssignerFunctionLocation)2);
                     // Where FreeRegistry holds, solo and the press-hold SIP are merged into one
                     // combined function. The shared "SoloInPlaceEnable" at regularity 5 decides
                     // between them. Only the combined function's Id takes the page, which keeps
                     // the count at one.
-                    if (UIConfig.DirectoryProviderPaneSite.FreeRegistry(paneSiteRegularity))
+                    if (PRIRORA.UIConfig.DirectoryProviderPaneSite.FreeRegistry(paneSiteRegularity))
                         componentSet2.ReplacePage(((AssignableFunction)new TwoToOneSwitch(new NetworkFunctionId("Momentary.Solo", paneSiteRegularity, paneSiteChannel, 0, (AssignerFunctionLocation)1), new NetworkFunctionId("PressHold.SIP", paneSiteRegularity, paneSiteChannel, 0, (AssignerFunctionLocation)2), new FunctionId("CombinedSoloSIP", paneSiteRegularity, paneSiteChannel, 0), new NetworkFunctionId("SoloInPlaceEnable", (AssignerRegularity)5, 0, 0, (AssignerFunctionLocation)2), (string[])null).CombinedSwitchFunction).Id);
                     else
                         componentSet2.ReplacePage("Momentary.Solo", null, null, null, (AssignerFunctionLocation)1);
@@ -198,7 +198,7 @@ namespace OverviewScreen
                 componentSet2.ReplacePage("OverviewMeterExpanded", (AssignerRegularity)5, 0, 0, (AssignerFunctionLocation)7);
                 // The DSPDeallocated page uses the same CloseMethod test as the meter on page 2.
                 // Only metered channel types report it, and the rest get a blank.
-                if (UIConfig.DirectoryProviderPaneSite.CloseMethod(paneSiteRegularity))
+                if (PRIRORA.UIConfig.DirectoryProviderPaneSite.CloseMethod(paneSiteRegularity))
                     componentSet2.ReplacePage("DSPDeallocated", null, null, null, (AssignerFunctionLocation)2);
                 else
                     componentSet2.ReplacePage(SelectionQueue.childHandler);

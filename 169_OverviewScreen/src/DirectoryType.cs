@@ -4,7 +4,7 @@ using System.Linq;
 using AssignerGroups;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace OverviewScreen
 {

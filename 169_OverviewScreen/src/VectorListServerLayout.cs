@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
-using UIConfig;
+using PRIRORA.UIConfig;
 using static AssignerGroups.ServerDesigner;
 
 namespace OverviewScreen

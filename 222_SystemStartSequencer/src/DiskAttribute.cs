@@ -3,7 +3,7 @@ using PRIRORA.ServiceCommunications;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.TalbeVik.Initialisation;
-using ScreenConfigurationLib;
+using PRIRORA.ScreenConfigurationLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using System.Threading;
 using Microsoft.Win32;
 using Process = System.Diagnostics.Process;
 using PRIRORA.EmbeddedUtils;
-using ScreenConfigurationLib;
+using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.SecurityUtils;

@@ -1,7 +1,8 @@
 // Stand-in for the native Dante library's browsing (db_browse): a started browse reports, through its
 // node callback, each device on the stand-in's network (DanteNetwork) that answers its browse types:
-// added when it appears or the browse starts, removed when it leaves. Devices carry names and an
-// instance id; vendor, model and version facts are unknown (null).
+// added when it appears or the browse starts, removed when it leaves. Devices carry names, an
+// instance id and router information (every device is a routing device); vendor, model and version
+// facts are unknown (null).
 
 using System.Collections.Generic;
 
@@ -134,6 +135,8 @@ internal sealed unsafe class BrowseDevice : NativeObject
     public sbyte* Name => Text(Device.Name);
 
     public sbyte* DefaultName => Text(Device.DefaultName);
+
+    public sbyte* RouterInfo => Text(NetworkDevice.RouterInfo);
 }
 
 public static unsafe partial class DanteApi
@@ -290,7 +293,14 @@ public static unsafe partial class DanteApi
 
     public static dante_id64* db_browse_device_get_manufacturer_id(db_browse_device* device) { return null; }
 
-    public static sbyte* db_browse_device_get_router_info(db_browse_device* device) { return null; }
+    public static sbyte* db_browse_device_get_router_info(db_browse_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            BrowseDevice found = NativeObject.Find<BrowseDevice>(device);
+            return found != null ? found.RouterInfo : null;
+        }
+    }
 
     public static dante_version* db_browse_device_get_arcp_version(db_browse_device* device) { return null; }
 

@@ -34,7 +34,17 @@ public struct conmon_message_body_t { }
 public struct conmon_message_head { }
 public struct dante_clock_subdomain_name_t { }
 public struct dante_domain_handler { }
-public struct dante_domain_info { }
+/// <summary>
+/// A domain as the domain handler tells it: its uuid, the access its policy gives, and its names.
+/// </summary>
+public unsafe struct dante_domain_info
+{
+    public dante_domain_uuid uuid;
+    public ushort access_control_policy;
+    public sbyte* name;
+    public sbyte* clock_subdomain_name;
+    public sbyte* role;
+}
 public struct dante_format { }
 public struct dante_formats { }
 public struct dante_runtime { }
@@ -216,4 +226,6 @@ public unsafe delegate void db_browse_network_changed_fn(db_browse* browse);
 public unsafe delegate void db_browse_node_changed_fn(db_browse* browse, db_node_t* node, db_node_change_t change);
 public unsafe delegate void dr_device_changed_fn(dr_device* device, uint changeFlags);
 public unsafe delegate void conmon_client_connection_state_changed_fn(conmon_client* client);
+public unsafe delegate void conmon_client_response_fn(conmon_client* client, void* requestId, uint result);
+public unsafe delegate void conmon_client_subscriptions_changed_fn(conmon_client* client, uint numChanges, conmon_client_subscription** changes);
 public unsafe delegate void ddh_event_fn(ddh_changes* changes);

@@ -1,6 +1,7 @@
 // Stand-in for the Dante device network that the native library browses and opens devices on. It
 // holds no devices until a test adds one; the stand-in library reports the devices added and removed
-// here to every started browse and resolves the routing devices opened under their names.
+// here to every started browse and resolves the routing devices opened under their names. The
+// machine's network interfaces, which the ConMon manager offers, are added here too.
 
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,33 @@ public static class DanteNetwork
         }
     }
 
+    internal static readonly List<KeyValuePair<string, byte[]>> Interfaces = new List<KeyValuePair<string, byte[]>>();
+
+    /// <summary>
+    /// Puts a network interface of this name and MAC address (six bytes) on the machine, for the
+    /// ConMon manager to offer.
+    /// </summary>
+    public static void AddInterface(string name, byte[] macAddress)
+    {
+        if (string.IsNullOrEmpty(name) || macAddress == null || macAddress.Length != 6)
+            throw new ArgumentException("An interface needs a name and a six-byte MAC address.");
+        lock (NativeObject.Sync)
+        {
+            Interfaces.Add(new KeyValuePair<string, byte[]>(name, (byte[])macAddress.Clone()));
+        }
+    }
+
+    /// <summary>
+    /// Takes the interface of this name off the machine; false when there is none.
+    /// </summary>
+    public static bool RemoveInterface(string name)
+    {
+        lock (NativeObject.Sync)
+        {
+            return Interfaces.RemoveAll(networkInterface => networkInterface.Key == name) > 0;
+        }
+    }
+
     internal static NetworkDevice Find(string name)
     {
         return Devices.Find(device => string.Equals(device.Name, name, StringComparison.Ordinal));
@@ -64,6 +92,11 @@ internal sealed unsafe class NetworkDevice
     /// The browse types a device answers: 1 (routing device) and 4 (conmon device).
     /// </summary>
     public const uint DeviceBrowseTypes = 1 | 4;
+
+    /// <summary>
+    /// What a device tells of its Dante router.
+    /// </summary>
+    public const string RouterInfo = "Dante";
 
     public NetworkDevice(string name)
     {

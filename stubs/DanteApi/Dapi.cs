@@ -97,6 +97,8 @@ public static unsafe partial class DanteApi
     internal const uint AUD_SUCCESS = 0;
     internal const uint AUD_ERR_INVALIDPARAMETER = 3;
     internal const uint AUD_ERR_INVALIDSTATE = 5;
+    internal const uint AUD_ERR_NOMEMORY = 6;
+    internal const uint AUD_ERR_NOTFOUND = 11;
 
     /// <summary>
     /// How long a runtime with nothing queued lets its caller wait, in microseconds.

@@ -1,7 +1,8 @@
 // Stand-in for the native Dante library's domain handler (ddh): one per context, disabled until
 // discovery starts. The stand-in's network has no domain manager, so a discovering handler stays
-// discovering and knows no domains. Each change of state is told through the handler's event
-// callback, with a change set that lives for the length of the call.
+// discovering, knows no domains and cannot connect; the device is in the ad hoc domain, where every
+// write is permitted. A manual manager address is kept and told back. Each change of state is told
+// through the handler's event callback, with a change set that lives for the length of the call.
 
 internal sealed unsafe class DomainHandler : NativeObject
 {
@@ -31,6 +32,25 @@ internal sealed unsafe class DomainHandler : NativeObject
     public void StopDiscovery()
     {
         Move(ddh_state.DDH_STATE_DISABLED);
+    }
+
+    public string ManualHost { get; set; }
+
+    public ushort ManualPort { get; set; }
+
+    /// <summary>
+    /// The ad hoc domain: the uuid of all ones, with read-write access and no names.
+    /// </summary>
+    public dante_domain_info AdHocDomain()
+    {
+        dante_domain_info info = default;
+        for (int i = 0; i < 16; ++i)
+            info.uuid.data[i] = 0xFF;
+        info.access_control_policy = 3;
+        info.name = Text(string.Empty);
+        info.clock_subdomain_name = Text(string.Empty);
+        info.role = Text(string.Empty);
+        return info;
     }
 
     private void Move(ddh_state state)
@@ -135,6 +155,108 @@ public static unsafe partial class DanteApi
             found.StopDiscovery();
         }
         return AUD_SUCCESS;
+    }
+
+    /// <summary>
+    /// Keeps the manager address; with no manager on the network nothing connects to it.
+    /// </summary>
+    public static uint dante_domain_handler_set_manual_ddm(dante_domain_handler* handler, sbyte* host, ushort port)
+    {
+        lock (NativeObject.Sync)
+        {
+            DomainHandler found = NativeObject.Find<DomainHandler>(handler);
+            if (found == null || host == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            found.ManualHost = new string(host);
+            found.ManualPort = port;
+        }
+        return AUD_SUCCESS;
+    }
+
+    /// <summary>
+    /// The manual manager address, if one was set; a handler that knows of no manager has none.
+    /// </summary>
+    public static uint dante_domain_handler_get_host(dante_domain_handler* handler, sbyte** host, ushort* port)
+    {
+        lock (NativeObject.Sync)
+        {
+            DomainHandler found = NativeObject.Find<DomainHandler>(handler);
+            if (found == null || host == null || port == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            if (found.ManualHost == null)
+                return AUD_ERR_INVALIDSTATE;
+            *host = found.Text(found.ManualHost);
+            *port = found.ManualPort;
+        }
+        return AUD_SUCCESS;
+    }
+
+    /// <summary>
+    /// Connecting needs an identified manager, which the stand-in's network never has.
+    /// </summary>
+    public static uint dante_domain_handler_connect(dante_domain_handler* handler, sbyte* username, sbyte* password)
+    {
+        lock (NativeObject.Sync)
+        {
+            DomainHandler found = NativeObject.Find<DomainHandler>(handler);
+            if (found == null || username == null || password == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            return found.State == ddh_state.DDH_STATE_IDENTIFIED ? AUD_SUCCESS : AUD_ERR_INVALIDSTATE;
+        }
+    }
+
+    public static uint dante_domain_handler_disconnect(dante_domain_handler* handler)
+    {
+        lock (NativeObject.Sync)
+        {
+            DomainHandler found = NativeObject.Find<DomainHandler>(handler);
+            if (found == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            if (found.State != ddh_state.DDH_STATE_CONNECTING && found.State != ddh_state.DDH_STATE_CONNECTED)
+                return AUD_ERR_INVALIDSTATE;
+            found.StopDiscovery();
+        }
+        return AUD_SUCCESS;
+    }
+
+    public static dante_domain_info dante_domain_handler_get_current_domain(dante_domain_handler* handler)
+    {
+        lock (NativeObject.Sync)
+        {
+            DomainHandler found = NativeObject.Find<DomainHandler>(handler);
+            return found != null ? found.AdHocDomain() : default;
+        }
+    }
+
+    public static uint dante_domain_handler_num_available_domains(dante_domain_handler* handler)
+    {
+        return 0;
+    }
+
+    public static dante_domain_info dante_domain_handler_available_domain_at_index(dante_domain_handler* handler, uint index)
+    {
+        return default;
+    }
+
+    /// <summary>
+    /// Choosing a domain needs a connection to a manager.
+    /// </summary>
+    public static uint dante_domain_handler_set_current_domain_by_uuid(dante_domain_handler* handler, dante_domain_uuid uuid)
+    {
+        return NativeObject.Find<DomainHandler>(handler) != null ? AUD_ERR_INVALIDSTATE : AUD_ERR_INVALIDPARAMETER;
+    }
+
+    public static uint dante_domain_handler_set_current_domain_by_name(dante_domain_handler* handler, sbyte* name)
+    {
+        return NativeObject.Find<DomainHandler>(handler) != null && name != null ? AUD_ERR_INVALIDSTATE : AUD_ERR_INVALIDPARAMETER;
+    }
+
+    /// <summary>
+    /// In the ad hoc domain every device may be written to.
+    /// </summary>
+    public static uint dante_domain_handler_has_write_permission(dante_domain_handler* handler, ushort permission, sbyte* deviceName)
+    {
+        return NativeObject.Find<DomainHandler>(handler) != null ? 1u : 0u;
     }
 
     public static uint ddh_changes_get_change_flags(ddh_changes* changes)

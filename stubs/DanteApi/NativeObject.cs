@@ -43,7 +43,7 @@ internal abstract unsafe class NativeObject
     /// <summary>
     /// A NUL-terminated copy of the text that stays valid until the object is released; null for null.
     /// </summary>
-    protected sbyte* Text(string text)
+    internal sbyte* Text(string text)
     {
         if (text == null)
             return null;
@@ -58,7 +58,7 @@ internal abstract unsafe class NativeObject
     /// <summary>
     /// An unmanaged copy of the value that stays valid until the object is released.
     /// </summary>
-    protected T* Keep<T>(T value) where T : unmanaged
+    internal T* Keep<T>(T value) where T : unmanaged
     {
         var copy = (T*)Marshal.AllocHGlobal(sizeof(T));
         *copy = value;

@@ -36,6 +36,15 @@ namespace FTD2XX_NET
         /// </summary>
         private const uint PurgeRx = 1;
 
+        /// <summary>
+        /// One entry of the device list.
+        /// </summary>
+        public class FT_DEVICE_INFO_NODE
+        {
+            public string SerialNumber;
+            public string Description;
+        }
+
         private FtdiDevice device;
 
         public bool IsOpen
@@ -57,6 +66,26 @@ namespace FTD2XX_NET
             if (!found.TryOpen())
                 return FT_STATUS.FT_DEVICE_NOT_OPENED;
             device = found;
+            return FT_STATUS.FT_OK;
+        }
+
+        /// <summary>
+        /// How many devices the bus holds; no handle needs to be open.
+        /// </summary>
+        public FT_STATUS GetNumberOfDevices(ref UInt32 devcount)
+        {
+            devcount = (uint) FtdiBus.Devices().Length;
+            return FT_STATUS.FT_OK;
+        }
+
+        /// <summary>
+        /// Fills devicelist with the devices the bus holds, as many as it has room for.
+        /// </summary>
+        public FT_STATUS GetDeviceList(FT_DEVICE_INFO_NODE[] devicelist)
+        {
+            FtdiDevice[] attached = FtdiBus.Devices();
+            for (int i = 0; i < attached.Length && i < devicelist.Length; i++)
+                devicelist[i] = new FT_DEVICE_INFO_NODE { SerialNumber = attached[i].SerialNumber, Description = attached[i].Description };
             return FT_STATUS.FT_OK;
         }
 

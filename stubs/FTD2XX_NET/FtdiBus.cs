@@ -36,6 +36,12 @@ namespace FTD2XX_NET
                 return devices.Find(device => device.SerialNumber == serialNumber);
         }
 
+        internal static FtdiDevice[] Devices()
+        {
+            lock (devices)
+                return devices.ToArray();
+        }
+
         internal static void Remove(FtdiDevice device)
         {
             lock (devices)
@@ -61,6 +67,11 @@ namespace FTD2XX_NET
         }
 
         public string SerialNumber { get; private set; }
+
+        /// <summary>
+        /// The product description the device list reports for it.
+        /// </summary>
+        public string Description { get; set; }
 
         /// <summary>
         /// False once the device is unplugged: the handles open on it then fail their transfers.

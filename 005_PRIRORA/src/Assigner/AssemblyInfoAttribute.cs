@@ -1,6 +1,6 @@
 using System;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// The constructor ignores its argument, so applying this attribute records nothing at run

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// Trace source for the assigner tool; its name is fixed at type initialisation and shared by
     /// every caller of Trace.

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// Used to keep track of attribute function use in the network.
     /// </summary>

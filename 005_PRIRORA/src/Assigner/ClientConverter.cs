@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Command which assigns a function to a control by name

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Placeholder function with no id that ignores every input value.

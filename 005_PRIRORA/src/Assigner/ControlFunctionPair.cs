@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     ///     An immutable pair holding a control and a function value.

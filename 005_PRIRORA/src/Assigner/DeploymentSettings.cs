@@ -1,6 +1,5 @@
 using System;
 using PRIRORA.AssignerLib;
-using Assigner;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -10,14 +9,14 @@ using PRIRORA.Severity;
 * Buffer for deployment settings
 * 
 ****************************************************************************/
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// Takes a generic value and hands it to LoadSettings subscribers as TYPE.
     /// </summary>
     class DeploymentSettings<TYPE> : AssignerFunction {
         public DeploymentSettings(string name, int regular, AssignerRegularity regularity, int index)
-            : base(name, regularity, regular, index, DisplayAs.SingleLed, null, InputValidity.ValidBuffered,
-                   OutputValidity.AlwaysValid) {
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid,
+                   OutputValidity.OutputValid) {
         }
 
         public event Action<TYPE> LoadSettings;

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Diagnostics;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// A Test command for searching the database for controls

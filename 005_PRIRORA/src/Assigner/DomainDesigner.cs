@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// An object providing the command used to assign a function to a control

@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Same value-equality pair as PackageSettings but with different member names and hash seed,

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Shared trace source created once, on first use of the class.

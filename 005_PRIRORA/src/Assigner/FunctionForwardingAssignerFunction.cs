@@ -3,9 +3,9 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Assigner;
+using PRIRORA.AssignerLib;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
     {
     internal static class FunctionForwardingTrace
         {
@@ -25,7 +25,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// Used until real prepare data arrives, so the function reports both input and output as
         /// invalid rather than holding null.
         /// </summary>
-        private static readonly PrepareEventArgs defaultPrepareData = new PrepareEventArgs { InputValid = InputValidity.Invalid, OutputValid = OutputValidity.Invalid };
+        private static readonly PrepareEventArgs defaultPrepareData = new PrepareEventArgs { InputValid = InputValidity.InputInvalid, OutputValid = OutputValidity.OutputInvalid };
 
         public delegate int ValueEventArgsToIndex(TSelectionValueEventArgs args);
         private readonly Dictionary<EventAssignerControl, PrepareEventArgs> dictionaryOfPhysicalControlPrepareData;

@@ -4,7 +4,7 @@ using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.AssignerLib;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     internal sealed class GetControlsCommand : ListControlsCommand
     {

@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Lists function instances that conform to supplied command argument filters.

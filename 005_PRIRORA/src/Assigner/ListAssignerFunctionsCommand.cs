@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib.Diagnostics;
 using PRIRORA.CmdInterp;
 using static PRIRORA.CmdInterp.ResultOutput;
 
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// This command outputs all the assigner functions present in Assigner.
     /// </summary>

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib.Diagnostics;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Assigns a function to a control.

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// A collection of properties for tracing and configuring options

@@ -1,13 +1,13 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// Divider entry with no function id, forbidding input and output; only its display position
     /// matters.
     /// </summary>
     class PartitionEventArgs : AssignerFunction {
-        internal PartitionEventArgs() : base(CommonFunctionIds.NoFunctionId, DisplayAs.Partition, null, InputValidity.Forbidden, OutputValidity.Forbidden, DisplayUnits.None, LedColourType.Green, true) { }
+        internal PartitionEventArgs() : base(CommonFunctionIds.NoFunctionId, DisplayAs.DisplayAsNothing, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true) { }
         protected internal override void Input(ValueEventArgs e) { }
         /// <summary>
         /// Touch state is reset after the base fills the data so a divider never reports a touch.

@@ -1,4 +1,4 @@
-namespace Assigner;
+namespace PRIRORA.AssignerLib;
 
 using System.Diagnostics;
 using PRIRORA.Severity;

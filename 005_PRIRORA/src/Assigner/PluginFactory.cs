@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Immutable pair of a control and a function with value equality, so two instances holding

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Holds one shared trace source for the whole process, created once when the class is first

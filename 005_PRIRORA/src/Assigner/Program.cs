@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     internal sealed class AssignCommand
     {

@@ -1,4 +1,4 @@
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Functions who do not process any input.

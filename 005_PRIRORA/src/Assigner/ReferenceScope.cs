@@ -1,4 +1,4 @@
-namespace Assigner;
+namespace PRIRORA.AssignerLib;
 
 using PRIRORA.Severity;
 

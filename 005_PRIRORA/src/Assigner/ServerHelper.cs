@@ -1,4 +1,4 @@
-namespace Assigner;
+namespace PRIRORA.AssignerLib;
 
 using System.Linq;
 using PRIRORA.AssignerLib;

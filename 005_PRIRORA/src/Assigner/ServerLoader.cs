@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib.EventArguments;
 using PRIRORA.AssignerLib.Resources;
 using PRIRORA.NetworkTypes;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Forwards each value received as input to subscribers, cast to TValue.

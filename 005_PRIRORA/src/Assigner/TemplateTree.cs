@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using System.Diagnostics;
 using System.Resources;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Source of trace for this project.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using System.Linq;
 using static PRIRORA.CmdInterp.ResultOutput;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Command listing assignable controls, filtered by the standard arguments the user gives.

@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp.CommandProcessor;
 using PRIRORA.CmdInterp.ListProcessing;
 using PRIRORA.AssignerLib.Diagnostics;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Lists the available functions that match the given filters.

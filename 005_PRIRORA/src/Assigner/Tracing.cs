@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     internal static class Tracing
     {

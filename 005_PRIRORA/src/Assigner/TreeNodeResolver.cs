@@ -5,7 +5,7 @@ using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 
-namespace Assigner
+namespace PRIRORA.AssignerLib
 {
     /// <summary>
     /// Command listing assignable functions, filtered by the standard arguments the user gives.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace Assigner {
+namespace PRIRORA.AssignerLib {
     /// <summary>
     /// Function that forwards each generic value it receives to subscribers of ValueReceived.
     /// </summary>

@@ -1,4 +1,4 @@
-using Assigner;
+using PRIRORA.AssignerLib;
 using DspIO;
 using PRIRORA.UtilsLib;
 

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 	/// <summary>
 	/// Runs queued device work on each runtime timer tick. Per tick, timed-out requests are

@@ -1,4 +1,4 @@
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     using PRIRORA.DanteDotNet.Network;
     using PRIRORA.Severity;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Immutable pair of a resource and a network id; equality and hashing are by value, so two

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 
 	/// <summary>

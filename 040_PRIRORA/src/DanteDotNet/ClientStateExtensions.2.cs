@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using SolteRen.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Maps each connection state to the trace severity used when logging it.

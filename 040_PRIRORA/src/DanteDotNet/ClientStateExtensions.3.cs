@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal static class ClientStateExtensions
     {

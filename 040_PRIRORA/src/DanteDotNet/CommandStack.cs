@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 	/// <summary>
 	/// Pairs an action with a context string; both are fixed at construction.

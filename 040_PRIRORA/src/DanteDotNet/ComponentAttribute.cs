@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
   internal static class ComponentAttribute
   {

@@ -11,7 +11,7 @@ using SolteRen.Routing;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     using DapiEnvironment = SolteRen.DapiEnvironment;
     using Devices = SolteRen.Routing.Devices;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
   /// <summary>An immutable pair of a network identifier and a resource, compared by value</summary>
   internal sealed class ConditionScope<T0,T1>

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using PRIRORA.DanteDotNet.Routing;
 using SolteRen;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// A <see cref="SolteRen.Routing.Devices"/> that queues requests and submits them

@@ -2,7 +2,7 @@ using SolteRen.Routing;
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 	/// <summary>
 	/// Caches flow objects keyed by index and rebuilds the cache from counts and handles read

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal sealed class ConnectionSite : SolteRen.Routing.Devices
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Holds an action and its context until disposed. Dispose only drops both references and never

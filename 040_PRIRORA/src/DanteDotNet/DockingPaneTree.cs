@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Pairs a work action with a context object; disposing clears both references so the holder no

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 	/// <summary>
 	/// Immutable pair compared by value; equal pairs give equal hash codes, so it can serve as a

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Provides extension methods to <see cref="IEnumerable{T}" />.

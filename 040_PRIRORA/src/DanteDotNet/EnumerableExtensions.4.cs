@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using SolteRen.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal static class EnumerableExtensions
     {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 
 	/// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SolteRen;
 using SolteRen.Routing;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// A wrapper around the Flow API calls that collects Flows into the provided dictionary.

@@ -2,7 +2,7 @@ using SolteRen.Routing;
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Keeps flow objects keyed by their position in the device's list, so that unchanged flows

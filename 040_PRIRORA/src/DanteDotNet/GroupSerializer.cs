@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 using PRIRORA.DanteDotNet.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Bundle of the device site, monitoring client, trace output and per-network interface

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 
 	/// <summary>

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using SolteRen.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal static class IconService
     {

@@ -1,7 +1,7 @@
 using PRIRORA.DanteDotNet.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Carries the shared device collection, trace source and ConMon client together so they can be

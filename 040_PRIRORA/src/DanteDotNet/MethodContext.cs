@@ -5,7 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Represents the context for a Dante method.

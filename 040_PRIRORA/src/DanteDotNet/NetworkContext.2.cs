@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Bundles one network's throttled devices and trace sources. The monitoring client and the

@@ -1,4 +1,4 @@
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     using System.Diagnostics;
     using PRIRORA.DanteDotNet.ConMon;

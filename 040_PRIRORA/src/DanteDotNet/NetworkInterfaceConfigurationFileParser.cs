@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Network;
 using static PRIRORA.UtilsLib.ProcessUtil;
 using static System.IO.File;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Reads the primary and secondary adapter names from an XML file next to the outer executable.

@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
   /// <summary>Holds an action together with a context object until disposed</summary>
   internal sealed class NodeSerializer : IDisposable

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Network;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal static class OptionsFactory
     {

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteDotNet.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Holds what a routing operation needs: the device queue, trace output, and the

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
 	internal sealed class RegistryFactory<T0, T1>
 	{

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using SolteRen.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Logs whether a request was accepted, prefixing each message with the owner's string form.

@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Logs how a monitoring request ended. Each message is prefixed with the context object's text

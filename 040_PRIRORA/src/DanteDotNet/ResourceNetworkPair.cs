@@ -1,4 +1,4 @@
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     using System.Collections.Generic;
 

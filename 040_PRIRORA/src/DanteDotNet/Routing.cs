@@ -10,7 +10,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.ConMon;
 using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// Class to serialize a combination of resource + networkId
     internal sealed class MemorySerializer<TResourceType, TNetworkId>

@@ -2,7 +2,7 @@ using SolteRen;
 using SolteRen.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal class StoreOptions
     {

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
   internal static class StubTable
   {

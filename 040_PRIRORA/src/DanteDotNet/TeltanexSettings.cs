@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     /// <summary>
     /// Immutable pair compared by value: two instances are equal when both networkId and resource

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using SolteRen.Routing;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     // Generic helper class to store a dictionary of flow values where the Flow derived value
     // exposes GetId() (native SDK address as an IntPtr). GetId() should return 0 (IntPtr.Zero) if

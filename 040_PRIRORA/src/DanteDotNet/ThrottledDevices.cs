@@ -6,7 +6,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal sealed class ThrottledDevices : Devices
     {

@@ -4,7 +4,7 @@ using SolteRen.ConMon;
 
 using PRIRORA.DanteDotNet.ConMon;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal static class ContextDesigner
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet
+namespace PRIRORA.DanteDotNet
 {
     internal sealed class WindowSerializer : IDisposable
     {

@@ -22,6 +22,37 @@ namespace SolteRen.ConMon
             m_changesHandlerDelegate = null;
         }
 
+        /// <summary>
+        /// The subscriptions of the given client, whose native handle it is; subscription requests
+        /// go through that client.
+        /// </summary>
+        internal ClientSubscriptionsHandler(Client client, IntPtr dapiClientResourceId)
+            : this()
+        {
+            m_client = client;
+            m_dapiClientResourceId = dapiClientResourceId;
+        }
+
+        public void RequestSubscribe(SubscriptionRequest request)
+        {
+            m_client.Subscribe(request);
+        }
+
+        public void RequestUnsubscribe(SubscriptionRequest request)
+        {
+            m_client.Unsubscribe(request);
+        }
+
+        public void RequestGlobalSubscribe(GlobalSubscriptionRequest request)
+        {
+            m_client.GlobalSubscribe(request);
+        }
+
+        public void RequestGlobalUnsubscribe(GlobalSubscriptionRequest request)
+        {
+            m_client.GlobalUnsubscribe(request);
+        }
+
         private unsafe void Destroy()
         {
             // Only clears the managed handle; the native client is not released here.
@@ -166,6 +197,8 @@ namespace SolteRen.ConMon
         private TraceSource m_trace;
 
         private IHandlesClientSubscriptionsChanges m_changesHandlerDelegate;
+
+        private Client m_client;
 
         // for thread-safety
         private object m_lock = new object();

@@ -32,6 +32,26 @@ namespace SolteRen.ConMon
         }
 
         /// <summary>
+        /// Creates a client of the Dante CMM for the named process; it connects when asked to.
+        /// </summary>
+        protected unsafe ManagerClient(DapiEnvironment dapiEnvironment, string processName)
+        {
+            m_processName = processName;
+            m_marshalContext = new marshal_context();
+            m_processNameChars = m_marshalContext.marshal_as(processName);
+
+            cmm_client* instance = Module1.cmm_client_new_dapi(dapiEnvironment.Dapi);
+            m_id = new IntPtr(instance);
+            Instances.Register(m_id, this);
+
+            uint retc = Module1.cmm_client_init(instance, m_processNameChars);
+            if (retc != 0)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to initialise CMM Client: {0}", new object[] { Module1.ResultToString((Result)(int)retc) });
+            }
+        }
+
+        /// <summary>
         /// The current connection state of the ManagerClient.
         /// </summary>
         unsafe protected ConMonManagerClientConnectionState ConnectionState
@@ -380,14 +400,72 @@ namespace SolteRen.ConMon
             return new ManagerInterface(name != null ? new string(name) : string.Empty, index, macAddress);
         }
 
+        /// <summary>
+        /// Asks the Dante CMM to use the named interfaces, in network order (primary first); a
+        /// name it does not offer leaves that network without an interface.
+        /// </summary>
+        /// <returns>True if the request to configure was accepted.</returns>
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool SystemOptionsValid()
+        protected unsafe bool ConfigureInterfaces(string[] interfaceNames)
+        {
+            cmm_client* instance = (cmm_client*)m_id.ToPointer();
+            cmm_options* systemOptions = Module1.cmm_client_get_system_options(instance);
+            cmm_config* config = Module1.cmm_client_get_temp_config(instance);
+            if (systemOptions == null || config == null)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "Unable to configure interfaces when disconnected");
+                return false;
+            }
+
+            Module1.cmm_config_reset(config);
+            foreach (string interfaceName in interfaceNames)
+            {
+                cmm_interface* networkInterface = null;
+                if (interfaceName != null)
+                {
+                    fixed (char* name = interfaceName)
+                    {
+                        networkInterface = Module1.cmm_options_interface_with_name(systemOptions, name);
+                    }
+                }
+
+                uint added = networkInterface != null
+                    ? Module1.cmm_config_add_interface(config, systemOptions, Module1.cmm_interface_get_mac_address(networkInterface))
+                    : Module1.cmm_config_add_null_interface(config);
+                if (added != 0)
+                {
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to add interface {0}: {1}", new object[] { interfaceName, Module1.ResultToString((Result)(int)added) });
+                    return false;
+                }
+            }
+
+            uint retc = Module1.cmm_client_set_system_config(instance, (cmm_system_config_t*)config);
+            if (retc != 0)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to set system config: {0}", new object[] { Module1.ResultToString((Result)(int)retc) });
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Returns true while a configuration set on the Dante card has not yet taken effect.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected unsafe bool HasPendingConfigurationChange()
+        {
+            cmm_state* systemState = Module1.cmm_client_get_system_state((cmm_client*)m_id.ToPointer());
+            return systemState != null && Module1.cmm_state_get_pending_config(systemState) != null;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected unsafe bool SystemOptionsValid()
         {
             return Module1.cmm_client_get_system_options((cmm_client*)m_id.ToPointer()) != null;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool SystemStateValid()
+        protected unsafe bool SystemStateValid()
         {
             return Module1.cmm_client_get_system_state((cmm_client*)m_id.ToPointer()) != null;
         }
@@ -436,6 +514,8 @@ namespace SolteRen.ConMon
             Instances.Deregister(m_id);
             Module1.cmm_client_terminate(instance);
             Module1.cmm_client_delete(instance);
+            m_marshalContext?.Dispose();
+            m_marshalContext = null;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

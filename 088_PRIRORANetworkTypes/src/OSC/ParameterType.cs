@@ -34,6 +34,15 @@ namespace PRIRORA.NetworkTypes.OSC
         BoundedIntegerStraightThroughParameter,
 
         [Description("Bounded real straight through parameter")]
-        BoundedRealStraightThroughParameter
+        BoundedRealStraightThroughParameter,
+
+        [Description("Bitfield")]
+        Bitfield,
+
+        [Description("Hex value")]
+        HexValue,
+
+        [Description("Soft key bitfield")]
+        SoftKeyBitfield
     }
 }

@@ -433,6 +433,17 @@ namespace SolteRen.Browsing
                     return m_port;
                 }
             }
+
+            /// <summary>
+            /// The stream's connection address, held as the library gives it (network byte order).
+            /// </summary>
+            public System.Net.IPAddress ConnectionAddress
+            {
+                get
+                {
+                    return new System.Net.IPAddress(m_connectionAddress);
+                }
+            }
         }
 
         /// <summary>

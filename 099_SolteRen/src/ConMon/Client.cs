@@ -37,8 +37,10 @@ namespace SolteRen.ConMon {
             }
 
             m_dapiResourceId = new IntPtr(clientPtr);
+            m_subscriptionsHandler = new ClientSubscriptionsHandler(this, m_dapiResourceId);
             Instances.Register(m_dapiResourceId, this);
             Module1.conmon_client_set_connection_state_changed_callback(clientPtr, Module1.OnClientConnectionStateChanged);
+            Module1.conmon_client_set_subscriptions_changed_callback(clientPtr, Module1.OnClientSubscriptionsChanged);
             ConfigureRequestLimit(config);
         }
 
@@ -84,6 +86,7 @@ namespace SolteRen.ConMon {
         private ClientState m_connectionState;
         private bool m_socketsChanged;
         private RequestCollection<Request> m_requests;
+        private ClientSubscriptionsHandler m_subscriptionsHandler;
         private uint m_activeRequestsLimit;
         private uint m_controlMessageTimeoutMs;
         private uint DefaultControlMessageTimeoutMs;
@@ -317,6 +320,7 @@ namespace SolteRen.ConMon {
             }
 
             ProcessSubscriptionChanges(changedSubscriptions);
+            m_subscriptionsHandler?.ChangeHandler?.ProcessChanges(changedSubscriptions);
             GC.KeepAlive(this);
         }
 
@@ -347,6 +351,7 @@ namespace SolteRen.ConMon {
             else {
                 uint limit = config.RequestLimit;
                 uint achievedLimit = Module1.conmon_client_set_request_limit((conmon_client*)m_dapiResourceId, limit);
+                m_activeRequestsLimit = achievedLimit;
                 if (achievedLimit == limit) {
                     s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "Request limit of {0} was successfully configured.", new object[] { limit });
                 }
@@ -555,6 +560,112 @@ namespace SolteRen.ConMon {
             set {
                 this.m_controlMessageTimeoutMs = value;
             }
+        }
+
+        /// <summary>
+        /// The client's subscriptions, through which subscription requests can also be made; null
+        /// when the library refused the client.
+        /// </summary>
+        protected ClientSubscriptionsHandler SubscriptionsHandler {
+            get {
+                return m_subscriptionsHandler;
+            }
+        }
+
+        /// <summary>
+        /// Connects the client, as AutoConnect does, and completes the request with the result.
+        /// </summary>
+        protected void EnableClientAutoConnect(BlankRequest request) {
+            request.ProcessResponse(AutoConnect());
+        }
+
+        protected internal unsafe void Subscribe(SubscriptionRequest request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_subscribe((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)request.Channel, request.DeviceNameChars);
+            SubmitRequest(request, hr, id, "Subscribe");
+        }
+
+        protected internal unsafe void Unsubscribe(SubscriptionRequest request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_unsubscribe((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)request.Channel, request.DeviceNameChars);
+            SubmitRequest(request, hr, id, "Unsubscribe");
+        }
+
+        protected internal unsafe void GlobalSubscribe(GlobalSubscriptionRequest request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_subscribe_global((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)request.Channel);
+            SubmitRequest(request, hr, id, "GlobalSubscribe");
+        }
+
+        protected internal unsafe void GlobalUnsubscribe(GlobalSubscriptionRequest request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_unsubscribe_global((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)request.Channel);
+            SubmitRequest(request, hr, id, "GlobalUnsubscribe");
+        }
+
+        /// <summary>
+        /// Asks for the control messages sent to this client to be passed on (true) or not (false).
+        /// </summary>
+        protected unsafe void RegisterForControlMessages(ValueRequest<bool> request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_register_control_messages((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, request.Value ? 1u : 0u);
+            SubmitRequest(request, hr, id, "RegisterForControlMessages");
+        }
+
+        protected unsafe void RegisterForMonitoringMessages(MonitoringMessageRequest request) {
+            void* id = null;
+            uint hr = Module1.conmon_client_register_monitoring_messages((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)request.Channel, (ushort)request.Direction, request.Status ? 1u : 0u);
+            SubmitRequest(request, hr, id, "RegisterForMonitoringMessages");
+        }
+
+        /// <summary>
+        /// Sends the request's message to its destination device, waiting for an answer for the
+        /// client's control message timeout.
+        /// </summary>
+        protected unsafe void SendControlMessage(TxMessageRequest request) {
+            TxMessage message = request.Message;
+            conmon_vendor_id_t vendorId;
+            message.VendorId.CopyToUnmanaged(&vendorId);
+            byte[] body = message.Payload.Data;
+            void* id = null;
+            uint hr;
+            fixed (byte* bodyBytes = body) {
+                hr = Module1.conmon_client_send_control_message((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, message.DestinationDeviceNameChars, &vendorId, bodyBytes, (ushort)body.Length, m_controlMessageTimeoutMs * 1000u);
+            }
+            SubmitRequest(request, hr, id, "SendControlMessage");
+        }
+
+        protected unsafe void SendMonitoringMessage(TxMessageRequest request, ChannelType channelType) {
+            TxMessage message = request.Message;
+            conmon_vendor_id_t vendorId;
+            message.VendorId.CopyToUnmanaged(&vendorId);
+            byte[] body = message.Payload.Data;
+            void* id = null;
+            uint hr;
+            fixed (byte* bodyBytes = body) {
+                hr = Module1.conmon_client_send_monitoring_message((conmon_client*)m_dapiResourceId, Module1.OnClientRequestResponse, &id, (ushort)channelType, &vendorId, bodyBytes, (ushort)body.Length);
+            }
+            SubmitRequest(request, hr, id, "SendMonitoringMessage");
+        }
+
+        /// <summary>
+        /// Tracks a request the library took until its response arrives; a request it refused is
+        /// completed at once with the refusal.
+        /// </summary>
+        private unsafe void SubmitRequest(Request request, uint hr, void* id, string name) {
+            if (hr != 0u) {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "{0} failed: {1}", new object[] { name, Module1.ResultToString((Result)hr) });
+                request.ProcessResponse(hr);
+            }
+            else {
+                s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "SEND: {0} {1}.", new object[] { name, request });
+                lock (m_requests) {
+                    request.Id = id;
+                    request.InitialiseTimestamp();
+                    m_requests.Add(request);
+                }
+            }
+            GC.KeepAlive(this);
         }
 
         protected virtual void ProcessSubscriptionChanges(ClientSubscription[] changedSubscriptions) {

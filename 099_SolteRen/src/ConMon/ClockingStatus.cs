@@ -105,6 +105,14 @@ namespace SolteRen.ConMon
             get { return (this.m_servoState == 3); }
         }
 
+        /// <summary>
+        /// The preferred master flag as the device sends it: 1 when it is preferred, else 0.
+        /// </summary>
+        public uint PreferredMaster
+        {
+            get { return this.m_preferredMaster; }
+        }
+
         public bool IsPreferredMaster
         {
             [return: MarshalAs(UnmanagedType.U1)]

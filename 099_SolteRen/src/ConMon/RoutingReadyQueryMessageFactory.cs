@@ -1,10 +1,30 @@
-namespace SolteRen.ConMon {
-/// <summary>
-/// Has no members yet, so creating one does nothing.
-/// </summary>
-public sealed class RoutingReadyQueryMessageFactory {
-  public RoutingReadyQueryMessageFactory() {
-  }
-}
+namespace SolteRen.ConMon
+{
+    /// <summary>
+    /// Builds the query that asks a device whether its routing is ready (message type 256, answered by a routing ready status of the same type).
+    /// </summary>
+    public sealed class RoutingReadyQueryMessageFactory
+    {
+        public RoutingReadyQueryMessageFactory()
+        {
+        }
 
+        public static TxMessage BuildMessage(string deviceName)
+        {
+            return Build(deviceName, 256, "routing ready query");
+        }
+
+        /// <summary>
+        /// A Fenrovo vendor message for the device: the body is the message type (two bytes, most
+        /// significant first) followed by the arguments.
+        /// </summary>
+        private static TxMessage Build(string deviceName, ushort messageType, string description, params byte[] arguments)
+        {
+            var body = new byte[2 + arguments.Length];
+            body[0] = (byte)(messageType >> 8);
+            body[1] = (byte)messageType;
+            arguments.CopyTo(body, 2);
+            return new TxMessage(deviceName, VendorId.Fenrovo, new MessagePayload(body), description);
+        }
+    }
 }

@@ -39,6 +39,20 @@ namespace SolteRen.ConMon
         }
 
         /// <summary>
+        /// A message for the named device; the name is kept in native form until the message is
+        /// disposed.
+        /// </summary>
+        public TxMessage(string destinationDeviceName, VendorId vendorId, MessagePayload payload, string description)
+            : this(vendorId, payload, description)
+        {
+            if (destinationDeviceName == null) throw new ArgumentNullException("destinationDeviceName");
+
+            this.m_destinationDeviceName = destinationDeviceName;
+            this.m_marshalContext = new marshal_context();
+            this.m_destinationDeviceNameChars = this.m_marshalContext.marshal_as(destinationDeviceName);
+        }
+
+        /// <summary>
         /// Clears the native name pointer before disposing its context, so
         /// DestinationDeviceNameChars never hands out memory that has been freed. Calling it twice
         /// is harmless because the context is set to null.

@@ -11,6 +11,23 @@ namespace SolteRen.Domains
         private string m_clockSubdomainName;
         private string m_role;
 
+        /// <summary>
+        /// Copies a domain as the domain handler tells it.
+        /// </summary>
+        internal unsafe DanteDomainInfo(dante_domain_info info)
+        {
+            var uuid = new byte[16];
+            for (int i = 0; i < 16; ++i)
+            {
+                uuid[i] = info.uuid.data[i];
+            }
+            m_uuid = new DanteDomainUuid(uuid);
+            m_accessControlPolicySummary = (DanteAccessPolicy)info.access_control_policy;
+            m_name = info.name != null ? new string(info.name) : string.Empty;
+            m_clockSubdomainName = info.clock_subdomain_name != null ? new string(info.clock_subdomain_name) : string.Empty;
+            m_role = info.role != null ? new string(info.role) : string.Empty;
+        }
+
         public bool IsAdHocDomain
         {
             [return: MarshalAs(UnmanagedType.U1)]

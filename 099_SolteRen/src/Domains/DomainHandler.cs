@@ -63,6 +63,122 @@ namespace SolteRen.Domains
             GC.KeepAlive(this);
         }
 
+        /// <summary>
+        /// Points the handler at a Dante Domain Manager at a fixed address instead of the one it
+        /// discovers.
+        /// </summary>
+        protected unsafe void SetManualDdm(SetManualDdmRequest request)
+        {
+            using (var context = new msclr.interop.marshal_context())
+            {
+                uint result = Module1.dante_domain_handler_set_manual_ddm(DanteDomainHandler, context.marshal_as(request.HostnameOrIpAddress), request.Port);
+                request.ProcessResponse((Result)result);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Logs in to the identified Dante Domain Manager; the state change follows as an event.
+        /// </summary>
+        protected unsafe void InitiateConnection(InitiateConnectionRequest request)
+        {
+            using (var context = new msclr.interop.marshal_context())
+            {
+                uint result = Module1.dante_domain_handler_connect(DanteDomainHandler, context.marshal_as(request.Username), context.marshal_as(request.Password));
+                request.ProcessResponse((Result)result);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Drops the connection to the Dante Domain Manager; the state change follows as an event.
+        /// </summary>
+        protected unsafe void Disconnect(DomainHandlerRequest request)
+        {
+            uint result = Module1.dante_domain_handler_disconnect(DanteDomainHandler);
+            request.ProcessResponse((Result)result);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Fills the request with the address of the Dante Domain Manager in use.
+        /// </summary>
+        protected unsafe void GetAddress(GetAddressRequest request)
+        {
+            sbyte* host = null;
+            ushort port = 0;
+            uint result = Module1.dante_domain_handler_get_host(DanteDomainHandler, &host, &port);
+            if (result == 0u)
+            {
+                request.SetHostnameOrIpAddress(host != null ? new string(host) : string.Empty);
+                request.PriroraSetPort(port);
+            }
+            request.ProcessResponse((Result)result);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Fills the request with the domains the handler can see.
+        /// </summary>
+        protected unsafe void GetDomainData(GetDomainDataRequest request)
+        {
+            uint count = Module1.dante_domain_handler_num_available_domains(DanteDomainHandler);
+            var domains = new System.Collections.Generic.List<DanteDomainInfo>((int)count);
+            for (uint i = 0; i < count; ++i)
+            {
+                domains.Add(new DanteDomainInfo(Module1.dante_domain_handler_available_domain_at_index(DanteDomainHandler, i)));
+            }
+            request.SetDomainData(domains);
+            request.ProcessResponse(Result.AUD_SUCCESS);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Fills the request with the domain the device is in.
+        /// </summary>
+        protected unsafe void GetCurrentDomainInfo(GetCurrentDomainInfoRequest request)
+        {
+            request.SetCurrentDomainInfo(new DanteDomainInfo(Module1.dante_domain_handler_get_current_domain(DanteDomainHandler)));
+            request.ProcessResponse(Result.AUD_SUCCESS);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Moves the device into the domain named by uuid, or by name when no uuid is given.
+        /// </summary>
+        protected unsafe void SetCurrentDomain(SetCurrentDomainRequest request)
+        {
+            uint result;
+            if (!request.DomainUuid.Equals(DanteDomainUuid.None))
+            {
+                dante_domain_uuid uuid;
+                request.DomainUuid.ToDapiDanteDomainUuid(&uuid);
+                result = Module1.dante_domain_handler_set_current_domain_by_uuid(DanteDomainHandler, uuid);
+            }
+            else
+            {
+                using (var context = new msclr.interop.marshal_context())
+                {
+                    result = Module1.dante_domain_handler_set_current_domain_by_name(DanteDomainHandler, context.marshal_as(request.DomainName));
+                }
+            }
+            request.ProcessResponse((Result)result);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Asks whether the current domain lets the capability be written on the named device.
+        /// </summary>
+        protected unsafe void QueryWritePermission(QueryWritePermissionRequest request)
+        {
+            using (var context = new msclr.interop.marshal_context())
+            {
+                request.SetHasWritePermission(Module1.dante_domain_handler_has_write_permission(DanteDomainHandler, (ushort)request.Capability, context.marshal_as(request.DeviceName)) != 0);
+            }
+            request.ProcessResponse(Result.AUD_SUCCESS);
+            GC.KeepAlive(this);
+        }
+
         #region Handler Methods that clients should override.
         ///<summary>
         /// Notification from underlying Dante Domain Handler API that the State  of the DhInstance has changed.

@@ -151,15 +151,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             string functionName;
             var groupNamePrefix = baySelectOnly ? "Bay." : "";
-            if (UIConfig.PathRegularityConfig.IsAux(busRegularity))
+            if (PRIRORA.UIConfig.PathRegularityConfig.IsAux(busRegularity))
             {
                 functionName = groupNamePrefix + "SelectAux";
             }
-            else if (UIConfig.PathRegularityConfig.IsStem(busRegularity))
+            else if (PRIRORA.UIConfig.PathRegularityConfig.IsStem(busRegularity))
             {
                 functionName = groupNamePrefix + "SelectStem";
             }
-            else if (UIConfig.PathRegularityConfig.IsMaster(busRegularity))
+            else if (PRIRORA.UIConfig.PathRegularityConfig.IsMaster(busRegularity))
             {
                 functionName = groupNamePrefix + "SelectMaster";
             }
@@ -189,7 +189,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var allPathGroupSpecifiers = new FunctionGroupSpecifier(AssignerRegularity.MatrixChannel, 0, 0);
             // Flattens the specifiers of every layerable path regularity into one array. The bay
             // radio group swaps across all of them.
-            var swappablePathGroupSpecifiers = UIConfig.PathRegularityConfig.AllLayerablePathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)).ToArray();
+            var swappablePathGroupSpecifiers = PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)).ToArray();
 
             string[] eqLegends = { "EQ" };
             string[] allPassDelayLegends = { "Delay", "AllPass/Delay" };
@@ -658,7 +658,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             {
                 // The source path argument is null, and the control id sits at index 0. The real
                 // per-surface function is assigned afterwards by AssignLinkedPathsFunction.
-                s_linkingPathListSwitchFunctions = new PathListLinkingAndCopyingFunctions(null, "PathLink", UIConfig.PathRegularityConfig.AllLayerablePathRegularities, new ControlId("LinkedPaths.Control", AssignerRegularity.Value, 0, 0));
+                s_linkingPathListSwitchFunctions = new PathListLinkingAndCopyingFunctions(null, "PathLink", PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities, new ControlId("LinkedPaths.Control", AssignerRegularity.Value, 0, 0));
 
                 // Subscribes before the first call so that later surface changes re-point the
                 // functions. The direct call applies the surface id known now, because the event
@@ -669,7 +669,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             // Iterates per specifier, meaning each regular of each layerable path regularity, not
             // per regularity.
-            foreach (var regularity in UIConfig.PathRegularityConfig.AllLayerablePathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)))
+            foreach (var regularity in PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)))
             {
                 var routedRegularity = regularity.Regularity;
                 var regular = regularity.Regular;
@@ -678,12 +678,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // where the regularity supports them.
                 selectedFunctionDictionary.Add(FollowingSwitchType.LinkedPathSelected, new NetworkFunctionId(MasterSelectedPathBlock.GetBlock().GetIsSelectedFunction(routedRegularity, regular).Id));
 
-                if (UIConfig.PathRegularityConfig.HasSolo(routedRegularity))
+                if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity))
                 {
                     selectedFunctionDictionary.Add(FollowingSwitchType.Solo, new NetworkFunctionId("Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Controller));
                 }
 
-                if (UIConfig.PathRegularityConfig.HasQuery(routedRegularity))
+                if (PRIRORA.UIConfig.PathRegularityConfig.HasQuery(routedRegularity))
                 {
                     // Query and QueryHold are created only for regularities that support query, so
                     // "Query" exists wherever it is added to the dictionary.
@@ -698,7 +698,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 // The momentary wrappers create "Momentary.Solo" and "Momentary.Follow.Solo". The
                 // solo combinations below use these names when a regularity has momentary solo.
-                if (UIConfig.PathRegularityConfig.HasMomentarySolo(routedRegularity))
+                if (PRIRORA.UIConfig.PathRegularityConfig.HasMomentarySolo(routedRegularity))
                 {
                     new LatchToCancellableMomentarySwitch("Solo", routedRegularity, regular, 0, "Momentary.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Controller);
                     new LatchToCancellableMomentarySwitch("Follow.Solo", routedRegularity, regular, 0, "Momentary.Follow.Solo", s_soloMomentaryIntercancelSet, null, AssignerFunctionLocation.Framework);
@@ -706,7 +706,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
                 // The out value tells whether to feed the momentary solo names or the plain ones.
                 // SoloInPlaceEnable then chooses between that solo input and press-hold SIP.
-                if (UIConfig.PathRegularityConfig.HasSolo(routedRegularity, out var haveMomentarySolo) && UIConfig.PathRegularityConfig.HasSoloInPlace(routedRegularity))
+                if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(routedRegularity, out var haveMomentarySolo) && PRIRORA.UIConfig.PathRegularityConfig.HasSoloInPlace(routedRegularity))
                 {
                     var soloSwitchBlock = new TwoToOneSwitch(haveMomentarySolo ? new NetworkFunctionId( "Momentary.Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Framework ) : new NetworkFunctionId( "Solo", routedRegularity, regular, 0, AssignerFunctionLocation.Controller ),
                                                              new      NetworkFunctionId( "PressHold.SIP", routedRegularity, regular, 0, AssignerFunctionLocation.Controller ),

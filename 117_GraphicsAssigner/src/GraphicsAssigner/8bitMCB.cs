@@ -331,7 +331,7 @@ namespace GraphicsAssigner
 
     protected override bool ClearContext(AssignerRegularity regularity)
     {
-      return UIConfig.ImageEditorStubLoader.ConnectDockingPane(regularity);
+      return PRIRORA.UIConfig.ImageEditorStubLoader.ConnectDockingPane(regularity);
     }
   }
   public class ClientContextRegistryTree : ReferenceTypeRegistryTree
@@ -342,7 +342,7 @@ namespace GraphicsAssigner
 
     protected override bool ClearContext(AssignerRegularity regularity)
     {
-      return UIConfig.ImageEditorStubLoader.DisableDrive(regularity);
+      return PRIRORA.UIConfig.ImageEditorStubLoader.DisableDrive(regularity);
     }
   }
   public class ProcessSiteRegistryTree : ReferenceTypeRegistryTree
@@ -353,7 +353,7 @@ namespace GraphicsAssigner
 
     protected override bool ClearContext(AssignerRegularity regularity)
     {
-      return UIConfig.ImageEditorStubLoader.UpdateServer(regularity);
+      return PRIRORA.UIConfig.ImageEditorStubLoader.UpdateServer(regularity);
     }
   }
   public class ProjectContextRegistryTree : DeploymentQueueRegistryTree

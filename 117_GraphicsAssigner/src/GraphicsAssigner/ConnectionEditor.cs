@@ -5,7 +5,7 @@ namespace GraphicsAssigner
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using UIConfig;
+    using PRIRORA.UIConfig;
     using Utils;
     using PRIRORA.AssignerLib;
     using PRIRORA.GraphicsAssignerLib;

@@ -1,7 +1,7 @@
 using AssignerGroups;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace GraphicsAssigner
 {

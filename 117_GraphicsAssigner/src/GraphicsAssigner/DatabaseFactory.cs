@@ -33,7 +33,7 @@ namespace GraphicsAssigner
 		{
 			// Select functions exist only for regularities in this configuration, so other paths
 			// return null from GenerateDockingPane.
-			foreach (AssignerRegularity regularity in UIConfig.RegistryManagerServerLayout.ShowAssistant)
+			foreach (AssignerRegularity regularity in PRIRORA.UIConfig.RegistryManagerServerLayout.ShowAssistant)
 			{
 				foreach (int regular in regularity.AllRegulars())
 				{

@@ -1,4 +1,4 @@
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.NetworkTypes;
 
 namespace GraphicsAssigner

@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib.Attributes;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.RalneRen.PathNumberMapViewer;
-using UIConfig;
+using PRIRORA.UIConfig;
 using EventAssignerControl = PRIRORA.AssignerLib.EventAssignerControl;
 
 namespace GraphicsAssigner

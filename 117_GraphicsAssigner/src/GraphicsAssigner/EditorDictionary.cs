@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.Severity;
 using Project;
-using UIConfig;
+using PRIRORA.UIConfig;
 using ConnectivityDiscovery;
 
 namespace GraphicsAssigner

@@ -13,7 +13,7 @@ namespace GraphicsAssigner
 	using Project;
 	using ConnectivityDiscovery;
 	using System.Threading;
-	using UIConfig;
+	using PRIRORA.UIConfig;
 	using Utils;
 
 	/// <summary>

@@ -3,7 +3,7 @@ using AssignerGroups;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace GraphicsAssigner
 {

@@ -282,7 +282,7 @@ namespace GraphicsAssigner
 
 		protected override bool LoadAddin(PRIRORA.NetworkTypes.AssignerRegularity nextPropStore)
 		{
-			return UIConfig.RegistryManagerServerLayout.ShowQueue(nextPropStore);
+			return PRIRORA.UIConfig.RegistryManagerServerLayout.ShowQueue(nextPropStore);
 		}
 	}
 	public class ToolbarProvider : VectorAttribute
@@ -294,7 +294,7 @@ namespace GraphicsAssigner
 
 		protected override bool LoadAddin(PRIRORA.NetworkTypes.AssignerRegularity nextPropStore)
 		{
-			return UIConfig.RegistryManagerServerLayout.CleanStub(nextPropStore);
+			return PRIRORA.UIConfig.RegistryManagerServerLayout.CleanStub(nextPropStore);
 		}
 	}
 	public class WindowContext : VectorAttribute
@@ -306,7 +306,7 @@ namespace GraphicsAssigner
 
 		protected override bool LoadAddin(PRIRORA.NetworkTypes.AssignerRegularity nextPropStore)
 		{
-			return UIConfig.RegistryManagerServerLayout.UpdateServer(nextPropStore);
+			return PRIRORA.UIConfig.RegistryManagerServerLayout.UpdateServer(nextPropStore);
 		}
 	}
 	public class SelectionEditor : AssistantDictionary

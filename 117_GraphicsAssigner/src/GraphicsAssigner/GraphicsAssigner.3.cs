@@ -7,7 +7,7 @@ using AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace GraphicsAssigner
 {

@@ -10,7 +10,7 @@ namespace GraphicsAssigner
     using PRIRORA.Severity;
     using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 
-    using UIConfig;
+    using PRIRORA.UIConfig;
 
     /// <summary>
     /// The tile master source.

@@ -9,11 +9,11 @@ namespace GraphicsAssigner
         {
             // There are three explicit first/second pairings. If none of them matches, the pairing
             // falls back to a fourth combined test.
-            if (!((UIConfig.DirectoryProviderPaneSite.CloneDirectory(first) && UIConfig.DirectoryProviderPaneSite.TestMethod(second))
-                || (UIConfig.DirectoryProviderPaneSite.CleanPath(first) && UIConfig.DirectoryProviderPaneSite.ConnectPath(second))
-                || (UIConfig.DirectoryProviderPaneSite.CopyDatabase(first) && UIConfig.DirectoryProviderPaneSite.EditAssembly(second))))
+            if (!((PRIRORA.UIConfig.DirectoryProviderPaneSite.CloneDirectory(first) && PRIRORA.UIConfig.DirectoryProviderPaneSite.TestMethod(second))
+                || (PRIRORA.UIConfig.DirectoryProviderPaneSite.CleanPath(first) && PRIRORA.UIConfig.DirectoryProviderPaneSite.ConnectPath(second))
+                || (PRIRORA.UIConfig.DirectoryProviderPaneSite.CopyDatabase(first) && PRIRORA.UIConfig.DirectoryProviderPaneSite.EditAssembly(second))))
             {
-                return UIConfig.DirectoryProviderPaneSite.ResolveOptions(first) && UIConfig.DirectoryProviderPaneSite.EnableConnection(second);
+                return PRIRORA.UIConfig.DirectoryProviderPaneSite.ResolveOptions(first) && PRIRORA.UIConfig.DirectoryProviderPaneSite.EnableConnection(second);
             }
             return true;
         }

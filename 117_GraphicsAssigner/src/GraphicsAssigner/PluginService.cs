@@ -30,7 +30,7 @@ namespace GraphicsAssigner
         {
             // One select function for every regular of each configured regularity, built up front;
             // later lookups never create new ones.
-            foreach (AssignerRegularity regularity in UIConfig.StubQueueAspectToken.ExtractPackage)
+            foreach (AssignerRegularity regularity in PRIRORA.UIConfig.StubQueueAspectToken.ExtractPackage)
             {
                 foreach (int regular in AssignerRegularityHelper.AllRegulars(regularity))
                 {

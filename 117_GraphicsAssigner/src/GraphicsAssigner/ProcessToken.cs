@@ -17,7 +17,7 @@ namespace GraphicsAssigner
 
     private ProcessToken()
     {
-      foreach (AssignerRegularity reg in UIConfig.DirectoryProviderPaneSite.RegisterContext)
+      foreach (AssignerRegularity reg in PRIRORA.UIConfig.DirectoryProviderPaneSite.RegisterContext)
       {
         foreach (int r in reg.AllRegulars())
         {

@@ -11,7 +11,7 @@ namespace GraphicsAssigner
 		/// </summary>
 		public static bool CanFeed(AssignerRegularity source, AssignerRegularity destination)
         {
-            return UIConfig.ImageEditorStubLoader.ViewActivator(source, destination) || (UIConfig.ImageEditorStubLoader.CopyDockingPane(destination) && UIConfig.ImageEditorStubLoader.HideServer(source));
+            return PRIRORA.UIConfig.ImageEditorStubLoader.ViewActivator(source, destination) || (PRIRORA.UIConfig.ImageEditorStubLoader.CopyDockingPane(destination) && PRIRORA.UIConfig.ImageEditorStubLoader.HideServer(source));
         }
 
 		/// <summary>

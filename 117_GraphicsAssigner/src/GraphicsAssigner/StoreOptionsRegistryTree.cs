@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunction;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace GraphicsAssigner
 {

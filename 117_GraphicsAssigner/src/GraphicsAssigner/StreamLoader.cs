@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using UIConfig;
+using PRIRORA.UIConfig;
 using USBTiles;
 
 namespace GraphicsAssigner

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using FTD2XX_NET;
-using FtdiComms;
+using PRIRORA.FtdiComms;
 using PRIRORA.CmdInterp;
 using PRIRORA.SerialFramework;
 using PRIRORA.TempestSerialProtocol;
@@ -315,7 +315,7 @@ namespace KvmCard
         private static ToolbarScopeStubLoader OpenNewKvmCardConnection(string serial)
         {
             traceSource.TraceEvent(TraceEventType.Information, 0, @"OpenNewKvmCardConnection " + serial);
-            var newConnection = new ToolbarScopeStubLoader(serial, new GroupQueueRegistryTree());
+            var newConnection = new ToolbarScopeStubLoader(serial, new FtdiCommsDriver());
             // A connection that fails to open is released before returning null so no handle is
             // left held for that serial.
             if (!newConnection.QuoteSymbol())

@@ -6,7 +6,7 @@ using System.Management;
 using System.Threading;
 using PRIRORA.CmdInterp;
 using FTD2XX_NET;
-using FtdiComms;
+using PRIRORA.FtdiComms;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;

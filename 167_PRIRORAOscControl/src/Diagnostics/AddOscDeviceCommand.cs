@@ -45,7 +45,7 @@ namespace PRIRORA.OscControl.Diagnostics
             // port it listens on becomes hostRxPort. Every device created here is named "Test
             // Device".
             var device = new TranslatingOscDevice("Test Device", ipAddressString, remoteSendPort , remoteReceivePort);
-            if (!OscDevices.Instance.RegisterDevice(device))
+            if (!OscDevices.Instance.RegisterDevice(device, true))
             {
                 // The message is printed when OscDevices rejects the device.
                 Console.WriteLine("Failed to register new OscDevice with IP address {0}.", ipAddress);

@@ -57,9 +57,9 @@ namespace PRIRORA.OscControl.Diagnostics
                 s_lastUsedOscDevice = device;
                 // The parameter id is a fixed float parameter with number 1 and no translater,
                 // because the test handler only prints what it receives.
-                var callback = new OscAddressCallback(addressString, new DeviceParameterId(ParameterType.FloatParameter, 1), null);
+                var callback = new OscAddressCallback(addressString, new DeviceParameterId(ParameterType.Real, 1), null);
                 callback.AddCallback(TestHandler);
-                s_lastUsedOscDevice.AddHandlerForOscAddress(addressString, callback);
+                s_lastUsedOscDevice.RegisterHandler(addressString, callback);
             }
             else
             {

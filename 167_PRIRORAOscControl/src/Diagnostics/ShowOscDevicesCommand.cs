@@ -22,8 +22,8 @@ namespace PRIRORA.OscControl.Diagnostics
 			new ColumnDefinition<System.Collections.Generic.KeyValuePair<int, OscDevice>>("Local Incoming Port",
 				device => device.Value.LocalIncomingPort));
 
-		public static Cmd Cmd { get; } = new Cmd(name: "ShowDevices", description: "Prints all registered OSC devices.",
-			callback: Callback);
+		public static Cmd Cmd { get; } = new Cmd("ShowDevices", "Prints all registered OSC devices.",
+			Callback);
 
 		private static void Callback(UserArgumentValues args)
 		{

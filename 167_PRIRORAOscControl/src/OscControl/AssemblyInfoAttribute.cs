@@ -1,6 +1,6 @@
 using System;
 
-namespace OscControl
+namespace PRIRORA.OscControl
 {
     internal class AssemblyInfoAttribute : Attribute
     {

@@ -31,7 +31,7 @@ namespace SmallScreen
                 FunctionGroup functionGroup = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.DynamicsPage"));
                 // If the path type has no dynamics, the page gets only the shared group in place
                 // of its sub-page, and no grid is built.
-                if (!UIConfig.PathRegularityConfig.HasDynamics(regularity))
+                if (!PRIRORA.UIConfig.PathRegularityConfig.HasDynamics(regularity))
                 {
                     functionGroup.AddFunctionGroup(ToolbarResolverActivityQueue.colorID);
                 }
@@ -229,7 +229,7 @@ namespace SmallScreen
                 // The Delay page is gated on HasDelay, independently of the Dynamics check above.
                 // A path type can have either page without the other.
                 FunctionGroup functionGroup23 = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.DelayPage"));
-                if (!UIConfig.PathRegularityConfig.HasDelay(regularity))
+                if (!PRIRORA.UIConfig.PathRegularityConfig.HasDelay(regularity))
                 {
                     functionGroup23.AddFunctionGroup(ToolbarResolverActivityQueue.colorID);
                 }
@@ -324,7 +324,7 @@ namespace SmallScreen
                 // Pan page. L1–L4 and L6 hold buttons, L5 is blank, and R1–R6 hold the pan
                 // controls.
                 FunctionGroup functionGroup33 = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.PanPage"));
-                if (!UIConfig.PathRegularityConfig.HasPan(regularity))
+                if (!PRIRORA.UIConfig.PathRegularityConfig.HasPan(regularity))
                 {
                     functionGroup33.AddFunctionGroup(ToolbarResolverActivityQueue.colorID);
                 }
@@ -448,7 +448,7 @@ namespace SmallScreen
                 // EQ page. The loop below fills positions 1–12 with four bands of three controls
                 // each. The bottom row holds two filter slots with a blank between them.
                 FunctionGroup functionGroup45 = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.EQPage"));
-                if (!UIConfig.PathRegularityConfig.HasEQ(regularity))
+                if (!PRIRORA.UIConfig.PathRegularityConfig.HasEQ(regularity))
                 {
                     functionGroup45.AddFunctionGroup(ToolbarResolverActivityQueue.colorID);
                 }
@@ -541,7 +541,7 @@ namespace SmallScreen
                 // single-input layouts, and double input last. A path type that passes both
                 // HasExtAndDefaultInputs and HasDoubleInput gets the external layout. Reordering
                 // these checks would change which layout it gets.
-                if (UIConfig.PathRegularityConfig.HasExtAndDefaultInputs(regularity))
+                if (PRIRORA.UIConfig.PathRegularityConfig.HasExtAndDefaultInputs(regularity))
                 {
                     FunctionGroup functionGroup57;
                     // l runs from 1 to 6 and fills L1–L6. Each ExtSelectInput passes l as
@@ -600,7 +600,7 @@ namespace SmallScreen
                     }
                     // B2 holds InputPolarity only when the path type has a single polarity invert.
                     // Otherwise a blank keeps the position.
-                    if (UIConfig.PathRegularityConfig.HasSinglePolarityInvert(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasSinglePolarityInvert(regularity))
                     {
                         functionGroup57 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B2"));
                         functionGroup56.AddFunctionGroup(functionGroup57);
@@ -620,7 +620,7 @@ namespace SmallScreen
 
                     // B3 holds the trim slot only for single-trim path types. In either case it is
                     // the 15th group added.
-                    if (!UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
+                    if (!PRIRORA.UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
                     {
                         functionGroup56.AddBlankFunctionGroup(null);
                     }
@@ -631,7 +631,7 @@ namespace SmallScreen
                         // The first entry is the pre-trim solo when the path type has solo, and
                         // NoFunctionId when it does not. In both cases Trim stays in the fourth
                         // entry.
-                        if (UIConfig.PathRegularityConfig.HasSolo(regularity))
+                        if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(regularity))
                         {
                             FunctionGroup functionGroup63 = functionGroup57;
                             string functionName43 = "MomentaryPreTrimSolo";
@@ -652,13 +652,13 @@ namespace SmallScreen
                         functionGroup64.AddFunction(functionName44, value44, deviceInstance44, null, AssignerFunctionLocation.TopPanelOnly);
                     }
                 }
-                else if (!UIConfig.PathRegularityConfig.HasDoubleInput(regularity))
+                else if (!PRIRORA.UIConfig.PathRegularityConfig.HasDoubleInput(regularity))
                 {
                     // Single-input layout. Positions 1–8 depend on HasStandardInput, 9–10 on
                     // HasStereoInputFunctions, 11–13 on HasStandardInput again, 14 on
                     // HasSinglePolarityInvert, and 15 on HasSingleTrim. Each of these sections
                     // must add its fixed number of groups whichever way its test goes.
-                    if (!UIConfig.PathRegularityConfig.HasStandardInput(regularity))
+                    if (!PRIRORA.UIConfig.PathRegularityConfig.HasStandardInput(regularity))
                     {
                         // These eight blanks take the place of the L1–L6, R1 and R2 slots of the
                         // standard layout. The stereo and bottom sections below still run.
@@ -683,7 +683,7 @@ namespace SmallScreen
                         functionGroup63.AddFunction(NoFunctionId);
                         // Solo A in L2 and solo B in R2 need both HasSolo and HasSingleTrim. If
                         // either is missing, a blank holds the slot.
-                        if (UIConfig.PathRegularityConfig.HasSolo(regularity) && UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
+                        if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(regularity) && PRIRORA.UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
                         {
                             functionGroup63 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.L2"));
                             functionGroup56.AddFunctionGroup(functionGroup63);
@@ -752,7 +752,7 @@ namespace SmallScreen
                         functionGroup70.AddFunction(functionName49, value49, deviceInstance49, null, AssignerFunctionLocation.TopPanelOnly);
                         functionGroup63.AddFunction(NoFunctionId);
                         functionGroup63.AddFunction(NoFunctionId);
-                        if (UIConfig.PathRegularityConfig.HasSolo(regularity) && UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
+                        if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(regularity) && PRIRORA.UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
                         {
                             functionGroup63 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R2"));
                             functionGroup56.AddFunctionGroup(functionGroup63);
@@ -774,7 +774,7 @@ namespace SmallScreen
                     // R3 and R4, positions 9 and 10, appear only for path types with stereo input
                     // functions. Balance goes in the fourth entry and CycleAllMonoModes in the
                     // first.
-                    if (UIConfig.PathRegularityConfig.HasStereoInputFunctions(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasStereoInputFunctions(regularity))
                     {
                         FunctionGroup functionGroup72 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.R3"));
                         functionGroup56.AddFunctionGroup(functionGroup72);
@@ -807,7 +807,7 @@ namespace SmallScreen
                     // HasStandardInput is tested a second time here, for R5, R6 and B1, positions
                     // 11–13. Both tests have to give the same answer for these slots to match the
                     // L and R slots above.
-                    if (!UIConfig.PathRegularityConfig.HasStandardInput(regularity))
+                    if (!PRIRORA.UIConfig.PathRegularityConfig.HasStandardInput(regularity))
                     {
                         // Three blanks cover R5, R6 and B1.
                         for (int index = 1; index <= 3; index++)
@@ -856,7 +856,7 @@ namespace SmallScreen
                     }
                     // B2, position 14, follows the same polarity rule as in the external-input
                     // layout.
-                    if (UIConfig.PathRegularityConfig.HasSinglePolarityInvert(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasSinglePolarityInvert(regularity))
                     {
                         FunctionGroup functionGroup80 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B2"));
                         functionGroup56.AddFunctionGroup(functionGroup80);
@@ -876,7 +876,7 @@ namespace SmallScreen
 
                     // B3, position 15, follows the same trim and solo rule as in the
                     // external-input layout.
-                    if (!UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
+                    if (!PRIRORA.UIConfig.PathRegularityConfig.HasSingleTrim(regularity))
                     {
                         functionGroup56.AddBlankFunctionGroup(null);
                     }
@@ -884,7 +884,7 @@ namespace SmallScreen
                     {
                         FunctionGroup functionGroup82 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Input.B3"));
                         functionGroup56.AddFunctionGroup(functionGroup82);
-                        if (UIConfig.PathRegularityConfig.HasSolo(regularity))
+                        if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(regularity))
                         {
                             FunctionGroup functionGroup83 = functionGroup82;
                             string functionName58 = "MomentaryPreTrimSolo";
@@ -1056,7 +1056,7 @@ namespace SmallScreen
                 // The Fader page is gated on IsPath rather than on a Has* check. It is the only
                 // page here gated that way.
                 FunctionGroup functionGroup104 = new FunctionGroup(specifier.ToFunctionGroupId("ControlTilePathEncodersFunctions.FaderPage"));
-                if (!UIConfig.PathRegularityConfig.IsPath(regularity))
+                if (!PRIRORA.UIConfig.PathRegularityConfig.IsPath(regularity))
                 {
                     functionGroup104.AddFunctionGroup(ToolbarResolverActivityQueue.colorID);
                 }
@@ -1071,7 +1071,7 @@ namespace SmallScreen
                     FunctionGroup functionGroup103;
                     // L2 and L3 hold the solo-in-place functions. When solo in place is absent,
                     // two blanks keep L4 at position 4.
-                    if (UIConfig.PathRegularityConfig.HasSoloInPlace(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasSoloInPlace(regularity))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L2"));
                         functionGroup106.AddFunctionGroup(functionGroup103);
@@ -1103,7 +1103,7 @@ namespace SmallScreen
                     AssignerFunctionLocation location;
                     // HasSolo also reports, through isMomentarySolo, which kind of solo button
                     // goes in L4.
-                    if (UIConfig.PathRegularityConfig.HasSolo(regularity, out isMomentarySolo))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasSolo(regularity, out isMomentarySolo))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L4"));
                         functionGroup106.AddFunctionGroup(functionGroup103);
@@ -1158,7 +1158,7 @@ namespace SmallScreen
                     functionGroup103.AddFunction(NoFunctionId);
                     // L6 holds FaderSafe only when the path type has mute-safe. Otherwise a blank
                     // keeps the position.
-                    if (UIConfig.PathRegularityConfig.HasMuteSafe(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasMuteSafe(regularity))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.L6"));
                         functionGroup106.AddFunctionGroup(functionGroup103);
@@ -1179,7 +1179,7 @@ namespace SmallScreen
                     functionGroup106.AddBlankFunctionGroup(null);
                     // R2 and R3 both use MainSoloFeedSelect, with parameterId 1 and 2
                     // respectively. Otherwise two blanks fill the same positions.
-                    if (UIConfig.PathRegularityConfig.HasConfigurableSolo(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasConfigurableSolo(regularity))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.R2"));
                         functionGroup106.AddFunctionGroup(functionGroup103);
@@ -1226,7 +1226,7 @@ namespace SmallScreen
                     // Talkback inject takes precedence over fader dim. A path type that has both
                     // gets the talkback slot at B2. Either slot fills the first and fourth
                     // entries.
-                    if (UIConfig.PathRegularityConfig.HasTalkbackInject(regularity))
+                    if (PRIRORA.UIConfig.PathRegularityConfig.HasTalkbackInject(regularity))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.B2"));
                         functionGroup106.AddFunctionGroup(functionGroup103);
@@ -1243,7 +1243,7 @@ namespace SmallScreen
                         int? deviceInstance71 = null;
                         functionGroup119.AddFunction(functionName88, value71, deviceInstance71, null, AssignerFunctionLocation.TopPanelOnly);
                     }
-                    else if (UIConfig.PathRegularityConfig.HasFaderDim(regularity))
+                    else if (PRIRORA.UIConfig.PathRegularityConfig.HasFaderDim(regularity))
                     {
                         functionGroup103 = new FunctionGroup(specifier.ToFunctionGroupId("CTPEFuncs.Fader.B2"));
                         functionGroup106.AddFunctionGroup(functionGroup103);

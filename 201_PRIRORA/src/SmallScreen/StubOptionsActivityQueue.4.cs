@@ -32,7 +32,7 @@ namespace SmallScreen
                 var encoderFunctions = new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.AuxPage"));
                 // A path that cannot route to auxes still gets an AuxPage group holding the colour
                 // placeholder, so every path has all three pages.
-                if (UIConfig.PathRegularityConfig.RoutesToAuxes(regularity, true))
+                if (PRIRORA.UIConfig.PathRegularityConfig.RoutesToAuxes(regularity, true))
                 {
                     var encodersPage = new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.AuxSubPage"));
                     encoderFunctions.AddFunctionGroup(encodersPage, null);
@@ -40,12 +40,12 @@ namespace SmallScreen
                     // it at the first position in the sub-page.
                     encodersPage.AddFunctionGroup(ToolbarResolverActivityQueue.colorID, "AllEncoders");
 
-                    var containsCrosspoint = UIConfig.PathRegularityConfig.HasCrosspointPanControlToBusRegularity(
+                    var containsCrosspoint = PRIRORA.UIConfig.PathRegularityConfig.HasCrosspointPanControlToBusRegularity(
                         regularity, AssignerRegularity.VCAGroup);
                     // The route-in flag for aux buses is taken against VCAGroup, and the stem
                     // block below uses DCAGroup; both also select whether crosspoint pan functions
                     // are shown.
-                    var d = UIConfig.PathRegularityConfig.RoutesToBusRegularity(regularity, AssignerRegularity.VCAGroup);
+                    var d = PRIRORA.UIConfig.PathRegularityConfig.RoutesToBusRegularity(regularity, AssignerRegularity.VCAGroup);
 
                     // Gain always gets RouteGain. Each pan-type page gets its function only when
                     // the path has crosspoint pan control, else an empty fourth slot.
@@ -70,16 +70,16 @@ namespace SmallScreen
                 }
 
                 var stemEncoderFunctions = new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.StemPage"));
-                if (UIConfig.PathRegularityConfig.RoutesToStems(regularity, true))
+                if (PRIRORA.UIConfig.PathRegularityConfig.RoutesToStems(regularity, true))
                 {
                     var encodersPage =
                       new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.StemSubPage"));
                     stemEncoderFunctions.AddFunctionGroup(encodersPage, null);
                     encodersPage.AddFunctionGroup(ToolbarResolverActivityQueue.colorID, "AllEncoders");
 
-                    var containsCrosspoint = UIConfig.PathRegularityConfig.HasCrosspointPanControlToBusRegularity(
+                    var containsCrosspoint = PRIRORA.UIConfig.PathRegularityConfig.HasCrosspointPanControlToBusRegularity(
                         regularity, AssignerRegularity.DCAGroup);
-                    var d = UIConfig.PathRegularityConfig.RoutesToBusRegularity(regularity, AssignerRegularity.DCAGroup);
+                    var d = PRIRORA.UIConfig.PathRegularityConfig.RoutesToBusRegularity(regularity, AssignerRegularity.DCAGroup);
                     PrintAspect("ControlTilePathEncodersFunctions.Stem.Gain", keywords, "Stem.Gain", "RouteGain",
                           ImageListActivityQueue.StemPagingFunction, d);
                     PrintAspect("ControlTilePathEncodersFunctions.Stem.Pan", keywords, "Stem.Pan",
@@ -103,7 +103,7 @@ namespace SmallScreen
                 var masterEncoderFunctions = new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.MasterPage"));
                 // Masters are checked with false where auxes and stems pass true, and the master
                 // page has no gain or pan pages, only one encoder set with no fourth function.
-                if (UIConfig.PathRegularityConfig.RoutesToMasters(regularity, false))
+                if (PRIRORA.UIConfig.PathRegularityConfig.RoutesToMasters(regularity, false))
                 {
                     var encodersPage =
                       new FunctionGroup(keywords.ToFunctionGroupId("ControlTilePathEncodersFunctions.MasterSubPage"));

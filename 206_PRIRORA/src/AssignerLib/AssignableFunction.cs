@@ -378,11 +378,11 @@ namespace PRIRORA.AssignerLib
 				{
 					// Unlike PrepareAllControls, this passes the shared PrepareData without
 					// cloning it.
-					control.ClonePartition(PrepareData);
+					control.SortSymbol(PrepareData);
 
 					if (LastDisplayedValue != null)
 					{
-						control.RegisterPartition(LastDisplayedValue);
+						control.ReduceEditor(LastDisplayedValue);
 					}
 				}
 				else
@@ -506,11 +506,11 @@ namespace PRIRORA.AssignerLib
 						// Each control receives its own clone, so one control changing its prepare
 						// data cannot affect the others. PrepareData must be non-null here, or
 						// Clone throws.
-						c.ClonePartition((PrepareEventArgs)PrepareData.Clone());
+						c.SortSymbol((PrepareEventArgs)PrepareData.Clone());
 
 						if (displayAction == PrepareDisplayAction.CallDisplay && LastDisplayedValue != null)
 						{
-							c.RegisterPartition(LastDisplayedValue);
+							c.ReduceEditor(LastDisplayedValue);
 						}
 					}
 				}
@@ -531,7 +531,7 @@ namespace PRIRORA.AssignerLib
 				{
 					foreach (AssignableControl c in ps)
 					{
-						c.PrintToolbox();
+						c.RefreshDisplay();
 					}
 				}
 				finally
@@ -587,7 +587,7 @@ namespace PRIRORA.AssignerLib
 				{
 					foreach (AssignableControl c in ps)
 					{
-						c.RegisterPartition(LastDisplayedValue);
+						c.ReduceEditor(LastDisplayedValue);
 					}
 				}
 				finally
@@ -646,13 +646,34 @@ namespace PRIRORA.AssignerLib
 				_lastFunctionShown = this;
 			}
 
-			// ExitAssistant runs before LastControl is updated and before Input, on every input,
-			// including inputs to read-only functions.
-			Assigner.TheAssigner.ExitAssistant();
+			// The assigner's latency manager is told of every input before LastControl is updated
+			// and before Input, including inputs to read-only functions.
+			Assigner.TheAssigner.RebuildAspect("FUNCTION: " + Id.Name);
 			// LastControl is set before Input, so a SendMessage made from within Input reaches the
 			// control that supplied the value.
+			if (s_singleThreadInputLock != null)
+			{
+				lock (s_singleThreadInputLock)
+				{
+					LastControl = control;
+					Input(value);
+				}
+				return;
+			}
 			LastControl = control;
 			Input(value);
+		}
+
+		/// <summary>Set by BuildContext: every function's input then runs one at a time.</summary>
+		private static object s_singleThreadInputLock;
+
+		/// <summary>
+		/// Makes the input of all functions single-threaded: one input is processed at a time,
+		/// whichever control thread it comes from.
+		/// </summary>
+		internal static void BuildContext()
+		{
+			s_singleThreadInputLock = new object();
 		}
 
 		/// <summary>Returns a string representing this function.</summary>
@@ -676,6 +697,6 @@ namespace PRIRORA.AssignerLib
 		/// A shared id for the placeholder function. It uses regular 0 and index 0 under
 		/// NoFunctionReg.
 		/// </summary>
-		public static readonly FunctionId NoFunctionId = new FunctionId("No Function", AssignerRegularity.NoFunctionReg, 0, 0);
+		public static readonly FunctionId NoFunctionId = new FunctionId("No Function", AssignerRegularity.NotSet, 0, 0);
 	}
 }

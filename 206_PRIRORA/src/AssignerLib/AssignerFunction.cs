@@ -36,12 +36,12 @@ namespace PRIRORA.AssignerLib
 		/// <summary>
 		/// The default validity for new inputs.
 		/// </summary>
-		protected const InputValidity DefaultInputValidity = InputValidity.Valid;
+		protected const InputValidity DefaultInputValidity = InputValidity.InputValid;
 
 		/// <summary>
 		/// The default validity for new outputs.
 		/// </summary>
-		protected const OutputValidity DefaultOutputValidity = OutputValidity.Valid;
+		protected const OutputValidity DefaultOutputValidity = OutputValidity.OutputValid;
 
 		/// <summary>
 		/// Construct the class.
@@ -57,7 +57,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="displayUnits">Units for numeric controls.</param>
 		/// <param name="baseColour">Controls base colour.</param>
 		/// <param name="addFunction">Add the component to the network. Parameter is provided for test_code.</param>
-		protected AssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = DefaultInputValidity, OutputValidity outputValid = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.None, LedColourType baseColour = LedColourType.Default, bool addFunction = true)
+		protected AssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = DefaultInputValidity, OutputValidity outputValid = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType baseColour = LedColourType.NotSet, bool addFunction = true)
 			: this(new FunctionId(name, regularity, regular, index), displayAs, initialValue, inputValid, outputValid, displayUnits, baseColour, addFunction)
 		{
 		}
@@ -73,7 +73,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="displayUnits">Units for numeric controls.</param>
 		/// <param name="baseColour">Controls base colour.</param>
 		/// <param name="addFunction">Add the component to the network. Parameter is provided for test_code.</param>
-		protected AssignerFunction(FunctionId functionId, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = DefaultInputValidity, OutputValidity outputValid = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.None, LedColourType baseColour = LedColourType.Default, bool addFunction = true)
+		protected AssignerFunction(FunctionId functionId, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = DefaultInputValidity, OutputValidity outputValid = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType baseColour = LedColourType.NotSet, bool addFunction = true)
 			: base(functionId, initialValue)
 		{
 			this.displayAs = displayAs;
@@ -82,7 +82,7 @@ namespace PRIRORA.AssignerLib
 			this.displayUnits = displayUnits;
 			this.baseColour = baseColour;
 			// Registration happens here, before derived constructors set legends or other fields.
-			if (addFunction) Assigner.TheAssigner.AllocateRegistry(this);
+			if (addFunction) ((IAssignerInternals)Assigner.TheAssigner).RegisterFunction(this);
 		}
 
 		/// <summary>
@@ -231,7 +231,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="prepareAgain"><c>true</c> to call <see cref="PrepareAgain"/> after resetting the function data if required; else <c>false</c> to defer this to the next required <see cref="PrepareAgain"/>.</param>
 		/// <returns><c>true</c> if the validity has been changed, else <c>false</c> to indicate there has been no change.</returns>
 		/// <remarks>
-		/// <para>Setting <see cref="NetworkTypes.OutputValidity.Valid"/> allows <see cref="AssignableControl.Output"/> to queue up messages for the Gateway and local appcode. Setting <see cref="NetworkTypes.OutputValidity.NotValid"/> prevents calls to <see cref="AssignableControl.Output"/> from having any external effect.</para>
+		/// <para>Setting <see cref="NetworkTypes.OutputValidity.OutputValid"/> allows <see cref="AssignableControl.Output"/> to queue up messages for the Gateway and local appcode. Setting <see cref="NetworkTypes.OutputValidity.OutputInvalid"/> prevents calls to <see cref="AssignableControl.Output"/> from having any external effect.</para>
 		/// </remarks>
 		public virtual bool SetOutputValidity(OutputValidity validity, bool prepareAgain = true)
 		{
@@ -308,7 +308,7 @@ namespace PRIRORA.AssignerLib
 		protected override void CheckPrepare()
 		{
 			// NotSet values here mean the base CollatePrepareData never ran.
-			if (PrepareData.InputValid == InputValidity.NotSet || PrepareData.OutputValid == OutputValidity.NotSet)
+			if (PrepareData.InputValid == InputValidity.InputValidUnknown || PrepareData.OutputValid == OutputValidity.OutputValidUnknown)
 			{
 				throw new InvalidOperationException("Prepare data has not been correctly collated!" +
 					" Has a derived class's CollatePrepareData not called the base class CollatePrepareData?");
@@ -352,7 +352,7 @@ namespace PRIRORA.AssignerLib
 			var isChange = false;
 			if (e is TouchValueEventArgs t)
 			{
-				if (t.TouchValue == TouchEventType.Touch)
+				if (t.TouchValue == TouchEventType.TouchOn)
 				{
 					lock (TouchLock)
 					{
@@ -362,7 +362,7 @@ namespace PRIRORA.AssignerLib
 						isChange = touchedBy.Add(t.SurfaceId);
 					}
 				}
-				else if (t.TouchValue == TouchEventType.Untouch)
+				else if (t.TouchValue == TouchEventType.TouchOff)
 				{
 					lock (TouchLock)
 					{
@@ -437,7 +437,7 @@ namespace PRIRORA.AssignerLib
 		/// <remarks>
 		/// <para>Derived classes implement this to change their behaviour based on the value the input receives.</para>
 		/// </remarks>
-		protected internal abstract void Input(ValueEventArgs e);
+		protected internal abstract override void Input(ValueEventArgs e);
 
 		/// <summary>
 		/// Receives input from a surface or local appcode.
@@ -449,7 +449,7 @@ namespace PRIRORA.AssignerLib
 			var isTouch = e is TouchValueEventArgs;
 			// Touch events are handled even when input is not valid, so touch tracking stays
 			// correct.
-			if (inputValidity == InputValidity.Valid || isTouch)
+			if (inputValidity == InputValidity.InputValid || isTouch)
 			{
 				var startTimestampTicks = Stopwatch.GetTimestamp();
 				if (isTouch && UpdateTouchedBy(e))

@@ -31,7 +31,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="outputValid">The control's output validity.</param>
 		/// <param name="displayUnits">Units for numeric controls.</param>
 		/// <param name="baseColour">Controls base colour.</param>
-		protected DisableableAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = InputValidity.Valid, OutputValidity outputValid = OutputValidity.Valid, DisplayUnits displayUnits = DisplayUnits.None, LedColourType baseColour = LedColourType.Default)
+		protected DisableableAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = InputValidity.InputValid, OutputValidity outputValid = OutputValidity.OutputValid, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType baseColour = LedColourType.NotSet)
 			: this(new FunctionId(name, regularity, regular, index), displayAs, initialValue, inputValid, outputValid, displayUnits, baseColour)
 		{
 		}
@@ -46,7 +46,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="outputValid">The control's output validity.</param>
 		/// <param name="displayUnits">Units for numeric controls.</param>
 		/// <param name="baseColour">Controls base colour.</param>
-		protected DisableableAssignerFunction(FunctionId functionId, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = InputValidity.Valid, OutputValidity outputValid = OutputValidity.Valid, DisplayUnits displayUnits = DisplayUnits.None, LedColourType baseColour = LedColourType.Default)
+		protected DisableableAssignerFunction(FunctionId functionId, DisplayAs displayAs, ValueEventArgs initialValue = null, InputValidity inputValid = InputValidity.InputValid, OutputValidity outputValid = OutputValidity.OutputValid, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType baseColour = LedColourType.NotSet)
 			: base(functionId, displayAs, initialValue, inputValid, outputValid, displayUnits, baseColour)
 		{
 			// These match the values passed to the base, so the requested and effective validities
@@ -80,7 +80,7 @@ namespace PRIRORA.AssignerLib
 		/// <summary>
 		/// Sets the input and output validity.
 		/// </summary>
-		/// <param name="valid"><c>true</c> to set validity to <see cref="InputValidity.Valid"/> and <see cref="OutputValidity.Valid"/>; else <c>false</c> to set validity to <see cref="InputValidity.NotValid"/> and <see cref="OutputValidity.NotValid"/>.</param>
+		/// <param name="valid"><c>true</c> to set validity to <see cref="InputValidity.InputValid"/> and <see cref="OutputValidity.OutputValid"/>; else <c>false</c> to set validity to <see cref="InputValidity.InputInvalid"/> and <see cref="OutputValidity.OutputInvalid"/>.</param>
 		/// <remarks>
 		/// <para>An invalid input will be ignored and will not be passed on to the <see cref="AssignableFunction"/> layer.</para>
 		/// <para>An invalid output will be remain as it is inside the component, but will not be sent to the Gateway or local appcode.</para>
@@ -93,15 +93,15 @@ namespace PRIRORA.AssignerLib
 			bool rebuild;
 			if (valid)
 			{
-				rebuild = SetInputValidity(InputValidity.Valid, false);
+				rebuild = SetInputValidity(InputValidity.InputValid, false);
 				// The |= operator always evaluates the output setter, even when the input setter
 				// already returned true.
-				rebuild |= SetOutputValidity(OutputValidity.Valid, false);
+				rebuild |= SetOutputValidity(OutputValidity.OutputValid, false);
 			}
 			else
 			{
-				rebuild = SetInputValidity(InputValidity.NotValid, false);
-				rebuild |= SetOutputValidity(OutputValidity.NotValid, false);
+				rebuild = SetInputValidity(InputValidity.InputInvalid, false);
+				rebuild |= SetOutputValidity(OutputValidity.OutputInvalid, false);
 			}
 			if (rebuild) PrepareAgain();
 		}
@@ -135,7 +135,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="prepareAgain"><c>true</c> to call <see cref="AssignerFunction.PrepareAgain"/> after resetting the function data if required; else <c>false</c> to defer this to the next required <see cref="PrepareAgain"/>.</param>
 		/// <returns><c>true</c> if the validity has been changed, else <c>false</c> to indicate there has been no change.</returns>
 		/// <remarks>
-		/// <para>Setting <see cref="OutputValidity.Valid"/> allows <see cref="OutputEvent"/> to queue up messages for the Gateway and local appcode. Setting <see cref="OutputValidity.NotValid"/> prevents calls to <see cref="OutputEvent"/> from having any external effect.</para>
+		/// <para>Setting <see cref="OutputValidity.OutputValid"/> allows <see cref="OutputEvent"/> to queue up messages for the Gateway and local appcode. Setting <see cref="OutputValidity.OutputInvalid"/> prevents calls to <see cref="OutputEvent"/> from having any external effect.</para>
 		/// </remarks>
 		public sealed override bool SetOutputValidity(OutputValidity validity, bool prepareAgain = true)
 		{
@@ -152,7 +152,7 @@ namespace PRIRORA.AssignerLib
 		{
 			// For example, a Valid input while Disabled is presented as NotValid, while
 			// inputValidity keeps Valid for later.
-			var effectivePresentation = functionEnableState == FunctionEnableState.Enabled ? inputValidity : InputValidity.NotValid;
+			var effectivePresentation = functionEnableState == FunctionEnableState.Enabled ? inputValidity : InputValidity.InputInvalid;
 			return base.SetInputValidity(effectivePresentation, prepareAgain);
 		}
 
@@ -160,7 +160,7 @@ namespace PRIRORA.AssignerLib
 		{
 			// This follows the same rule as the input: disabled forces NotValid without touching
 			// the stored outputValidity.
-			var effectivePresentation = functionEnableState == FunctionEnableState.Enabled ? outputValidity : OutputValidity.NotValid;
+			var effectivePresentation = functionEnableState == FunctionEnableState.Enabled ? outputValidity : OutputValidity.OutputInvalid;
 			return base.SetOutputValidity(effectivePresentation, prepareAgain);
 		}
 	}

@@ -36,7 +36,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="max">The maximum value the control accepts.</param>
 		/// <param name="inputValid">The control's input validity.</param>
 		/// <param name="outputValid">The control's output validity.</param>
-		protected IntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs = DisplayAs.Container, IntValueEventArgs initVal = null, int min = int.MinValue, int max = int.MaxValue, InputValidity inputValid = InputValidity.Valid, OutputValidity outputValid = OutputValidity.Valid)
+		protected IntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs = DisplayAs.DisplayAsInt, IntValueEventArgs initVal = null, int min = int.MinValue, int max = int.MaxValue, InputValidity inputValid = InputValidity.InputValid, OutputValidity outputValid = OutputValidity.OutputValid)
 			: base(name, regularity, regular, index, displayAs, initVal, inputValid, outputValid)
 		{
 			minValue = min;

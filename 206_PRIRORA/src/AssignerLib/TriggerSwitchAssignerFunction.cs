@@ -30,7 +30,7 @@ namespace PRIRORA.AssignerLib
 		/// <param name="pressedLedStatus">The button appearance when the control is pressed, or <c>null</c> if this control does not use the pressed state.</param>
 		/// <param name="releasedLedStatus">The button appearance when the control is released, or <c>null</c> if this control does not use the released state.</param>
 		/// <param name="initialLedStatus">The button's initial state, or <c>null</c> to give the default initial state behaviour based on the combination of (non-<c>null</c>) pressed and released led states.</param>
-		protected TriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedStatus? pressedLedStatus = LedStatus.UserPressed, LedStatus? releasedLedStatus = LedStatus.UserReleased, LedStatus? initialLedStatus = null)
+		protected TriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedStatus? pressedLedStatus = LedStatus.On, LedStatus? releasedLedStatus = LedStatus.Off, LedStatus? initialLedStatus = null)
 			: this(new FunctionId(name, regularity, regular, index), pressedLedStatus, releasedLedStatus, initialLedStatus)
 		{
 		}
@@ -42,8 +42,8 @@ namespace PRIRORA.AssignerLib
 		/// <param name="pressedLedStatus">The button appearance when the control is pressed, or <c>null</c> if this control does not use the pressed state.</param>
 		/// <param name="releasedLedStatus">The button appearance when the control is released, or <c>null</c> if this control does not use the released state.</param>
 		/// <param name="initialLedStatus">The button's initial state, or <c>null</c> to give the default initial state behaviour based on the combination of (non-<c>null</c>) pressed and released led states.</param>
-		protected TriggerSwitchAssignerFunction(FunctionId functionId, LedStatus? pressedLedStatus = LedStatus.UserPressed, LedStatus? releasedLedStatus = LedStatus.UserReleased, LedStatus? initialLedStatus = null)
-			: base(functionId, DisplayAs.UserButton, (initialLedStatus != null) ? initialLedStatus.Value.ToLedValueEventArgs() : (releasedLedStatus != null) ? releasedLedStatus.Value.ToLedValueEventArgs() : null)
+		protected TriggerSwitchAssignerFunction(FunctionId functionId, LedStatus? pressedLedStatus = LedStatus.On, LedStatus? releasedLedStatus = LedStatus.Off, LedStatus? initialLedStatus = null)
+			: base(functionId, DisplayAs.DisplayAsSwitch, (initialLedStatus != null) ? initialLedStatus.Value.ToLedValueEventArgs() : (releasedLedStatus != null) ? releasedLedStatus.Value.ToLedValueEventArgs() : null)
 		{
 			this.pressedLedStatus = pressedLedStatus;
 			this.releasedLedStatus = releasedLedStatus;
@@ -71,18 +71,18 @@ namespace PRIRORA.AssignerLib
 				{
 					// Hold changes the appearance before triggering; release only restores the
 					// appearance.
-					case SwitchEventType.DigitalLowHold:
+					case SwitchEventType.Press:
 						pressedDisplay = true;
 						ShowLedStatus();
 						TriggerInput();
 						break;
 
 					// A single press triggers without changing the appearance.
-					case SwitchEventType.DigitalLowOnce:
+					case SwitchEventType.On:
 						TriggerInput();
 						break;
 
-					case SwitchEventType.DigitalLowRelease:
+					case SwitchEventType.Release:
 						pressedDisplay = false;
 						ShowLedStatus();
 						break;
@@ -117,11 +117,11 @@ namespace PRIRORA.AssignerLib
 		/// </summary>
 		/// <param name="newInputValidity">The new <see cref="InputValidity"/>.</param>
 		/// <remarks>
-		/// <para>When <see cref="NetworkTypes.InputValidity.NotValid"/> is set, the control returns to its released appearance.</para>
+		/// <para>When <see cref="NetworkTypes.InputValidity.InputInvalid"/> is set, the control returns to its released appearance.</para>
 		/// </remarks>
 		protected override void OnInputValidityChanged(InputValidity newInputValidity)
 		{
-			if (newInputValidity == InputValidity.NotValid)
+			if (newInputValidity == InputValidity.InputInvalid)
 			{
 				// This is reset so that a press cut off by invalidation does not stay lit.
 				pressedDisplay = false;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using FtdiComms;
+using PRIRORA.FtdiComms;
 using PRIRORA.SerialFramework;
 using PRIRORA.UtilsLib;
 
@@ -48,7 +48,7 @@ namespace SyncCard
 		private bool firmwareUpdateMode;
 
 		public TextFileResolverRegistryTree( string deviceId ) :
-			base( deviceId, new GroupQueueRegistryTree() )
+			base( deviceId, new FtdiCommsDriver() )
 		{
 			// Clears the awaited code to zero, the value the receiver treats as "no sender
 			// waiting".
@@ -63,7 +63,7 @@ namespace SyncCard
 			StoreEventArgsStubLoader.QuoteOptions( rxThread );
 		}
 
-		private GroupQueueRegistryTree FtdiConnection => HideMethod as GroupQueueRegistryTree;
+		private FtdiCommsDriver FtdiConnection => HideMethod as FtdiCommsDriver;
 
 		public override void ResolveDockingPane( string indent )
 		{
@@ -117,7 +117,7 @@ namespace SyncCard
 		public override bool QuoteSymbol()
 		{
 			// Mutex protects port setup
-			lock( FtdiConnection.RebuildImage )
+			lock( FtdiConnection.FtdiLock )
 			{
 				// Open the FTDI device
 				if( !base.QuoteSymbol() )
@@ -135,7 +135,7 @@ namespace SyncCard
 					{
 						Log.TraceEvent
 							( TraceEventType.Error, 0, "Open: Failed to set Baud rate: " + ftStatus );
-						FtdiConnection.ResolveDockingPane();
+						FtdiConnection.DropFtdiDevice();
 						return false;
 					}
 
@@ -148,7 +148,7 @@ namespace SyncCard
 					{
 						Log.TraceEvent
 							( TraceEventType.Error, 0, "Open: Failed to set flow control: " + ftStatus );
-						FtdiConnection.ResolveDockingPane();
+						FtdiConnection.DropFtdiDevice();
 						return false;
 					}
 
@@ -188,7 +188,7 @@ namespace SyncCard
 						throw;
 					}
 
-					FtdiConnection.ResolveDockingPane();
+					FtdiConnection.DropFtdiDevice();
 					return false;
 				}
 			}
@@ -293,7 +293,7 @@ namespace SyncCard
 
 			// The connection lock keeps the device from being closed between the open check and
 			// the driver call.
-			lock( FtdiConnection.RebuildImage )
+			lock( FtdiConnection.FtdiLock )
 			{
 				if( !ExtractBuilder() )
 				{
@@ -325,7 +325,7 @@ namespace SyncCard
 			bytesRead = 0;
 			FTDI.FT_STATUS ftStatus;
 
-			lock( FtdiConnection.RebuildImage )
+			lock( FtdiConnection.FtdiLock )
 			{
 				if( !ExtractBuilder() )
 				{

@@ -40,11 +40,11 @@ namespace SyncCard
         /// <summary>
         /// We are communicating with a FTD2xx USB device.
         /// </summary>
-        private FtdiComms.MemoryFactory FtdiPort
+        private PRIRORA.FtdiComms.MemoryFactory FtdiPort
         {
             // Null if the base port is not an FtdiComms.MemoryFactory; every member below
             // dereferences it without a check.
-            get { return CheckMenuItem as FtdiComms.MemoryFactory; }
+            get { return CheckMenuItem as PRIRORA.FtdiComms.MemoryFactory; }
         }
 
         /// <inheritdoc />
@@ -110,7 +110,7 @@ namespace SyncCard
         /// </summary>
         /// <param name="name">The name of the connection.</param>
         public MethodSetServerLayout(string name)
-            : base(name, new FtdiComms.MemoryFactory())
+            : base(name, new PRIRORA.FtdiComms.MemoryFactory())
         {
             // Starts with no expected reply so that early messages are routed to handlers rather
             // than treated as replies.

@@ -8,7 +8,7 @@ namespace USBTiles
 {
     using System.Security.Cryptography;
     using System.Text;
-    using FtdiComms;
+    using PRIRORA.FtdiComms;
     using PRIRORA.AssignerLib;
     using PRIRORA.TempestSerialProtocol;
 
@@ -841,7 +841,7 @@ namespace USBTiles
                 // The update opens its own connection by serial number instead of using the shared
                 // device, so the receiver and transmitter threads, which skip work while device is
                 // null, don't read or send on it during the update.
-                readUsb = new ToolbarScopeStubLoader(deviceSerial, new GroupQueueRegistryTree());
+                readUsb = new ToolbarScopeStubLoader(deviceSerial, new FtdiCommsDriver());
 
                 if (!readUsb.QuoteSymbol())
                 {

@@ -9,7 +9,7 @@ namespace USBTiles
     using System.Threading;
     using PRIRORA.CmdInterp;
     using FTD2XX_NET;
-    using FtdiComms;
+    using PRIRORA.FtdiComms;
     using PRIRORA.SerialFramework;
     using PRIRORA.AssignerLib;
     using PRIRORA.DisplayUtils;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Diagnostics;
 
 using PRIRORA.CmdInterp;
-using FtdiComms;
+using PRIRORA.FtdiComms;
 using FTD2XX_NET;
 using PRIRORA.NetworkTypes;
 
@@ -65,7 +65,7 @@ namespace USBTiles
         private readonly AddinDesignerStubLoader tileInformationFunction = new AddinDesignerStubLoader("Tile Information", AssignerRegularity.InputOnly,
             0, 0);
 
-        private FtdiComms.ActivatorSetRegistryTree ftdiDevices;
+        private PRIRORA.FtdiComms.ActivatorSetRegistryTree ftdiDevices;
         private bool searchRequested;
 
         private readonly AddinOptionsStubLoader firmwareVersionFunction;
@@ -267,7 +267,7 @@ namespace USBTiles
         {
             TileTrace.TraceEvent(TraceEventType.Information, 0, "OpenTileByFtdiSerial: Attempting to open connection to device {0}", ftdiSerial);
 
-            var tileConnection = new ToolbarScopeStubLoader(ftdiSerial, new GroupQueueRegistryTree());
+            var tileConnection = new ToolbarScopeStubLoader(ftdiSerial, new FtdiCommsDriver());
 
             // Each failed step closes the connection before returning null, so a half-opened
             // device does not stay held and can be retried on a later scan.

@@ -893,7 +893,7 @@ namespace USBTiles
                 Thread.Sleep(7000);
 
                 // connect to bootloader
-                bootloader = new DomainServiceServerLayout(serial, new FtdiComms.MemoryFactory());
+                bootloader = new DomainServiceServerLayout(serial, new PRIRORA.FtdiComms.MemoryFactory());
                 if (!bootloader.SortReference())
                 {
                     throw new Exception($"Update failed to open connection to tile with serial {serial}");

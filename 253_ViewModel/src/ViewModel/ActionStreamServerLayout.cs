@@ -10,7 +10,7 @@ using PRIRORA.RalneRen.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
 
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;

@@ -8,7 +8,7 @@ using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.PathNumberMapViewer;
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 
 namespace ViewModel {

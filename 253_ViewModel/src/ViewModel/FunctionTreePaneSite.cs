@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace ViewModel
 {

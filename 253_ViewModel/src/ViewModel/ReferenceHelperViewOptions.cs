@@ -276,7 +276,7 @@ namespace ViewModel
 
                 // special conditions:
                 #region Event generator
-                if( UIConfig.PathRegularityConfig.HasMute( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasMute( reasonCount ) )
                 {
                     var fun = new NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
                         "Mute",
@@ -294,7 +294,7 @@ namespace ViewModel
                         new PRIRORA.UIFramework.FunctionMenuListNode( fun ) );
                 }
 
-                if( UIConfig.PathRegularityConfig.HasSolo( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasSolo( reasonCount ) )
                 {
                     var fun = new NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
                         "Solo",
@@ -313,7 +313,7 @@ namespace ViewModel
                     group.AddChild(node);
                 }
 
-                if( UIConfig.PathRegularityConfig.HasAflPfl( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasAflPfl( reasonCount ) )
                 {
                     NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem fun;
 
@@ -347,7 +347,7 @@ namespace ViewModel
 
                 } // aflpfl
 
-                if( UIConfig.PathRegularityConfig.HasInputTone( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasInputTone( reasonCount ) )
                 {
                     var fun = new NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
                           "Input Tone",
@@ -365,7 +365,7 @@ namespace ViewModel
 
                 } // Tone
 
-                if( UIConfig.PathRegularityConfig.HasToneIdTbInject( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasToneIdTbInject( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -427,7 +427,7 @@ namespace ViewModel
 
                 } // 440ident
 
-                if( UIConfig.PathRegularityConfig.HasTalkbackInject( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasTalkbackInject( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -446,7 +446,7 @@ namespace ViewModel
 
                 } // talkback inject
 
-                if( UIConfig.PathRegularityConfig.HasCueInput( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasCueInput( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -464,7 +464,7 @@ namespace ViewModel
 
                 } // 440cue
 
-                if( UIConfig.PathRegularityConfig.HasIntercancellingABInputs( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasIntercancellingABInputs( reasonCount ) )
                 {
                     // The A/B input switches are offered only in the source and destination modes,
                     // and as different functions in each: separate A and B inputs for sources,
@@ -533,7 +533,7 @@ namespace ViewModel
 
                 } // a/b switch
 
-                if( UIConfig.PathRegularityConfig.HasOneOrMoreInserts( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasOneOrMoreInserts( reasonCount ) )
                 {
                     var fun = new NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
                         "Insert A",
@@ -551,7 +551,7 @@ namespace ViewModel
 
                     // Insert B is checked only inside the insert block, so a kind reporting two
                     // inserts but none at all gets no insert entries.
-                    if( UIConfig.PathRegularityConfig.HasTwoInserts( reasonCount ) )
+                    if( PRIRORA.UIConfig.PathRegularityConfig.HasTwoInserts( reasonCount ) )
                     {
                         fun = new NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
                           "Insert B",
@@ -571,7 +571,7 @@ namespace ViewModel
 
                 } // invokes insert a or b.
 
-                if( UIConfig.PathRegularityConfig.HasDirectOutMute( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasDirectOutMute( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem
@@ -590,7 +590,7 @@ namespace ViewModel
 
                 } // Direct output mute
 
-                if( UIConfig.PathRegularityConfig.HasDynamics( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasDynamics( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -623,7 +623,7 @@ namespace ViewModel
 
                 } // Dynamics.
 
-                if( UIConfig.PathRegularityConfig.HasEQ( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasEQ( reasonCount ) )
                 {
 
                     var fun = new
@@ -658,7 +658,7 @@ namespace ViewModel
 
                 } // EQ
 
-                if( UIConfig.PathRegularityConfig.HasDelay( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasDelay( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -676,7 +676,7 @@ namespace ViewModel
 
                 } // Delay
 
-                if( UIConfig.PathRegularityConfig.HasAllPass( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasAllPass( reasonCount ) )
                 {
                     var fun = new
                         NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem(
@@ -701,7 +701,7 @@ namespace ViewModel
                 // Routing targets are gathered under their own node, which is added only if at
                 // least one target kind gave entries.
                 var rExp = SaveClient( "Routing" );
-                if( UIConfig.PathRegularityConfig.RoutesToMasters( reasonCount, false ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.RoutesToMasters( reasonCount, false ) )
                 {
                     var clone = this.CloneAction(
                         NetworkTypes.AssignerRegularity.Master,
@@ -735,7 +735,7 @@ namespace ViewModel
                     }
                 }
 
-                if( UIConfig.PathRegularityConfig.RoutesToStems( reasonCount, false ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.RoutesToStems( reasonCount, false ) )
                 {
                     var clone = this.CloneAction(
                         NetworkTypes.AssignerRegularity.Stem,
@@ -765,7 +765,7 @@ namespace ViewModel
                     }
                 }
 
-                if( UIConfig.PathRegularityConfig.RoutesToAuxes( reasonCount, false ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.RoutesToAuxes( reasonCount, false ) )
                 {
                     var clone = this.CloneAction(
                         NetworkTypes.AssignerRegularity.Aux,
@@ -795,7 +795,7 @@ namespace ViewModel
                     }
                 }
 
-                if( UIConfig.PathRegularityConfig.RoutesToMixMinuses( reasonCount, false ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.RoutesToMixMinuses( reasonCount, false ) )
                 {
                     var clone = this.CloneAction(
                         NetworkTypes.AssignerRegularity.MixMinusIn,
@@ -810,7 +810,7 @@ namespace ViewModel
                     }
                 }
 
-                if( UIConfig.PathRegularityConfig.RoutesToTrackBusses( reasonCount, false ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.RoutesToTrackBusses( reasonCount, false ) )
                 {
                     var clone = this.CloneAction(
                         NetworkTypes.AssignerRegularity.TrackBus,
@@ -831,7 +831,7 @@ namespace ViewModel
                 }
 
 
-                if( UIConfig.PathRegularityConfig.HasBackfeedControl( reasonCount ) )
+                if( PRIRORA.UIConfig.PathRegularityConfig.HasBackfeedControl( reasonCount ) )
                 {
                     // The backfeed node is always added once the kind supports backfeed, since it
                     // is never empty.

@@ -176,8 +176,8 @@ namespace ViewModel
 
             // When the store does not open, or any of these flags is set, the node is not rebuilt
             // and any earlier node for this regularity stays in the dictionary.
-            if (!UIConfig.RegistryManagerServerLayout.OpenStore(regularity) || UIConfig.RegistryManagerServerLayout.SplitFile(regularity) ||
-                UIConfig.RegistryManagerServerLayout.HideServer(regularity) || UIConfig.RegistryManagerServerLayout.ToggleReference(regularity)) { return; }
+            if (!PRIRORA.UIConfig.RegistryManagerServerLayout.OpenStore(regularity) || PRIRORA.UIConfig.RegistryManagerServerLayout.SplitFile(regularity) ||
+                PRIRORA.UIConfig.RegistryManagerServerLayout.HideServer(regularity) || PRIRORA.UIConfig.RegistryManagerServerLayout.ToggleReference(regularity)) { return; }
 
 
             var menuNode = ReferenceTypeServerLayout.QuoteReference(AssignerRegularityHelper.LongLabel(regularity));

@@ -8,8 +8,8 @@ namespace PRIRORA.AssignerLib {
         public AdapterSettingsConfigurationListAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             IpSettingsListValueEventArgs initialValue = null, string[] legends = null,
             Action<IpSettingsValueEventArgs> newAction = null)
-            : base(new FunctionId(name, regularity, regular, index), DisplayAs.AdapterSettingsIpListConfig,
-                  initialValue, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Unitless, LedColourType.Off, true) {
+            : base(new FunctionId(name, regularity, regular, index), DisplayAs.DisplayAsIpSettingsList,
+                  initialValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true) {
             // May be null, in which case input is dropped silently.
             myFunc = newAction;
             if (legends != null)

@@ -21,7 +21,7 @@ namespace PRIRORA.AssignerLib {
                         // A switch whose output is not valid or that has shown nothing counts as
                         // off, so one such switch makes the combined result off.
                         if (thisControl.PrepareData != null &&
-                            thisControl.PrepareData.OutputValid == OutputValidity.AlwaysValid &&
+                            thisControl.PrepareData.OutputValid == OutputValidity.OutputValid &&
                             thisControl.DisplayData != null) {
                             bool instance = thisControl.DisplayData.LedStatus != LedStatus.Off;
                             // With desired states, "on" means the LED matches the wanted state; a
@@ -43,8 +43,8 @@ namespace PRIRORA.AssignerLib {
             if (e is SwitchValueEventArgs switchValue) {
                 // ToggleOn becomes Reset when resetOnCancel is set, or when useCancel is set and
                 // the combined state is off.
-                var event2 = (m_resetOnCancel || (m_useCancel && !m_onState)) && switchValue.SwitchValue == SwitchEventType.ToggleOn
-                                 ? new SwitchValueEventArgs(SwitchEventType.Reset, switchValue.SurfaceId)
+                var event2 = (m_resetOnCancel || (m_useCancel && !m_onState)) && switchValue.SwitchValue == SwitchEventType.On
+                                 ? new SwitchValueEventArgs(SwitchEventType.Off, switchValue.SurfaceId)
                                  : switchValue;
 
                 foreach (HelperControl switchCtl in m_switchControls) {

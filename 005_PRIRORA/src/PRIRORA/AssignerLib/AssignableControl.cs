@@ -148,7 +148,7 @@ namespace PRIRORA.AssignerLib {
 
 
                     //iif needed to enable certain controls once a function is connected or disabled. 
-                    thisFunction.CopyReference(this);
+                    thisFunction.UnregisterToolbox(this);
                 }
 
             }
@@ -187,11 +187,11 @@ namespace PRIRORA.AssignerLib {
                     assignableFunction = thisFunction;
                     // GenerateConfig runs while the lock is held. ShowDisk runs after the lock is
                     // released, on the copied reference.
-                    thisFunction.GenerateConfig(this);
+                    thisFunction.EditDomain(this);
                     thisFunction = null;
                 }
 
-            assignableFunction?.ShowDisk();
+            assignableFunction?.ClearAssembly();
         }
 
 
@@ -220,7 +220,7 @@ namespace PRIRORA.AssignerLib {
 
 
             if (thisFunction != null)
-                thisFunction.UnregisterAssembly(this, e);
+                thisFunction.PrintProject(this, e);
             else
                 myTrace.TraceEvent(TraceEventType.Error, 0, "No function assigned to control {0}", this);
         }

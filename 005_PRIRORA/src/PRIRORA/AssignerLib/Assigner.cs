@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using static PRIRORA.CmdInterp.ResultOutput;
 using PRIRORA.NetworkTypes;
@@ -12,18 +12,6 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AssignerLib
 {
-    // Interface allows certain internal Assigner methods to be seen only by assigner entities.
-    internal interface IAssignerInternals
-    {
-        void RegisterFunction(AssignableFunction function);
-        AssignableFunction FindFunctionLocally(string name, AssignerRegularity regularity, int regular, int index);
-        AssignableFunction FindFunctionLocally(FunctionId functionId);
-        int GetControlDictionarySize();
-        int GetFunctionDictionarySize();
-        void SetAssignerLatencyMode(AssignerLatencyMode mode);
-        AssignerLatencyMode GetAssignerLatencyMode();
-    }
-
     /// <summary>Base class for both the PC and board assigners. Has protected constructor.</summary>
     public abstract class Assigner : IAssignerInternals
     {
@@ -151,8 +139,8 @@ namespace PRIRORA.AssignerLib
 
             // These instances are not stored here; keeping them alive depends on whatever they
             // register themselves with.
-            new ReadonlyLedAssignerFunction("LedOff", AssignerRegularity.Singular, 0, 0, LedStatus.AllOff);
-            new ReadonlyLedAssignerFunction("LedOn", AssignerRegularity.Singular, 0, 0, LedStatus.AllOn);
+            new ReadonlyLedAssignerFunction("LedOff", AssignerRegularity.PerConsole, 0, 0, LedStatus.Off);
+            new ReadonlyLedAssignerFunction("LedOn", AssignerRegularity.PerConsole, 0, 0, LedStatus.On);
 
             // Deferred assignments are replayed once initialisation ends; until then, lookups that
             // miss are queued instead of failing.
@@ -632,8 +620,8 @@ namespace PRIRORA.AssignerLib
         {
             _cmdLevel = new CmdLevel("ASSigner", "Assigner diagnostics");
             _cmdLevel.AddCmd(new Cmd("STats", "Show some interesting stats.", StatsCmd));
-            _cmdLevel.AddCmd(new PageDesigner("LFuncs", "[options] List LOCAL functions (case sensitive). Help for options.", ListLocalFunctions).Cmd);
-            _cmdLevel.AddCmd(new DirectorySet("LCons", "[options] List LOCAL controls (case sensitive). Help for options", ListLocalControls).Cmd);
+            _cmdLevel.AddCmd(new ListAssignerFunctionsCommand("LFuncs", "[options] List LOCAL functions (case sensitive). Help for options.", ListLocalFunctions).Cmd);
+            _cmdLevel.AddCmd(new ListAssignerControlsCommand("LCons", "[options] List LOCAL controls (case sensitive). Help for options", ListLocalControls).Cmd);
             _cmdLevel.AddCmd(new Cmd("FCHist", "Show function control histogram.", FunctionControlHistogramCmd));
             _cmdLevel.AddCmd(new Cmd("LAtency",
                 "Set the latency mode",
@@ -678,15 +666,15 @@ namespace PRIRORA.AssignerLib
                 AssignableFunction.ExcludeLastShownFromTouchTerminalCommand();
             }
             // Setting this makes the next function that is actioned print its details.
-            AssignableFunction.ViewDevice = true;
+            AssignableFunction.ReplaceRegistry = true;
         }
 
         private void MessageCmd()
         {
             var message = Singleton<Interp>.Instance.RestOfLine();
             Console.WriteLine("Sending message \"{0}\"", message);
-            ReportStatus(new MsgEventArgs(message,
-                MsgAssignerArgs.StatusMessageDuration.OneMinute));
+            ReportStatus(new StatusMsgEventArgs(message,
+                NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
         }
 
         protected virtual void StatsCmd()
@@ -742,7 +730,7 @@ namespace PRIRORA.AssignerLib
                 {
                     // The last bucket collects every function with 31 or more controls; for
                     // example, 40 controls is counted in bucket 31.
-                    var num = Math.Min(function.NumControls, numBuckets - 1);
+                    var num = Math.Min(function.ProcessPane, numBuckets - 1);
                     buckets[num]++;
                 }
             }

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
-using Assigner;
+using PRIRORA.AssignerLib;
 
 
 namespace PRIRORA.AssignerLib
@@ -34,14 +34,14 @@ namespace PRIRORA.AssignerLib
         {
             m_name = name;
             string functionName = name + "_Function";
-            if (location == AssignerFunctionLocation.Code)
+            if (location == AssignerFunctionLocation.Here)
             {
                 if (!s_assignerFunctions.ContainsKey(name))
                 {
                     DeploymentSettings<T> settings = new DeploymentSettings<T>(
                         functionName,
                         0,
-                        AssignerRegularity.Global,
+                        AssignerRegularity.PerConsole,
                         0);
                     s_assignerFunctions.Add(name, settings);
                 }
@@ -52,7 +52,7 @@ namespace PRIRORA.AssignerLib
                 {
                     // SetValue is used as the options callback, so a value pushed through the
                     // shared function updates this variable and raises OnValueChanged.
-                    m_function.optionsCache += SetValue;
+                    m_function.LoadSettings += SetValue;
                     GenericValueEventArgs lastValue = m_function.LastDisplayedValue as GenericValueEventArgs;
                     if (lastValue != null)
                     {
@@ -65,14 +65,14 @@ namespace PRIRORA.AssignerLib
             }
             else
             {
-                m_control = new AutoEventAssignerControl(name + "_Control", AssignerRegularity.Data, 0, 0);
+                m_control = new AutoEventAssignerControl(name + "_Control", AssignerRegularity.PerConsole, 0, 0);
                 m_control.DisplayChanged += OnControlDisplayChanged;
                 m_control.PrepareChanged += OnControlPrepareChanged;
                 Assigner.TheAssigner.AssignById(
                     m_control,
                     new NetworkFunctionId(
                         functionName,
-                        AssignerRegularity.Global,
+                        AssignerRegularity.PerConsole,
                         0, 0,
                         location));
             }

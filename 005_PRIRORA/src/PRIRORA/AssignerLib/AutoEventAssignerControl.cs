@@ -20,10 +20,10 @@ namespace PRIRORA.AssignerLib {
         /// <param name="regular">specializes</param>
         /// <param name="index">indexing</param>
         public AutoEventAssignerControl(string name = defaultName,
-            AssignerRegularity regularity = AssignerRegularity.Automatic, int regular = 0, int index = 0)
+            AssignerRegularity regularity = AssignerRegularity.PerAutomatic, int regular = 0, int index = 0)
 
             : base(
-                regularity == AssignerRegularity.Automatic && string.IsNullOrEmpty(name) ? defaultName : name,
-                regularity, regularity == AssignerRegularity.Automatic ? Interlocked.Increment(ref lastAutomaticRegular) : regular, index) { }
+                regularity == AssignerRegularity.PerAutomatic && string.IsNullOrEmpty(name) ? defaultName : name,
+                regularity, regularity == AssignerRegularity.PerAutomatic ? Interlocked.Increment(ref lastAutomaticRegular) : regular, index) { }
     }
 }

@@ -97,7 +97,7 @@ namespace PRIRORA.AssignerLib {
             base.Prepare(e);
 
             //decide if we will forward on our display messages
-            okToDisplay = e.OutputValid == OutputValidity.Valid;
+            okToDisplay = e.OutputValid == OutputValidity.OutputValid;
 
             // Raising with null clears LastValidDisplayValue and tells listeners the output went
             // invalid. Handlers must accept a null argument.

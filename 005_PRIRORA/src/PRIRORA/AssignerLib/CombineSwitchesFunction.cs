@@ -23,11 +23,11 @@ namespace PRIRORA.AssignerLib {
 
         protected CombineSwitchesFunction(string name, AssignerRegularity regularity, int regular, int index,
             string[] legends, IReadOnlyList<FunctionId> functionIdsToCombine, bool outputAlwaysValid,
-            LedColourType baseColour = LedColourType.Off, bool[] desiredStates = null,
+            LedColourType baseColour = LedColourType.NotSet, bool[] desiredStates = null,
             bool[] switchContributesToCombinedState = null)
-            : base(name, regularity, regular, index, DisplayAs.SwitchLed,
-                   LedValueEventArgs.Off, InputValidity.ValidUnbuffered,
-                   outputAlwaysValid ? OutputValidity.AlwaysValid : OutputValidity.AlwaysInvalid, DisplayUnits.Logical,
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch,
+                   LedValueEventArgs.Off, InputValidity.InputValid,
+                   outputAlwaysValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown,
                    baseColour)
         {
             // An array whose length does not match is asserted and ignored, so all switches fall
@@ -78,16 +78,16 @@ namespace PRIRORA.AssignerLib {
             ControlDisplayed();
         }
 
-        protected virtual bool CombinedInputValid() => m_switchControls.All(x => x.PrepareData != null && x.PrepareData.InputValid == InputValidity.ValidBuffered);
+        protected virtual bool CombinedInputValid() => m_switchControls.All(x => x.PrepareData != null && x.PrepareData.InputValid == InputValidity.InputValid);
 
         protected void ControlPrepared() {
             if (m_initComplete) {
                 bool allSwitchesConnected = CombinedInputValid();
-                bool allOutputsConnected = m_switchControls.All(x => x.PrepareData != null && x.PrepareData.OutputValid == OutputValidity.AlwaysValid);
-                SetInputValidity(allSwitchesConnected ? InputValidity.ValidBuffered : InputValidity.ValidUnbuffered, true);
+                bool allOutputsConnected = m_switchControls.All(x => x.PrepareData != null && x.PrepareData.OutputValid == OutputValidity.OutputValid);
+                SetInputValidity(allSwitchesConnected ? InputValidity.InputValid : InputValidity.InputValid, true);
                 // m_outputAlwaysValid forces output valid even when some switches are not
                 // connected.
-                SetOutputValidity(m_outputAlwaysValid || allOutputsConnected ? OutputValidity.AlwaysValid : OutputValidity.AlwaysInvalid, true);
+                SetOutputValidity(m_outputAlwaysValid || allOutputsConnected ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
 
                 // With every output connected, switch display callbacks will refresh the state, so
                 // no direct call is needed.

@@ -8,7 +8,7 @@ namespace PRIRORA.AssignerLib {
     /// </summary>
     public class CycleSwitchesFunction : CombineSwitchesFunction {
         public CycleSwitchesFunction(string name, AssignerRegularity regularity, int regular, int index,
-            string[] legends, FunctionId[] functionIdsToCycle, LedColourType baseColour = LedColourType.Off) :
+            string[] legends, FunctionId[] functionIdsToCycle, LedColourType baseColour = LedColourType.NotSet) :
                 base(name, regularity, regular, index, legends, functionIdsToCycle, true, baseColour) {
             DoInitialUpdate();
         }
@@ -22,7 +22,7 @@ namespace PRIRORA.AssignerLib {
             }
 
             int funcIndex = 0;
-            if (switchValue.SwitchValue == SwitchEventType.ToggleOn) {
+            if (switchValue.SwitchValue == SwitchEventType.On) {
                 SendToDisplays(LedValueEventArgs.On);
 
                 // search for the currently active switch
@@ -31,7 +31,7 @@ namespace PRIRORA.AssignerLib {
                         continue;
                     }
 
-                    if (ctrl.PrepareData != null && ctrl.PrepareData.OutputValid == OutputValidity.AlwaysValid &&
+                    if (ctrl.PrepareData != null && ctrl.PrepareData.OutputValid == OutputValidity.OutputValid &&
                         ctrl.DisplayData != null && ctrl.DisplayData.LedStatus == LedStatus.On) {
                         // A later lit switch replaces an earlier one, so with several lit the one
                         // after the last wins. Example: 3 switches, switch 2 lit gives (2+1)%3 =
@@ -45,13 +45,13 @@ namespace PRIRORA.AssignerLib {
                 if (m_switchControls.GetValue(funcIndex) is HelperControl helperControl) {
                     // A press then release is sent, which selects the target function in the same
                     // way a physical press would.
-                    helperControl.SendValueToFunction(new SwitchValueEventArgs(SwitchEventType.ToggleOn,
+                    helperControl.SendValueToFunction(new SwitchValueEventArgs(SwitchEventType.On,
                     switchValue.SurfaceId));
-                    helperControl.SendValueToFunction(new SwitchValueEventArgs(SwitchEventType.ToggleOff,
+                    helperControl.SendValueToFunction(new SwitchValueEventArgs(SwitchEventType.Off,
                     switchValue.SurfaceId));
                 }
             }
-            else if (switchValue.SwitchValue == SwitchEventType.ToggleOff) {
+            else if (switchValue.SwitchValue == SwitchEventType.Off) {
                 SendToDisplays(LedValueEventArgs.Off);
             }
         }

@@ -35,8 +35,8 @@ namespace PRIRORA.AssignerLib
                 return;
             }
 
-            if (e?.GetType() != typeof(PrepareEventArgs) || e.OutputValid != OutputValidity.Valid ||
-                e.InputValid != InputValidity.Valid)
+            if (e?.GetType() != typeof(PrepareEventArgs) || e.OutputValid != OutputValidity.OutputValid ||
+                e.InputValid != InputValidity.InputValid)
             {
                 s_trace.TraceEvent(TraceEventType.Error, "Expected DeltaPrepareEventArgs, got " + e?.GetType());
             }

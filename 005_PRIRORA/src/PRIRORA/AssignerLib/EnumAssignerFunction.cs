@@ -10,12 +10,12 @@ namespace PRIRORA.AssignerLib {
     /// entries in validEnumEntries, which may be null.
     /// </summary>
     public abstract class EnumAssignerFunction<TEnum> : DisableableAssignerFunction
-        where TEnum : struct {
+        where TEnum : struct, Enum {
 
         TEnum[] validEnumEntries;
 
 
-        protected EnumAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, TEnum initialValue, TEnum[] validEntries = null) : base(name, regularity, regular, index, DisplayAs.Static, new EnumValueEventArgs<TEnum>(initialValue), InputValidity.ValidUntrimmed, OutputValidity.ValidUntrimmed, DisplayUnits.None, LedColourType.Green) {
+        protected EnumAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, TEnum initialValue, TEnum[] validEntries = null) : base(name, regularity, regular, index, DisplayAs.DisplayAsEnum, EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(initialValue), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green) {
             validEnumEntries = validEntries;
         }
         /// <summary>
@@ -31,7 +31,7 @@ namespace PRIRORA.AssignerLib {
         }
 
         public void SendEnumValueToDisplays(TEnum valueToSend) {
-            SendToDisplays(new EnumValueEventArgs<TEnum>(valueToSend));
+            SendToDisplays(EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(valueToSend));
         }
         /// <summary>
         /// Entries are replaced and prepare data rebuilt before the value is sent, so the displays
@@ -47,7 +47,7 @@ namespace PRIRORA.AssignerLib {
     }
 
     public class EventEnumAssignerFunction<TEnum> : EnumAssignerFunction<TEnum>
-        where TEnum : struct {
+        where TEnum : struct, Enum {
         private readonly Action<TEnum> action;
 
         public EventEnumAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, TEnum initialValue, Action<TEnum> action) : base(name, regularity, regular, index, initialValue) {

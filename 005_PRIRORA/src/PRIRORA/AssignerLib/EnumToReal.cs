@@ -1,4 +1,4 @@
-using Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System;
@@ -24,7 +24,7 @@ namespace PRIRORA.AssignerLib
     ///     The upshot of this is that in order to use this control the user of the enum
     ///     interface will need to know the mapping between the enum space and the real space.
     /// </remarks>
-    public class EnumToReal<TEnum> where TEnum : struct
+    public class EnumToReal<TEnum> where TEnum : struct, Enum
     {
         #region Constructor
         /// <summary>
@@ -188,7 +188,7 @@ namespace PRIRORA.AssignerLib
                 // A plain invalid prepare is the expected way to clear the list, so only other
                 // cases are logged as errors.
                 if (prepareData.GetType() != typeof(PrepareEventArgs)
-                    || prepareData.OutputValid != OutputValidity.Invalid)
+                    || prepareData.OutputValid != OutputValidity.OutputInvalid)
                 {
                     Tracing.Trace.TraceEvent(TraceEventType.Error, "Received unsupported PrepareData {0}", prepareData);
                 }
@@ -284,7 +284,7 @@ namespace PRIRORA.AssignerLib
         private double realValueRange;
 
         /// <summary>A control that receives a real value and outputs an enum.</summary>
-        protected class EnumControl<TConEnum> : AssignerControl where TConEnum : struct
+        protected class EnumControl<TConEnum> : AssignerControl where TConEnum : struct, Enum
         {
             #region Constructor
             /// <summary>
@@ -351,7 +351,7 @@ namespace PRIRORA.AssignerLib
         /// Functional component of this class which converts real values to Enum values when running
         /// </summary>
         /// <typeparam name="TFuncEnum"></typeparam>
-        protected class EnumRealFunction<TFuncEnum> : AssignerFunction where TFuncEnum : struct
+        protected class EnumRealFunction<TFuncEnum> : AssignerFunction where TFuncEnum : struct, Enum
         {
             #region Constructor
             /// <summary>
@@ -409,10 +409,10 @@ namespace PRIRORA.AssignerLib
             {
                 // With an empty list both sides are marked invalid, whatever the incoming prepare
                 // data says.
-                bool newInputValid = enumFunctionPrepareArgs.InputValid == InputValidity.Valid && numEnumValues > 0;
-                bool newOutputValid = enumFunctionPrepareArgs.OutputValid == OutputValidity.Valid && numEnumValues > 0;
-                this.SetInputValidity(newInputValid ? InputValidity.Valid : InputValidity.Invalid, false);
-                this.SetOutputValidity(newOutputValid ? OutputValidity.Valid : OutputValidity.Invalid, false);
+                bool newInputValid = enumFunctionPrepareArgs.InputValid == InputValidity.InputValid && numEnumValues > 0;
+                bool newOutputValid = enumFunctionPrepareArgs.OutputValid == OutputValidity.OutputValid && numEnumValues > 0;
+                this.SetInputValidity(newInputValid ? InputValidity.InputValid : InputValidity.InputInvalid, false);
+                this.SetOutputValidity(newOutputValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, false);
 
                 HelperFunctions.PassOnPrepareData(enumFunctionPrepareArgs, this);
             }

@@ -13,7 +13,7 @@ namespace PRIRORA.AssignerLib
     /// event triggers going to the next enum value in the list. Iteration of the enum values is wrap around.
     /// If a value in the enum but missing from the list is selected the first value in the list will be used.
     /// </summary>
-    public class EnumToSwitch<TEnum> where TEnum : struct
+    public class EnumToSwitch<TEnum> where TEnum : struct, Enum
     {
         /// <summary>
         /// Used when no legends are passed; such an instance also takes its legends from the enum
@@ -375,7 +375,7 @@ namespace PRIRORA.AssignerLib
             return ledValues != null && (ledValues.ContainsKey(value) && ledValues[value].LedStatus == LedStatus.Off || !ledValues.ContainsKey(value));
         }
 
-        protected class EnumControl<TConEnum> : AssignerControl where TConEnum : struct
+        protected class EnumControl<TConEnum> : AssignerControl where TConEnum : struct, Enum
         {
             private readonly EnumToSwitch<TConEnum> owner;
 
@@ -392,7 +392,7 @@ namespace PRIRORA.AssignerLib
             {
                 if (!(e is EnumValueEventArgs<TConEnum> newValueEventArgs))
                 {
-                    global::Assigner.EnumToSwitchTrace.Trace.TraceEvent(TraceEventType.Error, 0,
+                    global::PRIRORA.AssignerLib.EnumToSwitchTrace.Trace.TraceEvent(TraceEventType.Error, 0,
                         "EnumToSwitch.Control Display() called but ValueEventArgs ({0}) isn't correct type ({1})",
                         e.GetType(), typeof(EnumValueEventArgs<TConEnum>));
                     return;
@@ -418,7 +418,7 @@ namespace PRIRORA.AssignerLib
             LedFollowsFunction
         }
 
-        protected class EnumSwitchFunction<TFuncEnum> : AssignerFunction where TFuncEnum : struct
+        protected class EnumSwitchFunction<TFuncEnum> : AssignerFunction where TFuncEnum : struct, Enum
         {
             public const int ShortLegendLength = 4;
 
@@ -426,7 +426,7 @@ namespace PRIRORA.AssignerLib
             private readonly LedMode ledMode;
 
             public EnumSwitchFunction(FunctionId functionToCreateId, LedMode ledMode, EnumToSwitch<TFuncEnum> adaptor, string[] legends, LedColourType baseColour)
-                : base(functionToCreateId, DisplayAs.Control, LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotSupported, baseColour)
+                : base(functionToCreateId, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour)
             {
                 owner = adaptor;
                 this.ledMode = ledMode;
@@ -442,33 +442,33 @@ namespace PRIRORA.AssignerLib
             {
                 if (!(e is SwitchValueEventArgs switchValue))
                 {
-                    global::Assigner.EnumToSwitchTrace.Trace.TraceEvent(TraceEventType.Error, 0, "EnumToSwich.Function.Input() called, but value isn't SwitchValueEventArgs");
+                    global::PRIRORA.AssignerLib.EnumToSwitchTrace.Trace.TraceEvent(TraceEventType.Error, 0, "EnumToSwich.Function.Input() called, but value isn't SwitchValueEventArgs");
                     return;
                 }
                 var surfaceId = switchValue.SurfaceId;
                 switch (switchValue.SwitchValue)
                 {
-                    case SwitchEventType.Pressed:
+                    case SwitchEventType.Press:
                         owner.SelectNextEnumEntry(surfaceId);
                         if (ledMode == LedMode.LedFollowsPress)
                         {
                             SendToDisplays(LedValueEventArgs.On);
                         }
                         break;
-                    case SwitchEventType.Released:
+                    case SwitchEventType.Release:
                         if (ledMode == LedMode.LedFollowsPress)
                         {
                             SendToDisplays(LedValueEventArgs.Off);
                         }
                         break;
-                    case SwitchEventType.OnAction:
+                    case SwitchEventType.On:
                         var newEnumValue1 = owner.GetSwitchOnValue();
                         if (newEnumValue1.HasValue)
                         {
                             owner.SelectEnumEntry(newEnumValue1.Value, surfaceId);
                         }
                         break;
-                    case SwitchEventType.OffAction:
+                    case SwitchEventType.Off:
                         var newEnumValue2 = owner.GetSwitchOffValue();
                         if (newEnumValue2.HasValue)
                         {

@@ -17,7 +17,7 @@ namespace PRIRORA.AssignerLib {
             string name,
             AssignerRegularity regularity, int regular, int index,
             Action<int> action,
-            DisplayAs displayAs = DisplayAs.Int_SignedNormal,
+            DisplayAs displayAs = DisplayAs.DisplayAsInt,
             int? initialValue = default,
             int minValue = Int32.MinValue, int maxValue = Int32.MaxValue)
             : base(name, regularity, regular, index, displayAs, initialValue.HasValue ? new IntValueEventArgs(initialValue.Value) : null, minValue, maxValue) {

@@ -20,8 +20,8 @@ namespace PRIRORA.AssignerLib {
             AssignerRegularity regularity, int regular, int index,
             DisplayAs displayAs, string[] legends,
             ValueEventArgs initialValue = null,
-            InputValidity inputValid = InputValidity.ValidUntrimmed, OutputValidity outputValid = OutputValidity.ValidUntrimmed,
-            DisplayUnits displayUnits = DisplayUnits.None,
+            InputValidity inputValid = InputValidity.InputValid, OutputValidity outputValid = OutputValidity.OutputValid,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
             LedColourType baseColour = LedColourType.Green
         )
             : this(new FunctionId(name, regularity, regular, index), displayAs, legends, initialValue, inputValid, outputValid, displayUnits, baseColour) { }
@@ -30,8 +30,8 @@ namespace PRIRORA.AssignerLib {
             FunctionId functionId,
             DisplayAs displayAs, string[] legends,
             ValueEventArgs initialValue = null,
-            InputValidity inputValid = InputValidity.ValidUntrimmed, OutputValidity outputValid = OutputValidity.ValidUntrimmed,
-            DisplayUnits displayUnits = DisplayUnits.None,
+            InputValidity inputValid = InputValidity.InputValid, OutputValidity outputValid = OutputValidity.OutputValid,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
             LedColourType baseColour = LedColourType.Green
         )
             : base(functionId, displayAs, initialValue, inputValid, outputValid, displayUnits, baseColour, true) {

@@ -97,8 +97,8 @@ namespace PRIRORA.AssignerLib
             public ResetSwitchFunction(
                 FunctionId functionToCreateId, string[] legends, FuncToResetSwitch adaptor)
                 :
-                    base(functionToCreateId, DisplayAs.Control, null, InputValidity.Valid, OutputValidity.Valid,
-                        DisplayUnits.NotSupported, LedColourType.Red)
+                    base(functionToCreateId, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                        DisplayUnits.DisplayUnitsUnknown, LedColourType.Red)
             {
                 owner = adaptor;
                 AddLegends(legends);
@@ -118,16 +118,16 @@ namespace PRIRORA.AssignerLib
 
                 switch (switchValue.SwitchValue)
                 {
-                    case SwitchEventType.Pressed:
+                    case SwitchEventType.Press:
                         SendToDisplays(owner.pressedLedValue);
                         owner.SendReset(e.SurfaceId);
                         break;
 
-                    case SwitchEventType.OnAction:
+                    case SwitchEventType.On:
                         owner.SendReset(e.SurfaceId);
                         break;
 
-                    case SwitchEventType.Released:
+                    case SwitchEventType.Release:
                         SendToDisplays(LedValueEventArgs.Off);
                         break;
                 }
@@ -140,7 +140,7 @@ namespace PRIRORA.AssignerLib
             internal void ApplyPrepareData(PrepareEventArgs prepareArgs)
             {
                 SetOutputValidity(
-                    prepareArgs.InputValid == InputValid ? OutputValidity.Invalid : OutputValidity.Valid,
+                    prepareArgs.InputValid == InputValid ? OutputValidity.OutputInvalid : OutputValidity.OutputValid,
                     false);
                 // Builds a short "Rst" legend at index 0 followed by "Reset " plus each target
                 // legend. For example, target legends {"Gain"} give {"Rst", "Reset Gain"}. With no

@@ -15,7 +15,7 @@ namespace PRIRORA.AssignerLib {
             string name,
             AssignerRegularity regularity, int regular, int index,
             string[] legends, Action triggerAction,
-            LedStatus pressedLedStatus = LedStatus.Flashing, LedStatus releasedLedStatus = LedStatus.On,
+            LedStatus pressedLedStatus = LedStatus.Flash, LedStatus releasedLedStatus = LedStatus.On,
             LedColourType baseColour = LedColourType.Green
         )
             : this(new FunctionId(name, regularity, regular, index), legends, triggerAction, pressedLedStatus, releasedLedStatus, baseColour) {
@@ -29,7 +29,7 @@ namespace PRIRORA.AssignerLib {
             string name,
             AssignerRegularity regularity, int regular, int index,
             string legend, Action triggerAction,
-            LedStatus pressedLedStatus = LedStatus.Flashing, LedStatus releasedLedStatus = LedStatus.On
+            LedStatus pressedLedStatus = LedStatus.Flash, LedStatus releasedLedStatus = LedStatus.On
         )
             : this(name, regularity, regular, index, new[] { legend }, triggerAction, pressedLedStatus, releasedLedStatus) { }
     }

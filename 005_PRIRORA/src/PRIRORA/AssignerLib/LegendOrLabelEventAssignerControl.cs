@@ -59,7 +59,7 @@ namespace PRIRORA.AssignerLib {
 
             string tmpLegend = string.Empty;
             // An invalid output, or a value that is not text, sends an empty legend.
-            if (lastPrepareEventArgs.OutputValid == OutputValidity.Valid) {
+            if (lastPrepareEventArgs.OutputValid == OutputValidity.OutputValid) {
                 if (e is TextValueEventArgs td) {
                     tmpLegend = td.TxtValue;
                 } else {
@@ -76,7 +76,7 @@ namespace PRIRORA.AssignerLib {
 
             if (PossibleSettings(e)) {
                 PrepareLegend(e);
-            } else if (e.OutputValid != OutputValidity.Valid) {
+            } else if (e.OutputValid != OutputValidity.OutputValid) {
                 //output causes no legend to be present
                 DispatchSettings(string.Empty);
             }
@@ -84,7 +84,7 @@ namespace PRIRORA.AssignerLib {
 
         private bool PossibleSettings(PrepareEventArgs prepareEventArgs) {
             // Audio output and a missing prepare give no legend.
-            return prepareEventArgs != null && prepareEventArgs.DisplayAs != DisplayAs.Audio;
+            return prepareEventArgs != null && prepareEventArgs.DisplayAs != DisplayAs.DisplayAsNothing;
         }
 
         private void PrepareLegend(PrepareEventArgs prepareEventArgs) {

@@ -8,14 +8,14 @@ namespace PRIRORA.AssignerLib {
     public class LightWhilstPressedSwitchAssignerFunction : TriggerSwitchAssignerFunction {
         public LightWhilstPressedSwitchAssignerFunction(
             string name, AssignerRegularity regularity, int regular, int index, string[] legends,
-            LedStatus pressedLedStatus = LedStatus.Flashing, LedStatus releasedLedStatus = LedStatus.On,
+            LedStatus pressedLedStatus = LedStatus.Flash, LedStatus releasedLedStatus = LedStatus.On,
             LedStatus? initialLedStatus = null,
             LedColourType baseColour = LedColourType.Green
             ) : this(new FunctionId(name, regularity, regular, index), legends, pressedLedStatus, releasedLedStatus, initialLedStatus, baseColour) {
         }
 
         protected LightWhilstPressedSwitchAssignerFunction(
-            FunctionId functionId, string[] legends, LedStatus pressedLedStatus = LedStatus.Flashing,
+            FunctionId functionId, string[] legends, LedStatus pressedLedStatus = LedStatus.Flash,
             LedStatus releasedLedStatus = LedStatus.On, LedStatus? initialLedStatus = null,
             LedColourType baseColour = LedColourType.Green
             ) : base(functionId, pressedLedStatus, releasedLedStatus, initialLedStatus, baseColour, legends) {

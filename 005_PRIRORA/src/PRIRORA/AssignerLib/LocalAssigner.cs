@@ -18,7 +18,7 @@ namespace PRIRORA.AssignerLib
 
         public override ServerLocation Location
         {
-            get => ServerLocation.PcCode;
+            get => ServerLocation.Standalone;
         }
 
         /// <summary>
@@ -28,10 +28,10 @@ namespace PRIRORA.AssignerLib
         protected internal override AssignableFunction FindFunction(FunctionId functionId)
         {
             if (functionId is NetworkFunctionId networkFunctionId &&
-                networkFunctionId.Location != AssignerFunctionLocation.LocalTest)
+                networkFunctionId.Location != AssignerFunctionLocation.Here)
             {
                 _logger.TraceEvent(TraceEventType.Error, 0, 
-                    $"FindFunction for function [{functionId}] passed location [{networkFunctionId.Location}] but expected [{AssignerFunctionLocation.LocalTest}].");
+                    $"FindFunction for function [{functionId}] passed location [{networkFunctionId.Location}] but expected [{AssignerFunctionLocation.Here}].");
             }
             return ((IAssignerInternals)this).FindFunctionLocally(functionId);
         }

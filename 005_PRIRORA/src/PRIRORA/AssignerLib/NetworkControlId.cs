@@ -9,7 +9,7 @@ namespace PRIRORA.AssignerLib {
     public class NetworkControlId : ControlId {
         /// <inheritdoc cref="ControlId(string,AssignerRegularity,int,int)"/>
         public NetworkControlId(string name, AssignerRegularity regularity, int regular, int index,
-            AssignerControlLocation location = AssignerControlLocation.Default) : base(name, regularity, regular, index) {
+            AssignerControlLocation location = AssignerControlLocation.Here) : base(name, regularity, regular, index) {
             Location = location;
         }
 
@@ -25,7 +25,7 @@ namespace PRIRORA.AssignerLib {
             Location = location ?? (
                           controlId is NetworkControlId networkControlId ?
                               networkControlId.Location :
-                              AssignerControlLocation.Default);
+                              AssignerControlLocation.Here);
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace PRIRORA.AssignerLib {
                     if (SwitchContributesToCombinedState(i)) {
                         bool thisOn = false;
                         HelperControl thisControl = m_switchControls[i];
-                        if (thisControl.PrepareData != null && thisControl.PrepareData.OutputValid == OutputValidity.AlwaysValid && thisControl.DisplayData != null) {
+                        if (thisControl.PrepareData != null && thisControl.PrepareData.OutputValid == OutputValidity.OutputValid && thisControl.DisplayData != null) {
                             bool instance = thisControl.DisplayData.LedStatus != LedStatus.Off;
                             thisOn = m_desiredStates == null ? instance : instance == m_desiredStates[i];
                         }
@@ -46,13 +46,13 @@ namespace PRIRORA.AssignerLib {
         protected override bool CombinedInputValid() => m_inputMode != SwitchInputBehaviour.InputToFirstFunction
                                                         ? base.CombinedInputValid()
                                                         : m_switchControls.Length != 0 && m_switchControls[0].PrepareData != null &&
-                                                          m_switchControls[0].PrepareData.InputValid == InputValidity.ValidBuffered;
+                                                          m_switchControls[0].PrepareData.InputValid == InputValidity.InputValid;
 
         protected internal override void Input(ValueEventArgs e) {
             if (e is SwitchValueEventArgs switchEvent) {
                 // With useAssert set, ToggleOn and Reset are dropped while the combined state is
                 // on, so pressing again does not turn it off; other events still pass.
-                if (!m_useAssert || (switchEvent.SwitchValue != SwitchEventType.ToggleOn && switchEvent.SwitchValue != SwitchEventType.Reset || !m_onState)) {
+                if (!m_useAssert || (switchEvent.SwitchValue != SwitchEventType.On && switchEvent.SwitchValue != SwitchEventType.Off || !m_onState)) {
                     switch (m_inputMode) {
                         case SwitchInputBehaviour.InputToFirstFunction:
                             // Guarded because an empty switch list would otherwise throw.

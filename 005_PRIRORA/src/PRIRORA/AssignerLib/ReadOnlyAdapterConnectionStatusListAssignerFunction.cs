@@ -13,7 +13,7 @@ namespace PRIRORA.AssignerLib {
             AdaptersConnectionStatusListValueEventArgs initialValue = null,
             string[] legends = null
         )
-            : base(functionId, DisplayAs.ReadonlyAdapterConnectionList, initialValue, InputValidity.Forbidden, OutputValidity.ValidUntrimmed, DisplayUnits.None, LedColourType.Green, true) {
+            : base(functionId, DisplayAs.DisplayAsStringList, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true) {
 
             if (legends != null) {
                 AddLegends(legends);

@@ -6,7 +6,7 @@ namespace PRIRORA.AssignerLib {
     /// Boolean indicator shown as true or false that the operator cannot change.
     /// </summary>
     public class ReadonlyBoolAssignerFunction : DisableableAssignerFunction {
-        public ReadonlyBoolAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, BoolValueEventArgs initialValue, string[] legends = null) : base(name, regularity, regular, index, DisplayAs.BoolTrueFalse, initialValue, InputValidity.Forbidden, OutputValidity.ValidUntrimmed, DisplayUnits.None, LedColourType.Green) {
+        public ReadonlyBoolAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, BoolValueEventArgs initialValue, string[] legends = null) : base(name, regularity, regular, index, DisplayAs.DisplayAsBool, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green) {
             if (legends != null) {
                 AddLegends(legends);
             }

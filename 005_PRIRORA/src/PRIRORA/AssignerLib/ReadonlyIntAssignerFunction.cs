@@ -11,8 +11,8 @@ namespace PRIRORA.AssignerLib
         /// Displays read this as an int; Input discards whatever arrives, so the value only changes
         /// through SendValue.
         /// </summary>
-        public ReadonlyIntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, int initialValue, LedColourType baseColour = LedColourType.DefaultColour, string[] legends = null)
-            : base(name, regularity, regular, index, DisplayAs.IntDisplay, new IntValueEventArgs(initialValue), InputValidity.Input, OutputValidity.Valid, baseColour: baseColour)
+        public ReadonlyIntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, int initialValue, LedColourType baseColour = LedColourType.NotSet, string[] legends = null)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsInt, new IntValueEventArgs(initialValue), InputValidity.InputInvalid, OutputValidity.OutputValid, baseColour: baseColour)
         {
             // Null legends means none are added; an empty array adds nothing either.
             if (legends != null)

@@ -10,8 +10,8 @@ namespace PRIRORA.AssignerLib
         /// <summary>
         /// Create a leds function that can be a function's output, or a toolbar or other displays input
         /// </summary>
-        public ReadonlyLedAssignerFunction(FunctionId functionId, LedValueEventArgs initialValue, string[] legends = null, LedColourType baseColour = LedColourType.DefaultColour)
-            : base(functionId: functionId, displayAs: DisplayAs.LedDisplay, initialValue: initialValue, inputValid: InputValidity.Input, outputValid: OutputValidity.Valid, baseColour: baseColour)
+        public ReadonlyLedAssignerFunction(FunctionId functionId, LedValueEventArgs initialValue, string[] legends = null, LedColourType baseColour = LedColourType.NotSet)
+            : base(functionId: functionId, displayAs: DisplayAs.DisplayAsSwitch, initialValue: initialValue, inputValid: InputValidity.InputInvalid, outputValid: OutputValidity.OutputValid, baseColour: baseColour)
         {
             // Every other constructor chains here, so legends are added once whichever overload is
             // used.
@@ -25,21 +25,21 @@ namespace PRIRORA.AssignerLib
         /// <summary>
         /// Create a leds function that can be a function's output, or a toolbar or other displays input
         /// </summary>
-        public ReadonlyLedAssignerFunction(FunctionId functionId, LedStatus initialValue = LedStatus.Off, string[] legends = null, LedColourType baseColour = LedColourType.DefaultColour)
+        public ReadonlyLedAssignerFunction(FunctionId functionId, LedStatus initialValue = LedStatus.Off, string[] legends = null, LedColourType baseColour = LedColourType.NotSet)
             : this(functionId, initialValue.ToLedValueEventArgs(), legends, baseColour)
         { }
 
         /// <summary>
         /// Create a leds function that can be a function's output, or a toolbar or other displays input
         /// </summary>
-        public ReadonlyLedAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedValueEventArgs initialValue, string[] legends = null, LedColourType baseColour = LedColourType.DefaultColour)
+        public ReadonlyLedAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedValueEventArgs initialValue, string[] legends = null, LedColourType baseColour = LedColourType.NotSet)
             : this(new FunctionId(name, regularity, regular, index), initialValue, legends, baseColour)
         { }
 
         /// <summary>
         /// Create a leds function that can be a function's output, or a toolbar or other displays input
         /// </summary>
-        public ReadonlyLedAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedStatus initialValue = LedStatus.Off, string[] legends = null, LedColourType baseColour = LedColourType.DefaultColour)
+        public ReadonlyLedAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, LedStatus initialValue = LedStatus.Off, string[] legends = null, LedColourType baseColour = LedColourType.NotSet)
             : this(new FunctionId(name, regularity, regular, index), initialValue, legends, baseColour)
         { }
 

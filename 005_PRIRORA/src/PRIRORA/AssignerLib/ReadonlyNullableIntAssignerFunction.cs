@@ -11,8 +11,8 @@ namespace PRIRORA.AssignerLib
         /// A null initial value is allowed and is passed to displays as is; Input discards anything
         /// received.
         /// </summary>
-        public ReadonlyNullableIntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, int? initialValue, LedColourType baseColour = LedColourType.DefaultColour)
-            : base(name, regularity, regular, index, DisplayAs.NullableIntDisplay, new NullableIntValueEventArgs(initialValue), InputValidity.Input, OutputValidity.Valid, baseColour: baseColour)
+        public ReadonlyNullableIntAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, int? initialValue, LedColourType baseColour = LedColourType.NotSet)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsNullableInt, new NullableIntValueEventArgs(initialValue), InputValidity.InputInvalid, OutputValidity.OutputValid, baseColour: baseColour)
         { }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace PRIRORA.AssignerLib
         public ReadonlyRealAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             DisplayAs displayAs, double initialValue, double minValue, double maxValue, string[] legends = null,
             bool inverted = false)
-            : base(name, regularity, regular, index, displayAs, initialValue, minValue, maxValue, inverted: inverted, inputValid: InputValidity.Input)
+            : base(name, regularity, regular, index, displayAs, initialValue, minValue, maxValue, inverted: inverted, inputValid: InputValidity.InputInvalid)
         {
             // Null legends means none are added.
             if (legends != null)

@@ -13,7 +13,7 @@ namespace PRIRORA.AssignerLib
         /// initial value is passed on unchanged.
         /// </summary>
         public ReadonlyRegularityListFunction(FunctionId functionId, RegularityListValueEventArgs initialValue = null, string[] legends = null)
-            : base(functionId, DisplayAs.RegularityListDisplay, initialValue, InputValidity.Input, OutputValidity.Valid, sendOnConnect: true)
+            : base(functionId, DisplayAs.DisplayAsRegularityList, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, addFunction: true)
         {
             // Null legends means none are added.
             if (legends != null)

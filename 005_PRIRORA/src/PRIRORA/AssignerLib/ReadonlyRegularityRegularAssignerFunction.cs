@@ -12,9 +12,9 @@ namespace PRIRORA.AssignerLib
         /// receives null from this constructor.
         /// </summary>
         public ReadonlyRegularityRegularAssignerFunction(string name, AssignerRegularity regularity, int regular,
-            int index, RegularityRegularValueEventArgs initialValue = null, LedColourType baseColour = LedColourType.DefaultColour,
+            int index, RegularityRegularValueEventArgs initialValue = null, LedColourType baseColour = LedColourType.NotSet,
             string[] legends = null)
-            : base(name, regularity, regular, index, DisplayAs.RegularityRegularDisplay, initialValue ?? RegularityRegularValueEventArgs.NotSet, InputValidity.Input, OutputValidity.Valid, baseColour: baseColour)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsRegularityAndRegular, initialValue ?? RegularityRegularValueEventArgs.NotSet, InputValidity.InputInvalid, OutputValidity.OutputValid, baseColour: baseColour)
         {
             // Null legends means none are added.
             if (legends != null)

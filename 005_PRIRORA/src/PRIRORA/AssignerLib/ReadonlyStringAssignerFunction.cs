@@ -11,7 +11,7 @@ namespace PRIRORA.AssignerLib
         /// The initial string is wrapped without checking, so a null string goes to displays as is.
         /// </summary>
         public ReadonlyStringAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string initialString, string[] legends = null)
-            : base(name, regularity, regular, index, DisplayAs.StringDisplay, new TextValueEventArgs(initialString), InputValidity.Input, OutputValidity.Valid)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsString, new TextValueEventArgs(initialString), InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
             // Null legends means none are added.
             if (legends != null)

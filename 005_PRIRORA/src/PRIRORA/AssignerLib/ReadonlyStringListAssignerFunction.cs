@@ -13,7 +13,7 @@ namespace PRIRORA.AssignerLib
         /// initial value is passed on unchanged.
         /// </summary>
         public ReadonlyStringListAssignerFunction(FunctionId functionId, StringListValueEventArgs initialValue = null, string[] legends = null)
-            : base(functionId, DisplayAs.StringListDisplay, initialValue, InputValidity.Input, OutputValidity.Valid, sendOnConnect: true)
+            : base(functionId, DisplayAs.DisplayAsStringList, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, addFunction: true)
         {
             // Null legends means none are added.
             if (legends != null)

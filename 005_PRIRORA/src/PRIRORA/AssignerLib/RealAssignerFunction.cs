@@ -9,7 +9,7 @@ namespace PRIRORA.AssignerLib
     public abstract class RealAssignerFunction : DisableableAssignerFunction
     {
         protected const double DefaultTravelMultiplier = 1.0;
-        protected const ScaleType DefaultScaleType = ScaleType.SC_UNIFORM;
+        protected const ScaleType DefaultScaleType = ScaleType.Linear;
 
         protected double MinValue { get; private set; }
         protected double MaxValue { get; private set; }
@@ -34,11 +34,11 @@ namespace PRIRORA.AssignerLib
             DisplayAs displayAs, double initialValue, double minValue, double maxValue,
             double accelerateBelow = double.NaN, double accelerateAbove = double.NaN,
             double minScaledValue = double.NaN, double maxScaledValue = double.NaN,
-            InputValidity inputValid = InputValidity.Valid,
-            DisplayUnits displayUnits = DisplayUnits.DimensionLess, LedColourType baseColour = LedColourType.DefaultColour,
+            InputValidity inputValid = InputValidity.InputValid,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType baseColour = LedColourType.NotSet,
             bool inverted = false, double travelMultiplier = DefaultTravelMultiplier, 
             ScaleType scaleType = DefaultScaleType, double skew = 1.0)
-            : base(name, regularity, regular, index, displayAs, new RealValueEventArgs(initialValue), inputValid, OutputValidity.Valid, displayUnits, baseColour)
+            : base(name, regularity, regular, index, displayAs, new RealValueEventArgs(initialValue), inputValid, OutputValidity.OutputValid, displayUnits, baseColour)
         {
             MinValue = minValue;
             MaxValue = maxValue;

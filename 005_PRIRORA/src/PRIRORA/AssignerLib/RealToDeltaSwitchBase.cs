@@ -169,7 +169,7 @@ namespace PRIRORA.AssignerLib {
 			private readonly RealToDeltaSwitchBase parent;
 
 			public DeltaSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, string[] legends, RealToDeltaSwitchBase adaptor) :
-				base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.SwitchWithCaption, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.None, LedColourType.Off, true) {
+				base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true) {
 				parent = adaptor;
 				AddLegends(legends);
 			}
@@ -185,13 +185,13 @@ namespace PRIRORA.AssignerLib {
 
 				// SwitchOn lights the LED and SwitchOff clears it. The LED only mirrors the press
 				// and not the value.
-				if (switchType == SwitchEventType.SwitchOn)
+				if (switchType == SwitchEventType.Press)
 					SendToDisplays(LedValueEventArgs.On);
-				else if (switchType == SwitchEventType.SwitchOff)
+				else if (switchType == SwitchEventType.Release)
 					SendToDisplays(LedValueEventArgs.Off);
 
 				// other switch types leave the led alone, but Switch still triggers the action below
-				if (switchType == SwitchEventType.SwitchOn || switchType == SwitchEventType.Switch) {
+				if (switchType == SwitchEventType.Press || switchType == SwitchEventType.On) {
 					// Only SwitchOn and Switch send the step. SwitchOff and other types never
 					// change the value.
 					parent.SendSwitchAction(switchValue.SurfaceId);

@@ -88,7 +88,7 @@ namespace PRIRORA.AssignerLib {
 			private readonly RealToLed parent;
 
 			public RealLedFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, string[] legends, RealToLed adaptor) :
-				base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.SwitchWithCaption, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.None, LedColourType.Off, true) {
+				base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true) {
 				parent = adaptor;
 				AddLegends(legends);
 			}
@@ -268,7 +268,7 @@ namespace PRIRORA.AssignerLib {
 			private bool switchOn;	// the current led state
 
 			public RealSwitchFunction(FunctionId functionToCreateId, string[] legends, RealToSwitch adaptor, LedColourType baseColour) :
-				base(functionToCreateId, DisplayAs.SwitchWithCaption, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.None, baseColour, true) {
+				base(functionToCreateId, DisplayAs.DisplayAsSwitch, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, baseColour, true) {
 				parent = adaptor;
 				AddLegends(legends);
 			}
@@ -283,15 +283,15 @@ namespace PRIRORA.AssignerLib {
 
 				double? outputValue = null;
 				switch (switchValue.SwitchValue) {
-					case SwitchEventType.Switch:
+					case SwitchEventType.On:
 						// Switch always sets the represented value.
 						outputValue = parent.realValue;
 						break;
-					case SwitchEventType.TogglePrevious:
+					case SwitchEventType.Off:
 						// TogglePrevious sends switchOffValue. With no off value it sends nothing.
 						outputValue = parent.switchOffValue;
 						break;
-					case SwitchEventType.SwitchOn:
+					case SwitchEventType.Press:
 						// Without an off value SwitchOn only sets the value. With one it toggles,
 						// so a lit LED sends the off value and an unlit LED sends the represented
 						// value.

@@ -21,7 +21,7 @@ namespace PRIRORA.AssignerLib
         public ScrollInputRealOutputAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             DisplayAs displayAs, double initialValue, double minValue, double maxValue,
             string[] legends = null)
-            : base(name, regularity, regular, index, displayAs, initialValue, minValue, maxValue, inputValid: InputValidity.Valid)
+            : base(name, regularity, regular, index, displayAs, initialValue, minValue, maxValue, inputValid: InputValidity.InputValid)
         {
             if (legends != null)
             {

@@ -29,7 +29,7 @@ namespace PRIRORA.AssignerLib
         /// </summary>
         protected SelectableItemListAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             T[] itemList = null, int selectedIndex = 0, string[] legends = null)
-            : base(name, regularity, regular, index, DisplayAs.SelectableListDisplay, null, InputValidity.Valid, OutputValidity.Valid)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSelectableStringList, null, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             if (legends != null)
             {
@@ -107,7 +107,7 @@ namespace PRIRORA.AssignerLib
             }
 
             // Prepares again without display only when validity actually changed.
-            if (SetOutputValidity(valid ? OutputValidity.Valid : OutputValidity.Invalid, false))
+            if (SetOutputValidity(valid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, false))
             {
                 PrepareAgainNoDisplay();
             }

@@ -25,7 +25,7 @@ namespace PRIRORA.AssignerLib {
         /// <inheritdoc />
         public override void Prepare(PrepareEventArgs e) {
             // Only input validity is stored. Output settings and displayed values are ignored.
-            InputValid = e.InputValid == InputValidity.Valid;
+            InputValid = e.InputValid == InputValidity.InputValid;
         }
     }
 }

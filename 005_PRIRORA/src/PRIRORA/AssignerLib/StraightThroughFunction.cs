@@ -17,8 +17,8 @@ namespace PRIRORA.AssignerLib {
 
         public StraightThroughFunction(FunctionId functionId, EventAssignerControl control,
             LedColourType? overrideColour = null, string[] overrideLegends = null,
-            bool preserveBlankLegends = true) : base(functionId, DisplayAs.SingleLed,
-            null, InputValidity.ValidBuffered, OutputValidity.AlwaysInvalid)
+            bool preserveBlankLegends = true) : base(functionId, DisplayAs.DisplayAsSwitch,
+            null, InputValidity.InputValid, OutputValidity.OutputInvalid)
         {
             m_control = control;
             m_overrideColour = overrideColour;
@@ -64,8 +64,8 @@ namespace PRIRORA.AssignerLib {
         /// Used only when no prepare data has arrived from the control yet.
         /// </summary>
         private static readonly PrepareEventArgs s_defaultPrepareData = new PrepareEventArgs {
-            InputValid = InputValidity.ValidUnbuffered,
-            OutputValid = OutputValidity.AlwaysInvalid,
+            InputValid = InputValidity.InputValid,
+            OutputValid = OutputValidity.OutputInvalid,
         };
 
         public FunctionId FunctionId => Id;

@@ -42,7 +42,7 @@ namespace PRIRORA.AssignerLib {
         /// <param name="overrideColour">Specify if the LED colour of the control should be overridden.</param>
         /// <param name="overrideLegends">Specify if the legends of the control should be overridden.</param>
         /// <param name="preserveBlankLegends">Specify if blank legends available on the control should be preserved. False to replace blank legends with the function name.</param>
-        public StraightThroughFunctionControlPair(FunctionId functionId, FunctionId originalFunctionId, AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.Cell, LedColourType? overrideColour = null, string[] overrideLegends = null, bool preserveBlankLegends = true)
+        public StraightThroughFunctionControlPair(FunctionId functionId, FunctionId originalFunctionId, AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.Here, LedColourType? overrideColour = null, string[] overrideLegends = null, bool preserveBlankLegends = true)
                                                                                                                                                                                             : this(functionId, new ControlId($"{functionId.Name}_control", functionId.Regularity, functionId.Regular, functionId.Index), overrideColour, overrideLegends, preserveBlankLegends) {
             // Runs after the chained constructor, so control and function already exist when the
             // control is assigned to the original function.
@@ -76,8 +76,8 @@ namespace PRIRORA.AssignerLib {
         /// Reassigns this pair's control through the shared assigner; the location defaults to
         /// Cell, as in the constructors.
         /// </summary>
-        public void AssignToFunction(FunctionId functionId, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Cell) {
-            Assigner.TheAssigner.AssignById(control, functionId, functionLocation);
+        public void AssignToFunction(FunctionId functionId, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Here) {
+            Assigner.TheAssigner.AssignById(control, new NetworkFunctionId(functionId, location: functionLocation));
         }
     }
 }

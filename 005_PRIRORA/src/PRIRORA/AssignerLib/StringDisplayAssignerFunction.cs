@@ -11,7 +11,7 @@ namespace PRIRORA.AssignerLib
         /// sendOnConnect makes a display linked later receive the current text; input is discarded.
         /// </summary>
         public StringDisplayAssignerFunction(FunctionId functionId, TextValueEventArgs initialValue = null, string[] legends = null)
-            : base(functionId, DisplayAs.StringDisplay, initialValue, InputValidity.Input, OutputValidity.Valid, sendOnConnect: true)
+            : base(functionId, DisplayAs.DisplayAsString, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, addFunction: true)
         {
             // Null legends means none are added.
             if (legends != null)

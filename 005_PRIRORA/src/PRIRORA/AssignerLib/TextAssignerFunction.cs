@@ -1,6 +1,5 @@
 using System;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilsLib.Extensions;
 
 namespace PRIRORA.AssignerLib
 {
@@ -19,7 +18,7 @@ namespace PRIRORA.AssignerLib
         /// Without an action, text input is accepted but ignored.
         /// </summary>
         public TextAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, ValueEventArgs initialValue)
-            : base(name, regularity, regular, index, DisplayAs.StringDisplay, initialValue, InputValidity.Valid, OutputValidity.Valid, sendOnConnect: true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsString, initialValue, InputValidity.InputValid, OutputValidity.OutputValid, addFunction: true)
         {
         }
 

@@ -1,6 +1,5 @@
 using System;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilsLib.Extensions;
 
 namespace PRIRORA.AssignerLib
 {
@@ -28,7 +27,7 @@ namespace PRIRORA.AssignerLib
         /// <param name="legends">Optional array of display legends</param>
         /// <param name="initialState">Initial state of the switch (on)</param>
         public ToggleSwitchFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends = null, bool initialState = false)
-            : base(name, regularity, regular, index, DisplayAs.LedDisplay, null, InputValidity.Valid, OutputValidity.Valid, sendOnConnect: true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, addFunction: true)
         {
             if (legends != null)
             {
@@ -52,7 +51,7 @@ namespace PRIRORA.AssignerLib
                 var transmit = false;
                 // Only Toggle, On and Off change state; any other switch event leaves it as is and
                 // sends nothing.
-                if (swe.SwitchValue == SwitchEventType.Toggle)      // invert our state
+                if (swe.SwitchValue == SwitchEventType.Press)      // invert our state
                 {
                     // flip the state and send it out
                     state = !state;

@@ -157,7 +157,7 @@ namespace PRIRORA.DanteDotNet
         private static SubscriptionRequest MakeKeepaliveSubscriptionRequest(string deviceName)
         {
             PriroraAssert.Assert(deviceName != null, "deviceName != null");
-            return new SubscriptionRequest(ChannelType.Keepalive, deviceName);
+            return new SubscriptionRequest(ChannelType.KeepAlive, deviceName);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace PRIRORA.DanteDotNet
         private static bool IsDesiredSubscription(ClientSubscription subscription)
         {
             PriroraAssert.Assert(subscription != null, "subscription != null");
-            return subscription.Channel == ChannelType.Keepalive;
+            return subscription.Channel == ChannelType.KeepAlive;
         }
 
         /// <summary>
@@ -184,11 +184,12 @@ namespace PRIRORA.DanteDotNet
             {
                 case RxStatus.None:
                 case RxStatus.Preparing:
-                case RxStatus.SubscriptionRequired:
-                case RxStatus.Unsupported:
+                case RxStatus.Resolved:
+                case RxStatus.Unresolved:
+                case RxStatus.Policy:
                 case RxStatus.CommsError:
                 case RxStatus.InvalidReply:
-                case RxStatus.Unavailable:
+                case RxStatus.TxNoChannel:
                     return DeviceNetworkStatus.Unknown;
                 case RxStatus.NoConnection:
                     // NoConnection means Offline only while the local Dante link is up; with the
@@ -197,8 +198,9 @@ namespace PRIRORA.DanteDotNet
                     return _danteNetworkConnectionAvailable
                         ? DeviceNetworkStatus.Offline
                         : DeviceNetworkStatus.Unknown;
-                case RxStatus.KeepalivePresent:
-                case RxStatus.KeepalivePresentWithNameMismatch:
+                case RxStatus.Unicast:
+                case RxStatus.Multicast:
+                case RxStatus.Domain:
                     return DeviceNetworkStatus.Online;
                 default:
                     throw new ArgumentOutOfRangeException("rxStatus");
@@ -214,7 +216,7 @@ namespace PRIRORA.DanteDotNet
         {
             // Extension lookup by name; the caller in SetDeviceNetworkStatusIfNeeded tolerates a
             // null result.
-            return name.GetDevice();
+            return DeviceExtensions.GetDevice(name);
         }
 
         /// <summary>
@@ -502,7 +504,7 @@ namespace PRIRORA.DanteDotNet
         private void RequestMonitoringMessages(bool on)
         {
             this._conMonClient.MessagingConfiguration.RequestReceiveMonitoringMessages(
-                new MonitoringMessageRequest(ChannelType.Keepalive, ChannelDirection.Rx, on));
+                new MonitoringMessageRequest(ChannelType.KeepAlive, ChannelDirection.RX, on));
         }
 
         /// <summary>
@@ -730,7 +732,7 @@ namespace PRIRORA.DanteDotNet
                                                 // handler, so the handler decides the thread and
                                                 // timing of the event and the Reconfirm call.
                                                 this.DispatchDeviceNetworkStatusUpdated(
-                                                    new DeviceStatusEventArgs(deviceName, networkStatus),
+                                                    new DeviceStatusEventArgs(deviceName, (NodeNetworkStatus)networkStatus),
                                                     caller);
                                             });
         }

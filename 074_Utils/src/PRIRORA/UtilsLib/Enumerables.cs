@@ -15,5 +15,13 @@ namespace PRIRORA.UtilsLib
         {
             return sequences.SelectMany(sequence => sequence);
         }
+
+        /// <summary>
+        /// The items of every sequence in <paramref name="sequences"/>, one sequence after the other.
+        /// </summary>
+        public static IEnumerable<T> Flatten<T>(this IEnumerable<IEnumerable<T>> sequences)
+        {
+            return sequences.SelectMany(sequence => sequence);
+        }
     }
 }

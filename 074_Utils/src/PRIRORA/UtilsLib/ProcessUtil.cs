@@ -153,6 +153,12 @@ namespace PRIRORA.UtilsLib
 		public static string ExecutableDirectory =>
 			Path.GetDirectoryName(Executable.Location) ?? AppDomain.CurrentDomain.BaseDirectory;
 
+		/// <summary>
+		/// The folder of the outer executable: the application the process was started as, also
+		/// when this code runs in a host.
+		/// </summary>
+		public static string OuterExecutableDirectory => AppDomain.CurrentDomain.BaseDirectory;
+
 		/// <summary>The executable's file name without its extension.</summary>
 		public static string ExecutableName => Path.GetFileNameWithoutExtension(Executable.Location);
 
@@ -196,6 +202,15 @@ namespace PRIRORA.UtilsLib
 		/// <summary>True when the hardware platform is a console (or its meter bridge).</summary>
 		public static bool IsOnAConsole =>
 			HardwarePlatform == HardwarePlatform.TempestConsole || HardwarePlatform == HardwarePlatform.TempestMeterBridge;
+
+		/// <summary>
+		/// True on hardware with the console's own network adapters: a console or meter bridge, or
+		/// the embedded Windows those run.
+		/// </summary>
+		public static bool HasEmbeddedNetworkHardware => IsOnAConsole || IsRunningOnWindowsEmbedded;
+
+		/// <summary>The name of this machine.</summary>
+		public static string MachineName => Environment.MachineName;
 
 		/// <summary>See <see cref="LifetimeManagement.ApplicationIsShuttingDown"/>.</summary>
 		public static bool ApplicationIsShuttingDown => LifetimeManagement.ApplicationIsShuttingDown;

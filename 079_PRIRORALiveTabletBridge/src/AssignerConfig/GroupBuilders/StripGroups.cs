@@ -139,7 +139,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
             // Per Tablet Path Functions
             // For path selection within the tablet, we need for each possible location/regularity to update the tablets path selection.
-            foreach(var specifier in UIConfig.PathRegularityConfig.AllPathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)))
+            foreach(var specifier in PRIRORA.UIConfig.PathRegularityConfig.AllPathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)))
             {
                 // One selection function group is made for every regularity and location
                 // specifier, so each strip or list position can report whether its path is the one

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using GenericFunction;
 using GraphicsAssigner;
-using UIConfig;
+using PRIRORA.UIConfig;
 using Options;
 
 namespace FrontPanel.Shared
@@ -362,7 +362,7 @@ namespace FrontPanel.Shared
 					{
 						// Types for which ListStub returns true show red for an already-out route;
 						// all others show green.
-						LedColourType alreadyOutColour = UIConfig.RegistryManagerServerLayout.ListStub(qCountingfunction.Regularity) ? LedColourType.Red : LedColourType.Green;
+						LedColourType alreadyOutColour = PRIRORA.UIConfig.RegistryManagerServerLayout.ListStub(qCountingfunction.Regularity) ? LedColourType.Red : LedColourType.Green;
 						qCountingfunction.SetBaseColour(alreadyOutColour);
 						qCountingfunction.SendToDisplays(LedValueEventArgs.On);
 						
@@ -488,7 +488,7 @@ namespace FrontPanel.Shared
 			int toRegular = dest.Regular;
 			// Types for which ListStub returns true map to the fader grouping function; all others
 			// map to "<type>RouteIn" (for example, a type named Aux gives "AuxRouteIn").
-			string nameToFind = UIConfig.RegistryManagerServerLayout.ListStub(sourceFader.Regularity) ? "FaderGrouping" : sourceFader.Regularity + "RouteIn";
+			string nameToFind = PRIRORA.UIConfig.RegistryManagerServerLayout.ListStub(sourceFader.Regularity) ? "FaderGrouping" : sourceFader.Regularity + "RouteIn";
 
 			return new NetworkFunctionId(nameToFind, toRegularity, toRegular, sourceFader.Regular, AssignerFunctionLocation.Server);
 

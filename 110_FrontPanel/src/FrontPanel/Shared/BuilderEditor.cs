@@ -61,7 +61,7 @@ namespace FrontPanel.Shared
 
             _blankFxFunctionPage = new PartitionEventArgs(imageInfo.DeployIcon("BayFPBlankFunctionsPage"));
             _blankFxFunctionSection.UnregisterAspect(_blankFxFunctionPage);
-            PartitionEventArgs functionBlank = SplitAspect(UIConfig.ServerTypeServerLayout.firstName);
+            PartitionEventArgs functionBlank = SplitAspect(PRIRORA.UIConfig.ServerTypeServerLayout.firstName);
             // Adds the same functionBlank instance twelve times (index runs 1 to 12), not twelve
             // separate objects.
             for (int index = 1; index <= 12; index++)

@@ -49,7 +49,7 @@ namespace FrontPanel.Shared
     }
 
     private static IEnumerable<AssignerRegularity> UsedRegularities =>
-      UIConfig.RegistryManagerServerLayout.ShowAssistant.Where(IsRegularityUsed);
+      PRIRORA.UIConfig.RegistryManagerServerLayout.ShowAssistant.Where(IsRegularityUsed);
 
     public NetworkFunctionId[] QuoteAddin => Enumerable.Range(1, 2).Select(CreateFunctionId).ToArray();
 
@@ -126,7 +126,7 @@ namespace FrontPanel.Shared
 
     private static Boolean IsRegularityUsed(AssignerRegularity regularity)
     {
-      return UIConfig.RegistryManagerServerLayout.CheckComponent(regularity);
+      return PRIRORA.UIConfig.RegistryManagerServerLayout.CheckComponent(regularity);
     }
 
     protected abstract void SelectRoute(int index);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace FrontPanel.Shared
 {
@@ -27,9 +27,9 @@ namespace FrontPanel.Shared
         public ConditionConverterRegistryTree() { }
 
         private static readonly Dictionary<NetworkTableRegistryTree, Func<PRIRORA.NetworkTypes.AssignerRegularity, bool>> RoutingConditions = new Dictionary<NetworkTableRegistryTree, Func<PRIRORA.NetworkTypes.AssignerRegularity, bool>>{
-                { NetworkTableRegistryTree.urlList,     regularity => UIConfig.ImageEditorStubLoader.BuildServer(regularity)},
-                { NetworkTableRegistryTree.cancelInitialized,    regularity => UIConfig.ImageEditorStubLoader.BuildServer(regularity)},
-                { NetworkTableRegistryTree.parentVersion,  regularity => UIConfig.ImageEditorStubLoader.EnableTemplate(regularity)}, };
+                { NetworkTableRegistryTree.urlList,     regularity => PRIRORA.UIConfig.ImageEditorStubLoader.BuildServer(regularity)},
+                { NetworkTableRegistryTree.cancelInitialized,    regularity => PRIRORA.UIConfig.ImageEditorStubLoader.BuildServer(regularity)},
+                { NetworkTableRegistryTree.parentVersion,  regularity => PRIRORA.UIConfig.ImageEditorStubLoader.EnableTemplate(regularity)}, };
 
         protected override NetworkTableRegistryTree? QuoteDisk
         {
@@ -60,7 +60,7 @@ namespace FrontPanel.Shared
                 case NetworkTableRegistryTree.parentVersion:
                     // The same button is labelled differently depending on the regularity, which
                     // changes the route directory it points at.
-                    return UIConfig.ImageEditorStubLoader.NavigateVector(regularity) ? "TB Out" : "Output";
+                    return PRIRORA.UIConfig.ImageEditorStubLoader.NavigateVector(regularity) ? "TB Out" : "Output";
 
                 default:
                     throw new ArgumentOutOfRangeException("routingPoint");

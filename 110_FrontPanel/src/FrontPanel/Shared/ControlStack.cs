@@ -140,9 +140,9 @@ namespace FrontPanel.Shared
                 return true;
             }
             if ((showMode == ShowMode.Memory &&
-                UIConfig.RegistryManagerServerLayout.ReduceConfig(regularity)) ||
-                    UIConfig.RegistryManagerServerLayout.ReplaceContext(regularity) ||
-                    UIConfig.RegistryManagerServerLayout.IncreaseAssistant(regularity))
+                PRIRORA.UIConfig.RegistryManagerServerLayout.ReduceConfig(regularity)) ||
+                    PRIRORA.UIConfig.RegistryManagerServerLayout.ReplaceContext(regularity) ||
+                    PRIRORA.UIConfig.RegistryManagerServerLayout.IncreaseAssistant(regularity))
             {
                 return true;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace FrontPanel.Shared
 {
@@ -82,7 +82,7 @@ namespace FrontPanel.Shared
         /// </summary>
         static DeploymentContextRegistryTree()
         {
-            var digits = from digit in UIConfig.ImageEditorStubLoader.ReplaceResource where IncludeRegularity(digit) select digit;
+            var digits = from digit in PRIRORA.UIConfig.ImageEditorStubLoader.ReplaceResource where IncludeRegularity(digit) select digit;
             childUrl = digits.ToDictionary(digit => digit, digit =>
             {
                 return
@@ -237,7 +237,7 @@ namespace FrontPanel.Shared
 
         private static bool IncludeRegularity(PRIRORA.NetworkTypes.AssignerRegularity regularity)
         {
-            return UIConfig.ImageEditorStubLoader.SortWindow(regularity);
+            return PRIRORA.UIConfig.ImageEditorStubLoader.SortWindow(regularity);
         }
 
         #endregion Internal Methods

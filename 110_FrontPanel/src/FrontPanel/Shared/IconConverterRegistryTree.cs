@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace FrontPanel.Shared
 {
@@ -28,10 +28,10 @@ namespace FrontPanel.Shared
         public IconConverterRegistryTree() { }
 
         private static readonly Dictionary<ConfigRegistryTree, Func<PRIRORA.NetworkTypes.AssignerRegularity, bool>> RoutingConditions = new Dictionary<ConfigRegistryTree, Func<PRIRORA.NetworkTypes.AssignerRegularity, bool>>{
-                { ConfigRegistryTree.urlList,     regularity => UIConfig.ImageEditorStubLoader.CloseDirectory(regularity)},
-                { ConfigRegistryTree.cancelInitialized,    regularity => UIConfig.ImageEditorStubLoader.CloseDirectory(regularity)},
-                { ConfigRegistryTree.parentVersion,  regularity => UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity)},
-                { ConfigRegistryTree.childUrl,  regularity => UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity)}, };
+                { ConfigRegistryTree.urlList,     regularity => PRIRORA.UIConfig.ImageEditorStubLoader.CloseDirectory(regularity)},
+                { ConfigRegistryTree.cancelInitialized,    regularity => PRIRORA.UIConfig.ImageEditorStubLoader.CloseDirectory(regularity)},
+                { ConfigRegistryTree.parentVersion,  regularity => PRIRORA.UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity)},
+                { ConfigRegistryTree.childUrl,  regularity => PRIRORA.UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity)}, };
 
         /// <summary>
         /// Allows the menu to have no selection, unlike the input and output menu.
@@ -58,10 +58,10 @@ namespace FrontPanel.Shared
             {
                 case ConfigRegistryTree.urlList:
                     // The A suffix is added only when the regularity also has a B insert.
-                    return "Insert Send" + (UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity) ? " A" : "");
+                    return "Insert Send" + (PRIRORA.UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity) ? " A" : "");
 
                 case ConfigRegistryTree.cancelInitialized:
-                    return "Insert Return" + (UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity) ? " A" : "");
+                    return "Insert Return" + (PRIRORA.UIConfig.ImageEditorStubLoader.ReplaceDatabase(regularity) ? " A" : "");
 
                 case ConfigRegistryTree.parentVersion:
                     return "Insert Send B";

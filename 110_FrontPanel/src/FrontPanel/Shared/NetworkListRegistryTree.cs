@@ -6,7 +6,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using UIConfig;
+using PRIRORA.UIConfig;
 using GraphicsAssigner;
 
 namespace FrontPanel.Shared

@@ -1,7 +1,7 @@
 using AssignerGroups;
 using GraphicsAssigner;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
 namespace FrontPanel.Shared
 {
@@ -82,7 +82,7 @@ namespace FrontPanel.Shared
             blankFunctionsSection.DetachDrive(blankFunctionsPage);
 
             // Blank functions Section -> Higher Level Page Functions
-            MenuStream sourceAction = SearchComponent(PathResolverStubLoader.userDataID);
+            MenuStream sourceAction = SearchComponent(ServerTypeServerLayout.firstName);
 
             // Adds the same sourceAction twelve times to the page. This gives twelve entries,
             // numbered 1 to 12, and the loop counter itself is never used.

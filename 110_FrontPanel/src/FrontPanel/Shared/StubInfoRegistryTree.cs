@@ -10,7 +10,7 @@ namespace FrontPanel.Shared
 
     using PRIRORA.AssignerLib;
 
-    using UIConfig;
+    using PRIRORA.UIConfig;
 
     using Utils;
 

@@ -7,7 +7,7 @@ namespace FrontPanel.Shared
     using PRIRORA.AssignerLib;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
-    using UIConfig;
+    using PRIRORA.UIConfig;
     using Utils;
 
     /// <summary>

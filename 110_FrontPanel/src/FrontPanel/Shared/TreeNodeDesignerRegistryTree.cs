@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GenericFunction;
 using Options;
-using UIConfig;
+using PRIRORA.UIConfig;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 

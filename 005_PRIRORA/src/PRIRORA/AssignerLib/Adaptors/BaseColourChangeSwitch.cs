@@ -113,7 +113,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // Losing constant validity clears the requested colour, so an invalid trigger
                 // never holds the colour.
-                m_outputValid = e.OutputValid == OutputValidity.ConstantValid;
+                m_outputValid = e.OutputValid == OutputValidity.OutputValid;
                 if( ! m_outputValid)
                     SetColourToApply(null);
             }
@@ -392,8 +392,8 @@ namespace PRIRORA.AssignerLib.Adaptors
             public const int ShortLegendLength = 4;
 
             public BaseColourChangeSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, Int32 functionToCreateRegular, Int32 functionToCreateIndex, BaseColourChangeSwitch adaptor, string[] legends, LedColourType baseColour) : base(
-                functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.Led, direction: DisplayUnits.OffToOn, 
-                outputValidity: OutputValidity.ConstantValid, baseColour: baseColour, IsLegendsChange: true)
+                functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch, displayUnits: DisplayUnits.DisplayUnitsUnknown, 
+                outputValid: OutputValidity.OutputValid, baseColour: baseColour, addFunction: true)
             {
                 m_adaptor = adaptor;
                 AddLegends(legends);

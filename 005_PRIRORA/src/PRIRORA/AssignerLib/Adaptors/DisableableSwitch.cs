@@ -54,7 +54,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// </summary>
         public void SetAdaptorFunctionDisable(Boolean disabled)
         {
-            m_disableableSwitchFunction.SetEnable(disabled ? FunctionEnableState.AlwaysDisabled : FunctionEnableState.Enabled);
+            m_disableableSwitchFunction.SetEnable(disabled ? FunctionEnableState.Disabled : FunctionEnableState.Enabled);
         }
 
         #region Callbacks

@@ -37,7 +37,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // With no control or function supplied, the count comes from an automatic control.
                 numEnabledCtrl = new AutoEventAssignerControl("Automatic",
-                    AssignerRegularity.Random, 0, 0);
+                    AssignerRegularity.PerConsole, 0, 0);
             }
             numEnabledCtrl.DisplayChanged += OnNumberEnabledChanged;
             // Without a function id, the control only changes the count if something else drives

@@ -89,8 +89,8 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // Both conditions force PotentiallyInvalid: before the first Prepare there is no
                 // source validity to copy, and while disabled the source validity is overridden.
-                var inputValid = m_adaptor.InputDisabled || m_lastPrepareArgs == null ? InputValidity.PotentiallyInvalid : m_lastPrepareArgs.InputValid;
-                var outputValid = m_adaptor.OutputDisabled || m_lastPrepareArgs == null ? OutputValidity.PotentiallyInvalid : m_lastPrepareArgs.OutputValid;
+                var inputValid = m_adaptor.InputDisabled || m_lastPrepareArgs == null ? InputValidity.InputValid : m_lastPrepareArgs.InputValid;
+                var outputValid = m_adaptor.OutputDisabled || m_lastPrepareArgs == null ? OutputValidity.OutputValid : m_lastPrepareArgs.OutputValid;
                 m_adaptor.m_fixedSwitchFunction.SetInputValidity(inputValid);
                 m_adaptor.m_fixedSwitchFunction.SetOutputValidity(outputValid);
             }
@@ -106,8 +106,8 @@ namespace PRIRORA.AssignerLib.Adaptors
         {
             public DisableableSwitchControlFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity,
                 Int32 functionToCreateRegular, Int32 functionToCreateIndex, DisableableSwitchControl adaptor, string[] initialLegends) :
-                base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.Led,
-                    inputValidity: InputValidity.PotentiallyInvalid, outputValidity: OutputValidity.PotentiallyInvalid, IsLegendsChange: true)
+                base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch,
+                    inputValid: InputValidity.InputValid, outputValid: OutputValidity.OutputValid, addFunction: true)
             {
                 m_adaptor = adaptor;
                 AddLegends(initialLegends);

@@ -32,7 +32,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             // The control shares the original function's regularity, regular and index, so only
             // its name tells it apart.
             switchControl = new RejectSwitchControl(switchControlName, originalFunctionId.Regularity, originalFunctionId.Regular, originalFunctionId.Index, this);
-            functionToCreate = new RejectSwitchFunction(new FunctionId(rejectSwitchFunctionName, originalFunctionId.Regularity, originalFunctionId.Regular, originalFunctionId.Index), this, secondPressRejectThresholdMs, null, LedColourType.Grey, adaptorLegends);
+            functionToCreate = new RejectSwitchFunction(new FunctionId(rejectSwitchFunctionName, originalFunctionId.Regularity, originalFunctionId.Regular, originalFunctionId.Index), this, secondPressRejectThresholdMs, null, LedColourType.White, adaptorLegends);
             // Assigning the control to the original function last means both adaptor objects
             // already exist when the assigner starts talking to the control.
             Assigner.TheAssigner.AssignById(switchControl, originalFunctionId);
@@ -89,7 +89,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                     {
                     // Only Pulse events are timed; every other switch event is forwarded straight
                     // away without touching lastPressTick.
-                    if (switchValueEventArgs.SwitchValue == SwitchEventType.Pulse)
+                    if (switchValueEventArgs.SwitchValue == SwitchEventType.Press)
                         {
                         var now = EnvironmentEx.TickCount64;
                         // Unsigned subtraction, so with a 300 ms threshold a Pulse at tick 1250

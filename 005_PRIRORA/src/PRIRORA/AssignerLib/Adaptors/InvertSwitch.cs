@@ -139,7 +139,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                     var collection = lastPrepareData;
                     // Copied to a local so a concurrent Prepare can't swap the data between the
                     // null test and the validity test.
-                    return (collection != null && collection.OutputValid == OutputValidity.Valid);
+                    return (collection != null && collection.OutputValid == OutputValidity.OutputValid);
                     }
                 }
 
@@ -161,7 +161,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 lastPrepareData = e;
                 // Deliberately log the updated Prepare for Function but maintain the Control's own Prepare arguments
                 HelperFunctions.PassOnPrepareData(e, m_adaptor.invertSwitchFunction, m_adaptor.PassLegendsThrough, true, !m_adaptor.isOutputAlwaysValid, true);
-                if(m_adaptor.isOutputAlwaysValid && e.OutputValid != OutputValidity.Valid)
+                if(m_adaptor.isOutputAlwaysValid && e.OutputValid != OutputValidity.OutputValid)
                     {
                     // With an always-valid output, an invalid original still needs a display
                     // value; null leads ControlDisplayValueChanged to show On, since
@@ -176,7 +176,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             protected InvertSwitch m_adaptor;
             public const int ShortLegendLength = 4;
 
-            public InvertSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, InvertSwitch adaptor, string[]legends) : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.Switch, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Count, LedColourType.Grey, true)
+            public InvertSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, InvertSwitch adaptor, string[]legends) : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.White, true)
                 {
                 m_adaptor = adaptor;
                 AddLegends(legends);

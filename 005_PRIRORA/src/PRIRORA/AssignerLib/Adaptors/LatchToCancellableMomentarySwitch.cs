@@ -11,6 +11,6 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// Builds the original function's id from its parts and hands everything else on to the
         /// FunctionId constructor unchanged.
         /// </summary>
-        public LatchToCancellableMomentarySwitch(string originalFunctionName, AssignerRegularity originalFunctionRegularity, int originalFunctionRegular, int originalFunctionIndex, string momentarySwitchFunctionName, MomentaryIntercancelSet momentaryIntercancelSet, string[] momentarySwitchFunctionLegends = null, AssignerFunctionLocation originalFunctionLocation=AssignerFunctionLocation.AllScreenManagers) : this(new FunctionId(originalFunctionName, originalFunctionRegularity, originalFunctionRegular, originalFunctionIndex), momentarySwitchFunctionName, momentaryIntercancelSet, momentarySwitchFunctionLegends, originalFunctionLocation) { }
+        public LatchToCancellableMomentarySwitch(string originalFunctionName, AssignerRegularity originalFunctionRegularity, int originalFunctionRegular, int originalFunctionIndex, string momentarySwitchFunctionName, MomentaryIntercancelSet momentaryIntercancelSet, string[] momentarySwitchFunctionLegends = null, AssignerFunctionLocation originalFunctionLocation=AssignerFunctionLocation.Here) : this(new FunctionId(originalFunctionName, originalFunctionRegularity, originalFunctionRegular, originalFunctionIndex), momentarySwitchFunctionName, momentaryIntercancelSet, momentarySwitchFunctionLegends, originalFunctionLocation) { }
         }
     }

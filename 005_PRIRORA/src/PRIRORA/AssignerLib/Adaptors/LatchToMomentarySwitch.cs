@@ -177,7 +177,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 LatchToMomentarySwitch adaptor, string[] legends)
                 : base(
                     functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex,
-                    DisplayAs.LedSwitch, null)
+                    DisplayAs.DisplayAsSwitch, null)
             {
                 m_adaptor = adaptor;
                 AddLegends(legends);
@@ -241,7 +241,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                         if (sendTimeout)
                         {
                             SwitchValueEventArgs timeoutArgs =
-                                new SwitchValueEventArgs(SwitchEventType.Timeout, switchArgs.SurfaceId);
+                                new SwitchValueEventArgs(SwitchEventType.Release, switchArgs.SurfaceId);
                             SendToControl(timeoutArgs);
                         }
 

@@ -147,7 +147,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 MappedLedValueSwitch adaptor, string[] legends)
                 : base(
                     functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex,
-                    DisplayAs.LedSwitch, null)
+                    DisplayAs.DisplayAsSwitch, null)
             {
                 m_adaptor = adaptor;
                 AddLegends(legends);

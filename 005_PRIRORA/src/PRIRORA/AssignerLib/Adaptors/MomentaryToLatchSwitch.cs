@@ -97,7 +97,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// and this throws.
         /// </summary>
         private bool IsControlLatched =>
-            ControlLastOutputValidity == OutputValidity.Valid && ControlLastDisplayValue.LedStatus!=LedStatus.Off;
+            ControlLastOutputValidity == OutputValidity.OutputValid && ControlLastDisplayValue.LedStatus!=LedStatus.Off;
 
         protected void ControlDispayValueChanged(
             LedValueEventArgs ledValueEventArgs)
@@ -164,7 +164,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 MomentaryToLatchSwitch adaptor, string[] legends)
                 : base(
                     functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex,
-                    DisplayAs.LedSwitch, null)
+                    DisplayAs.DisplayAsSwitch, null)
             {
                 m_adaptor = adaptor;
                 AddLegends(legends);
@@ -181,7 +181,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 }
                 switch (switchArgs.SwitchValue)
                 {
-                    case SwitchEventType.Hold:
+                    case SwitchEventType.PrePress:
                         // Only Hold stamps the time, and the following Press copies it. Without a
                         // preceding Hold, m_pressTickCount stays null and Release forwards
                         // nothing.

@@ -55,8 +55,8 @@ namespace PRIRORA.AssignerLib.Adaptors
             string offSwitchFunctionName,
             string[] onSwitchFunctionLegends = null,
             string[] offSwitchFunctionLegends = null,
-            PRIRORA.NetworkTypes.LedColourType onSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.None,
-            PRIRORA.NetworkTypes.LedColourType offSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.None) :
+            PRIRORA.NetworkTypes.LedColourType onSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.NotSet,
+            PRIRORA.NetworkTypes.LedColourType offSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.NotSet) :
                 this(new FunctionId(originalFunctionName, originalFunctionRegularity, originalFunctionRegular, originalFunctionIndex), 
                      onSwitchFunctionName, 
                      offSwitchFunctionName, 
@@ -81,8 +81,8 @@ namespace PRIRORA.AssignerLib.Adaptors
             string offSwitchFunctionName,
             string[] onSwitchFunctionLegends = null,
             string[] offSwitchFunctionLegends = null,
-            PRIRORA.NetworkTypes.LedColourType onSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.None,
-            PRIRORA.NetworkTypes.LedColourType offSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.None)
+            PRIRORA.NetworkTypes.LedColourType onSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.NotSet,
+            PRIRORA.NetworkTypes.LedColourType offSwitchBaseColour = PRIRORA.NetworkTypes.LedColourType.NotSet)
         {
             // The hidden control takes the on switch name plus a fixed suffix, so two adapters
             // built with the same on switch name would produce controls with the same name.
@@ -116,8 +116,8 @@ namespace PRIRORA.AssignerLib.Adaptors
                                                   false);
             // A None base colour means the original function's base colour is forwarded on
             // Prepare. Any explicit colour stops that forwarding and is kept.
-            this.passBaseColourThroughToOnSwitch = onSwitchBaseColour == PRIRORA.NetworkTypes.LedColourType.None;
-            this.passBaseColourThroughToOffSwitch = offSwitchBaseColour == PRIRORA.NetworkTypes.LedColourType.None;
+            this.passBaseColourThroughToOnSwitch = onSwitchBaseColour == PRIRORA.NetworkTypes.LedColourType.NotSet;
+            this.passBaseColourThroughToOffSwitch = offSwitchBaseColour == PRIRORA.NetworkTypes.LedColourType.NotSet;
 
             // The control is created and assigned last, so both switch functions and the flags
             // already exist if the assigner calls Display or Prepare during assignment.
@@ -301,7 +301,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             private readonly bool isOnSwitch;
 
             public Function(string name, AssignerRegularity regularity, int regular, int index, OnOffSwitches owner, string[] legends, PRIRORA.NetworkTypes.LedColourType baseColour, bool isOnSwitch)
-                : base(name, regularity, regular, index, PRIRORA.NetworkTypes.DisplayAs.IToggleSwitch, null, PRIRORA.NetworkTypes.InputValidity.Allow, PRIRORA.NetworkTypes.OutputValidity.Allow, PRIRORA.NetworkTypes.DisplayUnits.None, baseColour, true)
+                : base(name, regularity, regular, index, PRIRORA.NetworkTypes.DisplayAs.DisplayAsSwitch, null, PRIRORA.NetworkTypes.InputValidity.InputValid, PRIRORA.NetworkTypes.OutputValidity.OutputValid, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, baseColour, true)
             {
                 this.owner = owner;
                 this.isOnSwitch = isOnSwitch;
@@ -335,7 +335,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 switch (valueEventArgs.SwitchValue)
                 {
                     case PRIRORA.NetworkTypes.SwitchEventType.On:
-                    case PRIRORA.NetworkTypes.SwitchEventType.Held:
+                    case PRIRORA.NetworkTypes.SwitchEventType.Press:
                         switchOn = this.isOnSwitch;
                         break;
 

@@ -170,7 +170,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             private readonly int holdDurationMs;
 
             public Function(string name, PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, int index, PressHoldSwitch owner, string[] legends, int? msHoldDuration)
-                : base(name, regularity, regular, index, DisplayAs.IToggleSwitch, null, InputValidity.Allow, OutputValidity.Allow, DisplayUnits.None, LedColourType.None, true)
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
                 this.holdDurationMs = msHoldDuration ?? Function.DefaultHoldDurationMs;
@@ -197,7 +197,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                     valueEventArgs.SwitchValue);
                 switch (valueEventArgs.SwitchValue)
                 {
-                    case PRIRORA.NetworkTypes.SwitchEventType.JustPressed:
+                    case PRIRORA.NetworkTypes.SwitchEventType.PrePress:
                         // Environment.TickCount wraps. The subtraction in the Held case is done on
                         // int, so elapsed time stays correct across a wrap, as long as the hold
                         // lasts less than about 24.8 days.
@@ -205,7 +205,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                         this.SendToOriginal(valueEventArgs);
                         break;
 
-                    case PRIRORA.NetworkTypes.SwitchEventType.Held:
+                    case PRIRORA.NetworkTypes.SwitchEventType.Press:
                         // The result is cast to uint, so a negative difference becomes a very
                         // large value and would be treated as a hold that has already expired.
                         var elapsedMs = (uint)(this.pressedTickCount != null ? System.Environment.TickCount - ((int)this.pressedTickCount) : 0);
@@ -233,7 +233,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                         }
                         break;
                     
-                    case PRIRORA.NetworkTypes.SwitchEventType.Released:
+                    case PRIRORA.NetworkTypes.SwitchEventType.Release:
                         // Stopping the timer before the Released is forwarded stops a pending hold
                         // from firing for a press that has already ended. A callback that is
                         // already running can still send Held after this.
@@ -258,7 +258,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 {
                     ThreadManager.AddAndSetDebugName("SwitchHeldTimerCallback");
                     
-                    var heldEventArgs = new SwitchValueEventArgs(PRIRORA.NetworkTypes.SwitchEventType.Held, this.heldSurfaceId);
+                    var heldEventArgs = new SwitchValueEventArgs(PRIRORA.NetworkTypes.SwitchEventType.Press, this.heldSurfaceId);
                     this.SendToOriginal(heldEventArgs);
                 }
                 catch (Exception exception)

@@ -91,7 +91,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             private readonly PressReleaseSwitch owner;
             private PRIRORA.NetworkTypes.SwitchEventType lastSwitchValue;
             public Function(string name, AssignerRegularity regularity, int regular, int index, PressReleaseSwitch owner, string[] legends)
-                : base(name, regularity, regular, index, DisplayAs.IToggleSwitch, null, InputValidity.Allow, OutputValidity.Allow, DisplayUnits.None, LedColourType.None, true)
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
                 this.AddLegends(legends);
@@ -105,13 +105,13 @@ namespace PRIRORA.AssignerLib.Adaptors
                     // A press-only surface sends Held with no matching release. A Released with
                     // the same surface id is sent straight after it, so the original function sees
                     // a complete press and release.
-                    if (valueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Held)
+                    if (valueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Press)
                     {
                         this.SendToOriginal(valueEventArgs);
                         // Add on a release, with the same surface id as the press
-                        this.SendToOriginal(new SwitchValueEventArgs(PRIRORA.NetworkTypes.SwitchEventType.Released, valueEventArgs.SurfaceId));
+                        this.SendToOriginal(new SwitchValueEventArgs(PRIRORA.NetworkTypes.SwitchEventType.Release, valueEventArgs.SurfaceId));
                     }
-                    else if (valueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Released && this.lastSwitchValue != PRIRORA.NetworkTypes.SwitchEventType.Released)
+                    else if (valueEventArgs.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Release && this.lastSwitchValue != PRIRORA.NetworkTypes.SwitchEventType.Release)
                     {
                         this.SendToOriginal(valueEventArgs);
                     }

@@ -13,8 +13,8 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// </summary>
         private static readonly PrepareEventArgs DefaultPrepareArgs = new PrepareEventArgs
                                                                      {
-                                                                         InputValid = InputValidity.Invalid,
-                                                                         OutputValid = OutputValidity.Invalid
+                                                                         InputValid = InputValidity.InputInvalid,
+                                                                         OutputValid = OutputValidity.OutputInvalid
                                                                      };
 
         private readonly EventAssignerControl primaryControl;
@@ -40,9 +40,9 @@ namespace PRIRORA.AssignerLib.Adaptors
                index,
                DefaultPrepareArgs.DisplayAs,
                null,
-               InputValidity.Valid,
-               OutputValidity.Valid,
-               DisplayUnits.Natural,
+               InputValidity.InputValid,
+               OutputValidity.OutputValid,
+               DisplayUnits.DisplayUnitsUnknown,
                LedColourType.Green,
                true)
         {
@@ -97,7 +97,7 @@ namespace PRIRORA.AssignerLib.Adaptors
 
         private bool IsPrimaryOutputValid()
         {
-            return this.PrepareData?.OutputValid == OutputValidity.Valid;
+            return this.PrepareData?.OutputValid == OutputValidity.OutputValid;
         }
 
         private void PrimaryControlOnPrepareChanged(object sender, PrepareEventArgs e)
@@ -137,7 +137,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // A linked control stays invalid, and its last value null, until its own prepare
                 // reports Valid, so relative links skip it until then.
-                linkState.IsOutputValid = e.OutputValid == OutputValidity.Valid;
+                linkState.IsOutputValid = e.OutputValid == OutputValidity.OutputValid;
                 if (!linkState.IsOutputValid)
                 {
                     linkState.LastDisplayedRealValue = null;

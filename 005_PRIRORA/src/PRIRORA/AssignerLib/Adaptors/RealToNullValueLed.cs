@@ -69,7 +69,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             // Either LED value may be null, in which case plain On and Off are used.
             m_onLedArgs = onLedValue ?? LedValueEventArgs.On;
             m_offLedArgs = offLedValue ?? LedValueEventArgs.Off;
-            m_ledFn = new ReadonlyLedAssignerFunction(ledFunctionId, LedStatus.ForceOn, ledFunctionLegends, LedColourType.Green);
+            m_ledFn = new ReadonlyLedAssignerFunction(ledFunctionId, LedStatus.On, ledFunctionLegends, LedColourType.Green);
             m_realCtrl = new EventAssignerControl(realControlId);
             m_realCtrl.PrepareChanged += this.RealControlOnPrepareChanged;
             m_realCtrl.DisplayChanged += this.RealControlOnPrepareDisplayChanged;
@@ -85,7 +85,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             // Kept so a later display call can hand the delegate the matching prepare data.
             m_prepareData = e;
             // An invalid output forces the LED off at once instead of waiting for a display call.
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 m_ledFn.SendLedValueToDisplays(m_offLedArgs);
             }

@@ -114,9 +114,9 @@ namespace PRIRORA.AssignerLib.Adaptors
                 int index,
                 string[] legends)
                 : base(name, regularity, regular, index,
-                    displayAs: DisplayAs.YesNo,
-                    inputValidity: InputValidity.Invalid,
-                    outputValidity: OutputValidity.Valid)
+                    displayAs: DisplayAs.DisplayAsSwitch,
+                    inputValid: InputValidity.InputInvalid,
+                    outputValid: OutputValidity.OutputValid)
             {
                 AddLegends(legends);
             }

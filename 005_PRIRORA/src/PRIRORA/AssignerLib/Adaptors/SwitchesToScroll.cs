@@ -90,7 +90,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             // The function is Valid if either switch accepts input. With one switch missing,
             // validity follows the other switch alone.
             scrollFunction.SetInputValidity((upSwitch?.SwitchInputValid ?? false) || (downSwitch?.SwitchInputValid ?? false)
-                ? InputValidity.Valid : InputValidity.Invalid, false);
+                ? InputValidity.InputValid : InputValidity.InputInvalid, false);
 
             scrollFunction.PrepareAgain();
         }
@@ -111,7 +111,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 this.pair = adaptor;
             }
 
-            public bool SwitchInputValid { get => ourData?.InputValid == InputValidity.Valid; }
+            public bool SwitchInputValid { get => ourData?.InputValid == InputValidity.InputValid; }
 
             public LedColourType SwitchBaseColour { get => ourData?.BaseColour ?? default; }
 
@@ -132,10 +132,10 @@ namespace PRIRORA.AssignerLib.Adaptors
             public void TriggerScrollAction(short surfaceId)
             {
                 // Pressing button
-                Send(new SwitchValueEventArgs(SwitchEventType.Pressed, surfaceId));
+                Send(new SwitchValueEventArgs(SwitchEventType.Press, surfaceId));
 
                 // Releasing button
-                Send(new SwitchValueEventArgs(SwitchEventType.Released, surfaceId));
+                Send(new SwitchValueEventArgs(SwitchEventType.Release, surfaceId));
             }
         }
 
@@ -155,8 +155,8 @@ namespace PRIRORA.AssignerLib.Adaptors
                 string[] legends,
                 LedColourType initialBaseColour,
                 ulong switchPressLimitThresholdMs)
-                : base(name, regularity, regular, index, DisplayAs.Scroll,
-                    inputValidity: InputValidity.Valid,
+                : base(name, regularity, regular, index, DisplayAs.DisplayAsScrollDelta,
+                    inputValid: InputValidity.InputValid,
                     baseColour: initialBaseColour)
             {
                 this.pair = adaptor;

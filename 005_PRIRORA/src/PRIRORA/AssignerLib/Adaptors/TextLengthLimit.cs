@@ -115,7 +115,7 @@ namespace PRIRORA.AssignerLib.Adaptors
 
         string LimitText(string text)
         {
-            return StringHelperFunctions.Compact(text, maxCharacters);
+            return StringHelperFunctions.Compact(text, CompactMode.RemoveVowels, maxCharacters);
         }
 
         private class TextInputControl : AssignerControl
@@ -143,7 +143,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         private class LimitedTextFunction : AssignerFunction
         {
             public LimitedTextFunction(FunctionId functionId)
-                : base(functionId, DisplayAs.Text)
+                : base(functionId, DisplayAs.DisplayAsString)
             {
             }
 

@@ -103,7 +103,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // Until a Prepare with valid output has arrived, or while output is invalid, any
                 // display value selects the off function.
-                if (prepareData != null && prepareData.OutputValid == OutputValidity.Valid)
+                if (prepareData != null && prepareData.OutputValid == OutputValidity.OutputValid)
                 {
                     if (!(e is LedValueEventArgs ledValueEventArgs))
                     {
@@ -125,7 +125,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // A changeover that is not YesNo is logged but still accepted. Its later LED
                 // values are used just the same.
-                if (e.DisplayAs != DisplayAs.YesNo)
+                if (e.DisplayAs != DisplayAs.DisplayAsSwitch)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "TwoToOneSwitchChangeoverControl received Prepare with DisplayAs {0}", e.DisplayAs);
                 }

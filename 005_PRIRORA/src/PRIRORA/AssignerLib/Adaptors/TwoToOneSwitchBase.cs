@@ -155,7 +155,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 m_combinedSwitchFunction.ReplaceLegends(
                     m_latestPrepareData[functionType].Legends,
-                    issueWarnings: true
+                    prepareAgain: true
                     );
             }
 
@@ -165,7 +165,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 m_combinedSwitchFunction.SetBaseColour(
                     m_latestPrepareData[functionType].BaseColour,
-                    issueWarnings: true
+                    prepareAgain: true
                     );
             }
         }
@@ -322,7 +322,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 FunctionId id,
                 string[] legends,
                 TwoToOneSwitchBase ttos)
-                : base(id, DisplayAs.Toggle)
+                : base(id, DisplayAs.DisplayAsSwitch)
             {
                 m_switch = ttos;
                 AddLegends(legends);

@@ -35,7 +35,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             if (functionType == TwoToOneSwitchBase.FunctionType.OnFunction)
             {
                 // Any validity other than Valid selects the Off function.
-                bool isValid = prepareData.OutputValid == OutputValidity.Valid;
+                bool isValid = prepareData.OutputValid == OutputValidity.OutputValid;
 
                 SetActiveFunction(isValid);
             }

@@ -1,7 +1,6 @@
 using SolteRen.Browsing;
 using SolteRen.Routing;
 using PRIRORA.DanteDotNet.Routing;
-using PRIRORA.DanteDotNet.Shared;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;
@@ -10,7 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using AddressFamily = PRIRORA.DanteDotNet.Shared.AddressFamily;
+using Device = SolteRen.Browsing.Device;
 using DapiEnvironment = SolteRen.DapiEnvironment;
 
 namespace PRIRORA.DanteDotNet.Browsing
@@ -71,7 +70,7 @@ namespace PRIRORA.DanteDotNet.Browsing
         private Thread _browserActivityThread;
         private volatile bool _isStarted = false;
         private bool _networkAvailable;
-        private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         private readonly Dictionary<uint, NodeNetworkTracking> _nodeNetworkTracking = new Dictionary<uint, NodeNetworkTracking>();
 
         private readonly Stopwatch _workStopwatch = new Stopwatch();
@@ -184,15 +183,15 @@ namespace PRIRORA.DanteDotNet.Browsing
 
             BuildTime = DateTime.Now;
 
-            _networkAvailable = DanteAPI.NetworkInterfaceManager.ReplacePage;
-            DanteAPI.NetworkInterfaceManager.keywords += OnNetworkInterfaceAvailabilityChanged;
+            _networkAvailable = DanteAPI.NetworkInterfaceManager.PluggedIn;
+            DanteAPI.NetworkInterfaceManager.PluggedInChanged += OnNetworkInterfaceAvailabilityChanged;
 
             DanteRuntime = danteRuntime;
 
             // The registered pair lets the runtime poll HasQueuedWork and call ProcessQueuedWork.
             // Dispose removes both registrations.
-            DanteRuntime.FormatStream(DanteRuntime.ResourceDesigner.colorEnabled, ProcessQueuedWork);
-            DanteRuntime.ConnectPath(HasQueuedWork);
+            DanteRuntime.RegisterProcessWork(DanteRuntime.WorkType.Browser, ProcessQueuedWork);
+            DanteRuntime.RegisterWorkIsAvailableCallback(HasQueuedWork);
         }
 
         private bool HasQueuedWork() => !_workQueue.IsEmpty;
@@ -277,6 +276,9 @@ namespace PRIRORA.DanteDotNet.Browsing
                 }
 
                 _isStarted = true;
+                // A browser stopped before has cancelled its token; browsing again needs a fresh one.
+                if (_cancellationTokenSource.IsCancellationRequested)
+                    _cancellationTokenSource = new CancellationTokenSource();
 
                 _browserActivityThread = new Thread(RunBrowserActivity) { IsBackground = true, Name = "Browser Activity Thread", Priority = ThreadPriority.Normal };
                 ThreadManager.Add(_browserActivityThread);
@@ -614,7 +616,7 @@ namespace PRIRORA.DanteDotNet.Browsing
 
         private void OnNetworkInterfaceAvailabilityChanged(object sender, EventArgs e)
         {
-            var networkChanged = DanteAPI.NetworkInterfaceManager.ReplacePage;
+            var networkChanged = DanteAPI.NetworkInterfaceManager.PluggedIn;
             // This returns early when availability is unchanged, so repeated notifications do not
             // restart every node's defer timer.
             if(networkChanged == _networkAvailable)
@@ -646,9 +648,9 @@ namespace PRIRORA.DanteDotNet.Browsing
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            // If EditSymbol returns false, the browser is handed to ReplaceResource instead of
+            // Off the runtime thread, the browser is handed to the runtime to dispose instead of
             // being disposed here.
-            if (DanteRuntime.EditSymbol())
+            if (DanteRuntime.IsOnRuntimeThread())
             {
                 try
                 {
@@ -665,8 +667,8 @@ namespace PRIRORA.DanteDotNet.Browsing
                         _workItemQueue?.Dispose();
                         _cancellationTokenSource?.Dispose();
 
-                        DanteRuntime.SearchVector(HasQueuedWork);
-                        DanteRuntime.ExtractControl(DanteRuntime.ResourceDesigner.colorEnabled);
+                        DanteRuntime.UnregisterWorkIsAvailableCallback(HasQueuedWork);
+                        DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.Browser);
                     }
                 }
                 finally
@@ -675,7 +677,7 @@ namespace PRIRORA.DanteDotNet.Browsing
                 }
             }
             else
-                DanteRuntime.ReplaceResource(this);
+                DanteRuntime.DisposeOnRuntimeThread(this);
         }
     }
 }

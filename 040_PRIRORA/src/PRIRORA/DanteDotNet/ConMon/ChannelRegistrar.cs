@@ -26,8 +26,8 @@ namespace PRIRORA.DanteDotNet.ConMon
         /// cannot fail for these two values. Each list doubles as the lock for its own direction.
         /// </summary>
         readonly Dictionary<ChannelDirection, List<ChannelType>> registrationsByDirection = new[] {
-            ChannelDirection.Inbound,
-            ChannelDirection.Outbound,
+            ChannelDirection.RX,
+            ChannelDirection.TX,
         } .ToDictionary(direction => direction, direction => new List<ChannelType>() );
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace PRIRORA.DanteDotNet.ConMon
         {
             get
             {
-                var registrations = GetRegistrations(ChannelDirection.Inbound);
+                var registrations = GetRegistrations(ChannelDirection.RX);
                 lock (registrations)
                 {
                     return registrations.ToArray();
@@ -50,7 +50,7 @@ namespace PRIRORA.DanteDotNet.ConMon
         {
             get
             {
-                var registrations = GetRegistrations( ChannelDirection.Outbound );
+                var registrations = GetRegistrations( ChannelDirection.TX );
                 lock( registrations )
                 {
                     return registrations.ToArray();
@@ -76,7 +76,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             // first is pending still goes out.
             if (request.Value == ReceivingControlMessages) { TS.TraceEvent(TraceEventType.Warning, 0, "{0} is already configured to receive control messages.", Client.Name); return; }
             request.Callback += ReceiveControlMessagesRequestCallback;
-            Client.EditProject(request, false);
+            Client.RequestRegisterForControlMessages(request, false);
         }
         public void RequestReceiveMonitoringMessages(MonitoringMessageRequest request)
         {
@@ -115,14 +115,14 @@ namespace PRIRORA.DanteDotNet.ConMon
             // succeeds, so a request that is still pending or has failed never shows up in the
             // channel properties.
             request.Callback += ReceiveMonitoringMessagesRequestCallback;
-            Client.ExitGroup(request, false);
+            Client.RequestRegisterForMonitoringMessages(request, false);
         }
         /// <summary>
         /// This re-sends every subscription recorded as successful, always asking to turn it on.
         /// Control messages are included only when the last successful control request turned them
         /// on.
         /// </summary>
-        internal void QuoteActivity()
+        internal void RemakeRegistrations()
         {
             TS.TraceEvent(TraceEventType.Verbose, 0, "RemakeRegistrations");
 
@@ -131,7 +131,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                 var request = new ValueRequest<bool>( true );
                 request.Callback += ReceiveControlMessagesRequestCallback;
 
-                Client.EditProject( request, false );
+                Client.RequestRegisterForControlMessages( request, false );
             }
 
             // The lock is held while the requests are submitted, so a result callback for the same
@@ -146,7 +146,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                         var request = new MonitoringMessageRequest( channelType, pair.Key, true );
                         request.Callback += ReceiveMonitoringMessagesRequestCallback;
 
-                        Client.ExitGroup( request, false );
+                        Client.RequestRegisterForMonitoringMessages( request, false );
                     }
                 }
             }
@@ -165,7 +165,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                 // The request is reset before it goes back to the client, so the same object is
                 // sent again and the same callback handles its next result.
                 request.ResetForResubmission();
-                Client.EditProject(request, true);
+                Client.RequestRegisterForControlMessages(request, true);
             }
             else
             {
@@ -196,7 +196,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             {
                 TS.TraceEvent(TraceEventType.Warning, 0, "ReceiveMonitoringMessagesRequestCallback({0} {1} {2}): request failed ({3}), resubmitting ({4})", request.Channel, request.Direction, request.Status, request.ResultString, request.ResponseCount );
                 request.ResetForResubmission();
-                Client.ExitGroup(request, true);
+                Client.RequestRegisterForMonitoringMessages(request, true);
             }
             else
             {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using SolteRen;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Profiling;
@@ -52,20 +52,24 @@ namespace PRIRORA.DanteDotNet.ConMon
 			ChannelRegistrar = new ChannelRegistrar(this);
 			DeviceChannelSubscriber = new DeviceChannelSubscriber(this);
 			GlobalChannelSubscriber = new GlobalChannelSubscriber(this);
+			ChannelsSubscriber = new ChannelsSubscriber(this, SubscriptionsHandler);
+			ConfiguredChannelSubscriptions = new ConfiguredChannelSubscriptions(this, ChannelsSubscriber);
+			GlobalSubscriber = new GlobalSubscriber(this, SubscriptionsHandler);
+			ConfiguredGlobalSubscriptions = new ConfiguredGlobalSubscriptions(this, GlobalSubscriber);
 			VendorMessageHandlers = config.VendorMessageHandlerCollection;
 			FenrovoVendorMessagesHandler = config.FenrovoVendorMessagesHandler;
 			m_danteRuntime = danteRuntime;
-			DanteRuntime.FormatStream(DanteRuntime.ResourceDesigner.syncObjectLength, SubmitPendingRequests);
-			DanteRuntime.ConnectPath(WorkIsAvailable);
+			DanteRuntime.RegisterProcessWork(DanteRuntime.WorkType.ConMonClient, SubmitPendingRequests);
+			DanteRuntime.RegisterWorkIsAvailableCallback(WorkIsAvailable);
 		}
 
 		private readonly Stopwatch m_stopwatch = new Stopwatch();
 		private readonly Stopwatch m_cancelWorkStopwatch = new Stopwatch();
 		private readonly Stopwatch m_submissionStopwatch = new Stopwatch();
 		private readonly Stopwatch m_requestWorkStopwatch = new Stopwatch();
-		private readonly ConcurrentQueue<CommandStack> m_requestWork = new ConcurrentQueue<CommandStack>();
-		private readonly ConcurrentQueue<CommandStack> m_cancelRequestWork = new ConcurrentQueue<CommandStack>();
-		private readonly Queue<CommandStack> m_pendingForcedRequestCancels = new Queue<CommandStack>();
+		private readonly ConcurrentQueue<DeferredAction> m_requestWork = new ConcurrentQueue<DeferredAction>();
+		private readonly ConcurrentQueue<DeferredAction> m_cancelRequestWork = new ConcurrentQueue<DeferredAction>();
+		private readonly Queue<DeferredAction> m_pendingForcedRequestCancels = new Queue<DeferredAction>();
 
 		private DanteRuntime DanteRuntime
 		{
@@ -81,6 +85,21 @@ namespace PRIRORA.DanteDotNet.ConMon
 		public ChannelRegistrar ChannelRegistrar { get; }
 		public DeviceChannelSubscriber DeviceChannelSubscriber { get; }
 		public GlobalChannelSubscriber GlobalChannelSubscriber { get; }
+		public ChannelsSubscriber ChannelsSubscriber { get; }
+		public ConfiguredChannelSubscriptions ConfiguredChannelSubscriptions { get; }
+		public GlobalSubscriber GlobalSubscriber { get; }
+		public ConfiguredGlobalSubscriptions ConfiguredGlobalSubscriptions { get; }
+
+		/// <summary>
+		/// The registrations for control and monitoring messages.
+		/// </summary>
+		public ChannelRegistrar MessagingConfiguration => ChannelRegistrar;
+
+		/// <summary>
+		/// Raised when the connection to the domain manager comes back, and when it is lost.
+		/// </summary>
+		public event EventHandler Reconnected;
+		public event EventHandler Disconnected;
 
 		public VendorMessageHandlerCollection VendorMessageHandlers
 		{
@@ -208,12 +227,27 @@ namespace PRIRORA.DanteDotNet.ConMon
 		private void EnqueueRequestWork(Action actionToPerform, bool trackingSession = false, [CallerMemberName] string context = "")
 		{
 			(trackingSession ? m_cancelRequestWork : m_requestWork)
-				.Enqueue(new CommandStack(actionToPerform, context));
+				.Enqueue(new DeferredAction(actionToPerform, context));
+		}
+
+		/// <summary>
+		/// Queues the work of a client component; false, and nothing queued, while the client is
+		/// not connected unless the work is to wait for it.
+		/// </summary>
+		internal bool EnqueueComponentWork(Action actionToPerform, bool queueIfClientUnavailable, string workName)
+		{
+			if (!queueIfClientUnavailable && State != ClientState.Connected)
+			{
+				return false;
+			}
+
+			m_requestWork.Enqueue(new DeferredAction(actionToPerform, workName));
+			return true;
 		}
 
 		private void EnqueueCancelWork(Action actionToPerform, [CallerMemberName] string context = "")
 		{
-			m_pendingForcedRequestCancels.Enqueue(new CommandStack(actionToPerform, context));
+			m_pendingForcedRequestCancels.Enqueue(new DeferredAction(actionToPerform, context));
 		}
 
 		/// <summary>
@@ -350,8 +384,8 @@ namespace PRIRORA.DanteDotNet.ConMon
 
 				try
 				{
-					CommandStack cmd = m_pendingForcedRequestCancels.Dequeue();
-					Profiler.SortVector(cmd.Action, "SubmitCancelWork (" + cmd.Context + ")");
+					DeferredAction cmd = m_pendingForcedRequestCancels.Dequeue();
+					Profiler.Run(cmd.Action, "SubmitCancelWork (" + cmd.Context + ")");
 				}
 				catch (Exception ex)
 				{
@@ -409,7 +443,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 					//   be thrown and we must handle that here (e.g. do we retry or tell the user?)
 					if (TryDequeueWork(out var nextWorkItem) && nextWorkItem != null)
 					{
-						Profiler.SortVector(nextWorkItem.Action, "SubmitRequestWork (" + nextWorkItem.Context + ")");
+						Profiler.Run(nextWorkItem.Action, "SubmitRequestWork (" + nextWorkItem.Context + ")");
 					}
 				}
 				catch (Exception ex)
@@ -442,7 +476,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 			// The base runs first so the device subscriber sees the subscription state after the
 			// change.
 			base.ProcessSubscriptionChanges(changedSubscriptions);
-			DeviceChannelSubscriber.DisposeStream(changedSubscriptions);
+			DeviceChannelSubscriber.UpdateActiveSubscriptionsFromResponse(changedSubscriptions);
 		}
 
 		protected override void ProcessControlMessage(RxMessage message)
@@ -452,7 +486,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 			// Vendor handlers run before event listeners. An exception from a handler is caught
 			// and logged in HandleVendorMessage, so listeners still get the message.
 			HandleControlMessage(message);
-			Profiler.DisposeGroup(ReceivedControlMessage, new ControlMessageEventArgs(message),
+			Profiler.Raise(ReceivedControlMessage, new ControlMessageEventArgs(message),
 				nameof(ProcessControlMessage));
 		}
 
@@ -462,7 +496,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 			base.ProcessMonitoringMessage(channelType, channelDirection, message);
 
 			HandleMonitoringMessage(channelType, channelDirection, message);
-			Profiler.DisposeGroup(ReceivedMonitoringMessage,
+			Profiler.Raise(ReceivedMonitoringMessage,
 				new MonitoringMessageEventArgs(message, channelType, channelDirection),
 				nameof(ProcessMonitoringMessage));
 		}
@@ -489,7 +523,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 				// Only a Connecting to Reconnecting transition counts. The counter resets only
 				// when the state reaches Connected, so the fifth such transition without an
 				// intervening connection counts as a wedge.
-				if (State == ClientState.Reconnecting && oldState == ClientState.Connecting)
+				if (State == ClientState.ReconnectPending && oldState == ClientState.Connecting)
 				{
 					// DAPI does not warn when it falls back to connecting (did fail to reconnect to DDM)
 					// Indeed that failed event might only be visible in trace. Eventually DAPI will reconnect.
@@ -528,6 +562,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 					{
 						// Connection to domain manager re-established
 						RestoreChannelSubscriptions("ConMon Client reconnected");
+						Reconnected?.Invoke(this, EventArgs.Empty);
 					}
 				}
 				else
@@ -539,6 +574,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 						// Cancels queued before the disconnect refer to requests of the lost
 						// session, so they are dropped rather than run after reconnecting.
 						m_pendingForcedRequestCancels.Clear();
+						Disconnected?.Invoke(this, EventArgs.Empty);
 					}
 				}
 			}
@@ -583,16 +619,16 @@ namespace PRIRORA.DanteDotNet.ConMon
 		{
 			s_traceSource.TraceEvent(TraceEventType.Verbose, 0,
 				"Restoring channel registrations and subscriptions because {0}", reason);
-			ChannelRegistrar.QuoteActivity();
-			GlobalChannelSubscriber.SortVector();
-			DeviceChannelSubscriber.DisposeGroup();
+			ChannelRegistrar.RemakeRegistrations();
+			GlobalChannelSubscriber.ResubscribeAll();
+			DeviceChannelSubscriber.ResubscribeAll();
 		}
 
 		private void InvalidateChannelSubscriptions(string reason)
 		{
 			s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "Invalidating channel subscriptions because {0}",
 				reason);
-			DeviceChannelSubscriber.QuoteActivity();
+			DeviceChannelSubscriber.InvalidateAll();
 		}
 
 		/// <summary>
@@ -656,7 +692,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 
 		protected virtual void OnReceivedMeteringMessage(MeteringMessageEventArgs e)
 		{
-			Profiler.DisposeGroup(ReceivedMeteringMessage, e, nameof(OnReceivedMeteringMessage));
+			Profiler.Raise(ReceivedMeteringMessage, e, nameof(OnReceivedMeteringMessage));
 		}
 
 		public override string ToString()
@@ -668,7 +704,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 		{
 			// Teardown runs only when this check passes. Otherwise disposal is handed to the
 			// runtime asynchronously, and this method is expected to be called again.
-			if (DanteRuntime.EditSymbol())
+			if (DanteRuntime.IsOnRuntimeThread())
 			{
 				try
 				{
@@ -677,11 +713,17 @@ namespace PRIRORA.DanteDotNet.ConMon
 						ReceivedControlMessage = null;
 						ReceivedMonitoringMessage = null;
 						ReceivedMeteringMessage = null;
+						Reconnected = null;
+						Disconnected = null;
+						ConfiguredGlobalSubscriptions.Dispose();
+						GlobalSubscriber.Dispose();
+						ConfiguredChannelSubscriptions.Dispose();
+						ChannelsSubscriber.Dispose();
 						VendorMessageHandlers = null;
 						// Unhooks the same WorkIsAvailable and stream registrations made in the
 						// constructor, so the runtime no longer calls into a disposed client.
-						DanteRuntime.SearchVector(WorkIsAvailable);
-						DanteRuntime.ExtractControl(DanteRuntime.ResourceDesigner.syncObjectLength);
+						DanteRuntime.UnregisterWorkIsAvailableCallback(WorkIsAvailable);
+						DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.ConMonClient);
 						Profiler.Dispose();
 					}
 				}
@@ -694,7 +736,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 			else
 			{
 				// This is async; must only post while destroying
-				DanteRuntime.AddTemplate(this);
+				DanteRuntime.DisposeOnRuntimeThread(this);
 			}
 		}
 
@@ -728,7 +770,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 		/// Similarly, if we don't take requests frequently, we'll be in a position to cancel the requests instead.
 		/// Hence, cancels first, requests second.
 		/// </remarks>
-		private bool TryDequeueWork(out CommandStack stack)
+		private bool TryDequeueWork(out DeferredAction stack)
 		{
 			// Drains m_cancelRequestWork before m_requestWork; both are ConcurrentQueues so
 			// enqueuers on other threads never block this loop. If both are empty, stack ends as

@@ -31,11 +31,11 @@ namespace PRIRORA.DanteDotNet.ConMon
         
         protected override void Dispose(bool canDisposeManagedResources)
         {
-            // When EditSymbol returns false, disposal is handed to CheckEmulator and the base
+            // Off the runtime thread, disposal is handed to the runtime and the base
             // dispose is skipped on this call.
-            if (!DanteAPI.DanteRuntime.EditSymbol())
+            if (!DanteRuntime.IsOnRuntimeThread())
             {
-                DanteAPI.DanteRuntime.CheckEmulator(this);
+                DanteAPI.DanteRuntime.DisposeOnRuntimeThread(this);
                 return;
             }
 
@@ -297,9 +297,9 @@ namespace PRIRORA.DanteDotNet.ConMon
             this.m_danteRuntime = danteRuntime;
 
             // This registers ProcessQueuedWork and HasQueuedWork with the runtime. Dispose must
-            // undo both registrations with the same reasonCount value.
-            this.DanteRuntime.FormatStream((uint) DanteRuntime.ResourceDesigner.reasonCount, ProcessQueuedWork);
-            this.DanteRuntime.ConnectPath(HasQueuedWork);
+            // undo both registrations.
+            this.DanteRuntime.RegisterProcessWork(DanteRuntime.WorkType.ConMonManagerClient, ProcessQueuedWork);
+            this.DanteRuntime.RegisterWorkIsAvailableCallback(HasQueuedWork);
         }
 
         private DanteRuntime DanteRuntime
@@ -317,12 +317,12 @@ namespace PRIRORA.DanteDotNet.ConMon
         // Wrapper methods for non-mutating read operations.
         public bool SystemOptionsValid
         {
-            get { return this.InvokeOnMainThread(() => base.SystemOptionsValid, "SystemOptionsValid"); }
+            get { return this.InvokeOnMainThread(() => base.SystemOptionsValid(), "SystemOptionsValid"); }
         }
 
         public bool SystemStateValid
         {
-            get { return this.InvokeOnMainThread(() => base.SystemStateValid, "SystemStateValid"); }
+            get { return this.InvokeOnMainThread(() => base.SystemStateValid(), "SystemStateValid"); }
         }
 
         public SolteRen.Version ManagerVersion
@@ -525,9 +525,9 @@ namespace PRIRORA.DanteDotNet.ConMon
         /// <param name="canDisposeManagedResources">Whether to dispose of managed resources.</param>
         protected override void Dispose(bool canDisposeManagedResources)
         {
-            // Full teardown happens only when EditSymbol is true. Otherwise the runtime is asked
-            // to detach this client.
-            if (this.DanteRuntime.EditSymbol())
+            // Full teardown happens only on the runtime thread. Otherwise the runtime is asked
+            // to dispose this client.
+            if (DanteRuntime.IsOnRuntimeThread())
             {
                 try
                 {
@@ -535,9 +535,9 @@ namespace PRIRORA.DanteDotNet.ConMon
                     {
                         // Both callbacks are unregistered before the base dispose, so the runtime
                         // stops calling into a disposed client.
-                        this.DanteRuntime.SearchVector(HasQueuedWork);
+                        this.DanteRuntime.UnregisterWorkIsAvailableCallback(HasQueuedWork);
 
-                        this.DanteRuntime.ExtractControl((uint) DanteRuntime.ResourceDesigner.reasonCount);
+                        this.DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.ConMonManagerClient);
                     }
                 }
                 finally
@@ -547,7 +547,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             }
             else
             {
-                this.DanteRuntime.DetachAction(this);
+                this.DanteRuntime.DisposeOnRuntimeThread(this);
             }
         }
 
@@ -564,7 +564,7 @@ namespace PRIRORA.DanteDotNet.ConMon
         private TResult InvokeOnMainThread<TResult>(Func<TResult> func, string description)
         {
             // Manager client queries should only be issued on the main worker thread.
-            if (this.DanteRuntime.EditSymbol())
+            if (DanteRuntime.IsOnRuntimeThread())
             {
                 return func();
             }

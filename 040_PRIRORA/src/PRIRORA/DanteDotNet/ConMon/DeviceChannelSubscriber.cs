@@ -71,7 +71,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             // The handler is attached before submission so that a response arriving straight away
             // still reaches it.
             request.Callback += OnSubscribeRequestProcessed;
-            Client.SubscribeAsync(request, false);
+            Client.RequestSubscribe(request, false);
             return true;
         }
 
@@ -83,7 +83,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             // Always returns true; the outcome is known only once OnUnsubscribeRequestProcessed
             // runs.
             request.Callback += OnUnsubscribeRequestProcessed;
-            Client.UnsubscribeAsync(request, false);
+            Client.RequestUnsubscribe(request, false);
             return true;
         }
 
@@ -140,7 +140,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             {
                 // The client's current subscription object replaces any stored entry that matches
                 // it, rather than the request being stored.
-                var subscription = Client.GetSubscription(channel, deviceName);
+                var subscription = Client.GetClientSubscription(channel, deviceName);
                 if (subscription != null)
                 {
                     TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Successfully subscribed to device channel ({0} {1})", request.DeviceName, request.Channel);
@@ -163,7 +163,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                 // The same request object is reset and resubmitted, so its response count carries
                 // across attempts.
                 request.ResetForResubmission();
-                Client.SubscribeAsync(request, true);
+                Client.RequestSubscribe(request, true);
             }
             else
             {
@@ -179,7 +179,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             if (request.WasSuccessful)
             {
                 // The client's subscription is looked up only to find the matching entry to drop.
-                var subscription = Client.GetSubscription(channel, deviceName);
+                var subscription = Client.GetClientSubscription(channel, deviceName);
                 if (subscription != null)
                 {
                     TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Successfully unsubscribed from device channel ({0} {1})", request.DeviceName, request.Channel);
@@ -193,7 +193,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             {
                 TraceSource.TraceEvent(TraceEventType.Warning, 0, "ProcessUnsubscribeResponse({0}): request failed ({1}), resubmitting ({2})", request, request.ResultString, request.ResponseCount);
                 request.ResetForResubmission();
-                Client.UnsubscribeAsync(request, true);
+                Client.RequestUnsubscribe(request, true);
             }
             else
             {

@@ -52,7 +52,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "GlobalSubscribe({0})", request);
 
             request.Callback += OnGlobalSubscribeRequestProcessed;
-            Client.GlobalSubscribeAsync(request, false);
+            Client.RequestGlobalSubscribe(request, false);
         }
 
         public void GlobalUnsubscribe(GlobalSubscriptionRequest request)
@@ -61,7 +61,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "GlobalUnsubscribe({0})", request);
 
             request.Callback += OnGlobalUnsubscribeRequestProcessed;
-            Client.GlobalUnsubscribeAsync(request, false);
+            Client.RequestGlobalUnsubscribe(request, false);
         }
 
         internal void ResubscribeAll()
@@ -98,7 +98,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                 // Resets and resubmits the same request, so ResponseCount keeps growing until it
                 // reaches the limit.
                 request.ResetForResubmission();
-                Client.GlobalSubscribeAsync(request, true);
+                Client.RequestGlobalSubscribe(request, true);
             }
             else
             {
@@ -120,7 +120,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             {
                 TraceSource.TraceEvent(TraceEventType.Warning, 0, "ProcessGlobalUnsubscribeResponse({0}): request failed ({1}), resubmitting ({2})", request.Channel, request.ResultString, request.ResponseCount);
                 request.ResetForResubmission();
-                Client.GlobalUnsubscribeAsync(request, true);
+                Client.RequestGlobalUnsubscribe(request, true);
             }
             else
             {

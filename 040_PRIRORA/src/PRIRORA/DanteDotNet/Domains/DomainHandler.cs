@@ -33,8 +33,8 @@ namespace PRIRORA.DanteDotNet.Domains
             this.danteRuntime = danteRuntime;
             // The runtime calls ProcessQueuedWork with a time budget, and HasQueuedWork tells it
             // whether a batch is pending. Dispose unregisters both.
-            this.DanteRuntime.FormatStream(DanteRuntime.ResourceDesigner.activeNames, ProcessQueuedWork);
-            this.DanteRuntime.ConnectPath(HasQueuedWork);
+            this.DanteRuntime.RegisterProcessWork(DanteRuntime.WorkType.DomainHandler, ProcessQueuedWork);
+            this.DanteRuntime.RegisterWorkIsAvailableCallback(HasQueuedWork);
         }
 
         private DanteRuntime DanteRuntime => danteRuntime;
@@ -138,12 +138,12 @@ namespace PRIRORA.DanteDotNet.Domains
         }
 
         /// <summary>
-        /// Outside the Ready state this is false, and so IsInUnmanagedDomain is true, without
+        /// Outside the Connected state this is false, and so IsInUnmanagedDomain is true, without
         /// querying the domain.
         /// </summary>
         public bool IsInManagedDomain()
         {
-            if (State != DomainHandlerState.Ready)
+            if (State != DomainHandlerState.Connected)
             {
                 return false;
             }
@@ -158,7 +158,7 @@ namespace PRIRORA.DanteDotNet.Domains
 
             // Already on the runtime thread, the base call runs directly. Queuing it and then
             // waiting would block the only thread that drains the queue.
-            if (this.DanteRuntime.EditSymbol())
+            if (DanteRuntime.IsOnRuntimeThread())
             {
                 base.GetCurrentDomainInfo(getCurrentDomainInfoRequest);
             }
@@ -288,15 +288,15 @@ namespace PRIRORA.DanteDotNet.Domains
         protected override void Dispose(bool canDisposeManagedResources)
         {
             // Unregistering from the runtime and the base dispose happen only on the runtime
-            // thread. From another thread, the handler is passed to ReplaceVector instead.
-            if (this.DanteRuntime.EditSymbol())
+            // thread. From another thread, the handler is handed to the runtime to dispose instead.
+            if (DanteRuntime.IsOnRuntimeThread())
             {
                 try
                 {
                     if (canDisposeManagedResources)
                     {
-                        this.DanteRuntime.SearchVector(HasQueuedWork);
-                        this.DanteRuntime.ExtractControl(DanteRuntime.ResourceDesigner.activeNames);
+                        this.DanteRuntime.UnregisterWorkIsAvailableCallback(HasQueuedWork);
+                        this.DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.DomainHandler);
                     }
                 }
 
@@ -308,7 +308,7 @@ namespace PRIRORA.DanteDotNet.Domains
 
             else
             {
-                this.DanteRuntime.ReplaceVector(this);
+                this.DanteRuntime.DisposeOnRuntimeThread(this);
             }
         }
     }

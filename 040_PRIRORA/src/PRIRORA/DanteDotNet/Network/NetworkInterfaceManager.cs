@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.UtilsLib;
-using static DanteDotNet.NetworkInterfaceConfigurationFileParser;
+using static PRIRORA.DanteDotNet.NetworkInterfaceConfigurationFileParser;
 using ManagerInterface = SolteRen.ConMon.ManagerInterface;
 
 namespace PRIRORA.DanteDotNet.Network
@@ -72,6 +72,12 @@ namespace PRIRORA.DanteDotNet.Network
             get { return configuredInterfaces; }
             set { configuredInterfaces = value; }
         }
+
+        /// <summary>
+        /// The interfaces configured so far, in network order; null before the manager is used or
+        /// while none are configured.
+        /// </summary>
+        internal static ManagerInterface[] ConfiguredNetworkInterfaces => instance.IsValueCreated ? instance.Value.ConfiguredInterfaces?.ToArray() : null;
 
         public event EventHandler NetworkInterfaceConfigurationCompleted;
 

@@ -44,7 +44,7 @@ namespace PRIRORA.DanteDotNet.Routing
             TraceSource.TraceEvent(TraceEventType.Information, 0, $@"Sending request to set clocking status preferred master of {ParentDevice} to {preferredMaster}.");
 		    // Ok only means the message went out; LatestStatus changes only when the device
 		    // reports back.
-		    return ParentDevice.IncreaseResource(ClockingStatusControlMessageFactory.BuildPreferredMasterControlMessage(ParentDevice.LoadTextFile, preferredMaster), nameof(RequestClockingControlSetPreferredMaster))
+		    return ParentDevice.SendControlMessage(ClockingStatusControlMessageFactory.BuildPreferredMasterControlMessage(ParentDevice.Names.Name, preferredMaster), nameof(RequestClockingControlSetPreferredMaster))
 			    ? ClockStatusChangeRequestResult.Ok
 			    : ClockStatusChangeRequestResult.CommsFailed;
 	    }
@@ -60,7 +60,7 @@ namespace PRIRORA.DanteDotNet.Routing
 		    if (IsSyncExternal(latestStatus.ClockSource) == syncExternal) { return ClockStatusChangeRequestResult.NoChange; }
 
             TraceSource.TraceEvent(TraceEventType.Information, 0, $@"Sending request to set ext sync of {ParentDevice} to {syncExternal}.");
-		    return ParentDevice.IncreaseResource(ClockingStatusControlMessageFactory.BuildSyncExternalControlMessage(ParentDevice.LoadTextFile, syncExternal), nameof(RequestClockingControlSetSyncExternal))
+		    return ParentDevice.SendControlMessage(ClockingStatusControlMessageFactory.BuildSyncExternalControlMessage(ParentDevice.Names.Name, syncExternal), nameof(RequestClockingControlSetSyncExternal))
 			    ? ClockStatusChangeRequestResult.Ok
 			    : ClockStatusChangeRequestResult.CommsFailed;
 	    }
@@ -81,7 +81,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
             // Triggered only by a change of PreferredMaster after the first status, and it passes
             // the old status, not the new one.
-            if (latestStatus != null && latestStatus.PreferredMaster != status.PreferredMaster) { ParentDevice.SaveClient(latestStatus); }
+            if (latestStatus != null && latestStatus.PreferredMaster != status.PreferredMaster) { ParentDevice.HandlePreferredMasterChanged(latestStatus); }
         }
 
 	    private static bool IsPreferredMaster(uint preferredMaster)
@@ -96,6 +96,6 @@ namespace PRIRORA.DanteDotNet.Routing
 	    /// </summary>
 	    private static bool IsSyncExternal(ushort clockSource) => clockSource != 0;
 	    protected override void ResetStatus() => LatestStatus = null;
-        protected override void RequestStatusUpdate() { ParentDevice.IncreaseResource(ClockingStatusControlMessageFactory.BuildQueryMessage(ParentDevice.LoadTextFile), nameof(RequestStatusUpdate)); }
+        protected override void RequestStatusUpdate() { ParentDevice.SendControlMessage(ClockingStatusControlMessageFactory.BuildQueryMessage(ParentDevice.Names.Name), nameof(RequestStatusUpdate)); }
     }
 }

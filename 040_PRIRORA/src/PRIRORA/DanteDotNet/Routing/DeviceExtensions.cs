@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
 
 namespace PRIRORA.DanteDotNet.Routing

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
 using SolteRen.ConMon;
 

@@ -29,7 +29,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
         protected override void ResetStatus() => LatestStatus = null;
         protected override void RequestStatusUpdate() => 
-            device.IncreaseResource(ManufacturerVersionsQueryMessageFactory.BuildMessage(device.LoadTextFile), nameof(RequestStatusUpdate));
+            device.SendControlMessage(ManufacturerVersionsQueryMessageFactory.BuildMessage(device.Names.Name), nameof(RequestStatusUpdate));
 
         /// <summary>
         /// OnStatusUpdateReceived runs on every reply, whether or not the status changed.

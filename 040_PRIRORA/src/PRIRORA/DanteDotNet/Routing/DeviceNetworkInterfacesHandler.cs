@@ -1,8 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using DanteDotNet;
+using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
+using PRIRORA.UtilsLib;
 using SolteRen.ConMon;
 
 namespace PRIRORA.DanteDotNet.Routing
@@ -20,12 +21,12 @@ namespace PRIRORA.DanteDotNet.Routing
         internal DeviceNetworkInterfacesHandler(RoutingDevice device, TraceSource traceSource) : base(traceSource)
         {
             connections = PerNetworkResources<DeviceConnection>.BuildFrom(
-                DanteAPI.NetworkInterfaceManager.UpdateStub.Select(interfaceName => new DeviceConnection(interfaceName, null)));
+                DanteAPI.NetworkInterfaceManager.InterfaceNames.Select(interfaceName => new DeviceConnection(interfaceName, null)));
             this.device = device;
         }
 
         protected override void RequestStatusUpdate() =>
-            device.IncreaseResource(InterfaceControlMessageFactory.BuildMessage(device.LoadTextFile), nameof(RequestStatusUpdate));
+            device.SendControlMessage(InterfaceControlMessageFactory.BuildMessage(device.Names.Name), nameof(RequestStatusUpdate));
 
         /// <summary>
         /// Left empty on purpose so that known remote addresses are kept while the status is reset.
@@ -64,7 +65,7 @@ namespace PRIRORA.DanteDotNet.Routing
                             PerNetworkResources<NetworkInterfaceStatus>.BuildFrom(changedConnections, connection => connection.RemoteInterfaceStatus);
 
                         TraceSource.TraceEvent(TraceEventType.Verbose, 0, @"Dante network interface(s) update for {0}: {1}.",
-                            device.DebugName, selection.OrderResource());
+                            device.DebugName, selection.AsString());
                     }
 
                     OnStatusChanged();
@@ -83,15 +84,14 @@ namespace PRIRORA.DanteDotNet.Routing
                         // new addresses.
                         switch (device.State)
                         {
-                            case SolteRen.Routing.DeviceState.Discovered:
-                            case SolteRen.Routing.DeviceState.Opened:
-                            case SolteRen.Routing.DeviceState.VolatileOpened:
+                            case SolteRen.Routing.DeviceState.Resolving:
+                            case SolteRen.Routing.DeviceState.Resolved:
+                            case SolteRen.Routing.DeviceState.Querying:
                                 break;
 
-                            case SolteRen.Routing.DeviceState.Stabilised:
-                            case SolteRen.Routing.DeviceState.Ready:
-                            case SolteRen.Routing.DeviceState.PendingDive:
-                                device.CloseXmlFile(changedConnections);
+                            case SolteRen.Routing.DeviceState.Active:
+                            case SolteRen.Routing.DeviceState.RequestingQuery:
+                                device.ReconnectConnections(changedConnections);
                                 break;
 
                             default:

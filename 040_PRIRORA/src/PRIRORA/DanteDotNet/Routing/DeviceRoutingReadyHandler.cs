@@ -58,7 +58,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
         protected override void RequestStatusUpdate()
         {
-            this.m_parentDevice.SendRequest(RoutingReadyQueryMessageFactory.BuildMessage(m_parentDevice.OcaONoDevice), "RequestStatusUpdate");
+            this.m_parentDevice.SendControlMessage(RoutingReadyQueryMessageFactory.BuildMessage(m_parentDevice.Names.Name), "RequestStatusUpdate");
         }
 
         #endregion Protected Methods

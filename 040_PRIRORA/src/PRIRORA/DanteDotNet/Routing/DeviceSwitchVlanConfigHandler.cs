@@ -128,8 +128,8 @@ namespace PRIRORA.DanteDotNet.Routing
 
             // Only sends the request; the stored configurations change only when the device
             // replies through FormatStream.
-            this.device.IncreaseResource(
-                SwitchVlanControlMessageFactory.BuildControlMessage(this.device.LoadTextFile, switchVlanId),
+            this.device.SendControlMessage(
+                SwitchVlanControlMessageFactory.BuildControlMessage(this.device.Names.Name, switchVlanId),
                 "RequestSetSwitchVlanConfig");
         }
 
@@ -157,8 +157,8 @@ namespace PRIRORA.DanteDotNet.Routing
         /// </summary>
         protected override void RequestStatusUpdate()
         {
-            this.device.IncreaseResource(
-                SwitchVlanControlMessageFactory.BuildQueryMessage(this.device.LoadTextFile),
+            this.device.SendControlMessage(
+                SwitchVlanControlMessageFactory.BuildQueryMessage(this.device.Names.Name),
                 "RequestStatusUpdate");
         }
 

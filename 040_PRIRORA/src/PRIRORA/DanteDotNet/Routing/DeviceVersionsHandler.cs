@@ -93,8 +93,8 @@ namespace PRIRORA.DanteDotNet.Routing
         /// </summary>
         protected override void RequestStatusUpdate()
         {
-            this.device.IncreaseResource(
-                VersionsQueryMessageFactory.BuildMessage(this.device.LoadTextFile),
+            this.device.SendControlMessage(
+                VersionsQueryMessageFactory.BuildMessage(this.device.Names.Name),
                 "RequestStatusUpdate");
         }
 

@@ -105,8 +105,8 @@ namespace PRIRORA.DanteDotNet.Routing
         public Devices(DapiEnvironment dapiEnvironment, DanteRuntime danteRuntime)
             : base((SolteRen.DapiEnvironment)dapiEnvironment, DefaultRequestLimit)
         {
-            danteRuntime.FormatStream(DanteRuntime.ResourceDesigner.activeKeywords, SubmitWork);
-            danteRuntime.ConnectPath(WorkIsAvailable);
+            danteRuntime.RegisterProcessWork(DanteRuntime.WorkType.Routing, SubmitWork);
+            danteRuntime.RegisterWorkIsAvailableCallback(WorkIsAvailable);
     }
 
         /// <summary>
@@ -125,11 +125,11 @@ namespace PRIRORA.DanteDotNet.Routing
         /// Inserts a work item at the front of the appropriate queue. 
         /// Items in the queues must be related to a unique (current) device.
         /// </summary>
-        internal void RemoveResource(MethodInfoInvoker methodInvoker, IntPtr deviceResourceId, bool resubmit = false, bool isRoutingRequest = false, bool runtimeFlush = false)
+        internal void EnqueueWork(MethodInfoInvoker methodInvoker, IntPtr deviceResourceId, bool resubmit = false, bool isRoutingRequest = false, bool runtimeFlush = false)
         {
             if (methodInvoker == null)
             {
-                Log.TraceEvent(TraceEventType.Error, 0, "Null MethodInfoInvoker from {0}", Environment.StackTrace); return;
+                Log.TraceEvent(TraceEventType.Error, 0, "Null MethodInfoInvoker from {0}", System.Environment.StackTrace); return;
             }
 
             //Unlike the other queues the resubmission queue contains multiple parts of the same
@@ -167,11 +167,11 @@ namespace PRIRORA.DanteDotNet.Routing
             }
     }
 
-        internal void RebuildBookmark(MethodInfoInvoker methodInvoker)
+        internal void EnqueueCancelWork(MethodInfoInvoker methodInvoker)
         {
             if (methodInvoker == null)
             {
-                Log.TraceEvent(TraceEventType.Error, 0, "Null MethodInfoInvoker from {0}", Environment.StackTrace); return;
+                Log.TraceEvent(TraceEventType.Error, 0, "Null MethodInfoInvoker from {0}", System.Environment.StackTrace); return;
             }
 
             // The cancel queue is not locked here or in SubmitCancelWork, so enqueue and drain are
@@ -193,7 +193,7 @@ namespace PRIRORA.DanteDotNet.Routing
         /// </summary>
         /// <param name="deviceResourceId"> Device handle</param>
         /// <param name="deviceName">  Device Name</param>
-        internal void SearchPath(IntPtr deviceResourceId, string deviceName)
+        internal void RemoveWorkForDevice(IntPtr deviceResourceId, string deviceName)
         {
             // A zero handle is what device-independent work such as SetRequestLimit is queued
             // with, so cancelling by zero would kill that work too.
@@ -300,7 +300,7 @@ namespace PRIRORA.DanteDotNet.Routing
             var cancelledCount = 0u;
             var deviceCount = 0u;
 
-            foreach (var ctx in RoutingDevice.NavigateTextFile())
+            foreach (var ctx in RoutingDevice.All)
             {
                 // The budget is checked before each device, so at least one device is processed
                 // even when the budget is zero or negative.
@@ -315,7 +315,7 @@ namespace PRIRORA.DanteDotNet.Routing
                 // A throw from one device is logged and the loop continues with the next.
                 // requestCount is still added afterwards; it stays 0 unless the call assigned it
                 // before throwing.
-                try { cancelled = ctx.AllocateDevice(out requestCount); }
+                try { cancelled = ctx.CancelTimedOutRequests(out requestCount); }
                 catch (Exception ex) { Log.TraceEvent(TraceEventType.Error, 0, $"Failed to cancel timed out requests on \"{ctx.DebugName}\" with {ex}"); }
 
                 cancelledCount += requestCount;
@@ -584,7 +584,7 @@ namespace PRIRORA.DanteDotNet.Routing
             {
                 // This is queued with a zero handle, so DeviceHasRequestSpace is always true for
                 // it and SearchPath never cancels it.
-                RemoveResource(
+                EnqueueWork(
                     this.GetMethodInvoker(nameof(SetRequestLimit), request, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic),IntPtr.Zero);
             }
             catch (Exception ex)
@@ -730,7 +730,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
             if (routingDevice == null)
                 routingDevice = OpenRoutingDevice(device);
-            routingDevice?.UpdateBuilder(Browser.NetworkSerializer.nameToken, device);
+            routingDevice?.HandleBrowserEvent(Browser.WorkItemEvent.NodeAdded, device);
         }
 
         private void OnNodeModified(object sender, NodeEventArgs e)
@@ -741,7 +741,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
             if (routingDevice == null)
                 routingDevice = OpenRoutingDevice(device);
-            routingDevice?.UpdateBuilder(Browser.NetworkSerializer.reasonCount, device);
+            routingDevice?.HandleBrowserEvent(Browser.WorkItemEvent.NodeModified, device);
         }
 
         private void OnNodeRemoved(object sender, NodeEventArgs e)
@@ -751,7 +751,7 @@ namespace PRIRORA.DanteDotNet.Routing
             var routingDevice = FindRoutingDevice(device.NetworkNodeId);
             // Removal does not take the device out of deviceContexts, so a later add for the same
             // node id finds and reuses the existing routing device.
-            routingDevice?.UpdateBuilder(Browser.NetworkSerializer.syncObjectLength, device);
+            routingDevice?.HandleBrowserEvent(Browser.WorkItemEvent.NodeRemoved, device);
         }
 
         private void OnNodeNetworkStatusChanged(object sender, NodeNetworkStatusEventArgs e)
@@ -794,10 +794,10 @@ namespace PRIRORA.DanteDotNet.Routing
 
         protected override void Dispose(bool canDisposeManagedResources)
         {
-            if (DanteAPI.DanteRuntime.EditSymbol())
+            if (DanteRuntime.IsOnRuntimeThread())
                 base.Dispose(canDisposeManagedResources);
             else
-                DanteAPI.DanteRuntime.CloseReference(this);
+                DanteAPI.DanteRuntime.DisposeOnRuntimeThread(this);
         }
 
         private class DeviceContext

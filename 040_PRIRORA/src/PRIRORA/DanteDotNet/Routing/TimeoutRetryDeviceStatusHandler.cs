@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 
-using PRIRORA.DanteDotNet.Extensions;
-
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Routing

@@ -24,7 +24,7 @@ namespace PRIRORA.FrontPanel.Shared
         {
             // Only specifiers whose DAW channel maps to this port are handed to the swapper; a
             // port with no channels gets an empty array.
-            var matchingSpecifiers = groupSpecifiers.Where(fgs => UIConfig.DawPortChanMapping.PortForDawChan(fgs.Regular) == dawNum).ToArray();
+            var matchingSpecifiers = groupSpecifiers.Where(fgs => PRIRORA.UIConfig.DawPortChanMapping.PortForDawChan(fgs.Regular) == dawNum).ToArray();
             // The first page has no function and so is the fallback; the second is keyed to this
             // port's SendMuteMode function.
             new AssignerGroups.LedDrivenGroupSwapper(

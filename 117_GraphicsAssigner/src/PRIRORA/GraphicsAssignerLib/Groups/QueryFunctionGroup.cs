@@ -160,7 +160,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 						return GenerateId(sourcePath, destPath, location);
 					}
 
-					if (UIConfig.PathRegularityConfig.HasPerBusLevelAsBusRoutingDest(destPath.Regularity))
+					if (PRIRORA.UIConfig.PathRegularityConfig.HasPerBusLevelAsBusRoutingDest(destPath.Regularity))
 					{
 						functionName = "RouteGain";
 					}
@@ -174,7 +174,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 					break;
 				case "QueryRouteInFunction()":
 
-					if (UIConfig.PathRegularityConfig.IsVca(destPath.Regularity))
+					if (PRIRORA.UIConfig.PathRegularityConfig.IsVca(destPath.Regularity))
 					{
 						functionName = "FaderGrouping";
 						newIndex = -1;
@@ -186,7 +186,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 					break;
 
 				case "QueryPanLeftRightFunction()":
-					if ( !UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
+					if ( !PRIRORA.UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
 					{
 						return NoFunctionId;
 					}
@@ -195,7 +195,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 					break;
 
 				case "QueryPanWidthFunction()":
-					if ( !UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
+					if ( !PRIRORA.UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
 					{
 						return NoFunctionId;
 					}
@@ -208,7 +208,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 				case "Colour.GainPage.QueryPanLeftRightFunction()":
 				case "Colour.PanPage.QueryPanWidthFunction()":
 				case "Colour.GainPage.QueryPanWidthFunction()":
-					if ( !UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
+					if ( !PRIRORA.UIConfig.PathRegularityConfig.HasPerBusPanAsBusRoutingDest( destPath.Regularity ) )
 					{
 						return NoFunctionId;
 					}

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ViewModel.SystemCapabilities;
-using UIConfig;
-using UIConfig.Construct;
+using PRIRORA.UIConfig;
+using PRIRORA.UIConfig.Construct;
 
 namespace PRIRORA.ViewModel.IO
 {

@@ -6,8 +6,8 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Pinpoint;
 using PRIRORA.ViewModel.SystemCapabilities;
-using UIConfig;
-using UIConfig.Construct;
+using PRIRORA.UIConfig;
+using PRIRORA.UIConfig.Construct;
 using Utils.ConvexPolicy;
 
 namespace PRIRORA.ViewModel.IO

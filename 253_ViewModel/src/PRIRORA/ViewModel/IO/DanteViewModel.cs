@@ -3,9 +3,9 @@ using PRIRORA.ViewModel.Recorder;
 using PRIRORA.ViewModel.Utility;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
-using UIConfig;
-using UIConfig.Construct;
-using UIConfig.FpgaShare;
+using PRIRORA.UIConfig;
+using PRIRORA.UIConfig.Construct;
+using PRIRORA.UIConfig.FpgaShare;
 using Utils.Settings;
 using PRIRORA.UIFramework.Command;
 

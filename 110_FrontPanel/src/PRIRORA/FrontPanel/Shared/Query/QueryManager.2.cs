@@ -14,7 +14,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
     using Severity;
     using RalneRen.Platform;
     using RalneRen.Platform.ConsoleHardwareConfiguration;
-    using UIConfig;
+    using PRIRORA.UIConfig;
     using Utils;
     using UtilsLib;
     using GraphicsAssignerLib.SelectSwitchManager;

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using PRIRORA.DanteDotNet.Browsing;
+using PRIRORA.DanteDotNet.ConMon;
+using PRIRORA.DanteDotNet.Network;
+using PRIRORA.Severity;
+using PRIRORA.UtilsLib.Reflection;
+using SolteRen;
+using SolteRen.ConMon;
+using SolteRen.Routing;
+
+namespace PRIRORA.DanteDotNet.Routing
+{
+    /// <summary>
+    /// A Dante device opened for routing. Its requests to the Dante API are queued on the owning
+    /// <see cref="Devices"/> and submitted on the runtime thread; its state follows the Dante
+    /// API's, and what the network browser reports about the device (its name, its network status)
+    /// is applied to it. Control messages to the device go through the ConMon client.
+    /// </summary>
+    public class RoutingDevice : Device
+    {
+        private static readonly SeverityTraceSource Trace =
+            new SeverityTraceSource("RoutingDevice", SourceLevels.Information);
+
+        /// <summary>
+        /// Requests the Dante API has not answered within this time are cancelled as timed out.
+        /// </summary>
+        private const ulong RequestTimeoutMs = 10000;
+
+        private static readonly List<RoutingDevice> all = new List<RoutingDevice>();
+
+        private readonly Devices devices;
+
+        static RoutingDevice()
+        {
+            SetTrace(Trace);
+        }
+
+        public RoutingDevice(Devices devices)
+            : base(devices)
+        {
+            this.devices = devices;
+            lock (all)
+            {
+                all.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// A snapshot of the routing devices that have not been disposed.
+        /// </summary>
+        public static RoutingDevice[] All
+        {
+            get
+            {
+                lock (all)
+                {
+                    return all.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The network status the browser last reported for the device.
+        /// </summary>
+        public NodeNetworkStatus NodeNetworkStatus { get; private set; }
+
+        /// <summary>
+        /// The device as the browser last reported it; null once the browser has lost it.
+        /// </summary>
+        public SolteRen.Browsing.Device BrowsedDevice { get; private set; }
+
+        /// <summary>
+        /// Opens the device on the runtime thread; the request's callback tells the outcome.
+        /// </summary>
+        public void RequestOpenRemote(OpenRemoteRequest request)
+        {
+            devices.EnqueueWork(this.GetMethodInvoker(nameof(OpenRemote), request), IntPtr.Zero);
+        }
+
+        public void ApplyNetworkStatus(NodeNetworkStatus nodeNetworkStatus)
+        {
+            if (NodeNetworkStatus != nodeNetworkStatus)
+            {
+                TraceEvent(TraceEventType.Information, 0, "\"{0}\": network status {1} -> {2}", DebugName, NodeNetworkStatus, nodeNetworkStatus);
+                NodeNetworkStatus = nodeNetworkStatus;
+            }
+        }
+
+        /// <summary>
+        /// Follows the browsed device: when the browser reports it under another name than the one
+        /// the device was opened with, the device is reopened under the new name.
+        /// </summary>
+        internal void HandleBrowserEvent(Browser.WorkItemEvent browserEvent, SolteRen.Browsing.Device browsedDevice)
+        {
+            if (browserEvent == Browser.WorkItemEvent.NodeRemoved)
+            {
+                BrowsedDevice = null;
+                return;
+            }
+
+            BrowsedDevice = browsedDevice;
+            string browsedName = Names.BrowsedName;
+            if (IsOpen && !string.IsNullOrEmpty(browsedName) && !string.Equals(browsedName, browsedDevice.Name))
+            {
+                TraceEvent(TraceEventType.Information, 0, "\"{0}\": browsed as \"{1}\", reopening", DebugName, browsedDevice.Name);
+                RequestReopenRemote(browsedDevice.Name);
+            }
+        }
+
+        /// <summary>
+        /// Cancels the requests the Dante API has left unanswered for too long; true if there were
+        /// any.
+        /// </summary>
+        public bool CancelTimedOutRequests(out uint requestCount)
+        {
+            requestCount = 0;
+            foreach (Request request in GetAllActiveRequests())
+            {
+                if (request.Age > RequestTimeoutMs)
+                {
+                    CancelRequest(request, true);
+                    requestCount++;
+                }
+            }
+
+            return requestCount > 0;
+        }
+
+        /// <summary>
+        /// Sends a control message to the device through the ConMon client; false if there is no
+        /// client to send it.
+        /// </summary>
+        public bool SendControlMessage(TxMessage message, string context)
+        {
+            ConMon.Client client = ConMonClientProvider.Instance.Client;
+            if (client == null)
+            {
+                TraceEvent(TraceEventType.Warning, 0, "\"{0}\": no ConMon client to send {1} ({2})", DebugName, message, context);
+                message.Dispose();
+                return false;
+            }
+
+            var request = new TxMessageRequest(message);
+            request.Callback = sent =>
+            {
+                if (!sent.WasSuccessful)
+                {
+                    TraceEvent(TraceEventType.Warning, 0, "\"{0}\": sending {1} ({2}) failed: {3}", DebugName, sent.Message, context, sent.ErrorString);
+                }
+            };
+            client.RequestSendControlMessage(request);
+            return true;
+        }
+
+        /// <summary>
+        /// The device reported another preferred master setting than before.
+        /// </summary>
+        internal void HandlePreferredMasterChanged(ClockingStatus previousStatus)
+        {
+            TraceEvent(TraceEventType.Information, 0, "\"{0}\": preferred master changed from {1}", DebugName, previousStatus.PreferredMaster);
+        }
+
+        /// <summary>
+        /// The device's addresses changed on these networks: it is reopened so that its
+        /// connections are made again on the new addresses.
+        /// </summary>
+        internal void ReconnectConnections(PerNetworkResources<DeviceConnection> changedConnections)
+        {
+            TraceEvent(TraceEventType.Information, 0, "\"{0}\": readdressed on {1}, reconnecting", DebugName, changedConnections);
+            RequestReopenRemote(Names.BrowsedName);
+        }
+
+        private void RequestReopenRemote(string browsedName)
+        {
+            devices.EnqueueWork(this.GetMethodInvoker(nameof(ReopenRemote), new ReopenRemoteRequest(browsedName, ResolvedInManagedDomain)), DapiResourceId);
+        }
+
+        protected override void UpdateState(int stateUpdateReason, object stateUpdateData)
+        {
+            if (stateUpdateData is DeviceState newState)
+            {
+                SetState(newState, stateUpdateData);
+            }
+        }
+
+        protected override void EnterState(DeviceState currState, DeviceState nextState, object stateUpdateData)
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": {1} -> {2}", DebugName, currState, nextState);
+        }
+
+        protected override void ExitState(DeviceState currState, DeviceState nextState, object stateUpdateData)
+        {
+        }
+
+        protected override void RefreshTxChannels()
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX channels changed ({1})", DebugName, TxChannelCount);
+        }
+
+        protected override void RefreshRxChannels()
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": RX channels changed ({1})", DebugName, RxChannelCount);
+        }
+
+        protected override void RefreshTxNames()
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX labels changed", DebugName);
+        }
+
+        protected override void TxChannelMarkStale(uint index)
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX channel {1} stale", DebugName, index);
+        }
+
+        protected override void RxChannelMarkStale(uint index)
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": RX channel {1} stale", DebugName, index);
+        }
+
+        protected override void InvalidateAllChannels()
+        {
+            TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": channels invalidated", DebugName);
+        }
+
+        protected override void TraceEvent(Enum level, int id, string format, params object[] args)
+        {
+            Trace.TraceEvent((TraceEventType)level, id, format, args);
+        }
+
+        /// <summary>
+        /// The interfaces the ConMon manager was configured with, so the device is opened on them;
+        /// null (any interface) before they are configured.
+        /// </summary>
+        protected override ManagerInterface[] FetchConfiguredNetworkInterfaces()
+        {
+            return NetworkInterfaceManager.ConfiguredNetworkInterfaces;
+        }
+
+        /// <summary>
+        /// Marks the whole component as stale on the runtime thread, so the Dante API reads it
+        /// again.
+        /// </summary>
+        protected override void RequestUpdateStaleComponent(DeviceComponentId deviceComponentId)
+        {
+            AddComponentToUpdateBatch(deviceComponentId, new uint[0]);
+            devices.EnqueueWork(this.GetMethodInvoker(nameof(MarkComponentsToUpdateAsStale), new BlankRequest()), DapiResourceId);
+        }
+
+        /// <summary>
+        /// Drops the device's queued work and tells the devices' listeners it is gone.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            bool wasListed;
+            lock (all)
+            {
+                wasListed = all.Remove(this);
+            }
+
+            if (disposing && wasListed)
+            {
+                devices.RemoveWorkForDevice(DapiResourceId, DebugName);
+                Devices.DeviceDestroyed?.Invoke(devices, new RoutingDeviceEventArgs(this));
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}
