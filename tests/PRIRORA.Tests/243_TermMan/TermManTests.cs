@@ -145,7 +145,7 @@ namespace PRIRORA.Tests.TermMan
         {
             var reader = new WriteableReader();
 
-            Task<int> read = Task.Run(() => reader.Read());
+            Task<int> read = Task.Factory.StartNew(() => reader.Read(), TaskCreationOptions.LongRunning);
             Assert.False(read.Wait(100));
             reader.Push('x');
             reader.Push('y');
