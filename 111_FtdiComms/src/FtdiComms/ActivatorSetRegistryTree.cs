@@ -1,6 +1,6 @@
 using FTD2XX_NET;
 
-namespace FtdiComms
+namespace PRIRORA.FtdiComms
 {
     /// <summary>
     /// Helper class for Ftdi devices

@@ -2,7 +2,7 @@ using System;
 using System.Management;
 using PRIRORA.UtilsLib;
 
-namespace FtdiComms
+namespace PRIRORA.FtdiComms
 {
     /// <summary>
     /// Handles device plug/unplug events

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace FtdiComms
+namespace PRIRORA.FtdiComms
 {
     class AssemblyInfoAttribute : Attribute
     {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace FtdiComms
+namespace PRIRORA.FtdiComms
 {
     /// <summary>
     /// Checks for driver presence

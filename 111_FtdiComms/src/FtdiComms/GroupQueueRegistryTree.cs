@@ -6,12 +6,12 @@ using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace FtdiComms
+namespace PRIRORA.FtdiComms
 {
     /// <summary>
     /// Driver class for Ftdi devices
     /// </summary>
-    public sealed class GroupQueueRegistryTree : FunctionContextRegistryTree
+    public sealed class FtdiCommsDriver : CommsDriver
     {
         #region Fields
 
@@ -55,7 +55,7 @@ namespace FtdiComms
         /// <summary>
         /// Ctor
         /// </summary>
-        public GroupQueueRegistryTree()
+        public FtdiCommsDriver()
         {
         }
 
@@ -84,7 +84,7 @@ namespace FtdiComms
         /// <summary>
         /// User lock data object
         /// </summary>
-        public object RebuildImage
+        public object FtdiLock
         {
             get
             {
@@ -95,11 +95,11 @@ namespace FtdiComms
         /// <summary>
         /// Device disposal function
         /// </summary>
-        public void ResolveDockingPane()
+        public void DropFtdiDevice()
         {
             if (OpenDeviceSerial != null)
             {
-                DisconnectDialog();
+                Close();
             }
 
             FtdiDevice = null;
@@ -123,7 +123,7 @@ namespace FtdiComms
         /// <summary>
         /// True if the device is open
         /// </summary>
-        public override bool NavigateSolution
+        public override bool IsRunning
         {
             get
             {
@@ -158,7 +158,7 @@ namespace FtdiComms
         /// Opens the device and sets default state
         /// </summary>
         /// <returns>true if devices opens successfully, otherwise false</returns>
-        public override bool SplitStore(string serialNumber)
+        public override bool Open(string serialNumber)
         {
             try
             {
@@ -274,7 +274,7 @@ namespace FtdiComms
         /// Closes the device
         /// </summary>
         /// <returns>false if there is no device, otherwise true</returns>
-        public override bool DisconnectDialog()
+        public override bool Close()
         {
             // A device that is non-null but not open is neither closed nor cleared, yet the method
             // still returns true.
@@ -304,7 +304,7 @@ namespace FtdiComms
                             }
 
                             // The handle is cleared even if Close threw, but OpenDeviceSerial is
-                            // never cleared, so ResolveDockingPane will keep calling close.
+                            // never cleared, so DropFtdiDevice will keep calling close.
                             FtdiDevice = null;
                             trace.TraceEvent(TraceEventType.Information, 0, "FTDI Close() for device serial '{0}'", OpenDeviceSerial);
                         }
@@ -334,7 +334,7 @@ namespace FtdiComms
         /// Purges existing data
         /// </summary>
         /// <returns>true if operates without error</returns>
-        public override bool SortForm()
+        public override bool Flush()
         {
             try
             {
@@ -401,7 +401,7 @@ namespace FtdiComms
         /// </summary>
         /// <param name="command">command type</param>
         /// <returns>true if operates without error</returns>
-        public override bool LoadWindow(MenuTreeRegistryTree command)
+        public override bool SendMessage(TxMessage command)
         {
             try
             {
@@ -416,13 +416,13 @@ namespace FtdiComms
 
                         var index = 0;
                         var writes = 0;
-                        var buffer = new byte[command.DisconnectImage];
+                        var buffer = new byte[command.Length];
                         do
                         {
                             // The unsent tail of the command, starting at index, is copied to the
                             // front of buffer so each retry writes only the bytes still owed.
-                            Array.Copy(command.AllocateCommand, index, buffer, 0, command.DisconnectImage - index);
-                            var status = FtdiDevice.Write(buffer, command.DisconnectImage - index, ref written);
+                            Array.Copy(command.Buffer, index, buffer, 0, command.Length - index);
+                            var status = FtdiDevice.Write(buffer, command.Length - index, ref written);
                             if (status != FTDI.FT_STATUS.FT_OK)
                             {
                                 trace.TraceEvent(TraceEventType.Error, 0, "SendMessage: FTDI.Write returned error status {0}", status.ToString());
@@ -430,10 +430,10 @@ namespace FtdiComms
                             }
                             index += (int)written;
                             ++writes;
-                        } while (index < command.DisconnectImage && writes <= 10);
+                        } while (index < command.Length && writes <= 10);
 
                         // A partial send after 11 writes returns false without logging anything.
-                        if (index == command.DisconnectImage)
+                        if (index == command.Length)
                         {
                             // all sent
                         }
@@ -479,7 +479,7 @@ namespace FtdiComms
         /// Internal API - reads n bytes from device
         /// </summary>
         /// <param name="byteCount">number of bytes, caller must ensure allocation</param>
-        protected override bool QuoteSymbol(uint byteCount, byte[] buffer, int retries = 0)
+        protected override bool ReadData(uint byteCount, byte[] buffer, int retries = 0)
         {
             // Short-circuit evaluation means no read is attempted unless the driver already
             // reports at least byteCount bytes available.

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     static class AddinEditor
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// The constructor discards its string, so the attribute carries no data.

@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Wrappers over the display configuration and monitor configuration calls. Each one logs

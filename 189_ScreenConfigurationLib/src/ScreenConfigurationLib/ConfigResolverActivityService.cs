@@ -1,4 +1,4 @@
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
 	using System;
 	using System.Diagnostics;

@@ -5,7 +5,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using PRIRORA.ScreenConfigurationLib;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// External API's to capture information about display monitors.

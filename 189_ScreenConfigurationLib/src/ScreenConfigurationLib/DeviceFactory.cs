@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.ScreenConfigurationLib;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Wraps Display Configuration and Monitor Configuration calls; failures are traced, never

@@ -4,7 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using PRIRORA.ScreenConfigurationLib;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class DockingPaneListEditorSerializer
     {

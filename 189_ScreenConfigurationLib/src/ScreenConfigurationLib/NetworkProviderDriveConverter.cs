@@ -1,6 +1,6 @@
 #define TRACE
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
    using System;
    using System.Runtime.InteropServices;

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// The NodeScope Class provides calls into Win32 API.

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using PRIRORA.Severity;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class PluginInvokerDirectoryManager
     {

@@ -7,7 +7,7 @@ using static PRIRORA.ScreenConfigurationLib.Win32API;
 
 #pragma warning disable CA1401, 1591
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class PluginType
     {

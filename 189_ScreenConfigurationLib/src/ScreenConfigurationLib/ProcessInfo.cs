@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using PRIRORA.ScreenConfigurationLib;
 using Severity = PRIRORA.Severity;
 
-namespace ScreenConfigurationLib{
+namespace PRIRORA.ScreenConfigurationLib{
 	internal static class ProcessInfo{
 		static readonly PRIRORA.Severity.SeverityTraceSource trace = new PRIRORA.Severity.SeverityTraceSource("ScreenConfigWin32Calls", true);
 

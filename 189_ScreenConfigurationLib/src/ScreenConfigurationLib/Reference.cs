@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using PRIRORA.ScreenConfigurationLib;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class Reference
     {

@@ -6,7 +6,7 @@ using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class SelectionListMethodTree
     {

@@ -6,7 +6,7 @@ using PRIRORA.ScreenConfigurationLib;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 using PRIRORA.Severity;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Wraps Win32 display-configuration and DDC/CI monitor calls. Every failure is logged through

@@ -7,7 +7,7 @@ using PRIRORA.ScreenConfigurationLib.Win32API;
 using static PRIRORA.ScreenConfigurationLib.Win32API.Win32Api;
 
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Wires to Windows APIs to get and set display attributes.

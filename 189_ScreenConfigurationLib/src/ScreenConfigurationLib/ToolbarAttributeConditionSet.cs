@@ -5,7 +5,7 @@ using System.Text;
 using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     ///     Wrappers around the Win32 display configuration and monitor control calls.

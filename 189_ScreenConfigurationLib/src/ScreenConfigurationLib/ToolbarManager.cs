@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 using PRIRORA.Severity;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Implements the API for control of tool bar monitors

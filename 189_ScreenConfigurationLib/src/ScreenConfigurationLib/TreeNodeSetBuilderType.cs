@@ -12,7 +12,7 @@ using static PRIRORA.ScreenConfigurationLib.Win32API;
 using FormRectangle = System.Drawing.Rectangle;
 using FormPoint = System.Drawing.Point;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     static class TreeNodeSetBuilderType
     {

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.ScreenConfigurationLib;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     internal static class Win32Calls
     {

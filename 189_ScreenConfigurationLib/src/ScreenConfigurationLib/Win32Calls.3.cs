@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using PRIRORA.ScreenConfigurationLib;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Static wrapper class for User32

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using PRIRORA.ScreenConfigurationLib;
 using static PRIRORA.ScreenConfigurationLib.Win32API;
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// Functions for enumeration of display.

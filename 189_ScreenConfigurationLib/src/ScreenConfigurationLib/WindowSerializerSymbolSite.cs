@@ -5,7 +5,7 @@ using System.Text;
 using PRIRORA.ScreenConfigurationLib;
 using PRIRORA.Severity;
 
-namespace ScreenConfigurationLib
+namespace PRIRORA.ScreenConfigurationLib
 {
     /// <summary>
     /// General class for querying the display adapter and attached monitors.

@@ -1,6 +1,6 @@
 using System;
 
-namespace UIConfig
+namespace PRIRORA.UIConfig
 {
     class AssemblyInfoAttribute : Attribute
            {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using UIConfig;
+using PRIRORA.UIConfig;
 
-namespace UIConfig
+namespace PRIRORA.UIConfig
 {
     /// <summary>
     /// Membership tests and listings over fixed groups of AssignerRegularity codes. Every set is

@@ -1,4 +1,4 @@
-namespace UIConfig
+namespace PRIRORA.UIConfig
 {
     /// <summary>
     /// Constants are inlined into callers; rebuild them after changing values.

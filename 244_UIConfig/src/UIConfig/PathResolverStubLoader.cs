@@ -1,7 +1,7 @@
 using System;
 using Options;
 
-namespace UIConfig
+namespace PRIRORA.UIConfig
 {
     public class PathResolverStubLoader
     {

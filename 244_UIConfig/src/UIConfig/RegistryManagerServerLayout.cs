@@ -4,7 +4,7 @@ using System.Linq;
 using Options;
 using PRIRORA.NetworkTypes;
 
-namespace UIConfig
+namespace PRIRORA.UIConfig
 {
     /// <summary>
     /// Builds every signal group once, from the Options feature switches, when the type is first

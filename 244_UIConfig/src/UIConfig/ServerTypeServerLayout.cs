@@ -2,7 +2,7 @@ using Options;
 using static Options.Options;
 using System.Runtime.Remoting;
 
-namespace UIConfig {
+namespace PRIRORA.UIConfig {
     public class ServerTypeServerLayout {
         /// <summary>
         /// Static readonly, not const, because it depends on the options; the value ranges from 10

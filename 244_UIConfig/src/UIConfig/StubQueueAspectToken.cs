@@ -1,4 +1,4 @@
-namespace UIConfig {
+namespace PRIRORA.UIConfig {
     using PRIRORA.NetworkTypes;
     using System.Collections.Generic;
     using System.Linq;

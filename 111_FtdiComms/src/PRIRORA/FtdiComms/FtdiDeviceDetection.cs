@@ -4,8 +4,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Threading;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Tempest.Communications.Base;
-using PRIRORA.UtilsLib.Tempest.Events;
+using PRIRORA.UsbCommunication.Platform;
 using PRIRORA.Severity;
 
 namespace PRIRORA.FtdiComms
@@ -218,14 +217,14 @@ namespace PRIRORA.FtdiComms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void OnFtdiUsbEvent(object sender , EventArrivedEventArgs e)
+        private static void OnFtdiUsbEvent(object sender , EventArgs args)
         {
             UsbEventHandler usbEventHandler = Singleton<UsbEventHandler>.Instance;
 
-            UsbEventHandler.eEventType eventType = usbEventHandler.GetEventType( e );
+            UsbEventHandler.eEventType eventType = usbEventHandler.GetEventType( (EventArrivedEventArgs)args );
             // Only arrivals trigger an immediate rescan; other USB events leave the backoff
             // schedule as it is.
-            if (eventType == UsbEventHandler.eEventType.DeviceArrival)
+            if (eventType == UsbEventHandler.eEventType.Attach)
             {
                 PromptRedetection();
             }

@@ -51,7 +51,7 @@ namespace PRIRORA.FtdiComms {
 
                 // The payload is read with one extra byte, so a payload length of 10 reads 11
                 // bytes; the extra byte is taken to be the checksum that CheckCrc verifies.
-                uint rxDataLength = r.PayloadLength + 1;
+                uint rxDataLength = r.PayloadLength + 1u;
                 if (!ReadWhenReady(r.PayloadBuffer, rxDataLength, 0)) {
                     RxMessage.Return(r); r = null;
                     return null;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using PRIRORA.NetworkTypes;
-using Win32API;
+using static PRIRORA.ScreenConfigurationLib.Win32API;
 
 namespace PRIRORA.ScreenConfigurationLib
 {

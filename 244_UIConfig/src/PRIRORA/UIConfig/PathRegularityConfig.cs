@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;

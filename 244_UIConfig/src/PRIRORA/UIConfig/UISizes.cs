@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 
 namespace PRIRORA.UIConfig
 {
