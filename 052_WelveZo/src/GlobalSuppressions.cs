@@ -1,4 +1,4 @@
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 
 [assembly:
     global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters",

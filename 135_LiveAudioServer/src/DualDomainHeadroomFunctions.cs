@@ -6,7 +6,7 @@ using PRIRORA.DualDomainRouting.Reporting;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ConsoleRouting;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace LiveAudioServer

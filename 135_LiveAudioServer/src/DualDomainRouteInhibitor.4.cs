@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace LiveAudioServer
 {

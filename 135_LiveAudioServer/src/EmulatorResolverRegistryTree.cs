@@ -5,7 +5,7 @@ using PRIRORA.NetworkAdapterSetup;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace LiveAudioServer
 {

@@ -9,7 +9,7 @@ using ConnectivityDiscovery;
 using GenericFunction;
 using IODevice;
 using SolraLor.GenericControl;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;

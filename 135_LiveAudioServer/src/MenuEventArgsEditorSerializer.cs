@@ -22,7 +22,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.NetworkAdapterSetup;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.NetworkConfig;

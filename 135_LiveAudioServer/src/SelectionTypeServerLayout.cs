@@ -20,7 +20,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using SyncCard;
 using SystemStartSequencerClient;
 using Diagnostics;

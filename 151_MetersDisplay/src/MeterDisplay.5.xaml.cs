@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.WpfCustomControls.DragAndDrop;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TalbeVik;
 
 namespace MetersDisplay

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.ViewModel.Presentation;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;

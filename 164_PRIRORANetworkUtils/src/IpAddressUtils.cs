@@ -4,7 +4,7 @@ namespace PRIRORA.NetworkUtils
 {
     public static class IpAddressUtils
     {
-        public static bool IsLegalAdapterIpv4Address(string ipAddrStr)
+        public static bool IsLegalAdapterIpv4Address(this string ipAddrStr)
         {
             if (string.IsNullOrWhiteSpace(ipAddrStr))
             {
@@ -22,12 +22,39 @@ namespace PRIRORA.NetworkUtils
             return IPAddress.TryParse(ipAddrStr, out ipAddr) && !Equals(ipAddr, IPAddress.Any) && !Equals(ipAddr, IPAddress.None);
         }
 
-        public static bool ValidIpv4String(string ipAddrStr)
+        public static bool ValidIpv4String(this string ipAddrStr)
         {
             IPAddress ipAddr;
             // Looser than IsLegalAdapterIpv4Address: accepts IPv6 and short dotted forms, and
             // returns false for null.
             return IPAddress.TryParse(ipAddrStr, out ipAddr);
+        }
+
+        /// <summary>
+        /// The dotted address as one 32-bit word, first part highest ("192.168.1.2" is 0xC0A80102);
+        /// 0 when the text is not four numbers.
+        /// </summary>
+        public static uint IpAddressStrToHexWord(string ipAddrStr)
+        {
+            var parts = ipAddrStr?.Split('.');
+            if (parts == null || parts.Length != 4)
+            {
+                return 0;
+            }
+
+            uint word = 0;
+            foreach (var part in parts)
+            {
+                byte value;
+                if (!byte.TryParse(part, out value))
+                {
+                    return 0;
+                }
+
+                word = (word << 8) | value;
+            }
+
+            return word;
         }
 
         public static string GetValidatedIpString(string ipAddrStr, out bool parseResult)

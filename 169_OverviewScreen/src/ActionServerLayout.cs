@@ -16,7 +16,7 @@ using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using SystemStartSequencerClient;
 
 namespace OverviewScreen

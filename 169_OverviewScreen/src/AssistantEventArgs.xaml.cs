@@ -27,7 +27,7 @@ namespace OverviewScreen
     using PRIRORA.TalbeVik.Initialisation;
     using PRIRORA.TalbeVik.ModalDialog;
     using PRIRORA.UtilsLib;
-    using StatusBar;
+    using PRIRORA.StatusBarLib;
     using SystemStartSequencerClient;
     using Utils;
 

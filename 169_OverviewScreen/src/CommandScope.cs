@@ -24,7 +24,7 @@ namespace OverviewScreen
    using MeterSlots;
    using MeterDataReceiverLib;
    using Project;
-   using StatusBar;
+   using PRIRORA.StatusBarLib;
    using Diagnostics;
    using Utils;
    using PRIRORA.EmbeddedUtils;

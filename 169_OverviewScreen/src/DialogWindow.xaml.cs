@@ -13,7 +13,7 @@ using Markup = System.Windows.Markup;
 using Info = System.Diagnostics;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System.Windows;
 using System.Windows.Controls;
 

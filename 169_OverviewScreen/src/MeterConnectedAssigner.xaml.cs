@@ -4,7 +4,7 @@ namespace OverviewScreen
 
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
-    using StatusBar;
+    using PRIRORA.StatusBarLib;
 
     public class TreeNodeStream : ConnectedAssigner
     {

@@ -24,7 +24,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using SystemStartSequencerClient;
 
 namespace OverviewScreen

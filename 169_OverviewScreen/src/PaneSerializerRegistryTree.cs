@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 
 using NetworkTypes = PRIRORA.NetworkTypes;
 using AssignerLib = PRIRORA.AssignerLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace OverviewScreen
 {

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace OverviewScreen
 {

@@ -9,7 +9,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using DspIO;

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.HardwareMonitorLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

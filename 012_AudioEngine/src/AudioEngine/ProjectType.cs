@@ -11,7 +11,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.NetworkTypes.IODevice;
 
 namespace AudioEngine

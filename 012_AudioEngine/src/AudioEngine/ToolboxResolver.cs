@@ -1,7 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using DspIO;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace AudioEngine {
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace AudioServer
 {

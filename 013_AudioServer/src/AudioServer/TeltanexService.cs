@@ -9,7 +9,7 @@ using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TempestDisplayUtils;
 using PRIRORA.TempestUtils.Options;
 #endregion

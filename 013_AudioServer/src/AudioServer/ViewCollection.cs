@@ -16,7 +16,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Project.ControlUtils;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TempestDisplayUtils;
 using PRIRORA.TempestUtils.Options;
 using static PRIRORA.AudioServer.Common.ProcessingBlockLib.ProcessingBlockUtils;

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace AudioServer
 {

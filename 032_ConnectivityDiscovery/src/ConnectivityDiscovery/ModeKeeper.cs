@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
 
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 
 

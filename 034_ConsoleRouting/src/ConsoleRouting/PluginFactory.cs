@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes;
 using RoutingEngine;
 using PRIRORA.RoutingEngine;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 using AuthenticatedAddress = PRIRORA.SolraLor.Permissions.AuthenticatedAddress;
 

@@ -6,7 +6,7 @@ using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using Thread = System.Threading.Thread;
 
 #pragma warning disable 1570 //  XML comment has badly formed XML

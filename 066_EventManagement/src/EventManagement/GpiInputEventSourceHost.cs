@@ -14,7 +14,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Client.DataClients.DataProviders;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.TalbeVik.InputActionLib;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace EventManagement

@@ -25,7 +25,7 @@ using PRIRORA.NetworkTypes.VFx.VCockpitButton;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.RoutingEngine;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Display;

@@ -11,7 +11,7 @@ using PRIRORA.GenericFunction;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TabletBridge;
 using PRIRORA.UIConfig;
 using PRIRORA.ViewModel.Common;

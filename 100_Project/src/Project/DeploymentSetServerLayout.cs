@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using ProtoBuf.Meta;

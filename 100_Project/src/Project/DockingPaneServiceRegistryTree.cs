@@ -5,7 +5,7 @@ using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.Utils.Logging;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Extensions;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System;
 using System.Collections.Generic;
 using System.IO;

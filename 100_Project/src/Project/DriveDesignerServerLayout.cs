@@ -1,5 +1,5 @@
 using System;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace Project

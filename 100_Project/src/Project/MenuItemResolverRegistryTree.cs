@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace Project
 {

@@ -9,7 +9,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Ssmp;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Extensions;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System.IO;
 
 namespace Project

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.ProjectLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace Project
 {

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik;
 using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.SettingsViewer;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.NetworkTypes.DirectData;
 
 namespace Project

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace Project
 {

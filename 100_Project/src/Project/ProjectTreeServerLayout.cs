@@ -9,7 +9,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.ModelCompatibility;
 using PRIRORA.RalneRen.SettingsViewer;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace Project

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace Project
 {

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.ModalDialogLib;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using ModalDialog;
 
 namespace Project

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 

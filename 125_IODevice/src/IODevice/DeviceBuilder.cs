@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using System;
 using System.Diagnostics;
 using PRIRORA.SolraLor.Domains;

@@ -9,7 +9,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Options;
 using Argument = PRIRORA.CmdInterp.Argument;
 using PRIRORA.Misc;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 
 // ReSharper disable once CheckNamespace
 namespace RoutingEngine

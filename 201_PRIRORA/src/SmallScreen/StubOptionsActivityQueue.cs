@@ -36,7 +36,7 @@ using PRIRORA.UIFramework.ViewModel;
 using PRIRORA.Utils;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GUICommon;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.ViewModel.AssignerGroups.SystemUtilities;
 
 #pragma warning disable CS0618

@@ -17,7 +17,7 @@ namespace USBTiles
     using PRIRORA.Severity;
     using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
     using PRIRORA.UtilsLib;
-    using StatusBar;
+    using PRIRORA.StatusBarLib;
     using PRIRORA.TempestSerialProtocol;
     using Utils;
 

@@ -6,7 +6,7 @@ using System.Management;
 using System.Threading;
 using FTD2XX_NET;
 using PRIRORA.NetworkTypes;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using USBUtils;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using GenericFunction;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace USBTiles

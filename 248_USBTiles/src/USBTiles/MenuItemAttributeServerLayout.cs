@@ -12,7 +12,7 @@ namespace USBTiles
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using StatusBar;
+    using PRIRORA.StatusBarLib;
     using PRIRORA.TempestSerialProtocol;
     using Utils;
     

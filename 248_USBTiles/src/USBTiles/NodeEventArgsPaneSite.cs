@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using TalbeVik;
 using PRIRORA.UtilsLib;
 using GenericFunction;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using MeterSlots;
 
 namespace USBTiles

@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace USBTiles
 {

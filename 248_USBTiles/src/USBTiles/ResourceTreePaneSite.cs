@@ -10,7 +10,7 @@ using System.Threading;
 using System.Linq.Expressions;
 
 using USBUtils;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;

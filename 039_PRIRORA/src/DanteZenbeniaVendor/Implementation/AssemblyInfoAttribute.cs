@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteZenbeniaVendor.Implementation
+namespace PRIRORA.DanteZenbeniaVendor.Implementation
 {
     /// <summary>
     /// The string argument is accepted and not stored.

@@ -5,7 +5,7 @@ using PRIRORA.DanteZenbeniaVendor.Implementation.Messaging;
 using System;
 using System.Linq;
 
-namespace DanteZenbeniaVendor.Implementation
+namespace PRIRORA.DanteZenbeniaVendor.Implementation
 {
     internal class NodeStack
     {

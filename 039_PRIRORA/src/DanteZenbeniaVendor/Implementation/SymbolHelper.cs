@@ -3,7 +3,7 @@ using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteZenbeniaVendor.Implementation;
 
-namespace DanteZenbeniaVendor.Implementation
+namespace PRIRORA.DanteZenbeniaVendor.Implementation
 {
     class SymbolHelper
     {

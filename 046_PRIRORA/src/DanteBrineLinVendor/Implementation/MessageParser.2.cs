@@ -5,7 +5,7 @@ using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteBrineLinVendor.Implementation;
 
-namespace DanteBrineLinVendor.Implementation
+namespace PRIRORA.DanteBrineLinVendor.Implementation
 {
     /// <summary>
     /// Stateless singleton; every read goes through the reader passed in, so a single instance can

@@ -4,7 +4,7 @@ using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteBrineLinVendor.Implementation;
 
-namespace DanteBrineLinVendor.Implementation
+namespace PRIRORA.DanteBrineLinVendor.Implementation
 {
     /// <summary>
     /// Turns a received payload into typed event data; all multi-byte fields are big-endian and are

@@ -5,7 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 
-namespace DanteBrineLinVendor.Implementation
+namespace PRIRORA.DanteBrineLinVendor.Implementation
 {
     /// <summary>
     /// Message serializer.

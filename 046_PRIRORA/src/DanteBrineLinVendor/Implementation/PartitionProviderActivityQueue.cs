@@ -4,7 +4,7 @@ using System.IO;
 
 using SolteRen.ConMon;
 
-namespace DanteBrineLinVendor.Implementation
+namespace PRIRORA.DanteBrineLinVendor.Implementation
 {
     class PartitionProviderActivityQueue
     {

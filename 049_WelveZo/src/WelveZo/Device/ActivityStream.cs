@@ -5,8 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 
-using WelveZo.Implementation;
-using WelveZo.Implementation.Tracing;
+using PRIRORA.WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation.Tracing;
 
 using UtilsLib;
 

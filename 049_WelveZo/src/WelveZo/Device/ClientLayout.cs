@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using WelveZo.Implementation;
-using WelveZo.Implementation.Tracing;
+using PRIRORA.WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation.Tracing;
 
 using UtilsLib;
 

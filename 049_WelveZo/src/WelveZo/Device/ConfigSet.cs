@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 using System.Timers;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 
 namespace WelveZo.Device
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 using WelveZo.Utils;
 
 namespace WelveZo.Device

@@ -5,10 +5,10 @@ using SolteRen.ConMon;
 
 using PRIRORA.DanteDotNet.ConMon;
 
-using WelveZo.Implementation;
-using WelveZo.Implementation.Messaging;
-using WelveZo.Implementation.Operations;
-using WelveZo.Implementation.Tracing;
+using PRIRORA.WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation.Messaging;
+using PRIRORA.WelveZo.Implementation.Operations;
+using PRIRORA.WelveZo.Implementation.Tracing;
 
 
 namespace WelveZo.Device

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof(AnalogueInputMode))]
     [Export(typeof(TypeCodec))]

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	internal static class ActivityEditor {
 		/// <summary>
 		/// Header word count: protocols with device contract versioning carry an extra

@@ -3,7 +3,7 @@ using SolteRen.ConMon;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   /// <summary>
   /// Base for serializers that implement IComposesMessages explicitly; both compose paths throw, so

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Type(typeof(float))]
     internal sealed class AddinCollectionEditorSerializer : TypeCodec

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class AddinTreeMethodTree
     {

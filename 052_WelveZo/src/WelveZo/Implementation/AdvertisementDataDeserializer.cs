@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// This manages the directories for a single method collection.

@@ -4,7 +4,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// The Type attribute ties this codec to AnalogueInputMode; the registry keys its type lookup

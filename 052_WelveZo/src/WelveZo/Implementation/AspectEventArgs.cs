@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   internal static class AspectEventArgs
   {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Immutable pair with value equality, usable as a dictionary key or in LINQ projections.

@@ -1,6 +1,6 @@
 using System;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Attribute whose constructor argument is read by reflection, so the string is never stored.

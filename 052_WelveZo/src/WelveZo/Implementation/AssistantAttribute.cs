@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// An owner level takes one word and is written and read unchanged.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	[Type(typeof(int))]
 	internal sealed class AssistantManager : TypeCodec {
 		public AssistantManager() {}

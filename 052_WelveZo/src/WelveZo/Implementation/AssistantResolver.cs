@@ -2,7 +2,7 @@ using SolteRen;
 using SolteRen.ConMon;
 using System;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     internal class AssistantResolver : IEquatable<AssistantResolver> {
         /// <summary>
         /// All fields are readonly, so the hash cannot change while an instance sits in a

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Encodes an <see cref="Owner" />.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Decode-only codec base: encoding any object gives an empty sequence.

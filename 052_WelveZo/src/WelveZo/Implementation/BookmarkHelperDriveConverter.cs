@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof(int))]
     internal sealed class BookmarkHelperDriveConverter : TypeCodec

@@ -3,7 +3,7 @@ using System.Runtime;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class BookmarkType
     {

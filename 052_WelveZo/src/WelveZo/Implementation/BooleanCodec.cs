@@ -3,7 +3,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using System;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof(bool))]
     internal sealed class BooleanCodec : TypeCodec

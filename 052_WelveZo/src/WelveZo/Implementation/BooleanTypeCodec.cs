@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// A boolean is sent as a whole word, 1 for true and 0 for false.

@@ -3,7 +3,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using System.Linq;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof(byte[]))]
     internal sealed class ByteArrayCodec : TypeCodec

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Type codec for <c>byte[]</c> type.

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Type(typeof (byte[]))]
     internal sealed class ByteArrayTypeCodec : TypeCodec

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 using SolteRen;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Each byte is sent as its own 32-bit word, so four bytes take four words.

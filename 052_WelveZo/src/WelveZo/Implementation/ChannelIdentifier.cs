@@ -1,7 +1,7 @@
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	internal class ChannelIdentifier : System.IEquatable<ChannelIdentifier>
 	{

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class ChecksumExtensions
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// The checksum is taken over a series of 32-bit words.

@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Runtime;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     #region ConditionContext
 

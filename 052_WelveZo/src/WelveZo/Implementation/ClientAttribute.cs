@@ -2,7 +2,7 @@ using System;
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Used as a lookup key. Every field is readonly, so the hash code cannot change while an

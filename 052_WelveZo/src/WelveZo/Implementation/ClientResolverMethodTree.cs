@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Base class for all messages.

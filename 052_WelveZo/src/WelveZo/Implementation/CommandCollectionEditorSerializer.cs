@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.ExtensionMethods;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Carries an owner name as 32 ASCII bytes packed into eight big-endian words.

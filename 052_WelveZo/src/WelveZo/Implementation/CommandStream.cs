@@ -2,7 +2,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   /// <summary>
   /// Decoded header of one message part. The single-argument form leaves every other field at its

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	/// <summary>
 	/// Immutable pair compared by value on both members, so it can serve as a dictionary key;
 	/// either member may be null.

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Type(typeof(byte[]))]
     internal sealed class CommandTypeEditorSerializer : TypeCodec

@@ -5,7 +5,7 @@ using System;
 using PRIRORA.WelveZo.Implementation;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Reads size, checksum and data words in that order, stopping at the first failed check.

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using System;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class ConditionSetSerializer
     {

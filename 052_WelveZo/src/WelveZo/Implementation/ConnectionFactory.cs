@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	[Type(typeof(float))]
 	internal sealed class ConnectionFactory : TypeCodec {
 		public ConnectionFactory() {}

@@ -2,7 +2,7 @@ using System;
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Represents the identity of a WelveZo connection request.

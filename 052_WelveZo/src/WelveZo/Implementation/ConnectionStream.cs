@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]
     internal sealed class ConnectionStream : ILooksUpTypeCodecs {

@@ -1,4 +1,4 @@
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   using Ownership;  using UtilsLib;  using WelveZo.Implementation.Streaming;  using System;  using System.IO;  using System.Linq;  using System.Diagnostics;  using System.Collections;  using System.Collections.Generic;
 
 

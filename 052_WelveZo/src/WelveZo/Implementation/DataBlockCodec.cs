@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// Workhorse class for codecs (encoders/decoders) for data blocks.

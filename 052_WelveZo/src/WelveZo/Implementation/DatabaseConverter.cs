@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Shared creation gives one registry per container, so both dictionaries are built only once.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class DatabaseHelperEditorSerializer {
 

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Equal only when identifier, device, channel type and direction all match. Every field is

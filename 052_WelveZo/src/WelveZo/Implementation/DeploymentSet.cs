@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using ParameterDeferencing = PRIRORA.WelveZo.Implementation.Streaming.ParameterDeferencing;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal abstract class DeploymentSet : OutlineContextStubLoader, IReportsDecodingErrors
     {

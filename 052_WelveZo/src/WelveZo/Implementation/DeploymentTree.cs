@@ -4,7 +4,7 @@ using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Represents a byte array that may be split into multiple payloads.

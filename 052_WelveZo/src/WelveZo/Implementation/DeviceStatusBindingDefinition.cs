@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using ConMon = SolteRen.ConMon;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     class MessageParser
     {

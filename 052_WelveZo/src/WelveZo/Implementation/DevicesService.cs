@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using ProtocolVersioning = PRIRORA.WelveZo.Implementation.ProtocolVersioning;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     #region Helper Classes ////////////////////////////////////////////////////////
 

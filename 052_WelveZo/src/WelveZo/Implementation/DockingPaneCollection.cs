@@ -10,7 +10,7 @@ using Version = PRIRORA.WelveZo.Version;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   /// Decodes an incoming message whose parameter values carry no per-value result code; every
   /// decoded value gets the default code.

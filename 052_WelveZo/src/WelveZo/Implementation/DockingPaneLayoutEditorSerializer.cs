@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Splits a 64-bit owner id into two words, top half first.

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Ownership;
 
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     static class DockingPaneResolver
     {

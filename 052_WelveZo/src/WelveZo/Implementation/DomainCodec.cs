@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// A domain is 3 words: id, index, then tier, in that order.

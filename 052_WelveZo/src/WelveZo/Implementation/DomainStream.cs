@@ -4,7 +4,7 @@
   using PRIRORA.WelveZo;
   using PRIRORA.WelveZo.Implementation.Streaming;
   
-  namespace WelveZo.Implementation {
+  namespace PRIRORA.WelveZo.Implementation {
       /// <summary>
       /// Registered through MEF as the codec for int values; the second attribute argument is
       /// passed as false.

@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Encodes an owner as id, name and level: 2 + 8 + 1 = 11 words.

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   internal static class Editor
   {

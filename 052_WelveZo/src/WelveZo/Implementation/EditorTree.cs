@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Exposes only a word count. Its explicit header call always throws NotSupportedException, so

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Provides helper methods to serialize a <see cref="OwnerLevel"/> value.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// Encodes floating point values.

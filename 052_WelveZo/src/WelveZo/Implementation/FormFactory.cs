@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class FormFactory
     {

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Decodes the common header of an incoming parameter message and records why decoding stopped,

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   /// Builds an outgoing call message whose header holds a word count and a checksum of the
   /// parameter words.

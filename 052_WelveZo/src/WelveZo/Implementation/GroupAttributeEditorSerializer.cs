@@ -4,7 +4,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Type(typeof(AnalogueInputMode))]
     internal sealed class GroupAttributeEditorSerializer : TypeCodec

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   /// <summary>
   /// Header builders that only report their word count; building the header itself throws.

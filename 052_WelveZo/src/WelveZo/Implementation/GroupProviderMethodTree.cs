@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Handles Encode/Decode

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	[Type(typeof(byte[]))]
 	internal sealed class IconList : TypeCodec {
 		public IconList() {}

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   /// Builds an outgoing return message whose header holds a result code, a word count and a
   /// checksum.

@@ -1,4 +1,4 @@
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     using PRIRORA.WelveZo;
     using PRIRORA.WelveZo.Implementation;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Handles conversion of bool values to and from word streams.

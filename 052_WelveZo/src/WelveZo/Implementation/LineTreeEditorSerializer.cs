@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     class LineTreeEditorSerializer {
         readonly Dictionary<DeviceId, List<FileListEditorSerializer>> cancelAvailable = new Dictionary<DeviceId, List<FileListEditorSerializer>>();
         readonly object containerDisposed = new object();

@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   ///   Serializes 32 bit unsigned integers.
   /// </summary>

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Export(typeof (TypeCodec))]
     [TypeAttribute(typeof (Owner), false)]

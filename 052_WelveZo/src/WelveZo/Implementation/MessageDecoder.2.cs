@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     class MessageDecoder
     {

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 using DeviceId = SolteRen.DeviceId;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal class MessageDecoder
     {

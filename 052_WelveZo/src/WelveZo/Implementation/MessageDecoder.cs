@@ -9,16 +9,17 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
+using Result = PRIRORA.WelveZo.Implementation.Operations.Result;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal class MessageDecoder
     {
         // Used to respond to MessagePayload instances composed for a single device.
         // Requires synchronization for duration of use.
         private readonly Dictionary
-            <DeviceId, List<MessagePayloadProcessingContext>> _messagePayloadProcessingContexts
-                = new Dictionary<DeviceId, List<MessagePayloadProcessingContext>>();
+            <DeviceId, List<MultiPartMessage>> _messagePayloadProcessingContexts
+                = new Dictionary<DeviceId, List<MultiPartMessage>>();
 
         private readonly object _syncRoot = new object();
 
@@ -87,7 +88,7 @@ namespace WelveZo.Implementation
 
             while(msRx.Position < msRx.Length)
             {
-                ParameterInstructionFormat paramInstruction = new ParameterInstructionFormat(br,
+                ParameterHeader paramInstruction = new ParameterHeader(br,
                     commsContract.ProtocolVersion, operation, pastInstruction);
 
                 if (paramInstruction.Size > 
@@ -99,7 +100,7 @@ namespace WelveZo.Implementation
                 }
 
                 bool isDefaultInstruction = result == Result.Update &&
-                                                   paramInstruction.ParameterId == ParameterId.None;
+                                                   paramInstruction.ParameterId == ParameterId.BulkStatus;
                 long heapPosition = msRx.Position + (paramInstruction.Size * sizeof(uint));
                 if (isDefaultInstruction || !pastInstruction)
                 {
@@ -123,7 +124,7 @@ namespace WelveZo.Implementation
                     if (((operation is ParameterOperation) ? ((ParameterOperation) operation).ContainsParameterData : true) &&
                         !isDefaultInstruction)
                     {
-                        TypeCodec dataEncoder = DataEncoderFactory.Instance.GetCodecFor(paramInstruction.ParameterId);
+                        TypeCodec dataEncoder = TypeCodecRegistry.Instance.GetCodec(paramInstruction.ParameterId);
 
                         while (msRx.Position < heapPosition)
                         {
@@ -177,7 +178,7 @@ namespace WelveZo.Implementation
             MemoryStream msRx = new MemoryStream(messagePayload.Data, false);
             BinaryReader br = new BinaryReader(msRx);
 
-            Header header = new Header(br);
+            MessageHeader header = new MessageHeader(br);
 
             if (!ProtocolVersioning.VersionIsComprehensible(header.ProtocolVersion))
             {
@@ -202,20 +203,20 @@ namespace WelveZo.Implementation
                 lock (_syncRoot)
                 {
                     // Multi-part message.
-                    List<MessagePayloadProcessingContext> context;
+                    List<MultiPartMessage> context;
                     
                     if(!_messagePayloadProcessingContexts.TryGetValue(deviceId, out context))
                     {
-                        context = new List<MessagePayloadProcessingContext>();
+                        context = new List<MultiPartMessage>();
                         _messagePayloadProcessingContexts.Add(deviceId, context);
                     }
 
-                    MessagePayloadProcessingContext thisContext =
+                    MultiPartMessage thisContext =
                         context.FirstOrDefault(ctx => ctx.MultiPartId == header.MultiPartId);
 
                     if(thisContext == null)
                     {
-                        thisContext = new MessagePayloadProcessingContext(
+                        thisContext = new MultiPartMessage(
                             header.MultiPartId, header.MultiPartTotal);
 
                         context.Add(thisContext);
@@ -226,7 +227,7 @@ namespace WelveZo.Implementation
                     if(thisContext.IsComplete)
                     {
                         parsedInstruction = DecodeInternal(deviceId, commsContract, operation, thisContext.Bodies);
-                        context.Remove((object)null, (ctx, ignored) => ctx.MultiPartId == header.MultiPartId);
+                        context.RemoveAll((object)null, (ctx, ignored) => ctx.MultiPartId == header.MultiPartId);
 
                         if (!context.Any())
                         {

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Hands out whole segments behind a header, never splitting a segment across fragments.

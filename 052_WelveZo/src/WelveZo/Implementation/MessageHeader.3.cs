@@ -2,7 +2,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal class MessageHeader
     {

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Represents the message header. Parses a read message header and forms a protocol message header.
@@ -42,7 +42,7 @@ namespace WelveZo.Implementation
         {
             PriroraAssert.Assert(reader != null);
 
-            _protocolVersion = GroupTableDriveConverter.AddCommand(reader.ReadUInt32BigEndian());
+            _protocolVersion = VersionConversion.FromWord(reader.ReadUInt32BigEndian());
 
             var dcVersionExists = ProtocolVersioning.VersionHasDeviceContractVersioning(ProtocolVersion);
 
@@ -50,7 +50,7 @@ namespace WelveZo.Implementation
 
             if (dcVersionExists)
             {
-                _dcVersion = GroupTableDriveConverter.AddCommand(reader.ReadUInt32BigEndian());
+                _dcVersion = VersionConversion.FromWord(reader.ReadUInt32BigEndian());
             }
 
             _multiPartId = reader.ReadUInt32BigEndian();
@@ -96,9 +96,9 @@ namespace WelveZo.Implementation
         {
             get
             {
-                yield return GroupTableDriveConverter.OrderResource(ProtocolVersion);
+                yield return VersionConversion.ToWord(ProtocolVersion);
                 if (HasLegacyParameterVersion)
-                    yield return GroupTableDriveConverter.OrderResource(DeviceContractVersion);
+                    yield return VersionConversion.ToWord(DeviceContractVersion);
                 yield return MultiPartId;
                 yield return MultiPartTotal;
                 yield return MultiPartIndex;

@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib.Composition;
 using Messaging = PRIRORA.WelveZo.Implementation.Messaging;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	// ReSharper disable InconsistentNaming
 #pragma warning disable SA1300 // Element must begin with upper-case letter

@@ -15,7 +15,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Shared part, so one composer instance serves every importer; it holds no per-call state

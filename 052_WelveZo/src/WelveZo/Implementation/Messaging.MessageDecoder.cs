@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Shared part, so the multipart dictionary is one store seen by every caller of this decoder.

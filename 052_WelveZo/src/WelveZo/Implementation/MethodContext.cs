@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// An owner name is packed into eight words of ASCII bytes.

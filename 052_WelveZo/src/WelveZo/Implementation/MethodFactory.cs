@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	/// <summary>
 	/// Immutable pair compared by value on both members; equality and hashing use the default
 	/// comparer of each type.

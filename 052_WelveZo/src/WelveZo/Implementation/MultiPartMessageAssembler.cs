@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal class MultiPartMessageAssembler : IDisposable
     {

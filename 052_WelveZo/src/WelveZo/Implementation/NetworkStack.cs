@@ -1,8 +1,8 @@
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     using System;
     using System.Collections.Generic;

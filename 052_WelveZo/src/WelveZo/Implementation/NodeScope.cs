@@ -3,7 +3,7 @@ using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     #region AttributesEnumerator
 

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     /// <summary>
     /// Decodes a parameter reply that carries only parameter references, with no values and no
     /// per-value result codes.

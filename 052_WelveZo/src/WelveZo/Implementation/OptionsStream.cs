@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     [Export(typeof(TypeCodec))]
     [PRIRORA.WelveZo.Type(typeof(UInt32), false)]
     sealed class OptionsStream : TypeCodec {

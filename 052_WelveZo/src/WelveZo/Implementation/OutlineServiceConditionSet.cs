@@ -2,7 +2,7 @@ using System;
 using SolteRen;
 using SolteRen.ConMon;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     // ReSharper disable MemberCanBePrivate.Global
     internal class OutlineServiceConditionSet : IEquatable<OutlineServiceConditionSet>

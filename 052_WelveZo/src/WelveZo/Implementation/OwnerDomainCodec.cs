@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	internal static class OwnerDomainCodec
 	{

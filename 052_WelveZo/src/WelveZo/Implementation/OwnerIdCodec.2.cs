@@ -4,7 +4,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Implementation;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	internal static class OwnerIdCodec
 	{

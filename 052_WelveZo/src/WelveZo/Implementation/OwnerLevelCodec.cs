@@ -3,7 +3,7 @@ using System.IO;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// An owner level is one big-endian word, passed through unchanged.

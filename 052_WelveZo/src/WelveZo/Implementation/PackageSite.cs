@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   /// <summary>
   /// Gathers the parts of one multipart message, keyed by header, until all have arrived, then

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof (byte[]), false)]
     [Export(typeof (TypeCodec))]

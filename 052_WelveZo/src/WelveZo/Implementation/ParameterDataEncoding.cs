@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// Some common utilities for wrapping EncoderOutputs and dealing with TypeCodecs.

@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// Base class which is implemented by the two sides of a stream.

@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [TypeAttribute(typeof(PRIRORA.WelveZo.AnalogueInputMode))]
     [Export(typeof(TypeCodec))]

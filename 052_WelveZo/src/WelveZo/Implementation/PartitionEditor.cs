@@ -6,7 +6,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Base for outgoing messages; the header is the parameter id plus, for legacy versions, a

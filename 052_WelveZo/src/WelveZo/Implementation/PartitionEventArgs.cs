@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Wrapper class to encapsulate known facts (Max payload size, etc) 

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal class PayloadBuilder : DisposableObject
     {

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Immutable pair with value equality, used as a composite key or result.

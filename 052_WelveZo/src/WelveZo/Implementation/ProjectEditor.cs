@@ -10,7 +10,7 @@ using Version = PRIRORA.WelveZo.Version;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   /// Decodes a return message where each value is followed by its own result code word.
   /// </summary>

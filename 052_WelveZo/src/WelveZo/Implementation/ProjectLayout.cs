@@ -8,7 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     /// <summary>
     /// Encodes parameters whose values need a type codec, with the same count and checksum header
     /// as the codec-free encoder.

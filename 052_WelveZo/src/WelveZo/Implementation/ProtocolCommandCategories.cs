@@ -9,7 +9,7 @@
   using PRIRORA.UtilsLib.Composition;
   using Version = PRIRORA.WelveZo.Version;
   
-  namespace WelveZo.Implementation {
+  namespace PRIRORA.WelveZo.Implementation {
       static class MenuItemTable {
           /// <summary>
           /// Update form: dereferencing words, then the encoded state, then the result code as one

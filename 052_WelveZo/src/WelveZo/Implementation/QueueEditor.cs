@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Builds a parameter list message whose header carries a word count and a value from

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal static class QueueScope
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Codec for the Void type.

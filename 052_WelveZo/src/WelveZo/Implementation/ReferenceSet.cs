@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo.Implementation.Streaming.ParameterDeferencing;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// A package carrying a set of parameter values; its header holds an item count and a checksum.

@@ -7,7 +7,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 
     /// <summary>
     /// Decodes a reply in which every parameter reference is followed by a value decoded through a

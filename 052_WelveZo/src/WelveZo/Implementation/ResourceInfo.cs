@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.WelveZo.Implementation.Streaming.ParameterDeferencing;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Reads the parameter id header of an incoming package and records whether the data fails its

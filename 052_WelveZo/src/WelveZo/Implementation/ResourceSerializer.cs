@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	internal static class ResourceSerializer {
 		public static uint RegisterTreeNode(this Version version) {
 			// Major goes in the high 16 bits, minor in the low, e.g. 2.3 gives 0x00020003.

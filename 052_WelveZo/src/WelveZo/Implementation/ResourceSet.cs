@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	/// <summary>
 	/// Hands out word chunks as size-limited frames, each prefixed with header words, in order
 	/// until all chunks are taken.

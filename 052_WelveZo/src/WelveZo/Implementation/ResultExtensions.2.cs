@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     static class ResultExtensions
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
 	/// <summary>
 	/// Reads and writes 32-bit big-endian words from byte sequences.
 	/// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
   /// <summary>
   /// Emits blocks of words as size-limited packets, each prefixed by a header from headerBuilder;

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.UtilsLib;
 using System.Runtime.CompilerServices;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// A float is sent as its IEEE 754 bit pattern in a single word.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// Only reports its word count; building header words is not supported on this type.

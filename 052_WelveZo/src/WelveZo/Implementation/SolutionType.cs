@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   ///   Base type for serializing void.
   /// </summary>

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo;
 
 
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     internal sealed class DatabaseStream : LineService
     {

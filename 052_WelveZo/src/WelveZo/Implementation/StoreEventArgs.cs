@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Interface to extend the CM dispatchers with an interface for sending 

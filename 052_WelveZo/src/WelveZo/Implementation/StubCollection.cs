@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
     /// Collection of type codecs

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 
 #endregion
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
   /// <summary>
   ///   Serializes null references.
   /// </summary>

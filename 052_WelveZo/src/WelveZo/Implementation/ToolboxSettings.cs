@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Encodes an OwnerId as two 32-bit words, high word first, and decodes it back in the same

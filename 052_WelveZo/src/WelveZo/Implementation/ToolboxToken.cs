@@ -1,4 +1,4 @@
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     using System.Collections.Generic;
 

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation {
+namespace PRIRORA.WelveZo.Implementation {
     /// <summary>
     /// Encodes parameter lists that carry no typed values into an outgoing message.
     /// </summary>

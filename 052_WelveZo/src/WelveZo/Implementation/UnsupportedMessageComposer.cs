@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 
 using PRIRORA.WelveZo.Implementation.Messaging;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     using System;
 

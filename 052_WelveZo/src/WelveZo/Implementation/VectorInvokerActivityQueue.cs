@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Provides helper methods to serialize a <see cref="Version"/> value.

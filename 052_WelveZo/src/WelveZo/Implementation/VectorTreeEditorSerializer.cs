@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     static class VectorTreeEditorSerializer
     {

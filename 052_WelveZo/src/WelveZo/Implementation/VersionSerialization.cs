@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     using PRIRORA.WelveZo;
 

@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
     /// Packs a <see cref="Version"/> into a single word and back.

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.UtilsLib;
 using Streaming = PRIRORA.WelveZo.Implementation.Streaming;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
     [Type(typeof(void))]
     sealed class VoidTypeCodec : Streaming.TypeCodec

@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	static class ResultExtensions
 	{

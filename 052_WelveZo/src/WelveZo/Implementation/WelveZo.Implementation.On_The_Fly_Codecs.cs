@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using SolteRen;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	[Export]

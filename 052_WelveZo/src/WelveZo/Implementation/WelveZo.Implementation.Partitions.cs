@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Implementation
+namespace PRIRORA.WelveZo.Implementation
 {
 	/// <summary>
 	/// This base composes no messages; both interface methods always throw NotSupportedException

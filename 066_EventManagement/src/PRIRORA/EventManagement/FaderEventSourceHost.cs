@@ -4,7 +4,7 @@ using System.Linq;
 
 using ProtoBuf;
 
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;

@@ -11,7 +11,7 @@ using PRIRORA.RalneRen.PathNumberMapViewer;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RalneRen.Routing;
 using PRIRORA.AssignerLib;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.EventManagement

@@ -13,19 +13,19 @@ namespace PRIRORA.UtilsLib
     /// </summary>
     public abstract class FileSerializableObject<T> where T : class
     {
-        public static void SerializeViaXmlSerializer(T obj, string filePath)
+        public static void SerializeViaXmlSerializer(T obj, string filePath, Type[] extraTypes = null)
         {
             using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
-                SerializeToStreamViaXmlSerializer(obj, stream, null);
+                SerializeToStreamViaXmlSerializer(obj, stream, extraTypes);
             }
         }
 
-        public static T DeserializeViaXmlSerializer(string filePath)
+        public static T DeserializeViaXmlSerializer(string filePath, Type[] extraTypes = null)
         {
             using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                return DeserializeFromStreamViaXmlSerializer(stream, null);
+                return DeserializeFromStreamViaXmlSerializer(stream, extraTypes);
             }
         }
 

@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace IODevice.GenericControl
 {

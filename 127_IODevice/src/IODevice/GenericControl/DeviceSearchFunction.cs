@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 // ReSharper disable AssignNullToNotNullAttribute
 

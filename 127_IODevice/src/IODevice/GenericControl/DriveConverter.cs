@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace IODevice.GenericControl
 {

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using GenericFunction;
 using PRIRORA.Severity;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 namespace IODevice.GenericControl {

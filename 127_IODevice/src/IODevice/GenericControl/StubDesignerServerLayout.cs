@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
-using StatusBar;
+using PRIRORA.StatusBarLib;
 
 namespace IODevice.GenericControl {
     /// <summary>

@@ -125,6 +125,25 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
+        /// Short forms of TraceInformation, TraceWarning, TraceError and TraceVerbose.
+        /// </summary>
+        public void Information(string message) => TraceEvent(TraceEventType.Information, 0, message);
+
+        public void Information(string format, params object[] args) => TraceEvent(TraceEventType.Information, 0, format, args);
+
+        public void Warning(string message) => TraceEvent(TraceEventType.Warning, 0, message);
+
+        public void Warning(string format, params object[] args) => TraceEvent(TraceEventType.Warning, 0, format, args);
+
+        public void Error(string message) => TraceEvent(TraceEventType.Error, 0, message);
+
+        public void Error(string format, params object[] args) => TraceEvent(TraceEventType.Error, 0, format, args);
+
+        public void Verbose(string message) => TraceEvent(TraceEventType.Verbose, 0, message);
+
+        public void Verbose(string format, params object[] args) => TraceEvent(TraceEventType.Verbose, 0, format, args);
+
+        /// <summary>
         /// Writes an event with id 0.
         /// </summary>
         [Conditional("TRACE")]

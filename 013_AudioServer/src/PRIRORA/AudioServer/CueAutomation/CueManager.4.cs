@@ -21,7 +21,7 @@ using PRIRORA.Options;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioEngine;
 using PRIRORA.AudioEngine.VervePort;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.TempestAppInit;
 using System.ComponentModel.Composition;
 using PRIRORA.EnumManagement;

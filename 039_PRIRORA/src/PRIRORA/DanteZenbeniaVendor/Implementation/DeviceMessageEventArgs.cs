@@ -11,7 +11,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation
         /// Direction defaults to Tx, which matches what MessageHandler passes for control-channel
         /// replies.
         /// </summary>
-        public DeviceMessageEventArgs(MessageHeader header, DeviceMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.Tx)
+        public DeviceMessageEventArgs(MessageHeader header, DeviceMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.TX)
         {
             this.DeviceId = deviceId;
             this.ChannelType = channelType;

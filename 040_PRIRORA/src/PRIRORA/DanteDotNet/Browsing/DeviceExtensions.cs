@@ -19,14 +19,14 @@ namespace PRIRORA.DanteDotNet.Browsing
         /// Takes the first valid device whose name matches exactly and case-sensitively, or null
         /// when none matches.
         /// </summary>
-        public static Device GetDevice(string browsedName)
+        public static Device GetDevice(this string browsedName)
         {
             PriroraAssert.Assert(browsedName != null);
 
             return Device.GetAllValidDevices().FirstOrDefault(device => browsedName.Equals(device.Name));
         }
 
-        public static Device GetDevice(DeviceId deviceId)
+        public static Device GetDevice(this DeviceId deviceId)
         {
             PriroraAssert.Assert(deviceId != null);
 

@@ -31,7 +31,7 @@ namespace PRIRORA.DanteBrineLinVendor.Implementation
     }
 }
 
-namespace DanteBrineLinVendor.Implementation
+namespace PRIRORA.DanteBrineLinVendor.Implementation
 {
     /// <summary>
     /// Accepts a string and keeps nothing; applying it has no effect beyond marking the target.

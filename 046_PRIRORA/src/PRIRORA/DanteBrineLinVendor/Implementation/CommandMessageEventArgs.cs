@@ -9,7 +9,7 @@ namespace PRIRORA.DanteBrineLinVendor.Implementation
     /// </summary>
     public class CommandMessageEventArgs : MessageEventArgs
     {
-        public CommandMessageEventArgs(MessageHeader header, CommandMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.Rx) : base(header, deviceId, channelType, direction)
+        public CommandMessageEventArgs(MessageHeader header, CommandMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.RX) : base(header, deviceId, channelType, direction)
         {
             this.body = body;
         }

@@ -10,7 +10,7 @@ namespace PRIRORA.DanteBrineLinVendor.Implementation
     /// </summary>
     public class MessageEventArgs : EventArgs
     {
-        public MessageEventArgs(MessageHeader header, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.Rx)
+        public MessageEventArgs(MessageHeader header, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.RX)
         {
             this.deviceId = deviceId;
             this.channelType = channelType;

@@ -9,7 +9,7 @@ namespace PRIRORA.DanteBrineLinVendor.Implementation
     /// </summary>
     public class UnitChangeMessageEventArgs : MessageEventArgs
     {
-        public UnitChangeMessageEventArgs(MessageHeader header, UnitChangeMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.Rx) : base(header, deviceId, channelType, direction)
+        public UnitChangeMessageEventArgs(MessageHeader header, UnitChangeMessage body, DeviceId deviceId, ChannelType channelType, ChannelDirection direction = ChannelDirection.RX) : base(header, deviceId, channelType, direction)
         {
             this.body = body;
         }

@@ -23,7 +23,7 @@ namespace PRIRORA.WelveZo.Implementation
         /// <param name="instruction">Instruction.</param>
         /// <param name="channelType">Type of channel on which the instruction have been or will be transmitted.</param>
         /// <param name="direction">Kind of instruction direction.</param>
-        public InstructionEventArgs(Instruction instruction, ChannelType channelType, ChannelDirection direction = ChannelDirection.Rx)
+        public InstructionEventArgs(Instruction instruction, ChannelType channelType, ChannelDirection direction = ChannelDirection.RX)
         {
             // The instruction is not checked for null here, unlike inside Instruction itself.
             this.instruction = instruction;

@@ -15,7 +15,7 @@ namespace PRIRORA.WelveZo.Implementation
         /// </summary>
         /// <param name="instanceId">Dante instance ID.</param>
         /// <returns>The corresponding <see cref="OwnerId"/> instance.</returns>
-        public static OwnerId ToOwnerId(InstanceId instanceId)
+        public static OwnerId ToOwnerId(this InstanceId instanceId)
         {
             // A null instance, null device ID or null byte array all end up returning null instead
             // of throwing.

@@ -65,7 +65,7 @@ namespace PRIRORA.WelveZo.Implementation
             // to keep output short.
             if (Domain != null) sb.Append(Domain);
             if (State != null) sb.Append(" [").Append(State).Append("]");
-            if (ResultCode != ResultCode.OK) sb.Append("[Result: ").Append(ResultCode).Append("]");
+            if (ResultCode != ResultCode.Ok) sb.Append("[Result: ").Append(ResultCode).Append("]");
             return sb.ToString();
         }
     }

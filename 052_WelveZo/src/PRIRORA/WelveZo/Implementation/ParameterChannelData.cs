@@ -60,7 +60,7 @@ namespace PRIRORA.WelveZo.Implementation
             // its state and result.
             if (Channel.HasValue) sb.Append("Ch: ").Append(Channel.Value);
             if (State != null) sb.Append(" [").Append(State).Append("]");
-            if (ResultCode != ResultCode.OK) sb.Append("[Result: ").Append(ResultCode).Append("]");
+            if (ResultCode != ResultCode.Ok) sb.Append("[Result: ").Append(ResultCode).Append("]");
             return sb.ToString();
         }
     }

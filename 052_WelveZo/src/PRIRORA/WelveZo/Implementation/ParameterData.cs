@@ -10,9 +10,9 @@ namespace PRIRORA.WelveZo.Implementation
     public class ParameterData
     {
         /// <summary>
-        /// The result code, which is set to <see cref="WelveZo.ResultCode.OK"/> by default.
+        /// The result code, which is set to <see cref="WelveZo.ResultCode.Ok"/> by default.
         /// </summary>
-        public const ResultCode DefaultResultCode = ResultCode.OK;
+        public const ResultCode DefaultResultCode = ResultCode.Ok;
 
         /// <summary>
         /// Both fields are immutable; the result code is OK unless the second constructor is given
@@ -26,7 +26,7 @@ namespace PRIRORA.WelveZo.Implementation
         /// </summary>
         /// <param name="state">User object.</param>
         public ParameterData(object state)
-            : this(ResultCode.OK, state)
+            : this(ResultCode.Ok, state)
         {
             // These assignments repeat what the chained constructor has already set, so the values
             // do not change.
@@ -76,7 +76,7 @@ namespace PRIRORA.WelveZo.Implementation
             // A leading space is added so the text can follow a subclass's prefix when that is
             // appended before it.
             if (State != null) sb.Append(" [").Append(State).Append("]");
-            if (ResultCode != ResultCode.OK) sb.Append("[Result: ").Append(ResultCode).Append("]");
+            if (ResultCode != ResultCode.Ok) sb.Append("[Result: ").Append(ResultCode).Append("]");
             return sb.ToString();
         }
     }

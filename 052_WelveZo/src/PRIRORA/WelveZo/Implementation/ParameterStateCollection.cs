@@ -78,7 +78,7 @@ namespace PRIRORA.WelveZo.Implementation
         {
             return new StringBuilder()
                 .AppendLine(this.ParameterId.ToString())
-                .AppendLine(this.States.AsString(includeTypeName: true, indent: " "))
+                .AppendLine(this.States.AsString(multiLine: true, delimiter: " "))
                 .ToString();
         }
     }

@@ -27,7 +27,7 @@ namespace PRIRORA.WelveZo.Implementation
         /// </summary>
         public static Version ReadVersion(IEnumerator<UInt32> wordEnumerator)
         {
-            UInt32 versionWord = wordEnumerator.Take(1)[0];
+            UInt32 versionWord = wordEnumerator.Next(1)[0];
             return VersionConversion.FromWord(versionWord);
         }
 

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Runtime.CompilerServices;
 
-namespace TempestDante.IODevice.OfflineSetup
+namespace PRIRORA.TempestDante.IODevice.OfflineSetup
 {
     class AssemblyInfoAttribute:Attribute
     {

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.SettingsModel;
 using PRIRORA.Project.Core.Config;
 using PRIRORA.Severity;
 using PRIRORA.Project.Reflection;
-using PRIRORA.StatusBar;
+using PRIRORA.StatusBarLib;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.GUIUtils;

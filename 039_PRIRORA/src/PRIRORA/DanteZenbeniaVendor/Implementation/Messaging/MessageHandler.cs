@@ -1,4 +1,3 @@
-using DanteZenbeniaVendor.Implementation;
 using PRIRORA.DanteDotNet.ConMon;
 using SolteRen;
 using SolteRen.ConMon;
@@ -44,7 +43,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation.Messaging
         protected override void HandleControlMessage(RxMessage message)
         {
             // Control messages carry no direction, so Tx is passed.
-            HandleMessageCommon(message, ChannelType.Control, ChannelDirection.Tx);
+            HandleMessageCommon(message, ChannelType.Control, ChannelDirection.TX);
         }
 
         protected override void HandleMonitoringMessage(RxMessage message, ChannelType channel, ChannelDirection direction)

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.DanteDotNet.ConMon;
 using SolteRen.ConMon;
-using DanteBrineLinVendor.Implementation;
+using PRIRORA.DanteBrineLinVendor.Implementation;
 
 namespace PRIRORA.DanteBrineLinVendor.Implementation.Messaging
 {
@@ -30,12 +30,12 @@ namespace PRIRORA.DanteBrineLinVendor.Implementation.Messaging
         }
 
         /// <summary>
-        /// Control messages carry no channel context, so they are reported as Tx type with Rx
+        /// Control messages carry no channel context, so they are reported as Control type with Rx
         /// direction.
         /// </summary>
         protected override void HandleControlMessage(RxMessage message)
         {
-            HandleMessage(message, ChannelType.Tx, ChannelDirection.Rx);
+            HandleMessage(message, ChannelType.Control, ChannelDirection.RX);
         }
 
         protected override void HandleMonitoringMessage(RxMessage message, ChannelType channel, ChannelDirection direction)

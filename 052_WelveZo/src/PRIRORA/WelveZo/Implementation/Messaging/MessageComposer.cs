@@ -12,7 +12,6 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Streaming;
-using WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.WelveZo.Implementation.Messaging
@@ -86,7 +85,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
 
             if ((operation as ParameterOperation)?.ContainsParameterData ?? true)
             {
-                TypeCodec dataEncoder = DataEncoderFactory.Instance.GetCodecFor(parameterId);
+                TypeCodec dataEncoder = TypeCodecRegistry.Instance.GetCodec(parameterId);
                 // Encode its data.
                 instructionInArray.AddRange(dataEncoder.Encode(data.State));
             }
@@ -107,7 +106,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
         public MessagePayload[] ComposeMessagePayloads(Operation operation, Arguments arguments, bool buildingControlMessages)
         {
             // Set up parameters that won't change throughout the payload.
-            Header header = new Header(
+            MessageHeader header = new MessageHeader(
                 arguments.CommsContract.ProtocolVersion,
                 arguments.CommsContract.DeviceContractVersion,
                 operation.OpCode,
@@ -126,17 +125,19 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
                     // This (single) Parameter State doesn't have any actual states. 
                     // Send an empty ParameterInstruction in one message.
 
-                    ParameterInstructionFormat paramHeader = new ParameterInstructionFormat(
+                    ParameterHeader paramHeader = new ParameterHeader(
                         parameterStateCollection.ParameterId, 0, 0,
                         ProtocolVersioning.VersionHasLegacyParameterVersioning(header.ProtocolVersion));
 
-                    messagePayloads.Add(ConvertUIntsToBytes(paramHeader.Code).ToArray());
+                    messagePayloads.Add(ConvertUIntsToBytes(paramHeader.Words).ToArray());
                 }
                 else
                 {
                     // This instruction has parameter state data - process and segment over as many payloads 
                     // as necessary.
-                    uint payloadSizeLimit = maximumSize - header.Size;
+                    uint parameterHeaderWordCount = (uint)new ParameterHeader(parameterStateCollection.ParameterId, 0, 0,
+                        ProtocolVersioning.VersionHasLegacyParameterVersioning(header.ProtocolVersion)).Words.Count();
+                    uint payloadSizeLimit = maximumSize / sizeof(uint) - header.WordCount - parameterHeaderWordCount;
 
                     List<uint> currentPayload = new List<uint>();
 
@@ -161,13 +162,13 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
 
                         if (isAtEnd || (serialized != null && currentPayload.Count + serialized.Length > payloadSizeLimit))
                         {
-                            ParameterInstructionFormat paramHeader = new ParameterInstructionFormat(
+                            ParameterHeader paramHeader = new ParameterHeader(
                                 parameterStateCollection.ParameterId,
                                 (uint)currentPayload.Count,
                                 ChecksumExtensions.ComputeChecksum(currentPayload),
                                 ProtocolVersioning.VersionHasLegacyParameterVersioning(header.ProtocolVersion));
 
-                            messagePayloads.Add(ConvertUIntsToBytes(paramHeader.Code.Concat(currentPayload)).ToArray());
+                            messagePayloads.Add(ConvertUIntsToBytes(paramHeader.Words.Concat(currentPayload)).ToArray());
                             currentPayload.Clear();
                         }
 
@@ -197,7 +198,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
                         header.MultiPartIndex = (uint)index;
                     }
 
-                    return new MessagePayload(ConvertUIntsToBytes(header.Code).Concat(messagePayload).ToArray());
+                    return new MessagePayload(ConvertUIntsToBytes(header.Words).Concat(messagePayload).ToArray());
                 }).ToArray();
         }
 
@@ -221,15 +222,15 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
 
                 // We can't assert that these can be decoded if they aren't destined for a known device, as they may
                 // contain headers meant for other devices which don't parse.
-                var parsedInstruction = MessageDecoder.Instance.Decode(message.Payload, destinationDeviceId, ChannelType.FlowControl,
-                    ChannelDirection.Tx);
+                var parsedInstruction = MessageDecoder.Instance.Decode(message.Payload, destinationDeviceId, ChannelType.Control,
+                    ChannelDirection.TX);
                 PriroraAssert.Assert(parsedInstruction != null, "TxMessage can not be decoded: " + message);
 
                 if (traceSource.Switch.ShouldTrace(TraceEventType.Verbose))
                 {
                     // This is actually fairly expensive to leave in even with tracing off because we don't know the
                     // trace level until runtime, unlike our assert which is compiled out of release.
-                    if (parsedInstruction.OperationArguments.ParameterStates.Any(p => p.ParameterId != ParameterId.None))
+                    if (parsedInstruction.OperationArguments.ParameterStates.Any(p => p.ParameterId != ParameterId.BulkStatus))
                     {
                         traceSource.TraceEvent(TraceEventType.Verbose, 0, "Decoded TxMessage bound for {0}: {1}",
                             destinationDeviceName, parsedInstruction);

@@ -1,6 +1,6 @@
 using System;
 using SolteRen.ConMon;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.UtilsLib;
 
@@ -34,7 +34,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
         {
             PriroraAssert.Assert(rxMessage != null);
 
-            var Instruction = ViewSiteDriveConverter.CleanAspect.SortVector(rxMessage, channel, direction);
+            var Instruction = MessageDecoder.Instance.Decode(rxMessage, channel, direction);
 
             if (Instruction == null)
             {
@@ -50,7 +50,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
         /// <param name="message"><see cref="VendorMessageHandler.HandleControlMessage"/></param>
         protected override void HandleControlMessage(RxMessage message)
         {
-            HandleMessage(message, ChannelType.Control, ChannelDirection.Unspecified);
+            HandleMessage(message, ChannelType.Control, ChannelDirection.TX);
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 
 namespace PRIRORA.WelveZo.Implementation.Messaging
 {

@@ -53,7 +53,7 @@ namespace PRIRORA.WelveZo.Implementation.Operations {
         public Arguments(Result result, IEnumerable<ParameterStateCollection> parameterStates = null) {
             // Validation runs before any field is set. It throws for Get, Set or Update with no
             // states, and for Set or Update containing null data.
-            global::WelveZo.Implementation.ResultExtensions.ValidateParameterStates(result, parameterStates);
+            global::PRIRORA.WelveZo.Implementation.ResultExtensions.ValidateParameterStates(result, parameterStates);
             this.Result = result;
             // When no states are passed, m_parameterStates stays null and ParameterStates returns
             // null.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 
 namespace PRIRORA.WelveZo.Implementation.Streaming
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using WelveZo.Implementation;
+using PRIRORA.WelveZo.Implementation;
 
 namespace PRIRORA.WelveZo.Implementation.Streaming
 {

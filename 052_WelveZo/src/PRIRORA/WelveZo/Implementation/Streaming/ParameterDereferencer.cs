@@ -6,7 +6,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
 {
     using System.IO;
 
-    using global::WelveZo.Implementation;
+    using global::PRIRORA.WelveZo.Implementation;
 
     public class ParameterDereferencer
     {
@@ -47,7 +47,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
 
             if (ParameterIdHelpers.IsDereferencedByOwnershipDomain(parameterId))
             {
-                ownershipDomain = NetworkHelperDriveConverter.CheckComponent(reader);
+                ownershipDomain = DomainCodec.Decode(reader);
             }
         }
 
@@ -58,7 +58,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
         /// Yields only the parts that are set, channel before domain, so a dereferencer with
         /// neither produces no words.
         /// </summary>
-        internal IEnumerable<uint> CheckComponent
+        internal IEnumerable<uint> Dereference
         {
             get
             {
@@ -68,7 +68,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
                 }
                 if (ownershipDomain != null)
                 {
-                    foreach (var word in NetworkHelperDriveConverter.AddCommand(ownershipDomain))
+                    foreach (var word in DomainCodec.Encode(ownershipDomain))
                     {
                         yield return word;
                     }
