@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.IODevice;
 
 #endregion //Using directives
 
-namespace IODevice.ClientControl
+namespace PRIRORA.IODevice.ClientControl
 {
     /// <summary>Base handler that accepts every classification.</summary>
     internal abstract class ConnectionInvokerEditorSerializer : ClassificationsHandler

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace IODevice.ClientControl
+namespace PRIRORA.IODevice.ClientControl
 {
     /// <summary>
     /// Immutable pair: both fields are set once in the constructor and exposed read-only.

@@ -1,4 +1,4 @@
-namespace StatusBar {
+namespace PRIRORA.StatusBarLib {
     /// <summary>
     /// Accepts a string and keeps nothing, so applying it has no effect at run time.
     /// </summary>

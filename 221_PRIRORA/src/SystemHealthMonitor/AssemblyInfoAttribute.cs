@@ -1,4 +1,4 @@
-namespace SystemHealthMonitor {
+namespace PRIRORA.SystemHealthMonitor {
     class AssemblyInfoAttribute : System.Attribute {
         public AssemblyInfoAttribute(string str) {
             

@@ -15,7 +15,7 @@ namespace PRIRORA.Tests.AssignerLib
         }
 
         /// <summary>One assigner per process: every test uses this one.</summary>
-        private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => new TestAssigner());
+        private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
 
         private static int s_next;
 

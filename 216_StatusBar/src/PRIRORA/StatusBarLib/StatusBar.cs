@@ -142,7 +142,7 @@ namespace PRIRORA.StatusBarLib {
             // Sends exactly MessageQueueMaxLength messages, enough to fill the queue and push out
             // older entries.
             for (int i = 0; i < MessageQueueMaxLength; ++i) {
-                SendMessage(new StatusMsgEventArgs(string.Format("Spam message number {0}", i), MsgAssignerArgs.StatusMessageDuration.Standard));
+                SendMessage(new StatusMsgEventArgs(string.Format("Spam message number {0}", i), NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             }
         }
 
@@ -151,7 +151,7 @@ namespace PRIRORA.StatusBarLib {
             uav.GetValueForArgument("mess", out mess);
             // Without a time argument the message takes the ErrorMsgEventArgs default duration.
             if (uav.ArgumentIsPresent("time")) {
-                MsgAssignerArgs.StatusMessageDuration duration;
+                NetworkTypes.MsgAssignerArgs.StatusMessageDuration duration;
                 uav.GetEnumValueForArgument("time", out duration);
                 SendMessage(new ErrorMsgEventArgs(mess, duration));
             } else {
@@ -163,7 +163,7 @@ namespace PRIRORA.StatusBarLib {
             private readonly StatusBar parent;
 
             public StatusBarAssignerFunction(StatusBar parent, string nameToken, AssignerRegularity group, int function, int subNet)
-                : base(nameToken, group, function, subNet) {
+                : base(nameToken, group, function, subNet, DisplayAs.DisplayAsStatusBar) {
                 this.parent = parent;
             }
 

@@ -28,13 +28,13 @@ namespace PRIRORA.StatusBarLib {
         private class CombinerControl : AssignerControl {
             private readonly CombinerFunction parent;
             /// <summary>
-            /// Static counter that gives each control a distinct AdHoc association id, starting at
+            /// Static counter that gives each control a distinct PerAutomatic association id, starting at
             /// 1.
             /// </summary>
             private static int associationId = 1;
 
             public CombinerControl(CombinerFunction parent)
-                : base("Status Bar Combiner", AssignerRegularity.AdHoc, associationId++) {
+                : base("Status Bar Combiner", AssignerRegularity.PerAutomatic, associationId++) {
                 this.parent = parent;
             }
 
@@ -64,7 +64,7 @@ namespace PRIRORA.StatusBarLib {
 
         private class CombinerFunction : AssignerFunction {
             public CombinerFunction(FunctionId nameToken)
-                : base(nameToken) {}
+                : base(nameToken, DisplayAs.DisplayAsStatusBar) {}
 
             protected override void Input(ValueEventArgs e) {
                 var b = e as BoolValueEventArgs;

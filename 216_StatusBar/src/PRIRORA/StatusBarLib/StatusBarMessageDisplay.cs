@@ -17,18 +17,18 @@ namespace PRIRORA.StatusBarLib {
         public void Init() {
             var acd = new AutoEventAssignerControl("StatusBarReporterControl");
             // The target control is assigned first so it is in place before forwarding begins.
-            Assigner.TheAssigner.AssignById(acd, new NetworkFunctionId("StatusBarListener"));
+            Assigner.TheAssigner.AssignById(acd, new NetworkFunctionId("StatusBarListener", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Unknown));
             
             
             var ac = new ForwardingControl("StatusBarListenerControl", acd);
-            Assigner.TheAssigner.AssignByName(ac, "Combined Status");
+            Assigner.TheAssigner.AssignByName(ac, "Combined Status", AssignerRegularity.PerConsole, 0, 0);
         }
 
         private class ForwardingControl : AssignerControl {
             private readonly AssignerControl target;
 
             public ForwardingControl(string nameToken, AssignerControl reg)
-                : base(nameToken) {
+                : base(nameToken, AssignerRegularity.PerConsole, 0) {
                 target = reg;
             }
 

@@ -13,9 +13,9 @@ namespace PRIRORA.SystemHealthMonitor
 		{
 			assignerControl = new DisplayIfValidEventAssignerControl("NetworkAdapterDataSource." + functionName, regularity, regular, index);
 			assignerControl.DisplayIfValidChanged += new EventHandler<ValueEventArgs>(HandleDisplayIfValidChanged);
-			// The assigner is given Track with zeros rather than the regularity, regular and index
+			// The assigner is given PerConsole with zeros rather than the regularity, regular and index
 			// passed to the constructor, which go only to the control.
-			Assigner.TheAssigner.AssignByName(assignerControl, functionName, AssignerRegularity.Track, 0, 0, functionLocation);
+			Assigner.TheAssigner.AssignByName(assignerControl, functionName, AssignerRegularity.PerConsole, 0, 0, functionLocation);
 		}
 
 		public string UniqueAdapterId

@@ -23,9 +23,9 @@ namespace PRIRORA.SystemHealthMonitor
 
 		private void HandleDisplayIfValidChanged(object sender, ValueEventArgs e)
 		{
-			// Any non-LED event or an LED not reporting Good status means the reading cannot be
+			// Any non-LED event or an LED that is not On means the reading cannot be
 			// trusted, so status becomes Unknown.
-			if (!(e is LedValueEventArgs ledEvent) || ledEvent.LedStatus != LedStatus.Good)
+			if (!(e is LedValueEventArgs ledEvent) || ledEvent.LedStatus != LedStatus.On)
 			{
 				sysHealthStatus = SysHealthStatus.Unknown;
 				return;

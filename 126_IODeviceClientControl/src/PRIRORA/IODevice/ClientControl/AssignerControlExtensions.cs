@@ -17,7 +17,7 @@ namespace PRIRORA.IODevice.ClientControl
         /// The function id reuses the control's own name, regularity, regular flag and index,
         /// changing only the location, so a control maps to its namesake function.
         /// </summary>
-        public static void AssignToCorrespondingFunction(this AssignerLib.AssignableControl control, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Desktop)
+        public static void AssignToCorrespondingFunction(this AssignerLib.AssignableControl control, AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Here)
         {
             var controlId = control.Id;
             var functionId = new NetworkFunctionId(controlId.Name, controlId.Regularity, controlId.Regular, controlId.Index, functionLocation);
