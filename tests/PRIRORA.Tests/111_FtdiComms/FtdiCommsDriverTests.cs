@@ -52,7 +52,7 @@ namespace PRIRORA.Tests.FtdiComms
         {
             var connection = Open("FTDI-LATE", out var device);
 
-            Task.Delay(200).ContinueWith(_ => device.Send(0xFF, 0x07, 0, 0x07));
+            new Thread(() => { Thread.Sleep(200); device.Send(0xFF, 0x07, 0, 0x07); }).Start();
             var reply = connection.Receive(2);
 
             Assert.NotNull(reply);
