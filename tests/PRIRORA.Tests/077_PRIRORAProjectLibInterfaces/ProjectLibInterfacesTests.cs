@@ -7,6 +7,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.ProjectLibInterfaces
 {
+    [Collection("Console")]
     public class ProjectLibInterfacesTests
     {
         private sealed class Projects : IProvidesProjects
