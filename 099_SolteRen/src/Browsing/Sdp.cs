@@ -295,6 +295,28 @@ namespace SolteRen.Browsing
                 }
             }
 
+            /// <summary>
+            /// The originator's address, held as the library gives it (network byte order).
+            /// </summary>
+            public System.Net.IPAddress OriginatorIpAddress
+            {
+                get
+                {
+                    return new System.Net.IPAddress(m_originatorIpAddress);
+                }
+            }
+
+            /// <summary>
+            /// The session's connection address, held as the library gives it (network byte order).
+            /// </summary>
+            public System.Net.IPAddress ConnectionAddress
+            {
+                get
+                {
+                    return new System.Net.IPAddress(m_connectionAddress);
+                }
+            }
+
             public ulong Id
             {
                 get

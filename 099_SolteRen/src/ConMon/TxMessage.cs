@@ -39,6 +39,22 @@ namespace SolteRen.ConMon
         }
 
         /// <summary>
+        /// A message without a description.
+        /// </summary>
+        public TxMessage(VendorId vendorId, MessagePayload payload)
+            : this(vendorId, payload, null)
+        {
+        }
+
+        /// <summary>
+        /// A message for the named device, without a description.
+        /// </summary>
+        public TxMessage(string destinationDeviceName, VendorId vendorId, MessagePayload payload)
+            : this(destinationDeviceName, vendorId, payload, null)
+        {
+        }
+
+        /// <summary>
         /// A message for the named device; the name is kept in native form until the message is
         /// disposed.
         /// </summary>

@@ -39,6 +39,11 @@ namespace PRIRORA.DanteDotNet
 
         public static Devices Devices => devices.Value;
 
+        /// <summary>
+        /// Whether the routing devices have been built, that is, whether routing has been used.
+        /// </summary>
+        public static bool DevicesExists => devices.IsValueCreated;
+
         public static NetworkInterfaceManager NetworkInterfaceManager => NetworkInterfaceManager.Instance;
 
         /// <summary>

@@ -42,6 +42,19 @@ namespace PRIRORA.DanteDotNet
         }
 
         /// <summary>
+        /// Traces the profile statistics of the process's runtime, <see cref="DanteAPI.DanteRuntime"/>.
+        /// </summary>
+        public static new void PrintProfileData()
+        {
+            DanteAPI.DanteRuntime.PrintRuntimeProfileData();
+        }
+
+        private void PrintRuntimeProfileData()
+        {
+            base.PrintProfileData();
+        }
+
+        /// <summary>
         /// Starts the thread that runs the Dante event loop, until the application shuts down. A
         /// second call does nothing.
         /// </summary>

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Profiling;
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints timing records as a table of start, duration and calling context; the column layout

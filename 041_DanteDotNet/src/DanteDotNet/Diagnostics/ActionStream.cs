@@ -8,7 +8,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	[Export(typeof(OptionsList.SymbolList))]
 	internal class ActionStream : OptionsList.SymbolList

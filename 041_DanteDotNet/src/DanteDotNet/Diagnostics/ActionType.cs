@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 using SolteRen;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     ///<remarks>
     /// Send an identification request to a device.

@@ -10,7 +10,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	[Export(typeof(OptionsList.SymbolList))]
 	internal sealed partial class ActivatorProvider : OptionsList.SymbolList

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using RxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 using TxChannel = PRIRORA.DanteDotNet.Routing.TxChannel;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command that subscribes an RX channel to a TX channel, or clears the RX channel's subscription.

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints the sample rate table. Every status column reads the latest status, which can be

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class AddinInfoSymbolSite : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
     {

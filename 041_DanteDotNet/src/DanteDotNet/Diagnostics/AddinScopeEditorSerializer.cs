@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	internal class AddinScopeEditorSerializer : Command
 	{
 		public AddinScopeEditorSerializer ()

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Routing;
 using Utils.Miscellaneous;
 using PRIRORA.CmdInterp.OutputFormatting;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Builds the default device summary table: the first column set always prints, the second only

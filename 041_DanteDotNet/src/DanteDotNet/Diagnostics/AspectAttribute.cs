@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 
 	/// <summary>
 	/// Base for commands that contribute nothing: AddToLevel deliberately registers no command.

@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that toggles per-type tracing of ConMon messages received by the client;

@@ -11,7 +11,7 @@ using PRIRORA.CmdInterp;
 using Utils ;
 using PRIRORA.Severity ;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// The MEF export lets the command host discover this command through the Command contract, with

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal class AssemblyLayoutOutlineAttribute : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 	{

@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Builds the switch VLAN configuration listing, one table per device, marking which supported

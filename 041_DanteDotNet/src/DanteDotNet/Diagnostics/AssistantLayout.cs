@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal static class AssistantLayout
 	{

@@ -1,14 +1,11 @@
 using PRIRORA.DanteDotNet;
-using DanteDotNet.Device;
-using DanteDotNet.Diagnostics;
-using OptionsList;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using System;
 using System.ComponentModel.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	[Export(typeof(Command))]
 	internal sealed class AssistantQueue : Command

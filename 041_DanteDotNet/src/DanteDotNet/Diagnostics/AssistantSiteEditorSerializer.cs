@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	internal class AssistantSiteEditorSerializer : Command
 	{
 		public AssistantSiteEditorSerializer ()

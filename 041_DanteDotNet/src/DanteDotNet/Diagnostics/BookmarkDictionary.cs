@@ -6,7 +6,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Prints one row per device showing whether each known status handler has received status and

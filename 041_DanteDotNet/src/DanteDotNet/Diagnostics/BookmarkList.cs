@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
    /// <summary>
    /// The class is static and only reached through its static members, which is why the

@@ -14,7 +14,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 
 // Exported through MEF as a Command so the interpreter can discover it without an explicit

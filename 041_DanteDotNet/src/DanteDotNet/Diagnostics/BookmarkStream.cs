@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using SolteRen.Routing;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class BookmarkStream
     {

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Domains;
 using PRIRORA.DanteDotNet.Domains;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class BookmarkTableDirectoryManager : Command
     {

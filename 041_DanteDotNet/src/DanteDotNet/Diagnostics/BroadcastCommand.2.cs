@@ -4,7 +4,7 @@ using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command to send a broadcast message to all devices.

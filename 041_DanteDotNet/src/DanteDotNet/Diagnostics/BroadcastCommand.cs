@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sends on the Broadcast channel. Any data is optional and is passed through to

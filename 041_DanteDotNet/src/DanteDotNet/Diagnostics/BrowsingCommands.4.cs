@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console commands for browsing Dante devices

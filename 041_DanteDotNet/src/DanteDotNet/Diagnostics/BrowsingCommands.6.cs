@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(ICommand))]
     sealed class BrowsingCommands : ICommand

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.UtilsLib;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command for setting the Browsing Delay diagnostic.

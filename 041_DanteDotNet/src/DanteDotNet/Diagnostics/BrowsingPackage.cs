@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using Command = PRIRORA.DanteDotNet.Diagnostics.Browsing.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
    /// <summary>
    /// Console command that sets the diagnostic delay on the browser's browsing thread, taken in

@@ -12,7 +12,7 @@ using Log = PRIRORA.Severity.LogAggregator;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class BuilderInfo
     {

@@ -1,8 +1,8 @@
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using PRIRORA.DanteDotNet.Routing;
-    using DanteDotNet.Diagnostics.Routing;
+    using PRIRORA.DanteDotNet.Diagnostics.Routing;
     using System;
 
     /// <summary>

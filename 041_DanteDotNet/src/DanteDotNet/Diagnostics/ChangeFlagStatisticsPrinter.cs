@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using SolteRen.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Helper class for command that prints change flag statistics for all or selected devices.

@@ -11,7 +11,7 @@ using SolteRen.ConMon;
 using Debug = System.Diagnostics.Debug;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 

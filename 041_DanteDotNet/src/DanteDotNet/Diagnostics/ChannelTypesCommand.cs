@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 

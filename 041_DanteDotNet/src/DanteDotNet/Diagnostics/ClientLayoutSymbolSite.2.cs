@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Groups the subscription commands under the SUBscriptions keyword.

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal sealed class ClientStateCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 {

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     [Export(typeof (Command))]
     sealed internal class ClientStateCommand: Command {
         /// <summary>

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints client subscriptions as a table with one row per subscription.

@@ -14,7 +14,7 @@ using SolteRen.ConMon;
 using SolteRen.Domains;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	#region DomainServerCommands
 	internal sealed class PageAttributeEditorSerializer : PRIRORA.DanteDotNet.Diagnostics.Domains.Command

@@ -6,8 +6,9 @@ using PRIRORA.DanteDotNet.Domains;
 using SolteRen;
 using SolteRen.Domains;
 using PRIRORA.DanteDotNet.Diagnostics.Domains;
+using DomainHandler = PRIRORA.DanteDotNet.Domains.DomainHandler;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 { 
 	internal sealed class DisconnectCommand : Command
 	{ 

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.UtilsLib;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Lists discovered devices, with filters for name, ID, Dante support and validity.

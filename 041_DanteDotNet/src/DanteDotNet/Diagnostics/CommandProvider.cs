@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp.OutputFormatting;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class CommandProvider
     {

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Browsing;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Asks the browser to look again for devices it may have missed.

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Browsing;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Restarts browsing and reuses the settings that were last applied to the browser.

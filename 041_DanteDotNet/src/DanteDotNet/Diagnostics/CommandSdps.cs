@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.UtilsLib;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Lists SDP session descriptions found by browsing, with a name filter and a verbose mode.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using static PRIRORA.DanteDotNet.DanteAPI;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the channel registrar to start sending monitoring messages for one

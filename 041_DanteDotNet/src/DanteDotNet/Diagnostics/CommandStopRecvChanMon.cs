@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using static PRIRORA.DanteDotNet.DanteAPI;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Mirror of the START command; the only difference is the false flag, which asks to stop

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using PRIRORA.DanteDotNet.Browsing;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints a summary of browsing activity to the console.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using ICommand = PRIRORA.DanteDotNet.Diagnostics.ICommand;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF so the host discovers this command group without a direct reference;

@@ -5,7 +5,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF as an ICommand, so the composition container builds this level; the

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 /// <summary>
 /// MEF discovers this export and calls AddToLevel, which is why the private constructor still runs.

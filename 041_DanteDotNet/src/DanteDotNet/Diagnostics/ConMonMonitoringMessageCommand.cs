@@ -5,7 +5,7 @@ using System.Diagnostics;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Shared base for the broadcast and status commands. Their monitoring messages carry no

@@ -7,7 +7,7 @@ using System.Linq;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints device channel subscriptions, optionally narrowed by channel switches, receive-status

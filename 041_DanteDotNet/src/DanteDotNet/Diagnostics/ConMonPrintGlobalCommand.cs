@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.DanteAPI;
 using System;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class ConMonPrintGlobalCommand : ConMon.Command
     {

@@ -1,4 +1,3 @@
-using DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics;
@@ -7,7 +6,7 @@ using System.Diagnostics;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class ConMonSendControlCommand : ConMon.Command
     {

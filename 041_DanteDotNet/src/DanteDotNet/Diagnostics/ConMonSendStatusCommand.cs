@@ -1,9 +1,9 @@
-using DanteDotNet.Diagnostics;
+using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sends a monitoring message on the Status channel through the shared base class, with

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class ConMonSubscribeCommand : ConMon.Command
     {

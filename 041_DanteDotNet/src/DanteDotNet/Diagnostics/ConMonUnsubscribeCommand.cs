@@ -1,4 +1,3 @@
-using DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics;
@@ -9,7 +8,7 @@ using SolteRen;
 using SolteRen.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class ConMonUnsubscribeCommand : ConMon.Command
     {

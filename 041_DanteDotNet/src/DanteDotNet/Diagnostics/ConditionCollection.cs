@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints client subscriptions as a table, one row per subscription.

@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Shared base for commands that send monitoring messages carrying the PRIRORA vendor ID.

@@ -8,7 +8,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Routing;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Console command that asks a named device to change its switch VLAN configuration.

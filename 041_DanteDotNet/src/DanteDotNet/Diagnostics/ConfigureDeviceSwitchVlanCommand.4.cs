@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Exported as a Command so MEF composition collects it into the command levels that import
     /// Command.

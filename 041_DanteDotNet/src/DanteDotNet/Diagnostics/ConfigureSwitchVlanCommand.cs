@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Requests a switch VLAN change on an existing device; the outcome is not reported here.

@@ -6,7 +6,7 @@ using System.Linq;
 
 // ReSharper disable ArrangeThisQualifier
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class ConnectionFactory
     {

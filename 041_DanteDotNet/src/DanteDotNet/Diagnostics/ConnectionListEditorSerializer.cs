@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Command that prints device channel subscriptions, narrowed by any mix of device, channel and

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Helper class that encapsulates publishing the list of VLAN configs for each connected device, in tabulated format.
     internal static class ConnectionQueue

@@ -9,7 +9,7 @@ using Utils.Miscellaneous;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Prints the sample rate table; mode, pending new rate and available rates appear only in

@@ -5,7 +5,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Command to print any outstanding requests sent to the API.

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.CmdInterp.OutputFormatting;
 using SolteRen.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class ContextStack
     {

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal class ContextStreamOutlineAttribute : Command
 	{

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 using System.Diagnostics;
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that requests a global unsubscription from one channel type.

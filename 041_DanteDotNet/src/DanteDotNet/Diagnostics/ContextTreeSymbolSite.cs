@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // ReSharper disable once InconsistentNaming
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.ICommand))]

@@ -6,7 +6,7 @@ using SolteRen.ConMon;
 using SolteRen;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported as a PaneStack.NetworkService, so it is listed under the SEND command level.

@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command to send a control message.

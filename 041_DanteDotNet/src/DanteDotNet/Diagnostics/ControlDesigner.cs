@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sets the clocking status preferred master of a specified device.

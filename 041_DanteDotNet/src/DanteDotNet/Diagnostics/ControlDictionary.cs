@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 using static System.Console;
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Builds the default summary table of devices, with extra columns shown only in verbose mode.

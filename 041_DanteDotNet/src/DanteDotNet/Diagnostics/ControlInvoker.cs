@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Immutable pair of a device and its configs with value equality, so two instances holding

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class ControlMessageTimeoutCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
     {

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// The class in the list of classes that make up the Dante command line component.

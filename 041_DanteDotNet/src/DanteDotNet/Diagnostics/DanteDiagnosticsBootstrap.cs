@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported so composition picks this component up among the server bootstrap components.

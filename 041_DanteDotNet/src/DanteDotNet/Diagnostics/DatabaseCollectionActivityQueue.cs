@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Domains;
 using SolteRen;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class DatabaseCollectionActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
     {

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// CONTrol command: sends a unicast control message with the PRIRORA vendor ID to one named

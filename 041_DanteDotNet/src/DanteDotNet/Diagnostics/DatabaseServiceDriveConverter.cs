@@ -1,13 +1,13 @@
 using System;
 using System.Diagnostics;
-using DanteDotNet.Diagnostics;
+using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command that, when executed, requests the sample rate to be set on a particular device

@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 using System.Diagnostics;
 using CmdInterp = PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	/// <summary>
 	/// TRACE command: each switch toggles tracing of one received ConMon message type, and giving
 	/// no switches prints the current state of all three.

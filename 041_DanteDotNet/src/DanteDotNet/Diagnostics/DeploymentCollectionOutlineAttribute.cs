@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal sealed class DeploymentCollectionOutlineAttribute : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 	{

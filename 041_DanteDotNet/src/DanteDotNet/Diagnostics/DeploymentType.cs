@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Command to open a remote Dante device.

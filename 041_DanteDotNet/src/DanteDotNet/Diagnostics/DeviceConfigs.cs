@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// An internal class designed to hold a relationship between two

@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command that, when executed, displays information about a device's RX flows.

@@ -14,7 +14,7 @@ using PerNetworkResources = PRIRORA.DanteDotNet.PerNetworkResources<PRIRORA.Dant
 using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 using Tabulator = PRIRORA.CmdInterp.OutputFormatting.Tabulator<PRIRORA.DanteDotNet.Routing.RoutingDevice>;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints one row per device. Five columns are always shown, and the second array of columns is

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	sealed class DeviceSystemResetCommand : Command
 	{

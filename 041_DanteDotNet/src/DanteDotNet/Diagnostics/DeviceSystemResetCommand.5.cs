@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System.Diagnostics;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
     internal sealed class DeviceSystemResetCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command

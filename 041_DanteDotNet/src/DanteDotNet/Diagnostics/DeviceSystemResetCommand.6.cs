@@ -9,7 +9,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Discovered through the Command export and registered under the routing level.

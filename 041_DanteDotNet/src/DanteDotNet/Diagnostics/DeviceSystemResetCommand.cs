@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Operator command that asks a named device to perform a system reset in a chosen mode.

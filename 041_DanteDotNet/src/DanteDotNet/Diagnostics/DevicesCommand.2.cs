@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	/// <summary>
 	/// Lists devices, filtering by name, ID, Dante status and validity, sorted by name.
 	/// </summary>

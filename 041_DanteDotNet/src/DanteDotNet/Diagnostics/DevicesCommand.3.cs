@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using SolteRen.Browsing;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Lists browsed devices, narrowed by validity, name, device ID and Dante-enabled filters

@@ -11,7 +11,7 @@ using StringComparison = System.StringComparison;
 using SwitchArgument = PRIRORA.CmdInterp.SwitchArgument;
 using UserArgumentValues = PRIRORA.CmdInterp.UserArgumentValues;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class DevicesCommand : Routing.Command
     {

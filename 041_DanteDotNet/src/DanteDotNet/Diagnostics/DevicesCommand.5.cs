@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Command to list Dante devices

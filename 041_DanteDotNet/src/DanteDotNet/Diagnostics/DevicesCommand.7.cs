@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using System;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Lists discovered devices. Filters are applied in sequence and each narrows the result of the

@@ -7,7 +7,7 @@ using SolteRen.Browsing;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Filters are combined with AND, and each is applied lazily through LINQ until ToArray runs.

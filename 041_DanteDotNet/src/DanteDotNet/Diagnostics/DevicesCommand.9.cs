@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal class DevicesCommand : Command

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class DevicesCommand : Command
     {

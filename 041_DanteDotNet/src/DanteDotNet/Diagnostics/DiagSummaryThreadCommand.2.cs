@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class DiagSummaryThreadCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
     {

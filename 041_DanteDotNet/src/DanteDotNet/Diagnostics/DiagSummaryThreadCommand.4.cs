@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Starts or stops the client's diagnostic summary thread from the console.

@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal sealed class DiagSummaryThreadCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 {

@@ -2,8 +2,9 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
+using IServerBootstrapComponent = PRIRORA.UtilsLib.Platform.Composition.IServerBootstrapComponent;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Attaches all imported diagnostic commands to the DANTE command level.
     [Export(typeof(IServerBootstrapComponent))]

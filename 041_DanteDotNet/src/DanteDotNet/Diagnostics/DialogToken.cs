@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.CmdInterp.OutputFormatting;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class DialogToken
     {

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Domains;
 using SolteRen.Domains;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Class for "INITIATECONNECTION" command

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Domains;
 using PRIRORA.DanteDotNet.Domains;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	// domain select
 	internal sealed class DirectoryQueueOutlineAttribute : Command

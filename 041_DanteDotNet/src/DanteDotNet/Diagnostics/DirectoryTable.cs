@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 using static System.Console;
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Types for printing reports about devices' basic sample rate support.

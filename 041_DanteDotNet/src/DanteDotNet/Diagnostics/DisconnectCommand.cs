@@ -3,7 +3,7 @@ using System;
 using Cmd = PRIRORA.CmdInterp.Cmd;
 using CmdDelegate = PRIRORA.CmdInterp.CmdDelegate;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using SolteRen.Domains;
 

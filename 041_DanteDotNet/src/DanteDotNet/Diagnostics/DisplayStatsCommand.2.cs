@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints the request statistics kept by DanteAPI.Devices.

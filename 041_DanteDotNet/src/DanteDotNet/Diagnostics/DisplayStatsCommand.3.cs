@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class DisplayStatsCommand : Command
     {

@@ -2,11 +2,12 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints request statistics kept by the routing device collection.
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(Command))]
     internal sealed class DisplayStatsCommand : Command
     {
         // Constructors

@@ -11,7 +11,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	#region class DockingPaneSerializer
 

@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.Domains;
 using PRIRORA.DanteDotNet.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the domain handler to begin automatic discovery of Domain

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using ConMonClient = PRIRORA.DanteDotNet.ConMon.Client;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   [Export(typeof(ConMon.Command))]
   sealed class DomainOptions : ConMon.Command

@@ -6,7 +6,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF so the command host picks it up.

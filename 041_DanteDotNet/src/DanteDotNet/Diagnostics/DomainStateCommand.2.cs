@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal sealed class DomainStateCommand : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
 {

@@ -7,7 +7,7 @@ using Console = System.Console;
 using SourceLevels = System.Diagnostics.SourceLevels;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks an existing device to switch to a new sample rate and prints

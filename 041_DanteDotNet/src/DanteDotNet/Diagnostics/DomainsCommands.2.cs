@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Exported through MEF as an ICommand so the host discovers it and attaches the Domains level.
@@ -26,10 +26,10 @@ namespace DanteDotNet.Diagnostics
 			domainsLevel.AddCmd(new QueryWritePermissionCommand().Cmd);
 
 			domainsLevel.AddCmd(new DirectoryQueueOutlineAttribute().Cmd);
-			domainsLevel.AddCmd(new SolutionSerializerOutlineAttribute().Cmd);
-			domainsLevel.AddCmd(new ConditionSetOutlineAttribute().Cmd);
-			domainsLevel.AddCmd(new TreeNodeHelperOutlineAttribute().Cmd);
-			domainsLevel.AddCmd(new TemplateSerializerOutlineAttribute().Cmd);
+			domainsLevel.AddCmd(new SetManualDdmCommand().Cmd);
+			domainsLevel.AddCmd(new StartDiscoveryCommand().Cmd);
+			domainsLevel.AddCmd(new DomainStateCommand().Cmd);
+			domainsLevel.AddCmd(new StopDiscoveryCommand().Cmd);
 		}
 
 		/// <summary>

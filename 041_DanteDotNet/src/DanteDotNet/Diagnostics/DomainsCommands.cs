@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using CmdLevel = PRIRORA.CmdInterp.CmdLevel;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF as an ICommand so the CLI discovers the Domains command group without

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet;
 using SolteRen;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the domain handler whether the current user may write a given

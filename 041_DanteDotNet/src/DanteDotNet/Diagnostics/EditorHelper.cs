@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF as a bootstrap component, so the server creates it at startup and its

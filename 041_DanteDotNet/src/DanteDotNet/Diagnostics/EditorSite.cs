@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class EditorSite : ProjectDesigner
     {

@@ -6,7 +6,7 @@ using SolteRen.ConMon;
 using ClientTable;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   [Export(typeof(RegistryToken))]
   sealed partial class EditorStack : RegistryToken

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal abstract class EmulatorInvoker : ICommand
     {

@@ -1,4 +1,4 @@
-using DanteDotNet.Diagnostics;
+using PRIRORA.DanteDotNet.Diagnostics;
 using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.OutputFormatting;
@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   internal sealed class EmulatorSerializer: Command
   {

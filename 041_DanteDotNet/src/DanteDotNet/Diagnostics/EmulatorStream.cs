@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	using System;
 	/// <summary>
 	/// Immutable pair with value equality: two instances are equal only when both components are

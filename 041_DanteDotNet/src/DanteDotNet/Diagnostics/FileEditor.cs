@@ -5,9 +5,9 @@ using System.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 using static PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
-using static DanteDotNet.Diagnostics.WindowHelper;
+using static PRIRORA.DanteDotNet.Diagnostics.WindowHelper;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Exported under the FileList contract so MEF discovers this class as a command and offers it to

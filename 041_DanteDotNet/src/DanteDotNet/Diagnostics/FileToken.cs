@@ -7,7 +7,7 @@ using SolteRen.Routing;
 using RxChannel = SolteRen.Routing.RxChannel;
 using TxChannel = SolteRen.Routing.TxChannel;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 
     internal static class FileToken

@@ -9,7 +9,7 @@ using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using System.Diagnostics;
 

@@ -5,7 +5,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Prints per-device component statistics, optional per-channel tables, index change counts and

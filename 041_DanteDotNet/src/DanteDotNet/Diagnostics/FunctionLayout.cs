@@ -13,7 +13,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 using SolteRen;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     ///<remarks>
     /// Send a unicast control message using PRIRORA vendor ID, optionally with data.

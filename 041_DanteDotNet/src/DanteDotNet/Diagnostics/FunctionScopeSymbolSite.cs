@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Groups the send commands under the SEND keyword.

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the client to drop a global subscription to one channel type.

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Class that encapuslates asynchronous requesting of a system reset.
     internal sealed class ImageContext : Command

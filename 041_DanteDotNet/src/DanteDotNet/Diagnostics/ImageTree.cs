@@ -7,7 +7,7 @@ using System.Linq;
 using RxChannel = SolteRen.Routing.RxChannel;
 using TxChannel = SolteRen.Routing.TxChannel;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	// detailed routing diagnostics
 	static class ImageTree {
 		static readonly Tabulator<ComponentStatistics> componentTable = new Tabulator<ComponentStatistics>(new[] {

@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Domains;
 using PRIRORA.DanteDotNet.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class LineContextDirectoryManager : Command
     {

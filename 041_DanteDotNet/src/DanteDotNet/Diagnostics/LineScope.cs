@@ -1,5 +1,5 @@
 #pragma warning disable 1591
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using System.ComponentModel.Composition;

@@ -5,8 +5,9 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
+    [System.ComponentModel.Composition.Export(typeof(PRIRORA.DanteDotNet.Diagnostics.ConMon.Command))]
     internal class ManagerCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
     {
         const string CommandName = "MANager";
@@ -66,7 +67,7 @@ namespace DanteDotNet.Diagnostics
                         .ToArray();
 
                     Console.WriteLine("Setting interfaces to {0}...", interfaces.AsString(false, true, " "));
-                    manager.SetActiveInterfaces(interfaces);
+                    manager.ConfigureInterfaces(interfaces);
                     ManagerPrinter.PrintManager(manager);
                 }
             }

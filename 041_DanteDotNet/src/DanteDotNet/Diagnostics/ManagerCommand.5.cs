@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     class ManagerCommand : Command
     {

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using Environment = PRIRORA.DanteDotNet.Environment;
 using EnvironmentAccessor = PRIRORA.DanteDotNet.EnvironmentAccessor;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     [Export(typeof (Command))]
     internal class ManagerCommand: Command {
         private const string ClientDescription = "ConMon Manager Client diagnostics";

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal class ManagerCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 {

@@ -6,7 +6,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Contains the implementation of the diagnostic command that shows the

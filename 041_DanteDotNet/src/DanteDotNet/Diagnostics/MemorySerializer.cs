@@ -10,7 +10,7 @@ using PRIRORA.DanteDotNet.Routing;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints the general device table used when no table switch is given; the second column group

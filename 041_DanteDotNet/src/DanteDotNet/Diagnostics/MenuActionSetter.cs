@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using static PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 using Command = PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported as a top-level command; the base class gathers every exported SubscriptionCommand

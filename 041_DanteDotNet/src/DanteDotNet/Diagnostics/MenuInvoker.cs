@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Handles conversion of info about devices to string that is to be displayed

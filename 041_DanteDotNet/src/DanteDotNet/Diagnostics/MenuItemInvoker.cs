@@ -10,7 +10,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	[Export(typeof(OptionsList.SymbolList))]
 	internal class MenuItemInvoker : OptionsList.SymbolList

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Device = SolteRen.Routing.Device;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// MenuManager is a static class responsible for displaying

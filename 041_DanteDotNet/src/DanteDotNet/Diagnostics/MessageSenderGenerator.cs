@@ -6,7 +6,7 @@ using static PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 using Command = PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal class SendCommandLevel : TemplateSettings<SendCommandLevel.SendCommand>

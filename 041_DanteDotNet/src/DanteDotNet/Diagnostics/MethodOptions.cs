@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using Console = System.Console;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks an existing device to change its switch VLAN configuration.

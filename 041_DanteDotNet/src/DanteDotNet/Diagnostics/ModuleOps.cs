@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using static PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 using Command = PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal class RxMonitoringCommandLevel : TemplateSettings<RxMonitoringCommandLevel.RxMonitoringCommand>

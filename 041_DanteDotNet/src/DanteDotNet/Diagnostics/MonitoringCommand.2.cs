@@ -4,7 +4,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using Command = PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
    /// <summary>
    /// Asks the client to begin receiving monitoring messages for one channel type and direction.

@@ -8,7 +8,7 @@ using CmdBase = PRIRORA.CmdInterp.CmdBase;
 using PRIRORA.DanteDotNet;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Base class (abstract) for commands that send a status/broadcast message.

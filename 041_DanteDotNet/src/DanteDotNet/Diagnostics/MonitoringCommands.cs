@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 
     /// <summary>
     /// Subscriptions level of the command tree.

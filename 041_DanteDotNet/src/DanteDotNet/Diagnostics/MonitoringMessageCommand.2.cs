@@ -5,7 +5,7 @@ using SolteRen.ConMon;
 using SolteRen;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Shared base for commands that multicast a monitoring message on a ConMon channel instead of

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.DanteAPI;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Base class for commands that send monitoring messages with JalveVikId. The message has no

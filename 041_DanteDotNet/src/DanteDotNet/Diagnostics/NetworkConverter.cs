@@ -4,7 +4,7 @@ using SolteRen.Routing;
 using PRIRORA.UtilsLib;
 using Console = System.Console;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that subscribes a range of RX channels to a range of TX channels, or clears

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using static PRIRORA.UtilsLib.EnumerableExtensions;
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Client subscriptions lister.

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Encapsulates asynchronously renaming a Dante device.
     internal sealed class NodeStack : Command

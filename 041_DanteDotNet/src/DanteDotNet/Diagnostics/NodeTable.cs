@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     ///<remarks>
     /// Globally subscribe to monitoring messages

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
     internal sealed class OpenLocalCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command

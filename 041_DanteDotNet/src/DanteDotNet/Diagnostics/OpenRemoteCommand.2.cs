@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Routing;
 
 using SolteRen.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Opens, or reuses, a connection to a device by name, even when the browser does not list it.

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using System;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Opens a connection to the device.

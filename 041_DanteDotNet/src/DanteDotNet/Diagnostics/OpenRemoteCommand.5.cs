@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Exported through MEF as a routing Command so the command interpreter picks it up without
     /// explicit registration.

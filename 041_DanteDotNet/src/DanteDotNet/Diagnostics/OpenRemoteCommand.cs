@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Opens, or reuses, a routing connection to a device by name, even one the browser has not

@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal sealed class OpenRemoteDeviceCommand :

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Command that requests a subscription to one channel of one named device.

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     sealed internal class OptionsHelper {
         /// <summary>
         /// Built once and shared; the last two columns both read Addresses, one as networks and one

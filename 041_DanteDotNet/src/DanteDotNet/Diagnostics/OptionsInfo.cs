@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp.OutputFormatting;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Prints diagnostic counters for routing devices: component tables, optional channel tables,
     /// per-index changes and Rx/Tx totals.

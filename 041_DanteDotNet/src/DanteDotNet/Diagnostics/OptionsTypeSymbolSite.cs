@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Domains;
 using SolteRen.Domains;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class OptionsTypeSymbolSite : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
     {

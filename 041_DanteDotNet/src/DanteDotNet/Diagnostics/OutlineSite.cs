@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   internal class OutlineSite: Command
   {

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class OutlineToken : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {

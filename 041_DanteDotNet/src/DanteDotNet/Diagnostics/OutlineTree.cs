@@ -2,7 +2,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Subscribes an RX channel to a TX channel.

@@ -6,7 +6,7 @@ using Argument = PRIRORA.CmdInterp.Argument;
 using Channel = SolteRen.Routing.Channel;
 using Console = System.Console;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that subscribes one RX channel to one TX channel, or clears the RX channel's

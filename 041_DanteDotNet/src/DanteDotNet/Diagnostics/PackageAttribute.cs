@@ -11,7 +11,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that toggles tracing of received ConMon control, monitoring and metering

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal static class PackageProvider
 	{

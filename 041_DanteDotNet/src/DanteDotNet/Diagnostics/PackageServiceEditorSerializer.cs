@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// BROADcast command: sends a monitoring message on the Broadcast channel.

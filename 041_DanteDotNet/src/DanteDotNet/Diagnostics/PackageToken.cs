@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Class that encapsulates printing (to console) information related to the routing API request "health" including time-to-completion.
     internal sealed class PackageToken : Command

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using Channel = SolteRen.Routing.Channel;
 using Console = System.Console;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Shared range selection and subscription helpers for the subscribe commands.

@@ -2,9 +2,9 @@ using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
-using static DanteDotNet.Diagnostics.WindowHelper;
+using static PRIRORA.DanteDotNet.Diagnostics.WindowHelper;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Exported as FileList although it derives from PageStream, so it is found through the same

@@ -5,7 +5,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Exported under the SymbolList contract so MEF registers this class as a command.

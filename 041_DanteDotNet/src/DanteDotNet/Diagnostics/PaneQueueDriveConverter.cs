@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Unsubscribes from one channel type, or from every channel held for the device when no type

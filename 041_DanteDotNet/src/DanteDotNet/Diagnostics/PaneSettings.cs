@@ -7,7 +7,7 @@ using ClientTable;
 using PRIRORA.DanteDotNet.Diagnostics;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   [Export(typeof(RegistryToken))]
   class PaneSettings : RegistryToken

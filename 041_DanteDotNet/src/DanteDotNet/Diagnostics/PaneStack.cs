@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 using SolteRen;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported as a Command to group the SEND level. Its commands are the exports of the nested

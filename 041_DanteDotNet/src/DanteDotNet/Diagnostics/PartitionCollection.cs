@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Configures switch VLAN at the given endpoint.

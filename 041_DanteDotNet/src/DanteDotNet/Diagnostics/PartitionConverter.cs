@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Routing;
 using RxChannel = SolteRen.Routing.RxChannel;
 using TxChannel = SolteRen.Routing.TxChannel;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal static class PartitionConverter
 	{

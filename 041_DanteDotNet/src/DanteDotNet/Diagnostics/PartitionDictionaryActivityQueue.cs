@@ -5,7 +5,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
     internal sealed class PartitionDictionaryActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DanteSubscription = SolteRen.Routing.DanteSubscription;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Base for routing commands that subscribe or clear receive channels; holds the shared

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using Device = SolteRen.Routing.Device;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Displays the sample rate state of routing devices.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // ReSharper disable once InconsistentNaming
     internal sealed class PartitionLoaderSymbolSite : Command

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Groups the commands for receiving monitoring messages under the RXMONitoring level.

@@ -3,7 +3,7 @@ using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal class PartitionSetOutlineAttribute : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 	{

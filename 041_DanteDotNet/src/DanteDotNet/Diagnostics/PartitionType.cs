@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Subscribe one RX device channel to one TX device channel

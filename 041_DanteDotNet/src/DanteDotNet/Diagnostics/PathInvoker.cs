@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Immutable pair of an RX channel and a subscription with value equality, usable as a

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 using static PRIRORA.CmdInterp.OutputFormatting.OutputFormattingExtensions;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     internal static class PathSite {
         /// <summary>
         /// The order of entries sets the column order, because columns are looked up by position

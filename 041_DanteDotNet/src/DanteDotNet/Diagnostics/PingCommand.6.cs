@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using SolteRen;
 using SolteRen.Routing;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Exported through MEF as a routing Command, like OpenRemoteCommand.
     /// </summary>

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sends an asynchronous ping to a known device and prints the result when it arrives.

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Domains;
 
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Class for "Disconnect" command

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     class PluginLoaderSymbolSite : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
     {

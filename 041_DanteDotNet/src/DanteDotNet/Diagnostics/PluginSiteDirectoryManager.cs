@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class PluginSiteDirectoryManager : ConMon.Command
     {

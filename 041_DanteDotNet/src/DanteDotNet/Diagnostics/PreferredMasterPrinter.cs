@@ -5,7 +5,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Helper class for command that prints the preferred master setting of devices.

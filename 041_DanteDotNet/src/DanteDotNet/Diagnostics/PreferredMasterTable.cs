@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Contains the implementation of the diagnostic command that shows the

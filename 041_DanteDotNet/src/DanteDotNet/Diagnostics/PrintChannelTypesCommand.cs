@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal class PrintChannelTypesCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 {

@@ -8,7 +8,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Domains;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal sealed class ProcessFactoryOutlineAttribute : Command
 	{

@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using System.ComponentModel.Composition;

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Class that encapsulates all routing commands available from the command line at runtime.
     [Export(typeof(ICommand))]

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using SolteRen;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class ProcessTokenActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Profiling;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Helper class for command that prints the Dante runtime profile.

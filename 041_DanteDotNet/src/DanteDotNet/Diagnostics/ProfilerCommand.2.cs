@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 internal sealed class ProfilerCommand : PRIRORA.DanteDotNet.Diagnostics.ConMon.Command
 {

@@ -10,7 +10,7 @@ using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that reports ConMon client work recorded by the profiler as tardy.

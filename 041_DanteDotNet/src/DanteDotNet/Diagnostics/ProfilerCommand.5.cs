@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.UtilsLib;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Reports client work the profiler flagged as tardy, both on request and automatically on each

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     [Export(typeof (Command))]
     sealed internal class ProfilerCommand: Command {
         public override CmdBase Cmd {

@@ -11,7 +11,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported as ICommand so composition can find it and attach the Browsing level under a parent

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Base for routing commands that pick channel ranges and subscribe or unsubscribe receive

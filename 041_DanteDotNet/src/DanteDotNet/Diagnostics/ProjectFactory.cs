@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints each device's switch VLAN configurations as a table, one table per device, with a

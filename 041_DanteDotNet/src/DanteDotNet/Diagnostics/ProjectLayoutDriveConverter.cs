@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Sends a unicast control message to one named device.

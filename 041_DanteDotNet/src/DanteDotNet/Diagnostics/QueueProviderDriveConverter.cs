@@ -3,7 +3,7 @@ using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Broadcast variant of the monitoring message sender.

@@ -11,7 +11,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Routing;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 
 /// <summary>

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.ComponentModel.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Pairs RX channels with TX channels in order over the selected ranges, or clears

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using SolteRen.Browsing;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Asks the browser to look again for devices that may have been missed and reports the outcome

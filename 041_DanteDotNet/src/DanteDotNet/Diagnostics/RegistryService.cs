@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	using System;
 	/// <summary>
 	/// Immutable pair of an RX channel and a subscription request, compared by value on both

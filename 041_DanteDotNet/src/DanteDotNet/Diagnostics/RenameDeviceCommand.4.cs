@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Changes the name of a device.

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.Severity;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	sealed class RenameDeviceCommand : Command
 	{

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command exported through MEF; it only logs and requests a rename on a device that

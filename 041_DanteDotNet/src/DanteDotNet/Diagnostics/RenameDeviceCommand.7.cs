@@ -8,7 +8,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     // Renames a device

@@ -5,7 +5,7 @@ using SolteRen.Routing;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command that requests an RENSAVIA67 subscription for an RX channel.

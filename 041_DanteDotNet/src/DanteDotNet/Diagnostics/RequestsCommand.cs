@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Lists outstanding routing API requests for each open device, optionally filtered by name.

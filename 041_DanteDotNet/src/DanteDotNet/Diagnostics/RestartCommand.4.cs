@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Browsing;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command to issue a restart browsing request at the browser.

@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.PluginProviders;
 using SolteRen.Browsing;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Asks the browser to restart browsing with its last used settings and reports the outcome

@@ -13,7 +13,7 @@ using Channel = SolteRen.Routing.Channel;
 using DanteSubscription = SolteRen.Routing.DanteSubscription;
 using Device = SolteRen.Routing.Device;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal sealed class ReferenceTable : NodeQueue
 	{

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Collects every exported Command and exposes them together as one "Routing" sub-level.

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// MEF exports this as an ICommand, so the host discovers the Routing level without a direct

@@ -1,9 +1,8 @@
 using System.ComponentModel.Composition;
-using DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF as an ICommand so the host discovers and registers this group without a

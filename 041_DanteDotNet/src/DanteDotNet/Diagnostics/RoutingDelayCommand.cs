@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal sealed class RoutingDelayCommand : Command

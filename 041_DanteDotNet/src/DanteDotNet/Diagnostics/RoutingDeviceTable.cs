@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Prints one row per routing device; the second column set holds the extra columns shown only
     /// in verbose mode.

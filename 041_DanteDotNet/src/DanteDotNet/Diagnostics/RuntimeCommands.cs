@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [System.ComponentModel.Composition.Export(typeof(PRIRORA.DanteDotNet.Diagnostics.ICommand))]
     internal sealed class RuntimeCommands : PRIRORA.DanteDotNet.Diagnostics.ICommand

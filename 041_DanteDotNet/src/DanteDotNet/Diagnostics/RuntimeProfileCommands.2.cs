@@ -1,7 +1,7 @@
 using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Contains commands for the Dante run-time profiling.

@@ -8,7 +8,7 @@ using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 using PriroraAssert = PRIRORA.UtilsLib.PriroraAssert;
 using Tabulator = PRIRORA.CmdInterp.OutputFormatting.Tabulator<PRIRORA.DanteDotNet.Routing.RoutingDevice>;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints sample-rate status per device. The name and current rate are always shown. Mode, new

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Builds the sample rate table from each device's latest sample rate status. The name and

@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Outputs device sample rate information.
     /// </summary>

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using PRIRORA.UtilsLib;
 using Sdp = SolteRen.Browsing.Sdp;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
   /// <summary>
   /// Lists SDP session descriptions, either as one table row each or as a full per-session dump.
   /// </summary>

@@ -15,7 +15,7 @@ using PRIRORA.UtilsLib;
 using SolteRen.Browsing;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Lists discovered session descriptions either as a one-line-per-SDP table or as full verbose

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Lists SDP session descriptions, either valid or invalidated, with optional name filtering and

@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using ConMon = PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A group of commands for sending ConMon messages.

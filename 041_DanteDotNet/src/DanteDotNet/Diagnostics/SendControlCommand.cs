@@ -3,7 +3,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sends a unicast control message to one named device, carrying JalveVikId and optional data.

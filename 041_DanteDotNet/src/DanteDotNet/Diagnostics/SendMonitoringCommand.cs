@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using Command = PRIRORA.DanteDotNet.Diagnostics.ConMon.Command;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
    /// <summary>
    /// Sends a unicast control message to one named device, tagged with JalveVikId.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet;
 using PRIRORA.CmdInterp;
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	internal sealed class ServerHelperOutlineAttribute : Command
 	{

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
     internal sealed class ServerSettingsActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Changes the preferred master state of a clock.

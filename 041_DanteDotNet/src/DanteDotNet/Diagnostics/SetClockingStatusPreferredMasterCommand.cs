@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sets or clears the preferred-master clocking flag on a device and prints the synchronous

@@ -8,7 +8,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     // Sets the sample rate on a specified device

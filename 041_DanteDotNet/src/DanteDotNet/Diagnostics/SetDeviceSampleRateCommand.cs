@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class SetDeviceSampleRateCommand : Command
     {

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sets the global limit on outstanding routing API requests.

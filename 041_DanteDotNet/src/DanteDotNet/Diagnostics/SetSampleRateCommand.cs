@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Changes a device's sample rate and prints whether the handler accepted the request.

@@ -3,7 +3,7 @@ using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Makes device tracing verbose for devices whose names partly match the given text.

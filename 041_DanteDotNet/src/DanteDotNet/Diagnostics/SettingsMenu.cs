@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     internal sealed class RediscoverCommand : Command

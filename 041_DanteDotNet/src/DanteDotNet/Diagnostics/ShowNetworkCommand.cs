@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
   internal sealed class ClientSubscriptionPrinter {
     /// <summary>
     /// Built once and shared; columns print left to right in this order, and both network columns

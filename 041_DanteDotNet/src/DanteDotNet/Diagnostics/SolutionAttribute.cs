@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// DanteUserInterface command for requesting a system reset.

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Class to represent the CONFIGSWITCHVLAN command

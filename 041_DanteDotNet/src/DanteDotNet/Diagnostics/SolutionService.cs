@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using SolteRen.Browsing;
 using SolteRen.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class SolutionService : PartitionEventArgsDriveConverter
     {

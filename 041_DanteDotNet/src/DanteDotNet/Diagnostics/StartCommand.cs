@@ -13,7 +13,7 @@ using SolteRen;
 using SolteRen.ConMon;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the monitoring channel registrar to begin delivering messages for

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using System.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the client to begin delivering monitoring messages for one channel

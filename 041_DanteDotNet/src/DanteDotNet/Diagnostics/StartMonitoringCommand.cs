@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	/// <summary>
 	/// Console command that asks the monitoring client to start delivering messages for one channel
 	/// type and direction.

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using SolteRen.ConMon;
 using SolteRen;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported into the SEND level and built on the shared monitoring-message base.

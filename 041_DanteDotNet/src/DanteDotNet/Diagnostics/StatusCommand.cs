@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sends on the Status channel, using the same monitoring path as BroadcastCommand.

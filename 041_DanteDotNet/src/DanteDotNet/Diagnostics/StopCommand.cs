@@ -15,7 +15,7 @@ using SolteRen;
 using SolteRen.ConMon;
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks the registrar to stop delivering monitoring messages for one

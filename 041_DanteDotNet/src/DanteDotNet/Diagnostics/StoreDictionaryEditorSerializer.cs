@@ -1,7 +1,7 @@
 using SolteRen.ConMon;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// STATus command: sends a multicast monitoring message on the Status channel.

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Prints the default per-device summary table; the second column set is added only in verbose

@@ -1,10 +1,10 @@
 using System;
-using DanteDotNet.Diagnostics;
+using PRIRORA.DanteDotNet.Diagnostics;
 using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command that, when executed, sets the routing device trace name filter.

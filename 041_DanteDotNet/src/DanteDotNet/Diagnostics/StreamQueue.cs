@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Profiling;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     ///     Knows how to organize text to do our job.

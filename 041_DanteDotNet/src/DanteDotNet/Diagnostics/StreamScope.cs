@@ -10,7 +10,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.Routing;
 
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 
 /// <summary>

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Exported through MEF so the command host discovers this "Routing" level without a direct

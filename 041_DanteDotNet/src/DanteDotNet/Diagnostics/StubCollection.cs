@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   /// <summary>
   /// Exported under the SymbolList contract so MEF registers this class as a command.

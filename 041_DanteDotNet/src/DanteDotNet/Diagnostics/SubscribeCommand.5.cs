@@ -9,7 +9,7 @@ using Channel = SolteRen.Routing.Channel;
 using Subscription = SolteRen.Routing.Subscription;
 using SubscriptionRequest = SolteRen.Routing.SubscriptionRequest;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Sets or clears one RX channel's subscription. If the TX device cannot be resolved, or the TX

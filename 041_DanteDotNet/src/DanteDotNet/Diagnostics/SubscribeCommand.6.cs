@@ -9,7 +9,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     // Subscribes an RX channel to a TX channel

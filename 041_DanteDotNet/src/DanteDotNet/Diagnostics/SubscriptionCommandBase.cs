@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using System;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Shared helpers for subscription commands: resolve RX/TX channels from arguments, pick

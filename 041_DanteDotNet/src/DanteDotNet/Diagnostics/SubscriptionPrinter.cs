@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Network;
 using PRIRORA.UtilsLib;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Class for printing information about the client's channel subscriptions.

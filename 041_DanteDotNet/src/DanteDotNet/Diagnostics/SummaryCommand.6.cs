@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 using Browsing = PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// A command to print a summary of browsing activity.

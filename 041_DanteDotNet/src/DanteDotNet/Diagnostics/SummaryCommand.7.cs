@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.Browsing;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(Command))]
     sealed class SummaryCommand : Command

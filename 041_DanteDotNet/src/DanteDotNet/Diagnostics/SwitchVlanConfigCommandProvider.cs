@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.UtilsLib;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class SwitchVlanConfigCommandProvider
     {

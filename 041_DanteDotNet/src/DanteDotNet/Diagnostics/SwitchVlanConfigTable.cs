@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Routing;
 
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
     /// <summary>
     /// Outputs supported and available VLAN Switch configurations.
     /// </summary>

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	/// <summary>
 	/// Prints the client's subscriptions as a table of device, channel, status, validity, instance
 	/// id and addresses.

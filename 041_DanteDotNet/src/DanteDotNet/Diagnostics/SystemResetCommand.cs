@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Console command that asks a named device to perform a system reset in one of the

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
   internal static class TextFileAttribute
   {

@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 	/// <summary>
 	/// Shared creation policy: one instance holds the keep-alive server reference for the whole
 	/// container.

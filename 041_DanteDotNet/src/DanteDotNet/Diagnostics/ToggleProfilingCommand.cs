@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.DanteAPI;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal class ToggleProfilingCommand
 	{

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
   internal sealed class ToolbarSerializer {
     /// <summary>
     /// The column set is shared by every Print call. The last two columns are both built from the

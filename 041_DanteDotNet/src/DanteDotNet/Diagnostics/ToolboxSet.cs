@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Routing;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class ToolboxSet
     {

@@ -13,7 +13,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.UtilsLib;
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
   /// <summary>
   /// Each tracer is one switch argument of TRACE; the field holds the only subscription state, so
   /// toggling must go through these instances or subscribe and unsubscribe fall out of step.

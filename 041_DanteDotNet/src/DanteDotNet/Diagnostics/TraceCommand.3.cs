@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class TraceCommand : Command
     {

@@ -11,7 +11,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.UtilsLib;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Toggles tracing of received control, monitoring and metering messages on the diagnostic

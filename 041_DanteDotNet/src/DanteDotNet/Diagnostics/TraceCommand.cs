@@ -14,7 +14,7 @@ using SolteRen.ConMon;
 
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using PRIRORA.UtilsLib;
 

@@ -4,18 +4,17 @@ using System.Linq;
 using System.Diagnostics;
 using SolteRen.ConMon;
 using SolteRen;
-using XmlFileSettings;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
-    /// Exported as a DriveInvoker so that MEF composition can discover this command; the only
+    /// Exported as a SubscriptionsCommandLevel.SubscriptionCommand so that MEF composition can discover this command; the only
     /// constructor is the parameterless one.
     /// </summary>
-    [Export(typeof(DriveInvoker))]
-    class UnsubscribeCommand : DriveInvoker
+    [Export(typeof(SubscriptionsCommandLevel.SubscriptionCommand))]
+    class UnsubscribeCommand : SubscriptionsCommandLevel.SubscriptionCommand
     {
         public UnsubscribeCommand()
         { }

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.CmdInterp;
 using SolteRen.ConMon;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Builds the device diagnostics table and prints it to the console; every column other than

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics.Routing;
 using PRIRORA.DanteDotNet.Routing;
 using Browser = SolteRen.Browsing.Browser;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // Class that encapsulates opening a connection to a remote device.
     internal sealed class VectorConverter : Command

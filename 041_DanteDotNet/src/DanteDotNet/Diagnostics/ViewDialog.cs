@@ -10,7 +10,7 @@ using Channel = SolteRen.Routing.Channel;
 using Subscription = SolteRen.Routing.Subscription;
 using SubscriptionRequest = SolteRen.Routing.SubscriptionRequest;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Maps a contiguous run of RX channels to TX channels in order, or clears them all when -d is

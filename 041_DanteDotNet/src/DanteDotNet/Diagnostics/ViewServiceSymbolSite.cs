@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using static System.Console;
 using System.Collections.Generic;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Prints the client's channel subscriptions as a table.

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Sends an identify request to one named device.

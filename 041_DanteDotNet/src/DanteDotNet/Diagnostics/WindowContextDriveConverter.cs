@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 
 using static PRIRORA.DanteDotNet.Diagnostics.CommonDiagnostics;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	/// <summary>
 	/// Console command that asks the subscriber to subscribe to one channel type on a named device.

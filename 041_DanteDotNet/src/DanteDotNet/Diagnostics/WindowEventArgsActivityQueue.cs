@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
     internal sealed class WindowEventArgsActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Routing;
 using SolteRen.Routing;
 using PRIRORA.CmdInterp;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     // ReSharper disable once InconsistentNaming
     internal sealed class XmlFileConverterSymbolSite : PageContextSymbolSite

@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 using System.ComponentModel.Composition;
 
-namespace DanteDotNet.Diagnostics {
+namespace PRIRORA.DanteDotNet.Diagnostics {
 
 	/// <summary>
 	/// Bootstrap component that creates the DANTE command level and lets every imported command

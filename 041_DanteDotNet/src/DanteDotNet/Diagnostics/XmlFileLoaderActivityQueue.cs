@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.UtilsLib;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal sealed class XmlFileLoaderActivityQueue  
     {

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Domains;
 using SolteRen.Domains;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     sealed class XmlFileManagerSymbolSite : PRIRORA.DanteDotNet.Diagnostics.Domains.Command
     {

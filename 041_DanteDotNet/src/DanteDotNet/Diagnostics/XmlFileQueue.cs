@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     using System;
 

@@ -7,7 +7,7 @@ using System.Linq;
 using RxChannel = SolteRen.Routing.RxChannel;
 using TxChannel = SolteRen.Routing.TxChannel;
 
-namespace DanteDotNet.Diagnostics
+namespace PRIRORA.DanteDotNet.Diagnostics
 {
     /// <summary>
     /// Bitmap Scope collects a number of routines to report on the diagnostic statistics that the

@@ -230,6 +230,11 @@ namespace PRIRORA.DanteDotNet.Browsing
         public event EventHandler<NodeEventArgs> NodeRemoved;
         public event EventHandler<NodeNetworkStatusEventArgs> NodeNetworkStatusChanged;
 
+        /// <summary>
+        /// The devices the browser currently holds as valid.
+        /// </summary>
+        public IEnumerable<Device> AllValidDevices => Device.GetAllValidDevices();
+
         public NodeNetworkStatus GetDeviceNetworkStatus(string browsedName)
         {
             Device deviceWithBrowsedName = DeviceExtensions.GetDevice(browsedName);

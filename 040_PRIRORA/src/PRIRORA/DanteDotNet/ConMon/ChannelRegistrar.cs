@@ -78,7 +78,11 @@ namespace PRIRORA.DanteDotNet.ConMon
             request.Callback += ReceiveControlMessagesRequestCallback;
             Client.RequestRegisterForControlMessages(request, false);
         }
-        public void RequestReceiveMonitoringMessages(MonitoringMessageRequest request)
+        /// <summary>
+        /// Submits the request; false when it was ignored because the channel is already in the
+        /// asked state.
+        /// </summary>
+        public bool RequestReceiveMonitoringMessages(MonitoringMessageRequest request)
         {
             TS.TraceEvent(TraceEventType.Verbose, 0, "RequestReceiveMonitoringMessages({0})", request);
             var direction = request.Direction;
@@ -98,7 +102,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                     if( registrations.Contains( channel ) )
                     {
                         TS.TraceEvent( TraceEventType.Warning, 0, "Already configured to receive {0} monitoring messages on the {1} channel.", direction, channel );
-                        return;
+                        return false;
                     }
                 }
                 else
@@ -106,7 +110,7 @@ namespace PRIRORA.DanteDotNet.ConMon
                     if( !registrations.Contains( channel ) )
                     {
                         TS.TraceEvent( TraceEventType.Warning, 0, "Not configured to receive {0} monitoring messages on the {1} channel.", direction, channel );
-                        return;
+                        return false;
                     }
                 }
             }
@@ -116,6 +120,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             // channel properties.
             request.Callback += ReceiveMonitoringMessagesRequestCallback;
             Client.RequestRegisterForMonitoringMessages(request, false);
+            return true;
         }
         /// <summary>
         /// This re-sends every subscription recorded as successful, always asking to turn it on.

@@ -99,6 +99,10 @@ namespace PRIRORA.DanteDotNet.ConMon
 		/// Raised when the connection to the domain manager comes back, and when it is lost.
 		/// </summary>
 		public event EventHandler Reconnected;
+		/// <summary>
+		/// Raised after every change of <see cref="SolteRen.ConMon.Client.State"/>.
+		/// </summary>
+		public event EventHandler StateChanged;
 		public event EventHandler Disconnected;
 
 		public VendorMessageHandlerCollection VendorMessageHandlers
@@ -199,14 +203,20 @@ namespace PRIRORA.DanteDotNet.ConMon
 			set { base.ControlMessageTimeoutMs = value; }
 		}
 
-		public void RequestSendControlMessage(TxMessageRequest request, bool isRetry = false)
+		/// <summary>
+		/// Queues the message for sending on the runtime thread; true once it is queued (the
+		/// request's callback tells whether it was sent).
+		/// </summary>
+		public bool RequestSendControlMessage(TxMessageRequest request, bool isRetry = false)
 		{
 			EnqueueRequestWork(() => SendControlMessage(request), isRetry);
+			return true;
 		}
 
-		public void RequestSendMonitoringMessage(TxMessageRequest request, ChannelType channelType, bool isRetry = false)
+		public bool RequestSendMonitoringMessage(TxMessageRequest request, ChannelType channelType, bool isRetry = false)
 		{
 			EnqueueRequestWork(() => SendMonitoringMessage(request, channelType), isRetry);
+			return true;
 		}
 
 		internal void RequestRegisterForControlMessages(ValueRequest<bool> registerForControlMessagesRequest, bool trackingSession = false)
@@ -586,6 +596,8 @@ namespace PRIRORA.DanteDotNet.ConMon
 					m_initialized = true;
 				}
 			}
+
+			StateChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		protected override void HandleDomainChangingEvent()

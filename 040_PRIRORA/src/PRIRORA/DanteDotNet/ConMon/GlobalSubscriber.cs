@@ -39,7 +39,7 @@ namespace PRIRORA.DanteDotNet.ConMon
             return subs != null && subs.IsGloballySubscribedOnChannel(channelType);
         }
 
-        public void GlobalSubscribe(GlobalSubscriptionRequest request)
+        public bool GlobalSubscribe(GlobalSubscriptionRequest request)
         {
             PriroraAssert.Assert(request != null);
 
@@ -49,19 +49,19 @@ namespace PRIRORA.DanteDotNet.ConMon
             request.Callback += ProcessGlobalSubscribeResponse;
 
             // Initial requests are dropped rather than queued when the client is unavailable; only
-            // retries ask to be queued.
-            EnqueueClientRequestWork(
+            // retries ask to be queued. Returns whether the work was accepted.
+            return EnqueueClientRequestWork(
                 () => Subscriptions.RequestGlobalSubscribe(request),
                 queueIfClientUnavailable: false, workName: "GlobalSubscribe");
         }
 
-        public void GlobalUnsubscribe(GlobalSubscriptionRequest request)
+        public bool GlobalUnsubscribe(GlobalSubscriptionRequest request)
         {
             PriroraAssert.Assert(request != null);
 
             request.Callback += ProcessGlobalUnsubscribeResponse;
 
-            EnqueueClientRequestWork(
+            return EnqueueClientRequestWork(
                 () => Subscriptions.RequestGlobalUnsubscribe(request),
                 queueIfClientUnavailable: false, workName: "GlobalUnsubscribe");
         }

@@ -16,7 +16,7 @@ namespace PRIRORA.DanteDotNet.Domains
 
         public static readonly string PreferredAdHocName = "<unmanaged>";
 
-        public static bool IsAdHocDomainName(string domainName)
+        public static bool IsAdHocDomainName(this string domainName)
         {
             return adHocNames.Any(adHocName => adHocName.Equals(domainName, System.StringComparison.InvariantCultureIgnoreCase));
         }

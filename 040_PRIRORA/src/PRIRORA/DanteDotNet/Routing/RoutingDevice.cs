@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Network;
@@ -41,6 +42,9 @@ namespace PRIRORA.DanteDotNet.Routing
             : base(devices)
         {
             this.devices = devices;
+            ClockingStatusHandler = new DeviceClockingStatusHandler(this, Trace);
+            SwitchVlanConfigHandler = new DeviceSwitchVlanConfigHandler(this, Trace);
+            NetworkInterfacesHandler = new DeviceNetworkInterfacesHandler(this, Trace);
             lock (all)
             {
                 all.Add(this);
@@ -60,6 +64,29 @@ namespace PRIRORA.DanteDotNet.Routing
                 }
             }
         }
+
+        /// <summary>
+        /// The routing devices that are open (not disposed and not closed).
+        /// </summary>
+        public static IEnumerable<RoutingDevice> GetAllOpenRoutingDevices()
+        {
+            return All.Where(device => device.IsOpen);
+        }
+
+        /// <summary>
+        /// The device's clocking status, read and changed through control messages.
+        /// </summary>
+        public DeviceClockingStatusHandler ClockingStatusHandler { get; }
+
+        /// <summary>
+        /// The device's switch and VLAN configuration, read and changed through control messages.
+        /// </summary>
+        public DeviceSwitchVlanConfigHandler SwitchVlanConfigHandler { get; }
+
+        /// <summary>
+        /// The device's connections on the local network interfaces and its interface status.
+        /// </summary>
+        public DeviceNetworkInterfacesHandler NetworkInterfacesHandler { get; }
 
         /// <summary>
         /// The network status the browser last reported for the device.
@@ -224,6 +251,11 @@ namespace PRIRORA.DanteDotNet.Routing
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": channels invalidated", DebugName);
         }
 
+        public override string ToString()
+        {
+            return DebugName;
+        }
+
         protected override void TraceEvent(Enum level, int id, string format, params object[] args)
         {
             Trace.TraceEvent((TraceEventType)level, id, format, args);
@@ -261,6 +293,9 @@ namespace PRIRORA.DanteDotNet.Routing
 
             if (disposing && wasListed)
             {
+                ClockingStatusHandler.Dispose();
+                SwitchVlanConfigHandler.Dispose();
+                NetworkInterfacesHandler.Dispose();
                 devices.RemoveWorkForDevice(DapiResourceId, DebugName);
                 Devices.DeviceDestroyed?.Invoke(devices, new RoutingDeviceEventArgs(this));
             }

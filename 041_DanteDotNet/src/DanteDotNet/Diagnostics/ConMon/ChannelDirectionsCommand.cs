@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics.ConMon
+namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {
     using System;
     using System.ComponentModel.Composition;
@@ -34,7 +34,7 @@ namespace DanteDotNet.Diagnostics.ConMon
             get
             {
                 // Takes no arguments; it lists the enum names for use with the other commands.
-                return new Cmd(idAvailable, "Print valid channel directions", ToggleControl);
+                return new Cmd(idAvailable, "Print valid channel directions", PrintChannelDirections);
             }
         }
 
@@ -45,7 +45,7 @@ namespace DanteDotNet.Diagnostics.ConMon
         /// <summary>
         /// The print channel directions.
         /// </summary>
-        public static void ToggleControl()
+        public static void PrintChannelDirections()
         {
             // Reads the names from the enum itself, so new directions show up without any change
             // here.

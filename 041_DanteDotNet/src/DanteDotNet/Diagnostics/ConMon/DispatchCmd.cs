@@ -1,4 +1,4 @@
-namespace DanteDotNet.Diagnostics.ConMon
+namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 {
     using System.Collections.Generic;
     using System.ComponentModel.Composition;

@@ -25,7 +25,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Browsing
 
         private void DoIt()
         {
-            Browser browser = DanteAPI.Browser;
+            PRIRORA.DanteDotNet.Browsing.Browser browser = DanteAPI.Browser;
 
             RediscoverRequest request = new RediscoverRequest();
 

@@ -83,7 +83,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 			catch
 			{
 				Console.WriteLine("Invalid channel type.");
-				global::DanteDotNet.Diagnostics.DiskDesignerDriveConverter.EditSymbol();
+				PrintChannelsCommand.PrintChannelTypes();
 				// The out value must be assigned even on failure. Callers must check the return
 				// value and not use it.
 				channelType = (ChannelType) 0xffff;
@@ -103,7 +103,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 			catch
 			{
 				Console.WriteLine("Invalid channel direction.");
-				global::DanteDotNet.Diagnostics.DriveHelperDriveConverter.SearchVector();
+				ChannelDirectionsCommand.PrintChannelDirections();
 				// The out value is assigned only to satisfy the compiler, and has no meaning when
 				// the method returns false.
 				channelDirection = (ChannelDirection) 1;
@@ -143,6 +143,34 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 			// Each character becomes one byte from the low 8 bits of its UTF-16 code. For example,
 			// "AB" becomes 0x41 0x42, and characters above 0xFF lose their high bits.
 			return dataStr.Select(c => (byte) c).ToArray();
+		}
+
+		/// <summary>
+		/// The ConMon client the commands work on; null until a client is available.
+		/// </summary>
+		protected static PRIRORA.DanteDotNet.ConMon.Client Client => DiagnosticClientProvider.Instance.Client;
+
+		/// <summary>
+		/// Calls <see cref="HandleClientReady"/> once a client is available: at once when there is one
+		/// already, else when the provider announces it.
+		/// </summary>
+		protected Command()
+		{
+			if (Client != null)
+			{
+				HandleClientReady();
+			}
+			else
+			{
+				DiagnosticClientProvider.Instance.ClientAvailable += (sender, e) => HandleClientReady();
+			}
+		}
+
+		/// <summary>
+		/// Called once when the client becomes available; <see cref="Client"/> is set from then on.
+		/// </summary>
+		protected virtual void HandleClientReady()
+		{
 		}
 
 		/// <summary>

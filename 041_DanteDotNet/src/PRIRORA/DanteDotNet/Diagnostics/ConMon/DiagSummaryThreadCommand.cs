@@ -34,7 +34,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon {
 
       // The parse result is ignored; if the value does not parse, shouldRun stays false and the
       // thread is stopped.
-      userArgs.GetBoolValueForArgment(ShouldRunArg, out bool shouldRun);
+      userArgs.GetBoolValueForArgument(ShouldRunArg, out bool shouldRun);
 
       if (shouldRun) {
         Client.StartDiagnosticSummaryThread();

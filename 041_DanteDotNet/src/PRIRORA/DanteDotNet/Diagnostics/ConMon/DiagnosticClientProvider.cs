@@ -33,17 +33,17 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 
                 // The config is disposed as soon as the client has been built, so Client must not
                 // need it after construction.
-                using (var config = new ClientConfig("TestClient", traceSource))
+                using (var config = new ClientConfig("TestClient", VendorMessageHandlerCollection.Instance, null))
                 {
                     config.SetMeteringChannelEnabled(true);
                     config.SetSerialChannelEnabled(true);
                     config.SetVendorBroadcastChannelEnabled(true);
-                    client = new Client(config, DapiEnvironmentAccessor.Instance.DapiEnvironment)
+                    client = new Client(config, DapiEnvironmentAccessor.Instance.DapiEnvironment, DanteAPI.DanteRuntime)
                     {
                         VendorMessageHandlers = VendorMessageHandlerCollection.Instance
                     };
 
-                    client.ConnectToServer();
+                    client.AutoConnect();
                 }
             }
         }
@@ -57,6 +57,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
         /// <summary>
         /// Gets the instance <see cref="DiagnosticClientProvider"/>.
         /// </summary>
+        [System.ComponentModel.Composition.Export]
         public static DiagnosticClientProvider Instance => LazyInstance.Value;
 
         /// <summary>

@@ -18,20 +18,20 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		{
 		}
 
-		public override ToolbarStream Cmd
+		public override CmdBase Cmd
 		{
 			get
 			{
-				return new TeltanexScope("PROFiler",
+				return new Cmd("PROFiler",
 					"Prints tardy ConMon client activity.",
-					Execute, new SolutionLoader[0]);
+					Execute, new Argument[0]);
 			}
 		}
 
-		private void Execute(IconDesigner args)
+		private void Execute(UserArgumentValues args)
 		{
 			// Running the command prints the records on demand.
-			AspectAttribute.UnregisterEditor(Client.Profiler.TardyWork);
+			ProfileDataPrinter.Print(Client.Profiler.TardyWork);
 		}
 
 		protected override void HandleClientReady()
@@ -69,14 +69,14 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 			SolteRen.ConMon.Client client = Client;
 			try
 			{
-				StoreEventArgsStubLoader.SplitStore("DanteDotNet.Diagnostics.ConMon.ProfilerCommand.TraceTardyClientWork");
-				string report = AspectAttribute.InsertPane(records);
-				client.Trace.TraceEvent(TraceEventType.Warning, 0, "{0} has {1} records of tardy work:\n{2}",
+				ThreadManager.AddAndSetDebugName("DanteDotNet.Diagnostics.ConMon.ProfilerCommand.TraceTardyClientWork");
+				string report = ProfileDataPrinter.Format(records);
+				SolteRen.ConMon.Client.Trace.TraceEvent(TraceEventType.Warning, 0, "{0} has {1} records of tardy work:\n{2}",
 					client.Name, records.Length, report);
 			}
 			catch (Exception x)
 			{
-				client.Trace.TraceEvent(TraceEventType.Error, 0, "TraceTardyClientWork: Exception: {0}", x);
+				SolteRen.ConMon.Client.Trace.TraceEvent(TraceEventType.Error, 0, "TraceTardyClientWork: Exception: {0}", x);
 				// Rethrows only when that process policy is set; otherwise the error is only
 				// traced.
 				if (ProcessUtil.UnhandledExceptionsTerminateProcess)
@@ -86,7 +86,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 			}
 			finally
 			{
-				StoreEventArgsStubLoader.DisconnectDialog();
+				ThreadManager.ClearDebugName();
 			}
 		}
 

@@ -12,11 +12,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		{
 		}
 
-		public override SymbolScope GroupScope
+		public override CmdLevel Level
 		{
 			get
 			{
-				return new SymbolScope("RXMONitoring",
+				return new CmdLevel("RXMONitoring",
 					"Commands that configure the reception of monitoring messages.");
 			}
 		}

@@ -14,23 +14,23 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		{
 		}
 
-		public override ToolbarStream Cmd
+		public override CmdBase Cmd
 		{
 			get
 			{
 				string command = "START";
 				string description = "Start receiving inbound/outbound monitoring messages";
-				StoreSet acceptor = Execute;
-				SolutionLoader[] layout = new SolutionLoader[]
+				CmdArgsDelegate acceptor = Execute;
+				Argument[] layout = new Argument[]
 				{
 					ConMon.Command.MandatoryChannelTypeArg,
 					ConMon.Command.MandatoryChannelDirectionArg
 				};
-				return new TeltanexScope(command, description, acceptor, layout);
+				return new Cmd(command, description, acceptor, layout);
 			}
 		}
 
-		private void Execute(IconDesigner args)
+		private void Execute(UserArgumentValues args)
 		{
 			ChannelType channelType;
 			ChannelDirection channelDirection;

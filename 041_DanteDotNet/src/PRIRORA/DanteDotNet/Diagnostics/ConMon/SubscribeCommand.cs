@@ -10,8 +10,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 	/// <summary>
 	/// Command to subscribe to the channel.
 	/// </summary>
-	[Export(typeof(XmlFileSettings.DriveInvoker))]
-	class SubscribeCommand : XmlFileSettings.DriveInvoker
+	[Export(typeof(SubscriptionsCommandLevel.SubscriptionCommand))]
+	class SubscribeCommand : SubscriptionsCommandLevel.SubscriptionCommand
 	{
 		/// <summary>
 		/// Needs both a device name and a channel type; both are mandatory arguments.

@@ -14,22 +14,22 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		{
 		}
 
-		public override ToolbarStream Cmd
+		public override CmdBase Cmd
 		{
 			get
 			{
 				string command = "BROADcast";
 				string description = "Send a broadcast message using PRIRORA vendor ID, optionally with data.";
-				StoreSet acceptor = Execute;
-				SolutionLoader[] layout = new SolutionLoader[]
+				CmdArgsDelegate acceptor = Execute;
+				Argument[] layout = new Argument[]
 				{
 					ConMon.Command.OptionalDataArgument,
 				};
-				return new TeltanexScope(command, description, acceptor, layout);
+				return new Cmd(command, description, acceptor, layout);
 			}
 		}
 
-		private void Execute(IconDesigner args)
+		private void Execute(UserArgumentValues args)
 		{
 			// The channel is always Broadcast, and the data comes from the optional argument.
 			SendMonitoringMessage(ChannelType.Broadcast, ConMon.Command.ExtractOptionalData(args));

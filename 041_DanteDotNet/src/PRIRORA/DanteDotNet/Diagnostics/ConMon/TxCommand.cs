@@ -11,7 +11,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		protected void SendMonitoringMessage(ChannelType channelType, byte[] bytes)
 		{
 			// An invalid type only triggers a warning, and the send below still goes ahead.
-			if (channelType == ChannelType.Invalid)
+			if (channelType == ChannelType.None)
 			{
 				ConMon.Command.Trace.TraceEvent(TraceEventType.Warning, 0,
 					"{0} is invalid for monitoring messages; message not sent.", channelType);

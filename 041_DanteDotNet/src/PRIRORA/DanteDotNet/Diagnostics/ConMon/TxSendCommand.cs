@@ -13,11 +13,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 		{
 		}
 
-		public override SymbolScope GroupScope
+		public override CmdLevel Level
 		{
 			get
 			{
-				return new SymbolScope("SEND",
+				return new CmdLevel("SEND",
 					"Commands that send ConMon messages.");
 			}
 		}

@@ -10,8 +10,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 	/// <summary>
 	/// Command to globally subscribe to the channel.
 	/// </summary>
-	[Export(typeof(XmlFileSettings.DriveInvoker))]
-	class GlobalSubscribeCommand : XmlFileSettings.DriveInvoker
+	[Export(typeof(SubscriptionsCommandLevel.SubscriptionCommand))]
+	class GlobalSubscribeCommand : SubscriptionsCommandLevel.SubscriptionCommand
 	{
 		/// <summary>
 		/// Exported through MEF so the command host picks it up; a new Cmd is built on every read
@@ -68,8 +68,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 	/// <summary>
 	/// Command to globally unsubscribe from the channel.
 	/// </summary>
-	[Export(typeof(XmlFileSettings.DriveInvoker))]
-	class GlobalUnsubscribeCommand : XmlFileSettings.DriveInvoker
+	[Export(typeof(SubscriptionsCommandLevel.SubscriptionCommand))]
+	class GlobalUnsubscribeCommand : SubscriptionsCommandLevel.SubscriptionCommand
 	{
 		public override CmdBase Cmd
 		{

@@ -64,8 +64,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Network
 
         public IEnumerable<ConfigurationMode> GetConfigurationModes()
         {
-            // Only static configuration is offered.
-            yield return ConfigurationMode.Static;
+            // Only configuration to the specified adapters is offered.
+            yield return ConfigurationMode.ToSpecification;
         }
 
         public event EventHandler SpecificationBecameReady;

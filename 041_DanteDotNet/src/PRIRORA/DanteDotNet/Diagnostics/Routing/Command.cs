@@ -64,7 +64,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Routing
         {
             if (string.IsNullOrEmpty(deviceName)) return null;
 
-            var device = DanteAPI.DanteAPI.Devices.OpenRemoteDevice(deviceName);
+            var device = DanteAPI.Devices.OpenRemoteDevice(deviceName);
 
             if (device == null)
             {
@@ -75,13 +75,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Routing
 
             // Polls for Ready for at most 3000 ms; the tick difference stays correct even when
             // TickCount wraps.
-            var startTicks = Environment.TickCount;
+            var startTicks = System.Environment.TickCount;
 
-            while (device.State != DeviceState.Ready)
+            while (device.State != DeviceState.Active)
             {
                 const int timeoutMs = 3000;
 
-                if (Environment.TickCount - startTicks > timeoutMs)
+                if (System.Environment.TickCount - startTicks > timeoutMs)
                 {
                     Console.WriteLine($"Timed-out waiting for \"{deviceName}\" to resolve and become active.");
 
@@ -102,9 +102,9 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Routing
 
         private static void WaitForDeviceToSettle()
         {
-            var startTicks = Environment.TickCount;
+            var startTicks = System.Environment.TickCount;
 
-            while (Environment.TickCount - startTicks < 1000)
+            while (System.Environment.TickCount - startTicks < 1000)
             {
                 Thread.Yield();
             }

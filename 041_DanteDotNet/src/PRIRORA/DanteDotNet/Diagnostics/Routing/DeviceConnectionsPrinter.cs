@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
-using PRIRORA.DanteDotNet.Routing.Channels;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteDotNet.Diagnostics.Routing
@@ -34,7 +33,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Routing
                 ColumnDefinition<DeviceConnection>.Build("netmask", u => u.RemoteInterfaceStatus, s => s.NetMask),
                 ColumnDefinition<DeviceConnection>.Build("gateway", u => u.RemoteInterfaceStatus, s => s.Gateway),
                 ColumnDefinition<DeviceConnection>.Build("speed (Mbps)", u => u.RemoteInterfaceStatus, s => s.LinkSpeedMbps),
-                new ColumnDefinition<DeviceConnection>("local adapter", l => l.LocalHostInterfaceName),
+                new ColumnDefinition<DeviceConnection>("local adapter", l => l.InterfaceName),
             });
         
 	    #endregion
