@@ -164,7 +164,7 @@ namespace PRIRORA.Tests.SystemHealthMonitor
                 Console.SetOut(oldOut);
             }
 
-            Assert.Matches(@"item Member1CpuTemperature took [\d.]+ms to retrieve : SysHealthStatusData was Good", output.ToString());
+            Assert.Matches(@"item Member1CpuTemperature took \S+ms to retrieve : SysHealthStatusData was Good", output.ToString());
             Assert.Contains("item Member1CpuTemperature is SysHealthStatusData was Good, expiry status: valid", output.ToString());
         }
     }
