@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using DanteZenbeniaVendor.Device;
+using PRIRORA.DanteZenbeniaVendor.Device;
 
 [assembly: ComVisible(false)]
-[assembly: DanteZenbeniaVendor.Device.AssemblyInfo("f82b049f-a297-444c-826b-41ac797166cf")]
+[assembly: PRIRORA.DanteZenbeniaVendor.Device.AssemblyInfo("f82b049f-a297-444c-826b-41ac797166cf")]

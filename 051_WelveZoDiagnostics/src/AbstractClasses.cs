@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Messaging;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
 	/// <summary>
 	/// Base for commands that never build a command of their own; reading BuildCmd always throws

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Base for diagnostic commands that are not meant to build a console command; reading BuildCmd

@@ -14,7 +14,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     #region UnsupportedCommand class
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     class AssemblyInfoAttribute : Attribute
     {

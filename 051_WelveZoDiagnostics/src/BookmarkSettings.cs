@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using SolteRen.ConMon;
 
-namespace WelveZo.Diagnostics {
+namespace PRIRORA.WelveZo.Diagnostics {
 	[Export(typeof(Command))]
 	internal class BookmarkSettings : DeploymentSettings
 	{

@@ -5,17 +5,14 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.CmdInterp;
-using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.DanteDotNet.Diagnostics;
 using SolteRen.ConMon;
 using PRIRORA.Severity;
-using SolteRen.DAL;
-using SolteRen.DNT;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Base for commands that are not registered as console commands; asking one for its console
@@ -174,7 +171,7 @@ namespace WelveZo.Diagnostics
 
             // The return value is ignored, so the device name stays null if the argument was not
             // given.
-            args.GetValueForArgument<string>(DestinationDeviceNameArgumentName,
+            args.GetValueForArgument(DestinationDeviceNameArgumentName,
                 out string deviceName);
 
             // True composes control-message payloads; the monitoring command passes false for the
@@ -224,7 +221,7 @@ namespace WelveZo.Diagnostics
                 return;
             }
 
-            args.GetValueForArgument<string>(DestinationDeviceNameArgumentName,
+            args.GetValueForArgument(DestinationDeviceNameArgumentName,
                 out string deviceName);
 
             MessagePayload[] messagePayloads = MessageComposer.Instance.
@@ -232,12 +229,13 @@ namespace WelveZo.Diagnostics
 
             // With no device named, the monitoring message is multicast to all devices; naming one
             // sends it unicast to that device only.
-            ChannelType channelType = deviceName == null ? ChannelType.Multicast : ChannelType.Unicast;
+            ChannelType channelType = deviceName == null ? ChannelType.VendorBroadcast : ChannelType.Status;
             
             foreach (MessagePayload payload in messagePayloads)
             {
-                ConMonClient.RequestSendMonitoringMessage(new TxMessageRequest(new TxMessage(deviceName,
-                    Constants.JalveVikId, payload, "Diagnostics.SendMonitoringMessageCommand")), channelType,
+                ConMonClient.RequestSendMonitoringMessage(new TxMessageRequest(deviceName == null
+                    ? new TxMessage(Constants.JalveVikId, payload, "Diagnostics.SendMonitoringMessageCommand")
+                    : new TxMessage(deviceName, Constants.JalveVikId, payload, "Diagnostics.SendMonitoringMessageCommand")), channelType,
                         false);
             }
         }

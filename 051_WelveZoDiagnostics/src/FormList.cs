@@ -1,4 +1,4 @@
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     using System;
     using System.ComponentModel.Composition;

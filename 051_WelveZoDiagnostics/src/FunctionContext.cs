@@ -1,7 +1,7 @@
 using PRIRORA.WelveZo.Diagnostics;
 using System;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Base for commands that have no console form of their own; reading BuildCmd throws.

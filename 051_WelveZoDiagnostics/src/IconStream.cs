@@ -1,5 +1,5 @@
 using System;
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     using System.ComponentModel.Composition;
     using SolteRen.ConMon;

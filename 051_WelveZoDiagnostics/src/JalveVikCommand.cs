@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.DanteDotNet.DanteAPI;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// MEF creates this once and passes in every exported Command, so a new sub-command only needs

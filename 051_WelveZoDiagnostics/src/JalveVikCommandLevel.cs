@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.Severity;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
 	[Export(typeof(ICommand))]
 	class JalveVikCommandLevel:ICommand

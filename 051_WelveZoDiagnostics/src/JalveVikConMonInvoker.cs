@@ -15,7 +15,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof(ICommand))]
     internal class VendorCommandLevel : ICommand

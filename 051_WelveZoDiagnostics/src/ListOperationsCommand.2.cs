@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof(Command))]
     class ListOperationsCommand : Command

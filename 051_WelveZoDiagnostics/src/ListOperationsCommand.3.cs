@@ -6,7 +6,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof(Command))]
     internal class ListOperationsCommand : Command

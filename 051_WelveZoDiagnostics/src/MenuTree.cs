@@ -1,7 +1,7 @@
 using PRIRORA.WelveZo.Implementation.Messaging;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Adds the shared message composer to operation-resolving commands.

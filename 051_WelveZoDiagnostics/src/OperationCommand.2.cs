@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Diagnostics;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Abstract base class exposes method to select match by name.

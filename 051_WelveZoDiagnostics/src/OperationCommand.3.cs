@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     internal abstract class OperationCommand : Command
     {

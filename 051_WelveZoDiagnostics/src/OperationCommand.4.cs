@@ -4,7 +4,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using System;
 using System.Linq;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     internal abstract class OperationCommand : Command
     {

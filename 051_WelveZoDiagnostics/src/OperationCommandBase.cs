@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   /// <summary>
   /// Base implementation of <see cref="Command"/> that suits command objects that explore all

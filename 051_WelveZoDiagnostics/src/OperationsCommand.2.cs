@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   [Export(typeof(Command))]
   internal class OperationsCommand : Command

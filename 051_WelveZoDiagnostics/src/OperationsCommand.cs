@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof (Command))]
     internal class OperationsCommand : Command

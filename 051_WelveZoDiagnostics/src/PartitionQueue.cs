@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using System;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// "TXCon": composes test messages for one operation and sends them as control messages to the

@@ -7,7 +7,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Console command "OPerations" that lists the available operations.

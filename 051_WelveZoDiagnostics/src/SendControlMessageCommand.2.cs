@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.DanteDotNet.DanteAPI;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof(Command))]
     class SendControlMessageCommand : OperationCommand

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof (Command))]
     internal class SendControlMessageCommand : OperationCommand

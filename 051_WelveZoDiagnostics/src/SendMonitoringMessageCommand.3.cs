@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 using ChannelType = SolteRen.ConMon.ChannelType;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     [Export(typeof (Command))]
     internal class SendMonitoringMessageCommand : OperationCommand

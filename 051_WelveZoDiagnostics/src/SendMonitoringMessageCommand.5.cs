@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   /// <summary>
   /// Diagnostics operation that sends PRIRORA vendor monitoring message to device(s).

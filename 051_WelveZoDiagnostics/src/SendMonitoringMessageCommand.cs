@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
 	[Export(typeof(Command))]
 	class SendMonitoringMessageCommand : OperationCommand

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo.Diagnostics;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   /// <summary>
   /// Base for commands that have no console entry of their own; subclasses are not meant to be

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using System;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// "TXMon": like "TXCon" but sends monitoring messages, and the device name is optional.

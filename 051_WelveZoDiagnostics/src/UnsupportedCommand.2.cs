@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo.Diagnostics;
 using System;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   /// <summary>
   /// Base for commands that exist only as types; building one as a console command always throws

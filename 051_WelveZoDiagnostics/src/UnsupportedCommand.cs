@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo.Diagnostics;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Base for commands that cannot be registered: reading BuildCmd always throws

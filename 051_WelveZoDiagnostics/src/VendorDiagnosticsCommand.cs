@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
   /// <summary>
   /// Diagnostics command level that holds all PRIRORA vendor commands.

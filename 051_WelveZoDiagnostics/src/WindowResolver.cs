@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace WelveZo.Diagnostics
+namespace PRIRORA.WelveZo.Diagnostics
 {
     /// <summary>
     /// Base for commands that take an operation name and resolve it against the shared operation

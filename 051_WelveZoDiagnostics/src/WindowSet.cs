@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.Severity;
 
-namespace WelveZo.Diagnostics {
+namespace PRIRORA.WelveZo.Diagnostics {
 	/// <summary>
 	/// Exported as ICommand, unlike the commands it collects, which are exported as Command.
 	/// </summary>

@@ -335,9 +335,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern uint conmon_metering_message_parse(conmon_message_body_t* body, byte* version, ushort* numTxChannels, ushort* numRxChannels);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_instance_id* conmon_client_get_instance_id(conmon_client* client);
+    internal static dante_instance_id* conmon_client_get_instance_id(conmon_client* client) => DanteApi.conmon_client_get_instance_id(client);
 
     internal static uint conmon_client_new_dapi(dapi* api, conmon_client_config* config, conmon_client** client) => DanteApi.conmon_client_new_dapi(api, config, client);
 

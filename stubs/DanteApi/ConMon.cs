@@ -608,6 +608,14 @@ public static unsafe partial class DanteApi
     }
 
     /// <summary>
+    /// A client is no Dante device of the stand-in's network, so it has no instance id.
+    /// </summary>
+    public static dante_instance_id* conmon_client_get_instance_id(conmon_client* client)
+    {
+        return null;
+    }
+
+    /// <summary>
     /// The stand-in's devices have no addresses.
     /// </summary>
     public static conmon_endpoint_addresses_t* conmon_client_subscription_get_addresses(conmon_client_subscription* subscription)

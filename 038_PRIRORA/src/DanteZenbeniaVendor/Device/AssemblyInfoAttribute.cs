@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteZenbeniaVendor.Device
+namespace PRIRORA.DanteZenbeniaVendor.Device
 {
     /// <summary>
     /// Carries an identifier string on the assembly; the constructor ignores its value.

@@ -29,7 +29,7 @@ namespace PRIRORA.DanteDotNet
         }
 
         private readonly TraceSource traceSource;
-        private readonly SortedDictionary<WorkType, Func<uint, bool>> processWork = new SortedDictionary<WorkType, Func<uint, bool>>();
+        private readonly SortedDictionary<WorkType, List<Func<uint, bool>>> processWork = new SortedDictionary<WorkType, List<Func<uint, bool>>>();
         private readonly List<Func<bool>> workIsAvailable = new List<Func<bool>>();
         private readonly ConcurrentQueue<IDisposable> pendingDisposals = new ConcurrentQueue<IDisposable>();
         private readonly Stopwatch submitStopwatch = new Stopwatch();
@@ -81,14 +81,19 @@ namespace PRIRORA.DanteDotNet
         }
 
         /// <summary>
-        /// Registers the work of one kind: the callback submits queued work within the time given
-        /// (ms) and returns false when the rest of the step must be left to the Dante API.
+        /// Registers work of one kind: the callback submits queued work within the time given (ms)
+        /// and returns false when the rest of the step must be left to the Dante API. Several
+        /// objects may register work of one kind (a process can have several ConMon clients).
         /// </summary>
         public void RegisterProcessWork(WorkType workType, Func<uint, bool> callback)
         {
             lock (processWork)
             {
-                processWork[workType] = callback;
+                if (!processWork.TryGetValue(workType, out List<Func<uint, bool>> callbacks))
+                {
+                    processWork[workType] = callbacks = new List<Func<uint, bool>>();
+                }
+                callbacks.Add(callback);
             }
         }
 
@@ -97,6 +102,20 @@ namespace PRIRORA.DanteDotNet
             lock (processWork)
             {
                 processWork.Remove(workType);
+            }
+        }
+
+        /// <summary>
+        /// Unregisters the work that this callback submits, leaving other work of its kind.
+        /// </summary>
+        public void UnregisterProcessWork(WorkType workType, Func<uint, bool> callback)
+        {
+            lock (processWork)
+            {
+                if (processWork.TryGetValue(workType, out List<Func<uint, bool>> callbacks))
+                {
+                    callbacks.Remove(callback);
+                }
             }
         }
 
@@ -158,7 +177,7 @@ namespace PRIRORA.DanteDotNet
             KeyValuePair<WorkType, Func<uint, bool>>[] work;
             lock (processWork)
             {
-                work = processWork.ToArray();
+                work = processWork.SelectMany(kind => kind.Value.Select(callback => new KeyValuePair<WorkType, Func<uint, bool>>(kind.Key, callback))).ToArray();
             }
 
             foreach (KeyValuePair<WorkType, Func<uint, bool>> item in work)

@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteBrineLinVendor.Device
+namespace PRIRORA.DanteBrineLinVendor.Device
 {
     /// <summary>
     /// The constructor takes a string and keeps nothing, so applying this attribute stores no

@@ -305,6 +305,16 @@ namespace PRIRORA.WelveZo
         [TypeAttribute(typeof(uint))]
         [Description("Event Count"), PerChannel(true),
          VersionOneDotThreeFeature]
-        EventCount = 50
+        EventCount = 50,
+
+        /// <summary>
+        /// Per-channel battery level of wireless inputs, which devices report and no one sets.
+        /// Named by RenraTroDeviceComponent; no file gives its wire value, so 51 (after the last
+        /// known id) is this project's own.
+        /// </summary>
+        [TypeAttribute(typeof(uint))]
+        [Description("Battery status"), PerChannel(true),
+         VersionOneDotThreeFeature]
+        BatteryStatus = 51
     }
 }

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Reports online status and takes offline setting changes for a device.
   /// </summary>
-  internal interface ActionInvoker
+  internal interface IDeviceComponentHost
   {
     /// <summary>
     /// Subscribers can come and go to receive IsOnlineChanged events, but the value of this property only transitions
@@ -25,7 +25,7 @@ namespace WelveZo.Device
     bool IsOnlineAmbiguous { get; }
 
     /// <summary>
-    /// Whether the OnlineIndicatingDevice supports offline changes through PublishContext().
+    /// Whether the OnlineIndicatingDevice supports offline changes through TransmitParameterState().
     /// </summary>
     bool AllowsOfflineChanges { get; }
 
@@ -36,7 +36,7 @@ namespace WelveZo.Device
     /// <returns>
     /// Whether the assignment succeeded.
     /// </returns>
-    bool PublishContext(RenraTroDeviceComponent instance, object value);
+    bool TransmitParameterState(RenraTroDeviceComponent instance, object value);
 
     /// <summary>
     /// Batch set offline properties for the OnlineIndicatingDevice.  Will fail if the device is already online
@@ -45,7 +45,7 @@ namespace WelveZo.Device
     /// <returns>
     /// Whether the assignment succeeded.
     /// </returns>
-    bool QuoteView(IEnumerable<KeyValuePair<RenraTroDeviceComponent, object>> properties);
+    bool Commit(IEnumerable<KeyValuePair<RenraTroDeviceComponent, object>> properties);
 
     /// <summary>
     /// Subscribes to the event.  Events will be generated while this OnlineIndicatingDevice was configured for

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.WelveZo.Device;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal abstract class ActionSerializer : IDisposable
 	{

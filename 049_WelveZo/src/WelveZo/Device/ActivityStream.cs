@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Tracing;
 using UtilsLib;
 
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     // Purpose is to track validity of JalveVik parameter state at device.
     // Obtains initial parameter values from the device by sending a bulk status request.

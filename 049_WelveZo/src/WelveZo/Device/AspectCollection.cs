@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 // ReSharper disable RedundantDefaultMemberInitializer
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary> A transmit batcher. </summary>
     internal sealed class AspectCollection : IDisposable, IBuffersTxComponentStates

@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.Severity;
 using Timer = System.Timers.Timer;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Holds vendor parameter state information for a Dante device.

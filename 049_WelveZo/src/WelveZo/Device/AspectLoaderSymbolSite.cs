@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 /// <summary>
 /// Event arguments that carry one Arguments batch.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Buffering control is unsupported here; only IsBuffering is meant to be used through this

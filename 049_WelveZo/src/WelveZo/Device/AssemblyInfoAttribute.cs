@@ -1,6 +1,6 @@
 using System;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Accepts a string argument and keeps nothing from it.

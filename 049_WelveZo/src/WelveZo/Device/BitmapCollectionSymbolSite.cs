@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 /// <summary>
 /// Sends batched component states for one batcher. A single shared background thread serves every

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary> A transmit session event arguments. </summary>
     internal sealed class BuilderDictionary : EventArgs

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation.Tracing;
 using UtilsLib;
 
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     // Purpose is to handle state of PRIRORA protocol comms contract agreement with device.
     internal sealed class ClientLayout : CommandCollection, INegotiatesCommsContract, IProvidesCommsContract

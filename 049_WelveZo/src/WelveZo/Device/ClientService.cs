@@ -1,7 +1,7 @@
 using System;
 using SolteRen;
 using PRIRORA.WelveZo.Device;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Device lookup through this type always throws NotSupportedException.

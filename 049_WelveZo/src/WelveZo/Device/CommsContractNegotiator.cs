@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Negotiates the comms contract: Pending sends the preferred contract, the first contract

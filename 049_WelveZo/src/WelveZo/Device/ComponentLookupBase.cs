@@ -1,6 +1,6 @@
 using System;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base for lookups that only need the abstract version and composition state; every lookup

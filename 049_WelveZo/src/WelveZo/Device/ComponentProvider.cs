@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// One shared instance owns the set, so every requester feeds a single on/off decision for all

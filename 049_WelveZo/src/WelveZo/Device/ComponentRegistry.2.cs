@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Holds one device's components, keyed by id, and marks which ones the agreed device contract

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	sealed class ComponentSynchroniser: TracedDisposable,ISynchronises
 	{

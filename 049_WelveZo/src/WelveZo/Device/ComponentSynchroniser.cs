@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.UtilsLib;
 using SolteRen;
 using PRIRORA.WelveZo.Implementation.Operations;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using PRIRORA.WelveZo.Device;
     /// <summary>

@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Event arguments that carry one Arguments batch to handlers.

@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 
     /// <summary>

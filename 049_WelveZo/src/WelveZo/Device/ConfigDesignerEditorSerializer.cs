@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     // The communications contract for a device.
     internal sealed class ConfigDesignerEditorSerializer : LineTokenEditorSerializer, INegotiatesCommsContract,

@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.Severity;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Negotiates comms contract with a Dante&reg; device.

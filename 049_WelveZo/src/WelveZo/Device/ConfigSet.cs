@@ -5,7 +5,7 @@ using System.Linq;
 using System.Timers;
 using PRIRORA.WelveZo.Implementation;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Validity is set only by seeing the bulk status marker parameter, and is never restored once

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// An object that acts as an intermediary between the user and the device.

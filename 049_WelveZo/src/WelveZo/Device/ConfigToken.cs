@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
-namespace WelveZo.Device {
+namespace PRIRORA.WelveZo.Device {
     internal sealed class ConfigToken : IDisposable, IBuffersTxComponentStates {
         private static readonly System.Diagnostics.TraceSource trace;
         private const string ThreadName = "WelveZo.Device.TxManager.ThreadCallback";

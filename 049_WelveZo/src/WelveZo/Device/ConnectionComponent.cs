@@ -3,7 +3,7 @@ using PRIRORA.WelveZo.Implementation;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base class for <see cref="PriroraDevice"/> components.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal interface ContextCollection
     {

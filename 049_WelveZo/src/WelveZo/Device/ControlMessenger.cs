@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 using Tracing = PRIRORA.WelveZo.Implementation.Tracing;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Builds control and status messages for a target and hands them to the ConMon client, logging

@@ -2,7 +2,7 @@ using System;
 using SolteRen;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base class whose device lookups always throw NotSupportedException.

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Online state of a deployment. A store with offline changes enabled may report its online

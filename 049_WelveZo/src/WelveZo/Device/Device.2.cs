@@ -18,7 +18,7 @@ using Client = PRIRORA.DanteDotNet.ConMon.Client;
 using Timer = System.Timers.Timer;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal sealed class ResourceContextMethodTree
 	{

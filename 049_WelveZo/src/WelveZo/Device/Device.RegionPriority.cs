@@ -1,4 +1,4 @@
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 
     /// <summary>
@@ -7,13 +7,13 @@ namespace WelveZo.Device
     /// </summary>
     internal abstract class TraceableComponent : System.IDisposable
     {
-        private DeploymentEventArgsDriveConverter tracingContext;
+        private ITracingContext tracingContext;
 
         protected TraceableComponent()
         {
         }
 
-        protected internal DeploymentEventArgsDriveConverter TracingContext
+        protected internal ITracingContext TracingContext
         {
             get => tracingContext;
             internal set => tracingContext = value;
@@ -28,7 +28,7 @@ namespace WelveZo.Device
                 if (tracingContext == null)
                     return "DISPOSED";
 
-                return tracingContext.CloneStub;
+                return tracingContext.Context;
             }
         }
 
@@ -40,7 +40,7 @@ namespace WelveZo.Device
             // between the checks and its use.
             if (tracingContext == null) return;
 
-            var traceSource = tracingContext.AddTemplate;
+            var traceSource = tracingContext.TraceSource;
             if (traceSource == null) return;
 
             traceSource.TraceEvent(eventType, 0, TracePrefix + " " + format, args);

@@ -11,7 +11,7 @@ using SolteRen;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal sealed class ClientAttributeSymbolSite : DeploymentTokenSymbolSite, ISynchronises
     {

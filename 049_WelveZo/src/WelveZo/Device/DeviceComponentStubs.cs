@@ -1,4 +1,4 @@
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal abstract class ComponentLookupStub : PRIRORA.WelveZo.Device.ILooksUpComponents
 	{

@@ -1,7 +1,7 @@
 using PRIRORA.WelveZo.Device;
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal interface ControlEventArgs
     {

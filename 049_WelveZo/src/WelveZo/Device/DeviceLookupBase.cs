@@ -1,6 +1,6 @@
 using System;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base for device lookups where neither listing nor lookup by id is supported; both explicit

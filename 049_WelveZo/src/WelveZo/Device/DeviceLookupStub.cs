@@ -4,7 +4,7 @@ using SolteRen;
 using PRIRORA.WelveZo.Device;
 
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base that leaves device lookup unsupported; both members throw NotSupportedException.

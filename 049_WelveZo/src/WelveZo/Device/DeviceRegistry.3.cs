@@ -7,7 +7,7 @@ using SolteRen;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Shared MEF part, so every importer of DeviceRegistry or ILooksUpDevices sees the same device

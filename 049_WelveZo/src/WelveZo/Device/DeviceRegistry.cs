@@ -7,7 +7,7 @@ using SolteRen;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// One shared instance, exported both as itself and as ILooksUpDevices. Devices without a

@@ -10,7 +10,7 @@ using Timer = System.Timers.Timer;
 using Version = PRIRORA.WelveZo.Version;
 using ParameterId = PRIRORA.WelveZo.ParameterId;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Tracks the validation state of a device.

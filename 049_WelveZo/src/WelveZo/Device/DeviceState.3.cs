@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// A state machine that keeps track of the vendor parameter state of one Dante device.

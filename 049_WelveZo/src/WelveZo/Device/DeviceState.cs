@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Tracks whether the device's vendor parameter state is current by requesting bulk status

@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal interface DirectoryProvider
     {

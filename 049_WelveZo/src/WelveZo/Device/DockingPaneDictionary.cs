@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Exposes a name, a trace source and an online flag for a component.

@@ -1,6 +1,6 @@
 using WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal abstract class DomainSet
 		: StubStream

@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using ParameterId = PRIRORA.WelveZo.ParameterId;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal sealed class DriveSerializer
     {

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Ownership;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace WelveZo.Device {
+namespace PRIRORA.WelveZo.Device {
     internal static class EditorDesignerMethodTree {
         public const uint outputCollection = 1;
 

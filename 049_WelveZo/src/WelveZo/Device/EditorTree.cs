@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Device {
+namespace PRIRORA.WelveZo.Device {
     internal static class EditorTree {
         public const uint wrapperLength = 1u;
         public static IEnumerable<KeyValuePair<ComponentId, ParameterData>> PublishAssistant(this ICollection<ParameterStateCollection> collections) {

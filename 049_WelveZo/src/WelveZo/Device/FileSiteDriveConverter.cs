@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base class whose lookup members always throw NotSupportedException; subclasses supply only

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 /// <summary>
 /// Shared part, so one set of requesters and one buffering state exist per container.

@@ -1,4 +1,4 @@
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using System.Collections.Generic;
     using System.ComponentModel.Composition;

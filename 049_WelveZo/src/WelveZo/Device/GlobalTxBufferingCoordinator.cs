@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Single shared coordinator, so buffering is switched once for all requesters rather than per

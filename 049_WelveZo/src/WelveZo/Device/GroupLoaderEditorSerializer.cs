@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 /// <summary>
 /// Minimal view of a device: trace output, name and online flag.

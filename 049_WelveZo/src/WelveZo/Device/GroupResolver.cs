@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.WelveZo.Implementation;
 using WelveZo.Utils;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Deals with providing and receiving information about the internals of a ConMon vendor implementation.

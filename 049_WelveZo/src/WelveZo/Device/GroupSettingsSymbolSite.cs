@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 /// <summary>
 /// Extension helpers that turn component values into parameter state collections and flatten them

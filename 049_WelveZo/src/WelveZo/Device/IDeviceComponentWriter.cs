@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Writes component values to a device, reporting success per call rather than throwing.

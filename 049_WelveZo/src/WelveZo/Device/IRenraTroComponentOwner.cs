@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Implemented by whatever holds device components; values are applied through it.

@@ -1,4 +1,4 @@
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Identity, trace output and online state of one device.

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     [Export(typeof(IServerBootstrapComponent)), PartCreationPolicy(CreationPolicy.Shared)]
     internal sealed class IconDictionary : IServerBootstrapComponent

@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Implementation.Tracing;
 
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     // SENDING CONMON CONTROL MESSAGES
 

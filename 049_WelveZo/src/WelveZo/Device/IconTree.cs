@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Negotiates the comms contract with one device. The status starts as Pending, moves to Agreed

@@ -10,7 +10,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Paces and sends queued component states for one device. All instances share one static queue

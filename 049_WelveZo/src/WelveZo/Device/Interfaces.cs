@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Diagnostic view of a device: its trace source, a unique name for logs, and its online state.

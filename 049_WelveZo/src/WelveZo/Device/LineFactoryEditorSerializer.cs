@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device;
+namespace PRIRORA.WelveZo.Device;
 
 internal interface LineFactoryEditorSerializer
 {

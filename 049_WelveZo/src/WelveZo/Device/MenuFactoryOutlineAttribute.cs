@@ -1,4 +1,4 @@
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using System;
     using System.Collections.Generic;

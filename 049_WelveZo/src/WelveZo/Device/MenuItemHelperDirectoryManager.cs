@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using SolteRen;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using System;
 

@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Allows a PRIRORA ConMon Protocol vendor provider to establish a contract with a device.

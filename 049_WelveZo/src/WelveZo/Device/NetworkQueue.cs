@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 using Version = PRIRORA.WelveZo.Version;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Only the contract version and composition state are meant to be used; component lookup

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 using Result = PRIRORA.WelveZo.Implementation.Operations.Result;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal sealed class NodeDesigner
 	{

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using ParameterId = PRIRORA.WelveZo.ParameterId;
 using Timer = System.Timers.Timer;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Tracks whether a device's full parameter state has been received, and keeps requesting bulk

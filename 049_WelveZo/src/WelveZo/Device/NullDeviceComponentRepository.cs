@@ -2,7 +2,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 using System.Collections.Generic;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base for an <see cref="ILooksUpComponents"/> which does not support component lookups.

@@ -2,7 +2,7 @@ using SolteRen;
 using PRIRORA.WelveZo.Device;
 using System;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base for an <see cref="ILooksUpDevices"/> which does not support device lookups.

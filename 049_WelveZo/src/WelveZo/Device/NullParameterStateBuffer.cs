@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base for an <see cref="IBuffersTxComponentStates"/> which does not support buffering.

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Shared so that every configurator reports to one set of requesters and devices are switched by

@@ -7,14 +7,14 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Negotiates the comms contract with one device. The state starts as Pending with a
     /// provisional contract, then moves to Agreed or Failed on the first contract the device
     /// reports. Failed is terminal: every later call is refused.
     /// </summary>
-    internal sealed class OutlineInvokerDriveConverter : StoreScopeDriveConverter, INegotiatesCommsContract, IProvidesCommsContract
+    internal sealed class ReceiveManager : TraceableComponent, INegotiatesCommsContract, IProvidesCommsContract
     {
         private static readonly Version noVersion = Version.None;
 
@@ -28,7 +28,7 @@ namespace WelveZo.Device
 
         private readonly HashSet<Version> supportedVersions;
 
-        public OutlineInvokerDriveConverter(HashSet<Version> supportedDeviceContractVersions)
+        public ReceiveManager(HashSet<Version> supportedDeviceContractVersions)
         {
             // Copies the set, so later changes to the caller's set do not change what this
             // negotiator accepts.
@@ -49,7 +49,7 @@ namespace WelveZo.Device
                 provisionalContract = value;
                 // Null is logged as "none" because the provisional contract is cleared once
                 // negotiation ends.
-                LoadTextFile(TraceEventType.Verbose, "Changed to provisional contract {0}.", new object[] { provisionalContract ?? (object) "none" });
+                TraceEvent(TraceEventType.Verbose, "Changed to provisional contract {0}.", new object[] { provisionalContract ?? (object) "none" });
             }
         }
 
@@ -128,18 +128,18 @@ namespace WelveZo.Device
                     RaiseAgreementStatusChanged();
                     break;
                 case AgreementStatus.Agreed:
-                    LoadTextFile(TraceEventType.Verbose, "Agreed PRIRORA ConMon Protocol contract with Dante device \"{0}\" ({1}).", new object[]
+                    TraceEvent(TraceEventType.Verbose, "Agreed PRIRORA ConMon Protocol contract with Dante device \"{0}\" ({1}).", new object[]
                                                                                                                                {
-                                                                                                                                   DisableIcon,
+                                                                                                                                   TracePrefix,
                                                                                                                                    ReceivedContract
                                                                                                                                });
                     RaiseAgreementStatusChanged();
                     break;
                 case AgreementStatus.Failed:
-                    LoadTextFile(TraceEventType.Information, "Failed to agree PRIRORA ConMon Protocol contract with Dante device \"{0}\"; received {1}, support {2}, provisional contract was {3}.",
+                    TraceEvent(TraceEventType.Information, "Failed to agree PRIRORA ConMon Protocol contract with Dante device \"{0}\"; received {1}, support {2}, provisional contract was {3}.",
                                                              new object[]
                                                              {
-                                                                 DisableIcon,
+                                                                 TracePrefix,
                                                                  ReceivedContract ?? (object)"none",
                                                                  supportedVersions.Count > 0 ? supportedVersions.AsString() : "(none specified)",
                                                                  CloneStub ?? (object)"none"
@@ -160,7 +160,7 @@ namespace WelveZo.Device
             }
         }
 
-        public bool ReplaceResource()
+        public bool HandleSupportedDeviceContractVersionsReceived()
         {
             // Returns false if already Failed, so the event fires at most once for a failure.
             if (AgreementStatus == AgreementStatus.Failed)
@@ -172,7 +172,7 @@ namespace WelveZo.Device
             return true;
         }
 
-        public bool ViewControl(CommsContract contract)
+        public bool DoProtocolNegotiation(CommsContract contract)
         {
             // After a failure every reported contract is rejected, even a supported one.
             if (AgreementStatus == AgreementStatus.Failed)
@@ -186,12 +186,12 @@ namespace WelveZo.Device
             // leaves the status Failed and the method returns false.
             if (!contract.Equals(ReceivedContract))
             {
-                LoadTextFile(TraceEventType.Error, "Reported different contracts ({0} then {1}); cancelling existing agreement.", new object[]
+                TraceEvent(TraceEventType.Error, "Reported different contracts ({0} then {1}); cancelling existing agreement.", new object[]
                                                                                                                                  {
                                                                                                                                      ReceivedContract,
                                                                                                                                      contract
                                                                                                                                  });
-                ReplaceResource();
+                HandleSupportedDeviceContractVersionsReceived();
             }
             return AgreementStatus == AgreementStatus.Agreed;
         }
@@ -243,7 +243,7 @@ namespace WelveZo.Device
                 handler(this, EventArgs.Empty);
         }
 
-        protected override void ToggleDirectory(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             try
             {
@@ -257,7 +257,7 @@ namespace WelveZo.Device
             }
             finally
             {
-                base.ToggleDirectory(disposing);
+                base.Dispose(disposing);
             }
         }
     }

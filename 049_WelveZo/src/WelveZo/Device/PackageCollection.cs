@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// A shared MEF part that turns global buffering requests into buffering on every device.

@@ -1,7 +1,7 @@
 using PRIRORA.WelveZo.Device;
 using System;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base class whose buffering members always throw NotSupportedException; only IsBuffering is

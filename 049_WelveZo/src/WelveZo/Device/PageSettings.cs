@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Device;
 using Version = PRIRORA.WelveZo.Version;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal sealed class PageSettings : ActionSerializer, ILooksUpComponents
 	{

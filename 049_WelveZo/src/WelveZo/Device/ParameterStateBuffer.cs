@@ -3,7 +3,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using System.Diagnostics;
 using System.Linq;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Holds buffered states of PRIRORA ConMon device components in the order in which they were buffered.

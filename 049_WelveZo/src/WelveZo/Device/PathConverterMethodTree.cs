@@ -12,7 +12,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 
-namespace WelveZo.Device {
+namespace PRIRORA.WelveZo.Device {
     internal sealed class PathConverterMethodTree : IDisposable, IBuffersTxComponentStates {
 
         static readonly TraceSource traceSource = new SeverityTraceSource("WelveZo.Device.TxManager");

@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary> Conversions between component states and parameter state collections. </summary>
     internal static class PathEditor 

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <remarks>
     /// At the time of writing, neither a Dante device shadow object nor the PRIRORA ConMon plugin for it have any state

@@ -9,13 +9,13 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Tracks whether the vendor parameter states of one device are known, requesting bulk status
     /// on a randomised delay until a response arrives or the agreement fails.
     /// </summary>
-    internal sealed class ProcessConverterDriveConverter : StoreScopeDriveConverter, IValidatesState
+    internal sealed class DeploymentStateMachine : TraceableComponent, IValidatesState
     {
         /// <summary>
         /// Each request waits a random delay within this range, so many devices validating at once
@@ -27,7 +27,7 @@ namespace WelveZo.Device
         private readonly ExpBackoffThrottler logThrottler = new ExpBackoffThrottler();
         private bool isValid;
         private DevicesController devicesController;
-        private TextFileTypeDriveConverter componentLookup;
+        private ComponentManager componentLookup;
         private INegotiatesCommsContract commsNegotiator;
         /// <summary>
         /// Volatile because timer callbacks on thread-pool threads write this flag while other
@@ -38,7 +38,7 @@ namespace WelveZo.Device
         private EventHandler isValidChanged;
         private bool isAborted;
 
-        internal ProcessConverterDriveConverter(DevicesController controller, TextFileTypeDriveConverter lookup, INegotiatesCommsContract negotiator)
+        internal DeploymentStateMachine(DevicesController controller, ComponentManager lookup, INegotiatesCommsContract negotiator)
         {
             PriroraAssert.Assert(controller != null);
             PriroraAssert.Assert(lookup != null);
@@ -48,7 +48,7 @@ namespace WelveZo.Device
             componentLookup = lookup;
             commsNegotiator = negotiator;
 
-            // The subscription is removed in ToggleDirectory when it is called with true.
+            // The subscription is removed in Dispose when it is called with true.
             negotiator.AgreementStatusChanged += OnAgreementStatusChanged;
         }
 
@@ -80,29 +80,29 @@ namespace WelveZo.Device
         /// </summary>
         public bool Validate(bool forceValidate = false)
         {
-            LoadTextFile(TraceEventType.Verbose, string.Format("DeviceState.Validate; Forced = {0}", forceValidate));
+            TraceEvent(TraceEventType.Verbose, string.Format("DeviceState.Validate; Forced = {0}", forceValidate));
 
             if (IsAborted)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.Validate: status aborted");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.Validate: status aborted");
                 return false;
             }
             // Only one request chain runs at a time; a second Validate call would otherwise start
             // a parallel timer chain.
             if (awaitingBulkStatusResponse)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.Validate: already awaiting BulkStatusResponse");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.Validate: already awaiting BulkStatusResponse");
                 return true;
             }
             // This only logs a warning and carries on; the check before sending decides whether a
             // request actually goes out.
             if (!componentLookup.IsComposed)
             {
-                LoadTextFile(TraceEventType.Warning, "DeviceState.Validate: device has not been composed yet, so can not validate.");
+                TraceEvent(TraceEventType.Warning, "DeviceState.Validate: device has not been composed yet, so can not validate.");
             }
             if (!forceValidate && IsValid)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.Validate: state already valid.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.Validate: state already valid.");
                 return false;
             }
             ScheduleBulkStatusRequest(forceValidate);
@@ -120,7 +120,7 @@ namespace WelveZo.Device
                 return false;
             }
 
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.Invalidate.");
+            TraceEvent(TraceEventType.Verbose, "DeviceState.Invalidate.");
             IsValid = false;
             awaitingBulkStatusResponse = false;
             return true;
@@ -159,7 +159,7 @@ namespace WelveZo.Device
 
         private void OnIsValidChanged()
         {
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.OnIsValidChanged: {0}.", IsValid);
+            TraceEvent(TraceEventType.Verbose, "DeviceState.OnIsValidChanged: {0}.", IsValid);
             isValidChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -172,15 +172,15 @@ namespace WelveZo.Device
         }
 
         /// <summary>
-        /// Once aborted there is no reset here, so Validate and ReduceProcess refuse all further
+        /// Once aborted there is no reset here, so Validate and RequiresTxBuffering refuse all further
         /// work.
         /// </summary>
         private void Abort()
         {
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.Abort.");
+            TraceEvent(TraceEventType.Verbose, "DeviceState.Abort.");
             if (IsAborted)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.Abort: status already aborted.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.Abort: status already aborted.");
                 return;
             }
 
@@ -193,30 +193,30 @@ namespace WelveZo.Device
         /// Returns true only when the states contain a FrameHeader entry and the device is online;
         /// that marks the states as valid.
         /// </summary>
-        internal bool ReduceProcess(IEnumerable<ParameterStateCollection> parameterStates)
+        internal bool RequiresTxBuffering(IEnumerable<ParameterStateCollection> parameterStates)
         {
             PriroraAssert.Assert(parameterStates != null);
 
             if (IsAborted)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: status aborted.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: status aborted.");
                 return false;
             }
 
             // A FrameHeader entry is what marks these states as a bulk status response; other
             // updates leave the validation state unchanged.
-            if (!parameterStates.Select(parameterState => parameterState.ParameterId).Any(parameterId => parameterId == ParameterId.FrameHeader))
+            if (!parameterStates.Select(parameterState => parameterState.ParameterId).Any(parameterId => parameterId == ParameterId.BulkStatus))
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: no bulk statuses.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: no bulk statuses.");
                 return false;
             }
 
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: received bulk status.");
+            TraceEvent(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: received bulk status.");
 
             // ReSharper disable once InvertIf
-            if (!TracingContext.DetachAction)
+            if (!TracingContext.IsOnline)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: device offline; ignoring.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.CheckForBulkStatus: device offline; ignoring.");
                 return false;
             }
 
@@ -238,12 +238,12 @@ namespace WelveZo.Device
         private void LogInitialBulkStatus()
         {
             object contract = commsNegotiator?.Contract;
-            LoadTextFile(TraceEventType.Verbose, "Obtained initial bulk status of PRIRORA ConMon vendor parameters at Dante device \"{0}\" ({1}).", DisableIcon, contract ?? "contract unknown");
+            TraceEvent(TraceEventType.Verbose, "Obtained initial bulk status of PRIRORA ConMon vendor parameters at Dante device \"{0}\" ({1}).", TracePrefix, contract ?? "contract unknown");
         }
 
         private void ScheduleBulkStatusRequest(bool force = false)
         {
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.ScheduleBulkStatusRequest.");
+            TraceEvent(TraceEventType.Verbose, "DeviceState.ScheduleBulkStatusRequest.");
 
             awaitingBulkStatusResponse = true;
             // The force flag is OR'ed in, so a forced request is not lost when an unforced call
@@ -277,7 +277,7 @@ namespace WelveZo.Device
                 // The flag is cleared on failure so a later Validate can try again instead of
                 // returning early for good.
                 awaitingBulkStatusResponse = false;
-                LoadTextFile(TraceEventType.Error, "BulkStatusRequestDelayTimer_Elapsed failed with {0}", ex);
+                TraceEvent(TraceEventType.Error, "BulkStatusRequestDelayTimer_Elapsed failed with {0}", ex);
                 if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
@@ -294,27 +294,27 @@ namespace WelveZo.Device
         /// </summary>
         private bool SendBulkStatusRequestIfRequired()
         {
-            var deploymentEventArgsDriveConverter = TracingContext;
-            if (deploymentEventArgsDriveConverter == null)
+            var tracingContext = TracingContext;
+            if (tracingContext == null)
             {
                 return false;
             }
-            if (!deploymentEventArgsDriveConverter.DetachAction)
+            if (!tracingContext.IsOnline)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: device is offline; aborting bulk status request.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: device is offline; aborting bulk status request.");
                 return false;
             }
             if (!componentLookup.IsComposed)
             {
-                LoadTextFile(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
+                TraceEvent(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
                 return false;
             }
             if (!forceBulkStatusRequest && IsValid)
             {
-                LoadTextFile(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: state already validated.");
+                TraceEvent(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: state already validated.");
                 return false;
             }
-            LoadTextFile(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: sending bulk status request.");
+            TraceEvent(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: sending bulk status request.");
             var controller = devicesController;
             if (controller == null)
             {
@@ -328,7 +328,7 @@ namespace WelveZo.Device
             var commsContract = negotiator.Contract;
             if (commsContract == null)
             {
-                LoadTextFile(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: no comms contract.");
+                TraceEvent(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: no comms contract.");
                 return false;
             }
             // The throttle limits log noise only; the request below is sent either way.
@@ -336,16 +336,16 @@ namespace WelveZo.Device
             {
                 if (IsValid)
                 {
-                    LoadTextFile(TraceEventType.Verbose, "Requesting states of PRIRORA ConMon Protocol parameters at Dante device \"{0}\" ({1}).", DisableIcon, commsContract);
+                    TraceEvent(TraceEventType.Verbose, "Requesting states of PRIRORA ConMon Protocol parameters at Dante device \"{0}\" ({1}).", TracePrefix, commsContract);
                 }
                 else
                 {
-                    LoadTextFile(TraceEventType.Verbose, "Requesting initial states of PRIRORA ConMon Protocol parameters at Dante device \"{0}\" ({1}).", DisableIcon, commsContract);
+                    TraceEvent(TraceEventType.Verbose, "Requesting initial states of PRIRORA ConMon Protocol parameters at Dante device \"{0}\" ({1}).", TracePrefix, commsContract);
                 }
             }
-            controller.RequestBulkStatus(deploymentEventArgsDriveConverter.CloneStub, commsContract);
+            controller.RequestBulkStatus(tracingContext.Context, commsContract);
             // This re-arms the timer, so the request is repeated every 1.5 to 6 seconds until
-            // ReduceProcess clears the awaiting flag or a check above stops the chain.
+            // RequiresTxBuffering clears the awaiting flag or a check above stops the chain.
             ScheduleBulkStatusRequest();
             return true;
         }
@@ -363,7 +363,7 @@ namespace WelveZo.Device
         /// When true, handlers and references are dropped so the negotiator no longer calls back
         /// into this object. The base call runs even if this cleanup throws.
         /// </summary>
-        protected override void ToggleDirectory(bool nameToken)
+        protected override void Dispose(bool nameToken)
         {
             try
             {
@@ -382,7 +382,7 @@ namespace WelveZo.Device
             }
             finally
             {
-                base.ToggleDirectory(nameToken);
+                base.Dispose(nameToken);
             }
         }
     }

@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Per-device transmitter. All instances share one static queue and one background worker, so

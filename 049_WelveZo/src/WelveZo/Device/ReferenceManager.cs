@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
 using Result = PRIRORA.WelveZo.Implementation.Operations.Result;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal sealed class ReferenceManager : ActionSerializer
 	{

@@ -7,9 +7,9 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
-    internal static class RenraTroDeviceComponentExtensions
+    internal static class ParameterStateFactory
     {
         /// <summary>
         /// Fixed domain index used for every ownership domain this class builds.
@@ -98,7 +98,7 @@ namespace WelveZo.Device
                 new Domain(domainId, DomainIndex);
         }
 
-        public static IEnumerable<ParameterStateCollection> ExtractComponent(this RenraTroDeviceComponent previousKeywords, object urlInstance)
+        public static IEnumerable<ParameterStateCollection> CreateForComponent(this RenraTroDeviceComponent previousKeywords, object urlInstance)
         {
             Contract.Ensures(Contract.Result<IEnumerable<ParameterStateCollection>>() != null);
 
@@ -118,7 +118,7 @@ namespace WelveZo.Device
         /// When this library stores the current state of a parameter, it stores it such that the state can be
         /// potentially assigned to multiple components; essentially, it coalesces repeated identical objects.
         /// </remarks>
-        public static IEnumerable<ParameterStateCollection> ListProcess(
+        public static IEnumerable<ParameterStateCollection> CreateForComponents(
             this List<KeyValuePair<RenraTroDeviceComponent, object>> previousKeywords, bool urlInstance)
         {
             Contract.Requires(previousKeywords != null);

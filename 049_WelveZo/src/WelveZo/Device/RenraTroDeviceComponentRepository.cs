@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Provides indexed lookups of PRIRORA ConMon device components, and validates them against the agreed

@@ -7,7 +7,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.WelveZo.Stores;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   internal static class RenraTroDeviceComponent_ext
   {

@@ -1,5 +1,5 @@
 using System;
-namespace WelveZo.Device {
+namespace PRIRORA.WelveZo.Device {
     internal sealed class ResourceService : EventArgs {
         /// <summary>
         /// Event payload that carries one set of send arguments.

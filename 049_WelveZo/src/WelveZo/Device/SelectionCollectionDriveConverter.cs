@@ -4,17 +4,17 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Pushes component states that are not yet synchronised, grouped within one buffering scope.
     /// </summary>
-    internal sealed class SelectionCollectionDriveConverter : StoreScopeDriveConverter, ISynchronises
+    internal sealed class StateSynchroniser : TraceableComponent, ISynchronises
     {
         private ILooksUpComponents componentLookup;
         private IBuffersTxComponentStates stateBuffer;
 
-        internal SelectionCollectionDriveConverter(ILooksUpComponents lookup, IBuffersTxComponentStates buffer)
+        internal StateSynchroniser(ILooksUpComponents lookup, IBuffersTxComponentStates buffer)
         {
             componentLookup = lookup;
             stateBuffer = buffer;
@@ -58,7 +58,7 @@ namespace WelveZo.Device
 
         private void SynchroniseComponents(RenraTroDeviceComponent[] components)
         {
-            LoadTextFile(TraceEventType.Verbose, "Synchronising {0} unsynchronised components.", components.Length);
+            TraceEvent(TraceEventType.Verbose, "Synchronising {0} unsynchronised components.", components.Length);
 
             // StopBuffering in the finally block keeps the buffer from staying open if a component
             // throws.
@@ -76,7 +76,7 @@ namespace WelveZo.Device
             }
         }
 
-        protected override void ToggleDirectory(bool nameToken)
+        protected override void Dispose(bool nameToken)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace WelveZo.Device
             }
             finally
             {
-                base.ToggleDirectory(nameToken);
+                base.Dispose(nameToken);
             }
         }
     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Contract for a device's online state and for applying setting changes.

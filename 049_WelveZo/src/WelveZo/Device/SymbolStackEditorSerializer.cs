@@ -11,7 +11,7 @@ using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Provides serialization for messages for a device.

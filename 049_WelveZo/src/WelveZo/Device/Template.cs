@@ -1,11 +1,11 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Identity, tracing and online state of a device database, as described by the members below.
     /// </summary>
-    internal interface Template
+    internal interface ITracingContext
     {
         /// <summary>
         /// Gets a reference to the WelveZo Traceing TraceSource owned by this DeviceDatabase.
@@ -15,7 +15,7 @@ namespace WelveZo.Device
         /// <summary>
         /// Gets the name of this DeviceDatabase.
         /// </summary>
-        string Name { get; }
+        string Context { get; }
 
         /// <summary>
         /// Gets whether or not this DeviceDatabase is Online.

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Implementation;
 using Ownership = PRIRORA.WelveZo.Ownership;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
   /// <summary>
   /// Converts between device component ids and the per-parameter state collections sent to or read

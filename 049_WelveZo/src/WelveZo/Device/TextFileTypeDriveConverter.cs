@@ -7,15 +7,15 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Version = PRIRORA.WelveZo.Version;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Holds a device's components by id, marks each one contract-valid for the agreed version, and
     /// routes received parameter states to them.
     /// </summary>
-    internal sealed class TextFileTypeDriveConverter : StoreScopeDriveConverter, ILooksUpComponents
+    internal sealed class ComponentManager : TraceableComponent, ILooksUpComponents
     {
-        private BitmapDesignerDriveConverter parentDevice;
+        private IDeviceComponentHost parentDevice;
 
         private INegotiatesCommsContract contractNegotiator;
 
@@ -23,7 +23,7 @@ namespace WelveZo.Device
 
         private Version? validatedDeviceContractVersion;
 
-        public TextFileTypeDriveConverter(BitmapDesignerDriveConverter device, INegotiatesCommsContract negotiator)
+        public ComponentManager(IDeviceComponentHost device, INegotiatesCommsContract negotiator)
         {
             PriroraAssert.Assert(device != null);
             PriroraAssert.Assert(negotiator != null);
@@ -78,7 +78,7 @@ namespace WelveZo.Device
             }
         }
 
-        public void UncheckBitmap(Dictionary<ComponentId, RenraTroDeviceComponent> components)
+        public void CreateAllDeviceComponents(Dictionary<ComponentId, RenraTroDeviceComponent> components)
         {
             PriroraAssert.Assert(components != null);
             PriroraAssert.Assert(PriroraAssert.ForAll(components, x => x.Value != null));
@@ -93,7 +93,7 @@ namespace WelveZo.Device
                     var deviceComponent = keyValuePair.Value;
                     // A duplicate key overwrites the earlier component of that key.
                     componentsById[keyValuePair.Key] = deviceComponent;
-                    deviceComponent.UncheckBitmap(parentDevice);
+                    deviceComponent.AttachHost(parentDevice);
                 }
                 // Validates immediately in case agreement was already reached. Otherwise the
                 // status-change handler does it later.
@@ -138,12 +138,12 @@ namespace WelveZo.Device
             }
         }
 
-        public void ShowBitmap(ParameterStateCollection[] parameterStates, bool flag)
+        public void ProcessReceivedComponentStates(ParameterStateCollection[] parameterStates, bool flag)
         {
             PriroraAssert.Assert(parameterStates != null);
             // Each state is paired with its component. Ids that have no component give a null key
             // and are skipped below.
-            var componentStates = AssistantTypeDriveConverter.CheckComponent(parameterStates).Select(ResolveComponent).ToList();
+            var componentStates = ParameterStateFactory.JoinDirectory(parameterStates).Select(ResolveComponent).ToList();
             var currentManagedThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             // Every target component is tagged with this thread before any state is applied, so
             // the tag is in place across the whole batch.
@@ -154,7 +154,7 @@ namespace WelveZo.Device
                 var deviceComponent = componentState.Key;
                 if (deviceComponent != null)
                 {
-                    deviceComponent.CloseBookmark(componentState.Value, flag);
+                    deviceComponent.ProcessReceivedState(componentState.Value, flag);
                     deviceComponent.SetReceivedStateDependencyThread(null);
                 }
             }
@@ -168,7 +168,7 @@ namespace WelveZo.Device
             ValidateComponentContracts();
         }
 
-        protected override void ToggleDirectory(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             try
             {
@@ -184,7 +184,7 @@ namespace WelveZo.Device
             }
             finally
             {
-                base.ToggleDirectory(disposing);
+                base.Dispose(disposing);
             }
         }
 

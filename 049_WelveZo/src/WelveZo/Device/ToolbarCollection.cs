@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Minimal identity of a device: its name, trace output and online flag.

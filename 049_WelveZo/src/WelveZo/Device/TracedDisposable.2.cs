@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Tracing base whose context is cleared on dispose; after that, tracing does nothing.

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base type whose tracing stops once it is disposed, because disposal clears the tracing

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Base class for <see cref="IDisposable"/>s which have a <see cref="ContextCollection"/>, and

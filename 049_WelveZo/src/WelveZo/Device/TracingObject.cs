@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal abstract class TracingObject
         : IDisposable

@@ -8,7 +8,7 @@ using PRIRORA.WelveZo.Implementation;
 using PRIRORA.UtilsLib;
 using Impl = PRIRORA.WelveZo.Implementation;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using PRIRORA.WelveZo.Device;
 
@@ -31,7 +31,7 @@ namespace WelveZo.Device
             Impl.Operations.Arguments data = null;
             lock (statesLock)
             {
-                data = new Impl.Operations.Arguments(Impl.Operations.Result.Completed, AssistantTypeDriveConverter.QuoteActivity(bufferedStates, false));
+                data = new Impl.Operations.Arguments(Impl.Operations.Result.Set, ParameterStateFactory.CreateForComponents(bufferedStates, false));
                 TraceEvent(TraceEventType.Verbose, "Pulling buffered states: {0}.", data);
                 bufferedStates.Clear();
             }
@@ -48,7 +48,7 @@ namespace WelveZo.Device
                 var states = bufferedStates.Take(maxCount).ToList();
                 var leftovers = bufferedStates.Skip(maxCount).ToList();
 
-                data = new Impl.Operations.Arguments(Impl.Operations.Result.Completed, AssistantTypeDriveConverter.QuoteActivity(states, false));
+                data = new Impl.Operations.Arguments(Impl.Operations.Result.Set, ParameterStateFactory.CreateForComponents(states, false));
                 TraceEvent(TraceEventType.Verbose, "Pulling buffered states: {0}.", data);
 
                 bufferedStates.Clear();

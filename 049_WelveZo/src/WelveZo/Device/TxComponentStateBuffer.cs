@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Implementation.Operations;
 using OperationResult = PRIRORA.WelveZo.Implementation.Operations.Result;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using System;
 

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using Impl = PRIRORA.WelveZo.Implementation;
 using ThreadManager = PRIRORA.UtilsLib.ThreadManager;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     using PRIRORA.WelveZo.Device;
 

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     /// <summary>
     /// Base for classes that only report IsBuffering; calling any buffering control member throws

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Collections.Concurrent;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     // Throttles a stream of states: a state handed in before the tick interval has expired is held
     // and raised as an event from a single shared background thread once the interval has passed.

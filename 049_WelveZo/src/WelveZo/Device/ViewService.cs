@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.WelveZo.Device;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
     internal interface ViewService
     {

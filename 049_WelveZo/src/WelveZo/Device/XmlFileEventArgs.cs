@@ -3,7 +3,7 @@ using System.Linq;
 using System.Diagnostics;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.UtilsLib;
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	internal sealed class XmlFileEventArgs : ActionSerializer, ISynchronises
 	{

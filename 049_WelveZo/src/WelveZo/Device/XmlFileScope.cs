@@ -12,7 +12,7 @@ using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.Severity;
 
-namespace WelveZo.Device
+namespace PRIRORA.WelveZo.Device
 {
 	/// <summary>
 	/// Composes and sends vendor control messages to Dante&reg; devices.

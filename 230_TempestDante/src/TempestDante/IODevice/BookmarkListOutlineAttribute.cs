@@ -4,8 +4,8 @@ namespace TempestDante.IODevice
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using SolteRen;
-    using WelveZo.Device;
-    using DanteBrineLinVendor.Device;
+    using PRIRORA.WelveZo.Device;
+    using PRIRORA.DanteBrineLinVendor.Device;
     using PRIRORA.DanteDotNet;
     using PRIRORA.DanteDotNet.ConMon;
     using SolteRen.ConMon;

@@ -1,7 +1,5 @@
 using SolteRen;
 using SolteRen.ConMon;
-using SolteRen.Mcm;
-using SolteRen.Performance;
 using PRIRORA.DanteZenbeniaVendor.Implementation;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.UtilsLib;

@@ -42,7 +42,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Device
                 TraceEvent(TraceEventType.Verbose, $"ZenbeniaConMonMessagingGateway.MessageHandler_ReceivedMessage({deviceId}): forwarding instruction to {deviceForInstruction}.");
                 // Only status and channel set messages reach the devices; any other command is
                 // traced and then ignored.
-                if (e.Header.Command == Constants.Command.DEVICE_STATUS || e.Header.Command == Constants.Command.CHANNEL_SET_COMMAND)
+                if (e.Header.Command == Constants.Command.GetAllPre || e.Header.Command == Constants.Command.SetMicPre)
                 {
                     // Call ProcessDeviceMessage with the body of this message
                     if (e != null)

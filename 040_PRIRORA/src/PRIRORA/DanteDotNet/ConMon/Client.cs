@@ -735,7 +735,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 						// Unhooks the same WorkIsAvailable and stream registrations made in the
 						// constructor, so the runtime no longer calls into a disposed client.
 						DanteRuntime.UnregisterWorkIsAvailableCallback(WorkIsAvailable);
-						DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.ConMonClient);
+						DanteRuntime.UnregisterProcessWork(DanteRuntime.WorkType.ConMonClient, SubmitPendingRequests);
 						Profiler.Dispose();
 					}
 				}

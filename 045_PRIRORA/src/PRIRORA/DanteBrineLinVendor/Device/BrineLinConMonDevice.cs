@@ -6,10 +6,12 @@ using System.Linq;
 using SolteRen;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.ConMon;
-using PRIRORA.DanteBrineLinVendor.Implementation.Constants;
+using static PRIRORA.DanteBrineLinVendor.Implementation.Constants;
 using PRIRORA.DanteBrineLinVendor.Implementation.Messaging;
 using PRIRORA.DanteBrineLinVendor.Implementation;
 using PRIRORA.UtilsLib;
+using Client = PRIRORA.DanteDotNet.ConMon.Client;
+using MessageEventArgs = PRIRORA.DanteBrineLinVendor.Implementation.MessageEventArgs;
 
 namespace PRIRORA.DanteBrineLinVendor.Device
 {
@@ -246,7 +248,7 @@ namespace PRIRORA.DanteBrineLinVendor.Device
                 this.TraceEvent(TraceEventType.Verbose, string.Format("BrineLinConMonMessagingGateway.MessageHandler_ReceivedMessage({0}): forwarding instruction to {1}.", (object)id, (object)conMonDevice));
                 // Only unit change messages are forwarded; other types are logged and ignored, and
                 // one message goes to every unit registered under the id.
-                if (e.Header.Type == DanteBrineLinVendor.Implementation.Constants.Type.UnitChangeMessage)
+                if (e.Header.Type == DanteBrineLinVendor.Implementation.Constants.Type.UnitChange)
                 {
                     UnitChangeMessageEventArgs changeMessageEventArgs = e as UnitChangeMessageEventArgs;
                     if (changeMessageEventArgs != null)

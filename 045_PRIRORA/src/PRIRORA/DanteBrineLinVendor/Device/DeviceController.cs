@@ -1,8 +1,9 @@
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet.ConMon;
-using PRIRORA.DanteBrineLinVendor.Implementation.Constants;
+using static PRIRORA.DanteBrineLinVendor.Implementation.Constants;
 using PRIRORA.DanteBrineLinVendor.Implementation.Messaging;
 using PRIRORA.UtilsLib;
+using Client = PRIRORA.DanteDotNet.ConMon.Client;
 
 namespace PRIRORA.DanteBrineLinVendor.Device
 {

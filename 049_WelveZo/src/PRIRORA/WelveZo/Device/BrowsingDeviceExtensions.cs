@@ -14,7 +14,7 @@ namespace PRIRORA.WelveZo.Device
         public static OwnerId GetOwnerId (this SolteRen.Browsing.Device browsingDevice)
         {
             PriroraAssert.Assert (browsingDevice != null);
-            return browsingDevice.ConMonInstanceId.ToOwnerId ();
+            return browsingDevice.DanteInstanceId.ToOwnerId ();
         }
     }
 }

@@ -10,6 +10,8 @@ using PRIRORA.WelveZo.Implementation.Messaging;
 using PRIRORA.WelveZo.Implementation.Operations;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
+using Client = PRIRORA.DanteDotNet.ConMon.Client;
+using Result = PRIRORA.WelveZo.Implementation.Operations.Result;
 
 namespace PRIRORA.WelveZo.Device
 {
@@ -47,7 +49,7 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(commsContract != null);
             // A request carries only the contract, with a success result and zero as the other
             // argument.
-            return new Arguments(Result.Success, 0){CommsContract = commsContract};
+            return new Arguments(Result.Get, 0){CommsContract = commsContract};
         }
 
         public void RequestBulkStatus(string deviceName, CommsContract commsContract)

@@ -4,6 +4,7 @@ namespace PRIRORA.WelveZo.Device
     using System.Collections.Generic;
     using Implementation;
     using Implementation.Operations;
+    using Version = PRIRORA.WelveZo.Version;
 
     /// <summary>
     /// Outcome of comms contract negotiation with a device.

@@ -34,7 +34,7 @@ namespace PRIRORA.WelveZo.Device
         /// <summary>
         /// The contained component state buffer
         /// </summary>
-        private readonly ComponentStateBuffer componentStateBuffer;
+        private readonly TxBatcher componentStateBuffer;
 
         /// <summary>
         /// The contained component manager
@@ -64,7 +64,7 @@ namespace PRIRORA.WelveZo.Device
         /// <summary>
         /// The last monitoring error.
         /// </summary>
-        private Result lastMonitoringError = Result.Ok;
+        private Result lastMonitoringError = Result.None;
 
         #endregion Fields
 
@@ -82,7 +82,7 @@ namespace PRIRORA.WelveZo.Device
 
             this.Controller = controller;
             this.Context = priroraDeviceConstructionArguments.DeviceContext;
-            this.componentStateBuffer = new ComponentStateBuffer();
+            this.componentStateBuffer = new TxBatcher();
             this.txManager = new TxManager(this.componentStateBuffer, this);
 
             // @formatter:off
@@ -269,24 +269,24 @@ namespace PRIRORA.WelveZo.Device
 
             switch (operationArguments.Result)
             {
-                case Result.GetParameterStates:
-                case Result.SetParameterStates:
+                case Result.Get:
+                case Result.Set:
                     // Ignore them.
                     return;
 
-                case Result.SocketClosed:
-                case Result.ControlDomainInvalid:
-                case Result.SocketTimedOut:
-                case Result.OperationIdMismatch:
+                case Result.BadChecksum:
+                case Result.DataAssumedCorrupt:
+                case Result.UnhandledResultCode:
+                case Result.UndefinedParameter:
                     this.TraceMessage(TraceEventType.Warning, "Encountered error {0}.", operationArguments.Result);
                     this.LastMonitoringError = operationArguments.Result;
                     break;
 
-                case Result.SupportedDeviceContractVersionsReceived:
+                case Result.UnsupportedProtocolVersion:
                     this.receiveManager.HandleSupportedDeviceContractVersionsReceived();
                     break;
 
-                case Result.Ok:
+                case Result.None:
                 default:
                     if (!this.receiveManager.DoProtocolNegotiation(operationArguments.CommsContract))
                     {
@@ -363,7 +363,7 @@ namespace PRIRORA.WelveZo.Device
             {
                 return ((ITxManagerDelegate)this).TransmitArguments(
                     new Arguments(
-                        Result.SetParameterStates,
+                        Result.Set,
                         ParameterStateFactory.CreateForComponent(renraTroDeviceComponent, state)));
             }
 
@@ -388,7 +388,7 @@ namespace PRIRORA.WelveZo.Device
             {
                 enabled |= ((ITxManagerDelegate)this).TransmitArguments(
                     new Arguments(
-                        Result.SetParameterStates,
+                        Result.Set,
                         ParameterStateFactory.CreateForComponents(bypassingBuffering, false)));
             }
 

@@ -584,7 +584,7 @@ namespace PRIRORA.WelveZo.Device
             lock (this.componentStateSyncRoot)
             {
                 this.LastReceivedData = lastReceivedData;
-                if (this.LastReceivedData.ResultCode != ResultCode.Success)
+                if (this.LastReceivedData.ResultCode != ResultCode.Ok)
                 {
                     TraceSource.TraceEvent(TraceEventType.Verbose, 0, "ProcessReceivedState: ResultCode = {0}", this.LastReceivedData.ResultCode);
                     this.HandleReceivedResultCode(this.LastReceivedData.ResultCode, this.LastReceivedData.State);

@@ -53,7 +53,7 @@ namespace PRIRORA.WelveZo.Device
         /// Linear scan over all registered devices, comparing by reference; returns null once the
         /// device has left the registry.
         /// </summary>
-        private RenraTroDevice FindDeviceByState(global::WelveZo.Device.ProcessConverterDriveConverter state)
+        private RenraTroDevice FindDeviceByState(DeploymentStateMachine state)
         {
             PriroraAssert.Assert(state != null);
 
@@ -84,20 +84,21 @@ namespace PRIRORA.WelveZo.Device
         }
         /// <summary>
         /// Each built device's IsValidChanged is hooked here and unhooked in HandleDeviceDestroyed,
-        /// so the two must stay paired.
+        /// so the two must stay paired; the device is listed in this part's DeviceRegistry meanwhile.
         /// </summary>
         protected override void HandleDeviceBuilt(ConMon.ConMonDevice conMonDevice)
         {
             PriroraAssert.Assert(conMonDevice is RenraTroDevice);
 
             ((RenraTroDevice)conMonDevice).State.IsValidChanged += HandleDeviceStateIsValidChanged;
+            DeviceRegistry.Instance.Register((RenraTroDevice)conMonDevice);
         }
 
         private void HandleDeviceStateIsValidChanged(object sender, System.EventArgs e)
         {
             // The sender is always the device state that raised IsValidChanged; if the device was
             // already removed, no event is raised.
-            var device = FindDeviceByState((global::WelveZo.Device.ProcessConverterDriveConverter)sender);
+            var device = FindDeviceByState((DeploymentStateMachine)sender);
             if(device != null) OnDeviceValidationStateChanged(new RenraTroDeviceEventArgs(device));
         }
 
@@ -106,6 +107,7 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(conMonDevice is RenraTroDevice);
 
             ((RenraTroDevice)conMonDevice).State.IsValidChanged -= HandleDeviceStateIsValidChanged;
+            DeviceRegistry.Instance.Unregister((RenraTroDevice)conMonDevice);
         }
 
         #endregion
@@ -114,7 +116,7 @@ namespace PRIRORA.WelveZo.Device
         private void HandleReceivedInstruction(object sender, Implementation.InstructionEventArgs e)
         {
             // Only transmit-direction instructions are forwarded; all others are dropped silently.
-            if (e.Direction != ChannelDirection.Tx) return;
+            if (e.Direction != ChannelDirection.TX) return;
 
             ForwardInstruction(e);
         }
@@ -126,16 +128,16 @@ namespace PRIRORA.WelveZo.Device
         {
             PriroraAssert.Assert(instructionArgs != null);
 
-            // Channel types not listed fall through without forwarding, just as signal channels
+            // Channel types not listed fall through without forwarding, just as metering channels
             // do.
             switch (instructionArgs.ChannelType)
             {
-                case ChannelType.SignalChannel:
+                case ChannelType.Metering:
                     return; // Ignored.
 
-                case ChannelType.ArcChannel:
-                case ChannelType.TransmitChannel:
-                case ChannelType.DanteReceiveChannel:
+                case ChannelType.Control:
+                case ChannelType.VendorBroadcast:
+                case ChannelType.Monitoring:
                     ForwardMonitoringInstruction(instructionArgs.Instruction);
                     break;
             }
@@ -161,7 +163,7 @@ namespace PRIRORA.WelveZo.Device
             foreach (var device in devices)
             {
                 TraceEvent(TraceEventType.Verbose, $"{nameof(RenraTroMessagingGateway)}.{nameof(ForwardMonitoringInstruction)}({deviceId}): forwarding instruction to {device}.");
-                device.BatchBuildGroup(instruction);
+                device.AcceptMonitorInstruction(instruction);
             }
         }
 

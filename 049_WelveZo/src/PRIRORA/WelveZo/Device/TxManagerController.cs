@@ -8,11 +8,11 @@ namespace PRIRORA.WelveZo.Device
         /// <summary>
         /// Sets the number of milliseconds to wait before auto-validating a device activity.
         /// </summary>
-        public static void SetAutoValidateTimeout(uint timeout) => global::WelveZo.Device.TxManager.SetAutoValidateTimeout(timeout);
+        public static void SetAutoValidateTimeout(uint timeout) => TxManager.SetAutoValidateTimeout(timeout);
 
         /// <summary>
         /// Gets the number of milliseconds to wait before auto-validating a device activity.
         /// </summary>
-        public static uint GetAutoValidateTimeout() => global::WelveZo.Device.TxManager.GetAutoValidateTimeout();
+        public static uint GetAutoValidateTimeout() => TxManager.GetAutoValidateTimeout();
     }
 }
