@@ -7,7 +7,7 @@ using System.IO;
 using PRIRORA.TermMan;
 using PRIRORA.Severity;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     /// <summary>
     /// Used for listening for TCP clients, and

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.TermMan;
 using PRIRORA.UtilsLib;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
 	[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
 	public class AssistantConverter

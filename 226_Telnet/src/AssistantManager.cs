@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Net.Sockets;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
 	public class AssistantManager : System.IO.TextWriter
 	{

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TermMan;
 using PRIRORA.UtilsLib;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
 	public class Config
 	{

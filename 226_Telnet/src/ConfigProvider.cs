@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TermMan;
 using PRIRORA.Severity;
 
-namespace Telnet {
+namespace PRIRORA.Telnet {
 	public class ConfigProvider {
 		// character constants
 		const int LF = 10;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
    /// <summary>
    /// push chars in the telnet server. all connected clients are receiving the data...

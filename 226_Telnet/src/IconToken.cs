@@ -3,7 +3,7 @@ using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
 	[SuppressMessage("Microsoft.Naming", "CA1720:IdentifierContainsTypeName", MessageId = "chr", Justification = "'chr' is an acceptable abbreviation for a character variable")]
 	public class IconToken : TextWriter

@@ -1,4 +1,4 @@
-namespace Telnet {
+namespace PRIRORA.Telnet {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -9,9 +9,9 @@ namespace Telnet {
     using System.Threading;
     using PRIRORA.Severity;
     using PRIRORA.TermMan;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
-    public class MenuItem {
+    public class TelnetListener {
         const int Backspace = 8;
         const int MaxListenerPorts = 10;         // Number of consecutive ports tried for the listener
         const int LineFeed = 10;
@@ -29,7 +29,7 @@ namespace Telnet {
         const int EscapeSequenceLength = 3;
         const int Linemode = 34;
 
-        private static PageQueue pageQueue;            // Page receiving the entered lines
+        private static WriteableReader pageQueue;      // Page receiving the entered lines
         private static bool negotiating;               // Negotiation mode
         private static byte negotiationCode;           // Current negotiation code
         private static bool serverEcho;                // Server echoes and suppresses go-ahead
@@ -44,7 +44,7 @@ namespace Telnet {
         /// The port number to listen to for incoming connections.
         /// The default value is 23.
         /// </param>
-        public MenuItem(int portBase = 23) {
+        public TelnetListener(int portBase = 23) {
             listenPortBase = portBase;
             serverEcho = true;
             lineMode = false;
@@ -54,7 +54,7 @@ namespace Telnet {
             };
             listen.Start();
 
-            LineContext.EnableToolbar(listen);
+            ThreadManager.Add(listen);
         }
 
         // Up arrow
@@ -81,7 +81,7 @@ namespace Telnet {
         /// <param name="buffer">Array of characters to write to client</param>
         /// <param name="index">Start index of the first character</param>
         /// <param name="count">Amount of characters to be sent</param>
-        public static void PrintActivity(char[] buffer, int index, int count) {
+        public static void Broadcast(char[] buffer, int index, int count) {
             lock (clients) {
                 foreach (NetworkStream x in clients) {
                     byte[] b = Encoding.ASCII.GetBytes(buffer, index, count);
@@ -98,8 +98,8 @@ namespace Telnet {
         /// Write to telnet
         /// </summary>
         /// <param name="buffer">One character to write to client</param>
-        public static void PrintActivity(char buffer) {
-            PrintActivity(new[] { buffer }, 0, 1);
+        public static void Broadcast(char buffer) {
+            Broadcast(new[] { buffer }, 0, 1);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace Telnet {
                     trace.TraceEvent(TraceEventType.Verbose, 0, "Push data");
                     for (int x = 0; x < len; x++) {
                         trace.TraceEvent(TraceEventType.Verbose, 0, "Push {0}", line[x]);
-                        pageQueue.PublishTreeNode((char)line[x]);
+                        pageQueue.Push((char)line[x]);
                     }
                 }
             }
@@ -170,7 +170,7 @@ namespace Telnet {
         /// Set the shared page queue
         /// </summary>
         /// <param name="q">The queue </param>
-        public static void AddDeployment(PageQueue q) {
+        public static void SetReader(WriteableReader q) {
             lock (pageLock) {
                 pageQueue = q;
             }
@@ -265,7 +265,7 @@ namespace Telnet {
         /// </summary>
         /// <param name="client">The connection of a single client</param>
         private static void ServeClient(TcpClient client) {
-            LineContext.EnableToolbar();
+            ThreadManager.Add();
 
             trace.TraceEvent(TraceEventType.Information, 0, "Telnet loop starts");
 
@@ -419,7 +419,7 @@ namespace Telnet {
         /// the following ports are tried.
         /// </summary>
         private static void ListenForClients() {
-            LineContext.EnableToolbar();
+            ThreadManager.Add();
             try {
                 IPAddress ipAddr = IPAddress.Any;
 
@@ -438,7 +438,7 @@ namespace Telnet {
                 }
 
                 if (listener != null) {
-                    while (!PathScope.ApplicationHasBegunShuttingDown) {
+                    while (!LifetimeManagement.ApplicationHasBegunShuttingDown) {
                         ConnectionInvoker invoker = new ConnectionInvoker();
                         trace.TraceEvent(TraceEventType.Information, 0, "Telnet server waiting for telnet connections... ");
                         invoker.Client = listener.AcceptTcpClient(); // blocking call
@@ -449,7 +449,7 @@ namespace Telnet {
                         };
                         session.Start();
 
-                        LineContext.EnableToolbar(session);
+                        ThreadManager.Add(session);
                     }
                 }
             } catch (SocketException e) {
@@ -467,7 +467,7 @@ namespace Telnet {
         /// <summary>
         /// Close the streams of all telnet clients
         /// </summary>
-        public static void ViewControl() {
+        public static void RemoveAllClients() {
             trace.TraceEvent(TraceEventType.Information, 0, "RemoveAllClients - closing all streams");
             lock (clients) {
                 foreach (NetworkStream stream in clients) {
@@ -479,7 +479,7 @@ namespace Telnet {
         /// <summary>
         /// At the application close, stop the telnet listener
         /// </summary>
-        public static void ReplaceContext() {
+        public static void StopServer() {
             if (listener != null) {
                 try {
                     listener.Stop();
@@ -521,7 +521,7 @@ namespace Telnet {
         /// <param name="index">Start index of first character to send</param>
         /// <param name="count">Length of characters to send</param>
         public override void Write(char[] buffer, int index, int count) {
-            MenuItem.PrintActivity(buffer, index, count);
+            TelnetListener.Broadcast(buffer, index, count);
         }
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace Telnet {
         /// </summary>
         /// <param name="chr">Char character to send</param>
         public override void Write(char chr) {
-            MenuItem.PrintActivity(chr);
+            TelnetListener.Broadcast(chr);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TermMan;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     public class PathTablePaneSite
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     /// <summary>
     /// history of the lines entered in a telnet session,

@@ -1,6 +1,6 @@
 #define TRACE
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     using System;
     using System.Diagnostics;

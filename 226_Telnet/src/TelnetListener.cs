@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.TermMan;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     public class TelnetListener
     {

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.TermMan;
 
-namespace Telnet {
+namespace PRIRORA.Telnet {
     public class PackageStackServerLayout {
         public PackageStackServerLayout(bool echo, int port = 23) {
             trace.TraceEvent(TraceEventType.Information, 8, "TelnetListener called with echo {0}", echo ? "true" : "false");

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     public class TelnetTextWriter : TextWriter
     {

@@ -1,4 +1,4 @@
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     using System;
     using System.IO;

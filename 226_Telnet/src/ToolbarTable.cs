@@ -9,7 +9,7 @@ using System.Text;
 using PRIRORA.UtilsLib;
 using PRIRORA.TermMan;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
    /// <summary/>
    public class ToolbarTable

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 
-namespace Telnet
+namespace PRIRORA.Telnet
 {
     public class WindowServicePaneSite:TextWriter
     {
