@@ -13,7 +13,7 @@ namespace PRIRORA.UtilsLib {
 	/// </summary>
 	/// <seealso href="http://msdn.microsoft.com/en-us/magazine/ee819135.aspx"/>
 	/// <seealso href="http://blogs.msdn.com/b/pfxteam/archive/2010/04/04/9990342.aspx"/>
-	public class ActionQueue : IDisposable {
+	public class PcActionQueue : IDisposable {
 		/// <summary>
 		/// A single background thread runs the actions one at a time, in the order they were
 		/// enqueued.
@@ -25,7 +25,7 @@ namespace PRIRORA.UtilsLib {
 			new BlockingCollection<Action>(
 			new ConcurrentQueue<Action>());
 
-		public ActionQueue(
+		public PcActionQueue(
 			string name, TraceSource traceSource,
 			ThreadPriority priority = ThreadPriority.Normal) {
 			this.name = name;
@@ -52,7 +52,7 @@ namespace PRIRORA.UtilsLib {
 			queue.CompleteAdding();
 		}
 
-		public void Enqueue(Action action) {
+		public void EnqueueTask(Action action) {
 			this.queue.Add(action);
 		}
 

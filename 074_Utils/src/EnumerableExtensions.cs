@@ -192,5 +192,13 @@ namespace PRIRORA.UtilsLib
         {
             return new ReadOnlyObservableCollection<T>(new ObservableCollection<T>(items));
         }
+
+        /// <summary>
+        /// A read-only snapshot of the items: later changes to the source do not show through.
+        /// </summary>
+        public static ReadOnlyCollection<T> BuildReadOnlyCollection<T>(this IEnumerable<T> items)
+        {
+            return items.ToList().AsReadOnly();
+        }
     }
 }

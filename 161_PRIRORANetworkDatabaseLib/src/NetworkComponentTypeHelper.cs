@@ -126,16 +126,15 @@ namespace PRIRORA.NetworkDatabaseLib
                 case NetworkComponentType.LiveFrontPanel:
                 case NetworkComponentType.BroadcastFrontPanel:
                     return ComponentType.FrontPanel;
-                // Audio servers map to AudioBridge, not to a type named after the server.
                 case NetworkComponentType.LiveAudioServer:                
                 case NetworkComponentType.BroadcastAudioServer:
-                    return ComponentType.AudioBridge;
+                    return ComponentType.AudioServer;
                 case NetworkComponentType.LiveOverviewScreen:
                 case NetworkComponentType.BroadcastOverviewScreen:
                     return ComponentType.OverviewScreen;
                 case NetworkComponentType.LiveMetersDisplay:
                 case NetworkComponentType.BroadcastMetersDisplay:
-                    return ComponentType.MeterDisplay;
+                    return ComponentType.MetersDisplay;
                 case NetworkComponentType.LiveControlSurface:                
                 case NetworkComponentType.BroadcastControlSurface:
                     return ComponentType.ControlSurface;
@@ -167,15 +166,15 @@ namespace PRIRORA.NetworkDatabaseLib
                 case NetworkComponentType.BroadcastMeterBridgeController:
                     return ComponentType.MeterBridgeController;
                 case NetworkComponentType.BroadcastMeterBridge1:
-                    return ComponentType.MeterBridge1;
+                    return ComponentType.MeterBridge;
                 case NetworkComponentType.BroadcastMeterBridge2:
-                    return ComponentType.MeterBridge2;
+                    return ComponentType.MeterBridgeScreen2;
                 case NetworkComponentType.BroadcastMeterBridge3:
-                    return ComponentType.MeterBridge3;
+                    return ComponentType.MeterBridgeScreen3;
                 case NetworkComponentType.BroadcastMeterBridge4:
-                    return ComponentType.MeterBridge4;
+                    return ComponentType.MeterBridgeScreen4;
                 case NetworkComponentType.BroadcastMeterBridge5:
-                    return ComponentType.MeterBridge5;
+                    return ComponentType.MeterBridgeScreen5;
                 case NetworkComponentType.BroadcastTinyScreen:
                     return ComponentType.TinyScreen;
                 case NetworkComponentType.BroadcastAutomationMenu:
@@ -187,7 +186,7 @@ namespace PRIRORA.NetworkDatabaseLib
                 // Anything not listed, including meter displays without a pair and new enum
                 // values, comes back as Unknown rather than throwing.
                 default:
-                    return ComponentType.Unknown;
+                    return ComponentType.UnSet;
             }
         }
     }

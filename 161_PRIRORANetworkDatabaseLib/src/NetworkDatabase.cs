@@ -242,9 +242,9 @@ namespace PRIRORA.NetworkDatabaseLib
         {
             get
             {
-                // Reading the value before it has been set is logged, but NotSet is still returned
+                // Reading the value before it has been set is logged, but Unknown is still returned
                 // rather than throwing.
-                if (m_componentType == NetworkComponentType.NotSet)
+                if (m_componentType == NetworkComponentType.Unknown)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "ComponentType: Inquired about before it has been set.");
                 }

@@ -6,7 +6,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Xml.Linq;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkDatabaseLib {
@@ -215,7 +214,7 @@ namespace PRIRORA.NetworkDatabaseLib {
         /// says it carries, so an older file leaves the newer settings at these values.
         /// </summary>
         private int m_networkIndex = DefaultNetworkIndex;
-        private bool m_partOfMainControlSurface = UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded;
+        private bool m_partOfMainControlSurface = UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded;
         private MachineRank m_machineRank = DefaultMachineRank;
         private bool m_loadedNetworkGroupFile;
         /// <summary>
@@ -367,7 +366,7 @@ namespace PRIRORA.NetworkDatabaseLib {
                 NetworkGroup = m_networkGroup,
                 Password = "PASSWORD_PLACEHOLDER",
                 NetworkIndex = DefaultNetworkIndex,
-                PartOfMainControlSurface = UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded,
+                PartOfMainControlSurface = UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded,
                 MachineRankName = DefaultMachineRank.ToString(),
                 MachineResolution = new List<ResolveInfo> {
                     new ResolveInfo {

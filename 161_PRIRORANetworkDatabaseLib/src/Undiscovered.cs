@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkDatabaseLib {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;

@@ -12,7 +12,7 @@ namespace PRIRORA.NetworkServiceManagerLib
     /// channel whose send fails.
     /// </summary>
     public class OperationContextManagerWithKeepAlive<TKey, TInterface> : OperationContextManager<TKey, TInterface>
-    where TInterface : IKeepAlive
+    where TInterface : NetworkUtils.Platform.IKeepAlive
     {
         private readonly Timer m_keepAliveTimer;
         private readonly object m_keepAliveTimerLock = new object();

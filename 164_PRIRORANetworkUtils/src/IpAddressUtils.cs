@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 
 namespace PRIRORA.NetworkUtils
@@ -55,6 +56,14 @@ namespace PRIRORA.NetworkUtils
             }
 
             return word;
+        }
+
+        /// <summary>
+        /// True for text that is a DNS host name (not an address).
+        /// </summary>
+        public static bool ValidHostName(string hostName)
+        {
+            return Uri.CheckHostName(hostName) == UriHostNameType.Dns;
         }
 
         public static string GetValidatedIpString(string ipAddrStr, out bool parseResult)

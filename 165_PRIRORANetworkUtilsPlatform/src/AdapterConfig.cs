@@ -7,7 +7,6 @@ using System.Net;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkUtils.Platform
@@ -133,7 +132,7 @@ namespace PRIRORA.NetworkUtils.Platform
 		/// <summary>
 		/// Indicates whether the adapter hardware exists on the system
 		/// </summary>
-		public bool        HardwareDetected => State != InitState.NeedAdaptersToBeDetectedAndEnabled;
+		public bool        HardwareDetected => State != InitState.HardwareNotDetected;
 
 		/// <summary>
 		/// Indicates whether the adapter hardware is already detected and is being initialised
@@ -265,7 +264,7 @@ namespace PRIRORA.NetworkUtils.Platform
 			}
 
 			// No need to create the thread if the adapter is on talberen, don't want to try and change or read settings for the talberen card.
-			if (TalbeVik.ProcessUtil.HardwarePlatform == HardwarePlatform.Talberen)
+			if (UtilsLib.ProcessUtil.HardwarePlatform == HardwarePlatform.PC)
 			{
 				CheckAvailabilityStatus();
 				s_trace.TraceEvent(TraceEventType.Information, (int)TraceEvents.Default, "Talberen CheckAvailabilityStatus performed on {0}({1})", UniqueIdentifier, ConnectionName);
@@ -273,7 +272,7 @@ namespace PRIRORA.NetworkUtils.Platform
 			else
 			{
 				CheckAvailabilityStatus(adapterUtils);
-				if (TalbeVik.ProcessUtil.HardwarePlatform.IsEmbedded())
+				if (UtilsLib.ProcessUtil.IsOnAConsole)
 				{
 					// Guards against a second call starting a second loop for the same adapter.
 					// The status check just above still runs again.
@@ -743,7 +742,7 @@ namespace PRIRORA.NetworkUtils.Platform
 		private bool CheckForCorrectHardwareInitialisation(HwSettings hwSettings)
 		{
 			// availability is full power?
-			if (hwSettings.ConfigManagerErrCode == ConfigManagerErrorCode.Ok && hwSettings.Availability == DeviceAvailablity.RunningOrFullPower)
+			if (hwSettings.ConfigManagerErrCode == ConfigManagerErrorCode.DeviceOk && hwSettings.Availability == DeviceAvailablity.RunningOrFullPower)
 			{
 				// The state is set before the time stamp and before the event, so handlers already
 				// see AvailableForUse as true. The event is raised on every success, even when the
@@ -770,7 +769,7 @@ namespace PRIRORA.NetworkUtils.Platform
 			s_trace.TraceEvent(TraceEventType.Information, (int)TraceEvents.Default, "Interface '{0}' ({1}) initialised with {2} IP [\"{3}\" \"{4}\"] and connection state \"{5}\"", GuidStr, ConnectionName, m_currentIpSettings.DhcpMode ? "DHCP" : "Static", m_currentIpSettings.IpAddr, m_currentIpSettings.NetMask, m_currentHwSettings.MediaConnectionStatus);
 
 			// Warn about any config manager problems
-			if (m_currentHwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.Ok)
+			if (m_currentHwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.DeviceOk)
 			{
 				s_trace.TraceEvent(TraceEventType.Warning, (int)TraceEvents.Default, "ValidateInitialSettings: adapter {0} has config manager error code of {1}", GuidStr, m_currentHwSettings.ConfigManagerErrCode);
 			}
@@ -925,7 +924,7 @@ namespace PRIRORA.NetworkUtils.Platform
 				s_trace.TraceEvent(TraceEventType.Warning, (int)TraceEvents.Default, "FixAdapterStatus: adapter {0} has DeviceAvailability '{1}'", ConnectionName, hwSettings.Availability);
 			}
 
-			if (hwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.Ok)
+			if (hwSettings.ConfigManagerErrCode != ConfigManagerErrorCode.DeviceOk)
 			{
 				s_trace.TraceEvent(TraceEventType.Warning, (int)TraceEvents.Default, "FixAdapterStatus: adapter {0} has ConfigManagerErrorCode '{1}'", ConnectionName, hwSettings.ConfigManagerErrCode);
 			}

@@ -50,7 +50,7 @@ namespace PRIRORA.NetworkUtils.Platform
                 var pciToAdapter = new SortedDictionary<int, string>();
                 // Win32_DeviceBus is queried once here and shared by every candidate, not run
                 // again per adapter.
-                using (var deviceBusQuery = new UtilsLib.Platform.WmiQuery(@"SELECT * FROM Win32_DeviceBus", s_trace))
+                using (var deviceBusQuery = new UtilsLib.WmiQuery(@"SELECT * FROM Win32_DeviceBus", s_trace))
                 {
                     deviceBusQuery.Run();
 
@@ -152,7 +152,7 @@ namespace PRIRORA.NetworkUtils.Platform
         /// </summary>
         protected int GetPciBusNumberForAdapterMob(string pnpId, string adapterDescription)
         {
-            using (var deviceBusQuery = new UtilsLib.Platform.WmiQuery(@"SELECT * FROM Win32_DeviceBus", s_trace))
+            using (var deviceBusQuery = new UtilsLib.WmiQuery(@"SELECT * FROM Win32_DeviceBus", s_trace))
             {
                 deviceBusQuery.Run();
                 var pciBusNumber = FindPciBusNumberOfAdapterMob(pnpId, deviceBusQuery.ResultsList);

@@ -7,11 +7,9 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using PRIRORA.NetworkTypes;
 using System.Diagnostics;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-using Options = PRIRORA.Options.Options;
 
 namespace PRIRORA.NetworkUtils.Platform
 {

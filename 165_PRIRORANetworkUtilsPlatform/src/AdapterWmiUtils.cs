@@ -1,6 +1,5 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 
-using PRIRORA.TalbeVik.Infrastructure;
 using PRIRORA.UtilsLib.Platform;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using static PRIRORA.TempestUtils.ProcessUtil;
+using static PRIRORA.UtilsLib.ProcessUtil;
 
 namespace PRIRORA.NetworkUtils.Platform
 {
@@ -50,7 +50,7 @@ namespace PRIRORA.NetworkUtils.Platform
                 return false;
             }
 
-            if (configManagerErrCode == ConfigManagerErrorCode.NoError)
+            if (configManagerErrCode == ConfigManagerErrorCode.DeviceOk)
                 return true;
 
             s_trace.TraceEvent(TraceEventType.Error, 0, "Dsp adapter error code: {0}", configManagerErrCode);
@@ -68,7 +68,7 @@ namespace PRIRORA.NetworkUtils.Platform
 
                 configManagerErrCode = config.GetConfigManagerErrorCode();
 
-                if (configManagerErrCode == ConfigManagerErrorCode.NoError)
+                if (configManagerErrCode == ConfigManagerErrorCode.DeviceOk)
                     return true;
                 
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Dsp adapter error code: {0}", configManagerErrCode);

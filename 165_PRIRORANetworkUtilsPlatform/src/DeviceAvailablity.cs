@@ -62,17 +62,4 @@ namespace PRIRORA.NetworkUtils.Platform
 		/// </summary>
 		[EnumMember(EmitDefaultValue = false)] NotSet = ushort.MaxValue - 1,
 	}
-
-	/// <summary>
-	/// Raw values with no member, including 0 and 2, become InvalidOrUndefined rather than an
-	/// undefined enum value.
-	/// </summary>
-	static class DeviceAvailabilityEx
-	{
-		public static DeviceAvailablity ToDeviceAvailablity(ushort val)
-		{
-			var da = (DeviceAvailablity)val;
-			return Enum.IsDefined(typeof(DeviceAvailablity), da) ? da : DeviceAvailablity.InvalidOrUndefined;
-		}
-	}
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
-using PRIRORA.TalbeVik;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -46,7 +45,7 @@ namespace PRIRORA.NetworkUtils.Platform
         /// <returns>True if the name is accepted</returns>
         public bool SetNewMachineName(string newName)
         {
-            if (!TempestUtils.ProcessUtil.IsOnAConsole)
+            if (!ProcessUtil.IsOnAConsole)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Cannot set the console name unless on an embedded Windows OS");
                 return false;
@@ -79,7 +78,7 @@ namespace PRIRORA.NetworkUtils.Platform
         /// </summary>
         public void CreateHostNameRestoreFile()
         {
-            if (TempestUtils.ProcessUtil.IsOnAConsole)
+            if (ProcessUtil.IsOnAConsole)
             {
                 SaveMemento(new Memento { Name = ProcessUtil.MachineName }, m_restoreFilePath);
             }
@@ -118,7 +117,7 @@ namespace PRIRORA.NetworkUtils.Platform
         /// </summary>
         public void Initialise()
         {
-            if (!TempestUtils.ProcessUtil.IsOnAConsole)
+            if (!ProcessUtil.IsOnAConsole)
             {
                 return;
             }
@@ -153,7 +152,7 @@ namespace PRIRORA.NetworkUtils.Platform
 
         private void TryUpdateHostNameFromDefault(object sender, EventArgs e)
         {
-            if (!TempestUtils.ProcessUtil.IsOnAConsole)
+            if (!ProcessUtil.IsOnAConsole)
             {
                 return;
             }

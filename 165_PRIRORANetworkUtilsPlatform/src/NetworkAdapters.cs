@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkUtils.Platform
@@ -35,13 +34,13 @@ namespace PRIRORA.NetworkUtils.Platform
                 // The detection is chosen from the platform and product file structure before the
                 // platform-specific utils are built from it.
                 var adapterDetection = SetupDetectionFromEnvironment();
-                if (ProcessUtil.HardwarePlatform == HardwarePlatform.Talberen)
+                if (ProcessUtil.HardwarePlatform == HardwarePlatform.PC)
                 {
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: Talberen adapter utils");
                     TalberenAdapters = new TalberenAdapterUtils(adapterDetection, scope, saveAdapterSelectionOnDisk);
                     m_adapterHardware = new TalberenHardware(TalberenAdapters);
                 }
-                else if (ProcessUtil.HardwarePlatform.IsEmbedded())
+                else if (ProcessUtil.IsOnAConsole)
                 {
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: Embedded adapter utils");
                     EmbeddedAdapters = new EmbeddedAdapterUtils(adapterDetection, scope, saveAdapterSelectionOnDisk);
@@ -113,9 +112,9 @@ namespace PRIRORA.NetworkUtils.Platform
             AdapterUtils utils = null;
             // On Talberen only the LAN adapter is served by the Talberen utils; other ids fall through
             // and return null.
-            bool isTalberen = ProcessUtil.HardwarePlatform == HardwarePlatform.Talberen && TalberenAdapters != null &&
+            bool isTalberen = ProcessUtil.HardwarePlatform == HardwarePlatform.PC && TalberenAdapters != null &&
                            id == NetAdapterId.Lan;
-            bool isEmbedded = ProcessUtil.HardwarePlatform.IsEmbedded() && EmbeddedAdapters != null;
+            bool isEmbedded = ProcessUtil.IsOnAConsole && EmbeddedAdapters != null;
             
             if (isTalberen)
             {
@@ -178,7 +177,7 @@ namespace PRIRORA.NetworkUtils.Platform
 
         private AdapterDetection SetupDetectionFromEnvironment()
         {
-            if (ProcessUtil.HardwarePlatform == HardwarePlatform.Talberen)
+            if (ProcessUtil.HardwarePlatform == HardwarePlatform.PC)
             {
                 s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: Talberen");
                 return new TalberenAdapterDetection();
@@ -186,21 +185,21 @@ namespace PRIRORA.NetworkUtils.Platform
 
             // A Dragon platform whose file structure is neither Live nor Broadcast falls through
             // to the fallback detection.
-            if (ProcessUtil.HardwarePlatform == HardwarePlatform.Dragon)
+            if (ProcessUtil.HardwarePlatform == HardwarePlatform.TempestConsole)
             {
-                if (SystemFilePaths.AppProductFileStructure == SystemFilePaths.ProductFileStructure.Live)
+                if (SystemFilePaths.AppProductFileStructure == SystemFilePaths.ProductFileStructure.TempestLive)
                 {
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: Live");
                     return new LiveAdapterDetection();
                 }
 
-                if (SystemFilePaths.AppProductFileStructure == SystemFilePaths.ProductFileStructure.Broadcast)
+                if (SystemFilePaths.AppProductFileStructure == SystemFilePaths.ProductFileStructure.TempestBroadcast)
                 {
                     s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: Broadcast");
                     return new BroadcastFppAdapterDetection();
                 }
             }
-            else if (ProcessUtil.HardwarePlatform == HardwarePlatform.Horizon)
+            else if (ProcessUtil.HardwarePlatform == HardwarePlatform.TempestMeterBridge)
             {
                 s_trace.TraceEvent(TraceEventType.Verbose, 0, $"{nameof(SetupDetectionFromEnvironment)}: MB");
                 return new MeterBridgeAdapterDetection();

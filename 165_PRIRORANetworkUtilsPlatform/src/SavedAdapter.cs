@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkUtils.Platform

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.TalbeVik;
 
 namespace PRIRORA.NetworkUtils.Platform
 {

@@ -4,7 +4,6 @@ using System.Net;
 using System.Xml.Serialization;
 
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkUtils.Platform

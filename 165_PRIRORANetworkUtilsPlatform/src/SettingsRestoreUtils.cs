@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml.Serialization;
 
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkUtils.Platform
@@ -35,7 +34,7 @@ namespace PRIRORA.NetworkUtils.Platform
             {
                 // One file per adapter, named from its unique identifier; Save builds the same
                 // path, and both must match.
-                var fileSpec = Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, "AdapterIpSettings_" + m_adapterUniqueIdentifier + ".xml");
+                var fileSpec = Path.Combine(UtilsLib.SystemFilePaths.ConfigFileDir, "AdapterIpSettings_" + m_adapterUniqueIdentifier + ".xml");
                 if (File.Exists(fileSpec))
                 {
                     // Any read or parse failure is logged and treated as no file, returning null.
@@ -62,7 +61,7 @@ namespace PRIRORA.NetworkUtils.Platform
             {
                 try
                 {
-                    var fileSpec = Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, "AdapterIpSettings_" + this.m_adapterUniqueIdentifier + ".xml");
+                    var fileSpec = Path.Combine(UtilsLib.SystemFilePaths.ConfigFileDir, "AdapterIpSettings_" + this.m_adapterUniqueIdentifier + ".xml");
                     s_trace.Information($"{nameof(SaveIpSettings)}: {m_adapterUniqueIdentifier}({m_connectionName}) saving:\"{settings}\"");
                     // Write errors are logged only; the memento is still returned, so callers
                     // treat it as saved even when the file was not written.

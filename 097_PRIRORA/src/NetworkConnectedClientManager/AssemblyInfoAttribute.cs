@@ -1,6 +1,6 @@
 using System;
 
-namespace NetworkConnectedClientManager
+namespace PRIRORA.NetworkConnectedClientManagerLib
 {
     /// <summary>
     /// Takes a string argument and keeps nothing from it.

@@ -1,5 +1,5 @@
 using System;
-namespace NetworkDatabase
+namespace PRIRORA.NetworkDatabaseLib
 {
     class AssemblyInfoAttribute : Attribute
     {

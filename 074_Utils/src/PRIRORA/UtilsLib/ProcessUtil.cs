@@ -165,6 +165,9 @@ namespace PRIRORA.UtilsLib
 		/// <summary>The executable's name and version, naming where a message or file came from.</summary>
 		public static string ExecutableInfoString => ExecutableName + " " + Executable.GetName().Version;
 
+		/// <summary>The executable's file version information (product and file version).</summary>
+		public static System.Diagnostics.FileVersionInfo ExecutableVersionInfo => System.Diagnostics.FileVersionInfo.GetVersionInfo(Executable.Location);
+
 		/// <summary>The id of this process.</summary>
 		public static int GetProcessId() => System.Diagnostics.Process.GetCurrentProcess().Id;
 

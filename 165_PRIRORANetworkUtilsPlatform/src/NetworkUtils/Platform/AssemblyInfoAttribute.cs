@@ -1,6 +1,6 @@
 using System;
 
-namespace NetworkUtils.Platform
+namespace PRIRORA.NetworkUtils.Platform
 {
     class AssemblyInfoAttribute : Attribute
     {

@@ -5,7 +5,7 @@ using System.Management;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtils.Platform;
 
-namespace PRIRORA.NetworkUtils
+namespace PRIRORA.NetworkUtils.Platform
 {
     /// <summary>
     /// Base for platform detectors. Subclasses run DetectAdapters and must call

@@ -5,7 +5,7 @@ using System.Management;
 using System.Diagnostics;
 using System.Collections.Generic;
 
-namespace PRIRORA.NetworkUtils
+namespace PRIRORA.NetworkUtils.Platform
 {
     /// <summary>
     /// Detection for windows embedded hardware

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib.Platform;
 
-namespace PRIRORA.NetworkUtils
+namespace PRIRORA.NetworkUtils.Platform
 {
     /// <summary>
     /// Detection for Talberen hardware
@@ -136,7 +136,7 @@ namespace PRIRORA.NetworkUtils
             // The fallback chooses the same adapter without saving it. It is looked up and
             // initialised only when a name was found.
             string adapterFriendlyName = bestNonEmbeddedAdapterName;
-            IAdapter adapter = null;
+            AdapterConfig adapter = null;
             if (bestNonEmbeddedAdapterName != null)
             {
                 adapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(adapterFriendlyName);

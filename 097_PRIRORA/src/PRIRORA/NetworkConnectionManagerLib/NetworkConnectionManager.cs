@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using PRIRORA.NetworkDatabaseLib;
+using PRIRORA.Severity;
+
+namespace PRIRORA.NetworkConnectionManagerLib
+{
+    /// <summary>
+    /// Finds the endpoint of a service of another component from what the NetworkDatabase knows.
+    /// A machine can be chosen for a component type (the machine this program has connected to for
+    /// it), or no machine at all; without a choice any machine that offers the service will do.
+    /// A net.tcp endpoint is preferred to a net.pipe one. Changing the choice tells the clients of
+    /// the component to reconnect, or, for no machine, to disconnect.
+    /// </summary>
+    public class NetworkConnectionManager
+    {
+        private static readonly Lazy<NetworkConnectionManager> s_lazy = new Lazy<NetworkConnectionManager>();
+        private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("NetworkConnectionManager", SourceLevels.Warning);
+
+        /// <summary>
+        /// The machine chosen per component type; a null address means no machine.
+        /// </summary>
+        private readonly Dictionary<NetworkComponentType, string> m_machineForComponent = new Dictionary<NetworkComponentType, string>();
+
+        public static NetworkConnectionManager Instance => s_lazy.Value;
+
+        public event EventHandler<DisconnectFromComponentEventArgs> DisconnectFromComponent;
+
+        public event EventHandler<ComponentEndpointChangedEventArgs> ComponentEndpointChanged;
+
+        public void SetMachineIpAddressForComponentType(NetworkComponentType componentType, string ipAddress)
+        {
+            lock (m_machineForComponent)
+            {
+                if (m_machineForComponent.TryGetValue(componentType, out var current) && current == ipAddress)
+                {
+                    return;
+                }
+
+                m_machineForComponent[componentType] = ipAddress;
+            }
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "{0} is now on machine {1}", componentType, ipAddress);
+            ComponentEndpointChanged?.Invoke(this, new ComponentEndpointChangedEventArgs(componentType));
+        }
+
+        public void SetNoMachineMachineForComponentType(NetworkComponentType componentType)
+        {
+            lock (m_machineForComponent)
+            {
+                m_machineForComponent[componentType] = null;
+            }
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "{0} is now on no machine", componentType);
+            DisconnectFromComponent?.Invoke(this, new DisconnectFromComponentEventArgs(componentType));
+        }
+
+        public void ClearMachineIpAddressForComponentType(NetworkComponentType componentType)
+        {
+            lock (m_machineForComponent)
+            {
+                if (!m_machineForComponent.Remove(componentType))
+                {
+                    return;
+                }
+            }
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "{0} may now be on any machine", componentType);
+            ComponentEndpointChanged?.Invoke(this, new ComponentEndpointChangedEventArgs(componentType));
+        }
+
+        /// <summary>
+        /// The endpoint of the service of the component on the given machine, or (without one) on
+        /// the machine chosen for the component, or on any machine; null when none is known or no
+        /// machine is chosen.
+        /// </summary>
+        public Uri GetEndpointForComponentAndService(NetworkComponentType componentType, string serviceType, string machineIp)
+        {
+            if (machineIp == null)
+            {
+                lock (m_machineForComponent)
+                {
+                    if (m_machineForComponent.TryGetValue(componentType, out machineIp) && machineIp == null)
+                    {
+                        return null;
+                    }
+                }
+            }
+
+            return FindEndpoint(componentType, serviceType, machineIp);
+        }
+
+        /// <summary>
+        /// The endpoint of the service of the component on the given machine or the machine chosen
+        /// for the component; null when no machine is given or chosen.
+        /// </summary>
+        public Uri GetAuthenticatedEndpointForComponentAndService(NetworkComponentType componentType, string serviceType, string machineIp)
+        {
+            if (machineIp == null)
+            {
+                lock (m_machineForComponent)
+                {
+                    m_machineForComponent.TryGetValue(componentType, out machineIp);
+                }
+            }
+
+            if (machineIp == null)
+            {
+                s_trace.TraceEvent(TraceEventType.Verbose, 0, "No machine chosen for {0}, so no endpoint for {1}", componentType, serviceType);
+                return null;
+            }
+
+            return FindEndpoint(componentType, serviceType, machineIp);
+        }
+
+        private static Uri FindEndpoint(NetworkComponentType componentType, string serviceType, string machineIp)
+        {
+            if (machineIp != null)
+            {
+                return NetworkDatabase.Instance.FindEndpoint(serviceType, Uri.UriSchemeNetTcp, componentType, machineIp)
+                       ?? NetworkDatabase.Instance.FindEndpoint(serviceType, Uri.UriSchemeNetPipe, componentType, machineIp);
+            }
+
+            var services = NetworkDatabase.Instance.GetAllServicesOfTypeForComponent(serviceType, componentType.ToString()).ToList();
+            return services.Select(service => service.GetUri(Uri.UriSchemeNetTcp)).FirstOrDefault(uri => uri != null)
+                   ?? services.Select(service => service.GetUri(Uri.UriSchemeNetPipe)).FirstOrDefault(uri => uri != null);
+        }
+    }
+}
