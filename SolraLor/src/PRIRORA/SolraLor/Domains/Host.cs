@@ -1,0 +1,54 @@
+using System.Linq;
+using System.Runtime.Serialization;
+using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor.Groups;
+
+namespace PRIRORA.SolraLor.Domains
+{
+    /// <summary>
+    /// A node of the network: the top of a tree of domains, addressed by its <see cref="HostID"/>.
+    /// </summary>
+    [DataContract(Name = "Host")]
+    public sealed class Host : Domain
+    {
+        [DataMember(Name = "GroupingID")]
+        private GroupingID m_groupingId = GroupingID.None;
+
+        [DataMember(Name = "AudioSampleRate")]
+        private SampleRate m_audioSampleRate;
+
+        public Host(HostID hostId, string name)
+            : base(null, new Address(hostId), name)
+        {
+        }
+
+        /// <summary>
+        /// The group the host is listed in, and its place there; set through
+        /// <see cref="DomainsManager.AssignToGroup"/>.
+        /// </summary>
+        public GroupingID GroupingID
+        {
+            get { return m_groupingId; }
+            internal set { m_groupingId = value; }
+        }
+
+        /// <summary>
+        /// The rate the host's audio runs at.
+        /// </summary>
+        public SampleRate AudioSampleRate
+        {
+            get { return m_audioSampleRate; }
+            set { m_audioSampleRate = value; }
+        }
+
+        /// <summary>
+        /// The domain of this host at the address, or null.
+        /// </summary>
+        public Domain Get(Address address)
+        {
+            return address.HostID != Address.HostID
+                ? null
+                : SelfAndDescendants().FirstOrDefault(domain => domain.Address == address);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace PRIRORA.SolraLor.Domains
+{
+    /// <summary>
+    /// Maps the address a route names to the domain that stands there for routing, and back.
+    /// </summary>
+    public interface IRedirectsDomains
+    {
+        /// <summary>
+        /// The domain routing at the address reaches, or null.
+        /// </summary>
+        Domain GetRedirectedDomain(Address address);
+
+        Domain[] GetRedirectedDomains(IEnumerable<Address> addresses);
+
+        /// <summary>
+        /// The domain the address was redirected from, or null.
+        /// </summary>
+        Domain GetOriginalDomain(Address address);
+    }
+}

@@ -1,0 +1,35 @@
+using System.Runtime.Serialization;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+
+namespace PRIRORA.SolraLor.Domains
+{
+    /// <summary>
+    /// An input or output of a slot: a source or a destination of routes, made of components.
+    /// </summary>
+    [DataContract(Name = "Io")]
+    public sealed class Io : Domain, ICarriesSignals, ISumsSignals
+    {
+        [DataMember(Name = "CarriedSignals")]
+        private Signals m_carriedSignals;
+
+        [DataMember(Name = "SummingCount")]
+        private uint m_summingCount;
+
+        public Io(Slot slot, ushort index, IoStyle ioStyle, string name, Signals carriedSignals, uint summingCount)
+            : base(slot, new Address(slot.Address.HostID, slot.Address.SubHost, slot.Address.Slot, ioStyle, index), name)
+        {
+            m_carriedSignals = carriedSignals;
+            m_summingCount = summingCount;
+        }
+
+        public Signals CarriedSignals
+        {
+            get { return m_carriedSignals; }
+        }
+
+        public uint SummingCount
+        {
+            get { return m_summingCount; }
+        }
+    }
+}

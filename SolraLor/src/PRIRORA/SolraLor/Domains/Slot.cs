@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+using PRIRORA.NetworkTypes.IODevice;
+
+namespace PRIRORA.SolraLor.Domains
+{
+    /// <summary>
+    /// A device (a card, a unit, a logical device) within a sub-host, holding its I/Os.
+    /// </summary>
+    [DataContract(Name = "Slot")]
+    public sealed class Slot : Domain
+    {
+        public Slot(SubHost subHost, ushort index, string name, Arrangement arrangement = Arrangement.Unspecified)
+            : base(subHost, new Address(subHost.Address.HostID, subHost.Address.SubHost, index), name)
+        {
+            Arrangement = arrangement;
+        }
+    }
+}

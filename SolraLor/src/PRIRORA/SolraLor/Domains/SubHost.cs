@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace PRIRORA.SolraLor.Domains
+{
+    /// <summary>
+    /// A part of a host that holds slots, numbered within the host.
+    /// </summary>
+    [DataContract(Name = "SubHost")]
+    public sealed class SubHost : Domain
+    {
+        public SubHost(Host host, ushort index, string name)
+            : base(host, new Address(host.Address.HostID, index), name)
+        {
+        }
+    }
+}

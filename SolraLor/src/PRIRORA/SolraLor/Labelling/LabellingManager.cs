@@ -1,0 +1,77 @@
+using System;
+
+namespace PRIRORA.SolraLor.Labelling
+{
+    /// <summary>
+    /// The node's label associations: registers, changes and removes them in their labelling
+    /// systems and tells of each change.
+    /// </summary>
+    public sealed class LabellingManager
+    {
+        private static readonly LabellingManager s_instance = new LabellingManager();
+
+        private readonly LabellingDatabase m_labellingDatabase = new LabellingDatabase();
+
+        private LabellingManager()
+        {
+        }
+
+        public static LabellingManager Instance
+        {
+            get { return s_instance; }
+        }
+
+        public event EventHandler<LabelAssociationEventArgs> LabelAssociationRegistered;
+
+        public event EventHandler<LabelAssociationEventArgs> LabelAssociationChanged;
+
+        public event EventHandler<RegistrationEventArgs<Address>> LabelAssociationDeregistered;
+
+        public LabellingDatabase LabellingDatabase
+        {
+            get { return m_labellingDatabase; }
+        }
+
+        /// <summary>
+        /// False when the address already has a label in the system.
+        /// </summary>
+        public bool TryRegisterLabelAssociation(LabellingSystemId systemId, LabelAssociation association)
+        {
+            if (!m_labellingDatabase.GetOrCreate(systemId).TryRegister(association))
+            {
+                return false;
+            }
+
+            LabelAssociationRegistered?.Invoke(this, new LabelAssociationEventArgs(association));
+            return true;
+        }
+
+        /// <summary>
+        /// False when the address has no label in the system.
+        /// </summary>
+        public bool TryUpdateLabelAssociation(LabellingSystemId systemId, LabelAssociation association)
+        {
+            if (!m_labellingDatabase.GetOrCreate(systemId).TryUpdate(association))
+            {
+                return false;
+            }
+
+            LabelAssociationChanged?.Invoke(this, new LabelAssociationEventArgs(association));
+            return true;
+        }
+
+        /// <summary>
+        /// False when the address has no label in the system.
+        /// </summary>
+        public bool TryDeregisterLabelAssociation(LabellingSystemId systemId, Address address)
+        {
+            if (!m_labellingDatabase.GetOrCreate(systemId).TryDeregister(address))
+            {
+                return false;
+            }
+
+            LabelAssociationDeregistered?.Invoke(this, new RegistrationEventArgs<Address>(address));
+            return true;
+        }
+    }
+}
