@@ -18,7 +18,7 @@ namespace PRIRORA.Tests.SolraLor
 
             public override Signals SupportedSignals => Signals.Audio | Signals.Midi;
 
-            public override Connection BuildConnection(ConnectionID id, NetworkTypes.Redundancy.RedundancyRank redundancy = NetworkTypes.Redundancy.RedundancyRank.Main)
+            public override Connection BuildConnection(ConnectionID id, global::PRIRORA.NetworkTypes.Redundancy.RedundancyRank redundancy = global::PRIRORA.NetworkTypes.Redundancy.RedundancyRank.Main)
             {
                 return new Connection(id, new Classification(Title), SupportedSignals, redundancy);
             }
