@@ -24,9 +24,9 @@ namespace PRIRORA.TempestDante.GenericControl
         private void SelectDockingPane()
         {
             // The instance is never stored, so registration must happen inside this constructor or
-            // elsewhere; the two labels give a short and a long form, and Red sets the indicator
-            // colour.
-            new EventTriggerSwitchAssignerFunction("RefreshDanteDevices", AssignerRegularity.Unspecified, 0, 0,
+            // elsewhere; the two labels give a short and a long form, and On keeps the indicator
+            // lit.
+            new EventTriggerSwitchAssignerFunction("RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0,
             new[]
                 {
                     "Rfsh",
@@ -35,7 +35,7 @@ namespace PRIRORA.TempestDante.GenericControl
                 () => { AllocateBookmark(); },
                       null,
                       null,
-                      LedStatus.Red
+                      LedStatus.On
             );
         }
 

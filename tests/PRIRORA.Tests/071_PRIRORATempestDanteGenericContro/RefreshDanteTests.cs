@@ -1,0 +1,57 @@
+using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Threading.Tasks;
+using PRIRORA.AssignerLib;
+using PRIRORA.DanteDotNet;
+using PRIRORA.NetworkTypes;
+using PRIRORA.TempestDante.GenericControl;
+using PRIRORA.Tests.DanteDotNet;
+using PRIRORA.UtilsLib.Platform.Composition;
+using ServiceDiscovery;
+using Xunit;
+
+namespace PRIRORA.Tests.TempestDanteGenericControl
+{
+    /// <summary>
+    /// The "Refresh Dante" function as the program gets it: the part's early bootstrap component
+    /// composed by MEF registers it with the assigner, and a button assigned to it by name presses it.
+    /// </summary>
+    [Collection("Dante network")]
+    public class RefreshDanteTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        [Fact]
+        public async Task PressingRefreshDanteBrowsesForDanteServicesOnTheDanteInterfaces()
+        {
+            DanteTestBed.Start();
+            Assigner assigner;
+            lock (typeof(Assigner))
+                assigner = Assigner.TheAssigner ?? new TestAssigner();
+            var container = new CompositionContainer(new AssemblyCatalog(typeof(Composer).Assembly));
+            container.ComposeParts(new InitComponentImporter<IServerEarlyBootstrapComponent>());
+            var button = new EventAssignerControl("RefreshDanteTests.Button", AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignByName(button, "RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0);
+            var browsed = new TaskCompletionSource<Tuple<int[], string[]>>();
+            Action<int[], string[], int> onBrowsed = (indices, types, flags) => browsed.TrySetResult(Tuple.Create(indices, types));
+            ServiceBrowser.Browsed += onBrowsed;
+            try
+            {
+                button.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+
+                Assert.Same(browsed.Task, await Task.WhenAny(browsed.Task, Task.Delay(30000)));
+            }
+            finally
+            {
+                ServiceBrowser.Browsed -= onBrowsed;
+            }
+            Assert.True(button.FunctionAssigned);
+            Assert.Contains("_netaudio-arc._udp", browsed.Task.Result.Item2);
+            Assert.Equal(DanteAPI.NetworkInterfaceManager.NetworkInterfaceIndices, browsed.Task.Result.Item1);
+        }
+    }
+}
