@@ -124,6 +124,9 @@ namespace PRIRORA.UtilsLib {
       OnEndInit?.Invoke(null, new EventArgs());
     }
 
+    /// <summary>Raised by <see cref="InformBeginShuttingDown"/> before the shutdown is marked begun.</summary>
+    public static event EventHandler OnAboutToBeginShuttingDown;
+
     /// <summary>Raised by <see cref="InformBeginShuttingDown"/>.</summary>
     public static event EventHandler OnBeginShutDown;
 
@@ -131,6 +134,7 @@ namespace PRIRORA.UtilsLib {
     /// Marks the start of the shutdown, raises <see cref="OnBeginShutDown"/> and publishes the shutdown progress.
     /// </summary>
     public static void InformBeginShuttingDown() {
+      OnAboutToBeginShuttingDown?.Invoke(null, new EventArgs());
       // Flag is set before the event and publish, so handlers and the polling thread already see
       // shutdown begun.
       ApplicationHasBegunShuttingDown = true;

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PatchRouting;
 using System;
 using System.Linq;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace PatchRouting
 {

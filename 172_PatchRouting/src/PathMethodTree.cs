@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PatchRouting;
 using System;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace PatchRouting
 {

@@ -12,7 +12,7 @@ namespace SystemStartSequencer
     using System.Threading;
 
     using PRIRORA.Severity;
-    using TalbeVik;
+    using PRIRORA.TalbeVik;
     using SystemStartSequencer.MenuItemTree;
     using Utils;
 

@@ -4,7 +4,7 @@ using IODevice.Memory;
 using NetworkTypes;
 using Sound;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace AudioEngine

@@ -8,7 +8,7 @@ using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;
 using Sound;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace AudioEngine

@@ -5,7 +5,7 @@ using IODevice;
 using IODevice.Memory;
 using NetworkTypes;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace AudioEngine
 {

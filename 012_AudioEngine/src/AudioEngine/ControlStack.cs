@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using IODevice;
 using Options;
 using PRIRORA.Assigner;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using Status;
 
 namespace AudioEngine

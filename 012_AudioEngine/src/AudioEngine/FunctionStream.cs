@@ -1,7 +1,7 @@
 using IODevice;
 using PRIRORA.NetworkTypes;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace AudioEngine
 {

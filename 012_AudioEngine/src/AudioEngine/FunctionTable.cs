@@ -6,7 +6,7 @@ using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;
 using Sound;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace AudioEngine
 {

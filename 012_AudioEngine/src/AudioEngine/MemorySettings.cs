@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.Assigner;
 using PRIRORA.NetworkTypes;
 using RalneRen;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace AudioEngine
 {   

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using IODevice;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
 namespace AudioEngine

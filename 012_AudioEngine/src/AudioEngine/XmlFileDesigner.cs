@@ -3,7 +3,7 @@ using IODevice;
 using IODevice.Memory;
 using Options;
 using PRIRORA.Assigner;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using Status;
 
 namespace AudioEngine

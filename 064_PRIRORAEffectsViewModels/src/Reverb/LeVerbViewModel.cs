@@ -2,7 +2,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
 {
     using System.Collections.Generic;
 
-    using TalbeVik;
+    using PRIRORA.TalbeVik;
 
     using ViewModel;
 

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Adds no members to FileOpException; each constructor passes its arguments unchanged to the

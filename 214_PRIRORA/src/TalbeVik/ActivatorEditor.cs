@@ -1,4 +1,4 @@
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     using PRIRORA.Severity;
     using PRIRORA.TalbeVik.FileSystem;

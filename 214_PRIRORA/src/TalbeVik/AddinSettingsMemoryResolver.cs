@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Tracks every drive seen so far by its two-character key (for example "D:") and hands out

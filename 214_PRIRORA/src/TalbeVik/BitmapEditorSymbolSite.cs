@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Holds one value of type T; reads succeed only when the requested type is exactly T.

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal class CurrentDrives
     {

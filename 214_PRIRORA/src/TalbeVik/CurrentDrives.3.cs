@@ -8,7 +8,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal interface ITypedValue {
 		TResult GetValue<TResult>();

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Tracks drives keyed by their first two path characters, such as "C:", and gives each a short

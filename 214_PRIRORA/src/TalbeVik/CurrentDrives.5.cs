@@ -7,7 +7,7 @@ using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     class CurrentDrives
     {

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 #pragma warning disable 0436
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal class CurrentDrives
 	{

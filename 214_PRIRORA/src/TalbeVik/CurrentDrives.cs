@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Keeps one record per drive letter, giving each a short user name and an availability flag.
@@ -78,7 +78,7 @@ namespace TalbeVik
             if (index >= 0)
             {
                 this.systemUserDrive = drives[index];
-                if (PRIRORA.UtilsLib.ProcessUtil.Check)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     // The data drive is taken to be the next entry after C: in GetDrives order. If
                     // C: is the last entry, this throws IndexOutOfRangeException.
@@ -255,7 +255,7 @@ namespace TalbeVik
 
             if (driveInfo.DriveType == DriveType.Fixed)
             {
-                if (PRIRORA.UtilsLib.ProcessUtil.Check && driveInfo.Name == this.SystemDriveName)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole && driveInfo.Name == this.SystemDriveName)
                 {
                     return CurrentDrives.NewSysDriveName;
                 }
@@ -293,9 +293,9 @@ namespace TalbeVik
             {
                 bool driveIsRemovable = i.DriveType == DriveType.Removable;
                 bool driveOnFixedDiskNotWriteProtected;
-                if (PRIRORA.UtilsLib.ProcessUtil.Check)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
-                    // Under ProcessUtil.Check, the only fixed drive that is usable is the data
+                    // Under ProcessUtil.IsOnAConsole, the only fixed drive that is usable is the data
                     // drive; the read-only attribute is not checked.
                     driveOnFixedDiskNotWriteProtected = i.DriveType == DriveType.Fixed &&
                         i.Name == this.systemDataDrive.Name;

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	/// <summary>
 	/// Drive-specific subtype, so callers can catch it apart from other FileOpException cases while

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.TalbeVik.FileSystem;
 using IOins = System.IO;
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Keeps one status entry per drive, keyed by the first two characters of its name, so "D:\" is

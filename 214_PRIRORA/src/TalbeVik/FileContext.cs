@@ -1,4 +1,4 @@
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

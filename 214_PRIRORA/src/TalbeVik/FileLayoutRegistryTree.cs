@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Represents an error that occurs during a file operation.

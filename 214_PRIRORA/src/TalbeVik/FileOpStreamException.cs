@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 { 
     /// <summary>
     /// Supports the three standard exception constructors, all passing through to FileOpException.

@@ -5,7 +5,7 @@ using PRIRORA.TalbeVik.FileSystem;
 
 #endregion
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	/// <summary>
 	/// Derives from FileOpException, so handlers catching FileOpException also catch this type.

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	/// <summary>
 	///   An exception created when a FileUtil operation failed

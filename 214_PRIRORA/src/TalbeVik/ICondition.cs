@@ -1,5 +1,5 @@
 // ReSharper disable once CheckNamespace
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     using System;
 

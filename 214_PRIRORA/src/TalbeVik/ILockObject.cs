@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Interface used to define a lock object (as a type and a raw object) and an association mechanism capable of 

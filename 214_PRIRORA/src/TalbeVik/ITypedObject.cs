@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A value holder that can be read back only as its own exact type.

@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A value whose type is known only at runtime.

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
 
 	///<summary>Interface for a held value that can be retrieved as its exact type, and whose type and string representation can be read.</summary>
 	internal interface ITypedValue {

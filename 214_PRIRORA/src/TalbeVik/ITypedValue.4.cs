@@ -1,7 +1,7 @@
 using PRIRORA.UtilsLib;
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Lets values of different types be stored together and read back only by their exact type.

@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Gives access to a wrapped value without knowing its static type; GetValue requires the exact

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Utils;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Exposes a named value together with its runtime type.

@@ -7,7 +7,7 @@ using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 using System.IO;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal class CurrentDrives
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// LinearAccelerator class used to map one number to another using a piece wise linear function with optional parabolic sections, each defined by a second order polynomial

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// This class describes a matching formula between input-values and output values.

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
 	///<summary>This class maps input values to output values and vice versa with a linear function that may have a curved start and end section.</summary>
 	internal class LinearAccelerator {
 		///<summary>The fraction of the input range covered by each curved section.</summary>

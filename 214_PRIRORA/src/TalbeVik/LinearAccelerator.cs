@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
  
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
 
     /// <summary>
     /// Maps an input range to an output range with a straight middle section and optional quadratic

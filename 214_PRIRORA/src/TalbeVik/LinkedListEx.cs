@@ -3,7 +3,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Threads;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal static class LinkedListEx {
 

@@ -1,4 +1,4 @@
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     #region Using Statements
     using System.Collections.Generic;

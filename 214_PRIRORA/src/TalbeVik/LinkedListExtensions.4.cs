@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.TalbeVik;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal static class LinkedListExtensions
     {

@@ -3,7 +3,7 @@ using System.Globalization;
 
 // ReSharper disable InconsistentNaming
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Wraps a lock object of a given type so that it can be handled through <see cref="ILockObject"/>.

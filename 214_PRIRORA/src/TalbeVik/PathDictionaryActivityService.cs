@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
     /// <summary>
     /// Catch this before FileOpException, because a FileOpException handler also catches it.
     /// </summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using PRIRORA.TalbeVik;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     internal static class PerformsInitListExtensions
     {

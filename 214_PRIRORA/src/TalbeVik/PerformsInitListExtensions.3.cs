@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.TalbeVik;
 
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
 	///<summary>Extension methods for linked lists of IPerformsInit objects.</summary>
 	internal static class PerformsInitListExtensions {
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.TalbeVik;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Name lookups over the linked list of initialisable items.

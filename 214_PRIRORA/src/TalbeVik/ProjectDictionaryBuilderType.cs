@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	/// <summary>
 	/// Derives from FileOpException, so handlers for that base type also catch this.

@@ -1,6 +1,6 @@
 using System;
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
     /// <summary>
     /// Handlers that catch FileOpException also catch this type.
     /// </summary>

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Runs one WebClient download guarded by a one-shot watchdog; all callbacks and Dispose share

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Base class for workers that download data from the software update server with a watchdog timeout.

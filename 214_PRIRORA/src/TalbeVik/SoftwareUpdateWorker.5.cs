@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A base class template class for the specific download workers.

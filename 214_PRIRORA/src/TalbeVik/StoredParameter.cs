@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Boxes one startup parameter of type T0 behind a non-generic base so values of different

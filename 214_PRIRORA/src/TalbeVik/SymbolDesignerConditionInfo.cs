@@ -1,7 +1,7 @@
 using PRIRORA.TalbeVik;
 using System.Collections.Generic;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     // This is an example of a class when we need to cast interfaces.
 

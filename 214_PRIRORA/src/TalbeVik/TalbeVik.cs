@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal class ValueHolder<T> : IValueHolder
 	{
@@ -36,7 +36,7 @@ namespace TalbeVik
 		}
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal static class LinkedListExtensions
 	{
@@ -53,7 +53,7 @@ namespace TalbeVik
 		}
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal abstract class SoftwareUpdateWorker : IDisposable
 	{
@@ -246,7 +246,7 @@ namespace TalbeVik
 		#endregion
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal sealed class UpdateFileCheckWorker : SoftwareUpdateWorker
 	{
@@ -396,7 +396,7 @@ namespace TalbeVik
 		#endregion
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal sealed class UpdateFileDownloadWorker : SoftwareUpdateWorker
 	{
@@ -485,7 +485,7 @@ namespace TalbeVik
 		#endregion
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal class LinearAccelerator
 	{
@@ -704,7 +704,7 @@ namespace TalbeVik
 		#endregion
 	}
 }
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
 	internal interface IValueHolder
 	{

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
   //----------------------------------------------------------------------------
   class DeviceCollection<T> : SelectionSettings

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     class TeltanexEditor
     {

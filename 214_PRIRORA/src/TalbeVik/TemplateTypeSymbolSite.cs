@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Asks the update service for the latest release and reports the outcome once through the

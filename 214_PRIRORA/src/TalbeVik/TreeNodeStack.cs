@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TalbeVik.FileSystem;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Derives from FileOpException, so handlers catching that type also catch this.

@@ -3,7 +3,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Globalization;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A derived object type that has all members of a contained object but doesn't contribute any.

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
 	///<summary>Holds a value of type T and gives it back only as that exact type.</summary>
 	internal class TypedValue<T> : ITypedValue {
 		private readonly T value;

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
    /// <summary>
    /// Holds a value of a fixed type behind the untyped ITypedValue

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// Holds a value wrapped under its compile-time type T, so it can be read back only as that

@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
   /// <summary>
   /// Sends one update-check request when constructed and reports exactly one outcome through the

@@ -4,7 +4,7 @@ using System.Net;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     ///<summary>
     /// Downloads from a web service a list of the latest updates for the certain product and operating system.

@@ -4,7 +4,7 @@ using System.Net;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A download worker to check the server for the latest software version.

@@ -4,7 +4,7 @@ using System.Net;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// An updater to download an update.

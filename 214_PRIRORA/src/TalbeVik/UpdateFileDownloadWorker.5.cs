@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     /// <summary>
     /// A download worker to load data from a file on the server.

@@ -4,7 +4,7 @@ using System.Net;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.SoftwareUpdate;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
   /// <summary>
   /// Downloads one update file, relative to the fixed update host, and reports its progress and

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Globalization;
 
-namespace TalbeVik
+namespace PRIRORA.TalbeVik
 {
     class ValueHolder<T> : IValueHolder
     {

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik {
+namespace PRIRORA.TalbeVik {
     /// <summary>
     /// Defines a class that maintains cached instances of the swappable drive
     /// model

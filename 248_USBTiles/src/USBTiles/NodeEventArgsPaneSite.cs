@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 using GenericFunction;
 using PRIRORA.StatusBarLib;

@@ -1,6 +1,6 @@
 namespace PRIRORA.IODevice
 {
-    using TalbeVik.IO;
+    using PRIRORA.TalbeVik.IO;
 
     /// <summary>
     /// Class that can provide names to the individual RENSAVIA channels of an interface.

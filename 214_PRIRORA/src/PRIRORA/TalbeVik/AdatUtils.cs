@@ -5,11 +5,11 @@ namespace PRIRORA.TalbeVik
     public static class AdatUtils
     {
         /// <summary>
-        /// Unknown rate gives 0 channels rather than converting it to a number.
+        /// No sample rate gives 0 channels rather than converting it to a number.
         /// </summary>
         public static int NumAdatChannels(this SampleRate sampleRate)
         {
-            return sampleRate == SampleRate.Unknown ? 0 : NumAdatChannels(sampleRate.Rate());
+            return sampleRate == SampleRate.NoSampleRate ? 0 : NumAdatChannels(sampleRate.Rate());
         }
         
         /// <summary>

@@ -17,27 +17,27 @@ namespace PRIRORA.TalbeVik
 
         public ApplicationRuntimeConfig()
         {
-            // Order matters: the package check comes first, then product family, then form name; a
-            // process without it is treated as RENSAVIA67.
-            if (ProcessUtil.InsertPackage)
+            // Order matters: the console check comes first, then product family, then form name; a
+            // process off a console is treated as PC.
+            if (ProcessUtil.IsOnAConsole)
             {
                 if (Options.Options.IsBroadcastFamily)
                 {
                     // The check is case-sensitive, so only an exact "MeterBridge" in the form name
                     // selects the meter bridge platform.
-                    if (ProcessUtil.NavigateForm.Contains("MeterBridge"))
-                        ProductHardwarePlatform = ProductHardwarePlatform.MatrixMeterBridge;
+                    if (ProcessUtil.ExecutableName.Contains("MeterBridge"))
+                        ProductHardwarePlatform = ProductHardwarePlatform.BroadcastMeterbridge;
                     else
-                        ProductHardwarePlatform = ProductHardwarePlatform.MatrixSDR;
+                        ProductHardwarePlatform = ProductHardwarePlatform.BroadcastConsole;
                 }
                 else
                 {
-                    ProductHardwarePlatform = ProductHardwarePlatform.Tempest;
+                    ProductHardwarePlatform = ProductHardwarePlatform.LiveConsole;
                 }
             }
             else
             {
-                ProductHardwarePlatform = ProductHardwarePlatform.RENSAVIA67;
+                ProductHardwarePlatform = ProductHardwarePlatform.PC;
             }
             trace.TraceEvent(TraceEventType.Information, 0, "Initialised ProductHardwarePlatform to {0}", ProductHardwarePlatform);
         }

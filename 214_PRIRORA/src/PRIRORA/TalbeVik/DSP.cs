@@ -220,10 +220,9 @@ namespace PRIRORA.TalbeVik
                     return FlangerClassic;
                 case EffectsRackType.FlangerEnvelope:
                     return FlangerEnvelope;
-                // The enum spells FlangerBandSplit while the property spells FlangerBandsplit; the
-                // XML attribute keeps the property spelling, so renaming the property changes the
-                // stored name.
-                case EffectsRackType.FlangerBandSplit:
+                // The XML attribute keeps the property spelling, so renaming the property changes
+                // the stored name.
+                case EffectsRackType.FlangerBandsplit:
                     return FlangerBandsplit;
                 case EffectsRackType.FlangerPanning:
                     return FlangerPanning;
@@ -271,9 +270,8 @@ namespace PRIRORA.TalbeVik
                     return MultiBandComp;
                 case EffectsRackType.RackGate:
                     return RackGate;
-                // Enum ReverbDeGen maps to the property ReverbDegen, whose name is the XML
-                // attribute name.
-                case EffectsRackType.ReverbDeGen:
+                // The property name ReverbDegen is the XML attribute name.
+                case EffectsRackType.ReverbDegen:
                     return ReverbDegen;
 				case EffectsRackType.LissajousPhaseScope:
 					return LissajousPhaseScope;
@@ -285,11 +283,11 @@ namespace PRIRORA.TalbeVik
 					return BassAmp;
 				case EffectsRackType.TapeEcho:
 					return TapeEcho;
-                case EffectsRackType.MEq8:
+                case EffectsRackType.MEQ8:
                     return MEq8;
-                case EffectsRackType.MEq16:
+                case EffectsRackType.MEQ16:
                     return MEq16;
-                case EffectsRackType.MEq24:
+                case EffectsRackType.MEQ24:
                     return MEq24;
                 case EffectsRackType.PingPongDelay:
                     return PingPongDelay;
@@ -360,7 +358,7 @@ namespace PRIRORA.TalbeVik
                     return NumFlangerClassics;
                 case EffectsRackType.FlangerEnvelope:
                     return NumFlangerEnvelopes;
-                case EffectsRackType.FlangerBandSplit:
+                case EffectsRackType.FlangerBandsplit:
                     return NumFlangerBandsplits;
                 case EffectsRackType.FlangerPanning:
                     return NumFlangerPannings;
@@ -408,7 +406,7 @@ namespace PRIRORA.TalbeVik
                     return NumMultiBandComps;
                 case EffectsRackType.RackGate:
                     return NumRackGates;
-                case EffectsRackType.ReverbDeGen:
+                case EffectsRackType.ReverbDegen:
                     return NumReverbDegens;
 				case EffectsRackType.LissajousPhaseScope:
 					return NumLissajousPhaseScopes;
@@ -420,11 +418,11 @@ namespace PRIRORA.TalbeVik
 					return NumBassAmps;
 				case EffectsRackType.TapeEcho:
 					return NumTapeEchos;
-                case EffectsRackType.MEq8:
+                case EffectsRackType.MEQ8:
                     return NumMEq8s;
-                case EffectsRackType.MEq16:
+                case EffectsRackType.MEQ16:
                     return NumMEq16s;
-                case EffectsRackType.MEq24:
+                case EffectsRackType.MEQ24:
                     return NumMEq24s;
                 case EffectsRackType.PingPongDelay:
                     return NumPingPongDelays;

@@ -93,22 +93,22 @@ namespace PRIRORA.TalbeVik
                     // Maps each old Name code to its Model; any other name, including null,
                     // becomes Unknown.
                     case "L500":
-                        Model = Model.LiquidSky16;
+                        Model = Model.L500;
                         break;
                     case "L100":
-                        Model = Model.LiquidSky168;
+                        Model = Model.L100;
                         break;
                     case "L200":
-                        Model = Model.LiquidSky32;
+                        Model = Model.L200;
                         break;
                     case "L300":
-                        Model = Model.LiquidSky8;
+                        Model = Model.L300;
                         break;
                     case "L350":
-                        Model = Model.QBusDecarba;
+                        Model = Model.L350;
                         break;
                     case "L550":
-                        Model = Model.QBusGen2;
+                        Model = Model.L550;
                         break;
                     default:
                         Model = Model.Unknown;

@@ -48,7 +48,7 @@ namespace PRIRORA.TalbeVik
             var newItem = new HardwareConfiguration();
 
             newItem.Name = "L500";
-            newItem.Model = Model.LiquidSky16;
+            newItem.Model = Model.L500;
             newItem.Version = 2;
             // A 2 by 3 grid: row 1 holds Fader Tiles 2 and 1 then the Master Tile, row 0 holds
             // Fader Tile 3, the screen and the Control Tile.

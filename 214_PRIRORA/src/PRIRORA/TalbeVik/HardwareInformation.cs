@@ -146,7 +146,7 @@ namespace PRIRORA.TalbeVik
 
 			// The item is added to HardwareInformationItems before this check, so the CSV always
 			// has a serial number row, set to "N/A" when the file is not read.
-			if (!ProcessUtil.Check && !ProcessUtil.TestServer)
+			if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
 			{
 				// We don't have access to the SerialNumber file, assume it doesn't exist
 				ConsoleSerialNumber.Value = m_NoResultsFound;
@@ -205,9 +205,8 @@ namespace PRIRORA.TalbeVik
 			SsdModel = new HardwareInformationItem("SSD Model");
 			HardwareInformationItems.Add(SsdModel);
 
-			// This gate uses InsertPackage, while the other gated sections use Check. Both gates
-			// also let a TestServer run through.
-			if (!ProcessUtil.InsertPackage && !ProcessUtil.TestServer)
+			// Like the other gated sections, this runs on a console or when pretending to be on one.
+			if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
 			{
 				// We can't access this WMI query, assume it doesnt exist
 				SsdSerialNumber.Value = m_NoResultsFound;
@@ -217,11 +216,11 @@ namespace PRIRORA.TalbeVik
 
 			using (var query = new WmiQuery("SELECT * FROM Win32_DiskDrive WHERE InterfaceType=\"IDE\"", s_trace))
 			{
-				query.ExecuteQuery();
+				query.Run();
 
 				// ReturnCode is read as the number of rows returned, so 0 means no rows.
 				// ResultSet[0] below is only reached when at least one row exists.
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 					s_trace.TraceEvent(TraceEventType.Error, 0, "No hard-drives attached via IDE/SATA detected");
@@ -232,14 +231,14 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				if (query.ReturnCode > 1)
+				if (query.NumResults > 1)
 				{
 					s_trace.TraceEvent(TraceEventType.Warning, 0, "More than one hard-drive attached via IDE/SATA");
 				}
 
 				// When several drives match, only the first result is reported. The warning above
 				// is the only sign that others exist.
-				var device = query.ResultSet[0];
+				var device = query.ResultsList[0];
 
 				SsdSerialNumber.Value = GetPropertyValueOrNo(device, "SerialNumber");
 				SsdModel.Value = GetPropertyValueOrNo(device, "Model");
@@ -261,9 +260,9 @@ namespace PRIRORA.TalbeVik
 				var query = new WmiQuery("SELECT * FROM Win32_Processor WHERE DeviceID=\"CPU0\"", s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 
@@ -277,13 +276,13 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				if (query.ReturnCode > 1)
+				if (query.NumResults > 1)
 				{
 					s_trace.TraceEvent(TraceEventType.Warning, 0,
-						"InitProcessorData: Unexpected WMI query result: {0} results found", query.ReturnCode);
+						"InitProcessorData: Unexpected WMI query result: {0} results found", query.NumResults);
 				}
 
-				var device = query.ResultSet[0];
+				var device = query.ResultsList[0];
 
 				ProcessorName.Value = GetPropertyValueOrNo(device, "Name");
 				ProcessorDescription.Value = GetPropertyValueOrNo(device, "Description");
@@ -300,9 +299,9 @@ namespace PRIRORA.TalbeVik
 				var query = new WmiQuery("SELECT * FROM Win32_PhysicalMemory", s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 
@@ -314,9 +313,9 @@ namespace PRIRORA.TalbeVik
 
 				// For two modules this gives the labels "Memory 1 …" and "Memory 2 …". The order
 				// follows the order in which WMI returns the results.
-				for (var i = 0; i < query.ReturnCode; i++)
+				for (var i = 0; i < query.NumResults; i++)
 				{
-					var device = query.ResultSet[i];
+					var device = query.ResultsList[i];
 
 					var memoryNumber = i + 1;
 
@@ -348,7 +347,7 @@ namespace PRIRORA.TalbeVik
 		{
 			// When this gate fails, no adapter rows are added at all, unlike the fixed items which
 			// get "N/A".
-			if (!ProcessUtil.Check && !ProcessUtil.TestServer) return;
+			if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole) return;
 
 			// The query skips virtual adapters and adapters with no MAC, so the adapter count can
 			// be lower than what the OS lists.
@@ -358,9 +357,9 @@ namespace PRIRORA.TalbeVik
 					s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					s_trace.TraceEvent(TraceEventType.Error, 0,
 						"InitNetworkAdapterData: Unexpected WMI query result: no results found");
@@ -368,9 +367,9 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				for (var i = 0; i < query.ReturnCode; i++)
+				for (var i = 0; i < query.NumResults; i++)
 				{
-					var device = query.ResultSet[i];
+					var device = query.ResultsList[i];
 
 					var adapterNumber = i + 1;
 
@@ -404,9 +403,9 @@ namespace PRIRORA.TalbeVik
 				var query = new WmiQuery("SELECT Name, DriverDate, DriverVersion FROM Win32_VideoController", s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 
@@ -416,9 +415,9 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				for (var i = 0; i < query.ReturnCode; i++)
+				for (var i = 0; i < query.NumResults; i++)
 				{
-					var device = query.ResultSet[i];
+					var device = query.ResultsList[i];
 
 					var adapterNumber = i + 1;
 
@@ -454,7 +453,7 @@ namespace PRIRORA.TalbeVik
 			MotherboardProduct = new HardwareInformationItem("Motherboard Product");
 			HardwareInformationItems.Add(MotherboardProduct);
 
-			if (!ProcessUtil.Check && !ProcessUtil.TestServer)
+			if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
 			{
 				// We can't access this WMI query, assume it doesnt exist
 				MotherboardManufacturer.Value = m_NoResultsFound;
@@ -466,12 +465,12 @@ namespace PRIRORA.TalbeVik
 				var query = new WmiQuery("SELECT Manufacturer, Product FROM Win32_BaseBoard", s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
 				// On an empty result the items were already added but their Value is never set, so
 				// the CSV shows whatever GetCsv writes for an unset value, not "N/A". The same
 				// applies to the BIOS section.
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 
@@ -481,13 +480,13 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				if (query.ReturnCode > 1)
+				if (query.NumResults > 1)
 				{
 					s_trace.TraceEvent(TraceEventType.Warning, 0,
 						"More than one motherboard WMI query result found");
 				}
 
-				var device = query.ResultSet[0];
+				var device = query.ResultsList[0];
 
 				MotherboardManufacturer.Value = GetPropertyValueOrNo(device, "Manufacturer");
 				MotherboardProduct.Value = GetPropertyValueOrNo(device, "Product");
@@ -503,7 +502,7 @@ namespace PRIRORA.TalbeVik
 			BiosReleaseDate = new HardwareInformationItem("BIOS Release Date");
 			HardwareInformationItems.Add(BiosReleaseDate);
 
-			if (!ProcessUtil.Check && !ProcessUtil.TestServer)
+			if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
 			{
 				// We can't access this WMI query, assume it doesnt exist
 				BiosManufacturer.Value = m_NoResultsFound;
@@ -516,9 +515,9 @@ namespace PRIRORA.TalbeVik
 				var query = new WmiQuery("SELECT Manufacturer, BIOSVersion, ReleaseDate FROM Win32_BIOS", s_trace)
 			)
 			{
-				query.ExecuteQuery();
+				query.Run();
 
-				if (query.ReturnCode == 0)
+				if (query.NumResults == 0)
 				{
 					// WMI query found nothing! I highly doubt this should ever happen...
 					s_trace.TraceEvent(TraceEventType.Error, 0,
@@ -527,13 +526,13 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				if (query.ReturnCode > 1)
+				if (query.NumResults > 1)
 				{
 					s_trace.TraceEvent(TraceEventType.Warning, 0,
 						"More than one BIOS WMI query result found");
 				}
 
-				var device = query.ResultSet[0];
+				var device = query.ResultsList[0];
 
 				BiosManufacturer.Value = GetPropertyValueOrNo(device, "Manufacturer");
 				BiosVersion.Value = GetPropertyValueOrNo(device, "BIOSVersion");
@@ -594,7 +593,7 @@ namespace PRIRORA.TalbeVik
 		{
 			var macAddress = "Unknown";
 
-			var networkAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.Xbox);
+			var networkAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.Lan);
 			if (networkAdapter != null && networkAdapter.AvailableForUse)
 			{
 				macAddress = networkAdapter.MacAddress;
@@ -621,7 +620,7 @@ namespace PRIRORA.TalbeVik
 					return;
 				}
 
-				var drivePath = Path.Combine(removableDrive.Name, SandBoxCore.FileNameLibrary.DeviceDataFolder,
+				var drivePath = Path.Combine(removableDrive.Name, SystemFilePaths.ProductExportRootDirName,
 					m_UniqueConsoleIdData);
 				if (!Directory.Exists(drivePath))
 					Directory.CreateDirectory(drivePath);

@@ -1,4 +1,4 @@
-using TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TalbeVik
 {

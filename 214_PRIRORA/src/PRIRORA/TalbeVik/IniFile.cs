@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using JetBrains.Annotations;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace PRIRORA.TalbeVik
 {
@@ -11,8 +11,8 @@ namespace PRIRORA.TalbeVik
     /// </summary>
     public class InitParameters
     {
-        private readonly Dictionary<string, DiskSiteDriveConverter> parameters =
-            new Dictionary<string, DiskSiteDriveConverter>();
+        private readonly Dictionary<string, FileSystem.IValueHolder> parameters =
+            new Dictionary<string, FileSystem.IValueHolder>();
 
         public InitParameters()
         {
@@ -21,25 +21,25 @@ namespace PRIRORA.TalbeVik
         public void AddParameter<T>(string name, T parameter)
         {
             // Adding under an existing name replaces the value and its type.
-            this.parameters[name] = new StoredParameter<T>(parameter);
+            this.parameters[name] = new FileSystem.ValueHolder<T>(parameter);
         }
 
         public bool TryGetParameter<T>(string name, out T value)
         {
-            DiskSiteDriveConverter storedParameter;
+            FileSystem.IValueHolder storedParameter;
 
             if (this.parameters.TryGetValue(name, out storedParameter))
             {
                 try
                 {
-                    value = storedParameter.AddCommand<T>();
+                    value = storedParameter.GetValue<T>();
                     return true;
                 }
                 catch (InvalidCastException)
                 {
                     // A name that exists with another type throws rather than returning false, so
                     // a type mismatch isn't mistaken for a missing parameter.
-                    throw new InvalidCastException(string.Format(CultureInfo.InvariantCulture, "Cannot get parameter {0} of type {1} as type {2}", name, storedParameter.CheckComponent(), typeof(T)));
+                    throw new InvalidCastException(string.Format(CultureInfo.InvariantCulture, "Cannot get parameter {0} of type {1} as type {2}", name, storedParameter.GetValueType(), typeof(T)));
                 }
             }
 
@@ -51,7 +51,7 @@ namespace PRIRORA.TalbeVik
         {
             foreach (var entry in parameters)
             {
-                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}: ({1}) {2}", entry.Key, entry.Value.CheckComponent(), entry.Value.CleanAspect()).AppendLine();
+                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}: ({1}) {2}", entry.Key, entry.Value.GetValueType(), entry.Value.GetValueText()).AppendLine();
             }
         }
     }

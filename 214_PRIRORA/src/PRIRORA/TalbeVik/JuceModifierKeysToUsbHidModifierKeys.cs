@@ -17,22 +17,22 @@ namespace PRIRORA.TalbeVik
 
       if ((juceModifiers & 1) != 0) // Shift
       {
-        hidKeyboardModifiers |= HidKeyboardModifierKeys.LeftShift;
+        hidKeyboardModifiers |= HidKeyboardModifierKeys.LShift;
       }
 
       if ((juceModifiers & 2) != 0) // Ctrl
       {
-        hidKeyboardModifiers |= HidKeyboardModifierKeys.LeftControl;
+        hidKeyboardModifiers |= HidKeyboardModifierKeys.LCtrl;
       }
 
       if ((juceModifiers & 4) != 0) // Alt
       {
-        hidKeyboardModifiers |= HidKeyboardModifierKeys.LeftAlt;
+        hidKeyboardModifiers |= HidKeyboardModifierKeys.LAlt;
       }
 
       if ((juceModifiers & 8) != 0) // Windows
       {
-        hidKeyboardModifiers |= HidKeyboardModifierKeys.LeftMeta;
+        hidKeyboardModifiers |= HidKeyboardModifierKeys.LSuper;
       }
 
       return hidKeyboardModifiers;
@@ -46,26 +46,26 @@ namespace PRIRORA.TalbeVik
     {
       int juceModifiers = 0;
 
-      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LeftShift) != 0)
-          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RightShift) != 0)) // Shift
+      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LShift) != 0)
+          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RShift) != 0)) // Shift
       {
         juceModifiers |= 1;
       }
 
-      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LeftControl) != 0)
-          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RightControl) != 0)) // Ctrl
+      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LCtrl) != 0)
+          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RCtrl) != 0)) // Ctrl
       {
         juceModifiers |= 2;
       }
 
-      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LeftAlt) != 0)
-          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RightAlt) != 0)) // Alt
+      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LAlt) != 0)
+          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RAlt) != 0)) // Alt
       {
         juceModifiers |= 4;
       }
 
-      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LeftMeta) != 0)
-          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RightMeta) != 0)) // Windows
+      if ((((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.LSuper) != 0)
+          || (((int) hidKeyboardModifiers & (int) HidKeyboardModifierKeys.RSuper) != 0)) // Windows
       {
         juceModifiers |= 8;
       }

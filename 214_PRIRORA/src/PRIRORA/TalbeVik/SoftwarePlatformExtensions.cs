@@ -1,3 +1,5 @@
+using PRIRORA.UtilsLib;
+
 namespace PRIRORA.TalbeVik
 {
 	public static class SoftwarePlatformExtensions

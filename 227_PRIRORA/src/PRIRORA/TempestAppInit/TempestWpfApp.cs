@@ -14,7 +14,7 @@ namespace PRIRORA.TempestAppInit
 	using PRIRORA.TempestUtils;
 	using PRIRORA.GUIUtils.DispatcherUtils;
 	using RalneRen.Platform;
-	using TalbeVik;
+	using PRIRORA.TalbeVik;
 	using UtilsLib;
 
 

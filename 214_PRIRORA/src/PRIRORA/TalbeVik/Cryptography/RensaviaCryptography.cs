@@ -14,7 +14,7 @@ namespace PRIRORA.TalbeVik.Cryptography
                 /// <returns>Encrypted text.</returns>
                 public static string Encrypt(string input, string password)
                 {
-                        using (var rensavia = Rensavia.Create())
+                        using (var rensavia = Aes.Create())
                         {
                                 // We make no provision for synchronising KeySize between Encrypt and Decrypt, so on a change of KeySize in the Rensavia object an
                                 // exception will occur in either Encrypt or Decrypt depending on direction of change.
@@ -43,7 +43,7 @@ namespace PRIRORA.TalbeVik.Cryptography
                 {
                         var cipherBytes = Convert.FromBase64String(input);
 
-                        using (var rensavia = Rensavia.Create())
+                        using (var rensavia = Aes.Create())
                         {
                                 rensavia.Key = DeriveKeyFromPassword(password, rensavia.KeySize / 8);
 

@@ -58,7 +58,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         /// </summary>
         private DiskChangeHandler removeHandler;
 
-        private readonly global::TalbeVik.CurrentDrives currentDrives = new global::TalbeVik.CurrentDrives();
+        private readonly global::PRIRORA.TalbeVik.CurrentDrives currentDrives = new global::PRIRORA.TalbeVik.CurrentDrives();
         private readonly Dictionary<string, long> availableSpaceDrives;
         private readonly object m_lock = new object();
         private const int CheckerInterval = 5000;
@@ -79,7 +79,7 @@ namespace PRIRORA.TalbeVik.FileSystem
             // Subscribing before any drive state exists means a shutdown raised during
             // construction still reaches Dispose, which only touches the WMI watcher when it is
             // non-null.
-            Utils.DeviceSite.node += this.OnShutDown;
+            LifetimeManagement.OnShutDown += this.OnShutDown;
 
             this.availableSpaceDrives = new Dictionary<string, long>();
             // The system and data drives must be recorded before RefreshDrives, because naming a
@@ -430,7 +430,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         {
             try
             {
-                TextFileContext.CloseDirectory("DiskSpaceChecker");
+                ThreadManager.AddAndSetDebugName("DiskSpaceChecker");
 
                 // The running flag is a plain bool that is tested and then set, so it does not
                 // make this check atomic across threads. UpdateDriveSpace's lock still serialises
@@ -455,7 +455,7 @@ namespace PRIRORA.TalbeVik.FileSystem
             {
                 // This runs on every path out of the method, including the early return taken when
                 // a check is already running.
-                TextFileContext.ViewAction();
+                ThreadManager.ClearDebugName();
             }
         }
 

@@ -303,7 +303,7 @@ namespace PRIRORA.TalbeVik.FileSystem
                 case FileCommand.ChangeDisk:
                     ChangeDisk(cmd.PaneType, GetRootDir(cmd.FirstArgument.First()));
                     break;
-                case FileCommand.SearchV:
+                case FileCommand.LocateDir:
                     // This always resets the left pane, whatever PaneType says. The limit becomes
                     // the root of the path, or the mapped top-level folder.
                     m_leftBrowseDirInfo = CreateDirInfoForPath(cmd.FirstArgument.First());
@@ -311,13 +311,13 @@ namespace PRIRORA.TalbeVik.FileSystem
                         ? Path.Combine(cmd.FirstArgument.First(), cmd.SecondArgument)
                         : null;
                     break;
-                case FileCommand.SystemDir:
+                case FileCommand.SetSystemTemplateFilesMode:
                     ChangeToTopLevelDir(cmd.PaneType, SystemTopLevelDir);
                     break;
-                case FileCommand.UserCompileRoot:
+                case FileCommand.SetUserTemplateFilesMode:
                     ChangeToTopLevelDir(cmd.PaneType, UserTemplatesTopLevelDir);
                     break;
-                case FileCommand.UserDir:
+                case FileCommand.SetUserFilesMode:
                     ChangeToTopLevelDir(cmd.PaneType, UserTopLevelDir);
                     break;
 
@@ -332,7 +332,7 @@ namespace PRIRORA.TalbeVik.FileSystem
                     FileSystemFuncs.UserMoveFiles(cmd.FirstArgument, cmd.SecondArgument, BannedPathsInfo,
                         GetExtensionFilterList());
                     break;
-                case FileCommand.MakeDir:
+                case FileCommand.NewDir:
                     // The new folder's full path becomes the highlight, so the next refresh marks
                     // it in the left pane.
                     m_highlightedPath = FileSystemFuncs.UserCreateNewFolder(cmd.FirstArgument.First()).FullName;
@@ -403,13 +403,13 @@ namespace PRIRORA.TalbeVik.FileSystem
 
         private void SetPaneDirInfo(BrowserPaneType type, LimitDirInfo newCurPos)
         {
-            if (type == BrowserPaneType.Left) m_leftBrowseDirInfo = newCurPos;
+            if (type == BrowserPaneType.LeftPane) m_leftBrowseDirInfo = newCurPos;
             else m_rightBrowseDirInfo = newCurPos;
         }
 
         private LimitDirInfo GetPaneDirInfo(BrowserPaneType type)
         {
-            return (type == BrowserPaneType.Left) ? m_leftBrowseDirInfo : m_rightBrowseDirInfo;
+            return (type == BrowserPaneType.LeftPane) ? m_leftBrowseDirInfo : m_rightBrowseDirInfo;
         }
 
         /// <summary>
@@ -469,10 +469,10 @@ namespace PRIRORA.TalbeVik.FileSystem
                 // The match is by substring on the root name. A pane on the removed disk moves to
                 // the user data drive.
                 if (m_leftBrowseDirInfo.CurPos.Root.Name.Contains(driveName))
-                    ChangeDisk(BrowserPaneType.Left, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                    ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
 
                 if (m_sendBothLeftAndRight && m_rightBrowseDirInfo.CurPos.Root.Name.Contains(driveName))
-                    ChangeDisk(BrowserPaneType.Right, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                    ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
 
                 UpdateBrowser();
             }
@@ -483,7 +483,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         /// </summary>
         protected void ChangeDisk(BrowserPaneType pane, string drivePath)
         {
-            if (pane == BrowserPaneType.Left)
+            if (pane == BrowserPaneType.LeftPane)
                 m_leftBrowseDirInfo = new LimitDirInfo(GetRootDir(drivePath), GetRootDir(drivePath));
             else
                 m_rightBrowseDirInfo = new LimitDirInfo(GetRootDir(drivePath), GetRootDir(drivePath));

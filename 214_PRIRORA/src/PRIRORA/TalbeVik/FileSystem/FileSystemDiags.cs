@@ -24,20 +24,20 @@ namespace PRIRORA.TalbeVik.FileSystem
 
         protected void AddCommands(string levelName, string levelDescription)
         {
-            var levelPath = Singleton<PageLoader>.Instance.HidePage(levelName, levelDescription);
+            var levelPath = Singleton<Interp>.Instance.FindOrAddLevel(levelName, levelDescription);
 
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("CD", "<path> Change current save/load directory.", ChangeDirCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("LS", "List projects in current save/load directory.", ListDirCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("DEL", "<path> Delete a project file or empty dir.", DeleteCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("MKDIR", "Make new directory.", MkDirCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("RENAME", "<orig path> <new name> Rename a file or directory.", RenameCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("COPY", "<src path> <dest path> Copy a file to new directory.", CopyCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("SHOWDISKS", "Show available disks for diagnostic commands.", ShowDisksCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("SETDISK", "<drive letter> Set disk for diagnostic commands.", SetDiskCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("SETNOTES", "<file path> <string> Sets the notes for file archive.", SetNotesCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("GETNOTES", "<src path> Displays the notes for file archive.", GetNotesCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("LZIP", "<zip path> Show all entries in Zip archive.", ListZipEntriesCmd));
-            levelPath.BatchBuildNetwork(new DeploymentSerializer("ZLESS", "<zip path> <filePath> type a zip file entry to terminal", TypeZipEntryCmd));
+            levelPath.AddCmd(new Cmd("CD", "<path> Change current save/load directory.", ChangeDirCmd));
+            levelPath.AddCmd(new Cmd("LS", "List projects in current save/load directory.", ListDirCmd));
+            levelPath.AddCmd(new Cmd("DEL", "<path> Delete a project file or empty dir.", DeleteCmd));
+            levelPath.AddCmd(new Cmd("MKDIR", "Make new directory.", MkDirCmd));
+            levelPath.AddCmd(new Cmd("RENAME", "<orig path> <new name> Rename a file or directory.", RenameCmd));
+            levelPath.AddCmd(new Cmd("COPY", "<src path> <dest path> Copy a file to new directory.", CopyCmd));
+            levelPath.AddCmd(new Cmd("SHOWDISKS", "Show available disks for diagnostic commands.", ShowDisksCmd));
+            levelPath.AddCmd(new Cmd("SETDISK", "<drive letter> Set disk for diagnostic commands.", SetDiskCmd));
+            levelPath.AddCmd(new Cmd("SETNOTES", "<file path> <string> Sets the notes for file archive.", SetNotesCmd));
+            levelPath.AddCmd(new Cmd("GETNOTES", "<src path> Displays the notes for file archive.", GetNotesCmd));
+            levelPath.AddCmd(new Cmd("LZIP", "<zip path> Show all entries in Zip archive.", ListZipEntriesCmd));
+            levelPath.AddCmd(new Cmd("ZLESS", "<zip path> <filePath> type a zip file entry to terminal", TypeZipEntryCmd));
         }
 
         protected virtual void ListDirCmd()
@@ -85,7 +85,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         protected virtual void RenameCmd()
         {
             string toRename = GetPathFromInterp();
-            string newName = Singleton<PageLoader>.Instance.DisposeActivity();
+            string newName = Singleton<Interp>.Instance.GetToken();
             FileSystemFuncs.UserRenamePath(toRename, newName, new List<Tuple<string, string>> ());
         }
 
@@ -106,7 +106,7 @@ namespace PRIRORA.TalbeVik.FileSystem
 
         protected void SetDiskCmd()
         {
-            var disk = Singleton<PageLoader>.Instance.DisposeActivity();
+            var disk = Singleton<Interp>.Instance.GetToken();
 
             // An empty input makes disk[0] throw, and the exception is not caught here.
             if (char.IsLetter(disk[0])){
@@ -132,7 +132,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         protected void SetNotesCmd()
         {
             string src = GetPathFromInterp();
-            var note = Singleton<PageLoader>.Instance.DisposeActivity();
+            var note = Singleton<Interp>.Instance.GetToken();
 
             FileSystemFuncs.SetComment(src, note);
             System.Console.WriteLine("set comment was: {0}", FileSystemFuncs.GetComment(src));
@@ -147,7 +147,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         private void TypeZipEntryCmd()
         {
             string zipPath = GetPathFromInterp();
-            string filePath = Singleton<PageLoader>.Instance.DisposeActivity();
+            string filePath = Singleton<Interp>.Instance.GetToken();
             var stream = new MemoryStream();
 
             FileSystemFuncs.ReadZipEntryToStream(zipPath, filePath, stream);
@@ -162,7 +162,7 @@ namespace PRIRORA.TalbeVik.FileSystem
         /// </summary>
         protected string GetPathFromInterp()
         {
-            var path = Singleton<PageLoader>.Instance.DisposeActivity();
+            var path = Singleton<Interp>.Instance.GetToken();
 
             if (path == "..") return path;
 

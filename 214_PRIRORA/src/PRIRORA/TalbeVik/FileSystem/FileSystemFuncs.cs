@@ -128,14 +128,14 @@ namespace PRIRORA.TalbeVik.FileSystem
             // Overlapping search patterns can add the same file more than once.
             files = files.Where(file => !file.Name.StartsWith(".")).ToList();
             return files.Select(file => GetDirItem(file))
-                        .OrderBy(item => item.ItemName, Utils.NaturalStringComparer.Instance);
+                        .OrderBy(item => item.ItemName, PRIRORA.UtilsLib.NaturalSortComparer.Ascending);
         }
 
         private static IEnumerable<DirItem> GetSubDirItems(DirectoryInfo dirPath)
         {
             return dirPath.GetDirectories().Where(subDir => !subDir.Name.StartsWith("."))
                           .Select(subDir => GetDirItem(subDir))
-                          .OrderBy(item => item.ItemName, Utils.NaturalStringComparer.Instance);
+                          .OrderBy(item => item.ItemName, PRIRORA.UtilsLib.NaturalSortComparer.Ascending);
         }
 
         private static void MakeDirItemUIInfo(DirItem item)

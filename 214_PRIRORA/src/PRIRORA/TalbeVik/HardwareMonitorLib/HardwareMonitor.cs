@@ -8,7 +8,6 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
     using OpenHardwareMonitor.Hardware;
     using Severity;
     using UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Owns the hardware library session, the sensor readers and the 10 s poll timer. It forwards
@@ -24,7 +23,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
         public EventHandler<MsgEventArgs> m_messageEventHandler;
 
         /// <summary>
-        /// Readers are only created when Check or TestServer is set. Otherwise the sensor list
+        /// Readers are only created on a console or when pretending to be on one. Otherwise the sensor list
         /// stays empty and ticks only refresh hardware.
         /// </summary>
         public HardwareMonitor()
@@ -36,7 +35,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
                           };
             this.sensors = new List<SensorReader>();
 
-            if (ProcessUtil.Check || ProcessUtil.TestServer)
+            if (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole)
             {
                 if (Options.Options.IsLiveFamily)
                 {
@@ -83,7 +82,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
         {
             try
             {
-                TextFileContext.CloseDirectory("TimerTick");
+                ThreadManager.AddAndSetDebugName("TimerTick");
 
                 this.myComputer.Accept(this.updateVisitor);
                 foreach (var sensorReader in this.sensors)
@@ -95,9 +94,9 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             catch (System.Exception ex)
             {
                 s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "TimerTick failed with {0}", ex);
-                // When ViewQueue is set the exception is rethrown. Otherwise it is only logged and
+                // When unhandled exceptions terminate the process the exception is rethrown. Otherwise it is only logged and
                 // the timer keeps firing.
-                if (ProcessUtil.ViewQueue)
+                if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     // in ProductionOrDevelopment, we still want the timer to keep going, but maybe in a broken state, so we don't re-throw
                     // in TestMode/ServerMode, we want to stop everything
@@ -107,7 +106,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             finally
             {
                 // Runs on every tick, even after a failure.
-                TextFileContext.ViewAction();
+                ThreadManager.ClearDebugName();
             }
         }
 
@@ -157,10 +156,10 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
         /// </summary>
         private void PromptIO()
         {
-            var net = new ConnectionStream("HwMon", "Hardware Monitor");
-            net.BatchBuildNetwork(new DeploymentSerializer("ShowSensors", "Prints all enabled sensors in hardware, including those we are not reading", new BitmapScope(this.ShowSensors)));
-            net.BatchBuildNetwork(new DeploymentSerializer("PrintValues", "Prints the current values of all sensors we are reading", new BitmapScope(this.printValues)));
-            Singleton<PageLoader>.Instance.SplitQueue(net);
+            var net = new CmdLevel("HwMon", "Hardware Monitor");
+            net.AddCmd(new Cmd("ShowSensors", "Prints all enabled sensors in hardware, including those we are not reading", new CmdDelegate(this.ShowSensors)));
+            net.AddCmd(new Cmd("PrintValues", "Prints the current values of all sensors we are reading", new CmdDelegate(this.printValues)));
+            Singleton<Interp>.Instance.AddCmd(net);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             }
             // Nothing is reported until the first average above DETAIL, so a quiet start gives no
             // notifications.
-            if (_lastNotifiedReading == null && avgReading.Severity() == SensorReading.ReadingSeverity.DETAIL)
+            if (_lastNotifiedReading == null && avgReading.Severity == NotificationSeverity.Normal)
             {
                 // Don't notify if things are detail severity all the way
                 return null;
@@ -44,7 +44,7 @@ namespace PRIRORA.TalbeVik.HardwareMonitorLib
             var now = Environment.TickCount;
             // && binds tighter than ||, so the interval test applies only when severity is
             // unchanged, and it checks the raw input reading rather than the average.
-            if (_lastNotifiedReading == null || avgReading.Severity() != _lastNotifiedReading.Severity() || (now - _lastNotificationTime) >= _intervalMs && sensorReading.Severity() > SensorReading.ReadingSeverity.DETAIL)
+            if (_lastNotifiedReading == null || avgReading.Severity != _lastNotifiedReading.Severity || (now - _lastNotificationTime) >= _intervalMs && sensorReading.Severity > NotificationSeverity.Normal)
             {
                 _lastNotificationTime = now;
                 return _lastNotifiedReading = avgReading;

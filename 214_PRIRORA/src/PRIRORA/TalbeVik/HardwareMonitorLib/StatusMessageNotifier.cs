@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using static PRIRORA.NetworkTypes.MsgAssignerArgs;
+using PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PRIRORA.TalbeVik.HardwareMonitorLib
 {

@@ -9,13 +9,13 @@ namespace PRIRORA.TalbeVik.IO
     {
         public const string DanteExpanderDeviceName = "TALBEREN LDE";
         /// <summary>
-        /// True only when neither Check nor TestServer is set on ProcessUtil.
+        /// True only when the process is neither on a console nor pretending to be on one.
         /// </summary>
         public static bool EnvironmentIsTalberen
         {
             get
             {
-                bool productionOrDevelopment = !ProcessUtil.Check && !ProcessUtil.TestServer;
+                bool productionOrDevelopment = !ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole;
                 return productionOrDevelopment;
             }
         }

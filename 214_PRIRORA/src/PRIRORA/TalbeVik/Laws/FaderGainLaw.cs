@@ -92,7 +92,7 @@ namespace PRIRORA.TalbeVik.Laws
             var travelLimitsPrepareEventArgs = prepareEventArgs as RealPrepareEventArgs;
             return
                 travelLimitsPrepareEventArgs != null &&
-                travelLimitsPrepareEventArgs.DisplayAs == DisplayAs.Fader &&
+                travelLimitsPrepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain &&
                 travelLimitsPrepareEventArgs.TravelMin == OffGain &&
                 travelLimitsPrepareEventArgs.TravelMax == MaxGain;
         }

@@ -14,7 +14,7 @@ namespace PRIRORA.TalbeVik.Laws
             : base(configData, prepareEventArgs, maxControlPosition, minControlPosition) { }
 
         protected override bool UseThisLaw(PrepareEventArgs prepareEventArgs)
-            => prepareEventArgs.DisplayAs == DisplayAs.Gain && base.UseThisLaw(prepareEventArgs);
+            => prepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain && base.UseThisLaw(prepareEventArgs);
 
         /// <summary>
         /// Defaults the first section to constant, so the point between the first and second

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace PRIRORA.TalbeVik.Laws
 {

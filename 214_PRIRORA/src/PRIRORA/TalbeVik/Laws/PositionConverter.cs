@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using TalbeVik;
+using PRIRORA.TalbeVik;
 
 namespace PRIRORA.TalbeVik.Laws
 {
@@ -56,7 +56,7 @@ namespace PRIRORA.TalbeVik.Laws
                     // The acceleration converter is only built for linear scaling; other scale
                     // types log an error and run without acceleration.
                     _postAccelerationConverter =
-                        new StoreQueueDriveConverter(_minControl
+                        new LinearAccelerator(_minControl
                                                      , _maxControl
                                                      , _minScaled
                                                      , _maxScaled
@@ -76,13 +76,13 @@ namespace PRIRORA.TalbeVik.Laws
 
             //---------------------- check for and rectify degenerate cases ---------
 
-            if (_mappingScale == ScaleType.Log || _mappingScale == ScaleType.LogSym)
+            if (_mappingScale == ScaleType.Logarithmic || _mappingScale == ScaleType.SkewedLogarithmic)
             {
                 // symmetric log scale is shifted by the skew
-                double textStart = _mappingScale == ScaleType.LogSym ? _skew : _minScaled;
-                // For LogSym the whole range is shifted by (skew - minScaled); for example min
+                double textStart = _mappingScale == ScaleType.SkewedLogarithmic ? _skew : _minScaled;
+                // For SkewedLogarithmic the whole range is shifted by (skew - minScaled); for example min
                 // -10, max 10, skew 1 gives 1..21, which stays above zero.
-                double textEnd = _mappingScale == ScaleType.LogSym ? _maxScaled + (_skew - _minScaled) : _maxScaled;
+                double textEnd = _mappingScale == ScaleType.SkewedLogarithmic ? _maxScaled + (_skew - _minScaled) : _maxScaled;
 
                 // Log needs arguments that don't cross 0
                 if (textStart <= 0 && textEnd >= 0)
@@ -125,13 +125,13 @@ namespace PRIRORA.TalbeVik.Laws
                 return _maxTravel;
             // at this point we know the position falls in the linear interpolation range;
             // we check if we have an acceleration converter and use it to return a scaled control position over that entire range
-            if (_mappingScale == ScaleType.Log)
+            if (_mappingScale == ScaleType.Logarithmic)
             {
                 // Log interpolation needs _minScaled and _maxScaled on the same side of zero,
                 // which the constructor enforces by falling back to linear.
                 return ValueInterpolation.LinToLogScale(usedPosition, _minControlFull, _maxControlFull, _minScaled, _maxScaled);
             }
-            if (_mappingScale == ScaleType.LogSym)
+            if (_mappingScale == ScaleType.SkewedLogarithmic)
             {
                 // Shifts the range away from zero for the log curve and subtracts the shift
                 // afterwards; FunctionToControl applies the same shift.
@@ -139,20 +139,20 @@ namespace PRIRORA.TalbeVik.Laws
                 return ValueInterpolation.LinToLogScale(usedPosition, _minControlFull, _maxControlFull
                                                         , _minScaled + skew, _maxScaled + skew) - skew;
             }
-            if (_mappingScale == ScaleType.Exponent)
+            if (_mappingScale == ScaleType.Skew)
             {
                 // Uses the reciprocal of the skew, so that FunctionToControl, which uses the skew
                 // itself, gives the inverse mapping.
                 return ValueInterpolation.ExponentScale(usedPosition, _minControlFull, _maxControlFull
                                                         , _minScaled, _maxScaled, 1 / _skew);
             }
-            if (_mappingScale == ScaleType.SymmetricExponent)
+            if (_mappingScale == ScaleType.SymmetricSkew)
             {
                 return ValueInterpolation.SymmetricExponentScale(usedPosition, _minControlFull, _maxControlFull
                                                                  , _minScaled, _maxScaled, 1 / _skew);
             }
             return (_postAccelerationConverter != null
-                        ? _postAccelerationConverter.BatchBuildEmulator(usedPosition)
+                        ? _postAccelerationConverter.GetOutputValue(usedPosition)
                         : ValueInterpolation.LinearScale(usedPosition, _minControlFull, _maxControlFull
                                                          , _minScaled, _maxScaled));
         }
@@ -169,27 +169,27 @@ namespace PRIRORA.TalbeVik.Laws
                 controlPosition = _maxControl;
             else if (_minScaled == _maxScaled)
                 controlPosition = _minControl;
-            else if (_mappingScale == ScaleType.Log)
+            else if (_mappingScale == ScaleType.Logarithmic)
             {
                 controlPosition = ValueInterpolation.LogToLinScale(functionValue, _minScaled, _maxScaled, _minControlFull, _maxControlFull);
             }
-            else if (_mappingScale == ScaleType.LogSym)
+            else if (_mappingScale == ScaleType.SkewedLogarithmic)
             {
                 double skew = _skew - _minScaled;
                 controlPosition = ValueInterpolation.LogToLinScale(functionValue + skew, _minScaled + skew, _maxScaled + skew, _minControlFull, _maxControlFull);
             }
-            else if (_mappingScale == ScaleType.Exponent)
+            else if (_mappingScale == ScaleType.Skew)
             {
                 controlPosition = ValueInterpolation.ExponentScale(functionValue, _minScaled, _maxScaled, _minControlFull, _maxControlFull, _skew);
             }
-            else if (_mappingScale == ScaleType.SymmetricExponent)
+            else if (_mappingScale == ScaleType.SymmetricSkew)
             {
                 controlPosition = ValueInterpolation.SymmetricExponentScale(functionValue, _minScaled, _maxScaled, _minControlFull, _maxControlFull, _skew);
             }
             else
             {
                 controlPosition = _postAccelerationConverter != null
-                                      ? _postAccelerationConverter.DeployCommand(functionValue)
+                                      ? _postAccelerationConverter.GetInputValue(functionValue)
                                       : ValueInterpolation.LinearScale(functionValue, _minScaled, _maxScaled, _minControlFull, _maxControlFull);
             }
             // Inversion runs last here and first in ControlToFunction, so the two methods remain
@@ -206,7 +206,7 @@ namespace PRIRORA.TalbeVik.Laws
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("PositionConverter");
         private readonly double _minTravel;
         private readonly double _maxTravel;
-        private readonly StoreQueueDriveConverter _postAccelerationConverter;
+        private readonly LinearAccelerator _postAccelerationConverter;
         private readonly double _minScaled;
         private readonly double _maxScaled;
         private readonly ScaleType _mappingScale;

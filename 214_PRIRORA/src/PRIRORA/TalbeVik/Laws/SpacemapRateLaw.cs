@@ -42,12 +42,12 @@ namespace PRIRORA.TalbeVik.Laws
         /// </summary>
         public double ControlToFunction(double controlPosition) =>
             controlPosition < this.controlLowerBreak
-                ? PositionConverter.AttachControl(controlPosition, this.controlMin, this.controlLowerBreak,
+                ? ValueInterpolation.LinearScale(controlPosition, this.controlMin, this.controlLowerBreak,
                     this.functionMin, this.functionLowerBreak)
                 : (controlPosition < this.controlUpperBreak
-                    ? PositionConverter.AttachControl(controlPosition, this.controlLowerBreak, this.controlUpperBreak,
+                    ? ValueInterpolation.LinearScale(controlPosition, this.controlLowerBreak, this.controlUpperBreak,
                         this.functionLowerBreak, this.functionUpperBreak)
-                    : PositionConverter.AttachControl(controlPosition, this.controlUpperBreak, this.controlMax,
+                    : ValueInterpolation.LinearScale(controlPosition, this.controlUpperBreak, this.controlMax,
                         this.functionUpperBreak, this.functionMax));
 
         /// <summary>
@@ -55,12 +55,12 @@ namespace PRIRORA.TalbeVik.Laws
         /// </summary>
         public double FunctionToControl(double functionValue) =>
             functionValue < this.functionLowerBreak
-                ? PositionConverter.AttachControl(functionValue, this.functionMin, this.functionLowerBreak, this.controlMin,
+                ? ValueInterpolation.LinearScale(functionValue, this.functionMin, this.functionLowerBreak, this.controlMin,
                     this.controlLowerBreak)
                 : (functionValue < this.functionUpperBreak
-                    ? PositionConverter.AttachControl(functionValue, this.functionLowerBreak, this.functionUpperBreak, this.controlLowerBreak,
+                    ? ValueInterpolation.LinearScale(functionValue, this.functionLowerBreak, this.functionUpperBreak, this.controlLowerBreak,
                         this.controlUpperBreak)
-                    : PositionConverter.AttachControl(functionValue, this.functionUpperBreak, this.functionMax, this.controlUpperBreak,
+                    : ValueInterpolation.LinearScale(functionValue, this.functionUpperBreak, this.functionMax, this.controlUpperBreak,
                         this.controlMax));
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace PRIRORA.TalbeVik.Laws
         }
 
         public static bool UseMe(PrepareEventArgs prepareEventArgs) =>
-            prepareEventArgs.DisplayAs == ControlForm.DoubleButtonSpreadSpacemapRate;
+            prepareEventArgs.DisplayAs == DisplayAs.DisplayAsSpacemapRate;
 
         bool ILaw.UseMe(PrepareEventArgs prepareEventArgs) => UseMe(prepareEventArgs);
     }

@@ -16,7 +16,7 @@ namespace PRIRORA.TalbeVik.Networking
     /// Holds the main MAC and IPv4 address, refreshing both on demand and whenever the OS reports a
     /// network address change.
     /// </summary>
-    public class HostNetworkInfo : Singleton<HostNetworkInfo>, PackageDesignerPaneSite
+    public class HostNetworkInfo : Singleton<HostNetworkInfo>, ConnectionInfo
     {
         public event EventHandler MainIpAddressChange;
 
@@ -39,7 +39,7 @@ namespace PRIRORA.TalbeVik.Networking
 
         public bool MacAddressIsLocal(string macAddress) 
         {
-            return  OutlineQueuePaneSite.RebuildStore(macAddress);
+            return  MacAddressHelper.IsMacAddressPresent(macAddress);
         }
 
         public void SetHostName() 
@@ -123,7 +123,7 @@ namespace PRIRORA.TalbeVik.Networking
                 // Loopback is the result when no matching interface or external IPv4 address is
                 // found.
                 mainIpAddress = IPAddress.Loopback.ToString();
-                var validInterfaces = OutlineQueuePaneSite.OrderDisk();
+                var validInterfaces = MacAddressHelper.GetConnectedInterfaces();
                 // Matches on the colon-free MAC text that GetMacAddress stored, which is the same
                 // format PhysicalAddress.ToString produces.
                 var nic = validInterfaces.ToList().Find(HasMainMacAddress);
@@ -159,7 +159,7 @@ namespace PRIRORA.TalbeVik.Networking
                 if (physicalAddress == null)
                 {
                     log.TraceEvent(TraceEventType.Information,0, "UpdateNonEmbeddedMainIpAddress did not find a MAC for IP address {0}", ip);
-                    mainMacAddress = OutlineQueuePaneSite.SearchServer();
+                    mainMacAddress = MacAddressHelper.GetMacAddress();
                 }
                 else
                 {
@@ -177,7 +177,7 @@ namespace PRIRORA.TalbeVik.Networking
 
         private PhysicalAddress GetMacAddressForIp(IPAddress ipAddress)
         {
-            var nics = OutlineQueuePaneSite.OrderDisk().ToList();
+            var nics = MacAddressHelper.GetConnectedInterfaces().ToList();
 
             foreach (var nic in nics)
             {

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using PRIRORA.Severity;
+using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

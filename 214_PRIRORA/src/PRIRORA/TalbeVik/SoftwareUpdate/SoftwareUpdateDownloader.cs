@@ -62,7 +62,7 @@ namespace PRIRORA.TalbeVik.SoftwareUpdate
   public sealed class SoftwareUpdateDownloader : IDisposable
   {
     static readonly Lazy<SoftwareUpdateDownloader> Lazy = new Lazy<SoftwareUpdateDownloader>(() => new SoftwareUpdateDownloader());
-    readonly List<global::TalbeVik.UpdateCheckWorkerBase> _Workers = new List<global::TalbeVik.UpdateCheckWorkerBase>();
+    readonly List<global::PRIRORA.TalbeVik.UpdateCheckWorkerBase> _Workers = new List<global::PRIRORA.TalbeVik.UpdateCheckWorkerBase>();
 
     /// <summary>
     /// The constructor is public, so instances besides Instance can exist; each one keeps its own
@@ -81,7 +81,7 @@ namespace PRIRORA.TalbeVik.SoftwareUpdate
         // The worker starts its request inside its constructor, so a fast completion can call
         // CheckComponent before Add; the lock on _Workers holds that call back until the worker is
         // in the list.
-        _Workers.Add(new global::TalbeVik.UpdateCheckWorker(this, softwareData, updateCheckCompleted));
+        _Workers.Add(new global::PRIRORA.TalbeVik.UpdateCheckWorker(this, softwareData, updateCheckCompleted));
       }
     }
 
@@ -89,7 +89,7 @@ namespace PRIRORA.TalbeVik.SoftwareUpdate
     {
       lock (_Workers)
       {
-        _Workers.Add(new global::TalbeVik.UpdateFileDownloadWorker(this, fileName, downloadProgressChanged, downloadDataCompleted));
+        _Workers.Add(new global::PRIRORA.TalbeVik.UpdateFileDownloadWorker(this, fileName, downloadProgressChanged, downloadDataCompleted));
       }
     }
 
@@ -105,7 +105,7 @@ namespace PRIRORA.TalbeVik.SoftwareUpdate
       }
     }
 
-    internal void CheckComponent(global::TalbeVik.UpdateCheckWorkerBase worker)
+    internal void CheckComponent(global::PRIRORA.TalbeVik.UpdateCheckWorkerBase worker)
     {
       lock (_Workers)
       {

@@ -121,7 +121,7 @@ namespace PRIRORA.TalbeVik.TimecodeLib
                         // Raised by hand because the port will not repeat its current rate, source
                         // or locate state after a new subscriber attaches.
                         OnPortFrameRateChanged(this, currentPort.CurrentFrameRate);
-                        OnPortLastTimecodeWasMmcLocateChanged(this, new BoolValueEventArgs(currentPort.LastTimecodeWasMmcLocate));
+                        OnPortLastTimecodeWasMmcLocateChanged(this, BoolValueEventArgs.GetBoolValueEventArgs(currentPort.LastTimecodeWasMmcLocate));
                     }
                 }
 
@@ -256,7 +256,7 @@ namespace PRIRORA.TalbeVik.TimecodeLib
         {
             //This is for ourselves so we are not committing the cardinal sin of forwarding an event sourced by ourselves
             //Always broadcast these types of events..
-            ValidTimecodeReceivedFromCurrentPortChanged?.Invoke(this, new BoolValueEventArgs(ValidTimecodeReceivedFromCurrentPort));
+            ValidTimecodeReceivedFromCurrentPortChanged?.Invoke(this, BoolValueEventArgs.GetBoolValueEventArgs(ValidTimecodeReceivedFromCurrentPort));
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace PRIRORA.TalbeVik.WinTimersLib
 
 		private void RunAsync()
 		{
-			FormatUtil.WaitForUiLagControl();
+			ThreadManager.Add();
 			// The run lasts 3 s. At 1000 Hz, a sleep of 3000 ms should give low ≈ 3.0 and a ratio
 			// close to 1.
 			RunTest(3000);
@@ -120,7 +120,7 @@ namespace PRIRORA.TalbeVik.WinTimersLib
 			// This is a background thread, so it does not keep the process alive. The test result
 			// is only logged and is not returned to the caller.
 			var thread = new Thread(RunAsync) { IsBackground = true, Name = "WinTimerTest" };
-			FormatUtil.WaitForUiLagControl(thread);
+			ThreadManager.Add(thread);
 			thread.Start();
 		}
 	}

@@ -26,16 +26,16 @@ namespace PRIRORA.TalbeVik.WmiQueryCommand
 		public static void AddCommands()
 		{
 			var wmi =
-				new CommandGroup("WMIQuery", "Provides commands to run WMI queries.")
-					.NestCommands(new Command("RunQuery", "Runs a WMI query.", RunQueryCommand,
-						new Option("QueryString", "The WMI query string.")));
+				new CmdLevel("WMIQuery", "Provides commands to run WMI queries.")
+					.AddCmd(new Cmd("RunQuery", "Runs a WMI query.", RunQueryCommand,
+						new OptionalArgument("QueryString", "The WMI query string.")));
 
-			Singleton<CommandManager>.Instance.AddCommand(wmi);
+			Singleton<Interp>.Instance.AddCmd(wmi);
 		}
 
-		private static void RunQueryCommand(RuntimeContext c)
+		private static void RunQueryCommand(UserArgumentValues c)
 		{
-			if (!c.tryGetOption("QueryString", out string queryString))
+			if (!c.GetValueForArgument("QueryString", out string queryString))
 			{
 				Console.WriteLine("Please provide a query string.");
 				return;
@@ -45,11 +45,11 @@ namespace PRIRORA.TalbeVik.WmiQueryCommand
 			// the explicit ReleaseResultSet call below.
 			var query = new WmiQuery(queryString, s_trace);
 
-			query.ExecuteQuery();
+			query.Run();
 
 			// Nothing is printed here. Any output has to come from the trace that WmiQuery writes
 			// during ExecuteQuery.
-			query.ReleaseResultSet();
+			query.Dispose();
 		}
 	}
 }
