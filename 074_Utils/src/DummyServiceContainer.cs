@@ -9,7 +9,7 @@ namespace PRIRORA.UtilsLib
 	/// <summary>
 	/// Provides convinence methods to register and lookup container creation functions.
 	/// </summary>
-	public class DummyServiceContainer
+	public class Container
 	{
 		/// <summary>
 		/// Container of singleton instances.
@@ -26,7 +26,7 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		private readonly ReaderWriterLockSlim syncLock;
 
-		public DummyServiceContainer()
+		public Container()
 		{
 			this.singletons = new Dictionary<Type, object>();
 			this.keyedInstances = new Dictionary<Type, Dictionary<string, object>>();
@@ -49,7 +49,7 @@ namespace PRIRORA.UtilsLib
 		/// <typeparam name="T">Type of the singleton instance to register.</typeparam>
 		/// <param name="instance">Instance to register or null to indicate the instance should be instantiated upon first requested</param>
 		/// <returns>modified delegate registry.</returns>
-		public DummyServiceContainer Register<T>(T instance = null) where T : class
+		public Container Register<T>(T instance = null) where T : class
 		{
 			Type type = typeof(T);
 
@@ -68,7 +68,7 @@ namespace PRIRORA.UtilsLib
 					throw new InvalidOperationException("Singleton of " + type + " has already been registered.");
 				}
 
-				// A null value stands for not yet created; Resolve builds it on first request with
+				// A null value stands for not yet created; Get builds it on first request with
 				// the parameterless constructor.
 				this.singletons[type] = instance;
 			}
@@ -87,7 +87,7 @@ namespace PRIRORA.UtilsLib
 		/// <param name="key">The key used to distinguish instances of the same type.</param>
 		/// <param name="instance">Instance to register or null to indicate the instance should be instantiated upon first requested.</param>
 		/// <returns>modified delegate registry.</returns>
-		public DummyServiceContainer Register<T>(string key, T instance = null) where T : class
+		public Container Register<T>(string key, T instance = null) where T : class
 		{
 			var type = typeof(T);
 
@@ -155,9 +155,9 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		/// <typeparam name="T">The service that should be returned</typeparam>
 		/// <returns>The service</returns>
-		public T Resolve<T>() where T : class
+		public T Get<T>() where T : class
 		{
-			return this.Resolve(typeof(T)) as T;
+			return this.Get(typeof(T)) as T;
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		/// <param name="type">The service type that should be returned.</param>
 		/// <returns>The service</returns>
-		public object Resolve(Type type)
+		public object Get(Type type)
 		{
 			// Upgradeable mode is needed because lazy creation must later enter the write lock
 			// from inside this one.
@@ -210,9 +210,9 @@ namespace PRIRORA.UtilsLib
 		/// <typeparam name="T">The service that should be returned</typeparam>
 		/// <param name="key">The key used to distinguish instances of the same type.</param>
 		/// <returns>The service</returns>
-		public T Resolve<T>(string key) where T : class
+		public T Get<T>(string key) where T : class
 		{
-			return this.Resolve(typeof(T), key) as T;
+			return this.Get(typeof(T), key) as T;
 		}
 
 		/// <summary>
@@ -221,7 +221,7 @@ namespace PRIRORA.UtilsLib
 		/// <param name="type">The service type that should be returned.</param>
 		/// <param name="key">The key used to distinguish instances of the same type.</param>
 		/// <returns>The service</returns>
-		public object Resolve(Type type, string key)
+		public object Get(Type type, string key)
 		{
 			this.syncLock.EnterUpgradeableReadLock();
 			try

@@ -8,7 +8,7 @@ using System.ServiceModel.Channels;
 
 #endregion
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
 	/// <summary>
 	/// The list is created lazily on the first add, so every other member must tolerate it being

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("RemotingFramework.Test")]
 [assembly: InternalsVisibleTo("RemotingFramework.Benchmark")]
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Just here to silence a SA warning

@@ -1,6 +1,6 @@
 using System;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
   internal abstract class ConnectionSiteConditionSet : PRIRORA.RemotingFramework.IDescribesService
   {

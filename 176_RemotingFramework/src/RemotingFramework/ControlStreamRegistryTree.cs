@@ -1,6 +1,6 @@
 using System;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Represents the 'callback' actually exposed by subscription service clients. This is the interface that

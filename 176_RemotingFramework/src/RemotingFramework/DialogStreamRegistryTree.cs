@@ -1,6 +1,6 @@
 using System;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     ///   <para>Represents the logic necessary for subscribing to a generic service and receiving notifications.</para>

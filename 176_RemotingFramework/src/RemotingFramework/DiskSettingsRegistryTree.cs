@@ -1,4 +1,4 @@
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     using System;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Describes a condition service whose type and contract are not specified directly.

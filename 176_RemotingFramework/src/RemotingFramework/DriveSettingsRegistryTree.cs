@@ -1,5 +1,5 @@
 // ReSharper disable CheckNamespace
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
 using System;
 using System.Threading;

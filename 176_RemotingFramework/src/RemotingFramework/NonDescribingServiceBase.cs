@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.RemotingFramework;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Base for services that cannot describe themselves; both type properties throw

@@ -6,7 +6,7 @@ using System.ServiceModel;
 
 using PRIRORA.UtilsLib;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// A collection to temporarily store an arbitrary amount of <see cref="OperationContext" />

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Holds a set of registered operation contexts.

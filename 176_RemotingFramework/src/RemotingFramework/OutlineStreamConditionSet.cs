@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
   internal sealed class OutlineStreamConditionSet : IEnumerable<OperationContext>, IDisposable
   {

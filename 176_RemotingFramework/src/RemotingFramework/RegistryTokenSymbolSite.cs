@@ -7,7 +7,7 @@ using System.ServiceModel.Channels;
 
 
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     internal sealed class RegistryTokenSymbolSite :
         IEnumerable<OperationContext>, IDisposable

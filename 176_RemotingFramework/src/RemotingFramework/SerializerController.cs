@@ -5,7 +5,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     internal abstract class ConfigInvokerDatabaseEditor : IDescribesService
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     /// Both members of IDescribesService throw NotSupportedException, so callers must not read them

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RemotingFramework
+namespace PRIRORA.RemotingFramework
 {
     /// <summary>
     ///     Service client that handles subscriptions and provides a general notify callback mechanism. Derive

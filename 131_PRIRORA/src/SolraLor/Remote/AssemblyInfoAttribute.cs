@@ -2,7 +2,7 @@ using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 
-namespace SolraLor.Remote
+namespace PRIRORA.SolraLor.Remote
 {
     /// <summary>
     /// Marker attribute only; it stores nothing and adds no behaviour.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Remote;
 using PRIRORA.SolraLor.Remote.Domains;

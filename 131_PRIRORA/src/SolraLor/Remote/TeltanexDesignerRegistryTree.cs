@@ -1,6 +1,6 @@
 namespace SolraLor.Remote
 {
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Remote;
     using PRIRORA.SolraLor.Tagging;

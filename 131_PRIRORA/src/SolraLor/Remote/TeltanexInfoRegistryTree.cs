@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Remote;

@@ -1,8 +1,8 @@
-namespace SolraLor.Remote
+namespace PRIRORA.SolraLor.Remote
 {
     using System;
 
-    using PRIRORA.SolraLor.Remote;
+    using PRIRORA.RemotingFramework;
 
     /// <summary>
     /// A service descriptor which does not describe any service type or service contract type.

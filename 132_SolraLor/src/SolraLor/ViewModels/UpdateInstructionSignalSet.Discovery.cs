@@ -5,7 +5,7 @@ namespace SolraLor.ViewModels
 
     using SolraLor.Remote;
 
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
 
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;

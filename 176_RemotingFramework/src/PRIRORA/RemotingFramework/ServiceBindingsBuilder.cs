@@ -47,12 +47,15 @@ namespace PRIRORA.RemotingFramework
             namedPipeBinding.MaxReceivedMessageSize = int.MaxValue;
             // Ordered reliable sessions are dropped after 10 minutes without messages,
             // independently of the receive timeout.
-            namedPipeBinding.ReliableSession = new OptionalReliableSession
+            // The settings go into the binding's own session object, as the setter would copy
+            // them; Mono's NetTcpBinding has no reliable session (no setter, null), so there the
+            // binding goes without one.
+            if (namedPipeBinding.ReliableSession != null)
             {
-                Enabled = true,
-                Ordered = true,
-                InactivityTimeout = TimeSpan.FromMinutes(10),
-            };
+                namedPipeBinding.ReliableSession.Enabled = true;
+                namedPipeBinding.ReliableSession.Ordered = true;
+                namedPipeBinding.ReliableSession.InactivityTimeout = TimeSpan.FromMinutes(10);
+            }
             namedPipeBinding.ReaderQuotas = CreateReaderQuotas();
 
             return namedPipeBinding;

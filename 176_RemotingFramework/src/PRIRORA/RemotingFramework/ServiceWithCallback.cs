@@ -14,7 +14,7 @@ namespace PRIRORA.RemotingFramework
         /// without taking the lock.
         /// </summary>
         private volatile bool optionsDisposed = false;
-        private readonly global::RemotingFramework.CommandContextDriveConverter versionInitialized = new global::RemotingFramework.CommandContextDriveConverter();
+        private readonly OperationContextCollection versionInitialized = new OperationContextCollection();
         protected ServiceWithCallback(string name, System.Diagnostics.TraceSource traceSource)
         {
             PriroraAssert.Assert(name != null, "name is null");
@@ -30,14 +30,14 @@ namespace PRIRORA.RemotingFramework
         {
             lock (versionInitialized)
             {
-                this.versionInitialized.CheckComponent(System.ServiceModel.OperationContext.Current);
+                this.versionInitialized.AddOperationContext(System.ServiceModel.OperationContext.Current);
             }
         }
         private void FormatFunction()
         {
             lock (versionInitialized)
             {
-                this.versionInitialized.CleanAspect(System.ServiceModel.OperationContext.Current);
+                this.versionInitialized.RemoveOperationContext(System.ServiceModel.OperationContext.Current);
             }
         }
         /// <summary>
@@ -78,7 +78,7 @@ namespace PRIRORA.RemotingFramework
             PriroraAssert.Assert(nameToken != null, "announcementAction is null");
             // Failed subscribers are gathered here and removed only after enumeration, because
             // changing the set while it is being enumerated would break the enumerator.
-            using (global::RemotingFramework.CommandContextDriveConverter reasonCount = new global::RemotingFramework.CommandContextDriveConverter())
+            using (OperationContextCollection reasonCount = new OperationContextCollection())
             {
                 lock (versionInitialized)
                 {
@@ -94,17 +94,17 @@ namespace PRIRORA.RemotingFramework
                             catch (System.ObjectDisposedException)
                             {
                                 currentSession.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Client of {0} has been disposed.", this);
-                                reasonCount.CheckComponent(subscriber);
+                                reasonCount.AddOperationContext(subscriber);
                             }
                             catch (System.TimeoutException)
                             {
                                 currentSession.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Client of {0} has timed-out.", this);
-                                reasonCount.CheckComponent(subscriber);
+                                reasonCount.AddOperationContext(subscriber);
                             }
                             catch (System.ServiceModel.CommunicationException communicationException)
                             {
                                 currentSession.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Communication with client of {0} has terminated: {1}.", this, communicationException.Message);
-                                reasonCount.CheckComponent(subscriber);
+                                reasonCount.AddOperationContext(subscriber);
                             }
                             catch (System.Exception e)
                             {
@@ -116,7 +116,7 @@ namespace PRIRORA.RemotingFramework
                                 {
                                     throw;
                                 }
-                                reasonCount.CheckComponent(subscriber);
+                                reasonCount.AddOperationContext(subscriber);
                             }
                         }
                     }
@@ -124,7 +124,7 @@ namespace PRIRORA.RemotingFramework
                     // delivery and removal.
                     foreach (System.ServiceModel.OperationContext faultingDriveLetters in reasonCount)
                     {
-                        versionInitialized.CleanAspect(faultingDriveLetters);
+                        versionInitialized.RemoveOperationContext(faultingDriveLetters);
                     }
                 }
             }
@@ -176,7 +176,7 @@ namespace PRIRORA.RemotingFramework
                 // Set before the queue is disposed, so that new announcements are refused before
                 // they reach a disposed queue.
                 optionsDisposed = true;
-                ((PcQueue)activeReason).Dispose();
+                activeReason.Dispose();
                 // Taking the lock waits for any running announcement or subscription change to
                 // finish before the set is disposed.
                 lock (versionInitialized)

@@ -1,4 +1,4 @@
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using ProjectCollectionRegistryTree = RemotingFramework.ProjectCollectionRegistryTree;
+using ProjectCollectionRegistryTree = PRIRORA.RemotingFramework.ProjectCollectionRegistryTree;
 
 namespace Routing.NetworkClient
 {

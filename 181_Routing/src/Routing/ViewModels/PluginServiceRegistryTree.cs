@@ -177,7 +177,7 @@ namespace Routing.ViewModels
         /// Callback object passed to the service; it forwards each result kind to the owning view
         /// model's abstract handlers.
         /// </summary>
-        private class NodeSerializerRegistryTree : RemotingFramework.DriveSettingsRegistryTree<parentVersion>, IQueryServiceCallback
+        private class NodeSerializerRegistryTree : PRIRORA.RemotingFramework.DriveSettingsRegistryTree<parentVersion>, IQueryServiceCallback
         {
             private readonly PluginServiceRegistryTree<parentVersion> items;
 

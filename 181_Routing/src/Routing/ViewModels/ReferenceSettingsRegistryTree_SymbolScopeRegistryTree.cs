@@ -1,6 +1,6 @@
 namespace Routing.ViewModels
 {
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Routing.Remote.Routing;
 

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Threading;
-using RemotingFramework;
 using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UIFramework;

@@ -8,7 +8,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RoutingEngine;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using MessageEventArgs = PRIRORA.NetworkTypes.MsgEventArgs;
 using ErrorMessageEventArgs = PRIRORA.NetworkTypes.ErrorMsgEventArgs;
 using WarningMessageEventArgs = PRIRORA.NetworkTypes.WarningMsgEventArgs;

@@ -10,7 +10,7 @@ namespace RoutingEngine.ClientServices
     using SolraLor;
     using NetworkUtils;
     using NetworkTypes;
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
     using Routing.Remote;
     using PRIRORA.Severity;
 

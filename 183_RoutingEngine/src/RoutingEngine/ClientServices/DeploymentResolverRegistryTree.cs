@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.ServiceModel;
-using RemotingFramework;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;

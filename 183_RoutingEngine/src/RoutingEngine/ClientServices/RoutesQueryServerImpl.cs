@@ -10,7 +10,7 @@ namespace RoutingEngine.ClientServices
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.NetworkUtils;
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
     using PRIRORA.RoutingEngine;
     using PRIRORA.Routing.Remote;
     using PRIRORA.Routing.Remote.Querying;

@@ -20,6 +20,6 @@ namespace PRIRORA.SolraLor.Remote.Logicals
         ///     Returns the SolraLor <see cref="Address"/> of <see cref="LogicalDevice"/> satisfying a query
         /// </summary>
         [OperationContract]
-        Address[] GetLogicals(string[] filterTagNames, bool invertFilter, RoutingAssignerArgs.IoStyle ioStyle);
+        Address[] GetLogicals(string[] filterTagNames, bool invertFilter, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle);
     }
 }

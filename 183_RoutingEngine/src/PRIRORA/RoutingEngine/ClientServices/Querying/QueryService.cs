@@ -10,7 +10,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
     using NetworkUtils.Platform;
 
-    using RemotingFramework;
+    using PRIRORA.RemotingFramework;
 
     using Routing.Remote;
     using Routing.Remote.Querying;

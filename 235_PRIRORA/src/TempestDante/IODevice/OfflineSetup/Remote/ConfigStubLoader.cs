@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Description;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.TempestDante.IODevice.OfflineSetup;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
 using PRIRORA.NetworkTypes;

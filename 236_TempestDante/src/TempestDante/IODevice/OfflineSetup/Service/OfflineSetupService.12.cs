@@ -1,5 +1,5 @@
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.TempestDante.IODevice.OfflineSetup;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using PRIRORA.Severity;

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using NetworkTypes.IODevice;
 using NetworkUtils;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using TempestDante.IODevice.OfflineSetup.Implementation;
 using TempestDante.IODevice.OfflineSetup.Remote;
