@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Shared creation policy means the container makes one instance, which the private constructor

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IServerBootstrapComponent))]

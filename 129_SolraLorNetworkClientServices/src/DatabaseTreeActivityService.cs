@@ -10,7 +10,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using ExportAttribute = System.ComponentModel.Composition.ExportAttribute;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// One instance per client session; all state lives in the shared registry, so instances hold

@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
     /// <summary>
     /// Per-session service for host deletion and domain renaming; all state lives in the shared
     /// domain and host managers.

@@ -22,7 +22,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// The RemotingFramework service for SolraLor library queries

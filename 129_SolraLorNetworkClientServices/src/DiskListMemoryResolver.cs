@@ -15,7 +15,7 @@ using PRIRORA.RemotingFramework;
 
 #endregion
 
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
     /// <summary>
     /// Runs one instance per client session, so any instance state lives only as long as that
     /// session; the shared trace source and manager are static.

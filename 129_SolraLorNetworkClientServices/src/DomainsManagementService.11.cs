@@ -11,7 +11,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// One instance serves each client session; the manager state lives in the shared singleton

@@ -19,7 +19,7 @@ using PRIRORA.SolraLor.Hosts;
 
 using static System.Diagnostics.Debug;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// An injectable service object intended to support domain management tasks.

@@ -17,7 +17,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
     /// <summary>
     /// One instance per client session; every member reads shared state through the static Domains
     /// and Hosts properties, so instance fields would not be shared between sessions.

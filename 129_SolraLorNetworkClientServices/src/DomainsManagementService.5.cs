@@ -11,7 +11,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     internal sealed class DomainsManagementService : KeepAliveService, IDomainsManagementService

@@ -13,7 +13,7 @@ using System.Linq;
 using System.ServiceModel;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One service object per client session.

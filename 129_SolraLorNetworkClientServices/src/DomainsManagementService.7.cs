@@ -18,7 +18,7 @@ using PRIRORA.RemotingFramework;
 
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides remote access to manage hosts and typeless domains on the drive service.

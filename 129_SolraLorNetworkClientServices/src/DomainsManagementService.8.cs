@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 using PRIRORA.RemotingFramework;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One instance serves each client session; all state is read from the shared registry on every

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <inheritdoc cref="IDomainsManagementService" />
 	/// <remarks>

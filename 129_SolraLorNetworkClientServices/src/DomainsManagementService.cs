@@ -18,7 +18,7 @@ using System.Diagnostics;
 using System.Collections.Concurrent;
 
 
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
 #pragma warning disable 1591
 
     // DomainsManagementService provides the ability to remotely manage the Domains and the Hosts within a IOService.

@@ -10,7 +10,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Service for operating on tags in the network registry.

@@ -10,7 +10,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.ComponentModel.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     sealed class LabellingService : KeepAliveService, ILabellingService, IKeepAlive

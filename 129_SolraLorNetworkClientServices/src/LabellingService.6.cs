@@ -10,7 +10,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One service object per client session; tracing is at Verbose so these instruction messages

@@ -9,7 +9,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides remote access to manage label associations on the drive service.
@@ -50,12 +50,12 @@ namespace SolraLor.NetworkClientServices
                 string.Format("Received instruction to register associated address: {0} with label id {1}.", address, labelId));
 
             // Registration and update both build a fresh association and always target the
-            // LoadBase labelling system.
+            // Domain labelling system.
             var association = new LabelAssociation(address, labelId);
 
             // The manager's try result is returned as is; this service adds no failure trace of
             // its own.
-            return LabellingManager.Instance.TryRegisterLabelAssociation(LabellingSystemId.LoadBase, association);
+            return LabellingManager.Instance.TryRegisterLabelAssociation(LabellingSystemId.Domain, association);
         }
 
         /// <inheritdoc />
@@ -68,7 +68,7 @@ namespace SolraLor.NetworkClientServices
 
             var association = new LabelAssociation(address, labelId);
 
-            return LabellingManager.Instance.TryUpdateLabelAssociation(LabellingSystemId.LoadBase, association);
+            return LabellingManager.Instance.TryUpdateLabelAssociation(LabellingSystemId.Domain, association);
         }
 
         /// <inheritdoc />
@@ -79,9 +79,9 @@ namespace SolraLor.NetworkClientServices
                 0,
                 string.Format("Received instruction to de-register associated address: {0}.", address));
 
-            // Uses the same LoadBase system as logical deletion, so deleting a logical also clears
+            // Uses the same Domain system as logical deletion, so deleting a logical also clears
             // a link made here.
-            return LabellingManager.Instance.TryDeregisterLabelAssociation(LabellingSystemId.LoadBase, address);
+            return LabellingManager.Instance.TryDeregisterLabelAssociation(LabellingSystemId.Domain, address);
         }
 
         #region Inner Class

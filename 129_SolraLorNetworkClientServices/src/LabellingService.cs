@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Remote.Services;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Per-session label association calls, all on the DOMAIN labelling system. Each call returns

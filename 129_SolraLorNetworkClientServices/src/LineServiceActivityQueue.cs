@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [Export(typeof(IServerBootstrapComponent))]
     internal sealed class LineServiceActivityQueue : IDisposable, IServerBootstrapComponent

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Remote.Logicals;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     ///     Provides the ability to manipulate Logical Devices.

@@ -10,10 +10,10 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 
 using TraceEvents = PRIRORA.Severity.SeverityTraces;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// Service that creates and deletes logical devices.

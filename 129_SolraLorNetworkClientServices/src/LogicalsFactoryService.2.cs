@@ -18,7 +18,7 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.SolraLor.Labelling;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// An injectable service object used to add or remove virtualized nodes from the represented collection.

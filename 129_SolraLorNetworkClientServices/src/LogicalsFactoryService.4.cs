@@ -13,7 +13,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
 	internal sealed class LogicalsFactoryService : KeepAliveService, ILogicalsFactoryService

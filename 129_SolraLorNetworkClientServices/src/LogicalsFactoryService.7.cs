@@ -16,7 +16,7 @@ using PRIRORA.NetworkUtils.Platform;
 
 using PRIRORA.RemotingFramework;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides remote access to create and delete logical devices on the drive service.
@@ -110,7 +110,7 @@ namespace SolraLor.NetworkClientServices
         {
             // The label link is dropped first and regardless of whether the address is a logical
             // device, so it is gone even when the steps below return false.
-            if (LabellingManager.Instance.TryDeregisterLabelAssociation(LabellingSystemId.LoadBase, address))
+            if (LabellingManager.Instance.TryDeregisterLabelAssociation(LabellingSystemId.Domain, address))
             {
                 Tracer.TraceEvent(
                     TraceEventType.Information,

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Labelling;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// One instance per client session. Every operation reports failure as a return value rather

@@ -6,7 +6,7 @@ using SolraLorNetManager = PRIRORA.SolraLor.NetManager;
 using System.ComponentModel.Composition;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// It is shared, so MEF builds a single instance, and the static Instance then points to it.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]

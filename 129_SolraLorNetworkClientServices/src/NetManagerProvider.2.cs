@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Composition;
 
-namespace SolraLor . NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// A component which provides access to an <see cref="NetManager"/> instance in terms of a singleton.

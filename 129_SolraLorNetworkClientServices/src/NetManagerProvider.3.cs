@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Shared creation policy means one instance, which the static Instance relies on.

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Shared creation policy means composition creates a single instance, so Instance is assigned

@@ -20,7 +20,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// A single shared instance with concurrent calls, so handlers and queries can run on several

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
-using RemotingFramework;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;
@@ -19,7 +18,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// A single shared instance serves all clients, and calls run concurrently. Handlers may

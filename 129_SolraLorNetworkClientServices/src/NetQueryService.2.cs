@@ -21,7 +21,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Single instance network service

@@ -19,7 +19,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One instance serves every client and calls may run concurrently, so handlers and queries

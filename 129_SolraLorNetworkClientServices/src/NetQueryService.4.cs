@@ -20,7 +20,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>Wraps the Network Query service implementation and the Network Query services domain and configuration managers.</summary>
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, AddressFilterMode = AddressFilterMode.Any, MaxItemsInObjectGraph = int.MaxValue)]
@@ -181,9 +181,9 @@ namespace SolraLor.NetworkClientServices
 		LabelAssociation[] IQueriesLabelAssociations.GetLabelAssociations()
 		{
 			LabellingSystem d;
-			// Only the deployment-file labelling system is searched. If it is not registered, an
+			// Only the domain labelling system is searched. If it is not registered, an
 			// empty array is returned.
-			if (!LabellingManager.Instance.LabellingDatabase.TryGetLabellingSystem(LabellingSystemId.DeploymentFileAddress, out d))
+			if (!LabellingManager.Instance.LabellingDatabase.TryGetLabellingSystem(LabellingSystemId.Domain, out d))
 			{
 				return new LabelAssociation[0];
 			}
@@ -198,7 +198,7 @@ namespace SolraLor.NetworkClientServices
 			return CurrentQueriesLogicalsVersion;
 		}
 
-		Address[] IQueriesLogicals.GetLogicals(string[] tags, bool matchAllTags, RoutingAssignerArgs.IoStyle ioStyle)
+		Address[] IQueriesLogicals.GetLogicals(string[] tags, bool matchAllTags, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle)
 		{
 			// Filtering by IO style comes first, then by tags; matchAllTags chooses whether a
 			// logical needs every listed tag or only some of them.

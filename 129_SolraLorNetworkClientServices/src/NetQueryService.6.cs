@@ -18,7 +18,7 @@ using PRIRORA.SolraLor.Remote.Tagging;
 using PRIRORA.SolraLor.Groups;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// A single instance serves every client, and with multiple concurrency the calls and the

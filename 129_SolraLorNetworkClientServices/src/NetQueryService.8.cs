@@ -18,7 +18,7 @@ using PRIRORA.SolraLor.Remote.Tagging;
 using PRIRORA.SolraLor.Remote.Logicals;
 using PRIRORA.SolraLor.Remote.Services.Logicals;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// One instance serves every client and calls may run at once, so handlers and queries must not

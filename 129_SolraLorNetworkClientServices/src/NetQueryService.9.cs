@@ -17,7 +17,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	using SolraLorService = ServiceWithCallback<INetQueryServiceCallback>;
 

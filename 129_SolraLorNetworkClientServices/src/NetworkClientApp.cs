@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using TraceEvents = PRIRORA.Severity.SeverityTraces;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// This app <see cref="SymbolContextStubLoader"/> implementation.

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 using PRIRORA.SolraLor.Logicals;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// Initializes SolraLor services for the network client.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>Imports all exported service instances and initializes them (opens the wrappers).</summary>
 	[Export(typeof(IServerBootstrapComponent))]

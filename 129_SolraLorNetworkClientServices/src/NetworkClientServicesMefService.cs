@@ -6,7 +6,7 @@ using PRIRORA.RemotingFramework;
 
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [Export(typeof(IServerBootstrapComponent))]
     sealed class NetworkClientServicesMefService : IDisposable, IServerBootstrapComponent

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>Plug-in component (exports itself for composition).</summary>
 	[Export(typeof(IServerBootstrapComponent))]

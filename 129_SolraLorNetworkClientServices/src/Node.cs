@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     ///     Starts the described remoting services.

@@ -14,7 +14,7 @@ using PRIRORA.RemotingFramework;
 
 #endregion
 
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
     /// <summary>
     /// Per-session instance; the registry and domain manager are fetched from the shared singleton
     /// on every access rather than cached.

@@ -9,7 +9,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Provides access to logical IO network factory operations.

@@ -11,7 +11,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Provides access to domains manager operations.

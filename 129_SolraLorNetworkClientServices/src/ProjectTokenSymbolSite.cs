@@ -21,7 +21,7 @@ using PRIRORA.SolraLor.Labelling;
 using PRIRORA.SolraLor.Logicals;
 using PRIRORA.SolraLor.Remote.Services.Logicals;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Worker class implementing <see cref="INetQueryService"/>. 

@@ -9,7 +9,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using ExportAttribute = System.ComponentModel.Composition.ExportAttribute;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
   internal sealed class ResourceDictionaryActivityService

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 using PRIRORA.RemotingFramework;
-namespace SolraLor . NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 #pragma warning disable 1591
 	[Export( typeof( IServerBootstrapComponent ) )]

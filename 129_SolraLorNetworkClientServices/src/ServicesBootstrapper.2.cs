@@ -6,7 +6,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib.Composition;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   [Export(typeof(IServerBootstrapComponent))]
   internal sealed class ServicesBootstrapper : IDisposable, IServerBootstrapComponent

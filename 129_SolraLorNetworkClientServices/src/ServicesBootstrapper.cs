@@ -1,4 +1,4 @@
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
 using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib.Composition;
 using System;

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Tagging;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Extensions of <see cref="Slot"/>s.

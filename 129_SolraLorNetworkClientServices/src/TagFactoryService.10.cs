@@ -1,4 +1,4 @@
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     using System;
     using System.Diagnostics;           // SourceLevels

@@ -7,7 +7,7 @@ using PRIRORA . Severity;
 using PRIRORA . NetworkUtils;
 using System.ComponentModel . Composition;
 
-namespace SolraLor . NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// This service is used to create, delete, move and sort global tags on the host.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Per-session instancing gives each client connection its own instance; state here is not

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using System.ServiceModel;
 
 using PRIRORA.SolraLor.Domains;
@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 
 using TraceEvents = PRIRORA.Severity.SeverityTraces;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// Global tags creation service.

@@ -13,7 +13,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// An injectable service which adds or removes tags from the

@@ -9,7 +9,7 @@ using System.ServiceModel;
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor.Tagging;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// PerSession gives each client session its own instance, so nothing here may hold state meant

@@ -10,7 +10,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
 	internal sealed class TagFactoryService : KeepAliveService, ITagFactoryService

@@ -11,7 +11,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One service object per client session; the trace source is static and shared across

@@ -13,7 +13,7 @@ using PRIRORA.NetworkUtils.Platform;
 
 using PRIRORA.RemotingFramework;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides remote access to manage the global tags on the running drive.

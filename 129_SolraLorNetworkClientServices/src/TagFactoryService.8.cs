@@ -1,4 +1,4 @@
-namespace SolraLor.NetworkClientServices {
+namespace PRIRORA.SolraLor.NetworkClientServices {
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Remote;

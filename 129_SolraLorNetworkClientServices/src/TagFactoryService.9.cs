@@ -10,7 +10,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// Each client session gets its own instance, unlike the single query service.

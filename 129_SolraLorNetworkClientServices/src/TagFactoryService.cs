@@ -6,7 +6,7 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.RemotingFramework.Services;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Implements ITagFactoryService.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     ///     Provides the ability to manipulate "global" tags.

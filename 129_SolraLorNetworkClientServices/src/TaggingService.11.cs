@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides Tagging services.

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
-using RemotingFramework;
+using PRIRORA.RemotingFramework;
 using System.ServiceModel;
 
 using PRIRORA.SolraLor;
@@ -13,7 +13,7 @@ using PRIRORA.Severity;
 
 using TraceEvents = PRIRORA.Severity.SeverityTraces;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   /// <summary>
   /// Global tags functional service.

@@ -15,7 +15,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// An injectable service method to associate global tags on 

@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.ComponentModel.Composition;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     sealed class TaggingService : KeepAliveService, ITaggingService, IKeepAlive

@@ -10,7 +10,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     internal sealed class TaggingService : KeepAliveService, ITaggingService

@@ -12,7 +12,7 @@ using System.Diagnostics;
 using System.ServiceModel;
 
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One service object per client session.

@@ -12,7 +12,7 @@ using PRIRORA.SolraLor.Tagging;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// Provides remote access to manage tags on the drive service.

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using System.ComponentModel.Composition;
 using PRIRORA.RemotingFramework;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One instance serves each client session; all state is read from the shared registry on every

@@ -10,7 +10,7 @@ using PRIRORA.RemotingFramework.Services;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
 	/// <summary>
 	/// Per-session tag attach and detach on domains. Failures come back as false; exceptions are

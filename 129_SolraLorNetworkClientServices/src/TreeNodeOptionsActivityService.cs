@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using ExportAttribute = System.ComponentModel.Composition.ExportAttribute;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
   [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
   internal sealed class TreeNodeOptionsActivityService

@@ -14,7 +14,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor.Tagging;
 
-namespace SolraLor.NetworkClientServices
+namespace PRIRORA.SolraLor.NetworkClientServices
 {
     /// <summary>
     /// One instance serves every client and calls run concurrently, so handlers and queries must

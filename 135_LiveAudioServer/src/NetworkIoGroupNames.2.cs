@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using PRIRORA.BulkIO;
 using PRIRORA.SolraLor;
 using PRIRORA.ConsoleRouting;

@@ -7,7 +7,7 @@ namespace LiveDanteExpansion.DualDomain
   using DualDomainRouting;
   using Driver;
   using Reporting;
-  using RoutingEngine;
+  using PRIRORA.RoutingEngine;
   using PRIRORA.Severity;
 
   /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
-using RoutingEngine;
 using PRIRORA.LiveDanteExpansion.Driver;
 using PRIRORA.RoutingEngine;
 

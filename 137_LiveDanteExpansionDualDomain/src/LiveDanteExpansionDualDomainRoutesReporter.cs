@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.LiveDanteExpansion.DualDomain;
 using PRIRORA.LiveDanteExpansion.DualDomain.Config;
 using PRIRORA.TempestDante.IODevice;

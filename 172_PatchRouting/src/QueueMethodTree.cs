@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using SolraLor;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
 namespace PatchRouting

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 

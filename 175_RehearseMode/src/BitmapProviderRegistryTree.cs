@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using RoutingEngine;
 using PRIRORA.RoutingEngine;
 using Host = PRIRORA.SolraLor.Address;
 using Layers = PRIRORA.SolraLor.Layers;

@@ -7,7 +7,7 @@ namespace RehearseMode {
   using PRIRORA.NetworkTypes.RoutingAssignerArgs;
   using System.ComponentModel.Composition;
   using Utils;
-  using RoutingEngine;
+  using PRIRORA.RoutingEngine;
 
   [Export]
   [PartCreationPolicy(CreationPolicy.Shared)]

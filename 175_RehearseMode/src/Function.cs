@@ -7,7 +7,7 @@ namespace RehearseMode {
   using PRIRORA.NetworkTypes;
   using PRIRORA.NetworkTypes.RoutingAssignerArgs;
   using GenericFunction;
-  using RoutingEngine;
+  using PRIRORA.RoutingEngine;
 
   //
   // AnyRecorderInRehearseMode.

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using RoutingEngine;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using System.Collections.Generic;

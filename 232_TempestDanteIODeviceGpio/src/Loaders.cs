@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using GpiIO;
 using IODevice;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 namespace TempestDante.IODevice.Gpio

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.BulkIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 namespace AudioServer
 {

@@ -19,7 +19,7 @@ using GUIUtils.Forms;
 using DisplayUtils;
 using DisplayUtils.DropDown;
 using FormChecker;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using TempestUtils;
 using TempestUtils.LoadableObjects;
 using GUIUtils.Custom;

@@ -1,6 +1,6 @@
 using PRIRORA.AudioServer.IO;
 using PRIRORA.ConnectivityDiscovery;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using System.Globalization;
 
 namespace AudioServer

@@ -1,5 +1,5 @@
 using System.Globalization;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.AudioServer;
 using PRIRORA.AudioServer.IO;
 using PRIRORA.NetworkTypes;

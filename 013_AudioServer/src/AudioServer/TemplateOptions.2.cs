@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Diagnostics;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.AudioServer;

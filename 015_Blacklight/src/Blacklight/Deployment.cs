@@ -5,7 +5,7 @@ using PRIRORA.Blacklight;
 using DspIO;
 using PRIRORA.SolraLor.Connections;
 
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 namespace Blacklight
 {

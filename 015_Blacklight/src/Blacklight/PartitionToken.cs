@@ -8,7 +8,7 @@ namespace Blacklight
     using PRIRORA.BulkIO;
     using DspIO;
     using Utils;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     /// <summary>
     /// Shared MEF part, so one instance serves every importer in the container.

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO.Control;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;

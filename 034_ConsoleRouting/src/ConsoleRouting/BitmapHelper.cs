@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using DspIO;
 using GpiIO;
 using MidiIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using Routing.Remote;
 
 namespace ConsoleRouting

@@ -5,7 +5,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes;
-using RoutingEngine;
 using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using MidiIO;
 using PRIRORA.UtilsLib;
 using DspIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
 
 namespace ConsoleRouting

@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using RoutingEngine;
 using PRIRORA.ConsoleIO.Control;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;

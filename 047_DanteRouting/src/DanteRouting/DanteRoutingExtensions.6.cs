@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using SolteRen.Routing;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

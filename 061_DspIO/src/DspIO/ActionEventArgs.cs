@@ -1,4 +1,4 @@
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 namespace DspIO
 {

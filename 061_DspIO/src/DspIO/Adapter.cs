@@ -6,7 +6,6 @@ namespace DspIO
     using System.Diagnostics;
     using System.Linq;
     using PRIRORA.CmdInterp;
-    using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.RoutingEngine;

@@ -5,7 +5,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
-using RoutingEngine;
 
 namespace DspIO
 {

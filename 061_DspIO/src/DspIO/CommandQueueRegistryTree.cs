@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
-using RoutingEngine;
 using PRIRORA;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;

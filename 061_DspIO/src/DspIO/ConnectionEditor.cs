@@ -7,7 +7,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
-using RoutingEngine;
 using PRIRORA.UtilsLib;
 
 namespace DspIO

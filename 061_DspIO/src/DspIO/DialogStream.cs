@@ -1,7 +1,7 @@
 namespace DspIO
 {
     using System.ComponentModel.Composition;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.SolraLor;
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PRIRORA.CmdInterp;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

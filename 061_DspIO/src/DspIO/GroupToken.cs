@@ -1,5 +1,4 @@
 using PRIRORA.CmdInterp;
-using RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 

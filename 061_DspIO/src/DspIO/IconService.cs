@@ -6,7 +6,7 @@ namespace DspIO
     using System.Linq;
     using PRIRORA.CmdInterp;
     using global::PRIRORA.SolraLor;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.Severity;
     using Utils;
 

@@ -4,7 +4,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.StreamFilters;
-using RoutingEngine;
 using PRIRORA.UtilsLib;
 
 namespace DspIO

@@ -1,5 +1,4 @@
 using System;
-using RoutingEngine;
 using PRIRORA;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;

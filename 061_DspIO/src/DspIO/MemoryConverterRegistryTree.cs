@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 
 namespace DspIO

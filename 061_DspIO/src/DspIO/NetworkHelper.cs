@@ -1,7 +1,7 @@
 namespace DspIO
 {
     using System.Collections.Generic;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using global::PRIRORA.SolraLor;
     using global::PRIRORA.NetworkTypes;
 

@@ -4,7 +4,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
-using RoutingEngine;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 

@@ -2,7 +2,7 @@ namespace DspIO
 {
     using System;
     using System.Collections.Generic;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using global::PRIRORA.SolraLor;
     using global::PRIRORA.NetworkTypes;
 

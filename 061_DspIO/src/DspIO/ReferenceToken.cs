@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 

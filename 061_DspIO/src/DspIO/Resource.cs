@@ -3,7 +3,6 @@ namespace DspIO
     using System;
     using System.ComponentModel.Composition;
     using PRIRORA.CmdInterp;
-    using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.RoutingEngine;
     using PRIRORA.RoutingEngine.Streams;

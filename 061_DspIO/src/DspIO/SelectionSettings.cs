@@ -3,7 +3,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 
-using RoutingEngine;
 
 namespace DspIO
 {

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using RoutingEngine;
 using PRIRORA;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;

@@ -1,7 +1,7 @@
 #region
 
 using System;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 

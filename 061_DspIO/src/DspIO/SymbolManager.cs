@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;

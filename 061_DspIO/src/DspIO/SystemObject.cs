@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 namespace DspIO
 {

@@ -6,7 +6,6 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 
-using RoutingEngine;
 using PRIRORA.UtilsLib;
 
 namespace DspIO

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.DualDomainRouting;
 using PRIRORA.DualDomainRouting.Reporting;
 using PRIRORA.SolraLor.Domains;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.TempestDante.IODevice;
 
 namespace DualDomainRouting

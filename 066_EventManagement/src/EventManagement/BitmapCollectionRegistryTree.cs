@@ -1,5 +1,5 @@
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

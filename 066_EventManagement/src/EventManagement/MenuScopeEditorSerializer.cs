@@ -5,9 +5,9 @@ using SolraLor;
 using SolraLor.Domains;
 using SolraLor.Querying;
 using NetworkTypes.Events;
-using RoutingEngine;
-using RoutingEngine.ClientServices.Querying;
-using RoutingEngine.ClientServices.Routing;
+using PRIRORA.RoutingEngine;
+using PRIRORA.RoutingEngine.ClientServices.Querying;
+using PRIRORA.RoutingEngine.ClientServices.Routing;
 
 namespace EventManagement
 {

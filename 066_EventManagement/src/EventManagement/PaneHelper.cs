@@ -1,6 +1,6 @@
 using GpiIO;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

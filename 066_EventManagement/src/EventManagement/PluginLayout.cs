@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.AssignerLib;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;

@@ -1,7 +1,7 @@
 using System;
 using MidiIO;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using GpiIO;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -1,6 +1,6 @@
 using System;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 using PRIRORA.EventManagement;
 

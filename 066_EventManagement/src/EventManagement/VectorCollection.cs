@@ -1,6 +1,6 @@
 using MidiIO;
 using ProtoBuf;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;

@@ -1,4 +1,4 @@
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA;
 using PRIRORA.NetworkTypes.GpioLib;
 using System;

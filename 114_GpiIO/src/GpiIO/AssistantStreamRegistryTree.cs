@@ -4,7 +4,7 @@ namespace GpiIO
     using System.Collections.Generic;
     using System.Linq;
     using PRIRORA.NetworkTypes.GpioLib;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>

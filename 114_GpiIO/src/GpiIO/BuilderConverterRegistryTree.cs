@@ -5,7 +5,7 @@ namespace GpiIO
     using System.Linq;
     using PRIRORA.NetworkTypes.GpioLib;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     /// <summary>
     /// Base class for an output destination: it applies routed input changes and direct commands to

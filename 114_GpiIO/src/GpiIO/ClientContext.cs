@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using PRIRORA.SolraLor;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
 

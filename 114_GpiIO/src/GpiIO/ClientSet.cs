@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.GpioLib;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;

@@ -5,7 +5,6 @@ namespace GpiIO
     using System.Diagnostics;
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes.GpioLib;
-    using RoutingEngine;
     using PRIRORA.RoutingEngine;
     using PRIRORA.Severity;
     // Singleton

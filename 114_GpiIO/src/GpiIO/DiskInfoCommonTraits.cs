@@ -3,7 +3,7 @@ namespace GpiIO
 	using System;
 	using System.Linq;
 
-	using RoutingEngine;
+	using PRIRORA.RoutingEngine;
 
 	using PRIRORA.NetworkTypes.GpioLib;
 

@@ -5,7 +5,7 @@ namespace GpiIO
     using System;
     using System.ComponentModel.Composition;
 
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes;

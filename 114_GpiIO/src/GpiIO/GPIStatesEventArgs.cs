@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 namespace GpiIO

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 namespace GpiIO
 {

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 

@@ -7,7 +7,7 @@ namespace GpiIO
     using System.Linq;
     using System.Threading;
 
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.GpioLib;

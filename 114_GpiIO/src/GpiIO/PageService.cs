@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 

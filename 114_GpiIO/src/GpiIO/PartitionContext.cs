@@ -3,7 +3,6 @@ namespace GpiIO
 	using System.ComponentModel.Composition;
 	using System.Diagnostics;
 
-	using RoutingEngine;
 
 	using PRIRORA.SolraLor;
 	using PRIRORA.RoutingEngine;

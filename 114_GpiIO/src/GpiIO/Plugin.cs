@@ -9,7 +9,7 @@ namespace GpiIO
     using System.Text;
     using System.Threading;
 
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes.GpioLib;

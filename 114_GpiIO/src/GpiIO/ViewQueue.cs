@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 namespace GpiIO
 {
     #region Class GPIoHandler

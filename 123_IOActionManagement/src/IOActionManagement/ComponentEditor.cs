@@ -1,6 +1,6 @@
 namespace IOActionManagement {
     using System;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.TalbeVik.OutputActionLib;
     using PRIRORA.NetworkTypes.OutputActionLib;
 

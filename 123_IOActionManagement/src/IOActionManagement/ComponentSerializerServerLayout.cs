@@ -1,5 +1,5 @@
 using System;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;
 

@@ -2,7 +2,7 @@ namespace IOActionManagement {
     using PRIRORA.NetworkTypes.OutputActionLib;
     using PRIRORA.TalbeVik.OutputActionLib;
     using MidiIO;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     internal sealed class FunctionHelper : SelectionLayout {
         public FunctionHelper(int actionIndex) {

@@ -2,7 +2,7 @@ namespace IOActionManagement
 {
     using System;
 
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     using PRIRORA.NetworkTypes.InputActionLib;
     using PRIRORA.TalbeVik.InputActionLib;

@@ -2,7 +2,7 @@ namespace IOActionManagement
 {
     using PRIRORA.NetworkTypes.OutputActionLib;
     using MidiIO;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     /// <summary>
     /// Represents MIDI output action

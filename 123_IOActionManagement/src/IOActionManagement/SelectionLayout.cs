@@ -2,7 +2,7 @@ namespace IOActionManagement
 {
     using System;
 
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     using PRIRORA.NetworkTypes.OutputActionLib;
     using PRIRORA.TalbeVik.OutputActionLib;

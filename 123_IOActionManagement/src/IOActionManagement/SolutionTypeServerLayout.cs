@@ -1,5 +1,5 @@
 using System;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;

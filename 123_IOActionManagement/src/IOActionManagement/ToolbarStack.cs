@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes.OutputActionLib;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.TalbeVik.OutputActionLib;
 
 namespace IOActionManagement

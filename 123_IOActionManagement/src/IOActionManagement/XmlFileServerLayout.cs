@@ -6,7 +6,7 @@ namespace IOActionManagement
     using PRIRORA.NetworkTypes.OutputActionLib;
     using PRIRORA.TalbeVik.InputActionLib;
     using MidiIO;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
 
     /// <summary>
     /// Represents MIDI input action

@@ -2,7 +2,7 @@ using System.Linq;
 using IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using GpiIO;
 
 namespace KvmCard

@@ -1,5 +1,5 @@
 using System;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint;

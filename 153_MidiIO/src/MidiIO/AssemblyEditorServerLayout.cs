@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streams;
 using PRIRORA.SolraLor;
-using RoutingEngine;
 namespace MidiIO
 {
     // Handles API specific descriptors of signal flow such as

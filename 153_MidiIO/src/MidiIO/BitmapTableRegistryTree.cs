@@ -1,6 +1,5 @@
 using System;
 
-using RoutingEngine;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
 namespace MidiIO
 {

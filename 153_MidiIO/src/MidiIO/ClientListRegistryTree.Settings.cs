@@ -1,4 +1,3 @@
-using RoutingEngine;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;

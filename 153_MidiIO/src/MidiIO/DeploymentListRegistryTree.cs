@@ -1,6 +1,5 @@
 namespace MidiIO
 {
-    using RoutingEngine;
     using PRIRORA.RoutingEngine;
     using System;
 

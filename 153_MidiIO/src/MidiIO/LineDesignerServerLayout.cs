@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.Severity;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 namespace MidiIO
 {

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.Severity;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.MidiLib;
 using RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint;
 

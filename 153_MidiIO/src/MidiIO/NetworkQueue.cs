@@ -1,6 +1,6 @@
 #region Using Directives
 
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 

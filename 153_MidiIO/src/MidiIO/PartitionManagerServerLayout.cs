@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition ;
 using System.Diagnostics ;
-using RoutingEngine ;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor ;
 using PRIRORA.RoutingEngine ;
 using PRIRORA.Severity ;

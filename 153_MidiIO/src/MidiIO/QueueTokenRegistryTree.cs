@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using System;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 namespace MidiIO
 {
     /// <summary>

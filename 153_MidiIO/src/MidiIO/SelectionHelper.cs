@@ -1,6 +1,6 @@
 namespace MidiIO
 {
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.Severity;
     using PRIRORA.NetworkTypes;

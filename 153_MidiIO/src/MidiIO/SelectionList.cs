@@ -2,7 +2,7 @@ namespace MidiIO
 {
     using PRIRORA.Severity;
     using System;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.OutputActionLib;
     using PRIRORA.NetworkTypes.MidiLib;

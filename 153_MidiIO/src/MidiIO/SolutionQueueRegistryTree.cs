@@ -1,6 +1,5 @@
 namespace MidiIO
 {
-    using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes.MidiLib;
     using PRIRORA.RoutingEngine;

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.MidiLib;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint;
 
 #endregion

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 namespace MidiIO
 {

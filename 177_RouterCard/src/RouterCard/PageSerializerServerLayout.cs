@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using IODevice;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;

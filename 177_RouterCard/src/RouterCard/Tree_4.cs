@@ -5,7 +5,7 @@ using GpiIO;
 using IODevice.Memory;
 using PRIRORA.UtilsLib;
 using PRIRORA.Madi;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Event Arguments carrying a sender and its routes.

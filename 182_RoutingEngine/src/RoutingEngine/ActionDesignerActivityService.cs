@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Immutable value pair with member-wise equality; hash and equality both use the default

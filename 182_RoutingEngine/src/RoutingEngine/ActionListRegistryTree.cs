@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public static class ActionListRegistryTree
 	{

@@ -1,10 +1,10 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using PRIRORA.SolraLor.Connections;
     using PRIRORA.RoutingEngine;
     
     internal sealed class ActivatorEventArgsServerLayout : DomainLayoutServerLayout {
 
-        public ActivatorEventArgsServerLayout(global::RoutingEngine.TemplateListServerLayout routingEngine, global::PRIRORA.RoutingEngine.Route.ConditionSetServerLayout routePath) : 
+        public ActivatorEventArgsServerLayout(global::PRIRORA.RoutingEngine.TemplateListServerLayout routingEngine, global::PRIRORA.RoutingEngine.Route.ConditionSetServerLayout routePath) : 
                 base(routingEngine, routePath) {
         }
         
@@ -13,18 +13,18 @@ namespace RoutingEngine {
         /// existing token from VectorInfoServerLayout.QuoteReference is reused first; only a
         /// PathSiteServerLayout source can allocate a new one.
         /// </summary>
-        public global::RoutingEngine.SelectionTokenServerLayout AllocateXmlFile(global::PRIRORA.SolraLor.Connections.Connection connection, global::PRIRORA.SolraLor.Connections.Connection pairedConnection = null) {
-            global::RoutingEngine.DeploymentEditorServerLayout sourceNode = ConnectContext(connection.FromTerminal.HostID);
+        public global::PRIRORA.RoutingEngine.SelectionTokenServerLayout AllocateXmlFile(global::PRIRORA.SolraLor.Connections.Connection connection, global::PRIRORA.SolraLor.Connections.Connection pairedConnection = null) {
+            global::PRIRORA.RoutingEngine.DeploymentEditorServerLayout sourceNode = ConnectContext(connection.FromTerminal.HostID);
             if ((sourceNode == null)) {
                 Result = PRIRORA.RoutingEngine.Result.UnknownNode;
                 return null;
             }
-            global::RoutingEngine.SelectionTokenServerLayout token = global::RoutingEngine.VectorInfoServerLayout.QuoteReference(sourceNode, Path, connection);
+            global::PRIRORA.RoutingEngine.SelectionTokenServerLayout token = global::PRIRORA.RoutingEngine.VectorInfoServerLayout.QuoteReference(sourceNode, Path, connection);
             if ((token != null)) {
                 Result = PRIRORA.RoutingEngine.Result.Ok;
                 return token;
             }
-            global::RoutingEngine.PathSiteServerLayout pathSite = sourceNode as PathSiteServerLayout;
+            global::PRIRORA.RoutingEngine.PathSiteServerLayout pathSite = sourceNode as PathSiteServerLayout;
             if ((pathSite == null)) {
                 Result = PRIRORA.RoutingEngine.Result.NoStream;
                 return null;
@@ -32,9 +32,9 @@ namespace RoutingEngine {
             return AllocateOnPathSite(pathSite, connection, pairedConnection);
         }
         
-        private global::RoutingEngine.SelectionTokenServerLayout AllocateOnPathSite(global::RoutingEngine.PathSiteServerLayout pathSite, global::PRIRORA.SolraLor.Connections.Connection connection, global::PRIRORA.SolraLor.Connections.Connection pairedConnection) {
-            global::RoutingEngine.SelectionTokenServerLayout token = null;
-            global::RoutingEngine.DeploymentEditorServerLayout destinationNode = ConnectContext(connection.ToTerminal.HostID);
+        private global::PRIRORA.RoutingEngine.SelectionTokenServerLayout AllocateOnPathSite(global::PRIRORA.RoutingEngine.PathSiteServerLayout pathSite, global::PRIRORA.SolraLor.Connections.Connection connection, global::PRIRORA.SolraLor.Connections.Connection pairedConnection) {
+            global::PRIRORA.RoutingEngine.SelectionTokenServerLayout token = null;
+            global::PRIRORA.RoutingEngine.DeploymentEditorServerLayout destinationNode = ConnectContext(connection.ToTerminal.HostID);
             if ((destinationNode == null)) {
                 Result = PRIRORA.RoutingEngine.Result.UnknownNode;
                 return null;
@@ -43,7 +43,7 @@ namespace RoutingEngine {
             // slot, and the path is reserved on that slot. Result is not written on this path, so
             // it keeps its previous value.
             if ((connection.IsVirtual != true)) {
-                global::RoutingEngine.RegistryServerLayout registry = VectorInfoServerLayout.UncheckMethod(destinationNode, Path, connection, pairedConnection);
+                global::PRIRORA.RoutingEngine.RegistryServerLayout registry = VectorInfoServerLayout.UncheckMethod(destinationNode, Path, connection, pairedConnection);
                 if ((registry != null)) {
                     short slotNumber = registry.Rx.SlotNumber;
                     return pathSite.CloseFunction.PrintStub(ToggleTemplate, Path, connection, slotNumber);
@@ -51,7 +51,7 @@ namespace RoutingEngine {
             }
             // An AssemblyTableServerLayout destination without such a registry entry cannot get a
             // stream.
-            if ((destinationNode is global::RoutingEngine.AssemblyTableServerLayout)) {
+            if ((destinationNode is global::PRIRORA.RoutingEngine.AssemblyTableServerLayout)) {
                 Result = PRIRORA.RoutingEngine.Result.NoStream;
                 return null;
             }

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class ActivatorInvokerGroupAttribute : FormServiceGroupAttribute
     {

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Properties;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Base whose routing-behaviour query always throws NotSupportedException.

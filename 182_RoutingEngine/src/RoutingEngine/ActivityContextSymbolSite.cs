@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Prints streams as a table; the column set is fixed once, at construction, from the router it
     /// is given.
@@ -29,7 +29,7 @@ namespace RoutingEngine {
                 ColumnDefinition<Stream>.Build<IStreamsOut>("to", _ => _ as IStreamsOut, _ => DestinationStreamUids(router, _)));
         }
 
-        static string Decorate(INetDecoratable item) => item.ToDecoratedString(DecoratedStringFlags.Standard);
+        static string Decorate(INetDecoratable item) => item.ToDecoratedString(DecoratedStringFlags.Default);
 
         /// <summary>
         /// Tags each stream kind with where its endpoints sit: [s-&gt;d] internal, [s]-&gt; origin,

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Handler for the "FILE" command, which reads all routes from an XML file or writes them to

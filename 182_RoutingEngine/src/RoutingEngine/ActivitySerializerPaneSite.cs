@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs.ext;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for a pane over a set of selected channels: they must share one signal type and one IO

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Connects a <see cref="Router"/> to a <see cref="ContextResolverRegistryTree"/> by using a <see cref="CommunicationsProtocolRegistry"/> to find the <see cref="CommunicationsProtocol"/> associated with a <see cref="DriveTableRegistryTree"/>.
     /// </summary>

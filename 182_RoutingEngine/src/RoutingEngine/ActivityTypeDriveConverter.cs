@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Console command that selects routes by client, source, destination or ID, asks for
     /// confirmation and then unmakes them on a background task.

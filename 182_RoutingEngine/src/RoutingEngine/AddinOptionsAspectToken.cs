@@ -5,7 +5,7 @@ using System.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Handles the domain and route events, ensuring that the <see cref="Session"/>

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using System;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command FILE, which reads every route from an XML file or writes every route to one

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    // Keeps, for each address, the set of addresses it is connected to by routes.
    internal sealed class AddressConnectionMap

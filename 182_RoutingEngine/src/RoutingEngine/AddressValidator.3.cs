@@ -1,16 +1,16 @@
-using SolraLor;
-using SolraLor.Domains;
-using SolraLor.Permissions;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Permissions;
 using JetBrains.Annotations;
-using RoutingEngine.Validation;
+using PRIRORA.RoutingEngine.Validation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using UtilsLib;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal abstract class AddressValidator : DisposableObject {
     /// <summary>
     /// Addresses qualified below this level are rejected before any is validated.

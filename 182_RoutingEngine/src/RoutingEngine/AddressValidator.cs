@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for source and destination validators: each requested address is resolved to its real
@@ -68,7 +68,7 @@ namespace RoutingEngine
             {
                 if (activeAddress.IsIO)
                 {
-                    Domain[] subDomains = domains.GetNestedDomains(activeAddress, default(RoutingAssignerArgs.IoStyle), Signals.None);
+                    Domain[] subDomains = domains.GetNestedDomains(activeAddress, default(NetworkTypes.RoutingAssignerArgs.IoStyle), Signals.None);
                     if (subDomains.Length > 0)
                     {
                         yield return subDomains.Select(BuildValidatedDomainAddress).ToArray();
@@ -168,7 +168,7 @@ namespace RoutingEngine
             {
                 return domains.GetDomain(destAddressBase);
             }
-            return domains.GetSubDomains(destAddressBase, default(RoutingAssignerArgs.IoStyle), Signals.None).FirstOrDefault();
+            return domains.GetSubDomains(destAddressBase, default(NetworkTypes.RoutingAssignerArgs.IoStyle), Signals.None).FirstOrDefault();
         }
 
         #endregion

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class AllowedDevicesFilter : Singleton<AllowedDevicesFilter>
     {

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Shared policy: the container hands every SnapshotLoader importer the same instance.

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using Snapshotting = PRIRORA.RoutingEngine.Snapshotting;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	#region AspectScopeMethodTree Class
 

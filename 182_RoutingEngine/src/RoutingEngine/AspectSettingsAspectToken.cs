@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     ///   Generate summaries of directories for <see cref="Device"/>.

@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// MEF creates a single shared instance and exports it as the service type. Constructing it

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Binds a routes specifier to the router of the snapshot context for one use.

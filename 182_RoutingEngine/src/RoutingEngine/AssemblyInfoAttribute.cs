@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class AssemblyInfoAttribute : System.Attribute
     {

@@ -6,9 +6,9 @@ using PRIRORA.SolraLor;
 using static System.Console;
 using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Prints streams as tables with id, type, node, addresses, rx/tx endpoints, usage and linked

@@ -2,10 +2,10 @@ using System;
 using System.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Permissions;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Node that creates streams on demand and routes their signals while they are in use.

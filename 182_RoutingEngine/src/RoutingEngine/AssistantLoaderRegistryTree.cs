@@ -5,9 +5,9 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     ///     <para>
     ///         An instance of this class is the entry point for finding the signal-streamers used for streams between the router

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Backs the FILE command, which saves or loads all routes as an XML file.
     /// </summary>

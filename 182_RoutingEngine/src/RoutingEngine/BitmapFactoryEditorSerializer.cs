@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Snapshotting;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// MEF keeps one instance per container and hands it to every SnapshotLoader import.

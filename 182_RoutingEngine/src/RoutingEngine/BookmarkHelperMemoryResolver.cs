@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Backs the "FILE" command, which loads all routes from an XML file or saves them to one.

@@ -11,7 +11,7 @@ using Stream = PRIRORA.RoutingEngine.Streaming.Stream;
 using IStreamsOut = PRIRORA.RoutingEngine.Streaming.IStreamsOut;
 using IStreamsIn = PRIRORA.RoutingEngine.Streaming.IStreamsIn;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that lists streams by ID, by node host or across all nodes, with optional

@@ -2,7 +2,7 @@
 using PRIRORA.SolraLor;
 using System.Diagnostics;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	class BuilderAttributeServerLayout : VectorLayoutServerLayout
 	{

@@ -10,7 +10,7 @@ using PRIRORA.RoutingEngine.Streaming;
 
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// Defines a subsidiary collection of commands that may be parsed and invoked from the routing
 	/// engine command interpreter. Specifically, this subcomponent of the command language

@@ -11,7 +11,7 @@ using Path = PRIRORA.RoutingEngine.Route.Path;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for setting up one path's streams: either adopts streams already stored on the path or

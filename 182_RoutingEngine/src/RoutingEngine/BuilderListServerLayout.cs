@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Leg data includes leg description and the ports this leg is

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Connections;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class BuilderOptionsActivityService : SolutionTreeActivityService
     {

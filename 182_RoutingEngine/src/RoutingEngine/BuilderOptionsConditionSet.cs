@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.OutputFormatting;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Defines a set of commands for querying the `Signal Type Streamers` information belonging to a streaming node.
     /// </summary>

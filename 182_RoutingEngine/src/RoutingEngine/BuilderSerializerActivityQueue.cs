@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Snapshotting;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Shared means one instance per MEF container serves every SnapshotLoader import.

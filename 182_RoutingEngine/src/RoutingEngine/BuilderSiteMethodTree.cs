@@ -11,7 +11,7 @@ using HostID = PRIRORA.SolraLor.HostID;
 using Result = PRIRORA.RoutingEngine.Result;
 
 // ReSharper disable once CheckNamespace
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     ///     Builds routes between validated sources and destinations.

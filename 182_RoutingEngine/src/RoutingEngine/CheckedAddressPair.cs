@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class CheckedAddressPair
     {

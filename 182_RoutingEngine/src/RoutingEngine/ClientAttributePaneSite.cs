@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public static class ClientAttributePaneSite
 	{
@@ -27,7 +27,7 @@ namespace RoutingEngine
 			throw new ArgumentException("Address is not valid", "address");
 		}
 
-		public static IEnumerable<Route> AttachAssistant(this IEnumerable<Route> routes, Address address, RoutingAssignerArgs.IoStyle ioStyle = RoutingAssignerArgs.IoStyle.None)
+		public static IEnumerable<Route> AttachAssistant(this IEnumerable<Route> routes, Address address, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle = NetworkTypes.RoutingAssignerArgs.IoStyle.None)
 		{
 			// The input is materialised once so both filters below see the same snapshot.
 			var sourceArray = Utils.PaneTokenPaneSite.RebuildNode(routes).ToArray();
@@ -38,9 +38,9 @@ namespace RoutingEngine
 
 			switch (ioStyle)
 			{
-				case RoutingAssignerArgs.IoStyle.Source:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Source:
 					return sourceRoutes;
-				case RoutingAssignerArgs.IoStyle.Destination:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Destination:
 					return destRoutes;
 				default:
 					// With no style given, the result contains both source and destination
@@ -60,11 +60,11 @@ namespace RoutingEngine
 			// and a destination address yields their sources.
 			switch (address.IOStyle)
 			{
-				case RoutingAssignerArgs.IoStyle.None:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.None:
 					return Enumerable.Empty<AuthenticatedAddress>();
-				case RoutingAssignerArgs.IoStyle.Source:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Source:
 					return routes.RebuildStore(address).Select(GetDestination);
-				case RoutingAssignerArgs.IoStyle.Destination:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Destination:
 					return routes.RebuildStore(address).Select(GetSource);
 				default:
 					throw new ArgumentOutOfRangeException();

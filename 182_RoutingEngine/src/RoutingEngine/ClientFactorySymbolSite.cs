@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Snapshotting;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Shared: the container creates one instance, reused by every SnapshotLoader import.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public static class ClientLayoutServerLayout
 	{

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using System;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command MAKE, which creates routes between a source and a destination given as

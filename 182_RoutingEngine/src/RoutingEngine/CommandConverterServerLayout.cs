@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    [PartCreationPolicy(CreationPolicy.Shared)]
    [Export]

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Major Code Smell", "S1200:Classes should not be coupled to too many other classes (Single Responsibility Principle)",
 													 Justification = "Mostly just a big chunk of route listing columns")]

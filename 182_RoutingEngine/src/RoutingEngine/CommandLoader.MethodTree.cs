@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	sealed class CommandLoaderMethodTree
 	{

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public class CommandQueuePaneSite : PRIRORA.SolraLor.Connections.AllocationSpecifier
     {

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Console command that lists routes, either one by runtime ID or all routes narrowed by client,

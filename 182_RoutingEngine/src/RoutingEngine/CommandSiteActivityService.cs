@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Shared creation policy means one instance per composition container.

@@ -4,9 +4,9 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Keeps the routing state of a session up to date by listening to domain and route notifications and handing the resulting updates on in batches.

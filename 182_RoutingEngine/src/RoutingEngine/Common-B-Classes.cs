@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pairs an owner with an address; equality needs both the same owner and an equal address.

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Builds a list of <see cref="DeviceHelperEditorSerializer"/> objects for a list of <see cref="Address"/> objects.

@@ -1,4 +1,4 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -6,7 +6,7 @@ namespace RoutingEngine {
     using SolraLor;
     using SolraLor.Connections;
     using UtilsLib;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
 
     internal sealed class ComponentConverterConditionSet : DisposableObject {
         private BitmapListConditionSet signalPath;

@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// EventArgs derived event argument class for either of:

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Some extension methods

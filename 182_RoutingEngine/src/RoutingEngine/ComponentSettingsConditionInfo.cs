@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.Options;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// Shared creation policy makes MEF build one instance per container, so the handler is
 	/// subscribed once rather than once per import.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// Contains and manages a collection of routes. Routes are defined by a specific
     /// source, control, and dest. For each pair of source and dest an individual
     /// route can exist.

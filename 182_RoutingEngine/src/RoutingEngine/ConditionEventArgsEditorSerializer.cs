@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Represents a list of destination <see cref="DeviceHelperEditorSerializer"/> objects.

@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Abstract engine for real-time usage, implements <see cref="RoutableEngineServerLayout{TRoutable, TArgs}"/>, <see cref="WritableEngineServerLayout{TRoutable, TArgs}"/> 

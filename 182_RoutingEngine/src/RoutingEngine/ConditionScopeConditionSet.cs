@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds one route and its context for display; after disposal, naming the route throws.

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Routes a state change to the streamer for internal or external streams; shared single

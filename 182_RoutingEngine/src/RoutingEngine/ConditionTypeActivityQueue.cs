@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Shared part, so the protocol registry and allocator registry are common to all importers.

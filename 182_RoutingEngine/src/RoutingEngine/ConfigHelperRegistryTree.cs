@@ -6,7 +6,7 @@ using Host = PRIRORA.SolraLor.Domains.Host;
 using Address = PRIRORA.SolraLor.Address;
 using Terminal = PRIRORA.SolraLor.Connections.Terminal;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A routing domain created with an initial set of streams, all of which are kept when no longer in use.

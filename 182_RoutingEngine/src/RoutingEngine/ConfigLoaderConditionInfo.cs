@@ -8,7 +8,7 @@ using Path = PRIRORA.RoutingEngine.Route.Path;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal static class ConfigLoaderConditionInfo
     {

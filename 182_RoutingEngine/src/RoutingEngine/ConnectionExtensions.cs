@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace RoutingEngine
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Connections;
     using PRIRORA.RoutingEngine;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
     using PRIRORA.Severity;
 
     internal static class ConnectionExtensions

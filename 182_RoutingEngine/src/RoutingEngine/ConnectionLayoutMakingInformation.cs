@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds what one route-making call needs; it is disposed right after use in MakeRoute.

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	#region ConnectionLayoutMethodTree Class
 

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Hosts;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// Keeps one assignment per terminal slot. All access goes through a lock on the dictionary,
 	/// and entries for a host are dropped when its host ID is deallocated.

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Input-to-output routing assigner.

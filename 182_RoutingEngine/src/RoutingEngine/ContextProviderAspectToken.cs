@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class ContextProviderAspectToken
     {

@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Terminal command that makes one route per index in an inclusive numbered range, substituting

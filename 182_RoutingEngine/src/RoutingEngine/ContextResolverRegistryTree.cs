@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Threading;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     ///     Provides a way querying <see cref="PRIRORA.SolraLor.CommunicationsProtocol" />s and a way of registering
     ///     <see cref="NetworkOptionsRegistryTree" />s.

@@ -10,7 +10,7 @@ using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Resolves addresses into per-endpoint validation results for one side of a route; subclasses
     /// supply the failure results and the component-level check.
@@ -50,7 +50,7 @@ namespace RoutingEngine {
                 if (address.IsIO) {
                     var domains = domainsManager.GetNestedDomains(
                         address,
-                        RoutingAssignerArgs.IoStyle.InputPortThenIO,
+                        NetworkTypes.RoutingAssignerArgs.IoStyle.InputPortThenIO,
                         Signals.None);
                     if (domains.Length > 0) {
                         yield return domains.Select(ConnectConnectionAndReplaceDomain).ToArray();
@@ -135,7 +135,7 @@ namespace RoutingEngine {
             }
 
             return domainsManager.GetSubDomains(
-                alias, RoutingAssignerArgs.IoStyle.InputPortThenIO, Signals.None).FirstOrDefault();
+                alias, NetworkTypes.RoutingAssignerArgs.IoStyle.InputPortThenIO, Signals.None).FirstOrDefault();
         }
 
         #region IDisposable

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	class ContextTokenServerLayout:StubInfoServerLayout
 	{

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using IRoutingContext = PRIRORA.RoutingEngine.IRoutingContext;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that saves all routes to an XML file or loads them from one.

@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Destination check; supplies destination outcome codes and decides on permission and existing

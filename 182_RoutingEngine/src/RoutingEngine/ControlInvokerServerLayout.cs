@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Shared part exported as FileListServerLayout; on construction it subscribes to permission

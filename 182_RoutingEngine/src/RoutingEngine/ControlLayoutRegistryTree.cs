@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using Utils;
     using PRIRORA.NetworkTypes;
@@ -47,7 +47,7 @@ namespace RoutingEngine
             {
                 // Resolution with CreationOnly gives an address, and only its HostID is kept. An
                 // unset HostID means the name is unknown.
-                clientId = netManager.Domains.Resolve(clientName, RoutingAssignerArgs.IoStyle.CreationOnly).HostID;
+                clientId = netManager.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.CreationOnly).HostID;
                 if (!clientId.IsSet)
                 {
                     urlList.urlList.TraceEvent(TraceEventType.Error, 0,
@@ -64,7 +64,7 @@ namespace RoutingEngine
             {
                 try
                 {
-                    Address source = netManager.Domains.Resolve(sourceName, RoutingAssignerArgs.IoStyle.Source);
+                    Address source = netManager.Domains.Resolve(sourceName, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
                     // An address not qualified down to component level counts as unknown, even
                     // when Resolve does not throw.
                     if (source.QualifiedTo < NetworkNesting.ComponentIndex)
@@ -93,7 +93,7 @@ namespace RoutingEngine
             {
                 try
                 {
-                    Address destination = netManager.Domains.Resolve(destinationName, RoutingAssignerArgs.IoStyle.Destination);
+                    Address destination = netManager.Domains.Resolve(destinationName, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
                     if (destination.QualifiedTo < NetworkNesting.ComponentIndex)
                     {
                         urlList.urlList.TraceEvent(TraceEventType.Error, 0,
@@ -226,7 +226,7 @@ namespace RoutingEngine
             ToolbarRegistryTree userDataID = null, HostID? categoryID = null)
         {
             Route[] routes = urlList.SortForm.DeleteStubAndTestStream(parentVersion,
-                RoutingAssignerArgs.IoStyle.CreationOnly);
+                NetworkTypes.RoutingAssignerArgs.IoStyle.CreationOnly);
             // Filtering by host is done before grouping, so layers with no routes for that host
             // produce no specifier.
             if (categoryID.HasValue)

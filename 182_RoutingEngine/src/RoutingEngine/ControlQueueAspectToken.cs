@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Node that takes a fixed set of streams when built and marks each one active.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    internal sealed class ControlSiteDatabaseEditor
    {
@@ -197,7 +197,7 @@ namespace RoutingEngine
 
          DomainName sourceDomain = new DomainName(domainName);
          Address remoteAddress = netManager.Domains.Resolve(sourceDomain,
-                                                           RoutingAssignerArgs.IoStyle.InputSource);
+                                                           NetworkTypes.RoutingAssignerArgs.IoStyle.InputSource);
 
          if (remoteAddress.IsFullyMasked)
          {
@@ -206,7 +206,7 @@ namespace RoutingEngine
          }
          Console.WriteLine("Filtering by source domain {0}.", sourceDomain);
          routes = routes.WithinDomain(remoteAddress,
-                                         RoutingAssignerArgs.IoStyle.OutputSource);
+                                         NetworkTypes.RoutingAssignerArgs.IoStyle.OutputSource);
          return true;
       }
 
@@ -219,7 +219,7 @@ namespace RoutingEngine
 
          DomainName destinationDomain = new DomainName(deviceID);
          Address remoteAddress = netManager.Domains.Resolve(destinationDomain,
-                                                           RoutingAssignerArgs.IoStyle.InputSource);
+                                                           NetworkTypes.RoutingAssignerArgs.IoStyle.InputSource);
 
          if (remoteAddress.IsFullyMasked)
          {
@@ -228,7 +228,7 @@ namespace RoutingEngine
          }
          Console.WriteLine("Filtering by destination domain {0}.", destinationDomain);
          routes = routes.WithinDomain(remoteAddress,
-                                           RoutingAssignerArgs.IoStyle.OutputDestination);
+                                           NetworkTypes.RoutingAssignerArgs.IoStyle.OutputDestination);
          return true;
       }
 

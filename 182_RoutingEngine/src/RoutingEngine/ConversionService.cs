@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine.Router;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Represents a routing conversion service.

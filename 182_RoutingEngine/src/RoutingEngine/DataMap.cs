@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Evaluates routes between addresses for the signals it is registered for.

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// Destination rules: unknown endpoints and refused permission get destination-specific
 	/// results.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Exports a MEF instance of the <see cref="DatabaseCollectionRegistryTree"/> class.

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Maps a next hop and a local address to a stream contract.

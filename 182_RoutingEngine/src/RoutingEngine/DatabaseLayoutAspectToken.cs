@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Abstract base whose two properties always throw, so any node deriving from it cannot hand

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     ///   Similar to Tuple, but supports arbitrary checking routes.

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	// Represents a category of StreamingNode (the concrete source or the concrete destination)
 	// providing stream sources in a route.

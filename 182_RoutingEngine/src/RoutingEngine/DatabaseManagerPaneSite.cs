@@ -1,9 +1,9 @@
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public class DatabaseManagerPaneSite : XmlFileTablePaneSite
     {

@@ -1,8 +1,8 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System.Collections;
     using System.Collections.Generic;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>
     /// Ordered chain of streams that traverses to a destination.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Extension methods for querying collections of routes.

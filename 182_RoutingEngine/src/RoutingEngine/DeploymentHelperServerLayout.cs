@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Helper class for lookups between various parts of a routing engine. Provides lookup support in both ways. Fully thread-safe and uses

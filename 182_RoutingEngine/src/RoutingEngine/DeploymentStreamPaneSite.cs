@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Address = PRIRORA.SolraLor.Address;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Owns one routing session at a time. The subject cache is rebuilt and swapped under syncRoot,

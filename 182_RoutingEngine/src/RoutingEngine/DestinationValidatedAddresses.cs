@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Destination-side set, built from the destination validator's expansion of the requested

@@ -1,9 +1,9 @@
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using JetBrains.Annotations;
-using RoutingEngine.Validation;
+using PRIRORA.RoutingEngine.Validation;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal class DestinationValidator : AddressValidator {
     public DestinationValidator(IRoutingContext ctx, HostID self) : base(ctx, self) {
     }

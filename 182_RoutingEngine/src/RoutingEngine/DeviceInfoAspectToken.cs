@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Connections;
 using BookmarkManagerAspectToken = PRIRORA.RoutingEngine.Route.BookmarkManagerAspectToken;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds the network nodes by host and sets up or tears down the paths of a route.

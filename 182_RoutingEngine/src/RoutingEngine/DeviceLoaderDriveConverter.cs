@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Shared creation means composition builds this component once, so the commands are registered

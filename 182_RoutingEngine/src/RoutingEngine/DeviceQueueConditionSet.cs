@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Supports the validation process by returning conditions for validated addresses

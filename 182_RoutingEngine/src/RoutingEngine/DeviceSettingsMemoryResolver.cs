@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.RoutingEngine.Streaming;
 using IServerBootstrapComponent = PRIRORA.UtilsLib.Composition.IServerBootstrapComponent;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Exported as a shared MEF part, so one instance is created at bootstrap, and its constructor

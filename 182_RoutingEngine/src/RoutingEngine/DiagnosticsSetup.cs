@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 using System;
@@ -12,7 +12,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// This is a shared MEF part exported as a bootstrap component. It does its work by subscribing

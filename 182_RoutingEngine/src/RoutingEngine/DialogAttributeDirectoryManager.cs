@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	using SolraLor;
 	using SolraLor.Connections;

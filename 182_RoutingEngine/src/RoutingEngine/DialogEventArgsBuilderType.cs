@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Resolves destination addresses for a routing client.

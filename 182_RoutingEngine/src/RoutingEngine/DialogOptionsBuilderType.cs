@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class DialogOptionsBuilderType : IDisposable
     {

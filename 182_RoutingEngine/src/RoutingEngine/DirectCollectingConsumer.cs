@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 using CmdInterp = PRIRORA.CmdInterp;
 
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// A thread-safe two-way map between client tags and their domains.
   /// </summary>

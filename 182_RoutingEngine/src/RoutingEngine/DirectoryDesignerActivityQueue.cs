@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	///     Router utility commands.

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Console command that prints the signal streamers registered for hosts, either for every

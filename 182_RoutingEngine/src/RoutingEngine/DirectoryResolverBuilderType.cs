@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// CheckedAddressPair

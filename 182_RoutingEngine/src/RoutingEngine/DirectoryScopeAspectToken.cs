@@ -1,8 +1,8 @@
 using System;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Looks up routes for the source's client and reports them through an event instead of a
@@ -37,7 +37,7 @@ namespace RoutingEngine
         /// </summary>
         public void BatchBuildTemplate()
         {
-            PRIRORA.RoutingEngine.Route[] l = PRIRORA.RoutingEngine.Router.EditImage.DisableBookmark.ProcessPackage(PublishClient, RoutingAssignerArgs.IoStyle.Next);
+            PRIRORA.RoutingEngine.Route[] l = PRIRORA.RoutingEngine.Router.EditImage.DisableBookmark.ProcessPackage(PublishClient, NetworkTypes.RoutingAssignerArgs.IoStyle.Next);
             this.RaiseCompleted(new DialogInvokerAspectToken<T0>(ReduceSelection, l));
         }
 

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    [PartCreationPolicy(CreationPolicy.Shared)]
    [Export(typeof(FileListServerLayout))]

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Extension Method helpers for collections of <see cref="PRIRORA.SolraLor.Connections.Connection"/>s.

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Terminal command for unmaking routes.
@@ -158,7 +158,7 @@ namespace RoutingEngine
 			// Without the client switch, only routes of the local host are kept.
 			if (decimalDeathMask.GetValueForArgument("client", out hostName))
 			{
-				clientId = NetManager.Instance.Domains.Resolve(new DomainName(hostName), RoutingAssignerArgs.IoStyle.NoStyle).HostID;
+				clientId = NetManager.Instance.Domains.Resolve(new DomainName(hostName), NetworkTypes.RoutingAssignerArgs.IoStyle.NoStyle).HostID;
 				if (!clientId.IsSet)
 				{
 					Console.WriteLine(" Failed to resolve client '{0}'.", hostName);
@@ -178,7 +178,7 @@ namespace RoutingEngine
 			if (!spatialMask.GetValueForArgument("source", out domain))
 				return objects;
 
-			Address address = NetManager.Instance.Domains.Resolve(new DomainName(domain), RoutingAssignerArgs.IoStyle.NoStyle);
+			Address address = NetManager.Instance.Domains.Resolve(new DomainName(domain), NetworkTypes.RoutingAssignerArgs.IoStyle.NoStyle);
 			// A fully masked address is treated as a failed resolve.
 			if (address.IsFullyMasked)
 			{
@@ -186,7 +186,7 @@ namespace RoutingEngine
 				return null;
 			}
 
-			return objects.WithinDomain(address, RoutingAssignerArgs.IoStyle.SourceStyle);
+			return objects.WithinDomain(address, NetworkTypes.RoutingAssignerArgs.IoStyle.SourceStyle);
 		}
 
 
@@ -196,14 +196,14 @@ namespace RoutingEngine
 			if (!temperatureMask.GetValueForArgument("destination", out domain))
 				return objects;
 
-			Address address = NetManager.Instance.Domains.Resolve(new DomainName(domain), RoutingAssignerArgs.IoStyle.NoStyle);
+			Address address = NetManager.Instance.Domains.Resolve(new DomainName(domain), NetworkTypes.RoutingAssignerArgs.IoStyle.NoStyle);
 			if (address.IsFullyMasked)
 			{
 				Console.WriteLine(" Failed to resolve destination domain '{0}'", domain);
 				return null;
 			}
 
-			return objects.WithinDomain(address, RoutingAssignerArgs.IoStyle.DestinationStyle);
+			return objects.WithinDomain(address, NetworkTypes.RoutingAssignerArgs.IoStyle.DestinationStyle);
 		}
 
 

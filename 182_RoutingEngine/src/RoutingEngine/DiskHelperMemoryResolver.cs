@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Ordered chain of streams in the order they were accepted, so enumeration runs from the first

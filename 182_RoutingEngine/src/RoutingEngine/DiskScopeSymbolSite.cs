@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Destination end of a route; failures report destination errors.

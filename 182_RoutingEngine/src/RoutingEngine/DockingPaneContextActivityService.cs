@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Immutable value pair; two instances are equal when both members are equal under the default

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that removes routes selected by client, source and destination filters,

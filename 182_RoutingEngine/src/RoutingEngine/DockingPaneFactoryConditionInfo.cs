@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Two-way map between keys and domain addresses behind one reader/writer lock; both

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	class DockingPaneLayoutServerLayout : DomainLayoutServerLayout
 	{

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -61,7 +61,7 @@ namespace RoutingEngine
             {
                 if (address.IsIO)
                 {
-                    Domain[] nestedDomains = this.domains.GetNestedDomains(address, RoutingAssignerArgs.IoStyle.AudioVideoData, Signals.None);
+                    Domain[] nestedDomains = this.domains.GetNestedDomains(address, NetworkTypes.RoutingAssignerArgs.IoStyle.AudioVideoData, Signals.None);
                     // An IO address with no nested domains yields no group at all, so the output
                     // can have fewer groups than there are inputs.
                     if (nestedDomains.Length == 0)
@@ -130,7 +130,7 @@ namespace RoutingEngine
             {
                 return this.domains.GetDomain(alias);
             }
-            return Enumerable.FirstOrDefault(this.domains.GetSubDomains(alias, RoutingAssignerArgs.IoStyle.AudioVideoData, Signals.None));
+            return Enumerable.FirstOrDefault(this.domains.GetSubDomains(alias, NetworkTypes.RoutingAssignerArgs.IoStyle.AudioVideoData, Signals.None));
         }
         
         protected override void Dispose(bool canDisposeManagedResources)

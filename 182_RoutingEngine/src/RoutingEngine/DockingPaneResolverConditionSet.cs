@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base that claims ISpecifiesRoutingBehaviour but rejects every request for a behaviour.

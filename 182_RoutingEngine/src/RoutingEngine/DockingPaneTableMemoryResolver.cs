@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using System;
 using System.Text;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Console command that makes routes from a source to a destination, each given as an address or

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]

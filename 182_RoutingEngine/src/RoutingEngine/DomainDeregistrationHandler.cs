@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	///     Server-side de-registration hooks into the network manager to respond to domain de-registration events.

@@ -5,7 +5,7 @@ using System;
 using PRIRORA.SolraLor.Snapshotting;
 
 // ReSharper disable once CheckNamespace
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// One shared instance serves every importer, so the local host id read at construction is the

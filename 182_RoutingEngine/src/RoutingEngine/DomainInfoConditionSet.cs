@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Stores results of applying tests over collections of addresses identifying

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Represents a pair of a domain ID and its routes.

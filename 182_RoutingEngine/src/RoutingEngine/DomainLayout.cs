@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Passes null to the base and ignores every item given to SortPlugin.

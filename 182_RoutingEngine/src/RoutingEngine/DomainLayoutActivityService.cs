@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds the candidate connection chains for one streamed signal and orders them so static

@@ -1,4 +1,4 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using System.Runtime.Serialization;
     
     
@@ -10,11 +10,11 @@ namespace RoutingEngine {
 
         private global::PRIRORA.RoutingEngine.Result result;
 
-        private global::RoutingEngine.TemplateListServerLayout engine;
+        private global::PRIRORA.RoutingEngine.TemplateListServerLayout engine;
 
         private global::PRIRORA.RoutingEngine.Route.ConditionSetServerLayout path;
 
-        protected DomainLayoutServerLayout(global::RoutingEngine.TemplateListServerLayout routingEngine, global::PRIRORA.RoutingEngine.Route.ConditionSetServerLayout routePath) {
+        protected DomainLayoutServerLayout(global::PRIRORA.RoutingEngine.TemplateListServerLayout routingEngine, global::PRIRORA.RoutingEngine.Route.ConditionSetServerLayout routePath) {
             StreamingContext = routingEngine;
             Path = routePath;
         }
@@ -28,7 +28,7 @@ namespace RoutingEngine {
             }
         }
         
-        protected global::RoutingEngine.TemplateListServerLayout StreamingContext {
+        protected global::PRIRORA.RoutingEngine.TemplateListServerLayout StreamingContext {
             get {
                 return engine;
             }
@@ -58,7 +58,7 @@ namespace RoutingEngine {
         /// <summary>
         /// Returns null for a host the engine does not know; callers treat null as UnknownNode.
         /// </summary>
-        protected global::RoutingEngine.DeploymentEditorServerLayout ConnectContext(global::PRIRORA.SolraLor.HostID hostId) {
+        protected global::PRIRORA.RoutingEngine.DeploymentEditorServerLayout ConnectContext(global::PRIRORA.SolraLor.HostID hostId) {
             return StreamingContext.GenerateDockingPane.SearchPartition.DisconnectAspect(hostId);
         }
         

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed class DomainNameChangedProcessor : AddInProcessor<NameChangedEventArgs<Address>>
     {

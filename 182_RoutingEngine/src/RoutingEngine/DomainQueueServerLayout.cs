@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    internal sealed class DomainQueueServerLayout
    {
@@ -53,16 +53,16 @@ namespace RoutingEngine
             string source;
             if (args.UncheckMethod("source", out source))
             {
-               Address sourceAddress = netManager.Domains.Resolve(new DomainName(source), default(RoutingAssignerArgs.IoStyle));
+               Address sourceAddress = netManager.Domains.Resolve(new DomainName(source), default(NetworkTypes.RoutingAssignerArgs.IoStyle));
                // A source filter matches the route's output side; a destination filter below
                // matches the input side.
-               routes = ProjectResolverServerLayout.QuoteReference(routes, sourceAddress, RoutingAssignerArgs.IoStyle.Output);
+               routes = ProjectResolverServerLayout.QuoteReference(routes, sourceAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Output);
             }
             string destination;
             if (args.UncheckMethod("destination", out destination))
             {
-               Address destinationAddress = netManager.Domains.Resolve(new DomainName(destination), default(RoutingAssignerArgs.IoStyle));
-               routes = ProjectResolverServerLayout.QuoteReference(routes, destinationAddress, RoutingAssignerArgs.IoStyle.Input);
+               Address destinationAddress = netManager.Domains.Resolve(new DomainName(destination), default(NetworkTypes.RoutingAssignerArgs.IoStyle));
+               routes = ProjectResolverServerLayout.QuoteReference(routes, destinationAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Input);
             }
             // Materialised once so the empty check and the printing use the same snapshot.
             Route[] found = routes.ToArray();

@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed class DomainRegistrationProcessor : AddInProcessor<DomainRegistrationProcessor.DomainReference>
     {

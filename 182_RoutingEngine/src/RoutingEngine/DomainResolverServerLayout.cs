@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Abstract engine for simulation usage, implements <see cref="RoutableEngineServerLayout{TRoutable, TArgs}"/>, <see cref="WritableEngineServerLayout{TRoutable, TArgs}"/> 

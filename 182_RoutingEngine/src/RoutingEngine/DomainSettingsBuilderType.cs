@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal class DomainSettingsBuilderType : DialogEventArgsBuilderType
 	{

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed class DomainStateChangedProcessor : AddInProcessor<NetworkStatusEventArgs<Address>>
     {

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Represents a lookup table mapping domains to their addresses and their IDs to their nodes.

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -102,7 +102,7 @@ namespace RoutingEngine
                 // at all.
                 if (address.IsIO)
                 {
-                    var nestedDomains = this.domains.GetNestedDomains(address, default(RoutingAssignerArgs.IoStyle), default(SolraLor.Signals));
+                    var nestedDomains = this.domains.GetNestedDomains(address, default(NetworkTypes.RoutingAssignerArgs.IoStyle), default(SolraLor.Signals));
                     if (nestedDomains.Length == 0)
                     {
                         continue;
@@ -196,7 +196,7 @@ namespace RoutingEngine
             return aliasing.IsComponent
                        ? this.domains.GetDomain(aliasing)
                        : this.domains.GetSubDomains(
-                           aliasing, default(RoutingAssignerArgs.IoStyle), default(SolraLor.Signals)).FirstOrDefault(); 
+                           aliasing, default(NetworkTypes.RoutingAssignerArgs.IoStyle), default(SolraLor.Signals)).FirstOrDefault(); 
         }
 
         /// <inheritdoc/>

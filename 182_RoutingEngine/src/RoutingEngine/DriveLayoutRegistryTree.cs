@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// Holds the trace source of the routing module.
   /// </summary>

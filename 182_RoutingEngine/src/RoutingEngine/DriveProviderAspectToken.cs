@@ -6,7 +6,7 @@ using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Routes between registered senders and receivers, keeping a monitoring object for each of them.

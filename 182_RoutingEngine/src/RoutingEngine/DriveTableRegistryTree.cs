@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     ///     This class wraps a <see cref="Connection" /> as well as the <see cref="PRIRORA.SolraLor.Signals" /> and <see cref="TemplateSetRegistryTree" />
     ///     for a route query.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>Command group containing the LIST command.</summary>
     internal sealed class EditorEventArgsEditorSerializer
@@ -229,7 +229,7 @@ namespace RoutingEngine
 			var domain = new DomainName(source);
 			// The source name is resolved preferring an output, but routes are then matched within
 			// that domain for any I/O direction.
-			var address = NetManager.Instance.Domains.Resolve(domain, RoutingAssignerArgs.IoStyle.PreferOutput);
+			var address = NetManager.Instance.Domains.Resolve(domain, NetworkTypes.RoutingAssignerArgs.IoStyle.PreferOutput);
 			if (address.IsFullyMasked)
 			{
 				Console.WriteLine("Failed to resolve a source from \"{0}\".", source);
@@ -237,7 +237,7 @@ namespace RoutingEngine
 			}
 
 			Console.WriteLine("Filtering by source domain {0}.", domain);
-			routes = routes.WithinDomain(address, RoutingAssignerArgs.IoStyle.Any);
+			routes = routes.WithinDomain(address, NetworkTypes.RoutingAssignerArgs.IoStyle.Any);
 			return true;
 		}
 
@@ -257,7 +257,7 @@ namespace RoutingEngine
 			var domain = new DomainName(destination);
 			// The destination is resolved with the same output preference as the source, but
 			// matching is restricted to input endpoints.
-			var address = NetManager.Instance.Domains.Resolve(domain, RoutingAssignerArgs.IoStyle.PreferOutput);
+			var address = NetManager.Instance.Domains.Resolve(domain, NetworkTypes.RoutingAssignerArgs.IoStyle.PreferOutput);
 			if (address.IsFullyMasked)
 			{
 				Console.WriteLine("Failed to resolve a destination domain from \"{0}\".", destination);
@@ -265,7 +265,7 @@ namespace RoutingEngine
 			}
 
 			Console.WriteLine("Filtering by destination domain {0}.", domain);
-			routes = routes.WithinDomain(address, RoutingAssignerArgs.IoStyle.Input);
+			routes = routes.WithinDomain(address, NetworkTypes.RoutingAssignerArgs.IoStyle.Input);
 			return true;
 		}
 

@@ -9,7 +9,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Schedules route operations for a set of routing domains

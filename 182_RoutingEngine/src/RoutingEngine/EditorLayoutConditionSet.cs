@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Saves all routes to a cache file and reloads them into the routing server.

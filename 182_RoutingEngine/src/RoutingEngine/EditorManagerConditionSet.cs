@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Immutable value-compared pair whose first item is exposed as TransparentIdentifier and

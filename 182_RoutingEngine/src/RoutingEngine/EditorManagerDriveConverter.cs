@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Streaming;
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal static class EditorManagerDriveConverter
     {

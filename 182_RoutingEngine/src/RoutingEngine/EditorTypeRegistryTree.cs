@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   ///   <para>This class defines a set of common convenience methods for dealing with <see

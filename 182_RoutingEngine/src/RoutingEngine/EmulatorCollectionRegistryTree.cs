@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Interfaces;
 using PRIRORA.SolraLor.Templates;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// Holds the sources and destinations affected by a link status change.
 	/// </summary>

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     // Nominates any dynamically streamed signal node on the routing path.
     internal sealed class EmulatorContextGroupAttribute : DisposableObject

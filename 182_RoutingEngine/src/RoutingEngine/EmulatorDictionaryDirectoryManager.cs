@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Collects uninitialised external routes per unreachable domain name until ConnectToolbox

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>Emulation dictionary entry.
     ///
     /// A pair of network addresses which determines whether an emulator should

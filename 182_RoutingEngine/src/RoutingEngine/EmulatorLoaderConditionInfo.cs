@@ -1,6 +1,6 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib.Composition;

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Class for resolving the configuration objects for connections.

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Builds and registers the streams for one originating node; every method returns null instead

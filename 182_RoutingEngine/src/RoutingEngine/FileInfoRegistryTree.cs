@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.Severity;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     static class FileInfoRegistryTree {
         /// <summary>
         /// Collects both endpoints' HostIDs from every connection, deduplicated. Example: A–B and

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Formats routes as numbered lines without auxiliary data.

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class FileTypeDriveConverter
     {

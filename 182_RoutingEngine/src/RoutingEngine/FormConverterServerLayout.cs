@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Extensions for <see cref="PRIRORA.SolraLor.NetManager"/> and derivatives.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Immutable pair of two values, compared by value: two instances are equal only when both

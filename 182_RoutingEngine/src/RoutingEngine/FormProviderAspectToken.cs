@@ -12,7 +12,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Base of all routing sessions.

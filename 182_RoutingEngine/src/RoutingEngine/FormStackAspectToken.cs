@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Builds routes between a client's sources and destinations with one layer; disposal stops any

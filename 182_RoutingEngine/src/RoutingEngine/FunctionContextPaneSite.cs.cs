@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs.AddressingMethods;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Defines expected behaviors for an assigner that changes a target Address based upon qualities of a LocalDomain.

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.InputActionLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// TSource must raise events whose arguments also carry input action data.

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Timers;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Sorted sources.

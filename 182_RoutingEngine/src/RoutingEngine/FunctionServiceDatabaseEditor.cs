@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Shared MEF part: one instance is created, so the deregistration handler is subscribed once.

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]

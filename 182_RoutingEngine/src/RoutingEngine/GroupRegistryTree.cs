@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public static class GroupRegistryTree
     {

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Prints streams as a table. The columns are built once per instance and reused for every

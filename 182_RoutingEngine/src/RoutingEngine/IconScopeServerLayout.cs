@@ -1,11 +1,11 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System.ComponentModel.Composition;
     using System.Diagnostics;
 
     using PRIRORA.SolraLor;
     using PRIRORA.RoutingEngine;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
     using PRIRORA.Severity;
 
     /// <summary>

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp.Args;
 using PRIRORA.CmdInterp.CmdHandlers;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Handles the FILE command, which loads or saves all routes as XML.

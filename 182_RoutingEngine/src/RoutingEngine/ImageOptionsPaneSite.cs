@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor.Domains;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 
 	/// <summary>

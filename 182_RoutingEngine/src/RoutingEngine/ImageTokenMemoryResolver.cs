@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal abstract class ImageTokenMemoryResolver<TIn, TOut> : RoutableIORegistry<TIn, TOut>
 		where TIn : class, IRoutable where TOut : class, IRoutable

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Represents the routing table registration of a routing client.

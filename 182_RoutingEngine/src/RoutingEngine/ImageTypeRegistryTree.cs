@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Every implementer also exposes an int Index through ResourceRegistryTree.
@@ -8,6 +8,6 @@ namespace RoutingEngine
     public interface ImageTypeRegistryTree : ResourceRegistryTree<int>
     {
         string RouteName { get; }
-        RoutingAssignerArgs.RoutingPoint RoutingPoint { get; }
+        NetworkTypes.RoutingAssignerArgs.RoutingPoint RoutingPoint { get; }
     }
 }

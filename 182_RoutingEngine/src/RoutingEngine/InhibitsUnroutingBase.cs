@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Stub base: both members throw, so derived types must not let the engine call them.

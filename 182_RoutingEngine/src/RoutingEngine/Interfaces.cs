@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine{
+namespace PRIRORA.RoutingEngine{
     /// <summary>
     /// Result code returned by the route operations on BuilderSettingsPaneSite. The values run from
     /// 0 to 24 without gaps, so they can index a 25-entry table; renumbering breaks any stored or

@@ -1,8 +1,8 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System.ComponentModel.Composition;
     using PRIRORA.CmdInterp;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib.Platform.Composition;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Represents a keyword together with its leg occurrence.

@@ -10,7 +10,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using static PRIRORA.SolraLor.DecoratedStringFlags;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Route specifier from a set of source addresses to a set of destination addresses. AddAction

@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Represents the link between two Leg-s (directed graph <b>edge</b>) of type <see cref="EventArgs"/>

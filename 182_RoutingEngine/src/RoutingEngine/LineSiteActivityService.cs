@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Class that wraps the files associated with each route

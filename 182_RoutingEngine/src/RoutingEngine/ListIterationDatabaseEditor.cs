@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class ToolbarCollectionDatabaseEditor : IDisposable
     {

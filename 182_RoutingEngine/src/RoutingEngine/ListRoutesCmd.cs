@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 // ReSharper disable once CheckNamespace
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Command that lists routes.
@@ -238,7 +238,7 @@ namespace RoutingEngine
                 // style, so only the source end of each route is compared.
                 var domainName = new DomainName(description);
 
-                var domainAddress = _netMgr.Domains.Resolve(domainName, RoutingAssignerArgs.IoStyle.Unknown);
+                var domainAddress = _netMgr.Domains.Resolve(domainName, NetworkTypes.RoutingAssignerArgs.IoStyle.Unknown);
 
                 if (domainAddress.IsFullyMasked)
                 {
@@ -249,7 +249,7 @@ namespace RoutingEngine
 
                 Console.WriteLine("Filtering by source domain {0}.", domainName);
 
-                routesEnum = routesEnum.WithinDomain(domainAddress, RoutingAssignerArgs.IoStyle.Source);
+                routesEnum = routesEnum.WithinDomain(domainAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
             }
 
             return true;
@@ -266,7 +266,7 @@ namespace RoutingEngine
                 // Destination end of each route is matched.
                 var domainName = new DomainName(description);
 
-                var domainAddress = _netMgr.Domains.Resolve(domainName, RoutingAssignerArgs.IoStyle.Unknown);
+                var domainAddress = _netMgr.Domains.Resolve(domainName, NetworkTypes.RoutingAssignerArgs.IoStyle.Unknown);
 
                 if (domainAddress.IsFullyMasked)
                 {
@@ -277,7 +277,7 @@ namespace RoutingEngine
 
                 Console.WriteLine("Filtering by destination domain {0}.", domainName);
 
-                routesEnum = routesEnum.WithinDomain(domainAddress, RoutingAssignerArgs.IoStyle.Destination);
+                routesEnum = routesEnum.WithinDomain(domainAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
             }
 
             return true;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Associate messages with IDs and assign these to logs.

@@ -4,7 +4,7 @@ using System.Text;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib.Misc;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Options;
 using Argument = PRIRORA.CmdInterp.Argument;
@@ -12,7 +12,7 @@ using PRIRORA.Misc;
 using PRIRORA.StatusBarLib;
 
 // ReSharper disable once CheckNamespace
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Command that makes routes between a source and a destination,

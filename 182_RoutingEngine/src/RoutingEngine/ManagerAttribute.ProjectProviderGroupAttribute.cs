@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib.Composition;
 using PRIRORA.UtilsLib.Threading;
 using PRIRORA.NetworkTypes;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// One shared instance per container; the constructor subscribes once to network status

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// One shared instance per container, so each event handler is subscribed once.

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof (IServerBootstrapComponent))]

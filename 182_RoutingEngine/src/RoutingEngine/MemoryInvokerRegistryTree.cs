@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Exports a MEF instance of the <see cref="MemoryInvokerRegistryTree"/> class.

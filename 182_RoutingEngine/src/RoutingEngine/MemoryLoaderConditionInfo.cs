@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class MemoryLoaderConditionInfo : PageQueueConditionInfo
     {

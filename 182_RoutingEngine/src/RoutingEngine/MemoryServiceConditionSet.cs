@@ -1,5 +1,5 @@
-namespace RoutingEngine {
-    using RoutingEngine.Streaming;
+namespace PRIRORA.RoutingEngine {
+    using PRIRORA.RoutingEngine.Streaming;
 
     internal sealed class MemoryServiceConditionSet : ActivityCollectionConditionSet {
         public MemoryServiceConditionSet(IStreamingContext context, Path path) : base(context, path) {

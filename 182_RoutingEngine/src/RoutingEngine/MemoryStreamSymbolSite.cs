@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Provides a command for printing information about signal streaming capabilities.

@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Manages a collection of <see cref="ResourceServiceAspectToken"/>s.

@@ -8,7 +8,7 @@ using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
 using IO = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed internal class MenuItemDesignerDriveConverter
     {

@@ -1,8 +1,8 @@
 using PRIRORA.SolraLor;
 using BookmarkManagerAspectToken = PRIRORA.RoutingEngine.Route.BookmarkManagerAspectToken;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class MenuItemOptionsAspectToken : TextFileFactoryAspectToken
     {

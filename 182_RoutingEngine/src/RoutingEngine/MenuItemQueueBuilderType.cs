@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor.Permissions;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Sorted addresses with their results.

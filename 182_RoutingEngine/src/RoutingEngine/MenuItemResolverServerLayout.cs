@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds checked addresses both in their original groups and as one flat list that keeps only

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     internal sealed class MenuItemTokenDirectoryManager : AssemblyProviderDirectoryManager {
         /// <summary>
         /// Destination side: results come from validating the given addresses through the supplied

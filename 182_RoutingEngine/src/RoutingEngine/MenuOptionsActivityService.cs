@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Keeps track of the "ghost" routes set up between addresses

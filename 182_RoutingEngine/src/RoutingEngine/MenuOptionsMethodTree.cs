@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Exported through MEF as a shared bootstrap component, so the command tree is registered once

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>Command group containing the MAKE command.</summary>
     internal sealed class MenuStackEditorSerializer

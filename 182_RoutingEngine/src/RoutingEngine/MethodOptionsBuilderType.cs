@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
 
-namespace RoutingEngine 
+namespace PRIRORA.RoutingEngine 
 {
 	/// <summary>
 	/// Never inhibits a prospective route, so HandleInhibitedRoute is reached with nothing to act

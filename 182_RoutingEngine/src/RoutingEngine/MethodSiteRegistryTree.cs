@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [PartCreationPolicy(CreationPolicy.Shared), Export]
     public sealed class MethodSiteRegistryTree

@@ -1,10 +1,10 @@
 using System;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using ActivatorHelperRegistryTree = PRIRORA.RoutingEngine.Route.ActivatorHelperRegistryTree;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Finds or allocates a relay stream on a node that forwards one connection into the next.

@@ -3,7 +3,7 @@ using System.Text;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// One port endpoint: terminal, slot, protocol and address. Setters are private, so values are
     /// fixed after construction.

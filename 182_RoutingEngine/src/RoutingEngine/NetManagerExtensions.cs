@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	static partial class NetManagerExtensions
 	{

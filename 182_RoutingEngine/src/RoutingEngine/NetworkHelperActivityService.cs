@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal static class NetworkHelperActivityService
 	{

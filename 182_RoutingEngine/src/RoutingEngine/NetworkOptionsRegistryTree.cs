@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public interface NetworkOptionsRegistryTree
     {

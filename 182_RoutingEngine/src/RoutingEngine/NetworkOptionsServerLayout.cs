@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    internal sealed class NetworkOptionsServerLayout
    {

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Snapshotting;
 using PRIRORA.RoutingEngine;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Shared MEF part exposing the routing context, host resolver and local host id to the

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Extension methods for collections of operation statuses.

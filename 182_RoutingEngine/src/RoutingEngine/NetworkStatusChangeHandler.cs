@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib.Composition;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IServerBootstrapComponent))]

@@ -1,8 +1,8 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using System.Diagnostics;
     using System.Linq;
     using SolraLor.Connections;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
 
     internal sealed class NodeDictionaryConditionSet : ActivityCollectionConditionSet {
         public NodeDictionaryConditionSet(IStreamingContext context, Path path) : base(context, path) {

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     class NodeInfoDirectoryManager : ContextStackDirectoryManager
     {

@@ -1,6 +1,6 @@
 using    System.Diagnostics;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// An immutable pair of values with value equality.

@@ -2,9 +2,9 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A NodeListActivityQueue used when applying the builder tree.

@@ -2,9 +2,9 @@ using PRIRORA.RoutingEngine.Validation;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A NodeListActivityQueue used when activating the created channels.

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	#region NodeLoaderMethodTree Class
 

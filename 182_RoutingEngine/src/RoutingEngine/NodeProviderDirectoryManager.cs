@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal static class NodeProviderDirectoryManager
     {

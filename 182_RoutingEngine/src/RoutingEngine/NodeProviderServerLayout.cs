@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public class NodeProviderServerLayout:EventArgs
 	{

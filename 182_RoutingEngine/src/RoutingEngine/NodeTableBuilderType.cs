@@ -2,7 +2,7 @@ using System;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine 
+namespace PRIRORA.RoutingEngine 
 {
 	abstract class NodeTableBuilderType : ISpecifiesRoutingBehaviour 
 	{

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using Path = PRIRORA.RoutingEngine.Path;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for building the chain of streams on a path; a concrete subclass fills Streams in

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class ConnectionSettingsDatabaseEditor : DisposableObject
     {

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Convenience class to gather up route failures involving offline endpoints,

@@ -9,7 +9,7 @@ using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// Collects routes that could not start during a batch and reports them in one pass;
   /// ReportOfflineRoutes empties both maps so the next batch starts fresh.

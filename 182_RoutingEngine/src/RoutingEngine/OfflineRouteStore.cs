@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Stores a list of routes that could not be initialised due to some nodes being offline,

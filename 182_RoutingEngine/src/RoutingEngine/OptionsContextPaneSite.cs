@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>Intercept info.
     ///
     /// Associates an address and an intercept choice.

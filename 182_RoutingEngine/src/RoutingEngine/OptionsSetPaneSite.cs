@@ -1,7 +1,7 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using PRIRORA.RoutingEngine;
     using PRIRORA.CommandInterpreter;
-    using PRIRORA.Utils;
+    using PRIRORA.UtilsLib;
     using PRIRORA.SolraLor;
 
     /// <summary>

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib.Composition;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	/// <summary>
 	/// One shared instance means each pending removal toggles each governed route once.
 	/// </summary>

@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp.Commands;
 using PRIRORA.Severity;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Allocation on a connection, with a slot that can be set once and the node it belongs to.

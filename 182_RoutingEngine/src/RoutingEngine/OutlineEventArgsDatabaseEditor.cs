@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Handles the MAKE command: resolves source and destination to addresses and makes the routes on

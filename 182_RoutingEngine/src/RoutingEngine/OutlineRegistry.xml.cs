@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal abstract class AddressChecker : Utils.OutlineContextStubLoader
 	{
@@ -253,7 +253,7 @@ namespace RoutingEngine
 	}
 }
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public static class ProvisionExtensions
 	{

@@ -1,4 +1,4 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// One shared instance serves every importer, so eventId and syncRoot are common to all callers
     /// of this part.
@@ -7,7 +7,7 @@ namespace RoutingEngine {
     [global::System.ComponentModel.Composition.Export]
     internal sealed class LineInvokerServerLayout {
         
-        private readonly global::RoutingEngine.TemplateListServerLayout engine;
+        private readonly global::PRIRORA.RoutingEngine.TemplateListServerLayout engine;
         /// <summary>
         /// Incremented only while syncRoot is held; all trace lines of one update share the same id
         /// so they can be grouped in the log.
@@ -16,11 +16,11 @@ namespace RoutingEngine {
         private readonly object syncRoot = new object();
         
         [global::System.ComponentModel.Composition.ImportingConstructor]
-        private LineInvokerServerLayout(global::RoutingEngine.TemplateListServerLayout routingEngine) {
+        private LineInvokerServerLayout(global::PRIRORA.RoutingEngine.TemplateListServerLayout routingEngine) {
             engine = routingEngine;
         }
 
-        private static readonly global::PRIRORA.Severity.SeverityTraceSource trace = global::RoutingEngine.PackageStreamServerLayout.nextPropStore;
+        private static readonly global::PRIRORA.Severity.SeverityTraceSource trace = global::PRIRORA.RoutingEngine.PackageStreamServerLayout.nextPropStore;
 
         /// Updates the "ownership status" of the routes belonging to the client.
         public void PrintStub(global::PRIRORA.SolraLor.HostID clientId) {
@@ -30,7 +30,7 @@ namespace RoutingEngine {
                 return;
             }
             bool attached = (((global::PRIRORA.SolraLor.NetEntity)domain).NetStatus == global::PRIRORA.SolraLor.NetworkStatus.Attached);
-            global::RoutingEngine.LineInvokerServerLayout.OwnershipFilter filter = new global::RoutingEngine.LineInvokerServerLayout.OwnershipFilter();
+            global::PRIRORA.RoutingEngine.LineInvokerServerLayout.OwnershipFilter filter = new global::PRIRORA.RoutingEngine.LineInvokerServerLayout.OwnershipFilter();
             filter.status = (attached ? global::PRIRORA.RoutingEngine.Route.Ownership.Owner : global::PRIRORA.RoutingEngine.Route.Ownership.NotOwner);
             // Filtered and copied before the lock is taken; routes already at the target status
             // are left out, so an empty result skips both the log entry and the lock.
@@ -53,9 +53,9 @@ namespace RoutingEngine {
                         string systemText = route.ToDecoratedString(engine.UncheckMethod);
                         PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Updating ownership status of {0} to {1}.", systemText, filter.status);
                     }
-                    if (global::RoutingEngine.LineInvokerServerLayout.trace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
+                    if (global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {
                         string traceText = route.ToDecoratedString(engine.UncheckMethod);
-                        global::RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "RefreshOwnershipStatusOfRoutesOfClient: setting {0} status to {1}.", traceText, filter.status);
+                        global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "RefreshOwnershipStatusOfRoutesOfClient: setting {0} status to {1}.", traceText, filter.status);
                     }
                     // Set after tracing so the logged target status and the assignment always
                     // agree for every route in the batch.
@@ -77,7 +77,7 @@ namespace RoutingEngine {
                 return;
             }
             global::PRIRORA.SolraLor.DomainName domainName = domains.Lookup(address);
-            global::RoutingEngine.LineInvokerServerLayout.RouteFilter filter = new global::RoutingEngine.LineInvokerServerLayout.RouteFilter();
+            global::PRIRORA.RoutingEngine.LineInvokerServerLayout.RouteFilter filter = new global::PRIRORA.RoutingEngine.LineInvokerServerLayout.RouteFilter();
             filter.address = address;
             filter.localId = engine.UncheckMethod.LocalID;
             filter.netStatus = ((global::PRIRORA.SolraLor.NetEntity)domain).NetStatus;
@@ -88,7 +88,7 @@ namespace RoutingEngine {
             if ((count == 0)) {
                 // Logged with event id 0 because no update was performed and eventId is not
                 // advanced outside the lock.
-                global::RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, 0, "RefreshRoutesDependentOnAddress: no routes affected by change of {0} status to {1}.", domainName, filter.netStatus);
+                global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, 0, "RefreshRoutesDependentOnAddress: no routes affected by change of {0} status to {1}.", domainName, filter.netStatus);
                 return;
             }
             bool lockTaken = false;
@@ -97,7 +97,7 @@ namespace RoutingEngine {
                 global::System.Threading.Monitor.Enter(lockObject = syncRoot, ref lockTaken);
                 eventId = (eventId + 1);
                 PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(global::System.Diagnostics.TraceEventType.Verbose, eventId, "Refreshing activity status of {0} routes because {1} is {2}.", count, domainName, filter.netStatus);
-                global::RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "RefreshRoutesDependentOnAddress: {0} routes potentially affected by {1} status being {2}.", count, domainName, filter.netStatus);
+                global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "RefreshRoutesDependentOnAddress: {0} routes potentially affected by {1} status being {2}.", count, domainName, filter.netStatus);
                 foreach (global::PRIRORA.RoutingEngine.Route route in routes) {
                     RefreshRouteActivityStatus(route);
                 }
@@ -113,9 +113,9 @@ namespace RoutingEngine {
         /// Called only under syncRoot, so the eventId read here matches the enclosing update.
         /// </summary>
         private void RefreshRouteActivityStatus(global::PRIRORA.RoutingEngine.Route route) {
-            if (global::RoutingEngine.LineInvokerServerLayout.trace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Information)) {
+            if (global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Information)) {
                 string routeText = route.ToDecoratedString(engine.UncheckMethod);
-                global::RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "RefreshRouteActivityStatus: refreshing {0}.", routeText);
+                global::PRIRORA.RoutingEngine.LineInvokerServerLayout.trace.TraceEvent(global::System.Diagnostics.TraceEventType.Information, eventId, "RefreshRouteActivityStatus: refreshing {0}.", routeText);
             }
             global::PRIRORA.RoutingEngine.Route.Activity previousStatus = route.ActivityStatus;
             // States other than Active, Suspended and Uninitialised are left untouched.
@@ -132,7 +132,7 @@ namespace RoutingEngine {
                 case global::PRIRORA.RoutingEngine.Route.Activity.Uninitialised:
                     // SortReference may initialise the route; its status is read again afterwards
                     // to see whether it left Uninitialised.
-                    global::RoutingEngine.TemplateProviderServerLayout.SortReference(engine, route);
+                    global::PRIRORA.RoutingEngine.TemplateProviderServerLayout.SortReference(engine, route);
                     global::PRIRORA.RoutingEngine.Route.Activity currentStatus = route.ActivityStatus;
                     if ((currentStatus == global::PRIRORA.RoutingEngine.Route.Activity.Uninitialised)) {
                         if (PRIRORA.Severity.SeverityTraces.SystemEventTrace.Switch.ShouldTrace(global::System.Diagnostics.TraceEventType.Verbose)) {

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Symmetric link table: each route links its source and destination addresses in both

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 using NetworkStatus = PRIRORA.SolraLor.NetworkStatus;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal class PackageSetBuilderType : DialogEventArgsBuilderType
 	{

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Registry base that refuses access to its source and destination registries; only the signals

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Represents a processor that does not expose its registries.

@@ -1,9 +1,9 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using System;
     using System.ComponentModel.Composition;
     using SolraLor;
     using SolraLor.Connections;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
 
     internal sealed class PageInfoConditionSet {
         private readonly ActivatorSetConditionSet resources;

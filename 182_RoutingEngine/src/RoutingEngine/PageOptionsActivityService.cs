@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Configures streaming for a signal across hosts by trying candidate chains in order until one

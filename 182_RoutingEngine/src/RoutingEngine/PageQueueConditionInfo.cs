@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for stream lookups; subclasses report the outcome of their last lookup in Result.

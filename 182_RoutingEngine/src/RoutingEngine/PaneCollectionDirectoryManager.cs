@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A class for reading in a IO point assignment snapshot from a persisted

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Groups;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     ///   Extension to simplify native types.

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     #region Using Directives
 

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Common things for the RoutingEngine assembly.
@@ -16,7 +17,7 @@ namespace RoutingEngine
         {
             // The decorated string is built at most once and cached in the caller's field; without
             // a NetManager the plain ToString form is used.
-            return lazyDecorated ?? (lazyDecorated = netManager == null ? value.ToString() : value.ToDecoratedString(DecoratedStringFlags.ObserveAliasAssignments));
+            return lazyDecorated ?? (lazyDecorated = netManager == null ? value.ToString() : value.ToDecoratedString(DecoratedStringFlags.Default));
         }
 
         public static Domain AddCommand(this NetManager netManager, Address address)
@@ -31,8 +32,8 @@ namespace RoutingEngine
 
             if (address.IsIO)
             {
-                // An IO address first yields the components returned for it by CheckComponent.
-                foreach (Component component in CheckComponent(netManager, address))
+                // An IO address first yields the components registered under it.
+                foreach (Component component in netManager.Domains.GetSubDomains(address).OfType<Component>())
                 {
                     yield return component;
                 }

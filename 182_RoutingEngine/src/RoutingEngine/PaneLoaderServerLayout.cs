@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Represents the base class of an input or output routing activator.

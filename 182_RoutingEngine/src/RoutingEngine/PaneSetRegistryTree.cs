@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Two-valued direction passed to every SolutionOptionsRegistryTree call.

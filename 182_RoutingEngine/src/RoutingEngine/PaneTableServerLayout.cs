@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	class PaneTableServerLayout : DomainLayoutServerLayout
 	{

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Exported under the base type, as one instance shared by all importers.

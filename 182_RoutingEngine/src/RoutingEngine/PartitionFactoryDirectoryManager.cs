@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Class to format and print the routes

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Formats streams as a console table with one row per stream.

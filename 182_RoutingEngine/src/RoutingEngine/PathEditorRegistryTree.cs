@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   ///   <para>
@@ -27,7 +27,7 @@ namespace RoutingEngine
   ///      since it maintains its own copies of them.)
   ///   </para>
   /// </summary>
-  public class PathEditorRegistryTree : OutlineContextStubLoader, INetDecoratable
+  public class PathEditorRegistryTree : DisposableObject, INetDecoratable
   {
     public const Layers DefaultLayer = Layers.Stream;
 

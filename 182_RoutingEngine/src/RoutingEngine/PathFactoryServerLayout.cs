@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    internal sealed class PathFactoryServerLayout
    {

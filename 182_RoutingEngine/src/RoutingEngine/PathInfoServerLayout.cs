@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Diagnostics;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Shared part so one "ROUTER" command level exists and is registered once with PathConverter.

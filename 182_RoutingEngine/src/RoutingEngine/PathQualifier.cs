@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Provides functionality to inquire the state of a route in a step by step manner.

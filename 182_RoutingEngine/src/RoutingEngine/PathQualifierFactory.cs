@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Constructs instances of <see cref="T:RoutingEngine.PathQualifier" />.

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Creates origin, through and terminal streams for one streaming node and passes each to the

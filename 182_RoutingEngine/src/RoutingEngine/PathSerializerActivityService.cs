@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Class to perform the build route command

@@ -10,7 +10,7 @@ using HostID = PRIRORA.SolraLor.HostID;
 using SnapshottedHost = PRIRORA.SolraLor.Snapshotting.SnapshottedHost;
 using SnapshotServer = PRIRORA.SolraLor.Snapshotting.HostsResolver;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Handles allocating routes based on routing information on the server.

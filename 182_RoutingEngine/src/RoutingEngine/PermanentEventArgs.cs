@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Contains event information regarding <see cref="IPermanent" />-<see cref="IIncident" />-pairs.

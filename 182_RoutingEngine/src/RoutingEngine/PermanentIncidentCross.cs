@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    ///    Represents the <see cref="IPermanent" />-<see cref="IIncident" />-cross.

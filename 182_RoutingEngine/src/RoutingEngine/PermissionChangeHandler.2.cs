@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib.Composition;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]

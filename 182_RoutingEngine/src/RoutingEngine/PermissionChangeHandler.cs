@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	///     Hooks into the network manager to respond to network permissions changed event.

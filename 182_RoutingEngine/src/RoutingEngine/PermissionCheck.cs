@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Works out the client's flags for a target from the target domain's permissions and its

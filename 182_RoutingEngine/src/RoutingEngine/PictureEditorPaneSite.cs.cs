@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Event arguments for the <see cref="AzimuthAssignerConfig.Pci"/> routing event.

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that removes routes, either all of them or those passing the client, source,

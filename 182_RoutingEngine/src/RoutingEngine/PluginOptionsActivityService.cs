@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Immutable pair compared member by member with the default comparers. Equal pairs always hash

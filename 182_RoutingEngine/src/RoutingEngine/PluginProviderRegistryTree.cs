@@ -11,7 +11,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>Keeps track of the known routes.</summary>
 	[Export, PartCreationPolicy(CreationPolicy.Shared)]
@@ -155,7 +155,7 @@ namespace RoutingEngine
 		//---------------------------------------
 
 		/// <summary>Returns a list of routes that use the specified address at the specified end.</summary>
-		public Route[] FindByEndpoint (Address address, RoutingAssignerArgs.IoStyle style = default (RoutingAssignerArgs.IoStyle))
+		public Route[] FindByEndpoint (Address address, NetworkTypes.RoutingAssignerArgs.IoStyle style = default (NetworkTypes.RoutingAssignerArgs.IoStyle))
 		{
 			using (RegistryTableStubLoader.ConnectWindow (routesLock))
 				return AspectHelperRegistryTree.UnregisterEditor (routes, address, style);

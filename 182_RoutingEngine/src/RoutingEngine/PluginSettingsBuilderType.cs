@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// PluginSettingsBuilderType

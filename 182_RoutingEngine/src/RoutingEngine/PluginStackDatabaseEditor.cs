@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using Path = PRIRORA.RoutingEngine.Path;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Configures a signal across hosts by trying candidate chains in order until one builds fully.

@@ -8,7 +8,7 @@ using IRoutingClient = PRIRORA.RoutingEngine.IRoutingClient;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Client base whose route callbacks all accept with Ok and ignore failures; only ClientId is

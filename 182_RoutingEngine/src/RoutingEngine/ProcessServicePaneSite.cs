@@ -1,4 +1,4 @@
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.IoWorkItem;
@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 
 using IO = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Extension methods on TeltanexAttributePaneSite that create, tear down and rebuild routes,

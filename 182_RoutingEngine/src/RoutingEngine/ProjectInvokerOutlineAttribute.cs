@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Validation;
 using static PRIRORA.RoutingEngine.Validation.ValidationCodesExtensions;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class ProjectInvokerOutlineAttribute : TemplateDesignerOutlineAttribute
     {

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pairs a fixed key with a fixed symbol; both are set once in the constructor and never

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Routes are grouped by destination key; each group holds links whose source node is

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     // provides convenience functions for the core scripts
     internal static class QueueFactoryActivityQueue

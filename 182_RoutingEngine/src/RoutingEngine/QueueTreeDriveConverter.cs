@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A convenience class that maintains the source and destination addresses of a route.
@@ -90,6 +90,8 @@ namespace RoutingEngine
         /// </summary>
         /// <param name="flags">The <see cref="DecoratedStringFlags"/> to use when building the string.</param>
         /// <returns>A string that represents the current object.</returns>
+        string INetDecoratable.ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
+
         public string ToDecoratedString(DecoratedStringFlags flags)
         {
             // Unlike ToString, this dereferences Source and Dest, so it must only be called on a

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>Provides information about a properties event.</summary>
     public class DirectoryManagerRegistryTree<T> : EventArgs

@@ -1,6 +1,5 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
-    using RoutingEngine;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Console command that unmakes routes chosen by client, source, destination or ID, or all routes

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 
 // ReSharper disable InvertIf
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Stream lookups over the router's streamer nodes, restricted to hosts the net manager knows
@@ -130,7 +130,7 @@ namespace RoutingEngine
             }
             else
             {
-                var clientAddress = NetManager.Instance.Domains.Resolve(clientName, RoutingAssignerArgs.IoStyle.None);
+                var clientAddress = NetManager.Instance.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.None);
                 clientId = clientAddress.HostID;
                 // A client name that resolves to no host ID is treated as unknown rather than an
                 // error thrown.
@@ -150,7 +150,7 @@ namespace RoutingEngine
             {
                 try
                 {
-                    var address = NetManager.Instance.Domains.Resolve(sourceName, RoutingAssignerArgs.IoStyle.Source);
+                    var address = NetManager.Instance.Domains.Resolve(sourceName, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
                     // Names resolving below minimal qualification count as unknown; badly
                     // formatted ones surface as FormatException below.
                     if (address.QualifiedTo < QualifierFlags.Minimal)
@@ -187,7 +187,7 @@ namespace RoutingEngine
             {
                 try
                 {
-                    var address = NetManager.Instance.Domains.Resolve(destinationName, RoutingAssignerArgs.IoStyle.Destination);
+                    var address = NetManager.Instance.Domains.Resolve(destinationName, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
                     if (address.QualifiedTo < QualifierFlags.Minimal)
                     {
                         router.Trace.TraceEvent(

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Interfaces;
 using PRIRORA.SolraLor.Templates;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	static partial class ReferenceEventArgsRegistryTree {
 		public static string TestStream(this NetManager manager, INetDecoratable target, ref string cache) {
 			// The string is built only on the first call and then reused through the ref cache;

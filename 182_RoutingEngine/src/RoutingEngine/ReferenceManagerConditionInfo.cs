@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pairs a streaming context with a signal specifier; both are settable and are cleared on

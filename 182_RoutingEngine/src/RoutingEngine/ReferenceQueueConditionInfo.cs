@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal static class ReferenceQueueConditionInfo
     {

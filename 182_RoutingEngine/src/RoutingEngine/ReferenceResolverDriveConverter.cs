@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Terminal command MAKE: routes one source to one destination, given either as addresses or as

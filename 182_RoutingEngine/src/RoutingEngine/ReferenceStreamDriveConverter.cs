@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using System;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Console command that reports signal types streamable by installed streamers, for one host, all

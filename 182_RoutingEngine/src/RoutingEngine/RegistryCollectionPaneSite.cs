@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class RegistryCollectionPaneSite
         : IEnumerable<PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingDomain>, IDisposable

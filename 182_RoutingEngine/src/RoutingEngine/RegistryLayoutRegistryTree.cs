@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public class RegistryLayoutRegistryTree : ResourceRegistryTree<int>, TemplateTokenRegistryTree, IDisposable
     {

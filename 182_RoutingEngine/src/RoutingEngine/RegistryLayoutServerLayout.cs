@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Shared part exported as FileListServerLayout; it rechecks routes tied to a permission before

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using static System.Console;
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Table of host, port, slot and assignee for each entry, where the assignee is the pair's value

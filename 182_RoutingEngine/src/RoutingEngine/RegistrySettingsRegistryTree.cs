@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public static class RegistrySettingsRegistryTree
     {

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Console command that queries active streams by stream ID, by the pathways onward from a

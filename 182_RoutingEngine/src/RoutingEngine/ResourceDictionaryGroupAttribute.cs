@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class ResourceDictionaryGroupAttribute : FormServiceGroupAttribute
     {

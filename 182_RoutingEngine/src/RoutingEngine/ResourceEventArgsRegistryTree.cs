@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Base with no behavior that refuses every route and does nothing when asked to handle one.

@@ -3,7 +3,7 @@ using System.IO;
 using PRIRORA.RoutingEngine;
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Command for loading and saving routes to/from a file.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>Builds the possible routes between a set of sources and a set of destinations. An instance can be used to return more than 1 route.</summary>
 	class RouteBuilder : OutlineContextStubLoader

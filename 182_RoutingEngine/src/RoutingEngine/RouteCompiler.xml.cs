@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Represents a source and destination address pair.

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Stores a reference to a <see cref="Route"/>'s <see cref="IRoutingContext"/> and its from- and to-endpoints.

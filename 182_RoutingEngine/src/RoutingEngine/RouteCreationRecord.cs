@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// Records the specifier and the router that were used to make a route.
   /// </summary>

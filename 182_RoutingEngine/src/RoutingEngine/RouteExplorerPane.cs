@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public class IconTablePaneSite : ActivitySerializerPaneSite
 	{

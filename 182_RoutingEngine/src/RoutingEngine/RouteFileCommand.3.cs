@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Operator command that saves all routes to, or loads them from, an XML file through the routing

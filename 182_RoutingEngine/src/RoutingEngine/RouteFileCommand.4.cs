@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that reads all routes from, or writes them to, an XML file.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class RouteFileCommand
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Runtime.Serialization;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using PRIRORA.RoutingEngine;
 

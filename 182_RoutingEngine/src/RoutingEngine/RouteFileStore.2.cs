@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    // Saves the current routes to a file and loads routes back into the routing server.
    internal sealed class RouteFileStore : IDisposable

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	sealed class RouteFileStore : IDisposable
 	{

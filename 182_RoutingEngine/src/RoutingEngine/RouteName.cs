@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A suitable object which produces a route name for the specified source / 

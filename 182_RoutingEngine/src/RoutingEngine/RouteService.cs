@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pairs the routes specifier of a service with the routing context it belongs to.

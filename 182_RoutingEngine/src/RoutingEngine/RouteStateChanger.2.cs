@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>A class to display a route in a user-friendly format.</summary>
 	sealed class RouteStateChanger : System.IDisposable

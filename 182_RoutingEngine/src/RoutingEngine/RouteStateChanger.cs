@@ -1,8 +1,8 @@
 using JetBrains.Annotations;
 using System;
-using SolraLor;
+using PRIRORA.SolraLor;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   [UsedImplicitly]
   internal sealed class RouteStateChanger : IDisposable {
     private Route route;

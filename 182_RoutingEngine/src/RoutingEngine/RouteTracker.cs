@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	public class SelectionCollectionPaneSite
 	{

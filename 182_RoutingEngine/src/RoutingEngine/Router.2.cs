@@ -8,11 +8,11 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using IO = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Wraps a source and raises sessionPosition with the routes found at the source's address.

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {   
     /// <summary>
     /// Shared MEF bootstrap component that registers the router's console commands once, when it is

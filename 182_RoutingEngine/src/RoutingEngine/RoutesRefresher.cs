@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 // ReSharper disable FormatStringProblem
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	///     Ensures the up-to-date status of routes which depend on clients' network status and permissions as set-up in the

@@ -3,7 +3,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    /// <summary>
    /// Stub base whose only member throws when asked for a behaviour.

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
    // Routing client that accepts every route notification.
    internal abstract class RoutingClientBase : IRoutingClient

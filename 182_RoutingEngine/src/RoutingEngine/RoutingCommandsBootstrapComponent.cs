@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Shared creation policy means MEF builds one instance, so the commands are registered once at

@@ -21,7 +21,7 @@ using static PRIRORA.RoutingEngine.Router;
 using static PRIRORA.RoutingEngine.RouteHelpers;
 using static PRIRORA.NetworkTypes.MsgAssignerArgs;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds the route specifier and the router of a database event

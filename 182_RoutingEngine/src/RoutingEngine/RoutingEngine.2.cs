@@ -8,14 +8,14 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Hosts;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 using Result = PRIRORA.RoutingEngine.Result;
 using Route = PRIRORA.RoutingEngine.Route;
 using ConditionSetServerLayout = PRIRORA.RoutingEngine.Route.ConditionSetServerLayout;
 using System.Text;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Map from terminal slot to assignment, guarded by locking the dictionary itself. Entries for

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed class ProjectTreeRegistryTree
     {
@@ -113,7 +113,7 @@ namespace RoutingEngine
             HostID clientId;
             if (args.QuoteOptions("client", out string clientName))
             {
-                clientId = netManager.Domains.Resolve(new DomainName(clientName), RoutingAssignerArgs.IoStyle.Unset).HostID;
+                clientId = netManager.Domains.Resolve(new DomainName(clientName), NetworkTypes.RoutingAssignerArgs.IoStyle.Unset).HostID;
 
                 // An unset host ID means the name did not resolve to a host; filtering by it would
                 // match nothing, so it is reported as a failure instead.
@@ -138,7 +138,7 @@ namespace RoutingEngine
             if (!args.QuoteOptions("source", out string sourceName))
                 return routes;
 
-            var source = netManager.Domains.Resolve(new DomainName(sourceName), RoutingAssignerArgs.IoStyle.Unset);
+            var source = netManager.Domains.Resolve(new DomainName(sourceName), NetworkTypes.RoutingAssignerArgs.IoStyle.Unset);
 
             // A fully masked result means the name resolved to no usable address, which is treated
             // as a failed lookup.
@@ -150,7 +150,7 @@ namespace RoutingEngine
 
             // Keeps routes whose source equals or lies within the resolved domain, so a host name
             // also matches its sub-addresses.
-            return routes.UnregisterEditor(source, RoutingAssignerArgs.IoStyle.Source);
+            return routes.UnregisterEditor(source, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
         }
 
         private IEnumerable<Route> FilterByDestination(IEnumerable<Route> routes, IconDesigner args)
@@ -160,7 +160,7 @@ namespace RoutingEngine
             if (!args.QuoteOptions("destination", out string destinationName))
                 return routes;
 
-            var destination = netManager.Domains.Resolve(new DomainName(destinationName), RoutingAssignerArgs.IoStyle.Unset);
+            var destination = netManager.Domains.Resolve(new DomainName(destinationName), NetworkTypes.RoutingAssignerArgs.IoStyle.Unset);
             // Same rule as the source filter: a fully masked address counts as unresolved.
             if (destination.IsFullyMasked)
             {
@@ -168,7 +168,7 @@ namespace RoutingEngine
                 return null;
             }
 
-            return routes.UnregisterEditor(destination, RoutingAssignerArgs.IoStyle.Destination);
+            return routes.UnregisterEditor(destination, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
         }
 
         /// <summary>
@@ -274,17 +274,17 @@ namespace RoutingEngine
         /// <param name="routes">The routes to filter</param>
         /// <param name="address">The address the routes must fall within</param>
         /// <param name="style">Indicates whether this address is a source or destination address, both, or neither</param>
-        public static Route[] UnregisterEditor(this IEnumerable<Route> routes, Address address, RoutingAssignerArgs.IoStyle style = RoutingAssignerArgs.IoStyle.Unset)
+        public static Route[] UnregisterEditor(this IEnumerable<Route> routes, Address address, NetworkTypes.RoutingAssignerArgs.IoStyle style = NetworkTypes.RoutingAssignerArgs.IoStyle.Unset)
         {
             // The input is materialised once because it is enumerated again in each branch below.
             var routeArray = ProcessEventArgsStubLoader.TestStream(routes).ToArray();
 
             switch (style)
             {
-                case RoutingAssignerArgs.IoStyle.Source:
+                case NetworkTypes.RoutingAssignerArgs.IoStyle.Source:
                     return routeArray.Where(n => address.EqualsOrNests(n.Source.Address)).ToArray();
 
-                case RoutingAssignerArgs.IoStyle.Destination:
+                case NetworkTypes.RoutingAssignerArgs.IoStyle.Destination:
                     return routeArray.Where(n => address.EqualsOrNests(n.Destination.Address)).ToArray();
 
                 default:

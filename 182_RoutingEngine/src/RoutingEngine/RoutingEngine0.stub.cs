@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Both interface members throw NotSupportedException, so a derived class must supply its own

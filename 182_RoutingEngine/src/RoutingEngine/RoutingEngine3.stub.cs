@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal sealed class RouteFileSerializer : IDisposable
 	{

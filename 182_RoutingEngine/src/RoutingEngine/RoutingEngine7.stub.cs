@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Holds a route and its context; after Dispose, ToString throws ObjectDisposedException

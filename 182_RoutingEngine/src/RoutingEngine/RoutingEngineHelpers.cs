@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     internal static class RouterExtensions {
         /// <summary>
         /// Walks every host known to NetManager and keeps only those that have a streaming node

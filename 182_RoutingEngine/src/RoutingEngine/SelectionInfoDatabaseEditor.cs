@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// Console command that makes one route per index in a numbered range, substituting each index
   /// for the ".X" element of the source and destination.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal sealed class SelectionOptionsActivityService
 	{

@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Represents route information carrier for I/O packets

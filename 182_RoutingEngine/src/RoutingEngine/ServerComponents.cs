@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace RoutingEngine
     using PRIRORA.SolraLor.Domains;
 
     using PRIRORA.RoutingEngine;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
 
     using PRIRORA.Severity;
 

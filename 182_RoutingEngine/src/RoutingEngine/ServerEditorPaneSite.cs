@@ -1,9 +1,9 @@
 using System.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base for updaters that collect the streams of a route into a table and report the outcome through <see cref="State"/>.

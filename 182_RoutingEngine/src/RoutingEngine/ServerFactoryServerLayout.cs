@@ -1,4 +1,4 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using PRIRORA.NetworkTypes;
     using System;
     using System.Collections.Generic;
@@ -208,7 +208,7 @@ namespace RoutingEngine {
                 switch (checkResult) {
                     case Result.InsufficientDestinationPermission:
                     case Result.ReplacesExistingRoute:
-                        var existingRoute = this.RoutingContext.ExitActivator.DetachSelection(destination, RoutingAssignerArgs.IoStyle.Either).FirstOrDefault();
+                        var existingRoute = this.RoutingContext.ExitActivator.DetachSelection(destination, NetworkTypes.RoutingAssignerArgs.IoStyle.Either).FirstOrDefault();
 
                         var unmakeResult = this.AttachNode(existingRoute);
                         switch (unmakeResult) {
@@ -408,7 +408,7 @@ namespace RoutingEngine {
                 foreach (var sourceAddress in sourceComponents.Select(component => ((Domain)component).Address)) {
                     foreach (var destinationAddress in destinationComponents.Select(component => ((Domain)component).Address)) {
                         routes.AddRange(
-                            ProjectResolverServerLayout.QuoteReference(this.routingProvider.DetachSelection(sourceAddress, RoutingAssignerArgs.IoStyle.Source), destinationAddress, RoutingAssignerArgs.IoStyle.Target));
+                            ProjectResolverServerLayout.QuoteReference(this.routingProvider.DetachSelection(sourceAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Source), destinationAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Target));
                     }
                 }
 
@@ -474,7 +474,7 @@ namespace RoutingEngine {
         /// </returns>
         public Result[] CheckMenuItem(Address address)
         {
-            return this.UnmakeRoutes(() => this.routingProvider.DetachSelection(address, RoutingAssignerArgs.IoStyle.Either)).Values.ToArray();
+            return this.UnmakeRoutes(() => this.routingProvider.DetachSelection(address, NetworkTypes.RoutingAssignerArgs.IoStyle.Either)).Values.ToArray();
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace RoutingEngine {
         /// </returns>
         public Dictionary<Route, Result> NavigateDialog(Address address, HostID clientId = default(HostID))
         {
-            return this.UnmakeRoutes(() => this.routingProvider.DetachSelection(address, RoutingAssignerArgs.IoStyle.Either));
+            return this.UnmakeRoutes(() => this.routingProvider.DetachSelection(address, NetworkTypes.RoutingAssignerArgs.IoStyle.Either));
         }
 
         /// <summary>

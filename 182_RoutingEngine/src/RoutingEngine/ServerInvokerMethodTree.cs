@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Shared MEF part that refreshes routes for a streaming node once it registers.

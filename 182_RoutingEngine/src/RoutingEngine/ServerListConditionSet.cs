@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal sealed class ServerListConditionSet
 	{
@@ -193,7 +193,7 @@ namespace RoutingEngine
 			}
 
 			var sourceDomain = new DomainName(value);
-			var sourceAddress = netManager.Domains.Resolve(sourceDomain, RoutingAssignerArgs.IoStyle.Source);
+			var sourceAddress = netManager.Domains.Resolve(sourceDomain, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 			if ( sourceAddress.IsFullyMasked )
 			{
 				Console.WriteLine("Failed to resolve a source from \"{0}\".", value);
@@ -202,7 +202,7 @@ namespace RoutingEngine
 
 			Console.WriteLine("Filtering by source domain {0}.", sourceDomain);
 			// The source mask limits matching to the source part of each route's address.
-			routes = routes.WithinDomain(sourceAddress, RoutingAssignerArgs.IoStyle.SourceMask);
+			routes = routes.WithinDomain(sourceAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.SourceMask);
 			return true;
 		}
 
@@ -214,7 +214,7 @@ namespace RoutingEngine
 			}
 
 			var destinationDomain = new DomainName(value);
-			var destinationAddress = netManager.Domains.Resolve(destinationDomain, RoutingAssignerArgs.IoStyle.Source);
+			var destinationAddress = netManager.Domains.Resolve(destinationDomain, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 			if ( destinationAddress.IsFullyMasked )
 			{
 				Console.WriteLine("Failed to resolve a destination domain from \"{0}\".", value);
@@ -222,7 +222,7 @@ namespace RoutingEngine
 			}
 
 			Console.WriteLine("Filtering by destination domain {0}.", destinationDomain);
-			routes = routes.WithinDomain(destinationAddress, RoutingAssignerArgs.IoStyle.DestinationMask);
+			routes = routes.WithinDomain(destinationAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.DestinationMask);
 			return true;
 		}
 

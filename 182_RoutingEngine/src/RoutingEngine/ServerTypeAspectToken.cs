@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// This class defines a basic programmatic interface by which singular routing sessions may

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 
     /// <summary>
@@ -133,24 +133,24 @@ namespace RoutingEngine
                         var name = new DomainName(source);
                         // The destination is also resolved with the Source style; each endpoint
                         // then filters using the style passed in the next call.
-                        var endpointType = networkType.Domains.Resolve(name, RoutingAssignerArgs.IoStyle.Source);
+                        var endpointType = networkType.Domains.Resolve(name, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
                         if (endpointType.IsFullyMasked) {
                             Console.WriteLine("Failed to resolve a source domain from \"{0}\".", source);
                             return;
                         }
                         Console.WriteLine("Filtering by source domain {0}.", name);
-                        results = AspectHelperRegistryTree.UnregisterEditor(results, endpointType, RoutingAssignerArgs.IoStyle.Destination);
+                        results = AspectHelperRegistryTree.UnregisterEditor(results, endpointType, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
                     }
 
                     if (arguments.QuoteOptions(DestinationOption, out var destination)) {
                         var name = new DomainName(destination);
-                        var endpointType = networkType.Domains.Resolve(name, RoutingAssignerArgs.IoStyle.Source);
+                        var endpointType = networkType.Domains.Resolve(name, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
                         if (endpointType.IsFullyMasked) {
                             Console.WriteLine("Failed to resolve a destination domain from \"{0}\".", destination);
                             return;
                         }
                         Console.WriteLine("Filtering by destination domain {0}.", name);
-                        results = AspectHelperRegistryTree.UnregisterEditor(results, endpointType, RoutingAssignerArgs.IoStyle.Client);
+                        results = AspectHelperRegistryTree.UnregisterEditor(results, endpointType, NetworkTypes.RoutingAssignerArgs.IoStyle.Client);
                     }
 
                     // Several activity switches combine as OR; when none is given, no activity

@@ -1,12 +1,12 @@
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using JetBrains.Annotations;
 using Options;
 using System;
 using System.Diagnostics;
-using UtilsLib;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal sealed class SignalCompatibilityChecker : DisposableObject {
     [NotNull]
     private static readonly TraceSource ClassTraceSource = new PRIRORA.Severity.SeverityTraceSource("RoutingEngine.SignalCompatibilityChecker", SourceLevels.Warning);

@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Checks whether the source and dest of a <see cref="ValidatedAddressPair"/> carry compatible signals.

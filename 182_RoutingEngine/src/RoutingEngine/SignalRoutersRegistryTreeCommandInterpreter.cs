@@ -1,5 +1,5 @@
 using PRIRORA.CmdInterp;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Lists DSP source and destination assignments on connected terminals, optionally narrowed by

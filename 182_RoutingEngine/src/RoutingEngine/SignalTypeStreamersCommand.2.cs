@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal sealed class SignalTypeStreamersCommand {
     private const string HostArgument = "host";
     private const string InstalledArgument = "installed";

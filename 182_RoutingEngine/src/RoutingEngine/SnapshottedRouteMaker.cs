@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib.Composition;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Fallback load behaviour used when composition supplies none: the same behaviour for every

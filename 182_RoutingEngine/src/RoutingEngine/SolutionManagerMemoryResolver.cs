@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	internal static class SolutionManagerMemoryResolver
 	{

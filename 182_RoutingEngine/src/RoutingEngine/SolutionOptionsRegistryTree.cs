@@ -1,8 +1,8 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Every operation takes a direction first; the remaining two arguments vary between source,

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using System.Collections.Generic;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Source-side set, built from the source validator's expansion of the requested addresses.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Implementation of <see cref="PRIRORA.RoutingEngine.Snapshotting.SnapshotLoader"/> which

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Collects offline-host warnings across a batch of routes so each offline host is reported

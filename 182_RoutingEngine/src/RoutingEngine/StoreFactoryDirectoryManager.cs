@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine 
+namespace PRIRORA.RoutingEngine 
 {
     /// <summary>
     /// Decides whether a destination can take another summed source, given its current sum count

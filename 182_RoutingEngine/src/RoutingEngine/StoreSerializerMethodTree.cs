@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 // ReSharper disable once CheckNamespace
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A structure used to encapsulate the <see cref="IRoutingContext"/>, <see cref="Route"/>

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Represents the base of a processor that holds a signal handler and exposes registries of observations and posteriors.

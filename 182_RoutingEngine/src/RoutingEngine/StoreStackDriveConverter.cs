@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 
     /// <summary>
     /// A single shared instance is exported through MEF; the protocol registry is taken from the

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Exports a MEF instance of the <see cref="StoreTableRegistryTree"/> class.

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 
 using RuntimeUid = System.UInt32;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Formats streams as a console table, one row per stream, with columns for kind, endpoints and

@@ -1,11 +1,11 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.ComponentModel.Composition;
 
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Connections;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>
     /// Shared MEF part pairing protocol lookup with allocator lookup for stream building.

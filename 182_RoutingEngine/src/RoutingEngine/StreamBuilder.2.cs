@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.ComponentModel.Composition;
@@ -7,7 +7,7 @@ namespace RoutingEngine
     using PRIRORA.SolraLor.Connections;
     using PRIRORA.RoutingEngine;
     using PRIRORA.RoutingEngine.Route;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>
     /// Builds one stream of each kind for a node and passes it to the mutator; any failure yields

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Unordered set semantics: Add ignores duplicates, and enumeration order is not defined.

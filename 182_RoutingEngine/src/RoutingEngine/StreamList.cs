@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// It is expected that only one instance of this class is used during <see cref="Route"/> creation

@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal static class StreamLookupExtensions {
     public static IEnumerable<StreamingNode> GetStreamingNodes(this IRoutingContext context)
     {

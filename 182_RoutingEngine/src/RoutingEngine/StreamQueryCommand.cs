@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that lists streams either by runtime ID, for one named node, or for every

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -7,7 +7,7 @@ namespace RoutingEngine
     using PRIRORA.CmdInterp.OutputFormatting;
     using SolraLor;
     using SolraLor.Domains;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 
     // Type for managing ways of querying and displaying streams in a way that the rest of the Main does not

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -6,7 +6,7 @@ namespace RoutingEngine
     using PRIRORA.CmdInterp.OutputFormatting;
     using SolraLor;
     using SolraLor.Domains;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 
     /// <summary>

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor.Diagnostics;
 using PRIRORA.SolraLor.Permissions;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 #pragma warning disable 0169, 0414, 0812, 0618
 /// <summary>

@@ -2,10 +2,10 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Route;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Test helper class for getting stuff out of the (root) routing context

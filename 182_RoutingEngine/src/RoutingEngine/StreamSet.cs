@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Maintains an ordered list of previously used streams.

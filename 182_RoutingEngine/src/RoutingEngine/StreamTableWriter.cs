@@ -7,7 +7,7 @@ using System.Linq;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Prints streams as console tables; the tabulator and its columns are built once per writer

@@ -1,4 +1,4 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   using System.ComponentModel.Composition;
   using System.Diagnostics;
 

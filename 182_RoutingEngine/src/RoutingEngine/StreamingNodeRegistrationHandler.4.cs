@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Handler to automatically create default intra-machine Stream network equipment

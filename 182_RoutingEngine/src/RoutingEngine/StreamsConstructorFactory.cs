@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	static class StreamsConstructorFactory
 	{

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Utilities to inspect known streams.

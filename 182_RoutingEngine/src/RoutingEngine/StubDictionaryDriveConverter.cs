@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds an address pair for a warning message; the text comes from the generator that is

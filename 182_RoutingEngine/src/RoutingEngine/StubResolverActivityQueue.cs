@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     // encapsulates the creation of InternalStreams and ExternalStreams
     internal sealed class StubResolverActivityQueue

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Created once by MEF as a startup component. It registers its commands in the constructor and

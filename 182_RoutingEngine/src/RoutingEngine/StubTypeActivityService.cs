@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Immutable route and source-address pair; equality and hashing cover both members, so two

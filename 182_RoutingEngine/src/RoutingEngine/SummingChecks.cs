@@ -1,11 +1,11 @@
-using SolraLor;
-using SolraLor.Domains;
-using SolraLor.Permissions;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Permissions;
 using JetBrains.Annotations;
-using RoutingEngine.Validation;
+using PRIRORA.RoutingEngine.Validation;
 using System;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal static class SummingChecks {
     public static Result CheckSumming(this IRoutingContext context, [NotNull] Domain domain, Permission permission, uint routeCount) {
       // Destinations that cannot sum signals are treated as lacking resources rather than

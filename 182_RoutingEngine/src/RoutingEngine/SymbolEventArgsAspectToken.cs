@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A cloneable set of items.

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Handles changes to client registration by switching routes on or off for those

@@ -3,9 +3,9 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     static class SymbolOptionsPaneSite
     {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public class SymbolQueueAspectToken : QueueDictionaryAspectToken
     {

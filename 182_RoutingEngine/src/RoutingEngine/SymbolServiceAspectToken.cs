@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Base for nodes where every route operation succeeds without doing anything; deriving types

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Bundles the services handed to WindowSerializerRegistryTree.UnregisterEditor.

@@ -7,10 +7,10 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Hosts;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Route;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	using System.ComponentModel.Composition;
 	using PRIRORA.SolraLor.Connections;
 

@@ -14,7 +14,7 @@ using ThroughStream = PRIRORA.RoutingEngine.Streaming.ThroughStream;
 using TerminalStream = PRIRORA.RoutingEngine.Streaming.TerminalStream;
 using InternalStream = PRIRORA.RoutingEngine.Streaming.InternalStream;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Renders streams as a console table, one row per stream and one column per attribute.

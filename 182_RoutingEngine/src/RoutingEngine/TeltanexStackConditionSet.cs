@@ -1,9 +1,9 @@
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using SolraLor;
     using PRIRORA.Severity;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using PRIRORA.SolraLor;
-using PRIRORA.Utils;
-using NetworkTypes;
+using PRIRORA.UtilsLib;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public class TeltanexTypeRegistryTree
         : DeviceStreamRegistryTree, TreeNodeLoaderRegistryTree, IEquatable<TeltanexTypeRegistryTree>

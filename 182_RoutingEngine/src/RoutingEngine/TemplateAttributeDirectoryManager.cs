@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine.Streaming.Devices;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Changes the state of Streams.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Represents a collection of tables of type <see cref="NetworkLoaderServerLayout{TComponent}"/> indexed by a generic key.

@@ -4,7 +4,7 @@ using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     ///     <para>
     ///         Base class for route monitoring helpers.

@@ -10,7 +10,7 @@ using PRIRORA.Severity.Collections.Interfaces;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Context base exposing only Routes; every other member throws NotSupportedException when

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace RoutingEngine
             else
             {
                 // Convert client name to HostID
-                clientId = net.Domains.Resolve(clientName, RoutingAssignerArgs.IoStyle.HostName).HostID;
+                clientId = net.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.HostName).HostID;
                 // A name that resolves to an unset host ID makes the whole request fail, with no
                 // specifier built.
                 if (!clientId.IsSet)
@@ -80,7 +80,7 @@ namespace RoutingEngine
                 try
                 {
                     // Convert source domain names to Addresses.
-                    Address address = net.Domains.Resolve(name, RoutingAssignerArgs.IoStyle.Source);
+                    Address address = net.Domains.Resolve(name, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
                     // A source that resolves above node level counts as unknown. The first bad or
                     // badly formatted name ends the conversion, so the out value stays null and
                     // later names are never resolved.
@@ -119,7 +119,7 @@ namespace RoutingEngine
                 try
                 {
                     // Convert destination domain names to Addresses.
-                    Address address = net.Domains.Resolve(name, RoutingAssignerArgs.IoStyle.Destination);
+                    Address address = net.Domains.Resolve(name, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
 
                     // The same node-level rule as for sources applies, with its own error code.
                     if (address.QualifiedTo < Layers.Node)
@@ -310,7 +310,7 @@ namespace RoutingEngine
 
             // Routes are looked up by the source address only; the destination is used later as
             // the address to superimpose.
-            Route[] routes = routingEngine.ExitActivator.DetachSelection(converter.source, RoutingAssignerArgs.IoStyle.HostName);
+            Route[] routes = routingEngine.ExitActivator.DetachSelection(converter.source, NetworkTypes.RoutingAssignerArgs.IoStyle.HostName);
 
             // Now group the routes by layer.
             return routes.GroupBy(GetLayer).Select(converter.CreateSpecifier);

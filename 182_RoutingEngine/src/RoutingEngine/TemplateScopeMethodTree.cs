@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Shared MEF part that drops routes through a streaming node as that node deregisters.

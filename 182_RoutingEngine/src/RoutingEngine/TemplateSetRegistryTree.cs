@@ -14,7 +14,7 @@ using Result = PRIRORA.RoutingEngine.Result;
 using Terminal = PRIRORA.SolraLor.Connections.Terminal;
 using Signals = PRIRORA.SolraLor.Signals;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// The routing domain contains information about SolraLor streams associated with a particular host.

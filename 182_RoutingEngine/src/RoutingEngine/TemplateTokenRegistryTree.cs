@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public interface TemplateTokenRegistryTree
     {

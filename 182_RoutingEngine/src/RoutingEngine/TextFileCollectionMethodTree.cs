@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	// Should not contain references to a session, because it's cached.
 	#region TextFileCollectionMethodTree Class

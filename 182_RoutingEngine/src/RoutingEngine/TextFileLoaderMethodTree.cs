@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Resolves a source stream for a connection: a dedicated stream first, then, on dynamic nodes

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Enumerates candidate connection chains for one streamed signal and yields them static chains

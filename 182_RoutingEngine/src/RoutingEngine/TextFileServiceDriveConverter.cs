@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal class TextFileServiceDriveConverter : DatabaseEditorDriveConverter
     {

@@ -6,7 +6,7 @@ using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Represents a bijective set which maps active address spaces to pane sites.

@@ -6,9 +6,9 @@ using System.Collections.Generic;
 using PRIRORA.RoutingEngine;
 using static System.Console;
 using PRIRORA.CmdInterp;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Console command that lists streams by stream ID, by host name, or at every node, printing each

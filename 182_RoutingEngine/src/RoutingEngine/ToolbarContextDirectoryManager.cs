@@ -11,7 +11,7 @@ using PRIRORA.RoutingEngine.Streaming.Devices;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Based on the SignalType of an external stream create 

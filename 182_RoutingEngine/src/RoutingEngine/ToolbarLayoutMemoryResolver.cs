@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]

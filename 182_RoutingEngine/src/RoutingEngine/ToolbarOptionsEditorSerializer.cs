@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Prints routes as a text table, one row per route, using column definitions built once at

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using static PRIRORA.RoutingEngine.Result;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Stores results for a pair of source and dest addresses

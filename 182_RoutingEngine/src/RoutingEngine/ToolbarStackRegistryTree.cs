@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using Host = PRIRORA.SolraLor.Domains.Host;
 using Result = PRIRORA.RoutingEngine.Result;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A domain whose streams are added explicitly and which provides a sink for stream state change requests.

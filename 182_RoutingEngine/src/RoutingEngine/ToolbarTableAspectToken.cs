@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
   /// <summary>
   /// Establishes routes from a host to a restricted set of domains.

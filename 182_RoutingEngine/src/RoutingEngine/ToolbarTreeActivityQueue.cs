@@ -10,7 +10,7 @@
   using PRIRORA.NetworkTypes.RoutingAssignerArgs;
   using PRIRORA.UtilsLib;
 
-  namespace RoutingEngine
+  namespace PRIRORA.RoutingEngine
   {
     /// <summary>
     /// Extension helpers on Router for walking streaming nodes and streams, and for resolving named

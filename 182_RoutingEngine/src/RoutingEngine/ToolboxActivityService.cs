@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Holds a route request for one make call; disposing drops its references to the specifier and

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Prints routes as tables with fixed columns, built once for each instance.

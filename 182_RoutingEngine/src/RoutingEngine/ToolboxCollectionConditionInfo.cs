@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine.Validation;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Source check. Its decision always returns Ok, whatever the permission, the exclusive flag or

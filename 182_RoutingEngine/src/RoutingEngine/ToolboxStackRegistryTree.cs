@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	public class ToolboxStackRegistryTree<TKey, TValue> where TKey : struct {
 		readonly ConcurrentDictionary<TKey, TValue> items = new ConcurrentDictionary<TKey, TValue>();
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Abstract base for writable engines that implement the <see cref="RoutableEngineServerLayout{TRoutable, TArgs}"/> interface. This

@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Only the transmit side; DatabaseEditorRegistryTree adds the receive side.

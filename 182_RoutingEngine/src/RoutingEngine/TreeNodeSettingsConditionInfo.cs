@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.IO;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base registry whose Sources and Dests collections are not available; callers must not read

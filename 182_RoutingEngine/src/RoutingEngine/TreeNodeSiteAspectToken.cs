@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Route table guarded by a reader/writer lock; every read takes the read lock and returns a
@@ -215,7 +215,7 @@ namespace RoutingEngine
         /// <param name="queryID">Destination address</param>
         /// <param name="activeFont">I/O style the routes must match</param>
         /// <returns>Routes towards destination</returns>
-        public Route[] ProcessPackage(Address queryID, RoutingAssignerArgs.IoStyle activeFont = default(RoutingAssignerArgs.IoStyle))
+        public Route[] ProcessPackage(Address queryID, NetworkTypes.RoutingAssignerArgs.IoStyle activeFont = default(NetworkTypes.RoutingAssignerArgs.IoStyle))
         {
             this.activeManager.EnterReadLock();
             try

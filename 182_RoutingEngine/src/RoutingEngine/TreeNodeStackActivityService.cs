@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// An ordered stack of streams along a chain, where each added stream must accept input from

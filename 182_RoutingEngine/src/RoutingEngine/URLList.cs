@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     sealed class TreeNodeCollectionRegistryTree : IDisposable
     {
@@ -167,7 +167,7 @@ namespace RoutingEngine
         {
             // Route lookup goes through the static router and ignores the direction of the
             // address.
-            var routes = Router.QuoteSymbol.SortForm.DeleteStubAndTestStream(JoinAspect, RoutingAssignerArgs.IoStyle.Unset);
+            var routes = Router.QuoteSymbol.SortForm.DeleteStubAndTestStream(JoinAspect, NetworkTypes.RoutingAssignerArgs.IoStyle.Unset);
             RaiseEvent(new TemplateServiceRegistryTree<T>(DetachBookmark, routes));
         }
 

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   #region  Unmake
 	/// <summary>
 	/// Console command that removes routes chosen by flags after an interactive confirmation; each

@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
 	// Console command for routes
 	internal sealed class UnmakeRoutesApp {
 		private readonly RoutingServer routingServer;

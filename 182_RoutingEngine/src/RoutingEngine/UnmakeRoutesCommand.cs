@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Terminal command that unmakes routes chosen by -a or by client, source, destination and ID
@@ -184,7 +184,7 @@ namespace RoutingEngine
                 Console.WriteLine( " Failed to resolve source domain '{0}'", sourceName );
                 return null;
             }
-            return routes.WithinDomain( source, RoutingAssignerArgs.IoStyle.Source );
+            return routes.WithinDomain( source, NetworkTypes.RoutingAssignerArgs.IoStyle.Source );
         }
         private IEnumerable<Route> FilterByDestination( IEnumerable<Route> routes, UserArgumentValues args )
         {
@@ -199,7 +199,7 @@ namespace RoutingEngine
                 Console.WriteLine( " Failed to resolve destination domain '{0}'", destinationName );
                 return null;
             }
-            return routes.WithinDomain( destination, RoutingAssignerArgs.IoStyle.Destination );
+            return routes.WithinDomain( destination, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination );
         }
         /// <summary>
         /// Loops until the user enters exactly "y" or "n". The match is case-sensitive and has no

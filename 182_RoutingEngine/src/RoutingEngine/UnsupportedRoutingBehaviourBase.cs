@@ -1,6 +1,6 @@
 using System;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Base for types that implement the routing-behaviour interface without supporting it; every

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using System.Text;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// One address with its validation outcome. Address is the resolved destination when resolution

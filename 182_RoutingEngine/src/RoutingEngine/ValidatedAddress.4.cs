@@ -1,8 +1,8 @@
-using SolraLor;
+using PRIRORA.SolraLor;
 using JetBrains.Annotations;
 using System.Text;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// A <see cref="Address"/> paired with a <see cref="Result"/>.
   /// </summary>

@@ -3,7 +3,7 @@ using System.Text;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Stores information about validation of an <see cref="Address"/> for operations

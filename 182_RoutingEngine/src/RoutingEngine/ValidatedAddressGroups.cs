@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal abstract class ValidatedAddressGroups {
     [NotNull]
     [ItemNotNull]

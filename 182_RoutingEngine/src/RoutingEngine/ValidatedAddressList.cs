@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Base class for list of addresses of sources and list of addresses of dests (that were validated).

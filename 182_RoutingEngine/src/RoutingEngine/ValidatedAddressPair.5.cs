@@ -1,11 +1,11 @@
-using SolraLor;
+using PRIRORA.SolraLor;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using UtilsLib;
+using PRIRORA.UtilsLib;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal class ValidatedAddressPair : INetDecoratable {
     [CanBeNull]
     private ValidatedAddress source;

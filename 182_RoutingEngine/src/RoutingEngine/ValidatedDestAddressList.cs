@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Lists of dest addresses of components that were validated for adding routes to a given domain or subdomains.

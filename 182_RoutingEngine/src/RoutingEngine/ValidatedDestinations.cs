@@ -1,8 +1,8 @@
-using SolraLor;
+using PRIRORA.SolraLor;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal sealed class ValidatedDestinations : ValidatedAddressGroups {
     /// <summary>
     /// Validation runs lazily and is fully enumerated by the base constructor.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Lists of source addresses of components that were validated for adding routes to a given domain or subdomains.

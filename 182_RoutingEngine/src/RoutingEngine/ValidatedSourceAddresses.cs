@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     internal sealed class ValidatedSourceAddresses : ValidatedAddressSet
     {

@@ -1,8 +1,8 @@
-using SolraLor;
+using PRIRORA.SolraLor;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   internal sealed class ValidatedSources : ValidatedAddressGroups {
     /// <summary>
     /// Groups are built eagerly through the base constructor.

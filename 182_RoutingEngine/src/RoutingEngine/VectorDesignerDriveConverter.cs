@@ -1,4 +1,4 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using System;
     using System.Collections.Generic;
@@ -106,7 +106,7 @@ namespace RoutingEngine
                 Address destination = candidate.Dest.Address;
 
                 // Restricted destinations are refused unless the behaviour explicitly allows them.
-                if (!_routesSpecifier.Behaviour.AllowRoutesToRestrictedDestinations && CoreComponentsImporter.AllowedDevicesDatabase.IsAddressRestricted(destination))
+                if (!_routesSpecifier.Behaviour.AllowRoutesToRestrictedDestinations && NetManager.Instance.AllowedDevicesDatabase.IsAddressRestricted(destination))
                 {
                     return Tuple.Create(Result.RestrictedDestination, (Route)null);
                 }
@@ -138,7 +138,7 @@ namespace RoutingEngine
                 // else DuplicateRoute; the built route is returned either way.
                 if (candidate.ChangeResourceAndAddCommand)
                 {
-                    Result replaceResult = _routesSpecifier.Behaviour.ShouldReplace(route) ? Result.RouteReplaced : Result.DuplicateRoute;
+                    Result replaceResult = _routesSpecifier.Behaviour.ShouldReplace(route) ? Result.ReplacesExistingRoute : Result.DuplicateRoute;
                     Router.Trace.TraceEvent(TraceEventType.Verbose, 0, string.Format("BuildRoute route: {0}, replace: {1}, result: {2}", route, _routesSpecifier.Behaviour?.ReplaceMode, replaceResult));
                     return Tuple.Create(replaceResult, route);
                 }

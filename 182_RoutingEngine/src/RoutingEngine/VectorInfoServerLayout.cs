@@ -4,9 +4,9 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine.Route;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public static class VectorInfoServerLayout
     {

@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
   /// <summary>
   /// Prints routes as a console table with fixed columns.
   /// </summary>

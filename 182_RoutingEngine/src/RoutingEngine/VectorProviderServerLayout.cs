@@ -13,7 +13,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Shared MEF export: every importer sees one route set, so all access to it goes through
@@ -156,7 +156,7 @@ namespace RoutingEngine
 			}
 		}
 
-		public Route[] DetachSelection(Address route,RoutingAssignerArgs.IoStyle filter=default(RoutingAssignerArgs.IoStyle))
+		public Route[] DetachSelection(Address route,NetworkTypes.RoutingAssignerArgs.IoStyle filter=default(NetworkTypes.RoutingAssignerArgs.IoStyle))
 		{
 			using (this.routesLock.EnablePane())
 				return

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds the candidate connection chains for one streamed signal and yields them in nomination

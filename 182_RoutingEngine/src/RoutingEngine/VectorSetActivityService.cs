@@ -8,7 +8,7 @@ using IInhibitsUnrouting = PRIRORA.RoutingEngine.IInhibitsUnrouting;
 
 #endregion
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Base whose unrouting-inhibit members always throw NotSupportedException; callers must not

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Console command that removes routes chosen by ID, client, source or destination, or all

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Backs the "Streams" console command, which shows one stream, its onward pathways, the

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs.ext;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pane listing the channels on the other side of the first subject's existing routes.

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using Permission = PRIRORA.SolraLor.Permissions.Permission;
 
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 
     /// <summary>

@@ -1,9 +1,9 @@
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using ActivatorHelperRegistryTree = PRIRORA.RoutingEngine.Route.ActivatorHelperRegistryTree;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Finds or allocates a sending stream for one connection and records the outcome in Result.

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine;
 
 #pragma warning disable 0618
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Shared composition part holding the routing context and host resolver, and the local host ID

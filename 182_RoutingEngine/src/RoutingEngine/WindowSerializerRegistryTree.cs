@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     public interface WindowSerializerRegistryTree
     {

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
 	/// <summary>
 	/// Exports a MEF instance of the <see cref="WindowTreeRegistryTree"/> class.

@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     // the baseclass of scripts which implement part of the global dynamic streamer functions
     // (internal scripts)

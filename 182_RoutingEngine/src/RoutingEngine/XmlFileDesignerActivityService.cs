@@ -4,7 +4,7 @@ using Signals = PRIRORA.SolraLor.Signals;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     [Export, PartCreationPolicy(CreationPolicy.Shared)]
     internal sealed class XmlFileDesignerActivityService

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace RoutingEngine {
+namespace PRIRORA.RoutingEngine {
     /// <summary>
     /// Internal interface for the <see cref="Router"/> to influence route availability.
     /// </summary>

@@ -1,8 +1,8 @@
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     using PRIRORA.SolraLor;
     using PRIRORA.RoutingEngine;
-    using PRIRORA.RoutingEngine.Streams;
+    using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>
     /// A <see cref="PageTypeBuilderType"/> for internal route segments.

@@ -11,7 +11,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using static PRIRORA.SolraLor.DecoratedStringFlags;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// A shared MEF part, so one instance exists and it subscribes to registration events only

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor.Connections;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Holds one node's streams in four lists, one per stream kind, and answers lookups over them.

@@ -12,7 +12,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Immutable pair with value equality over both fields, compared with each type's default

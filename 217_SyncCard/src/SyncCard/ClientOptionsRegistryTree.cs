@@ -2,7 +2,7 @@ namespace SyncCard
 {
 	using IODevice;
 	using MidiIO;
-	using RoutingEngine;
+	using PRIRORA.RoutingEngine;
 	using PRIRORA.SolraLor;
 	using PRIRORA.SolraLor.Domains;
 	using PRIRORA.NetworkTypes.MidiLib;

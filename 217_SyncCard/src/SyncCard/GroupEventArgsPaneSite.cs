@@ -1,6 +1,6 @@
 using System.Linq;
 using MidiIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.Severity;

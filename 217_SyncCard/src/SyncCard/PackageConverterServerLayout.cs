@@ -1,7 +1,7 @@
 using System.Linq;
 using IODevice;
 using MidiIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using GpiIO;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.GpioLib;
 

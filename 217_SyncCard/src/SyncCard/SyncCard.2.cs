@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Parsers.Nvram;
 
 using PRIRORA.Severity;

@@ -7,8 +7,8 @@ namespace PRIRORA.BulkIO
     using IODevice;
     using SolraLor;
     using SolraLor.Domains;
-    using RoutingEngine;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using IODevice;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 

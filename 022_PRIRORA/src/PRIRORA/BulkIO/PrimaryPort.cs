@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using DspIO;
 using IODevice;
 using IODevice.Memory.Window;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;

@@ -7,9 +7,9 @@ namespace PRIRORA.DspIO
     using PRIRORA.CmdInterp;
     using Diagnostics;
     using SolraLor;
-    using RoutingEngine;
-    using RoutingEngine.Diagnostics;
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine;
+    using PRIRORA.RoutingEngine.Diagnostics;
+    using PRIRORA.RoutingEngine.IO;
     using Severity;
     using UtilsLib;
 

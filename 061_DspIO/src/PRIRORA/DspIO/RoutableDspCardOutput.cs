@@ -3,8 +3,8 @@ namespace PRIRORA.DspIO
     using System.Collections.Generic;
     using System.Linq;
     using NetworkTypes.RoutingAssignerArgs;
-    using RoutingEngine;
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine;
+    using PRIRORA.RoutingEngine.IO;
     using UtilsLib;
 
     /// <summary>

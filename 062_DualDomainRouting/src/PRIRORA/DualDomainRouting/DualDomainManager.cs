@@ -1,7 +1,7 @@
 namespace PRIRORA.DualDomainRouting
 {
     using SolraLor;
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using System;
     using TempestDante.IODevice;
     using UtilsLib;

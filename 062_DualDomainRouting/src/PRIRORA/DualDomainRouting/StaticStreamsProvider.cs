@@ -5,7 +5,7 @@ namespace PRIRORA.DualDomainRouting
     using IODevice;
     using SolraLor.Domains;
     using NetworkTypes.IODevice;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using Severity;
     using TempestDante.IODevice;
     using TempestDante.IODevice.Routing.Construction;

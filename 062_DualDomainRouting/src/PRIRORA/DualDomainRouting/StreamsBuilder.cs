@@ -2,7 +2,7 @@ namespace PRIRORA.DualDomainRouting
 {
     using System.Linq;
     using IODevice;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 
     /// <summary>

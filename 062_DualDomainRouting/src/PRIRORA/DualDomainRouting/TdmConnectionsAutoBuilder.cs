@@ -9,7 +9,7 @@ namespace PRIRORA.DualDomainRouting
     using SolraLor;
     using SolraLor.Connections;
     using SolraLor.Domains;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine.Streaming;
     using Severity;
     using TempestDante.IODevice;
     using UtilsLib;

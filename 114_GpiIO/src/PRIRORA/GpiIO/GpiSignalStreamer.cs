@@ -4,8 +4,8 @@ namespace PRIRORA.GpiIO
     using System.ComponentModel.Composition;
     using SolraLor;
     using Severity;
-    using RoutingEngine;
-    using RoutingEngine.Streaming;
+    using PRIRORA.RoutingEngine;
+    using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>
     /// Streams GPI signal types.

@@ -1,6 +1,6 @@
 namespace PRIRORA.GpiIO
 {
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine.IO;
 
     /// <summary>
     /// Summer of multiple Gpi signal sources.

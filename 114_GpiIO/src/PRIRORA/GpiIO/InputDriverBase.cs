@@ -5,7 +5,7 @@ namespace PRIRORA.GpiIO
     using NetworkTypes;
     using NetworkTypes.RoutingAssignerArgs;
     using NetworkTypes.GpioLib;
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine.IO;
     using UtilsLib;
 
     /// <summary>

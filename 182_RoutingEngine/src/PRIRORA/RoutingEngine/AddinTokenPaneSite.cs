@@ -191,7 +191,7 @@ namespace PRIRORA.RoutingEngine {
 			} else state.childHandler = this.sessionPosition.ChangeProject;
 
 			// get all routes of the original domain
-			var allRoutes = this.sessionPosition.SortDockingPane.OrderTemplate(childHandler, RoutingAssignerArgs.IoStyle.Content);
+			var allRoutes = this.sessionPosition.SortDockingPane.OrderTemplate(childHandler, NetworkTypes.RoutingAssignerArgs.IoStyle.Content);
 
 			// Routes are grouped by layer so that each group is recreated over its own layer. The
 			// results of all groups are joined into one array.
@@ -456,7 +456,7 @@ namespace PRIRORA.RoutingEngine {
 				// so the work grows with the product of the two counts.
 				foreach (var clientAddress in this.sessionPosition.Select(DisableNode)) {
 					foreach (var targetAddress in this.idInstance.Select(ChangeMethod))
-			            routes.AddRange(ClientAttributePaneSite.AttachAssistant(userDataAvailable.sessionPosition.SortDockingPane.OrderTemplate(clientAddress, RoutingAssignerArgs.IoStyle.Command), targetAddress, RoutingAssignerArgs.IoStyle.Event));
+			            routes.AddRange(ClientAttributePaneSite.AttachAssistant(userDataAvailable.sessionPosition.SortDockingPane.OrderTemplate(clientAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Command), targetAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Event));
 				}
 				return routes;
 			}
@@ -510,7 +510,7 @@ namespace PRIRORA.RoutingEngine {
 			/// All content routes at this address are chosen, whether the address is their source
 			/// or their destination.
 			/// </summary>
-			public IEnumerable<Route> DetachMenu() { return childHandler.sessionPosition.SortDockingPane.OrderTemplate(sessionPosition, RoutingAssignerArgs.IoStyle.Content); }
+			public IEnumerable<Route> DetachMenu() { return childHandler.sessionPosition.SortDockingPane.OrderTemplate(sessionPosition, NetworkTypes.RoutingAssignerArgs.IoStyle.Content); }
 		}
 
 		#endregion

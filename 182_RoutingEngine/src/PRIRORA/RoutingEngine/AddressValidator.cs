@@ -10,7 +10,7 @@ namespace PRIRORA.RoutingEngine
     using NetworkTypes;
     using NetworkTypes.RoutingAssignerArgs;
 
-    using RoutingEngine.Validation;
+    using PRIRORA.RoutingEngine.Validation;
 
     using UtilsLib;
 
@@ -66,7 +66,7 @@ namespace PRIRORA.RoutingEngine
             {
                 if (address.IsIO)
                 {
-                    var nestedDomains = this.domains.GetNestedDomains(address, IoStyle.OutputSide);
+                    var nestedDomains = this.domains.GetNestedDomains(address, IoStyle.None);
                     // An IO address with no nested domains produces no group at all, so group
                     // counts can be fewer than input addresses.
                     if (nestedDomains.Length == 0)
@@ -133,9 +133,9 @@ namespace PRIRORA.RoutingEngine
             {
                 return this.domains.GetDomain(alias);
             }
-            // A non-component alias resolves to its first output-side subdomain, or null if it has
+            // A non-component alias resolves to its first subdomain, or null if it has
             // none.
-            return this.domains.GetSubDomains(alias, IoStyle.OutputSide).FirstOrDefault();
+            return this.domains.GetSubDomains(alias, IoStyle.None).FirstOrDefault();
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace PRIRORA.RoutingEngine
 	{
 		private static readonly SeverityTraceSource Trace = RoutingTraceSource.Trace;
 
-		public const Layers DefaultLayer = Layers.Port;
+		public const Layers DefaultLayer = Layers.Application;
 		private static readonly HostID DefaultClientId = HostID.Default;
 
         #region Initialization
@@ -150,6 +150,8 @@ namespace PRIRORA.RoutingEngine
 		{
 			return Describe(address => address.ToString(), DecoratedStringFlags.None);
 		}
+
+		string INetDecoratable.ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
 
 		public string ToDecoratedString(DecoratedStringFlags flags = DecoratedStringFlags.None)
 		{

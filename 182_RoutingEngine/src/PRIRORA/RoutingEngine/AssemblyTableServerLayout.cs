@@ -2,8 +2,8 @@ using System.ComponentModel.Composition;
 using JetBrains.Annotations;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
-using PRIRORA.Utils;
+using PRIRORA.RoutingEngine.Streaming;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine
 {

@@ -38,7 +38,7 @@ namespace PRIRORA.RoutingEngine
 		{
 			// A new validator is built per request, so no validation state carries over between
 			// requests.
-			return new ClientValidator(routeDatabase, SolraLor.NetManager.Instance, clientAddress, targetAddress);
+			return new ClientValidator(clientAddress, targetAddress);
 		}
 
 		internal Result NotifyClientOfRouteMade(Route route)
@@ -75,7 +75,7 @@ namespace PRIRORA.RoutingEngine
 		/// and trace serve every notification type; callerName tags the trace with the public
 		/// method's name.
 		/// </summary>
-		private Result NotifyClient(Route route, Func<IRoutingClient, Func<Route, Result>> notifyClientCallback, [System.Runtime.CompilerServices.CallerMemberName] string callerName = null)
+		private Result NotifyClient(Route route, Func<IRoutingClient, Action<Route>> notifyClientCallback, [System.Runtime.CompilerServices.CallerMemberName] string callerName = null)
 		{
 			UtilsLib.PriroraAssert.Assert(route != null, "route != null");
 			UtilsLib.PriroraAssert.Assert(notifyClientCallback != null, "notifyClientCallback != null");
@@ -89,11 +89,12 @@ namespace PRIRORA.RoutingEngine
 				});
 				return Result.UnknownClient;
 			}
-			Func<Route, Result> func = notifyClientCallback(iRoutingClient);
+			Action<Route> func = notifyClientCallback(iRoutingClient);
 			if (func == null) {
 				throw new InvalidOperationException("Invalid routing client callback");
 			}
-			Result result = func(route);
+			func(route);
+			Result result = Result.Ok;
 			// Only non-Ok results are traced as errors; success goes to verbose.
 			System.Diagnostics.TraceEventType type = ((result != Result.Ok) ? System.Diagnostics.TraceEventType.Error : System.Diagnostics.TraceEventType.Verbose);
 			trace.TraceEvent(type, 0, "{0} {1}: client reported {2}.", new object[3]

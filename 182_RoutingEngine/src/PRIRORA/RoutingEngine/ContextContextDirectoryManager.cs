@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine

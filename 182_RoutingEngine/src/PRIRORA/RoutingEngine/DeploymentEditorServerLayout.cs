@@ -2,7 +2,7 @@ using System.Diagnostics;
 using JetBrains.Annotations;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 
 namespace PRIRORA.RoutingEngine

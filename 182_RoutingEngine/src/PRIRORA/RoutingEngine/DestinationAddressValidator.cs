@@ -3,7 +3,7 @@ namespace PRIRORA.RoutingEngine
     using SolraLor;
     using SolraLor.Domains;
 
-    using RoutingEngine.Validation;
+    using PRIRORA.RoutingEngine.Validation;
 
     internal class DestinationAddressValidator : AddressValidator
     {

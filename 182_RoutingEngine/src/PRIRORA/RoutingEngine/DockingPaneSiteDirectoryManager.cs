@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine

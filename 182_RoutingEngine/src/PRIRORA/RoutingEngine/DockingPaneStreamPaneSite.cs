@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor.Connections;
 using System.Diagnostics;
 using System.Linq;

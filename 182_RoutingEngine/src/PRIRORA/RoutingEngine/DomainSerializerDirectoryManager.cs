@@ -1,7 +1,6 @@
 using PRIRORA.SolraLor;
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine

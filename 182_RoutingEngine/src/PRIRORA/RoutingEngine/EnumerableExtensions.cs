@@ -30,17 +30,17 @@ namespace PRIRORA.RoutingEngine
         }
 
 		public static Route[] WithinDomain(this IEnumerable<Route> routes, Address address,
-			RoutingAssignerArgs.IoStyle ioStyle = RoutingAssignerArgs.IoStyle.EitherInOrOut)
+			NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle = NetworkTypes.RoutingAssignerArgs.IoStyle.Any)
 		{
 			// Null routes are dropped before filtering.
 			var arrayRoutes = routes.WhereNotNull().ToArray();
 
 			switch (ioStyle)
 			{
-				case RoutingAssignerArgs.IoStyle.InOnly:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Source:
 					return arrayRoutes.Where(route => address.EqualsOrNests(route.Source.Address)).ToArray();
 
-				case RoutingAssignerArgs.IoStyle.OutOnly:
+				case NetworkTypes.RoutingAssignerArgs.IoStyle.Destination:
 					return arrayRoutes.Where(route => address.EqualsOrNests(route.Destination.Address)).ToArray();
 
 				// A route whose source and destination both lie in the domain appears twice in the

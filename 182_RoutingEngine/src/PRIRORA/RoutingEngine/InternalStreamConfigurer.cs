@@ -22,7 +22,7 @@ internal sealed class InternalStreamConfigurer : StreamConfigurer
         if (node == null) return Result.UnknownNode;
 
         // retrieve internal stream
-        var internalStream = node.RebuildPath(Path);
+        var internalStream = node.FindInternalStream(Path);
         if (internalStream == null)
         {
             // only dynamic streaming nodes allow internal streaming

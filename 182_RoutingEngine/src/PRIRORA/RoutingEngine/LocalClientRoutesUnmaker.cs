@@ -95,7 +95,7 @@ namespace PRIRORA.RoutingEngine
 
             // The before and after counts bracket this call, so a nonzero finishing count shows
             // routes that survived it.
-            router.RoutingServer.IncreaseProject(localClientID, "UnmakeAllRoutes");
+            router.RoutingServer.UnmakeAllRoutesOfClient(localClientID, "UnmakeAllRoutes");
 
             routeCount = RouteDatabase.Instance.GetRoutesOfClient(NetManager.Instance.LocalId).Length;
             trace.TraceEvent(

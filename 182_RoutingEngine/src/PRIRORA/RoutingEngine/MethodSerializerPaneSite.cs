@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor;
-using PRIRORA.RoutingEngine.Streams;
+using PRIRORA.RoutingEngine.Streaming;
 using System.Linq;
 
 namespace PRIRORA.RoutingEngine {

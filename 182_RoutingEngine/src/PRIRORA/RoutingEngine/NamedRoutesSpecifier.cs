@@ -20,7 +20,7 @@ namespace PRIRORA.RoutingEngine
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NamedRoutesSpecifier"/> class.
-        /// Initializes Layer to Network.
+        /// Initializes Layer to Application.
         /// </summary>
         /// <param name="sourceDomainNames">Domain names of the sources of the routes.</param>
         /// <param name="destDomainNames">Domain names of the destinations of the routes.</param>
@@ -31,9 +31,9 @@ namespace PRIRORA.RoutingEngine
             Sources = sourceDomainNames;
             Destinations = destDomainNames;
 
-            // Both constructors end here, so every new specifier starts on the Network layer;
+            // Both constructors end here, so every new specifier starts on the Application layer;
             // ClientName and ReplaceMode keep their defaults until set.
-            Layer = Layers.Network;
+            Layer = Layers.Application;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ internal sealed class OriginStreamer : PathStreamer
         if (originNode == null) return Result.UnknownNode;
 
         // use existing stream?
-        originStream = originNode.DisconnectBitmap(Path, originConnection);
+        originStream = originNode.FindOriginStream(Path, originConnection);
         // Reusing an existing stream keeps its slot and skips allocation entirely.
         if (originStream != null) return Result.Ok;
 
@@ -39,7 +39,7 @@ internal sealed class OriginStreamer : PathStreamer
         if (!originConnection.IsVirtual)
         {
             // find an external stream for proper slot number
-            var externalStream = destinationNode.DisposeFunction(Path, originConnection, nextConnection);
+            var externalStream = destinationNode.FindStreamIn(Path, originConnection, nextConnection);
             if (externalStream != null)
             {
                 var slotNumber = externalStream.Rx.SlotNumber;

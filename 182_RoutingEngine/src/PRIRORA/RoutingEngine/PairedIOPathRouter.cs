@@ -132,7 +132,7 @@ namespace PRIRORA.RoutingEngine
             {
                 // Each destination address can expand to several component domains, and every one
                 // of them is cleared within its own IO style.
-                foreach (Address scopeAddress in destAddresses.SelectMany(address => global::RoutingEngine.PaneLoaderDriveConverter.CleanAspect(NetManager.Instance, address)).Select(domain => domain.Address))
+                foreach (Address scopeAddress in destAddresses.SelectMany(address => global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.CleanAspect(NetManager.Instance, address)).Select(domain => domain.Address))
                 {
                     // The failure report walks these results using the source and destination
                     // address indexes, so the lines only match when there is one result per
@@ -178,7 +178,7 @@ namespace PRIRORA.RoutingEngine
             {
                 // Sources are cleared only after destinations, so return paths are unmade before
                 // send paths.
-                foreach (Address scopeAddress in sourceAddresses.SelectMany(address => global::RoutingEngine.PaneLoaderDriveConverter.CleanAspect(NetManager.Instance, address)).Select(domain => domain.Address))
+                foreach (Address scopeAddress in sourceAddresses.SelectMany(address => global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.CleanAspect(NetManager.Instance, address)).Select(domain => domain.Address))
                 {
                     Result[] results = Router.Instance.RoutingServer.UnmakeAllRoutesWithinDomain(scopeAddress, scopeAddress.IOStyle, "PairedIOPathRouter").Values.ToArray();
                     if (results.Any(result => result != Result.Ok))

@@ -113,6 +113,8 @@ namespace PRIRORA.RoutingEngine {
                                           stream.UsesAddress(arg)));
         }
 
+        string INetDecoratable.ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
+
         public string ToDecoratedString(DecoratedStringFlags flags)
         {
             var result = new StringBuilder()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.SolraLor;
-using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine

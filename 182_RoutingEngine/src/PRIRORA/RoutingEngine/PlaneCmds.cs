@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.Streaming;
-using PRIRORA.Utils.Annotations;
+using JetBrains.Annotations;
 using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
@@ -294,7 +294,7 @@ namespace PRIRORA.RoutingEngine
       else
       {
         // Remote host
-        var address = NetManager.Instance.Domains.Resolve(clientName, RoutingAssignerArgs.IoStyle.Read);
+        var address = NetManager.Instance.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.Read);
         clientId = address.HostID;
         // Resolution of the client name yields an unset host id when the name is unknown.
         if (!clientId.IsSet)
@@ -316,7 +316,7 @@ namespace PRIRORA.RoutingEngine
         // unknown-source result as an unresolvable name.
         try
         {
-          var address = NetManager.Instance.Domains.Resolve(domainName, RoutingAssignerArgs.IoStyle.outbound);
+          var address = NetManager.Instance.Domains.Resolve(domainName, NetworkTypes.RoutingAssignerArgs.IoStyle.outbound);
           // Anything qualified below terminal level cannot be a route endpoint, so a host-only or
           // domain-only name is rejected as unknown rather than widened.
           if (address.QualifiedTo < Qualification.Terminal)
@@ -354,7 +354,7 @@ namespace PRIRORA.RoutingEngine
       {
         try
         {
-          var address = NetManager.Instance.Domains.Resolve(domainName, RoutingAssignerArgs.IoStyle.inbound);
+          var address = NetManager.Instance.Domains.Resolve(domainName, NetworkTypes.RoutingAssignerArgs.IoStyle.inbound);
           if (address.QualifiedTo < Qualification.Terminal)
           {
             router.Trace.TraceEvent(

@@ -176,6 +176,42 @@ namespace PRIRORA.RoutingEngine
         GeneralError,
 
         /// <summary>
+        /// Denotes no outcome has been set.
+        /// </summary>
+        [Description("undefined")]
+        Undefined,
+
+        /// <summary>
+        /// Denotes a signal that cannot be routed.
+        /// </summary>
+        [Description("invalid signal")]
+        InvalidSignal,
+
+        /// <summary>
+        /// Denotes the action is waiting to be carried out.
+        /// </summary>
+        [Description("pending")]
+        Pending,
+
+        /// <summary>
+        /// Denotes the action is queued.
+        /// </summary>
+        [Description("queued")]
+        Queued,
+
+        /// <summary>
+        /// Denotes only part of the route could be made.
+        /// </summary>
+        [Description("partial route")]
+        PartialRoute,
+
+        /// <summary>
+        /// Denotes the route is no longer in the route database.
+        /// </summary>
+        [Description("disconnected route")]
+        DisconnectedRoute,
+
+        /// <summary>
         /// Denotes the action is acceptable.
         /// </summary>
         [Description("OK")]

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
+using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
@@ -92,9 +93,9 @@ namespace PRIRORA.RoutingEngine
             PriroraAssert.Assert(_source != null);
             // Both ends must be qualified to at least node class before a route may be built
             // between them.
-            PriroraAssert.Assert(_source.Address.QualifiedTo >= RoutingClass.NodeClass);
+            PriroraAssert.Assert(_source.Address.QualifiedTo >= AddressQualification.HostID);
             PriroraAssert.Assert(_destination != null);
-            PriroraAssert.Assert(_destination.Address.QualifiedTo >= RoutingClass.NodeClass);
+            PriroraAssert.Assert(_destination.Address.QualifiedTo >= AddressQualification.HostID);
             PriroraAssert.Assert(_signal != 0);
 
             // The addresses are deep-cloned so later changes to the caller's objects cannot alter
@@ -323,6 +324,8 @@ namespace PRIRORA.RoutingEngine
         /// </summary>
         /// <param name="flags">Controls how much detail is written and how it is laid out.</param>
         /// <returns>The route as a decorated string.</returns>
+        string INetDecoratable.ToDecoratedString(NetManager netManager, DecoratedStringFlags flags) => ToDecoratedString(flags);
+
         public string ToDecoratedString(DecoratedStringFlags flags = DecoratedStringFlags.Line)
         {
             StringBuilder str = new StringBuilder(256).AppendFormat("[{0}][[{1}]->[{2}]][{3}][{4}][{5}][{6}]",
@@ -404,7 +407,7 @@ namespace PRIRORA.RoutingEngine
         [OnDeserializing]
         private void EditStubAndAddCommand(StreamingContext _context)
         {
-            Layer = PollLayer.SyncLayer;
+            Layer = AddressedRoutesSpecifier.DefaultLayer;
         }
 
         /// <summary>
@@ -453,7 +456,7 @@ namespace PRIRORA.RoutingEngine
             if (ActivityStatus != Activity.Uninitialised)
                 return Result.InvalidRoute;
 
-            Result       result = Singleton<global::RoutingEngine.ImageManagerDriveConverter>.Instance.ExitPane(this);
+            Result       result = Singleton<AllowedDevicesChecker>.Instance.CheckRouteRestrictions(this);
             // The streamer step runs only if the first step succeeded; the first failure is logged
             // and returned.
             if (result == Result.Ok)
@@ -559,7 +562,7 @@ namespace PRIRORA.RoutingEngine
             // makes the route Active; otherwise it is Suspended.
             IEnumerable<Domain> activeDomains = streams.Select(stream => new Address(stream.NodeID))
                 .Select(domainManager.GetDomain).Where(domain => domain == null ||
-                        domain.NetStatus == NetworkStatus.LobbyReachable);
+                        domain.NetStatus == NetworkStatus.Online);
 
             ActivityStatus = activeDomains.Any() ? Activity.Active : Activity.Suspended;
             return ActivityStatus;
@@ -577,7 +580,7 @@ namespace PRIRORA.RoutingEngine
         public bool UsesAddress(Address address)
         {
             // A route with no path is treated as not using any address.
-            return Path?.UnregisterProjectAndAddCommand(address) ?? false;
+            return Path?.Involves(address) ?? false;
         }
 
 

@@ -21,7 +21,7 @@ namespace PRIRORA.RoutingEngine
         private bool _isDataChanged;
         private readonly SeverityTraceSource _trace = RoutingTraceSource.Trace;
         private readonly System.Collections.Generic.HashSet<Route> _routes = new System.Collections.Generic.HashSet<Route>();
-        private readonly global::RoutingEngine.PageTypeDriveConverter _addressDatabase = new global::RoutingEngine.PageTypeDriveConverter();
+        private readonly global::PRIRORA.RoutingEngine.PageTypeDriveConverter _addressDatabase = new global::PRIRORA.RoutingEngine.PageTypeDriveConverter();
         /// <summary>
         /// NoRecursion: a method holding this lock must not call another public member that takes
         /// it, or the second acquire throws.
@@ -94,7 +94,7 @@ namespace PRIRORA.RoutingEngine
                     // Guarded so the route name is not built when error tracing is off.
                     if (_trace.Switch.ShouldTrace(TraceEventType.Error))
                     {
-                        _trace.TraceEvent(TraceEventType.Error, 0, "Add: route \"" + global::RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "\" already exists");
+                        _trace.TraceEvent(TraceEventType.Error, 0, "Add: route \"" + global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "\" already exists");
                     }
 
                     return Result.DuplicateRoute;
@@ -104,7 +104,7 @@ namespace PRIRORA.RoutingEngine
                 // documents that.
                 if (!_routes.Add(route))
                 {
-                    PriroraAssert.Assert(false, "Failed to add \"" + global::RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "\" to database");
+                    PriroraAssert.Assert(false, "Failed to add \"" + global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "\" to database");
                 }
 
                 _addressDatabase.SortVector(route);
@@ -127,14 +127,14 @@ namespace PRIRORA.RoutingEngine
             {
                 if (!_routes.Contains(route))
                 {
-                    _trace.TraceEvent(TraceEventType.Error, 0, "Remove: route " + global::RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + " is unknown");
+                    _trace.TraceEvent(TraceEventType.Error, 0, "Remove: route " + global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + " is unknown");
 
                     return Result.UnknownRoute;
                 }
 
                 if (!_routes.Remove(route))
                 {
-                    PriroraAssert.Assert(false, "Failed to remove '" + global::RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "' from database");
+                    PriroraAssert.Assert(false, "Failed to remove '" + global::PRIRORA.RoutingEngine.PaneLoaderDriveConverter.OrderResource(netManager, route, ref routeName) + "' from database");
                 }
 
                 _addressDatabase.DisposeGroup(route);
@@ -174,7 +174,7 @@ namespace PRIRORA.RoutingEngine
             }
         }
 
-        public Route[] GetRoutesWithinDomain(Address addressOfDomain, RoutingAssignerArgs.IoStyle ioStyle = default(RoutingAssignerArgs.IoStyle))
+        public Route[] GetRoutesWithinDomain(Address addressOfDomain, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle = default(NetworkTypes.RoutingAssignerArgs.IoStyle))
         {
             using (_lock.Read())
             {

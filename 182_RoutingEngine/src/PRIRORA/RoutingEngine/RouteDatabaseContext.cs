@@ -18,7 +18,7 @@ namespace PRIRORA.RoutingEngine
 
 		public NetManager NetManager { get { throw new NotSupportedException(); } }
 
-		public Streams.RouteStreamer StreamManager { get { throw new NotSupportedException(); } }
+		public Streaming.RouteStreamer StreamManager { get { throw new NotSupportedException(); } }
 
 		public ClientManager ClientManager { get { throw new NotSupportedException(); } }
 	}

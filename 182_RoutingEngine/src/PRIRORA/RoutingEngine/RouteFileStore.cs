@@ -41,7 +41,7 @@ namespace PRIRORA.RoutingEngine
 				// routing server.
 				if (routes == null)
 					throw new Exception(string.Format("No routes found in file {0}", path));
-				context.RoutingServer.SearchStream(routes);
+				context.RoutingServer.MakeExistingRoutes(routes);
 			}
 		
 			return true;

@@ -180,7 +180,7 @@ namespace PRIRORA.RoutingEngine
       var srcUri = new DomainName (src);
       // The style passed here is the enum default; which end of a route is matched is chosen by
       // the IoStyle given to WithinDomain.
-      Address srcAddress = NetManager.Instance.Domains.Resolve (srcUri, default (RoutingAssignerArgs.IoStyle));
+      Address srcAddress = NetManager.Instance.Domains.Resolve (srcUri, default (NetworkTypes.RoutingAssignerArgs.IoStyle));
 
       if (srcAddress.IsFullyMasked)
       {
@@ -189,7 +189,7 @@ namespace PRIRORA.RoutingEngine
       }
 
       Console.WriteLine ($"Filtering by source domain {srcUri}.");
-      routes = routes.WithinDomain (srcAddress, RoutingAssignerArgs.IoStyle.Source);
+      routes = routes.WithinDomain (srcAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 
       return true;
     }
@@ -200,7 +200,7 @@ namespace PRIRORA.RoutingEngine
         return true;
 
       var dstUri = new DomainName (dst);
-      Address dstAddress = NetManager.Instance.Domains.Resolve (dstUri, default (RoutingAssignerArgs.IoStyle));
+      Address dstAddress = NetManager.Instance.Domains.Resolve (dstUri, default (NetworkTypes.RoutingAssignerArgs.IoStyle));
 
       if (dstAddress.IsFullyMasked)
       {
@@ -209,7 +209,7 @@ namespace PRIRORA.RoutingEngine
       }
 
       Console.WriteLine ($"Filtering by destination domain {dstUri}.");
-      routes = routes.WithinDomain (dstAddress, RoutingAssignerArgs.IoStyle.Destination);
+      routes = routes.WithinDomain (dstAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
 
       return true;
     }
@@ -242,7 +242,7 @@ namespace PRIRORA.RoutingEngine
         if (route.ActivityStatus != Route.Activity.Uninitialised)
         {
           Console.WriteLine ($"Streams for UID {route.RuntimeUid}:");
-          streamPrinter.ConnectNode (route.CloseAddinAndSaveStream);
+          streamPrinter.ConnectNode (route.DeployPageAndAddCommand);
         }
 
         Console.WriteLine ();

@@ -1,11 +1,11 @@
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Snapshotting;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine
 {
-    internal class RouteMakingScope : Utils.OutlineContextStubLoader
+    internal class RouteMakingScope : DisposableObject
     {
         private TeltanexFactoryRegistryTree routeFactory;
         #region Public Init

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
-using TheSOS;
 
 namespace PRIRORA.RoutingEngine
 {
@@ -41,7 +40,7 @@ namespace PRIRORA.RoutingEngine
 
             // Endpoints and client are shown in their friendly decorated form rather than as raw
             // address values.
-            Func<INetDecoratable, string> decorate = decoratable => decoratable.ToDecoratedString(DecoratedStringFlags.Friendly);
+            Func<INetDecoratable, string> decorate = decoratable => decoratable.ToDecoratedString(DecoratedStringFlags.Default);
 
             var columnDefinitions = new[]
             {

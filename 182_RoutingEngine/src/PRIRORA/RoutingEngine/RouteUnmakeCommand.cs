@@ -173,7 +173,7 @@ namespace PRIRORA.RoutingEngine
       {
         // Unlike RouteListCommand, the client is parsed as a domain name and checked by whether
         // its host ID is set rather than by the masked check.
-        clientId = NetManager.Instance.Domains.Resolve (new DomainName (client), default (RoutingAssignerArgs.IoStyle)).HostID;
+        clientId = NetManager.Instance.Domains.Resolve (new DomainName (client), default (NetworkTypes.RoutingAssignerArgs.IoStyle)).HostID;
 
         if (!clientId.IsSet)
         {
@@ -194,7 +194,7 @@ namespace PRIRORA.RoutingEngine
       if (!userArg.GetValueForArgument ("source", out string src))
         return routes;
 
-      Address srcAddress = NetManager.Instance.Domains.Resolve (new DomainName (src), default (RoutingAssignerArgs.IoStyle));
+      Address srcAddress = NetManager.Instance.Domains.Resolve (new DomainName (src), default (NetworkTypes.RoutingAssignerArgs.IoStyle));
 
       if (srcAddress.IsFullyMasked)
       {
@@ -202,7 +202,7 @@ namespace PRIRORA.RoutingEngine
         return null;
       }
 
-      return routes.WithinDomain (srcAddress, RoutingAssignerArgs.IoStyle.Source);
+      return routes.WithinDomain (srcAddress, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
     }
 
     IEnumerable<Route> FilterByDestination (IEnumerable<Route> routes, UserArgumentValues userArg)
@@ -210,7 +210,7 @@ namespace PRIRORA.RoutingEngine
       if (!userArg.GetValueForArgument ("destination", out string dst))
         return routes;
 
-      Address dstDomain = NetManager.Instance.Domains.Resolve (new DomainName (dst), default (RoutingAssignerArgs.IoStyle));
+      Address dstDomain = NetManager.Instance.Domains.Resolve (new DomainName (dst), default (NetworkTypes.RoutingAssignerArgs.IoStyle));
 
       if (dstDomain.IsFullyMasked)
       {
@@ -218,7 +218,7 @@ namespace PRIRORA.RoutingEngine
         return null;
       }
 
-      return routes.WithinDomain (dstDomain, RoutingAssignerArgs.IoStyle.Destination);
+      return routes.WithinDomain (dstDomain, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
     }
 
     bool ConfirmUnmake (Route[] routes)

@@ -24,7 +24,7 @@ namespace PRIRORA.RoutingEngine
     }
 }
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Decides whether the endpoint can take one more summed input; when it cannot, the permission
@@ -72,8 +72,6 @@ namespace RoutingEngine
                             // An override-priority owner may take the slot of an existing route,
                             // which the caller has to remove.
                             return Result.ReplacesExistingRoute;
-                        case Priority.Overrider:
-                            throw new SystemException(); // Не реализованно
                         default:
                             throw new NotSupportedException();
                     }
@@ -85,7 +83,7 @@ namespace RoutingEngine
     }
 }
 
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Checks if source and dest signals domains can connect.
@@ -153,12 +151,12 @@ namespace RoutingEngine
             signals = sourceSignals;
             // Для аудио проверить совместимость частот дискретизации
 
-            if (signals == Signals.AudioSample)
+            if (signals == Signals.Audio)
             {
                 SampleRate[] commonSampleRates;
                 // SampleRate.None as the common rate means the two domains share no audio sample
                 // rate.
-                if (NetManager.Instance.GetCommonAudioSampleRate(new[] { sourceDomain, destDomain }, out commonSampleRates) == SampleRate.None)
+                if (NetManager.Instance.GetCommonAudioSampleRate(new[] { sourceDomain, destDomain }, out commonSampleRates) == SampleRate.NoSampleRate)
                 {
                     trace.TraceEvent(TraceEventType.Warning, 0, "CheckSignalCompatibility({0}): domains have incompatible audio sample rates {1}", routeString(), FormatSampleRates(commonSampleRates));
                     
@@ -209,7 +207,7 @@ namespace RoutingEngine
         #endregion
     }
 }
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Pass this object into BuildValidatedAddress to return whether the route can be made, and sets <see cref="Address"/> and <see cref="Result"/>
@@ -241,7 +239,7 @@ namespace RoutingEngine
         }
     }
 }
-namespace RoutingEngine
+namespace PRIRORA.RoutingEngine
 {
     /// <summary>
     /// Processes an address from SolraLor namespace into addresses for the target domain or sub-domains.
@@ -291,7 +289,7 @@ namespace RoutingEngine
             // Only addresses qualified at least to the level just above Component are accepted; IO
             // addresses expand into their nested domains, component addresses pass straight
             // through.
-            if (addresses.Any(addr => addr.QualifiedTo < DomainField.Component - 1))
+            if (addresses.Any(addr => addr.QualifiedTo < AddressQualification.Component - 1))
             {
                 throw new ArgumentException("One or more addresses are invalid", "addresses");
             }
@@ -326,7 +324,7 @@ namespace RoutingEngine
         /// </summary>
         private AssemblyManagerDriveConverter BuildValidatedAddress(Address component)
         {
-            PriroraAssert.Assert(component.QualifiedTo == DomainField.Component, "BuildValidatedAddress: componentAddress.QualifiedTo is not DomainField.Component");
+            PriroraAssert.Assert(component.QualifiedTo == AddressQualification.Component, "BuildValidatedAddress: componentAddress.QualifiedTo is not DomainField.Component");
 
             Result processingResult;
 

@@ -85,7 +85,7 @@ namespace PRIRORA.RoutingEngine
                 MyTrace.TraceEvent(TraceEventType.Information, 0, string.Format("Routing Snapshot: total routes in database: {0}.", RouteDatabase.Instance.Count));
                 MyTrace.TraceEvent(TraceEventType.Information, 0, string.Format("Routing Snapshot: local routes in database: {0}.", RouteDatabase.Instance.GetRoutesOfClient(localHost.LocalHost.Address.HostID).Length));
                 var localRoutes = RouteDatabase.Instance.All
-                    .Where(r => r.Layer == Layers.Router)
+                    .Where(r => r.Layer == Layers.Application)
                     .ToArray();
                 MyTrace.TraceEvent(TraceEventType.Information, 0, string.Format("Storing all routes at the operator level ({0}).", localRoutes.Length));
                 Routes = localRoutes;

@@ -1,4 +1,5 @@
 using System;
+using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
@@ -92,7 +93,7 @@ namespace PRIRORA.RoutingEngine
                 var result = InvokeRoutingClient(owner, route, RoutingClientRegistry.NotifyRouteMade);
                 // The initialised notice is sent only once activation has moved the route out of
                 // Uninitialised; its result is ignored and the made-notice result is returned.
-                if(route.ActivityStatus != RouteActivityStatus.Uninitialised)
+                if(route.ActivityStatus != Route.Activity.Uninitialised)
                     InvokeRoutingClient(owner, route, RoutingClientRegistry.NotifyRouteInitialised); 
                 return result;
             }

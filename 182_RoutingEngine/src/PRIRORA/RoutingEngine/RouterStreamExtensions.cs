@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
-using TheSOS;
+using JetBrains.Annotations;
 
 namespace PRIRORA.RoutingEngine
 {
@@ -35,7 +35,7 @@ namespace PRIRORA.RoutingEngine
         /// <returns>All streams known to a particular router</returns>
         public static IEnumerable<Stream> GetStreams([NotNull] this Router aRouter) =>
             GetStreamingNodes(aRouter)
-                .SelectMany(x => x.SearchActivity());
+                .SelectMany(x => x.GetAllStreams());
 
         /// <summary>
         ///     Attempts to retrieve a stream based on a runtime id
@@ -155,7 +155,7 @@ namespace PRIRORA.RoutingEngine
             }
             else
             {
-                var resolvedClient = NetManager.Instance.Domains.Resolve(clientName, RoutingAssignerArgs.IoStyle.Unknown);
+                var resolvedClient = NetManager.Instance.Domains.Resolve(clientName, NetworkTypes.RoutingAssignerArgs.IoStyle.Any);
                 clientId = resolvedClient.HostID;
 
                 // An unresolved client shows up as an unset host id rather than as an exception,
@@ -174,10 +174,10 @@ namespace PRIRORA.RoutingEngine
             {
                 try
                 {
-                    var sourceAddress = NetManager.Instance.Domains.Resolve(source, RoutingAssignerArgs.IoStyle.Out);
-                    // Any address qualified below a variable counts as unknown. The first such
+                    var sourceAddress = NetManager.Instance.Domains.Resolve(source, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
+                    // Any address qualified below a host counts as unknown. The first such
                     // source stops resolution, and later names are not examined.
-                    if (sourceAddress.QualifiedTo < AddressQualification.Var)
+                    if (sourceAddress.QualifiedTo < AddressQualification.HostID)
                     {
                         aRouter.Trace.TraceEvent(TraceEventType.Error, 0, "ResolveToAddressedRoutesSpecifier: unknown source domain '{0}'", source);
                         return Result.UnknownSource;
@@ -198,10 +198,10 @@ namespace PRIRORA.RoutingEngine
             {
                 try
                 {
-                    // Destinations are resolved as inputs and sources as outputs, so the same name
+                    // Destinations are resolved on the destination side and sources on the source side, so the same name
                     // can resolve differently in each list.
-                    var destinationAddress = NetManager.Instance.Domains.Resolve(destination, RoutingAssignerArgs.IoStyle.In);
-                    if (destinationAddress.QualifiedTo < AddressQualification.Var)
+                    var destinationAddress = NetManager.Instance.Domains.Resolve(destination, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
+                    if (destinationAddress.QualifiedTo < AddressQualification.HostID)
                     {
                         aRouter.Trace.TraceEvent(TraceEventType.Error, 0, "ResolveToAddressedRoutesSpecifier: unknown destination domain '{0}'", destination);
                         return Result.UnknownDestination;

@@ -7,7 +7,7 @@ namespace PRIRORA.RoutingEngine
     using SolraLor.Domains;
     using SolraLor.Permissions;
 
-    internal static class RoutingContextExtensions
+    static partial class RoutingContextExtensions
     {
         /// <summary>
         /// Ok while the existing route count is below SummingCount. For example, SummingCount 2
@@ -29,20 +29,18 @@ namespace PRIRORA.RoutingEngine
             }
             switch (permission.OwnerLevel)
             {
-                // A normal owner can never go past capacity.
-                case OwnerLevel.Normal:
+                // A guest can never go past capacity.
+                case OwnerLevel.Guest:
                     return Result.InsufficientDestinationPermission;
-                case OwnerLevel.System:
+                case OwnerLevel.Owner:
                     switch (permission.Priority)
                     {
-                        case Priority.Standard:
+                        case Priority.Default:
                             return Result.NotSupported;
-                        // A system owner with Replace priority gets ReplacesExistingRoute, which
+                        // An owner with Override priority gets ReplacesExistingRoute, which
                         // ValidatedAddressPair.IsRoutable still counts as routable.
-                        case Priority.Replace:
+                        case Priority.Override:
                             return Result.ReplacesExistingRoute;
-                        case Priority.Exclusive:
-                            throw new SystemException();
                         default:
                             throw new NotSupportedException();
                     }

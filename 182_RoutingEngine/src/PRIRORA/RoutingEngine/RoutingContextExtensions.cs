@@ -12,7 +12,7 @@ namespace PRIRORA.RoutingEngine
     /// <summary>
     /// Provides helper methods for the <see cref="IRoutingContext"/> interface.
     /// </summary>
-    public static class RoutingContextExtensions
+    public static partial class RoutingContextExtensions
     {
         /// <summary>
         /// Resolves a <see cref="NamedRoutesSpecifier"/> where all the endpoints are represented as <see cref="SolraLor.DomainName"/>
@@ -165,7 +165,7 @@ namespace PRIRORA.RoutingEngine
 
             // The wrapper lets the trace print the decorated route and is disposed when the call
             // ends.
-            using (var concreteRoute = new global::RoutingEngine.StoreSerializerMethodTree(route, routingContext))
+            using (var concreteRoute = new global::PRIRORA.RoutingEngine.StoreSerializerMethodTree(route, routingContext))
             {
                 routingContext.Trace.TraceEvent(TraceEventType.Start, 0, "UnmakeRoute {0}", concreteRoute);
                 try
@@ -206,7 +206,7 @@ namespace PRIRORA.RoutingEngine
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(route != null);
 
-            using (var concreteRoute = new global::RoutingEngine.StoreSerializerMethodTree(route, routingContext))
+            using (var concreteRoute = new global::PRIRORA.RoutingEngine.StoreSerializerMethodTree(route, routingContext))
             {
                 routingContext.Trace.TraceEvent(TraceEventType.Start, 0, "RemakeRoute {0}", concreteRoute);
                 try
@@ -236,7 +236,7 @@ namespace PRIRORA.RoutingEngine
                     }
 
                     // Make the new one:
-                    using (var concreteEdited = new global::RoutingEngine.StoreSerializerMethodTree(editedRoute, routingContext))
+                    using (var concreteEdited = new global::PRIRORA.RoutingEngine.StoreSerializerMethodTree(editedRoute, routingContext))
                     {
                         if (!routingContext.InitialiseRoute(concreteEdited, FailurePolicy.Abort, out result))
                         {
@@ -266,7 +266,7 @@ namespace PRIRORA.RoutingEngine
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(route != null);
 
-            using (var concreteRoute = new global::RoutingEngine.StoreSerializerMethodTree(route, routingContext))
+            using (var concreteRoute = new global::PRIRORA.RoutingEngine.StoreSerializerMethodTree(route, routingContext))
             {
                 routingContext.Trace.TraceEvent(TraceEventType.Start, 0, "ConfigureNewRoute {0}", concreteRoute);
                 try
@@ -315,7 +315,7 @@ namespace PRIRORA.RoutingEngine
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(route != null);
 
-            using (var concreteRoute = new global::RoutingEngine.StoreSerializerMethodTree(route, routingContext))
+            using (var concreteRoute = new global::PRIRORA.RoutingEngine.StoreSerializerMethodTree(route, routingContext))
             {
                 routingContext.Trace.TraceEvent(TraceEventType.Start, 0, "TryInitialiseRoute {0}", concreteRoute);
                 try
@@ -352,7 +352,7 @@ namespace PRIRORA.RoutingEngine
         /// true, with the failure in the out result, so the caller goes on and stores the
         /// uninitialised route.
         /// </summary>
-        private static bool InitialiseRoute(this IRoutingContext routingContext, global::RoutingEngine.StoreSerializerMethodTree routeState, FailurePolicy failurePolicy, out Result result)
+        private static bool InitialiseRoute(this IRoutingContext routingContext, global::PRIRORA.RoutingEngine.StoreSerializerMethodTree routeState, FailurePolicy failurePolicy, out Result result)
         {
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(routeState != null);
@@ -386,7 +386,7 @@ namespace PRIRORA.RoutingEngine
             return true;
         }
 
-        private static Result AddRouteToDatabase(this IRoutingContext routingContext, global::RoutingEngine.StoreSerializerMethodTree routeState)
+        private static Result AddRouteToDatabase(this IRoutingContext routingContext, global::PRIRORA.RoutingEngine.StoreSerializerMethodTree routeState)
         {
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(routeState != null);
@@ -408,7 +408,7 @@ namespace PRIRORA.RoutingEngine
             return result;
         }
 
-        private static Result DeactivateRouteAndRemoveFromDatabase(this IRoutingContext routingContext, global::RoutingEngine.StoreSerializerMethodTree routeState)
+        private static Result DeactivateRouteAndRemoveFromDatabase(this IRoutingContext routingContext, global::PRIRORA.RoutingEngine.StoreSerializerMethodTree routeState)
         {
             PriroraAssert.Assert(routingContext != null);
             PriroraAssert.Assert(routeState != null);
@@ -440,7 +440,7 @@ namespace PRIRORA.RoutingEngine
             return Result.Ok;
         }
 
-        private static Result NotifyClient(this IRoutingContext routingContext, global::RoutingEngine.StoreSerializerMethodTree routeState, Func<ClientManager, Func<Route, Result>> notification)
+        private static Result NotifyClient(this IRoutingContext routingContext, global::PRIRORA.RoutingEngine.StoreSerializerMethodTree routeState, Func<ClientManager, Func<Route, Result>> notification)
         {
             // The context is not asserted here as it is in the other helpers; a null context fails
             // when ClientManager is read.
@@ -474,7 +474,7 @@ namespace PRIRORA.RoutingEngine
             return result;
         }
 
-        private static void NotifyClientOfFailure(this IRoutingContext routingContext, global::RoutingEngine.StoreSerializerMethodTree routeState, Result failure,
+        private static void NotifyClientOfFailure(this IRoutingContext routingContext, global::PRIRORA.RoutingEngine.StoreSerializerMethodTree routeState, Result failure,
                                      Func<ClientManager, Func<Route, Result, Result>> notification)
         {
             PriroraAssert.Assert(routingContext != null);

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
@@ -174,7 +174,7 @@ namespace PRIRORA.RoutingEngine
 
         if (shadowRoute != null)
           {
-          var routeName = shadowRoute.ToDecoratedString(DecoratedStringFlags.IncludeClientID);
+          var routeName = shadowRoute.ToDecoratedString(DecoratedStringFlags.Line);
           ((TraceSource)Router.Trace).TraceEvent((ProcessUtil.IsInDevelopmentMode ? TraceEventType.Verbose : TraceEventType.Information), 0, "Registering shadow route: " + routeName);
 
           choice = RouteDatabase.Instance.OpenMenuItemAndAddCommand(shadowRoute, NetManager.Instance);
@@ -329,7 +329,7 @@ namespace PRIRORA.RoutingEngine
         }
 
       // Attempt to set up the route
-      var result = Router.CheckComponent(route, failurePolicy);
+      var result = Router.MakeRoute(route, failurePolicy);
       NotifyRouteMade(route, result);
 
       return result;
@@ -350,7 +350,7 @@ namespace PRIRORA.RoutingEngine
         {
         foreach (var route in routes)
           {
-          var result = Router.CheckComponent(route, FailurePolicy.Abort);
+          var result = Router.MakeRoute(route, FailurePolicy.Abort);
           NotifyRouteMade(route, result);
           results.Add(result);
           }
@@ -430,7 +430,7 @@ namespace PRIRORA.RoutingEngine
           {
           foreach (var destinationAddress in destinationComponents.Select(static component => ((Domain)component).Address))
             {
-            routes.AddRange(EnumerableExtensions.WithinDomain(RouteDatabase.Instance.GetRoutesWithinDomain(sourceAddress, IoStyle.AsSource), destinationAddress, IoStyle.AsDestination));
+            routes.AddRange(EnumerableExtensions.WithinDomain(RouteDatabase.Instance.GetRoutesWithinDomain(sourceAddress, IoStyle.Source), destinationAddress, IoStyle.Destination));
             }
           }
 
@@ -482,6 +482,19 @@ namespace PRIRORA.RoutingEngine
       return CopyCondition(clientId, scopeAddress, reportFailureAction, IsInitialised, caller);
       }
 
+    /// <summary>
+    /// Unmakes the routes of the client within the scope that pass the filter (all of them when
+    /// there is none), and reports each route not unmade.
+    /// </summary>
+    private Result[] CopyCondition(HostID clientId, Address scopeAddress, Action<string> reportFailureAction, Func<Route, bool> filter, string caller)
+      {
+      ((TraceSource)Router.Trace).TraceEvent(TraceEventType.Verbose, 0, $"UnmakeRoutesOfClientWithinDomain({clientId}, {scopeAddress}, {caller})");
+      var results = CommonUnmakeRoutes(() => RouteDatabase.Instance.GetRoutesWithinDomain(scopeAddress).Distinct().Where(route => route.ClientID == clientId && (filter == null || filter(route))), true, caller);
+      foreach (var failure in results.Where(static pair => pair.Value != Result.Ok))
+        reportFailureAction?.Invoke("Failed unmaking route " + RouteNameGeneratorProvider.RouteNameGenerator.GenerateRouteName(failure.Key) + ": " + failure.Value);
+      return results.Values.ToArray();
+      }
+
     internal Dictionary<Route, Result> UnmakeAllRoutesOfClient(HostID clientId, [CallerMemberName] string caller = null)
       {
       ((TraceSource)Router.Trace).TraceEvent(TraceEventType.Verbose, 0, $"UnmakeAllRoutesOfClient({clientId}, {caller})");
@@ -496,7 +509,7 @@ namespace PRIRORA.RoutingEngine
     /// <param name="ioStyle">I/O routing style to include while unmaking.</param>
     /// <param name="caller">Name of the caller method.</param>
     /// <returns>Result of each route unmaking.</returns>
-    public Dictionary<Route, Result> UnmakeAllRoutesWithinDomain(Address address, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle = NetworkTypes.RoutingAssignerArgs.IoStyle.AsStatic, [CallerMemberName] string caller = null)
+    public Dictionary<Route, Result> UnmakeAllRoutesWithinDomain(Address address, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle = NetworkTypes.RoutingAssignerArgs.IoStyle.Any, [CallerMemberName] string caller = null)
       {
       ((TraceSource)Router.Trace).TraceEvent(TraceEventType.Verbose, 0, $"UnmakeAllRoutesWithinDomain({address}, {caller})");
       return CommonUnmakeRoutes(() => RouteDatabase.Instance.GetRoutesWithinDomain(address, ioStyle), true, nameof(UnmakeAllRoutesWithinDomain));
@@ -572,7 +585,7 @@ namespace PRIRORA.RoutingEngine
 
           // Undefined counts as success here as well as Ok, so RouteUnmade is raised for both. The
           // event carries a deep clone, so handlers cannot alter the route held by the database.
-          var result = Router.OrderResource(attempt, caller);
+          var result = Router.UnmakeRoute(attempt, caller);
           if (result is Result.Ok or Result.Undefined)
             OnRouteUnmade(new RouteEventArgs((Route)attempt.DeepClone()));
 
@@ -589,7 +602,7 @@ namespace PRIRORA.RoutingEngine
       lock (_routingThreadsLock)
         {
         // A route no longer in the database reports DisconnectedRoute and is not re-added.
-        return RouteDatabase.Instance.HasRoute(route) == false ? Result.DisconnectedRoute : Router.AddCommand(route);
+        return RouteDatabase.Instance.HasRoute(route) == false ? Result.DisconnectedRoute : Router.RemakeRoute(route);
         }
       }
 

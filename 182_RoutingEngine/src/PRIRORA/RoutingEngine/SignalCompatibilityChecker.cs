@@ -73,7 +73,7 @@ namespace PRIRORA.RoutingEngine
             if (signals == Signals.Audio)
             {
                 SampleRate[] sampleRates;
-                if (this.context.NetManager.GetCommonAudioSampleRate(new[] { sourceDomain, destDomain }, out sampleRates) == SampleRate.None)
+                if (this.context.NetManager.GetCommonAudioSampleRate(new[] { sourceDomain, destDomain }, out sampleRates) == SampleRate.NoSampleRate)
                 {
                     trace.TraceEvent(TraceEventType.Warning, 0, "CheckSignalCompatibility({0}): domains have incompatible audio sample rates {1}", describe(), this.FormatSampleRates(sampleRates));
                     // With the option enabled, a rate mismatch is only logged and the route

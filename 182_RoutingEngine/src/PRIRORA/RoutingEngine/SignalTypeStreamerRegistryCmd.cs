@@ -77,7 +77,7 @@ namespace PRIRORA.RoutingEngine
         {
             var signalStreamers = registry.SignalStreamers;
             Console.WriteLine("Installed signal streamers ({0} in total):", signalStreamers.Count);
-            Console.WriteLine(tabulator.Tabulate(signalStreamers, withHeaders: false));
+            Console.WriteLine(tabulator.Tabulate(signalStreamers));
         }
 
         private void PrintHost(string hostText)
@@ -118,7 +118,7 @@ namespace PRIRORA.RoutingEngine
             {
                 var signalStreamers = internalStreamers[hostId];
                 Console.WriteLine("Signal streamers within {0} ({1} in total):", hostName, signalStreamers.Count);
-                Console.WriteLine(tabulator.Tabulate(signalStreamers, withHeaders: false));
+                Console.WriteLine(tabulator.Tabulate(signalStreamers));
             }
 
             // Terminals are matched by the host part of their key, so every terminal on this host
@@ -144,7 +144,7 @@ namespace PRIRORA.RoutingEngine
                     kvp.Key.ToDecoratedString(context.NetManager, DecoratedStringFlags.IdQualified);
 
                 Console.WriteLine("At terminal {0}:", terminalString);
-                Console.WriteLine(tabulator.Tabulate(kvp.Value, withHeaders: false));
+                Console.WriteLine(tabulator.Tabulate(kvp.Value));
             }
         }
 

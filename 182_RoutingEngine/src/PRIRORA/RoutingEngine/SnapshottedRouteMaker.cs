@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Snapshotting;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine
 {

@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine
 {

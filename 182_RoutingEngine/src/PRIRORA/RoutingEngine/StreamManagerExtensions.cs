@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine.Streaming;
@@ -35,7 +36,7 @@ namespace PRIRORA.RoutingEngine
         {
             return context
                 .GetStreamingNodes()
-                .SelectMany(n => n.ProcessPlugin());
+                .SelectMany(n => n.GetAllStreams());
         }
 
         /// <summary>

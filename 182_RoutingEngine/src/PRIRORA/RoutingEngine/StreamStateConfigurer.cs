@@ -42,21 +42,12 @@ internal sealed class StreamStateConfigurer
     {
         PriroraAssert.Assert(internalStream != null, "internalStream != null");
 
-        // None is a no-op success; File and unknown signals are not supported; the remaining three
-        // go to a registered streamer.
+        // None is a no-op success; every other signal goes to a registered streamer, and a signal
+        // no streamer takes is not supported.
         switch (internalStream.Signal)
         {
-            case Signals.Event:
-            case Signals.Streaming:
-            case Signals.Command:
-                break;
-
             case Signals.None:
                 return Result.Ok;
-
-            case Signals.File:
-            default:
-                return Result.NotSupported;
         }
 
         var streamer = signalTypeStreamerRegistry.GetInternalSignalStreamer(internalStream, out _);

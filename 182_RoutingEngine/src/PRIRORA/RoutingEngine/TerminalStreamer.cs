@@ -35,7 +35,7 @@ internal class TerminalStreamer : PathStreamer
         }
 
         var slotNumber = feedingStream.Tx.SlotNumber;
-        terminalStream = node.ConnectNode(Path, rxConnection, slotNumber);
+        terminalStream = node.FindTerminalStream(Path, rxConnection, slotNumber);
         if (terminalStream != null) return Result.Ok;
 
         // create new external stream on the way

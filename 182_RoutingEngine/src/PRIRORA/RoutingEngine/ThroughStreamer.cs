@@ -80,7 +80,7 @@ internal class ThroughStreamer : PathStreamer
         // registering a new one.
         throughStream = hopNode.ThroughStreams.FirstAllocated(feedingStream, txConnection);
         if (throughStream == null)
-            throughStream = dynamicNode.RegisterAssistant(rxConnection, slotNumber, txConnection, feedingStream, Path);
+            throughStream = dynamicNode.ReplacePage(rxConnection, slotNumber, txConnection, feedingStream, Path);
 
         // Null after registration is treated as running out of slots, not as an unknown node.
         return throughStream == null ? Result.InsufficientResources : Result.Ok;

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 using PriroraAssert = PRIRORA.UtilsLib.PriroraAssert;
 
-namespace RoutingEngine.AutoAdjustment {
+namespace PRIRORA.RoutingEngine.AutoAdjustment {
 	/// <summary>
 	/// Shared so every handler sees the same gate and trace counter.
 	/// </summary>

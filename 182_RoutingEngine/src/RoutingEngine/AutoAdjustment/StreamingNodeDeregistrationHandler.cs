@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 using PriroraAssert = PRIRORA.UtilsLib.PriroraAssert;
 
-namespace RoutingEngine.AutoAdjustment {
+namespace PRIRORA.RoutingEngine.AutoAdjustment {
 	#region
 	/// <summary>
 	/// Drops the routes formerly into/out-of/running on the streaming node.

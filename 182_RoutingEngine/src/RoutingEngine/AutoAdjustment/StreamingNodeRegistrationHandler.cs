@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 using PriroraAssert = PRIRORA.UtilsLib.PriroraAssert;
 
-namespace RoutingEngine.AutoAdjustment {
+namespace PRIRORA.RoutingEngine.AutoAdjustment {
 	/// <summary>
 	/// Refreshes the routes affected by a newly registered streaming node.
 	/// </summary>

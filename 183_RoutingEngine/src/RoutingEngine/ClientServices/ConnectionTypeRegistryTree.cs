@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
 using Io=PRIRORA.SolraLor;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using Routing=PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 

@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 
 using PRIRORA.SolraLor.Domains;
 

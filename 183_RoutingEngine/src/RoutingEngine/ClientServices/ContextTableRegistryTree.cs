@@ -1,4 +1,4 @@
-using RoutingEngine.NetworkServices;
+using PRIRORA.RoutingEngine.NetworkServices;
 
 namespace RoutingEngine.ClientServices
 {

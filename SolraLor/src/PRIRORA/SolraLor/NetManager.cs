@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor.AllowedDevices;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Hosts;
@@ -34,6 +35,8 @@ namespace PRIRORA.SolraLor
 
         private readonly LogicalDevicesRegistry m_logicalDevicesRegistry;
 
+        private readonly AllowedDevicesDatabase m_allowedDevicesDatabase;
+
         private readonly HostID m_localId;
 
         private readonly string m_localName;
@@ -47,6 +50,7 @@ namespace PRIRORA.SolraLor
             m_snapshotter = new NetSnapshotter(m_domains);
             m_globalTagsRegistry = new GlobalTagsRegistry();
             m_logicalDevicesRegistry = new LogicalDevicesRegistry(m_domains, () => m_localId);
+            m_allowedDevicesDatabase = new AllowedDevicesDatabase(m_domains);
             m_localName = localName;
             m_localId = m_hosts.AllocateHostId();
             m_domains.LocalHostId = m_localId;
@@ -116,6 +120,14 @@ namespace PRIRORA.SolraLor
         public LogicalDevicesRegistry LogicalDevicesRegistry
         {
             get { return m_logicalDevicesRegistry; }
+        }
+
+        /// <summary>
+        /// The allowed devices list, which restricts routing while its licensed feature is valid.
+        /// </summary>
+        public AllowedDevicesDatabase AllowedDevicesDatabase
+        {
+            get { return m_allowedDevicesDatabase; }
         }
 
         /// <summary>

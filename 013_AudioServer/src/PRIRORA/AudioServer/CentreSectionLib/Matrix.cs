@@ -2,7 +2,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 {
     using global::AudioServer;
     using SolraLor;
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine.IO;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -3,7 +3,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
     using global::PRIRORA.DualDomainRouting.Reporting;
     using SolraLor;
     using NetworkTypes;
-    using RoutingEngine.IO;
+    using PRIRORA.RoutingEngine.IO;
     using BulkIO.GenericControl;
     using BlacklightIIBridge.DualDomain.Reporting;
     using BulkIO;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using ConsoleRouting;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using Routing.Remote;
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor;

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using ConsoleRouting;
 
 namespace PRIRORA.ConsoleRouting.RemoteClientSupport

@@ -1,6 +1,6 @@
 namespace PRIRORA.DualDomainRouting.Reporting
 {
-    using RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using SolraLor;
     using System;
     using System.Collections.Generic;

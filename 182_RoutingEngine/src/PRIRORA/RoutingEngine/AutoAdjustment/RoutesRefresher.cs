@@ -80,7 +80,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
                 return;
             }
 
-            Router.Instance.RoutingServer.ListMemory(redirectedAddress, "Domains_DomainToBeDeregistered");
+            Router.Instance.RoutingServer.DropAllRoutesWithinDomain(redirectedAddress, "Domains_DomainToBeDeregistered");
             if (address.IsHostID) {
                 DeregisterHost(address.HostID);
             }
@@ -98,7 +98,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
 
         private void OnPermissionChanged(object sender, RegistrationEventArgs<Permission> e) {
             foreach (Route route in RouteDatabase.Instance.GetRoutesGovernedByPermission(e.Item)) {
-                Router.Instance.RoutingServer.InsertControl(route);
+                Router.Instance.RoutingServer.ReconnectRoute(route);
             }
         }
 
@@ -107,9 +107,9 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
                 return;
             }
 
-            // Available host means Owned, any other status Orphaned; routes already in that state
+            // Online host means Owned, any other status Orphaned; routes already in that state
             // are left alone.
-            Route.Ownership ownership = host.NetStatus == NetworkStatus.Available ? Route.Ownership.Owned : Route.Ownership.Orphaned;
+            Route.Ownership ownership = host.NetStatus == NetworkStatus.Online ? Route.Ownership.Owned : Route.Ownership.Orphaned;
             Route[] routes = RouteDatabase.Instance.GetRoutesOfClient(clientId).Where(route => route.OwnershipStatus != ownership).ToArray();
             int count = routes.Length;
             if (count == 0) {
@@ -133,7 +133,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
 
             Route[] routes = RouteDatabase.Instance.GetRoutesOfClient(NetManager.Instance.LocalId)
                 .Where(route => address.IsHostID && route.ActivityStatus == Route.Activity.Uninitialised || route.UsesAddress(address))
-                .Where(route => domain.NetStatus == NetworkStatus.Available ? route.ActivityStatus != Route.Activity.Active : route.ActivityStatus == Route.Activity.Active).ToArray();
+                .Where(route => domain.NetStatus == NetworkStatus.Online ? route.ActivityStatus != Route.Activity.Active : route.ActivityStatus == Route.Activity.Active).ToArray();
             int count = routes.Length;
             if (count == 0) {
                 return;
@@ -150,14 +150,14 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
 
         private void RefreshActivity(Route route) {
             Route.Activity previousStatus = route.ActivityStatus;
-            // Uninitialised routes are cleaned; active or tunnel-denied ones are re-evaluated.
+            // Uninitialised routes are initialised; active or suspended ones are re-evaluated.
             // Other states are left unchanged.
             switch (previousStatus) {
                 case Route.Activity.Uninitialised:
-                    Router.Instance.CleanAspect(route);
+                    Router.Instance.InitialiseRoute(route);
                     break;
                 case Route.Activity.Active:
-                case Route.Activity.DeniedForTunnel: {
+                case Route.Activity.Suspended: {
                     // Logged only when the status actually changed.
                     if (route.OrderActivatorAndAddCommand(Router.Instance) != previousStatus) {
                         traceSource.TraceEvent(TraceEventType.Information, eventCounter, $"Route {route.ToDecoratedString(DecoratedStringFlags.OnlyPrintAddresses)} is now {route.ActivityStatus}.");
@@ -187,7 +187,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment {
                 ++eventCounter;
                 traceSource.TraceEvent(TraceEventType.Verbose, eventCounter, $"Attempting to initialise {count} routes.");
                 foreach (Route route in routes) {
-                    Router.Instance.CleanAspect(route);
+                    Router.Instance.InitialiseRoute(route);
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment
     /// Filled by MEF through the [Import] property. Until composition finishes it is null, so an
     /// event raised before then throws.
     /// </summary>
-    private global::RoutingEngine.ImageInvokerMethodTree routesRefresher;
+    private global::PRIRORA.RoutingEngine.ImageInvokerMethodTree routesRefresher;
 
     protected RoutesReinitialiser(RoutableIORegistry<TSource, TDest> registry)
     {
@@ -29,7 +29,7 @@ namespace PRIRORA.RoutingEngine.AutoAdjustment
     }
 
     [Import]
-    private global::RoutingEngine.ImageInvokerMethodTree RoutesRefresher
+    private global::PRIRORA.RoutingEngine.ImageInvokerMethodTree RoutesRefresher
     {
       get => routesRefresher;
       set => routesRefresher = value;

@@ -77,8 +77,8 @@ namespace PRIRORA.RoutingEngine.CLI
 					var named = new NamedRoutesSpecifier(new DomainName(source), new DomainName(destination))
 					{
 						ClientName = new DomainName(client)
-					  , Layer      = Layers.Relay
-					  , Replace    = replace
+					  , Layer      = Layers.Application
+					  , ReplaceMode = replace ? ReplaceMode.All : ReplaceMode.None
 					};
 
 					// Domain names must be resolved to addresses before the routing server can
@@ -308,7 +308,7 @@ namespace PRIRORA.RoutingEngine.CLI
 
 			// Resolved with no IO style; the server part is only selected when matching routes
 			// below.
-			var s = netManager.Domains.Resolve(d, RoutingAssignerArgs.IoStyle.None);
+			var s = netManager.Domains.Resolve(d, NetworkTypes.RoutingAssignerArgs.IoStyle.None);
 
 			if ( s.IsFullyMasked )
 			{
@@ -317,7 +317,7 @@ namespace PRIRORA.RoutingEngine.CLI
 			}
 
 			Console.WriteLine("Filtering by source domain {0}.", d);
-			routes = routes.WithinDomain(s, RoutingAssignerArgs.IoStyle.ServerPart);
+			routes = routes.WithinDomain(s, NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 
 			return true;
 		}
@@ -328,7 +328,7 @@ namespace PRIRORA.RoutingEngine.CLI
 				return true;
 
 			var d      = new DomainName(destination);
-			var client = netManager.Domains.Resolve(d, RoutingAssignerArgs.IoStyle.None);
+			var client = netManager.Domains.Resolve(d, NetworkTypes.RoutingAssignerArgs.IoStyle.None);
 
 			if ( client.IsFullyMasked )
 			{
@@ -339,7 +339,7 @@ namespace PRIRORA.RoutingEngine.CLI
 			Console.WriteLine("Filtering by destination domain {0}.", d);
 			// Destinations are matched on the client part of the route's domain, sources on the
 			// server part.
-			routes = routes.WithinDomain(client, RoutingAssignerArgs.IoStyle.ClientPart);
+			routes = routes.WithinDomain(client, NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
 
 			return true;
 		}

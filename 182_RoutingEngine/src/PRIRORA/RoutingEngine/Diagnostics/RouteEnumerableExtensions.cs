@@ -23,8 +23,7 @@ namespace PRIRORA.RoutingEngine.Diagnostics
             PriroraAssert.Assert(PriroraAssert.ForAll(routes, route => route != null));
 
             return routes.Select(
-                route => route.ToDecoratedString(DecoratedStringFlags.Source |
-                                                 DecoratedStringFlags.ByName))
+                route => route.ToDecoratedString(DecoratedStringFlags.Name))
                 .Select((s, i) => string.Format("{0}: {1}", i, s));
         }
     }

@@ -25,7 +25,7 @@ namespace PRIRORA.RoutingEngine.IO
         public void BroadcastRoutes()
         {
             // Both input and output routes in the domain are included.
-            OnRoutesChanged(new RoutesEventArgs<TRoutable>(Routable, RouteDatabase.Instance.GetRoutesWithinDomain(Address, RoutingAssignerArgs.IoStyle.Both)));
+            OnRoutesChanged(new RoutesEventArgs<TRoutable>(Routable, RouteDatabase.Instance.GetRoutesWithinDomain(Address, NetworkTypes.RoutingAssignerArgs.IoStyle.Both)));
         }
 
         public event EventHandler<RoutesEventArgs<TRoutable>> RoutesChanged;

@@ -10,7 +10,7 @@ namespace PRIRORA.RoutingEngine.IO
         /// <summary>
         /// Gets an abstract routing point.
         /// </summary>
-        RoutingAssignerArgs.RoutingPoint RoutingPoint { get; }
+        NetworkTypes.RoutingAssignerArgs.RoutingPoint RoutingPoint { get; }
 
         /// <summary>
         /// Gets a route name.

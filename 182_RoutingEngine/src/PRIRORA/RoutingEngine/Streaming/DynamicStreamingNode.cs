@@ -6,7 +6,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.RoutingEngine.Streaming
 {
@@ -26,9 +25,9 @@ namespace PRIRORA.RoutingEngine.Streaming
         private sealed class MefImports
         {
             [Import]
-            public global::RoutingEngine.StubDictionaryDriveConverter StateChanger { get; private set; }
+            public global::PRIRORA.RoutingEngine.StreamStateConfigurer StateChanger { get; private set; }
             [Import]
-            public global::RoutingEngine.DomainOptionsDriveConverter.GroupInfoDriveConverter StreamBuilderFactory { get; private set; }
+            public global::PRIRORA.RoutingEngine.StreamBuilder.Factory StreamBuilderFactory { get; private set; }
             [Import]
             public SignalTypeStreamerRegistry SignalTypeStreamerRegistry { get; private set; }
         }
@@ -55,7 +54,7 @@ namespace PRIRORA.RoutingEngine.Streaming
 
 
         private readonly SignalTypeStreamerRegistry signalTypeStreamerRegistry;
-        private readonly global::RoutingEngine.DomainOptionsDriveConverter streamBuilder;
+        private readonly global::PRIRORA.RoutingEngine.StreamBuilder streamBuilder;
         private readonly HashSet<Stream> staticStreamSet = new HashSet<Stream>();
 
         private DynamicStreamingNode(Host hostDomain, MefImports imports)
@@ -63,12 +62,12 @@ namespace PRIRORA.RoutingEngine.Streaming
         {
             // The builder is handed AddStream as its callback, so streams it creates are
             // registered on this node.
-            streamBuilder = imports.StreamBuilderFactory.AddCommand(
-                this, new global::RoutingEngine.DomainOptionsDriveConverter.SymbolDesignerDriveConverter(AddStream));
+            streamBuilder = imports.StreamBuilderFactory.Create(
+                this, new global::PRIRORA.RoutingEngine.StreamBuilder.StoreStream(AddStream));
             this.signalTypeStreamerRegistry = imports.SignalTypeStreamerRegistry;
         }
 
-        internal global::RoutingEngine.DomainOptionsDriveConverter StreamBuilder
+        internal global::PRIRORA.RoutingEngine.StreamBuilder StreamBuilder
         {
             get { return streamBuilder; }
         }
@@ -130,7 +129,7 @@ namespace PRIRORA.RoutingEngine.Streaming
             Path path)
         {
             PriroraAssert.Assert(txConnection != null);
-            var whereBetween = ThroughStreams.OrderResource().WhereBetween(rxConnection, txConnection);
+            var whereBetween = ThroughStreams.ToArray().WhereBetween(rxConnection, txConnection);
             // rxConnection is dereferenced here without a null check, so callers must pass a
             // non-null rx connection.
             if (rxConnection.IsVirtual)
@@ -175,7 +174,7 @@ namespace PRIRORA.RoutingEngine.Streaming
             if (nominator == null)
                 return null;
 
-            var throughStreams = ThroughStreams.OrderResource().WhereBetween(rxConnection, txConnection);
+            var throughStreams = ThroughStreams.ToArray().WhereBetween(rxConnection, txConnection);
             var throughStream = nominator.NominateStream(throughStreams, feedingStream) as ThroughStream;
             if (throughStream == null)
                 return null;
@@ -199,7 +198,7 @@ namespace PRIRORA.RoutingEngine.Streaming
             if (nominator == null)
                 return null;
 
-            var throughStreams = ThroughStreams.OrderResource().WhereBetween(rxConnection, txConnection);
+            var throughStreams = ThroughStreams.ToArray().WhereBetween(rxConnection, txConnection);
             var throughStream = nominator.NominateStream(throughStreams, destination) as ThroughStream;
             if (throughStream == null)
                 return null;

@@ -4,7 +4,6 @@ namespace PRIRORA.RoutingEngine.Streaming
    using System.Collections.Generic;
    using System.Diagnostics;
    using System.Linq;
-   using global::RoutingEngine;
    using PRIRORA.SolraLor;
    using PRIRORA.SolraLor.Connections;
    using PRIRORA.Severity;
@@ -39,7 +38,7 @@ namespace PRIRORA.RoutingEngine.Streaming
       {
          // Chains are tried lazily in preference order; the first that reserves all its streams
          // wins and later chains are never built.
-         foreach (ImageScopeDriveConverter connectionChain in GetPreferenceOrderedChains())
+         foreach (ConnectionChain connectionChain in GetPreferenceOrderedChains())
          {
             Result result = TryAddStreams(connectionChain);
             if (result.IsOk())
@@ -66,7 +65,7 @@ namespace PRIRORA.RoutingEngine.Streaming
       /// <summary>
       ///  Gets the chains of connections in order of preference.
       /// </summary>
-      private IEnumerable<ImageScopeDriveConverter> GetPreferenceOrderedChains()
+      private IEnumerable<ConnectionChain> GetPreferenceOrderedChains()
       {
          ConnectionID[][] connectionIds = NetManager.Instance.Connections.
                                              GetConnectionChains( Path.Source.HostID,
@@ -82,19 +81,19 @@ namespace PRIRORA.RoutingEngine.Streaming
             yield break;
          }
 
-         // Chains whose DisposeStream flag is false are dropped before either ordering pass runs.
-         ImageScopeDriveConverter[] connectionChains = connectionIds
-                                                          .Select(ids => new ImageScopeDriveConverter(ids))
-                                                          .Where(c => c.DisposeStream)
+         // Chains whose AreNodesKnown flag is false are dropped before either ordering pass runs.
+         ConnectionChain[] connectionChains = connectionIds
+                                                          .Select(ids => new ConnectionChain(ids))
+                                                          .Where(c => c.AreNodesKnown)
                                                           .ToArray();
 
          // Direct chains are always yielded before any chain that needs a through node.
-         foreach (ImageScopeDriveConverter connectionChain in OrderChainsWithoutThroughNode(connectionChains))
+         foreach (ConnectionChain connectionChain in OrderChainsWithoutThroughNode(connectionChains))
          {
             yield return connectionChain;
          }
 
-         foreach (ImageScopeDriveConverter connectionChain in OrderChainsWithThroughNode(connectionChains))
+         foreach (ConnectionChain connectionChain in OrderChainsWithThroughNode(connectionChains))
          {
             yield return connectionChain;
          }
@@ -105,10 +104,10 @@ namespace PRIRORA.RoutingEngine.Streaming
       /// </summary>
       /// <param name="connectionChains"> The connection chains. </param>
       /// <returns> The sorted connection chains. </returns>
-      private static IEnumerable<ImageScopeDriveConverter> OrderChainsWithoutThroughNode( ImageScopeDriveConverter[]
+      private static IEnumerable<ConnectionChain> OrderChainsWithoutThroughNode( ConnectionChain[]
                                                   connectionChains )
       {
-         foreach (ImageScopeDriveConverter connectionChain in
+         foreach (ConnectionChain connectionChain in
                   ( from cc in connectionChains where cc.DynamicThroughNode == null select cc ).
                     OrderBy( cc => cc.ConnectionIds.Length ))
          {
@@ -118,15 +117,15 @@ namespace PRIRORA.RoutingEngine.Streaming
 
       /// <summary>
       /// Orders relayed chains so that every chain through the nominated node comes before all
-      /// others, each group keeping descending QuoteActivity order.
+      /// others, each group keeping descending AreConnectionsOnline order.
       /// </summary>
-      private IEnumerable<ImageScopeDriveConverter> OrderChainsWithThroughNode(ImageScopeDriveConverter[] connectionChains)
+      private IEnumerable<ConnectionChain> OrderChainsWithThroughNode(ConnectionChain[] connectionChains)
       {
          var sorter = new ThroughNodeChainSorter();
 
-         ImageScopeDriveConverter[] sortedConnectionChains =
+         ConnectionChain[] sortedConnectionChains =
             connectionChains.Where(cc => cc.DynamicThroughNode != null).
-               OrderByDescending(cc => cc.QuoteActivity).ToArray();
+               OrderByDescending(cc => cc.AreConnectionsOnline).ToArray();
 
          DynamicStreamingNode[] chainNodes =
             sortedConnectionChains.Select(cc => cc.DynamicThroughNode).Distinct().ToArray();
@@ -152,11 +151,11 @@ namespace PRIRORA.RoutingEngine.Streaming
       /// </summary>
       /// <param name="connectionChain"> A connection chain. </param>
       /// <returns> The result of the attempt. </returns>
-      private Result TryAddStreams(ImageScopeDriveConverter connectionChain)
+      private Result TryAddStreams(ConnectionChain connectionChain)
       {
          PriroraAssert.Assert(connectionChain != null, "connectionChain is null");
 
-         Connection[] connections = connectionChain.CleanAspect;
+         Connection[] connections = connectionChain.Connections;
          if (connections.Length == 0)
          {
             return Result.NoPath;
@@ -224,11 +223,11 @@ namespace PRIRORA.RoutingEngine.Streaming
       {
          PriroraAssert.Assert( connection != null, "outConnection is null" );
 
-         var provider = new ContextManagerDriveConverter( Path );
+         var provider = new OriginStreamer( Path );
 
          Result result;
          OriginStream txStream;
-         result = provider.CheckComponent(connection, nextConnection, out txStream);
+         result = provider.GetOriginStream(connection, nextConnection, out txStream);
          if (!result.IsOk())
          {
             return result;
@@ -254,7 +253,7 @@ namespace PRIRORA.RoutingEngine.Streaming
 
          // If the last origin stream already feeds a through stream, that stream is reused instead
          // of reserving a new one.
-         var sendStream = EditorManagerDriveConverter.OrderResource(Streams) as OriginStream;
+         var sendStream = Streams.LastOrNull() as OriginStream;
          if (sendStream != null && sendStream.StreamToFeed != null)
          {
             var nextThroughStream = sendStream.StreamToFeed as ThroughStream;
@@ -265,11 +264,11 @@ namespace PRIRORA.RoutingEngine.Streaming
             }
          }
 
-         var provider = new ToolboxConverterDriveConverter(Path, Streams);
+         var provider = new ThroughStreamer(Path, Streams);
 
          Result result;
          ThroughStream txStream;
-         result = provider.DisposeGroup(connection, nextConnection, out txStream);
+         result = provider.GetThroughStream(connection, nextConnection, out txStream);
          if (!result.IsOk())
          {
             return result;
@@ -289,11 +288,11 @@ namespace PRIRORA.RoutingEngine.Streaming
       {
          PriroraAssert.Assert( connection != null, "inConnection is null" );
 
-         var provider = new ToolbarTokenDriveConverter( Path, Streams );
+         var provider = new TerminalStreamer( Path, Streams );
 
          Result result;
          TerminalStream txStream;
-         result = provider.CleanAspect(connection, out txStream);
+         result = provider.GetTerminalStream(connection, out txStream);
          if (!result.IsOk())
          {
             return result;
@@ -314,16 +313,16 @@ namespace PRIRORA.RoutingEngine.Streaming
      private sealed class ThroughNodeChainSorter
      {
          public DynamicStreamingNode nominatedNode;
-         public Dictionary<bool, IEnumerable<ImageScopeDriveConverter>> chainsByNomination;
+         public Dictionary<bool, IEnumerable<ConnectionChain>> chainsByNomination;
 
-         internal bool IsNominated( ImageScopeDriveConverter connectionChain )
+         internal bool IsNominated( ConnectionChain connectionChain )
          {
              return nominatedNode == connectionChain.DynamicThroughNode;
          }
 
-         internal IEnumerable<ImageScopeDriveConverter> GetChains( bool nominated )
+         internal IEnumerable<ConnectionChain> GetChains( bool nominated )
          {
-             return chainsByNomination.TryGetValueOrDefault( nominated, Enumerable.Empty<ImageScopeDriveConverter>() );
+             return chainsByNomination.TryGetValueOrDefault( nominated, Enumerable.Empty<ConnectionChain>() );
          }
      }
    }

@@ -1,6 +1,7 @@
 namespace PRIRORA.RoutingEngine.Streaming
 {
     using PRIRORA.SolraLor;
+    using PRIRORA.SolraLor.Connections;
 
     /// <summary>
     /// Denotes an implementing type allocates streaming resources.

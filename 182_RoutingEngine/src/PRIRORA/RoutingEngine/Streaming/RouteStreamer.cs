@@ -80,11 +80,11 @@ namespace PRIRORA.RoutingEngine.Streaming
             foreach (var stream in route.Path.Streams)
             {
                 var node = Nodes.Get(stream.NodeID);
-                node?.CopyCondition(stream);
+                node?.DecrementStreamUsage(stream);
             }
 
             // Runs after every stream has reached its node.
-            route.Path.ConnectPackageAndAddCommand();
+            route.Path.DeallocatePath();
             return Result.Ok;
         }
 

@@ -39,8 +39,8 @@ namespace PRIRORA.RoutingEngine.Streaming
         [ImportingConstructor]
         private SignalTypeStreamerRegistry([ImportMany] IEnumerable<IStreamsSignalTypes> signalStreamers)
         {
-            CoreComponentsImporter.DomainsManager.DomainToBeDeregistered += OnDomainToBeDeregistered;
-            CoreComponentsImporter.ConnectionsManager.ConnectionToBeDeregistered += OnConnectionToBeDeregistered;
+            NetManager.Instance.Domains.DomainToBeDeregistered += OnDomainToBeDeregistered;
+            NetManager.Instance.Connections.ConnectionToBeDeregistered += OnConnectionToBeDeregistered;
 
             foreach (var signalStreamer in signalStreamers)
             {

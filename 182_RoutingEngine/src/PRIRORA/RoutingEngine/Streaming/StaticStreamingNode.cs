@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
@@ -15,9 +15,9 @@ namespace PRIRORA.RoutingEngine.Streaming
         /// <summary>
         /// Static nodes get all of their streams at construction, and no null stream is allowed.
         /// </summary>
-        private StaticStreamingNode(Host hostDomain, StubDictionaryDriveConverter stubs, params Stream[] streams) : base(hostDomain, stubs)
+        private StaticStreamingNode(Host hostDomain, StreamStateConfigurer stubs, params Stream[] streams) : base(hostDomain, stubs)
         {
-            Assert(streams != null && ForAll(streams, stream => stream != null));
+            Assert(streams != null && streams.ForAll(stream => stream != null));
 
             foreach (var stream in streams)
                 AddStream(stream);
@@ -34,9 +34,9 @@ namespace PRIRORA.RoutingEngine.Streaming
             /// <summary>
             /// Shared MEF part, so every node built by this factory uses the same stub dictionary.
             /// </summary>
-            private readonly StubDictionaryDriveConverter _stubDictionary;
+            private readonly StreamStateConfigurer _stubDictionary;
             [ImportingConstructor]
-            private Factory(StubDictionaryDriveConverter stubDictionary)
+            private Factory(StreamStateConfigurer stubDictionary)
             {
                 _stubDictionary = stubDictionary;
             }

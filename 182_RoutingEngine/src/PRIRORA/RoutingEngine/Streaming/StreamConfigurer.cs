@@ -49,7 +49,7 @@ namespace PRIRORA.RoutingEngine.Streaming
         {
             if (path.IsInternal)
             {
-                return new global::RoutingEngine.PartitionLayoutDriveConverter(path);
+                return new global::PRIRORA.RoutingEngine.InternalStreamConfigurer(path);
             }
 
             return new ExternalStreamConfigurer(path);
@@ -70,7 +70,7 @@ namespace PRIRORA.RoutingEngine.Streaming
 
                 if (result.IsOk())
                 {
-                    this.Path.DeleteAssistantAndAddCommand(this.Streams);
+                    this.Path.AllocatePath(this.Streams);
 
                     this.CheckStreamChain();
 
@@ -188,7 +188,7 @@ namespace PRIRORA.RoutingEngine.Streaming
         {
             PriroraAssert.Assert(netDecoratable != null, "netDecoratable is null");
 
-            return netDecoratable.ToDecoratedString(DecoratedStringFlags.BriefSignalSpecific);
+            return netDecoratable.ToDecoratedString(DecoratedStringFlags.Short);
         }
     }
 }

@@ -19,14 +19,14 @@ namespace PRIRORA.RoutingEngine.Streaming
     {
         private readonly Host host;
 
-        private readonly global::RoutingEngine.StubDictionaryDriveConverter nodeFacade;
+        private readonly global::PRIRORA.RoutingEngine.StreamStateConfigurer nodeFacade;
 
         private readonly SynchronizedList<InternalStream> internalStreams = new SynchronizedList<InternalStream>();
         private readonly SynchronizedList<OriginStream> originStreams = new SynchronizedList<OriginStream>();
         private readonly SynchronizedList<ThroughStream> throughStreams = new SynchronizedList<ThroughStream>();
         private readonly SynchronizedList<TerminalStream> terminalStreams = new SynchronizedList<TerminalStream>();
 
-        internal StreamingNode(Host host, global::RoutingEngine.StubDictionaryDriveConverter nodeFacade)
+        internal StreamingNode(Host host, global::PRIRORA.RoutingEngine.StreamStateConfigurer nodeFacade)
         {
             this.host = host;
 
@@ -190,7 +190,7 @@ namespace PRIRORA.RoutingEngine.Streaming
             {
                 SetFeedingStream(stream, feedingStream);
 
-                if (!stream.FreeServerAndAddCommand())
+                if (!stream.BatchBuildMethodAndClearCommand())
                 {
                     return Result.InvalidStream;
                 }
@@ -198,14 +198,14 @@ namespace PRIRORA.RoutingEngine.Streaming
                 if (stream.UsageCount == 1)
                 {
                     // Start the stream if necessary.
-                    var result = this.nodeFacade.CheckComponent(StateChange.Start, stream);
+                    var result = this.nodeFacade.ChangeStateOfStream(StateChange.Start, stream);
                     // If the start fails, the usage just taken is released again and the error is
                     // returned.
                     if (result != Result.Ok)
                     {
                         Trace.TraceEvent(TraceEventType.Warning, 0, "IncrementStreamUsage encountered problem starting stream {0}: {1}", stream, result);
 
-                        stream.NavigateComponentAndAddCommand();
+                        stream.PublishCommandAndClearCommand();
 
                         return result;
                     }
@@ -255,14 +255,14 @@ namespace PRIRORA.RoutingEngine.Streaming
                 return Result.InvalidStream;
             }
 
-            if (!stream.NavigateComponentAndAddCommand())
+            if (!stream.PublishCommandAndClearCommand())
             {
                 return Result.InvalidStream;
             }
 
             if (stream.UsageCount == 0)
             {
-                var result = this.nodeFacade.CheckComponent(StateChange.Stop, stream);
+                var result = this.nodeFacade.ChangeStateOfStream(StateChange.Stop, stream);
                 if (result != Result.Ok)
                 {
                     Trace.TraceEvent(TraceEventType.Warning, 0, "DecrementStreamUsage encountered problem stopping stream {0}: {1}", stream, result);

@@ -111,7 +111,7 @@ namespace PRIRORA.RoutingEngine.Streaming
                 }
 
                 return node.ThroughStreams.
-                    OrderResource().
+                    ToArray().
                     Where(throughStream => throughStream.Signal == path.Signal).
                     WhereBetween(txConnection, rxConnection).
                     FirstOrDefault();
@@ -121,7 +121,7 @@ namespace PRIRORA.RoutingEngine.Streaming
                 var rxTerminal = txConnection.ToTerminal;
 
                 var terminalStream = node.TerminalStreams.
-                    OrderResource().
+                    ToArray().
                     Where(candidateStream => candidateStream.Signal == path.Signal).
                     TerminatingAt(path.Destination, rxTerminal).
                     FirstOrDefault();
@@ -174,7 +174,7 @@ namespace PRIRORA.RoutingEngine.Streaming
             // Any other signal flow returns null, not an empty array.
             switch (connection.SignalFlows)
             {
-                case SignalFlows.Transmitted:
+                case SignalFlows.Transmit:
                 {
                     var txPort = connection.FromTerminal.Port;
 
@@ -184,7 +184,7 @@ namespace PRIRORA.RoutingEngine.Streaming
                         ToArray();
                 }
 
-                case SignalFlows.Received:
+                case SignalFlows.Receive:
                 {
                     var rxPort = connection.ToTerminal.Port;
 

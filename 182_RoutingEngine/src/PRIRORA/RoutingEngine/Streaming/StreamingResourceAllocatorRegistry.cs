@@ -5,6 +5,7 @@ namespace PRIRORA.RoutingEngine.Streaming
     using System.ComponentModel.Composition;
     using System.Threading;
     using SolraLor;
+    using PRIRORA.SolraLor.Connections;
 
     /// <summary>
     /// Shared MEF part, so one registry exists per container. All allocators imported through MEF

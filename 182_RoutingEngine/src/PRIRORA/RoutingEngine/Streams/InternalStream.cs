@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using PRIRORA.SolraLor;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     /// A stream with only a local source and destination. There is no terminal or feeder, so

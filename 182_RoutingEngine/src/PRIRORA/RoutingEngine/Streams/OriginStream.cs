@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.SolraLor;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     ///     Base class for streams flowing out of a scenario.
@@ -32,6 +32,11 @@ namespace PRIRORA.RoutingEngine.Streams
             get { return parentContainerAndrootName; }
             private set { parentContainerAndrootName = value; }
         }
+
+        /// <summary>
+        /// The stream this origin stream supplies; null when its slot was not taken from one.
+        /// </summary>
+        public IStreamsIn StreamToFeed { get; set; }
 
         public bool Equals(OriginStream other)
         {

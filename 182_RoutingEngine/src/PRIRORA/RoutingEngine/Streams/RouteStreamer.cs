@@ -95,10 +95,10 @@ namespace PRIRORA.RoutingEngine.Streams
         internal Result CheckAction(Route route, IRoutingContext context)
         {
             // Build each segment of the route, releasing the built ones on failure.
-            List<global::RoutingEngine.PageTypeBuilderType> list;
+            List<global::PRIRORA.RoutingEngine.PageTypeBuilderType> list;
             // On failure the list holds only the builders created before the failing one; the
             // failing builder is not in it.
-            var done = global::RoutingEngine.BitmapContextBuilderType.SplitReference(context, route.ReplaceAssistantAndClearCommand, out list);
+            var done = global::PRIRORA.RoutingEngine.BitmapContextBuilderType.SplitReference(context, route.ReplaceAssistantAndClearCommand, out list);
             if (done != Result.Ok)
             {
                 // Releases the segments already built so a partial route keeps no reserved
@@ -128,7 +128,7 @@ namespace PRIRORA.RoutingEngine.Streams
                 {
                     // A fresh builder is made for each segment only to release it; its own state
                     // is not checked and the result is always Ok.
-                    var status = global::RoutingEngine.BitmapContextBuilderType.ClearCommand(context, routeNode);
+                    var status = global::PRIRORA.RoutingEngine.BitmapContextBuilderType.ClearCommand(context, routeNode);
                     status.DeleteClient();
                 }
             }

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;
 
 namespace PRIRORA.RoutingEngine.Streams {

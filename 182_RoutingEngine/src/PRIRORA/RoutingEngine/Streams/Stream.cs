@@ -1,4 +1,4 @@
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     using PRIRORA.UtilsLib;
     using SolraLor;
@@ -210,6 +210,15 @@ namespace PRIRORA.RoutingEngine.Streams
             // Decrement the count and return success.
             UsageCount--;
             return true;
+        }
+
+        /// <summary>
+        /// True if the address equals or nests a terminal this stream transmits from or receives at.
+        /// </summary>
+        internal bool UsesAddress(Address address)
+        {
+            return (this is IStreamsOut streamsOut && address.EqualsOrNests(streamsOut.Tx.Address)) ||
+                   (this is IStreamsIn streamsIn && address.EqualsOrNests(streamsIn.Rx.Address));
         }
 
         public bool Equals(Stream other)

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Route;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     /// Simple extensions that simplify working with streambased nodes

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Connections;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     public static class TerminalSlotAssignmentRegistryExtensions
     {
@@ -32,7 +32,7 @@ namespace PRIRORA.RoutingEngine.Streams
                     assignment => assignment.objectToAssign);
 
             // register the objects
-            registry.RegisterAssignments(assignments);
+            registry.Assign(assignments);
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     /// Two specifiers are equal when terminal, slot, protocol instance and address all match. The

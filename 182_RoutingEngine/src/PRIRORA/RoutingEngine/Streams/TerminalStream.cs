@@ -3,7 +3,7 @@ using System.Text;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     /// A stream ending at a terminal slot. Rx's address becomes the destination, and the remote

@@ -3,7 +3,7 @@ using System.Text;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 
-namespace PRIRORA.RoutingEngine.Streams
+namespace PRIRORA.RoutingEngine.Streaming
 {
     /// <summary>
     /// A stream entering at Rx and leaving at Tx on one host. The base stream takes Rx's address as

@@ -1,4 +1,4 @@
-using RoutingEngine;
+using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using System.ComponentModel.Composition;

@@ -76,6 +76,20 @@ namespace PRIRORA.SolraLor.Connections
             }
         }
 
+        /// <summary>
+        /// Drops every assignment to the terminal's slots.
+        /// </summary>
+        public void DeregisterAllAssignmentsAtTerminal(Terminal terminal)
+        {
+            lock (m_assignments)
+            {
+                foreach (TerminalSlot terminalSlot in m_assignments.Keys.Where(slot => slot.Terminal.Equals(terminal)).ToArray())
+                {
+                    m_assignments.Remove(terminalSlot);
+                }
+            }
+        }
+
         private void HandleHostIdDeallocated(object sender, HostIdAllocationEventArgs e)
         {
             lock (m_assignments)

@@ -4,7 +4,7 @@ using System.ServiceModel;
 using PRIRORA.SolraLor.Remote.Services.Logicals;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Logicals;
-using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.SolraLor.Remote.Services
@@ -15,9 +15,9 @@ namespace PRIRORA.SolraLor.Remote.Services
         {
 			public static Slot[] FilterLogicalsByIoStyle(this Slot[] logicals, RoutingAssignerArgs.IoStyle ioStyle)
 			{
-				// Unknown means no filtering; the original array instance itself is returned, not
+				// None means no filtering; the original array instance itself is returned, not
 				// a copy.
-				if (ioStyle == RoutingAssignerArgs.IoStyle.Unknown)
+				if (ioStyle == RoutingAssignerArgs.IoStyle.None)
 				{
 					return logicals;
 				}

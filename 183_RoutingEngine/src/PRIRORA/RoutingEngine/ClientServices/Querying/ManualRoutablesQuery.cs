@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Querying;

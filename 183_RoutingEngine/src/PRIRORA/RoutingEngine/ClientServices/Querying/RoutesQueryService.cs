@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.ServiceModel;
-using RoutingEngine.ClientServices;
+using PRIRORA.RoutingEngine.ClientServices;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RemotingFramework;

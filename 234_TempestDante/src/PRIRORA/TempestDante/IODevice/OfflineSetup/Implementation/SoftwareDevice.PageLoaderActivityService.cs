@@ -1,8 +1,8 @@
 namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 {
 	using SolraLor;
-	using RoutingEngine;
-	using RoutingEngine.Templating;
+	using PRIRORA.RoutingEngine;
+	using PRIRORA.RoutingEngine.Templating;
 	using System;
 	using System.ComponentModel.Composition;
 	using System.Linq;

@@ -1,7 +1,7 @@
 namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 {
 	using NetworkTypes.IODevice;
-	using RoutingEngine;
+	using PRIRORA.RoutingEngine;
 
 	/// <summary>
 	/// Conflict handler that ignores every failure.
