@@ -1,4 +1,4 @@
-namespace PRIRORA.TalbeVik
+namespace PRIRORA.NetworkTypes
 {
     /// <summary>
     /// USB HID key usage codes (usage page 0x07, keyboard/keypad), the codes ScanCodeToHidKeyCode
