@@ -10,7 +10,7 @@ namespace PRIRORA.UtilsLib
     /// Processes queue items on a different thread.
     /// </summary>
     /// <typeparam name="T">The type of the queue item.</typeparam>
-    public sealed class ProducerConsumerQueue<T> : IDisposable
+    public sealed class PcDataQueue<T> : IDisposable
     {
         /// <summary>
         /// Runs each enqueued item through one action on a dedicated background thread, in FIFO
@@ -27,14 +27,14 @@ namespace PRIRORA.UtilsLib
         private bool _enabled;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ProducerConsumerQueue{T}"/> class.
+        /// Initializes a new instance of the <see cref="PcDataQueue{T}"/> class.
         /// </summary>
         /// <param name="name">The name.</param>
         /// <param name="log">The log.</param>
         /// <param name="action">The action.</param>
         /// <param name="priority">The priority.</param>
 
-        public ProducerConsumerQueue(string name,
+        public PcDataQueue(string name,
             TraceSource log,
             Action<T> action,
             ThreadPriority priority = ThreadPriority.Normal)

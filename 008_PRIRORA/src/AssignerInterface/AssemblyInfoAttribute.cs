@@ -1,4 +1,4 @@
-namespace AssignerInterface
+namespace PRIRORA.AssignerInterface
 {
 	using System;
 	class AssemblyInfoAttribute : Attribute

@@ -7,7 +7,7 @@ namespace PRIRORA.UtilsLib
     /// </summary>
     public static class StopwatchHelperFunctions
     {
-        public static float TimestampTicksToMilliseconds(long ticks)
+        public static float TimestampTicksToMilliseconds(this long ticks)
         {
             return (float)(ticks * 1000.0 / Stopwatch.Frequency);
         }
@@ -18,7 +18,7 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>Milliseconds from the timestamp to now.</summary>
-        public static float MillisecondsSinceTimestamp(long timestamp)
+        public static float MillisecondsSinceTimestamp(this long timestamp)
         {
             return TimestampTicksToMilliseconds(Stopwatch.GetTimestamp() - timestamp);
         }
