@@ -146,8 +146,13 @@ namespace PRIRORA.UtilsLib {
     public static bool ApplicationHasBegunShuttingDown {
       get => lastData;
 
-      private set => lastData = value;
+      private set { lastData = value; if (value) beganShuttingDownEvent.Set(); }
     }
+
+    private static readonly System.Threading.ManualResetEvent beganShuttingDownEvent = new System.Threading.ManualResetEvent(false);
+
+    /// <summary>Signalled once <see cref="InformBeginShuttingDown"/> has been called, for threads that wait for shutdown.</summary>
+    public static System.Threading.WaitHandle ApplicationHasBegunShuttingDownEvent => beganShuttingDownEvent;
 
     /// <summary>
     /// Returns <c>true</c> once <see cref="InformShuttingDown"/> has been called.

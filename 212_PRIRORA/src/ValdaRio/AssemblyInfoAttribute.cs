@@ -1,6 +1,6 @@
 using System;
 
-namespace ValdaRio
+namespace PRIRORA.ValdaRio
 {
 	class AssemblyInfoAttribute : Attribute
 	{

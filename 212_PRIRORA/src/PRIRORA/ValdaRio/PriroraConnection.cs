@@ -211,7 +211,7 @@ namespace PRIRORA.ValdaRio
                         return false;
                     }
 
-                    if (!DeviceCommunication.SetLatencyTimer(2u))
+                    if (!DeviceCommunication.SetLatencyTimer(LatencyTimerMs))
                     {
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed to set device " + DeviceCommunication.Identifier + " latency.");
                         Close();

@@ -65,7 +65,7 @@ namespace PRIRORA.ValdaRio
                 }
 
                 //Read the rest
-                if (!ReadWhenReady(rxMessage.PayloadBuffer, rxMessage.PayloadLength + 1, out timedOut, timeOutMilliseconds))
+                if (!ReadWhenReady(rxMessage.PayloadBuffer, rxMessage.PayloadLength + 1u, out timedOut, timeOutMilliseconds))
                 {
                     RxMessage.Return(rxMessage);
                     rxMessage = null;
