@@ -9,7 +9,7 @@ using AudioServer;
 using PRIRORA.CmdInterp;
 using PRIRORA.EmbeddedUtils;
 using GenericFunction;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using Project;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;

@@ -1,5 +1,5 @@
 using GraphicsAssigner;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.UtilsLib;
 using System;
 using System.Windows;

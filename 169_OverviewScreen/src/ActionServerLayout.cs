@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkDatabaseLib;

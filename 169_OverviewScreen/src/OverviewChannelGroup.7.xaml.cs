@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 
 using System.Windows.Controls; 
 

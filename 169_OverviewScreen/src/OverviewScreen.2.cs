@@ -11,7 +11,7 @@ using FrontPanel.Shared;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
 using MeterSlots;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using ModalDialog.Network;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkConnectionManagerLib;

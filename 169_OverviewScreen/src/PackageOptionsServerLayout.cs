@@ -1,5 +1,5 @@
 using System;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 
 namespace OverviewScreen
 {

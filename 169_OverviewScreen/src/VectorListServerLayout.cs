@@ -1,5 +1,5 @@
 using AssignerGroups;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.NetworkTypes;

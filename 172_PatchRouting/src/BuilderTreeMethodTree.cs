@@ -1,4 +1,4 @@
-using TalbeVik.Platform.FileSystem;
+using PRIRORA.TalbeVik.Platform.FileSystem;
 using UtilsLib;
 
 namespace PatchRouting

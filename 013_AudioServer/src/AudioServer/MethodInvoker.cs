@@ -14,7 +14,7 @@ using Options;
 using DanteDotNet.Device.Status;
 using DanteDotNet.Transmitter.Config;
 using EventManagement;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using GUIUtils.Forms;
 using DisplayUtils;
 using DisplayUtils.DropDown;

@@ -9,7 +9,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SystemHealth;
 using Console.Routing.ClientConnection;
 using Project;
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using BulkIO.GenericControl;
 using PRIRORA.Core.NetworkTypes;
 using PRIRORA.Logger;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using ModalDialog;
 using PRIRORA.Severity;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -1,4 +1,4 @@
-using ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Displays;

@@ -10,7 +10,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.StatusBarLib;
-using ModalDialog;
 
 namespace Project
 {

@@ -2,12 +2,11 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.CmdInterp;
-using ModalDialog;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Implements a service inside the config editor to open modal dialogs for testing purposes

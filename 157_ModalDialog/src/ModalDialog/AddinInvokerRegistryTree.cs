@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.ModalDialogLib;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     public interface AddinInvokerRegistryTree
     {

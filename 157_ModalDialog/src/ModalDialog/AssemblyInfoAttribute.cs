@@ -1,7 +1,7 @@
 using System;
 using Options;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     class AssemblyInfoAttribute : Attribute
     {

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Sets up the dialog client and the relay service for this process.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using PRIRORA.ModalDialogLib;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// A single dialog request: type, texts, display targets, buttons and progress, plus an event

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Dialog manager that identifies itself as a ModalDialogManager with a new identifier each

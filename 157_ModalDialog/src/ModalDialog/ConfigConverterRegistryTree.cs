@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using PRIRORA.UtilsLib;
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Registers the MODAL console commands that open test dialogs on the controller given to the

@@ -1,4 +1,4 @@
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     using System;
     using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
   /// <summary>
   /// Represents a single Modal Dialog

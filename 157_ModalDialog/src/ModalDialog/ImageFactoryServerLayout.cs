@@ -1,7 +1,7 @@
 using PRIRORA.ModalDialogLib;
 using System;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Carries the user's answer to a dialog to the timerInstance listeners of

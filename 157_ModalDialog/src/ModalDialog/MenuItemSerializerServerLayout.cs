@@ -2,7 +2,7 @@ using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkDatabaseLib;
 using System.ServiceModel;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Pairs a client's identification with the WCF OperationContext it last called through.

@@ -1,7 +1,7 @@
 using PRIRORA.ModalDialogLib;
 using System;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Snapshot of one dialog request; only HideButtons can change after construction.

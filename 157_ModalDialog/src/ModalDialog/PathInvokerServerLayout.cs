@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.UtilsLib;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     public class PathInvokerServerLayout
     {

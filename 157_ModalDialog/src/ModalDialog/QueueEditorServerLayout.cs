@@ -1,7 +1,6 @@
 using System;
-using ModalDialog;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
   /// <summary>
   /// Defines a Dialog Client

@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Threading;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Marshals display requests from any thread onto the dispatcher thread. Only one dialog is

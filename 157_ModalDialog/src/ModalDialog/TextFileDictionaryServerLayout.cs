@@ -1,4 +1,4 @@
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
   /// <summary>
   /// Handler that receives a user's response to a dialog.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.ModalDialogLib;
 
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// A single dialog window that can be updated, opened and closed, and that reports responses

@@ -2,7 +2,7 @@ using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkConnectedClientManagerLib;
 using PRIRORA.NetworkDatabaseLib;
 
-namespace ModalDialog
+namespace PRIRORA.ModalDialogLib
 {
     /// <summary>
     /// Duplex client of the relay service. Callbacks arrive on the given callback object.

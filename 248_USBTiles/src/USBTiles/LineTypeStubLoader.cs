@@ -1,5 +1,4 @@
 using System;
-using ModalDialog;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 

@@ -1,6 +1,5 @@
 using System;
 
-using ModalDialog;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAuthentication;

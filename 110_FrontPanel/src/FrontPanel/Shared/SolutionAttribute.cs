@@ -1,7 +1,6 @@
 namespace FrontPanel.Shared
 {
     using System;
-    using ModalDialog;
     using PRIRORA.AssignerLib;
     using PRIRORA.ModalDialogLib;
     using PRIRORA.NetworkAuthentication;

@@ -26,14 +26,14 @@ namespace PRIRORA.ModalDialogLib
         /// <param name="cmd">The command in progress, or null when no command is in progress</param>
         public void SetCommandInProgress(FileCommand? cmd)
         {
-            // A null command means the command finished; any non-null command other than Get or
-            // Send leaves the current dialog state alone.
+            // A null command means the command finished; any non-null command other than Copy or
+            // Move leaves the current dialog state alone.
             if (cmd != null)
             {
                 // only open a blocking window on these commands
-                if (cmd == FileCommand.Get || cmd == FileCommand.Send)
+                if (cmd == FileCommand.Copy || cmd == FileCommand.Move)
                 {
-                    // Repeated Get or Send calls while a window is open do nothing, because the
+                    // Repeated Copy or Move calls while a window is open do nothing, because the
                     // base class opens only when no token is held.
                     TryOpenBlockingDialog($"File {cmd} operation in progress");
                 }

@@ -73,7 +73,7 @@ namespace PRIRORA.ModalDialogLib
 
         public void InitStandAloneClient(IModalDialogDisplay dialogDisplay)
         {
-            AddManager(new StandAloneModalDialogManager(dialogDisplay));
+            AddManager(new StandAloneModalDialogManager(new[] { dialogDisplay }));
         }
 
         // Add a modal dialog manager. For typical use cases this function is called from the DialogManagerBase

@@ -12,21 +12,6 @@ using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.ModalDialogLib
 {
-    /// <summary>
-    /// Indicates Type of Dialog. Note: This should be same as the enum DisplayAndControls.DialogClientType
-    ///     in COS System.
-    /// </summary>
-    [DataContract]
-    public enum DialogType
-    {
-        IA,
-        TOC,
-        RRO,
-        UserPrompt,
-        TimedMessage,
-        BlockingOperation
-    }
-
     [DataContract]
     public class DialogListData
     {
@@ -105,20 +90,20 @@ namespace PRIRORA.ModalDialogLib
             : this(type, titleText, bodyText, new List<ComponentType>())
         {
             // Redundant with the chained constructor, which already sets both scopes to
-            // SameNetworkGroup.
-            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.SameNetworkGroup;
+            // LocalNetworkGroup.
+            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.LocalNetworkGroup;
         }
 
         public RequestData(DialogType type, string titleText, string bodyText, List<ComponentType> targetApps)
         {
             Initialize(type, titleText, bodyText, targetApps);
-            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.SameNetworkGroup;
+            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.LocalNetworkGroup;
         }
 
         public RequestData(
             DialogType type, string titleText, string bodyText, NetworkDisplayScope netScope, List<ComponentType> targetApps) : this(type, titleText, bodyText, targetApps)
         {
-            // Runs after the chained constructor, so the given scope replaces the SameNetworkGroup
+            // Runs after the chained constructor, so the given scope replaces the LocalNetworkGroup
             // default.
             DialogDisplayScope = ButtonDisplayScope = netScope;
         }
@@ -126,16 +111,16 @@ namespace PRIRORA.ModalDialogLib
         public RequestData(DialogType type, string titleText, string bodyText, List<string> ipAddressList)
             : this(type, titleText, bodyText, new List<ComponentType>())
         {
-            // Both scopes become IpAddressList; IpAddressList is only consulted under that scope
+            // Both scopes become IpAddressSpecific; IpAddressList is only consulted under that scope
             // and may be null.
-            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.IpAddressList;
+            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.IpAddressSpecific;
             IpAddressList = ipAddressList;
         }
 
         public RequestData(DialogType type, string titleText, string bodyText, List<string> ipAddressList, List<ComponentType> targetApps)
             : this(type, titleText, bodyText, targetApps)
         {
-            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.IpAddressList;
+            DialogDisplayScope = ButtonDisplayScope = NetworkDisplayScope.IpAddressSpecific;
             IpAddressList = ipAddressList;
         }
 
@@ -149,7 +134,7 @@ namespace PRIRORA.ModalDialogLib
             DialogType = type;
             // Only user prompts get an OK button by default; every other type starts with no
             // buttons.
-            ButtonType = (type == DialogType.UserPrompt) ? UserPromptButtonType.OK : UserPromptButtonType.None;
+            ButtonType = (type == DialogType.UserPrompt) ? UserPromptButtonType.Ok : UserPromptButtonType.None;
             TitleText = titleText;
             BodyText = bodyText;
             // Placeholder response with an empty id and ResponseType.None until SetResponse
@@ -183,7 +168,7 @@ namespace PRIRORA.ModalDialogLib
             private set;
         }
 
-        // can be null, only used when DialogDisplayScope or ButtonDisplayScope is IpAddressList
+        // can be null, only used when DialogDisplayScope or ButtonDisplayScope is IpAddressSpecific
         public List<string> IpAddressList { get; private set; }
 
         // can be null, default to no app targeting if null
@@ -230,10 +215,10 @@ namespace PRIRORA.ModalDialogLib
         /// <returns>A list of ComponentType enums</returns>
         public static List<ComponentType> SetupMenuAppComponents()
         {
-            // Broadcast-family builds also block the Backroom app as well as LawTool.
+            // Broadcast-family builds also block the SetupMenu app as well as FrontPanel.
             if (Options.Options.IsBroadcastFamily)
-                return new List<ComponentType>() { ComponentType.LawTool, ComponentType.Backroom };
-            return new List<ComponentType>() { ComponentType.LawTool };
+                return new List<ComponentType>() { ComponentType.FrontPanel, ComponentType.SetupMenu };
+            return new List<ComponentType>() { ComponentType.FrontPanel };
         }
         /// <summary>
         /// Gets an empty list of ComponentType apps, which targets all apps.
@@ -340,7 +325,7 @@ namespace PRIRORA.ModalDialogLib
             private set;
         }
 
-        // can be null, only used when IpAddressList scope
+        // can be null, only used when IpAddressSpecific scope
         [DataMember] public List<string> IpAddressList { get; private set;  }
 
         // get/set the title text

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
-using ModalDialog;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 

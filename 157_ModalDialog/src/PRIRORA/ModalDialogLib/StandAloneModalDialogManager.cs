@@ -13,7 +13,7 @@ namespace PRIRORA.ModalDialogLib
         public StandAloneModalDialogManager(IModalDialogDisplay[] displays) : base(displays)
         {
             // Fixed identification that is stamped on each dialog created by this manager.
-            IdentData = new ClientIdentification(NetworkTypes.ComponentType.None, "abc123");
+            IdentData = new ClientIdentification(NetworkTypes.ComponentType.UnSet, "abc123");
         }
 
         /// <summary>

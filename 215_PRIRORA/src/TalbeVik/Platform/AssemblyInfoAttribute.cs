@@ -1,7 +1,7 @@
 using System;
 
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	/// <summary>
 	/// Marker attribute carrying one string; the constructor ignores it and stores nothing.

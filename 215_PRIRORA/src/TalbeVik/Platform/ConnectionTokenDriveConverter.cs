@@ -12,7 +12,7 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 
 using PRIRORA.Severity;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// Keeps one entry per drive, keyed by its first two characters, so a drive seen once keeps its

@@ -10,7 +10,7 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// a handler of drive changes eg. connect a new usb stick, to keep track of which drive is which drive
@@ -66,7 +66,7 @@ namespace TalbeVik.Platform
                 // if platform is osx, TE-4867
                 // ensure windows partition is r/w 
                 // but system is r/o
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.OSX)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS)
                 {
                     // Takes the next entry in GetDrives order; throws IndexOutOfRangeException if
                     // C: is listed last.
@@ -239,7 +239,7 @@ namespace TalbeVik.Platform
             int sequence = this.CountDrivesOfType(driveInfo.DriveType) + 1;
             if (driveInfo.DriveType == DriveType.Fixed)
             {
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.OSX && driveInfo.Name == this.SystemDriveName)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS && driveInfo.Name == this.SystemDriveName)
                 {
                     // On OSX the C: partition is labelled SYS rather than HD.
                     return SystemDriveLabel;
@@ -292,7 +292,7 @@ namespace TalbeVik.Platform
 
                 // The windowsDrive field must already be set by InitializeSystemDrives, otherwise
                 // the exception is caught and the drive is reported not writable.
-                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.OSX)
+                if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS)
                 {
                     // on mac only the windows partition is writeable
                     isWritableFixed = driveInfo.DriveType == DriveType.Fixed && driveInfo.Name == this.windowsDrive.Name;

@@ -8,7 +8,7 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// Represents available hard drives of the system.

@@ -1,4 +1,4 @@
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	using System;
 	using System.Security.Cryptography;
@@ -104,7 +104,7 @@ namespace TalbeVik.Platform
 			{
 				case ProtectionScope.Universal:
 					throw new ArgumentOutOfRangeException(nameof(protectionScope), "Universal protection scope not supported");
-				case ProtectionScope.ComputerGroup:
+				case ProtectionScope.PerProductPerMachine:
 					return DataProtectionScope.LocalMachine;
 				default:
 					return DataProtectionScope.CurrentUser;

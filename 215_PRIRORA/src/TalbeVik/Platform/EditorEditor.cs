@@ -8,7 +8,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     #region Drive Info
     /// <summary>

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using Options;
 
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     internal static class EditorProviderEditorSerializer
     {

@@ -8,7 +8,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	/// <summary>
 	/// Manages the physical drives and powered USB devices status as reported by the operating system

@@ -5,7 +5,7 @@ using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// Protects strings by making use of ProtectedData.

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Cryptography;
 using Options;
 
-namespace TalbeVik.Platform {
+namespace PRIRORA.TalbeVik.Platform {
   /// <summary>
   /// Protects strings with Windows DPAPI, using password-derived entropy and a 32-byte salt chosen
   /// by product family.

@@ -4,7 +4,7 @@ using System.Text;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// Wraps Windows data protection with product-specific entropy. Values protected by one product

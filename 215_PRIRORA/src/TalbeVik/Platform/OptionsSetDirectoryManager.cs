@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	internal class OptionsSetDirectoryManager
 	{

@@ -9,7 +9,7 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// Enable updating the state of C:\, network, and USB drives while the app is running.

@@ -4,7 +4,7 @@ using Options;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	// Provides methods to protect and unprotect a string. 
 	internal static class PathLoaderDirectoryManager

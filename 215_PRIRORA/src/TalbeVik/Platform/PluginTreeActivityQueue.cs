@@ -1,4 +1,4 @@
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
 	using System;
 	using System.Security.Cryptography;

@@ -8,7 +8,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.Severity;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     internal class ServerHelper
     {

@@ -5,7 +5,7 @@ using Options;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     /// <summary>
     /// protects strings with the Windows data protection API,

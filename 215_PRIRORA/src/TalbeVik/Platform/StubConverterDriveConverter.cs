@@ -6,7 +6,7 @@ using PRIRORA.TalbeVik.Cryptography;
 
 using PRIRORA.UtilsLib;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     static class StubConverterDriveConverter
     {

@@ -9,7 +9,7 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace TalbeVik.Platform {
+namespace PRIRORA.TalbeVik.Platform {
   /// <summary>
   /// Tracks drives by two-character key (e.g. "C:") and gives each a short user name and an
   /// availability flag; every access to the dictionary goes through drivesLock.

@@ -5,7 +5,7 @@ using Options;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Cryptography;
 
-namespace TalbeVik.Platform
+namespace PRIRORA.TalbeVik.Platform
 {
     internal static class XmlFileToken
     {

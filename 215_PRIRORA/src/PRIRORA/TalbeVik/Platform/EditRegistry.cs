@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.Security;
+using PRIRORA.UtilsLib;
 
 
 namespace PRIRORA.TalbeVik.Platform

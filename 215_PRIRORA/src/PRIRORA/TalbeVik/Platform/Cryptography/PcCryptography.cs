@@ -2,7 +2,7 @@ namespace PRIRORA.TalbeVik.Platform.Cryptography
 {
 	using System;
 	using System.Security.Cryptography;
-	using global::TalbeVik.Platform;
+	using global::PRIRORA.TalbeVik.Platform;
 	using PRIRORA.TalbeVik.Cryptography;
 
 	public class PcCryptography : IProvidesCryptography

@@ -9,9 +9,10 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
     using System.Threading;
     using NetworkTypes;
     using Severity;
-    using global::TalbeVik.Platform;
+    using global::PRIRORA.TalbeVik.Platform;
     using UtilsLib;
     using UtilsLib.Platform;
+    using WmiWatcher = PRIRORA.UtilsLib.Platform.WmiWatcher;
 
     /// <summary>
     /// Monitors the drives on the system and reports when drives are added or removed
@@ -34,7 +35,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
         #region Private fields
 
-        private readonly ClientTree logicalDiskManager = new ClientTree();
+        private readonly CurrentDrives logicalDiskManager = new CurrentDrives();
         private readonly Dictionary<string, long> diskSpaceInfoDictionary = new Dictionary<string, long>();
         private readonly object accessListDiskLock = new object();
 
@@ -80,10 +81,10 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             LifetimeManagement.OnShutDown += OnShutDown;
 
             // Get the system and users' data drive names
-            logicalDiskManager.NavigateTreeNode();
+            logicalDiskManager.InitializeSystemDrives();
 
             // Always check at startup
-            logicalDiskManager.BatchBuildPackage();
+            logicalDiskManager.RefreshDrives();
 
             eventWatcher = new WmiWatcher(
                 "SELECT * FROM Win32_VolumeChangeEvent",
@@ -159,7 +160,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// </summary>
         public string SystemDataDriveName
         {
-            get { return logicalDiskManager.RemoveCondition; }
+            get { return logicalDiskManager.SystemDriveName; }
         }
 
         /// <summary>
@@ -167,7 +168,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// </summary>
         public string UserDataDriveName
         {
-            get { return logicalDiskManager.DeployBookmark; }
+            get { return logicalDiskManager.WindowsDriveName; }
         }
 
         #endregion public properties
@@ -182,7 +183,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         {
             // Each entry is a new DriveItem built from the drive info, with the user name carried
             // over.
-            return logicalDiskManager.UnregisterFunction().Select(d => new DriveItem(d.SystemDriveInfo)
+            return logicalDiskManager.GetAvailableDrives().Select(d => new DriveItem(d.SystemDriveInfo)
             {
                 UserName = d.UserName
             }).ToList();
@@ -203,7 +204,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // result is the mapped drive name followed by "\data". A null path throws.
             if (windowsPath.Length > 2)
             {
-                return logicalDiskManager.SelectMenu(windowsPath) + windowsPath.Substring(2);
+                return logicalDiskManager.GetDriveUserName(windowsPath) + windowsPath.Substring(2);
             }
 
             return "?";
@@ -219,7 +220,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// <returns>The name of the external drive.</returns>
         public string GetDriveUserName(string windowsDriveName)
         {
-            return logicalDiskManager.SelectMenu(windowsDriveName);
+            return logicalDiskManager.GetDriveUserName(windowsDriveName);
         }
 
         /// <summary>
@@ -434,7 +435,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                 string diskName = (string)arrivedArgs.NewEvent["DriveName"];
 
                 // Rebuild the drive map in case something has changed
-                logicalDiskManager.BatchBuildPackage();
+                logicalDiskManager.RefreshDrives();
 
                 // New Device attached
                 if (eventType == 2)

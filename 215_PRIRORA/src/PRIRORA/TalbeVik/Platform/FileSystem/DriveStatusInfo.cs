@@ -15,7 +15,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         public DriveStatusInfo(DriveInfo d)
         {
             SystemDriveInfo = d;
-            // Starts available whenever the drive reports ready; ClientTree overrides this with
+            // Starts available whenever the drive reports ready; CurrentDrives overrides this with
             // its own stricter check.
             IsAvailable = d.IsReady;
             AddedDriveType = d.DriveType;

@@ -417,10 +417,10 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                 case FileCommand.ChangeDir:
                     UnregisterFunction(args.PaneType, args.FirstArgument.First());
                     break;
-                case FileCommand.ChangeDrive:
+                case FileCommand.ChangeDisk:
                     ChangeDisk(args.PaneType, GetRootDir(args.FirstArgument.First()));
                     break;
-                case FileCommand.TemplateName:
+                case FileCommand.LocateDir:
                     // Always replaces the left pane, whatever PaneType says, and limits it to the
                     // root mapped for the folder's drive.
                     m_leftBrowseDirInfo = DeleteResource(args.FirstArgument.First());
@@ -429,13 +429,13 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                     m_highlightedPath =
                         args.SecondArgument != null ? Path.Combine(args.FirstArgument.First(), args.SecondArgument) : null;
                     break;
-                case FileCommand.ShowDirectory:
+                case FileCommand.SetSystemTemplateFilesMode:
                     ExtractControl(args.PaneType, SystemTopLevelDir);
                     break;
-                case FileCommand.TemplateLocation:
+                case FileCommand.SetUserTemplateFilesMode:
                     ExtractControl(args.PaneType, UserTemplatesTopLevelDir);
                     break;
-                case FileCommand.ShowName:
+                case FileCommand.SetUserFilesMode:
                     ExtractControl(args.PaneType, UserTopLevelDir);
                     break;
                 case FileCommand.Delete:
@@ -448,14 +448,14 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                     FileSystemFuncs.UserMoveFiles(args.FirstArgument, args.SecondArgument, BannedPathsInfo,
                                                   GetExtensionFilterList());
                     break;
-                case FileCommand.NewFolder:
+                case FileCommand.NewDir:
                     // Highlights the newly created folder on the next refresh.
                     m_highlightedPath = FileSystemFuncs.UserCreateNewFolder(args.FirstArgument.First()).FullName;
                     break;
                 case FileCommand.Rename:
                     FileSystemFuncs.UserRenamePath(args.FirstArgument.First(), args.SecondArgument, BannedPathsInfo);
                     break;
-                case FileCommand.Attrib:
+                case FileCommand.SetAttributes:
                     FileSystemFuncs.UserSetAttributes(args.FirstArgument, args.Attributes);
                     break;
                 default:
@@ -526,7 +526,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
         private void ShowDomain(BrowserPaneType panelType, LimitDirInfo limitDirInfo)
         {
-            if (panelType == BrowserPaneType.LHS)
+            if (panelType == BrowserPaneType.LeftPane)
             {
                 m_leftBrowseDirInfo = limitDirInfo;
             }
@@ -538,7 +538,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
         private LimitDirInfo LoadBuilder(BrowserPaneType panelType)
         {
-            return (panelType == BrowserPaneType.LHS) ? m_leftBrowseDirInfo : m_rightBrowseDirInfo;
+            return (panelType == BrowserPaneType.LeftPane) ? m_leftBrowseDirInfo : m_rightBrowseDirInfo;
         }
 
         /// <summary>
@@ -597,12 +597,12 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                 // on an affected drive is moved back to the user data drive.
                 if (m_leftBrowseDirInfo.CurPos.Root.Name.Contains(driveName))
                 {
-                    ChangeDisk(BrowserPaneType.LHS, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                    ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
                 }
 
                 if (m_sendBothLeftAndRight && m_rightBrowseDirInfo.CurPos.Root.Name.Contains(driveName))
                 {
-                    ChangeDisk(BrowserPaneType.RHS, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                    ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
                 }
 
                 UpdateBrowser();
@@ -614,7 +614,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// </summary>
         protected void ChangeDisk(BrowserPaneType pane, string drivePath)
         {
-            if (pane == BrowserPaneType.LHS)
+            if (pane == BrowserPaneType.LeftPane)
             {
                 // A drive change always resets the pane to the drive's mapped root, which acts as
                 // both position and limit.
