@@ -3,6 +3,7 @@ using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkClientManagerLib;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 using PRIRORA.NetworkUtils;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
@@ -773,9 +774,9 @@ namespace PRIRORA.NetworkAuthentication
 
         void AuthenticateCmd(UserArgumentValues args)
         {
-            // Always targets the PrimaryMcomServer component at the given IP address.
+            // Always targets the LiveAudioServer component at the given IP address.
             args.GetValueForArgument("ipAddress", out string ipAddress);
-            var res = AuthenticateWithComponent(ipAddress, NetworkComponentType.PrimaryMcomServer, out var connectionIndex);
+            var res = AuthenticateWithComponent(ipAddress, NetworkComponentType.LiveAudioServer, out var connectionIndex);
             Console.WriteLine("Authenticate returned {0} with connection index {1}", res, connectionIndex);
         }
 

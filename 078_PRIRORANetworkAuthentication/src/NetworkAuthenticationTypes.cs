@@ -2,7 +2,7 @@ using System;
 using System.ServiceModel;
 
 using PRIRORA.NetworkDatabaseLib;
-using PRIRORA.NetworkServiceManager;
+using PRIRORA.NetworkServiceManagerLib;
 
 namespace PRIRORA.NetworkAuthentication
 {

@@ -58,6 +58,13 @@ namespace PRIRORA.NetworkUtils.Platform
                 }
             }
 
+            if (ipAddress == null && OperationContext.Current.Channel.RemoteAddress != null)
+            {
+                // Mono's net.tcp transport sets no RemoteEndpointMessageProperty; there the
+                // channel's remote address is the caller's socket address.
+                ipAddress = OperationContext.Current.Channel.RemoteAddress.Uri.Host;
+            }
+
             return ipAddress;
         }
 

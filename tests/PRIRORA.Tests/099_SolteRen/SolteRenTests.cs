@@ -9,7 +9,7 @@ using DanteFormat = SolteRen.Format;
 using DanteVersion = SolteRen.Version;
 using DanteResult = SolteRen.Result;
 using Id64 = SolteRen.Id64;
-using Utils = SolteRen.Utils;
+using DanteUtils = SolteRen.Utils;
 
 namespace PRIRORA.Tests.SolteRen
 {
@@ -96,11 +96,11 @@ namespace PRIRORA.Tests.SolteRen
         [Fact]
         public void RoutineResultsAreTracedQuietly()
         {
-            Assert.Equal(TraceEventType.Verbose, Utils.ResultToTraceEventType(DanteResult.AUD_ERR_TIMEDOUT));
-            Assert.Equal(TraceEventType.Verbose, Utils.ResultToTraceEventType(DanteResult.PRIRORA_ERR_CANCELLED));
-            Assert.Equal(TraceEventType.Error, Utils.ResultToTraceEventType(DanteResult.AUD_ERR_SYSTEM));
-            Assert.Equal(TraceEventType.Information, Utils.ResultToTraceEventType(DanteResult.AUD_ERR_RANGE));
-            Assert.Equal(TraceEventType.Verbose, Utils.ResultToTraceEventType(56u));
+            Assert.Equal(TraceEventType.Verbose, DanteUtils.ResultToTraceEventType(DanteResult.AUD_ERR_TIMEDOUT));
+            Assert.Equal(TraceEventType.Verbose, DanteUtils.ResultToTraceEventType(DanteResult.PRIRORA_ERR_CANCELLED));
+            Assert.Equal(TraceEventType.Error, DanteUtils.ResultToTraceEventType(DanteResult.AUD_ERR_SYSTEM));
+            Assert.Equal(TraceEventType.Information, DanteUtils.ResultToTraceEventType(DanteResult.AUD_ERR_RANGE));
+            Assert.Equal(TraceEventType.Verbose, DanteUtils.ResultToTraceEventType(56u));
         }
     }
 
