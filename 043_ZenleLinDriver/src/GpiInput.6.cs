@@ -1,6 +1,6 @@
 #region using
 
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.ZenleLin;
 #endregion

@@ -1,6 +1,6 @@
 #region using
 
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;

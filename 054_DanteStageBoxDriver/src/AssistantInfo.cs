@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 
 using SolraLor.Domains;
 
-using IODevice.Control;
+using PRIRORA.IODevice.Control;
 
 using NetworkTypes.RoutingAssignerArgs;
 

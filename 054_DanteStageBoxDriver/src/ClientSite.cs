@@ -5,8 +5,8 @@ using SolteRen.Browsing;
 
 using PRIRORA.WelveZo.Ownership;
 
-using IODevice.Control;
-using IODevice.Parameter;
+using PRIRORA.IODevice.Control;
+using PRIRORA.IODevice.Parameter;
 
 using SolraLor.Domains;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 
 using SolraLor;
 using SolraLor.Domains;
-using IODevice.Control;
+using PRIRORA.IODevice.Control;
 
 using TempestDante;
 using TempestDante.IODevice;

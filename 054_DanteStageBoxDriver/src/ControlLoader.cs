@@ -9,9 +9,9 @@ using PRIRORA.WelveZo.Ownership;
 
 using DanteStageBox.Driver.Construction;
 
-using IODevice;
-using IODevice.Control;
-using IODevice.Parameter;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Control;
+using PRIRORA.IODevice.Parameter;
 
 using SolraLor;
 using SolraLor.Domains;

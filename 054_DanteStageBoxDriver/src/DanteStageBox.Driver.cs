@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.DanteStageBox;
 using PRIRORA.DanteStageBox.Annotations;

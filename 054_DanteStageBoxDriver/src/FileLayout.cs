@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.DanteStageBox.Annotations;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.DanteStageBox.Driver.Construction;

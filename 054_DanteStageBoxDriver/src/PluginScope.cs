@@ -11,8 +11,8 @@ using SolraLor.Domains;
 
 using PRIRORA.DanteDotNet;
 
-using IODevice.Control;
-using IODevice.Parameter;
+using PRIRORA.IODevice.Control;
+using PRIRORA.IODevice.Parameter;
 
 using TempestDante;
 using TempestDante.IODevice;

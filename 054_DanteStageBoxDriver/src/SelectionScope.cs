@@ -6,8 +6,8 @@ using DanteDotNet.Diagnostics;
 
 using PRIRORA.Severity;
 
-using IODevice.Control;
-using IODevice.Parameter;
+using PRIRORA.IODevice.Control;
+using PRIRORA.IODevice.Parameter;
 
 using SolraLor;
 using SolraLor.Domains;

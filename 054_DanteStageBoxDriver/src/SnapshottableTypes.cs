@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-using IODevice.Snapshotting;
+using PRIRORA.IODevice.Snapshotting;
 
 namespace DanteStageBox.Driver
 {

@@ -2,7 +2,7 @@ using DanteDotNet.Diagnostics;
 
 using PRIRORA.WelveZo.Ownership;
 
-using IODevice.Control;
+using PRIRORA.IODevice.Control;
 
 using NetworkTypes.RoutingAssignerArgs;
 

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// 'Reset' command.

@@ -5,7 +5,7 @@ using System.Linq;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class ActionResolver
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	// This class holds a timer that dumps the stacks when a task runs past its timeout
 	public class ActionService : IDisposable

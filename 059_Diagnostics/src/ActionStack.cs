@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class ActionStack
     {

@@ -8,7 +8,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     public class ActivatorResolver {
         /// <summary>
         /// Byte sizes: 1 GiB, 1 MiB, 1 KiB, 100 MiB and 25 MiB.

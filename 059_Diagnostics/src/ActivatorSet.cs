@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// One-shot timer that dumps stacks to the console if it is not stopped before the interval

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Console command that starts dispatcher profiling on the given profiler; it does nothing if
   /// profiling is already running.

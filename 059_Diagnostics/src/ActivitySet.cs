@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Measures timer latency per dispatcher priority with one 10 ms DispatcherTimer for each

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class AddinHelper : StreamInvoker, IEquatable<AddinHelper>
     {

@@ -1,8 +1,8 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// A collector of method calls profiles

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
 	/// <summary>
 	/// Console command that resets profiling, or with the mode flag only reports the reset mode

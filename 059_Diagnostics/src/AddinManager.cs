@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed partial class AddinManager : PageLayout, IEquatable<AddinManager>
     {

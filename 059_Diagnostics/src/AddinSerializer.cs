@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A base class for add-ins that simplifies serializing objects of a given type to an add-in.</summary>
     public abstract class AddinSerializer

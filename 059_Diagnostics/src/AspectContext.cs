@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// One-shot timer that dumps all stacks if it is not stopped before the timeout elapses.

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class AspectFactory
     {

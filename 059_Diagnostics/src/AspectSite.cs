@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed class AspectSite
     {

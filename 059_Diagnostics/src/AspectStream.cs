@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
     {
     /// <summary>
     /// Support for the Threads and Profiler commands.

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Provides information about the calling assembly.

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Profiles a single operation.

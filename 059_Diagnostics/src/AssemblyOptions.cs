@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 using Timer = System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// One-shot watchdog: if SortPlugin is not called within the timeout after BatchBuildTemplate,

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Dispatcher hook entry point.

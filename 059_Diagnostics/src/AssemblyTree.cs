@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class AssemblyTree
     {

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console diagnostics for threads: listing, stack dumps and a simple profiler driven by

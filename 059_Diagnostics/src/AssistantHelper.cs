@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The Reset command: it resets profiling, or with -m only reports whether reset is automatic

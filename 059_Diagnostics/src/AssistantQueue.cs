@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Tracks operations started on a WPF dispatcher to identify laggy ones for profiling. A 

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Name and value pair whose display form is cut to a single line.

@@ -3,7 +3,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// One-shot watchdog: after Interval milliseconds without DisconnectAspect, stack dumps are

@@ -2,16 +2,16 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 internal sealed class AutoResetCommandContext
 {
     private const string ModeArgumentName = "mode";
     private const string ModeValues = "\"on\" or \"off\"";
     private const string DurationArgumentName = "duration";
-    private readonly ComponentManager autoResetter;
+    private readonly AutoResetter autoResetter;
     private Cmd cmd;
-    public AutoResetCommandContext(ComponentManager autoResetter)
+    public AutoResetCommandContext(AutoResetter autoResetter)
     {
       this.autoResetter = autoResetter;
       Cmd = new Cmd("AUTOreset", "Configures auto-resetting of Dispatcher profiling; provide no arguments to see a summary.",
@@ -39,10 +39,10 @@ internal sealed class AutoResetCommandContext
         switch (modeString.ToLower())
         {
         case "on":
-          autoResetter.EditAssistant = true;
+          autoResetter.Enabled = true;
           break;
         case "off":
-          autoResetter.EditAssistant = false;
+          autoResetter.Enabled = false;
           break;
         // An invalid mode prints an error and skips the summary, leaving settings unchanged.
         default:
@@ -54,19 +54,19 @@ internal sealed class AutoResetCommandContext
       else if (arguments.GetInt32ValueForArgument(DurationArgumentName, out int duration))
       {
         // Negative or zero seconds are passed through unchecked.
-        autoResetter.DeleteResource = TimeSpan.FromSeconds(duration);
+        autoResetter.Interval = TimeSpan.FromSeconds(duration);
       }
       PrintSummary();
     }
     private void PrintSummary()
     {
       Console.WriteLine("Auto-resetting is {0}.",
-                        autoResetter.EditAssistant ? "enabled" : "disabled");
-      Console.WriteLine("Auto-reset duration is {0}.", autoResetter.DeleteResource);
+                        autoResetter.Enabled ? "enabled" : "disabled");
+      Console.WriteLine("Auto-reset duration is {0}.", autoResetter.Interval);
       // The time to the next reset is shown only while auto-resetting is enabled.
-      if (autoResetter.EditAssistant)
+      if (autoResetter.Enabled)
       {
-        Console.WriteLine("Next auto-reset is in {0}.", autoResetter.PrintStream);
+        Console.WriteLine("Next auto-reset is in {0}.", autoResetter.TimeUntilReset);
       }
     }
 }

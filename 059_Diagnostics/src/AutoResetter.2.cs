@@ -8,7 +8,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    /// <summary>Calls Reset() on an object after time interval. Only Reset() is called 
    ///  - it does not call Dispose().

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Periodically resets an IResettable target at a configurable interval.

@@ -4,7 +4,7 @@ using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Periodically resets a target while enabled.

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using IResettable = PRIRORA.Diagnostics.IResettable;
 using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 using ThreadManager = PRIRORA.UtilsLib.ThreadManager;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Periodically calls Reset on the wrapped target from a thread-pool timer thread while Enabled

@@ -4,7 +4,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Periodically calls Reset on its target on a System.Timers thread pool callback while Enabled

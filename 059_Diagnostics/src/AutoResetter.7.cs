@@ -5,7 +5,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Periodically resets an IResettable element at a configurable interval while enabled.

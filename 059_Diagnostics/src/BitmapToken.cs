@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Root of the commands that interrogate environmental settings such as those of ProcessUtil.

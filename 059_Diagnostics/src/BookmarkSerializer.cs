@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Calls <see cref="TextFileTable.ReduceDialog"/> on a table at a fixed interval.

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed class BookmarkService : IDisposable
     {

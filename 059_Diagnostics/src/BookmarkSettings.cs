@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Creates a set of timers at different priority levels to find out how long it takes the Dispatcher to get around to processing them.

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>Holds tracing data about a single <see cref="DispatcherOperation"/> in real-time.</summary>
     internal sealed class BuilderSettings : IDisposable

@@ -1,6 +1,6 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Base for types holding a collection of items of the previous category; TCollection needs a

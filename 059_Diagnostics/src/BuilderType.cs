@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command listing the distinct called method names recorded by the method-call

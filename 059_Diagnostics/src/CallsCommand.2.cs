@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class CallsCommand
     {
@@ -18,12 +18,12 @@ namespace Diagnostics
         {
             this.profiler = profiler;
 
-            Cmd = new Cmd(name: "CALLS",
-                description: "Prints call count statistics for the first method whose name contains the provided string.",
-                callback: Execute,
-                arguments: new Argument[] {
-                    new MandatoryArgument(name: MethodArgument, description: "Full or partial name of the method whose call count statistics are to be displayed."),
-                    new SwitchArgument('v', VerboseArgument, description: "Show verbose output (all method calls and timestamps).")
+            Cmd = new Cmd("CALLS",
+                "Prints call count statistics for the first method whose name contains the provided string.",
+                Execute,
+                new Argument[] {
+                    new MandatoryArgument(MethodArgument, "Full or partial name of the method whose call count statistics are to be displayed."),
+                    new SwitchArgument('v', VerboseArgument, "Show verbose output (all method calls and timestamps).")
                 });
         }
 
@@ -53,7 +53,7 @@ namespace Diagnostics
         private void PrintCallCounts(string methodName, bool verbose)
         {
             string source;
-            Dictionary<DateTime, uint> callCounts = profiler.MethodCallProfiler.PublishEditor(methodName, out source);
+            Dictionary<DateTime, uint> callCounts = profiler.MethodCallProfiler.GetCallHistory(methodName, out source);
 
             // An empty source name is the signal that no method matched.
             if (source == string.Empty)

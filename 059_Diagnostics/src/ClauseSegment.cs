@@ -1,6 +1,6 @@
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Returns true for a profile that should be kept.

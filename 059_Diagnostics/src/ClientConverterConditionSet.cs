@@ -1,6 +1,6 @@
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Test applied to a profile and returning true or false.

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// All the client specific options.

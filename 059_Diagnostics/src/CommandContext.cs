@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Displays call count statistics for profiled methods.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed class CommandScope : DirectoryService, IEquatable<CommandScope>
     {

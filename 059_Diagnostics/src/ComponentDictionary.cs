@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     ///  Extension methods

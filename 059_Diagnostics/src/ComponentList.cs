@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     class ComponentList : DriveFactory<Dictionary<string,uint>, KeyValuePair<string,uint>>
     {

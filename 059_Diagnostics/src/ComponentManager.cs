@@ -5,7 +5,7 @@ using System;
 using System.Diagnostics;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	internal sealed class ComponentManager : IDisposable
 	{

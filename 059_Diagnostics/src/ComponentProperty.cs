@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	public sealed class ComponentProperty
 	{

@@ -1,11 +1,11 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Timers;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Counts method calls per callstack and samples the counts at a fixed interval.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>Reset command.</summary>
 	internal sealed class ComponentToken

@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Pairs a profile's creation time with the method calls recorded for it.

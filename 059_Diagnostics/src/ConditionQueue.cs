@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Profiler sub-command for displaying the profiling status.</summary>
 	internal sealed class ConditionQueue {
 		private readonly EmulatorManager profiler;

@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
     ///<summary>Exports an object(s) to a CSV file.</summary>
     public class ConditionResolver : IDisposable {

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Runs the built-in Dispatcher latency report.</summary>
 	internal class ConditionService {
 		private readonly Dispatcher dispatcher;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Tests the latency of the Dispatcher with regard to timestamp-recalculation,
 	///  using the StopWatch class.

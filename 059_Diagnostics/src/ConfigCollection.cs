@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows.Threading;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks one DispatcherOperation from posting to completion: when it was posted, when it

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>Provides profiling functions for dispatcher operations.</summary>
 	public class ConfigProvider : IDisposable, XmlFile

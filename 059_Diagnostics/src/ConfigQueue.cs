@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Base for console commands that print every public static property of one type, sorted by

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal static class ConfigScope
     {

@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     ///<summary>Prints unique methods that have been called by dispatcher operations.</summary>
     internal sealed class ConfigService {
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
 	internal sealed class ConfigStream {
 		readonly ActivityEventArgs Profiler;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// A marriage of a sample and a timestamp

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// TCollection needs a parameterless constructor so every pooled instance can create its own

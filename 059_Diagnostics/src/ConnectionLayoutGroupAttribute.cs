@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that prints per-timestamp call counts for the first method whose name

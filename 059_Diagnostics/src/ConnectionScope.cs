@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	static class ConnectionScope
 	{

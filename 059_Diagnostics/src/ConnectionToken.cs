@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	sealed class ConnectionToken : ShowPublicStaticPropertiesCommand
     {

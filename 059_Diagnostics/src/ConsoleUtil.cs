@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A factory for creating console utility commands.</summary>
     public static class ConditionLayout

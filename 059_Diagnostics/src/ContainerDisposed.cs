@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Console command that reports dispatcher operations whose posting-to-completion time exceeded

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class ContextInfo
     {

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Holds the monitor list as an array that is replaced on every change, never edited in place,
 	/// so readers can enumerate without the lock.

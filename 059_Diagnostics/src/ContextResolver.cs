@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Conditionally resets <see cref="FunctionProvider"/>.

@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // BEWARE: Shared between threads
     internal class MethodCallCounts : IMemoryPoolable

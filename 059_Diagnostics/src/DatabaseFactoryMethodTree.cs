@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// 'Methods' command.

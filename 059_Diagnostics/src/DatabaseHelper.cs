@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Console command that registers, deregisters, clears and reports monitoring of method calls
 	/// made by dispatcher operations.

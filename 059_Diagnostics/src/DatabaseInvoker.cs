@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using Severity = PRIRORA.Severity;
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public class DatabaseInvoker : IDisposable, TextFileTable
     {

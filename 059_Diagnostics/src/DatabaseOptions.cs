@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class DatabaseOptions
     {

@@ -1,7 +1,7 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System.Collections.Generic;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     // ====================================================================================
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Interpreter commands for the settings of <see cref="ProcessUtil"/>.

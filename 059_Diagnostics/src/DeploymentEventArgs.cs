@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>Stop command.</summary>
 	internal sealed class DeploymentEventArgs

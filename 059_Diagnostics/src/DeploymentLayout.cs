@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Traces a start message when created and the elapsed milliseconds when disposed; intended for

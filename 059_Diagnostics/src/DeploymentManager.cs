@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Builds the AUTOreset console command, which switches auto-reset on or off or sets its

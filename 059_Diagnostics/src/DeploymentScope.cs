@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Console command that reports profiling state and whichever times apply to it.
 	/// </summary>

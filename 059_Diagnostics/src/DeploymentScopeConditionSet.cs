@@ -3,7 +3,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that starts profiling.

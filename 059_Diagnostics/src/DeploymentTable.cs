@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class DeploymentTable
     {

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Predicate over a profile; it returns true when the profile matches.

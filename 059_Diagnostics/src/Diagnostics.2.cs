@@ -12,7 +12,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     /// <summary>
     /// Additional (internal) commands for debugging/diagnostics
     /// </summary>

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer; // primarily to reduce chance of ambiguity with WPF/WinForms
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   internal sealed class StubEditor : IDisposable
   {

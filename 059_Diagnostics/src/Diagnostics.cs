@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 
 	/// <summary>The dispatcher interface that uniquifies and lists method calls.</summary>

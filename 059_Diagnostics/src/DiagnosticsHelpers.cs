@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>Helpers for this package</summary>
     internal static class DiagnosticsHelpers

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class DialogConverter
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Identifies performance-critical code sections.

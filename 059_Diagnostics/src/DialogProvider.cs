@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A thread-safe registry of <see cref="StreamInvoker"/> handlers.</summary>
     internal sealed class DialogProvider

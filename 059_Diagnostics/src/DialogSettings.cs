@@ -6,7 +6,7 @@ using System.Timers;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// This class collects the Method Call profiles.

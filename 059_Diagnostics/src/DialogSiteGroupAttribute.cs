@@ -4,7 +4,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that lists, clears or sets the threshold for laggy dispatcher operations.

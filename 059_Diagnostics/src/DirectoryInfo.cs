@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    /// <summary>
    ///    Used to keep track of <see cref="DirectoryService"/>s.

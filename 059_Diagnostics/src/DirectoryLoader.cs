@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Group of dispatcher operation monitors, one per call stack path
   /// </summary>

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
@@ -6,7 +6,7 @@ namespace Diagnostics
     using System.Linq;
     using System.Timers;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Takes samples of the recorded method calls at a fixed interval.

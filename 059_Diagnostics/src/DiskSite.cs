@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Holds the registered operation monitors.

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   ///   Represents a method that determines when the arguments represent an outlier.

@@ -5,7 +5,7 @@ using System;
 using System.Diagnostics;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Calls Reset on the given IResettable every CopyConnection interval while OrderToolbar is

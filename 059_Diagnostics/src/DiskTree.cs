@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 using Console=System.Console;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     public class DiskTree : IDisposable
     {
         private readonly Timer timer;

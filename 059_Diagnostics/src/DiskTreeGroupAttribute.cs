@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Used to profile dispatcher operation work.

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 internal static class DispatcherAnalysisExtensions
 {

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // Useful extension methods
     internal static class DispatcherExtensions

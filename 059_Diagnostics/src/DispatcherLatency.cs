@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    internal sealed class WriteGlobalSettingsCommand
    {

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using Console = System.Console;
 using PRIRORA.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Measures the latency of dispatcher timer callbacks at each dispatcher priority.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Runs one 10 ms DispatcherTimer per usable priority and records the actual gaps between

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Use a DispatcherTimer at every priority level to test the latency.

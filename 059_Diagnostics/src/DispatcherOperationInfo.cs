@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A wrapper for DispatcherOperation that provides performance information.</summary>
     /// <remarks>Appropriate measures are taken not to hold any references to objects wrapped by the DispatcherOperation.</remarks>

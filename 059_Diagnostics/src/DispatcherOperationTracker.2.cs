@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// Track an individual DispatcherOperation instance with its DispatcherPriority.
   /// Track the elapsed time in the state it's currently in.  Also track additional stopwatch time points and compute diffs.

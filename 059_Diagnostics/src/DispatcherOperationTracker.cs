@@ -5,7 +5,7 @@ using System.Windows.Threading;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class DispatcherOperationTracker : IDisposable // This class is stored in large numbers and shared across threads so save space here if possible
     {

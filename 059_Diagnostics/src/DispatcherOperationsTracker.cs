@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class DispatcherOperationsTracker : IDisposable
     {

@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// One profiler per Dispatcher, registered in a static table so Current and

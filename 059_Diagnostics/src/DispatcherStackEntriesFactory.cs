@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     /// <summary>
     /// Pooled tally of string keys to hit counts; instances come from Get and go back through Free,
     /// so callers must not keep using one after freeing it.

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Runs a 10 ms DispatcherTimer at each valid priority and records the actual gap between

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Profiler sub-command for listing the methods called by dispatcher operations.</summary>
 	internal sealed class DockingPaneConverter {
 		private const string FilterArgName = "filter";

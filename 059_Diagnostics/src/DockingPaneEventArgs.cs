@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// All dispatcher jobs go thru this singleton to enable the class to track all jobs for profiling

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     /// <summary>
     /// Base for memory-pooled StackEntries.
     /// </summary>

@@ -9,7 +9,7 @@ using System.Runtime;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	public class DomainFactory {
 	    public const long queryID = 1024L * 1024L * 1024L;
 	    public const long activeFont = 1024L * 1024L;

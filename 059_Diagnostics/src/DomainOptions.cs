@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>Reports invocation state transitions as defined in the current context of the dispatcher scope.</summary>
   internal sealed class DomainOptions : IDisposable

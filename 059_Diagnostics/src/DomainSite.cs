@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using static PRIRORA.Severity.SeverityTraceSource;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public class DomainSite
     {

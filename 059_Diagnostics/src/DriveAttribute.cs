@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     public static class DriveAttribute
         {

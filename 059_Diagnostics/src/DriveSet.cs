@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	using System.IO;
 	using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// LastResetTime tells the time at which the last reset took place.

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Profiles operations performed by the dispatcher, capturing operations whose completion

@@ -3,7 +3,7 @@ using System.Timers;
 
 using Timer = System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Periodically calls QuoteStub on a NodeSite target using a System.Timers.Timer; Elapsed fires

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks one queued dispatcher operation from posting to completion, recording when it became

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	public static class EditorStack {
 
 		/// <summary>

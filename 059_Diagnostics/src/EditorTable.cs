@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Measures UI thread latency by running a 10 ms timer at each dispatcher priority and

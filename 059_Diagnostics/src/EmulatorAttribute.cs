@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     // Provides a command for displaying dispatcher call statistics:
     //     CALLS methodName:string

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Logs <see cref="Dispatcher"/> operations for basic profiling.</summary>
 	public class EmulatorManager : IDisposable, MemoryLoader {
 		/// <summary>Default: Show asynchronous operations with less than 250 ms latency.</summary>

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Returns true when the given settings match the condition.

@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Drives periodic resets of a profiler on a timer; the timer runs only while AutoReset is

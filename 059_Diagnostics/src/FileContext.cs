@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Console command that stops dispatcher profiling; it does nothing when the profiler is not
   /// running.

@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Runs a query with zero or more filters applied in the order they were added.

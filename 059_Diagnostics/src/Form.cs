@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     public static class Form
         {

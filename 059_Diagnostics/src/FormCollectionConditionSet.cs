@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that lists the distinct methods called by dispatcher operations, optionally

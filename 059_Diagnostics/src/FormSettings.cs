@@ -3,7 +3,7 @@ using System.Data.SqlTypes;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Extensions applied to CSV types.

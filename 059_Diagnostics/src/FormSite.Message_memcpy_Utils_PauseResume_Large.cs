@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO.Ports;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed class FormSite
         : MemoryInvoker

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics 
+namespace PRIRORA.Diagnostics 
 {
     /// <summary>The method call information stored in the queue</summary>
     class FunctionQueue

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
@@ -7,7 +7,6 @@ namespace Diagnostics
     using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Provides commands for accessing info on a thread test.

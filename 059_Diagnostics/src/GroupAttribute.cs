@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     /// <summary>
     /// Builds CSV text in memory: records are field-name-to-value maps and the header grows in

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Counts and captures a call stack each time an invocation passing the filter starts; the filter

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Measures how late threads of each priority wake from a 1 ms wait, and adds console commands

@@ -11,7 +11,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	public class IconSite
 	{

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   internal static class IconStack {
     private static readonly FieldInfo tickField =
         typeof (DispatcherTimer).GetField("Tick", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Helpers for CSV export: file path normalisation, cell formatting and the shared file path

@@ -1,10 +1,10 @@
 using PRIRORA.CmdInterp;
 
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class ImageSet
     {

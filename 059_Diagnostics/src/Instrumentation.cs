@@ -5,10 +5,10 @@ using System.Linq;
 
 
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class XmlFileEventArgs
     {

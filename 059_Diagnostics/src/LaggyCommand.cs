@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class LaggyCommand
     {
@@ -117,7 +117,7 @@ namespace Diagnostics
                 // The filter is case-sensitive and matches anywhere in the method name.
                 operations = operations
                     .Where(
-                        details => details.MethodName
+                        details => details.Name
                             .Contains(filter)).ToArray();
             }
 
@@ -144,8 +144,8 @@ namespace Diagnostics
                 Console.WriteLine("Operations completed at priority \"{0}\"", priorityGroup.Key);
 
                 foreach (var methodGroup in from operation in priorityGroup
-                    group operation by operation.MethodName
-                    into operationsByMethod orderby operationsByMethod.Max(details => details.CompletionTimeMilliseconds) descending
+                    group operation by operation.Name
+                    into operationsByMethod orderby operationsByMethod.Max(details => details.PendingToCompletedMilliseconds) descending
                     select operationsByMethod)
                 {
                     Console.WriteLine(" {0} {1}", methodGroup.Key, FormatStatistics(methodGroup));
@@ -157,7 +157,7 @@ namespace Diagnostics
             PrintExecutionTimes(operations);
         }
 
-        private void PrintExecutionTimes(OperationDetails[] operations)
+        private void PrintExecutionTimes(DispatcherOperationInfo[] operations)
         {
             if (operations.Length == 0)
             {
@@ -168,7 +168,7 @@ namespace Diagnostics
             {
                 Console.WriteLine(
                     string.Format(
-                        "{0}: executed in: {1} ms", details.MethodName, details.ExecutionTimeMilliseconds));
+                        "{0}: executed in: {1} ms", details.Name, details.ExecutionMilliseconds));
             }
         }
 
@@ -184,7 +184,7 @@ namespace Diagnostics
             Console.WriteLine("{0} recorded.", message);
         }
 
-        private static string FormatStatistics(System.Collections.Generic.IEnumerable<OperationDetails> operations)
+        private static string FormatStatistics(System.Collections.Generic.IEnumerable<DispatcherOperationInfo> operations)
         {
             var operationArray = operations.ToArray();
             var operationCount = operationArray.Length;
@@ -193,12 +193,12 @@ namespace Diagnostics
             // A single operation shows one time rather than a range in which both ends are equal.
             if (operationCount == 1)
             {
-                completionTime = string.Format("{0}ms", operationArray[0].CompletionTimeMilliseconds);
+                completionTime = string.Format("{0}ms", operationArray[0].PendingToCompletedMilliseconds);
             }
             else
             {
-                var minimum = operationArray.Min(details => details.CompletionTimeMilliseconds);
-                var maximum = operationArray.Max(details => details.CompletionTimeMilliseconds);
+                var minimum = operationArray.Min(details => details.PendingToCompletedMilliseconds);
+                var maximum = operationArray.Max(details => details.PendingToCompletedMilliseconds);
 
                 completionTime = string.Format("{0} to {1}ms", minimum, maximum);
             }

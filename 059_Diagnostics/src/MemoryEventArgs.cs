@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     ///     Represents console commands for the <see cref="DispatcherProfiler.Reset()" /> method.

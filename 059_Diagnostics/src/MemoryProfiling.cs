@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 
 #pragma warning disable 1591
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    internal class MethodCallCounts : PRIRORA.UtilsLib.MemoryPool.IMemoryPoolable
    {

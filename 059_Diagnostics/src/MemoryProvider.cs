@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Profiler sub-command for stopping profiling.</summary>
 	internal sealed class MemoryProvider {
 		private readonly EmulatorManager profiler;

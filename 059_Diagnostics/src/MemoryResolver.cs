@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A XML node command that displays the public <see cref="ProcessUtil"/> settings.</summary>
     sealed class MemoryResolver : AddinSerializer

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     sealed class MemoryScope  // md(s) which enable/disable auto profiler resets, and allow you to configure their duration.
     {

@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Shows the public properties of ProcessUtil under the command name "Show".

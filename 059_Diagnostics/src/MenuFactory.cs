@@ -10,7 +10,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Class that can be used to test the garbage collector by allocating memory and provoking it to collect.

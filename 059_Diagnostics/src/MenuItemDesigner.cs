@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class MenuItemDesigner
     {

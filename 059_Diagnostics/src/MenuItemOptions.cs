@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Controls monitoring of operations initiated on the dispatcher queue.
 	/// </summary>

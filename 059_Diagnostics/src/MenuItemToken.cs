@@ -6,7 +6,7 @@ using System.Timers;
 
 using Timer = System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Collects timed snapshots: each timer tick swaps out the current DomainHelper and stores it

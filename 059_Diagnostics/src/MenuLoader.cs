@@ -3,7 +3,7 @@ using StringUtil=Utils.RegistryStubLoader;
 using EventUtil=Utils.StoreEventArgsStubLoader;
 using TimeUtil=Utils.ConnectionScopeStubLoader;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     /// <summary>
     /// LAGgy command: lists operations whose posting-to-completion time exceeded a threshold.

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Dumps all thread stacks once if the timer is not stopped before the timeout ends.

@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using PRIRORA.UtilsLib;
 using static System.Linq.Enumerable;
-namespace Diagnostics;
+namespace PRIRORA.Diagnostics;
 
 /// <summary>
 /// Thread diagnostics commands. CPU figures come from a timer that samples every thread's kernel

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Per-method call counts, pooled so that sampling does not allocate a new dictionary each

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Multiset of strings, counting calls per method name.

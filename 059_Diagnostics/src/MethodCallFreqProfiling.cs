@@ -7,7 +7,7 @@ using System.Timers;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>Attempt to detect latency of threads</summary>
     public class ContextAttribute

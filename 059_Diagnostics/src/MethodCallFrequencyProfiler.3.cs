@@ -5,7 +5,7 @@ using System.Linq;
 using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 using PriroraAssert = PRIRORA.UtilsLib.PriroraAssert;
 using ThreadManager = PRIRORA.UtilsLib.ThreadManager;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Buckets method-call counts into consecutive sampling windows. Each timer tick closes the

@@ -6,7 +6,7 @@ using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Counts RecordCall calls per method and, on every timer tick, moves the running counts into a

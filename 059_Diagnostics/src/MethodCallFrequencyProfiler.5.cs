@@ -7,7 +7,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Periodically samples the call counts of the methods reported to it.

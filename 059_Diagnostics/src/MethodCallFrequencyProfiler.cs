@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Class for measuring the call frequency of methods.  Note: a busy thread calling MakeCall can

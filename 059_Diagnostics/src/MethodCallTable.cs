@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.MemoryPool;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// A pooled per-method call counter. Instances come from GetInstance and must be returned with

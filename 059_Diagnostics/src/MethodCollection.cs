@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using System.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public class MethodCollection
     {

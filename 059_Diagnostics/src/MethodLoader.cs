@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Stores the call stacks from which matching dispatcher operations
   /// were executed

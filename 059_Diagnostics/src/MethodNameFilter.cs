@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary> Immutable filter data about a method name.  ToString outputs all the information about the filter. </summary>
   internal sealed class MethodNameFilter: ViewOptions, System.IEquatable<MethodNameFilter>

@@ -1,5 +1,5 @@
 using System;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Equality and hashing use only MethodName, so two groups with the same method name are

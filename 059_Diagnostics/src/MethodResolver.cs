@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     // Wrapper around System.Timers.Timer to provide periodic auto-reset ability.
     internal sealed class MethodResolver : IDisposable

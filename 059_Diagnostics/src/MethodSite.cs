@@ -4,7 +4,7 @@ using System.Linq;
 using System.Timers;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>Maintains call frequency numbers for a particular method</summary>
     internal sealed class MethodSite

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The "Methods" command group.
@@ -67,7 +67,7 @@ namespace Diagnostics
             string filter;
             // Filtering is applied lazily on top of the profiler's method collection.
             IEnumerable<string> methods =
-                profiler.MethodCallProfiler.CloseFile.AsEnumerable();
+                profiler.MethodCallProfiler.MethodNames.AsEnumerable();
             if (args.GetValueForArgument(
                 MethodsCmdGroup.FilterSwitch, out filter))
             {

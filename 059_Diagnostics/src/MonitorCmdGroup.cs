@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The "Monitor" command group.
@@ -34,7 +34,7 @@ namespace Diagnostics
         /// <summary>
         /// The operations tracker configured by this command group.
         /// </summary>
-        private readonly IconContextGroupAttribute operationsTracker;
+        private readonly OperationMonitors operationsTracker;
 
         /// <summary>
         /// Backing property for <see cref="Cmd"/>.
@@ -50,7 +50,7 @@ namespace Diagnostics
         {
             // The tracker is captured once at construction. A later change to the profiler's
             // tracker is not seen by this group.
-            operationsTracker = profiler.OperationsTracker.RemoveDrive;
+            operationsTracker = profiler.OperationsTracker.Monitors;
             Cmd = new PRIRORA.CmdInterp.Cmd(
                 @"MONitor",
                 "Configures monitoring of calls to be made by operations on " +
@@ -144,8 +144,8 @@ namespace Diagnostics
         {
             // A null result means no monitor matched the substring. That case prints a message and
             // returns before the monitor is dereferenced.
-            PathTokenGroupAttribute monitor =
-                operationsTracker.DeployControl(methodName);
+            OperationMonitor monitor =
+                operationsTracker.Find(methodName);
             if (monitor == null)
             {
                 System.Console.WriteLine(
@@ -161,7 +161,7 @@ namespace Diagnostics
             // Each stack trace is preceded by a separator and one closing separator follows the
             // last. With no traces only that single separator prints after the monitor line.
             foreach (System.Diagnostics.StackTrace stackTrace
-                in monitor.AllocateXmlFile)
+                in monitor.HitStackTraces)
             {
                 PrintSeparator();
                 System.Console.WriteLine("Stack trace number {0}:", number++);
@@ -179,7 +179,7 @@ namespace Diagnostics
         {
             // The tracker's boolean result alone decides which message prints. This method never
             // inspects why registration failed.
-            if (operationsTracker.PublishGroup(methodName))
+            if (operationsTracker.Add(methodName))
             {
                 System.Console.WriteLine(
                     "Registered operations-monitor for \"{0}\".",
@@ -201,7 +201,7 @@ namespace Diagnostics
         private void DeregisterMonitor(string methodName)
         {
             // Failure is reported, not thrown, so an unknown name just prints the failure message.
-            if (operationsTracker.AddSelection(methodName))
+            if (operationsTracker.Remove(methodName))
             {
                 System.Console.WriteLine(
                     "Deregistered operations-monitor for \"{0}\".",
@@ -222,7 +222,7 @@ namespace Diagnostics
         private void ClearMonitors()
         {
             // Clearing gives no result, so the success message always prints.
-            operationsTracker.ShowTreeNode();
+            operationsTracker.Clear();
             System.Console.WriteLine(
                 "Deregistered all operations-monitoring.");
         }
@@ -237,8 +237,8 @@ namespace Diagnostics
                 "Operations-monitoring is configured as follows:");
             // An empty collection prints only the heading line.
             foreach (
-                PathTokenGroupAttribute monitor
-                in operationsTracker.AttachConnection)
+                OperationMonitor monitor
+                in operationsTracker.All)
             {
                 System.Console.WriteLine(monitor);
             }

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Diagnostics;
@@ -6,7 +6,6 @@ namespace Diagnostics
     using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Will output a stack dump after a set number of seconds. Used in ProcessUtil.Timeout.

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace Diagnostics
     using System.Threading;
     using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Thread listing, stack dump and profiler commands for the terminal.

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Predicate over a PartitionProviderMethodTree, returning true or false.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	public interface NodeAttribute
 	{	

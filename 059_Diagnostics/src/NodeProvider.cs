@@ -1,6 +1,6 @@
 using App=Utils.ProcessConverterStubLoader;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	using System.Collections.Generic;
 

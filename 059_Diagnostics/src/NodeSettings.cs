@@ -1,10 +1,10 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Diagnostics;
     using System.Timers;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Stack dump on timeout (and reset again.)

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	using System;
 	using System.Collections.Generic;
@@ -6,7 +6,6 @@ namespace Diagnostics
 	using System.Threading;
 	using PRIRORA.UtilsLib;
 	using PRIRORA.CmdInterp;
-	using Utils;
 
 	/// <summary>
 	/// Diagnose problems with thread pool threads not responding after a certain timeframe.

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // Thread-safe
     internal sealed class OperationMonitorCollection

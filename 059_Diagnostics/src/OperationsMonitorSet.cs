@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // A thread-safe set of OperationsMonitors
     internal sealed class OperationsMonitorSet

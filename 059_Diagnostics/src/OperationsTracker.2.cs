@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks dispatcher operations from post to completion. An operation is only looked up by

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Maps each in-flight dispatcher operation to its record from post until completion or abort.

@@ -7,7 +7,7 @@ using System.Linq;
 using System;
 using System.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 /// <summary>
 /// Copy-on-write array: writers replace the whole array under the lock, and readers take a snapshot
@@ -98,13 +98,13 @@ internal sealed class OperationsTracker : IDisposable
     /// Keyed by operation from post until completion or abort; operations posted before monitoring
     /// started are never present.
     /// </summary>
-    private readonly ConcurrentDictionary<DispatcherOperation, StoreSettings> trackedOperations =
-      new ConcurrentDictionary<DispatcherOperation, StoreSettings>();
+    private readonly ConcurrentDictionary<DispatcherOperation, DispatcherOperationInfo> trackedOperations =
+      new ConcurrentDictionary<DispatcherOperation, DispatcherOperationInfo>();
     private readonly OperationMonitors monitors = new OperationMonitors();
     /// <summary>
     /// Guarded by its own lock; callers receive copies, never the live list.
     /// </summary>
-    private readonly List<StoreSettings> laggyOperations = new List<StoreSettings>();
+    private readonly List<DispatcherOperationInfo> laggyOperations = new List<DispatcherOperationInfo>();
     public OperationsTracker()
     {
       this.LaggyCompletionTimeThresholdMilliseconds = DefaultLaggyCompletionTimeThresholdMilliseconds;
@@ -122,7 +122,7 @@ internal sealed class OperationsTracker : IDisposable
       }
     }
     public OperationMonitors Monitors => monitors;
-    public StoreSettings[] LaggyOperations
+    public DispatcherOperationInfo[] LaggyOperations
     {
       get
       {
@@ -141,9 +141,9 @@ internal sealed class OperationsTracker : IDisposable
       }
       ClearLaggyOperations();
     }
-    public StoreSettings OnPosted(DispatcherOperation operation)
+    public DispatcherOperationInfo OnPosted(DispatcherOperation operation)
     {
-      var result = new StoreSettings(operation);
+      var result = new DispatcherOperationInfo(operation);
       // TryAdd keeps the first record if the same operation is posted again.
       trackedOperations.TryAdd(operation, result);
       foreach (var monitor in monitors.All)
@@ -152,53 +152,53 @@ internal sealed class OperationsTracker : IDisposable
       }
       return result;
     }
-    public StoreSettings OnPriorityChanged(DispatcherOperation operation)
+    public DispatcherOperationInfo OnPriorityChanged(DispatcherOperation operation)
     {
       PriroraAssert.Assert(operation != null);
-      if (!trackedOperations.TryGetValue(operation, out StoreSettings result))
+      if (!trackedOperations.TryGetValue(operation, out DispatcherOperationInfo result))
       {
         return null;
       }
-      result.UnregisterEmulator();
+      result.Update();
       return result;
     }
-    public StoreSettings OnStarted(DispatcherOperation operation)
+    public DispatcherOperationInfo OnStarted(DispatcherOperation operation)
     {
       PriroraAssert.Assert(operation != null);
-      if (!trackedOperations.TryGetValue(operation, out StoreSettings result))
+      if (!trackedOperations.TryGetValue(operation, out DispatcherOperationInfo result))
       {
         return null;
       }
-      result.AttachXmlFile();
+      result.OnProcessingStarted();
       return result;
     }
-    public StoreSettings OnCompleted(DispatcherOperation operation)
+    public DispatcherOperationInfo OnCompleted(DispatcherOperation operation)
     {
       PriroraAssert.Assert(operation != null);
       // TryRemove ensures each operation is finished once, either here or in OnAborted.
-      if (!trackedOperations.TryRemove(operation, out StoreSettings result))
+      if (!trackedOperations.TryRemove(operation, out DispatcherOperationInfo result))
       {
         return null;
       }
       if (traceSource.Switch.ShouldTrace(TraceEventType.Verbose))
       {
-        traceSource.TraceEvent(TraceEventType.Verbose, 0, "{0} took {1} ms to complete", result.SplitDevice, result.UncheckAspect);
+        traceSource.TraceEvent(TraceEventType.Verbose, 0, "{0} took {1} ms to complete", result.Name, result.PendingToCompletedMilliseconds);
       }
       foreach (var monitor in monitors.All)
       {
         monitor.OnOperationFinished(result);
       }
       // Strictly greater: with the default 20 ms, an operation taking exactly 20 ms is not laggy.
-      if (result.UncheckAspect > LaggyCompletionTimeThresholdMilliseconds)
+      if (result.PendingToCompletedMilliseconds > LaggyCompletionTimeThresholdMilliseconds)
       {
         AddLaggyOperation(result);
       }
       return result;
     }
-    public StoreSettings OnAborted(DispatcherOperation operation)
+    public DispatcherOperationInfo OnAborted(DispatcherOperation operation)
     {
       PriroraAssert.Assert(operation != null);
-      if (!trackedOperations.TryRemove(operation, out StoreSettings result))
+      if (!trackedOperations.TryRemove(operation, out DispatcherOperationInfo result))
       {
         return null;
       }
@@ -216,7 +216,7 @@ internal sealed class OperationsTracker : IDisposable
         laggyOperations.Clear();
       }
     }
-    private void AddLaggyOperation(StoreSettings operation)
+    private void AddLaggyOperation(DispatcherOperationInfo operation)
     {
       PriroraAssert.Assert(operation != null);
       lock (laggyOperations)
@@ -241,22 +241,22 @@ internal sealed class OperationsTracker : IDisposable
 /// </summary>
 internal class OperationMonitor
 {
-    private readonly AssemblySite filter;
-    public OperationMonitor(AssemblySite filter)
+    private readonly Predicate<DispatcherOperationInfo> filter;
+    public OperationMonitor(Predicate<DispatcherOperationInfo> filter)
     {
       this.filter = filter;
     }
-    private AssemblySite Filter => filter;
+    private Predicate<DispatcherOperationInfo> Filter => filter;
     private readonly List<StackTrace> hitStackTraces = new List<StackTrace>();
     public IEnumerable<StackTrace> HitStackTraces { get { lock (hitStackTraces) { return hitStackTraces.ToArray(); } } }
-    public virtual void OnOperationPosted(StoreSettings operation)
+    public virtual void OnOperationPosted(DispatcherOperationInfo operation)
     {
       if (Filter(operation))
       {
         RecordHit();
       }
     }
-    public virtual void OnOperationFinished(StoreSettings operation)
+    public virtual void OnOperationFinished(DispatcherOperationInfo operation)
     {
     }
     private void RecordHit()

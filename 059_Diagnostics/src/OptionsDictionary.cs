@@ -3,9 +3,9 @@ using System.Diagnostics;
 
 using PRIRORA.CmdInterp;
 
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class OptionsDictionary
     {

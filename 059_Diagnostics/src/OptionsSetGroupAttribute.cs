@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks one DispatcherOperation's lifecycle with Stopwatch timestamps. It reads the

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Profiler for a single Dispatcher: hooks its events while running and keeps slow-operation

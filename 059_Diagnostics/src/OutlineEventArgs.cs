@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Pooled, thread-safe counter keyed by string. Instances are taken with UncheckSymbol and

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class OutlineInvoker
     {

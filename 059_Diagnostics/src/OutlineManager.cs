@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Base for holders of a collection of track entries; Reset empties it, and Free is left to

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
     ///<summary>Resets the state of dispatcher profiling.</summary>
     internal sealed class OutlineResolver {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp.DirectoryStream;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Provides a way of caching data for eternal access without the inefficiency of continually

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	sealed class PackageConverter {
 		readonly DispatcherProfiler profiler;
 

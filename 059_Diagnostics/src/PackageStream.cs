@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
     ///<summary>Reports dispatcher profiling status.</summary>
     internal sealed class PackageStream {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Stops dispatcher profiling.
 	/// </summary>

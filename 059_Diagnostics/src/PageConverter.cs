@@ -7,7 +7,7 @@ using System.Windows.Threading;
 
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Maps live dispatcher operations to their tracking info and collects those slower than the

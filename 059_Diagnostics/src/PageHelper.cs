@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Contains a snapshot of <seealso cref="Diagnostics.ComponentList"/> data.

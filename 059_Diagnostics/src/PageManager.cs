@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class PageManager
     {

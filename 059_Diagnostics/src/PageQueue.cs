@@ -1,6 +1,6 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Returns a bool for a profile token.

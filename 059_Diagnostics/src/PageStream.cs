@@ -1,8 +1,7 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     public static class PageStream
     {

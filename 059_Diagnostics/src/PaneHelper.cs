@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp.ServerType;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class PaneHelper
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Template class base holding an internal collection of managed objects.

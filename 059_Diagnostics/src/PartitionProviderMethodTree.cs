@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks one DispatcherOperation from creation to completion: when it became processable, when

@@ -9,7 +9,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using System.Runtime;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public class PartitionTable
     {

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class PathAttribute
     {

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks each dispatcher operation from posting to completion and keeps a record of those

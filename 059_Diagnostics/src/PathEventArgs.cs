@@ -1,8 +1,7 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using PRIRORA.UtilsLib;
     using PRIRORA.CmdInterp;
-    using Utils;
 
     /// <summary>
     /// Registers the profiling console commands.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Severity;
 
-namespace Diagnostics 
+namespace PRIRORA.Diagnostics 
 { 
 	internal sealed class PathService : ProjectConverter, IEquatable<PathService> 
 	{ 

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class PathStream
     {

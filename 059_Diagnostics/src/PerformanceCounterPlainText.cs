@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections;
@@ -6,7 +6,7 @@ namespace Diagnostics
     using System.Linq;
     using System.Reflection;
     using PRIRORA.CmdInterp;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Properties which, apart from some general attributes, have a name and a value.

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Tracks all profiling operations.

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using Logger = PRIRORA.Severity.SeverityTraceSource;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System.Linq;
 

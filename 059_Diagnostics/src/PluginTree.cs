@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class PluginTree
     {

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
@@ -7,7 +7,6 @@ namespace Diagnostics
     using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Measures how long threads of each priority take to run an empty event loop,

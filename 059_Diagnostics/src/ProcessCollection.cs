@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Keeps a timer for each tracked dispatcher operation, notifies monitors on track and
 	/// completion, and keeps completions slower than the threshold.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	sealed class EditorFactory : WindowService, IEquatable<EditorFactory>
 	{

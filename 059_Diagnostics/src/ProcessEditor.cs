@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>Provides the primary access to the Dispatcher profiler.</summary>
 	public class ProcessEditor : IDisposable, NodeSite

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The METHods command, which prints the distinct method names called by dispatcher work,

@@ -8,7 +8,7 @@ using System.Text;
 using PRIRORA.UtilsLib;
 using System.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Functions to run diagnostics on the CLR. This class provides diagnostics

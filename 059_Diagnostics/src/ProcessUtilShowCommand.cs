@@ -2,7 +2,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.UtilsLib;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that lists the public static properties of ProcessUtil.

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class ProcessUtilWriteCommand
     {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Holds data about what a <see cref="DispatcherOperation"/> is doing and how long was spent in each state.

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 
 	/// <summary>
 	/// Console command that prints the distinct called methods in sorted order.

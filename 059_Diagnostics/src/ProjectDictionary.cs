@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// <see cref="StackTrace"/> methods.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp.ConfigProvider;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Queue of transformations applied to the output of a <seealso cref="CmdInterp.ConfigProvider.XmlFileCollection{T0}"/>.

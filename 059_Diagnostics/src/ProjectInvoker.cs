@@ -1,8 +1,7 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Registers the profiling console commands.

@@ -1,9 +1,8 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Class to show the contents of the Profile Store.

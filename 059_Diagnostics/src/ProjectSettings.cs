@@ -5,7 +5,7 @@ using System.Linq;
 using System.Timers;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 { 
     internal class LineService :
         DiskConverter<Dictionary<string, uint>, KeyValuePair<string, uint>> 

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     ///<summary>Configures monitoring of calls to be made by operations on the dispatcher queue.</summary>
     internal sealed class QueueCollection {
 

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// A thread-safe counter of occurrences per string key, with instances pooled.

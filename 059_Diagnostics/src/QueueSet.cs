@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>Represents a queue of stuff.
     /// The idea of the queue is to put near the front events that you are most interested in, and near the back events you are least

@@ -9,7 +9,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// A class to run garbage collection and monitor memory usage.

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	internal sealed class ReferenceFactory : IDisposable
 	{

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>Manages the refreshing of a collection of <see cref="WindowService"/>.</summary>
 	sealed class ReferenceStream : IDisposable

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Timers;
 using System.Collections.Concurrent;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Samples method-call counts on a repeating timer; each tick stores the current snapshot with

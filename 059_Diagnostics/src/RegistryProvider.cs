@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Timers;
 using System.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Counts procedure calls into a current collection and, on each timer tick, moves it into a

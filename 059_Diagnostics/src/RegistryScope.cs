@@ -4,7 +4,7 @@ using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     /// <summary>
     /// Raises DeleteImage on the held DriveList every interval while EnableDisk is true; the timer
     /// is created stopped and only starts when EnableDisk turns on.

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The "Reset" command group.
@@ -71,7 +71,7 @@ namespace Diagnostics
                 // A true flag is shown as "automatic" and a false one as "manual".
                 System.Console.WriteLine(
                     "Reset mode is {0}.",
-                    profiler.AutoResetter.AllocateXmlFile
+                    profiler.AutoResetter.Enabled
                         ? "automatic"
                         : "manual");
                 return;

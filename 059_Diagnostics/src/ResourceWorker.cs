@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// T0 needs a parameterless constructor so each worker owns a fresh collection created in the

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Logs a start message when created and the elapsed milliseconds when disposed; intended for a
@@ -31,7 +31,7 @@ namespace Diagnostics
 
 		public void Dispose()
 		{
-			Single elapsed = ConnectionContext.ClearLine(Stopwatch.GetTimestamp() - startTimestamp);
+			Single elapsed = (Stopwatch.GetTimestamp() - startTimestamp).TicksToMilliseconds();
 			// Each Dispose logs again, measured from the same start timestamp.
 			traceSource.TraceEvent(TraceEventType.Information , 0 , "{0} took {1:N2}ms" , name , elapsed);
 		}

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	// Resets the data in an IResettable when the TimeSpan is out (and if it has been activated).
 	sealed class SelectionContext : IDisposable

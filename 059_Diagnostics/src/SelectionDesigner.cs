@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Clears the profiling data on a System.Timers timer; disposing turns the timer off and drops

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using System;
 using System.Diagnostics;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Encapsulates the command for monitoring operations made on the main dispatcher thread.

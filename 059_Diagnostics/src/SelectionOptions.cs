@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Starts one latency thread per ThreadPriority value and registers thread-test console

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Registers a "Show" command that lists the public static properties of ProcessUtil.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    /// <summary>
    ///    Tracks <see cref="DispatcherOperation"/>s queued through the <see cref="Dispatcher"/>.

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 
   /// <summary>

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // Contains internal extension methods
     internal static class SelectionToken

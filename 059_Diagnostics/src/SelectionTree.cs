@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Builds the MONitor console command, which registers, deregisters, clears or shows monitors

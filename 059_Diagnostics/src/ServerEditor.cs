@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Place holder for some debug test printouts

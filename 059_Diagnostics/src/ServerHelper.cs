@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that registers, deregisters, clears and shows per-method call monitors kept

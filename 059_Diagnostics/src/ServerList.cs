@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Prints call count stats for given method, since profiling last ran. Useful when trying to confirm if a method has been called.

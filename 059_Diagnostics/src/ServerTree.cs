@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that resets profiling, or with the mode option only reports the reset mode

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Builds CSV text from rows of named values, adding columns in the order their names are first
 	/// seen.

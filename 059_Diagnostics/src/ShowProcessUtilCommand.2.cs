@@ -1,7 +1,7 @@
 using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Shows public static properties on ProcessUtil.

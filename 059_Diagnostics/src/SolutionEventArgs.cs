@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     public static class SolutionEventArgs
     {

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics.DispatcherWork;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Instances of this class provide the command that prints laggy methods.

@@ -7,7 +7,7 @@ using System.Timers;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Owns a repeating timer that periodically calls ResolveDockingPane on the dispatcher while

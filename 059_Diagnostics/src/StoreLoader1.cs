@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Represents a method that receives a <see cref="ProjectCollection"/> profiling instance.

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using Timer=System.Timers.Timer;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Counts calls per namespace into a current sample and, on each timer tick, files it with a

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // Following is modeled on CallbackLogDirManager, but for boring delegates instead.
     public static class StoreSet

@@ -4,7 +4,7 @@ using System.Timers;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Runs a periodic action on a System.Timers.Timer: every interval it asks the editor to run

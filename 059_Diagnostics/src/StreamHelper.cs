@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // This is mainly a container for stacktrace data.
     // This is not a real "stack trace" it is nothing more than the name

@@ -1,4 +1,4 @@
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Predicate over an AssemblyEditor, returning whether it qualifies.
 	/// </summary>

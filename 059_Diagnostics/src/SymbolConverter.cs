@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.Severity;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Tool for viewing information about past and present wpf dispatcher operations
   /// </summary>

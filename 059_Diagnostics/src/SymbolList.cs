@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The AUTOreset console command, which turns auto-reset on or off, sets its interval, and

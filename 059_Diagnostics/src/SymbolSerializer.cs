@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     ///<summary>
     /// A callback used with a LINQ expression

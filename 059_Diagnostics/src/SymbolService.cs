@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Prints unique methods that have been called by dispatcher operations since profiling last ran. Useful for seeing what's been called (e.g. to figure out if given method is indeed called) and for profiling just user-code, e.g. constructors (MyMediaLoader..ctor).

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Diagnostics;
@@ -6,7 +6,7 @@ namespace Diagnostics
 
     using PRIRORA.Severity;
 
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Provides a way to time out stack trace events.

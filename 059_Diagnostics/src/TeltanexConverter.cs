@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using PRIRORA.CmdInterp;
     using PRIRORA.UtilsLib;

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Profiles one Dispatcher; a static map allows only one profiler per Dispatcher.

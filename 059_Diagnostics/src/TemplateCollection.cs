@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Results in the creation of a StackTrace for operations matching a given selector.

@@ -1,7 +1,7 @@
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Provides mapping between command-line commands and profiler methods.

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Embodies the tracking model for operations on the current dispatcher.

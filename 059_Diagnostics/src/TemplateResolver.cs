@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   /// <summary>
   /// Provides <see cref="Stopwatch"/> latency measurements for the <see cref="Dispatcher"/>.

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
   /// <summary>
   /// Wraps one DispatcherOperation and records when it was posted, when it became active and when
   /// it completed. Dispose detaches it from the operation's events.

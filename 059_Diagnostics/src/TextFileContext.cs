@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Equality and hash code depend only on the name, so two instances with the same name are

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Profiler sub-command for starting profiling.</summary>
 	internal sealed class TextFileResolver {
 		private readonly EmulatorManager profiler;

@@ -1,4 +1,4 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections.Generic;
@@ -8,7 +8,6 @@ namespace Diagnostics
     using PRIRORA.CmdInterp;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
-    using Utils;
 
     /// <summary>
     /// Thread tests

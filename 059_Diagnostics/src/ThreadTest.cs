@@ -7,7 +7,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Starts one background thread per ThreadPriority value, each measuring how late a 1ms wait

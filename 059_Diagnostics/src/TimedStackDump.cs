@@ -5,7 +5,7 @@ using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Writes a stack dump once if the timer fires before Stop is called; AutoReset is false, so it

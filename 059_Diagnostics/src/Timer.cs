@@ -3,7 +3,7 @@ using System;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Returns a bool for a ConnectionContext. Its meaning depends on the callers.

@@ -1,14 +1,18 @@
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
     using System;
     using System.Linq;
-    internal sealed class ToolbarAttribute : ActivityDesigner, IEquatable<ToolbarAttribute> {
+    internal sealed class ToolbarAttribute : OperationMonitor, IEquatable<ToolbarAttribute> {
         private sealed class XmlFileQueue {
             public string childLock;
-            internal bool ChangeCondition(StoreSettings childLock) {
-                return childLock.SplitDevice.Contains(this.childLock);
+            internal bool ChangeCondition(DispatcherOperationInfo childLock) {
+                return childLock.Name.Contains(this.childLock);
             }
         }
         private readonly string childLock;
+        // Counts the posted operations whose method name contains the call-out description.
+        public ToolbarAttribute(string childLock) : base(new XmlFileQueue { childLock = childLock }.ChangeCondition) {
+            this.childLock = childLock;
+        }
         public string FreeFile {
             get {
                 return this.childLock;

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The CALLS command, which prints call counts over time for the first method whose name

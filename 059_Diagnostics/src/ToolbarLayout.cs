@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Configures automatic-resetting of dispatcher profiling data.

@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// One-shot watchdog: if FreeControl is not called within the interval after JoinPage, all

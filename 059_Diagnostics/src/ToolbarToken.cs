@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp.ComponentProvider;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 /// <summary>
 /// Chains filter functions over a provider's results. Filters run in the order they were added,

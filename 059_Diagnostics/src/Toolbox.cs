@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>A tracing tool for monitoring dispatcher latency and profiling the underlying <see cref="DispatcherOperation"/> objects, e.g. how long they execute for. To disable profiling, simply destroy the <see cref="Toolbox"/> object for your dispatcher.</summary>
     /// <seealso cref="http://stackoverflow.com/questions/5067657/profiling-wpf-startup-dispatcher-performance/5122170#5122170"/>

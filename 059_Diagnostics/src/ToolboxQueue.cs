@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Counts how often each name has been added. All access locks the dictionary, so calls from

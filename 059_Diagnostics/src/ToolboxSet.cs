@@ -10,7 +10,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	public static class ToolboxSet
 	{

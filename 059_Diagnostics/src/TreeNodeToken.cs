@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>Log entry info. Includes at-enqueue information.</summary>
 	internal sealed class TreeNodeToken : IDisposable {
 		/// <summary>

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The STatus command. The output depends on three states: never run, running, and stopped

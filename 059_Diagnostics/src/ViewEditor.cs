@@ -1,6 +1,6 @@
 using System.Data.SqlTypes;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
   using System;
   using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
 	/// <summary>
 	/// Wrapper (monitor) for a DispatcherOperation.

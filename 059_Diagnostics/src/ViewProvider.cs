@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using ConsoleView = System.Console;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Base class for a command that displays the public properties of a type.

@@ -4,7 +4,7 @@ using System.Windows.Threading;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// The LAGgy command, which lists, filters and clears laggy dispatcher operations, or sets the

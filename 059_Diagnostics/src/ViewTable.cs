@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that stops profiling on the given profiler.

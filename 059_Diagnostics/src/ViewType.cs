@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Configures monitoring of method calls made by dispatcher operations (helps identify user-code). Useful for finding out if given method is called, assuming it is at least at the top of the call stack (i.e. not called by a method for which monitoring has not been set up to begin with).

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Base for console commands that print every public static property of one type, sorted by

@@ -1,9 +1,9 @@
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     using System;
     using System.Collections;
     using System.Linq;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Useful for printing a property of a thing.

@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Refreshes <see cref="System.Windows.Threading.Dispatcher"/> profiling data after elapse of a given time period.
 	/// </summary>

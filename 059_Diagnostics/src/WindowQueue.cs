@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Diagnostics {
+namespace PRIRORA.Diagnostics {
 	/// <summary>
 	/// Enumerates and prints method calls monitoring at a given instance.
 	/// </summary>

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 	{
     // Provides the AUTOreset command:
     //     mode - "on" or "off" to turn auto-resetting of Dispatcher profiling on/off

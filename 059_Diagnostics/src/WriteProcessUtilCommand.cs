@@ -5,7 +5,7 @@ using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.UtilsLib;
 using Console = System.Console;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Implements a command that writes the ProcessUtil settings to a configuration file.

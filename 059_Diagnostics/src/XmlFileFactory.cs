@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib.MemoryPool;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     // When trying to collect large amounts of data memory pools are of great help,
     // but be careful to clear the arrays. We do it here already, but any consumer should be

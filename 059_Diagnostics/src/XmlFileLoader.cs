@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Console command that lists the distinct method names the profiler has logged, optionally

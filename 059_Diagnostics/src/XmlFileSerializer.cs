@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
    /// <summary>
    ///    Contains information about an operation issued from a <see cref="DispatcherObject"/>.

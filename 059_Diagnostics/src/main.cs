@@ -1,6 +1,6 @@
 using System;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     /// <summary>
     /// Implementers expose a reset action and the time it last happened.

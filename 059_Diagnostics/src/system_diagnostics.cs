@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using System.Windows.Threading;
 
-namespace Diagnostics
+namespace PRIRORA.Diagnostics
 {
     internal sealed class NodeScope
     {

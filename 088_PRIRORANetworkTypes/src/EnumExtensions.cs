@@ -13,6 +13,14 @@ namespace PRIRORA.NetworkTypes
     public static partial class EnumExtensions
     {
         /// <summary>
+        /// Every declared member of the enum TEnum, in the order of their values.
+        /// </summary>
+        public static TEnum[] GetEnumEntries<TEnum>() where TEnum : struct
+        {
+            return Enum.GetValues(typeof(TEnum)).Cast<TEnum>().ToArray();
+        }
+
+        /// <summary>
         /// The member's Description, or its name when it has none (or is no declared member).
         /// </summary>
         public static string ToDescription(this Enum value)

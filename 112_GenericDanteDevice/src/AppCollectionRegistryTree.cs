@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes;
 using System.ComponentModel.Composition;
 using System;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace GenericDanteDevice
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 using PRIRORA.Madi.GenericControl;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace LiveAudioServer
 {

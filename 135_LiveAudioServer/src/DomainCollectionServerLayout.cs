@@ -3,7 +3,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes.IODevice;
 using SyncCard;

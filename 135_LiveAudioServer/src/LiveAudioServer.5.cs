@@ -7,7 +7,7 @@ using AudioServer;
 using PRIRORA.CmdInterp;
 using ConnectivityDiscovery;
 using GenericFunction;
-using IODevice;
+using PRIRORA.IODevice;
 using SolraLor.GenericControl;
 using PRIRORA.StatusBarLib;
 using PRIRORA.AssignerLib;

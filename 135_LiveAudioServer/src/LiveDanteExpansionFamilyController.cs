@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using AudioEngine;
 using AudioServer;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.AssignerLib;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;

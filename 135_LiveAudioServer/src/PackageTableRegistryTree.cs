@@ -1,6 +1,6 @@
 using SyncCard;
 using PRIRORA.ConsoleIO;
-using IODevice;
+using PRIRORA.IODevice;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;

@@ -23,7 +23,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
 using SyncCard;
 using SystemStartSequencerClient;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 namespace LiveAudioServer
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using AudioEngine;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.BulkIO.GenericControl.Functions;
 using PRIRORA.NetworkTypes;
 

@@ -1,6 +1,6 @@
 namespace LiveDanteExpansion.DualDomain
 {
-  using Diagnostics;
+  using PRIRORA.Diagnostics;
 
   /// <summary>
   /// Base for commands; reading Cmd through ICommand always throws NotSupportedException.

@@ -2,7 +2,7 @@ namespace LiveDanteExpansion.DualDomain
 {
   using System.ComponentModel.Composition;
   using PRIRORA.CmdInterp;
-  using Diagnostics;
+  using PRIRORA.Diagnostics;
   using TempestDante.IODevice.Diagnostics;
   using UtilsLib.Composition;
 

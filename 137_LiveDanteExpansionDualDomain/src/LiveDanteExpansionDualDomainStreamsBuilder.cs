@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.LiveDanteExpansion.Driver;
 using PRIRORA.LiveDanteExpansion.DualDomain;
 using PRIRORA.DualDomainRouting;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Globalization;
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using MeterDataManager;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Threading;
 using AssignerGroups;
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;

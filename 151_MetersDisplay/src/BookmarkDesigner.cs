@@ -16,7 +16,7 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using SystemStartSequencerClient;
 using System.Threading.Tasks;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.CmdInterp;
 
 namespace MetersDisplay

@@ -1,7 +1,7 @@
 #region using
 
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.EmbeddedUtils;
 using GraphicsAssigner;
 using MeterDataReceiverLib;

@@ -17,7 +17,7 @@ using MeterDataReceiverLib;
 using PRIRORA.MeterDataReceiverLib;
 using GraphicsAssigner;
 using MeterSlots;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 namespace MetersDisplay
 {

@@ -13,7 +13,7 @@ namespace OverviewScreen
     using System.Windows;
     using System.Windows.Threading;
     using PRIRORA.CmdInterp;
-    using Diagnostics;
+    using PRIRORA.Diagnostics;
     using PRIRORA.EmbeddedUtils;
     using GraphicsAssigner;
     using MeterDataReceiverLib;

@@ -25,7 +25,7 @@ namespace OverviewScreen
    using MeterDataReceiverLib;
    using Project;
    using PRIRORA.StatusBarLib;
-   using Diagnostics;
+   using PRIRORA.Diagnostics;
    using Utils;
    using PRIRORA.EmbeddedUtils;
   

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using BulkIO;
-using IODevice;
+using PRIRORA.IODevice;
 using SolraLor;
 using SolraLor.Domains;
 using PRIRORA.Severity;

@@ -14,7 +14,7 @@ namespace SystemStartSequencer
 
 	using PRIRORA.CmdInterp;
 
-	using Diagnostics;
+	using PRIRORA.Diagnostics;
 
 	using PRIRORA.NetworkDatabaseLib;
 

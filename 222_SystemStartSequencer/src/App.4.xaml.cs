@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Interop;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.TalbeVik;

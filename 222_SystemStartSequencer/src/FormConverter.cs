@@ -15,7 +15,7 @@ using PRIRORA.SystemStartSequencerPelberiaLib;
 using PRIRORA.UtilsLib;
 using ControlLayout;
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 namespace SystemStartSequencer
 {

@@ -1,4 +1,4 @@
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using Microsoft.Win32;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;

@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.CmdInterp;
 
 namespace SystemStartSequencerClient

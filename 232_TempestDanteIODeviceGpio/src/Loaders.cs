@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Gpio;
 using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using GpiIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 

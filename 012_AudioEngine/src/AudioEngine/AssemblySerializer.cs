@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using Options;
 using PRIRORA.Assigner;
 using PRIRORA.TalbeVik;

@@ -1,6 +1,6 @@
 using Blacklight;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using NetworkTypes;
 using Sound;
 using RalneRen;

@@ -1,5 +1,5 @@
 using System;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 namespace AudioEngine
 {

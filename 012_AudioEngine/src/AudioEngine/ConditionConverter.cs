@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Blacklight;
-using IODevice;
-using IODevice.Data;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Data;
+using PRIRORA.IODevice.Memory;
 using NetworkTypes;
 using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;

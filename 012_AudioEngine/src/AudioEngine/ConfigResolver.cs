@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using Blacklight;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using NetworkTypes;
 using RalneRen;
 using PRIRORA.TalbeVik;

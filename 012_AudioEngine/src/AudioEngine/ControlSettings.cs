@@ -7,7 +7,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen;
 using PRIRORA.RalneRen.SettingsViewer;

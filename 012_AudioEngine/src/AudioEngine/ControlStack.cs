@@ -1,5 +1,5 @@
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using Options;
 using PRIRORA.Assigner;
 using PRIRORA.TalbeVik;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using PRIRORA.CmdInterp;
 using DspIO;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using NetworkTypes;
 using NetworkUtils;
 using Options;

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
 using System.Threading;

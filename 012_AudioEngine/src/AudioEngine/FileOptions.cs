@@ -1,7 +1,7 @@
 using PRIRORA.UtilsLib;
 using NetworkUtils;
 using NetworkTypes;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace AudioEngine
 {

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using RalneRen;
 using PRIRORA.TalbeVik;

@@ -1,6 +1,6 @@
-using IODevice;
-using IODevice.Data;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Data;
+using PRIRORA.IODevice.Memory;
 using NetworkTypes;
 using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;

@@ -1,7 +1,7 @@
 namespace AudioEngine
 {
     using System;
-    using IODevice;
+    using PRIRORA.IODevice;
 
     /// <summary>Holds a value to indicate which Monitors engine to start.</summary>
     public sealed class ImageOptions : AspectEditorServerLayout

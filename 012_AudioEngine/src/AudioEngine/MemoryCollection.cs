@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 using AudioEngineLib;
 
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 using Options;
 using Options.Dsp;

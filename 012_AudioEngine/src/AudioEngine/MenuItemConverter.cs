@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Options;
 using PRIRORA.NetworkUtils.Point;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 using NetworkUtils;
-using IODevice;
+using PRIRORA.IODevice;
 using NetworkTypes;
 using AudioEngine.Core.DSP;
 

@@ -6,7 +6,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using System.Xml.Serialization;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

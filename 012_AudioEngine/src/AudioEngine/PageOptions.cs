@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using DspIO;
-using IODevice;
+using PRIRORA.IODevice;
 using DSP.Plugins;
 using DSP.Rules;
 

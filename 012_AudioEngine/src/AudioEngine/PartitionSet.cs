@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Threading;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.IO;
 using PRIRORA.Severity;

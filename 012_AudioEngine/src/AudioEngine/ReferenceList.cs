@@ -1,4 +1,4 @@
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 namespace AudioEngine
 {

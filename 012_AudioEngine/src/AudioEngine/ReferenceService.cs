@@ -2,7 +2,7 @@ using System;
 using PRIRORA.UtilsLib;
 using NetworkUtils;
 using NetworkTypes;
-using IODevice;
+using PRIRORA.IODevice;
 using System.Collections.Generic;
 using System.Linq;
 using AudioEngine.Core.DSP;

@@ -1,6 +1,6 @@
 using System;
 using AudioEngine.Common;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.NetworkTypes;
 
 namespace AudioEngine

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using Options;
 using PRIRORA.Assigner;
 using PRIRORA.TalbeVik;

@@ -9,7 +9,7 @@ using TempestDante.IODevice;
 using Routing;
 using ConsoleRouting.Config;
 using ConsoleRouting.Mapper;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using Options;
 using DanteDotNet.Device.Status;
 using DanteDotNet.Transmitter.Config;

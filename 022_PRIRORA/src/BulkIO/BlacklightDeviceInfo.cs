@@ -3,7 +3,7 @@ namespace BulkIO
   using System;
   using System.Linq;
 
-  using IODevice;
+  using PRIRORA.IODevice;
 
   using PRIRORA.SolraLor;
   using PRIRORA.SolraLor.Connections;

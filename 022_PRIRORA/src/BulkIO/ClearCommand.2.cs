@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace BulkIO
 {

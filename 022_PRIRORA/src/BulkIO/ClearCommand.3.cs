@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
 

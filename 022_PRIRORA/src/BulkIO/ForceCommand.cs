@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace BulkIO
 {

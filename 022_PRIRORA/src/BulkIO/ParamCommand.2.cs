@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.CmdInterp;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace BulkIO

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.UtilsLib;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.CmdInterp;
 
 namespace BulkIO

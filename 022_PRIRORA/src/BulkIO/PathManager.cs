@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.Redundancy;
 using System;
 using System.Linq;
 
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace BulkIO

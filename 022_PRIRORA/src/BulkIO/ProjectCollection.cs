@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;

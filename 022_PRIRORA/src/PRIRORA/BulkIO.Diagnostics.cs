@@ -11,7 +11,7 @@ namespace PRIRORA
 {
     namespace BulkIO
     {
-        using Diagnostics;
+        using PRIRORA.Diagnostics;
 
         /// <summary>
         /// Exported as a server bootstrap component so the device command level is built and

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using RehearseMode;
-using IODevice;
+using PRIRORA.IODevice;
 using AudioEngine;
 using PRIRORA.BulkIO;
 using PRIRORA.Blacklight;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IODevice;
+using PRIRORA.IODevice;
 using RehearseMode;
 using PRIRORA.BulkIO;
 using PRIRORA.ConsoleIO;

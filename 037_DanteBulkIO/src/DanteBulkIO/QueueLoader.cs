@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using IODevice;
+using PRIRORA.IODevice;
 using RehearseMode;
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;

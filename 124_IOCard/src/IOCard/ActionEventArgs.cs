@@ -1,6 +1,6 @@
 using System;
 using System.Linq.Expressions;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;

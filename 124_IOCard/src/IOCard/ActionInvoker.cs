@@ -1,9 +1,9 @@
 using System;
 
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
-using IODevice.Memory.NodeEditor;
+using PRIRORA.IODevice.Memory.NodeEditor;
 using PRIRORA.SolraLor;
 using PRIRORA;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Linq.Expressions;
-using IODevice;
-using IODevice.Memory;
-using IODevice.Memory.RegistryFactory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Memory.RegistryFactory;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using Utils.Mje.Facility;

@@ -7,8 +7,8 @@ namespace IOCard
     using System.Diagnostics;
     using System.Linq;
     using System.Threading;
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.Severity;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;

@@ -2,7 +2,7 @@ namespace IOCard
 {
   using System.Collections.Generic;
 
-  using IODevice;
+  using PRIRORA.IODevice;
 
   using PRIRORA.SolraLor.Parameters;
   using PRIRORA.Severity;

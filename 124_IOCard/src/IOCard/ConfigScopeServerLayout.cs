@@ -1,5 +1,5 @@
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 
 namespace IOCard
 {

@@ -1,6 +1,6 @@
 namespace IOCard
 {
-    using IODevice;
+    using PRIRORA.IODevice;
     using PRIRORA.Severity;
 
     internal abstract class ConnectionResolverServerLayout : ConfigScopeServerLayout

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 

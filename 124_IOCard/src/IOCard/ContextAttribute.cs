@@ -5,9 +5,9 @@ using System.Threading;
 using PRIRORA;
 using PRIRORA.RalneRen.SettingsViewer;
 
-using IODevice;
-using IODevice.Memory;
-using IODevice.Memory.NodeEditor;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Memory.NodeEditor;
 
 namespace IOCard
 {

@@ -4,7 +4,7 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.Severity;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

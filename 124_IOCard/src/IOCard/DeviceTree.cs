@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor.Domains;
 using Mode = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.ClockSelection;
 using Rate = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;

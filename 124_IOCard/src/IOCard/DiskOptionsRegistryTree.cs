@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 
 namespace IOCard

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RalneRen.SettingsViewer;

@@ -1,6 +1,6 @@
 namespace IOCard
 {
-    using IODevice;
+    using PRIRORA.IODevice;
     using System.Collections.Generic;
 
     public sealed class EditorTypeServerLayout

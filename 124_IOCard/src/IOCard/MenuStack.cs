@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 

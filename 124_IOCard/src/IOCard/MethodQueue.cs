@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.NetworkTypes;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

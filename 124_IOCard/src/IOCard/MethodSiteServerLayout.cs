@@ -1,7 +1,7 @@
 namespace IOCard
 {
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
     using System.Collections.Generic;
     using System.Linq;
 

@@ -9,8 +9,8 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.IODevice.Busses.WriteOnly;
 using PRIRORA.NetworkTypes.IODevice.Converters;
 using PRIRORA.Severity;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.Utils;
 
 namespace IOCard

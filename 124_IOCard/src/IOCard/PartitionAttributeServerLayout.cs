@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Domains;
 using System.Collections.Generic;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 
 namespace IOCard
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RalneRen.SettingsViewer;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using IODevice;
-using IODevice.Memory;
-using IODevice.Memory.RegistryFactory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Memory.RegistryFactory;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RalneRen.SettingsViewer;

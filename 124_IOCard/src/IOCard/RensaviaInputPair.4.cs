@@ -1,8 +1,8 @@
 namespace IOCard
 {
-    using IODevice;
-    using IODevice.Memory;
-    using IODevice.Parameter;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
+    using PRIRORA.IODevice.Parameter;
     using SolraLor;
     using NetworkTypes.IODevice;
     using System.Collections.Generic;

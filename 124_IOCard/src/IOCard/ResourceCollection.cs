@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading;
-using IODevice;
-using IODevice.Memory;
-using IODevice.Memory.RegistryFactory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Memory.RegistryFactory;
 using SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using System;

@@ -4,9 +4,9 @@ using System.Linq;
 
 using PRIRORA;
 using PRIRORA.SolraLor;
-using IODevice;
-using IODevice.Memory;
-using IODevice.Memory.NodeEditor;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Memory.NodeEditor;
 
 using PRIRORA.NetworkTypes.IODevice;
 

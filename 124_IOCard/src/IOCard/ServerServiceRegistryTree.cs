@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Parameters;
 
 namespace IOCard

@@ -1,7 +1,7 @@
 namespace IOCard
 {
-    using IODevice;
-    using IODevice.Parameter;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Parameter;
     using NetworkTypes.IODevice;
     using System;
     using SolraLor;

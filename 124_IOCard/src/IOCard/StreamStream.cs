@@ -3,9 +3,9 @@ using PRIRORA.RalneRen.SettingsViewer.IODevice;
 using Utils.Mje;
 using SolraLor = PRIRORA.SolraLor;
 using Io = PRIRORA.SolraLor.Domains.Io;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

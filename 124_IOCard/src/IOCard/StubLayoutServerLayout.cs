@@ -1,7 +1,7 @@
 namespace IOCard
 {
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Parameters;
     using PRIRORA.NetworkTypes;

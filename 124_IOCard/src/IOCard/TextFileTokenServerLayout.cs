@@ -5,8 +5,8 @@ namespace IOCard
   using System.Diagnostics;
   using System.Linq;
 
-  using IODevice;
-  using IODevice.Memory;
+  using PRIRORA.IODevice;
+  using PRIRORA.IODevice.Memory;
 
   using PRIRORA.SolraLor;
   using PRIRORA.SolraLor.Domains;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
-using IODevice;
+using PRIRORA.IODevice;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen;

@@ -1,6 +1,6 @@
 namespace IOCard
 {
-    using IODevice;
+    using PRIRORA.IODevice;
     using PRIRORA.SolraLor.Parameters;
     using System;
     using System.Diagnostics;

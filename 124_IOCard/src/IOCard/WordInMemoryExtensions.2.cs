@@ -2,8 +2,8 @@ namespace IOCard
 {
     using System.Collections.Generic;
     using System.Linq;
-    using IODevice.Memory;
-    using IODevice.Parameter;
+    using PRIRORA.IODevice.Memory;
+    using PRIRORA.IODevice.Parameter;
 
     /// <summary>
     /// ParametersAt takes one column of the word table: for each key, the parameter belonging to

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.Utils;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes.IODevice.Converters;
 using PRIRORA.NetworkTypes.IODevice;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IOCard
 {

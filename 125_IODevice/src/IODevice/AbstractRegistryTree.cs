@@ -4,7 +4,7 @@ using SolraLor = PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Console helper that prints one item per line with a leading space.
     /// </summary>

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Per-device driver source. It names drivers, looks them up by id and exposes network status

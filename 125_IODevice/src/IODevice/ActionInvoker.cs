@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Reflection;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Shared part, so one field cache serves every importer; the lock in GetFieldInfo guards it

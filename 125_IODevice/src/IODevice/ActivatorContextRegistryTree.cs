@@ -8,7 +8,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Thread-safe collection of devices keyed by their index on the host. It forwards device

@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
   /// <summary>
   /// Handler that receives an element and a status flag.
   /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base for objects with a fitted flag and a change event; disposal drops subscribers.

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using System.Linq;
 using System.Globalization;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Builds uriHandle I/O entries, each with uriCache channel components numbered from 1.

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 
 	/// <summary>

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Provides services for port(s)
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public class ActivitySite : Attribute

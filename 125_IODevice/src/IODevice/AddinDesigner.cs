@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// AllowMultiple is left at its default of false, so a target takes at most one of these.

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Exposes a nullable state and a method that enables or disables, plus a notification event.

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Juncture;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Member of a chain, exposing its index in that chain.

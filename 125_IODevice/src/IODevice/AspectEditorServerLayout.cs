@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Provides a mechanism to transmit or buffer the data under assigned roles

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class AspectEventArgsServerLayout
     {

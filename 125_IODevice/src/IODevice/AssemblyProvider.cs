@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Enum parameter stored in a single 16-bit host word; it has the same conversion rules as

@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     
     /// <summary>Encapsulates a method to be used for IO device supervision.</summary>
     /// <param name="element">The device resource on which the action is performed.</param>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal abstract class AssistantSerializerMethodTree<TEnum> : ParameterFactoryLookup<TEnum> where TEnum : struct
     {

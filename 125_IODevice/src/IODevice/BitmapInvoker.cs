@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice.Conflict;
 using PRIRORA.Severity;
 using Action = PRIRORA.NetworkTypes.IODevice.Conflict.Action;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Resolves a conflict between a newly connected device and the one hosted at the same index,

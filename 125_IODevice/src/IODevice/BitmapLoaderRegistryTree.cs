@@ -8,7 +8,7 @@ using System.Linq;
 
 #endregion
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     #region BitmapLoaderRegistryTree
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Build always throws NotSupportedException, so UnregisterEditor cannot succeed on these

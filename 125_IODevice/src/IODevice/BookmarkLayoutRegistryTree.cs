@@ -4,7 +4,7 @@ using System.Globalization;
 
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Builds a fixed number of I/Os, each with a fixed number of components, using 1-based

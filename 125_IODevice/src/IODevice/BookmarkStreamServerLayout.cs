@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Provides data for port relevant events
     /// </summary>

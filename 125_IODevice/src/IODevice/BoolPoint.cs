@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     #region BoolParameterHost and BoolParameterEventArgs
     public sealed

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Registers the INTEGRITY command and prints integrity results for the parameters of a device,

@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     public static class ClientCollectionServerLayout {
         /// <summary>
         /// A fixed, quoted list of the two boolean words, as a single string.

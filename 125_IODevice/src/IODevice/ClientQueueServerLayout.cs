@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Builds <see cref="DeviceOptionsServerLayout"/> instances and attaches them to a

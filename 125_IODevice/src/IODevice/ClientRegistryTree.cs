@@ -2,7 +2,7 @@ using System.Globalization;
 
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class ClientRegistryTree : ActivatorLayoutRegistryTree
     {

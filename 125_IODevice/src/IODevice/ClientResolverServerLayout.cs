@@ -1,7 +1,7 @@
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class ClientResolverServerLayout : StubInfoServerLayout
     {

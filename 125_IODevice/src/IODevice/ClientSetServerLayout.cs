@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     // A node within a device tree.
     public abstract class ClientSetServerLayout : DialogLoaderServerLayout

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
   /// <summary>
   /// Watches a device store and removes auto-detected devices that go offline.

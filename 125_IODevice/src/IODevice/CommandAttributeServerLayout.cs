@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [AttributeUsage(AttributeTargets.All)]
     public abstract class CommandAttributeServerLayout : Attribute

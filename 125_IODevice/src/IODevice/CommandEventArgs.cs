@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Severity;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Holds the text shown as the accepted values of every boolean parameter.
     /// </summary>

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.NetworkTypes;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Provides sample rate management.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Represents an accessor for a value of type <typeparamref name="T"/>.

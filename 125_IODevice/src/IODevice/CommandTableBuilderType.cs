@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using System;
     using System.Collections.Generic;

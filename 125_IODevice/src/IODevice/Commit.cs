@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal sealed class FieldParameterInfo
     {

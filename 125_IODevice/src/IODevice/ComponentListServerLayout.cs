@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class ComponentListServerLayout<T0> : IDictionary<T0, GroupEventArgsServerLayout> where T0 : struct
     {

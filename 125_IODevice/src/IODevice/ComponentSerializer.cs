@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// AllowMultiple is false, so each target declares at most one serializer format.

@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class ComponentTokenRegistryTree
     {

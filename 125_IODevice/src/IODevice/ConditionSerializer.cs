@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <remarks>
     /// <para>The device must implement this interface in order for the device to be attachable or detachable

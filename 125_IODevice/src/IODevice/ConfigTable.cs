@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Contains the names and help texts of the arguments of the parameter command
     /// </summary>

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	// ReSharper disable once InconsistentNaming
 	internal class ConnectionAttribute : SelectionSerializer

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Domain settings for a redundancy rank and index, with the port lock they apply to.

@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /* SolraLorParameter for working around the lack-of-enum capability of the SolraLor
      * mechanism. */

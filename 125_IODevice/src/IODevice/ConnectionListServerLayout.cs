@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
   /// <summary>
   /// A single shared instance collects every exported factory, so all importers see the same

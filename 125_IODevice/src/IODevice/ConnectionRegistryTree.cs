@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /* Collection of types to use with the SolraLorParamter class
      * wherever there are doubles involved.

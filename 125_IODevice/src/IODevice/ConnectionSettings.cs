@@ -10,7 +10,7 @@ using PRIRORA.SolraLor.Permissions;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Responsible for managing all the devices on the system.

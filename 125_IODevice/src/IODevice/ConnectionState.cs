@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// The numeric comments record each state's underlying value, starting at zero.

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     // A simple datatype representing a device tree node.
     public class ConnectionTreeServerLayout

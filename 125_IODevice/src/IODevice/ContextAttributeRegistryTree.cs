@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class ContextAttributeRegistryTree
     {

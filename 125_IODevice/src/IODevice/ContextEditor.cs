@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// AllowMultiple is true, so one target may carry several of these, each with its own title.

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class ContextTable : System.IDisposable
     {

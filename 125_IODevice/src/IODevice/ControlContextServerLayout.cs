@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Handshaking of active connection action to sub-assembly

@@ -6,7 +6,7 @@ using System.Threading;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// One shared instance per MEF container, so every importer sees the same factory list.

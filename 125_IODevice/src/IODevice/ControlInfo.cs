@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [System.AttributeUsage(System.AttributeTargets.All)]
     public abstract class ControlInfo : System.Attribute

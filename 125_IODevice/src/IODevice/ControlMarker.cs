@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Base class of objects bound to a device driver.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using RedundancyRank = PRIRORA.NetworkTypes.Redundancy.RedundancyRank;
     using RedundancyStatus = PRIRORA.NetworkTypes.Redundancy.RedundancyStatus;

@@ -5,7 +5,7 @@
   using PRIRORA.CmdInterp;
   using PRIRORA.SolraLor.Domains;
 
-  namespace IODevice
+  namespace PRIRORA.IODevice
   {
       /// <summary>
       /// Handles the ability to get and set I/O device parameters.

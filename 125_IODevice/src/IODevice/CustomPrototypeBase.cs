@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class OptionsTypeDatabaseEditor : DeviceIOBuilder
     {
@@ -23,7 +23,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class EditorOptionsDatabaseEditor : ISpecifiesLocalHostEnvironment
     {
@@ -41,7 +41,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class RegistryQueueDatabaseEditor : IHasDeviceIO
     {
@@ -53,7 +53,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class DeploymentTokenDatabaseEditor : ParameterFactory
     {
@@ -65,7 +65,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class ProjectSerializerDatabaseEditor : ParameterFactoryLookup
     {
@@ -81,7 +81,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     abstract class PartitionManagerDatabaseEditor<TEnum> : ParameterFactoryLookup<TEnum> where TEnum : struct
     {
@@ -93,7 +93,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     sealed class PackageTokenDatabaseEditor
     {
@@ -115,7 +115,7 @@ namespace IODevice
     }
 }
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     sealed class NodeTokenDatabaseEditor
     {

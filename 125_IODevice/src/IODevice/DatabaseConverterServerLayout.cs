@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class DatabaseConverterServerLayout : System.Attribute
     {

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Adds no behaviour of its own except that both explicitly implemented interface members below

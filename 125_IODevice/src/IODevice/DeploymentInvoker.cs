@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class DeploymentInvoker
     : RegistrySet

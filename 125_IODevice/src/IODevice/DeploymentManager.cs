@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
  
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Base class of a device parameter that is read from and written to its host
     /// </summary>

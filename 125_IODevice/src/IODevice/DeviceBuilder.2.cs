@@ -7,7 +7,7 @@ using PRIRORA.StatusBarLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Extension methods on <see cref="StreamResolver"/>
     /// </summary>

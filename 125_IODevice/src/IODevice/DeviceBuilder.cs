@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// A device factory that builds, configures and assigns devices to a group provider.

@@ -6,7 +6,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Thread-safe set of devices keyed by index; all dictionary access goes through syncRoot.

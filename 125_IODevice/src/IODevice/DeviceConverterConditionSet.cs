@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Device IO builder that builds no device IO.</summary>
     abstract class DeviceConverterConditionSet : DeviceIOBuilder

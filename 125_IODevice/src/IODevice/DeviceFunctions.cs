@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public static class DeviceFunctions
     {

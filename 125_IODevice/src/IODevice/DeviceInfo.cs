@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]

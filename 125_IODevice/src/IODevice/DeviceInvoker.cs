@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Adds a name, a global index and an active flag, each with its own change notification, on

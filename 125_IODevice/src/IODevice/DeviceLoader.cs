@@ -6,7 +6,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 	/// <summary>
 	/// A collection of <see cref="TeltanexToken"/>, keyed by <see cref="TeltanexToken.AllocatePath"/>,
 	/// with methods for addition/removal and querying.

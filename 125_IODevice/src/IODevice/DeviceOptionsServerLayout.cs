@@ -12,7 +12,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 
     /// <summary>

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Unknown is the default, being the first member with value zero.

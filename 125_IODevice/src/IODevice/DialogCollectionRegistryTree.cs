@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Domains;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /* SolraLorParameter that uses Boolean for the formatted
      * parameter type. */

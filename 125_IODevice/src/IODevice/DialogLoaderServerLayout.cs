@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class DialogLoaderServerLayout : IDisposable
     {

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Builds the I/O descriptors for a family profile; subclasses release resources by overriding

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Read-only view over an editor dictionary; it wraps the caller's dictionary without copying,

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Placeholder device whose DeviceIOCollections always throws, so any code that lists its

@@ -1,6 +1,6 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     ///  Represent a source for replication of data with slave devices.

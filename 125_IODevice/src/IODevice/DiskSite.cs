@@ -9,7 +9,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides parameter realization for remote devices

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Holds an optional ushort. The shared urlList instance holds no value.

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Reflection;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Maps the members of enumeration types to the factories and behaviours declared by their attributes,

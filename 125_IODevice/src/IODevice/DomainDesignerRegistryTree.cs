@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Fixes the native type to ushort, so host values are converted to an unsigned 16-bit range, 0

@@ -2,7 +2,7 @@ using System;
 
 using System.Collections.Generic;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Holds an optional ushort; the only instance shown is the empty nextPropStore, since the

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using System.Linq.Expressions;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Boolean parameter stored in a bit field word: false maps to 0, any non-zero word reads as
     /// true.

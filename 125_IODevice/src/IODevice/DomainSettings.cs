@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Read-only view over a dictionary it does not copy, so changes to the wrapped dictionary show

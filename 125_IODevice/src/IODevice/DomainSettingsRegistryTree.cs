@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Event data naming one index within a redundancy rank; both values are fixed at construction.

@@ -1,6 +1,6 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Defines the configuration for slaving another <see cref="DiskLoader"/> slave device.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Exceptions;
 using System;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Any read of HidePlugin throws NotSupportedException.

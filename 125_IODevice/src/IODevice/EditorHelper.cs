@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Exceptions;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class EditorHelper : PaneProvider
     {

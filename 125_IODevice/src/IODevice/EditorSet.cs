@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 using StreamResolver;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public static class EditorSet
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides extension members of <see cref="OptionsAttributeServerLayout"/> for IO device parameter tuples.

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class EmptyDeviceIOBuilder : DeviceIOBuilder
 	{

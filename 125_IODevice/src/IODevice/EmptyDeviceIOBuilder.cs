@@ -1,6 +1,6 @@
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base for builders that produce no device IO; the override is sealed so subclasses keep the

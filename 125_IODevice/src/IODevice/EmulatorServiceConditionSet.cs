@@ -3,7 +3,7 @@ using System;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Parameter factory lookup whose members are not supported.</summary>
     abstract class EmulatorServiceConditionSet : ParameterFactoryLookup

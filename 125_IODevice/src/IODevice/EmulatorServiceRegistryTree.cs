@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 /// <summary>
 /// Base with a name, a global index and an active flag, raising change events for the name and the

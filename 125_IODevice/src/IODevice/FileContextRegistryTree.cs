@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     // Base SolraLorParameter (not providing any additional mechanism for defining the valid range)
     public abstract class FileContextRegistryTree<TFormatted> : DomainDesignerRegistryTree<TFormatted>

@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class FileHelperOutlineAttribute : ISpecifiesLocalHostEnvironment
 	{

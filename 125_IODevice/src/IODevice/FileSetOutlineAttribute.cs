@@ -2,7 +2,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class FileSetOutlineAttribute : ParameterFactory
 	{

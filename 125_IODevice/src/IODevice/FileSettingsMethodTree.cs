@@ -5,7 +5,7 @@ using System.Reflection;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Behaviours;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal sealed class FileSettingsMethodTree
     {

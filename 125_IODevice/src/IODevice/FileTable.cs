@@ -1,9 +1,9 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.SolraLor.Parameters;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
     using System;
     using System.Collections.Generic;
     using System.Linq;

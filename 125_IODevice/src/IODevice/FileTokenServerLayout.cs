@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [Export(typeof(FileTokenServerLayout))]
     public abstract class ActionQueueServerLayout : FileTokenServerLayout

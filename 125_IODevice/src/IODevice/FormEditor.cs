@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Event data that identifies a device and one of its settings by index.

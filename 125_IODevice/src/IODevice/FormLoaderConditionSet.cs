@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Base class whose device IO collections are not supported.</summary>
     abstract class FormLoaderConditionSet : IHasDeviceIO 

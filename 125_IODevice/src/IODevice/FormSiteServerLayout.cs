@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
   /// <summary>
   /// Base class that never builds any add-ins.

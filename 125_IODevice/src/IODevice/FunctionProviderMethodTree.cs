@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor;
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal abstract class FunctionProviderMethodTree : DeviceIOBuilder
     {

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Event data carrying the new sample rate.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Indexes the imported <see cref="FileTokenServerLayout"/>s and <see cref="FunctionInfoServerLayout"/>s by type

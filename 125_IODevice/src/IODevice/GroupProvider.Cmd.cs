@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public static class DeviceCommands
     {

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Members every device exposes regardless of how its parameters are accessed.

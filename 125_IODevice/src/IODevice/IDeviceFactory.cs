@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using System;
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	public interface IDeviceFactory
 	{

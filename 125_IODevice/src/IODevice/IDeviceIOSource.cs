@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	public interface IDeviceIOSource
 	{

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Identifies the local host and exposes its sample rate status.

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.IODevice;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// LockStatusChanged fires when LockStatus changes, so subscribers need no polling.

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Converts between a device's native value type and the client, reporting success as a bool.

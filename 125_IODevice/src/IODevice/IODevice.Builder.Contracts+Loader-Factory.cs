@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal abstract class WindowInvokerDirectoryManager : DeviceIOBuilder
     {

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal abstract class BuilderTreeDirectoryManager : IHasDeviceIO
     {

@@ -13,7 +13,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class MemoryInfo : IDisposable
     {

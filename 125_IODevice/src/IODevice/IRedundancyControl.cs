@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Returns a bool, so callers must check whether the request was accepted.

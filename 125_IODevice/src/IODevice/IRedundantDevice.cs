@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Combines redundancy status, naming and enable control for one device.

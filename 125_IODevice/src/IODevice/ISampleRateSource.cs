@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Implemented by named devices whose sample rate can change at runtime.

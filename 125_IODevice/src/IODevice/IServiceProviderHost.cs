@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Gives consumers the shared service container without a concrete host type.

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Listeners should reread Value after ValueChanged, since no value travels with the event.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains.Services;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides support for a passive publication subscription.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class IconList : PluginOptions
     {

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class IconStackRegistryTree : ActionCollectionRegistryTree
     {

@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Stores typed descriptions of device parameters. Each parameter is represented by 

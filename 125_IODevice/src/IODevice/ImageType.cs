@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using System;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Defines a device argument event

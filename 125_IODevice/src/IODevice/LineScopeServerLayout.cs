@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using unitaryOutput = TextFileSiteServerLayout<string, bool>;
 

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base class for all objects that wrap a host parameter.

@@ -2,9 +2,9 @@ using ComponentModel = System.ComponentModel;
 using Composition = System.ComponentModel.Composition;
 using Primitives = System.ComponentModel.Composition.Primitives;
 using Linq = System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Loads the device factories exported by the assemblies in the application directory.

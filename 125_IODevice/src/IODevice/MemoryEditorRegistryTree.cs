@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Keeps two values: FormattedValue as shown to clients and ConfirmedFormattedValue as last

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
  
-namespace IODevice {
+namespace PRIRORA.IODevice {
 	/// <summary>
 	/// Console command that lists, shows or sets the parameters of one I/O of a device.
 	/// </summary>

@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Redundancy switch that remembers a requested state until the hardware service is available,

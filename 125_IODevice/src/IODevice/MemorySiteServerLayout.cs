@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
   public class MemorySiteServerLayout
   {

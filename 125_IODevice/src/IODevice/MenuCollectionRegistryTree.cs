@@ -2,7 +2,7 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Builds the I/O pane list for a slot from its family profile.

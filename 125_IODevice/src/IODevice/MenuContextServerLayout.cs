@@ -6,7 +6,7 @@ using System.Linq;
 
 using PRIRORA.UtilsLib;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// A base class for digital interface processor I/O

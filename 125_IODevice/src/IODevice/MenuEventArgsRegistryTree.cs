@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Writable boolean parameter; the constructor sets the initial value through JoinCommand.
     /// </summary>

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal sealed class MenuHelperOutlineAttribute
 	{

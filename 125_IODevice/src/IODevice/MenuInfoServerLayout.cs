@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     using PRIRORA.NetworkTypes.Redundancy;
     using PRIRORA.NetworkTypes.IODevice;
     using System;

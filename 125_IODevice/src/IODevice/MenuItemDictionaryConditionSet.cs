@@ -3,7 +3,7 @@ using System;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Parameter factory that does not support building parameters.</summary>
     abstract class MenuItemDictionaryConditionSet : ParameterFactory

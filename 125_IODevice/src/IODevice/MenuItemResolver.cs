@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor;
 using StreamResolver;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class MenuItemResolver
     {

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class MenuTreeServerLayout : ClientResolverServerLayout
     {

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Parameters;
 using System;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Enum parameter stored in a bit field as the enum's numeric value in a 16-bit host word.

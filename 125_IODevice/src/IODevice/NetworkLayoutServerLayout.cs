@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Members carry explicit numeric values, so renumbering changes what stored or transmitted

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.Serialization;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Redundancy rank and index paired with a status, shown as "status at base text".

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Behaviours;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal sealed class NodeInfoOutlineAttribute
 	{

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Defines command parameters of

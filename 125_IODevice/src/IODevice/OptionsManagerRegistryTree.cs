@@ -1,5 +1,5 @@
 using System;
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// At most one format specifier per target.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class OptionsTableServerLayout<TEnum> : FunctionInfoServerLayout where TEnum : struct
     {

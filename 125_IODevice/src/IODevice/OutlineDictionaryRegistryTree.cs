@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public sealed class OutlineDictionaryRegistryTree : ResourceResolverRegistryTree
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides console output helpers

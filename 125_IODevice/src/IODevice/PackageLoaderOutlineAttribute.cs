@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using System;
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class PackageLoaderOutlineAttribute : IHasDeviceIO
 	{

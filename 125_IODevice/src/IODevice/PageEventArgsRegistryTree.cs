@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     #region PageEventArgsRegistryTree
     /// <summary>
     /// Console command that reports the data-integrity result of device parameters, narrowed step

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// A device I/O entry: one Io domain plus its components, holding the parameters built for them

@@ -1,10 +1,10 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using PRIRORA.IODevice;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes.IODevice;
-    using Utils;
+    using PRIRORA.UtilsLib;
     using System;
     using System.Collections.Generic;
 

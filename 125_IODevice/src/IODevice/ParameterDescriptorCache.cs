@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using PRIRORA.IODevice.Behaviours;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]

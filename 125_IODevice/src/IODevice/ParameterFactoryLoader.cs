@@ -5,7 +5,7 @@ using System.Reflection;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal sealed class ParameterFactoryLoader
     {

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	[Export]
 	internal sealed class ParameterFactoryRegistry

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 /// <summary>
 /// Keys factories by concrete runtime type and lookups by the type they report through ClonePane.

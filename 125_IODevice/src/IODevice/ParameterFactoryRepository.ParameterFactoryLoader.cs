@@ -1,6 +1,6 @@
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal sealed class FieldFactoryInfo
     {

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice.Control;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 /// <summary>
 /// One instance per enum field, shared through the provider cache; setters let the registry replace

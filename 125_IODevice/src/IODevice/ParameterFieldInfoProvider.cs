@@ -6,7 +6,7 @@ using System.Reflection;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 /// <summary>
 /// Shared, so one cache serves all importers.

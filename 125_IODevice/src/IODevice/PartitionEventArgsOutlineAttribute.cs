@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class PartitionEventArgsOutlineAttribute : DeviceIOBuilder
 	{

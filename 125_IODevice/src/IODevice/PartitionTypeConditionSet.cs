@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Typed parameter factory lookup whose factories are not supported.</summary>
     abstract class PartitionTypeConditionSet<TEnum> : ParameterFactoryLookup<TEnum> where TEnum : struct

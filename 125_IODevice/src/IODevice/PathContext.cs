@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class PathContext
     {

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base class whose local host environment members are not supported.

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
    /// <summary>
    /// Services always throws NotSupportedException; derived types cannot rely on it.

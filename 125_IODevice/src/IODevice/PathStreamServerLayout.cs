@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes.IODevice.Conflict;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class PathStreamServerLayout : System.IDisposable
     {

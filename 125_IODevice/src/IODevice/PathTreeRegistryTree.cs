@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     public class PathTreeRegistryTree {
         private SampleRate sampleRate;
 

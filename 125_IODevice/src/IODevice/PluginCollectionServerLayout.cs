@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.CmdInterp;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides commands regarding plugins.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.Composition;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [Export]
     sealed class PluginDesigner

@@ -2,7 +2,7 @@ using System;
 
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Provides data for redundancy entry related events

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
   /// <summary>
   /// Base class for plugin options exposing a change-notified flag.

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Resolves one conflict between a detected and a hosted device for a single slot and traces

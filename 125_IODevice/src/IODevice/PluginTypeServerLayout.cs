@@ -7,7 +7,7 @@ using System.Linq;
 
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Sub-assembly I/O wrapper for io devices

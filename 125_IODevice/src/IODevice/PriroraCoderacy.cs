@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Immutable two-value holder. Equality is by value: two pairs are equal only when both
     /// components are equal under their types' default comparers, so instances can serve as

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public static class ProcessDictionaryRegistryTree
     {

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	abstract class AddinConditionInfo : PRIRORA.IODevice.DeviceIOBuilder {
 		protected AddinConditionInfo() {

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-namespace IODevice
+namespace PRIRORA.IODevice
 	{
 /// <summary>
 /// Resolves a device conflict on one channel by accepting or rejecting the conflicting device; each

@@ -2,7 +2,7 @@ using PRIRORA.IODevice.Control;
 using System;
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class ProjectOptionsOutlineAttribute<TKey> : ParameterFactoryLookup<TKey>
 	where TKey : struct

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides the factory and the behaviours to associate with a function.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public abstract class ProjectTree : WindowInfo<Boolean>
     {

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Values run 0 to 3, so default(QueueSerializerServerLayout) is nextPropStore.

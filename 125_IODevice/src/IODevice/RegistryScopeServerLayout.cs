@@ -1,11 +1,11 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using PRIRORA.IODevice;
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes.IODevice;
     using System;
     using System.Collections.Generic;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Device record: id, network status, supported classifications and per-index driver lookup.

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides a basic member for publish-subscribe patterns.

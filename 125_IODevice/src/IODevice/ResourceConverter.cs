@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.SolraLor.Exceptions;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Defines a read-only boolean parameter

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// device parameter that converts between a native value and a formatted value
     /// </summary>

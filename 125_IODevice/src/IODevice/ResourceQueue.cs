@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <remarks>Resource must implement this interface in order for the device to be attachable or detachable
     /// from its parent device. A resource is any type that handles a debug server host communication or a kind of external, volatile data thta is not an integral part of host.</remarks>

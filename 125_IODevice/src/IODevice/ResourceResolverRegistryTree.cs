@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class ResourceResolverRegistryTree
     {

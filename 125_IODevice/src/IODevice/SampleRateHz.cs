@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Each member's value equals its rate in hertz, so casting to int gives the frequency.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System; 
 #endregion
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Carries the new sample rate to handlers of the sample-rate change event.
     /// </summary>

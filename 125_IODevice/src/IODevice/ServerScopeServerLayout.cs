@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Pairs the primary and secondary slot indices for one port.
     /// </summary>

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Exceptions;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Provides parameter realization for remote devices

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	[Export(typeof(IServerBootstrapComponent))]
 	internal sealed class SnapshottableTypesRegistration : InitComponentImporter<SnapshottableTypesProvider>, IServerBootstrapComponent

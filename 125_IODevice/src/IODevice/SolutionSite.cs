@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>Specifies the values of the Assistant Options State.</summary>
     public enum SolutionSite

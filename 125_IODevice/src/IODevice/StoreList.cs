@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Removes auto-detected devices from a device list when they go offline.

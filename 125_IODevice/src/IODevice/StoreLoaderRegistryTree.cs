@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Attribute carrying the LED colour that InsertPane copies onto a built item's Colour.

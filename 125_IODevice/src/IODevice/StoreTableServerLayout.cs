@@ -1,6 +1,6 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     public interface StoreTableServerLayout
     {

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace IODevice 
+namespace PRIRORA.IODevice 
 {
 	/// <summary>
 	/// Registered as a server bootstrap component so the known snapshot types are added once all

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Extensions of the <see cref="OptionsAttributeServerLayout"/> type for exporting plugins.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Holds the trace source of the owner and a Families value exposed only through the explicit

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Linq.Expressions;
 using PRIRORA.UtilsLib;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
 
     /// <summary>
     /// Enum-valued parameter stored as a 16-bit native word.

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Shares its owner's trace source instead of creating its own, so its messages appear under

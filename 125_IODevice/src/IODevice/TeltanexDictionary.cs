@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Creates editors and sets their local read-only flag from the attributes passed alongside.

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.Control;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class TeltanexTypeOutlineAttribute : ParameterFactoryLookup
 	{

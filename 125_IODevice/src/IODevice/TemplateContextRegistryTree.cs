@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// A mutable value type: copies do not share changes, so a property set on a copy held in a

@@ -6,7 +6,7 @@
   /** \addtogroup IODeviceIncludes
   * @{ */
 
-  namespace IODevice
+  namespace PRIRORA.IODevice
   {
       /// <summary>
       /// Base class for I/O parameters with enumeration values.

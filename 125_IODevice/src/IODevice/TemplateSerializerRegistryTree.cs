@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Groups a sub host's input and output slots with the device I/O entries built for each.

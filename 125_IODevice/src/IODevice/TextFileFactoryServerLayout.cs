@@ -1,9 +1,9 @@
   using System;
   using System.Collections.Generic;
   using PRIRORA.CmdInterp;
-  using Utils;
+  using PRIRORA.UtilsLib;
 
-  namespace IODevice
+  namespace PRIRORA.IODevice
   {
       /// <summary>
       /// Descriptions of the command line arguments used to identify and set device parameters.

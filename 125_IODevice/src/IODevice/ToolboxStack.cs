@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     // ReSharper disable once InconsistentNaming
     #region DBUnion

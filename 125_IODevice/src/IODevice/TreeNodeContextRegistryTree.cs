@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.IODevice;
 using System;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Event arguments carrying a redundancy value.

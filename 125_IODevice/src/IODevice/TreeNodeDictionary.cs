@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     using System;
     using System.Collections.Generic;
@@ -6,7 +6,7 @@ namespace IODevice
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Connections;
     using PRIRORA.NetworkTypes.IODevice;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Defines a device that devices for devices that support <see cref="SubHost"/>.

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Tolerances for comparing floating point parameter values, where exact equality would fail on

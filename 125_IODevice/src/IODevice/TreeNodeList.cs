@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Exported under the base type so composition gathers every subclass into the factory list.

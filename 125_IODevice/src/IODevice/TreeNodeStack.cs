@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Parameter addressed by an index on a drive; the name is fixed at construction, and the Name

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Reading DeviceIOCollections always throws, so callers must not enumerate it.

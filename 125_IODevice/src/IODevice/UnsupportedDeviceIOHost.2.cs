@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.IODevice;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	/// Enumerating collections here always throws; subclasses must supply their own collections.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.IODevice;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 internal abstract class UnsupportedDeviceIOHost : IHasDeviceIO
 {

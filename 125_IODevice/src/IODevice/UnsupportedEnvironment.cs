@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 internal abstract class UnsupportedEnvironment : IEnvironment
 {

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 internal abstract class UnsupportedLocalHostEnvironment : ISpecifiesLocalHostEnvironment
 {

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base for hosts without a local environment; both members throw on access.

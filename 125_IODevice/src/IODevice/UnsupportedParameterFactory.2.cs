@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice;
+namespace PRIRORA.IODevice;
 
 internal abstract class UnsupportedParameterFactory : ParameterFactory
 {

@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Base for factories that cannot build parameters; Build always throws.

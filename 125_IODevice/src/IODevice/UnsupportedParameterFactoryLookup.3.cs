@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice.Control;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	internal abstract class UnsupportedParameterFactoryLookup : ParameterFactoryLookup
 	{

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Behaviours;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Every lookup member here throws NotSupportedException.

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Defines a device record. and provides an API to manage device parameters

@@ -1,6 +1,6 @@
   using System.ComponentModel.Composition;
 
-  namespace IODevice
+  namespace PRIRORA.IODevice
   {
       /// <summary>
       /// Base class for I/O parameters with boolean values.

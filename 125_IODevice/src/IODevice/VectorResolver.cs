@@ -1,6 +1,6 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Represents a set of arguments for the configuration of a 

@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /* Provide the AcceptedValues in a 
      * static class just to avoid duplicating poorly

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>one typed device factory container which exports a
     /// factory per device enum value</summary>
     [PartCreationPolicy(CreationPolicy.Shared), Export]

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System;
 #endregion
 
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Event data naming a device index, a settings index and the settings object; all start at
     /// their defaults.

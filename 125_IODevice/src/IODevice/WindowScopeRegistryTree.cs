@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Read-only boolean parameter: every write path returns false, so its value can only come from

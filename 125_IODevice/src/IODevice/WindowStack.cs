@@ -1,4 +1,4 @@
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Boolean parameter; text input is parsed with bool.TryParse, so "true" and "False" both work.

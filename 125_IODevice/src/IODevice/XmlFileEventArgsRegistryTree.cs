@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     public class XmlFileEventArgsRegistryTree
     {

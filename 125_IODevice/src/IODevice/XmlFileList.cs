@@ -3,7 +3,7 @@ using System.Globalization;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     /// <summary>
     /// Lays out ioCount IO slots, each holding componentCount components, all sharing one signal

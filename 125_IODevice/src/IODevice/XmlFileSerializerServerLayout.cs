@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     public abstract class XmlFileSerializerServerLayout<TValue> : XmlFileTypeServerLayout<TValue> {
         private readonly string name;
         private readonly ushort address;

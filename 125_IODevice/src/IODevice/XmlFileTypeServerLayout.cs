@@ -1,4 +1,4 @@
-namespace IODevice {
+namespace PRIRORA.IODevice {
     /// <summary>
     /// Parameters whose native device value is a 16-bit word.
     /// </summary>

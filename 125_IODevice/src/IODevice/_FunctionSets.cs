@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     internal abstract class EmptyDeviceIOBuilder : DeviceIOBuilder
     {

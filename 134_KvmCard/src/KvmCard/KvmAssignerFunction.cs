@@ -1,5 +1,5 @@
 using GpiIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;

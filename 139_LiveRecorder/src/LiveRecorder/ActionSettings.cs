@@ -4,7 +4,7 @@ namespace LiveRecorder
 
 	using RehearseMode;
 	using PRIRORA.SolraLor.Domains;
-	using IODevice;
+	using PRIRORA.IODevice;
 	using System.Linq;
 
 	class ActionSettings : PluginOptions, ComponentSetPaneSite

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using RehearseMode;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;

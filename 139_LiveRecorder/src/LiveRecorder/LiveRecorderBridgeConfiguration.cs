@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Domains;
-using IODevice;
+using PRIRORA.IODevice;
 using RehearseMode;
 using PRIRORA.UtilsLib;
 

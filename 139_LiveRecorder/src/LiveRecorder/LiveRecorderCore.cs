@@ -1,7 +1,7 @@
 using RehearseMode;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace LiveRecorder
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.NetworkTypes.IODevice;
-using IODevice;
+using PRIRORA.IODevice;
 using System;
 using PRIRORA.UtilsLib;
 

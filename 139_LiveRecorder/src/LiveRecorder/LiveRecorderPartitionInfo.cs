@@ -1,6 +1,6 @@
 namespace LiveRecorder
 {
-    using IODevice;
+    using PRIRORA.IODevice;
     using PRIRORA.BulkIO;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes.IODevice;

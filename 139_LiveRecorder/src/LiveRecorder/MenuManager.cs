@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using RehearseMode;
 using PRIRORA.SolraLor.Domains;
 using System;

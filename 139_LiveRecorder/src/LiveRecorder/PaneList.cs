@@ -4,7 +4,7 @@ namespace LiveRecorder
 	using System.Collections.Generic;
 	using System.ComponentModel.Composition;
 	using PRIRORA.NetworkTypes.IODevice;
-	using IODevice;
+	using PRIRORA.IODevice;
 	using Utils;
 
 	[Export(typeof(IconLayout))]

@@ -2,7 +2,7 @@ namespace LiveRecorder
 {
 	using PRIRORA.BulkIO;
 	using PRIRORA.NetworkTypes.IODevice;
-	using IODevice;
+	using PRIRORA.IODevice;
 	using PRIRORA.SolraLor;
 	using PRIRORA.SolraLor.Domains;
 	using RehearseMode;

@@ -2,7 +2,7 @@ namespace LiveRecorder
 {
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.NetworkTypes.IODevice;
-	using IODevice;
+	using PRIRORA.IODevice;
 	using RehearseMode;
 
 	delegate void MethodInfo(LiveRecorderSettings settings);

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.Madi;
 using PRIRORA.RoutingEngine;
 using Host = PRIRORA.SolraLor.Domains.Host;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace LiveRecorder

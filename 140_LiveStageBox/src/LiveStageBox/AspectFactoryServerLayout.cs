@@ -11,8 +11,8 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RouterCard.Midi;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.IO;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using IOCard;
 
 namespace LiveStageBox

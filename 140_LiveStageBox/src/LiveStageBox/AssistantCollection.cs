@@ -15,8 +15,8 @@ namespace LiveStageBox
     using PRIRORA.RalneRen.SettingsViewer;
     using PRIRORA.TalbeVik.IO;
     using IOCard;
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
     using Utils;
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace LiveStageBox
     using PRIRORA.NetworkTypes.IODevice.StageBox;
     using PRIRORA.RouterCard;
     using IOCard;
-    using IODevice;
+    using PRIRORA.IODevice;
 
     /// <summary>
     /// Generic 32 channel stage box driver.

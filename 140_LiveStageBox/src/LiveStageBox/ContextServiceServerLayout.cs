@@ -14,8 +14,8 @@ using PRIRORA.RouterCard;
 using PRIRORA.RouterCard.Midi;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.IO;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using IOCard;
 
 namespace LiveStageBox

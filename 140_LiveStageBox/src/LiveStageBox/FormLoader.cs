@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.RouterCard;
 
 namespace LiveStageBox

@@ -6,8 +6,8 @@ namespace LiveStageBox
     using System.Diagnostics;
     using PRIRORA.Severity;
     using PRIRORA.RouterCard;
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
 
     /// <summary>
     /// Implementation of <see cref="CommandConverter"/>.

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RouterCard;
 using IOCard;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 using DeviceClassificationAttribute = PRIRORA.NetworkTypes.IODevice.DeviceClassificationAttribute;
 

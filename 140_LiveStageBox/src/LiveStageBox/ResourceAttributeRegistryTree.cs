@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.LiveStageBox;
 using PRIRORA.RouterCard;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 namespace LiveStageBox
 {

@@ -6,7 +6,7 @@ namespace LiveStageBox
     using System.Linq;
     using Utils;
     using PRIRORA.NetworkTypes.IODevice;
-    using IODevice;
+    using PRIRORA.IODevice;
 
     /// <summary>
     /// Creates stage box driver instances given an obfuscated device number.

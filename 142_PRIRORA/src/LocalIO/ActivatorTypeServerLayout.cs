@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes;
-using IODevice;
+using PRIRORA.IODevice;
 using IOCard;
 using SolraLor.GenericControl;
 

@@ -1,5 +1,5 @@
-using IODevice;
-using IODevice.GenericControl;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.GenericControl;
 using PRIRORA.BulkIO.GenericControl.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RouterCard;

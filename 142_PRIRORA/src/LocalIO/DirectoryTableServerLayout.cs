@@ -6,7 +6,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.ConsoleIO;
 
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace LocalIO
 {

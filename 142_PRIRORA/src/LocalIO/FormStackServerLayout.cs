@@ -4,7 +4,7 @@ using System.Linq;
 
 using PRIRORA.SolraLor.Domains;
 
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace LocalIO
 {

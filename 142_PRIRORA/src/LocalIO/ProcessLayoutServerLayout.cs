@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace LocalIO
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IOCard;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.Streams;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace RouterCard
 {

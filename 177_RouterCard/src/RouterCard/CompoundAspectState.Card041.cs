@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics;
 
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using IOCard;
 
 using PRIRORA.Severity;

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.MidiLib;
 
 
-using IODevice;
+using PRIRORA.IODevice;
 
 
 using GpiIO;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using IOCard;
 using PRIRORA.NetworkTypes;
 

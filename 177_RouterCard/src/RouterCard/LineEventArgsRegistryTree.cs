@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.Severity;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.TalbeVik.IO;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.SolraLor.Domains;

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using IODevice;
+using PRIRORA.IODevice;
 using MidiIO;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.TalbeVik.IO;

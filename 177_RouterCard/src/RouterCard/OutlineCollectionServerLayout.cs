@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using IOCard;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.RouterCard;
 
 namespace RouterCard

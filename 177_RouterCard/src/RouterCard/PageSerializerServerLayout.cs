@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;

@@ -1,5 +1,5 @@
 using System;
-using IODevice;
+using PRIRORA.IODevice;
 using MidiIO;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;

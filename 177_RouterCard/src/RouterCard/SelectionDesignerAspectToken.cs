@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.GpioLib;
 
 
-using IODevice;
+using PRIRORA.IODevice;
 
 
 using GpiIO;

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.Severity;
 
 
-using IODevice;
+using PRIRORA.IODevice;
 
 
 using GpiIO;

@@ -1,6 +1,6 @@
 using System;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RouterCard;
 using PRIRORA.Severity;

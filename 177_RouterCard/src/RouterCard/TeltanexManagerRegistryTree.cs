@@ -1,8 +1,8 @@
 using System;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
-using IODevice.Memory;
-using IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice;
 using PRIRORA.Severity;
 
 namespace RouterCard

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using GpiIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.GpioLib;

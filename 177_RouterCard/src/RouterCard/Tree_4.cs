@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using GpiIO;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.UtilsLib;
 using PRIRORA.Madi;
 using PRIRORA.RoutingEngine;

@@ -4,7 +4,7 @@ namespace PRIRORA.Assigner {
   using System.Collections.Generic;
   using AssignerLib;
   using PRIRORA.CmdInterp;
-  using Diagnostics;
+  using PRIRORA.Diagnostics;
   using NetworkTypes;
 
   /// <summary>

@@ -1,5 +1,5 @@
 using PRIRORA.CmdInterp;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 using PRIRORA.AssignerLib;
 
 namespace PRIRORA.Assigner

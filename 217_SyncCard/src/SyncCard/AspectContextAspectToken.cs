@@ -6,7 +6,7 @@ using USBUtils;
 
 using PRIRORA.UtilsLib;
 using FTD2XX_NET;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace SyncCard
 {

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

@@ -1,6 +1,6 @@
 using System.Linq;
 using GpiIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;

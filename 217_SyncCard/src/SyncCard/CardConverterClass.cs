@@ -1,6 +1,6 @@
 using System;
 
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using System.Linq;

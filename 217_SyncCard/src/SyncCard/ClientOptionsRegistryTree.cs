@@ -1,6 +1,6 @@
 namespace SyncCard
 {
-	using IODevice;
+	using PRIRORA.IODevice;
 	using MidiIO;
 	using PRIRORA.RoutingEngine;
 	using PRIRORA.SolraLor;

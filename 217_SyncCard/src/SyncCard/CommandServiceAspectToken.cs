@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using USBUtils;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.SolraLor.Domains;

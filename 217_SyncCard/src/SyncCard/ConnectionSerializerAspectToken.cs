@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 using FTD2XX_NET;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace SyncCard
 {

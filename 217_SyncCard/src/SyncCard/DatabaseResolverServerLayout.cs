@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.MessageHeaders;

@@ -1,6 +1,6 @@
 using System.Linq;
 using GpiIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;

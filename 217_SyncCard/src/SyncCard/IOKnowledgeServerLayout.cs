@@ -2,7 +2,7 @@
 
 using System;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.Assigner.ArtifactLabels.ProcessWrappers;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Rights;

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace SyncCard
 {

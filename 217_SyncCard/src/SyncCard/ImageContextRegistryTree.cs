@@ -1,6 +1,6 @@
 namespace SyncCard
 {
-	using IODevice;
+	using PRIRORA.IODevice;
 	using PRIRORA.SolraLor;
 	using PRIRORA.SolraLor.Domains;
 	using PRIRORA.NetworkTypes.RoutingAssignerArgs;

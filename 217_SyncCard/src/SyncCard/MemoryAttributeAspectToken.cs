@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.Severity;
 
 using FTD2XX_NET;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace SyncCard

@@ -1,5 +1,5 @@
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using MidiIO;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;

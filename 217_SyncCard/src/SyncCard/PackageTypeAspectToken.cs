@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace SyncCard
 {

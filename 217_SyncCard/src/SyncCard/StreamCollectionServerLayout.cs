@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.SerialFramework;
 
 namespace SyncCard

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using PRIRORA.Severity;
 
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace SyncCard

@@ -4,7 +4,7 @@ namespace PRIRORA.BulkIO
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using IODevice;
+    using PRIRORA.IODevice;
     using SolraLor;
     using SolraLor.Domains;
     using PRIRORA.RoutingEngine;

@@ -5,8 +5,8 @@ namespace PRIRORA.BulkIO
     using System.Diagnostics;
     using System.Linq;
     using System.Text;
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
     using SolraLor;
     using SolraLor.Domains;
     using NetworkTypes;

@@ -5,7 +5,7 @@ using System.Globalization;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor.Domains;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace PRIRORA.BulkIO
 {

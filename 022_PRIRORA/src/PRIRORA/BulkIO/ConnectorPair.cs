@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DspIO;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor.Connections;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO

@@ -1,5 +1,5 @@
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.BulkIO

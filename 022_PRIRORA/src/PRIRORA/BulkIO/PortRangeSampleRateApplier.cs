@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace PRIRORA.BulkIO
 {

@@ -1,6 +1,6 @@
 using System;
 
-using IODevice;
+using PRIRORA.IODevice;
 using SolraLor.GenericControl;
 
 using PRIRORA.AssignerLib.FunctionViewer;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-using IODevice;
+using PRIRORA.IODevice;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.BulkIO;

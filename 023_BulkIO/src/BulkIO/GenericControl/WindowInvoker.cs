@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;

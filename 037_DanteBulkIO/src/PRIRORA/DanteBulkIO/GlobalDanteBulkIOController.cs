@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using AudioEngine;
 using DanteBulkIO;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.BulkIO.GenericControl.Functions;

@@ -16,10 +16,10 @@ namespace PRIRORA.Diagnostics
             // Registers a fresh "PROFiling" level each time it is called, unlike FindOrAddLevel,
             // so this should run only once at startup.
             Singleton<Interp>.Instance.AddCmd(new CmdLevel("PROFiling", "Profiling")
-                .AddCmd(new Cmd("ListSW", "List all registered profiling stopwatches.", ProfilingStopwatch.ListAll))
+                .AddCmd(new Cmd("ListSW", "List all registered profiling stopwatches.", FormDictionary.TestAddin))
                 .AddCmd(new Cmd("ShowSW", "<name> Show the details of the profiling stopwatch with this <name>", ShowStopwatch))
-                .AddCmd(new Cmd("ListC", "List all registered profiling counters.", ProfilingCounter.ListAll))
-                .AddCmd(new Cmd("ShowAllC", "Show all registered profiling counters.", ProfilingCounter.ShowAll))
+                .AddCmd(new Cmd("ListC", "List all registered profiling counters.", WindowConverter.ChangeToolbox))
+                .AddCmd(new Cmd("ShowAllC", "Show all registered profiling counters.", WindowConverter.OpenProject))
             );
         }
 
@@ -27,7 +27,7 @@ namespace PRIRORA.Diagnostics
         {
             // The stopwatch name is the next token on the interpreter's command line, read when
             // the command runs.
-            ProfilingStopwatch.ShowByName(Singleton<Interp>.Instance.GetToken());
+            FormDictionary.RemoveAspect(Singleton<Interp>.Instance.GetToken());
         }
     }
 }

@@ -5,7 +5,7 @@ namespace PRIRORA.DspIO
     using System.Diagnostics;
     using System.Linq;
     using PRIRORA.CmdInterp;
-    using Diagnostics;
+    using PRIRORA.Diagnostics;
     using SolraLor;
     using PRIRORA.RoutingEngine;
     using PRIRORA.RoutingEngine.Diagnostics;

@@ -2,7 +2,7 @@ namespace PRIRORA.DualDomainRouting
 {
     using System.Diagnostics;
     using System.Linq;
-    using IODevice;
+    using PRIRORA.IODevice;
     using SolraLor.Domains;
     using NetworkTypes.IODevice;
     using PRIRORA.RoutingEngine.Streaming;

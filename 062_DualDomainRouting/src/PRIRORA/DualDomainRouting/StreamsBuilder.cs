@@ -1,7 +1,7 @@
 namespace PRIRORA.DualDomainRouting
 {
     using System.Linq;
-    using IODevice;
+    using PRIRORA.IODevice;
     using PRIRORA.RoutingEngine.Streaming;
     using UtilsLib;
 

@@ -28,5 +28,24 @@ namespace PRIRORA.UtilsLib
             string number = value.ToString(format, CultureInfo.InvariantCulture);
             return suffix.Length == 0 ? number : number + " " + suffix;
         }
+
+        private static readonly string[] BytePrefixes = { "B", "KB", "MB", "GB", "TB", "PB", "EB" };
+
+        /// <summary>
+        /// A byte count scaled down by 1024 until it is below 1024 (or the largest unit is
+        /// reached), formatted with the format string, then the unit: 1536 reads "1.5KB".
+        /// </summary>
+        public static string ToPrefixedBytes(this long bytes, string format = "0.###")
+        {
+            double value = bytes;
+            int prefix = 0;
+            while (Math.Abs(value) >= 1024 && prefix < BytePrefixes.Length - 1)
+            {
+                value /= 1024;
+                prefix++;
+            }
+
+            return value.ToString(format, CultureInfo.InvariantCulture) + BytePrefixes[prefix];
+        }
     }
 }

@@ -178,6 +178,22 @@ namespace PRIRORA.UtilsLib
 		public static bool IsInDevelopmentMode => DevelopmentSettings != null;
 
 		/// <summary>
+		/// True: the development settings are kept in a file (see <see cref="GlobalSettingsStore"/>),
+		/// so they can be written back.
+		/// </summary>
+		public static bool SupportsGlobalSettingsFiles => true;
+
+		/// <summary>
+		/// Writes the development settings (the defaults when there is no settings file) to the given
+		/// file, or to the standard settings file when the path is null; false when writing failed.
+		/// </summary>
+		public static bool WriteGlobalSettingsToConfigurationFile(string filePath)
+		{
+			GlobalSettings settings = DevelopmentSettings ?? new GlobalSettings();
+			return filePath == null ? GlobalSettingsStore.Save(settings) : GlobalSettingsStore.SaveBackup(settings, filePath);
+		}
+
+		/// <summary>
 		/// In development an unhandled exception ends the process so that it is seen; otherwise it is
 		/// logged and the work goes on.
 		/// </summary>

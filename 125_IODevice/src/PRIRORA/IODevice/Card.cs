@@ -6,8 +6,8 @@ namespace PRIRORA.IODevice
 {
     using System;
     using System.Threading;
-    using SolraLor;
-    using UtilsLib;
+    using PRIRORA.SolraLor;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Base type for physical objects which can register a name with a possibility that it will be changed later by properties

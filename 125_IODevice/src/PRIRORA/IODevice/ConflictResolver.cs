@@ -1,9 +1,9 @@
 namespace PRIRORA.IODevice
 {
-    using NetworkTypes.IODevice;
+    using PRIRORA.NetworkTypes.IODevice;
     using System;
     using System.Diagnostics;
-    using UtilsLib;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Resolves a conflict between a hosted device and a conflicting duplicate of it.
@@ -99,7 +99,7 @@ namespace PRIRORA.IODevice
                     default:
                         // Any action other than Accept or Reject changes nothing and reports
                         // Unstable.
-                        return Conflict.Status.Unstable;
+                        return Conflict.Status.HasConflict;
                 }
             }
             finally
@@ -124,7 +124,7 @@ namespace PRIRORA.IODevice
             {
                 Trace.TraceEvent(
                     TraceEventType.Verbose, this.InstanceId, "{0} AcceptConflictingDevice(): no conflict", this);
-                return Conflict.Status.Empty;
+                return Conflict.Status.NoConflicts;
             }
 
             // Remove and dispose of the device currently hosted at this index
@@ -141,7 +141,7 @@ namespace PRIRORA.IODevice
                         "{0} AcceptConflictingDevice(): could not remove hosted device \"{1}\" ",
                         this,
                         pageProvider);
-                    return Conflict.Status.Unstable;
+                    return Conflict.Status.HasConflict;
                 }
                 else
                 {
@@ -164,7 +164,7 @@ namespace PRIRORA.IODevice
                 case DeviceCollection.Result.NoDevice:
                     Trace.TraceEvent(
                         TraceEventType.Verbose, this.InstanceId, "{0} AcceptConflictingDevice(): no conflict", this);
-                    return Conflict.Status.Empty;
+                    return Conflict.Status.NoConflicts;
 
                 case DeviceCollection.Result.ActionInhibited:
                     PriroraAssert.Assert(false);
@@ -173,7 +173,7 @@ namespace PRIRORA.IODevice
                 case DeviceCollection.Result.Success:
                     // If the swap-in fails, the slot is left empty and the duplicate is disposed,
                     // since it now belongs to neither collection.
-                    if (!this.parentHost.HostedDevices.ReplacePage(conflict, false))
+                    if (!this.parentHost.HostedDevices.Add(conflict, false))
                     {
                         Trace.TraceEvent(
                             TraceEventType.Error,
@@ -182,7 +182,7 @@ namespace PRIRORA.IODevice
                             this,
                             conflict);
                         conflict.Dispose();
-                        return Conflict.Status.Unstable;
+                        return Conflict.Status.HasConflict;
                     }
 
                     Trace.TraceEvent(
@@ -214,7 +214,7 @@ namespace PRIRORA.IODevice
             switch (this.parentHost.ConflictingDevices.RemoveAtIndex(this.devId, out rejected, DeviceCollection.RemovalPolicy.Force))
             {
                 case DeviceCollection.Result.NoDevice:
-                    return Conflict.Status.Empty;
+                    return Conflict.Status.NoConflicts;
 
                 case DeviceCollection.Result.ActionInhibited:
                     Trace.TraceEvent(
@@ -223,7 +223,7 @@ namespace PRIRORA.IODevice
                         "{0} could not reject conflicting device \"{1}\": action inhibited",
                         this,
                         rejected);
-                    return Conflict.Status.Unstable;
+                    return Conflict.Status.HasConflict;
 
                 case DeviceCollection.Result.Success:
                     Trace.TraceEvent(

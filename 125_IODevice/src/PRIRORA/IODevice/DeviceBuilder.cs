@@ -104,7 +104,7 @@ namespace PRIRORA.IODevice
                 if (alreadyExisting.WasAutoDetected && origin == DeviceOrigin.Forced)
                 {
                     var host = alreadyExisting.NetHost;
-                    if (host != null && host.NetStatus == NetworkStatus.Valid)
+                    if (host != null && host.NetStatus == NetworkStatus.Online)
                     {
                         traceSource.TraceEvent(TraceEventType.Warning, 0, "{0} Not forcing device of type \"{1}\" due to conflict with \"{2}\"", this, deviceType, alreadyExisting);
                         return null;

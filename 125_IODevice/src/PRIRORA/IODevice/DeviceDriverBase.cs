@@ -81,7 +81,7 @@ namespace PRIRORA.IODevice
 
         public abstract DeviceSettings Settings { get; }
 
-        public abstract CommunicationsProtocol CommunicationsProtocol { get; }
+        public abstract PRIRORA.SolraLor.Connections.CommunicationsProtocol CommunicationsProtocol { get; }
 
         public virtual string DefaultDeviceId
         {
@@ -444,7 +444,7 @@ namespace PRIRORA.IODevice
 
             // Unknown stands for "not set". Only then is the host's rate adopted; otherwise the
             // device's own rate overwrites the host's.
-            if (AudioSampleRate == SampleRate.Unknown) //i.e. 'Not set'
+            if (AudioSampleRate == SampleRate.NoSampleRate) //i.e. 'Not set'
                 AudioSampleRate = host.AudioSampleRate;
             else // favour local configuration
                 host.AudioSampleRate = AudioSampleRate;

@@ -128,11 +128,11 @@ namespace PRIRORA.IODevice
         /// </summary>
         /// <param name="io">The net parameters.</param>
         /// <returns>ReadOnlyDistinctCollection&lt;Parameter&gt;.</returns>
-        public static ReadOnlyDistinctCollection<Parameter> ExtractNetParameters(this DeviceIO io)
+        public static ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter> ExtractNetParameters(this DeviceIO io)
         {
             // Parameters without a NetParameter are dropped, and duplicates are removed by the
             // distinct collection.
-            return new ReadOnlyDistinctCollection<Parameter>(io.DeviceParameters.Select(deviceParameter => deviceParameter.NetParameter).WhereNotNull().ToArray());
+            return new ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>(io.DeviceParameters.Select(deviceParameter => deviceParameter.NetParameter).WhereNotNull().ToArray());
         }
     }
 }

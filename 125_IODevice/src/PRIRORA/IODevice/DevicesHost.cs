@@ -5,14 +5,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 
-using NetworkTypes;
-using NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
 
 using PRIRORA.Severity;
-using UtilsLib;
+using PRIRORA.UtilsLib;
 
 /// <summary>
 /// Base for anything that carries devices. Attached devices land in one of two collections, hosted
@@ -51,7 +51,7 @@ public abstract class DevicesHost : IHostsDevices {
     /// <summary>
     /// True only when the process neither runs on a console nor pretends to.
     /// </summary>
-    public static bool InOfflineSetup => !TempestUtils.ProcessUtil.IsOnAConsole && !TempestUtils.ProcessUtil.PretendOnAConsole;
+    public static bool InOfflineSetup => !ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole;
 
     protected static SeverityTraceSource Trace => trace;
 
@@ -79,7 +79,7 @@ public abstract class DevicesHost : IHostsDevices {
         }
     }
 
-    public virtual AssignerRegularity Regularity => AssignerRegularity.Static;
+    public virtual AssignerRegularity Regularity => AssignerRegularity.NotSet;
 
     public virtual int Regular => 0;
 
@@ -145,10 +145,10 @@ public abstract class DevicesHost : IHostsDevices {
         try {
             // The second argument differs between the two calls: false here for hosted, true below
             // for conflicting.
-            if (hostedDevices.ReplacePage(newDevice, false)) {
+            if (hostedDevices.Add(newDevice, false)) {
                 return true;
             }
-            if (conflictingDevices.ReplacePage(newDevice, true)) {
+            if (conflictingDevices.Add(newDevice, true)) {
                 InfoTrace.TraceEvent(TraceEventType.Information, 0,
                                      "Attached conflicting device \"{0}\"", newDevice);
                 return true;
@@ -179,12 +179,12 @@ public abstract class DevicesHost : IHostsDevices {
     public void PurgeDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Try) {
         InfoTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} purging all devices (policy: {1})", this,
                              removalPolicy);
-        foreach (var device in ConflictingDevices.UpdateStub(removalPolicy)) {
+        foreach (var device in ConflictingDevices.RemoveAll(removalPolicy)) {
             DevicesHost.InfoTrace.TraceEvent(TraceEventType.Information, 0,
                                              "Purging conflicting device \"{0}\"", device);
             device.Dispose();
         }
-        foreach (var device in HostedDevices.UpdateStub(removalPolicy)) {
+        foreach (var device in HostedDevices.RemoveAll(removalPolicy)) {
             DevicesHost.InfoTrace.TraceEvent(TraceEventType.Information, 0,
                                              "Purging hosted device \"{0}\"", device);
             device.Dispose();
@@ -208,9 +208,9 @@ public abstract class DevicesHost : IHostsDevices {
                 // ignored.
                 default:
                     throw new ArgumentOutOfRangeException();
-                case Conflict.Status.Rejected:
-                case Conflict.Status.Accepted:
-                case Conflict.Status.ConflictNotFound:
+                case Conflict.Status.HasConflict:
+                case Conflict.Status.Resolved:
+                case Conflict.Status.NoConflicts:
                     break;
                 }
             }

@@ -3,7 +3,7 @@ namespace PRIRORA.IODevice;
 using System;
 using System.Runtime.Serialization;
 
-using NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes.IODevice;
 
 [DataContract]
 public class DevicesSettingsEventArgs : EventArgs {

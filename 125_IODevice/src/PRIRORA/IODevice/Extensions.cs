@@ -5,11 +5,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 
-using NetworkTypes.IODevice;
-using NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 public static class Extensions {
     /// <summary>

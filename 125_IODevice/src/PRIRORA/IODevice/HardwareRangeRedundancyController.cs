@@ -2,7 +2,7 @@ namespace PRIRORA.IODevice;
 
 using System;
 
-using NetworkTypes.Redundancy;
+using PRIRORA.NetworkTypes.Redundancy;
 
 /// <summary>
 /// Keeps one bool per settable hardware state and pushes the whole array to the applier on every

@@ -3,8 +3,8 @@ namespace PRIRORA.IODevice;
 using System;
 using System.Collections.Generic;
 
-using NetworkTypes.Redundancy;
-using NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes.Redundancy;
+using PRIRORA.NetworkTypes.IODevice;
 
 /// <summary>
 /// Manages the update process for signal lock status of local ports.

@@ -4,7 +4,6 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.Meters;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.IODevice

@@ -32,7 +32,7 @@ namespace PRIRORA.IODevice
 }
 
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
     #region Device I/O implementations
     /// <summary>

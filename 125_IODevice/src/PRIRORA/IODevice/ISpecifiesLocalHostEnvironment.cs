@@ -1,6 +1,6 @@
 namespace PRIRORA.IODevice;
 
-using SolraLor;
+using PRIRORA.SolraLor;
 
 /// <summary>
 /// Specify characteristics of the local host.

@@ -2,7 +2,7 @@ namespace PRIRORA.IODevice;
 
 using System;
 
-using NetworkTypes.Redundancy;
+using PRIRORA.NetworkTypes.Redundancy;
 
 public class RedundancyController {
 

@@ -10,7 +10,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.IODevice {
 	/// <summary>

@@ -3,7 +3,6 @@ namespace IODevice.GenericControl
 using System;
 using System.Diagnostics;
 using System.Linq;
-using IODevice;
 using SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.IODevice;

@@ -1,6 +1,6 @@
 using System;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 
 namespace IODevice.Memory
 {

@@ -1,5 +1,5 @@
 using System;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IODevice.Memory
 {

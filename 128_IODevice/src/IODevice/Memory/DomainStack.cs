@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using IODevice.Memory;
+using PRIRORA.IODevice.Memory;
 
 namespace IODevice.Memory
 {

@@ -1,5 +1,5 @@
 using PRIRORA.CmdInterp;
-using IODevice.Memory.ALU;
+using PRIRORA.IODevice.Memory.ALU;
 using SolraLor;
 using SolraLor.Memory;
 using PRIRORA.Severity;

@@ -2,7 +2,7 @@ namespace IODevice.Memory
 {
    using System;
    using Utils;
-   using IODevice;
+   using PRIRORA.IODevice;
    using PRIRORA.Severity;
 
    /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using PRIRORA.Severity;
-using IODevice;
+using PRIRORA.IODevice;
 
 namespace IODevice.Memory
 {

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.LiveDanteExpansion.Driver;

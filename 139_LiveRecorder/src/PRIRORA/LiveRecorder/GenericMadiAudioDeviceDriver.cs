@@ -6,7 +6,7 @@ namespace PRIRORA.LiveRecorder
    using System.Linq;
    using NetworkTypes;
    using NetworkTypes.IODevice;
-   using IODevice;
+   using PRIRORA.IODevice;
    using SolraLor;
    using SolraLor.Domains;
    using BulkIO;

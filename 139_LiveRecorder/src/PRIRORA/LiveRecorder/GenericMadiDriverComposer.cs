@@ -2,7 +2,7 @@ namespace PRIRORA.LiveRecorder
 {
    using System.ComponentModel.Composition;
    using UtilsLib.Platform.Composition;
-   using IODevice;
+   using PRIRORA.IODevice;
 
    [Export(typeof(IServerBootstrapComponent))]
    [PartCreationPolicy(CreationPolicy.Shared)]

@@ -8,10 +8,10 @@ namespace PRIRORA.LocalIO
     using PRIRORA.CmdInterp;
     using ConsoleIO;
     using ConsoleIO.Diagnostics;
-    using IODevice;
-    using IODevice.Diagnostics;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Diagnostics;
     using IOCard;
-    using IODevice.Memory;
+    using PRIRORA.IODevice.Memory;
     using SolraLor;
     using SolraLor.Domains;
     using NetworkTypes.IODevice;

@@ -1,5 +1,5 @@
 using AudioEngine;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.ConsoleIO;

@@ -1,6 +1,6 @@
 using AudioEngine;
-using IODevice;
-using IODevice.Memory;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
 using System;
 using System.Text;
 

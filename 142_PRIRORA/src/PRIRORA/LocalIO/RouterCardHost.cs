@@ -9,8 +9,8 @@ namespace PRIRORA.LocalIO
 
     using BulkIO;
 
-    using IODevice;
-    using IODevice.Memory;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Memory;
 
     using IOCard;
 

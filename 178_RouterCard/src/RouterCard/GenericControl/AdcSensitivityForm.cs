@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using IOCard;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.NetworkTypes;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using IOCard;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;

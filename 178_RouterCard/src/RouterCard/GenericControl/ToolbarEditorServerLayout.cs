@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.Composition;
 using GenericFunction;
-using IODevice;
-using IODevice.GenericControl;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.GenericControl;
 using SolraLor.GenericControl;
 using PRIRORA.BulkIO;
 using PRIRORA.BulkIO.GenericControl;

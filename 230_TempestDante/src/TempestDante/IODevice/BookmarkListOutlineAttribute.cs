@@ -9,7 +9,7 @@ namespace TempestDante.IODevice
     using PRIRORA.DanteDotNet;
     using PRIRORA.DanteDotNet.ConMon;
     using SolteRen.ConMon;
-    using IODevice;
+    using PRIRORA.IODevice;
     using SolraLor.Groups;
     using SolraLor;
     using Metering;

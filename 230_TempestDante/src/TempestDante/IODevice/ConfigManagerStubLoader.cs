@@ -1,5 +1,5 @@
 using SolteRen;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using System.ComponentModel.Composition;

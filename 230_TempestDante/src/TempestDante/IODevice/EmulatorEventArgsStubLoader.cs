@@ -1,7 +1,7 @@
 using SolteRen;
 using SolteRen.ConMon;
 using SolteRen.Routing;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.DanteDotNet;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;

@@ -1,4 +1,4 @@
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.Metering;
 using System;

@@ -5,9 +5,9 @@ namespace TempestDante.IODevice
     using PRIRORA.DanteBrineLinVendor.Device;
     using PRIRORA.DanteDotNet;
     using PRIRORA.DanteDotNet.ConMon;
-    using IODevice;
+    using PRIRORA.IODevice;
     using Device = IODevice.Device;
-    using IODevice.Diagnostics;
+    using PRIRORA.IODevice.Diagnostics;
     using UtilsLib;
 
     /// <summary>

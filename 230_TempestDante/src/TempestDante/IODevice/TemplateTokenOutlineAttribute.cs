@@ -12,7 +12,7 @@ namespace TempestDante.IODevice
     using SolraLor.Groups;
     using SolraLor.Diagnostics;
     using SolraLor.LifeCycle;
-    using IODevice;
+    using PRIRORA.IODevice;
     using Metering;
     using NetworkTypes;
     using Construction;

@@ -1,5 +1,5 @@
 using SolteRen.Routing;
-using IODevice;
+using PRIRORA.IODevice;
 using System.ComponentModel.Composition;
 
 namespace TempestDante.IODevice {

@@ -227,6 +227,26 @@ namespace PRIRORA.SolraLor
         }
 
         /// <summary>
+        /// The address one level down, under this one, with the given index there; an IO's
+        /// component keeps the IO's style. A slot's IOs need a style, so a slot address cannot
+        /// be nested this way; nor can a component address.
+        /// </summary>
+        public Address CreateNested(ushort index)
+        {
+            switch (m_qualifiedTo)
+            {
+                case AddressQualification.HostID:
+                    return new Address(m_hostId, index);
+                case AddressQualification.SubHost:
+                    return new Address(m_hostId, m_subHost, index);
+                case AddressQualification.IO:
+                    return new Address(m_hostId, m_subHost, m_slot, m_ioStyle, m_io, index);
+                default:
+                    throw new InvalidOperationException("Cannot nest an index under " + this);
+            }
+        }
+
+        /// <summary>
         /// True when <paramref name="other"/> lies strictly inside this address: it is qualified
         /// deeper and agrees with every field this address sets. The fully masked address nests
         /// every other address.

@@ -12,5 +12,13 @@ namespace PRIRORA.SolraLor
         Transmit = 1 << 0,
         Receive = 1 << 1,
         TransmitOrReceive = Transmit | Receive,
+
+        // The same flows under the names device drivers use: a device that transmits (Tx) is a
+        // source of signals, a device that receives (Rx) is a destination.
+        Tx = Transmit,
+        Rx = Receive,
+        TxRx = Tx | Rx,
+        Source = Tx,
+        Destination = Rx,
     }
 }

@@ -1,7 +1,7 @@
 namespace PRIRORA.Blacklight.GenericControl
 {
     using ConsoleIO;
-    using IODevice;
+    using PRIRORA.IODevice;
     using UtilsLib;
 
     public sealed partial class BlacklightIOProvider

@@ -3,7 +3,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System;
     using BulkIO.GenericControl.Functions;
     using BulkIO.GenericControl.Reporting;
-    using IODevice;
+    using PRIRORA.IODevice;
     using NetworkTypes;
     using UtilsLib;
 

@@ -6,7 +6,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using AudioEngineLib;
     using BulkIO;
     using BulkIO.GenericControl;
-    using IODevice;
+    using PRIRORA.IODevice;
     using NetworkTypes;
 
     [PartCreationPolicy(CreationPolicy.Shared)]

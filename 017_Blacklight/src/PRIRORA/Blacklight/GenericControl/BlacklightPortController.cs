@@ -3,8 +3,8 @@ namespace PRIRORA.Blacklight.GenericControl
     using Assigner;
     using Blacklight.GenericControl.Reporting;
     using BulkIO.GenericControl.Functions;
-    using IODevice;
-    using IODevice.GenericControl.Reporting;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.GenericControl.Reporting;
     using UtilsLib;
 
     #region BlacklightPortController

@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl
 {
     using BulkIO.GenericControl;
     using BulkIO.GenericControl.Functions;
-    using IODevice.GenericControl.Reporting;
+    using PRIRORA.IODevice.GenericControl.Reporting;
     using UtilsLib;
 
     using OptionsLib = Options.Options;

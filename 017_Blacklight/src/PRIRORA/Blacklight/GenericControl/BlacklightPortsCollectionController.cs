@@ -4,8 +4,8 @@ namespace PRIRORA.Blacklight.GenericControl
     using System.Linq;
     using AudioEngineLib;
     using BulkIO;
-    using IODevice;
-    using IODevice.GenericControl;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.GenericControl;
     using NetworkTypes;
     using NetworkTypes.IODevice;
     using UtilsLib;

@@ -6,7 +6,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using AudioEngineLib;
     using BulkIO;
     using GenericFunctionLib;
-    using IODevice;
+    using PRIRORA.IODevice;
     using NetworkTypes;
     using NetworkTypes.IODevice;
     using UtilsLib;

@@ -3,7 +3,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System;
 
     using Assigner;
-    using IODevice;
+    using PRIRORA.IODevice;
     using SolraLor.GenericControl;
     using NetworkTypes;
     using NetworkTypes.IODevice;

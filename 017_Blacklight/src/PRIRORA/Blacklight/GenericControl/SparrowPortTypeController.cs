@@ -3,7 +3,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using IODevice;
+    using PRIRORA.IODevice;
     using UtilsLib;
     using PRIRORA.CmdInterp;
     using NetworkTypes.IODevice;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IODevice.DeviceLoader;
+using PRIRORA.IODevice.DeviceLoader;
 using PRIRORA.BulkIO.Diagnostics;
 using PRIRORA.BulkIO.PluginManagement;
 using PRIRORA.CmdInterp;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 using CommandDescriptor = PRIRORA.CmdInterp.Symbol;
 

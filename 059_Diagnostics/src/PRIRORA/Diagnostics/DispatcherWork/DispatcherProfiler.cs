@@ -1,4 +1,3 @@
-using PRIRORA.Diagnostics.DispatcherWork.Commands;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;
@@ -6,7 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 namespace PRIRORA.Diagnostics.DispatcherWork
 {
@@ -19,8 +18,8 @@ public class DispatcherProfiler : IDisposable, IResettable
     public const uint DefaultSamplingPeriodInMilliseconds = 250;
     private volatile bool isMonitoring = false;
     private readonly Dispatcher profiledDispatcher;
-    private readonly XmlFileConverter methodCallProfiler;
-    private readonly ComponentManager autoResetter;
+    private readonly MethodCallFrequencyProfiler methodCallProfiler;
+    private readonly AutoResetter autoResetter;
     public DispatcherProfiler()
       : this(Dispatcher.CurrentDispatcher, DefaultSamplingPeriodInMilliseconds) { }
     private readonly OperationsTracker operationsTracker = new OperationsTracker();
@@ -40,11 +39,11 @@ public class DispatcherProfiler : IDisposable, IResettable
         profilersByDispatcher[dispatcher] = this;
       }
       profiledDispatcher = dispatcher;
-      methodCallProfiler = new XmlFileConverter(samplingPeriodInMilliseconds);
+      methodCallProfiler = new MethodCallFrequencyProfiler(samplingPeriodInMilliseconds);
       LastResetTime = DateTime.Now;
       // Created last, after LastResetTime is set, because it receives this instance while the
       // constructor is still running.
-      autoResetter = new ComponentManager(this);
+      autoResetter = new AutoResetter(this);
     }
     private static readonly SeverityTraceSource traceSource =
       new SeverityTraceSource("DispatcherProfiler");
@@ -89,13 +88,13 @@ public class DispatcherProfiler : IDisposable, IResettable
       return profiler.MonitorCurrentCallOutOnDispatcher();
     }
     public Dispatcher Dispatcher => profiledDispatcher;
-    internal XmlFileConverter MethodCallProfiler => methodCallProfiler;
+    internal MethodCallFrequencyProfiler MethodCallProfiler => methodCallProfiler;
     internal OperationsTracker OperationsTracker => operationsTracker;
-    internal ComponentManager AutoResetter => autoResetter;
+    internal AutoResetter AutoResetter => autoResetter;
     public uint SamplingPeriodMilliseconds
     {
-      get => MethodCallProfiler.EditAssistant;
-      set => MethodCallProfiler.EditAssistant = value;
+      get => MethodCallProfiler.SamplingInterval;
+      set => MethodCallProfiler.SamplingInterval = value;
     }
     public bool IsRunning { get; private set; } = false;
     public bool HasEverRun => LastStartTime.HasValue;
@@ -142,7 +141,7 @@ public class DispatcherProfiler : IDisposable, IResettable
       // handlers are in place.
       AttachHooks();
       isMonitoring = true;
-      MethodCallProfiler.PrintStream();
+      MethodCallProfiler.Start();
       return true;
     }
     public bool Stop()
@@ -155,7 +154,7 @@ public class DispatcherProfiler : IDisposable, IResettable
       // of recording partial data.
       isMonitoring = false;
       DetachHooks();
-      MethodCallProfiler.ProcessXmlFile();
+      MethodCallProfiler.Stop();
       LastStopTime = DateTime.Now;
       IsRunning = false;
       return true;
@@ -169,7 +168,7 @@ public class DispatcherProfiler : IDisposable, IResettable
         isMonitoring = false;
       }
       OperationsTracker.Reset();
-      MethodCallProfiler.UnregisterFunction();
+      MethodCallProfiler.Clear();
       LastResetTime = DateTime.Now;
       if (IsRunning)
       {
@@ -190,7 +189,7 @@ public class DispatcherProfiler : IDisposable, IResettable
       {
         return false;
       }
-      string callOutDescription = callOut.GetQualifiedMethodName();
+      string callOutDescription = callOut.GetFullMethodName();
       // Returns false if a monitor for this call-out already exists.
       return OperationsTracker.Monitors.Add(callOutDescription);
     }
@@ -256,10 +255,10 @@ public class DispatcherProfiler : IDisposable, IResettable
         return;
       }
       // Null for operations posted before monitoring began, so they are not profiled.
-      StoreSettings operation = OperationsTracker.OnCompleted(e.Operation);
+      DispatcherOperationInfo operation = OperationsTracker.OnCompleted(e.Operation);
       if (operation != null)
       {
-        MethodCallProfiler.ChangeReference(operation.SplitDevice);
+        MethodCallProfiler.MakeCall(operation.Name);
       }
     }
     private void OnOperationPriorityChanged(object sender, DispatcherHookEventArgs e)

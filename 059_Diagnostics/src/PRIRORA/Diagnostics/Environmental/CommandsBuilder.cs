@@ -19,12 +19,12 @@ namespace PRIRORA.Diagnostics.Environmental
       {
          var ret = new CmdLevelDefinition("ProcessUtil", "Commands that interrogate environmental settings such as those of ProcessUtil.");
 
-         ret.AddCmd(new global::Diagnostics.ShowGlobalSettingsCommand().Cmd);
+         ret.AddCmd(new ShowProcessUtilCommand().Cmd);
 
          // The Write command is added only where global settings files are supported; Show is
          // always added.
          if(ProcessUtil.SupportsGlobalSettingsFiles)
-            ret.AddCmd(new global::Diagnostics.WriteGlobalSettingsCommand().Command);
+            ret.AddCmd(new WriteGlobalSettingsCommand().Command);
 
          return ret;
       }

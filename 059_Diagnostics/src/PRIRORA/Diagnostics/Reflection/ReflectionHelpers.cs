@@ -31,7 +31,7 @@ namespace PRIRORA.Diagnostics.Reflection
 		{
 			// Collections are shown through AsString rather than ToString.
 			var coll = rawData as ICollection;
-			return coll != null ? coll.AsString() : rawData.ToString();
+			return coll != null ? coll.Cast<Object>().AsString() : rawData.ToString();
 		}
 
 		static Object GetFirstLine(string stringData)

@@ -1,8 +1,8 @@
 namespace PRIRORA.IOCard.Adc
 {
 using System;
-using IODevice;
-using IODevice.Parameter;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.Parameter;
 using SolraLor;
 using SolraLor.Parameters;
 using TempestUtils.Reactive;

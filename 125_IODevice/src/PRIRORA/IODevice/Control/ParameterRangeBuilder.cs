@@ -15,14 +15,14 @@ namespace PRIRORA.IODevice.Control
         /// <summary>
         /// Loaded profile of all available parameters
         /// </summary>
-        readonly global::IODevice.ParameterProfiler m_parameterProfiler;
+        readonly ParameterDriveInfoProvider m_parameterProfiler;
 
         // Private constructor
         ParameterRangeBuilder()
         {
             // The profiler is built once, inside the lazily created singleton, so every call to
             // BuildParameters shares the same loaded profile.
-            m_parameterProfiler = new global::IODevice.ParameterProfiler();
+            m_parameterProfiler = new ParameterDriveInfoProvider();
         }
         /// <summary>
         /// Only one instance of this class needs to exist
@@ -67,7 +67,7 @@ namespace PRIRORA.IODevice.Control
             string assemblyTypeName = type + ".";
             
             // Delegate to create parameters.
-            Func<TEnum, global::IODevice.ParameterProfile, DeviceParameter> profiler = ( param, profileData ) =>
+            Func<TEnum, ParameterDriveInfo, DeviceParameter> profiler = ( param, profileData ) =>
             {
                 // A profile without a factory yields a null entry rather than an exception, so
                 // callers must allow null parameters in the collection.
@@ -85,14 +85,14 @@ namespace PRIRORA.IODevice.Control
                 };
 
                 // Apply any additional behaviours that were supplied in the attributes.
-                DeviceParameter profilable = profileData.Factory.CreateParameter( context, ( object[] )profileData.Behaviours.Clone() );
+                DeviceParameter profilable = profileData.Factory.Create( context, ( object[] )profileData.Behaviours.Clone() );
 
                 return profilable;
             };
 
             // The dictionary is keyed by enum member; a duplicate key from the profiler would make
             // ToDictionary throw ArgumentException.
-            return new EnumeratedParametersCollection<TEnum>( m_parameterProfiler.GetProfiles<TEnum>().ToDictionary( kvp => kvp.Key, kvp => profiler( kvp.Key, kvp.Value ) ) );
+            return new EnumeratedParametersCollection<TEnum>( m_parameterProfiler.GetDriveInfos<TEnum>().ToDictionary( kvp => kvp.Key, kvp => profiler( kvp.Key, kvp.Value ) ) );
         }
     }
 }

@@ -161,7 +161,7 @@ public class DeviceParameterCommand
     DeviceIO? deviceIo;
     if ( !args.GetInt32ValueForArgument( CommandArgumentExtensions.NameString(CommandArgument.IoNumber), out result1))
     {
-      IEnumerable < DeviceIO >? source = deviceIOHost.OrderResource( deviceIOName, result);
+      IEnumerable < DeviceIO >? source = deviceIOHost.GetSlotIO( deviceIOName, result);
       if ( source == null)
       {
         Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", (object) deviceIOName, (object) result, (object) deviceIOHost);
@@ -170,7 +170,7 @@ public class DeviceParameterCommand
       // Copied to an array so the set and print steps in Execute work on the same snapshot.
       return (IEnumerable < DeviceParameter >) source.SelectMany < DeviceIO, DeviceParameter >( (Func<DeviceIO, IEnumerable < DeviceParameter >>) (deviceIO => deviceIO.DeviceParameters)).ToArray < DeviceParameter >();
     }
-    deviceIo = deviceIOHost.OrderResource( deviceIOName, result, result1);
+    deviceIo = deviceIOHost.GetSlotIO( deviceIOName, result, result1);
     if ( deviceIo == null)
     {
       Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", (object) deviceIOName, (object) result, (object) result1, (object) deviceIOHost);

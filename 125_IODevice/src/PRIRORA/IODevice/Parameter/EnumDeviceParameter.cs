@@ -19,7 +19,7 @@ public abstract class EnumDeviceParameter < TEnum > : DeviceParameter < TEnum, T
   /// </summary>
   static EnumDeviceParameter()
   {
-    EnumDeviceParameter < TEnum >.acceptedValuesText = EnumerableExtensions.AsString < string > ( (IEnumerable < string >) Enum.GetNames(typeof(TEnum)), false, true, " ", (string) null, (Func<string, string>) null);
+    EnumDeviceParameter < TEnum >.acceptedValuesText = PRIRORA.UtilsLib.EnumerableExtensions.AsString < string > ( (IEnumerable < string >) Enum.GetNames(typeof(TEnum)), false, true, " ", (string) null, (string) null);
   }
 
   protected EnumDeviceParameter( IHostsDeviceParameters host) :

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
@@ -84,7 +84,7 @@ public class IntegrityCheckCommand
         }
         else
         {
-          IEnumerable < DeviceIO >? deviceIo = deviceIoCollection.AddCommand( result);
+          IEnumerable < DeviceIO >? deviceIo = deviceIoCollection.GetSlotIOArray( result);
           if ( deviceIo == null)
           {
             Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", (object) s1, (object) result, (object) deviceIOHost);
@@ -100,7 +100,7 @@ public class IntegrityCheckCommand
             {
               // Once the number is given, lookup goes through the host again with the name, style
               // and number rather than through the style's sequence.
-              DeviceIO? deviceIo1 = deviceIOHost.OrderResource( s1, result, result1);
+              DeviceIO? deviceIo1 = deviceIOHost.GetSlotIO( s1, result, result1);
               if ( deviceIo1 == null)
               {
                 Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", (object) s1, (object) result, (object) result1, (object) deviceIOHost);
@@ -142,13 +142,13 @@ public class IntegrityCheckCommand
   public static void Display( params DeviceParameter[] deviceParameters)
   {
     // CheckDataIntegrity runs once per parameter, here and before any output is written.
-    BookmarkTokenDriveConverter < string, bool>[] array = ((IEnumerable < DeviceParameter >) deviceParameters).Select < DeviceParameter, BookmarkTokenDriveConverter < string, bool >> ( (Func<DeviceParameter, BookmarkTokenDriveConverter < string, bool >>) (parameter => new BookmarkTokenDriveConverter < string, bool >( parameter.ToString(), parameter.CheckDataIntegrity()))).ToArray < BookmarkTokenDriveConverter < string, bool >>();
+    var array = ((IEnumerable < DeviceParameter >) deviceParameters).Select( parameter => new { asString = parameter.ToString(), integrity = parameter.CheckDataIntegrity() }).ToArray();
     if ( array.Length == 0)
       return;
     // Pads to the longest text plus one; for example, texts of length 5 and 9 give width 10, so
     // both colons line up at column 11.
-    int length = ((IEnumerable < string >) ((IEnumerable < string >) ((IEnumerable < BookmarkTokenDriveConverter < string, bool>>) array).Select < BookmarkTokenDriveConverter < string, bool>, string>((Func<BookmarkTokenDriveConverter < string, bool>, string> ) (entry => entry.asString))).OrderBy<string, int>((Func<string, int>) (text => text.Length))).Last<string>().Length + 1;
-    foreach ( BookmarkTokenDriveConverter < string, bool > entry in array)
+    int length = ((IEnumerable < string >) ((IEnumerable < string >) array.Select(entry => entry.asString)).OrderBy<string, int>((Func<string, int>) (text => text.Length))).Last<string>().Length + 1;
+    foreach ( var entry in array)
     {
       Console.Write( entry.asString);
       Console.Write( new string( ' ', length - entry.asString.Length));

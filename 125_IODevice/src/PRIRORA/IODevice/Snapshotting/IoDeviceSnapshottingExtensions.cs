@@ -26,7 +26,7 @@ namespace PRIRORA.IODevice.Snapshotting
         /// Only input and output channel groups are captured and restored; taking and applying
         /// snapshots both iterate this same array, so they always cover the same groups.
         /// </summary>
-        private static readonly RoutingAssignerArgs.IoStyle[] IoGroupsForSnapshots = new[] { RoutingAssignerArgs.IoStyle.Input, RoutingAssignerArgs.IoStyle.Output };
+        private static readonly NetworkTypes.RoutingAssignerArgs.IoStyle[] IoGroupsForSnapshots = new[] { NetworkTypes.RoutingAssignerArgs.IoStyle.Input, NetworkTypes.RoutingAssignerArgs.IoStyle.Output };
 
         public static void AddSnapshotsOfChannels<TSubHostId>(this Lookup<TSubHostId, ChannelsSnapshotLookup> channelsSettings, Dictionary<TSubHostId, DeviceIOCollection> deviceIoCollectionBySubHostId)
         {
@@ -83,10 +83,10 @@ namespace PRIRORA.IODevice.Snapshotting
         // Obtains all snapshottable IO values belonging to the given IO group
         private static Dictionary<ushort, Dictionary<object, object>> AddCommand(
             DeviceIOCollection deviceIoCollection,
-            RoutingAssignerArgs.IoStyle ioStyle)
+            NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle)
         {
             PriroraAssert.Assert(deviceIoCollection != null, "deviceIoCollection must not be null");
-            PriroraAssert.Assert(ioStyle != RoutingAssignerArgs.IoStyle.None, "ioStyle must not be IoStyle.None");
+            PriroraAssert.Assert(ioStyle != NetworkTypes.RoutingAssignerArgs.IoStyle.None, "ioStyle must not be IoStyle.None");
             // Only channels implementing ISnapshottable are read, and a channel whose snapshot is
             // null or empty is dropped, so every returned entry has at least one setting. Two
             // channels with the same Number would make ToDictionary throw.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.IODevice.Snapshotting
 {

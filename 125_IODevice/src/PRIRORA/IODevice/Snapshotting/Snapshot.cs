@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.IODevice.Snapshotting
 {

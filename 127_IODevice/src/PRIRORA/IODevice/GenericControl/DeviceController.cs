@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-using IODevice.GenericControl;
+using PRIRORA.IODevice.GenericControl;
 
 namespace PRIRORA.IODevice.GenericControl
 {

@@ -3,7 +3,7 @@ namespace PRIRORA.SB_16_12.Driver
   using System;
   using System.Collections.Generic;
   using Construction;
-  using IODevice.Control;
+  using PRIRORA.IODevice.Control;
   using SolraLor.Domains;
   using TempestDante.IODevice;
   using TempestDante.IODevice.Construction;

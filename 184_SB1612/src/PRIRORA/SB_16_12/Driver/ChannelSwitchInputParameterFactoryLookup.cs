@@ -2,7 +2,7 @@ namespace PRIRORA.SB_16_12.Driver
 {
   using System;
   using System.Collections.Generic;
-  using IODevice.Control;
+  using PRIRORA.IODevice.Control;
   using SolraLor.Domains;
   using TempestDante.IODevice;
   using TempestDante.IODevice.Construction;

@@ -3,7 +3,7 @@ namespace PRIRORA.SB_16_12.Driver
     using System;
     using System.Collections.Generic;
 
-    using IODevice.Control;
+    using PRIRORA.IODevice.Control;
 
     using TempestDante.IODevice.Construction;
     using TempestDante.IODevice.Control;

@@ -3,8 +3,8 @@ namespace PRIRORA.SB_16_12.Driver
     using System;
     using System.Collections.Generic;
 
-    using IODevice;
-    using IODevice.Control;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Control;
 
     using TempestDante.IODevice.Construction;
     using TempestDante.IODevice.Control;

@@ -2,8 +2,8 @@ namespace PRIRORA.SB_16_12.Driver
 {
   using System.Diagnostics;
   using System.Linq;
-  using IODevice;
-  using IODevice.Parameter;
+  using PRIRORA.IODevice;
+  using PRIRORA.IODevice.Parameter;
   using SolraLor.Domains;
   using TempestDante.IODevice;
   using TempestDante.IODevice.Construction;

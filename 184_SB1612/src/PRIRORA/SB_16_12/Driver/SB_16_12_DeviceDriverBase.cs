@@ -1,7 +1,7 @@
 namespace PRIRORA.SB_16_12.Driver
 {
   using System.Linq;
-  using IODevice;
+  using PRIRORA.IODevice;
   using SolraLor.Domains;
   using Severity;
   using TempestDante.IODevice;

@@ -2,7 +2,7 @@ namespace PRIRORA.SB_16_12.Driver
 {
     using System.Linq;
 
-    using IODevice;
+    using PRIRORA.IODevice;
     using TempestDante.IODevice;
     using TempestDante.IODevice.Construction;
     using TempestDante.IODevice.Ownership;

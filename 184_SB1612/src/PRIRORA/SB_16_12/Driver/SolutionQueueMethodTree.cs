@@ -1,6 +1,6 @@
 namespace PRIRORA.SB_16_12.Driver
 {
-    using IODevice;
+    using PRIRORA.IODevice;
 
     using SolraLor.Domains;
 

@@ -22,7 +22,6 @@ namespace PRIRORA.SB_32_24.Driver {
 
   using PRIRORA.WelveZo.Ownership;
 
-  using IODevice.Parameter;
 
   /// <summary>
   /// Analogue input channel whose gain and trim are linked to the pad switch and to their

@@ -16,7 +16,7 @@ namespace PRIRORA.SB_32_24.Driver {
 
   using SolteRen.RoutingAssigner;
 
-  using IODevice.Parameter;
+  using PRIRORA.IODevice.Parameter;
   using SolraLor.Parameter;
 
   /// <summary>

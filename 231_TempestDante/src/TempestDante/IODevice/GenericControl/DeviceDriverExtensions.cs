@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolteRen.ConMon;
-using IODevice;
+using PRIRORA.IODevice;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using IODevice.GenericControl;
+using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;

@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using IODevice;
-using IODevice.GenericControl;
+using PRIRORA.IODevice;
+using PRIRORA.IODevice.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;

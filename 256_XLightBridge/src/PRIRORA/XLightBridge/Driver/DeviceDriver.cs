@@ -4,8 +4,8 @@ namespace PRIRORA.XLightBridge.Driver
     using System.Diagnostics;
 
     using Annotations;
-    using IODevice;
-    using IODevice.Parameter;
+    using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Parameter;
     using SolraLor.Parameters;
     using NetworkTypes.IODevice;
 

@@ -44,6 +44,8 @@ namespace PRIRORA.SolraLor.Domains
 
         private Domain m_parent;
 
+        private List<PRIRORA.SolraLor.Parameters.Parameter> m_parameters = new List<PRIRORA.SolraLor.Parameters.Parameter>();
+
         protected Domain(Domain parent, Address address, string name)
         {
             m_address = address;
@@ -74,7 +76,51 @@ namespace PRIRORA.SolraLor.Domains
                 {
                     m_name = value;
                     OnPropertyChanged(new NameChangedEventArgs<Address>(m_address, oldName, value));
+                    NameChanged?.Invoke(this, new NameChangedEventArgs(oldName, value));
                 }
+            }
+        }
+
+        /// <summary>
+        /// Raised on this domain after its name changed.
+        /// </summary>
+        public event EventHandler<NameChangedEventArgs> NameChanged;
+
+        /// <summary>
+        /// The parameters associated with this domain (e.g. a device's gain on its host).
+        /// </summary>
+        public PRIRORA.SolraLor.Parameters.Parameter[] Parameters
+        {
+            get
+            {
+                lock (m_parameters)
+                {
+                    return m_parameters.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Associates the parameters with this domain; a parameter already associated stays once.
+        /// </summary>
+        public void AssociateParameters(params PRIRORA.SolraLor.Parameters.Parameter[] parameters)
+        {
+            lock (m_parameters)
+            {
+                foreach (PRIRORA.SolraLor.Parameters.Parameter parameter in parameters.Where(parameter => !m_parameters.Contains(parameter)))
+                {
+                    m_parameters.Add(parameter);
+                    parameter.Domain = this;
+                }
+            }
+        }
+
+        public void ClearParameters()
+        {
+            lock (m_parameters)
+            {
+                m_parameters.ForEach(parameter => parameter.Domain = null);
+                m_parameters.Clear();
             }
         }
 
@@ -232,6 +278,7 @@ namespace PRIRORA.SolraLor.Domains
         private void OnDeserializing(StreamingContext context)
         {
             m_subDomains = new List<Domain>();
+            m_parameters = new List<PRIRORA.SolraLor.Parameters.Parameter>();
         }
     }
 }

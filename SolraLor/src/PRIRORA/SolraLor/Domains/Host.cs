@@ -26,6 +26,33 @@ namespace PRIRORA.SolraLor.Domains
         /// The group the host is listed in, and its place there; set through
         /// <see cref="DomainsManager.AssignToGroup"/>.
         /// </summary>
+        /// <summary>
+        /// A host for a device, not yet given a host id: the network's hosts manager gives it the
+        /// next free one.
+        /// </summary>
+        public Host(string name, DeviceID deviceId, PRIRORA.NetworkTypes.IODevice.Classification classification)
+            : base(null, new Address(NetManager.Instance.Hosts.AllocateHostId()), name)
+        {
+            DeviceId = deviceId;
+            Classification = classification;
+        }
+
+        /// <summary>
+        /// The identity of the device this host stands for, or null.
+        /// </summary>
+        public DeviceID DeviceId { get; internal set; }
+
+        public PRIRORA.NetworkTypes.IODevice.Classification Classification { get; private set; }
+
+        /// <summary>
+        /// Releases the host: its parameters are no longer associated with it and it goes offline.
+        /// </summary>
+        public void Dispose()
+        {
+            ClearParameters();
+            NetStatus = NetworkStatus.Offline;
+        }
+
         public GroupingID GroupingID
         {
             get { return m_groupingId; }

@@ -22,6 +22,24 @@ namespace PRIRORA.SolraLor.Domains
             m_summingCount = summingCount;
         }
 
+        /// <summary>
+        /// The number of this input or output on its slot.
+        /// </summary>
+        public ushort Index
+        {
+            get { return Address.IO; }
+        }
+
+        public IoStyle IOStyle
+        {
+            get { return Address.IOStyle; }
+        }
+
+        /// <summary>
+        /// Whether something is plugged into this input or output.
+        /// </summary>
+        public bool IsConnected { get; set; }
+
         public Signals CarriedSignals
         {
             get { return m_carriedSignals; }

@@ -14,5 +14,14 @@ namespace PRIRORA.SolraLor.Domains
         {
             Arrangement = arrangement;
         }
+
+        /// <summary>
+        /// How the domains under this slot are arranged.
+        /// </summary>
+        public Arrangement ArrangementOfSubDomains
+        {
+            get { return Arrangement; }
+            set { Arrangement = value; }
+        }
     }
 }

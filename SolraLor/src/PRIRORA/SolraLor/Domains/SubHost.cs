@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PRIRORA.SolraLor.Domains
@@ -11,6 +12,14 @@ namespace PRIRORA.SolraLor.Domains
         public SubHost(Host host, ushort index, string name)
             : base(host, new Address(host.Address.HostID, index), name)
         {
+        }
+
+        /// <summary>
+        /// This sub host or the domain under it at the address, or null.
+        /// </summary>
+        public Domain Get(Address address)
+        {
+            return SelfAndDescendants().FirstOrDefault(domain => domain.Address == address);
         }
     }
 }

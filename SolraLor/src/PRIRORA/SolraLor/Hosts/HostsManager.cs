@@ -39,6 +39,29 @@ namespace PRIRORA.SolraLor.Hosts
         /// <summary>
         /// The lowest id neither given out nor held by a registered host.
         /// </summary>
+        /// <summary>
+        /// The id of the registered host that stands for the device, or HostID.Default.
+        /// </summary>
+        public HostID GetHostId(DeviceID deviceId)
+        {
+            Host host = AllHosts.FirstOrDefault(candidate => deviceId != null && deviceId.Equals(candidate.DeviceId));
+            return host == null ? HostID.Default : host.Address.HostID;
+        }
+
+        /// <summary>
+        /// Gives the host the device id; false when there is no host.
+        /// </summary>
+        public bool UpdateDeviceId(Host host, DeviceID deviceId)
+        {
+            if (host == null)
+            {
+                return false;
+            }
+
+            host.DeviceId = deviceId;
+            return true;
+        }
+
         internal HostID AllocateHostId()
         {
             lock (m_allocated)

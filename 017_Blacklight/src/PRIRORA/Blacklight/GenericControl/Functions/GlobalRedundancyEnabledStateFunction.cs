@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
 {
     using System.Diagnostics;
     using AssignerLib;
-    using IODevice;
+    using PRIRORA.IODevice;
     using JetBrains.Annotations;
     using NetworkTypes;
     using Severity;

@@ -1,6 +1,6 @@
 using PRIRORA.Diagnostics.DispatcherWork;
 using PRIRORA.UtilsLib;
-using Diagnostics;
+using PRIRORA.Diagnostics;
 
 namespace PRIRORA.Diagnostics.DispatcherWork.Commands
 {
