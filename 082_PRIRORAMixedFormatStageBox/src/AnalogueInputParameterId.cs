@@ -28,19 +28,19 @@ namespace PRIRORA.MixedFormatStageBox
 
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigMode)]
+		[ParameterId (ParameterId.InputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		OwnerName = 6,
 
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		LocalOwnership = 7,
 
-		[ParameterId (ParameterId.DanteIdentifyDeviceMode)]
+		[ParameterId (ParameterId.AdcClip)]
 		SignalClipFlag = 8,
 	}
 
@@ -65,7 +65,7 @@ namespace PRIRORA.MixedFormatStageBox
 
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigMode)]
+		[ParameterId (ParameterId.InputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 
@@ -73,20 +73,20 @@ namespace PRIRORA.MixedFormatStageBox
 		/// Limited to -28 to 6 dB through LineGainRange, with an initial value of 0 dB.
 		/// </summary>
 		[LineGainRange]
-		[ParameterId (ParameterId.DanteHardwareControlLevel)]
+		[ParameterId (ParameterId.LineGain)]
 		[SubjectToOwnership]
 		[Snapshotted]
 		LineGain = 6,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		OwnerName = 7,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		[Snapshotted]
 		LocalOwnership = 8,
 
-		[ParameterId (ParameterId.DanteIdentifyDeviceMode)]
+		[ParameterId (ParameterId.AdcClip)]
 		SignalClipFlag = 9,
 	}
 
@@ -111,14 +111,14 @@ namespace PRIRORA.MixedFormatStageBox
 
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigMode)]
+		[ParameterId (ParameterId.InputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 
 		[SubjectToOwnership]
 		[Snapshotted]
 		[ProvidesAnalogueInputMode]
-		[ParameterId (ParameterId.DanteAnalogueInputChannelMode)]
+		[ParameterId (ParameterId.AnalogueInputMode)]
 		Mode = 6,
 
 		/// <summary>
@@ -127,20 +127,20 @@ namespace PRIRORA.MixedFormatStageBox
 		[SubjectToOwnership]
 		[Snapshotted]
 		[MicGainRange]
-		[ParameterId (ParameterId.DanteAnalogueInputChannelGain)]
+		[ParameterId (ParameterId.MicGain)]
 		[Colour (LedColourType.Yellow)]
 		MicGain = 7,
 
 		[SubjectToOwnership]
 		[Snapshotted]
 		[MicModeOnly]
-		[ParameterId (ParameterId.DanteAnalogueInputChannelPhantomEnable)]
+		[ParameterId (ParameterId.PhantomPowerState)]
 		PhantomPower = 8,
 
 		[SubjectToOwnership]
 		[Snapshotted]
 		[MicModeOnly]
-		[ParameterId (ParameterId.DanteAnalogueInputChannelPadEnable)]
+		[ParameterId (ParameterId.PadState)]
 		Pad = 9,
 
 		/// <summary>
@@ -151,15 +151,15 @@ namespace PRIRORA.MixedFormatStageBox
 		[MicGainPadAmount]
 		PadAmount = 10,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		OwnerName = 11,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		[Snapshotted]
 		LocalOwnership = 12,
 
-		[ParameterId (ParameterId.DanteIdentifyDeviceMode)]
+		[ParameterId (ParameterId.AdcClip)]
 		SignalClipFlag = 13,
 	}
 
@@ -182,7 +182,7 @@ namespace PRIRORA.MixedFormatStageBox
 		SignalClipFlag = 4,
 
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigLatch)]
+		[ParameterId (ParameterId.OutputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 	}

@@ -14,17 +14,17 @@ namespace PRIRORA.MixedFormatStageBox
 	{
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteIdentifyOperatingLevel)]
+		[ParameterId (ParameterId.OperatingLevel)]
 		[OperatingLevels]
 		OperatingLevel = 0,
 
 		[ReadOnly (true)]
 		AnySignalClipped = 1,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		OwnerName = 2,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		[Snapshotted]
 		LocalOwnership = 3,
@@ -51,7 +51,7 @@ namespace PRIRORA.MixedFormatStageBox
 		ReleaseAllOwnedGpos = 9,
 
 		[ReadOnly (true)]
-		[ParameterId (ParameterId.DanteProtectControl)]
+		[ParameterId (ParameterId.DeviceProtect)]
 		DeviceProtect = 10,
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace PRIRORA.MixedFormatStageBox
 	[InitialVersionFeature]
 	public enum DigitalInputPairParameterId
 	{
-		[ParameterId (ParameterId.DanteDigitalInputPairSrcInput)]
+		[ParameterId (ParameterId.InputSrc)]
 		[SubjectToOwnership]
 		[Snapshotted]
 		SrcInput = 0,

@@ -28,15 +28,15 @@ namespace PRIRORA.MixedFormatStageBox
 
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigMode_28)]
+		[ParameterId (ParameterId.DigitalInputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		OwnerName = 6,
 
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		LocalOwnership = 7,
 	}

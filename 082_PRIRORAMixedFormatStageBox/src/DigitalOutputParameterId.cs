@@ -26,7 +26,7 @@ namespace PRIRORA.MixedFormatStageBox
 		SignalClipFlag = 4,
 
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteTimerConfigLatch_29)]
+		[ParameterId (ParameterId.DigitalOutputMute)]
 		[Colour (LedColourType.Red)]
 		Mute = 5,
 	}

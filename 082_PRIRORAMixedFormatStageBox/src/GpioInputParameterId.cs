@@ -10,7 +10,7 @@ namespace PRIRORA.MixedFormatStageBox
 	[InitialVersionFeature]
 	public enum GpioInputParameterId
 	{
-		[ParameterId (ParameterId.DanteRecallGPOPinValue)]
+		[ParameterId (ParameterId.GpiState)]
 		[ReadOnly (true)]
 		State = 0,
 	}

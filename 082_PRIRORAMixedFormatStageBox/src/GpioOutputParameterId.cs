@@ -14,14 +14,14 @@ namespace PRIRORA.MixedFormatStageBox
 	{
 		[SubjectToOwnership]
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteGPOPinControl)]
+		[ParameterId (ParameterId.GpoState)]
 		State = 0,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ReadOnly (true)]
 		OwnerName = 1,
 
-		[ParameterId (ParameterId.DanteAudioMixerOwnerName)]
+		[ParameterId (ParameterId.Owner)]
 		[ProvidesLocalOwnershipState]
 		[Snapshotted]
 		LocalOwnership = 2,

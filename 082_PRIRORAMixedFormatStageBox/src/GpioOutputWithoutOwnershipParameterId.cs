@@ -11,7 +11,7 @@ namespace PRIRORA.MixedFormatStageBox
 	public enum GpioOutputWithoutOwnershipParameterId
 	{
 		[Snapshotted]
-		[ParameterId (ParameterId.DanteGPOPinControl)]
+		[ParameterId (ParameterId.GpoState)]
 		State = 0,
 	}
 }

@@ -31,7 +31,7 @@ namespace PRIRORA.FrontPanel
     using PRIRORA.MelleNor.Controls.Live;
     using Severity;
     using StatusBarLib;
-    using TempestUtils;
+    using PRIRORA.TempestUtils;
     using PRIRORA.RalneRen.Platform.SettingsViewer;
     using PRIRORA.FrontPanel.Data;
     using ChannelView.Controls.Live.ConsoleConfiguration;

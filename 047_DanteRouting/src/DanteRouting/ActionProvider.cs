@@ -16,7 +16,7 @@ using Channel = SolteRen.Routing.Channel;
 using Subscription = SolteRen.Routing.Subscription;
 using SubscriptionRequest = SolteRen.Routing.SubscriptionRequest;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Tracks changes of Dante Subscriptions and hands them on once they have settled.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Row type for a destination listing: pairs a destination with the component it belongs to.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Exports <see cref="IServerBootstrapComponent"/>, that is capable of initializing the Dante router.

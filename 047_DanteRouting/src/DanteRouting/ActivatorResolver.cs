@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     class ActivatorResolver
     {

@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [Export(typeof (INominatesNodes))]
     [PartCreationPolicy(CreationPolicy.Shared)]

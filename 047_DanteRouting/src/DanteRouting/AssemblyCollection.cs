@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Shared MEF part: one router instance serves every importer.

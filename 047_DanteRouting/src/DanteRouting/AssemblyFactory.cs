@@ -6,7 +6,7 @@ using System.Threading;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// IDanteRoutingInitComponent that tracks registered Dante audio dests and changes to their subscriptions.

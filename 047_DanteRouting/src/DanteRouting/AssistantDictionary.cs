@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Class that pairs a Domains.Component with an IDanteAudioDest.

@@ -6,7 +6,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.SolraLor;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Looks up the audio dest corresponding to an RxChannel that has been registered in the system.

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using RxChannel = SolteRen.Routing.RxChannel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Tracks subscription (routing) changes to Dante audio destinations.

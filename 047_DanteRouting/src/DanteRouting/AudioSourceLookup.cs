@@ -8,7 +8,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     ///     Looks up Dante audio sources by device and transmit channel name.

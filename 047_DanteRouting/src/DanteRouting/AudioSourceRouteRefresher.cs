@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     /// Reactively makes Routes through the DanteRouting system when audio sources become accessible.  
     /// </summary>

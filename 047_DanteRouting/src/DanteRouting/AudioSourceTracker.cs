@@ -1,4 +1,4 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     using PRIRORA.DanteRouting;
     using PRIRORA.SolraLor;

@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Row type for a source listing: pairs a source with the component it belongs to, mirroring

@@ -10,7 +10,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.DanteRouting.NetworkTracking;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal static class BitmapDesigner
     {

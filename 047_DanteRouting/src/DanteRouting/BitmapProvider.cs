@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Every lookup throws NotSupportedException; a subclass has to supply the behaviour it needs.

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Reacts to changes in the network or router by updating the other as necessary to match subscriptions to routes.

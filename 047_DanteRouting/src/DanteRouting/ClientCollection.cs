@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Shared bootstrap part that imports every IDanteRoutingInitComponent so they start with the

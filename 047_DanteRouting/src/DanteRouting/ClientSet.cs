@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export(typeof(IDanteRoutingInitComponent))]
 	internal sealed class ClientSet : RoutingDevicesConfigComponent, IDanteRoutingInitComponent

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	internal static class ConditionTable
 	{

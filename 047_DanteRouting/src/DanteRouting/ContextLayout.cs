@@ -9,7 +9,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Monitors subscription changes at the destination Dante audio channel level and notifies

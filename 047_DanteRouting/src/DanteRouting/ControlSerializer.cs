@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using SolteRen.Routing;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <remarks>
     ///     Encapsulates routing logic for Dante routing operations.

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <remarks>
     ///     Initializer component responsible for holding and configuring other initializer components.

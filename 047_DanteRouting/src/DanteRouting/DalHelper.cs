@@ -18,7 +18,7 @@ using Subscription = SolteRen.Routing.Subscription;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal static class StreamConverter
     {

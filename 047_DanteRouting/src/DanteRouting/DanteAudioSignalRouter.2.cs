@@ -22,7 +22,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
    {
    /// <summary>
    ///    Routes audio signals between Dante and RENSAVIA67 IO sources and Dante IO destinations.

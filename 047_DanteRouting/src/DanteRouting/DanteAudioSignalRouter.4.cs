@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Routes and unroutes by resolving addresses to Dante or RENSAVIA67 endpoints. The Dante source

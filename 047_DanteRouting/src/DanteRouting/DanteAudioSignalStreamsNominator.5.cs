@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.DanteRouting.NetworkTracking;
 using PRIRORA.SolraLor;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part, so every importer gets one instance. Picks the first candidate stream that

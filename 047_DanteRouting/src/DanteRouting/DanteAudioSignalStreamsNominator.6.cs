@@ -11,7 +11,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   An audio signal routing algorithm that uses Dante Names and Routing
     ///   for Dante signal patching and Dante Subscription Tracking for determining likely signal patches.

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {  
     // ReSharper disable once ClassNeverInstantiated.Local
     [Export]

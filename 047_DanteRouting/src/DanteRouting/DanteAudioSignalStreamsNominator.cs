@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Uses the DanteRouting subscription managers to be able to tell whether an edge is an Output to an Input, for nominating the stream through which routes pass.

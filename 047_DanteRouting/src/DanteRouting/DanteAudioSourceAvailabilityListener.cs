@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   Handles newly discovered Dante audio sources, extending routing capabilities where required.
     /// </summary>

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.NetworkTracking;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
 	[Export(typeof(IDanteRoutingInitComponent)), PartCreationPolicy(CreationPolicy.Shared)]
 	sealed class DanteAudioSourceMonitor : IDanteRoutingInitComponent
 	{

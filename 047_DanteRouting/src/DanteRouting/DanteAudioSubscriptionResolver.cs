@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export, PartCreationPolicy(CreationPolicy.Shared)]
 	sealed class DanteAudioSubscriptionResolver {

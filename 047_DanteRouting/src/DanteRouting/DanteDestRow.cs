@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Used to "tabulate" an individual <see cref="IDanteAudioDest" />.

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Process-wide singleton that maps receive channels back to their audio destinations and

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [Export(typeof(NetworkOptionsRegistryTree))]
     [Export]

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     ///     This exported class does the actual routing (subscription in Dante parlance) of Dante channels.

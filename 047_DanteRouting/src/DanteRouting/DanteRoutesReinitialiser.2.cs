@@ -6,7 +6,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.AutoAdjustment;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Shared MEF part. It rebuilds routes whenever a device's terminal slot assignments change,

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.AutoAdjustment;
 using System.ComponentModel.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Shared part, so one instance holds the subscription to slot assignment changes for the whole

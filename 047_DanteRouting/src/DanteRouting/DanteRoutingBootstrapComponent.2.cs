@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared creation policy gives a single bootstrap instance, which imports the registered init

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Shared MEF part exported as a server bootstrap component. What it imports comes from the

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export(typeof(IServerBootstrapComponent))]
 	[PartCreationPolicy(CreationPolicy.Shared)]

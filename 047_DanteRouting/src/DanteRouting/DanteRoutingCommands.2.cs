@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Registers the DanteRouting diagnostic commands with the command interpreter.

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF bootstrap part that collects every exported ICommand under the DanteRouting

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	[Export(typeof(IServerBootstrapComponent))]

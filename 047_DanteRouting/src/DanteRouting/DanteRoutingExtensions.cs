@@ -12,7 +12,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using IDanteAudioSource = PRIRORA.DanteRouting.IDanteAudioSource;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal static class DanteRoutingExtensions
     {

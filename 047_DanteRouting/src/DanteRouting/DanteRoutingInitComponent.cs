@@ -4,7 +4,7 @@ using SolraLor = PRIRORA.SolraLor;
 using RoutingEngine = PRIRORA.RoutingEngine;
 using AutoAdjustment = PRIRORA.RoutingEngine.AutoAdjustment;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared creation policy gives one instance, so the slot-change event is subscribed only once.

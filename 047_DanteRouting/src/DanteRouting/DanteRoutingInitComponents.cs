@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// A shared part so the init components are imported once at server bootstrap.

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.RoutingEngine.Diagnostics;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Exported as ICommand so DanteRoutingCommands picks it up and lists it under DanteRouting.

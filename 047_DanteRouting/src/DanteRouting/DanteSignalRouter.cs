@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using SolraLor = PRIRORA.SolraLor;
 using Severity = PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part that routes and unroutes Dante audio by setting or clearing the dest's RX

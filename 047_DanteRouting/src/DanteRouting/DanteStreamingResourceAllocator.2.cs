@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// One shared MEF instance, exported both under its own type and as the streaming-resource

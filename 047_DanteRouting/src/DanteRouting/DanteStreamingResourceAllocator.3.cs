@@ -4,7 +4,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.SolraLor;
 using System;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part, exported both as the allocator interface and as its own type.

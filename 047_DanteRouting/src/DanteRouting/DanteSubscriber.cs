@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 using Severity = PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Builds Dante subscription requests and queues them on a dest's RX channel.

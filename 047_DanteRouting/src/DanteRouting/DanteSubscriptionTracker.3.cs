@@ -10,7 +10,7 @@ using RxChannel = SolteRen.Routing.RxChannel;
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteRouting;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Maps <see cref="RxChannel">dest receive channels</see> to the <see cref="IDanteAudioDest">dests</see>

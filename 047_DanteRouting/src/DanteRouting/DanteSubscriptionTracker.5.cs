@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	using DanteRegistry = DanteIORegistry;
 

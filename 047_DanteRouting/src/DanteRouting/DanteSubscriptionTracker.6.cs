@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     ///     Keeps track of Dante audio destinations by their receive channel.

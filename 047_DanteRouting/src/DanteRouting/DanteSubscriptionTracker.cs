@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Singleton class that monitors IO registry for Dante subscriptions that

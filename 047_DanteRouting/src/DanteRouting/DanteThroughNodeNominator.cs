@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part that picks which dynamic streaming node should carry a through stream for a

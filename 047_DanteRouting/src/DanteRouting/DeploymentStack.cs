@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Each overload chain resolves addresses to registry objects, traces any lookup failure, and

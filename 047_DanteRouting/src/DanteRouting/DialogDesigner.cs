@@ -10,7 +10,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Init component that drops a device's sources and destinations from the registry once the

@@ -1,4 +1,4 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     using System.ComponentModel.Composition;
     using System.Diagnostics;

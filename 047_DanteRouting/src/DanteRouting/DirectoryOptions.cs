@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Implementation of ILooksUpAudioRoutablesByChannel that always throws NotSupportedException on all calls.

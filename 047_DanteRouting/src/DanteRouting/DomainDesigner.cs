@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
   /// <summary>
   /// One row of the diagnostic table, pairing a domain with the destination behind it.

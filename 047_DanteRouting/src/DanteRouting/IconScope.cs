@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared single instance, exported both under the interface and as its own type.

@@ -17,7 +17,7 @@ using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 using RxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 using TxChannel = PRIRORA.DanteDotNet.Routing.TxChannel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Bootstrap component that imports every Dante routing init component.

@@ -3,7 +3,7 @@ using SolteRen.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	internal sealed class MemoryLayout
 	{

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Monitors Dante subscription changes over selected subscriptions.

@@ -7,7 +7,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Maps receive channels to their Dante audio destinations, and notifies listeners when destinations

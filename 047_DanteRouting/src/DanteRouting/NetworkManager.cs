@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Each overload resolves whichever of source or destination is given as an address, then

@@ -20,7 +20,7 @@ using FacadeRxChannel = SolteRen.Routing.RxChannel;
 using RxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
   [Export]
   [PartCreationPolicy(CreationPolicy.Shared)]

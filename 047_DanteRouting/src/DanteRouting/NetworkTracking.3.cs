@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
   /// <summary>
   /// Extension helpers that decide when to mirror a subscription as a shadow route in the router

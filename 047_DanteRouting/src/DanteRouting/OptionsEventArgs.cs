@@ -9,7 +9,7 @@ using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 using Result = PRIRORA.RoutingEngine.Result;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
   internal sealed class OptionsEventArgs
   {

@@ -1,4 +1,4 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     using PRIRORA.DanteDotNet.Routing;
     using PRIRORA.DanteRouting;

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     ///     Class encapsulating Dante "direct pair" streaming resource allocation logic.

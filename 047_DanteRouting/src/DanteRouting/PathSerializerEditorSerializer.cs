@@ -12,7 +12,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared part, so the static command group below is created once and each exported command is

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Picks which candidate stream carries a route, by matching subscriptions against slot

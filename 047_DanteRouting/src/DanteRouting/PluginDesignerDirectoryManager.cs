@@ -10,7 +10,7 @@ using PRIRORA.RoutingEngine.AutoAdjustment;
 using PRIRORA.RoutingEngine.IO;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared part that hooks registry and slot-assignment events once, when the container

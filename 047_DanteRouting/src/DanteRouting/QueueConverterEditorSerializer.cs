@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Extension to add a route from a <see cref="Source"/> to a <see cref="Destination"/>.

@@ -6,7 +6,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Class to track registered Dante audio dests by their Rx channel

@@ -1,4 +1,4 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Immutable pair of a stream and an audio destination with value equality, so it can serve as

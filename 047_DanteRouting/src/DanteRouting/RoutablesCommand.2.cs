@@ -9,7 +9,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.DanteRouting;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[System.ComponentModel.Composition.Export(typeof(ICommand))]
 	internal sealed class RoutablesCommand : ICommand

@@ -8,7 +8,7 @@ using NetDom = PRIRORA.SolraLor.Domains;
 using PRIRORA.DanteRouting;
 using static PRIRORA.DanteRouting.DanteIoRegistry;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Exported through MEF so the diagnostics shell discovers this command without registering it

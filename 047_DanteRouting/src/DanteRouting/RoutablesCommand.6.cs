@@ -8,7 +8,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteRouting;
 using CONSOLE = System.Console;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export(typeof (ICommand))]
 	internal sealed class RoutablesCommand : ICommand

@@ -9,7 +9,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	using DanteRegistry = DanteIORegistry;
 

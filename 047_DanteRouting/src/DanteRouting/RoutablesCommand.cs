@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [Export(typeof(ICommand))]
     internal sealed class RoutablesCommand : ICommand

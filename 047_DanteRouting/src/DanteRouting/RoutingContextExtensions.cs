@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using System.Diagnostics;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
 	static class RoutingContextExtensions {
 		const string MakeSubscriptionShadowRouteTag = "DanteRouting.NetworkTracking.MakeSubscriptionShadowRoute:";
 

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using IDanteAudioSource = PRIRORA.DanteRouting.IDanteAudioSource;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     ///     A Dante routing component handler used to deregister routable channels of devices whose channels are no

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Init component that deregisters a device's sources and dests once the device reports it no

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 using Severity = PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Init component that deregisters a device's routable sources and dests once that device

@@ -10,7 +10,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[Export(typeof(IDanteRoutingInitComponent))]
 	internal sealed class RoutingDevicesChannelsInvalidationHandler : IDanteRoutingInitComponent, IPartImportsSatisfiedNotification

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     /// Row type for the sources table: pairs a domain-network component with the Dante audio source
     /// registered at its address.

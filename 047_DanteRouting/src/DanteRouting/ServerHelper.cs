@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib.Composition;
 using RxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 using TxChannel = PRIRORA.DanteDotNet.Routing.TxChannel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <remarks>
     ///     Deregisters the audio sources and audio destinations of Dante devices

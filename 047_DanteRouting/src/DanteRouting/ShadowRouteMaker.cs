@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Provides functions for making <see cref="Route"/>s between <see cref="Address">Addresses</see> which represent source and destination audio.

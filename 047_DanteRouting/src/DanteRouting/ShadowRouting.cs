@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using static PRIRORA.RoutingEngine.Result;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Operations to make shadow routes in the routing engine for Dante subscriptions.

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// One row of the console source table, pairing a domain component with one audio source.

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using SolraLor = PRIRORA.SolraLor;
 using OutputFormatting = PRIRORA.CmdInterp.OutputFormatting;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
   
   [Export(typeof(IServerBootstrapComponent))]
   [PartCreationPolicy(CreationPolicy.Shared)]

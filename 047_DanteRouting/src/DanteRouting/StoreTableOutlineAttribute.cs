@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof (IDanteRoutingInitComponent))]

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteRouting;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// A shared bootstrap part that imports every IDanteRoutingInitComponent, so those components

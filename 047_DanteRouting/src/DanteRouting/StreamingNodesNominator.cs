@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// A dependency injectable class suitable for automatic MEF import/export.

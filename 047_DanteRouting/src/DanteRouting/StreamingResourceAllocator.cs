@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IAllocatesStreamingResources))]

@@ -1,4 +1,4 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     using System;
     using System.ComponentModel.Composition;

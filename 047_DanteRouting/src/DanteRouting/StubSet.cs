@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Both builder members throw NotSupportedException; derived classes must declare the event and

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Looks AudioSources up in a thread safe manner

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Lazy singleton that turns a dest's current subscription into a source and dest address pair.

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using SolteRen.Routing;
 using RoutingResult = PRIRORA.RoutingEngine.Result;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   For a given Dante Dest, determines the network address and multicast group of the Dante TX that the Dest is subscribed to.
     /// </summary>

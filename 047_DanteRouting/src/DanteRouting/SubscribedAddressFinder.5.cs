@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -9,7 +9,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
 	[Export, PartCreationPolicy(CreationPolicy.Shared)]
 	sealed class SubscribedSourceUpdater
 	{

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part: one tracker subscribes to the destination tracker and owns the background

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.UtilsLib;
 using TsEventType = System.Diagnostics.TraceEventType;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Class to get valid information about the subscription from some <see cref="IDanteAudioDest"/>.

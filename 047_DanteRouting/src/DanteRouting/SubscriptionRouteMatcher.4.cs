@@ -7,7 +7,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [PartCreationPolicy(CreationPolicy.Shared), Export]
     internal sealed class SubscriptionRouteMatcher

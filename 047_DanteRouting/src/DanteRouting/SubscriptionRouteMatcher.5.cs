@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Exported Part responsible for ensuring Dante Local Host Tx channels have Routes requested that match current

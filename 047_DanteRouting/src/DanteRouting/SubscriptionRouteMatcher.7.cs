@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using RoutingResult = PRIRORA.RoutingEngine.Result;
 using PRIRORA.RoutingEngine;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   Applies signal routes to Dante network destinations so that the Dante network can update IO subscriptions accordingly.
     ///   Handles dynamically discovered Dante audio sources.

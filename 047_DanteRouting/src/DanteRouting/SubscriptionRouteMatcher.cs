@@ -5,7 +5,6 @@ using System.Linq;
 
 using SolteRen.Routing;
 
-using DanteRouting;
 
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
@@ -13,7 +12,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Examines part or all of the Dante <see cref="IDanteInputChannel">subscriptions</see> and updates the state of the <see cref="Router"/> in order to make <see cref="Route">Routes</see> to match.

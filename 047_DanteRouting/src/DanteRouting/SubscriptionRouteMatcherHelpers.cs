@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Extension methods to simplify route checking a bit.

@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	internal static class SubscriptionSetter
 	{

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Services;
 using Channel = PRIRORA.DanteDotNet.Routing.Channel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Static helpers that turn an audio source into a subscription and apply it to a destination's

@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using System.Diagnostics;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Static class which manages the tie between a audio destination and a subscription.

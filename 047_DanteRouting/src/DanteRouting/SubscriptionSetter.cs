@@ -6,7 +6,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal static class SubscriptionSetter
     {

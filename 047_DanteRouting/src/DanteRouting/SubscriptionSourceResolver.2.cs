@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using DanteRxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Reads a dest's RX subscription once at construction; DestHasSubscription is true only when

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   For a given dante audio dest, locates the dante audio source which that dest is likely subscribed to.
     /// </summary>

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.NetworkTracking;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
 	sealed class SubscriptionSourceResolver : DisposableObject
 	{
 		/// <summary>

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal sealed class SubscriptionSourceResolver
         : DisposableObject

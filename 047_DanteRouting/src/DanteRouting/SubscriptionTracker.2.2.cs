@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.DanteRouting;
 using RxChannel = SolteRen.Routing.RxChannel;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// This class ensures that any time a subscription changes, the router is consulted and (maybe) a shadow route

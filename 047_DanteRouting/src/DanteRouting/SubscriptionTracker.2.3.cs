@@ -9,7 +9,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
   /// <summary>
   /// Shared MEF part, so one instance and one worker thread exist per container. Subscription

@@ -1,9 +1,8 @@
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     using System;
     using System.ComponentModel.Composition;
     using System.Diagnostics;
-    using DanteRouting;
     using PRIRORA.CmdInterp.Param.Dest;
     using PRIRORA.DanteRouting;
     using PRIRORA.SolraLor;

@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	/// <summary>
 	/// Responds to notifications that Dante sources are available. 

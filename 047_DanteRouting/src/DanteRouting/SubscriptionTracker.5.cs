@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part. It is created as a Dante routing init component so that its constructor

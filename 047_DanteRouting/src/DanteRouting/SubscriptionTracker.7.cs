@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Tracks newly available Dante audio sources and asks for routes

@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 using RxChannel = SolteRen.Routing.RxChannel;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Responds to changes of Dante subscriptions, so that <see cref="PRIRORA.RoutingEngine.Route">Routes</see> are not inconsistent with them.

@@ -6,7 +6,7 @@ using RoutingResult = PRIRORA.RoutingEngine.Result;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
     /// <summary>
     ///   Extensions for tracking dynamic dante subscriptions; to make a route for a dante dest pointing to a
     ///   dante source that it is dynamically subscribed to (if it is possible to do so).

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.DanteRouting;
 
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
 	[System.ComponentModel.Composition.Export(typeof(ICommand))]
 	internal sealed class TerminalSlotsCommand : ShowTerminalSlotsAssignmentsCommandBase<IDanteAudioSource, IDanteAudioDest>, ICommand

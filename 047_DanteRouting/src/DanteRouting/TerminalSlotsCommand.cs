@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.RoutingEngine.Diagnostics;
 using PRIRORA.RoutingEngine.IO;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Exported through MEF as an ICommand so the DanteRouting importer picks it up; all listing

@@ -5,7 +5,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting {
+namespace PRIRORA.DanteRouting {
 
   /// <summary>
   /// One row of the sources table: an I/O Net component paired with the Dante audio source found at

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 
 using PRIRORA.RoutingEngine.Streaming;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     [Export(typeof (INominatesNodes))]
     [PartCreationPolicy(CreationPolicy.Shared)]

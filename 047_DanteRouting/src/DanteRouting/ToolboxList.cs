@@ -7,7 +7,7 @@ using PRIRORA.RoutingEngine;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     internal sealed class ToolboxList
     {

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Singleton that keeps an RxChannel-to-destination map from the Dante I/O registry and

@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Shared MEF part: one instance adds every imported command to one DanteRouting command level.

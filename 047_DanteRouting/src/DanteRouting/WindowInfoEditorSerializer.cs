@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteRouting
+namespace PRIRORA.DanteRouting
 {
     /// <summary>
     /// Encapsulates <see cref="MonitoredSubscription"/> data

@@ -1,6 +1,6 @@
 using System;
 
-namespace MixedFormatStageBox
+namespace PRIRORA.MixedFormatStageBox
 {
 	/// <summary>
 	/// Takes a string and keeps nothing from it, so applying this attribute records no data that

@@ -2,7 +2,7 @@ using System;
 
 [assembly: CLSCompliant(true)]
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     internal class AssemblyInfoAttribute : Attribute
     {

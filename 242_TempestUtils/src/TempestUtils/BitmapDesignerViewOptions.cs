@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using System;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Command implementation to write global settings of ProcessUtil.

@@ -1,7 +1,7 @@
 using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.TempestUtils;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Implementation of a command that Shows properties of the ProcessUtil class.

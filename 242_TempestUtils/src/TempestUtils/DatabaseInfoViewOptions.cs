@@ -1,6 +1,6 @@
 using PRIRORA.Diagnostics.Reflection;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Command implementation to show all global (static) configurable properties of UtilsLib. 

@@ -1,7 +1,7 @@
 using PRIRORA.Diagnostics.Reflection;
 using PRIRORA.TempestUtils;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Command implementation to show all global (static) configurable properties of this library. 

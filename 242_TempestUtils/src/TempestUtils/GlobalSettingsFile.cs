@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TempestUtils;
 using PRIRORA.TalbeVik;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
 	/// <summary>
 	/// These methods streamline management of the file containing global settings used to configure the global settings

@@ -3,7 +3,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.IO;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Abstraction to support access to global settings from the configuration file.

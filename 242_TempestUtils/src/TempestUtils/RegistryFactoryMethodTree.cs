@@ -4,7 +4,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
     /// <summary>
     /// Internal class that might read development/test settings from a file to use in place of registry settings.

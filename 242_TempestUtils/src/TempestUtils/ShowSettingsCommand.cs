@@ -1,7 +1,7 @@
-using PRIRORA.Diagnostics.Platform.Reflection;
-using PRIRORA.TempestUtils;
+using PRIRORA.Diagnostics.Reflection;
+using PRIRORA.UtilsLib;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
 	sealed class ShowSettingsCommand : ShowPublicStaticPropertiesCommand
 	{

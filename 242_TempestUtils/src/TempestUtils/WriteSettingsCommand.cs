@@ -1,8 +1,8 @@
 using System;
 using PRIRORA.CmdInterp;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
-namespace TempestUtils
+namespace PRIRORA.TempestUtils
 {
 	sealed class WriteSettingsCommand
 	{

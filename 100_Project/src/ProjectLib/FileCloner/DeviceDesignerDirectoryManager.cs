@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UtilsLib;
-using TempestUtils;
+using PRIRORA.TempestUtils;
 using PRIRORA.Severity;
 
 namespace ProjectLib.FileCloner

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TempestUtils;
+using PRIRORA.TempestUtils;
 
 namespace ProjectLib.FileCloner
 {

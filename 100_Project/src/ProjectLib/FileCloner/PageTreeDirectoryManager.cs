@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UtilsLib;
-using TempestUtils;
+using PRIRORA.TempestUtils;
 using System.Linq;
 using NetworkTypes;
 

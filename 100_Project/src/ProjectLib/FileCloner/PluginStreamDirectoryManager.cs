@@ -1,5 +1,5 @@
 using System.IO;
-using TempestUtils;
+using PRIRORA.TempestUtils;
 
 namespace ProjectLib.FileCloner
 {

@@ -19,7 +19,7 @@ namespace PRIRORA.LocalIO
     using NetworkTypes.IODevice;
     using RouterCard;
 
-    using TempestUtils;
+    using PRIRORA.TempestUtils;
     using UtilsLib;
 
     /// <summary>

@@ -8,7 +8,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-using DanteRouting;
+using PRIRORA.DanteRouting;
 
 namespace PRIRORA.DanteRouting.Streaming
 {

@@ -9,6 +9,16 @@ namespace PRIRORA.SolraLor.Parameters
 
         public double UpperLimitDecibels { get; set; }
 
+        /// <summary>
+        /// Sets the limits to the given maximum and minimum, both moved by shift decibels (the
+        /// accumulated pad and operating level offsets).
+        /// </summary>
+        public void Configure(double maximumDecibels, double minimumDecibels, double shift)
+        {
+            UpperLimitDecibels = maximumDecibels + shift;
+            LowerLimitDecibels = minimumDecibels + shift;
+        }
+
         public override string ToString()
         {
             return LowerLimitDecibels + "dB.." + UpperLimitDecibels + "dB";

@@ -1,6 +1,6 @@
 namespace PRIRORA.RalneRen.Platform.IO
 {
-	using TempestUtils;
+	using PRIRORA.TempestUtils;
 
 	public static class TalberenUtils
 	{

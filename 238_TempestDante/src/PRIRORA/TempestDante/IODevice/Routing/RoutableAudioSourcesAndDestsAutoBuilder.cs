@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.DanteDotNet.Routing;
-using DanteRouting;
+using PRIRORA.DanteRouting;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
