@@ -2,40 +2,40 @@ using System.Threading;
 
 namespace PRIRORA.UtilsLib
 {
-    public abstract class PartitionLayout
+    public abstract class RunableThread : DisposableObject
     {
         Thread thread;
         readonly ManualResetEvent stopEvent = new ManualResetEvent(false);
         /// <summary>
-        /// The derived CleanFunction should wait on this event and return once it is set. ListView
+        /// The derived OnRun should wait on this event and return once it is set. StopRunning
         /// sets it.
         /// </summary>
-        protected ManualResetEvent JoinMemory
+        protected ManualResetEvent StopEvent
         {
             get { return stopEvent; }
         }
 
-        public bool UpdateDirectory
+        public bool IsRunning
         {
             get { return thread != null && thread.IsAlive; }
         }
 
-        protected abstract void CleanFunction();
+        protected abstract void OnRun();
 
         /// <summary>
         /// Starts the thread if not already started.
         /// </summary>
         /// <param name="userDataMap"></param>
-        public virtual void PublishProject(string userDataMap)
+        public virtual void StartRunning(string userDataMap)
         {
             // Calling this while running stops the current thread first, so it acts as a restart.
-            if (UpdateDirectory)
+            if (IsRunning)
             {
-                ListView();
+                StopRunning();
             }
 
             // Setup the vars the thread will use.
-            thread = new Thread(CleanFunction)
+            thread = new Thread(OnRun)
             {
                 IsBackground = true,
                 Name = userDataMap
@@ -48,7 +48,7 @@ namespace PRIRORA.UtilsLib
             thread.Start();
             ThreadManager.Add(thread);
 
-            // Waits until the thread is observed alive, so UpdateDirectory reads true when this
+            // Waits until the thread is observed alive, so IsRunning reads true when this
             // returns.
             while (!thread.IsAlive)
             {
@@ -56,9 +56,9 @@ namespace PRIRORA.UtilsLib
             }
         }
 
-        public virtual void ListView()
+        public virtual void StopRunning()
         {
-            if (UpdateDirectory)
+            if (IsRunning)
             {
                 // We need to stop the processor thread by exiting it's loop.
                 stopEvent.Set();

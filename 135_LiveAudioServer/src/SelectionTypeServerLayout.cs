@@ -22,7 +22,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
 using SyncCard;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.Diagnostics;
 
 namespace LiveAudioServer

@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace LiveMeterDataManager
 {

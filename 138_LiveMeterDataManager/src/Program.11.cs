@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.EmbeddedUtils;
 namespace LiveMeterDataManager
 {

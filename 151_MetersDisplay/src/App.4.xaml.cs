@@ -22,7 +22,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace MetersDisplay
 {

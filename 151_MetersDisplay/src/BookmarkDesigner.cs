@@ -14,7 +14,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using System.Threading.Tasks;
 using PRIRORA.Diagnostics;
 using PRIRORA.CmdInterp;

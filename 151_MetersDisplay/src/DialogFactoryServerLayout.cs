@@ -16,7 +16,7 @@ using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using System;
 using System.Diagnostics;
 using System.Threading;

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.Severity;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.TalbeVik;
 using PRIRORA.UIConfig;
 using PRIRORA.MultiTouchDrivers;

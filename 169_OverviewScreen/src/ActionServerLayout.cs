@@ -17,7 +17,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace OverviewScreen
 {

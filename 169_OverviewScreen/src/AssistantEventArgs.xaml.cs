@@ -28,7 +28,7 @@ namespace OverviewScreen
     using PRIRORA.TalbeVik.ModalDialog;
     using PRIRORA.UtilsLib;
     using PRIRORA.StatusBarLib;
-    using SystemStartSequencerClient;
+    using PRIRORA.SystemStartSequencerClientLib;
     using Utils;
 
     public partial class AssistantEventArgs : Application

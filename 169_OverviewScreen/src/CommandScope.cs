@@ -20,7 +20,7 @@ namespace OverviewScreen
    using PRIRORA.NetworkTypes;
    using PRIRORA.UtilsLib;
    using PRIRORA.Severity;
-   using SystemStartSequencerClient;
+   using PRIRORA.SystemStartSequencerClientLib;
    using MeterSlots;
    using MeterDataReceiverLib;
    using Project;

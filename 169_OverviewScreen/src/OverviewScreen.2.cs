@@ -25,7 +25,7 @@ using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace OverviewScreen
 {

@@ -9,7 +9,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
 
-namespace SystemStartSequencerClient
+namespace PRIRORA.SystemStartSequencerClientLib
 {
     /// <summary>
     /// UseSynchronizationContext = false lets WCF run callbacks on I/O threads, not the UI thread,

@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using PRIRORA.Diagnostics;

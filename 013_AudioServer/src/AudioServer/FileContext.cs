@@ -3,7 +3,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using TempestDante;
+using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 using PRIRORA.Diagnostics;
 using PRIRORA.AudioServer.AudioUtilsLib;

@@ -4,7 +4,7 @@ using Generic;
 using PRIRORA;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DanteDotNet;
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using Routing;
 using ConsoleRouting.Config;

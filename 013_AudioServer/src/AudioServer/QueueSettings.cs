@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.Tempest.DanteNativeMethods;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;

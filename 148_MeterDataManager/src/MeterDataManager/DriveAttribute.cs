@@ -13,7 +13,7 @@ using PRIRORA.Severity;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 
 namespace MeterDataManager

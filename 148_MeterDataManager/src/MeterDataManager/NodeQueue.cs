@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using PRIRORA.EmbeddedUtils;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;

@@ -11,6 +11,7 @@ namespace PRIRORA.UtilsLib
     {
         private static readonly object sync = new object();
         private static readonly Dictionary<int, string> threadNames = new Dictionary<int, string>();
+        private static readonly Dictionary<int, System.WeakReference<Thread>> threads = new Dictionary<int, System.WeakReference<Thread>>();
         private static int lastThreadId;
 
         [System.ThreadStatic]
@@ -28,7 +29,27 @@ namespace PRIRORA.UtilsLib
             lock (sync)
             {
                 threadNames[thread.ManagedThreadId] = thread.Name;
+                threads[thread.ManagedThreadId] = new System.WeakReference<Thread>(thread);
             }
+        }
+
+        /// <summary>
+        /// The registered threads that are still alive, with the names they were registered with.
+        /// </summary>
+        public static List<KeyValuePair<Thread, string>> GetLiveThreads()
+        {
+            var live = new List<KeyValuePair<Thread, string>>();
+            lock (sync)
+            {
+                foreach (KeyValuePair<int, System.WeakReference<Thread>> entry in threads)
+                {
+                    if (entry.Value.TryGetTarget(out Thread thread) && thread.IsAlive)
+                    {
+                        live.Add(new KeyValuePair<Thread, string>(thread, threadNames[entry.Key]));
+                    }
+                }
+            }
+            return live;
         }
 
         /// <summary>

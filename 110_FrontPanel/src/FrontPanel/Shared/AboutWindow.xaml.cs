@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.GUIFramework;
-using PRIRORA.SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace FrontPanel.Shared
 {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 
 using PRIRORA.Severity;
-using SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 
 namespace FrontPanel.Shared
 {

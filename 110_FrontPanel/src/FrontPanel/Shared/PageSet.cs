@@ -3,7 +3,7 @@ namespace FrontPanel.Shared
     using System;
     using System.Diagnostics;
     using PRIRORA.Severity;
-    using SystemStartSequencerClient;
+    using PRIRORA.SystemStartSequencerClientLib;
 
     /// <summary>
     /// The process actions.

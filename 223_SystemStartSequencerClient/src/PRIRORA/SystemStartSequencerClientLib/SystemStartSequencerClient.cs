@@ -9,7 +9,6 @@ using System.Windows;
 using Microsoft.Win32;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics;
-using PRIRORA.Diagnostics.Platform;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
@@ -52,7 +51,7 @@ namespace PRIRORA.SystemStartSequencerClientLib
             // The callback handler is created once and shared by every duplex channel made later,
             // so callbacks from the supervisor reach this instance even after a channel has been
             // rebuilt.
-            m_CallbackHandler = new global::SystemStartSequencerClient.SystemStartSequencerClientCallbackHandler(
+            m_CallbackHandler = new SystemStartSequencerCallbackHandler(
                 OnClose,
                 OnPrintStacktraceToLogfile,
                 OnBeginClose,
@@ -811,7 +810,7 @@ namespace PRIRORA.SystemStartSequencerClientLib
 
         protected override void OnRun()
         {
-            ThreadManager.Add(null);
+            ThreadManager.Add();
 
             // The loop waits PING_FREQUENCY (3000 ms) before each pass, so the first ping goes out
             // about 3 s after StartRunning, and a set StopEvent ends the loop without a further

@@ -24,7 +24,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.Paths;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
-using PRIRORA.SystemStartSequencerClient;
+using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.UtilsLib;
 using ConfigurationSnapshotKey = PRIRORA.AudioServer.DirectoryUtils.ConfigurationSnapshotKey;
 
