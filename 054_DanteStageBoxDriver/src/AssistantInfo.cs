@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Control;
 
 using NetworkTypes.RoutingAssignerArgs;
 
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 

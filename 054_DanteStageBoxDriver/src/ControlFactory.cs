@@ -10,7 +10,7 @@ using SolraLor;
 using SolraLor.Domains;
 using PRIRORA.IODevice.Control;
 
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Control;

@@ -20,7 +20,7 @@ using NetworkTypes.RoutingAssignerArgs;
 
 using PRIRORA.Severity;
 
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Control;

@@ -14,7 +14,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Control;

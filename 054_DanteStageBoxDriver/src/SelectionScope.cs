@@ -13,7 +13,7 @@ using SolraLor;
 using SolraLor.Domains;
 using SolraLor.Parameters;
 
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Control;
 

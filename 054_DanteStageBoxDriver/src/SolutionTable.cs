@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 
 using SolraLor;
 using SolraLor.Domains;
-using TempestDante;
+using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Ownership;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.Severity;
 using PRIRORA.DraneNo.NetworkConfig;

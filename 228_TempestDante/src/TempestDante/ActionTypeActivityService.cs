@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System.ComponentModel.Composition;
     using PRIRORA.DanteDotNet.Routing;

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Cryptography;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class ActivatorTreeEditorSerializer : EncryptedTextGenericFunction
     {

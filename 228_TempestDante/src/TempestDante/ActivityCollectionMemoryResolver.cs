@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante 
+namespace PRIRORA.TempestDante 
 {
     /// <summary>
     /// Detects name changes

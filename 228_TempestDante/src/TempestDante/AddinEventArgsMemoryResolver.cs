@@ -11,7 +11,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante 
+namespace PRIRORA.TempestDante 
 {
     /// <summary>
     /// The role of this class is to monitor Dante network activity relating to

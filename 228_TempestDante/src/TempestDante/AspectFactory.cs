@@ -4,10 +4,11 @@ using System.Diagnostics;
 using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Applies interface preferences through ConMon; the readiness wait in the base class happens

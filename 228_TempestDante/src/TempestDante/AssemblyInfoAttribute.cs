@@ -1,6 +1,6 @@
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class AssemblyInfoAttribute : Attribute
     {

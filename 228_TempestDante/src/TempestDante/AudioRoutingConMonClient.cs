@@ -3,12 +3,13 @@ using System.Diagnostics;
 using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     sealed class AudioRoutingConMonClient : ConMonClient
     {

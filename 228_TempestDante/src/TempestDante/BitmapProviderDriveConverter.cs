@@ -2,7 +2,7 @@ using System;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// An function to enable the sharing of a text value state.

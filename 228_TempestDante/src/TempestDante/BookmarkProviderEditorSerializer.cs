@@ -8,7 +8,7 @@ using NicsSelectionInitialiser = PRIRORA.TempestDante.NetworkConfig.NicsSelectio
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Starts the Dante environment when this component is loaded.

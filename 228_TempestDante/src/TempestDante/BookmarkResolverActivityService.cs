@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System.ComponentModel.Composition;
     using System.Diagnostics;
@@ -6,6 +6,7 @@ namespace TempestDante
     using System.Threading;
     using SolteRen.ConMon;
     using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.Network;
     using PRIRORA.DanteDotNet.Routing;
     using PRIRORA.TempestDante.NetworkConfig;
     using PRIRORA.TempestDante.Routing;

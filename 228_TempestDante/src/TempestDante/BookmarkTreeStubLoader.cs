@@ -1,5 +1,6 @@
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;
@@ -8,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Environment = System.Environment;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Owns a ManagerClient and disposes it along with itself.

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     ///   Watches for browsed devices changing their name and queues a re-resolve of the associated routing device.

@@ -6,7 +6,7 @@ using SolteRen;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// This class is used to monitor devices that have been browsed to see whether they have changed their device names

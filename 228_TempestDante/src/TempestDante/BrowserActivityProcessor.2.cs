@@ -22,7 +22,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Processes Dante browsing activity for <see cref="TempestDanteEnvironment"/>s.

@@ -16,7 +16,7 @@ using PRIRORA.UtilsLib;
 
 // ReSharper disable InconsistentlyNamedVariables
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     ///   <see cref="IDisposable" /> helper class that encapsulates its own

@@ -10,7 +10,7 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// This class is used to wait for Dante device activity, which results in node-related events.  Such events

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     ///   Provide a do-nothing implementation of <see cref="IServesMetering" />.

@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Provide a shared implementation of <see cref="IProvidesBrowser"/> to serve as a central point of access to this

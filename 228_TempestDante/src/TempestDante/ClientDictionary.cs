@@ -3,11 +3,12 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using SolteRen.ConMon;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Owns a ConMon manager client and blocks the caller, for up to about five seconds per stage,

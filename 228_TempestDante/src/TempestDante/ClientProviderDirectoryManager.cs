@@ -16,7 +16,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	internal static class ClientProviderDirectoryManager
 	{

@@ -1,9 +1,10 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System.Diagnostics;
     using System.Linq;
     using SolteRen.ConMon;
     using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.Network;
     using PRIRORA.TempestDante.NetworkConfig;
     using PRIRORA.UtilsLib;
 

@@ -4,11 +4,12 @@ using System.Linq;
 using System.Threading;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Owns a ConMon manager client and disposes it with itself.

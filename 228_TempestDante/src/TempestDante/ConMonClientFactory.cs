@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     sealed class ConMonClientFactory
     {

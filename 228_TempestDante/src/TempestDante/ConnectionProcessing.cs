@@ -12,7 +12,7 @@ using PacketQueue = PRIRORA.UtilsLib.PcQueue;
 using ConMonClient = PRIRORA.DanteDotNet.ConMon.Client;
 using ConMonClientConfig = PRIRORA.DanteDotNet.ConMon.ClientConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal sealed class ConnectionProcessing
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// This class is used to keep track of items that have been added, to ensure that we don't flood endpoints with the same request within some timespan.

@@ -16,7 +16,7 @@ using PRIRORA.Severity;
 using System.Linq;
 using System.Diagnostics;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Static controller that keeps the domain handler joined to the configured DDM. Start() wires

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Replies to a device name with that name followed by the subscription name of each of its

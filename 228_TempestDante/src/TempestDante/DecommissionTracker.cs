@@ -15,7 +15,7 @@ using System.Linq;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Provides a thread safe way to keep track of entities we want to eventually decommission.

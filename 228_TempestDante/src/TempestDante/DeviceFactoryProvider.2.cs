@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Shared access to the <see cref="DeviceFactory" /> of the routing <see cref="IProvidesProcessor">processor</see>.

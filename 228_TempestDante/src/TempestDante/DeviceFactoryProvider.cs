@@ -11,7 +11,7 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 #pragma warning restore IDE0005 // Using directive is unnecessary
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Provides a singleton <see cref="PRIRORA.DanteDotNet.Routing.DeviceFactory"/> instance.

@@ -21,7 +21,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	[Export(typeof(IServerBootstrapComponent))]

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class DialogCollectionGroupAttribute : AssignerFunction
     {

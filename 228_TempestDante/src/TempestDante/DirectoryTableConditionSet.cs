@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Helper methods for <see cref="Path"/>s and directories containg XML config logs.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Processes node discovery during browse updates.

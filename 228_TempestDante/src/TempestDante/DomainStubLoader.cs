@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Shared policy: a single Browser is built per container and handed to every importer.

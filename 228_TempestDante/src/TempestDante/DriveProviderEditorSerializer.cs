@@ -8,7 +8,7 @@ using Device = SolteRen.Routing.Device;
 using RoutingDevice = PRIRORA.DanteDotNet.Routing.RoutingDevice;
 using RxChannel = PRIRORA.DanteDotNet.Routing.RxChannel;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Channel Subscriptions Function.

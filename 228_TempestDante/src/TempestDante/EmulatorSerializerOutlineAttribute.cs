@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	class EmulatorSerializerOutlineAttribute : AssignerFunction
 	{

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	internal static class EnvironmentNodeFilterExtensions {
 
 		/// <summary>

@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;

@@ -4,7 +4,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Cryptography;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class GroupManagerOutlineAttribute : EncryptedTextGenericFunction
     {

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal static class HandlingExtensions
     {

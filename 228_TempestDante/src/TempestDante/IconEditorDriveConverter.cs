@@ -17,7 +17,7 @@ using Interp = PRIRORA.CmdInterp.Interp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.StatusBarLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	internal static class IconEditorDriveConverter
 	{

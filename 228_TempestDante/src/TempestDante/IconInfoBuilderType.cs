@@ -3,12 +3,13 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using NetworkInterfaceDescription = SolteRen.ConMon.ManagerInterface;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using SolteRen.ConMon;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     //Used by other classes in this assembly to get CMM's NIC config (or configured interfaces)
     [Export]

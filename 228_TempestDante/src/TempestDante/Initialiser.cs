@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.UtilsLib.ServiceManager;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Checks the discovery services, then starts browsing once network interfaces are configured,

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.Browsing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Singleton class which wraps the <see cref="Browser"/> and <see cref="BrowsedDeviceIndexAllocator"/>,

@@ -2,7 +2,7 @@ using System.Linq;
 using NodeSpec = PRIRORA.DanteDotNet.Browsing.NodeSpecification;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 
     internal static class MemoryTreeBuilderType

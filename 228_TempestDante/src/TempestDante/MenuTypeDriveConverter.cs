@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Cryptography;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Shares a text value that is stored encrypted with a current-user protection scope and raises

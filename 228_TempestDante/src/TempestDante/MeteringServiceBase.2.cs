@@ -13,7 +13,7 @@ using SolteRen;
 using PRIRORA.TempestDante;
 #pragma warning restore IDE0005 // Using directive is unnecessary
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Every member is a no-op, so derived classes only override what they need.

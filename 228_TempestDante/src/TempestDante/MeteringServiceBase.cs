@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.ConMon;
 
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// This class provides an implementation of <see cref="IServesMetering"/> that does nothing.
@@ -23,7 +23,7 @@ namespace TempestDante
 		/// by default.
 		/// </summary>
 		void IDisposable.Dispose() { }
-		void IServesMetering.Start(Client client) { }
+		void IServesMetering.Start() { }
 
 		void IServesMetering.Stop() { }
 

@@ -3,7 +3,7 @@ using System;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     ///   A browsed node paired with the action to carry out for it on each interested

@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml.Linq;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Abstraction for retrieving Dante network interfaces from the configuration file.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml.Linq;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	/// <summary>
 	/// Reads the primary and secondary card names from an XML file next to the running executable.
 	/// </summary>

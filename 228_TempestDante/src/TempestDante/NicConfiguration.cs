@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.NetworkConfig;
@@ -9,7 +10,7 @@ using PRIRORA.Severity;
 using SolteRen.ConMon;
 using System.ComponentModel.Composition;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	/// <summary>
 	/// One shared instance, so the cards are configured once per container and every importer sees
 	/// the same outcome.

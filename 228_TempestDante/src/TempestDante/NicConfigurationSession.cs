@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	/// <summary>
 	/// Session that asks the connection manager client to make a given set of network cards active
 	/// and reports back which of them it now uses.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	/// <summary>
 	/// Pairs a node with the action to run on it, so the action can later run against any
 	/// environment.

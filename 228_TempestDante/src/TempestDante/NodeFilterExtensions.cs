@@ -23,7 +23,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Tools for operating on <see cref="IEnumerable{T}"/> Dante node filters.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 
     /// <summary>

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     [Export(typeof(IServerBootstrapComponent))]
     internal sealed class OutlineProviderGroupAttribute : IPartImportsSatisfiedNotification, IServerBootstrapComponent

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Tracks keys with the tick count at insertion; reading UnregisterEditor returns and removes

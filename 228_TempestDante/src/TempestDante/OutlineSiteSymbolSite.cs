@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using System.Diagnostics;
 using PRIRORA.TempestDante;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Exported through MEF as a server bootstrap component, so constructing it is what starts the

@@ -1,7 +1,7 @@
 using PRIRORA.DanteDotNet.Routing;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// This class provides the <see cref="DeviceFactory"/> of the routing processor as a singleton.

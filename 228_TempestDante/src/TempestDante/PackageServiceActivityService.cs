@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System;
     using System.Collections.Generic;

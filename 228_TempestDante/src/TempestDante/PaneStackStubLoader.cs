@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.TempestDante;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Metering implementation whose members all do nothing; derived types inherit the no-op start,

@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System;
     using System.Diagnostics;
@@ -8,6 +8,7 @@ namespace TempestDante
     using SolteRen;
     using SolteRen.ConMon;
     using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.Network;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
 

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Ties the environments to the browsing processor: environments start before browsing and stop

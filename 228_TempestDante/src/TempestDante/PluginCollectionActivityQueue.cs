@@ -2,7 +2,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Plain-text counterpart of StoreTypeActivityQueue; it raises currentIdAndfirstUserData only

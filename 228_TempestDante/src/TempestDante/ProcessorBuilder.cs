@@ -1,5 +1,6 @@
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.NetworkConfig;
@@ -16,7 +17,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Triggers router operation on definition of a network environment and the configuration of network interfaces.
@@ -406,21 +407,5 @@ namespace TempestDante
         )
         {
         }
-    }
-}
-
-namespace PRIRORA.TempestDante
-{
-    /// <summary>
-    /// Exported TraceSources for configuring TempestDante's.
-    /// </summary>
-    public static class Tracing
-    {
-        /// <summary>
-        /// Severity – TraceSource for system events such as startup and
-        /// shutdown of a service.
-        /// </summary>
-        public static readonly TraceSource SystemEventsTraceSource =
-            SeverityTraces.SystemEventTrace;
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using System.Threading;
 using System.Linq;
@@ -11,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.Routing;
 
-namespace TempestDante {
+namespace PRIRORA.TempestDante {
 	/// <summary>
 	/// Builds the device factory once from the shared processor, so every importer gets the same
 	/// factory.

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 using PRIRORA.Severity;
@@ -12,7 +13,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.Browsing;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// The bootstrap component which starts the environments and the browsing on the configured network interfaces.

@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Cryptography;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class ProjectDirectoryManager : EncryptedTextGenericFunction
     {

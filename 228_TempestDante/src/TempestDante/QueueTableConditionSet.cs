@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
 using DevicesStatusUpdateHandler = PRIRORA.DanteDotNet.Routing.DevicesStatusUpdateHandler;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 	{
 	internal sealed class QueueTableConditionSet
 		{

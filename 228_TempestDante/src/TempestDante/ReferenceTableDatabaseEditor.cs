@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Defines a function which, given a channel name, sends that name followed by its aliases to the displays.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Tracks when each item was registered and hands back those whose registration is older than

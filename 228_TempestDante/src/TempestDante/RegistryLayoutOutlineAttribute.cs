@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	class RegistryLayoutOutlineAttribute : TextGenericFunction
 	{

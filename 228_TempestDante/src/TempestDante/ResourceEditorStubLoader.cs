@@ -9,7 +9,7 @@ using System.Threading;
 using PRIRORA.UtilsLib;
 using Environment = PRIRORA.DanteDotNet.Environment;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Shared part, so all ConMon clients use the same environment, vendor handlers and trace

@@ -5,10 +5,11 @@ using System.Threading;
 using SolteRen;
 using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Base class for features consuming per nic information exposed by CMM - either to configure or read. 

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class ResourceTableDirectoryManager : AssignerFunction
     {

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.Routing;
 
-namespace TempestDante 
+namespace PRIRORA.TempestDante 
 {
     /// <summary>
     /// Provides a skeletal implementation of the <see cref="IServesMetering"/> interface.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Component that builds remote audio device information coming from a <see cref="DevicesBrowser"/>.

@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib.Composition;
 using PRIRORA.Severity;
 
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Shared MEF export, so one builder exists and its constructor subscribes to browsing events

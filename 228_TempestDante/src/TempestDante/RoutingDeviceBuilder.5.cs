@@ -12,7 +12,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Builds and registers routing devices that should be present, and disposes of and deregisters those that should

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Shared class which builds Routing devices for browsed Dante devices.

@@ -1,4 +1,4 @@
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     using System;
     using System.ComponentModel.Composition;
@@ -6,6 +6,7 @@ namespace TempestDante
     using System.Linq;
     using System.Threading;
     using PRIRORA.DanteDotNet;
+    using PRIRORA.DanteDotNet.Network;
     using PRIRORA.DanteDotNet.Routing;
     using PRIRORA.TempestDante.NetworkConfig;
     using PRIRORA.TempestDante.Routing;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Xml.Linq;
 using PRIRORA.TempestDante.NetworkConfig;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Reads the preferred primary and secondary interfaces from an XML file beside the executable.

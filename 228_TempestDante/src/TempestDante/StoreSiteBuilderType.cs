@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     //Opportunistically use this importable component to force construction of the dependency ahead of time
     [PartCreationPolicy(CreationPolicy.Shared)]

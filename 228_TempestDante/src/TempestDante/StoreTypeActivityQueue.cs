@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Cryptography;
 using System;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Encrypted text setting scoped to the local machine that raises currentIdAndfirstUserData

@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	/// <summary>
 	/// Given a device name, replies with that name followed by the subscription of each of its

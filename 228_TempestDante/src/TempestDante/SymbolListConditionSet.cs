@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.Browsing;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 	{
 	internal sealed class SymbolListConditionSet
 		{

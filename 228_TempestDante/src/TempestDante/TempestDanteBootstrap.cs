@@ -20,7 +20,7 @@ using PRIRORA.UtilsLib.ServiceManager;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.Routes;
 using PRIRORA.TempestDante.Views.Routes;
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// The Initialiser sets up an environment in which the TempestDanteUI is run.

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	internal static class TempestDanteEnvironmentExtensions
 	{

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     //Import the dependency and force immediate creation of it and its dependencies
     [PartCreationPolicy(CreationPolicy.Shared)]

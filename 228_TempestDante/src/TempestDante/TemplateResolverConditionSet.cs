@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 	{
 	[Export(typeof(IServerBootstrapComponent))]
 	internal sealed class TemplateResolverConditionSet : IPartImportsSatisfiedNotification, IServerBootstrapComponent

@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet.Routing;
 using SolteRen.Routing;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     internal class TextFileLayoutSymbolSite : AssignerFunction
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante 
+namespace PRIRORA.TempestDante 
 {
     static class ToolbarContextMemoryResolver {
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]

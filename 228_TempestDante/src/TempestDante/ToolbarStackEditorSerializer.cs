@@ -14,7 +14,7 @@ using PRIRORA.DanteDotNet.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
     /// <summary>
     /// Keeps the link to the domain manager. Panel events and console commands only queue begin

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	[Export(typeof(IServerBootstrapComponent))]
 	internal sealed class ToolboxEditorOutlineAttribute : IServerBootstrapComponent

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
   /// <summary>
   /// Marshals browser node events onto one background thread, which then calls every environment in

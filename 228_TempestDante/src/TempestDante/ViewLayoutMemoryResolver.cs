@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 #endregion
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 {
 	#region ViewLayoutMemoryResolver class
 

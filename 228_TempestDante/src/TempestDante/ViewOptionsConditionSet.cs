@@ -4,11 +4,11 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante
+namespace PRIRORA.TempestDante
 	{
 	internal class ViewOptionsConditionSet : AssignerFunction
 		{
-		public ViewOptionsConditionSet(Func<string, IEnumerable<string>> subscriptionsProvider) : base("DanteSubscriptionsFunction", AssignerRegularity.EventBased, 0, 0, DisplayAs.ListBox, null, InputValidity.StringList, OutputValidity.StringList, DisplayUnits.None, LedColourType.TwoColor, true)
+		public ViewOptionsConditionSet(Func<string, IEnumerable<string>> subscriptionsProvider) : base("DanteSubscriptionsFunction", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsStringList, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 			{
 			this.subscriptionsProvider = subscriptionsProvider ;
 			}

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante 
+namespace PRIRORA.TempestDante 
 {
     /// <summary>
     /// Implementation of the <see cref="IProvidesDeviceFactory" /> interface.

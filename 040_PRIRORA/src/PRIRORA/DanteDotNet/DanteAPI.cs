@@ -46,6 +46,45 @@ namespace PRIRORA.DanteDotNet
 
         public static NetworkInterfaceManager NetworkInterfaceManager => NetworkInterfaceManager.Instance;
 
+        private static readonly Lazy<ClientConfig> conMonClientConfig = new Lazy<ClientConfig>(() =>
+            new ClientConfig(ProcessUtil.ExecutableName, VendorMessageHandlerCollection.Instance, null));
+
+        private static readonly object conMonClientLock = new object();
+        private static Client conMonClient;
+
+        /// <summary>
+        /// The settings the process's ConMon client is built with; set them before
+        /// <see cref="StartConMonClient"/>.
+        /// </summary>
+        public static ClientConfig ConMonClientConfig => conMonClientConfig.Value;
+
+        /// <summary>
+        /// The process's ConMon client; null until <see cref="StartConMonClient"/> has built it.
+        /// </summary>
+        public static Client ConMonClient => conMonClient;
+
+        public static bool ConMonClientExists => conMonClient != null;
+
+        /// <summary>
+        /// Builds the process's ConMon client on its first call and connects it.
+        /// </summary>
+        public static void StartConMonClient()
+        {
+            Client client;
+            lock (conMonClientLock)
+            {
+                client = conMonClient ?? (conMonClient = new Client(ConMonClientConfig, DapiEnvironmentAccessor.Instance.DapiEnvironment, DanteRuntime));
+            }
+            client.AutoConnect();
+        }
+
+        /// <summary>
+        /// Starts the browser on the configured network interfaces.
+        /// </summary>
+        public static bool StartBrowsing() => Browser.Start(NetworkInterfaceManager.NetworkInterfaceIndices);
+
+        public static bool StopBrowsing() => Browser.Stop();
+
         /// <summary>
         /// A new client of the ConMon manager, named after this process; the caller disposes it.
         /// </summary>

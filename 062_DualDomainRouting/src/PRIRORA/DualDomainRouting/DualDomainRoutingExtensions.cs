@@ -6,7 +6,7 @@ namespace PRIRORA.DualDomainRouting
     using DualDomainRouting;
     using DualDomainRouting.Reporting;
     using PRIRORA.UtilsLib;
-    using TempestDante;
+    using PRIRORA.TempestDante;
     using PRIRORA.SolraLor;
     using PRIRORA.RoutingEngine;
     using PRIRORA.RoutingEngine.Streaming;

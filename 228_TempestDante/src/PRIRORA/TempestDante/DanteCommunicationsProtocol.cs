@@ -69,7 +69,7 @@ namespace PRIRORA.TempestDante
         /// <returns>A <see cref="Connection"/> object that represent the connection</returns>
         /// <exception cref="ArgumentNullException">The specified connection id was null.</exception>
         /// <exception cref="ArgumentException">The specified solraLor touch-point id was empty.</exception>
-        public override Connection BuildConnection(ConnectionID id, RedundancyRank redundancy = RedundancyRank.Primary)
+        public override Connection BuildConnection(ConnectionID id, RedundancyRank redundancy = RedundancyRank.Main)
         {
             // Connections built through the base-class signature are always virtual and carry the
             // full signal set.
@@ -86,7 +86,7 @@ namespace PRIRORA.TempestDante
         /// <returns>A 'Connection' object corresponding to the specified parameters.</returns>
         /// <exception cref="ArgumentNullException">'id' was null.</exception>
         /// <exception cref="ArgumentException">The specified supported signals was not supported by the protocol.</exception>
-        public Connection BuildConnection(ConnectionID id, bool isVirtual = true, RedundancyRank redundancy = RedundancyRank.Primary, Signals? supportedSignalsSubSet = null)
+        public Connection BuildConnection(ConnectionID id, bool isVirtual = true, RedundancyRank redundancy = RedundancyRank.Main, Signals? supportedSignalsSubSet = null)
         {
             var signals = GetSignalsToSupport(supportedSignalsSubSet);
             return new Connection(id, classification, signals, redundancy, isVirtual);

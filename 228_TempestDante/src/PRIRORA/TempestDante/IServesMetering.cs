@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
-using PRIRORA.DanteDotNet.Util;
 using SolteRen;
 
 namespace PRIRORA.TempestDante

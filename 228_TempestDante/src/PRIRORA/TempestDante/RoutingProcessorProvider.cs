@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.NetworkConfig;
 using static PRIRORA.TempestDante.Routing.DiagnosticResources;

@@ -19,5 +19,10 @@ namespace PRIRORA.SolraLor
         {
             return (signals & signal) == signal;
         }
+
+        public static Signals IntersectionWith(this Signals signals, Signals other)
+        {
+            return signals & other;
+        }
     }
 }

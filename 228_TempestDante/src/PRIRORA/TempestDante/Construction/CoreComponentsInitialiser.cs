@@ -1,9 +1,6 @@
 using PRIRORA.DanteDotNet.Network;
 using System.Net.NetworkInformation;
 
-using PRIRORA.TempestDante.NetLink;
-using PRIRORA.TempestDante.NIC;
-using PRIRORA.TempestDante.Controller;
 
 namespace PRIRORA.TempestDante.Construction
 {
@@ -25,7 +22,7 @@ namespace PRIRORA.TempestDante.Construction
 
 			// The instance is not kept. Its constructor registers it as a function called
 			// "DanteSubscriptionsFunction".
-			new global::TempestDante.DanteSubscriptionsFunction();
+			new DanteSubscriptionsFunction();
 		}
 	}
 }

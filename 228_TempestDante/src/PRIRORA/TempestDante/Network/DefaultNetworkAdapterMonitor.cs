@@ -4,7 +4,6 @@ using System.Linq;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.TalbeVik;
-using PRIRORA.TalbeVik.Logging;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.Network
@@ -86,14 +85,14 @@ namespace PRIRORA.TempestDante.Network
         {
             if (m_networkAdapters != null)
             {
-                // When an adapter was not found, IP counts as enabled only on the V2 and X64_WIN
+                // When an adapter was not found, IP counts as enabled only on the Windows Embedded and Windows
                 // platforms. Because ?? binds tighter than ||, a found adapter reporting IP
                 // disabled still yields true on those platforms.
                 NetworkAdaptersIpEnabled = PerNetworkResources<bool>.BuildFrom(
                                 m_networkAdapters.Select(c => 
                                         c.Value?.CurrentIpSettings.IpEnabled ?? 
-                                        ProcessUtil.SoftwarePlatform == SoftwarePlatform.V2 || 
-                                        ProcessUtil.SoftwarePlatform == SoftwarePlatform.X64_WIN));
+                                        ProcessUtil.SoftwarePlatform == SoftwarePlatform.WindowsEmbedded || 
+                                        ProcessUtil.SoftwarePlatform == SoftwarePlatform.Windows));
             }
         }
 

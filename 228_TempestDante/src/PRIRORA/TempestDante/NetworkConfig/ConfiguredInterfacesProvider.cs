@@ -6,6 +6,7 @@ using System.Linq;
 using SolteRen.ConMon;
 
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.Process;
 using PRIRORA.UtilsLib;

@@ -1,5 +1,6 @@
 using System;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using SolteRen.ConMon;
 
 namespace PRIRORA.TempestDante.NetworkConfig

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using TempestDante;
+using PRIRORA.TempestDante;
 
 namespace PRIRORA.TempestDante.NetworkConfig
 {

@@ -8,6 +8,7 @@ using SolteRen;
 using SolteRen.ConMon;
 
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

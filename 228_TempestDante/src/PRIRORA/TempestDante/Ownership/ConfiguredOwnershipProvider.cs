@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using PRIRORA.TalbeVik.Logging;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.Ownership

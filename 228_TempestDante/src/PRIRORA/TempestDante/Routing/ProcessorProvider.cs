@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.NetworkConfig;
 using PRIRORA.UtilsLib;
