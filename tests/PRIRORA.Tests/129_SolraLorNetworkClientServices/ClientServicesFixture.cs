@@ -48,6 +48,12 @@ namespace PRIRORA.Tests.SolraLorNetworkClientServices
         public TResult Call<TContract, TResult>(Func<TContract, TResult> call) where TContract : class, IKeepAlive
         {
             var client = new SimplexManagedClient<TContract>(AddressOf<TContract>(), false, ServiceBindingsBuilder.BuildClientTcpBinding());
+            // Under load, Mono's net.tcp listener now and then fails a connection's opening: connect again.
+            for (int attempt = 0; attempt < 3 && !client.ConnectedOk; attempt++)
+            {
+                Thread.Sleep(200);
+                client = new SimplexManagedClient<TContract>(AddressOf<TContract>(), false, ServiceBindingsBuilder.BuildClientTcpBinding());
+            }
             try
             {
                 lock (client.ClientLock)
