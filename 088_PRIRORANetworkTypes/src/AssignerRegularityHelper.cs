@@ -21,5 +21,14 @@ namespace PRIRORA.NetworkTypes
         {
             return regularity.ToString();
         }
+
+        /// <summary>
+        /// Whether the regularity only mirrors a master one (of this enum, PerSlaveRackMeter);
+        /// a master's reset passes on to such slaves.
+        /// </summary>
+        public static bool IsSlaveRegularity(this AssignerRegularity regularity)
+        {
+            return regularity == AssignerRegularity.PerSlaveRackMeter;
+        }
     }
 }

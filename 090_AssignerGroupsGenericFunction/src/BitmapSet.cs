@@ -1,4 +1,3 @@
-using GenericFunction;
 using PRIRORA;
 using PRIRORA.GenericFunctionLib;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Diagnostics.Contracts.Internal;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 namespace AssignerGroups.GenericFunction
 {

@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using System.Collections.Generic;
 
 namespace AssignerGroups.GenericFunction

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 namespace AssignerGroups.GenericFunction
 {

@@ -49,7 +49,7 @@ namespace PRIRORA.FrontPanel
     using PRIRORA.ProjectLib;
     using PRIRORA.ScreenConfigurationLib;
     using PRIRORA.RalneRen.Platform;
-    using PRIRORA.RalneRen.Platform.HardwareMonitorLib;
+    using PRIRORA.TalbeVik.HardwareMonitorLib;
     using PRIRORA.TalbeVik;
     using PRIRORA.StatusBarLib;
     using PRIRORA.SystemStartSequencerClientLib;

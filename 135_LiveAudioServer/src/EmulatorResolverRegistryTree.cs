@@ -1,5 +1,5 @@
 using ConnectivityDiscovery;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkAdapterSetup;
 using PRIRORA.NetworkTypes;

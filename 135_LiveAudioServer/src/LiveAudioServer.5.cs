@@ -6,7 +6,6 @@ using System.Linq;
 using AudioServer;
 using PRIRORA.CmdInterp;
 using ConnectivityDiscovery;
-using GenericFunction;
 using PRIRORA.IODevice;
 using SolraLor.GenericControl;
 using PRIRORA.StatusBarLib;

@@ -1,5 +1,4 @@
 using AudioServer;
-using GenericFunction;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using AudioServer;
 using PRIRORA.CmdInterp;
 using PRIRORA.EmbeddedUtils;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.ModalDialogLib;
 using Project;
 using PRIRORA.AssignerLib;

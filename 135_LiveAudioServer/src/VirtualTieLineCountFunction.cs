@@ -1,4 +1,3 @@
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.LiveDanteExpansion.DualDomain;
 using PRIRORA.LiveDanteExpansion.DualDomain.Reporting;

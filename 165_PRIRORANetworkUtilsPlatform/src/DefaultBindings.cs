@@ -107,12 +107,15 @@ namespace PRIRORA.NetworkUtils.Platform
             binding.MaxBufferPoolSize = int.MaxValue;
             binding.MaxBufferSize = int.MaxValue;
             binding.MaxReceivedMessageSize = int.MaxValue;
-            binding.ReliableSession = new OptionalReliableSession
+            // The settings go into the binding's own session object, as the setter would copy them;
+            // Mono's NetTcpBinding has no reliable session (no setter, null), so there the binding
+            // goes without one.
+            if (binding.ReliableSession != null)
             {
-                Enabled = true,
-                Ordered = true,
-                InactivityTimeout = TimeSpan.FromMinutes(10) // ReliableSessionBindingElement.DefaultInactivityTimeout
-            };
+                binding.ReliableSession.Enabled = true;
+                binding.ReliableSession.Ordered = true;
+                binding.ReliableSession.InactivityTimeout = TimeSpan.FromMinutes(10); // ReliableSessionBindingElement.DefaultInactivityTimeout
+            }
             binding.ReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas
             {
                 MaxArrayLength = int.MaxValue,

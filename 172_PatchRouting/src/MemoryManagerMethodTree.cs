@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using ConsoleIO;
 using SolraLor;
 using SolraLor.Domains;
-using RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using NetworkTypes;
 using NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;

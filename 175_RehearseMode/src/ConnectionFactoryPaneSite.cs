@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using GenericFunction;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;

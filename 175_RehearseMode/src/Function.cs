@@ -6,7 +6,6 @@ namespace RehearseMode {
   using PRIRORA.SolraLor;
   using PRIRORA.NetworkTypes;
   using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-  using GenericFunction;
   using PRIRORA.RoutingEngine;
 
   //

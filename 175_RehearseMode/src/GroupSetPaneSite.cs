@@ -1,4 +1,3 @@
-using GenericFunction;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;

@@ -3,7 +3,7 @@ namespace RehearseMode
     using System;
     using System.Diagnostics;
     using System.Linq;
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;

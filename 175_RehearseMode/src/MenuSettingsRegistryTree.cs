@@ -4,7 +4,7 @@ namespace RehearseMode
     using System.Diagnostics;
     using System.Linq;
 
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.AssignerLib;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;

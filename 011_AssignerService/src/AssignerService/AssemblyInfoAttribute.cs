@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 [assembly: AssemblyVersion("5.2.29.57176")]
-namespace AssignerService
+namespace PRIRORA.AssignerService
 {
 	class AssemblyInfoAttribute : Attribute
 	{

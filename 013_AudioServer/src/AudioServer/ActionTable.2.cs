@@ -6,7 +6,6 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.CmdInterp;
-using GenericFunction;
 
 namespace AudioServer
 {

@@ -3,7 +3,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer {
-    using GenericFunction;
 
     internal class Builder : AssistantQueue {
 

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
 namespace AudioServer {
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
 
     /// <summary>
     /// Choice setting that can also be set from the text command line; every change raises

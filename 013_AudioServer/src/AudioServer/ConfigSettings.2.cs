@@ -1,5 +1,4 @@
 using AssignerLib;
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 

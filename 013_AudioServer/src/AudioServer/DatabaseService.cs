@@ -1,5 +1,4 @@
 using PRIRORA.CmdInterp;
-using GenericFunction;
 using PRIRORA.Severity;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

@@ -2,7 +2,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer {
-    using GenericFunction;
 
     internal class DeviceContext : AssistantQueue {
 

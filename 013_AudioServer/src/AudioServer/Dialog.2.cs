@@ -5,7 +5,6 @@ using System.Linq;
 using AssignerLib;
 using AudioEngine;
 using PRIRORA.CmdInterp;
-using GenericFunction;
 using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioServer.IO;

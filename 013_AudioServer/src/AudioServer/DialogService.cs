@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using High_Availability;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Meter;

@@ -4,7 +4,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer {
-    using GenericFunction;
 
     /// <summary>
     /// Base for choice settings over an enum-like struct, with optional values that cannot be

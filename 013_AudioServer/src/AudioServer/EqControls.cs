@@ -100,7 +100,7 @@ namespace AudioServer
             : base(optionsToken, -10, 10, double.NaN, double.NaN)
         {
             variableMap = activeNames;
-            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume, DisplayUtils.StandardLegends.FxOutputGainLegends, this, false),
+            SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.Volume, PRIRORA.DisplayUtils.StandardLegends.FxOutputGainLegends, this, false),
                 new OffsetRealSnapshotStorageGenericStorage(this, activeNames.AutoSection),
                 new OffsetRelativeMasterSlaveGenericGrouping(this));
         }
@@ -192,7 +192,7 @@ namespace AudioServer
             LoadFunction();
 
             // Create a link function for input gain
-            SelectDrive("GraphicEQIn", true, PathLoader.OptionsHelper.reasonCount, DisplayUtils.StandardLegends.FxInLegends);
+            SelectDrive("GraphicEQIn", true, PathLoader.OptionsHelper.reasonCount, PRIRORA.DisplayUtils.StandardLegends.FxInLegends);
 
             // Create the reset function
             AddResetFunction("GraphicEQReset");

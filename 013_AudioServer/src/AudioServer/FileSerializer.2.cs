@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using AssignerLib;
 using PRIRORA.CmdInterp;
-using GenericFunction;
 using PRIRORA.AudioServer;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;

@@ -2,7 +2,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer {
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
 
     internal class NodeEventArgs : AssistantQueue {
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AudioEngine;
-using GenericFunction;
 using High_Availability;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

@@ -25,7 +25,7 @@ namespace AudioServer
     using AssignerLib;
     using AssignerLib.Adaptors;
 
-    using DisplayUtils;
+    using PRIRORA.DisplayUtils;
 
     using GenericFunctionLib;
 

@@ -1,4 +1,3 @@
-using GenericFunction;
 using PRIRORA.AudioServer;
 using PRIRORA.AudioServer.AudioUtilsLib;
 using PRIRORA.DisplayUtils;

@@ -1,7 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.GenericFunctionLib;
-using GenericFunction;
 
 namespace AudioServer
 {

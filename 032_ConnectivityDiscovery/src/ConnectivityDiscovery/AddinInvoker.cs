@@ -1,7 +1,7 @@
 namespace ConnectivityDiscovery
 {
     using System.Collections.Generic;
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 
     /// <summary>

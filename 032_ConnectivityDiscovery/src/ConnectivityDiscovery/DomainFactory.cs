@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 namespace ConnectivityDiscovery
 {

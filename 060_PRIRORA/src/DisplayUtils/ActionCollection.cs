@@ -1,6 +1,6 @@
 using System;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Base for entries that expose no name text: every name and the format component are always

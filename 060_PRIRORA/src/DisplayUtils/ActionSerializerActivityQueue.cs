@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.DisplayUtils.DisplayStrings;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Parses operator-typed display text into a real parameter value, clamped to the travel

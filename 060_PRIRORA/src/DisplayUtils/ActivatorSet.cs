@@ -1,4 +1,4 @@
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Implements the name/value contract with every name and the format component always empty;

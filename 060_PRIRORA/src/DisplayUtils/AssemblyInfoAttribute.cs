@@ -1,7 +1,7 @@
 using System;
 
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     ///  For Design Time Attribute in Xaml Files

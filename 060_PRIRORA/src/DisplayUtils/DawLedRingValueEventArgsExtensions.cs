@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     // Miscellaneous extension methods
     internal static class DawLedRingValueEventArgsExtensions

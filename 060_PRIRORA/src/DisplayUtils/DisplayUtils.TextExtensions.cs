@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     static class StoreResolverDatabaseEditor
     {

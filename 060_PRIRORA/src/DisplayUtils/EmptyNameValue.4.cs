@@ -1,7 +1,7 @@
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Base for name/value representations that carry no text; LongName, ShortName and

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Base for name values that show nothing; every name, short name and format component is the

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class LedRingDisplayHelper
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes.Constants;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
 	/// <summary>
 	/// Piecewise curve mapping an input range to an output range, with optional quadratic start and

@@ -1,9 +1,9 @@
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     #region Using Directives
 
 
-    using global::DisplayUtils;
+    using global::PRIRORA.DisplayUtils;
 
     using PRIRORA.DisplayUtils;
     using PRIRORA.NetworkTypes;

@@ -1,6 +1,6 @@
 using PRIRORA.DisplayUtils;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// All name parts are empty, so derived values carry no name text of their own.

@@ -1,6 +1,6 @@
 using PRIRORA.DisplayUtils;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Base whose names and format component are always empty; types deriving from it show no name

@@ -1,6 +1,6 @@
 using PRIRORA.DisplayUtils;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Every name property returns an empty string, so a subclass that needs real names has to

@@ -1,4 +1,4 @@
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     using System;
     using System.Text.RegularExpressions;

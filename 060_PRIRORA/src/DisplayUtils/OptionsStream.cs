@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.Severity;
 using EventHandler=System.EventHandler;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
 	internal static class OptionsStream {
 		#region static fields

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using PRIRORA.DisplayUtils.DisplayStrings;
 
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Base whose name members are all empty strings; derived types inherit these blanks unless

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     // Monotonic piecewise mapping between an input range and an output range: a linear
     // middle piece, optionally joined at either end by a quadratic piece.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Maps an input range onto an output range using a straight middle line. Optional quadratic

@@ -1,6 +1,6 @@
 using PRIRORA.DisplayUtils.DisplayStrings;
 
-namespace DisplayUtils;
+namespace PRIRORA.DisplayUtils;
 
 /// <summary>
 /// Supplies empty strings for every name member.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     ///
     /// <summary>

@@ -6,7 +6,7 @@ using PRIRORA.DisplayUtils.DisplayStrings;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Tools to aid parsing a Real number from a string

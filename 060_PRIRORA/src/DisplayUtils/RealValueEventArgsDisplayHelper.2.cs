@@ -6,7 +6,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Helper class for converting RealValueEventArgs into a form that is printable on the UI.

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.Severity;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class RealValueEventArgsDisplayHelper
     {

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using System;
 using PRIRORA.DisplayUtils;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Extension methods which create suitable strings for presenting NetworkTypes.RealNetworkValue as text in the User Interface.

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using System.Text.RegularExpressions;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class RealValueEventArgsParseHelper
     {

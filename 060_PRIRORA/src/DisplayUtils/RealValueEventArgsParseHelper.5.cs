@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class RealValueEventArgsParseHelper
     {

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.Severity;
 using PRIRORA.DisplayUtils;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     /// <summary>
     /// Helper functions to do the reverse conversion... from the StringText back to the NetworkValue.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils.DisplayStrings;
 using PRIRORA.Severity;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class RealValueEventArgsParseHelper
     {

@@ -4,7 +4,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     internal static class RealValueParseHelper
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     static class TextFileSerializerGroupAttribute
     {

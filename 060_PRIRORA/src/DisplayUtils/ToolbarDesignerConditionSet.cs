@@ -3,7 +3,7 @@ using System.Text;
 
 using PRIRORA.NetworkTypes;
 
-namespace DisplayUtils {
+namespace PRIRORA.DisplayUtils {
 	/// <summary>
 	/// Text rendering helpers for LED ring states.
 	/// </summary>

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.Severity;
 
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
 	// handle value conversion from "top" view to "bottom" view; subclassed for type-specific
 	// implementations of actual conversion algorithms.

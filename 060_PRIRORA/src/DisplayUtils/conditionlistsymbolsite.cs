@@ -1,4 +1,4 @@
-namespace DisplayUtils
+namespace PRIRORA.DisplayUtils
 {
     using DisplayUtils_DisplayStrings = PRIRORA.DisplayUtils.DisplayStrings;
 

@@ -1,9 +1,8 @@
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Base for types that offer no linkable functions; the property always yields an empty

@@ -1,6 +1,6 @@
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Like a <see cref="AssistantQueue"/>, but restricts

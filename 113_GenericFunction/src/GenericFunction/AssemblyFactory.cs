@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Same per-key life cycle as NodeFactory, but for serializer groupings.

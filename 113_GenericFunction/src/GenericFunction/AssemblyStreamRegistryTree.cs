@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class AssemblyStreamRegistryTree
 	{

@@ -1,7 +1,7 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Eight values with default numbering 0 to 7.
     /// </summary>

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// A <see cref="IconDesigner"/> that has basic <see cref="ValueEventArgs"/> checks,

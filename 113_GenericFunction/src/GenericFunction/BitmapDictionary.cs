@@ -1,7 +1,7 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Two callbacks sharing the first three parameter types, then a transition style and extra
     /// arguments.

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Like a <see cref="ActivityProvider"/> but restricts its allowable

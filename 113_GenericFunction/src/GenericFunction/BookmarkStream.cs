@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Passes a queue, and an index into it, to a snapshot memento or a node list.

@@ -1,6 +1,6 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Two values, 0 and 1, by default numbering.
     /// </summary>

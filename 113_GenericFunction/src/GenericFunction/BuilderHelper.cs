@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using System.Collections.Generic;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>This is more or less a  Regularity for multireference creation.</summary>
 	public class BuilderHelper<T0> : MethodSerializer where T0 : ReferenceQueue, new()

@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Floor lock: when enabled, values below the floor are rejected. The floor starts at 0 and the

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class ClientProviderRegistryTree : QueueSerializerRegistryTree
     {

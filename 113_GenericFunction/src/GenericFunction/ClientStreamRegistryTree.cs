@@ -2,7 +2,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class ClientStreamRegistryTree : AssemblySerializerRegistryTree
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	internal abstract class ClientTypeRegistryTree : ResourceStreamRegistryTree
 	{

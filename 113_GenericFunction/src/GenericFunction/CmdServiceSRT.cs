@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.UtilsLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Subclass of ActionSettingsRegistryTree that ignores value changes

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// A <see cref="IconDesigner"/> that has basic <see cref="AssignerRegularity"/>

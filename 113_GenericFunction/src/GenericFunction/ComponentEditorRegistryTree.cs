@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Knob assigner: clamps incoming real values to the function's range and, when linked, offsets

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     sealed class ComponentInvokerActivityQueue<T0, T1>
     {

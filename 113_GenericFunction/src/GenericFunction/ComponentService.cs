@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Regularity selection: copies the regularity and regular flag of the input into a fresh value.

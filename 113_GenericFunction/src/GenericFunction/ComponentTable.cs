@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public static class ComponentTable
     {

@@ -1,6 +1,6 @@
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>This type of GenericStorage transitions the AssignableFunction towards the goal
 	/// by starting at a value and ending at another.</summary>

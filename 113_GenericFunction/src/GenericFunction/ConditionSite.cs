@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// An implementation for a condition site. 

@@ -10,7 +10,7 @@ using Project;
 
 #endregion
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Builds one serializer per item kind once, on first use of the singleton, and registers each
     /// with the project tree.

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Base for grouping plugins, bound to the component it groups for.

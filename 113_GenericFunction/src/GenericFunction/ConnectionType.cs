@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public abstract class ConnectionType : IconDesigner
     {

@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Text;
 using System.Diagnostics;
 
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Immutable pair compared by value; Equals and GetHashCode both use the default comparers of
     /// T0 and T1, so they stay consistent.

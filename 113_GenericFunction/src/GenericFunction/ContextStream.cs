@@ -1,8 +1,8 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Menu item callbacks; the same signatures as MethodSerializer, kept as a separate type.
     /// </summary>

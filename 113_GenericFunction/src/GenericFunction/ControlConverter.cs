@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class ControlConverter<TEnum> : MethodStack
         where TEnum : struct

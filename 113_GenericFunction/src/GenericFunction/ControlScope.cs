@@ -4,7 +4,7 @@ using PRIRORA.GenericFunctionLib.Commands;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>Passes values through unchanged and forwards selection to CheckForm</summary>
 	public class ControlScope : ConfigStream

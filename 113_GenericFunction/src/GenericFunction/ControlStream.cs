@@ -1,13 +1,12 @@
 #region
 
 using System;
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 #endregion
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Project item holding one value in shared storage; the two flags pick whether edits are
     /// saved, only loaded, or rejected as legacy.

@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.UtilsLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// One project item per GenericStorageProjectItemType value; it loads, saves and clears the

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Collections.Generic;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>Creates and holds the generic storage project items.</summary>
     public class DeploymentLayout

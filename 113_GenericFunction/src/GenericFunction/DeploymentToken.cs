@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Offset grouping: output adds the master's change since linking, e.g. input 5, master now 8

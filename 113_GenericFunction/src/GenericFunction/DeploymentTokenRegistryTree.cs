@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Base for one console control function. It holds four values: the initial value, the

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Associates several states with a specific <see cref="SymbolToken"/>.

@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Immutable pair with value equality; both fields are set once in the constructor, so equal

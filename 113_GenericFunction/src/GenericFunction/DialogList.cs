@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Text variant of MethodStack: the linked value is copied as text, with display and units

@@ -1,6 +1,6 @@
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Attribute to mark converters that can be linked to a mega setting.

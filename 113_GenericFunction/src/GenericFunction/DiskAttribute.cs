@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Represents a single <see cref="IconDesigner"/> that is tied to a specifically

@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     using PRIRORA.NetworkTypes;
     

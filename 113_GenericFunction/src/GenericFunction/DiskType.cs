@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Knob that forwards each accepted value to its linked partner.

@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using System.Net.Security;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
 public class DockingPaneQueueRegistryTree : MethodLoaderRegistryTree {
 public DockingPaneQueueRegistryTree(ToolboxTableRegistryTree urlList, PathResolverRegistryTree cancelInitialized = null) : base(urlList,cancelInitialized) {
 }

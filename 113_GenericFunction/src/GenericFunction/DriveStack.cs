@@ -1,12 +1,11 @@
 #region
 
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 #endregion
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Legacy load-only item; any attempt to store a change throws InvalidOperationException.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Names a grouping on a class; EnablePane returns it or the fallback when the attribute is

@@ -3,7 +3,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Knob function that maps a real input to a value clamped to the converter's travel range, and

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Non-linked confifurator for an enum type.

@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Ratio grouping: output scales by the master's present value over its saved value, e.g. input

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System;
 
-namespace GenericFunction;
+namespace PRIRORA.GenericFunctionLib;
 
 #pragma warning disable
 using PRIRORA;

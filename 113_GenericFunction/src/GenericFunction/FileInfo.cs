@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Adapter that always keeps its own value; the two flags go straight to the base constructor.

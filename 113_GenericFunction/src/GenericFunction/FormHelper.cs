@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Enum control that can limit its values to a fixed set given at construction.

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using SsTrace = PRIRORA.Severity.SeverityTraceSource;
 
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Animates a theoretical number X to permutate

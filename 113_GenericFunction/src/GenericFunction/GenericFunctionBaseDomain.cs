@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>Abstract base for creating a AssignableFunction.</summary>
 	public abstract class Directory

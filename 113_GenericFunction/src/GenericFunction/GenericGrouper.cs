@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Base of a grouping: CopyEmulator works input values, UpdateDisk pushes the final input,

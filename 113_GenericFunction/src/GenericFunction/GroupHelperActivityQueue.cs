@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using System.Collections.Generic;
 using System.Linq;
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     abstract class GroupHelperActivityQueue
         : IHasActionLinkableFunctions

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>Scales a real value geometrically from its start towards its goal</summary>
 	public class GroupService : PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Switch function that forwards each accepted boolean to an optional linked partner.

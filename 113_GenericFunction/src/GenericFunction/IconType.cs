@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 
 using PRIRORA.AssignerLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Moves its stored values by the difference between the new and the current master value, and

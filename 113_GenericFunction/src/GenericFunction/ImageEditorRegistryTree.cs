@@ -3,7 +3,7 @@ using System.Net.Security;
 
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
 public class ImageEditorRegistryTree : QueueSerializerRegistryTree {
 public ImageEditorRegistryTree(DeploymentTokenRegistryTree urlList) : base(urlList,false,true) {
 }

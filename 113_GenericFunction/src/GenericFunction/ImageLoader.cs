@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// ProtoContract attribute for serialization.

@@ -3,7 +3,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Text function that passes text input through unchanged as a new event.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Knob whose prepare data also carries a restricted list of valid values, taken from the queue

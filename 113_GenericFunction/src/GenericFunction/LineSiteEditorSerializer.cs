@@ -1,7 +1,7 @@
 using System.Linq;
 using Enumerable = System.Linq.Enumerable;
 
-namespace GenericFunction;
+namespace PRIRORA.GenericFunctionLib;
 
 #pragma warning disable
 using System.Diagnostics.CodeAnalysis;

@@ -1,9 +1,8 @@
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Exposes a sequence of FunctionContext items.
     /// </summary>

@@ -6,7 +6,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.Options;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Single static instance, so every caller logs through the same trace source.

@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Keeps a group of switches so that only one is on; can also fall back to a default switch

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// FormatResource always yields an empty sequence.

@@ -1,8 +1,8 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using System;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// IgnoreListHandling stops protobuf-net from treating implementations as lists, even if they
     /// are enumerable.

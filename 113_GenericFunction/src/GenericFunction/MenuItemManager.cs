@@ -6,7 +6,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	internal sealed class ValuePair<T0,T1>
 	{

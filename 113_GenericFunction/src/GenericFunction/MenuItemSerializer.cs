@@ -1,6 +1,6 @@
 using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Moves indexed entries between a snapshot memento and a queue's node list.

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using SsTrace = PRIRORA.Severity.SeverityTraceSource;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Accomplishes presentation and animates it using a linear

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Holds one prefix string per class; because AllowMultiple is false, at most one can be put on

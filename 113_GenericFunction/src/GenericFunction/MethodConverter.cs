@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   internal static class MethodConverter
   {

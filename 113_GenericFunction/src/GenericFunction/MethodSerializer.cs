@@ -1,9 +1,8 @@
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Same signatures as ContextStream; a type can implement both interfaces with a single set of
     /// methods.

@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Assigner function tied to a single designer. Input from the device goes to the designer, and

@@ -1,7 +1,7 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using System;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Value callbacks on sections; the nullable bool parameters allow a third, unset state besides
     /// true and false.

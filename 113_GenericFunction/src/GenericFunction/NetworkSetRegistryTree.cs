@@ -1,6 +1,6 @@
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public class NetworkSetRegistryTree : Attribute

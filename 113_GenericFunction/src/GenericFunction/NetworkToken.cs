@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Switch function that stores a boolean and shows it as an LED state. By default the LED is

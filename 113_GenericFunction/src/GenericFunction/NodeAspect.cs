@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Abstract class providing properties and methods common to any functions that are bound to a timer.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Keeps one grouping object per storage key while snapshot data is loaded.

@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public abstract class OptionsSerializer
     {

@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Analogue function that also forwards each accepted value to an optional linked partner.

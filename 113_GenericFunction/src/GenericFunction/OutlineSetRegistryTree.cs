@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Placeholder assignment: both input and output are marked invalid at construction.

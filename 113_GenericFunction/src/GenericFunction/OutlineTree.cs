@@ -5,7 +5,7 @@ using PRIRORA.GenericFunctionLib.Commands;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>A DeviceConverter adapting a RealValueEventArgs towards a goal value.</summary>
 	public abstract class OutlineTree : DeviceConverter

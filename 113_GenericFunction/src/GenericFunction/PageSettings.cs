@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>A Package that offsets by the difference between two values, unlike DriveSerializer</summary>
 	public class PageSettings : Package

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Has the same members as BookmarkStream but is a separate type, so implementations of one do

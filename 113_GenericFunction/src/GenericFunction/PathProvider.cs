@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Follow grouping: one master only, and slaves take the raw value. While the link is disabled,

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>Used to reference a Value in a length relatively</summary>
 	public class PathStream

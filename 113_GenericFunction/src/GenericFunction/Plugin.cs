@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// A <see cref="IconDesigner"/> with a simple <see cref="TextValueEventArgs"/> for its

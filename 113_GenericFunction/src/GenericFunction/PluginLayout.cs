@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Base class for master-slave grouping plugins. 

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// A switch that belongs to a group where only one may be on. It registers itself with the

@@ -5,7 +5,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Group member that registers itself with its DeviceContext during construction.

@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib.Commands;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Adapter that keeps its own value and combines two real values by addition in

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Switch function that also pushes each accepted on/off value to a linked partner.

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Pass-through adapter whose QuoteStub returns the incoming value unless TestDockingPane is

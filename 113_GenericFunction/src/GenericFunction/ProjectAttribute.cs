@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	///<summary>A ComponentContext that deals in Strings</summary>
 	public abstract class ProjectAttribute : ComponentContext

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     abstract internal class ProjectEventArgsConditionSet :
         IHasActionLinkableFunctions

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Pass-through grouping with one master, where slaves rerun CopyEmulator on their own shown

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Pass-through grouping whose master and copy flags come from the caller.

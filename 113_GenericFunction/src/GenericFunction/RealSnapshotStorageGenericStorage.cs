@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Snapshot storage applied as a scale factor; recall glides geometrically toward the stored

@@ -1,4 +1,4 @@
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// A grouping that combines axis by multiplying them in some way.

@@ -9,7 +9,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>A function whose value is kept in the console storage file.</summary>
     public class RegistryEventArgs : BookmarkDesigner

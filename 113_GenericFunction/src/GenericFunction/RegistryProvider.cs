@@ -1,4 +1,3 @@
-using GenericFunction;
 using Project;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -6,7 +5,7 @@ using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Contract for a menu item's persistence and value callbacks, raising propStoreLength to
     /// listeners.

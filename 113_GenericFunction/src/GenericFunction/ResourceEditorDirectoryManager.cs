@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Immutable pair compared by content; Equals and GetHashCode both use the default comparers,

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class ResourceTreeRegistryTree<TEnum> : PathInfoRegistryTree where TEnum : struct
     {

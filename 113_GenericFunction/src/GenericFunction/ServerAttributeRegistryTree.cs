@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using System.Net.Security;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
 public class ServerAttributeRegistryTree : MethodLoaderRegistryTree {
 public ServerAttributeRegistryTree(ToolboxTableRegistryTree urlList, PathResolverRegistryTree cancelInitialized = null) : base(urlList,cancelInitialized) {
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Immutable pair compared by value; two instances are equal only when both components are

@@ -1,4 +1,4 @@
-namespace GenericFunction;
+namespace PRIRORA.GenericFunctionLib;
 
 #pragma warning disable
 using PRIRORA;

@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Commands;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Adapter whose ClearPlugin and QuoteStub both ignore the inputs and return its own value.

@@ -2,7 +2,7 @@ using SsTrace = PRIRORA.Severity.SeverityTraceSource;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Represents an inherently presentable value. i.e.,

@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Base for real-valued controls: stores a lower and upper limit, optional display limits, and

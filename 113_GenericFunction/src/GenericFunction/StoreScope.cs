@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes;
 
 using PRIRORA.AssignerLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Moves its stored values by the ratio between the new and the current master value, and fades

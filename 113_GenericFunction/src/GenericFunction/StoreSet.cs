@@ -10,7 +10,7 @@ using Util.Severity;
 using PRIRORA.CmdInterp.Specification;
 using NetworkType;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     public class StoreSet : AddinLoader
     {

@@ -1,6 +1,6 @@
 using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>Keeps one T0 per MenuItemInfo and forwards calls to it.</summary>
 	public class StubScope<T0> : ContextStream where T0 : SymbolEditor, new()

@@ -1,9 +1,8 @@
-using GenericFunction;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Callbacks taking an int key with either a snapshot memento or a menu item and its domain
     /// list.

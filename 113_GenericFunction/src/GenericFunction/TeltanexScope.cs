@@ -1,4 +1,3 @@
-using GenericFunction;
 using Project;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -7,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Marked as a protobuf contract so implementations can be serialized through this interface;
     /// ICloneable requires a copy method.

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Switch function: turns switch events into a latched bool and maps that bool to an LED state.

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Text function that copies incoming text into a new value without changing it.

@@ -15,7 +15,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
 	/// <summary>
 	/// Persists values of type BoolV, SelectorV,IntV, DoubleV, StringV.

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Placeholder function that accepts any input and output but never changes the value.

@@ -1,6 +1,6 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Three values, 0 to 2, by default numbering.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Raises handlerSet and receives the queue, window, toolbar and registry objects passed to it.

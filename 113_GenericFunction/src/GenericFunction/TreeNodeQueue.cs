@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Analogue function that clamps incoming real values to the store's range and carries the

@@ -2,7 +2,7 @@ using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 using PRIRORA.Severity;
 using System.Collections.Generic;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Moves indexed entries between a snapshot memento and a queue's node list.

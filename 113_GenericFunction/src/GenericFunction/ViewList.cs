@@ -1,7 +1,7 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 
-namespace GenericFunction {
+namespace PRIRORA.GenericFunctionLib {
     /// <summary>
     /// Read-write link to one FunctionContext.
     /// </summary>

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Setting whose value is a bitmap layout; all of its fixed arguments are passed to the base

@@ -4,7 +4,7 @@ using System.Runtime.Serialization.Json;
 using PRIRORA.NetworkTypes;
 using SsTrace = PRIRORA.Severity.SeverityTraceSource;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
     /// <summary>
     /// Creates an input helper tied to a specific <see cref="PaneScope"/>.

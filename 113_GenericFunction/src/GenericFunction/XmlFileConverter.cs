@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace GenericFunction
+namespace PRIRORA.GenericFunctionLib
 {
   /// <summary>
   /// Knob-style function: clamps incoming real values to the limits of its AssistantQueue and

@@ -1,6 +1,6 @@
 namespace GraphicsAssigner
 {
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.AssignerLib;
     using PRIRORA.GraphicsAssignerLib;
     using PRIRORA.NetworkTypes;

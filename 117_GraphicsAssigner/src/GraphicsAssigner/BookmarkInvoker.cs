@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using AssignerGroups;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using GenericFunction.Commands;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.FunctionViewer;

@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Windows.Input;
 
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -19,7 +19,7 @@ namespace GraphicsAssigner
 
             if (menuItem.IsDisplayNumber)
             {
-                menuItem.ContextDisplay = DisplayUtils.PathLabelsMonitor.GetPathLabel(menuItem.Regularity, menuItem.Regular);
+                menuItem.ContextDisplay = PRIRORA.DisplayUtils.PathLabelsMonitor.GetPathLabel(menuItem.Regularity, menuItem.Regular);
             }
             else
             {

@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Windows.Input;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using GenericFunction;
 using PRIRORA.Severity;
 
 namespace GraphicsAssigner

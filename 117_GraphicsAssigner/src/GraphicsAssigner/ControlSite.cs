@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using AssignerGroups;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.ConsoleHardwareConfiguration;

@@ -1,5 +1,5 @@
 using PRIRORA.AssignerGroups;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace GraphicsAssigner

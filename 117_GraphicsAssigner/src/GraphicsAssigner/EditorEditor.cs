@@ -1,5 +1,4 @@
 using PRIRORA.GenericFunctionLib;
-using GenericFunction;
 using PRIRORA.NetworkTypes;
 
 namespace GraphicsAssigner

@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace GraphicsAssigner

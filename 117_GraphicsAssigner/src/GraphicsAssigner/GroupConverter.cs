@@ -5,7 +5,6 @@ namespace GraphicsAssigner
     using System.Linq;
     using System.Threading;
 
-    using GenericFunction;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 

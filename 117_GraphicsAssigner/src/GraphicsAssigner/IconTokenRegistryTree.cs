@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using AssignerGroups;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -4,7 +4,7 @@ using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 namespace GraphicsAssigner
 {

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 
 namespace	GraphicsAssigner
 {

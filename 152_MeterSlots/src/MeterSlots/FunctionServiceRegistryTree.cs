@@ -1,5 +1,5 @@
 using System;
-using DisplayUtils.DisplayMappings;
+using PRIRORA.DisplayUtils.DisplayMappings;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 

@@ -1,6 +1,6 @@
 using System;
-using DisplayUtils.DisplayMappings;
-using GenericFunction;
+using PRIRORA.DisplayUtils.DisplayMappings;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

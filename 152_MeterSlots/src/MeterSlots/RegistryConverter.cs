@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

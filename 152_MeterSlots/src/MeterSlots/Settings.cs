@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

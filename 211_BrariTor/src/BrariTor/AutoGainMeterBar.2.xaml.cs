@@ -7,7 +7,7 @@ using System.Timers;
 using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 
 namespace BrariTor

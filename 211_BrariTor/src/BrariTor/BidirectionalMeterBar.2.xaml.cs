@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 
 namespace BrariTor

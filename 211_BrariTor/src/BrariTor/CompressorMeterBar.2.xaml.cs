@@ -9,7 +9,7 @@ namespace BrariTor
 
     using MeterSlots;
 
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.UtilsLib;

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using MeterSlots;
 using PRIRORA.NetworkTypes;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 

@@ -7,7 +7,7 @@ namespace BrariTor
     using System.Windows.Controls;
     using System.Windows.Markup;
     using System.Windows.Threading;
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.UtilsLib;

@@ -1,4 +1,4 @@
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib.Ranges;

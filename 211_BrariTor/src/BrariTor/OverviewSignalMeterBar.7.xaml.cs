@@ -8,7 +8,7 @@ namespace BrariTor
     using System.Windows.Media;
     using System.Windows.Threading;
     using MeterSlots;
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.WpfCustomControls;
     using Utils;

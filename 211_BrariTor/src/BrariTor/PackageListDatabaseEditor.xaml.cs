@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Constants;

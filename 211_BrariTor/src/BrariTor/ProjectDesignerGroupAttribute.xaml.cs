@@ -1,6 +1,6 @@
 namespace BrariTor
 {
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.UtilsLib.Ranges;
     using System;

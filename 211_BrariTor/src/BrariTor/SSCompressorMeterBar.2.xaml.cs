@@ -9,7 +9,7 @@ using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.WpfCustomControls;
 
 namespace BrariTor

@@ -8,7 +8,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
 using PRIRORA.DisplayUtils.Converters;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.DisplayUtils.Themes;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Threading;
 using MeterSlots;
 using PRIRORA.NetworkTypes;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 

@@ -7,7 +7,7 @@ using System.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.UtilsLib;
 
 namespace USBTiles

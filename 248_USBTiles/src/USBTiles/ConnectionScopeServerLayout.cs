@@ -1,4 +1,4 @@
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using Options;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;

@@ -5,7 +5,7 @@ using PRIRORA;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.MeterSlots;
 
 namespace USBTiles

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace USBTiles

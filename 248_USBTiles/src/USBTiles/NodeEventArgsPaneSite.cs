@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.StatusBarLib;
 using MeterSlots;
 

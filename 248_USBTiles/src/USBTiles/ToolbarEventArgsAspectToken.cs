@@ -1,5 +1,5 @@
 using System;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -1,7 +1,7 @@
 using System;
 using Assigner.Geometry;
 using AttachedCommandBehavior;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
 using PRIRORA.NetworkTypes.MiscAssignerArgs;

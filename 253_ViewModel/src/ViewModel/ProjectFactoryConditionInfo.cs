@@ -1,5 +1,4 @@
 using BridgeLayer.CmdInterp.AssignerConstants;
-using DisplayUtils;
 using Options;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;

@@ -29,7 +29,7 @@ namespace PRIRORA.Tests.TempestDante
         private static DeviceId Browse(string name)
         {
             DanteNetwork.AddDevice(name);
-            SolteRen.Browsing.Device device = null;
+            global::SolteRen.Browsing.Device device = null;
             DanteTestBed.WaitFor(() => (device = PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice(name)) != null, name + " browsed");
             return device.DanteInstanceId.DanteDeviceId;
         }
@@ -348,7 +348,7 @@ namespace PRIRORA.Tests.TempestDante
 
             DanteAPI.StartConMonClient();
             PRIRORA.DanteDotNet.ConMon.Client client = DanteAPI.ConMonClient;
-            DanteTestBed.WaitFor(() => client.State == SolteRen.ConMon.ClientState.Connected, "the client connected");
+            DanteTestBed.WaitFor(() => client.State == global::SolteRen.ConMon.ClientState.Connected, "the client connected");
             DanteAPI.StartConMonClient();
 
             Assert.True(DanteAPI.ConMonClientExists);

@@ -163,9 +163,9 @@ namespace PRIRORA.AssignerService
 
                 foreach (var subscriber in this.GetSubscribersSnapshot())
                 {
-                    // ExitPackage is called on every subscriber with no per-subscriber catch, so
+                    // SendNewFunctionAddedMessage is called on every subscriber with no per-subscriber catch, so
                     // an exception from one subscriber skips the rest.
-                    subscriber.ExitPackage(functionId);
+                    subscriber.SendNewFunctionAddedMessage(functionId);
                 }
             }
             catch (Exception exception)
@@ -379,7 +379,7 @@ namespace PRIRORA.AssignerService
                         if (request.Command == ServerConnectionCommand.Connect)
                         {
                             var conn = this.ConnectClient(request);
-                            reply.ServerStatus = ServerConnectionStatus.Connected;
+                            reply.ServerStatus = ServerConnectionStatus.ConnectedSuccessfully;
                             reply.ServerMessage = ConnectedMessage;
                             reply.ClientId = conn.InstanceId;
                         }
@@ -392,18 +392,18 @@ namespace PRIRORA.AssignerService
                             // sign bit.
                             reply.ClientId = -1;
                         }
-                        else if (request.Command == ServerConnectionCommand.Update)
+                        else if (request.Command == ServerConnectionCommand.UpdateSurfaceId)
                         {
                             var subscriber = this.GetSubscriber(request.ClientDetails.InstanceId);
                             if (subscriber == null)
                             {
                                 Log.TraceEvent(TraceEventType.Error, 0, "UpdateSubscription: Could not find subscriber to update Surface ID.");
-                                reply.ServerStatus = ServerConnectionStatus.Error;
+                                reply.ServerStatus = ServerConnectionStatus.InvalidOrError;
                                 reply.ServerMessage = UpdateErrorMessage;
                             }
                             else
                             {
-                                reply.ServerStatus = ServerConnectionStatus.Connected;
+                                reply.ServerStatus = ServerConnectionStatus.ConnectedSuccessfully;
                                 reply.ServerMessage = ConnectedMessage;
                                 reply.ClientId = subscriber.ClientInstanceId;
                                 subscriber.ConnectionData.Index = request.ClientDetails.Index;
@@ -424,7 +424,7 @@ namespace PRIRORA.AssignerService
                         else
                         {
                             Log.TraceEvent(TraceEventType.Error, 0, "UpdateSubscription: Invalid command {0}", request.Command);
-                            reply.ServerStatus = ServerConnectionStatus.Error;
+                            reply.ServerStatus = ServerConnectionStatus.InvalidOrError;
                             reply.ServerMessage = "Invalid connection call";
                         }
 
@@ -436,7 +436,7 @@ namespace PRIRORA.AssignerService
                 catch (Exception exception)
                 {
                     Log.TraceEvent(TraceEventType.Error, 0, "Exception during UpdateSubscription '{0}'", exception);
-                    reply.ServerStatus = ServerConnectionStatus.Error;
+                    reply.ServerStatus = ServerConnectionStatus.InvalidOrError;
                     reply.ServerMessage = "Exception during server update: '" + exception.Message + "'";
                 }
 
@@ -910,12 +910,12 @@ namespace PRIRORA.AssignerService
                                     timeSinceLastPoll);
                             }
 
-                            // Clients marked Failed by DisconnectClient, or Disconnected here or
+                            // Clients marked Faulted by DisconnectClient, or Disconnected here or
                             // elsewhere, are cleaned up on this pass, so removal of the channel
                             // and connection entry happens here rather than in DisconnectClient
                             // itself.
                             if (conn.ClientStatus == ClientConnectionStatus.Disconnected
-                                || conn.ClientStatus == ClientConnectionStatus.Failed)
+                                || conn.ClientStatus == ClientConnectionStatus.Faulted)
                             {
                                 var found = false;
                                 lock (this.subscribers)
@@ -935,7 +935,7 @@ namespace PRIRORA.AssignerService
                                 // that path reported the change and this avoids a second report.
                                 if (found)
                                 {
-                                    if (conn.EndpointType == ComponentType.Loader)
+                                    if (conn.EndpointType == ComponentType.TabletBridge)
                                     {
                                         this.assigner.SendStatusMessage(new WarningMsgEventArgs("Disconnecting " + conn.EndpointMachineName + " client"));
                                     }
@@ -1066,7 +1066,7 @@ namespace PRIRORA.AssignerService
 
         private void SubscribeToLanAdapter()
         {
-            var lanAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.Lan);
+            var lanAdapter = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetworkUtils.Platform.NetAdapterId.Lan);
             if (lanAdapter != null)
             {
                 lanAdapter.HwSettingsChanged += this.OnHwSettingsChanged;
@@ -1077,7 +1077,7 @@ namespace PRIRORA.AssignerService
             }
         }
 
-        private void OnHwSettingsChanged(object sender, HwSettingsChangeEventArgs e)
+        private void OnHwSettingsChanged(object sender, NetworkUtils.Platform.HwSettingsChangeEventArgs e)
         {
             var macAddress = e.NewHwSettings.MacAddress;
             this.serverDiagnostics.ServerMacAddressValid = !string.IsNullOrEmpty(macAddress);
@@ -1256,7 +1256,7 @@ namespace PRIRORA.AssignerService
             // change reported, so listeners never see a Connected client without a subscriber.
             var conn = this.AddNewClient(request.ClientDetails, instanceId);
             this.AddServiceAndAssignerSubscriber(conn, request.ServerLocationFromClient, "ConnectClient");
-            conn.ClientStatus = ClientConnectionStatus.Connected;
+            conn.ClientStatus = ClientConnectionStatus.ConnectedOk;
             this.CallClientConnectionChange(conn);
             return conn;
         }
@@ -1275,9 +1275,9 @@ namespace PRIRORA.AssignerService
                     }
                 }
 
-                // The status is set to Failed rather than removing the connection here;
+                // The status is set to Faulted rather than removing the connection here;
                 // CheckConnectedClients closes the channel and removes the entry on its next pass.
-                conn.ClientStatus = ClientConnectionStatus.Failed;
+                conn.ClientStatus = ClientConnectionStatus.Faulted;
                 this.CallClientConnectionChange(conn);
             }
         }
@@ -1325,7 +1325,7 @@ namespace PRIRORA.AssignerService
                         // are closing or faulted are skipped without error.
                         if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                         {
-                            ((IKeepAlive)callback).OneWayKeepAlive(
+                            ((NetworkUtils.Platform.IKeepAlive)callback).OneWayKeepAlive(
                                 "Keep alive from IAssignerService (on \"" + Singleton<HostNetworkInfo>.Instance.GetMainOrLoopbackIpAddress() + "\"");
                         }
                     }

@@ -349,7 +349,7 @@ namespace PRIRORA.AssignerService
     /// <returns>String version of this.</returns>
     public override string ToString()
     {
-      return string.Format("{0}:{1}:{2}:ChanState={3}:Active={4}", ConnectionData.EndpointMachineName, ConnectionData.EndpointType.ShortEnumName(), ConnectionData.InstanceId, ConnectionData.Channel != null ? ConnectionData.Channel.State.ToString() : "null", _active);
+      return string.Format("{0}:{1}:{2}:ChanState={3}:Active={4}", ConnectionData.EndpointMachineName, ComponentTypeEx.ShortEnumName(ConnectionData.EndpointType), ConnectionData.InstanceId, ConnectionData.Channel != null ? ConnectionData.Channel.State.ToString() : "null", _active);
     }
 
     internal class QueueMetrics

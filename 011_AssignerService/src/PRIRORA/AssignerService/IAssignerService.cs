@@ -2,7 +2,7 @@ using ProtoBuf;
 using System.ServiceModel;
 
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkUtils;
+using PRIRORA.NetworkUtils.Platform;
 
 namespace PRIRORA.AssignerService {
 

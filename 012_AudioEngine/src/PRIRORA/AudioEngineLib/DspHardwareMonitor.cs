@@ -1,7 +1,7 @@
 using PRIRORA.AudioEngineLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.Platform.HardwareMonitorLib;
+using PRIRORA.TalbeVik.HardwareMonitorLib;
 using PRIRORA.StatusBarLib;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using ConnectivityDiscovery;
-using PRIRORA.AssignerInterface;
+using PRIRORA.AssignerService;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.CmdInterp;

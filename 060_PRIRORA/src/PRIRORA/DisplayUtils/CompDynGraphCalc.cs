@@ -1,6 +1,5 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
-using PRIRORA.TalbeVik;
+using Options;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;
 

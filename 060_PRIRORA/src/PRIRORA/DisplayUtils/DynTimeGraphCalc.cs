@@ -323,7 +323,7 @@ namespace PRIRORA.DisplayUtils
 
 						// For a decreasing plot the envelope is mirrored vertically, so the values
 						// fall during attack and rise during release.
-						if (PlotType == DynTimePlotType.ValuesDecrease)
+						if (PlotType == DynTimePlotType.StartOpen)
 						{
 							value = 1.0 - value;
 						}

@@ -227,13 +227,13 @@ namespace PRIRORA.DisplayUtils
             foreach (var sourceInfo in sourceInfoList)
             {
                 var info = sourceInfo.FormattingInfo;
-                // Z components go to the LF bar whatever their position; components of any other
-                // type than Z or XY are placed in no bar.
-                if (info.ComponentType == FormatComponentType.Z)
+                // Sub components go to the LF bar whatever their position; components of any other
+                // type than Sub or Xyz are placed in no bar.
+                if (info.ComponentType == FormatComponentType.Sub)
                 {
                     lfeBar.MeterEntries.Add(sourceInfo.MeterEntry);
                 }
-                else if (info.ComponentType == FormatComponentType.XY)
+                else if (info.ComponentType == FormatComponentType.Xyz)
                 {
                     if (info.YPos == 0)
                     {
@@ -304,7 +304,7 @@ namespace PRIRORA.DisplayUtils
                 // reaches the secondary one.
                 if (args.SourceInfoList.Count <= maxDisplayBars && !useLargestPossibleFormat)
                 {
-                    displayBars = FormatOneToOne(args.SourceInfoList);
+                    displayBars = FormatOneToOne(args.SourceInfoList.ToList());
                 }
                 else if (maxSecondaryDisplayBars > 0)
                 {
@@ -326,7 +326,7 @@ namespace PRIRORA.DisplayUtils
                 }
                 else
                 {
-                    displayBars = FormatSources(args.SourceInfoList, maxDisplayBars, useLargestPossibleFormat);
+                    displayBars = FormatSources(args.SourceInfoList.ToList(), maxDisplayBars, useLargestPossibleFormat);
                 }
             }
 

@@ -50,7 +50,7 @@ public static class PathLabelsMonitor
 						// whose display changes write into the cache.
 						var pathLabelControl = new EventAssignerControl("PathLabelMonitorControl", pathRegularity, regular, 0);
 						pathLabelControl.DisplayChanged += SortVector;
-						var functionId = new NetworkFunctionId("PathLabel", pathRegularity, regular, 0, AssignerFunctionLocation.Local);
+						var functionId = new NetworkFunctionId("PathLabel", pathRegularity, regular, 0, AssignerFunctionLocation.Here);
 						Assigner.TheAssigner.AssignById(pathLabelControl, functionId);
 					}
 				}

@@ -18,7 +18,7 @@ namespace PRIRORA.DisplayUtils
                 case RensaviaOutputPairSettings.ClockSelection.Internal:
                     return "Internal";
 
-                case RensaviaOutputPairSettings.ClockSelection.Input:
+                case RensaviaOutputPairSettings.ClockSelection.FromRx:
                     return "Input";
 
                 default:

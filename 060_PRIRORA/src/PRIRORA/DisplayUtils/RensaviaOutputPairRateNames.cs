@@ -19,13 +19,13 @@ namespace PRIRORA.DisplayUtils
                 case RensaviaOutputPairSettings.Rate.Default:
                     return "Default";
 
-                case RensaviaOutputPairSettings.Rate.Rate1x:
+                case RensaviaOutputPairSettings.Rate.X1:
                     return "x1";
 
-                case RensaviaOutputPairSettings.Rate.Rate2x:
+                case RensaviaOutputPairSettings.Rate.X2:
                     return "x2";
 
-                case RensaviaOutputPairSettings.Rate.Rate4x:
+                case RensaviaOutputPairSettings.Rate.X4:
                     return "x4";
 
                 default:

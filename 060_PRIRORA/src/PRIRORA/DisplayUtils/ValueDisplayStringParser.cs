@@ -1,6 +1,6 @@
 namespace PRIRORA.DisplayUtils
 {
-    using global::DisplayUtils;
+    using global::PRIRORA.DisplayUtils;
     using PRIRORA.NetworkTypes;
     using PRIRORA.RalneRen.SettingsViewer;
 

@@ -1,7 +1,6 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using GenericFunction;
 
 namespace FrontPanel.Shared
 {

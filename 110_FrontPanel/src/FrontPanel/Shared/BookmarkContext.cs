@@ -7,7 +7,6 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using GenericFunction;
 using GraphicsAssigner;
 using PRIRORA.UIConfig;
 using Options;

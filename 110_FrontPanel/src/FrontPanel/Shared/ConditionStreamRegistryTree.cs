@@ -1,7 +1,7 @@
 namespace FrontPanel.Shared
 {
     using AssignerGroups;
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.UtilsLib;
     using PRIRORA.NetworkTypes;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 

@@ -1,5 +1,5 @@
 using AssignerGroups;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

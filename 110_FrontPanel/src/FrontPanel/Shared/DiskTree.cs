@@ -3,7 +3,7 @@ namespace FrontPanel.Shared
     using System;
     using System.Collections.Generic;
     using System.Threading;
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 
     /// <summary>

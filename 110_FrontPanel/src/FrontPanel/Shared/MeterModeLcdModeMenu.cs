@@ -1,6 +1,5 @@
 namespace FrontPanel.Shared
 {
-    using GenericFunction;
     using PRIRORA.CmdInterpLib;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;

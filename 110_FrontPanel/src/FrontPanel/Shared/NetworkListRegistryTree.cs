@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GenericFunction;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

@@ -1,5 +1,5 @@
 using System;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace FrontPanel.Shared

@@ -1,6 +1,5 @@
 namespace FrontPanel.Shared
 {
-    using GenericFunction;
 
     using PRIRORA.NetworkTypes;
 

@@ -4,7 +4,6 @@ namespace FrontPanel.Shared
     using System.Text;
 
     using PRIRORA.CmdInterp;
-    using GenericFunction;
     using PRIRORA.CmdInterpLib;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using PRIRORA.CmdInterp;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace FrontPanel.Shared

@@ -1,4 +1,3 @@
-using GenericFunction;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.UtilsLib;

@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 
 namespace FrontPanel.Shared
 {

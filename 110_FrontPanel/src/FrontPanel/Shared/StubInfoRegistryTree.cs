@@ -4,7 +4,7 @@ namespace FrontPanel.Shared
     using System.Collections.Generic;
     using System.Linq;
 
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
 
     using PRIRORA.NetworkTypes;
 

@@ -3,7 +3,6 @@ namespace FrontPanel.Shared
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using GenericFunction;
     using PRIRORA.AssignerLib;
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;

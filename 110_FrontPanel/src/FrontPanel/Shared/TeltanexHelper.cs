@@ -1,5 +1,5 @@
 using PRIRORA.CmdInterp;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace FrontPanel.Shared

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using Options;
 using PRIRORA.UIConfig;
 using PRIRORA.AssignerLib;

@@ -2,7 +2,7 @@ namespace FrontPanel.Shared
 {
     using PRIRORA.NetworkTypes;
 
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
 
 
     /// <summary>

@@ -1,6 +1,6 @@
 namespace FrontPanel.Shared
 {
-    using GenericFunction;
+    using PRIRORA.GenericFunctionLib;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
 

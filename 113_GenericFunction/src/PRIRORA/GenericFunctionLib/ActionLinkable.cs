@@ -6,11 +6,11 @@ namespace PRIRORA.GenericFunctionLib
     /// <summary>
     /// After its own action, it copies the processed value into its partner's GenericFunction.
     /// </summary>
-    public class ActionLinkableEnumGenericAssignerFunction<TEnum> : EnumGenericAssignerFunction<TEnum>, IActionLinkable where TEnum : struct
+    public class ActionLinkableEnumGenericAssignerFunction<TEnum> : EnumGenericAssignerFunction<TEnum>, IActionLinkable where TEnum : struct, System.Enum
     {
         private GenericAssignerFunction actionLinkedFunction;
 
-        public ActionLinkableEnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.ImageList)
+        public ActionLinkableEnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.DisplayAsEnum)
             : base(functionId, legends, genFunc, displayAs)
         {
         }
@@ -56,7 +56,7 @@ namespace PRIRORA.GenericFunctionLib
         /// </summary>
         public ActionLinkableKnobGenericAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId, PRIRORA.NetworkTypes.DisplayAs displayAs, string[] legends,
             RealGenericFunction genFunc, bool inverted = false, ScaleType scale = ScaleType.Linear, double travelMultiplier = 1,
-            DisplayUnits displayUnits = DisplayUnits.Plain
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown
             )
             : base(functionId, displayAs, legends, genFunc, inverted, scale, double.NaN, double.NaN, travelMultiplier, displayUnits)
         {

@@ -12,7 +12,7 @@ namespace PRIRORA.GenericFunctionLib
 	{
         public ClearOnlyShowfileStorageGenericStorage(
             GenericFunction genericFunction, GenericStorageProjectItemType storageType)
-			: base(genericFunction, storageType, true)
+			: base(genericFunction, storageType, true, false)
 		{
 		}
 	}

@@ -7,7 +7,7 @@ namespace PRIRORA.GenericFunctionLib {
 	/// Enum assigner whose prepare data also carries optional display names per enum entry; a null
 	/// dictionary means no custom names are sent.
 	/// </summary>
-	public class CustomEntryNamesEnumGenericAssignerFunction<TEnum> : EnumGenericAssignerFunction<TEnum> where TEnum : struct {
+	public class CustomEntryNamesEnumGenericAssignerFunction<TEnum> : EnumGenericAssignerFunction<TEnum> where TEnum : struct, System.Enum {
 
 		#region Fields
 
@@ -17,11 +17,11 @@ namespace PRIRORA.GenericFunctionLib {
 
 		#region Construction/Destruction
 
-		public CustomEntryNamesEnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.EnumEntryName, Dictionary<TEnum, string> customEntryNames = null) : base(functionId, legends, genFunc, displayAs) {
+		public CustomEntryNamesEnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.DisplayAsEnum, Dictionary<TEnum, string> customEntryNames = null) : base(functionId, legends, genFunc, displayAs) {
 			this.customEntryNames = customEntryNames;
 		}
 
-		public CustomEntryNamesEnumGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.EnumEntryName, Dictionary<TEnum, string> customEntryNames = null) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs, customEntryNames) {
+		public CustomEntryNamesEnumGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.DisplayAsEnum, Dictionary<TEnum, string> customEntryNames = null) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs, customEntryNames) {
 		}
 
 		#endregion

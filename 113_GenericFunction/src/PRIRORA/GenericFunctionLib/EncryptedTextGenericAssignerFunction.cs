@@ -25,7 +25,7 @@ namespace PRIRORA.GenericFunctionLib {
 
 		#region Construction/Destruction
 
-		public EncryptedTextGenericAssignerFunction(FunctionId functionId, string[] legends, EncryptedTextGenericFunction genFunc) : base(functionId, DisplayAs.SecureText, legends, genFunc, DisplayUnits.String) {
+		public EncryptedTextGenericAssignerFunction(FunctionId functionId, string[] legends, EncryptedTextGenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsEncryptedString, legends, genFunc, DisplayUnits.DisplayUnitsUnknown) {
 		}
 
 		public EncryptedTextGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, EncryptedTextGenericFunction genFunc) : this(new FunctionId(name, regularity, regular, index), legends, genFunc) {
@@ -51,7 +51,7 @@ namespace PRIRORA.GenericFunctionLib {
 			} else {
 				// The key comes from this function's own identity, so the text only decrypts for
 				// the same name, regularity, regular and index, within machine scope.
-				return new TextValueEventArgs(Cryptography.CryptographyProvider.Decrypt(textValue.TxtValue, ClearConfig(), ProtectionScope.Machine));
+				return new TextValueEventArgs(Cryptography.CryptographyProvider.Decrypt(textValue.TxtValue, ClearConfig(), ProtectionScope.PerProductPerMachine));
 			} // else
 		} // AssignerAction
 

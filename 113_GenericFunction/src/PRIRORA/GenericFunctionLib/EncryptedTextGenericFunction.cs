@@ -18,7 +18,7 @@ namespace PRIRORA.GenericFunctionLib
         /// The initial text is encrypted before it reaches the base class, so the base only ever
         /// holds ciphertext.
         /// </summary>
-        protected EncryptedTextGenericFunction(TextValueEventArgs initValue, string password = null, ProtectionScope protectionScope = ProtectionScope.CurrentUser) : base(new TextValueEventArgs(Cryptography.CryptographyProvider.Encrypt(initValue.TxtValue, password, protectionScope)), false)
+        protected EncryptedTextGenericFunction(TextValueEventArgs initValue, string password = null, ProtectionScope protectionScope = ProtectionScope.PerProductPerUserPerMachine) : base(new TextValueEventArgs(Cryptography.CryptographyProvider.Encrypt(initValue.TxtValue, password, protectionScope)), false)
         {
             this.password = password;
             this.protectionScope = protectionScope;
@@ -44,7 +44,7 @@ namespace PRIRORA.GenericFunctionLib
                 {
                     // On an encryption failure the stored value becomes null text, which
                     // CurrentTextValue later reports as a failed encryption.
-                    var devInput = new TextValueEventArgs(null);
+                    var devInput = new TextValueEventArgs((string)null);
                     base.SetValue(devInput, dontIgnoreOnRecallThread, valueOrigin);
                     Log.TraceEvent(System.Diagnostics.TraceEventType.Error, "Failed to set value with {0}. Resetting value.", e);
                 }
@@ -80,7 +80,7 @@ namespace PRIRORA.GenericFunctionLib
                 catch (Exception e)
                 {
                     Log.TraceEvent(System.Diagnostics.TraceEventType.Error, "Failed to get CurrentTextValue with {0}", e);
-                    return new TextValueEventArgs(null);
+                    return new TextValueEventArgs((string)null);
                 }
             }
         }

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System.Diagnostics;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GenericFunctionLib {
 	internal static class EnumAssignerTrace {
@@ -13,7 +13,7 @@ namespace PRIRORA.GenericFunctionLib {
 	/// Assigner that passes an enum value through unchanged, typed to TEnum; the prepare data
 	/// publishes which entries are valid.
 	/// </summary>
-	public class EnumGenericAssignerFunction<TEnum> : GenericAssignerFunction where TEnum : struct {
+	public class EnumGenericAssignerFunction<TEnum> : GenericAssignerFunction where TEnum : struct, System.Enum {
 
 		#region Fields
 
@@ -21,10 +21,10 @@ namespace PRIRORA.GenericFunctionLib {
 
 		#region Construction/Destruction
 
-		public EnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.EnumEntryName) : base(functionId, displayAs, legends, genFunc, DisplayUnits.String) {
+		public EnumGenericAssignerFunction(FunctionId functionId, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.DisplayAsEnum) : base(functionId, displayAs, legends, genFunc, DisplayUnits.DisplayUnitsUnknown) {
 		}
 
-		public EnumGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.EnumEntryName) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs) {
+		public EnumGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, EnumGenericFunction<TEnum> genFunc, DisplayAs displayAs = DisplayAs.DisplayAsEnum) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs) {
 		}
 
 		#endregion
@@ -49,7 +49,7 @@ namespace PRIRORA.GenericFunctionLib {
 				throw new ArgumentOutOfRangeException("linkedRawInputVal", "not an EnumValueEventArgs");
 			} else {
 				// A new event args instance is returned rather than the input object.
-				return new EnumValueEventArgs<TEnum>(inputVal.EnumValue);
+				return EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(inputVal.EnumValue);
 			} // else
 		} // AssignerAction
 

@@ -7,7 +7,7 @@ namespace PRIRORA.GenericFunctionLib
 {
     // Base class for enum generic functions so that we can build one to go with the general enum assigner
     // function.
-    public abstract class EnumGenericFunction<TEnum> : GenericFunction where TEnum : struct
+    public abstract class EnumGenericFunction<TEnum> : GenericFunction where TEnum : struct, System.Enum
     {
         private TEnum[] validEntries;
 
@@ -66,7 +66,7 @@ namespace PRIRORA.GenericFunctionLib
             GenericAssignerFunction.PrepareAgainNoDisplay();
             // Without newDisplayValue the current value is set again, so it is rechecked against
             // the new list and may fall back to InitValue.
-            SetValue(newDisplayValue.HasValue ? new EnumValueEventArgs<TEnum>(newDisplayValue.Value) : CurrentValueForSetValue);
+            SetValue(newDisplayValue.HasValue ? EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(newDisplayValue.Value) : CurrentValueForSetValue);
         }
     }
 }

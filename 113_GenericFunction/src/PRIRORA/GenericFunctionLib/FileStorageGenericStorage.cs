@@ -134,7 +134,7 @@ namespace PRIRORA.GenericFunctionLib
                 // Registers one progress reporter and sets it to 100 only after PrepareForShutdown
                 // returns. The wait runs on a pool thread, so the shutdown event handler does not
                 // block.
-                int progressReporter = LifetimeManagement.OnBeginShutDownProgressCombiner.RegisterProgressReporter(1);
+                int progressReporter = LifetimeManagement.OnBeginShutDownProgressCombiner.AddReporter(1);
                 Task.Run(
                     () =>
                     {
@@ -142,7 +142,7 @@ namespace PRIRORA.GenericFunctionLib
                         {
                             ThreadManager.AddAndSetDebugName("FileStorageGenericStorage.PrepareForShutdown");
                             PrepareForShutdown();
-                            LifetimeManagement.OnBeginShutDownProgressCombiner.UpdateProgress(progressReporter, 100);
+                            LifetimeManagement.OnBeginShutDownProgressCombiner.ReportProgress(progressReporter, 100);
                         }
                         catch (Exception ex)
                         {

@@ -17,7 +17,7 @@ namespace PRIRORA.GenericFunctionLib {
 
 		#region Construction/Destruction
 
-		public FunctionIdGenericAssignerFunction(FunctionId functionId, string[] legends, FunctionIdGenericFunction genFunc) : base(functionId, DisplayAs.Matrix, legends, genFunc, DisplayUnits.String) {
+		public FunctionIdGenericAssignerFunction(FunctionId functionId, string[] legends, FunctionIdGenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsFunctionId, legends, genFunc, DisplayUnits.DisplayUnitsUnknown) {
 		}
 
 		public FunctionIdGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, FunctionIdGenericFunction genFunc) : this(new FunctionId(name, regularity, regular, index), legends, genFunc) {

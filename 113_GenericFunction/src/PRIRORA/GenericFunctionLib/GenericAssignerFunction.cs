@@ -39,22 +39,33 @@ namespace PRIRORA.GenericFunctionLib
         public abstract ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction);
 
         protected GenericAssignerFunction(FunctionId functionId, DisplayAs displayAs, string[] legends, GenericFunction genFunc,
-            DisplayUnits displayUnits = DisplayUnits.Plain) : base(functionId, displayAs, null, DefaultInputValidity, DefaultOutputValidity, displayUnits)
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown) : base(functionId, displayAs, null, DefaultInputValidity, DefaultOutputValidity, displayUnits)
         {
             this.activePartners = genFunc;
             AddLegends(legends);
         }
 
         protected GenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, string[] legends,
-            GenericFunction genFunc, DisplayUnits displayUnits = DisplayUnits.Plain) : this(new FunctionId(name, regularity, regular, index), displayAs, legends, genFunc, displayUnits)
+            GenericFunction genFunc, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown) : this(new FunctionId(name, regularity, regular, index), displayAs, legends, genFunc, displayUnits)
         {
         }
 
-        public static InputValidity DefaultInputValidity => InputValidity.Guaranteed;
+        public static InputValidity DefaultInputValidity => InputValidity.InputValid;
 
-        public static OutputValidity DefaultOutputValidity => OutputValidity.Guaranteed;
+        public static OutputValidity DefaultOutputValidity => OutputValidity.OutputValid;
 
         public GenericFunction GenericFunction => activePartners;
+
+        /// <summary>
+        /// Sets input and output validity together; a null one stays as it is. One PrepareAgain
+        /// runs if either changed.
+        /// </summary>
+        public void SetValidity(InputValidity? inputValidity, OutputValidity? outputValidity)
+        {
+            bool rebuild = inputValidity != null && SetInputValidity(inputValidity.Value, false);
+            if (outputValidity != null) rebuild |= SetOutputValidity(outputValidity.Value, false);
+            if (rebuild) PrepareAgain();
+        }
 
         public void AddLinkGroup(LinkGroup newLinkGroup)
         {
@@ -101,7 +112,7 @@ namespace PRIRORA.GenericFunctionLib
             if (rawVal is TouchValueEventArgs touchValue)
             {
                 // Only delete activity when the switch is pressed not released.
-                if (touchValue.TouchValue == TouchEventType.IsPressed)
+                if (touchValue.TouchValue == TouchEventType.TouchOn)
                 {
                     // Fires only on press. It recurses into Input with a replay value, which then
                     // goes down the non-touch path.
@@ -129,11 +140,11 @@ namespace PRIRORA.GenericFunctionLib
                     {
                         // The second argument is true on release and false on press or any other
                         // touch state.
-                        theLinkGroup.SetTouchState(this, touchValue.TouchValue == TouchEventType.IsReleased, surfaceId);
+                        theLinkGroup.SetTouchState(this, touchValue.TouchValue == TouchEventType.TouchOff, surfaceId);
                     }
                 }
 
-                if (touchValue.TouchValue == TouchEventType.IsReleased)
+                if (touchValue.TouchValue == TouchEventType.TouchOff)
                 {
                     // Write-on-touch fires on release, after the link groups have been told that
                     // the touch ended.
@@ -186,7 +197,7 @@ namespace PRIRORA.GenericFunctionLib
                             foreach (var theLinkedFunction in theLinkedFunctions)
                             {
                                 // Partners whose input is not guaranteed valid are skipped.
-                                if (theLinkedFunction.InputValid == InputValidity.Guaranteed)
+                                if (theLinkedFunction.InputValid == InputValidity.InputValid)
                                 {
                                     var theGenericFunction = theLinkedFunction.GenericFunction;
 

@@ -27,8 +27,8 @@ namespace PRIRORA.GenericFunctionLib
         public TriggerSwitchGenericAssignerFunction(FunctionId functionId, string[] legends,
             TriggerSwitchGenericFunction genFunc,
             LedStatus pressedLedStatus = LedStatus.On, LedStatus releasedLedStatus = LedStatus.Off) : base(functionId,
-            DisplayAs.Switch, legends,
-            genFunc, DisplayUnits.NoUnitsText)
+            DisplayAs.DisplayAsSwitch, legends,
+            genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
             triggerFunction = genFunc;
             pressedStatus = pressedLedStatus;
@@ -38,12 +38,11 @@ namespace PRIRORA.GenericFunctionLib
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue,
             ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
         {
-            var switchValue = SwitchEventType.NoValue;
+            var switchValue = SwitchEventType.NotSet;
             if (linkedRawInputVal is SwitchValueEventArgs asSwitch)
             {
-                // Triggers on press or latch-press only; a release never fires the action.
-                if (asSwitch.SwitchValue == SwitchEventType.Press ||
-                    asSwitch.SwitchValue == SwitchEventType.LatchPress)
+                // Triggers on press only; a release never fires the action.
+                if (asSwitch.SwitchValue == SwitchEventType.Press)
                 {
                     triggerFunction.TriggerInput();
                 }
@@ -68,7 +67,7 @@ namespace PRIRORA.GenericFunctionLib
         {
             var inputSwitch = currentUngroupedVal as SwitchValueEventArgs;
 
-            // Only a plain Press lights pressedStatus; LatchPress, Release and non-switch values
+            // Only a plain Press lights pressedStatus; Release and non-switch values
             // all show releasedStatus.
             return LedValueEventArgs.Create(
                 inputSwitch != null && inputSwitch.SwitchValue == SwitchEventType.Press
@@ -112,7 +111,7 @@ namespace PRIRORA.GenericFunctionLib
             // Forces a release when input becomes invalid so the switch does not stay logically
             // pressed. With dontIgnoreOnRecallThread false, a recall being prepared on this thread
             // drops it.
-            if (newInputValidity == InputValidity.Invalid)
+            if (newInputValidity == InputValidity.InputInvalid)
             {
                 GenericFunction.SetValue(SwitchValueEventArgs.Release, false);
             }
@@ -436,7 +435,7 @@ namespace PRIRORA.GenericFunctionLib
             
             CurrentUngroupedValue = RestrictValue(ungroupedValue);
 
-            GenericStorage.StoreEvent(CurrentUngroupedValue);
+            GenericStorage.StoreEvent(CurrentUngroupedValue, FunctionNewValueOrigin.Unknown);
         }
 
         public bool DoUserAction(ValueEventArgs linkedRawInputVal, out ValueEventArgs desiredVal)

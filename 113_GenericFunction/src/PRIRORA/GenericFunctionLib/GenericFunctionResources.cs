@@ -34,8 +34,8 @@ namespace PRIRORA.GenericFunctionLib
         public static GenericStorage MakeGenericStorage(GenericFunctionStorageClass storageClass, GenericFunction parentGenericFunction,
                                                         AssignerRegularity regularity,
                                                         GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc,
-                                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.ICAO,
-                                                        AutoSection snapshotStorageAutoSection = AutoSection.none)
+                                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
+                                                        AutoSection snapshotStorageAutoSection = AutoSection.NotSet)
         {
             // Left null when a case cannot build a storage, which triggers the fallback below.
             GenericStorage result = null;

@@ -70,7 +70,7 @@ namespace PRIRORA.GenericFunctionLib
             // items.
             var isLegacyType = itemType == GenericStorageProjectItemType.LegacyBeforeLoad ||
                                itemType == GenericStorageProjectItemType.LegacyLoadOnly;
-            _theProjectClient.AddProjectItem(genericStorageProjectItem, MementoSerializationScheme.Lz4, isLegacyType);
+            _theProjectClient.AddProjectItem(genericStorageProjectItem, MementoSerializationScheme.DataContractLz4, isLegacyType);
             _theProjectClient.AddDataContractLz4Serialization(genericStorageProjectItem, new List<System.Type> { typeof(GenericStorageMemento) }, new GenericStorageDataContractResolver(_log));
             return genericStorageProjectItem;
         }

@@ -17,7 +17,7 @@ namespace PRIRORA.GenericFunctionLib {
 
 		#region Construction/Destruction
 
-		public IntHashSetGenericAssignerFunction(FunctionId functionId, string[] legends, IntHashSetGenericFunction genFunc) : base(functionId, DisplayAs.Bitmap64, legends, genFunc, DisplayUnits.String) {
+		public IntHashSetGenericAssignerFunction(FunctionId functionId, string[] legends, IntHashSetGenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsIntHashSet, legends, genFunc, DisplayUnits.DisplayUnitsUnknown) {
 		}
 
 		public IntHashSetGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, IntHashSetGenericFunction genFunc) : this(new FunctionId(name, regularity, regular, index), legends, genFunc) {

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GenericFunctionLib {
 	/// <summary>

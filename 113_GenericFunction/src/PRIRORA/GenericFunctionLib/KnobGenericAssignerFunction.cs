@@ -39,7 +39,7 @@ namespace PRIRORA.GenericFunctionLib
         public KnobGenericAssignerFunction(FunctionId functionId, DisplayAs displayAs, string[] legends,
             RealGenericFunction genFunc, bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType,
             double accelerateBelow = double.NaN, double accelerateAbove = double.NaN,
-            double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.Int, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour,
+            double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour,
             bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel, double skew = DefaultSkew)
             : base(functionId, displayAs, legends, genFunc, displayUnits)
         {
@@ -61,7 +61,7 @@ namespace PRIRORA.GenericFunctionLib
             DisplayAs displayAs, string[] legends, RealGenericFunction genFunc,
             bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType,
             double accelerateBelow = double.NaN, double accelerateAbove = double.NaN,
-            double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.Int, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour,
+            double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour,
             bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel, double skew = DefaultSkew)
             : this(new FunctionId(name, regularity, regular, index),
                 displayAs, legends, genFunc,

@@ -18,7 +18,7 @@ namespace PRIRORA.GenericFunctionLib
             DisplayAs displayAs, string[] legends, RealGenericFunction genFunc,
             IReadOnlyList<double> mappedControlRefPoints, IReadOnlyList<double> mappedFunctionValues,
             bool firstSectionConstantValue = false, bool lastSectionConstantValue = false,
-            bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType, double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.Int, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour, bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel)
+            bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType, double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour, bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel)
             :this(new FunctionId(name, regularity, regular, index), displayAs, legends, genFunc, mappedControlRefPoints, mappedFunctionValues, firstSectionConstantValue, lastSectionConstantValue, inverted, scale, travelMultiplier, displayUnits, linkingBehaviour, infiniteRotation, topDownVerticalTravel)
         {
         }
@@ -26,7 +26,7 @@ namespace PRIRORA.GenericFunctionLib
         public MappedLawKnobGenericAssignerFunction(FunctionId functionId, DisplayAs displayAs, string[] legends, RealGenericFunction genFunc,
             IReadOnlyList<double> mappedControlRefPoints, IReadOnlyList<double> mappedFunctionValues,
             bool firstSectionConstantValue = false, bool lastSectionConstantValue = false,
-            bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType, double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.Int, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour, bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel)
+            bool inverted = DefaultInverted, ScaleType scale = DefaultScaleType, double travelMultiplier = DefaultTravelMultiplier, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = DefaultLinkingBehaviour, bool infiniteRotation = DefaultInfiniteRotation, bool topDownVerticalTravel = DefaultTopDownVerticalTravel)
             : base(functionId, displayAs, legends, genFunc, inverted, scale, double.NaN, double.NaN, travelMultiplier, displayUnits, linkingBehaviour, infiniteRotation, topDownVerticalTravel)
         {
             // The lists are kept by reference and handed on unchanged to the prepare data, so they

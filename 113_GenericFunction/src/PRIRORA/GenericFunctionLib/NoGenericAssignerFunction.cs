@@ -7,11 +7,11 @@ namespace PRIRORA.GenericFunctionLib
     /// </summary>
     public class NoGenericAssignerFunction : GenericAssignerFunction
     {
-        public NoGenericAssignerFunction(FunctionId functionId, GenericFunction genFunc) : base(functionId, DisplayAs.NoControl, new[] { "NoFn" }, genFunc, DisplayUnits.Concrete)
+        public NoGenericAssignerFunction(FunctionId functionId, GenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsNothing, new[] { "NoFn" }, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
             // Both validities are set to Never so the control stays inert.
-            SetInputValidity(InputValidity.Never, true);
-            SetOutputValidity(OutputValidity.Never, true);
+            SetInputValidity(InputValidity.InputInvalid, true);
+            SetOutputValidity(OutputValidity.OutputInvalid, true);
         }
 
         public NoGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, GenericFunction genFunc) : this(new FunctionId(name, regularity, regular, index), genFunc)

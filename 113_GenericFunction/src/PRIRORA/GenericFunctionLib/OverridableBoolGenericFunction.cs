@@ -83,8 +83,8 @@ namespace PRIRORA.GenericFunctionLib
 
         void IAppliesValidity.ApplyExternalValidity(bool valid)
         {
-            ((IAppliesValidity)this).ApplyExternalValidity(valid ? InputValidity.Valid : InputValidity.NoControl,
-                                                            valid ? OutputValidity.HardValid : OutputValidity.HardInvalid);
+            ((IAppliesValidity)this).ApplyExternalValidity(valid ? InputValidity.InputValid : InputValidity.InputInvalid,
+                                                            valid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
         }
 
         void IAppliesValidity.ApplyExternalValidity(InputValidity? inputValidity, OutputValidity? outputValidity)
@@ -104,7 +104,7 @@ namespace PRIRORA.GenericFunctionLib
         /// </summary>
         private InputValidity GetEffectiveInputValidity()
         {
-            return overrideState == null && forcedState == null ? externalInputValidity : InputValidity.NoControl;
+            return overrideState == null && forcedState == null ? externalInputValidity : InputValidity.InputInvalid;
         }
     }
 }

@@ -12,19 +12,19 @@ namespace PRIRORA.GenericFunctionLib
 
         public ReadonlyStateBoolGenericFunction(string functionName, AssignerRegularity regularity, int regular,
                                                 int index, string[] legends, BoolValueEventArgs value,
-                                                OutputValidity outputValidity = OutputValidity.HardValid, bool supportMasterSlaveGrouping = false)
+                                                OutputValidity outputValidity = OutputValidity.OutputValid, bool supportMasterSlaveGrouping = false)
             : this(new FunctionId(functionName, regularity, regular, index), legends, value, outputValidity, supportMasterSlaveGrouping)
         {
         }
 
         public ReadonlyStateBoolGenericFunction(FunctionId functionId, string[] legends, BoolValueEventArgs value,
-                                                OutputValidity outputValidity = OutputValidity.HardValid, bool supportMasterSlaveGrouping = false)
+                                                OutputValidity outputValidity = OutputValidity.OutputValid, bool supportMasterSlaveGrouping = false)
             : base(functionId, legends, value, GenericFunctionStorageClass.NoStorage,
                    supportMasterSlaveGrouping ? GenericFunctionGroupingClass.NoGroupingMasterSlave : GenericFunctionGroupingClass.NoGrouping)
         {
             lockedValue = value;
             // Input is marked NoControl because user input cannot change the value.
-            base.GenericAssignerFunction.SetValidity(InputValidity.NoControl, outputValidity);
+            base.GenericAssignerFunction.SetValidity(InputValidity.InputInvalid, outputValidity);
         }
 
         protected override ValueEventArgs RestrictValue(ValueEventArgs requestedVal)

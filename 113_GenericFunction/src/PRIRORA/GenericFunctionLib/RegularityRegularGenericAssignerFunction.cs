@@ -11,11 +11,11 @@ namespace PRIRORA.GenericFunctionLib
     /// </summary>
     public class RegularityRegularGenericAssignerFunction : GenericAssignerFunction
     {
-        public RegularityRegularGenericAssignerFunction(FunctionId functionId, string[] legends, RegularityRegularGenericFunction genFunc, DisplayAs displayAs = DisplayAs.RegularitySelector) : base(functionId, displayAs, legends, genFunc, DisplayUnits.Concrete)
+        public RegularityRegularGenericAssignerFunction(FunctionId functionId, string[] legends, RegularityRegularGenericFunction genFunc, DisplayAs displayAs = DisplayAs.DisplayAsRegularityAndRegular) : base(functionId, displayAs, legends, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
         }
 
-        public RegularityRegularGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, RegularityRegularGenericFunction genFunc, DisplayAs displayAs = DisplayAs.RegularitySelector) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs)
+        public RegularityRegularGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, RegularityRegularGenericFunction genFunc, DisplayAs displayAs = DisplayAs.DisplayAsRegularityAndRegular) : this(new FunctionId(name, regularity, regular, index), legends, genFunc, displayAs)
         {
         }
 

@@ -12,13 +12,13 @@ namespace PRIRORA.GenericFunctionLib
     {
         private readonly RestrictedInputIntRealGenericFunction restrictedContainer;
 
-        public RestrictedInputKnobGenericAssignerFunction(FunctionId functionId, DisplayAs displayAs, string[] legends, RestrictedInputIntRealGenericFunction genFunc, bool inverted = false, ScaleType scale = ScaleType.Unskewed, double accelerateBelow = double.NaN, double accelerateAbove = double.NaN, double travelMultiplier = 1.0, DisplayUnits displayUnits = DisplayUnits.Concrete, LinkBehaviour linkingBehaviour = LinkBehaviour.Auto)
+        public RestrictedInputKnobGenericAssignerFunction(FunctionId functionId, DisplayAs displayAs, string[] legends, RestrictedInputIntRealGenericFunction genFunc, bool inverted = false, ScaleType scale = ScaleType.Linear, double accelerateBelow = double.NaN, double accelerateAbove = double.NaN, double travelMultiplier = 1.0, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = LinkBehaviour.Auto)
             : base(functionId, displayAs, legends, genFunc, inverted, scale, accelerateBelow, accelerateAbove, travelMultiplier, displayUnits, linkingBehaviour)
         {
             restrictedContainer = genFunc;
         }
 
-        public RestrictedInputKnobGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, string[] legends, RestrictedInputIntRealGenericFunction genFunc, bool inverted = false, ScaleType scale = ScaleType.Unskewed, double accelerateBelow = double.NaN, double accelerateAbove = double.NaN, double travelMultiplier = 1.0, DisplayUnits displayUnits = DisplayUnits.Concrete, LinkBehaviour linkingBehaviour = LinkBehaviour.Auto) : this(new FunctionId(name, regularity, regular, index), displayAs, legends, genFunc, inverted, scale, accelerateBelow, accelerateAbove, travelMultiplier, displayUnits, linkingBehaviour)
+        public RestrictedInputKnobGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, string[] legends, RestrictedInputIntRealGenericFunction genFunc, bool inverted = false, ScaleType scale = ScaleType.Linear, double accelerateBelow = double.NaN, double accelerateAbove = double.NaN, double travelMultiplier = 1.0, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LinkBehaviour linkingBehaviour = LinkBehaviour.Auto) : this(new FunctionId(name, regularity, regular, index), displayAs, legends, genFunc, inverted, scale, accelerateBelow, accelerateAbove, travelMultiplier, displayUnits, linkingBehaviour)
         {
         }
 

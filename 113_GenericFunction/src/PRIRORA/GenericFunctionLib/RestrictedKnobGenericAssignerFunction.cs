@@ -47,7 +47,7 @@ namespace PRIRORA.GenericFunctionLib {
             , double accelerateBelow = double.NaN
             , double accelerateAbove = double.NaN
             , double travelMultiplier = 1.0
-            , PRIRORA.NetworkTypes.DisplayUnits displayUnits = PRIRORA.NetworkTypes.DisplayUnits.ControlBasedValue
+            , PRIRORA.NetworkTypes.DisplayUnits displayUnits = PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsAuto
         ) : base(
             functionId
             , displayAs
@@ -103,7 +103,7 @@ namespace PRIRORA.GenericFunctionLib {
             , double accelerateBelow = double.NaN
             , double accelerateAbove = double.NaN
             , double travelMultiplier = 1.0
-            , DisplayUnits displayUnits = DisplayUnits.ControlBasedValue
+            , DisplayUnits displayUnits = DisplayUnits.DisplayUnitsAuto
         )
             : this(
                 new FunctionId(name, regularity, regular, index),

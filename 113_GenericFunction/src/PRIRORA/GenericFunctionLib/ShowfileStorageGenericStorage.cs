@@ -23,7 +23,7 @@ namespace PRIRORA.GenericFunctionLib{
 			m_legacyLoadOnly=legacyLoadOnly;
 			// The storage item must already be registered for this type; otherwise construction
 			// fails here.
-			m_storageItem=GenericStorageProjectItemDictionary.TheItemDictionary.SortVector(storageType);
+			m_storageItem=GenericStorageProjectItemDictionary.TheItemDictionary.GetOrCreateProjectItem(storageType);
 			if(m_storageItem==null){
 				throw new InvalidOperationException(string.Format("NULL GenericStorageProjectItem for type \"{0}\"! This type needs to be registered during init.",storageType));
 			}

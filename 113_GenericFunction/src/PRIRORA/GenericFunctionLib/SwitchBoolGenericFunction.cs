@@ -20,8 +20,8 @@ namespace PRIRORA.GenericFunctionLib
                                         GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.NoStorage,
                                         GenericFunctionGroupingClass groupingClass = GenericFunctionGroupingClass.NoGrouping,
                                         GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc,
-                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Lighting,
-                                        AutoSection snapshotStorageAutoSection = AutoSection.Console,
+                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
+                                        AutoSection snapshotStorageAutoSection = AutoSection.NotSet,
                                         IntercancelSet intercancelSet = null)
             : this(functionName, regularity, regular, index, legends, BoolValueEventArgs.GetBoolValueEventArgs(initValue), storageClass, groupingClass, projectItemType: projectItemType, mementoFileStorageCategory: mementoFileStorageCategory, snapshotStorageAutoSection: snapshotStorageAutoSection, intercancelSet: intercancelSet)
         {
@@ -36,8 +36,8 @@ namespace PRIRORA.GenericFunctionLib
                                         GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.NoStorage,
                                         GenericFunctionGroupingClass groupingClass = GenericFunctionGroupingClass.NoGrouping,
                                         GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc,
-                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Lighting,
-                                        AutoSection snapshotStorageAutoSection = AutoSection.Console,
+                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
+                                        AutoSection snapshotStorageAutoSection = AutoSection.NotSet,
                                         IntercancelSet intercancelSet = null)
             : this(new FunctionId(functionName, regularity, regular, index), legends, initValue, storageClass, groupingClass, projectItemType: projectItemType, mementoFileStorageCategory: mementoFileStorageCategory, snapshotStorageAutoSection: snapshotStorageAutoSection, intercancelSet: intercancelSet)
         {
@@ -51,8 +51,8 @@ namespace PRIRORA.GenericFunctionLib
                                         GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.NoStorage,
                                         GenericFunctionGroupingClass groupingClass = GenericFunctionGroupingClass.NoGrouping,
                                         GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc,
-                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Lighting,
-                                        AutoSection snapshotStorageAutoSection = AutoSection.Console,
+                                        FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
+                                        AutoSection snapshotStorageAutoSection = AutoSection.NotSet,
                                         IntercancelSet intercancelSet = null)
             : base(intercancelSet, initValue)
         {

@@ -19,7 +19,7 @@ namespace PRIRORA.GenericFunctionLib
             private readonly LedColourType mainColour;
             private readonly LedColourType altColour;
 
-            public LedValue(LedStatus ledStatus, LedColourType mainColour = LedColourType.Off, LedColourType altColour = LedColourType.Off)
+            public LedValue(LedStatus ledStatus, LedColourType mainColour = LedColourType.NotSet, LedColourType altColour = LedColourType.NotSet)
             {
                 this.ledStatus = ledStatus;
                 this.mainColour = mainColour;
@@ -33,7 +33,7 @@ namespace PRIRORA.GenericFunctionLib
             public LedColourType AltColour => altColour;
         }
 
-        public SwitchGenericAssignerFunction(FunctionId functionId, string[] legends, GenericFunction genFunc) : base(functionId, DisplayAs.Switch, legends, genFunc, DisplayUnits.Concrete)
+        public SwitchGenericAssignerFunction(FunctionId functionId, string[] legends, GenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsSwitch, legends, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
             onLedValue = s_defaultOnLedValue;
             offLedValue = s_defaultOffLedValue;
@@ -54,7 +54,7 @@ namespace PRIRORA.GenericFunctionLib
         /// <summary>
         /// Status None means "not set", so ConvertToOutput falls back to the plain on LED.
         /// </summary>
-        protected static readonly LedValue s_defaultOnDueToGroupValue = new LedValue(LedStatus.None);
+        protected static readonly LedValue s_defaultOnDueToGroupValue = new LedValue(LedStatus.NotSet);
 
         /// <summary>
         /// Returns a const default LedValue that can be passed into SetLedStates for
@@ -78,8 +78,8 @@ namespace PRIRORA.GenericFunctionLib
         /// </summary>
         public void SetLedStates(LedValue onLedValue = null, LedValue offLedValue = null, LedValue onDueToGroupLedValue = null)
         {
-            PriroraAssert.Assert(onLedValue == null || onLedValue.LedStatus != LedStatus.None, "SwitchGenericAssignerFunction.SetLedStates passed invalid onLedValue");
-            PriroraAssert.Assert(offLedValue == null || offLedValue.LedStatus != LedStatus.None, "SwitchGenericAssignerFunction.SetLedStates passed invalid offLedValue");
+            PriroraAssert.Assert(onLedValue == null || onLedValue.LedStatus != LedStatus.NotSet, "SwitchGenericAssignerFunction.SetLedStates passed invalid onLedValue");
+            PriroraAssert.Assert(offLedValue == null || offLedValue.LedStatus != LedStatus.NotSet, "SwitchGenericAssignerFunction.SetLedStates passed invalid offLedValue");
             if (onLedValue != null)
                 this.onLedValue = onLedValue;
             if (offLedValue != null)
@@ -103,13 +103,13 @@ namespace PRIRORA.GenericFunctionLib
                 case SwitchValueEventArgs switchValueEvent:
                     switch (switchValueEvent.SwitchValue)
                     {
-                        // Toggle flips the current ungrouped state. Case order matters: this
-                        // guarded case must come before the plain Toggle case.
-                        case SwitchEventType.Toggle when !currentBoolValueEvent.BoolValue:
+                        // Press flips the current ungrouped state. Case order matters: this
+                        // guarded case must come before the plain Press case.
+                        case SwitchEventType.Press when !currentBoolValueEvent.BoolValue:
                         case SwitchEventType.On:
                             newBoolValue = true;
                             break;
-                        case SwitchEventType.Toggle:
+                        case SwitchEventType.Press:
                         case SwitchEventType.Off:
                             newBoolValue = false;
                             break;
@@ -151,7 +151,7 @@ namespace PRIRORA.GenericFunctionLib
                 // Displayed on while the switch's own state is off means the on state comes from a
                 // group. The group LED is used if it is set.
                 if (!rawBool)
-                    ledValue = onDueToGroupLedValue.LedStatus != LedStatus.None ? onDueToGroupLedValue : onLedValue;
+                    ledValue = onDueToGroupLedValue.LedStatus != LedStatus.NotSet ? onDueToGroupLedValue : onLedValue;
                 else
                     ledValue = onLedValue;
             }

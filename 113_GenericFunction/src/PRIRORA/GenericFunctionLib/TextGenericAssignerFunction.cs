@@ -11,7 +11,7 @@ namespace PRIRORA.GenericFunctionLib
     /// </summary>
     public class TextGenericAssignerFunction : GenericAssignerFunction
     {
-        public TextGenericAssignerFunction(FunctionId functionId, string[] legends, TextGenericFunction genFunc) : base(functionId, DisplayAs.TextRefresh, legends, genFunc, DisplayUnits.Concrete)
+        public TextGenericAssignerFunction(FunctionId functionId, string[] legends, TextGenericFunction genFunc) : base(functionId, DisplayAs.DisplayAsString, legends, genFunc, DisplayUnits.DisplayUnitsUnknown)
         {
         }
 

@@ -7,7 +7,7 @@ namespace PRIRORA.GenericFunctionLib
     /// </summary>
     public abstract class TriggerSwitchGenericFunction : GenericFunction
     {
-        protected TriggerSwitchGenericFunction(FunctionId functionId, string[] legends, LedStatus pressedLedStatus = LedStatus.RedOn, LedStatus releasedLedStatus = LedStatus.OrangeOn)
+        protected TriggerSwitchGenericFunction(FunctionId functionId, string[] legends, LedStatus pressedLedStatus = LedStatus.On, LedStatus releasedLedStatus = LedStatus.Dim)
             : base(SwitchValueEventArgs.NotSet, false)
         {
             // Pressed and released LED states go to the assigner function, which shows the button
@@ -17,7 +17,7 @@ namespace PRIRORA.GenericFunctionLib
                          new NoGenericGrouping(this));
         }
 
-        protected TriggerSwitchGenericFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, LedStatus pressedLedStatus = LedStatus.RedOn, LedStatus releasedLedStatus = LedStatus.OrangeOn)
+        protected TriggerSwitchGenericFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, LedStatus pressedLedStatus = LedStatus.On, LedStatus releasedLedStatus = LedStatus.Dim)
             : this(new FunctionId(name, regularity, regular, index), legends, pressedLedStatus, releasedLedStatus)
         {
 

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using SolraLor.GenericControl;
 
 namespace IODevice.GenericControl {

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;

@@ -1,4 +1,4 @@
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 
 namespace PRIRORA.MeterSlotsLib
 { 

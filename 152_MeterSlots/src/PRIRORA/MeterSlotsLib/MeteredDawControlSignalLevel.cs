@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.NetworkTypes.Enums.Metering;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 
 namespace PRIRORA.MeterSlotsLib
 {

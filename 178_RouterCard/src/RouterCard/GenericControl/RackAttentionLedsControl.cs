@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using GenericFunction;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.GenericControl;
 using SolraLor.GenericControl;

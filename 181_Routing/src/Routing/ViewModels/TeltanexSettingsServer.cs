@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using System;
 using UIFramework;
 using PRIRORA.Assigner;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 using NetworkUtils;
 using NetworkTypes;
 using NetworkDatabase;

@@ -13,7 +13,7 @@ namespace PRIRORA.TempestAppInit
 	using Diagnostics.Platform.DispatcherWork.Commands;
 	using PRIRORA.TempestUtils;
 	using PRIRORA.GUIUtils.DispatcherUtils;
-	using RalneRen.Platform;
+	using PRIRORA.RalneRen.Platform;
 	using PRIRORA.TalbeVik;
 	using UtilsLib;
 

@@ -12,7 +12,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 	using AudioServer.Common.Routing;
 	using AssignerLib;
 	using AssignerLib.Adaptors;
-	using DisplayUtils;
+	using PRIRORA.DisplayUtils;
 	using GenericFunctionLib;
 	using Modules;
 	using NetworkTypes;

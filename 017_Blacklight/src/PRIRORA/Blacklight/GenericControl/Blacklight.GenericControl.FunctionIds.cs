@@ -3,7 +3,7 @@ namespace PRIRORA.Blacklight.GenericControl
     using BulkIO.GenericControl.Functions;
     using BulkIO.GenericControl.Reporting;
     using Functions;
-    using RalneRen.Platform.SettingsViewer;
+    using PRIRORA.RalneRen.Platform.SettingsViewer;
     using NetworkTypes;
     using NetworkTypes.IODevice;
 

@@ -9,11 +9,11 @@ namespace PRIRORA.DisplayUtils.DisplayNames
 		{
 		    switch (mode)
 		    {
-		        case FilterUpdateMode.SingleScene:
+		        case FilterUpdateMode.EditSingle:
 		            return "Single Scene";
-                case FilterUpdateMode.GroupScenes:
+                case FilterUpdateMode.EditGroup:
 		            return "Group Scenes";
-                case FilterUpdateMode.AllScenes:
+                case FilterUpdateMode.EditAll:
                     return "All Scenes";
 		        default:
                     // Modes without a name here fall back to the enum identifier.

@@ -14,17 +14,17 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
         private static readonly Dictionary<SyncSource, string> DisplayStrings = new Dictionary<SyncSource, string>
         {
             {SyncSource.Internal, "Int"},
-            {SyncSource.WordClock, "Word"},
-            {SyncSource.RENSAVIA, "RENSAVIA"},
-            {SyncSource.PAL, "PAL"},
-            {SyncSource.NTSC, "NTSC"},
-            {SyncSource.MADI, "MADI"},
-            {SyncSource.OCP, "OCP"},
-            {SyncSource.BLII, "BLII/X-Light"},
-            {SyncSource.DanteExpander, "Dante Expander"},
-            {SyncSource.BLIIMadi, "BLII MADI"},
+            {SyncSource.Word, "Word"},
+            {SyncSource.Rensavia, "RENSAVIA"},
+            {SyncSource.VideoPal, "PAL"},
+            {SyncSource.VideoNtsc, "NTSC"},
+            {SyncSource.Madi, "MADI"},
+            {SyncSource.Ocp, "OCP"},
+            {SyncSource.Blacklight, "BLII/X-Light"},
+            {SyncSource.Dante, "Dante Expander"},
+            {SyncSource.MadiOnBlacklight, "BLII MADI"},
             {SyncSource.Video, "Video"},
-            {SyncSource.ADAT, "ADAT" }
+            {SyncSource.Adat, "ADAT" }
         };
 
         private static readonly Dictionary<string, SyncSource> SyncSources =
@@ -59,10 +59,10 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
         {
             switch (syncSource)
             {
-                case SyncSource.MADI:
-                case SyncSource.OCP:
-                case SyncSource.BLII:
-                case SyncSource.BLIIMadi:
+                case SyncSource.Madi:
+                case SyncSource.Ocp:
+                case SyncSource.Blacklight:
+                case SyncSource.MadiOnBlacklight:
                 case SyncSource.Video:
                     return true;
             }

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

@@ -95,7 +95,7 @@ namespace PRIRORA.DisplayUtils.Laws
         {
             RealPrepareEventArgs realPrepareEventArgs = prepareEventArgs as RealPrepareEventArgs;
             // Exact double equality: the travel must be precisely -10000 and 10 dB.
-            return realPrepareEventArgs != null && realPrepareEventArgs.DisplayAs == DisplayAs.Decibels
+            return realPrepareEventArgs != null && realPrepareEventArgs.DisplayAs == DisplayAs.DisplayAsGain
                    && realPrepareEventArgs.TravelMin == MinusInfinity && realPrepareEventArgs.TravelMax == MaxDecibels;
         }
 

@@ -18,7 +18,7 @@ namespace PRIRORA.DisplayUtils.Laws {
 		/// </summary>
 		static readonly SeverityTraceSource traceSource = new SeverityTraceSource("PositionConverter");
 
-		readonly global::DisplayUtils.ConfigSiteConditionSet accelerationMapping;
+		readonly FaderValueMapper accelerationMapping;
 		readonly double travelMin;
 		readonly double travelMax;
 		readonly double scaledMin;
@@ -65,7 +65,7 @@ namespace PRIRORA.DisplayUtils.Laws {
 			{
 				if(mappingScale == ScaleType.Linear)
 				{
-					accelerationMapping = new global::DisplayUtils.ConfigSiteConditionSet(minPosition, maxPosition, scaledMin, scaledMax, prepareEventArgs.AccelerateBelow,
+					accelerationMapping = new FaderValueMapper(minPosition, maxPosition, scaledMin, scaledMax, prepareEventArgs.AccelerateBelow,
 						prepareEventArgs.AccelerateAbove);
 				}
 				else
@@ -174,7 +174,7 @@ namespace PRIRORA.DisplayUtils.Laws {
 			}
 			else if(accelerationMapping != null)
 			{
-				result = accelerationMapping.ResolveSymbol(position);
+				result = accelerationMapping.MapInputToOutput(position);
 			}
 			else
 			{
@@ -202,7 +202,7 @@ namespace PRIRORA.DisplayUtils.Laws {
 			}
 			else if(accelerationMapping != null)
 			{
-				position = accelerationMapping.FormatVector(functionValue);
+				position = accelerationMapping.MapOutputToInput(functionValue);
 			}
 			else
 			{

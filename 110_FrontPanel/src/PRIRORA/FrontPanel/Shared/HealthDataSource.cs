@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.Severity;
 using PRIRORA.SnmpService;
-using PRIRORA.RalneRen.Platform.HardwareMonitorLib;
+using PRIRORA.TalbeVik.HardwareMonitorLib;
 using PRIRORA.SystemHealthMonitor;
 using PRIRORA.SystemHealthMonitor.DataCache;
 using PRIRORA.UtilsLib;

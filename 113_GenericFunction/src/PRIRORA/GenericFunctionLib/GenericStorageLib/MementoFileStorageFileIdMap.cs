@@ -46,7 +46,7 @@ namespace PRIRORA.GenericFunctionLib.GenericStorageLib
         }
 
         /// <summary>
-        /// Unregistered regularities fall back to FileStorageFileId.Misc and log an error instead
+        /// Unregistered regularities fall back to FileStorageFileId.Unknown and log an error instead
         /// of throwing.
         /// </summary>
         public static FileStorageFileId GetDefaultFileIdForRegularity(AssignerRegularity regularity)
@@ -54,7 +54,7 @@ namespace PRIRORA.GenericFunctionLib.GenericStorageLib
             FileStorageFileId fileId;
             if (!TryGetDefaultFileIdForRegularity(regularity, out fileId))
             {
-                fileId = FileStorageFileId.Misc;
+                fileId = FileStorageFileId.Unknown;
                 traceSource.TraceEvent(TraceEventType.Error, "GetDefaultFileIdForRegularity called with unregistered regularity {0}", regularity);
             }
 

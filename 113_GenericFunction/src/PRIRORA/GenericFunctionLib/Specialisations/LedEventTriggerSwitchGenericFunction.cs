@@ -11,13 +11,13 @@ namespace PRIRORA.GenericFunctionLib.Specialisations
     {
         private readonly Action trigger;
 
-        public LedEventTriggerSwitchGenericFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, Action triggerAction, LedStatus pressedLedStatus = LedStatus.RedOn, LedStatus releasedLedStatus = LedStatus.OrangeOn)
+        public LedEventTriggerSwitchGenericFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, Action triggerAction, LedStatus pressedLedStatus = LedStatus.On, LedStatus releasedLedStatus = LedStatus.Dim)
             : this(new FunctionId(name, regularity, regular, index), legends, triggerAction, pressedLedStatus, releasedLedStatus)
         {
 
         }
 
-        public LedEventTriggerSwitchGenericFunction(FunctionId functionId, string[] legends, Action triggerAction, LedStatus pressedLedStatus = LedStatus.RedOn, LedStatus releasedLedStatus = LedStatus.OrangeOn)
+        public LedEventTriggerSwitchGenericFunction(FunctionId functionId, string[] legends, Action triggerAction, LedStatus pressedLedStatus = LedStatus.On, LedStatus releasedLedStatus = LedStatus.Dim)
             : base(functionId, legends, pressedLedStatus, releasedLedStatus)
         {
             // The delegate is not checked here; a null delegate fails only when the button is

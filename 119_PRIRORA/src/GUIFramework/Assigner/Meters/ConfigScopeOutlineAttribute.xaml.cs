@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

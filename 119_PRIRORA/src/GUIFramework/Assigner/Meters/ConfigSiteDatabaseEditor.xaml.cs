@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 
 

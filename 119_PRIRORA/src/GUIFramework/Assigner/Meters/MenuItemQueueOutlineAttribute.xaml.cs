@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

@@ -6,7 +6,7 @@ using PRIRORA.WpfCustomControls;
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib.Ranges;

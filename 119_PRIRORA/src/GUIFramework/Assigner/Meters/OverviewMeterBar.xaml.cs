@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using MeterSlots;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;

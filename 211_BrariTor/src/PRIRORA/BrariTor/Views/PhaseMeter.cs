@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using System.Collections.Generic;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using System.Globalization;
 using System.ComponentModel;
 using PRIRORA.GUIFramework.Assigner;

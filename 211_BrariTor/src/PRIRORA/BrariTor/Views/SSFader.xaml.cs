@@ -10,8 +10,8 @@ namespace PRIRORA.BrariTor.Views
     using GUIUtils;
     using NetworkTypes;
     using UIFramework.Assigner;
-    using DisplayUtils;
-    using DisplayUtils.Laws;
+    using PRIRORA.DisplayUtils;
+    using PRIRORA.DisplayUtils.Laws;
 
     public partial class SSFader : AssignerControlView, IFaderControl
     {

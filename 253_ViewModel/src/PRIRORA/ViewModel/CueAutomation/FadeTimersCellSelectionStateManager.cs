@@ -3,7 +3,7 @@ namespace PRIRORA.ViewModel.CueAutomation;
 using System.Diagnostics;
 using NetworkTypes;
 using PRIRORA.Severity;
-using RalneRen.Platform;
+using PRIRORA.RalneRen.Platform;
 using UtilsLib;
 using UtilsLib.Collections;
 

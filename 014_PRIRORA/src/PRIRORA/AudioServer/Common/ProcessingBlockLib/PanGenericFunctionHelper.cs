@@ -4,7 +4,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
     using AudioUtils;
 
-    using DisplayUtils;
+    using PRIRORA.DisplayUtils;
 
     using GenericFunctionLib;
 

@@ -11,7 +11,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
     using PRIRORA.NetworkTypes.IODevice;
     using PRIRORA.NetworkTypes.PlatformServices.Persistence;
     using PRIRORA.Severity;
-    using RalneRen.Platform.SettingsViewer;
+    using PRIRORA.RalneRen.Platform.SettingsViewer;
 
     #region Documentation // Note: this is placed here to make it easier to navigate between the control and the audio engine property
     /// <user_guide level="intermediate">

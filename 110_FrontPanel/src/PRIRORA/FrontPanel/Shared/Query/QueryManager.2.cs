@@ -12,8 +12,8 @@ namespace PRIRORA.FrontPanel.Shared.Query
     using PRIRORA.FrontPanel.Shared.Functions;
     using NetworkTypes;
     using Severity;
-    using RalneRen.Platform;
-    using RalneRen.Platform.ConsoleHardwareConfiguration;
+    using PRIRORA.RalneRen.Platform;
+    using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
     using PRIRORA.UIConfig;
     using Utils;
     using UtilsLib;

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters.MeterVisuals;
 using PRIRORA.GUIFramework.Assigner.VisualCreators;
 using PRIRORA.MeterSlotsLib;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
 using System;
 

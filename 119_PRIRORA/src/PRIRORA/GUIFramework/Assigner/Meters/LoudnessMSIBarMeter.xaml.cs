@@ -1,4 +1,4 @@
-using PRIRORA.DisplayUtils.MeterFormatConverter;
+using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters.GUIUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.MeterSlotsLib.AssignerMeterAppl;

@@ -1,6 +1,6 @@
 namespace PRIRORA.GUIFramework.Assigner.Meters
 {
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.Constants;

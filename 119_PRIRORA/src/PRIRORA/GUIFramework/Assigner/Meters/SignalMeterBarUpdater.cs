@@ -3,7 +3,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
     using System;
     using System.Diagnostics;
 
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.Severity;
 

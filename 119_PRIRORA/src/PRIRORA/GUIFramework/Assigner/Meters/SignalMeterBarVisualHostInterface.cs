@@ -4,7 +4,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using PRIRORA.DisplayUtils.MeterFormatConverter;
+    using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.UtilsLib;
     using PRIRORA.UtilsLib.Platform;

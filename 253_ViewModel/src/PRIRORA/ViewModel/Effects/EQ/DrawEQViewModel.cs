@@ -4,7 +4,7 @@ namespace PRIRORA.ViewModel.Effects.EQ
     using System.Collections.Generic;
     using System.Linq;
     using NetworkTypes;
-    using DisplayUtils;
+    using PRIRORA.DisplayUtils;
     using UIFramework;
     using UIFramework.Assigner;
 

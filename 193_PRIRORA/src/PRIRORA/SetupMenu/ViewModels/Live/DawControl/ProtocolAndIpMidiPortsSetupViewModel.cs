@@ -6,7 +6,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.DawControl
     using UIFramework;
     using UIFramework.Assigner;
 
-    using DisplayUtils;
+    using PRIRORA.DisplayUtils;
 
     using NetworkTypes;
 
