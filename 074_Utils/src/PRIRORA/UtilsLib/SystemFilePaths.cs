@@ -396,7 +396,22 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public static string IniFileDir => Path.Combine(ProductApplicationDataDir, "IniFiles");
         public static string ConfigFileDir => Path.Combine(ProductApplicationDataDir, "ConfigFiles");
+        // The console software installs under one root on the embedded image (C:\PRIRORA\, as the
+        // updater's Common class names it), a folder per version (v<version>\).
+        public static string WinEmbApplicationInstallRootDir => @"C:\PRIRORA\";
         public static string BaseLogFileDir => Path.Combine(ProductApplicationDataDir, "LogFiles");
+
+        // Showfiles: the project's own state, working copy and background copies are hidden
+        // application data; the user's showfiles and templates are visible in the documents tree.
+        public static string ProjectDir => Path.Combine(ProductApplicationDataDir, "Project");
+        public static string ProjectTempDir => Path.Combine(ProjectDir, "Temp");
+        public static string ProjectBackgroundDir => Path.Combine(ProjectDir, "Background");
+        public static string SystemProjectsDir => Path.Combine(ProductApplicationDataDir, "SystemShowfiles");
+        public static string UserProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Showfiles");
+        public static string UserTemplateProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Templates");
+        public const string ProjectExtension = ".show";
+        public static bool ProjectExtensionValid(string fileName)
+            => string.Equals(Path.GetExtension(fileName), ProjectExtension, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// The directory made of the given parts, created when it does not exist; null when that fails

@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
 	internal class AddinDesignerDirectoryManager
 	{

@@ -10,7 +10,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// Derives RENSAVIA keys from a per-machine GUID kept in a local file plus a fixed per-family salt,

@@ -1,4 +1,4 @@
-namespace RalneRen.Platform {
+namespace PRIRORA.RalneRen.Platform {
     internal class AssemblyInfoAttribute : System.Attribute {
         /// <summary>
         /// The string argument is accepted and discarded; nothing is stored.

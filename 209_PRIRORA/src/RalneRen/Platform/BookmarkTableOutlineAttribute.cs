@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal sealed class BookmarkTableOutlineAttribute<T0, T1, T2>
     {

@@ -4,7 +4,7 @@ using PRIRORA.RalneRen.Platform;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal static class ConnectionStackOutlineAttribute
     {

@@ -1,4 +1,4 @@
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     using System;
     using System.Collections.Generic;

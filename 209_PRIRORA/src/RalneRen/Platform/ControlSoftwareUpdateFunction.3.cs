@@ -14,7 +14,7 @@ using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// The component that allows users to manually update the software.
@@ -22,7 +22,7 @@ namespace RalneRen.Platform
     internal sealed class ControlSoftwareUpdateFunction: AssignerFunction
     {
         public ControlSoftwareUpdateFunction()
-            : base("ControlSoftwareUpdate", AssignerRegularity.StateGood, 0, 0, DisplayAs.UpdatingSoftware, null, InputValidity.Validated, OutputValidity.Raw, DisplayUnits.Default, LedColourType.Default, true)
+            : base("ControlSoftwareUpdate", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -13,7 +13,7 @@ using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
 	sealed class ControlSoftwareUpdateFunction : AssignerFunction
 	{

@@ -11,7 +11,7 @@ using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.RalneRen.Platform.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal class ControlSoftwareUpdater
     {

@@ -9,7 +9,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.RalneRen.Platform.SoftwareUpdate;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// Logic for controlling the update of software.
@@ -63,7 +63,7 @@ namespace RalneRen.Platform
                                 new OptionalArgument("UseVerification", "Whether verification should be used."));
 
             Interp interp = Singleton<Interp>.Instance;
-            Level level = interp.FindOrAddLevel("SoftwareUpdate");
+            CmdLevel level = interp.FindOrAddLevel("SoftwareUpdate");
             level.AddCmd(cmd);
         }
 

@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal sealed class DeviceAttributeOutlineAttribute : AssignerFunction
     {

@@ -1,6 +1,6 @@
 using PRIRORA.RalneRen.Platform;
 using System.Runtime.Versioning;
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
 	internal static class FormInvokerDirectoryManager
 	{

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// The current model comes first in the set, followed by its related models. When the current

@@ -10,7 +10,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Cryptography;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// Provides methods for encryption and decryption using a unique key per machine and product.

@@ -4,7 +4,7 @@ using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
 	internal static class MemorySettingsDirectoryManager
 	{

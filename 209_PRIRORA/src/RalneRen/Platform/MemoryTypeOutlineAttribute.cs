@@ -7,7 +7,7 @@ using PRIRORA.RalneRen.Platform.SettingsViewer;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal static class MemoryTypeOutlineAttribute
     {

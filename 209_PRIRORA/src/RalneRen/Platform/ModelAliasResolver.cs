@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// Resolves the hardware models, including their aliases, that apply to the current hardware model.

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     /// <summary>
     /// Control-surface switch that runs a data backup; also reached through the BackupData debug
@@ -31,15 +31,15 @@ namespace RalneRen.Platform
         public PathListDriveConverter( IReportsDataTransferProgress progressReporter,
             IPerformsStackDumps dumper ) : base(
                 "BackupLogs",
-                AssignerRegularity.Slow,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.Toggle,
+                DisplayAs.DisplayAsSwitch,
                 null,
-                InputValidity.ReadOnly,
-                OutputValidity.ReadOnly,
-                DisplayUnits.RunTask,
-                LedColourType.None,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true
                 )
         {
@@ -109,7 +109,7 @@ namespace RalneRen.Platform
 
                 // Validation runs only on a console, matching where the serial number and product
                 // files are copied.
-                if (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     if (!DataTransferFunctions.ValidateData( dataBackupDir ))
                     {

@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal class PluginHelperOutlineAttribute
     {

@@ -1,6 +1,6 @@
 using PRIRORA.RalneRen.Platform;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal static class ProcessorCheck
     {

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Runtime.Versioning;
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
 	internal sealed class QueueTableDirectoryManager : AssignerFunction
 	{

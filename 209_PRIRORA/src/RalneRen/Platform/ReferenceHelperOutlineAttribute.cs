@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 #endregion
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal sealed class ReferenceHelperOutlineAttribute<T0, T1>
     {

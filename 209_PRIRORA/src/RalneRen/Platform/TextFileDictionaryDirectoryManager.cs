@@ -11,7 +11,7 @@ using PRIRORA.RalneRen.Platform.Backup;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     internal class TextFileDictionaryDirectoryManager : AssignerFunction
     {

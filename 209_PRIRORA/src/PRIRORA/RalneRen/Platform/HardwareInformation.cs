@@ -6,6 +6,7 @@ using System.Management;
 
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
 
 namespace PRIRORA.RalneRen.Platform
@@ -613,7 +614,7 @@ namespace PRIRORA.RalneRen.Platform
     }
 }
 
-namespace RalneRen.Platform
+namespace PRIRORA.RalneRen.Platform
 {
     using PRIRORA.RalneRen.Platform;
 

@@ -17,7 +17,7 @@ namespace PRIRORA.RalneRen.Platform
         /// Set only when the ControlSoftwareUpdater flag was passed to Init. Until then it stays
         /// null, and the version data name setter below only logs an error.
         /// </summary>
-        private static global::RalneRen.Platform.DockingPaneCollectionDriveConverter controlSoftwareUpdater;
+        private static global::PRIRORA.RalneRen.Platform.DockingPaneCollectionDriveConverter controlSoftwareUpdater;
         private static SeverityTraceSource mth = new SeverityTraceSource("RalneRenInit", System.Diagnostics.SourceLevels.Information);
 
         public static void Init(RalneRenInitFlags initOptions)
@@ -46,7 +46,7 @@ namespace PRIRORA.RalneRen.Platform
             }
             if (initOptions.HasFlag(RalneRenInitFlags.ControlSoftwareUpdater))
             {
-                controlSoftwareUpdater = new global::RalneRen.Platform.DockingPaneCollectionDriveConverter();
+                controlSoftwareUpdater = new global::PRIRORA.RalneRen.Platform.DockingPaneCollectionDriveConverter();
             }
 
 

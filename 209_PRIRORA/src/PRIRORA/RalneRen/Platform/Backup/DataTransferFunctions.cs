@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
-using RalneRen.Platform;
+using PRIRORA.RalneRen.Platform;
 
 namespace PRIRORA.RalneRen.Platform.Backup
 {
@@ -55,7 +55,7 @@ namespace PRIRORA.RalneRen.Platform.Backup
                 BackupEventLogData( dataBackupDir, progressReporter, progressReporterHandle, 0.7f, 0.9f );
 
                 //# 'SerialNumber.txt' - contents of 'D:\SerialNumber.txt'
-                if (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     BackupSerialNumberFile( dataBackupDir, progressReporter, progressReporterHandle, 1.0f, 1.0f );
                 }
@@ -68,7 +68,7 @@ namespace PRIRORA.RalneRen.Platform.Backup
                 WriteMachineNameFile( dataBackupDir, progressReporter, progressReporterHandle, 1.0f, 1.0f );
 
                 //# 'Product.txt' - From C:\PRIRORA\
-                if (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     CopyProductFile( dataBackupDir, progressReporter, progressReporterHandle, 1.0f, 1.0f );
                 }

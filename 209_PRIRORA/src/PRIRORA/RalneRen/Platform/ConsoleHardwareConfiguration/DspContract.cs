@@ -5,7 +5,6 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.UtilsLib;
-	using PRIRORA.UtilsLib.Collections;
 
 	/// <summary>
 	/// Describes the DSP resources a console can offer: which hardware variants are allowed,

@@ -78,7 +78,7 @@ namespace PRIRORA.RalneRen.Platform.HardwareMonitorLib
                 }
                 else if (Options.Options.IsBroadcastFamily)
                 {
-                    bool onI7_4790S = global::RalneRen.Platform.DeploymentStackDriveConverter.AddCommand();
+                    bool onI7_4790S = global::PRIRORA.RalneRen.Platform.DeploymentStackDriveConverter.AddCommand();
                     s_trace.TraceEvent(TraceEventType.Information, 0, "We are " + (onI7_4790S ? "" : "not ") + "running on i7-4790S, so cpu throttling temperature is " + (onI7_4790S ? "92C" : "100C"));
                     // Throttle and panic levels for the i7-4790S are lower than the default; the
                     // trace text above reports different numbers from these values.

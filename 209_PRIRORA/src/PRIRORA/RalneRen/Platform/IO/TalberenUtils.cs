@@ -1,6 +1,6 @@
 namespace PRIRORA.RalneRen.Platform.IO
 {
-	using PRIRORA.TempestUtils;
+	using PRIRORA.UtilsLib;
 
 	public static class TalberenUtils
 	{

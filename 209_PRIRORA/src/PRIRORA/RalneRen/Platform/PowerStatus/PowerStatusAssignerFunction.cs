@@ -20,8 +20,8 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
         /// cannot be used.
         /// </summary>
         static readonly LedValueEventArgs m_On = LedValueEventArgs.On;
-        readonly LedValueEventArgs m_Flash = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Red, LedColourType.None);
-        public PowerStatusAssignerFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name, regularity, regular, index, m_On, null, LedColourType.None)
+        readonly LedValueEventArgs m_Flash = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Red, LedColourType.NotSet);
+        public PowerStatusAssignerFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name, regularity, regular, index, m_On, null, LedColourType.NotSet)
         {
             // The subscription is never removed, so the static shutdown event keeps this instance
             // alive.

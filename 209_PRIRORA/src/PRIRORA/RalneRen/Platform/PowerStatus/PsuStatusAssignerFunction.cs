@@ -29,12 +29,12 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
                 regularity,
                 regular,
                 index,
-                DisplayAs.DigitalLed,
+                DisplayAs.DisplayAsSwitch,
                 initLedValueEventArgs,
-                InputValidity.Valid,
-                OutputValidity.Valid,
-                DisplayUnits.Enumerated,
-                LedColourType.Unused,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 /* writable */ true)
         {
             // Both fields must be set before UpdateValidity runs, because it reads them.
@@ -68,13 +68,13 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
                 return;
             }
 
-            // Button down is treated as supply good and button up as supply bad. Other switch
+            // Press is treated as supply good and Release as supply bad. Other switch
             // values change nothing.
-            if (switchValueEventArgs.SwitchValue == SwitchEventType.ButtonDown)
+            if (switchValueEventArgs.SwitchValue == SwitchEventType.Press)
             {
                 IndicatePsuGood();
             }
-            else if (switchValueEventArgs.SwitchValue == SwitchEventType.ButtonUp)
+            else if (switchValueEventArgs.SwitchValue == SwitchEventType.Release)
             {
                 IndicatePsuBad();
             }
@@ -88,8 +88,8 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
         {
             // Input can be set only when switch input was allowed at construction and the supply
             // is currently valid.
-            SetInputValidity(m_allowSwitchInput && m_psuValid ? InputValidity.Valid : InputValidity.NotSettable);
-            SetOutputValidity(m_psuValid ? OutputValidity.Valid : OutputValidity.NotSettable);
+            SetInputValidity(m_allowSwitchInput && m_psuValid ? InputValidity.InputValid : InputValidity.InputInvalid);
+            SetOutputValidity(m_psuValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
         }
         #endregion
         #region public methods
@@ -118,8 +118,8 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
         }
         #endregion
 
-        private static readonly LedValueEventArgs s_psuBadLedValue = LedValueEventArgs.Create(LedStatus.LedOn, LedColourType.Red, LedColourType.Unused);
-        private static readonly LedValueEventArgs s_psuGoodLedValue = LedValueEventArgs.Create(LedStatus.LedOn, LedColourType.Green, LedColourType.Unused);
+        private static readonly LedValueEventArgs s_psuBadLedValue = LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.NotSet);
+        private static readonly LedValueEventArgs s_psuGoodLedValue = LedValueEventArgs.Create(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         private bool m_psuValid;
         private readonly bool m_allowSwitchInput;
         #endregion

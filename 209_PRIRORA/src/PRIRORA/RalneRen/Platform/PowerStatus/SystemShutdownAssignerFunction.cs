@@ -24,12 +24,12 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
                 regularity,
                 regular,
                 index,
-                DisplayAs.DigitalLed,
+                DisplayAs.DisplayAsSwitch,
                 null,
-                InputValidity.Valid,
-                OutputValidity.Valid,
-                DisplayUnits.Enumerated,
-                LedColourType.Unused,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 /* writable */ true)
         {
         }
@@ -42,11 +42,11 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
                 return;
             }
 
-            // Button down and Exit both request shutdown. Button up and other values are ignored.
+            // Press and On both request shutdown. Release and other values are ignored.
             switch (switchValueEventArgs.SwitchValue)
             {
-                case SwitchEventType.ButtonDown:
-                case SwitchEventType.Exit:
+                case SwitchEventType.Press:
+                case SwitchEventType.On:
                     RequestShutdown();
                     break;
             }
@@ -61,7 +61,7 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
             SendToDisplays(m_shutdownLedValue);
 
             // ignore further button presses
-            SetInputValidity(InputValidity.NotSettable);
+            SetInputValidity(InputValidity.InputInvalid);
 
             s_trace.TraceEvent(TraceEventType.Information, 0,
                                     "Received input. Requesting exit and shutdown.");
@@ -82,7 +82,7 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
         private static readonly SeverityTraceSource
             // ReSharper disable once InconsistentNaming
             s_trace = new SeverityTraceSource("SystemShutdownAssignerFunction", SourceLevels.Information);
-        private readonly LedValueEventArgs m_shutdownLedValue = LedValueEventArgs.Create(LedStatus.FlashFast, LedColourType.Yellow, LedColourType.Unused);
+        private readonly LedValueEventArgs m_shutdownLedValue = LedValueEventArgs.Create(LedStatus.FastFlash, LedColourType.Yellow, LedColourType.NotSet);
         #endregion
     }
 }

@@ -10,8 +10,8 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
         /// </summary>
         public static void CreateShutdownFunctions()
         {
-            new PowerStatusAssignerFunction("PowerManager.PowerStatus", AssignerRegularity.Model, 0, 0);
-            new SystemShutdownAssignerFunction("PowerManager.RequestShutdown", AssignerRegularity.Model, 0, 0);
+            new PowerStatusAssignerFunction("PowerManager.PowerStatus", AssignerRegularity.PerConsole, 0, 0);
+            new SystemShutdownAssignerFunction("PowerManager.RequestShutdown", AssignerRegularity.PerConsole, 0, 0);
         }
     }
 }

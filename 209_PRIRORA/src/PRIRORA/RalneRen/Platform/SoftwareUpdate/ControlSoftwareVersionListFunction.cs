@@ -17,7 +17,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 		private readonly Mutex mutex = new Mutex();
 
 		public ControlSoftwareVersionListFunction()
-			: base("ControlSoftwareVersionData", AssignerRegularity.System, 0, 0, DisplayAs.VersionListEntry, null, InputValidity.DisallowTrigger, OutputValidity.NoImplicitOutput, DisplayUnits.None, LedColourType.Tricolour, true)
+			: base("ControlSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			ChangeSoftwareVersionData();
 
@@ -79,7 +79,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 					return;
 				}
 
-				string currentVersion = ProcessUtil.ExecutableFileVersion;
+				string currentVersion = ProcessUtil.ExecutableVersionInfo.FileVersion;
 
 				if (string.IsNullOrEmpty(currentVersion))
 				{
@@ -89,7 +89,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 
 				string updateVersion = string.Empty;
 
-				if (!LifetimeManagement.ApplicationIsInitialising && global::RalneRen.Platform.ControlSoftwareUpdater.FindUpdateFile(out var updateFilePath, out var updateFileName))
+				if (!LifetimeManagement.ApplicationIsInitialising && global::PRIRORA.RalneRen.Platform.ControlSoftwareUpdater.FindUpdateFile(out var updateFilePath, out var updateFileName))
 				{
 					traceSource.TraceInformation("Found potential update file " + updateFilePath);
 
@@ -97,7 +97,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 					{
 						SendToDisplays(new VersionListValueEventArgs(new[] { new VersionData(versionDataName, currentVersion, string.Empty, "Verifying update file", false, "Update") }));
 
-						global::RalneRen.Platform.ControlSoftwareUpdater.VerifyUpdateFile(updateFilePath, ref updateVersion);
+						global::PRIRORA.RalneRen.Platform.ControlSoftwareUpdater.VerifyUpdateFile(updateFilePath, ref updateVersion);
 
 						traceSource.TraceInformation("Verified update file with version " + updateVersion);
 					}
@@ -124,7 +124,7 @@ namespace PRIRORA.RalneRen.Platform.SoftwareUpdate
 					status = "Up to date";
 				}
 
-				var updateAvailable = !string.IsNullOrWhiteSpace(updateVersion) && updateVersion != currentVersion && PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded;
+				var updateAvailable = !string.IsNullOrWhiteSpace(updateVersion) && updateVersion != currentVersion && PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded;
 				var versionData = new VersionData(versionDataName, currentVersion, updateVersion, status, updateAvailable, "Update");
 
 				SendToDisplays(new VersionListValueEventArgs(new[] { versionData }));

@@ -12,9 +12,9 @@ namespace PRIRORA.RalneRen.Platform.Telnet
 
 		public TelnetAccessControl(Assigner assigner)
 		{
-			var assignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.User, 0, 0);
+			var assignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
 			assignerControl.DisplayChanged += OnDisplayChanged;
-			assigner.AssignByName(assignerControl, "TelnetAccess", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Inside);
+			assigner.AssignByName(assignerControl, "TelnetAccess", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 		}
 
 		private void OnDisplayChanged(object sender, ValueEventArgs e)

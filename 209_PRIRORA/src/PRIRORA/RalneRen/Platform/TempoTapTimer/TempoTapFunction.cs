@@ -10,7 +10,7 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
         private RealValueEventArgs lastTapValue;
 
         public TempoTapFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, string originalFunctionName, AssignerFunctionLocation originalFunctionLocation)
-            : base(name, regularity, regular, index, DisplayAs.MinMax, LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Milliseconds, LedColourType.LedColourFixed, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsTime, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsMilliseconds, LedColourType.NotSet, true)
         {
             AddLegends(legends);
 
@@ -19,7 +19,7 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
             // The helper control is assigned to the original function by name. Its prepare data
             // feeds the tap timer and base colour, and tapped tempo values are sent out through
             // it.
-            helperControl = new AutoEventAssignerControl(string.Concat(name,"_HelperCtrl"), AssignerRegularity.EveryUpdate, 0, 0);
+            helperControl = new AutoEventAssignerControl(string.Concat(name,"_HelperCtrl"), AssignerRegularity.PerConsole, 0, 0);
 
             helperControl.PrepareChanged += OnHelperPrepareChanged;
 
@@ -30,17 +30,17 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
         {
             SetBaseColour(e.BaseColour, true);
 
-            // Any validity other than Challenged is treated as Valid, and input and output
+            // Any validity other than InputInvalid is treated as Valid, and input and output
             // validity always move together.
-            if (e.InputValid == InputValidity.Challenged)
+            if (e.InputValid == InputValidity.InputInvalid)
             {
-                SetInputValidity(InputValidity.Challenged, true);
-                SetOutputValidity(OutputValidity.Challenged, true);
+                SetInputValidity(InputValidity.InputInvalid, true);
+                SetOutputValidity(OutputValidity.OutputInvalid, true);
             }
             else
             {
-                SetInputValidity(InputValidity.Valid, true);
-                SetOutputValidity(OutputValidity.Valid, true);
+                SetInputValidity(InputValidity.InputValid, true);
+                SetOutputValidity(OutputValidity.OutputValid, true);
             }
 
             if (e is RealPrepareEventArgs realEvent)
@@ -64,7 +64,7 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
                 {
                     SendToDisplays(LedValueEventArgs.On);
 
-                    // The value is sent only when a tap has produced one. Release and Fault clear
+                    // The value is sent only when a tap has produced one. Release and NotSet clear
                     // it, so a later On without a new tap sends nothing.
                     if (lastTapValue is {} _)
                     {
@@ -72,7 +72,7 @@ namespace PRIRORA.RalneRen.Platform.TempoTapTimer
                     }
                 }
 
-                if (valueSwitch.SwitchValue == SwitchEventType.Release || valueSwitch.SwitchValue == SwitchEventType.Fault)
+                if (valueSwitch.SwitchValue == SwitchEventType.Release || valueSwitch.SwitchValue == SwitchEventType.NotSet)
                 {
                     SendToDisplays(LedValueEventArgs.Off);
 
