@@ -1,4 +1,4 @@
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// Exposes two integer values through the properties BatchBuild and EditClient.

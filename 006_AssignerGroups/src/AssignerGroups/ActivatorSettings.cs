@@ -1,7 +1,7 @@
 using System;
 
 #pragma warning disable
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Immutable pair of a control group and a function group, compared and hashed by value on both

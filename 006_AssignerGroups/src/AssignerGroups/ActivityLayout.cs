@@ -10,7 +10,7 @@ using ControlId = PRIRORA.AssignerLib.NetworkControlId;
 
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   sealed class ActivityLayout : IDisposable
   {

@@ -5,7 +5,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// A function group node in the debug tree: its children are sub-function-group nodes followed

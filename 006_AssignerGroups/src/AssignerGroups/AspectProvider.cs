@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	/// <summary>
 	/// Super class for all objects that'll generate the groups of assignable control AspectProvider.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	/// <summary>
 	///     An implementation for an assigner ControlGroup.  Internally maintains a list of NetworkControlIds it contains as

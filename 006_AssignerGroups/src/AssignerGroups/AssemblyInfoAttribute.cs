@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 [assembly: CLSCompliant(false)]
 
 [assembly: ComVisible(false)]
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
 	internal class AssemblyInfoAttribute : Attribute {
 		[SuppressMessage("Microsoft.MSInternal", "CA903:InternalsShouldNotBeExposed")]
 		public AssemblyInfoAttribute(string str) {

@@ -5,7 +5,7 @@ using PRIRORA.Options;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Provides the <see cref="GroupTreeNodeData"/> objects for function groups

@@ -9,7 +9,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Components

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 
 #pragma warning disable CS1591
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Pair of network identifiers, which may be used when comparing.

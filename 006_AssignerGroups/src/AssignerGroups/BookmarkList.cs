@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 
 #endregion
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Defines the Type, ID and Iteration of a group. To retrieve instances of <see cref="PaneSite"/>, use 

@@ -6,19 +6,19 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Holds a collection of <see cref="FunctionGroup"/>s which contain <see cref="GroupSelectionFunction" />s.
     /// Each function is attached to another function group 
     /// </summary>
-    public class BuilderCollection
+    public class FunctionGroupSwapper
     {
         /// <summary>
         /// Starts unresolved, so swap points can be added until the first swap or listing resolves
         /// them.
         /// </summary>
-        public BuilderCollection()
+        public FunctionGroupSwapper()
         {
             m_groupsResolved = false;
         }
@@ -29,7 +29,7 @@ namespace AssignerGroups
         /// Applies every resolved swap: each parent group registers its new contained group under
         /// the swap point name. Members that failed to resolve were dropped and are skipped here.
         /// </summary>
-        public void OrderDisk()
+        public void Swap()
         {
             // Ensure all group attachements have been resolved - if adding components to containers
             // they may not have been available intially, which would lead to null reference exceptions.
@@ -39,7 +39,7 @@ namespace AssignerGroups
             {
                 string switchName = selectionDescriptor.SwapPointName;
                 foreach (ResolvedSwap swapEntry in selectionDescriptor.ResolvedSwaps)
-                    swapEntry.ParentGroup.RegisterContext(switchName, swapEntry.NewContainedGroup);
+                    swapEntry.ParentGroup.Swap(switchName, swapEntry.NewContainedGroup);
             }
         }
 
@@ -48,7 +48,7 @@ namespace AssignerGroups
         /// resolved are traced as errors and discarded. The members are copied to a list, so the
         /// caller's sequence is read once, here.
         /// </summary>
-        public void RebuildStore(string swapPointName, IEnumerable<ActionEditor> members)
+        public void AddGroups(string swapPointName, IEnumerable<SwapFunctionGroupIdPair> members)
         {
             bool lockTaken = false;
             try
@@ -81,10 +81,10 @@ namespace AssignerGroups
         /// <summary>
         /// Shorthand for a swap point with a single parent and contained group pair.
         /// </summary>
-        public void AttachAssistant(string swapPointName, FunctionGroupId parentGroupId, FunctionGroupId newContainedGroupId)
+        public void AddGroup(string swapPointName, FunctionGroupId parentGroupId, FunctionGroupId newContainedGroupId)
         {
             string switchName = swapPointName;
-            RebuildStore(switchName, new[] { new ActionEditor(parentGroupId, newContainedGroupId) });
+            AddGroups(switchName, new[] { new SwapFunctionGroupIdPair(parentGroupId, newContainedGroupId) });
         }
 
         /// <summary>
@@ -108,10 +108,10 @@ namespace AssignerGroups
                             // Capacity matches the member count, but failed lookups are left out,
                             // so a swap point can end up with fewer resolved swaps or none.
                             selectionDescriptor.ResolvedSwaps = new List<ResolvedSwap>(selectionDescriptor.Members.Count);
-                            foreach (ActionEditor entry in selectionDescriptor.Members)
+                            foreach (SwapFunctionGroupIdPair entry in selectionDescriptor.Members)
                             {
-                                ComponentSet parentFg = Singleton<ToolbarStack>.Instance.UncheckWindow(entry.ParentGroupId);
-                                ComponentSet swappingInFg = Singleton<ToolbarStack>.Instance.UncheckWindow(entry.NewContainedGroupId);
+                                FunctionGroup parentFg = Singleton<GroupManager>.Instance.FindFunctionGroup(entry.ParentGroupId);
+                                FunctionGroup swappingInFg = Singleton<GroupManager>.Instance.FindFunctionGroup(entry.NewContainedGroupId);
                                 if (parentFg == null)
                                 {
                                     s_trace.TraceEvent(TraceEventType.Error, 0, "Swap point {0} failed to find parent function group {1}.", selectionDescriptor.SwapPointName, entry.ParentGroupId);
@@ -146,7 +146,7 @@ namespace AssignerGroups
         /// Prints each swap point to the console for the SHOW command, resolving groups first if
         /// needed. Only the first resolved swap is printed even when the count is higher.
         /// </summary>
-        public void AttachContext()
+        public void ShowSwapInfo()
         {
             ResolveGroups();
 
@@ -168,9 +168,9 @@ namespace AssignerGroups
 
         #region Inner Classes
 
-        public class ActionEditor
+        public class SwapFunctionGroupIdPair
         {
-            public ActionEditor(FunctionGroupId parentGroupId, FunctionGroupId newContainedGroupId)
+            public SwapFunctionGroupIdPair(FunctionGroupId parentGroupId, FunctionGroupId newContainedGroupId)
             {
                 ParentGroupId = parentGroupId;
                 NewContainedGroupId = newContainedGroupId;
@@ -193,9 +193,9 @@ namespace AssignerGroups
 
         private class ResolvedSwap
         {
-            public readonly ComponentSet ParentGroup;
-            public readonly ComponentSet NewContainedGroup;
-            public ResolvedSwap(ComponentSet parentGroup, ComponentSet newContainedGroup)
+            public readonly FunctionGroup ParentGroup;
+            public readonly FunctionGroup NewContainedGroup;
+            public ResolvedSwap(FunctionGroup parentGroup, FunctionGroup newContainedGroup)
             {
                 ParentGroup = parentGroup;
                 NewContainedGroup = newContainedGroup;
@@ -205,7 +205,7 @@ namespace AssignerGroups
         private class SwapPointDescriptor
         {
             public string SwapPointName;
-            public List<ActionEditor> Members;
+            public List<SwapFunctionGroupIdPair> Members;
             public List<ResolvedSwap> ResolvedSwaps;
         }
 

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   class ClientCollection : AssignerControl
   {

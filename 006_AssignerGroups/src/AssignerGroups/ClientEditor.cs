@@ -1,8 +1,7 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.UtilsLib;
-using AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Queue item asking for a node's children.

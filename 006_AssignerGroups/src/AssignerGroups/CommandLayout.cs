@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// Immutable pair of a control group and a function group with value equality; equal pairs always

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	/// <summary>
 	///     Class that represents a Group Id, this matches the information packaged in a NetworkControlId

@@ -2,7 +2,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Assigner Control that swaps function groups when its LED switches on

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 // ReSharper disable ExceptionNotDocumented
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Performs assignment such that it doesn't lock the GUI.

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// This base class will create a small ecosystem of Control and Function Groups,

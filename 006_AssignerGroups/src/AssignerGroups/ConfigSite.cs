@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary> Pair of a control group and a function group </summary>
     /// <typeparam name="T0"> Type of the control group. </typeparam>

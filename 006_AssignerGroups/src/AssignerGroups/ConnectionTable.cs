@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
 /// <summary>
 /// Key made of a regularity, a regular value and an index, used to build FunctionGroupIds.
 /// </summary>

@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerGroups;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Class that represents a single control

@@ -2,7 +2,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
    /// <summary>
    /// Hidden control whose indicator light drives group swapping: turning on swaps function groups,

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 
 using Options;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// This class builds the group debugging node trees and processes queued requests for their data.

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using AssignerFunction = PRIRORA.AssignerLib.AssignerFunction;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     public class DirectoryInvoker
     {

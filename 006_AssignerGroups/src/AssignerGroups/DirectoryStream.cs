@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   /// This class provides the behaviour to swap function groups so a GroupSelectionFunction
   /// doesn't need overriding.
   public class DirectoryStream {

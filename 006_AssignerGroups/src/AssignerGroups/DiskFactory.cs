@@ -4,14 +4,14 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Class for identifying the different control groups
     /// </summary>
-    public class DiskFactory
+    public class ControlGroupSpecifier
     {
-        public DiskFactory(AssignerRegularity regularity, int regular, int index)
+        public ControlGroupSpecifier(AssignerRegularity regularity, int regular, int index)
         {
             Regularity = regularity;
             Regular = regular;
@@ -24,19 +24,19 @@ namespace AssignerGroups
 
         public int Index { get; private set; }
 
-        public ControlGroupId DeployIcon(string instanceName)
+        public ControlGroupId ToControlGroupId(string instanceName)
         {
             return new ControlGroupId(instanceName, Regularity, Regular, Index);
         }
 
-        public ControlGroupId DeployIcon(string instanceName, int index)
+        public ControlGroupId ToControlGroupId(string instanceName, int index)
         {
             // The regularity and regular values come from the factory, and only the index is
             // supplied per call.
             return new ControlGroupId(instanceName, Regularity, Regular, index);
         }
 
-        public bool PrintStub(DiskFactory other)
+        public bool Equals(ControlGroupSpecifier other)
         {
             // If parameter is null return false:
             if (ReferenceEquals(other, null))
@@ -64,7 +64,7 @@ namespace AssignerGroups
 
         public override bool Equals(object other)
         {
-            return PrintStub(other as DiskFactory);
+            return Equals(other as ControlGroupSpecifier);
         }
 
         public override int GetHashCode()

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib ;
 using PRIRORA.Severity ;
 using PRIRORA.AssignerLib ;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
     /// <summary>
     /// A group of Functions
     /// </summary>

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes ;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
     /// <summary>
     /// Provides inherited type names with the ability to
     /// persist their types (via inherited FunctionGroup files)

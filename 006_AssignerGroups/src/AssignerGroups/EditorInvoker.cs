@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
     internal sealed class EditorInvoker : IDisposable {
         private class PathScope {
             private readonly NetworkControlId lockCache;

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   /// <summary>
   /// This class provides a way to group a number of switch functions,
   /// in such a way that when one is activated via a press, the others

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   public class GroupDesigner : SolutionLayout {
     #region Construction
     public GroupDesigner(string assignerName,

@@ -1,4 +1,4 @@
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// A unit of work run on the group debugger queue thread.

@@ -2,38 +2,38 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using PRIRORA.Assigner;
+using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
-    /// Stores and distributes <see cref="ServerLayout"/>s and <see cref="PartitionEventArgs"/>s. 
+    /// Stores and distributes <see cref="ControlGroup"/>s and <see cref="FunctionGroup"/>s. 
     /// Implements CmdInterp commands for inspecting the stored groups.
     /// </summary>
-    public class GroupSite : PRIRORA.UtilsLib.Singleton<GroupSite>
+    public class GroupManager : PRIRORA.UtilsLib.Singleton<GroupManager>
     {
-        public PRIRORA.CmdInterp.PartitionSerializer GroupCmdLevel
+        public CmdLevel GroupCmdLevel
         {
             get; private set;
         }
 
 
-        internal PackageSet GroupContentAssigner
+        internal WindowContext GroupContentAssigner
         {
             get; private set;
         }
 
 
-        private readonly Dictionary<ulong, ServerLayout> controlGroupsByHash = new Dictionary<ulong, ServerLayout>();
-        private readonly Dictionary<ulong, PartitionEventArgs> functionGroupsByHash = new Dictionary<ulong, PartitionEventArgs>();
+        private readonly Dictionary<ulong, ControlGroup> controlGroupsByHash = new Dictionary<ulong, ControlGroup>();
+        private readonly Dictionary<ulong, FunctionGroup> functionGroupsByHash = new Dictionary<ulong, FunctionGroup>();
         private readonly object controlGroupsLock = new object();
         private readonly object functionGroupsLock = new object();
 
 
-        public GroupSite()
+        public GroupManager()
         {
-            GroupContentAssigner = new PackageSet();
+            GroupContentAssigner = new WindowContext();
             
             RegisterCommands();
         }
@@ -43,9 +43,9 @@ namespace AssignerGroups
 
 
         /// <summary>
-        /// Adds a <see cref="PartitionEventArgs"/> to this <see cref="GroupSite"/>.
+        /// Adds a <see cref="FunctionGroup"/> to this <see cref="GroupSite"/>.
         /// </summary>
-        public void PrintBookmark(PartitionEventArgs newFunctionGroup)
+        public void AddFunctionGroup(FunctionGroup newFunctionGroup)
         {
             lock (functionGroupsLock)
             {
@@ -54,20 +54,20 @@ namespace AssignerGroups
                     // Groups are keyed only by the 64-bit hash of their ID, so two distinct IDs
                     // with the same hash cannot both be stored; the second one is rejected and
                     // logged rather than overwriting the first.
-                    functionGroupsByHash.Add(newFunctionGroup.FreeLine.HashU64, newFunctionGroup);
+                    functionGroupsByHash.Add(newFunctionGroup.Id.HashU64, newFunctionGroup);
                 }
                 catch (ArgumentException)
                 {
-                    ts.TraceEvent(TraceEventType.Error, 0, "Failed to store FunctionGroup {0} as it's already stored.  Duplicate group or hash collision.", newFunctionGroup.FreeLine);
+                    ts.TraceEvent(TraceEventType.Error, 0, "Failed to store FunctionGroup {0} as it's already stored.  Duplicate group or hash collision.", newFunctionGroup.Id);
                 }
             }
         }
 
 
         /// <summary>
-        /// Adds a <see cref="ServerLayout"/> to this <see cref="GroupSite"/>.
+        /// Adds a <see cref="ControlGroup"/> to this <see cref="GroupSite"/>.
         /// </summary>
-        public void RegisterActivator(ServerLayout newControlGroup)
+        public void AddControlGroup(ControlGroup newControlGroup)
         {
             lock (controlGroupsLock)
             {
@@ -75,11 +75,11 @@ namespace AssignerGroups
                 {
                     // Keyed by the 64-bit hash of the control group's ID; a duplicate or colliding
                     // hash leaves the existing entry in place.
-                    controlGroupsByHash.Add(newControlGroup.GenerateDockingPane.HashU64, newControlGroup);
+                    controlGroupsByHash.Add(newControlGroup.Id.HashU64, newControlGroup);
                 }
                 catch (ArgumentException)
                 {
-                    ts.TraceEvent(TraceEventType.Error, 0, "Failed to store ControlGroup {0} as it's already stored.  Duplicate group or hash collision.", newControlGroup.GenerateDockingPane);
+                    ts.TraceEvent(TraceEventType.Error, 0, "Failed to store ControlGroup {0} as it's already stored.  Duplicate group or hash collision.", newControlGroup.Id);
                 }
             }
         }
@@ -88,11 +88,11 @@ namespace AssignerGroups
         #region Assignment Methods
 
 
-        public PartitionEventArgs AllocatePlugin(PRIRORA.NetworkTypes.FunctionGroupId groupid)
+        public FunctionGroup FindFunctionGroup(PRIRORA.NetworkTypes.FunctionGroupId groupid)
         {
             // Returns null when no function group is stored under this ID's hash. Lookup is by
             // hash alone, so a different ID with the same hash would return that other group.
-            PartitionEventArgs group = null;
+            FunctionGroup group = null;
 
             lock (functionGroupsLock)
                 functionGroupsByHash.TryGetValue(groupid.HashU64, out group);
@@ -101,11 +101,11 @@ namespace AssignerGroups
         }
 
 
-        public ServerLayout ExtractProject(PRIRORA.NetworkTypes.ControlGroupId groupid)
+        public ControlGroup FindControlGroup(PRIRORA.NetworkTypes.ControlGroupId groupid)
         {
             // Returns null when no control group is stored under this ID's hash; as with function
             // groups, the match is by hash only.
-            ServerLayout group = null;
+            ControlGroup group = null;
 
             lock (controlGroupsLock)
                 controlGroupsByHash.TryGetValue(groupid.HashU64, out group);
@@ -114,10 +114,24 @@ namespace AssignerGroups
         }
 
 
+        public Dictionary<ulong, ControlGroup> GetControlGroupDictionary()
+        {
+            lock (controlGroupsLock)
+                return new Dictionary<ulong, ControlGroup>(controlGroupsByHash);
+        }
+
+
+        public Dictionary<ulong, FunctionGroup> GetFunctionGroupDictionary()
+        {
+            lock (functionGroupsLock)
+                return new Dictionary<ulong, FunctionGroup>(functionGroupsByHash);
+        }
+
+
         /// <summary>
         /// Assigns a ControlGroup to a FunctionGroup, replacing the ControlGroup's previous assignment.
         /// </summary>
-        public void ExtractTreeNode(ServerLayout controlGroup, PartitionEventArgs functionGroup)
+        public void Assign(ControlGroup controlGroup, FunctionGroup functionGroup)
         {
             // Checking the switch first skips building the trace call's argument array when
             // verbose tracing is off.
@@ -133,64 +147,64 @@ namespace AssignerGroups
         /// <summary>
         /// Assigns a ControlGroup to a FunctionGroup, replacing the ControlGroup's previous assignment.
         /// </summary>
-        public void ExtractTreeNode(PRIRORA.NetworkTypes.ControlGroupId controlGroup, PartitionEventArgs functionGroup)
+        public void Assign(PRIRORA.NetworkTypes.ControlGroupId controlGroup, FunctionGroup functionGroup)
         {
-            var ssg = ExtractProject(controlGroup);
+            var ssg = FindControlGroup(controlGroup);
             if (ssg == null)
             {
                 ts.TraceEvent(TraceEventType.Error, 0, "Failed to find Control Group: {0}", controlGroup);
                 return;
             }
 
-            ExtractTreeNode(ssg, functionGroup);
+            Assign(ssg, functionGroup);
         }
 
 
         /// <summary>
         /// Assigns a ControlGroup to a FunctionGroup, replacing the ControlGroup's previous assignment.
         /// </summary>
-        public void ExtractTreeNode(ServerLayout controlGroup, PRIRORA.NetworkTypes.FunctionGroupId functionGroupId)
+        public void Assign(ControlGroup controlGroup, PRIRORA.NetworkTypes.FunctionGroupId functionGroupId)
         {
-            var fg = AllocatePlugin(functionGroupId);
+            var fg = FindFunctionGroup(functionGroupId);
             if (fg == null)
             {
                 ts.TraceEvent(TraceEventType.Error, 0, "Failed to find Function Group: {0}", functionGroupId);
                 return;
             }
             
-            ExtractTreeNode(controlGroup, fg);
+            Assign(controlGroup, fg);
         }
 
 
         /// <summary>
         /// Assigns a ControlGroup to a FunctionGroup, replacing the ControlGroup's previous assignment.
         /// </summary>
-        public void ExtractTreeNode(PRIRORA.NetworkTypes.ControlGroupId controlGroupId, PRIRORA.NetworkTypes.FunctionGroupId functionGroupId)
+        public void Assign(PRIRORA.NetworkTypes.ControlGroupId controlGroupId, PRIRORA.NetworkTypes.FunctionGroupId functionGroupId)
         {
             // Both lookups must succeed before anything changes; a missing control group returns
             // before the function group is even looked up.
-            var scg = ExtractProject(controlGroupId);
+            var scg = FindControlGroup(controlGroupId);
             if (scg == null)
             {
                 ts.TraceEvent(TraceEventType.Error, 0, "Failed to find Control Group: {0}", controlGroupId);
                 return;
             }
 
-            var fg = AllocatePlugin(functionGroupId);
+            var fg = FindFunctionGroup(functionGroupId);
             if (fg == null)
             {
                 ts.TraceEvent(TraceEventType.Error, 0, "Failed to find Function Group: {0}", functionGroupId);
                 return;
             }
 
-            ExtractTreeNode(scg, fg);
+            Assign(scg, fg);
         }
 
 
         /// <summary>
-        /// Removes any assignment from the <see cref="ServerLayout"/>.
+        /// Removes any assignment from the <see cref="ControlGroup"/>.
         /// </summary>
-        public void AttachMenuItem(ServerLayout nonFunctionCg)
+        public void AssignNoFunctions(ControlGroup nonFunctionCg)
         {
             // Applies directly to the given object; it need not be stored in this GroupSite.
             nonFunctionCg.EditDrive();
@@ -200,17 +214,17 @@ namespace AssignerGroups
         /// <summary>
         /// Removes any assignment from the ControlGroup.
         /// </summary>
-        public void AttachMenuItem(PRIRORA.NetworkTypes.ControlGroupId nonFunctionCgid)
+        public void AssignNoFunctions(PRIRORA.NetworkTypes.ControlGroupId nonFunctionCgid)
         {
             // An unknown ID is logged and ignored, leaving every stored group unchanged.
-            var cg = ExtractProject(nonFunctionCgid);
+            var cg = FindControlGroup(nonFunctionCgid);
             if (cg == null)
             {
                 ts.TraceEvent(TraceEventType.Error, 0, "AssignNoFunctions failed to find Control Group: {0}", nonFunctionCgid);
                 return;
             }
 
-            AttachMenuItem(cg);
+            AssignNoFunctions(cg);
         }
 
 
@@ -223,7 +237,7 @@ namespace AssignerGroups
         /// <summary>
         /// Public static lock object shared across all instances; any code can lock on it.
         /// </summary>
-        public static readonly object handlerDisposed = new object();
+        public static readonly object GroupContentLock = new object();
 
 
         /// <summary>
@@ -235,50 +249,50 @@ namespace AssignerGroups
             // The command tree is built in the constructor, so commands exist as soon as the
             // singleton is created; the group level is attached to the parent only after all four
             // commands are added to it.
-            var groupCommands = PRIRORA.CmdInterp.PathConverter.Instance.OrderStream("ASSigner", null);
+            var groupCommands = Interp.Instance.FindOrAddLevel("ASSigner", null);
             {
-                GroupCmdLevel = new PRIRORA.CmdInterp.PartitionSerializer("GROUP", "Assigner groups diagnostics");
+                GroupCmdLevel = new CmdLevel("GROUP", "Assigner groups diagnostics");
                 {
-                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("FUNC", "<name> <regularity> <regular> <index> [a] [c] [s] [i] Show info on a FunctionGroup"
-                        , new PRIRORA.CmdInterp.MethodAttribute(ShowFunctionGroup)
-                        , new PRIRORA.CmdInterp.TextFileManager("name", "The name of the FunctionGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("regularity", "The regularity of the FunctionGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("regular", "The regularity of the FunctionGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("index", "The regularity of the FunctionGroup")
-                        , new PRIRORA.CmdInterp.ProjectTable('a', "assignments", "Show the FunctionGroup's assignments")
-                        , new PRIRORA.CmdInterp.ProjectTable('c', "contents", "Show the FunctionGroup's contents")
-                        , new PRIRORA.CmdInterp.ProjectTable('s', "swap", "Show the FunctionGroup's swap points")
-                        , new PRIRORA.CmdInterp.ProjectTable('i', "info", "Show type-specific info for the FunctionGroup")
+                    GroupCmdLevel.AddCmd(new Cmd("FUNC", "<name> <regularity> <regular> <index> [a] [c] [s] [i] Show info on a FunctionGroup"
+                        , ShowFunctionGroup
+                        , new MandatoryArgument("name", "The name of the FunctionGroup")
+                        , new MandatoryArgument("regularity", "The regularity of the FunctionGroup")
+                        , new MandatoryArgument("regular", "The regularity of the FunctionGroup")
+                        , new MandatoryArgument("index", "The regularity of the FunctionGroup")
+                        , new SwitchArgument('a', "assignments", "Show the FunctionGroup's assignments")
+                        , new SwitchArgument('c', "contents", "Show the FunctionGroup's contents")
+                        , new SwitchArgument('s', "swap", "Show the FunctionGroup's swap points")
+                        , new SwitchArgument('i', "info", "Show type-specific info for the FunctionGroup")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("CON", "<name> <regularity> <regular> <index> [a] [c] Show info on a ControlGroup"
-                        , new PRIRORA.CmdInterp.MethodAttribute(ShowControlGroup)
-                        , new PRIRORA.CmdInterp.TextFileManager("name", "The name of the ControlGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("regularity", "The regularity of the ControlGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("regular", "The regularity of the ControlGroup")
-                        , new PRIRORA.CmdInterp.TextFileManager("index", "The regularity of the ControlGroup")
-                        , new PRIRORA.CmdInterp.ProjectTable('a', "assignments", "Show the ControlGroup's assignments")
-                        , new PRIRORA.CmdInterp.ProjectTable('c', "contents", "Show the ControlGroup's contents")
+                    GroupCmdLevel.AddCmd(new Cmd("CON", "<name> <regularity> <regular> <index> [a] [c] Show info on a ControlGroup"
+                        , ShowControlGroup
+                        , new MandatoryArgument("name", "The name of the ControlGroup")
+                        , new MandatoryArgument("regularity", "The regularity of the ControlGroup")
+                        , new MandatoryArgument("regular", "The regularity of the ControlGroup")
+                        , new MandatoryArgument("index", "The regularity of the ControlGroup")
+                        , new SwitchArgument('a', "assignments", "Show the ControlGroup's assignments")
+                        , new SwitchArgument('c', "contents", "Show the ControlGroup's contents")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("LCGroups", "List LOCAL control groups (case sensitive)"
-                        , new PRIRORA.CmdInterp.MethodAttribute(ListControlGroups)
-                        , new PRIRORA.CmdInterp.PartitionScope('n', "name", "Control name enclosed in single quotes")
-                        , new PRIRORA.CmdInterp.PartitionScope('a', "regularity", "Control AssignerRegularity")
-                        , new PRIRORA.CmdInterp.PartitionScope('r', "regular", "Control regular")
-                        , new PRIRORA.CmdInterp.PartitionScope('i', "index", "Control index")
+                    GroupCmdLevel.AddCmd(new Cmd("LCGroups", "List LOCAL control groups (case sensitive)"
+                        , ListControlGroups
+                        , new SwitchValueArgument('n', "name", "Control name enclosed in single quotes")
+                        , new SwitchValueArgument('a', "regularity", "Control AssignerRegularity")
+                        , new SwitchValueArgument('r', "regular", "Control regular")
+                        , new SwitchValueArgument('i', "index", "Control index")
                         ));
 
-                    GroupCmdLevel.CheckMenuItem(new PRIRORA.CmdInterp.TreeNodeSerializer("LFGroups", "List LOCAL function groups (case sensitive)"
-                        , new PRIRORA.CmdInterp.MethodAttribute(ListFunctionGroups)
-                        , new PRIRORA.CmdInterp.PartitionScope('n', "name", "Function name enclosed in single quotes")
-                        , new PRIRORA.CmdInterp.PartitionScope('a', "regularity", "Function AssignerRegularity")
-                        , new PRIRORA.CmdInterp.PartitionScope('r', "regular", "Function regular")
-                        , new PRIRORA.CmdInterp.PartitionScope('i', "index", "Function index")
+                    GroupCmdLevel.AddCmd(new Cmd("LFGroups", "List LOCAL function groups (case sensitive)"
+                        , ListFunctionGroups
+                        , new SwitchValueArgument('n', "name", "Function name enclosed in single quotes")
+                        , new SwitchValueArgument('a', "regularity", "Function AssignerRegularity")
+                        , new SwitchValueArgument('r', "regular", "Function regular")
+                        , new SwitchValueArgument('i', "index", "Function index")
                         ));
 
                 }
-                groupCommands.CheckMenuItem(GroupCmdLevel);
+                groupCommands.AddCmd(GroupCmdLevel);
             }
             #endregion
         }
@@ -286,7 +300,7 @@ namespace AssignerGroups
         /// <summary>
         /// Parses the arguments and retrieves information on a FunctionGroup.
         /// </summary>
-        private void ShowFunctionGroup(PRIRORA.CmdInterp.DriveInfo arguments)
+        private void ShowFunctionGroup(UserArgumentValues arguments)
         {
             string name;
             AssignerRegularity regularity;
@@ -296,10 +310,10 @@ namespace AssignerGroups
 
             // All four positional arguments are required; if any one fails to parse, the command
             // prints nothing from this method and returns.
-            if (!arguments.UncheckMethod("name", out name)
-              || !arguments.GenerateDockingPane<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularity)
-              || !arguments.ExitActivator("regular", out regular)
-              || !arguments.ExitActivator("index", out regularityIndex))
+            if (!arguments.GetValueForArgument("name", out name)
+              || !arguments.GetEnumValueForArgument<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularity)
+              || !arguments.GetInt32ValueForArgument("regular", out regular)
+              || !arguments.GetInt32ValueForArgument("index", out regularityIndex))
             {
                 return;
             }
@@ -307,12 +321,12 @@ namespace AssignerGroups
             // The parsed parts build the same ID type used as a key, so lookup goes through its
             // HashU64 just like AllocatePlugin.
             var fgid = new FunctionGroupId(name, regularity, regular, regularityIndex);
-            var a = arguments.QuoteReference(@"assignments");
-            var c = arguments.QuoteReference(@"contents");
-            var s = arguments.QuoteReference(@"swap");
-            var i = arguments.QuoteReference(@"info");
+            var a = arguments.ArgumentIsPresent(@"assignments");
+            var c = arguments.ArgumentIsPresent(@"contents");
+            var s = arguments.ArgumentIsPresent(@"swap");
+            var i = arguments.ArgumentIsPresent(@"info");
 
-            PartitionEventArgs fg;
+            FunctionGroup fg;
 
             // Output is written while holding the function-group lock, so stores and lookups wait
             // until the requested sections are printed.
@@ -324,7 +338,7 @@ namespace AssignerGroups
                     return;
                 }
 
-                Console.WriteLine(@"Function group {0} ({1} Functions, {2} Groups)", fgid, fg.ReplaceDisk, fg.InsertEditor);
+                Console.WriteLine(@"Function group {0} ({1} Functions, {2} Groups)", fgid, fg.NumFunctions, fg.NumFunctionGroups);
 
                 // Sections print in the fixed order info, contents, assignments, swap, regardless
                 // of the order the flags were given.
@@ -332,28 +346,28 @@ namespace AssignerGroups
                 {
                     Console.WriteLine();
 
-                    fg.RegisterView();
+                    fg.ShowInfo();
                 }
 
                 if (c)
                 {
                     Console.WriteLine();
 
-                    fg.DisableActivator();
+                    fg.AllocateMemory();
                 }
 
                 if (a)
                 {
                     Console.WriteLine();
                     
-                    fg.SortPage();
+                    fg.LoadTextFile();
                 }
 
                 if (s)
                 {
                     Console.WriteLine();
 
-                    fg.FindStore();
+                    fg.AllocateToolbar();
                 }
             }
         }
@@ -363,7 +377,7 @@ namespace AssignerGroups
         /// <summary>
         /// Parses the arguments and retrieves information on a ControlGroup.
         /// </summary>
-        private void ShowControlGroup(PRIRORA.CmdInterp.DriveInfo arguments)
+        private void ShowControlGroup(UserArgumentValues arguments)
         {
             string name;
             AssignerRegularity regularity;
@@ -372,19 +386,19 @@ namespace AssignerGroups
 
             // As with the function-group command, all four positional arguments must parse or the
             // command returns silently.
-            if (!arguments.UncheckMethod("name", out name)
-             || !arguments.GenerateDockingPane<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularity)
-             || !arguments.ExitActivator("regular", out regular)
-             || !arguments.ExitActivator("index", out regularityIndex))
+            if (!arguments.GetValueForArgument("name", out name)
+             || !arguments.GetEnumValueForArgument<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularity)
+             || !arguments.GetInt32ValueForArgument("regular", out regular)
+             || !arguments.GetInt32ValueForArgument("index", out regularityIndex))
             {
                 return;
             }
 
             var cgid = new ControlGroupId(name, regularity, regular, regularityIndex);
-            var a = arguments.QuoteReference(@"assignments");
-            var c = arguments.QuoteReference(@"contents");
+            var a = arguments.ArgumentIsPresent(@"assignments");
+            var c = arguments.ArgumentIsPresent(@"contents");
 
-            ServerLayout cg;
+            ControlGroup cg;
 
             // Output is written under the control-group lock, so RegisterActivator and
             // ExtractProject wait until printing finishes.
@@ -396,11 +410,11 @@ namespace AssignerGroups
                     return;
                 }
 
-                Console.WriteLine(@"Control group {0} ({1} Controls, {2} Groups)", cgid, cg.DisableWindow, cg.ExitActivator);
+                Console.WriteLine(@"Control group {0} ({1} Controls, {2} Groups)", cgid, cg.NumControls, cg.NumControlGroups);
 
                 // The disconnected banner is always shown when set, independent of the a and c
                 // flags.
-                if (cg.SortReference)
+                if (cg.DisconnectedFromControls)
                 {
                     Console.WriteLine();
                     Console.WriteLine(@"*** DISCONNECTED FROM CONTROLS ***");
@@ -427,29 +441,29 @@ namespace AssignerGroups
         /// <summary>
         /// Applies filters to and writes information on visible ControlGroups.
         /// </summary>
-        private void ListControlGroups(PRIRORA.CmdInterp.DriveInfo arguments)
+        private void ListControlGroups(UserArgumentValues arguments)
         {
-            var fs = new List<Func<IEnumerable<ServerLayout>, IEnumerable<ServerLayout>>>();
+            var fs = new List<Func<IEnumerable<ControlGroup>, IEnumerable<ControlGroup>>>();
             string nameFilter;
             PRIRORA.NetworkTypes.AssignerRegularity regularityFilter;
             int regularFilter;
             int indexFilter;
 
-            if (arguments.UncheckMethod("name", out nameFilter))
-                fs.Add(groups => groups.Where(group => group.GenerateDockingPane.Name.Contains(nameFilter)));
+            if (arguments.GetValueForArgument("name", out nameFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Name.Contains(nameFilter)));
 
-            if (arguments.GenerateDockingPane<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularityFilter))
-                fs.Add(groups => groups.Where(group => group.GenerateDockingPane.Regularity == regularityFilter));
+            if (arguments.GetEnumValueForArgument<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularityFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Regularity == regularityFilter));
 
-            if (arguments.ExitActivator("regular", out regularFilter))
-                fs.Add(groups => groups.Where(group => group.GenerateDockingPane.Regular == regularFilter));
+            if (arguments.GetInt32ValueForArgument("regular", out regularFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Regular == regularFilter));
 
-            if (arguments.ExitActivator("index", out indexFilter))
-                fs.Add(groups => groups.Where(group => group.GenerateDockingPane.Index == indexFilter));
+            if (arguments.GetInt32ValueForArgument("index", out indexFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Index == indexFilter));
 
             lock (controlGroupsLock)
             {
-                Func<IEnumerable<ServerLayout>, IEnumerable<ServerLayout>> f = null;
+                Func<IEnumerable<ControlGroup>, IEnumerable<ControlGroup>> f = null;
                 if (fs.Count > 0)
                     f = groups => fs.Aggregate(groups, (current, filter) => filter(current));
 
@@ -462,47 +476,47 @@ namespace AssignerGroups
                     ? controlGroups.ToArray()
                     : f(controlGroups).ToArray();
 
-                // Printing also happens under the lock, so RegisterActivator calls wait until the
+                // Printing also happens under the lock, so AddControlGroup calls wait until the
                 // whole paged listing finishes.
-                PRIRORA.CmdInterp.ComponentProvider.LoadPage(filtered, PrintControlGroup, 100);
+                ResultOutput.PrintInBlocks(filtered, PrintControlGroup, 100);
             }
         }
 
 
-        private static void PrintControlGroup(ServerLayout group)
+        private static void PrintControlGroup(ControlGroup group)
         {
             Console.WriteLine();
-            Console.WriteLine(@"Control group {0} ({1} Controls, {2} Groups)", group.GenerateDockingPane, group.DisableWindow, group.ExitActivator);
+            Console.WriteLine(@"Control group {0} ({1} Controls, {2} Groups)", group.Id, group.NumControls, group.NumControlGroups);
         }
 
 
         /// <summary>
         /// Applies filters to and writes information on visible FunctionGroups.
         /// </summary>
-        private void ListFunctionGroups(PRIRORA.CmdInterp.DriveInfo arguments)
+        private void ListFunctionGroups(UserArgumentValues arguments)
         {
-            var fs = new List<Func<IEnumerable<PartitionEventArgs>, IEnumerable<PartitionEventArgs>>>();
+            var fs = new List<Func<IEnumerable<FunctionGroup>, IEnumerable<FunctionGroup>>>();
             string nameFilter;
             PRIRORA.NetworkTypes.AssignerRegularity regularityFilter;
             int regularFilter;
             int indexFilter;
 
-            if (arguments.UncheckMethod("name", out nameFilter))
-                fs.Add(groups => groups.Where(group => group.FreeLine.Name.Contains(nameFilter)));
+            if (arguments.GetValueForArgument("name", out nameFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Name.Contains(nameFilter)));
 
-            if (arguments.GenerateDockingPane<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularityFilter))
-                fs.Add(groups => groups.Where(group => group.FreeLine.Regularity == regularityFilter));
+            if (arguments.GetEnumValueForArgument<PRIRORA.NetworkTypes.AssignerRegularity>("regularity", out regularityFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Regularity == regularityFilter));
 
-            if (arguments.ExitActivator("regular", out regularFilter))
-                fs.Add(groups => groups.Where(group => group.FreeLine.Regular == regularFilter));
+            if (arguments.GetInt32ValueForArgument("regular", out regularFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Regular == regularFilter));
 
-            if (arguments.ExitActivator("index", out indexFilter))
-                fs.Add(groups => groups.Where(group => group.FreeLine.Index == indexFilter));
+            if (arguments.GetInt32ValueForArgument("index", out indexFilter))
+                fs.Add(groups => groups.Where(group => group.Id.Index == indexFilter));
 
             lock (functionGroupsLock)
             {
 
-                Func<IEnumerable<PartitionEventArgs>, IEnumerable<PartitionEventArgs>> f = null;
+                Func<IEnumerable<FunctionGroup>, IEnumerable<FunctionGroup>> f = null;
                 if (fs.Count > 0)
                     f = groups => fs.Aggregate(groups, (current, filter) => filter(current));
 
@@ -516,15 +530,15 @@ namespace AssignerGroups
 
                 // Paging runs under functionGroupsLock, so PrintBookmark and AllocatePlugin block
                 // until the listing ends.
-                PRIRORA.CmdInterp.ComponentProvider.LoadPage(filtered, PrintFunctionGroup, 100);
+                ResultOutput.PrintInBlocks(filtered, PrintFunctionGroup, 100);
             }
         }
 
 
-        private static void PrintFunctionGroup(PartitionEventArgs group)
+        private static void PrintFunctionGroup(FunctionGroup group)
         {
             Console.WriteLine();
-            Console.WriteLine(@"Function group {0} ({1} Functions, {2} Groups)", group.FreeLine, group.ReplaceDisk, group.InsertEditor);
+            Console.WriteLine(@"Function group {0} ({1} Functions, {2} Groups)", group.Id, group.NumFunctions, group.NumFunctionGroups);
         }
 
 

@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
     internal class ImageFactory : AssignerControl {
         private bool? logHeader;
         private readonly FunctionGroupSwapper nextVariable;

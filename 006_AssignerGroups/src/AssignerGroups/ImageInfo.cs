@@ -3,7 +3,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Adds terminal commands for the group debugger and prints its events when output is turned

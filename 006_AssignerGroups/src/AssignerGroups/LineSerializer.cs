@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	/// <summary>
 	/// Queues control-to-function assignments and applies them in batches on one background thread.

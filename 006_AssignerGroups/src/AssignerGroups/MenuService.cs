@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     public class MenuService : Singleton<MenuService>
     {

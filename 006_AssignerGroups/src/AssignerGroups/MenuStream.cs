@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
 
 /// <summary>
 /// A group for functions. MenuStreams may be nested to an extent.

@@ -8,7 +8,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// A GroupSelectionFunction is an <see cref="AssignerFunction">AssignerFunction</see> that, when its

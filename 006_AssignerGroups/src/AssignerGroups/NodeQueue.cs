@@ -1,6 +1,6 @@
 using PRIRORA.AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Queued request that publishes the root node of one tree.

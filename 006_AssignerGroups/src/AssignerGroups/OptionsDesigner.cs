@@ -5,7 +5,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     class OptionsDesigner : TeltanexConverter, Directory, StubAttribute
     {

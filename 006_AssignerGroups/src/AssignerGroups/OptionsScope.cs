@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Represents a node within our tree for serverside data gathering.

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     internal class OutlineEditor : AssignerControl
     {

@@ -1,4 +1,4 @@
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     interface PackageEditor
 	{

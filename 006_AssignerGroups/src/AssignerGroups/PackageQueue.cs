@@ -8,7 +8,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     public class PackageQueue : Singleton<PackageQueue> 
 	{

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Leaf tree node for a single function; it supplies both simple and detailed node data.

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// Builds the swap points for a set of group swap controls.  Each <see cref="VectorResolver"/>

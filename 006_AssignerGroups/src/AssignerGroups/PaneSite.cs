@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     #region Using Directives
 

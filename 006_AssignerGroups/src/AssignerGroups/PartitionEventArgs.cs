@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   public class PartitionEventArgs
   {

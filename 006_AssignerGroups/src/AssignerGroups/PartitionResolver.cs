@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Base class for logical operator functions that combine the LED states of several assigned functions.

@@ -1,4 +1,4 @@
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Interface for work items queued and processed by the DialogFactory instance

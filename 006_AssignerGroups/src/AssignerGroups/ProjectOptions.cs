@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
 	/// <summary>
 	/// Contract for picking a function group from a text list of addresses.
 	/// </summary>

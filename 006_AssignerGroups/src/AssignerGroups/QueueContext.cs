@@ -4,7 +4,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   internal class QueueContext : LineContext, SelectionStack, FileStack {
     public QueueContext(int queueId, FunctionGroupId runConfiguration, string logCount) : base(queueId) {
       this.FunctionGroupId = runConfiguration;

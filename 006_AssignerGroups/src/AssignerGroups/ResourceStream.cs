@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   /// <summary>
   /// Holds the members of one group; at most one member is lit after a press.
   /// </summary>
-  public class ResourceStream {
-    TextFileTable _connect;
-    readonly List<TextFileTable> _queryID = new List<TextFileTable>();
+  public class GroupSelectionFunctionIntercancelSet {
+    GroupSelectionFunction _connect;
+    readonly List<GroupSelectionFunction> _queryID = new List<GroupSelectionFunction>();
 
     #region Construction
-    public ResourceStream() {
+    public GroupSelectionFunctionIntercancelSet() {
     }
     #endregion //Construction
 
@@ -18,7 +18,7 @@ namespace AssignerGroups {
     /// <summary>
     /// The GroupSelectionFunction that may receive a switch-off event.
     /// </summary>
-    internal TextFileTable SelectOnSwitchOffFunction {
+    internal GroupSelectionFunction SelectOnSwitchOffFunction {
       get { return _connect; }
       set { _connect = value; }
     }
@@ -29,7 +29,7 @@ namespace AssignerGroups {
     /// Adds a function to the group.
     /// </summary>
     /// <param name="function">The function to add to the group.</param>
-    public void ReduceSelection(TextFileTable function) {
+    public void AddFunction(GroupSelectionFunction function) {
       _queryID.Add(function);
     }
 
@@ -38,12 +38,12 @@ namespace AssignerGroups {
     /// provided one.
     /// </summary>
     /// <param name="fromHere">The function that was switched on.</param>
-    public void PublishClient(TextFileTable fromHere) {
+    public void SwitchOffOtherFunctions(GroupSelectionFunction fromHere) {
       // Compared by reference so only the pressed instance is skipped, whatever its Equals does.
       var functionsToSwitchOff = from c in _queryID where !ReferenceEquals(c, fromHere) select c;
       foreach (var function in functionsToSwitchOff) {
         // Only turns the LED off; the swaps of the switched-off members are not undone.
-        function.ReplaceComponent();
+        function.SwitchOffLed();
       }
     }
     #endregion //Public methods

@@ -1,6 +1,6 @@
 using System;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     interface SelectionQueue
     {

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// A collection of <see cref="MenuToken"/>s of which only one is selected at a time.

@@ -5,7 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     public abstract class ServerDesigner
     {

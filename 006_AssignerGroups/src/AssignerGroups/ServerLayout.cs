@@ -8,49 +8,49 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
-    public class ServerLayout
+    public class ControlGroup
     {
         private static readonly SeverityTraceSource TraceSource = new SeverityTraceSource("ControlGroup", true);
 
         private class OptionsSet
         {
             public ControlGroupId ControlGroupId;
-            public ServerLayout ControlGroup;
+            public ControlGroup ControlGroup;
         }
         private readonly ControlGroupId groupName;
-        private ServerLayout[] subsidiaryGroups;
-        private PartitionEventArgs currentGroupEntity;
+        private ControlGroup[] subsidiaryGroups;
+        private FunctionGroup currentGroupEntity;
         private bool isActivator;
         private bool hideOnFunctions;
 
-        private readonly List<NetworkControlId> elements = new List<NetworkControlId>();
+        private readonly List<ControlId> elements = new List<ControlId>();
         private List<OptionsSet> groupAwaitedProcessing = new List<OptionsSet>();
 
-        public ServerLayout(ControlGroupId instanceName)
+        public ControlGroup(ControlGroupId instanceName)
         {
             groupName = instanceName;
             isActivator = false;
-            Singleton<GroupSite>.Instance.RegisterActivator(this);
+            Singleton<GroupManager>.Instance.AddControlGroup(this);
         }
 
-        public ServerLayout(string instanceName, AssignerRegularity regularity, int regular, int index)
+        public ControlGroup(string instanceName, AssignerRegularity regularity, int regular, int index)
             : this(new ControlGroupId(instanceName, regularity, regular, index))
         { }
 
-        private static readonly NetworkFunctionId NoFunctionId = new NetworkFunctionId("No Function", AssignerRegularity.Undefined, 0, 0, AssignerFunctionLocation.NoWhere);
-        private static readonly NetworkControlId DummyId = new NetworkControlId("ControlGroup.DummyControlId", AssignerRegularity.Undefined, 0, 0, AssignerControlLocation.NoWhere);
+        private static readonly FunctionId NoFunctionId = new FunctionId("No Function", AssignerRegularity.PerConsole, 0, 0);
+        private static readonly ControlId DummyId = new ControlId("ControlGroup.DummyControlId", AssignerRegularity.PerConsole, 0, 0);
 
-        public ControlGroupId GenerateDockingPane { get { return groupName; } }
+        public ControlGroupId Id { get { return groupName; } }
 
-        public int DisableWindow { get { return elements.Count; } }
+        public int NumControls { get { return elements.Count; } }
 
-        public int ExitActivator
+        public int NumControlGroups
         {
             get
             {
-                lock (GroupSite.handlerDisposed)
+                lock (GroupManager.GroupContentLock)
                 {
                     // Before resolution the count comes from the pending list, and afterwards from
                     // the resolved array.
@@ -59,39 +59,37 @@ namespace AssignerGroups
             }
         }
 
-        public bool SortReference { get { return hideOnFunctions; } }
+        public bool DisconnectedFromControls { get { return hideOnFunctions; } }
 
-        internal static bool CleanAddin(NetworkControlId instanceName)
+        internal static bool UpdateStub(ControlId instanceName)
         {
             // Matching is by reference, so only the shared placeholder instance counts, not an
             // identifier that is merely equal to it.
             return ReferenceEquals(instanceName, DummyId);
         }
 
-        public ServerLayout InsertSymbol(string instanceName, AssignerRegularity? regularity = null, int? regular = null, int? index = null, AssignerControlLocation optional = AssignerControlLocation.NoWhere)
+        public ControlGroup AddControl(string instanceName, AssignerRegularity? regularity = null, int? regular = null, int? index = null)
         {
             // Any part left unspecified is taken from this group's own identifier.
-            InsertSymbol(new NetworkControlId(instanceName, regularity ?? GenerateDockingPane.Regularity, regular ?? GenerateDockingPane.Regular, index ?? GenerateDockingPane.Index, optional));
+            AddControl(GetDefaultControlIdToAdd(instanceName, regularity ?? Id.Regularity, regular ?? Id.Regular, index ?? Id.Index));
 
             return this;
         }
 
-        public ServerLayout InsertSymbol(ControlId instanceName, AssignerControlLocation optional = AssignerControlLocation.NoWhere)
+        protected virtual ControlId GetDefaultControlIdToAdd(string controlName, AssignerRegularity regularity, int regular, int index)
         {
-            InsertSymbol(new NetworkControlId(instanceName, optional));
-
-            return this;
+            return new ControlId(controlName, regularity, regular, index);
         }
 
-        public ServerLayout InsertSymbol(NetworkControlId instanceName)
+        public ControlGroup AddControl(ControlId instanceName)
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 // Once the group is attached to a function group its control list is fixed, and
                 // the attempt is only traced as an error.
                 if (currentGroupEntity != null)
                 {
-                    TraceSource.TraceEvent(TraceEventType.Error, 0, "Cannot add {0} to group {1} as group already assigned", instanceName, GenerateDockingPane);
+                    TraceSource.TraceEvent(TraceEventType.Error, 0, "Cannot add {0} to group {1} as group already assigned", instanceName, Id);
                 }
                 else
                 {
@@ -106,41 +104,41 @@ namespace AssignerGroups
         /// Add the dummy control to the list of controls
         /// </summary>
         /// <returns></returns>
-        public ServerLayout CheckMenuItem()
+        public ControlGroup AddDummyControl()
         {
-            InsertSymbol(DummyId);
+            AddControl(DummyId);
 
             return this;
         }
 
-        public ServerLayout NavigateDialog(string instanceName, AssignerRegularity? regularity = null, int? regular = null, int? index = null)
+        public ControlGroup AddControlGroup(string instanceName, AssignerRegularity? regularity = null, int? regular = null, int? index = null)
         {
-            NavigateDialog(new ControlGroupId(instanceName, regularity ?? GenerateDockingPane.Regularity, regular ?? GenerateDockingPane.Regular, index ?? GenerateDockingPane.Index));
+            AddControlGroup(new ControlGroupId(instanceName, regularity ?? Id.Regularity, regular ?? Id.Regular, index ?? Id.Index));
 
             return this;
         }
 
-        public ServerLayout NavigateDialog(ControlGroupId instanceName)
+        public ControlGroup AddControlGroup(ControlGroupId instanceName)
         {
             AddSubGroupNow(instanceName, null);
 
             return this;
         }
 
-        public ServerLayout NavigateDialog(ServerLayout handle)
+        public ControlGroup AddControlGroup(ControlGroup handle)
         {
             AddSubGroupNow(null, handle);
 
             return this;
         }
         
-        private void AddSubGroupNow(ControlGroupId instanceName, ServerLayout handle)
+        private void AddSubGroupNow(ControlGroupId instanceName, ControlGroup handle)
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 if (groupAwaitedProcessing == null)
                 {
-                    TraceSource.TraceEvent(TraceEventType.Error, 0, "Cannot add group {0} to group {1} as it has already been processed.", instanceName, GenerateDockingPane);
+                    TraceSource.TraceEvent(TraceEventType.Error, 0, "Cannot add group {0} to group {1} as it has already been processed.", instanceName, Id);
                 }
                 else
                 {
@@ -149,9 +147,9 @@ namespace AssignerGroups
             }
         }
 
-        internal void UpdateDisk(PartitionEventArgs instanceName)
+        internal void UpdateDisk(FunctionGroup instanceName)
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 // Reassigning the group that is already attached does nothing, so the function
                 // group is never notified twice for the same attachment.
@@ -164,18 +162,18 @@ namespace AssignerGroups
                     // the group is never held by two function groups at once.
                     PerformDepart();
                     currentGroupEntity = instanceName;
-                    currentGroupEntity.ConnectBitmap(this);
+                    currentGroupEntity.BatchBuildGroup(this);
                 }
             }
         }
 
         private void PerformDepart()
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 if (currentGroupEntity != null)
                 {
-                    currentGroupEntity.OpenQueue(this);
+                    currentGroupEntity.SaveStub(this);
                     currentGroupEntity = null;
                 }
             }
@@ -183,7 +181,7 @@ namespace AssignerGroups
 
         internal void EditDrive()
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 // The flag makes this a one-time operation per assignment; repeated calls do
                 // nothing until UpdateDisk resets it.
@@ -191,13 +189,13 @@ namespace AssignerGroups
                 {
                     PerformDepart();
 
-                    foreach (NetworkControlId currentControlId in elements)
+                    foreach (ControlId currentControlId in elements)
                     {
                         // The placeholder control only keeps a group non-empty and is never given
                         // a function.
-                        if (!CleanAddin(currentControlId))
+                        if (!UpdateStub(currentControlId))
                         {
-                            Singleton<GroupSite>.Instance.GroupContentAssigner.PrintStub(currentControlId, NoFunctionId);
+                            Singleton<GroupManager>.Instance.GroupContentAssigner.SortVector(currentControlId, NoFunctionId);
                         }
                     }
 
@@ -207,7 +205,7 @@ namespace AssignerGroups
 
                     // A sub-group that could not be found is stored as null, and reaching one here
                     // throws.
-                    foreach (ServerLayout group in subsidiaryGroups)
+                    foreach (ControlGroup group in subsidiaryGroups)
                     {
                         group.EditDrive();
                     }
@@ -219,7 +217,7 @@ namespace AssignerGroups
 
         public void AttachContext(bool instanceName)
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 // Only process hidden controls if the state has changed.
                 bool oldState = hideOnFunctions;
@@ -231,7 +229,7 @@ namespace AssignerGroups
                 {
                     if (currentGroupEntity != null)
                     {
-                        currentGroupEntity.FreeNode(this);
+                        currentGroupEntity.FindToolbox(this);
                     }
                 }
                 
@@ -239,7 +237,7 @@ namespace AssignerGroups
 
                 // The new state is passed to every nested group whether or not this group's own
                 // state changed.
-                foreach (ServerLayout group in subsidiaryGroups)
+                foreach (ControlGroup group in subsidiaryGroups)
                 {
                     group.AttachContext(instanceName);
                 }
@@ -248,25 +246,25 @@ namespace AssignerGroups
 
         private void ResolveGroupsNow()
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 // After the first resolution the pending list is null, so later calls keep the
                 // array they already have.
                 if (groupAwaitedProcessing != null)
                 {
                     int count = groupAwaitedProcessing.Count;
-                    subsidiaryGroups = new ServerLayout[count];
+                    subsidiaryGroups = new ControlGroup[count];
 
                     for (int i = 0; i < count; i++)
                     {
                         OptionsSet entry = groupAwaitedProcessing[i];
 
-                        ServerLayout subGroup = entry.ControlGroup;
+                        ControlGroup subGroup = entry.ControlGroup;
                         if (subGroup == null)
                         {
                             // A sub-group added by identifier is looked up only at resolution
                             // time, so it may be created after this group names it.
-                            subGroup = Singleton<GroupSite>.Instance.ExtractProject(entry.ControlGroupId);
+                            subGroup = Singleton<GroupManager>.Instance.FindControlGroup(entry.ControlGroupId);
                             if (subGroup == null)
                             {
                                 TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to find ControlGroup {0}", entry.ControlGroupId);
@@ -297,12 +295,12 @@ namespace AssignerGroups
 
         internal void BatchBuildIcon()
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 if (currentGroupEntity != null)
                 {
                     Console.WriteLine("Currently assigned to FunctionGroup:");
-                    Console.WriteLine(" {0}", currentGroupEntity.FreeLine);
+                    Console.WriteLine(" {0}", currentGroupEntity.Id);
                 }
                 else if (isActivator)
                 {
@@ -317,7 +315,7 @@ namespace AssignerGroups
 
         internal void ChangeGroup()
         {
-            lock (GroupSite.handlerDisposed)
+            lock (GroupManager.GroupContentLock)
             {
                 Console.WriteLine("Contains Controls:");
                 if (!elements.Any())
@@ -326,7 +324,7 @@ namespace AssignerGroups
                 }
                 else
                 {
-                    foreach (NetworkControlId control in elements)
+                    foreach (ControlId control in elements)
                     {
                         Console.WriteLine(" {0}", control);
                     }
@@ -343,32 +341,41 @@ namespace AssignerGroups
                 }
                 else
                 {
-                    foreach (ServerLayout group in subsidiaryGroups)
+                    foreach (ControlGroup group in subsidiaryGroups)
                     {
-                        Console.WriteLine(" {0}", group != null && group.GenerateDockingPane != null ? group.GenerateDockingPane.ToString() : "MISSING");
+                        Console.WriteLine(" {0}", group != null && group.Id != null ? group.Id.ToString() : "MISSING");
                     }
                 }
             }
         }
 
-        internal IEnumerable<NetworkControlId> QuoteAddin()
+        public IReadOnlyList<ControlId> GetControlIds()
         {
             // The live list is returned, so a caller that enumerates it while controls are added
             // on another thread is not protected by the lock.
             return elements;
         }
 
-        internal IEnumerable<ServerLayout> ProcessTextFile()
+        internal IReadOnlyList<ControlGroup> EditSymbol()
         {
             ResolveGroups();
             return subsidiaryGroups;
+        }
+
+        public IEnumerable<ControlGroupId> GetContainedControlGroupIds()
+        {
+            lock (GroupManager.GroupContentLock)
+            {
+                return subsidiaryGroups != null ? subsidiaryGroups.Select(group => group?.Id).ToArray()
+                                                : groupAwaitedProcessing.Select(entry => entry.ControlGroup != null ? entry.ControlGroup.Id : entry.ControlGroupId).ToArray();
+            }
         }
 
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder(base.ToString(), 128);
 
-            sb.Append(" ID: ").Append(GenerateDockingPane);
+            sb.Append(" ID: ").Append(Id);
 
             return sb.ToString();
         }

@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   /// <summary>
   /// Base for a function whose LED mirrors a set of helper controls, one created and registered
   /// with the Assigner per helper id; subclasses decide the LED rule in FormatXmlFile.

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Queued request that publishes the children of one node; the guid is looked up only when the

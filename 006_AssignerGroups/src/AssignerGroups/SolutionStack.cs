@@ -1,7 +1,7 @@
 using PRIRORA.AssignerGroups;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// A queued request for a node's detailed data, identified by root type and node guid.

@@ -6,7 +6,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     internal class StoreLoader : LineContext, SelectionStack, FileStack
     {

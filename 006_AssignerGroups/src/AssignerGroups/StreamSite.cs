@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Class that represents a single function

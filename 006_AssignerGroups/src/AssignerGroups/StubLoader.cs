@@ -4,7 +4,7 @@ using PRIRORA.CmdInterpreter;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// This holds the shared Regularity, Regular and Index, so that several ControlGroupIds can be

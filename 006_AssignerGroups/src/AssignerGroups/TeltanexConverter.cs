@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerGroups;
-using AssignerGroups;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Tree node holding its guid and its children. Subclasses override the data methods.

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using AssignerFunctionId = PRIRORA.NetworkTypes.NetworkFunctionId;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Helper class that performs the Group Content assignments on a background thread.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
     /// <summary>
     /// Immutable pair of a control group and a function group with value equality, so two instances
     /// holding equal members compare equal and hash alike.

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     internal class TemplateSettings : StubDesigner, NodeSite, PackageEditor
     {

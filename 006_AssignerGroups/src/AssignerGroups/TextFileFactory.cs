@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Tree node standing for a set of control groups. It shows what they share and splits them by

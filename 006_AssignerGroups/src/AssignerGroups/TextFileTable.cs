@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
   /// <summary>
   /// This class provides a "group selection function", which is a function (such as a 
   /// Logical Operator function) which is a member of a group of functions, of which only

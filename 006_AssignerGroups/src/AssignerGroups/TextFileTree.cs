@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System;
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Leaf tree node for a single network control; it overrides no child expansion.

@@ -1,4 +1,4 @@
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     using PRIRORA.AssignerGroups;
     using PRIRORA.CmdInterp;

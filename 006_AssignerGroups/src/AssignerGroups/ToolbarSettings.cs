@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using System.Linq;
 using PRIRORA.Severity;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// GroupSelectionFunction is a predefined Function with a Boolean badge which is switched on by user input.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Process-wide registry of function groups and control groups, keyed by the 64-bit hash of

@@ -1,7 +1,7 @@
 using System;
 
 #pragma warning disable
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Immutable pair compared by value, so two instances with equal ids are interchangeable as

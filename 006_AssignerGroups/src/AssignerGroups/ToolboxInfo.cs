@@ -2,7 +2,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     internal static class ToolboxInfo
     {

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using System.Linq;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	internal class TreeNodeLayout : StubDesigner, NodeSite, PackageEditor
 	{

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.Assigner;
  
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
 	/// <summary>
 	/// Pair of a control id and a function id.

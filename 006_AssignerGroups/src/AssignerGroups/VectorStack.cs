@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// A function that swaps out one or more <see cref="FunctionGroup"/>s

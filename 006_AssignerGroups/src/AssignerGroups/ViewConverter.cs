@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 
 using SsdmFunctionGroupId = PRIRORA.NetworkTypes.FunctionGroupId;
   
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// Immutable pair of a control id and a function id; both fields are set only by the constructor,

@@ -2,7 +2,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Tree leaf for a network function, offering both a simple and a detailed form.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerGroups {
+namespace PRIRORA.AssignerGroups {
 	/// <summary>
 	/// Runs one background worker per instance that applies queued control-to-function assignments
 	/// away from the caller's thread.

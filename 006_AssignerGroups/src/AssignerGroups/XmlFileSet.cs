@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
   /// <summary>
   /// Immutable pair of a control id and a function id with value equality, so it can serve as a

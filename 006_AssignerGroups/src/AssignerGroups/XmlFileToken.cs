@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// Queues control-to-function assignments from any thread and applies them on one background

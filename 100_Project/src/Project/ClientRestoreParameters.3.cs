@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 using NetworkConnectionManager;
 using NetworkDatabaseLib;
 using NetworkUtils;

@@ -5,7 +5,7 @@ using System.Windows;
 
 using NetworkConnectedClientManager;
 using PRIRORA.ProjectLib;
-using DisplayUtils;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UtilsLib;
 using PRIRORA.Assigner;
 

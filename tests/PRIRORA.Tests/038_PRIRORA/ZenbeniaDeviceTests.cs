@@ -106,7 +106,7 @@ namespace PRIRORA.Tests.DanteZenbeniaVendorDevice
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class ZenbeniaConMonDeviceTests
     {
         [Fact]
@@ -150,7 +150,7 @@ namespace PRIRORA.Tests.DanteZenbeniaVendorDevice
     /// <summary>
     /// The rules the Zenbenia device's jobs rest on.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class ZenbeniaConMonDeviceRuleTests
     {
         [Fact]

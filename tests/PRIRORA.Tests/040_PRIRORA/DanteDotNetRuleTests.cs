@@ -13,7 +13,7 @@ using DanteRuntime = PRIRORA.DanteDotNet.DanteRuntime;
 
 namespace PRIRORA.Tests.DanteDotNet
 {
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DanteRuntimeTests
     {
         /// <summary>

@@ -25,7 +25,7 @@ using RxStatus = SolteRen.ConMon.RxStatus;
 
 namespace PRIRORA.Tests.DanteDotNet
 {
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrowsingTests
     {
         [Fact]
@@ -60,7 +60,7 @@ namespace PRIRORA.Tests.DanteDotNet
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RoutingTests
     {
         [Fact]
@@ -125,7 +125,7 @@ namespace PRIRORA.Tests.DanteDotNet
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class ConMonTests
     {
         private static Client ConnectedClient(string name)
@@ -200,7 +200,7 @@ namespace PRIRORA.Tests.DanteDotNet
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DomainTests
     {
         [Fact]
@@ -238,7 +238,7 @@ namespace PRIRORA.Tests.DanteDotNet
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class NetworkInterfaceTests
     {
         [Fact]

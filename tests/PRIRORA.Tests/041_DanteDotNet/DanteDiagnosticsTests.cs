@@ -10,7 +10,7 @@ using DeviceState = SolteRen.Routing.DeviceState;
 
 namespace PRIRORA.Tests.DanteDotNetDiagnostics
 {
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DiagnosticsBootstrapTests
     {
         [Fact]
@@ -25,7 +25,7 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrowsingDiagnosticsTests
     {
         [Fact]
@@ -90,7 +90,7 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class ConMonDiagnosticsTests
     {
         [Fact]
@@ -125,7 +125,7 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RoutingDiagnosticsTests
     {
         [Fact]
@@ -193,7 +193,7 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DomainsDiagnosticsTests
     {
         [Fact]

@@ -48,7 +48,7 @@ namespace PRIRORA.Tests.SolteRen
 
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrowsingTests
     {
         private sealed class TestBrowser : Browser

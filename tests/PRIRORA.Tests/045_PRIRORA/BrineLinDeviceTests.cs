@@ -114,7 +114,7 @@ namespace PRIRORA.Tests.DanteBrineLinVendorDevice
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrineLinConMonDeviceTests
     {
         [Fact]
@@ -154,7 +154,7 @@ namespace PRIRORA.Tests.DanteBrineLinVendorDevice
     /// <summary>
     /// The rules the BrineLin unit's jobs rest on.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrineLinConMonDeviceRuleTests
     {
         [Fact]

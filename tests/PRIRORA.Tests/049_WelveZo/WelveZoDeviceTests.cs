@@ -220,7 +220,7 @@ namespace PRIRORA.Tests.WelveZoDevice
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RenraTroDeviceTests
     {
         [Fact]
@@ -360,7 +360,7 @@ namespace PRIRORA.Tests.WelveZoDevice
         public event EventHandler RequestedStateChanged;
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class GlobalTxBufferingTests
     {
         [Fact]
@@ -388,7 +388,7 @@ namespace PRIRORA.Tests.WelveZoDevice
     /// <summary>
     /// The rules and error paths that the device's jobs rest on.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RenraTroDeviceRuleTests
     {
         [Fact]

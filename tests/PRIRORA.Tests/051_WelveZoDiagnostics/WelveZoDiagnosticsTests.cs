@@ -89,7 +89,7 @@ namespace PRIRORA.Tests.WelveZoDiagnostics
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class VendorCommandTests
     {
         [Fact]
@@ -146,7 +146,7 @@ namespace PRIRORA.Tests.WelveZoDiagnostics
     /// <summary>
     /// The rules and error paths of the vendor commands.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class VendorCommandRuleTests
     {
         [Fact]

@@ -17,7 +17,7 @@ namespace PRIRORA.Tests.TempestDanteGenericControl
     /// The "Refresh Dante" function as the program gets it: the part's early bootstrap component
     /// composed by MEF registers it with the assigner, and a button assigned to it by name presses it.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RefreshDanteTests
     {
         private sealed class TestAssigner : LocalAssigner

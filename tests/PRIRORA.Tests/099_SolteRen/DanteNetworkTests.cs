@@ -35,7 +35,7 @@ namespace PRIRORA.Tests.SolteRen
         protected override void RuntimeSubmitExternalRequests(uint allowedDurationMs) { Submissions.Add(allowedDurationMs); }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DanteRuntimeTests
     {
         [Fact]
@@ -55,7 +55,7 @@ namespace PRIRORA.Tests.SolteRen
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class NetworkBrowsingTests
     {
         private sealed class NetworkBrowser : Browser
@@ -139,7 +139,7 @@ namespace PRIRORA.Tests.SolteRen
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class RoutingDeviceOpenTests
     {
         private sealed class TestDevices : Devices
@@ -212,7 +212,7 @@ namespace PRIRORA.Tests.SolteRen
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class ConMonClientConnectionTests
     {
         private sealed class TestClient : Client
@@ -252,7 +252,7 @@ namespace PRIRORA.Tests.SolteRen
         }
     }
 
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DomainDiscoveryTests
     {
         private sealed class TestDomainHandler : DomainHandler

@@ -23,7 +23,7 @@ namespace PRIRORA.Tests.TempestDante
     /// Indices for browsed Dante devices: a device browsed on the network gets the lowest free
     /// index, which listeners hear of only once the allocation is committed.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class BrowsedDeviceIndexAllocatorTests
     {
         private static DeviceId Browse(string name)
@@ -337,7 +337,7 @@ namespace PRIRORA.Tests.TempestDante
     /// The Dante API calls a Tempest Dante environment starts with: the process's ConMon client,
     /// built from its settings, and browsing on the configured interfaces.
     /// </summary>
-    [Collection("Dante network")]
+    [Collection("Console")]
     public class DanteApiStartTests
     {
         [Fact]

@@ -16,7 +16,7 @@ namespace PRIRORA.AssignerGroups
 		/// NetworkControlId carrying the location given at construction.
 		/// </summary>
 		protected override ControlId GetDefaultControlIdToAdd(string controlName, AssignerRegularity regularity, int regular, int index) {
-			return (defaultLocationPassedToConstructor != AssignerControlLocation.Active) ? (ControlId)(new AssignerLib.NetworkControlId(controlName, regularity, regular, index, defaultLocationPassedToConstructor)) : base.GetDefaultControlIdToAdd(controlName, regularity, regular, index);
+			return (defaultLocationPassedToConstructor != AssignerControlLocation.Here) ? (ControlId)(new AssignerLib.NetworkControlId(controlName, regularity, regular, index, defaultLocationPassedToConstructor)) : base.GetDefaultControlIdToAdd(controlName, regularity, regular, index);
 		}
 	}
 }

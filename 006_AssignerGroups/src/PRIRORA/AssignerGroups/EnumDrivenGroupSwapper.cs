@@ -13,7 +13,7 @@ namespace PRIRORA.AssignerGroups
     /// Builds one swapper per enum value plus a default swapper, and hooks a control onto
     /// functionId so that each displayed value swaps in the matching group layout.
     /// </summary>
-    public class EnumDrivenGroupSwapper<TEnum> where TEnum : struct
+    public class EnumDrivenGroupSwapper<TEnum> where TEnum : struct, System.Enum
     {
         #region Public Constructors
 
@@ -134,7 +134,7 @@ namespace PRIRORA.AssignerGroups
             public override void Display(ValueEventArgs e)
             {
                 var preparedEvent = this.preparedArgs;
-                if (preparedEvent != null && preparedEvent.OutputValid == OutputValidity.Valid)
+                if (preparedEvent != null && preparedEvent.OutputValid == OutputValidity.OutputValid)
                 {
                     if (e is EnumValueEventArgs<TEnum> enumArgs)
                     {
@@ -151,7 +151,7 @@ namespace PRIRORA.AssignerGroups
             public override void Prepare(PrepareEventArgs e)
             {
                 this.preparedArgs = e;
-                if (this.preparedArgs.OutputValid != OutputValidity.Valid)
+                if (this.preparedArgs.OutputValid != OutputValidity.OutputValid)
                 {
                     // Invalid output shows the default layout immediately, without waiting for
                     // Display.

@@ -39,8 +39,8 @@ namespace PRIRORA.AssignerGroups {
 
 		private readonly FunctionGroupId id;
 
-		private static readonly FunctionId noFunctionId = new FunctionId( "No Function", AssignerRegularity.Any, 0, 0 );
-		public static readonly FunctionGroupId BlankFunctionGroupId = new FunctionGroupId( "BlankFunctionGroup", AssignerRegularity.Any, 0, 0 );
+		private static readonly FunctionId noFunctionId = new FunctionId( "No Function", AssignerRegularity.PerConsole, 0, 0 );
+		public static readonly FunctionGroupId BlankFunctionGroupId = new FunctionGroupId( "BlankFunctionGroup", AssignerRegularity.PerConsole, 0, 0 );
 		/// <summary>
 		/// Shared marker group: when it is assigned, every control gets noFunctionId and every
 		/// nested control group gets this group again.
@@ -204,7 +204,7 @@ namespace PRIRORA.AssignerGroups {
 				return;
 			}
 			if( !controlGroup.DisconnectedFromControls ) {
-				IReadOnlyList< ControlId > readOnlyList = controlGroup.SearchVector();
+				IReadOnlyList< ControlId > readOnlyList = controlGroup.GetControlIds();
 				FunctionId[] array = !flag ? GetMappedFunctionIds().ToArray() : null;
 				for( int index = 0; index < readOnlyList.Count; index++ ) {
 					ControlId controlId = readOnlyList[index];
@@ -233,10 +233,10 @@ namespace PRIRORA.AssignerGroups {
 			else {
 				// Zip stops at the shorter list, but the counts were checked equal above, so every
 				// pair is visited.
-				IEnumerable< global::AssignerGroups.XmlFileInvoker< ControlGroup, FunctionGroup > > enumerable = readOnlyList.Zip( containedGroups, ( containedControlGroup, containedFunctionGroup ) => new global::AssignerGroups.XmlFileInvoker< ControlGroup, FunctionGroup >( containedControlGroup, containedFunctionGroup ) );
+				IEnumerable< BitmapToken< ControlGroup, FunctionGroup > > enumerable = readOnlyList.Zip( containedGroups, ( containedControlGroup, containedFunctionGroup ) => new BitmapToken< ControlGroup, FunctionGroup >( containedControlGroup, containedFunctionGroup ) );
 				bool flag2 = false;
 				bool flag3 = false;
-				foreach( global::AssignerGroups.XmlFileInvoker<ControlGroup, FunctionGroup> current2 in enumerable ) {
+				foreach( BitmapToken<ControlGroup, FunctionGroup> current2 in enumerable ) {
 					// Null entries come from ids that failed to resolve or a null swap; the rest
 					// of the pairs are still assigned before one error is traced.
 					if(current2.containedControlGroup == null) {

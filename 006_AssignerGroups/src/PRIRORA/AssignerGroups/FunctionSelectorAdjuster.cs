@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Ranges;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;
 
@@ -147,7 +146,7 @@ namespace PRIRORA.AssignerGroups
             PriroraAssert.Assert(numFunctions > 0, "There must be at least one function for each entry.");
 
             _stringListFunction = new ReadonlyStringListAssignerFunction((name + ".List"), regularity, regular, index,
-                functionAliases: new[] { "Funs", "Functions" });
+                legends: new[] { "Funs", "Functions" });
 
             _numFunctions = numFunctions;
 
@@ -169,7 +168,7 @@ namespace PRIRORA.AssignerGroups
                     true);
             }
 
-            _integerFirstFunction = new EventScrollAssignerFunction((name + ".ScrollSelect"), regularity, regular, index, functionAliases: new[] { "Sel", "Select" },
+            _integerFirstFunction = new EventScrollAssignerFunction((name + ".ScrollSelect"), regularity, regular, index, DisplayAs.DisplayAsInt, new[] { "Sel", "Select" },
                 initialValue: new IntValueEventArgs(0));
             // Subscribed last so no scroll can arrive before the controls and list function exist.
             _integerFirstFunction.Scrolled += OnScrolled;

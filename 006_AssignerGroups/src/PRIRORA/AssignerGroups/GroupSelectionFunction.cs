@@ -18,7 +18,7 @@ namespace PRIRORA.AssignerGroups
         #region Public Constructors
 
         public GroupSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, GroupSelectionFunctionIntercancelSet intercancelSet, LedColourType baseColour = LedColourType.Red, bool defaultOn = false, bool allowSwitchOff = false, LedValueEventArgs selectedLedValue = null)
-            : base(name, regularity, regular, index, DisplayAs.Led, DefaultLedOffValue, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Integer, baseColour, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, DefaultLedOffValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour, true)
         {
             this.AddLegends(legends);
             this.selectedLedValue = selectedLedValue ?? LedValueEventArgs.On;
@@ -62,7 +62,7 @@ namespace PRIRORA.AssignerGroups
                 // reselecting this one.
                 if ((this.allowSwitchOff) && (this.isOn))
                 {
-                    if ((switchValue.SwitchValue == SwitchEventType.SingleTap) || (switchValue.SwitchValue == SwitchEventType.RawPress))
+                    if ((switchValue.SwitchValue == SwitchEventType.Press) || (switchValue.SwitchValue == SwitchEventType.On))
                     {
                         this.intercancelSet.SelectOnSwitchOffFunction?.Input(SwitchValueEventArgs.On);
                         return;
@@ -70,7 +70,7 @@ namespace PRIRORA.AssignerGroups
                 }
 
                 // Only press-type events select; other switch events are ignored.
-                if ((switchValue.SwitchValue == SwitchEventType.RawPress) || (switchValue.SwitchValue == SwitchEventType.Press))
+                if ((switchValue.SwitchValue == SwitchEventType.On) || (switchValue.SwitchValue == SwitchEventType.Press))
                 {
                     this.isOn = true;
                     this.SendToDisplays(this.selectedLedValue);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
@@ -186,7 +185,7 @@ namespace PRIRORA.AssignerGroups
     }
 }
 
-namespace AssignerGroups
+namespace PRIRORA.AssignerGroups
 {
     /// <summary>
     /// A function that swaps the groups inside our swapper according to the Led status of the function it is assigned to
@@ -238,7 +237,7 @@ namespace AssignerGroups
         /// </summary>
         public override void Display(ValueEventArgs e)
         {
-            if (prepareArgs != null && prepareArgs.OutputValid == OutputValidity.Valid)
+            if (prepareArgs != null && prepareArgs.OutputValid == OutputValidity.OutputValid)
             {
                 var led = e as LedValueEventArgs;
                 if (led != null)
@@ -250,7 +249,7 @@ namespace AssignerGroups
         public override void Prepare(PrepareEventArgs e)
         {
             prepareArgs = e;
-            if (prepareArgs.OutputValid != OutputValidity.Valid)
+            if (prepareArgs.OutputValid != OutputValidity.OutputValid)
             {
                 // Invalid output counts as LED off, which can let the shared swapper swap back to
                 // the all-off groups.

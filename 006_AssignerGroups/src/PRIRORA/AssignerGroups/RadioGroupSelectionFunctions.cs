@@ -17,7 +17,7 @@ namespace PRIRORA.AssignerGroups
 
         #region Constructors
 
-        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string[] parentGroupNames, string[] swapPoints, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.Default)
+        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string[] parentGroupNames, string[] swapPoints, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.NotSet)
         {
             // Get a constant copy of the swap point count so we don't have to check the array every time we use it
             var numSwapPoints = swapPoints.Length;
@@ -30,7 +30,7 @@ namespace PRIRORA.AssignerGroups
             foreach (var details in functionDetails)
             {
                 // Create the sub-function
-                var function = new GroupSelectionFunction(details.Name, selFunctionRegularity, selFunctionRegular, selFunctionIndex, details.Legends, intercancelSet, details.BaseColour == LedColourType.Default ? baseColour : details.BaseColour, isFirst, hasFunctionSelectedChanged && !details.SelectOnSwitchOff, details.SelectedLedValue);
+                var function = new GroupSelectionFunction(details.Name, selFunctionRegularity, selFunctionRegular, selFunctionIndex, details.Legends, intercancelSet, details.BaseColour == LedColourType.NotSet ? baseColour : details.BaseColour, isFirst, hasFunctionSelectedChanged && !details.SelectOnSwitchOff, details.SelectedLedValue);
 
                 // Each FunctionDetails needs at least swapPoints.Length contained names and
                 // specifiers, and parentGroupNames must be no shorter than swapPoints.
@@ -58,9 +58,9 @@ namespace PRIRORA.AssignerGroups
                 isFirst = false;
             }
         }
-        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string[] parentGroupNames, string swapPoint, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.Default)
+        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string[] parentGroupNames, string swapPoint, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.NotSet)
             : this(selFunctionRegularity, selFunctionRegular, selFunctionIndex, parentGroupNames, Enumerable.Repeat(swapPoint, parentGroupNames.Length).ToArray(), parentGroupSpecifiers, functionDetails, baseColour) {}
-        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string parentGroupName, string swapPoint, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.Default)
+        public RadioGroupSelectionFunctions(AssignerRegularity selFunctionRegularity, int selFunctionRegular, int selFunctionIndex, string parentGroupName, string swapPoint, FunctionGroupSpecifier[] parentGroupSpecifiers, FunctionDetails[] functionDetails, LedColourType baseColour = LedColourType.NotSet)
             : this(selFunctionRegularity, selFunctionRegular, selFunctionIndex, new[] { parentGroupName }, new[] { swapPoint }, parentGroupSpecifiers, functionDetails, baseColour)
         {
         }
@@ -91,11 +91,11 @@ namespace PRIRORA.AssignerGroups
             private readonly LedValueEventArgs selectedLedValue;
             private readonly FunctionGroupSpecifier[] groupSpecifiers;
 
-            public FunctionDetails(string name, string[] legends, string newContainedGroupName, FunctionGroupSpecifier groupSpecifier = null, LedColourType baseColour = LedColourType.Default, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
+            public FunctionDetails(string name, string[] legends, string newContainedGroupName, FunctionGroupSpecifier groupSpecifier = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
                 : this(name, legends, new[] { newContainedGroupName }, new[] { groupSpecifier }, baseColour, selectOnSwitchOff, selectedLedValue)
             {
             }
-            public FunctionDetails(string name, string[] legends, string[] newContainedGroupNames, FunctionGroupSpecifier[] groupSpecifiers = null, LedColourType baseColour = LedColourType.Default, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
+            public FunctionDetails(string name, string[] legends, string[] newContainedGroupNames, FunctionGroupSpecifier[] groupSpecifiers = null, LedColourType baseColour = LedColourType.NotSet, bool selectOnSwitchOff = false, LedValueEventArgs selectedLedValue = null)
             {
                 this.name = name;
                 this.legends = legends;

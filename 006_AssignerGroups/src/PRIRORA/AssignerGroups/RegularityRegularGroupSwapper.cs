@@ -54,7 +54,7 @@ namespace PRIRORA.AssignerGroups
             this.preNewAssignmentCallback = preNewAssignmentCallback;
 
             var newCount = Interlocked.Increment(ref count);
-            var function = new DisplayIfValidEventAssignerControl("RegularityRegularSwapper." + regularityRegularFunctionId.Name, AssignerRegularity.RegularAndRegularity, 0, newCount);
+            var function = new DisplayIfValidEventAssignerControl("RegularityRegularSwapper." + regularityRegularFunctionId.Name, AssignerRegularity.PerConsole, 0, newCount);
             // The handler is attached before assignment so that a value sent during AssignById is
             // not missed.
             function.DisplayIfValidChanged += HandleRegularityRegularChanged;
@@ -69,7 +69,7 @@ namespace PRIRORA.AssignerGroups
         {
             // Null arguments and values of another type both fall back to Reference 0, which swaps
             // blank groups into every swap point.
-            var regularity = AssignerRegularity.Reference;
+            var regularity = AssignerRegularity.NotSet;
             var regular = 0;
 
             if (args != null)
@@ -102,7 +102,7 @@ namespace PRIRORA.AssignerGroups
                         var parentGroupId = parentGroupIds[i];
                         var swapPoint = swapPoints[i];
                         FunctionGroupId containedGroupId;
-                        if (regularity == AssignerRegularity.Reference)
+                        if (regularity == AssignerRegularity.NotSet)
                         {
                             // A Reference key fills every swap point with the blank group, and
                             // leaves changed false so the callback is skipped.

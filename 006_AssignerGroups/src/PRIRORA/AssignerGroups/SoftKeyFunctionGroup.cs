@@ -72,7 +72,7 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         public void AddPlaceholderFunction(int index)
         {
-            this.AddFunction(placeholderFunctionName, AssignerRegularity.Internal, 0, index);
+            this.AddFunction(placeholderFunctionName, AssignerRegularity.PerConsole, 0, index);
         }
 
         /// <summary>

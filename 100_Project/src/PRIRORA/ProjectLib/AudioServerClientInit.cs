@@ -42,7 +42,7 @@ namespace PRIRORA.ProjectLib
 
         public override ProjectServiceCallbackHandler CreateCallbackHandler(Server server, Client client)
 		{
-			return new global::Project.FormFactoryBuilderType(client, server.TheService);
+			return new FormFactoryBuilderType(client, server.TheService);
 		}
 
 		public override void DoLateInitTasks(Client client)

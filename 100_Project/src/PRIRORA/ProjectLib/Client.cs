@@ -188,7 +188,7 @@ namespace PRIRORA.ProjectLib
             var startTick = Environment.TickCount;
 
             ProjectItemMemento itemMemento = null;
-            global::Project.StubStackDriveConverter container;
+            StubStackDriveConverter container;
             IProjectItem projectItem;
             // The lookup and deserialization are done under the lock, but Load is called outside
             // it so a long load does not block other client calls.
@@ -254,7 +254,7 @@ namespace PRIRORA.ProjectLib
             }
             lock (lockObject)
             {
-                global::Project.StubStackDriveConverter container;
+                StubStackDriveConverter container;
                 var projectItem = GetProjectItemDataByName(projectItemName, out container);
 
                 byte[] ret = null;
@@ -606,7 +606,7 @@ namespace PRIRORA.ProjectLib
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("ProjectClient", SourceLevels.Warning);
         private readonly object lockObject = new object();
         private readonly object syncObjectCommandMode = new object();
-        private readonly global::Project.MethodSiteDriveConverter projectItemCollection = new global::Project.MethodSiteDriveConverter();
+        private readonly MethodSiteDriveConverter projectItemCollection = new MethodSiteDriveConverter();
         private CommandMode currentCommandMode;
         private IEnumerable<string> projectItemNames = new List<string>();
         private bool initialRestoreCompleted;
@@ -626,7 +626,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private byte[] SaveAndSerializeItemMemento(IProjectItem projectItem, global::Project.StubStackDriveConverter container)
+        private byte[] SaveAndSerializeItemMemento(IProjectItem projectItem, StubStackDriveConverter container)
         {
             projectItem.Save(out ProjectItemMemento itemMemento);
             // A mismatch between a null memento and the dataless flag is only logged. Saving still
@@ -721,7 +721,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private IProjectItem GetProjectItemDataByName(string projectItemName, out global::Project.StubStackDriveConverter container)
+        private IProjectItem GetProjectItemDataByName(string projectItemName, out StubStackDriveConverter container)
         {
             IProjectItem projectItem = projectItemCollection.ReplacePage(projectItemName, out container);
 
@@ -737,7 +737,7 @@ namespace PRIRORA.ProjectLib
 
         private IProjectItem GetProjectItemDataByName(string projectItemName)
         {
-            return GetProjectItemDataByName(projectItemName, out global::Project.StubStackDriveConverter container);
+            return GetProjectItemDataByName(projectItemName, out StubStackDriveConverter container);
         }
 
         internal void ViewControl()

@@ -259,7 +259,7 @@ namespace PRIRORA.ProjectLib
             int w = (int)BitConverter.ToUInt32(data, ItemSerializationSchemeOffset);
 
             bool defined = Enum.IsDefined(typeof(MementoSerializationScheme), w);
-            s = defined ? (MementoSerializationScheme)w : MementoSerializationScheme.ProtoBufSer;
+            s = defined ? (MementoSerializationScheme)w : MementoSerializationScheme.ProtocolBuffers;
 
             return defined;
         }

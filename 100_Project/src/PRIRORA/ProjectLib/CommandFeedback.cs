@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Project;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -34,12 +34,12 @@ namespace PRIRORA.ProjectLib
         {
             // Source and destination go to the work element directly rather than through
             // TargetProxies.
-            MainWorkElement = new global::Project.SolutionInvokerDriveConverter(JobId, Description, sourceClient, destClient);
+            MainWorkElement = new SolutionInvokerDriveConverter(JobId, Description, sourceClient, destClient);
         }
         protected override void CreateErrorRecoveryWorkElement()
         {
             // if the error is in restoring, this would restore what we cleared...
-            ErrorRecoveryWorkElement = new global::Project.ConditionEditorDriveConverter(JobId, "Clear after copy error", TargetProxies);
+            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear after copy error", TargetProxies);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace PRIRORA.ProjectLib
                     Log.TraceEvent(TraceEventType.Verbose,
                                        0,
                                        "SetInteractiveGcMode called");
-                    ((IAssignerInternals)Assigner.TheAssigner).SetAssignerLatencyMode(AssignerLatencyMode.Interactive);
+                    ((IAssignerInternals)Assigner.TheAssigner).SetAssignerLatencyMode(AssignerLatencyMode.Normal);
                 }
             }
         }

@@ -41,8 +41,8 @@ namespace PRIRORA.ProjectLib
         {
             // Each item is stamped with this request's proxy client, so callers can tell which
             // client the results came from.
-            item.ClientName = ProxyClientTagName;
-            OutputData.Add(new ProjectItemStatusData(item.ClientName,
+            item.SetClientTagName(ProxyClientTagName);
+            OutputData.Add(new ProjectItemStatusData(item.ClientTagName,
                                                      item.ItemName,
                                                      item.ItemType,
                                                      item.ModStatus));

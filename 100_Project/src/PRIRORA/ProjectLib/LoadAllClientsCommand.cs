@@ -20,12 +20,12 @@ namespace PRIRORA.ProjectLib
         protected override void CreateMainWorkElement()
         {
             // Applies to every client on the replaced page set in the base constructor.
-            MainWorkElement = new global::Project.MemoryResolverDriveConverter(JobId, Description, TargetProxies) { PathToZip = archivePath };
+            MainWorkElement = new MemoryResolverDriveConverter(JobId, Description, TargetProxies) { PathToZip = archivePath };
         }
         protected override void CreateErrorRecoveryWorkElement()
         {
             // the clear will also stop any clients that got loaded...
-            ErrorRecoveryWorkElement = new global::Project.ConditionEditorDriveConverter(JobId, "Clear all after load error", TargetProxies);
+            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear all after load error", TargetProxies);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace PRIRORA.ProjectLib
                 FullPathOnDisk = legacyData.FullPath,
                 IsTemplateFile = legacyData.IsSystemTemplate,
                 SystemInfoStr = ProjectMetadata.MakeSystemInfoStr(legacyData.SystemModel.ToString(),
-                DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate.FortyEightKhz))
+                DisplayUtils.DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate.Rate48000))
             };
         }
     }

@@ -32,8 +32,8 @@ namespace PRIRORA.ProjectLib
 
             Server = new Server();
             new RemoteSyncStatusHandler();
-            new global::Project.ServerCommandHandler();
-            new global::Project.XmlFileLoader();
+            new ServerCommandHandler();
+            new XmlFileLoader();
             ServerSlotAssignments = new RemoteClientDataAssignments(Server);
 
              // fills out the project memento -- this starts the whole shebang rolling on off-cue/server
@@ -90,7 +90,7 @@ namespace PRIRORA.ProjectLib
             else
             {
                 PriroraAssert.Assert(Server != null);
-                CallbackHandler = new global::Project.LocalServiceCallbackHandler(Client, Server.TheService);        // send it messages from inside the process
+                CallbackHandler = new LocalServiceCallbackHandler(Client, Server.TheService);        // send it messages from inside the process
             }
         }
 

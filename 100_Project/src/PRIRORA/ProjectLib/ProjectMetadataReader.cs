@@ -70,7 +70,7 @@ namespace PRIRORA.ProjectLib
                                                   ? FileMetadata.ProductFamily.Broadcast
                                                   : (metadata.SystemModel.IsInLiveFamily()
                                                          ? FileMetadata.ProductFamily.Live
-                                                         : FileMetadata.ProductFamily.Generic);
+                                                         : FileMetadata.ProductFamily.Unknown);
 
                     if(objectDatas.ContainsKey(UserNotesId))
                     {
@@ -82,10 +82,10 @@ namespace PRIRORA.ProjectLib
                 {
                     ProjectInfo info = (ProjectInfo) objectDatas[LegacyBinId].TheObject;
                     fileMetadata.SystemInfo = ProjectMetadata.MakeSystemInfoStr(info.SystemModel.ToDescription(),
-                                                                           DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate
-                                                                                           .FortyEightKhz));
+                                                                           DisplayUtils.DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate
+                                                                                           .Rate48000));
                     fileMetadata.ModelStr = info.SystemModel.ToDescription();
-                    fileMetadata.SampleRateStr = DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate.FortyEightKhz);
+                    fileMetadata.SampleRateStr = DisplayUtils.DisplayNames.SampleRateDisplayNames.ToDisplayName(SampleRate.Rate48000);
                     fileMetadata.ModTime = File.GetLastWriteTime(path).ToString();
                     fileMetadata.DataVersionInfo = "V" + info.MajorVersion + "." + info.MinorVersion;
                     fileMetadata.SystemVersionInfo = info.SystemSoftwareVersion;

@@ -24,11 +24,11 @@ namespace PRIRORA.ProjectLib
     /// </summary>
     private const int ProjectServiceVersionNumber = 1;
 
-    private readonly global::Project.ConditionInfoDriveConverter mClientManager;
+    private readonly ConditionInfoDriveConverter mClientManager;
     private readonly object mClientsLock = new object ();
     private readonly string mNetworkGroup = NetworkGroupManager.Instance.GetNetworkGroup();
 
-    public ProjectService(global::Project.ConditionInfoDriveConverter clientManager)
+    public ProjectService(ConditionInfoDriveConverter clientManager)
     {
       mClientManager = clientManager;
     }
@@ -78,7 +78,7 @@ namespace PRIRORA.ProjectLib
 
           if (details.NetworkIndex > 0 || details.NetworkIndex <= Server.MaxLocalClientIndex)
           {
-            var incomingClient = new global::Project.ActivatorEditorDriveConverter(newProxy, guid)
+            var incomingClient = new ActivatorEditorDriveConverter(newProxy, guid)
             {
               // Keep the caller's operation context, so the client can later be matched to its
               // channel and called back on it.
@@ -97,7 +97,7 @@ namespace PRIRORA.ProjectLib
             // exception thrown next is caught and logged below, so the WCF caller does not receive
             // it.
             StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Cannot connect showfile client from " + details.MachineName
-                                                             + @", its network index is misconfigured.", MsgAssignerArgs.StatusMessageDuration.Long));
+                                                             + @", its network index is misconfigured.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
             throw new InvalidOperationException(@"Bad client network index " + details.NetworkIndex);
           }
         }

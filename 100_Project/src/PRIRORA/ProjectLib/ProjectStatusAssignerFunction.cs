@@ -31,10 +31,10 @@ namespace PRIRORA.ProjectLib
                 index,
                 displayAs,
                 initialValue,
-                InputValidity.Any,
-                OutputValidity.HardKey,
-                DisplayUnits.None,
-                LedColourType.NoColour,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
         }

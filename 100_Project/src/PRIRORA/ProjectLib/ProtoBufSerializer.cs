@@ -86,7 +86,7 @@ namespace PRIRORA.ProjectLib
             return memento;
         }
 
-        MementoSerializationScheme IMementoSerializer.Scheme => MementoSerializationScheme.ProtoBuf;
+        MementoSerializationScheme IMementoSerializer.Scheme => MementoSerializationScheme.ProtocolBuffers;
 
         #endregion
 
@@ -94,7 +94,7 @@ namespace PRIRORA.ProjectLib
 
         public override string ToString()
         {
-            return string.Format(@"{0} types: {1}", ((IMementoSerializer)this).Scheme, model.GetTypes().AsString(false, true, " ", null, null));
+            return string.Format(@"{0} types: {1}", ((IMementoSerializer)this).Scheme, model.GetTypes().Cast<Type>().AsString(false, true, " ", null, null));
         }
         #endregion
     }

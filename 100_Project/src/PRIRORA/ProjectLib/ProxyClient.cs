@@ -215,7 +215,7 @@ namespace PRIRORA.ProjectLib
             }
 
             // Handle special cases
-            if (workRequest.Status == RequestStatus.NotExecuted)
+            if (workRequest.Status == RequestStatus.Pending)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "ProcessRequest: Client failed to execute the request properly");
                 throw new InvalidOperationException("Client request failed: Client could not complete the request");

@@ -1,7 +1,6 @@
 using System;
 
 using PRIRORA.NetworkTypes; //for ComponentType enum
-using PRIRORA.NetworkManagerLib; //for ClientDataBehaviour enum
 
 namespace PRIRORA.ProjectLib
 {       

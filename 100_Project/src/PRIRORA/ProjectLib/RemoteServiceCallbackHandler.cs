@@ -109,7 +109,7 @@ namespace PRIRORA.ProjectLib
 					Trace.TraceEvent(TraceEventType.Information, 0, "OnClientConnectionStateChanged: Comms down for Project Client");
 
 					// Send command mode off to mute UI controls
-					((IProjectClient)ProjectClient).NotifyCommandModeChange(CommandMode.Inactive);
+					((IProjectClient)ProjectClient).NotifyCommandModeChange(CommandMode.Idle);
 				}
 			}
 

@@ -31,12 +31,12 @@ namespace PRIRORA.ProjectLib
 
             ProxyClient rClient = TargetProxies.FirstOrDefault();
             // The single target is restored on its own; other clients are untouched.
-            MainWorkElement = new global::Project.ReferenceInfoDriveConverter(JobId, Description, rClient);
+            MainWorkElement = new ReferenceInfoDriveConverter(JobId, Description, rClient);
         }
         protected override void CreateErrorRecoveryWorkElement()
         {
             // A failed restore leaves the client cleared, not half restored.
-            ErrorRecoveryWorkElement = new global::Project.ConditionEditorDriveConverter(JobId, "Clear after restore error", TargetProxies);
+            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear after restore error", TargetProxies);
         }
     }
 }

@@ -9,10 +9,10 @@ namespace PRIRORA.ProjectLib
 {
   public class SafeShutdown
   {
-    private readonly ProgressCombiner mProgressCombiner;
+    private readonly ProgressAggregator mProgressCombiner;
     private readonly int mCombinerId;
     
-    public SafeShutdown(ProgressCombiner progressCombiner, int combinerId)
+    public SafeShutdown(ProgressAggregator progressCombiner, int combinerId)
     {
       mProgressCombiner = progressCombiner;
       mCombinerId = combinerId;
@@ -36,7 +36,7 @@ namespace PRIRORA.ProjectLib
       }
       finally
       {
-        mProgressCombiner.UpdateProgress( mCombinerId, 100);
+        mProgressCombiner.ReportProgress( mCombinerId, 100);
       }
     }
 
@@ -60,7 +60,7 @@ namespace PRIRORA.ProjectLib
         // 30 and 40.
         if (ev.IntValue > mLastProgress)
         {
-          mProgressCombiner.UpdateProgress( mCombinerId, ev.IntValue);
+          mProgressCombiner.ReportProgress( mCombinerId, ev.IntValue);
           mLastProgress = ev.IntValue;
         }
       }

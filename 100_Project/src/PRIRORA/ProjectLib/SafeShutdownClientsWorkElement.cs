@@ -15,7 +15,7 @@ namespace PRIRORA.ProjectLib
             // Each child registers with this parent in its constructor; a null Details only drops
             // the name text.
             foreach (var proxy in proxies)
-                new global::Project.SafeShutdownProxyClientWorkElement(this, "Safe shutdown proxy client " + proxy.Details?.ToString(), proxy);
+                new SafeShutdownProxyClientWorkElement(this, "Safe shutdown proxy client " + proxy.Details?.ToString(), proxy);
         }
 
         protected override void DoTheWork()

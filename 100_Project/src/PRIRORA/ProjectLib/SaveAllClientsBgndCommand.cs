@@ -20,7 +20,7 @@ namespace PRIRORA.ProjectLib
         }
         protected override void CreateMainWorkElement()
         {
-            MainWorkElement = new global::Project.FileSetDriveConverter(JobId, Description, TargetProxies, Priority);
+            MainWorkElement = new FileSetDriveConverter(JobId, Description, TargetProxies, Priority);
         }
     }
 }

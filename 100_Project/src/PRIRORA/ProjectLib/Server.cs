@@ -5,7 +5,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Linq;
 
-using Project;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
 		{
 			// NetworkIndex is a uint and is cast to int, so values above int.MaxValue come out
 			// negative.
-			return data.TargetClientDetails.Select(x=>new ClientParticipantData { AppComponentType = x.Type, Index = (int)x.NetworkIndex, IpAddress = x.IpAddress, NetworkGroupName = x.NetworkGroup, MachineName = x.MachineName}).ToList();
+			return data.TargetClientDetails.Select(x=>new ClientParticipantData(x.Type, (int)x.NetworkIndex, x.IpAddress, x.NetworkGroup, x.MachineName)).ToList();
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace PRIRORA.ProjectLib
 
 		private void ShowItemsCommand()
 		{
-			ItemStatusData[] itemStatus = ((IProjectClient)Singleton<Project>.Instance.Client).GetAllProjectItemsStatus(false);
+			var itemStatus = ((IProjectClient)Singleton<Project>.Instance.Client).GetAllProjectItemsStatus(false);
 			foreach (var item in itemStatus)
 			{
 				Console.WriteLine("{0}", item);
@@ -69,7 +69,7 @@ namespace PRIRORA.ProjectLib
 			// remove.
 			foreach (var kvp in indexItems)
 			{
-				var item = kvp.Value as global::Project.TestProjectIndexItem;
+				var item = kvp.Value as TestProjectIndexItem;
 				if (item != null)
 				{
 					item.SetTestString(str);
@@ -87,7 +87,7 @@ namespace PRIRORA.ProjectLib
 					throw new InvalidOperationException("Cannot add duplicate item");
 				}
 
-				var indexItem = new global::Project.TestProjectIndexItem(itemIndex);
+				var indexItem = new TestProjectIndexItem(itemIndex);
 				indexItems.Add(itemIndex, indexItem);
 				unsavedData = true;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.StatusBarLib;
@@ -87,9 +88,9 @@ namespace PRIRORA.ProjectLib
             // status message even though it is about to be removed.
             ReportCommandStatus(cmdData);
 
-            if (cmdData.State == CommandState.Adding)
+            if (cmdData.State == CommandState.CommandPending)
             {
-                // A set, so a repeated Adding notice for one id counts once and a single finish
+                // A set, so a repeated pending notice for one id counts once and a single finish
                 // releases it.
                 _myBlockReasons.Add(cmdData.Id);
             }
@@ -125,10 +126,10 @@ namespace PRIRORA.ProjectLib
                     // hide this dialog.
                     _myDialogToken = Singleton<ModalDialog>.Instance.DialogManager.ShowDialog(
                         new RequestData(
-                            DialogType.StandardDialogWithProgress,
+                            DialogType.Progress,
                             dlgTitle,
                             dlgMessage,
-                            cmdData.TargetClientIpAddresses()));
+                            cmdData.TargetClientDetails.Select(d => d.Type).ToList()));
                 }
             }
             else
@@ -156,7 +157,7 @@ namespace PRIRORA.ProjectLib
             {
                 StatusBar.SendMessage(new MsgEventArgs(
                                           cmdData.CommandDescription + " Finished OK",
-                                          MsgAssignerArgs.StatusMessageDuration.Med));
+                                          NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             }
             else if (cmdData.ErrorMessage != _syncObject && !string.IsNullOrWhiteSpace(cmdData.ErrorMessage))
             {
@@ -165,7 +166,7 @@ namespace PRIRORA.ProjectLib
                 _syncObject = cmdData.ErrorMessage;
                 StatusBar.SendErrorMessage(new ErrorMsgEventArgs(
                                                _syncObject,
-                                               MsgAssignerArgs.StatusMessageDuration.Med));
+                                               NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             }
         }
 
@@ -181,7 +182,7 @@ namespace PRIRORA.ProjectLib
                 InputBlockStatus = inputBlockStatus;
 
                 // Notify any interested parties of the change.
-                _myInputBlockStateChanged?.Invoke(this, new BoolValueEventArgs(inputBlockStatus));
+                _myInputBlockStateChanged?.Invoke(this, BoolValueEventArgs.GetBoolValueEventArgs(inputBlockStatus));
             }
         }
     }

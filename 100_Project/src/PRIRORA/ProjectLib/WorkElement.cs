@@ -200,7 +200,7 @@ namespace PRIRORA.ProjectLib
 			// cancelled, so warnings show only for runs that end normally.
 			if (!String.IsNullOrEmpty(UserWarningMessage))
 			{
-				StatusBar.SendMessage(new WarningMsgEventArgs(UserWarningMessage, MsgAssignerArgs.StatusMessageDuration.Long));
+				StatusBar.SendMessage(new WarningMsgEventArgs(UserWarningMessage, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
 			}
 		}
 

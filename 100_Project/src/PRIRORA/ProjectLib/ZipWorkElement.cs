@@ -31,8 +31,8 @@ namespace PRIRORA.ProjectLib
         
         protected override void DoTheWork()
         {
-            // Any mode other than Zip unzips.
-            if (mode == ZipMode.Zip)
+            // Any mode other than Compress unzips.
+            if (mode == ZipMode.Compress)
             {
                 CreateZip();
             }

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PRIRORA.NetworkTypes;
+using PRIRORA.ProjectLib;
+using Xunit;
+
+namespace PRIRORA.Tests.ProjectLib
+{
+    public class ProjectMetadataTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "100-meta-" + Guid.NewGuid().ToString("N"));
+
+        public ProjectMetadataTests() => Directory.CreateDirectory(root);
+
+        public void Dispose() => Directory.Delete(root, true);
+
+        [Fact]
+        public void MetadataSavedAsInfoXmlLoadsBackWithItsClients()
+        {
+            var metadata = new ProjectMetadata(Model.L500, SampleRate.Rate96000)
+            {
+                SavedClients = new List<ProxyClientDetails>
+                {
+                    new ProxyClientDetails(ComponentType.FrontPanel, "desk", "10.0.0.2", "Group1", 1, true) { TagName = "LocalFrontPanel1" }
+                }
+            };
+            var saved = new XmlMetadataWrapper { Metadata = metadata };
+            var loaded = new XmlMetadataWrapper();
+
+            ((IPerformsFileSystemOperations)saved).SaveToFileSystem(root);
+            ((IPerformsFileSystemOperations)loaded).LoadFromFileSystem(root);
+
+            Assert.True(loaded.ExistsInDir(root));
+            Assert.True(File.Exists(Path.Combine(root, "Info.xml")));
+            Assert.Equal(Model.L500, loaded.GetMetadata().SystemModel);
+            Assert.Equal(metadata.SystemInfoStr, loaded.GetMetadata().SystemInfoStr);
+            Assert.StartsWith("Model: ", metadata.SystemInfoStr);
+            Assert.Equal("LocalFrontPanel1", loaded.GetMetadata().SavedClients.Single().TagName);
+        }
+
+        [Fact]
+        public void CommandDataNamesItsTargetClientsAsParticipants()
+        {
+            var data = new ServerCommandData();
+            data.TargetClientDetails.Add(new ProxyClientDetails(ComponentType.AudioServer, "rack", "10.0.0.9", "Group1", 2, false));
+
+            var participant = data.GetParticipantData().Single();
+
+            Assert.Equal(ComponentType.AudioServer, participant.AppComponentType);
+            Assert.Equal(2, participant.Index);
+            Assert.Equal("10.0.0.9", participant.IpAddress);
+            Assert.Equal("Group1", participant.NetworkGroupName);
+            Assert.Equal("rack", participant.MachineName);
+        }
+    }
+}
