@@ -12,7 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
     class ActionTable
     {
@@ -281,7 +281,7 @@ namespace AssignerNetworked
             {
                 try
                 {
-                    ThreadManager.AddAndSetDebugName();
+                    ThreadManager.AddAndSetDebugName("InformNewRemoteFunctionAdded");
 
                     this.ExtractControl(nameToken, connectionHandle);
                 }

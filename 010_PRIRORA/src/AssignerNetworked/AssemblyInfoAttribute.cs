@@ -1,6 +1,6 @@
 using System;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
     /// <summary>
     /// The constructor argument is taken but never stored.

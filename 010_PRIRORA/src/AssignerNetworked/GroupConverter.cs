@@ -12,7 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
     internal class GroupConverter
     {

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
     /// <summary>
     /// Lists assignable controls from one fixed subscriber or from subscribers chosen by type.

@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 
 #pragma warning disable 162
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
 	/// <summary>
 	/// The reason AssignerServer is in a separate file to the ICore implementation AssignerService is that the service

@@ -1,6 +1,6 @@
 #nullable disable
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
   using System;
   using System.Collections.Generic;

@@ -10,7 +10,7 @@ using NetworkTypes;
 using PRIRORA.Severity;
 using UtilsLib;
 
-namespace AssignerNetworked {
+namespace PRIRORA.AssignerNetworked {
   internal class PathResolver {
     private static readonly SeverityTraceSource trace = new SeverityTraceSource("AssignerClientManager", System.Diagnostics.SourceLevels.Warning);
     private readonly CmdLevel rootLevel;

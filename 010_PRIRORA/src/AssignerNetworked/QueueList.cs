@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
 	/// <summary>
 	/// Lists the assigned <see cref="AssignableControl"/>s on one or more subscribers.

@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
 
     /// <summary>

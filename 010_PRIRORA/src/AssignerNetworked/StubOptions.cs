@@ -1,4 +1,4 @@
-namespace AssignerNetworked
+namespace PRIRORA.AssignerNetworked
 {
 	using System;
 	using System.Collections.Generic;

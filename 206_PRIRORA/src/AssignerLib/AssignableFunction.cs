@@ -312,6 +312,9 @@ namespace PRIRORA.AssignerLib
 			}
 		}
 
+		/// <summary>The number of controls connected to us.</summary>
+		public int NumControls { get { lock (ContainerInstance) return ListOfControls?.Count ?? 0; } }
+
 		/// <summary>Internally used to connect an AssignableControl to us.</summary>
 		private void AddControl(AssignableControl control)
 		{

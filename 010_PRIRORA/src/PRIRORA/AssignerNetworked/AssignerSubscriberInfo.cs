@@ -111,13 +111,13 @@ namespace PRIRORA.AssignerNetworked
         {
             // Get the name of the endpoint part of the Subscriber info appended to its name, hoping this is unique enough!
             string controllerHandleName = @"Sub_" + assignerServiceSubscriberInfo.ConnectionData.EndpointMachineName.ToLower() + @"_" +
-                                          assignerServiceSubscriberInfo.ConnectionData.EndpointType.ShortEnumName() + @"_" +
+                                          ComponentTypeEx.ShortEnumName(assignerServiceSubscriberInfo.ConnectionData.EndpointType) + @"_" +
                                           assignerServiceSubscriberInfo.ConnectionData.InstanceId;
             // The node name is built from machine, endpoint type and instance id, for example
             // Sub_host1_X_3, so each subscriber gets its own diagnostic node.
             subscriberCmdLevel = new CmdLevel(controllerHandleName, @"Assigner subscriber diagnostics");
             subscriberCmdLevel.AddCmd(new Cmd(@"Show", @"Show information on this subscriber", ShowInfo));
-            subscriberCmdLevel.AddCmd(new global::AssignerNetworked.PaneContext(@"LPCons", @"[options] List proxy controls (case sensitive). Help for options.", null, this).Cmd);
+            subscriberCmdLevel.AddCmd(new PaneContext(@"LPCons", @"[options] List proxy controls (case sensitive). Help for options.", null, this).Cmd);
             cmdTopLevel.AddCmd(subscriberCmdLevel);
         }
 

@@ -305,7 +305,7 @@ namespace PRIRORA.AssignerNetworked
                   );
 
                   // Without a deployable function nothing is created, and the caller gets -1.
-                  AssignableFunction function = m_connectedAssigner.CloseDeployment(functionId);
+                  AssignableFunction function = m_connectedAssigner.FindFunctionForClient(functionId);
                   if (function == null)
                   {
                       s_trace.TraceEvent
@@ -749,7 +749,7 @@ namespace PRIRORA.AssignerNetworked
                                 // one at a time. When the wait times out, the loop moves on to the
                                 // next assignment.
                                 m_assignmentMade.Reset();
-                                m_connectedAssigner.FormatMethod(displayData);
+                                m_connectedAssigner.EnqueueProxyPrepareDisplay(displayData);
                                 m_assignmentMade.WaitOne(1000);
                             }
                             else
@@ -946,7 +946,7 @@ namespace PRIRORA.AssignerNetworked
 
         void ISupportsAssignerService.SendStatusMessage(MsgEventArgs args)
         {
-          m_connectedAssigner.FreeGroup(args);
+          m_connectedAssigner.ReportStatusMessage(args);
         }
         #region Constructor
 
@@ -1029,8 +1029,8 @@ namespace PRIRORA.AssignerNetworked
         void AddCommands()
         {
             m_cmdLevel.AddCmd(
-                new global::AssignerNetworked.PaneContext("LPCons", "[options] List PROXY controls (case sensitive). Help for options",
-                    new global::AssignerNetworked.PaneContext.XmlFileEditor(GetSubscribersByComponentType),
+                new PaneContext("LPCons", "[options] List PROXY controls (case sensitive). Help for options",
+                    new PaneContext.XmlFileEditor(GetSubscribersByComponentType),
                     null
                 ).Cmd
             );

@@ -12,7 +12,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.AssignerClientLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerService;
-using AssignerNetworked;
 
 
 namespace PRIRORA.AssignerNetworked
@@ -61,7 +60,7 @@ namespace PRIRORA.AssignerNetworked
       {
       }
       public ServerLocation ServerLocation { get; set; }
-      public NetworkDatabaseLib.NetworkComponentType ServerNetworkComponentType { get; set; }
+      public PRIRORA.NetworkDatabaseLib.NetworkComponentType ServerNetworkComponentType { get; set; }
       public bool DisableInputTimeout { get; set; }
     }
     #endregion ClientCreationInfo
@@ -284,8 +283,8 @@ namespace PRIRORA.AssignerNetworked
     protected override AssignableFunction FindFunction(FunctionId functionId)
     {
       // A plain FunctionId with no network location is treated as a local client function.
-      AssignerFunctionLocation fnLocation = (functionId as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.CLIENT;
-      if (fnLocation == AssignerFunctionLocation.CLIENT)
+      AssignerFunctionLocation fnLocation = (functionId as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Here;
+      if (fnLocation == AssignerFunctionLocation.Here)
       {
         return ((IAssignerInternals)this).FindFunctionLocally(functionId);
       }
@@ -296,7 +295,7 @@ namespace PRIRORA.AssignerNetworked
         return NoFunction;
       }
       ServerLocation srvrLoc = default(ServerLocation);
-      if (!ServerLocationHelper.ToServerLocation(fnLocation, ref srvrLoc))
+      if (!ServerLocationHelper.ToServerLocation(fnLocation, out srvrLoc))
       {
         trace.TraceEvent(TraceEventType.Error, 0, "FindFunction: cannot translate function location {0} to a server location.", fnLocation);
         return null;
@@ -319,8 +318,8 @@ namespace PRIRORA.AssignerNetworked
     protected override void AssignByIdOrByReference(ControlId controlId, FunctionId functionId, AssignableControl control = null, AssignableFunction function = null)
     {
       // Plain ids with no location count as CLIENT for both the control and the function.
-      AssignerControlLocation ctlLocation = (controlId as NetworkControlId)?.Location ?? AssignerControlLocation.CLIENT;
-      AssignerFunctionLocation fnLocation = (functionId as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.CLIENT;
+      AssignerControlLocation ctlLocation = (controlId as NetworkControlId)?.Location ?? AssignerControlLocation.Here;
+      AssignerFunctionLocation fnLocation = (functionId as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Here;
       long beginAssignTime = Stopwatch.GetTimestamp();
       ServerLocation ctlServerLocation = default(ServerLocation);
       try
@@ -332,9 +331,9 @@ namespace PRIRORA.AssignerNetworked
           trace.TraceEvent(TraceEventType.Error, 0, "AssignById: unknown control and/or function location assigning [{0} {1}] -> [{2} {3}]", functionId, fnLocation, controlId, ctlLocation);
           return;
         }
-        if (ctlLocation != AssignerControlLocation.CLIENT)
+        if (ctlLocation != AssignerControlLocation.Here)
         {
-          if (ServerLocationHelper.ToServerLocation(ctlLocation, ref ctlServerLocation))
+          if (ServerLocationHelper.ToServerLocation(ctlLocation, out ctlServerLocation))
           {
             // A control owned by another server is forwarded to that server's client, and no local
             // assignment is made.
@@ -344,7 +343,7 @@ namespace PRIRORA.AssignerNetworked
               // A CLIENT function is rewritten to this server's own function location so the
               // remote server can reach it. If the mapping fails, it is logged and the unmapped
               // location is sent anyway.
-              if (fnLocation == AssignerFunctionLocation.CLIENT && !ServerLocationHelper.ToAssignerFunctionLocation(serverLocation, out fnLoc))
+              if (fnLocation == AssignerFunctionLocation.Here && !ServerLocationHelper.ToAssignerFunctionLocation(serverLocation, out fnLoc))
               {
                 trace.TraceEvent(TraceEventType.Error, 0, "AssignById: failed to map server location {0} to function location.", serverLocation);
               }
@@ -360,10 +359,10 @@ namespace PRIRORA.AssignerNetworked
         }
         // A NO location is turned into CLIENT before the base assign, so only locations the base
         // class can handle get through.
-        if (fnLocation == AssignerFunctionLocation.NO)
+        if (fnLocation == AssignerFunctionLocation.UseFunctionAtControlLocation)
         {
           var fn = functionId;
-          var fnLoc = new AssignerFunctionLocation?(AssignerFunctionLocation.CLIENT);
+          var fnLoc = new AssignerFunctionLocation?(AssignerFunctionLocation.Here);
           functionId = new NetworkFunctionId(fn, null, null, null, null, fnLoc) ;
         }
         base.AssignByIdOrByReference(controlId, functionId, control, function);

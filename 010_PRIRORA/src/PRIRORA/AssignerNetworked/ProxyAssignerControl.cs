@@ -169,7 +169,7 @@ namespace PRIRORA.AssignerNetworked
         // The surface id is narrowed to short for the event; values outside the short range wrap.
         this.Send(
           new SwitchValueEventArgs(
-            SwitchEventType.SwitchRelease,
+            SwitchEventType.Release,
             (short)this.subscriber.ServiceSubscriberInfo.SurfaceId));
       }
 
@@ -194,8 +194,8 @@ namespace PRIRORA.AssignerNetworked
         // Any other switch value, such as a release, clears the flag, so only the most recent
         // switch event counts.
         this.lastSendPressOrPrePress =
-          (switchEvent.SwitchValue == SwitchEventType.SwitchPress) ||
-          (switchEvent.SwitchValue == SwitchEventType.SwitchPrePress);
+          (switchEvent.SwitchValue == SwitchEventType.Press) ||
+          (switchEvent.SwitchValue == SwitchEventType.PrePress);
         if (trace.Switch.ShouldTrace(TraceEventType.Information))
           Console.WriteLine("Send: Checking for press/prepress sets m_lastSendPressOrPrePress to {0} " +
             "for control {1}", this.lastSendPressOrPrePress, this);

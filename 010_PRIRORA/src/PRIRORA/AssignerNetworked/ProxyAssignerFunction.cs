@@ -276,7 +276,7 @@ namespace PRIRORA.AssignerNetworked
                 return;
             }
 
-            PrepareAllControls(PrepareDisplayAction.SetValue);
+            PrepareAllControls(PrepareDisplayAction.DontCallDisplay);
         }
 
         /// <summary>
