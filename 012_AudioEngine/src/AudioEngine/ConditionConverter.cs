@@ -7,7 +7,7 @@ using NetworkTypes;
 using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;
 using Sound;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 

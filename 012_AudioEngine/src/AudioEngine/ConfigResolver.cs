@@ -4,7 +4,7 @@ using Blacklight;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using NetworkTypes;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 
 namespace AudioEngine

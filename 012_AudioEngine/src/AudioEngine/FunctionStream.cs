@@ -1,6 +1,6 @@
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 
 namespace AudioEngine

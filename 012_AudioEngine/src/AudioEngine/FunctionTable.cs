@@ -5,7 +5,7 @@ using NetworkTypes;
 using OpenHardwareMonitor.Hardware;
 using OpenHardwareMonitor.Hardware.Cpu;
 using Sound;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 
 namespace AudioEngine

@@ -1,7 +1,7 @@
 namespace AudioEngine
 {
 
-    using RalneRen;
+    using PRIRORA.RalneRen;
 
     /// <summary>
     /// Bass amplifier unit, with the same layout as the amp-and-cabinet unit but seven gain and

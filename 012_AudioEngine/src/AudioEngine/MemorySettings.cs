@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.Assigner;
 using PRIRORA.NetworkTypes;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik;
 
 namespace AudioEngine

@@ -1,6 +1,6 @@
 namespace AudioEngine
 {
-    using RalneRen;
+    using PRIRORA.RalneRen;
 
     /// <summary>
     /// Three-input mixer unit: three integer routes (indices 0 to 2) and three gains, each change

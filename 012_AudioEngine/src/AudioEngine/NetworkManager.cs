@@ -1,6 +1,6 @@
 namespace AudioEngine
 {
-    using RalneRen;
+    using PRIRORA.RalneRen;
     using PriroraNetwork;
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace AudioEngine
 {
 
-    using RalneRen;
+    using PRIRORA.RalneRen;
 
     /// <summary>
     /// Amp-and-cabinet unit: on/off state, input route, eight gain and tone values sent as floats,

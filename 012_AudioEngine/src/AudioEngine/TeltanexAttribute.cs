@@ -1,7 +1,7 @@
 namespace AudioEngine
 {
     using System.Collections.Generic;
-    using RalneRen;
+    using PRIRORA.RalneRen;
     using PriroraNetwork;
 
     public abstract partial class TeltanexAttribute : QueueResolver, PageTree

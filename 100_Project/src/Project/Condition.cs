@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.DirectData;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace Project
 {

@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Immutable holder of three values that compares by value, so it can serve as a dictionary or

@@ -2,7 +2,7 @@ using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     class ActivatorTokenMethodTree : ReadonlyLedAssignerFunction
     {

@@ -1,4 +1,4 @@
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     using System;
     using System.Diagnostics;

@@ -1,4 +1,4 @@
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 	/// <summary>
 	/// Immutable two-value holder whose equality and hash depend only on the two values.

@@ -1,4 +1,4 @@
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 	/// <summary>
 	/// Immutable three-value holder whose equality and hash depend only on the three values.

@@ -5,7 +5,7 @@ using PRIRORA.Assigner;
 using UtilsDotNet;
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal static class AspectLoaderServerLayout
     {

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class AssistantEditorOutlineAttribute : BoolGenericFunction
     {

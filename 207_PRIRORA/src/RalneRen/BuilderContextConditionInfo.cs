@@ -1,4 +1,4 @@
-namespace RalneRen {
+namespace PRIRORA.RalneRen {
     using System.Collections.Generic;
     using PRIRORA.NetworkTypes;
     using PRIRORA.RalneRen.SettingsViewer;

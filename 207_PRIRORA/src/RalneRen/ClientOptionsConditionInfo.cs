@@ -1,4 +1,4 @@
-namespace RalneRen {
+namespace PRIRORA.RalneRen {
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 

@@ -1,8 +1,8 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using RalneRen;
+using PRIRORA.RalneRen;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Screen hibernate function.

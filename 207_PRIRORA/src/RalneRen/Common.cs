@@ -16,7 +16,7 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.UtilsLib;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Raised when the software update cannot be completed.

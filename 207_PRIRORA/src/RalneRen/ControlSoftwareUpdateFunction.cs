@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 using ThreadState = System.Threading.ThreadState;
 
 // ReSharper disable once CheckNamespace
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal sealed class ControlSoftwareUpdateFunction : AssignerFunction
     {

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using Options;
 
 // ReSharper disable once CheckNamespace
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class ControlSoftwareUpdater
     {

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 
     /// <summary>

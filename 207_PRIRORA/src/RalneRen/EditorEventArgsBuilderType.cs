@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Builds the set of hardware models the current system counts as, itself plus its compatible

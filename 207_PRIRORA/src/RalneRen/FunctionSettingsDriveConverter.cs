@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class FunctionSettingsDriveConverter : BoolGenericFunction
     {
@@ -11,7 +11,7 @@ namespace RalneRen
         {
             GenericStorage storage;
             if (Options.Options.IsControlRoomCoreFamily)
-                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.general, false);
+                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.Misc, false);
             else
                 storage = new ConsoleStorageGenericStorage(this);
 

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class HibernationEnabledLed : ReadonlyLedAssignerFunction
     {

@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class HibernationTimeControl : AssignerControl
     {

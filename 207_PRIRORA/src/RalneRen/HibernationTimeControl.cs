@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Control containing UI widgets for our read or write actions.

@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 	/// <summary>
 	/// Read-only LED function showing whether hibernation is enabled.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 	internal static class ModelCompatibility
 	{

@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Republishes another function's real value plus a fixed offset, clamped to this function's
@@ -14,7 +14,7 @@ namespace RalneRen
         private readonly double _relativeOffset;
 
         public PageConverterDriveConverter(string name, AssignerRegularity regularity, int regular, int index, FunctionId inputStateScannerId, string[] legends, double init, double relativeOffset, double min, double max)
-            : base(name, regularity, regular, index, DisplayAs.Time, init, min, max, null)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsTime, init, min, max, null)
         {
             _relativeOffset = relativeOffset;
             AddLegends(legends);

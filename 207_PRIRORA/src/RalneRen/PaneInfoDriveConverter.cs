@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Holds a time in ms that is only usable while the assigned function reports a valid output.
@@ -34,7 +34,7 @@ namespace RalneRen
                 int? retValue = null;
 
                 // Returns null until both a valid prepare and a real value have arrived.
-                if (_inputState != null && _inputState.OutputValid == OutputValidity.Valid)
+                if (_inputState != null && _inputState.OutputValid == OutputValidity.OutputValid)
                 {
                     if (_relativeFromScreenSaverEventArgs != null)
                         retValue = Convert.ToInt32(_relativeFromScreenSaverEventArgs.RealValue);
@@ -57,7 +57,7 @@ namespace RalneRen
         {
             _inputState = e;
             // An invalid output clears the stored value so that Output returns null.
-            if (_inputState.OutputValid != OutputValidity.Valid)
+            if (_inputState.OutputValid != OutputValidity.OutputValid)
                 Display(null);
         }
     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Immutable pair exposed as b1 and b2; two instances are equal only when both items match

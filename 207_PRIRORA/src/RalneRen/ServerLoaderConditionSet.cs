@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using RalneRen;
+using PRIRORA.RalneRen;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Immutable value holder of three items; two sets are equal when all three items are equal

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace RalneRen {
+namespace PRIRORA.RalneRen {
     internal class HibernationEnabledLed : ReadonlyLedAssignerFunction {
         public HibernationEnabledLed(string name, AssignerRegularity regularity, int row, int column) : base(name, regularity, row, column, LedStatus.Green, null, LedColourType.RedOnly) {
             AddLegends(new string[]{ "Hibr", "HibEnb", "Hibernation Enabled" });

@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     /// <summary>
     /// Immutable pair that compares by value, usable as a dictionary or set key.

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal static class SystemModelSelector
     {

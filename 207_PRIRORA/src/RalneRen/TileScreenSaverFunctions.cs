@@ -4,9 +4,9 @@ using PRIRORA.RalneRen.Hibernation;
 using PRIRORA.RalneRen.InputMonitor;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.UtilsLib;
-using RalneRen;
+using PRIRORA.RalneRen;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
     internal class AssemblyInfoAttribute : System.Attribute
     {
@@ -41,20 +41,20 @@ namespace PRIRORA.RalneRen.ScreenSaver
             // created here are looked up by name elsewhere.
             PriroraAssert.Assert(Options.Options.SupportsTileScreenSaver, "Creating TileScreenSaver time function when TileScreenSaver is not enabled");
 
-            var screenSaverTimeFun = new InputTimeFunction("ScreenSaverTime", AssignerRegularity.Regular, 0, 0,
-                new[] { "ScrT", "Scr Svr Time", "Screen Saver Time" }, FileStorageFileId.FileId1,
+            var screenSaverTimeFun = new InputTimeFunction("ScreenSaverTime", AssignerRegularity.PerConsole, 0, 0,
+                new[] { "ScrT", "Scr Svr Time", "Screen Saver Time" }, FileStorageFileId.Unknown,
                 new RealValueEventArgs(DefaultScreenSaverPartialHibernationTimeMs), ScreenSaverTimeMinMs, ScreenSaverTimeMaxMs);
 
             // Derived value: screen saver time plus the offset, limited to 0 to 7,170,000 ms, so a
             // 20 minute setting yields 1,170,000 ms.
-            new PageConverterDriveConverter("ScreenSaverPartialHibernationTime", AssignerRegularity.Regular, 0, 0,
+            new PageConverterDriveConverter("ScreenSaverPartialHibernationTime", AssignerRegularity.PerConsole, 0, 0,
                 screenSaverTimeFun.GenericAssignerFunction.Id, new[] { "SPHT", "Scr Svr Par Hib Time", "Screen Saver Partial Hibernation Time" },
                 DefaultScreenSaverPartialHibernationTimeMs, ScreenSaverRelativeOffsetMs, 0, ScreenSaverTimeMaxMs + ScreenSaverRelativeOffsetMs);
 
             // Persisted user switch that defaults to on, and is bound by name from
             // TileScreenSaverManager.
-            new InputManagerEnabledFunction("TileScreenSaverEnabled", AssignerRegularity.Regular, 0, 0,
-                new[] { "TScr", "TileScrSvr", "Tile Screen Saver Enabled" }, FileStorageFileId.FileId1);
+            new InputManagerEnabledFunction("TileScreenSaverEnabled", AssignerRegularity.PerConsole, 0, 0,
+                new[] { "TScr", "TileScrSvr", "Tile Screen Saver Enabled" }, FileStorageFileId.Unknown);
         }
     }
 }

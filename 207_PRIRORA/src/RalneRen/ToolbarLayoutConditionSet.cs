@@ -4,7 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace RalneRen
+namespace PRIRORA.RalneRen
 {
 	/// <summary>
 	/// Receives a count value and notifies on each update.

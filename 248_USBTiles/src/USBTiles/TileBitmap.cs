@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace USBTiles {
     /// <summary>

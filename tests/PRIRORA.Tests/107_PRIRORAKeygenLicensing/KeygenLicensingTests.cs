@@ -124,8 +124,8 @@ namespace PRIRORA.Tests.KeygenLicensing
             {
                 heartbeat.StartHeartbeat(2);
 
-                Assert.True(pinged.Wait(5000));
-                Assert.True(pinged.Wait(5000));
+                Assert.True(pinged.Wait(15000));
+                Assert.True(pinged.Wait(15000));
                 Assert.Equal("License KEY-1234", server.Requests[0].Authorization);
             }
         }

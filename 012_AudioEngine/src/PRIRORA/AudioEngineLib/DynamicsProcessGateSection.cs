@@ -1,5 +1,5 @@
 using AudioEngine;
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace PRIRORA.AudioEngineLib
 {

@@ -167,6 +167,7 @@ namespace PRIRORA.UtilsLib
 
 		/// <summary>The executable's file version information (product and file version).</summary>
 		public static System.Diagnostics.FileVersionInfo ExecutableVersionInfo => System.Diagnostics.FileVersionInfo.GetVersionInfo(Executable.Location);
+		public static string ExecutableFileVersion => ExecutableVersionInfo.FileVersion;
 
 		/// <summary>The id of this process.</summary>
 		public static int GetProcessId() => System.Diagnostics.Process.GetCurrentProcess().Id;

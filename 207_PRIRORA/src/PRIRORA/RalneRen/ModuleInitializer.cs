@@ -66,7 +66,7 @@ namespace PRIRORA.RalneRen
 
         private void UseFileVerificationCommand(UserArgumentValues values)
         {
-            if(values.GetBoolValueForArgment("UseVerification", out var useFileVerification))
+            if(values.GetBoolValueForArgument("UseVerification", out var useFileVerification))
             {
                 s_useFileVerification = useFileVerification;
 

@@ -69,8 +69,8 @@ namespace PRIRORA.RalneRen
         public PsuStatusAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             LedValueEventArgs initLedValueEventArgs, bool allowSwitchInput = false)
             : base(
-                name, regularity, regular, index, DisplayAs.Led, initLedValueEventArgs, InputValidity.InputValid,
-                OutputValidity.OutValyValid, DisplayUnits.UnitsOn)
+                name, regularity, regular, index, DisplayAs.DisplayAsSwitch, initLedValueEventArgs, InputValidity.InputValid,
+                OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
         {
             _mAllowSwitchInput = allowSwitchInput;
             // Starts valid so that both validity flags are set to a known state before
@@ -84,7 +84,7 @@ namespace PRIRORA.RalneRen
             // Input is accepted only when switch input is allowed and the PSU is valid; output
             // validity depends on PSU validity alone.
             SetInputValidity((_mAllowSwitchInput && _mPsuValid) ? InputValidity.InputValid : InputValidity.InputInvalid, true);
-            SetOutputValidity(_mPsuValid ? OutputValidity.OutValyValid : OutputValidity.OutInvalyValid, true);
+            SetOutputValidity(_mPsuValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
         }
 
         /// <summary>
@@ -100,8 +100,8 @@ namespace PRIRORA.RalneRen
         /// <summary>
         /// Shared LED values: white for good, amber for bad.
         /// </summary>
-        private static readonly LedValueEventArgs PsuGoodLed = LedValueEventArgs.Create(LedStatus.LedOn, LedColourType.Whitez, LedColourType.OffLed);
-        private static readonly LedValueEventArgs PsuBadLed = LedValueEventArgs.Create(LedStatus.LedOn, LedColourType.Amberz, LedColourType.OffLed);
+        private static readonly LedValueEventArgs PsuGoodLed = LedValueEventArgs.Create(LedStatus.On, LedColourType.White, LedColourType.NotSet);
+        private static readonly LedValueEventArgs PsuBadLed = LedValueEventArgs.Create(LedStatus.On, LedColourType.Orange, LedColourType.NotSet);
 
         /// <summary>
         /// Allows registration of an event to be invoked when PSU is good

@@ -16,13 +16,13 @@ namespace PRIRORA.RalneRen.Brightness
         {
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, regular, index,
-                    DisplayAs.TallPushButton,
+                    DisplayAs.DisplayAsPercent,
                     legends ?? lockHeader, this,
                     false,
                     ScaleType.Linear,
-                    double.NaN, double.NaN, Analogs.DefaultClickSize,
-                    DisplayUnits.Percentage, 
-                    KnobGenericAssignerFunction.LinkBehaviour.SimpleLink,
+                    double.NaN, double.NaN, 1.0,
+                    DisplayUnits.DisplayUnitsUnknown, 
+                    KnobGenericAssignerFunction.LinkBehaviour.Auto,
                     false, false),
                 new NoGenericStorage(this),
                 new NoGenericGrouping(this)

@@ -19,15 +19,15 @@ namespace PRIRORA.RalneRen.ConsoleName
             index,
             displayAs,
             initialValue,
-            InputValidity.Normal,
-            OutputValidity.Normal,
-            DisplayUnits.None,
-            LedColourType.Off,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet,
             true)
         {
             // The saved name is loaded before the initial value is stored, so the host holds it
             // before any rename is tried.
-            Singleton<HostNetworkInfo>.Instance.LoadSavedConsoleNameFromFile();
+            Singleton<PRIRORA.NetworkUtils.Platform.HostNameUtils>.Instance.LoadConsoleNameFromFile();
 
             // Any other value type makes CurrentNameValue null.
             PriroraAssert.Assert(initialValue is TextValueEventArgs);
@@ -67,17 +67,17 @@ namespace PRIRORA.RalneRen.ConsoleName
 
             // CurrentNameValue changes only when the rename succeeds, so after a failure the
             // displays show the previous name again.
-            bool didSucceed = Singleton<HostNetworkInfo>.Instance.SetNewMachineName(tv.TxtValue);
+            bool didSucceed = Singleton<PRIRORA.NetworkUtils.Platform.HostNameUtils>.Instance.SetNewMachineName(tv.TxtValue);
 
             if (!didSucceed)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Unable to set the console name.");
-                SendMessage(new ErrorMsgEventArgs("Cannot set the console name to '" + tv.TxtValue + "' (did you use invalid characters?)", MsgAssignerArgs.StatusMessageDuration.Long));
+                SendMessage(new ErrorMsgEventArgs("Cannot set the console name to '" + tv.TxtValue + "' (did you use invalid characters?)", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
             }
             else
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "Successfully set the console name.");
-                SendMessage(new StatusMsgEventArgs("Updated the console name to: " + tv.TxtValue, MsgAssignerArgs.StatusMessageDuration.Long));
+                SendMessage(new StatusMsgEventArgs("Updated the console name to: " + tv.TxtValue, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                 CurrentNameValue = tv;
 
                 // Subscribers are told only after CurrentNameValue holds the new name; the console

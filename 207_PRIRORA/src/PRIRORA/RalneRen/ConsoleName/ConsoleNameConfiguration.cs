@@ -24,7 +24,7 @@ namespace PRIRORA.RalneRen.ConsoleName
 
             TextValueEventArgs initialValue = new TextValueEventArgs(CurrentMachineName);
             
-            ConsoleNameProxy = new ConsoleNameAssignerFunction("ConsoleNameSetting", AssignerRegularity.NotRegular, 0, 0, DisplayAs.EditableTextBox, initialValue);
+            ConsoleNameProxy = new ConsoleNameAssignerFunction("ConsoleNameSetting", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, initialValue);
 
             // Subscribes before the commands are registered, so a rename made with the "Set"
             // command also leads to a shutdown.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.FileAssignerArgs.Display;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORAOptions;
+using Options;
 
 namespace PRIRORA.RalneRen.FileSystem
 {
@@ -26,7 +26,7 @@ namespace PRIRORA.RalneRen.FileSystem
 
 		public DirectoryContentsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, NotifyFilters? customNotifyFilters = null)
 			: base(name, regularity, regular, index,
-			    DisplayAs.FileSystemEntryList, new FileSystemEntryListValueEventArgs(), InputValidity.None, OutputValidity.None, DisplayUnits.Data, LedColourType.None)
+			    DisplayAs.DisplayAsStringList, new FileSystemEntryListValueEventArgs(), InputValidity.InputValidUnknown, OutputValidity.OutputValidUnknown, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
 			_watcher = new FileSystemWatcher
 			{

@@ -13,7 +13,7 @@ namespace PRIRORA.RalneRen.FileSystem
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("FileOperationInputAssignerFunction");
 
         public FileOperationInputAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, FileOperationsHandler handler)
-            : base(name, regularity, regular, index, DisplayAs.NotSet, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotSet, LedColourType.Off)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsUnknown, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             // The handler is required because every valid input goes straight to it.
             PriroraAssert.Assert(handler != null);

@@ -26,10 +26,10 @@ namespace PRIRORA.RalneRen.Hibernation
         {
             // The state function is looked up at the console location on control-room-core builds
             // and at the surface location otherwise.
-            var assignerLocation = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Console : AssignerFunctionLocation.Surface;
-            var eventEnum = new EventAssignerControl("HibernationStateCtrl", AssignerRegularity.ControlHibernationLocal);
+            var assignerLocation = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Here : AssignerFunctionLocation.ControlSurface;
+            var eventEnum = new EventAssignerControl("HibernationStateCtrl", AssignerRegularity.PerConsole, 0, 0);
             eventEnum.DisplayChanged += HibernationStateUpdated;
-            Assigner.TheAssigner.AssignById(eventEnum, new NetworkFunctionId("InputManager.HibernationState.State", AssignerRegularity.ControlHibernationLocal, location: assignerLocation));
+            Assigner.TheAssigner.AssignById(eventEnum, new NetworkFunctionId("InputManager.HibernationState.State", AssignerRegularity.PerConsole, 0, 0, location: assignerLocation));
             TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Created HibernationApplicator");
         }
 

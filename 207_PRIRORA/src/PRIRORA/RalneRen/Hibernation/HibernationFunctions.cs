@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using Options;
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace PRIRORA.RalneRen.Hibernation
 {
@@ -34,14 +34,14 @@ namespace PRIRORA.RalneRen.Hibernation
             }
 
             // Partial hibernation defaults to 10 minutes and is limited to 1 to 120 minutes.
-            var partialHibernationTime = new InputTimeFunction("PartialTileHibernationTime", AssignerRegularity.ControlHibernationLocal, 0, 0, new[] {"Part", "Partial Hibernation"}, FileStorageFileId.FileId,
+            var partialHibernationTime = new InputTimeFunction("PartialTileHibernationTime", AssignerRegularity.PerConsole, 0, 0, new[] {"Part", "Partial Hibernation"}, FileStorageFileId.Unknown,
                     new RealValueEventArgs(HibernationTilePartialDefaultTimeout), HibernationTileDefaultMinimumTimeout, HibernationTileDefaultMaximumTimeout);
             // Full hibernation is limited to 5 to 240 minutes.
-            var hibernationTime = new InputTimeFunction("FullTileHibernationTime", AssignerRegularity.ControlHibernationLocal, 0, 0, new[] {"Full", "Full Hibernation" },
-                    FileStorageFileId.FileId, new RealValueEventArgs(HibernationTileScreenSaverMaximumTimeout), HibernationTileScreenSaverMinimumTimeout, HibernationTileScreenSaverMaximumTimeoutCrm);
+            var hibernationTime = new InputTimeFunction("FullTileHibernationTime", AssignerRegularity.PerConsole, 0, 0, new[] {"Full", "Full Hibernation" },
+                    FileStorageFileId.Unknown, new RealValueEventArgs(HibernationTileScreenSaverMaximumTimeout), HibernationTileScreenSaverMinimumTimeout, HibernationTileScreenSaverMaximumTimeoutCrm);
             // The object is not kept here; the enable switch is expected to persist through its
             // own registration.
-            var hibernationEnabled = new FunctionSettingsDriveConverter("HibernateScreensOnTimeout", AssignerRegularity.ControlHibernationLocal, 0, 0, FileStorageFileId.FileId);
+            var hibernationEnabled = new FunctionSettingsDriveConverter("HibernateScreensOnTimeout", AssignerRegularity.PerConsole, 0, 0, FileStorageFileId.Unknown);
         }
     }
 }

@@ -19,13 +19,13 @@ namespace PRIRORA.RalneRen.Hibernation
             // read the tile times created in HibernationFunctions at the surface.
             if (Options.Options.IsControlRoomCoreFamily)
             {
-                RegisterInputTimeFunctionForState(HibernationState.Partial, new NetworkFunctionId("ScreenSaverPartialHibernationTime", regularity: AssignerRegularity.ControlHibernationLocal, location: AssignerFunctionLocation.Console));
-                RegisterInputTimeFunctionForState(HibernationState.Full, new NetworkFunctionId("ScreenSaverTime", regularity: AssignerRegularity.ControlHibernationLocal, location: AssignerFunctionLocation.Console));
+                RegisterInputTimeFunctionForState(HibernationState.Partial, new NetworkFunctionId("ScreenSaverPartialHibernationTime", regularity: AssignerRegularity.PerConsole, 0, 0, location: AssignerFunctionLocation.Here));
+                RegisterInputTimeFunctionForState(HibernationState.Full, new NetworkFunctionId("ScreenSaverTime", regularity: AssignerRegularity.PerConsole, 0, 0, location: AssignerFunctionLocation.Here));
             }
             else
             {
-                RegisterInputTimeFunctionForState(HibernationState.Partial, new NetworkFunctionId("PartialTileHibernationTime", regularity: AssignerRegularity.ControlHibernationLocal, location: AssignerFunctionLocation.Surface));
-                RegisterInputTimeFunctionForState(HibernationState.Full, new NetworkFunctionId("FullTileHibernationTime", regularity: AssignerRegularity.ControlHibernationLocal, location: AssignerFunctionLocation.Surface));
+                RegisterInputTimeFunctionForState(HibernationState.Partial, new NetworkFunctionId("PartialTileHibernationTime", regularity: AssignerRegularity.PerConsole, 0, 0, location: AssignerFunctionLocation.ControlSurface));
+                RegisterInputTimeFunctionForState(HibernationState.Full, new NetworkFunctionId("FullTileHibernationTime", regularity: AssignerRegularity.PerConsole, 0, 0, location: AssignerFunctionLocation.ControlSurface));
             }
         }
     }

@@ -28,7 +28,7 @@ namespace PRIRORA.RalneRen.Hibernation
             get
             {
                 int? result = null;
-                if(_prepareArgs != null && _prepareArgs.OutputValid == OutputValidity.Valid && _value != null)
+                if(_prepareArgs != null && _prepareArgs.OutputValid == OutputValidity.OutputValid && _value != null)
                 {
                     result = Convert.ToInt32(_value.RealValue);
                 }
@@ -51,7 +51,7 @@ namespace PRIRORA.RalneRen.Hibernation
         public override void Prepare(PrepareEventArgs e)
         {
             _prepareArgs = e;
-            if(_prepareArgs.OutputValid != OutputValidity.Valid)
+            if(_prepareArgs.OutputValid != OutputValidity.OutputValid)
             {
                 Display(null);
             }

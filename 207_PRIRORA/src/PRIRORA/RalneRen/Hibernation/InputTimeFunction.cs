@@ -15,22 +15,22 @@ namespace PRIRORA.RalneRen.Hibernation
             // store it in the show file.
             if (Options.Options.IsControlRoomCoreFamily)
             {
-                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.Network, false);
+                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.Misc, false);
             }
             else
             {
-                storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ArchitectureMiscellaneous);
+                storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
             }
             // NaN scaling bounds and a step of 1 leave the knob range to the grouped min and max
             // given to the base class.
             SetFunctions(
                 new KnobGenericAssignerFunction(name, regularity, regular, index,
-                    DisplayAs.EncodedKnob,
+                    DisplayAs.DisplayAsReal,
                     legends, this,
                     false,
                     ScaleType.Linear,
                     double.NaN, double.NaN, 1,
-                    DisplayUnits.RealUnderOver10, KnobGenericAssignerFunction.LinkBehaviour.SimpleLink, false, false),
+                    DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Auto, false, false),
                 storage,
                 new NoGenericGrouping(this)
             );

@@ -14,9 +14,9 @@ namespace PRIRORA.RalneRen.Hibernation
         public ScreensAreHibernatingAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
             : base(name, regularity, regular, index) 
         {
-            var eventEnum = new EventAssignerControl("ScreensAreHibernating.ShouldHibernateCtrl", AssignerRegularity.ControlHibernationLocal);
+            var eventEnum = new EventAssignerControl("ScreensAreHibernating.ShouldHibernateCtrl", AssignerRegularity.PerConsole, 0, 0);
             eventEnum.DisplayChanged += DisplayChangedEvent;
-            Assigner.TheAssigner.AssignById(eventEnum, new NetworkFunctionId("HibernateScreensOnTimeout", AssignerRegularity.ControlHibernationLocal, location: AssignerFunctionLocation.Surface));
+            Assigner.TheAssigner.AssignById(eventEnum, new NetworkFunctionId("HibernateScreensOnTimeout", AssignerRegularity.PerConsole, 0, 0, location: AssignerFunctionLocation.ControlSurface));
         }
 
         void DisplayChangedEvent(object sender, ValueEventArgs e)

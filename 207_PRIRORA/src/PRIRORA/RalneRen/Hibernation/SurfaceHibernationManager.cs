@@ -12,17 +12,17 @@ namespace PRIRORA.RalneRen.Hibernation
         /// the enable control is never assigned here.
         /// </summary>
         public SurfaceHibernationManager()
-            : base("HibernationState", HibernationState.Disabled)
+            : base("HibernationState", HibernationState.None)
         {
             if (Options.Options.IsControlRoomCoreFamily)
             {
-                Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "TileScreenSaverEnabled", AssignerRegularity.ControlHibernationLocal);
+                Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "TileScreenSaverEnabled", AssignerRegularity.PerConsole, 0, 0);
             }
             else if (Options.Options.IsBroadcastFamily)
             {
                 // Broadcast builds take the enable switch from the LED-on function under TL
                 // locking regularity.
-                Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "LedOn", AssignerRegularity.TlLocking);
+                Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "LedOn", AssignerRegularity.PerConsole, 0, 0);
             }
         }
     }

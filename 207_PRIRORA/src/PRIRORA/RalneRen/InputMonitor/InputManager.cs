@@ -14,7 +14,7 @@ namespace PRIRORA.RalneRen.InputMonitor
     /// Combines per-source states into one displayed state and forces the default state when the
     /// user disables it or test mode is active.
     /// </summary>
-    public abstract class InputManager<TEnum> where TEnum :  struct
+    public abstract class InputManager<TEnum> where TEnum :  struct, Enum
     {
         protected static readonly SeverityTraceSource s_trace = new SeverityTraceSource("InputManager." + typeof(TEnum).Name, SourceLevels.Information);
 
@@ -40,16 +40,16 @@ namespace PRIRORA.RalneRen.InputMonitor
             _defaultState = defaultState;
             CurrentTEnumState = _defaultState;
 
-            _userEnableCtrl = new EventAssignerControl("InputManager." + _name + ".UserEnabled", AssignerRegularity.Regular);
+            _userEnableCtrl = new EventAssignerControl("InputManager." + _name + ".UserEnabled", AssignerRegularity.PerConsole, 0, 0);
             _userEnableCtrl.DisplayChanged += UserEnableChanged;
 
-            _startState = new ReadonlyEnumAssignerFunction<TEnum>("InputManager." + _name + ".State", AssignerRegularity.Regular);
-            _inputManagerEnabledLed = new ReadonlyLedAssignerFunction("InputManager." + _name + ".InputMonitorEnabledLed", AssignerRegularity.Regular, 0, 0, LedStatus.Off, new[] { "InEn", "InpEnb", "Input " + _name + " Enabled" }, LedColourType.Yellow);
+            _startState = new ReadonlyEnumAssignerFunction<TEnum>("InputManager." + _name + ".State", AssignerRegularity.PerConsole, 0, 0, default(TEnum));
+            _inputManagerEnabledLed = new ReadonlyLedAssignerFunction("InputManager." + _name + ".InputMonitorEnabledLed", AssignerRegularity.PerConsole, 0, 0, LedStatus.Off, new[] { "InEn", "InpEnb", "Input " + _name + " Enabled" }, LedColourType.Yellow);
 
-            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Paging : AssignerFunctionLocation.Both;
-            var assignerControl = new EventAssignerControl("InputManager."+_name+".TileTestModeMonitor", AssignerRegularity.Regular);
+            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Here : AssignerFunctionLocation.Here;
+            var assignerControl = new EventAssignerControl("InputManager."+_name+".TileTestModeMonitor", AssignerRegularity.PerConsole, 0, 0);
             assignerControl.DisplayChanged += UpdateTestMode;
-            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("TileTestMode", AssignerRegularity.Regular, 0, 0, location));
+            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("TileTestMode", AssignerRegularity.PerConsole, 0, 0, location));
 
             CreateInputManagerTestCommands();
             s_trace.TraceEvent(TraceEventType.Verbose, 0, "Created InputManager."+_name);
@@ -77,7 +77,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         //Register an input monitor function to receive the state of an input source from
         public void RegisterInputMonitor(FunctionId inputMonitorFuncId, HibernationSource inputSource)
         {
-            var userEventAssignerControl = new EventAssignerControl($"InputManager.{_name}.{inputSource}.InputMonitorCtrl", AssignerRegularity.Regular);
+            var userEventAssignerControl = new EventAssignerControl($"InputManager.{_name}.{inputSource}.InputMonitorCtrl", AssignerRegularity.PerConsole, 0, 0);
             // The source is captured per registration, so each source updates only its own
             // dictionary entry.
             userEventAssignerControl.DisplayChanged += (s, e) => UpdateStateForInputSource(e, inputSource);
@@ -134,7 +134,7 @@ namespace PRIRORA.RalneRen.InputMonitor
             }
 
             // Any mode other than NormalOperationMode counts as test mode.
-            _testMode = (testMode.EnumValue != TileTestModeType.NormalOperationMode);
+            _testMode = (testMode.EnumValue != TileTestModeType.Off);
             s_trace.TraceEvent(TraceEventType.Verbose, 0, $"Notified that test mode is set to {testMode.EnumValue}. TestMode Active {_testMode}");
             UpdateScreen();
         }

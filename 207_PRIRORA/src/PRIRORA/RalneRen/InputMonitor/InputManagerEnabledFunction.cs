@@ -11,7 +11,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         {
             GenericStorage storage;
             if (Options.Options.IsControlRoomCoreFamily)
-                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.general, false);
+                storage = new MementoFileStorageGenericStorage(this, fileId, FileStorageCategory.Misc, false);
             else
                 storage = new ConsoleStorageGenericStorage(this);
 

@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace PRIRORA.RalneRen.InputMonitor
 {
@@ -15,7 +15,7 @@ namespace PRIRORA.RalneRen.InputMonitor
     /// Polls the inactivity counter every 500 ms and publishes the highest state whose registered
     /// time has been exceeded.
     /// </summary>
-    public abstract class InputMonitor<TEnum> where TEnum : struct
+    public abstract class InputMonitor<TEnum> where TEnum : struct, Enum
     {
         private readonly string _name;
         private readonly InputInactivityCounter _inputInactivityCounter;
@@ -38,19 +38,19 @@ namespace PRIRORA.RalneRen.InputMonitor
             _inputInactivityCounter = inactivityCounter;
 
             //If the framework is controlroom core family, the monitor function is taken from paging
-            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Paging : AssignerFunctionLocation.Both;
+            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.Here : AssignerFunctionLocation.Here;
 
             _outputTimer = new Timer(UpdateOutput, null, TimerIntervalMs, TimerIntervalMs);
             // Reversed order means the highest enum value is checked first, so the most idle
             // matching state wins.
             _orderedStates = Enum.GetValues(typeof (TEnum)).Cast<TEnum>().Reverse();
 
-            _currentInputMonitorState = new ReadonlyEnumAssignerFunction<TEnum>($"InputMonitor.{hibernationSource}.{_name}", AssignerRegularity.Regular);
-            var monitorControl = new EventAssignerControl("InputMonitor." + _name, AssignerRegularity.Regular);
+            _currentInputMonitorState = new ReadonlyEnumAssignerFunction<TEnum>($"InputMonitor.{hibernationSource}.{_name}", AssignerRegularity.PerConsole, 0, 0, default(TEnum));
+            var monitorControl = new EventAssignerControl("InputMonitor." + _name, AssignerRegularity.PerConsole, 0, 0);
             monitorControl.DisplayChanged += InputMonitorEnabledChanged;
             // Follows the manager's combined enabled LED, so when the user disables the feature or
             // test mode is active, polling stops.
-            Assigner.TheAssigner.AssignById(monitorControl, new NetworkFunctionId($"InputManager.{_name}.InputMonitorEnabledLed", AssignerRegularity.Regular, 0, 0, location));
+            Assigner.TheAssigner.AssignById(monitorControl, new NetworkFunctionId($"InputManager.{_name}.InputMonitorEnabledLed", AssignerRegularity.PerConsole, 0, 0, location));
         }
 
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("InputMonitor." + typeof(TEnum).Name, SourceLevels.Warning);
@@ -62,7 +62,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         {
             // Any change to the time value resets the inactivity count, so the new threshold is
             // measured from that moment.
-            var timeConverter = new PaneInfoDriveConverter($"InputMonitor.{_name}.{enumState}.TimeCtrl", AssignerRegularity.Regular, 0, 0, _inputInactivityCounter.ResetInactivityCount);
+            var timeConverter = new PaneInfoDriveConverter($"InputMonitor.{_name}.{enumState}.TimeCtrl", AssignerRegularity.PerConsole, 0, 0, _inputInactivityCounter.ResetInactivityCount);
             Assigner.TheAssigner.AssignById(timeConverter, networkFunctionId);
             _stateTimeInfos[enumState] = timeConverter;
         }

@@ -1,5 +1,4 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System;
@@ -9,12 +8,12 @@ namespace PRIRORA.RalneRen.PowerStatus
 	public class PowerStatusAssignerFunction : ReadonlyLedAssignerFunction
 	{
 		private static readonly LedValueEventArgs s_poweredOnValue = LedValueEventArgs.On;
-		private readonly LedValueEventArgs m_shuttingDownValue = LedValueEventArgs.Create(LedStatus.Blinking, LedColourType.Yellow, LedColourType.Off);
+		private readonly LedValueEventArgs m_shuttingDownValue = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow, LedColourType.NotSet);
 
 		/// <summary>
 		/// The LED shows the powered-on value from creation and only changes once shutdown begins.
 		/// </summary>
-		public PowerStatusAssignerFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name, regularity, regular, index, s_poweredOnValue, null, LedColourType.Off)
+		public PowerStatusAssignerFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name, regularity, regular, index, s_poweredOnValue, null, LedColourType.NotSet)
 		{
 			// Subscribes to a static event, so the handler keeps this instance reachable for the
 			// life of the process.

@@ -9,11 +9,11 @@ namespace PRIRORA.RalneRen.PowerStatus
 {
 	public class SystemShutdownAssignerFunction : AssignerFunction
 	{
-		private readonly LedValueEventArgs m_shutdownRequestedValue = LedValueEventArgs.Create(LedStatus.Flashing, LedColourType.Yellow, LedColourType.Off);
+		private readonly LedValueEventArgs m_shutdownRequestedValue = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow, LedColourType.NotSet);
 		private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("SystemShutdownAssignerFunction", SourceLevels.Information);
 
 		public SystemShutdownAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-			: base(name, regularity, regular, index, DisplayAs.TotalPush, null, InputValidity.OnOrOff, OutputValidity.OnOrOff, DisplayUnits.OnOrOff, LedColourType.Off, true)
+			: base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 		}
 
@@ -24,7 +24,7 @@ namespace PRIRORA.RalneRen.PowerStatus
 			// releases do nothing.
 			if (switchValueEventArgs == null)
 				return;
-            else if (switchValueEventArgs.SwitchValue == SwitchEventType.Pushed || switchValueEventArgs.SwitchValue == SwitchEventType.AutoPushed)
+            else if (switchValueEventArgs.SwitchValue == SwitchEventType.Press || switchValueEventArgs.SwitchValue == SwitchEventType.Press)
             {
                 RequestShutdown();
             }
@@ -35,7 +35,7 @@ namespace PRIRORA.RalneRen.PowerStatus
 			// Shows the flashing yellow request state before the request is made, so the display
 			// changes even if power is lost at once.
 			SendToDisplays(m_shutdownRequestedValue);
-			SetInputValidity(InputValidity.On, true);
+			SetInputValidity(InputValidity.InputValid, true);
 
 			s_trace.TraceEvent(TraceEventType.Information, 0, "Received input. Requesting exit and shutdown.");
 

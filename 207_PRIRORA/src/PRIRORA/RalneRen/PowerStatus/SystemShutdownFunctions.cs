@@ -7,8 +7,8 @@ namespace PRIRORA.RalneRen.PowerStatus
 		public static void CreateShutdownFunctions()
 		{
 			// Instances are not kept here; creating them is all that is needed.
-			new PowerStatusAssignerFunction("PowerManager.PowerStatus", AssignerRegularity.Core, 0, 0);
-			new SystemShutdownAssignerFunction("PowerManager.RequestShutdown", AssignerRegularity.Core, 0, 0);
+			new PowerStatusAssignerFunction("PowerManager.PowerStatus", AssignerRegularity.PerConsole, 0, 0);
+			new SystemShutdownAssignerFunction("PowerManager.RequestShutdown", AssignerRegularity.PerConsole, 0, 0);
 		}
 	}
 }

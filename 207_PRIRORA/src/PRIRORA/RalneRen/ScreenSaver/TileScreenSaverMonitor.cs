@@ -12,7 +12,7 @@ namespace PRIRORA.RalneRen.ScreenSaver
         public TileScreenSaverMonitor(InputInactivityCounter inputMonitor, HibernationSource hibernationSource)
             : base(inputMonitor, hibernationSource)
         {
-            RegisterInputTimeFunctionForState(TileScreenSaverState.PartialHibernated, new NetworkFunctionId("ScreenSaverTime", AssignerRegularity.Regular, 0, 0, AssignerFunctionLocation.Paging));
+            RegisterInputTimeFunctionForState(TileScreenSaverState.On, new NetworkFunctionId("ScreenSaverTime", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
         }
     }
 }

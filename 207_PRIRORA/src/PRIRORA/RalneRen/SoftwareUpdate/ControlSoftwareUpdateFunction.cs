@@ -30,7 +30,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
         };
 
         public ControlSoftwareUpdateFunction()
-            : base("ControlSoftwareUpdate", AssignerRegularity.OptionalConfiguration, 0, 0, DisplayAs.ProgressPopup, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable, LedColourType.Red, true)
+            : base("ControlSoftwareUpdate", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
         }
 
@@ -98,7 +98,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
                 }
 
                 Thread.Sleep(5000);
-                RunRebootScript(SystemFilePaths.ConsoleApplicationInstallRootDir + "v" + version + "\\RebootFromHere.cmd");
+                RunRebootScript(SystemFilePaths.WinEmbApplicationInstallRootDir + "v" + version + "\\RebootFromHere.cmd");
                 Thread.Sleep(10000);
                 SystemStartSequencerClient.Instance.RequestExitAndShutdown();
             }

@@ -114,8 +114,8 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
         public sealed class UpdateFunction : AssignerFunction
         {            
             public UpdateFunction()
-                : base(@"ControlSoftwareUpdate", AssignerRegularity.MethodList, 0, 0, 
-                DisplayAs.PushButton, null, InputValidity.OneShot, OutputValidity.ArbitraryOutput, DisplayUnits.None, LedColourType.None, true)
+                : base(@"ControlSoftwareUpdate", AssignerRegularity.PerConsole, 0, 0, 
+                DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 
@@ -207,7 +207,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
 
                     Thread.Sleep(5000);
 
-                    RunRebootScript(SystemFilePaths.ConsoleApplicationInstallRootDir + "v" + versionString + @"\RebootFromHere.cmd");
+                    RunRebootScript(SystemFilePaths.WinEmbApplicationInstallRootDir + "v" + versionString + @"\RebootFromHere.cmd");
 
                     // Wait for a bit longer in case the other processes are still shutting down gracefully.
                     Thread.Sleep(10000);

@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.UtilsLib;
-using RalneRen;
+using PRIRORA.RalneRen;
 
 namespace PRIRORA.RalneRen.SoftwareUpdate
 {
@@ -20,14 +20,14 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
         public ControlSoftwareVersionListFunction()
             : base(
                 "ControlSoftwareVersionData",
-                NetworkTypes.AssignerRegularity.Normal,
+                NetworkTypes.AssignerRegularity.PerConsole,
                 0,
                 0,
-                NetworkTypes.DisplayAs.VersionList,
+                NetworkTypes.DisplayAs.DisplayAsVersionData,
                 null,
-                NetworkTypes.InputValidity.Mandatory,
-                NetworkTypes.OutputValidity.Mandatory,
-                NetworkTypes.DisplayUnits.On_Off,
+                NetworkTypes.InputValidity.InputValid,
+                NetworkTypes.OutputValidity.OutputValid,
+                NetworkTypes.DisplayUnits.DisplayUnitsUnknown,
                 NetworkTypes.LedColourType.Red,
                 true
             )
@@ -94,7 +94,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
                     SendToDisplays(new NetworkTypes.VersionListValueEventArgs(
                         new[]
                         {
-                            new NetworkTypes.VersionData(_viewVersionDataName, string.Empty, string.Empty, "Error: No current version", false, 0, 0, 0)
+                            new NetworkTypes.VersionData(_viewVersionDataName, string.Empty, string.Empty, "Error: No current version", false, connector: 0, daisyChainIndex: 0, card: 0)
                         }));
                     return;
                 }
@@ -102,16 +102,16 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
                 string inFile;
                 string fileName;
                 if (!LifetimeManagement.ApplicationIsInitialising && 
-                    ControlSoftwareUpdater.FindUpdateFile(out inFile, out fileName))
+                    ModuleInitializer.FindUpdateFile(out inFile, out fileName))
                 {
                     ComPortsTrace.TraceInformation(String.Format("Found potential update file {0}", inFile));
                     try
                     {
                         SendToDisplays(new NetworkTypes.VersionListValueEventArgs(new[]
                         {
-                            new NetworkTypes.VersionData(_viewVersionDataName, currentConsoleVersion, string.Empty, "Verifying update file", false, 0, 0, 0)
+                            new NetworkTypes.VersionData(_viewVersionDataName, currentConsoleVersion, string.Empty, "Verifying update file", false, connector: 0, daisyChainIndex: 0, card: 0)
                         }));
-                        ControlSoftwareUpdater.VerifyUpdateFile(inFile, ref updateVersion);
+                        ModuleInitializer.VerifyUpdateFile(inFile, ref updateVersion);
                         ComPortsTrace.TraceInformation(String.Format("Verified update file with version {0}", updateVersion));
                     }
                     catch (SoftwareUpdateException verificationException)
@@ -140,7 +140,7 @@ namespace PRIRORA.RalneRen.SoftwareUpdate
                 bool enabledUpdate = !string.IsNullOrWhiteSpace(updateVersion) &&
                                      updateVersion != currentConsoleVersion &&
                                      ProcessUtil.IsRunningOnWindowsEmbedded;
-                var versionData = new NetworkTypes.VersionData(_viewVersionDataName, currentConsoleVersion, updateVersion, statusMessage, enabledUpdate, 0, 0, 0);
+                var versionData = new NetworkTypes.VersionData(_viewVersionDataName, currentConsoleVersion, updateVersion, statusMessage, enabledUpdate, connector: 0, daisyChainIndex: 0, card: 0);
                 SendToDisplays(new NetworkTypes.VersionListValueEventArgs(new[] { versionData }));
             }
             catch (Exception ex)

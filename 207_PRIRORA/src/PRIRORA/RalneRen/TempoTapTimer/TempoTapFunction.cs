@@ -36,11 +36,11 @@ namespace PRIRORA.RalneRen.TempoTapTimer
                    regularity,
                    regular,
                    index,
-                   DisplayAs.Led,
+                   DisplayAs.DisplayAsSwitch,
                    LedValueEventArgs.Off,
                    InputValidity.InputInvalid,
-                   OutputValidity.OutInvalyValid,
-                   DisplayUnits.UnitsOn)
+                   OutputValidity.OutputInvalid,
+                   DisplayUnits.DisplayUnitsUnknown)
         {
             // The function starts with LED off and both input and output invalid until the helper
             // control reports that it is prepared.
@@ -67,12 +67,12 @@ namespace PRIRORA.RalneRen.TempoTapTimer
             if (eventArgs.InputValid == InputValidity.InputValid)
             {
                 SetInputValidity(InputValidity.InputValid);
-                SetOutputValidity(OutputValidity.OutValyValid);
+                SetOutputValidity(OutputValidity.OutputValid);
             }
             else
             {
                 SetInputValidity(InputValidity.InputInvalid);
-                SetOutputValidity(OutputValidity.OutInvalyValid);
+                SetOutputValidity(OutputValidity.OutputInvalid);
             }
             var realPrepareEventArgs = eventArgs as RealPrepareEventArgs;
             // Only real-valued prepare data has a range, and that range becomes the clamping
@@ -90,14 +90,14 @@ namespace PRIRORA.RalneRen.TempoTapTimer
             {
                 // PressOn counts as both a tap and a switch-on, so a single event both measures
                 // and sends.
-                if (switchValueEventArgsS.SwitchValue == SwitchEventType.PressOn ||
+                if (switchValueEventArgsS.SwitchValue == SwitchEventType.Press ||
                     switchValueEventArgsS.SwitchValue == SwitchEventType.Press)
                 {
                     // A tap may return null when the interval is rejected; this clears any earlier
                     // tempo so that it is not sent again.
                     _mPreviousTempoEvent = _mTempoTapTimer.TapInput();
                 }
-                if (switchValueEventArgsS.SwitchValue == SwitchEventType.PressOn ||
+                if (switchValueEventArgsS.SwitchValue == SwitchEventType.Press ||
                     switchValueEventArgsS.SwitchValue == SwitchEventType.On)
                 {
                     // show positive feedback to the user that the switch was pressed
@@ -111,7 +111,7 @@ namespace PRIRORA.RalneRen.TempoTapTimer
                         _mHelperCtrl.Send(tempoReportingData);
                     }
                 }
-                if (switchValueEventArgsS.SwitchValue == SwitchEventType.PressOff ||
+                if (switchValueEventArgsS.SwitchValue == SwitchEventType.Release ||
                     switchValueEventArgsS.SwitchValue == SwitchEventType.Off)
                 {
                     // hide positive feedback to the user that the switch was pressed

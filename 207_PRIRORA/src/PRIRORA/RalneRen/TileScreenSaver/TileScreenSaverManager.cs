@@ -11,7 +11,7 @@ namespace PRIRORA.RalneRen.TileScreenSaver
         {
             // The manager's user-enable control is bound to the stored "TileScreenSaverEnabled"
             // switch, so its LED state drives IsEnabled.
-            Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "TileScreenSaverEnabled", AssignerRegularity.Regular, 0, 0);
+            Assigner.TheAssigner.AssignByName(m_inputManagerEnabledCtrl, "TileScreenSaverEnabled", AssignerRegularity.PerConsole, 0, 0);
         }
     }
 }

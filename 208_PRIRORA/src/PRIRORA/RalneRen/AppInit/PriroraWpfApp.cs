@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using RalneRen;
+using PRIRORA.RalneRen;
 using PRIRORA.GUIUtils;
 using PRIRORA.RalneRen.Platform;
 

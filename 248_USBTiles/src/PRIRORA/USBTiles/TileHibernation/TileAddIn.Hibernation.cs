@@ -2,7 +2,7 @@ namespace PRIRORA.USBTiles.TileHibernation
 {
     using NetworkTypes;
 
-    using RalneRen.Hibernation;
+    using PRIRORA.RalneRen.Hibernation;
 
     /// <summary>
     /// Registers the network hibernation input monitor as soon as it is constructed.
