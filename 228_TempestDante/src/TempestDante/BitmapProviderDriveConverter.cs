@@ -34,7 +34,7 @@ namespace PRIRORA.TempestDante
         /// <summary>
         /// This event is raised after the value of this Object has been changed.
         /// </summary>
-        public event EventHandler<string> rootContainerAndsyncObjectLength;
+        public event EventHandler<string> ValueChanged;
 
         #endregion
 
@@ -60,7 +60,7 @@ namespace PRIRORA.TempestDante
                 // lastValue is updated before the event is raised, so a handler that triggers
                 // another update with the same value raises nothing further.
                 lastValue = currentValue;
-                this.rootContainerAndsyncObjectLength?.Invoke(this, currentValue);
+                this.ValueChanged?.Invoke(this, currentValue);
             }
         }
 

@@ -14,6 +14,8 @@ using SolteRen.ConMon;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using Interp = PRIRORA.CmdInterp.Interp;
+using ClientState = SolteRen.ConMon.ClientState;
+using Environment = System.Environment;
 using PRIRORA.NetworkTypes;
 using PRIRORA.StatusBarLib;
 
@@ -126,7 +128,7 @@ namespace PRIRORA.TempestDante
 		/// </summary>
 		private const int MaximumReconnectionAttempts = 5;
 		private const int DefaultPort = 8443;
-		private const AssignerRegularity Regularity = AssignerRegularity.Infrequent;
+		private const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
 		private static StateMachineRequest request;
 		/// <summary>
@@ -156,18 +158,18 @@ namespace PRIRORA.TempestDante
 		/// </summary>
 		private static readonly ConcurrentQueue<RequestResponse> responses = new ConcurrentQueue<RequestResponse>();
 
-		private static readonly BitmapProviderDriveConverter DdmNameOrIpAddress = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.DdmNameOrIpAddress", Regularity, AssignerRegularityHelper.Min(Regularity), 0), string.Empty, new[] { "DdmN", "DDM Name/IP Address" });
-		private static readonly ReadonlyStringAssignerFunction DdmPort = new ReadonlyStringAssignerFunction("DanteDomains.DdmPort", Regularity, AssignerRegularityHelper.Min(Regularity), 0, DefaultPort.ToString(), null);
-		private static readonly ReadonlyLedAssignerFunction IsDdmConnected = new ReadonlyLedAssignerFunction("DanteDomains.DomainHandlerState", Regularity, AssignerRegularityHelper.Min(Regularity), 0, LedStatus.Off, null, LedColourType.None);
-		private static readonly ReadonlyStringAssignerFunction DomainHandlerStateDescription = new ReadonlyStringAssignerFunction("DanteDomains.DomainHandlerStateDescription", Regularity, AssignerRegularityHelper.Min(Regularity), 0, "Disconnected", null);
-		private static readonly BitmapProviderDriveConverter UserName = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.UserName", Regularity, AssignerRegularityHelper.Min(Regularity), 0), string.Empty, new[] { "UsrN", "User Name" });
-		private static readonly MenuTypeDriveConverter UserPassword = new MenuTypeDriveConverter(new FunctionId("DanteDomains.UserPassword", Regularity, AssignerRegularityHelper.Min(Regularity), 0), string.Empty, new[] { "UsrP", "User Password" });
+		private static readonly BitmapProviderDriveConverter DdmNameOrIpAddress = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.DdmNameOrIpAddress", Regularity, 0, 0), string.Empty, new[] { "DdmN", "DDM Name/IP Address" });
+		private static readonly ReadonlyStringAssignerFunction DdmPort = new ReadonlyStringAssignerFunction("DanteDomains.DdmPort", Regularity, 0, 0, DefaultPort.ToString(), null);
+		private static readonly ReadonlyLedAssignerFunction IsDdmConnected = new ReadonlyLedAssignerFunction("DanteDomains.DomainHandlerState", Regularity, 0, 0, LedStatus.Off, null, LedColourType.NotSet);
+		private static readonly ReadonlyStringAssignerFunction DomainHandlerStateDescription = new ReadonlyStringAssignerFunction("DanteDomains.DomainHandlerStateDescription", Regularity, 0, 0, "Disconnected", null);
+		private static readonly BitmapProviderDriveConverter UserName = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.UserName", Regularity, 0, 0), string.Empty, new[] { "UsrN", "User Name" });
+		private static readonly MenuTypeDriveConverter UserPassword = new MenuTypeDriveConverter(new FunctionId("DanteDomains.UserPassword", Regularity, 0, 0), string.Empty, new[] { "UsrP", "User Password" });
 		private static readonly List<string> allDomains = new List<string>();
-		private static readonly ReadonlyStringListAssignerFunction AllDomainsReadOnly = new ReadonlyStringListAssignerFunction("DanteDomains.AvailableDomains", Regularity, AssignerRegularityHelper.Min(Regularity), 0, new StringListValueEventArgs(allDomains), null);
-		private static readonly BitmapProviderDriveConverter SelectedDomain = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.SelectedDomain", Regularity, AssignerRegularityHelper.Min(Regularity), 0), AdHocDomainExtensions.PreferredAdHocName, new[] { "SelD", "Selected Domain" });
-		private static readonly ReadonlyStringAssignerFunction CurrentDomain = new ReadonlyStringAssignerFunction("DanteDomains.CurrentDomain", Regularity, AssignerRegularityHelper.Min(Regularity), 0, AdHocDomainExtensions.PreferredAdHocName, null);
-		private static readonly LedEventTriggerSwitchAssignerFunction AttemptReconnection = new LedEventTriggerSwitchAssignerFunction("DanteDomains.AttemptReconnection", Regularity, AssignerRegularityHelper.Min(Regularity), 0, new[] { "Recon", "Reconnect" }, ReconnectionRequestedOnFunction, LedStatus.On, LedStatus.Off, LedColourType.None);
-		private static readonly ReadonlyBoolAssignerFunction HaveAllDetails = new ReadonlyBoolAssignerFunction("DanteDomains.HaveAllDetails", Regularity, AssignerRegularityHelper.Min(Regularity), 0, BoolValueEventArgs.False, new[] { "All", "Have All Details" });
+		private static readonly ReadonlyStringListAssignerFunction AllDomainsReadOnly = new ReadonlyStringListAssignerFunction("DanteDomains.AvailableDomains", Regularity, 0, 0, new StringListValueEventArgs(allDomains), null);
+		private static readonly BitmapProviderDriveConverter SelectedDomain = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.SelectedDomain", Regularity, 0, 0), AdHocDomainExtensions.PreferredAdHocName, new[] { "SelD", "Selected Domain" });
+		private static readonly ReadonlyStringAssignerFunction CurrentDomain = new ReadonlyStringAssignerFunction("DanteDomains.CurrentDomain", Regularity, 0, 0, AdHocDomainExtensions.PreferredAdHocName, null);
+		private static readonly EventTriggerSwitchAssignerFunction AttemptReconnection = new EventTriggerSwitchAssignerFunction("DanteDomains.AttemptReconnection", Regularity, 0, 0, new[] { "Recon", "Reconnect" }, ReconnectionRequestedOnFunction, LedStatus.On, LedStatus.Off);
+		private static readonly ReadonlyBoolAssignerFunction HaveAllDetails = new ReadonlyBoolAssignerFunction("DanteDomains.HaveAllDetails", Regularity, 0, 0, BoolValueEventArgs.False, new[] { "All", "Have All Details" });
 
 		#endregion
 
@@ -244,7 +246,7 @@ namespace PRIRORA.TempestDante
 				trace.TraceEvent(TraceEventType.Warning, "Resetting user password, as decryption failed.");
 				// Blank the password, as decryption failed
 				UserPassword.SetValue(new TextValueEventArgs(string.Empty), false);
-				StatusBar.SendErrorMessage(new ErrorMsgEventArgs("The Dante Domain Manager user password could not be decrypted and has been reset.", MsgAssignerArgs.StatusMessageDuration.UntilUserCloses));
+				StatusBar.SendErrorMessage(new ErrorMsgEventArgs("The Dante Domain Manager user password could not be decrypted and has been reset.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent));
 			}
 
 			// Hook up changes to input assigner functions
@@ -324,13 +326,13 @@ namespace PRIRORA.TempestDante
 			switch (domainHandlerState)
 			{
 				case DomainHandlerState.Connecting:
-					led = LedValueEventArgs.Create(LedStatus.Flashing, LedColourType.Yellow, LedColourType.None);
+					led = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow, LedColourType.NotSet);
 					break;
 				case DomainHandlerState.Connected:
-					led = LedValueEventArgs.Create(LedStatus.On, LedColourType.Yellow, LedColourType.None);
+					led = LedValueEventArgs.Create(LedStatus.On, LedColourType.Yellow, LedColourType.NotSet);
 					break;
 				default:
-					led = LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.None);
+					led = LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.NotSet);
 					break;
 			}
 			IsDdmConnected.SendToDisplays(led);
@@ -429,9 +431,9 @@ namespace PRIRORA.TempestDante
 					{
 						case State.Stopped:
 							// Starts nothing while the handler is between states. A new pass would
-							// otherwise race the disconnect or connect that is already under way.
-							if (DanteAPI.DomainHandler.State == DomainHandlerState.Disconnecting ||
-							    DanteAPI.DomainHandler.State == DomainHandlerState.Connecting)
+							// otherwise race the connect that is already under way (this version's handler has
+							// no disconnecting state).
+							if (DanteAPI.DomainHandler.State == DomainHandlerState.Connecting)
 							{
 								WaitALittle();
 							}
@@ -625,7 +627,7 @@ namespace PRIRORA.TempestDante
 			// and either there are no domain credentials or the attempts are used up. Otherwise it
 			// stays enabled.
 			bool disable = (!haveTemporaryCredentials || reconnectionCount == MaximumReconnectionAttempts) && DanteAPI.DomainHandler.State != DomainHandlerState.Connected && DanteAPI.DomainHandler.State != DomainHandlerState.Connecting;
-			AttemptReconnection.SetInputValidity(disable ? InputValidity.ForcedDisable : InputValidity.Enabled, true);
+			AttemptReconnection.SetInputValidity(disable ? InputValidity.InputInvalid : InputValidity.InputValid, true);
 		}
 
 		private static void RequestDisconnect()

@@ -11,7 +11,7 @@ namespace PRIRORA.TempestDante
     /// </summary>
     internal class MenuTypeDriveConverter : EncryptedTextGenericFunction
     {
-        public MenuTypeDriveConverter(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), functionId.Name, ProtectionScope.CurrentUser)
+        public MenuTypeDriveConverter(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), functionId.Name, ProtectionScope.PerProductPerUserPerMachine)
         {
             // Seeding lastValue with the initial value means the first UpdateHardware with that
             // same value raises no event.
@@ -27,7 +27,7 @@ namespace PRIRORA.TempestDante
         /// <summary>
         /// This event is raised after the value of this Object has been changed.
         /// </summary>
-        public event EventHandler<string> rootContainerAndsyncObjectLength;
+        public event EventHandler<string> ValueChanged;
         /// <summary>
         /// Forces the storage to load the function value immediately.
         /// </summary>
@@ -46,7 +46,7 @@ namespace PRIRORA.TempestDante
             if (currentValue != lastValue)
             {
                 lastValue = currentValue;
-                this.rootContainerAndsyncObjectLength?.Invoke(this, currentValue);
+                this.ValueChanged?.Invoke(this, currentValue);
             }
         }
     }

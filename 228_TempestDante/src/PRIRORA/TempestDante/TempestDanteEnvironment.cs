@@ -88,11 +88,22 @@ namespace PRIRORA.TempestDante
 		public DanteHostValidator DanteHostValidator { get { return danteHostValidator; } }
 
 		/// <summary>
+		/// The nodes this environment handles: the browse activity processor passes a browsed node
+		/// on to the environment only when it matches these filters.
+		/// </summary>
+		public abstract NodeFilterSpecification NodeFilters { get; }
+
+		/// <summary>
+		/// Handles the detected, modified and removed nodes that match <see cref="NodeFilters"/>.
+		/// </summary>
+		protected internal abstract IHandlesNetworkActivity NetworkActivityHandler { get; }
+
+		/// <summary>
 		/// Initialises the Stub.
 		/// </summary>
         internal void InitialiseStub()
         {
-            global::TempestDante.IconEditorDriveConverter.CloneStub();
+            IconEditorDriveConverter.Initialise();
         }
 
 		/// <summary>

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.AssignerLib;
+using PRIRORA.CmdInterp;
+using PRIRORA.TalbeVik.Cryptography;
+using PRIRORA.TalbeVik.Platform.Cryptography;
+using PRIRORA.TempestDante;
+using PRIRORA.UtilsLib;
+using PRIRORA.Tests.DanteDotNet;
+using Xunit;
+
+namespace PRIRORA.Tests.TempestDante
+{
+    /// <summary>
+    /// A Dante environment with browsing initialised hands each node the browser finds and loses
+    /// to its derived class, and stops doing so once browsing is deinitialised.
+    /// </summary>
+    [Collection("Console")]
+    public class TempestDanteEnvironmentTests
+    {
+        private sealed class RecordingEnvironment : TempestDanteEnvironment
+        {
+            public readonly ConcurrentQueue<string> Added = new ConcurrentQueue<string>();
+            public readonly ConcurrentQueue<string> Removed = new ConcurrentQueue<string>();
+
+            public override NodeFilterSpecification NodeFilters => new NodeFilterSpecification();
+
+            protected override IHandlesNetworkActivity NetworkActivityHandler => null;
+
+            protected override void ProcessNodeAdded(global::SolteRen.Browsing.NetworkNode node)
+            {
+                Added.Enqueue(node.Name);
+            }
+
+            protected override void ProcessNodeRemoved(global::SolteRen.Browsing.NetworkNode node)
+            {
+                Removed.Enqueue(node.Name);
+            }
+        }
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        // The environment's start-up steps are internal: the bootstrap component calls them.
+        private static void Call(TempestDanteEnvironment environment, string step)
+        {
+            typeof(TempestDanteEnvironment).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(environment, null);
+        }
+
+        [Fact]
+        public void BrowsedNodesReachTheEnvironmentOnlyWhileBrowsingIsInitialised()
+        {
+            DanteTestBed.Start();
+            var environment = new RecordingEnvironment();
+            Call(environment, "InitialiseBrowsing");
+            using (DanteTestBed.Browse())
+            {
+                try
+                {
+                    DanteNetwork.AddDevice("Tdn-Env-1");
+                    DanteTestBed.WaitFor(() => environment.Added.Contains("Tdn-Env-1"), "Tdn-Env-1 added");
+                    DanteNetwork.RemoveDevice("Tdn-Env-1");
+                    DanteTestBed.WaitFor(() => environment.Removed.Contains("Tdn-Env-1"), "Tdn-Env-1 removed");
+
+                    Call(environment, "DeinitialiseBrowsing");
+                    DanteNetwork.AddDevice("Tdn-Env-2");
+                    DanteTestBed.WaitFor(() => PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice("Tdn-Env-2") != null, "Tdn-Env-2 browsed");
+                    Assert.DoesNotContain("Tdn-Env-2", environment.Added);
+                }
+                finally
+                {
+                    DanteNetwork.RemoveDevice("Tdn-Env-1");
+                    DanteNetwork.RemoveDevice("Tdn-Env-2");
+                }
+            }
+        }
+
+        [Fact]
+        public void TheStartedDanteDomainsTakeTheDdmAddressFromTheConsole()
+        {
+            DanteTestBed.Start();
+            // The program sets its platform, cryptography and assigner before any function.
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            lock (typeof(Cryptography))
+            {
+                try { _ = Cryptography.CryptographyProvider; }
+                catch (PriroraAssert.PriroraAssertionFailureException) { Cryptography.SetCryptographyProvider(new PcCryptography()); }
+            }
+            lock (typeof(Assigner))
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            Call(new RecordingEnvironment(), "InitialiseStub");
+
+            TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
+            var output = new StringWriter();
+            try
+            {
+                Console.SetIn(new StringReader("DanteDomains.SetDdmNameOrIpAddress ddm-228\nDanteDomains.PrintDdmNameOrIpAddress\n"));
+                Console.SetOut(output);
+                Singleton<Interp>.Instance.CmdInterpLoop();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+            Assert.Contains("DDM Name or IP Address: ddm-228", output.ToString());
+        }
+    }
+}
