@@ -14,7 +14,7 @@ namespace PRIRORA.AssignerLib
         private readonly Action<ConnectionDataValueEventArgs> addressList;
 
         public ConnectionDataAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, Action<ConnectionDataValueEventArgs> connectivityAction)
-            : base(name, regularity, regular, index, DisplayAs.Hidden, new ConnectionDataValueEventArgs(), InputValidity.One, OutputValidity.One, DisplayUnits.One, LedColourType.NotApplicable)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsNothing, new ConnectionDataValueEventArgs(), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             this.addressList = connectivityAction;
         }

@@ -17,7 +17,7 @@ namespace PRIRORA.AssignerLib
         /// With this constructor no callback is stored, so Input discards the text it receives.
         /// </summary>
         public ConnectivityTextAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, ValueEventArgs initialValue)
-            : base(name, regularity, regular, index, DisplayAs.TextString, initialValue, InputValidity.One, OutputValidity.One, DisplayUnits.One, LedColourType.NotApplicable)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsString, initialValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using PRIRORA.Assigner;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.AssignerLib
@@ -15,7 +14,7 @@ namespace PRIRORA.AssignerLib
     /// </summary>
     /// <typeparam name="TEnum">The Enum type</typeparam>
     public class EnumToSwitch<TEnum>
-        where TEnum : struct
+        where TEnum : struct, Enum
     {
         #region Public members
         /// <summary>
@@ -45,7 +44,7 @@ namespace PRIRORA.AssignerLib
         /// can be set *instead* of an 'on' position. See <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         /// <param name="allowSwitchOnOff">If false the Switch will ignore alll on/off messages - see <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         public EnumToSwitch(string enumFunctionName, AssignerRegularity enumFunctionRegularity, int enumFunctionRegular, int enumFunctionIndex,
-            string switchFunctionName, string[] switchFunctionLegends, TEnum enumValue, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.MainPanel,
+            string switchFunctionName, string[] switchFunctionLegends, TEnum enumValue, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.Here,
             LedColourType? switchFunctionBaseColour = null, TEnum? switchOffValue = null, bool allowSwitchOnOff = true)
             : this(new FunctionId(enumFunctionName, enumFunctionRegularity, enumFunctionRegular, enumFunctionIndex), switchFunctionName, switchFunctionLegends, enumValue, enumFunctionLocation, switchFunctionBaseColour, switchOffValue, allowSwitchOnOff)
         { }
@@ -66,7 +65,7 @@ namespace PRIRORA.AssignerLib
         /// can be set *instead* of an 'on' position. See <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         /// <param name="allowSwitchOnOff">If false the Switch will ignore alll on/off messages - see <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         public EnumToSwitch(FunctionId enumFunctionId,
-            string switchFunctionName, string[] switchFunctionLegends, TEnum enumValue, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.MainPanel,
+            string switchFunctionName, string[] switchFunctionLegends, TEnum enumValue, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.Here,
             LedColourType? switchFunctionBaseColour = null, TEnum? switchOffValue = null, bool allowSwitchOnOff = true)
             : this(enumFunctionId, switchFunctionName, switchFunctionLegends, GetSingleValueList(enumValue), GetSingleValueLedMap(enumValue), enumFunctionLocation, switchFunctionBaseColour, enumValue, switchOffValue, allowSwitchOnOff)
         { }
@@ -93,7 +92,7 @@ namespace PRIRORA.AssignerLib
         /// can be set *instead* of an 'on' position. See <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         /// <param name="allowSwitchOnOff">If false the Switch will ignore alll on/off messages - see <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         public EnumToSwitch(string enumFunctionName, AssignerRegularity enumFunctionRegularity, int enumFunctionRegular, int enumFunctionIndex,
-            string switchFunctionName, string[] switchFunctionLegends = null, List<TEnum> enumValues = null, Dictionary<TEnum, LedValueEventArgs> switchLedValues = null, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.MainPanel,
+            string switchFunctionName, string[] switchFunctionLegends = null, List<TEnum> enumValues = null, Dictionary<TEnum, LedValueEventArgs> switchLedValues = null, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.Here,
             LedColourType? switchFunctionBaseColour = null, TEnum? switchOnValue = null, TEnum? switchOffValue = null, bool allowSwitchOnOff = true)
             : this(new FunctionId(enumFunctionName, enumFunctionRegularity, enumFunctionRegular, enumFunctionIndex), switchFunctionName, switchFunctionLegends, enumValues, switchLedValues, enumFunctionLocation, switchFunctionBaseColour, switchOnValue, switchOffValue, allowSwitchOnOff)
         { }
@@ -116,7 +115,7 @@ namespace PRIRORA.AssignerLib
         /// can be set *instead* of an 'on' position. See <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         /// <param name="allowSwitchOnOff">If false the Switch will ignore alll on/off messages - see <see cref="EnumToSwitch{TEnum}.EnumSwitchFunction{TFuncEnum}.Input(ValueEventArgs)"/></param>
         public EnumToSwitch(FunctionId enumFunctionId,
-            string switchFunctionName, string[] switchFunctionLegends = null, List<TEnum> enumValues = null, Dictionary<TEnum, LedValueEventArgs> switchLedValues = null, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.MainPanel,
+            string switchFunctionName, string[] switchFunctionLegends = null, List<TEnum> enumValues = null, Dictionary<TEnum, LedValueEventArgs> switchLedValues = null, AssignerFunctionLocation enumFunctionLocation = AssignerFunctionLocation.Here,
             LedColourType? switchFunctionBaseColour = null, TEnum? switchOnValue = null, TEnum? switchOffValue = null, bool allowSwitchOnOff = true)
         {
             ledValues = switchLedValues;
@@ -130,7 +129,7 @@ namespace PRIRORA.AssignerLib
             //   if we have a value for off we use it, otherwise it is worked out when first needed.
             onValue = allowSwitchOnOff ? switchOnValue : null;
             // With allowSwitchOnOff false both values stay null and are never worked out, so
-            // Switch1 and Switch2 messages do nothing.
+            // On and Off messages do nothing.
             offValue = allowSwitchOnOff ? switchOffValue : null;
             // Pending only when switching is allowed and no explicit value was given; the value is
             // then derived from the LED map on first use.
@@ -366,7 +365,7 @@ namespace PRIRORA.AssignerLib
         {
             TEnum? result = null;
             // Only a single off candidate gives an on value; zero or several leave it null, so
-            // Switch1 is ignored. With the single-value map every other value is a candidate
+            // On is ignored. With the single-value map every other value is a candidate
             // unless the enum has two values.
             TEnum[] candidates = allEnumValues.Where(IsEntryOff).ToArray();
             if (candidates.Length == 1) result = candidates[0];
@@ -381,7 +380,7 @@ namespace PRIRORA.AssignerLib
         {
             TEnum? result = null;
             // Likewise, exactly one on value (including values missing from the map) is needed,
-            // else Switch2 is ignored.
+            // else Off is ignored.
             TEnum[] candidates = allEnumValues.Where(IsEntryOn).ToArray();
             if (candidates.Length == 1) result = candidates[0];
             return result;
@@ -394,7 +393,7 @@ namespace PRIRORA.AssignerLib
         /// </summary>
         /// <typeparam name="TConEnum">The Enum type</typeparam>
         protected class EnumControl<TConEnum> : AssignerControl
-            where TConEnum : struct
+            where TConEnum : struct, Enum
         {
             /// <summary>
             /// Link back to container
@@ -458,7 +457,7 @@ namespace PRIRORA.AssignerLib
         /// </summary>
         /// <typeparam name="TFuncEnum">The Enum Type</typeparam>
         protected class EnumSwitchFunction<TFuncEnum> : AssignerFunction
-            where TFuncEnum : struct
+            where TFuncEnum : struct, Enum
         {
             public const int ShortLegendLength = 4;
 
@@ -484,7 +483,7 @@ namespace PRIRORA.AssignerLib
             /// <param name="legends">The legends used to label the function in its short form. Should be exactly 4 characters long. If not present the function can't be used without assignment</param>
             /// <param name="baseColour">This function's initial base colour.</param>
             public EnumSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity, int functionToCreateRegular, int functionToCreateIndex, LedMode ledMode, EnumToSwitch<TFuncEnum> adaptor, string[] legends, LedColourType baseColour)
-                : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.FadersLed, LedValueEventArgs.Off, InputValidity.Bool, OutputValidity.Bool, DisplayUnits.Bool, baseColour, true)
+                : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour, true)
             {
                 container = adaptor;
                 this.ledMode = ledMode;
@@ -508,22 +507,22 @@ namespace PRIRORA.AssignerLib
 
                 switch (switchOut)
                 {
-                    case SwitchEventType.PressAndRelease:
+                    case SwitchEventType.Press:
                         container.SelectNextEnumEntry(surfaceId);
-                        // PressAndRelease both steps the value and, in press mode, lights the LED;
+                        // Press both steps the value and, in press mode, lights the LED;
                         // a later Release turns it off.
                         if (ledMode == LedMode.LedFollowsPress) SendToDisplays(LedValueEventArgs.On);
                         break;
                     case SwitchEventType.Release:
                         if (ledMode == LedMode.LedFollowsPress) SendToDisplays(LedValueEventArgs.Off);
                         break;
-                    case SwitchEventType.Switch1:
-                        // Switch1 sets the on value and Switch2 the off value; with neither worked
+                    case SwitchEventType.On:
+                        // On sets the on value and Off the off value; with neither worked
                         // out, the message is ignored.
                         TFuncEnum? switchOnValue = container.GetSwitchOnValue();
                         if (switchOnValue.HasValue) container.SelectEnumEntry(switchOnValue.Value, surfaceId);
                         break;
-                    case SwitchEventType.Switch2:
+                    case SwitchEventType.Off:
                         TFuncEnum? switchOffValue = container.GetSwitchOffValue();
                         if (switchOffValue.HasValue) container.SelectEnumEntry(switchOffValue.Value, surfaceId);
                         break;

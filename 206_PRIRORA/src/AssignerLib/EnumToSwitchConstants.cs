@@ -7,8 +7,8 @@ namespace PRIRORA.AssignerLib
     /// </summary>
     public static class EnumToSwitchConstants
     {
-        public static readonly LedValueEventArgs OnLedValueEventArgs = new LedValueEventArgs(LedStatus.Set, LedColourType.NotSet, LedColourType.NotSet);
-        public static readonly LedValueEventArgs OffLedValueEventArgs = new LedValueEventArgs(LedStatus.Reset, LedColourType.NotSet, LedColourType.NotSet);
+        public static readonly LedValueEventArgs OnLedValueEventArgs = LedValueEventArgs.Create(LedStatus.On, LedColourType.NotSet, LedColourType.NotSet);
+        public static readonly LedValueEventArgs OffLedValueEventArgs = LedValueEventArgs.Create(LedStatus.Off, LedColourType.NotSet, LedColourType.NotSet);
     }
 
 }

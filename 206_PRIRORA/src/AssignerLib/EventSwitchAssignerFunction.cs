@@ -58,7 +58,7 @@ namespace PRIRORA.AssignerLib
 		/// <para>After construction, more legends can be added using the <see cref="AssignerFunction.AddLegend"/> or <see cref="AssignerFunction.AddLegends"/> methods.</para>
 		/// </remarks>
 		public EventSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, Action<EventSwitchAssignerFunction, SwitchValueEventArgs> inputAction, LedStatus? initialStatus = LedStatus.Off)
-			: base(name, regularity, regular, index, DisplayAs.UserButton, initialStatus?.ToLedValueEventArgs())
+			: base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, initialStatus?.ToLedValueEventArgs())
 		{
 			// A null array adds no legends, and more can still be added afterwards. A null
 			// initialStatus gives the base a null initial value.

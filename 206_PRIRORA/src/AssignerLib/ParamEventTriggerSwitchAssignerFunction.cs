@@ -15,7 +15,7 @@ namespace PRIRORA.AssignerLib
 		public ParamEventTriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
 													   string[] legends, Action<T> triggerAction, T triggerValue)
 			: base(name, regularity, regular, index,
-				   LedStatus.LedOn, LedStatus.LedOff, LedStatus.LedOff)
+				   LedStatus.On, LedStatus.Off, LedStatus.Off)
 		{
 			// Legends are added before the action is stored. A TriggerInput that fires during
 			// AddLegends would call a null action.
@@ -40,8 +40,8 @@ namespace PRIRORA.AssignerLib
 		/// <summary>Initialise a new instance of this class.</summary>
 		public LedEventTriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
 													 string[] legends, Action triggerAction,
-													 LedStatus pressedLedStatus = LedStatus.LedOn,
-													 LedStatus releasedLedStatus = LedStatus.LedOff)
+													 LedStatus pressedLedStatus = LedStatus.On,
+													 LedStatus releasedLedStatus = LedStatus.Off)
 			: this(new FunctionId(name, regularity, regular, index), legends, triggerAction,
 				   pressedLedStatus, releasedLedStatus)
 		{
@@ -49,8 +49,8 @@ namespace PRIRORA.AssignerLib
 
 		/// <summary>Initialise a new instance of this class.</summary>
 		public LedEventTriggerSwitchAssignerFunction(FunctionId functionId, string[] legends, Action triggerAction,
-													 LedStatus pressedLedStatus = LedStatus.LedOn,
-													 LedStatus releasedLedStatus = LedStatus.LedOff)
+													 LedStatus pressedLedStatus = LedStatus.On,
+													 LedStatus releasedLedStatus = LedStatus.Off)
 			: base(functionId, legends, triggerAction,
 				   pressedLedStatus, releasedLedStatus)
 		{
@@ -59,8 +59,8 @@ namespace PRIRORA.AssignerLib
 		/// <summary>Initialise a new instance of this class.</summary>
 		public LedEventTriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
 													 string legend, Action triggerAction,
-													 LedStatus pressedLedStatus = LedStatus.LedOn,
-													 LedStatus releasedLedStatus = LedStatus.LedOff)
+													 LedStatus pressedLedStatus = LedStatus.On,
+													 LedStatus releasedLedStatus = LedStatus.Off)
 			: this(name, regularity, regular, index, new[] {legend}, triggerAction,
 				   pressedLedStatus, releasedLedStatus)
 		{

@@ -11,7 +11,7 @@ namespace PRIRORA.AssignerLib
     public class StringListDisplayAssignerFunction : AssignerFunction
     {
         public StringListDisplayAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, StringListValueEventArgs initialValue = null, string legend = null)
-            : base(name, regularity, regular, index, DisplayAs.StringList, initialValue, InputValidity.Zero, OutputValidity.One, DisplayUnits.One, LedColourType.NotApplicable)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsStringList, initialValue, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             // The legend is added only when it is neither null nor empty, so no blank legend is
             // ever registered.

@@ -416,6 +416,25 @@ namespace PRIRORA.AssignerLib
             AssignByIdOrByReference(control.Id, functionId, control);
         }
 
+        /// <summary>
+        /// The location where the function is published travels with its id (as a
+        /// NetworkFunctionId), so an assigner that reaches remote functions can look for it there;
+        /// ids compare without their location.
+        /// </summary>
+        public void AssignById(AssignableControl control, FunctionId functionId, AssignerFunctionLocation location)
+        {
+            AssignByIdOrByReference(control.Id, new NetworkFunctionId(functionId, location: location), control);
+        }
+
+        /// <summary>
+        /// Controls are found among this assigner's own, whatever location they name; the function's
+        /// location travels with its id as for <see cref="AssignById(AssignableControl, FunctionId, AssignerFunctionLocation)"/>.
+        /// </summary>
+        public void AssignById(ControlId controlId, AssignerControlLocation controlLocation, FunctionId functionId, AssignerFunctionLocation functionLocation)
+        {
+            AssignByIdOrByReference(controlId, new NetworkFunctionId(functionId, location: functionLocation));
+        }
+
         public void AssignById(ControlId controlId, AssignableFunction function)
         {
             AssignByIdOrByReference(controlId, function.Id, null, function);

@@ -31,7 +31,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// <param name="disableableSwitchFunctionName">name of the disableable switch function</param>
         /// <param name="originalFunctionLocation">location of the function to constrain</param>
         public DisableableSwitch(FunctionId originalFunctionId, string disableableSwitchFunctionName,
-            AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.local)
+            AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.Here)
         {
             var assigner = Assigner.TheAssigner;
 
@@ -62,7 +62,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// <param name="disableableSwitchFunctionName">name of the disableable switch function</param>
         /// <param name="originalFunctionLocation">location of the function to constrain</param>
         public DisableableSwitch(string originalFunctionName, AssignerRegularity originalFunctionRegularity, int originalFunctionRegular, int originalFunctionIndex,
-                       string disableableSwitchFunctionName, AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.local)
+                       string disableableSwitchFunctionName, AssignerFunctionLocation originalFunctionLocation = AssignerFunctionLocation.Here)
             : this(
                    new FunctionId(originalFunctionName, originalFunctionRegularity, originalFunctionRegular, originalFunctionIndex),
                    disableableSwitchFunctionName, originalFunctionLocation) { }
@@ -165,7 +165,7 @@ namespace PRIRORA.AssignerLib.Adaptors
             public DisableableSwitchFunction(string functionToCreateName, AssignerRegularity functionToCreateRegularity,
                                                int functionToCreateRegular, int functionToCreateIndex, DisableableSwitch adaptor, string[] initialLegends)
                 : base(functionToCreateName, functionToCreateRegularity, functionToCreateRegular, functionToCreateIndex,
-                       DisplayAs.StringLeft, null, InputValidity.UI32, OutputValidity.UI32, DisplayUnits.NA,
+                       DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
                        LedColourType.Green)
             {
                 m_adaptor = adaptor;

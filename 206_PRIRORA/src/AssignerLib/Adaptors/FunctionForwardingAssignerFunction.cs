@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PRIRORA.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
@@ -41,7 +40,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// Used when no prepare data has yet been taken from the selected function: input is not
         /// required and no output is available.
         /// </summary>
-        private static readonly PrepareEventArgs DefaultPrepareData = new PrepareEventArgs { InputValid = InputValidity.NotRequired, OutputValid = OutputValidity.NotAvailable };
+        private static readonly PrepareEventArgs DefaultPrepareData = new PrepareEventArgs { InputValid = InputValidity.InputValidUnknown, OutputValid = OutputValidity.OutputInvalid };
 
         private readonly EventAssignerControl[] m_switchedControls;
         private EventAssignerControl m_selectedControl;

@@ -92,7 +92,7 @@ namespace PRIRORA.AssignerLib.FunctionViewer
             {
                 m_ioValidity = e.OutputValid;
                 //Check for the OutputValid flag.
-                if(m_ioValidity != OutputValidity.Valid)
+                if(m_ioValidity != OutputValidity.OutputValid)
                 {
                     //Clear the last value as the output is not valid.
                     m_lastValue = null;
@@ -108,7 +108,7 @@ namespace PRIRORA.AssignerLib.FunctionViewer
             {
                 // Values are dropped while the output is not valid, so m_lastValue stays null
                 // after an invalid prepare.
-                if (m_ioValidity != OutputValidity.Valid)
+                if (m_ioValidity != OutputValidity.OutputValid)
                 {
                     return;
                 }
