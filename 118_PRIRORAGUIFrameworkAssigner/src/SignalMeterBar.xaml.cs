@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using MeterSlots;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GUIUtils;
 using PRIRORA.MeterSlotsLib;

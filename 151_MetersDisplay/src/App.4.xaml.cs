@@ -11,7 +11,7 @@ using PRIRORA.EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkDatabaseLib;

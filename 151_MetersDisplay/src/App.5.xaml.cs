@@ -1,4 +1,4 @@
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 namespace MetersDisplay
 {

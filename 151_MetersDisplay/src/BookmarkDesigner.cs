@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using PRIRORA.EmbeddedUtils;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.Severity;

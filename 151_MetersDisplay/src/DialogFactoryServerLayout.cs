@@ -5,7 +5,7 @@ using PRIRORA.Diagnostics;
 using PRIRORA.EmbeddedUtils;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.MultiTouchDrivers;
 using PRIRORA.NetworkConnectionManagerLib;

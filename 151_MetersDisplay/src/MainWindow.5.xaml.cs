@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using AssignerGroups;
 using GraphicsAssigner;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.WpfCustomControls;

@@ -16,7 +16,7 @@ using PRIRORA.MultiTouchDrivers;
 using MeterDataReceiverLib;
 using PRIRORA.MeterDataReceiverLib;
 using GraphicsAssigner;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.Diagnostics;
 
 namespace MetersDisplay

@@ -17,7 +17,7 @@ namespace OverviewScreen
     using PRIRORA.EmbeddedUtils;
     using GraphicsAssigner;
     using MeterDataReceiverLib;
-    using MeterSlots;
+    using PRIRORA.MeterSlotsLib;
     using Project;
     using PRIRORA.MeterDataReceiverLib;
     using PRIRORA.MultiTouchDrivers;

@@ -21,7 +21,7 @@ namespace OverviewScreen
    using PRIRORA.UtilsLib;
    using PRIRORA.Severity;
    using PRIRORA.SystemStartSequencerClientLib;
-   using MeterSlots;
+   using PRIRORA.MeterSlotsLib;
    using MeterDataReceiverLib;
    using Project;
    using PRIRORA.StatusBarLib;

@@ -10,7 +10,7 @@ using PRIRORA.EmbeddedUtils;
 using FrontPanel.Shared;
 using GraphicsAssigner;
 using MeterDataReceiverLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.ModalDialogLib;
 using ModalDialog.Network;
 using PRIRORA.MultiTouchDrivers;

@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Timers;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Timers;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;

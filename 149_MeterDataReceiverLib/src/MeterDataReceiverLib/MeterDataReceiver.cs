@@ -6,7 +6,7 @@ namespace MeterDataReceiverLib
     using System.Net.Sockets;
     using System.Threading;
     using System.Timers;
-    using MeterSlots;
+    using PRIRORA.MeterSlotsLib;
     using PRIRORA.MeterDataReceiverLib;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;

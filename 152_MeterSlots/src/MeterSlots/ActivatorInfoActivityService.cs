@@ -3,7 +3,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Holds one meter's reading, peak and overload state. Subclasses react to each new reading by

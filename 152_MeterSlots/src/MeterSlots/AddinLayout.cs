@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 
     /// <summary>

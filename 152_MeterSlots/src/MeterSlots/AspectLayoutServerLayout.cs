@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// this class is used to create and access the single entry point to multiple instance per channel metering, addressable by e.g. network id

@@ -1,6 +1,6 @@
 using System;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	class AssemblyInfoAttribute
 		: Attribute

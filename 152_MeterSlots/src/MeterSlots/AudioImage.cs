@@ -1,7 +1,7 @@
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Three-way indicator driven by the loudest meter entry. The reading is matched exactly

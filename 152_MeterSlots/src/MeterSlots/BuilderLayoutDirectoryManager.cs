@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     internal class BuilderLayoutDirectoryManager : MenuProviderDirectoryManager
     {

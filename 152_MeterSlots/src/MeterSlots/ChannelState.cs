@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Peak hold, clip detection, and hold and clear actions performed when channel values are changed

@@ -3,7 +3,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Converts between decibels and 0..1 meter positions and scales attack and release steps per

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.MeterSlotsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     class ConditionDictionaryConditionSet
     {

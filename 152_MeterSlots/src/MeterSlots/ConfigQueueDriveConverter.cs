@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.NetworkTypes.Enums.Displays;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /******************************************************************************
     *

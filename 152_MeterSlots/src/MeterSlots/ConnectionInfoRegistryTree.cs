@@ -3,7 +3,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Cache of the latest value and overload flag per meter slot, indexed by meter type then slot

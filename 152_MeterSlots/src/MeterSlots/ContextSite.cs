@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// One meter reading with peak hold and overload latch.

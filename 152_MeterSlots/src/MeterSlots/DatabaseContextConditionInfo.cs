@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     internal class DatabaseContextConditionInfo : PackageSettingsConditionInfo
     {

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.DisplayUtils.Laws;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Law mapping meter levels to control positions.

@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     internal class DiskContextConditionInfo : PackageSettingsConditionInfo
     {

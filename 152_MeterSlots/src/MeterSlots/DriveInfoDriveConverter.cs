@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	class DriveInfoDriveConverter
 		: ConfigQueueDriveConverter

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// State for one meter: the current value, the held peak and the latched overload, each with

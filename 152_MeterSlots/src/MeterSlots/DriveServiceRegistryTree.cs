@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Meter with attack and release ballistics and peak tracking in decibels.

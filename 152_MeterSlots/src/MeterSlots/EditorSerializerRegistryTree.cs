@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Static registry of meter sources keyed by domain id.

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// singleton class which implements various meter parameters with default initialisation - all values can be changed at runtime, but take care to observe preconditions.

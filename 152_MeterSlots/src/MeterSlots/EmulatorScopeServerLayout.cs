@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// interface class for OO integration

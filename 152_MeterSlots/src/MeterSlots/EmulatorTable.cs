@@ -3,7 +3,7 @@ using PRIRORA.DisplayUtils.Laws;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Maps dial positions to meter values and back for a single display type, using the breakpoint

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	using PRIRORA.MeterSlotsLib;
 

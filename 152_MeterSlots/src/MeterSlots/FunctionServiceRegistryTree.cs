@@ -3,7 +3,7 @@ using PRIRORA.DisplayUtils.DisplayMappings;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Maps signal levels onto meter scale positions in the range 0 to 1 and back, and builds the

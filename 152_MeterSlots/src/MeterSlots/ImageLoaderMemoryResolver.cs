@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     ///     ImageLoaderMemoryResolver is the base for the peak hold variations (for peak meters or

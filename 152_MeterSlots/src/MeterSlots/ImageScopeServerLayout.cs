@@ -2,7 +2,7 @@ using System;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// mathematical business logic

@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Base class for a meter channel holding the current level, the held peak and the overload state.

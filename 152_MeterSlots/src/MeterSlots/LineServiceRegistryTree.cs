@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Meter channel with peak hold and a latched overload indication.

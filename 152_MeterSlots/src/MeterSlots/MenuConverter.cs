@@ -2,7 +2,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Converts between decibel or FENLEDEX values and 0..1 dial fractions using per-type breakpoint

@@ -4,7 +4,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Maps decibel values to control positions for one meter scale, and back; the decibel range is

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 #pragma warning disable CA1812
     internal class MenuProviderDirectoryManager

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     public class MenuTable
     {

@@ -3,7 +3,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Enum-valued function for the meter scale, stored through console storage with no grouping.
@@ -11,7 +11,7 @@ namespace MeterSlots
     internal class MeterScaleFunction : EnumGenericFunction<MeterScale>
     {
         public MeterScaleFunction(FunctionId functionId, string[] legends, MeterScale defaultValue, IReadOnlyList<MeterScale> allValues)
-        : base(new EnumValueEventArgs<MeterScale>(defaultValue), allValues)
+        : base(EnumValueEventArgs<MeterScale>.GetEnumValueEventArgs(defaultValue), allValues)
         {
             this.SetFunctions(new EnumGenericAssignerFunction<MeterScale>(functionId, legends, this),
                 new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));

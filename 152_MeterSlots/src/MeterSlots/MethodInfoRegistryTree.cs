@@ -1,6 +1,6 @@
 using PRIRORA.DisplayUtils;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Per-bar meter view with its format info, three readings, a flag and two actions.

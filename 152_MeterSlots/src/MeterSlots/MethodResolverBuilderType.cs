@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     using System.Diagnostics;
     using PRIRORA.MeterSlotsLib;

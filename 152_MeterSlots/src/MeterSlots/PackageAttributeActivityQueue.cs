@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	class PackageAttributeActivityQueue : PackageStackActivityQueue
 	{

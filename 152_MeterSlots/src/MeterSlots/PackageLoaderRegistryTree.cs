@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Two named states; nothing here gives them an order or number beyond declaration.

@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// One slot's level; subclasses derive peak hold and overload from it in CheckSelection.

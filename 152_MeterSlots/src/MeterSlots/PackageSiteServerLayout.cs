@@ -1,4 +1,4 @@
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// signal format of a meter group

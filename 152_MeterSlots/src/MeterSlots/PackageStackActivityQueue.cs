@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes.Constants;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	class PackageStackActivityQueue
 	{

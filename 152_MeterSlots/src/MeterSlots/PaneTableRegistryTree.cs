@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Compares the peak channel level against a threshold given in decibels.

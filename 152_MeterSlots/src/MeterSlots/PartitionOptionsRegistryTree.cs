@@ -3,7 +3,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     public class PartitionOptionsRegistryTree
     {

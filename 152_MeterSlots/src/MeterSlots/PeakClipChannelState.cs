@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.MeterSlotsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// For internal tracking of peak hold, peak hold timeout, and ClipDetected timeout.

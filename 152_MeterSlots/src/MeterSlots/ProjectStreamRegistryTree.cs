@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Generic meter function registering its component editor and toolbox parts.

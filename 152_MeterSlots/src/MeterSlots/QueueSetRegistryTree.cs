@@ -6,7 +6,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Singleton that holds the meter attack rate, release rate, peak-hold and overload-hold

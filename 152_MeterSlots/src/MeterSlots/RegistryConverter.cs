@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Holds the meter attack, release, peak-hold and overload-hold settings, keeps them in step

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	using PRIRORA.MeterSlotsLib;
 

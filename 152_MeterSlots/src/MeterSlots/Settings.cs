@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	public class ChannelHoldMode : EmulatorScopeServerLayout
 	{

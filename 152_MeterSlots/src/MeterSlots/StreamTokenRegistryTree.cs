@@ -2,7 +2,7 @@ using System;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Implements the combined methods for minimum and maximum peak value lines.

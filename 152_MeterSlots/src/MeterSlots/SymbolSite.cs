@@ -3,7 +3,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
 // ReSharper disable once CheckNamespace
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     internal class RegistrySerializerSymbolSite : BuilderAttributeSymbolSite
     {

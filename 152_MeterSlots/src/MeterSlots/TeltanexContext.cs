@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// Holds meter timing settings and keeps them in step with their remote counterparts.

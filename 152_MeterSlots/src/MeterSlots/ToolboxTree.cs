@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
     /// <summary>
     /// A remotely settable real-valued setting with no hardware behind it.

@@ -1,7 +1,7 @@
 using PRIRORA.MeterSlotsLib;
 using System.Diagnostics;
 
-namespace MeterSlots
+namespace PRIRORA.MeterSlotsLib
 {
 	/// <summary>
 	/// Meter reading with a timed peak hold only; it has no overload tracking.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Timers;
-using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;

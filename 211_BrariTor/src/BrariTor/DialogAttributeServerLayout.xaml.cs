@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using MeterSlots;
 using PRIRORA.NetworkTypes;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;

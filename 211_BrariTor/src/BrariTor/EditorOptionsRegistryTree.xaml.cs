@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
-using MeterSlots;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;

@@ -10,7 +10,6 @@ namespace BrariTor
     using PRIRORA.DisplayUtils;
     using Utils;
     using PRIRORA.MeterSlotsLib;
-    using MeterSlots;
 
     /// <summary>
     /// An FENLEDEX or FS meter bar.

@@ -9,7 +9,6 @@ namespace BrariTor
     using Utils;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.UtilsLib;
-    using MeterSlots;
     using NetworkTypes = PRIRORA.NetworkTypes;
 
     /// <summary>

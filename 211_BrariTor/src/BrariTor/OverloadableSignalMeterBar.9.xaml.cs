@@ -7,7 +7,6 @@ namespace BrariTor
     using System.Windows.Controls;
     using System.Windows.Threading;
 
-    using MeterSlots;
 
     using static PRIRORA.DisplayUtils.MeterFormatConverter;
     using PRIRORA.MeterSlotsLib;

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using MeterSlots;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MeterSlotsLib;

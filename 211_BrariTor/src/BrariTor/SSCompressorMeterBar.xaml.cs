@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PRIRORA.NetworkTypes;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
 namespace BrariTor

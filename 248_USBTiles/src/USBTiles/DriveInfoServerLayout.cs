@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using MeterSlots;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 

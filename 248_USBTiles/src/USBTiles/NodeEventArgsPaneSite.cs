@@ -5,7 +5,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.StatusBarLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 namespace USBTiles
 {

@@ -1,5 +1,5 @@
 using System;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 

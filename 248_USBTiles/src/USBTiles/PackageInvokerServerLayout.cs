@@ -1,4 +1,3 @@
-using MeterSlots;
 using Options;
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;

@@ -10,7 +10,7 @@ using System.Windows.Threading;
 using PRIRORA.ViewModel.Effects.Tools;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 namespace FrontPanel.Shared
 {

@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.LissajousGraphViewModel;
 using System.Runtime.CompilerServices;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 namespace FrontPanel.Shared
 {

@@ -8,7 +8,6 @@ namespace FrontPanel.Shared
     using System.Windows.Data;
     using System.Windows.Threading;
 
-    using MeterSlots;
     using PRIRORA.MeterSlotsLib;
     using PRIRORA.NetworkTypes;
 

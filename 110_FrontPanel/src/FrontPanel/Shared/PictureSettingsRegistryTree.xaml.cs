@@ -1,5 +1,4 @@
 using System.Windows;
-using MeterSlots;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.ComponentModel;
 using PRIRORA.NetworkTypes;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 namespace FrontPanel.Shared
 {

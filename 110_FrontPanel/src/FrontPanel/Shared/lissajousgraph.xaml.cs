@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ViewModel;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.WpfCustomControls;
 
 namespace FrontPanel.Shared

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 

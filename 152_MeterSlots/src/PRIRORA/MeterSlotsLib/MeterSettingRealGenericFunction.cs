@@ -22,9 +22,9 @@ namespace PRIRORA.MeterSlotsLib
                                                double minScaledVal = double.NaN, double maxScaledVal = double.NaN) 
                                                : base(new RealValueEventArgs(initVal), min, max, minScaledVal, maxScaledVal, false)
         {
-            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.Knob, legends, this, 
-                false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.None, 
-                KnobGenericAssignerFunction.LinkBehaviour.Master, false, false, 1.0), 
+            SetFunctions(new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsReal, legends, this, 
+                false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, 
+                KnobGenericAssignerFunction.LinkBehaviour.Auto, false, false, 1.0), 
                 new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
         }
       

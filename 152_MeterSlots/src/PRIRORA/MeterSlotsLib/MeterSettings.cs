@@ -216,9 +216,9 @@ namespace PRIRORA.MeterSlotsLib
         {
             get
             {
-                // Falls back to FourLegacy when no control is registered or its value is not a
+                // Falls back to Unknown when no control is registered or its value is not a
                 // MeterScale enum value.
-                return _meterScaleControl?.Value is EnumValueEventArgs<MeterScale> argsScale ? argsScale.EnumValue : MeterScale.FourLegacy;
+                return _meterScaleControl?.Value is EnumValueEventArgs<MeterScale> argsScale ? argsScale.EnumValue : MeterScale.Unknown;
             }
         }
 

@@ -301,9 +301,9 @@ namespace PRIRORA.MeterSlotsLib
             {
                 case MeterDisplayType.SignalSmall:
                 case MeterDisplayType.SignalOverview:
-                    // An explicit scale argument overrides the global setting, and only FS_OR_VU
+                    // An explicit scale argument overrides the global setting, and only LiveSignalMinus60Sensitivity
                     // selects the variant with a -60 dB bottom.
-                    if ((meterScale ?? Singleton<MeterSettings>.Instance.SignalMeterScale) != FS_OR_VU)
+                    if ((meterScale ?? Singleton<MeterSettings>.Instance.SignalMeterScale) != LiveSignalMinus60Sensitivity)
                     {
                         return SignalOrOverview;
                     }
@@ -313,7 +313,7 @@ namespace PRIRORA.MeterSlotsLib
                     }
 
                 case MeterDisplayType.SignalLarge:
-                    if ((meterScale ?? Singleton<MeterSettings>.Instance.SignalMeterScale) != FS_OR_VU)
+                    if ((meterScale ?? Singleton<MeterSettings>.Instance.SignalMeterScale) != LiveSignalMinus60Sensitivity)
                     {
                         return SignalLarge;
                     }

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
 
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
@@ -255,7 +255,7 @@ namespace PRIRORA.MeterSlotsLib
         /// or if the specified index is out of range. </returns>
         public bool ResetLatchedOverload(short meterType, int slot)
         {
-            if (!meteringProfile.MeterSpecificationIsInRange(meterType, slot))
+            if (!meteringProfile.MeterSpecificationIsInRange(meterType, slot, 0))
             {
                 Log.TraceEvent(TraceEventType.Error, 0,
                                "ResetLatchedOverload({0}, {1}): slot specification is out of range.", meterType, slot);
@@ -277,7 +277,7 @@ namespace PRIRORA.MeterSlotsLib
                                 double? peak, bool? overload,
                                 double peakHoldDuration, double overloadDuration)
         {
-            if (meteringProfile.MeterSpecificationIsInRange(meterType, slot))
+            if (meteringProfile.MeterSpecificationIsInRange(meterType, slot, 0))
             {
                 var meterValue = meterValues[meterType, slot];
                 // Indicate that the auto-held value is being bypassed by external method

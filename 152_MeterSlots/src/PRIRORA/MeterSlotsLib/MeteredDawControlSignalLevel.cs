@@ -81,7 +81,7 @@ namespace PRIRORA.MeterSlotsLib
 				{
                     // Only lit-segment counts are valid here; other formats are skipped so they
                     // are never read as segment numbers.
-                    if (MeterSlots.GetSignalFormat(meterEntry) != NetworkTypes.Enums.Metering.SignalFormat.NumberOfLitSegments)
+                    if (MeterSlots.GetSignalFormat(meterEntry) != SignalFormat.NumberOfLitSegments)
                     {
                         PriroraAssert.Assert(false, $"MeteredDawControlSignalLevel.ProcessMeterSlots given unsupported meter signal format {MeterSlots.GetSignalFormat(meterEntry)}");
                         allMeterEntriesOk = false;

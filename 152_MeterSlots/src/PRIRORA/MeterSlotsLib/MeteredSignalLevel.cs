@@ -4,7 +4,6 @@ using System.Linq;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.NetworkTypes.Enums.Metering;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;
 

@@ -76,10 +76,10 @@ namespace PRIRORA.MeterSlotsLib
 					if (Double.IsNaN(meterReading))
 						meterReading = 0.0;
 					var signalFormat = MeterSlots.GetSignalFormat(meterEntry);
-					if (signalFormat == NetworkTypes.Enums.Metering.SignalFormat.Linear)
+					if (signalFormat == SignalFormat.Linear)
 					{
 					}
-					else if (signalFormat == NetworkTypes.Enums.Metering.SignalFormat.Logarithmic)
+					else if (signalFormat == SignalFormat.Logarithmic)
 					{
 						// Logarithmic readings are converted to linear so that every entry
 						// compares in the same units as thresholdValue, for example -6 dB becomes

@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.MeterSlotsLib
@@ -16,52 +16,52 @@ namespace PRIRORA.MeterSlotsLib
         public static void CreateAssignerControls()
         {
             var meterAttackRate = new FunctionViewerControl(
-                new NetworkFunctionId(functionName: "MeterAttackRate",
-                    regularity: AssignerRegularity.GlueCommonValue,
-                    binding: 0,
-                    rotaryCount: 0,
-                    location: AssignerFunctionLocation.MainMeter),
+                new NetworkFunctionId(name: "MeterAttackRate",
+                    regularity: AssignerRegularity.PerConsole,
+                    regular: 0,
+                    index: 0,
+                    location: AssignerFunctionLocation.FrontPanel),
                 null);
 
             var MeterReleaseRate = new FunctionViewerControl(
-                new NetworkFunctionId(functionName: "MeterReleaseRate",
-                    regularity: AssignerRegularity.GlueCommonValue,
-                    binding: 0,
-                    rotaryCount: 0,
-                    location: AssignerFunctionLocation.MainMeter),
+                new NetworkFunctionId(name: "MeterReleaseRate",
+                    regularity: AssignerRegularity.PerConsole,
+                    regular: 0,
+                    index: 0,
+                    location: AssignerFunctionLocation.FrontPanel),
                 null);
 
             var meterPeakHoldDuration = new FunctionViewerControl(
-                new NetworkFunctionId(functionName: "MeterPeakHoldDuration",
-                    regularity: AssignerRegularity.GlueCommonValue,
-                    binding: 0,
-                    rotaryCount: 0,
-                    location: AssignerFunctionLocation.MainMeter),
+                new NetworkFunctionId(name: "MeterPeakHoldDuration",
+                    regularity: AssignerRegularity.PerConsole,
+                    regular: 0,
+                    index: 0,
+                    location: AssignerFunctionLocation.FrontPanel),
                 null);
 
             var meterOverloadHoldDuration = new FunctionViewerControl(
-                new NetworkFunctionId(functionName: "MeterOverloadHoldDuration",
-                    regularity: AssignerRegularity.GlueCommonValue,
-                    binding: 0,
-                    rotaryCount: 0,
-                    location: AssignerFunctionLocation.MainMeter),
+                new NetworkFunctionId(name: "MeterOverloadHoldDuration",
+                    regularity: AssignerRegularity.PerConsole,
+                    regular: 0,
+                    index: 0,
+                    location: AssignerFunctionLocation.FrontPanel),
                 null);
             // The release control goes in as the second argument, so the argument order must match
             // the method's parameters.
             Singleton<MeterSettings>.Instance.RegisterGlobalAttackAndReleaseRateControls(meterAttackRate, MeterReleaseRate);
             Singleton<MeterSettings>.Instance.RegisterGlobalPeakHoldAndOverloadDurationControls(
                                         meterPeakHoldDuration, meterOverloadHoldDuration);
-            // The scale control exists only when the option allows it, and it starts at VU_OR_FS.
+            // The scale control exists only when the option allows it, and it starts at LiveSignalMinus42Sensitivity.
             // When it is absent, the scale stays at whatever MeterSettings holds.
             if( Options.Options.HasVariableSignalMeterScale)
             {
                 var signalMeterScale  = new FunctionViewerControl(
-                        new NetworkFunctionId(functionName: "SignalMeterScale",
-                            regularity: AssignerRegularity.GlueCommonValue,
-                            binding: 0,
-                            rotaryCount: 0,
-                            location: AssignerFunctionLocation.MainMeter),
-                        new EnumValueEventArgs<MeterScale>(MeterScale.VU_OR_FS));
+                        new NetworkFunctionId(name: "SignalMeterScale",
+                            regularity: AssignerRegularity.PerConsole,
+                            regular: 0,
+                            index: 0,
+                            location: AssignerFunctionLocation.FrontPanel),
+                        EnumValueEventArgs<MeterScale>.GetEnumValueEventArgs(MeterScale.LiveSignalMinus42Sensitivity));
                 Singleton<MeterSettings>.Instance.RegisterSignalMeterScaleControl(signalMeterScale);
             }
         }

@@ -1,6 +1,6 @@
 using System;
 
-namespace TempestDante.Metering
+namespace PRIRORA.TempestDante.Metering
 {
 	/// <summary>
 	/// Marker attribute whose constructor ignores its string argument, so nothing is stored.

@@ -1,10 +1,9 @@
 using SolteRen;
-using PRIRORA.TempestDante.Metering;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante.Metering
+namespace PRIRORA.TempestDante.Metering
 {
 	/// <summary>
 	/// Maps each device to the clients metering it. Arrays are replaced on every change, never

@@ -2,7 +2,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
     using System;
     using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
-    using MeterSlotsLib;
+    using PRIRORA.MeterSlotsLib;
     using NetworkTypes;
 
     /// <summary>

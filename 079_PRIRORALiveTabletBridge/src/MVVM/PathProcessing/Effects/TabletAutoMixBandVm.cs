@@ -3,7 +3,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using System;
     using System.Collections.Generic;
     using MeterLevelVms;
-    using MeterSlotsLib;
+    using PRIRORA.MeterSlotsLib;
     using ViewModel.Common;
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using MeterSlots;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters;
 using PRIRORA.MeterSlotsLib;

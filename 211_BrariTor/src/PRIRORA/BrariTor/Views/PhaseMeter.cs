@@ -9,7 +9,7 @@ using System.ComponentModel;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
-using MeterSlots;
+using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BrariTor.Views

@@ -13,7 +13,7 @@ namespace PRIRORA.TempestDante.Metering
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal sealed class MeteringPack
     {
-        public const MeterDomain Domain = MeterDomain.DanteChannel;
+        public const MeterDomain Domain = MeterDomain.Dante;
         public const short ProfileId = 1;
         /// <summary>
         /// Slot numbers handed out by SlotAllocator must stay below this count; SlotNumbers.Maximum
@@ -23,14 +23,14 @@ namespace PRIRORA.TempestDante.Metering
 
         private readonly MeterValuesCache cache;
 
-        private static readonly MeteringProfile profile = new MeteringProfile(Domain, ProfileId, SlotCount)
+        private static readonly MeteringProfile profile = new MeteringProfile(Domain, ProfileId, SlotCount, 1)
         {
-            SignalFormat = SignalFormat.Peak,
+            SignalFormat = SignalFormat.Logarithmic,
             LatchOverloads = true
         };
 
         [ImportingConstructor]
-        private MeteringPack()
+        internal MeteringPack()
         {
             cache = MeterSlots.RegisterMetering(profile);
         }

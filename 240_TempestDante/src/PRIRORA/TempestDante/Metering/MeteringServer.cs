@@ -21,15 +21,15 @@ namespace PRIRORA.TempestDante.Metering
 	{
 		private readonly SlotUpdater slotUpdater;
 
-		private readonly global::TempestDante.Metering.MeteringClientRegistry clientRegistry = new global::TempestDante.Metering.MeteringClientRegistry();
+		private readonly MeteringClientRegistry clientRegistry = new MeteringClientRegistry();
 
 		private readonly object syncRoot = new object();
 
-		private readonly global::TempestDante.Metering.TextFileTypeViewOptions slotAllocator;
+		private readonly SlotAllocator slotAllocator;
 
 		private static readonly Lazy<MeteringServer> instance = new Lazy<MeteringServer>(() => new MeteringServer());
 
-		private static readonly SeverityTraceSource traceSource = global::TempestDante.Metering.SelectionCollectionViewOptions.nameToken;
+		private static readonly SeverityTraceSource traceSource = MeteringTrace.Source;
 
 		private bool isStarted;
 
@@ -61,7 +61,7 @@ namespace PRIRORA.TempestDante.Metering
 		private MeteringServer()
 		{
 			slotUpdater = SlotUpdater.Instance;
-			slotAllocator = new global::TempestDante.Metering.TextFileTypeViewOptions();
+			slotAllocator = new SlotAllocator();
 			RegisterDiagnosticCommands();
 		}
 
@@ -72,22 +72,22 @@ namespace PRIRORA.TempestDante.Metering
 
 		private void RequestMonitoringMessages()
 		{
-			DanteAPI.ConMonClient.ChannelRegistrar.RequestReceiveMonitoringMessages(new MonitoringMessageRequest(ChannelType.Audio, ChannelDirection.Bidirectional, true));
+			DanteAPI.ConMonClient.ChannelRegistrar.RequestReceiveMonitoringMessages(new MonitoringMessageRequest(ChannelType.Metering, ChannelDirection.TX, true));
 		}
 
 		private void CancelMonitoringMessages()
 		{
-			DanteAPI.ConMonClient.ChannelRegistrar.RequestReceiveMonitoringMessages(new MonitoringMessageRequest(ChannelType.Audio, ChannelDirection.Bidirectional, false));
+			DanteAPI.ConMonClient.ChannelRegistrar.RequestReceiveMonitoringMessages(new MonitoringMessageRequest(ChannelType.Metering, ChannelDirection.TX, false));
 		}
 
 		private void SubscribeDevice(string deviceName)
 		{
-			DanteAPI.ConMonClient.DeviceChannelSubscriber.Subscribe(new SubscriptionRequest(ChannelType.Audio, deviceName));
+			DanteAPI.ConMonClient.DeviceChannelSubscriber.Subscribe(new SubscriptionRequest(ChannelType.Metering, deviceName));
 		}
 
 		private void UnsubscribeDevice(string deviceName)
 		{
-			DanteAPI.ConMonClient.DeviceChannelSubscriber.Unsubscribe(new SubscriptionRequest(ChannelType.Audio, deviceName));
+			DanteAPI.ConMonClient.DeviceChannelSubscriber.Unsubscribe(new SubscriptionRequest(ChannelType.Metering, deviceName));
 		}
 
 		public void Start()
@@ -137,7 +137,7 @@ namespace PRIRORA.TempestDante.Metering
 			MeterValue[] rxMeterValues = message.GetRxMeterValues();
 			foreach (MeteringClient meteringClient in meteringClients)
 			{
-				slotUpdater.SortVector(meteringClient, txMeterValues, rxMeterValues);
+				slotUpdater.UpdateMeters(meteringClient, txMeterValues, rxMeterValues);
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace PRIRORA.TempestDante.Metering
 			{
 				return false;
 			}
-			if (!slotAllocator.CleanAspect(meteringClient.SlotRange))
+			if (!slotAllocator.Allocate(meteringClient.SlotRange))
 			{
 				clientRegistry.TryRemoveClient(meteringClient, out bool wasLastForDevice);
 				return false;
@@ -179,7 +179,7 @@ namespace PRIRORA.TempestDante.Metering
 			}
 			clientsChanged = true;
 			// The slot range is released before the client is told it was dropped.
-			slotAllocator.SortVector(client.SlotRange);
+			slotAllocator.Release(client.SlotRange);
 			if (wasLastForDevice)
 			{
 				string deviceName = MeteringServer.ResolveDeviceName(client.DeviceId);
@@ -211,7 +211,7 @@ namespace PRIRORA.TempestDante.Metering
 			for (int i = 0; i < meteringClientArray.Length; i++)
 			{
 				MeteringClient meteringClient = meteringClientArray[i];
-				slotAllocator.SortVector(meteringClient.SlotRange);
+				slotAllocator.Release(meteringClient.SlotRange);
 				meteringClient.HandleDroppedFromServer();
 			}
 		}
@@ -220,7 +220,7 @@ namespace PRIRORA.TempestDante.Metering
 		{
 			MeteringServer.traceSource.TraceEvent(TraceEventType.Information, 0, "MeteringServer.DropAllClients");
 			// All slot allocations are released at once instead of one range per client.
-			slotAllocator.DisposeGroup();
+			slotAllocator.Clear();
 			MeteringClient[] meteringClientArray = clientRegistry.RemoveAllClients();
 			clientsChanged = true;
 			// Each device is unsubscribed once, even when several clients share it; unresolvable
@@ -332,7 +332,7 @@ namespace PRIRORA.TempestDante.Metering
 								rxValues[rxOffset + ((long)j - (long)txCount)] = meterValue;
 							}
 						}
-						slotUpdater.SortVector(meteringClient, txValues, rxValues);
+						slotUpdater.UpdateMeters(meteringClient, txValues, rxValues);
 					}
 				}
 				// About 25 updates per second.

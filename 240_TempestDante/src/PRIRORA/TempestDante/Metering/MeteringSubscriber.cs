@@ -93,11 +93,11 @@ namespace PRIRORA.TempestDante.Metering
         }
 
 
-        private static SolteRen.ConMon.SubscriptionRequest CreateRequest(String deviceName, SolteRen.RequestCallback<SolteRen.ConMon.SubscriptionRequest> callback)
+        private static SolteRen.ConMon.SubscriptionRequest CreateRequest(String deviceName, Action<SolteRen.ConMon.SubscriptionRequest> callback)
         {
             // Every request uses the External channel type; only the device name and the callback
             // differ between subscribe and unsubscribe.
-            return new SolteRen.ConMon.SubscriptionRequest(SolteRen.ConMon.ChannelType.External, deviceName)
+            return new SolteRen.ConMon.SubscriptionRequest(SolteRen.ConMon.ChannelType.Metering, deviceName)
             {
                 Callback = callback
             };

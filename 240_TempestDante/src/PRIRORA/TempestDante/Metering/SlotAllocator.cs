@@ -15,7 +15,7 @@ namespace PRIRORA.TempestDante.Metering
         private readonly Dictionary<SlotRange, int[]> numbersByRange = new Dictionary<SlotRange, int[]>();
 
         [ImportingConstructor]
-        private SlotAllocator() { }
+        internal SlotAllocator() { }
 
         public bool Allocate(SlotRange range)
         {

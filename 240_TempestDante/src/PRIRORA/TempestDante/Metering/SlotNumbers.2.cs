@@ -1,6 +1,6 @@
 namespace PRIRORA.TempestDante.Metering
 {
-    internal static class SlotNumbers
+    internal static partial class SlotNumbers
     {
         /// <summary>
         /// Slot 0 is never handed out, so it can mean "no slot".

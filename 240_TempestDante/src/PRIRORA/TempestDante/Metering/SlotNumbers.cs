@@ -5,7 +5,7 @@ namespace PRIRORA.TempestDante.Metering
     /// <summary>
     /// Defines the valid range of meter slot numbers.
     /// </summary>
-    internal static class SlotNumbers
+    internal static partial class SlotNumbers
     {
         public const Int32 MinimumSlotNumber = 0;
         /// <summary>

@@ -6,8 +6,6 @@ using SolteRen.ConMon;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 
-using TempestDante.Metering;
-
 namespace PRIRORA.TempestDante.Metering
 {
 	/// <summary>
@@ -20,7 +18,7 @@ namespace PRIRORA.TempestDante.Metering
 		static readonly System.Lazy<SlotUpdater> instance = new System.Lazy<SlotUpdater>(() => new SlotUpdater());
 		public static SlotUpdater Instance => instance.Value;
 
-		readonly MeterSlotsClient meterSlots = new MeterSlotsClient();
+		readonly MeteringPack meterSlots = new MeteringPack();
 
 		SlotUpdater() { }
 
@@ -46,7 +44,7 @@ namespace PRIRORA.TempestDante.Metering
 			foreach (var data in query)
 			{
 				// start by updating the meter values
-				this.meterSlots.Meter.UpdateMeter(
+				this.meterSlots.Cache.UpdateMeter(
 					(short)source,
 					data.slotNumber,
 					data.meterValue.ValueDecibels,
@@ -80,7 +78,7 @@ namespace PRIRORA.TempestDante.Metering
 		{
 			// Uses the same source as the meter updates, so the latched overload it clears is the
 			// one set there.
-			return this.meterSlots.Meter.ResetLatchedOverload(((short)source), slotNumber);
+			return this.meterSlots.Cache.ResetLatchedOverload(((short)source), slotNumber);
 		}
 	}
 }

@@ -67,10 +67,10 @@ namespace PRIRORA.TempestDante.Metering
             }
         }
         
-        private static SubscriptionRequest CreateRequest(string deviceName, RequestCallback<SubscriptionRequest> callback)
+        private static SubscriptionRequest CreateRequest(string deviceName, Action<SubscriptionRequest> callback)
         {
             // Every request covers all channel types of the named device.
-            return new SubscriptionRequest(ChannelType.Everything, deviceName)
+            return new SubscriptionRequest(ChannelType.Metering, deviceName)
             {
                 Callback = callback
             };
