@@ -3,7 +3,7 @@ using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.UtilsLib;
 
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
 	/// <summary>
 	/// Command Interpreter commands
 	/// </summary>

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.Severity;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Front panel side: Daw and Remote mode buttons with LEDs, plus mode and active-connection

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Class that handles switching the connectivity between local and remote modes. Exposes two output assignables: "Connectivity Master" to tell

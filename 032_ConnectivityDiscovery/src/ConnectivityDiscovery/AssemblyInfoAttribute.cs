@@ -1,6 +1,6 @@
-[assembly: ConnectivityDiscovery.AssemblyInfo ("The PRIRORA Assigner Connectivity/Discovery Library")]
+[assembly: PRIRORA.ConnectivityDiscoveryLib.AssemblyInfo ("The PRIRORA Assigner Connectivity/Discovery Library")]
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
     {
     class AssemblyInfoAttribute : System.Attribute
         {

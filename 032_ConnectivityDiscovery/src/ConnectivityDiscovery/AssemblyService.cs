@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// On/off setting that decides whether client slots are accepted automatically; it defaults to

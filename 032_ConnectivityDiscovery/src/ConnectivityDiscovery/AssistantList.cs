@@ -1,9 +1,9 @@
 using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
-using ConnectivityDiscovery;
+using PRIRORA.ConnectivityDiscoveryLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
    /// <summary>
    /// Registers the connectivity debug commands with the shared interpreter; the work happens in

@@ -1,7 +1,7 @@
 using System;
 
 using PRIRORA.CmdInterp;
-using PRIRORA.NetworkUtilsLib;
+using PRIRORA.NetworkUtils;
 using PRIRORA.NetworkServiceManager;
 using PRIRORA.NetworkAuthentication;
 
@@ -10,7 +10,7 @@ using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerService;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
 	/// <summary>
 	/// Registers the Connectivity debug console commands for one connectivity instance;

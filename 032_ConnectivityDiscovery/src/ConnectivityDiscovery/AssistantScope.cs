@@ -1,8 +1,8 @@
 using PRIRORA.UtilsLib;
-using PRIRORA.CmdInterpLib;
+using PRIRORA.CmdInterp;
 using PRIRORA.AssignerLib;
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
     /// <summary>
     /// Single shared point for connectivity: holds at most one NodeQueue provider and relays its
     /// events to any number of subscribers.

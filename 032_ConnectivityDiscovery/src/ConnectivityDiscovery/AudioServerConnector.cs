@@ -5,7 +5,7 @@ using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public class AudioServerConnector
     {

@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
     {
     /// <summary>
     /// Persisted boolean switch for auto-accepting slots; it starts false.

@@ -16,7 +16,7 @@ using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public class ComponentScope
     {

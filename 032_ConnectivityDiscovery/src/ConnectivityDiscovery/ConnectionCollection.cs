@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Owns the server-side connectivity functions: server name, password and the hide switch, and

@@ -7,13 +7,13 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using EPM = System.ServiceModel.Discovery.EndpointDiscoveryMetadata;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Each ReplaceDeployment call starts one discovery pass; CleanStub repeats it until
     /// RemoveAssembly is signalled.
     /// </summary>
-    public abstract class ConnectionProvider : ProcessInfoAspectToken
+    public abstract class ConnectionProvider : ServerThreadBase
     {
         /// <summary>
         /// Milliseconds to wait between passes, so a new pass starts about every ten seconds.
@@ -76,13 +76,13 @@ namespace ConnectivityDiscovery
 
         public abstract void ReplaceDeployment();
 
-        protected override void CleanStub()
+        protected override void ThreadMain()
         {
-            CommandTableAspectToken.ExitXmlFile();
+            ThreadManager.Add();
 
             // WaitOne returns true once the stop signal is set, ending the loop; otherwise it
             // times out and a pass runs.
-            while (!RemoveAssembly.WaitOne(queryID))
+            while (!ExitSignal.WaitOne(queryID))
             {
                 try
                 {

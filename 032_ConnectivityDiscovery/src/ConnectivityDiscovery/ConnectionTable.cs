@@ -3,7 +3,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.ConnectivityDiscoveryLib;
 using System;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Registers the connectivity debug commands.

@@ -2,7 +2,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
 	/// <summary>
 	/// Registers debug commands under Connectivity &gt; Master on the shared interpreter as soon as

@@ -6,7 +6,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.StatusBarLib;
 using PRIRORA.ConnectivityDiscoveryLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
 	class DirectorySite
 	{

@@ -1,4 +1,4 @@
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Used for signalling between various components of the software, this 

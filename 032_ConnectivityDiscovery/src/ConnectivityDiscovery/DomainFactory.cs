@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Control element for the connectivity mode, shown as a menu selection; its value is an

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Generic function carrying an app network mode value, shown as an enum named by "CMde" and

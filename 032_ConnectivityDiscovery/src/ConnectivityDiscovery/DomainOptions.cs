@@ -2,7 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Carries one switch event to the selection handler; setting Cancel stops the group from

@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Bridges discovery and the front panel: publishes the list of servers the user may see with

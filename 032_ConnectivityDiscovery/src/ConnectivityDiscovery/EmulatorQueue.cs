@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 
 // ReSharper disable StringLiteralTypo
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
 
 	/// <summary>
 	/// Debug console commands under Connectivity &gt; Master; each one only forwards to the

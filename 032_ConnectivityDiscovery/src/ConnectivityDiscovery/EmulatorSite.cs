@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel.Discovery;
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
   {
     public class EmulatorSite<TContract> : GroupFactory
     {

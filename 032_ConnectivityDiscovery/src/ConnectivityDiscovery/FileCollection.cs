@@ -1,4 +1,4 @@
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Values are 0 and 1.

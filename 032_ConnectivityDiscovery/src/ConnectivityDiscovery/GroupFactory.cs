@@ -6,7 +6,7 @@ using System.ServiceModel.Discovery;
 using PRIRORA.Severity;
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
   { 
     public abstract class GroupFactory : Utils.VectorStreamPaneSite
       {

@@ -11,7 +11,7 @@ using System.Net.Sockets;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Networking;
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
 	/// <summary>
 	/// Static wrapper around the main wired adapter. Getters fall back to a default value and
 	/// setters silently do nothing on failure; every exception is traced, never thrown to the

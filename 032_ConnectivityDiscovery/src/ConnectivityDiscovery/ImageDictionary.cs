@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.ConnectivityDiscoveryLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     //<cmd>Connectivity UI debug
     //AddCmd<ShowAllClients><Show all the authenticating FP clients we know about><ReplaceControl>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel.Discovery;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public class LineLoader<TContract> : ConnectionProvider
     {

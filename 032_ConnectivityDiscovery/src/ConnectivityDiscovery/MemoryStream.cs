@@ -27,7 +27,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     // All connections are stored in a private list, class is in itself thread safe.
     /// <summary>

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
 	/// <summary>
 	/// Registers the connectivity debug commands as soon as an instance is built; each command
 	/// prints through the collection passed in.

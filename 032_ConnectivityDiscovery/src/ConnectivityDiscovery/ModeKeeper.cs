@@ -13,7 +13,7 @@ using PRIRORA.StatusBarLib;
 
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public abstract class PageScope
     {

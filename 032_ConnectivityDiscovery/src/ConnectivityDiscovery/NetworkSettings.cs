@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.Networking;
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
    public static class NetworkSettings
    {

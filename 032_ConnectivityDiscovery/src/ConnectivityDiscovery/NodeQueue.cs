@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Base for a connectivity setter: holds the current mode and whether a connection is active,

@@ -6,7 +6,7 @@ using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Adds the console commands for finding audio servers and connecting to them or disconnecting

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using System;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Registers a "Master" command level under "Connectivity" in the shared interpreter, with each

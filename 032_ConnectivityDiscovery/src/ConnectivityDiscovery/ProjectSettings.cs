@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// On/off function with active-high input and output validity that ignores all input.

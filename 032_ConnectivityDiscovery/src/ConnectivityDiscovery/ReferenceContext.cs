@@ -1,4 +1,4 @@
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     using PRIRORA.NetworkTypes;
     using PRIRORA.UtilsLib;

@@ -1,4 +1,4 @@
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     #region Using Directives
 

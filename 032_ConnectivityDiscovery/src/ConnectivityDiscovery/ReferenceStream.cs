@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Decides whether a discovered audio server may be offered for connection.

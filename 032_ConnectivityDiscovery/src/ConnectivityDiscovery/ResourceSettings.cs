@@ -18,7 +18,7 @@ using PRIRORA.TalbeVik.Networking;
 using PRIRORA.UtilsLib;
 #endregion
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Executes the various connectivity commands and also orchestrates with the cmdline.

@@ -19,7 +19,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public class StoreStack : PageScope
     {

@@ -1,12 +1,12 @@
 using System;
 using PRIRORA.ConnectivityDiscoveryLib;
-using PRIRORA.SeverityLib;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.StatusBarLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     class StoreType
     {

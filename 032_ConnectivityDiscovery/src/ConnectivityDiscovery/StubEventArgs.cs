@@ -16,7 +16,7 @@ using PRIRORA.UtilsLib;
 
 using System.Diagnostics;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     public class StubEventArgs
     {

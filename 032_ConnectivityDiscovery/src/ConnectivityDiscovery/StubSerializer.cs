@@ -1,9 +1,9 @@
 using System;
 using PRIRORA.AssignerService;
-using NetworkTypes;
+using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
 	/// <summary>
 	/// Single shared relay: holds at most one PageScope and fans its state and availability changes

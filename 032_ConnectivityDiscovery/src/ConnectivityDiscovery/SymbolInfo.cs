@@ -2,9 +2,9 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
-using PRIRORA.NetworkAuthenticationLib;
+using PRIRORA.NetworkAuthentication;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
 	class SymbolInfo : BoolGenericFunction
 	{

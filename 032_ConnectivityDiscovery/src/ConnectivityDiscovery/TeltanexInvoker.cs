@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.UtilsLib;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Registers the debug commands for listing known clients, displayed clients and current slots.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Function that carries the application network mode, shown with the ConnectionMode display

@@ -1,6 +1,6 @@
 using System;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Event payload carrying one slot and its IP address.

@@ -1,7 +1,7 @@
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
-namespace ConnectivityDiscovery {
+namespace PRIRORA.ConnectivityDiscoveryLib {
 	/// <summary>
 	/// On/off setting that stays false until switched; the base is given the same false default.
 	/// </summary>

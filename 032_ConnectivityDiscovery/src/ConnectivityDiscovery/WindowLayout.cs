@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
     /// Determines the app mode, i.e. Online / Local / Stand alone 

@@ -1,4 +1,4 @@
-namespace ConnectivityDiscovery
+namespace PRIRORA.ConnectivityDiscoveryLib
 {
     using PRIRORA.NetworkAuthentication;
     using System;
@@ -17,7 +17,7 @@ namespace ConnectivityDiscovery
         /// <summary>
         /// Trace source instance.
         /// </summary>
-        private static readonly SeverityTraceSource trace = new SeverityTraceSource("RemoteClientSlots", SourceLevels.Warning, doDefaultLogging: true, doCustomLogging: false);
+        private static readonly SeverityTraceSource trace = new SeverityTraceSource("RemoteClientSlots", SourceLevels.Warning);
 
         /// <summary>
         /// Synchroniser.

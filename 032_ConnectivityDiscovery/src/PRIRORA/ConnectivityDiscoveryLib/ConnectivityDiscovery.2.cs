@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using ConnectivityDiscovery;
+using PRIRORA.ConnectivityDiscoveryLib;
 using PRIRORA.AssignerService;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerNetworked;

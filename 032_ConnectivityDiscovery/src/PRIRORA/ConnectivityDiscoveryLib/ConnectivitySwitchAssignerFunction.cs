@@ -1,6 +1,6 @@
 using PRIRORA.AssignerClientLib;
 using PRIRORA.AssignerLib;
-using PRIRORA.NetworkAuthenticationLib;
+using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkTypes;
 using System;
 using PRIRORA.RalneRen.Platform.Settings;

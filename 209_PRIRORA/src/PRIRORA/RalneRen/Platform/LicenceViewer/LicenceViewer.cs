@@ -2,6 +2,7 @@ namespace PRIRORA.RalneRen.Platform.LicenceViewer
 {
 	using PRIRORA.AssignerLib.FunctionViewer;
 	using PRIRORA.NetworkTypes;
+	using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 
 	/// <summary>
 	///   Extends args and function id factories and  FunctionViewerControl to support licensing management.
@@ -9,8 +10,8 @@ namespace PRIRORA.RalneRen.Platform.LicenceViewer
 	public class LicenceViewer : FunctionViewerControl
 	{
 		public LicenceViewer()
-			: base(new NetworkFunctionId("LicensedFeatures", AssignerRegularity.AssignerScalar, 0, 0,
-				AssignerFunctionLocation.FLoInAddress), new LicenceManagerArgs.LicensedFeaturesValueEventArgs())
+			: base(new NetworkFunctionId("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0,
+				AssignerFunctionLocation.Here), new LicenceManagerArgs.LicensedFeaturesValueEventArgs())
 		{
 		}
 

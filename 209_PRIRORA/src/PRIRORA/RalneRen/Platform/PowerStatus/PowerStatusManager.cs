@@ -32,7 +32,7 @@ namespace PRIRORA.RalneRen.Platform.PowerStatus
             {
                 m_psuStatusAssignerFunctions.Add(new PsuStatusAssignerFunction(
                                          "PsuPowerStatus",
-                                         AssignerRegularity.Model,
+                                         AssignerRegularity.PerConsole,
                                          0,
                                          psuStatus,
                                          allowPsuStatusSwitchInput));

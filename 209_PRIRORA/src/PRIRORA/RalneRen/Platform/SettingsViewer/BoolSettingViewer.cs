@@ -17,7 +17,7 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
         /// <param name="assignerFunctionId">FunctionId, for which the viewer should be implemented</param>
         /// <param name="defaultValue">Initial value</param>
         public BoolSettingViewer(NetworkFunctionId assignerFunctionId, ValueEventArgs defaultValue = null)
-            : base((FunctionId)assignerFunctionId, defaultValue)
+            : base(assignerFunctionId, defaultValue)
         {
         }
 

@@ -24,9 +24,9 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
             // instance that TheSettingsViewer returns.
             PriroraAssert.Assert(sm_TheSettingsViewer == null);
 
-            var assignerFunctionNumber1 = new NetworkFunctionId("ConnectionActive", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.LocallyEditable);
+            var assignerFunctionNumber1 = new NetworkFunctionId("ConnectionActive", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-            m_FunctionViewerControl = new BoolSettingViewer(assignerFunctionNumber1, new BoolValueEventArgs(false));
+            m_FunctionViewerControl = new BoolSettingViewer(assignerFunctionNumber1, BoolValueEventArgs.GetBoolValueEventArgs(false));
             sm_TheSettingsViewer = this;
         }
 

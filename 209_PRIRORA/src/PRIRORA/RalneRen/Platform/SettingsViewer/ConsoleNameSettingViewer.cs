@@ -21,7 +21,7 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
         {
             // The same function name is also used by DanteOwnershipNameSettingViewer, so both
             // viewers track the same network setting.
-            var assignerFunctionNumber = new NetworkFunctionId("ConsoleNameSetting", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable);
+            var assignerFunctionNumber = new NetworkFunctionId("ConsoleNameSetting", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             NameSetting = new ConsoleNameSetting(assignerFunctionNumber, new TextValueEventArgs(ProcessUtil.MachineName));
             // There is no single-instance assert here, so a later construction silently replaces

@@ -29,22 +29,22 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
             // The function name must match the one in ConsoleNameSettingViewer so that both
             // observe the same network value.
             var assignerFunctionNumber1 = new NetworkFunctionId("ConsoleNameSetting", //#:FunctionName
-                                                                AssignerRegularity.Configuration,
+                                                                AssignerRegularity.PerConsole,
                                                                 0,
                                                                 0,
-                                                                AssignerFunctionLocation.GloballyEditable);
+                                                                AssignerFunctionLocation.Here);
 
             var assignerFunctionNumber2 = new NetworkFunctionId("Dante.OwnershipName", //#:FunctionName
-                                                                AssignerRegularity.Configuration,
+                                                                AssignerRegularity.PerConsole,
                                                                 0,
                                                                 0,
-                                                                AssignerFunctionLocation.GloballyEditable);
+                                                                AssignerFunctionLocation.Here);
 
 
             ConsoleNameSetting = new FunctionViewerControl(assignerFunctionNumber1, new TextValueEventArgs(TalbeVikProcessUtil.MachineName));
             // The ownership name starts as null, so until it is set CurrentName falls back to the
             // console name.
-            OwnershipNameSetting = new FunctionViewerControl(assignerFunctionNumber2, new TextValueEventArgs(null));
+            OwnershipNameSetting = new FunctionViewerControl(assignerFunctionNumber2, new TextValueEventArgs((string)null));
 
             // Both sources use the same handler, because a change to either one can change the
             // effective name.

@@ -14,7 +14,7 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
     /// <summary>
     /// A setting viewer whose value is an enum of type TEnum, wrapped in EnumValueEventArgs.
     /// </summary>
-    public class EnumSettingViewer<TEnum> : FunctionViewerControl where TEnum : struct
+    public class EnumSettingViewer<TEnum> : FunctionViewerControl where TEnum : struct, System.Enum
     {
         public EnumSettingViewer(NetworkFunctionId assignerFunctionId, EnumValueEventArgs<TEnum> defaultValue = null) : base(assignerFunctionId, defaultValue) { }
 

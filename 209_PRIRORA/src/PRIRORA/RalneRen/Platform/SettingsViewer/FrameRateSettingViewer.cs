@@ -12,11 +12,11 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
     #endregion using Directives
 
     /// <summary>
-    /// An enum setting for frame rate that defaults to eFrameRate.e25.
+    /// An enum setting for frame rate that defaults to eFrameRate.FPS25.
     /// </summary>
     public class FrameRateSettingViewer : EnumSettingViewer<eFrameRate>
     {
-        public FrameRateSettingViewer(NetworkFunctionId assignerFunctionId) : base(assignerFunctionId, new EnumValueEventArgs<eFrameRate>(eFrameRate.e25)) { }
+        public FrameRateSettingViewer(NetworkFunctionId assignerFunctionId) : base(assignerFunctionId, EnumValueEventArgs<eFrameRate>.GetEnumValueEventArgs(eFrameRate.FPS25)) { }
 
 	    /// <summary>
 	    /// Wraps the enum value in a CFrameRate; if the value is missing or of the wrong type, this

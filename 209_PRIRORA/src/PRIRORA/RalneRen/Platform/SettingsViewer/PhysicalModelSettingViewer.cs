@@ -2,6 +2,7 @@
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 using TalbeVikProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
@@ -20,16 +21,16 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
 
         public PhysicalModelSettingViewer()
         {
-            var assignerFunctionNumber1 = new NetworkFunctionId("ConsolePhysicalModel", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.LocallyEditable);
+            var assignerFunctionNumber1 = new NetworkFunctionId("ConsolePhysicalModel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-            // The model stays Undefined when running in development mode, on a console, or when
+            // The model stays Unknown when running in development mode, on a console, or when
             // pretending to be on a console.
-            var defaultModel = new EnumValueEventArgs<PhysicalModel>(PhysicalModel.Undefined);
+            var defaultModel = EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(PhysicalModel.Unknown);
 
-            // SimulatedOnPC becomes the default only when none of the three conditions holds.
+            // TempestPC (the PC model) becomes the default only when none of the three conditions holds.
             if (!TalbeVikProcessUtil.IsInDevelopmentMode && !ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
             {
-                defaultModel = new EnumValueEventArgs<PhysicalModel>(PhysicalModel.SimulatedOnPC);
+                defaultModel = EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(PhysicalModel.TempestPC);
             }
 
             m_ModelFunctionViewerControl = new EnumSettingViewer<PhysicalModel>(assignerFunctionNumber1, defaultModel);

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using PRIRORA.ConnectivityDiscoveryLib;
+using PRIRORA.NetworkAuthentication;
+using PRIRORA.NetworkDatabaseLib;
+using Xunit;
+
+namespace PRIRORA.Tests.ConnectivityDiscovery
+{
+    /// <summary>
+    /// XmlFileDesigner is the remote-client slot table (trace source "RemoteClientSlots"): each
+    /// authenticated client holds the slot its connection index names.
+    /// </summary>
+    public class ClientSlotsTests
+    {
+        private static AuthenticatingSubscriberInformation Client(string ip, int? index) =>
+            new AuthenticatingSubscriberInformation(ip, NetworkComponentType.LiveFrontPanel) { ConnectionIndex = index };
+
+        [Fact]
+        public void UpdateAssignsSlotsAndAnnouncesThem()
+        {
+            var slots = new XmlFileDesigner(4);
+            var assigned = new List<int>();
+            slots.firstName += (s, e) => assigned.Add(e.Data.syncObjectCache);
+
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2), Client("10.1.1.2", 4) });
+
+            Assert.Equal(new List<int> { 2, 4 }, assigned);
+            Assert.Equal(2, slots.DisconnectAspect("10.1.1.1"));
+            Assert.Equal("10.1.1.2", slots.UncheckMethod(4));
+            Assert.Equal(new List<int> { 1, 3 }, slots.QuoteReference());
+        }
+
+        [Fact]
+        public void TakenSlotsDoubleAssignmentAndBadIndexesAreRefused()
+        {
+            var slots = new XmlFileDesigner(2);
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1) });
+
+            // Slot 1 is taken; the same address cannot take a second slot; index 3 is out of range.
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 1) });
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2) });
+            Assert.Equal("10.1.1.1", slots.UncheckMethod(1));
+            Assert.Null(slots.UncheckMethod(2));
+            Assert.Null(slots.DisconnectAspect("10.1.1.2"));
+            Assert.Null(slots.UncheckMethod(3));
+
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 3) });
+            Assert.Null(slots.DisconnectAspect("10.1.1.1"));
+        }
+
+        [Fact]
+        public void ClientsNoLongerListedLoseTheirSlots()
+        {
+            var slots = new XmlFileDesigner(3);
+            var released = new List<string>();
+            slots.filterInitialized += (s, e) => released.Add(e.Data.nextPropStore);
+            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 2) });
+
+            // A blank address is skipped; a client without an index gives up its slot.
+            slots.GenerateDockingPane(new[] { Client(" ", 3), Client("10.1.1.2", null) });
+
+            Assert.Equal(new List<string> { "10.1.1.2", "10.1.1.1" }, released);
+            Assert.Equal(new List<int> { 1, 2, 3 }, slots.QuoteReference());
+        }
+    }
+}
