@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 using PRIRORA.Severity;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Provides a method for tracking a rate something is changing at, returning a value

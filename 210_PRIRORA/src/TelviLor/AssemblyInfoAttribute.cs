@@ -1,6 +1,6 @@
 using System;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Accepts a string argument and ignores it.

@@ -2,7 +2,7 @@ using PRIRORA.DeviceManagement;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
 	/// <summary>
 	/// Base for surface items that render a legend and a value; subclasses supply both through

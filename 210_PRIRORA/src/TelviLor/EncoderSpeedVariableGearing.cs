@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Keeps recent encoder deltas for a 50 ms window and turns their rate into gearing factors;
     /// all window state changes under syncRoot.
     /// </summary>
-    class EncoderSpeedVariableGearing
+    class SpeedMonitor
 	{
 		private class DeltaEntry
 		{
@@ -37,13 +37,13 @@ namespace TelviLor
 		private const double MaxScrollSpeed = 5d;
 		private const int MaxScrollMultiplier = 5;
 		private const int RateWindowTicks = 50;
-		private readonly Queue<EncoderSpeedVariableGearing.DeltaEntry> entries = new Queue<EncoderSpeedVariableGearing.DeltaEntry>();
+		private readonly Queue<SpeedMonitor.DeltaEntry> entries = new Queue<SpeedMonitor.DeltaEntry>();
 		private readonly object syncRoot = new object();
 		private int deltaSum;
-		private EncoderSpeedVariableGearing.DeltaEntry lastEntry;
+		private SpeedMonitor.DeltaEntry lastEntry;
 		private readonly int countsPerTurn;
 		private double averagedRate;
-		public EncoderSpeedVariableGearing(int countsPerTurn)
+		public SpeedMonitor(int countsPerTurn)
 		{
 			this.countsPerTurn = countsPerTurn;
 		}
@@ -54,14 +54,14 @@ namespace TelviLor
 			{
 				while (this.entries.Count > 0)
 				{
-					EncoderSpeedVariableGearing.DeltaEntry oldestEntry = this.entries.Peek();
+					SpeedMonitor.DeltaEntry oldestEntry = this.entries.Peek();
 					// Unsigned difference keeps expiry correct when Environment.TickCount wraps
 					// from positive to negative.
 					if ((uint)(tickCount - oldestEntry.ReceivedTickCount) <= 50u)
 					{
 						break;
 					}
-					EncoderSpeedVariableGearing.DeltaEntry expiredEntry = this.entries.Dequeue();
+					SpeedMonitor.DeltaEntry expiredEntry = this.entries.Dequeue();
 					// Clearing lastEntry stops a later delta from merging into an entry no longer
 					// queued or counted.
 					if (expiredEntry == this.lastEntry)
@@ -78,14 +78,14 @@ namespace TelviLor
 				}
 				else
 				{
-					EncoderSpeedVariableGearing.DeltaEntry newEntry = new EncoderSpeedVariableGearing.DeltaEntry();
+					SpeedMonitor.DeltaEntry newEntry = new SpeedMonitor.DeltaEntry();
 					newEntry.Delta = delta;
 					newEntry.ReceivedTickCount = tickCount;
 					this.entries.Enqueue(newEntry);
 					this.lastEntry = newEntry;
 				}
 				this.deltaSum += delta;
-				EncoderSpeedVariableGearing.DeltaEntry firstEntry = this.entries.Peek();
+				SpeedMonitor.DeltaEntry firstEntry = this.entries.Peek();
 				uint window = (uint)(tickCount - firstEntry.ReceivedTickCount);
 				double ratePerTick;
 				// A single-tick window has no elapsed time to divide by, so the rate reads as zero
@@ -100,7 +100,7 @@ namespace TelviLor
 					// it count as movement over the window.
 					int windowDeltaSum = this.deltaSum - firstEntry.Delta;
 					ratePerTick = (double)windowDeltaSum / window;
-					EncoderSpeedVariableGearing.traceSource.TraceEvent(TraceEventType.Verbose, "delta {0} at ticks {1} gives delta sum {2} during window of {3} ticks", new object[]
+					SpeedMonitor.traceSource.TraceEvent(TraceEventType.Verbose, "delta {0} at ticks {1} gives delta sum {2} during window of {3} ticks", new object[]
 					{
 						delta,
 						tickCount,
@@ -112,7 +112,7 @@ namespace TelviLor
 				// counts per turn gives 2 turns/s.
 				this.averagedRate = ratePerTick * 1000.0 / (double)this.countsPerTurn;
 			}
-			EncoderSpeedVariableGearing.traceSource.TraceEvent(TraceEventType.Information, "Incoming delta {0} gives new averaged rate {1:F3} turns/s", new object[]
+			SpeedMonitor.traceSource.TraceEvent(TraceEventType.Information, "Incoming delta {0} gives new averaged rate {1:F3} turns/s", new object[]
 			{
 				delta,
 				this.averagedRate
@@ -148,7 +148,7 @@ namespace TelviLor
 				speedGearing = 0.4;
 			}
 			double overallGearing = speedGearing * 0.75;
-			EncoderSpeedVariableGearing.traceSource.TraceEvent(TraceEventType.Verbose, "GetDeltaGearingMultiplier: Current speed {0} so speed gearing {1:F3}, returning overall {2:F3}", new object[]
+			SpeedMonitor.traceSource.TraceEvent(TraceEventType.Verbose, "GetDeltaGearingMultiplier: Current speed {0} so speed gearing {1:F3}, returning overall {2:F3}", new object[]
 			{
 				speed,
 				speedGearing,
@@ -173,7 +173,7 @@ namespace TelviLor
 			{
 				result = 1;
 			}
-			EncoderSpeedVariableGearing.traceSource.TraceEvent(TraceEventType.Verbose, "GetScrollCountMultiplier: Current speed {0} so returning gearing {1}", new object[]
+			SpeedMonitor.traceSource.TraceEvent(TraceEventType.Verbose, "GetScrollCountMultiplier: Current speed {0} so returning gearing {1}", new object[]
 			{
 				speed,
 				result

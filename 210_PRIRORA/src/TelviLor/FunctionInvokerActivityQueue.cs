@@ -1,4 +1,4 @@
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     using PRIRORA.AssignerLib;
 	using PRIRORA.NetworkTypes;

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Pipe func for sending inter-process messages to the host

@@ -1,4 +1,4 @@
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Represents the current state of a long running operation.

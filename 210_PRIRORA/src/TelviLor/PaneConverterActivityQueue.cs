@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Keeps a record of the most recent changes to the encoder and

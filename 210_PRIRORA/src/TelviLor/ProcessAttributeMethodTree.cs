@@ -4,7 +4,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.DeviceManagement;
 
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Base for legend displays; subclasses decide how a legend and a value are drawn for a

@@ -1,4 +1,4 @@
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     // structure of data associated with a progress event
     internal struct ProgressEventData

@@ -1,4 +1,4 @@
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Immutable snapshot of an operation's progress; a default instance has a null message, 0

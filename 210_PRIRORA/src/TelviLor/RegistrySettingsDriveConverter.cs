@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Estimates encoder turning speed from recent deltas and turns it into gearing multipliers for

@@ -2,7 +2,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DeviceManagement;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
   /// <summary>
   /// Intended to display the contents of the selection info directory

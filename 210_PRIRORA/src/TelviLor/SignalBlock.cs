@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     class SignalBlock : AssignerFunction
     {

@@ -1,12 +1,12 @@
 using System.Runtime.CompilerServices;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Immutable snapshot of an operation's progress, message and failure state; every field is
     /// fixed at construction.
     /// </summary>
-    internal struct Status
+    internal struct FirmwareUpdateProgress
     {
         private readonly bool inProgress;
         private readonly bool hasFailed;
@@ -17,10 +17,10 @@ namespace TelviLor
         /// Argument order differs from field order, so callers must pass message and percentage
         /// first, then the two flags.
         /// </summary>
-        public Status(string message, int percentageProgress, bool inProgress, bool hasFailed)
+        public FirmwareUpdateProgress(string message, int percentageProgress, bool isInProgress, bool isInError)
         {
-            this.hasFailed = hasFailed;
-            this.inProgress = inProgress;
+            this.hasFailed = isInError;
+            this.inProgress = isInProgress;
             this.message = message;
             this.percentageProgress = percentageProgress;
         }

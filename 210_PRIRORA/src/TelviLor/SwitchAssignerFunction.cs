@@ -2,7 +2,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
     /// <summary>
     /// Registers as a normally closed switch; incoming values are ignored.

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
 
     /// <summary>

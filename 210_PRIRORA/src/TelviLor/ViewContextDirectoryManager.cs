@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
   /// <summary>
   /// Assigner function whose values are shown in hex with no further settings.

@@ -1,7 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace TelviLor
+namespace PRIRORA.TelviLor
 {
 	/// <summary>
 	/// Assigner function whose display format, 12-bit input and output validity, units and LED

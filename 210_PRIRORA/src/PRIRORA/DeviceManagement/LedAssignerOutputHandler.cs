@@ -25,8 +25,8 @@ namespace PRIRORA.DeviceManagement
         private readonly bool BaseDisableBacklight;
         private readonly bool BaseIgnoreDisplayUpdates;
 
-        private OutputValidity mOutputValidity = OutputValidity.NoOutputDefined;
-        private InputValidity mInputValidity = InputValidity.NoInputDefined;
+        private OutputValidity mOutputValidity = OutputValidity.OutputValidUnknown;
+        private InputValidity mInputValidity = InputValidity.InputValidUnknown;
         private bool mInLockMode;
         private bool mInTestMode;
         private bool mDisableBacklight;
@@ -107,10 +107,10 @@ namespace PRIRORA.DeviceManagement
             mInputValidity = e.InputValid;
             mSideChannelColour = e.BaseColour;
 
-            if (mInputValidity != InputValidity.ValidInput || mDisableBacklight)
+            if (mInputValidity != InputValidity.InputValid || mDisableBacklight)
             {
                 tileLed.LedStatus = LedStatus.Off;
-                tileLed.MainColour = LedColourType.None;
+                tileLed.MainColour = LedColourType.NotSet;
                 tileLed.DisplayAsBacklit = false;
             }
             else
@@ -139,13 +139,13 @@ namespace PRIRORA.DeviceManagement
             }
             var tileLed = TileLed;
 
-            if (mOutputValidity == OutputValidity.ValidOutput && ledValues.LedStatus != LedStatus.Off)
+            if (mOutputValidity == OutputValidity.OutputValid && ledValues.LedStatus != LedStatus.Off)
             {
                 if (!mIgnoreDisplayUpdates)
                 {
                     // When neither the value nor the side channel gives a colour, white is used so
                     // the LED doesn't light with no colour.
-                    var computedColour = (ledValues.MainColour == LedColourType.None && mSideChannelColour == LedColourType.None)
+                    var computedColour = (ledValues.MainColour == LedColourType.NotSet && mSideChannelColour == LedColourType.NotSet)
                         ? LedColourType.White : ledValues.MainColour.GetDisplayColour(mSideChannelColour);
                     tileLed.MainColour = computedColour;
                     tileLed.DisplayAsBacklit = false;
@@ -153,7 +153,7 @@ namespace PRIRORA.DeviceManagement
                     tileLed.LedStatus = ledValues.LedStatus;
                 }
             }
-            else if (mInputValidity != InputValidity.ValidInput || mDisableBacklight)
+            else if (mInputValidity != InputValidity.InputValid || mDisableBacklight)
             {
                 tileLed.LedStatus = LedStatus.Off;
                 tileLed.DisplayAsBacklit = false;

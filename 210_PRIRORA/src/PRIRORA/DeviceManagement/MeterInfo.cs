@@ -1,5 +1,5 @@
 using System.Linq;
-using TelviLor;
+using PRIRORA.TelviLor;
 
 namespace PRIRORA.DeviceManagement
 {

@@ -20,7 +20,7 @@ using PRIRORA.ValdaRio;
 using PRIRORA.StatusBarLib;
 using PRIRORA.TempestSerialProtocol;
 using PRIRORA.UtilsLib;
-using TelviLor;
+using PRIRORA.TelviLor;
 
 namespace PRIRORA.DeviceManagement
 {
@@ -1567,11 +1567,11 @@ namespace PRIRORA.DeviceManagement
 					// The loop ends after 60 s or after 5 receive errors, each followed by a 1 s
 					// pause. The TickCount difference stays correct across the counter's wrap as
 					// long as the span is short.
-					PriroraDeviceProtocol.ReceiveStatus receiveStatus = deviceConnection.Receive(deviceReceiveTimeoutMs: 1000, message: out responseMessage);
+					PriroraDeviceProtocol.ReceiveStatus receiveStatus = deviceConnection.Receive(1000, out responseMessage);
 
 					// Throw away WaitForCriteria match errors which trigger a resend, but doesn't count against our loop counter
-					if (receiveStatus != PriroraDeviceProtocol.ReceiveStatus.Ok
-						&& receiveStatus != PriroraDeviceProtocol.ReceiveStatus.WaitForCriteriaMatchError)
+					if (receiveStatus != PriroraDeviceProtocol.ReceiveStatus.Successful
+						&& receiveStatus != PriroraDeviceProtocol.ReceiveStatus.TimeOut)
 					{
 						s_traceGeneral.TraceEvent(TraceEventType.Warning, 0, $"WaitForFirmwareUpdateResponse: Receive error: {receiveStatus.ToDescription()}.");
 						Thread.Sleep(1000);

@@ -13,7 +13,7 @@ using PRIRORA.RalneRen.Hibernation;
 using PRIRORA.ValdaRio;
 using PRIRORA.TempestSerialProtocol;
 using PRIRORA.UtilsLib;
-using TelviLor;
+using PRIRORA.TelviLor;
 using ITileSetsScreenIntensity = PRIRORA.DeviceManagement.IO.Screen.ITileSetsScreenIntensity;
 
 namespace PRIRORA.DeviceManagement
@@ -366,7 +366,7 @@ namespace PRIRORA.DeviceManagement
         return;
       }
       // Any LED status other than Idle counts as calibration on.
-      bool enableCalibration = (ledValueEventArgs.LedStatus != LedStatus.Idle);
+      bool enableCalibration = (ledValueEventArgs.LedStatus != LedStatus.Off);
       RebuildTiles(enableCalibration);
     }
 
@@ -478,7 +478,7 @@ namespace PRIRORA.DeviceManagement
     }
 
     private readonly PriroraDeviceMeterManager m_appMeterManager = new PriroraDeviceMeterManager();
-    private readonly TileFirmwareStatusFunction m_tileFirmwareStatusFunction = new TileFirmwareStatusFunction("Tile Information", AssignerRegularity.OnRequest, 0, 0);
+    private readonly TileFirmwareStatusFunction m_tileFirmwareStatusFunction = new TileFirmwareStatusFunction("Tile Information", AssignerRegularity.PerConsole, 0, 0);
     private readonly object m_syncObject = new object();
     private readonly List<PriroraDevice> m_devices = new List<PriroraDevice>();
     private readonly Dictionary<string, MisconfiguredTileData> m_misconfiguredTiles = new Dictionary<string, MisconfiguredTileData>();
@@ -989,10 +989,7 @@ namespace PRIRORA.DeviceManagement
       }
 
       // Create the TileListValueEventArgs
-      TileListValueEventArgs tileListValueEventArgs = new TileListValueEventArgs
-                                                      {
-                                                        TileList = tileInfoList
-                                                      };
+      TileListValueEventArgs tileListValueEventArgs = new TileListValueEventArgs(tileInfoList);
 
       // Send it!
       m_tileFirmwareStatusFunction.SendToDisplays(tileListValueEventArgs);
@@ -1108,12 +1105,12 @@ namespace PRIRORA.DeviceManagement
       tile.TestDisconnect();
     }
 
-    private static void LogOutProgress(UpdateProgressEventArgs progress)
+    private static void LogOutProgress(FirmwareUpdateProgress progress)
     {
       Console.WriteLine(string.Format("{0} ({1}%)", progress.Message, progress.PercentageProgress));
     }
 
-    internal bool UpdateTileFirmware(int tileId, Action<UpdateProgressEventArgs> updateProgressAction)
+    internal bool UpdateTileFirmware(int tileId, Action<FirmwareUpdateProgress> updateProgressAction)
     {
       s_tracer.TraceEvent(TraceEventType.Information, 0,
                           string.Format("User requested tile 0x{0:x4} firmware update.", tileId));
@@ -1123,17 +1120,17 @@ namespace PRIRORA.DeviceManagement
       if (Interlocked.CompareExchange(ref m_tileFirmwareUpdateCount, 1, 0) == 0)
       {
         // The counter goes back to 0 in the finally block, so an exception from the lookup or from
-        // DetachPlugin still frees the slot for the next update. Without the finally, one throwing
+        // UpdateFirmware still frees the slot for the next update. Without the finally, one throwing
         // update would block all later ones until restart.
         try
         {
           PriroraDevice priroraDevice = GetTileByTileId(tileId);
           if (priroraDevice != null)
           {
-            // DetachPlugin runs on the caller's thread while the update slot is held. Progress
+            // UpdateFirmware runs on the caller's thread while the update slot is held. Progress
             // reaches the caller only through updateProgressAction, and the return value is the
             // only success signal.
-            result = priroraDevice.DetachPlugin(updateProgressAction);
+            result = priroraDevice.UpdateFirmware(updateProgressAction);
           }
         }
         finally
@@ -1293,7 +1290,7 @@ namespace PRIRORA.DeviceManagement
       {
         // Flash messages are allocated from a shared pool and handed back after sending. A failed
         // send is only traced, not retried.
-        TxMessage flashMessage = TxMessage.Allocate((byte)CommandId.Flash);
+        TxMessage flashMessage = TxMessage.Allocate(MessageCodes.USB_DO_FLASH);
         flashMessage.AddByte(flashCmd);
         flashMessage.End();
 
@@ -1336,9 +1333,9 @@ namespace PRIRORA.DeviceManagement
     internal sealed class TileFirmwareVersionDataFunction : AssignerFunction
     {
       internal TileFirmwareVersionDataFunction()
-        : base("TileFirmwareVersionData", AssignerRegularity.EventDriven, 0, 0,
-               DisplayAs.VersionList, null,
-               InputValidity.Null, OutputValidity.Number) { }
+        : base("TileFirmwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+               DisplayAs.DisplayAsVersionData, null,
+               InputValidity.InputInvalid, OutputValidity.OutputValid) { }
 
       protected override void Input(ValueEventArgs e) { }
     }
@@ -1348,14 +1345,14 @@ namespace PRIRORA.DeviceManagement
       private readonly PriroraDeviceManager m_deviceManager;
 
       public UpdateFirmwareFunction(PriroraDeviceManager deviceManager)
-        : base("TileFirmwareUpdate", AssignerRegularity.EventDriven, 0, 0,
-               DisplayAs.Wizard, null, InputValidity.Number,
-               OutputValidity.Number)
+        : base("TileFirmwareUpdate", AssignerRegularity.PerConsole, 0, 0,
+               DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid,
+               OutputValidity.OutputValid)
       {
         m_deviceManager = deviceManager;
       }
 
-      private void LogOutProgress(UpdateProgressEventArgs progress)
+      private void LogOutProgress(FirmwareUpdateProgress progress)
       {
         s_tracer.TraceEvent(TraceEventType.Information, 0,
                             string.Format("{0} ({1}%)", progress.Message, progress.PercentageProgress));

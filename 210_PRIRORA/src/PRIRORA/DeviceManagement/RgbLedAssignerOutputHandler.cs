@@ -26,8 +26,8 @@ namespace PRIRORA.DeviceManagement
     #endregion
 
     private readonly RgbLed m_RgbLed;
-    private OutputValidity m_LastOutputValidity = OutputValidity.Invalid;
-    private InputValidity m_LastInputValidity = InputValidity.Invalid;
+    private OutputValidity m_LastOutputValidity = OutputValidity.OutputInvalid;
+    private InputValidity m_LastInputValidity = InputValidity.InputInvalid;
     private LedColourType m_BaseColour;
     private ValueEventArgs m_LastDisplayValueEventArgs;
     private readonly bool m_BacklightDisabled;
@@ -172,10 +172,10 @@ namespace PRIRORA.DeviceManagement
       m_BaseColour = e.BaseColour;
 
       // If the data is invalid or the display is disabled, turn the LED off
-      if (m_LastInputValidity != InputValidity.Normal || m_DisplayDisabled)
+      if (m_LastInputValidity != InputValidity.InputValid || m_DisplayDisabled)
       {
         l_RgbLed.LedValue = 0;
-        l_RgbLed.MainColour = RgbLedColours.ToTileRgb(LedColourType.Black);
+        l_RgbLed.MainColour = RgbLedColours.ToTileRgb(LedColourType.NotSet);
       }
       else
       {
@@ -204,21 +204,21 @@ namespace PRIRORA.DeviceManagement
         var l_RgbLed = m_RgbLed;
 
         // Satellite status is handled like invalid output: the LED falls back to backlight or off.
-        if (m_LastOutputValidity == OutputValidity.Valid && t_LedValueEventArgs.LedStatus != LedStatus.Satellite)
+        if (m_LastOutputValidity == OutputValidity.OutputValid && t_LedValueEventArgs.LedStatus != LedStatus.NotSet)
         {
           // With the assigner menu active, valid values leave the LED exactly as it was.
           if (m_AssignerMenuActive == false)
           {
             // Black on black is shown as cyan
             LedColourType l_displayColour =
-              (t_LedValueEventArgs.MainColour == LedColourType.Black) && (m_BaseColour == LedColourType.Black) ?
+              (t_LedValueEventArgs.MainColour == LedColourType.NotSet) && (m_BaseColour == LedColourType.NotSet) ?
               LedColourType.Cyan : LedColour.GetDisplayColour(t_LedValueEventArgs.MainColour, m_BaseColour);
 
             l_RgbLed.MainColour = RgbLedColours.ToTileRgb(l_displayColour);
 
             // A black alt colour falls back to the backlight only while the display is enabled;
             // when disabled, black is shown as given.
-            if (t_LedValueEventArgs.AltColour == LedColourType.Black && m_DisplayDisabled == false)
+            if (t_LedValueEventArgs.AltColour == LedColourType.NotSet && m_DisplayDisabled == false)
             {
               // Use the background colour for the alt LEDs
               l_RgbLed.AltColour = PriroraDeviceManager.BacklightColourRgb;
@@ -235,10 +235,10 @@ namespace PRIRORA.DeviceManagement
         else
         {
           // If the data is invalid or the display is disabled, turn the LED off
-          if (m_LastInputValidity != InputValidity.Normal || m_DisplayDisabled)
+          if (m_LastInputValidity != InputValidity.InputValid || m_DisplayDisabled)
           {
             l_RgbLed.LedValue = 0;
-            l_RgbLed.MainColour = RgbLedColours.ToTileRgb(LedColourType.Black);
+            l_RgbLed.MainColour = RgbLedColours.ToTileRgb(LedColourType.NotSet);
           }
           else
           {

@@ -51,7 +51,7 @@ namespace PRIRORA.DeviceManagement
                    regularity,
                    regular,
                    index,
-                   DisplayAs.SevenSegement,
+                   DisplayAs.DisplayAsInt,
                    s_initialPosition)
         {
             m_hasTouchSense = hasTouchSense;
@@ -92,19 +92,19 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         internal override void PublishMenuItem()
         {
-            SetInputValidity(InputValidity.Manual, true);
-            SetOutputValidity(OutputValidity.Manual, true);
+            SetInputValidity(InputValidity.InputValidUnknown, true);
+            SetOutputValidity(OutputValidity.OutputValidUnknown, true);
 
             double value = 0;
 
             switch (TestMode)
             {
-                case TileTestModeType.ActiveTestMode:
-                case TileTestModeType.SoakMode:
+                case TileTestModeType.Interactive:
+                case TileTestModeType.Soak:
                     m_on = false;
                     break;
 
-                case TileTestModeType.MaxTestMode:
+                case TileTestModeType.WhackAMole:
                     m_on = true;
                     value = s_max;
                     break;
@@ -131,7 +131,7 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         private void HandleMove(RealValueEventArgs valueArgs)
         {
-            if (TestMode == TileTestModeType.ActiveTestMode)
+            if (TestMode == TileTestModeType.Interactive)
             {
                 m_value = valueArgs.RealValue;
                 int value = (int)valueArgs.RealValue;
@@ -157,7 +157,7 @@ namespace PRIRORA.DeviceManagement
                             }
                         }
                     }
-                    else if ((BaseColour != LedColourType.Off
+                    else if ((BaseColour != LedColourType.NotSet
                               || m_pushPressed && !m_hasSwitch)
                              && value != m_colourIndex
                              && !setWhite)
@@ -172,7 +172,7 @@ namespace PRIRORA.DeviceManagement
                 {
                     // Knob touch and switch: Only change LED if the display step has changed,
                     // and either we are not off, or the knob is touched.
-                    if ((BaseColour != LedColourType.Off
+                    if ((BaseColour != LedColourType.NotSet
                          || m_pushPressed) && (value != m_colourIndex))
                     {
                         m_colourIndex = value;
@@ -180,15 +180,15 @@ namespace PRIRORA.DeviceManagement
                     }
                 }
             }
-            else if (TestMode == TileTestModeType.MaxTestMode)
+            else if (TestMode == TileTestModeType.WhackAMole)
             {
                 // Max mode passes once the knob has been turned all the way down from its starting
                 // maximum.
                 if (valueArgs.RealValue <= 0)
                 {
                     s_testModeTrace.TraceEvent(TraceEventType.Information, $"{nameof(TestEncoderAndFlagFunction)}: Position of {Name} now at {0} in {TestMode}");
-                    SetInputValidity(InputValidity.Basic, true);
-                    SetOutputValidity(OutputValidity.Basic, true);
+                    SetInputValidity(InputValidity.InputValid, true);
+                    SetOutputValidity(OutputValidity.OutputValid, true);
                 }
             }
         }
@@ -202,7 +202,7 @@ namespace PRIRORA.DeviceManagement
             SwitchValueEventArgs args)
         {
             // Without touch sense the touch state is never recorded, so m_pushPressed stays false.
-            if (TestMode != TileTestModeType.ActiveTestMode
+            if (TestMode != TileTestModeType.Interactive
                 || !m_hasTouchSense)
             {
                 return;
@@ -210,11 +210,11 @@ namespace PRIRORA.DeviceManagement
 
             switch (args.SwitchValue)
             {
-                case SwitchEventType.OnPressed:
+                case SwitchEventType.Press:
                     m_pushPressed = true;
                     break;
 
-                case SwitchEventType.OnReleased:
+                case SwitchEventType.Release:
                     m_pushPressed = false;
                     break;
 
@@ -241,20 +241,20 @@ namespace PRIRORA.DeviceManagement
 
             switch (args.SwitchValue)
             {
-                case SwitchEventType.OnPressed:
+                case SwitchEventType.Press:
                     m_pressed = true;
                     switch (TestMode)
                     {
-                        case TileTestModeType.ActiveTestMode:
+                        case TileTestModeType.Interactive:
                             m_on = !m_on;
                             break;
-                        case TileTestModeType.MaxTestMode:
+                        case TileTestModeType.WhackAMole:
                             ApplyOff();
                             break;
                     }
                     break;
 
-                case SwitchEventType.OnReleased:
+                case SwitchEventType.Release:
                     m_pressed = false;
                     break;
 
@@ -263,7 +263,7 @@ namespace PRIRORA.DeviceManagement
             }
 
             // The LED is repainted only in active mode, so a max-mode press leaves it off.
-            if (TestMode == TileTestModeType.ActiveTestMode)
+            if (TestMode == TileTestModeType.Interactive)
             {
                 SetLedColour();
             }
@@ -340,7 +340,7 @@ namespace PRIRORA.DeviceManagement
 
         protected void ApplyWhiteOrOff(bool white)
         {
-            SetColour(white ? LedColourType.White : LedColourType.Off);
+            SetColour(white ? LedColourType.White : LedColourType.NotSet);
             // 3 is one past the last colour index. It marks the LED as showing no step colour, so
             // any real step counts as a change.
             m_colourIndex = 3;
@@ -348,7 +348,7 @@ namespace PRIRORA.DeviceManagement
 
         protected void ApplyOff()
         {
-            SetColour(LedColourType.Off);
+            SetColour(LedColourType.NotSet);
         }
 
         private void SetLedColourFromIndex()
@@ -362,7 +362,7 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         private void SetColour(LedColourType colour)
         {
-            var state = colour == LedColourType.Off
+            var state = colour == LedColourType.NotSet
                             ? LedStatus.Off
                             : LedStatus.On;
             m_pushButton.SendToDisplays(LedValueEventArgs.Create(state, colour));

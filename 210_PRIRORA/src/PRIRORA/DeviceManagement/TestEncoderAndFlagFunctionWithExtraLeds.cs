@@ -83,12 +83,12 @@ namespace PRIRORA.DeviceManagement
         {
             switch (args.SwitchValue)
             {
-                case SwitchEventType.OnPressed:
+                case SwitchEventType.Press:
                     m_pressed = true; 
 
                     switch (TestMode)
                     {
-                        case TileTestModeType.ActiveTestMode:
+                        case TileTestModeType.Interactive:
                             // m_on is true only at the white stage, where the index equals the
                             // number of extra LEDs.
                             m_on = m_itemNumber == m_numExtraLeds;
@@ -97,7 +97,7 @@ namespace PRIRORA.DeviceManagement
                                 ApplyOff();
                                 for (var i = 0; i < m_extraLedsList.Count; ++i)
                                 {
-                                    m_extraLedsList[i].On(i == m_itemNumber);
+                                    m_extraLedsList[i].OrderVector(i == m_itemNumber);
                                 }
                             }
                             else
@@ -107,17 +107,17 @@ namespace PRIRORA.DeviceManagement
                                 ApplyWhiteOrOff(m_itemNumber == m_numExtraLeds);
                                 foreach (var led in m_extraLedsList)
                                 {
-                                    led.On(false);
+                                    led.OrderVector(false);
                                 }
                             }
                             break;
 
                         // Max mode turns the lit items off one per push, first the extra LEDs and
                         // then the encoder LED.
-                        case TileTestModeType.MaxTestMode:
+                        case TileTestModeType.WhackAMole:
                             if (m_itemNumber < m_numExtraLeds)
                             {
-                                m_extraLedsList[m_itemNumber].On(false);
+                                m_extraLedsList[m_itemNumber].OrderVector(false);
                             }
                             else if (m_itemNumber == m_numExtraLeds)
                             {
@@ -135,7 +135,7 @@ namespace PRIRORA.DeviceManagement
                     }
                     break;
 
-                case SwitchEventType.OnReleased:
+                case SwitchEventType.Release:
                     m_pressed = false;
                     break;
             }

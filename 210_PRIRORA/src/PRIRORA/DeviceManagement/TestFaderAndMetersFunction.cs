@@ -23,10 +23,10 @@ namespace PRIRORA.DeviceManagement
                        regularity,
                        regular,
                        index,
-                       DisplayAs.IntegerNoSign,
+                       DisplayAs.DisplayAsInt,
                        new IntValueEventArgs(0),
-                       InputValidity.Manual,
-                       OutputValidity.Manual)
+                       InputValidity.InputValidUnknown,
+                       OutputValidity.OutputValidUnknown)
             {
             }
 
@@ -52,12 +52,12 @@ namespace PRIRORA.DeviceManagement
                        regularity,
                        regular,
                        index,
-                       DisplayAs.Float2,
+                       DisplayAs.DisplayAsReal,
                        new IntValueEventArgs(SoakMoveCount),
                        int.MinValue,
                        int.MaxValue,
-                       InputValidity.Manual,
-                       OutputValidity.Manual)
+                       InputValidity.InputValidUnknown,
+                       OutputValidity.OutputValidUnknown)
             {
             }
 
@@ -98,7 +98,7 @@ namespace PRIRORA.DeviceManagement
                    regularity,
                    regular,
                    index,
-                   DisplayAs.SevenSegement,
+                   DisplayAs.DisplayAsInt,
                    null)
         {
             m_meterInformation = meterSections ?? new TestModeMeterCollection();
@@ -127,7 +127,7 @@ namespace PRIRORA.DeviceManagement
                 regularity,
                 regular,
                 index,
-                DisplayAs.Percentage,
+                DisplayAs.DisplayAsPercent,
                 0.0,
                 0.0,
                 100.0,
@@ -152,8 +152,8 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         protected override void Input(ValueEventArgs e)
         {
-            if (TestMode != TileTestModeType.ActiveTestMode
-                && TestMode != TileTestModeType.MaxTestMode)
+            if (TestMode != TileTestModeType.Interactive
+                && TestMode != TileTestModeType.WhackAMole)
             {
                 return;
             }
@@ -166,18 +166,18 @@ namespace PRIRORA.DeviceManagement
 
                 switch (TestMode)
                 {
-                    case TileTestModeType.ActiveTestMode:
+                    case TileTestModeType.Interactive:
                         if (m_ledsOn != newLedsOn)
                         {
                             m_ledsOn = newLedsOn;
                             LightMeters();
                         }
                         // Above 99% the fader is counted as at the top, and it lights white.
-                        SetBaseColour(percentage > 99 ? LedColourType.White : LedColourType.Off, true);
+                        SetBaseColour(percentage > 99 ? LedColourType.White : LedColourType.NotSet, true);
                         ShowPercentage(percentage);
                         break;
 
-                    case TileTestModeType.MaxTestMode:
+                    case TileTestModeType.WhackAMole:
                         // Max mode passes by moving down. Only decreases are applied, so the
                         // meters and readout never climb back up.
                         if (newLedsOn < m_ledsOn)
@@ -192,9 +192,9 @@ namespace PRIRORA.DeviceManagement
                             // passes only when the fader reaches exactly zero.
                             if (m_percentage == 0)
                             {
-                                SetInputValidity(InputValidity.Basic, true);
-                                SetOutputValidity(OutputValidity.Basic, true);
-                                m_percentageFunction.SetBaseColour(LedColourType.Off, true);
+                                SetInputValidity(InputValidity.InputValid, true);
+                                SetOutputValidity(OutputValidity.OutputValid, true);
+                                m_percentageFunction.SetBaseColour(LedColourType.NotSet, true);
                             }
                         }
                         break;
@@ -204,9 +204,9 @@ namespace PRIRORA.DeviceManagement
             }
             else if (e is SwitchValueEventArgs switchE)
             {
-                if (TestMode == TileTestModeType.ActiveTestMode)
+                if (TestMode == TileTestModeType.Interactive)
                 {
-                    m_touched = switchE.SwitchValue == SwitchEventType.OnPressed;
+                    m_touched = switchE.SwitchValue == SwitchEventType.Press;
                 }
 
                 LightMeters();
@@ -222,8 +222,8 @@ namespace PRIRORA.DeviceManagement
         {
             switch (TestMode)
             {
-                case TileTestModeType.ActiveTestMode:
-                case TileTestModeType.MaxTestMode:
+                case TileTestModeType.Interactive:
+                case TileTestModeType.WhackAMole:
                     // When the fader is untouched, all meters read zero.
                     if (m_touched)
                     {
@@ -257,7 +257,7 @@ namespace PRIRORA.DeviceManagement
                     }
                     break;
 
-                case TileTestModeType.SoakMode:
+                case TileTestModeType.Soak:
                     // In soak mode the meters are blank at the full-travel position and fully lit
                     // everywhere else.
                     if (s_positionArray[m_soakUpdateCounter] == 1.0)
@@ -291,7 +291,7 @@ namespace PRIRORA.DeviceManagement
                 m_percentage = percentage.Value;
             }
             m_percentageFunction.SendValue(m_touched ? m_percentage : 0);
-            m_percentageFunction.SetBaseColour(m_touched ? LedColourType.White : LedColourType.Off, true);
+            m_percentageFunction.SetBaseColour(m_touched ? LedColourType.White : LedColourType.NotSet, true);
         }
 
         protected override void CollatePrepareData()
@@ -313,22 +313,22 @@ namespace PRIRORA.DeviceManagement
         internal override void PublishMenuItem()
         {
             ReduceOutputValidity(LedColourType.White);
-            SetInputValidity(InputValidity.Manual, true);
-            SetOutputValidity(OutputValidity.Manual, true);
-            if (TestMode == TileTestModeType.ActiveTestMode)
+            SetInputValidity(InputValidity.InputValidUnknown, true);
+            SetOutputValidity(OutputValidity.OutputValidUnknown, true);
+            if (TestMode == TileTestModeType.Interactive)
             {
-                SetBaseColour(LedColourType.Off, true);
+                SetBaseColour(LedColourType.NotSet, true);
             }
             switch (TestMode)
             {
-                case TileTestModeType.ActiveTestMode:
-                case TileTestModeType.SoakMode:
+                case TileTestModeType.Interactive:
+                case TileTestModeType.Soak:
                     m_ledsOn = 0;
                     m_soakCount = 0;
                     m_soakUpdateCounter = 0;
                     // Without touch sense, the fader is treated as always touched so the meters
                     // still respond.
-                    m_touched = m_hasTouchSense ? !(TestMode == TileTestModeType.ActiveTestMode) : true;
+                    m_touched = m_hasTouchSense ? !(TestMode == TileTestModeType.Interactive) : true;
                     LightMeters();
                     // Sends the fader range again before the position is moved, so the position is
                     // taken against the current range.
@@ -336,7 +336,7 @@ namespace PRIRORA.DeviceManagement
                     SendToDisplays(new RealValueEventArgs(0));
                     break;
 
-                case TileTestModeType.MaxTestMode:
+                case TileTestModeType.WhackAMole:
                     m_ledsOn = m_numTotalSegments;
                     m_touched = true;
                     LightMeters();
@@ -347,12 +347,12 @@ namespace PRIRORA.DeviceManagement
 
             switch (TestMode)
             {
-                case TileTestModeType.ActiveTestMode:
+                case TileTestModeType.Interactive:
                     ShowPercentage(0);
                     break;
 
-                case TileTestModeType.SoakMode:
-                case TileTestModeType.MaxTestMode:
+                case TileTestModeType.Soak:
+                case TileTestModeType.WhackAMole:
                     ShowPercentage(100.0);
                     break;
             }
@@ -361,7 +361,7 @@ namespace PRIRORA.DeviceManagement
         public static void CreateSoakModeFaderMoveCountFunction()
         {
             new SoakModeFaderMoveCount("SoakModeFaderMoveCount",
-                                       AssignerRegularity.Global,
+                                       AssignerRegularity.PerConsole,
                                        0,
                                        0);
         }

@@ -18,7 +18,7 @@ namespace PRIRORA.DeviceManagement
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("TestMode");
         private readonly List<TileTestFunction> _functions = new List<TileTestFunction>();
         private TileTestModeType _testMode;
-        private LedColourType _soakColour = LedColourType.COLOUR_GREEN;
+        private LedColourType _soakColour = LedColourType.Green;
         private readonly Timer _soakTimer;
 
         public TestMode()
@@ -29,7 +29,7 @@ namespace PRIRORA.DeviceManagement
             // ReSharper disable once ObjectCreationAsStatement
             new EventAssignerControl(
                 @"TileTestModeMonitor",
-                AssignerRegularity.Global,
+                AssignerRegularity.PerConsole,
                 0, // Dummy
                 0) // Dummy
                 .DisplayChanged +=
@@ -77,7 +77,7 @@ namespace PRIRORA.DeviceManagement
             set
             {
                 _testMode = value;
-                bool enable = value != TileTestModeType.TTMT_OFF;
+                bool enable = value != TileTestModeType.Off;
                 PriroraDeviceManager.Instance.EnableTestMode(enable);
 
                 foreach (var function in _functions)
@@ -86,11 +86,11 @@ namespace PRIRORA.DeviceManagement
                 }
                 
                 // FN-578 - If we're entering soak mode, start the timer to flash the leds on every 2 seconds
-                if (value == TileTestModeType.TTMT_SOAK)
+                if (value == TileTestModeType.Soak)
                 {
                     // Each entry into soak restarts the cycle at green and shows it immediately,
                     // so the first colour does not wait two seconds.
-                    _soakColour = LedColourType.COLOUR_GREEN;
+                    _soakColour = LedColourType.Green;
                     SoakTimerCallback(null);
                     StartSoakTimer();
                 }
@@ -129,14 +129,14 @@ namespace PRIRORA.DeviceManagement
                 // Any colour outside the three leaves the cycle stuck on that colour.
                 switch (_soakColour)
                 {
-                    case LedColourType.COLOUR_GREEN:
-                        _soakColour = LedColourType.COLOUR_YELLOW;
+                    case LedColourType.Green:
+                        _soakColour = LedColourType.Yellow;
                         break;
-                    case LedColourType.COLOUR_YELLOW:
-                        _soakColour = LedColourType.COLOUR_RED;
+                    case LedColourType.Yellow:
+                        _soakColour = LedColourType.Red;
                         break;
-                    case LedColourType.COLOUR_RED:
-                        _soakColour = LedColourType.COLOUR_GREEN;
+                    case LedColourType.Red:
+                        _soakColour = LedColourType.Green;
                         break;
                 }
             }

@@ -13,7 +13,7 @@ namespace PRIRORA.DeviceManagement
         private bool _functionState;
 
         public TestPushSwitchFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.DISPLAY_AS_OFF_ON, null)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null)
         {
         }
 
@@ -25,12 +25,12 @@ namespace PRIRORA.DeviceManagement
         {
             switch (TestMode)
             {
-                case TileTestModeType.TTMT_OFF:
-                case TileTestModeType.TTMT_INTERACTIVE:
-                case TileTestModeType.TTMT_SOAK:
+                case TileTestModeType.Off:
+                case TileTestModeType.Interactive:
+                case TileTestModeType.Soak:
                     _functionState = false;
                     break;
-                case TileTestModeType.TTMT_LAMP_TEST:
+                case TileTestModeType.WhackAMole:
                     _functionState = true;
                     break;
             }
@@ -47,7 +47,7 @@ namespace PRIRORA.DeviceManagement
 
             switch (TestMode)
             {
-                case TileTestModeType.TTMT_INTERACTIVE:
+                case TileTestModeType.Interactive:
                 {
                     // Release toggles, remote on and off set directly; a press leaves the state as
                     // it is, and only a real change is sent.
@@ -55,13 +55,13 @@ namespace PRIRORA.DeviceManagement
 
                     switch (switchEvent.SwitchValue)
                     {
-                        case SwitchEventType.SWITCH_RELEASED:
+                        case SwitchEventType.Release:
                             tmpState = !tmpState;
                             break;
-                        case SwitchEventType.SWITCH_REMOTE_ON:
+                        case SwitchEventType.On:
                             tmpState = true;
                             break;
-                        case SwitchEventType.SWITCH_REMOTE_OFF:
+                        case SwitchEventType.Off:
                             tmpState = false;
                             break;
                     }
@@ -78,9 +78,9 @@ namespace PRIRORA.DeviceManagement
                     break;
                 // In lamp test a release or remote on turns the lit LED off, so each button can be
                 // checked by hand.
-                case TileTestModeType.TTMT_LAMP_TEST:
+                case TileTestModeType.WhackAMole:
                     // Note that we sometimes get a SWITCH_PRESSED value as part of changing mode, so we don't act on it
-                    if (switchEvent.SwitchValue == SwitchEventType.SWITCH_RELEASED || switchEvent.SwitchValue == SwitchEventType.SWITCH_REMOTE_ON)
+                    if (switchEvent.SwitchValue == SwitchEventType.Release || switchEvent.SwitchValue == SwitchEventType.On)
                     {
                         s_testModeTrace.TraceEvent(
                             TraceEventType.Information,
@@ -164,14 +164,14 @@ namespace PRIRORA.DeviceManagement
             }
 
             // Only releases advance the sequence; presses and remote events are ignored.
-            if (switchEvent.SwitchValue != SwitchEventType.SWITCH_RELEASED)
+            if (switchEvent.SwitchValue != SwitchEventType.Release)
             {
                 return;
             }
 
             switch (TestMode)
             {
-                case TileTestModeType.TTMT_INTERACTIVE:
+                case TileTestModeType.Interactive:
                 {
                     if (_ledNum < _numExtraLeds)
                     {
@@ -193,7 +193,7 @@ namespace PRIRORA.DeviceManagement
                     }
                 }
                     break;
-                case TileTestModeType.TTMT_LAMP_TEST:
+                case TileTestModeType.WhackAMole:
                     // Lamp test turns off one LED per release in step order; the final step turns
                     // off nothing.
                     if (_ledNum < _numExtraLeds)

@@ -36,7 +36,7 @@ namespace PRIRORA.DeviceManagement
                 "CalibrationSelectedMeter",
                 tileRegularity, tileRegular, meterIndex,
                 SelectCalibrationPoint,
-                DisplayAs.Switch_LED,
+                DisplayAs.DisplayAsSwitch,
                 mCalibrationMeterSelectInt,
                 initialCalibrationMeterSelectIntAssignerFunction, calibrationPointLevels.Count - 1
             );
@@ -67,7 +67,7 @@ namespace PRIRORA.DeviceManagement
             mCalibrationMeterReadonlyRealAssignerFunction = new ReadonlyRealAssignerFunction(
                 "MeterCalibrationLevel",
                 tileRegularity, tileRegular, meterIndex,
-                DisplayAs.LedBar,
+                DisplayAs.DisplayAsMeter,
                 calibrationPointMinValue, isValueInverted ? calibrationPointMaxValue : calibrationPointMinValue, isValueInverted ? calibrationPointMinValue : calibrationPointMaxValue,
                 new[] { "Cal", "Cal Level", "Calibration Level" }, isValueInverted);
             UpdateMeterCalibrationLevelFunction();
@@ -90,7 +90,7 @@ namespace PRIRORA.DeviceManagement
             {
                 mCalibrationMeterSelectInt = calibrationPointIndex;
 
-                mCalibrationMeterSelectIntAssignerFunction.SendIntValue(mCalibrationMeterSelectInt);
+                mCalibrationMeterSelectIntAssignerFunction.SendToDisplays(new IntValueEventArgs(mCalibrationMeterSelectInt));
                 UpdateMeterCalibrationLevelFunction();
             }
             else

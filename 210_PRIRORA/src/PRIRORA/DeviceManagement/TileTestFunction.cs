@@ -16,9 +16,9 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         protected static readonly ValueEventArgs LedArgsOn =
             LedValueEventArgs.Create(
-                LedStatus.LED_ON,
-                LedColourType.COLOUR_GREEN,
-                LedColourType.COLOUR_DEFAULT);
+                LedStatus.On,
+                LedColourType.Green,
+                LedColourType.NotSet);
         
         protected static readonly ValueEventArgs LedArgsOff = LedValueEventArgs.Off;
 
@@ -49,7 +49,7 @@ namespace PRIRORA.DeviceManagement
         /// </summary>
         public virtual void UpdateSoakColour(LedColourType colour)
         {
-            SendToDisplays(LedValueEventArgs.Create(LedStatus.LED_ON, colour, LedColourType.COLOUR_DEFAULT));
+            SendToDisplays(LedValueEventArgs.Create(LedStatus.On, colour, LedColourType.NotSet));
         }
     }
 }

@@ -90,9 +90,9 @@ namespace PRIRORA.DeviceManagement.AssignerControls
         {
             PrepareEventArgs prepareDisplayEventArgs = new PrepareEventArgs
             {
-                InputValid = InputValidity.AlwaysValid,
-                OutputValid = e.InputValid == InputValidity.AlwaysInvalid ? OutputValidity.AlwaysInvalid : OutputValidity.AlwaysValid,
-                DisplayAs = DisplayAs.LedValue,
+                InputValid = InputValidity.InputValid,
+                OutputValid = e.InputValid == InputValidity.InputInvalid ? OutputValidity.OutputInvalid : OutputValidity.OutputValid,
+                DisplayAs = DisplayAs.DisplayAsReal,
                 BaseColour = e.BaseColour
             };
 

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.Laws;
 using PRIRORA.UtilsLib;
-using TelviLor;
+using PRIRORA.TelviLor;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -147,9 +147,9 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             // input is valid, and as Fluffed otherwise.
             var eLed = new PrepareEventArgs
             {
-                InputValid = InputValidity.Invalid,
-                OutputValid = e.InputValid == InputValidity.Valid ? OutputValidity.Valid : OutputValidity.Fluffed,
-                DisplayAs = DisplayAs.Legend,
+                InputValid = InputValidity.InputInvalid,
+                OutputValid = e.InputValid == InputValidity.InputValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid,
+                DisplayAs = DisplayAs.DisplayAsString,
                 BaseColour = e.BaseColour
             };
 
@@ -184,11 +184,11 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
             // Order matters: invalid input wins over everything, and Legend display wins over
             // delta and scroll handling.
-            if (e.InputValid != InputValidity.Valid)
+            if (e.InputValid != InputValidity.InputValid)
             {
                 m_processMode = ProcessMode.InputInvalid;
             }
-            else if (e.DisplayAs == DisplayAs.Legend)
+            else if (e.DisplayAs == DisplayAs.DisplayAsString)
             {
                 m_processMode = ProcessMode.InputNames;
             }
@@ -290,7 +290,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
                             if (m_speedVariableValueGearing)
                             {
-                                positionDelta *= m_speedMonitor.GetFactor();
+                                positionDelta *= m_speedMonitor.GetDeltaGearingMultiplier();
                             }
 
                             var scaledEncoderDelta = encoderDelta * positionDelta;
@@ -386,7 +386,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
                             scrollRate /= m_valueGearingFactor;
                             if (m_speedVariableValueGearing)
                             {
-                                scrollRate /= m_speedMonitor.GetFactor();
+                                scrollRate /= m_speedMonitor.GetDeltaGearingMultiplier();
                             }
 
                             Send(
@@ -402,7 +402,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
                         if (m_speedVariableScrollGearing)
                         {
-                            keywordDelta *= m_speedMonitor.GetScrollSpeed();
+                            keywordDelta *= m_speedMonitor.GetScrollCountMultiplier();
                         }
 
                         // Clicks that do not complete a step send nothing; the remainder carries

@@ -24,7 +24,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 			if (!ManualMeterDisplayMode)
 			{
 				var meterBarInfo = m_meterBarInfos[0];
-				if ((meterBarInfo == null) || (m_outputValidity != NetworkTypes.OutputValidity.Valid))
+				if ((meterBarInfo == null) || (m_outputValidity != NetworkTypes.OutputValidity.OutputValid))
 				{
 					MeterDriver.TurnOff();
 					return;

@@ -47,7 +47,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 			{
 				var meterBarInfo = m_meterBarInfos[0];
 				// An empty entry list blanks the meter because there would be nothing to combine.
-				if ((meterBarInfo == null) || (meterBarInfo.MeterEntries == null) || (meterBarInfo.MeterEntries.Count == 0) || (m_outputValidity != OutputValidity.Valid))
+				if ((meterBarInfo == null) || (meterBarInfo.MeterEntries == null) || (meterBarInfo.MeterEntries.Count == 0) || (m_outputValidity != OutputValidity.OutputValid))
 				{
 					MeterDriver.TurnOff();
 					return;

@@ -42,7 +42,7 @@ public class LedDrivenLedDimmer:ILedDimmer
 		else if (e is LedValueEventArgs led)
 		{
 			// Both a steady and a flashing LED count as lit and dim the target.
-			isDimming = led.LedStatus is LedStatus.On or LedStatus.Flashing;
+			isDimming = led.LedStatus is LedStatus.On or LedStatus.Flash;
 		}
 		else
 		{

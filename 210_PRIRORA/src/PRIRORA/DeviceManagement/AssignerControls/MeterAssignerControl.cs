@@ -32,7 +32,7 @@ public abstract class MeterAssignerControl : AssignerControl
 		PriroraDeviceMeterManager.Instance.AddMeter(this);
 
 		m_ReducedLedTileMeter = useLargestPossibleFormat;
-		m_outputValidity = OutputValidity.Valid;
+		m_outputValidity = OutputValidity.OutputValid;
 		m_meterDrivers = meterDrivers;
 		m_meterBarInfos = new MeterFormatConverter.SingleMeterBarInfo[m_meterDrivers.Count];
 	}
@@ -57,7 +57,7 @@ public abstract class MeterAssignerControl : AssignerControl
 		m_LawToControl = null;
 		// Manual update mode applies only to an invalid output that is not shown as important;
 		// real meter prepares below always switch back to auto.
-		ManualMeterDisplayMode = e.DisplayAs != DisplayAs.Important && e.OutputValid == OutputValidity.Invalid;
+		ManualMeterDisplayMode = e.DisplayAs != DisplayAs.DisplayAsMeter && e.OutputValid == OutputValidity.OutputInvalid;
 
 		IReadOnlyList<MeterFormatConverter.SingleMeterBarInfo> meters;
 		if (e is MeterPrepareEventArgs meterPrepare)
@@ -90,7 +90,7 @@ public abstract class MeterAssignerControl : AssignerControl
 			driver.ConfigureForUpdateMode(ManualMeterDisplayMode ? TileMeterDriver.TileMeterUpdateMode.Manual : TileMeterDriver.TileMeterUpdateMode.Auto);
 			// Drivers show the base colour only in test-colour mode and are switched off
 			// otherwise.
-			driver.DisplayTestColour(e.DisplayAs == DisplayAs.TestColour ? e.BaseColour : LedColourType.Off);
+			driver.DisplayTestColour(e.DisplayAs == DisplayAs.DisplayAsMeterTest ? e.BaseColour : LedColourType.NotSet);
 		}
 	}
 
@@ -112,7 +112,7 @@ public abstract class MeterAssignerControl : AssignerControl
 				fraction = (double)intVal.IntValue / num;
 				break;
 			// In danger-colour mode the real value is sent as a level instead of filling segments.
-			case RealValueEventArgs realVal when m_DisplayAs == DisplayAs.DangerColour:
+			case RealValueEventArgs realVal when m_DisplayAs == DisplayAs.DisplayAsDbFS:
 				level = realVal.RealValue;
 				break;
 			case RealValueEventArgs realVal when m_LawToControl != null:
@@ -177,7 +177,7 @@ public abstract class MeterAssignerControl : AssignerControl
 	protected readonly IReadOnlyList<TileMeterDriver> m_meterDrivers;
 	readonly bool              m_ReducedLedTileMeter;
 
-	DisplayAs m_DisplayAs;       // DisplayAs from last Prepare - for DisplayAs.DangerColour
+	DisplayAs m_DisplayAs;       // DisplayAs from last Prepare - for DisplayAs.DisplayAsDbFS
 
 	ILaw? m_LawToControl;        // The LawToControl is only used by TESTMODE-Real
 }

@@ -1,5 +1,4 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.DeviceManagement.MeterDisplays;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 

@@ -120,9 +120,9 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             }
 
             // Create cached tile switch value eventargs objects
-            shortEventArgs = new TileSwitchValueEventArgs(SwitchEventType.Short, tile.TileId);
-            pressedEventArgs = new TileSwitchValueEventArgs(SwitchEventType.Pressed, tile.TileId);
-            releasedEventArgs = new TileSwitchValueEventArgs(SwitchEventType.Released, tile.TileId);
+            shortEventArgs = new TileSwitchValueEventArgs(SwitchEventType.PrePress, tile.TileId);
+            pressedEventArgs = new TileSwitchValueEventArgs(SwitchEventType.Press, tile.TileId);
+            releasedEventArgs = new TileSwitchValueEventArgs(SwitchEventType.Release, tile.TileId);
 
             // Create a control and output object for short press, always present
             pressControl = new SwitchControl(name, regularity, regular, index, this);
@@ -833,12 +833,12 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             public bool IsInputValid
             {
                 // Before any Prepare, the control counts as having neither valid input nor output.
-                get { return !ReferenceEquals(lastPrepare, null) && lastPrepare.InputValid == InputValidity.Valid; }
+                get { return !ReferenceEquals(lastPrepare, null) && lastPrepare.InputValid == InputValidity.InputValid; }
             }
 
             public bool IsOutputValid
             {
-                get { return !ReferenceEquals(lastPrepare, null) && lastPrepare.OutputValid == OutputValidity.Valid; }
+                get { return !ReferenceEquals(lastPrepare, null) && lastPrepare.OutputValid == OutputValidity.OutputValid; }
             }
 
             public override void Prepare(PrepareEventArgs e)
@@ -870,7 +870,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
                 {
                     // Tracks whether the last event left the switch down: Pressed and Short set
                     // it, Released clears it.
-                    pressSent = switchEventArgs.SwitchValue == SwitchEventType.Pressed || switchEventArgs.SwitchValue == SwitchEventType.Short;
+                    pressSent = switchEventArgs.SwitchValue == SwitchEventType.Press || switchEventArgs.SwitchValue == SwitchEventType.PrePress;
                 }
 
                 base.Send(e);

@@ -131,7 +131,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             requestedText = LawBuilder.MakeMeALaw(e, totalSegments, 0, 0.25, false, null, null);
 
             // Until a prepare arrives whose output is wanted, display requests are ignored.
-            haveReceivedPrepare = e.OutputValid != OutputValidity.NotDesired;
+            haveReceivedPrepare = e.OutputValid != OutputValidity.OutputValidUnknown;
 
             if (!haveReceivedPrepare)
             {

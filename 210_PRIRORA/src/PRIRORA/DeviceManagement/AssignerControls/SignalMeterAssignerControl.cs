@@ -20,13 +20,13 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 		/// visible range rather than exactly on its lowest mark.
 		/// </summary>
 		private const double DbEpsilon = 1e-9;
-		private readonly MeterDisplayType meterType = MeterDisplayType.Meter;
+		private readonly MeterDisplayType meterType = MeterDisplayType.SignalSmall;
 		private readonly LevelConverter[] converters;
 		/// <summary>
 		/// Only the Live family uses a specific ballistics scale; every other build passes null to
 		/// the scale lookup.
 		/// </summary>
-		private static readonly MeterScale? meterScale = Options.Options.IsLiveFamily ? MeterScale.Liverpool : (MeterScale?)null;
+		private static readonly MeterScale? meterScale = Options.Options.IsLiveFamily ? MeterScale.LiveSignalMinus42Sensitivity : (MeterScale?)null;
 
 		public SignalMeterAssignerControl(string name, AssignerRegularity regularity, int regular, int index,
 			IHasMeterRangeInfo meterRangeInfo, TileMeterDriver meterDriver)
@@ -104,7 +104,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
 					// A missing second meter bar or invalid output blanks only this leg; the other
 					// legs still update.
-					if (meterBarInfo == null || m_outputValidity != OutputValidity.Valid)
+					if (meterBarInfo == null || m_outputValidity != OutputValidity.OutputValid)
 					{
 						meterDriver.TurnOff();
 						continue;
@@ -185,7 +185,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
 						// The overload flag is only set in pure overload mode; one overloaded
 						// entry is enough to set it.
-						if (m_meterOverloadDisplayMode == MeterOverloadDisplayMode.PureOverload && !overload)
+						if (m_meterOverloadDisplayMode == MeterOverloadDisplayMode.OverloadDisplay && !overload)
 							overload = MeterSlots.GetMeterOverload(entry);
 						thisLevel = Math.Max(thisLevel, entryLevel);
 						maxLevel = Math.Max(maxLevel, peakDb);

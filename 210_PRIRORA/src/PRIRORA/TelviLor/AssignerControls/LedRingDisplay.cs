@@ -69,7 +69,7 @@ namespace PRIRORA.TelviLor.AssignerControls
             {
                 // With invalid output, the mode falls back to its default value and the law is
                 // cleared, so later real values cannot be mapped until a valid prepare arrives.
-                if (e.OutputValid != OutputValidity.ValidOutput)
+                if (e.OutputValid != OutputValidity.OutputValid)
                 {
                     mDisplayMode = default(BarValueDisplayMode);
                     mCurrentLaw = null;
@@ -276,7 +276,7 @@ namespace PRIRORA.TelviLor.AssignerControls
 
         private void HandlePrepare(PrepareEventArgs e)
         {
-            if (e.OutputValid != OutputValidity.ValidOutput)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 UpdateLeds(mPreviousLedValues);
             }

@@ -65,13 +65,13 @@ namespace PRIRORA.DeviceManagement.IO.Faders
           if (enabled)
             lastEnableTimestamp = Stopwatch.GetTimestamp();
 
-          TxMessage txMessage = TxMessage.Allocate((byte)TempestMessageType.FaderMotorEnable);
+          TxMessage txMessage = TxMessage.Allocate(MessageCodes.USB_SET_FADER_MOTOR_ENABLE);
           txMessage.AddByte((byte)m_num);
           txMessage.AddBool(enabled);
           txMessage.End();
           // The key includes the on/off state, so queued enable and disable messages are kept
           // apart.
-          string msgKey = GetMessageKey((byte)TempestMessageType.FaderMotorEnable) + enabled;
+          string msgKey = GetMessageKey(MessageCodes.USB_SET_FADER_MOTOR_ENABLE) + enabled;
           
           m_tile.QueueForSend(msgKey, txMessage, false);
         }

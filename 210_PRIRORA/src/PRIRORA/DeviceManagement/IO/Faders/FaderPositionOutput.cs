@@ -25,12 +25,12 @@ namespace PRIRORA.DeviceManagement.IO.Faders
         {
           position = value;
 
-          TxMessage txMessage = TxMessage.Allocate((byte)TempestMessageType.FaderMotorDriveThrottle);
+          TxMessage txMessage = TxMessage.Allocate(MessageCodes.USB_SET_FADER_POSITION);
           txMessage.AddByte((byte)m_num);
           // Sent as a ushort; the FaderController values stay within 0..32767, so they fit.
           txMessage.AddUShort((ushort)position);
           txMessage.End();
-          var msgKey = string.Format(CultureInfo.InvariantCulture, GetMessageKey((byte)TempestMessageType.FaderMotorDriveThrottle), m_outputId);
+          var msgKey = string.Format(CultureInfo.InvariantCulture, GetMessageKey(MessageCodes.USB_SET_FADER_POSITION), m_outputId);
 
           m_tile.QueueForSend(msgKey, txMessage, false);
         }

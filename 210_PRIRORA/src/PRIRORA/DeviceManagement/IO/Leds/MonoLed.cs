@@ -115,7 +115,7 @@ namespace PRIRORA.DeviceManagement.IO.Leds
                 byteAltBrightness = ConvertDoubleToByte(AltBrightnessPercentage);
                 // A Backlit status goes out as On, with both levels cut to a fifth: a main level
                 // of 127 becomes 25.
-                if (ledStatus == LedStatus.Backlit)
+                if (ledStatus == LedStatus.Dim)
                 {
                     byteMainBrightness = (byte)(byteMainBrightness * AltBrightness);
                     byteAltBrightness = (byte)(byteAltBrightness * AltBrightness);

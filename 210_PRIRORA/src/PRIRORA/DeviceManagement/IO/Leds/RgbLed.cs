@@ -1,7 +1,6 @@
 namespace PRIRORA.DeviceManagement.IO.Leds
 {
     using NetworkTypes;
-    using TridentTileManagement;
 
     /// <summary>
     /// Subclasses build the tile messages for colours and the LED value. This class decides what to
@@ -102,15 +101,15 @@ namespace PRIRORA.DeviceManagement.IO.Leds
                     {
                         predictedLedStatus = LedStatus.Off;
                     }
-                    else if (ledStatus == LedStatus.SlowBlink)
+                    else if (ledStatus == LedStatus.Flash)
                     {
-                        predictedLedStatus = LedStatus.NextStateSlowBlink;
+                        predictedLedStatus = LedStatus.Flash;
                     }
-                    else if (ledStatus == LedStatus.FastBlink)
+                    else if (ledStatus == LedStatus.FastFlash)
                     {
-                        predictedLedStatus = LedStatus.NextStateFastBlink;
+                        predictedLedStatus = LedStatus.FastFlash;
                     }
-                    else if(ledStatus == LedStatus.Backlit)
+                    else if(ledStatus == LedStatus.Dim)
                     {
                         predictedLedStatus = LedStatus.On;
                     }
@@ -118,8 +117,8 @@ namespace PRIRORA.DeviceManagement.IO.Leds
                     // A Backlit status sends dimmed tile colours for both the main and alternate
                     // colours, while the status itself goes out as On.
                     mainRgb = customColour ??
-                              (ledStatus == LedStatus.Backlit ? RgbLedColours.ToTileDimRgb(MainColour) : RgbLedColours.ToTileRgb(MainColour));
-                    altRgb = ledStatus == LedStatus.Backlit ? RgbLedColours.ToTileDimRgb(AltColour) : RgbLedColours.ToTileRgb(AltColour);
+                              (ledStatus == LedStatus.Dim ? RgbLedColours.ToTileDimRgb(MainColour) : RgbLedColours.ToTileRgb(MainColour));
+                    altRgb = ledStatus == LedStatus.Dim ? RgbLedColours.ToTileDimRgb(AltColour) : RgbLedColours.ToTileRgb(AltColour);
                     ledStatusByte = TileLed.GetTileLedValueFromLedStatus(predictedLedStatus);
                 }
 

@@ -24,7 +24,7 @@ namespace PRIRORA.DeviceManagement.IO.Leds
         protected TileLed(PriroraDevice tile, int num)
             : base(tile, num)
         {
-            mainColour = altColour = LedColourType.None;
+            mainColour = altColour = LedColourType.NotSet;
             ledStatus = LedStatus.Off;
             mainBrightnessPercentage = GlobalLedBrightnessMaximum; //default at 100%
             altBrightnessPercentage = 0.0; //default at 0% 
@@ -253,13 +253,13 @@ namespace PRIRORA.DeviceManagement.IO.Leds
                 case LedStatus.Flash:
                     value = (byte) TileLedState.TileLedFlash;
                     break;
-                case LedStatus.FlashFast:
+                case LedStatus.FastFlash:
                     value = (byte) TileLedState.TileLedFlashFast;
                     break;
                 case LedStatus.Pulse:
                     value = (byte) TileLedState.TileLedPulse;
                     break;
-                case LedStatus.PulseFast:
+                case LedStatus.FastPulse:
                     value = (byte) TileLedState.TileLedPulseFast;
                     break;
                 default:
