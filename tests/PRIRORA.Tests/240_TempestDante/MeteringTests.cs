@@ -157,7 +157,7 @@ namespace PRIRORA.Tests.TempestDanteMetering
                 try
                 {
                     int[] slots = client.SlotRange.Numbers.ToArray();
-                    Func<int, double> level = slot => MeterSlots.GetRawMeterValue(new MeterEntry(MeterDomain.Dante, 0, slot));
+                    Func<int, double> level = slot => PRIRORA.MeterSlotsLib.MeterSlots.GetRawMeterValue(new MeterEntry(MeterDomain.Dante, 0, slot));
                     RunCommand("DanteMeteringServer.FAKE");
                     try
                     {
