@@ -25,7 +25,7 @@ namespace PRIRORA.DanteStageBox
         Level,
         LevelClipFlag,
 
-        [ParameterId(ParameterId.Mute)]
+        [ParameterId(ParameterId.InputMute)]
         [Colour(LedColourType.Green)]
         [SubjectToOwnership]
         [Snapshotted]
@@ -34,7 +34,7 @@ namespace PRIRORA.DanteStageBox
         /// <summary>
         /// Mode carries the mic/line selection that the MicModeOnly members depend on.
         /// </summary>
-        [ParameterId(ParameterId.MicGainPad)]
+        [ParameterId(ParameterId.AnalogueInputMode)]
         [ProvidesAnalogueInputMode]
         [Snapshotted]
         [SubjectToOwnership]
@@ -49,19 +49,19 @@ namespace PRIRORA.DanteStageBox
         [Colour(LedColourType.Red)]
         MicGain,
 
-        [ParameterId(ParameterId.AnalogLineGain)]
+        [ParameterId(ParameterId.LineGain)]
         [LineGainRange]
         [Snapshotted]
         [SubjectToOwnership]
         LineGain,
 
-        [ParameterId(ParameterId.AnalogPhantomEnable)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         [MicModeOnly]
         [Snapshotted]
         [SubjectToOwnership]
         PhantomPower,
 
-        [ParameterId(ParameterId.AnalogPadEnable)]
+        [ParameterId(ParameterId.PadState)]
         [MicModeOnly]
         [ReadOnlyWhileAutoPadEngaged]
         [ReadOnlyDuringAudition]
@@ -79,22 +79,22 @@ namespace PRIRORA.DanteStageBox
         /// </summary>
         AutoPadEnable,
 
-        [ParameterId(ParameterId.AnalogMicLimiterOut)]
+        [ParameterId(ParameterId.LimiterEnable)]
         [VersionOneStageBoxFeature]
         [SubjectToOwnership]
         [Snapshotted]
         LimiterIn,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.AnalogMicLimiterActive)]
+        [ParameterId(ParameterId.LimiterActive)]
         [VersionOneStageBoxFeature]
         LimiterActive,
 
-        [ParameterId(ParameterId.Attention)]
+        [ParameterId(ParameterId.InputAttention)]
         [Colour(LedColourType.Red)]
         Attention,
 
-        [ParameterId(ParameterId.AuditionSwitch)]
+        [ParameterId(ParameterId.AuditionState)]
         [ProvidesAuditionModeState]
         [MicModeOnly]
         [SubjectToOwnership]
@@ -106,11 +106,11 @@ namespace PRIRORA.DanteStageBox
         /// OwnerName and LocalOwnership share one ParameterId; the two members expose the owner
         /// name and the local ownership state of that one parameter.
         /// </summary>
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [VersionOneStageBoxFeature]
         OwnerName,
 
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         [ReadOnlyDuringAudition]
         [VersionOneStageBoxFeature]
@@ -119,7 +119,7 @@ namespace PRIRORA.DanteStageBox
 
         [VersionOneStageBoxFeature]
         [MicGainCompensationRange]
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationMicGainByChannel)]
+        [ParameterId(ParameterId.MicCompensation)]
         [SubjectToOwnership]
         [Snapshotted]
         MicGainCompensationPoint,
@@ -138,7 +138,7 @@ namespace PRIRORA.DanteStageBox
         /// </summary>
         [VersionOneStageBoxFeature]
         [GainCompensatingTrimRange]
-        [ParameterId(ParameterId.AnalogueGainCompensationMicGainTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [ReadOnly(true)]
         [GainCompensationNullOffset(10f)]
         MicGainCompensatingTrim,
@@ -147,12 +147,12 @@ namespace PRIRORA.DanteStageBox
         [LineGainRange]
         [Snapshotted]
         [SubjectToOwnership]
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationLineGainByChannel)]
+        [ParameterId(ParameterId.LineCompensation)]
         LineGainCompensationPoint,
 
         [VersionOneStageBoxFeature]
         [ReadOnly(true)]
-        [ParameterId(ParameterId.AnalogueGainCompensationLineGainTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [GainCompensatingTrimRange]
         LineGainCompensatingTrim,
 
@@ -169,11 +169,11 @@ namespace PRIRORA.DanteStageBox
         /// other compensation members.
         /// </summary>
         [VersionOnePointOneStageBoxFeature]
-        [ParameterId(ParameterId.AnalogueSignalClipFlag)]
+        [ParameterId(ParameterId.AdcClip)]
         UncompensatedSignalClipFlag,
 
         [VersionOnePointOneStageBoxFeature]
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationSignalClipFlag)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         CompensatedSignalClipFlag
     }
 }

@@ -24,13 +24,13 @@ namespace PRIRORA.DanteStageBox
         Level,
         LevelClipFlag,
 
-        [ParameterId(ParameterId.Mute)]
+        [ParameterId(ParameterId.InputMute)]
         [ReadOnly(true)]
         [Colour(LedColourType.Green)]
         Mute,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.MicGainPad)]
+        [ParameterId(ParameterId.AnalogueInputMode)]
         Mode,
 
         [MicGainRange]
@@ -39,16 +39,16 @@ namespace PRIRORA.DanteStageBox
         [Colour(LedColourType.Red)]
         MicGain,
 
-        [ParameterId(ParameterId.AnalogLineGain)]
+        [ParameterId(ParameterId.LineGain)]
         [ReadOnly(true)]
         [LineGainRange]
         LineGain,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.AnalogPhantomEnable)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         PhantomPower,
 
-        [ParameterId(ParameterId.AnalogPadEnable)]
+        [ParameterId(ParameterId.PadState)]
         [ReadOnly(true)]
         Pad,
         /// <summary>
@@ -56,46 +56,46 @@ namespace PRIRORA.DanteStageBox
         /// </summary>
         AutoPadEnable,
 
-        [ParameterId(ParameterId.AnalogMicLimiterOut)]
+        [ParameterId(ParameterId.LimiterEnable)]
         [ReadOnly(true)]
         LimiterIn,
 
-        [ParameterId(ParameterId.AnalogMicLimiterActive)]
+        [ParameterId(ParameterId.LimiterActive)]
         [ReadOnly(true)]
         LimiterActive,
 
         /// <summary>
         /// Attention is read-only here, where the uncompensated input allows writing it.
         /// </summary>
-        [ParameterId(ParameterId.Attention)]
+        [ParameterId(ParameterId.InputAttention)]
         [Colour(LedColourType.Red)]
         [ReadOnly(true)]
         Attention,
 
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         OwnerName,
 
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         LocalOwnership,
 
         [ReadOnly(true)]
         [MicGainCompensationRange]
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationMicGainByChannel)]
+        [ParameterId(ParameterId.MicCompensation)]
         MicGainCompensationPoint,
 
-        [ParameterId(ParameterId.AnalogueGainCompensationMicGainTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [ReadOnly(true)]
         [GainCompensatingTrimRange]
         MicGainCompensatingTrim,
 
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationLineGainByChannel)]
+        [ParameterId(ParameterId.LineCompensation)]
         [LineGainRange]
         [ReadOnly(true)]
         LineGainCompensationPoint,
 
-        [ParameterId(ParameterId.AnalogueGainCompensationLineGainTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [GainCompensatingTrimRange]
         [ReadOnly(true)]
         LineGainCompensatingTrim,
@@ -103,7 +103,7 @@ namespace PRIRORA.DanteStageBox
         /// <summary>
         /// Needs the 1.1 feature level although the enum as a whole is 1.0.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueSoftwareCompensationSignalClipFlag)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         [VersionOnePointOneStageBoxFeature]
         CompensatedSignalClipFlag
     }

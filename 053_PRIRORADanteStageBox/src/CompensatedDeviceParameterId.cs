@@ -28,12 +28,12 @@ namespace PRIRORA.DanteStageBox
         AnyAttentionEngaged,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
         /// <summary>
         /// Shares the OwnerName ParameterId with the member above.
         /// </summary>
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         [ReadOnly(true)]
         LocalOwnership,

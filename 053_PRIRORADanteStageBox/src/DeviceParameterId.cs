@@ -36,10 +36,10 @@ namespace PRIRORA.DanteStageBox
         [ReadOnly(true)]
         AnyAttentionEngaged,
 
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [VersionOneStageBoxFeature]
         OwnerName,
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         [VersionOneStageBoxFeature]
         [Snapshotted]

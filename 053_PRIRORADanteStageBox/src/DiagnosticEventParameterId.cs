@@ -11,7 +11,7 @@ namespace PRIRORA.DanteStageBox
     public enum DiagnosticEventParameterId
     {
         [ReadOnly(true)]
-        [ParameterId(ParameterId.EventsCount)]
+        [ParameterId(ParameterId.EventCount)]
         Count
     }
 }

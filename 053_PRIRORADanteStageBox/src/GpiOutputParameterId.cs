@@ -22,12 +22,12 @@ namespace PRIRORA.DanteStageBox
         /// is snapshotted.
         /// </summary>
         [ReadOnly(true)]
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [VersionOneStageBoxFeature]
         OwnerName,
 
         [Snapshotted]
-        [ParameterId(ParameterId.OwnerName)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         [VersionOneStageBoxFeature]
         LocalOwnership

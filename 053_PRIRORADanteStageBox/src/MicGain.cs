@@ -1,4 +1,3 @@
-using PRIRORA.IODevice.Annotations;
 using PRIRORA.IODevice.Behaviours;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;

@@ -28,38 +28,38 @@ namespace PRIRORA.SB_16_12 {
         /// Only members with a ParameterId map to a device parameter; Name, Label, Level and clip
         /// flags have none.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMuteSetting)]
+        [ParameterId(ParameterId.InputMute)]
         [Colour(LedColourType.Red)]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         Mute,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputModeSetting)]
+        [ParameterId(ParameterId.AnalogueInputMode)]
         [ProvidesAnalogueInputMode]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         Mode,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLevelSetting)]
-        [Colour(LedColourType.Amber)]
+        [ParameterId(ParameterId.MicGain)]
+        [Colour(LedColourType.Orange)]
         [MicGainRange]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         MicGain,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPreAmpLevelSetting)]
+        [ParameterId(ParameterId.LineGain)]
         [LineGainRange]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         LineGain,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPhantomSetting)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         [TempestDante.JalveVik.Annotations.MicModeOnly]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         PhantomPower,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPadSetting)]
+        [ParameterId(ParameterId.PadState)]
         [TempestDante.JalveVik.Annotations.MicModeOnly]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
@@ -74,11 +74,11 @@ namespace PRIRORA.SB_16_12 {
         [ReadOnly(true)]
         PadAmount,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputAttention)]
-        [Colour(LedColourType.Amber)]
+        [ParameterId(ParameterId.InputAttention)]
+        [Colour(LedColourType.Orange)]
         Attention,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace PRIRORA.SB_16_12 {
         /// the local ownership state and is snapshotted.
         /// </summary>
         [TempestDante.JalveVik.Annotations.ProvidesLocalOwnershipState]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         [Snapshotted]
         LocalOwnership,
 
@@ -96,7 +96,7 @@ namespace PRIRORA.SB_16_12 {
         [MicGainCompensationRange]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMicCompensationPoint)]
+        [ParameterId(ParameterId.MicCompensation)]
         MicGainCompensationPoint,
 
         /// <summary>
@@ -112,18 +112,18 @@ namespace PRIRORA.SB_16_12 {
         /// </summary>
         [GainCompensatingTrimRange]
         [GainCompensationNullOffset(10)]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMicCompensatingTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [ReadOnly(true)]
         MicGainCompensatingTrim,
 
         [LineGainRange]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLineCompensationPoint)]
+        [ParameterId(ParameterId.LineCompensation)]
         LineGainCompensationPoint,
 
         [GainCompensatingTrimRange]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLineCompensatingTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [ReadOnly(true)]
         LineGainCompensatingTrim,
 
@@ -139,10 +139,10 @@ namespace PRIRORA.SB_16_12 {
         /// Uncompensated and compensated clip flags use separate ParameterIds, so each can be read
         /// on its own.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLevelClipFlag)]
+        [ParameterId(ParameterId.AdcClip)]
         UncompensatedSignalClipFlag,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputCompensatedLevelClipFlag)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         CompensatedSignalClipFlag,
     }
 }

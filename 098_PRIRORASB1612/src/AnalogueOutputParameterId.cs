@@ -22,7 +22,7 @@ namespace PRIRORA.SB_16_12 {
         Level,
         SignalClipFlag,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelOutputMuteSetting)]
+        [ParameterId(ParameterId.OutputMute)]
         [Colour(LedColourType.Red)]
         [Snapshotted]
         Mute,

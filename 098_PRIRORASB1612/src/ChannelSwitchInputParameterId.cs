@@ -9,7 +9,7 @@ namespace PRIRORA.SB_16_12 {
     /// </summary>
     [InitialVersionFeature]
     public enum ChannelSwitchInputParameterId {
-        [ParameterId(ParameterId.SpecialAudioChannelInputSrcSetting)]
+        [ParameterId(ParameterId.InputSrc)]
         [SubjectToOwnership]
         [Snapshotted]
         SrcInput,

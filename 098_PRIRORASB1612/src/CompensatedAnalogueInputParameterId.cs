@@ -26,44 +26,44 @@ namespace PRIRORA.SB_16_12 {
         /// <summary>
         /// Mute and Attention keep the LED colours of the editable list so the display matches.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMuteSetting)]
+        [ParameterId(ParameterId.InputMute)]
         [Colour(LedColourType.Red)]
         [ReadOnly(true)]
         Mute,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputModeSetting)]
+        [ParameterId(ParameterId.AnalogueInputMode)]
         [ReadOnly(true)]
         Mode,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLevelSetting)]
-        [Colour(LedColourType.Amber)]
+        [ParameterId(ParameterId.MicGain)]
+        [Colour(LedColourType.Orange)]
         [MicGainRange]
         [ReadOnly(true)]
         MicGain,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPreAmpLevelSetting)]
+        [ParameterId(ParameterId.LineGain)]
         [LineGainRange]
         [ReadOnly(true)]
         LineGain,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPhantomSetting)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         [ReadOnly(true)]
         PhantomPower,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputPadSetting)]
+        [ParameterId(ParameterId.PadState)]
         [ReadOnly(true)]
         Pad,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputAttention)]
-        [Colour(LedColourType.Amber)]
+        [ParameterId(ParameterId.InputAttention)]
+        [Colour(LedColourType.Orange)]
         [ReadOnly(true)]
         Attention,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         OwnerName,
 
-        [ParameterId(ParameterId.AnalogueAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         LocalOwnership,
 
@@ -72,22 +72,22 @@ namespace PRIRORA.SB_16_12 {
         /// editable ones.
         /// </summary>
         [MicGainCompensationRange]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMicCompensationPoint)]
+        [ParameterId(ParameterId.MicCompensation)]
         [ReadOnly(true)]
         MicGainCompensationPoint,
 
         [GainCompensatingTrimRange]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputMicCompensatingTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [ReadOnly(true)]
         MicGainCompensatingTrim,
 
         [LineGainRange]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLineCompensationPoint)]
+        [ParameterId(ParameterId.LineCompensation)]
         [ReadOnly(true)]
         LineGainCompensationPoint,
 
         [GainCompensatingTrimRange]
-        [ParameterId(ParameterId.AnalogueAudioChannelInputLineCompensatingTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [ReadOnly(true)]
         LineGainCompensatingTrim,
 
@@ -95,7 +95,7 @@ namespace PRIRORA.SB_16_12 {
         /// Only the compensated clip flag is mapped; there is no uncompensated clip flag or reset
         /// macro here.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueAudioChannelInputCompensatedLevelClipFlag)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         CompensatedSignalClipFlag,
     }
 }

@@ -12,7 +12,7 @@ namespace PRIRORA.SB_16_12 {
     public enum CompensatedDeviceParameterId {
         [ReadOnly(true)]
         [OperatingLevels]
-        [ParameterId(ParameterId.ProductOperatingLevelSetting)]
+        [ParameterId(ParameterId.OperatingLevel)]
         OperatingLevel,
 
         [ReadOnly(true)]
@@ -24,17 +24,17 @@ namespace PRIRORA.SB_16_12 {
         /// <summary>
         /// OwnerName and LocalOwnership both map to DeviceLockName.
         /// </summary>
-        [ParameterId(ParameterId.DeviceLockName)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         OwnerName,
 
         [TempestDante.JalveVik.Annotations.ProvidesLocalOwnershipState]
-        [ParameterId(ParameterId.DeviceLockName)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         LocalOwnership,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DeviceProtectSetting)]
+        [ParameterId(ParameterId.DeviceProtect)]
         DeviceProtect,
     }
 }

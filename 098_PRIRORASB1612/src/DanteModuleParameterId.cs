@@ -10,7 +10,7 @@ namespace PRIRORA.SB_16_12 {
         /// Reports only whether the module is fitted; it is read only.
         /// </summary>
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DanteAudioModuleFittedProductStatus)]
+        [ParameterId(ParameterId.BrooklynFitted)]
         Fitted,
     }
 }

@@ -12,11 +12,11 @@ namespace PRIRORA.SB_16_12 {
         /// </summary>
         [InitialVersionFeature]
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DanteAudioModuleFittedProductStatus)]
+        [ParameterId(ParameterId.BrooklynFitted)]
         Fitted,
 
         [VersionThreePointZeroStageBoxFeature]
-        [ParameterId(ParameterId.DanteAudioModuleSrcEnableSetting)]
+        [ParameterId(ParameterId.DeviceSrc)]
         [SubjectToOwnership]
         SrcEnabled,
     }

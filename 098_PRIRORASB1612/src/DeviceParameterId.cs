@@ -11,7 +11,7 @@ namespace PRIRORA.SB_16_12 {
         /// The operating level is limited to the OperatingLevels set and is snapshotted.
         /// </summary>
         [OperatingLevels]
-        [ParameterId(ParameterId.ProductOperatingLevelSetting)]
+        [ParameterId(ParameterId.OperatingLevel)]
         [TempestDante.JalveVik.Annotations.SubjectToOwnership]
         [Snapshotted]
         OperatingLevel,
@@ -28,11 +28,11 @@ namespace PRIRORA.SB_16_12 {
         [ReadOnly(true)]
         AnyAttentionEngaged,
 
-        [ParameterId(ParameterId.DeviceLockName)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         [TempestDante.JalveVik.Annotations.ProvidesLocalOwnershipState]
-        [ParameterId(ParameterId.DeviceLockName)]
+        [ParameterId(ParameterId.Owner)]
         [Snapshotted]
         LocalOwnership,
 
@@ -52,7 +52,7 @@ namespace PRIRORA.SB_16_12 {
         RecalibrateAll,
 
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DeviceProtectSetting)]
+        [ParameterId(ParameterId.DeviceProtect)]
         DeviceProtect,
 
         /// <summary>

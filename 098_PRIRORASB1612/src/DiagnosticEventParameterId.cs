@@ -10,7 +10,7 @@ namespace PRIRORA.SB_16_12 {
         /// A read-only counter for diagnostic events.
         /// </summary>
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DiagnosticEventCount)]
+        [ParameterId(ParameterId.EventCount)]
         Count,
     }
 }

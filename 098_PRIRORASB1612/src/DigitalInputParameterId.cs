@@ -24,13 +24,13 @@ namespace PRIRORA.SB_16_12 {
         /// Inputs carry ownership, unlike the digital outputs; Mute can be changed only by whoever
         /// owns the channel.
         /// </summary>
-        [ParameterId(ParameterId.DigitalAudioChannelInputMuteSetting)]
+        [ParameterId(ParameterId.DigitalInputMute)]
         [Colour(LedColourType.Red)]
         [SubjectToOwnership]
         [Snapshotted]
         Mute,
 
-        [ParameterId(ParameterId.DigitalAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace PRIRORA.SB_16_12 {
         /// member.
         /// </summary>
         [ProvidesLocalOwnershipState]
-        [ParameterId(ParameterId.DigitalAudioChannelInputOwner)]
+        [ParameterId(ParameterId.Owner)]
         [Snapshotted]
         LocalOwnership,
     }

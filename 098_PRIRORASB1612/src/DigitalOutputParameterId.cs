@@ -22,7 +22,7 @@ namespace PRIRORA.SB_16_12 {
         /// <summary>
         /// Outputs have no ownership members, so Mute is snapshotted without SubjectToOwnership.
         /// </summary>
-        [ParameterId(ParameterId.DigitalAudioChannelOutputMuteSetting)]
+        [ParameterId(ParameterId.DigitalOutputMute)]
         [Colour(LedColourType.Red)]
         [Snapshotted]
         Mute,

@@ -28,7 +28,7 @@ namespace PRIRORA.SB_32_24
         /// <summary>
         /// Mute, mode, gains, phantom power and pad are snapshotted and gated by channel ownership.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueInputMute)]
+        [ParameterId(ParameterId.InputMute)]
         [SubjectToOwnership]
         [Snapshotted]
         [Colour(LedColourType.Red)]
@@ -57,13 +57,13 @@ namespace PRIRORA.SB_32_24
         /// Phantom power applies only when the input is in mic mode.
         /// </summary>
         [Snapshotted]
-        [ParameterId(ParameterId.PhantomPower)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         [SubjectToOwnership]
         [MicModeOnly]
         PhantomPower,
 
         [Snapshotted]
-        [ParameterId(ParameterId.Pad)]
+        [ParameterId(ParameterId.PadState)]
         [SubjectToOwnership]
         [MicModeOnly]
         Pad,
@@ -76,7 +76,7 @@ namespace PRIRORA.SB_32_24
         [MicGainPadAmount]
         PadAmount,
 
-        [ParameterId(ParameterId.Attention)]
+        [ParameterId(ParameterId.InputAttention)]
         [Colour(LedColourType.Green)]
         Attention,
 
@@ -84,17 +84,17 @@ namespace PRIRORA.SB_32_24
         /// OwnerName and LocalOwnership share the Ownership wire id. Only LocalOwnership is
         /// snapshotted and supplies the local ownership state.
         /// </summary>
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         [Snapshotted]
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         LocalOwnership,
 
         [Snapshotted]
         [SubjectToOwnership]
-        [ParameterId(ParameterId.MicGainCompensationPoint)]
+        [ParameterId(ParameterId.MicCompensation)]
         [MicGainCompensationRange]
         MicGainCompensationPoint,
 
@@ -110,7 +110,7 @@ namespace PRIRORA.SB_32_24
         /// This is read-only, so it is derived and not set directly. Its 10 dB null offset matches
         /// the mic reset.
         /// </summary>
-        [ParameterId(ParameterId.MicGainCompensatingTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [GainCompensatingTrimRange]
         [GainCompensationNullOffset(10f)]
         [ReadOnly(true)]
@@ -120,13 +120,13 @@ namespace PRIRORA.SB_32_24
         /// The line compensation point reuses the line gain range of -28 to +6 dB.
         /// </summary>
         [Snapshotted]
-        [ParameterId(ParameterId.LineGainCompensationPoint)]
+        [ParameterId(ParameterId.LineCompensation)]
         [LineGainRange]
         [SubjectToOwnership]
         LineGainCompensationPoint,
 
         [GainCompensatingTrimRange]
-        [ParameterId(ParameterId.LineGainCompensatingTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [ReadOnly(true)]
         LineGainCompensatingTrim,
 
@@ -137,10 +137,10 @@ namespace PRIRORA.SB_32_24
         [GainCompensationResetter(AnalogueInputParameterId.LineGain, AnalogueInputParameterId.LineGainCompensationPoint)]
         ResetLineGainCompensation,
 
-        [ParameterId(ParameterId.UncompensatedSignalClip)]
+        [ParameterId(ParameterId.AdcClip)]
         UncompensatedSignalClipFlag,
 
-        [ParameterId(ParameterId.CompensatedSignalClip)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         CompensatedSignalClipFlag
     }
 }

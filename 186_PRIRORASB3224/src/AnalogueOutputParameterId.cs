@@ -24,7 +24,7 @@ namespace PRIRORA.SB_32_24
 
         SignalClipFlag,
 
-        [ParameterId(ParameterId.AnalogueOutputMute)]
+        [ParameterId(ParameterId.OutputMute)]
         [Snapshotted]
         [Colour(LedColourType.Red)]
         Mute

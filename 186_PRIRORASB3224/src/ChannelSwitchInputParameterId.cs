@@ -12,12 +12,12 @@ namespace PRIRORA.SB_32_24
         /// Both channel switch settings are snapshotted and require ownership.
         /// </summary>
         [Snapshotted]
-        [ParameterId(ParameterId.ChannelSwitchEnable)]
+        [ParameterId(ParameterId.DigitalInputEnable)]
         [SubjectToOwnership]
         Enable,
 
         [Snapshotted]
-        [ParameterId(ParameterId.ChannelSwitchSrcInput)]
+        [ParameterId(ParameterId.InputSrc)]
         [SubjectToOwnership]
         SrcInput
     }

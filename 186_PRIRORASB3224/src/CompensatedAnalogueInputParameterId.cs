@@ -29,7 +29,7 @@ namespace PRIRORA.SB_32_24
         /// These share wire ids with the main input enum, so both enums map to the same device
         /// parameters.
         /// </summary>
-        [ParameterId(ParameterId.AnalogueInputMute)]
+        [ParameterId(ParameterId.InputMute)]
         [Colour(LedColourType.Red)]
         [ReadOnly(true)]
         Mute,
@@ -49,46 +49,46 @@ namespace PRIRORA.SB_32_24
         [ReadOnly(true)]
         LineGain,
 
-        [ParameterId(ParameterId.PhantomPower)]
+        [ParameterId(ParameterId.PhantomPowerState)]
         [ReadOnly(true)]
         PhantomPower,
 
-        [ParameterId(ParameterId.Pad)]
+        [ParameterId(ParameterId.PadState)]
         [ReadOnly(true)]
         Pad,
 
-        [ParameterId(ParameterId.Attention)]
+        [ParameterId(ParameterId.InputAttention)]
         [Colour(LedColourType.Green)]
         [ReadOnly(true)]
         Attention,
 
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         OwnerName,
 
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         LocalOwnership,
 
         /// <summary>
         /// This uses the same derived range as the main input, with an initial value of 25 dB.
         /// </summary>
-        [ParameterId(ParameterId.MicGainCompensationPoint)]
+        [ParameterId(ParameterId.MicCompensation)]
         [MicGainCompensationRange]
         [ReadOnly(true)]
         MicGainCompensationPoint,
 
-        [ParameterId(ParameterId.MicGainCompensatingTrim)]
+        [ParameterId(ParameterId.MicTrim)]
         [GainCompensatingTrimRange]
         [ReadOnly(true)]
         MicGainCompensatingTrim,
 
-        [ParameterId(ParameterId.LineGainCompensationPoint)]
+        [ParameterId(ParameterId.LineCompensation)]
         [LineGainRange]
         [ReadOnly(true)]
         LineGainCompensationPoint,
 
-        [ParameterId(ParameterId.LineGainCompensatingTrim)]
+        [ParameterId(ParameterId.LineTrim)]
         [GainCompensatingTrimRange]
         [ReadOnly(true)]
         LineGainCompensatingTrim,
@@ -96,7 +96,7 @@ namespace PRIRORA.SB_32_24
         /// <summary>
         /// This is the only member carrying a ParameterId that is not read-only.
         /// </summary>
-        [ParameterId(ParameterId.CompensatedSignalClip)]
+        [ParameterId(ParameterId.CompensatedInputClip)]
         CompensatedSignalClipFlag
     }
 }

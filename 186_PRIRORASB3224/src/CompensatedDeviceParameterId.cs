@@ -28,11 +28,11 @@ namespace PRIRORA.SB_32_24
         /// <summary>
         /// OwnerName and LocalOwnership share one Ownership id.
         /// </summary>
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ReadOnly(true)]
         OwnerName,
 
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         [ReadOnly(true)]
         LocalOwnership,

@@ -10,13 +10,13 @@ namespace PRIRORA.SB_32_24
         /// members.
         /// </summary>
         public static readonly Version VersionOnePointZero =
-            new Version(versionMajor: 1, versionMinor: 0);
+            new Version(major: 1, minor: 0);
 
         public static readonly Version VersionTwoPointZero =
-            new Version(versionMajor: 2, versionMinor: 0);
+            new Version(major: 2, minor: 0);
 
         public static readonly Version VersionThreePointZero =
-            new Version(versionMajor: 3, versionMinor: 0);
+            new Version(major: 3, minor: 0);
 
         /// <summary>
         /// Ordered oldest to newest. DeviceContractsAttribute copies this sequence, so a new

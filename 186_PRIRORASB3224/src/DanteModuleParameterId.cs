@@ -11,7 +11,7 @@ namespace PRIRORA.SB_32_24
         /// This reports whether a module is fitted and is never writable.
         /// </summary>
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DanteModuleFitted)]
+        [ParameterId(ParameterId.BrooklynFitted)]
         Fitted
     }
 }

@@ -13,12 +13,12 @@ namespace PRIRORA.SB_32_24
     {
         [InitialVersionFeature]
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DanteModuleFitted)]
+        [ParameterId(ParameterId.BrooklynFitted)]
         Fitted,
 
         [VersionThreePointZeroStageBoxFeature]
         [SubjectToOwnership]
-        [ParameterId(ParameterId.SrcEnabled)]
+        [ParameterId(ParameterId.DeviceSrc)]
         SrcEnabled
     }
 }

@@ -32,11 +32,11 @@ namespace PRIRORA.SB_32_24
         [ReadOnly(true)]
         AnyAttentionEngaged,
 
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         [Snapshotted]
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         LocalOwnership,
 

@@ -11,7 +11,7 @@ namespace PRIRORA.SB_32_24
     public enum DiagnosticEventParameterId
     {
         [ReadOnly(true)]
-        [ParameterId(ParameterId.DiagnosticEventCount)]
+        [ParameterId(ParameterId.EventCount)]
         Count
     }
 }

@@ -32,11 +32,11 @@ namespace PRIRORA.SB_32_24
         /// OwnerName and LocalOwnership share one Ownership id, but only LocalOwnership is
         /// snapshotted.
         /// </summary>
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         OwnerName,
 
         [Snapshotted]
-        [ParameterId(ParameterId.Ownership)]
+        [ParameterId(ParameterId.Owner)]
         [ProvidesLocalOwnershipState]
         LocalOwnership
     }

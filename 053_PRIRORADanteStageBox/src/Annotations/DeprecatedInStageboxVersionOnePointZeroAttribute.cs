@@ -1,6 +1,5 @@
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Annotations;
-using PRIRORA.IODevice.Annotations;
 
 namespace PRIRORA.DanteStageBox.Annotations
 {
@@ -15,7 +14,7 @@ namespace PRIRORA.DanteStageBox.Annotations
         /// Ctor
         /// </summary>
         public DeprecatedInStageboxVersionOnePointZeroAttribute()
-            : base(ContractVersions.VersionOnePointZero, VersionedAction.Deprecated)
+            : base(ContractVersions.VersionOnePointZero, VersionedAction.Deprecate)
         {
         }
     }

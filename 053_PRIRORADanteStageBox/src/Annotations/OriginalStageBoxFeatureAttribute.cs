@@ -13,7 +13,7 @@ namespace PRIRORA.DanteStageBox.Annotations
         /// Ctor
         /// </summary>
         public OriginalStageBoxFeatureAttribute()
-            : base(ContractVersions.PreContractsImplicitVersion, VersionedAction.Supported)
+            : base(ContractVersions.PreContractsImplicitVersion, VersionedAction.Add)
         {
         }
     }

@@ -14,7 +14,7 @@ namespace PRIRORA.DanteStageBox.Annotations
         /// Ctor
         /// </summary>
         public VersionOnePointOneStageBoxFeatureAttribute()
-            : base(ContractVersions.VersionOnePointOne, VersionedAction.Supported)
+            : base(ContractVersions.VersionOnePointOne, VersionedAction.Add)
         {
         }
     }

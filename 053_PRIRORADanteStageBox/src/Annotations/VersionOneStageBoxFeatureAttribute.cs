@@ -14,7 +14,7 @@ namespace PRIRORA.DanteStageBox.Annotations
         /// Ctor
         /// </summary>
         public VersionOneStageBoxFeatureAttribute()
-            : base(ContractVersions.VersionOnePointZero, VersionedAction.Supported)
+            : base(ContractVersions.VersionOnePointZero, VersionedAction.Add)
         {
         }
     }

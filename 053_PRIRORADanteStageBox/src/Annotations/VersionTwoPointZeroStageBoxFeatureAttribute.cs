@@ -14,7 +14,7 @@ namespace PRIRORA.DanteStageBox.Annotations
         /// Ctor.
         /// </summary>
         public VersionTwoPointZeroStageBoxFeatureAttribute()
-            : base(ContractVersions.VersionTwoPointZero, VersionedAction.Supported)
+            : base(ContractVersions.VersionTwoPointZero, VersionedAction.Add)
         {
         }
     }

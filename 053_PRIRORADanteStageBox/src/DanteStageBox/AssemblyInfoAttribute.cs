@@ -1,5 +1,5 @@
 using System;
-namespace DanteStageBox
+namespace PRIRORA.DanteStageBox
 {
     class AssemblyInfoAttribute : Attribute
     {

@@ -13,6 +13,6 @@ namespace PRIRORA.SB_16_12.Annotations {
     public sealed class InitialVersionFeatureAttribute : VersionActionAttribute {
         //target all enums, fields, members, parameters
         public InitialVersionFeatureAttribute()
-            : base(ContractVersions.VersionTwoPointZero, VersionedAction.Include) { }
+            : base(ContractVersions.VersionTwoPointZero, VersionedAction.Add) { }
     }
 }

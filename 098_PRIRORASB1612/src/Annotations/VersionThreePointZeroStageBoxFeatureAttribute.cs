@@ -12,7 +12,7 @@ namespace PRIRORA.SB_16_12.Annotations {
         /// assembly can create it.
         /// </summary>
         internal VersionThreePointZeroStageBoxFeatureAttribute()
-            : base(ContractVersions.VersionThreePointZero, VersionedAction.Include) {
+            : base(ContractVersions.VersionThreePointZero, VersionedAction.Add) {
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace SB_16_12
+namespace PRIRORA.SB_16_12
 {
     [AttributeUsage(AttributeTargets.Assembly)]
     [ExcludeFromCodeCoverage]

@@ -9,7 +9,7 @@ namespace PRIRORA.SB_32_24.Annotations
         /// The constructor is internal, so only this assembly can construct this attribute.
         /// </summary>
         internal VersionThreePointZeroStageBoxFeatureAttribute() : base(ContractVersions.VersionThreePointZero,
-            VersionedAction.Mask)
+            VersionedAction.Add)
         {
         }
     }

@@ -9,7 +9,7 @@ namespace PRIRORA.SB_32_24.Annotations
         /// Marks features introduced in contract 2.0.
         /// </summary>
         public VersionTwoPointZeroFeatureAttribute() : base(ContractVersions.VersionTwoPointZero,
-            VersionedAction.Mask)
+            VersionedAction.Add)
         {
         }
     }

@@ -1,6 +1,6 @@
 using System;
 
-namespace SB_32_24
+namespace PRIRORA.SB_32_24
 {
     internal class AssemblyInfoAttribute : Attribute
     {

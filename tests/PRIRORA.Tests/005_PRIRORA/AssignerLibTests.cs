@@ -19,7 +19,7 @@ namespace PRIRORA.Tests.AssignerLib
 
         private static int s_next;
 
-        private static string Unique(string name) => name + "." + System.Threading.Interlocked.Increment(ref s_next);
+        private static string Unique(string name) => name + ".005." + System.Threading.Interlocked.Increment(ref s_next);
 
         private static List<ValueEventArgs> Displays(EventAssignerControl control)
         {

@@ -25,7 +25,7 @@ namespace PRIRORA.Tests.AssignerGroups
 
         private static int s_next;
 
-        private static string Unique(string name) => name + "." + Interlocked.Increment(ref s_next);
+        private static string Unique(string name) => name + ".006." + Interlocked.Increment(ref s_next);
 
         /// <summary>A control that remembers the last string it was shown.</summary>
         private sealed class Probe

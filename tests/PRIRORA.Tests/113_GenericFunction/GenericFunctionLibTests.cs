@@ -24,7 +24,7 @@ namespace PRIRORA.Tests.GenericFunctionLib
 
         private static int s_next;
 
-        private static string Unique(string name) => name + "." + Interlocked.Increment(ref s_next);
+        private static string Unique(string name) => name + ".113." + Interlocked.Increment(ref s_next);
 
         public GenericFunctionLibTests()
         {

@@ -31,7 +31,7 @@ namespace PRIRORA.Tests.RalneRen
 
         public static Assigner TheAssigner => s_assigner.Value;
 
-        public static string Unique(string name) => name + "." + Interlocked.Increment(ref s_next);
+        public static string Unique(string name) => name + ".207." + Interlocked.Increment(ref s_next);
 
         /// <summary>A control assigned to the function, recording what the function displays.</summary>
         public static EventAssignerControl Watch(FunctionId functionId, List<ValueEventArgs> displays)

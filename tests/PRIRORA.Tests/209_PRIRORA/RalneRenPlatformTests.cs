@@ -23,7 +23,7 @@ namespace PRIRORA.Tests.RalneRenPlatform
 
         private static int s_next;
 
-        private static string Unique(string name) => name + "." + Interlocked.Increment(ref s_next);
+        private static string Unique(string name) => name + ".209." + Interlocked.Increment(ref s_next);
 
         [Fact]
         public void ASwitchPressReportsTheSupplyGoodAndLightsItGreen()

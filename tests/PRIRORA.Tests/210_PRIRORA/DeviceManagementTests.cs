@@ -30,7 +30,7 @@ namespace PRIRORA.Tests.DeviceManagement
 
         public static void WithMeters() { _ = TheAssigner; _ = s_meters.Value; }
 
-        public static string Unique(string name) => name + "." + Interlocked.Increment(ref s_next);
+        public static string Unique(string name) => name + ".210." + Interlocked.Increment(ref s_next);
     }
 
     public class RgbLedColoursTests
