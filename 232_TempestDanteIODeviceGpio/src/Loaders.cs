@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Gpio;
 using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;

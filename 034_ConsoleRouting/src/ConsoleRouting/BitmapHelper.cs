@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using DspIO;
-using GpiIO;
+using PRIRORA.GpiIO;
 using MidiIO;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;

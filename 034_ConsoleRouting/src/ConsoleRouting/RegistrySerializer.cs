@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.SolraLor;
 using MidiIO;
 using PRIRORA.UtilsLib;

@@ -576,7 +576,7 @@ namespace EventManagement
 
   internal class ContextHelperRegistryTree : ConnectionEditorRegistryTree
   {
-    private GpiIO.ConditionEventArgsRegistryTree filterInitialized;
+    private PRIRORA.GpiIO.ConditionEventArgsRegistryTree filterInitialized;
     private GpiOutputAction userDataInitialized;
     private bool containerCollection;
     private bool variableCollection;
@@ -599,7 +599,7 @@ namespace EventManagement
       // A fresh output condition with a single output is built for each rebuild, and the old one
       // is deregistered first in OpenActivator, so the registry never holds two ranges for the
       // same slot.
-      filterInitialized = new GpiIO.ConditionEventArgsRegistryTree(cancelInitialized, 1);
+      filterInitialized = new PRIRORA.GpiIO.ConditionEventArgsRegistryTree(cancelInitialized, 1);
       PRIRORA.ConsoleIO.LocalTriggerIORegistry.Instance.RegisterRange(new PRIRORA.ConsoleIO.TriggerSlotIORange(PRIRORA.ConsoleIO.SubHostID.Console1, urlList)
                                                                       { ResolveDockingPane = new[] { filterInitialized } });
     }

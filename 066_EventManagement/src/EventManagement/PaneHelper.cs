@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using ProtoBuf;
 using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;

@@ -417,7 +417,7 @@ namespace EventManagement
 
 	internal class ConfigToken : PluginLayout
 	{
-		private GpiIO.MenuItemStream colorLength;
+		private PRIRORA.GpiIO.MenuItemStream colorLength;
 		private GpiInputAction       firstKeywords;
 
 		public ConfigToken (int byteCache, int syncObjectCache) : base (byteCache, syncObjectCache)
@@ -437,7 +437,7 @@ namespace EventManagement
 				DisposeWindow ();
 			// A new GPI stream with a single input is created on each deploy, after any previous
 			// one has been unregistered.
-			colorLength = new GpiIO.MenuItemStream (syncObjectCache, 1);
+			colorLength = new PRIRORA.GpiIO.MenuItemStream (syncObjectCache, 1);
 			colorLength.DoubleIO += ExitComponent;
 			LocalTriggerIORegistry.Instance.RegisterRange (new TriggerSlotIORange (SubHostID.Host, nextPropStore) {InsertSymbol = new [] {colorLength}});
 		}
@@ -452,7 +452,7 @@ namespace EventManagement
 
 		private bool     userDataToken;
 
-		private void ExitComponent (object sender, GpiIO.PluginEventArgs eventArgs)
+		private void ExitComponent (object sender, PRIRORA.GpiIO.PluginEventArgs eventArgs)
 		{
 			if (eventArgs.Data is GpiCollection collection)
 			{
@@ -485,7 +485,7 @@ namespace EventManagement
 			// Builds a fake GPI event on input 1 so simulated triggers take the same path as
 			// hardware.
 			GpiCollection gpiCollection = new GpiCollection (new Gpi (1, childTo ? Gpi.State.On : Gpi.State.Off));
-			GpiIO.PluginEventArgs eventArgs = new GpiIO.PluginEventArgs (gpiCollection);
+			PRIRORA.GpiIO.PluginEventArgs eventArgs = new PRIRORA.GpiIO.PluginEventArgs (gpiCollection);
 			ExitComponent (colorLength, eventArgs);
 		}
 

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using GpiIO;
+using PRIRORA.GpiIO;
 using ProtoBuf;
 using PRIRORA.RoutingEngine;
 using PRIRORA.ConsoleIO;

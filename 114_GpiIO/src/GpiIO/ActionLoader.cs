@@ -1,6 +1,6 @@
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// The information about a particular GPIO.

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Represents the processor for GpiIO in a GUI context.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// The Class reads the pulseQueue and raises the events

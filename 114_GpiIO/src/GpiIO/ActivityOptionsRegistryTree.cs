@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     public static class ActivityOptionsRegistryTree
     {

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.GpioLib;
 using System.Runtime.CompilerServices;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Class implements the SolraLorInstanceInstance interface

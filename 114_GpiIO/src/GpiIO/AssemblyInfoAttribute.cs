@@ -1,6 +1,6 @@
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// The constructor ignores its string, so the attribute holds no data.

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Extension helpers that copy state changes into a 1-based list of Gpio and report only the

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Process-wide registry of output devices keyed by id, caching each device's latest state and

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Router to connect GPI to GPI.

@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Describes shared properties for Gpi and Gpo

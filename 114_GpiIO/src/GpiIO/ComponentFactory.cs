@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// No members of its own; the base type fixes the source and data types of GPI routing.

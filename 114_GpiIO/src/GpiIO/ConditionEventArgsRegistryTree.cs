@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Holds one state per pin in an immutable collection that is swapped whole on each change, so

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Times GPI pulses and reports when they end.

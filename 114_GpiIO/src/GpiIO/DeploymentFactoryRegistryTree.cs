@@ -1,6 +1,6 @@
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Event args for GPO state changes

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Holds the single trace source, named "GpiIO", that the plugin's diagnostics are written

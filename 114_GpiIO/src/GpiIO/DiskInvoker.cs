@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// GPIO Input interface instance per-Instance data and methods 

@@ -1,4 +1,4 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     #region Using Directives
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     #region "FileScope" class
     /// <summary>

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Information about a given GPIO.

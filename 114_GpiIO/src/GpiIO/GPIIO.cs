@@ -1,3 +1,3 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 }

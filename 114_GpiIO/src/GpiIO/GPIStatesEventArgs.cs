@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	#region Class GPIStateChangedEventArgs
 

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
   internal static class GpiIOTrace
   {

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GpiIO {
+namespace PRIRORA.GpiIO {
 
     #region GpiIOTrace
 

@@ -1,4 +1,4 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// The Gpio logging source.

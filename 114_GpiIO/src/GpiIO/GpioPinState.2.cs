@@ -1,4 +1,4 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
   /// <summary>
   /// Immutable pair of an input and its pin state; equality, hashing and text depend on both

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Provides a lightweight data structure for combining two related pieces of information where the names didn't

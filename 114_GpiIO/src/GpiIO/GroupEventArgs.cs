@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     #region Class GroupEventArgs
     /// <summary>

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Defines routing between GPI signal sources and GPI signal

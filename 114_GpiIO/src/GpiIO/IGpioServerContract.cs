@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Represents a GPIO output device (GPI).

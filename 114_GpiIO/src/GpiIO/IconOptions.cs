@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes.GpioLib;
 using System.Runtime.CompilerServices;
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// GPIO Output interface instance per-Instance data and methods 

@@ -2,7 +2,7 @@ using PRIRORA.RoutingEngine;
 using System;
 using System.Runtime.CompilerServices;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Exposes the GPI and GPO state change events along with a number and a command.

@@ -1,5 +1,5 @@
 #pragma warning disable 1591
-namespace GpiIO {
+namespace PRIRORA.GpiIO {
     /// <summary>
     /// One trace source shared by the whole module, created once on first use.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Single static source so every GpiIO component shares one trace channel.

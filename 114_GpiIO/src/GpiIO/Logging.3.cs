@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Single trace source shared across the module, named after it.

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// One trace source shared by the whole assembly under the name "GpiIO".

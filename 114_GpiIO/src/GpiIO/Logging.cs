@@ -1,4 +1,4 @@
-namespace GpiIO {
+namespace PRIRORA.GpiIO {
     using System.Runtime.CompilerServices;
     using System.Diagnostics;
     

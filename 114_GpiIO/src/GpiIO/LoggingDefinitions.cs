@@ -1,4 +1,4 @@
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Holds the trace source used by this assembly.

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     public abstract class MemoryProvider : ClientSet<GpoStatesEventArgs>, FormSerializer, BitmapTokenPaneSite<TreeNodeConverter, BuilderScope>, PathFactoryPaneSite, MemoryPaneSite, ActionPaneSite<int>, ResourceAttributePaneSite
     {

@@ -1,6 +1,6 @@
 using PRIRORA.RoutingEngine;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Represents the command to activate an GPIO line.

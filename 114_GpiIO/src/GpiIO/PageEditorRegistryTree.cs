@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     public sealed class PageEditorRegistryTree : RegistryLayoutRegistryTree, IconProviderRegistryTree, FunctionInvokerRegistryTree<EmulatorTableRegistryTree, SymbolAttributeRegistryTree>, ProcessDesignerRegistryTree, ImageTypeRegistryTree, ResourceRegistryTree<int>, TemplateTokenRegistryTree
     {

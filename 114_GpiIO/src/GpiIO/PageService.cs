@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Contains the state of all gpis

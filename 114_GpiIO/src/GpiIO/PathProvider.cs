@@ -1,6 +1,6 @@
 using System;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// Event data for an ended GPI pulse.

@@ -1,7 +1,7 @@
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// The processor for GpiIO.

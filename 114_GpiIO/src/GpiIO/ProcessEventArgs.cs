@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// An object to handle the state of GPIOs.

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.GpioLib;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     ///  Keeps track of virtual GPIOhandlers objects

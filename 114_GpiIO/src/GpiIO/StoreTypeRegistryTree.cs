@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     public abstract class StoreTypeRegistryTree<TEventArgs> : TemplateTokenRegistryTree, ResourceRegistryTree<int>,
                                                             IDisposable where TEventArgs : EventArgs

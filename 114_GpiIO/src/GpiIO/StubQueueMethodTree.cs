@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// Static holder for one trace source shared module-wide.

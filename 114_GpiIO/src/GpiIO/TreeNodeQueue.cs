@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     /// <summary>
     /// GPO Input service

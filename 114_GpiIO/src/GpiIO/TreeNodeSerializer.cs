@@ -2,7 +2,7 @@ using System;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// A GPI selrifen.

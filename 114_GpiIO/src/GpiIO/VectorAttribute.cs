@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
 	/// <summary>
 	/// The same pair of state events as the source and destination, together with an ID and a

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     #region Class GPIoHandler
     /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 
-namespace GpiIO
+namespace PRIRORA.GpiIO
 {
     public sealed class WindowLoaderRegistryTree
     {

@@ -1,6 +1,6 @@
 namespace IOActionManagement
 {
-    using GpiIO;
+    using PRIRORA.GpiIO;
 
     using PRIRORA.RoutingEngine;
 

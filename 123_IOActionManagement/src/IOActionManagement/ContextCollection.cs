@@ -165,7 +165,7 @@ namespace IOActionManagement
 		/// </summary>
 		public const int GpiSignalType = 12;
 
-		GpiIO.ViewQueue gpiSignalDest;
+		PRIRORA.GpiIO.ViewQueue gpiSignalDest;
 
 		#endregion Private
 		#region Construction, destruction
@@ -174,13 +174,13 @@ namespace IOActionManagement
 			: base(fireHandler)
 		{
 			// The port is created with deviceId + 1; for example, device 0 uses port ID 1.
-			GpiSignalDest = new GpiIO.ViewQueue(deviceId + 1, GpiSignalType);
+			GpiSignalDest = new PRIRORA.GpiIO.ViewQueue(deviceId + 1, GpiSignalType);
 			GpiSignalDest.optionsID += OnGpiInput;
 		}
 
 		#endregion Construction, destruction
 
-		GpiIO.ViewQueue GpiSignalDest
+		PRIRORA.GpiIO.ViewQueue GpiSignalDest
 		{
 			get { return gpiSignalDest; }
 			set { gpiSignalDest = value; }
@@ -197,7 +197,7 @@ namespace IOActionManagement
 
 		#region Private
 
-		void OnGpiInput(object sender, GpiIO.ComponentTree e)
+		void OnGpiInput(object sender, PRIRORA.GpiIO.ComponentTree e)
 		{
 			ShowDatabase(e);
 		}

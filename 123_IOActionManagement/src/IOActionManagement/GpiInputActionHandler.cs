@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.TalbeVik.InputActionLib;
 

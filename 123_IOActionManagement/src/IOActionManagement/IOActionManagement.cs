@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using GpiIO;
+using PRIRORA.GpiIO;
 using MidiIO;
 using PRIRORA.RoutingEngine;
 using PRIRORA.NetworkTypes.InputActionLib;
@@ -730,7 +730,7 @@ namespace IOActionManagement
         /// </summary>
         public const Int32 BitsCount = 12;
 
-        private GpiIO.MenuItemStream _inputStreamManager;
+        private PRIRORA.GpiIO.MenuItemStream _inputStreamManager;
 
         public DomainStackServerLayout(Int32 deviceId, InputAction.FireHandler fireHandler)
             : base(fireHandler)
@@ -846,7 +846,7 @@ namespace IOActionManagement
         /// </summary>
         public const Int32 BitsCount = 12;
 
-        private GpiIO.TreeNodeQueue _outputStreamManager;
+        private PRIRORA.GpiIO.TreeNodeQueue _outputStreamManager;
 
 
         public AspectQueueServerLayout(Int32 deviceId)

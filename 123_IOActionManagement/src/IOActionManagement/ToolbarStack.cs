@@ -154,13 +154,13 @@ namespace IOActionManagement
 
 		public TextFileDictionary(int deviceId)
 		{
-			GpiSelriFen = new GpiIO.CommandList(deviceId + 1, GpiSignalType);
+			GpiSelriFen = new PRIRORA.GpiIO.CommandList(deviceId + 1, GpiSignalType);
 		}
 
 		#endregion Construction, destruction
-		GpiIO.CommandList gpiSelriFen;
+		PRIRORA.GpiIO.CommandList gpiSelriFen;
 
-		GpiIO.CommandList GpiSelriFen
+		PRIRORA.GpiIO.CommandList GpiSelriFen
 		{
 			get { return gpiSelriFen; }
 			set { gpiSelriFen = value; }

@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;

@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
-using GpiIO;
+using PRIRORA.GpiIO;
 
 namespace KvmCard
 {

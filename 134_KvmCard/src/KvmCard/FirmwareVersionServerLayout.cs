@@ -586,7 +586,7 @@ namespace KvmCard
         }
     }
 
-    sealed class ActivatorResolverServerLayout : GpiIO.DiskInfo
+    sealed class ActivatorResolverServerLayout : PRIRORA.GpiIO.DiskInfo
     {
         public ActivatorResolverServerLayout(SeverityTraceSource trace) : base(12)
         {
@@ -638,8 +638,8 @@ namespace KvmCard
     {
         #region Fields
 
-        readonly GpiIO.DiskInfo disk;
-        readonly GpiIO.CommandToken commandToken;
+        readonly PRIRORA.GpiIO.DiskInfo disk;
+        readonly PRIRORA.GpiIO.CommandToken commandToken;
 
         #endregion
 
@@ -650,7 +650,7 @@ namespace KvmCard
         /// </summary>
         /// <param name="disk">The GPI disk of the card.</param>
         /// <param name="commandToken">The command token of the card.</param>
-        public ContextManagerServerLayout(GpiIO.DiskInfo disk, GpiIO.CommandToken commandToken)
+        public ContextManagerServerLayout(PRIRORA.GpiIO.DiskInfo disk, PRIRORA.GpiIO.CommandToken commandToken)
         {
             this.disk = disk;
             this.commandToken = commandToken;
@@ -660,7 +660,7 @@ namespace KvmCard
 
         #region Properties
 
-        public GpiIO.CommandToken SearchPartition
+        public PRIRORA.GpiIO.CommandToken SearchPartition
         {
             get { return commandToken; }
         }
@@ -674,14 +674,14 @@ namespace KvmCard
         {
             var plugin = new IODevice.PluginTypeServerLayout(subHost, new MenuItemTableServerLayout());
 
-            RoutingEngine.MethodSettingsServerLayout<GpiIO.DiskInvoker, GpiIO.IconOptions> routing =
-                store.Services.DisconnectAspect<GpiIO.OutlineManager>();
+            RoutingEngine.MethodSettingsServerLayout<PRIRORA.GpiIO.DiskInvoker, PRIRORA.GpiIO.IconOptions> routing =
+                store.Services.DisconnectAspect<PRIRORA.GpiIO.OutlineManager>();
 
-            // Expects the disk to also be a GpiIO.DiskInvoker and the token a GpiIO.IconOptions,
+            // Expects the disk to also be a PRIRORA.GpiIO.DiskInvoker and the token a PRIRORA.GpiIO.IconOptions,
             // otherwise the casts throw. Each needs at least one plugin entry, otherwise First
             // throws.
-            routing.DisconnectAspect.QuoteReference((GpiIO.DiskInvoker) disk, plugin.NavigateDialog.First().Quote);
-            routing.QuoteReference.QuoteReference((GpiIO.IconOptions) commandToken, plugin.CopyEmulator.First().Quote);
+            routing.DisconnectAspect.QuoteReference((PRIRORA.GpiIO.DiskInvoker) disk, plugin.NavigateDialog.First().Quote);
+            routing.QuoteReference.QuoteReference((PRIRORA.GpiIO.IconOptions) commandToken, plugin.CopyEmulator.First().Quote);
             // Domains are registered after both routes are mapped.
             store.Services.DisconnectAspect<NetManager>().Domains.Register(plugin.ShowXmlFile.ToArray());
         }

@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.Severity;
 
 namespace KvmCard

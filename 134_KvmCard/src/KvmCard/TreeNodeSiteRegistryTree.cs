@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;

@@ -1,4 +1,4 @@
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

@@ -734,7 +734,7 @@ namespace RouterCard
 	/// Sends the states of the local GPI toggles to the network. Any change to one toggle resends
 	/// the whole set.
 	/// </summary>
-	sealed class DiskDesignerPaneSite : GpiIO.PageService
+	sealed class DiskDesignerPaneSite : PRIRORA.GpiIO.PageService
 	{
 		readonly IODevice.FileTable fileTable;
 		readonly IODevice.SelectionStack<bool>[] gpis;
@@ -801,7 +801,7 @@ namespace RouterCard
 
 	#region XmlFileStreamPaneSite
 
-	sealed class XmlFileStreamPaneSite : GpiIO.MemoryProvider
+	sealed class XmlFileStreamPaneSite : PRIRORA.GpiIO.MemoryProvider
 	{
 		readonly IODevice.FileTable fileTable;
 		readonly IODevice.SelectionStack<bool>[] gpos;

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.IODevice;
 
 
-using GpiIO;
+using PRIRORA.GpiIO;
 using MidiIO;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor;

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.IODevice;
 
 
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.SolraLor;
 
 namespace RouterCard

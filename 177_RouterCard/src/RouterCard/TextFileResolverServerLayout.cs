@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

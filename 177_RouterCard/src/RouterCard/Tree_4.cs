@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using PRIRORA.IODevice;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.UtilsLib;
 using PRIRORA.Madi;

@@ -1,5 +1,5 @@
 using System.Linq;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor.Domains;

@@ -43,7 +43,7 @@ namespace SyncCard
             // Only the first entry of each list is used below, so both must be non-empty or First
             // throws.
             var e = new TemplateSerializerRegistryTree(cancelInitialized, new StubCollectionRegistryTree());
-            var x = urlList.Services.LoadControl<GpiIO.GroupInfoRegistryTree>();
+            var x = urlList.Services.LoadControl<PRIRORA.GpiIO.GroupInfoRegistryTree>();
             // Sources are registered before destinations, and both before the domains are handed
             // to the network manager.
             x.Sources.LoadControl(this.urlList,e.ProcessNetwork.First().DeleteProcessAndTestStream);

@@ -1,6 +1,6 @@
 namespace SyncCard
 {
-	using GpiIO;
+	using PRIRORA.GpiIO;
 	using PRIRORA.NetworkTypes.GpioLib;
 	using PRIRORA.Severity;
 	using System;

@@ -8,7 +8,7 @@ using System.IO;
 using PRIRORA.SerialFramework;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using GpiIO;
+using PRIRORA.GpiIO;
 using MidiIO;
 using PRIRORA.SolraLor.Domains;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.Severity;
-using GpiIO;
+using PRIRORA.GpiIO;
 
 namespace SyncCard
 {

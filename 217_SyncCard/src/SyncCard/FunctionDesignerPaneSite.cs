@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.GpioLib;
 

@@ -1,5 +1,5 @@
 using System.Linq;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;

@@ -92,7 +92,7 @@ namespace SyncCard
             // the host passed to this call.
             PluginTypeServerLayout serverConnectedSlideFolder = new PluginTypeServerLayout(syncObjectCache, new DatabaseResolverServerLayout());
 
-            var serverConnectedSlideTemplate = nextPropStore.Services.DisconnectAspect<GpiIO.OutlineManager>();
+            var serverConnectedSlideTemplate = nextPropStore.Services.DisconnectAspect<PRIRORA.GpiIO.OutlineManager>();
             // Only the first quote of each sequence is used; First throws if the folder holds no
             // entries.
             serverConnectedSlideTemplate.DisconnectAspect.QuoteReference(this.nextPropStore, serverConnectedSlideFolder.NavigateDialog.First().Quote);

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.Severity;
-using GpiIO;
+using PRIRORA.GpiIO;
 
 namespace SyncCard
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using GpiIO;
+using PRIRORA.GpiIO;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.GpioLib;

@@ -28,7 +28,7 @@ namespace PRIRORA.ConsoleIO
                     {
                         forAny |= Signals.Message;
                     }
-                    if (sources.Any(s => s is GpiIO.IGpiSource))
+                    if (sources.Any(s => s is PRIRORA.GpiIO.IGpiSource))
                     {
                         forAny |= Signals.Level;
                     }
@@ -42,7 +42,7 @@ namespace PRIRORA.ConsoleIO
                     {
                         forAny |= Signals.Message;
                     }
-                    if (dests.Any(d => d is GpiIO.IGpiDest))
+                    if (dests.Any(d => d is PRIRORA.GpiIO.IGpiDest))
                     {
                         forAny |= Signals.Level;
                     }

@@ -39,7 +39,7 @@ namespace PRIRORA.GpiIO
 
 					// Anything other than Closed, including Unknown, is reported as Open.
 					var newState =
-						stateUpdate.Status == Gpio.State.Closed ? Gpi.State.Closed : Gpi.State.Open;
+						stateUpdate.Status == Gpio.State.Set ? Gpi.State.RisingEdge : Gpi.State.FallingEdge;
 
 					// The reported number is the incoming one, not the list index.
 					changedStates.Add(new Gpi(stateUpdate.Number, newState));
@@ -85,7 +85,7 @@ namespace PRIRORA.GpiIO
 			}
 
 			var newState =
-				action.Status == Gpi.State.Closed ? Gpio.State.Closed : Gpio.State.Open;
+				action.Status == Gpi.State.RisingEdge ? Gpio.State.Set : Gpio.State.NotSet;
 
 			// Returning null for an unchanged state lets callers skip raising events on repeats.
 			if (statesToUpdate[stateIndex].Status == newState)

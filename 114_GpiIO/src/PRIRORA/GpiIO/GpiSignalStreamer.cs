@@ -27,7 +27,7 @@ namespace PRIRORA.GpiIO
         {
             // The trace source is shared per assembly, so every streamer instance writes to the
             // same trace.
-            get { return global::GpiIO.Traces.GpiIO; }
+            get { return global::PRIRORA.GpiIO.Traces.GpiIO; }
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.SolraLor;
-using PRIRORA.SolraLor.SpeedCap;
 using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine;

@@ -5,7 +5,6 @@ using System.Text;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.UtilsLib;
-using PRIRORA.SolraLor.SpeedCap;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.SolraLor;
 using System.ComponentModel.Composition;
@@ -36,14 +35,14 @@ namespace PRIRORA.GpiIO
         protected MultiGpiStatesIO(int stateCount)
         {
             _stateCount = stateCount;
-            _states = Enumerable.Range(1, stateCount).Select(q => new Gpio(q, Gpio.State.Off)).ToArray();
+            _states = Enumerable.Range(1, stateCount).Select(q => new Gpio(q, Gpio.State.NotSet)).ToArray();
             
         }
 
         public bool[] BoolStates
         {
             // On maps to true and Off to false, index 0 being relay 1.
-            get { return _states.Select(q => q.Status == Gpio.State.On).ToArray();}
+            get { return _states.Select(q => q.Status == Gpio.State.Set).ToArray();}
         }
 
         public GpioCollection States

@@ -6,7 +6,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.SolraLor;
-using PRIRORA.SolraLor.SpeedCap;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 

@@ -2,7 +2,7 @@ namespace PRIRORA.AudioServer.Settings
 {
     using AssignerLib;
 
-    using GpiIO;
+    using PRIRORA.GpiIO;
 
     using NetworkTypes;
 
