@@ -40,6 +40,16 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
+        /// Runs the action on each item in turn, with the item's position in the sequence.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, System.Action<T, int> action)
+        {
+            int index = 0;
+            foreach (var item in items)
+                action(item, index++);
+        }
+
+        /// <summary>
         /// A hash of the items in order, matching SequenceEqual: equal sequences give equal
         /// hashes. A null sequence gives 0.
         /// </summary>

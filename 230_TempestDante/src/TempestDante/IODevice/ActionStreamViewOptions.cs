@@ -15,7 +15,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.DanteAPI;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Represents an object that builds <see cref="DanteDeviceDriver"/> objects from ConMon browse data.

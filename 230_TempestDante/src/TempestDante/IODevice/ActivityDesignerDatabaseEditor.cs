@@ -7,9 +7,8 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
   /// <summary>
   /// Meters a component set by giving each metered component one slot from a range sized to the
   /// component count.

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using NetMan = PRIRORA.SolraLor.NetManager;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// This MEF composable part implements the command that provides the possibility to build a device driver with

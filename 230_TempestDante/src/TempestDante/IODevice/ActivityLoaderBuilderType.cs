@@ -6,7 +6,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	internal static class ActivityLoaderBuilderType
 	{

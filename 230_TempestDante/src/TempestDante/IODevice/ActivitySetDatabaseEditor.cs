@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Responsible for updating existing device driver instances found to support newly browsed devices.

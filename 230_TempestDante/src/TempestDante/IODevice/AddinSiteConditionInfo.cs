@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Keeps one "D&lt;index&gt;" diagnostics sublevel for each hosted device, and adds or removes

@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Integrates a <see cref="DanteDeviceDriver" /> with the current IO device environment,

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// This class builds (optional) Dante IO devices to represent Dante host(es) in the the subscribed domain.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Composition;
 using SolteRen.ConMon;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Wraps a channels subscriber for one channel type, so callers subscribe or unsubscribe by

@@ -1,6 +1,6 @@
 using PRIRORA.DanteDotNet.ConMon;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Callback contract for disposing a connection-monitoring client.

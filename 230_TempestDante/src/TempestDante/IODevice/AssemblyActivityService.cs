@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

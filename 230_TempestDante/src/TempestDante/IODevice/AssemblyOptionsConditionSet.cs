@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Updates device drivers in response to device discovery events.

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Shared builder that, after the base handling of a device name change, hides the outline

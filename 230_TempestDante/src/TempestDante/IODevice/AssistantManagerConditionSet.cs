@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// A single shared IODevice command level that holds every exported device command, and is

@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice;
 
 #endregion
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Serial connection host that exposes its driver.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     internal abstract class AudioChannelDriverProviderBase : IProvidesAudioChannelDrivers, IDisposable
     {

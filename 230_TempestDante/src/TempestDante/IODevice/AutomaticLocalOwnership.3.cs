@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [System.ComponentModel.Composition.PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.Shared)]
     [System.ComponentModel.Composition.Export(typeof(IServerBootstrapComponent))]

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib.Composition;
 using DanteOwnershipState = PRIRORA.TempestDante.JalveVik.Ownership.OwnershipState;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Automatically lazily sets the ownership of Dante I/O devices based on the state of the local

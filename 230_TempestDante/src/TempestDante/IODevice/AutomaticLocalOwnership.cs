@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Claims local ownership of a device when its first local controller attaches and releases it

@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.Linq;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared MEF part, so only one instance subscribes to controller attachment.

@@ -14,7 +14,7 @@ using SolteRen;
 using SolteRen.Browsing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared, so every importer gets the same network-activity handler instance.

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using System;
     using System.ComponentModel.Composition;
@@ -10,11 +10,11 @@ namespace TempestDante.IODevice
     using PRIRORA.DanteDotNet.ConMon;
     using SolteRen.ConMon;
     using PRIRORA.IODevice;
-    using SolraLor.Groups;
-    using SolraLor;
+    using PRIRORA.SolraLor.Groups;
+    using PRIRORA.SolraLor;
     using Metering;
     using PRIRORA.Severity;
-    using UtilsLib;
+    using PRIRORA.UtilsLib;
 
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -12,7 +12,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Constructs <see cref="DanteDeviceDriver"/> instances for <see cref="BrowsedDeviceProperties"/>

@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base class that gets its host, index allocator and drivers factory through MEF property

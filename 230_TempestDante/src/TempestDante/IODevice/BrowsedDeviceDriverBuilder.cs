@@ -16,7 +16,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Instantiates device drivers for devices browsed via the Dante browsing service.

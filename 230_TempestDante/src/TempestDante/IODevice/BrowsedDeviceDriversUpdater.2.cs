@@ -5,7 +5,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.TempestDante.IODevice;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Updates existing <see cref="DanteDeviceDriver">device drivers</see>

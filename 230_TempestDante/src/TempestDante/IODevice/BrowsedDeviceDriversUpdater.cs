@@ -6,7 +6,7 @@ using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Converts information collected from a first browse of a Dante device into a

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using NodeSpecification = PRIRORA.DanteDotNet.Browsing.NodeSpecification;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
      /// <summary>
      /// One shared instance is composed, so every notification goes through the same repository and

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base for providers whose channel lists are not offered through the interface; both members

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.ConMon;
 
 #endregion
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// This interface can be applied to IPartImportsSatisfiedNotification compositions

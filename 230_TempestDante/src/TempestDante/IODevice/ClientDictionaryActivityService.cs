@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	internal static class ClientDictionaryActivityService
 	{

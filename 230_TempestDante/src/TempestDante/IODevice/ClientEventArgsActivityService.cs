@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Serves as the base for a specialized implementation of <see cref="IOwnershipContext"/> for Dante devices whose

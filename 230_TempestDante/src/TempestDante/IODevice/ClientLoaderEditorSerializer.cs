@@ -8,7 +8,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using SdpDeviceListValueEventArgs = PRIRORA.NetworkTypes.IODevice.SdpDeviceListValueEventArgs;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Publishes the list of stream devices to control displays; it takes no inputs and only sends

@@ -4,7 +4,7 @@ using System.Threading;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// This class prevents threads from hijacking each others' actions.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
+  using PRIRORA.TempestDante.IODevice;
   /// <summary>
   /// Immutable pair with value equality over both fields; two instances are equal only when both
   /// components are equal under their default comparers.

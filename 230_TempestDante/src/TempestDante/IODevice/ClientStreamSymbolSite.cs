@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Threading;
 using PRIRORA.Severity;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     // ReSharper disable once InconsistentNaming
     internal class ClientStreamSymbolSite

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   [Export(typeof(IDeviceCommand))]
   internal sealed class ComponentDictionaryDirectoryManager: IDeviceCommand

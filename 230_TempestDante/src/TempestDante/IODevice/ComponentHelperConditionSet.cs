@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared, so one instance serves every teardown through composition.

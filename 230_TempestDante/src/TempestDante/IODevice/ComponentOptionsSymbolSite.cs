@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// This MEF composable part implements the command that provides the system information about which device classifications are supported

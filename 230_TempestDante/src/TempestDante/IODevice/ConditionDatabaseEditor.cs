@@ -6,11 +6,10 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
-using TempestDante.IODevice;
 using SolteRen.Routing;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Shared builder linking routing devices found on the network to device drivers by matching the

@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using System.ComponentModel.Composition;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	[Export(typeof(ViewAttributeMemoryResolver))]
 	[Export]

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.IODevice;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	[Export(typeof(DeploymentAttributeBuilderType))]

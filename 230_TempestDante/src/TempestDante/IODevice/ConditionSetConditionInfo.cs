@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Signal overload flag parameter that registers itself for overload notifications on its meter slot.

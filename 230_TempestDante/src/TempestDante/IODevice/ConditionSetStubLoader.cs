@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.TempestDante;
     using PRIRORA.TempestDante.IODevice;
@@ -7,7 +7,7 @@ namespace TempestDante.IODevice
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using System.Linq;
-    using Utils;
+    using PRIRORA.UtilsLib;
     using PRIRORA.Severity;
     using SolteRen.Browsing;
     

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	internal static class ConditionSettingsMemoryResolver
 	{

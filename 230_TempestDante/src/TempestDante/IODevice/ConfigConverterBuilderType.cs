@@ -8,7 +8,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {        
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(TempestDanteEnvironment))]

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Base class for the service that builds (optional) Dante IO devices from Dante domain schema.

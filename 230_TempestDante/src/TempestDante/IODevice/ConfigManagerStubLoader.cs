@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     [PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.Shared)]
     [Export]
     internal sealed class ConfigManagerStubLoader : GroupTokenStubLoader {

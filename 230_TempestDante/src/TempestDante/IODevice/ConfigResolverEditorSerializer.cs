@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

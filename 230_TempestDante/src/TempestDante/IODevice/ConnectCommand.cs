@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using System;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// SerialConnection plugin Connect command

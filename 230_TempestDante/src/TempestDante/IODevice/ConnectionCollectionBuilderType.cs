@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.Metering;
 using PrivateConMonClient = PRIRORA.DanteDotNet.ConMon.Client;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Bootstraps the Dante Composition Library Component.

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib.Composition;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 
 	/// <summary>

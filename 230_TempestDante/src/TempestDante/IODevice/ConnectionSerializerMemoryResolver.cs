@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using Channel = SolteRen.Browsing.Channel;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// One output channel object per transmit channel of a slot, each with a single audio input

@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using System.IO.Ports;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   internal class ConnectionSettingsDirectoryManager
   {

@@ -4,7 +4,7 @@ using PRIRORA;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.IODevice.Parameter;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   internal sealed class ConnectionTypeDirectoryManager : OutlineSetDirectoryManager
   {

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.DanteDotNet;
     using PRIRORA.TempestDante.IODevice;
@@ -7,7 +7,7 @@ namespace TempestDante.IODevice
     using System.Diagnostics;
     using System.Linq;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Configures and deconfigures keep-alive monitoring of devices via the <see cref="KeepaliveServer"/> of a ConMon client.

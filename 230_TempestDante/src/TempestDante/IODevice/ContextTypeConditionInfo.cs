@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Base class for the IO device builders, giving access to the shared device services.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Builds device driver instances (<see cref="DanteDeviceDriver" />) for Dante-capable

@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib;
 using NetMan = PRIRORA.SolraLor.NetManager;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// MEF Composable part that builds Dante device drivers for browsed devices.

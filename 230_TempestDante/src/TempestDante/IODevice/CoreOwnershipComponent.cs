@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Claims local ownership for a device when its first local controller attaches and gives it

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Server component responsible for creating diagnostics command levels on

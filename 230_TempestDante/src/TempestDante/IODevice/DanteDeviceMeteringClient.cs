@@ -8,7 +8,7 @@ using System.Linq;
 using SolteRen;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
   /// <summary>
   /// Metering client for one device; asks each metered component's slot parameter to take one meter
   /// slot number from its slot range.

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Base class for builders of <see cref="DanteDeviceDriver" />s for IO Net programmatically

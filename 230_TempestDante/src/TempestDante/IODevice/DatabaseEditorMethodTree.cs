@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DanteId = SolteRen.DeviceId;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Reading the device IO list through the interface always throws.

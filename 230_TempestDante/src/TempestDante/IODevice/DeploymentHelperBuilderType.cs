@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {    
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(DeviceComponentBuilder))]

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using DeviceId = SolteRen.DeviceId;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Metering client that gives one meter slot to each meterable I/O of the host device and asks

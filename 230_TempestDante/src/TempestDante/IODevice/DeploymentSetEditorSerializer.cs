@@ -18,7 +18,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// DeploymentSetEditorSerializer

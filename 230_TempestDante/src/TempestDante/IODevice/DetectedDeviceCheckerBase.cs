@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     internal abstract class DetectedDeviceCheckerBase : IChecksDetectedDevices
     {

@@ -10,7 +10,7 @@ using System.ComponentModel.Composition;
 using System.Globalization;
 using System.Linq;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// MEF component that builds diagnostic command trees for <see cref="DanteDeviceDriver"/> instances.

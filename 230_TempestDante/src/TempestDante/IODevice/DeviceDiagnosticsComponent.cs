@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     A composition component for diagnosing Dante devices by adding diagnostics for each hosted device as it is

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Collects instances of <see cref="IDeviceCommand"/> with which to make a diagnostics

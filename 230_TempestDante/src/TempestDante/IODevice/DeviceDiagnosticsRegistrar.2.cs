@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Component that will create and add a "Dante device information command" to the

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Responsible for tearing down <see cref="PRIRORA.TempestDante.IODevice.DanteDeviceDriver" /> resources and external

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Monitors Dante Devices for changes for service.

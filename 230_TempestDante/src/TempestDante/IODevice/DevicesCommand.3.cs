@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Command for taking a snapshot of currently loaded Dante IO device drivers.

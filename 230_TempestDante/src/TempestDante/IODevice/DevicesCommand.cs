@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Lists hosted Dante drivers, optionally filtered by name.

@@ -7,7 +7,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>MEF component that provides a command to filter and print information on Dante drivers.</summary>
     [Export(typeof(IDeviceCommand))]

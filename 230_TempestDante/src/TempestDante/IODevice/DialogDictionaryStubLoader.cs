@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.IODevice.Routing;
 using System;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Waits until a routing device has its Rx and Tx channel lists, then calls the callback,
     /// repeating until the callback returns true.

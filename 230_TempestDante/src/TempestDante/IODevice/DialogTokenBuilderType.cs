@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using PRIRORA.Severity;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Wrapper for connecting to serial ports over IP.

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair of a group value and a component id, compared and hashed by both values.

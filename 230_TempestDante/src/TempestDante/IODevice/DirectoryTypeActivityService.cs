@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.Severity;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof (DeviceComponentBuilder))]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 
     /// <summary>

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     internal interface DockingPaneSetDriveConverter {
         /// <summary>
         /// Replaces the page using the given ConMon client.

@@ -5,7 +5,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Shared integration environment: the IO device environment, the ConMon

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// <see cref="IBuildsDeviceDriversFromDomainSchema"/> implementation that integrates devices based on 

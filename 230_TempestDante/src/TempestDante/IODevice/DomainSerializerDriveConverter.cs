@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     internal interface DomainSerializerDriveConverter : IHostsSerialConnection {
         /// <summary>
         /// Adds connection details to the serial connection host contract.

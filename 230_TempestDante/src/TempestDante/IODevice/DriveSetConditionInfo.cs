@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(IDeviceCommand))]
     sealed class DriveSetConditionInfo : IDeviceCommand

@@ -11,7 +11,7 @@ using Type = System.Type;
 
 #endregion
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Provides extensions to IEnumerable{DeviceDriverFactory}.

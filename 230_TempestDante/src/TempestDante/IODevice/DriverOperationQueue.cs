@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     A thread-safe and thread-apartment-safe queue of actions related to driver management.

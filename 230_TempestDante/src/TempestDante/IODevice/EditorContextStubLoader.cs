@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair of a parameter id and driver with an attribute, compared by value so it can

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 
 {
 

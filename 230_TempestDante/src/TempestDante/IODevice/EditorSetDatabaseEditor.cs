@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Holds the integration environment, such as the configured Dante ConMon Client and its messaging gateway.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Updates or builds <see cref="DanteDeviceDriver"/>s for a browsed <see cref="Device"/> from its

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Integrates devices from Dante device drivers.
     /// </summary>

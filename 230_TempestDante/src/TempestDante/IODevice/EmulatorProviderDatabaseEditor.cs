@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
   /// <summary>
   /// Base whose channel enumerations throw; subclasses must not let these be read through the
   /// interface.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Value pair whose equality and hash cover both parts, so it behaves like an anonymous type in

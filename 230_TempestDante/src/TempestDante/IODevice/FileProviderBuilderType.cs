@@ -8,7 +8,7 @@ using System.ComponentModel.Composition;
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]

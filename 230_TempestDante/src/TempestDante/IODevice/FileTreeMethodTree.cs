@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Pairs a meter slot parameter with the slot number to push to it; equality covers both parts.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Any channel query through IProvidesAudioChannelDrivers throws NotSupportedException, so

@@ -6,7 +6,7 @@ using ConMonChannelType = SolteRen.ConMon.ChannelType;
 using ConMonMonitoringMessageRequest = SolteRen.ConMon.MonitoringMessageRequest;
 using ConMonGlobalSubscriptionRequest = SolteRen.ConMon.GlobalSubscriptionRequest;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Sets up a ConMon client to receive monitoring messages for receive channels, subscribing

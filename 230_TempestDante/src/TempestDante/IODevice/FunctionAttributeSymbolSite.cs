@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary> MEF Composable part for the Dante device mapping manager. </summary>
     [Export(typeof(ViewTreeSymbolSite))]

@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.ProjectLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Shared MEF part, so one instance holds the ownership subscriptions for the whole server.

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// One audio input endpoint of a slot. Channel numbers are one-based, so the first input is

@@ -8,7 +8,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Composes Dante device drivers from device settings.
     /// </summary>

@@ -6,7 +6,7 @@ using MonitoringMessageRequest = SolteRen.ConMon.MonitoringMessageRequest;
 using GlobalSubscriptionRequest = SolteRen.ConMon.GlobalSubscriptionRequest;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Manages subscriptions with the ConMon server.

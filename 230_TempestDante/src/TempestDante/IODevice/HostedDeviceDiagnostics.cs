@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IServerBootstrapComponent))]

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor.Domains;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base class for <see cref="PRIRORA.TempestDante.IODevice.Construction.IBuildsDeviceDriversFromDomainSchema"/>

@@ -1,6 +1,6 @@
 using PRIRORA.DanteDotNet.ConMon;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// If device driver has been associated with a device (i.e. "browsed")

@@ -1,7 +1,7 @@
 using PRIRORA.DanteDotNet.ConMon;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Handles setting a device driver's device profile on a metering client

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.Metering;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
 	/// <summary>
 	/// Shared MEF part. The constructor throws if a second instance is created, so there is one per
 	/// process.

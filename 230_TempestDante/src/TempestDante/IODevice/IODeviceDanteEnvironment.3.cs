@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
   /// <summary>
   /// One shared MEF part; the private constructor throws on a second instance, so it must only be
   /// created through composition.

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib.Collections;
 
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Indicates that an object uses a DanteClientId.

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared part that detaches a driver from ConMon, metering and browse tracking before the

@@ -9,7 +9,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared instance; all disintegrations use the same monitoring context.

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     sealed class MemoryTypeConditionSet : ReferenceFactoryConditionSet
     {

@@ -1,6 +1,6 @@
 using PRIRORA.DanteDotNet.ConMon;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Passes a connection monitor client to the implementer.

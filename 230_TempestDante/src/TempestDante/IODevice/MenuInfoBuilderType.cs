@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Overload indicator parameter. It is registered for overload notifications only while its

@@ -3,7 +3,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using System;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Abstract base class for Dante device driver builders which do not support device settings.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base whose grouping-id lookup is not supported; any call through the interface throws

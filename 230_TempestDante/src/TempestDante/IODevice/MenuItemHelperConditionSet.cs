@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Updates the device drivers when a device is browsed.

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 using FormEventArgs = System.EventArgs;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Metering client that assigns the slot numbers of its range to the

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Meters signal levels using <see cref="MeterSlotDeviceParameter"/> objects.

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Keeps a device's metered components paired with meter slot numbers, reassigning them

@@ -3,7 +3,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 using System;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Overload flag that registers with the listener registry while it holds a valid meter slot,

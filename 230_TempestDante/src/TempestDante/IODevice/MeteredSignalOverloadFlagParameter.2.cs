@@ -1,6 +1,6 @@
 // ReSharper disable CheckNamespace
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using System;
     using PRIRORA.IODevice.Control;

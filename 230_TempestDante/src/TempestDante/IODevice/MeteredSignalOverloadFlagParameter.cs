@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Metering;
 using PRIRORA.TempestDante.Metering;
 using System;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Signal overload flag parameter that receives overloads from a <see cref="SignalOverloadListenerRegistry"/>.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
+  using PRIRORA.TempestDante.IODevice;
   /// <summary>
   /// Immutable pair of a routing channel and its channel driver, with value equality over both.
   /// </summary>

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   [Export(typeof(IServerBootstrapComponent))]
   [PartCreationPolicy(CreationPolicy.Shared)]

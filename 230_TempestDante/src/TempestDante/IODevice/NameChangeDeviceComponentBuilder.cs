@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 #pragma warning disable 618 // Deprecated methods are still overridden
     /// <summary>

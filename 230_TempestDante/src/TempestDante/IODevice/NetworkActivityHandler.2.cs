@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Receives network-activity notifications and consequently updates or

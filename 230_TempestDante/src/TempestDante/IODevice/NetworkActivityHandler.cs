@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Integrates the DeviceDrivers project with a TempestDante service's user interface

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   [Export(typeof(IDeviceCommand))]
   internal sealed class NetworkConverterDirectoryManager: IDeviceCommand

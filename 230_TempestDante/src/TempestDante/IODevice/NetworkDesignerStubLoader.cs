@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.Metering;
 using System;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Represents a signal overload flag parameter which handles metered signal overloads.
     /// </summary>

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 using DanteId = SolteRen.DeviceId;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Gives each metered component of a device its own meter slot and pushes that slot number to

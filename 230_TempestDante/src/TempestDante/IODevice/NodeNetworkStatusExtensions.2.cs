@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     internal static class NodeNetworkStatusExtensions
     {

@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
   /// <summary>
   /// Maps browsing-library node status to the SolraLor network status.
   /// </summary>

@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.DanteDotNet.Browsing;
 using SolteRen.Browsing;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Default IChecksDetectedDevices behaviour for derived classes, implemented explicitly so it

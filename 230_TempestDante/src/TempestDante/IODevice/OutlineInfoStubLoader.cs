@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.SolraLor;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Provides default members for types that want to implement

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Base for the serial commands, holding the device they act on.

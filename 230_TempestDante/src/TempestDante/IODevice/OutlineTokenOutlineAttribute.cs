@@ -1,14 +1,14 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using SolteRen.Browsing;
-    using SolraLor.Diagnostics;
-    using NetworkTypes;
-    using NetworkTypes.IODevice;
+    using PRIRORA.SolraLor.Diagnostics;
+    using PRIRORA.NetworkTypes;
+    using PRIRORA.NetworkTypes.IODevice;
     using Construction;
-    using UtilsLib;
+    using PRIRORA.UtilsLib;
 
     internal static class OutlineTokenOutlineAttribute
     {

@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 
 {
 

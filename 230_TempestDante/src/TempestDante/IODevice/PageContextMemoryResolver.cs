@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]

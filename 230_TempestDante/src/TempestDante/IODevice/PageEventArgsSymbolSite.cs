@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// MEF Composable part that handles the integration and activation of the Dante device drivers into the NetManager and Metering systems.

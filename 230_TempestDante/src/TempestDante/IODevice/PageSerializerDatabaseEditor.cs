@@ -13,7 +13,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// A builder of device drivers which are to be built from serialized settings, e.g. from device items in the configuration.

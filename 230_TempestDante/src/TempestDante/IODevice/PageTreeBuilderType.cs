@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Base for builders that expose no channel lists; derived types supply only Dispose.

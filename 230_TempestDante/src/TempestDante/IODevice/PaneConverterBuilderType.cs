@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using System;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(IDeviceCommand))]
     sealed internal class PaneConverterBuilderType : IDeviceCommand

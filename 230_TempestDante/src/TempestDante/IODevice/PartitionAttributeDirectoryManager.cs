@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using static System.FormattableString;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base for hosts of Dante device IO which do not expose their IO.

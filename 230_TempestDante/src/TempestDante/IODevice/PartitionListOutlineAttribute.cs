@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using System.ComponentModel.Composition;
     using PRIRORA.WelveZo.Device;
@@ -8,7 +8,7 @@ namespace TempestDante.IODevice
     using PRIRORA.IODevice;
     using Device = IODevice.Device;
     using PRIRORA.IODevice.Diagnostics;
-    using UtilsLib;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Shared singleton that gives integrators access to the platform environment, the ConMon

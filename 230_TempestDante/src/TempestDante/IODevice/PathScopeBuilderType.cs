@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.IODevice;
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Stub IHostsDanteDeviceIO implementation for devices that don't support this interface.

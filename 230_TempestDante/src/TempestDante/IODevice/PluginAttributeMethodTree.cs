@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair of a group and a component id, compared by value so it can be grouped on or

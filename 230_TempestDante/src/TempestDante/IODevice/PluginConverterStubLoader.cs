@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     sealed class PluginConverterStubLoader<T0, T1>
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
+  using PRIRORA.TempestDante.IODevice;
   /// <summary>
   /// Immutable pair with value equality; both fields are readonly so the hash stays stable while
   /// held in a set or dictionary.

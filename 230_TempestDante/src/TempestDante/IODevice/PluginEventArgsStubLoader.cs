@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Per-driver plugin that follows browsing changes for one device driver and keeps its name and

@@ -1,10 +1,10 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.DanteDotNet.ConMon;
     using SolteRen.ConMon;
     using System;
     using System.Diagnostics;
-    using Utils;
+    using PRIRORA.UtilsLib;
     using PRIRORA.Severity;
 
     /// <summary>

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Requests inbound status monitoring of Dante IO devices and, where the environment is configured as a

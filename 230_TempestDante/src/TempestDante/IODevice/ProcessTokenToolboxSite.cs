@@ -11,7 +11,7 @@ using PRIRORA.DanteZenbeniaVendor.Device;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// A component to configure a DANTE environment appropriately.

@@ -2,7 +2,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Manages

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable value pair: two instances are equal when both parts are equal under the default

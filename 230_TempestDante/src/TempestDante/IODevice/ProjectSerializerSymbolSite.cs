@@ -7,7 +7,7 @@ using ConMonChannelType = SolteRen.ConMon.ChannelType;
 using ConMonSubscriptionRequest = SolteRen.ConMon.SubscriptionRequest;
 using DanteAudioChannelDriver = PRIRORA.TempestDante.IODevice.DanteDeviceDriver;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared MEF export that takes a device driver out of ConMon, metering and receive channel

@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel.Composition;
-using DanteDotNet.Diagnostics;
+using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Destruction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Command for purging devices from the local machine.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Destruction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(PRIRORA.TempestDante.IODevice.Diagnostics.IDeviceCommand))]
     internal sealed class PurgeCommand : PRIRORA.TempestDante.IODevice.Diagnostics.IDeviceCommand

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     Exposes behaviour of the Dante Purger.

@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>MEF component that provides a command which purges devices from the local system by name.</summary>
     [Export(typeof(IDeviceCommand))]

@@ -3,7 +3,7 @@ using SolteRen.ConMon;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Configures each client for receive channel monitoring; heavyweight controllers also

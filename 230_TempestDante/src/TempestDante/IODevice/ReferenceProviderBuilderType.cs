@@ -11,7 +11,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Keeps the keep-alive monitoring of Dante devices in step with the known device drivers.

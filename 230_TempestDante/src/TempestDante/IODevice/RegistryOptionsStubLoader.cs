@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.Routing;
 using SolteRen.Routing.State;
 using SolteRen.Routing;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Hooks up the Dante device of this process as

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(IDeviceCommand))]
     sealed internal class RegistryServiceBuilderType : IDeviceCommand

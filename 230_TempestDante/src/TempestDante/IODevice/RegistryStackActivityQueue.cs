@@ -27,7 +27,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using Component = PRIRORA.SolraLor.Domains.Component;
 using DanteIO = PRIRORA.TempestDante.IODevice.DanteDeviceIO;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     static class AudioChannelDriverRouting
     {

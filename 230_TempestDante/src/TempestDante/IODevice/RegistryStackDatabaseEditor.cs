@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
   /// <summary>
   /// Base whose device I/O enumeration always throws NotSupportedException when read through the
   /// interface.

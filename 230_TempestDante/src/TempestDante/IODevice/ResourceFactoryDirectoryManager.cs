@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Exported both as a command and as itself, so the per-device manager can import this shared

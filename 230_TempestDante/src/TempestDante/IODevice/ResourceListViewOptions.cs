@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Device;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary> Manager for the dante cons mon. </summary>
     [Export(typeof(DockingPaneSetDriveConverter))]

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair of a device parameter id with its driver and an attribute, compared by value.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using DeviceUnitId = System.UInt32;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base for device parts that must be disposed; both channel lists throw when read through the

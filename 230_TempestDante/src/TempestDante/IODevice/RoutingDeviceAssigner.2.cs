@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(DeviceComponentBuilder))]

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
 	/// <summary>
 	/// Brings loosely coupled <see cref="RoutingDevice"/> instances together with matching <see cref="DanteDeviceDriver"/>.
 	/// </summary>

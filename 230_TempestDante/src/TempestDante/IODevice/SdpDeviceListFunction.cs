@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using Sdp = SolteRen.Browsing.Sdp;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Assigner function that pushes the SDP device list to the displays; it accepts no input from

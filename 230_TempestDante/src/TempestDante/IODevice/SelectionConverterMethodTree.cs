@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable value pair; equal only to another instance of this exact generic type holding

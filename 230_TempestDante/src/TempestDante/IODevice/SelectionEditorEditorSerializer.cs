@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Keeps each metered component's meter slot parameter equal to the slot number the server

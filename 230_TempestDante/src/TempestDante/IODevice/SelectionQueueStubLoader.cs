@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.TempestDante.IODevice;
     using System.ComponentModel.Composition;
@@ -6,7 +6,7 @@ namespace TempestDante.IODevice
     using PRIRORA.WelveZo.Device;
     using PRIRORA.TempestDante;
     using PRIRORA.Severity;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Disintegrates <see cref="DanteDeviceDriver"/> objects via an <see cref="IDeviceDriverDisintegrationAction"/> object provided by an instance of <see cref="ViewManagerStubLoader"/> at construction time.

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Adds a settable address and port to the serial connection contract.

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.IO;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
   /// <summary>
   /// TCP control link to a device, with keep-alive and a background thread that reconnects while
   /// retrying is on; received text goes to one handler.

@@ -8,7 +8,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
 	/// <summary>
 	/// Holds one outgoing text link and keeps it up from a background thread. Received data is
 	/// delivered through a single handler, and state changes through ConnectionStateChanged.

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Builds the "SerialConnection" command level for one driver. Each command registers itself

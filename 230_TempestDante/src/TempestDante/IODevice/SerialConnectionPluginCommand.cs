@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base class for SerialConnection plugin commands.

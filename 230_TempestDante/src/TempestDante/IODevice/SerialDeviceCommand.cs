@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// This is the shared base for the serial commands, giving each one the driver it acts on.

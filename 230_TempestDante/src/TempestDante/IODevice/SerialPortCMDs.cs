@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Base for serial commands that share one driver; each subclass registers itself on a parent

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice;
 using PrivateConMonClient = PRIRORA.DanteDotNet.ConMon.Client;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Encapsulating Dante Monitored Device status management.

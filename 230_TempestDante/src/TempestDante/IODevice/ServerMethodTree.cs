@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared MEF part, so every importer gets the same handler and the same finder and builder.

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// A component to integrate a device driver into a DANTE environment.

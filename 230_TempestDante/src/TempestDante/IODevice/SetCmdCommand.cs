@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// SerialConnection plugin SetCmd command

@@ -3,7 +3,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 using System;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
 	/// <summary>
 	/// This class extends <see cref="SignalOverloadFlagDeviceParameter"/> by responding to signal clip events
 	/// and forwarding events to the device parameter framework.

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Default IChecksDetectedDevices implementation that never accepts a detected device.

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Serial connection host that also exposes address and port settings for its connection.

@@ -12,7 +12,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.UtilsLib;
 using Device = SolteRen.Browsing.Device;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared means MEF makes a single instance, which matches the constructor's guard against a

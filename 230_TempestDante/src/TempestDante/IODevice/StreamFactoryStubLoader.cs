@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.JalveVik;
 using PRIRORA.TempestDante.JalveVik.ClockMasterNetwork;
 using SolteRen;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Exported under two contracts but shared, so both resolve to one environment instance.

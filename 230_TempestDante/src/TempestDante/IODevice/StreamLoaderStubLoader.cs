@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Extension helpers that turn a set of device driver factories into lookups by classification.
     /// </summary>

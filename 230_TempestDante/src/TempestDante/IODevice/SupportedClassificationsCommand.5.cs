@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export(typeof(PRIRORA.TempestDante.IODevice.Diagnostics.IDeviceCommand))]
     internal sealed class SupportedClassificationsCommand : PRIRORA.TempestDante.IODevice.Diagnostics.IDeviceCommand

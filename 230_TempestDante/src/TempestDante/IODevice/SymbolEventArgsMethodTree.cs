@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.TempestDante;
 
 // ReSharper disable once CheckNamespace
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared MEF part that sends network browse events on to the shared device handler.

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Exports <see cref="CmdLevel"/> peering into the operations of Dante IO devices.

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Accepts subscriptions for arbitrary device names and minds the configuration that has been

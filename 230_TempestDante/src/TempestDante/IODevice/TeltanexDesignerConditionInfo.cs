@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 using ICommand = PRIRORA.DanteDotNet.Diagnostics.ICommand;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 
 {
 

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     ///     A signal overload flag parameter stating whether or not the associated

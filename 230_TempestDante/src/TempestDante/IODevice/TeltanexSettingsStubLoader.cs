@@ -13,7 +13,7 @@ using DeviceId = SolteRen.DeviceId;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Generic receive-side device I/O with one signal per instance, built with the

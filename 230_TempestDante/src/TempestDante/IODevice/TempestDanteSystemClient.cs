@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
 #nullable enable
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Exposes Tempest Dante I/O Device's configuration to the rest of TempestDante

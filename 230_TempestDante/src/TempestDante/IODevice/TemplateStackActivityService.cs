@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     [Export]
     [Export(typeof (BookmarkAttributeActivityService))]

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using System;
     using System.Collections.Generic;
@@ -7,18 +7,18 @@ namespace TempestDante.IODevice
     using System.Linq;
     using PRIRORA.DanteDotNet;
     using SolteRen.Browsing;
-    using SolraLor;
-    using SolraLor.AllowedDevices;
-    using SolraLor.Groups;
-    using SolraLor.Diagnostics;
-    using SolraLor.LifeCycle;
+    using PRIRORA.SolraLor;
+    using PRIRORA.SolraLor.AllowedDevices;
+    using PRIRORA.SolraLor.Groups;
+    using PRIRORA.SolraLor.Diagnostics;
+    using PRIRORA.SolraLor.LifeCycle;
     using PRIRORA.IODevice;
     using Metering;
-    using NetworkTypes;
+    using PRIRORA.NetworkTypes;
     using Construction;
     using Snapshotting;
     using PRIRORA.Severity;
-    using UtilsLib;
+    using PRIRORA.UtilsLib;
     using Device = IODevice.Device;
 
     [Export]

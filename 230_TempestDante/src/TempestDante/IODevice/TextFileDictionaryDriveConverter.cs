@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared part, so one IODevice command level exists for the whole composition.

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Serial connection host that also exposes its address, port and a debug string.

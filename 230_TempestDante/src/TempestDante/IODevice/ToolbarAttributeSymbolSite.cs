@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Overload flag parameter that latches true when its meter slot reports an overload and is

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Groups;
 using PRIRORA.TempestDante.IODevice;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 
 	/// <summary>

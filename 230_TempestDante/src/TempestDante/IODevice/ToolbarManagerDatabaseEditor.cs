@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
-  using TempestDante.IODevice;
+  using PRIRORA.TempestDante.IODevice;
   /// <summary>
   /// Pairs a meter slot parameter with the slot number it is set to; equality covers both fields.
   /// </summary>

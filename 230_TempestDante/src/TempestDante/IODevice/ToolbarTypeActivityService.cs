@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.Metering;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Device parameter that raises its overload flag when the metering registry reports an

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Shared part that brings a driver into the environment and sets up its metering.

@@ -3,7 +3,7 @@ using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Service that does any production-related setup of a DANTE environment configuration.

@@ -1,7 +1,7 @@
 using PRIRORA.DanteDotNet.ConMon;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Exported both as itself and as AspectTreeStubLoader. It keeps the ConMon client passed to

@@ -8,7 +8,6 @@ using System.Threading;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.DanteDotNet.Routing;
-using TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.Severity;
@@ -16,7 +15,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair with value equality: two instances are equal when both members are equal

@@ -9,7 +9,7 @@ using SolteRen;
 using SolteRen.Browsing;
 using PRIRORA.DanteDotNet.Browsing;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Provides some default behaviors for the <see cref="IHostsDanteDeviceIO"/>

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Destruction;
 
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Updates the range of device drivers based on new Dante browsing results.

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.TempestDante.IODevice;
     using System;

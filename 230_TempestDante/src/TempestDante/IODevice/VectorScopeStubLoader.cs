@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Immutable pair of a routing channel and an output channel, compared and hashed by both

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.Metering;
 using PRIRORA.UtilsLib;
 using Channel = SolteRen.Routing.Channel;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     static class ViewManagerConditionSet
     {

@@ -2,7 +2,7 @@ using SolteRen.Routing;
 using PRIRORA.IODevice;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice {
+namespace PRIRORA.TempestDante.IODevice {
     /// <summary>
     /// Provides the shared services imported for device integration.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.CmdInterp;
     using System;
@@ -7,7 +7,7 @@ namespace TempestDante.IODevice
     using PRIRORA.TempestDante;
     using PRIRORA.TempestDante.IODevice;
     using PRIRORA.TempestDante.IODevice.Diagnostics;
-    using Utils;
+    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// Diagnostics for specific devices.

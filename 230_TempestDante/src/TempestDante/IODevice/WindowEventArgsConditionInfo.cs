@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
     /// <summary>
     /// Takes local ownership of a device automatically when its first local controller attaches,

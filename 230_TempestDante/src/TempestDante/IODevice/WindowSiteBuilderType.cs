@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
 	/// <summary>
 	/// Provides common elements needed for building and disposing browsed

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice
+namespace PRIRORA.TempestDante.IODevice
 {
   /// <summary>
   /// Sets up an instance with a ConMon client passed in by the caller.

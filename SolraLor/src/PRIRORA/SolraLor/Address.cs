@@ -247,6 +247,17 @@ namespace PRIRORA.SolraLor
         }
 
         /// <summary>
+        /// The address one level down, under this one, with the given index there; under a slot
+        /// address the new IO takes the given style, at the other levels the style does not apply.
+        /// </summary>
+        public Address CreateNested(ushort index, IoStyle ioStyle)
+        {
+            if (m_qualifiedTo == AddressQualification.Slot)
+                return new Address(m_hostId, m_subHost, m_slot, ioStyle, index);
+            return CreateNested(index);
+        }
+
+        /// <summary>
         /// True when <paramref name="other"/> lies strictly inside this address: it is qualified
         /// deeper and agrees with every field this address sets. The fully masked address nests
         /// every other address.

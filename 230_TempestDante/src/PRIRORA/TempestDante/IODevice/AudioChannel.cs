@@ -53,7 +53,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// A null value is ignored. An empty string means remove the name rather than set an empty
         /// one.
         /// </summary>
-        private void OnNameParameterValueUpdated(object sender, SolraLor.ParameterValueUpdatedEventArgs<string> args)
+        private void OnNameParameterValueUpdated(object sender, SolraLor.Parameters.ParameterValueUpdatedEventArgs<string> args)
         {
             if (args?.Value != null)
             {

@@ -1,6 +1,7 @@
 namespace PRIRORA.TempestDante.IODevice
 {
     using PRIRORA.SolraLor;
+    using PRIRORA.SolraLor.Parameters;
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.TempestDante.IODevice;
     using PRIRORA.TempestDante.JalveVik.Annotations;

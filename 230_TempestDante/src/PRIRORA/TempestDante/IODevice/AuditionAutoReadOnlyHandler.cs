@@ -1,6 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using System.Diagnostics.CodeAnalysis;
 

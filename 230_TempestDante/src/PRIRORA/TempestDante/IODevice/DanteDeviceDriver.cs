@@ -6,15 +6,12 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
-using PRIRORA.TempestDante.IODevice.DanteProtocol;
-using PRIRORA.TempestDante.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using SolteRen;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.DanteDotNet.Browsing;
 using PRIRORA.DanteDotNet.Diagnostics;
-using PRIRORA.DanteDotNet.DliConManager;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.IODevice;
@@ -22,11 +19,11 @@ using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
-using PRIRORA.TempestDante.IODevice.Configuration;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.IODevice.Parameter;
+using Snapshot = PRIRORA.IODevice.Snapshotting.Snapshot;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -81,7 +78,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         public override ushort IndexOnHost => _indexOnHost;
 
-        public sealed override PRIRORA.SolraLor.CommunicationsProtocol CommunicationsProtocol
+        public sealed override PRIRORA.SolraLor.Connections.CommunicationsProtocol CommunicationsProtocol
         {
             get { return DanteCommunicationsProtocol.Instance; }
         }
@@ -234,7 +231,7 @@ namespace PRIRORA.TempestDante.IODevice
                 // instead of null.
                 return DanteRoutingDeviceHost.SafeAccessRoutingDevice(
                     routingDevice => routingDevice.NetworkInterfacesHandler.Connections,
-                    new PerNetworkResources<DeviceConnection>(Enumerable.Empty<KeyValuePair<NetworkId, DeviceConnection>>()));
+                    PerNetworkResources<DeviceConnection>.BuildFrom(Enumerable.Empty<DeviceConnection>()));
             }
         }
 
@@ -288,7 +285,7 @@ namespace PRIRORA.TempestDante.IODevice
             var domainsManager = environment.Services.Get<NetManager>().Domains;
             // The sub host's address nests under the host address, and its index is the numeric
             // value of the SubHostId.
-            var expectedSubHostAddress = host.Address.CreateNested((ushort)subHostId, IoStyle.Undefined);
+            var expectedSubHostAddress = host.Address.CreateNested((ushort)subHostId);
             var domain = domainsManager.GetDomain(expectedSubHostAddress);
             var subHost = domain as SubHost;
             var subHostName = NameFromSubHostId(subHostId);

@@ -10,6 +10,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -157,7 +158,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         [NotNull]
         [Pure]
-        internal override IBuildsRenraTroDeviceParameters FormatDriveAndReplaceDomain()
+        public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
             => new RenraTroDeviceChannelParametersBuilder<TParameterId>(
                 this.ParametersById,
                 RenraTroComponentsChannelNumber,

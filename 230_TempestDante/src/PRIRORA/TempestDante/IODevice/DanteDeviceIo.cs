@@ -52,6 +52,8 @@ namespace PRIRORA.TempestDante.IODevice
         /// <inheritdoc />
         public virtual IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder() => null;
 
+        public virtual IEnumerable<TDeviceParameter> GetDeviceParametersOfType<TDeviceParameter>() where TDeviceParameter : DeviceParameter => new List<TDeviceParameter>();
+
         /// <inheritdoc />
         public virtual void BuildParameters(LocalOwnershipStateDeviceParameter localOwnershipParameter)
         {
@@ -81,7 +83,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         bool IHostsDeviceParameters.CanBeWrittenTo => true;
 
-        Families IHostsDeviceParameters.Family => Families.Name;
+        Families IHostsDeviceParameters.Family => Families.PriroraDante;
 
         string IHostsDeviceParameters.ParameterNamePrefix => ParameterNamePrefix;
 

@@ -12,7 +12,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     /// Provides access to the DanteDevices physically connected to the local IO Network.
     /// </summary>
-    public sealed class DanteDevicesHost : DevicesHost, IAllowedDevicesHost
+    public sealed class DanteDevicesHost : PRIRORA.IODevice.DevicesHost, IAllowedDevicesHost
 	{
         /// <summary>
         /// Prevents a default instance of the DanteDevicesHost type from being created.
@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante.IODevice
 			// registration happen only once.
 			AcceptsAttachments = true;
 
-            NetworkStatus = NetworkStatus.Connected;
+            NetworkStatus = NetworkStatus.Online;
 			// Subscribe before registering so a feature state change that arrives during
 			// registration is not missed.
 			NetManager.Instance.AllowedDevicesDatabase.FeatureActiveStateChangedEventHandler += OnFeatureActiveStateChanged;

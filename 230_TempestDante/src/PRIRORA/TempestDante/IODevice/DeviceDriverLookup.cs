@@ -1,7 +1,6 @@
 using SolteRen;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

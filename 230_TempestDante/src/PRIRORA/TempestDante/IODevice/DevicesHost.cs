@@ -9,7 +9,7 @@ namespace PRIRORA.TempestDante.IODevice
         {
             // Set in the constructor so the single shared host takes attachments from first use.
             this.AcceptsAttachments = true;
-            NetworkStatus = SolraLor.NetworkStatus.Ready;
+            NetworkStatus = SolraLor.NetworkStatus.Online;
         }
 
         /// <summary>

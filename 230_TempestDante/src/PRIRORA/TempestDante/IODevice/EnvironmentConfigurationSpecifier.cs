@@ -1,5 +1,6 @@
 using System;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {

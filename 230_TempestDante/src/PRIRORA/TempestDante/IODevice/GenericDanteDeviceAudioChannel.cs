@@ -8,6 +8,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {

@@ -11,6 +11,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 using DeviceParameter = PRIRORA.IODevice.Parameter.DeviceParameter;
 
 namespace PRIRORA.TempestDante.IODevice

@@ -14,6 +14,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.JalveVik;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {

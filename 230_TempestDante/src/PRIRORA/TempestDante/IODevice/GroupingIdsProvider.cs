@@ -2,6 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Groups;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {

@@ -2,6 +2,7 @@ using System;
 
 using PRIRORA.DanteDotNet;
 using PRIRORA.DanteDotNet.Network;
+using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.IODevice

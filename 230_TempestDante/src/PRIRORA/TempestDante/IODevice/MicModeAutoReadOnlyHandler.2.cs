@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.WelveZo;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
@@ -9,6 +10,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -45,7 +47,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <summary>
         /// The <see cref="Parameter"/> device parameter that provides the microphone mode.
         /// </summary>
-        private readonly EnumDeviceParameter<AnalogueInputMode> microphoneModeProvidingParameter;
+        private readonly Control.EnumDeviceParameter<AnalogueInputMode> microphoneModeProvidingParameter;
 
         /// <summary>
         /// The parameters that are affected by this class.
@@ -93,7 +95,7 @@ namespace PRIRORA.TempestDante.IODevice
             // The lookup yields null both when the ID is absent and when the parameter is not an
             // enum parameter of AnalogueInputMode, since GetDeviceParameter casts with "as".
             this.microphoneModeProvidingParameter = parametersProvider
-                .GetDeviceParameter<EnumDeviceParameter<AnalogueInputMode>>(
+                .GetDeviceParameter<Control.EnumDeviceParameter<AnalogueInputMode>>(
                     microphoneModeProvidingParameterId);
 
             if (this.microphoneModeProvidingParameter == null)
@@ -153,9 +155,9 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         private void HandleMicModeEntry(AnalogueInputMode microphoneMode)
         {
-            // Every mode other than LineLevelAmplifier counts as a mic mode, so any newly added
+            // Every mode other than Line counts as a mic mode, so any newly added
             // enum value is treated as mic mode by default.
-            bool micModeInvolvesDedicatedMicXlr = microphoneMode != AnalogueInputMode.LineLevelAmplifier;
+            bool micModeInvolvesDedicatedMicXlr = microphoneMode != AnalogueInputMode.Line;
 
             foreach (DeviceParameter micModeOnlyDeviceParameter in this.readOnlyAffectedParameters)
             {

@@ -5,6 +5,7 @@ namespace PRIRORA.TempestDante.IODevice
     using PRIRORA.IODevice;
     using PRIRORA.IODevice.Parameter;
     using PRIRORA.SolraLor;
+    using PRIRORA.SolraLor.Parameters;
     using PRIRORA.TempestDante.IODevice.Control;
     using PRIRORA.UtilsLib;
     using System;
@@ -18,7 +19,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <summary>
         ///     The input mode parameter.
         /// </summary>
-        private readonly EnumDeviceParameter<AnalogueInputMode> inputModeParameter;
+        private readonly Control.EnumDeviceParameter<AnalogueInputMode> inputModeParameter;
 
         /// <summary>
         ///     The mic mode only parameters.
@@ -34,7 +35,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <param name="micModeOnlyParameters">
         /// The mic mode only parameters.
         /// </param>
-        public MicModeAutoReadOnlyHandler(EnumDeviceParameter<AnalogueInputMode> inputModeParameter, DeviceParameter[] micModeOnlyParameters)
+        public MicModeAutoReadOnlyHandler(Control.EnumDeviceParameter<AnalogueInputMode> inputModeParameter, DeviceParameter[] micModeOnlyParameters)
         {
             // This is an assertion only; micModeOnlyParameters is not checked and a null array
             // fails at the Length test.
@@ -63,9 +64,9 @@ namespace PRIRORA.TempestDante.IODevice
         /// </param>
         private void UpdateMicModeOnlyParameters(AnalogueInputMode inputModeIsLine)
         {
-            // Any mode other than Microphone counts as line, so for example every non-microphone
+            // Any mode other than Mic counts as line, so for example every non-microphone
             // mode makes these parameters read-only.
-            var microphoneModeIsLine = inputModeIsLine != AnalogueInputMode.Microphone;
+            var microphoneModeIsLine = inputModeIsLine != AnalogueInputMode.Mic;
             foreach (var micModeOnlyParameter in this.micModeOnlyParameters)
             {
                 // The input-mode parameter is passed as the source of the read-only request, so it

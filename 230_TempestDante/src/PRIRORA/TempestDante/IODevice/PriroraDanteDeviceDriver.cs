@@ -18,7 +18,6 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.WelveZo;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-using PRIRORA.SolraLor.Tools;
 using PRIRORA.DanteDotNet;
 
 namespace PRIRORA.TempestDante.IODevice

@@ -20,7 +20,7 @@ namespace PRIRORA.TempestDante.IODevice
     public class RenraTroDeviceHost : ConMonDeviceHost
     {
         /// <summary>
-        /// Stays null until BuildRenraTroDeviceIfConMonSupported runs, and is set back to
+        /// Stays null until ChangeConfigAndAddCommand runs, and is set back to
         /// null on dispose.
         /// </summary>
         public RenraTroDevice m_renraTroDevice;
@@ -104,7 +104,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// Returns false only when the device does not implement the protocol. The device is still
         /// built and true returned when no device id is known, in which case it is built offline.
         /// </summary>
-        internal override bool BuildRenraTroDeviceIfConMonSupported(ConMonMessagingGateway conMonGateway, Client localClient)
+        internal override bool ChangeConfigAndAddCommand(ConMonMessagingGateway conMonGateway, Client localClient)
         {
             PriroraAssert.Assert(conMonGateway != null);
             PriroraAssert.Assert(localClient != null);
@@ -136,10 +136,10 @@ namespace PRIRORA.TempestDante.IODevice
         }
 
         /// <summary>
-        /// Must follow BuildRenraTroDeviceIfConMonSupported, because it composes into the
+        /// Must follow ChangeConfigAndAddCommand, because it composes into the
         /// device that call stored.
         /// </summary>
-        internal override void RebuildDeviceIfConMonSupported()
+        internal override void RebuildDeviceAndAddCommand()
         {
             if (!DeviceImplementsConMonProtocol)
             {

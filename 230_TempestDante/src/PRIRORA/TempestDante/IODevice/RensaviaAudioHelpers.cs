@@ -3,8 +3,8 @@ namespace PRIRORA.TempestDante.IODevice
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using SolraLor.Domains;
-    using NetworkTypes;
+    using PRIRORA.SolraLor.Domains;
+    using PRIRORA.NetworkTypes;
 
     public static class RensaviaAudioHelpers
     {

@@ -10,7 +10,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using Sdp = SolteRen.Browsing.Sdp;
-using MenuOptionsDriveConverter = TempestDante.IODevice.MenuOptionsDriveConverter;
+using MenuOptionsDriveConverter = PRIRORA.TempestDante.IODevice.MenuOptionsDriveConverter;
 
 namespace PRIRORA.TempestDante.IODevice
 {

@@ -41,7 +41,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// removed here.
         /// </summary>
         private readonly Dictionary<int, SdpDevice> sdpDevicesByIndex;
-        private readonly global::TempestDante.IODevice.DirectoryDesignerDriveConverter sdpDeviceListFunction;
+        private readonly global::PRIRORA.TempestDante.IODevice.DirectoryDesignerDriveConverter sdpDeviceListFunction;
 
         #endregion
 
@@ -50,7 +50,7 @@ namespace PRIRORA.TempestDante.IODevice
         internal SdpDeviceManager()
         {
             sdpDevicesByIndex = new Dictionary<int, SdpDevice>();
-            sdpDeviceListFunction = new global::TempestDante.IODevice.DirectoryDesignerDriveConverter();
+            sdpDeviceListFunction = new global::PRIRORA.TempestDante.IODevice.DirectoryDesignerDriveConverter();
 
             // Set before imports are satisfied, so Instance is non-null before any device exists.
             Instance = this;
@@ -72,7 +72,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         private Dictionary<int, SdpDevice> SdpDevicesByIndex => sdpDevicesByIndex;
 
-        private global::TempestDante.IODevice.DirectoryDesignerDriveConverter SdpDeviceListFunction => sdpDeviceListFunction;
+        private global::PRIRORA.TempestDante.IODevice.DirectoryDesignerDriveConverter SdpDeviceListFunction => sdpDeviceListFunction;
 
         #endregion
 
@@ -161,7 +161,7 @@ namespace PRIRORA.TempestDante.IODevice
                         routingIntegrator?.IntegrateIntoRouting(device);
                         // The host's network status is converted into the node status the routing
                         // integrator expects.
-                        routingIntegrator?.UpdateRoutingData(device, global::TempestDante.IODevice.TextFileEventArgsDriveConverter.OrderResource(host.NetStatus));
+                        routingIntegrator?.UpdateRoutingData(device, global::PRIRORA.TempestDante.IODevice.TextFileEventArgsDriveConverter.OrderResource(host.NetStatus));
                     }
 
                     SdpDeviceListFunction.ConnectDevice(SdpDevicesByIndex);

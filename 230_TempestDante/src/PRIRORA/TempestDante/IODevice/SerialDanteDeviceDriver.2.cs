@@ -11,7 +11,7 @@ namespace PRIRORA.TempestDante.IODevice {
   /// Base for device drivers that talk to the device over the TCP link as well as Dante; subclasses
   /// supply framing, parsing and connection settings.
   /// </summary>
-  public abstract class SerialDanteDeviceDriver<TDeviceParameterId> : DanteDeviceDriver<TDeviceParameterId>, global::TempestDante.IODevice.StoreServiceDirectoryManager, IHostsSerialConnection where TDeviceParameterId : struct {
+  public abstract class SerialDanteDeviceDriver<TDeviceParameterId> : DanteDeviceDriver<TDeviceParameterId>, global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager, IHostsSerialConnection where TDeviceParameterId : struct {
     public abstract bool IsConnectionAllowed { get; }
 
     protected abstract string ConnectionAllowedDebugString { get; }
@@ -38,7 +38,7 @@ namespace PRIRORA.TempestDante.IODevice {
     
     protected abstract bool ProcessData(string dataToParse, out string[] messages);
 
-    private readonly global::TempestDante.IODevice.SerialConnection serialConnection = new global::TempestDante.IODevice.SerialConnection();
+    private readonly global::PRIRORA.TempestDante.IODevice.SerialConnection serialConnection = new global::PRIRORA.TempestDante.IODevice.SerialConnection();
     private readonly Dictionary<string, DeviceParameter> registeredParameters = new Dictionary<string, DeviceParameter>();
 
     protected SerialDanteDeviceDriver(IHostsDevices host, ushort indexOnHost)
@@ -47,20 +47,20 @@ namespace PRIRORA.TempestDante.IODevice {
       serialConnection.ConnectionStateChanged += HandleSerialConnectionStateChanged;
     }
 
-    string global::TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionAllowedDebugString {
+    string global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionAllowedDebugString {
       get { return ConnectionAllowedDebugString; }
     }
 
-    global::TempestDante.IODevice.SerialConnection global::TempestDante.IODevice.StoreServiceDirectoryManager.ProcessDirectoryAndReplaceDomain {
+    global::PRIRORA.TempestDante.IODevice.SerialConnection global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager.ProcessDirectoryAndReplaceDomain {
       get { return serialConnection; }
     }
 
-    string global::TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionAddress {
+    string global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionAddress {
       get { return ConnectionAddress; }
       set { ConnectionAddress = value; }
     }
 
-    int global::TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionPort {
+    int global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionPort {
       get { return ConnectionPort; }
       set { ConnectionPort = value; }
     }

@@ -7,8 +7,8 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using DialogTokenDriveConverter = TempestDante.IODevice.DialogTokenDriveConverter;
-using DomainSerializerDriveConverter = TempestDante.IODevice.DomainSerializerDriveConverter;
+using DialogTokenDriveConverter = PRIRORA.TempestDante.IODevice.DialogTokenDriveConverter;
+using DomainSerializerDriveConverter = PRIRORA.TempestDante.IODevice.DomainSerializerDriveConverter;
 
 namespace PRIRORA.TempestDante.IODevice
 {

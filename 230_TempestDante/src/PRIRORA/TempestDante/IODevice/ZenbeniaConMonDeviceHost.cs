@@ -3,6 +3,7 @@ using PRIRORA.DanteZenbeniaVendor.Device;
 using PRIRORA.DanteDotNet.ConMon;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
+using JetBrains.Annotations;
 
 namespace PRIRORA.TempestDante.IODevice
 {

@@ -1,10 +1,10 @@
-namespace TempestDante.IODevice.Diagnostics
+namespace PRIRORA.TempestDante.IODevice.Diagnostics
 {
     using System.ComponentModel.Composition;
     using PRIRORA.CmdInterp;
-    using DanteDotNet.Diagnostics;
-    using TempestDante.IODevice.Diagnostics;
-    using UtilsLib.Platform.Composition;
+    using PRIRORA.DanteDotNet.Diagnostics;
+    using PRIRORA.TempestDante.IODevice.Diagnostics;
+    using PRIRORA.UtilsLib.Platform.Composition;
 
     [Export(typeof(ICommand))]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -1,10 +1,10 @@
-namespace TempestDante.IODevice.Diagnostics
+namespace PRIRORA.TempestDante.IODevice.Diagnostics
 {
     using System;
     using System.ComponentModel.Composition;
     using PRIRORA.CmdInterp;
-    using DanteDotNet.Diagnostics;
-    using TempestDante.IODevice.Diagnostics;
+    using PRIRORA.DanteDotNet.Diagnostics;
+    using PRIRORA.TempestDante.IODevice.Diagnostics;
     using Construction;
 
     [Export(typeof(IDeviceCommand))]

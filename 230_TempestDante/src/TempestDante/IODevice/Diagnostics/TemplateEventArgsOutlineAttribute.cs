@@ -1,15 +1,15 @@
-namespace TempestDante.IODevice.Diagnostics
+namespace PRIRORA.TempestDante.IODevice.Diagnostics
 {
     using System;
     using System.ComponentModel.Composition;
     using System.Linq;
     using PRIRORA.CmdInterp;
-    using DanteDotNet.Diagnostics;
-    using TempestDante.IODevice.Diagnostics;
-    using SolraLor;
-    using NetworkTypes;
+    using PRIRORA.DanteDotNet.Diagnostics;
+    using PRIRORA.TempestDante.IODevice.Diagnostics;
+    using PRIRORA.SolraLor;
+    using PRIRORA.NetworkTypes;
     using Construction;
-    using NetworkTypes.IODevice;
+    using PRIRORA.NetworkTypes.IODevice;
 
     /// <summary>
     /// Console command that builds an offline device driver from a name and a classification.

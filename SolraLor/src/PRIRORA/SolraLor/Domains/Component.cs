@@ -21,6 +21,14 @@ namespace PRIRORA.SolraLor.Domains
             m_summingCount = summingCount;
         }
 
+        /// <summary>
+        /// The number of this component on its input or output.
+        /// </summary>
+        public ushort Index
+        {
+            get { return Address.Component; }
+        }
+
         public Signals CarriedSignals
         {
             get { return m_carriedSignals; }

@@ -139,6 +139,11 @@ namespace PRIRORA.SolraLor.Domains
         }
 
         /// <summary>
+        /// Whether something is plugged into this domain (an input or output, or a component of one).
+        /// </summary>
+        public bool IsConnected { get; set; }
+
+        /// <summary>
         /// The domains directly under this one, in their order.
         /// </summary>
         public Domain[] SubDomains

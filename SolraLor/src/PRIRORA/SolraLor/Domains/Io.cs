@@ -35,11 +35,6 @@ namespace PRIRORA.SolraLor.Domains
             get { return Address.IOStyle; }
         }
 
-        /// <summary>
-        /// Whether something is plugged into this input or output.
-        /// </summary>
-        public bool IsConnected { get; set; }
-
         public Signals CarriedSignals
         {
             get { return m_carriedSignals; }

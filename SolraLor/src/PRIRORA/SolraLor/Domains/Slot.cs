@@ -23,5 +23,18 @@ namespace PRIRORA.SolraLor.Domains
             get { return Arrangement; }
             set { Arrangement = value; }
         }
+
+        /// <summary>
+        /// The domain directly under this slot at the given address, or null.
+        /// </summary>
+        public Domain Get(Address address)
+        {
+            foreach (Domain subDomain in SubDomains)
+            {
+                if (subDomain.Address == address)
+                    return subDomain;
+            }
+            return null;
+        }
     }
 }

@@ -17,7 +17,13 @@ namespace PRIRORA.SolraLor.Parameters
         {
             UpperLimitDecibels = maximumDecibels + shift;
             LowerLimitDecibels = minimumDecibels + shift;
+            RangeChanged?.Invoke(this, System.EventArgs.Empty);
         }
+
+        /// <summary>
+        /// Raised when <see cref="Configure"/> has set new limits.
+        /// </summary>
+        public event System.EventHandler RangeChanged;
 
         public override string ToString()
         {

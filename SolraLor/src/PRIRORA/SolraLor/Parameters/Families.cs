@@ -10,5 +10,6 @@ namespace PRIRORA.SolraLor.Parameters
         Card,
         Configuration,
         PriroraDante,
+        Any,
     }
 }

@@ -6,16 +6,14 @@ namespace PRIRORA.SolraLor.Parameters
     /// A parameter's value that changed: the new value, the value before, and whether the
     /// new value came from the device (a native value) rather than from a request.
     /// </summary>
-    public class ParameterValueUpdatedEventArgs<T> : EventArgs
+    public class ParameterValueUpdatedEventArgs<T> : ParameterValueEventArgs<T>
     {
         public ParameterValueUpdatedEventArgs(T value, T oldValue, bool updatingFromNativeValue)
+            : base(value)
         {
-            Value = value;
             OldValue = oldValue;
             UpdatingFromNativeValue = updatingFromNativeValue;
         }
-
-        public T Value { get; private set; }
 
         public T OldValue { get; private set; }
 

@@ -17,8 +17,8 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         /// <param name="channelNumber">The external channel number that this channel will provide.</param>
         /// <param name="componentCount">The component count with which to initialise the <see cref="Io"/>,
         /// should be 1 since each channel only occupies 1 component.</param>
-        /// <param name="ioStyle">The <see cref="RoutingAssignerArgs.IoStyle"/> which applies to the <see cref="Io"/> domain.</param>
-        public AudioChannelDomainsBuilder(Slot slot, int channelNumber, int componentCount, RoutingAssignerArgs.IoStyle ioStyle)
+        /// <param name="ioStyle">The <see cref="NetworkTypes.RoutingAssignerArgs.IoStyle"/> which applies to the <see cref="Io"/> domain.</param>
+        public AudioChannelDomainsBuilder(Slot slot, int channelNumber, int componentCount, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle)
             : base(slot, channelNumber, componentCount, ioStyle, Signals.Audio, 1, null, null)
         {
         }

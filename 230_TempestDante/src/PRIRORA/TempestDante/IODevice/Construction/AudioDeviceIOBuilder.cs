@@ -27,12 +27,12 @@ namespace PRIRORA.TempestDante.IODevice.Construction
 
             switch (ioFamilyProfile.IoStyle)
             {
-                case RoutingAssignerArgs.IoStyle.Undefined:
-                    // Undefined style is rejected; no channels are built for it.
+                case NetworkTypes.RoutingAssignerArgs.IoStyle.None:
+                    // An unset style is rejected; no channels are built for it.
                     throw new System.ArgumentException();
-                case RoutingAssignerArgs.IoStyle.Input:
+                case NetworkTypes.RoutingAssignerArgs.IoStyle.Input:
                     return BuildInputChannels(slot).ToArray();
-                case RoutingAssignerArgs.IoStyle.Output:
+                case NetworkTypes.RoutingAssignerArgs.IoStyle.Output:
                     return BuildOutputChannels(slot).ToArray();
                 default:
                     // Any other style value is outside the range this builder handles.

@@ -63,7 +63,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         /// </summary>
         public static void PostInit()
         {
-            global::TempestDante.IODevice.DeploymentDictionaryDriveConverter.ToggleDirectory.DanteHostValidator
+            global::PRIRORA.TempestDante.IODevice.DeploymentDictionaryDriveConverter.ToggleDirectory.DanteHostValidator
                 .RegisterDanteDeviceHostValidator(
                     NetworkTypes.IODevice.Classification.None, new DefaultDanteDeviceHostValidator());
         }

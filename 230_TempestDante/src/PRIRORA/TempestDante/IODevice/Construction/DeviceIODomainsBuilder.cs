@@ -7,9 +7,8 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.IODevice.Network;
 using PRIRORA.Severity;
-using TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {
@@ -54,7 +53,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             Slot slot,
             int channelNumber,
             int componentCount,
-            RoutingAssignerArgs.IoStyle ioStyle,
+            NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle,
             Signals signals,
             uint summingCount = 1,
             string namePrefix = null,
@@ -170,7 +169,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         public PairedDeviceIODomainsBuilder(
             Slot slot,
             int channelNumber,
-            RoutingAssignerArgs.IoStyle ioStyle,
+            NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle,
             Signals signals,
             uint summingCount = 1) : base(slot, channelNumber, 2, ioStyle, signals, summingCount)
         {

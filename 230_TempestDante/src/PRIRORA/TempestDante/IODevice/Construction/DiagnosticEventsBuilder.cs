@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice.Network;
 using PRIRORA.UtilsLib;
-using TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {
@@ -57,7 +57,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         {
             // Only the generic audio style gets event IOs; every other style gets an empty array
             // rather than null.
-            if (ioFamilyProfile.IoStyle == RoutingAssignerArgs.IoStyle.GenericAudio)
+            if (ioFamilyProfile.IoStyle == NetworkTypes.RoutingAssignerArgs.IoStyle.GenericAudio)
             {
                 Slot slot = ioFamilyProfile.Slot;
                 // One IO is built for each declared EventId value, in the order Enum.GetValues

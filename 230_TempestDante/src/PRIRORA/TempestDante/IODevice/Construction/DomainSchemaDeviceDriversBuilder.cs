@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
-using TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {

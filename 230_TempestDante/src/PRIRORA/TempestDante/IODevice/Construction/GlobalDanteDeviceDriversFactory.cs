@@ -78,7 +78,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             {
                 // The map is recomputed from the current factory list on every read, so newly
                 // registered factories appear at once.
-                return global::TempestDante.IODevice.DatabaseServiceViewOptions.OrderResource(factories);
+                return DeviceDriverFactoryEnumerableExtensions.ToDeviceTypesByClassification(factories);
             }
         }
 
@@ -100,7 +100,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
                 var factoryType = factory.ConvertDanteDeviceIdToDriverDeviceId(browsedDeviceProperties.DeviceId);
                 // True when at least one existing driver already has the device ID this factory
                 // derives from the browsed device.
-                return DeviceDriverLookup.Instance.AddCommand(driver => driver.DeviceId == factoryType).Any();
+                return DeviceDriverLookup.Instance.FindDeviceDrivers(driver => driver.DeviceId == factoryType).Any();
             }
             ((System.Diagnostics.TraceSource)Trace).TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Cannot find device driver factory for device drivers of type {0}", deviceDriverType);
             return null;
@@ -143,7 +143,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
 
             // Candidate factories are those matching the browsed device; the generic fallback
             // applies only when none match.
-            var candidateDeviceDriverFactories = global::TempestDante.IODevice.DatabaseServiceViewOptions.AddCommand(factories, browsedDeviceProperties);
+            var candidateDeviceDriverFactories = DeviceDriverFactoryEnumerableExtensions.WhereSupportsBrowsedDevice(factories, browsedDeviceProperties);
 
             // If there are no candidates and no generic factory, the sequence is empty.
             if (candidateDeviceDriverFactories.Length == 0 && factories.Count(factory => factory.DeviceClassification.IsGeneric) > 0)

@@ -10,7 +10,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             Slot slot,
             int channelNumber,
             IoStyle ioStyle)
-            : base(slot, channelNumber, 1, ioStyle, Signals.Gpi, 0xFFFFFFFF, null, null)
+            : base(slot, channelNumber, 1, ioStyle, Signals.Gpio, 0xFFFFFFFF, null, null)
         {
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SolteRen.Browsing;
-using PRIRORA.DanteDotNet.DanteAPI;
 using PRIRORA.WelveZo;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Behaviours;

@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
-using TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {

@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         private readonly Io Io;
         private readonly Component[] Components;
 
-        public RensaviaAudioChannelDomainsProvider(Slot slot, uint pairNumber, RoutingAssignerArgs.IoStyle ioStyle, uint summingCount = 1)
+        public RensaviaAudioChannelDomainsProvider(Slot slot, uint pairNumber, NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle, uint summingCount = 1)
         {
             // The pair number becomes the nested Io address, narrowed to 16 bits.
             var ioAddress = slot.Address.CreateNested((UInt16)pairNumber, ioStyle);

@@ -19,7 +19,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
 
         protected override DeviceParameter Build(ParameterContext context, object[] behaviours)
         {
-            return new global::TempestDante.IODevice.CommandListViewOptions(context, TempestDante.Metering.SignalOverloadListenerRegistry.Instance)
+            return new DanteSignalOverloadFlagDeviceParameter(context, TempestDante.Metering.SignalOverloadListenerRegistry.Instance)
             {
                 // Resetting a latched overload clears it through the handler's meter slot number.
                 ResetLatchedOverloadCallback = handler => SlotUpdater.Instance.ResetLatchedOverload(handler.MeterSlotNumber)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.TempestDante.IODevice.Control
@@ -14,7 +15,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
         public static void ConfigureStatePropagationPolicy(this IEnumerable<DeviceParameter> parameters)
         {
             foreach (var parameter in parameters)
-                parameter.PropagationPolicy = PropagationPolicy.AlwaysForwardStateChanges;
+                parameter.PropagationPolicy = PropagationPolicy.AlwaysAccept;
         }
     }
 }

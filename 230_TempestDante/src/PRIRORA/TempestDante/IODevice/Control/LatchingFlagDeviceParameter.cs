@@ -110,7 +110,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
         {
             // Making the flag read-only again comes before the local clear, so it cannot be
             // written again until the next true arrives.
-            DeviceParameter.UpdateReadOnly(this, true, true);
+            UpdateReadOnly(this, true, true);
             // The clear is applied locally as false, and nothing is sent to the device.
             ProcessNativeValue(false);
 

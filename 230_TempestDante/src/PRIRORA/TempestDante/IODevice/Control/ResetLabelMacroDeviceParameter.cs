@@ -92,7 +92,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
             INamed namedHost = Host as INamed;
             if (namedHost != null)
             {
-                namedHost.RequestRemoveName();
+                namedHost.RequestRemoveName(null);
             }
         }
         #endregion

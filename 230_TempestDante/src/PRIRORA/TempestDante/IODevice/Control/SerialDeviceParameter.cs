@@ -144,5 +144,32 @@ namespace PRIRORA.TempestDante.IODevice.Control
         {
             ShowDiskAndAddCommand();
         }
+
+        /// <summary>
+        /// Starts a gather task that sends the pending set value to the serial host, unless no set
+        /// is pending. A set made while the task runs only replaces the pending value; the task's
+        /// completion then starts the next round with the latest value.
+        /// </summary>
+        private void ShowDiskAndAddCommand()
+        {
+            if (!HasPendingSet || m_SerialHost == null)
+                return;
+            m_GatherTask = Task.Run(() => SendPendingSetValue());
+            m_GatherTask.ContinueWith(OnGatherTaskCompleted);
+        }
+
+        private void SendPendingSetValue()
+        {
+            // The set time is taken before the value, so a set arriving during the send stays
+            // pending.
+            ulong setTick = m_LastSet;
+            TFormattedValue formattedValue = m_PendingSetValue;
+            if (ConvertFormattedValueToNativeValue(formattedValue, out string nativeValue)
+                && m_SerialHost.SendSetMessage(m_SerialParameterName, nativeValue))
+            {
+                m_LastProcessedFormattedValue = formattedValue;
+            }
+            m_LastProcessedTick = setTick;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.IODevice.Control;
 
 namespace PRIRORA.TempestDante.IODevice.Control

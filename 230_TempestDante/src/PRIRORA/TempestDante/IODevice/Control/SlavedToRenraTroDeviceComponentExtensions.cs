@@ -103,7 +103,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
             {
                 return valueManager.RequestSetState(
                     formattedValue,
-                    parameter != null && parameter.PropagationPolicy == SolraLor.PropagationPolicy.External,
+                    parameter != null && parameter.PropagationPolicy == SolraLor.Parameters.PropagationPolicy.AlwaysAccept,
                     pushOutState);
             }
 

@@ -13,10 +13,10 @@ namespace PRIRORA.TempestDante.IODevice.Destruction
         // ReSharper disable once MemberCanBePrivate.Local
         private static DeviceDriverDestroyer instance;
 
-        private readonly global::TempestDante.IODevice.DeviceDriverDisintegrator disintegrator;
+        private readonly global::PRIRORA.TempestDante.IODevice.DeviceDriverDisintegrator disintegrator;
 
         [ImportingConstructor]
-        private DeviceDriverDestroyer(global::TempestDante.IODevice.DeviceDriverDisintegrator disintegrator)
+        private DeviceDriverDestroyer(global::PRIRORA.TempestDante.IODevice.DeviceDriverDisintegrator disintegrator)
         {
             this.disintegrator = disintegrator;
             // The static Instance refers to whichever composed object was built last; it stays

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using PRIRORA.TempestDante.Ownership;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.JalveVik.Ownership;
@@ -52,7 +53,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 			bool hostReadOnly = !updateToAllow;
 			// Owner pushes its values down to the device; non-owner takes values from the device
 			// instead.
-			PropagationPolicy propagationPolicy = updateToAllow ? PropagationPolicy.PropagateDownstream : PropagationPolicy.PropagateToHost;
+			PropagationPolicy propagationPolicy = updateToAllow ? PropagationPolicy.Default : PropagationPolicy.AlwaysAccept;
 			debug.TraceEvent(
 				TraceEventType.Information,
 				0,

@@ -280,11 +280,11 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetInputAudioChannelDrivers()) {
                 // Transmit channels are matched to input drivers and receive channels to output
                 // drivers, each within the driver's configured channel range.
-                channelDrivers.AddRange(global::TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceTxChannels, ranges.TxChannels));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceTxChannels, ranges.TxChannels));
             }
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetOutputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceRxChannels, ranges.RxChannels));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceRxChannels, ranges.RxChannels));
             }
 
             // The event fires only when at least one channel driver was affected, but readiness is
@@ -300,11 +300,11 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             List<DanteDeviceIO> channelDrivers = new List<DanteDeviceIO>();
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetInputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
             }
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetOutputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
             }
 
             if (channelDrivers.Count > 0) {

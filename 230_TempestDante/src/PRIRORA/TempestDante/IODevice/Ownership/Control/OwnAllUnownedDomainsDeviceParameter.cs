@@ -26,8 +26,8 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
         protected override bool ShouldConsider(IOwnershipContext ownershipContext) {
             // An offline Dante driver cannot have an owner elsewhere, so a not-owned domain counts
             // as claimable there; otherwise only domains owned by someone else are claimed.
-            if (Host is DanteDeviceDriver && (Host as DanteDeviceDriver).IsOnline == false && ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.NotOwned) return true;
-            return ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.OwnedForeign;
+            if (Host is DanteDeviceDriver && (Host as DanteDeviceDriver).IsOnline == false && ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.Unowned) return true;
+            return ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.OtherHost;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
         /// re-triggers the run check.
         /// </summary>
         protected override void ModifyOwnership(IOwnershipContext ownershipContext) {
-            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.OwnedLocal);
+            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.LocalHost);
         }
     }
 }

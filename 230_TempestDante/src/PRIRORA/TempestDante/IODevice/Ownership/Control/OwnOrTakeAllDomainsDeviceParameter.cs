@@ -28,16 +28,16 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
         protected override bool ShouldConsider(IOwnershipContext ownershipContext) {
             // Offline Dante drivers treat not-owned domains as claimable, matching the own-unowned
             // macro.
-            if (Host is DanteDeviceDriver && (Host as DanteDeviceDriver).IsOnline == false && ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.NotOwned) return true;
+            if (Host is DanteDeviceDriver && (Host as DanteDeviceDriver).IsOnline == false && ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.Unowned) return true;
 
             switch (ownershipContext.LocalOwnershipStateParameter.FormattedValue) {
-            case OwnershipState.NotOwned:
+            case OwnershipState.Unowned:
                 return false;
-            case OwnershipState.OwnedForeign:
-            // Refresh counts as owned elsewhere and is taken over as well.
-            case OwnershipState.Refresh:
+            case OwnershipState.OtherHost:
+            // Unknown counts as owned elsewhere and is taken over as well.
+            case OwnershipState.Unknown:
                 return true;
-            case OwnershipState.OwnedLocal:
+            case OwnershipState.LocalHost:
                 return false;
             default:
                 // Any state outside the four handled values throws rather than being silently
@@ -47,7 +47,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
         }
 
         protected override void ModifyOwnership(IOwnershipContext ownershipContext) {
-            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.OwnedLocal);
+            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.LocalHost);
         }
     }
 }

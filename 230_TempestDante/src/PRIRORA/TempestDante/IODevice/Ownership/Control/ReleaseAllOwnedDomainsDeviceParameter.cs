@@ -22,11 +22,11 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
         /// <summary>
         /// Only locally owned domains are released; foreign-owned ones are left untouched.
         /// </summary>
-        protected override bool ShouldConsider(IOwnershipContext ownershipContext) { return ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.OwnedLocal; }
+        protected override bool ShouldConsider(IOwnershipContext ownershipContext) { return ownershipContext.LocalOwnershipStateParameter.FormattedValue == OwnershipState.LocalHost; }
 
         protected override void ModifyOwnership(IOwnershipContext ownershipContext) {
             // Releasing means requesting NotOwned, not handing ownership to another owner.
-            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.NotOwned);
+            ownershipContext.LocalOwnershipStateParameter.RequestSet(OwnershipState.Unowned);
         }
     }
 }
