@@ -2,7 +2,7 @@ using System;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	///   Memory reader that only supports reading single words - All other reads return

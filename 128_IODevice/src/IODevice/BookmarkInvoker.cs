@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	///   Memory writer that only supports writing single words - All other writes are

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.Severity;
 
-namespace IODevice
+namespace PRIRORA.IODevice
 {
 	/// <summary>
 	///   Implements some of the PCommit interface's properties, assuming that some specific

@@ -26,6 +26,31 @@ namespace PRIRORA.IODevice
         /// <summary>
         /// Don't truncate words that exceed the <see cref="MaximumLabelLengthAttribute"/> values.
         /// </summary>
-        NoTruncate = 8
+        NoTruncate = 8,
+
+        /// <summary>
+        /// Writing device memory: a string longer than the space is cut to fit.
+        /// </summary>
+        TRUNCATE = 0,
+
+        /// <summary>
+        /// Writing device memory: a string longer than the space is not written.
+        /// </summary>
+        TOO_LONG_FAIL = 16,
+
+        /// <summary>
+        /// Writing device memory: a shorter string is padded with zero bytes to the full length.
+        /// </summary>
+        PAD = 32,
+
+        /// <summary>
+        /// Writing device memory, with <see cref="PAD"/>: the padding goes before the text.
+        /// </summary>
+        PAD_START = 64,
+
+        /// <summary>
+        /// Writing device memory: the text ends at a zero terminator or fills the full length.
+        /// </summary>
+        UntilTerminatorOrFullLength = PAD
     }
 }

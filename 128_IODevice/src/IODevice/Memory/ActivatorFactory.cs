@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.Severity;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Central register to handle "switch;" <see cref="DeviceDetector">detectors</see> that construct devices

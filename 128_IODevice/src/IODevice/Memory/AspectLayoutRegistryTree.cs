@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 
     /// <summary>

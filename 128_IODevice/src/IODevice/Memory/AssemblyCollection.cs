@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Editor for fixed "read only" values that are in device memory

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// <para>Extracts game memory or process-specific information from a process specifier.</para>

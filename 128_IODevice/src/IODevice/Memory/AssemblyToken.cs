@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   Spy window class

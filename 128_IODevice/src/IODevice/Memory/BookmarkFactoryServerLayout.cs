@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Gives memory controllers by index, with DeployIcon as their count.

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Provides information about a piece of low-level data representation.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base class for logical devices in the memory domain

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// <para>Represents an object capable of writing words and strings to the game memory.</para>

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   This class allows to access controls in a device's control memory as they would be

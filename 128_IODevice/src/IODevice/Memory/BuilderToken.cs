@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Base class for devices that make up device memory editors

@@ -1,4 +1,4 @@
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Converts between text and words and reads words from local addresses.

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     // ReSharper disable All
     internal abstract class TemplateProviderOutlineAttribute : BlockOfMemory

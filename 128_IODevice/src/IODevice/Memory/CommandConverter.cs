@@ -1,7 +1,7 @@
 using System;
 using JetBrains.Annotations;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     [PublicAPI, CLSCompliant(true)]
     public interface CommandConverter

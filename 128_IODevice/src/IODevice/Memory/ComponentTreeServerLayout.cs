@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.SolraLor;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     public class ComponentTreeServerLayout : ReferenceServiceServerLayout 
 	{

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	internal abstract class ConditionAttribute : NodeList
 	{

@@ -5,7 +5,7 @@ using System;
 using System.Text;
 
 // ReSharper disable once CheckNamespace
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     internal abstract class FunctionInfoConditionSet : BlockOfMemory
     {

@@ -7,7 +7,7 @@ using System.Xml.Schema;
 using PRIRORA.UtilsLib;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Base class for bit fields in device memory

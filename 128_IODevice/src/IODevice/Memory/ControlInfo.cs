@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/* Sample usage of this command handler
 	 * 

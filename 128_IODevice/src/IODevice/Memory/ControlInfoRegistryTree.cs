@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using PRIRORA.CmdInterp;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     public sealed class ControlInfoRegistryTree : AspectLayoutRegistryTree
     {

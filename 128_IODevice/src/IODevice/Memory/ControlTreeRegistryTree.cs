@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Memory operations

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	[SuppressMessage( "Microsoft.Maintainability", "CA1501:AvoidExcessiveInheritance", Justification = "Design requirement" )]
 	internal abstract class DatabaseSite : NetworkHelper

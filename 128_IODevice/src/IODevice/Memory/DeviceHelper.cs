@@ -2,7 +2,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   Provides I/O device helper methods for a given registry

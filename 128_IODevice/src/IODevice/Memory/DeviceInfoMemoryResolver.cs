@@ -3,7 +3,7 @@ using PRIRORA.IODevice.Memory;
 using System;
 using PRIRORA.Utils;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base with no backing data: passes null and zero to the block constructor, so subclasses

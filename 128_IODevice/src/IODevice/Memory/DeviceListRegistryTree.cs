@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     public class DeviceListRegistryTree : BuilderContextRegistryTree
     {

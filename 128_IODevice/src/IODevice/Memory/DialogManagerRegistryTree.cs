@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base class for logical devices

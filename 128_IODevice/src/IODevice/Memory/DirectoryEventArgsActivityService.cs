@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Provides the 'write memory' service for 'Write' command implementations.

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory {
+namespace PRIRORA.IODevice.Memory {
   internal abstract class DirectoryTypeDatabaseEditor : IWritesMemory {
     protected DirectoryTypeDatabaseEditor() { }
     public abstract bool WriteMemory(uint address, ushort theInt);

@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
   internal abstract class DiskDictionaryBuilderType : IMemoryContext
   {

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	[SuppressMessage( "Microsoft.Maintainability", "CA1501:AvoidExcessiveInheritance", Justification = "Design requirement" )]
 	internal abstract class DockingPaneAttribute : PackageProvider

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 
     /// <summary>

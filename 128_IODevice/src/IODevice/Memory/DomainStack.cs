@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Represents an external memory game manager to which an in-game memory link/object/component is attached.

@@ -2,7 +2,7 @@ using System;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Represents a device memory window (also see <see cref="Window"/>)

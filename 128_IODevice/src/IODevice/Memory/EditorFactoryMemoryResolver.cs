@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     internal abstract class EditorFactoryMemoryResolver : IReadsMemory
     {

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     [SuppressMessage("Microsoft.Design", "CA1040:AvoidEmptyInterfaces")]
     [PublicAPI]

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// <para>Allows the selection of a single child instance that is a part of this parent object.</para>

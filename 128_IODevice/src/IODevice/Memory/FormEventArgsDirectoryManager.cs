@@ -1,4 +1,4 @@
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	using PRIRORA.IODevice.Memory;
 

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.CmdInterp;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Mirrors the name of an attached nameable in a fixed run of memory words starting at

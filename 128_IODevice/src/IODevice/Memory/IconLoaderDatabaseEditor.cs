@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using System;
 using System.Text;
 
-namespace IODevice.Memory {
+namespace PRIRORA.IODevice.Memory {
   /// <summary>
   /// Subclasses supply block size, offset, controller and chain element; Trace and TextEncoding
   /// always throw NotSupportedException, so callers must not touch them.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Only the single-word ReadMemory and ReadId are real; the bulk and string members return

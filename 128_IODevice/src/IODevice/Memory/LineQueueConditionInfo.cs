@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Multi-word reads and string conversion are fixed to empty results; subclasses supply only

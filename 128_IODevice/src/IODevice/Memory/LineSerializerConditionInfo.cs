@@ -1,6 +1,6 @@
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Built with no owner and offset zero, so subclasses supply only MaxWords.

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.Utils;
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Memory context for editors; the controller, daisy-chain element and block geometry come from

@@ -1,6 +1,6 @@
 using JetBrains.Annotations;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     [PublicAPI]
     public interface MenuSite

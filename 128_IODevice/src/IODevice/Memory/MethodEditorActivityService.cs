@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using System;
 using System.Text;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// A memory context for method editors.

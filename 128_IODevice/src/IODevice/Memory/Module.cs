@@ -9,7 +9,7 @@ using System.Text;
 using PRIRORA.UtilsLib;
 using Utils.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     public class VectorRegistryTree : ViewEditorRegistryTree , LineListRegistryTree
     {

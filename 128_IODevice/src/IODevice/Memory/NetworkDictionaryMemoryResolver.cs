@@ -5,7 +5,7 @@ using System;
 using System.IO.Ports;
 using System.Text;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Leaves only block size, offset, controller and chain element to subclasses.

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     [Export]
     public class NetworkEditorRegistryTree

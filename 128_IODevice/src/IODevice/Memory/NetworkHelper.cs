@@ -1,7 +1,7 @@
 using PRIRORA.Severity;
 using JetBrains.Annotations;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Specialized write method for memory controllers

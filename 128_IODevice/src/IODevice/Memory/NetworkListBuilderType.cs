@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
   internal abstract class NetworkListBuilderType : IReadsMemory
   {

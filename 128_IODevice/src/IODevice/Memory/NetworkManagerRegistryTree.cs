@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Parameters;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
    
     /// <summary>

@@ -10,7 +10,7 @@ using PRIRORA.Utils;
 
 // ReSharper disable once CheckNamespace
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Reader that supports only single-word reads and id reads; every bulk or string operation

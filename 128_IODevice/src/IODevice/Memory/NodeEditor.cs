@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.Severity;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Base class for things that make up device memory editors

@@ -2,7 +2,7 @@ using System.Text;
 using PRIRORA.Severity;
 using JetBrains.Annotations;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Read and write words to local memory

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
    /// <summary>
    /// Trace and TextEncoding throw NotSupportedException on every get, so callers must not read

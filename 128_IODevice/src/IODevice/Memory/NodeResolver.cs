@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using PRIRORA.SolraLor;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Represents low-level access to an in-game memory address that is supposed to contain a zero-terminated string.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	public abstract class NodeService
 	{

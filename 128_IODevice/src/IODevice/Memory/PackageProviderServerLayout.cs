@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Defines a number of properties, all of which in turn are needed by an IMemory implementation

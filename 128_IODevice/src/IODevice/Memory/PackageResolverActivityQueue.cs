@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Only MaxWords is left to subclasses; the base block is built with a null first argument and

@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>Device memory window helper class.</summary>
 	/// <designnote>

@@ -1,4 +1,4 @@
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// A memory context that can also take values from a window.

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory {
+namespace PRIRORA.IODevice.Memory {
   /// <summary>
   /// Base passes null and 0 to BlockOfMemory; subclasses supply only MaxWords, and every change
   /// notification reports exactly one word.

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
    internal abstract class PaneSettingsSymbolSite: BlockOfMemory
    {

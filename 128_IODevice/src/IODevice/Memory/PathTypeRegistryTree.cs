@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base class for virtual I/O device and/or virtual I/O device connector

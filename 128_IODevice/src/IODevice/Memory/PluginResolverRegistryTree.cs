@@ -4,7 +4,7 @@ using System;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Placeholder logical device for devices without specific drivers

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using SolraLor = PRIRORA.SolraLor;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     public class PluginSerializer: PackageProvider, NetworkHelper
 	{

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Transfers data between a page loader and the game memory.

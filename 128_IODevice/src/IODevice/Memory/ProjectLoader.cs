@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Detector whose device can be passed a daisy chain memory window that is handled after appropriate devices have been detected. See

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	public class QueueCollection
 	{

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Provides an API for reading and converting untyped data of the game memory.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   Base class for I/O device memory locations, allowing a device configuration or

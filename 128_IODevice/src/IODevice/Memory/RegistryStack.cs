@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   A word whose value is locked: Whenever the device holds another value, the locked

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Navigate a memory domain for a plugin

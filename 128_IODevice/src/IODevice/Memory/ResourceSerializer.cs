@@ -3,7 +3,7 @@ using System.Text;
 using PRIRORA.Severity;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Provides access to details of the referenced game memory.

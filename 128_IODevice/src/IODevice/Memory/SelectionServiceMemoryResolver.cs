@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     internal abstract class SelectionServiceMemoryResolver : IWritesMemory
     {

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory {
+namespace PRIRORA.IODevice.Memory {
   internal abstract class ServerEditorDatabaseEditor : IReadsMemory {
     protected ServerEditorDatabaseEditor() { }
     public abstract ushort ReadMemory(uint address);

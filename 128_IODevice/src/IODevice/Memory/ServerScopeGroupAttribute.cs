@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice.Memory;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base for fixed memory blocks; the parent is constructed with null and 0, so subclasses

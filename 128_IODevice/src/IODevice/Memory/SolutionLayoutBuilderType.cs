@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
   internal abstract class SolutionLayoutBuilderType : BlockOfMemory
   {

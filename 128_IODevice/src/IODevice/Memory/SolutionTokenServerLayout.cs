@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	public class SolutionTokenServerLayout : ClientContextServerLayout, PathResolverServerLayout 
 	{

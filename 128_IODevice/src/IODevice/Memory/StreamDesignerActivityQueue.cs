@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Trace and TextEncoding throw NotSupportedException on every access, so callers must not

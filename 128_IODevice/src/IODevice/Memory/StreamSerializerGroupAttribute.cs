@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Writer base where only single word writes are real.

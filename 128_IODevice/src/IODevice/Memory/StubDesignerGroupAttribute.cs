@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Memory context whose Trace and TextEncoding always throw NotSupportedException; subclasses

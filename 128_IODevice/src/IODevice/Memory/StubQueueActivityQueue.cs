@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice.Memory;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Only the single-word WriteMemory is real; the array and string writes always return false

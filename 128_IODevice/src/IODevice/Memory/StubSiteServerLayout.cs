@@ -1,6 +1,6 @@
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Implements a memory window that can be used for simulating the read/write of values in xml (StubValue elements) from memory

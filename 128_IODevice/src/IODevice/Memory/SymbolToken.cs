@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   Base class for I/O device memory locations, allowing a device configuration or

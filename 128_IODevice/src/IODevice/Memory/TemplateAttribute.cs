@@ -4,7 +4,7 @@ using System.Linq;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// Helper methods for device detection

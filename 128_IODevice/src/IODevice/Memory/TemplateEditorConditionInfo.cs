@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Only the single-word write is left to subclasses; bulk and string writes report failure.

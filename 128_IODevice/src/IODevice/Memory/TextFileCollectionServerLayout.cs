@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	public static class TextFileCollectionServerLayout 
 	{

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Abstract base class for connectors

@@ -8,7 +8,7 @@ using PRIRORA.Utils;
 
 // ReSharper disable once CheckNamespace
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Writer that supports only single-word writes; the bulk and string writes report failure.

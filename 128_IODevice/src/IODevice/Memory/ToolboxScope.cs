@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// <para>Provides details of the referenced game memory together with the transfer of data from page loaders.</para>

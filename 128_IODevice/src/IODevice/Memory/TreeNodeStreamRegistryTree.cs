@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Parameters;
 
 #endregion
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Provide an extension method for converting a device type to a connector type

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Subclasses supply block size, offset, controller and chain element; the rest is not

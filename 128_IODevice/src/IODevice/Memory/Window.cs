@@ -5,7 +5,7 @@ using System.Threading;
 #pragma warning disable 1591
 
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	/// I/O device memory represented by map of daisy chain index to array of memory

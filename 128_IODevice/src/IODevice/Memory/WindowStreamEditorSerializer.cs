@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.Utils;
 using System;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
     /// <summary>
     /// Base for editors that stand in for a memory block; it is built with a null owner and a zero

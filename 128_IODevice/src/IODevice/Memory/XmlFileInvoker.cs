@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.Severity;
 
-namespace IODevice.Memory
+namespace PRIRORA.IODevice.Memory
 {
 	/// <summary>
 	///   Builds the devices detected in a block of device memory.

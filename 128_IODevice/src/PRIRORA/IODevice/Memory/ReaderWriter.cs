@@ -110,9 +110,9 @@ namespace PRIRORA.IODevice.Memory
                 }
                 else
                 {
-                    // An odd byte count drops the last byte, because the words are built from byte
-                    // pairs; for example, 3 used bytes give 1 word.
-                    data = rawDataBytes.Take(bytesUsed).ToArray();
+                    // An odd byte count takes the zero byte after it, because the words are built
+                    // from byte pairs; for example, 3 used bytes give 2 words.
+                    data = rawDataBytes.Take(bytesUsed + bytesUsed % 2).ToArray();
                 }
             }
             else
