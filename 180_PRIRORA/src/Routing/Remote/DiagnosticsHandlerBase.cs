@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
     /// <summary>
     /// Every diagnostic message is discarded; ProcessMessage is not virtual, so derived classes

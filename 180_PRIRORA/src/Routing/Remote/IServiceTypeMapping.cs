@@ -1,6 +1,6 @@
 using System;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
 	/// <summary>
 	/// Pairs a service implementation type with its contract type.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
     /// <summary>
     /// The three result callbacks ignore whatever arrays arrive, so derived classes only have to

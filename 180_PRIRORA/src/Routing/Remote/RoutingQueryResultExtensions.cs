@@ -7,7 +7,7 @@ using SolraLorDomainsManager = PRIRORA.SolraLor.Domains.DomainsManager;
 
 using RoutingQueryResult = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingQueryResult;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
     /// <summary>
     /// Unparseable strings become SolraLorAddress.FullyMasked, which every helper here treats as "no

@@ -1,7 +1,7 @@
 using PRIRORA.Routing.Remote;
 using System;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
     /// <summary>
     /// The constraints require TImplementation to be a class assignable to TContract, itself an

@@ -1,6 +1,6 @@
 using System;
 
-namespace Routing.Remote
+namespace PRIRORA.Routing.Remote
 {
     /// <summary>
     /// Both properties throw NotSupportedException whenever they are read.
