@@ -1,6 +1,6 @@
 using PRIRORA.AudioEngineLib;
 using AudioServer.Common;
-using MidiUtils;
+using PRIRORA.MidiUtilsLib;
 using NativeInterop.Win32;
 using Lfsr;
 using PRIRORA.Assigner;

@@ -3,7 +3,7 @@ using PRIRORA.MidiUtilsLib.MidiTimecode;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.Severity;
 
-namespace MidiUtils
+namespace PRIRORA.MidiUtilsLib
 {
     /// <summary>
     /// Decodes the four data bytes of a full-frame timecode message into a timecode and its frame

@@ -1,4 +1,4 @@
-namespace MidiUtils
+namespace PRIRORA.MidiUtilsLib
 {
     using System;
     using System.Collections.Generic;

@@ -23,7 +23,7 @@ namespace PRIRORA.MidiUtilsLib
         /// The version is fixed once per process at type load; every channel message encodes in
         /// this format.
         /// </summary>
-        public static readonly MidiProtocolVersion MidiVersion = ProcessUtil.MacOsVersion >= MacOSVersion.Mac10_14 ? MidiProtocolVersion.VersionTwo : MidiProtocolVersion.VersionOne;
+        public static readonly MidiProtocolVersion MidiVersion = ProcessUtil.MacOsVersion >= MacOsVersion.Mojave ? MidiProtocolVersion.VersionTwo : MidiProtocolVersion.VersionOne;
 
         // This interface is only valid on the Mac, don't send MidiUMP for Win, Linux, etc.
         private static readonly bool m_IsUmpLittleEndian;
@@ -43,7 +43,7 @@ namespace PRIRORA.MidiUtilsLib
 
         static MidiUtils()
         {
-            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Mac)
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.MacOS)
             {
                 // Packet byte order follows the host only on the Mac; elsewhere it is always
                 // big-endian order.

@@ -4,7 +4,6 @@ using System.Threading;
 using JetBrains.Annotations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using MidiUtils;
 
 namespace PRIRORA.MidiUtilsLib.MidiTimecode
 {
@@ -28,7 +27,7 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 
 		private static readonly HotThrottler TheHotThrottler = new HotThrottler(0.05, 1000, 0.5);
 
-		private readonly ConnectionEditorDriveConverter myConnectionEditorDriveConverter;
+		private readonly TimecodeFrameBuilder myTimecodeFrameBuilder;
 
 		/// <summary>
 		/// Set when a locate arrives and cleared by the first quarter frame accepted afterwards.
@@ -50,9 +49,9 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 		#region Construction
 		public MtcHandler()
 		{
-			myConnectionEditorDriveConverter = new ConnectionEditorDriveConverter();
+			myTimecodeFrameBuilder = new TimecodeFrameBuilder();
 
-			myConnectionEditorDriveConverter.windowCollection += HandleFullFrameDecoded;
+			myTimecodeFrameBuilder.TimecodeReceived += HandleFullFrameDecoded;
 			myLocateReceivedThrottler = new HotThrottler(0.1, 1100, 0.2);
 		}
 		#endregion
@@ -151,7 +150,7 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 			// arithmetic.
 			myLocateReceivedTickCount = null;
 			
-			myConnectionEditorDriveConverter.FormatStream(data);
+			myTimecodeFrameBuilder.ProcessQuarterFrame(data);
 		}
 
 		public void ReceiveRetransmit(byte[] data)
@@ -196,7 +195,7 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 						}
 
 						// Hours/rate, minutes, seconds and frames of a full timecode message.
-						myConnectionEditorDriveConverter.InsertControl(data[4], data[5], data[6], data[7]);
+						myTimecodeFrameBuilder.ProcessFullFrame(data[4], data[5], data[6], data[7]);
 					}
 				}
 				// F0 7F 7F 06 44 .. .. .. F7
@@ -206,7 +205,7 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 
 					// Called before the length checks, so it runs even when a short locate message
 					// is later rejected.
-					myConnectionEditorDriveConverter.ExtractControl();
+					myTimecodeFrameBuilder.Reset();
 					
 					const int expectedDataLength = 11;
 
@@ -222,7 +221,7 @@ namespace PRIRORA.MidiUtilsLib.MidiTimecode
 						return;
 					}
 
-					var tr = global::MidiUtils.MmcLocateDecoder.DecodeLocate(data[6], data[7], data[8], data[9]);
+					var tr = MidiSelvoRioMessageProcessor.DecodeTimecode(data[6], data[7], data[8], data[9]);
 
 					// Starts the hold-off against incoming quarter frames and resets the log
 					// throttle for the ignore message.

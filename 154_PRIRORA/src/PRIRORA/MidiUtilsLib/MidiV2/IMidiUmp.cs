@@ -64,6 +64,8 @@ namespace PRIRORA.MidiUtilsLib.MidiV2
         Complete = 0x0,
         Start = 0x1,
         Continue = 0x2,
-        End = 0x3
+        End = 0x3,
+        // Not a packet status: ReadUmpSysExDataBytes passes other nibbles through as their number.
+        Invalid = -1
     }
 }

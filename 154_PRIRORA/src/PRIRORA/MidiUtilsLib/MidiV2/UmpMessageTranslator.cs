@@ -5,7 +5,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.MidiUtilsLib.MidiV2
 {

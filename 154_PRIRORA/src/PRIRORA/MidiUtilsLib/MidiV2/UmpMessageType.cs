@@ -6,41 +6,6 @@ using JetBrains.Annotations;
 namespace PRIRORA.MidiUtilsLib.MidiV2
 {
     /// <summary>
-    /// Note: In most use cases you should _not_ be dealing with UMP message types directly - instead, these are used
-    /// by the <see cref="UmpMidiParser"/>, which should be used to handle raw data from the source as per the MIDI 2
-    /// specification.
-    ///
-    /// Per the MIDI 2 formatting specification, this enumerates the possible indices of the UMP 4-bit "message type" parameter in the
-    /// most significant 4-bits of the first byte of a UMP message. Each enumeration <i>value</i> represents the specification wording,
-    /// e.g. <see cref="SystemRealTimeAndSystemCommonMessage"/> for 0x1.
-    /// </summary>
-    [PublicAPI]
-    public enum UmpMessageType
-    {
-        /// <summary>
-        /// Declaration order matters: the casts from the 4-bit type nibble rely on values 0 through
-        /// 15.
-        /// </summary>
-        UtilityMessage,
-        SystemRealTimeAndSystemCommonMessage,
-        MidiV1ChannelVoiceMessage,
-        DataMessageIncludingSystemExclusive,
-        MidiV2ChannelVoiceMessage,
-        DataMessage,
-
-        Reserved1,
-        Reserved2,
-        Reserved3,
-        Reserved4,
-        Reserved5,
-        Reserved6,
-        Reserved7,
-        Reserved8,
-        Reserved9,
-        Reserved10
-    }
-
-    /// <summary>
     /// Static helper class that provides functionality surrounding the <see cref="UmpMessageType"/> enum.
     /// </summary>
     [PublicAPI]
