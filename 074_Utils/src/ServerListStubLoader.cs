@@ -2,15 +2,15 @@ using System;
 
 namespace PRIRORA.UtilsLib
 {
-    public class ServerListStubLoader
+    public class HexDump
     {
-        public ServerListStubLoader() { }
+        public HexDump() { }
 
         /// <summary>
         /// Formats bytes as a hex dump: an 8-digit hex offset, then bytesPerLine hex pairs with an
         /// extra gap after every 8 bytes, then a text column. A null array gives "&lt;null&gt;".
         /// </summary>
-        public static string ConnectWindow(byte[] data, int bytesPerLine = 16, int? length = null)
+        public static string Dump(byte[] data, int bytesPerLine = 16, int? length = null)
         {
             if (data == null)
             {
@@ -38,7 +38,7 @@ namespace PRIRORA.UtilsLib
             var charsPerLine = dataFieldLength + bytesPerLine + Environment.NewLine.Length;
             // One line buffer is reused for every row. Columns 8-10 and the gaps stay spaces, so
             // only the offset, hex and text columns get overwritten.
-            var chars = (new string(' ', charsPerLine - 2) + Environment.NewLine).ToCharArray();
+            var chars = (new string(' ', charsPerLine - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 
             var numLines = (num + bytesPerLine - 1) / bytesPerLine;
             var result = new System.Text.StringBuilder(numLines * charsPerLine);
@@ -97,11 +97,11 @@ namespace PRIRORA.UtilsLib
         /// The uint values are copied into bytes in memory order, so length and bytesPerLine count
         /// bytes, not uints.
         /// </summary>
-        public static string ConnectWindow(uint[] data, int bytesPerLine = 16, int? length = null)
+        public static string Dump(uint[] data, int bytesPerLine = 16, int? length = null)
         {
             var buffer = new byte[data.Length * sizeof(uint)];
             Buffer.BlockCopy(data, 0, buffer, 0, buffer.Length);
-            return ConnectWindow(buffer, bytesPerLine, length);
+            return Dump(buffer, bytesPerLine, length);
         }
 
         /// <summary>

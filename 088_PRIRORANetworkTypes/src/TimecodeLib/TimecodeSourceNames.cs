@@ -8,6 +8,8 @@ namespace PRIRORA.NetworkTypes.TimecodeLib
     [Flags]
     public enum TimecodeSourceNames
     {
-        None = 0
+        None = 0,
+        Internal = 0x0001,
+        External = 0x0002
     }
 }

@@ -32,7 +32,14 @@ namespace PRIRORA.NetworkTypes.TimecodeLib
         /// <summary>
         /// 30fps drop frame
         /// </summary>
-        FPS30df=0x0020
+        FPS30df=0x0020,
+
+        /// <summary>
+        /// 29.97fps, 23.976fps and 23.98fps: the sync card's internal rates
+        /// </summary>
+        FPS2997=0x0040,
+        FPS23976=0x0080,
+        FPS2398=0x0100
 
     }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace SyncCardInterface
+namespace PRIRORA.SyncCardInterface
 {
     /// <summary>
     /// Does nothing with its string, so applying it changes no behaviour.

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.GpioLib;
 using PRIRORA.SyncCardAdapterLib;
-using SyncCardInterface;
+using PRIRORA.SyncCardInterface;
 using PRIRORA.RoutingEngine.IO;
 
 namespace SyncCardAdapter
