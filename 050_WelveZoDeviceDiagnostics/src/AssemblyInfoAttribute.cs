@@ -1,7 +1,7 @@
 using System;
 
 
-namespace WelveZo.Device.Diagnostics {
+namespace PRIRORA.WelveZo.Device.Diagnostics {
     /// <summary>
     /// Accepts a string and ignores it; the attribute carries no data.
     /// </summary>

@@ -7,9 +7,8 @@ using PRIRORA.CmdInterp;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Diagnostics;
 using PRIRORA.WelveZo.Device;
-using PRIRORA.WelveZo.Device.Diagnostics;
 
-namespace WelveZo.Device.Diagnostics
+namespace PRIRORA.WelveZo.Device.Diagnostics
 {
     [Export(typeof(Command))]
     sealed class AutoValidateCommand : Command
@@ -55,7 +54,7 @@ namespace WelveZo.Device.Diagnostics
             bool state;
             // The state is read after the device filter, but nothing is changed unless it parses
             // as a boolean.
-            if (!args.GetBoolValueForArgment(StateArgument, out state))
+            if (!args.GetBoolValueForArgument(StateArgument, out state))
                 return;
 
             RenraTroDevice[] devices;
@@ -167,7 +166,7 @@ namespace WelveZo.Device.Diagnostics
             }
 
             bool state;
-            if (!args.GetBoolValueForArgment(StateArgument, out state))
+            if (!args.GetBoolValueForArgument(StateArgument, out state))
                 return;
 
             // string.Equals is ordinal and case-sensitive, so only a device named exactly as typed

@@ -1,6 +1,10 @@
+using System.Runtime.CompilerServices;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics.ConMon;
 using Client = PRIRORA.DanteDotNet.ConMon.Client;
+
+// The device commands of WelveZo.Device.Diagnostics derive from Command and are composed into the same level.
+[assembly: InternalsVisibleTo("WelveZo.Device.Diagnostics")]
 
 namespace PRIRORA.WelveZo.Diagnostics
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet.ConMon;
+using PRIRORA.NetworkTypes;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Device;
 using PRIRORA.WelveZo.Ownership;
@@ -59,7 +60,7 @@ namespace PRIRORA.WelveZo.Device.Diagnostics {
             });
 
         /// <summary>
-        /// Label components show their channel as an EventId description; channel-dereferenced
+        /// Event count components show their channel as an EventId description; channel-dereferenced
         /// parameters show the raw channel; ownership-domain parameters show the domain, suffixed
         /// ".channel" when the domain is indexed (for example domain "X" with channel 3 shows
         /// "X.3"); anything else leaves the cell empty.
@@ -67,7 +68,7 @@ namespace PRIRORA.WelveZo.Device.Diagnostics {
         private static object? GetChannel(RenraTroDeviceComponent component) {
             var componentId = component.Id;
             switch (componentId.ParameterId) {
-                case ParameterId.AudioChannelLabel:
+                case ParameterId.EventCount:
                     return ((EventId)componentId.Channel).ToDescription();
                 default:
                     ParameterId param = componentId.ParameterId;
@@ -137,7 +138,7 @@ namespace PRIRORA.WelveZo.Device.Diagnostics {
             }
 
             var result = data.ResultCode;
-            if (result == ResultCode.OK) {
+            if (result == ResultCode.Ok) {
                 return null;
             }
 

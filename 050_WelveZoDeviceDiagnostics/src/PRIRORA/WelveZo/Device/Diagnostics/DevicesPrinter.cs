@@ -72,14 +72,14 @@ namespace PRIRORA.WelveZo.Device.Diagnostics
         }
 
         /// <summary>
-        /// A null return leaves the cell empty, so only results other than SSLD_OK appear in the
+        /// A null return leaves the cell empty, so only results other than None appear in the
         /// err column.
         /// </summary>
         private static object GetMonitoringError(RenraTroDevice device)
         {
             Result error;
             error = device.LastMonitoringError;
-            return (error == Result.SSLD_OK) ? (null) : ((object)error);
+            return (error == Result.None) ? (null) : ((object)error);
         }
         #endregion
 
