@@ -92,9 +92,9 @@ namespace PRIRORA.NetworkAdapterSetup
                 return; // canceled event
             }
 
-            // Only Pressed and Value inputs move the selection; other switch events are passed to
+            // Only Press and On inputs move the selection; other switch events are passed to
             // the callback but change no LED.
-            if (args.SwitchValue == SwitchEventType.Pressed || args.SwitchValue == SwitchEventType.Value)
+            if (args.SwitchValue == SwitchEventType.Press || args.SwitchValue == SwitchEventType.On)
             {
                 foreach (EventSwitchAssignerFunction otherFunction in m_functions)
                 {

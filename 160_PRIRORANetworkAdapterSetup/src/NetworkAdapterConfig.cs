@@ -129,8 +129,8 @@ namespace PRIRORA.NetworkAdapterSetup
         /// <param name="eventArgs">The <see cref="EventArgs" /> instance containing the event data.</param>
         private void LanAdapterConfigOnAdapterSettingsError( object sender, EventArgs eventArgs )
         {
-            // The message is shown with a value of 15 and an empty Guid.
-            StatusBar.SendErrorMessage(new ErrorMsgEventArgs(m_adapterConfig.LastCriticalSettingsErrorStr, 15, new Guid()));
+            // The message is shown for the long duration.
+            StatusBar.SendErrorMessage(new ErrorMsgEventArgs(m_adapterConfig.LastOperatingSystemSettingsErrorStr, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // set IP address function
             m_ipAddrSetFunction = new TextAssignerFunction(
                 ConnectivityIpAddrFuncName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 new TextValueEventArgs(NetworkSettings.Ip), 
@@ -150,7 +150,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // set Default Route function
             m_routerSetFunction = new TextAssignerFunction(
                 ConnectivityRouterFuncName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 new TextValueEventArgs(NetworkSettings.Router), 
@@ -159,7 +159,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // set subnet function
             m_subnetSetFunction = new TextAssignerFunction(
                 ConnectivitySubnetFuncName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 new TextValueEventArgs(NetworkSettings.Subnet), 
@@ -168,7 +168,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // set DNS function
             m_dnsSetFunction = new TextAssignerFunction(
                 ConnectivityDnsFuncName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 new TextValueEventArgs(NetworkSettings.Dns), 
@@ -179,7 +179,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // DHCP function
             switches.Add(m_dhcpFunction=new EventSwitchAssignerFunction(
                 ConnectivityDhcpFuncName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 null));
@@ -187,7 +187,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // Manual Fixed ip adr function
             switches.Add(m_manualFunction = new EventSwitchAssignerFunction(
                 ConnectivityManualName, 
-                AssignerRegularity.Momentary, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0, 
                 null));
@@ -207,8 +207,8 @@ namespace PRIRORA.NetworkAdapterSetup
             {
                 // Without a UI the mode switches are disabled and the text fields are cleared,
                 // though UpdateIpSettingsDisplays below still sends the stored values.
-                m_dhcpFunction.SetInputValidity( InputValidity.Disabled, true );
-                m_manualFunction.SetInputValidity( InputValidity.Disabled, true );
+                m_dhcpFunction.SetInputValidity( InputValidity.InputInvalid, true );
+                m_manualFunction.SetInputValidity( InputValidity.InputInvalid, true );
 
                 // None of these functions will be displayed on the UI
                 m_ipAddrSetFunction.SendValue("");
@@ -351,9 +351,9 @@ namespace PRIRORA.NetworkAdapterSetup
                                                             ThreadManager.AddAndSetDebugName( "IpModeChanged" );
 
                                                             // Same event filter as GroupedEventSwitch, so only a
-                                                            // press or value selects a mode.
-                                                            if ( args.SwitchValueArgs.SwitchValue == SwitchEventType.Pressed ||
-                                                                 args.SwitchValueArgs.SwitchValue == SwitchEventType.Value )
+                                                            // press or On selects a mode.
+                                                            if ( args.SwitchValueArgs.SwitchValue == SwitchEventType.Press ||
+                                                                 args.SwitchValueArgs.SwitchValue == SwitchEventType.On )
                                                             {
                                                                 if ( args.SwitchFunction.Id.Name == ConnectivityDhcpFuncName )
                                                                 {
@@ -429,8 +429,8 @@ namespace PRIRORA.NetworkAdapterSetup
             m_dhcpFunction.SendToDisplays( NetworkSettings.DhcpEnabled ? LedValueEventArgs.On : LedValueEventArgs.Off );
             m_manualFunction.SendToDisplays( NetworkSettings.DhcpEnabled ? LedValueEventArgs.Off : LedValueEventArgs.On ); 
 
-            SetIpSettingsInputValidity( ipSettingsInputEnabled ? InputValidity.Valid : InputValidity.Disabled);
-            m_dnsSetFunction.SetInputValidity( NetworkSettings.AdapterEnabled ? InputValidity.Valid : InputValidity.Disabled, true /*always show DNS*/);
+            SetIpSettingsInputValidity( ipSettingsInputEnabled ? InputValidity.InputValid : InputValidity.InputInvalid);
+            m_dnsSetFunction.SetInputValidity( NetworkSettings.AdapterEnabled ? InputValidity.InputValid : InputValidity.InputInvalid, true /*always show DNS*/);
         }
 
         /// <summary>

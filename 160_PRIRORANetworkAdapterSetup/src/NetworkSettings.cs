@@ -593,7 +593,7 @@ namespace PRIRORA.NetworkAdapterSetup
             {
                 // Only a null, empty or whitespace MAC, or an exception, counts as failure.
                 // Whether the MAC matches a real interface is not checked here.
-                MainEthMacAddr = Singleton<HostNetworkInfo>.Instance.GetMainMacAddress();
+                MainEthMacAddr = Singleton<PRIRORA.TalbeVik.Networking.HostNetworkInfo>.Instance.GetMainMacAddress();
                 return !string.IsNullOrWhiteSpace(MainEthMacAddr) ? true : false;
             }
             catch (Exception)

@@ -1,7 +1,7 @@
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkUtils.Platform;
+using PRIRORA.NetworkUtils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.NetworkAdapterSetup
@@ -13,11 +13,11 @@ namespace PRIRORA.NetworkAdapterSetup
 
     public TalberenAdapterSelectionFuncs()
     {
-      m_adapterNameSelectionFunction = new TextAssignerFunction("Lan AdapterSelection", AssignerRegularity.Regularly,
+      m_adapterNameSelectionFunction = new TextAssignerFunction("Lan AdapterSelection", AssignerRegularity.PerConsole,
         0, 0, new TextValueEventArgs(""),  AdapterSelectionChange);
 
       m_availableAdaptersFunction = new ReadonlyStringListAssignerFunction("Lan AdapterNamesList", 
-        AssignerRegularity.Regularly, 0, 0, new StringListValueEventArgs(), null);
+        AssignerRegularity.PerConsole, 0, 0, new StringListValueEventArgs(), null);
 
       // With no Talberen adapters, both controls keep their empty initial values.
       if (Singleton<NetworkAdapters>.Instance.TalberenAdapters != null)

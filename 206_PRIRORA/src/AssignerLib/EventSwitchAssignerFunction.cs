@@ -69,7 +69,7 @@ namespace PRIRORA.AssignerLib
 		/// <summary>
 		/// The action is assigned only after the base constructor has finished.
 		/// </summary>
-		private Action<EventSwitchAssignerFunction, SwitchValueEventArgs> InputAction { get; set; }
+		public Action<EventSwitchAssignerFunction, SwitchValueEventArgs> InputAction { get; set; }
 
 		/// <summary>
 		/// Receives input from a surface or local appcode.
