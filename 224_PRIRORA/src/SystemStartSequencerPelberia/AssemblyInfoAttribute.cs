@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace SystemStartSequencerPelberia
+namespace PRIRORA.SystemStartSequencerPelberiaLib
 {
     internal class AssemblyInfoAttribute : Attribute
     {

@@ -31,7 +31,7 @@ namespace PRIRORA.SystemStartSequencerPelberiaLib
         /// <summary>
         /// Remote IP address of server connected to
         /// </summary>
-        public string IpAddress { get { return m_managedClient.ManagedClient.Host; } }
+        public string IpAddress { get { return m_managedClient.ManagedClient.Address.Host; } }
 
         /// <summary>
         /// Callback object passed in connection to server
@@ -425,7 +425,7 @@ namespace PRIRORA.SystemStartSequencerPelberiaLib
         /// <summary>
         /// Remote registration status
         /// </summary>
-        private int m_connectionStatus;
+        private int m_connectionStatus = NegativeConnectionStatus;
         /// <summary>
         /// Remote server identification
         /// </summary>

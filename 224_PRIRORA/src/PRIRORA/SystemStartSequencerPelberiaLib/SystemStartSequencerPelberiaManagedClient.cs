@@ -36,7 +36,7 @@ namespace PRIRORA.SystemStartSequencerPelberiaLib
             {
                 if (disposing)
                 {
-                    ManagedClient.Dispose();
+                    ManagedClient.Close();
                     ManagedClient = null;
                 }
             }

@@ -140,7 +140,7 @@ namespace PRIRORA.SystemStartSequencerPelberiaLib
 
         public MachineRank MachineRank
         {
-            get { MachineRank rank; return (Enum.TryParse<MachineRank>(this.m_machineRank, false, out rank)) ? rank : MachineRank.None; }
+            get { MachineRank rank; return (Enum.TryParse<MachineRank>(this.m_machineRank, false, out rank)) ? rank : MachineRank.Unknown; }
             set { this.m_machineRank = value.ToString(); }
         }
     }
