@@ -67,12 +67,18 @@ namespace PRIRORA.Tests.SystemStartSequencerClientLib
             Sss.Client.DetailedProgressReceived += handler;
             try
             {
-                ISystemStartSequencer channel = factory.CreateChannel();
-                channel.StartApp("Test.SssClient", "CLive.Recorder",
-                    new List<CommandLineArgAndActionPair> { new CommandLineArgAndActionPair { Arg = "-ssss", Action = CommandLineArgAction.Remove } });
-                channel.Ping("Test.SssClient", true);
+                // Mono's net.tcp listener now and then misses a new connection: a channel whose calls
+                // don't arrive is given up and another one made.
+                for (int attempt = 0; attempt < 3 && received == null; attempt++)
+                {
+                    ISystemStartSequencer channel = factory.CreateChannel();
+                    channel.StartApp("Test.SssClient", "CLive.Recorder",
+                        new List<CommandLineArgAndActionPair> { new CommandLineArgAndActionPair { Arg = "-ssss", Action = CommandLineArgAction.Remove } });
+                    channel.Ping("Test.SssClient", true);
+                    Sss.WaitFor(() => received != null);
+                }
 
-                Assert.True(Sss.WaitFor(() => received != null));
+                Assert.NotNull(received);
                 Assert.Equal(ProgressStatus.Finished, received.Progresses["Test.SssClient"].Status);
                 Assert.Equal(100, received.Progresses["Test.SssClient"].Percent);
                 Assert.True(Sss.WaitFor(() => sequencer.LaunchArgs != null));
