@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using ModalDialog.Network;
+using PRIRORA.ModalDialogLib.Network;
 
 [assembly: AssemblyInfoAttribute("ModalDialog Configuration")]
 // ReSharper disable once CheckNamespace
-namespace ModalDialog.Network {
+namespace PRIRORA.ModalDialogLib.Network {
     class AssemblyInfoAttribute : Attribute {
         public AssemblyInfoAttribute(string str) { }
     }

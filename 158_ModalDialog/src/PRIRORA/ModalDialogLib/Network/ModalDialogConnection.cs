@@ -3,6 +3,7 @@ using PRIRORA.NetworkConnectedClientManagerLib;
 using PRIRORA.NetworkServiceManagerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ModalDialogLib.Network
 {

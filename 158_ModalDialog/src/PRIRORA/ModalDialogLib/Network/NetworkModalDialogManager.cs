@@ -146,15 +146,15 @@ namespace PRIRORA.ModalDialogLib.Network {
                 if (dialogData.SourceId == IdentData.ClientGuid) {
                     continue;   // Source client should not display this dialog
                 }
-                if (dialogData.DialogDisplayScope == NetworkDisplayScope.NetworkGroupOnly &&
+                if (dialogData.DialogDisplayScope == NetworkDisplayScope.LocalNetworkGroup &&
                     !string.Equals(dialogData.CreationNetworkGroupName, IdentData.NetworkGroupName)) {
                     continue;
                 }
-                if (dialogData.DialogDisplayScope == NetworkDisplayScope.MachineOnly &&
+                if (dialogData.DialogDisplayScope == NetworkDisplayScope.LocalMachine &&
                     !string.Equals(dialogData.CreationIpAddress, IdentData.IpAddr)) {
                     continue;
                 }
-                if (dialogData.DialogDisplayScope == NetworkDisplayScope.SendToTargetListOnly &&
+                if (dialogData.DialogDisplayScope == NetworkDisplayScope.IpAddressSpecific &&
                     !dialogData.IpAddressList.Contains(IdentData.IpAddr)) {
                     continue;
                 }
@@ -222,8 +222,8 @@ namespace PRIRORA.ModalDialogLib.Network {
             // all-group button scope. For example, the creator sees OK while another machine in
             // the group does not.
             var hideOkButton = !string.Equals(IdentData.IpAddr, dialogData.CreationIpAddress) &&
-                (dialogData.ButtonDisplayScope == NetworkDisplayScope.NetworkGroupOnly ||
-                dialogData.ButtonDisplayScope == NetworkDisplayScope.AllNetworkGroups);
+                (dialogData.ButtonDisplayScope == NetworkDisplayScope.LocalNetworkGroup ||
+                dialogData.ButtonDisplayScope == NetworkDisplayScope.SystemWide);
             return new DisplayData(dialogData) { HideButtons = hideOkButton };
         }
 
