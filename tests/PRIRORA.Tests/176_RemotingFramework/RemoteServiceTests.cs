@@ -124,7 +124,7 @@ namespace PRIRORA.Tests.RemotingFramework
         }
     }
 
-    [Collection("HostNetwork")]
+    [Collection("Remote services")]
     public class RemoteServiceTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(40);
