@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.NetworkAuthentication
 {
-    [Collection("HostNetwork")]
+    [Collection("Authentication network")]
     public class AuthenticationClientTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
