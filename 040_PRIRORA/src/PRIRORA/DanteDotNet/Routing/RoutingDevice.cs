@@ -45,6 +45,7 @@ namespace PRIRORA.DanteDotNet.Routing
             ClockingStatusHandler = new DeviceClockingStatusHandler(this, Trace);
             SwitchVlanConfigHandler = new DeviceSwitchVlanConfigHandler(this, Trace);
             NetworkInterfacesHandler = new DeviceNetworkInterfacesHandler(this, Trace);
+            SampleRateHandler = new DeviceSampleRateHandler(this, Trace);
             lock (all)
             {
                 all.Add(this);
@@ -64,6 +65,11 @@ namespace PRIRORA.DanteDotNet.Routing
                 }
             }
         }
+
+        /// <summary>
+        /// A snapshot of the routing devices that have not been disposed, as <see cref="All"/>.
+        /// </summary>
+        public static RoutingDevice[] GetAllRoutingDevices() => All;
 
         /// <summary>
         /// The routing devices that are open (not disposed and not closed).
@@ -87,6 +93,33 @@ namespace PRIRORA.DanteDotNet.Routing
         /// The device's connections on the local network interfaces and its interface status.
         /// </summary>
         public DeviceNetworkInterfacesHandler NetworkInterfacesHandler { get; }
+
+        /// <summary>
+        /// The device's sample rate, read and changed through control messages.
+        /// </summary>
+        public DeviceSampleRateHandler SampleRateHandler { get; }
+
+        /// <summary>
+        /// True while the device is active: the Dante API has queried it, so its channels are
+        /// known. It drops when the device leaves the active state (closes, loses the device or
+        /// reopens).
+        /// </summary>
+        public bool HasValidChannels { get; private set; }
+
+        /// <summary>
+        /// Raised after <see cref="HasValidChannels"/> changed.
+        /// </summary>
+        public event EventHandler HasValidChannelsChanged;
+
+        /// <summary>
+        /// Raised after <see cref="Device.CanCommunicate"/> changed.
+        /// </summary>
+        public event EventHandler CanCommunicateChanged;
+
+        /// <summary>
+        /// Raised after the device was reopened under another name than the one it had.
+        /// </summary>
+        public event EventHandler<RenameEventArgs> NameChanged;
 
         /// <summary>
         /// The network status the browser last reported for the device.
@@ -212,6 +245,29 @@ namespace PRIRORA.DanteDotNet.Routing
             }
         }
 
+        protected override void HandleStateChanged(DeviceState oldState, DeviceState newState)
+        {
+            base.HandleStateChanged(oldState, newState);
+
+            bool hasValidChannels = newState == DeviceState.Active;
+            if (HasValidChannels != hasValidChannels)
+            {
+                HasValidChannels = hasValidChannels;
+                HasValidChannelsChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        protected override void HandleCanCommunicateChanged()
+        {
+            CanCommunicateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void HandleRenamed(string oldName)
+        {
+            TraceEvent(TraceEventType.Information, 0, "\"{0}\": renamed from \"{1}\"", DebugName, oldName);
+            NameChanged?.Invoke(this, new RenameEventArgs(oldName, Names.BrowsedName));
+        }
+
         protected override void EnterState(DeviceState currState, DeviceState nextState, object stateUpdateData)
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": {1} -> {2}", DebugName, currState, nextState);
@@ -296,6 +352,7 @@ namespace PRIRORA.DanteDotNet.Routing
                 ClockingStatusHandler.Dispose();
                 SwitchVlanConfigHandler.Dispose();
                 NetworkInterfacesHandler.Dispose();
+                SampleRateHandler.Dispose();
                 devices.RemoveWorkForDevice(DapiResourceId, DebugName);
                 Devices.DeviceDestroyed?.Invoke(devices, new RoutingDeviceEventArgs(this));
             }
