@@ -39,12 +39,14 @@ namespace PRIRORA.Tests.SolraLor
             var first = new Permission(Console, Stage);
             var second = new Permission(Console, Stage, OwnerLevel.Owner, Priority.Override, ControlLevel.Control);
 
-            Assert.True(permissions.Register(first));
-            Assert.False(permissions.Register(new Permission(Console, Stage)));
-            Assert.True(permissions.Register(second));
+            Assert.Equal(Result.Registered, permissions.Register(first));
+            Assert.Equal(Result.Exists, permissions.Register(new Permission(Console, Stage)));
+            Assert.Equal(Result.ExistsButAdjusted, permissions.Register(second));
             Assert.Equal(new[] { second }, permissions.Permissions);
             Assert.Equal(new[] { first, second }, adjusted);
-            Assert.True(permissions.Deregister(second));
+            Assert.Equal(Result.Registered, permissions.Adjust(first));
+            Assert.Equal(new[] { first }, permissions.Permissions);
+            Assert.True(permissions.Deregister(first));
             Assert.Empty(permissions.Permissions);
         }
 

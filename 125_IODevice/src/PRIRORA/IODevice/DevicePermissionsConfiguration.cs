@@ -47,13 +47,13 @@ namespace PRIRORA.IODevice
             // A null local host makes this line throw.
             var hostAddress = GetLocalHost(environment).Address;
 
-            // When the host may not transmit, the host-device pair is still registered, but at
-            // Isolated owner level, priority and control.
+            // When the host may not transmit, the host-device pair is still registered, but as a
+            // guest's permission without control.
             return HostCanTransmitToDevice
-                ? new Permission(hostAddress, DeviceAddress, OwnerLevel.Host, Priority.Device,
-                    ControlLevel.Low)
-                : new Permission(hostAddress, DeviceAddress, OwnerLevel.Isolated, Priority.Isolated,
-                    ControlLevel.Isolated);
+                ? new Permission(hostAddress, DeviceAddress, OwnerLevel.Owner, Priority.Default,
+                    ControlLevel.Limited)
+                : new Permission(hostAddress, DeviceAddress, OwnerLevel.Guest, Priority.Default,
+                    ControlLevel.None);
         }
 
         /// <summary>
@@ -61,8 +61,8 @@ namespace PRIRORA.IODevice
         /// </summary>
         private Permission CreateSelfPermission()
         {
-            return new Permission(DeviceAddress, DeviceAddress, OwnerLevel.Isolated,
-                Priority.Isolated, ControlLevel.Low);
+            return new Permission(DeviceAddress, DeviceAddress, OwnerLevel.Guest,
+                Priority.Default, ControlLevel.Limited);
         }
 
         /// <summary>

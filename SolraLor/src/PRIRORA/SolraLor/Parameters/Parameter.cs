@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.SolraLor.Parameters
 {
     /// <summary>
     /// A named parameter of a domain on the network, e.g. a device's gain, of its host's family.
     /// </summary>
+    [KnownType("GetKnownTypes")]
     public abstract class Parameter
     {
+        private static readonly HashSet<Type> s_knownTypes = new HashSet<Type>();
+
         protected Parameter(string name)
         {
             Name = name;
@@ -15,6 +21,31 @@ namespace PRIRORA.SolraLor.Parameters
         public string Name { get; private set; }
 
         public Families Family { get; set; }
+
+        /// <summary>
+        /// How the value is shown.
+        /// </summary>
+        public DisplayAs DisplayAs { get; set; }
+
+        /// <summary>
+        /// Makes parameter types declared outside this assembly known to the serializer of
+        /// parameters; a type added twice is known once.
+        /// </summary>
+        public static void AddKnownTypes(params Type[] types)
+        {
+            lock (s_knownTypes)
+            {
+                s_knownTypes.UnionWith(types);
+            }
+        }
+
+        private static IEnumerable<Type> GetKnownTypes()
+        {
+            lock (s_knownTypes)
+            {
+                return new List<Type>(s_knownTypes);
+            }
+        }
 
         /// <summary>
         /// The domain the parameter is associated with, or null.

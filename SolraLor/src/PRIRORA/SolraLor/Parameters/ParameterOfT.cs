@@ -24,6 +24,26 @@ namespace PRIRORA.SolraLor.Parameters
             m_valueSetter = valueSetter;
         }
 
+        /// <summary>
+        /// A copy of the other parameter, with its name, value setter, family and display, not
+        /// associated with a domain.
+        /// </summary>
+        public Parameter(Parameter<T> other)
+            : base(other.Name)
+        {
+            m_valueSetter = other.m_valueSetter;
+            Family = other.Family;
+            DisplayAs = other.DisplayAs;
+        }
+
+        /// <summary>
+        /// An independent copy of this parameter.
+        /// </summary>
+        public virtual object DeepClone()
+        {
+            return new Parameter<T>(this);
+        }
+
         public override object Value
         {
             get { return TypedValue; }

@@ -46,24 +46,37 @@ namespace PRIRORA.SolraLor.Permissions
         }
 
         /// <summary>
-        /// Puts the permission in place of one for the same client and target. False when an
-        /// equal permission is held already.
+        /// Puts the permission in place of one for the same client and target:
+        /// <see cref="Result.Registered"/> if none was held, <see cref="Result.ExistsButAdjusted"/>
+        /// if one was, <see cref="Result.Exists"/> (and nothing changes) when an equal permission
+        /// is held already.
         /// </summary>
-        public bool Register(Permission permission)
+        public Result Register(Permission permission)
         {
+            bool adjusted;
             lock (m_permissions)
             {
                 if (m_permissions.Contains(permission))
                 {
-                    return false;
+                    return Result.Exists;
                 }
 
-                m_permissions.RemoveAll(held => held.AppliesTo == permission.AppliesTo && held.Target == permission.Target);
+                adjusted = m_permissions.RemoveAll(held => held.AppliesTo == permission.AppliesTo && held.Target == permission.Target) > 0;
                 m_permissions.Add(permission);
             }
 
             PermissionAdjusted?.Invoke(this, new RegistrationEventArgs<Permission>(permission));
-            return true;
+            return adjusted ? Result.ExistsButAdjusted : Result.Registered;
+        }
+
+        /// <summary>
+        /// Makes the permission the one held for its client and target, whether one was held or
+        /// not; <see cref="Result.Registered"/> once it is.
+        /// </summary>
+        public Result Adjust(Permission permission)
+        {
+            Register(permission);
+            return Result.Registered;
         }
 
         /// <summary>
