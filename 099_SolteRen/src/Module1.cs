@@ -1094,9 +1094,7 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern sbyte* dr_device_get_error_state_action(dr_device* device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_rxchannels(dr_device* device, ushort* count, dr_rxchannel*** channels);
+    internal static uint dr_device_get_rxchannels(dr_device* device, ushort* count, dr_rxchannel*** channels) => DanteApi.dr_device_get_rxchannels(device, count, channels);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1118,13 +1116,9 @@ internal static unsafe partial class Module1
 
     internal static void dr_device_open_config_enable_interface_by_name(dr_device_open* config, uint index, char* interfaceName) => DanteApi.dr_device_open_config_enable_interface_by_name(config, index, interfaceName);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_close_rename(dr_device* device, sbyte* newName);
+    internal static uint dr_device_close_rename(dr_device* device, sbyte* newName) => DanteApi.dr_device_close_rename(device, newName);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_device_get_txchannels(dr_device* device, ushort* count, dr_txchannel*** channels);
+    internal static uint dr_device_get_txchannels(dr_device* device, ushort* count, dr_txchannel*** channels) => DanteApi.dr_device_get_txchannels(device, count, channels);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1182,9 +1176,7 @@ internal static unsafe partial class Module1
 
     internal static uint dr_device_get_tx_latency_min_us(dr_device* device) => DanteApi.dr_device_get_tx_latency_min_us(device);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dr_device* dr_rxchannel_get_device(dr_rxchannel* channel);
+    internal static dr_device* dr_rxchannel_get_device(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_device(channel);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1194,33 +1186,19 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern ushort dr_rxchannel_get_flow_slot_id(dr_rxchannel* channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel);
+    internal static dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_formats(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_rxchannel_get_id(dr_rxchannel* channel);
+    internal static ushort dr_rxchannel_get_id(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_id(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_rxchannel_is_muted(dr_rxchannel* channel);
+    internal static uint dr_rxchannel_is_muted(dr_rxchannel* channel) => DanteApi.dr_rxchannel_is_muted(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel);
+    internal static sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_subscription_channel(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_rxchannel_get_name(dr_rxchannel* channel);
+    internal static sbyte* dr_rxchannel_get_name(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_name(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_rxchannel_mark_stale(dr_rxchannel* channel);
+    internal static void dr_rxchannel_mark_stale(dr_rxchannel* channel) => DanteApi.dr_rxchannel_mark_stale(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel);
+    internal static uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_subscription_latency_us(channel);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -1230,61 +1208,35 @@ internal static unsafe partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dr_rxchannel_get_connections_active(dr_rxchannel* channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_rxchannel_is_stale(dr_rxchannel* channel);
+    internal static uint dr_rxchannel_is_stale(dr_rxchannel* channel) => DanteApi.dr_rxchannel_is_stale(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel);
+    internal static sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_subscription(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel);
+    internal static sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_subscription_device(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern byte dr_rxchannel_get_status(dr_rxchannel* channel);
+    internal static byte dr_rxchannel_get_status(dr_rxchannel* channel) => DanteApi.dr_rxchannel_get_status(channel);
 
     [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     internal static extern byte dr_rxchannel_get_connections_available(dr_rxchannel* channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_txchannel_get_default_name(dr_txchannel* channel);
+    internal static sbyte* dr_txchannel_get_default_name(dr_txchannel* channel) => DanteApi.dr_txchannel_get_default_name(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dr_device* dr_txchannel_get_device(dr_txchannel* channel);
+    internal static dr_device* dr_txchannel_get_device(dr_txchannel* channel) => DanteApi.dr_txchannel_get_device(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_txchannel_is_stale(dr_txchannel* channel);
+    internal static uint dr_txchannel_is_stale(dr_txchannel* channel) => DanteApi.dr_txchannel_is_stale(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_txchannel_is_enabled(dr_txchannel* channel);
+    internal static uint dr_txchannel_is_enabled(dr_txchannel* channel) => DanteApi.dr_txchannel_is_enabled(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern dante_formats* dr_txchannel_get_formats(dr_txchannel* channel);
+    internal static dante_formats* dr_txchannel_get_formats(dr_txchannel* channel) => DanteApi.dr_txchannel_get_formats(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern uint dr_txchannel_is_muted(dr_txchannel* channel);
+    internal static uint dr_txchannel_is_muted(dr_txchannel* channel) => DanteApi.dr_txchannel_is_muted(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern ushort dr_txchannel_get_id(dr_txchannel* channel);
+    internal static ushort dr_txchannel_get_id(dr_txchannel* channel) => DanteApi.dr_txchannel_get_id(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern void dr_txchannel_mark_stale(dr_txchannel* channel);
+    internal static void dr_txchannel_mark_stale(dr_txchannel* channel) => DanteApi.dr_txchannel_mark_stale(channel);
 
-    [DllImport(DanteLibrary, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* dr_txchannel_get_name(dr_txchannel* channel);
+    internal static sbyte* dr_txchannel_get_name(dr_txchannel* channel) => DanteApi.dr_txchannel_get_name(channel);
 
     [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]

@@ -19,6 +19,15 @@ namespace SolteRen
             private UInt32 m_refreshPropertiesCount;
             private UInt32 m_foundStaleCount;
 
+            /// <summary>
+            /// Wraps the Dante API channel behind the handle.
+            /// </summary>
+            protected RxChannel(IntPtr id)
+            {
+                m_id = id;
+                m_lock = new Object();
+            }
+
             static protected System.Diagnostics.TraceSource TraceSource
             {
                 get { return s_traceSource; }

@@ -1,7 +1,8 @@
 // Stand-in for the Dante device network that the native library browses and opens devices on. It
 // holds no devices until a test adds one; the stand-in library reports the devices added and removed
-// here to every started browse and resolves the routing devices opened under their names. The
-// machine's network interfaces, which the ConMon manager offers, are added here too.
+// here to every started browse (a renamed device as removed and added again) and resolves the
+// routing devices opened under their names. The machine's network interfaces, which the ConMon
+// manager offers, are added here too.
 
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,15 @@ public static class DanteNetwork
     /// </summary>
     public static void AddDevice(string name)
     {
+        AddDevice(name, 0, 0);
+    }
+
+    /// <summary>
+    /// Puts a Dante device of this name with so many transmit and receive channels on the network;
+    /// its channels are named by number from "01", as a device names them by default.
+    /// </summary>
+    public static void AddDevice(string name, int txChannelCount, int rxChannelCount)
+    {
         if (string.IsNullOrEmpty(name))
             throw new ArgumentException("A device needs a name.", nameof(name));
         lock (NativeObject.Sync)
@@ -26,6 +36,10 @@ public static class DanteNetwork
             if (Find(name) != null)
                 throw new InvalidOperationException("A device named " + name + " is already on the network.");
             var device = new NetworkDevice(name);
+            for (int i = 1; i <= txChannelCount; ++i)
+                device.TxChannelNames.Add(i.ToString("00"));
+            for (int i = 1; i <= rxChannelCount; ++i)
+                device.RxChannelNames.Add(i.ToString("00"));
             Devices.Add(device);
             foreach (Browse browse in Browse.All)
                 browse.Announce(device);
@@ -76,6 +90,19 @@ public static class DanteNetwork
         }
     }
 
+    /// <summary>
+    /// Gives the device its new name: browses report it removed under the old name and added under
+    /// the new one.
+    /// </summary>
+    internal static void Rename(NetworkDevice device, string newName)
+    {
+        foreach (Browse browse in Browse.All)
+            browse.Withdraw(device);
+        device.Name = newName;
+        foreach (Browse browse in Browse.All)
+            browse.Announce(device);
+    }
+
     internal static NetworkDevice Find(string name)
     {
         return Devices.Find(device => string.Equals(device.Name, name, StringComparison.Ordinal));
@@ -83,8 +110,8 @@ public static class DanteNetwork
 }
 
 /// <summary>
-/// A device on the network: its names, its Dante instance id (a fresh device id, process 0) and the
-/// kinds of browse that find it (routing and conmon).
+/// A device on the network: its names, its channels, its Dante instance id (a fresh device id,
+/// process 0) and the kinds of browse that find it (routing and conmon).
 /// </summary>
 internal sealed unsafe class NetworkDevice
 {
@@ -109,9 +136,16 @@ internal sealed unsafe class NetworkDevice
         InstanceId = instanceId;
     }
 
-    public string Name { get; }
+    public string Name { get; set; }
 
     public string DefaultName { get; }
+
+    /// <summary>
+    /// The names of the device's transmit and receive channels, in channel order.
+    /// </summary>
+    public List<string> TxChannelNames { get; } = new List<string>();
+
+    public List<string> RxChannelNames { get; } = new List<string>();
 
     public dante_instance_id InstanceId { get; }
 }

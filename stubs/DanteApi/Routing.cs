@@ -2,10 +2,17 @@
 // is resolving until a device of that name is on the stand-in's network (DanteNetwork); then it moves
 // on one state per runtime step, resolved, querying, active, and back to resolving when the device
 // leaves. Each move is told, before the next, through the device-changed callback, with the change
-// flags that the managed wrapper reads (bit n for its DeviceChangeFlag n). The stand-in's devices
-// have no channels, flows or latencies, and it takes no routing requests.
+// flags that the managed wrapper reads (bit n for its DeviceChangeFlag n). An active device lists
+// the channels of its network device (DanteNetwork), under handles that hold until it leaves the
+// active state; a channel marked stale is read again (told as a channels change) at the next step.
+// A device renamed through its handle (dr_device_close_rename) takes the new name on the network and
+// the handle closes. The stand-in's devices have no flows, subscriptions, formats or latencies, and
+// it takes no other routing requests.
 
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
 
 internal sealed class RoutingDevices : DapiObject
 {
@@ -46,6 +53,8 @@ internal sealed class DeviceOpenConfig : NativeObject
 internal sealed unsafe class RoutingDevice : DapiObject
 {
     // Change flags: bit n is the managed wrapper's DeviceChangeFlag n.
+    private const uint ChangeTxChannels = 1u << 0;
+    private const uint ChangeRxChannels = 1u << 1;
     private const uint ChangeProperties = 1u << 5;
     private const uint ChangeName = 1u << 7;
     private const uint ChangeState = 1u << 8;
@@ -86,6 +95,13 @@ internal sealed unsafe class RoutingDevice : DapiObject
 
     public uint StaleComponents { get; set; }
 
+    /// <summary>
+    /// The device's channels while it is active; null otherwise.
+    /// </summary>
+    public RoutingChannels TxChannels { get; private set; }
+
+    public RoutingChannels RxChannels { get; private set; }
+
     public bool IsResolved => State >= dr_device_state_t.DR_DEVICE_STATE_RESOLVED;
 
     public sbyte* NameText => Text(Name);
@@ -108,7 +124,8 @@ internal sealed unsafe class RoutingDevice : DapiObject
             if (State != dr_device_state_t.DR_DEVICE_STATE_RESOLVING)
             {
                 StaleComponents = AllComponents;
-                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVING, ChangeAddresses);
+                uint channelChanges = DropChannels();
+                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVING, ChangeAddresses | channelChanges);
             }
             return;
         }
@@ -123,9 +140,31 @@ internal sealed unsafe class RoutingDevice : DapiObject
                 break;
             case dr_device_state_t.DR_DEVICE_STATE_QUERYING:
                 StaleComponents = 0;
-                Move(dr_device_state_t.DR_DEVICE_STATE_ACTIVE, ChangeProperties | ChangeName | ChangeStatus);
+                NetworkDevice networkDevice = DanteNetwork.Find(Name);
+                TxChannels = new RoutingChannels(this, networkDevice.TxChannelNames);
+                RxChannels = new RoutingChannels(this, networkDevice.RxChannelNames);
+                Move(dr_device_state_t.DR_DEVICE_STATE_ACTIVE, ChangeProperties | ChangeName | ChangeStatus | ChangeTxChannels | ChangeRxChannels);
+                break;
+            case dr_device_state_t.DR_DEVICE_STATE_ACTIVE:
+                uint staleChannels = (TxChannels.ReadStale() ? ChangeTxChannels : 0) | (RxChannels.ReadStale() ? ChangeRxChannels : 0);
+                if (staleChannels != 0)
+                    PostChanged(staleChannels);
                 break;
         }
+    }
+
+    /// <summary>
+    /// Releases the channels' handles; the change flags that tell it.
+    /// </summary>
+    private uint DropChannels()
+    {
+        if (TxChannels == null)
+            return 0;
+        TxChannels.Release();
+        RxChannels.Release();
+        TxChannels = null;
+        RxChannels = null;
+        return ChangeTxChannels | ChangeRxChannels;
     }
 
     public void MarkStale(dr_device_component_t component)
@@ -157,8 +196,69 @@ internal sealed unsafe class RoutingDevice : DapiObject
 
     public override void Release()
     {
+        DropChannels();
         Devices.Open.Remove(this);
         base.Release();
+    }
+}
+
+/// <summary>
+/// A channel of an active routing device: its id (from 1), its name and whether it is stale.
+/// </summary>
+internal sealed unsafe class RoutingChannel : NativeObject
+{
+    public RoutingChannel(RoutingDevice device, ushort id, string name)
+    {
+        Device = device;
+        Id = id;
+        Name = name;
+    }
+
+    public RoutingDevice Device { get; }
+
+    public ushort Id { get; }
+
+    public string Name { get; }
+
+    public bool IsStale { get; set; }
+
+    public sbyte* NameText => Text(Name);
+}
+
+/// <summary>
+/// The channels of one direction of an active routing device, with the table of their handles that
+/// the library hands out.
+/// </summary>
+internal sealed unsafe class RoutingChannels
+{
+    public RoutingChannels(RoutingDevice device, List<string> names)
+    {
+        Channels = names.Select((name, index) => new RoutingChannel(device, (ushort)(index + 1), name)).ToArray();
+        Table = (void**)Marshal.AllocHGlobal(IntPtr.Size * Math.Max(1, Channels.Length));
+        for (int i = 0; i < Channels.Length; ++i)
+            Table[i] = Channels[i].Handle.ToPointer();
+    }
+
+    public RoutingChannel[] Channels { get; }
+
+    public void** Table { get; }
+
+    /// <summary>
+    /// Reads the stale channels again; true if there were any.
+    /// </summary>
+    public bool ReadStale()
+    {
+        RoutingChannel[] stale = Channels.Where(channel => channel.IsStale).ToArray();
+        foreach (RoutingChannel channel in stale)
+            channel.IsStale = false;
+        return stale.Length > 0;
+    }
+
+    public void Release()
+    {
+        foreach (RoutingChannel channel in Channels)
+            channel.Release();
+        Marshal.FreeHGlobal(new IntPtr(Table));
     }
 }
 
@@ -341,11 +441,177 @@ public static unsafe partial class DanteApi
         return 0;
     }
 
-    // What a device of the stand-in's network does not have: channels and latencies.
+    public static ushort dr_device_num_txchannels(dr_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            return (ushort)(NativeObject.Find<RoutingDevice>(device)?.TxChannels?.Channels.Length ?? 0);
+        }
+    }
 
-    public static ushort dr_device_num_txchannels(dr_device* device) { return 0; }
+    public static ushort dr_device_num_rxchannels(dr_device* device)
+    {
+        lock (NativeObject.Sync)
+        {
+            return (ushort)(NativeObject.Find<RoutingDevice>(device)?.RxChannels?.Channels.Length ?? 0);
+        }
+    }
 
-    public static ushort dr_device_num_rxchannels(dr_device* device) { return 0; }
+    public static uint dr_device_get_txchannels(dr_device* device, ushort* count, dr_txchannel*** channels)
+    {
+        return GetChannels(device, found => found.TxChannels, count, (void***)channels);
+    }
+
+    public static uint dr_device_get_rxchannels(dr_device* device, ushort* count, dr_rxchannel*** channels)
+    {
+        return GetChannels(device, found => found.RxChannels, count, (void***)channels);
+    }
+
+    /// <summary>
+    /// The channels of an active device; an error while the device is not active.
+    /// </summary>
+    private static uint GetChannels(dr_device* device, Func<RoutingDevice, RoutingChannels> direction, ushort* count, void*** channels)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevice found = NativeObject.Find<RoutingDevice>(device);
+            if (found == null || count == null || channels == null)
+                return AUD_ERR_INVALIDPARAMETER;
+            RoutingChannels listed = direction(found);
+            if (listed == null)
+                return AUD_ERR_INVALIDSTATE;
+            *count = (ushort)listed.Channels.Length;
+            *channels = listed.Table;
+        }
+        return AUD_SUCCESS;
+    }
+
+    /// <summary>
+    /// Renames the device on the network and closes the handle.
+    /// </summary>
+    public static uint dr_device_close_rename(dr_device* device, sbyte* newName)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingDevice found = NativeObject.Find<RoutingDevice>(device);
+            if (found == null || newName == null || new string(newName).Length == 0)
+                return AUD_ERR_INVALIDPARAMETER;
+            NetworkDevice networkDevice = found.IsResolved ? DanteNetwork.Find(found.Name) : null;
+            string name = new string(newName);
+            uint result = AUD_SUCCESS;
+            if (networkDevice == null)
+                result = AUD_ERR_INVALIDSTATE;
+            else if (DanteNetwork.Find(name) != null && DanteNetwork.Find(name) != networkDevice)
+                result = AUD_ERR_INVALIDPARAMETER;
+            else
+                DanteNetwork.Rename(networkDevice, name);
+            found.Release();
+            return result;
+        }
+    }
+
+    private static RoutingChannel FindChannel(void* channel)
+    {
+        return NativeObject.Find<RoutingChannel>(channel);
+    }
+
+    public static sbyte* dr_txchannel_get_name(dr_txchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) is RoutingChannel found ? found.NameText : null;
+        }
+    }
+
+    /// <summary>
+    /// A device names its channels by default as the network device does.
+    /// </summary>
+    public static sbyte* dr_txchannel_get_default_name(dr_txchannel* channel)
+    {
+        return dr_txchannel_get_name(channel);
+    }
+
+    public static dr_device* dr_txchannel_get_device(dr_txchannel* channel)
+    {
+        return (dr_device*)(FindChannel(channel)?.Device.Handle ?? IntPtr.Zero);
+    }
+
+    public static ushort dr_txchannel_get_id(dr_txchannel* channel)
+    {
+        return FindChannel(channel)?.Id ?? 0;
+    }
+
+    public static uint dr_txchannel_is_stale(dr_txchannel* channel)
+    {
+        return FindChannel(channel)?.IsStale == true ? 1u : 0u;
+    }
+
+    public static void dr_txchannel_mark_stale(dr_txchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            if (FindChannel(channel) is RoutingChannel found)
+                found.IsStale = true;
+        }
+    }
+
+    /// <summary>
+    /// Every channel of a device on the stand-in's network is enabled and not muted.
+    /// </summary>
+    public static uint dr_txchannel_is_enabled(dr_txchannel* channel)
+    {
+        return FindChannel(channel) != null ? 1u : 0u;
+    }
+
+    public static uint dr_txchannel_is_muted(dr_txchannel* channel) { return 0; }
+
+    public static dante_formats* dr_txchannel_get_formats(dr_txchannel* channel) { return null; }
+
+    public static sbyte* dr_rxchannel_get_name(dr_rxchannel* channel)
+    {
+        return dr_txchannel_get_name((dr_txchannel*)channel);
+    }
+
+    public static dr_device* dr_rxchannel_get_device(dr_rxchannel* channel)
+    {
+        return dr_txchannel_get_device((dr_txchannel*)channel);
+    }
+
+    public static ushort dr_rxchannel_get_id(dr_rxchannel* channel)
+    {
+        return dr_txchannel_get_id((dr_txchannel*)channel);
+    }
+
+    public static uint dr_rxchannel_is_stale(dr_rxchannel* channel)
+    {
+        return dr_txchannel_is_stale((dr_txchannel*)channel);
+    }
+
+    public static void dr_rxchannel_mark_stale(dr_rxchannel* channel)
+    {
+        dr_txchannel_mark_stale((dr_txchannel*)channel);
+    }
+
+    public static uint dr_rxchannel_is_muted(dr_rxchannel* channel) { return 0; }
+
+    public static dante_formats* dr_rxchannel_get_formats(dr_rxchannel* channel) { return null; }
+
+    // A receive channel of the stand-in's network subscribes to nothing.
+
+    public static sbyte* dr_rxchannel_get_subscription(dr_rxchannel* channel) { return null; }
+
+    public static sbyte* dr_rxchannel_get_subscription_device(dr_rxchannel* channel) { return null; }
+
+    public static sbyte* dr_rxchannel_get_subscription_channel(dr_rxchannel* channel) { return null; }
+
+    public static uint dr_rxchannel_get_subscription_latency_us(dr_rxchannel* channel) { return 0; }
+
+    /// <summary>
+    /// RX_STATUS_NONE: no subscription.
+    /// </summary>
+    public static byte dr_rxchannel_get_status(dr_rxchannel* channel) { return 0; }
+
+    // What a device of the stand-in's network does not have: latencies.
 
     public static uint dr_device_get_rx_latency_us(dr_device* device) { return 0; }
 

@@ -1690,6 +1690,91 @@ namespace SolteRen.Routing
         }
 
         /// <summary>
+        /// Renames the device on the network and opens it again under its new name.
+        /// </summary>
+        /// <param name="request">Request to process as a response.</param>
+        /// <remarks>Dante API request: dr_device_close_rename, which closes the device's handle</remarks>
+        protected unsafe void RenameRemote(RenameRemoteRequest request)
+        {
+            if (request == null)
+            {
+                TraceEvent(TraceEventType.Error, 0, "RenameRemote: null request");
+                return;
+            }
+
+            TraceEvent(TraceEventType.Verbose, 0, "RenameRemote {0}", DebugName);
+            string originalName = m_names.BrowsedName;
+
+            lock (m_dapiResourceIdLock)
+            {
+                uint result = (uint)Result.AUD_ERR_INVALIDSTATE;
+                if (m_dapiResourceId != IntPtr.Zero)
+                {
+                    PerformCloseActions();
+                    using (var marshalContext = new msclr.interop.marshal_context())
+                    {
+                        result = Module1.dr_device_close_rename(GetHandle(), marshalContext.marshal_as(request.Name));
+                    }
+
+                    // The Dante API has closed the handle, renamed or not.
+                    Instances.Deregister(m_dapiResourceId);
+                    m_dapiResourceId = IntPtr.Zero;
+                }
+
+                if (result == (uint)Result.AUD_SUCCESS)
+                {
+                    result = OpenRemote(request.Name, request.IsInManagedDomain);
+                    if (result == (uint)Result.AUD_SUCCESS && !request.Name.Equals(originalName))
+                        HandleRenamed(originalName);
+                }
+
+                request.ProcessResponse((Result)result);
+            }
+        }
+
+        /// <summary>
+        /// The handles of the device's transmit channels, as the Dante API lists them; null while
+        /// it lists none (the device is closed or not queried).
+        /// </summary>
+        protected unsafe IntPtr[] GetTxChannelHandles()
+        {
+            lock (m_dapiResourceIdLock)
+            {
+                ushort count = 0;
+                dr_txchannel** channels = null;
+                if (m_dapiResourceId == IntPtr.Zero || Module1.dr_device_get_txchannels(GetHandle(), &count, &channels) != (uint)Result.AUD_SUCCESS)
+                    return null;
+
+                var handles = new IntPtr[count];
+                for (int i = 0; i < count; ++i)
+                    handles[i] = new IntPtr(channels[i]);
+                GC.KeepAlive(this);
+                return handles;
+            }
+        }
+
+        /// <summary>
+        /// The handles of the device's receive channels, as the Dante API lists them; null while
+        /// it lists none (the device is closed or not queried).
+        /// </summary>
+        protected unsafe IntPtr[] GetRxChannelHandles()
+        {
+            lock (m_dapiResourceIdLock)
+            {
+                ushort count = 0;
+                dr_rxchannel** channels = null;
+                if (m_dapiResourceId == IntPtr.Zero || Module1.dr_device_get_rxchannels(GetHandle(), &count, &channels) != (uint)Result.AUD_SUCCESS)
+                    return null;
+
+                var handles = new IntPtr[count];
+                for (int i = 0; i < count; ++i)
+                    handles[i] = new IntPtr(channels[i]);
+                GC.KeepAlive(this);
+                return handles;
+            }
+        }
+
+        /// <summary>
         /// Cancels an outstanding routing API request.
         /// </summary>
         /// <param name="request">request to cancel.</param>

@@ -31,6 +31,18 @@ namespace SolteRen.Routing
         EventHandler m_nameChanged;
 
         /// <summary>
+        /// Wraps the Dante API channel behind the handle, taking its default name, name and formats.
+        /// </summary>
+        protected TxChannel(IntPtr id)
+        {
+            m_id = id;
+            m_lock = new object();
+            m_defaultName = new string(Module1.dr_txchannel_get_default_name((dr_txchannel*)m_id));
+            m_name = new string(Module1.dr_txchannel_get_name((dr_txchannel*)m_id));
+            m_formats = new FormatSet(Module1.dr_txchannel_get_formats((dr_txchannel*)m_id));
+        }
+
+        /// <summary>
         /// Taking the lock makes clearing wait for any native call on this channel that is in
         /// progress.
         /// </summary>

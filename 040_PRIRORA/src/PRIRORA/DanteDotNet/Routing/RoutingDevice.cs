@@ -46,6 +46,8 @@ namespace PRIRORA.DanteDotNet.Routing
             SwitchVlanConfigHandler = new DeviceSwitchVlanConfigHandler(this, Trace);
             NetworkInterfacesHandler = new DeviceNetworkInterfacesHandler(this, Trace);
             SampleRateHandler = new DeviceSampleRateHandler(this, Trace);
+            DeviceTxChannels = new DeviceTxChannels(GetTxChannelHandles);
+            DeviceRxChannels = new DeviceRxChannels(GetRxChannelHandles);
             lock (all)
             {
                 all.Add(this);
@@ -98,6 +100,16 @@ namespace PRIRORA.DanteDotNet.Routing
         /// The device's sample rate, read and changed through control messages.
         /// </summary>
         public DeviceSampleRateHandler SampleRateHandler { get; }
+
+        /// <summary>
+        /// The device's transmit channels, obtained once the Dante API has listed them.
+        /// </summary>
+        public DeviceTxChannels DeviceTxChannels { get; }
+
+        /// <summary>
+        /// The device's receive channels, obtained once the Dante API has listed them.
+        /// </summary>
+        public DeviceRxChannels DeviceRxChannels { get; }
 
         /// <summary>
         /// True while the device is active: the Dante API has queried it, so its channels are
@@ -232,6 +244,15 @@ namespace PRIRORA.DanteDotNet.Routing
             RequestReopenRemote(Names.BrowsedName);
         }
 
+        /// <summary>
+        /// Renames the device on the network, on the runtime thread; the device is opened again
+        /// under the new name and <see cref="NameChanged"/> tells the change.
+        /// </summary>
+        public void RequestRename(string newName)
+        {
+            devices.EnqueueWork(this.GetMethodInvoker(nameof(RenameRemote), new RenameRemoteRequest(newName, ResolvedInManagedDomain)), DapiResourceId);
+        }
+
         private void RequestReopenRemote(string browsedName)
         {
             devices.EnqueueWork(this.GetMethodInvoker(nameof(ReopenRemote), new ReopenRemoteRequest(browsedName, ResolvedInManagedDomain)), DapiResourceId);
@@ -280,31 +301,38 @@ namespace PRIRORA.DanteDotNet.Routing
         protected override void RefreshTxChannels()
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX channels changed ({1})", DebugName, TxChannelCount);
+            DeviceTxChannels.Refresh();
         }
 
         protected override void RefreshRxChannels()
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": RX channels changed ({1})", DebugName, RxChannelCount);
+            DeviceRxChannels.Refresh();
         }
 
         protected override void RefreshTxNames()
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX labels changed", DebugName);
+            DeviceTxChannels.RefreshNames();
         }
 
         protected override void TxChannelMarkStale(uint index)
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": TX channel {1} stale", DebugName, index);
+            DeviceTxChannels.GetChannelByIndex(index)?.MarkChannelAsStale();
         }
 
         protected override void RxChannelMarkStale(uint index)
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": RX channel {1} stale", DebugName, index);
+            DeviceRxChannels.UpdateOnLinkStatus(index);
         }
 
         protected override void InvalidateAllChannels()
         {
             TraceEvent(TraceEventType.Verbose, 0, "\"{0}\": channels invalidated", DebugName);
+            DeviceTxChannels.Invalidate();
+            DeviceRxChannels.Invalidate();
         }
 
         public override string ToString()

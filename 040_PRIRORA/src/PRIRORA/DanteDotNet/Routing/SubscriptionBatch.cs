@@ -3,7 +3,6 @@ using System.Linq;
 
 using SolteRen.Routing;
 
-using PRIRORA.DanteDotNet.Extensions;
 using PRIRORA.DanteDotNet.Routing;
 
 namespace PRIRORA.DanteDotNet.Routing

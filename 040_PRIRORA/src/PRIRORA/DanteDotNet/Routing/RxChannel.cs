@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using PRIRORA.Severity;
+using SolteRen;
+
+namespace PRIRORA.DanteDotNet.Routing
+{
+    /// <summary>
+    /// A receive channel of a routing device: one object for each Dante API channel handle, until
+    /// the device stops listing it.
+    /// </summary>
+    public sealed class RxChannel : SolteRen.Routing.RxChannel
+    {
+        private static readonly SeverityTraceSource Trace =
+            new SeverityTraceSource("RxChannel", SourceLevels.Information);
+
+        private static readonly Dictionary<IntPtr, RxChannel> all = new Dictionary<IntPtr, RxChannel>();
+
+        static RxChannel()
+        {
+            SetTrace(Trace);
+        }
+
+        private RxChannel(IntPtr channelHandle)
+            : base(channelHandle)
+        {
+        }
+
+        /// <summary>
+        /// The channel for this handle: the existing one while it is valid, else a new one.
+        /// </summary>
+        internal static RxChannel GetOrBuild(IntPtr channelHandle)
+        {
+            lock (all)
+            {
+                if (!all.TryGetValue(channelHandle, out RxChannel channel) || channel.Invalidated)
+                {
+                    channel = new RxChannel(channelHandle);
+                    all[channelHandle] = channel;
+                }
+
+                return channel;
+            }
+        }
+
+        /// <summary>
+        /// The routing device the channel belongs to; null once the channel is invalidated.
+        /// </summary>
+        public RoutingDevice HostDevice
+        {
+            get { return SolteRen.Routing.Device.GetByHandle(GetHostDeviceHandle()) as RoutingDevice; }
+        }
+
+        public override unsafe ValueType Formats
+        {
+            get
+            {
+                dr_rxchannel* handle = GetHandle();
+                return handle != null ? new FormatSet(Module1.dr_rxchannel_get_formats(handle)) : (ValueType)null;
+            }
+        }
+
+        public override string DebugName
+        {
+            get { return string.Format("{0} RX {1} \"{2}\"", HostDevice?.DebugName, Index, Name); }
+        }
+
+        internal override unsafe bool Invalidated
+        {
+            get { return GetHandle() == null; }
+        }
+
+        public override string ToVerboseString()
+        {
+            return string.Format("{0} (id {1}, muted {2}, stale {3}, subscription \"{4}\", status {5})", DebugName, DanteId, MuteStatus, IsStale, SubscriptionName, SubscriptionStatus);
+        }
+    }
+}
