@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A digital input pair has only the Stereo switch, so no naming, metering or ownership

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
 using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     internal sealed class ActivityInvokerEditorSerializer : DeviceIOBuilder
     {

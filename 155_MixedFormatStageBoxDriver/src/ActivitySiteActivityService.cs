@@ -7,7 +7,7 @@ using System;
 using System.Linq;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds one receive or transmit channel object per configured channel, numbered from 1, for

@@ -7,7 +7,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     sealed class AddinManagerActivityQueue : AudioDeviceIOBuilder<DanteDeviceIO, BuilderActivityQueue>
     {

@@ -16,7 +16,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace MixedFormatStageBox.Driver 
+namespace PRIRORA.MixedFormatStageBox.Driver 
 {
 	internal sealed class AnalogueInputChannelDriver : AudioChannel<AnalogueInputParameterId>, ITransmittedChannel, IOwnable
 	{

@@ -15,7 +15,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// Driver for one plain analogue input channel, routed as a network source, with overload and

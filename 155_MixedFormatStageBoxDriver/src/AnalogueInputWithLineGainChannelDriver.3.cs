@@ -20,7 +20,7 @@ using AudioChannelDomainsBuilder = PRIRORA.TempestDante.IODevice.Construction.Au
 using SignalOverloadFlagDeviceParameter = PRIRORA.TempestDante.IODevice.Control.SignalOverloadFlagDeviceParameter;
 using LatchingFlagDeviceParameter = PRIRORA.TempestDante.IODevice.Control.LatchingFlagDeviceParameter;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue input channel with a line gain control, otherwise matching the plain input driver

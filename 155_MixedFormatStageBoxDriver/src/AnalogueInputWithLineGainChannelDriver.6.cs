@@ -17,7 +17,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace MixedFormatStageBox.Driver 
+namespace PRIRORA.MixedFormatStageBox.Driver 
 {
 	internal sealed class AnalogueInputWithLineGainChannelDriver : AudioChannel<AnalogueInputWithLineGainParameterId>, ITransmittedChannel, IOwnable
 	{

@@ -15,7 +15,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// Driver for an analogue input with line gain. It matches the plain input driver, adding a

@@ -22,7 +22,7 @@ using LatchingFlagDeviceParameter = PRIRORA.TempestDante.IODevice.Control.Latchi
 using GainDeviceParameter = PRIRORA.TempestDante.IODevice.Control.GainDeviceParameter;
 using SwitchDeviceParameter = PRIRORA.TempestDante.IODevice.Control.SwitchDeviceParameter;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue input channel with a mic gain control, an input mode and a pad switch, plus

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue input with mic gain, a -30 dB norm switch and an auto read-only mic mode; it is

@@ -15,7 +15,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// Driver for an analogue input with mic gain and pad. It also holds an input mode parameter

@@ -14,7 +14,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue output channel of a slot; unlike the inputs it has no ownership enforcement or

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue output channel with no ownership enforcement and no name refresh.

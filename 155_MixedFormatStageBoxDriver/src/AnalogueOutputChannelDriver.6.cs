@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver 
+namespace PRIRORA.MixedFormatStageBox.Driver 
 {
 	internal sealed class AnalogueOutputChannelDriver : AudioChannel<AnalogueOutputParameterId>
 	{

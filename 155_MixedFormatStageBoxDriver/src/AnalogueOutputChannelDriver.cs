@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// Driver for one analogue output channel, routed as a network sink. It has no flags and no

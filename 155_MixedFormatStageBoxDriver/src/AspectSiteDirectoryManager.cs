@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Maps each plain analogue input parameter to the factory type that builds its control. Every

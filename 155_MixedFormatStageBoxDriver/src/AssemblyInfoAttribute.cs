@@ -1,6 +1,6 @@
 using System;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// Marker attribute that takes a string and keeps nothing from it.

@@ -2,7 +2,7 @@ using PRIRORA.MixedFormatStageBox;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Analogue outputs carry no Owner, ExternalControl or Latched entries, so their parameters are

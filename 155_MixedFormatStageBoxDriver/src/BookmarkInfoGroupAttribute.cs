@@ -12,7 +12,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO output channel whose parameters are keyed by GpioOutputParameterId and which takes part

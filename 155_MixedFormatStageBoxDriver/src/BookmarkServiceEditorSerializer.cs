@@ -2,7 +2,7 @@ using PRIRORA.MixedFormatStageBox;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Parameter table for the owned GPIO output driver. Owner and ExternalControl rely on the

@@ -2,7 +2,7 @@ using PRIRORA.MixedFormatStageBox;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Device-wide parameters. This class is not sealed, unlike the other lookups.

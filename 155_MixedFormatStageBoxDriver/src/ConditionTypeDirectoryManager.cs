@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib;
 using static System.Linq.Enumerable;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     ///     A concrete implementation of <see cref="AudioInputChannel{TParameter}" />.

@@ -6,18 +6,18 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Route only, for GPIO outputs that have no ownership handling.
     /// </summary>
-    sealed internal class ConnectionDirectoryManager : ParameterFactoryLookup<GpioOutputWithoutOwnershipParameterId>
+    sealed internal class GpioOutputWithoutOwnershipParameterFactoryLookup : ParameterFactoryLookup<GpioOutputWithoutOwnershipParameterId>
     {
         #region Public Properties
 
         private static readonly Dictionary<GpioOutputWithoutOwnershipParameterId, Type> parameterFactories = new Dictionary<GpioOutputWithoutOwnershipParameterId, Type>
         {
-            {GpioOutputWithoutOwnershipParameterId.Route, typeof(SwitchParameterFactory)}
+            {GpioOutputWithoutOwnershipParameterId.State, typeof(SwitchParameterFactory)}
         };
 
 		protected override Dictionary<GpioOutputWithoutOwnershipParameterId, Type> ParameterFactories

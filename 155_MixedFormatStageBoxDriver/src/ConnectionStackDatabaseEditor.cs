@@ -5,7 +5,7 @@ using System.Linq;
 using System;
 using PRIRORA.SolraLor.Domains;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the analogue channels; each input number picks one of three channel kinds.

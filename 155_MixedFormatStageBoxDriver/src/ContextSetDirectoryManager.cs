@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the stage box's analogue channels. Which kind of input is created depends on the two

@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>Builds the input and output device io objects of the stage box.</summary>
     internal sealed class ContextTypeMemoryResolver : DeviceIOBuilder

@@ -19,7 +19,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Ownership;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital RENSAVIA output channel with snapshot support but no ownership.

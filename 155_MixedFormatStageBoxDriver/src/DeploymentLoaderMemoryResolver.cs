@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A device data source that retrieves and unretrieves network parameters to/from the device object model

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.SolraLor;
 using System.Linq;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the control input or output channels for one profile; the counts must be set before a

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Factory map for settings of the whole unit rather than of one channel. It is not sealed, so

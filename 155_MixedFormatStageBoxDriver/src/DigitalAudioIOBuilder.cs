@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital inputs and outputs are each built in one call from the slot and the count.

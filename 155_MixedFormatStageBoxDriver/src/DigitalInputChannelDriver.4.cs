@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using SolteRen.Browsing;
 using System.Globalization;
 
-namespace MixedFormatStageBox.Driver 
+namespace PRIRORA.MixedFormatStageBox.Driver 
 {
 	internal sealed class DigitalInputChannelDriver : AudioChannel<DigitalInputParameterId>, ITransmittedChannel, IOwnable
 	{

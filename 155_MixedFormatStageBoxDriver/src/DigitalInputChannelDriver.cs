@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Receive-side RENSAVIA channel driver; each instance is one mono channel of a stereo pair and can

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 using LibraryDigitalInputPairDriver = PRIRORA.MixedFormatStageBox.Driver.DigitalInputPairDriver;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the library's input pair driver, not the local class of the same name, through the

@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.MixedFormatStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds one DigitalInputPairDriver for each number the base class asks for.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A digital input pair exposes a single switch parameter, at id 0.

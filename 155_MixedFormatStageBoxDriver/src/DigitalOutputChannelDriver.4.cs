@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// RENSAVIA output channel created in pairs per slice and numbered by its mono channel number.

@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// The driver for an audio channel containing digital outputs on a Mixed Format stagebox.

@@ -5,7 +5,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital outputs have the same six parameters as analogue outputs, with no ownership entries.

@@ -2,7 +2,7 @@ using PRIRORA.MixedFormatStageBox;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital input pairs expose only FilterActive; per-channel parameters live in the digital

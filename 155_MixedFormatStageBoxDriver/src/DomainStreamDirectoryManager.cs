@@ -6,7 +6,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A GPIO input exposes only its Output state, as a switch.

@@ -1,4 +1,4 @@
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     using System;
     using System.Collections.Generic;
@@ -11,13 +11,12 @@ namespace MixedFormatStageBox.Driver
     using PRIRORA.TempestDante.IODevice;
     using PRIRORA.TempestDante.IODevice.Construction;
 
-    using DigitalInputPairDriver = PRIRORA.MixedFormatStageBox.Driver.DigitalInputPairDriver;
 
     /// <summary>
     /// Builds one input channel set per input number, choosing the kind by whether the number is
     /// listed as having a mic and otherwise by whether line inputs have gain.
     /// </summary>
-    internal sealed class ActionScopeDriveConverter : AudioDeviceIOBuilder<DanteDeviceIO, BuilderScopeDriveConverter>
+    internal sealed class ActionScopeDriveConverter : AudioDeviceIOBuilder<DanteDeviceIO, AnalogueOutputChannelDriver>
     {
         public bool LineOnlyInputsHaveGain { get; set; } = false;
 
@@ -33,22 +32,22 @@ namespace MixedFormatStageBox.Driver
                 // LineOnlyInputsHaveGain is true; a null list means no input has a mic.
                 if (this.InputsWithMic != null && Array.Exists(this.InputsWithMic, i => i == number))
                 {
-                    return ActionInfoDriveConverter.CheckBookmarkAndAddCommand(slot, 1, (ushort)number);
+                    return AnalogueInputWithMicChannelDriver.AnalogueInputWithMicChannelDrivers(slot, 1, (ushort)number);
                 }
                 else if (this.LineOnlyInputsHaveGain)
                 {
-                    return MemoryLoaderDriveConverter.CheckBookmarkAndAddCommand(slot, 1, (ushort)number);
+                    return AnalogueInputWithLineGainChannelDriver.AnalogueInputWithLineGainChannelDrivers(slot, 1, (ushort)number);
                 }
                 else
                 {
-                    return ConfigDesignerDriveConverter.CheckBookmarkAndAddCommand(slot, 1, (ushort)number);
+                    return AnalogueInputChannelDriver.AnalogueInputChannelDrivers(slot, 1, (ushort)number);
                 }
             }).ToList();
         }
 
-        protected override IEnumerable<BuilderScopeDriveConverter> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-            return BuilderScopeDriveConverter.CheckBookmarkAndAddCommand(slot, this.OutputCount);
+            return AnalogueOutputChannelDriver.AnalogueOutputChannelDrivers(slot, this.OutputCount);
         }
     }
 
@@ -79,25 +78,25 @@ namespace MixedFormatStageBox.Driver
                 // A profile with no IO style cannot be built and is rejected.
                 case PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.None:
                     throw new ArgumentException();
-                case PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.InputsOnly:
+                case PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input:
                     // With InputCount left at zero the range is empty and no inputs are built.
                     return Enumerable.Range(1, this.InputCount)
-                        .Select(number => new XmlFileHelperDriveConverter(ioFamilyProfile.Slot, number))
+                        .Select(number => new GpioInputDriver(ioFamilyProfile.Slot, number))
                         .ToArray<DeviceIO>();
-                case PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.OutputsOnly:
+                case PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output:
                 {
                     // Outputs carry ownership unless OutputsHaveOwnership is set to false.
                     if (!this.OutputsHaveOwnership)
                     {
                         return Enumerable.Range(1, this.OutputCount)
-                            .Select(number => new PluginDriveConverter(ioFamilyProfile.Slot, number))
+                            .Select(number => new GpioOutputWithoutOwnershipDriver(ioFamilyProfile.Slot, number))
                             .ToArray<DeviceIO>();
                     }
                     else
                     {
                         return
                             Enumerable.Range(1, this.OutputCount)
-                                .Select(number => new OutlineStreamDriveConverter(ioFamilyProfile.Slot, number))
+                                .Select(number => new GpioOutputDriver(ioFamilyProfile.Slot, number))
                                 .ToArray<DeviceIO>();
                     }
                 }
@@ -109,16 +108,16 @@ namespace MixedFormatStageBox.Driver
         }
     }
 
-    internal sealed class IconInfoDriveConverter : AudioDeviceIOBuilder<MenuItemTableDriveConverter, MenuItemConverterDriveConverter>
+    internal sealed class IconInfoDriveConverter : AudioDeviceIOBuilder<DigitalInputChannelDriver, DigitalOutputChannelDriver>
     {
-        protected override IEnumerable<MenuItemTableDriveConverter> BuildInputChannels(Slot slot)
+        protected override IEnumerable<DigitalInputChannelDriver> BuildInputChannels(Slot slot)
         {
-            return MenuItemTableDriveConverter.CheckBookmarkAndAddCommand(slot, 1, this.InputCount);
+            return DigitalInputChannelDriver.DigitalInputChannelDrivers(slot, this.InputCount);
         }
 
-        protected override IEnumerable<MenuItemConverterDriveConverter> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-            return MenuItemConverterDriveConverter.CheckBookmarkAndAddCommand(slot, this.OutputCount);
+            return DigitalOutputChannelDriver.DigitalOutputChannelDrivers(slot, this.OutputCount);
         }
     }
 }

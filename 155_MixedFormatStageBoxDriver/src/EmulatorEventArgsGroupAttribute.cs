@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the analogue input and output channel objects of the hardware device. Each input channel is

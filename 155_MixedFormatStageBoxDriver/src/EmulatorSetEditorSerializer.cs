@@ -4,15 +4,15 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO output driver with no ownership enforcer, so its output is never gated by who owns the
     /// device.
     /// </summary>
-    internal sealed class EmulatorSetEditorSerializer : DanteDeviceIO<GpioOutputWithoutOwnershipParameterId>
+    internal sealed class GpioOutputWithoutOwnershipDriver : DanteDeviceIO<GpioOutputWithoutOwnershipParameterId>
     {
-        public EmulatorSetEditorSerializer(Slot slot, int number) : base(new GpiChannelDomainsBuilder(slot, number, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Indexed))
+        public GpioOutputWithoutOwnershipDriver(Slot slot, int number) : base(new GpiChannelDomainsBuilder(slot, number, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output))
         {
         }
 

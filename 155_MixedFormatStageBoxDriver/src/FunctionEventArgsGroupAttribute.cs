@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the <see cref="StoreStreamGroupAttribute"/> and <see cref="XmlFileSiteGroupAttribute"/> channel

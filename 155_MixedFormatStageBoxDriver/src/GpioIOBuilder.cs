@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the GPIO channels for one direction per call; the IoStyle of the profile picks inputs

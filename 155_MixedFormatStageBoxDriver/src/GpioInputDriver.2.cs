@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO input driver. Its construction uses a GPI domains builder on the inputs side, with no

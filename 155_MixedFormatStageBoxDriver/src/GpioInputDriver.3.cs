@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// General-purpose control input for a slot, with no ownership enforcer and no naming of its

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// The driver for a MxF module's GPIO input channel.

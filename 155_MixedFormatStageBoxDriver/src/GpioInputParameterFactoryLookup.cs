@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO inputs have only a switch at id 0 and no ownership, which matches GpioOutputDriver

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A GPIO output channel that can be owned locally; ownership is enforced by a local enforcer
@@ -17,7 +17,7 @@ namespace MixedFormatStageBox.Driver
         private readonly LocalOwnershipEnforcer<GpioOutputParameterId> ownershipEnforcer;
 
         public GpioOutputDriver(Slot slot, int number)
-            : base(new GpiChannelDomainsBuilder(slot, number, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Sinks))
+            : base(new GpiChannelDomainsBuilder(slot, number, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output))
         {
             // Built after the base constructor has set up the channel's domains, since the
             // enforcer is created from this instance.

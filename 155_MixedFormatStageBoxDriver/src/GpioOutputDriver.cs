@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// The driver for a Mixed Format StageBox's GPIO output channel.

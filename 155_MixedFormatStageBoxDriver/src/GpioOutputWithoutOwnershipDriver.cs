@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
 	/// <summary>
 	/// The driver for a MxF module's GPIO output channel.

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Factory map for analogue inputs that have line gain; it matches the plain analogue input map

@@ -19,7 +19,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.TransmittedDevice;
 using PRIRORA.UtilsLib;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
   internal sealed class AnalogueInputChannelDriver : AudioInputChannel<AnalogueInputParameterId>, IOwnable
   {

@@ -9,7 +9,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Factory table for plain analogue inputs: no gain, mode, pad or phantom entries, unlike the

@@ -19,7 +19,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     ///     Represents a digital audio input channel and its parameters.

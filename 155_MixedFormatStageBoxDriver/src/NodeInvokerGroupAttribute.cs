@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the <see cref="DigitalInputPairDriver"/> objects of the hardware device, one per digital input

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A control input exposes only its State switch and has no owner settings, so it cannot be

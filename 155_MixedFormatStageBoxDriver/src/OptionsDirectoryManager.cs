@@ -6,7 +6,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Parameter map for analogue outputs. There are no ownership entries, so an output channel

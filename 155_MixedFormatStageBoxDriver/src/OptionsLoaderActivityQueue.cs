@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
 using PRIRORA.WelveZo.Ownership;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital RENSAVIA input channel. It is built only through OpenQueueAndFindStore, one instance for

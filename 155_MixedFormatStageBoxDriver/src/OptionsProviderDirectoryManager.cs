@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using static System.Linq.Enumerable;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     ///     A concrete implementation of <see cref="AudioOutputChannel{TParameter}" />.

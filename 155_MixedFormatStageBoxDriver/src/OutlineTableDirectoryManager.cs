@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the digital input and output channels, each numbered up to its own count.

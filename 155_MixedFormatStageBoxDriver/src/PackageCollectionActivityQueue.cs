@@ -2,7 +2,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.MixedFormatStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds one digital input pair driver per slot and number; the base builder decides how many

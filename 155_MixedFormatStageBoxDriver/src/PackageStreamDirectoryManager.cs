@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     internal sealed class PackageStreamDirectoryManager : DeviceIOBuilder
     {

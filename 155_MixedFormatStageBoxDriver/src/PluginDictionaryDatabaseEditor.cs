@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.MixedFormatStageBox;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Maps each analogue input setting to the factory type that builds it; an id missing here gets

@@ -1,4 +1,4 @@
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     using System.Linq;
     using PRIRORA.WelveZo.Ownership;

@@ -14,7 +14,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using static System.Linq.Enumerable;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     ///     A concrete implementation of <see cref="AudioInputChannel{TParameter}" />.

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds analogue input channels per number, with line outputs; each input chooses mic,

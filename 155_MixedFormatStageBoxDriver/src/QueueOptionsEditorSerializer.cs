@@ -2,7 +2,7 @@ using PRIRORA.MixedFormatStageBox;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO inputs expose only their Active state.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     sealed class ResourceTokenActivityQueue : AudioDeviceIOBuilder<OptionsLoaderActivityQueue, ControlConverterActivityQueue>
     {

@@ -7,7 +7,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Digital input pairs expose only an Activate switch.

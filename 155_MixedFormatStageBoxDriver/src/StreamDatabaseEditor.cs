@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A control-output channel that is locally owned: it is built from the GPI output domains of

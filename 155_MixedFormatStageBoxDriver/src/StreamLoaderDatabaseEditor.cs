@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System.Collections.Generic;
 using System;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Control outputs add Owner and LocalOwnershipState to State; this is what lets them be

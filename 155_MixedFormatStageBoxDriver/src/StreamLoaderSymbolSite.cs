@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     internal static class StreamLoaderSymbolSite
     {

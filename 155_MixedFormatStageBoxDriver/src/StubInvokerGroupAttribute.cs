@@ -9,7 +9,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Factory table for device-wide parameters; this class is not sealed, unlike the channel

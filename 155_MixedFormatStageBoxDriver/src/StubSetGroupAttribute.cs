@@ -8,7 +8,7 @@ using System.Linq;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Builds the GPIO <see cref="DeviceIO"/> objects of the hardware device. With <c>IoStyle.Single</c> one

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// A digital input pair exposes only the GO switch.

@@ -8,7 +8,7 @@ using PRIRORA.MixedFormatStageBox;
 using PRIRORA.MixedFormatStageBox.Driver;
 
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// GPIO outputs have the Gpo switch plus owner and ownership state, matching the enforcer in

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Device-wide parameter map. Unlike the per-channel maps this class is not sealed.

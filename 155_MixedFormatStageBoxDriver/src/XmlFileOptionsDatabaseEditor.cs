@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System;
 using System.Collections.Generic;
 
-namespace MixedFormatStageBox.Driver
+namespace PRIRORA.MixedFormatStageBox.Driver
 {
     /// <summary>
     /// Factory map for single digital inputs. Like the analogue inputs it has owner settings, but

@@ -46,7 +46,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         /// Each driver covers a single channel (width 1) with the Normal routing style.
         /// </summary>
         private AnalogueInputChannelDriver(Slot slot, Int32 index)
-        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Normal))
+        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // The enforcer must exist before RefreshName, and before anything reads
             // OwnershipContext, since that property dereferences it.
@@ -106,7 +106,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             {
                 // Ownership of analogue inputs is held at soundcard level; digital inputs use slot
                 // level instead.
-                return DomainId.Soundcard;
+                return DomainId.AnalogueInputChannel;
             }
         }
 

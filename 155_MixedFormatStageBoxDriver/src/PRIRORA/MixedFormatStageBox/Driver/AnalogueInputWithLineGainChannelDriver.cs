@@ -49,7 +49,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         }
 
         private AnalogueInputWithLineGainChannelDriver(Slot slot, Int32 index)
-        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Normal))
+        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // The gain handler is built from LineGainParameter, so the parameter lookup must work
             // during construction.
@@ -127,7 +127,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         {
             get
             {
-                return DomainId.Soundcard;
+                return DomainId.AnalogueInputChannel;
             }
         }
 

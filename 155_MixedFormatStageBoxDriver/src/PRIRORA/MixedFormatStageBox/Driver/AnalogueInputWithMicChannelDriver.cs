@@ -47,7 +47,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         }
 
         private AnalogueInputWithMicChannelDriver(Slot slot, Int32 index)
-        : base (new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Normal))
+        : base (new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // The gain handler must exist before its channel modifiers are configured on the next
             // line.
@@ -92,7 +92,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         private SwitchDeviceParameter MicSwitchParameter =>
             this.GetDeviceParameter<SwitchDeviceParameter>(
-                AnalogueInputWithMicParameterId.MicSwitch);
+                AnalogueInputWithMicParameterId.Mode);
 
 
 
@@ -141,7 +141,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         {
             get
             {
-                return DomainId.Soundcard;
+                return DomainId.AnalogueInputChannel;
             }
         }
 

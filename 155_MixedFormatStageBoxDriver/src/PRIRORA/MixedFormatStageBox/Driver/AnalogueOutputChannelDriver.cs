@@ -44,7 +44,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         }
 
         private AnalogueOutputChannelDriver(Slot slot, Int32 index)
-        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Extended))
+        : base(new AudioChannelDomainsBuilder(slot, index, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Output))
         {
         }
 

@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MixedFormatStageBox.Driver;
 using PRIRORA.WelveZo.Ownership;
-using PRIRORA.WelveZo.PackageTree;
 using PRIRORA.IODevice;
-using PRIRORA.IODevice.Addressing;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.MixedFormatStageBox;
 using PRIRORA.TempestDante.IODevice;
-using PRIRORA.TempestDante.IODevice.ConMon;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
@@ -19,9 +15,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.WelveZo;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Port;
 using PRIRORA.TalbeVik.IO;
-using PRIRORA.TempestDante.IODevice.Derived;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 using PRIRORA;
@@ -65,7 +59,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         protected override string NameFromSubHostId(SubHostId subHostId)
         {
-            return subHostId == SubHostIds.Analogue ? "Analogue" : base.NameFromSubHostId(subHostId);
+            return subHostId == SubHostId.Audio ? "Analogue" : base.NameFromSubHostId(subHostId);
         }
 
         protected override ushort GetAudioInputCount()
@@ -141,8 +135,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                     .ToArray();
             // The same USB macros are ordered against both the management USB domain and its
             // arm-command-acknowledge domain, so both domains see the macros in the same order.
-            ComponentDictionaryDriveConverter.OrderResource(this, usbOwnershipResources, DomainIds.Management_USB);
-            ComponentDictionaryDriveConverter.OrderResource(this, usbOwnershipResources, DomainIds.Management_USB_ArmCommandAck);
+            this.RegisterOwnershipContexts(usbOwnershipResources, DomainId.AnalogueInputChannel);
+            this.RegisterOwnershipContexts(usbOwnershipResources, DomainId.DigitalInputChannel);
 
             // Analogue I/O Ownership Resource Ordering
             var analogueOwnershipResources =
@@ -153,7 +147,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                 }
                     .WhereNotNull()
                     .ToArray();
-            ComponentDictionaryDriveConverter.OrderResource(this, analogueOwnershipResources, DomainIds.Analogue);
+            this.RegisterOwnershipContexts(analogueOwnershipResources, DomainId.Gpo);
 
             // Handle Device Parameters
             base.HandleBuiltAndRegisteredIO();
@@ -174,7 +168,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
                 // The builder is disposed once the collection has been built and attached.
                 using (var deviceIO = new ClientSiteDriveConverter { Count = channelCount})
                 {
-                    BuildAndAttachDeviceIOCollection(SubHostIds.RensaviaClockDomain, deviceIO);
+                    BuildAndAttachDeviceIOCollection(SubHostId.ChannelSwitch, deviceIO);
                 }
             }
         }
@@ -229,18 +223,18 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         {
             var gain = globalInputParameter;
 
-            var sourcesWithMic = analogueIO.Inputs.OfType<MemoryLoaderDriveConverter>();
+            var sourcesWithMic = analogueIO.Inputs.OfType<AnalogueInputWithLineGainChannelDriver>();
             foreach (var source in sourcesWithMic)
             {
-                source.FindProjectAndAddCommand(gain);
+                source.ConfigureDeviceGainRangeModifiers(gain);
             }
 
 
             
-            var linelevelSources = analogueIO.Inputs.OfType<ActionInfoDriveConverter>();
+            var linelevelSources = analogueIO.Inputs.OfType<AnalogueInputWithMicChannelDriver>();
             foreach (var source in linelevelSources)
             {
-                source.FindProjectAndAddCommand(gain);
+                source.ConfigureDeviceGainRangeModifiers(gain);
             }
         }
 
@@ -253,10 +247,10 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             var switchParameters =
                 Enumerables.Flatten(new IEnumerable<BoolDeviceParameter<bool>>[]
                 {
-                    from input in analogueIO.Inputs.OfType<ConfigDesignerDriveConverter>() from param in input.EnableProjectAndAddCommand select param,
-                    from input in analogueIO.Inputs.OfType<ActionInfoDriveConverter>() from param in input.EnableProjectAndAddCommand select param,
-                    from input in analogueIO.Inputs.OfType<MemoryLoaderDriveConverter>() from param in input.EnableProjectAndAddCommand select param,
-                    from output in analogueIO.Outputs.OfType<BuilderScopeDriveConverter>() select output.SignalOverloadFlagParameter
+                    from input in analogueIO.Inputs.OfType<AnalogueInputChannelDriver>() select input.SignalOverloadFlagParameter,
+                    from input in analogueIO.Inputs.OfType<AnalogueInputWithMicChannelDriver>() select input.SignalOverloadFlagParameter,
+                    from input in analogueIO.Inputs.OfType<AnalogueInputWithLineGainChannelDriver>() select input.SignalOverloadFlagParameter,
+                    from output in analogueIO.Outputs.OfType<AnalogueOutputChannelDriver>() select output.SignalOverloadFlagParameter
                 })
                 .ToArray();
             globalSignalOverloadParameter.RegisterSwitchParameters(switchParameters);
@@ -285,7 +279,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
     /// Specification values read from the driver type's attribute; a driver without the attribute
     /// gets the default for every value.
     /// </summary>
-    public class DeviceSpecificationAttribute : PRIRORA.TempestDante.IODevice.Construction.DeviceSpecificationAttribute
+    public class DeviceSpecificationAttribute : PRIRORA.TempestDante.IODevice.DeviceSpecificationAttribute
     {
 
         private readonly ushort[] m_audioInputsWithMic;

@@ -12,6 +12,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
 
 namespace PRIRORA.MixedFormatStageBox.Driver
 {
@@ -119,7 +120,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             {
                 // Digital inputs are owned at slot level, unlike the analogue inputs, which use
                 // soundcard level.
-                return DomainId.Slot;
+                return DomainId.DigitalInputChannel;
             }
         }
 
@@ -139,7 +140,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 				// through GetDomainsProvider.
 				RensaviaAudioChannelDomainsProvider builder = new RensaviaAudioChannelDomainsProvider(slot,
                                                                                             (uint)index,
-                                                                                            NetworkTypes.RoutingAssignerArgs.IoStyle.Normal,
+                                                                                            NetworkTypes.RoutingAssignerArgs.IoStyle.Input,
                                                                                             1);
 
                 // The result is lazy; the caller's ToArray creates the drivers. Enumerating twice

@@ -1,6 +1,7 @@
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IODevice.Snapshotting;
+using Snapshot = PRIRORA.IODevice.Snapshotting.Snapshot;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
@@ -35,7 +36,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		/// <param name="slot">The domain name for <see cref="Component"/>.</param>
 		/// <param name="number">The index in <paramref name="slot"/> to which we refer.</param>
 		/// <seealso cref="Slot.PluggedComponent"/>
-		public DigitalInputPairDriver( Slot slot, int number ) : base( new DeviceIODomainsBuilder( slot, number, 1, RoutingAssignerArgs.IoStyle.Input, Signals.Rensavia, 1 ) )
+		public DigitalInputPairDriver( Slot slot, int number ) : base( new DeviceIODomainsBuilder( slot, number, 1, NetworkTypes.RoutingAssignerArgs.IoStyle.Input, Signals.Audio, 1 ) )
 		{
 		}
 

@@ -8,6 +8,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
 
 namespace PRIRORA.MixedFormatStageBox.Driver
 {
@@ -102,7 +103,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             {
 	            // Both legs share this provider. The Select is lazy, so each enumeration builds
 	            // new drivers.
-	            var builder = new RensaviaAudioChannelDomainsProvider(slot, (uint)index, NetworkTypes.RoutingAssignerArgs.IoStyle.Extended, 1);
+	            var builder = new RensaviaAudioChannelDomainsProvider(slot, (uint)index, NetworkTypes.RoutingAssignerArgs.IoStyle.Output, 1);
 
                 return RensaviaAudioHelpers.NumbersInPair
                                       .Select(i => new DigitalOutputChannelDriver(builder.GetDomainsProvider(i)));

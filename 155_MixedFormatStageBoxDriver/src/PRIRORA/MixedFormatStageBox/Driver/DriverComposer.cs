@@ -1,4 +1,4 @@
-using MixedFormatStageBox.Driver;
+using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.TempestDante.IODevice.Control;
@@ -30,6 +30,12 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 			    typeof (GpioInputParameterId),
 			    typeof (GpioOutputParameterId),
 			    typeof (GpioOutputWithoutOwnershipParameterId) );
+
+		    // Tells the parameter builder which factory builds each parameter of these id types.
+		    ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+			    new DigitalInputPairParameterFactoryLookup(),
+			    new GpioInputParameterFactoryLookup(),
+			    new GpioOutputWithoutOwnershipParameterFactoryLookup() );
 	    }
     }
 }

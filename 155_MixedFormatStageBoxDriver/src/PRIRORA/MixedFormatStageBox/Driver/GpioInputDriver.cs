@@ -1,6 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
+using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.MixedFormatStageBox.Driver
@@ -11,7 +12,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 	/// </summary>
 	internal sealed class GpioInputDriver : DanteDeviceIO<GpioInputParameterId>
 	{
-		public GpioInputDriver(Slot slot, int index) : base(new GpiChannelDomainsBuilder(slot, index, NetworkTypes.RoutingAssignerArgs.IoStyle.Normal))
+		public GpioInputDriver(Slot slot, int index) : base(new GpiChannelDomainsBuilder(slot, index, NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
 		{
 		}
 

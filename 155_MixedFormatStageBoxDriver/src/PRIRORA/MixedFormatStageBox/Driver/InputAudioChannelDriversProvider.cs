@@ -33,13 +33,13 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		private DanteDeviceIO[] GetChannels( DanteDeviceDriver driver )
 		{
 			var channelsList = new List<DanteDeviceIO>();
-			DeviceIOCollection inputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Standard);
+			DeviceIOCollection inputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Audio);
 			if( inputDeviceIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> inputs = inputDeviceIOCollection.Inputs.OfType<DanteDeviceIO>();
 				channelsList.AddRange( inputs );
 			}
-			DeviceIOCollection inputExtensionIOCollection = driver.GetDeviceIOCollection( SubHostId.Extension );
+			DeviceIOCollection inputExtensionIOCollection = driver.GetDeviceIOCollection( SubHostId.Rensavia );
 			if( inputExtensionIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> inputs = inputExtensionIOCollection.Inputs.OfType<DanteDeviceIO>();
@@ -51,13 +51,13 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		private DanteDeviceIO[] GetRoutingMappedAudioChannels( DanteDeviceDriver driver )
 		{
 			var channelsList = new List<DanteDeviceIO>();
-			DeviceIOCollection inputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Standard);
+			DeviceIOCollection inputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Audio);
 			if( inputDeviceIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> inputs = inputDeviceIOCollection.Inputs.OfType<DanteDeviceIO>();
 				channelsList.AddRange( inputs );
 			}
-			DeviceIOCollection inputExtensionIOCollection = driver.GetDeviceIOCollection(SubHostId.Extension);
+			DeviceIOCollection inputExtensionIOCollection = driver.GetDeviceIOCollection(SubHostId.Rensavia);
 			if( inputExtensionIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> inputs = inputExtensionIOCollection.Inputs.OfType<DanteDeviceIO>();

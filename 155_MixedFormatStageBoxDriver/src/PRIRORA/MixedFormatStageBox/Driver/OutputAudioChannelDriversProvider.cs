@@ -29,13 +29,13 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		private DanteDeviceIO[] GetChannels( DanteDeviceDriver driver )
 		{
 			var channelsList = new List<DanteDeviceIO>();
-			DeviceIOCollection outputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Standard);
+			DeviceIOCollection outputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Audio);
 			if( outputDeviceIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> outputs = outputDeviceIOCollection.Outputs.OfType<DanteDeviceIO>();
 				channelsList.AddRange( outputs );
 			}
-			DeviceIOCollection outputExtensionIOCollection = driver.GetDeviceIOCollection( SubHostId.Extension );
+			DeviceIOCollection outputExtensionIOCollection = driver.GetDeviceIOCollection( SubHostId.Rensavia );
 			if( outputExtensionIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> outputs = outputExtensionIOCollection.Outputs.OfType<DanteDeviceIO>();
@@ -47,13 +47,13 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		private DanteDeviceIO[] GetRoutingMappedAudioChannels( DanteDeviceDriver driver )
 		{
 			var channelsList = new List<DanteDeviceIO>();
-			DeviceIOCollection outputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Standard);
+			DeviceIOCollection outputDeviceIOCollection = driver.GetDeviceIOCollection(SubHostId.Audio);
 			if( outputDeviceIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> outputs = outputDeviceIOCollection.Outputs.OfType<DanteDeviceIO>();
 				channelsList.AddRange( outputs );
 			}
-			DeviceIOCollection outputExtensionIOCollection = driver.GetDeviceIOCollection(SubHostId.Extension);
+			DeviceIOCollection outputExtensionIOCollection = driver.GetDeviceIOCollection(SubHostId.Rensavia);
 			if( outputExtensionIOCollection != null )
 			{
 				IEnumerable<DanteDeviceIO> outputs = outputExtensionIOCollection.Outputs.OfType<DanteDeviceIO>();
