@@ -3,19 +3,19 @@ using System.Diagnostics;
 using System.ServiceModel;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /////////////////////////////////////////////////////////////////////////////////////////////// 
     // Class representing a proxy for a remote client.                                         // 
     /////////////////////////////////////////////////////////////////////////////////////////////// 
-    internal class ActivatorEditorDriveConverter : ProxyClient
+    internal class RemoteProxyClient : ProxyClient
     {
-        public ActivatorEditorDriveConverter(ProxyClientDetails details, Guid uniqueId) : base(details, uniqueId)
+        public RemoteProxyClient(ProxyClientDetails details, Guid uniqueId) : base(details, uniqueId)
         {
             RxManager = new RequestRxManager();
         }
 
-        private ActivatorEditorDriveConverter(ProxyClientDetails details, Guid uniqueId, RequestRxManager rxManager) : base(details, uniqueId)
+        private RemoteProxyClient(ProxyClientDetails details, Guid uniqueId, RequestRxManager rxManager) : base(details, uniqueId)
         {
             RxManager = rxManager;
         }
@@ -107,7 +107,7 @@ namespace Project
         {
             // The clone shares the reply manager and operation context, so replies reach whichever
             // instance is waiting.
-            return new ActivatorEditorDriveConverter(new ProxyClientDetails(Details), UniqueId, RxManager)
+            return new RemoteProxyClient(new ProxyClientDetails(Details), UniqueId, RxManager)
             {
                 CurrentContext = CurrentContext
             };

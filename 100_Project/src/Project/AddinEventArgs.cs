@@ -1,16 +1,16 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using PRIRORA.TalbeVik.FileSystem;
+using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Holds the two alternating save areas (dataA and dataB) under one top directory and tracks
     /// which of them the next background copy writes into.
     /// </summary>
-    public class AddinEventArgs
+    public class BackgroundData
     {
         private const string BackgroundFolderName = "Saving";
         private const string AreaADatName = "dataA";
@@ -21,11 +21,11 @@ namespace Project
         private DirectoryInfo BackgroundDirB;
         private DirectoryInfo InUseDir;
         private Area _currentDir;
-        private DiskScope DiskData;
+        private TextFileTableDriveConverter DiskData;
 
         private readonly object _dataLock = new object();
 
-        public AddinEventArgs()
+        public BackgroundData()
         {
             Init();
         }
@@ -85,12 +85,12 @@ namespace Project
                     // The order here matters: the target folder is prepared, the files are copied,
                     // and then the folder is ordered. The area is switched only after all three
                     // steps finish.
-                    DiskData.SearchServer(Path.Combine(InUseDir.FullName, BackgroundFolderName));
+                    DiskData.CleanAspect(Path.Combine(InUseDir.FullName, BackgroundFolderName));
 #pragma warning disable 612
                     FileSystemFuncs.CopyFiles(sourceItems.Select(c => c.FullName).ToList(), InUseDir.FullName,
 #pragma warning restore 612
-                        WriteMode.OverwriteIfNewer, null);
-                    DiskData.OrderDisk(Path.Combine(InUseDir.FullName, BackgroundFolderName));
+                        WriteMode.ForceOverwrite, null);
+                    DiskData.SortVector(Path.Combine(InUseDir.FullName, BackgroundFolderName));
                     // Alternates the areas after every completed copy, so the next save never
                     // overwrites the one just written. If any step above throws, the switch is
                     // skipped and the same area is used again.
@@ -134,11 +134,11 @@ namespace Project
                     BackgroundDirB.Refresh();
                     if (BackgroundDirA.Exists)
                     {
-                        BitmapSet.ExtractToolbar(BackgroundDirA.FullName);
+                        Server.CleanTempDir(BackgroundDirA.FullName);
                     }
                     if (BackgroundDirB.Exists)
                     {
-                        BitmapSet.ExtractToolbar(BackgroundDirB.FullName);
+                        Server.CleanTempDir(BackgroundDirB.FullName);
                     }
                     // Both areas are recreated after clearing, so later checks find an existing
                     // directory. A failure is only traced and never reaches the caller.
@@ -157,6 +157,22 @@ namespace Project
                     System.Threading.Monitor.Exit(_dataLock);
                 }
             }
+        }
+
+        /// <summary>
+        /// Copies the latest valid background area into the project temp folder, so the server
+        /// starts from the data of its last background save. Does nothing when no area is valid.
+        /// </summary>
+        public void CopyLatestBackgroundToTemp()
+        {
+            DirectoryInfo latest = GetLastSavedDir();
+            if (latest == null)
+            {
+                return;
+            }
+            Directory.CreateDirectory(SystemFilePaths.ProjectTempDir);
+            FileSystemFuncs.CopyFiles(latest.EnumerateFileSystemInfos().Select(c => c.FullName).ToList(), SystemFilePaths.ProjectTempDir,
+                WriteMode.ForceOverwrite, null);
         }
 
         /// <summary>
@@ -213,13 +229,13 @@ namespace Project
             {
                 // Init rethrows on failure, so no instance is ever built without both area
                 // directories. The first save always goes to area A.
-                TopDir = BookmarkTreePaneSite.DeployDisk(BookmarkTreePaneSite.ShowStub, null, null, null);
+                TopDir = Directory.CreateDirectory(SystemFilePaths.ProjectBackgroundDir);
                 BackgroundDirA = new DirectoryInfo(Path.Combine(TopDir.FullName, AreaADatName));
                 BackgroundDirA.Create();
                 BackgroundDirB = new DirectoryInfo(Path.Combine(TopDir.FullName, AreaBDatName));
                 BackgroundDirB.Create();
                 InUseDir = BackgroundDirA;
-                DiskData = new DiskScope();
+                DiskData = new TextFileTableDriveConverter();
             }
             catch (System.Exception e)
             {

@@ -3,7 +3,7 @@ using System.IO;
 using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 using Singleton = PRIRORA.UtilsLib.Singleton<PRIRORA.ProjectLib.Project>;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Granular showfile loading information.
@@ -106,7 +106,7 @@ namespace Project
 
         private bool IsZipDataMissingDuringBoot()
         {
-            bool duringBoot = !Singleton.Instance.Server.Clients.ListMemory();
+            bool duringBoot = !Singleton.Instance.Server.Clients.AreLocalClientsInSync();
             return ZipDataOnUsb && !zipDataExists
                    && duringBoot;
         }

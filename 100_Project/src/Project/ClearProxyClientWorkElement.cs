@@ -1,15 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Clears all of a client's items in one bulk-clear session, optionally switching its GC mode
     /// around the clears.
     /// </summary>
-    internal class ClearProxyClientWorkElement : FileSerializerConditionSet
+    internal class ClearProxyClientWorkElement : ProxyClientItemsWorkElement
     {
         private readonly ClearWaitBehaviour clearWaitBehaviour;
 
@@ -41,16 +40,16 @@ namespace Project
         private IEnumerable<WorkElement> CreateClearElements()
         {
             List<WorkElement> elements = new List<WorkElement>();
-            // Only the waiting behaviour uses the clear-specific callbacks and the GC mode
-            // switches; otherwise default callbacks are used.
+            // Only the waiting behaviour uses the clear callbacks and the GC mode switches;
+            // otherwise the pre-load clear callbacks are used.
             bool waitForAsyncTasks = clearWaitBehaviour == ClearWaitBehaviour.WaitForAsyncTasks;
-            CallbackOpType opType = waitForAsyncTasks ? CallbackOpType.ClearStart : CallbackOpType.DefaultStart;
+            CallbackOpType opType = waitForAsyncTasks ? CallbackOpType.ClearStart : CallbackOpType.PreLoadClearStart;
 
-            elements.Add(new ActivityResolverConditionSet(this, opType, Proxy.Details));
+            elements.Add(new CommandCallbackWorkElement(this, opType, Proxy.Details));
 
             elements.Add(new ClientWorkElement(this,
                 Proxy,
-                new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.BeginBulkClear)));
+                new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.BusyLoadingOrClearing)));
 
             //GC settings
             if (waitForAsyncTasks)
@@ -61,31 +60,31 @@ namespace Project
             }
 
             // Items are cleared in the reverse of the selection order.
-            List<ProjectItemStatusData> items = OrderSelection();
+            List<ProjectItemStatusData> items = GetItemsStatus();
             items.Reverse();
 
 
             elements.AddRange(CreateClearRequests(items));
 
-            opType = waitForAsyncTasks ? CallbackOpType.ClearEnd : CallbackOpType.DefaultEnd;
+            opType = waitForAsyncTasks ? CallbackOpType.ClearEnd : CallbackOpType.PreLoadClearEnd;
 
-            elements.Add(new ActivityResolverConditionSet(this, opType, Proxy.Details));
+            elements.Add(new CommandCallbackWorkElement(this, opType, Proxy.Details));
 
             //GC settings
             if (waitForAsyncTasks)
             {
                 // Extra elements built from the cleared items run after the end callback and
                 // before low-latency GC mode is restored.
-                elements.AddRange(FormatLine(items));
+                elements.AddRange(CreateWaitForLoadCompletionElements(items));
                 elements.Add(new ClientWorkElement(this,
                     Proxy,
                     new SetLowLatencyGcModeWorkRequest(Proxy.Details.TagName)));
             }
 
-            // Normal command mode is always restored last, whichever wait behaviour was chosen.
+            // Idle command mode is always restored last, whichever wait behaviour was chosen.
             elements.Add(new ClientWorkElement(this,
                 Proxy,
-                new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Normal)));
+                new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Idle)));
 
             return elements;
         }

@@ -1,10 +1,9 @@
 using System.Diagnostics;
 using System.Threading;
-using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// A work element that executes callback commands for the given callback type.
@@ -31,7 +30,7 @@ namespace Project
         {
             // The registered callbacks for this type are fetched at run time, so callbacks added
             // after construction are included.
-            var callbacks = Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Callbacks.CheckComponent(callbackType);
+            var callbacks = Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Callbacks.GetCallbacks(callbackType);
 
             traceSource.TraceEvent(TraceEventType.Information, 0,
                 "DoTheWork calling for client {0} callback type {1}", clientDetails.TagName, callbackType);

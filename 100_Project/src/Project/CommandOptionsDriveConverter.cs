@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal abstract class CommandOptionsDriveConverter
     {
@@ -133,7 +132,7 @@ namespace Project
             // Establish the source of the client data being loaded
             this.LogRestoreSource(prologPrinter);
 
-            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.User)
+            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.zipData)
             {
                 // User archives are unzipped into the shared temp folder; background data is read
                 // where it already is.
@@ -157,7 +156,7 @@ namespace Project
         {
             string type;
             string source;
-            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.Background)
+            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.background)
             {
                 type = @"background";
                 source = prologPrinter.CurBgndPath + @" """ + prologPrinter.CurZipDataPath + @"""";

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using AT = PRIRORA.NetworkTypes.AssignerRegularity;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Runs queued server commands one at a time on a single background thread and publishes queue
@@ -31,8 +31,8 @@ namespace Project
         public CommandQueue()
         {
             m_queueContents = new ProjectStatusAssignerFunction<ServerCommandInfoListValueEventArgs>(
-                "ShowfileCommandQueueContents", AT.Automatic, FunctionType.IdFunction, 0,
-                new ServerCommandInfoListValueEventArgs(), DisplayAs.Text);
+                "ShowfileCommandQueueContents", AT.PerConsole, 0, 0,
+                new ServerCommandInfoListValueEventArgs(), DisplayAs.DisplayAsString);
             m_queue = new Queue();
             m_queue.ContentsChanged += OnQueueContentsChanged;
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class ConditionEditorDriveConverter : ClearClientsWorkElement
     {

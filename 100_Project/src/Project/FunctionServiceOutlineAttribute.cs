@@ -8,16 +8,14 @@ using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
-    using PRIRORA.ProjectLib;
-
     /// <summary>
     /// Console diagnostic command level for the project system, browsing from the user projects
     /// directory. Registers its commands at construction and stays subscribed to server command
     /// feedback for its lifetime.
     /// </summary>
-    internal class FunctionServiceOutlineAttribute : FileSystemDiags
+    internal class ServerCommandHandler : FileSystemDiags
     {
         private const string CmdLevelName = "PROJECTS";
         private const string CmdLevelDescription = "Projects system";
@@ -29,7 +27,7 @@ namespace Project
         private int cancelCmdId = -1;
         private readonly ProjectMetadataReader metadataReader = new ProjectMetadataReader();
 
-        public FunctionServiceOutlineAttribute()
+        public ServerCommandHandler()
             : base(SystemFilePaths.UserProjectsDir, CmdLevelName, CmdLevelDescription)
         {
             // Must run after the base constructor, which sets the browse path used by the LSM and
@@ -100,16 +98,16 @@ namespace Project
             args.GetValueForArgument("dest", out dest);
 
             Console.WriteLine("Copy {0} to {1}", source, dest);
-            ProxyClient c1 = Singleton<Project>.Instance.Server.Clients.CopyControl(source);
-            ProxyClient c2 = Singleton<Project>.Instance.Server.Clients.CopyControl(dest);
-            // CopyControl returns null for an unknown client name; both ends must resolve before
+            ProxyClient c1 = Singleton<Project>.Instance.Server.Clients.GetClientByTag(source);
+            ProxyClient c2 = Singleton<Project>.Instance.Server.Clients.GetClientByTag(dest);
+            // GetClientByTag returns null for an unknown client name; both ends must resolve before
             // anything is copied.
             if (c1 == null || c2 == null)
             {
                 Console.WriteLine("Bad clients for copy");
                 return;
             }
-            Singleton<Project>.Instance.Server.FindPane(c1, c2);
+            Singleton<Project>.Instance.Server.CopyClients(c1, c2);
         }
 
         private void ToggleDiagFeedback()
@@ -158,7 +156,7 @@ namespace Project
         {
             Console.WriteLine(@"Current project path is {0} {1}", Singleton<Project>.Instance.Server.State.ProjectPath, Singleton<Project>.Instance.Server.State.ProjectPathValid ? "" : "(File does not exist)");  
             
-            Singleton<Project>.Instance.Server.Clients.JoinXmlFile();
+            Singleton<Project>.Instance.Server.Clients.Dump();
         }
 
         private void CheckUnsaved()

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
 using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 using NetworkComponentType = PRIRORA.NetworkTypes.ComponentType;
@@ -9,7 +8,7 @@ using SeverityTraceSource = PRIRORA.Severity.SeverityTraceSource;
 using Singleton = PRIRORA.UtilsLib.Singleton<PRIRORA.ProjectLib.Project>;
 using WarningMsgEventArgs = PRIRORA.NetworkTypes.WarningMsgEventArgs;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class GroupStreamDriveConverter
     {
@@ -25,13 +24,13 @@ namespace Project
         private readonly TextFileTableDriveConverter localRestoreRecord = new TextFileTableDriveConverter();
 
         // String representing the "Restoring" file which is created when restoring
-        private readonly string restoringFilePath = Path.Combine(PRIRORA.TempestUtils.SystemFilePaths.ProjectBackgroundDir, "Restoring");
+        private readonly string restoringFilePath = Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ProjectBackgroundDir, "Restoring");
 
         /// <summary>
         /// Per-client attempt records keyed by tag name; the local audio server instead uses the
         /// "Restoring" file.
         /// </summary>
-        private readonly ComponentSiteDriveConverter clientRestoreRecords = new ComponentSiteDriveConverter();
+        private readonly RestoreAttemptCounter clientRestoreRecords = new RestoreAttemptCounter();
 
         #endregion
 
@@ -48,7 +47,7 @@ namespace Project
         public GroupStreamDriveConverter()
         {
             // Hook up events
-            clientRestoreRecords.reasonCount += OnReturnToPreviousState;
+            clientRestoreRecords.ActiveRestoreChanged += OnReturnToPreviousState;
         }
 
         #endregion
@@ -62,7 +61,7 @@ namespace Project
         /// <summary>
         /// True when this client has at least one attempt recorded.
         /// </summary>
-        public bool QuoteActivity(ProxyClientDetails details) => clientRestoreRecords.BatchBuildEmulator(details.TagName) > 0;
+        public bool QuoteActivity(ProxyClientDetails details) => clientRestoreRecords.GetAttemptCount(details.TagName) > 0;
 
         /// <summary>
         /// Returns whether the relevant client should restore its data.
@@ -131,7 +130,7 @@ namespace Project
 
             PRIRORA.StatusBarLib.StatusBar.SendMessage(
                 new WarningMsgEventArgs(prefix + " restore the previous showfile as " + message,
-                    MsgAssignerArgs.StatusMessageDuration.Till_Response, default(Guid)));
+                    MsgAssignerArgs.StatusMessageDuration.Persistent, default(Guid)));
         }
 
         /// <summary>
@@ -152,7 +151,7 @@ namespace Project
 
             }
             // All allowed restore attempts for this client have failed.
-            else if (clientRestoreRecords.BatchBuildEmulator(details.TagName) >= MaximumRestoreAttempts)
+            else if (clientRestoreRecords.GetAttemptCount(details.TagName) >= MaximumRestoreAttempts)
             {
                 logString = string.Format("Not restoring data to client '{0}'" +
                                               " as the last {1} attempts failed.", details.TagName,
@@ -175,7 +174,7 @@ namespace Project
             s_trace.TraceEvent(TraceEventType.Warning, 0, logString);
             PRIRORA.StatusBarLib.StatusBar.SendMessage(
                 new WarningMsgEventArgs(statusLogString,
-                    MsgAssignerArgs.StatusMessageDuration.Till_Response, default(Guid)));
+                    MsgAssignerArgs.StatusMessageDuration.Persistent, default(Guid)));
         }
 
         /// <summary>
@@ -187,22 +186,21 @@ namespace Project
             // Update record of the last client restored state for the local audio server.
             if (IsLocalAudioServer(details))
             {
-                // Local success is recorded against the "Restoring" file path, not the per-client
-                // attempt records.
+                // Marks a local restore attempt; if it never completes, the file left behind
+                // blocks later restores for every client.
                 localRestoreRecord.CleanAspect(restoringFilePath);
             }
 
             // Other clients.
             else
             {
-                // If this client failed trying to restore the last showfile before, it has
-                // now successfully done so and so access to these limited restore attempts
-                // is reset.
-                if (clientRestoreRecords.DisposeGroup(details.TagName) == false)
+                // A client not restored to before is added to the records; each attempt
+                // counts against MaximumRestoreAttempts until InsertEmulator resets it.
+                if (clientRestoreRecords.ContainsClient(details.TagName) == false)
                 {
-                    clientRestoreRecords.SortVector(details.TagName);
+                    clientRestoreRecords.AddClient(details.TagName);
                 }
-                clientRestoreRecords.QuoteActivity(details.TagName);
+                clientRestoreRecords.IncrementAttempts(details.TagName);
             }
         }
 
@@ -220,7 +218,7 @@ namespace Project
 
             // Example: a client with 2 recorded attempts shows "attempt 2 of 3 (tag)".
             return string.Format("attempt {0} of {1} ({2})",
-                clientRestoreRecords.BatchBuildEmulator(details.TagName), MaximumRestoreAttempts, details.TagName);
+                clientRestoreRecords.GetAttemptCount(details.TagName), MaximumRestoreAttempts, details.TagName);
         }
 
         /// <summary>
@@ -232,15 +230,13 @@ namespace Project
             // Restore attempt on local audio server. 
             if (IsLocalAudioServer(details))
             {
-                // Marks a local restore attempt; if it never completes, the file left behind
-                // blocks later restores for every client.
+                // Local success is recorded by removing the "Restoring" file.
                 localRestoreRecord.SortVector(restoringFilePath);
                 return;
             }
 
-            // Records one more attempt for this client; it counts against MaximumRestoreAttempts
-            // until ReplacePage resets it.
-            clientRestoreRecords.DisposeStream(details.TagName);
+            // The restore succeeded, so this client's limited restore attempts are reset.
+            clientRestoreRecords.ResetAttempts(details.TagName);
         }
 
         /// <summary>
@@ -275,7 +271,7 @@ namespace Project
             // Both checks are needed: an audio server on another machine counts as a remote
             // client.
             return details.MachineName.Equals(ProcessUtil.MachineName)
-                   && details.Type == NetworkComponentType.Server_Audiosystem;
+                   && details.Type == NetworkComponentType.AudioServer;
         }
   
         private bool CanRestore(ProxyClientDetails details)
@@ -288,7 +284,7 @@ namespace Project
                 return restoreNotInterrupted;
             }
 
-            return restoreNotInterrupted && clientRestoreRecords.BatchBuildEmulator(details.TagName) <
+            return restoreNotInterrupted && clientRestoreRecords.GetAttemptCount(details.TagName) <
                    MaximumRestoreAttempts;
         }
  

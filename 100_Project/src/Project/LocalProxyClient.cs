@@ -1,7 +1,5 @@
 using System.Threading;
-using PRIRORA.ProjectLib;
-
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Proxy for a client that lives in the same process. Work requests are queued to its own
@@ -10,23 +8,26 @@ namespace Project
     internal class LocalProxyClient : ProxyClient
     {
         private readonly IProjectServiceCallback callback;
+        private readonly RequestTxRx TxRx;
 
         public LocalProxyClient(ProxyClientDetails details, System.Guid uniqueId, IProjectServiceCallback callback,
             ThreadPriority priority) : base(details, uniqueId)
         {
             this.callback = callback;
+            RxManager = new RequestRxManager();
             TxRx = new RequestTxRx("Local ProxyClient requests", priority);
         }
 
         /// <summary>
-        /// Used by Clone, so that clones share the original's request queue and do not start a new
+        /// Used by Clone, so that clones share the original's request queue and reply manager and do not start a new
         /// one.
         /// </summary>
         private LocalProxyClient(ProxyClientDetails details, System.Guid uniqueId,
-            IProjectServiceCallback callback, RequestTxRx txRx) :
+            IProjectServiceCallback callback, RequestTxRx txRx, RequestRxManager rxManager) :
             base(details, uniqueId)
         {
             this.callback = callback;
+            RxManager = rxManager;
             TxRx = txRx;
         }
 
@@ -50,7 +51,7 @@ namespace Project
 
         public override ProxyClient Clone()
         {
-            return new LocalProxyClient(new ProxyClientDetails(Details), UniqueId, callback, TxRx);
+            return new LocalProxyClient(new ProxyClientDetails(Details), UniqueId, callback, TxRx, RxManager);
         }
 
         private void ForwardWorkRequest(ClientWorkRequest request)

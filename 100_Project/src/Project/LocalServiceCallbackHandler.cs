@@ -1,9 +1,8 @@
 using System;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Handler for the audio client that runs inside the server process, so requests go straight to
@@ -17,7 +16,7 @@ namespace Project
         public LocalServiceCallbackHandler(Client client, ProjectService projectService) : base(client)
         {
             // Only the audio client may be local; any other type fails construction.
-            if (client.Details.Type != ComponentType.Audio)
+            if (client.Details.Type != ComponentType.AudioServer)
             {
                 throw new InvalidOperationException("Non-audio server clients should not be local to server");
             }
@@ -40,7 +39,7 @@ namespace Project
 
         protected override void SendRequestReplyToServer(PRIRORA.ProjectLib.ClientWorkRequest workRequest)
         {
-            projectService.ReturnRequestReply(ProjectClient.UniqueId, workRequest);
+            ((IProjectService)projectService).ReturnRequestReply(ProjectClient.UniqueId, workRequest);
         }
 
         private void OnReadyStateChanged(object sender, EventArgs e)
@@ -50,7 +49,7 @@ namespace Project
             if (!streamInserted)
             {
                 streamInserted = true;
-                projectService.InsertStream(ProjectClient, this);
+                projectService.CleanPartition(ProjectClient, this);
             }
         }
     }

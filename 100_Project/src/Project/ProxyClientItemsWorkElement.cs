@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// A base class for work elements that act on the items of one proxy client
@@ -54,7 +54,7 @@ namespace Project
             
             // Data files are filtered out, so callers never act on them.
             return statusWorker.OutputData.OfType<ProjectItemStatusData>()
-                                          .Where(item => item.ItemType != ProjectItemType.DataFile)
+                                          .Where(item => item.ItemType != ProjectItemType.TemporaryIndexed)
                                           .ToList();
         }
     }

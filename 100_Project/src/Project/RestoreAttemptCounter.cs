@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     using System;
     using System.Collections.Generic;

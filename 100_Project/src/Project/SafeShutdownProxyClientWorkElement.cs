@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// The WorkElement responsible for safely shutting down the items of a proxy client.
@@ -36,7 +36,7 @@ namespace Project
             var result = new List<WorkElement>
             {
                 //Request shutdown
-                new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.ReadyForShutdown))
+                new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.BusyShuttingDown))
             };
 
             // Status is read after the ready-for-shutdown request is built but before anything
@@ -51,7 +51,7 @@ namespace Project
             result.AddRange(CreateWaitForShutdownElements(unsaved));
 
             //Shutdown clients
-            result.Add(new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Loading)));
+            result.Add(new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.BusyLoadingOrClearing)));
 
             return result;
         }

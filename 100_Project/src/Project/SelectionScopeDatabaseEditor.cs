@@ -4,12 +4,12 @@ using PRIRORA.UtilsLib;
 
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Holds tag assignment data
     /// </summary>
-    internal class SelectionScopeDatabaseEditor : EventArgs
+    internal class AppTagEventArgs : EventArgs
     {
         /// <summary>
         /// Local tag backing field.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Base wrapper for a single project item with no children; subclasses add child lookup and

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using PRIRORA.Severity;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Creates and deletes empty marker files. Both methods take one lock per instance, and neither

@@ -277,7 +277,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         /// <param name="ptr"></param>
         /// <param name="e"></param>
-        internal void ConnectPath(object ptr, ServerCommandDataEventArgs e)
+        internal void OnCommandExecutionStateChanged(object ptr, ServerCommandDataEventArgs e)
         {
             // Only finished commands change cached save state; unfinished ones only feed save
             // progress.
@@ -289,11 +289,11 @@ namespace PRIRORA.ProjectLib
                 // We can get both kinds and then process the result accordingly
                 ClientModificationLogData cmLdt = null;
 
-                if (e.Data.CmdType == CommandType.FindModifications)
+                if (e.Data.CmdType == CommandType.CheckUnsaved)
                 {
                     HandleCheckForUnsavedFinished(e.Data);
                 }
-                else if (e.Data.CmdType == CommandType.BackgroundSaveAll)
+                else if (e.Data.CmdType == CommandType.BackgroundSave)
                 {
                     // Set our progress indicator to 100%
                     var bgpc = myBackgroundSaveProgressChanged;
@@ -306,7 +306,7 @@ namespace PRIRORA.ProjectLib
 
                     HandleBackgroundSaveFinished(e.Data);
                 }
-                else if (e.Data.CmdType == CommandType.ClearModifications)
+                else if (e.Data.CmdType == CommandType.Clear)
                 {
                     // For a clear command any modification log counts, including the clear itself.
                     cmLdt = e.Data.Result.OfType<ClientModificationLogData>().FirstOrDefault();
@@ -335,7 +335,7 @@ namespace PRIRORA.ProjectLib
                 // After command finished, we can update the app's save status
                 UpdateSavedStatus();
             }
-            else if (e.Data.CmdType == CommandType.BackgroundSaveAll)
+            else if (e.Data.CmdType == CommandType.BackgroundSave)
             {
                 // Command is still going, give a progress update
                 var bgpc = myBackgroundSaveProgressChanged;
@@ -425,7 +425,7 @@ namespace PRIRORA.ProjectLib
         /// <returns>True if background checking is enabled and server objects are in a state that permits background saves.</returns>
         private bool BackgroundCheckIsEnabled()
         {
-            var serverIsInOkState = Singleton<Project>.Instance.Server.Clients.IncreaseProject();
+            var serverIsInOkState = Singleton<Project>.Instance.Server.Clients.AreLocalClientsInSync();
             if (!serverIsInOkState)
             {
                 ourTraceSource.TraceEvent(TraceEventType.Verbose, 0,
@@ -448,7 +448,7 @@ namespace PRIRORA.ProjectLib
                 // Output result should contain the modifications
                 var unsavedList =
                     cmdData.Result.OfType<ProjectItemStatusData>()
-                        .Where((x) => !( x.ModStatus == ModificationStatus.NotModified ) )
+                        .Where((x) => !( x.ModStatus == ModificationStatus.None ) )
                         .ToList();
 
                 // Avoids building the item trace when verbose output is off.
@@ -512,12 +512,12 @@ namespace PRIRORA.ProjectLib
             if (myFileProvider.UnsavedData)
             {
                 // Unsaved mods means it's not up to date with what's in memory
-                stat = SaveStatus.InFileIsNotNewest;
+                stat = SaveStatus.Unsaved;
             }
             else
             {
                 // No unsaved mods means bg copy is newest if it is in use, else file is newest
-                stat = myFileProvider.BackgroundIsNewest ? SaveStatus.InBackgroundCopyIsNewest : SaveStatus.InFileIsNewest;
+                stat = myFileProvider.BackgroundIsNewest ? SaveStatus.SavedToBackgroundFile : SaveStatus.SavedToUserFile;
             }
 
             ourTraceSource.TraceEvent(TraceEventType.Verbose, 0,

@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     public class CheckClientsUnsavedCommand : ServerCommand
     {
         public CheckClientsUnsavedCommand()
-            : base("Check clients for unsaved data", Singleton<Project>.Instance.Server.Clients.UpdateStub())
+            : base("Check clients for unsaved data", Singleton<Project>.Instance.Server.Clients.GetActiveCommandClients())
         {
             NeedsModalDialog = false;
             NeedsStatusBarIndicator = false;

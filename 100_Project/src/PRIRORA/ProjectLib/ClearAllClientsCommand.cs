@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     public class ClearAllClientsCommand : ServerCommand
     {
         public ClearAllClientsCommand()
-            : base("Clear all clients", Singleton<Project>.Instance.Server.Clients.ReplacePage())
+            : base("Clear all clients", Singleton<Project>.Instance.Server.Clients.GetClientsForSerialization())
         {
             NeedsModalDialog = true;
             NeedsStatusBarIndicator = true;

@@ -50,7 +50,7 @@ namespace PRIRORA.ProjectLib
         {
             get
             {
-                return CurrentClientState == ClientState.ServerProjectItemsMatch;
+                return CurrentClientState == ClientState.Ready;
             }
         }
         /// <summary>
@@ -70,7 +70,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Marks this client as ready for load and save once the server's project items match.
         /// </summary>
-        internal void DisconnectFunction()
+        public void SetReadyForLoadOrSave()
         {
             try
             {
@@ -80,9 +80,9 @@ namespace PRIRORA.ProjectLib
                 {
                     // The transition happens only from mismatch to match, so repeated calls do not
                     // raise ReadyStateChanged again.
-                    if (CurrentClientState == ClientState.ServerProjectItemsMismatch)
+                    if (CurrentClientState == ClientState.NotReady)
                     {
-                        CurrentClientState = ClientState.ServerProjectItemsMatch;
+                        CurrentClientState = ClientState.Ready;
                         projectItemCollection.ExitPackage(projectItemNames);
                         ReadyStateChanged?.Invoke(this, new EventArgs());
                     }
@@ -179,7 +179,7 @@ namespace PRIRORA.ProjectLib
 
         void IProjectClient.LoadProjectItem(string projectItemName, byte[] dataBytes)
         {
-            if (CurrentCommandMode != CommandMode.Load)
+            if (CurrentCommandMode != CommandMode.BusyLoadingOrClearing)
             {
                 throw new InvalidOperationException("LoadProjectItem: bad command mode!");
             }
@@ -226,7 +226,7 @@ namespace PRIRORA.ProjectLib
 
         void IProjectClient.WaitForLoadCompletion(string projectItemName)
         {
-            if (CurrentCommandMode != CommandMode.Load)
+            if (CurrentCommandMode != CommandMode.BusyLoadingOrClearing)
             {
                 throw new InvalidOperationException("WaitForLoadCompletion: bad command mode!");
             }
@@ -248,7 +248,7 @@ namespace PRIRORA.ProjectLib
 
         byte[] IProjectClient.SaveProjectItem(string projectItemName, SaveRequestDataMode mode)
         {
-            if (CurrentCommandMode != CommandMode.Save)
+            if (CurrentCommandMode != CommandMode.BusySaving)
             {
                 throw new InvalidOperationException("SaveProjectItem: bad command mode!");
             }
@@ -269,10 +269,10 @@ namespace PRIRORA.ProjectLib
 
                     switch (mode)
                     {
-                        case SaveRequestDataMode.Force:
+                        case SaveRequestDataMode.SaveData:
                             ret = SaveAndSerializeItemMemento(projectItem, container);
                             break;
-                        case SaveRequestDataMode.OnlySaveIfUnsaved:
+                        case SaveRequestDataMode.SaveOnlyChangedData:
                             if (isUnsaved)
                             {
                                 projectItem.ClearUnsavedDataFlag();
@@ -304,7 +304,7 @@ namespace PRIRORA.ProjectLib
 
         void IProjectClient.ClearProjectItem(string projectItemName)
         {
-            if (CurrentCommandMode != CommandMode.Load)
+            if (CurrentCommandMode != CommandMode.BusyLoadingOrClearing)
             {
                 throw new InvalidOperationException("ClearProjectItem: bad command mode!");
             }
@@ -352,7 +352,7 @@ namespace PRIRORA.ProjectLib
 
         public void WaitForSafeShutdownCompletion(string projectItemName)
         {
-            if (CurrentCommandMode != CommandMode.Unsubscribe)
+            if (CurrentCommandMode != CommandMode.BusyShuttingDown)
             {
                 throw new InvalidOperationException("WaitForSafeShutdownCompletion: bad command mode!");
             }
@@ -397,7 +397,7 @@ namespace PRIRORA.ProjectLib
                     // common, so it is not warned about.
                     if (currentCommandMode == mode)
                     {
-                        if (currentCommandMode != CommandMode.Wait)
+                        if (currentCommandMode != CommandMode.Idle)
                         {
                             traceSource.TraceEvent(TraceEventType.Warning, 0, "NotifyCommandModeChange called with {0}, but already in this mode!", mode);
                         }
@@ -409,7 +409,7 @@ namespace PRIRORA.ProjectLib
 
                     // Pending indexed-item requests are merged on entry to Wait, before the mode
                     // is published.
-                    if (mode == CommandMode.Wait)
+                    if (mode == CommandMode.Idle)
                     {
                         UpdateCurrentProjectItems();
                     }
@@ -750,12 +750,12 @@ namespace PRIRORA.ProjectLib
                 try
                 {
                     traceSource.TraceEvent(TraceEventType.Information, 0, "NotifyIsUnsubscribed started.");
-                    ((IProjectClient)this).NotifyCommandModeChange(CommandMode.Load);
+                    ((IProjectClient)this).NotifyCommandModeChange(CommandMode.BusyLoadingOrClearing);
                     foreach (var projectItemName in ((IProjectClient)this).GetPermanentProjectItemsNames())
                     {
                         ((IProjectClient)this).ClearProjectItem(projectItemName);
                     }
-                    ((IProjectClient)this).NotifyCommandModeChange(CommandMode.Wait);
+                    ((IProjectClient)this).NotifyCommandModeChange(CommandMode.Idle);
                     traceSource.TraceEvent(TraceEventType.Information, 0, "NotifyIsUnsubscribed ended.");
                 }
                 catch (Exception e)

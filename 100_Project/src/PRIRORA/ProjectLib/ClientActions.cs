@@ -17,8 +17,8 @@ namespace PRIRORA.ProjectLib
 			_server = server;
 			// The handlers are never detached, so the server's client collection keeps this object
 			// alive for as long as it exists.
-			_server.Clients.NewClientAdded   += NewClientAdded;
-			_server.Clients.CommitItemStatus += CommitItemStatus;
+			_server.Clients.ProxyClientAdded   += NewClientAdded;
+			_server.Clients.ProxyClientTagNameChanged += CommitItemStatus;
 		}
 
 		// Track number of Component Connections
@@ -26,7 +26,7 @@ namespace PRIRORA.ProjectLib
 		{
 			ProxyClient client = sender as ProxyClient;
 			// Look for a new connection from a local LocalWebClient app.
-			if (client != null && client.Details.IsLocal && client.Details.Type == ComponentType.LocalWebClient && client.Details.NetworkIndex == 1)
+			if (client != null && client.Details.IsLocal && client.Details.Type == ComponentType.FrontPanel && client.Details.NetworkIndex == 1)
 			{
 				// Listeners are notified before the clear starts.
 				LocalFPClientUnsubscribed?.Invoke(this, EventArgs.Empty);
@@ -44,7 +44,7 @@ namespace PRIRORA.ProjectLib
 			// Clients not assigned to data are ignored.
 			if (client != null && client.Details.AssignedToData())
 			{
-				Singleton<Project>.Instance.Server.CheckEmulator( client );
+				Singleton<Project>.Instance.Server.RestoreClient( client );
 			}
 		}
 

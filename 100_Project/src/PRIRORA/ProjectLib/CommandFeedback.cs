@@ -62,7 +62,7 @@ namespace PRIRORA.ProjectLib
         {
             // Idle and removed-from-queue states leave the current-command display and save
             // indicator as they were.
-            if (data.State == CommandState.CommandIdle || data.State == CommandState.RemovedFromQueue)
+            if (data.State == CommandState.CommandPending || data.State == CommandState.RemovedFromQueue)
                 return;
             var cmdType = data.CmdType;
 
@@ -72,16 +72,11 @@ namespace PRIRORA.ProjectLib
 
         private void UpdateCommandDetails(ServerCommandData data, CommandType cmdType)
         {
-            // Starts from the current displayed value so fields not set here carry over.
-            var newCommandStatus = new CommandDetailsValueEventArgs(m_commandDetailsStatus.CurValue)
-            {
-                CmdType = cmdType,
-                Clients = data.GetParticipantData(),
-                IsCmdExecuting = data.State == CommandState.CommandExecuting
-            };
+            var newCommandStatus = new CommandDetailsValueEventArgs(cmdType, data.GetParticipantData(),
+                data.State == CommandState.CommandExecuting);
             // Displays and listeners are only sent a value when it differs, which avoids redundant
             // updates for repeated progress reports.
-            if (!newCommandStatus.Equals(m_commandDetailsStatus.CurValue))
+            if (!newCommandStatus.Equals(m_commandDetailsStatus.LastDisplayedValue))
             {
                 OnCurrentCommandDetailsChanged(newCommandStatus);
                 m_commandDetailsStatus.SendToDisplays(newCommandStatus);
@@ -92,7 +87,7 @@ namespace PRIRORA.ProjectLib
         {
             // A clear-settings command never shows the saving indicator, even when it asks for the
             // status-bar indicator.
-            m_backgroundSaveInProgress = cmdType != CommandType.ClearSettings && data.NeedsStatusBarIndicator;
+            m_backgroundSaveInProgress = cmdType != CommandType.Clear && data.NeedsStatusBarIndicator;
 
             UpdateSaveStatusDisplay();
         }
@@ -146,10 +141,10 @@ namespace PRIRORA.ProjectLib
         private void UpdateSaveStatusDisplay()
         {
             var displayValue = new ProjectSaveStatusEventArgs(m_backgroundSaveInProgress
-                ? SaveStatus.SavingProject
+                ? SaveStatus.SaveOrLoadInProgress
                 : m_saveStatus);
             {
-                if (!m_projectSaveStatusEventArgs.CurValue.Equals(displayValue))
+                if (!m_projectSaveStatusEventArgs.LastDisplayedValue.Equals(displayValue))
                     m_projectSaveStatusEventArgs.SendToDisplays(displayValue);
             }
         }
@@ -184,11 +179,11 @@ namespace PRIRORA.ProjectLib
         {
             UI = new UserInterfaceUpdater();
             m_projectSaveStatusEventArgs = new ProjectStatusAssignerFunction<ProjectSaveStatusEventArgs>(
-                "ShowfileCommandStatus", AT.Automatic, FunctionType.IdFunction, 0,
-                new ProjectSaveStatusEventArgs(), DisplayAs.Text);
+                "ShowfileCommandStatus", AT.PerConsole, 0, 0,
+                new ProjectSaveStatusEventArgs(), DisplayAs.DisplayAsString);
             m_commandDetailsStatus = new ProjectStatusAssignerFunction<CommandDetailsValueEventArgs>(
-                "ShowfileCommandDetails", AT.Automatic, FunctionType.IdFunction, 0,
-                new CommandDetailsValueEventArgs(), DisplayAs.Text);
+                "ShowfileCommandDetails", AT.PerConsole, 0, 0,
+                new CommandDetailsValueEventArgs(), DisplayAs.DisplayAsString);
         }
 
         /// <summary>

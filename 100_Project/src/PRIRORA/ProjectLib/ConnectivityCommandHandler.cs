@@ -18,7 +18,7 @@ namespace PRIRORA.ProjectLib
             assignerControl.DisplayChanged += OnDisplayChanged;
             // Periodic registration means the same command value may arrive more than once;
             // handler calls must tolerate repeats.
-            Assigner.TheAssigner.AssignByName(assignerControl, "PendingConnectivityCommand", AssignerRegularity.Periodic);
+            Assigner.TheAssigner.AssignByName(assignerControl, "PendingConnectivityCommand", AssignerRegularity.PerConsole, 0, 0);
         }
 
         private void OnDisplayChanged(object sender,ValueEventArgs e)
@@ -29,12 +29,12 @@ namespace PRIRORA.ProjectLib
             {
                 // Reconnect and connect share one path; any other command besides disconnect is
                 // dropped.
-                if (value.Command == ServerConnectivityCommand.ReconnectToService ||
-                    value.Command == ServerConnectivityCommand.ConnectToService)
+                if (value.Command == ServerConnectivityCommand.ConnectToLocal ||
+                    value.Command == ServerConnectivityCommand.ConnectToRemote)
                 {
                     this.handler.ConnectToService();
                 }
-                else if (value.Command == ServerConnectivityCommand.DisconnectFromService)
+                else if (value.Command == ServerConnectivityCommand.Disconnect)
                 {
                     this.handler.DisconnectFromService();
                 }

@@ -23,7 +23,7 @@ namespace PRIRORA.ProjectLib
         {
             // Ends as soon as SortVector is false or the limit is reached; reaching the limit does
             // not throw.
-            for (var index = 0; Singleton<Project>.Instance.Server.ConfigMonitor.SortVector && index < maxWaitSeconds; index++)
+            for (var index = 0; Singleton<Project>.Instance.Server.ConfigMonitor.IsConfigInProgress && index < maxWaitSeconds; index++)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(1));
             }

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
         /// Sets up a configuration to test...
         /// </summary>
         public ConsoleConfigurationWaitCommand()
-            : base("Console Configuration wait command", Singleton<Project>.Instance.Server.Clients.UpdateStub())
+            : base("Console Configuration wait command", Singleton<Project>.Instance.Server.Clients.GetActiveCommandClients())
         {
         }
         protected override void CreateMainWorkElement()

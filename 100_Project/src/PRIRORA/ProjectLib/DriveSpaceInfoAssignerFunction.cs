@@ -14,7 +14,7 @@ namespace PRIRORA.ProjectLib
 		/// Subscribes before the forced update, so the first drive-space value is not missed.
 		/// </summary>
 		public DriveSpaceInfoAssignerFunction(string name)
-			: base(name, AssignerRegularity.Update, 0, 0, DisplayAs.TextValue, null, InputValidity.Ignore, OutputValidity.Writable, DisplayUnits.Absolute, LedColourType.Ambient, true)
+			: base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			FileSystemFuncs.DiskMgr.DriveSpaceChanged += OnDriveSpaceChanged;
 

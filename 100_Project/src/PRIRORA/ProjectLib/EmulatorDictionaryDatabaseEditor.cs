@@ -10,22 +10,22 @@ namespace PRIRORA.ProjectLib
     /// Slot registry keyed by a tag string of scope ("Local"/"Remote"), app type and slot index.
     /// All reads and writes take a lock on the dictionary, and events fire while that lock is held.
     /// </summary>
-    internal class EmulatorDictionaryDatabaseEditor
+    internal class ClientDataAssignments
     {
         #region Public Events
         /// <summary>
         /// Raised after a tag is added or replaced. Handlers get a copy of the data with process ID
         /// -1.
         /// </summary>
-        public EventHandler<SelectionScopeDatabaseEditor> firstLog;
+        public EventHandler<AppTagEventArgs> AppTagAdded;
         /// <summary>
         /// Raised after a tag is removed, either singly, by IP address, or on a matched remove.
         /// </summary>
-        public EventHandler<SelectionScopeDatabaseEditor> timerHandle;
+        public EventHandler<AppTagEventArgs> AppTagRemoved;
         #endregion Public Events
 
         #region Public Constructor
-        public EmulatorDictionaryDatabaseEditor(string serverIpAddress)
+        public ClientDataAssignments(string serverIpAddress)
         {
             CurrentServerIpAddress = serverIpAddress;
         }
@@ -61,7 +61,7 @@ namespace PRIRORA.ProjectLib
         #endregion Public Properties
 
         #region Public Methods and Operators
-        public bool JoinCondition(TagAssignmentData data, bool isRemote)
+        public bool AddTag(TagAssignmentData data, bool isRemote)
         {
             int maxSlotIndex = isRemote
                                    ? Server.MaxRemoteClientIndex
@@ -107,7 +107,7 @@ namespace PRIRORA.ProjectLib
                 // Replaces any existing entry. The add event fires even on a replace, with no
                 // remove event before it.
                 tagAssignments[tagString] = data;
-                SaveTreeNode(this.firstLog, tagString, data);
+                SaveTreeNode(this.AppTagAdded, tagString, data);
                 return true;
             }
         }
@@ -116,7 +116,7 @@ namespace PRIRORA.ProjectLib
         /// Removes a tag only when both the stored process ID and IP address match the caller. This
         /// stops a stale client from freeing a slot a newer process now holds.
         /// </summary>
-        public bool SortStream(TagAssignmentData data)
+        public bool RemoveTag(TagAssignmentData data)
         {
             string tag = UncheckConnection(data);
             lock (tagAssignments)
@@ -175,7 +175,7 @@ namespace PRIRORA.ProjectLib
         /// Returns the first matching tag in sorted key order, or an empty string when none
         /// matches, since the default pair has a null key.
         /// </summary>
-        public string TestEmulator(ProxyClientDetails details)
+        public string GetTag(ProxyClientDetails details)
         {
             lock (tagAssignments)
             {
@@ -190,7 +190,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Null when no slot is held by that IP address and app type.
         /// </summary>
-        public uint? ExtractBuilder(ProxyClientDetails details)
+        public uint? GetSlotIndex(ProxyClientDetails details)
         {
             return PublishEditor(details)?.SlotIndex;
         }
@@ -207,7 +207,7 @@ namespace PRIRORA.ProjectLib
         /// Rewrites entries that carry the old server address to the new one. This runs in place
         /// without re-keying, which is possible because the address is not part of the tag.
         /// </summary>
-        public void DisconnectToolbox(string newIpAddress)
+        public void IpAddressChanged(string newIpAddress)
         {
             lock (tagAssignments)
             {
@@ -256,7 +256,7 @@ namespace PRIRORA.ProjectLib
         /// Lists tags of other clients in the caller's network group that hold the same slot index.
         /// Returns an empty list when the caller holds no slot.
         /// </summary>
-        public List<string> ProcessDrive(ProxyClientDetails details)
+        public List<string> GetRelatedTags(ProxyClientDetails details)
         {
             lock (tagAssignments)
             {
@@ -299,7 +299,7 @@ namespace PRIRORA.ProjectLib
                 {
                     TagAssignmentData removed = tagAssignments[tag];
                     tagAssignments.Remove(tag);
-                    SaveTreeNode(timerHandle, tag, removed);
+                    SaveTreeNode(AppTagRemoved, tag, removed);
                     return true;
                 }
 
@@ -307,7 +307,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private void SaveTreeNode(EventHandler<SelectionScopeDatabaseEditor> eventHandler, string tag, TagAssignmentData data)
+        private void SaveTreeNode(EventHandler<AppTagEventArgs> eventHandler, string tag, TagAssignmentData data)
         {
             // Copied to a local so the null check and the invoke use the same delegate.
             var handler = eventHandler;
@@ -315,7 +315,7 @@ namespace PRIRORA.ProjectLib
             {
                 handler(
                     this, 
-                    new SelectionScopeDatabaseEditor
+                    new AppTagEventArgs
                         {
                             Tag = tag, 
                             Data =
@@ -329,7 +329,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        public void ReplaceResource()
+        public void Dump()
         {
             lock (tagAssignments)
             {

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
     {
         private readonly string archivePath;
         public LoadAllClientsCommand(string archivePath) : base(
-            "Load from file: '" + Path.GetFileName(archivePath) + "'", Singleton<Project>.Instance.Server.Clients.ReplacePage())
+            "Load from file: '" + Path.GetFileName(archivePath) + "'", Singleton<Project>.Instance.Server.Clients.GetClientsForSerialization())
         {
             // Also stored as CommandFilePath so the archive path is visible on the base command.
             CommandFilePath = this.archivePath = archivePath;

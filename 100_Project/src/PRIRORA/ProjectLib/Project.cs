@@ -103,7 +103,7 @@ namespace PRIRORA.ProjectLib
             PriroraAssert.Assert(Client != null);
 
             _clientInit.DoLateInitTasks(Client); // non-critical late Init,like adding more resources, loading resources, heartbeats that can be done after handlers installed. 
-            Client.DisconnectFunction();             // now disconnect from the service
+            Client.SetReadyForLoadOrSave();          // now ready for load and save
         }
 
         public void CreateClientConnectivityHandler()           // CLIENT a handler for our Control callback that disconnects/reconnects our Client Service handle
@@ -116,10 +116,10 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         public void CreateAudioServerAssignerFunctionsAndControls()
         {
-            new ProjectNavigatorAssignerFunction("ShowfilesNavigator", AssignerRegularity.Daemonic, 0, 0, DisplayAs.Maximized);
+            new ProjectNavigatorAssignerFunction("ShowfilesNavigator", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsProjectNavigator);
             new DriveSpaceInfoAssignerFunction("System Drive Space" /*labelName*/);
 
-            Server.ConfigMonitor.DisposeGroup();
+            Server.ConfigMonitor.Initialize();
         }
     }
 } // end of namespace PRIRORA.ProjectLib

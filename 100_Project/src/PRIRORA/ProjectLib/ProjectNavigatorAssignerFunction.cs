@@ -18,8 +18,8 @@ namespace PRIRORA.ProjectLib
 
 		public ProjectNavigatorAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
 			DisplayAs displayAs)
-			: base(name, regularity, regular, index, displayAs, null, InputValidity.Ignore, OutputValidity.Writable, DisplayUnits.Absolute,
-			LedColourType.Ambient, true)
+			: base(name, regularity, regular, index, displayAs, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			LedColourType.NotSet, true)
 		{
 			// The browser is created and filled before the event subscriptions, so events never
 			// find it uninitialised.
@@ -84,7 +84,7 @@ namespace PRIRORA.ProjectLib
 			if (cmdData.State == CommandState.CommandFinished &&
 				cmdData.ExecPhase == WorkPhase.MainWorkPhase && cmdData.ExecStatus == WorkStatus.Finished)
 			{
-				if (cmdData.CmdType == CommandType.BuildOutput || cmdData.CmdType == CommandType.BuildMirror)
+				if (cmdData.CmdType == CommandType.UserLoad || cmdData.CmdType == CommandType.UserSave)
 				{
 					browserCommandHandler.SetHighlightedFilePath(cmdData.FilePath);
 

@@ -24,11 +24,11 @@ namespace PRIRORA.ProjectLib
     /// </summary>
     private const int ProjectServiceVersionNumber = 1;
 
-    private readonly ConditionInfoDriveConverter mClientManager;
+    private readonly ProxyClientsManager mClientManager;
     private readonly object mClientsLock = new object ();
     private readonly string mNetworkGroup = NetworkGroupManager.Instance.GetNetworkGroup();
 
-    public ProjectService(ConditionInfoDriveConverter clientManager)
+    public ProjectService(ProxyClientsManager clientManager)
     {
       mClientManager = clientManager;
     }
@@ -78,7 +78,7 @@ namespace PRIRORA.ProjectLib
 
           if (details.NetworkIndex > 0 || details.NetworkIndex <= Server.MaxLocalClientIndex)
           {
-            var incomingClient = new ActivatorEditorDriveConverter(newProxy, guid)
+            var incomingClient = new RemoteProxyClient(newProxy, guid)
             {
               // Keep the caller's operation context, so the client can later be matched to its
               // channel and called back on it.
@@ -89,7 +89,7 @@ namespace PRIRORA.ProjectLib
             incomingClient.ReplacePage.Faulted += OnChannelFaulted;
             incomingClient.ReplacePage.Closing += OnChannelClosing;
 
-            mClientManager.ExtractControl( incomingClient);
+            mClientManager.AddRemoteProxyClient( incomingClient);
           }
           else
           {
@@ -123,7 +123,7 @@ namespace PRIRORA.ProjectLib
           Trace.TraceEvent( TraceEventType.Information, 0,
                             "Unsubscribe from ID:{0}", guid);
           // Runs under mClientsLock, like every other call that touches the client manager.
-          mClientManager.SearchVector(guid);
+          mClientManager.ClientIsUnsubscribed(guid);
         }
       }
       catch ( Exception e)
@@ -170,7 +170,7 @@ namespace PRIRORA.ProjectLib
 
           // A reply can arrive after its client has gone. In that case it is only logged as a
           // warning and then dropped.
-          var client = mClientManager.InsertControl(guid);
+          var client = mClientManager.GetClient(guid);
           if ( client != null)
           {
             client.ReceiveRequestReply( reply);
@@ -197,7 +197,7 @@ namespace PRIRORA.ProjectLib
     {
       lock (mClientsLock)
       {
-        mClientManager.FormatStream(incomingClient, callback);
+        mClientManager.AddLocalProxyClient(incomingClient, callback);
       }
     }
 
@@ -223,7 +223,7 @@ namespace PRIRORA.ProjectLib
         // Senders that are not IContextChannel are ignored.
         if ( ctx != null)
         {
-          mClientManager.ConnectPath(ctx);
+          mClientManager.ChannelDisconnected(ctx);
         }
       }
     }

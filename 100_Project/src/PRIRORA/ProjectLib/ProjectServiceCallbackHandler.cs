@@ -2,15 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using PRIRORA.NetworkManagerShared;
-using PRIRORA.NetworkManagerShared.ClientManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
-using PRIRORA.ProjectLib.ProjectServiceEvents;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Diagnostics;
-using PRIRORA.UtilsLib.ObjectPool;
 
 
 namespace PRIRORA.ProjectLib

@@ -48,12 +48,12 @@ namespace PRIRORA.ProjectLib
             }
             showfilePathFunction =
                 new ProjectStatusAssignerFunction<TextValueEventArgs>("CurrentShowfilePath",
-                                                                      AssignerRegularity.Periodic,
+                                                                      AssignerRegularity.PerConsole,
                                                                       0,
                                                                       0,
                                                                       new TextValueEventArgs(
                                                                           string.Empty),
-                                                                      DisplayAs.ShowfilePath);
+                                                                      DisplayAs.DisplayAsString);
 
             FileSystemFuncs.UserCopyOperationEvent += OnUserCopyOperation;
         }
@@ -298,9 +298,9 @@ namespace PRIRORA.ProjectLib
         {
             Log.TraceEvent(TraceEventType.Information, 0,
                 "CheckForProjectPathChange: {0}", e);
-            if(e.Data.CmdType == CommandType.Load ||
-               e.Data.CmdType == CommandType.New ||
-               e.Data.CmdType == CommandType.Save)
+            if(e.Data.CmdType == CommandType.UserLoad ||
+               e.Data.CmdType == CommandType.Clear ||
+               e.Data.CmdType == CommandType.UserSave)
             {
                 if(e.Data.ExecPhase == WorkPhase.MainWorkPhase)
                 {
@@ -325,8 +325,8 @@ namespace PRIRORA.ProjectLib
                         }
                     }
                 }
-                else if(e.Data.CmdType == CommandType.Load ||
-                        e.Data.CmdType == CommandType.Save)
+                else if(e.Data.CmdType == CommandType.UserLoad ||
+                        e.Data.CmdType == CommandType.UserSave)
                 {
                     ClearProjectData();
                 }
@@ -390,7 +390,7 @@ namespace PRIRORA.ProjectLib
             {
                 lock(lockObject)
                 {
-                    if(copiedPaths.Contains(ProjectPath) && saveStatus != SaveStatus.Saved)
+                    if(copiedPaths.Contains(ProjectPath) && saveStatus != SaveStatus.SavedToUserFile)
                     {
                         StatusBarLib.StatusBar.SendMessage(
                             new WarningMsgEventArgs(

@@ -72,8 +72,8 @@ namespace PRIRORA.ProjectLib
             m_guiData = new ProjectNavigatorAssignerArgs();
             ((ProjectNavigatorAssignerArgs)m_guiData).BrowserIsEnabled = true;
             UserTopLevelDir = SystemFilePaths.UserProjectsDir;
-            ChangeDisk(BrowserPaneType.Left, FileSystemFuncs.DiskMgr.UserDataDriveName);
-            ChangeDisk(BrowserPaneType.Right, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
             //Set the metadata reader to the Project-type reader
             MdReader = new ProjectMetadataReader();
             //Hide the assistant rectangle when a browser command is happening
@@ -118,7 +118,7 @@ namespace PRIRORA.ProjectLib
                 {
                     switch (args.ProjCmd)
                     {
-                        case ProjectCommand.Save:
+                        case ProjectCommand.SaveAs:
                         case ProjectCommand.Load:
                             // ExecuteFileCommand returns false when it refuses to launch, so the
                             // buttons are enabled again right away.
@@ -126,10 +126,10 @@ namespace PRIRORA.ProjectLib
                             break;
                         // ClearAll leaves enableButtons false, so the buttons stay disabled after
                         // it is sent.
-                        case ProjectCommand.ClearAll:
+                        case ProjectCommand.Clear:
                             Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.UserClearAll(args.OriginInfoStr);
                             break;
-                        case ProjectCommand.SetFilenameMetadata:
+                        case ProjectCommand.SetNotes:
                             Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.UserSetProjectNotes(args.PathArgument, args.StringArgument, args.OriginInfoStr);
                             m_highlightedPath = args.PathArgument;
                             enableButtons = true;
@@ -193,7 +193,7 @@ namespace PRIRORA.ProjectLib
 
             switch (projCmd)
             {
-                case ProjectCommand.Save:
+                case ProjectCommand.SaveAs:
                     Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.UserSaveAll(MakeProjectFileName(pathArgument),
                         originInfoStr);
                     break;

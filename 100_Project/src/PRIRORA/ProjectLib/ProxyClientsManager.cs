@@ -81,6 +81,7 @@ namespace PRIRORA.ProjectLib
             }
 
             this.TagData = new TagDataManager();
+            this.RestoreInfo = new GroupStreamDriveConverter();
         }
 
         /// <summary>
@@ -141,6 +142,15 @@ namespace PRIRORA.ProjectLib
         /// Gets a collection of tags paired with the timestamp they were added for
         /// </summary>
         public TagDataManager TagData
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Gets the record of client restores
+        /// </summary>
+        internal GroupStreamDriveConverter RestoreInfo
         {
             get;
             private set;
@@ -243,7 +253,7 @@ namespace PRIRORA.ProjectLib
         {
             // Command clients that already hold tag data are left out, so only clients still
             // waiting for command data are returned.
-            return proxyClient.Details.CommandBehaviour == ClientCommandBehaviour.Active
+            return proxyClient.Details.CommandBehaviour == ClientDataBehaviour.DataOriginator
                    && !this.TagData.HasData(proxyClient.Details);
         }
 
@@ -362,7 +372,7 @@ namespace PRIRORA.ProjectLib
                         proxyClient.Details.NetworkIndex == 1)
                     {
                         // Driver is being disconnected. Remote GH receiver showfile clients can no longer verify commands.
-                        foreach (var client in this.ConnectedProxies.GetAllClients().Where(c => c.Details.Type != ComponentType.Server))
+                        foreach (var client in this.ConnectedProxies.GetAllClients().Where(c => c.Details.Type != ComponentType.AudioServer))
                         {
                             this.UpdateTagAssignment(client, string.Empty);
                         }

@@ -89,7 +89,7 @@ namespace PRIRORA.ProjectLib
                 }
                 
                 // Any value other than Assign is handled as an unassign.
-                if (cmd == SlotAssignmentCommand.Assign)
+                if (cmd == SlotAssignmentCommand.AssignToSlot)
                 {
                     // The && stops early, so if the front panel tag fails, the command and meter
                     // bridge tags are not tried. Tags that already succeeded are not rolled back.

@@ -71,7 +71,7 @@ namespace PRIRORA.ProjectLib
       public RemotePanelSync(int i)
       {
         mIndex = i;
-        mAssignerFunction = new EventTriggerSwitchAssignerFunction( "Sync Remote Front Panel", AssignerRegularity.ReceiveOnlyMonitoring, 0,
+        mAssignerFunction = new EventTriggerSwitchAssignerFunction( "Sync Remote Front Panel", AssignerRegularity.PerConsole, 0,
                                                                     i, new string[]{ FirstLegend, NoRemoteLegend }, SyncRemoteFpData);
 
         // The tag for slot i is "RemoteFrontPanel" + i, for example "RemoteFrontPanel1" for i = 1.
@@ -93,7 +93,7 @@ namespace PRIRORA.ProjectLib
       {
         // The second legend shows the connected machine's name, or "Remote Sync" when no client
         // has this slot's tag.
-        var remoteClient = Singleton<Project>.Instance.Server.Clients.ExitPackage(mRemoteTagName);
+        var remoteClient = Singleton<Project>.Instance.Server.Clients.GetClientByTag(mRemoteTagName);
         if (remoteClient != null)
         {
           mAssignerFunction.ReplaceLegends( new string[]{ FirstLegend, "Sync "+ remoteClient.Details.MachineName}, false);  // no need to force a notification, the assigner will be notified via the UI sync handler
@@ -113,7 +113,7 @@ namespace PRIRORA.ProjectLib
         bool syncRequired = RemoteConnected && !SyncInProgress;
         Trace.TraceEvent( TraceEventType.Information, 0,
                           "UpdateFuncValidity call with {0} for {1}", syncRequired, mRemoteTagName);
-        mAssignerFunction.SetInputValidity(syncRequired ? InputValidity.NotUpdateStatus : InputValidity.Valid, true);
+        mAssignerFunction.SetInputValidity(syncRequired ? InputValidity.InputInvalid : InputValidity.InputValid, true);
       }
 
       private void SyncRemoteFpData()
@@ -125,14 +125,14 @@ namespace PRIRORA.ProjectLib
         Trace.TraceEvent( TraceEventType.Information, 0,
                           "SyncRemoteFpData called for {0}", mRemoteTagName);
 
-        var allRemoteConnectedClients = Singleton<Project>.Instance.Server.Clients.InsertEmulator().Where(c => c.Details.Type == ComponentType.FrontPanel).ToList();
+        var allRemoteConnectedClients = Singleton<Project>.Instance.Server.Clients.GetClients().Where(c => c.Details.Type == ComponentType.FrontPanel).ToList();
         var localFpClient = allRemoteConnectedClients.FirstOrDefault(c => c.Details.TagName == LocalFrontPanelTag);
         var remoteFpClient = allRemoteConnectedClients.FirstOrDefault(IsRemoteClient);
         // The server command is issued only when both the local panel ("LocalFrontPanel1") and
         // this slot's remote panel are connected front panels. Otherwise the press does nothing.
         if (localFpClient != null && remoteFpClient != null)
         {
-          Singleton<Project>.Instance.Server.DisconnectFunction( localFpClient, remoteFpClient);
+          Singleton<Project>.Instance.Server.CopyClients( localFpClient, remoteFpClient);
         }
       }
 
@@ -153,7 +153,7 @@ namespace PRIRORA.ProjectLib
       {
         mRemotePanelSyncs.Add(new RemotePanelSync( i));
       }
-      Singleton<Project>.Instance.Server.Clients.activeNames += OnClientsChanged;
+      Singleton<Project>.Instance.Server.Clients.ProxyClientTagNameChanged += OnClientsChanged;
       Singleton<Project>.Instance.Server.Feedback.CommandExecutionStatechanged += OnCommandExecutionStateChanged;
     }
 
@@ -168,7 +168,7 @@ namespace PRIRORA.ProjectLib
 
     private void OnCommandExecutionStateChanged(object s, ServerCommandDataEventArgs ev)
     {
-      if (ev.Data.CmdType == CommandType.SyncRemoteFp)
+      if (ev.Data.CmdType == CommandType.ClientCopy)
       {
         // Pending counts as ongoing, so the buttons are blocked as soon as a sync is queued.
         var ongoing = ev.Data.State == CommandState.CommandExecuting || ev.Data.State == CommandState.CommandPending;

@@ -9,11 +9,11 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Tracks a progress handler for each server command ID and signals completion once.
     /// </summary>
-    class ResourceTokenDatabaseEditor
+    class CommandFeedbackHandlers
     {
         #region Constructors and Destructors
 
-        public ResourceTokenDatabaseEditor(SeverityTraceSource traceSource)
+        public CommandFeedbackHandlers(SeverityTraceSource traceSource)
         {
             trace = traceSource;
         }
@@ -26,7 +26,7 @@ namespace PRIRORA.ProjectLib
         /// Only the first registration for an ID is kept. Later ones are logged and ignored until
         /// completion removes the entry.
         /// </summary>
-        public void EnableQueue(int commandId, ProgressFeedbackData feedbackData)
+        public void RegisterHandler(int commandId, ProgressFeedbackData feedbackData)
         {
             if (!handlers.ContainsKey(commandId))
             {
@@ -41,7 +41,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        public void InsertXmlFile(int commandId, ServerCommandData commandData)
+        public void NotifyHandler(int commandId, ServerCommandData commandData)
         {
             bool complete =
                 commandData.State == CommandState.CommandFinished

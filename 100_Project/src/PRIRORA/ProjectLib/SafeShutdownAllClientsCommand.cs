@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     public class SafeShutdownAllClientsCommand : ServerCommand
     {
         public SafeShutdownAllClientsCommand() : base("Safe shutdown all clients",
-            Singleton<Project>.Instance.Server.Clients.UpdateStub())
+            Singleton<Project>.Instance.Server.Clients.GetActiveCommandClients())
         {
             NeedsModalDialog = true;
             NeedsStatusBarIndicator = true;

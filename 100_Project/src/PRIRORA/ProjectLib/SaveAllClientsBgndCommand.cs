@@ -12,7 +12,7 @@ namespace PRIRORA.ProjectLib
         /// The optional priority goes to the base command and on to the save work element.
         /// </summary>
         public SaveAllClientsBgndCommand(ThreadPriority? priority = null)
-            : base("Save to background", Singleton<Project>.Instance.Server.Clients.UpdateStub(), priority)
+            : base("Save to background", Singleton<Project>.Instance.Server.Clients.GetActiveCommandClients(), priority)
         {
             NeedsModalDialog = false;
             // No modal dialog so work continues, but the status bar still shows the save.

@@ -7,11 +7,11 @@ namespace PRIRORA.ProjectLib
     /// Watches the "Console Config In Progress" status indicator and asks the server to generate
     /// the project when the indicator turns on.
     /// </summary>
-    internal class SelectionAttributeDatabaseEditor
+    internal class ConfigMonitor
     {
         #region Constructors and Destructors
 
-        public SelectionAttributeDatabaseEditor(Server owner)
+        public ConfigMonitor(Server owner)
         {
             server = owner;
         }
@@ -19,7 +19,7 @@ namespace PRIRORA.ProjectLib
 
         #region Public Properties
 
-        public bool BatchBuildMemory
+        public bool IsConfigInProgress
         {
             get
             {
@@ -45,18 +45,18 @@ namespace PRIRORA.ProjectLib
         /// Must be called before the status flag reflects anything. Calling it again subscribes a
         /// new control and registers it again.
         /// </summary>
-        public void JoinCondition()
+        public void Initialize()
         {
             statusBarFunction = new AutoEventAssignerControl(
                 "Automatic", 
-                AssignerRegularity.TwentyPercentInterval, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0);
             statusBarFunction.DisplayChanged += this.SortStream;
             Assigner.TheAssigner.AssignById(
                 statusBarFunction, 
-                new FunctionId("Console Config In Progress", AssignerRegularity.OnOff, 0, 0),
-                AssignerFunctionLocation.StatusArea);
+                new FunctionId("Console Config In Progress", AssignerRegularity.PerConsole, 0, 0),
+                AssignerFunctionLocation.AudioServer);
         }
         #endregion
 
@@ -69,11 +69,11 @@ namespace PRIRORA.ProjectLib
             {
                 // The flag is true only for the steady-on state. Any other LED state, including
                 // flashing, counts as off.
-                BatchBuildMemory = args.LedStatus.Equals(LedStatus.AlwaysOn);
-                if (args.LedStatus.Equals(LedStatus.AlwaysOn))
+                IsConfigInProgress = args.LedStatus.Equals(LedStatus.On);
+                if (args.LedStatus.Equals(LedStatus.On))
                 {
                     // Runs on the indicator's event thread each time the indicator goes steady on.
-                    server.GenerateProject();
+                    server.SystemWaitForConsoleConfig();
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace PRIRORA.ProjectLib
             m_networkSiteCtrl.CommandStatusChanged += new EventHandler<ServerCommandDataEventArgs>(cmdFeedback.OnCommandStatusChange);
 
             // Create internal modules
-            Clients = new ActionList();
+            Clients = new ProxyClientsManager();
             State = new ProjectState(nh);
             Background = new BackgroundData();
             BackgroundCtrl = new BackgroundControl();
@@ -46,7 +46,7 @@ namespace PRIRORA.ProjectLib
 
             TheService = new ProjectService(Clients);
 
-            var tempV = new SplitSingletonManagedService<IProjectService>(TheService, ServiceBinding.GetBinding());
+            var tempV = new SplitSingletonManagedService<IProjectService>(TheService, ServiceBinding.GetBinding(), null);
             tempV.OpenService();
         }        
 
@@ -64,12 +64,12 @@ namespace PRIRORA.ProjectLib
         
         private ClientActions m_actions;
 
-        private ActionList m_clients;
+        private ProxyClientsManager m_clients;
 
         private readonly ConfigMonitor m_stateMonitor;
 
         private ProjectState m_state;
-        private readonly NetworkSiteControl m_networkSiteCtrl = new NetworkSiteControl();
+        private readonly CommandQueue m_networkSiteCtrl = new CommandQueue();
         private readonly CommandFeedback cmdFeedback = new CommandFeedback();
         readonly private NotesHelper nh = new NotesHelper();
 
@@ -184,7 +184,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        internal ActionList Clients
+        internal ProxyClientsManager Clients
         {
             get
             {
@@ -253,7 +253,7 @@ namespace PRIRORA.ProjectLib
 
             var loadAllClientsFromZipFileCmd = new LoadAllClientsCommand(archivePath);
 
-            return m_networkSiteCtrl.DeployCommand(loadAllClientsFromZipFileCmd, addToFrontOfQueue: false);
+            return m_networkSiteCtrl.QueueCommand(loadAllClientsFromZipFileCmd, preemptive: false);
         }
 
         public int UserSaveAll(string archivePath, string originInfoStr)
@@ -270,21 +270,21 @@ namespace PRIRORA.ProjectLib
 
             SaveAllClientsZipCommand saveAllClientsCommand = new SaveAllClientsZipCommand(archivePath);
 
-            return m_networkSiteCtrl.DeployCommand(saveAllClientsCommand, addToFrontOfQueue: false);
+            return m_networkSiteCtrl.QueueCommand(saveAllClientsCommand, preemptive: false);
         }
 
         public int BackgroundSaveAll(ThreadPriority? priority = null, ProgressFeedbackData feedbackData = null, bool addToFrontOfQueue = false)
         {
             SaveAllClientsBgndCommand cmd = new SaveAllClientsBgndCommand(priority);
             RegisterFeedbackHandler(cmd, feedbackData);
-            return m_networkSiteCtrl.DeployCommand(cmd, addToFrontOfQueue);
+            return m_networkSiteCtrl.QueueCommand(cmd, addToFrontOfQueue);
         }
 
         public int UserClearAll(string originInfoStr = "Local Server Code")
         {
             m_compTrc.TraceEvent(TraceEventType.Information, 0, "UserClearAll called. origin=\"{0}\"", originInfoStr);
             ClearAllClientsCommand clearAllClientsCmd = new ClearAllClientsCommand();
-            return m_networkSiteCtrl.DeployCommand(clearAllClientsCmd, addToFrontOfQueue: false);
+            return m_networkSiteCtrl.QueueCommand(clearAllClientsCmd, preemptive: false);
         }
 
         internal int CopyClients(ProxyClient clientToCopyFrom, ProxyClient clientToCopyTo)
@@ -292,12 +292,12 @@ namespace PRIRORA.ProjectLib
             m_compTrc.TraceEvent(TraceEventType.Information, 0,
                           "CopyClients called.");
             
-            return m_networkSiteCtrl.DeployCommand(new CopyClientCommand(clientToCopyFrom, clientToCopyTo), false);
+            return m_networkSiteCtrl.QueueCommand(new CopyClientCommand(clientToCopyFrom, clientToCopyTo), false);
         }
 
         public int CheckForUnsaved()
         {
-            return m_networkSiteCtrl.DeployCommand(new CheckClientsUnsavedCommand(), addToFrontOfQueue: false);
+            return m_networkSiteCtrl.QueueCommand(new CheckClientsUnsavedCommand(), preemptive: false);
         }
 
         #endregion public NewSaveAllXXXXXXX
@@ -310,13 +310,13 @@ namespace PRIRORA.ProjectLib
             RegisterFeedbackHandler(safeShutdownAllClientsCommand, feedbackData);
 
             // We need to jump to the front of the command queue
-            return m_networkSiteCtrl.DeployCommand(safeShutdownAllClientsCommand, addToFrontOfQueue: true);
+            return m_networkSiteCtrl.QueueCommand(safeShutdownAllClientsCommand, preemptive: true);
         }
 
         internal int RestoreClient(ProxyClient emulator)
         {
             // Restore must be called with high priority
-            return m_networkSiteCtrl.DeployCommand(new RestoreClientCommand(emulator), addToFrontOfQueue: true);
+            return m_networkSiteCtrl.QueueCommand(new RestoreClientCommand(emulator), preemptive: true);
         }
 
         #endregion SystemOnlyXXX - not for api users
@@ -357,7 +357,7 @@ namespace PRIRORA.ProjectLib
         #region Command Cancelling
         public CancelRequestState CancelQueuedCommand(int commandId)
         {
-            return m_networkSiteCtrl.CancelQueuedCommand(commandId);
+            return m_networkSiteCtrl.TryCancelCommand(commandId);
         }
         #endregion Command Cancelling
 
@@ -405,7 +405,7 @@ namespace PRIRORA.ProjectLib
             ClearAllClientsCommand clearAllClientsCmd = new ClearAllClientsCommand();
             RegisterFeedbackHandler(clearAllClientsCmd, feedbackData);
 
-            return m_networkSiteCtrl.DeployCommand(clearAllClientsCmd, true);
+            return m_networkSiteCtrl.QueueCommand(clearAllClientsCmd, true);
         }
 
         public void BlockingClearAll()
@@ -422,7 +422,7 @@ namespace PRIRORA.ProjectLib
                                 "SystemWaitForConsoleConfig called.");
 
             ConsoleConfigurationWaitCommand consoleConfigurationWaitCommand = new ConsoleConfigurationWaitCommand();
-            return m_networkSiteCtrl.DeployCommand(consoleConfigurationWaitCommand, true);
+            return m_networkSiteCtrl.QueueCommand(consoleConfigurationWaitCommand, true);
         }
         #endregion SYSTEM CODE  
 

@@ -10,23 +10,23 @@ namespace PRIRORA.ProjectLib
 		{
 			Type type = cmd.GetType();
 			if( type == typeof(CheckClientsUnsavedCommand) )
-				return CommandType.CheckClientsUnsaved;
+				return CommandType.CheckUnsaved;
 			if( type == typeof(LoadAllClientsCommand) )
-				return CommandType.LoadAll;
+				return CommandType.UserLoad;
 			if( type == typeof(RestoreClientCommand) )
-				return CommandType.RestoreClient;
+				return CommandType.ClientRestore;
 			if( type == typeof(SaveAllClientsZipCommand) )
-				return CommandType.SaveAll;
+				return CommandType.UserSave;
 			if( type == typeof(SaveAllClientsBgndCommand) )
-				return CommandType.SaveAllBgnd;
+				return CommandType.BackgroundSave;
 			if( type == typeof(ClearAllClientsCommand) )
-				return CommandType.ClearAll;
+				return CommandType.Clear;
 			if( type == typeof(SafeShutdownAllClientsCommand) )
-				return CommandType.SafeShutdownAll;
+				return CommandType.SafeShutdown;
 			if( type == typeof(CopyClientCommand) )
-				return CommandType.CopyClient;
+				return CommandType.ClientCopy;
 			if( type == typeof(ConsoleConfigurationWaitCommand) )
-				return CommandType.ConsoleConfigWait;
+				return CommandType.WaitForConsoleConfig;
 			// Any ServerCommand type not listed here throws, so each new command class needs its
 			// own branch.
 			throw new ArgumentException(string.Format("GetCommandType: Unknown command type {0}", type), "myType");

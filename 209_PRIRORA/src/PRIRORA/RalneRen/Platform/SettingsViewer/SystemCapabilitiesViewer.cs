@@ -20,14 +20,14 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
         {
             PriroraAssert.Assert(sm_TheSettingsViewer == null);
 
-            var assignerFunctionNumber1 = new NetworkFunctionId("ConsoleModel", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable);
+            var assignerFunctionNumber1 = new NetworkFunctionId("ConsoleModel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-            // The model defaults to Undefined unless the options select the broadcast family.
-            var defaultModel = new EnumValueEventArgs<Model>(Model.Undefined);
+            // The model defaults to Unknown unless the options select the broadcast family.
+            var defaultModel = EnumValueEventArgs<Model>.GetEnumValueEventArgs(Model.Unknown);
 
             if (Options.Options.IsBroadcastFamily)
             {
-                defaultModel = new EnumValueEventArgs<Model>(Model.CapitolIFp);
+                defaultModel = EnumValueEventArgs<Model>.GetEnumValueEventArgs(Model.Unknown);
             }
 
             m_ModelFunctionViewerControl = new EnumSettingViewer<Model>(assignerFunctionNumber1, defaultModel);
