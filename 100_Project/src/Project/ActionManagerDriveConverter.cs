@@ -4,11 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using PRIRORA.ProjectLib;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using Directory = System.IO.Directory;
 using ThreadPriority = System.Threading.ThreadPriority;
 using SaveRequestDataMode = PRIRORA.NetworkTypes.SaveRequestDataMode;
 
-namespace Project {
+namespace PRIRORA.ProjectLib {
     /// <summary>
     /// Base class for whole-project saves. It runs one client save per proxy, then builds the
     /// metadata, then writes everything to the temp folder.
@@ -61,11 +62,11 @@ namespace Project {
 
         private void DisconnectPartition() {
             foreach(var workElement in ClientsToSave) {
-                // A client that already has a folder in the temp dir gets an incremental save. A
+                // A client that already has a folder in the temp dir gets a changed-data save. A
                 // client without one gets a full save.
                 var saveRequestDataMode = Directory.Exists(Path.Combine(SystemFilePaths.ProjectTempDir, workElement.Details.TagName))
-                ? SaveRequestDataMode.Incremental
-                : SaveRequestDataMode.Normal;
+                ? SaveRequestDataMode.SaveOnlyChangedData
+                : SaveRequestDataMode.SaveData;
                 generatorDisposed.Add(new OutlineHelperDriveConverter(this, "Save proxy client " + workElement.Details?.ToString(),
                 workElement, saveRequestDataMode));
             }

@@ -23,7 +23,7 @@ namespace PRIRORA.ProjectLib
             List<BinaryProjectItemData> filteredList = projectChunk.Where(data => AddCommand(data, element.ItemName)).ToList();
 
             // Subcommands are stored in the displayproperties under the same name as the requesting command with an extra identifier appended to it
-            if (element.ItemType == ProjectItemType.StandardCommand)
+            if (element.ItemType == ProjectItemType.PermanentIndexing)
             {
                 // Any item whose name starts with the requested name counts, so "Cmd" also picks
                 // up "Cmd10" as well as "Cmd_1"; an item with a null name throws here.

@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.TempestUtils;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Saves into the temp folder and then copies the result to the background folder instead of

@@ -2,14 +2,14 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using LZ4;
+using K4os.Compression.LZ4.Streams;
 
 using PRIRORA.Severity;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Read a version 1.x archive
@@ -36,7 +36,7 @@ namespace Project
             // Version 1 metadata has no usable client list. Two fixed local clients replace it, so
             // that ReadDataForClients sees saved tags.
             Metadata.SavedClients.Clear();
-            Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(ComponentType.Audio, "localhost", "dummy", 1, -1), "127.0.0.1", true) { TagName = "LocalAudioServer1" });
+            Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(ComponentType.AudioServer, "localhost", "dummy", 1, -1), "127.0.0.1", true) { TagName = "LocalAudioServer1" });
             Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(ComponentType.FrontPanel, "localhost", "dummy", 1, -1), "127.0.0.1", true) { TagName = "LocalFrontPanel1" });
         }
 
@@ -53,9 +53,9 @@ namespace Project
         {
             var memStream = new MemoryStream();
 
-            // The MemoryStream is left open when the LZ4 stream closes (false), so the data object
+            // The MemoryStream is left open when the LZ4 stream closes, so the data object
             // can still read the buffer.
-            var lz4Stream = new LZ4Stream(memStream, System.IO.Compression.CompressionMode.Compress, false, 1024 * 1024); // 1MB lz4 compression buffer
+            var lz4Stream = LZ4Stream.Encode(memStream, leaveOpen: true);
 
             var data = new LegacyProjectItemData(clientTagName, dirName, itemName) { MemStream = memStream, CompressionStream = lz4Stream };
 

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Loads a zipped show file. PathToZip must be set before Run.

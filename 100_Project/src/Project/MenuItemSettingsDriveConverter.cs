@@ -9,7 +9,7 @@ using PRIRORA.ProjectLib;
 
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Base for loading a show file onto a set of clients. A subclass fills DataDirectoryPath, then
@@ -22,10 +22,10 @@ namespace Project
         private string dataDirectoryPath;
 
         /// <summary>
-        /// Always passes reasonCount as the load source, so the base picks the AssistantSite data
+        /// Always passes Full as the load source, so the base picks the AssistantSite data
         /// selector for every client.
         /// </summary>
-        protected MenuItemSettingsDriveConverter(int id, string description, List<ProxyClient> clients) : base(id, description, clients, RegistryConverterDriveConverter.reasonCount)
+        protected MenuItemSettingsDriveConverter(int id, string description, List<ProxyClient> clients) : base(id, description, clients, RegistryConverterDriveConverter.Full)
 		{
             this.clients = clients;
 

@@ -3,8 +3,9 @@ using System.Linq;
 using PRIRORA.ProjectLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
-namespace Project {
+namespace PRIRORA.ProjectLib {
     /// <summary>
     /// Saves one proxy client into the project temp folder. It queues child work elements and then
     /// runs them strictly in the order they were added.
@@ -36,16 +37,16 @@ namespace Project {
         /// SaveEnd and unregister. Every save request and deletion sits between those two pairs.
         /// </summary>
         protected override void DoTheWork() {
-            parentAddress.Add(new ViewStreamDriveConverter(this, CallbackOpType.SaveStart, nameToken.Details));
+            parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveStart, nameToken.Details));
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
-            CommandMode.RegisterForSaveToFile)));
+            CommandMode.BusySaving)));
             BatchBuildContext();
             QuoteActivator();
             QuoteSolution();
             CloseProcess();
-            parentAddress.Add(new ViewStreamDriveConverter(this, CallbackOpType.SaveEnd, nameToken.Details));
+            parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveEnd, nameToken.Details));
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
-            CommandMode.Unregister)));
+            CommandMode.Idle)));
 
             // Only BinaryProjectItemData is passed on. Output of any other type is added as null,
             // because the "as" cast yields null for it.
@@ -64,7 +65,7 @@ namespace Project {
         }
 
         /// <summary>
-        /// Existing items are saved in the mode this converter was given, so an incremental save
+        /// Existing items are saved in the mode this converter was given, so a changed-data save
         /// only covers the items that PrintVector selected.
         /// </summary>
         private void QuoteActivator() {
@@ -76,13 +77,13 @@ namespace Project {
         }
 
         /// <summary>
-        /// New items and items missing on disk are always requested in Normal mode, because there
+        /// New items and items missing on disk are always requested in SaveData mode, because there
         /// is no earlier copy to save against.
         /// </summary>
         private void QuoteSolution() {
             foreach(var projectItemStatusData in uriPosition) {
                 var thatWorkElement = new ClientWorkElement(this, nameToken,
-                new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, SaveRequestDataMode.Normal));
+                new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, SaveRequestDataMode.SaveData));
                 parentAddress.Add(thatWorkElement);
             }
         }
@@ -103,7 +104,7 @@ namespace Project {
         }
 
         /// <summary>
-        /// Sorts each item into exactly one list. The first matching branch wins, so a DELETED item
+        /// Sorts each item into exactly one list. The first matching branch wins, so a Deleted item
         /// is never also saved.
         /// </summary>
         private void BatchBuildContext() {
@@ -114,12 +115,10 @@ namespace Project {
                     ItemFileName = projectItemStatusData.ItemName
                 };
                 var itemExists = fileData.ExistsInFileSystem(generatorHandle);
-                // An Incoming save lists only the items on disk, so deletions are not applied to
-                // it.
-                if(projectItemStatusData.ModStatus == ModificationStatus.DELETED && optionsInitialized != SaveRequestDataMode.Incoming) {
+                if(projectItemStatusData.ModStatus == ModificationStatus.Deleted) {
                     lastValues.Add(fileData);
                 }
-                else if(projectItemStatusData.ModStatus == ModificationStatus.ADDED || !itemExists) {
+                else if(projectItemStatusData.ModStatus == ModificationStatus.Added || !itemExists) {
                     uriPosition.Add(projectItemStatusData);
                 }
                 else if(PrintVector(projectItemStatusData)) {
@@ -133,7 +132,7 @@ namespace Project {
         /// request can be queued.
         /// </summary>
         private IEnumerable<ProjectItemStatusData> CopyProject() {
-            var getMode = optionsInitialized == SaveRequestDataMode.Incoming ? ItemsGetMode.OnDiskList : ItemsGetMode.FullList;
+            var getMode = ItemsGetMode.NoMergeRequests;
             var thatWorkElement = new ClientWorkElement(this, nameToken, new GetItemsStatusWorkRequest(nameToken.Details.TagName,
             getMode));
             thatWorkElement.Run();
@@ -141,13 +140,13 @@ namespace Project {
         }
 
         /// <summary>
-        /// Incremental mode keeps only MODIFIED items. Every other mode keeps anything not DELETED,
-        /// so UNCHANGED items are rewritten as well.
+        /// SaveOnlyChangedData mode keeps only Unsaved items. Every other mode keeps anything not
+        /// Deleted, so unchanged items are rewritten as well.
         /// </summary>
         private bool PrintVector(ProjectItemStatusData nameToken) {
-            return optionsInitialized == SaveRequestDataMode.Incremental
-            ? nameToken.ModStatus == ModificationStatus.MODIFIED
-            : nameToken.ModStatus != ModificationStatus.DELETED;
+            return optionsInitialized == SaveRequestDataMode.SaveOnlyChangedData
+            ? nameToken.ModStatus == ModificationStatus.Unsaved
+            : nameToken.ModStatus != ModificationStatus.Deleted;
         }
     }
 }

@@ -7,13 +7,13 @@ using PRIRORA.ProjectLib;
 
 using PRIRORA.Severity;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
-    /// Loads one client: switches it to passive, sends each item between LoadStart and LoadEnd,
-    /// then switches it back to active.
+    /// Loads one client: switches it to busy loading, sends each item between LoadStart and LoadEnd,
+    /// then switches it back to idle.
     /// </summary>
-    internal class PaneTreeDriveConverter : StreamScopeDriveConverter
+    internal class PaneTreeDriveConverter : ProxyClientItemsWorkElement
     {
         private readonly CommandOptionsDriveConverter dataSelector;
         public PaneTreeDriveConverter(WorkElement parent, string description, ProxyClient proxy, CommandOptionsDriveConverter selector) : base(parent, description, proxy)
@@ -36,29 +36,29 @@ namespace Project
 
         private IEnumerable<WorkElement> BuildWorkElements()
         {
-            // Passive mode and the interactive GC mode are set before LoadStart, so the client
+            // The busy-loading mode and the interactive GC mode are set before LoadStart, so the client
             // takes the items while it is quiet.
             var olist = new List<WorkElement>
                             {
-                                new ViewStreamDriveConverter(this, CallbackOpType.LoadStart, Proxy.Details),
-                                new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Passive)),
+                                new CommandCallbackWorkElement(this, CallbackOpType.LoadStart, Proxy.Details),
+                                new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.BusyLoadingOrClearing)),
                                 new ClientWorkElement(this, Proxy, new SetInteractiveGcModeWorkRequest(Proxy.Details.TagName))
                             };
 
-            var projectItemStatusDatas = JoinPartition();
+            var projectItemStatusDatas = GetItemsStatus();
 
             olist.AddRange(GenerateLoadRequests(projectItemStatusDatas));
 
-            // LoadEnd is sent after all item loads and before the ExtractVector work, which runs
+            // LoadEnd is sent after all item loads and before the load-completion waits, which runs
             // outside the load bracket.
-            olist.Add(new ViewStreamDriveConverter(this, CallbackOpType.LoadEnd, Proxy.Details));
+            olist.Add(new CommandCallbackWorkElement(this, CallbackOpType.LoadEnd, Proxy.Details));
 
-            olist.AddRange(ExtractVector(projectItemStatusDatas));
+            olist.AddRange(CreateWaitForLoadCompletionElements(projectItemStatusDatas));
 
-            // Low-latency GC and active mode are restored last, only if every earlier element
+            // Low-latency GC and idle mode are restored last, only if every earlier element
             // succeeded.
             olist.Add(new ClientWorkElement(this, Proxy, new SetLowLatencyGcModeWorkRequest(Proxy.Details.TagName)));
-            olist.Add(new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Active)));
+            olist.Add(new ClientWorkElement(this, Proxy, new CommandModeWorkRequest(Proxy.Details.TagName, CommandMode.Idle)));
 
             return olist;
         }
@@ -75,7 +75,7 @@ namespace Project
 
                 // The selector matches saved items to this status entry. Zero, one or several
                 // items can match.
-                var listOfLoadData = dataSelector.CheckComponent(originalData, pisdata).ToList();
+                var listOfLoadData = dataSelector.SelectStandardCommands(originalData, pisdata).ToList();
 
                 // With no match, the item is still requested by name with an empty
                 // LoadableBinaryItemData. The client is still asked to load it even with no saved

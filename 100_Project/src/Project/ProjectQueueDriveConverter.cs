@@ -2,15 +2,12 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using PRIRORA.ControlsUtils;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.StatusBarLib;
-using PRIRORA.NetworkConnectedClientManager;
-using PRIRORA.Assigner;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Runs the common load sequence: version checks, then a pre-clear, then a per-client load,
@@ -45,9 +42,9 @@ namespace Project
 
         private CommandOptionsDriveConverter CreateDataSelector(ProxyClient client)
         {
-            // Reference comparison against the shared reasonCount instance picks the selector that
+            // Comparison against Full picks the selector that
             // matches how the data was saved.
-            if (loadSource == RegistryConverterDriveConverter.reasonCount)
+            if (loadSource == RegistryConverterDriveConverter.Full)
             {
                 return new AssistantSiteDriveConverter(client.Details);
             }

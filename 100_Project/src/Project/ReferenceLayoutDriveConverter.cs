@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.StatusBarLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Base reader for one archive layout. Subclasses decide the directory name for each client and
@@ -120,7 +120,7 @@ namespace Project
 
                 if (client.Details.Type == ComponentType.FrontPanel)
                 {
-                    StatusBar.SendMessage(new StatusMsgEventArgs(msg, MsgAssignerArgs.StatusMessageDuration.MediumTime));
+                    StatusBar.SendMessage(new StatusMsgEventArgs(msg, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
                 }
 
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, msg);

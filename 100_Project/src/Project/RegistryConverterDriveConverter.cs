@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
 	/// <summary>
 	/// Empty is the first member, so it is the default value.

@@ -45,14 +45,13 @@ namespace PRIRORA.ProjectLib
         }
 
         /// <summary>
-        /// A childless item reports one entry typed Mission, whereas the subclass reports its
-        /// parent as Stub.
+        /// A childless item reports one entry typed PermanentNonIndexing.
         /// </summary>
         public virtual IEnumerable<ItemStatusData> UpdateStub()
         {
             return new List<ItemStatusData>
             {
-                ListMemory(Item, ProjectItemType.Mission)
+                ListMemory(Item, ProjectItemType.PermanentNonIndexing)
             };
         }
 
@@ -105,18 +104,12 @@ namespace PRIRORA.ProjectLib
         }
 
         /// <summary>
-        /// Builds one status row: Modified when the item has unsaved data, otherwise Clean;
-        /// ClientName is always left empty.
+        /// Builds one status row: Unsaved when the item has unsaved data, otherwise None.
         /// </summary>
         protected ItemStatusData ListMemory(IProjectItem projectItem, ProjectItemType itemType)
         {
-            return new ItemStatusData
-            {
-                ClientName = "",
-                ItemName = projectItem.Name(),
-                ItemType = itemType,
-                ModStatus = projectItem.UnsavedData() ? ModificationStatus.Modified : ModificationStatus.Clean
-            };
+            return new ItemStatusData(projectItem.Name(), projectItem.FileName(), itemType,
+                projectItem.UnsavedData() ? ModificationStatus.Unsaved : ModificationStatus.None, projectItem.DataMajorVersion());
         }
     }
 }

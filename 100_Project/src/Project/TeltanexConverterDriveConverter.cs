@@ -6,7 +6,7 @@ using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestUtils;
 
-namespace Project {
+namespace PRIRORA.ProjectLib {
     /// <summary>
     /// Builds the project metadata for a save. It merges the requested clients with the connected
     /// clients and with any clients already recorded in the temp folder.

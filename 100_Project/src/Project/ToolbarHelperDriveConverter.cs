@@ -3,7 +3,7 @@ using Directory = System.IO.Directory;
 using System.Threading;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Writes every input that supports file-system operations into the target folder, in input

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Read a version 2.x to 4.x archive

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Read a version 5.x and later archive which has a directory for each client named by its tag

@@ -281,7 +281,7 @@ namespace PRIRORA.ProjectLib
                             break;
                         // Reset always saves and also clears the unsaved flag, whereas Force
                         // leaves the flag as it is.
-                        case SaveRequestDataMode.Reset:
+                        case SaveRequestDataMode.CopyData:
                             projectItem.ClearUnsavedDataFlag();
                             ret = SaveAndSerializeItemMemento(projectItem, container);
                             break;

@@ -232,12 +232,11 @@ namespace PRIRORA.ProjectLib
             try
             {
                 // Files below minor version 1 have no stored model, so it comes from the hardware
-                // details, or Model.Tt3 when those are missing or show Model.Error.
+                // details, or Model.Unknown when those are missing.
                 if (m_minorVersion < 1)
                 {
-                    // Note: returning 0 means an error, 1 is unknown
-                    SystemModel = m_hardware == null || m_hardware.Model == Model.Error
-                        ? Model.Tt3
+                    SystemModel = m_hardware == null || m_hardware.Model == Model.Unknown
+                        ? Model.Unknown
                         : m_hardware.Model;
                 }
 

@@ -68,7 +68,7 @@ namespace PRIRORA.ProjectLib
                 // Each slot has a second, server-command tag on the same machine and slot. It is
                 // added and removed together with the front panel tag.
                 TagAssignmentData tagAssignmentDataCommand = new TagAssignmentData(
-                    ComponentType.ServerCommands,
+                    ComponentType.AppManager,
                     ipAddr,
                     networkGroup,
                     (uint)slotIndex,

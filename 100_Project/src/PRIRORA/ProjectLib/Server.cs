@@ -106,9 +106,9 @@ namespace PRIRORA.ProjectLib
 
         #region Public Enum
 
-        static public int MaxLocalClientIndex => AssignerRegularityHelper.Max(AssignerRegularity.Local);
+        static public int MaxLocalClientIndex => 1;
 
-        static public int MaxRemoteClientIndex => AssignerRegularityHelper.Max(AssignerRegularity.Remote);
+        static public int MaxRemoteClientIndex => m_clientsPerProductModel.Values.Max();
         public int MaxRemoteClientSlots()
         {
             var model = SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue();

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using LZ4;
+using K4os.Compression.LZ4.Streams;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
@@ -120,9 +120,8 @@ namespace PRIRORA.ProjectLib
                 using (var ms = new MemoryStream(data, headerDataOffset, data.Length - headerDataOffset))
                 {
                     Console.WriteLine(@"Uncompressing {0}", inputDatafile);
-                    // The third argument false means disposing the LZ4 stream also disposes the
-                    // memory stream; the last argument is a 1 MiB block size.
-                    using (Stream stream = new LZ4Stream(ms, CompressionMode.Decompress, false, 1048576))
+                    // Disposing the LZ4 stream also disposes the memory stream.
+                    using (Stream stream = LZ4Stream.Decode(ms))
                     {
                         // OpenWrite does not truncate, so an existing longer .xml would keep its
                         // trailing bytes.
@@ -152,8 +151,8 @@ namespace PRIRORA.ProjectLib
             {
                 MementoSerializationScheme detectedScheme;
                 bool isDeserializable = ClientDataHeader.GetSerializationScheme(showfileContents, out detectedScheme);
-                // The Xml scheme is the one taken to mean an LZ4-compressed XML body.
-                bool isLZ4 = isDeserializable && (detectedScheme == MementoSerializationScheme.Xml);
+                // The DataContractLz4 scheme is the one taken to mean an LZ4-compressed XML body.
+                bool isLZ4 = isDeserializable && (detectedScheme == MementoSerializationScheme.DataContractLz4);
                 return isLZ4;
             }
             catch (Exception)

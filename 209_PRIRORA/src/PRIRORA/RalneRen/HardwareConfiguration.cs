@@ -89,13 +89,13 @@ namespace PRIRORA.RalneRen
                 // including null, sets Model to None rather than keeping the stored value.
                 switch (Name)
                 {
-                case "L500": Model = Model.VLSeries; break;
-                case "L100": Model = Model.AlphaSeries; break;
-                case "L200": Model = Model.SeriesIII; break;
-                case "L300": Model = Model.Duality; break;
-                case "L350": Model = Model.SeriesIIIRE; break;
-                case "L550": Model = Model.VLRS; break;
-                default: Model = Model.None;  break;
+                case "L500": Model = Model.L500; break;
+                case "L100": Model = Model.L100; break;
+                case "L200": Model = Model.L200; break;
+                case "L300": Model = Model.L300; break;
+                case "L350": Model = Model.L350; break;
+                case "L550": Model = Model.L550; break;
+                default: Model = Model.Unknown;  break;
                 }
 
                 // Old descriptions always get HardwareVariant 1, overwriting any stored value.
@@ -168,7 +168,7 @@ namespace PRIRORA.RalneRen
         [XmlAttribute]
         public double TotalAvailableResource { get; set; }
         /// <summary>
-        /// The cost returned for EffectsRackType.None. No matching Num… count exists, so
+        /// The cost returned for EffectsRackType.NoType. No matching Num… count exists, so
         /// NumProvidedFX returns 0 for None.
         /// </summary>
         [XmlAttribute]
@@ -418,7 +418,7 @@ namespace PRIRORA.RalneRen
         {
             switch (effectsRackType)
             {
-            case EffectsRackType.None: return NoType;
+            case EffectsRackType.NoType: return NoType;
             case EffectsRackType.GraphicEQ: return GraphicEQ;
             case EffectsRackType.Reverb: return Reverb;
             case EffectsRackType.DeEsser: return DeEsser;
@@ -472,9 +472,9 @@ namespace PRIRORA.RalneRen
             case EffectsRackType.AmpCab: return AmpCab;
             case EffectsRackType.BassAmp: return BassAmp;
             case EffectsRackType.TapeEcho: return TapeEcho;
-            case EffectsRackType.MEq8: return MEq8;
-            case EffectsRackType.MEq16: return MEq16;
-            case EffectsRackType.MEq24: return MEq24;
+            case EffectsRackType.MEQ8: return MEq8;
+            case EffectsRackType.MEQ16: return MEq16;
+            case EffectsRackType.MEQ24: return MEq24;
             case EffectsRackType.PingPongDelay: return PingPongDelay;
             case EffectsRackType.StereoMonitoring: return StereoMonitoring;
             case EffectsRackType.MultiFormatMonitoring: return MultiFormatMonitoring;
@@ -546,9 +546,9 @@ namespace PRIRORA.RalneRen
             case EffectsRackType.AmpCab: return NumAmpCabs;
             case EffectsRackType.BassAmp: return NumBassAmps;
             case EffectsRackType.TapeEcho: return NumTapeEchos;
-            case EffectsRackType.MEq8: return NumMEq8s;
-            case EffectsRackType.MEq16: return NumMEq16s;
-            case EffectsRackType.MEq24: return NumMEq24s;
+            case EffectsRackType.MEQ8: return NumMEq8s;
+            case EffectsRackType.MEQ16: return NumMEq16s;
+            case EffectsRackType.MEQ24: return NumMEq24s;
             case EffectsRackType.PingPongDelay: return NumPingPongDelays;
             case EffectsRackType.StereoMonitoring: return NumStereoMonitorings;
             case EffectsRackType.MultiFormatMonitoring: return NumMultiFormatMonitorings;

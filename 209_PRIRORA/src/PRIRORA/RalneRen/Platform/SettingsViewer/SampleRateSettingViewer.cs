@@ -11,11 +11,11 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
     #endregion using Directives
 
     /// <summary>
-    /// An enum setting for sample rate that defaults to SampleRate.Current.
+    /// An enum setting for sample rate that defaults to SampleRate.Rate48000.
     /// </summary>
     public class SampleRateSettingViewer : EnumSettingViewer<SampleRate>
     {
-        public SampleRateSettingViewer(NetworkFunctionId assignerFunctionId) : base(assignerFunctionId, new EnumValueEventArgs<SampleRate>(SampleRate.Current)) { }
+        public SampleRateSettingViewer(NetworkFunctionId assignerFunctionId) : base(assignerFunctionId, EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate48000)) { }
 
         public double GetRate()
         {

@@ -47,13 +47,13 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
             PriroraAssert.Assert(sm_TheSettingsViewer == null);
 
             // A null default leaves the initial value to the base viewer.
-            m_speedOfSoundSettingViewer = new RealSettingViewer(new NetworkFunctionId("SpeedOfSound", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
-            m_DanteSampleRateSettingViewer = new SampleRateSettingViewer(new NetworkFunctionId("SampleRate", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable));
-            m_LinearNonLinearSettingViewer = new EnumSettingViewer<UnitsSystem>(new NetworkFunctionId("UnitsSystem", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
-            m_ReceivedTimecodeFrameRateSettingViewer = new FrameRateSettingViewer(new NetworkFunctionId("ReceivedFrameRate", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable));
-            m_DigitalAudioFrameRateSettingViewer = new FrameRateSettingViewer(new NetworkFunctionId("VideoFrameRate", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable));
-            m_OperatingLevelSettingViewer = new RealSettingViewer(new NetworkFunctionId("OperatingLevel", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
-            m_DanteIsModuleSupportedViewer = new BoolSettingViewer(new NetworkFunctionId("IsDanteEnabled", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
+            m_speedOfSoundSettingViewer = new RealSettingViewer(new NetworkFunctionId("SpeedOfSound", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
+            m_DanteSampleRateSettingViewer = new SampleRateSettingViewer(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
+            m_LinearNonLinearSettingViewer = new EnumSettingViewer<UnitsSystem>(new NetworkFunctionId("UnitsSystem", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
+            m_ReceivedTimecodeFrameRateSettingViewer = new FrameRateSettingViewer(new NetworkFunctionId("ReceivedFrameRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
+            m_DigitalAudioFrameRateSettingViewer = new FrameRateSettingViewer(new NetworkFunctionId("VideoFrameRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
+            m_OperatingLevelSettingViewer = new RealSettingViewer(new NetworkFunctionId("OperatingLevel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
+            m_DanteIsModuleSupportedViewer = new BoolSettingViewer(new NetworkFunctionId("IsDanteEnabled", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
             m_licenceViewer = new LicenceViewer.LicenceViewer();
           
 
@@ -68,13 +68,13 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
                 // Enabled flag.
                 for (int breakPoint = 1; breakPoint <= Options.Options.NumberOfMeterColourBreakPoints; breakPoint++)
                 {
-                    BoolSettingViewer enabledSetting = new BoolSettingViewer(new NetworkFunctionId("MeterBreakPoint" + breakPoint + "Enabled", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), BoolValueEventArgs.False);
+                    BoolSettingViewer enabledSetting = new BoolSettingViewer(new NetworkFunctionId("MeterBreakPoint" + breakPoint + "Enabled", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), BoolValueEventArgs.False);
 
                     // A change to either the Enabled flag or the level of any break point raises
                     // MeterBreakPointsChanged.
                     enabledSetting.ValueChanged += WeNeedToSendBreakPoints;
 
-                    RealSettingViewer levelSetting = new RealSettingViewer(new NetworkFunctionId("MeterBreakPoint" + breakPoint, AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), new RealValueEventArgs(0.0));
+                    RealSettingViewer levelSetting = new RealSettingViewer(new NetworkFunctionId("MeterBreakPoint" + breakPoint, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), new RealValueEventArgs(0.0));
 
                     levelSetting.ValueChanged += WeNeedToSendBreakPoints;
 
@@ -91,10 +91,10 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
                 m_channelNameOptionSettingViewerCache = new Dictionary<ChannelNameOption, BoolSettingViewer>();
 
                 // One setting is created per option in priority order; every option starts enabled
-                // and uses UserConfig regularity.
+                // and uses PerConsole regularity.
                 foreach (ChannelNameOption option in ChannelNameOptionHelper.PriorityOrder)
                 {
-                    BoolSettingViewer channelNameOptionSetting = new BoolSettingViewer(new NetworkFunctionId(ChannelNameOptionHelper.GetSettingFunctionName(option), AssignerRegularity.UserConfig, 0, 0, AssignerFunctionLocation.GloballyEditable),
+                    BoolSettingViewer channelNameOptionSetting = new BoolSettingViewer(new NetworkFunctionId(ChannelNameOptionHelper.GetSettingFunctionName(option), AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
                                                                     BoolValueEventArgs.True);
 
                     // The indexer is used, so a duplicate option in PriorityOrder replaces the
@@ -107,17 +107,17 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
             // is enabled, and its getter returns null without asserting.
             if (Options.Options.CanUseAlternativeInputChannelPathNumbering)
             {
-                m_pathNumberingSchemeViewer = new EnumSettingViewer<PathNumberingScheme>(new NetworkFunctionId("PathNumberingScheme", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
+                m_pathNumberingSchemeViewer = new EnumSettingViewer<PathNumberingScheme>(new NetworkFunctionId("PathNumberingScheme", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
             }
 
             // The offline IO indication viewer stays null unless that option is enabled, and its
             // getter returns null without asserting.
             if (Options.Options.HasOfflineIoIndication)
             {
-                m_OfflineIoIndicationSettingViewer = new BoolSettingViewer(new NetworkFunctionId("OfflineIoIndication", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
+                m_OfflineIoIndicationSettingViewer = new BoolSettingViewer(new NetworkFunctionId("OfflineIoIndication", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
             }
 
-            m_DanteDeviceListSortingTypeSettingViewer = new EnumSettingViewer<DeviceListSortingType>(new NetworkFunctionId("DanteDeviceListSorting", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.GloballyEditable), null);
+            m_DanteDeviceListSortingTypeSettingViewer = new EnumSettingViewer<DeviceListSortingType>(new NetworkFunctionId("DanteDeviceListSorting", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
 
             // Publishing the instance last means that TheSettingsViewer never returns a viewer
             // that is only partly built.

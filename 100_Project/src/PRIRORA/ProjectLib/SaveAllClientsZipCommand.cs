@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.IO;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.ProjectLib
+{
+    /// <summary>
+    /// Saves all clients and the project notes into the temp folder and zips it into the user's
+    /// archive file.
+    /// </summary>
+    public class SaveAllClientsZipCommand : ServerCommand
+    {
+        private readonly string archivePath;
+
+        public SaveAllClientsZipCommand(string archivePath)
+            : base("Save to file: '" + Path.GetFileName(archivePath) + "'", Singleton<Project>.Instance.Server.Clients.GetClientsForSerialization())
+        {
+            CommandFilePath = this.archivePath = archivePath;
+            NeedsModalDialog = true;
+            NeedsStatusBarIndicator = true;
+        }
+
+        protected override void CreateMainWorkElement()
+        {
+            MainWorkElement = new SaveToZipWorkElement(JobId, Description, TargetProxies, archivePath);
+        }
+
+        private class SaveToZipWorkElement : ActionManagerDriveConverter
+        {
+            private readonly string archivePath;
+
+            public SaveToZipWorkElement(int jobId, string description, List<ProxyClient> clients, string archivePath)
+                : base(jobId, description, clients)
+            {
+                this.archivePath = archivePath;
+            }
+
+            protected override void DoTheWork()
+            {
+                GenerateQueue(Singleton<Project>.Instance.Server.State.ProjectNotes);
+                base.DoTheWork();
+                new ZipWorkElement(this, "Zip data archive", archivePath, SystemFilePaths.ProjectTempDir, ZipMode.Compress).Run();
+            }
+        }
+    }
+}
