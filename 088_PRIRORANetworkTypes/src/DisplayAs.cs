@@ -2,8 +2,8 @@ namespace PRIRORA.NetworkTypes {
     using ProtoBuf;
 
     /// <summary>
-    /// The enum is backed by a byte, so it can hold at most 256 values. It already uses 0 to 169,
-    /// which leaves 86 free. Adding a value above 255 will not compile.
+    /// The enum is backed by a byte, so it can hold at most 256 values. It already uses 0 to 170,
+    /// which leaves 85 free. Adding a value above 255 will not compile.
     /// </summary>
     public enum DisplayAs : byte {
         /// <summary>
@@ -196,5 +196,9 @@ namespace PRIRORA.NetworkTypes {
         DisplayAsHpfFreq = 167,
         DisplayAsLpfFreq = 168,
         DisplayAsNdiDeviceList = 169,
+        /// <summary>
+        /// The name of the host that owns a device's I/O (set by the I/O ownership parameters).
+        /// </summary>
+        OwnerName = 170,
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor.Parameters;
 using Xunit;
@@ -15,6 +16,8 @@ namespace PRIRORA.Tests.SolraLor
                 FormattedValue = value;
                 return true;
             }
+
+            public event EventHandler<ParameterValueUpdatedEventArgs<int>> ValueUpdated;
         }
 
         [Fact]
