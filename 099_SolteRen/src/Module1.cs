@@ -1238,6 +1238,23 @@ internal static unsafe partial class Module1
 
     internal static sbyte* dr_txchannel_get_name(dr_txchannel* channel) => DanteApi.dr_txchannel_get_name(channel);
 
+    // A channel's labels and names: the library declares no call for them here, so these names are
+    // this build's own, forwarded to the stand-in. A transmit channel's labels are read by count and
+    // index, as a browsed channel's are; setting a label makes it the channel's only label; a null
+    // name gives a channel its default name. Each change is told as the device's channels change.
+
+    internal static uint dr_txchannel_get_num_labels(dr_txchannel* channel) => DanteApi.dr_txchannel_get_num_labels(channel);
+
+    internal static sbyte* dr_txchannel_get_label_at_index(dr_txchannel* channel, uint index) => DanteApi.dr_txchannel_get_label_at_index(channel, index);
+
+    internal static uint dr_txchannel_set_label(dr_txchannel* channel, sbyte* label) => DanteApi.dr_txchannel_set_label(channel, label);
+
+    internal static uint dr_txchannel_remove_labels(dr_txchannel* channel) => DanteApi.dr_txchannel_remove_labels(channel);
+
+    internal static uint dr_txchannel_set_name(dr_txchannel* channel, sbyte* name) => DanteApi.dr_txchannel_set_name(channel, name);
+
+    internal static uint dr_rxchannel_set_name(dr_rxchannel* channel, sbyte* name) => DanteApi.dr_rxchannel_set_name(channel, name);
+
     [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint milliseconds);

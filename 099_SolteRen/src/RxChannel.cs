@@ -234,6 +234,42 @@ namespace SolteRen
 
             public event System.EventHandler NameChanged;
 
+            /// <summary>
+            /// Gives the channel this name, or back its default name; the device tells the change
+            /// as an RX channels change, which refreshes the channels.
+            /// </summary>
+            protected unsafe void SetName(ApplyStringRequest request)
+            {
+                ProcessRequest(request, () => Module1.dr_rxchannel_set_name(GetHandle(), request.StringChars));
+            }
+
+            protected unsafe void RemoveName(BlankRequest request)
+            {
+                ProcessRequest(request, () => Module1.dr_rxchannel_set_name(GetHandle(), null));
+            }
+
+            /// <summary>
+            /// Makes the Dante API call on the channel's handle and answers the request with its
+            /// result; an invalidated channel answers AUD_ERR_INVALIDSTATE.
+            /// </summary>
+            private void ProcessRequest(Request request, Func<UInt32> call)
+            {
+                if (request == null)
+                {
+                    s_traceSource.TraceEvent(TraceEventType.Error, 0, "{0}: null request", DebugName);
+                    return;
+                }
+
+                UInt32 result = (UInt32)SolteRen.Result.AUD_ERR_INVALIDSTATE;
+                lock (m_lock)
+                {
+                    if (!Invalidated)
+                        result = call();
+                }
+                GC.KeepAlive(this);
+                request.ProcessResponse(result);
+            }
+
             public uint MarkedStaleCount
             {
                 get { return m_markedStaleCount; }

@@ -37,9 +37,9 @@ public static class DanteNetwork
                 throw new InvalidOperationException("A device named " + name + " is already on the network.");
             var device = new NetworkDevice(name);
             for (int i = 1; i <= txChannelCount; ++i)
-                device.TxChannelNames.Add(i.ToString("00"));
+                device.TxChannels.Add(new NetworkChannel(i.ToString("00")));
             for (int i = 1; i <= rxChannelCount; ++i)
-                device.RxChannelNames.Add(i.ToString("00"));
+                device.RxChannels.Add(new NetworkChannel(i.ToString("00")));
             Devices.Add(device);
             foreach (Browse browse in Browse.All)
                 browse.Announce(device);
@@ -141,11 +141,30 @@ internal sealed unsafe class NetworkDevice
     public string DefaultName { get; }
 
     /// <summary>
-    /// The names of the device's transmit and receive channels, in channel order.
+    /// The device's transmit and receive channels, in channel order.
     /// </summary>
-    public List<string> TxChannelNames { get; } = new List<string>();
+    public List<NetworkChannel> TxChannels { get; } = new List<NetworkChannel>();
 
-    public List<string> RxChannelNames { get; } = new List<string>();
+    public List<NetworkChannel> RxChannels { get; } = new List<NetworkChannel>();
 
     public dante_instance_id InstanceId { get; }
+}
+
+/// <summary>
+/// A channel of a device on the network: the name it has by default, the name it is given and
+/// (a transmit channel) its labels, which the device keeps while it is on the network.
+/// </summary>
+internal sealed class NetworkChannel
+{
+    public NetworkChannel(string defaultName)
+    {
+        DefaultName = defaultName;
+        Name = defaultName;
+    }
+
+    public string DefaultName { get; }
+
+    public string Name { get; set; }
+
+    public List<string> Labels { get; } = new List<string>();
 }

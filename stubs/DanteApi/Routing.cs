@@ -6,8 +6,10 @@
 // the channels of its network device (DanteNetwork), under handles that hold until it leaves the
 // active state; a channel marked stale is read again (told as a channels change) at the next step.
 // A device renamed through its handle (dr_device_close_rename) takes the new name on the network and
-// the handle closes. The stand-in's devices have no flows, subscriptions, formats or latencies, and
-// it takes no other routing requests.
+// the handle closes. A channel's name, and a transmit channel's labels, are held on the network
+// device; changing them is told as a TX labels change (transmit) or an RX channels change (receive).
+// The stand-in's devices have no flows, subscriptions, formats or latencies, and it takes no other
+// routing requests.
 
 using System;
 using System.Collections.Generic;
@@ -55,6 +57,7 @@ internal sealed unsafe class RoutingDevice : DapiObject
     // Change flags: bit n is the managed wrapper's DeviceChangeFlag n.
     private const uint ChangeTxChannels = 1u << 0;
     private const uint ChangeRxChannels = 1u << 1;
+    private const uint ChangeTxLabels = 1u << 2;
     private const uint ChangeProperties = 1u << 5;
     private const uint ChangeName = 1u << 7;
     private const uint ChangeState = 1u << 8;
@@ -141,8 +144,8 @@ internal sealed unsafe class RoutingDevice : DapiObject
             case dr_device_state_t.DR_DEVICE_STATE_QUERYING:
                 StaleComponents = 0;
                 NetworkDevice networkDevice = DanteNetwork.Find(Name);
-                TxChannels = new RoutingChannels(this, networkDevice.TxChannelNames);
-                RxChannels = new RoutingChannels(this, networkDevice.RxChannelNames);
+                TxChannels = new RoutingChannels(this, networkDevice.TxChannels, ChangeTxLabels);
+                RxChannels = new RoutingChannels(this, networkDevice.RxChannels, ChangeRxChannels);
                 Move(dr_device_state_t.DR_DEVICE_STATE_ACTIVE, ChangeProperties | ChangeName | ChangeStatus | ChangeTxChannels | ChangeRxChannels);
                 break;
             case dr_device_state_t.DR_DEVICE_STATE_ACTIVE:
@@ -179,7 +182,7 @@ internal sealed unsafe class RoutingDevice : DapiObject
         PostChanged(ChangeState | otherChanges);
     }
 
-    private void PostChanged(uint changeFlags)
+    public void PostChanged(uint changeFlags)
     {
         ++m_changesPending;
         Dapi.Runtime.Post(() =>
@@ -203,26 +206,29 @@ internal sealed unsafe class RoutingDevice : DapiObject
 }
 
 /// <summary>
-/// A channel of an active routing device: its id (from 1), its name and whether it is stale.
+/// A channel of an active routing device: its id (from 1), the network device's channel it lists
+/// (names and labels) and whether it is stale.
 /// </summary>
 internal sealed unsafe class RoutingChannel : NativeObject
 {
-    public RoutingChannel(RoutingDevice device, ushort id, string name)
+    public RoutingChannel(RoutingChannels channels, ushort id, NetworkChannel networkChannel)
     {
-        Device = device;
+        Channels = channels;
         Id = id;
-        Name = name;
+        NetworkChannel = networkChannel;
     }
 
-    public RoutingDevice Device { get; }
+    public RoutingChannels Channels { get; }
+
+    public RoutingDevice Device => Channels.Device;
 
     public ushort Id { get; }
 
-    public string Name { get; }
+    public NetworkChannel NetworkChannel { get; }
 
     public bool IsStale { get; set; }
 
-    public sbyte* NameText => Text(Name);
+    public sbyte* NameText => Text(NetworkChannel.Name);
 }
 
 /// <summary>
@@ -231,17 +237,42 @@ internal sealed unsafe class RoutingChannel : NativeObject
 /// </summary>
 internal sealed unsafe class RoutingChannels
 {
-    public RoutingChannels(RoutingDevice device, List<string> names)
+    public RoutingChannels(RoutingDevice device, List<NetworkChannel> networkChannels, uint nameChangeFlags)
     {
-        Channels = names.Select((name, index) => new RoutingChannel(device, (ushort)(index + 1), name)).ToArray();
+        Device = device;
+        NameChangeFlags = nameChangeFlags;
+        Channels = networkChannels.Select((networkChannel, index) => new RoutingChannel(this, (ushort)(index + 1), networkChannel)).ToArray();
         Table = (void**)Marshal.AllocHGlobal(IntPtr.Size * Math.Max(1, Channels.Length));
         for (int i = 0; i < Channels.Length; ++i)
             Table[i] = Channels[i].Handle.ToPointer();
     }
 
+    public RoutingDevice Device { get; }
+
+    /// <summary>
+    /// The change flags that tell a change of a channel's name or labels.
+    /// </summary>
+    public uint NameChangeFlags { get; }
+
     public RoutingChannel[] Channels { get; }
 
     public void** Table { get; }
+
+    /// <summary>
+    /// Success when the text names or labels none of the channels, else the error that tells
+    /// which it does.
+    /// </summary>
+    public uint CheckUnused(RoutingChannel channel, string text)
+    {
+        foreach (RoutingChannel other in Channels)
+        {
+            if (other.NetworkChannel.Name == text)
+                return other == channel ? DanteApi.AUD_DR_ERR_OWN_CANONICAL_NAME : DanteApi.AUD_DR_ERR_OTHER_CANONICAL_NAME;
+            if (other.NetworkChannel.Labels.Contains(text))
+                return DanteApi.AUD_DR_ERR_LABEL_EXISTS;
+        }
+        return DanteApi.AUD_SUCCESS;
+    }
 
     /// <summary>
     /// Reads the stale channels again; true if there were any.
@@ -523,12 +554,12 @@ public static unsafe partial class DanteApi
         }
     }
 
-    /// <summary>
-    /// A device names its channels by default as the network device does.
-    /// </summary>
     public static sbyte* dr_txchannel_get_default_name(dr_txchannel* channel)
     {
-        return dr_txchannel_get_name(channel);
+        lock (NativeObject.Sync)
+        {
+            return FindChannel(channel) is RoutingChannel found ? found.Text(found.NetworkChannel.DefaultName) : null;
+        }
     }
 
     public static dr_device* dr_txchannel_get_device(dr_txchannel* channel)
@@ -610,6 +641,97 @@ public static unsafe partial class DanteApi
     /// RX_STATUS_NONE: no subscription.
     /// </summary>
     public static byte dr_rxchannel_get_status(dr_rxchannel* channel) { return 0; }
+
+    // This build's own calls for channel names and labels (SolteRen's Module1 forwards them here):
+    // a transmit channel's labels are read by count and index, as a browsed channel's are; setting
+    // a label makes it the channel's only label; a null name gives the channel its default name. A
+    // name or label may not name or label another channel of the same direction (the routing
+    // errors 336 to 338 tell which); each change is told with its channels' change flags.
+
+    internal const uint AUD_DR_ERR_OWN_CANONICAL_NAME = 336;
+    internal const uint AUD_DR_ERR_OTHER_CANONICAL_NAME = 337;
+    internal const uint AUD_DR_ERR_LABEL_EXISTS = 338;
+    internal const uint AUD_DR_ERR_LABEL_DOESNT_EXIST = 339;
+
+    public static uint dr_txchannel_get_num_labels(dr_txchannel* channel)
+    {
+        lock (NativeObject.Sync)
+        {
+            return (uint)(FindChannel(channel)?.NetworkChannel.Labels.Count ?? 0);
+        }
+    }
+
+    public static sbyte* dr_txchannel_get_label_at_index(dr_txchannel* channel, uint index)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingChannel found = FindChannel(channel);
+            return found != null && index < found.NetworkChannel.Labels.Count ? found.Text(found.NetworkChannel.Labels[(int)index]) : null;
+        }
+    }
+
+    public static uint dr_txchannel_set_label(dr_txchannel* channel, sbyte* label)
+    {
+        return ChangeChannel(channel, label, (found, text) =>
+        {
+            uint result = found.Channels.CheckUnused(found, text);
+            if (result == AUD_SUCCESS)
+            {
+                found.NetworkChannel.Labels.Clear();
+                found.NetworkChannel.Labels.Add(text);
+            }
+            return result;
+        });
+    }
+
+    public static uint dr_txchannel_remove_labels(dr_txchannel* channel)
+    {
+        return ChangeChannel(channel, null, (found, text) =>
+        {
+            if (found.NetworkChannel.Labels.Count == 0)
+                return AUD_DR_ERR_LABEL_DOESNT_EXIST;
+            found.NetworkChannel.Labels.Clear();
+            return AUD_SUCCESS;
+        });
+    }
+
+    public static uint dr_txchannel_set_name(dr_txchannel* channel, sbyte* name)
+    {
+        return ChangeChannel(channel, name, (found, text) =>
+        {
+            text = text ?? found.NetworkChannel.DefaultName;
+            if (text == found.NetworkChannel.Name)
+                return AUD_SUCCESS;
+            uint result = found.Channels.CheckUnused(found, text);
+            if (result == AUD_SUCCESS)
+                found.NetworkChannel.Name = text;
+            return result;
+        });
+    }
+
+    public static uint dr_rxchannel_set_name(dr_rxchannel* channel, sbyte* name)
+    {
+        return dr_txchannel_set_name((dr_txchannel*)channel, name);
+    }
+
+    /// <summary>
+    /// Makes the change to the channel, with the text (null for none; an empty text is refused),
+    /// and tells it to the device's owner when it succeeds.
+    /// </summary>
+    private static uint ChangeChannel(void* channel, sbyte* text, Func<RoutingChannel, string, uint> change)
+    {
+        lock (NativeObject.Sync)
+        {
+            RoutingChannel found = FindChannel(channel);
+            string changed = text != null ? new string(text) : null;
+            if (found == null || changed?.Length == 0)
+                return AUD_ERR_INVALIDPARAMETER;
+            uint result = change(found, changed);
+            if (result == AUD_SUCCESS)
+                found.Device.PostChanged(found.Channels.NameChangeFlags);
+            return result;
+        }
+    }
 
     // What a device of the stand-in's network does not have: latencies.
 

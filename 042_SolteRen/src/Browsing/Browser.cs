@@ -79,6 +79,16 @@ namespace SolteRen.Browsing
 
         public virtual unsafe bool Stop()
         {
+            // A stopped browse reports no more changes, so no device may stay valid on its node:
+            // the library frees a node unreported and may hand its pointer to a new device, which
+            // would then be taken for the stale one. Each is reported removed and invalidated, as
+            // Restart does.
+            foreach (var device in Device.GetAllValidDevices())
+            {
+                OnNodeRemoved(device);
+                device.Invalidate();
+            }
+
             Module1.db_browse_stop((db_browse*)m_dapiResourceId);
             return true;
         }

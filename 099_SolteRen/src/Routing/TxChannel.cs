@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
@@ -29,6 +31,7 @@ namespace SolteRen.Routing
         uint m_foundStaleCount;
 
         EventHandler m_nameChanged;
+        Dictionary<int, string> m_labels = new Dictionary<int, string>();
 
         /// <summary>
         /// Wraps the Dante API channel behind the handle, taking its default name, name and formats.
@@ -178,6 +181,100 @@ namespace SolteRen.Routing
             }
             GC.KeepAlive(this);
         }
+        /// <summary>
+        /// The channel's labels as last read, by label index. A refresh replaces the dictionary,
+        /// it never changes one already handed out.
+        /// </summary>
+        public Dictionary<int, string> Labels
+        {
+            get
+            {
+                lock (m_lock)
+                {
+                    return m_labels;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raised outside the lock when a refresh read other labels than before.
+        /// </summary>
+        public event EventHandler LabelsChanged;
+
+        public void RefreshLabels()
+        {
+            bool changed;
+            lock (m_lock)
+            {
+                if (Invalidated)
+                    return;
+
+                var labels = new Dictionary<int, string>();
+                uint count = Module1.dr_txchannel_get_num_labels((dr_txchannel*)m_id);
+                for (uint i = 0; i < count; ++i)
+                {
+                    sbyte* label = Module1.dr_txchannel_get_label_at_index((dr_txchannel*)m_id, i);
+                    if (label != null)
+                        labels[(int)i] = new string(label);
+                }
+                changed = labels.Count != m_labels.Count || labels.Except(m_labels).Any();
+                m_labels = labels;
+            }
+            if (changed)
+                LabelsChanged?.Invoke(this, EventArgs.Empty);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Makes the label the channel's only label. The device tells the change as a TX labels
+        /// change, which refreshes the labels.
+        /// </summary>
+        protected void SetLabel(ApplyStringRequest request)
+        {
+            ProcessRequest(request, () => Module1.dr_txchannel_set_label((dr_txchannel*)m_id, request.StringChars));
+        }
+
+        protected void RemoveLabel(BlankRequest request)
+        {
+            ProcessRequest(request, () => Module1.dr_txchannel_remove_labels((dr_txchannel*)m_id));
+        }
+
+        /// <summary>
+        /// Gives the channel this name, or back its default name; the device tells the change as a
+        /// TX labels change, which refreshes the name.
+        /// </summary>
+        protected void SetName(ApplyStringRequest request)
+        {
+            ProcessRequest(request, () => Module1.dr_txchannel_set_name((dr_txchannel*)m_id, request.StringChars));
+        }
+
+        protected void RemoveName(BlankRequest request)
+        {
+            ProcessRequest(request, () => Module1.dr_txchannel_set_name((dr_txchannel*)m_id, null));
+        }
+
+        /// <summary>
+        /// Makes the Dante API call on the channel's handle and answers the request with its
+        /// result; an invalidated channel answers AUD_ERR_INVALIDSTATE.
+        /// </summary>
+        private void ProcessRequest(Request request, Func<uint> call)
+        {
+            if (request == null)
+            {
+                s_traceSource.TraceEvent(TraceEventType.Error, 0, "{0}: null request", DebugName);
+                return;
+            }
+
+            uint result = (uint)Result.AUD_ERR_INVALIDSTATE;
+            lock (m_lock)
+            {
+                if (!Invalidated)
+                    result = call();
+            }
+            GC.KeepAlive(this);
+            request.ProcessResponse(result);
+        }
+
         public IntPtr GetHostDeviceHandle()
         {
             IntPtr handle;

@@ -90,5 +90,73 @@ namespace PRIRORA.Tests.DanteDotNet
                 Assert.Single(renames);
             }, "Ddn-New");
         }
+
+        [Fact]
+        public void ALabelSetOnATxChannelArrivesThroughLabelsChangedAndLabels()
+        {
+            WithActiveDevice("Ddn-Lbl", 2, 0, device =>
+            {
+                DanteTestBed.WaitFor(() => device.DeviceTxChannels.HasObtainedChannels, "the channels");
+                TxChannel first = device.DeviceTxChannels.GetChannelByIndex(0);
+                var changes = new ConcurrentQueue<string>();
+                first.LabelsChanged += (sender, e) => changes.Enqueue(((TxChannel)sender).Labels.Values.FirstOrDefault());
+                var request = new global::SolteRen.Routing.ApplyStringRequest("Vox");
+                Assert.True(first.RequestSetLabel(request));
+                DanteTestBed.WaitFor(() => changes.Count == 1, "the labels changed");
+                Assert.True(request.WasSuccessful);
+                Assert.Equal("Vox", changes.Single());
+                Assert.Equal(new[] { "Vox" }, first.Labels.Values);
+                Assert.Same(first, device.DeviceTxChannels.GetChannelByNameOrLabel("Vox"));
+            });
+        }
+
+        [Fact]
+        public void ALabelThatNamesOrLabelsAnotherChannelIsRefusedAndARemovedLabelIsGone()
+        {
+            WithActiveDevice("Ddn-Lbl2", 2, 0, device =>
+            {
+                DanteTestBed.WaitFor(() => device.DeviceTxChannels.HasObtainedChannels, "the channels");
+                TxChannel first = device.DeviceTxChannels.GetChannelByIndex(0);
+                TxChannel second = device.DeviceTxChannels.GetChannelByIndex(1);
+                var answered = new ConcurrentQueue<global::SolteRen.Request>();
+                Action<global::SolteRen.Routing.ApplyStringRequest> onAnswer = answered.Enqueue;
+                first.RequestSetLabel(new global::SolteRen.Routing.ApplyStringRequest("Vox") { Callback = onAnswer });
+                second.RequestSetLabel(new global::SolteRen.Routing.ApplyStringRequest("Vox") { Callback = onAnswer });
+                second.RequestSetLabel(new global::SolteRen.Routing.ApplyStringRequest("01") { Callback = onAnswer });
+                DanteTestBed.WaitFor(() => answered.Count == 3, "the answers");
+                Assert.Equal(new[] { global::SolteRen.Result.AUD_SUCCESS, global::SolteRen.Result.AUD_DR_ERR_LABEL_EXISTS, global::SolteRen.Result.AUD_DR_ERR_OTHER_CANONICAL_NAME },
+                    answered.Select(r => r.Result).ToArray());
+
+                var removed = new global::SolteRen.BlankRequest();
+                Assert.True(first.RequestRemoveLabel(removed));
+                DanteTestBed.WaitFor(() => removed.ReceivedResponse && first.Labels.Count == 0, "the label removed");
+                Assert.True(removed.WasSuccessful);
+                Assert.Null(device.DeviceTxChannels.GetChannelByNameOrLabel("Vox"));
+                Assert.Empty(second.Labels);
+            });
+        }
+
+        [Fact]
+        public void AChannelNameRequestRenamesTheChannelAndRemovingTheNameGivesBackItsDefault()
+        {
+            WithActiveDevice("Ddn-Name", 1, 2, device =>
+            {
+                DanteTestBed.WaitFor(() => device.DeviceRxChannels.HasObtainedChannels, "the channels");
+                RxChannel rx = device.DeviceRxChannels.GetChannelByIndex(1);
+                Assert.True(rx.RequestSetName(new global::SolteRen.Routing.ApplyStringRequest("Mix L")));
+                DanteTestBed.WaitFor(() => rx.Name == "Mix L", "the RX channel renamed");
+                Assert.Same(rx, device.DeviceRxChannels.GetChannelByName("Mix L"));
+                Assert.True(rx.RequestRemoveName(new global::SolteRen.BlankRequest()));
+                DanteTestBed.WaitFor(() => rx.Name == "02", "the RX channel's default name");
+
+                TxChannel tx = device.DeviceTxChannels.GetChannelByIndex(0);
+                var renamed = new ConcurrentQueue<string>();
+                tx.NameChanged += (sender, e) => renamed.Enqueue(tx.Name);
+                Assert.True(tx.RequestSetName(new global::SolteRen.Routing.ApplyStringRequest("In 1")));
+                DanteTestBed.WaitFor(() => renamed.Count == 1, "the TX channel renamed");
+                Assert.Equal("In 1", renamed.Single());
+                Assert.Equal("01", tx.DefaultName);
+            });
+        }
     }
 }

@@ -44,17 +44,20 @@ namespace PRIRORA.Tests.SystemStartSequencerClientLib
         {
             var oldOut = Console.Out;
             var output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(output));
+            // The synchronized writer's methods lock the writer itself: reads take the same lock.
+            var synchronizedOutput = TextWriter.Synchronized(output);
+            Func<string> read = () => { lock (synchronizedOutput) return output.ToString(); };
+            Console.SetOut(synchronizedOutput);
             try
             {
                 action();
-                WaitFor(() => until(output.ToString()));
+                WaitFor(() => until(read()));
             }
             finally
             {
                 Console.SetOut(oldOut);
             }
-            return output.ToString();
+            return read();
         }
     }
 

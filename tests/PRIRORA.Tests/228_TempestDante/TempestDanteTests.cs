@@ -371,6 +371,7 @@ namespace PRIRORA.Tests.TempestDante
                 Assert.True(DanteAPI.StopBrowsing());
                 DanteNetwork.RemoveDevice("Tdn-Browsed");
             }
+            Assert.Null(PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice("Tdn-Browsed"));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace PRIRORA.DanteDotNet.Routing
 {
@@ -20,13 +21,23 @@ namespace PRIRORA.DanteDotNet.Routing
         }
 
         /// <summary>
-        /// Reads every channel's name again; each changed name raises that channel's NameChanged.
+        /// The channel of this name, else the first with this label; null when there is none.
+        /// </summary>
+        public TxChannel GetChannelByNameOrLabel(String nameOrLabel)
+        {
+            return GetChannelByName(nameOrLabel) ?? AllChannels.FirstOrDefault(channel => channel.Labels.ContainsValue(nameOrLabel));
+        }
+
+        /// <summary>
+        /// Reads every channel's name and labels again; each change raises that channel's
+        /// NameChanged or LabelsChanged.
         /// </summary>
         internal void RefreshNames()
         {
             foreach (TxChannel channel in AllChannels)
             {
                 channel.RefreshName();
+                channel.RefreshLabels();
             }
         }
     }

@@ -253,6 +253,16 @@ namespace PRIRORA.DanteDotNet.Routing
             devices.EnqueueWork(this.GetMethodInvoker(nameof(RenameRemote), new RenameRemoteRequest(newName, ResolvedInManagedDomain)), DapiResourceId);
         }
 
+        /// <summary>
+        /// Queues a request of one of the device's channels: the channel's named method takes it
+        /// on the runtime thread.
+        /// </summary>
+        internal bool EnqueueChannelWork(Channel channel, string methodName, Request request)
+        {
+            devices.EnqueueWork(channel.GetMethodInvoker(methodName, request), DapiResourceId);
+            return true;
+        }
+
         private void RequestReopenRemote(string browsedName)
         {
             devices.EnqueueWork(this.GetMethodInvoker(nameof(ReopenRemote), new ReopenRemoteRequest(browsedName, ResolvedInManagedDomain)), DapiResourceId);

@@ -52,6 +52,23 @@ namespace PRIRORA.DanteDotNet.Routing
             get { return SolteRen.Routing.Device.GetByHandle(GetHostDeviceHandle()) as RoutingDevice; }
         }
 
+        /// <summary>
+        /// Gives the channel this name, on the runtime thread; false when the channel has no device
+        /// to send it. NameChanged tells the change.
+        /// </summary>
+        public bool RequestSetName(SolteRen.Routing.ApplyStringRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(SetName), request) ?? false;
+        }
+
+        /// <summary>
+        /// Gives the channel back its default name, as <see cref="RequestSetName"/>.
+        /// </summary>
+        public bool RequestRemoveName(BlankRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(RemoveName), request) ?? false;
+        }
+
         public override unsafe ValueType Formats
         {
             get

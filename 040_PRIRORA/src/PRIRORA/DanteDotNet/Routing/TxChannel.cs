@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.Severity;
+using SolteRen;
+using SolteRen.Routing;
 
 namespace PRIRORA.DanteDotNet.Routing
 {
@@ -51,6 +53,38 @@ namespace PRIRORA.DanteDotNet.Routing
             get { return SolteRen.Routing.Device.GetByHandle(GetHostDeviceHandle()) as RoutingDevice; }
         }
 
+        /// <summary>
+        /// Makes the label the channel's only label, on the runtime thread; false when the channel
+        /// has no device to send it. <see cref="SolteRen.Routing.TxChannel.LabelsChanged"/> tells
+        /// the change.
+        /// </summary>
+        public bool RequestSetLabel(ApplyStringRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(SetLabel), request) ?? false;
+        }
+
+        public bool RequestRemoveLabel(BlankRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(RemoveLabel), request) ?? false;
+        }
+
+        /// <summary>
+        /// Gives the channel this name, on the runtime thread; false when the channel has no device
+        /// to send it. NameChanged tells the change.
+        /// </summary>
+        public bool RequestSetName(ApplyStringRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(SetName), request) ?? false;
+        }
+
+        /// <summary>
+        /// Gives the channel back its default name, as <see cref="RequestSetName"/>.
+        /// </summary>
+        public bool RequestRemoveName(BlankRequest request)
+        {
+            return HostDevice?.EnqueueChannelWork(this, nameof(RemoveName), request) ?? false;
+        }
+
         public override string DebugName
         {
             get { return string.Format("{0} TX {1} \"{2}\"", HostDevice?.DebugName, Index, Name); }
@@ -64,6 +98,7 @@ namespace PRIRORA.DanteDotNet.Routing
         public override void RefreshProperties()
         {
             RefreshName();
+            RefreshLabels();
         }
 
         public override string ToVerboseString()
