@@ -46,7 +46,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Routing
                         RxStatus subStatus = d.SubscriptionStatus;
                         // Returning null leaves the cell empty, so an unset status does not
                         // clutter the table.
-                        if (subStatus == RxStatus.Unspecified) return null;
+                        if (subStatus == RxStatus.None) return null;
                         return subStatus;
                     }),
                 new ColumnDefinition<RxChannel>(
