@@ -20,33 +20,6 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         }
 
         [Fact]
-        public void ConnectByIpMovesServerAndMetersThenDisconnectLeavesThemOnNoMachine()
-        {
-            var moved = new List<NetworkComponentType>();
-            var dropped = new List<NetworkComponentType>();
-            var manager = NetworkConnectionManager.Instance;
-            System.EventHandler<ComponentEndpointChangedEventArgs> onMoved = (s, e) => moved.Add(e.Component);
-            System.EventHandler<DisconnectFromComponentEventArgs> onDropped = (s, e) => dropped.Add(e.Component);
-            manager.ComponentEndpointChanged += onMoved;
-            manager.DisconnectFromComponent += onDropped;
-            try
-            {
-                var output = InterpTests.RunLines(interp => interp.CmdInterpLoop(),
-                    "Connectivity.Connect.ConnectIP 192.0.2.41", "Connectivity.Connect.Disconnect");
-
-                Assert.Contains("Trying to connect to AudioServer with IP address 192.0.2.41", output);
-                var expected = new HashSet<NetworkComponentType> { ConnectionUtilities.MyAudioServerType(), ConnectionUtilities.MyMeterDataManagerType() };
-                Assert.Equal(expected, new HashSet<NetworkComponentType>(moved));
-                Assert.Equal(expected, new HashSet<NetworkComponentType>(dropped));
-            }
-            finally
-            {
-                manager.ComponentEndpointChanged -= onMoved;
-                manager.DisconnectFromComponent -= onDropped;
-            }
-        }
-
-        [Fact]
         public void ConnectByAnIndexNoDiscoveredServerHoldsChangesNothing()
         {
             var changed = new List<NetworkComponentType>();

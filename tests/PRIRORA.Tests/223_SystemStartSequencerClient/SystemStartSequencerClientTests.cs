@@ -44,10 +44,10 @@ namespace PRIRORA.Tests.SystemStartSequencerClientLib
         {
             var oldOut = Console.Out;
             var output = new StringWriter();
-            // The synchronized writer's methods lock the writer itself: reads take the same lock.
-            var synchronizedOutput = TextWriter.Synchronized(output);
-            Func<string> read = () => { lock (synchronizedOutput) return output.ToString(); };
-            Console.SetOut(synchronizedOutput);
+            // The dump thread may still be writing while the text is read (no lock is taken, as the
+            // dump may suspend threads): a read that meets a write is tried again.
+            Func<string> read = () => { while (true) { try { return output.ToString(); } catch (ArgumentOutOfRangeException) { } } };
+            Console.SetOut(TextWriter.Synchronized(output));
             try
             {
                 action();
