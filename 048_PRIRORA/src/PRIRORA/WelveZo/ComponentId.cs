@@ -32,6 +32,16 @@ namespace PRIRORA.WelveZo
             m_ownershipDomainIdApplies = true;
         }
 
+        /// <summary>
+        /// Builds the id of a parameter on a channel, in the ownership domain when one is given.
+        /// </summary>
+        public static ComponentId Build(ParameterId parameterId, uint channel, DomainId? ownershipDomainId)
+        {
+            return ownershipDomainId.HasValue
+                ? new ComponentId(parameterId, ownershipDomainId.Value, channel)
+                : new ComponentId(parameterId, channel);
+        }
+
         public ParameterId ParameterId
         {
             get { return m_parameterId; }

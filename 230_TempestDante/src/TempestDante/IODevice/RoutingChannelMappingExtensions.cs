@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice
             // RoutingMappedChannels.
             Dictionary<DanteDeviceIO, TRoutingChannel> channelMap =
                 selectedChannels.Zip(audioChannelDriversProvider.RoutingMappedChannels,
-                        (routingChannel, channelDriver) => new NetworkServiceDriveConverter<TRoutingChannel, DanteDeviceIO>(routingChannel, channelDriver))
+                        (routingChannel, channelDriver) => new MenuEventArgsMethodTree<TRoutingChannel, DanteDeviceIO>(routingChannel, channelDriver))
                     .ToDictionary(pair => pair.channelDriver, pair => pair.routingChannel);
 
             var changedDrivers = new List<DanteDeviceIO>();
@@ -73,11 +73,11 @@ namespace PRIRORA.TempestDante.IODevice
                 named.RefreshName();
             }
 
-            // Each Io is checked once per NetID, however many of its drivers changed.
+            // Each Io is checked once per Address, however many of its drivers changed.
             foreach (
                 Io io in
                     changedDrivers.Select(driver => driver.NetIO)
-                        .GroupBy(netIo => netIo.NetID)
+                        .GroupBy(netIo => netIo.Address)
                         .Select(group => group.First()))
             {
                 // An Io is set only when its subdomains all agree. A mix of connected and

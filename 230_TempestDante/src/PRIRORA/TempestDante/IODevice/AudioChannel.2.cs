@@ -6,7 +6,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
-using PRIRORA.TempestDante.IODevice.Metering;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -23,6 +22,24 @@ namespace PRIRORA.TempestDante.IODevice
 		public abstract StringDeviceParameter NameParameter { get; }
 
 		public abstract StringDeviceParameter LabelParameter { get; }
+
+		// INamed names this generation's members the other way round: its default name is this
+		// channel's name, and its (user) name is this channel's label.
+		StringDeviceParameter INamed.DefaultNameParameter => NameParameter;
+
+		StringDeviceParameter INamed.NameParameter => LabelParameter;
+
+		void INamed.RegisterForNameChanges() => RegisterForLabelChanges();
+
+		void INamed.UnregisterForNameChanges() => UnregisterForLabelChanges();
+
+		public void RefreshDefaultName() => RefreshName();
+
+		void INamed.RefreshName() => RefreshLabel();
+
+		bool INamed.RequestSetName(string newName, Action actionOnFailure) => RequestSetLabel(newName, actionOnFailure);
+
+		bool INamed.RequestRemoveName(Action actionOnFailure) => RequestRemoveLabel(actionOnFailure);
 
 		protected AudioChannel(IProvidesChannelDomains domainsProvider)
 			: base(domainsProvider)

@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Project.Construction;
-using Project.Devices;
-using Project.DeviceControl.IO.Channels;
-using Project.DeviceControl.IO.Channels.AudioMetering;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;

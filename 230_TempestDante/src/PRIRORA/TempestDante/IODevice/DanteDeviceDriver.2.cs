@@ -87,6 +87,12 @@ namespace PRIRORA.TempestDante.IODevice
         /// <inheritdoc />
         Families IHostsDeviceParameters.Family => Families.Device;
 
+        /// <inheritdoc />
+        public virtual string ParameterNamePrefix => string.Empty;
+
+        /// <inheritdoc />
+        public virtual string ParameterNameSuffix => string.Empty;
+
         protected override void AttachDeviceParameters(Host netHost)
         {
             // The base attaches its own parameters first, then this type's enumerated ones.

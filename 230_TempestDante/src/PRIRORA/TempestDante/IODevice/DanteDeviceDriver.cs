@@ -11,7 +11,6 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 using SolteRen;
 using PRIRORA.TempestDante.Metering;
 using PRIRORA.DanteDotNet.Browsing;
-using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.IODevice;

@@ -60,7 +60,7 @@ namespace PRIRORA.TempestDante.IODevice
         public override int Id => 0;
 
         /// <inheritdoc />
-        public override AssignerRegularity Regularity => AssignerRegularity.Device | AssignerRegularity.Destination | AssignerRegularity.Source;
+        public override AssignerRegularity Regularity => AssignerRegularity.PerRemoteIODevice;
 
         /// <inheritdoc />
 		public override string BuildDeviceName(DeviceDriverBase deviceDriver)
@@ -89,7 +89,7 @@ namespace PRIRORA.TempestDante.IODevice
             PriroraAssert.Assert(hostId.IsSet, "hostId.IsSet false, this should be true.");
             // At most one Dante driver is expected per host index; null means no device is hosted
             // at that index.
-            var deviceDrivers = HostedDevices.OfType<DanteDeviceDriver>().Where(device => device.NetHost.Index == hostId.Value).ToArray();
+            var deviceDrivers = HostedDevices.OfType<DanteDeviceDriver>().Where(device => device.NetHost.Address.HostID == hostId).ToArray();
             if (deviceDrivers.Any())
             {
                 PriroraAssert.Assert(deviceDrivers.Count() == 1);
@@ -100,7 +100,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         public RestrictedChannelId GetRestrictedChannelId(Address address)
         {
-            var deviceDrivers = HostedDevices.OfType<DanteDeviceDriver>().Where(device => device.NetHost.Index == address.Host).ToArray();
+            var deviceDrivers = HostedDevices.OfType<DanteDeviceDriver>().Where(device => device.NetHost.Address.HostID == address.HostID).ToArray();
             if (deviceDrivers.Any())
             {
                 PriroraAssert.Assert(deviceDrivers.Count() == 1);
@@ -135,7 +135,7 @@ namespace PRIRORA.TempestDante.IODevice
             switch (subHostId)
             {
                 case SubHostId.Rensavia:
-                    ushort rensaviaChannelIndex = address.IoIndexZeroBased;
+                    ushort rensaviaChannelIndex = address.IO;
                     ushort component = address.Component;
                     // RENSAVIA channels come in pairs. For index 3, an even component gives 6 - 1 = 5
                     // and an odd component gives 5 - 1 = 4.
@@ -143,7 +143,7 @@ namespace PRIRORA.TempestDante.IODevice
                     return (component % 2 == 0 ? channelOffset : channelOffset - 1) - 1; // Return the 0-based chnIndex.
                 default:
                     // Other subhosts use a 1-based index here, so index 1 maps to position 0.
-                    return address.IoIndexZeroBased - 1;
+                    return address.IO - 1;
             }
         }
 

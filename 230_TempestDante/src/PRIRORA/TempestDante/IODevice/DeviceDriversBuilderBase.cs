@@ -13,7 +13,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// derived constructor.
         /// </summary>
         [Import]
-        private DevicesHost devicesHost;
+        private DanteDevicesHost devicesHost;
         [Import]
         private BrowsedDeviceIndexAllocator indexAllocator;
         [Import]
@@ -37,7 +37,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <summary>
         /// Gets the MEF object containing all known hosted device driver objects.
         /// </summary>
-        public DevicesHost DevicesHost
+        public DanteDevicesHost DevicesHost
         {
             get
             {

@@ -33,7 +33,7 @@ namespace PRIRORA.TempestDante.IODevice
         private IBuildsRenraTroDeviceParameters parametersProvider;
 
         private FanDriver([NotNull] Slot slot, int number)
-            : base(new DeviceIODomainsBuilder(slot: slot, number: number, count: 1, ioStyle: IoStyle.Assigner, signaling: SolraLor.Signals.SignalsHavePresence, firstNetwork: 1, clockSource: null, locator: null)) { }
+            : base(new DeviceIODomainsBuilder(slot, number, 1, IoStyle.Input, SolraLor.Signals.Audio, 1u, null, null)) { }
 
         #region Implementation of IHasTrace
         [NotNull]
@@ -57,7 +57,7 @@ namespace PRIRORA.TempestDante.IODevice
             var deviceParameters = new List<DeviceParameter>();
             var conMonParameters = new List<RenraTroDeviceParameter>();
 
-            var speedRpmParameter = new IntDeviceParameter(this.BuildDeviceParameterContext("SpeedRpm"));
+            var speedRpmParameter = new IntDeviceParameter(this.BuildDeviceParameterContext("SpeedRpm"), null);
             deviceParameters.Add(speedRpmParameter);
             // Both fan values are reported by the device and cannot be set from here.
             speedRpmParameter.UpdateReadOnly(this, true, true);

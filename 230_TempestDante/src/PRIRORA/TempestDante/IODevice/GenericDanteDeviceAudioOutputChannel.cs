@@ -25,7 +25,7 @@ namespace PRIRORA.TempestDante.IODevice
     {
         #region Private Constructors
         private GenericDanteDeviceAudioOutputChannel([NotNull] Slot slot, int number, RxChannel routingChannel = null)
-            : base(new DeviceIODomainsBuilder(slot: slot, number: number, count: 1, ioStyle: IoStyle.Port, signaling: SolraLor.Signals.SignalsHaveSubscriptions, firstNetwork: 1, clockSource: null, locator: null), routingChannel: routingChannel) { }
+            : base(new DeviceIODomainsBuilder(slot, number, 1, IoStyle.Output, SolraLor.Signals.Audio, 1u, null, null), routingChannel: routingChannel) { }
         #endregion
         [NotNull]
         private static readonly SeverityTraceSource traceSource = new("TempestDante.IODevice.GenericDanteDeviceAudioOutputChannel");

@@ -134,9 +134,9 @@ namespace PRIRORA.TempestDante.IODevice
             // through the parameter.
             status.UpdateReadOnly(this, true, true);
 
-            // The ConMon parameter is built from the shared ParameterId.Status together with the
+            // The ConMon parameter is built from the shared ParameterId.PsuStatus together with the
             // switch, using 0 as its final argument.
-            renraTroParameters.Add(this.BuildRenraTroParameter(ParameterId.Status, status, versionHistory, 0u));
+            renraTroParameters.Add(this.BuildRenraTroParameter(ParameterId.PsuStatus, status, versionHistory, 0u));
 
             // The propagation policy must be configured before the parameters are attached to the
             // device.

@@ -13,7 +13,6 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo.Annotations;
 using PRIRORA.IODevice;
-using PRIRORA.WelveZo.Mib;
 
 
 namespace PRIRORA.TempestDante.IODevice

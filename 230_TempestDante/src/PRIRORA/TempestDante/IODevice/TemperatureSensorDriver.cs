@@ -32,7 +32,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         public TemperatureSensorDriver(Slot slot, int number)
             : base(
-            new DeviceIODomainsBuilder(slot, number, 1, IoStyle.AmxDante, Signals.Temperature, 1, null, null))
+            new DeviceIODomainsBuilder(slot, number, 1, IoStyle.Input, Signals.Audio, 1, null, null))
         {
         }
 
@@ -73,7 +73,7 @@ namespace PRIRORA.TempestDante.IODevice
             // Only the reading is bound to a ConMon parameter; the threshold is local and never
             // sent to the unit.
             renraTroParameters.Add(this.BuildRenraTroParameter(
-                ParameterId.TemperatureValueInCelsius,
+                ParameterId.Temperature,
                 m_valueInCelciusParameter,
                 actionHistory,
                 0));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Ownership;
-using PRIRORA.IODevice.ChannelParameters;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Control;
@@ -84,10 +83,10 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             // Checked here because the query only dereferences the collection when its result is
             // enumerated, far from this call.
             PriroraAssert.Assert(enumeratedParameters != null);
-            // A present domain must not be DomainId.None; an absent domain is the only way to
-            // select the device-level namespace, so None is never passed on to ComponentId.Build.
+            // A present domain must not be DomainId.Device; an absent domain is the only way to
+            // select the device-level namespace, so Device is never passed on to ComponentId.Build.
             PriroraAssert.Assert(!ownershipDomainId.HasValue ||
-                             ownershipDomainId.Value != DomainId.None);
+                             ownershipDomainId.Value != DomainId.Device);
             parameters = enumeratedParameters;
             this.channelNumber = channelNumber;
             this.ownershipDomainId = ownershipDomainId;
@@ -110,30 +109,30 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             // paramIdAttributes; the null-attribute filter below only removes entries whose mapped
             // attribute is null.
             return parameters
-                .Select(channelParameter => new FunctionScopeDriveConverter<
+                .Select(channelParameter => new ProjectMethodTree<
                     KeyValuePair
                         <TChannelParamId, DeviceParameter>,
                     ParameterIdAttribute>(channelParameter, paramIdAttributes[channelParameter.Key])) //*1
                 .Where(pairing => pairing.renraTroParamIdAttribute != null)
                 .GroupBy(pairing => pairing.renraTroParamIdAttribute.ParameterId,
                     pairing => pairing.channelParamIdAndParamDriver) //*2
-                .Select(group => new ComponentProviderDriveConverter<
+                .Select(group => new PluginAttributeMethodTree<
                     IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>,
                     ComponentId>(group,
                     ComponentId.Build(group.Key, channelNumber, ownershipDomainId))) //*3
-                .Select(component => new MethodHelperDriveConverter<
-                    ComponentProviderDriveConverter<
+                .Select(component => new FileOptionsMethodTree<
+                    PluginAttributeMethodTree<
                         IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>, ComponentId>,
                     KeyValuePair<TChannelParamId, DeviceParameter>[]>(component, component.grp.ToArray())) //*4
-                .Select(grouped => new MemoryEditorDriveConverter<
-                    MethodHelperDriveConverter<
-                        ComponentProviderDriveConverter<
+                .Select(grouped => new LineLayoutMethodTree<
+                    FileOptionsMethodTree<
+                        PluginAttributeMethodTree<
                             IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>, ComponentId>,
                         KeyValuePair<TChannelParamId, DeviceParameter>[]>, VersionedActionHistory>(grouped,
                     RenraTroDeviceChannelParametersBuilder<TChannelParamId>.versionedActionHistories[grouped.paramDrivers[0].Key])) //*5
                 .Select(versioned => new RenraTroDeviceParameter(
-                    versioned.aw().av().componentId,
-                    versioned.aw().paramDrivers.Select(channelParameter => channelParameter.Value),
+                    versioned.transparentIdentifier2.transparentIdentifier1.componentId,
+                    versioned.transparentIdentifier2.paramDrivers.Select(channelParameter => channelParameter.Value),
                     versioned.paramVersionActionHistory))
                 ; //*6
         }
@@ -161,9 +160,9 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         ///     parameter, <see
         ///     cref="channelNumber" />, and <see cref="ownershipDomainId" />.
         /// </summary>
-        private ComponentProviderDriveConverter<IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>,
+        private PluginAttributeMethodTree<IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>,
             ComponentId> CreateComponent(IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>> group) =>
-            new ComponentProviderDriveConverter<IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>,
+            new PluginAttributeMethodTree<IGrouping<ParameterId, KeyValuePair<TChannelParamId, DeviceParameter>>,
                 ComponentId>(group, ComponentId.Build(group.Key, channelNumber, ownershipDomainId));
     }
 }

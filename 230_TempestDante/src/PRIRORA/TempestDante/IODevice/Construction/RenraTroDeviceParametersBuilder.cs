@@ -44,16 +44,16 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             // whose attribute is null are dropped before grouping.
             IEnumerable<IGrouping<ParameterId, KeyValuePair<TDeviceParamId, DeviceParameter>>> paramGroups =
                 from deviceParamId in deviceParamIdProvider
-                select new ToolbarLoaderDriveConverter<KeyValuePair<TDeviceParamId, DeviceParameter>, ParameterIdAttribute>(
+                select new SelectionConverterMethodTree<KeyValuePair<TDeviceParamId, DeviceParameter>, ParameterIdAttribute>(
                     deviceParamId, parameterIdAttributes[deviceParamId.Key]) into paramEntry
                 where paramEntry.renraTroParamIdAttribute != null
                 group paramEntry.deviceParamIdAndParamDriver by paramEntry.renraTroParamIdAttribute.ParameterId;
 
             foreach (IGrouping<ParameterId, KeyValuePair<TDeviceParamId, DeviceParameter>> paramGroup in paramGroups)
             {
-                // Every group gets instance 0 in the TxMeter domain, so one component id is
+                // Every group gets instance 0 in the Device domain, so one component id is
                 // produced per distinct ParameterId.
-                ComponentId compId = ComponentId.Build(paramGroup.Key, 0, DomainId.TxMeter);
+                ComponentId compId = ComponentId.Build(paramGroup.Key, 0, DomainId.Device);
                 KeyValuePair<TDeviceParamId, DeviceParameter>[] parameterIds = paramGroup.ToArray();
                 yield return new RenraTroDeviceParameter(
                     compId,

@@ -74,7 +74,7 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 				if (this.autoPadEnableParameter != null) {
 					// Mirrors the device-wide auto-pad setting onto this channel's auto-pad
 					// parameter at configuration time.
-					this.autopadDeviceParameter?.RequestSetValue(this.autoPadEnableParameter.ValueAsObject);
+					this.autopadDeviceParameter?.RequestSetValue(this.autoPadEnableParameter.Value);
 					this.autoPadEnableParameter.ValueUpdated += this.AutoPadEnableValueUpdated;
 				}
 			}
@@ -92,7 +92,7 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 
 		private void HandleAutoPadEnableChanged() {
 			if (this.autopadDeviceParameter != null) {
-				this.autopadDeviceParameter.RequestSetValue(this.autoPadEnableParameter.ValueAsObject);
+				this.autopadDeviceParameter.RequestSetValue(this.autoPadEnableParameter.Value);
 			}
 
 			this.rangeShiftAccumulator.SwitchedRangeShiftingIsSuspended = this.IsAutoPadEnabled;

@@ -1,4 +1,5 @@
 using PRIRORA.IODevice.Control;
+using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;

@@ -45,7 +45,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
         private bool IsXmitBeats(DeviceParameter parameter)
         {
             ParameterId? iD = GetParameterId(parameter);
-            return iD != null && iD.Value == ParameterId.XmitBeats_XEH;
+            return iD != null && iD.Value == ParameterId.Owner;
         }
 
         private void ResetParameters(IHostsAccessibleDeviceParameters parameterHost, System.Func<DeviceParameter, bool> filter)
@@ -58,14 +58,14 @@ namespace PRIRORA.TempestDante.IODevice.Control
             IHostsAccessibleDeviceParameters hostsDeviceParameters = Host as IHostsAccessibleDeviceParameters;
             if (hostsDeviceParameters != null)
             {
-                // On the device itself, XmitBeats_XEH is excluded from the reset.
+                // On the device itself, the Owner parameters are excluded from the reset.
                 ResetParameters(hostsDeviceParameters, IsResettableAndNotXmitBeats);
 
             }
             IHostsDanteDeviceIO hostsDanteDeviceIO = Host as IHostsDanteDeviceIO;
             if (hostsDanteDeviceIO != null)
             {
-                // On attached Dante IO, every resettable parameter is reset, XmitBeats_XEH
+                // On attached Dante IO, every resettable parameter is reset, Owner
                 // included.
                 foreach (IHostsAccessibleDeviceParameters accessibleDeviceParameters in hostsDanteDeviceIO.DanteDeviceIO.OfType<IHostsAccessibleDeviceParameters>())
                 {

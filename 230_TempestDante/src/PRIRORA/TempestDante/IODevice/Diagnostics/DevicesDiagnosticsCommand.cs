@@ -29,7 +29,7 @@ namespace PRIRORA.TempestDante.IODevice.Diagnostics
     /// </summary>
     private void PrintDevices(UserArgumentValues arguments)
     {
-      IEnumerable<PRIRORA.TempestDante.IODevice.DanteDeviceDriver> source = DevicesHost.Instance.HostedDevices.OfType<PRIRORA.TempestDante.IODevice.DanteDeviceDriver>();
+      IEnumerable<PRIRORA.TempestDante.IODevice.DanteDeviceDriver> source = DanteDevicesHost.Instance.HostedDevices.OfType<PRIRORA.TempestDante.IODevice.DanteDeviceDriver>();
       string pattern;
       if (arguments.GetValueForArgument(NameArgument, out pattern))
       {

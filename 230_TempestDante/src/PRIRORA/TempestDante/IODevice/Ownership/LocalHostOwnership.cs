@@ -84,7 +84,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 			}
 			// The ConMon client is needed for the platform instance ID; null is returned while it
 			// is absent or unavailable, so callers must handle a null owner.
-			IProvidesConMonClient client = global::PRIRORA.TempestDante.IODevice.DeploymentDictionaryDriveConverter.ToggleDirectory;
+			IProvidesConMonClient client = global::PRIRORA.DanteDotNet.ConMon.ConMonClientProvider.Instance;
 			// If there is no ConMon client we'd have an empty object and not be able to get instance ID info.
 			if (client == null)
 			{

@@ -56,8 +56,8 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
     {
       get
       {
-        // Only automatic control counts as local ownership; manual control by this node does not.
-        return this.LocalOwnershipStateParameter.FormattedValue == OwnershipState.AutomaticallyControlled;
+        // Only LocalHost counts as local ownership.
+        return this.LocalOwnershipStateParameter.FormattedValue == OwnershipState.LocalHost;
       }
     }
 

@@ -16,5 +16,16 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 		{
 			return deviceIOHost.DanteDeviceIO.OfType<IOwnable>().Select(ownable => ownable.OwnershipContext);
 		}
+
+		/// <summary>
+		/// Builds the enforcer of a device IO's own ownership: the IO's domains are the subject, and its
+		/// parameters are looked up by id.
+		/// </summary>
+		public static LocalOwnershipEnforcer<TParameterId> BuildLocalOwnershipEnforcer<TParameterId>(this DanteDeviceIO<TParameterId> deviceIO)
+			where TParameterId : struct
+		{
+			return new LocalOwnershipEnforcer<TParameterId>(
+				new OwnershipContext<TParameterId>(deviceIO.NetDomains, deviceIO.GetDeviceParameter<PRIRORA.IODevice.Parameter.DeviceParameter>));
+		}
 	}
 }

@@ -280,11 +280,11 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetInputAudioChannelDrivers()) {
                 // Transmit channels are matched to input drivers and receive channels to output
                 // drivers, each within the driver's configured channel range.
-                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceTxChannels, ranges.TxChannels));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.RoutingChannelMappingExtensions.OrderResource(provider, routingDevice.DeviceTxChannels, ranges.TxChannels));
             }
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetOutputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.OrderResource(provider, routingDevice.DeviceRxChannels, ranges.RxChannels));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.RoutingChannelMappingExtensions.OrderResource(provider, routingDevice.DeviceRxChannels, ranges.RxChannels));
             }
 
             // The event fires only when at least one channel driver was affected, but readiness is
@@ -300,11 +300,11 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             List<DanteDeviceIO> channelDrivers = new List<DanteDeviceIO>();
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetInputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.RoutingChannelMappingExtensions.AddCommand(provider));
             }
 
             using (IProvidesAudioChannelDrivers provider = DeviceDriver.GetOutputAudioChannelDrivers()) {
-                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.XmlFileSettingsDriveConverter.AddCommand(provider));
+                channelDrivers.AddRange(global::PRIRORA.TempestDante.IODevice.RoutingChannelMappingExtensions.AddCommand(provider));
             }
 
             if (channelDrivers.Count > 0) {
@@ -371,17 +371,17 @@ namespace PRIRORA.TempestDante.IODevice.Routing
         #region Event handlers
         private void OnCanCommunicateChanged(object sender, EventArgs e)
         {
-            DeviceDriver?.DisposeFormAndAddCommand();
+            DeviceDriver?.NotifyNetworkConnectionsChanged();
         }
 
         private void OnNetworkInterfacesStatusChanged(object sender, EventArgs e)
         {
-            DeviceDriver?.DisposeFormAndAddCommand();
+            DeviceDriver?.NotifyNetworkConnectionsChanged();
         }
 
         private void OnNameChanged(object sender, RenameEventArgs e)
         {
-            DeviceDriver?.DisconnectActivatorAndAddCommand(e.OldName, e.NewName);
+            DeviceDriver?.NameClashReportedFromThisDriver(e.OldName, e.NewName);
         }
 
         private void OnHasValidChannelsChanged(object sender, EventArgs e)
@@ -391,7 +391,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
         private void OnSampleRateStatusChanged(object sender, EventArgs e)
         {
-            DeviceDriver?.SplitTemplateAndAddCommand(RemoteSampleRate);
+            DeviceDriver?.CopyRemoteSampleRateFrom(RemoteSampleRate);
         }
         #endregion
 

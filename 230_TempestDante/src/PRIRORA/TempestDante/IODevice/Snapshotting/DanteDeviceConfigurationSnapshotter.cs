@@ -11,9 +11,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 using PRIRORA.IODevice;
-using PRIRORA.WelveZo.Common;
 
 namespace PRIRORA.TempestDante.IODevice.Snapshotting
 {

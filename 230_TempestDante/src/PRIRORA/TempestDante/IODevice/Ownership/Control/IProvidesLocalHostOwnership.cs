@@ -1,4 +1,3 @@
-using PRIRORA.SolraLor.Links;
 
 namespace PRIRORA.TempestDante.IODevice.Ownership.Control
 {

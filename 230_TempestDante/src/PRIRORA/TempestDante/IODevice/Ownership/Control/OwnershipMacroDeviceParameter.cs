@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.JalveVik.Ownership;
-using PRIRORA.UtilsLib.Collections;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.TempestDante.IODevice.Ownership.Control
 {
