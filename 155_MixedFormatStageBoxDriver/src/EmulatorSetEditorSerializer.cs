@@ -23,5 +23,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("MixedFormatStageBox.Driver.GpioOutputWithoutOwnershipDriver");
 
         public override SeverityTraceSource Trace { get { return trace; } }
+
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.GpioOutputWithoutOwnership.";
     }
 }

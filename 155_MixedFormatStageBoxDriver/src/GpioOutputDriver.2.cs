@@ -24,6 +24,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
             this.ownershipEnforcer = this.BuildLocalOwnershipEnforcer<GpioOutputParameterId>();
         }
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.GpioOutput.";
+
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("MixedFormatStageBox.Driver.GpioOutputDriver");
 
         public override SeverityTraceSource Trace

@@ -24,6 +24,12 @@ namespace PRIRORA.Tests.MixedFormatStageBoxDriver
                 new Dictionary<GpioInputParameterId, Type>();
         }
 
+        private sealed class OtherAnalogueInputWithMicLookup : ParameterFactoryLookup<AnalogueInputWithMicParameterId>
+        {
+            protected override Dictionary<AnalogueInputWithMicParameterId, Type> ParameterFactories { get; } =
+                new Dictionary<AnalogueInputWithMicParameterId, Type>();
+        }
+
         [Fact]
         public void ComposeDriverMakesTheParameterIdsKnownToSnapshotsAndRegistersTheirFactoryLookups()
         {
@@ -34,9 +40,11 @@ namespace PRIRORA.Tests.MixedFormatStageBoxDriver
             Assert.Contains(typeof(AnalogueInputWithMicParameterId), known);
             Assert.Contains(typeof(GpioOutputWithoutOwnershipParameterId), known);
 
-            // The GPIO input ids already have the driver's lookup, so another one is refused.
+            // The GPIO input and mic input ids already have the driver's lookups, so another one is refused.
             Assert.Throws<ArgumentException>(() =>
                 ParameterFactoryRepository.Instance.RegisterParameterFactoryLookup(new OtherGpioInputLookup()));
+            Assert.Throws<ArgumentException>(() =>
+                ParameterFactoryRepository.Instance.RegisterParameterFactoryLookup(new OtherAnalogueInputWithMicLookup()));
         }
     }
 }

@@ -100,6 +100,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         public override SeverityTraceSource Trace => AnalogueInputChannelDriver.trace;
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.AnalogueInput.";
+
         public override DomainId? OwnershipDomainId
         {
             get

@@ -123,6 +123,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         public override SeverityTraceSource Trace => AnalogueInputWithLineGainChannelDriver.trace;
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.AnalogueInputWithLine.";
+
         public override DomainId? OwnershipDomainId
         {
             get

@@ -57,7 +57,7 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
             // The mic switch adds a -30 offset to the mic gain range.
             this.gainController.ConfigureChannelGainRangeModifiers(this.MicSwitchParameter,
-                                                                   -30f);
+                                                                   -30f, null);
 
             // This handler is held only so it can be disposed along with the channel.
             this.modeHandler =
@@ -136,6 +136,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
         #region AudioChannelDriver overloads
 
         public override SeverityTraceSource Trace => AnalogueInputWithMicChannelDriver.trace;
+
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.AnalogueInputWithMic.";
 
         public override DomainId? OwnershipDomainId
         {

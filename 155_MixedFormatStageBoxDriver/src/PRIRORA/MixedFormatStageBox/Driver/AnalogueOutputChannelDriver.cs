@@ -81,6 +81,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         public override SeverityTraceSource Trace => AnalogueOutputChannelDriver.trace;
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.AnalogueOutput.";
+
         #endregion
 
 

@@ -114,6 +114,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         public override SeverityTraceSource Trace => DigitalInputChannelDriver.trace;
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.DigitalInput.";
+
         public override DomainId? OwnershipDomainId
         {
             get

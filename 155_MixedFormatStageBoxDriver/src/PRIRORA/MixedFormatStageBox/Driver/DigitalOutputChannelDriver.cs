@@ -89,6 +89,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         public override SeverityTraceSource Trace => DigitalOutputChannelDriver.trace;
 
+        protected override string ParameterNamePrefix => "MixedFormatStageBox.DigitalOutput.";
+
         #endregion
 
 

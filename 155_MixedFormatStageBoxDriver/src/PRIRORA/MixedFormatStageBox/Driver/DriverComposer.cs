@@ -33,8 +33,16 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
 		    // Tells the parameter builder which factory builds each parameter of these id types.
 		    ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+			    new DeviceParameterFactoryLookup(),
+			    new AnalogueInputParameterFactoryLookup(),
+			    new AnalogueInputWithMicParameterFactoryLookup(),
+			    new AnalogueInputWithLineGainParameterFactoryLookup(),
+			    new AnalogueOutputParameterFactoryLookup(),
+			    new DigitalInputParameterFactoryLookup(),
+			    new DigitalOutputParameterFactoryLookup(),
 			    new DigitalInputPairParameterFactoryLookup(),
 			    new GpioInputParameterFactoryLookup(),
+			    new GpioOutputParameterFactoryLookup(),
 			    new GpioOutputWithoutOwnershipParameterFactoryLookup() );
 	    }
     }

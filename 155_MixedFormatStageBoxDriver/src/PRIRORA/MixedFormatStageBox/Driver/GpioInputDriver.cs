@@ -16,6 +16,8 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 		{
 		}
 
+		protected override string ParameterNamePrefix => "MixedFormatStageBox.GpioInput.";
+
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource("MixedFormatStageBox.Driver.GpioInputDriver");
 		public override SeverityTraceSource Trace => GpioInputDriver.trace;
 	}
