@@ -12,7 +12,7 @@ namespace PRIRORA.Tests.GPIO32Driver
     {
         // A second composition would register a second factory for the same classification,
         // which the global factory's classification map refuses; so it runs once for the tests here.
-        private static readonly Lazy<bool> composed = new Lazy<bool>(() =>
+        internal static readonly Lazy<bool> composed = new Lazy<bool>(() =>
         {
             global::PRIRORA.GPIO32.Driver.DriverComposer.ComposeDriver();
             return true;

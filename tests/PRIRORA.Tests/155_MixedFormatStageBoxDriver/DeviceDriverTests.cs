@@ -1,5 +1,8 @@
 using System.Linq;
+using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Ownership;
 using Xunit;
 using Gpio32DeviceDriver = PRIRORA.GPIO32.Driver.DeviceDriver;
 using StageBoxSpecification = PRIRORA.MixedFormatStageBox.Driver.DeviceSpecificationAttribute;
@@ -9,6 +12,21 @@ namespace PRIRORA.Tests.MixedFormatStageBoxDriver
     // The stage box driver is abstract; the GPIO32 driver (115) is the concrete driver the program builds from it.
     public class DeviceDriverTests
     {
+        [Fact]
+        public void ADriverBuiltThroughTheComposedFactoryHasItsDeviceParametersAndOwnershipContext()
+        {
+            // The device parameter factories come from 230's bootstrap component, created once per process.
+            Assert.NotNull(global::PRIRORA.Tests.TempestDanteIODevice.ParameterFactoryBuilderTests.bootstrap.Value);
+            Assert.True(DriverComposerTests.composed.Value);
+            Assert.True(global::PRIRORA.Tests.GPIO32Driver.DriverComposerTests.composed.Value);
+
+            var driver = new DeviceBuilder(DanteDevicesHost.Instance)
+                .GetOrBuildDevice<Gpio32DeviceDriver>(GlobalDanteDeviceDriversFactory.Instance, 13, DeviceOrigin.Forced);
+
+            Assert.NotNull(((IOwnable)driver).OwnershipContext.LocalOwnershipStateParameter);
+            Assert.NotNull(driver.TakeSnapshotOfDeviceParameters());
+        }
+
         [Fact]
         public void SpecificationValuesComeFromTheDriversAttributeAndDefaultWithoutOne()
         {

@@ -12,7 +12,7 @@ namespace PRIRORA.Tests.MixedFormatStageBoxDriver
     {
         // The composer registers its lookups with the process-wide repository, which refuses a
         // second registration, so it runs once for all tests here.
-        private static readonly Lazy<bool> composed = new Lazy<bool>(() =>
+        internal static readonly Lazy<bool> composed = new Lazy<bool>(() =>
         {
             global::PRIRORA.MixedFormatStageBox.Driver.DriverComposer.ComposeDriver();
             return true;

@@ -109,6 +109,36 @@ namespace PRIRORA.MixedFormatStageBox.Driver
 
         #region Parameter Building / Registration
 
+        protected override void BuildDeviceParameters()
+        {
+            snapshotParameters = ParameterRangeBuilder.Instance.BuildParameters<DeviceParameterId>(this);
+            deviceParameters = snapshotParameters.Values.ToList();
+            deviceParameters.WhereNotNull().ConfigureStatePropagationPolicy();
+            conMonParametersBuilder = new RenraTroDeviceParametersBuilder<DeviceParameterId>(snapshotParameters);
+
+            globalInputParameter = snapshotParameters[DeviceParameterId.OperatingLevel] as IntDeviceParameter;
+            globalSignalOverloadParameter = snapshotParameters[DeviceParameterId.AnySignalClipped] as LogicalOrDeviceParameter;
+            localOwnershipState = snapshotParameters[DeviceParameterId.LocalOwnership] as LocalOwnershipStateDeviceParameter;
+            usbOwnershipMacro1 = snapshotParameters[DeviceParameterId.OwnAllUnownedChannels] as OwnershipMacroDeviceParameter;
+            usbOwnershipMacro2 = snapshotParameters[DeviceParameterId.OwnOrTakeAllChannels] as OwnershipMacroDeviceParameter;
+            usbOwnershipMacro3 = snapshotParameters[DeviceParameterId.ReleaseAllOwnedChannels] as OwnershipMacroDeviceParameter;
+            analogueOwnershipMacro1 = snapshotParameters[DeviceParameterId.OwnAllUnownedGpos] as OwnershipMacroDeviceParameter;
+            analogueOwnershipMacro2 = snapshotParameters[DeviceParameterId.OwnOrTakeAllGpos] as OwnershipMacroDeviceParameter;
+            analogueOwnershipMacro3 = snapshotParameters[DeviceParameterId.ReleaseAllOwnedGpos] as OwnershipMacroDeviceParameter;
+
+            // The device-level context gates the device parameters marked SubjectToOwnership.
+            ownershipEnforcer = new LocalOwnershipEnforcer<DeviceParameterId>(
+                new OwnershipContext<DeviceParameterId>(Enumerable.Empty<PRIRORA.SolraLor.Domains.Domain>(), id => snapshotParameters[id]));
+
+            base.BuildDeviceParameters();
+        }
+
+        protected override void BuildIOParameters()
+        {
+            analogueDeviceIO = GetDeviceIOCollection(SubHostId.Audio);
+            base.BuildIOParameters();
+        }
+
         public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
         {
             return conMonParametersBuilder;

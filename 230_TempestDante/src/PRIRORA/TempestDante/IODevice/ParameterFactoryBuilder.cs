@@ -5,7 +5,6 @@ namespace PRIRORA.TempestDante.IODevice
     using PRIRORA.TempestDante;
     using PRIRORA.TempestDante.IODevice.Construction;
     using PRIRORA.TempestDante.IODevice.Control;
-    using PRIRORA.TempestDante.IODevice.Ownership.Construction;
     using PRIRORA.TempestDante.IODevice.Ownership.Control;
     using PRIRORA.UtilsLib.Platform.Composition;
     using System.ComponentModel.Composition;
