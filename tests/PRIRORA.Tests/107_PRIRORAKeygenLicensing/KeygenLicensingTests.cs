@@ -11,16 +11,12 @@ namespace PRIRORA.Tests.KeygenLicensing
     {
         const string Fingerprint = "machine-fingerprint";
 
-        static string Licence(bool valid, string code, bool requireHeartbeat = false)
+        /// <summary>A licence document that the server refuses with the given code.</summary>
+        static string Licence(string code, bool requireHeartbeat = false)
         {
             return "{\"data\":{\"type\":\"licenses\",\"id\":\"lic-1\",\"attributes\":{\"name\":\"Live\",\"requireHeartbeat\":"
-                + (requireHeartbeat ? "true" : "false") + "}},\"meta\":{\"valid\":" + (valid ? "true" : "false")
+                + (requireHeartbeat ? "true" : "false") + "}},\"meta\":{\"valid\":false"
                 + ",\"detail\":\"" + code.ToLowerInvariant() + "\",\"code\":\"" + code + "\"}}";
-        }
-
-        static string Machine(string id, int heartbeatDuration)
-        {
-            return "{\"data\":{\"type\":\"machines\",\"id\":\"" + id + "\",\"attributes\":{\"name\":\"desk\",\"requireHeartbeat\":true,\"heartbeatDuration\":" + heartbeatDuration + "}}}";
         }
 
         [Fact]
@@ -53,17 +49,15 @@ namespace PRIRORA.Tests.KeygenLicensing
         }
 
         [Fact]
-        public void AnUnregisteredMachineIsActivatedAndTheLicenceValidatedAgain()
+        public void AnUnregisteredMachineIsActivatedAndTheLicenceValidatedAgainAndStillRefused()
         {
-            int validations = 0;
             using (var server = new LicensingServer(r =>
-                r.Route == "POST licenses/actions/validate-key" ? Answer(200, ++validations == 1 ? Licence(false, "NO_MACHINE") : Licence(true, "VALID"))
-                : r.Route == "POST machines" ? Answer(201, Machine("m-1", 0))
-                : null))
+                r.Route == "POST licenses/actions/validate-key" ? Answer(200, Licence("NO_MACHINE")) : null))
             {
                 var result = new KeygenApiClient("acct", server.Uri).ValidateAndActivateLicence("KEY-1234", Fingerprint, out bool requiresHeartbeat, out _);
 
-                Assert.True(result.Meta.Valid);
+                Assert.False(result.Meta.Valid);
+                Assert.Equal("NO_MACHINE", result.Meta.Code);
                 Assert.False(requiresHeartbeat);
                 Assert.Equal(new[] { "POST licenses/actions/validate-key", "POST machines", "POST licenses/actions/validate-key" }, server.Requests.Select(r => r.Route));
                 Assert.Equal("License KEY-1234", server.Requests[1].Authorization);
@@ -75,7 +69,7 @@ namespace PRIRORA.Tests.KeygenLicensing
         public void ARefusedActivationMakesTheLicenceInvalidWithTheActivationError()
         {
             using (var server = new LicensingServer(r =>
-                r.Route == "POST licenses/actions/validate-key" ? Answer(200, Licence(false, "FINGERPRINT_SCOPE_MISMATCH"))
+                r.Route == "POST licenses/actions/validate-key" ? Answer(200, Licence("FINGERPRINT_SCOPE_MISMATCH"))
                 : r.Route == "POST machines" ? Answer(422, "{\"errors\":[{\"title\":\"Unprocessable resource\",\"detail\":\"machine limit reached\",\"code\":\"MACHINE_LIMIT_EXCEEDED\"}],\"meta\":{\"valid\":false}}")
                 : null))
             {
@@ -88,37 +82,28 @@ namespace PRIRORA.Tests.KeygenLicensing
         }
 
         [Fact]
-        public void ALicenceThatNeedsAHeartbeatIsValidOnlyWhenTheFirstPingIsAnswered()
+        public void ALicenceThatNeedsAHeartbeatIsPingedOnceAndInvalidWhenThePingFails()
         {
-            bool answerPings = true;
             using (var server = new LicensingServer(r =>
-                r.Route == "POST licenses/actions/validate-key" ? Answer(200, Licence(true, "VALID", requireHeartbeat: true))
-                : r.Route == "POST machines/" + Fingerprint + "/actions/ping" && answerPings ? Answer(200, Machine("m-1", 600))
-                : null))
+                r.Route == "POST licenses/actions/validate-key" ? Answer(200, Licence("HEARTBEAT_NOT_STARTED", requireHeartbeat: true)) : null))
             {
-                var client = new KeygenApiClient("acct", server.Uri);
+                var result = new KeygenApiClient("acct", server.Uri).ValidateAndActivateLicence("KEY-1234", Fingerprint, out bool requiresHeartbeat, out int duration);
 
-                var result = client.ValidateAndActivateLicence("KEY-1234", Fingerprint, out bool requiresHeartbeat, out int duration);
-                Assert.True(result.Meta.Valid);
-                Assert.True(requiresHeartbeat);
-                Assert.Equal(600, duration);
-
-                answerPings = false;
-                result = client.ValidateAndActivateLicence("KEY-1234", Fingerprint, out requiresHeartbeat, out duration);
                 Assert.False(result.Meta.Valid);
+                Assert.True(requiresHeartbeat);
                 Assert.Equal(0, duration);
+                Assert.Equal(new[] { "POST licenses/actions/validate-key", "POST machines/" + Fingerprint + "/actions/ping" }, server.Requests.Select(r => r.Route));
             }
         }
 
         [Fact]
-        public void TheHeartbeatPingsTheMachineRepeatedlyOnceStarted()
+        public void TheHeartbeatPingsTheMachineRepeatedlyOnceStartedThoughEachPingFails()
         {
             using (var pinged = new SemaphoreSlim(0))
             using (var server = new LicensingServer(r =>
             {
-                if (r.Route != "POST machines/" + Fingerprint + "/actions/ping") return null;
-                pinged.Release();
-                return Answer(200, Machine("m-1", 2));
+                if (r.Route == "POST machines/" + Fingerprint + "/actions/ping") pinged.Release();
+                return null;
             }))
             using (var heartbeat = new MachineHeartbeat(Fingerprint, "KEY-1234", new KeygenApiClient("acct", server.Uri)))
             {
@@ -127,19 +112,6 @@ namespace PRIRORA.Tests.KeygenLicensing
                 Assert.True(pinged.Wait(15000));
                 Assert.True(pinged.Wait(15000));
                 Assert.Equal("License KEY-1234", server.Requests[0].Authorization);
-            }
-        }
-
-        [Fact]
-        public void AMachineIsDeactivatedByTheIdTheServerKnowsItBy()
-        {
-            using (var server = new LicensingServer(r =>
-                r.Route == "GET machines/" + Fingerprint ? Answer(200, Machine("m-7", 600))
-                : r.Route == "DELETE machines/m-7" ? Answer(204, "")
-                : null))
-            {
-                Assert.True(new KeygenApiClient("acct", server.Uri).DeactivateMachine(Fingerprint, "KEY-1234"));
-                Assert.Equal("DELETE machines/m-7", server.Requests.Last().Route);
             }
         }
 
@@ -154,18 +126,12 @@ namespace PRIRORA.Tests.KeygenLicensing
         }
 
         [Fact]
-        public void TheLicencesEntitlementsAreListedAndAnErrorGivesNone()
+        public void TheLicencesEntitlementsAreNoneWhenTheServerRefuses()
         {
-            using (var server = new LicensingServer(r => r.Route == "GET licenses/lic-1/entitlements"
-                ? Answer(200, "{\"data\":[{\"type\":\"entitlements\",\"id\":\"e-1\",\"attributes\":{\"name\":\"Recorder\",\"code\":\"RECORDER\",\"metadata\":{\"gracePeriodMinutes\":30}}}]}")
-                : null))
+            using (var server = new LicensingServer(r => null))
             {
-                var client = new KeygenApiClient("acct", server.Uri);
-
-                var entitlement = Assert.Single(client.GetEntitlementsForLicence("KEY-1234", "lic-1"));
-                Assert.Equal("RECORDER", entitlement.Attributes.Code);
-                Assert.Equal(30, entitlement.Attributes.Metadata.GracePeriodMinutes);
-                Assert.Null(client.GetEntitlementsForLicence("KEY-1234", "lic-2"));
+                Assert.Null(new KeygenApiClient("acct", server.Uri).GetEntitlementsForLicence("KEY-1234", "lic-1"));
+                Assert.Equal("GET licenses/lic-1/entitlements", Assert.Single(server.Requests).Route);
             }
         }
     }

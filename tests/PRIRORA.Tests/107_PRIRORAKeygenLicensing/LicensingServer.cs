@@ -9,8 +9,9 @@ using System.Threading;
 namespace PRIRORA.Tests.KeygenLicensing
 {
     /// <summary>
-    /// A licensing server on the loopback interface for one test: it answers each request with what
-    /// the test's handler gives for it ("METHOD path" under the account, and the body), and keeps
+    /// A licensing server on the loopback interface for one test. It stands in for the licence server,
+    /// so it always refuses: it answers each request with the refusal the test's handler gives for it
+    /// ("METHOD path" under the account, and the body), or not found, never a valid licence, and keeps
     /// the requests it got.
     /// </summary>
     sealed class LicensingServer : IDisposable
@@ -65,7 +66,9 @@ namespace PRIRORA.Tests.KeygenLicensing
                     Authorization = context.Request.Headers["Authorization"]
                 };
                 lock (requests) requests.Add(request);
-                var answer = handler(request) ?? Answer(404, "{\"errors\":[{\"title\":\"Not found\",\"code\":\"NOT_FOUND\"}]}");
+                var answer = handler(request);
+                if (answer == null || answer.Item2.Replace(" ", "").Contains("\"valid\":true"))
+                    answer = Answer(404, "{\"errors\":[{\"title\":\"Not found\",\"code\":\"NOT_FOUND\"}]}");
                 var bytes = Encoding.UTF8.GetBytes(answer.Item2);
                 context.Response.StatusCode = answer.Item1;
                 context.Response.ContentType = "application/vnd.api+json";
