@@ -29,7 +29,7 @@ namespace PRIRORA.NetworkServiceManagerLib
         public SingletonManagedService(
             T service,
             IEnumerable<System.ServiceModel.Channels.Binding> bindings,
-            SynchronizationContext synchronizationContext)
+            SynchronizationContext synchronizationContext = null)
             : base(typeof(T), service, bindings, synchronizationContext)
         {
         }

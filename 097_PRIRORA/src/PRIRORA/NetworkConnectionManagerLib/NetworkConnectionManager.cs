@@ -24,6 +24,12 @@ namespace PRIRORA.NetworkConnectionManagerLib
         /// </summary>
         private readonly Dictionary<NetworkComponentType, string> m_machineForComponent = new Dictionary<NetworkComponentType, string>();
 
+        /// <summary>
+        /// Services of a component type that are found on any machine that offers them, whatever
+        /// machine is chosen for the component.
+        /// </summary>
+        private readonly HashSet<Tuple<NetworkComponentType, string>> m_servicesOnAnyMachine = new HashSet<Tuple<NetworkComponentType, string>>();
+
         public static NetworkConnectionManager Instance => s_lazy.Value;
 
         public event EventHandler<DisconnectFromComponentEventArgs> DisconnectFromComponent;
@@ -57,6 +63,14 @@ namespace PRIRORA.NetworkConnectionManagerLib
             DisconnectFromComponent?.Invoke(this, new DisconnectFromComponentEventArgs(componentType));
         }
 
+        public void SetServiceToIgnoreEndpointMasterOrMachine(NetworkComponentType componentType, string serviceType)
+        {
+            lock (m_servicesOnAnyMachine)
+            {
+                m_servicesOnAnyMachine.Add(Tuple.Create(componentType, serviceType));
+            }
+        }
+
         public void ClearMachineIpAddressForComponentType(NetworkComponentType componentType)
         {
             lock (m_machineForComponent)
@@ -74,11 +88,17 @@ namespace PRIRORA.NetworkConnectionManagerLib
         /// <summary>
         /// The endpoint of the service of the component on the given machine, or (without one) on
         /// the machine chosen for the component, or on any machine; null when none is known or no
-        /// machine is chosen.
+        /// machine is chosen. A service set to ignore the machine is looked for on any machine.
         /// </summary>
         public Uri GetEndpointForComponentAndService(NetworkComponentType componentType, string serviceType, string machineIp)
         {
-            if (machineIp == null)
+            bool anyMachine;
+            lock (m_servicesOnAnyMachine)
+            {
+                anyMachine = m_servicesOnAnyMachine.Contains(Tuple.Create(componentType, serviceType));
+            }
+
+            if (machineIp == null && !anyMachine)
             {
                 lock (m_machineForComponent)
                 {
