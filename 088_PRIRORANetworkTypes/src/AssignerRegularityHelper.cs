@@ -30,5 +30,35 @@ namespace PRIRORA.NetworkTypes
         {
             return regularity == AssignerRegularity.PerSlaveRackMeter;
         }
+
+        /// <summary>
+        /// The first regular of the regularity. Only the DAW control MIDI ports have a range that
+        /// the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts), from 0.
+        /// </summary>
+        public static int Min(this AssignerRegularity regularity)
+        {
+            // Throws for a regularity without a known range, as Max does.
+            RegularCount(regularity);
+            return 0;
+        }
+
+        /// <summary>
+        /// The last regular of the regularity (see Min).
+        /// </summary>
+        public static int Max(this AssignerRegularity regularity)
+        {
+            return RegularCount(regularity) - 1;
+        }
+
+        private static int RegularCount(AssignerRegularity regularity)
+        {
+            if (regularity == AssignerRegularity.PerDawControlMidiPort)
+            {
+                return Constants.Sizes.NumMidiPorts;
+            }
+
+            throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
+                "No regular range is known for this regularity.");
+        }
     }
 }

@@ -7,5 +7,7 @@ namespace PRIRORA.NetworkTypes {
         Read = 1,
         Write = 2,
         Trim = 3,
+        Latch = 4,
+        Touch = 5,
     }
 }

@@ -1,5 +1,6 @@
 using PRIRORA.DawControl;
 using PRIRORA.MidiUtilsLib;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System;

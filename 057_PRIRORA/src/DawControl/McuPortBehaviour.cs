@@ -43,7 +43,7 @@ namespace DawControl
                 }
                 case DawControlMessage.EdShift:
                 {
-                    action = daw == DawType.Nuendo
+                    action = daw == DawType.McuCubase
                         ? OutgoingMessagePortBehaviour.SendOnAllPorts
                         : OutgoingMessagePortBehaviour.SendOnFirstPort;
                     break;
@@ -67,7 +67,7 @@ namespace DawControl
         /// <returns>Straight through or first port updates all.</returns>
         public static IncomingMessagePortBehaviour GetIncomingBehaviour(DawType daw, DawControlMessage message)
         {
-            bool singleDriver = daw != DawType.Nuendo;
+            bool singleDriver = daw != DawType.McuCubase;
             IncomingMessagePortBehaviour action;
 
             switch (message)

@@ -110,7 +110,7 @@ namespace DawControl
         {
             if (!isCmDaw)
             {
-                return dawType != DawType.Logic ? ExtenderDeviceId : MainUnitDeviceId;
+                return dawType != DawType.McuLogicPro ? ExtenderDeviceId : MainUnitDeviceId;
             }
 
             return MainUnitDeviceId;

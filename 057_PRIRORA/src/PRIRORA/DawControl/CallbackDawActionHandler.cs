@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using PRIRORA.MidiUtils;
+using PRIRORA.MidiUtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
@@ -17,7 +17,7 @@ namespace PRIRORA.DawControl
 		{
 			// The port number is checked against the range AssignerRegularityHelper gives for
 			// EightHourly. If the assert does not halt, the value is stored anyway.
-			PriroraAssert.Assert(portNum >= AssignerRegularityHelper.Min(AssignerRegularity.EightHourly) && portNum <= AssignerRegularityHelper.Max(AssignerRegularity.EightHourly), string.Format(
+			PriroraAssert.Assert(portNum >= AssignerRegularityHelper.Min(AssignerRegularity.PerDawControlMidiPort) && portNum <= AssignerRegularityHelper.Max(AssignerRegularity.PerDawControlMidiPort), string.Format(
 				"DawControlActionHandler: You must provide a valid port number. {0} is out-of-range.", portNum));
 
 			this.portNum = portNum;

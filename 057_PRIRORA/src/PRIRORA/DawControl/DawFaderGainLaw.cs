@@ -26,38 +26,38 @@ namespace PRIRORA.DawControl
             // law, with a generic MCU table for any other MCU host.
             if (dawType.IsHuiProtocolBased())
             {
-                global::DawControl.PathQueueDriveConverter.CheckComponent(out faderPositionValues, out faderPositions);
+                global::DawControl.FaderLawTable.GetFaderLaw(out faderPositionValues, out faderPositions);
             }
             else if (dawType.IsMcuProtocolBased())
             {
                 switch (dawType)
                 {
-                    case DawType.Cubase:
+                    case DawType.McuCubase:
                         McuFaderGainMap.GetPriroraToCubaseDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
 
-                    case DawType.LogicPro:
+                    case DawType.McuLogicPro:
                         McuFaderGainMap.GetPriroraToLogicProDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
 
-                    case DawType.StudioOne:
+                    case DawType.McuStudioOne:
                         McuFaderGainMap.GetPriroraToStudioOneDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
 
-                    case DawType.AbletonLive:
+                    case DawType.McuAbletonLive:
                         McuFaderGainMap.GetPriroraToAbletonLiveDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
 
-                    case DawType.Luna:
+                    case DawType.McuLuna:
                         McuFaderGainMap.GetPriroraToLunaDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
 
-                    case DawType.Pyramix:
+                    case DawType.McuPyramix:
                         McuFaderGainMap.GetPriroraToPyramixDecibelAndFaderPositionValues(out faderPositionValues,
                             out faderPositions);
                         break;
@@ -72,7 +72,7 @@ namespace PRIRORA.DawControl
             {
                 // Tables are still filled before the assert so the lists are never null if the
                 // assert does not stop execution.
-                global::DawControl.PathQueueDriveConverter.CheckComponent(out faderPositionValues, out faderPositions);
+                global::DawControl.FaderLawTable.GetFaderLaw(out faderPositionValues, out faderPositions);
 
                 PriroraAssert.Fail($"No known fader law for DawType {dawType}");
             }

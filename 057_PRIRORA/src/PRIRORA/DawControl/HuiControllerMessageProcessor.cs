@@ -73,7 +73,7 @@ namespace PRIRORA.DawControl
         /// Fader handler object.
         /// Used for converting between Daw fader positions and decibel values.
         /// </summary>
-        private static readonly DawFaderGainLaw FaderHandler = new DawFaderGainLaw(DawType.HUI);
+        private static readonly DawFaderGainLaw FaderHandler = new DawFaderGainLaw(DawType.Hui);
 
         /// <summary>
         /// Method to process a HUI controller message.

@@ -12,7 +12,7 @@ namespace PRIRORA.DawControl
             this.DawProtocolHandler = new HuiProtocolHandler(this, isMaster);
             // The handshake flag is set after this constructor runs, so the constructor itself
             // sees the default value.
-            this.DawControlProtocolConnectionManager = new global::DawControl.ConnectionOptionsDriveConverter(this)
+            this.DawControlProtocolConnectionManager = new global::DawControl.HuiConnectionManager(this)
             {
                 ShouldProcessHandshakeMessages = useHandshaking
             };

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.MidiUtilsLib;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -30,7 +31,7 @@ namespace PRIRORA.DawControl
         /// <summary>
         /// Fader positions always follow the ProTools gain law, whatever workstation is connected.
         /// </summary>
-        private static readonly DawFaderGainLaw FaderGainLaw = new DawFaderGainLaw(NetworkTypes.DawType.ProTools);
+        private static readonly DawFaderGainLaw FaderGainLaw = new DawFaderGainLaw(NetworkTypes.DawType.Hui);
 
         /// <summary>
         /// Returns null when msg is unknown or the value type does not suit the message.

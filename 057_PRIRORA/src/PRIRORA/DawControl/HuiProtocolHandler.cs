@@ -83,9 +83,9 @@ namespace PRIRORA.DawControl
             }
         }
 
-        public override OutgoingMessagePortBehaviour GetOutgoingMessagePortBehaviour( DawControlMessage msg ) => HuiMidiSequenceBuilder.OrderResource( msg );
+        public override OutgoingMessagePortBehaviour GetOutgoingMessagePortBehaviour( DawControlMessage msg ) => global::DawControl.HuiPortBehaviour.GetOutgoingBehaviour( msg );
 
-        public override IncomingMessagePortBehaviour GetIncomingMessagePortBehaviour( DawControlMessage msg ) => HuiMidiSequenceBuilder.AddCommand( msg );
+        public override IncomingMessagePortBehaviour GetIncomingMessagePortBehaviour( DawControlMessage msg ) => global::DawControl.HuiPortBehaviour.GetIncomingBehaviour( msg );
 
         public override void ReceiveNoteOn( int channel, int note, int velocity ) => HandleActiveSense( note, velocity );
 
@@ -125,7 +125,7 @@ namespace PRIRORA.DawControl
 
             // At least six bytes are needed to read the command byte at index 5; shorter or
             // foreign messages are dropped without a trace.
-            if ( dataLength >= 6 && data[ 2 ] == HuiSysExHeader.Bytes[ 3 ] && data[ 3 ] == HuiClientId && data[ 4 ] == HuiSchema )
+            if ( dataLength >= 6 && data[ 2 ] == global::DawControl.McuUtilities.SysExHeaderBytes[ 3 ] && data[ 3 ] == HuiClientId && data[ 4 ] == HuiSchema )
             {
                 if ( data[ 5 ] == HuiSysExCmdChanName )
                 {

@@ -54,7 +54,7 @@ namespace PRIRORA.DawControl
             }
             if (isPeak)
             {
-                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MeterPeakL : DawControlMessage.MeterPeakR, channel,
+                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MeterPeakHoldLeft : DawControlMessage.MeterPeakHoldRight, channel,
                     new IntDawControlValue(level));
                 int oldLevel;
                 _oldMeters.TryGetValue(key, out oldLevel);
@@ -62,7 +62,7 @@ namespace PRIRORA.DawControl
                 // level stored for that key. The stored value is not updated here.
                 if (level > oldLevel)
                 {
-                    _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.Meter1L : DawControlMessage.Meter1R, channel,
+                    _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MetersLeft : DawControlMessage.MetersRight, channel,
                     new IntDawControlValue(level));
                 }
             }
@@ -80,9 +80,9 @@ namespace PRIRORA.DawControl
                 {
                     level = 12;
                 }
-                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.Meter1L : DawControlMessage.Meter1R, channel,
+                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MetersLeft : DawControlMessage.MetersRight, channel,
                     new IntDawControlValue(level));
-                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MeterOverloadL : DawControlMessage.MeterOverloadR, channel,
+                _hCaller.InvokeActionHandler(isLeft ? DawControlMessage.MeterOverloadLeft : DawControlMessage.MeterOverloadRight, channel,
                     new BoolDawControlValue(isOverload));
                 // This stores the adjusted level, which is the value later peaks are compared
                 // against.

@@ -7,6 +7,8 @@ namespace PRIRORA.DawControl
 
     using MidiUtilsLib;
 
+    using MidiV2 = PRIRORA.MidiUtilsLib.MidiV2;
+
     using UtilsLib;
 
     using global::DawControl;
@@ -55,11 +57,11 @@ namespace PRIRORA.DawControl
         {
             // The protocol version is read from shared MidiUtils state on every call, so the same
             // message can encode differently if that setting changes between calls.
-            if (MidiUtils.MidiVersion == MidiUtils.MidiProtocolVersion.VERSION_1)
+            if (MidiUtils.MidiVersion == MidiUtils.MidiProtocolVersion.VersionOne)
             {
                 return BinaryMidiV1();
             }
-            else if (MidiUtils.MidiVersion == MidiUtils.MidiProtocolVersion.VERSION_2)
+            else if (MidiUtils.MidiVersion == MidiUtils.MidiProtocolVersion.VersionTwo)
             {
                 return BinaryMidiV2();
             }
@@ -76,9 +78,9 @@ namespace PRIRORA.DawControl
         {
             // The header is built from the direction and DAW type, then the payload is appended
             // after it before the whole message is enclosed.
-            var sysExBytes = DawControlHelper.BasicMessageHeader(isMaster, dawType, this.SysExMessageId);
+            var sysExBytes = McuUtilities.CreateMessage(isMaster, dawType, this.SysExMessageId);
             sysExBytes.AddRange(this.Payload);
-            return DawControlHelper.EnclosePayload(sysExBytes); ;
+            return McuUtilities.CloseMessage(sysExBytes); ;
         }
 
         
@@ -88,9 +90,9 @@ namespace PRIRORA.DawControl
 
             // A payload of six bytes or fewer fits in one packet, so it is sent with COMPLETE
             // status and no START or END packets.
-            var status = this.Payload.Count <= 6 ? MidiV2.UmpSysExStatus.COMPLETE : MidiV2.UmpSysExStatus.START;
+            var status = this.Payload.Count <= 6 ? MidiV2.UmpSysExStatus.Complete : MidiV2.UmpSysExStatus.Start;
 
-            if (status == MidiV2.UmpSysExStatus.COMPLETE)
+            if (status == MidiV2.UmpSysExStatus.Complete)
             {
                 var umpSysExMessage = MidiV2.UmpSysExMessageBuilder.MakeUmpSysExMessage(0, status, this.Payload.Count, 0, this.Payload);
                 umpSysExMessages.Add(umpSysExMessage);
@@ -114,9 +116,9 @@ namespace PRIRORA.DawControl
                     payloadIndex += 6;
                     // The status changes to CONTINUE only when more than six bytes still remain,
                     // so the packet before END stays START when only two packets are needed.
-                    if (status == MidiV2.UmpSysExStatus.START && this.Payload.Count - payloadIndex > 6)
+                    if (status == MidiV2.UmpSysExStatus.Start && this.Payload.Count - payloadIndex > 6)
                     {
-                        status = MidiV2.UmpSysExStatus.CONTINUE;
+                        status = MidiV2.UmpSysExStatus.Continue;
                     }
                     
                 }
@@ -127,7 +129,7 @@ namespace PRIRORA.DawControl
                 PriroraAssert.Assert(payloadBytesLeft >= 1 && payloadBytesLeft <= 5, "payloadBytesLeft should be between 1 and 5 only.");
                 var umpSysExMessageLast = MidiV2.UmpSysExMessageBuilder.MakeUmpSysExMessage(
                     0,
-                    MidiV2.UmpSysExStatus.END,
+                    MidiV2.UmpSysExStatus.End,
                     payloadBytesLeft,
                     payloadIndex,
                     this.Payload);

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using PRIRORA.MidiUtils.MidiExtensions;
+using PRIRORA.MidiUtilsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Daw;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -26,27 +25,27 @@ namespace PRIRORA.DawControl
 			new Dictionary<DawType, McuNoteOnMidiCodeLookup>()
 			{
 				{
-					DawType.LogicPro, 
+					DawType.McuLogicPro, 
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new LogicProMidiCodeDictionaryAdditions())
 				},
 				{
-					DawType.Cubase, 
+					DawType.McuCubase, 
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new CubaseMidiCodeDictionaryAdditions())
 				},
 				{
-					DawType.Live, 
+					DawType.McuAbletonLive, 
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new AbletonMidiCodeDictionaryAdditions())
 				},
 				{
-					DawType.StudioOne, 
+					DawType.McuStudioOne, 
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new StudioOneMidiCodeDictionaryAdditions())
 				},
 				{
-					DawType.Luna, 
+					DawType.McuLuna, 
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new LunaMidiCodeDictionaryAdditions())
 				},
 				{
-					DawType.Pyramix,
+					DawType.McuPyramix,
 					new McuNoteOnMidiCodeLookup(baseMidiCodes, new PyramixMidiCodeDictionaryAdditions())
 				}
 			};

@@ -16,7 +16,7 @@ namespace PRIRORA.DawControl
         {
             this.displayPeakHolds = displayPeakHolds;
             this.handler = handler;
-            we9Protocol = this.handler.DawType == DawType.TypeId;
+            we9Protocol = this.handler.DawType == DawType.None;
             // The timer stays parked with an int.MaxValue due time until the first signal change
             // arrives.
             UpdateTimer = new Timer(UpdateStub, null, int.MaxValue, int.MaxValue);

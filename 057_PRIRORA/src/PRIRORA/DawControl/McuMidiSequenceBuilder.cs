@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.MidiUtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DawControl
 {
@@ -66,8 +66,8 @@ namespace PRIRORA.DawControl
                     case DawControlMessage.Fader:
                         // These two software types give no tally for fader moves, so callers must
                         // not wait for one.
-                        tallyExpected = dawType != DawType.STUDER_VISTA_5PRO
-                                     && dawType != DawType.PRIRORA_V5_X;
+                        tallyExpected = dawType != DawType.None
+                                     && dawType != DawType.None;
                         sequence = new MidiSequence(DeployCommand(channel, value, out var sendValue));
                         // The gain law may correct the requested dB value; the corrected value is
                         // what the tally should be compared against.
@@ -83,19 +83,19 @@ namespace PRIRORA.DawControl
                         break;
 
                     case DawControlMessage.ConnectionQuery:
-                        sequence = new MidiSequence(new McuDawSysExMessage(DisposeStream(), McuDawSysExMessage.ResponseCode.HostQuery, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
+                        sequence = new MidiSequence(new McuDawSysExMessage(DisposeStream(), global::DawControl.McuUtilities.HostConnectionQuery, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
                         break;
 
                     case DawControlMessage.QueryResponseOk:
-                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuSysExData.SearchPathToSysEx(mcuProtocolHandler.SearchPath).ToArray(), McuDawSysExMessage.ResponseCode.HostQueryReplyOk, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
+                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuUtilities.CreateDeviceQueryResponse(mcuProtocolHandler.PortIndex).ToArray(), global::DawControl.McuUtilities.HostConnectionConfirmation, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
                         break;
 
                     case DawControlMessage.QueryResponseError:
-                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuSysExData.SearchPathToSysEx(mcuProtocolHandler.SearchPath).ToArray(), McuDawSysExMessage.ResponseCode.HostQueryReplyError, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
+                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuUtilities.CreateDeviceQueryResponse(mcuProtocolHandler.PortIndex).ToArray(), global::DawControl.McuUtilities.HostConnectionError, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
                         break;
 
                     case DawControlMessage.FirmwareVersionReply:
-                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuSysExData.FirmwareVersion.ToArray(), McuDawSysExMessage.ResponseCode.FirmwareVersionNumber, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
+                        sequence = new MidiSequence(new McuDawSysExMessage(global::DawControl.McuUtilities.VersionReplyText.ToArray(), global::DawControl.McuUtilities.VersionReply, mcuProtocolHandler.IsMaster, mcuProtocolHandler.DawType));
                         break;
                 }
             }
@@ -145,7 +145,7 @@ namespace PRIRORA.DawControl
             switch (message)
             {
                 case DawControlMessage.ClearSolos:
-                    if (dawType == DawType.LOGIC_PRO)
+                    if (dawType == DawType.McuLogicPro)
                     {
                         // The modifier is pressed first and released last so the software sees the
                         // button as a modified press. Nested calls can return null for an unmapped
@@ -157,7 +157,7 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.ClearMutes:
-                    if (dawType == DawType.LOGIC_PRO)
+                    if (dawType == DawType.McuLogicPro)
                     {
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdOption, SwitchDawControlValue.Press),
                             BuildSendMessageMidiSequence(channel, DawControlMessage.Cut, SwitchDawControlValue.Press),
@@ -166,7 +166,7 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.RecRdyAll:
-                    if (dawType == DawType.LOGIC_PRO)
+                    if (dawType == DawType.McuLogicPro)
                     {
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdOption, SwitchDawControlValue.Press),
                             BuildSendMessageMidiSequence(channel, DawControlMessage.RecReady, SwitchDawControlValue.Press),
@@ -184,7 +184,7 @@ namespace PRIRORA.DawControl
                     break;
                 case DawControlMessage.ClearAllMeterOverloads:
                     // Applies to every software type except this one.
-                    if (dawType != DawType.PRIRORA_V5_X)
+                    if (dawType != DawType.None)
                     {
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdCtrl, SwitchDawControlValue.Press),
                             BuildSendMessageMidiSequence(0, DawControlMessage.NameVal, SwitchDawControlValue.Press),
@@ -200,7 +200,7 @@ namespace PRIRORA.DawControl
                             BuildSendMessageMidiSequence(0, DawControlMessage.EdShift, SwitchDawControlValue.Release));
                     break;
                 case DawControlMessage.BanksChanLeft:
-                    if (dawType == DawType.PRIRORA_V5_X)
+                    if (dawType == DawType.None)
                     {
                         // The delays give the software time to register the held modifier before
                         // the bank button and before releasing it.
@@ -213,7 +213,7 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.BanksChanRight:
-                    if (dawType == DawType.PRIRORA_V5_X)
+                    if (dawType == DawType.None)
                     {
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdShift, SwitchDawControlValue.Press),
                             new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs)),
@@ -224,11 +224,11 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.PreviousDevice:
-                    if (dawType == DawType.PT_EUCON)
+                    if (dawType == DawType.None)
                     {
                         // The delay is only added on this platform; elsewhere null entries stand
                         // in the sequence in place of delays.
-                        MidiSequence phaseDelaySequence = ProcessUtil.SoftwarePlatform == SoftwarePlatform.SPlus ? new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs)) : null;
+                        MidiSequence phaseDelaySequence = ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset ? new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs)) : null;
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdOption, SwitchDawControlValue.Press),
                             phaseDelaySequence,
                             BuildSendMessageMidiSequence(channel, DawControlMessage.BanksBankLeft, SwitchDawControlValue.Press),
@@ -239,9 +239,9 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.NextDevice:
-                    if (dawType == DawType.PT_EUCON)
+                    if (dawType == DawType.None)
                     {
-                        MidiSequence phaseDelaySequence = ProcessUtil.SoftwarePlatform == SoftwarePlatform.SPlus ? new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs)) : null;
+                        MidiSequence phaseDelaySequence = ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset ? new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs)) : null;
                         sequence = !isPressEvent ? new MidiSequence() : new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdOption, SwitchDawControlValue.Press),
                             phaseDelaySequence,
                             BuildSendMessageMidiSequence(channel, DawControlMessage.BanksBankRight, SwitchDawControlValue.Press),
@@ -252,7 +252,7 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.DisarmAllTracks:
-                    if (dawType == DawType.LOGIC_PRO)
+                    if (dawType == DawType.McuLogicPro)
                     {
                         sequence = isPressEvent
                             ? new MidiSequence(BuildSendMessageMidiSequence(0, DawControlMessage.EdOption, SwitchDawControlValue.Press),
@@ -263,14 +263,14 @@ namespace PRIRORA.DawControl
                     }
                     break;
                 case DawControlMessage.DoublePressAmRead:
-                    if (dawType == DawType.LOGIC_PRO || dawType == DawType.PT_EUCON)
+                    if (dawType == DawType.McuLogicPro || dawType == DawType.None)
                     {
                         // Software-specific timing: one type gets a short delay inside each press,
                         // the other none inside presses but a 50 ms gap between the two presses so
                         // they are seen as a double press.
                         MidiSequence phaseDelaySequence;
                         MidiSequence betweenPressesSequence;
-                        if (dawType == DawType.PT_EUCON)
+                        if (dawType == DawType.None)
                         {
                             phaseDelaySequence = new MidiSequence(new PriroraMidiTxDelayMessage(PhaseDelayMs));
                             betweenPressesSequence = phaseDelaySequence;
@@ -305,8 +305,8 @@ namespace PRIRORA.DawControl
         {
             // The host query reply is the search path bytes followed by the fixed host query
             // suffix.
-            List<byte> contents = global::DawControl.McuSysExData.SearchPathToSysEx(mcuProtocolHandler.SearchPath);
-            List<byte> suffix = global::DawControl.McuSysExData.GetHostQuerySuffix();
+            List<byte> contents = global::DawControl.McuUtilities.CreateDeviceQueryResponse(mcuProtocolHandler.PortIndex);
+            List<byte> suffix = global::DawControl.McuUtilities.GetChallengeBytes();
             contents.AddRange(suffix);
             return contents.ToArray();
         }
@@ -344,7 +344,7 @@ namespace PRIRORA.DawControl
                 processedValue = new DoubleDawControlValue(correctedValue);
                 // The fader position is split into a 7-bit MSB and LSB for the pitch wheel; one
                 // software type is passed a flag that changes this split.
-                HuiMidiSequenceBuilder.TenBitValueToSevenBitMsbLsb(faderPos, out var msb, out var lsb, dawType == DawType.STUDER_VISTA_5PRO);
+                HuiMidiSequenceBuilder.TenBitValueToSevenBitMsbLsb(faderPos, out var msb, out var lsb, dawType == DawType.None);
                 Tracesource.TraceEvent(TraceEventType.Verbose, "GetFaderPositionMidiMessage building PitchWheel MidiSequence with position value {0}, msb 0x{1:x}, lsb 0x{2:x}", faderPos, msb, lsb);
                 // Unlike buttons, the fader uses the strip number as the MIDI channel.
                 return new PitchWheelMessage(channel, lsb, msb);

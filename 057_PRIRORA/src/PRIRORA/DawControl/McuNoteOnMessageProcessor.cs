@@ -55,8 +55,8 @@ namespace PRIRORA.DawControl
             // handler is installed.
             if (protocolHandler.IsMaster)
             {
-                protocolHandler.RegisterCallback(DawControlMessage.SiTimecode, 0, timecodeProcessor.ProcessSmpteNoteOnLedData);
-                protocolHandler.RegisterCallback(DawControlMessage.SiBarBeats, 0, timecodeProcessor.ProcessBarBeatNoteOnLedData);
+                protocolHandler.RegisterCallback(DawControlMessage.SiTimecode, 0, timecodeProcessor.ProcessSmpteNoteOnLedData, null);
+                protocolHandler.RegisterCallback(DawControlMessage.SiBarBeats, 0, timecodeProcessor.ProcessBarBeatNoteOnLedData, null);
             }
         }
 

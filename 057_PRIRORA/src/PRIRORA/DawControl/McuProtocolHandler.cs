@@ -35,7 +35,7 @@ namespace PRIRORA.DawControl
         private byte modeDisplayRight;
         private byte modeDisplayLeft;
         private readonly DawType dawType;
-        private readonly PanPotWatcher[] panPotWatchers;
+        private readonly DeltaAccumulatorAndDelayedSender[] panPotWatchers;
         private bool disposed;
 
         /// <summary>
@@ -67,24 +67,24 @@ namespace PRIRORA.DawControl
             this.dawFaderGainLaw = new DawFaderGainLaw(dawType);
 
             // set up all the message handlers
-            this.mcuMetersHandler = new McuMetersHandler(this, useMcuMeters: true);
+            this.mcuMetersHandler = new McuMetersHandler(this, displayPeakHolds: true);
             // The timecode processor is built before the note-on processor because the note-on
             // processor takes it as a dependency.
             this.mcuTimecodeMessageProcessor = new McuTimecodeMessageProcessor(this.DawType);
             this.mcuNoteOnMessageProcessor = new McuNoteOnMessageProcessor(
-                owner: this, midiCodeLookup: midiCodeLookup, timecodeProcessor: this.mcuTimecodeMessageProcessor);
+                handler: this, midiCodeLookup: midiCodeLookup, timecodeProcessor: this.mcuTimecodeMessageProcessor);
             this.mcuMidiSequenceBuilder = new McuMidiSequenceBuilder(this, midiCodeLookup, dawType, this.dawFaderGainLaw);
             
             this.mcuTimecodeMessageProcessor.TimecodeMessageUpdated += this.McuTimecodeMessageProcessorOnTimecodeMessageUpdated;
 
             // Watchers exist only for Novaproj, and the field stays null otherwise. SendMessage
             // and Dispose test for null before using it.
-            if (dawType == DawType.Novaproj)
+            if (dawType == DawType.None)
             {
-                this.panPotWatchers = new PanPotWatcher[DawProtocolHandler.NumPortChannels];
+                this.panPotWatchers = new DeltaAccumulatorAndDelayedSender[DawProtocolHandler.NumPortChannels];
                 for (int i = 0; i < DawProtocolHandler.NumPortChannels; i++)
                 {
-                    this.panPotWatchers[i] = new PanPotWatcher(
+                    this.panPotWatchers[i] = new DeltaAccumulatorAndDelayedSender(
                         i, 35, this.OnCalculatedValueForMessage);
                 }
             }
@@ -117,7 +117,7 @@ namespace PRIRORA.DawControl
                     // Give the pan pot entry being updated on the daw side the pot position being set.  No MIDI data needs
                     // to be sent (yet).  We just set things up so that we can watch for the change in pan pot value that might
                     // occur if the pot is changed interactively, and the daw side adjust/react accordingly.
-                    this.panPotWatchers[channel].DeployCommand(value);
+                    this.panPotWatchers[channel].DelayedSendIfRequired(value);
                     // Tally is reported as expected with no value, because nothing has been sent
                     // yet.
                     tallyExpected = true;
@@ -174,12 +174,12 @@ namespace PRIRORA.DawControl
 
 		public override OutgoingMessagePortBehaviour GetOutgoingMessagePortBehaviour(DawControlMessage msg)
         {
-            return McuPortBehaviours.OrderResource(DawType, msg);
+            return McuPortBehaviour.GetOutgoingBehaviour(DawType, msg);
         }
 
         public override IncomingMessagePortBehaviour GetIncomingMessagePortBehaviour(DawControlMessage msg)
         {
-            return McuPortBehaviours.AddCommand(DawType, msg);
+            return McuPortBehaviour.GetIncomingBehaviour(DawType, msg);
         }
 
         public override void ReceiveNoteOn(int channel, int note, int velocity)
@@ -292,7 +292,7 @@ namespace PRIRORA.DawControl
                 // Messages whose device ID does not match this port's role and DAW type are
                 // dropped silently. data[4] is the message ID after the header. Data shorter than
                 // 5 bytes throws and is logged by the catch.
-                if (McuSysExUtils.VerifyDeviceId(data, this.IsMaster, this.DawType))
+                if (McuUtilities.IsAuthenticResponse(data, this.IsMaster, this.DawType))
                 {
                     switch (data[4])
                     {
@@ -379,7 +379,7 @@ namespace PRIRORA.DawControl
 			byte charIndex;
 			byte startIndex;
 			int endIndex;
-			decoded = McuSysExUtils.DecodeNibbleData(data);
+			decoded = McuUtilities.GetPayload(data);
 			charIndex = decoded[0];
 			dataIndex = 1;
 			startIndex = charIndex;
@@ -564,7 +564,7 @@ namespace PRIRORA.DawControl
 
                 if (this.panPotWatchers != null)
                 {
-                    foreach (PanPotWatcher panPotWatcher in this.panPotWatchers)
+                    foreach (DeltaAccumulatorAndDelayedSender panPotWatcher in this.panPotWatchers)
                     {
                         panPotWatcher.Dispose();
                     }

@@ -64,7 +64,7 @@ namespace PRIRORA.DawControl
             _dawType = dawType;
             // Synclavier, Fairlight and AudioDesk separate bars and beats with '.'; all other
             // workstations use '/'.
-            _barBeatsSeparator = _dawType == DawType.Synclavier || _dawType == DawType.Fairlight || _dawType == DawType.AudioDesk ? Delimiters[0] : Delimiters[1];
+            _barBeatsSeparator = _dawType == DawType.None || _dawType == DawType.None || _dawType == DawType.None ? Delimiters[0] : Delimiters[1];
             _smpteSeparator = Delimiters[2];
             for (int i = 0; i < NumberOfDigits; ++i)
             {
@@ -142,7 +142,7 @@ namespace PRIRORA.DawControl
         /// <param name="data"></param>
         public void ProcessMultipleCharsFromSysExMessage(byte[] data)
         {
-            byte[] stringDigits = global::DawControl.McuSysExProtocol.GetPayload(data);
+            byte[] stringDigits = global::DawControl.McuUtilities.GetPayload(data);
             if (stringDigits.Length != 0)
             {
                 // Payload byte 0 is skipped. Bytes from 1 on fill _digits from index 10 downward,
@@ -190,19 +190,19 @@ namespace PRIRORA.DawControl
         private string FormatTimecode(char[] vector)
         {
             string newTime;
-            if (_dawType == DawType.BtxStation)
+            if (_dawType == DawType.None)
             {
                 newTime = FormatBtxStationTimecode(vector);
             }
-            else if (_dawType == DawType.AudioDesk)
+            else if (_dawType == DawType.None)
             {
                 newTime = FormatAudioDeskTimecode(vector);
             }
-            else if (_dawType == DawType.Fairlight)
+            else if (_dawType == DawType.None)
             {
                 newTime = FormatFairlightTimecode(vector);
             }
-            else if (_dawType == DawType.Synclavier)
+            else if (_dawType == DawType.None)
             {
                 newTime = FormatSynclavierTimecode(vector);
             }
