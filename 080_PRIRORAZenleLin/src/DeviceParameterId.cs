@@ -21,7 +21,7 @@ namespace PRIRORA.ZenleLin
         /// <summary>
         /// Reported as true, read-only and mapped to the legacy NvRam parameter id.
         /// </summary>
-        [BoolValue(true), VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.LegacyNvRam)]
+        [BoolValue(true), VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.GpioFitted)]
         [ReadOnly(true)]
         GpioFitted,
 

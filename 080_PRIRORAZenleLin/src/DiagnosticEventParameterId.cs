@@ -10,7 +10,7 @@ namespace PRIRORA.ZenleLin
         /// <summary>
         /// The count is read-only and mapped to the first application-specific parameter id.
         /// </summary>
-        [ParameterId(ParameterId.ApplicationSpecific0), ReadOnly(true)]
+        [ParameterId(ParameterId.EventCount), ReadOnly(true)]
         Count,
     }
 }

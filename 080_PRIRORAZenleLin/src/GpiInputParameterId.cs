@@ -10,7 +10,7 @@ namespace PRIRORA.ZenleLin
         /// <summary>
         /// Inputs are read-only, and their state comes from the input parameter id.
         /// </summary>
-        [ReadOnly(true), ParameterId(ParameterId.RealParGpiInSsw)]
+        [ReadOnly(true), ParameterId(ParameterId.GpiState)]
         State,
     }
 }

@@ -11,17 +11,17 @@ namespace PRIRORA.ZenleLin
         /// <summary>
         /// Output state is subject to ownership and is captured in snapshots.
         /// </summary>
-        [SubjectToOwnership, Snapshotted, ParameterId(ParameterId.RealParGpoSsw)]
+        [SubjectToOwnership, Snapshotted, ParameterId(ParameterId.GpoState)]
         State,
 
-        [VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.OwnerNameOnEgress)]
+        [VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.Owner)]
         OwnerName,
         
         /// <summary>
         /// Shares its parameter id with OwnerName; it supplies the local ownership state and is
         /// included in snapshots.
         /// </summary>
-        [VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.OwnerNameOnEgress), ProvidesLocalOwnershipState]
+        [VersionTwoPointZeroZenleLinFeature, ParameterId(ParameterId.Owner), ProvidesLocalOwnershipState]
         [Snapshotted]
         LocalOwnership,
     }

@@ -79,6 +79,21 @@ namespace FTD2XX_NET
         public bool Attached { get; private set; }
 
         /// <summary>
+        /// The line settings the host last gave the device through the native library (D2xx): the
+        /// baud rate, the word length in bits, the stop bits and parity codes and the flow control
+        /// mode, as the driver takes them.
+        /// </summary>
+        public uint BaudRate { get; internal set; }
+
+        public byte WordLength { get; internal set; }
+
+        public byte StopBits { get; internal set; }
+
+        public byte Parity { get; internal set; }
+
+        public ushort FlowControl { get; internal set; }
+
+        /// <summary>
         /// Called with each block the host writes, e.g. to send the device's answer.
         /// </summary>
         public Action<byte[]> OnHostWrite { get; set; }

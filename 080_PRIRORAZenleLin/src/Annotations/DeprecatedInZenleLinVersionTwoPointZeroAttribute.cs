@@ -12,7 +12,7 @@ namespace PRIRORA.ZenleLin.Annotations
         /// Marks the parameter as unavailable from version 2.0, while versions before 2.0 still
         /// expose it.
         /// </summary>
-        public DeprecatedInZenleLinVersionTwoPointZeroAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.Unavailable)
+        public DeprecatedInZenleLinVersionTwoPointZeroAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.Deprecate)
         {
         }
     }

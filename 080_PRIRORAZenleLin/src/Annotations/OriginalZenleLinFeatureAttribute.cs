@@ -9,10 +9,10 @@ namespace PRIRORA.ZenleLin.Annotations
     public sealed class OriginalZenleLinFeatureAttribute : VersionActionAttribute
     {
         /// <summary>
-        /// Ties the parameter to the pre-contract implicit version with the Ignore action, so no
+        /// Ties the parameter to the pre-contract implicit version with the Add action, so no
         /// version limits its availability.
         /// </summary>
-        public OriginalZenleLinFeatureAttribute() : base(ContractVersions.PreContractsImplicitVersion, VersionedAction.Ignore)
+        public OriginalZenleLinFeatureAttribute() : base(ContractVersions.PreContractsImplicitVersion, VersionedAction.Add)
         {
         }
     }

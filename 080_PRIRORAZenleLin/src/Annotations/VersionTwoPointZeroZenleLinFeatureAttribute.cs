@@ -9,10 +9,10 @@ namespace PRIRORA.ZenleLin.Annotations
     public sealed class VersionTwoPointZeroZenleLinFeatureAttribute : VersionActionAttribute
     {
         /// <summary>
-        /// Ties the parameter to version 2.0 with the Ignore action, marking where it was
+        /// Ties the parameter to version 2.0 with the Add action, marking where it was
         /// introduced.
         /// </summary>
-        public VersionTwoPointZeroZenleLinFeatureAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.Ignore)
+        public VersionTwoPointZeroZenleLinFeatureAttribute() : base(ContractVersions.VersionTwoPointZero, VersionedAction.Add)
         {
         }
     }

@@ -15,10 +15,10 @@ namespace PRIRORA.AssignerLatencyManagerLib
         private static readonly SeverityTraceSource     trace = new SeverityTraceSource("AssignerLatencyManager");
         private                 long                   lastLowLatencyRequestTicks        = 0;
         private                 string                  lastLowLatencyRequester = null;
-        private                 AssignerLatencyMode    latencyMode   = AssignerLatencyMode.BatchLatency;
+        private                 AssignerLatencyMode    latencyMode   = AssignerLatencyMode.Normal;
         private                 bool                    highMemoryUse    = false;
 
-        public AssignerLatencyManager(AssignerLatencyMode defaultLatencyMode = AssignerLatencyMode.BatchLatency)
+        public AssignerLatencyManager(AssignerLatencyMode defaultLatencyMode = AssignerLatencyMode.Normal)
         {
             latencyMode = defaultLatencyMode;
 
@@ -27,8 +27,8 @@ namespace PRIRORA.AssignerLatencyManagerLib
             LifetimeManagement.OnEndInit          += OnEndInit;
         }
 
-        private bool IsSwitchable { get { return latencyMode == AssignerLatencyMode.SwitchableBatchLatency ||
-                                                 latencyMode == AssignerLatencyMode.SwitchableLowLatency; } } 
+        private bool IsSwitchable { get { return latencyMode == AssignerLatencyMode.SustainedLowWhenThingsChange ||
+                                                 latencyMode == AssignerLatencyMode.AlwaysSustainedLow; } } 
 
 
         private void SetGCLatencyMode(GCLatencyMode mode)
@@ -48,13 +48,13 @@ namespace PRIRORA.AssignerLatencyManagerLib
 
             switch (defaultLatencyMode)
             {
-                case AssignerLatencyMode.BatchLatency:
+                case AssignerLatencyMode.Normal:
                         SetGCLatencyMode( GCLatencyMode.Interactive );
                         break;
-                case AssignerLatencyMode.SwitchableLowLatency:
+                case AssignerLatencyMode.AlwaysSustainedLow:
                         SetGCLatencyMode( GCLatencyMode.SustainedLowLatency );
                         break;
-                case AssignerLatencyMode.SwitchableBatchLatency: 
+                case AssignerLatencyMode.SustainedLowWhenThingsChange: 
                         SetGCLatencyMode( GCLatencyMode.Interactive         );
                         break;
                 // For any other mode the stored value changes but the GC setting is left as it is.
@@ -100,9 +100,9 @@ namespace PRIRORA.AssignerLatencyManagerLib
                 {
                     // Environment.TickCount is in milliseconds, so 5000 is the five-second idle
                     // window; it matches CheckIntervalMs, so a switch-back can come up to about
-                    // ten seconds after the last request. Modes that are not SwitchableLowLatency
+                    // ten seconds after the last request. Modes that are not AlwaysSustainedLow
                     // are returned to Interactive here.
-                    if ( latencyMode != AssignerLatencyMode.SwitchableLowLatency &&
+                    if ( latencyMode != AssignerLatencyMode.AlwaysSustainedLow &&
                          Environment.TickCount >= lastLowLatencyRequestTicks + 5000      &&
                          GCSettings.LatencyMode != GCLatencyMode.Interactive )
                     {

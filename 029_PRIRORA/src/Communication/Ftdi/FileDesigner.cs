@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using PRIRORA.TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace Communication.Ftdi
 {

@@ -10,7 +10,7 @@ namespace PRIRORA.MadiBridge {
     [OriginalMadiBridgeFeature]
     public enum DeviceParameterId {
         [VersionOnePointZeroMadiBridgeFeature]
-        [ParameterId(WelveZo.ParameterId.OwnerName)]
+        [ParameterId(WelveZo.ParameterId.Owner)]
         OwnerName,
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace PRIRORA.MadiBridge {
         [Snapshotted]
         [ProvidesLocalOwnershipState]
         [VersionOnePointZeroMadiBridgeFeature]
-        [ParameterId(WelveZo.ParameterId.OwnerName)]
+        [ParameterId(WelveZo.ParameterId.Owner)]
         LocalOwnership,
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace PRIRORA.MadiBridge {
         /// Count is reported by the device and cannot be set.
         /// </summary>
         [ReadOnly(true)]
-        [ParameterId(WelveZo.ParameterId.DiagnosticsEventCount)]
+        [ParameterId(WelveZo.ParameterId.EventCount)]
         Count,
     }
 }

@@ -14,7 +14,7 @@ namespace PRIRORA.MadiBridge {
         [ParameterId(WelveZo.ParameterId.GpoState)]
         State,
 
-        [ParameterId(WelveZo.ParameterId.OwnerName)]
+        [ParameterId(WelveZo.ParameterId.Owner)]
         [VersionOnePointZeroMadiBridgeFeature]
         OwnerName,
 
@@ -24,7 +24,7 @@ namespace PRIRORA.MadiBridge {
         [Snapshotted]
         [ProvidesLocalOwnershipState]
         [VersionOnePointZeroMadiBridgeFeature]
-        [ParameterId(WelveZo.ParameterId.OwnerName)]
+        [ParameterId(WelveZo.ParameterId.Owner)]
         LocalOwnership,
     }
 }

@@ -780,19 +780,19 @@ namespace PRIRORA.Communication.Ftdi
             var ftDeviceDataCharacteristics = new FtdiDriver.DeviceDataCharacteristics();
             switch (deviceLineControl.Parity)
             {
-                case Parity.NONE:
+                case Parity.None:
                     ftDeviceDataCharacteristics.Parity = FtdiDriver.FT_PARITY.FT_PARITY_NONE;
                     break;
-                case Parity.ODD:
+                case Parity.Odd:
                     ftDeviceDataCharacteristics.Parity = FtdiDriver.FT_PARITY.FT_PARITY_ODD;
                     break;
-                case Parity.EVEN:
+                case Parity.Even:
                     ftDeviceDataCharacteristics.Parity = FtdiDriver.FT_PARITY.FT_PARITY_EVEN;
                     break;
-                case Parity.MARK:
+                case Parity.Mark:
                     ftDeviceDataCharacteristics.Parity = FtdiDriver.FT_PARITY.FT_PARITY_MARK;
                     break;
-                case Parity.SPACE:
+                case Parity.Space:
                     ftDeviceDataCharacteristics.Parity = FtdiDriver.FT_PARITY.FT_PARITY_SPACE;
                     break;
                 default:
@@ -806,7 +806,7 @@ namespace PRIRORA.Communication.Ftdi
                 case StopBits.One:
                     ftDeviceDataCharacteristics.StopBits = FtdiDriver.FT_STOP_BITS.FT_STOP_BITS_1;
                     break;
-                case StopBits.OneAndAHalf:
+                case StopBits.OneHalf:
                     // Only one and two stop bits and only seven or eight data bits are accepted;
                     // the rest throw NotSupportedException.
                     throw new NotSupportedException("Ftdi Device doesn't support one half stop bits");

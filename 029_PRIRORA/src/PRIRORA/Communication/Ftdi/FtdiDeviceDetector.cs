@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.Severity;
 using PRIRORA.ValdaRio;
@@ -25,17 +26,22 @@ namespace PRIRORA.Communication.Ftdi
         private static uint _deviceCount;
 
         /// <summary>
-        /// Registers the FTDI console commands once per process, the first time this type is used.
+        /// Registers the FTDI console commands once per process, the first time this type is used,
+        /// and starts polling the device count where the driver library is present.
         /// </summary>
         static FtdiDeviceDetector()
         {
             RegisterCmdInterp();
+            if (FtdiDriver.LibraryIsPresent())
+            {
+                new Thread(CheckDeviceCount) { IsBackground = true, Name = "FtdiDeviceDetector.CheckDeviceCount" }.Start();
+            }
         }
 
         private static void CheckDeviceCount()
         {
             // Registers the current thread with ThreadManager before the polling loop starts.
-            ThreadManager.Add(null);
+            ThreadManager.Add((string)null);
             while (!LifetimeManagement.ApplicationHasBegunShuttingDown)
             {
                 // WaitOne doubles as the polling delay and the shutdown check, so shutdown ends

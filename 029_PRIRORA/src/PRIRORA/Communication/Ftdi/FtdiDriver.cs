@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.IO;
+using FTD2XX_NET;
 using PRIRORA.Diagnostics.Timing;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
@@ -1390,7 +1391,8 @@ namespace PRIRORA.Communication.Ftdi
 
         #region Private Methods
         /// <summary>
-        /// This collection of functions wraps the calls to the native driver library.
+        /// This collection of functions wraps the calls to the native driver library. Those with a
+        /// body forward to its stand-in (stubs/FTD2XX_NET, D2xx); the others stay imports.
         /// </summary>
         private static class NativeMethods
         {
@@ -1412,82 +1414,77 @@ namespace PRIRORA.Communication.Ftdi
             internal static extern FT_STATUS FT_GetLibraryVersion(
                 [Out] out uint arg1 );
             
-            [DllImport( LibraryName, EntryPoint = "FT_CreateDeviceInfoList", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_CreateDeviceInfoList(
-                [Out] out uint arg1 );
+            internal static FT_STATUS FT_CreateDeviceInfoList(
+                [Out] out uint arg1 ) => (FT_STATUS) D2xx.FT_CreateDeviceInfoList( out arg1 );
 
             /// <summary>
             /// The two StringBuilder arguments are marshalled as Ansi buffers sized by their
             /// capacity, and the driver writes into them.
             /// </summary>
-            [DllImport( LibraryName, EntryPoint = "FT_GetDeviceInfoDetail", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_GetDeviceInfoDetail(
+            internal static FT_STATUS FT_GetDeviceInfoDetail(
                 [In] uint arg1,
                 [Out] out FT_DEVICE_INFO_FLAGS arg2,
                 [Out] out FT_DEVICE arg3,
                 [Out] out uint arg4,
                 [Out] out uint arg5,
-                [MarshalAs( UnmanagedType.LPStr )] StringBuilder arg6,
-                [MarshalAs( UnmanagedType.LPStr )] StringBuilder arg7,
-                [Out] out IntPtr arg8 );
+                StringBuilder arg6,
+                StringBuilder arg7,
+                [Out] out IntPtr arg8 )
+            {
+                var status = (FT_STATUS) D2xx.FT_GetDeviceInfoDetail( arg1, out uint flags, out uint type, out arg4, out arg5, arg6, arg7, out arg8 );
+                arg2 = (FT_DEVICE_INFO_FLAGS) flags;
+                arg3 = (FT_DEVICE) type;
+                return status;
+            }
 
             /// <summary>
             /// The serial number is passed as an Ansi string, with FT_OPEN_BY_SERIAL_NUMBER telling
             /// the driver how to read it.
             /// </summary>
-            [DllImport( LibraryName, EntryPoint = "FT_OpenEx", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_OpenEx(
-                [In][MarshalAs( UnmanagedType.LPStr )] string arg1,
+            internal static FT_STATUS FT_OpenEx(
+                [In] string arg1,
                 [In] FT_OPEN_FLAGS arg2,
-                [Out] out IntPtr arg3 );
+                [Out] out IntPtr arg3 ) => (FT_STATUS) D2xx.FT_OpenEx( arg1, (uint) arg2, out arg3 );
             
-            [DllImport( LibraryName, EntryPoint = "FT_Close", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_Close(
-                [In] IntPtr arg1 );
+            internal static FT_STATUS FT_Close(
+                [In] IntPtr arg1 ) => (FT_STATUS) D2xx.FT_Close( arg1 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_Read", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_Read(
+            internal static FT_STATUS FT_Read(
                 [In] IntPtr arg1,
-                [Out][MarshalAs( UnmanagedType.LPArray )] byte[] arg2,
+                [Out] byte[] arg2,
                 [In] uint arg3,
-                [Out] out uint arg4 );
+                [Out] out uint arg4 ) => (FT_STATUS) D2xx.FT_Read( arg1, arg2, arg3, out arg4 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_Write", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_Write(
+            internal static FT_STATUS FT_Write(
                 [In] IntPtr arg1,
-                [In][MarshalAs( UnmanagedType.LPArray )] byte[] arg2,
+                [In] byte[] arg2,
                 [In] uint arg3,
-                [Out] out uint arg4 );
+                [Out] out uint arg4 ) => (FT_STATUS) D2xx.FT_Write( arg1, arg2, arg3, out arg4 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_SetBaudRate", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_SetBaudRate(
+            internal static FT_STATUS FT_SetBaudRate(
                 [In] IntPtr arg1,
-                [In] uint arg2 );
+                [In] uint arg2 ) => (FT_STATUS) D2xx.FT_SetBaudRate( arg1, arg2 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_SetDataCharacteristics", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_SetDataCharacteristics(
+            internal static FT_STATUS FT_SetDataCharacteristics(
                 [In] IntPtr arg1,
                 [In] byte arg2,
                 [In] byte arg3,
-                [In] byte arg4 );
+                [In] byte arg4 ) => (FT_STATUS) D2xx.FT_SetDataCharacteristics( arg1, arg2, arg3, arg4 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_SetFlowControl", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_SetFlowControl(
+            internal static FT_STATUS FT_SetFlowControl(
                 [In] IntPtr arg1,
                 [In] ushort arg2,
                 [In] byte arg3,
-                [In] byte arg4 );
+                [In] byte arg4 ) => (FT_STATUS) D2xx.FT_SetFlowControl( arg1, arg2, arg3, arg4 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_SetTimeouts", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_SetTimeouts(
+            internal static FT_STATUS FT_SetTimeouts(
                 [In] IntPtr arg1,
                 [In] uint arg2,
-                [In] uint arg3 );
+                [In] uint arg3 ) => (FT_STATUS) D2xx.FT_SetTimeouts( arg1, arg2, arg3 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_SetLatencyTimer", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_SetLatencyTimer(
+            internal static FT_STATUS FT_SetLatencyTimer(
                 [In] IntPtr arg1,
-                [In] byte arg2 );
+                [In] byte arg2 ) => (FT_STATUS) D2xx.FT_SetLatencyTimer( arg1, arg2 );
 
             [DllImport( LibraryName, EntryPoint = "FT_GetLatencyTimer", CallingConvention = CallingConvention.StdCall )]
             internal static extern FT_STATUS FT_GetLatencyTimer(
@@ -1512,27 +1509,29 @@ namespace PRIRORA.Communication.Ftdi
             internal static extern FT_STATUS FT_SetBreakOff(
                 [In] IntPtr arg1 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_Purge", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_Purge(
+            internal static FT_STATUS FT_Purge(
                 [In] IntPtr arg1,
-                [In] FT_PURGE_FLAGS arg2 );
+                [In] FT_PURGE_FLAGS arg2 ) => (FT_STATUS) D2xx.FT_Purge( arg1, (uint) arg2 );
 
             [DllImport( LibraryName, EntryPoint = "FT_GetModemStatus", CallingConvention = CallingConvention.StdCall )]
             internal static extern FT_STATUS FT_GetModemStatus(
                 [In] IntPtr arg1,
                 [Out] out uint arg2 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_GetQueueStatus", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_GetQueueStatus(
+            internal static FT_STATUS FT_GetQueueStatus(
                 [In] IntPtr arg1,
-                [Out] out uint arg2 );
+                [Out] out uint arg2 ) => (FT_STATUS) D2xx.FT_GetQueueStatus( arg1, out arg2 );
 
-            [DllImport( LibraryName, EntryPoint = "FT_GetStatus", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_GetStatus(
+            internal static FT_STATUS FT_GetStatus(
                 [In] IntPtr arg1,
                 [Out] out uint arg2,
                 [Out] out uint arg3,
-                [Out] out FT_EVENT_FLAGS arg4 );
+                [Out] out FT_EVENT_FLAGS arg4 )
+            {
+                var status = (FT_STATUS) D2xx.FT_GetStatus( arg1, out arg2, out arg3, out uint events );
+                arg4 = (FT_EVENT_FLAGS) events;
+                return status;
+            }
 
             [DllImport( LibraryName, EntryPoint = "FT_ResetDevice", CallingConvention = CallingConvention.StdCall )]
             internal static extern FT_STATUS FT_ResetDevice(
@@ -1558,11 +1557,10 @@ namespace PRIRORA.Communication.Ftdi
             /// In this form the first argument receives the device count, and the pointer argument
             /// is unused (IntPtr.Zero).
             /// </summary>
-            [DllImport( LibraryName, EntryPoint = "FT_ListDevices", CallingConvention = CallingConvention.StdCall )]
-            internal static extern FT_STATUS FT_ListDevices(
+            internal static FT_STATUS FT_ListDevices(
                 [Out] out uint arg1,
                 [In] IntPtr arg2,
-                [In] FT_LIST_FLAGS arg3 );
+                [In] FT_LIST_FLAGS arg3 ) => (FT_STATUS) D2xx.FT_ListDevices( out arg1, arg2, (uint) arg3 );
 
             /// <summary>
             /// This has the same entry point as the overload above, but passes an array of string

@@ -18,7 +18,7 @@ namespace PRIRORA.MadiBridge.Annotations {
     public sealed class OriginalMadiBridgeFeatureAttribute : VendorAnnotations.VersionActionAttribute {
         public OriginalMadiBridgeFeatureAttribute()
             : base(ContractVersions.PreContractsImplicitVersion,
-                VersionedAction.MakeAvailable)
+                VersionedAction.Add)
         { }
     }
 
@@ -29,7 +29,7 @@ namespace PRIRORA.MadiBridge.Annotations {
         : VendorAnnotations.VersionActionAttribute
     {
         public VersionOnePointZeroMadiBridgeFeatureAttribute()
-            : base(ContractVersions.VersionOnePointZero, VersionedAction.MakeAvailable)
+            : base(ContractVersions.VersionOnePointZero, VersionedAction.Add)
         { }
     }
 
@@ -41,7 +41,7 @@ namespace PRIRORA.MadiBridge.Annotations {
     {
         public DeprecatedInMadiBridgeVersionOnePointZeroAttribute()
             : base(ContractVersions.VersionOnePointZero,
-                VersionedAction.MakeUnavailable)
+                VersionedAction.Deprecate)
         { }
     }
 }
