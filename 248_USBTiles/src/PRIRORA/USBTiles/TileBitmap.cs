@@ -31,8 +31,8 @@ namespace PRIRORA.USBTiles
         /// These load from a path relative to the working directory when the type is first used. A
         /// missing file fails type initialisation.
         /// </summary>
-        public static readonly Bitmap HatchingBitmap = new Bitmap("UsbTileImages\\Hatching-Bitmap.bmp");
-        public static readonly Bitmap PadlockBitmap = new Bitmap("UsbTileImages\\Padlock-Bitmap.bmp");
+        public static readonly Bitmap HatchingBitmap = new Bitmap(System.IO.Path.Combine("UsbTileImages", "Hatching-Bitmap.bmp"));
+        public static readonly Bitmap PadlockBitmap = new Bitmap(System.IO.Path.Combine("UsbTileImages", "Padlock-Bitmap.bmp"));
 
         private readonly Bitmap bitmap;
         private readonly Graphics painter;

@@ -14,7 +14,7 @@ namespace PRIRORA.USBTiles
         protected readonly TileInput m_tileInput;
 
         public TileLatchSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, TileInput switchInput,
-            DisplayAs displayAs = DisplayAs.Switch)
+            DisplayAs displayAs = DisplayAs.DisplayAsSwitch)
             : base(name, regularity, regular, index, displayAs)
         {
             m_tileInput = switchInput;
