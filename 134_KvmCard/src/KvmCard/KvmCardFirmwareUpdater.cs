@@ -76,7 +76,7 @@ namespace KvmCard
          var card = Singleton<KvmCardManager>.Instance.Cards.FirstOrDefault();
          if (card != null)
          {
-            started = card.ToggleControl(fileName, progress);
+            started = card.UpdateFirmware(fileName, progress);
          }
          return started;
       }
@@ -194,8 +194,8 @@ namespace KvmCard
 
       internal sealed class FirmwareVersionFunction : AssignerFunction
       {
-         internal FirmwareVersionFunction() : base("KvmCardFirmwareVersionData", AssignerRegularity.Executive, AssignerRegularityHelper.Min(AssignerRegularity.Executive), 0, DisplayAs.VersionList,
-            null, InputValidity.Any, OutputValidity.AcceptsOnly, DisplayUnits.Default, LedColourType.Primary, true)
+         internal FirmwareVersionFunction() : base("KvmCardFirmwareVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData,
+            null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             { }
 
          public void SendVersion(   ushort currentVersion,  ushort requiredVersion, string status,    bool updateAvailable)
@@ -209,7 +209,7 @@ namespace KvmCard
             VersionListValueEventArgs versionList =
                new VersionListValueEventArgs(new VersionData[1]
                {
-                  new VersionData("D122 KVM Card", current, required, status, updateAvailable, 0, 0, 0)
+                  new VersionData("D122 KVM Card", current, required, status, updateAvailable, connector: 0, daisyChainIndex: 0, card: 0)
                });
             SendToDisplays(versionList);
          }
@@ -228,14 +228,14 @@ namespace KvmCard
 
          public   FirmwareUpdateFunction(KvmCardFirmwareUpdater firmwareUpdater)
             : base("KvmCardFirmwareUpdate",
-               AssignerRegularity.Executive,
-               AssignerRegularityHelper.Min(AssignerRegularity.Executive),
-               0, DisplayAs.ProgressPopup,
+               AssignerRegularity.PerConsole,
+               0,
+               0, DisplayAs.DisplayAsUpdateProgress,
                null,
-               InputValidity.AcceptsOnly,
-               OutputValidity.AcceptsOnly,
-               DisplayUnits.Default,
-               LedColourType.Primary,
+               InputValidity.InputValid,
+               OutputValidity.OutputValid,
+               DisplayUnits.DisplayUnitsUnknown,
+               LedColourType.NotSet,
                true)
          {
             updater = firmwareUpdater;

@@ -38,7 +38,7 @@ namespace KvmCard
             card = kvmCard;
             trace       = traceSource;
             inputsControl       = new KvmCardInputsControl(this);
-            outputsListener = new EventAssignerControl("KvmCardOutputsListener", AssignerRegularity.Observer, AssignerRegularityHelper.Min(AssignerRegularity.Observer), 0);
+            outputsListener = new EventAssignerControl("KvmCardOutputsListener", AssignerRegularity.PerKvmCard, 0, 0);
             outputsListener.DisplayChanged += new EventHandler<ValueEventArgs>(OnOutputsDisplayChanged);
         }
 
@@ -51,8 +51,8 @@ namespace KvmCard
             if (!assigned)
             {
                 trace.TraceInformation("Assigning inputs and outputs Controls to server.");
-                Assigner.TheAssigner.AssignByName(this.inputsControl.Id, AssignerControlLocation.LocalOnly, "KvmCardInputsDriver", AssignerRegularity.Observer, AssignerRegularityHelper.Min(AssignerRegularity.Observer), 0, AssignerFunctionLocation.RemoteOnly);
-                Assigner.TheAssigner.AssignByName(this.outputsListener.Id, AssignerControlLocation.LocalOnly, "KvmCardOutputsDriver", AssignerRegularity.Observer, AssignerRegularityHelper.Min(AssignerRegularity.Observer), 0, AssignerFunctionLocation.RemoteOnly);
+                Assigner.TheAssigner.AssignByName(this.inputsControl.Id, AssignerControlLocation.Here, "KvmCardInputsDriver", AssignerRegularity.PerKvmCard, 0, 0, AssignerFunctionLocation.AudioServer);
+                Assigner.TheAssigner.AssignByName(this.outputsListener.Id, AssignerControlLocation.Here, "KvmCardOutputsDriver", AssignerRegularity.PerKvmCard, 0, 0, AssignerFunctionLocation.AudioServer);
                 assigned = true;
             }
         }
@@ -84,7 +84,7 @@ namespace KvmCard
             List<Gpio> gpios = new List<Gpio>();
             for (int index = next; index <= end; ++index)
             {
-                Gpio.State state = ((int) states & 1) == 0 ? Gpio.State.Off : Gpio.State.On;
+                Gpio.State state = ((int) states & 1) == 0 ? Gpio.State.NotSet : Gpio.State.Set;
                 gpios.Add(new Gpio(index, state));
                 states >>= 1;
             }
@@ -127,22 +127,22 @@ namespace KvmCard
             for (var gpioNumber = 16; gpioNumber >= 1; --gpioNumber)
             {
                 defaultState <<= 1;
-                if (outputStates.GetGpioState(gpioNumber) == Gpio.State.On)
+                if (outputStates.GetGpioState(gpioNumber) == Gpio.State.Set)
                     defaultState |= 1;
             }
 
             trace.TraceEvent(TraceEventType.Information, 0, "Updating KVM GPO states {0} 0x{1:x4}", (object) 0, (object) defaultState);
-            card.DetachContext(0, defaultState);
+            card.SendKvmCardCommandGpPin(0, defaultState);
             defaultState = 0;
             for (var gpioNumber = 32; gpioNumber >= 17; --gpioNumber)
             {
                 defaultState <<= 1;
-                if (outputStates.GetGpioState(gpioNumber) == Gpio.State.On)
+                if (outputStates.GetGpioState(gpioNumber) == Gpio.State.Set)
                     defaultState |= 1;
             }
 
             trace.TraceEvent(TraceEventType.Information, 0, "Updating KVM GPO states {0} 0x{1:x4}", (object) 1, (object) defaultState);
-            card.DetachContext(1, defaultState);
+            card.SendKvmCardCommandGpPin(1, defaultState);
         }
 
         internal void PrintInputStates(string prefix)

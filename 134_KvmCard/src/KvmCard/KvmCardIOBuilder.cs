@@ -24,7 +24,7 @@ namespace KvmCard
             // a reference to it.
             ComponentFactory            componentFactory = new ComponentFactory();
             int                         gpioCount = GetGpioCount(ioFamilyProfile);
-            componentFactory.ParentIo = new Io(ioFamilyProfile.Slot, (ushort)1, ioFamilyProfile.IoStyle, "1", Signals.Bidirectional, int.MaxValue);
+            componentFactory.ParentIo = new Io(ioFamilyProfile.Slot, (ushort)1, ioFamilyProfile.IoStyle, "1", Signals.Gpio, int.MaxValue);
             Component[]                 components = BuildComponents(gpioCount, componentFactory);
 
             return new DeviceIO[] { new DeviceIO(componentFactory.ParentIo, components) };
@@ -33,16 +33,16 @@ namespace KvmCard
 
 
         /// <summary>
-        /// Only the two popup styles are supported. Any other style throws, so no DeviceIO is built
+        /// Only the input and output styles are supported. Any other style throws, so no DeviceIO is built
         /// for it.
         /// </summary>
         private static int GetGpioCount(IoFamilyProfile profile) =>
             profile.IoStyle switch 
             { 
-                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.InputsPopup
+                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input
                     => 12,
 
-                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.OutputsPopup
+                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output
                     => 12,
 
                 _   => throw new InvalidOperationException("Invalid I/O style"),
@@ -72,7 +72,7 @@ namespace KvmCard
 
             public Component CreateComponent(int id)
             {
-                return new Component(ParentIo, (ushort)id, id.ToString(CultureInfo.InvariantCulture), Signals.Bidirectional, int.MaxValue);
+                return new Component(ParentIo, (ushort)id, id.ToString(CultureInfo.InvariantCulture), Signals.Gpio, int.MaxValue);
             }
         }
     }

@@ -7,7 +7,7 @@ namespace KvmCard {
     internal class KvmCardInformationControl : AssignerControl {
         private bool prepared;
 
-        public KvmCardInformationControl() : base("Kvm Card Information", AssignerRegularity.Never, AssignerRegularityHelper.Min(AssignerRegularity.Never), 0) { }
+        public KvmCardInformationControl() : base("Kvm Card Information", AssignerRegularity.PerConsole, 0, 0) { }
 
         public override void Display(ValueEventArgs e) {}
 
@@ -26,7 +26,7 @@ namespace KvmCard {
                 // Cards returns a snapshot, so this loop is not affected by cards added during
                 // discovery.
                 foreach (var kvmCard in Singleton<KvmCardManager>.Instance.Cards) {
-                    kvmCards.Add(new KvmCardValueEventArgs { Serial = kvmCard.Serial });
+                    kvmCards.Add(new KvmCardValueEventArgs(kvmCard.Serial, 0));
                 }
                 Send(new KvmCardListValueEventArgs { KvmCardList = kvmCards });
             }

@@ -14,7 +14,7 @@ namespace KvmCard
         private          bool              prepared = false;
 
         public KvmCardInputsControl(KvmCardGpioBridge bridge)
-            : base("KvmCardInputsDriver", AssignerRegularity.Observer, AssignerRegularityHelper.Min(AssignerRegularity.Observer), 0) => gpioBridge = bridge;
+            : base("KvmCardInputsDriver", AssignerRegularity.PerKvmCard, 0, 0) => gpioBridge = bridge;
 
         public override void Display(ValueEventArgs e)
         { // no-op

@@ -18,15 +18,15 @@ namespace KvmCard
         public KvmScreenPositionFunction(int count)
             : base(
                 "KVM Screen Position",
-                AssignerRegularity.DestinationPort,
+                AssignerRegularity.PerScreen,
                 count,
                 0,
-                DisplayAs.Text,
+                DisplayAs.DisplayAsIntList,
                 null,
-                InputValidity.Valid,
-                OutputValidity.OutputOnly,
-                DisplayUnits.AsMaster,
-                LedColourType.NoLed,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
         }
@@ -46,9 +46,8 @@ namespace KvmCard
 
         internal void SetScreenPositionValid(bool isValid)
         {
-            // An invalid position turns into Undetermined rather than Invalid, so displays show it
-            // as unknown instead of wrong.
-            var outputValidity = isValid ? OutputValidity.OutputOnly : OutputValidity.Undetermined;
+            // An invalid position marks the output invalid, so displays stop showing it.
+            var outputValidity = isValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
             SetOutputValidity(outputValidity, true);
         }
 

@@ -11,15 +11,15 @@ namespace KvmCard
     internal class PhysicalKvmCardProxy : KvmCardProxy
     {
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource("PhysicalKvmCardProxy", true);
-        private readonly AssistantTokenBuilderType _ioWrapper;
+        private readonly KvmCardGpiIO _ioWrapper;
 
         public PhysicalKvmCardProxy(string serial)
             : base(serial)
         {
-            TeltanexProviderBuilderType driver = new TeltanexProviderBuilderType(Trace);
-            QueueSiteBuilderType driverLights = new QueueSiteBuilderType(Trace);
+            KvmCardInputDriver driver = new KvmCardInputDriver(Trace);
+            KvmOutputsDriver driverLights = new KvmOutputsDriver(Trace);
 
-            _ioWrapper = new AssistantTokenBuilderType(driver, driverLights);
+            _ioWrapper = new KvmCardGpiIO(driver, driverLights);
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace KvmCard
         /// </summary>
         public override void BuildAndRegisterGpiIO(IEnvironment environment, SubHost gpiSubHostDomain)
         {
-            _ioWrapper.AllocateTemplate(environment, gpiSubHostDomain);
+            _ioWrapper.Register(environment, gpiSubHostDomain);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace KvmCard
         /// </summary>
         public override void ClearAllGpos()
         {
-            _ioWrapper.SearchDevice.ResetAll();
+            _ioWrapper.OutputDriver.ResetAll();
         }
     }
 }

@@ -8,7 +8,7 @@ namespace KvmCard
     internal class VirtualKvmCardProxy : KvmCardProxy
     {
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource("VirtualKvmCardProxy", true);
-        private readonly AssistantTokenBuilderType _ioWrapper;
+        private readonly KvmCardGpiIO _ioWrapper;
 
         public VirtualKvmCardProxy(string serial)
             : base(serial)
@@ -16,7 +16,7 @@ namespace KvmCard
             VirtualCardDriver driverTrigger = new VirtualCardDriver(Trace);
             VirtualLightDriver driverLights = new VirtualLightDriver(Trace);
 
-            _ioWrapper = new AssistantTokenBuilderType(driverTrigger, driverLights);
+            _ioWrapper = new KvmCardGpiIO(driverTrigger, driverLights);
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace KvmCard
         /// </summary>
         public override void BuildAndRegisterGpiIO(IEnvironment environment, SubHost gpiSubHostDomain)
         {
-            _ioWrapper.AllocateTemplate(environment, gpiSubHostDomain);
+            _ioWrapper.Register(environment, gpiSubHostDomain);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace KvmCard
         /// </summary>
         public override void ClearAllGpos()
         {
-            _ioWrapper.SearchDevice.ResetAll();
+            _ioWrapper.OutputDriver.ResetAll();
         }
     }
 }

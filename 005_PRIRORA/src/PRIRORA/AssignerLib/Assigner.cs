@@ -435,6 +435,17 @@ namespace PRIRORA.AssignerLib
             AssignByIdOrByReference(controlId, new NetworkFunctionId(functionId, location: functionLocation));
         }
 
+        /// <summary>
+        /// The by-name form of <see cref="AssignById(ControlId, AssignerControlLocation, FunctionId, AssignerFunctionLocation)"/>.
+        /// </summary>
+        public void AssignByName(ControlId controlId, AssignerControlLocation controlLocation, string functionName,
+            AssignerRegularity functionRegularity, int functionRegular, int functionIndex,
+            AssignerFunctionLocation functionLocation)
+        {
+            AssignById(controlId, controlLocation,
+                new FunctionId(functionName, functionRegularity, functionRegular, functionIndex), functionLocation);
+        }
+
         public void AssignById(ControlId controlId, AssignableFunction function)
         {
             AssignByIdOrByReference(controlId, function.Id, null, function);

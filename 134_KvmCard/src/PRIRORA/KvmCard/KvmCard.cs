@@ -37,7 +37,7 @@ namespace PRIRORA.KvmCard
         public KvmCard(string serial)
         {
             Serial = serial;
-            Paths = new KvmCardGpiPaths(this, LocalTraceSource);
+            Paths = new KvmCardGpioBridge(this, LocalTraceSource);
         }
 
         private static readonly SeverityTraceSource LocalTraceSource =
@@ -45,18 +45,18 @@ namespace PRIRORA.KvmCard
 
         public string Serial { get; private set; }
 
-        internal KvmCardGpiPaths Paths { get; }
+        internal KvmCardGpioBridge Paths { get; }
 
         public Connection Connection { get; private set; }
 
         internal bool Query()
         {
-            return Paths.Query();
+            return Paths.IsAssigned();
         }
 
         internal void Show()
         {
-            Paths.Show();
+            Paths.AssignControls();
         }
 
         public void Show(string preamble)
@@ -77,9 +77,9 @@ namespace PRIRORA.KvmCard
 
             Console.WriteLine("{0}Hw ID: {1}", preamble, hardwareId);
             Console.WriteLine("{0}Sw Current Version: {1}", preamble,
-                Singleton<KvmCardManager>.Instance.KvmCardFirmwareUpdater.KvmCardVersion);
-            Paths.Show(preamble);
-            Paths.Paths(preamble);
+                Singleton<KvmCardManager>.Instance.KvmCardFirmwareUpdater.CurrentVersion);
+            Paths.PrintInputStates(preamble);
+            Paths.PrintOutputStates(preamble);
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace PRIRORA.KvmCard
         /// </summary>
         private void QueryGpPinFunction()
         {
-            Paths.DisplayGpPinStatus();
+            Paths.ResendOutputStates();
             var assignableFunctionEventArgs =
                 Singleton<KvmCardManager>.Instance.KvmControlAssignerFunction.LastDisplayedValue;
             if (assignableFunctionEventArgs is
@@ -566,7 +566,7 @@ namespace PRIRORA.KvmCard
                 // unchanged.
                 var convertToIntFromString = (ushort) Convert.ToDouble(firmwareVersion);
 
-                Singleton<KvmCardManager>.Instance.KvmCardFirmwareUpdater.KvmCardVersion =
+                Singleton<KvmCardManager>.Instance.KvmCardFirmwareUpdater.CurrentVersion =
                     convertToIntFromString;
                 LocalTraceSource.TraceInformation("KVM received sw version {0}",
                     convertToIntFromString);
@@ -673,13 +673,13 @@ namespace PRIRORA.KvmCard
                 out var primaryIndexY);
 
             Singleton<KvmCardManager>.Instance.PrimaryScreenPositionAssignerFunction
-                .BatchBuildDeviceAndClearCommand(primaryIndexX, primaryIndexY);
+                .SendScreenPosition(primaryIndexX, primaryIndexY);
 
             DecodeScreenIndex(indexBytes2, out var secondaryIndexX,
                 out var secondaryIndexY);
 
             Singleton<KvmCardManager>.Instance.SecondaryScreenPositionAssignerFunction
-                .BatchBuildDeviceAndClearCommand(secondaryIndexX, secondaryIndexY);
+                .SendScreenPosition(secondaryIndexX, secondaryIndexY);
 
             LocalTraceSource.TraceInformation(
                 "KVM received do display position message: primary 0x{0:x2} ({1}, {2}), secondary 0x{3:x2} ({4}, {5})",
@@ -716,7 +716,7 @@ namespace PRIRORA.KvmCard
             LocalTraceSource.TraceInformation("KVM received do GPI status message");
             var num = rxMessage.GetUShort();
             var num2 = rxMessage.GetUShort();
-            var num3 = Paths.UpdatePinsStateChange(num, num2);
+            var num3 = Paths.ProcessGpiData(num, num2);
             if (gpiStatusDisplayCount > 0)
             {
                 Console.WriteLine("GPI Status: {0}, 0x{1:x4}", num, num2);

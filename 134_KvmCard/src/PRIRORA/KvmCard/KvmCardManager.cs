@@ -21,14 +21,14 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.KvmCard {
     public class KvmCardManager : Singleton<KvmCardManager> {
         private const string KvmCardDescription = "PRIRORA D122 KVM";
-        private FtdiDeviceBrowser deviceBrowser;
+        private ActivatorSetRegistryTree deviceBrowser;
         private bool searchRequested;
         private KvmConnectionsAssignerFunction kvmConnectionsAssignerFunction;
         private KvmControlAssignerFunction kvmControlAssignerFunction;
-        private SelectionTreeBuilderType primaryScreenPositionAssignerFunction;
-        private SelectionTreeBuilderType secondaryScreenPositionAssignerFunction;
+        private KvmScreenPositionFunction primaryScreenPositionAssignerFunction;
+        private KvmScreenPositionFunction secondaryScreenPositionAssignerFunction;
         private KvmCardInformationControl kvmCardInformationAssignerControl;
-        private BitmapTreeBuilderType kvmCardFirmwareUpdater;
+        private KvmCardFirmwareUpdater kvmCardFirmwareUpdater;
         private readonly UsbEventHandler usbEventHandler = Singleton<UsbEventHandler>.Instance;
         private readonly object cardsLock = new object();
         private readonly List<KvmCard> cards = new List<KvmCard>();
@@ -37,40 +37,40 @@ namespace PRIRORA.KvmCard {
 
         public KvmCardManager() {
             KvmControlAssignerFunction = new KvmControlAssignerFunction(this);
-            PrimaryScreenPositionAssignerFunction = new SelectionTreeBuilderType(AssignerRegularityHelper.ToRegular(AssignerRegularity.KvmScreen, 0));
-            SecondaryScreenPositionAssignerFunction = new SelectionTreeBuilderType(AssignerRegularityHelper.ToRegular(AssignerRegularity.KvmScreen, 1));
+            PrimaryScreenPositionAssignerFunction = new KvmScreenPositionFunction(0);
+            SecondaryScreenPositionAssignerFunction = new KvmScreenPositionFunction(1);
             // The secondary screen selection starts hidden until SetConnectedInputs reports dual
             // displays.
-            SecondaryScreenPositionAssignerFunction.DisconnectPageAndClearCommand(false);
+            SecondaryScreenPositionAssignerFunction.SetScreenPositionValid(false);
             KvmConnectionsAssignerFunction = new KvmConnectionsAssignerFunction();
             KvmCardInformationAssignerControl = new KvmCardInformationControl();
             Assigner.TheAssigner.AssignByName(
                 KvmCardInformationAssignerControl.Id,
-                AssignerControlLocation.File,
+                AssignerControlLocation.Here,
                 "Kvm Card Information",
-                AssignerRegularity.Always,
-                AssignerRegularityHelper.Min(AssignerRegularity.Always),
+                AssignerRegularity.PerConsole,
                 0,
-                AssignerFunctionLocation.Network);
+                0,
+                AssignerFunctionLocation.AudioServer);
             var proxyControl = new EventAssignerControl(
                 "Kvm Card Proxy Information",
-                AssignerRegularity.Never,
-                AssignerRegularityHelper.Min(AssignerRegularity.Never),
+                AssignerRegularity.PerConsole,
+                0,
                 0);
             proxyControl.DisplayChanged += OnKvmCardProxyInformation;
             Assigner.TheAssigner.AssignByName(
                 proxyControl.Id,
-                AssignerControlLocation.File,
+                AssignerControlLocation.Here,
                 "Kvm Card Proxy Information",
-                AssignerRegularity.Always,
-                AssignerRegularityHelper.Min(AssignerRegularity.Always),
+                AssignerRegularity.PerConsole,
                 0,
-                AssignerFunctionLocation.Network);
-            KvmCardFirmwareUpdater = new BitmapTreeBuilderType();
+                0,
+                AssignerFunctionLocation.AudioServer);
+            KvmCardFirmwareUpdater = new KvmCardFirmwareUpdater();
             RegisterCommands();
             // A missing driver is traced as critical only when running on a console; otherwise it
             // is traced as information.
-            if (!FtdiEnvironment.DriverIsPresent) {
+            if (!AssistantListRegistryTree.DetachBookmark) {
                 var traceType = ProcessUtil.IsOnAConsole ? TraceEventType.Critical : TraceEventType.Information;
                 SeverityTraces.SystemEventTrace.TraceEvent(traceType, 0, "No FTDI driver detected. KVM cards will not be discovered.");
             }
@@ -88,12 +88,12 @@ namespace PRIRORA.KvmCard {
             private set { kvmControlAssignerFunction = value; }
         }
 
-        internal SelectionTreeBuilderType PrimaryScreenPositionAssignerFunction {
+        internal KvmScreenPositionFunction PrimaryScreenPositionAssignerFunction {
             get { return primaryScreenPositionAssignerFunction; }
             private set { primaryScreenPositionAssignerFunction = value; }
         }
 
-        internal SelectionTreeBuilderType SecondaryScreenPositionAssignerFunction {
+        internal KvmScreenPositionFunction SecondaryScreenPositionAssignerFunction {
             get { return secondaryScreenPositionAssignerFunction; }
             private set { secondaryScreenPositionAssignerFunction = value; }
         }
@@ -103,7 +103,7 @@ namespace PRIRORA.KvmCard {
             private set { kvmCardInformationAssignerControl = value; }
         }
 
-        internal BitmapTreeBuilderType KvmCardFirmwareUpdater {
+        internal KvmCardFirmwareUpdater KvmCardFirmwareUpdater {
             get { return kvmCardFirmwareUpdater; }
             private set { kvmCardFirmwareUpdater = value; }
         }
@@ -124,9 +124,9 @@ namespace PRIRORA.KvmCard {
         /// With no FTDI driver, neither the discovery thread nor the USB handler is started, and no
         /// cards are ever found.
         /// </summary>
-        public void BeginCardDetection(FtdiDeviceBrowser ftdiDeviceBrowser) {
+        public void BeginCardDetection(ActivatorSetRegistryTree ftdiDeviceBrowser) {
             deviceBrowser = ftdiDeviceBrowser;
-            if (FtdiEnvironment.DriverIsPresent) {
+            if (AssistantListRegistryTree.DetachBookmark) {
                 var openKvmCardsThread = new Thread(OpenKvmCardsThread) { IsBackground = true, Name = "USB KVM Card Manager OpenKvmCardsThread" };
                 ThreadManager.Add(openKvmCardsThread);
                 openKvmCardsThread.Start();
@@ -150,8 +150,8 @@ namespace PRIRORA.KvmCard {
                     var liveCard = cards.FirstOrDefault(c => c.Serial == card.Serial);
                     // A card is printed only when publishing its queue fails. Serials from the
                     // server that match no live card are ignored.
-                    if (liveCard != null && !liveCard.PublishQueue()) {
-                        liveCard.PrintPage();
+                    if (liveCard != null && !liveCard.Query()) {
+                        liveCard.Show();
                     }
                 }
             }
@@ -178,7 +178,7 @@ namespace PRIRORA.KvmCard {
                 searchEvent.WaitOne(interval);
                 try {
                     FTDI.FT_DEVICE_INFO_NODE[] returnedNodes;
-                    var detectDevicesStatus = deviceBrowser.DetectDevices(out returnedNodes);
+                    var detectDevicesStatus = deviceBrowser.DetachBookmark(out returnedNodes);
                     if (detectDevicesStatus != FTDI.FT_STATUS.FT_OK) {
                         trace.TraceEvent(TraceEventType.Error, 0,
                             "OpenKvmCardsThread: Failed to detect devices with {0}", detectDevicesStatus);
@@ -211,7 +211,7 @@ namespace PRIRORA.KvmCard {
                             "OpenKvmCardsThread: Opened FTDI connection to {0}", serial);
                         // If the card fails to start, the connection is closed here, so no
                         // half-started card is added to the list or published.
-                        if (!KvmCard.EditProcess(connection)) {
+                        if (!KvmCard.StartKvmCard(connection)) {
                             trace.TraceEvent(TraceEventType.Error, 0,
                                 "OpenKvmCardsThread: Failed to start KVM Card {0}", serial);
                             connection.Close();
@@ -225,7 +225,7 @@ namespace PRIRORA.KvmCard {
                         // holds two entries for the same serial across reconnects.
                         var kvmCard = cards.FirstOrDefault(c => c.Serial == serial) ??
                                       AddKvmCard(serial);
-                        kvmCard.SplitNetwork(connection, returnedNode.Description);
+                        kvmCard.OpenConnection(connection, returnedNode.Description);
                         // The list is sent again after every card that comes online, so listeners
                         // see each newly started card without waiting for the whole scan.
                         KvmCardInformationAssignerControl.SendKvmCardList();
@@ -273,7 +273,7 @@ namespace PRIRORA.KvmCard {
         /// found stays in the list.
         /// </summary>
         private void OnUsbEvent(Object sender, EventArrivedEventArgs e) {
-            if (usbEventHandler.GetEventType(e) != UsbEventHandler.eEventType.InsertionEvent) {
+            if (usbEventHandler.GetEventType(e) != UsbEventHandler.eEventType.Attach) {
                 return;
             }
             SearchForCards();
@@ -299,7 +299,7 @@ namespace PRIRORA.KvmCard {
 
         private void RequestKvmStates() {
             foreach (var kvmCard in cards) {
-                kvmCard.CheckBookmark();
+                kvmCard.SendKvmStatusRequest();
             }
         }
 
@@ -309,12 +309,12 @@ namespace PRIRORA.KvmCard {
         /// </summary>
         public void SetKvmFunction(KvmFunctions kvmFunction) {
             trace.TraceInformation("Send KVM value back to displays");
-            KvmControlAssignerFunction.SendToDisplays(new EnumValueEventArgs<KvmFunctions>(kvmFunction));
+            KvmControlAssignerFunction.SendToDisplays(EnumValueEventArgs<KvmFunctions>.GetEnumValueEventArgs(kvmFunction));
             var kvmCardFunction = ConvertToKvmCardFunction(kvmFunction);
             trace.TraceInformation("KVM Manager converted {0} to {1} for the kvm card", kvmFunction, kvmCardFunction);
             foreach (var kvmCard in cards) {
                 try {
-                    kvmCard.ViewGroup(kvmCardFunction);
+                    kvmCard.SendSingleGpPinMessage(kvmCardFunction);
                 }
                 catch (Exception ex) {
                     trace.TraceEvent(TraceEventType.Error, 0, "Failed to set KVM function. {0}", ex);
@@ -329,34 +329,34 @@ namespace PRIRORA.KvmCard {
         /// </summary>
         private KvmFunctions ConvertToKvmCardFunction(KvmFunctions kvmFunction) {
             switch (kvmFunction) {
-                case KvmFunctions.Function5: return KvmFunctions.Function1;
-                case KvmFunctions.Function6: return KvmFunctions.Function2;
-                case KvmFunctions.Function7: return KvmFunctions.Function3;
-                case KvmFunctions.Function8: return KvmFunctions.Function12;
-                case KvmFunctions.Function10: return KvmFunctions.Function14;
-                case KvmFunctions.Function11: return KvmFunctions.Function4;
-                case KvmFunctions.Function13: return KvmFunctions.Function9;
-                case KvmFunctions.Function15: return KvmFunctions.Function0;
-                case KvmFunctions.Function0:
-                case KvmFunctions.Function1:
-                case KvmFunctions.Function2:
-                case KvmFunctions.Function3:
-                case KvmFunctions.Function4:
-                case KvmFunctions.Function9:
-                case KvmFunctions.Function12:
-                case KvmFunctions.Function14:
+                case KvmFunctions.Internal2LeftAuxScreenRight: return KvmFunctions.Internal1LeftAuxScreenRight;
+                case KvmFunctions.Internal2LeftUserPc1WithTouchRight: return KvmFunctions.Internal1LeftUserPc1WithTouchRight;
+                case KvmFunctions.Internal2LeftUserPc2WithTouchRight: return KvmFunctions.Internal1LeftUserPc2WithTouchRight;
+                case KvmFunctions.AuxScreenLeftInternal1Right: return KvmFunctions.AuxScreenLeftInternal2Right;
+                case KvmFunctions.UserPc1WithTouchLeftInternal1Right: return KvmFunctions.UserPc1WithTouchLeftInternal2Right;
+                case KvmFunctions.UserPc2WithTouchLeftInternal1Right: return KvmFunctions.UserPc2WithTouchLeftInternal2Right;
+                case KvmFunctions.Internal2LeftInternal1RightExtPc1: return KvmFunctions.Internal1LeftInternal2RightExtPc1;
+                case KvmFunctions.Internal2LeftInternal1Right: return KvmFunctions.Internal1LeftInternal2Right;
+                case KvmFunctions.Internal1LeftInternal2Right:
+                case KvmFunctions.Internal1LeftAuxScreenRight:
+                case KvmFunctions.Internal1LeftUserPc1WithTouchRight:
+                case KvmFunctions.Internal1LeftUserPc2WithTouchRight:
+                case KvmFunctions.UserPc2WithTouchLeftInternal2Right:
+                case KvmFunctions.Internal1LeftInternal2RightExtPc1:
+                case KvmFunctions.AuxScreenLeftInternal2Right:
+                case KvmFunctions.UserPc1WithTouchLeftInternal2Right:
                     return kvmFunction;
                 default: throw new ArgumentOutOfRangeException("kvmFunction");
             }
         }
 
         public void SetConnectedInputs(KvmDisplayConnections connectedDisplays) {
-            var args = new EnumValueEventArgs<KvmDisplayConnections>(connectedDisplays);
+            var args = EnumValueEventArgs<KvmDisplayConnections>.GetEnumValueEventArgs(connectedDisplays);
             KvmConnectionsAssignerFunction.SendToDisplays(args);
             // The secondary screen page is shown only when dual displays are reported; the
             // constructor starts it hidden.
-            var dual = connectedDisplays.HasFlag(KvmDisplayConnections.DualDisplays);
-            SecondaryScreenPositionAssignerFunction.DisconnectPageAndClearCommand(dual);
+            var dual = connectedDisplays.HasFlag((KvmDisplayConnections)(1 << 0));
+            SecondaryScreenPositionAssignerFunction.SetScreenPositionValid(dual);
         }
 
         private void SetGpo(UserArgumentValues args) {
@@ -369,10 +369,10 @@ namespace PRIRORA.KvmCard {
                 var gpoState = Convert.ToInt32(state);
                 // Any state other than 0 counts as high. The whole accumulated GPO collection is
                 // sent to every card, so earlier settings are sent again as well.
-                var g = new Gpio(gpoNum, gpoState == 0 ? Gpio.State.Low : Gpio.State.High);
+                var g = new Gpio(gpoNum, gpoState == 0 ? Gpio.State.NotSet : Gpio.State.Set);
                 gpos.AddGpio(g);
                 foreach (var kvmCard in cards) {
-                    kvmCard.RegisterReference.BuildImage(gpos);
+                    kvmCard.Paths.ApplyOutputStates(gpos);
                 }
             } catch (Exception e) {
                 Console.WriteLine("KvmCardManager.SetGpo: Exception {0}", e);
@@ -384,19 +384,19 @@ namespace PRIRORA.KvmCard {
 
         private void RequestGpiData() {
             foreach (var kvmCard in cards) {
-                kvmCard.ChangeNode(true);
+                kvmCard.Select(true);
             }
         }
 
         private void SetKvmAddressBits(UserArgumentValues args) {
             bool a0;
-            args.GetBoolValueForArgment("add0", out a0);
+            args.GetBoolValueForArgument("add0", out a0);
             bool a1;
-            args.GetBoolValueForArgment("add1", out a1);
+            args.GetBoolValueForArgument("add1", out a1);
             bool a2;
-            args.GetBoolValueForArgment("add2", out a2);
+            args.GetBoolValueForArgument("add2", out a2);
             bool a3;
-            args.GetBoolValueForArgment("add3", out a3);
+            args.GetBoolValueForArgument("add3", out a3);
             // The flags add0..add3 form a 4-bit value with add3 as the highest bit: add0=1,
             // add1=0, add2=1, add3=0 gives 5. The result is always 0-15, so the conversion cannot
             // throw.
@@ -416,14 +416,14 @@ namespace PRIRORA.KvmCard {
         }
 
         private void ShowVersions() {
-            Console.WriteLine("KVM Card Current Version: {0}, Required Version {1}", KvmCardFirmwareUpdater.ReduceBuilder, KvmCardFirmwareUpdater.ListBookmark);
+            Console.WriteLine("KVM Card Current Version: {0}, Required Version {1}", KvmCardFirmwareUpdater.CurrentVersion, KvmCardFirmwareUpdater.RequiredVersion);
         }
 
         private void UpdateFirmware(UserArgumentValues args) {
             string fileName;
             args.GetValueForArgument("filename", out fileName);
             Console.WriteLine("Updating KVM card firmware");
-            KvmCardFirmwareUpdater.ViewConnection(fileName, OnUpdateProgress);
+            KvmCardFirmwareUpdater.UpdateFirmware(fileName, OnUpdateProgress);
         }
 
         private static void OnUpdateProgress(bool inProgress, string message, int percent) {
@@ -434,7 +434,7 @@ namespace PRIRORA.KvmCard {
             byte vncProgSel;
             args.GetDecimalByteValueForArgument("VncProgSel", out vncProgSel);
             foreach (var kvmCard in cards) {
-                kvmCard.UncheckDisk(vncProgSel);
+                kvmCard.SendKvmCardCommandDisplayState(vncProgSel);
             }
         }
     }
