@@ -8,7 +8,7 @@ using ProtoBuf;
 
 using PRIRORA.NetworkTypes;
 
-using Utils = PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 using PRIRORA.Severity;
 using System;
@@ -127,7 +127,7 @@ namespace PRIRORA.TabletBridge
         /// </summary>
         public static void GenerateProtoFiles()
         {
-            StreamWriter protoFilePointer = new StreamWriter(Utils.Prirora.SystemFilePaths.BaseLogFileDir + @"\TabletBridge.proto");
+            StreamWriter protoFilePointer = new StreamWriter(SystemFilePaths.BaseLogFileDir + @"\TabletBridge.proto");
 
             bool firstProto = true;
             // Several value types share the Int32 wrapper, so the same message can be written more

@@ -16,8 +16,8 @@ namespace PRIRORA.TabletBridge
         public TabletConnectionAssignerFunction(
             string name, AssignerRegularity regularity, int regular, int index,
             Action<TabletDataValueEventArgs> connectivityAction)
-            : base(name, regularity, regular, index, DisplayAs.NotSet, new TabletDataValueEventArgs(),
-                          InputValidity.AssignerAssignable, NetworkTypes.OutputValidity.AssignerAssignable, DisplayUnits.Undefined, LedColourType.Off)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsUnknown, new TabletDataValueEventArgs(),
+                          InputValidity.InputValid, NetworkTypes.OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             m_connectivityAction = connectivityAction;
         }

@@ -7,17 +7,17 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
     {
         public SwitchValueSenderAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId)
             : base(functionId, 
-                   PRIRORA.NetworkTypes.DisplayAs.GenericValueSender,
+                   PRIRORA.NetworkTypes.DisplayAs.DisplayAsSwitchInputNotifier,
                    null, 
-                   PRIRORA.NetworkTypes.InputValidity.NoInput, 
-                   PRIRORA.NetworkTypes.OutputValidity.SwitchContinuous,
-                   PRIRORA.NetworkTypes.DisplayUnits.NoUnits, 
-                   PRIRORA.NetworkTypes.LedColourType.NoLed,
+                   PRIRORA.NetworkTypes.InputValidity.InputInvalid, 
+                   PRIRORA.NetworkTypes.OutputValidity.OutputValid,
+                   PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, 
+                   PRIRORA.NetworkTypes.LedColourType.NotSet,
                    true) { }
 
         protected override void Input(PRIRORA.NetworkTypes.ValueEventArgs e)
         {
-            // Built with InputValidity.NoInput, so any input reaching here is an error.
+            // Built with InputValidity.InputInvalid, so any input reaching here is an error.
             throw new System.NotImplementedException("This function does not accept input");
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.NetworkDatabaseLib;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
 namespace PRIRORA.NetworkConnectionManagerLib
@@ -24,7 +25,15 @@ namespace PRIRORA.NetworkConnectionManagerLib
         /// </summary>
         private readonly Dictionary<NetworkComponentType, string> m_machineForComponent = new Dictionary<NetworkComponentType, string>();
 
+        /// <summary>
+        /// This surface's connectivity mode and connection index; the surface ID is known once both are.
+        /// </summary>
+        private ConnectivityMode? m_connectivityMode;
+        private int? m_connectionIndex;
+
         public static NetworkConnectionManager Instance => s_lazy.Value;
+
+        public event EventHandler SurfaceIdChanged;
 
         public event EventHandler<DisconnectFromComponentEventArgs> DisconnectFromComponent;
 
@@ -69,6 +78,47 @@ namespace PRIRORA.NetworkConnectionManagerLib
 
             s_trace.TraceEvent(TraceEventType.Information, 0, "{0} may now be on any machine", componentType);
             ComponentEndpointChanged?.Invoke(this, new ComponentEndpointChangedEventArgs(componentType));
+        }
+
+        public SurfaceId? GetSurfaceId()
+        {
+            lock (m_machineForComponent)
+            {
+                if (m_connectivityMode == null || m_connectionIndex == null)
+                {
+                    return null;
+                }
+
+                return new SurfaceId(m_connectivityMode.Value, m_connectionIndex.Value);
+            }
+        }
+
+        public void SetConnectivityMode(ConnectivityMode connectivityMode)
+        {
+            SetSurfaceIdPart(() => m_connectivityMode = connectivityMode);
+        }
+
+        public void SetConnectionIndex(int connectionIndex)
+        {
+            SetSurfaceIdPart(() => m_connectionIndex = connectionIndex);
+        }
+
+        private void SetSurfaceIdPart(Action set)
+        {
+            SurfaceId? before;
+            SurfaceId? after;
+            lock (m_machineForComponent)
+            {
+                before = GetSurfaceId();
+                set();
+                after = GetSurfaceId();
+            }
+
+            if (!Nullable.Equals(before, after))
+            {
+                s_trace.TraceEvent(TraceEventType.Information, 0, "Surface ID is now {0}", after);
+                SurfaceIdChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>

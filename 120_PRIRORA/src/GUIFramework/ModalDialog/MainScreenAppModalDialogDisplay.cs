@@ -23,21 +23,21 @@ namespace GUIFramework.ModalDialog
 			{
 				switch (displayData.Type)
 				{
-					case DialogType.WithOkProgress:
-					case DialogType.WithOkButtons:
-					case DialogType.WithoutOkProgress:
+					case DialogType.Progress:
+					case DialogType.UserPrompt:
+					case DialogType.BlockingOperation:
 
 						dialog = new ModalDialogWindow(displayData);
 
 						break;
 					
-					case DialogType.WithPassword:
+					case DialogType.PasswordPrompt:
 
 						dialog = new LoginDialogWindow(displayData);
 
 						break;
 
-					case DialogType.WithSurfaceLockState:
+					case DialogType.SurfaceLock:
 
 						dialog = new SurfaceLockWindow(displayData, false, false);
 

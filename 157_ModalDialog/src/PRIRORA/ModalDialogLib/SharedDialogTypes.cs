@@ -39,7 +39,7 @@ namespace PRIRORA.ModalDialogLib
 
     public enum UserPromptButtonType
     {
-        None, Ok, Cancel, OkCancel, YesNo
+        None, Ok, Cancel, OkCancel, YesNo, YesNoCancel
     }
     public enum NetworkDisplayScope
     {

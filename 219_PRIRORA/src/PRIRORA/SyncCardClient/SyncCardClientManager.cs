@@ -52,8 +52,8 @@ namespace PRIRORA.SyncCardClient
             m_ConnectedDuplexManagedEventClient =
                 new ConnectedDuplexManagedClient<ISyncCardService, ISyncCardServiceCallback>(
                     m_SyncCardServiceCallbackHandler = new SyncCardServiceCallbackHandler(syncCard), networkComponentType,
-                    typeof(ISyncCardService).ToString(), bNagleEnabled: false,
-                    szEndpointBindings: Bindings.MakeSyncCardNetPipeBinding());
+                    typeof(ISyncCardService).ToString(), authenticate: false,
+                    bindings: Bindings.MakeSyncCardNetPipeBinding());
 
             // Subscribe before StartConnecting so the first connected notification is not missed
             // and triggers the subscription.

@@ -37,7 +37,7 @@ namespace PRIRORA.SyncCardServer
           $"Timecode Queue For {surfaceId}",
           s_severityTraceSource, TimecodeDataArrivedAction, System.Threading.ThreadPriority.Normal);
       // This limits how many timecode events can wait for slow subscribers.
-      _pcTimecodeQueue.SetMaximumDepth(300); // Better too big than too small
+      _pcTimecodeQueue.SetMaxDepth(300); // Better too big than too small
     }
 
     public bool SyncCardIsDetected { get; private set; }

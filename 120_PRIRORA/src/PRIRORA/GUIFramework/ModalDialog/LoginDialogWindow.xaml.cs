@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.Severity;
-using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GUIFramework.ModalDialog
 {
@@ -68,7 +68,7 @@ namespace PRIRORA.GUIFramework.ModalDialog
 
 				// Anything other than a true result, including closing the window, is reported as
 				// Cancel with whatever password was typed.
-				DialogResponseData dialogResponse = new DialogResponseData(m_displayData.DataId, (dialogResult == true) ? ResponseType.OK : ResponseType.Cancel, m_passwordBox.Password);
+				DialogResponseData dialogResponse = new DialogResponseData(m_displayData.DataId, (dialogResult == true) ? ResponseType.Ok : ResponseType.Cancel, m_passwordBox.Password);
 
 				ResponseCallback?.Invoke(this, new DialogResponseDataEventArgs(dialogResponse));
 			}

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using PRIRORA.ModalDialogLib;
 using PRIRORA.Severity;
-using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GUIFramework.ModalDialog
 {
@@ -44,16 +44,16 @@ namespace PRIRORA.GUIFramework.ModalDialog
 		{
 			try
 			{
-				m_progressBar.Visibility = (((btnCategory.Type == DialogType.WithOkProgress) || 
-				                             (btnCategory.Type == DialogType.WithoutOkProgress)) ? Visibility.Visible : Visibility.Hidden);
+				m_progressBar.Visibility = (((btnCategory.Type == DialogType.Progress) || 
+				                             (btnCategory.Type == DialogType.BlockingOperation)) ? Visibility.Visible : Visibility.Hidden);
 
 				// Only the progress type without OK runs without a known value; the one with OK
 				// shows the actual value.
-				m_progressBar.IsIndeterminate = btnCategory.Type == DialogType.WithoutOkProgress;
+				m_progressBar.IsIndeterminate = btnCategory.Type == DialogType.BlockingOperation;
 
 
 				// Buttons are shown only for this type; the progress types show none.
-				if (btnCategory.Type == DialogType.WithOkButtons)
+				if (btnCategory.Type == DialogType.UserPrompt)
 				{
 					switch (btnCategory.ButtonType)
 					{
@@ -63,7 +63,7 @@ namespace PRIRORA.GUIFramework.ModalDialog
 
 							break;
 
-						case UserPromptButtonType.OkOnly:
+						case UserPromptButtonType.Ok:
 							
 							m_okButton.Visibility = Visibility.Visible;
 
@@ -181,7 +181,7 @@ namespace PRIRORA.GUIFramework.ModalDialog
 
 		private void m_okButton_Click(object sender, RoutedEventArgs e)
 		{
-			OnButtonResponse(new DialogResponseData(m_displayData.DataId, ResponseType.OK, ""));
+			OnButtonResponse(new DialogResponseData(m_displayData.DataId, ResponseType.Ok, ""));
 		}
 
 		private void m_noButton_Click(object sender, RoutedEventArgs e)

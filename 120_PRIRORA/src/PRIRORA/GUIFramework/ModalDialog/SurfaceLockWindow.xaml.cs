@@ -232,7 +232,7 @@ namespace PRIRORA.GUIFramework.ModalDialog
             //Only close the window if all buttons are pressed in one go
             if (!m_tKeyButton.Checked && !m_rKeyButton.Checked && !m_lKeyButton.Checked)
             {
-                CloneStub(new DialogResponseData(activeNames.DataId, ResponseType.YES, ""));
+                CloneStub(new DialogResponseData(activeNames.DataId, ResponseType.Yes, ""));
             }
         }
 

@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PRIRORA.WpfCustomControls
+{
+    /// <summary>
+    /// The screens' button. It carries a checked state of its own, which its styles show and its
+    /// handlers set and read; a click does not change it.
+    /// </summary>
+    public class PriroraButton : Button
+    {
+        public static readonly DependencyProperty CheckedProperty =
+            DependencyProperty.Register(nameof(Checked), typeof(bool), typeof(PriroraButton),
+                                        new FrameworkPropertyMetadata(false));
+
+        public bool Checked
+        {
+            get { return (bool)GetValue(CheckedProperty); }
+            set { SetValue(CheckedProperty, value); }
+        }
+    }
+}
