@@ -162,17 +162,17 @@ namespace SystemStartSequencer
         /// or empty command line to start the exe instead.
         /// </summary>
         /// <param name="commandLineArg">Command line arg to pass on startup or empty command line</param>
-        /// <param name="commandLineArgAction">Replace or append to command line args</param>
+        /// <param name="commandLineArgAction">Add to or remove from command line args</param>
         public void InsertStub(string commandLineArg, CommandLineArgAction commandLineArgAction)
         {
             // An unknown action value is logged and the command line is left unchanged; nothing is
             // thrown.
             switch (commandLineArgAction)
             {
-                case CommandLineArgAction.ReplaceCommandLineArg:
+                case CommandLineArgAction.Add:
                     this.UpdateOutline.PublishActivity(commandLineArg);
                     break;
-                case CommandLineArgAction.AppendCommandLineArg:
+                case CommandLineArgAction.Remove:
                     this.UpdateOutline.ExitControl(commandLineArg);
                     break;
                 default:

@@ -26,10 +26,10 @@ namespace SystemStartSequencer
 
     public delegate void PartitionQueue(int closePercent);
 
-    public event TeltanexList userDataMap;
+    public event TeltanexList ContextTable;
 
     /// <summary>Event that is raised to indicate overall close progress</summary>
-    public event TeltanexList lastManager;
+    public event TeltanexList MacroTable;
 
     /// <summary>Event that is raised to indicate overall close progress that also includes the shutdown sequencers</summary>
     public event PartitionQueue parentGenerator;
@@ -465,14 +465,14 @@ namespace SystemStartSequencer
       // catch.
       int startProgress = apps.Sum(a => a.PercentStarted) / apps.Count;
 
-      if (userDataMap != null)
+      if (ContextTable != null)
       {
         // An excluded app still updates its own PercentStarted and still triggers the client
         // updates below, but it does not raise the overall start event.
         if (app.IncludeInProgress)
         {
           // Only raise events on overall progress when it should be honoured for this app
-          userDataMap(startProgress);
+          ContextTable(startProgress);
         }
       }
 
@@ -532,18 +532,18 @@ namespace SystemStartSequencer
             // started by the other sequencer or not started.
             if (EditorResolver.UnregisterFunction.DeletePlugin(app.Value.Id))
             {
-              status = app.Value.PercentStarted == 100 ? ProgressStatus.CriticalApplicationFinished : ProgressStatus.CriticalApplicationNotRunning;
+              status = app.Value.PercentStarted == 100 ? ProgressStatus.Finished : ProgressStatus.Running;
             }
             else if (EditorResolver.UnregisterFunction.IncreaseFunction(app.Value.Id))
             {
-              status = ProgressStatus.CrossIceSequncerStarted;
+              status = ProgressStatus.Faulted;
             }
             else
             {
-              status = ProgressStatus.NotStarted;
+              status = ProgressStatus.Zombie;
             }
 
-            Progress progress = new Progress(status, status == ProgressStatus.CriticalApplicationFinished || status == ProgressStatus.CriticalApplicationNotRunning ? app.Value.PercentStarted : app.Value.PercentClosed);
+            Progress progress = new Progress(status, status == ProgressStatus.Finished || status == ProgressStatus.Running ? app.Value.PercentStarted : app.Value.PercentClosed);
             appList.Add(app.Key, progress);
           }
         }
@@ -643,17 +643,17 @@ namespace SystemStartSequencer
           // Integer mean of the close percentages. For example, apps at 100, 50 and 25 give 175 /
           // 3 = 58.
           int overall = appsToInfo.Sum(a => a.PercentClosed) / appsToInfo.Count;
-          if (lastManager != null)
+          if (MacroTable != null)
           {
             if (app.IncludeInProgress)
             {
               // Only raise events on overall progress when it should be honoured for this app
-              lastManager(overall);
+              MacroTable(overall);
             }
           }
 
           // This event fires for every close report while stopping, even from apps excluded from
-          // progress, unlike lastManager above.
+          // progress, unlike MacroTable above.
           if (parentGenerator != null)
           {
             parentGenerator(overall);
@@ -1160,7 +1160,7 @@ namespace SystemStartSequencer
         lastPropStore.TraceEvent(TraceEventType.Information, 0, "StartApp: " + callingAppId + " requests that app " + appIdToStart + " starts.");
         // Runs synchronously on the calling thread; the work itself is done in the background task
         // so the WCF call returns at once.
-        ThreadManager.Add(null);
+        ThreadManager.Add((string)null);
 
         SplitRegistry(callingAppId);
 
@@ -1197,7 +1197,7 @@ namespace SystemStartSequencer
       {
         ThreadManager.AddAndSetDebugName("SystemStartSequencer.StopApp");
         lastPropStore.TraceEvent(TraceEventType.Information, 0, "StopApp: " + callingAppId + " requests that " + appIdToStop + " stops.");
-        ThreadManager.Add(null);
+        ThreadManager.Add((string)null);
 
         SplitRegistry(callingAppId);
 

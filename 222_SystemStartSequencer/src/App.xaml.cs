@@ -31,7 +31,7 @@ namespace SystemStartSequencer
         private void App_OnStartup(object sender, StartupEventArgs args)
         {
             notifyIcon.ContextMenuStrip = this.contextMenuStrip;
-            notifyIcon.Icon = XmlFileInvoker.PRIRORA_Icon;
+            notifyIcon.Icon = global::SystemStartSequencer.Resources.PRIRORA_Icon;
             // The tray icon text is limited in length; a longer string throws when assigned.
             notifyIcon.Text = "System Startup Sequencer"; // NB: this must be < 64 chars
             notifyIcon.Visible = true;

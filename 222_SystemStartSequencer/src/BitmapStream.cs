@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics;
-using PRIRORA.Diagnostics.Platform;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.ScreenConfigurationLib;
@@ -88,11 +87,11 @@ namespace SystemStartSequencer
 
                 // On a console, the process waits a second and quits if Windows is already ending
                 // the session. This avoids starting up during logoff or shutdown.
-                if (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole)
+                if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     // Give the consoles some time to settle. Windows seems to run processes on start error or not...
                     Thread.Sleep(1000);
-                    if (PRIRORA.UtilsLib.Platform.LifetimeManagement.SessionIsEnding)
+                    if (PRIRORA.UtilsLib.LifetimeManagement.SessionIsEnding)
                     {
                         Application.Current.Shutdown();
                         return;
@@ -123,21 +122,21 @@ namespace SystemStartSequencer
 
                 urlList.Init("Start Severity", () =>
                 {
-                    logSet!.Begin(PRIRORA.TempestUtils.ProcessUtil.GetSystemInformationString());
+                    logSet!.Begin(PRIRORA.UtilsLib.ProcessUtil.GetSystemInformationString());
                 });
 
                 // Set only after the severity log has begun. Until then, start-up failures go to
                 // the console, because the trace source may not be ready.
                 logToEventLog = true;
                 urlList.Init("Log Windows Event", () => FindNetwork("SSS with ID " + lastPropStore + " starting"));
-                logSet.TraceEvent(TraceEventType.Information, 0, "Running as admin: {0}", PRIRORA.UtilsLib.Platform.ProcessUtil.IsAdministrator() ? "True" : "False");
-                if (PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+                logSet.TraceEvent(TraceEventType.Information, 0, "Running as admin: {0}", PRIRORA.UtilsLib.ProcessUtil.IsAdministrator() ? "True" : "False");
+                if (PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
                 {
-                    logSet.TraceEvent(TraceEventType.Information, 0, "Windows Embedded version: {0}", PRIRORA.TempestUtils.ProcessUtil.WindowsEmbeddedVersion(logSet));
+                    logSet.TraceEvent(TraceEventType.Information, 0, "Windows Embedded version: {0}", PRIRORA.UtilsLib.ProcessUtil.WindowsEmbeddedVersion(logSet));
                 }
 
                 urlList.Init("Test Windows Timer Consistency", () => new WinTimerTest(0.2).RunTestAsync());
-                urlList.Init("Detect Adapters", () => Singleton<NetworkAdapters>.Instance.DetectAdapters(DetectionScope.LocalIfDown, false, false));
+                urlList.Init("Detect Adapters", () => Singleton<NetworkAdapters>.Instance.DetectAdapters(DetectionScope.LanOnly, false, false));
                 urlList.Init("Display System Information", () =>
                 {
                     logSet.TraceInformation("OS Description: {0}", System.Runtime.InteropServices.RuntimeInformation.OSDescription);
@@ -149,15 +148,13 @@ namespace SystemStartSequencer
 
                 urlList.Init("Start Network Database Discovery", () =>
                 {
-                    NetworkDatabase.Instance.StartDiscovering(NetworkComponentType.TempestDevice | NetworkComponentType.Network);
+                    NetworkDatabase.Instance.StartDiscovering(NetworkComponentType.SystemStartSequencer);
                 });
 
                 logSet.TraceEvent(TraceEventType.Information, 0, "System Start Sequencer starting with command line {0}", Environment.CommandLine);
 
-                // 10 GiB on a console, 128 MiB elsewhere. The 10L keeps the multiply in long,
-                // because 10 GiB overflows int.
-                urlList.Init("Archive Logs", () => LogFileArchiver.ArchiveLogs(PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 10L * 1024 * 1024 * 1024 : 128 * 1024 * 1024, null));
-                urlList.Init("File Size Monitor", () => Singleton<FileSizeMonitor>.Instance.StartMonitoringDirectory(SystemFilePaths.CurrentLogFileDir, ExitQueue, userDataMap, SplitRegistry));
+                urlList.Init("Archive Logs", () => Singleton<SeveritySetter>.Instance.ArchiveLogs());
+                urlList.Init("File Size Monitor", () => Singleton<MenuItemAttribute>.Instance.RebuildEmulator(SystemFilePaths.CurrentLogFileDir, ExitQueue, userDataMap, SplitRegistry));
                 urlList.Init("Start Cmd Interp", () =>
                 {
                     // A background thread, so the command loop never keeps the process alive after
@@ -233,7 +230,7 @@ namespace SystemStartSequencer
         {
             // Only an added screen makes the sequencer recheck which applications to start. The
             // screen layout is checked on every change.
-            if (operation is ScreenOperation.Added)
+            if (operation is ScreenOperation.Add)
             {
                 try
                 {
@@ -273,7 +270,7 @@ namespace SystemStartSequencer
         /// </summary>
         private void ShowDomain()
         {
-            if (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole)
+            if (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole)
             {
                 logSet!.TraceEvent(TraceEventType.Information, 0, "Moving mouse cursor to bottom left of screen: " +
                                                                   $"System.Windows.Forms.Screen.PrimaryScreen.Bounds.Left: {System.Windows.Forms.Screen.PrimaryScreen.Bounds.Left} " +
@@ -374,14 +371,14 @@ namespace SystemStartSequencer
             // Until progress reaches 100, every screen gets a splash window. After that, new
             // windows are made only for the primary screen, or for any screen on Windows Embedded.
             return this.parentGenerator < 100 ||
-                PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded ||
+                PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded ||
                 screen.Primary;
         }
 
         private static System.Drawing.Rectangle FreeStream(ScreenSettings screen)
         {
             // On Windows Embedded the splash fills the whole screen, in that screen's own bounds.
-            if (PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+            if (PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
             {
                 return screen.Bounds;
             }
@@ -426,7 +423,7 @@ namespace SystemStartSequencer
                     OptionsScope[] windows = this.pathDisposed.Where(w => w.ScreenDeviceId == screen.DeviceId).ToArray();
                     switch (operation)
                     {
-                        case ScreenOperation.Added:
+                        case ScreenOperation.Add:
                             if (this.DisposeAction(screen))
                             {
                                 OptionsScope newWin = this.DeleteResource(screen);
@@ -439,7 +436,7 @@ namespace SystemStartSequencer
 
                             break;
 
-                        case ScreenOperation.Removed:
+                        case ScreenOperation.Remove:
                             foreach (OptionsScope win in windows)
                             {
                                 win.Close();
@@ -448,7 +445,7 @@ namespace SystemStartSequencer
 
                             break;
 
-                        case ScreenOperation.PositionChanged:
+                        case ScreenOperation.Change:
                             foreach (OptionsScope win in windows)
                             {
                                 System.Drawing.Rectangle bounds = FreeStream(screen);
@@ -496,7 +493,7 @@ namespace SystemStartSequencer
         {
             // On Windows Embedded, exceeding memory only shuts down. Elsewhere the application
             // restarts itself. Both run synchronously on the UI thread at Send priority.
-            if (PRIRORA.UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+            if (PRIRORA.UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
             {
                 Application.Current.Dispatcher.Invoke(
                     () =>
@@ -573,7 +570,7 @@ namespace SystemStartSequencer
             {
                 ThreadManager.AddAndSetDebugName("TrimOldLogFiles");
 
-                DirectoryInfo logs = new DirectoryInfo(PRIRORA.TalbeVik.SystemFilePaths.CurrentLogFileDir);
+                DirectoryInfo logs = new DirectoryInfo(PRIRORA.UtilsLib.SystemFilePaths.CurrentLogFileDir);
                 if (logs.Exists)
                 {
                     List<FileInfo> zips = logs.EnumerateFiles().Where(ExitQueue).ToList();
@@ -581,7 +578,7 @@ namespace SystemStartSequencer
                     {
                         // Sizes are measured as space used on disk, so the total can be above the
                         // sum of the file lengths.
-                        long size = FileSizeUtils.FileLengthToDiskSize(zips.Sum(f => f.Length));
+                        long size = TemplateAttribute.ProcessVector(zips.Sum(f => f.Length));
                         logSet!.TraceInformation("Total log file chunk size is now {0} B. Deleting oldest chunks.", size);
                         // Sorts oldest first by creation time, so the oldest chunks are deleted
                         // first.
@@ -607,7 +604,7 @@ namespace SystemStartSequencer
                         // on. "deleted" counts attempts, including failed ones.
                         for (; size > userDataMap && deleted < zips.Count; deleted++)
                         {
-                            long fileSize = FileSizeUtils.FileLengthToDiskSize(zips[deleted].Length);
+                            long fileSize = TemplateAttribute.ProcessVector(zips[deleted].Length);
                             try
                             {
                                 logSet!.TraceInformation("Deleting log file chunk {0}", zips[deleted].Name);
@@ -979,7 +976,7 @@ namespace SystemStartSequencer
                         Thread.Sleep(5000);
                     }
                     logSet.TraceEvent(TraceEventType.Critical, 0, "REQUESTING SYSTEM POWER OFF!");
-                    PowerManagement.PowerOff();
+                    PRIRORA.TalbeVik.Platform.PowerManagement.PowerOff();
                 }
 
                 // End is called last, after power-off has been requested, so all the earlier exit
@@ -1000,7 +997,7 @@ namespace SystemStartSequencer
         private static bool RebuildControl()
         {
             // Confirm Exit If Not Ran From A Console
-            if (!PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole && !LifetimeManagement.ApplicationIsShuttingDown && Application.Current.MainWindow != null)
+            if (!PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole && !LifetimeManagement.ApplicationIsShuttingDown && Application.Current.MainWindow != null)
             {
                 NativeWindow win = new NativeWindow();
                 // NativeWindow wraps the WPF main window handle so the WinForms dialog can use it

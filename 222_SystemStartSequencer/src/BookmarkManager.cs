@@ -7,7 +7,7 @@ namespace SystemStartSequencer
     /// two stopwatches. Only stopwatch access is locked on this instance; the other properties are
     /// plain fields with no synchronisation.
     /// </summary>
-    public class BookmarkManager : SystemStartSequencerService.IconCollection
+    public class BookmarkManager : IconCollection
     {
         /// <summary>
         /// Both stopwatches start running on construction, so elapsed time counts from the moment
@@ -37,8 +37,8 @@ namespace SystemStartSequencer
             this.Suspended = false;
             this.Faulted = false;
             this.PercentStarted = 0;
-            // Bitness starts as PluginAttribute.NotOperatingSystem until a caller sets it.
-            this.ProcessBitness = PluginAttribute.NotOperatingSystem;
+            // Bitness starts as PluginAttribute.Unknown until a caller sets it.
+            this.ProcessBitness = PluginAttribute.Unknown;
             // Restarted, the request flags, IncludeInProgress, PercentClosed and
             // LocalInformationEndpoint keep their default values of false, zero and null.
             this.StackDumping = false;
@@ -259,13 +259,13 @@ namespace SystemStartSequencer
             System.Console.WriteLine("  {0}Stack Dumping {1}", linePrefix, this.StackDumping);
         }
 
-        public SystemStartSequencerService.ConfigStack LoadBuilder
+        public ConfigStack LoadBuilder
         {
             get
             {
                 // A new snapshot object is built on every read of this property, so callers get a
                 // copy of the ticks rather than a live view.
-                SystemStartSequencerService.ConfigStack ret = new SystemStartSequencerService.ConfigStack();
+                ConfigStack ret = new ConfigStack();
                 // Both tick counts are read under one lock so a concurrent restart or reset cannot
                 // land between them, leaving one value from before and one from after.
                 lock (this)

@@ -638,9 +638,9 @@ namespace SystemStartSequencer
 
         internal void InsertForm()
         {
-            // Stack dumps are skipped for bitness "suppress". urlList selects the x86 tool and
+            // Stack dumps are skipped for bitness Unknown. x86 selects the x86 tool and
             // anything else selects the x64 tool. The target is passed by process ID.
-            if ((process != null) && !process.HasExited && metrics.ProcessBitness != PluginAttribute.suppress)
+            if ((process != null) && !process.HasExited && metrics.ProcessBitness != PluginAttribute.Unknown)
             {
                 Log.TraceEvent(TraceEventType.Information, 0,
                     "StartStackDump: attempt to attach to process ID {0} name \"{1}\" to get a stack trace",
@@ -656,7 +656,7 @@ namespace SystemStartSequencer
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false,
-                    FileName = (metrics.ProcessBitness == PluginAttribute.urlList) ? "StackDumpx86.exe" : "StackDumpx64.exe",
+                    FileName = (metrics.ProcessBitness == PluginAttribute.x86) ? "StackDumpx86.exe" : "StackDumpx64.exe",
                     Arguments = process.Id.ToString(CultureInfo.InvariantCulture),
                     RedirectStandardOutput = true,
                     RedirectStandardInput = false,

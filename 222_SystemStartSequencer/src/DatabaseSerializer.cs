@@ -1,12 +1,12 @@
 namespace SystemStartSequencer
 {
-    public enum DatabaseSerializer
+    public enum PluginAttribute
     {
         /// <summary>
         /// Zero is the default of an unset enum value, so Unknown is the fallback.
         /// </summary>
         Unknown = 0,
         x86 = 1,
-        x64 = 2,
+        x64OrUnknown = 2,
     }
 }

@@ -136,7 +136,7 @@ namespace SystemStartSequencer
             // 
             pictureBox.Anchor = (AnchorStyles.Top | AnchorStyles.Left) 
                             | AnchorStyles.Right;
-            pictureBox.Image = XmlFileInvoker.PRIRORALogo_Small;
+            pictureBox.Image = global::SystemStartSequencer.Resources.PRIRORALogo_Small;
             pictureBox.Location = new Point(12, 12);
             pictureBox.Name = "pictureBox";
             pictureBox.Size = new Size(312, 41);

@@ -8,7 +8,7 @@ namespace SystemStartSequencer
     using Microsoft.Win32;
     using PRIRORA.NetworkDatabaseLib;
     using PRIRORA.NetworkTypes;
-    using Platform=PRIRORA.UtilsLib.Platform;
+    using Platform=PRIRORA.UtilsLib;
     using Process=System.Diagnostics.Process;
     using PRIRORA.Severity;
     using PRIRORA.ScreenConfigurationLib;
@@ -20,7 +20,7 @@ namespace SystemStartSequencer
     using PRIRORA.SystemStartSequencerService;
     using PRIRORA.SystemStartSequencerPelberiaLib;
     using System.Xml.Linq;
-    using static PRIRORA.Diagnostics.Platform.ListThreads;
+    using static PRIRORA.Diagnostics.ListThreads;
     using static System.Threading.Thread;
 
     public class EditorResolver : IDisposable
@@ -58,7 +58,7 @@ namespace SystemStartSequencer
                 // If this is a logger server then construct a remote server
                 // If we are a console or debug server, we may also be a 
                 // client as we want to control the console and debug servers.
-                if (NetworkGroupManager.Instance.GetMachineRank() == MachineRank.LogServer || NetworkGroupManager.Instance.GetMachineRank() == MachineRank.PracticeServer && !PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole && !PRIRORA.TempestUtils.ProcessUtil.PretendOnAConsole)
+                if (NetworkGroupManager.Instance.GetMachineRank() == MachineRank.Backup || NetworkGroupManager.Instance.GetMachineRank() == MachineRank.Member && !PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole && !PRIRORA.UtilsLib.ProcessUtil.PretendOnAConsole)
                 {
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Constructor: Start Pelberia Service So We Can Be Controlled.");
 
@@ -74,7 +74,7 @@ namespace SystemStartSequencer
                 // If we are on a client machine or we are on a console or debug server then construct
                 // a remote client so we can control the logger server and the SSS services on the
                 // other debug and console servers.
-                if (NetworkGroupManager.Instance.GetMachineRank() == MachineRank.ClientMachine || NetworkGroupManager.Instance.GetMachineRank() == MachineRank.PracticeServer && (PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole || PRIRORA.TempestUtils.ProcessUtil.PretendOnAConsole))
+                if (NetworkGroupManager.Instance.GetMachineRank() == MachineRank.Main || NetworkGroupManager.Instance.GetMachineRank() == MachineRank.Member && (PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole || PRIRORA.UtilsLib.ProcessUtil.PretendOnAConsole))
                 {
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Constructor: Start Pelberia So We Can Control.");
 
@@ -794,7 +794,7 @@ namespace SystemStartSequencer
         /// Hosted-service path. When this machine may not shut down remotely, it still reports 100%
         /// so the requester does not wait for progress that will never come.
         /// </summary>
-        private void ConnectLine(object o, SystemStartSequencerPelberiaService.ExitRequestedEventArgs e)
+        private void ConnectLine(object o, ExitRequestedEventArgs e)
         {
             TraceSource.TraceEvent(TraceEventType.Information, 0, "OnPelberiaExitRequested: Shutdown Request Received");
 
@@ -953,7 +953,7 @@ namespace SystemStartSequencer
             {
                 // Runs under lock(this) so it cannot interleave with start or stop. It does
                 // nothing while stopped.
-                lastManager?.CheckDirectory(appId, PluginAttribute.activeKeywords, 100);
+                lastManager?.CheckDirectory(appId, PluginAttribute.Unknown, 100);
             }
         }
 

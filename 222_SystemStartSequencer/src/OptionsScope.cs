@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using PRIRORA.Severity;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using System.Diagnostics;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -11,7 +11,7 @@ using System.Windows.Shapes;
 using System.IO;
 using System.Linq;
 using PRIRORA.ScreenConfigurationLib;
-using Utils = PRIRORA.UtilsLib.FloatingPointExtensions;
+using Utils = PRIRORA.UtilsLib.DoubleExtensions;
 
 namespace SystemStartSequencer
 {
@@ -142,7 +142,7 @@ namespace SystemStartSequencer
             System.Drawing.Bitmap image;
             if (Utils.ApproximatelyEquals(this.Width, 480) && Utils.ApproximatelyEquals(this.Height, 800))
             {
-                image = XmlFileInvoker.PRIRORALogo_480x800;
+                image = global::SystemStartSequencer.Resources.PRIRORALogo_480x800;
             }
             else
             {
@@ -152,11 +152,11 @@ namespace SystemStartSequencer
                 s_trace.TraceEvent(TraceEventType.Information, 0, String.Format("MainWindow: Aspect ratio: {0}", aspectRatio));
                 if ( Math.Abs( (double)aspectRatio - (16.0 / 9) ) < 0.1 )
                 {
-                    image = XmlFileInvoker.PRIRORALogo_HD1;
+                    image = global::SystemStartSequencer.Resources.PRIRORALogo_HD1;
                 }
                 else
                 {
-                    image = XmlFileInvoker.PRIRORALogo_SD1;
+                    image = global::SystemStartSequencer.Resources.PRIRORALogo_SD1;
                 }
             }
 

@@ -3,5 +3,5 @@ namespace SystemStartSequencer
     /// <summary>
     /// Progress notification carrying a completion percentage.
     /// </summary>
-    public delegate void PageStream(int percent);
+    public delegate void TeltanexList(int percent);
 }

@@ -38,7 +38,7 @@ namespace SystemStartSequencer
                         {
                             // ProcessUtil is set up before SystemFilePaths, both from the same
                             // attribute value.
-                            PRIRORA.TalbeVik.ProcessUtil.InitFromProductHardwarePlatform(productHardwarePlatform.Value);
+                            PRIRORA.UtilsLib.ProcessUtil.InitFromProductHardwarePlatform(productHardwarePlatform.Value);
                             SystemFilePaths.InitFromProductHardwarePlatform(productHardwarePlatform.Value);
                             return;
                         }

@@ -1,19 +1,18 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
-using NetworkTypes;
 
 namespace SystemStartSequencer
 {
     /// <summary>
-    /// JoinGroup is read-only here; only CloseNetwork and EnableSymbol act on the implementation.
+    /// SelectServer is read-only here; only PrintCommand and DisconnectFunction act on the implementation.
     /// </summary>
-    public interface ToolboxEditor
+    public interface DialogContext
     {
-        bool JoinGroup
+        bool SelectServer
         {
             get;
         }
-        void CloseNetwork();
-        void EnableSymbol();
+        void PrintCommand();
+        void DisconnectFunction();
     }
 }

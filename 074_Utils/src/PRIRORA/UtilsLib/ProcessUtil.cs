@@ -235,6 +235,62 @@ namespace PRIRORA.UtilsLib
 		/// <summary>See <see cref="LifetimeManagement.ApplicationIsShuttingDown"/>.</summary>
 		public static bool ApplicationIsShuttingDown => LifetimeManagement.ApplicationIsShuttingDown;
 
+		/// <summary>The operating system's name and version.</summary>
+		public static string OSVersion => Environment.OSVersion.VersionString;
+
+		/// <summary>A path relative to the executable's folder, made absolute.</summary>
+		public static string ExecutableRelativePathToAbsolute(string relativePath) =>
+			Path.GetFullPath(Path.Combine(ExecutableDirectory, relativePath));
+
+		/// <summary>
+		/// One line naming the executable and its version, the machine, the operating system and the
+		/// hardware and software platforms, for the head of a log.
+		/// </summary>
+		public static string GetSystemInformationString() =>
+			string.Format("{0} on {1}, {2}, {3} bit, platform {4}/{5}", ExecutableInfoString, MachineName, OSVersion,
+				Environment.Is64BitProcess ? 64 : 32, HardwarePlatform, SoftwarePlatform);
+
+		/// <summary>
+		/// The product name and build of the embedded Windows this runs on, read from the registry;
+		/// "Unknown" (and the failure traced) when it can't be read.
+		/// </summary>
+		public static string WindowsEmbeddedVersion(System.Diagnostics.TraceSource trace)
+		{
+			try
+			{
+				using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+				{
+					if (key != null)
+					{
+						return string.Format("{0} {1}", key.GetValue("ProductName"), key.GetValue("CurrentBuild"));
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				trace?.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "WindowsEmbeddedVersion: failed with {0}", e);
+			}
+			return "Unknown";
+		}
+
+		/// <summary>
+		/// True when the process runs as a member of the Administrators role; false when it doesn't
+		/// or that can't be told.
+		/// </summary>
+		public static bool IsAdministrator()
+		{
+			try
+			{
+				var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
+				return new System.Security.Principal.WindowsPrincipal(identity)
+					.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
 		#endregion
     }
 }

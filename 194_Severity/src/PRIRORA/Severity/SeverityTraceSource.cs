@@ -202,6 +202,15 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
+        /// Marks the start of the traced program in the log, with a description of the system it
+        /// runs on.
+        /// </summary>
+        public void Begin(string systemInformation)
+        {
+            TraceEventAlways(TraceEventType.Start, 0, "Begin {0}", systemInformation);
+        }
+
+        /// <summary>
         /// Marks the end of the traced program in the log.
         /// </summary>
         public void End()

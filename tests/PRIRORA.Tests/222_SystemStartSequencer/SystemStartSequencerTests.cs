@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using PRIRORA.CmdInterp;
+using PRIRORA.SystemStartSequencerPelberiaLib;
+using PRIRORA.UtilsLib;
+using SystemStartSequencer;
+using Xunit;
+
+namespace PRIRORA.Tests.SystemStartSequencer
+{
+    /// <summary>
+    /// The sequencer started once for the run, as its program starts it: the XML configuration read
+    /// from next to the executable, then the start sequencer (its service host and the apps of the
+    /// configuration). It stays started: a stop waits for the apps' close progress.
+    /// </summary>
+    internal static class Started
+    {
+        public static readonly List<int> StartProgress = new List<int>();
+
+        private static readonly Lazy<StreamFactory> service = new Lazy<StreamFactory>(Start);
+
+        /// <summary>The sequencer's service, which the apps' clients call.</summary>
+        public static StreamFactory Service => service.Value;
+
+        public static readonly string AppPath = Path.Combine(Path.GetTempPath(), "T222App.exe");
+
+        private static StreamFactory Start()
+        {
+            string configFile = ProcessUtil.ExecutableRelativePathToAbsolute("SSSConfig.xml");
+            string shipped = File.Exists(configFile) ? File.ReadAllText(configFile) : null;
+            File.WriteAllText(configFile,
+                "<config><applications>" +
+                "<application id=\"T222.Recorder\" path=\"" + AppPath + "\" autostart=\"false\" progress=\"true\" />" +
+                "<application id=\"T222.Meters\" path=\"" + AppPath + "\" args=\"-m\" autostart=\"false\" progress=\"true\" restartoncritical=\"true\" />" +
+                "<application id=\"T222.OnlyOnMain\" path=\"" + AppPath + "\" onlyranks=\"Main\" />" +
+                "<application id=\"T222.NoPath\" />" +
+                "</applications><args><arg ProductHardwarePlatform=\"PC\" /></args></config>");
+            try
+            {
+                Singleton<DriveStream>.Instance.ConnectLine();
+            }
+            finally
+            {
+                if (shipped != null)
+                {
+                    File.WriteAllText(configFile, shipped);
+                }
+                else
+                {
+                    File.Delete(configFile);
+                }
+            }
+
+            EditorResolver.UnregisterFunction.CheckDirectory(percent => { lock (StartProgress) StartProgress.Add(percent); });
+            return (StreamFactory)typeof(EditorResolver).GetField("lastManager", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(EditorResolver.UnregisterFunction);
+        }
+
+        public static bool WaitFor(Func<bool> condition)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (stopwatch.Elapsed > TimeSpan.FromSeconds(15))
+                {
+                    return false;
+                }
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        /// <summary>Types command lines into the process-wide interpreter and returns what it printed.</summary>
+        public static string Type(params string[] lines)
+        {
+            var oldIn = Console.In;
+            var oldOut = Console.Out;
+            var output = new StringWriter();
+            try
+            {
+                Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+                Console.SetOut(output);
+                Singleton<Interp>.Instance.CmdInterpLoop();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+            return output.ToString();
+        }
+    }
+
+    /// <summary>
+    /// A sequencer service of its own, on no host, for the rules that change its state for good
+    /// (stopping). The started sequencer is made first, so that the console commands stay its own.
+    /// </summary>
+    internal sealed class OwnSequencer : ActivityResolver
+    {
+        public OwnSequencer(PRIRORA.SystemStartSequencerPelberiaLib.SystemStartSequencerPelberia peers) : base(peers, null)
+        {
+        }
+
+        public static OwnSequencer WithApps(PRIRORA.SystemStartSequencerPelberiaLib.SystemStartSequencerPelberia peers, params string[] includedApps)
+        {
+            Assert.NotNull(Started.Service);
+            var sequencer = new OwnSequencer(peers);
+            foreach (string app in includedApps)
+            {
+                sequencer.PrintCommand(app).IncludeInProgress = true;
+            }
+            return sequencer;
+        }
+    }
+
+    [Collection("Console")]
+    public class SystemStartSequencerTests
+    {
+        [Fact]
+        public void TheStartSequenceRegistersTheConfiguredAppsAndAveragesTheirStartProgress()
+        {
+            StreamFactory service = Started.Service;
+
+            string list = Started.Type("StartSequencer.List");
+            Assert.Contains("ID: T222.Recorder", list);
+            Assert.Contains("ID: T222.Meters", list);
+            Assert.Contains("RestartOnCritical: True", list);
+            Assert.DoesNotContain("T222.OnlyOnMain", list);
+            Assert.DoesNotContain("T222.NoPath", list);
+
+            service.StartProgress("T222.Recorder", true, 100);
+            Assert.True(Started.WaitFor(() => { lock (Started.StartProgress) return Started.StartProgress.Contains(50); }));
+            service.StartProgress("T222.Meters", false, 100);
+            Assert.True(Started.WaitFor(() => { lock (Started.StartProgress) return Started.StartProgress.Contains(100); }));
+        }
+
+        [Fact]
+        public void TheConsoleCommandsShowTheAppsAndChangeHowTheyAreManaged()
+        {
+            Assert.NotNull(Started.Service);
+
+            string metrics = Started.Type("StartSequencer.SystemStartSequencer.Metrics");
+            Assert.Contains("Id T222.Recorder", metrics);
+            Assert.Contains("Include In Progress True", metrics);
+
+            string toggled = Started.Type("StartSequencer.MONitor.T222Meters.RestartOnCritical");
+            Assert.Contains("Restart on critical set to False for T222.Meters", toggled);
+            Started.Type("StartSequencer.MONitor.T222Meters.RestartOnCritical");
+
+            string allowed = Started.Type("StartSequencer.AllowAttach t", "StartSequencer.List", "StartSequencer.AllowAttach f");
+            Assert.Contains("Allow attach and stack dump is set to True", allowed);
+            Assert.DoesNotContain("AllowAttchAndGetStackDump: False", allowed.Substring(0, allowed.LastIndexOf("Allow attach", StringComparison.Ordinal)));
+        }
+
+        [Fact]
+        public void WhileStopping_CloseProgressIsAveragedWithoutRegressing_AndStartProgressIsDropped()
+        {
+            var sequencer = OwnSequencer.WithApps(null, "A", "B");
+            sequencer.PrintCommand("Excluded");
+            var overall = new List<int>();
+            var everyReport = new List<int>();
+            sequencer.MacroTable += percent => { lock (overall) overall.Add(percent); };
+            sequencer.parentGenerator += percent => { lock (everyReport) everyReport.Add(percent); };
+            var started = new List<int>();
+            sequencer.ContextTable += percent => { lock (started) started.Add(percent); };
+
+            sequencer.FreeStream();
+            sequencer.CloseProgress("A", true, 100);
+            sequencer.CloseProgress("A", true, 40);
+            sequencer.CloseProgress("Excluded", true, 100);
+            sequencer.CloseProgress("B", true, 100);
+            sequencer.StartProgress("B", true, 30);
+
+            Assert.True(Started.WaitFor(() => { lock (overall) return overall.Count == 3; }));
+            Assert.Equal(new[] { 50, 50, 100 }, overall);
+            Assert.True(Started.WaitFor(() => { lock (everyReport) return everyReport.Count == 4; }));
+            Assert.Equal(100, sequencer.Reduce("A"));
+            ((System.Threading.Tasks.Task)typeof(ActivityResolver).GetField("currentUserData", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(sequencer)).Wait();
+            Assert.Empty(started);
+            Assert.Equal(0, ((BookmarkManager)sequencer.PrintCommand("B")).PercentStarted);
+        }
+
+        [Fact]
+        public void AnOutOfMemoryErrorAsksTheOtherAppsToCollectGarbage_AndRequestsForUnknownAppsAddNone()
+        {
+            var sequencer = OwnSequencer.WithApps(null, "Faulting", "Other");
+
+            sequencer.FlagError("Faulting", "System.OutOfMemoryException: out of memory");
+            sequencer.RequestRestart("Unknown", "test");
+            sequencer.RequestRestart("Other", "test");
+
+            Assert.True(Started.WaitFor(() => sequencer.PrintCommand("Other").GarbageCollectionRequested));
+            Assert.True(sequencer.PrintCommand("Other").RestartRequested);
+            Assert.True(sequencer.PrintCommand("Faulting").Faulted);
+            Assert.False(sequencer.PrintCommand("Faulting").GarbageCollectionRequested);
+            Assert.Equal(0, sequencer.Reduce("Unknown"));
+        }
+
+        [Fact]
+        public void AnAppProcessIsStartedWithItsArguments_AndRestartedWithTheRestartFlag()
+        {
+            string output = Path.Combine(Path.GetTempPath(), "t222run" + Guid.NewGuid().ToString("N"));
+            var app = new BookmarkManager("T222.Shell");
+            var process = new global::SystemStartSequencer.ControlInfo("/bin/sh", "-c 'echo \"$0\" >> " + output + "'", false, app);
+            int stops = 0;
+            process.idEnabled += (s, e) => Interlocked.Increment(ref stops);
+            try
+            {
+                process.PrintCommand();
+                Assert.True(Started.WaitFor(() => File.Exists(output) && File.ReadAllText(output).Contains("sh")));
+
+                process.FreeClient();
+                Assert.True(Started.WaitFor(() => File.ReadAllText(output).Contains("-R")));
+                Assert.True(app.Restarted);
+                Assert.Equal(1, stops);
+            }
+            finally
+            {
+                process.Dispose();
+                File.Delete(output);
+            }
+        }
+    }
+
+    [Collection("HostNetwork")]
+    public class SystemStartSequencerPeerTests
+    {
+        [Fact]
+        public void AFullStackDumpRequestReachesThePeerSequencersAddedByTheApps()
+        {
+            var served = Singleton<PRIRORA.SystemStartSequencerPelberiaLib.SystemStartSequencerPelberia>.Instance;
+            served.InitService();
+            var received = new ManualResetEventSlim();
+            EventHandler handler = (s, e) => received.Set();
+            served.Delegate.StackDumpRequested += handler;
+            try
+            {
+                var sequencer = OwnSequencer.WithApps(new PRIRORA.SystemStartSequencerPelberiaLib.SystemStartSequencerPelberia());
+                sequencer.AddConnectedRemoteClient(PRIRORA.NetworkUtils.HostNetworkInfo.Instance.GetMainOrLoopbackIpAddress(), 1);
+
+                // The peer is added on a task of its own: the request is repeated until it is there.
+                for (int attempt = 0; attempt < 50 && !received.IsSet; attempt++)
+                {
+                    sequencer.RequestCompleteStackDump();
+                    received.Wait(200);
+                }
+
+                Assert.True(received.IsSet);
+            }
+            finally
+            {
+                served.Delegate.StackDumpRequested -= handler;
+            }
+        }
+    }
+}
