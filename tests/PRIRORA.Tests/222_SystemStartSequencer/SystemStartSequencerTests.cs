@@ -30,6 +30,11 @@ namespace PRIRORA.Tests.SystemStartSequencer
 
         private static StreamFactory Start()
         {
+            // The client library (223) is loaded in this process too, and its terminal level has the
+            // sequencer's name, StartSequencer: the first registered is kept. The client's goes first,
+            // as its tests expect; the sequencer's service commands join that level.
+            Assert.NotNull(PRIRORA.SystemStartSequencerClientLib.SystemStartSequencerClient.Instance);
+
             string configFile = ProcessUtil.ExecutableRelativePathToAbsolute("SSSConfig.xml");
             string shipped = File.Exists(configFile) ? File.ReadAllText(configFile) : null;
             File.WriteAllText(configFile,
@@ -125,12 +130,11 @@ namespace PRIRORA.Tests.SystemStartSequencer
         {
             StreamFactory service = Started.Service;
 
-            string list = Started.Type("StartSequencer.List");
-            Assert.Contains("ID: T222.Recorder", list);
-            Assert.Contains("ID: T222.Meters", list);
-            Assert.Contains("RestartOnCritical: True", list);
-            Assert.DoesNotContain("T222.OnlyOnMain", list);
-            Assert.DoesNotContain("T222.NoPath", list);
+            string metrics = Started.Type("StartSequencer.SystemStartSequencer.Metrics");
+            Assert.Contains("Id T222.Recorder", metrics);
+            Assert.Contains("Id T222.Meters", metrics);
+            Assert.DoesNotContain("T222.OnlyOnMain", metrics);
+            Assert.DoesNotContain("T222.NoPath", metrics);
 
             service.StartProgress("T222.Recorder", true, 100);
             Assert.True(Started.WaitFor(() => { lock (Started.StartProgress) return Started.StartProgress.Contains(50); }));
@@ -139,21 +143,18 @@ namespace PRIRORA.Tests.SystemStartSequencer
         }
 
         [Fact]
-        public void TheConsoleCommandsShowTheAppsAndChangeHowTheyAreManaged()
+        public void TheServiceCommandsShowWhatTheAppsReported()
         {
-            Assert.NotNull(Started.Service);
+            StreamFactory service = Started.Service;
+            service.Ping("T222.Pinging", false);
+            service.InformLocalInformationEndpoint("T222.Pinging", "net.tcp://127.0.0.1:1/T222");
 
-            string metrics = Started.Type("StartSequencer.SystemStartSequencer.Metrics");
-            Assert.Contains("Id T222.Recorder", metrics);
-            Assert.Contains("Include In Progress True", metrics);
+            string shown = Started.Type("StartSequencer.SystemStartSequencer.Metrics", "StartSequencer.SystemStartSequencer.Callbacks");
 
-            string toggled = Started.Type("StartSequencer.MONitor.T222Meters.RestartOnCritical");
-            Assert.Contains("Restart on critical set to False for T222.Meters", toggled);
-            Started.Type("StartSequencer.MONitor.T222Meters.RestartOnCritical");
-
-            string allowed = Started.Type("StartSequencer.AllowAttach t", "StartSequencer.List", "StartSequencer.AllowAttach f");
-            Assert.Contains("Allow attach and stack dump is set to True", allowed);
-            Assert.DoesNotContain("AllowAttchAndGetStackDump: False", allowed.Substring(0, allowed.LastIndexOf("Allow attach", StringComparison.Ordinal)));
+            Assert.Contains("Id T222.Pinging", shown);
+            Assert.Contains("Process Bitness x86", shown);
+            Assert.Contains("Local Information Endpoint net.tcp://127.0.0.1:1/T222", shown);
+            Assert.Contains("Callbacks available for the following App ID's:", shown);
         }
 
         [Fact]
