@@ -17,7 +17,7 @@ namespace PRIRORA.NetworkTypes
         public abstract IEnumerable<InputRouteInfo> GetAllRouteInfos();
 
         protected PathExportData(
-            RoutingAssignerArgs.AssignerRegularity regularity, 
+            AssignerRegularity regularity, 
             int displayRegular, 
             string name)
             : this()
@@ -33,7 +33,7 @@ namespace PRIRORA.NetworkTypes
 
         [DataMember]
         [ProtoMember(1)]
-        public RoutingAssignerArgs.AssignerRegularity Regularity { get; private set; }
+        public AssignerRegularity Regularity { get; private set; }
 
         [DataMember]
         [ProtoMember(2)]

@@ -346,6 +346,7 @@ namespace PRIRORA.NetworkTypes
     [ProtoInclude(428, typeof(EnumValueEventArgs<TransmissionMode>))]
     [ProtoInclude(429, typeof(EnumValueEventArgs<UnitsSystem>))]
     [ProtoInclude(430, typeof(EnumValueEventArgs<VideoFormat>))]
+    [ProtoInclude(431, typeof(ConfigExportValueEventArgs))]
     public class ValueEventArgs : AssignerArgs
     {
         #region KnownTypes
@@ -391,6 +392,7 @@ namespace PRIRORA.NetworkTypes
             typeof(CommandDetailsValueEventArgs),
             typeof(ConnectionDataValueEventArgs),
             typeof(Connectivity.ServerToClientSlotAssignmentValueEventArgs),
+            typeof(ConfigExportValueEventArgs),
             typeof(ConsoleConfigPathInfoListEventArgs),
             typeof(CrawlerFunctionIdSelectionValueEventArgs),
             typeof(CrawlerInputValueEventArgs),
@@ -559,6 +561,8 @@ namespace PRIRORA.NetworkTypes
             typeof(RecallProtectFilterValueEventArgs),
             typeof(RecallableRoutingArgs.RecallableRoutingFileNavigatorAssignerArgs),
             typeof(RecallableRoutingArgs.RecallableRoutingValueEventArgs),
+            typeof(RoutingAssignerArgs.RoutesQueryValueEventArgs),
+            typeof(RoutingAssignerArgs.RoutingValueEventArgs),
             typeof(RegularAndRegularityListValueEventArgs),
             typeof(RegularValueEventArgs),
             typeof(RegularityIntListValueEventArgs),

@@ -88,8 +88,8 @@ namespace PRIRORA.NetworkTypes.Routing {
                     if(parentOfParentOfTarget != null) {
                         var cousinsOfParent = parentOfParentOfTarget.Nested.SkipWhile(n => n != parentOfTarget);
                         //                     Sibling         of       Parent          of          Target
-                        var matchingSiblingsOfParent = cousinsOfParent.Select(siblingOfParent => siblingOfParent.Nested.FirstOrDefault(d => d.DisplayName == target.DisplayName)).LoadPage();
-                        cousins = matchingSiblingsOfParent.SelectMany(cousinOfTarget => cousinOfTarget.Nested).LoadPage();
+                        var matchingSiblingsOfParent = cousinsOfParent.Select(siblingOfParent => siblingOfParent.Nested.FirstOrDefault(d => d.DisplayName == target.DisplayName)).WhereNotNull();
+                        cousins = matchingSiblingsOfParent.SelectMany(cousinOfTarget => cousinOfTarget.Nested).WhereNotNull();
                     } else {
                         // Without a grandparent, nothing can be picked and the result is empty.
                         yield break;

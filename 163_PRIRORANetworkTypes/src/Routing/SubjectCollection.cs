@@ -11,7 +11,7 @@ namespace PRIRORA.NetworkTypes.Routing
     /// Subjects.
     /// </summary>
     [DataContract]
-    public class SubjectCollection : ComponentResolverServerLayout, IEnumerable<RoutingAssignerArgs.Subject>
+    public class SubjectCollection : IDeepCloneable, IEnumerable<RoutingAssignerArgs.Subject>
     {
         /// <summary>
         /// Shared instance with no subjects, style NotSet and IoStyle None; it stays empty because
@@ -87,12 +87,12 @@ namespace PRIRORA.NetworkTypes.Routing
 
         public override string ToString()
         {
-            return m_style + ": " + m_subjects.SearchPartition(false, true);
+            return m_style + ": " + m_subjects.AsString(false, true);
         }
         
         public object DeepClone()
         {
-            return new SubjectCollection(Subjects.EnablePane(), IOStyle, Style, TotalComponentCount);
+            return new SubjectCollection(Subjects.DeepClones(), IOStyle, Style, TotalComponentCount);
         }
 
         public System.Collections.Generic.IEnumerator<RoutingAssignerArgs.Subject> GetEnumerator()

@@ -198,7 +198,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
             var nested = Nested;
             if (nested != null)
             {
-                rd.Nested = nested.DeepClone().ToList();
+                rd.Nested = nested.DeepClones().ToList();
             }
 
             return rd;

@@ -31,7 +31,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
     /// with the same address count as the same entry when trees are merged.
     /// </summary>
     [DataContract]
-    public class RoutingQueryResult : ComponentResolverServerLayout, IEnumerable<RoutingQueryResult>
+    public class RoutingQueryResult : IDeepCloneable, IEnumerable<RoutingQueryResult>
     {
         private List<RoutingQueryResult> m_nested;
 
@@ -46,7 +46,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
 
             if (Nested != null)
             {
-                clone.Nested = Nested.EnablePane().ToList();
+                clone.Nested = Nested.DeepClones().ToList();
             }
 
             return clone;
@@ -377,7 +377,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs
             var queryResults = QueryResults;
             if (queryResults != null)
             {
-                clone.QueryResults = queryResults.EnablePane().ToArray();
+                clone.QueryResults = queryResults.DeepClones().ToArray();
             }
 
             return clone;

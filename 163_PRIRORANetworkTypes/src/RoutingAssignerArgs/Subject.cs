@@ -10,7 +10,7 @@ namespace PRIRORA.NetworkTypes.RoutingAssignerArgs {
     [KnownType(typeof(AddressedSubject))]
     [KnownType(typeof(RoutingSubject))]
     [DataContract]
-    public abstract class Subject : ComponentResolverServerLayout {
+    public abstract class Subject : IDeepCloneable {
         public abstract object DeepClone();
     }
 
