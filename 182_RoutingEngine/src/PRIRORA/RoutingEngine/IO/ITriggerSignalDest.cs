@@ -10,7 +10,7 @@ namespace PRIRORA.RoutingEngine.IO
     /// <typeparam name="TSourceActivityEventArgs">Type of data provided from the associated sources.</typeparam>
     public interface ITriggerSignalDest<TTriggerSelriFen, TSourceActivityEventArgs> : ITriggerSignalDest, IRoutable
         where TTriggerSelriFen : ITriggerSelriFen<TSourceActivityEventArgs>
-        where TSourceActivityEventArgs : EventArgs, InputActionLib.ISpecifiesInputActionData
+        where TSourceActivityEventArgs : EventArgs, NetworkTypes.InputActionLib.ISpecifiesInputActionData
     {
         /// <summary>
         /// Gets the summer combining the activity of the feeding sources.

@@ -150,10 +150,10 @@ namespace PRIRORA.RoutingEngine.IO.Registrable
 			{
 				switch (address.QualifiedTo)
 				{
-					case DomainField.Component:
+					case AddressQualification.IO:
 						return (!itemsByAddress.TryGetValue(address, out var result)) ? default(T) : result;
 					
-					case DomainField.Subname:
+					case AddressQualification.Component:
 						T output;
 						if (itemsByAddress.TryGetValue(address, out output))
 							return output;
@@ -184,10 +184,10 @@ namespace PRIRORA.RoutingEngine.IO.Registrable
 			{
 				switch (address.QualifiedTo)
 				{
-					case DomainField.Component:
+					case AddressQualification.IO:
 						return (!itemsByAddress.TryGetValue(address, out var result)) ? default(T) : result;
 					
-					case DomainField.Subname:
+					case AddressQualification.Component:
 						T output;
 						if (itemsByAddress.TryGetValue(address, out output))
 							return output;
