@@ -31,14 +31,14 @@ namespace MidiIO
             if (src == null)
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(RouteSourceToDest) + ": Failed to recover MIDI source for \"{0}\".", sourceAddress);
-                return Result.InvalidSource;
+                return Result.UnknownSource;
             }
 
             var dest = PRIRORA.MidiIO.MidiIoRegistry.Instance.Dests.GetByAddress(destAddress, out var destComponent);
             if (dest == null)
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(RouteSourceToDest) + ": Failed to recover MIDI dest for \"{0}\".", destAddress);
-                return Result.InvalidDest;
+                return Result.UnknownDestination;
             }
 
             // The leg pairs the source with its component, so the same source can feed the
@@ -46,11 +46,11 @@ namespace MidiIO
             if (!dest.SourceSummer.AddSource(new RoutableLeg<PRIRORA.MidiIO.IMidiSource>(src, sourceComponent), destComponent))
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(RouteSourceToDest) + ": Failed to feed \"{0}\" with \"{1}\"", dest, src);
-                // A refused add is reported as ConnectionInProgress, not as an address error.
-                return Result.ConnectionInProgress;
+                // A refused add is reported as GeneralError, not as an address error.
+                return Result.GeneralError;
             }
             mTrace.TraceEvent(TraceEventType.Information, 0, nameof(RouteSourceToDest) + ": Routed \"{0}\" to \"{1}\"", src, dest);
-            return Result.Routed;
+            return Result.Ok;
         }
 
         /// <summary>
@@ -63,25 +63,25 @@ namespace MidiIO
             if (src == null)
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(UnrouteSourceFromDest) + ": Failed to recover MIDI source for \"{0}\".", sourceAddress);
-                return Result.InvalidSource;
+                return Result.UnknownSource;
             }
 
             var dest = PRIRORA.MidiIO.MidiIoRegistry.Instance.Dests.GetByAddress(destAddress, out var destComponent);
             if (dest == null)
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(UnrouteSourceFromDest) + ": Failed to recover MIDI dest for \"{0}\".", destAddress);
-                return Result.InvalidDest;
+                return Result.UnknownDestination;
             }
 
             if (!dest.SourceSummer.RemoveSource(new RoutableLeg<PRIRORA.MidiIO.IMidiSource>(src, sourceComponent), destComponent))
             {
                 mTrace.TraceEvent(TraceEventType.Error, 0, nameof(UnrouteSourceFromDest) + ": Failed to unmake route from \"{0}\" to \"{1}\"", src, dest);
-                return Result.ConnectionInProgress;
+                return Result.GeneralError;
             }
             mTrace.TraceEvent(TraceEventType.Information, 0, nameof(UnrouteSourceFromDest) + ": Unmade route from \"{0}\" to \"{1}\"", src, dest);
-            // Success on removal also returns Routed; callers tell the two operations apart by the
+            // Success on removal also returns Ok; callers tell the two operations apart by the
             // request they made.
-            return Result.Routed;
+            return Result.Ok;
         }
     }
 }
@@ -110,10 +110,10 @@ namespace PRIRORA.MidiIO
         {
             switch (action)
             {
-                // Increase makes a route and Check removes it; any other action throws.
-                case StateChange.Increase:
+                // Start makes a route and Stop removes it; any other action throws.
+                case StateChange.Start:
                     return mRouter.RouteSourceToDest(stream.Source, stream.Destination);
-                case StateChange.Check:
+                case StateChange.Stop:
                     return mRouter.UnrouteSourceFromDest(stream.Source, stream.Destination);
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(action));
@@ -126,9 +126,9 @@ namespace PRIRORA.MidiIO
             {
                 // Only the origin's source and the terminal's destination are used; the streams
                 // are otherwise ignored.
-                case StateChange.Increase:
+                case StateChange.Start:
                     return mRouter.RouteSourceToDest(stream1.Source, stream2.Destination);
-                case StateChange.Check:
+                case StateChange.Stop:
                     return mRouter.UnrouteSourceFromDest(stream1.Source, stream2.Destination);
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(action));

@@ -108,7 +108,7 @@ namespace PRIRORA.MidiIO
 
         string IRoutable.RouteName => "Output";
 
-        RoutingAssignerArgs.RoutingPoint IRoutable.RoutingPoint => RoutingAssignerArgs.RoutingPoint.MidiOutputDriver;
+        NetworkTypes.RoutingAssignerArgs.RoutingPoint IRoutable.RoutingPoint => NetworkTypes.RoutingAssignerArgs.RoutingPoint.MidiOutputDriver;
         #endregion
 
         #region SendMessage

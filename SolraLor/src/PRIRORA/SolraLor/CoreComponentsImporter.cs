@@ -1,3 +1,4 @@
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Validation;
 
 namespace PRIRORA.SolraLor
@@ -15,6 +16,14 @@ namespace PRIRORA.SolraLor
         public static SnapshotValidator SnapshotValidator
         {
             get { return snapshotValidator; }
+        }
+
+        /// <summary>
+        /// The node's domains manager (its <see cref="NetManager"/>'s).
+        /// </summary>
+        public static DomainsManager DomainsManager
+        {
+            get { return NetManager.Instance.Domains; }
         }
     }
 }
