@@ -19,7 +19,7 @@ namespace PRIRORA.GpiIO
 		/// <summary>
 		/// Initializes a new instance of the <see cref="GpiIoRegistry"/> class.
 		/// </summary>
-		public GpiIoRegistry() : base(Signals.GpiGpo)
+		public GpiIoRegistry() : base(Signals.Gpio)
 		{
 			// Both registries share the same domains manager so sources and dests resolve
 			// addresses consistently.

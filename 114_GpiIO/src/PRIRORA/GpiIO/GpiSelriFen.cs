@@ -155,25 +155,25 @@ namespace PRIRORA.GpiIO
                 Gpi.State state;
                 switch (gpo.Status)
                 {
-                    case Gpo.State.ToggleClosed:
-                        this.SetState(num, Gpio.State.Closed);
+                    case Gpo.State.PulseOn:
+                        this.SetState(num, Gpio.State.Set);
                         // Pulse indexes are zero-based, so pin 1 is configured as index 0; the
                         // pulse later reports back through PulseGenerated, which adds 1 again.
                         this.pulseGenerator.ConfigurePulse(num - 1, true, this.PulseGenerated);
-                        state = Gpi.State.Closed;
+                        state = Gpi.State.RisingEdge;
                         break;
-                    case Gpo.State.Closed:
-                        this.SetState(num, Gpio.State.Closed);
-                        state = Gpi.State.Closed;
+                    case Gpo.State.On:
+                        this.SetState(num, Gpio.State.Set);
+                        state = Gpi.State.RisingEdge;
                         break;
-                    case Gpo.State.ToggleOpen:
-                        this.SetState(num, Gpio.State.Open);
+                    case Gpo.State.PulseOff:
+                        this.SetState(num, Gpio.State.NotSet);
                         this.pulseGenerator.ConfigurePulse(num - 1, false, this.PulseGenerated);
-                        state = Gpi.State.Open;
+                        state = Gpi.State.FallingEdge;
                         break;
-                    case Gpo.State.Open:
-                        this.SetState(num, Gpio.State.Open);
-                        state = Gpi.State.Open;
+                    case Gpo.State.Off:
+                        this.SetState(num, Gpio.State.NotSet);
+                        state = Gpi.State.FallingEdge;
                         break;
                     default:
                         // An unrecognised GPO state asserts and then yields no GPI entry.
@@ -323,7 +323,7 @@ namespace PRIRORA.GpiIO
             int num = e.Index + 1; // Since GPI is 1-indexed.
             
             // A true pulse state means Open and false means Closed.
-            Gpio.State state = e.State ? Gpio.State.Open : Gpio.State.Closed;
+            Gpio.State state = e.State ? Gpio.State.NotSet : Gpio.State.Set;
             bool changed = this.SetState(num, state);
             // Nothing is raised if the pin already holds this state or is out of range.
             if (!changed)
@@ -335,7 +335,7 @@ namespace PRIRORA.GpiIO
             this.OnStatesChanged(new GpiStatesEventArgs(this.Uid, this.States));
 
             //// Generate input events.
-            Gpi.State gpiState = state == Gpio.State.Closed ? Gpi.State.Closed : Gpi.State.Open;
+            Gpi.State gpiState = state == Gpio.State.Set ? Gpi.State.RisingEdge : Gpi.State.FallingEdge;
             var gpi = new Gpi(num, gpiState);
             this.OnActivityGenerated(new GpiInputEventArgs(new GpiCollection(gpi)));
         }

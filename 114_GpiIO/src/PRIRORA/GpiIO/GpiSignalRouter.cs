@@ -38,7 +38,7 @@ namespace PRIRORA.GpiIO
 					"MakeRoute: Failed to recover GPI source for \"{0}\".", source
 				);
 
-				return Result.SourceIONotFound;
+				return Result.UnknownSource;
 			}
 
 			int destLeg;
@@ -52,7 +52,7 @@ namespace PRIRORA.GpiIO
 					"MakeRoute: Failed to recover GPI dest for \"{0}\".", dest
 				);
 
-				return Result.DestIONotFound;
+				return Result.UnknownDestination;
 			}
 
 			// The leg reference pairs the resolved source with its leg so the summer can match it
@@ -60,7 +60,7 @@ namespace PRIRORA.GpiIO
 			var sourceLegReference =
 				new RoutableLeg<IGpiSource>(source1, sourceLeg);
 
-			// A false result from the summer is reported as DestNeverConnect rather than as a
+			// A false result from the summer is reported as GeneralError rather than as a
 			// lookup failure.
 			if (!dest1.SourceSummer.AddSource(sourceLegReference, destLeg))
 			{
@@ -69,7 +69,7 @@ namespace PRIRORA.GpiIO
 					"MakeRoute: Failed to feed \"{0}\" with \"{1}\"", dest1, source1
 				);
 
-				return Result.DestNeverConnect;
+				return Result.GeneralError;
 			}
 
 			TraceSource.TraceEvent(
@@ -78,7 +78,7 @@ namespace PRIRORA.GpiIO
 			);
 
 			// This success code is returned only after the summer accepted the source.
-			return Result.TheSystemIsSynchronized;
+			return Result.Ok;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace PRIRORA.GpiIO
 					"UnmakeRoute: Failed to recover GPI source for \"{0}\".", source
 				);
 
-				return Result.SourceIONotFound;
+				return Result.UnknownSource;
 			}
 
 			int destLeg;
@@ -114,7 +114,7 @@ namespace PRIRORA.GpiIO
 					"UnmakeRoute: Failed to recover GPI dest for \"{0}\".", dest
 				);
 
-				return Result.DestIONotFound;
+				return Result.UnknownDestination;
 			}
 
 			// Removal builds a fresh leg reference, so the summer has to match routes by source
@@ -122,7 +122,7 @@ namespace PRIRORA.GpiIO
 			var sourceLegReference =
 				new RoutableLeg<IGpiSource>(source1, sourceLeg);
 
-			// Removing a route that was never made fails here and returns DestNeverConnect.
+			// Removing a route that was never made fails here and returns GeneralError.
 			if (!dest1.SourceSummer.RemoveSource(sourceLegReference, destLeg))
 			{
 				TraceSource.TraceEvent(
@@ -130,7 +130,7 @@ namespace PRIRORA.GpiIO
 					"UnmakeRoute: Failed to unmake route from \"{0}\" to \"{1}\"", source1, dest1
 				);
 
-				return Result.DestNeverConnect;
+				return Result.GeneralError;
 			}
 
 			TraceSource.TraceEvent(
@@ -138,7 +138,7 @@ namespace PRIRORA.GpiIO
 				"UnmakeRoute: Unmade route from \"{0}\" to \"{1}\"", source1, dest1
 			);
 
-			return Result.TheSystemIsSynchronized;
+			return Result.Ok;
 		}
 	}
 }

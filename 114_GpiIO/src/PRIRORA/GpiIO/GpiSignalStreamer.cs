@@ -35,7 +35,7 @@ namespace PRIRORA.GpiIO
         /// </summary>
         public Signals SignalTypes
         {
-            get { return Signals.Gpi; }
+            get { return Signals.Gpio; }
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace PRIRORA.GpiIO
         }
         
         /// <summary>
-        /// Make and Break both arrive here; any other action throws rather than returning a failure
+        /// Start and Stop both arrive here; any other action throws rather than returning a failure
         /// Result.
         /// </summary>
         Result IStreamsSignalTypes.ConfigureInternal(StateChange action, InternalStream stream)
@@ -64,13 +64,13 @@ namespace PRIRORA.GpiIO
             // Internal streams are added/removed by the same method, so use the action to differentiate.
             switch (action)
             {
-                case StateChange.Make:
+                case StateChange.Start:
                     // Making a stream adds a route from the internal source to the destination.
-                    return this.router.AddCommand(stream.Source, stream.Destination);
-                case StateChange.Break:
-                    // Breaking a stream is passed to the router's CheckComponent for the same
+                    return this.router.MakeRoute(stream.Source, stream.Destination);
+                case StateChange.Stop:
+                    // Breaking a stream is passed to the router's UnmakeRoute for the same
                     // source and destination pair.
-                    return this.router.CheckComponent(stream.Source, stream.Destination);
+                    return this.router.UnmakeRoute(stream.Source, stream.Destination);
                 default:
                     throw new ArgumentOutOfRangeException("action");
             }
@@ -81,12 +81,12 @@ namespace PRIRORA.GpiIO
             // Some extrinsic streams are added/removed by the same method, so use the action to differentiate.
             switch (action)
             {
-                case StateChange.Make:
+                case StateChange.Start:
                     // For origin-to-terminal streams, the route runs from the origin's source to
                     // the terminal's destination.
-                    return this.router.AddCommand(originStream.Source, terminalStream.Destination);
-                case StateChange.Break:
-                    return this.router.CheckComponent(originStream.Source, terminalStream.Destination);
+                    return this.router.MakeRoute(originStream.Source, terminalStream.Destination);
+                case StateChange.Stop:
+                    return this.router.UnmakeRoute(originStream.Source, terminalStream.Destination);
                 default:
                     throw new ArgumentOutOfRangeException("action");
             }
@@ -99,19 +99,19 @@ namespace PRIRORA.GpiIO
         Result IStreamsSignalTypes.ConfigureThroughToTerminal(StateChange action, ThroughStream throughStream, TerminalStream terminalStream)
         {
             // We don't have endpoints that implement IForwardSelriFen, so our implementation fails for unimplemented endpoint types.
-            return Result.FailureUnsupportedStreamTypeExtrinsic;
+            return Result.NotSupported;
         }
         
         Result IStreamsSignalTypes.ConfigureOriginToThrough(StateChange action, OriginStream originStream, ThroughStream throughStream)
         {
             // We don't have endpoints that implement IForwardSelriFen, so our implementation fails for unimplemented endpoint types.
-            return Result.FailureUnsupportedStreamTypeExtrinsic;
+            return Result.NotSupported;
         }
 
         Result IStreamsSignalTypes.ConfigureThroughToThrough(StateChange action, ThroughStream sourceStream, ThroughStream destinationStream)
         {
             // We don't have endpoints that implement IForwardSelriFen, so our implementation fails for unimplemented endpoint types.
-            return Result.FailureUnsupportedStreamTypeExtrinsic;
+            return Result.NotSupported;
         }
 
         public override string ToString()

@@ -47,10 +47,10 @@ namespace PRIRORA.GpiIO
                                                .Select(gpio => new
                                                                    {
                                                                        gpio,
-                                                                       pinIsSet = gpio.Status == Gpio.State.Closed
+                                                                       pinIsSet = gpio.Status == Gpio.State.Set
                                                                    })
                                                .Select(gpioWithClosedBool => new Gpi(gpioWithClosedBool.gpio.Number, 
-                                                                                     gpioWithClosedBool.pinIsSet ? Gpi.State.Closed : Gpi.State.Open))
+                                                                                     gpioWithClosedBool.pinIsSet ? Gpi.State.RisingEdge : Gpi.State.FallingEdge))
                                                .ToList();
             // When nothing changed, neither event is raised, so repeated identical inputs stay
             // silent.

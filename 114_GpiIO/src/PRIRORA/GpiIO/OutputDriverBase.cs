@@ -40,7 +40,7 @@ namespace PRIRORA.GpiIO
 
             // Built with the same numbering and length as the base states, so OverwriteAllStates
             // accepts the result after an UpdateFrom.
-            _initialStates = new GpioCollection(Enumerable.Range(1, stateCount).Select(q => new Gpio(q, Gpio.State.Off)).ToList());
+            _initialStates = new GpioCollection(Enumerable.Range(1, stateCount).Select(q => new Gpio(q, Gpio.State.NotSet)).ToList());
             SourceSummer = new GpiSourceSummer();
             // Routed input reaches this driver only through this handler; Dispose unhooks it
             // before disposing the summer.
@@ -71,7 +71,7 @@ namespace PRIRORA.GpiIO
         {
             // Any GPO status other than Off is treated as On, so the relay model stays strictly
             // two-state.
-            var incomingData = output.GpoList.Select(q => new Gpio(q.Number, q.Status != Gpo.State.Off ? Gpio.State.On : Gpio.State.Off))
+            var incomingData = output.GpoList.Select(q => new Gpio(q.Number, q.Status != Gpo.State.Off ? Gpio.State.Set : Gpio.State.NotSet))
                 .ToList();
             UpdateRequest(new GpioCollection(incomingData));
         }
