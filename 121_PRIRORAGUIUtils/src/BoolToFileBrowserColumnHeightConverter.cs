@@ -28,7 +28,7 @@ namespace PRIRORA.GUIUtils
                 return (isExpanded ? GridRowStdHeight : 0d);
             }
 
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, string.Format("BoolToFileBrowserColumnHeightConverter.Convert: Cannot convert non-bool value to double. value is {0}", value));
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, string.Format("BoolToFileBrowserColumnHeightConverter.Convert: Cannot convert non-bool value to double. value is {0}", value));
             return DependencyProperty.UnsetValue;
         }
 
@@ -37,7 +37,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "BoolToFileBrowserColumnHeightConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolToFileBrowserColumnHeightConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
 

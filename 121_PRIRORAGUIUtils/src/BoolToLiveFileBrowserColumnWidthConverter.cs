@@ -89,13 +89,13 @@ namespace PRIRORA.GUIUtils
             // UnsetValue and a trace entry.
             if (!(values[0] is bool b1))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
                 return DependencyProperty.UnsetValue;
             }
 
             if (!(values[1] is bool b2))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -103,7 +103,7 @@ namespace PRIRORA.GUIUtils
             // gives UnsetValue, not a zero width.
             if (!(parameter is string strpara))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -154,11 +154,11 @@ namespace PRIRORA.GUIUtils
                 // The message speaks of a non-string value, but this case is reached by any string
                 // other than the two column names.
                 default:
-                    TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert non-string value to GridLength. value is {parameter}");
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert non-string value to GridLength. value is {parameter}");
                     return DependencyProperty.UnsetValue;
             }
 
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToFileBrowserColumnWidthConverter.Convert: Cannot convert the values array to GridLength. Values array is {values}");
             return DependencyProperty.UnsetValue;
         }
 
@@ -173,7 +173,7 @@ namespace PRIRORA.GUIUtils
         /// <returns> Returns an array of unset values.</returns>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolToFileBrowserColumnWidthConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolToFileBrowserColumnWidthConverter: ConvertBack not supported");
             // Two UnsetValue entries, one for each bound source. An array of a different length
             // would not match the bindings.
             return new object[] { DependencyProperty.UnsetValue, DependencyProperty.UnsetValue };

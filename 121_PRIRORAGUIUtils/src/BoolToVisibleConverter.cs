@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Data;
-using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GUIUtils
 {
@@ -69,14 +69,14 @@ namespace PRIRORA.GUIUtils
                 // this reason.
                 if (value == Visibility.Visible)
                 {
-                    TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolToVisibleConverter: invalid Visibility value");
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolToVisibleConverter: invalid Visibility value");
                     return;
                 }
                 // Changing a shared instance would affect every binding that uses it, so such a
                 // set is traced and ignored.
                 if (_isReadOnly)
                 {
-                    TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolToVisibleConverter: Converter instance is read-only");
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolToVisibleConverter: Converter instance is read-only");
                     return;
                 }
 
@@ -105,7 +105,7 @@ namespace PRIRORA.GUIUtils
             // ignore trace events if called from Visual Studio
             if (!ProcessUtil.IsInDesignMode)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToVisibleConverter: Cannot convert non-bool value to Visibility. value is {value}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToVisibleConverter: Cannot convert non-bool value to Visibility. value is {value}");
             }
 
             return DependencyProperty.UnsetValue;
@@ -127,7 +127,7 @@ namespace PRIRORA.GUIUtils
             // ignore trace events if called from Visual Studio
             if (!ProcessUtil.IsInDesignMode)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"BoolToVisibleConverter: Cannot convert back non-Visibility value to bool. value is {value}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"BoolToVisibleConverter: Cannot convert back non-Visibility value to bool. value is {value}");
             }
 
             return DependencyProperty.UnsetValue;

@@ -31,7 +31,7 @@ namespace PRIRORA.GUIUtils
         {
             if (value == null)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -41,14 +41,14 @@ namespace PRIRORA.GUIUtils
             {
                 if (targetType == typeof(InputValidity))
                 {
-                    return (bool)value ? InputValidity.Valid : InputValidity.Invalid;
+                    return (bool)value ? InputValidity.InputValid : InputValidity.InputInvalid;
                 }
                 else if (targetType == typeof(OutputValidity))
                 {
-                    return (bool)value ? OutputValidity.Valid : OutputValidity.Invalid;
+                    return (bool)value ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
                 }
 
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.Convert: Unsupported target type");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.Convert: Unsupported target type");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -64,7 +64,7 @@ namespace PRIRORA.GUIUtils
         {
             if (value == null)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -72,7 +72,7 @@ namespace PRIRORA.GUIUtils
             // UnsetValue even when the value is valid.
             if (targetType != typeof(object) && targetType != typeof(bool))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: Unsupported target type");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: Unsupported target type");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -81,15 +81,15 @@ namespace PRIRORA.GUIUtils
                 switch (iVal)
                 {
                     // Undefined counts as not valid, so only Valid gives true.
-                    case InputValidity.Undefined:
+                    case InputValidity.InputValidUnknown:
                         return false;
-                    case InputValidity.Invalid:
+                    case InputValidity.InputInvalid:
                         return false;
-                    case InputValidity.Valid:
+                    case InputValidity.InputValid:
                         return true;
                     // This branch catches a number cast to the enum that has no named member.
                     default:
-                        TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value out of range");
+                        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value out of range");
                         return DependencyProperty.UnsetValue;
                 }
             }
@@ -97,19 +97,19 @@ namespace PRIRORA.GUIUtils
             {
                 switch (oVal)
                 {
-                    case OutputValidity.Undefined:
+                    case OutputValidity.OutputValidUnknown:
                         return false;
-                    case OutputValidity.Invalid:
+                    case OutputValidity.OutputInvalid:
                         return false;
-                    case OutputValidity.Valid:
+                    case OutputValidity.OutputValid:
                         return true;
                     default:
-                        TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value out of range");
+                        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: value out of range");
                         return DependencyProperty.UnsetValue;
                 }
             }
 
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: Unsupported value type");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BoolValidityConverter.ConvertBack: Unsupported value type");
             return DependencyProperty.UnsetValue;
         }
         #endregion

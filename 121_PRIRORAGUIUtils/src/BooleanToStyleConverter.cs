@@ -54,7 +54,7 @@ namespace PRIRORA.GUIUtils
                 }
             }
 
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, string.Format("BooleanToStyleConverter.Convert: Cannot convert non-bool value to Style. value is {0}", value));
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, string.Format("BooleanToStyleConverter.Convert: Cannot convert non-bool value to Style. value is {0}", value));
             return DependencyProperty.UnsetValue;
         }
 
@@ -63,7 +63,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "BooleanToStyleConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "BooleanToStyleConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
 

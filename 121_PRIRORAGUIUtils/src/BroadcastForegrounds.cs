@@ -33,7 +33,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         private static readonly Dictionary<LedColourType, string> keyByLedColour = new Dictionary<LedColourType, string>()
         {
-            { LedColourType.Off,        MediumDarkGreyKey },
+            { LedColourType.NotSet,        MediumDarkGreyKey },
             { LedColourType.White ,     MediumDarkGreyKey },
             { LedColourType.Red,        MediumDarkGreyKey },
             { LedColourType.Green,      MediumDarkGreyKey },

@@ -55,7 +55,7 @@ namespace PRIRORA.GUIUtils
             // Exactly four bindings are required, in the order width, height, value, maximum.
             if(values == null || values.Length != 4 )
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                 "ClipGeometryRectangleConverter: Wrong number of input values");
                 return DependencyProperty.UnsetValue;
             }
@@ -69,7 +69,7 @@ namespace PRIRORA.GUIUtils
                 // quietly; only real wrong types are traced.
                 if (values.Any(v => v != DependencyProperty.UnsetValue && !(v is double)))
                 {
-                    BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                     "ClipGeometryRectangleConverter: Bad input values: {0} {1} {2} {3}",
                                     values[0], values[1], values[2], values[3]);
                 }
@@ -98,7 +98,7 @@ namespace PRIRORA.GUIUtils
             {
                 // Catches what the Rect constructor throws, such as for a negative width, so the
                 // binding gets UnsetValue instead of an exception.
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                 "ClipGeometryRectangleConverter: Exception during conversion: {0}", exc);
                 return DependencyProperty.UnsetValue;
             }
@@ -118,7 +118,7 @@ namespace PRIRORA.GUIUtils
                                     object     parameter,
                                     CultureInfo culture)
         {
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                             "ClipGeometryRectangleConverter: ConvertBack not supported");
             // Returns null, not UnsetValue, unlike the single-value converters here.
             return null;
@@ -176,7 +176,7 @@ namespace PRIRORA.GUIUtils
         {
             if(values == null || values.Length != 4 )
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                 "ClipGeometryRectangleInverseConverter: Wrong number of input values");
                 return DependencyProperty.UnsetValue;
             }
@@ -187,7 +187,7 @@ namespace PRIRORA.GUIUtils
                 // As above, an input still unset is not traced.
                 if (values.Any(v => v != DependencyProperty.UnsetValue && !(v is double)))
                 {
-                    BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                     "ClipGeometryRectangleInverseConverter: Bad input values: {0} {1} {2} {3}",
                                     values[0], values[1], values[2], values[3]);
                 }
@@ -215,7 +215,7 @@ namespace PRIRORA.GUIUtils
             }
             catch (Exception exc)
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                 "ClipGeometryRectangleInverseConverter: Exception during conversion: {0}", exc);
                 return DependencyProperty.UnsetValue;
             }
@@ -235,7 +235,7 @@ namespace PRIRORA.GUIUtils
                                     object      parameter,
                                     CultureInfo culture)
         {
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                             "ClipGeometryRectangleInverseConverter: ConvertBack not supported");
             return null;
         }

@@ -25,7 +25,7 @@ namespace PRIRORA.GUIUtils
     static readonly Dictionary<LedColourType, SolidColorBrush> s_brushesByLedColour =
       new Dictionary<LedColourType, SolidColorBrush>
     {
-                                                                                { LedColourType.None, Brushes.Transparent },
+                                                                                { LedColourType.NotSet, Brushes.Transparent },
                                                                                 { LedColourType.White, Brushes.White },
                                                                                 { LedColourType.Red, new SolidColorBrush(Color.FromRgb(253, 87, 87)) },
                                                                                 { LedColourType.Green, new SolidColorBrush(Color.FromRgb(93, 232, 87)) },
@@ -54,7 +54,7 @@ namespace PRIRORA.GUIUtils
     static readonly Dictionary<LedColourType, SolidColorBrush> s_brushesByLedColourSaturated =
       new Dictionary<LedColourType, SolidColorBrush>
     {
-                                                                                           { LedColourType.None, Brushes.Transparent },
+                                                                                           { LedColourType.NotSet, Brushes.Transparent },
                                                                                            { LedColourType.White, Brushes.White },
                                                                                            { LedColourType.Red, Brushes.Red },
                                                                                            { LedColourType.Green, Brushes.Green },
@@ -116,7 +116,7 @@ namespace PRIRORA.GUIUtils
 
                 // None is shown as Cyan rather than transparent, so the Transparent entries in
                 // both tables are never returned by Convert.
-                if (ledColourType == LedColourType.None)
+                if (ledColourType == LedColourType.NotSet)
                 {
                     ledColourType = LedColourType.Cyan;
                 }

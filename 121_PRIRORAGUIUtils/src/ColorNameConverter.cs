@@ -32,7 +32,7 @@ namespace PRIRORA.GUIUtils
                 // a failure.
                 switch ((LedColourType)value)
                 {
-                    case LedColourType.None:
+                    case LedColourType.NotSet:
                         return "None";
                     case LedColourType.White:
                         return "White";

@@ -43,7 +43,7 @@ namespace PRIRORA.GUIUtils
         {
             if (values.Length < 2)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: Must have 2 values to compare.");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: Must have 2 values to compare.");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -51,7 +51,7 @@ namespace PRIRORA.GUIUtils
             // wrong type.
             if (values.Any(x => x == null))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: Must have 2 non-null values to compare.");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: Must have 2 non-null values to compare.");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -83,7 +83,7 @@ namespace PRIRORA.GUIUtils
         /// <param name="culture"> System expects to supply the following parameter which is not used here.</param>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "ColumnSpanToVisiblityMeterBridgeConverter: ConvertBack not supported");
             // One UnsetValue entry, whatever the number of target types.
             return new object[] { DependencyProperty.UnsetValue };
         }

@@ -33,7 +33,7 @@ namespace PRIRORA.GUIUtils
             // Exactly three values are required: data, minimum and maximum.
             if (values.Length != 3)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: incorrect number of input values");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: incorrect number of input values");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -43,7 +43,7 @@ namespace PRIRORA.GUIUtils
                 {
                     // A null entry would throw here, because GetType is called on it while the
                     // message is built.
-                    TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, $"DbSoundscapeSpreadDoubleToPercentageConverter: incorrect values[{i}]. Type should be double." +
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, $"DbSoundscapeSpreadDoubleToPercentageConverter: incorrect values[{i}]. Type should be double." +
                                      $"Provided type was {values[i].GetType()}");
                     return DependencyProperty.UnsetValue;
                 }
@@ -58,7 +58,7 @@ namespace PRIRORA.GUIUtils
             // below 0 or above 100.
             if (maxValue <= minValue)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: maxValue is less or equal to minValue");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: maxValue is less or equal to minValue");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -77,7 +77,7 @@ namespace PRIRORA.GUIUtils
         /// <param name="culture"> System expects to supply the following parameter which is not used here.</param>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "DbSoundscapeSpreadDoubleToPercentageConverter: ConvertBack not supported");
             return new object[] { DependencyProperty.UnsetValue };
         }
     }

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GUIUtils
 {
-	public class DeriveIfDoubleTouchUpFromTouchUp : global::GUIUtils.ConditionTreeDriveConverter
+	public class DeriveIfDoubleTouchUpFromTouchUp : global::GUIUtils.ITouchUpActionTarget
 	{
 		private readonly SeverityTraceSource mTrace;
 		

@@ -27,26 +27,26 @@ namespace PRIRORA.GUIUtils
             {
                 switch ((DisplayUnits) value)
                 {
-                    case DisplayUnits.Nothing:       
+                    case DisplayUnits.DisplayUnitsUnknown:       
                         return "";
-                    case DisplayUnits.Second:        
+                    case DisplayUnits.DisplayUnitsSeconds:        
                         return "s";
-                    case DisplayUnits.Millisecond:   
+                    case DisplayUnits.DisplayUnitsMilliseconds:   
                         return "ms";
-                    case DisplayUnits.Meter:         
+                    case DisplayUnits.DisplayUnitsMeters:         
                         return "m";
-                    case DisplayUnits.Centimeter:    
+                    case DisplayUnits.DisplayUnitsCentimeters:    
                         return "cm";
-                    case DisplayUnits.Foot:          
+                    case DisplayUnits.DisplayUnitsFeet:          
                         return "ft";
-                    case DisplayUnits.Inch:          
+                    case DisplayUnits.DisplayUnitsInches:          
                         return "in";
                     // Enum values without a case show no unit instead of failing.
                     default:
                         return "";
                 }
             }
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                 "DisplayUnitsConverter: Cannot convert non-DisplayUnits value");
             return DependencyProperty.UnsetValue;
         }
@@ -60,7 +60,7 @@ namespace PRIRORA.GUIUtils
                                   object        parameter,
                                   CultureInfo   culture)
         {
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                             "DisplayUnitsConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }

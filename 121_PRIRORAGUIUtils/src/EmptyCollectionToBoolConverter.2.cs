@@ -30,7 +30,7 @@ namespace PRIRORA.GUIUtils
             // instead of showing a wrong bool.
             if(value == null)
             {
-                NodeContextSymbolSite.activeSession.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
             // Only collections implementing ICollection<object> are recognized; a List<string> or
@@ -41,7 +41,7 @@ namespace PRIRORA.GUIUtils
             }
             else
             {
-                NodeContextSymbolSite.activeSession.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: Unsupported type");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: Unsupported type");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -53,7 +53,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            NodeContextSymbolSite.activeSession.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.ConvertBack: Unsupported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.ConvertBack: Unsupported");
             return DependencyProperty.UnsetValue;
         }
     }

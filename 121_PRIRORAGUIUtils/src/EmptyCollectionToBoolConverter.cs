@@ -27,7 +27,7 @@ namespace PRIRORA.GUIUtils
         {
             if (value == null)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -40,14 +40,14 @@ namespace PRIRORA.GUIUtils
                 return !collection.Any();
             }
 
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: Unsupported type");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.Convert: Unsupported type");
             return DependencyProperty.UnsetValue;
         }
 
         /// <inheritdoc />
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.ConvertBack: Unsupported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EmptyCollectionToBoolConverter.ConvertBack: Unsupported");
             // Returns a single UnsetValue. This is a one-way converter.
             return DependencyProperty.UnsetValue;
         }

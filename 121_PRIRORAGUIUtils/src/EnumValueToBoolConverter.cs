@@ -29,7 +29,7 @@ namespace PRIRORA.GUIUtils
         {
             if (value == null)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -37,13 +37,13 @@ namespace PRIRORA.GUIUtils
             // markup is rejected.
             if (!(value is Enum))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value {0} provided is not an Enum entry.", value);
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value {0} provided is not an Enum entry.", value);
                 return DependencyProperty.UnsetValue;
             }
 
             if (!(parameter is Enum))
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: parameter {0} is invalid.", parameter);
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: parameter {0} is invalid.", parameter);
                 return DependencyProperty.UnsetValue;
             }
 
@@ -51,7 +51,7 @@ namespace PRIRORA.GUIUtils
             // treated as equal.
             if (value.GetType() != parameter.GetType())
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value {0} and parameter {1} are different enum type.", value, parameter);
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.Convert: value {0} and parameter {1} are different enum type.", value, parameter);
                 return DependencyProperty.UnsetValue;
             }
 
@@ -65,7 +65,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.ConvertBack: Unsupported value type");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EnumValueToBoolConverter.ConvertBack: Unsupported value type");
             return DependencyProperty.UnsetValue;
         }
         #endregion

@@ -29,7 +29,7 @@ namespace PRIRORA.GUIUtils
             // Only the first two values are compared; any more are ignored.
             if (values.Length < 2)
             {
-                TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EqualityToVisibilityConverter: Must have 2 values to compare.");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EqualityToVisibilityConverter: Must have 2 values to compare.");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -52,7 +52,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "EqualityToVisibilityConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EqualityToVisibilityConverter: ConvertBack not supported");
             // Returns null rather than an array of UnsetValue entries like some of the other
             // converters here.
             return null;

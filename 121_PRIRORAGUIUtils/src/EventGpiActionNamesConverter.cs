@@ -56,7 +56,7 @@ namespace PRIRORA.GUIUtils
 				return EventGpiOutputActionNames.FullDisplayName((GpiOutputAction)value);
 			}
 
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "EventGpiActionNamesConverter: Unexpected value type");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EventGpiActionNamesConverter: Unexpected value type");
 			// UnsetValue lets the binding fall back to its FallbackValue instead of showing a
 			// wrong name.
 			return DependencyProperty.UnsetValue;
@@ -64,7 +64,7 @@ namespace PRIRORA.GUIUtils
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "EventGpiActionNamesConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EventGpiActionNamesConverter: ConvertBack not supported");
 			return DependencyProperty.UnsetValue;
 		}
 

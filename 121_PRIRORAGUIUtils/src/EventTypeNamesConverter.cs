@@ -63,13 +63,13 @@ namespace PRIRORA.GUIUtils
 				return EventDestinationTypeNames.FullDisplayName((PRIRORA.NetworkTypes.Events.EventDestinationType)value);
 			}
 
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "EventTypeNamesConverter: Unexpected value type");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EventTypeNamesConverter: Unexpected value type");
 			return DependencyProperty.UnsetValue;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "EventTypeNamesConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "EventTypeNamesConverter: ConvertBack not supported");
 			return DependencyProperty.UnsetValue;
 		}
 

@@ -43,13 +43,13 @@ namespace PRIRORA.GUIUtils
 				return ((double)value < -85d) ? double.NegativeInfinity : value;
 			}
 
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderGainConverter: Cannot convert non-double value to fader gain");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderGainConverter: Cannot convert non-double value to fader gain");
 			return DependencyProperty.UnsetValue;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderGainConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderGainConverter: ConvertBack not supported");
 			return DependencyProperty.UnsetValue;
 		}
 

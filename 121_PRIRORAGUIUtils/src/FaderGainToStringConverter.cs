@@ -43,13 +43,13 @@ namespace PRIRORA.GUIUtils
 				return double.IsInfinity((double)value) ? "∞" : value.ToString();
 			}
 
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderGainToStringConverter: Cannot convert non-double value to fader gain string");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderGainToStringConverter: Cannot convert non-double value to fader gain string");
 			return DependencyProperty.UnsetValue;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0, "FaderGainToStringConverter: ConvertBack not supported");
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "FaderGainToStringConverter: ConvertBack not supported");
 			return DependencyProperty.UnsetValue;
 		}
 

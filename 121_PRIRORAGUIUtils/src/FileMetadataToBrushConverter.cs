@@ -38,15 +38,15 @@ namespace PRIRORA.GUIUtils
 		private static readonly Dictionary<ClientDataType, Brush> s_offlineConfigBrushes = new Dictionary<ClientDataType, Brush>()
 		{
 			{
-				ClientDataType.eIoDatabase,
+				ClientDataType.IoDatabase,
 				FindBrushResource("IoDatabaseScopeBrush")
 			},
 			{
-				ClientDataType.eTempestConfig,
+				ClientDataType.TempestEngine,
 				FindBrushResource("TempestEngineScopeBrush")
 			},
 			{
-				ClientDataType.eSurfaceData,
+				ClientDataType.Surface,
 				FindBrushResource("SurfaceScopeBrush")
 			},
 		};
@@ -119,7 +119,7 @@ namespace PRIRORA.GUIUtils
 			{
 				// Null also lands here because "is" fails on null, and the trace then logs a null
 				// type.
-				TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0,
+				global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0,
 													"FileMetadataToBrushConverter: Cannot convert this type {0}",
 													value != null ? value.GetType() : null);
 				return DependencyProperty.UnsetValue;
@@ -132,7 +132,7 @@ namespace PRIRORA.GUIUtils
 		/// <returns>DependencyProperty.UnsetValue.</returns>
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			TempestTrace.TraceSource.TraceEvent(TraceEventType.Error, 0,
+			global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0,
 												"FileMetadataToBrushConverter: ConvertBack not supported");
 			return DependencyProperty.UnsetValue;
 		}

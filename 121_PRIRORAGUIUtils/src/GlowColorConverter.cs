@@ -39,7 +39,7 @@ namespace PRIRORA.GUIUtils
             glowObj = Application.Current.TryFindResource("BlueGlow");
             break;
           // None and White share the plain "Glow" resource.
-          case LedColourType.None:
+          case LedColourType.NotSet:
             glowObj = Application.Current.TryFindResource("Glow");
             break;
           case LedColourType.Yellow:

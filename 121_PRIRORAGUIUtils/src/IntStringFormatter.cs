@@ -127,7 +127,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "IntStringFormatter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "IntStringFormatter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
 

@@ -18,7 +18,7 @@ namespace PRIRORA.GUIUtils
     private static readonly Dictionary<LedColourType, SolidColorBrush> s_brushesByLedColour =
       new Dictionary<LedColourType, SolidColorBrush>
     {
-                                                                                { LedColourType.None, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
+                                                                                { LedColourType.NotSet, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
                                                                                 { LedColourType.White, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
                                                                                 { LedColourType.Red, new SolidColorBrush(Color.FromRgb(254, 254, 254)) },
                                                                                 { LedColourType.Green, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
@@ -89,7 +89,7 @@ namespace PRIRORA.GUIUtils
         // equal.
         if (brush.Color == Brushes.Transparent.Color)
         {
-          return LedColourType.None;
+          return LedColourType.NotSet;
         }
         if (brush.Color == Brushes.White.Color)
         {
@@ -141,7 +141,7 @@ namespace PRIRORA.GUIUtils
         }
         // A brush with no matching colour maps to None instead of failing; only non-brush values,
         // including null, are logged.
-        return LedColourType.None;
+        return LedColourType.NotSet;
       }
 
       global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "LabelColorConverter: Cannot convert back value to a LedColourType.");

@@ -31,7 +31,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         private static readonly Dictionary<LedColourType, Brush> s_brushesByLedColour = new Dictionary<LedColourType, Brush>
         {
-            { LedColourType.None, Brushes.Transparent },
+            { LedColourType.NotSet, Brushes.Transparent },
             { LedColourType.White, Brushes.White },
             { LedColourType.Red, new SolidColorBrush(Color.FromRgb(253, 87, 87)) },
             { LedColourType.Green, new SolidColorBrush(Color.FromRgb(93, 232, 87)) },
@@ -56,7 +56,7 @@ namespace PRIRORA.GUIUtils
 
         private static readonly Dictionary<LedColourType, Brush> s_brushesByLedColourSaturated = new Dictionary<LedColourType, Brush>
         {
-            { LedColourType.None, Brushes.Transparent },
+            { LedColourType.NotSet, Brushes.Transparent },
             { LedColourType.White, Brushes.White },
             { LedColourType.Red, Brushes.Red },
             { LedColourType.Green, Brushes.Green },
@@ -128,7 +128,7 @@ namespace PRIRORA.GUIUtils
                 
                 // None has no fill of its own and is drawn as Cyan. As a result, Convert returns
                 // the Cyan brush for None on every parameter.
-                if(led == LedColourType.None)
+                if(led == LedColourType.NotSet)
                 {
                     led = LedColourType.Cyan;
                 }
@@ -161,7 +161,7 @@ namespace PRIRORA.GUIUtils
             // from its table.
             if(value != DependencyProperty.UnsetValue)
             {
-                global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, "LedColourToFillBrushConverter: Cannot convert value '{0}' to a {1}", value, brushType == null ? "brush" : brushType + " brush");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "LedColourToFillBrushConverter: Cannot convert value '{0}' to a {1}", value, brushType == null ? "brush" : brushType + " brush");
             }
             return DependencyProperty.UnsetValue;
         }
@@ -214,7 +214,7 @@ namespace PRIRORA.GUIUtils
             // As in Convert, an UnsetValue input is not logged.
             if(value != DependencyProperty.UnsetValue)
             {
-                global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, "LedColourToFillBrushConverter: Cannot convert " + (brushType == null ? "brush" : brushType + " brush") + " back to a LedColourType.");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "LedColourToFillBrushConverter: Cannot convert " + (brushType == null ? "brush" : brushType + " brush") + " back to a LedColourType.");
             }
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }

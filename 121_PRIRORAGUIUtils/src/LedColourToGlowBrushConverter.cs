@@ -47,7 +47,7 @@ namespace PRIRORA.GUIUtils
                 {
                     // None, White and Black have no coloured glow and share the plain "Glow"
                     // resource.
-                    case LedColourType.None:
+                    case LedColourType.NotSet:
                         convertedResource = Application.Current.TryFindResource(@"Glow");
                         break;
                     case LedColourType.White:
@@ -102,7 +102,7 @@ namespace PRIRORA.GUIUtils
                 return DependencyProperty.UnsetValue;
             }
 
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToGlowBrushConverter: Cannot convert value '{0}' to a brush", value);
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToGlowBrushConverter: Cannot convert value '{0}' to a brush", value);
             return DependencyProperty.UnsetValue;
         }
 
@@ -117,7 +117,7 @@ namespace PRIRORA.GUIUtils
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Glow brushes cannot be mapped back, so every call logs and returns UnsetValue.
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToGlowBrushConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToGlowBrushConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
         #endregion IValueConverter Implementation

@@ -22,7 +22,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         private static readonly Dictionary<LedColourType, SolidColorBrush> s_brushesByLedColour = new Dictionary<LedColourType, SolidColorBrush>
         {
-            { LedColourType.None, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
+            { LedColourType.NotSet, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
             { LedColourType.White, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
             { LedColourType.Red, new SolidColorBrush(Color.FromRgb(254, 254, 254)) },
             { LedColourType.Green, new SolidColorBrush(Color.FromRgb(48, 48, 48)) },
@@ -97,7 +97,7 @@ namespace PRIRORA.GUIUtils
                 return b;
             }
 
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToLabelBrushConverter: Cannot convert value to a brush");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToLabelBrushConverter: Cannot convert value to a brush");
             return DependencyProperty.UnsetValue;
         }
 
@@ -112,7 +112,7 @@ namespace PRIRORA.GUIUtils
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Labels cannot be mapped back; every call logs and returns UnsetValue.
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToLabelBrushConverter: Cannot convert back value to a LedColourType.");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToLabelBrushConverter: Cannot convert back value to a LedColourType.");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
 

@@ -44,7 +44,7 @@ namespace PRIRORA.GUIUtils
             {
                 switch(led)
                 {
-                    case LedColourType.None:
+                    case LedColourType.NotSet:
                         return @"None";
                     case LedColourType.White:
                         return @"White";
@@ -79,7 +79,7 @@ namespace PRIRORA.GUIUtils
 
             // Reached for a non-colour value or a colour outside the switch. The trace text names
             // the converter as ColorNameConverter.
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"ColorNameConverter: Cannot convert value to a colour name.");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"ColorNameConverter: Cannot convert value to a colour name.");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
 
@@ -93,7 +93,7 @@ namespace PRIRORA.GUIUtils
         /// <returns>DependencyProperty.UnsetValue</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"ColorNameConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"ColorNameConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
 

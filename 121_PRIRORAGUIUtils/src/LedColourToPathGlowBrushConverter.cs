@@ -46,7 +46,7 @@ namespace PRIRORA.GUIUtils
                 switch(led)
                 {
                     // None, White and Black share the plain "PathGlow" resource.
-                    case LedColourType.None:
+                    case LedColourType.NotSet:
                         convertedResource = Application.Current.TryFindResource(@"PathGlow");
                         break;
                     case LedColourType.White:
@@ -102,7 +102,7 @@ namespace PRIRORA.GUIUtils
                 return DependencyProperty.UnsetValue;
             }
 
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToPathGlowBrushConverter: Cannot convert value to a brush.");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToPathGlowBrushConverter: Cannot convert value to a brush.");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
 
@@ -117,7 +117,7 @@ namespace PRIRORA.GUIUtils
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Path glow brushes cannot be mapped back; every call logs and returns UnsetValue.
-            global::GUIUtils.GuiTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToPathGlowBrushConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, @"LedColourToPathGlowBrushConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue; // use DependencyProperty.UnsetValue if we should provide default value
         }
 

@@ -45,7 +45,7 @@ public sealed class LegendNotLongerThanConverter : IValueConverter
       // value is valid.
       if(parameter == null)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "LegendNotLongerThanConverter: max characters must be specified in parameter");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "LegendNotLongerThanConverter: max characters must be specified in parameter");
          return DependencyProperty.UnsetValue;
       }
       string[] labelStrings;
@@ -57,7 +57,7 @@ public sealed class LegendNotLongerThanConverter : IValueConverter
       }
       catch(InvalidCastException)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None,
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None,
                 "LegendNotLongerThanConverter: value must specify legend strings that can be cast to string[]");
          return DependencyProperty.UnsetValue;
       }
@@ -65,7 +65,7 @@ public sealed class LegendNotLongerThanConverter : IValueConverter
       // gives a limit of 12.
       if(!(Int32.TryParse(parameter.ToString(), out int levelOfComplexity)))
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None,
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None,
            "LegendNotLongerThanConverter: parameter must specify a max number of characters that can be parsed to int");
          return DependencyProperty.UnsetValue;
       }
@@ -83,7 +83,7 @@ public sealed class LegendNotLongerThanConverter : IValueConverter
    /// <returns></returns>
    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
    {
-      _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "LegendNotLongerThanConverter: ConvertBack not supported");
+      Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "LegendNotLongerThanConverter: ConvertBack not supported");
       return DependencyProperty.UnsetValue;
    }
    #endregion

@@ -44,7 +44,7 @@ namespace PRIRORA.GUIUtils
          // The type must match exactly. A plain number holding the same command value is rejected.
          if(value.GetType() != typeof(MidiMessage.Command))
          {
-            _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "MidiMessageCommandNamesConverter: Unexpected value type");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "MidiMessageCommandNamesConverter: Unexpected value type");
             return DependencyProperty.UnsetValue;
          }
          return MidiMessageCommandNames.FullDisplayName((MidiMessage.Command)value);
@@ -61,7 +61,7 @@ namespace PRIRORA.GUIUtils
       /// <returns></returns>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "MidiMessageCommandNamesConverter: ConvertBack not supported");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "MidiMessageCommandNamesConverter: ConvertBack not supported");
          return DependencyProperty.UnsetValue;
       }
 

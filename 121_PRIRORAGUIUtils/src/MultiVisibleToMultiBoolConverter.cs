@@ -54,7 +54,7 @@ namespace PRIRORA.GUIUtils
                         return DependencyProperty.UnsetValue;
                     }
 
-                    TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "MultiVisibleToMultiBoolConverter: value[{0}] should be a bool or Visibility", i);
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "MultiVisibleToMultiBoolConverter: value[{0}] should be a bool or Visibility", i);
                     return DependencyProperty.UnsetValue;
                 }
 
@@ -69,7 +69,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            TraceSources.Diagnostics.TraceEvent(TraceEventType.Error, 0, "MultiVisibleToMultiBoolConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "MultiVisibleToMultiBoolConverter: ConvertBack not supported");
             return null;
         }
         #endregion

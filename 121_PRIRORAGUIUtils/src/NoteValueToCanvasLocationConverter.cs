@@ -46,7 +46,7 @@ namespace PRIRORA.GUIUtils
          // Only an exact NoteValue passes this check.
          if(!(value.GetType() == typeof(NoteValue)))
          {
-            _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: value must be a NoteValue entry.");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: value must be a NoteValue entry.");
             return DependencyProperty.UnsetValue;
          }
          // The match is case-sensitive, so "left" is not recognised and falls to "Top" handling or
@@ -93,7 +93,7 @@ namespace PRIRORA.GUIUtils
                return 18 + (height * 4);
          }
          // This is also reached with "Top" when the note name contains none of the row words.
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: parameter not recognised. Must be \"Left\" or \"Top\".");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: parameter not recognised. Must be \"Left\" or \"Top\".");
          return DependencyProperty.UnsetValue;
       }
 
@@ -107,7 +107,7 @@ namespace PRIRORA.GUIUtils
       /// <returns></returns>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: ConvertBack not supported.");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "NoteValueToCanvasLocationConverter: ConvertBack not supported.");
          return DependencyProperty.UnsetValue;
       }
    }

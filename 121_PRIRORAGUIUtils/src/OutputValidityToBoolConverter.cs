@@ -35,7 +35,7 @@ namespace PRIRORA.GUIUtils
       {
          // Any other OutputValidity gives false. Null and other types give UnsetValue, not false.
          if(value is OutputValidity val)
-            return val == OutputValidity.Valid;
+            return val == OutputValidity.OutputValid;
          return DependencyProperty.UnsetValue;
       }
 

@@ -98,7 +98,7 @@ namespace PRIRORA.GUIUtils
 
             // Reached for any unrecognized type and for any recognized value whose label is empty,
             // so one message covers both cases.
-            ConverterDiagnostics.Source.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 0,
                 "PhaseScopeEnumConverter: " +
@@ -133,7 +133,7 @@ namespace PRIRORA.GUIUtils
         {
             // Labels are never mapped back to settings, so a two-way binding through this
             // converter logs an error each time the target changes.
-            ConverterDiagnostics.Source.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 0,
                 "PhaseScopeEnumConverter: Cannot convert value back to an enum");

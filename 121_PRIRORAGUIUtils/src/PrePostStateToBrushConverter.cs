@@ -56,7 +56,7 @@ namespace PRIRORA.GUIUtils
             return valueObject ? s_brushOn : s_brushOff;
          }
 
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "PrePostStateToBrushConverter: Cannot convert a non-bool value");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "PrePostStateToBrushConverter: Cannot convert a non-bool value");
          return DependencyProperty.UnsetValue;
       }
 
@@ -70,7 +70,7 @@ namespace PRIRORA.GUIUtils
       /// <returns></returns>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "PrePostStateToBrushConverter: ConvertBack not supported");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "PrePostStateToBrushConverter: ConvertBack not supported");
          return DependencyProperty.UnsetValue;
       }
    }

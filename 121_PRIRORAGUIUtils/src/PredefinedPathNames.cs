@@ -77,8 +77,7 @@ namespace PRIRORA.GUIUtils
 
         private void LoadNamesFile(DirectoryInfo folder, string categoryName)
         {
-            // Path is built with a backslash, so it only forms a valid path on Windows.
-            var fileHere = folder.FullName + "\\names.txt";
+            var fileHere = Path.Combine(folder.FullName, "names.txt");
             if (File.Exists(fileHere))
             {
                 var txtLines = new List<string>();

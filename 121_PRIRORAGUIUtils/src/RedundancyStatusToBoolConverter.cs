@@ -41,7 +41,7 @@ namespace PRIRORA.GUIUtils
             // binding falls back to its default instead of showing a wrong value.
             if (value == null)
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
             else if (value is RedundancyStatus)
@@ -50,7 +50,7 @@ namespace PRIRORA.GUIUtils
                 return ((RedundancyStatus)value).IsActive();
             }
 
-            Globals.Trace.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.Convert: Unsupported target type");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.Convert: Unsupported target type");
             return DependencyProperty.UnsetValue;
         }
 
@@ -64,7 +64,7 @@ namespace PRIRORA.GUIUtils
             // RedundancyStatus, and anything else becomes UnsetValue.
             if (value == null)
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.ConvertBack: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.ConvertBack: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
             else if (value is bool)
@@ -72,7 +72,7 @@ namespace PRIRORA.GUIUtils
                 return ((bool)value).ToRedundancyStatus();
             }
 
-            Globals.Trace.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.ConvertBack: Cannot convert back value");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "RedundancyStatusToBoolConverter.ConvertBack: Cannot convert back value");
             return DependencyProperty.UnsetValue;
         }
         #endregion

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using static GUIUtils.DeviceTypeDriveConverter;
+using static GUIUtils.ConverterTrace;
 
 namespace PRIRORA.GUIUtils
 {
@@ -35,7 +35,7 @@ namespace PRIRORA.GUIUtils
 			// three.
 			if (values.Length < 2 || values.Length > 3)
 			{
-				Logger.TraceEvent(TraceEventType.Error, 0, "RoutingEffectStringOverflowingTextConverter: incorrect number of input values");
+				Source.TraceEvent(TraceEventType.Error, 0, "RoutingEffectStringOverflowingTextConverter: incorrect number of input values");
 				return DependencyProperty.UnsetValue;
 			}
 
@@ -75,7 +75,7 @@ namespace PRIRORA.GUIUtils
 		/// </summary>
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            Logger.TraceEvent(TraceEventType.Error, 0, "RoutingEffectStringOverflowingTextConverter: ConvertBack not supported");
+            Source.TraceEvent(TraceEventType.Error, 0, "RoutingEffectStringOverflowingTextConverter: ConvertBack not supported");
             return new[] { DependencyProperty.UnsetValue };
         }
     } // end of class RoutingEffectStringOverflowingTextConverter

@@ -58,7 +58,7 @@ namespace PRIRORA.GUIUtils
             if(rate.HasValue)
                return rate.Value;
          }
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SampleRateConverter: ConvertBack unexpected value type");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SampleRateConverter: ConvertBack unexpected value type");
          return System.Windows.DependencyProperty.UnsetValue;
       }
    }

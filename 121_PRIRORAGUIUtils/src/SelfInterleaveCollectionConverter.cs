@@ -70,7 +70,7 @@ namespace PRIRORA.GUIUtils
 			}
 
 			// The result is returned as produced, without being materialized here.
-			return enumerable.SelfInterleave(interleavingBlocksCount);
+			return enumerable.CloseAction(interleavingBlocksCount);
 
 		}
 

@@ -48,7 +48,7 @@ namespace PRIRORA.GUIUtils
          // such as "3", even for undefined values.
          if(Enum.TryParse(value.ToString(), out SoloBusToFeed returnValue))
             return SoloFeedNames.FullDisplayName(returnValue);
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error,
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error,
                            (int)PRIRORA.Severity.SubTrace.None, "SoloBusConverter: Unexpected value type '{0}'",
                            value.GetType());
          return DependencyProperty.UnsetValue;
@@ -65,7 +65,7 @@ namespace PRIRORA.GUIUtils
       /// <returns></returns>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloBusConverter: ConvertBack not supported");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloBusConverter: ConvertBack not supported");
          return DependencyProperty.UnsetValue;
       }
 

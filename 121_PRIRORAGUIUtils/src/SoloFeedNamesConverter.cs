@@ -40,7 +40,7 @@ namespace PRIRORA.GUIUtils
          // value is null.
          if(targetType != typeof(string))
          {
-            _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: Expecting to convert to string");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: Expecting to convert to string");
             return DependencyProperty.UnsetValue;
          }
          if(value == null)
@@ -48,7 +48,7 @@ namespace PRIRORA.GUIUtils
          // The type must match exactly, so only a PathMainSoloFeedPoint passes.
          if(value.GetType() != typeof(PathMainSoloFeedPoint))
          {
-            _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: Unexpected value type");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: Unexpected value type");
             return DependencyProperty.UnsetValue;
          }
          return SoloFeedNames.FullDisplayName((PathMainSoloFeedPoint)value);
@@ -65,7 +65,7 @@ namespace PRIRORA.GUIUtils
       /// <returns></returns>
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
       {
-         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: ConvertBack not supported");
+         Source.TraceEvent(System.Diagnostics.TraceEventType.Error, (int)PRIRORA.Severity.SubTrace.None, "SoloFeedNamesConverter: ConvertBack not supported");
          return DependencyProperty.UnsetValue;
       }
 

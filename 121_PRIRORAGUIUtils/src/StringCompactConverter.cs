@@ -34,7 +34,7 @@ namespace PRIRORA.GUIUtils
             // to its own value instead of showing a partial result.
             if (values.Length != 2) //Requires exactly 2 inputs
             {
-                global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: incorrect number of input values");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: incorrect number of input values");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -45,7 +45,7 @@ namespace PRIRORA.GUIUtils
             // the measurement needs a visual.
             if (r == null)
             {
-                global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: a Visual must be specified");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: a Visual must be specified");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -75,7 +75,7 @@ namespace PRIRORA.GUIUtils
                         }
                         catch (Exception)
                         {
-                            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Information, 0, "StringCompactConverter: Invalid format string: " + displayFormat);
+                            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Information, 0, "StringCompactConverter: Invalid format string: " + displayFormat);
                         }
                     }
                     if (displayProperties.Length > 2)
@@ -91,7 +91,7 @@ namespace PRIRORA.GUIUtils
                                 weight = FontWeights.Regular;
                                 break;
                             default:
-                                global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Information, 0, "StringCompactConverter: Font weight of " + displayProperties[2] + " not handled, defaulting to Normal");
+                                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Information, 0, "StringCompactConverter: Font weight of " + displayProperties[2] + " not handled, defaulting to Normal");
                                 break;
                         }
                     }
@@ -107,7 +107,7 @@ namespace PRIRORA.GUIUtils
                     }
                     else
                     {
-                        global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Warning, 0, "StringCompactConverter: wrong number of parameters supplied");
+                        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Warning, 0, "StringCompactConverter: wrong number of parameters supplied");
                     }
 
                     text = Compact(r, text, maxWidth, fontSize, weight);
@@ -129,7 +129,7 @@ namespace PRIRORA.GUIUtils
             }
             catch (Exception)
             {
-                global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Information, 0, $"StringCompactConverter: {description} of {value} not handled, defaulting to {defaultValue}");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Information, 0, $"StringCompactConverter: {description} of {value} not handled, defaulting to {defaultValue}");
             }
 
             return defaultValue;
@@ -170,7 +170,7 @@ namespace PRIRORA.GUIUtils
                 // Each successful abbreviation restarts the whole procedure on the shorter text,
                 // so vowel removal only happens once no more words can be abbreviated.
                 if (StringCompactLibrary.AbbreviateWords(text, out abbreviated,
-                    AbbreviationInvariantCaseEquivalent.Lowercase | AbbreviationInvariantCaseEquivalent.Uppercase))
+                    AbbreviationInvariantCaseEquivalent.None))
                 {
                     return Compact(visual, abbreviated, maxWidth, fontSize, fontWeight);
                 }
@@ -192,7 +192,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringCompactConverter: ConvertBack not supported");
             return new object[] { DependencyProperty.UnsetValue };
         }
     }

@@ -29,7 +29,7 @@ namespace PRIRORA.GUIUtils
             // data is available.
             if (values.Length < 2 || values.Length > 3)
             {
-                global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringOverflowingTextConverter: incorrect number of input values");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringOverflowingTextConverter: incorrect number of input values");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -86,9 +86,9 @@ namespace PRIRORA.GUIUtils
 
                 string abbreviated;
                 // Only the lowercase case equivalent is passed here, unlike
-                // StringCompactConverter, which passes both lowercase and uppercase.
+                // StringCompactConverter, which keeps the abbreviation's own case.
                 if (StringCompactLibrary.AbbreviateWords(text, out abbreviated,
-                    AbbreviationInvariantCaseEquivalent.Lowercase))
+                    AbbreviationInvariantCaseEquivalent.LowerInvariant))
                 {
                     return CompactToWidth(abbreviated, maxWidth, fontFamily, fontStyle, fontWeight, fontStretch,
                         fontSize, isDataAvailable);
@@ -111,7 +111,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringOverflowingTextConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringOverflowingTextConverter: ConvertBack not supported");
             return new object[] { DependencyProperty.UnsetValue };
         }
     }

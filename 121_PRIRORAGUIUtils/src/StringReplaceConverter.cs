@@ -29,7 +29,7 @@ namespace PRIRORA.GUIUtils
     {
       if (value == null)
       {
-        global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | value must be non-null.");
+        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | value must be non-null.");
         return DependencyProperty.UnsetValue;
       }
 
@@ -37,7 +37,7 @@ namespace PRIRORA.GUIUtils
 
       if (parameterAsString == null)
       {
-        global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | parameter must be a non-null string.");
+        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | parameter must be a non-null string.");
         return DependencyProperty.UnsetValue;
       }
 
@@ -46,7 +46,7 @@ namespace PRIRORA.GUIUtils
       // "a|b|c" replaces "a" with "b".
       if (oldAndNew.Count() < 2)
       {
-        global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | parameter must contain old and new values separated by '|'.");
+        global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter | parameter must contain old and new values separated by '|'.");
         return DependencyProperty.UnsetValue;
       }
 
@@ -65,7 +65,7 @@ namespace PRIRORA.GUIUtils
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-      global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter: ConvertBack not supported");
+      global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringReplaceConverter: ConvertBack not supported");
       return DependencyProperty.UnsetValue;
     }
   }

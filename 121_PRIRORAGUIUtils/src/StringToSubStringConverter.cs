@@ -63,7 +63,7 @@ namespace PRIRORA.GUIUtils
             }
             else
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, string.Format("StringToSubStringConverter.Convert: Cannot convert non-string value. value is {0}", value));
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, string.Format("StringToSubStringConverter.Convert: Cannot convert non-string value. value is {0}", value));
             }
 
             return DependencyProperty.UnsetValue;
@@ -74,7 +74,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Globals.Trace.TraceEvent(TraceEventType.Error, 0, "StringToSubStringConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringToSubStringConverter: ConvertBack not supported");
 
             return DependencyProperty.UnsetValue;
         }

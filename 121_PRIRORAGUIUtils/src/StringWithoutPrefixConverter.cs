@@ -66,7 +66,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "StringToPrefixConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringToPrefixConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
         #endregion

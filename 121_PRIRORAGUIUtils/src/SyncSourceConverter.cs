@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Data;
 using PRIRORA.DisplayUtils.DisplayStrings;
 using PRIRORA.NetworkTypes;
-using static GUIUtils.DeviceTypeDriveConverter;
+using static GUIUtils.ConverterTrace;
 
 namespace PRIRORA.GUIUtils
 {
@@ -58,7 +58,7 @@ namespace PRIRORA.GUIUtils
 					return resultString;
 				}
 			}
-            Logger.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "SyncSourceConverter: Cannot convert value to a SyncSource string");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "SyncSourceConverter: Cannot convert value to a SyncSource string");
             // UnsetValue, not null, tells WPF that the conversion produced nothing, so the binding
             // uses its fallback instead.
             return DependencyProperty.UnsetValue;
@@ -80,7 +80,7 @@ namespace PRIRORA.GUIUtils
 			{
 				return syncSource;
 			}
-            Logger.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "SyncSourceConverter: Cannot convert back value to a SyncSource");
+            Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "SyncSourceConverter: Cannot convert back value to a SyncSource");
             return DependencyProperty.UnsetValue;
         }
     } // end of class SyncSourceConverter

@@ -37,7 +37,7 @@ namespace PRIRORA.GUIUtils
                 return result.ToUpper();
             }
 
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "ToUpperConverter: Cannot convert value '{0}' to string", value.GetType());
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "ToUpperConverter: Cannot convert value '{0}' to string", value.GetType());
             return DependencyProperty.UnsetValue;
         }
         
@@ -46,7 +46,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            global::GUIUtils.Tracing.Source.TraceEvent(TraceEventType.Error, 0, "ToUpperConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "ToUpperConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
         #endregion

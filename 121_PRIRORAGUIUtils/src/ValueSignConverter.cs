@@ -37,7 +37,7 @@ namespace PRIRORA.GUIUtils
             // so the binding falls back.
             if (value == null)
             {
-                BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     "ValueSignConverter: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
@@ -97,7 +97,7 @@ namespace PRIRORA.GUIUtils
             }
             // Reached by any other type, and by a float or double NaN, which fails all three
             // comparisons.
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                 "ValueSignConverter: Cannot find the sign of the value");
             return DependencyProperty.UnsetValue;
         }
@@ -108,7 +108,7 @@ namespace PRIRORA.GUIUtils
         /// <returns><see cref="DependencyProperty.UnsetValue"/>, as the method is not supported</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            BoundValueConverterBase._trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                 "ValueSignConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Text;
 using System.Windows;
 using System.Windows.Data;
-using static GUIUtils.DeviceTypeDriveConverter;
+using static GUIUtils.ConverterTrace;
 
 namespace PRIRORA.GUIUtils
 {
@@ -59,7 +59,7 @@ namespace PRIRORA.GUIUtils
 
             if (!(value is List<int>))
             {
-                Logger.TraceEvent(TraceEventType.Error, 0,
+                Source.TraceEvent(TraceEventType.Error, 0,
                     $"VcaIntListToStringConverter: Cannot convert this value '{value.GetType()}' to string");
                 return DependencyProperty.UnsetValue;
             }
@@ -79,7 +79,7 @@ namespace PRIRORA.GUIUtils
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Logger.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: ConvertBack not supported");
+            Source.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: ConvertBack not supported");
             return DependencyProperty.UnsetValue;
         }
 
@@ -97,7 +97,7 @@ namespace PRIRORA.GUIUtils
                 // only "+".
                 if(!int.TryParse(parameter as string, out pageSize))
                 {
-                    Logger.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: Parameter must specify the page size. \"" + parameter + "\" cannot be cast to int");
+                    Source.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: Parameter must specify the page size. \"" + parameter + "\" cannot be cast to int");
                 }
             }
             else
@@ -110,7 +110,7 @@ namespace PRIRORA.GUIUtils
                 }
                 catch (InvalidCastException)
                 {
-                    Logger.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: Parameter must specify the page size as a value that can be cast to int");
+                    Source.TraceEvent(TraceEventType.Error, 0, "VcaIntListToStringConverter: Parameter must specify the page size as a value that can be cast to int");
                 }
 
             }

@@ -72,7 +72,7 @@ namespace PRIRORA.GUIUtils
         {
             if (value == null)
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.Convert: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.Convert: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -90,15 +90,15 @@ namespace PRIRORA.GUIUtils
                 // logged and gets UnsetValue.
                 if (targetType == typeof(InputValidity))
                 {
-                    return valid ? InputValidity.Valid : InputValidity.Invalid;
+                    return valid ? InputValidity.InputValid : InputValidity.InputInvalid;
                 }
                 else if (targetType == typeof(OutputValidity))
                 {
-                    return valid ? OutputValidity.Valid : OutputValidity.Invalid;
+                    return valid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
                 }
                 else
                 {
-                    Globals.Trace.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.Convert: Unsupported target type");
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.Convert: Unsupported target type");
                     return DependencyProperty.UnsetValue;
                 }
             }
@@ -119,12 +119,12 @@ namespace PRIRORA.GUIUtils
             // Unknown falls through to the error at the end.
             if (value == null)
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: value must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: value must be non-null");
                 return DependencyProperty.UnsetValue;
             }
             else if (targetType != typeof(Visibility))
             {
-                Globals.Trace.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: Unsupported target type");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: Unsupported target type");
                 return DependencyProperty.UnsetValue;
             }
             else if (value is InputValidity)
@@ -132,22 +132,22 @@ namespace PRIRORA.GUIUtils
                 var validity = (InputValidity)value;
 
                 // Unknown is treated the same as Invalid.
-                if (validity == InputValidity.Invalid || validity == InputValidity.Unknown)
+                if (validity == InputValidity.InputInvalid || validity == InputValidity.InputValidUnknown)
                     return Negate ? Visibility.Visible : invalidOrUnknownVisibility;
-                else if (validity == InputValidity.Valid)
+                else if (validity == InputValidity.InputValid)
                     return Negate ? invalidOrUnknownVisibility : Visibility.Visible;
             }
 
             else if (value is OutputValidity)
             {
                 var validity = (OutputValidity)value;
-                if (validity == OutputValidity.Invalid || validity == OutputValidity.Unknown)
+                if (validity == OutputValidity.OutputInvalid || validity == OutputValidity.OutputValidUnknown)
                     return Negate ? Visibility.Visible : invalidOrUnknownVisibility;
-                else if (validity == OutputValidity.Valid)
+                else if (validity == OutputValidity.OutputValid)
                     return Negate ? invalidOrUnknownVisibility : Visibility.Visible;
             }
 
-            Globals.Trace.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: Cannot convert back value");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "VisibilityValidityConverter.ConvertBack: Cannot convert back value");
             return DependencyProperty.UnsetValue;
         }
        #endregion

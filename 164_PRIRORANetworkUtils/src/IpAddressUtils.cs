@@ -66,6 +66,14 @@ namespace PRIRORA.NetworkUtils
             return Uri.CheckHostName(hostName) == UriHostNameType.Dns;
         }
 
+        /// <summary>
+        /// True for text that is an IPv4 address or a DNS host name.
+        /// </summary>
+        public static bool ValidIpv4OrHostNameString(this string ipAddrOrHostName)
+        {
+            return ipAddrOrHostName.ValidIpv4String() || ValidHostName(ipAddrOrHostName);
+        }
+
         public static string GetValidatedIpString(string ipAddrStr, out bool parseResult)
         {
             IPAddress addr;

@@ -98,7 +98,7 @@ namespace PRIRORA.GUIUtils.Collections
             IEnumerable<TElementValueType> values = value as IEnumerable<TElementValueType>;
             if (values == null)
             {
-                global::GUIUtils.DeviceTypeDriveConverter._traceLog.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{GetType().Name}: conversion requires an enumerable value argument");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{GetType().Name}: conversion requires an enumerable value argument");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -117,7 +117,7 @@ namespace PRIRORA.GUIUtils.Collections
             }
             else
             {
-                global::GUIUtils.DeviceTypeDriveConverter._traceLog.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{GetType().Name}: {nameof(Int16)} must be specified in parameter");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{GetType().Name}: {nameof(Int16)} must be specified in parameter");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -135,7 +135,7 @@ namespace PRIRORA.GUIUtils.Collections
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            global::GUIUtils.DeviceTypeDriveConverter._traceLog.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{nameof(ElementAtIndexConverter<TElementValueType, TReturnValue>)}: convert-back is not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"{nameof(ElementAtIndexConverter<TElementValueType, TReturnValue>)}: convert-back is not supported");
             return DependencyProperty.UnsetValue;
         }
     }

@@ -20,7 +20,7 @@ namespace PRIRORA.GUIUtils.FileSystem
             if (value is string)
                 return System.IO.Path.GetFileName((string)value);
 
-            global::GUIUtils.DeviceTypeDriveConverter._traceLog.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PathToFilenameConverter: Cannot convert value to a file name.");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PathToFilenameConverter: Cannot convert value to a file name.");
             // UnsetValue makes the binding fall back to FallbackValue or the default value.
             return DependencyProperty.UnsetValue;
         }

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
 using PRIRORA.Severity;
-using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib;
 
 namespace GUIUtils
 {

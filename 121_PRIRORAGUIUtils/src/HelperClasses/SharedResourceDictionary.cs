@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using PRIRORA.UtilsLib.Platform;
+using PRIRORA.UtilsLib;
 using System.Diagnostics.Contracts;
 // ReSharper disable UnusedMember.Global
 

@@ -35,7 +35,7 @@ namespace PRIRORA.GUIUtils.Operator
 
             if (values == null)
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "AdditionConverter: values must be non-null");
@@ -60,7 +60,7 @@ namespace PRIRORA.GUIUtils.Operator
         /// <returns>Returns null.</returns>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            GUIUtilsTracing.TraceSource.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 (int)GUIUtilsTraceIDs.NonFatal,
                 "AdditionConverter: ConvertBack not supported");

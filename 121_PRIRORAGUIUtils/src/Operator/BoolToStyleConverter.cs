@@ -42,7 +42,7 @@ namespace PRIRORA.GUIUtils.Operator
             }
             else
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "BoolToStyleConverter | value must be non-null.");
@@ -53,7 +53,7 @@ namespace PRIRORA.GUIUtils.Operator
             // up on either flag value.
             if (TrueStyle == null)
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "BoolToStyleConverter | TrueStyle must be non-null.");
@@ -62,7 +62,7 @@ namespace PRIRORA.GUIUtils.Operator
 
             if (FalseStyle == null)
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "BoolToStyleConverter | FalseStyle must be non-null.");
@@ -89,7 +89,7 @@ namespace PRIRORA.GUIUtils.Operator
         /// <returns>Returns Unset.</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            GUIUtilsTracing.TraceSource.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 (int)GUIUtilsTraceIDs.NonFatal,
                 "BoolToStyleConverter: ConvertBack not supported");

@@ -83,7 +83,7 @@ namespace PRIRORA.GUIUtils.Operator
             string result = "";
             if (!(value is Enum))
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "EnumConverterUtils.EnumToString: value {0} provided is not an Enum entry.",
@@ -124,7 +124,7 @@ namespace PRIRORA.GUIUtils.Operator
                 }
                 catch (Exception e)
                 {
-                    GUIUtilsTracing.TraceSource.TraceEvent(
+                    global::GUIUtils.ConverterTrace.Source.TraceEvent(
                         TraceEventType.Error,
                         (int)GUIUtilsTraceIDs.NonFatal,
                         "EnumConverterUtils.StringToEnum: Conversion failed with {0}",
@@ -133,7 +133,7 @@ namespace PRIRORA.GUIUtils.Operator
             }
             else
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "EnumConverterUtils.StringToEnum: Cannot convert non-Enum type to Enum");

@@ -19,7 +19,7 @@ namespace PRIRORA.GUIUtils.Operator
         {
             if (values == null || values[0] == null || values[1] == null)
             {
-                GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: values must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: values must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -36,7 +36,7 @@ namespace PRIRORA.GUIUtils.Operator
 
         object[] IMultiValueConverter.ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: ConvertBack not supported");
             return null;
         }
 
@@ -48,7 +48,7 @@ namespace PRIRORA.GUIUtils.Operator
         {
             if (val == null || p == null)
             {
-                GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: values must be non-null");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: values must be non-null");
                 return DependencyProperty.UnsetValue;
             }
 
@@ -60,7 +60,7 @@ namespace PRIRORA.GUIUtils.Operator
 
         object IValueConverter.ConvertBack(object val, Type t, object p, CultureInfo c)
         {
-            GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "GreaterThanConverter: ConvertBack not supported");
             return null;
         }
     }

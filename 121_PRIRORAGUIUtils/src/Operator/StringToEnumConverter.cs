@@ -24,7 +24,7 @@ namespace PRIRORA.GUIUtils.Operator
         {
             if (parameter == null)
             {
-                GuiUtilsTrace.Trace.TraceEvent(TraceEventType.Error, 0, "StringToEnumConverter: Enum type passed in parameter cannot be null.");
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "StringToEnumConverter: Enum type passed in parameter cannot be null.");
                 return DependencyProperty.UnsetValue;
             }
 

@@ -34,7 +34,7 @@ namespace PRIRORA.GUIUtils.Text
         {
             if (value == null)
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "StringContainsConverter | value must be non-null.");
@@ -44,7 +44,7 @@ namespace PRIRORA.GUIUtils.Text
 
             if (parameter == null)
             {
-                GUIUtilsTracing.TraceSource.TraceEvent(
+                global::GUIUtils.ConverterTrace.Source.TraceEvent(
                     TraceEventType.Error,
                     (int)GUIUtilsTraceIDs.NonFatal,
                     "StringContainsConverter | parameter must be non-null.");
@@ -72,7 +72,7 @@ namespace PRIRORA.GUIUtils.Text
         /// <returns>Returns Unset.</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            GUIUtilsTracing.TraceSource.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 (int)GUIUtilsTraceIDs.NonFatal,
                 "StringContainsConverter: ConvertBack not supported");

@@ -77,7 +77,7 @@ namespace PRIRORA.GUIUtils.Text
         /// <returns>Returns Unset.</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            GUIUtilsTracing.TraceSource.TraceEvent(
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(
                 TraceEventType.Error,
                 (int)GUIUtilsTraceIDs.NonFatal,
                 "StringTruncateConverter: ConvertBack not supported");

@@ -45,7 +45,7 @@ namespace PRIRORA.GUIUtils.Timecode
         /// <inheritdoc />
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Globals.Trace.TraceEvent(TraceEventType.Error, 0, "TimecodeSourceTextConverter: ConvertBack not supported");
+            global::GUIUtils.ConverterTrace.Source.TraceEvent(TraceEventType.Error, 0, "TimecodeSourceTextConverter: ConvertBack not supported");
 
             return DependencyProperty.UnsetValue;
         }

@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Windows.Controls;
-using PRIRORA.UtilsLib;
+using PRIRORA.NetworkUtils;
 
 namespace PRIRORA.GUIUtils.Validation
 {

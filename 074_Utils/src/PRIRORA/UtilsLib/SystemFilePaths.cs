@@ -421,6 +421,25 @@ namespace PRIRORA.UtilsLib
             => DataPaths.CheckCreateDataDir(path, path2, path3, path4);
 
 
+        // Images ship beside the executable, a folder per category under Images; broadcast keeps
+        // the eyeconic images under Images\Ralvodor, the other products directly under Ralvodor.
+        public static string UncategorisedImagesDir => Path.Combine(ProcessUtil.ExecutableDirectory, "Images");
+        public static string AutomationImagesDir => Path.Combine(UncategorisedImagesDir, "Automation");
+        public static string RalvodorDir => AppProductFileStructure == ProductFileStructure.TempestBroadcast
+            ? Path.Combine(UncategorisedImagesDir, "Ralvodor")
+            : Path.Combine(ProcessUtil.ExecutableDirectory, "Ralvodor");
+        public static string FxImagesDir => Path.Combine(UncategorisedImagesDir, "FX");
+        public static string IoSetupImagesDir => Path.Combine(UncategorisedImagesDir, "IoSetup");
+        public static string IoSetupRedundancyImagesDir => Path.Combine(IoSetupImagesDir, "Redundancy");
+        public static string StatusBarImagesDir => Path.Combine(UncategorisedImagesDir, "StatusBar");
+        public static string ManualRoutingImagesDir => Path.Combine(UncategorisedImagesDir, "ManualRouting");
+        public static string InteropImagesDir => Path.Combine(UncategorisedImagesDir, "Interop");
+        public static string ChannelStripImagesDir => Path.Combine(UncategorisedImagesDir, "ChannelStrip");
+        public static string ModalDialogImagesDir => Path.Combine(UncategorisedImagesDir, "ModalDialog");
+        public static string EventsImagesDir => Path.Combine(UncategorisedImagesDir, "Events");
+        public static string ButtonsImagesDir => Path.Combine(UncategorisedImagesDir, "Buttons");
+        public static string ExternalControlImagesDir => Path.Combine(UncategorisedImagesDir, "ExternalControl");
+
         public const string CurrentLogFileDirName = "CurrentRun";
 
 
