@@ -22,7 +22,7 @@ namespace PRIRORA.DawControl.Assigner
         public abstract bool GetIsMasterPort(int portNum);
         public abstract IReadOnlyList<int> GetAllPortsOnSameDawAsPort(int portNum);
 
-        private const MidiPortMode dawPortMode = MidiPortMode.IpMidi;
+        private const MidiPortMode dawPortMode = MidiPortMode.Daw;
 
         /// <summary>
         /// Filled for every DAW control port in the constructor and never added to afterwards, so
@@ -45,7 +45,7 @@ namespace PRIRORA.DawControl.Assigner
             // a subclass must not rely on its own fields being ready while this runs.
             PriroraAssert.Assert(TheDawControlManager == null, "DawControlManager: There can be only one.");
             TheDawControlManager = this;
-            foreach (int portNum in AssignerRegularity.DawControlPort.AllRegulars())
+            foreach (int portNum in AssignerRegularity.PerDawControlMidiPort.AllRegulars())
             {
                 // Every port starts with no DAW type and a null interface, so SetPortDawType sees
                 // a change on the first non-None assignment.
@@ -69,8 +69,8 @@ namespace PRIRORA.DawControl.Assigner
         public CallbackDawActionHandler GetCallbackDawActionHandler(int portNum)
         {
             PriroraAssert.Assert(
-                portNum >= AssignerRegularity.DawControlPort.Min() &&
-                portNum <= AssignerRegularity.DawControlPort.Max(),
+                portNum >= AssignerRegularity.PerDawControlMidiPort.Min() &&
+                portNum <= AssignerRegularity.PerDawControlMidiPort.Max(),
                 $"DawControlManager: GetCallbackDawActionHandler: Port number out of range at {portNum}");
             // A port outside the dictionary yields null once the assert is passed, not an
             // exception.
@@ -228,21 +228,21 @@ namespace PRIRORA.DawControl.Assigner
                 // With no interface on the port, the message falls back to its own source port.
                 messagePortBehaviour = dawControlInterface?.DawProtocolHandler.GetOutgoingMessagePortBehaviour(
                         dawControlMessage) ??
-                    OutgoingMessagePortBehaviour.SourcePort;
+                    OutgoingMessagePortBehaviour.StraightThrough;
             }
 
             IReadOnlyList<int> allPortsOnSameDawAsPort = GetAllPortsOnSameDawAsPort(portNum);
             IReadOnlyList<int> destinationPorts;
             switch (messagePortBehaviour)
             {
-                case OutgoingMessagePortBehaviour.SourcePort:
+                case OutgoingMessagePortBehaviour.StraightThrough:
                     destinationPorts = new[] {portNum};
                     break;
-                case OutgoingMessagePortBehaviour.MasterPort:
+                case OutgoingMessagePortBehaviour.SendOnFirstPort:
                     // The first entry of the same-DAW port list is taken to be the master port.
                     destinationPorts = new[] {allPortsOnSameDawAsPort[0]};
                     break;
-                case OutgoingMessagePortBehaviour.AllPorts:
+                case OutgoingMessagePortBehaviour.SendOnAllPorts:
                     destinationPorts = allPortsOnSameDawAsPort;
                     break;
                 default:
@@ -298,8 +298,8 @@ namespace PRIRORA.DawControl.Assigner
         /// </summary>
         protected static bool IsValidPortNumber(int portNumber)
         {
-            return portNumber >= AssignerRegularity.DawControlPort.Min() &&
-                   portNumber <= AssignerRegularity.DawControlPort.Max();
+            return portNumber >= AssignerRegularity.PerDawControlMidiPort.Min() &&
+                   portNumber <= AssignerRegularity.PerDawControlMidiPort.Max();
         }
     }
 }

@@ -39,11 +39,11 @@ namespace PRIRORA.DawControl.Assigner
             // The parse result is ignored; a failed parse leaves portNum at 0, which the range
             // check then rejects unless 0 is a valid port.
             argumentValues.GetInt32ValueForArgument("portNumber", out var portNum);
-            if (portNum < AssignerRegularity.DawControlPort.Min() ||
-                portNum > AssignerRegularity.DawControlPort.Max())
+            if (portNum < AssignerRegularity.PerDawControlMidiPort.Min() ||
+                portNum > AssignerRegularity.PerDawControlMidiPort.Max())
             {
                 Console.WriteLine(
-                    $"Invalid MIDI port number {portNum}, valid range is {AssignerRegularity.DawControlPort.Min()}..{AssignerRegularity.DawControlPort.Max()}.");
+                    $"Invalid MIDI port number {portNum}, valid range is {AssignerRegularity.PerDawControlMidiPort.Min()}..{AssignerRegularity.PerDawControlMidiPort.Max()}.");
                 return;
             }
 
@@ -55,11 +55,11 @@ namespace PRIRORA.DawControl.Assigner
         private void BodgePort(UserArgumentValues argumentValues)
         {
             argumentValues.GetInt32ValueForArgument("portNumber", out var portNum);
-            if (portNum < AssignerRegularity.DawControlPort.Min() ||
-                portNum > AssignerRegularity.DawControlPort.Max())
+            if (portNum < AssignerRegularity.PerDawControlMidiPort.Min() ||
+                portNum > AssignerRegularity.PerDawControlMidiPort.Max())
             {
                 Console.WriteLine(
-                    $"Invalid MIDI port number {portNum}, valid range is {AssignerRegularity.DawControlPort.Min()}..{AssignerRegularity.DawControlPort.Max()}.");
+                    $"Invalid MIDI port number {portNum}, valid range is {AssignerRegularity.PerDawControlMidiPort.Min()}..{AssignerRegularity.PerDawControlMidiPort.Max()}.");
                 return;
             }
 
@@ -72,8 +72,8 @@ namespace PRIRORA.DawControl.Assigner
 
         private void ShowAll()
         {
-            for (int portNum = AssignerRegularity.DawControlPort.Min();
-                portNum <= AssignerRegularity.DawControlPort.Max();
+            for (int portNum = AssignerRegularity.PerDawControlMidiPort.Min();
+                portNum <= AssignerRegularity.PerDawControlMidiPort.Max();
                 portNum++)
             {
                 DawType dawType = dawControlManager.GetDawPortType(portNum);

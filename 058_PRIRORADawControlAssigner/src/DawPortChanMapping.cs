@@ -11,8 +11,8 @@ namespace PRIRORA.DawControl.Assigner
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("DawPortChanMapping");
         private static readonly HashSet<AssignerRegularity> supportedRegularities = new HashSet<AssignerRegularity>
         {
-            AssignerRegularity.DawControl,
-            AssignerRegularity.DawControlPort
+            AssignerRegularity.PerDawChan,
+            AssignerRegularity.PerDawControlMidiPort
         };
 
         public static bool IsSupportedDawControlConsoleRegularity(this AssignerRegularity regularity)
@@ -31,10 +31,10 @@ namespace PRIRORA.DawControl.Assigner
             int cPerPort;
             switch (regularity)
             {
-                case AssignerRegularity.DawControlPort:
+                case AssignerRegularity.PerDawControlMidiPort:
                     cPerPort = 1;
                     break;
-                case AssignerRegularity.DawControl:
+                case AssignerRegularity.PerDawChan:
                     cPerPort = DawProtocolHandler.NumPortChannels;
                     break;
                 default:
@@ -59,16 +59,16 @@ namespace PRIRORA.DawControl.Assigner
             int cPerPort = GetRegularsPerPort(regularity);
             // Channels fill a port before moving on; with 8 channels per port and a minimum of 1
             // on both ranges, regular 10 gives (10-1)/8+1 = port 2.
-            int portNum = (regular - regularity.Min()) / cPerPort + AssignerRegularity.DawControlPort.Min();
-            if (portNum < AssignerRegularity.DawControlPort.Min() ||
-                portNum > AssignerRegularity.DawControlPort.Max())
+            int portNum = (regular - regularity.Min()) / cPerPort + AssignerRegularity.PerDawControlMidiPort.Min();
+            if (portNum < AssignerRegularity.PerDawControlMidiPort.Min() ||
+                portNum > AssignerRegularity.PerDawControlMidiPort.Max())
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0,
                     "GetPortNum calculated invalid port number {0} from regularity {1}, regular {2}.", portNum,
                     regularity, regular);
                 // An out-of-range result is clamped to the first port after the assert, so a
                 // release build still returns a usable port.
-                portNum = AssignerRegularity.DawControlPort.Min();
+                portNum = AssignerRegularity.PerDawControlMidiPort.Min();
                 PriroraAssert.Assert(false);
             }
 
@@ -106,7 +106,7 @@ namespace PRIRORA.DawControl.Assigner
             int cPerPort = GetRegularsPerPort(regularity);
             // Inverse of GetPortNum and GetPortChannel: port 2, channel 1 with 8 channels and
             // minimums of 1 gives (2-1)*8+1+1 = 10.
-            int regular = (portNum - AssignerRegularity.DawControlPort.Min()) * cPerPort +
+            int regular = (portNum - AssignerRegularity.PerDawControlMidiPort.Min()) * cPerPort +
                 portChannel + regularity.Min();
             if (regular < regularity.Min() || regular > regularity.Max())
             {

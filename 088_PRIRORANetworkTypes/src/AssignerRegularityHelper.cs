@@ -32,8 +32,9 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The first regular of the regularity. Only the DAW control MIDI ports have a range that
-        /// the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts), from 0.
+        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
+        /// have a range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
+        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0.
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
@@ -50,11 +51,24 @@ namespace PRIRORA.NetworkTypes
             return RegularCount(regularity) - 1;
         }
 
+        /// <summary>
+        /// Every regular of the regularity, from Min to Max.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<int> AllRegulars(this AssignerRegularity regularity)
+        {
+            return System.Linq.Enumerable.Range(regularity.Min(), regularity.Max() - regularity.Min() + 1);
+        }
+
         private static int RegularCount(AssignerRegularity regularity)
         {
             if (regularity == AssignerRegularity.PerDawControlMidiPort)
             {
                 return Constants.Sizes.NumMidiPorts;
+            }
+
+            if (regularity == AssignerRegularity.PerDawChan)
+            {
+                return Constants.Sizes.NumMidiPorts * Constants.Sizes.NumDawChannelsPerMidiPort;
             }
 
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,

@@ -38,8 +38,8 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             IncomingMessagePortBehaviour? incomingMessagePortBehaviour = null)
             : base(functionId, displayAs,
                 null,
-                sendsToDaw ? InputValidity.Valid : InputValidity.Invalid,
-                receivesFromDaw ? OutputValidity.Valid : OutputValidity.Invalid)
+                sendsToDaw ? InputValidity.InputValid : InputValidity.InputInvalid,
+                receivesFromDaw ? OutputValidity.OutputValid : OutputValidity.OutputInvalid)
         {
             AddLegends(legends);
 

@@ -12,7 +12,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             DawControlMessage dawControlMessage,
             System.Nullable<OutgoingMessagePortBehaviour> outgoingMessagePortBehaviour = default, 
             System.Nullable<IncomingMessagePortBehaviour> incomingMessagePortBehaviour = default)
-            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.BigEncoder, dawControlMessage, true, true, outgoingMessagePortBehaviour, incomingMessagePortBehaviour)
+            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.DisplayAsDawEncoder, dawControlMessage, true, true, outgoingMessagePortBehaviour, incomingMessagePortBehaviour)
         {
         }
 

@@ -1,18 +1,17 @@
 namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 {
     /// <summary>
-    /// Passes a TEnum value both ways; TEnum is limited to value types that implement IConvertible,
-    /// which in practice means enums.
+    /// Passes a TEnum value both ways; TEnum is limited to enums.
     /// </summary>
     public class EnumDawAssignerFunction<TEnum> : DawAssignerFunction
-        where TEnum : struct, System.IConvertible
+        where TEnum : struct, System.Enum
     {
         public EnumDawAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId, string[] legends, 
             DawControlMessage dawControlMessage, bool sendsToDaw, bool receivesFromDaw,
             TEnum[] validEnumEntries = null, System.Nullable<TEnum> defaultValue = default, 
             System.Nullable<OutgoingMessagePortBehaviour> outgoingMessagePortBehaviour = default, 
             System.Nullable<IncomingMessagePortBehaviour> incomingMessagePortBehaviour = default)
-            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.BigEncoder, dawControlMessage, sendsToDaw, receivesFromDaw, outgoingMessagePortBehaviour, incomingMessagePortBehaviour)
+            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.DisplayAsDawEncoder, dawControlMessage, sendsToDaw, receivesFromDaw, outgoingMessagePortBehaviour, incomingMessagePortBehaviour)
         {
             // May stay null; it is handed on unchanged in the prepare data.
             m_validEnumEntries = validEnumEntries;
@@ -25,7 +24,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 
         protected override PRIRORA.NetworkTypes.ValueEventArgs GetDefaultValue()
         {
-            return new PRIRORA.NetworkTypes.EnumValueEventArgs<TEnum>(m_defaultValue);
+            return PRIRORA.NetworkTypes.EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(m_defaultValue);
         }
 
         protected override void Input(PRIRORA.NetworkTypes.ValueEventArgs e)
@@ -45,7 +44,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 
             if (enumDawControlValue != null)
             {
-                SendToDisplays(new PRIRORA.NetworkTypes.EnumValueEventArgs<TEnum>(enumDawControlValue.Value));
+                SendToDisplays(PRIRORA.NetworkTypes.EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(enumDawControlValue.Value));
                 s_trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "EnumDawAssignerFunction {0} received DAW input {1} for message {2}", 
                     Id, valueToProcess, dawControlMessage);
             }

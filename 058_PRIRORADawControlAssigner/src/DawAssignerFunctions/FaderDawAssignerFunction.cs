@@ -7,11 +7,11 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
     public class FaderDawAssignerFunction : DawAssignerFunction
     {
         public FaderDawAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId, string[] legends, DawControlMessage dawControlMessage, bool sendsToDaw = true, bool receivesFromDaw = true)
-            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.Fader, dawControlMessage, sendsToDaw, receivesFromDaw)
+            : base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.DisplayAsGain, dawControlMessage, sendsToDaw, receivesFromDaw)
         {
 			// Touch status is registered as send-only: the fader reports touch to the DAW but
 			// ignores touch messages from it.
-			AddAdditionalMessageHandler(DawControlMessage.DaveAssignableFaderTouchStatus, true, false);
+			AddAdditionalMessageHandler(DawControlMessage.Touched, true, false);
         }
 
         #region Overrides
@@ -39,18 +39,18 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 
 				switch (touchArgs.TouchValue)
 				{
-					case PRIRORA.NetworkTypes.TouchEventType.Touch:
-						SendToDaw(DawControlMessage.DaveAssignableFaderTouchStatus, BoolDawControlValue.True, out sendResult);
+					case PRIRORA.NetworkTypes.TouchEventType.TouchOn:
+						SendToDaw(DawControlMessage.Touched, BoolDawControlValue.True, out sendResult);
 						break;
 
-					case PRIRORA.NetworkTypes.TouchEventType.Release:
-						SendToDaw(DawControlMessage.DaveAssignableFaderTouchStatus, BoolDawControlValue.False, out sendResult);
+					case PRIRORA.NetworkTypes.TouchEventType.TouchOff:
+						SendToDaw(DawControlMessage.Touched, BoolDawControlValue.False, out sendResult);
 						break;
 
 					// Any touch event other than Touch is reported as released, so the DAW is
 					// never left thinking the fader is held.
 					default:
-						SendToDaw(DawControlMessage.DaveAssignableFaderTouchStatus, BoolDawControlValue.False, out sendResult);
+						SendToDaw(DawControlMessage.Touched, BoolDawControlValue.False, out sendResult);
 						break;
 				}
 			}
@@ -94,7 +94,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             // Travel runs from -10000 up to +10, the same range that RealValue carries.
             prepareData.TravelMin = -10000;
             prepareData.TravelMax = 10;
-            prepareData.DisplayAs = PRIRORA.NetworkTypes.DisplayAs.Fader;
+            prepareData.DisplayAs = PRIRORA.NetworkTypes.DisplayAs.DisplayAsGain;
 
             base.CollatePrepareData();
         }

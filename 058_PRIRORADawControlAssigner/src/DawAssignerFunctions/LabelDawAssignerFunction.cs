@@ -8,7 +8,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
     {
         public LabelDawAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId, string[] legends,
             DawControlMessage dawControlMessage, int labelLength,
-            PRIRORA.NetworkTypes.DisplayAs displayAs = PRIRORA.NetworkTypes.DisplayAs.Legend,
+            PRIRORA.NetworkTypes.DisplayAs displayAs = PRIRORA.NetworkTypes.DisplayAs.DisplayAsString,
             bool stripTrailingSpaces = false)
             : base(functionId, legends, displayAs, dawControlMessage, s_sendsToDaw, s_receivesFromDaw)
         {

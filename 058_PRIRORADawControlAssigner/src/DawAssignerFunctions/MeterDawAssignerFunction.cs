@@ -12,7 +12,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
     {
         #region Constructors
         protected MeterDawAssignerFunction (PRIRORA.NetworkTypes.FunctionId functionId, string[] legends)
-        :base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.Meter, DawControlMessage.RawMeterSourceMapping, sendsToDaw, receivesFromDaw)
+        :base(functionId, legends, PRIRORA.NetworkTypes.DisplayAs.DisplayAsMeter, DawControlMessage.MetersLeft, sendsToDaw, receivesFromDaw)
         {
             s_legacyMeterMappingMessages.ForEach(AddLegacyMeterMappingHandler);
 
@@ -36,9 +36,9 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
         #region Miscellaneous
         private void CreateMeterSlotInfos(out MeterSlotInfo leftSlotInfo, out MeterSlotInfo rightSlotInfo)
         {
-            // Two slots per regular, counted from regular 1: regular 1 gives slots 0 and 1,
-            // regular 3 gives slots 4 and 5.
-            int leftSlotIndex = (Regular - 1) * 2;
+            // Two slots per regular, counted from the regularity's first regular: with a first
+            // regular of 0, regular 0 gives slots 0 and 1, regular 2 gives slots 4 and 5.
+            int leftSlotIndex = (Regular - Regularity.Min()) * 2;
             int rightSlotIndex = leftSlotIndex + 1;
 
             leftSlotInfo = new MeterSlotInfo(leftSlotIndex, GetLegMeterSourceFormattingInfo(0));
@@ -76,20 +76,21 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             // Levels come from the DAW with ballistics already applied, so the surface must not
             // apply them again.
             prepareData.BallisticsAlreadyApplied = true;
-            // Cleared first so that running this again does not add the sources twice.
-            prepareData.SourceInfoList.Clear();
+            // A new list each time, so that running this again does not add the sources twice.
+            var sourceInfoList = new List<PRIRORA.NetworkTypes.MeterPrepareEventArgs.SourceInfo>();
 
             // Left is always added first, so list index 0 is the left leg and 1 the right.
             foreach (MeterSlotInfo meterSlotInfo in new MeterSlotInfo[] { m_leftMeterSlotInfo, m_rightMeterSlotInfo })
             {
-                prepareData.SourceInfoList.Add(
+                sourceInfoList.Add(
                     new PRIRORA.NetworkTypes.MeterPrepareEventArgs.SourceInfo(
-                        new PRIRORA.NetworkTypes.MeterEntry(PRIRORA.NetworkTypes.MeterDomain.Private,
+                        new PRIRORA.NetworkTypes.MeterEntry(PRIRORA.NetworkTypes.MeterDomain.Daw,
                             meterGroupIndex, meterSlotInfo.SlotIndex, 0),
                             meterSlotInfo.FormattingInfo));
             }
 
-            prepareData.MeterOverloadDisplayMode = MeterOverloadDisplayMode.ChangeColourFlashing;
+            prepareData.SourceInfoList = sourceInfoList;
+            prepareData.MeterOverloadDisplayMode = MeterOverloadDisplayMode.OverloadDisplay;
 
             base.CollatePrepareData();
         }
@@ -102,15 +103,16 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 
         #region previous meter mappings
         /// <summary>
-        /// Older mapping messages still accepted, so the meter also follows DAWs that use them.
+        /// The other meter messages of the channel, so the meter follows both legs' levels, peak
+        /// holds and overloads.
         /// </summary>
         private static readonly List<DawControlMessage> s_legacyMeterMappingMessages = new List<DawControlMessage>
         {
-            DawControlMessage.RawMeterSourceMappingLegacy0,
-            DawControlMessage.RawMeterSourceMappingLegacy1,
-            DawControlMessage.RawMeterSourceMappingLegacy2,
-            DawControlMessage.RawMeterSourceMappingLegacy3,
-            DawControlMessage.RawMeterSourceMappingLegacy4
+            DawControlMessage.MetersRight,
+            DawControlMessage.MeterPeakHoldLeft,
+            DawControlMessage.MeterPeakHoldRight,
+            DawControlMessage.MeterOverloadLeft,
+            DawControlMessage.MeterOverloadRight
         };
 
         private void AddLegacyMeterMappingHandler(DawControlMessage dawControlMessage)

@@ -10,7 +10,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
     {
         public MultiLabelDawAssignerFunction(PRIRORA.NetworkTypes.FunctionId functionId, string[] legends,
             IReadOnlyList<DawControlMessage> dawControlMessages, int individualLabelLength,
-            PRIRORA.NetworkTypes.DisplayAs displayAs = PRIRORA.NetworkTypes.DisplayAs.Legend)
+            PRIRORA.NetworkTypes.DisplayAs displayAs = PRIRORA.NetworkTypes.DisplayAs.DisplayAsString)
             : base(functionId, legends, dawControlMessages[0], individualLabelLength * dawControlMessages.Count, displayAs)
         {
             // First control is this handled here, and we're given the offset if overloaded for the rest.

@@ -1,8 +1,8 @@
 namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 {
 	/// <summary>
-	/// Switch variant of the lit-switch base with shift-with-momentary on and momentary switches
-	/// off.
+	/// Switch variant of the lit-switch base that sends to the DAW and takes nothing back; the
+	/// port flags choose the outgoing port behaviour.
 	/// </summary>
 	public class SwitchDawAssignerFunction : SwitchLedDawAssignerFunction
 	{
@@ -10,7 +10,8 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
 		/// Both port flags default false; lightWhilstPressed defaults true.
 		/// </summary>
 		public SwitchDawAssignerFunction(NetworkTypes.FunctionId functionId, string[] legends, DawControlMessage dawControlMessage, bool sendOnAllPorts = false, bool sendOnFirstPort = false, bool lightWhilstPressed = true) :
-			base(functionId, legends, dawControlMessage, sendOnAllPorts, sendOnFirstPort, shiftWithMomentary:true, momentarySwitches:false, lightWhilstPressed)
+			base(functionId, legends, dawControlMessage, true, false, lightWhilstPressed,
+				sendOnAllPorts ? OutgoingMessagePortBehaviour.SendOnAllPorts : sendOnFirstPort ? OutgoingMessagePortBehaviour.SendOnFirstPort : (OutgoingMessagePortBehaviour?)null)
 		{ }
 	}
 }

@@ -57,7 +57,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             : base(
                 functionId,
                 legends,
-                DisplayAs.Led,
+                DisplayAs.DisplayAsSwitch,
                 dawControlMessage,
                 sendsToDaw,
                 receivesFromDaw,
@@ -70,9 +70,9 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             this.lightWhilstPressed = lightWhilstPressed;
             if (this.lightWhilstPressed == true)
             {
-                // The LED is driven locally in this mode, so output is marked to send only once a
-                // value has been set.
-                this.SetOutputValidity(OutputValidity.SendIfSet, true);
+                // The LED is driven locally in this mode, so output is made valid even though
+                // nothing is received from the DAW.
+                this.SetOutputValidity(OutputValidity.OutputValid, true);
             }
             if (this.lightWhilstPressed == true || this.lightWhilstPressed == null)
             {
@@ -189,7 +189,7 @@ namespace PRIRORA.DawControl.Assigner.DawAssignerFunctions
             if (ledMessage != null)
             {
                 // Every DAW LED state other than Off lights the LED.
-                this.SendToDisplays(ledMessage.Value == LedDawControlValue.LedState.Off ? LedValueEventArgs.Off : LedValueEventArgs.On);
+                this.SendToDisplays(ledMessage.Value == LedDawControlValue.LedState.LedOff ? LedValueEventArgs.Off : LedValueEventArgs.On);
                 ((TraceSource)s_trace).TraceEvent(
                     TraceEventType.Verbose,
                     0,
