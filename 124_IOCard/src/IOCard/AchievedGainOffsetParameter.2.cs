@@ -4,7 +4,7 @@ using System.Linq;
 using IODevice = PRIRORA.IODevice;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// This offset follows only hardware-confirmed values, so it reflects the sensitivity actually

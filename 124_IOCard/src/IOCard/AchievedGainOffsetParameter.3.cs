@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice.Parameter;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Class for the Input AchievedGainOffset Parameter - reports status of the input gain.

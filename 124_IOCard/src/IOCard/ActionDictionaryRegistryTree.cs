@@ -3,7 +3,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.NetworkTypes.IODevice.Converters;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Boolean parameter stored as one native word: any non-zero value reads as true, and true

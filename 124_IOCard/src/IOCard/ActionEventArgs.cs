@@ -10,7 +10,7 @@ using UPF = Utils.Mje.PolyfillAttribute;
 using SolraLor = PRIRORA.SolraLor;
 using Io = PRIRORA.SolraLor.Domains.Io;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Turns the clock-selection and rate parameters off while sample mode is off. It restores

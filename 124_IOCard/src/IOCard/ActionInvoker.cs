@@ -9,7 +9,7 @@ using PRIRORA;
 
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Tracks the gain offset. It refreshes its tree node whenever a watched bool option changes.

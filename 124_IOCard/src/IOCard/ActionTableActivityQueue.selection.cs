@@ -2,15 +2,15 @@ using System;
 using PRIRORA.IOCard;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
-using Utils.TypeExtensions;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal class SrcClockRateLink : IDisposable
     {
-        public const RensaviaOutputPairSettings.ClockSelection DisabledClockSelection = RensaviaOutputPairSettings.ClockSelection.unknown;
-        public const RensaviaOutputPairSettings.Rate DisabledRate = RensaviaOutputPairSettings.Rate.Unknown;
+        public const RensaviaOutputPairSettings.ClockSelection DisabledClockSelection = RensaviaOutputPairSettings.ClockSelection.Internal;
+        public const RensaviaOutputPairSettings.Rate DisabledRate = RensaviaOutputPairSettings.Rate.Default;
         private RensaviaOutputPairSettings.ClockSelection savedClockSelection;
         private RensaviaOutputPairSettings.Rate savedRate;
         private DeviceParameter<bool> clockSelectionParameter;
@@ -62,10 +62,10 @@ namespace IOCard
                 // Capture the current clock and rate before forcing them to the disabled values,
                 // so switching the converter back on restores what was in effect.
                 savedClockSelection = clock.FormattedValue.ToClockSelect();
-                clock.RequestSet(RensaviaOutputPairSettings.ClockSelection.unknown.ToBool());
+                clock.RequestSet(RensaviaOutputPairSettings.ClockSelection.Internal.ToBool());
                 clock.IsEnabled = false;
                 savedRate = rate.FormattedValue;
-                rate.RequestSet(RensaviaOutputPairSettings.Rate.Unknown);
+                rate.RequestSet(RensaviaOutputPairSettings.Rate.Default);
                 rate.IsEnabled = false;
             }
         }

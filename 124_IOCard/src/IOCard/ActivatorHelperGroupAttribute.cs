@@ -7,7 +7,7 @@ using Parameter = PRIRORA.SolraLor.Parameters.Parameter;
 using BoolParameter = PRIRORA.SolraLor.Parameters.BoolParameter;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Representing the "High Sensitivity" parameter, which is repsponsible for the enabling and disabling of

@@ -11,7 +11,7 @@ using SolraLor = PRIRORA.SolraLor;
 using UPF = Utils.Mje.PolyfillAttribute;
 using Utils.Mje;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {    
     /// <summary>
     /// Holds the lower and upper limit callbacks for a parameter's range.

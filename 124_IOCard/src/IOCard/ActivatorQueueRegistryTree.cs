@@ -1,9 +1,9 @@
-namespace IOCard
+namespace PRIRORA.IOCard.Adc
 {
     /// <summary>
     /// Enumerated list of all user-facing parameters within an IOCard.
     /// </summary>
-    internal enum ActivatorQueueRegistryTree
+    internal enum ParameterId
     {
         /// <summary>
         /// Order is shared with the first two members of PathTokenRegistryTree.

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal static class ActivityInvokerRegistryTree
     {

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Definition and value for PPLUGIN EX plugin initialization STANDALONE:PROPLUGEX_STANDALONE / SYSDEF:PROPLUGEX_SYSTEMDEFINITION options

@@ -12,7 +12,7 @@ using Pair = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings;
 using ClockSelection = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.ClockSelection;
 using Rate = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// The output half of an RENSAVIA pair.

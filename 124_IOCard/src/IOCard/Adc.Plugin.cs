@@ -6,7 +6,7 @@ using Adc = PRIRORA.IOCard.Adc;
 using IODevice = PRIRORA.IODevice;
 using Parameters = PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// This is one memory word for each input: bits 0 to 13 hold gain and bit 14 holds the

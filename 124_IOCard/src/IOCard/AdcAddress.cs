@@ -1,6 +1,6 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
-    internal enum AdcAddress : int
+    internal enum Offsets : int
     {
         Register0 = 0,
         Register2 = 2,

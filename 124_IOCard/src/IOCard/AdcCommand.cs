@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Values are the card's control codes, so each member's number must match what the card

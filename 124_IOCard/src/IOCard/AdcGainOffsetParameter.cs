@@ -2,7 +2,7 @@ using System;
 using IODevice = PRIRORA.IODevice;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// This offset follows the requested high-sensitivity value and refreshes whenever that value

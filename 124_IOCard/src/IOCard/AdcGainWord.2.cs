@@ -9,7 +9,7 @@ using Parameter = PRIRORA.SolraLor.Parameters.Parameter;
 using Families = PRIRORA.SolraLor.Parameters.Families;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Class for the ADC Gain Word including the Gain and AchievedGain.

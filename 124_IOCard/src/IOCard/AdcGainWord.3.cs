@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.IOCard;
 using PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One 16-bit word per input channel: bit 14 is the high-sensitivity switch and the low 14 bits

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using System.Collections.Generic;
     using System.Linq;
@@ -16,11 +16,11 @@ namespace IOCard
         /// </summary>
         private static readonly AdcParameterMapping[] Mappings = new[]
         {
-            new AdcParameterMapping(AdcAddress.PhantomPower, ParameterId.PhantomPower, false),
-            new AdcParameterMapping(AdcAddress.Attention, ParameterId.Attention, false),
-            new AdcParameterMapping(AdcAddress.Pad, ParameterId.Pad, false),
-            new AdcParameterMapping(AdcAddress.HpfIn, ParameterId.HpfIn, false),
-            new AdcParameterMapping(AdcAddress.Limiter, ParameterId.Limiter, false),
+            new AdcParameterMapping(Offsets.PhantomPower, ParameterId.PhantomPower, false),
+            new AdcParameterMapping(Offsets.Attention, ParameterId.Attention, false),
+            new AdcParameterMapping(Offsets.Pad, ParameterId.Pad, false),
+            new AdcParameterMapping(Offsets.HpfIn, ParameterId.HpfIn, false),
+            new AdcParameterMapping(Offsets.Limiter, ParameterId.Limiter, false),
         };
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace IOCard
         /// <param name="address">The memory address.</param>
         /// <param name="parameter">The parameter.</param>
         /// <param name="flag">The flag passed on when the word is created.</param>
-        private AdcParameterMapping(AdcAddress address, ParameterId parameter, bool flag)
+        private AdcParameterMapping(Offsets address, ParameterId parameter, bool flag)
         {
             // All five mappings pass false as the flag, so every word is created with the same
             // flag value.
@@ -42,7 +42,7 @@ namespace IOCard
         /// Gets the memory address.
         /// </summary>
         /// <value>The memory address.</value>
-        public AdcAddress Address { get; }
+        public Offsets Address { get; }
 
         /// <summary>
         /// Gets the parameter.
@@ -81,7 +81,7 @@ namespace IOCard
             {
                 // The parameter's enum name is passed as the word's name, so renaming a
                 // ParameterId member changes the name the driver receives.
-                return driver.ConnectPathAndPublishAssistant(mapping.Parameter.ToString(), mapping.Address, mapping.Flag, false);
+                return driver.CreateRegister(mapping.Parameter.ToString(), mapping.Address, mapping.Flag, false);
             }
         }
     }

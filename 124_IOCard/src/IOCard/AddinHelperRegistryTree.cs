@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Turns clock and rate off and on with the sample parameter, saving the user's values while it

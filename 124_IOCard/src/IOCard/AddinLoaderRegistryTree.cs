@@ -1,5 +1,5 @@
 using MemoryDeviceRegistry = IODevice.Memory.DomainProviderRegistryTree;
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using System;
     using System.Collections;

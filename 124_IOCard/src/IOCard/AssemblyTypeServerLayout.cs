@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Read-only achieved gain; raw-to-dB conversion is delegated to the host's main gain

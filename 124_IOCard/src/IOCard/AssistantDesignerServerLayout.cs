@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

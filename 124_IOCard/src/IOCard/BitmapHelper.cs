@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// These values must match the IODevice-defined values, so neither names nor numbers may

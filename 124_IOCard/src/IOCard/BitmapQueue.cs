@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Used as the keys of ResourceCollection.EditCondition.

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// A write-only trigger: reading always gives false, and writing true sets every registered

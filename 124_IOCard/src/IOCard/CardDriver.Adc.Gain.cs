@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using GainOffsetParameter = PRIRORA.IOCard.Adc.GainOffsetParameter;
 using ParameterId = PRIRORA.IOCard.Adc.ParameterId;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Offset computed from each switch's hardware-confirmed value; it stays invalid until every

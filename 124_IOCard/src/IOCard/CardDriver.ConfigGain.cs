@@ -15,7 +15,7 @@ using AchievedInputGainDeviceParameter = PRIRORA.IOCard.Adc.AchievedInputGainDev
 using GainParameter = PRIRORA.IOCard.Adc.GainParameter;
 using ParameterId = PRIRORA.IOCard.Adc.ParameterId;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Memory word for one input channel: bit 14 (16384) is the high-sensitivity switch and bits 0

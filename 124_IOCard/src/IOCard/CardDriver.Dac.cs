@@ -16,7 +16,7 @@ using PRIRORA.UtilsLib;
 using Dac = PRIRORA.IOCard.Dac;
 using DacSettings = PRIRORA.NetworkTypes.IODevice.DacSettings;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One output channel: exposes its name and gain as DacSettings and reports each change to the

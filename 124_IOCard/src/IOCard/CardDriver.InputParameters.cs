@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Bool parameter whose register meaning is reversed: native 0 reads as true, and any non-zero

@@ -1,6 +1,6 @@
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// Implementers must keep GenerateDeployment and ReplaceWindow consistent under the LoadResource

@@ -1,7 +1,7 @@
 using PRIRORA.IOCard;
 using PRIRORA.IODevice.Parameter;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Boolean parameter stored active low: a zero native value means true.

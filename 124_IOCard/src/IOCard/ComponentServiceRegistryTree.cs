@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Inverted Boolean mapping: native 0 reads as true and any non-zero value reads as false. true

@@ -4,7 +4,7 @@ using PRIRORA.IOCard;
 using PRIRORA.IODevice.Memory;
 using static PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal struct AdcParameterWord
     {

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Base class for settable double attributes

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Boolean switch stored as a word: any nonzero word reads as true, and true writes 1.

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Base class for bool options, converting between a hardware word and a bool value.

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.IOCard;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using PRIRORA.IOCard.Adc;
 

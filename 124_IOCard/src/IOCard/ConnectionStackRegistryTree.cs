@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Defines a block of configuration & control that exists within a server.

@@ -9,7 +9,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Memory.NodeEditor;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Shared memory word holding gain in the low 14 bits and the AGC flag in bit 14 (0x4000).

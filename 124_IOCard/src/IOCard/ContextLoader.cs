@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>Represents a user control board. If its a wrapper card it can control stubs</summary>
     public abstract class ContextLoader<TStubs>: PluginOptions

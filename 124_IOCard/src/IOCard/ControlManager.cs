@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using SelectionStack = IODevice.SelectionStack<bool>;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Keeps the source-rate-conversion enable and lock status of one digital input pair in step

@@ -10,7 +10,7 @@ using PX=PRIRORA.IODevice.Parameter;
 using MEM=PRIRORA.IODevice.Memory;
 using NT=PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 #pragma warning disable 1591
 

@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using Parameter = PRIRORA.SolraLor.Parameters.Parameter;
 using Dac = PRIRORA.IOCard.Dac;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Encapsulates DAC Channel Parameters.

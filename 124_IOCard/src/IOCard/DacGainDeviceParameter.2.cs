@@ -3,7 +3,7 @@ using System;
 using PX=PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 /// <summary>
 /// Access and control a DAC output gain <see cref="PX.DeviceParameter" />

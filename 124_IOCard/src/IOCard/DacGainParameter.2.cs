@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IOCard;
 using Dac = PRIRORA.IOCard.Dac;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal sealed class DacGainParameter : GainDeviceParameter
     {

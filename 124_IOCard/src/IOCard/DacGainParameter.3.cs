@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using Dac = PRIRORA.IOCard.Dac;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Represents the Gain device parameter of a DAC Channel.

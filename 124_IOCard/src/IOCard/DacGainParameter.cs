@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IOCard;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     sealed class DacGainParameter : GainDeviceParameter
     {

@@ -8,7 +8,7 @@ using Parameter = PRIRORA.SolraLor.Parameters.Parameter;
 using Families = PRIRORA.SolraLor.Parameters.Families;
 using Dac = PRIRORA.IOCard.Dac;
 
-namespace IOCard 
+namespace PRIRORA.IOCard 
 {
     /// <summary>
     ///     Extends the base Word class to Specifically handle the DAC Gain Word including the Gain and AchievedGain.

@@ -7,7 +7,7 @@ using PRIRORA.IOCard;
 using PRIRORA.IOCard.Dac;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One 16-bit memory word per output channel. The low 14 bits hold the gain, and the same value

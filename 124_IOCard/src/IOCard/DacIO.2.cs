@@ -9,7 +9,7 @@ using PRIRORA.IOCard.Dac;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One output channel: exposes its name and gain and reports changes coming from the hardware

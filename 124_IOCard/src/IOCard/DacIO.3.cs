@@ -8,7 +8,7 @@ using IODevice = PRIRORA.IODevice;
 using SolraLor = PRIRORA.SolraLor;
 using NetworkTypes = PRIRORA.NetworkTypes;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Adapts one output converter channel: its name string and gain word are exposed as settings,

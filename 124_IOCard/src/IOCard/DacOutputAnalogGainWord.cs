@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.IODevice.Parameter;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 /// <summary>
 /// Provides access to a word in memory

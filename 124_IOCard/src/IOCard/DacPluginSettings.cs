@@ -5,7 +5,7 @@ using Dac = PRIRORA.IOCard.Dac;
 using IODevice = PRIRORA.IODevice;
 using NetServerParameter = PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// This is one 14-bit gain word in card memory for each output; the gain and achieved-gain

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One analogue input channel, built from a per-channel map of parameter objects keyed by

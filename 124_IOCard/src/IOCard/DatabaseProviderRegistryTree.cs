@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.IODevice.StageBox;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Extension helpers that flatten the channels of every hosted I/O card into one sequence and

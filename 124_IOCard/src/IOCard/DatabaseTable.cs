@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// Active-low variant: the word 0 means true and true is written as 0.

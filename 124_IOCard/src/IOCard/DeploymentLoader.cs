@@ -11,7 +11,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// An object for loading the IO card

@@ -2,7 +2,7 @@ using PRIRORA.IODevice.Memory;
 using System.Linq;
 using System.Collections.Generic;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// The available keys as they are being stored in the memory.

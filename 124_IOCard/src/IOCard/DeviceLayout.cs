@@ -6,7 +6,7 @@ using System.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>From gain parameter enable read and write operations.</summary>
     public abstract class DeviceLayout : Directory, IDecibelRange

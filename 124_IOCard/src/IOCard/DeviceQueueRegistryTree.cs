@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// A devices queue

@@ -4,7 +4,7 @@ using Mode = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.ClockSelec
 using Rate = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// Disables the RENSAVIA output clock selection and rate while the mode parameter reports off, and

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>Stands for an object that has only one main function - changing or displaying parameters.</summary>
     public abstract class Directory: SelectionStack<double>

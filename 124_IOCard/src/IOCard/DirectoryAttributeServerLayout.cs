@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Achieved-gain offset that waits until every offsetter has confirmed a value at least once.

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Collects the converter memory names of all hosted cards into flat lists, ADCs in one and

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Indexes of 16-bit registers of SPDIF chip.

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.SettingsViewer;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {    
     public abstract class DiskAttribute : OptionsSite<double>
     {

@@ -3,7 +3,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard.Adc;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain offset of a card ADC, taken from the current values of its offsetting parameters.

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRORA.IODevice.Memory;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Defines the range of values that can exist within a ranged parameter.

@@ -6,7 +6,7 @@ using SolraLor = PRIRORA.SolraLor;
 using        PRIRORA.Severity;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
    /// <summary>
    /// Action parameter that clears every registered bool outlet at once; its own value always reads

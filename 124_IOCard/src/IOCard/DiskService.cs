@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.IODevice;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>Represents the achieved gain offset, which is the sum of the confirmed offsets.</summary>
     sealed class DiskService : TreeNodeType

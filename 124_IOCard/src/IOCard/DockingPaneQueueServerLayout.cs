@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     public static class DockingPaneQueueServerLayout
     {	

@@ -1,6 +1,6 @@
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     public static class DomainInfo
     {

@@ -8,7 +8,7 @@ using PRIRORA.RalneRen.SettingsViewer.IODevice;
 using Utils.Mje.Facility;
 using Io = PRIRORA.SolraLor.Domains.Io;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// The gain word contract used by IO card code. Callers lock on ResolveMenu.

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Exposes one gain converter as a server setting: the name lives in a separate parameter map

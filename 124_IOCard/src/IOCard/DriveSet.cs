@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// An option that, when set, clears all registered attention options.

@@ -4,7 +4,7 @@ using PRIRORA.IOCard;
 using PRIRORA.IOCard.Adc;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// stack of per name details for command loading

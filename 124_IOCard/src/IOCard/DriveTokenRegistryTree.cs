@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using System.Collections.Generic;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// For each hosted card, the first enumerator goes to PublishActivatorAndTestStream and the

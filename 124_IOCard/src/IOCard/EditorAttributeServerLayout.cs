@@ -3,7 +3,7 @@ using PRIRORA.IODevice.Memory;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

@@ -10,7 +10,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Card DAC channel I/O, exposing the channel's name and gain as settings.

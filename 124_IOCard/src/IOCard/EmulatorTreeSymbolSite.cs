@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.IOCard;
 using PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// One channel control tied to the card register that holds it and the flag passed along when its

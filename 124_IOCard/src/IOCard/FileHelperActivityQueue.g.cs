@@ -6,12 +6,12 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using Utils.TypeExtensions;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal class RensaviaOutputPair : CardIO<RensaviaOutputPairSettings>
     {
@@ -92,7 +92,7 @@ namespace IOCard
                 if (settings.FieldIsSet(RensaviaOutputPairSettings.Fields.SrcEnabled))
                     SrcEnabledParameter.RequestSet(settings.SrcEnabled);
 
-                if (settings.FieldIsSet(RensaviaOutputPairSettings.Fields.Clock))
+                if (settings.FieldIsSet(RensaviaOutputPairSettings.Fields.ClockSelection))
                     ClockEnableParameter.RequestSet(settings.Clock.ToBool());
 
                 if (settings.FieldIsSet(RensaviaOutputPairSettings.Fields.RateSelection))
@@ -119,27 +119,27 @@ namespace IOCard
                        {
                            {
                                ParameterId.SrcEnabled,
-                               (WordInMemory)driver.PublishMemoryAndFindStore(ParameterId.SrcEnabled.ToString(),
-                                                                              PartitionTableActivityQueue.childNode, true, false)
+                               (WordInMemory)driver.CreateRegister(ParameterId.SrcEnabled.ToString(),
+                                                                              Offsets.Register51, true, false)
                            },
                            {
                                ParameterId.ClockEnable,
-                               (WordInMemory)driver.PublishMemoryAndFindStore(ParameterId.ClockEnable.ToString(),
-                                                                              PartitionTableActivityQueue.categoryHeader, false, false)
+                               (WordInMemory)driver.CreateRegister(ParameterId.ClockEnable.ToString(),
+                                                                              Offsets.Register52, false, false)
                            },
                            {
                                ParameterId.RateSelect,
-                               (WordInMemory)driver.CloseSelectionAndFindStore(ParameterId.RateSelect.ToString(),
-                                                                               PartitionTableActivityQueue.generatorToken, RensaviaOutputPairSettings.Rate.Unknown)
+                               (WordInMemory)driver.CreateChoiceRegister(ParameterId.RateSelect.ToString(),
+                                                                               Offsets.Register54, RensaviaOutputPairSettings.Rate.Default)
                            },
                        };
         }
 
-        internal static RensaviaOutputPair[] Create(CardDriver driver, DeviceIO[] deviceIOs)
+        internal static RensaviaOutputPair[] RegisterNew(CardDriver driver, DeviceIO[] deviceIOs)
         {
             var memory = CreateMemory(driver);
 
-            driver.QuoteTextFileAndFindStore(memory.Values);
+            driver.AddWordsToCodeHandler(memory.Values);
 
             return deviceIOs
                 .Select((deviceIO, index) => new RensaviaOutputPair(index, deviceIO, memory.ToParameterDictionary(index)))

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Represents one I/O card and its channels.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Memory;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Values are register numbers, not sequential indices, so reordering members is safe but

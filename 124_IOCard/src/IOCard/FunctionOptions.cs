@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>Provides access to a range defined by a lower and an upper limit.</summary>
 	public class FunctionOptions : IDisposable

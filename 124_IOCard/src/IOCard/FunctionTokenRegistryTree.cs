@@ -7,7 +7,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Read-only offset: the sum of values for switches that count as applied, published only once

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IOCard;
 using PRIRORA.IOCard.Dac;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain of a card DAC channel in dB relative to the operating level,

@@ -4,7 +4,7 @@ using NetServerParameter = PRIRORA.SolraLor.Parameters;
 using Adc = PRIRORA.IOCard.Adc;
 using IODevice = PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// A formatted true for high sensitivity maps to native 0, through InvertedBoolDeviceParameter.

@@ -2,7 +2,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard.Adc;
 using System.Diagnostics;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// The high-sensitivity switch of an input channel. Its formatted value is the inverse of the

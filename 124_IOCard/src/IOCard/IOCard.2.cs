@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.IODevice.Parameter;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// While the enable parameter is false, the clock selection and rate parameters hold their
     /// defaults and are locked; the values they had are kept here until enable turns true again.

@@ -13,7 +13,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using Bool = System.Boolean;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
 	/// <summary>
 	/// Gain offset parameter reporting the gain offset that has been confirmed
 	/// by the hardware.

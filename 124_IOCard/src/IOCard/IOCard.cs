@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal struct AdcParameterRegister
     {

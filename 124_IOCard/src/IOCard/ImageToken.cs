@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// Describes a card layout by its channel count. It holds a token and the start offset of each
     /// channel group.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice.Parameter;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Class for the Input GainOffset Parameter - offsets the input gain.

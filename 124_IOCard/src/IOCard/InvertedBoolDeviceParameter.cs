@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Maps native zero to true and anything else to false. Native 0x4000 therefore reads as false.

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// stream of activity selection flag codes

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>Defines an offset map for reading I/O card settings.</summary>
   enum MenuItemStream

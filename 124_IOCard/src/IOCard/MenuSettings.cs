@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	#region Class static MenuSettings
 

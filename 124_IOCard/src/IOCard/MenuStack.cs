@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain option. It converts between dB and a 14-bit hardware divisor, where a larger word means

@@ -5,7 +5,7 @@ using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// Holds one DAC gain word in device memory, guarded by syncRoot so reads and updates of gainWord

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Base class for a card member whose settings are sent through a shared menu context.

@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Defines an IOCard within which gain values are made available.

@@ -6,7 +6,7 @@ using IOCard;
 using PRIRORA.IOCard;
 using static PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// A proxy for external clock selection logic
     /// </summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// A card configuration: the card type plus the channel count for each kind. Shared standard

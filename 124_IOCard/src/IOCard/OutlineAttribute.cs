@@ -3,7 +3,7 @@ using System.Threading;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// High-sensitivity option, stored as the AGC bit of the parent gain word, with inverted

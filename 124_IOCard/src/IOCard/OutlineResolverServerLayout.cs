@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Read-only sum of offsets; it stays disabled until the offsets have been applied for the

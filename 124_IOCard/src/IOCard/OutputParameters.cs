@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One digital output channel pair on the card, exposing its conversion switch, clock selection

@@ -13,7 +13,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.Utils;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// High-sensitivity flag of one gain word. With the inverted base mapping, the 0x4000 bit reads

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     // class implements Dac
     class PageHelper : EditorSettings<DacSettings>

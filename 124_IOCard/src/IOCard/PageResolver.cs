@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Walks every hosted card in order, so both enumerators are advanced across cards rather than

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Source-enable and lock-status pair for one input. Hardware changes are forwarded as partial

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// Selects the primary or secondary pane; the numeric values start at zero.

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// The explicit values are register addresses, so the numbers themselves matter.

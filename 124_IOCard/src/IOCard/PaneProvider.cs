@@ -1,7 +1,7 @@
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Base class for inverse bool options.  This is useful because hardware has opposite true/false definition then 

@@ -2,7 +2,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using System.Collections.Generic;
 using System.Linq;
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal static class ParameterDictionaryExtensions
     {

@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	internal static class ParameterMemoryExtensions
 	{

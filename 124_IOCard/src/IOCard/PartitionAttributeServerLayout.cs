@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Pairs a memory location with the analogue channel option stored there and a flag passed to

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RalneRen.SettingsViewer;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>Exposes a combined interface that allows the user to edit settings on any number
   /// of <see cref="IOCard.PartitionType">I/O cards</see> on the network.</summary>

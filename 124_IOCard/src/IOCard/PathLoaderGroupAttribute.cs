@@ -10,7 +10,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One RENSAVIA output channel pair; clock and rate are tied to rate conversion through

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain parameter in dB that converts to and from the 14-bit hardware gain word, relative to

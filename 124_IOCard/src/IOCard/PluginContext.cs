@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// Values index settings per channel; the order is fixed by the numbers.

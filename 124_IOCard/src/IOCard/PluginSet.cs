@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     public static class PluginSet
     {

@@ -4,7 +4,7 @@ using PRIRORA.IOCard;
 using PRIRORA.IODevice.Memory;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// Numeric values are register addresses on the card; only the five switch members are used by

@@ -11,7 +11,7 @@ using Utils.Mje.Facility;
 using SolraLor = PRIRORA.SolraLor;
 using Io = PRIRORA.SolraLor.Domains.Io;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Exposes the IO cards hosted by an IODevice, together with per-index access.

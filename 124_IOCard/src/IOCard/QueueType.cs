@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Represents the achieved gain of a port on a card. This parameter

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IOCard;
+namespace PRIRORA.IOCard;
 
 /// <summary>
 /// Card format descriptor. Standard instances are fixed here and found by numeric code through

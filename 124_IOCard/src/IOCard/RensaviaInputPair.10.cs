@@ -8,7 +8,7 @@ using PRIRORA.IOCard;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One digital input channel pair. Conversion can be switched, and lock status is only

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	#region Class RensaviaInputPair
 

@@ -7,7 +7,7 @@ using PRIRORA.IOCard;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One input pair on the card. Its parameters are keyed by Param, so the enum names also become

@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.IOCard;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One digital input pair on the card, exposing its sample-rate converter switch and lock

@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One RENSAVIA input channel pair on a card, exposing rate conversion and lock status, each backed

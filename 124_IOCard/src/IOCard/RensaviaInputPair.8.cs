@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.NetworkTypes.IODevice;
 using Pair = PRIRORA.NetworkTypes.IODevice.RensaviaInputPairSettings;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// The input half of an RENSAVIA pair.

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// Controls an RENSAVIA input pair of a card.
     /// </summary>

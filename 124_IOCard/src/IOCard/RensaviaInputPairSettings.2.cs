@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One instance per stereo input pair, exposing its sample-rate-conversion enable and

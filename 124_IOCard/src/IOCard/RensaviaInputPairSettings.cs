@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// The constructor discards its string, so applying this attribute stores nothing.
@@ -22,7 +22,7 @@ namespace IOCard
     }
 }
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     ///     Represents a pair of RENSAVIA inputs on the <see cref="CardDriver" />.

@@ -9,7 +9,7 @@ using PRIRORA.IOCard;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// Controls an RENSAVIA output pair of a card.
     /// </summary>

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using static PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     #region Class RensaviaOutputPair
 

@@ -9,7 +9,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One output pair on the card. A switch-off of SRC is mirrored by RensaviaOutputPairSrcHandler,

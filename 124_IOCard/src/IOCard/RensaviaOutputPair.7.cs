@@ -10,7 +10,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.IOCard;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	/// <summary>
 	/// One digital output pair, exposing converter switch, clock source and output rate; a

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.IOCard;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Turning the converter off saves the current clock and rate, requests the defaults and

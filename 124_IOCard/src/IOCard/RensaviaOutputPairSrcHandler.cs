@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using MYOUTPUTENUM = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.ClockSelection;
 using MYOUTPUTRATEENUM = PRIRORA.NetworkTypes.IODevice.RensaviaOutputPairSettings.Rate;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Parks clock and rate at their defaults while SRC is disabled and restores the remembered

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using System;
     using PRIRORA.IOCard;

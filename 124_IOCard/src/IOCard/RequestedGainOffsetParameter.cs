@@ -4,7 +4,7 @@ using PRIRORA.IOCard.Adc;
 using PRIRORA.SolraLor;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Offset taken from the requested switch values, refreshed when a request changes, without

@@ -13,7 +13,7 @@ using PRIRORA.RalneRen.SettingsViewer.IODevice;
 using Utils.Mje;
 using Io = PRIRORA.SolraLor.Domains.Io;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain word of one DAC on an IO card, kept at a fixed offset in the card's host memory. It

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Extension methods that find a partition's ADC, DAC and RENSAVIA input/output channels across all

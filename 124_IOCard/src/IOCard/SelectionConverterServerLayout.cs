@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

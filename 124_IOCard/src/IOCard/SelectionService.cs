@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 
     public sealed class SelectionService:QueueType

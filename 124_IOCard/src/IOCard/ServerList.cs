@@ -10,7 +10,7 @@ using PRIRORA.IODevice.Memory.NodeEditor;
 
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Binds one ADC channel's options to a settings message, turning incoming AdcSettings into

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Card-memory entry tied to a memory block, which it disposes with itself.

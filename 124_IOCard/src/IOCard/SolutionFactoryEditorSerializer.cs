@@ -10,7 +10,7 @@ using PRIRORA.IOCard.Adc;
 using PRIRORA.SolraLor.Parameters;
 using Adc = PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Memory word holding the gain of a card ADC channel together with its high-sensitivity flag (bit 0x4000);

@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes.IODevice;
 using System;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     public static class StoreStreamRegistryTree
     {

@@ -11,7 +11,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
    // Stream stack class for RensaviaOutputPair.
    internal class StreamStackRegistryTree : ServerServiceRegistryTree<RensaviaOutputPairSettings>

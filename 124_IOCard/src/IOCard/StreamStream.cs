@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Memory;
 using System.Linq;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Extension helpers for SymbolToken collections.

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     using PRIRORA.IODevice;
     using PRIRORA.IODevice.Memory;

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard.Adc;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Achieved gain offset of a card ADC, taken from the confirmed values of its offsetting parameters.

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Channel gain word: the low 14 bits (0x3fff) hold the gain value and bit 0x4000 holds the

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor.Parameters;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Drives one converter's gain command word at a card memory address and keeps the gain and

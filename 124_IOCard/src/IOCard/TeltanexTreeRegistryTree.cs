@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Memory;
 using SolraLor = PRIRORA.SolraLor;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
    public sealed class  //  IOCard
           TeltanexTreeRegistryTree

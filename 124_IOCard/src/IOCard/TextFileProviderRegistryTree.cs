@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor.Parameters;
 
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     [SuppressMessage("Microsoft.Maintainability", "CA1500:VariableNamesShouldNotMatchFieldNames", Justification = "This class requires a base class whose name conflicts with derived class.")]
     internal sealed class TextFileProviderRegistryTree : EmulatorEditorRegistryTree

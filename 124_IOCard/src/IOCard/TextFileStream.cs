@@ -1,6 +1,6 @@
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Describes a card kind by its channel counts. A count that is not set stays zero.

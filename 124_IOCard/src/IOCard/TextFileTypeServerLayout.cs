@@ -2,7 +2,7 @@ using System;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Gain-offset resolver: it counts a switch's offset only while that switch is on, and

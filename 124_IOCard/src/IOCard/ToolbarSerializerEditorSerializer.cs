@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard.Dac;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Memory word holding the gain of a card DAC channel; the low 14 bits carry the gain value.

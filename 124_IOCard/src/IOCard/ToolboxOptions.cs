@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// A DAC channel. It holds its name in memory and its gain and achieved-gain items, and it

@@ -1,6 +1,6 @@
 using System;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     /// <summary>
     /// The gain item. It converts gain in dB to and from a register value where 16383 means 26.05
     /// dB after the LoadBookmark offset is added.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using SelectionStack = IODevice.SelectionStack<bool>;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Keeps one digital output pair's rate conversion enable, clock source and output rate in step

@@ -1,11 +1,14 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
+  internal partial class Dac
+  {
   /// <summary>
   /// Gain and AchievedGain keys; their names also label queues.
   /// </summary>
-  enum TreeNodeTable
+  internal enum ParameterId
   {
     Gain = 0,
     AchievedGain = 1
+  }
   }
 }

@@ -8,7 +8,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>Represents a combination of gain from a series of offsets on each port, that will result in the specified device path gain.</summary>
     public abstract class TreeNodeType : Directory, IDecibelRange

@@ -1,4 +1,4 @@
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// Enumerated list of all user-facing parameters within a CardRegistryTree.

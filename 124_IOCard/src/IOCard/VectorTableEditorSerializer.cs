@@ -2,7 +2,7 @@ using System.Diagnostics;
 using PRIRORA.IOCard.Adc;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// High-sensitivity flag of a card ADC gain word.

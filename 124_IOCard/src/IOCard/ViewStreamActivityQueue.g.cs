@@ -5,9 +5,10 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     internal class RensaviaInputPair : CardIO<RensaviaInputPairSettings>
     {
@@ -75,22 +76,22 @@ namespace IOCard
                        {
                            {
                                ParameterId.SrcEnabled,
-                               (WordInMemory)driver.PublishMemoryAndFindStore(ParameterId.SrcEnabled.ToString(),
-                                                                              PartitionTableActivityQueue.outputID, true, false)
+                               (WordInMemory)driver.CreateRegister(ParameterId.SrcEnabled.ToString(),
+                                                                              Offsets.Register50, true, false)
                            },
                            {
                                ParameterId.LockStatus,
-                               (WordInMemory)driver.PublishMemoryAndFindStore(ParameterId.LockStatus.ToString(),
-                                                                              PartitionTableActivityQueue.lastCancel, false, true)
+                               (WordInMemory)driver.CreateRegister(ParameterId.LockStatus.ToString(),
+                                                                              Offsets.Register53, false, true)
                            },
                        };
         }
 
-        internal static RensaviaInputPair[] Create(CardDriver driver, DeviceIO[] deviceIOs)
+        internal static RensaviaInputPair[] RegisterNew(CardDriver driver, DeviceIO[] deviceIOs)
         {
             var memory = CreateMemory(driver);
 
-            driver.QuoteTextFileAndFindStore(memory.Values);
+            driver.AddWordsToCodeHandler(memory.Values);
 
             return deviceIOs
                 .Select((deviceIO, index) => new RensaviaInputPair(index, deviceIO, memory.ToParameterDictionary(index)))

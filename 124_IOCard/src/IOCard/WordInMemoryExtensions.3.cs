@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.IODevice.Memory;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     static class WordInMemoryExtensions
     {

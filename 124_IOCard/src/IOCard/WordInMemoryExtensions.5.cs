@@ -8,7 +8,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard;
 using PRIRORA.NetworkTypes;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	internal static class WordInMemoryExtensions
 	{

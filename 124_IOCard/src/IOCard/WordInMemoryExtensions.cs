@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.IOCard;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard {
+namespace PRIRORA.IOCard {
     internal static class WordInMemoryExtensions {
 
         /// <summary>

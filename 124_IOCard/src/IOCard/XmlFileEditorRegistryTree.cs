@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.IODevice.Converters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor;
-namespace IOCard
+namespace PRIRORA.IOCard
 {
   /// <summary>
   /// One row of the channel-switch table: the memory location, the parameter key, and the flag

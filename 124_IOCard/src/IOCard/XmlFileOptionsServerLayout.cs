@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
     /// <summary>
     /// One shared hardware word per channel: bit 14 (0x4000) holds the high-sensitivity flag and

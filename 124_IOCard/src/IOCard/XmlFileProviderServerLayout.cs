@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using System.Collections.Generic;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	public sealed class ConfigInvoker
 	{

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	internal sealed class DiskStream : SymbolToken, DriveScope, EmulatorQueue
 	{

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	internal class FunctionToken : EditorSettings<RensaviaInputPairSettings>
 	{

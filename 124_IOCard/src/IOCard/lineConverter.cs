@@ -7,7 +7,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	internal class LineConverter : EditorSettings<RensaviaOutputPairSettings>
 	{

@@ -1,6 +1,6 @@
 using PRIRORA.IODevice;
 
-namespace IOCard
+namespace PRIRORA.IOCard
 {
 	public abstract class OptionsService : OptionsSite<bool>
 	{

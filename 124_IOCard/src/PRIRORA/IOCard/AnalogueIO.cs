@@ -25,8 +25,8 @@ namespace PRIRORA.IOCard
             // order they are hosted.
             foreach (CardDriver card in cardsHost.HostedIOCards)
             {
-                card.DetachDeploymentAndAddCommand(adcDomains);
-                card.ClearDirectoryAndAddCommand(dacDomains);
+                card.BuildAdcs(adcDomains);
+                card.BuildDacs(dacDomains);
             }
             // Names are flattened card by card, so index 0 belongs to the first card's first ADC
             // and the indices continue into the next card.

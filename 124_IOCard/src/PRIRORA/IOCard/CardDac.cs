@@ -2,8 +2,8 @@ using System.Linq;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
-using PRIRORA.IOCard.Dac;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ namespace PRIRORA.IOCard
     /// <summary>
     /// Describes the instance of a DAC driver.
     /// </summary>
-    internal class CardDac : CardIO<DacSettings>
+    internal partial class Dac : CardIO<DacSettings>
     {
         /// <summary>
         /// Gets the instance's Device Name string in Hardware Memory
@@ -39,7 +39,7 @@ namespace PRIRORA.IOCard
         /// <summary>
         /// Construct the DAC driver instance.
         /// </summary>
-        private CardDac(int id, DeviceIO deviceIO, NameStringInMemory name, Dictionary<ParameterId, DeviceParameter> parameters)
+        private Dac(int id, DeviceIO deviceIO, NameStringInMemory name, Dictionary<ParameterId, DeviceParameter> parameters)
             : base(id, deviceIO, parameters.Values.ToArray())
         {
             // The name must be assigned before SubscribeToParameters, which attaches a handler to
@@ -129,15 +129,15 @@ namespace PRIRORA.IOCard
             }
         }
 
-        public static CardDac[] CreateAll(CardDriver card, DeviceIO[] deviceIOs, NameStringInMemory[] names)
+        public static Dac[] RegisterNew(CardDriver card, DeviceIO[] deviceIOs, NameStringInMemory[] names)
         {
             // All gain words are built first so the card can deploy their memory in one step
             // before any DAC instance exists.
             var gainWords = deviceIOs.Select((deviceIO, index) => new DacGainWord(card, (ushort)index)).ToArray();
-            card.DeployMemoryAndExtractControl(gainWords);
+            card.AddWordsToCodeHandler(gainWords);
             // Each DAC takes the name at the same index, so names must have at least as many
             // entries as deviceIOs.
-            return deviceIOs.Select((deviceIO, index) => new CardDac(index, deviceIO, names[index], gainWords[index].ParametersById)).ToArray();
+            return deviceIOs.Select((deviceIO, index) => new Dac(index, deviceIO, names[index], gainWords[index].ParametersById)).ToArray();
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor.Parameters;
-using PRIRORA.IOCard.Dac;
+using static PRIRORA.IOCard.Dac;
 
 namespace PRIRORA.IOCard
 {
@@ -203,5 +203,9 @@ namespace PRIRORA.IOCard
         }
 
         Families IHostsDeviceParameters.Family => Families.Adc;
+
+        string IHostsDeviceParameters.ParameterNamePrefix => string.Empty;
+
+        string IHostsDeviceParameters.ParameterNameSuffix => string.Empty;
     }
 }

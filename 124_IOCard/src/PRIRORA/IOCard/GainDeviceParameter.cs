@@ -143,7 +143,7 @@ namespace PRIRORA.IOCard
 
         public override void BuildNetParameter()
         {
-            NetParameter = new GainParameter(Name, this, this);
+            NetParameter = new DoubleGainParameter(Name, this, this);
         }
 
         public event EventHandler RangeChanged

@@ -18,8 +18,8 @@ namespace PRIRORA.IOCard
             // leaves fewer domains for the cards after it.
             foreach (CardDriver card in cardsHost.HostedIOCards)
             {
-                card.UnregisterActivityAndAddCommand(rensaviaInputDomains);
-                card.UnregisterToolbarAndAddCommand(rensaviaOutputDomains);
+                card.BuildRensaviaInputPairs(rensaviaInputDomains);
+                card.BuildRensaviaOutputPairs(rensaviaOutputDomains);
             }
         }
     }

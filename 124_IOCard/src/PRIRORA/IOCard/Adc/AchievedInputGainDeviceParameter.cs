@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using SolraLor;
 using SolraLor.Parameters;
-using TempestUtils.Reactive;
+using JetBrains.Annotations;
 
 /// <summary>
 /// Performs the role that <see cref="UpdatingDeviceParameter"/> typically performs, but

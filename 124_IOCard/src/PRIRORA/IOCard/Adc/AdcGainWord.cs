@@ -272,5 +272,9 @@ namespace PRIRORA.IOCard.Adc
         }
 
         Families IHostsDeviceParameters.Family => Families.Adc;
+
+        string IHostsDeviceParameters.ParameterNamePrefix => string.Empty;
+
+        string IHostsDeviceParameters.ParameterNameSuffix => string.Empty;
     }
 }

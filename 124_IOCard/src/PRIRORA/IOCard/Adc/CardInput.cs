@@ -3,7 +3,6 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
-using PRIRORA.SolraLor.Logs;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using System;
@@ -57,7 +56,7 @@ namespace PRIRORA.IOCard.Adc
 
         public GainOffsetParameter GainOffsetParameter { get { return parametersById[ParameterId.GainOffset] as GainOffsetParameter; } }
 
-        public GainOffsetParameter AchievedGainOffsetParameter { get { return parametersById[ParameterId.AchievedGainOffset] as global::IOCard.SelectionDriveConverter; } }
+        public GainOffsetParameter AchievedGainOffsetParameter { get { return parametersById[ParameterId.AchievedGainOffset] as AchievedGainOffsetParameter; } }
 
         public DeviceParameter<bool> HighSensitivityParameter { get { return parametersById[ParameterId.HighSensitivity] as DeviceParameter<bool>; } }
 
@@ -109,7 +108,7 @@ namespace PRIRORA.IOCard.Adc
             PhantomPowerParameter.ValueUpdated += OnPhantomPowerUpdated;
             // The policy is set before the handler is attached, so the handler never sees a
             // propagated attention change.
-            AttentionParameter.PropagationPolicy = PropagationPolicy.DoNotPropagate;
+            AttentionParameter.PropagationPolicy = PropagationPolicy.Default;
             AttentionParameter.ValueUpdated += OnAttentionUpdated;
             PadParameter.ValueUpdated += OnPadUpdated;
             HpfParameter.ValueUpdated += OnHpfUpdated;
@@ -141,7 +140,7 @@ namespace PRIRORA.IOCard.Adc
 
             // The achieved gain is tied to the achieved offset, so a hardware readback reflects
             // pad and high sensitivity.
-            AchievedGainParameter.OrderPaneAndAddCommand(AchievedGainOffsetParameter);
+            AchievedGainParameter.SetGainOffsetParameter(AchievedGainOffsetParameter);
         }
 
         /// <summary>
@@ -206,12 +205,12 @@ namespace PRIRORA.IOCard.Adc
 
             // Gain is requested before high sensitivity, so the gain request is made under the
             // previous sensitivity state.
-            if (settings.FieldIsSet(AdcSettings.Fields.Gain))
+            if (settings.FieldIsSet(AdcSettings.GainField))
             {
                 GainParameter.RequestSet(settings.Gain);
             }
 
-            if (settings.FieldIsSet(AdcSettings.Fields.HighSensitivity))
+            if (settings.FieldIsSet(AdcSettings.HighSensitivityField))
             {
                 HighSensitivityParameter.RequestSet(settings.HighSensitivity);
             }
@@ -249,7 +248,7 @@ namespace PRIRORA.IOCard.Adc
         /// Builds one input for each entry in ios. nameMemory must have at least as many entries as
         /// ios, or indexing throws.
         /// </summary>
-        internal static CardInput[] RegisterEditorAndAddCommand(
+        internal static CardInput[] RegisterNew(
             CardDriver controller,
             DeviceIO[] ios,
             NameStringInMemory[] nameMemory
@@ -257,14 +256,14 @@ namespace PRIRORA.IOCard.Adc
         {
             // One memory block per channel; the cast to ushort limits channel indices to 0..65535.
             var cardMemory = ios
-                .Select((io, i) => new global::IOCard.WindowConverterDriveConverter(controller, (ushort)i))
+                .Select((io, i) => new AdcGainWord(controller, (ushort)i))
                 .ToArray();
 
-            var wordMemory = global::IOCard.DeploymentSerializerDriveConverter.DisposeStream(controller);
+            var wordMemory = AdcParameterMapping.CreateWords(controller);
 
             // All memory words are registered with the controller before any parameter is built on
             // them.
-            controller.QuoteMenuItemAndAddCommand(Enumerables.Flatten<WordInMemory>(
+            controller.AddWordsToCodeHandler(Enumerables.Flatten<WordInMemory>(
                 new IEnumerable<WordInMemory>[] { cardMemory, wordMemory.Values }));
 
             var readonlyParameters = new ReadonlyParameterHost(controller, Families.AdcInput);
@@ -273,16 +272,16 @@ namespace PRIRORA.IOCard.Adc
             // present.
             Func<int, Dictionary<ParameterId, DeviceParameter>> resolveParameters = i =>
             {
-                var channelParameters = global::IOCard.PathDriveConverter.OrderResource(wordMemory, i);
+                var channelParameters = wordMemory.ToParameterDictionary(i);
 
-                foreach (var p in cardMemory[i].CheckTextFileAndAddCommand)
+                foreach (var p in cardMemory[i].ParametersById)
                 {
                     channelParameters.Add(p.Key, p.Value);
                 }
 
                 // Each channel gets its own read-only offset parameters on one shared host.
-                channelParameters.Add(ParameterId.GainOffset, new global::IOCard.ContextTypeDriveConverter(readonlyParameters));
-                channelParameters.Add(ParameterId.AchievedGainOffset, new global::IOCard.SelectionDriveConverter(readonlyParameters));
+                channelParameters.Add(ParameterId.GainOffset, new RequestedGainOffsetParameter(readonlyParameters));
+                channelParameters.Add(ParameterId.AchievedGainOffset, new AchievedGainOffsetParameter(readonlyParameters));
 
                 return channelParameters;
             };

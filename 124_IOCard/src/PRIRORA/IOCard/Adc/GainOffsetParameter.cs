@@ -1,5 +1,4 @@
 using PRIRORA.IODevice.Parameter;
-using PRIRORA.SolraLor.Logs;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.SolraLor.Parameters;
@@ -105,7 +104,7 @@ namespace PRIRORA.IOCard.Adc
             var applyOffset = SelectValue(offsetter.Key);
             // This kind of parameter contributes its offset when it is false rather than when it
             // is true.
-            if (offsetter.Key is global::IOCard.StoreManagerDriveConverter)
+            if (offsetter.Key is InvertedBoolDeviceParameter)
             {
                 return !applyOffset;
             }
@@ -155,7 +154,7 @@ namespace PRIRORA.IOCard.Adc
         public override void BuildNetParameter(
             )
         {
-            NetParameter = new PRIRORA.SolraLor.Parameters.GainParameter(Name, this, this);
+            NetParameter = new PRIRORA.SolraLor.Parameters.DoubleGainParameter(Name, this, this);
         }
 
         public override bool GetCurrentNativeValue(

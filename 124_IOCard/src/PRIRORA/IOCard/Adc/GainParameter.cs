@@ -1,6 +1,5 @@
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
-using PRIRORA.SolraLor.Logs;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;
@@ -131,6 +130,11 @@ namespace PRIRORA.IOCard.Adc
 
         private const ushort MinimumNativeValue = 0x1d; // 29
         private const ushort MaximumNativeValue = 0x3fff; // 16383
+
+        /// <summary>
+        /// Gain of the converter at the largest native value, relative to the operating level.
+        /// </summary>
+        public const double NativeBaselineOffset = 0;
 
         public const double MinimumGainDecibels = 0;
         /// <summary>

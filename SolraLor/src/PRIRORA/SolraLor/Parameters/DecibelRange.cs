@@ -3,7 +3,7 @@ namespace PRIRORA.SolraLor.Parameters
     /// <summary>
     /// A range of levels in decibels, from its lower to its upper limit.
     /// </summary>
-    public class DecibelRange
+    public class DecibelRange : IDecibelRange
     {
         public double LowerLimitDecibels { get; set; }
 

@@ -11,5 +11,8 @@ namespace PRIRORA.SolraLor.Parameters
         Configuration,
         PriroraDante,
         Any,
+        Adc,
+        AdcInput,
+        ControlSurface,
     }
 }
