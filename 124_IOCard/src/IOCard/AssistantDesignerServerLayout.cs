@@ -1,24 +1,24 @@
 using PRIRORA.IODevice;
-using PRIRORA.IODevice.Memory;
+using PRIRORA.IODevice.Parameter;
 
 namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 
-    public interface AssistantDesignerServerLayout : ReferenceSerializerServerLayout
+    public interface IHostsGainParameters : IHostsDeviceParameters
     {
         #region Properties
 
         /// <summary>
         /// Lock object shared between the memory-update path and the gain parameter.
         /// </summary>
-        object DisposeActivator { get; }
+        object LockObject { get; }
 
-        DeploymentResolverServerLayout NavigateCommand { get; }
+        IProvidesOperatingLevel OperatingLevel { get; }
 
-        XmlFileServiceServerLayout HideImage { get; }
+        GainDeviceParameter InputGainParameter { get; }
 
-        AssemblyTypeServerLayout UncheckActivator { get; }
+        AchievedGainDeviceParameter AchievedGainParameter { get; }
 
         #endregion
 
@@ -27,9 +27,9 @@ namespace PRIRORA.IOCard
         /// <summary>
         /// Writes a raw gain word; false means the write was refused or failed.
         /// </summary>
-        bool ReplaceAssembly(ushort value);
+        bool SetGainInMemory(ushort value);
 
-        bool DisposeDomain(out ushort value);
+        bool ReadGainFromMemory(out ushort value);
 
         #endregion
     }

@@ -7,27 +7,27 @@ namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 
-        public interface PartitionAttributeServerLayout
-        : ReferenceServiceServerLayout.FileOptionsServerLayout
+        public interface IHostsIOCards
+        : BlockOfMemory.IContext
     {
         #region Methods
 
         /// <summary>
         /// Cards hosted by this domain.
         /// </summary>
-        TextFileTokenServerLayout[] HostedIOCards { get; }
+        CardDriver[] HostedIOCards { get; }
 
-        DeploymentResolverServerLayout NavigateCommand { get; }
+        IProvidesOperatingLevel OperatingLevel { get; }
 
-        ConditionCollectionServerLayout AttentionClearAll { get; }
+        AttentionClearAll AttentionClearAll { get; }
 
         /// <summary>
         /// Both methods return one name parameter per I/O in ios for the given card.
         /// </summary>
-        ComponentTreeServerLayout[] CloneActivity(TextFileTokenServerLayout card,
+        NameStringInMemory[] MakeAdcNames(CardDriver card,
                                                IEnumerable<Io> ios);
 
-        ComponentTreeServerLayout[] SortDevice(TextFileTokenServerLayout card,
+        NameStringInMemory[] MakeDacNames(CardDriver card,
                                             IEnumerable<Io> ios);
 
         #endregion

@@ -2,13 +2,13 @@ namespace PRIRORA.IOCard
 {
 // ReSharper disable InconsistentNaming
 
-    public enum ToolboxEditorServerLayout
+    public enum Variant
     {
         /// <summary>
         /// Explicit values; code may depend on them as numbers.
         /// </summary>
-        Left = 0,
-        Right = 1,
+        V023 = 0,
+        V053 = 1,
     }
 // ReSharper restore InconsistentNaming
 }
