@@ -1,11 +1,11 @@
 namespace AssignerGroups.Debugger
 {
-    interface AspectService
+    interface ActivityDesigner
     {
         /// <summary>
         /// Read-only value; implementers choose how it is derived.
         /// </summary>
-        int IncreaseSolution { get;}
-        int FormatActivator { get;}
+        int DetachAction { get;}
+        int DisconnectFunction { get;}
     }
 }

@@ -54,14 +54,14 @@ namespace AssignerGroups.Debugger
             // fresh id from the debugger.
             foreach (ControlGroupId id in group.GetContainedControlGroupIds())
             {
-                Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.FreeDomain(), id));
+                Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.GetNextGuid(), id));
             }
 
             foreach (ControlId id in group.GetControlIds())
             {
                 Children.Add(
                     new DockingPaneStream(
-                        Singleton<GroupDebugger>.Instance.FreeDomain(),
+                        Singleton<GroupDebugger>.Instance.GetNextGuid(),
                         new NetworkControlId(id, null)));
             }
 

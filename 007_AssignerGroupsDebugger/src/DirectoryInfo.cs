@@ -202,13 +202,13 @@ namespace AssignerGroups.Debugger
                         // field.
                         if (idList.Count == 1)
                         {
-                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.FreeDomain(), idList[0]));
+                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList[0]));
                         }
                         else
                         {
                             // Recursion ends because every id in this bucket shares the field just
                             // split on, so the child picks a later field or None.
-                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.FreeDomain(), idList));
+                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList));
                         }
                     }
 
@@ -221,11 +221,11 @@ namespace AssignerGroups.Debugger
                     {
                         if (idList.Count == 1)
                         {
-                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.FreeDomain(), idList[0]));
+                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList[0]));
                         }
                         else
                         {
-                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.FreeDomain(), idList));
+                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList));
                         }
                     }
 
@@ -239,11 +239,11 @@ namespace AssignerGroups.Debugger
                     {
                         if (idList.Count == 1)
                         {
-                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.FreeDomain(), idList[0]));
+                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList[0]));
                         }
                         else
                         {
-                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.FreeDomain(), idList));
+                            Children.Add(new DirectoryInfo(Singleton<GroupDebugger>.Instance.GetNextGuid(), idList));
                         }
                     }
 
@@ -262,7 +262,7 @@ namespace AssignerGroups.Debugger
 
                         foreach (KeyValuePair<int, ControlGroupId> pair in indices)
                         {
-                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.FreeDomain(), pair.Value));
+                            Children.Add(new ConfigContext(Singleton<GroupDebugger>.Instance.GetNextGuid(), pair.Value));
                         }
 
                         break;

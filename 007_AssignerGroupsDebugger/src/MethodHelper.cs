@@ -1,12 +1,12 @@
 namespace AssignerGroups.Debugger
 {
-    interface MethodHelper
+    interface BookmarkSettings
     {
         /// <summary>
         /// Raised by implementers; subscribers receive standard event arguments.
         /// </summary>
-        event System.EventHandler rootData;
-        bool SplitTextFile();
-        void DisableEditor();
+        event System.EventHandler nameInstance;
+        bool ToggleDirectory();
+        void AddTemplate();
     }
 }

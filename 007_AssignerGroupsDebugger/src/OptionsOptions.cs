@@ -2,7 +2,6 @@ using System;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
-using PRIRORA.AssignerGroups.FQ;
 
 namespace AssignerGroups.Debugger
 {

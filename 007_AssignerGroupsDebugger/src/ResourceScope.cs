@@ -310,13 +310,13 @@ namespace AssignerGroups.Debugger
                         foreach (List<FunctionGroupId> group in groups)
                             if (group.Count == 1)
                             {
-                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.FreeDomain(), group[0], string.Empty);
+                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.GetNextGuid(), group[0], string.Empty);
                                 serverDesigner.nameInstance += OnChildChanged;
                                 Children.Add(serverDesigner);
                             }
                             else
                             {
-                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.FreeDomain(), group);
+                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.GetNextGuid(), group);
                                 resourceScope.nameInstance += OnChildChanged;
                                 Children.Add(resourceScope);
                             }
@@ -335,13 +335,13 @@ namespace AssignerGroups.Debugger
                         foreach (List<FunctionGroupId> group in groups)
                             if (group.Count == 1)
                             {
-                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.FreeDomain(), group[0], string.Empty);
+                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.GetNextGuid(), group[0], string.Empty);
                                 serverDesigner.nameInstance += OnChildChanged;
                                 Children.Add(serverDesigner);
                             }
                             else
                             {
-                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.FreeDomain(), group);
+                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.GetNextGuid(), group);
                                 resourceScope.nameInstance += OnChildChanged;
                                 Children.Add(resourceScope);
                             }
@@ -360,13 +360,13 @@ namespace AssignerGroups.Debugger
                         foreach (List<FunctionGroupId> group in groups)
                             if (group.Count == 1)
                             {
-                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.FreeDomain(), group[0], string.Empty);
+                                ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.GetNextGuid(), group[0], string.Empty);
                                 serverDesigner.nameInstance += OnChildChanged;
                                 Children.Add(serverDesigner);
                             }
                             else
                             {
-                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.FreeDomain(), group);
+                                ResourceScope resourceScope = new ResourceScope(GroupDebugger.Instance.GetNextGuid(), group);
                                 resourceScope.nameInstance += OnChildChanged;
                                 Children.Add(resourceScope);
                             }
@@ -385,13 +385,15 @@ namespace AssignerGroups.Debugger
                             sortedIds.Add(fgId.Index, fgId);
                         foreach (var entry in sortedIds)
                         {
-                            ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.FreeDomain(), entry.Value, string.Empty);
+                            ServerDesigner serverDesigner = new ServerDesigner(GroupDebugger.Instance.GetNextGuid(), entry.Value, string.Empty);
                             serverDesigner.nameInstance += OnChildChanged;
                             Children.Add(serverDesigner);
                         }
                     }
                     break;
             }
+
+            HaveParsedChildren = true;
         }
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using PRIRORA.UtilsLib;
 using PRIRORA.AssignerGroups;
-using PRIRORA.AssignerGroups.FQ;
 using PRIRORA.NetworkTypes;
 
 namespace AssignerGroups.Debugger
@@ -219,7 +218,7 @@ namespace AssignerGroups.Debugger
             int j = 0;
             foreach (FunctionGroupId id in group.GetContainedFunctionGroupIds())
             {
-                ServerDesigner childFolder = new ServerDesigner(Singleton<GroupDebugger>.Instance.FreeDomain(), id, group.GetSwapPointKeyForIndex(j));
+                ServerDesigner childFolder = new ServerDesigner(Singleton<GroupDebugger>.Instance.GetNextGuid(), id, group.GetSwapPointKeyForIndex(j));
                 // Only subgroup nodes are subscribed. Function leaves never report a mismatch.
                 childFolder.nameInstance += OnChildStateChanged;
                 Children.Add(childFolder);
@@ -230,7 +229,7 @@ namespace AssignerGroups.Debugger
             {
                 Children.Add(
                     new OptionsOptions(
-                        Singleton<GroupDebugger>.Instance.FreeDomain(),
+                        Singleton<GroupDebugger>.Instance.GetNextGuid(),
                         new NetworkFunctionId(id, null, null, null, null, null)));
             }
 
