@@ -50,6 +50,20 @@ namespace PRIRORA.NetworkTypes
             return RegularCount(regularity) - 1;
         }
 
+        /// <summary>
+        /// Whether the regular lies in the regularity's range (see Min); a regularity whose range
+        /// no file gives takes any regular.
+        /// </summary>
+        public static bool IsRegularValid(AssignerRegularity regularity, int regular)
+        {
+            if (regularity != AssignerRegularity.PerDawControlMidiPort)
+            {
+                return true;
+            }
+
+            return regular >= regularity.Min() && regular <= regularity.Max();
+        }
+
         private static int RegularCount(AssignerRegularity regularity)
         {
             if (regularity == AssignerRegularity.PerDawControlMidiPort)

@@ -135,5 +135,9 @@ namespace PRIRORA.NetworkTypes {
         Core2 = 53,
         [Description("Web Bridge")]
         WebBridge = 54,
+        [Description("Meter Data Distributor")]
+        MeterDataDistributor = 55,
+        [Description("Meter Data Forwarder")]
+        MeterDataForwarder = 56,
     }
 }

@@ -29,6 +29,14 @@ namespace PRIRORA.NetworkTypes
             m_hashU64 = GetHashCodeU64(name, regular, regularity, index);
         }
 
+        /// <summary>
+        /// An id of index 0, of regular 0 unless one is given: the short form its callers use.
+        /// </summary>
+        public ControlId(string name, AssignerRegularity regularity, int regular = 0)
+            : this(name, regularity, regular, 0)
+        {
+        }
+
         public ControlId(ControlId controlId)
         {
             m_name = controlId.m_name;

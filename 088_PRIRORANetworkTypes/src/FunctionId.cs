@@ -39,6 +39,14 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// An id of index 0, of regular 0 unless one is given: the short form its callers use.
+        /// </summary>
+        public FunctionId(string name, AssignerRegularity regularity, int regular = 0)
+            : this(name, regularity, regular, 0)
+        {
+        }
+
+        /// <summary>
         /// A copy of functionId with each given part replaced; a null part keeps functionId's.
         /// </summary>
         public FunctionId(FunctionId functionId, string name, AssignerRegularity? regularity = null, int? regular = null, int? index = null)

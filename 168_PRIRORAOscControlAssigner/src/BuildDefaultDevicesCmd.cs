@@ -18,7 +18,7 @@ namespace PRIRORA.OscControl.Assigner
         /// </summary>
         private static void Callback(UserArgumentValues args)
         {
-            OscDeviceSettingsManager.Instance.BuildOscDevicesSettingsFromData();
+            OscDeviceSettingsManager.Instance.BuildOscDevicesSettingsFromData(null);
         }
     }
 }

@@ -61,11 +61,11 @@ namespace PRIRORA.OscControl.Assigner
 
             // A null parameterData passes null down, which leaves both maps empty and sends only
             // an empty list to the displays.
-            var realParameters = parameterData?.Where(n => n.ParameterType == ParameterType.RealParameter).ToArray();
+            var realParameters = parameterData?.Where(n => n.ParameterType == ParameterType.Real).ToArray();
             HandleRealParameterSettings(realParameters);
 
             // Integer switches share the switch map with plain switches.
-            var switchParameters = parameterData?.Where(n => n.ParameterType == ParameterType.SwitchParameter || n.ParameterType == ParameterType.SwitchIntegerParameter).ToArray();
+            var switchParameters = parameterData?.Where(n => n.ParameterType == ParameterType.ToggleSwitch || n.ParameterType == ParameterType.PushSwitch).ToArray();
             HandleSwitchParameterSettings(switchParameters);
         }
 

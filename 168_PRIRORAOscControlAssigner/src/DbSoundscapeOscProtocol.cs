@@ -15,7 +15,7 @@ namespace PRIRORA.OscControl.Assigner
   {
     private const string AddressPrefix = "/dbaudio1";
 
-    public OscDeviceType DeviceType { get; } = OscDeviceType.dbSoundscape;
+    public OscDeviceType DeviceType { get; } = OscDeviceType.DbSoundscape;
 
     public int? DefaultIncomingPort { get; } = 50011;
 
@@ -39,28 +39,28 @@ namespace PRIRORA.OscControl.Assigner
     private static readonly string s_xy4CombinedAddress = s_sourcePositionPrefix + "xy/4/*";
     /// <summary>
     /// The third argument is the axis slot within the combined xy address: 0 for X, 1 for Y. The
-    /// second is the id within ParameterType.Position, 0 to 7 here, two per mapping area.
+    /// second is the id within ParameterType.BoundedRealStraightThroughParameter, 0 to 7 here, two per mapping area.
     /// </summary>
-    public static readonly AliasedDeviceParameterId XPosition1 = new AliasedDeviceParameterId(ParameterType.Position, 0, 0);
-    public static readonly AliasedDeviceParameterId YPosition1 = new AliasedDeviceParameterId(ParameterType.Position, 1, 1);
-    public static readonly AliasedDeviceParameterId XPosition2 = new AliasedDeviceParameterId(ParameterType.Position, 2, 0);
-    public static readonly AliasedDeviceParameterId YPosition2 = new AliasedDeviceParameterId(ParameterType.Position, 3, 1);
-    public static readonly AliasedDeviceParameterId XPosition3 = new AliasedDeviceParameterId(ParameterType.Position, 4, 0);
-    public static readonly AliasedDeviceParameterId YPosition3 = new AliasedDeviceParameterId(ParameterType.Position, 5, 1);
-    public static readonly AliasedDeviceParameterId XPosition4 = new AliasedDeviceParameterId(ParameterType.Position, 6, 0);
-    public static readonly AliasedDeviceParameterId YPosition4 = new AliasedDeviceParameterId(ParameterType.Position, 7, 1);
+    public static readonly AliasedDeviceParameterId XPosition1 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 0, 0);
+    public static readonly AliasedDeviceParameterId YPosition1 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 1, 1);
+    public static readonly AliasedDeviceParameterId XPosition2 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 2, 0);
+    public static readonly AliasedDeviceParameterId YPosition2 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 3, 1);
+    public static readonly AliasedDeviceParameterId XPosition3 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 4, 0);
+    public static readonly AliasedDeviceParameterId YPosition3 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 5, 1);
+    public static readonly AliasedDeviceParameterId XPosition4 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 6, 0);
+    public static readonly AliasedDeviceParameterId YPosition4 = new AliasedDeviceParameterId(ParameterType.BoundedRealStraightThroughParameter, 7, 1);
 
     /// <summary>
     /// Spread and EnspaceSend continue the numbering after the eight positions at 8 and 9, though
     /// they are Float rather than Position.
     /// </summary>
-    public static readonly DeviceParameterId Spread = new DeviceParameterId(ParameterType.Float, 8);
-    public static readonly DeviceParameterId EnspaceSend = new DeviceParameterId(ParameterType.Float, 9);
+    public static readonly DeviceParameterId Spread = new DeviceParameterId(ParameterType.Real, 8);
+    public static readonly DeviceParameterId EnspaceSend = new DeviceParameterId(ParameterType.Real, 9);
     /// <summary>
     /// Delay shares id 0 with SetPathEnableInt, but they stay distinct only through their differing
     /// ParameterType (Int32 and Int64).
     /// </summary>
-    public static readonly DeviceParameterId Delay = new DeviceParameterId(ParameterType.Int32, 0);
+    public static readonly DeviceParameterId Delay = new DeviceParameterId(ParameterType.IntegerParameter, 0);
 
     private static readonly Dictionary<DeviceParameterId, string> s_combinedAddressByParameterId = new Dictionary<DeviceParameterId, string>
     {
@@ -80,17 +80,17 @@ namespace PRIRORA.OscControl.Assigner
     /// </summary>
     private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_parameterData = new Dictionary<DeviceParameterId, OscDeviceParameterData>
     {
-      {(DeviceParameterId)XPosition1, new OscDeviceParameterData("X-Position 1", s_sourcePositionPrefix + "x/1/*", ((DeviceParameterId)XPosition1).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)YPosition1, new OscDeviceParameterData("Y-Position 1", s_sourcePositionPrefix + "y/1/*", ((DeviceParameterId)YPosition1).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)XPosition2, new OscDeviceParameterData("X-Position 2", s_sourcePositionPrefix + "x/2/*", ((DeviceParameterId)XPosition2).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)YPosition2, new OscDeviceParameterData("Y-Position 2", s_sourcePositionPrefix + "y/2/*", ((DeviceParameterId)YPosition2).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)XPosition3, new OscDeviceParameterData("X-Position 3", s_sourcePositionPrefix + "x/3/*", ((DeviceParameterId)XPosition3).ParameterType, OscDataType.Float, LedColourType.Undetermined, Min, Max)},
-      {(DeviceParameterId)YPosition3, new OscDeviceParameterData("Y-Position 3", s_sourcePositionPrefix + "y/3/*", ((DeviceParameterId)YPosition3).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)XPosition4, new OscDeviceParameterData("X-Position 4", s_sourcePositionPrefix + "x/4/*", ((DeviceParameterId)XPosition4).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {(DeviceParameterId)YPosition4, new OscDeviceParameterData("Y-Position 4", s_sourcePositionPrefix + "y/4/*", ((DeviceParameterId)YPosition4).ParameterType, OscDataType.Float, LedColourType.Undetermined,  Min, Max)},
-      {Spread, new OscDeviceParameterData("Spread", AddressPrefix + "/positioning/source_spread/*", Spread.ParameterType, OscDataType.Float, LedColourType.Undetermined, 0.0f, 1.0f)},
-      {EnspaceSend, new OscDeviceParameterData("Enspace Send", AddressPrefix + "/matrixinput/reverbsendgain/*", EnspaceSend.ParameterType, OscDataType.Float, LedColourType.Undetermined, -120.0f, 24.0f)},
-      {Delay, new OscDeviceParameterData("Delay", AddressPrefix + "/positioning/source_delaymode/*", Delay.ParameterType, OscDataType.Int32, LedColourType.Undetermined, 0, 2)}
+      {(DeviceParameterId)XPosition1, new OscDeviceParameterData("X-Position 1", s_sourcePositionPrefix + "x/1/*", ((DeviceParameterId)XPosition1).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)YPosition1, new OscDeviceParameterData("Y-Position 1", s_sourcePositionPrefix + "y/1/*", ((DeviceParameterId)YPosition1).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)XPosition2, new OscDeviceParameterData("X-Position 2", s_sourcePositionPrefix + "x/2/*", ((DeviceParameterId)XPosition2).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)YPosition2, new OscDeviceParameterData("Y-Position 2", s_sourcePositionPrefix + "y/2/*", ((DeviceParameterId)YPosition2).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)XPosition3, new OscDeviceParameterData("X-Position 3", s_sourcePositionPrefix + "x/3/*", ((DeviceParameterId)XPosition3).ParameterType, OscDataType.FloatData, LedColourType.NotSet, Min, Max)},
+      {(DeviceParameterId)YPosition3, new OscDeviceParameterData("Y-Position 3", s_sourcePositionPrefix + "y/3/*", ((DeviceParameterId)YPosition3).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)XPosition4, new OscDeviceParameterData("X-Position 4", s_sourcePositionPrefix + "x/4/*", ((DeviceParameterId)XPosition4).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {(DeviceParameterId)YPosition4, new OscDeviceParameterData("Y-Position 4", s_sourcePositionPrefix + "y/4/*", ((DeviceParameterId)YPosition4).ParameterType, OscDataType.FloatData, LedColourType.NotSet,  Min, Max)},
+      {Spread, new OscDeviceParameterData("Spread", AddressPrefix + "/positioning/source_spread/*", Spread.ParameterType, OscDataType.FloatData, LedColourType.NotSet, 0.0f, 1.0f)},
+      {EnspaceSend, new OscDeviceParameterData("Enspace Send", AddressPrefix + "/matrixinput/reverbsendgain/*", EnspaceSend.ParameterType, OscDataType.FloatData, LedColourType.NotSet, -120.0f, 24.0f)},
+      {Delay, new OscDeviceParameterData("Delay", AddressPrefix + "/positioning/source_delaymode/*", Delay.ParameterType, OscDataType.IntegerData, LedColourType.NotSet, 0, 2)}
     };
 
     /// <summary>
@@ -99,14 +99,14 @@ namespace PRIRORA.OscControl.Assigner
     /// </summary>
     private static Dictionary<DbParameterIdCompositeKey, DeviceParameterId> s_parameterIdsByObjectPositionByMappingArea =                                      new Dictionary<DbParameterIdCompositeKey, DeviceParameterId>
     {
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.One),   (DeviceParameterId)XPosition1},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Two),   (DeviceParameterId)XPosition2},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Three), (DeviceParameterId)XPosition3},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Four),  (DeviceParameterId)XPosition4},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.One),   (DeviceParameterId)YPosition1},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Two),   (DeviceParameterId)YPosition2},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Three), (DeviceParameterId)YPosition3},
-      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Four),  (DeviceParameterId)YPosition4}
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Area1),   (DeviceParameterId)XPosition1},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Area2),   (DeviceParameterId)XPosition2},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Area3), (DeviceParameterId)XPosition3},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.X, DbSoundscapeMappingArea.Area4),  (DeviceParameterId)XPosition4},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Area1),   (DeviceParameterId)YPosition1},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Area2),   (DeviceParameterId)YPosition2},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Area3), (DeviceParameterId)YPosition3},
+      {new DbParameterIdCompositeKey(DbSoundscapeAxis.Y, DbSoundscapeMappingArea.Area4),  (DeviceParameterId)YPosition4}
     };
 
     /// <summary>
@@ -125,7 +125,7 @@ namespace PRIRORA.OscControl.Assigner
       public DbSoundscapeMappingArea MappingArea => Item2;
     }
 
-    public static readonly DeviceParameterId SetPathEnableInt = new DeviceParameterId(ParameterType.Int64, 0);
+    public static readonly DeviceParameterId SetPathEnableInt = new DeviceParameterId(ParameterType.ToggleSwitch, 0);
 
     public bool IncomingPortIsReadonly { get; }
 

@@ -35,13 +35,13 @@ namespace PRIRORA.OscControl.Assigner
 		/// are different ids, so the numbers restart in each kind.
 		/// </summary>
 		public static readonly DeviceParameterId SetLisaGroupNameString
-			= new DeviceParameterId(ParameterType.String, 0, false);
+			= new DeviceParameterId(ParameterType.StringParameter, 0, false);
 		public static readonly DeviceParameterId HeartbeatString
-			= new DeviceParameterId(ParameterType.String, 1, false);
+			= new DeviceParameterId(ParameterType.StringParameter, 1, false);
 		public static readonly DeviceParameterId SetChanNameString
-			= new DeviceParameterId(ParameterType.String, 2, false);
+			= new DeviceParameterId(ParameterType.StringParameter, 2, false);
 		public static readonly DeviceParameterId SetMixNameString
-			= new DeviceParameterId(ParameterType.String, 3, false);
+			= new DeviceParameterId(ParameterType.StringParameter, 3, false);
 
 		/// <summary>
 		/// Every string entry passes 0 for the colour and a range of 0 to 0, so string values are
@@ -49,10 +49,10 @@ namespace PRIRORA.OscControl.Assigner
 		/// </summary>
 		private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_stringParameterArgs = new Dictionary<DeviceParameterId, OscDeviceParameterData>
 		{
-			{ SetLisaGroupNameString, new OscDeviceParameterData("Set L-ISA Group Name", $"{AddressPrefix}/name/grp/*", SetLisaGroupNameString.ParameterType, OscDataType.String, 0, 0, 0) },
-			{ HeartbeatString, new OscDeviceParameterData("Heartbeat", $"{AddressPrefix}/Console/Session/Filename", HeartbeatString.ParameterType, OscDataType.String, 0, 0, 0) },
-			{ SetChanNameString, new OscDeviceParameterData("Set Chan Name", $"{AddressPrefix}/name/src/*", SetChanNameString.ParameterType, OscDataType.String, 0, 0, 0) },
-			{ SetMixNameString, new OscDeviceParameterData("Set Mix Name", $"{AddressPrefix}/name/mix/*", SetMixNameString.ParameterType, OscDataType.String, 0, 0, 0) }
+			{ SetLisaGroupNameString, new OscDeviceParameterData("Set L-ISA Group Name", $"{AddressPrefix}/name/grp/*", SetLisaGroupNameString.ParameterType, OscDataType.StringData, 0, 0, 0) },
+			{ HeartbeatString, new OscDeviceParameterData("Heartbeat", $"{AddressPrefix}/Console/Session/Filename", HeartbeatString.ParameterType, OscDataType.StringData, 0, 0, 0) },
+			{ SetChanNameString, new OscDeviceParameterData("Set Chan Name", $"{AddressPrefix}/name/src/*", SetChanNameString.ParameterType, OscDataType.StringData, 0, 0, 0) },
+			{ SetMixNameString, new OscDeviceParameterData("Set Mix Name", $"{AddressPrefix}/name/mix/*", SetMixNameString.ParameterType, OscDataType.StringData, 0, 0, 0) }
 		};
 
 		public static readonly DeviceParameterId MasterVolumeRealParameter
@@ -152,49 +152,49 @@ namespace PRIRORA.OscControl.Assigner
 
 		private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_realParameterArgs = new Dictionary<DeviceParameterId, OscDeviceParameterData>
 		{
-			{ MasterVolumeRealParameter, new OscDeviceParameterData("Master Volume", $"{AddressPrefix}/master/level", MasterVolumeRealParameter.ParameterType, float32Bit, LedColourType.White, 0, 1) },
-			{ SetChanPanReal, new OscDeviceParameterData("Set Chan Pan", $"{AddressPrefix}/src/*/p", SetChanPanReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanWidthReal, new OscDeviceParameterData("Set Chan Width", $"{AddressPrefix}/src/*/w", SetChanWidthReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanDistanceReal, new OscDeviceParameterData("Set Chan Distance", $"{AddressPrefix}/src/*/d", SetChanDistanceReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanElevationReal, new OscDeviceParameterData("Set Chan Elevation", $"{AddressPrefix}/src/*/e", SetChanElevationReal.ParameterType, float32Bit, LedColourType.White, 0, 1) },
-			{ SetChanAuxSendReal, new OscDeviceParameterData("Set Chan Aux Send", $"{AddressPrefix}/src/*/s", SetChanAuxSendReal.ParameterType, float32Bit, LedColourType.Red, 0, 1) },
-			{ SetChanPanSpreadReal, new OscDeviceParameterData("Set Chan Pan Spread", $"{AddressPrefix}/src/*/rv", SetChanPanSpreadReal.ParameterType, float32Bit, LedColourType.Green, -1, 1) },
-			{ SetMixPanReal, new OscDeviceParameterData("Set Mix Pan", $"{AddressPrefix}/mix/*/p", SetMixPanReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixWidthReal, new OscDeviceParameterData("Set Mix Width", $"{AddressPrefix}/mix/*/w", SetMixWidthReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixDistanceReal, new OscDeviceParameterData("Set Mix Distance", $"{AddressPrefix}/mix/*/d", SetMixDistanceReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixElevationReal, new OscDeviceParameterData("Set Mix Elevation", $"{AddressPrefix}/mix/*/e", SetMixElevationReal.ParameterType, float32Bit, LedColourType.White, 0, 1) },
-			{ SetMixAuxSendReal, new OscDeviceParameterData("Set Mix Aux Send", $"{AddressPrefix}/mix/*/s", SetMixAuxSendReal.ParameterType, float32Bit, LedColourType.Red, 0, 1) },
-			{ SetMixPanSpreadReal, new OscDeviceParameterData("Set Mix Pan Spread", $"{AddressPrefix}/mix/*/rv", SetMixPanSpreadReal.ParameterType, float32Bit, LedColourType.Green, -1, 1) },
-			{ SetChanRightPanReal, new OscDeviceParameterData("Set Chan Right Pan", $"{AddressPrefix}/src/*/pr", SetChanRightPanReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanRightWidthReal, new OscDeviceParameterData("Set Chan Right Width", $"{AddressPrefix}/src/*/wr", SetChanRightWidthReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanRightDistanceReal, new OscDeviceParameterData("Set Chan Right Distance", $"{AddressPrefix}/src/*/dr", SetChanRightDistanceReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetChanRightElevationReal, new OscDeviceParameterData("Set Chan Right Elevation", $"{AddressPrefix}/src/*/er", SetChanRightElevationReal.ParameterType, float32Bit, LedColourType.White, 0, 1) },
-			{ SetChanRightAuxSendReal, new OscDeviceParameterData("Set Chan Right Aux Send", $"{AddressPrefix}/src/*/sr", SetChanRightAuxSendReal.ParameterType, float32Bit, LedColourType.Red, 0, 1) },
-			{ SetMixRightPanReal, new OscDeviceParameterData("Set Mix Right Pan", $"{AddressPrefix}/mix/*/pr", SetMixRightPanReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixRightWidthReal, new OscDeviceParameterData("Set Mix Right Width", $"{AddressPrefix}/mix/*/wr", SetMixRightWidthReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixRightDistanceReal, new OscDeviceParameterData("Set Mix Right Distance", $"{AddressPrefix}/mix/*/dr", SetMixRightDistanceReal.ParameterType, float32Bit, LedColourType.Green, 0, 1) },
-			{ SetMixRightElevationReal, new OscDeviceParameterData("Set Mix Right Elevation", $"{AddressPrefix}/mix/*/er", SetMixRightElevationReal.ParameterType, float32Bit, LedColourType.White, 0, 1) },
-			{ SetMixRightAuxSendReal, new OscDeviceParameterData("Set Mix Right Aux Send", $"{AddressPrefix}/mix/*/sr", SetMixRightAuxSendReal.ParameterType, float32Bit, LedColourType.Red, 0, 1) },
-			{ SetSelectedGroupRelativePanReal, new OscDeviceParameterData("Set Selected Group Relative Pan", $"{AddressPrefix}/sgrp/rp", SetSelectedGroupRelativePanReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectedGroupRelativeWidthReal, new OscDeviceParameterData("Set Selected Group Relative Width", $"{AddressPrefix}/sgrp/rw", SetSelectedGroupRelativeWidthReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectedGroupRelativeDistanceReal, new OscDeviceParameterData("Set Selected Group Relative Distance", $"{AddressPrefix}/sgrp/rd", SetSelectedGroupRelativeDistanceReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectedGroupRelativeElevationReal, new OscDeviceParameterData("Set Selected Group Relative Elevation", $"{AddressPrefix}/sgrp/re", SetSelectedGroupRelativeElevationReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectedGroupRelativeSendReal, new OscDeviceParameterData("Set Selected Group Relative Send", $"{AddressPrefix}/sgrp/rs", SetSelectedGroupRelativeSendReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectedGroupRelativeSpreadReal, new OscDeviceParameterData("Set Selected Group Relative Spread", $"{AddressPrefix}/sgrp/rv", SetSelectedGroupRelativeSpreadReal.ParameterType, float32Bit, 0, -1, 1) },
-			{ SetSelectionPanMin, new OscDeviceParameterData("Set Selection Pan Min", $"{AddressPrefix}/sgrp/pmm", SetSelectionPanMin.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionPanMax, new OscDeviceParameterData("Set Selection Pan Max", $"{AddressPrefix}/sgrp/pmm", SetSelectionPanMax.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionWidthMin, new OscDeviceParameterData("Set Selection Width Min", $"{AddressPrefix}/sgrp/wmm", SetSelectionWidthMin.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionWidthMax, new OscDeviceParameterData("Set Selection Width Max", $"{AddressPrefix}/sgrp/wmm", SetSelectionWidthMax.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionElevationMin, new OscDeviceParameterData("Set Selection Elevation Min", $"{AddressPrefix}/sgrp/emm", SetSelectionElevationMin.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionElevationMax, new OscDeviceParameterData("Set Selection Elevation Max", $"{AddressPrefix}/sgrp/emm", SetSelectionElevationMax.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionDistanceMin, new OscDeviceParameterData("Set Selection Distance Min", $"{AddressPrefix}/sgrp/dmm", SetSelectionDistanceMin.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionDistanceMax, new OscDeviceParameterData("Set Selection Distance Max", $"{AddressPrefix}/sgrp/dmm", SetSelectionDistanceMax.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionAuxSendMin, new OscDeviceParameterData("Set Selection Aux Send Min", $"{AddressPrefix}/sgrp/smm", SetSelectionAuxSendMin.ParameterType, float32Bit, 0, 0, 1) },
-			{ SetSelectionAuxSendMax, new OscDeviceParameterData("Set Selection Aux Send Max", $"{AddressPrefix}/sgrp/smm", SetSelectionAuxSendMax.ParameterType, float32Bit, 0, 0, 1) }
+			{ MasterVolumeRealParameter, new OscDeviceParameterData("Master Volume", $"{AddressPrefix}/master/level", MasterVolumeRealParameter.ParameterType, FloatData, LedColourType.White, 0, 1) },
+			{ SetChanPanReal, new OscDeviceParameterData("Set Chan Pan", $"{AddressPrefix}/src/*/p", SetChanPanReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanWidthReal, new OscDeviceParameterData("Set Chan Width", $"{AddressPrefix}/src/*/w", SetChanWidthReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanDistanceReal, new OscDeviceParameterData("Set Chan Distance", $"{AddressPrefix}/src/*/d", SetChanDistanceReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanElevationReal, new OscDeviceParameterData("Set Chan Elevation", $"{AddressPrefix}/src/*/e", SetChanElevationReal.ParameterType, FloatData, LedColourType.White, 0, 1) },
+			{ SetChanAuxSendReal, new OscDeviceParameterData("Set Chan Aux Send", $"{AddressPrefix}/src/*/s", SetChanAuxSendReal.ParameterType, FloatData, LedColourType.Red, 0, 1) },
+			{ SetChanPanSpreadReal, new OscDeviceParameterData("Set Chan Pan Spread", $"{AddressPrefix}/src/*/rv", SetChanPanSpreadReal.ParameterType, FloatData, LedColourType.Green, -1, 1) },
+			{ SetMixPanReal, new OscDeviceParameterData("Set Mix Pan", $"{AddressPrefix}/mix/*/p", SetMixPanReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixWidthReal, new OscDeviceParameterData("Set Mix Width", $"{AddressPrefix}/mix/*/w", SetMixWidthReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixDistanceReal, new OscDeviceParameterData("Set Mix Distance", $"{AddressPrefix}/mix/*/d", SetMixDistanceReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixElevationReal, new OscDeviceParameterData("Set Mix Elevation", $"{AddressPrefix}/mix/*/e", SetMixElevationReal.ParameterType, FloatData, LedColourType.White, 0, 1) },
+			{ SetMixAuxSendReal, new OscDeviceParameterData("Set Mix Aux Send", $"{AddressPrefix}/mix/*/s", SetMixAuxSendReal.ParameterType, FloatData, LedColourType.Red, 0, 1) },
+			{ SetMixPanSpreadReal, new OscDeviceParameterData("Set Mix Pan Spread", $"{AddressPrefix}/mix/*/rv", SetMixPanSpreadReal.ParameterType, FloatData, LedColourType.Green, -1, 1) },
+			{ SetChanRightPanReal, new OscDeviceParameterData("Set Chan Right Pan", $"{AddressPrefix}/src/*/pr", SetChanRightPanReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanRightWidthReal, new OscDeviceParameterData("Set Chan Right Width", $"{AddressPrefix}/src/*/wr", SetChanRightWidthReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanRightDistanceReal, new OscDeviceParameterData("Set Chan Right Distance", $"{AddressPrefix}/src/*/dr", SetChanRightDistanceReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetChanRightElevationReal, new OscDeviceParameterData("Set Chan Right Elevation", $"{AddressPrefix}/src/*/er", SetChanRightElevationReal.ParameterType, FloatData, LedColourType.White, 0, 1) },
+			{ SetChanRightAuxSendReal, new OscDeviceParameterData("Set Chan Right Aux Send", $"{AddressPrefix}/src/*/sr", SetChanRightAuxSendReal.ParameterType, FloatData, LedColourType.Red, 0, 1) },
+			{ SetMixRightPanReal, new OscDeviceParameterData("Set Mix Right Pan", $"{AddressPrefix}/mix/*/pr", SetMixRightPanReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixRightWidthReal, new OscDeviceParameterData("Set Mix Right Width", $"{AddressPrefix}/mix/*/wr", SetMixRightWidthReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixRightDistanceReal, new OscDeviceParameterData("Set Mix Right Distance", $"{AddressPrefix}/mix/*/dr", SetMixRightDistanceReal.ParameterType, FloatData, LedColourType.Green, 0, 1) },
+			{ SetMixRightElevationReal, new OscDeviceParameterData("Set Mix Right Elevation", $"{AddressPrefix}/mix/*/er", SetMixRightElevationReal.ParameterType, FloatData, LedColourType.White, 0, 1) },
+			{ SetMixRightAuxSendReal, new OscDeviceParameterData("Set Mix Right Aux Send", $"{AddressPrefix}/mix/*/sr", SetMixRightAuxSendReal.ParameterType, FloatData, LedColourType.Red, 0, 1) },
+			{ SetSelectedGroupRelativePanReal, new OscDeviceParameterData("Set Selected Group Relative Pan", $"{AddressPrefix}/sgrp/rp", SetSelectedGroupRelativePanReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectedGroupRelativeWidthReal, new OscDeviceParameterData("Set Selected Group Relative Width", $"{AddressPrefix}/sgrp/rw", SetSelectedGroupRelativeWidthReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectedGroupRelativeDistanceReal, new OscDeviceParameterData("Set Selected Group Relative Distance", $"{AddressPrefix}/sgrp/rd", SetSelectedGroupRelativeDistanceReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectedGroupRelativeElevationReal, new OscDeviceParameterData("Set Selected Group Relative Elevation", $"{AddressPrefix}/sgrp/re", SetSelectedGroupRelativeElevationReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectedGroupRelativeSendReal, new OscDeviceParameterData("Set Selected Group Relative Send", $"{AddressPrefix}/sgrp/rs", SetSelectedGroupRelativeSendReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectedGroupRelativeSpreadReal, new OscDeviceParameterData("Set Selected Group Relative Spread", $"{AddressPrefix}/sgrp/rv", SetSelectedGroupRelativeSpreadReal.ParameterType, FloatData, 0, -1, 1) },
+			{ SetSelectionPanMin, new OscDeviceParameterData("Set Selection Pan Min", $"{AddressPrefix}/sgrp/pmm", SetSelectionPanMin.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionPanMax, new OscDeviceParameterData("Set Selection Pan Max", $"{AddressPrefix}/sgrp/pmm", SetSelectionPanMax.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionWidthMin, new OscDeviceParameterData("Set Selection Width Min", $"{AddressPrefix}/sgrp/wmm", SetSelectionWidthMin.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionWidthMax, new OscDeviceParameterData("Set Selection Width Max", $"{AddressPrefix}/sgrp/wmm", SetSelectionWidthMax.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionElevationMin, new OscDeviceParameterData("Set Selection Elevation Min", $"{AddressPrefix}/sgrp/emm", SetSelectionElevationMin.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionElevationMax, new OscDeviceParameterData("Set Selection Elevation Max", $"{AddressPrefix}/sgrp/emm", SetSelectionElevationMax.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionDistanceMin, new OscDeviceParameterData("Set Selection Distance Min", $"{AddressPrefix}/sgrp/dmm", SetSelectionDistanceMin.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionDistanceMax, new OscDeviceParameterData("Set Selection Distance Max", $"{AddressPrefix}/sgrp/dmm", SetSelectionDistanceMax.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionAuxSendMin, new OscDeviceParameterData("Set Selection Aux Send Min", $"{AddressPrefix}/sgrp/smm", SetSelectionAuxSendMin.ParameterType, FloatData, 0, 0, 1) },
+			{ SetSelectionAuxSendMax, new OscDeviceParameterData("Set Selection Aux Send Max", $"{AddressPrefix}/sgrp/smm", SetSelectionAuxSendMax.ParameterType, FloatData, 0, 0, 1) }
 		};
 
 		public static readonly DeviceParameterId HeartbeatInt
-			= new DeviceParameterId(Int, 0, false);
+			= new DeviceParameterId(IntegerParameter, 0, false);
 		public static readonly DeviceParameterId SetLisaGroupModeInt
 			= new DeviceParameterId(ToggleSwitch, 1, false);
 		public static readonly DeviceParameterId SetChanLisaModeInt
@@ -204,10 +204,10 @@ namespace PRIRORA.OscControl.Assigner
 
 		private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_intParameterArgs = new Dictionary<DeviceParameterId, OscDeviceParameterData>
 		{
-			{ HeartbeatInt, new OscDeviceParameterData("Heartbeat", $"{AddressPrefix}/Console/Session/Filename", HeartbeatInt.ParameterType, OscDataType.Int32, 0, 1, int.MaxValue) },
-			{ SetLisaGroupModeInt, new OscDeviceParameterData("Set L-ISA Group Mode", $"{AddressPrefix}/flag/grp/*", SetLisaGroupModeInt.ParameterType, OscDataType.Int32, 0, 0, 1) },
-			{ SetChanLisaModeInt, new OscDeviceParameterData("Set Chan L-ISA Mode", $"{AddressPrefix}/flag/src/*", SetChanLisaModeInt.ParameterType, OscDataType.Int32, 0, 0, 1) },
-			{ SetMixLisaModeInt, new OscDeviceParameterData("Set Mix L-ISA Mode", $"{AddressPrefix}/flag/mix/*", SetMixLisaModeInt.ParameterType, OscDataType.Int32, 0, 0, 1) }
+			{ HeartbeatInt, new OscDeviceParameterData("Heartbeat", $"{AddressPrefix}/Console/Session/Filename", HeartbeatInt.ParameterType, OscDataType.IntegerData, 0, 1, int.MaxValue) },
+			{ SetLisaGroupModeInt, new OscDeviceParameterData("Set L-ISA Group Mode", $"{AddressPrefix}/flag/grp/*", SetLisaGroupModeInt.ParameterType, OscDataType.IntegerData, 0, 0, 1) },
+			{ SetChanLisaModeInt, new OscDeviceParameterData("Set Chan L-ISA Mode", $"{AddressPrefix}/flag/src/*", SetChanLisaModeInt.ParameterType, OscDataType.IntegerData, 0, 0, 1) },
+			{ SetMixLisaModeInt, new OscDeviceParameterData("Set Mix L-ISA Mode", $"{AddressPrefix}/flag/mix/*", SetMixLisaModeInt.ParameterType, OscDataType.IntegerData, 0, 0, 1) }
 		};
 
 		/// <summary>
@@ -267,44 +267,44 @@ namespace PRIRORA.OscControl.Assigner
 
 		private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_bitFieldParameterArgs = new Dictionary<DeviceParameterId, OscDeviceParameterData>
 		{
-			{ IsChanStereoBitfield, new OscDeviceParameterData("Is Chan Stereo", $"{AddressPrefix}/stconfig/src/*", ((DeviceParameterId)IsChanStereoBitfield).ParameterType, OscDataType.Int32, 0, 0, IsChanStereoBitfield.BitFieldMask) },
-			{ IsChanStereoLinkActiveBitfield, new OscDeviceParameterData("Is Chan Stereo Link Active", $"{AddressPrefix}/stconfig/src/*", ((DeviceParameterId)IsChanStereoLinkActiveBitfield).ParameterType, OscDataType.Int32, 0, 0, IsChanStereoLinkActiveBitfield.BitFieldMask) },
-			{ IsMixStereoBitfield, new OscDeviceParameterData("Is Mix Stereo", $"{AddressPrefix}/stconfig/mix/*", ((DeviceParameterId)IsMixStereoBitfield).ParameterType, OscDataType.Int32, 0, 0, IsMixStereoBitfield.BitFieldMask) },
-			{ IsMixStereoLinkActiveBitfield, new OscDeviceParameterData("Is Mix Stereo Link Active", $"{AddressPrefix}/stconfig/mix/*", ((DeviceParameterId)IsMixStereoLinkActiveBitfield).ParameterType, OscDataType.Int32, 0, 0, IsMixStereoLinkActiveBitfield.BitFieldMask) },
-			{ SetChanPanLockBitfield, new OscDeviceParameterData("Set Chan Pan Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanPanLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanPanLockBitfield.BitFieldMask) },
-			{ SetChanWidthLockBitfield, new OscDeviceParameterData("Set Chan Width Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanWidthLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanWidthLockBitfield.BitFieldMask) },
-			{ SetChanDistanceLockBitfield, new OscDeviceParameterData("Set Chan Distance Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanDistanceLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanDistanceLockBitfield.BitFieldMask) },
-			{ SetChanElevationLockBitfield, new OscDeviceParameterData("Set Chan Elevation Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanElevationLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanElevationLockBitfield.BitFieldMask) },
-			{ SetChanAuxSendLockBitfield, new OscDeviceParameterData("Set Chan Aux Send Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanAuxSendLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanAuxSendLockBitfield.BitFieldMask) },
-			{ SetMixPanLockBitfield, new OscDeviceParameterData("Set Mix Pan Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixPanLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixPanLockBitfield.BitFieldMask) },
-			{ SetMixWidthLockBitfield, new OscDeviceParameterData("Set Mix Width Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixWidthLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixWidthLockBitfield.BitFieldMask) },
-			{ SetMixDistanceLockBitfield, new OscDeviceParameterData("Set Mix Distance Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixDistanceLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixDistanceLockBitfield.BitFieldMask) },
-			{ SetMixElevationLockBitfield, new OscDeviceParameterData("Set Mix Elevation Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixElevationLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixElevationLockBitfield.BitFieldMask) },
-			{ SetMixAuxSendLockBitfield, new OscDeviceParameterData("Set Mix Aux Send Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixAuxSendLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixAuxSendLockBitfield.BitFieldMask) },
-			{ SetChanRightPanLockBitfield, new OscDeviceParameterData("Set Chan Right Pan Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightPanLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanRightPanLockBitfield.BitFieldMask) },
-			{ SetChanRightWidthLockBitfield, new OscDeviceParameterData("Set Chan Right Width Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightWidthLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanRightWidthLockBitfield.BitFieldMask) },
-			{ SetChanRightDistanceLockBitfield, new OscDeviceParameterData("Set Chan Right Distance Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightDistanceLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanRightDistanceLockBitfield.BitFieldMask) },
-			{ SetChanRightElevationLockBitfield, new OscDeviceParameterData("Set Chan Right Elevation Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightElevationLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanRightElevationLockBitfield.BitFieldMask) },
-			{ SetChanRightAuxSendLockBitfield, new OscDeviceParameterData("Set Chan Right Aux Send Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightAuxSendLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetChanRightAuxSendLockBitfield.BitFieldMask) },
-			{ SetMixRightPanLockBitfield, new OscDeviceParameterData("Set Mix Right Pan Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightPanLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixRightPanLockBitfield.BitFieldMask) },
-			{ SetMixRightWidthLockBitfield, new OscDeviceParameterData("Set Mix Right Width Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightWidthLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixRightWidthLockBitfield.BitFieldMask) },
-			{ SetMixRightDistanceLockBitfield, new OscDeviceParameterData("Set Mix Right Distance Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightDistanceLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixRightDistanceLockBitfield.BitFieldMask) },
-			{ SetMixRightElevationLockBitfield, new OscDeviceParameterData("Set Mix Right Elevation Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightElevationLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixRightElevationLockBitfield.BitFieldMask) },
-			{ SetMixRightAuxSendLockBitfield, new OscDeviceParameterData("Set Mix Right Aux Send Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightAuxSendLockBitfield).ParameterType, OscDataType.Int32, 0, 0, SetMixRightAuxSendLockBitfield.BitFieldMask) }
+			{ IsChanStereoBitfield, new OscDeviceParameterData("Is Chan Stereo", $"{AddressPrefix}/stconfig/src/*", ((DeviceParameterId)IsChanStereoBitfield).ParameterType, OscDataType.IntegerData, 0, 0, IsChanStereoBitfield.BitFieldMask) },
+			{ IsChanStereoLinkActiveBitfield, new OscDeviceParameterData("Is Chan Stereo Link Active", $"{AddressPrefix}/stconfig/src/*", ((DeviceParameterId)IsChanStereoLinkActiveBitfield).ParameterType, OscDataType.IntegerData, 0, 0, IsChanStereoLinkActiveBitfield.BitFieldMask) },
+			{ IsMixStereoBitfield, new OscDeviceParameterData("Is Mix Stereo", $"{AddressPrefix}/stconfig/mix/*", ((DeviceParameterId)IsMixStereoBitfield).ParameterType, OscDataType.IntegerData, 0, 0, IsMixStereoBitfield.BitFieldMask) },
+			{ IsMixStereoLinkActiveBitfield, new OscDeviceParameterData("Is Mix Stereo Link Active", $"{AddressPrefix}/stconfig/mix/*", ((DeviceParameterId)IsMixStereoLinkActiveBitfield).ParameterType, OscDataType.IntegerData, 0, 0, IsMixStereoLinkActiveBitfield.BitFieldMask) },
+			{ SetChanPanLockBitfield, new OscDeviceParameterData("Set Chan Pan Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanPanLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanPanLockBitfield.BitFieldMask) },
+			{ SetChanWidthLockBitfield, new OscDeviceParameterData("Set Chan Width Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanWidthLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanWidthLockBitfield.BitFieldMask) },
+			{ SetChanDistanceLockBitfield, new OscDeviceParameterData("Set Chan Distance Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanDistanceLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanDistanceLockBitfield.BitFieldMask) },
+			{ SetChanElevationLockBitfield, new OscDeviceParameterData("Set Chan Elevation Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanElevationLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanElevationLockBitfield.BitFieldMask) },
+			{ SetChanAuxSendLockBitfield, new OscDeviceParameterData("Set Chan Aux Send Lock", $"{AddressPrefix}/lock/src/*", ((DeviceParameterId)SetChanAuxSendLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanAuxSendLockBitfield.BitFieldMask) },
+			{ SetMixPanLockBitfield, new OscDeviceParameterData("Set Mix Pan Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixPanLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixPanLockBitfield.BitFieldMask) },
+			{ SetMixWidthLockBitfield, new OscDeviceParameterData("Set Mix Width Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixWidthLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixWidthLockBitfield.BitFieldMask) },
+			{ SetMixDistanceLockBitfield, new OscDeviceParameterData("Set Mix Distance Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixDistanceLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixDistanceLockBitfield.BitFieldMask) },
+			{ SetMixElevationLockBitfield, new OscDeviceParameterData("Set Mix Elevation Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixElevationLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixElevationLockBitfield.BitFieldMask) },
+			{ SetMixAuxSendLockBitfield, new OscDeviceParameterData("Set Mix Aux Send Lock", $"{AddressPrefix}/lock/mix/*", ((DeviceParameterId)SetMixAuxSendLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixAuxSendLockBitfield.BitFieldMask) },
+			{ SetChanRightPanLockBitfield, new OscDeviceParameterData("Set Chan Right Pan Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightPanLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanRightPanLockBitfield.BitFieldMask) },
+			{ SetChanRightWidthLockBitfield, new OscDeviceParameterData("Set Chan Right Width Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightWidthLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanRightWidthLockBitfield.BitFieldMask) },
+			{ SetChanRightDistanceLockBitfield, new OscDeviceParameterData("Set Chan Right Distance Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightDistanceLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanRightDistanceLockBitfield.BitFieldMask) },
+			{ SetChanRightElevationLockBitfield, new OscDeviceParameterData("Set Chan Right Elevation Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightElevationLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanRightElevationLockBitfield.BitFieldMask) },
+			{ SetChanRightAuxSendLockBitfield, new OscDeviceParameterData("Set Chan Right Aux Send Lock", $"{AddressPrefix}/lockr/src/*", ((DeviceParameterId)SetChanRightAuxSendLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetChanRightAuxSendLockBitfield.BitFieldMask) },
+			{ SetMixRightPanLockBitfield, new OscDeviceParameterData("Set Mix Right Pan Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightPanLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixRightPanLockBitfield.BitFieldMask) },
+			{ SetMixRightWidthLockBitfield, new OscDeviceParameterData("Set Mix Right Width Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightWidthLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixRightWidthLockBitfield.BitFieldMask) },
+			{ SetMixRightDistanceLockBitfield, new OscDeviceParameterData("Set Mix Right Distance Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightDistanceLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixRightDistanceLockBitfield.BitFieldMask) },
+			{ SetMixRightElevationLockBitfield, new OscDeviceParameterData("Set Mix Right Elevation Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightElevationLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixRightElevationLockBitfield.BitFieldMask) },
+			{ SetMixRightAuxSendLockBitfield, new OscDeviceParameterData("Set Mix Right Aux Send Lock", $"{AddressPrefix}/lockr/mix/*", ((DeviceParameterId)SetMixRightAuxSendLockBitfield).ParameterType, OscDataType.IntegerData, 0, 0, SetMixRightAuxSendLockBitfield.BitFieldMask) }
 		};
 
 		public static readonly DeviceParameterId SessionChangedNoArgument
-			= new DeviceParameterId(NoArgument, 0, false);
+			= new DeviceParameterId(ParameterType.None, 0, false);
 		public static readonly DeviceParameterId SetSelectionToChanNoArgument
-			= new DeviceParameterId(NoArgument, 1, false);
+			= new DeviceParameterId(ParameterType.None, 1, false);
 		public static readonly DeviceParameterId SetSelectionToMixNoArgument
-			= new DeviceParameterId(NoArgument, 2, false);
+			= new DeviceParameterId(ParameterType.None, 2, false);
 		public static readonly DeviceParameterId SetSelectionToSelectionGroupNoArgument
-			= new DeviceParameterId(NoArgument, 3, false);
+			= new DeviceParameterId(ParameterType.None, 3, false);
 		public static readonly DeviceParameterId SetSelectionToMultipleNoArgument
-			= new DeviceParameterId(NoArgument, 4, false);
+			= new DeviceParameterId(ParameterType.None, 4, false);
 		public static readonly DeviceParameterId SetSelectionToNoneNoArgument
-			= new DeviceParameterId(NoArgument, 5, false);
+			= new DeviceParameterId(ParameterType.None, 5, false);
 
 		/// <summary>
 		/// Entries here use the NoArguments data type and a range of 0 to 0, so these addresses act
@@ -312,12 +312,12 @@ namespace PRIRORA.OscControl.Assigner
 		/// </summary>
 		private static readonly Dictionary<DeviceParameterId, OscDeviceParameterData> s_noArgumentParameterArgs = new Dictionary<DeviceParameterId, OscDeviceParameterData>
 		{
-			{ SessionChangedNoArgument, new OscDeviceParameterData("Session Changed", $"{AddressPrefix}/Console/Session/!", SessionChangedNoArgument.ParameterType, NoArguments, 0, 0, 0) },
-			{ SetSelectionToChanNoArgument, new OscDeviceParameterData("Set Selection to Source", $"{AddressPrefix}/sel/src/*", SetSelectionToChanNoArgument.ParameterType, NoArguments, 0, 0, 0) },
-			{ SetSelectionToMixNoArgument, new OscDeviceParameterData("Set Selection to Source", $"{AddressPrefix}/sel/mix/*", SetSelectionToMixNoArgument.ParameterType, NoArguments, 0, 0, 0) },
-			{ SetSelectionToSelectionGroupNoArgument, new OscDeviceParameterData("Set Selection to Selection Group", $"{AddressPrefix}/sel/grp/*", SetSelectionToSelectionGroupNoArgument.ParameterType, NoArguments, 0, 0, 0) },
-			{ SetSelectionToMultipleNoArgument, new OscDeviceParameterData("Set Selection to Multiple", $"{AddressPrefix}/sel/multiple", SetSelectionToMultipleNoArgument.ParameterType, NoArguments, 0, 0, 0) },
-			{ SetSelectionToNoneNoArgument, new OscDeviceParameterData("Set Selection to None", $"{AddressPrefix}/sel/none", SetSelectionToNoneNoArgument.ParameterType, NoArguments, 0, 0, 0) }
+			{ SessionChangedNoArgument, new OscDeviceParameterData("Session Changed", $"{AddressPrefix}/Console/Session/!", SessionChangedNoArgument.ParameterType, OscDataType.None, 0, 0, 0) },
+			{ SetSelectionToChanNoArgument, new OscDeviceParameterData("Set Selection to Source", $"{AddressPrefix}/sel/src/*", SetSelectionToChanNoArgument.ParameterType, OscDataType.None, 0, 0, 0) },
+			{ SetSelectionToMixNoArgument, new OscDeviceParameterData("Set Selection to Source", $"{AddressPrefix}/sel/mix/*", SetSelectionToMixNoArgument.ParameterType, OscDataType.None, 0, 0, 0) },
+			{ SetSelectionToSelectionGroupNoArgument, new OscDeviceParameterData("Set Selection to Selection Group", $"{AddressPrefix}/sel/grp/*", SetSelectionToSelectionGroupNoArgument.ParameterType, OscDataType.None, 0, 0, 0) },
+			{ SetSelectionToMultipleNoArgument, new OscDeviceParameterData("Set Selection to Multiple", $"{AddressPrefix}/sel/multiple", SetSelectionToMultipleNoArgument.ParameterType, OscDataType.None, 0, 0, 0) },
+			{ SetSelectionToNoneNoArgument, new OscDeviceParameterData("Set Selection to None", $"{AddressPrefix}/sel/none", SetSelectionToNoneNoArgument.ParameterType, OscDataType.None, 0, 0, 0) }
 		};
 
 		static LisaOscProtocol()
@@ -364,7 +364,7 @@ namespace PRIRORA.OscControl.Assigner
 		/// </summary>
 		internal LisaOscProtocol() { }
 
-		public OscDeviceType DeviceType => OscDeviceType.LISA;
+		public OscDeviceType DeviceType => OscDeviceType.Lisa;
 
 		/// <summary>
 		/// Parameter echo is set to Never for this device.
@@ -469,8 +469,8 @@ namespace PRIRORA.OscControl.Assigner
 				{
 					case ParameterType.Real:				realParams++;			break;
 					case ParameterType.ToggleSwitch:		toggleSwitchParams++;	break;
-					case ParameterType.Int:					integerParams++;		break;
-					case ParameterType.String:				stringParams++;			break;
+					case ParameterType.IntegerParameter:					integerParams++;		break;
+					case ParameterType.StringParameter:				stringParams++;			break;
 				}
 			}
 		}

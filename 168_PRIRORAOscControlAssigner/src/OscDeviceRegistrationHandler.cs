@@ -17,7 +17,7 @@ namespace PRIRORA.OscControl.Assigner
         {
             // Each branch returns, so a device reaches at most one manager. Any other type is
             // ignored.
-            if (deviceType == OscDeviceType.LISA_V1)
+            if (deviceType == OscDeviceType.Lisa)
             {
                 LisaInstanceManager.Instance.HandleLisaDeviceRegistered(device);
                 return;

@@ -69,8 +69,8 @@ namespace PRIRORA.OscControl.Assigner
 
             m_nameFunction = m_oscDeviceFunctions.GetNameFunction(DeviceIndex);
             m_ipAddressFunction = m_oscDeviceFunctions.GetIpAddressFunction(DeviceIndex);
-            m_incomingPortFunction = m_oscDeviceFunctions.GetPortFunction(nameof(OscDeviceParameterName.OscDeviceIncomingPort), DeviceIndex);
-            m_hostRxPortFunction = m_oscDeviceFunctions.GetPortFunction(nameof(OscDeviceParameterName.OscDeviceHostRxPort), DeviceIndex);
+            m_incomingPortFunction = m_oscDeviceFunctions.GetPortFunction(OscDeviceFunctions.IncomingPortFunctionName, DeviceIndex);
+            m_hostRxPortFunction = m_oscDeviceFunctions.GetPortFunction(OscDeviceFunctions.HostRxPortFunctionName, DeviceIndex);
             m_parameterEchoFunction = m_oscDeviceFunctions.GetParameterEchoFunction(DeviceIndex);
             m_deviceEnabledFunction = m_oscDeviceFunctions.GetDeviceEnabledFunction(DeviceIndex);
 
@@ -172,7 +172,7 @@ namespace PRIRORA.OscControl.Assigner
 
         private InputValidity BoolToInputValidity(bool value)
         {
-            return value ? InputValidity.Readwrite : InputValidity.Readonly;
+            return value ? InputValidity.InputValid : InputValidity.InputInvalid;
         }
 
         private void NameFunctionHandler(object sender, TextValueEventArgs eventArgs)
@@ -250,7 +250,7 @@ namespace PRIRORA.OscControl.Assigner
                 case SwitchEventType.Off:
                     echoValue = false;
                     break;
-                case SwitchEventType.Toggle:
+                case SwitchEventType.Press:
                     echoValue = !ShouldEchoParameters;
                     break;
                 default:
@@ -273,7 +273,7 @@ namespace PRIRORA.OscControl.Assigner
                 case SwitchEventType.Off:
                     state = false;
                     break;
-                case SwitchEventType.Toggle:
+                case SwitchEventType.Press:
                     state = !state;
                     break;
                 // Unrecognised switch values change nothing and raise no event.
@@ -300,7 +300,7 @@ namespace PRIRORA.OscControl.Assigner
 
             switch (dataType)
             {
-                case OscDataType.Float:
+                case OscDataType.FloatData:
                     // The range check is inclusive at both ends. With min 0 and max 1, both 0 and
                     // 1 pass.
                     oscParameterSettings = new BoundedParameterSettings<double, float>(
@@ -312,12 +312,12 @@ namespace PRIRORA.OscControl.Assigner
                         ValueTranslation.GetFloatTranslator(deviceParameterId.ParameterType),
                         aliasAddress);
                     break;
-                case OscDataType.Int:
+                case OscDataType.IntegerData:
                     switch (deviceParameterId.ParameterType)
                     {
-                        case ParameterType.Integer32:
-                        case ParameterType.ChannelIndex:
-                        case ParameterType.AudienceDistance:
+                        case ParameterType.IntegerParameter:
+                        case ParameterType.ToggleSwitch:
+                        case ParameterType.BoundedIntegerStraightThroughParameter:
                             // Convert.ToInt32 rounds to the nearest integer, with ties going to
                             // the even one: 2.5 gives 2 and 3.5 gives 4. A value outside the int
                             // range throws OverflowException.
@@ -340,7 +340,7 @@ namespace PRIRORA.OscControl.Assigner
                             break;
                     }
                     break;
-                case OscDataType.String:
+                case OscDataType.StringData:
                     oscParameterSettings = new StringParameterSettings(deviceParameterId, oscAddress, aliasAddress);
                     break;
                 default:

@@ -47,7 +47,7 @@ namespace PRIRORA.OscControl.Assigner
         /// </summary>
         private static readonly Dictionary<int, OscDeviceType> s_deviceIndexOscProtocolMapping = new Dictionary<int, OscDeviceType>
         {
-            { 1, OscDeviceType.Prirora },
+            { 1, OscDeviceType.Sigma },
             { 2, OscDeviceType.Lisa },
             { 3, OscDeviceType.Spacemap },
             { 4, OscDeviceType.Generic },
@@ -60,7 +60,7 @@ namespace PRIRORA.OscControl.Assigner
         /// </summary>
         private static readonly List<OscDeviceType> s_deviceProtocolDisplayOrder = new List<OscDeviceType>
         {
-            OscDeviceType.Prirora,
+            OscDeviceType.Sigma,
             OscDeviceType.Lisa,
             OscDeviceType.Spacemap,
             OscDeviceType.DbSoundscape,
@@ -70,7 +70,7 @@ namespace PRIRORA.OscControl.Assigner
 
         public OscDeviceSettingsManager()
         {
-            m_devicesIpSettingsFunction = new OscDevicesIpSettingsFunction("OscDevicesIpSettings", AssignerRegularity.EventChange, 0, 0);
+            m_devicesIpSettingsFunction = new OscDevicesIpSettingsFunction("OscDevicesIpSettings", AssignerRegularity.PerConsole, 0, 0);
             m_oscDeviceSettings = new List<OscDeviceSettings>();
         }
 
@@ -139,7 +139,7 @@ namespace PRIRORA.OscControl.Assigner
             var displayOrder = GetDeviceProtocolDisplayOrder(protocolType);
             switch (protocolType)
             {
-                case OscDeviceType.Prirora:
+                case OscDeviceType.Sigma:
                     return new OscDeviceSettings(deviceIndex, displayOrder, null, new SigmaOscProtocol(), null, null, true, false, null);
                 case OscDeviceType.Lisa:
                     return new OscDeviceSettings(deviceIndex, displayOrder, null, new LisaOscProtocol(), null, null, true, false, null);
@@ -319,9 +319,9 @@ namespace PRIRORA.OscControl.Assigner
                         customDeviceSetting.ParameterDataChanged += DeviceParameterSettingsChanged;
                     }
 
-                    // ignoreEnabled is true here, unlike the default path, so restored devices are
-                    // built whether or not they are enabled.
-                    deviceSetting.TryBuildDevice(ignoreEnabled: true);
+                    // registerDeviceForMessageHandling is true here, unlike the default path, so restored
+                    // devices listen whether or not they are enabled.
+                    deviceSetting.TryBuildDevice(registerDeviceForMessageHandling: true);
                 }
 
                 HandleDeviceIpSettingsChanged();
@@ -337,11 +337,11 @@ namespace PRIRORA.OscControl.Assigner
             var result = new OscDeviceParameterData[16];
             for (int i = 0; i < 8; i++)
             {
-                result[i] = new OscDeviceParameterData(string.Empty, string.Empty, ParameterType.LocalControl, OscDataType.Float, LedColourType.Off, 0, 0, i);
+                result[i] = new OscDeviceParameterData(string.Empty, string.Empty, ParameterType.Real, OscDataType.FloatData, LedColourType.NotSet, 0, 0, i);
             }
             for (int i = 0; i < 8; i++)
             {
-                result[i + 8] = new OscDeviceParameterData(string.Empty, string.Empty, ParameterType.LSideControl, OscDataType.Float, LedColourType.Off, 0, 0, i);
+                result[i + 8] = new OscDeviceParameterData(string.Empty, string.Empty, ParameterType.ToggleSwitch, OscDataType.FloatData, LedColourType.NotSet, 0, 0, i);
             }
             return result;
         }
@@ -389,7 +389,7 @@ namespace PRIRORA.OscControl.Assigner
                     return new DbSoundscapeOscProtocol();
                 case OscDeviceType.Lisa:
                     return new LisaOscProtocol();
-                case OscDeviceType.Prirora:
+                case OscDeviceType.Sigma:
                     return new SigmaOscProtocol();
                 case OscDeviceType.Spacemap:
                     return new SpacemapOscProtocol();
@@ -409,19 +409,19 @@ namespace PRIRORA.OscControl.Assigner
                 if (!s_deviceIndexOscProtocolMapping.TryGetValue(oneBasedIndex, out var oscProtocol))
                 {
                     PriroraAssert.Fail("Invalid index.");
-                    return OscDeviceType.Unknown;
+                    return OscDeviceType.None;
                 }
 
                 var oscDevice = m_oscDeviceSettings.Where(deviceSetting => deviceSetting.DeviceType == oscProtocol).ToList();
                 if (oscDevice.Count == 0)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, $"No device using {oscProtocol} is available.");
-                    return OscDeviceType.Unknown;
+                    return OscDeviceType.None;
                 }
                 if (oscDevice.Count > 1)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, $"Currently only one device per protocol is supported.");
-                    return OscDeviceType.Unknown;
+                    return OscDeviceType.None;
                 }
 
                 return oscDevice[0].DeviceType;

@@ -14,9 +14,9 @@ namespace PRIRORA.OscControl.Assigner
         /// Ids are unique only within a parameter type, so Float 0 and UInt 0 name different
         /// parameters.
         /// </summary>
-        public static readonly DeviceParameterId FaderParameterId = new DeviceParameterId(ParameterType.Float, 0);
-        public static readonly DeviceParameterId MuteParameterId = new DeviceParameterId(ParameterType.UInt, 0);
-        public static readonly DeviceParameterId SoloParameterId = new DeviceParameterId(ParameterType.UInt, 1);
+        public static readonly DeviceParameterId FaderParameterId = new DeviceParameterId(ParameterType.Real, 0);
+        public static readonly DeviceParameterId MuteParameterId = new DeviceParameterId(ParameterType.ToggleSwitch, 0);
+        public static readonly DeviceParameterId SoloParameterId = new DeviceParameterId(ParameterType.ToggleSwitch, 1);
 
         public string DefaultName { get; } = "Sigma";
         public int? DefaultIncomingPort { get; } = 9000;
@@ -28,7 +28,7 @@ namespace PRIRORA.OscControl.Assigner
 
         public ParameterEchoBehaviour ParameterEchoBehaviour => ParameterEchoBehaviour.Always;
 
-        public OscDeviceType DeviceType => OscDeviceType.SigmaDesk;
+        public OscDeviceType DeviceType => OscDeviceType.Sigma;
 
         public bool CustomAddressesAllowed { get; }
 
@@ -36,9 +36,9 @@ namespace PRIRORA.OscControl.Assigner
         {
             // All three are sent as floats; mute and solo use a 0 to 1 range while the fader spans
             // 0 to 1023.
-            oscDeviceSettings.AddParameterSettings(FaderParameterId, OscDataType.Float, AddressPrefix + "/fader/*", 0, 1023);
-            oscDeviceSettings.AddParameterSettings(MuteParameterId, OscDataType.Float, AddressPrefix + "/cut/1/*", 0, 1);
-            oscDeviceSettings.AddParameterSettings(SoloParameterId, OscDataType.Float, AddressPrefix + "/solo/1/*", 0, 1);
+            oscDeviceSettings.AddParameterSettings(FaderParameterId, OscDataType.FloatData, AddressPrefix + "/fader/*", 0, 1023);
+            oscDeviceSettings.AddParameterSettings(MuteParameterId, OscDataType.FloatData, AddressPrefix + "/cut/1/*", 0, 1);
+            oscDeviceSettings.AddParameterSettings(SoloParameterId, OscDataType.FloatData, AddressPrefix + "/solo/1/*", 0, 1);
         }
     }
 }

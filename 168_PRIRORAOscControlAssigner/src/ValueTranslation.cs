@@ -16,13 +16,13 @@ namespace PRIRORA.OscControl.Assigner
         {
             switch (type)
             {
-                case ParameterType.Float:
+                case ParameterType.Real:
                 // Integer types may still be sent as floats; the mute and solo settings above do
                 // this.
-                case ParameterType.UInt:
-                case ParameterType.Int:
+                case ParameterType.ToggleSwitch:
+                case ParameterType.IntegerParameter:
                     return Singleton<FloatPercentageTranslator>.Instance;
-                case ParameterType.Double:
+                case ParameterType.BoundedRealStraightThroughParameter:
                     return Singleton<FloatDoubleStraightThroughTranslator>.Instance;
                 default:
                     return null;
@@ -33,8 +33,8 @@ namespace PRIRORA.OscControl.Assigner
         {
             switch (type)
             {
-                case ParameterType.UInt:
-                case ParameterType.Int:
+                case ParameterType.ToggleSwitch:
+                case ParameterType.IntegerParameter:
                     return Singleton<IntPercentageTranslator>.Instance;
                 // Float, Double and String parameters have no integer translator.
                 default:

@@ -9,7 +9,7 @@ namespace PRIRORA.OscControl.Assigner.Functions
     public class OscDevicesIpSettingsFunction : AssignerFunction
     {
         public OscDevicesIpSettingsFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name, regularity,
-            regular, index, DisplayAs.OscDeviceSettings)
+            regular, index, DisplayAs.DisplayAsIpSettingsList)
         {
         }
 

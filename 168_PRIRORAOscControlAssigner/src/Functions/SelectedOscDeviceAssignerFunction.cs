@@ -12,7 +12,7 @@ namespace PRIRORA.OscControl.Assigner.Functions
     {
         public event EventHandler<IntValueEventArgs> SelectionChanged;
 
-        public SelectedOscDeviceAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.FaderInt
+        public SelectedOscDeviceAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsInt
         )
         {
         }

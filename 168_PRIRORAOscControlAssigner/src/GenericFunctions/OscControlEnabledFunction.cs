@@ -27,7 +27,7 @@ namespace PRIRORA.OscControl.Assigner.GenericFunctions
                     legends,
                     this
                 ),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Assigner),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this)
             );
 

@@ -57,50 +57,50 @@ namespace PRIRORA.OscControl.Assigner.GenericFunctions
                 // Using the FunctionId type rather than the AssignerFunction classes so that functions can be
                 // initialised here without the need to declare all of them prior to registering them with
                 // AssignerFunctionManager.
-                new FunctionId(NameFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("DeviceNameStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(NameFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("DeviceNameStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's IP address.
             new StraightThroughFunction
             (
-                new FunctionId(IpAddressFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("IpAddressStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(IpAddressFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("IpAddressStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's incoming port.
             new StraightThroughFunction
             (
-                new FunctionId(IncomingPortFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("IncomingPortStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(IncomingPortFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("IncomingPortStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's LISA host RX port.
             new StraightThroughFunction
             (
-                new FunctionId(HostRxPortFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("HostRxPortStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(HostRxPortFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("HostRxPortStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's real parameters.
             new StraightThroughFunction
             (
-                new FunctionId(RealParametersFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("RealParametersStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(RealParametersFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("RealParametersStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's switch parameters.
             new StraightThroughFunction
             (
-                new FunctionId(SwitchParametersFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("SwitchParametersStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(SwitchParametersFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("SwitchParametersStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's parameter echo function.
             new StraightThroughFunction
             (
-                new FunctionId(ParameterEchoFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("EchoParametersStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(ParameterEchoFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("EchoParametersStraightThrough", AssignerRegularity.PerConsole)
             ),
             // Straight through mapping to the currently selected device's enabled status
             new StraightThroughFunction
             (
-                new FunctionId(DeviceEnabledFunctionName, AssignerRegularity.PerPhysicalPerfComp),
-                new ControlId("DeviceEnabledStraightThrough", AssignerRegularity.PerPhysicalPerfComp)
+                new FunctionId(DeviceEnabledFunctionName, AssignerRegularity.PerConsole),
+                new ControlId("DeviceEnabledStraightThrough", AssignerRegularity.PerConsole)
             ),
         };
 
@@ -132,7 +132,7 @@ namespace PRIRORA.OscControl.Assigner.GenericFunctions
             // The selection function lives only through its event subscription; the selected index
             // it raises is used directly as the device ID for the function lookup.
             var mappingFunction = new SelectedOscDeviceAssignerFunction(new FunctionId("OscDeviceSelection",
-                AssignerRegularity.PerPhysicalPerfComp));
+                AssignerRegularity.PerConsole));
             mappingFunction.SelectionChanged += SelectionChangedHandler;
         }
 

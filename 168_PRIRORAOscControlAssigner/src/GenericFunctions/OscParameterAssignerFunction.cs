@@ -1,6 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;
+using PRIRORA.UtilsLib;
 using System;
 
 namespace PRIRORA.OscControl.Assigner.GenericFunctions
@@ -17,12 +18,12 @@ namespace PRIRORA.OscControl.Assigner.GenericFunctions
         public OscParameterAssignerFunction(FunctionId functionId)
             : base(
                 functionId,
-                DisplayAs.IsAssignerFunction | DisplayAs.IsOscParametersFunction,
+                DisplayAs.DisplayAsOscParameters,
                 null,
-                InputValidity.Receive,
-                OutputValidity.Receive,
-                DisplayUnits.None,
-                LedColourType.Off,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
         }

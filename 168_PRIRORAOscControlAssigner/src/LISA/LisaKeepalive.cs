@@ -22,11 +22,11 @@ namespace PRIRORA.OscControl.Assigner.LISA
             // The assigner control tracks the application-wide CurrentShowfilePath function and
             // caches its text for heartbeat replies.
             var showfilePathChangedAssigner = new AutoEventAssignerControl(@"LisaHeartbeat",
-                AssignerRegularity.ProjectSpecific, 0, 0);
+                AssignerRegularity.PerConsole, 0, 0);
             showfilePathChangedAssigner.DisplayChanged += ProjectShowfilePathChangedHandler;
             AssignerLib.Assigner.TheAssigner.AssignById(showfilePathChangedAssigner,
-                new NetworkFunctionId(@"CurrentShowfilePath", AssignerRegularity.AllControlApplication, 0, 0,
-                    AssignerFunctionLocation.AssignerHost));
+                new NetworkFunctionId(@"CurrentShowfilePath", AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.CurrentServer));
         }
 
         private void ProjectShowfilePathChangedHandler(object sender, ValueEventArgs e)
@@ -40,7 +40,7 @@ namespace PRIRORA.OscControl.Assigner.LISA
 
         internal void NotifyLisaOfSessionChange()
         {
-            m_device?.SendMessage(LisaOscProtocol.SessionChangedNoArgument);
+            m_device?.SendMessage(LisaOscProtocol.SessionChangedNoArgument, null);
         }
 
         /// <summary>

@@ -12,8 +12,8 @@ namespace PRIRORA.OscControl.Assigner.LISA
     {
         private TranslatingOscDevice m_device;
 
-        public LisaMasterTrackerFunction(string name) : base(name, AssignerRegularity.AllControlApplication, 0, 0,
-            DisplayAs.RotaryFader, 0, 0, 100)
+        public LisaMasterTrackerFunction(string name) : base(name, AssignerRegularity.PerConsole, 0, 0,
+            DisplayAs.DisplayAsPercent, 0, 0, 100)
         {
         }
 

@@ -49,7 +49,7 @@ namespace PRIRORA.OscControl.Assigner.Spacemap
 
             // Only the first configured device of this type is used.
             var deviceData = Singleton<OscDeviceSettingsManager>.Instance
-                .GetSettingsOfDeviceType(OscDeviceType.SpacemapGo).OscDevices.FirstOrDefault();
+                .GetSettingsOfDeviceType(OscDeviceType.Spacemap).OscDevices.FirstOrDefault();
             if (deviceData == null)
             {
                 return;

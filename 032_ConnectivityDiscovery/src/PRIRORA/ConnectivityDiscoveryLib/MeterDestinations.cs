@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;
-using PRIRORA.RalneRen.Platform;
 using System.Net;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -33,7 +32,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             ConnectedAssigner a = (ConnectedAssigner)Assigner.TheAssigner;
             a.Service.ConnectionChanged += OnClientConnectionChanged;
 
-            feed = new ReadonlyStringListAssignerFunction(MeterDestFeedFuncName, AssignerRegularity.Debug, 0, 0, null);
+            feed = new ReadonlyStringListAssignerFunction(MeterDestFeedFuncName, AssignerRegularity.PerConsole, 0, 0, null);
         }
 
 
@@ -50,46 +49,46 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 case ComponentType.FrontPanel:
                     port = 15852;
                     break;
-                case ComponentType.AssignmentSurface:
+                case ComponentType.OverviewScreen:
                     port = 15853;
                     break;
-                case ComponentType.DisplayServer:
+                case ComponentType.MetersDisplay:
                     port = 15854;
                     break;
-                case ComponentType.NetworkConfig:
+                case ComponentType.ControlSurface:
                     port = 15855;
                     break;
-                case ComponentType.PetraEditor:
+                case ComponentType.SmallScreen:
                     port = 15856;
                     break;
-                case ComponentType.Watchdog:
+                case ComponentType.MeterBridge:
                     port = 15857;
                     break;
-                case ComponentType.PetraController:
+                case ComponentType.MeterBridgeScreen2:
                     port = 15859;
                     break;
-                case ComponentType.PetraMapper:
+                case ComponentType.MeterBridgeScreen3:
                     port = 15860;
                     break;
-                case ComponentType.XyPeek:
+                case ComponentType.MeterBridgeScreen4:
                     port = 15861;
                     break;
-                case ComponentType.TouchpanelDeviceManager:
+                case ComponentType.MeterBridgeScreen5:
                     port = 15862;
                     break;
-                case ComponentType.TreeBasedFader2:
+                case ComponentType.TabletBridge:
                     port = 15858;
                     break;
-                case ComponentType.AndersPanel:
+                case ComponentType.TinyScreen:
                     port = 15864;
                     break;
-                case ComponentType.XpointSpy:
+                case ComponentType.ChannelView1:
                     port = 15865;
                     break;
-                case ComponentType.UsbScreensaver:
+                case ComponentType.ChannelView2:
                     port = 15866;
                     break;
-                case ComponentType.DebugMessage:
+                case ComponentType.MeterDataManager:
                     port = 15867;
                     break;
             }
@@ -142,7 +141,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             {
                 // Connected adds the key once; a duplicate is logged and ignored. Any other status
                 // removes the key if present.
-                if (client.ClientStatus == ClientConnectionStatus.Connected)
+                if (client.ClientStatus == ClientConnectionStatus.ConnectedOk)
                 {
                     if (!this.meterClients.Contains(clientIpAndPort))
                     {

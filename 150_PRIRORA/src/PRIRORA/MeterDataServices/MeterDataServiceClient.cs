@@ -50,7 +50,7 @@ namespace PRIRORA.MeterDataServices
         protected IAccessesService<TService> ServiceAccessor { get => serviceAccessor; set => serviceAccessor = value; }
 
         public bool IsConnected => ManagedClient.Connected();
-        public bool ConnectionStarted => ManagedClient.ConnectionStartRequested;
+        public bool ConnectionStarted => ManagedClient.ConnectionStarted;
 
         protected virtual void SubscribeForMeterData()
         {
@@ -115,7 +115,7 @@ namespace PRIRORA.MeterDataServices
         {
             // Checks only whether a start was requested, not whether a connection exists, so a
             // second call while still connecting does nothing.
-            if (!ManagedClient.ConnectionStartRequested)
+            if (!ManagedClient.ConnectionStarted)
             {
                 ManagedClient.StartConnecting();
             }

@@ -12,7 +12,7 @@ namespace PRIRORA.AssignerGroups.GenericFunction
       private static readonly object syncRoot = new object();
 
       public static void Register<TEnum>(GroupSelectionEnumGenericFunction<TEnum> function)
-         where TEnum : struct
+         where TEnum : struct, System.Enum
       {
          lock (syncRoot)
             pendingFunctions.Add(function);
@@ -41,7 +41,7 @@ namespace PRIRORA.AssignerGroups.GenericFunction
    }
 
    public class GroupSelectionEnumGenericFunction<TEnum> : EnumGenericFunction<TEnum>
-      where TEnum : struct
+      where TEnum : struct, System.Enum
 
    {
       #region Private Members
@@ -55,8 +55,8 @@ namespace PRIRORA.AssignerGroups.GenericFunction
                                                string parentGroupName, string swapPoint, FunctionGroupSpecifier[] parentGroupSpecifiers,
                                                TEnum[] swapValues, string[] containedGroupNames, FunctionGroupSpecifier[] containedGroupSpecifiers,
                                                GroupSelectionEnumGenericFunctionStorageType storageType = GroupSelectionEnumGenericFunctionStorageType.None,
-                                               AutoSection snapshotAutoSection = AutoSection.None)
-      : base(new EnumValueEventArgs<TEnum>(initValue), null, false)
+                                               AutoSection snapshotAutoSection = AutoSection.NotSet)
+      : base(EnumValueEventArgs<TEnum>.GetEnumValueEventArgs(initValue), null, false)
       {
          this.swappers = new Dictionary<TEnum, FunctionGroupSwapper>();
          int arrayLength = swapValues.Length;
@@ -82,11 +82,11 @@ namespace PRIRORA.AssignerGroups.GenericFunction
          switch (storageType)
          {
             case GroupSelectionEnumGenericFunctionStorageType.Snapshot:
-            storage = new SnapshotStorageGenericStorage(this, snapshotAutoSection, null);
+            storage = new SnapshotStorageGenericStorage(this, snapshotAutoSection);
             break;
 
             case GroupSelectionEnumGenericFunctionStorageType.Showfile:
-            storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.OutputList);
+            storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
             break;
 
             // Any storage type other than Snapshot or Showfile, None included, stores nothing.
@@ -95,7 +95,7 @@ namespace PRIRORA.AssignerGroups.GenericFunction
             break;
          }
 
-         base.SetFunctions(new EnumGenericAssignerFunction<TEnum>(name, regularity, regular, index, legends, this, DisplayAs.GroupSelectionEnumeration),
+         base.SetFunctions(new EnumGenericAssignerFunction<TEnum>(name, regularity, regular, index, legends, this, DisplayAs.DisplayAsEnum),
                            storage,
                            new NoGenericGrouping(this));
          // Registration comes last, after the functions are set, so the initial refresh sees a
