@@ -485,7 +485,7 @@ namespace PRIRORA.MultiTouchDrivers
                 // The contact goes to whatever top-level window is under the point. Points over no
                 // window or over another process's window release an existing touch device instead
                 // of reporting.
-                IntPtr hWindow = Win32.WindowFromPoint(new Win32.TagPoint(contact.X, contact.Y));
+                IntPtr hWindow = Win32.WindowFromPoint(new TagPoint(contact.X, contact.Y));
                 if (hWindow == IntPtr.Zero)
                 {
                     device?.SendReleaseToWindowWhenNotIntersecting();

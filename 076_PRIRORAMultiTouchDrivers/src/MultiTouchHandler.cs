@@ -70,18 +70,18 @@ namespace PRIRORA.MultiTouchDrivers
    foreach (ScreenSettings screen in ScreenConfiguration.Instance.GetScreens().Where(screen => screen.TouchEnabled))
    {
     s_trace.TraceEvent(TraceEventType.Information, 0, "Init: Create driver for touch screen {0} at startup ({1}).", screen.Name, screen.DeviceId);
-    ScreenConfiguration_OnScreenChanged(screen, ScreenOperation.Created);
+    ScreenConfiguration_OnScreenChanged(screen, ScreenOperation.Add);
    }
    if (Options.Options.SupportsSurfaceHibernation)
    {
-    var screenInStandbyCtrl = new EventAssignerControl("ScreensInStandbyCtrl", AssignerRegularity.OncePerEnvironment);
+    var screenInStandbyCtrl = new EventAssignerControl("ScreensInStandbyCtrl", AssignerRegularity.PerConsole, 0, 0);
     screenInStandbyCtrl.DisplayChanged += ScreensInStandbyCtrlOnDisplayChanged;
-    Assigner.TheAssigner.AssignByName(screenInStandbyCtrl, "ScreensInStandbyStringListAssignerFunction", AssignerRegularity.OncePerEnvironment, 0, 0, AssignerFunctionLocation.Environment);
+    Assigner.TheAssigner.AssignByName(screenInStandbyCtrl, "ScreensInStandbyStringListAssignerFunction", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel);
     if (createInputMonitors) // make sure CDU doesn't create hibernation and screensaver monitors
-     s_hibernationInputMonitor = new HibernationInputMonitor(UserInputInactivityCounter, HibernationSource.MultiTouchHandler);
+     s_hibernationInputMonitor = new HibernationInputMonitor(UserInputInactivityCounter, HibernationSource.Touch);
    }
    if (Options.Options.SupportsTileScreenSaver & createInputMonitors) // on touch tables
-    s_tileScreenSaverInputMonitor = new TileScreenSaverMonitor(UserInputInactivityCounter, HibernationSource.MultiTouchHandler);
+    s_tileScreenSaverInputMonitor = new TileScreenSaverMonitor(UserInputInactivityCounter, HibernationSource.Touch);
    ScreenConfiguration.Instance.OnScreenChanged += ScreenConfiguration_OnScreenChanged;
    AddTerminalCommands();
   }
@@ -172,8 +172,8 @@ namespace PRIRORA.MultiTouchDrivers
     HidMultiTouchDriver digitizerForDeviceId = m_digitizerForDeviceId.TryGetValueOrDefault(screen.DeviceId);
     switch (operation)
     {
-    case ScreenOperation.Created:
-    case ScreenOperation.Updated:
+    case ScreenOperation.Add:
+    case ScreenOperation.Change:
      // An existing driver is retargeted for Created as well as Updated, so a repeated Created
      // never makes a second driver for one DeviceId.
      if (digitizerForDeviceId == null)
@@ -188,7 +188,7 @@ namespace PRIRORA.MultiTouchDrivers
       digitizerForDeviceId.SetToScreen(screen);
      }
      break;
-    case ScreenOperation.Deleted:
+    case ScreenOperation.Remove:
      // Deleting a screen that has no driver does nothing.
      if (digitizerForDeviceId != null)
      {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace HidLibrary
@@ -33,6 +34,14 @@ namespace HidLibrary
                 RegistryEditor.HidD_GetHidGuid(out guid);
                 return guid;
             }
+        }
+
+        /// <summary>
+        /// The HID devices present now, one per top-level collection where the system lists them so.
+        /// </summary>
+        public static IEnumerable<HidDevice> Enumerate()
+        {
+            return HidSharp.DeviceList.Local.GetHidDevices().Select(device => new HidDevice(device)).ToList();
         }
 
         /// <summary>

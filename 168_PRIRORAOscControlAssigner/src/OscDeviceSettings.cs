@@ -315,8 +315,8 @@ namespace PRIRORA.OscControl.Assigner
                 case OscDataType.IntegerData:
                     switch (deviceParameterId.ParameterType)
                     {
-                        case ParameterType.IntegerParameter:
                         case ParameterType.ToggleSwitch:
+                        case ParameterType.PushSwitch:
                         case ParameterType.BoundedIntegerStraightThroughParameter:
                             // Convert.ToInt32 rounds to the nearest integer, with ties going to
                             // the even one: 2.5 gives 2 and 3.5 gives 4. A value outside the int

@@ -13,7 +13,7 @@ namespace PRIRORA.Tests.OscControl
 {
     public class OscControlTests
     {
-        private static readonly Lazy<bool> s_initialised = new Lazy<bool>(() =>
+        internal static readonly Lazy<bool> s_initialised = new Lazy<bool>(() =>
         {
             OscDevices.Instance.Initialise(FreeUdpPort());
             return true;

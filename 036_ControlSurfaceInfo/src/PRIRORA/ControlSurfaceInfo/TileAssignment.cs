@@ -40,14 +40,14 @@ namespace PRIRORA.ControlSurfaceInfo
 
             // Each assignment subscribes to test mode changes for its own tile, passing the tile
             // id as the last argument.
-            var tileMode = new EventAssignerControl("TileAssignment Test Mode Monitor", AssignerRegularity.Static, 0, tileId);
+            var tileMode = new EventAssignerControl("TileAssignment Test Mode Monitor", AssignerRegularity.PerConsole, 0, tileId);
             tileMode.DisplayChanged += QuoteActivity;
 
             // Control room core builds take the function from the control room; other builds take
             // it from the local surface.
-            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.ControlRoom : AssignerFunctionLocation.LocalSurface;
+            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.CurrentServer : AssignerFunctionLocation.Here;
 
-            Assigner.TheAssigner.AssignById(tileMode, new NetworkFunctionId("TileTestMode", AssignerRegularity.Static, 0, 0, location));
+            Assigner.TheAssigner.AssignById(tileMode, new NetworkFunctionId("TileTestMode", AssignerRegularity.PerConsole, 0, 0, location));
         }
 
         private void QuoteActivity(object sender, ValueEventArgs e)

@@ -106,14 +106,14 @@ namespace PRIRORA.ControlSurfaceInfo
         /// </summary>
         public void MonitorControlSurfaceTiles()
         {
-            var controlSurfaceConfigTreeEvent = new EventAssignerControl(@"Tile Information Monitor", AssignerRegularity.Static, 0, 0);
+            var controlSurfaceConfigTreeEvent = new EventAssignerControl(@"Tile Information Monitor", AssignerRegularity.PerConsole, 0, 0);
             controlSurfaceConfigTreeEvent.DisplayChanged += ReplacePage;
 
             // Unlike the per-tile test mode monitor, non control room builds use the Displays
             // location here.
-            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.ControlRoom : AssignerFunctionLocation.Displays;
+            var location = Options.Options.IsControlRoomCoreFamily ? AssignerFunctionLocation.CurrentServer : AssignerFunctionLocation.ControlSurface;
 
-            Assigner.TheAssigner.AssignById(controlSurfaceConfigTreeEvent, new NetworkFunctionId(@"Tile Information", AssignerRegularity.Static, 0, 0, location));
+            Assigner.TheAssigner.AssignById(controlSurfaceConfigTreeEvent, new NetworkFunctionId(@"Tile Information", AssignerRegularity.PerConsole, 0, 0, location));
         }
 
         private void ReplacePage(object sender, ValueEventArgs e)
@@ -183,7 +183,7 @@ namespace PRIRORA.ControlSurfaceInfo
                         // known tiles it contains.
                         if (returningTileFound)
                         {
-                            this._foundReturningTileAction?.Invoke(ServerLocation.Primary);
+                            this._foundReturningTileAction?.Invoke(ServerLocation.AudioServer);
                         }
 
                         Source.TraceEvent(TraceEventType.Information, 0, @"TILE CHECKING DONE.");

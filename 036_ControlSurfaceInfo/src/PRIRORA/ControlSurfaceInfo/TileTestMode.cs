@@ -19,7 +19,7 @@ namespace PRIRORA.ControlSurfaceInfo
         class PathSerializer : AssignerFunction
         {
             public PathSerializer(string path, AssignerRegularity networkSide, int oid, int fid)
-                : base(path, networkSide, oid, fid, DisplayAs.IntEnumList, new EnumValueEventArgs<TileTestModeType>(TileTestModeType.Off))
+                : base(path, networkSide, oid, fid, DisplayAs.DisplayAsEnum, EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Off))
             {
             }
 
@@ -52,10 +52,10 @@ namespace PRIRORA.ControlSurfaceInfo
         /// </summary>
         public TileTestMode()
         {
-            _testModeNotifier = new PathSerializer("TileTestMode", AssignerRegularity.Static, 0, 0);
+            _testModeNotifier = new PathSerializer("TileTestMode", AssignerRegularity.PerConsole, 0, 0);
             // Each switch maps one or more labels to a single mode value, for example "Mole",
             // "WhckMole" or "Whack a Mole" all give WhackAMole.
-            RegisterPathSerializerAssigners(AssignerRegularity.Static, 0);
+            RegisterPathSerializerAssigners(AssignerRegularity.PerConsole, 0);
 
             var cmdLevel = new CmdLevel("TEST", "Tile test mode commands");
             cmdLevel.AddCmd(new Cmd("Off", "Disable Test Mode", TestModeOff));
@@ -87,22 +87,22 @@ namespace PRIRORA.ControlSurfaceInfo
         {
             // The console commands send straight to the displays, so the Input handler and its
             // tracing are not involved.
-            _testModeNotifier?.SendToDisplays(new EnumValueEventArgs<TileTestModeType>(TileTestModeType.Off));
+            _testModeNotifier?.SendToDisplays(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Off));
         }
 
         private void TestModeInteractive()
         {
-            _testModeNotifier?.SendToDisplays(new EnumValueEventArgs<TileTestModeType>(TileTestModeType.Interactive));
+            _testModeNotifier?.SendToDisplays(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Interactive));
         }
 
         private void TestModeSoak()
         {
-            _testModeNotifier?.SendToDisplays(new EnumValueEventArgs<TileTestModeType>(TileTestModeType.Soak));
+            _testModeNotifier?.SendToDisplays(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Soak));
         }
 
         private void TestModeWhackAMole()
         {
-            _testModeNotifier?.SendToDisplays(new EnumValueEventArgs<TileTestModeType>(TileTestModeType.WhackAMole));
+            _testModeNotifier?.SendToDisplays(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.WhackAMole));
         }
     }
 }

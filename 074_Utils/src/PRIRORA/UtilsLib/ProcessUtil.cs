@@ -229,6 +229,12 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool HasEmbeddedNetworkHardware => IsOnAConsole || IsRunningOnWindowsEmbedded;
 
+		/// <summary>
+		/// Whether touch screens get their multi-touch drivers; no file gives a switch that turns
+		/// them off.
+		/// </summary>
+		public static bool EnableMultiTouchDrivers => true;
+
 		/// <summary>The name of this machine.</summary>
 		public static string MachineName => Environment.MachineName;
 
