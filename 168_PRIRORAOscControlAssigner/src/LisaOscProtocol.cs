@@ -469,8 +469,8 @@ namespace PRIRORA.OscControl.Assigner
 				{
 					case ParameterType.Real:				realParams++;			break;
 					case ParameterType.ToggleSwitch:		toggleSwitchParams++;	break;
-					case ParameterType.IntegerParameter:					integerParams++;		break;
-					case ParameterType.StringParameter:				stringParams++;			break;
+					case ParameterType.IntegerParameter:	integerParams++;		break;
+					case ParameterType.StringParameter:	stringParams++;			break;
 				}
 			}
 		}

@@ -115,12 +115,15 @@ namespace PRIRORA.Tests.RalneRen
             public readonly Hibernator Hibernator = new Hibernator();
             public readonly ReadonlyLedAssignerFunction UserEnable;
             public readonly ReadonlyEnumAssignerFunction<HibernationState> Tiles, Touch;
-            public readonly ReadonlyEnumAssignerFunction<TileTestModeType> TestMode;
+            /// <summary>Sets the surface's tile test mode (036's TileTestMode function).</summary>
+            public readonly EventAssignerControl TestMode;
 
             public Chain()
             {
                 _ = Assigning.TheAssigner;
-                TestMode = new ReadonlyEnumAssignerFunction<TileTestModeType>("TileTestMode", AssignerRegularity.PerConsole, 0, 0, TileTestModeType.Off);
+                _ = PRIRORA.UtilsLib.Singleton<PRIRORA.ControlSurfaceInfo.TileTestMode>.Instance;
+                TestMode = new EventAssignerControl(Assigning.Unique("TileTestModeEntry"), AssignerRegularity.PerConsole, 0, 0);
+                Assigning.TheAssigner.AssignById(TestMode, new FunctionId("TileTestMode", AssignerRegularity.PerConsole, 0, 0));
                 var manager = new SurfaceHibernationManager();
                 var applicator = new HibernationApplicator();
                 applicator.RegisterHibernator(Hibernator);
@@ -190,10 +193,10 @@ namespace PRIRORA.Tests.RalneRen
             chain.Tiles.SendEnumValueToDisplays(HibernationState.Full);
             chain.Touch.SendEnumValueToDisplays(HibernationState.Full);
 
-            chain.TestMode.SendEnumValueToDisplays(TileTestModeType.Soak);
+            chain.TestMode.Send(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Soak));
             Assert.Equal(HibernationState.None, chain.Hibernator.Last);
 
-            chain.TestMode.SendEnumValueToDisplays(TileTestModeType.Off);
+            chain.TestMode.Send(EnumValueEventArgs<TileTestModeType>.GetEnumValueEventArgs(TileTestModeType.Off));
             Assert.Equal(HibernationState.Full, chain.Hibernator.Last);
         }
 
