@@ -7,8 +7,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
-using PRIRORA.Utils.HierarchyProviders;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.OutputActionLib;
 
@@ -17,7 +15,7 @@ namespace IOActionManagement
     /// <summary>
     /// Shared registry of event output actions, built once on first access.
     /// </summary>
-    class BookmarkTypeDriveConverter : ComponentDesignerDriveConverter<EventOutputAction>
+    class BookmarkTypeDriveConverter : OutputActionMonitorBase<EventOutputAction>
     {
         private BookmarkTypeDriveConverter() { }
 

@@ -1,12 +1,9 @@
 using System.Xml.Serialization;
 using PRIRORA.MidiIO;
 using PRIRORA.RoutingEngine.IO;
-using PRIRORA.Utils;
-using PRIRORA.Utils.HierarchyProviders;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.NetworkTypes;
-using System.Reactive;
 using PRIRORA.IOActionManagement;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.MidiLib;
@@ -17,13 +14,13 @@ namespace IOActionManagement
     /// Input host that accepts event actions; it is not routable and so exposes no signal
     /// destination.
     /// </summary>
-    class ClientTokenDriveConverter : InputActionHost
+    class EventInputActionHost : InputActionHost
     {
         /// <summary>
         /// The fire handler goes to the base class, which is expected to call it when the input
         /// triggers.
         /// </summary>
-        public ClientTokenDriveConverter(InputAction.FireHandler nameToken) : base(nameToken)
+        public EventInputActionHost(InputAction.FireHandler nameToken) : base(nameToken)
         {
         }
 
@@ -36,7 +33,7 @@ namespace IOActionManagement
         /// <summary>
         /// Null because an event input has no hardware line to route to.
         /// </summary>
-        internal override ITriggerSignalDest BatchBuildEmulator
+        internal override ITriggerSignalDest Dest
         {
             get { return null; }
         }

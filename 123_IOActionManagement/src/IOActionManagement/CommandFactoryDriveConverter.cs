@@ -1,12 +1,9 @@
 using System;
 using System.Xml.Serialization;
 using PRIRORA.MidiIO;
-using PRIRORA.Utils;
-using PRIRORA.Utils.HierarchyProviders;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.NetworkTypes;
-using System.Reactive;
 using PRIRORA.IOActionManagement;
 using PRIRORA.TalbeVik.OutputActionLib;
 

@@ -43,7 +43,7 @@ namespace IOActionManagement
             return inputActionSettings is GpioInputActionEventArgs;
         }
 
-        private void OnGpiInput(object sender, SymbolAttributeRegistryTree inputData)
+        private void OnGpiInput(object sender, GpiInputEventArgs inputData)
         {
             OnInputData(inputData);
         }

@@ -31,7 +31,7 @@ namespace IOActionManagement
             set { _gpiSignalDest = value; }
         }
 
-        internal override ITriggerSignalDest BatchBuildEmulator
+        internal override ITriggerSignalDest Dest
         {
             get { return GpiSignalDest; }
         }

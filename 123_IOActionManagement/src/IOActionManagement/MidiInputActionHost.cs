@@ -30,7 +30,7 @@ namespace IOActionManagement
             set { _midiSignalDest = value; }
         }
 
-        internal override ITriggerSignalDest BatchBuildEmulator
+        internal override ITriggerSignalDest Dest
         {
             get { return MidiSignalDest; }
         }

@@ -28,7 +28,7 @@ namespace IOActionManagement
             set { _midiSelriFen = value; }
         }
 
-        internal override ITriggerSelriFen DeployCommand
+        internal override ITriggerSelriFen Source
         {
             get { return MidiSelriFen; }
         }

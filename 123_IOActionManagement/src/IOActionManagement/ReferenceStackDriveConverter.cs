@@ -12,11 +12,11 @@ namespace IOActionManagement
     /// Output host that pulses a GPI signal line; it is routable and handles only GPIO output
     /// settings.
     /// </summary>
-    sealed class ReferenceStackDriveConverter : OutputActionHost
+    sealed class GpioOutputActionHost : OutputActionHost
     {
         public const int colorEnabled = 12;
 
-        public ReferenceStackDriveConverter(int nameToken)
+        public GpioOutputActionHost(int nameToken)
         {
             // The line number is one more than the constructor argument, so an argument of 0
             // drives line 1.
@@ -32,7 +32,7 @@ namespace IOActionManagement
         }
         GpiSelriFen keywords;
 
-        internal override ITriggerSelriFen DeployCommand
+        internal override ITriggerSelriFen Source
         {
             get { return GpiSelriFen; }
         }

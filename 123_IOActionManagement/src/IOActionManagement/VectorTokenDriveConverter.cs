@@ -5,7 +5,6 @@ using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
 using System.Windows;
 using PRIRORA.IOActionManagement;
 using System.Xml.Serialization;
@@ -16,7 +15,7 @@ namespace IOActionManagement
     /// <summary>
     /// Shared registry of GPI output actions, created once on first access.
     /// </summary>
-    class VectorTokenDriveConverter : ComponentDesignerDriveConverter<GpiOutputAction>
+    class VectorTokenDriveConverter : OutputActionMonitorBase<GpiOutputAction>
     {
         private VectorTokenDriveConverter() { }
 

@@ -5,8 +5,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
-using PRIRORA.Utils.HierarchyProviders;
 using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.OutputActionLib;
 using System.Windows;
@@ -19,9 +17,9 @@ namespace IOActionManagement
     /// Output host for event actions: it fires a callback instead of driving a signal line, so it
     /// has no routable source.
     /// </summary>
-    class WindowResolverDriveConverter : OutputActionHost
+    class EventOutputActionHost : OutputActionHost
     {
-        public WindowResolverDriveConverter()
+        public EventOutputActionHost()
         {
         }
 
@@ -32,7 +30,7 @@ namespace IOActionManagement
             return actionSettings is EventOutputActionEventArgs;
         }
 
-        internal override ITriggerSelriFen DeployCommand
+        internal override ITriggerSelriFen Source
         {
             get { return null; }
         }

@@ -22,7 +22,7 @@ namespace PRIRORA.IOActionManagement
         /// <summary>
         /// Destination for trigger signals, supplied by each concrete host.
         /// </summary>
-        internal abstract ITriggerSignalDest BatchBuildEmulator { get; }
+        internal abstract ITriggerSignalDest Dest { get; }
 
         /// <summary>
         /// ctor
@@ -184,11 +184,11 @@ namespace PRIRORA.IOActionManagement
 
             switch (type) {
                 case InputActionType.TimecodeInputAction:
-                    return global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.CopyCondition(uid);
+                    return global::IOActionManagement.InputActionMonitor.Instance.CopyCondition(uid);
                 case InputActionType.MidiInputAction:
-                    return global::IOActionManagement.ActionEditorDriveConverter.ListMemory.CopyCondition(uid);
+                    return global::IOActionManagement.MidiInputActionMonitor.Instance.CopyCondition(uid);
                 case InputActionType.GpiInputAction:
-                    return global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.CopyCondition(uid);
+                    return global::IOActionManagement.GpiInputActionMonitor.Instance.CopyCondition(uid);
                 case InputActionType.EventInputAction:
                     return global::IOActionManagement.CommandFactoryDriveConverter.ListMemory.CopyCondition(uid);
                 default:
@@ -217,15 +217,15 @@ namespace PRIRORA.IOActionManagement
             switch (type) {
                 case InputActionType.TimecodeInputAction:
                     var ia = CreateAction(uid, args as TimecodeInputActionEventArgs, handle);
-                    global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.ReplacePage(ia);
+                    global::IOActionManagement.InputActionMonitor.Instance.ReplacePage(ia);
                     return ia;
                 case InputActionType.MidiInputAction:
                     var mi = CreateAction(uid, args as MidiInputActionEventArgs, handle);
-                    global::IOActionManagement.ActionEditorDriveConverter.ListMemory.ReplacePage(mi);
+                    global::IOActionManagement.MidiInputActionMonitor.Instance.ReplacePage(mi);
                     return mi;
                 case InputActionType.GpiInputAction:
                     var gp = CreateAction(uid, args as GpioInputActionEventArgs, handle);
-                    global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.ReplacePage(gp);
+                    global::IOActionManagement.GpiInputActionMonitor.Instance.ReplacePage(gp);
                     return gp;
                 case InputActionType.EventInputAction:
                     var ea = CreateAction(uid, args as EventInputActionEventArgs, handle);
@@ -244,13 +244,13 @@ namespace PRIRORA.IOActionManagement
         {
             switch (GetActionType(uid)) {
                 case InputActionType.TimecodeInputAction:
-                    global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.UpdateStub(uid);
+                    global::IOActionManagement.InputActionMonitor.Instance.UpdateStub(uid);
                     return;
                 case InputActionType.MidiInputAction:
-                    global::IOActionManagement.ActionEditorDriveConverter.ListMemory.UpdateStub(uid);
+                    global::IOActionManagement.MidiInputActionMonitor.Instance.UpdateStub(uid);
                     return;
                 case InputActionType.GpiInputAction:
-                    global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.UpdateStub(uid);
+                    global::IOActionManagement.GpiInputActionMonitor.Instance.UpdateStub(uid);
                     return;
                 case InputActionType.EventInputAction:
                     global::IOActionManagement.CommandFactoryDriveConverter.ListMemory.UpdateStub(uid);
@@ -271,28 +271,28 @@ namespace PRIRORA.IOActionManagement
                 case InputActionType.TimecodeInputAction:
                     // Removes the old action and hands back its fire handler, so the rebuilt
                     // action keeps the original handler and Uid.
-                    global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.UpdateStub(uid, out var f);
+                    global::IOActionManagement.InputActionMonitor.Instance.UpdateStub(uid, out var f);
                     if (f != null) {
                         var ia = CreateAction(uid, args as TimecodeInputActionEventArgs, f);
-                        global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.ReplacePage(ia);
+                        global::IOActionManagement.InputActionMonitor.Instance.ReplacePage(ia);
                         return ia;
                     }
                     // Nothing was registered under this Uid for that type, so null is returned and
                     // nothing is added.
                     break;
                 case InputActionType.MidiInputAction:
-                    global::IOActionManagement.ActionEditorDriveConverter.ListMemory.UpdateStub(uid, out var ff);
+                    global::IOActionManagement.MidiInputActionMonitor.Instance.UpdateStub(uid, out var ff);
                     if (ff != null) {
                         var mi = CreateAction(uid, args as MidiInputActionEventArgs, ff);
-                        global::IOActionManagement.ActionEditorDriveConverter.ListMemory.ReplacePage(mi);
+                        global::IOActionManagement.MidiInputActionMonitor.Instance.ReplacePage(mi);
                         return mi;
                     }
                     break;
                 case InputActionType.GpiInputAction:
-                    global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.UpdateStub(uid, out var fff);
+                    global::IOActionManagement.GpiInputActionMonitor.Instance.UpdateStub(uid, out var fff);
                     if (fff != null) {
                         var gpi = CreateAction(uid, args as GpioInputActionEventArgs, fff);
-                        global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.ReplacePage(gpi);
+                        global::IOActionManagement.GpiInputActionMonitor.Instance.ReplacePage(gpi);
                         return gpi;
                     }
                     break;
@@ -354,11 +354,11 @@ namespace PRIRORA.IOActionManagement
         /// </summary>
         private static InputActionType GetActionType(int uid)
         {
-            if (global::IOActionManagement.ConfigLoaderDriveConverter.ListMemory.InsertEmulator(uid))
+            if (global::IOActionManagement.InputActionMonitor.Instance.InsertEmulator(uid))
                 return InputActionType.TimecodeInputAction;
-            if (global::IOActionManagement.ActionEditorDriveConverter.ListMemory.InsertEmulator(uid))
+            if (global::IOActionManagement.MidiInputActionMonitor.Instance.InsertEmulator(uid))
                 return InputActionType.MidiInputAction;
-            if (global::IOActionManagement.DatabaseInvokerDriveConverter.ListMemory.InsertEmulator(uid))
+            if (global::IOActionManagement.GpiInputActionMonitor.Instance.InsertEmulator(uid))
                 return InputActionType.GpiInputAction;
             if (global::IOActionManagement.CommandFactoryDriveConverter.ListMemory.InsertEmulator(uid))
                 return InputActionType.EventInputAction;

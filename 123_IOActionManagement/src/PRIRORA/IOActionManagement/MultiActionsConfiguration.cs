@@ -10,6 +10,7 @@ using PRIRORA.TalbeVik.InputActionLib;
 using PRIRORA.TalbeVik.OutputActionLib;
 using PRIRORA.RoutingEngine.IO;
 using System;
+using IOActionManagement;
 
 namespace PRIRORA.IOActionManagement
 {
@@ -424,7 +425,7 @@ namespace PRIRORA.IOActionManagement
 
             if (actionSettings is GpioInputActionEventArgs)
             {
-                return new GpioInputActionHost(actionIndex, inputActionFireHandler);
+                return new GpiInputActionHost(actionIndex, inputActionFireHandler);
             }
             if (actionSettings is MidiInputActionEventArgs)
             {
