@@ -79,6 +79,9 @@ namespace PRIRORA.Tests.SnmpService
             var manager = NetworkConnectionManager.Instance;
             try
             {
+                // Other tests of the collection move this machine's services, so the database learns them again.
+                Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
+                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => Snmp.SnmpEndpoint() != null, Snmp.Timeout));
                 manager.SetNoMachineMachineForComponentType(Snmp.Component);
 
                 Assert.NotNull(Snmp.SnmpEndpoint());
