@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 2 of the system object resource table; the caller's identifier is returned unchanged.

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 20 of ifTable (ifOutErrors) for one interface, suffixed by its index. It is read from

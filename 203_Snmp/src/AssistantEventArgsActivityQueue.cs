@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.SystemHealthMonitor;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Answers one integer health reading from the shared cache at the full OID given, passing the

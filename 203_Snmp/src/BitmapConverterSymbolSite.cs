@@ -6,7 +6,7 @@ using PRIRORA.SystemHealthMonitor;
 using System.Diagnostics;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Serves a floating-point health reading from the shared cache as an Integer32 in tenths. It

@@ -2,7 +2,7 @@ using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Read-only scalar that reads the interface's outgoing error count on every request. The index

@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using System;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Class for logging requests to TRACE

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.StatusBarLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Assigner to handle interacting with the Snmp.ExportMibFile pin.

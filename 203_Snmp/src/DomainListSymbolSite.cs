@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 17 of ifTable (ifOutUcastPkts). The count is read from the OS on every GET, and a SET

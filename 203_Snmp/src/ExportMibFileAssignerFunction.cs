@@ -9,7 +9,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Copies this family's MIB file to the first removable drive, under &lt;export root&gt;\SNMP.
@@ -20,7 +20,7 @@ namespace Snmp
 		private const string BroadcastMibFileName = "PRIRORA-SystemT.mib";
 
 		public ExportMibFileAssignerFunction()
-			: base("Snmp.ExportMibFile", AssignerRegularity.Preset, 0, 0, new []{ "expt", "Export MIB file" }, ExportMibFile)
+			: base("Snmp.ExportMibFile", AssignerRegularity.PerConsole, 0, 0, new []{ "expt", "Export MIB file" }, ExportMibFile)
 		{
 		}
 
@@ -33,14 +33,14 @@ namespace Snmp
 			try
 			{
 				log.TraceEvent(TraceEventType.Information, 0, "User requested export MIB file.");
-				requestId = manager.ShowDialog(CreateRequest(DialogType.Warning, "Beginning export"));
+				requestId = manager.ShowDialog(CreateRequest(DialogType.Progress, "Beginning export"));
 				// Only the first removable drive in GetDrives order is used.
 				var removableDrive = DriveInfo.GetDrives().FirstOrDefault(drive => drive.DriveType == DriveType.Removable);
 				if (removableDrive == null)
 				{
 					log.TraceEvent(TraceEventType.Error, 0, "No removable drives found.");
 					manager.HideDialog(requestId);
-					manager.ShowDialog(CreateRequest(DialogType.Error, "No removable drives found"));
+					manager.ShowDialog(CreateRequest(DialogType.UserPrompt, "No removable drives found"));
 					return;
 				}
 				// For example, drive E:\ gives E:\<ProductExportRootDirName>\SNMP.
@@ -63,7 +63,7 @@ namespace Snmp
 				// The progress dialog is hidden before success is reported. The status bar, not a
 				// dialog, confirms completion.
 				manager.HideDialog(requestId);
-				StatusBar.SendMessage(new StatusMsgEventArgs("MIB export finished.", MsgAssignerArgs.StatusMessageDuration.Fixed));
+				StatusBar.SendMessage(new StatusMsgEventArgs("MIB export finished.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
 			}
 			catch (Exception ex)
 			{
@@ -72,7 +72,7 @@ namespace Snmp
 				{
 					manager.HideDialog(requestId);
 				}
-				manager.ShowDialog(CreateRequest(DialogType.Error, "Failed to export MIB file"));
+				manager.ShowDialog(CreateRequest(DialogType.UserPrompt, "Failed to export MIB file"));
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace Snmp
 		/// </summary>
 		private static RequestData CreateRequest(DialogType dialogType, string message)
 		{
-			return new RequestData(dialogType, "Export MIB", message, NetworkDisplayScope.Pair, RequestData.SetupMenuAppComponents());
+			return new RequestData(dialogType, "Export MIB", message, NetworkDisplayScope.LocalNetworkGroup, RequestData.SetupMenuAppComponents());
 		}
 
 		private static readonly SeverityTraceSource log = new SeverityTraceSource("ExportDocumentationAssignerFunction", SourceLevels.Information);

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Interface table column 5, the link speed, read live on every get.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Read-only interface table column 16, filled from the live count of bytes sent; nothing is

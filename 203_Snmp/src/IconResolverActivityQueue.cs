@@ -9,7 +9,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Operator action that copies the bundled MIB files from the executable's folder onto the

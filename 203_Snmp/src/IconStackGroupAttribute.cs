@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Snmp;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Helper class for the Snmp Service.

@@ -18,7 +18,7 @@ using DriveType = System.IO.DriveType;
 using File = System.IO.File;
 using Path = System.IO.Path;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Builds the object store served by the SNMP agent.

@@ -2,7 +2,7 @@ using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Outgoing byte count for one interface, read fresh on every request. The index is the

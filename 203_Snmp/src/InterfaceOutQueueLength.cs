@@ -2,7 +2,7 @@ using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Current output queue length for one interface. It is a Gauge32 because the value can fall as

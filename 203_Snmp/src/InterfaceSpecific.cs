@@ -2,7 +2,7 @@ using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Always reports the fixed identifier 0.0, whatever interface is passed in.

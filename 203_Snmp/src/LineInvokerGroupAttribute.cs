@@ -3,7 +3,7 @@ using Lextm.SharpSnmpLib.Pipeline;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// A configuration object for reset attributes.

@@ -3,7 +3,7 @@ using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 using PRIRORA.NetworkTypes;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Reports a port's LED state. The value is 1 until the first display event and also 1 for a

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// sysORIndex column. Its value equals the row index, so it always matches the instance suffix

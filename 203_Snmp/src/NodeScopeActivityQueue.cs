@@ -8,7 +8,7 @@ using Lextm.SharpSnmpLib.Pipeline;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Answers one health reading from the shared cache at the full OID given; only float readings

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.SystemHealthMonitor;
 using System.Diagnostics;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Serves an integer health reading from the shared cache unchanged. It answers noSuchObject

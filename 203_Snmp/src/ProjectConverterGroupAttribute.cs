@@ -7,7 +7,7 @@ using Lextm.SharpSnmpLib.Messaging;
 using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Trace the SNMP requests that come in over the wire.

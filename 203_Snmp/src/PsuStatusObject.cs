@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using static PRIRORA.NetworkTypes.LedColourType;
 using static PRIRORA.NetworkTypes.LedStatus;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Reports a supply's LED state. Any state other than On, or a non-LED event, gives 1. On and

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 5 of ifTable (ifSpeed), taken from NetworkInterface.Speed in bits per second on every

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Interface table column 22, which always answers with the fixed identifier 0.0, built once

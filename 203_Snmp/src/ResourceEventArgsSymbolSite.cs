@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.TalbeVik;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Operator command that copies the MIB file for the current product family from the install

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Pipeline logger that writes one verbose trace line for each SNMP request.

@@ -1,19 +1,18 @@
 using Lextm.SharpSnmpLib;
-using Lextm.SharpSnmpLib.Objects;
 using Lextm.SharpSnmpLib.Pipeline;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using static PRIRORA.NetworkTypes.AssignerRegularity;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Builds the store with the standard system and interface objects, then the product status
 	/// objects.
 	/// </summary>
-	internal static class SnmpObjectStoreFactory
+	public static class BuildObjectStore
 	{
-		internal static ObjectStore CreateObjectStore()
+		public static ObjectStore GetLiveObjectStore()
 		{
 			var objectStore = new ObjectStore();
 			objectStore.Add(new SysDescr());
@@ -32,25 +31,25 @@ namespace Snmp
 			string text = GetProductOidRoot();
 			// Both supplies share one control name and differ only in the last ControlId argument,
 			// 0 or 1.
-			objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.PsuStatus", Preset, 0, 0), text + ".1.1.1.0"));
-			objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.PsuStatus", Preset, 0, 1), text + ".1.1.2.0"));
+			objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.PsuStatus", PerConsole, 0, 0), text + ".1.1.1.0"));
+			objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.PsuStatus", PerConsole, 0, 1), text + ".1.1.2.0"));
 			// Broadcast consoles add four more supplies, numbered 3 to 6.
 			if (Options.Options.IsBroadcastFamily)
 			{
-				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.MainDspMainPsu", Preset, 0, 0), text + ".1.1.3.0"));
-				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.MainDspBackupPsu", Preset, 0, 0), text + ".1.1.4.0"));
-				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.BackupDspMainPsu", Preset, 0, 0), text + ".1.1.5.0"));
-				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.BackupDspBackupPsu", Preset, 0, 0), text + ".1.1.6.0"));
+				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.MainDspMainPsu", PerConsole, 0, 0), text + ".1.1.3.0"));
+				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.MainDspBackupPsu", PerConsole, 0, 0), text + ".1.1.4.0"));
+				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.BackupDspMainPsu", PerConsole, 0, 0), text + ".1.1.5.0"));
+				objectStore.Add(new PsuStatusObject(new ControlId("Snmp.Object.BackupDspBackupPsu", PerConsole, 0, 0), text + ".1.1.6.0"));
 			}
-			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.DanteNicPrimary", Preset, 0, 0), text + ".1.2.1.0"));
-			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.DanteNicSecondary", Preset, 0, 0), text + ".1.2.2.0"));
-			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.ConnectivityNic", Preset, 0, 0), text + ".1.2.3.0"));
+			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.DanteNicPrimary", PerConsole, 0, 0), text + ".1.2.1.0"));
+			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.DanteNicSecondary", PerConsole, 0, 0), text + ".1.2.2.0"));
+			objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.ConnectivityNic", PerConsole, 0, 0), text + ".1.2.3.0"));
 			// Broadcast consoles add three more ports, numbered 4 to 6.
 			if (Options.Options.IsBroadcastFamily)
 			{
-				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.OcpNicPrimary", Preset, 0, 0), text + ".1.2.4.0"));
-				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.OcpNicSecondary", Preset, 0, 0), text + ".1.2.5.0"));
-				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.StudioIntegrationNic", Preset, 0, 0), text + ".1.2.6.0"));
+				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.OcpNicPrimary", PerConsole, 0, 0), text + ".1.2.4.0"));
+				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.OcpNicSecondary", PerConsole, 0, 0), text + ".1.2.5.0"));
+				objectStore.Add(new NicStatusObject(new ControlId("Snmp.Object.StudioIntegrationNic", PerConsole, 0, 0), text + ".1.2.6.0"));
 			}
 			return objectStore;
 		}

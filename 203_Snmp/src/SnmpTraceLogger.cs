@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Writes one verbose trace line per SNMP request handled.

@@ -1,7 +1,7 @@
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Row index column. It reports its own index, e.g. index 3 gives ...9.1.1.3 with value 3.

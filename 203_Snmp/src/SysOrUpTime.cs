@@ -1,7 +1,7 @@
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Pipeline;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	/// <summary>
 	/// Fixed timestamp for one row of the system OR table. The value is set at construction.

@@ -4,17 +4,17 @@ using PRIRORA.NetworkTypes;
 using System.Net.NetworkInformation;
 using Lextm.SharpSnmpLib;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Read-only row of the interface table at column 19, indexed by queryHeader; the outbound
     /// discard count is read live from the interface on every get.
     /// </summary>
-    internal sealed class TextFileContextActivityQueue : ScalarObject
+    internal sealed class InterfaceOutDiscards : ScalarObject
     {
         private readonly NetworkInterface currentKeywords;
 
-        public TextFileContextActivityQueue(int queryHeader, NetworkInterface currentKeywords)
+        public InterfaceOutDiscards(int queryHeader, NetworkInterface currentKeywords)
             : base("1.3.6.1.2.1.2.2.1.19.{0}", queryHeader)
         {
             this.currentKeywords = currentKeywords;

@@ -3,7 +3,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 22 of ifTable (ifSpecific). Every instance answers the fixed identifier 0.0, whatever

@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using Lextm.SharpSnmpLib.Pipeline;
 using System.Net.NetworkInformation;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Column 18 of ifTable (ifOutNUcastPkts), read on every GET. A SET always fails.

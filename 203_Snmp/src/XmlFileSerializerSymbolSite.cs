@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.SystemHealthMonitor;
 using System.Diagnostics;
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
     /// <summary>
     /// Serves a cached health status as the integer value of its Status enum. It answers

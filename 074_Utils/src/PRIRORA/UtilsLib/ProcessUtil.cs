@@ -229,6 +229,12 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool HasEmbeddedNetworkHardware => IsOnAConsole || IsRunningOnWindowsEmbedded;
 
+		/// <summary>
+		/// True on the console's own hardware, whose power supplies and network adapters the SNMP agent
+		/// reports; elsewhere SNMP stays off.
+		/// </summary>
+		public static bool SupportsSnmp => IsOnAConsole;
+
 		/// <summary>The name of this machine.</summary>
 		public static string MachineName => Environment.MachineName;
 

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Manages relationship between IODevice and a group of low-level devices
     /// </summary>

@@ -2,9 +2,9 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using System.Linq;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Assigner function used to announce the settings of all IODevices.
     /// </summary>

@@ -6,7 +6,7 @@ using PRIRORA.AssignerLib;
 using ValueEventArgs = PRIRORA.NetworkTypes.ValueEventArgs;
 using DisplayUnits = PRIRORA.NetworkTypes.DisplayUnits;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 	/// <summary>
 	/// Read-only assigner function that pushes a list of integers to the control displays; it
 	/// ignores input from the remote side.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using Parameter = PRIRORA.SolraLor.Parameters.Parameter;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 	internal static class AssistantEventArgsGroupAttribute {
 		/// <summary>
 		/// Builds a new distinct collection of the driver's network parameters on each call.

@@ -1,9 +1,9 @@
 using System.Linq;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     public sealed class BitmapOptionsRegistryTree : FunctionDictionaryRegistryTree
     {

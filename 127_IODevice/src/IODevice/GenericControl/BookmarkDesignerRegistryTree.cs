@@ -1,11 +1,11 @@
 using System.ComponentModel.Composition;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     class BookmarkDesignerRegistryTree : AssignerFunction, FileServiceRegistryTree
     {

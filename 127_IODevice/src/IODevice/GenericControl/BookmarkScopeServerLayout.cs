@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     internal static class BookmarkScopeServerLayout {
         public static ToolbarTypeServerLayout<Parameter> LoadPage(this DeviceOptionsServerLayout device) {
             // Wraps the network parameter of each device item into one collection; the same call

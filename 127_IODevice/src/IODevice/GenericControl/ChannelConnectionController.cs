@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Controls Assigner parameter connections to all <see cref="PRIRORA.IODevice.Parameter.DeviceParameter"/>s

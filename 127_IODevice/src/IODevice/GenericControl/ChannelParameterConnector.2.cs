@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Keeps each channel's network parameters linked to range control while the channel is added.

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal sealed class ChannelParameterConnector
     {

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Tracks the parameters of each channel so they can be disconnected with the same collection

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     // Connects the parameters of individual IO channels to a parameter range controller.
     internal sealed class ChannelParameterController

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using DotParameter = PRIRORA.SolraLor.Parameters.Parameter;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Registers the parameters of individual channels with the network.

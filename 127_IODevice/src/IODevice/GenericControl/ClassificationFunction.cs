@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using System.ComponentModel.Composition;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal class ClassificationFunction : AssignerFunction, IDeviceControlComponent
     {

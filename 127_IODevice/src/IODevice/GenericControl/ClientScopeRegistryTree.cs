@@ -1,8 +1,8 @@
 using PRIRORA.GenericFunctionLib;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     public sealed class ClientScopeRegistryTree : FunctionCollectionRegistryTree
     {

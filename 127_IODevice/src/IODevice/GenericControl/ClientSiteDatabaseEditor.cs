@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Tracks the network parameters published for each channel in one channel-number range; all

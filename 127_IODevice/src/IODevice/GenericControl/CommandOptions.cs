@@ -7,7 +7,7 @@ using System.Linq;
 
 using System;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Options for devices

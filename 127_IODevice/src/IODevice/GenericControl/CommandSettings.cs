@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using IOFrame;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.IO;
 using PRIRORA.IODevice;
@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Network;
 using PRIRORA.Severity;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Provides device functionality for devices on the protected network.

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 
 	/// <summary>

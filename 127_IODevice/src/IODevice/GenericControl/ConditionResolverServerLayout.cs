@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Carries out a conflict action a user requested for a device index and reports the outcome.

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal class ConnectionStateFunction : AssignerFunction
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Provides a function that contains a list of devices that currently conflict.

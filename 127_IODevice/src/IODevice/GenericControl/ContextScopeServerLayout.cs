@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Keeps one manager per device unique id and rebinds it to whichever device currently holds

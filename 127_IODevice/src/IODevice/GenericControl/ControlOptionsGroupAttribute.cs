@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 	/// <summary>
 	/// Shows the current driver's classification on the displays; read-only, so remote input is
 	/// ignored.

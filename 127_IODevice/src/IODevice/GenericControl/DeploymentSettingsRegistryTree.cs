@@ -2,7 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
   /// <summary>
   /// Text function that shows the attached device's name and renames the device when text is input.

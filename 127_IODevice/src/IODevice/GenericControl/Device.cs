@@ -3,10 +3,10 @@ using System.Linq;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 
     public interface ProcessQueueRegistryTree

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Shows the classification of the attached device driver, or an empty classification list

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Shows the selected driver's classification as a filter on the displays. Display input is

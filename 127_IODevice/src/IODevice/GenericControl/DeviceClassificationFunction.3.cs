@@ -4,7 +4,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal class DeviceClassificationFunction : AssignerFunction, IDeviceControlComponent
     {

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using AssignerFunction = PRIRORA.AssignerLib.AssignerFunction;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 
     internal class DeviceClassificationFunction : AssignerFunction, IDeviceControlComponent

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     // Sends the device's classification to the displays whenever the device driver changes.
     internal class DeviceClassificationGenericControl : AssignerFunction, IDeviceControlComponent

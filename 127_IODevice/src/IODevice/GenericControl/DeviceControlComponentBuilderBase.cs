@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal abstract class DeviceControlComponentBuilderBase : IBuildsDeviceControlComponent
     {

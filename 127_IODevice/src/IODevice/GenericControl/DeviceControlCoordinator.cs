@@ -6,7 +6,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Activated by driver changes. Coordinates the added <see cref="IDeviceControlComponent"/>s

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     // Loads the parameters based on the IO from one device into the program's underlying parameter controllers.
     internal sealed class DeviceControlLoader

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Links one device slot to its control components and to range checks on device and channel

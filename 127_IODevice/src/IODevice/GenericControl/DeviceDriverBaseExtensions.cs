@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Extensions methods for types publicly used within this namespace, which are output net parameter related.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal static class DeviceDriverExtensions
     {

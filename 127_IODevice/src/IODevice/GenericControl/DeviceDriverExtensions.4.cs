@@ -4,7 +4,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	internal static class DeviceDriverExtensions
 	{

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     internal static class DeviceDriverParameterExtensions
     {

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Represents a link between a set of <see cref="DeviceIO"/> objects and the <see cref="Parameter"/> objects they

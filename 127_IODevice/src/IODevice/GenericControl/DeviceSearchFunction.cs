@@ -8,7 +8,7 @@ using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 // ReSharper disable AssignNullToNotNullAttribute
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Offers a button to the network that publishes the IDs of found devices.

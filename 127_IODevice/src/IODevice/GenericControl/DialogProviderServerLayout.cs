@@ -3,7 +3,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 
     /// <summary>
     /// Assigner Function that displays the classification of the current device

@@ -8,7 +8,7 @@ using System.Diagnostics;
 
 using ArgumentOutOfRangeException = System.ArgumentOutOfRangeException;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Command to resolve a device configuration conflict

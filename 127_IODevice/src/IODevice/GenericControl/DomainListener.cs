@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
@@ -13,7 +13,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using DotParameter = PRIRORA.SolraLor.Parameters.Parameter;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Registers the device in a specific <see cref="Domain"/> and its channels with the network,

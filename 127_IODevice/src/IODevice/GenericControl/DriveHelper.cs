@@ -5,7 +5,7 @@ using PRIRORA.IO.Devices;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Publishes the indices currently allocated by a domain provider through an assigner function.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Parameters;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Builds a fresh collection on each call, so connect and disconnect each pass their own copy

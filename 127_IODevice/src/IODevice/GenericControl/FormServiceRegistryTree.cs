@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
   /// <summary>
   /// Base for factories whose TestStream is always unsupported and throws.

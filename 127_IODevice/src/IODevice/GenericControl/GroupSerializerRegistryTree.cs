@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
   /// <summary>
   /// Keeps one slot per device index on the host, reusing the slot when a device leaves and

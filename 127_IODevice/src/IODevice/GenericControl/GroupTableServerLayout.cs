@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Factory that creates a function for an assigner aspect and state.

@@ -1,9 +1,9 @@
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 using System;
 using System.Diagnostics;
 using System.Linq;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;

@@ -16,7 +16,7 @@ using PRIRORA.StatusBarLib;
 using PRIRORA.SeverityLib;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     class IntListFunction : AssignerFunction
     {

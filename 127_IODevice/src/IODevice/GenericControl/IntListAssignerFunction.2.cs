@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Shows a list of integers on the displays; it never takes input from them.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 	/// <summary>
 	/// Assigner function that shows a list of integers on its displays; it accepts no input, so

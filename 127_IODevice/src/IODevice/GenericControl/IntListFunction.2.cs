@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Publishes a list of integers to displays; input from the Assigner is ignored, so values only

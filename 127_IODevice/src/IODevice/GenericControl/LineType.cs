@@ -1,4 +1,4 @@
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.AssignerLib;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using System.Linq;
 
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Return serialization of supported device type to client

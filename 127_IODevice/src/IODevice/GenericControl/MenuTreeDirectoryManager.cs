@@ -1,4 +1,4 @@
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     #region Using Directives
 

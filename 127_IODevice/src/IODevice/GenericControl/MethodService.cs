@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Assigner option for viewing the settings of all devices.

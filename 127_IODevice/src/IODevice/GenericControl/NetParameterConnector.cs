@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Connects the net parameters of device channels to a parameter range controller.

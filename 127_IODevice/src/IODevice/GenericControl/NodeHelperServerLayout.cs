@@ -2,9 +2,9 @@ using System.ComponentModel.Composition;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Assigner function that clears attention.
     /// </summary>

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Base for factories that are not meant to build components; calling Build always throws

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Stores MEF imports commonly used between IODevices and low level devices
     /// </summary>

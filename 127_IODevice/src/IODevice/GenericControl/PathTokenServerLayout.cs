@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Base for factories that cannot create a function; calling EnablePane always throws

@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 	/// <summary>
 	/// Tracks the parameters published for each channel of one channel number and connects them to
 	/// a shared range controller.

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Hidden assigner function that pushes a list of integers to its displays; it starts out with
     /// an empty list and ignores all input.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
 
     /// <summary>

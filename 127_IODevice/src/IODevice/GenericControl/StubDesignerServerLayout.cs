@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Announces the generic device settings handled by this .dll
     /// </summary>

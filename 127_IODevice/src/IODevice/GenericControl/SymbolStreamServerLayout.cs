@@ -1,4 +1,4 @@
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Function bound to at most one device; setting null unbinds it.

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// An assigner function that updates the device settings of a device.

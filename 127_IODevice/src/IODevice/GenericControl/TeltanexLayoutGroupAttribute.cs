@@ -8,7 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
 	/// <summary>
 	/// Owns one driver slot: its driver-level parameters, per-channel-number groups and the
 	/// components that follow the driver.

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Broadcasts the allocated indices whenever they change.

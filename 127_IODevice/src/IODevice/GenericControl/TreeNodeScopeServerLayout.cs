@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Parameters;
-using SolraLor.GenericControl;
+using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl {
+namespace PRIRORA.IODevice.GenericControl {
     /// <summary>
     /// Manages the parameters registered for a group of channels.
     /// </summary>

@@ -98,7 +98,7 @@ namespace PRIRORA.Snmp
 	}
 }
 
-namespace Snmp
+namespace PRIRORA.Snmp
 {
 	internal sealed class DirectoryHelperDriveConverter : ScalarObject
 	{
@@ -263,14 +263,14 @@ namespace PRIRORA.Snmp
 
 		public SnmpAuthProtocolGenericFunction(string name, AssignerRegularity regularity, int regular, int index,
 			SnmpAuthenticationProtocol initialValue, string[] legends)
-			: base(new EnumValueEventArgs<SnmpAuthenticationProtocol>(initialValue), null, false)
+			: base(EnumValueEventArgs<SnmpAuthenticationProtocol>.GetEnumValueEventArgs(initialValue), null, false)
 		{
 			// This field is seeded with the initial value so that the first update only reports a
 			// real difference.
 			_snmpAuthenticationProtocol = initialValue;
 
 			SetFunctions(new EnumGenericAssignerFunction<SnmpAuthenticationProtocol>(name, regularity, regular, index, legends, this,
-				DisplayAs.Default), new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
+				DisplayAs.DisplayAsEnum), new ConsoleStorageGenericStorage(this), new NoGenericGrouping(this));
 		}
 
 		/// <summary>
@@ -305,7 +305,7 @@ namespace PRIRORA.Snmp
 		/// <summary>
 		/// The switch starts out off until stored settings are loaded.
 		/// </summary>
-		static readonly BoolValueEventArgs ForceValue = new BoolValueEventArgs(false);
+		static readonly BoolValueEventArgs ForceValue = BoolValueEventArgs.False;
 		static readonly string[] ForceLegends = new string[] { "Enbl", "Snmp Enabled" };
 
 		public SnmpEnableFunction(string name, AssignerRegularity regularity, int regular, int index)
@@ -320,7 +320,7 @@ namespace PRIRORA.Snmp
 			if (!ProcessUtil.SupportsSnmp)
 			{
 				// do not start SNMP service if the host does not support SNMP.
-				SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.From_Interface);
+				SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
 				((DisableableAssignerFunction)GenericAssignerFunction).SetValidity(false);
 			}
 		}

@@ -80,7 +80,7 @@ namespace PRIRORA.IODevice.GenericControl.Reporting
 
             TraceSource.TraceEvent(TraceEventType.Information, 0, message);
 
-            StatusBar.SendMessage(new StatusMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Second));
+            StatusBar.SendMessage(new StatusMsgEventArgs(message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
         }
 
         private void CheckStatus(Redundancy redundancy)
@@ -96,7 +96,7 @@ namespace PRIRORA.IODevice.GenericControl.Reporting
 
             TraceSource.TraceEvent(TraceEventType.Warning, 0, message);
 
-            StatusBar.SendMessage(new WarningMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Second));
+            StatusBar.SendMessage(new WarningMsgEventArgs(message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
         }
 
         private void _redundantComponent_RedundancyChanged(object sender, RedundancyEventArgs e)

@@ -1,0 +1,35 @@
+using Lextm.SharpSnmpLib;
+using Lextm.SharpSnmpLib.Pipeline;
+
+namespace PRIRORA.Snmp
+{
+	/// <summary>
+	/// System location (sysLocation): empty until a manager sets it; the value is kept while the agent runs.
+	/// </summary>
+	internal sealed class SysLocation : ScalarObject
+	{
+		public SysLocation() : base("1.3.6.1.2.1.1.6.0")
+		{
+		}
+
+		public override ISnmpData Data
+		{
+			get
+			{
+				return data;
+			}
+
+			set
+			{
+				if (value == null || value.TypeCode != SnmpType.OctetString)
+				{
+					throw new System.ArgumentException("The value must be an octet string.", nameof(value));
+				}
+
+				data = (OctetString)value;
+			}
+		}
+
+		private OctetString data = OctetString.Empty;
+	}
+}
