@@ -2,6 +2,7 @@ using PRIRORA.ModalDialogLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 using System;
 
@@ -10,15 +11,16 @@ namespace ConfigImportExport
     public class DriveInvoker : AssignerFunction, IFileBrowserDisplayHandler
     {
         readonly TreeNodeAttribute commandHandler;
-        readonly FileResolverRegistryTree busyDialog
-            = new FileResolverRegistryTree();
+        readonly BlockingDialogLauncher busyDialog
+            = new BlockingDialogLauncher();
 
         public DriveInvoker(string name, AssignerRegularity regularity, int id, int subId, DisplayAs displayAs, ValueEventArgs initialValue = null,
-            InputValidity inputValidity = InputValidity.eDefault, OutputValidity outputValidity = OutputValidity.eDefault, DisplayUnits displayUnits = DisplayUnits.eNone,
-            LedColourType ledColour = LedColourType.eGreen, bool enabled = true)
+            InputValidity inputValidity = DefaultInputValidity, OutputValidity outputValidity = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
+            LedColourType ledColour = LedColourType.Green, bool enabled = true)
             : base(name, regularity, id, subId, displayAs, initialValue, inputValidity, outputValidity, displayUnits, ledColour, enabled)
         {
             commandHandler = new TreeNodeAttribute(this, new AssemblyProvider(), true);
+            commandHandler.CommandInProgressChanged += OnCommandInProgressChanged;
             // Done in the constructor so the dialog starts from a known state and an initial
             // listing is sent to the displays.
             commandHandler.DisconnectDialog();
@@ -30,29 +32,39 @@ namespace ConfigImportExport
             commandHandler.InputFromDisplay(e);
         }
 
-        public void SendBrowseData(FileNavigatorAssignerArgs guiData)
+        public void SendBrowseData(ValueEventArgs guiData)
         {
             SendToDisplays(guiData);
         }
 
         public void SetCommandInProgress(FileCommand cmd)
         {
-            // Only load and save show the busy message; other commands leave it alone.
-            if (cmd == FileCommand.eLoad || cmd == FileCommand.eSave)
+            // Only the commands that carry files (copy and move) show the busy message; other
+            // commands leave it alone.
+            if (cmd == FileCommand.Copy || cmd == FileCommand.Move)
             {
-                busyDialog.DetachBookmark(string.Format("{0} operation in progress", cmd));
+                busyDialog.TryOpenBlockingDialog(string.Format("{0} operation in progress", cmd));
             }
+        }
+
+        private void OnCommandInProgressChanged(object sender, CommandProgressEventArgs e)
+        {
+            // The browser reports each command as it starts and null once it has finished.
+            if (e.Command.HasValue)
+                SetCommandInProgress(e.Command.Value);
+            else
+                ClearCommandInProgress();
         }
 
         public void ClearCommandInProgress()
         {
-            busyDialog.JoinAspect();
+            busyDialog.CloseAnyBlockingDialog();
         }
 
         public void ReportError(string errorStr)
         {
-            // The 15 is passed with every error message sent from this class.
-            AllSendMessage(new ErrorMsgEventArgs(errorStr, 15));
+            // The standard (15 s) duration is passed with every error message sent from this class.
+            AllSendMessage(new ErrorMsgEventArgs(errorStr, StatusMessageDuration.Standard));
         }
 
         public class AssemblyProvider : DisplayNameCreator

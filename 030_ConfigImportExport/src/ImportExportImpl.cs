@@ -5,6 +5,7 @@ using System.IO;
 
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
 
 namespace ConfigImportExport
 {
@@ -93,14 +94,14 @@ namespace ConfigImportExport
     /// </summary>
     public class TreeNodeAttribute : FileBrowserCommandHandler
     {
-        private const string CsvExt = "*.csv";
+        private const string CsvExt = ".csv";
 
         public TreeNodeAttribute(IFileBrowserDisplayHandler parent, DisplayNameCreator nameMaker, bool flag)
             : base(parent, nameMaker, flag)
         {
             // Both panes are rooted at the same directory, so user and system browsing cannot
             // leave it.
-            UserTopLevelDir = Utils.PaneTokenStubLoader.DisposeDatabase;
+            UserTopLevelDir = PaneTokenStubLoader.DisposeDatabase;
             SystemTopLevelDir = UserTopLevelDir;
 
             var filterList = new List<string>();
@@ -109,20 +110,27 @@ namespace ConfigImportExport
 
             // Installs the CSV-aware reader so that saved exports are listed with their row
             // counts.
-            MdReader = new NodeSerializer();
+            MdReader = new ConfigManager();
 
             m_guiData = new FileNavigatorAssignerArgs() { BrowserIsEnabled = m_browserUiEnabled };
 
             // Both panes start on the user data drive; the base class needs m_guiData already set
             // before the disk changes.
-            ChangeDisk(BrowserPaneType.eLeft, FileSystemFuncs.DiskMgr.UserDataDriveName);
-            ChangeDisk(BrowserPaneType.eRight, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+        }
+
+        private List<string> FileNameFilterTerms { get; set; }
+
+        protected override List<string> GetExtensionFilterList()
+        {
+            return FileNameFilterTerms;
         }
 
         #region DisplayInvoker implementation
         public void DisconnectDialog()
         {
-            Utils.PaneTokenStubLoader.ToggleConfig(Utils.PaneTokenStubLoader.DisposeDatabase, null, null, null);
+            PaneTokenStubLoader.ToggleConfig(PaneTokenStubLoader.DisposeDatabase, null, null, null);
         }
 
         public override void InputFromDisplay(ValueEventArgs args)
@@ -145,12 +153,12 @@ namespace ConfigImportExport
             try
             {
                 // handle file operation
-                if (exportArgs.FormatType == ConfigExportValueEventArgs.ExportFormatType.eCsv)
+                if (exportArgs.FormatType == ConfigExportValueEventArgs.ExportFormatType.Csv)
                 {
                     DoCsvFileExport(exportArgs.FilePath, exportArgs.ExportData);
                 }
                 // Checked separately from CSV; the HTML exception is caught below and only traced.
-                if (exportArgs.FormatType == ConfigExportValueEventArgs.ExportFormatType.eHtml)
+                if (exportArgs.FormatType == ConfigExportValueEventArgs.ExportFormatType.Html)
                 {
                     throw new NotImplementedException("HTML export is not available at present");
                 }

@@ -70,7 +70,7 @@ namespace ConfigImportExport
 
         private IEnumerable<string> FormatRow(PathExportData path)
         {
-            if (path.Regularity == AssignerRegularity.eSoundField)
+            if (path.Regularity == AssignerRegularity.PerChan)
             {
                 return FormatSoundFieldRow(path);
             }
@@ -90,10 +90,10 @@ namespace ConfigImportExport
             // is not exactly two.
             var csv_data = new string[headers.Length];
 
-            csv_data[0] = path.DisplayIndex.ToString();
+            csv_data[0] = path.DisplayRegular.ToString();
             csv_data[1] = path.PathName;
 
-            PathExportData.InputRouteInfo[] dci = path.RouteInfo.ToArray();
+            InputRouteInfo[] dci = path.GetAllRouteInfos().ToArray();
 
             // Exactly two routes are expected: index 0 fills the Input A columns and index 1 fills
             // the Input B columns.

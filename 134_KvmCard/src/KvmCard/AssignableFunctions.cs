@@ -11,10 +11,10 @@ namespace KvmCard
     {
         public KvmCardInformationFunction()
             : base(
-                "Kvm Card Information", AssignerRegularity.PerRequest,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerRequest), 0,
-                DisplayAs.Unspecified, null, InputValidity.ValidationLimited, OutputValidity.ValidationLimited,
-                DisplayUnits.Unspecified, LedColourType.DoNotCare, true)
+                "Kvm Card Information", AssignerRegularity.PerConsole,
+                0, 0,
+                DisplayAs.DisplayAsUnknown, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
@@ -32,10 +32,10 @@ namespace KvmCard
     {
         public KvmCardProxyInformationFunction()
             : base(
-                "Kvm Card Proxy Information", AssignerRegularity.PerRequest,
-                AssignerRegularityHelper.Min(AssignerRegularity.PerRequest), 0,
-                DisplayAs.VideoChannel, null, InputValidity.MayNotValidateOrRange, OutputValidity.ValidationLimited,
-                DisplayUnits.Unspecified, LedColourType.DoNotCare, true)
+                "Kvm Card Proxy Information", AssignerRegularity.PerConsole,
+                0, 0,
+                DisplayAs.DisplayAsUnknown, null, InputValidity.InputInvalid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -28,7 +28,7 @@ namespace KvmCard
         {
             DeviceIOCollection ioCollection  = new DeviceIOCollection(subHost,
                                                 new KvmCardIOBuilder());
-            var registry = environment.Services.Get<GpiIORegistry>();
+            var registry = environment.Services.Get<GpiIoRegistry>();
             // Only the first input and the first output are registered. First throws if the
             // builder produced none.
             registry.Sources.Register(this.inputDriver, ioCollection.Inputs.First().NetIO);

@@ -17,7 +17,7 @@ namespace KvmCard
         /// </summary>
         public KvmCardInputDriver(SeverityTraceSource traceSource) 
             : base(12)
-            => new InputsFunction(this, traceSource, "KvmCardInputsDriver", AssignerRegularity.Observer, AssignerRegularityHelper.Min(AssignerRegularity.Observer), 0);
+            => new InputsFunction(this, traceSource, "KvmCardInputsDriver", AssignerRegularity.PerKvmCard, 0, 0);
 
         public override int Index => 1;
 
@@ -34,12 +34,12 @@ namespace KvmCard
                     regularity,
                     minRegularity,
                     index,
-                    DisplayAs.Default,
+                    DisplayAs.DisplayAsGpiStates,
                     null,
-                    InputValidity.AcceptsOnly,
-                    OutputValidity.AcceptsOnly,
-                    DisplayUnits.Default,
-                    LedColourType.Primary,
+                    InputValidity.InputValid,
+                    OutputValidity.OutputValid,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    LedColourType.NotSet,
                     true)
             {
                 driver = inputDriver;

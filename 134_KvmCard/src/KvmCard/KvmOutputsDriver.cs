@@ -39,10 +39,10 @@ namespace KvmCard
             // This trace source is the one the base calls reach through UpdateHardware, so every
             // GPO update is logged under the parent's name.
             m_parent = parent;
-            // Count is the minimum for the KvmCardCollection regularity and index is 0, which
-            // differs from the Index property below.
-            m_AssignerFunction = new OutputsAssignerFunction("KvmCardOutputsDriver", AssignerRegularity.KvmCardCollection,
-                AssignerRegularityHelper.Min(AssignerRegularity.KvmCardCollection), 0);
+            // Regular 0 of the PerKvmCard regularity and index 0, which differs from the Index
+            // property below.
+            m_AssignerFunction = new OutputsAssignerFunction("KvmCardOutputsDriver", AssignerRegularity.PerKvmCard,
+                0, 0);
         }
 
         #endregion
@@ -94,12 +94,12 @@ namespace KvmCard
                     regularity,
                     count,
                     index,
-                    DisplayAs.Invisible,
+                    DisplayAs.DisplayAsNothing,
                     null,
-                    InputValidity.Valid,
-                    OutputValidity.OutputOnly,
-                    DisplayUnits.AsMaster,
-                    LedColourType.NoLed,
+                    InputValidity.InputValid,
+                    OutputValidity.OutputValid,
+                    DisplayUnits.DisplayUnitsUnknown,
+                    LedColourType.NotSet,
                     true)
             {
             }

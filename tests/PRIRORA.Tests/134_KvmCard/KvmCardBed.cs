@@ -4,13 +4,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using FTD2XX_NET;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
+using PRIRORA.GpiIO;
 using PRIRORA.KvmCard;
 using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestSerialProtocol;
+using PRIRORA.Tests.GpiIO;
+using PRIRORA.Tests.IODevice;
+using PRIRORA.Tests.RoutingEngine;
 using PRIRORA.UtilsLib;
 using Xunit;
 using Card = PRIRORA.KvmCard.KvmCard;
@@ -91,25 +98,6 @@ namespace PRIRORA.Tests.KvmCard
         }
     }
 
-    /// <summary>
-    /// The server's end of the card: the functions that its proxy manager and GPI drivers publish on
-    /// the audio server (their part builds on GpiIO's routing core, not built here).
-    /// </summary>
-    internal sealed class ServerFunction : AssignerFunction
-    {
-        public readonly BlockingCollection<ValueEventArgs> Inputs = new BlockingCollection<ValueEventArgs>();
-
-        public ServerFunction(string name, AssignerRegularity regularity)
-            : base(name, regularity, 0, 0, DisplayAs.DisplayAsUnknown)
-        {
-        }
-
-        protected override void Input(ValueEventArgs e)
-        {
-            Inputs.Add(e);
-        }
-    }
-
     /// <summary>A surface's control on one of the card's functions: what it was shown and prepared with.</summary>
     internal sealed class Surface
     {
@@ -129,9 +117,11 @@ namespace PRIRORA.Tests.KvmCard
     }
 
     /// <summary>
-    /// One console with its KVM card, as the program joins them: the assigner, the card's server
-    /// functions, the card manager, and the card found on the FTDI bus and announced back by the
-    /// server. The card's controls have fixed names, so a process holds one card.
+    /// One console with its KVM card, as the programs join them: the assigner; the audio server's
+    /// card proxy manager, with a host that builds each new proxy's GPI I/O on a GPIO sub-host of
+    /// the routing fixture's desk (GPI routing as 114's tests compose it); the console's card
+    /// manager, and the card found on the FTDI bus, reported to the server and announced back. The
+    /// card's controls and its proxy's functions have fixed names, so a process holds one card.
     /// </summary>
     internal static class KvmCardBed
     {
@@ -142,7 +132,9 @@ namespace PRIRORA.Tests.KvmCard
             public TestAssigner() : base(100, 100) { }
         }
 
-        public static ServerFunction CardInformation, ProxyInformation, InputsDriver, OutputsDriver;
+        public static readonly List<KvmCardProxy> CreatedProxies = new List<KvmCardProxy>();
+        public static TestEnvironment ServerEnvironment;
+        public static SubHost GpioSubHost;
         public static Surface KvmControl, KvmConnections, PrimaryPosition, SecondaryPosition, FirmwareVersion;
         public static KvmCardManager Manager;
         public static CardDevice Device;
@@ -153,10 +145,17 @@ namespace PRIRORA.Tests.KvmCard
             lock (typeof(Assigner))
                 if (Assigner.TheAssigner == null)
                     new TestAssigner();
-            CardInformation = new ServerFunction("Kvm Card Information", AssignerRegularity.PerConsole);
-            ProxyInformation = new ServerFunction("Kvm Card Proxy Information", AssignerRegularity.PerConsole);
-            InputsDriver = new ServerFunction("KvmCardInputsDriver", AssignerRegularity.PerKvmCard);
-            OutputsDriver = new ServerFunction("KvmCardOutputsDriver", AssignerRegularity.PerKvmCard);
+            RuntimeHelpers.RunClassConstructor(typeof(GpiRoutingTests).TypeHandle);
+            ServerEnvironment = new TestEnvironment();
+            ServerEnvironment.Services.Register(GpiIoRegistry.Instance);
+            GpioSubHost = new SubHost(RoutingFixture.Desk, 0x134, "GPIO");
+            NetManager.Instance.Domains.Register(GpioSubHost);
+            KvmCardProxyManager.Instance.KvmCardProxyCreated += (sender, e) =>
+            {
+                CreatedProxies.Add(e.KvmCardProxy);
+                e.KvmCardProxy.BuildAndRegisterGpiIO(ServerEnvironment, GpioSubHost);
+            };
+            KvmCardProxyManager.Instance.Initialise();
 
             Manager = Singleton<KvmCardManager>.Instance;
             KvmControl = new Surface("KVM Control", AssignerRegularity.PerConsole, 0);
@@ -170,11 +169,7 @@ namespace PRIRORA.Tests.KvmCard
             Connect();
             Call(Get(Manager, "KvmCardInformationAssignerControl"), "SendKvmCardList");
 
-            // The server made the card's proxy: it says so, and the card joins its GPI drivers.
-            ProxyInformation.SendToDisplays(new KvmCardProxyListValueEventArgs
-            {
-                KvmCardList = new List<KvmCardProxyValueEventArgs> { new KvmCardProxyValueEventArgs(Serial, 0) }
-            });
+            // The server makes the card's proxy and says so; the card joins its GPI drivers.
             WaitFor(() => (bool)Call(TheCard, "Query"));
             return true;
         });
@@ -214,6 +209,13 @@ namespace PRIRORA.Tests.KvmCard
         public static object Get(object target, string name)
         {
             return target.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>Pin <paramref name="number"/> of the card's GPI inputs (slot 1) or outputs (slot 2) on <paramref name="subHost"/>.</summary>
+        public static Component Pin(SubHost subHost, ushort slot, ushort number)
+        {
+            var io = ((Slot)NetManager.Instance.Domains.GetDomain(subHost.Address.CreateNested(slot))).SubDomains.Cast<Io>().Single();
+            return (Component)NetManager.Instance.Domains.GetDomain(io.Address.CreateNested(number));
         }
 
         public static void WaitFor(Func<bool> condition)

@@ -4,16 +4,22 @@ using System.Linq;
 using System.Text;
 using PRIRORA.AssignerLib;
 using PRIRORA.FtdiComms;
+using PRIRORA.KvmCard;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.NetworkTypes.GpioLib;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestSerialProtocol;
+using PRIRORA.Tests.RoutingEngine;
 using Xunit;
 using Card = PRIRORA.KvmCard.KvmCard;
 using static PRIRORA.Tests.KvmCard.KvmCardBed;
 
 namespace PRIRORA.Tests.KvmCard
 {
+    [Collection("Routing engine")]
     public class KvmCardTests
     {
         [Fact]
@@ -41,41 +47,74 @@ namespace PRIRORA.Tests.KvmCard
             Assert.Equal(new byte[] { 0 }, Device.All(27)[0].Item2);
             Assert.Equal(new byte[] { 1 }, Device.All(27)[1].Item2);
 
-            var cards = (KvmCardListValueEventArgs)Awaited(CardInformation.Inputs, e => e is KvmCardListValueEventArgs);
-            Assert.Equal(new[] { Serial }, cards.KvmCardList.Select(c => c.Serial).ToArray());
+            // The server made one proxy for it and built its GPI I/O.
+            Assert.Equal(Serial, CreatedProxies.Single().Serial);
+            Assert.Contains(CreatedProxies.Single(), KvmCardProxyManager.Instance.KvmCardProxies);
         }
 
         [Fact]
-        public void GpiStatesFromTheCardReachTheServersInputsDriver()
+        public void ACardTheServerKnowsGetsNoSecondProxy()
         {
             Start();
+            int proxies = KvmCardProxyManager.Instance.KvmCardProxies.Count();
+
+            // The card reported again, as after a reconnect, and the serial of the virtual card
+            // that the server holds off a console.
+            Call(KvmCardProxyManager.Instance, "OnKvmCardInformationInput", new KvmCardListValueEventArgs
+            {
+                KvmCardList = new List<KvmCardValueEventArgs> { new KvmCardValueEventArgs(Serial, 0), new KvmCardValueEventArgs("ffff", 0) }
+            });
+
+            Assert.Single(CreatedProxies);
+            Assert.Equal(proxies, KvmCardProxyManager.Instance.KvmCardProxies.Count());
+        }
+
+        [Fact]
+        public void AGpiOfTheCardRoutedToOneOfItsGposSwitchesItOnTheCardAndClearingTheGposOpensIt()
+        {
+            Start();
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(Pin(GpioSubHost, 1, 2), Pin(GpioSubHost, 2, 12)));
+            int from = Device.Count;
+
+            // GPI 2 (bank 0, bit 1) closes: the server's inputs driver raises its edge, the routed
+            // GPO 12 closes, and the outputs driver sends the card bank 0 with bit 11 set.
+            Device.Send(19, 0, 0, 0x02, 0x00);
+            WaitFor(() => Device.Since(from).Any(f => f.Item1 == 20 && f.Item2.SequenceEqual(new byte[] { 0, 0, 0, 0x08 })));
+
+            from = Device.Count;
+            KvmCardProxyManager.Instance.ClearAllGpos();
+            WaitFor(() => Device.Since(from).Any(f => f.Item1 == 20 && f.Item2.SequenceEqual(new byte[] { 0, 0, 0, 0 })));
+            Device.Send(19, 0, 0, 0x00, 0x00);
+        }
+
+        [Fact]
+        public void GpiStatesOfTheSecondBankAreGpis17To32()
+        {
+            Start();
+            var bridge = Get(TheCard, "Paths");
 
             // Bank 1 holds GPIs 17 to 32, lowest bit first.
             Device.Send(19, 1, 0, 0x03, 0x00);
 
-            var states = (GpioCollectionValueEventArgs)Awaited(InputsDriver.Inputs,
-                e => e is GpioCollectionValueEventArgs g && g.GpioCollection.Numbers.First() == 17);
-            Assert.Equal(16, states.GpioCollection.GpioList.Count);
-            Assert.Equal(Gpio.State.Set, states.GpioCollection.GetGpioState(17));
-            Assert.Equal(Gpio.State.Set, states.GpioCollection.GetGpioState(18));
-            Assert.Equal(Gpio.State.NotSet, states.GpioCollection.GetGpioState(19));
+            WaitFor(() => ((GpioCollection)Get(bridge, "LastSentInputStates"))?.Numbers.First() == 17);
+            var states = (GpioCollection)Get(bridge, "LastSentInputStates");
+            Assert.Equal(16, states.GpioList.Count);
+            Assert.Equal(Gpio.State.Set, states.GetGpioState(17));
+            Assert.Equal(Gpio.State.Set, states.GetGpioState(18));
+            Assert.Equal(Gpio.State.NotSet, states.GetGpioState(19));
         }
 
         [Fact]
-        public void GpoStatesFromTheServerGoToTheCardInTwoBanks()
+        public void OffAConsoleTheServerHoldsAVirtualCardWhoseGpiIOCanBeRouted()
         {
             Start();
-            int from = Device.Count;
+            var virtualCard = KvmCardProxyManager.Instance.KvmCardProxies.Single(p => p.Serial == "ffff");
+            var subHost = new SubHost(RoutingFixture.Desk, 0x135, "Virtual KVM");
+            NetManager.Instance.Domains.Register(subHost);
 
-            OutputsDriver.SendToDisplays(new GpioCollectionValueEventArgs(new GpioCollection(new List<Gpio>
-            {
-                new Gpio(1, Gpio.State.Set), new Gpio(2, Gpio.State.NotSet), new Gpio(3, Gpio.State.Set), new Gpio(17, Gpio.State.Set)
-            })));
+            virtualCard.BuildAndRegisterGpiIO(ServerEnvironment, subHost);
 
-            WaitFor(() => Device.Since(from).Count(f => f.Item1 == 20) == 2);
-            var banks = Device.Since(from).Where(f => f.Item1 == 20).Select(f => f.Item2).ToList();
-            Assert.Equal(new byte[] { 0, 0, 0x05, 0 }, banks[0]);
-            Assert.Equal(new byte[] { 1, 0, 0x01, 0 }, banks[1]);
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(Pin(subHost, 1, 1), Pin(GpioSubHost, 2, 5)));
         }
 
         [Fact]

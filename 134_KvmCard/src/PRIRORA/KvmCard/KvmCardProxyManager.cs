@@ -120,7 +120,7 @@ namespace PRIRORA.KvmCard
                 eventArgs.KvmCardList = new List<KvmCardProxyValueEventArgs>();
                 foreach (KvmCardProxy proxy in createdCardList)
                 {
-                    eventArgs.KvmCardList.Add(new KvmCardProxyValueEventArgs {Serial = proxy.Serial});
+                    eventArgs.KvmCardList.Add(new KvmCardProxyValueEventArgs(proxy.Serial, 0));
                 }
                 // Displays receive only the newly created serials, not the full list.
                 _proxyInformationFunction.SendToDisplays(eventArgs);
