@@ -14,6 +14,15 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The regularity's label where there is room for a long one; the enum names are already
+        /// whole words, so it is the same as Label.
+        /// </summary>
+        public static string LongLabel(this AssignerRegularity regularity)
+        {
+            return Label(regularity);
+        }
+
+        /// <summary>
         /// The regularity's name as hashed into a function id; a member keeps it while the enum
         /// is renumbered, so ids hash alike across versions.
         /// </summary>
@@ -48,6 +57,62 @@ namespace PRIRORA.NetworkTypes
         public static int Max(this AssignerRegularity regularity)
         {
             return RegularCount(regularity) - 1;
+        }
+
+        /// <summary>
+        /// Every regular of the regularity, from Min to Max.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<int> AllRegulars(this AssignerRegularity regularity)
+        {
+            return System.Linq.Enumerable.Range(Min(regularity), NumRegulars(regularity));
+        }
+
+        /// <summary>
+        /// How many regulars the regularity has.
+        /// </summary>
+        public static int NumRegulars(this AssignerRegularity regularity)
+        {
+            return Max(regularity) - Min(regularity) + 1;
+        }
+
+        /// <summary>
+        /// The position of the regular in the regularity's range (0 for Min).
+        /// </summary>
+        public static int ToIndex(this AssignerRegularity regularity, int regular)
+        {
+            return regular - Min(regularity);
+        }
+
+        /// <summary>
+        /// The dry counterpart of a path regularity (PerAux gives PerDryAux); a regularity with no
+        /// dry form, or one already dry, is returned as it is.
+        /// </summary>
+        public static AssignerRegularity ToDry(this AssignerRegularity regularity)
+        {
+            switch (regularity)
+            {
+                case AssignerRegularity.PerChan: return AssignerRegularity.PerDryChan;
+                case AssignerRegularity.PerAux: return AssignerRegularity.PerDryAux;
+                case AssignerRegularity.PerStem: return AssignerRegularity.PerDryStem;
+                case AssignerRegularity.PerMaster: return AssignerRegularity.PerDryMaster;
+                default: return regularity;
+            }
+        }
+
+        /// <summary>
+        /// The path regularity of a dry one (PerDryAux gives PerAux); any other regularity is
+        /// returned as it is.
+        /// </summary>
+        public static AssignerRegularity FromDry(this AssignerRegularity regularity)
+        {
+            switch (regularity)
+            {
+                case AssignerRegularity.PerDryChan: return AssignerRegularity.PerChan;
+                case AssignerRegularity.PerDryAux: return AssignerRegularity.PerAux;
+                case AssignerRegularity.PerDryStem: return AssignerRegularity.PerStem;
+                case AssignerRegularity.PerDryMaster: return AssignerRegularity.PerMaster;
+                default: return regularity;
+            }
         }
 
         private static int RegularCount(AssignerRegularity regularity)

@@ -18,6 +18,11 @@ namespace PRIRORA.NetworkTypes
         /// Regular Zero.
         /// </summary>
         public static readonly RegularAndRegularity NotSet = new RegularAndRegularity(AssignerRegularity.NotSet, 0);
+
+        /// <summary>
+        /// The name callers use for NotSet: no path.
+        /// </summary>
+        public static readonly RegularAndRegularity Empty = NotSet;
         
         /// <summary>
         /// C'tor.

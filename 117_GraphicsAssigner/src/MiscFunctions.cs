@@ -10,10 +10,10 @@ using PRIRORA.UtilsLib;
 public class ZeroFunction : AssignerFunction
 {
     public ZeroFunction()
-        : base("Zero", AssignerRegularity.GlobalRegularity, 0, 0,
-            DisplayAs.Integer, new IntValueEventArgs(0),
-            InputValidity.InputOnly, OutputValidity.OutputOnly, DisplayUnits.None,
-            LedColourType.OperatorDependent, true)
+        : base("Zero", AssignerRegularity.PerConsole, 0, 0,
+            DisplayAs.DisplayAsInt, new IntValueEventArgs(0),
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet, true)
     {
     }
 
@@ -30,10 +30,10 @@ public class ZeroFunction : AssignerFunction
 /// </summary>
 public class ZeroIntListFunction : AssignerFunction
 {
-    public ZeroIntListFunction() : base("ZeroIntList", AssignerRegularity.GlobalRegularity, 0, 0,
-        DisplayAs.IntList, new IntListValueEventArgs(new List<int>()),
-        InputValidity.InputOnly, OutputValidity.OutputOnly, DisplayUnits.None,
-        LedColourType.OperatorDependent, true)
+    public ZeroIntListFunction() : base("ZeroIntList", AssignerRegularity.PerConsole, 0, 0,
+        DisplayAs.DisplayAsIntList, new IntListValueEventArgs(new List<int>()),
+        InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+        LedColourType.NotSet, true)
     {
     }
 
@@ -56,8 +56,8 @@ public class SetSSFavouriteViewFunction : AssignerFunction
         int index,
         string selectionFunctionName)
         : base(name, regularity, regular, index,
-            DisplayAs.Text, null, InputValidity.NoInput, OutputValidity.OutputOnly,
-            DisplayUnits.None, LedColourType.OperatorDependent, true)
+            DisplayAs.DisplayAsString, null, InputValidity.InputInvalid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
         m_selectionFunctionName = selectionFunctionName;
         // The helper control is bound to the shared selected-view function, so it both writes the
@@ -66,7 +66,7 @@ public class SetSSFavouriteViewFunction : AssignerFunction
         m_valueReceiver.DisplayChanged += ExtractMemory;
         Assigner.TheAssigner.AssignById(m_valueReceiver,
         new NetworkFunctionId("SelectedSSFavoriteView", regularity, regular, index,
-        AssignerFunctionLocation.Config));
+        AssignerFunctionLocation.Here));
     }
     private void ExtractMemory(object sender, ValueEventArgs e)
     {
@@ -91,8 +91,8 @@ public class SetSSFavouriteViewFunction : AssignerFunction
         {
             // Push and Touch both select, but Release does nothing, so one press writes the
             // selection only once.
-            if (switchEvent.SwitchValue == SwitchEventType.Push ||
-                switchEvent.SwitchValue == SwitchEventType.Touch)
+            if (switchEvent.SwitchValue == SwitchEventType.Press ||
+                switchEvent.SwitchValue == SwitchEventType.PrePress)
             {
                 m_valueReceiver.Send(new TextValueEventArgs(m_selectionFunctionName));
             }
@@ -120,8 +120,8 @@ public class GotoSSFavouriteViewFunction : AssignerFunction
         int regular,
         int index)
         : base(name, regularity, regular, index,
-            DisplayAs.Text, LedValueEventArgs.Off, InputValidity.NoInput, OutputValidity.OutputOnly,
-            DisplayUnits.None, LedColourType.OperatorDependent, true)
+            DisplayAs.DisplayAsString, LedValueEventArgs.Off, InputValidity.InputInvalid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
         m_regularity = regularity;
         m_regular = regular;
@@ -138,7 +138,7 @@ public class GotoSSFavouriteViewFunction : AssignerFunction
         inputHelper.DisplayChanged += ExtractMemory;
         Assigner.TheAssigner.AssignById(inputHelper,
             new NetworkFunctionId("SelectedSSFavoriteView", m_regularity, m_regular, m_index,
-                AssignerFunctionLocation.Config));
+                AssignerFunctionLocation.Here));
     }
 
     private void ExtractMemory(object sender, ValueEventArgs e)
@@ -150,7 +150,7 @@ public class GotoSSFavouriteViewFunction : AssignerFunction
             // function must exist at that same address.
             Assigner.TheAssigner.AssignById(m_outputHelper,
                 new NetworkFunctionId(textEvent.TxtValue, m_regularity, m_regular, m_index,
-                    AssignerFunctionLocation.Config));
+                    AssignerFunctionLocation.Here));
         }
         else
         {
@@ -169,7 +169,7 @@ public class GotoSSFavouriteViewFunction : AssignerFunction
             {
                 m_outputHelper.Send(e);
             }
-            if (switchEvent.SwitchValue == SwitchEventType.Push)
+            if (switchEvent.SwitchValue == SwitchEventType.Press)
             {
                 SendToDisplays(LedValueEventArgs.On);
             }

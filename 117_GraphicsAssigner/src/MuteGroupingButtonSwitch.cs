@@ -11,21 +11,21 @@ public class MuteGroupingButtonSwitch : AssignerFunction
 {
     private AutoEventAssignerControl m_txFilter;
     private AutoEventAssignerControl m_receiveFilter;
-    private LedStatus m_standAloneStatus = LedStatus.Undefined;
-    private LedStatus m_groupingStatus = LedStatus.Undefined;
+    private LedStatus m_standAloneStatus = LedStatus.NotSet;
+    private LedStatus m_groupingStatus = LedStatus.NotSet;
 
     public MuteGroupingButtonSwitch(string name, int regular, AssignerRegularity regularity, int index)
-        : base(name, regularity, regular, index, DisplayAs.Push, null, InputValidity.InputOrOutputValid, OutputValidity.InputOrOutputValid, DisplayUnits.None, LedColourType.Multicolour, true)
+        : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
-        m_txFilter = new AutoEventAssignerControl(name + "_MasterSwitchCtrl", AssignerRegularity.Push);
-        m_receiveFilter = new AutoEventAssignerControl(name + "_MasterSetupSwitchControl", AssignerRegularity.Push);
+        m_txFilter = new AutoEventAssignerControl(name + "_MasterSwitchCtrl", AssignerRegularity.PerConsole);
+        m_receiveFilter = new AutoEventAssignerControl(name + "_MasterSetupSwitchControl", AssignerRegularity.PerConsole);
 
         m_txFilter.PrepareChanged += MasterSwitchPrepareChanged;
         m_txFilter.DisplayChanged += MasterSwitchDisplayChanged;
         m_receiveFilter.DisplayChanged += MasterSetupSwitchDisplayChanged;
 
-        Assigner.TheAssigner.AssignByName(m_txFilter, "MuteGroupingMasterSwitch", AssignerRegularity.Display, 0, index, AssignerFunctionLocation.GraphicsAssigner);
-        Assigner.TheAssigner.AssignByName(m_receiveFilter, "MuteGroupingMasterSetupSwitch", AssignerRegularity.Menu, 0, index, AssignerFunctionLocation.ConnectionEngine);
+        Assigner.TheAssigner.AssignByName(m_txFilter, "MuteGroupingMasterSwitch", AssignerRegularity.PerConsole, 0, index, AssignerFunctionLocation.Here);
+        Assigner.TheAssigner.AssignByName(m_receiveFilter, "MuteGroupingMasterSetupSwitch", AssignerRegularity.PerConsole, 0, index, AssignerFunctionLocation.Here);
     }
 
 
@@ -60,7 +60,7 @@ public class MuteGroupingButtonSwitch : AssignerFunction
     {
         // Grouping status wins whenever it is lit in any state other than Off; otherwise the
         // stand-alone status is shown, so an Off grouping switch never masks the master.
-        if (m_groupingStatus != LedStatus.Off && m_groupingStatus != LedStatus.Undefined)
+        if (m_groupingStatus != LedStatus.Off && m_groupingStatus != LedStatus.NotSet)
             SendToDisplays(m_groupingStatus.ToLedValueEventArgs());
         else
             SendToDisplays(m_standAloneStatus.ToLedValueEventArgs());
@@ -76,7 +76,7 @@ public class MuteGroupingButtonSwitch : AssignerFunction
 
         // Once the grouping switch has reported any status, even Off, presses go to it; until then
         // they go to the stand-alone master switch.
-        if (m_groupingStatus != LedStatus.Undefined)
+        if (m_groupingStatus != LedStatus.NotSet)
             m_receiveFilter.Send(value);
         else
             m_txFilter.Send(value);

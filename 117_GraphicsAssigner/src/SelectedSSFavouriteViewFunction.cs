@@ -18,7 +18,7 @@ public class SelectedSSFavouriteViewFunction : TextGenericFunction
     {
         SetFunctions(
             new TextGenericAssignerFunction("SelectedSSFavoriteView", regularity, regular, index, new string[] { "SSFV" }, this),
-            new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.MuteLayout),
+            new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
             new NoGenericGrouping(this)
         );
     }

@@ -10,7 +10,7 @@ namespace GraphicsAssigner
     /// <summary>
     /// Functions added from the addins xml file
     /// </summary>
-    internal class AddinTokenDriveConverter : AssignerFunction
+    internal class EffectSlaveAssignerFunction : AssignerFunction
     {
         /// <summary>
         /// Set of EffectFunctionGroup that this digital output represents
@@ -24,8 +24,8 @@ namespace GraphicsAssigner
         /// <param name="regularity">Function regularity</param>
         /// <param name="regular">Function regular</param>
         /// <param name="index">Index or adapter index for multi channel grouped functions</param>
-        public AddinTokenDriveConverter(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.EffectFunctionGroup, new IntValueEventArgs(-1), InputValidity.Max, OutputValidity.Max, DisplayUnits.Count, LedColourType.Red, true)
+        public EffectSlaveAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsInt, new IntValueEventArgs(-1), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
         }
 
@@ -33,7 +33,7 @@ namespace GraphicsAssigner
         /// Add effect function group to list
         /// </summary>
         /// <param name="group">Effect function group</param>
-        internal void OpenDirectory(EffectFunctionGroup group)
+        internal void AddRef(EffectFunctionGroup group)
         {
             // The group set is locked here and in Input, so groups can be added while hardware
             // values arrive.

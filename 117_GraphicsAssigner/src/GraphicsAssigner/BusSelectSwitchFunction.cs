@@ -4,7 +4,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System.Diagnostics;
 using PRIRORA.GraphicsAssignerLib;
-using PRIRORA.GraphicsAssignerLib.SelectSwitchManager;
 
 namespace GraphicsAssigner
 {
@@ -17,8 +16,8 @@ namespace GraphicsAssigner
         private readonly BusSelectFunction busSelectFunction;
 
         public BusSelectSwitchFunction(string name, AssignerRegularity regularity, int regular, int index, BusSelectFunction selFunction)
-            : base(name, regularity, regular, index, DisplayAs.Switch, LedValueEventArgs.Off, InputValidity.External, OutputValidity.External,
-                DisplayUnits.Displays, LedColourType.NoLed, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // Legends are added before the select function is stored; the static legend array is
             // already initialised because static fields are set before any instance constructor
@@ -46,7 +45,7 @@ namespace GraphicsAssigner
 
             // Only a press or auto-press selects the bus; releases and other switch events are
             // ignored.
-            if (switchEvent.SwitchValue == SwitchEventType.AutoPress ||
+            if (switchEvent.SwitchValue == SwitchEventType.Press ||
                 switchEvent.SwitchValue == SwitchEventType.Press)
                 busSelectFunction.SetValue(new RegularityRegularValueEventArgs(Regularity, Regular), false);
         }

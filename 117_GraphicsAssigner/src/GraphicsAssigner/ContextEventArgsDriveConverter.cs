@@ -17,7 +17,7 @@ namespace GraphicsAssigner
         /// The AssignerFunction name
         /// </param>
         public ContextEventArgsDriveConverter(string name)
-            : base(name + ".SelectedIndex", AssignerRegularity.Global, 0, 0, DisplayAs.Selectable, null, InputValidity.InputOnly, OutputValidity.WhenRequested, DisplayUnits.Unused, LedColourType.Unset, true)
+            : base(name + ".SelectedIndex", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsInt, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -24,7 +24,7 @@ namespace PRIRORA.GraphicsAssignerLib
         public const int ReplaceIndex = -1;
         public const int ReplaceIndexAndPrefixName = -2;
         public const int ReplaceRegular = -1;
-        public const AssignerRegularity ReplaceRegularity = AssignerRegularity.AssignerRegularNull;
+        public const AssignerRegularity ReplaceRegularity = AssignerRegularity.NotSet;
 
         #endregion
 
@@ -75,7 +75,7 @@ namespace PRIRORA.GraphicsAssignerLib
             }
 
             // return NoFunction mapping if we don't have this group's regularity.  (Probably no PagedBusIndex has been assigned to this group yet)
-            if (m_curBusRegularity == AssignerRegularity.AssignerRegularNull)
+            if (m_curBusRegularity == AssignerRegularity.NotSet)
                 return m_noAssignerRegularityFunctionId;
 
             // compute grouped FunctionId's regularity, regular, index and name based on current AssignerRegularity
@@ -134,10 +134,10 @@ namespace PRIRORA.GraphicsAssignerLib
         /// paged.
         /// </summary>
         private static readonly NetworkFunctionId m_noAssignerRegularityFunctionId = new NetworkFunctionId(
-                                            "No Function", AssignerRegularity.AssignerRegularPath, 0, 0, AssignerFunctionLocation.Local);
+                                            "No Function", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
 
         private readonly IPagingFunction m_pagingFunction;
-        private AssignerRegularity m_curBusRegularity = AssignerRegularity.AssignerRegularNull;
+        private AssignerRegularity m_curBusRegularity = AssignerRegularity.NotSet;
         private int m_curBusRegular = -1;
 
         #endregion

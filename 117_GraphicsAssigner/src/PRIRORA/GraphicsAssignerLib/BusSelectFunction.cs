@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.GraphicsAssignerLib
 {
     using PathNumMapViewerControl = RalneRen.Platform.PathNumberMapViewer.PathNumMapViewerControl;
-    using SymbolSetDriveConverter = GraphicsAssigner.SymbolSetDriveConverter;
+    using SymbolSetDriveConverter = GraphicsAssigner.BusSelectSwitchFunction;
 
     /// <summary>
     /// Selection function for a bus path: holds the current regularity and regular, lights the
@@ -43,11 +43,11 @@ namespace PRIRORA.GraphicsAssignerLib
             PriroraAssert.Assert(validBusRegularities != null && validBusRegularities.Length != 0);
             // First, create the encoder and the decoder
             SetFunctions(
-                new RegularityRegularGenericAssignerFunction(name, regularity, regular, index, legends, this, DisplayAs.BusSelect),
+                new RegularityRegularGenericAssignerFunction(name, regularity, regular, index, legends, this, DisplayAs.DisplayAsRegularityAndRegular),
                 // Show files should contain the last Bus selection. But we want to clear the value when an empty showfile is loaded, and we have to clear
                 // again when this speedy state is rebuilt. Fortunately loading a showfile only sets the default function to StartupControl, not to a value
                 // and sends it, and rebuilding the speedy state does not clear anything (it just resends the last value for any function with loaded data).
-                new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Global),
+                new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 // Don't show anything, because then the encoder would only fill in its own position unless it is the current one, which we don't want.
                 new NoGenericGrouping(this)
                 );
@@ -203,15 +203,15 @@ namespace PRIRORA.GraphicsAssignerLib
             // The old switch is refreshed too, so it reads the new selection and turns off.
             if (m_SelectSwitches.TryGetValue(oldAddr, out select))
             {
-                select.RegisterPlugin();
+                select.ToggleBitmap();
             }
             if (m_SelectSwitches.TryGetValue(newAddr, out select))
             {
-                select.RegisterPlugin();
+                select.ToggleBitmap();
             }
 
             // Then tell my partner PagingFunction (Encoder limit changes are handled by the encoder-decoder control)
-            if (newAddr.Regularity != AssignerRegularity.NoRegularity)
+            if (newAddr.Regularity != AssignerRegularity.NotSet)
             {
                 foreach (PagingFunction pf in m_Pagers)
                 {

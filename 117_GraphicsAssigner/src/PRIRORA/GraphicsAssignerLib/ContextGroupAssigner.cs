@@ -44,8 +44,8 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         private static readonly int MAX_MATRICES =
             Options.Options.HasMatrices
-                ? AssignerRegularityHelper.Max(AssignerRegularity.MatrixCrosspoint) -
-                  AssignerRegularityHelper.Min(AssignerRegularity.MatrixCrosspoint) + 1
+                ? AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix) -
+                  AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix) + 1
                 : 0;
 
         private readonly PRIRORA.AssignerGroups.ControlGroup m_pControlGroup;
@@ -114,7 +114,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <param name="selectedPathFnGroupName">The function group to use for the selected path</param>
         /// <param name="matrixFnGroupName">The function group to use for matrix functions</param>
         public ContextGroupAssigner(string controlGroupKey, string selectedPathFnGroupName, string matrixFnGroupName, 
-            AssignerRegularity fixedFnGroupRegularity = AssignerRegularity.None,
+            AssignerRegularity fixedFnGroupRegularity = AssignerRegularity.NotSet,
             int fixedFnGroupRegular = 0,
             int fixedFnGroupIndex = 0)
         {
@@ -124,7 +124,7 @@ namespace PRIRORA.GraphicsAssignerLib
         }
 
         public ContextGroupAssigner(string controlGroupName, AssignerRegularity controlGroupRegularity, int controlGroupRegular, int controlGroupIndex, string selectedPathFnGroupName, string matrixFnGroupName, 
-            AssignerRegularity fixedFnGroupRegularity = AssignerRegularity.None,
+            AssignerRegularity fixedFnGroupRegularity = AssignerRegularity.NotSet,
             int fixedFnGroupRegular = 0,
             int fixedFnGroupIndex = 0)
         {
@@ -157,27 +157,27 @@ namespace PRIRORA.GraphicsAssignerLib
             EventAssignerControl control;
             // With a fixed function group there is no need to follow the selected path or matrix
             // crosspoints.
-            if (m_FixedFnGroupRegularity == AssignerRegularity.None)
+            if (m_FixedFnGroupRegularity == AssignerRegularity.NotSet)
             {
                 // Get notified about control assignments
-                control = new AutoEventAssignerControl(controlGroupName + ".SelectedPathListener", AssignerRegularity.SelectedPath, 0, 0);
+                control = new AutoEventAssignerControl(controlGroupName + ".SelectedPathListener", AssignerRegularity.PerConsole, 0, 0);
                 control.DisplayChanged += new EventHandler<ValueEventArgs>(this.ControlOnDisplayChanged);
-                Assigner.TheAssigner.AssignByName(control, "MasterSelectedPath");
+                Assigner.TheAssigner.AssignByName(control, "MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0);
 
                 if (Options.Options.HasMatrices)
                 {
                     // Get notified about control assignments
-                    control = new AutoEventAssignerControl(controlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.SelectedPath, 0, 0);
+                    control = new AutoEventAssignerControl(controlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.PerConsole, 0, 0);
                     control.DisplayChanged += new EventHandler<ValueEventArgs>(this.MatrixBankOnDisplayChanged);
-                    Assigner.TheAssigner.AssignByName(control, "MatrixBankToScreen");
+                    Assigner.TheAssigner.AssignByName(control, "MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0);
 
                     // One listener per matrix, so each matrix keeps its own crosspoint even while
                     // another matrix is selected.
-                    for (int matrixNum = AssignerRegularityHelper.Min(AssignerRegularity.MatrixCrosspoint); matrixNum <= AssignerRegularityHelper.Max(AssignerRegularity.MatrixCrosspoint); matrixNum++)
+                    for (int matrixNum = AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix); matrixNum <= AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix); matrixNum++)
                     {
-                        control = new EventAssignerControl(controlGroupName + ".SelectedMatrixCrosspointListener", AssignerRegularity.MatrixCrosspoint, matrixNum, 0);
+                        control = new EventAssignerControl(controlGroupName + ".SelectedMatrixCrosspointListener", AssignerRegularity.PerMatrix, matrixNum, 0);
                         control.DisplayChanged += new EventHandler<ValueEventArgs>(this.MatrixCrosspointOnDisplayChanged);
-                        Assigner.TheAssigner.AssignByName(control, "MatrixSelectedCrosspoint", AssignerRegularity.MatrixCrosspoint, matrixNum, 0);
+                        Assigner.TheAssigner.AssignByName(control, "MatrixSelectedCrosspoint", AssignerRegularity.PerMatrix, matrixNum, 0);
                     }
                 }
             }            
@@ -187,9 +187,9 @@ namespace PRIRORA.GraphicsAssignerLib
             if (Options.Options.HasMatrices)
             {
                 // Get notified about control assignments
-                control = new AutoEventAssignerControl(controlGroupName + ".MatrixVisibleListener", AssignerRegularity.SelectedPath, 0, 0);
+                control = new AutoEventAssignerControl(controlGroupName + ".MatrixVisibleListener", AssignerRegularity.PerConsole, 0, 0);
                 control.DisplayChanged += new EventHandler<ValueEventArgs>(this.AssociatedWithMatricesOnDisplayChanged);
-                Assigner.TheAssigner.AssignByName(control, "Matrix.Visible", AssignerRegularity.MatrixVisibility);
+                Assigner.TheAssigner.AssignByName(control, "Matrix.Visible", AssignerRegularity.PerConsole, 0, 0);
             }
 
             // Assign now in case we were created after the values got set.
@@ -310,7 +310,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 if (m_Connected)
                 {
                     m_dNext.m_groupName = m_MatrixFnGroupName;
-                    if (this.m_FixedFnGroupRegularity == AssignerRegularity.None)
+                    if (this.m_FixedFnGroupRegularity == AssignerRegularity.NotSet)
                     {
                         if (selectedMatrixNum < 1 || selectedMatrixNum > MAX_MATRICES)
                         {
@@ -337,7 +337,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 {
                     m_dNext.m_groupName = m_SelectedPathFnGroupName;
 
-                    if (this.m_FixedFnGroupRegularity == AssignerRegularity.None)
+                    if (this.m_FixedFnGroupRegularity == AssignerRegularity.NotSet)
                     {
                         this.m_dNext.m_regularity = selectedPathRegularity;
                         this.m_dNext.m_regular = selectedPathRegular;
@@ -379,7 +379,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
                     // A None regularity, for example before any path is selected, clears the
                     // panels rather than looking up a group.
-                    if (target.m_regularity != AssignerRegularity.None)
+                    if (target.m_regularity != AssignerRegularity.NotSet)
                     {
                         // Get the control assigned to this function
                         FunctionGroupId functionGroupId = new FunctionGroupId(target.m_groupName, target.m_regularity,

@@ -62,7 +62,7 @@ namespace PRIRORA.GraphicsAssignerLib
         }
 
         public LegendFunction(FunctionId functionId, string originalFunctionName, AssignerFunctionLocation originalFunctionLocation)
-            : base(functionId, DisplayAs.SelectString, new StringListValueEventArgs(), InputValidity.ProfileOnly, OutputValidity.AssignableOnly, DisplayUnits.Displays, LedColourType.Red, true)
+            : base(functionId, DisplayAs.DisplayAsString, new StringListValueEventArgs(), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             // The helper name comes from this function's name, so each legend function gets its
             // own helper control.
@@ -115,7 +115,7 @@ namespace PRIRORA.GraphicsAssignerLib
                                        int regular,
                                        int index,
                                        string originalFunctionName, AssignerFunctionLocation originalFunctionLocation, string formatString)
-            : base(name, regularity, regular, index, DisplayAs.Text, InitialDisplay, InputValidity.ProfileOnly, OutputValidity.AssignableOnly, DisplayUnits.Displays, LedColourType.Red, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsString, InitialDisplay, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             this.formatString = formatString;
             helperControl = new AutoEventAssignerControl(name + "_HelperCtrl");
@@ -158,7 +158,7 @@ namespace PRIRORA.GraphicsAssignerLib
     {
         public ToggleSwitchFunction(string name, AssignerRegularity regularity, int regular, int index,
                                     string[] legends = null, bool initialState = false)
-            : base(name, regularity, regular, index, DisplayAs.Tally, null, InputValidity.AssignableOnly, OutputValidity.AssignableOnly, DisplayUnits.Displays, LedColourType.Red, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             if (legends != null)
             {
@@ -200,12 +200,12 @@ namespace PRIRORA.GraphicsAssignerLib
                     state = !state;
                     doSave = true;
                 }
-                else if (sw.SwitchValue == SwitchEventType.ForceOn)
+                else if (sw.SwitchValue == SwitchEventType.On)
                 {
                     state = true;
                     doSave = true;
                 }
-                else if (sw.SwitchValue == SwitchEventType.ForceOff)
+                else if (sw.SwitchValue == SwitchEventType.Off)
                 {
                     state = false;
                     doSave = true;

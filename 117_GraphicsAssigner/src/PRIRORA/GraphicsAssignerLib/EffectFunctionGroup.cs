@@ -37,7 +37,7 @@ namespace PRIRORA.GraphicsAssignerLib
         static readonly Dictionary<FunctionGroupSpecifier, CachedEventAssignerControl> s_cachedSlotContentEventAssignerControls = new Dictionary<FunctionGroupSpecifier, CachedEventAssignerControl>();
 
         static readonly NetworkFunctionId m_noEffectRackTypeFunctionId = new NetworkFunctionId(
-                                            "No Function", AssignerRegularity.AssignerRegularPath, 0, 0, AssignerFunctionLocation.Local);
+                                            "No Function", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
 
         static readonly Dictionary<EffectsRackType, string> s_rackTypeEffectNamePrefixers = new Dictionary<EffectsRackType, string>();
 
@@ -62,7 +62,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 m_visibleLedAssignerFunction = new ReadonlyLedAssignerFunction(visibleFunctionName,
                                                         groupId.Regularity, groupId.Regular, groupId.Index,
-                                                        LedStatus.Blink1Hz);
+                                                        LedStatus.Flash);
             }
 
             // get single EffectSlaveAssignerFunction per FunctionGroupId from dictionary and register for change to it
@@ -97,7 +97,7 @@ namespace PRIRORA.GraphicsAssignerLib
             if (newCachedSlotContentCtl)
             {
                 Assigner.TheAssigner.AssignById(cachedSlotContentCtl, new NetworkFunctionId("FXRackSlotContent",
-                                    groupId.Regularity, groupId.Regular));
+                                    groupId.Regularity, groupId.Regular, 0, AssignerFunctionLocation.Here));
             }
         }
 
@@ -196,7 +196,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private void OnCachedSlotContentCtlPrepareEvent(object sender, PrepareEventArgs e)
         {
-            m_cachedSlotContentAvailable = (e.OutputValid == OutputValidity.Valid);
+            m_cachedSlotContentAvailable = (e.OutputValid == OutputValidity.OutputValid);
             if (!m_cachedSlotContentAvailable)
             {
                 // An invalid output clears the content, so effect functions map to "No Function"
@@ -243,20 +243,20 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // this causes no messages to be sent to user pressed function buttons from any functions outside
             // our regularity
-            if (functionIdFromGroup.Regularity != AssignerRegularity.AssignerRegularEffects)
+            if (functionIdFromGroup.Regularity != AssignerRegularity.PerRackObject)
                 return functionIdFromGroup;
 
             // we don't know whether to send fxin fxrst or anything yet
             if (m_effectsRackSlotContent == null ||
-                m_effectsRackSlotContent.EffectsRackType == EffectsRackType.EFX_NONE ||
-                m_effectsRackSlotContent.EffectsRackType == EffectsRackType.EFX_NUM_VALS)
+                m_effectsRackSlotContent.EffectsRackType == EffectsRackType.NoType ||
+                !Enum.IsDefined(typeof(EffectsRackType), m_effectsRackSlotContent.EffectsRackType))
             {
                 return m_noEffectRackTypeFunctionId;
             }
 
             // if this isn't our EffectRackType then we don't care - unless its the catch all type
             if ((m_effectsRackType != m_effectsRackSlotContent.EffectsRackType) &&
-                (m_effectsRackType != EffectsRackType.EFX_NONE))
+                (m_effectsRackType != EffectsRackType.NoType))
             {
                 return m_noEffectRackTypeFunctionId;
             }
@@ -300,7 +300,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // Calls that arrive before any slot content is known are dropped, so the slave choice
             // is not kept.
-            if (m_effectsRackSlotContent != null)   // grid can't be bothered setting slaveRegular without outputValid == OutputValidity.Valid hapening first
+            if (m_effectsRackSlotContent != null)   // grid can't be bothered setting slaveRegular without outputValid == OutputValidity.OutputValid hapening first
             {
                 lock (GroupManager.GroupContentLock)
                 {

@@ -54,13 +54,13 @@ namespace PRIRORA.GraphicsAssignerLib
         parentData,
         slotRegular,
         0,
-        AssignerFunctionLocation.Lcd2);
+        AssignerFunctionLocation.Here);
     }
     #region private
     private static readonly SeverityTraceSource TraceSource =
       new SeverityTraceSource("EffectSlotGroupSwapper");
     private static AssignerRegularity parentData =
-      AssignerRegularity.EffectSlot;
+      AssignerRegularity.PerRackSlot;
 
     /// <summary>
     /// A prepare event without a set value means the slot is empty, so the blank group goes in at
@@ -69,7 +69,7 @@ namespace PRIRORA.GraphicsAssignerLib
     private void HandleSlotContentPrepare(object sender, PrepareEventArgs e)
     {
       lastPrepareEvent = e;
-      if (e.OutputValid != OutputValidity.ValueSet)
+      if (e.OutputValid != OutputValidity.OutputValid)
       {
         SwapInGroupNamed(null);
       }
@@ -83,7 +83,7 @@ namespace PRIRORA.GraphicsAssignerLib
     {
       if (
         lastPrepareEvent != null &&
-        lastPrepareEvent.OutputValid == OutputValidity.ValueSet)
+        lastPrepareEvent.OutputValid == OutputValidity.OutputValid)
       {
         EffectsRackSlotContentValueEventArgs effect =
           e as EffectsRackSlotContentValueEventArgs;

@@ -25,10 +25,10 @@ namespace PRIRORA.GraphicsAssignerLib {
         /// </summary>
         public FaderPathBlock()
         {
-            control = new AutoEventAssignerControl("FaderPathBlockCtrl", AssignerRegularity.GraphicsDisplay, 0, 0);
+            control = new AutoEventAssignerControl("FaderPathBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
             control.DisplayChanged += OnDisplayChanged;
             control.PrepareChanged += OnPrepareChanged;
-            Assigner.TheAssigner.AssignByName(control, "FocusFaderPath", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.GlobalFunctions);
+            Assigner.TheAssigner.AssignByName(control, "FocusFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace PRIRORA.GraphicsAssignerLib {
             if ((value == null)) {
                 return;
             }
-            if (value.Regularity == AssignerRegularity.Disabled) {
+            if (value.Regularity == AssignerRegularity.NotSet) {
                 // Reset the selection.
                 if (currentSelection != null) {
                     currentSelection.Selected = false;
@@ -89,7 +89,7 @@ namespace PRIRORA.GraphicsAssignerLib {
             }
             else {
                 // Unassign only.
-                control.Send(new RegularityRegularValueEventArgs(AssignerRegularity.Disabled, 0));
+                control.Send(new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0));
             }
             // Always accepts the change.
             return true;
@@ -110,7 +110,7 @@ namespace PRIRORA.GraphicsAssignerLib {
                     regularity, 0,
                     select, true,
                     LedColourType.Yellow);
-                fn.OnSelect += OnSelectionChanged;
+                fn.OnSelect += (f, s) => OnSelectionChanged(f, s);
                 selectionFunctions.Add(key, fn);
             }
             if (select) {

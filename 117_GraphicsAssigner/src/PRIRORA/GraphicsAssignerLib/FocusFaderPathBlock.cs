@@ -32,12 +32,12 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         public FocusFaderPathBlock()
         {
-            m_FoldOut = new AutoEventAssignerControl("FocusFaderPathBlockCtrl", AssignerRegularity.Urid, 0, 0);
+            m_FoldOut = new AutoEventAssignerControl("FocusFaderPathBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
 
             m_FoldOut.DisplayChanged += OnDisplayChanged;
             m_FoldOut.PrepareChanged += OnPrepareChanged;
 
-            Assigner.TheAssigner.AssignByName(m_FoldOut, "FocusFaderPath", AssignerRegularity.VisualInput, 0, 0, AssignerFunctionLocation.WidgetGroups);
+            Assigner.TheAssigner.AssignByName(m_FoldOut, "FocusFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
         #endregion
         /// <summary>
@@ -65,7 +65,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 return;
             }
             // Clear the current selection.
-            if (rrArgs.Regularity == AssignerRegularity.NoRegularity)
+            if (rrArgs.Regularity == AssignerRegularity.NotSet)
             {
                 // NoRegularity clears the selection without sending anything back to the control.
                 if (m_CurrentSelectionFunc != null)
@@ -119,7 +119,7 @@ namespace PRIRORA.GraphicsAssignerLib
             else
             {
                 // deselected - clear the FocusFader selection on the controller
-                m_FoldOut.Send(new RegularityRegularValueEventArgs(AssignerRegularity.NoRegularity, 0));
+                m_FoldOut.Send(new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0));
             }
 
         }

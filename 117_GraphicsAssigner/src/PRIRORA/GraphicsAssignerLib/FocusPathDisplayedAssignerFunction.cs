@@ -20,19 +20,19 @@ namespace PRIRORA.GraphicsAssignerLib
                 NetworkFunctionId optionLinkFunctionId,
                 NetworkFunctionId focusFaderLockedFunctionId,
                 NetworkFunctionId focusAssignModeFunctionId)
-             : base(name, AssignerRegularity.BankGroup1, 0, 0, DisplayAs.Led,
-                        LedValueEventArgs.Off, InputValidity.Invalid,
-                        OutputValidity.AssignerOutput, DisplayUnits.Discrete, LedColourType.None, true)
+             : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch,
+                        LedValueEventArgs.Off, InputValidity.InputInvalid,
+                        OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            optionLinkControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.BankGroup22, 0, 0);
+            optionLinkControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             optionLinkControl.DisplayChanged += OptionLinkUpdate;
             Assigner.TheAssigner.AssignById(optionLinkControl, optionLinkFunctionId);
 
-            faderLockedControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.BankGroup22, 0, 0);
+            faderLockedControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             faderLockedControl.DisplayChanged += FaderLockedUpdate;
             Assigner.TheAssigner.AssignById(faderLockedControl, focusFaderLockedFunctionId);
 
-            assignModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.BankGroup22, 0, 0);
+            assignModeControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             assignModeControl.DisplayChanged += AssignModeUpdate;
             Assigner.TheAssigner.AssignById(assignModeControl, focusAssignModeFunctionId);
         }

@@ -38,12 +38,12 @@ namespace PRIRORA.GraphicsAssignerLib
             m_iAssignedIndex = index;
             // Each block has its own control, assigned to name plus ".SelectedRegular" at its own
             // index and location.
-            m_FoldOut = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.Urid, 0, 0);
+            m_FoldOut = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
 
             m_FoldOut.DisplayChanged += OnDisplayChanged;
             m_FoldOut.PrepareChanged += OnPrepareChanged;
 
-            Assigner.TheAssigner.AssignByName(m_FoldOut, name + ".SelectedRegular", AssignerRegularity.VisualInput, 0, index, location);
+            Assigner.TheAssigner.AssignByName(m_FoldOut, name + ".SelectedRegular", AssignerRegularity.PerConsole, 0, index, location);
         }
         #endregion
 
@@ -76,7 +76,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // Unlike the focus fader block, NoRegularity is ignored here and the current selection
             // stays.
-            if (rrArgs.Regularity != AssignerRegularity.NoRegularity)
+            if (rrArgs.Regularity != AssignerRegularity.NotSet)
             {
                 // Lookups from the control use the block's own index, not one sent with the value.
                 var selectionFunction = GetSelectedFunction(rrArgs.Regularity, rrArgs.Regular, m_iAssignedIndex, true);

@@ -65,10 +65,10 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <param name="groupSlaveRegularity">Regularity of Slaves to group (Last G2Widgets)</param>
         public GroupedValuesFunction(string name, AssignerRegularity regularity, int regular, int index, string originalFunctionName, AssignerRegularity groupSlaveRegularity)
             : base(name, regularity, regular, index,       // This is a core-level function, no point in inputting into it.
-                  DisplayAs.IntList, null,    // In future we might actually want to display stuff, but not now.
-                  InputValidity.None,
-                  OutputValidity.Max,
-                  DisplayUnits.Count, LedColourType.Red, true)
+                  DisplayAs.DisplayAsIntList, null,    // In future we might actually want to display stuff, but not now.
+                  InputValidity.InputInvalid,
+                  OutputValidity.OutputValid,
+                  DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             Dictionary<int, EventAssignerControl> instanceSet;
             if (!s_DictOfSlavesToInstanceSets.TryGetValue(groupSlaveRegularity, out instanceSet))
@@ -82,7 +82,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 {
                     // Note the agent on the monitors is also 0 since they are hidden.
                     EventAssignerControl resControl = new EventAssignerControl("GroupedValueHelperCtl", groupSlaveRegularity, slaveRegular, 0);
-                    Assigner.TheAssigner.AssignById(resControl, new NetworkFunctionId(originalFunctionName, groupSlaveRegularity, slaveRegular, 0, AssignerFunctionLocation.ScreenGroups));
+                    Assigner.TheAssigner.AssignById(resControl, new NetworkFunctionId(originalFunctionName, groupSlaveRegularity, slaveRegular, 0, AssignerFunctionLocation.Here));
                     instanceSet[slaveRegular] = resControl;
                 }
                 s_DictOfSlavesToInstanceSets[groupSlaveRegularity] = instanceSet;

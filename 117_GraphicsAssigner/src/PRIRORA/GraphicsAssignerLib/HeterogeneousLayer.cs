@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Layers;
@@ -270,7 +270,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		{
 			// The bank number is converted to a slot offset of 12 per bank, matching the layout
 			// built by SetFromMetadata.
-			SetRegulars(AssignerRegularityHelper.ToIndex(AssignerRegularity.X, bank.BankRegular) * 12, bank.Regulars);
+			SetRegulars(AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank.BankRegular) * 12, bank.Regulars);
 		}
 
         /// <summary>

@@ -10,8 +10,8 @@ namespace PRIRORA.GraphicsAssignerLib {
         /// Output only: input is disabled and the initial value is 0.
         /// </summary>
         public HighlightedFunction(string name, int regular, AssignerRegularity regularity, int index)
-            : base (name, regularity, regular, index, DisplayAs.Numeric, new IntValueEventArgs(0),
-            InputValidity.Disabled, OutputValidity.Unvalidated, DisplayUnits.Hex, LedColourType.Yellow, true)  {
+            : base (name, regularity, regular, index, DisplayAs.DisplayAsInt, new IntValueEventArgs(0),
+            InputValidity.InputInvalid, OutputValidity.OutputValidUnknown, DisplayUnits.DisplayUnitsUnknown, LedColourType.Yellow, true)  {
         }
 
         /// <summary>

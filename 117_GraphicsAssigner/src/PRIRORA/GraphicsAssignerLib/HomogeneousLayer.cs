@@ -1,4 +1,4 @@
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GraphicsAssignerLib.Layers;
 

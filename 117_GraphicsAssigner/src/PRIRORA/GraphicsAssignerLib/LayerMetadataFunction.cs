@@ -6,7 +6,7 @@ namespace PRIRORA.GraphicsAssignerLib {
   public class LayerMetadataFunction : AssignerFunction {
     public LayerMetadataFunction(string name, AssignerRegularity regularity, int regular, int index) : base(name,
       regularity, regular, index,
-      default(DisplayAs), inputValidity: InputValidity.RANGE, outputValidity: OutputValidity.SPECIFIED_VALUES) {}
+      default(DisplayAs), inputValid: InputValidity.InputValid, outputValid: OutputValidity.OutputValid) {}
 
     /// <summary>
     /// Metadata goes only to displays; Input below ignores anything received.

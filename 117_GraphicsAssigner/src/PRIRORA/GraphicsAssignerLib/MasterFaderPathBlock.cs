@@ -33,10 +33,10 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // One control shared by every contributing LED on this panel; it sends and receives
             // the networked "MasterFaderPath" value.
-            _parentControl = new AutoEventAssignerControl("MasterFaderPathBlockCtrl", AssignerRegularity.Internal, 0, 0);
+            _parentControl = new AutoEventAssignerControl("MasterFaderPathBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
             _parentControl.DisplayChanged += ChangedRegularity;
             _parentControl.PrepareChanged += PrepareChanged;
-            Assigner.TheAssigner.AssignByName(_parentControl, "MasterFaderPath", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Networked);
+            Assigner.TheAssigner.AssignByName(_parentControl, "MasterFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
         }
 
         private static readonly SeverityTraceSource Log = new SeverityTraceSource("MasterFaderPathBlock");
@@ -67,7 +67,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // Unknown is the "retract" message that OnSelectionChanged sends on deselect; here the
             // local selection is only cleared and nothing is sent back.
-            if (regKindEvent.Regularity == AssignerRegularity.Unknown)  // Synthetic - so that things turn themselves off on the local panel
+            if (regKindEvent.Regularity == AssignerRegularity.NotSet)  // Synthetic - so that things turn themselves off on the local panel
             {
                 if (_masterPathSelected != null)
                 {   // something switching themselves off, so they can step aside as the master path arrived
@@ -124,7 +124,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 // On deselect only the Unknown message is sent and _masterPathSelected is left
                 // set; the shared state is cleared when that message comes back through
                 // ChangedRegularity.
-                _parentControl.Send(new RegularityRegularValueEventArgs(AssignerRegularity.Unknown, 0));
+                _parentControl.Send(new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0));
             }
         }
 

@@ -4,7 +4,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using System.Collections.Generic;
 using System.Diagnostics;
-using LayerType = PRIRORA.NetworkTypes.Types.Graphics.PresentLayerType;
 
 namespace PRIRORA.GraphicsAssignerLib
 {
@@ -40,13 +39,13 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // The outputs listener rebuilds Paths, and the inputs listener sets NumInputs; both
             // raise OnMatrixReconfigured after updating.
-            var outputChanAssignable = new PRIRORA.AssignerLib.AutoEventAssignerControl($"Matrix{MatrixNum}OutputsListener", AssignerRegularity.mc_Path, 0, 0);
+            var outputChanAssignable = new PRIRORA.AssignerLib.AutoEventAssignerControl($"Matrix{MatrixNum}OutputsListener", AssignerRegularity.PerConsole, 0, 0);
             outputChanAssignable.DisplayChanged += this.AllocateMemory;
-            Assigner.TheAssigner.AssignByName(outputChanAssignable, "OutputChannels", AssignerRegularity.mcr_PerMatrix, MatrixNum, 0, AssignerFunctionLocation.Device);
+            Assigner.TheAssigner.AssignByName(outputChanAssignable, "OutputChannels", AssignerRegularity.PerMatrix, MatrixNum, 0, AssignerFunctionLocation.Here);
 
-            var inputDirectory = new PRIRORA.AssignerLib.AutoEventAssignerControl($"Matrix{MatrixNum}InputsListener", AssignerRegularity.mc_Path, 0, 0);
+            var inputDirectory = new PRIRORA.AssignerLib.AutoEventAssignerControl($"Matrix{MatrixNum}InputsListener", AssignerRegularity.PerConsole, 0, 0);
             inputDirectory.DisplayChanged += this.LoadTextFile;
-            Assigner.TheAssigner.AssignByName(inputDirectory, "NumInputs", AssignerRegularity.mcr_PerMatrix, MatrixNum, 0, AssignerFunctionLocation.Device);
+            Assigner.TheAssigner.AssignByName(inputDirectory, "NumInputs", AssignerRegularity.PerMatrix, MatrixNum, 0, AssignerFunctionLocation.Here);
         }
         private void LoadTextFile(object name, ValueEventArgs layer)
         {
@@ -69,7 +68,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 // Only PerMatrixChannels paths are kept; others are logged and dropped, so
                 // NumOutputs can be smaller than the number of IDs received.
-                if (pair.Regularity == AssignerRegularity.mcr_PerMatrixChannels)
+                if (pair.Regularity == AssignerRegularity.PerMatrixChan)
                 {
                     Paths.Add(new RegularAndRegularity(pair.Regularity, pair.Regular));
                 }

@@ -27,17 +27,17 @@ namespace PRIRORA.GraphicsAssignerLib
         bool pathBSelected;
         
         public MultiplePathSelectorFunction(string name, NetworkFunctionId pathAFunctionId, NetworkFunctionId pathBFunctionId, NetworkFunctionId pathSelectorFuntionId)
-            : base(name, AssignerRegularity.PathAllLocations, 0, 0, DisplayAs.Assigner,  new RegularityRegularValueEventArgs(AssignerRegularity.Path, 0), InputValidity.ValidOnlyAtSource, OutputValidity.ValidOnlyAtDestination, DisplayUnits.DimensionLess, LedColourType.NotLed, true)
+            : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsRegularityAndRegular,  new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 0), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
-            pathAControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.AutoEvent, 0, 0);
+            pathAControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             pathAControl.DisplayChanged += OnPathAChanged;
             Assigner.TheAssigner.AssignById(pathAControl, pathAFunctionId);
 
-            pathBControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.AutoEvent, 0, 0);
+            pathBControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             pathBControl.DisplayChanged += OnPathBChanged;
             Assigner.TheAssigner.AssignById(pathBControl, pathBFunctionId);
 
-            pathSelectorControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.AutoEvent, 0, 0);
+            pathSelectorControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
             pathSelectorControl.DisplayChanged += OnPathSelectorChanged;
             Assigner.TheAssigner.AssignById(pathSelectorControl, pathSelectorFuntionId);
         }
@@ -74,7 +74,7 @@ namespace PRIRORA.GraphicsAssignerLib
             pathBSelected = aData != null && aData.LedStatus != LedStatus.Off;
             // Input validity flips with the selection, so the function accepts input at the source
             // only while path B is shown.
-            SetInputValidity(pathBSelected ? InputValidity.ValidOnlyAtSource : InputValidity.ValidOnlyAtDestination, true);
+            SetInputValidity(pathBSelected ? InputValidity.InputValid : InputValidity.InputValid, true);
             SendSelectedPath();
         }
 

@@ -58,7 +58,7 @@ namespace PRIRORA.GraphicsAssignerLib
                               int                      controlGroupMaxRegular,
                               string                   functionGroupName,
                               NetworkFunctionId        selectedRegularityRegularFunctionId,
-                              AssignerRegularity       defaultFunctionGroupRegularity = AssignerRegularity.RegularityRegularType,
+                              AssignerRegularity       defaultFunctionGroupRegularity = AssignerRegularity.NotSet,
                               FunctionGroupId          blankFunctionGroupId = null)
     {
       m_defaultFunctionGroupRegularity = defaultFunctionGroupRegularity;
@@ -93,7 +93,7 @@ namespace PRIRORA.GraphicsAssignerLib
       ThreadManager.Add(assignerThread);
       assignerThread.Start();
 
-      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.LayerPositionType, 0, 0);
+      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
       m_selectedRegularityRegularControl.DisplayChanged +=
         new EventHandler<ValueEventArgs>(m_selectedRegularityRegularControl_DisplayChanged);
 
@@ -142,7 +142,7 @@ namespace PRIRORA.GraphicsAssignerLib
       int regularToUse;
       // A selection of RegularityRegularType means nothing specific is selected, so the first
       // regular of the default regularity is shown instead.
-      if (regularity == AssignerRegularity.RegularityRegularType)
+      if (regularity == AssignerRegularity.NotSet)
       {
         regularityToUse = m_defaultFunctionGroupRegularity;
         regularToUse = AssignerRegularityHelper.Min(regularityToUse);
@@ -154,7 +154,7 @@ namespace PRIRORA.GraphicsAssignerLib
       }
       // If the default is itself RegularityRegularType, every control falls back to the blank
       // group, which may be null and then clears the control.
-      if (regularityToUse == AssignerRegularity.RegularityRegularType)
+      if (regularityToUse == AssignerRegularity.NotSet)
       {
         functionGroupId = m_blankFunctionGroupId;
       }

@@ -5,6 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform;
+using PathNumberMapViewer = PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.Severity;
 
 namespace PRIRORA.GraphicsAssignerLib
@@ -93,8 +94,8 @@ namespace PRIRORA.GraphicsAssignerLib
 
         public PagingFunction(string name, AssignerRegularity regularity, int regular, int index,
            string label, AssignerRegularity busRegularity, string rangeFunctionName,
-           LedColourType funcColour = LedColourType.Off, int pageSize = 1, bool fixedRegularity = false)
-           : base(name, regularity, regular, index, DisplayAs.DiscSwitch)
+           LedColourType funcColour = LedColourType.NotSet, int pageSize = 1, bool fixedRegularity = false)
+           : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch)
         {
             // With a fixed location, SetBusLocation refuses any other location, so
             // selected-destination paging is then limited to this location.
@@ -109,9 +110,9 @@ namespace PRIRORA.GraphicsAssignerLib
 
             PathNumberMapViewer.PathNumMapViewer.TheViewer.MapChanged += TheViewerMapChanged;
 
-            _pageTurningFn = new StringDisplayAssignerFunction(rangeFunctionName, regularity, regular, index, null, label);
+            _pageTurningFn = new StringDisplayAssignerFunction(rangeFunctionName, regularity, regular, index, null, new[] { label });
 
-            if (funcColour != LedColourType.Off)
+            if (funcColour != LedColourType.NotSet)
             {
                 SetBaseColour(funcColour, true);
                 _pageTurningFn.SetBaseColour(funcColour, true);
@@ -302,12 +303,12 @@ namespace PRIRORA.GraphicsAssignerLib
             int displayNumber;
             if (TryGetDisplayNumber(regular, out displayNumber))
             {
-                group.IncreaseNode(_usedLocation, displayNumber);
+                group.OnPageChanged(_usedLocation, displayNumber);
             }
             else
             {
                 // With no display number, the group gets Unknown and -1.
-                group.IncreaseNode(AssignerRegularity.Unknown, -1);
+                group.OnPageChanged(AssignerRegularity.NotSet, -1);
             }
         }
 

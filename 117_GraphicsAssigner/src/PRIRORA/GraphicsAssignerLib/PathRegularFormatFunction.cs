@@ -21,7 +21,7 @@ namespace PRIRORA.GraphicsAssignerLib
         int selectedRegular;
 
 		public PathRegularFormatFunction(string name, string format, string defaultValue)
-			: base(name, AssignerRegularity.PathAllLocations, 0, 0, DisplayAs.Assigner, new TextValueEventArgs(defaultValue), InputValidity.ValidOnlyAtSource, OutputValidity.ValidOnlyAtDestination, DisplayUnits.DimensionLess, LedColourType.NotLed, true)
+			: base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new TextValueEventArgs(defaultValue), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			formatString = format;
 			defaultText = defaultValue;

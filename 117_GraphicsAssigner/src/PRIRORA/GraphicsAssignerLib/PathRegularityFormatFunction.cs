@@ -12,7 +12,7 @@ namespace PRIRORA.GraphicsAssignerLib
 	    AssignerRegularity selectedRegularity;
 
 		public PathRegularityFormatFunction(string name, bool longLabel)
-			: base(name, AssignerRegularity.PathAllLocations, 0, 0, DisplayAs.Assigner, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.Path)), InputValidity.ValidOnlyAtSource, OutputValidity.ValidOnlyAtDestination, DisplayUnits.DimensionLess, LedColourType.NotLed, true)
+			: base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.PerChan)), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			useLongLabel = longLabel;
 		}

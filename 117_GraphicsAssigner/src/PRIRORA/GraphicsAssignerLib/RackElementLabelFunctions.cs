@@ -9,7 +9,7 @@ namespace PRIRORA.GraphicsAssignerLib
 	public class RackElementLabelFunctions
 	{
 		private static bool swapUser=false;
-		private static readonly AssignerRegularity module = AssignerRegularity.FXSlots;
+		private static readonly AssignerRegularity module = AssignerRegularity.PerRackSlot;
 
 		public RackElementLabelFunctions()
 		{

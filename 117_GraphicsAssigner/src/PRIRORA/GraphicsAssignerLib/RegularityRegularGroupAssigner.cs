@@ -50,7 +50,7 @@ namespace PRIRORA.GraphicsAssignerLib
         m_traceSource.TraceEvent(TraceEventType.Error, 0, "Cannot find control group {0}", controlGroupId);
         throw new ArgumentException($"RegularityRegularGroupAssigner: Cannot find control group {controlGroupId}");
       }
-      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.LayerPositionType, 0, 0);
+      m_selectedRegularityRegularControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
       m_selectedRegularityRegularControl.PrepareChanged +=
         m_selectedRegularityRegularControl_PrepareChanged;
       m_selectedRegularityRegularControl.DisplayChanged +=
@@ -171,7 +171,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
           FunctionGroupId functionGroupId;
           // RegularityRegularType means no specific selection, so the blank group is used.
-          if (selection.SelectedPathRegularity != AssignerRegularity.RegularityRegularType)
+          if (selection.SelectedPathRegularity != AssignerRegularity.NotSet)
           {
             int selectedPathRegular = m_forceFunctionGroupRegular.HasValue
               ? m_forceFunctionGroupRegular.GetValueOrDefault()

@@ -18,14 +18,14 @@ namespace PRIRORA.GraphicsAssignerLib
         /// The LED never takes input; its state comes only from the route's name list for this
         /// regularity, regular and index, looked up locally rather than over the network.
         /// </summary>
-        public RouteOnFunction(string name, AssignerRegularity regularity, int regular, int index, string route, LedColourType baseColour = LedColourType.Off)
-            : base(name, regularity, regular, index, DisplayAs.LedSquare, LedValueEventArgs.Off, InputValidity.Ignore, OutputValidity.Data, DisplayUnits.None, baseColour)
+        public RouteOnFunction(string name, AssignerRegularity regularity, int regular, int index, string route, LedColourType baseColour = LedColourType.NotSet)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour)
         {
             // The helper uses the Internal regularity so it does not collide with a real desk
             // control of the same number.
-            _helper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.Internal, 0, 0);
+            _helper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
             _helper.DisplayChanged += HelperDisplayChanged;
-            Assigner.TheAssigner.AssignById(_helper, new NetworkFunctionId(route + " Route Names", regularity, regular, index, AssignerFunctionLocation.Local));
+            Assigner.TheAssigner.AssignById(_helper, new NetworkFunctionId(route + " Route Names", regularity, regular, index, AssignerFunctionLocation.Here));
         }
 
         private void HelperDisplayChanged(object sender, ValueEventArgs e)

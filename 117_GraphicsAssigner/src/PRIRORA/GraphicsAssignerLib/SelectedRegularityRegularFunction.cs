@@ -8,10 +8,10 @@ namespace PRIRORA.GraphicsAssignerLib
 	/// </summary>
 	public class SelectedRegularityRegularFunction : AssignerFunction
 	{
-		static readonly RegularityRegularValueEventArgs DefaultValue = new RegularityRegularValueEventArgs(AssignerRegularity.Path, 0);
+		static readonly RegularityRegularValueEventArgs DefaultValue = new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 0);
 
-		public SelectedRegularityRegularFunction(string functionName, AssignerRegularity functionRegularity = AssignerRegularity.PathAllLocations, int functionRegular = 0, int functionIndex = 0)
-			 : base(functionName, functionRegularity, functionRegular, functionIndex, DisplayAs.RegularityRegular, DefaultValue, InputValidity.ValidOnlyAtDestination, OutputValidity.ValidOnlyAtDestination, DisplayUnits.DimensionLess, LedColourType.NotLed, true)
+		public SelectedRegularityRegularFunction(string functionName, AssignerRegularity functionRegularity = AssignerRegularity.PerConsole, int functionRegular = 0, int functionIndex = 0)
+			 : base(functionName, functionRegularity, functionRegular, functionIndex, DisplayAs.DisplayAsRegularityAndRegular, DefaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			AddLegend("Sel");
 		}

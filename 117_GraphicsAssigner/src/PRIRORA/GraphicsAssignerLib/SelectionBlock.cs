@@ -31,10 +31,10 @@ namespace PRIRORA.GraphicsAssignerLib {
             _name = name;
             _location = location;
             _index = index;
-            _control = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.GraphicsDisplay, 0, 0);
+            _control = new AutoEventAssignerControl("SelectionBlockCtrl", AssignerRegularity.PerConsole, 0, 0);
             _control.DisplayChanged += OnDisplayChanged;
             _control.PrepareChanged += OnPrepareChanged;
-            Assigner.TheAssigner.AssignByName(_control, name + ".SelectedRegular", AssignerRegularity.Global, 0, index, location);
+            Assigner.TheAssigner.AssignByName(_control, name + ".SelectedRegular", AssignerRegularity.PerConsole, 0, index, location);
         }
 
         private static readonly Dictionary<string, SelectionBlock> _blocks = new Dictionary<string, SelectionBlock>();
@@ -51,7 +51,7 @@ namespace PRIRORA.GraphicsAssignerLib {
         /// </summary>
         private void OnDisplayChanged(object sender, ValueEventArgs e) {
             var value = e as RegularityRegularValueEventArgs;
-            if (value != null && value.Regularity != AssignerRegularity.Disabled) {
+            if (value != null && value.Regularity != AssignerRegularity.NotSet) {
                 var sf = GetSelectedFunction(value.Regularity, value.Regular, _index, true);
                 if (_currentSelection != sf) {
                     if (_currentSelection != null) {
@@ -70,7 +70,7 @@ namespace PRIRORA.GraphicsAssignerLib {
             var id = fid.HashU64;
             if (!_selectedFunctions.ContainsKey(id)) {
                 var sf = new SelectionFunction(name, regular, regularity, index, select, false, LedColourType.Yellow);
-                sf.OnSelect += OnSelectionChanged;
+                sf.OnSelect += (f, s) => OnSelectionChanged(f, s);
                 _selectedFunctions.Add(id, sf);
             }
             // Selecting marks the function selected, and the selection handler then deselects the

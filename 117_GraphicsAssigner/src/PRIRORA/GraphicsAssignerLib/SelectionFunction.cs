@@ -76,8 +76,8 @@ namespace PRIRORA.GraphicsAssignerLib
         /// The initial LED value passed to the base is derived from the same selected flag, so
         /// display and state agree from construction.
         /// </summary>
-        public SelectionFunction(string name, int regular, AssignerRegularity regularity, int index, bool selected = false, bool toggleSelect = false, LedColourType baseColour = LedColourType.Off, bool? allowSwitchOff = null) :
-          base(name, regularity, regular, index, DisplayAs.On, selected ? LedValueEventArgs.On : LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Control, baseColour, true)
+        public SelectionFunction(string name, int regular, AssignerRegularity regularity, int index, bool selected = false, bool toggleSelect = false, LedColourType baseColour = LedColourType.NotSet, bool? allowSwitchOff = null) :
+          base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, selected ? LedValueEventArgs.On : LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour, true)
         {
             this.selected = selected;
             this.m_ToggleSelect = toggleSelect;
@@ -91,15 +91,15 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 switch (selectValueEventArgs.SwitchValue)
                 {
-                    case SwitchEventType.Down:
+                    case SwitchEventType.Press:
                         // In toggle mode Down inverts the current state; otherwise it always
                         // requests selection.
                         this.InputSelect(m_ToggleSelect ? !this.Selected : true);
                         break;
-                    case SwitchEventType.Hold:
+                    case SwitchEventType.On:
                         this.InputSelect(true);
                         break;
-                    case SwitchEventType.Up:
+                    case SwitchEventType.Release:
                         // Without switch-off permission, releasing the switch leaves the function
                         // selected.
                         if (this.m_allowSwitchOff)
@@ -107,7 +107,7 @@ namespace PRIRORA.GraphicsAssignerLib
                             this.InputSelect(false);
                         }
                         break;
-                    case SwitchEventType.Free:
+                    case SwitchEventType.Off:
                     default:
                         // Ignore
                         break;

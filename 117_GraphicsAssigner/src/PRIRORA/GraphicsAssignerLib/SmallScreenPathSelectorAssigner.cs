@@ -21,23 +21,23 @@ namespace PRIRORA.GraphicsAssignerLib
 		public SmallScreenPathSelectorAssigner()
 		{
 			const int Index = 0;
-			var aMasterModeFunctionId = new NetworkFunctionId("FocusLockMode", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.MainContainer);
-			var aSelectedFaderLockStateFunctionId = new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.MainContainer);
-			var aSelectFocusFaderSetupModeOnFunctionId = new NetworkFunctionId("SelectFocusFaderSetupModeOn", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.MainContainer);
+			var aMasterModeFunctionId = new NetworkFunctionId("FocusLockMode", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here);
+			var aSelectedFaderLockStateFunctionId = new NetworkFunctionId("FocusFaderLockState", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here);
+			var aSelectFocusFaderSetupModeOnFunctionId = new NetworkFunctionId("SelectFocusFaderSetupModeOn", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here);
 
 			// Not stored, but it is created before the selector function that refers to its id
 			// "FocusPathDisplayed" at the Display location.
 			var aFocusPathDisplayedFunction = new FocusPathDisplayedAssignerFunction("FocusPathDisplayed", aMasterModeFunctionId, aSelectedFaderLockStateFunctionId, aSelectFocusFaderSetupModeOnFunctionId);
 			selectedPathFunction = new MultiplePathSelectorFunction("SmallScreenSelectedPath",
-			 new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.MainContainer),
-			 new NetworkFunctionId("FocusFaderPath", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.MainContainer),
-			 new NetworkFunctionId("FocusPathDisplayed", AssignerRegularity.PathAllLocations, 0, Index, AssignerFunctionLocation.Display));
+			 new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here),
+			 new NetworkFunctionId("FocusFaderPath", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here),
+			 new NetworkFunctionId("FocusPathDisplayed", AssignerRegularity.PerConsole, 0, Index, AssignerFunctionLocation.Here));
 
 			// Plain "{0}" gives the bare display number, for example "12"; "-" is shown when the
 			// path has no display number.
 			regularFormatFunction = new PathRegularFormatFunction("SmallScreenPathShortFormatRegular", "{0}", "-");
 			regularityFormatFunction = new PathRegularityFormatFunction("SmallScreenPathShortFormatRegularity", false);
-			var aAutoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.AutoEvent, 0, 0);
+			var aAutoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerConsole, 0, 0);
 			aAutoEventAssignerControl.DisplayChanged += OnSelectedPathChanged;
 			// The selector's output comes back through this auto-event control, so both text
 			// functions follow whatever the selector sends to its displays.

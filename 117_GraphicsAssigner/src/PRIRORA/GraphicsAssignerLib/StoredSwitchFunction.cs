@@ -22,7 +22,7 @@ namespace PRIRORA.GraphicsAssignerLib
             string[] legends,
             bool initValue)
             : base(
-            new BoolValueEventArgs(initValue),
+            BoolValueEventArgs.GetBoolValueEventArgs(initValue),
             false)
         {
             // SetFunctions receives this instance in each part, so the parts must be built only
@@ -36,7 +36,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     legends,
                     this),
                 new ShowfileStorageGenericStorage(
-                    this),
+                    this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(
                     this));
         }

@@ -62,21 +62,21 @@ namespace PRIRORA.GraphicsAssignerLib
             this.groupAssignmentEnabler.EnableStateChanged += OnEnableStateChanged;
 
             var keyboardVisibleListener = new AutoEventAssignerControl(ctrlGroup.Name + ".KeyboardVisibleListener",
-                                                     AssignerRegularity.Master, 0, 0);
+                                                     AssignerRegularity.PerMaster, 0, 0);
             keyboardVisibleListener.DisplayChanged += OnKeyboardVisibleChanged;
-            Assigner.TheAssigner.AssignByName(keyboardVisibleListener, "Keyboard.Visible", AssignerRegularity.InputAll, 0, 0,
-                                              AssignerFunctionLocation.PushButtonAssignment);
+            Assigner.TheAssigner.AssignByName(keyboardVisibleListener, "Keyboard.Visible", AssignerRegularity.PerConsole, 0, 0,
+                                              AssignerFunctionLocation.Here);
 
             // Until the lock function reports a valid output, its display value is ignored and
             // keys are not locked to user keys.
-            keypadLockValidity = OutputValidity.Invalid;
+            keypadLockValidity = OutputValidity.OutputInvalid;
             lockToUserKeys = false;
             var keypadLockListener = new AutoEventAssignerControl(ctrlGroup.Name + ".KeypadLockToUserKeysListener",
-                                                             AssignerRegularity.Master, 0, 0);
+                                                             AssignerRegularity.PerMaster, 0, 0);
             keypadLockListener.PrepareChanged += OnKeypadLockPrepareChanged;
             keypadLockListener.DisplayChanged += OnKeypadLockDisplayChanged;
-            Assigner.TheAssigner.AssignByName(keypadLockListener, "KeypadLockMode", AssignerRegularity.OutputAll, 0, 0,
-                                              AssignerFunctionLocation.LedDisplay);
+            Assigner.TheAssigner.AssignByName(keypadLockListener, "KeypadLockMode", AssignerRegularity.PerConsole, 0, 0,
+                                              AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // An invalid output keeps the previous lockToUserKeys value instead of reading the LED
             // state.
-            if (keypadLockValidity == OutputValidity.Valid)
+            if (keypadLockValidity == OutputValidity.OutputValid)
             {
                 lockToUserKeys = args.LedStatus == LedStatus.On;
             }
@@ -162,7 +162,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private void AssignThread()
         {
-            ThreadManager.Add(null);
+            ThreadManager.Add((string)null);
             var info = new UpdateInfo();
 
             // AutoResetEvent resets on each wake, so one pass handles all signals since the last

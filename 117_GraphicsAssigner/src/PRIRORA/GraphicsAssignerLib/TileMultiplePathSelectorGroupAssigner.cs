@@ -98,7 +98,7 @@ namespace PRIRORA.GraphicsAssignerLib
             inAssignMode = false;
             this.followMasterSelectedPath = followMasterSelectedPath;
             currentFunctionGroupName = functionGroupName;
-            // A null target path gives AssignerRegularity.Invalid in UpdateAssignment, so the
+            // A null target path gives AssignerRegularity.NotSet in UpdateAssignment, so the
             // blank group is used until a path arrives.
             targetPath = null;
             selectedPath = new RegularityRegularValueEventArgs();
@@ -117,21 +117,21 @@ namespace PRIRORA.GraphicsAssignerLib
 
             this.groupAssignmentEnabler.EnableStateChanged += OnEnableStateChanged;
 
-            var eventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Master, 0, 0);
+            var eventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
             eventAssignerControl.DisplayChanged += OnSelectedPathChanged;
             Assigner.TheAssigner.AssignById(eventAssignerControl, selectedPathFunctionId);
 
-            var autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.Master, 0, 0);
+            var autoEventAssignerControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
             autoEventAssignerControl.DisplayChanged += OnAssignedPathChanged;
             Assigner.TheAssigner.AssignById(autoEventAssignerControl, assignedPathFunctionId);
 
-            var autoEventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.Master, 0, 0);
+            var autoEventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
             autoEventAssignerControl1.DisplayChanged += OnInAssignModeChanged;
             Assigner.TheAssigner.AssignById(autoEventAssignerControl1, inAssignModeFunctionId);
 
             if (faderLockStateFunctionId != null)
             {
-                var eventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.Master, 0, 0);
+                var eventAssignerControl1 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
                 eventAssignerControl1.DisplayChanged +=OnFaderLockStateChanged;
                 Assigner.TheAssigner.AssignById(eventAssignerControl1, faderLockStateFunctionId);
             }
@@ -141,9 +141,9 @@ namespace PRIRORA.GraphicsAssignerLib
                 queryEvents.OnQueryEvent += OnQuery;
                 queryEvents.OnUnQueryEvent += OnUnQuery;
 
-                var autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.Master, 0, 0);
+                var autoEventAssignerControl2 = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerMaster, 0, 0);
                 autoEventAssignerControl2.DisplayChanged += OnShowQueryOnFocusFaderChanged;
-                Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "ShowQueryOnFocusFader", AssignerRegularity.OutputAll, 0, 0, AssignerFunctionLocation.PushButtonAssignment);
+                Assigner.TheAssigner.AssignByName(autoEventAssignerControl2, "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
             }
         }
 
@@ -317,7 +317,7 @@ namespace PRIRORA.GraphicsAssignerLib
             lock (updateLock)
             {
 
-                updateInfo.regularity = targetPath != null ? targetPath.Regularity : AssignerRegularity.Invalid;
+                updateInfo.regularity = targetPath != null ? targetPath.Regularity : AssignerRegularity.NotSet;
                 updateInfo.regular = targetPath != null ? targetPath.Regular : 0;
                 updateInfo.functionGroupName = currentFunctionGroupName;
                 // As for the keypad assigner, test mode ignores the enabler.
@@ -333,7 +333,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         private void AssignThread()
         {
-            ThreadManager.Add(null);
+            ThreadManager.Add((string)null);
             var info = new UpdateInfo();
             while (updateEvent.WaitOne())
             {
@@ -348,7 +348,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     // When disabled or with no valid path, the optional blank group is used; with
                     // no blank group the control groups get no functions.
                     if (info.enableState == GroupAssignerEnableState.Enabled &&
-                        info.regularity != AssignerRegularity.Invalid)
+                        info.regularity != AssignerRegularity.NotSet)
                     {
                         id = new FunctionGroupId(info.functionGroupName, info.regularity, info.regular, 0);
                     }

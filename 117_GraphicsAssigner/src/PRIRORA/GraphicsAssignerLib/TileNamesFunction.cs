@@ -16,8 +16,8 @@ namespace PRIRORA.GraphicsAssignerLib
         /// never driven from a panel.
         /// </summary>
         public TileNamesFunction(string name)
-            : base(name, AssignerRegularity.Global, 0, 0, DisplayAs.TileNames, null, InputValidity.Invalid,
-            OutputValidity.Valid, DisplayUnits.Control, LedColourType.Off, true)
+            : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsStringList, null, InputValidity.InputInvalid,
+            OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -82,7 +82,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // reports one, the current regularity stays at its default and the worker assigns the
             // blank group.
             m_autoEventAssignerControl = new AutoEventAssignerControl("Automatic",
-                AssignerRegularity.AssignerRegularPathSelect, 0, 0);
+                AssignerRegularity.PerConsole, 0, 0);
 
             m_autoEventAssignerControl.DisplayChanged += OnDisplayChanged;
             Assigner.TheAssigner.AssignById(m_autoEventAssignerControl, selectedPathFunctionId);
@@ -218,7 +218,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     FunctionGroupId functionGroupId;
                     // A null regularity means no path is selected, which maps to the blank
                     // function group, or to no functions when no blank group was given.
-                    if (localCopy.m_curRegularity != AssignerRegularity.AssignerRegularNull)
+                    if (localCopy.m_curRegularity != AssignerRegularity.NotSet)
                     {
                         functionGroupId = new FunctionGroupId(localCopy.m_curFunctionGroupName, localCopy.m_curRegularity,
                                                               localCopy.m_curRegular, FunctionGroupIndex);
@@ -290,7 +290,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         private readonly object m_lock = new object(); // protects m_curRegularity, m_curRegular
 
-        private AssignerRegularity m_autoEventAssignerControl_curRegularity = AssignerRegularity.AssignerRegularNull;
+        private AssignerRegularity m_autoEventAssignerControl_curRegularity = AssignerRegularity.NotSet;
         /// <summary>
         /// Starts as a null regularity with regular -1, so the first real path report always
         /// differs and triggers an assignment.

@@ -26,12 +26,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             switch (groups)
             {
-                case Groups.MuteUser: return SoftKeyGroupId.MuteLayoutFunctions;
-                case Groups.Menu: return SoftKeyGroupId.MenuFunctions;
+                case Groups.MuteUser: return SoftKeyGroupId.MuteUser;
+                case Groups.Menu: return SoftKeyGroupId.Menu;
             }
             // An unmapped value asserts, then falls back to None instead of throwing.
             PriroraAssert.Assert(false);
-            return SoftKeyGroupId.None;
+            return SoftKeyGroupId.NotSet;
         }
 
 

@@ -56,7 +56,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
         /// with values of true, then the first one of these to be assigned will become the true one. (Exception:
         /// if allowSwitchOff is false, the default will always be the true one.)</param>
         /// <param name="baseColour">The colour function to apply by default.</param>
-        public void AddSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, bool initValue = false, LedColourType baseColour = LedColourType.NoChange)
+        public void AddSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, bool initValue = false, LedColourType baseColour = LedColourType.NotSet)
         {
             // The created function is discarded here; use the overload with the out parameter to
             // keep a reference.
@@ -87,7 +87,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
         /// with values of true, then the first one of these to be assigned will become the true one. (Exception:
         /// if allowSwitchOff is false, the default will always be the true one.)</param>
         /// <param name="baseColour">The colour function to apply by default.</param>
-        public void AddSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, out BoolGenericFunction boolGenericFunction, bool initValue = false, LedColourType baseColour = LedColourType.NoChange)
+        public void AddSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, out BoolGenericFunction boolGenericFunction, bool initValue = false, LedColourType baseColour = LedColourType.NotSet)
         {
             // Created before any default is registered, because the set needs the finished
             // function instance.
@@ -124,7 +124,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
             /// <param name="selectionGroup">The intercancelling set this function belongs to.</param>
             /// <param name="storageType">Whether or not to store the state of this button in the showfile.</param>
             /// <param name="baseColour">The base colour function to send to the controlling assigner.</param>
-            public SelectionBoolGenericFunction(string name, int regular, AssignerRegularity regularity, int index, string[] legends, bool initValue, IntercancelSet selectionGroup, FunctionStorageType storageType, LedColourType baseColour = LedColourType.NoChange)
+            public SelectionBoolGenericFunction(string name, int regular, AssignerRegularity regularity, int index, string[] legends, bool initValue, IntercancelSet selectionGroup, FunctionStorageType storageType, LedColourType baseColour = LedColourType.NotSet)
                 : base(selectionGroup, BoolValueEventArgs.GetBoolValueEventArgs(initValue))
             {
                 GenericStorage storage;
@@ -132,7 +132,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
                 // value is kept only while the program runs.
                 if (storageType == FunctionStorageType.Showfile)
                 {
-                    storage = new ShowfileStorageGenericStorage(this);
+                    storage = new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc);
                 }
                 else
                 {

@@ -77,7 +77,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 			{
 				// Only the unlit state selects a group; lit and other states are ignored without
 				// logging.
-				if (ledValue.LedStatus == LedStatus.Unlit)
+				if (ledValue.LedStatus == LedStatus.Off)
 				{
 					var control = sender as EventAssignerControl;
 					if (!ReferenceEquals(control, null))

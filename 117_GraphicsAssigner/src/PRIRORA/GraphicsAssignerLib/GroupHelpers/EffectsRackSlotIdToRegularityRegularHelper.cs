@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Assigner;
+using static PRIRORA.AssignerLib.Assigner;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
@@ -21,7 +21,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 			{
 				outputValid = e.OutputValid;
 
-				if (outputValid == OutputValidity.Invalid)
+				if (outputValid == OutputValidity.OutputInvalid)
 				{
 					regRegFn.SendToDisplays(RegularityRegularValueEventArgs.NotSet);
 				}
@@ -30,10 +30,10 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 			eac.DisplayChanged += (o, e) =>
 			{
 				// Any other event type, or any event while the output is not valid, sends NotSet.
-				if (e is EffectsRackSlotIdValueEventArgs regReg && outputValid == OutputValidity.Valid)
+				if (e is EffectsRackSlotIdValueEventArgs regReg && outputValid == OutputValidity.OutputValid)
 				{
 					// Other regularities are ignored and do not clear what is on the displays.
-					if (regReg.Regularity == AssignerRegularity.REG_EFFECT_SLOT || regReg.Regularity == AssignerRegularity.REG_NONE)
+					if (regReg.Regularity == AssignerRegularity.PerRackSlot || regReg.Regularity == AssignerRegularity.NotSet)
 					{
 						regRegFn.SendToDisplays(new RegularityRegularValueEventArgs(regReg.Regularity, regReg.Regular));
 					}
@@ -50,7 +50,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 		class PassThroughFunction : AssignerFunction
 		{
 			public PassThroughFunction(string name, AssignerRegularity regularity, int regular, int index)
-				: base(name, regularity, regular, index, DisplayAs.Abstract, null, InputValidity.Valid, OutputValidity.Valid)
+				: base(name, regularity, regular, index, DisplayAs.DisplayAsNothing, null, InputValidity.InputValid, OutputValidity.OutputValid)
 			{
 			}
 
@@ -63,6 +63,6 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 		/// <summary>
 		/// Starts as invalid, so display events are blanked until a valid prepare event arrives.
 		/// </summary>
-		private OutputValidity outputValid = OutputValidity.Invalid;
+		private OutputValidity outputValid = OutputValidity.OutputInvalid;
 	}
 }

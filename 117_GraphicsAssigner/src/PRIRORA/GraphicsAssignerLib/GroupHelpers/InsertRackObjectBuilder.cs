@@ -5,9 +5,9 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
     using System.Diagnostics;
     using System.Linq;
 
-    using AssignerLib;
-    using NetworkTypes;
-    using Severity;
+    using PRIRORA.AssignerLib;
+    using PRIRORA.NetworkTypes;
+    using PRIRORA.Severity;
 
     /// <summary>
     /// Helper object that tracks which emulator insert racks and rack slots have been built.
@@ -37,7 +37,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 
             // Every rack type except None gets its own tracker up front, so the lookup in
             // EnsureRackObjectBuilt finds any type that is not None.
-            foreach (var rackType in Enum.GetValues(typeof(EffectsRackType)).OfType<EffectsRackType>().Where(rt => rt != EffectsRackType.None))
+            foreach (var rackType in Enum.GetValues(typeof(EffectsRackType)).OfType<EffectsRackType>().Where(rt => rt != EffectsRackType.NoType))
             {
                 _racks[rackType] = new RackObjectsProcessed();
             }
@@ -59,13 +59,13 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 {
                     // The replay goes to this callback alone, so registrants that were already
                     // subscribed are not told twice.
-                    callback.Invoke(this, new InsertRackObjectBuilderEventArgs(rack.Key, AssignerRegularity.RackInsertSlot, objectCreatedForThisSlot));
+                    callback.Invoke(this, new InsertRackObjectBuilderEventArgs(rack.Key, AssignerRegularity.PerRackSlot, objectCreatedForThisSlot));
                 }
 
                 // If a Rack object has been created for this rack then report the event to signify that the object is ready for use 
                 foreach (var objectCreatedForThisRack in rack.Value.GetRackObjectsAllreadyRegistered())
                 {
-                    callback.Invoke(this, new InsertRackObjectBuilderEventArgs(rack.Key, AssignerRegularity.RackInsertObject, objectCreatedForThisRack));
+                    callback.Invoke(this, new InsertRackObjectBuilderEventArgs(rack.Key, AssignerRegularity.PerRackObject, objectCreatedForThisRack));
                 }
             }
         }
@@ -149,14 +149,14 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             {
                 lock (_lockObject)
                 {
-                    if (regularity == AssignerRegularity.RackInsertSlot)
+                    if (regularity == AssignerRegularity.PerRackSlot)
                     {
                         // HashSet.Add returns false for a number already seen, so repeat calls for
                         // the same slot report nothing.
                         return _rackObjectsRegistered.Add(regular);
                     }
 
-                    if (regularity == AssignerRegularity.RackInsertObject)
+                    if (regularity == AssignerRegularity.PerRackObject)
                     {
                         return _rackObjectAlreadyRegistered.Add(regular);
                     }
@@ -181,7 +181,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
         {
             // None has no tracker, so returning here also avoids a KeyNotFoundException in the
             // lookup below.
-            if (rackType == EffectsRackType.None)
+            if (rackType == EffectsRackType.NoType)
             {
                 // uses None when there is no rackslotid because its not set up yet
                 return;

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.Xml;
 
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Assigner;
+using static PRIRORA.AssignerLib.Assigner;
 using PRIRORA.NetworkTypes;
 
 using PRIRORA.Severity;

@@ -41,10 +41,10 @@ namespace PRIRORA.GraphicsAssignerLib.Query
         /// <summary>
         /// The mode flags compare against single enum values, so at most one of each group is true.
         /// </summary>
-        public bool IsCompressed { get { return QueryMode == QueryMode.COMPRESSED; } }
-        public bool IsExpanded { get { return QueryMode == QueryMode.EXPANDED; } }
-        public bool IsRoutes { get { return ShowMode == ShowMode.ROUTES; } }
-        public bool IsQuickControls { get { return ShowMode == ShowMode.QUICK_CONTROLS; } }
-        public bool IsFader { get { return ShowMode == ShowMode.FADER; } }
+        public bool IsCompressed { get { return QueryMode == QueryMode.Compressed; } }
+        public bool IsExpanded { get { return QueryMode == QueryMode.Expanded; } }
+        public bool IsRoutes { get { return ShowMode == ShowMode.Routes; } }
+        public bool IsQuickControls { get { return ShowMode == ShowMode.QuickControls; } }
+        public bool IsFader { get { return ShowMode == ShowMode.Faders; } }
     }
 }

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GraphicsAssignerLib.Query
 {

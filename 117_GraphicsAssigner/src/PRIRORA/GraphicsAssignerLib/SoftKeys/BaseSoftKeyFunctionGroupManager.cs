@@ -146,17 +146,17 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
 		/// </summary>
 		private FunctionCategory GetCategory( SoftKeyFunctionMenuItem menuItem )
 		{
-			if( menuItem.Regularity == AssignerRegularity.VectorFire )
+			if( menuItem.Regularity == AssignerRegularity.NotSet )
 			{
 				// Vector strips
 				return FunctionCategory.VectorFire;
 			}
-			else if( menuItem.Regularity == AssignerRegularity.VectorEvent )
+			else if( menuItem.Regularity == AssignerRegularity.PerEvent )
 			{
 				// Vector events
 				return FunctionCategory.VectorEvent;
 			}
-			else if( menuItem.Regularity == AssignerRegularity.FxStrip )
+			else if( menuItem.Regularity == AssignerRegularity.NotSet )
 			{
 				// FX strips
 				return FunctionCategory.FxStrip;

@@ -47,17 +47,17 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
 				// for rename updates.
 				foreach( int slot in SoftKeyGroupIdUtils.SoftKeySlotIndices[group] )
 				{
-					var replaceref = new AutoEventAssignerControl( group + "_TrackSoftKeysReplacement", AssignerRegularity.FaderProfileBankType, 0, slot );
+					var replaceref = new AutoEventAssignerControl( group + "_TrackSoftKeysReplacement", AssignerRegularity.PerSoftKey, 0, slot );
 					// The group is captured per loop iteration, so each handler reports the group
 					// it was registered for.
 					replaceref.DisplayChanged += ( _, e ) => OnReplaceDisplayChanged( e, group );
 
-					Assigner.TheAssigner.AssignByName( replaceref, group + "_SoftKeysReplacementUpdate", AssignerRegularity.Mute, 0, slot, AssignerFunctionLocation.SoftKeyGroup );
+					Assigner.TheAssigner.AssignByName( replaceref, group + "_SoftKeysReplacementUpdate", AssignerRegularity.PerSoftKey, 0, slot, AssignerFunctionLocation.Here );
 
-					var renameref = new AutoEventAssignerControl( group + "_TrackSoftKeysRename", AssignerRegularity.FaderProfileBankType, 0, slot );
+					var renameref = new AutoEventAssignerControl( group + "_TrackSoftKeysRename", AssignerRegularity.PerSoftKey, 0, slot );
 					renameref.DisplayChanged += ( _, e ) => OnRenameDisplayChanged( e, group );
 
-					Assigner.TheAssigner.AssignByName( renameref, group + "_SoftKeysRenameUpdate", AssignerRegularity.Mute, 0, slot, AssignerFunctionLocation.SoftKeyGroup );
+					Assigner.TheAssigner.AssignByName( renameref, group + "_SoftKeysRenameUpdate", AssignerRegularity.PerSoftKey, 0, slot, AssignerFunctionLocation.Here );
 				}
 			}
 		}

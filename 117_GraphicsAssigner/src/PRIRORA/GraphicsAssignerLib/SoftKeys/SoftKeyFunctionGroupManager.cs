@@ -81,7 +81,7 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
             {
                 // The item is registered only when a project client exists; without one, nothing
                 // is saved or loaded through the project.
-                Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.LegacyDataContractSerialization);
+                Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
 
                 // Both memento types are listed so the compressed serializer can read current
                 // files and the older tile-based format.
@@ -136,8 +136,8 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
                     {
                         // Only display-number, preset and macro functions carry context text that
                         // can go stale.
-                        if (funct.IsDisplayNumber || (funct.Regularity == AssignerRegularity.Presets)
-                            || (funct.Regularity == AssignerRegularity.Macros))
+                        if (funct.IsDisplayNumber || (funct.Regularity == AssignerRegularity.NotSet)
+                            || (funct.Regularity == AssignerRegularity.NotSet))
                         {
                             SoftKeyFunctionMenuItemExtensions.UpdateContextDisplay(funct, contextLabels);
                         }

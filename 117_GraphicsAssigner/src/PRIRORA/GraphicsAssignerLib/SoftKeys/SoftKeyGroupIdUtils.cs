@@ -24,11 +24,11 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         /// </summary>
         private static readonly Dictionary<SoftKeyGroupId, string> groupNames = new Dictionary<SoftKeyGroupId, string>
             {
-                { SoftKeyGroupId.MenuKeypad, "MenuKeypad" },
-                { SoftKeyGroupId.MuteUserKeys, "MuteUserKeys" },
+                { SoftKeyGroupId.Menu, "MenuKeypad" },
+                { SoftKeyGroupId.MuteUser, "MuteUserKeys" },
                 { SoftKeyGroupId.ChannelViewUserKeys, "ChannelViewUserKeys" },
-                { SoftKeyGroupId.ControlUserKeys, "ControlUserKeys" },
-                { SoftKeyGroupId.MasterUserKeys, "MasterUserKeys" },
+                { SoftKeyGroupId.ControlUser, "ControlUserKeys" },
+                { SoftKeyGroupId.MasterUser, "MasterUserKeys" },
                 { SoftKeyGroupId.SmallScreen, "SmallScreen" },
                 { SoftKeyGroupId.Ts300UserA, "Ts300UserA" },
                 { SoftKeyGroupId.Ts300UserB, "Ts300UserB" },
@@ -40,8 +40,8 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         /// </summary>
         private static readonly Dictionary<SoftKeyGroupId, int> softKeyCounts = new Dictionary<SoftKeyGroupId, int>
             {
-                { SoftKeyGroupId.MuteUserKeys, 10 }, // 10 keys
-                { SoftKeyGroupId.MenuKeypad, 12 }, // 12 keys
+                { SoftKeyGroupId.MuteUser, 10 }, // 10 keys
+                { SoftKeyGroupId.Menu, 12 }, // 12 keys
                 { SoftKeyGroupId.ChannelViewUserKeys, 16 }, // 16 keys
             };
 
@@ -179,13 +179,13 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         /// </summary>
         private static void ApplyAmendments()
         {
-            if (ValidSoftKeyGroups.Contains(SoftKeyGroupId.MenuKeypad))
+            if (ValidSoftKeyGroups.Contains(SoftKeyGroupId.Menu))
             {
                 // MenuKeypad configuration index 10 maps to soft key 11, which is then labelled
                 // "0" below, so both maps must change together. No entry maps onto index 10 here,
                 // so on MenuKeypad the default lookup never yields 10.
-                indexOverrides[Tuple.Create(SoftKeyGroupId.MenuKeypad, 10)] = 11;
-                displayNameOverrides[Tuple.Create(SoftKeyGroupId.MenuKeypad, 11)] = "0";
+                indexOverrides[Tuple.Create(SoftKeyGroupId.Menu, 10)] = 11;
+                displayNameOverrides[Tuple.Create(SoftKeyGroupId.Menu, 11)] = "0";
             }
         }
     }

@@ -18,12 +18,12 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         public SoftKeyRenameAssignerFunction(FunctionId functionId)
             : base(
                 functionId, 
-                DisplayAs.SoftKeyRenameArgs, 
+                DisplayAs.DisplayAsSoftKeyRequestRename, 
                 null, 
-                InputValidity.PrepareOnly, 
-                OutputValidity.InputOnly, 
-                DisplayUnits.Unused, 
-                LedColourType.Unset, 
+                InputValidity.InputValid, 
+                OutputValidity.OutputInvalid, 
+                DisplayUnits.DisplayUnitsUnknown, 
+                LedColourType.NotSet, 
                 true)
         {
         }

@@ -11,7 +11,7 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
     {
         public SoftKeyRenameTrackerAssignerFunction(SoftKeyGroupId groupId, int index)
             : base(groupId + SoftKeyFunctionGroupManager.SoftKeyRenameTrackerNameSuffix,
-                   AssignerRegularity.GeneralPurpose, 0, index, DisplayAs.SoftKeyRename, null)
+                   AssignerRegularity.PerSoftKey, 0, index, DisplayAs.DisplayAsSoftKeyRename, null)
         {
         }
 

@@ -11,7 +11,7 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
     {
         public SoftKeyReplacementTrackerAssignerFunction(SoftKeyGroupId groupId, int index)
             : base(groupId + SoftKeyFunctionGroupManager.SoftKeyReplacementTrackerNameSuffix,
-                   AssignerRegularity.GeneralPurpose, 0, index, DisplayAs.SoftKeyAssignment, null)
+                   AssignerRegularity.PerSoftKey, 0, index, DisplayAs.DisplayAsSoftKeyReplacement, null)
         {
         }
 

@@ -27,12 +27,12 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         public SoftKeyReplacementsTallyFunction(FunctionId functionId)
             : base(
                 functionId, 
-                DisplayAs.SoftKeyReplacements, 
+                DisplayAs.DisplayAsSoftKeyReplacementsTally, 
                 null, 
-                InputValidity.PrepareOnly, 
-                OutputValidity.WhenRequested, 
-                DisplayUnits.Unused, 
-                LedColourType.Unset, 
+                InputValidity.InputValid, 
+                OutputValidity.OutputValid, 
+                DisplayUnits.DisplayUnitsUnknown, 
+                LedColourType.NotSet, 
                 true)
         {
             // Registers one replacer per valid group and gives each group an empty slot map, so

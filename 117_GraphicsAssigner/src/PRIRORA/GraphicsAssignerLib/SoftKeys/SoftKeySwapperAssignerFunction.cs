@@ -18,12 +18,12 @@ namespace PRIRORA.GraphicsAssignerLib.SoftKeys
         public SoftKeySwapperAssignerFunction(FunctionId functionId)
             : base(
                 functionId, 
-                DisplayAs.SoftKeySwapperArgs, 
+                DisplayAs.DisplayAsSoftKeyRequestReplacement, 
                 null, 
-                InputValidity.PrepareOnly, 
-                OutputValidity.InputOnly, 
-                DisplayUnits.Unused, 
-                LedColourType.Unset, 
+                InputValidity.InputValid, 
+                OutputValidity.OutputInvalid, 
+                DisplayUnits.DisplayUnitsUnknown, 
+                LedColourType.NotSet, 
                 true)
         {
         }

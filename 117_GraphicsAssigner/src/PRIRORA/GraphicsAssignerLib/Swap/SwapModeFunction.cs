@@ -9,8 +9,8 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 	/// </summary>
 	public class SwapModeFunction : EnumGenericFunction<SwapMode>
 	{
-		private static readonly EnumValueEventArgs<SwapMode> PresetSwapValue = new EnumValueEventArgs<SwapMode>(SwapMode.PresetSwap);
-		private static readonly EnumValueEventArgs<SwapMode> BankSwapValue = new EnumValueEventArgs<SwapMode>(SwapMode.BankSwap);
+		private static readonly EnumValueEventArgs<SwapMode> PresetSwapValue = EnumValueEventArgs<SwapMode>.GetEnumValueEventArgs(SwapMode.Tile);
+		private static readonly EnumValueEventArgs<SwapMode> BankSwapValue = EnumValueEventArgs<SwapMode>.GetEnumValueEventArgs(SwapMode.Bank);
 		private static readonly EnumValueEventArgs<SwapMode> DefaultValue = Options.Options.IsBroadcastFamily ? BankSwapValue : PresetSwapValue;
 
 		public SwapModeFunction(string name, AssignerRegularity regularity, int regular, int index)
@@ -18,7 +18,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 		{
 			// The three strings are the short, medium and full captions; no storage or grouping is
 			// attached.
-			SetFunctions(new EnumGenericAssignerFunction<SwapMode>(name, regularity, regular, index, new[]{"SwpM", "SwpMde", "Swap Mode"}, this, DisplayAs.SmallCaption),
+			SetFunctions(new EnumGenericAssignerFunction<SwapMode>(name, regularity, regular, index, new[]{"SwpM", "SwpMde", "Swap Mode"}, this, DisplayAs.DisplayAsString),
 				             new NoGenericStorage(this), new NoGenericGrouping(this));
 		}
 

@@ -23,10 +23,10 @@ namespace PRIRORA.RalneRen.Platform.PathNumberMapViewer
             : base(
                 new NetworkFunctionId(
                     pathRegularity + "PathDisplayNumMap",
-                    AssignerRegularity.System,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
-                    AssignerFunctionLocation.UtilsServer),
+                    AssignerFunctionLocation.AudioServer),
                 null /* no initLedValueEventArgs because it's not controlling an LED */)
         {
             m_pathRegularity = pathRegularity;
