@@ -56,7 +56,7 @@ public class SetSSFavouriteViewFunction : AssignerFunction
         int index,
         string selectionFunctionName)
         : base(name, regularity, regular, index,
-            DisplayAs.DisplayAsString, null, InputValidity.InputInvalid, OutputValidity.OutputValid,
+            DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid,
             DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
         m_selectionFunctionName = selectionFunctionName;
@@ -120,7 +120,7 @@ public class GotoSSFavouriteViewFunction : AssignerFunction
         int regular,
         int index)
         : base(name, regularity, regular, index,
-            DisplayAs.DisplayAsString, LedValueEventArgs.Off, InputValidity.InputInvalid, OutputValidity.OutputValid,
+            DisplayAs.DisplayAsString, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid,
             DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
         m_regularity = regularity;

@@ -14,7 +14,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// output are both ignored.
         /// </summary>
         public ColourFunction(string name, AssignerRegularity regularity, int regular, int index, LedColourType colour)
-            : base(name, regularity, regular, index, DisplayAs.DisplayAsInt, new RealValueEventArgs(0.0), InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, colour)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsReal, new RealValueEventArgs(0.0), InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, colour)
         {
         }
 

@@ -11,7 +11,7 @@ namespace PRIRORA.GraphicsAssignerLib {
         /// </summary>
         public HighlightedFunction(string name, int regular, AssignerRegularity regularity, int index)
             : base (name, regularity, regular, index, DisplayAs.DisplayAsInt, new IntValueEventArgs(0),
-            InputValidity.InputInvalid, OutputValidity.OutputValidUnknown, DisplayUnits.DisplayUnitsUnknown, LedColourType.Yellow, true)  {
+            InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Yellow, true)  {
         }
 
         /// <summary>
