@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using System.Linq;
-using PRIRORA.NetworkTypes.Ranges;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AssignerGroups
@@ -15,11 +14,11 @@ namespace PRIRORA.AssignerGroups
         #region Public Static Properties
 
         public static readonly NetworkFunctionId NoFunctionId = new NetworkFunctionId("No Function",
-                                                                    AssignerRegularity.All, 0, 0, AssignerFunctionLocation.Unspecified);
+                                                                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
         public static readonly NetworkFunctionId LedOnId = new NetworkFunctionId("LedOn",
-                                                                 AssignerRegularity.All, 0, 0, AssignerFunctionLocation.Unspecified);
+                                                                 AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         public static readonly NetworkFunctionId LedOffId = new NetworkFunctionId("LedOff",
-                                                                  AssignerRegularity.All, 0, 0, AssignerFunctionLocation.Unspecified);
+                                                                  AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
         #endregion
 
@@ -119,7 +118,7 @@ namespace PRIRORA.AssignerGroups
                 {
                     // No functions doesn't already exist - create one
                     noFunctionGroup = new FunctionGroup("NoFunctionsGroup" + numNoFunctions,
-                                        AssignerRegularity.All, 0, 0);
+                                        AssignerRegularity.PerConsole, 0, 0);
                     for (var nfNum = 0; nfNum < numNoFunctions; ++nfNum)
                     {
                         // Each slot holds NoFunctionId, so controls mapped through this group get

@@ -73,7 +73,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             public PageSelectionFunction(string selectionFunctionName, string effectFunctionGroup, ExternallyPagedInsertGroupSelector owner)
 
                 // registered as a function so that it receives input events
-                : base(selectionFunctionName, AssignerRegularity.Function, 0, 0, NetworkTypes.DisplayAs.Undefined, null, InputValidity.One, OutputValidity.None, DisplayUnits.None, LedColourType.Green, true)
+                : base(selectionFunctionName, AssignerRegularity.PerConsole, 0, 0, NetworkTypes.DisplayAs.DisplayAsNothing, null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
             {
                 // The page is identified only by its effect group base name, which becomes the
                 // group name for every path once this page is touched.
@@ -95,7 +95,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 }
 
                 // Only touch events select a page; release and other switch values are ignored.
-                if (switchValueEventArgs.SwitchValue == SwitchEventType.Touched || switchValueEventArgs.SwitchValue == SwitchEventType.TouchedAndMomentaryFired)
+                if (switchValueEventArgs.SwitchValue == SwitchEventType.PrePress || switchValueEventArgs.SwitchValue == SwitchEventType.PrePress)
                 {
                     // update the page
                     _owner.SelectPage(_effectFunctionGroup);

@@ -115,10 +115,10 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
 
             // A valid slot id points the content monitor at that slot; its effect type then comes
             // back through Display and refreshes the group.
-            if (rackSlotId != null && rackSlotId.Regularity != AssignerRegularity.NoFunction)
+            if (rackSlotId != null && rackSlotId.Regularity != AssignerRegularity.NotSet)
             {
                 //rackslot has been added to the page, use the function id
-                Assigner.TheAssigner.AssignById(monitor, new NetworkFunctionId("FXRackSlotContent", rackSlotId.Regularity, rackSlotId.Regular, 0, AssignerFunctionLocation.PageOverlayRack));
+                Assigner.TheAssigner.AssignById(monitor, new NetworkFunctionId("FXRackSlotContent", rackSlotId.Regularity, rackSlotId.Regular, 0, AssignerFunctionLocation.Here));
                 return;
             }
 
@@ -165,7 +165,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             /// </summary>
             public override void Display(ValueEventArgs e)
             {
-                if (_prepareOutput == null || _prepareOutput.OutputValid != OutputValidity.Valid)
+                if (_prepareOutput == null || _prepareOutput.OutputValid != OutputValidity.OutputValid)
                 {
                     // Outputs not valid, so don't allow a Display event to propagate any further.
                     return;
@@ -189,7 +189,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 _prepareOutput = e;
                 // Invalid output clears the type at once, so the path turns blank without waiting
                 // for a Display.
-                if (e.OutputValid != OutputValidity.Valid)
+                if (e.OutputValid != OutputValidity.OutputValid)
                 {
                     SetEffectType(null);
                 }

@@ -94,7 +94,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             }
 
             // Create insert active state monitors.
-            var insertAFocusMonitorControl = new AutoEventAssignerControl("InsertGroupSelector.InsertAActiveCtrl", AssignerRegularity.Focus, 0, 0);
+            var insertAFocusMonitorControl = new AutoEventAssignerControl("InsertGroupSelector.InsertAActiveCtrl", AssignerRegularity.PerConsole, 0, 0);
             // The handler is attached before AssignById so that a value reported as soon as the
             // control is assigned still reaches InsertAValueChanged.
             insertAFocusMonitorControl.DisplayChanged += InsertAValueChanged;
@@ -104,7 +104,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             // slot the monitors follow.
             if (insertBActiveFunctionId != null)
             {
-                var insertBFocusMonitorControl = new AutoEventAssignerControl("InsertGroupSelector.InsertBActiveCtrl", AssignerRegularity.Focus, 0, 0);
+                var insertBFocusMonitorControl = new AutoEventAssignerControl("InsertGroupSelector.InsertBActiveCtrl", AssignerRegularity.PerConsole, 0, 0);
                 insertBFocusMonitorControl.DisplayChanged += InsertBValueChanged;
                 Assigner.TheAssigner.AssignById(insertBFocusMonitorControl, insertBActiveFunctionId);
             }
@@ -155,7 +155,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 var rackSlot = _privateRackSlotMonitor[ifgsp].RackSlotId;
 
                 // Check if there is a rackslot and whether it has been added
-                if (rackSlot == null || rackSlot.Regularity == AssignerRegularity.NoFunction)
+                if (rackSlot == null || rackSlot.Regularity == AssignerRegularity.NotSet)
                 {
                     // Change functiongroup to blank because the insert rackslot ref hasn't been added to the rack yet
                     functionGroup.Swap(_selectedGroupKey, _blankGroup);
@@ -229,7 +229,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                         rackSlotMonitorControl.Key.Regularity,
                         rackSlotMonitorControl.Key.Regular,
                         0,
-                        AssignerFunctionLocation.PageOverlayRack);
+                        AssignerFunctionLocation.Here);
                 }
                 else
                 {
@@ -279,7 +279,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
                 _pathFunctionGroupSpecifier = pathSpecifier;
                 _owner = owner;
 
-                _rackSlotMonitorControl = new AutoEventAssignerControl("InsertGroupSelectorRackSlotHelperCtrl", AssignerRegularity.Focus, 0, 0);
+                _rackSlotMonitorControl = new AutoEventAssignerControl("InsertGroupSelectorRackSlotHelperCtrl", AssignerRegularity.PerConsole, 0, 0);
                 _rackSlotMonitorControl.DisplayChanged += DisplayChanged;
                 _rackSlotMonitorControl.PrepareChanged += PrepareChanged;
             }
@@ -308,7 +308,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupHelpers
             {
                 // This must be set before any display handling, because DisplayChanged is gated on
                 // it.
-                _enabled = e.OutputValid == OutputValidity.Valid;
+                _enabled = e.OutputValid == OutputValidity.OutputValid;
 
                 if (!_enabled)
                 {
