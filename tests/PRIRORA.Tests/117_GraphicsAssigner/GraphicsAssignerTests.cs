@@ -141,6 +141,34 @@ namespace PRIRORA.Tests.GraphicsAssignerLib
         }
 
         [Fact]
+        public void ASelectionBlockKeepsOnePathSelectedAndFollowsTheSelectionFunction()
+        {
+            int index = 2000 + Next();
+            string name = Unique("Block");
+            var published = new SelectedRegularityRegularFunction(name + ".SelectedRegular", AssignerRegularity.PerConsole, 0, index);
+            var shown = new List<ValueEventArgs>();
+            AssignedControl(published.Id, shown);
+            var block = SelectionBlock.GetBlock(name, AssignerFunctionLocation.Here, index);
+
+            SelectionFunction first = block.GetSelectedFunction(AssignerRegularity.PerChan, 4, index, false);
+            SelectionFunction second = block.GetSelectedFunction(AssignerRegularity.PerAux, 2, index, false);
+            AssignedControl(first.Id).Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            var selectSecond = AssignedControl(second.Id);
+            selectSecond.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+
+            Assert.False(first.Selected);
+            Assert.True(second.Selected);
+            var last = (RegularityRegularValueEventArgs)shown[shown.Count - 1];
+            Assert.Equal(Path(AssignerRegularity.PerAux, 2), Path(last.Regularity, last.Regular));
+
+            // A selection made elsewhere through the published function moves the block's selection.
+            var elsewhere = AssignedControl(published.Id);
+            elsewhere.Send(new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 4));
+            Assert.True(first.Selected);
+            Assert.False(second.Selected);
+        }
+
+        [Fact]
         public void FavouriteViewButtonsStoreTheSelectionAndRecallIt()
         {
             int index = 1000 + Next();
