@@ -25,7 +25,7 @@ namespace GraphicsAssigner
         /// <param name="regular">the regular for the varaible</param>
         /// <param name="regularity">the regularity of the varaible</param>
         public ActionInfo(string name, int regular, AssignerRegularity regularity, int index)
-            : base(name, regularity, regular, index, DisplayAs.DisplayAsNothing, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
+            : base(name, regularity, regular, index, DisplayAs.None, null, InputValidity.InputOrOutputValid, OutputValidity.InputOrOutputValid, DisplayUnits.None, LedColourType.None, true)
         {
         }
 

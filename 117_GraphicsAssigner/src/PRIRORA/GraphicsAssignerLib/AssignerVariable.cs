@@ -94,14 +94,14 @@ namespace PRIRORA.GraphicsAssignerLib
             m_name = name;
             string variableName = name + "_Function";
 
-            if (location == AssignerFunctionLocation.Here)
+            if (location == AssignerFunctionLocation.Assigner)
             {
 
                 // Only the first variable with a given name creates the function; later ones reuse
                 // it.
                 if (!s_assignerFunctions.ContainsKey(name))
                 {
-                    ActionInfo<T> variable = new ActionInfo<T>(variableName, 0, AssignerRegularity.PerLayer, 0);
+                    ActionInfo<T> variable = new ActionInfo<T>(variableName, 0, AssignerRegularity.Layer, 0);
                     s_assignerFunctions.Add(name, variable);
                 }
 
@@ -125,14 +125,14 @@ namespace PRIRORA.GraphicsAssignerLib
             }
             else  //GraphicsAssigner
             {
-                m_assignerControl = new AutoEventAssignerControl(name + "_Control", AssignerRegularity.PerConsole);
+                m_assignerControl = new AutoEventAssignerControl(name + "_Control", AssignerRegularity.Push);
 
                 m_assignerControl.DisplayChanged += ControlDisplayChanged;
                 m_assignerControl.PrepareChanged += ControlPrepareChanged;
 
                 // Binds to the Assigner-side function by its "_Function" name, so both sides must
                 // use the same base name.
-                Assigner.TheAssigner.AssignByName(m_assignerControl, variableName, AssignerRegularity.PerLayer, 0, 0, location);
+                Assigner.TheAssigner.AssignByName(m_assignerControl, variableName, AssignerRegularity.Layer, 0, 0, location);
             }
 
             AddToList(this);
