@@ -22,16 +22,26 @@ namespace PRIRORA.Tests.NetworkDatabase
     /// </summary>
     internal static class DiscoverableNetworkDatabase
     {
-        private static readonly Lazy<Uri> s_informationEndpoint = new Lazy<Uri>(() =>
+        private static readonly Lazy<bool> s_discoverable = new Lazy<bool>(() =>
         {
             LoopbackHostProvider.Install();
             NetworkDatabaseLib.NetworkDatabase.Instance.MakeDiscoverable();
-            return new Uri(NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
-                .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable)
-                .BaseAddresses.Single());
+            return true;
         });
 
-        public static Uri InformationEndpoint => s_informationEndpoint.Value;
+        /// <summary>
+        /// The information service's address now: it moves when a test changes the host's address.
+        /// </summary>
+        public static Uri InformationEndpoint
+        {
+            get
+            {
+                _ = s_discoverable.Value;
+                return new Uri(NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
+                    .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable)
+                    .BaseAddresses.Single());
+            }
+        }
 
         /// <summary>
         /// Has the database learn this machine's components from its own information endpoint.
