@@ -20,7 +20,7 @@ namespace DspIO
             if (localSource == null)
             {
                 // Error has already been printed by conversion function
-                return Result.InvalidSource;
+                return Result.UnknownSource;
             }
 
             return router.MakeRoute(localSource, dest);
@@ -32,7 +32,7 @@ namespace DspIO
             if (localDest == null)
             {
                 // Error has already been printed by conversion function
-                return Result.InvalidDest;
+                return Result.UnknownDestination;
             }
 
             return router.MakeRoute(source, localDest);
@@ -46,14 +46,14 @@ namespace DspIO
             if (localSource == null)
             {
                 // Error has already been printed by conversion function
-                return Result.InvalidSource;
+                return Result.UnknownSource;
             }
 
             var localDest = router.ResolveDest(destAddress);
             if (localDest == null)
             {
                 // Error has already been printed by conversion function
-                return Result.InvalidDest;
+                return Result.UnknownDestination;
             }
 
             return router.MakeRoute(localSource, localDest);
@@ -65,7 +65,7 @@ namespace DspIO
             if (localDest == null)
             {
                 // Error has already been printed by conversion function
-                return Result.InvalidDest;
+                return Result.UnknownDestination;
             }
 
             return router.ClearRoute(localDest);

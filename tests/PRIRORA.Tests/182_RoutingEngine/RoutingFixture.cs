@@ -76,6 +76,9 @@ namespace PRIRORA.Tests.RoutingEngine
 
         public static Router Router { get; }
 
+        /// <summary>Builds the streaming node of a host that a test adds.</summary>
+        public static DynamicStreamingNode.Factory Nodes { get; }
+
         static RoutingFixture()
         {
             var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(Router).Assembly), new TypeCatalog(typeof(HeadphonesInhibitor))));
@@ -124,7 +127,7 @@ namespace PRIRORA.Tests.RoutingEngine
             NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 2), new Terminal(SideBox.Address.HostID, 1), SignalFlows.Transmit)));
             container.GetExportedValue<StreamingResourceAllocatorRegistry>().Register(Link);
 
-            var nodes = container.GetExportedValue<DynamicStreamingNode.Factory>();
+            var nodes = Nodes = container.GetExportedValue<DynamicStreamingNode.Factory>();
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(Desk));
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(StageBox));
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(SideBox));

@@ -58,15 +58,15 @@ namespace PRIRORA.DspIO
 
             switch (action)
             {
-                case StateChange.Add:
+                case StateChange.Start:
                     // Uses the stream's own source and destination with no slot registry lookup.
-                    return mRouter.OrderResource(stream.Source, stream.Destination);
+                    return mRouter.MakeRoute(stream.Source, stream.Destination);
 
-                case StateChange.Remove:
-                    return mRouter.AddCommand(stream.Destination);
+                case StateChange.Stop:
+                    return mRouter.ClearRoute(stream.Destination);
 
                 default:
-                    // Only Add and Remove are handled; any other StateChange throws.
+                    // Only Start and Stop are handled; any other StateChange throws.
                     throw new ArgumentOutOfRangeException(nameof(action));
             }
         }
@@ -74,8 +74,8 @@ namespace PRIRORA.DspIO
         Result IStreamsSignalTypes.ConfigureOriginToTerminal(StateChange action, OriginStream origin,
             TerminalStream terminal)
         {
-            // Origin-to-terminal pairs never change DSP routing and always report NoAction.
-            return Result.NoAction;
+            // Origin-to-terminal pairs never change DSP routing; there is nothing to do, which is Ok.
+            return Result.Ok;
         }
 
         Result IStreamsSignalTypes.ConfigureThroughToTerminal(StateChange action, ThroughStream through,
@@ -87,17 +87,17 @@ namespace PRIRORA.DspIO
             // Remove also fails without an assignment.
             var source = DspAudioSlotAssignmentRegistry.Sources.GetStreamedAudioSource(terminal);
             if (source == null)
-                return Result.NoSourceFound;
+                return Result.UnknownSource;
 
             switch (action)
             {
-                case StateChange.Add:
+                case StateChange.Start:
                     // The looked-up source is wrapped on the primary leg before it is routed to
                     // the terminal's destination.
-                    return mRouter.OrderResource(source.AddCommand(), terminal.Destination);
+                    return mRouter.MakeRoute(source.ToLeg(), terminal.Destination);
 
-                case StateChange.Remove:
-                    return mRouter.AddCommand(terminal.Destination);
+                case StateChange.Stop:
+                    return mRouter.ClearRoute(terminal.Destination);
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(action));
@@ -113,17 +113,17 @@ namespace PRIRORA.DspIO
             // and Remove return NoDestinationFound.
             var destination = DspAudioSlotAssignmentRegistry.Dests.GetStreamedAudioDest(origin);
             if (destination == null)
-                return Result.NoDestinationFound;
+                return Result.UnknownDestination;
 
             switch (action)
             {
-                case StateChange.Add:
-                    return mRouter.OrderResource(origin.Source, destination.AddCommand());
+                case StateChange.Start:
+                    return mRouter.MakeRoute(origin.Source, destination.ToLeg());
 
-                case StateChange.Remove:
-                    // Removal here calls UpdateStub on the slot destination, unlike the other
-                    // Remove cases, which pass a destination to AddCommand.
-                    return mRouter.UpdateStub(destination.AddCommand());
+                case StateChange.Stop:
+                    // Removal here clears the slot destination leg, unlike the other
+                    // Stop cases, which clear a destination by address.
+                    return mRouter.ClearRoute(destination.ToLeg());
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(action));
@@ -133,8 +133,8 @@ namespace PRIRORA.DspIO
         Result IStreamsSignalTypes.ConfigureThroughToThrough(StateChange action, ThroughStream outThrough,
             ThroughStream inThrough)
         {
-            // Through-to-through pairs always report NoAction.
-            return Result.NoAction;
+            // Through-to-through pairs have nothing to do either, which is Ok.
+            return Result.Ok;
         }
 
         #endregion

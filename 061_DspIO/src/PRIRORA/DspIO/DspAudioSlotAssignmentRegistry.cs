@@ -1,5 +1,6 @@
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
+using PRIRORA.SolraLor.Connections;
 
 namespace PRIRORA.DspIO
 {

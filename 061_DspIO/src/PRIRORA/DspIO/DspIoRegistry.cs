@@ -78,7 +78,7 @@ namespace PRIRORA.DspIO
 			PriroraAssert.Assert(!address.IsFullyMasked, "!address.IsFullyMasked");
 
 			return
-				DomainsManager.GetNestedDomains(address, IoStyle.Dest, default(Signals))
+				DomainsManager.GetNestedDomains(address, IoStyle.Destination, default(Signals))
 							   .Where(domain => domain.Address.IsComponent).Select(
 								   NamedDestFactory.Create)
 							   .WhereNotNull()
@@ -148,11 +148,11 @@ namespace PRIRORA.DspIO
 				if (address.IsFullyMasked)
 					return null;
 
-				// A non-component address names the whole routable, so the leg is added as a
-				// nested component to get the per-leg domain name; for example leg 2 becomes
-				// nested component 2.
+				// A non-component address names the whole routable, so the leg's component is
+				// nested to get the per-leg domain name; components are numbered from 1, so for
+				// example leg 2 becomes nested component 3.
 				if (!address.IsComponent)
-					address = address.CreateNested((ushort) routableLeg.Leg, IoStyle.Any);
+					address = address.CreateNested((ushort) (routableLeg.Leg + 1), IoStyle.Any);
 
 				var domainName = DomainsManager.Lookup(address);
 

@@ -5,7 +5,7 @@ namespace PRIRORA.DspIO
     using System.Diagnostics;
     using System.Linq;
     using PRIRORA.CmdInterp;
-    using PRIRORA.Diagnostics;
+    using PRIRORA.DspIO.Diagnostics;
     using SolraLor;
     using PRIRORA.RoutingEngine;
     using PRIRORA.RoutingEngine.Diagnostics;
@@ -179,7 +179,7 @@ namespace PRIRORA.DspIO
             if (!source.Routable.GetDspOutputSlot(out var slotNum, source.Leg))
             {
                 Tracing.TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to recover DSP output slot of {0}.", source);
-                return Result.InvalidSource;
+                return Result.UnknownSource;
             }
 
             using (this.Lock.Write())
@@ -189,7 +189,7 @@ namespace PRIRORA.DspIO
                 if (!dest.Routable.MakeInputRoute(slotNum, dest.Leg))
                 {
                     Tracing.TraceSource.TraceEvent(TraceEventType.Error, 0, "Failed to route DSP slot {0} into '{1}'.", slotNum, dest);
-                    return Result.OperationFailed;
+                    return Result.GeneralError;
                 }
 
                 Tracing.TraceSource.TraceEvent(TraceEventType.Information, 0, "Made DSP route from '{0}' to '{1}'.", source, dest);
@@ -225,7 +225,7 @@ namespace PRIRORA.DspIO
 
                 // This overwrites any earlier source for this destination leg.
                 this.sourceByDest.Store(dest.Routable, dest.Leg, source);
-                return Result.Succeeded;
+                return Result.Ok;
             }
         }
 
@@ -267,7 +267,7 @@ namespace PRIRORA.DspIO
                 }
 
                 Tracing.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Unmade DSP route from '{0}' to '{1}' .", existingSource, dest);
-                return Result.Succeeded;
+                return Result.Ok;
             }
         }
 

@@ -34,6 +34,24 @@ namespace PRIRORA.DspIO
         public event EventHandler<DspSlotEventArgs> OutputSlotChanged;
 
         /// <summary>
+        ///     Creates the <see cref="RoutableDspCardInput" /> of each given DSP object that has none yet.
+        /// </summary>
+        /// <param name="coreInputs">Underlying DSP objects.</param>
+        public static void Allocate(IEnumerable<CoreInput> coreInputs)
+        {
+            lock (instances)
+            {
+                foreach (var coreInput in coreInputs)
+                {
+                    if (!instances.ContainsKey(coreInput.UId))
+                    {
+                        instances.Add(coreInput.UId, new RoutableDspCardInput(coreInput));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         ///     Gets the instance of <see cref="RoutableDspCardInput" />    at a given index number from the underlying DSP object.
         /// </summary>
         /// <param name="dspInputNum">DSP input number.</param>

@@ -29,6 +29,24 @@ namespace PRIRORA.DspIO
         }
 
         /// <summary>
+        ///     Creates the <see cref="RoutableDspCardOutput" /> of each given DSP object that has none yet.
+        /// </summary>
+        /// <param name="coreOutputs">Underlying DSP objects.</param>
+        public static void Allocate(IEnumerable<CoreOutput> coreOutputs)
+        {
+            lock (instances)
+            {
+                foreach (var coreOutput in coreOutputs)
+                {
+                    if (!instances.ContainsKey(coreOutput.UId))
+                    {
+                        instances.Add(coreOutput.UId, new RoutableDspCardOutput(coreOutput));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         ///     Gets the instance of<see cref="RoutableDspCardOutput" />    at a given index number from the underlying DSP object.
         /// </summary>
         /// <param name="dspOutputNum">DSP output number.</param>

@@ -108,7 +108,7 @@ namespace PRIRORA.DspIO
 			}
 
 			Console.WriteLine("Sources:");
-			foreach (string name in names.GenerateIndexedName())
+			foreach (string name in Diagnostics.Formatting.FormatEntireTable(names))
 				Console.WriteLine(name);
 		}
 
@@ -123,7 +123,7 @@ namespace PRIRORA.DspIO
 			else
 			{
 				Console.WriteLine("Destinations:");
-				foreach (string name in names.GenerateIndexedName())
+				foreach (string name in Diagnostics.Formatting.FormatEntireTable(names))
 					Console.WriteLine(name);
 			}
 		}

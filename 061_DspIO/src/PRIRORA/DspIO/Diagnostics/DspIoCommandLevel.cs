@@ -30,8 +30,8 @@ namespace PRIRORA.DspIO.Diagnostics
 
             // Assemble
             this.CmdLevel.AddCmd(new ShowDspTerminalSlotsCommand().TermslotCommand);
-            this.CmdLevel.AddCmd(new GroupServiceDriveConverter(registry).UpdateStub);
-            this.CmdLevel.AddCmd(new DatabaseAttributeDriveConverter(registry, dspSignalRouter).UpdateStub);
+            this.CmdLevel.AddCmd(new RoutableDspIOs(registry).CommandInterface);
+            this.CmdLevel.AddCmd(new RoutingCommands(registry, dspSignalRouter).DomainRoutesCmd);
         }
 
         /// <summary>

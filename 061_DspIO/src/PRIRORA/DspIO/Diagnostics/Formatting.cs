@@ -14,7 +14,7 @@ namespace PRIRORA.DspIO.Diagnostics
 
         // Formats a DSP I/O object name (aka domain name with type) for display, assuming its type and domain name are aligned to a column
         // based on the domain name width.
-        public string FormatName<TDspObject> (DomainNamedDspObject<TDspObject> d)
+        public string FormatName<TDspObject> (NamedRoutable<TDspObject> d)
             where TDspObject : class, IRoutable
         {
             string domName = d.DomainName.ToString ();
@@ -28,7 +28,7 @@ namespace PRIRORA.DspIO.Diagnostics
         // Given a collection of DSP objects containing domain names, returns strings containing the domain name and type for each,
         // aligned to a fixed column width based on the maximum domain name length.
         public static IEnumerable<string> FormatEntireTable<TDspObject>
-                (IList<DomainNamedDspObject<TDspObject>> objs) where TDspObject : class, IRoutable
+                (IList<NamedRoutable<TDspObject>> objs) where TDspObject : class, IRoutable
         {
             PriroraAssert.Assert (objs != null);
             // Every element is dereferenced for its domain name, so the list must hold no null
@@ -43,7 +43,7 @@ namespace PRIRORA.DspIO.Diagnostics
 
             // The result is lazy: names are formatted only when enumerated, so changes to objs
             // before then show up in the output.
-            return objs.Select<DomainNamedDspObject<TDspObject>, string> (formatter.FormatName);
+            return objs.Select<NamedRoutable<TDspObject>, string> (formatter.FormatName);
         }
     }
 }

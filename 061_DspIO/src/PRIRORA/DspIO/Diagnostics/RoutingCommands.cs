@@ -12,7 +12,7 @@ using PRIRORA.CmdInterp;
 namespace PRIRORA.DspIO.Diagnostics
 {
     // A command supplier class that registers commands related to DSP signal routing.
-    class RoutingCommands : DspIoRegistry.DomainCommandSupplier
+    class RoutingCommands : DspRoutableQueries
     {
         public RoutingCommands (DspIoRegistry reg, DspSignalRouter router) : base (reg)
         {
@@ -25,20 +25,20 @@ namespace PRIRORA.DspIO.Diagnostics
         {
             get {
                 return new Cmd ("Signalroutes", "Queries DSP signal routes.", CommandHandler,
-                    new MandatoryArgument (m_Reg, "I/O Net domain within which to display associated DSP signal routes."),
-                    new SwitchArgument ('s', SourcesSwitch, "Show routes from DSP source(s)"),
-                    new SwitchArgument ('d', DestsSwitch, "Show routes to DSP destination(s)"));
+                    new MandatoryArgument (domainName, "I/O Net domain within which to display associated DSP signal routes."),
+                    new SwitchArgument ('s', sources, "Show routes from DSP source(s)"),
+                    new SwitchArgument ('d', dests, "Show routes to DSP destination(s)"));
             }
         }
         
         private void CommandHandler (UserArgumentValues argVals)
         {
             string domName;
-            if (!argVals.GetValueForArgument (m_Reg, out domName))
+            if (!argVals.GetValueForArgument (domainName, out domName))
                 return;
 
             // Resolve the domain name.
-            Address domAddr = AddressResolver.Resolve (new DomainName (domName), default (RoutingAssignerArgs.IoStyle));
+            Address domAddr = DomainsManager.Resolve (new DomainName (domName), default (NetworkTypes.RoutingAssignerArgs.IoStyle));
             // A fully masked address means resolution failed; the Show methods assert it is not
             // masked, so this check must stay ahead of them.
             if (domAddr.IsFullyMasked)
@@ -47,8 +47,8 @@ namespace PRIRORA.DspIO.Diagnostics
                 return;
             }
 
-            var onlySources = argVals.ArgumentIsPresent (SourcesSwitch);
-            var onlyDests = argVals.ArgumentIsPresent (DestsSwitch);
+            var onlySources = argVals.ArgumentIsPresent (sources);
+            var onlyDests = argVals.ArgumentIsPresent (dests);
 
             // With neither switch, or with both, this and the next block both run, so both
             // sections are shown; a single switch selects only its section.
@@ -72,7 +72,7 @@ namespace PRIRORA.DspIO.Diagnostics
             PriroraAssert.Assert (!domAddr.IsFullyMasked);
 
             // Obtain the relevant DSP objects.
-            var dspObjs = SourcesInDomain (domAddr).ToArray ();
+            var dspObjs = GetNamedSources (domAddr).ToArray ();
             if (dspObjs.Length == 0)
             {
                 Console.WriteLine ("No sources.");
@@ -94,7 +94,7 @@ namespace PRIRORA.DspIO.Diagnostics
 
             foreach (var fr in srcsAndRouteStrs)
             {
-                string srcName = AddressResolver.Lookup (DspIoRegistry.Sources.GetAddress (fr.source)).ToString ();
+                string srcName = DomainsManager.Lookup (DspIoRegistry.Sources.GetAddress (fr.source)).ToString ();
                 Console.WriteLine ("From {0}:", srcName);
                 // Each source route string already ends in a line break from AppendLine, so Write
                 // is used here; destination strings carry none and use WriteLine.
@@ -108,7 +108,7 @@ namespace PRIRORA.DspIO.Diagnostics
             PriroraAssert.Assert (!domAddr.IsFullyMasked);
 
             // Obtain the relevant DSP objects.
-            var dspObjs = DestsInDomain (domAddr).ToArray ();
+            var dspObjs = GetNamedDests (domAddr).ToArray ();
             if (dspObjs.Length == 0)
             {
                 Console.WriteLine ("No destinations.");
@@ -130,7 +130,7 @@ namespace PRIRORA.DspIO.Diagnostics
 
            foreach (var fr in destsToRouteStrs)
             {
-                string dstName = AddressResolver.Lookup (DspIoRegistry.Dests.GetAddress (fr.dest)).ToString ();
+                string dstName = DomainsManager.Lookup (DspIoRegistry.Dests.GetAddress (fr.dest)).ToString ();
                 Console.WriteLine ("To {0}:", dstName);
                 foreach (string s in fr.routes)
                     Console.WriteLine (s);
@@ -138,10 +138,10 @@ namespace PRIRORA.DspIO.Diagnostics
         }
 
         // Maps a DSP destination to a series of route strings to that destination from each source in a collection.
-        private IEnumerable<string> GetRouteStringsToDest (IGrouping<IDspDest, DomainNamedDspObject<IDspDest>> dst)
+        private IEnumerable<string> GetRouteStringsToDest (IGrouping<IDspDest, NamedRoutable<IDspDest>> dst)
         {
             PriroraAssert.Assert (dst != null);
-            var sourcesByLeg = m_Router.GetSourcesForDest (dst.Key);
+            var sourcesByLeg = m_Router.GetRoutesIntoDest (dst.Key);
             // A null map means the router knows no routes for this destination, which yields no
             // strings rather than an error.
             if (sourcesByLeg == null)
@@ -149,7 +149,7 @@ namespace PRIRORA.DspIO.Diagnostics
 
             // ToArray materialises the result here, so the router map is read once and later
             // enumeration does not query it again.
-            return EnumerableExtensions.WhereNotNull (dst
+            return UtilsLib.EnumerableExtensions.WhereNotNull (dst
                 .Select (c => c.DspObject.Leg)
                 .Select (leg =>
                 {
@@ -165,14 +165,14 @@ namespace PRIRORA.DspIO.Diagnostics
         }
 
         // Maps a DSP source to a series of route strings from that source to each destination in a collection.
-        private IEnumerable<string> GetRouteStringsFromSource (IGrouping<IDspSource, DomainNamedDspObject<IDspSource>> src)
+        private IEnumerable<string> GetRouteStringsFromSource (IGrouping<IDspSource, NamedRoutable<IDspSource>> src)
         {
             PriroraAssert.Assert (src != null);
-            var destsByLeg = m_Router.GetDestsForSource (src.Key);
+            var destsByLeg = m_Router.GetRoutesFromSource (src.Key);
             if (destsByLeg == null)
                 return Enumerable.Empty<string> ();
 
-            return EnumerableExtensions.WhereNotNull (src
+            return UtilsLib.EnumerableExtensions.WhereNotNull (src
                 .Select (c => c.DspObject.Leg)
                 .Select (leg =>
                 {
@@ -182,7 +182,7 @@ namespace PRIRORA.DspIO.Diagnostics
                         return null;
                     // Destinations the factory cannot name are dropped before formatting, so
                     // column width reflects only printed names; if none remain the leg is skipped.
-                    var namedDests = EnumerableExtensions.WhereNotNull (destsByLeg[leg]
+                    var namedDests = UtilsLib.EnumerableExtensions.WhereNotNull (destsByLeg[leg]
                         .Select (NamedDestFactory.Create)).ToArray ();
                     if (namedDests.Length == 0)
                         return null;
