@@ -22,26 +22,18 @@ namespace PRIRORA.Tests.NetworkDatabase
     /// </summary>
     internal static class DiscoverableNetworkDatabase
     {
-        private static readonly Lazy<bool> s_discoverable = new Lazy<bool>(() =>
+        private static readonly Lazy<ManagedService> s_informationService = new Lazy<ManagedService>(() =>
         {
             LoopbackHostProvider.Install();
             NetworkDatabaseLib.NetworkDatabase.Instance.MakeDiscoverable();
-            return true;
+            return NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
+                .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable);
         });
 
         /// <summary>
-        /// The information service's address now: it moves when a test changes the host's address.
+        /// The database's information service's address now: it moves when a test changes the host's address.
         /// </summary>
-        public static Uri InformationEndpoint
-        {
-            get
-            {
-                _ = s_discoverable.Value;
-                return new Uri(NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
-                    .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable)
-                    .BaseAddresses.Single());
-            }
-        }
+        public static Uri InformationEndpoint => new Uri(s_informationService.Value.BaseAddresses.Single());
 
         /// <summary>
         /// Has the database learn this machine's components from its own information endpoint.
