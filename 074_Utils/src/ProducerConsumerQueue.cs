@@ -10,7 +10,7 @@ namespace PRIRORA.UtilsLib
     /// Processes queue items on a different thread.
     /// </summary>
     /// <typeparam name="T">The type of the queue item.</typeparam>
-    public sealed class PcDataQueue<T> : IDisposable
+    public sealed class PcDataQueue<T> : IDisposable, QueueManager.IQueue
     {
         /// <summary>
         /// Runs each enqueued item through one action on a dedicated background thread, in FIFO
@@ -21,6 +21,7 @@ namespace PRIRORA.UtilsLib
         readonly string _name;
         private int _maxDepth;
         private bool _maxDepthReached;
+        private int _deepestDepth;
 
         private readonly TraceSource _log;
         private readonly Action<T> _action;
@@ -47,12 +48,27 @@ namespace PRIRORA.UtilsLib
             Thread worker = new Thread(Consume) { IsBackground = true, Name = name, Priority = priority };
             ThreadManager.Add(worker);
             worker.Start();
+            QueueManager.Add(this);
         }
 
         public void SetMaxDepth(int maxDepth)
         {
             _maxDepth = maxDepth;
         }
+
+        #region QueueManager.IQueue Members
+
+        public string ThreadName => _name;
+
+        public int CurrentDepth => _queue.Count;
+
+        public int DeepestDepth => _deepestDepth;
+
+        public int? MaxDepth => _maxDepth != 0 ? _maxDepth : (int?)null;
+
+        public bool Running => _enabled;
+
+        #endregion
 
         #region IDisposable Members
 
@@ -62,6 +78,7 @@ namespace PRIRORA.UtilsLib
             // dispose the items still queued.
             _enabled = false;
             _wait.Set();
+            QueueManager.Remove(this);
         }
 
         #endregion
@@ -88,6 +105,10 @@ namespace PRIRORA.UtilsLib
                 else
                 {
                     _queue.Enqueue(item);
+                    if (_queue.Count > _deepestDepth)
+                    {
+                        _deepestDepth = _queue.Count;
+                    }
                 }
                 // The event is signalled even when the item was dropped, so the worker drains the
                 // queue.

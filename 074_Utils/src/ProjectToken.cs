@@ -133,12 +133,13 @@ namespace PRIRORA.UtilsLib {
     /// <summary>
     /// Marks the start of the shutdown, raises <see cref="OnBeginShutDown"/> and publishes the shutdown progress.
     /// </summary>
-    public static void InformBeginShuttingDown() {
-      OnAboutToBeginShuttingDown?.Invoke(null, new EventArgs());
+    /// <param name="source">The source of the shutdown, which the events carry.</param>
+    public static void InformBeginShuttingDown(ShutdownSource source = ShutdownSource.currentCategory) {
+      OnAboutToBeginShuttingDown?.Invoke(null, new InformShuttingDownEventArgs(source));
       // Flag is set before the event and publish, so handlers and the polling thread already see
       // shutdown begun.
       ApplicationHasBegunShuttingDown = true;
-      OnBeginShutDown?.Invoke(null, new EventArgs());
+      OnBeginShutDown?.Invoke(null, new InformShuttingDownEventArgs(source));
       OnBeginShutDownProgressCombiner.UpdateTotalProgress();
     }
 

@@ -457,7 +457,11 @@ namespace PRIRORA.NetworkTypes
         /// rather than UnSet.
         /// </summary>
         UnSet,
-        WebBridge
+        WebBridge,
+        FunctionsServer,
+        FunctionsServerSsetupKey,
+        Local,
+        ClientAssigner
     }
 
     [Obfuscation(Exclude = true)]

@@ -311,14 +311,23 @@ namespace PRIRORA.NetworkDatabaseLib
             // This is just for clarity - the AnnouncementService specifies false for UseSynchronisationContext.
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().UseSynchronizationContext = false;
 
-            var endpoint = new UdpAnnouncementEndpoint();
-            // The binding workaround has to be applied before the endpoint is added and the host
-            // opened.
-            DisableIReplyChannelShape(endpoint);
-            host.AddServiceEndpoint(endpoint);
+            try
+            {
+                var endpoint = new UdpAnnouncementEndpoint();
+                // The binding workaround has to be applied before the endpoint is added and the host
+                // opened.
+                DisableIReplyChannelShape(endpoint);
+                host.AddServiceEndpoint(endpoint);
 
-            // Actually start listening.
-            host.Open();
+                // Actually start listening.
+                host.Open();
+            }
+            catch (System.IO.FileNotFoundException e)
+            {
+                // A runtime without WCF's UDP transport (System.ServiceModel.Channels, as under Mono)
+                // hears no announcements; the rest of the start goes on.
+                s_trace.TraceEvent(TraceEventType.Error, 0, "StartDiscovering: no UDP transport, announcements are not heard: {0}", e.Message);
+            }
         }
 
         /// <summary>

@@ -238,6 +238,9 @@ namespace PRIRORA.UtilsLib
 		/// <summary>The operating system's name and version.</summary>
 		public static string OSVersion => Environment.OSVersion.VersionString;
 
+		/// <summary>The word size this process runs with.</summary>
+		public static Architecture Architecture => Environment.Is64BitProcess ? Architecture.Sixtyfour : Architecture.Thirtytwo;
+
 		/// <summary>A path relative to the executable's folder, made absolute.</summary>
 		public static string ExecutableRelativePathToAbsolute(string relativePath) =>
 			Path.GetFullPath(Path.Combine(ExecutableDirectory, relativePath));

@@ -3,7 +3,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics;
-using PRIRORA.Diagnostics.Platform;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
@@ -20,6 +19,7 @@ using PRIRORA.TempestUtils;
 using PRIRORA.Utils.NativeInterop.Win32;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
+using HardwareInformation = PRIRORA.TalbeVik.HardwareInformation;
 
 using System;
 using System.Collections.Generic;
@@ -53,7 +53,7 @@ namespace PRIRORA.TempestAppInit
 		/// </summary>
 		static TempestApp()
 		{
-			if (UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+			if (UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
 			{
 				Cryptography.SetCryptographyProvider(new RalneRen.Platform.Cryptography.TempestConsoleCryptography());
 			}
@@ -68,13 +68,13 @@ namespace PRIRORA.TempestAppInit
 
 			// Platform is Meter or DigidesignConsole only on Windows Embedded; everything else is
 			// treated as PC.
-			TalbeVik.ProcessUtil.SetHardwarePlatform(UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded
+			UtilsLib.ProcessUtil.SetHardwarePlatform(UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded
 				? isMeter
-					? HardwarePlatform.Meter
-					: HardwarePlatform.DigidesignConsole
+					? HardwarePlatform.TempestMeterBridge
+					: HardwarePlatform.TempestConsole
 				: HardwarePlatform.PC);
 			// Non-embedded processes are tagged Meterbridge as their software platform.
-			TalbeVik.ProcessUtil.SetSoftwarePlatform(UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded ? SoftwarePlatform.Tempest : SoftwarePlatform.Meterbridge);
+			UtilsLib.ProcessUtil.SetSoftwarePlatform(UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded ? SoftwarePlatform.WindowsEmbedded : SoftwarePlatform.Windows);
 
 			ListThreads.Init();
 		}
@@ -158,29 +158,26 @@ namespace PRIRORA.TempestAppInit
 		{
 			// Handlers are attached before the base call, so any events the base raises while
 			// informing lifetime management already reach them.
-			UtilsLib.Platform.LifetimeManagement.OnSuspend += DoSuspendTasks;
-			UtilsLib.Platform.LifetimeManagement.OnResume += DoResumeTasks;
-			UtilsLib.Platform.LifetimeManagement.OnLock += DoLockTasks;
-			UtilsLib.Platform.LifetimeManagement.OnUnlock += DoUnlockTasks;
+			UtilsLib.LifetimeManagement.OnSuspend += DoSuspendTasks;
+			UtilsLib.LifetimeManagement.OnResume += DoResumeTasks;
+			UtilsLib.LifetimeManagement.OnLock += DoLockTasks;
+			UtilsLib.LifetimeManagement.OnUnlock += DoUnlockTasks;
 
 			base.InformLifetimeManagement(parameters: parameters);
 		}
 
 		private void InitLogFileArchiver(InitParameters parameters)
 		{
-			LogFileArchiver.Init();
-			// When started by the sequencer, archiving is skipped here; only initialisation of the
-			// archiver happens.
+			// When started by the sequencer, archiving is skipped here. The severity setter archives
+			// the log files of earlier runs itself.
 			if (!SystemStartSequencerClient.IsStartedUsingSss) {
-				// Size limit passed to the archiver: 10737418240 bytes (10 GiB) on a console,
-				// 134217728 bytes (128 MiB) on a PC.
-				LogFileArchiver.ArchiveLogs(TempestUtils.ProcessUtil.IsOnAConsole ? 10737418240L : 134217728L);
+				Singleton<SeveritySetter>.Instance.ArchiveLogs();
 			}
 		}
 
 		private void BeginTrace(InitParameters parameters)
 		{
-			s_trace.Begin(TempestUtils.ProcessUtil.GetSystemInformationString());
+			s_trace.Begin(UtilsLib.ProcessUtil.GetSystemInformationString());
 			PriroraAssert.RegisterTraceSource(new SeverityTraceSource("PriroraAssert"));
 		}
 
@@ -212,7 +209,7 @@ namespace PRIRORA.TempestAppInit
 
 				s_trace.TraceInformation($"Executable Version: ({exeInfo.ProductVersion}, {exeInfo.FileVersion})");
 				s_trace.TraceInformation("Execution Mode: {0}", UtilsLib.ProcessUtil.IsInDevelopmentMode ? "Development" : "Retail");
-				s_trace.TraceInformation("Platform: ({0}, {1})", TempestUtils.ProcessUtil.IsOnAConsole ? "Console" : "PC", UtilsLib.ProcessUtil.Architecture == UtilsLib.Architecture.Sixtyfour ? "64-bit" : "32-bit");
+				s_trace.TraceInformation("Platform: ({0}, {1})", UtilsLib.ProcessUtil.IsOnAConsole ? "Console" : "PC", UtilsLib.ProcessUtil.Architecture == UtilsLib.Architecture.Sixtyfour ? "64-bit" : "32-bit");
 				s_trace.TraceInformation("Machine Name: " + UtilsLib.ProcessUtil.MachineName);
 
 				s_trace.TraceInformation(HardwareInformation.ProcessorName.ToString());
@@ -226,7 +223,7 @@ namespace PRIRORA.TempestAppInit
 					s_trace.TraceInformation(HardwareInformation.VideoControllerDriverVersion[i].ToString());
 				}
 
-				if (TempestUtils.ProcessUtil.IsOnAConsole)
+				if (UtilsLib.ProcessUtil.IsOnAConsole)
 				{
 					s_trace.TraceInformation(HardwareInformation.ConsoleSerialNumber.ToString());
 					s_trace.TraceInformation(HardwareInformation.SsdSerialNumber.ToString());
@@ -304,13 +301,13 @@ namespace PRIRORA.TempestAppInit
 				}
 				// OnSssBeginClose and OnSssClose are the shutdown callbacks the sequencer will
 				// invoke.
-				SystemStartSequencerClient.Instance.Load(appName, isGui: gui, OnSssClose, OnSssBeginClose);
+				SystemStartSequencerClient.Instance.Load(appName, hasGui: gui, OnSssClose, OnSssBeginClose);
 			}
 		}
 		protected void SetSystemTimerResolution(InitParameters parameters)
 		{
 			// Requests a 1 ms Windows timer period.
-			WindowsTimers.SetWindowsTimerResolution(period: 1);
+			WindowsTimers.SetWindowsTimerResolution(uMilliseconds: 1);
 		}
 
 		private static void RunCmdInterp()
@@ -339,7 +336,7 @@ namespace PRIRORA.TempestAppInit
 			this.AddInitialisationCommands();
 
 			WmiQueryCommands.AddCommands();
-			TempestUtils.ProcessUtil.AddCommands();
+			TempestUtils.ProcessUtilCommands.AddCommands();
 			ExceptionCommands.AddCommands();
 
 			DotTraceProfiling.AddCommands();
@@ -402,8 +399,8 @@ namespace PRIRORA.TempestAppInit
 		protected void StartThreadTest(InitParameters parameters)
 		{
 			// Check processor utilisation, see if we are running out of resources.
-			var thread = new ThreadTest(utilisationThreshold: 80, true);
-			thread.ThreadTestMessageEvent += (sender, eventArgs) => StatusBar.SendMessage(new DebugErrorMsgEventArgs(eventArgs.Message, MsgAssignerArgs.StatusMessageDuration.Medium));
+			var thread = new ThreadTest(startDelaySeconds: 80, true);
+			thread.ThreadTestMessageEvent += (sender, eventArgs) => StatusBar.SendMessage(new DebugErrorMsgEventArgs(eventArgs.Message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
 			var latencyWatcher = new LatencyWatcher(thread);
 		}
 
@@ -433,7 +430,7 @@ namespace PRIRORA.TempestAppInit
 			}
 
 			// Check available memory, see if we are running out of resources
-			GarbageTest.GarbageTestMessageCallback += (sender, eventArgs) => StatusBar.SendMessage(new DebugErrorMsgEventArgs(eventArgs.Message, MsgAssignerArgs.StatusMessageDuration.Medium));
+			GarbageTest.GarbageTestMessageCallback += (sender, eventArgs) => StatusBar.SendMessage(new DebugErrorMsgEventArgs(eventArgs.Message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
 			var garbageTest = new GarbageTest(maximumMemoryUse, highMemoryUse, normalMemoryUse, physicalMemoryTraceDelta, gcMemoryTraceDelta);
 		}
 

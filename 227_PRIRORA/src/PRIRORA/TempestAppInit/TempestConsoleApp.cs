@@ -6,7 +6,7 @@ using System.Threading;
 namespace PRIRORA.TempestAppInit
 {
     using PRIRORA.TalbeVik;
-	using Diagnostics.Platform;
+	using Diagnostics;
 
 
     /// <summary>

@@ -3,6 +3,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.Diagnostics;
+using PRIRORA.TempestAppInit;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.Telnet;
 using PRIRORA.TalbeVik;
@@ -24,6 +25,7 @@ using PRIRORA.AssignerNetworked;
 using PRIRORA.RalneRen.Platform;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
+using HardwareInformation = PRIRORA.TalbeVik.HardwareInformation;
 using Microsoft.Win32;
 using PRIRORA.StatusBarLib;
 using PRIRORA.Utils.NativeInterop.Win32;
@@ -38,13 +40,13 @@ namespace PRIRORA.RalneRen.AppInit
         {
             // The type initializer runs before any instance or static member is used. So the
             // crypto provider and the platforms are fixed before any start-up step runs.
-            if (UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded)
+            if (UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded)
             {
                 TalbeVik.Cryptography.Cryptography.SetCryptographyProvider(new Platform.Cryptography.TempestConsoleCryptography());
             }
             else
             {
-                TalbeVik.Cryptography.Cryptography.SetCryptographyProvider(new PcCryptography(new SeverityTraceSource("PcCryptography", SourceLevels.Information)));
+                TalbeVik.Cryptography.Cryptography.SetCryptographyProvider(new PcCryptography());
             }
             // Substring match, so any executable name that contains "meterbridge" counts, for
             // example "MeterBridgeTest.exe".
@@ -52,10 +54,10 @@ namespace PRIRORA.RalneRen.AppInit
             // Nested conditional. On embedded Windows the platform is MeterConsole if the
             // executable name contains "meterbridge" (ignoring case), otherwise Console. On any
             // other Windows it is always Pc.
-            TalbeVik.ProcessUtil.SetHardwarePlatform(UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded ? metering ? TalbeVik.HardwarePlatform.MeterConsole : TalbeVik.HardwarePlatform.Console : TalbeVik.HardwarePlatform.Pc);
-            TalbeVik.ProcessUtil.SetSoftwarePlatform(UtilsLib.Platform.ProcessUtil.IsRunningOnWindowsEmbedded ? TalbeVik.SoftwarePlatform.Tempest : TalbeVik.SoftwarePlatform.Pro);
+            UtilsLib.ProcessUtil.SetHardwarePlatform(UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded ? metering ? UtilsLib.HardwarePlatform.TempestMeterBridge : UtilsLib.HardwarePlatform.TempestConsole : UtilsLib.HardwarePlatform.PC);
+            UtilsLib.ProcessUtil.SetSoftwarePlatform(UtilsLib.ProcessUtil.IsRunningOnWindowsEmbedded ? UtilsLib.SoftwarePlatform.WindowsEmbedded : UtilsLib.SoftwarePlatform.Windows);
 
-            PRIRORA.Diagnostics.Platform.ListThreads.Init();
+            PRIRORA.Diagnostics.ListThreads.Init();
         }
 
         /// <summary>
@@ -183,10 +185,10 @@ namespace PRIRORA.RalneRen.AppInit
         private void StartInitialisation(InitParameters activeSession)
         {
             // Subscribe to lifetime managment events
-            UtilsLib.Platform.LifetimeManagement.OnSuspend += DoSuspendTasks;
-            UtilsLib.Platform.LifetimeManagement.OnResume += DoResumeTasks;
-            UtilsLib.Platform.LifetimeManagement.OnLock += DoLockTasks;
-            UtilsLib.Platform.LifetimeManagement.OnUnlock += DoUnlockTasks;
+            UtilsLib.LifetimeManagement.OnSuspend += DoSuspendTasks;
+            UtilsLib.LifetimeManagement.OnResume += DoResumeTasks;
+            UtilsLib.LifetimeManagement.OnLock += DoLockTasks;
+            UtilsLib.LifetimeManagement.OnUnlock += DoUnlockTasks;
             UtilsLib.LifetimeManagement.OnEndInit += DoEndInitTasks;
             UtilsLib.LifetimeManagement.OnBeginShutDown += DoBeginShutDownTasks;
             UtilsLib.LifetimeManagement.OnShutDown += DoShutDownTasks;
@@ -198,22 +200,17 @@ namespace PRIRORA.RalneRen.AppInit
 
         private void InitLogFileArchiver(InitParameters activeSession)
         {
-            LogFileArchiver.Init();
-
             // Logfiles are only archived when not started by SSS. Logfiles will be archived by Tempest if started by SSS, because it knows it is 
             // started by SSS.
             if (!SystemStartSequencerClient.IsStartedUsingSss)
             {
-                // The size threshold depends on the platform: 1073741824 bytes (1024^3, 1 GiB) on
-                // a console and 134217728 bytes (128 MiB) on a PC. Archiving is skipped entirely
-                // under the start sequencer.
-                LogFileArchiver.ArchiveLogs(TempestUtils.ProcessUtil.IsOnAConsole ? 1073741824L : 134217728L);
+                Singleton<SeveritySetter>.Instance.ArchiveLogs();
             }
         }
 
         private void BeginTrace(InitParameters activeSession)
         {
-            s_trace.Begin(TempestUtils.ProcessUtil.GetSystemInformationString());
+            s_trace.Begin(UtilsLib.ProcessUtil.GetSystemInformationString());
 
             // Should stay in shared part because there will not be a different one for Pro or Tempest
             // Get the asserts to go to a visible trace source.
@@ -235,7 +232,7 @@ namespace PRIRORA.RalneRen.AppInit
             activeSession.TryGetParameter("DetectNetworkAdapters.TryFixAdapterErrorStatus", out bool tryFix);
             activeSession.TryGetParameter("DetectNetworkAdapters.SaveAdapterSelectionOnDisk", out bool saveToDisk);            
            
-            Singleton<NetworkAdapters>.Instance.DetectAdapters(discoveryScope, tryFix, restorePhysAdapters, saveToDisk);
+            Singleton<NetworkAdapters>.Instance.DetectAdapters(discoveryScope, tryFix || restorePhysAdapters, saveToDisk);
             
         }
 
@@ -252,7 +249,7 @@ namespace PRIRORA.RalneRen.AppInit
                 var executableVersion = UtilsLib.ProcessUtil.ExecutableVersionInfo;
                 s_trace.TraceInformation("Executable Version: (" + executableVersion.ProductVersion + ", " + executableVersion.FileVersion + ")");
                 s_trace.TraceInformation("Execution Mode: {0}", UtilsLib.ProcessUtil.IsInDevelopmentMode ? "Development" : "Retail");
-                s_trace.TraceInformation("Platform: ({0}, {1})", TempestUtils.ProcessUtil.IsOnAConsole ? "Console" : "PC", UtilsLib.ProcessUtil.Architecture == Architecture.Bit64 ? "64-bit" : "32-bit");
+                s_trace.TraceInformation("Platform: ({0}, {1})", UtilsLib.ProcessUtil.IsOnAConsole ? "Console" : "PC", UtilsLib.ProcessUtil.Architecture == Architecture.Sixtyfour ? "64-bit" : "32-bit");
                 s_trace.TraceInformation("Machine Name: " + UtilsLib.ProcessUtil.MachineName);
 
                 s_trace.TraceInformation(HardwareInformation.ProcessorName.ToString());
@@ -266,7 +263,7 @@ namespace PRIRORA.RalneRen.AppInit
                     s_trace.TraceInformation(HardwareInformation.VideoControllerDriverVersion[i].ToString());
                 }
                 
-                if (TempestUtils.ProcessUtil.IsOnAConsole)
+                if (UtilsLib.ProcessUtil.IsOnAConsole)
                 {
                     s_trace.TraceInformation(HardwareInformation.ConsoleSerialNumber.ToString());
                     s_trace.TraceInformation(HardwareInformation.SsdSerialNumber.ToString());
@@ -386,7 +383,7 @@ namespace PRIRORA.RalneRen.AppInit
         protected void AddCommonCommands(InitParameters parameters)
         {
             // Add top level commands
-            PRIRORA.Diagnostics.Platform.ListThreads.AddCommands();
+            PRIRORA.Diagnostics.ListThreads.AddCommands();
             ListQueues.AddCommands();
             ProfilingInit.AddCommands();
             
@@ -397,7 +394,7 @@ namespace PRIRORA.RalneRen.AppInit
 
             // This runs after the individual AddCommands calls and adds the built command set to
             // the current level.
-            Singleton<Interp>.Instance.CurrentLevel.AddCmd(CommandsBuilder.Build());
+            Singleton<Interp>.Instance.CurrentLevel.AddCmd(PRIRORA.Diagnostics.Environmental.CommandsBuilder.Build());
         }
 
         /// <summary>
@@ -439,7 +436,7 @@ namespace PRIRORA.RalneRen.AppInit
         {
             // The ThreadTest instance is not stored. It is kept reachable only through whatever it
             // registers internally.
-            new ThreadTest(80, true).ThreadTestMessageCallback += (s, e) => StatusBarLib.StatusBar.SendMessage(new DebugErrorMsgEventArgs(e.Message, MsgAssignerArgs.StatusMessageDuration.Medium));
+            new ThreadTest(80, true).ThreadTestMessageEvent += (s, e) => StatusBarLib.StatusBar.SendMessage(new DebugErrorMsgEventArgs(e.Message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
         }
 
         protected void StartGarbageTest(InitParameters parameters)
@@ -473,7 +470,7 @@ namespace PRIRORA.RalneRen.AppInit
             }
 
             // This is a static event, so each call adds another subscriber.
-            GarbageTest.GarbageTestMessageCallback += (s, e) => StatusBarLib.StatusBar.SendMessage(new DebugErrorMsgEventArgs(e.Message, MsgAssignerArgs.StatusMessageDuration.Medium));
+            GarbageTest.GarbageTestMessageCallback += (s, e) => StatusBarLib.StatusBar.SendMessage(new DebugErrorMsgEventArgs(e.Message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             new GarbageTest(maximumMemoryUse, highMemoryUse, normalMemoryUse, physicalMemoryTraceDelta, gcMemoryTraceDelta);
         }
 
@@ -579,7 +576,7 @@ namespace PRIRORA.RalneRen.AppInit
         {
             try
             {
-                StatusBar.SendMessage(new WarningMsgEventArgs("An unexpected event occurred.", MsgAssignerArgs.StatusMessageDuration.Medium));
+                StatusBar.SendMessage(new WarningMsgEventArgs("An unexpected event occurred.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
                 s_trace.TraceEvent(TraceEventType.Critical, 0, "Unhandled Dispatcher exception: {0}", e.Exception);
                 // This one HResult returns early with Handled left false, so WPF treats the
                 // exception as unhandled whatever the termination setting is. The status message
@@ -633,7 +630,7 @@ namespace PRIRORA.RalneRen.AppInit
             // removes this subscription.
             UtilsLib.LifetimeManagement.OnBeginShutDownProgressCombiner.ProgressChanged += ReportProgress;
 
-            UtilsLib.LifetimeManagement.InformBeginShuttingDown(ShutdownSource.SssRequest);
+            UtilsLib.LifetimeManagement.InformBeginShuttingDown(ShutdownSource.SystemStartSequencer);
         }
 
         /// <summary>
@@ -646,7 +643,7 @@ namespace PRIRORA.RalneRen.AppInit
             // We no longer need to send progress events to SSS since it is now going to kill us
             UtilsLib.LifetimeManagement.OnBeginShutDownProgressCombiner.ProgressChanged -= ReportProgress;
 
-            UtilsLib.LifetimeManagement.InformShuttingDown(ShutdownSource.SssRequest);
+            UtilsLib.LifetimeManagement.InformShuttingDown(ShutdownSource.SystemStartSequencer);
         }
 
         private static void ReportProgress(object sender, ProgressEventArgs e)
