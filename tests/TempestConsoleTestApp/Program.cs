@@ -1,4 +1,3 @@
-using System;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.TalbeVik;
@@ -8,9 +7,8 @@ using PRIRORA.TempestAppInit;
 namespace PRIRORA.Tests.TempestConsoleTestApp
 {
     /// <summary>
-    /// A console application built on TempestConsoleApp as the programs build theirs: its telnet
-    /// port is the first argument; telnet is switched on by its own main step, which also adds the
-    /// command "TestApp.Quit" that shuts it down.
+    /// A console application built on TempestConsoleApp (227) as the programs build theirs. Telnet
+    /// is switched on by its own main step (a program's is switched on by its EnableTelnet.cfg).
     /// </summary>
     internal class TestConsoleApp : TempestConsoleApp
     {
@@ -25,27 +23,35 @@ namespace PRIRORA.Tests.TempestConsoleTestApp
         {
             base.ConfigureInitOrder();
 
-            GetConsoleAppMainInitSection().AddLast(CreateInitElement("EnableTelnet", EnableTelnet));
+            GetConsoleAppMainInitSection().AddLast(CreateInitElement("EnableTelnet", Program.EnableTelnet));
         }
 
         protected override void ConfigureInitParameters()
         {
             base.ConfigureInitParameters();
 
-            InitParameters.AddParameter("InitTelnetAndSeverity.Prompt", "TestApp");
-            InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", telnetPort);
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.LanOnly);
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveTestHarness);
-        }
-
-        private static void EnableTelnet(InitParameters parameters)
-        {
-            TelnetAndSeverityInit.SetTelnetEnabled(true);
+            Program.AddParameters(InitParameters, telnetPort);
         }
     }
 
+    /// <summary>
+    /// Argument: the telnet port.
+    /// </summary>
     internal static class Program
     {
+        internal static void AddParameters(InitParameters parameters, int telnetPort)
+        {
+            parameters.AddParameter("InitTelnetAndSeverity.Prompt", "TestApp");
+            parameters.AddParameter("InitTelnetAndSeverity.TelnetPort", telnetPort);
+            parameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.LanOnly);
+            parameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveTestHarness);
+        }
+
+        internal static void EnableTelnet(InitParameters parameters)
+        {
+            TelnetAndSeverityInit.SetTelnetEnabled(true);
+        }
+
         private static void Main(string[] args)
         {
             new TestConsoleApp(int.Parse(args[0])).Main(args);
