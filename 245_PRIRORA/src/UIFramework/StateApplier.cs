@@ -39,7 +39,7 @@ namespace UIFramework
 
 		#region Members
 
-		private static readonly SeverityTraceSource trace = new SeverityTraceSource("StateApplier", SourceLevels.Information, !PRIRORA.UtilsLib.Platform.ProcessUtil.IsInDesignMode);
+		private static readonly SeverityTraceSource trace = new SeverityTraceSource("StateApplier", SourceLevels.Information, !PRIRORA.UtilsLib.ProcessUtil.IsInDesignMode);
 
 		#endregion
 
