@@ -82,8 +82,15 @@ namespace PRIRORA.Tests.TempestAppInit
 
         private TcpClient Connect()
         {
-            // The application starts in a few seconds; telnet answers once its main section ran.
+            // The application starts in a few seconds: commands are typed once it has traced the end
+            // of its start (telnet may already listen before, when EnableTelnet.cfg is there).
             var until = DateTime.UtcNow.AddSeconds(60);
+            while (!Output.Contains("Startup complete"))
+            {
+                Assert.False(process.HasExited, "The application ended: " + Output);
+                Assert.True(DateTime.UtcNow < until, "The application did not start: " + Output);
+                Thread.Sleep(100);
+            }
             for (; ; )
             {
                 Assert.False(process.HasExited, "The application ended: " + Output);
@@ -142,7 +149,9 @@ namespace PRIRORA.Tests.TempestAppInit
         [Fact]
         public void TheStartedApplicationAnswersATypedCommandOnItsTelnetPort()
         {
-            var answer = app.Type("Initialisation.ShowInitOrder", "LoadSpecialBatchFiles");
+            // The listing's last line is indented; the start's own trace lines ("| LoadSpecialBatchFiles")
+            // may come on the same connection before it.
+            var answer = app.Type("Initialisation.ShowInitOrder", "    LoadSpecialBatchFiles");
 
             AssertInOrder(answer, "Init Order:", "PriroraApp.Begin:", "InitTelnetAndSeverity",
                 "TempestApp.Begin:", "InitLogFileArchiver", "StartNetworkDatabaseDiscovery",
