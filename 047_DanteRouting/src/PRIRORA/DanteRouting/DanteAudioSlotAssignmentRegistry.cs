@@ -1,6 +1,7 @@
 namespace PRIRORA.DanteRouting;
 
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using JetBrains.Annotations;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;

@@ -213,12 +213,14 @@ namespace PRIRORA.RoutingEngine.Streaming
         }
 
         /// <summary>
-        /// True if the address equals or nests a terminal this stream transmits from or receives at.
+        /// True if the address equals or nests a terminal this stream transmits from or receives at,
+        /// or a registered matcher finds it used by the stream.
         /// </summary>
         internal bool UsesAddress(Address address)
         {
             return (this is IStreamsOut streamsOut && address.EqualsOrNests(streamsOut.Tx.Address)) ||
-                   (this is IStreamsIn streamsIn && address.EqualsOrNests(streamsIn.Rx.Address));
+                   (this is IStreamsIn streamsIn && address.EqualsOrNests(streamsIn.Rx.Address)) ||
+                   StreamToAddressMatcher.IsStreamUsingAddress(this, address);
         }
 
         public bool Equals(Stream other)
