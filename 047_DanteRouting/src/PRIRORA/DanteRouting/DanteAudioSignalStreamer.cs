@@ -3,6 +3,7 @@ namespace PRIRORA.DanteRouting;
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
+using global::DanteRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;

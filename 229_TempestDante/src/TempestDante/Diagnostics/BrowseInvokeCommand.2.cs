@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Not exported, so it is built by direct construction, not through MEF.

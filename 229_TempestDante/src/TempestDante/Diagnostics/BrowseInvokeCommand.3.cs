@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// This is a command that is used to Request a Service Discovery Browse.

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Created by the service discovery level rather than exported.

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Starts the repeating browse; stopping it needs the separate STOp command.

@@ -1,4 +1,4 @@
-namespace TempestDante.Diagnostics {
+namespace PRIRORA.TempestDante.Diagnostics {
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante;
 

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     class BrowseStopCommand
     {

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Stops the repeating browse started by STArt.

@@ -8,7 +8,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Not exported, so composition never finds it; TempestCommandLevel creates it by hand after

@@ -6,7 +6,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// This is a command that is used to display information about the

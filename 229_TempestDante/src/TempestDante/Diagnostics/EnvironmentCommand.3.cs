@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.ComponentModel.Composition;
 using static System.Console;
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Exported so that TempestCommandLevel can receive it through its importing constructor.

@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>This class provides an "env" command.</summary>
 	[Export]

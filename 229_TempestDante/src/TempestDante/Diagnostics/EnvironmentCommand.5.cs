@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     [Export]
     internal sealed class EnvironmentCommand

@@ -7,7 +7,7 @@ using System.Linq;
 using System.ComponentModel.Composition;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Exported as an ITempestCommand so TempestCommandLevel picks it up through ImportMany and

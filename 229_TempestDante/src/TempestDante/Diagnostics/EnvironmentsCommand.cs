@@ -10,7 +10,7 @@ using PRIRORA.TempestDante;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Exported so the command level can import every command and add it under the Tempest level.

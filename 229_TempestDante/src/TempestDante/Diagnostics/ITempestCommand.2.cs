@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Exported implementations are imported by TempestCommandLevel, each contributing one command.

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Contract for commands gathered by composition into the Tempest command level.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Exported commands implementing this are each added once to the Tempest level.

@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante;
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Every invocation goes through the ServiceDiscoveryManager singleton; this class holds no

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.Diagnostics.ServiceDiscovery;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.Diagnostics {
+namespace PRIRORA.TempestDante.Diagnostics {
 	[Export( typeof( ITempestCommand ) )]
 	sealed class EnvironmentsCommand : ITempestCommand {
 		private readonly TempestDanteEnvironment[] environments;

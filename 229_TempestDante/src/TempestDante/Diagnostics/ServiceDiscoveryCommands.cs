@@ -1,7 +1,7 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// These commands carry no state and hand straight off to the ServiceDiscoveryManager

@@ -1,6 +1,6 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante;
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     internal class ServiceDiscoveryInvokeCommand
     {

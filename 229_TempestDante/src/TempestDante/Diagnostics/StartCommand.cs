@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante;
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Pairs with StopCommand; both act on the same singleton timer.

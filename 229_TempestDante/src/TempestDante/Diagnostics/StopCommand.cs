@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante;
 using PRIRORA.CmdInterp;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Counterpart to StartCommand's browse loop.

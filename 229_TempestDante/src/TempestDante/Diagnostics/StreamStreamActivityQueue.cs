@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Exported with MEF's default creation policy so TempestCommandLevel can import it through its

@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.TempestDante.Diagnostics.ServiceDiscovery;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>This class implements Tempest-based Dante-specific commands.</summary>
     [Export(typeof(ICommand))]

@@ -1,4 +1,4 @@
-namespace TempestDante.Diagnostics {
+namespace PRIRORA.TempestDante.Diagnostics {
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 
 #endregion
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// Shared creation policy means one Tempest level exists, so commands are added to it only

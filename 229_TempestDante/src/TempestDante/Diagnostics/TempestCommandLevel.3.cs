@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.Diagnostics.ServiceDiscovery;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Shared creation policy gives one instance, so the command level and its commands are built

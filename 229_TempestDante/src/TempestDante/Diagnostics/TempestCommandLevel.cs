@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Shared creation policy means one instance, so the "Tempest" level and its subcommands are

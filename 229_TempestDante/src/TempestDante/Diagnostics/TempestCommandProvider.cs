@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.Diagnostics.ServiceDiscovery;
 
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
 	/// <summary>
 	/// This is the ICommand provider for all Tempest-based Dante diagnostic commands.

@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.TempestDante.Diagnostics.ServiceDiscovery;
 using PRIRORA.UtilsLib;
-namespace TempestDante.Diagnostics
+namespace PRIRORA.TempestDante.Diagnostics
 {
     /// <summary>
     /// Shared creation policy means one root, so the Tempest level and its subcommands are built

@@ -1,6 +1,6 @@
 namespace PRIRORA.TempestDante.Diagnostics.ServiceDiscovery {
 using PRIRORA.CmdInterp;
-using global::TempestDante.Diagnostics;
+using PRIRORA.TempestDante.Diagnostics;
 
 public class ServiceDiscoveryCommandLevel
 {
