@@ -134,6 +134,17 @@ namespace PRIRORA.DanteDotNet.Routing
         public event EventHandler<RenameEventArgs> NameChanged;
 
         /// <summary>
+        /// Raised when the device is about to be reopened.
+        /// </summary>
+        public event EventHandler Reopening;
+
+        /// <summary>
+        /// Raised when the device's handle is being closed, before its requests are dropped and
+        /// its channels invalidated.
+        /// </summary>
+        public event EventHandler Closing;
+
+        /// <summary>
         /// The network status the browser last reported for the device.
         /// </summary>
         public NodeNetworkStatus NodeNetworkStatus { get; private set; }
@@ -265,6 +276,7 @@ namespace PRIRORA.DanteDotNet.Routing
 
         private void RequestReopenRemote(string browsedName)
         {
+            Reopening?.Invoke(this, EventArgs.Empty);
             devices.EnqueueWork(this.GetMethodInvoker(nameof(ReopenRemote), new ReopenRemoteRequest(browsedName, ResolvedInManagedDomain)), DapiResourceId);
         }
 
@@ -286,6 +298,12 @@ namespace PRIRORA.DanteDotNet.Routing
                 HasValidChannels = hasValidChannels;
                 HasValidChannelsChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        protected override void PerformCloseActions()
+        {
+            Closing?.Invoke(this, EventArgs.Empty);
+            base.PerformCloseActions();
         }
 
         protected override void HandleCanCommunicateChanged()

@@ -3,8 +3,9 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	internal sealed class ActionSerializerLineContext : IDanteAudioDest, IEquatable<ActionSerializerLineContext>
 	{

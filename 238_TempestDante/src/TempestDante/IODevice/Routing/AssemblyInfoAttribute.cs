@@ -1,6 +1,6 @@
 using System;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     class AssemblyInfoAttribute : Attribute
     {

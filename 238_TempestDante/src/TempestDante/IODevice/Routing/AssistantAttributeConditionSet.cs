@@ -18,7 +18,7 @@ using PRIRORA.TempestDante.IODevice.Routing.Construction;
 #endregion
 
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 	{
 	/// <summary>
 	/// Gets static audio streams for a Dante device.

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Routing;
 using DanteIoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Query filter that hides domains which cannot stream across the boundary between

@@ -8,7 +8,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing {
+namespace PRIRORA.TempestDante.IODevice.Routing {
 	/// <summary>
 	/// Class to build Dante network objects for Routing consumed through MEF.
 	/// </summary>

@@ -8,7 +8,7 @@ using PRIRORA.DanteRouting.IO;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// One shared instance serves both exported interfaces, so the lookups and the build event
@@ -27,8 +27,8 @@ namespace TempestDante.IODevice.Routing
         /// </summary>
         private readonly object syncRoot = new object();
         private readonly Dictionary<RoutingDevice, RoutingDeviceAudioSourcesAndDests> sourcesAndDestsByDevice = new Dictionary<RoutingDevice, RoutingDeviceAudioSourcesAndDests>();
-        private readonly Dictionary<TxChannel, DialogSerializerActivityService> audioSourcesByTxChannel = new Dictionary<TxChannel, DialogSerializerActivityService>();
-        private readonly Dictionary<RxChannel, ConnectionSiteActivityService> audioDestsByRxChannel = new Dictionary<RxChannel, ConnectionSiteActivityService>();
+        private readonly Dictionary<TxChannel, DanteDeviceAudioSource> audioSourcesByTxChannel = new Dictionary<TxChannel, DanteDeviceAudioSource>();
+        private readonly Dictionary<RxChannel, DanteDeviceAudioDest> audioDestsByRxChannel = new Dictionary<RxChannel, DanteDeviceAudioDest>();
 
         #endregion
 
@@ -111,6 +111,7 @@ namespace TempestDante.IODevice.Routing
                 var sources = routingDevice.DeviceTxChannels.AllChannels.Select(BuildAudioSource).ToArray<IDanteAudioSource>();
                 var dests = routingDevice.DeviceRxChannels.AllChannels.Select(BuildAudioDest).ToArray<IDanteAudioDest>();
                 sourcesAndDests = new RoutingDeviceAudioSourcesAndDests(routingDevice, sources, dests);
+                sourcesAndDestsByDevice.Add(routingDevice, sourcesAndDests);
             }
 
             // The event is raised after the lock is released. Handlers can then call
@@ -162,16 +163,16 @@ namespace TempestDante.IODevice.Routing
             RefreshRoutingObjects((RoutingDevice)sender);
         }
 
-        DialogSerializerActivityService BuildAudioSource(TxChannel txChannel)
+        DanteDeviceAudioSource BuildAudioSource(TxChannel txChannel)
         {
             // Indexer assignment replaces any existing entry for the same channel instead of
             // throwing on a duplicate key.
-            return audioSourcesByTxChannel[txChannel] = new DialogSerializerActivityService(txChannel);
+            return audioSourcesByTxChannel[txChannel] = new DanteDeviceAudioSource(txChannel);
         }
 
-        ConnectionSiteActivityService BuildAudioDest(RxChannel rxChannel)
+        DanteDeviceAudioDest BuildAudioDest(RxChannel rxChannel)
         {
-            return audioDestsByRxChannel[rxChannel] = new ConnectionSiteActivityService(rxChannel);
+            return audioDestsByRxChannel[rxChannel] = new DanteDeviceAudioDest(rxChannel);
         }
     }
 }

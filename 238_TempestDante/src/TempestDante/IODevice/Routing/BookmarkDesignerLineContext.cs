@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using System.Linq;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// This class is responsible for selecting which (Dante Device) network component will be queried

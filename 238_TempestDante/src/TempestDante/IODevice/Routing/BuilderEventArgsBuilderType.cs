@@ -3,7 +3,7 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Abstract base that satisfies SelectionManagerBuilderType with explicit members that refuse

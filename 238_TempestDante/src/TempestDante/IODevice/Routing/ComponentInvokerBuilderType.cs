@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.IO;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps a TxChannel as a routable source; Index comes from the channel, and RouteName is

@@ -14,7 +14,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.UtilsLib;
 using DanteIoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Shared MEF part, so one instance handles every device and owns the single routable factory.

@@ -3,7 +3,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.DanteRouting;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Exposes the imported audio streamer through the provider contract so the importer below can

@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Wraps the audio streamer so it is picked up as one of the imported providers.

@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Exposes the audio streamer to composition through the provider contract, so the importer can

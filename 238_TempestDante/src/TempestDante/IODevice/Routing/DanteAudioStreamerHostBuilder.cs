@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Shared builder that binds the audio streamer to each integrated device's host ID.

@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Gathers the streamer of every imported provider; Select is lazy, so each enumeration reads

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// This extends the base-class DeviceComponentBuilder to supplement the base functionality by

@@ -14,7 +14,7 @@ using PRIRORA.SolraLor;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// A class that configures Dante stream mechanisms for the local Dante device.

@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared builder that binds each integrated device's host to the audio streamer.

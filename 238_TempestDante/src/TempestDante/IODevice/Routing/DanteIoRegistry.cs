@@ -11,7 +11,7 @@ using IODevice = PRIRORA.TempestDante.IODevice;
 using SolraLor = PRIRORA.SolraLor;
 using NetworkTypes = PRIRORA.NetworkTypes;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Represents a routing point in Dante destination.

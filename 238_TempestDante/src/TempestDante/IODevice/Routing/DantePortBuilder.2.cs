@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Shared builder that gives each integrated device a dynamic terminal and ties every known

@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 using System.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     [Export(typeof(DeviceComponentBuilder))]
     [PartCreationPolicy(CreationPolicy.Shared)]

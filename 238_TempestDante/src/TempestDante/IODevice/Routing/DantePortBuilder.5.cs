@@ -20,7 +20,7 @@ using Terminal = PRIRORA.SolraLor.Connections.Terminal;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// A class that builds the Dante terminal of a device and registers it as a dynamic port.

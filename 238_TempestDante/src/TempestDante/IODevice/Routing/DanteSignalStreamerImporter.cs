@@ -14,7 +14,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	using Streamers = IEnumerable < IStreamsSignalTypes >;
 

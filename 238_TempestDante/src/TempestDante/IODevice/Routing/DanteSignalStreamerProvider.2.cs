@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// Exposes the streamer through composition so it is collected with any other signal streamer

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Provides Audio signal streaming to and from Dante devices.

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   [Export]
   [PartCreationPolicy(CreationPolicy.Shared)]

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	///     Allows outside callers to enable or disable all dante devices from listening to the network while snapshots

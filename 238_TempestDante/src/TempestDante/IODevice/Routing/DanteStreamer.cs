@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice.Routing {
+namespace PRIRORA.TempestDante.IODevice.Routing {
 	/// <summary>
 	///     Provides a <see cref="IStreamsSignalTypes" />,
 	///     which is the "Extender" object for the Dante signal types (Atp and MCast).

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     using System.ComponentModel.Composition;
     using PRIRORA.SolraLor.Connections;

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 using CreationPolicy = System.ComponentModel.Composition.CreationPolicy;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// This extends the base-class DeviceComponentBuilder to supplement the base functionality by

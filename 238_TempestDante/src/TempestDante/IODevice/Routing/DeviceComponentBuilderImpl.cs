@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	[Export(typeof(DeviceComponentBuilder))]
 	[PartCreationPolicy(CreationPolicy.Shared)]

@@ -16,7 +16,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	internal class DialogQueueToolboxSite : IProvidesQueryFilter
 	{

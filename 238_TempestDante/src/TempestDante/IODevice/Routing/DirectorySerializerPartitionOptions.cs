@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.IO;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Presents one transmit channel as a routing source. Two wrappers are equal only when they

@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     using System;
     using System.Collections.Generic;
@@ -17,6 +17,7 @@ namespace TempestDante.IODevice.Routing
     using PRIRORA.UtilsLib;
 
     using PRIRORA.Severity;
+    using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>
     /// Re-registration helpers for device ios whose routing channel assignments have changed.

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Snapshotting;
 
 using System.ComponentModel.Composition;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared part, so every consumer sees one requested buffering state driven by all snapshot

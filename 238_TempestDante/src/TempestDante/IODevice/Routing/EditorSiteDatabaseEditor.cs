@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Exposes the audio streamer as one of the providers gathered by the streamer import below.

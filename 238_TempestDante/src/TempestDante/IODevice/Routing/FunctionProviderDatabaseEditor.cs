@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared, so every port builder reads the same set of imported streamer providers.

@@ -10,7 +10,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Extension helpers that keep a registry's routables in step with which device io currently

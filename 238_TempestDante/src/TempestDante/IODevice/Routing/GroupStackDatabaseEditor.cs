@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Listens for TempestRouting<see cref="RoutingDevice"/>

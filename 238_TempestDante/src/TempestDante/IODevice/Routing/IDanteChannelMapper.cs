@@ -1,7 +1,7 @@
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Maps networked transmit channels to routing sources and receive channels to routing

@@ -21,7 +21,7 @@ using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Tracing;
 using CommunicationsProtocol = PRIRORA.TempestDante.CommunicationsProtocol;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	[Export(typeof(IRequestsGlobalRenraTroTxBuffering))]
 	[PartCreationPolicy(CreationPolicy.Shared)]

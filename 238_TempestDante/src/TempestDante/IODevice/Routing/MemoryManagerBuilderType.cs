@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.Routing;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     [Export(typeof(SelectionManagerBuilderType))]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -19,8 +19,9 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.DanteRouting;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Rebuilds the registry entries for one I/O style from the current set of channel drivers.

@@ -19,7 +19,7 @@ using PRIRORA.UtilsLib;
 #endregion
 
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 	{
 	/// <summary>
 	/// Builds routable objects for Dante devices.

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RoutingEngine.Streams;
 using PRIRORA.TempestDante.IODevice.Routing.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Abstract placeholder whose members always throw; it must never reach the classification

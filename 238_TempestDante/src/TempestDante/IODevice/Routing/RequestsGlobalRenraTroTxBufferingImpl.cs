@@ -5,7 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Shared part, so every importer sees the one requested state.

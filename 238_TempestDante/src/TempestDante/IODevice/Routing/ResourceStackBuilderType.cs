@@ -5,7 +5,7 @@ using PRIRORA.RoutingEngine.Streams;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared creation policy means one instance serves every integrated device, so its fields must

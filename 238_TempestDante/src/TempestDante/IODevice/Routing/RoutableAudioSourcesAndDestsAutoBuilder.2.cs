@@ -8,7 +8,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// Tracks which devices have routables registered and maps each of their TX and RX channels to

@@ -6,7 +6,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// Keeps one routable source per transmit channel and one routable sink per receive channel for

@@ -11,7 +11,7 @@ using SolteRen.Routing;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared so that every importer of either export gets the same instance, and with it the same

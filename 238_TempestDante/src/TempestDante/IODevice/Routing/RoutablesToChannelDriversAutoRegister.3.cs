@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Routing;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     // Export required here since it isn't usually created explicitly
     [PartCreationPolicy(CreationPolicy.Shared)]

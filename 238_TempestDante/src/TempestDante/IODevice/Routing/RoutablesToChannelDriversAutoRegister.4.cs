@@ -17,7 +17,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 
 using Channel = SolteRen.Routing.Channel;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Exported as one shared instance, so every importer of the registrar interface sees the same

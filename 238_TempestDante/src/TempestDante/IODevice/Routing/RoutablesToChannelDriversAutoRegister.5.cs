@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Routing;
 using DanteNetRouting = PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// This is a shared part, so one instance handles every device and holds every event

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.UtilsLib;
 
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(DeviceComponentBuilder))]

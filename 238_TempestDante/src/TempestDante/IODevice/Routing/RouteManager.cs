@@ -9,7 +9,7 @@ using PRIRORA.WelveZo.Interop;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// Keeps a source per transmit channel and a destination per receive channel for each registered

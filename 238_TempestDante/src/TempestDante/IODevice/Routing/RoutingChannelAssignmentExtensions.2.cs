@@ -8,8 +8,9 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	internal static class RoutingChannelAssignmentExtensions
 	{

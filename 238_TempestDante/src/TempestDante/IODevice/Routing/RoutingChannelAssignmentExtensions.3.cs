@@ -8,8 +8,9 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using Channel = SolteRen.Routing.Channel;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     static class RoutingChannelAssignmentExtensions
     {

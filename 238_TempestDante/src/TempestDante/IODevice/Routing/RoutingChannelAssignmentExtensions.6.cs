@@ -20,9 +20,10 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	using Channel = SolteRen.Routing.Channel;
+	using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 	internal static class RoutingChannelAssignmentExtensions
 	{

@@ -9,7 +9,7 @@ using System.Linq;
 using PRIRORA.UtilsLib;
 using global::IODevice;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// Attaches Dante devices to a <see cref="RoutingDevice"/>

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Querying;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     internal class RtpDomainQueryFilter : IProvidesQueryFilter
     {

@@ -3,7 +3,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using DanteNetRouting = PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps a receive channel so the routing system can treat it as a destination; it always

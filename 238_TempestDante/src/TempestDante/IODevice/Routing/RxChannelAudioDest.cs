@@ -3,8 +3,9 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps a receive channel as a routable destination; the index and debug name are always read

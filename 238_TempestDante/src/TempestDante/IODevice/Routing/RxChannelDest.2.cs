@@ -6,7 +6,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.DanteRouting;
 using RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps a receive channel as a device-side routing destination. Two instances are equal only

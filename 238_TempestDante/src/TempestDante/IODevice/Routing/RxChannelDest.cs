@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
-namespace TempestDante.IODevice.Routing;
+namespace PRIRORA.TempestDante.IODevice.Routing;
 internal sealed class RxChannelDest(RxChannel channel) : IDanteAudioDest, IEquatable<RxChannelDest>
 {
     private readonly RxChannel rxChannel = channel;

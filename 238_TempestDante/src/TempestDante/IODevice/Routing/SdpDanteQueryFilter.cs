@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.Querying;
 using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Pairs stream-announced hosts with routable networked devices: the filter only fires when one

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Querying;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Query filter that keeps stream-described devices and devices that cannot receive RTP out of

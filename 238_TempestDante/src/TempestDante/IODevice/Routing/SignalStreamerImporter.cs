@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib.Composition;
 using PRIRORA.RoutingEngine.Streams;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared policy means every importer of this export receives one instance, so all consumers

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]

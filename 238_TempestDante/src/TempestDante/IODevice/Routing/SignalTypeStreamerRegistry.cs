@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps the audio streamer so the importer can collect it alongside any other exported

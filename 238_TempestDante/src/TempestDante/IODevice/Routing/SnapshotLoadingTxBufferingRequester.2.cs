@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.WelveZo.Device.TxBuffering;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Shared part that requests transmit buffering while any snapshot loader reports it is

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// Requests global transmit buffering while a snapshot loader reports that it is

@@ -4,7 +4,7 @@ using System.Threading;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Requests transmit buffering while any watched snapshot loader reports it is loading.

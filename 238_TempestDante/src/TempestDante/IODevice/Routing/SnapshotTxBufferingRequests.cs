@@ -12,7 +12,7 @@ using PRIRORA.RoutingEngine.Snapshotting;
 
 #endregion
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
 	/// <summary>
 	/// A singleton object that requests buffering of routing commands to devices en masse while a snapshot is loading.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]

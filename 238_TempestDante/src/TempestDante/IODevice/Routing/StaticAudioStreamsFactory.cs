@@ -15,7 +15,7 @@ using PRIRORA.UtilsLib;
 using static PRIRORA.SolraLor.SignalsExtensions;
 using Stream = PRIRORA.RoutingEngine.Streaming.Stream;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// One shared instance per container, so the provider map is built only once.

@@ -10,7 +10,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]

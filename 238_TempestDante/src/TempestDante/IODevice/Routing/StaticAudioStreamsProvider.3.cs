@@ -10,7 +10,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Shared MEF part, so one instance serves every importer. Picks a device's fixed audio streams

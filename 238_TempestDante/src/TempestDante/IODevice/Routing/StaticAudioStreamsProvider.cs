@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Construction;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
   /// <summary>
   /// MEF shares one instance; every IProvidesStaticStreams export is gathered when it is

@@ -4,7 +4,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Routing.Construction;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Base for static stream providers. Both the classification and the stream lookup throw

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Routing;
 using PRIRORA.TempestDante.IODevice.Routing.Construction;
 
-namespace TempestDante.IODevice.Routing {
+namespace PRIRORA.TempestDante.IODevice.Routing {
 	/// <summary>
 	/// Provides the static audio streams of a device, either from a provider for its classification or built from its source channels.
 	/// </summary>

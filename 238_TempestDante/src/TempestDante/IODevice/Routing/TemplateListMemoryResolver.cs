@@ -12,7 +12,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     internal static class RoutingChannelAssignmentExtensions
     {

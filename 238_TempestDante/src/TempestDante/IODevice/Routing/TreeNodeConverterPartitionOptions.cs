@@ -4,7 +4,7 @@ using PRIRORA.DanteRouting;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.IO;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Presents one receive channel as a routing destination. Two wrappers are equal only when they

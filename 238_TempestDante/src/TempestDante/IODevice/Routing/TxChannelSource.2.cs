@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 
 using RoutingPoint = PRIRORA.NetworkTypes.RoutingAssignerArgs.RoutingPoint;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Wraps a transmit channel as a network-side routing source. As with RxChannelDest, equality

@@ -9,7 +9,7 @@ using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.Routing
+namespace PRIRORA.TempestDante.IODevice.Routing
 {
     /// <summary>
     /// Matches TxRoutingPoints by channel object identity plus index, so wrappers around the same

@@ -6,6 +6,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.IO;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.Severity;

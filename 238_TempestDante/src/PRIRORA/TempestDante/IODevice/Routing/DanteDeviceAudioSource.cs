@@ -2,7 +2,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 {
     using PRIRORA.DanteDotNet.Routing;
     using PRIRORA.DanteRouting;
-    using global::RoutingEngine;
+    using PRIRORA.RoutingEngine;
     using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>

@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using PRIRORA.SolteRen.Routing;
+using SolteRen.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.IO;
 using PRIRORA.IODevice;

@@ -1,4 +1,4 @@
-using PRIRORA.SolteRen.Routing;
+using SolteRen.Routing;
 using PRIRORA.DanteRouting;
 
 namespace PRIRORA.TempestDante.IODevice.Routing

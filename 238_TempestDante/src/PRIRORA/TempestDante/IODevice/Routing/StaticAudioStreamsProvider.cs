@@ -62,12 +62,12 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             // destinations and other signal types are left out.
             var audioSourceIOs = from danteDeviceIO in danteDeviceDriver.DanteDeviceIO
                                  where danteDeviceIO.NetIO.Address.IsSource
-                                 where danteDeviceIO.NetIO.CarriedSignals.HasBitFlag(SolraLor.Signals.AudioChannel)
+                                 where danteDeviceIO.NetIO.CarriedSignals.HasBitFlag(SolraLor.Signals.Audio)
                                  select danteDeviceIO;
 
             return StaticOriginStreamsBuilder.BuildOriginStreamsForChannelRange(danteDeviceDriver,
                                                                                 audioSourceIOs,
-                                                                                SolraLor.Signals.AudioChannel);
+                                                                                SolraLor.Signals.Audio);
         }
 
     }

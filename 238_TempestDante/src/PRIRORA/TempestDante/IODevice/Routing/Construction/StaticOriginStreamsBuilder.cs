@@ -20,7 +20,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
       PriroraAssert.Assert(channelDrivers != null, "BuildOriginStreamsForChannelRange: channelDrivers is null");
 
       var startingOffset = danteDeviceDriver.DanteChannelRanges.TxChannels.StartingOffset;
-      var danteTerminal = danteDeviceDriver.BuildDanteTerminal();
+      var danteTerminal = danteDeviceDriver.NetHost.Address.HostID.BuildDanteTerminal();
 
       // Every component of every channel driver gets its own stream, numbered in order. With a
       // starting offset of 8 and two drivers of two components each, the streams are 9, 10, 11 and

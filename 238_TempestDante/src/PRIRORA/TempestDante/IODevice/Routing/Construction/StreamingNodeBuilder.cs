@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
-using TempestDante.IODevice.Routing;
+using PRIRORA.TempestDante.IODevice.Routing;
 
 namespace PRIRORA.TempestDante.IODevice.Routing.Construction
 {
@@ -15,12 +15,12 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
     {
         readonly DynamicStreamingNode.Factory nodeFactory;
 
-        readonly global::TempestDante.IODevice.Routing.ResourceSiteViewOptions staticStreamProviders;
+        readonly StaticAudioStreamsProvider staticStreamProviders;
 
         static StreamingNodeBuilder instance;
 
         [ImportingConstructor]
-        StreamingNodeBuilder(DynamicStreamingNode.Factory nodeFactory, global::TempestDante.IODevice.Routing.ResourceSiteViewOptions staticStreamProviders)
+        StreamingNodeBuilder(DynamicStreamingNode.Factory nodeFactory, StaticAudioStreamsProvider staticStreamProviders)
         {
             this.nodeFactory = nodeFactory;
             this.staticStreamProviders = staticStreamProviders;
@@ -65,9 +65,9 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
         StreamingNode BuildStreamingNode(DanteDeviceDriver danteDeviceDriver)
         {
             var node = CreateDynamicStreamingNode(danteDeviceDriver.NetHost);
-            // The streams come from the imported ResourceSiteViewOptions, keyed by this device
+            // The streams come from the imported StaticAudioStreamsProvider, keyed by this device
             // driver.
-            var streams = staticStreamProviders.AddCommand(danteDeviceDriver);
+            var streams = staticStreamProviders.GetStaticAudioStreams(danteDeviceDriver);
             // An empty stream array leaves the node with no static streams rather than adding an
             // empty set.
             if (streams.Length != 0)
