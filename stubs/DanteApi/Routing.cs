@@ -3,8 +3,8 @@
 // on one state per runtime step, resolved, querying, active, and back to resolving when the device
 // leaves. Each move is told, before the next, through the device-changed callback, with the change
 // flags that the managed wrapper reads (bit n for its DeviceChangeFlag n). An active device lists
-// the channels of its network device (DanteNetwork), under handles that hold until it leaves the
-// active state; a channel marked stale is read again (told as a channels change) at the next step.
+// the channels of its network device (DanteNetwork), under handles that hold until the step after
+// it leaves the active state (the state change is told first, then the channels dropped); a channel marked stale is read again (told as a channels change) at the next step.
 // A device renamed through its handle (dr_device_close_rename) takes the new name on the network and
 // the handle closes. A channel's name, and a transmit channel's labels, are held on the network
 // device; changing them is told as a TX labels change (transmit) or an RX channels change (receive).
@@ -127,8 +127,13 @@ internal sealed unsafe class RoutingDevice : DapiObject
             if (State != dr_device_state_t.DR_DEVICE_STATE_RESOLVING)
             {
                 StaleComponents = AllComponents;
+                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVING, ChangeAddresses);
+            }
+            else
+            {
                 uint channelChanges = DropChannels();
-                Move(dr_device_state_t.DR_DEVICE_STATE_RESOLVING, ChangeAddresses | channelChanges);
+                if (channelChanges != 0)
+                    PostChanged(channelChanges);
             }
             return;
         }
@@ -143,6 +148,7 @@ internal sealed unsafe class RoutingDevice : DapiObject
                 break;
             case dr_device_state_t.DR_DEVICE_STATE_QUERYING:
                 StaleComponents = 0;
+                DropChannels();
                 NetworkDevice networkDevice = DanteNetwork.Find(Name);
                 TxChannels = new RoutingChannels(this, networkDevice.TxChannels, ChangeTxLabels);
                 RxChannels = new RoutingChannels(this, networkDevice.RxChannels, ChangeRxChannels);

@@ -24,7 +24,7 @@ namespace PRIRORA.DanteRouting
 
         private readonly DanteIoRegistry danteIoRegistry = DanteIoRegistry.Instance;
         private readonly AudioSourceLookup audioSourceLookup = AudioSourceLookup.Instance;
-        private readonly DriveConverter audioDestLookup = DriveConverter.RemoveDrive;
+        private readonly DanteSubscriptionTracker audioDestLookup = DanteSubscriptionTracker.Instance;
 
         private RoutingDevicesChannelsInvalidationHandler()
         {
@@ -72,6 +72,6 @@ namespace PRIRORA.DanteRouting
         }
 
         private IDanteAudioSource LookupSource(TxChannel txChannel) => audioSourceLookup.Lookup(txChannel);
-        private IDanteAudioDest LookupDest(RxChannel rxChannel) => audioDestLookup.ShowTreeNode(rxChannel);
+        private IDanteAudioDest LookupDest(RxChannel rxChannel) => audioDestLookup.GetDanteAudioDest(rxChannel);
     }
 }

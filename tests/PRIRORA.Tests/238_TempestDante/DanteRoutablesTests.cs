@@ -139,6 +139,24 @@ namespace PRIRORA.Tests.TempestDanteIODeviceRouting
         }
 
         [Fact]
+        public void ARoutingDeviceThatLosesItsChannelsHasItsRegisteredDanteRoutablesDeregistered()
+        {
+            DanteRoutingBed.Start();
+            WithActiveDevice("Tdr-Lost", device =>
+            {
+                IDanteAudioSource source = Lookup.LookupAudioSource(device.DeviceTxChannels.GetChannelByName("01"));
+                IDanteAudioDest dest = Lookup.LookupAudioDest(device.DeviceRxChannels.GetChannelByName("02"));
+                Assert.True(DanteIoRegistry.Instance.Sources.Register(source, BoxComponent(IoStyle.Source)));
+                Assert.True(DanteIoRegistry.Instance.Dests.Register(dest, BoxComponent(IoStyle.Destination)));
+
+                DanteNetwork.RemoveDevice("Tdr-Lost");
+
+                DanteTestBed.WaitFor(() => !DanteIoRegistry.Instance.Sources.IsRegistered(source), "the source deregistered");
+                DanteTestBed.WaitFor(() => !DanteIoRegistry.Instance.Dests.IsRegistered(dest), "the dest deregistered");
+            });
+        }
+
+        [Fact]
         public void AStreamFromTheTerminalSlotOfARegisteredDanteSourceUsesThatSourcesAddress()
         {
             WithActiveDevice("Tdr-Stream", device =>
