@@ -83,9 +83,18 @@ namespace PRIRORA.Tests.IODeviceGenericControl
 
     public class ComponentFactoryRegistryTests
     {
+        private sealed class Component : IDeviceControlComponent
+        {
+            public DeviceDriverBase DeviceDriver { get; set; }
+        }
+
+        /// <summary>
+        /// The registry is process-wide: the device controllers of other tests build from these
+        /// factories too.
+        /// </summary>
         private sealed class Factory : IBuildsDeviceControlComponent
         {
-            public IDeviceControlComponent Build(AssignerRegularity regularity, int regular) => null;
+            public IDeviceControlComponent Build(AssignerRegularity regularity, int regular) => new Component();
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace PRIRORA.IODevice
             }
         }
 
-        public void ApplyNameToRemoteDevice(string newName, string oldName)
+        public void ApplyNameToRemoteDevice(string newName, string oldName = null)
         {
             // The placeholder name is never pushed to the remote device.
             if (newName.Equals(UnintegratedDeviceName))

@@ -22,15 +22,15 @@ namespace PRIRORA.IODevice.GenericControl
 
 
         public AllocatedIndicesFunction(AssignerRegularity handler)
-            : base(CreateFunctionId(handler), DisplayAs.IntList, emptyIndices, InputValidity.None, OutputValidity.Many, DisplayUnits.Plain, LedColourType.Gray, true)
+            : base(CreateFunctionId(handler), DisplayAs.DisplayAsIntList, emptyIndices, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
         static FunctionId CreateFunctionId(AssignerRegularity handler)
         {
             // The handler's name becomes the function name, while the function always sits under
-            // the DomainAssignment handler at child 0, index 0.
-            return new FunctionId(handler.ToString(),AssignerRegularity.DomainAssignment,0,0);
+            // the remote I/O device regularity at regular 0, index 0, where clients look for it.
+            return new FunctionId(handler.ToString(),AssignerRegularity.PerRemoteIODevice,0,0);
         }
 
         public void Publish(IEnumerable<int> indices)

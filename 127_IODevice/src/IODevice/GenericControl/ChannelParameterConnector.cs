@@ -56,6 +56,6 @@ namespace PRIRORA.IODevice.GenericControl
 
         private readonly object syncObject = new object();
         private readonly ParameterRangeController parameterRangeController;
-        private readonly Dictionary<DeviceIO, ReadOnlyDistinctCollection<Parameter>> channelParameters = new Dictionary<DeviceIO, ReadOnlyDistinctCollection<Parameter>>();
+        private readonly Dictionary<DeviceIO, ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>> channelParameters = new Dictionary<DeviceIO, ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>>();
     }
 }

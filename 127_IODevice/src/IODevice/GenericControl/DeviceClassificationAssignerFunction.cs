@@ -12,7 +12,7 @@ namespace PRIRORA.IODevice.GenericControl
     internal class DeviceClassificationAssignerFunction : AssignerFunction, IDeviceControlComponent
     {
         public DeviceClassificationAssignerFunction(AssignerRegularity regularity, int regular)
-            : base(new FunctionId("DeviceClassification", regularity, regular, 0), DisplayAs.Editbox, new ClassificationsValueEventArgs(), PRIRORA.NetworkTypes.InputValidity.Required, OutputValidity.AlwaysValid)
+            : base(new FunctionId("DeviceClassification", regularity, regular, 0), DisplayAs.DisplayAsIODeviceClassifications, ClassificationsValueEventArgs.None, PRIRORA.NetworkTypes.InputValidity.InputInvalid, OutputValidity.OutputValid)
         {
         }
 
@@ -33,7 +33,7 @@ namespace PRIRORA.IODevice.GenericControl
 
                 this.deviceDriver = value;
                 // A null driver sends an empty classification list; otherwise a one-element list.
-                this.SendToDisplays(this.deviceDriver == null ? new ClassificationsValueEventArgs() : new ClassificationsValueEventArgs(new[] { this.deviceDriver.Classification }));
+                this.SendToDisplays(this.deviceDriver == null ? ClassificationsValueEventArgs.None : new ClassificationsValueEventArgs(new[] { this.deviceDriver.Classification }));
             }
         }
 

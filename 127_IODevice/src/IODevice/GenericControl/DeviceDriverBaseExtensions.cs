@@ -13,11 +13,11 @@ namespace PRIRORA.IODevice.GenericControl
         /// <summary>
         /// Extracts NetParameters from a device driver base instance.
         /// </summary>
-        public static ReadOnlyDistinctCollection<Parameter> GetNetParameters(this DeviceDriverBase driver)
+        public static ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter> GetNetParameters(this DeviceDriverBase driver)
         {
             PriroraAssert.Assert(driver != null);
             // Takes each parameter's NetParameter, collected into a read-only distinct collection.
-            return new ReadOnlyDistinctCollection<Parameter>(driver.Parameters.Select(parameter => parameter.NetParameter));
+            return new ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>(driver.Parameters.Select(parameter => parameter.NetParameter));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace PRIRORA.IODevice.GenericControl
         /// </summary>
         public ChangeDeviceSettingsAssignerFunction(AssignerRegularity regularity, int functionRegular, int index, DeviceCollection deviceCollection)
 
-            : base("ChangeDeviceSettings", regularity, functionRegular, index, DisplayAs.LabelControl, null, InputValidity.AlwaysValid, OutputValidity.AlwaysValid)
+            : base("ChangeDeviceSettings", regularity, functionRegular, index, DisplayAs.DisplayAsIODeviceSettings, null, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             this.deviceCollection = deviceCollection;
 
@@ -61,12 +61,12 @@ namespace PRIRORA.IODevice.GenericControl
                 if (e.IsOnline.Value)
                 {
                     Trace.TraceEvent(TraceEventType.Information, 0, name);
-                    StatusBar.SendMessage(new StatusMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Long));
+                    StatusBar.SendMessage(new StatusMsgEventArgs(message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                 }
                 else
                 {
                     Trace.TraceEvent(TraceEventType.Warning, 0, name);
-                    StatusBar.SendMessage(new WarningMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Long));
+                    StatusBar.SendMessage(new WarningMsgEventArgs(message, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace PRIRORA.IODevice.GenericControl
                         // throw; an unknown device index does nothing.
                         if (!driver.ApplySettings(e.SettingsIndex, e.Settings))
                         {
-                            StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", MsgAssignerArgs.StatusMessageDuration.Long));
+                            StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                             Trace.TraceEvent(TraceEventType.Error, 0, "{0} Failed to apply settings to device", this);
                         }
                         else
@@ -101,7 +101,7 @@ namespace PRIRORA.IODevice.GenericControl
                 }
                 catch (Exception exception)
                 {
-                    StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", MsgAssignerArgs.StatusMessageDuration.Long));
+                    StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                     Trace.TraceEvent(TraceEventType.Error, 0, "{0} Failed to apply settings to device with {1}", this, exception);
 
                     // The exception is rethrown after reporting, so callers still see the failure.

@@ -32,7 +32,7 @@ namespace PRIRORA.IODevice.GenericControl
         {
             public ClearAttentionLedsFunction(FunctionId functionId)
 
-                : base(functionId, Names, AutoSection.Clear, false)
+                : base(functionId, Names, AutoSection.NotSet, false)
             {
             }
 

@@ -18,7 +18,7 @@ namespace PRIRORA.IODevice.GenericControl
 			// when it is constructed, so only trees created after this runs get these components.
 			DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(new IBuildsDeviceControlComponent[]
 			{
-				new global::IODevice.GenericControl.DeviceClassificationAssignerFunction.Factory(),
+				new DeviceClassificationAssignerFunction.Factory(),
 				new DeviceIsOnlineAssignerFunction.Factory(),
 				new DeviceNameAssignerFunction.Factory()
 			});

@@ -17,7 +17,7 @@ namespace PRIRORA.IODevice.GenericControl
         public ConflictingDevicesSettingsAssignerFunction(AssignerRegularity regularity, int regular, int index, DeviceCollection deviceCollection)
 
             : base(
-                "ConflictingDevicesSettings", regularity, regular, index, DisplayAs.LabelControl,
+                "ConflictingDevicesSettings", regularity, regular, index, DisplayAs.DisplayAsIODeviceSettings,
                 new DevicesSettingsValueEventArgs(deviceCollection.Settings().ToArray()))
         {
             this.deviceCollection = deviceCollection;

@@ -17,7 +17,7 @@ namespace PRIRORA.IODevice.GenericControl
     {
         public DeviceFirmwareAssignerFunction(AssignerRegularity regularity, int regular, int index, DeviceCollection deviceCollection)
 
-            : base("DeviceFirmware", regularity, regular, index, DisplayAs.OmitValue, null)
+            : base("DeviceFirmware", regularity, regular, index, DisplayAs.DisplayAsVersionData, null)
         {
             this.deviceCollection = deviceCollection;
 

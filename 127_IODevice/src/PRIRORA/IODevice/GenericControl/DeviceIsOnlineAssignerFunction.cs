@@ -8,7 +8,7 @@ namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Lights an LED while the attached device reports itself online; with no device attached the
-    /// output is marked varying and the LED shows off.
+    /// output is marked invalid and the LED shows off.
     /// </summary>
     public sealed class DeviceIsOnlineAssignerFunction : OutputOnlyAssignerFunction, IDeviceControlComponent
     {
@@ -16,9 +16,9 @@ namespace PRIRORA.IODevice.GenericControl
 
         public DeviceIsOnlineAssignerFunction(AssignerRegularity regularity, int regular) : base(
             new FunctionId("DeviceIsOnline", regularity, regular, 0),
-            DisplayAs.Leds, LedValueEventArgs.Off)
+            DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
-            SetOutputValidity(OutputValidity.FariedValidity, true);
+            SetOutputValidity(OutputValidity.OutputInvalid, true);
         }
 
         public DeviceDriverBase DeviceDriver
@@ -40,7 +40,7 @@ namespace PRIRORA.IODevice.GenericControl
 
                 if (value != null)
                 {
-                    SetOutputValidity(OutputValidity.FixedSize, true);
+                    SetOutputValidity(OutputValidity.OutputValid, true);
                     value.SettingsChanged += Device_SettingsChanged;
                     // Push the current state straight away, since the next settings event may
                     // never come.
@@ -48,7 +48,7 @@ namespace PRIRORA.IODevice.GenericControl
                 }
                 else
                 {
-                    SetOutputValidity(OutputValidity.FariedValidity, true);
+                    SetOutputValidity(OutputValidity.OutputInvalid, true);
                 }
             }
         }

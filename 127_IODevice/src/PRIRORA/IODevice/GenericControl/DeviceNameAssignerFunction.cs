@@ -16,7 +16,7 @@ namespace PRIRORA.IODevice.GenericControl
         private static readonly SeverityTraceSource TraceSource = new SeverityTraceSource(nameof(DeviceNameAssignerFunction), SourceLevels.Information) ;
         
         public DeviceNameAssignerFunction(FunctionId id) :
-            base(id, DisplayAs.Text, null, InputValidity.FariedValidity, OutputValidity.FariedValidity)
+            base(id, DisplayAs.DisplayAsString, null, InputValidity.InputInvalid, OutputValidity.OutputInvalid)
         {
         }
 
@@ -96,13 +96,13 @@ namespace PRIRORA.IODevice.GenericControl
         {
             if (DeviceName != null)
             {
-                SetInputValidity(InputValidity.FixedSize, false);
-                SetOutputValidity(OutputValidity.FixedSize, false);
+                SetInputValidity(InputValidity.InputValid, false);
+                SetOutputValidity(OutputValidity.OutputValid, false);
             }
             else
             {
-                SetInputValidity(InputValidity.FariedValidity, false);
-                SetOutputValidity(OutputValidity.FariedValidity, false);
+                SetInputValidity(InputValidity.InputInvalid, false);
+                SetOutputValidity(OutputValidity.OutputInvalid, false);
             }
 
             PrepareAgain();

@@ -10,13 +10,13 @@ namespace PRIRORA.IODevice.GenericControl
     /// </summary>
     public class DeviceRangeIndicesMonitor
     {
-        private readonly global::IODevice.GenericControl.DiskInvokerDriveConverter _argsCreator;
+        private readonly AllocatedIndicesFunction _argsCreator;
         private readonly IReportsAllocatedIndices _workerEmulator;
 
         public DeviceRangeIndicesMonitor(AssignerRegularity deviceRegularity,
             IReportsAllocatedIndices indexAllocations)
         {
-            _argsCreator = new global::IODevice.GenericControl.DiskInvokerDriveConverter(deviceRegularity);
+            _argsCreator = new AllocatedIndicesFunction(deviceRegularity);
             _workerEmulator = indexAllocations;
             // There is no unsubscribe, so the indices source keeps this monitor alive for as long
             // as the source lives.
@@ -25,7 +25,7 @@ namespace PRIRORA.IODevice.GenericControl
 
         private void WorkerEmulator_AllocatedIndicesChanged(object sender, EventArgs e)
         {
-            _argsCreator.SaveDockingPane(_workerEmulator.AllocatedIndices);
+            _argsCreator.Publish(_workerEmulator.AllocatedIndices);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace PRIRORA.IODevice.GenericControl
         public DevicesMonitor(IHostsDevices devicesHost, AssignerRegularity deviceRegularity)
         {
             PriroraAssert.Assert(devicesHost != null);
-            PriroraAssert.Assert(deviceRegularity != AssignerRegularity.None);
+            PriroraAssert.Assert(deviceRegularity != AssignerRegularity.NotSet);
 
             _deviceRegularity = deviceRegularity;
 
@@ -73,9 +73,9 @@ namespace PRIRORA.IODevice.GenericControl
             PriroraAssert.Assert(device != null);
 
             //add the SupportedDeviceClassifications function, so we can tell others what kinds of hardware we can host
-            new SupportedDeviceClassificationsAssignerFunction(AssignerRegularity.Global, 0, 0, device);
+            new SupportedDeviceClassificationsAssignerFunction(AssignerRegularity.PerConsole, 0, 0, device);
 
-            new DeviceFirmwareAssignerFunction(AssignerRegularity.Global, 0, 0, device.HostedDevices);
+            new DeviceFirmwareAssignerFunction(AssignerRegularity.PerConsole, 0, 0, device.HostedDevices);
         }
 
         private void ConnectDevice(DeviceDriverBase device)

@@ -19,9 +19,9 @@ namespace PRIRORA.IODevice.GenericControl
         
         public DevicesSettingsAssignerFunction(AssignerRegularity regularity, int regular, int index,
             DeviceCollection deviceCollection)
-            : base("DevicesSettings", regularity, regular, index, DisplayAs.Custom,
-                new DevicesSettingsValueEventArgs(deviceCollection.Settings().ToArray()), InputValidity.FixedSize,
-                OutputValidity.FixedSize)
+            : base("DevicesSettings", regularity, regular, index, DisplayAs.DisplayAsIODeviceSettings,
+                new DevicesSettingsValueEventArgs(deviceCollection.Settings().ToArray()), InputValidity.InputValid,
+                OutputValidity.OutputValid)
         {
             _deviceCollection = deviceCollection;
             _deviceCollection.HostedDeviceIntegrated += Collection_DeviceIntegrated;

@@ -7,7 +7,7 @@ namespace PRIRORA.IODevice.GenericControl
             // Registers the factories that build per-device control components; this must run
             // before any controllers are created.
             DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(
-                new global::IODevice.GenericControl.MenuItemContextDriveConverter.ControlStreamDriveConverter(),
+                new DeviceClassificationAssignerFunction.Factory(),
                 new DeviceIsOnlineAssignerFunction.Factory(),
                 new DeviceNameAssignerFunction.Factory());
         }

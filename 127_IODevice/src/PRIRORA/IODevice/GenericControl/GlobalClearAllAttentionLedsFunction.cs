@@ -15,8 +15,8 @@ namespace PRIRORA.IODevice.GenericControl
 
         private readonly List<BoolGenericFunction> _boolGenericFunctions = new List<BoolGenericFunction>();
 
-        private GlobalClearAllAttentionLedsFunction() : base("ClearAllAttentionLeds", AssignerRegularity.Global,
-            0, 0, DisplayAs.Leds, DefaultValue, InputValidity.FixedSize, OutputValidity.FixedSize)
+        private GlobalClearAllAttentionLedsFunction() : base("ClearAllAttentionLeds", AssignerRegularity.PerConsole,
+            0, 0, DisplayAs.DisplayAsSwitch, DefaultValue, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             AddLegends(Legends);
         }
@@ -44,7 +44,7 @@ namespace PRIRORA.IODevice.GenericControl
 
             // Only these two activation types count as a press; other switch events, such as
             // releases, are ignored.
-            if (currentValue == SwitchEventType.ActiveDown || currentValue == SwitchEventType.ActiveLeft)
+            if (currentValue == SwitchEventType.Press || currentValue == SwitchEventType.On)
             {
                 ClearAllAttentionLeds();
             }
@@ -60,7 +60,7 @@ namespace PRIRORA.IODevice.GenericControl
             {
                 foreach (var boolGenericFunction in _boolGenericFunctions)
                 {
-                    boolGenericFunction.SetValue(newValue, false, FunctionNewValueOrigin.Input);
+                    boolGenericFunction.SetValue(newValue, false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }

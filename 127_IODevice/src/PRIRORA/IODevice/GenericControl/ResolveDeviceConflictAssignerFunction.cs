@@ -14,8 +14,8 @@ namespace PRIRORA.IODevice.GenericControl
 
         public ResolveDeviceConflictAssignerFunction(AssignerRegularity regularity, int regular, int index,
             IHostsDevices devicesHost)
-            : base("ResolveDeviceConflict", regularity, regular, index, DisplayAs.DeviceConflictButton,
-                null, InputValidity.FixedSize, OutputValidity.FixedSize)
+            : base("ResolveDeviceConflict", regularity, regular, index, DisplayAs.DisplayAsIODeviceConflict,
+                null, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             _devicesHost = devicesHost;
         }
@@ -54,7 +54,7 @@ namespace PRIRORA.IODevice.GenericControl
             {
                 // A request when there is no conflict is only traced; the user is not shown any
                 // message.
-                case Conflict.Status.FailedNoConflict:
+                case Conflict.Status.NoConflicts:
 
                     TraceSource.TraceEvent(TraceEventType.Information,
                         instanceId,
@@ -62,18 +62,18 @@ namespace PRIRORA.IODevice.GenericControl
                         Conflict.DisplayString(action), _devicesHost);
                     break;
 
-                case Conflict.Status.Success:
+                case Conflict.Status.Resolved:
                     var successMessage = string.Format(@"Device conflict at {0} was resolved by action ""{1}""", _devicesHost,
                         Conflict.DisplayString(action));
-                    SendMessage(new StatusMsgEventArgs(successMessage, MsgAssignerArgs.StatusMessageDuration.Second));
+                    SendMessage(new StatusMsgEventArgs(successMessage, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
 
                     TraceSource.TraceEvent(TraceEventType.Information, instanceId,
                         successMessage);
                     break;
-                case Conflict.Status.Failed:
+                case Conflict.Status.HasConflict:
                     var warningMessage = string.Format(@"Device conflict at {0} was not resolved by action ""{1}""", _devicesHost,
                         Conflict.DisplayString(action));
-                    SendMessage(new WarningMsgEventArgs(warningMessage, MsgAssignerArgs.StatusMessageDuration.Second));
+                    SendMessage(new WarningMsgEventArgs(warningMessage, NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
 
                     TraceSource.TraceEvent(TraceEventType.Warning,
                         instanceId, warningMessage);

@@ -14,7 +14,7 @@ namespace PRIRORA.IODevice.GenericControl
     {
         public SupportedDeviceClassificationsAssignerFunction(AssignerRegularity regularity, int regular,
             int index, IHostsDevices devicesHost)
-            : base("SupportedDeviceClassifications", regularity, regular, index, DisplayAs.DeviceClassificationArray,
+            : base("SupportedDeviceClassifications", regularity, regular, index, DisplayAs.DisplayAsIODeviceClassifications,
                 new ClassificationsValueEventArgs(devicesHost.SupportedClassifications.ToArray()))
         {
             devicesHost.SupportedClassificationsChanged += DevicesHost_SupportedClassificationsChanged;

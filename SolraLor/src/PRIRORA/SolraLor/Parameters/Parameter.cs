@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor.Permissions;
 
 namespace PRIRORA.SolraLor.Parameters
 {
@@ -58,6 +59,27 @@ namespace PRIRORA.SolraLor.Parameters
         /// Asks for a new value; false when the value is of the wrong type or is refused.
         /// </summary>
         public abstract bool RequestSetValue(object value);
+
+        /// <summary>
+        /// Attaches a controller to this parameter with a control level: the controller leaves any
+        /// parameter it was attached to. Attaching it again changes its control level.
+        /// </summary>
+        public void Attach(IMapsToParameter controller, ControlLevel controlLevel)
+        {
+            controller.MapToParameter(this, controlLevel);
+        }
+
+        /// <summary>
+        /// Detaches a controller attached to this parameter; a controller attached elsewhere, or
+        /// to nothing, is left as it is.
+        /// </summary>
+        public void Detach(IMapsToParameter controller)
+        {
+            if (controller.Parameter == this)
+            {
+                controller.UnmapFromParameter(this);
+            }
+        }
 
         public override string ToString()
         {

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using PRIRORA.SolraLor.Parameters;
+
+namespace PRIRORA.SolraLor.GenericControl
+{
+    /// <summary>
+    /// Joins a parameter of values of type T to a function of the same type: each value update of
+    /// the parameter is shown on the function, and each value applied to the function is requested
+    /// on the parameter while the controller has control.
+    /// </summary>
+    public class ParameterController<T> : ParameterController
+    {
+        private readonly IParameterControllerFunction<T> m_function;
+
+        public ParameterController(IParameterControllerFunction<T> function)
+            : base(function)
+        {
+            m_function = function;
+            m_function.SetUpdateHardwareHandler(OnFunctionValueApplied);
+        }
+
+        public override bool Controls(Parameter parameter)
+        {
+            return parameter is Parameter<T>;
+        }
+
+        protected override void OnAttached(Parameter parameter)
+        {
+            var typedParameter = (Parameter<T>)parameter;
+            typedParameter.ValueUpdated += OnParameterValueUpdated;
+
+            T value;
+            if (typedParameter.GetValue(out value))
+            {
+                m_function.SetValue(value);
+            }
+        }
+
+        protected override void OnDetached(Parameter parameter)
+        {
+            ((Parameter<T>)parameter).ValueUpdated -= OnParameterValueUpdated;
+        }
+
+        private void OnParameterValueUpdated(object sender, ParameterValueUpdatedEventArgs<T> e)
+        {
+            m_function.SetValue(e.Value);
+        }
+
+        private void OnFunctionValueApplied(T value)
+        {
+            var parameter = Parameter as Parameter<T>;
+            if (parameter == null || !HasControl)
+            {
+                return;
+            }
+
+            // A value the parameter already holds, such as one it has just shown, is not asked
+            // for again.
+            T current;
+            if (parameter.GetValue(out current) && EqualityComparer<T>.Default.Equals(current, value))
+            {
+                return;
+            }
+
+            parameter.RequestSet(value);
+        }
+    }
+}
