@@ -78,7 +78,7 @@ namespace SyncCard
         /// Flow control to set on the Sync Card.
         /// </summary>
         private readonly PriroraDeviceCommunication.FlowControl flowControl =
-            new PriroraDeviceCommunication.FlowControl(PriroraDeviceCommunication.FlowControlType.XOnXOffTransmit, 0x11, 0x13);
+            new PriroraDeviceCommunication.FlowControl(PriroraDeviceCommunication.FlowControlType.XonXoff, 0x11, 0x13);
 
         /// <summary>
         /// Counts number of times we had to try searching for the STX in the
@@ -380,7 +380,7 @@ namespace SyncCard
         /// <returns>True if Ack received with a success payload.  False otherwise or on no reply.</returns>
         public bool SaveClient(SyncCardTxMessage txMessage)
         {
-            SyncCardRxMessage rxMessage = IncreaseStore(txMessage, (byte) SyncCardMessageCode.Ack);
+            SyncCardRxMessage rxMessage = IncreaseStore(txMessage, (byte) SyncCardMessageCodes.SystemCommand);
             // A missing reply makes the comparison null, which is not equal to 0, so a timeout
             // returns false.
             return (rxMessage?.PayloadBuffer[0] == 0);
@@ -648,7 +648,7 @@ namespace SyncCard
                 if (!firmwareUpdateMode)
                 {
                     // Don't trace status messages received when idle; they're too numerous.
-                    if (rxMessage.Code != (byte) SyncCardMessageCode.Status)
+                    if (rxMessage.Code != (byte) SyncCardMessageCodes.OncePerFrameData)
                     {
                         trace.TraceEvent(TraceEventType.Verbose, 0,
                             "HandleRxMessage: Handle message {0}", rxMessage);

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.SyncCard;
 using PRIRORA.UtilsLib;
@@ -105,15 +105,15 @@ namespace SyncCard
             #region Construction
             public FirmwareVersionFunction() : base(
                 "SyncCardFirmwareVersionData",
-                AssignerRegularity.Low,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.TextStringList,
+                DisplayAs.DisplayAsVersionData,
                 null,
-                InputValidity.NoInput,
-                OutputValidity.Ungated,
-                DisplayUnits.None,
-                LedColourType.Amber,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Orange,
                 true)
             {
             }
@@ -149,15 +149,15 @@ namespace SyncCard
             #region construction
             public FirmwareUpdateFunction(string firmwarePath, DeploymentDesignerDriveConverter owner) : base(
                 "SyncCardFirmwareUpdate",
-                AssignerRegularity.Low,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.PushButton,
+                DisplayAs.DisplayAsUpdateProgress,
                 null,
-                InputValidity.OneInput,
-                OutputValidity.Ungated,
-                DisplayUnits.None,
-                LedColourType.Amber,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Orange,
                 true)
             {
                 m_firmwarePath = firmwarePath;

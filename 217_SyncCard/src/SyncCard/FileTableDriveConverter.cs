@@ -187,9 +187,9 @@ namespace SyncCard
                 nameToken.CloneAction(135, ViewBuilder);
                 nameToken.CloneAction(136, DisconnectFunction.DeploySymbol);
                 nameToken.CloneAction(137, DisconnectFunction.DetachAction);
-                nameToken.CloneAction(138, DetachAction.BatchBuildEmulator);
+                nameToken.CloneAction(138, DetachAction.ProcessTrackArmRxData);
                 nameToken.CloneAction(139, TestRegistry);
-                nameToken.CloneAction(141, DetachAction.DisposeStream);
+                nameToken.CloneAction(141, DetachAction.ProcessRawMidiRxData);
                 nameToken.CloneAction(144, DisconnectFunction.FormatStream);
                 nameToken.CloneAction(145, ListXmlFile);
                 nameToken.CloneAction(147, DisconnectFunction.DisconnectFunction);

@@ -155,7 +155,7 @@ namespace SyncCard
                         $"Sorry but \"num\" is out of range - it must be between 1 and {12}");
                     return;
                 }
-                // State must be exactly 0 or 1; 1 maps to Gpio.State.On and 0 to Gpio.State.Off,
+                // State must be exactly 0 or 1; 1 maps to Gpio.State.Set and 0 to Gpio.State.NotSet,
                 // so no other value can reach the card.
                 if (gpioState < 0 || gpioState > 1)
                 {
@@ -163,7 +163,7 @@ namespace SyncCard
                     return;
                 }
 
-                this.syncCardManager.SendSingleGpiOututState( new Gpio( gpioNum,  gpioState==1 ? Gpio.State.On : Gpio.State.Off) );
+                this.syncCardManager.SendSingleGpiOututState( new Gpio( gpioNum,  gpioState==1 ? Gpio.State.Set : Gpio.State.NotSet) );
             }
         }
 

@@ -1,6 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using System.Globalization;
 
 namespace SyncCard
@@ -58,15 +58,15 @@ namespace SyncCard
             #region Construction
             public CoreFirmwareVersionFunction() : base(
                 "SyncCardCoreFirmwareVersionData",
-                AssignerRegularity.Low,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.TextStringList,
+                DisplayAs.DisplayAsVersionData,
                 null,
-                InputValidity.NoInput,
-                OutputValidity.Ungated,
-                DisplayUnits.None,
-                LedColourType.Amber,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.Orange,
                 true)
             {
             }

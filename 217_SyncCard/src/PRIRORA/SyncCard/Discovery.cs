@@ -56,7 +56,7 @@ namespace PRIRORA.SyncCard
             // Handlers are registered once; a restart after Stop just clears the stopped flag.
             if (firstStart)
             {
-                SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.ValueChanged += PhysicalModelSettingChangedHandler;
+                RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.ValueChanged += PhysicalModelSettingChangedHandler;
                 PriroraDeviceDetector.RegisterForDeviceInfo(syncCardDescription, TryDiscoverCard);
                 firstStart = false;
             }
@@ -65,9 +65,9 @@ namespace PRIRORA.SyncCard
 
         private static Boolean StartIallaLinnmentIsCorrect()
         {
-            PhysicalModel physicalModel = SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue();
-            // Discovery does not run when the physical model is unused or simulated.
-            if (physicalModel == PhysicalModel.NotInUse || physicalModel == PhysicalModel.DistributedDatabessSim)
+            PhysicalModel physicalModel = RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue();
+            // Discovery does not run while the physical model is unknown.
+            if (physicalModel == PhysicalModel.Unknown)
             {
                 return false;
             }

@@ -230,7 +230,7 @@ namespace PRIRORA.SyncCard
 				for (var i = 1; i <= 12; ++i)
 				{
 					// Outputs are numbered 1 to 12.
-					collection.AddGpio(new Gpio(i, Gpio.State.OpenDrain));
+					collection.AddGpio(new Gpio(i, Gpio.State.NotSet));
 				}
 			}
 

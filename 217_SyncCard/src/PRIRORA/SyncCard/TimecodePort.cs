@@ -40,7 +40,7 @@ namespace PRIRORA.SyncCard
         /// </summary>
         private OncePerFrameDataEventArgs _lastOncePerFrameData;
 
-        private CFrameRate _currentFrameRate = new CFrameRate( eFrameRate.TC_24 );
+        private CFrameRate _currentFrameRate = new CFrameRate( eFrameRate.FPS24 );
 
         /// <summary>
         /// The last timecode source that was requested
@@ -512,21 +512,13 @@ namespace PRIRORA.SyncCard
             TimecodeGeneratorReference generatorReference;
             switch ( source )
             {
-                // Each source maps to a master machine and a generator reference. RS-422 and the
-                // card's own generator both use the crystal reference.
-                case TimecodeSourceNames.Midi:
-                    masterMachine = MasterMachine.Midi;
-                    generatorReference = TimecodeGeneratorReference.Mtc;
-                    break;
-                case TimecodeSourceNames.Reader:
+                // Each source maps to a master machine and a generator reference: an external source is
+                // the timecode reader's LTC, the internal one the card's own generator on its crystal.
+                case TimecodeSourceNames.External:
                     masterMachine = MasterMachine.Reader;
                     generatorReference = TimecodeGeneratorReference.Ltc;
                     break;
-                case TimecodeSourceNames.Rs422:
-                    masterMachine = MasterMachine.Rs422;
-                    generatorReference = TimecodeGeneratorReference.Xtal;
-                    break;
-                case TimecodeSourceNames.SyncCard:
+                case TimecodeSourceNames.Internal:
                     masterMachine = MasterMachine.Generator;
                     generatorReference = TimecodeGeneratorReference.Xtal;
                     break;

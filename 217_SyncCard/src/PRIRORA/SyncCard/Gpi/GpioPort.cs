@@ -259,7 +259,7 @@ namespace PRIRORA.SyncCard.Gpi
             for (var i = 0; i < 12; i++)
             {
                 // if on, flip corresponding bit
-                if (nonOptionalStates[i].Status == State.State_High)
+                if (nonOptionalStates[i].Status == State.Set)
                 {
                     // Example: if GPI 1 and GPI 9 are high, the result is { 0x00, 0x01, 0x01, 0x00
                     // }.
@@ -292,7 +292,7 @@ namespace PRIRORA.SyncCard.Gpi
             {
                 // Any set bit under the mask gives State_High. Example: if byte 0 is 0x01, the
                 // entry for byte 0 mask 0x01 reads as high.
-                var state = (gpiInputData[item.ByteNo] & item.Mask) != 0 ? State.State_High : State.State_Low;
+                var state = (gpiInputData[item.ByteNo] & item.Mask) != 0 ? State.Set : State.NotSet;
                 containerForGpioList.Add(new PRIRORA.NetworkTypes.GpioLib.Gpio(counter, state));
                 counter++;
             }
