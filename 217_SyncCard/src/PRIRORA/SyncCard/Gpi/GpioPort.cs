@@ -283,18 +283,17 @@ namespace PRIRORA.SyncCard.Gpi
                 TraceSource.TraceEvent(TraceEventType.Warning, 0, "BuildGpiInputsFromBitField: Received null GPI input data");
                 return null;
             }
-            // GPIs are numbered 1 to 12 in table order, so the ordering of
-            // OutputDriveToGpiTranslation sets each Gpio number. Its first entry is labelled GPI
-            // 12 but becomes number 1.
-            int counter = 1;
+            // OutputDriveToGpiTranslation runs from GPI 12 down to GPI 1, so the numbers count
+            // down from 12 in table order.
+            int counter = OutputDriveToGpiTranslation.Length;
             var containerForGpioList = new List<PRIRORA.NetworkTypes.GpioLib.Gpio>();
             foreach (var item in OutputDriveToGpiTranslation)
             {
-                // Any set bit under the mask gives State_High. Example: if byte 0 is 0x01, the
+                // Any set bit under the mask gives Set. Example: if byte 0 is 0x01, the
                 // entry for byte 0 mask 0x01 reads as high.
                 var state = (gpiInputData[item.ByteNo] & item.Mask) != 0 ? State.Set : State.NotSet;
                 containerForGpioList.Add(new PRIRORA.NetworkTypes.GpioLib.Gpio(counter, state));
-                counter++;
+                counter--;
             }
             return new GpioCollection(containerForGpioList);
         }

@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using PRIRORA.NetworkTypes.GpioLib;
+using PRIRORA.NetworkTypes.MidiLib;
+using PRIRORA.NetworkTypes.TimecodeLib;
+using PRIRORA.SyncCardInterface;
+using Xunit;
+using static PRIRORA.Tests.SyncCard.SyncCardBed;
+
+namespace PRIRORA.Tests.SyncCard
+{
+    /// <summary>
+    /// The surface's sync card on the stand-in FTDI bus, found by discovery and run by the sync
+    /// card manager (the ISyncCard that the sync card client forwards to the server).
+    /// </summary>
+    [Collection("Console")]
+    public class SyncCardTests
+    {
+        private static GpioCollection AllOff()
+        {
+            var states = new GpioCollection();
+            for (int i = 1; i <= 12; i++)
+                states.AddGpio(new Gpio(i, Gpio.State.NotSet));
+            return states;
+        }
+
+        [Fact]
+        public void DiscoveryStartsTheCardInItsMainProgramAndTheManagerReportsIt()
+        {
+            Start();
+
+            Assert.True(Manager.SyncCardIsDetected);
+            Assert.Equal(1, DetectedCount);
+            var codes = Device.Since(0).Select(f => f.Item1).ToList();
+            // Core status in boot mode, main program enabled, then main status.
+            Assert.True(codes.IndexOf(0x70) < codes.IndexOf(0x71) && codes.IndexOf(0x71) < codes.IndexOf(0x20));
+            var eeprom = Sent(0, 0x06);
+            // MIDI timecode off, then the default (internal) source: the card's generator on its crystal.
+            Assert.Equal(new byte[] { 49, 1 }, eeprom[0]);
+            Assert.Equal(new byte[] { 1, 3 }, eeprom[1]);
+            Assert.Equal(new byte[] { 2, 0 }, eeprom[2]);
+        }
+
+        [Fact]
+        public void TheCardsMidiGpiAndTimecodeArriveAtTheManagersEvents()
+        {
+            Start();
+
+            Device.Send(0x8D, 0x90, 0x3C, 0x7F);
+            Assert.Equal(new byte[] { 0x90, 0x3C, 0x7F }, Next<RawMidiDataEventArgs>().RawMidiData);
+
+            // GPI 1 is bit 0 of the first byte, GPI 12 bit 3 of the second.
+            Device.Send(0x82, 0x01, 0x08, 0x00, 0x00);
+            var gpis = Next<GpiInputDataEventArgs>().GpiInputData;
+            Assert.Equal(12, gpis.GpioList.Count);
+            Assert.Equal(new[] { 1, 12 }, gpis.GpioList.Where(g => g.Status == Gpio.State.Set).Select(g => g.Number));
+
+            // Once-per-frame data: 01:02:03:04 in BCD at 25 fps (status 3 rate bits 0).
+            Device.Send(0x90, 0x01, 0x02, 0x03, 0x04, 0x00, 0x00, 0x00, 0x00);
+            var timecode = Next<TimecodeDataEventArgs>();
+            Assert.Equal(new Timecode(new CFrameRate(25, false), 1, 2, 3, 4), timecode.Timecode);
+        }
+
+        [Fact]
+        public void TheHostsMidiGpoAndTimecodeSourceRequestsReachTheCard()
+        {
+            Start();
+            Assert.True(Manager.SendGpiOutputStates(AllOff()));
+            int from = Device.Count;
+
+            Assert.True(Manager.SendMidiMessage(MidiMessage.BuildFromRawBytes(new byte[] { 0xC0, 0x05 })));
+            Assert.True(Manager.SendSingleGpiOututState(new Gpio(3, Gpio.State.Set)));
+            Assert.True(Manager.SendTimecodeSource(TimecodeSourceNames.External));
+            Assert.False(Manager.SendTimecodeSource(TimecodeSourceNames.Internal | TimecodeSourceNames.External));
+
+            WaitFor(() => Sent(from, 0x05).Count == 1 && Sent(from, 0x03).Count == 1);
+            Assert.Equal(new byte[] { 0xC0, 0x05 }, Sent(from, 0x05)[0]);
+            // GPO 3 is bit 2 of the third byte; the other eleven outputs stay off.
+            Assert.Equal(new byte[] { 0, 0, 0x04, 0 }, Sent(from, 0x03)[0]);
+            // An external source is the timecode reader's LTC.
+            Assert.Equal(new[] { new byte[] { 1, 2 }, new byte[] { 2, 2 } }, Sent(from, 0x06));
+        }
+
+        [Fact]
+        public void TheSyncCardCommandsSetOneGpoAndKeepTheOthers()
+        {
+            Start();
+            Activator.CreateInstance(typeof(global::PRIRORA.SyncCard.SyncCardManager).Assembly.GetType("SyncCard.NodeStackDriveConverter"), Manager);
+            var states = AllOff();
+            states.AddGpio(new Gpio(9, Gpio.State.Set));
+            Assert.True(Manager.SendGpiOutputStates(states));
+            int from = Device.Count;
+
+            var output = RunCommands("SYNCcard.GPO 13 1", "SYNCcard.GPO 2 1");
+
+            Assert.Contains("\"num\" is out of range", output);
+            WaitFor(() => Sent(from, 0x03).Count == 1);
+            Assert.Equal(new byte[] { 0, 0x01, 0x02, 0 }, Sent(from, 0x03)[0]);
+        }
+    }
+}
