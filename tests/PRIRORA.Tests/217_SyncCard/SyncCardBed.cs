@@ -4,10 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using FTD2XX_NET;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Communication.Ftdi;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.SyncCard;
@@ -122,7 +124,17 @@ namespace PRIRORA.Tests.SyncCard
                 if (Assigner.TheAssigner == null)
                     new TestAssigner();
             if (PhysicalModelSettingViewer.TheSettingsViewer == null)
-                new PhysicalModelSettingViewer();
+            {
+                // The program makes the physical model viewer at its start. 209's tests make the
+                // one on the console's function, so this one watches a function of its own.
+                var viewer = (PhysicalModelSettingViewer)FormatterServices.GetUninitializedObject(typeof(PhysicalModelSettingViewer));
+                typeof(PhysicalModelSettingViewer).GetField("m_ModelFunctionViewerControl", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(viewer, new EnumSettingViewer<PhysicalModel>(
+                        new NetworkFunctionId("ConsolePhysicalModel.217", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
+                        EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(PhysicalModel.TempestPC)));
+                typeof(PhysicalModelSettingViewer).GetField("sm_TheSettingsViewer", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, viewer);
+            }
 
             Manager = Singleton<SyncCardManager>.Instance;
             Manager.SyncCardDetected += (s, e) => Interlocked.Increment(ref DetectedCount);
