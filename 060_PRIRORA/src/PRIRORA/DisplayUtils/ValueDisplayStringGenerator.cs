@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
 using PRIRORA.AssignerLib;
-using PRIRORA.NetworkVoltageTimecodeClockingLib.TimecodeDownSampling;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.NetworkTypes.IODevice.RensaviaOutputPair;
 using PRIRORA.NetworkTypes.TimecodeLib;
-using PRIRORA.UnitDisplayStrings;
 using PRIRORA.DisplayUtils.DisplayStrings;
 
 namespace PRIRORA.DisplayUtils
@@ -110,13 +107,13 @@ namespace PRIRORA.DisplayUtils
             // gives empty text before any type-specific formatting is tried.
             if (prepareEventArgs == null)
                 ret = new ValueDisplayText(valueEventArgs.ToDisplayString());
-            else if (prepareEventArgs.OutputValid != OutputValidity.Valid)
+            else if (prepareEventArgs.OutputValid != OutputValidity.OutputValid)
                 ret = new ValueDisplayText(string.Empty);
             else if (valueEventArgs is RealValueEventArgs && prepareEventArgs is RealPrepareEventArgs)
             {
                 // SuitableForInput skips RealDisplayString, so both character limits are ignored
                 // for this case.
-                ret = ((RealPrepareEventArgs) prepareEventArgs).DisplayAs == RealPrepareEventArgs.DisplayAsType.SuitableForInput
+                ret = ((RealPrepareEventArgs) prepareEventArgs).DisplayAs == DisplayAs.DisplayAsReal
                     ? new ValueDisplayText(valueEventArgs.ToDisplayString())
                     : (valueEventArgs as RealValueEventArgs)
                     .RealDisplayString(prepareEventArgs as RealPrepareEventArgs, desiredMaxChars,
@@ -167,7 +164,7 @@ namespace PRIRORA.DisplayUtils
 
             else if (valueEventArgs is EnumValueEventArgs<SyncSource> enumArgs)
                 ret = new ValueDisplayText(
-                    SyncSourceNames.FullDisplayName(enumArgs.EnumValue));
+                    SyncSourceHelpers.ToDisplayString(enumArgs.EnumValue));
             else if (valueEventArgs is EnumValueEventArgs<RensaviaOutputPairSettings.ClockSelection> clockSelectionArgs)
                 ret = new ValueDisplayText(
                     RensaviaOutputPairClockSelectionNames.FullDisplayName(clockSelectionArgs.EnumValue));

@@ -36,7 +36,7 @@ namespace PRIRORA.DeviceManagement
 
         #region Private fields
 
-        private static readonly SeverityTraceSource traceSource =
+        private static readonly ThrottledSeverityTraceSource traceSource =
             new ThrottledSeverityTraceSource("TileBitmapValueLegendUpdater",
                 SourceLevels.Information,
                 new MaxCountThrottler(10));

@@ -27,14 +27,14 @@ namespace PRIRORA.USBTiles
         static readonly TextValueEventArgs emptyText = new TextValueEventArgs(string.Empty);
 
         // Prepare
-        // If this is not a full preparation pass (OutputValidity.Valid) then clear the stored value and blank the display.
+        // If this is not a full preparation pass (OutputValidity.OutputValid) then clear the stored value and blank the display.
         // Display
         // Store any value that is not temporary text and show it. Until the session is initialised, empty text is shown instead.
 
         public override void Prepare(PrepareEventArgs e)
         {
             // Any Prepare that is not valid drops the stored label and blanks the tile at once.
-            sessionInitialized = e.OutputValid == OutputValidity.Valid;
+            sessionInitialized = e.OutputValid == OutputValidity.OutputValid;
             if (!sessionInitialized)
             {
                 displayedValue = null;

@@ -34,8 +34,8 @@ namespace PRIRORA.USBTiles
     /// </summary>
     private static readonly PrepareEventArgs noPrepareEventArgs = new PrepareEventArgs()
     {
-      InputValid  = InputValidity.Valid,
-      OutputValid = OutputValidity.Valid,
+      InputValid  = InputValidity.InputValid,
+      OutputValid = OutputValidity.OutputValid,
       Legends     = new string[] { string.Empty }
     };
 

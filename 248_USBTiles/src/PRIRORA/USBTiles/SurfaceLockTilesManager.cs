@@ -18,10 +18,10 @@ namespace PRIRORA.USBTiles
         public SurfaceLockTilesManager()
         {
             // A fixed control with index 0, bound by id to the mixer's surface lock function.
-            assignerControl = new EventAssignerControl("ControlSurfaceLockState", AssignerRegularity.Fixed, 0, 0);
+            assignerControl = new EventAssignerControl("ControlSurfaceLockState", AssignerRegularity.PerConsole, 0, 0);
             assignerControl.DisplayChanged += CheckComponent;
-            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("TileSurfaceLockMode", AssignerRegularity.Fixed,
-                0, 0, FunctionLocation.MixerLocationModel));
+            Assigner.TheAssigner.AssignById(assignerControl, new NetworkFunctionId("TileSurfaceLockMode", AssignerRegularity.PerConsole,
+                0, 0, FunctionLocation.FrontPanel));
         }
         private static readonly SeverityTraceSource Logger = new SeverityTraceSource(nameof(SurfaceLockTilesManager), SourceLevels.Information);
 

@@ -112,11 +112,11 @@ namespace PRIRORA.USBTiles {
 		}
 
 		public void InverseDisplay(bool inverse) {
-			TxMessage msg = TxMessage.Allocate((byte) TempestPacketID.EVENT_INVERSE_BITMAP);
+			TxMessage msg = TxMessage.Allocate((byte) TempestSerialProtocol.MessageCodes.USB_INVERSE_DISPLAY);
 			msg.AddByte((byte) m_num);
 			msg.AddByte((byte) (inverse ? 1 : 0));
 			msg.End();
-			m_tile.QueueForSend(GetMessageKey((byte)TempestPacketID.EVENT_INVERSE_BITMAP), msg, false);
+			m_tile.QueueForSend(GetMessageKey((byte) TempestSerialProtocol.MessageCodes.USB_INVERSE_DISPLAY), msg, false);
 		}
 
 		private void UpdateClient(TileBitmap.ColourBitmapData bitmap) {
@@ -165,14 +165,14 @@ namespace PRIRORA.USBTiles {
 
 		private void UpdateBuilder(byte[] newDisplay, int pageNum, byte lineLength) {
 			lock (m_lockObject) {
-				TxMessage msg = TxMessage.Allocate((byte) TempestPacketID.EVENT_DRAW_PAGE);
+				TxMessage msg = TxMessage.Allocate((byte) TempestSerialProtocol.MessageCodes.USB_SET_BITMAP_DISPLAY);
 				msg.AddByte((byte) m_num);
 				msg.AddByte((byte) pageNum);
 				msg.AddBuffer(newDisplay, pageNum*lineLength, lineLength);
 				msg.End();
 				// The key includes the page number so queued updates for different pages of one
 				// display do not share a key.
-				string queueKey = string.Format("{0}_{1}", GetMessageKey((byte) TempestPacketID.EVENT_DRAW_PAGE), pageNum);
+				string queueKey = string.Format("{0}_{1}", GetMessageKey((byte) TempestSerialProtocol.MessageCodes.USB_SET_BITMAP_DISPLAY), pageNum);
 				m_tile.QueueForSend(queueKey, msg, true);
 			}
 		}

@@ -45,6 +45,11 @@ namespace PRIRORA.USBTiles
         {
         }
 
+        // Values that a display does not show are ignored
+        public override void Display(ValueEventArgs e)
+        {
+        }
+
         // Returns the longest string that fits, or null if none does
         protected string FindStringToFit(List<string> stringList, int x, int y, int width, int height, TileBitmapDisplayFonts.FontList font = TileBitmapDisplayFonts.FontList.Medium, bool toUpper = true)
         {
@@ -111,7 +116,7 @@ namespace PRIRORA.USBTiles
         public virtual void DisplayValue(PRIRORA.DisplayUtils.ValueDisplayStringGenerator valueDisplayStringGenerator, ValueEventArgs args, PrepareEventArgs lastPrepareArgs, bool recentlyMoved)
         {
             // Only draw the value while the output is valid
-            if (lastPrepareArgs.OutputValid == OutputValidity.Valid)
+            if (lastPrepareArgs.OutputValid == OutputValidity.OutputValid)
             {
                 var displayString = valueDisplayStringGenerator.FullDisplayString(args, lastPrepareArgs);
                 // Draw the masked display string

@@ -19,7 +19,7 @@ public class ChannelNameOptionPriorityStack
 	{
 		PriroraAssert.Assert(channelNamesEditable != null);
 		// Standard must be among the options.
-		PriroraAssert.Assert(channelNamesEditable.Contains(ChannelNameOption.Standard));
+		PriroraAssert.Assert(channelNamesEditable.Contains(ChannelNameOption.PathNumber));
 
 		// Push them on the stack with defaults on the bottom
 		for (var ix = ChannelNameOptionHelper.PriorityOrder.Length - 1; ix >= 0; --ix)

@@ -16,7 +16,7 @@ public static class DisplayAsUnitsConverterExtensions
 		new(nameof(DisplayAsUnitsConverterExtensions));
 
 	private static SampleRate _sampleRate = SampleRate.Rate48000;
-	private static CFrameRate _frameRate = new(eFrameRate.FPS_25);
+	private static CFrameRate _frameRate = new(eFrameRate.FPS25);
 
 	/// <summary>
 	/// Speed of sound in metres per second, used for the delay-to-distance units.
@@ -56,17 +56,17 @@ public static class DisplayAsUnitsConverterExtensions
 		displayValue = functionValue;
 
 		// Unitless always passes the value through unchanged and succeeds.
-		if (displayUnits != DisplayUnits.Unitless)
+		if (displayUnits != DisplayUnits.DisplayUnitsUnknown)
 		{
-			if ((displayAs == DisplayAs.TimeMs || displayAs == DisplayAs.TimeMsFiltered)
-			    && (displayUnits == DisplayUnits.Hertz || displayUnits == DisplayUnits.RevsPerMinute))
+			if ((displayAs == DisplayAs.DisplayAsTime || displayAs == DisplayAs.DisplayAsTimeSeconds)
+			    && (displayUnits == DisplayUnits.DisplayUnitsHz || displayUnits == DisplayUnits.DisplayUnitsBpm))
 			{
 				// A period in ms becomes a frequency in Hz as 1000 / ms; for example, 20 ms gives
 				// 50 Hz. The filtered variant is first scaled by 1000 to ms. Zero gives infinity.
-				double freq = 1e3 / (displayAs == DisplayAs.TimeMsFiltered
+				double freq = 1e3 / (displayAs == DisplayAs.DisplayAsTimeSeconds
 					? functionValue * 1e3
 					: functionValue);
-				success = GetDisplayValue(DisplayAs.Frequency, freq, displayUnits,
+				success = GetDisplayValue(DisplayAs.DisplayAsFreq, freq, displayUnits,
 					out displayValue);
 			}
 			else
@@ -87,16 +87,16 @@ public static class DisplayAsUnitsConverterExtensions
 		bool success = true;
 		functionValue = displayValue;
 
-		if (displayUnits != DisplayUnits.Unitless)
+		if (displayUnits != DisplayUnits.DisplayUnitsUnknown)
 		{
-			if ((displayAs == DisplayAs.TimeMs || displayAs == DisplayAs.TimeMsFiltered)
-			    && (displayUnits == DisplayUnits.Hertz || displayUnits == DisplayUnits.RevsPerMinute))
+			if ((displayAs == DisplayAs.DisplayAsTime || displayAs == DisplayAs.DisplayAsTimeSeconds)
+			    && (displayUnits == DisplayUnits.DisplayUnitsHz || displayUnits == DisplayUnits.DisplayUnitsBpm))
 			{
-				success = GetFunctionValue(DisplayAs.Frequency, displayValue, displayUnits,
+				success = GetFunctionValue(DisplayAs.DisplayAsFreq, displayValue, displayUnits,
 					out double freq);
 				// Inverse of the period-to-frequency step in GetDisplayValue.
 				functionValue = 1e3 / freq;
-				functionValue = displayAs == DisplayAs.TimeMsFiltered ? functionValue / 1e3 : functionValue;
+				functionValue = displayAs == DisplayAs.DisplayAsTimeSeconds ? functionValue / 1e3 : functionValue;
 			}
 			else
 			{
@@ -112,7 +112,7 @@ public static class DisplayAsUnitsConverterExtensions
 	private static bool DisplayAsExchangeFactor(this DisplayAs displayAs, DisplayUnits displayUnits,
 		out double conversionFactor)
 	{
-		if (displayUnits == DisplayUnits.Unitless)
+		if (displayUnits == DisplayUnits.DisplayUnitsUnknown)
 		{
 			conversionFactor = 1;
 			return true;
@@ -120,12 +120,12 @@ public static class DisplayAsUnitsConverterExtensions
 
 		switch (displayAs)
 		{
-			case DisplayAs.SampleCorr:
+			case DisplayAs.DisplayAsDelay:
 				return DelaySamplesToDisplayFactor(displayUnits, out conversionFactor);
-			case DisplayAs.TimeMs:
-			case DisplayAs.TimeMsFiltered:
+			case DisplayAs.DisplayAsTime:
+			case DisplayAs.DisplayAsTimeSeconds:
 				var success = TimeMsToDisplayFactor(displayUnits, out conversionFactor);
-				if (displayAs == DisplayAs.TimeMsFiltered)
+				if (displayAs == DisplayAs.DisplayAsTimeSeconds)
 				{
 					// The filtered variants carry an extra factor of 1000 relative to the plain
 					// unit.
@@ -133,16 +133,16 @@ public static class DisplayAsUnitsConverterExtensions
 				}
 
 				return success;
-			case DisplayAs.Frequency:
-			case DisplayAs.FrequencyFiltered:
+			case DisplayAs.DisplayAsFreq:
+			case DisplayAs.DisplayAsFreqKHz:
 				success = FrequencyToDisplayFactor(displayUnits, out conversionFactor);
-				if (displayAs == DisplayAs.FrequencyFiltered)
+				if (displayAs == DisplayAs.DisplayAsFreqKHz)
 				{
 					conversionFactor *= 1000;
 				}
 
 				return success;
-			case DisplayAs.Timecode:
+			case DisplayAs.DisplayAsLoudness:
 				// Timecode values pass through unchanged.
 				conversionFactor = 1;
 				return true;
@@ -159,15 +159,15 @@ public static class DisplayAsUnitsConverterExtensions
 		bool success = true;
 		// At 48 kHz one sample is about 20.8 microseconds.
 		double samplesToSeconds = 1d / _sampleRate.Rate();
-		if (displayUnits == DisplayUnits.Seconds)
+		if (displayUnits == DisplayUnits.DisplayUnitsSeconds)
 		{
 			conversionFactor = samplesToSeconds;
 		}
-		else if (displayUnits == DisplayUnits.MilliSeconds)
+		else if (displayUnits == DisplayUnits.DisplayUnitsMilliseconds)
 		{
 			conversionFactor = samplesToSeconds * 1e3;
 		}
-		else if (displayUnits == DisplayUnits.Frames)
+		else if (displayUnits == DisplayUnits.DisplayUnitsFrames)
 		{
 			double fps = _frameRate.AsDouble();
 			// For example, at 25 fps and 48 kHz, 1920 samples make one frame.
@@ -177,22 +177,22 @@ public static class DisplayAsUnitsConverterExtensions
 		{
 			// At 48 kHz and 343.21 m/s, one sample is about 7.15 mm.
 			double delaySamplesToMetersFactor = samplesToSeconds * _speedOfSound;
-			if (displayUnits == DisplayUnits.Meters)
+			if (displayUnits == DisplayUnits.DisplayUnitsMeters)
 			{
 				conversionFactor = delaySamplesToMetersFactor;
 			}
-			else if (displayUnits == DisplayUnits.Centimeters)
+			else if (displayUnits == DisplayUnits.DisplayUnitsCentimeters)
 			{
 				conversionFactor = delaySamplesToMetersFactor * 1e2;
 			}
-			else if (displayUnits == DisplayUnits.Feet)
+			else if (displayUnits == DisplayUnits.DisplayUnitsFeet)
 			{
 				// Feet per metre.
 				const double metersToFeetConversionFactor = 3.280839895;
 				double delaySamplesToFeetConversionFactor = delaySamplesToMetersFactor * metersToFeetConversionFactor;
 				conversionFactor = delaySamplesToFeetConversionFactor;
 			}
-			else if (displayUnits == DisplayUnits.Inches)
+			else if (displayUnits == DisplayUnits.DisplayUnitsInches)
 			{
 				const double metersToFeetConversionFactor = 3.280839895;
 				const int inchesPerFoot = 12;
@@ -215,11 +215,11 @@ public static class DisplayAsUnitsConverterExtensions
 	private static bool TimeMsToDisplayFactor(DisplayUnits displayUnits, out double conversionFactor)
 	{
 		bool success = true;
-		if (displayUnits == DisplayUnits.Seconds)
+		if (displayUnits == DisplayUnits.DisplayUnitsSeconds)
 		{
 			conversionFactor = 1e-3;
 		}
-		else if (displayUnits == DisplayUnits.Minutes)
+		else if (displayUnits == DisplayUnits.DisplayUnitsMinutes)
 		{
 			conversionFactor = 1e-3 / 60;
 		}
@@ -237,11 +237,11 @@ public static class DisplayAsUnitsConverterExtensions
 	private static bool FrequencyToDisplayFactor(DisplayUnits displayUnits, out double conversionFactor)
 	{
 		bool success = true;
-		if (displayUnits == DisplayUnits.Hertz)
+		if (displayUnits == DisplayUnits.DisplayUnitsHz)
 		{
 			conversionFactor = 1;
 		}
-		else if (displayUnits == DisplayUnits.RevsPerMinute)
+		else if (displayUnits == DisplayUnits.DisplayUnitsBpm)
 		{
 			conversionFactor = 60;
 		}

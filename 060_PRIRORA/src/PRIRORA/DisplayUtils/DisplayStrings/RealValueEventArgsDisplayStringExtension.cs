@@ -48,32 +48,30 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
 
             switch (displayAs)
             {
-                case DisplayAs.GainDecibels:
+                case DisplayAs.DisplayAsGain:
                     // Anything below -85 dB shows as "Off". The single decimal place option gives
                     // one decimal place, otherwise two, so -3.456 shows as "-3.46" by default.
                     displayString = realValue < -85.0 ? new ValueDisplayText("Off") : DecimalDisplayString(realValue, "dB", Options.Options.SingleDecimalPlaceGainDisplay ? new int?(1) : 2);
                     break;
 
-                case DisplayAs.Decibels:
-                case DisplayAs.ReceiveGainDecibels:
-                case DisplayAs.SourceGainDecibels:
+                case DisplayAs.DisplayAsGainWithoutOff:
                     displayString = DecimalDisplayString(realValue, "dB");
                     break;
 
-                case DisplayAs.Decibels10DivIsPowerUnits:
+                case DisplayAs.DisplayAsAnalogueLevel:
                     displayString = DecimalDisplayString(realValue, "dBu");
                     break;
 
-                case DisplayAs.DecibelsFENLEDEX:
+                case DisplayAs.DisplayAsFenledex:
                     displayString = new ValueDisplayText(realValue.ToString("F1", CultureInfo.CurrentCulture)) { UnitsSuffix = "dBSPL", Units = "dBSPL" };
                     break;
 
-                case DisplayAs.DecibelsFullScale:
+                case DisplayAs.DisplayAsDbFS:
                     displayString = DecimalDisplayString(realValue, "dBFS");
                     break;
 
-                case DisplayAs.Frequency:
-                case DisplayAs.FilterFrequencyInhibitWhenOff:
+                case DisplayAs.DisplayAsFreq:
+                case DisplayAs.DisplayAsFreqKHz:
                     // A value outside the scaled range shows the frequency off text, not a number,
                     // so out-of-range filter positions read as off.
                     if (realValue < prepareEventArgs.ScaledMin || realValue > prepareEventArgs.ScaledMax)
@@ -84,123 +82,89 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
                     displayString = FrequencyDisplayString(realValue, prepareEventArgs.TravelMax, displayAs);
                     break;
 
-                case DisplayAs.NonDimensionalFrequency:
-                case DisplayAs.FilterFrequencyDisplayAsNonDimensional:
+                case DisplayAs.DisplayAsTime:
+                case DisplayAs.DisplayAsTimeSeconds:
                     displayString = TimeDisplayString(displayValue, displayUnits, displayAs, true);
                     break;
 
-                case DisplayAs.Percent:
+                case DisplayAs.DisplayAsPercent:
                     displayString = PercentDisplayString(realValue);
                     break;
 
-                case DisplayAs.SortVector:
+                case DisplayAs.DisplayAsPercentRatio:
                     displayString = RatioDisplayString(realValue);
                     break;
 
-                case DisplayAs.Voltage:
-                case DisplayAs.GainRedGreenGraph:
-                case DisplayAs.VoltageChange:
-                    displayString = PercentDisplayString(realValue);
-                    break;
-
-                case DisplayAs.InvertPercent:
-                    displayString = PercentDisplayString(realValue);
-                    break;
-
-                case DisplayAs.Pan:
-                case DisplayAs.SourcePan:
+                case DisplayAs.DisplayAsPanLeftRight:
                     displayString = PanDisplayString(realValue, -1, 1, 'L', 'R', 'C', newMaxChars);
                     break;
 
-                case DisplayAs.PanLRSansPercent:
+                case DisplayAs.DisplayAsPanFrontRear:
                     displayString = PanDisplayString(realValue, 0.0, 1.0, 'F', 'R', null, newMaxChars);
                     break;
 
-                case DisplayAs.PanBalanceSansPercent:
+                case DisplayAs.DisplayAsPanBottomTop:
                     displayString = PanDisplayString(realValue, 0.0, 1.0, 'B', 'T', null, newMaxChars);
                     break;
 
-                case DisplayAs.WidthSigned:
+                case DisplayAs.DisplayAsSpeed:
                     displayString = DecimalDisplayString(realValue, "m/s", mapPseudoInfinity: true);
                     break;
 
-                case DisplayAs.Delay:
+                case DisplayAs.DisplayAsDelay:
                     displayString = DelayDisplayString(displayValue, displayUnits, true);
                     break;
 
-                case DisplayAs.Degrees:
+                case DisplayAs.DisplayAsIntReal:
                     displayString = IntegerDisplayString(displayValue);
                     break;
 
-                case DisplayAs.DegreesRounded:
-                    displayString = IntegerDisplayString(displayValue, "");
-                    break;
-
-                case DisplayAs.Microvolts:
+                case DisplayAs.DisplayAsMicSensitivity:
                     displayString = new ValueDisplayText(realValue.ToString("0.###", CultureInfo.CurrentCulture)) { UnitsSuffix = "mV/Pa", Units = "mV/Pa" };
                     break;
 
-                case DisplayAs.OutputMeterMapCrest:
+                case DisplayAs.DisplayAsRealWithPseudoInfinity:
                     displayString = DecimalDisplayString(displayValue, mapPseudoInfinity: true);
                     break;
 
-                case DisplayAs.IndexNumber:
-                case DisplayAs.NoUnits:
+                case DisplayAs.DisplayAsNothing:
+                case DisplayAs.DisplayAsBlankReal:
                     displayString = new ValueDisplayText(string.Empty) { Units = string.Empty, UnitsSuffix = string.Empty };
                     break;
 
-                case DisplayAs.ReverbRoomQuantized:
+                case DisplayAs.DisplayAsSemitonePitchInterval:
                     displayString = DecimalDisplayString(realValue, "stn");
                     break;
 
-                case DisplayAs.Tempo:
+                case DisplayAs.DisplayAsBpm:
                     displayString = DecimalDisplayString(realValue, "BPM", mapPseudoInfinity: true);
                     break;
 
-                case DisplayAs.Timecode:
+                case DisplayAs.DisplayAsLoudness:
                     displayString = LoudnessDisplayString(realValue, displayUnits);
                     break;
 
-                case DisplayAs.Threshold:
-                    displayString = DecimalDisplayString(realValue, "ms/20dB");
-                    break;
-
-                case DisplayAs.TruePeak:
+                case DisplayAs.DisplayAsTruePeakLevel:
                     displayString = DecimalDisplayString(realValue, "dBTP");
                     break;
 
-                case DisplayAs.Verge:
+                case DisplayAs.DisplayAsDistance:
                     displayString = DecimalDisplayString(realValue, "m", mapPseudoInfinity: true);
                     break;
 
-                case DisplayAs.FXLFORateSwitchable:
+                case DisplayAs.DisplayAsAutoPanNumberOfSteps:
                     displayString = AutoPanLfoStepsDisplayString(realValue);
                     break;
 
-                case DisplayAs.FXLFOStepsElastic:
-                    var steps = Convert.ToInt32(displayValue);
-                    // This returns straight away, so no units are set. A step count of 1 shows as
-                    // "None". Convert.ToInt32 rounds halves to even, so 2.5 becomes 2.
-                    return new ValueDisplayText(steps == 1 ? "None" : steps.ToString(CultureInfo.CurrentCulture));
-
-                case DisplayAs.DegreesSigned:
-                case DisplayAs.DegreesTick:
+                case DisplayAs.DisplayAsAngle:
                     displayString = AngleDisplayString(realValue);
                     break;
 
-                case DisplayAs.PercentSigned:
-                    displayString = PercentDisplayString(realValue);
-                    break;
-
-                case DisplayAs.CrossoverFrequency:
+                case DisplayAs.DisplayAsNumFrames:
                     displayString = IntegerDisplayString(realValue, "Fr");
                     break;
 
-                case DisplayAs.RLRCompensationDisplayed:
-                    displayString = DecimalDisplayString(realValue, " x", 2);
-                    break;
-
-                case DisplayAs.PeakToRMSRatio:
+                case DisplayAs.DisplayAsRatio:
                     // Any ratio above ScaledMax is shown as the infinite-ratio text with the same
                     // ":1" units as finite ratios.
                     if (realValue > prepareEventArgs.ScaledMax)
@@ -219,7 +183,7 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
 
                     break;
 
-                case DisplayAs.Pattern:
+                case DisplayAs.DisplayAsBalance:
                     displayString = PatternDisplayString(realValue, prepareEventArgs);
                     break;
 
@@ -302,7 +266,7 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
         /// </summary>
         /// <param name="percentValue">The value to format.</param>
         /// <returns>The formatted percentage.</returns>
-        public static ValueDisplayText PercentDisplayString(double percentValue)
+        public static ValueDisplayText PercentDisplayString(this double percentValue)
         {
             return DecimalDisplayString(percentValue, "%");
         }
@@ -394,14 +358,14 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             // FilterFrequencyInhibitWhenOff values are scaled by 1000 before display, so 1.5 is
             // treated as 1500 Hz. Its travel maximum is scaled the same way, so that the precision
             // choice compares like with like.
-            var frequency = displayAs == DisplayAs.FilterFrequencyInhibitWhenOff ? value * 1000.0 : value;
-            var frequencyTravelMax = displayAs == DisplayAs.FilterFrequencyInhibitWhenOff ? travelMax * 1000.0 : travelMax;
+            var frequency = displayAs == DisplayAs.DisplayAsFreqKHz ? value * 1000.0 : value;
+            var frequencyTravelMax = displayAs == DisplayAs.DisplayAsFreqKHz ? travelMax * 1000.0 : travelMax;
             ValueDisplayText displayString;
 
             // With constant units, only FilterFrequencyInhibitWhenOff uses kHz, and plain
             // Frequency always uses Hz, even above 1000. Otherwise kHz starts at 1000 Hz, so 2500
             // shows "2.50 kHz".
-            if (Options.Options.ConstantUnitsFrequencyDisplay ? displayAs == DisplayAs.FilterFrequencyInhibitWhenOff : frequency >= 1000.0)
+            if (Options.Options.ConstantUnitsFrequencyDisplay ? displayAs == DisplayAs.DisplayAsFreqKHz : frequency >= 1000.0)
             {
                 displayString = new ValueDisplayText((frequency / 1000.0).ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "kHz" };
             }
@@ -432,36 +396,32 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             ValueDisplayText displayString;
             switch (displayUnits)
             {
-                case DisplayUnits.Frames:
+                case DisplayUnits.DisplayUnitsFrames:
                     // Frames are shown as a rounded whole number with no units suffix.
                     displayString = new ValueDisplayText(Convert.ToInt32(value).ToString(CultureInfo.CurrentCulture));
                     break;
 
-                case DisplayUnits.Seconds:
+                case DisplayUnits.DisplayUnitsSeconds:
                     displayString = new ValueDisplayText(value.ToString("F4", CultureInfo.CurrentCulture)) { UnitsSuffix = "s" };
                     break;
 
-                case DisplayUnits.Milliseconds:
+                case DisplayUnits.DisplayUnitsMilliseconds:
                     displayString = new ValueDisplayText(value.ToString("F3", CultureInfo.CurrentCulture)) { UnitsSuffix = "ms" };
                     break;
 
-                case DisplayUnits.Format:
-                    displayString = new ValueDisplayText(value.ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "Fr" };
-                    break;
-
-                case DisplayUnits.Meters:
+                case DisplayUnits.DisplayUnitsMeters:
                     displayString = new ValueDisplayText(value.ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "m" };
                     break;
 
-                case DisplayUnits.Centimeters:
+                case DisplayUnits.DisplayUnitsCentimeters:
                     displayString = new ValueDisplayText(value.ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "cm" };
                     break;
 
-                case DisplayUnits.Feet:
+                case DisplayUnits.DisplayUnitsFeet:
                     displayString = new ValueDisplayText(value.ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "ft" };
                     break;
 
-                case DisplayUnits.Inches:
+                case DisplayUnits.DisplayUnitsInches:
                     displayString = new ValueDisplayText(value.ToString("F2", CultureInfo.CurrentCulture)) { UnitsSuffix = "in" };
                     break;
 
@@ -487,29 +447,29 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             ValueDisplayText displayString;
             switch (displayUnits)
             {
-                case DisplayUnits.Frames:
+                case DisplayUnits.DisplayUnitsUnknown:
                     // In frames mode, the non-dimensional filter frequency is shown in "s" and the
                     // other non-dimensional frequency in "ms". With plugin matching, values below
                     // 1 get two places and others one. Otherwise null lets DecimalDisplayString
                     // choose the places.
-                    displayString = displayAs == DisplayAs.FilterFrequencyDisplayAsNonDimensional
+                    displayString = displayAs == DisplayAs.DisplayAsTimeSeconds
                                     ? DecimalDisplayString(value, "s", desiredDigits: Options.Options.PluginMatchingTextValueDisplay ? value < 1 ? 2 : 1 : (int?)null)
                                     : DecimalDisplayString(value, "ms");
                     break;
 
-                case DisplayUnits.Pulses:
+                case DisplayUnits.DisplayUnitsBpm:
                     displayString = new ValueDisplayText(value.ToString("F0", CultureInfo.CurrentCulture)) { UnitsSuffix = "BPM", SeparateUnitsWithSpace = true };
                     break;
 
-                case DisplayUnits.Hertz:
+                case DisplayUnits.DisplayUnitsHz:
                     displayString = new ValueDisplayText(value.ToString("F3", CultureInfo.CurrentCulture)) { UnitsSuffix = "Hz" };
                     break;
 
-                case DisplayUnits.Seconds:
+                case DisplayUnits.DisplayUnitsSeconds:
                     displayString = new ValueDisplayText(value.ToString("F0", CultureInfo.CurrentCulture)) { UnitsSuffix = "s" };
                     break;
 
-                case DisplayUnits.Minutes:
+                case DisplayUnits.DisplayUnitsMinutes:
                     displayString = new ValueDisplayText(value.ToString("F0", CultureInfo.CurrentCulture)) { UnitsSuffix = "min", SeparateUnitsWithSpace = true };
                     break;
 
@@ -528,19 +488,19 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             ValueDisplayText str;
             switch (displayUnits)
             {
-                case DisplayUnits.LKFS:
+                case DisplayUnits.DisplayUnitsAbsoluteLoudnessK:
                     str = DecimalDisplayString(value, "LKFS");
                     break;
 
-                case DisplayUnits.LUFS:
+                case DisplayUnits.DisplayUnitsAbsoluteLoudnessU:
                     str = DecimalDisplayString(value, "LUFS");
                     break;
 
-                case DisplayUnits.LK:
+                case DisplayUnits.DisplayUnitsRelativeLoudnessK:
                     str = DecimalDisplayString(value, "LK");
                     break;
 
-                case DisplayUnits.LU:
+                case DisplayUnits.DisplayUnitsRelativeLoudnessU:
                     str = DecimalDisplayString(value, "LU");
                     break;
 

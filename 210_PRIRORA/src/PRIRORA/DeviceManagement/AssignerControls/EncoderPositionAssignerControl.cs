@@ -200,7 +200,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             {
                 switch (e)
                 {
-                    case IRequiresScrollInput _:
+                    case IMightRequestScrollInput scrollInput when scrollInput.RequestsScrollInput:
                         m_processMode = ProcessMode.Keyword;
                         break;
                     default:
