@@ -22,7 +22,7 @@ namespace PRIRORA.Tests.DeviceManagement
         private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
 
         /// <summary>The meter manager the device manager makes before any meter control.</summary>
-        private static readonly Lazy<PriroraDeviceMeterManager> s_meters = new Lazy<PriroraDeviceMeterManager>(() => PriroraDeviceMeterManager.Instance ?? new PriroraDeviceMeterManager());
+        private static readonly Lazy<PriroraDeviceMeterManager> s_meters = new Lazy<PriroraDeviceMeterManager>(() => { _ = TileBed.Manager; return PriroraDeviceMeterManager.Instance; });
 
         private static int s_next;
 

@@ -6,6 +6,6 @@ namespace PRIRORA.DeviceManagement
 	/// </summary>
 	public enum MessageFilter : byte
 	{
-		StartFaderTouchCalibration = 94,
+		StartFaderTouchCalibration = 85,
 	}
 }

@@ -1,3 +1,4 @@
+using PRIRORA.DeviceManagement;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
