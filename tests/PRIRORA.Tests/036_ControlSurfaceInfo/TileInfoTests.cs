@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.Threading;
 using PRIRORA.AssignerLib;
 using PRIRORA.ControlSurfaceInfo;
+using PRIRORA.DeviceManagement;
 using PRIRORA.NetworkTypes;
+using PRIRORA.Tests.DeviceManagement;
 using Xunit;
 
 namespace PRIRORA.Tests.ControlSurfaceInfo
@@ -17,19 +19,6 @@ namespace PRIRORA.Tests.ControlSurfaceInfo
         }
 
         private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
-
-        /// <summary>
-        /// Stands in for the tile device manager, which publishes the surface's tiles under this
-        /// function's name.
-        /// </summary>
-        private sealed class TileDevices : AssignerFunction
-        {
-            public TileDevices() : base("Tile Information", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsTileList) { }
-
-            public void Publish(params TileValueEventArgs[] tiles) => SendToDisplays(new TileListValueEventArgs(new List<TileValueEventArgs>(tiles)));
-
-            protected override void Input(ValueEventArgs e) { }
-        }
 
         private sealed class Assignment : TileAssignment
         {
@@ -44,17 +33,16 @@ namespace PRIRORA.Tests.ControlSurfaceInfo
         }
 
         /// <summary>One tile monitor, with the returning-tile reports it has made, per test run.</summary>
-        private static readonly Lazy<Tuple<TileInfo, TileDevices, List<ServerLocation>>> s_monitor = new Lazy<Tuple<TileInfo, TileDevices, List<ServerLocation>>>(() =>
+        private static readonly Lazy<Tuple<TileInfo, PriroraDeviceManager, List<ServerLocation>>> s_monitor = new Lazy<Tuple<TileInfo, PriroraDeviceManager, List<ServerLocation>>>(() =>
         {
             _ = s_assigner.Value;
-            var devices = new TileDevices();
+            // The tile device manager publishes the surface's tiles under "Tile Information".
+            var devices = TileBed.Manager;
             var returned = new List<ServerLocation>();
             var tileInfo = new TileInfo(location => { lock (returned) returned.Add(location); });
             tileInfo.MonitorControlSurfaceTiles();
             return Tuple.Create(tileInfo, devices, returned);
         });
-
-        private static TileValueEventArgs Tile(int id, TileType type) => new TileValueEventArgs { TileId = id, TileType = type };
 
         /// <summary>Tile lists are handled on a pool task: wait for it.</summary>
         private static bool WaitFor(Func<bool> condition)
@@ -76,9 +64,11 @@ namespace PRIRORA.Tests.ControlSurfaceInfo
             var configured = new List<int>();
             tileInfo.RegisterTileAddedCallback(TileType.L200Master, tile => { lock (configured) configured.Add(tile.TileId); return new Assignment(tile.TileId); });
 
-            devices.Publish(Tile(0x3601, TileType.L200Master), Tile(0x3602, TileType.L300Master));
+            TileBed.Add(new TestTile(0x3601, TileType.L200Master));
+            TileBed.Add(new TestTile(0x3602, TileType.L300Master));
+            devices.SendTileInfoToFunction();
             Assert.True(WaitFor(() => { lock (configured) return configured.Count == 1; }));
-            devices.Publish(Tile(0x3601, TileType.L200Master));
+            devices.SendTileInfoToFunction();
 
             Assert.True(WaitFor(() => { lock (returned) return returned.Contains(ServerLocation.AudioServer); }));
             lock (configured) Assert.Equal(new[] { 0x3601 }, configured);

@@ -8,6 +8,7 @@ using PRIRORA.Communication.Ftdi;
 using PRIRORA.DeviceManagement;
 using PRIRORA.DeviceManagement.IO.Faders;
 using PRIRORA.DeviceManagement.IO.Leds;
+using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik;
 using PRIRORA.TempestSerialProtocol;
 using PRIRORA.UtilsLib;
@@ -30,6 +31,8 @@ namespace PRIRORA.Tests.DeviceManagement
             public TestDeviceManager() : base(100, false) { }
 
             protected override void RegisterForDevices() { }
+
+            public void Add(PriroraDevice device) => AddDevice(device);
         }
 
         private static readonly Lazy<PriroraDeviceManager> s_manager = new Lazy<PriroraDeviceManager>(() =>
@@ -44,6 +47,9 @@ namespace PRIRORA.Tests.DeviceManagement
         }
 
         public static PriroraDeviceManager Manager => s_manager.Value;
+
+        /// <summary>Puts a tile in the manager's device list, as a tile manager does with each tile it makes.</summary>
+        public static void Add(PriroraDevice device) => ((TestDeviceManager)Manager).Add(device);
 
         public static byte[] Frame(byte code, params byte[] body)
         {
@@ -118,10 +124,19 @@ namespace PRIRORA.Tests.DeviceManagement
         public readonly MonoLed Led;
         public readonly FaderPositionOutput Fader;
 
-        public TestTile(int tileId) : base(tileId, TileBed.Manager)
+        private readonly TileType m_tileType;
+
+        public TestTile(int tileId, TileType tileType = TileType.Unknown) : base(tileId, TileBed.Manager)
         {
+            m_tileType = tileType;
             Led = new MonoLed(this, 3);
             Fader = new FaderPositionOutput(this, 1);
+        }
+
+        protected override void FillTileValueEventArgs(TileValueEventArgs tvea)
+        {
+            base.FillTileValueEventArgs(tvea);
+            tvea.TileType = m_tileType;
         }
 
         protected override uint GetHardwareVersion(PriroraDeviceProtocol priroraDeviceConnection) => 1;

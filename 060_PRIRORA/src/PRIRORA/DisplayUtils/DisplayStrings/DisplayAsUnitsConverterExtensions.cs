@@ -55,7 +55,7 @@ public static class DisplayAsUnitsConverterExtensions
 		bool success = true;
 		displayValue = functionValue;
 
-		// Unitless always passes the value through unchanged and succeeds.
+		// Unknown units always pass the value through unchanged and succeed.
 		if (displayUnits != DisplayUnits.DisplayUnitsUnknown)
 		{
 			if ((displayAs == DisplayAs.DisplayAsTime || displayAs == DisplayAs.DisplayAsTimeSeconds)

@@ -355,15 +355,15 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
 
         private static ValueDisplayText FrequencyDisplayString(double value, double travelMax, DisplayAs displayAs)
         {
-            // FilterFrequencyInhibitWhenOff values are scaled by 1000 before display, so 1.5 is
+            // DisplayAsFreqKHz values are scaled by 1000 before display, so 1.5 is
             // treated as 1500 Hz. Its travel maximum is scaled the same way, so that the precision
             // choice compares like with like.
             var frequency = displayAs == DisplayAs.DisplayAsFreqKHz ? value * 1000.0 : value;
             var frequencyTravelMax = displayAs == DisplayAs.DisplayAsFreqKHz ? travelMax * 1000.0 : travelMax;
             ValueDisplayText displayString;
 
-            // With constant units, only FilterFrequencyInhibitWhenOff uses kHz, and plain
-            // Frequency always uses Hz, even above 1000. Otherwise kHz starts at 1000 Hz, so 2500
+            // With constant units, only DisplayAsFreqKHz uses kHz, and plain
+            // DisplayAsFreq always uses Hz, even above 1000. Otherwise kHz starts at 1000 Hz, so 2500
             // shows "2.50 kHz".
             if (Options.Options.ConstantUnitsFrequencyDisplay ? displayAs == DisplayAs.DisplayAsFreqKHz : frequency >= 1000.0)
             {
@@ -448,8 +448,8 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             switch (displayUnits)
             {
                 case DisplayUnits.DisplayUnitsUnknown:
-                    // In frames mode, the non-dimensional filter frequency is shown in "s" and the
-                    // other non-dimensional frequency in "ms". With plugin matching, values below
+                    // Without units, DisplayAsTimeSeconds is shown in "s" and DisplayAsTime in
+                    // "ms". With plugin matching, values below
                     // 1 get two places and others one. Otherwise null lets DecimalDisplayString
                     // choose the places.
                     displayString = displayAs == DisplayAs.DisplayAsTimeSeconds
