@@ -100,6 +100,15 @@ namespace PRIRORA.Severity
         {
             Singleton<SeveritySetter>.Instance.BeginNewLogFile();
         }
+        /// <summary>
+        /// Begins a new log file, for a log drive that may have changed (e.g. been reformatted)
+        /// while the system was suspended.
+        /// </summary>
+        public void ResetLog()
+        {
+            BeginNewLogFile();
+        }
+
         private void BeginNewLogFile()
         {
             try

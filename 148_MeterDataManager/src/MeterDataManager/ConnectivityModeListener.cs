@@ -18,12 +18,26 @@ namespace MeterDataManager
 
         public ConnectivityModeListener()
         {
+            // The forwarder makes this listener before the program's assigner exists; the control
+            // is then made and assigned once the program's initialisation has ended.
+            if (Assigner.TheAssigner != null)
+            {
+                AssignConnectivityMode();
+            }
+            else
+            {
+                LifetimeManagement.OnEndInit += (sender, e) => AssignConnectivityMode();
+            }
+        }
+
+        private void AssignConnectivityMode()
+        {
             // Assigner for connectivity mode
-            AutoEventAssignerControl connectivityMode = new("MeterDataManager.ConnectivityModeListener.ConnectivityMode", AssignerRegularity.AssignerAndServerFunction);
+            AutoEventAssignerControl connectivityMode = new("MeterDataManager.ConnectivityModeListener.ConnectivityMode", AssignerRegularity.PerConsole);
 
             connectivityMode.DisplayChanged += OnConnectivityModeDisplayChanged;
 
-            Assigner.TheAssigner.AssignById(connectivityMode, new NetworkFunctionId("ConnectivityMode", AssignerRegularity.AssignerAndServerFunction));
+            Assigner.TheAssigner.AssignById(connectivityMode, new NetworkFunctionId("ConnectivityMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
         }
 
         private void OnConnectivityModeDisplayChanged(object sender, ValueEventArgs e)

@@ -3,9 +3,12 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
+using PRIRORA.Diagnostics;
 using PRIRORA.EmbeddedUtils;
+using PRIRORA.MeterDataManager;
 using PRIRORA.SystemStartSequencerClientLib;
 using PRIRORA.Severity;
+using PRIRORA.TalbeVik;
 using PRIRORA.TalbeVik.Initialisation;
 using PRIRORA.UtilsLib;
 
@@ -26,66 +29,71 @@ namespace MeterDataManager
         private static void OnCloseRequest()
         {
             trace.TraceEvent(TraceEventType.Critical, 0, "SSS Close request.");
-            ProcessUtil.RebuildNode();
+            LifetimeManagement.InformShuttingDown(ShutdownSource.SystemStartSequencer);
             closeEvent.Set();
         }
 
         private static void Main(string[] args)
         {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
-            Singleton<AssistantLoader>.Instance.JoinActivity();
-            Singleton<AssistantLoader>.Instance.sessionToken += OnResume;
-            Singleton<AssistantLoader>.Instance.nodeToken += OnSuspend;
+            LifetimeManagement.InformBeginInit();
+            Singleton<EmbeddedConfig>.Instance.Init();
+            LifetimeManagement.OnResume += OnResume;
+            LifetimeManagement.OnSuspend += OnSuspend;
+            // The log and settings folders depend on this machine's platform, which no caller sets.
+            ProcessUtil.InitFromProductHardwarePlatform(Singleton<ApplicationRuntimeConfig>.Instance.ProductHardwarePlatform.ToString());
             // Port 2327 is passed to the telnet and severity set-up. Telnet output is enabled only
             // when running on a console or in development mode.
             TelnetAndSeverityInit.InitTelnetAndSeverity("MeterDataManager", ProcessUtil.IsOnAConsole || ProcessUtil.IsInDevelopmentMode, 2327, true);
             trace = new SeverityTraceSource("MeterDataManager.NodeQueue", true);
-            trace.DetachMenu(false);
+            trace.Begin();
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
             TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
             // The close callback is registered only when the process was started by the sequencer.
             // Otherwise closeEvent is never set and Main waits forever.
-            if (ProcessUtil.IsStartedUsingSSS)
+            if (SystemStartSequencerClient.IsStartedUsingSss)
             {
-                DirectorySetPaneSite.SortContext.PrintFile("CLive.MeterDataManager", false, OnCloseRequest, null);
+                SystemStartSequencerClient.Instance.Load("CLive.MeterDataManager", false, OnCloseRequest, null);
             }
             // Start-up progress is reported as 10 at this point and as 100 once all components
             // have been created.
-            DirectorySetPaneSite.ReplacePage(10);
+            SystemStartSequencerClient.SendStartProgressIfStartedBySss(10);
             Thread thread = new Thread(CommandInterpreterThread)
                                 {Name = "Command Interpreter", IsBackground = true};
-            ControlProviderPaneSite.DisconnectServer(thread);
+            ThreadManager.Add(thread);
             thread.Start();
-            ControlProviderPaneSite.DisconnectServer();
+            ThreadManager.Add();
             Thread.CurrentThread.Name = "Main";
-            Diagnostics.TextFileSettings.RebuildStore();
-            EditorCollection forwarder = new EditorCollection();
+            ListThreads.AddCommands();
+            MeterDataForwarder forwarder = new MeterDataForwarder();
             // ReSharper disable ObjectCreationAsStatement
-            new SelectionSet(forwarder);
+            new MeterDataManagerAssigner(forwarder);
+            // The listeners that the forwarder made before the assigner existed join it now.
+            LifetimeManagement.InformEndInit();
             // The three sizes are 100 MiB, 50 MiB and 40 MiB.
-            new Diagnostics.ProcessType(104857600L, 52428800L, 41943040L);
-            new Diagnostics.ActivatorHelper(80);
+            new GarbageTest(104857600L, 52428800L, 41943040L);
+            new ThreadTest(80);
             // ReSharper restore ObjectCreationAsStatement
-            DirectorySetPaneSite.ReplacePage(100);
+            SystemStartSequencerClient.SendStartProgressIfStartedBySss(100);
             // Blocks the main thread until OnCloseRequest signals shutdown.
             closeEvent.WaitOne();
-            trace.SearchServer();
+            trace.End();
         }
 
         private static void CommandInterpreterThread()
         {
-            ControlProviderPaneSite.DisconnectServer();
-            Singleton<PRIRORA.CmdInterp.ControlToken>.Instance.DisableEditor();
+            ThreadManager.Add();
+            Singleton<PRIRORA.CmdInterp.Interp>.Instance.CmdInterpLoop();
         }
 
-        private static void OnSuspend()
+        private static void OnSuspend(object sender, EventArgs e)
         {
             trace.TraceEvent(TraceEventType.Critical, 0, "Suspending...");
         }
 
-        private static void OnResume()
+        private static void OnResume(object sender, EventArgs e)
         {
-            Singleton<DomainSerializerPaneSite>.Instance.CheckAssembly();
+            Singleton<SeveritySetter>.Instance.ResetLog();
             trace.TraceEvent(TraceEventType.Critical, 0, "Resuming...");
         }
 
@@ -97,11 +105,11 @@ namespace MeterDataManager
                 trace.TraceEvent(TraceEventType.Critical, 0, "Unhandled Exception: {0}", exceptionObject);
                 // Only an OutOfMemoryException is passed to the sequencer, and only while the
                 // process was started by it and is not already shutting down.
-                if (ProcessUtil.IsStartedUsingSSS && 
+                if (SystemStartSequencerClient.IsStartedUsingSss && 
                     !ProcessUtil.ApplicationIsShuttingDown &&
                     exceptionObject is OutOfMemoryException)
                 {
-                DirectorySetPaneSite.SortContext.SearchPackage(exceptionObject);
+                SystemStartSequencerClient.Instance.FlagError(exceptionObject);
                 }
             }
             catch (Exception)
@@ -124,7 +132,7 @@ namespace MeterDataManager
             try
             {
                 trace.TraceEvent(TraceEventType.Critical, 0, "Unobserved task exception: {0}", e.Exception);
-                if (ProcessUtil.IsStartedUsingSSS &&
+                if (SystemStartSequencerClient.IsStartedUsingSss &&
                     !ProcessUtil.ApplicationIsShuttingDown && 
                     ((e.Exception!=null)&&e.Exception.InnerExceptions.Count>0))
                 {
@@ -132,7 +140,7 @@ namespace MeterDataManager
                     {
                         if (exception is OutOfMemoryException)
                         {
-                            DirectorySetPaneSite.SortContext.SearchPackage(e.Exception);
+                            SystemStartSequencerClient.Instance.FlagError(e.Exception);
                         }
                     }
                 }

@@ -45,7 +45,7 @@ public sealed class MeterDataEndpointServicesManager : Singleton<MeterDataEndpoi
 
     private RawMeterDataService        rawMeterDataService;
     private MeterDataForwarderService  meterDataForwarderService;
-    private MemoryServiceDriveConverter  meterDataDistributorService;
+    private MeterDataDistributorService  meterDataDistributorService;
 
     internal bool IsRawMeterDataServiceOpen => rawMeterDataManagedService?.ServiceOpen ?? false;
 
@@ -77,7 +77,7 @@ public sealed class MeterDataEndpointServicesManager : Singleton<MeterDataEndpoi
 
         MachineRank machineRank = NetworkGroupManager.Instance.GetMachineRank();
 
-        bool shouldForwarderBeOpen = machineRank == MachineRank.Primary || machineRank == MachineRank.Secondary;
+        bool shouldForwarderBeOpen = machineRank == MachineRank.Main || machineRank == MachineRank.Backup;
 
         bool   forwarderOpen         = forwarderManagedService.ServiceOpen;
         if (shouldForwarderBeOpen)
@@ -92,7 +92,7 @@ public sealed class MeterDataEndpointServicesManager : Singleton<MeterDataEndpoi
             forwarderManagedService.CloseService();
         }
 
-        bool shouldRawMeterDataBeOpen = (machineRank == MachineRank.Primary || machineRank == MachineRank.Secondary) && Singleton<ConnectivityModeListener>.Instance.ConnectivityMode == ConnectivityMode.Real;
+        bool shouldRawMeterDataBeOpen = (machineRank == MachineRank.Main || machineRank == MachineRank.Backup) && Singleton<ConnectivityModeListener>.Instance.ConnectivityMode == ConnectivityMode.MainSurface;
 
         bool   rawMeterDataOpen         = rawMeterDataManagedService.ServiceOpen;
         if (shouldRawMeterDataBeOpen)

@@ -24,8 +24,8 @@ namespace PRIRORA.MeterDataManager {
 
         public MeterDataForwarder() {
             this.endpointServicesManager = Singleton<MeterDataEndpointServicesManager>.Instance;
-            this.endpointServicesManager.ListenerChanged += new EventHandler<MeterDataEndpointListener>(this.OnListenerChanged);
-            this.endpointServicesManager.EndpointListChanged += new EventHandler(this.OnEndpointListChanged);
+            this.endpointServicesManager.MeterDataEndpointsChanged += new EventHandler<MeterDataEndpointsChangedEventArgs>(this.OnListenerChanged);
+            this.endpointServicesManager.ServicesStateChanged += new EventHandler(this.OnEndpointListChanged);
 
             // The meter data manager source is always added. The secondary DSP and DAW sources are
             // added only when the options support them, so lookups for those sources can fail
@@ -49,7 +49,7 @@ namespace PRIRORA.MeterDataManager {
         static readonly SeverityTraceSource trace =
             new SeverityTraceSource("MeterDataForwarder", SourceLevels.Information);
 
-        private void OnListenerChanged(object sender, MeterDataEndpointListener e) {
+        private void OnListenerChanged(object sender, MeterDataEndpointsChangedEventArgs e) {
             this.SetNewForwardEndPointList(e.MeterDataEndpoints);
         }
 
@@ -63,7 +63,7 @@ namespace PRIRORA.MeterDataManager {
         private void UpdateListenersEnabled() {
             // Direct sources (DSP and DAW) and the meter data manager source are mutually
             // exclusive. Exactly one side is enabled at a time.
-            bool useDirectSources = Singleton<MeterDataEndpointServicesManager>.Instance.UseDirectMeterSources;
+            bool useDirectSources = Singleton<MeterDataEndpointServicesManager>.Instance.IsRawMeterDataServiceOpen;
 
             MeterSourceListener dawListener;
             if (this.listeners.TryGetValue(ForwardedMeterSource.DawControl, out dawListener)) {

@@ -4,7 +4,9 @@ using PRIRORA.AssignerClientLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.MeterDataServices;
+using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkUtils;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.UtilsLib;
@@ -25,6 +27,32 @@ namespace PRIRORA.MeterDataManager {
 
         private const string DspMeterSourceIpAddressesControlId = "DspMeterSourceIpAddresses";
         private const string DawMeterSourceIpAddressControlId = "DawMeterSourceIpAddress"; 
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// A client of the audio server's assigner, whose functions give the DSP and DAW meter
+        /// source addresses; the host of the meter data service this machine is connected to gives
+        /// the meter data manager source's address.
+        /// </summary>
+        public MeterDataManagerAssigner(MeterDataForwarder forwarder)
+            : base(ServerLocation.MeterDataManager, ComponentType.MeterDataManager, Singleton<HostNetworkInfo>.Instance,
+                AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
+                AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
+                clientInfo: new[] { new ClientCreationInfo { ServerLocation = ServerLocation.AudioServer, ServerNetworkComponentType = ConnectionUtilities.MyAudioServerType() } }) {
+            this.forwarder = forwarder;
+            this.dictionarySizeManager = new AssignerDictionarySizeManager(this);
+
+            new AutoEventAssignerControl(DspMeterSourceIpAddressesControlId, AssignerRegularity.PerConsole).DisplayChanged += this.OnDspMeterSourceIpAddressesChanged;
+            if (Options.Options.HasDawControl) {
+                new AutoEventAssignerControl(DawMeterSourceIpAddressControlId, AssignerRegularity.PerConsole).DisplayChanged += this.OnDawMeterSourceIpAddressChanged;
+            }
+            Singleton<MeterDataServiceClientsManager>.Instance.RawMeterServiceHostIpChanged += this.OnRawMeterDataServiceHostChanged;
+            Singleton<MeterDataServiceClientsManager>.Instance.MeterDataForwarderServiceHostIpChanged += this.OnMeterDataForwarderServiceHostChanged;
+            this.ClientForServerLocation(ServerLocation.AudioServer).ConnectionChanged += OnAssignerConnectionChanged;
+        }
 
         #endregion
 
@@ -109,13 +137,13 @@ namespace PRIRORA.MeterDataManager {
         /// </summary>
         static void AssignMeterSourceIpAddressControls() {
             // DSP
-            AssignerLib.Assigner.TheAssigner.AssignById(new ControlId(DspMeterSourceIpAddressesControlId, AssignerRegularity.Local, 0, 0), new NetworkFunctionId("ActiveDspIpAddresses",
-              AssignerRegularity.Local, 0, 0, AssignerFunctionLocation.ToDirectlyConnectedDevice));
+            AssignerLib.Assigner.TheAssigner.AssignById(new ControlId(DspMeterSourceIpAddressesControlId, AssignerRegularity.PerConsole, 0, 0), new NetworkFunctionId("ActiveDspIpAddresses",
+              AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
             // The DAW control is assigned only when DAW control is an enabled option, matching the
             // forwarder's creation of a DAW listener.
             if (Options.Options.HasDawControl) {
-                AssignerLib.Assigner.TheAssigner.AssignById(new ControlId(DawMeterSourceIpAddressControlId, AssignerRegularity.Local, 0, 0),
-                    new NetworkFunctionId(DawMeterSourceIpAddressControlId, AssignerRegularity.Local, 0, 0, AssignerFunctionLocation.ToDirectlyConnectedDevice));
+                AssignerLib.Assigner.TheAssigner.AssignById(new ControlId(DawMeterSourceIpAddressControlId, AssignerRegularity.PerConsole, 0, 0),
+                    new NetworkFunctionId(DawMeterSourceIpAddressControlId, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
             }
         }
 

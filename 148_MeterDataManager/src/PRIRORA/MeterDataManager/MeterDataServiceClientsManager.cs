@@ -1,3 +1,4 @@
+using MeterDataManager;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.OutputFormatting;
 using PRIRORA.MeterDataServices;
@@ -23,7 +24,7 @@ namespace PRIRORA.MeterDataManager
 
         private readonly RawMeterDataServiceClient m_rawMeterDataServiceClient;
         private readonly MeterDataForwarderServiceClient m_meterDataForwarderServiceClient;
-        private MachineRank m_machineRank = MachineRank.Undefined;
+        private MachineRank m_machineRank = MachineRank.Unknown;
         private Boolean m_loopAlive;
         #region Public Events
         public event EventHandler<MeterDataServiceEndpointHostEventArgs> RawMeterServiceHostIpChanged;
@@ -101,14 +102,14 @@ namespace PRIRORA.MeterDataManager
                 while (!LifetimeManagement.ApplicationIsShuttingDown)
                 {
                     // Check that we have not been unable to initialise our configuration, which will often indicate there is a DB communication error.
-                    if (m_machineRank == MachineRank.Undefined)
+                    if (m_machineRank == MachineRank.Unknown)
                     {
                         m_machineRank = NetworkGroupManager.Instance.GetMachineRank();
                     }
 
-                    // Primary, Secondary and Auto machines use the raw service and never the
+                    // Main, Backup and StandAlone machines use the raw service and never the
                     // forwarder, so the forwarder is dropped first on every pass.
-                    var machineRankShouldBeForwarder = (m_machineRank == MachineRank.Primary || m_machineRank == MachineRank.Secondary || m_machineRank == MachineRank.Auto); // Auto-machines that haven't received a checkback yet default to this configuration
+                    var machineRankShouldBeForwarder = (m_machineRank == MachineRank.Main || m_machineRank == MachineRank.Backup || m_machineRank == MachineRank.StandAlone); // Auto-machines that haven't received a checkback yet default to this configuration
 
                     // The forwarder does not publish MeterData anywhere and only the raw published gets meter data of any kind,
                     // and then only if we're Auto or Raw Only
@@ -119,10 +120,10 @@ namespace PRIRORA.MeterDataManager
                             m_meterDataForwarderServiceClient.DisconnectFromService();
                         }
 
-                        var connectivityMode = Singleton<ConnectivityModeMonitor>.Instance.ConnectivityMode;
-                        // Only Auto mode connects to the raw service. ReceiveOnly and Undefined
-                        // disconnect from it, and any other mode leaves the current state alone.
-                        if (connectivityMode == ConnectivityMode.Auto)
+                        var connectivityMode = Singleton<ConnectivityModeListener>.Instance.ConnectivityMode;
+                        // Only the main surface connects to the raw service. A remote or internal
+                        // surface disconnects from it.
+                        if (connectivityMode == ConnectivityMode.MainSurface)
                         {
                             if (!m_rawMeterDataServiceClient.ConnectionStarted)
                             {
@@ -130,7 +131,7 @@ namespace PRIRORA.MeterDataManager
                                 m_rawMeterDataServiceClient.ConnectToServiceIfNotConnected();
                             }
                         }
-                        else if (connectivityMode == ConnectivityMode.ReceiveOnly || connectivityMode == ConnectivityMode.Undefined)
+                        else if (connectivityMode == ConnectivityMode.RemoteSurface || connectivityMode == ConnectivityMode.Internal)
                         {
                             if (m_rawMeterDataServiceClient.ConnectionStarted)
                             {
@@ -139,7 +140,7 @@ namespace PRIRORA.MeterDataManager
                             }
                         }
                     }
-                    else if (m_machineRank == MachineRank.NonOperational)
+                    else if (m_machineRank == MachineRank.Member)
                     {
                         if (m_rawMeterDataServiceClient.ConnectionStarted)
                         {

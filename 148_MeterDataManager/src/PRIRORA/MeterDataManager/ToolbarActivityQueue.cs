@@ -14,7 +14,7 @@ using PRIRORA.AssignerLib;
 namespace PRIRORA.MeterDataManager
 {
     /// <summary>Handles receiving and forwarding UDP packets between external sources and addresses known only to the MeterDataManager.</summary>
-    internal class ToolbarActivityQueue
+    internal class MeterSourceListener
     {
         private readonly ForwardedMeterSource meterSource;
         private readonly MeterDataForwarder forwarder;
@@ -38,7 +38,7 @@ namespace PRIRORA.MeterDataManager
         /// <summary>Constructor for a MeterDataDspListener.</summary>
         /// <param name="source">The source of incoming meter data being listened for.</param>
         /// <param name="forwarder">The <see cref="MeterDataForwarder"/> forwarder to which incoming meter data and subscribers are passed.</param>
-        public ToolbarActivityQueue(ForwardedMeterSource source, MeterDataForwarder forwarder)
+        public MeterSourceListener(ForwardedMeterSource source, MeterDataForwarder forwarder)
         {
             this.meterSource = source;
             this.forwarder = forwarder;
@@ -63,7 +63,7 @@ namespace PRIRORA.MeterDataManager
             { ForwardedMeterSource.MeterDataManager, new (IPAddress.Any, 15867) } // Used only for testing right now
         };
         /// <summary>Retrieves the IP Address of the remote MeterDataDspDataEmitter from which this MeterDataDspListener is receiving meter data.</summary>
-        public string? AddAspect
+        public string? SenderIpAddress
         {
             get { return remoteAddress?.ToString(); }
         }
@@ -77,7 +77,7 @@ namespace PRIRORA.MeterDataManager
             try
             {
                 ThreadManager.AddAndSetDebugName("MeterDataCheckCallback");
-                if (OpenFile && remoteAddress != null)
+                if (Enabled && remoteAddress != null)
                 {
                     // Compares against 5000 ms rather than CheckIntervalSeconds, so changing the
                     // constant alone does not change the threshold.
@@ -120,7 +120,7 @@ namespace PRIRORA.MeterDataManager
             }
         }
 
-        internal bool OpenFile
+        internal bool Enabled
         {
             // A zero-timeout WaitOne only reads whether the event is set; it never blocks.
             private get => shouldReceiveEvent.WaitOne(0);
@@ -143,7 +143,7 @@ namespace PRIRORA.MeterDataManager
             }
         }
 
-        public void InsertComponent(IPAddress? address)
+        public void SetSenderIpAddress(IPAddress? address)
         {
             // The same non-null address is ignored so the open socket is not torn down; null
             // always passes and clears the source.
@@ -237,7 +237,7 @@ namespace PRIRORA.MeterDataManager
                     }
                     if (udpClient != null)
                     {
-                        // Receiving pauses while OpenFile is false; the socket stays open.
+                        // Receiving pauses while Enabled is false; the socket stays open.
                         shouldReceiveEvent.WaitOne();
                         IPEndPoint? remoteIpEndpoint = null;
                         byte[] data = udpClient.Receive(ref remoteIpEndpoint); // May throw (if error or timeout).
@@ -283,10 +283,10 @@ namespace PRIRORA.MeterDataManager
 
         /// <summary>Writes to the console the state of the current IDspListener object.</summary>
         /// <param name="prefix">A string prefix to be written before the output record.</param>
-        public void InsertTextFile(string prefix)
+        public void Show(string prefix)
         {
             Console.WriteLine($"{prefix}Forwarded Meter Source: {meterSource}");
-            Console.WriteLine($"{prefix}Should Receive Meter Data: {OpenFile}");
+            Console.WriteLine($"{prefix}Should Receive Meter Data: {Enabled}");
             Console.WriteLine(prefix + "Last received data: " + (lastReceivedTicks == 0 ? "Never" : $"{EnvironmentEx.TickCount64 - lastReceivedTicks}ms ago"));
             Console.WriteLine(prefix + "Remote Sender IP Address: [" + remoteAddress?.ToString() + "]");
             Console.WriteLine(prefix + "UDP Client Receiver:");
