@@ -38,15 +38,17 @@ namespace PRIRORA.TermMan
         void ReadLoop(ReaderContext context)
         {
             ThreadManager.Add();
-            // Runs for the process lifetime; a background thread does not keep the process alive.
+            // Runs until its source ends; a background thread does not keep the process alive.
             for (; ; )
             {
                 try
                 {
-                    // Read returns -1 at end of stream, which this cast turns into a char that is
-                    // pushed like any other.
-                    char buf = (char)context.source.Read();
-                    context.target.Push(buf);
+                    // Read returns -1 at end of stream: that source is done, and this thread
+                    // stops while the other sources keep pushing.
+                    int ch = context.source.Read();
+                    if (ch < 0)
+                        break;
+                    context.target.Push((char)ch);
                 }
                 catch (Exception e) { if (traceSource != null) traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", e); if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw; }
             }

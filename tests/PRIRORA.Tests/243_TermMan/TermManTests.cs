@@ -177,6 +177,23 @@ namespace PRIRORA.Tests.TermMan
         }
 
         [Fact]
+        public void ASourceAtItsEndAddsNothingAndTheOthersGoOn()
+        {
+            var telnet = new WriteableReader();
+            var reader = new MultiReader(new StringReader(""), telnet);
+
+            Thread.Sleep(200);
+            telnet.Push('t');
+
+            Assert.Equal('t', reader.Read());
+            var next = Task.Run(() => reader.Read());
+            Assert.False(next.Wait(300));
+            telnet.Push('u');
+            Assert.True(next.Wait(2000));
+            Assert.Equal('u', next.Result);
+        }
+
+        [Fact]
         public void APoolHandsBackTheLastReturnedItemOrANewOne()
         {
             var pool = new ObjectPool<StringBuilder>();
