@@ -85,6 +85,14 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The regular at the position in the regularity's range (Min for 0), the inverse of ToIndex.
+        /// </summary>
+        public static int ToRegular(this AssignerRegularity regularity, int index)
+        {
+            return index + Min(regularity);
+        }
+
+        /// <summary>
         /// The dry counterpart of a path regularity (PerAux gives PerDryAux); a regularity with no
         /// dry form, or one already dry, is returned as it is.
         /// </summary>

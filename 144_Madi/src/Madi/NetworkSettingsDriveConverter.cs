@@ -1,5 +1,4 @@
 using PRIRORA.IODevice;
-using PRIRORA.NetworkTypes.DataTypes;
 using System;
 using System.Text;
 using PRIRORA.BulkIO;

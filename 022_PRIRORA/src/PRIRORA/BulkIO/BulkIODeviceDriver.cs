@@ -104,9 +104,9 @@ namespace PRIRORA.BulkIO
             var redirectManager = netHostDomains.Redirector;
             // Inputs redirect to the host's input domains and outputs to its output domains, each
             // only when that flow direction is set.
-            if (signalFlows.HasFlag(SignalFlows.ToDevice))
+            if (signalFlows.HasFlag(SignalFlows.Rx))
                 redirectManager.StartRedirection(this.BuildRedirections(bnsIo.Inputs, bulkIodh.InputDomains));
-            if (signalFlows.HasFlag(SignalFlows.FromDevice))
+            if (signalFlows.HasFlag(SignalFlows.Tx))
                 redirectManager.StartRedirection(this.BuildRedirections(bnsIo.Outputs, bulkIodh.OutputDomains));
         }
 
@@ -130,10 +130,10 @@ namespace PRIRORA.BulkIO
             if (!base.IntegrateIntoEnvironment(environment))
                 return false;
 
-            var directionType = new global::BulkIO.DirectoryType(this);
+            var directionType = new TdmDeviceConnections(this);
             // Connections must register before signal streaming; either failure throws rather than
             // returning false.
-            if (!directionType.SortVector(environment))
+            if (!directionType.RegisterConnections(environment))
                 throw new System.ApplicationException("Failed to register device driver's connection(s)");
 
             if (!this.RegisterSignalStreaming())
@@ -156,8 +156,8 @@ namespace PRIRORA.BulkIO
                 var permissionsConfiguration = new PRIRORA.IODevice.DevicePermissionsConfiguration(this);
                 permissionsConfiguration.RefreshPermissions(envi);
 
-                var directionType = new global::BulkIO.DirectoryType(this);
-                directionType.CleanAspect(envi);
+                var directionType = new TdmDeviceConnections(this);
+                directionType.RefreshConnections(envi);
             }
         }
 

@@ -123,7 +123,7 @@ namespace PRIRORA.BulkIO
                 else
                 {
                     InfoTrace.TraceEvent(TraceEventType.Verbose, 0, "{0} force-purging all devices", this);
-                    PurgeDevices(PRIRORA.IODevice.DeviceCollection.RemovalPolicy.Dispose);
+                    PurgeDevices(PRIRORA.IODevice.DeviceCollection.RemovalPolicy.Force);
                 }
             }
             finally
@@ -223,8 +223,8 @@ namespace PRIRORA.BulkIO
 
         public String BuildGroupedDeviceName()
         {
-            var regular = AssignerRegularityHelper.ToRegular(AssignerRegularity.BulkIO, madiPortDriver.Host.Index);
-            PriroraAssert.Assert(AssignerRegularityHelper.IsRegularValid(AssignerRegularity.BulkIO, regular));
+            var regular = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerMadiCard, madiPortDriver.Host.Index);
+            PriroraAssert.Assert(AssignerRegularityHelper.IsRegularValid(AssignerRegularity.PerMadiCard, regular));
 
             var builder = new StringBuilder();
             // Regulars 1 and 2 give group A and 3 and 4 give group B; other valid regulars get no
@@ -316,14 +316,14 @@ namespace PRIRORA.BulkIO
                 {
                     // None falls through to the port's own lock state; Degraded reports online
                     // even when the port is not locked.
-                    case RedundantResourcesStatus.None:
+                    case RedundantResourcesStatus.NotApplicable:
                         break;
 
-                    case RedundantResourcesStatus.Irregular:
+                    case RedundantResourcesStatus.Unsafe:
                         NetworkStatus = NetworkStatus.Offline;
                         return;
 
-                    case RedundantResourcesStatus.Degraded:
+                    case RedundantResourcesStatus.Safe:
                         NetworkStatus = NetworkStatus.Online;
                         return;
 

@@ -115,7 +115,7 @@ namespace PRIRORA.BulkIO
                 return false;
             }
             return new DeviceBuilder(devicesHost).GetOrBuildDevice(deviceSettings, DeviceFactoryRegistry.Instance,
-                                                         DeviceOrigin.FromDeviceSettings) != null;
+                                                         DeviceOrigin.Loaded) != null;
         }
 
         public bool ForceDevice(DeviceSettings deviceSettings, int globalPortIndex)
@@ -128,7 +128,7 @@ namespace PRIRORA.BulkIO
                 return false;
             }
             return new DeviceBuilder(devicesHost).GetOrBuildDevice(deviceSettings, DeviceFactoryRegistry.Instance,
-                                                         DeviceOrigin.ExplicitlyAdded) != null;
+                                                         DeviceOrigin.Forced) != null;
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace PRIRORA.BulkIO
             // 65535 wraps around, so -1 becomes 65535.
             return
                 new DeviceBuilder(devicesHost).GetOrBuildDevice((ushort) indexOnHost, factory, deviceType,
-                                                      DeviceOrigin.ExplicitlyAdded) != null;
+                                                      DeviceOrigin.Forced) != null;
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace PRIRORA.BulkIO
         /// </summary>
         private DevicesHost GetDevicesHost(int globalPortIndex)
         {
-            var madiPortDriver = MadiPortRangeDrivers.DisposeStream(globalPortIndex);
+            var madiPortDriver = MadiPortRangeDrivers.FindMadiPortByGlobalIndex(globalPortIndex);
             if(madiPortDriver == null)
             {
                 throw new ArgumentOutOfRangeException("globalPortIndex", "No port associated with index");
@@ -271,7 +271,7 @@ namespace PRIRORA.BulkIO
                     }
                     // Dispose is called only when the removal succeeds. A device that stays in the
                     // collection is not disposed under its owner.
-                    if(devicesHost.HostedDevices.Remove(device, DeviceCollection.RemovalPolicy.Dispose) ==
+                    if(devicesHost.HostedDevices.Remove(device, DeviceCollection.RemovalPolicy.Force) ==
                         DeviceCollection.Result.Success)
                     {
                         device.Dispose();
@@ -300,7 +300,7 @@ namespace PRIRORA.BulkIO
         /// Unlike loading, this does not check AcceptsAttachments, so devices can still be cleared
         /// from a port that refuses new attachments.
         /// </summary>
-        public bool ClearDevice(int globalPortIndex, ushort indexOnHost, DeviceCollection.RemovalPolicy policy = DeviceCollection.RemovalPolicy.Graceful)
+        public bool ClearDevice(int globalPortIndex, ushort indexOnHost, DeviceCollection.RemovalPolicy policy = DeviceCollection.RemovalPolicy.Try)
         {
             var devicesHost = GetDevicesHost(globalPortIndex);
             if(devicesHost == null)
@@ -310,11 +310,11 @@ namespace PRIRORA.BulkIO
             DeviceDriverBase deviceDriver;
             switch(devicesHost.HostedDevices.RemoveAtIndex(indexOnHost, out deviceDriver, policy))
             {
-            case DeviceCollection.Result.Unchanged:
+            case DeviceCollection.Result.NoDevice:
                 Trace.TraceEvent(TraceEventType.Information, 0, "No device to clear at index {0} on \"{1}\"",
                                       indexOnHost, devicesHost);
                 return false;
-            case DeviceCollection.Result.Failure:
+            case DeviceCollection.Result.ActionInhibited:
                 Trace.TraceEvent(TraceEventType.Warning, 0, "Failed to clear \"{0}\" at index {1} on \"{2}\"",
                                       deviceDriver, indexOnHost, devicesHost);
                 return false;
@@ -332,7 +332,7 @@ namespace PRIRORA.BulkIO
             return true;
         }
 
-        public bool ClearAllDevices(int globalPortIndex, DeviceCollection.RemovalPolicy policy = DeviceCollection.RemovalPolicy.Graceful)
+        public bool ClearAllDevices(int globalPortIndex, DeviceCollection.RemovalPolicy policy = DeviceCollection.RemovalPolicy.Try)
         {
             var devicesHost = GetDevicesHost(globalPortIndex);
             if(devicesHost == null)

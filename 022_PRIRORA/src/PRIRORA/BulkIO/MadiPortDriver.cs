@@ -2,11 +2,8 @@ using System;
 using System.Globalization;
 using System.Text;
 using PRIRORA.IODevice;
-using PRIRORA.IODevice.MemoryAccess;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Assign;
-using PRIRORA.NetworkTypes.CommonConstants;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
@@ -321,9 +318,9 @@ namespace PRIRORA.BulkIO
                 // only the Hardware scheme can switch it on in the device.
                 switch (Redundancy.Scheme)
                 {
-                    case RedundancyScheme.Hardware:
+                    case RedundancyScheme.OddEvenAdjacent:
                         return Redundancy.IsEnabled;
-                    case RedundancyScheme.Assigner:
+                    case RedundancyScheme.Parallel:
                         return false;
                     default:
                         return false;
@@ -404,13 +401,13 @@ namespace PRIRORA.BulkIO
                 newRedundancy.IsReadOnly = isReadOnly;
                 switch (scheme)
                 {
-                    case RedundancyScheme.No:
+                    case RedundancyScheme.None:
                         // The No scheme always forces IsEnabled to false, whatever enable holds.
                         newRedundancy.IsEnabled = false;
                         break;
 
-                    case RedundancyScheme.Hardware:
-                    case RedundancyScheme.Assigner:
+                    case RedundancyScheme.OddEvenAdjacent:
+                    case RedundancyScheme.Parallel:
                         // With enable null, Hardware and Assigner schemes keep the previous
                         // IsEnabled value.
                         if (enable.HasValue)

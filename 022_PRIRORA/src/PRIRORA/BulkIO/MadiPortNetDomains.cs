@@ -143,13 +143,13 @@ namespace PRIRORA.BulkIO
             {
                 // Slot numbers are one-based: a fixedSlotIndex of 0 gives slot 1.
                 var autoIndex = (ushort) (fixedSlotIndex + 1);
-                NetSlot = new Slot(subHost, autoIndex, name, Arrangement.Horizontal);
+                NetSlot = new Slot(subHost, autoIndex, name, Arrangement.Contiguous);
             }
             else
             {
                 // One-based as well: connector index 3 gives slot 4.
                 var autoIndex = (ushort) (MadiConnector.Index + 1);
-                NetSlot = new Slot(subHost, autoIndex, name, Arrangement.Horizontal);
+                NetSlot = new Slot(subHost, autoIndex, name, Arrangement.Contiguous);
             }
 
             RegisterDomains(NetSlot);
@@ -300,10 +300,10 @@ namespace PRIRORA.BulkIO
                 switch (redundancy.Scheme)
                 {
                     case RedundancyScheme.None:
-                    case RedundancyScheme.UsbExtenderRjog:
+                    case RedundancyScheme.Parallel:
                         // Do nothing
                         return;
-                    case RedundancyScheme.MadiThirdLegMadi:
+                    case RedundancyScheme.OddEvenAdjacent:
                         UnregisterIODomains();
                         break;
                     default:

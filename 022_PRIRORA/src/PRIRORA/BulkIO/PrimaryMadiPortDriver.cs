@@ -50,13 +50,13 @@ namespace PRIRORA.BulkIO
         {
             switch(redundancyScheme)
             {
-                case (RedundancyScheme.OddEven):
+                case (RedundancyScheme.OddEvenAdjacent):
                 {
                     // Under odd/even redundancy the connector index parity picks the rank: index 4
                     // is Main, index 5 is Backup.
                     return (MadiConnector.Index % 2) != 0 ? RedundancyRank.Backup : RedundancyRank.Main;
                 }
-                case (RedundancyScheme.PerDevice):
+                case (RedundancyScheme.Parallel):
                 case (RedundancyScheme.None):
                 {
                     return RedundancyRank.Main;

@@ -10,7 +10,7 @@ namespace PRIRORA.BulkIO
         public static bool IsOddEvenBackup(this Redundancy redundancy)
         {
             // True only when redundancy is enabled, the scheme is OddEven and the rank is Backup.
-            return redundancy.IsEnabled && redundancy.Scheme == RedundancyScheme.OddEven && redundancy.Rank == RedundancyRank.Backup;
+            return redundancy.IsEnabled && redundancy.Scheme == RedundancyScheme.OddEvenAdjacent && redundancy.Rank == RedundancyRank.Backup;
         }
     }
 }

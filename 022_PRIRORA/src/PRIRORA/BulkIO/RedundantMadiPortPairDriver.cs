@@ -3,6 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 using System;
 using System.Collections.Generic;
@@ -73,8 +74,8 @@ namespace PRIRORA.BulkIO
                 this.status = value;
 
                 // Push this status back up to the port objects, so they can make individual decisions about device behavior.
-                MainPortDriver.ShowPageAndAddCommand(this.status);
-                BackupPortDriver.ShowPageAndAddCommand(this.status);
+                MainPortDriver.UpdateResourcesStatus(this.status);
+                BackupPortDriver.UpdateResourcesStatus(this.status);
 
                 OnStatusChanged();
             }
@@ -87,7 +88,7 @@ namespace PRIRORA.BulkIO
         {
             get
             {
-                return this.MainPortDriver.LockStatus == PortLock.LOCK && this.BackupPortDriver.LockStatus == PortLock.LOCK;
+                return this.MainPortDriver.LockStatus == PortLock.Locked && this.BackupPortDriver.LockStatus == PortLock.Locked;
             }
         }
 
@@ -98,7 +99,7 @@ namespace PRIRORA.BulkIO
         {
             // Redundancy counts as active only when the main port has odd/even redundancy enabled.
             RedundancyIsActive = this.MainPortDriver.Redundancy.IsEnabled &&
-                this.MainPortDriver.Redundancy.Scheme == RedundancyScheme.OddEven;
+                this.MainPortDriver.Redundancy.Scheme == RedundancyScheme.OddEvenAdjacent;
             UpdateStatus();
         }
 
@@ -111,17 +112,17 @@ namespace PRIRORA.BulkIO
             // Modeled.
             if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)
             {
-                Status = RedundantResourcesStatus.Modeled;
+                Status = RedundantResourcesStatus.Safe;
                 return;
             }
             if (RedundancyIsActive)
             {
                 // With redundancy active, losing lock on either port falls back to
                 // ModelingOnBackup.
-                Status = BothPortsLocked ? RedundantResourcesStatus.Modeled : RedundantResourcesStatus.ModelingOnBackup;
+                Status = BothPortsLocked ? RedundantResourcesStatus.Safe : RedundantResourcesStatus.Unsafe;
             }
             else
-                Status = RedundantResourcesStatus.NotModeled ;
+                Status = RedundantResourcesStatus.NotApplicable ;
         }
 
         private void HandleLockStatusChanged(object sender, SignalLockEventArgs e)

@@ -11,8 +11,8 @@ namespace PRIRORA.BulkIO
             {
                 // 88.2 kHz carries half the channels of 44.1 kHz; any other rate yields 0
                 // channels.
-                case SampleRate.S44_1KHz: { return 64; }
-                case SampleRate.S88_2KHz: { return 32; }
+                case SampleRate.Rate48000: { return 64; }
+                case SampleRate.Rate96000: { return 32; }
                 default: { return 0; }
             }
         }
@@ -22,7 +22,7 @@ namespace PRIRORA.BulkIO
             switch (sampleRate)
             {
                 // Daisy chaining is allowed only at 44.1 kHz.
-                case SampleRate.S44_1KHz: { return true; }
+                case SampleRate.Rate48000: { return true; }
                 default: { return false; }
             }
         }

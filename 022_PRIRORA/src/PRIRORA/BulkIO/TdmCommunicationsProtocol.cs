@@ -1,4 +1,5 @@
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Connections;
 
 namespace PRIRORA.BulkIO
 {
@@ -21,7 +22,7 @@ namespace PRIRORA.BulkIO
         /// Every TDM protocol carries stereo audio and metering, and derived types cannot change
         /// this.
         /// </summary>
-        public sealed override Signals SupportedSignals { get { return Signals.AudioStereo | Signals.Metering; } }
+        public sealed override Signals SupportedSignals { get { return Signals.Audio | Signals.Metering; } }
 
         protected TdmCommunicationsProtocol(string name) : base(name) { }
     }

@@ -104,7 +104,7 @@ namespace PRIRORA.BulkIO
 			// DeviceAddress.HostID.
 			var source = environment.Services.Get<ILooksUpLocalHostTdmTerminals>().GetTxTerminal(TdmProtocol, HostId);
 			var destination = new Terminal(DeviceAddress.HostID, (short)0);
-			return new ConnectionID(source, destination, SignalFlows.Unidirectional);
+			return new ConnectionID(source, destination, SignalFlows.Transmit);
 		}
 
         private ConnectionID GetReceiveConnectionId(IEnvironment environment)
@@ -113,7 +113,7 @@ namespace PRIRORA.BulkIO
 			// distinct from the transmit terminal 0.
 			var source = new Terminal(DeviceAddress.HostID, (short)1);
 			var destination = environment.Services.Get<ILooksUpLocalHostTdmTerminals>().GetRxTerminal(TdmProtocol, HostId);
-			return new ConnectionID(source, destination, SignalFlows.Unidirectional);
+			return new ConnectionID(source, destination, SignalFlows.Transmit);
 		}
 
         private Connection BuildTransmitConnection(IEnvironment environment)
@@ -124,7 +124,7 @@ namespace PRIRORA.BulkIO
 			}
 			var connectionId = GetTransmitConnectionId(environment);
 			// Both directions are built only at primary redundancy rank.
-			return TdmProtocol.BuildConnection(connectionId, RedundancyRank.Primary);
+			return TdmProtocol.BuildConnection(connectionId, RedundancyRank.Main);
 		}
 
         private Connection BuildReceiveConnection(IEnvironment environment)
@@ -134,7 +134,7 @@ namespace PRIRORA.BulkIO
 				return null;
 			}
 			var connectionId = GetReceiveConnectionId(environment);
-			return TdmProtocol.BuildConnection(connectionId, RedundancyRank.Primary);
+			return TdmProtocol.BuildConnection(connectionId, RedundancyRank.Main);
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace PRIRORA.Madi {
         /// <summary>
         /// Gets the communications protocol.
         /// </summary>
-        public override CommunicationsProtocol CommunicationsProtocol {
+        public override SolraLor.Connections.CommunicationsProtocol CommunicationsProtocol {
             get { return MadiCommunicationsProtocol.Instance; }
         }
 

@@ -4,7 +4,6 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DataTypes;
 using PRIRORA.UtilsLib;
 
 

@@ -5,6 +5,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.DspIO;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine.IO;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Madi

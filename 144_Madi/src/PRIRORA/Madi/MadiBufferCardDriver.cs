@@ -5,7 +5,6 @@ using PRIRORA.BulkIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DataTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.Severity;
@@ -29,7 +28,7 @@ namespace PRIRORA.Madi
         /// <param name="index">our index in the network</param>
         /// <param name="madiConnectors">The MADI ports that this card owns.</param>
         public MadiBufferCardDriver(int index, IEnumerable<MadiConnector> madiConnectors)
-            : base(index, JoinXmlFileAndAddCommand(madiConnectors), RedundancyRank.Primary)
+            : base(index, JoinXmlFileAndAddCommand(madiConnectors), RedundancyRank.Main)
         {
             // Regularity is per MADI card, which is what the grouped naming in
             // NetworkSettingsDriveConverter converts back from.
@@ -37,7 +36,7 @@ namespace PRIRORA.Madi
             // Every port on the card gets N+1 redundancy, built here as primary ports.
             foreach (MadiPortDriver port in MadiPorts)
             {
-                port.ConfigureRedundancy(RedundancyScheme.NPlus1, false, null);
+                port.ConfigureRedundancy(RedundancyScheme.Parallel, false, null);
             }
         }
 

@@ -9,7 +9,6 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.DataTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.RoutingEngine.IO;
@@ -46,7 +45,7 @@ namespace PRIRORA.Madi
             {
                 case Signals.None:
                     return 0;
-                case Signals.Sync:
+                case Signals.Metering:
                     return 32;
                 case Signals.Audio:
                     // Audio channels halve above 48 kHz: 64 up to 48000 Hz, 32 up to 96000 Hz, and
@@ -69,13 +68,13 @@ namespace PRIRORA.Madi
             }
         }
 
-        private static readonly Classification classification = new Classification(Title);
+        private static readonly PRIRORA.SolraLor.Connections.Classification classification = new PRIRORA.SolraLor.Connections.Classification(Title);
 
-        public override Connection BuildConnection(ConnectionID id, RedundancyRank redundancy = RedundancyRank.Primary)
+        public override Connection BuildConnection(ConnectionID id, RedundancyRank redundancy = RedundancyRank.Main)
         {
             // Connections built here start already marked as assigned.
             var connection = new Connection(id, classification, SupportedSignals, redundancy);
-            connection.NetStatus = NetworkStatus.Assigned;
+            connection.NetStatus = NetworkStatus.Online;
             return connection;
         }
 
@@ -118,7 +117,7 @@ namespace PRIRORA.Madi
 
             switch (streamingResourceSpecification.Signal)
             {
-                case Signals.Sync: 
+                case Signals.Metering: 
                     //Sync is always at pos 1
                     streamingResourceSpecification.Slot = 1;
                     return true;

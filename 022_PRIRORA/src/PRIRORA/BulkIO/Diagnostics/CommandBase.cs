@@ -1,6 +1,5 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.IODevice;
-using PRIRORA.IODevice.DeviceCollection;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 

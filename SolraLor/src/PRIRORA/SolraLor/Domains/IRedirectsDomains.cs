@@ -18,5 +18,11 @@ namespace PRIRORA.SolraLor.Domains
         /// The domain the address was redirected from, or null.
         /// </summary>
         Domain GetOriginalDomain(Address address);
+
+        /// <summary>
+        /// Redirects each address of the map (a device's component) to the address it maps to (the
+        /// domain on the host that carries it): routing at the first reaches the second.
+        /// </summary>
+        void StartRedirection(IDictionary<Address, Address> redirections);
     }
 }

@@ -86,7 +86,7 @@ namespace PRIRORA.BulkIO.Diagnostics.Commands
             string name = ($"{rangeNumber}.{portNumber}");
 
             Console.WriteLine(
-                DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.DestroyIfNoReferences)
+                DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.Force)
                     ? "Cleared device on {0}."
                     : "Failed to device on {0}.", name);
         }
@@ -97,7 +97,7 @@ namespace PRIRORA.BulkIO.Diagnostics.Commands
             foreach(var port in DeviceManager.MadiPortRangeDrivers.SelectMany(i => i.PrimaryMadiPortDrivers))
             {
                 // Failures are not reported in this mode.
-                DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.DestroyIfNoReferences);
+                DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.Force);
             }
         }
 
@@ -105,7 +105,7 @@ namespace PRIRORA.BulkIO.Diagnostics.Commands
         {
             // Returns true on failure so it can act as a filter that selects ports which failed to
             // clear.
-            return !DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.DestroyIfNoReferences);
+            return !DeviceManager.ClearDevice(port.GlobalIndex, 0, DeviceCollection.RemovalPolicy.Force);
         }
     }
 }

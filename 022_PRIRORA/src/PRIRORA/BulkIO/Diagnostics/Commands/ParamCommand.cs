@@ -63,7 +63,7 @@ namespace PRIRORA.BulkIO.Diagnostics.Commands
                 }
 
                 // Get the port object.
-                PrimaryMadiPortDriver porter = GetMadiPort(portRange, portNumber);
+                MainDspCorePrimaryMadiPortDriver porter = GetMadiPort(portRange, portNumber);
                 if(porter == null)
                 {
                     Console.WriteLine("Failed to find port {0} in object with range number {1}.", portNumber, portRange);
