@@ -79,6 +79,12 @@ namespace PRIRORA.Tests.RoutingEngine
         /// <summary>Builds the streaming node of a host that a test adds.</summary>
         public static DynamicStreamingNode.Factory Nodes { get; }
 
+        /// <summary>Builds the static streaming node of a device host (a bulk I/O device's).</summary>
+        public static StaticStreamingNode.Factory StaticNodes { get; }
+
+        /// <summary>The streaming resource allocators of the protocols, where a test adds its protocol's.</summary>
+        public static StreamingResourceAllocatorRegistry Allocators { get; }
+
         static RoutingFixture()
         {
             var container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(Router).Assembly), new TypeCatalog(typeof(HeadphonesInhibitor))));
@@ -125,9 +131,11 @@ namespace PRIRORA.Tests.RoutingEngine
             NetManager.Instance.Domains.Register(hereLocal);
             Singleton<LocalHostProviderManager>.Instance.RegisterLocalHostProvider(new LocalHostProvider(here));
             NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 2), new Terminal(SideBox.Address.HostID, 1), SignalFlows.Transmit)));
-            container.GetExportedValue<StreamingResourceAllocatorRegistry>().Register(Link);
+            Allocators = container.GetExportedValue<StreamingResourceAllocatorRegistry>();
+            Allocators.Register(Link);
 
             var nodes = Nodes = container.GetExportedValue<DynamicStreamingNode.Factory>();
+            StaticNodes = container.GetExportedValue<StaticStreamingNode.Factory>();
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(Desk));
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(StageBox));
             Router.RouteStreamer.RegisterStreamingNode(nodes.BuildNode(SideBox));

@@ -44,6 +44,11 @@ namespace PRIRORA.SolraLor.Domains
 
         private Domain m_parent;
 
+        /// <summary>
+        /// The parent a deregistered domain was taken from; registering it again puts it back there.
+        /// </summary>
+        private Domain m_formerParent;
+
         private List<PRIRORA.SolraLor.Parameters.Parameter> m_parameters = new List<PRIRORA.SolraLor.Parameters.Parameter>();
 
         protected Domain(Domain parent, Address address, string name)
@@ -226,7 +231,19 @@ namespace PRIRORA.SolraLor.Domains
                 m_subDomains.Remove(subDomain);
             }
 
+            subDomain.m_formerParent = this;
             subDomain.m_parent = null;
+        }
+
+        /// <summary>
+        /// Puts a domain taken from its parent back under it (see <see cref="m_formerParent"/>).
+        /// </summary>
+        internal void ReturnToFormerParent()
+        {
+            if (m_parent == null && m_formerParent != null)
+            {
+                m_formerParent.AddSubDomain(this);
+            }
         }
 
         /// <summary>

@@ -129,6 +129,11 @@ namespace PRIRORA.SolraLor.Domains
             {
                 foreach (Domain domain in domains)
                 {
+                    if (!m_domains.ContainsKey(domain.Address))
+                    {
+                        domain.ReturnToFormerParent();
+                    }
+
                     if (!CanRegister(domain))
                     {
                         rejected.Add(domain);
