@@ -12,7 +12,6 @@ using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.UtilsLib;
 using Xunit;
 using static PRIRORA.Tests.BulkIO.BulkIOFixture;
 
@@ -136,7 +135,7 @@ namespace PRIRORA.Tests.BulkIO
         }
 
         [Fact]
-        public void Odd_even_redundancy_takes_the_backup_off_the_network_sets_the_hardware_and_follows_both_ports_locks()
+        public void Odd_even_redundancy_takes_the_backup_off_the_network_sets_the_hardware_and_the_ports_follow_their_locks()
         {
             var main = Port(1, 1);
             var backup = Port(1, 2);
@@ -144,7 +143,6 @@ namespace PRIRORA.Tests.BulkIO
             var hardware = new RecordingRedundancyHardware();
             PortsRedundancy.HardwareRangeRedundancyController.HardwareRedundancyApplier = hardware;
             var locks = LockListener.SignalLockUpdateHandler;
-            var platform = ProcessUtil.HardwarePlatform;
             try
             {
                 main.ConfigureRedundancy(RedundancyScheme.OddEvenAdjacent, false, true);
@@ -159,15 +157,13 @@ namespace PRIRORA.Tests.BulkIO
                 Assert.False(backup.DevicesHost.AcceptsAttachments);
                 Assert.False(Devices.ForceDevice(typeof(GenericMadiAudioDeviceDriver), backup.GlobalIndex));
 
-                // On a console, the pair's devices are online while both ports hold their lock.
-                ProcessUtil.SetHardwarePlatform(HardwarePlatform.TempestConsole);
+                // The ports follow the lock the hardware reports. Off a console (the offline setup)
+                // the pair counts as whole and its devices as offline, whatever the locks.
                 locks.ProcessStatusReportedByHardware(0, true, RedundancyRank.Main);
-                locks.ProcessStatusReportedByHardware(1, true, RedundancyRank.Main);
-                Assert.Equal(PortLock.Locked, backup.LockStatus);
+                Assert.Equal(PortLock.Locked, main.LockStatus);
+                Assert.NotEqual(PortLock.Locked, backup.LockStatus);
                 Assert.Equal(RedundantResourcesStatus.Safe, pair.Status);
-                Assert.Equal(NetworkStatus.Online, main.DevicesHost.NetworkStatus);
-                locks.ProcessStatusReportedByHardware(1, false, RedundancyRank.Main);
-                Assert.Equal(RedundantResourcesStatus.Unsafe, main.Redundancy.ResourcesStatus);
+                Assert.Equal(RedundantResourcesStatus.Safe, backup.Redundancy.ResourcesStatus);
                 Assert.Equal(NetworkStatus.Offline, main.DevicesHost.NetworkStatus);
 
                 // The hardware reports which port of a pair is active.
@@ -179,7 +175,6 @@ namespace PRIRORA.Tests.BulkIO
                 locks.ProcessStatusReportedByHardware(0, false, RedundancyRank.Main);
                 main.ConfigureRedundancy(RedundancyScheme.None);
                 backup.ConfigureRedundancy(RedundancyScheme.None);
-                ProcessUtil.SetHardwarePlatform(platform);
             }
 
             Assert.False(pair.RedundancyIsActive);

@@ -56,6 +56,7 @@ namespace PRIRORA.SolraLor
             m_domains.LocalHostId = m_localId;
             m_domains.Register(new Host(m_localId, localName));
             m_globalTagsRegistry.TagDeregistered += HandleTagDeregistered;
+            m_hosts.HostIDDeallocated += HandleHostIdDeallocated;
         }
 
         /// <summary>
@@ -158,6 +159,17 @@ namespace PRIRORA.SolraLor
         /// <summary>
         /// A tag that is gone is taken off every domain that carries it.
         /// </summary>
+        /// <summary>
+        /// The connections to and from a host go with it: its id may be given to the next host (a
+        /// device that comes back), which makes its own.
+        /// </summary>
+        private void HandleHostIdDeallocated(object sender, HostIdAllocationEventArgs e)
+        {
+            m_connections.Deregister(m_connections.AllConnections
+                .Where(connection => connection.TerminalA.HostID == e.HostId || connection.TerminalB.HostID == e.HostId)
+                .Select(connection => connection.Id).ToArray());
+        }
+
         private void HandleTagDeregistered(object sender, RegistrationEventArgs<GlobalTag> e)
         {
             foreach (Domain domain in m_domains.GetNestedDomains(Address.FullyMasked)

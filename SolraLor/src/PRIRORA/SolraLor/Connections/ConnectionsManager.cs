@@ -43,9 +43,7 @@ namespace PRIRORA.SolraLor.Connections
         }
 
         /// <summary>
-        /// Registers the connections; returns those refused because their id is taken by another
-        /// kind of connection. One like the connection registered under its id (a device's, made
-        /// again when the device comes back or its signal flows change) is already in place.
+        /// Registers the connections; returns those refused because their id is taken.
         /// </summary>
         public List<Connection> Register(params Connection[] connections)
         {
@@ -55,13 +53,9 @@ namespace PRIRORA.SolraLor.Connections
             {
                 foreach (Connection connection in connections)
                 {
-                    Connection registeredConnection;
-                    if (m_connections.TryGetValue(connection.Id, out registeredConnection))
+                    if (m_connections.ContainsKey(connection.Id))
                     {
-                        if (!IsLike(registeredConnection, connection))
-                        {
-                            rejected.Add(connection);
-                        }
+                        rejected.Add(connection);
                     }
                     else
                     {
@@ -77,14 +71,6 @@ namespace PRIRORA.SolraLor.Connections
             }
 
             return rejected;
-        }
-
-        private static bool IsLike(Connection registered, Connection connection)
-        {
-            return registered.Classification.Equals(connection.Classification)
-                && registered.SupportedSignals == connection.SupportedSignals
-                && registered.Redundancy == connection.Redundancy
-                && registered.IsVirtual == connection.IsVirtual;
         }
 
         /// <summary>
