@@ -32,7 +32,7 @@ namespace PRIRORA.RenveliaDanteDevice
         /// </summary>
         public override bool IsConnectionAllowed
         {
-            get { return LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(LicenceFeatures.LicensedFeature.SURFACE_6_DANTE_7); }
+            get { return LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(LicenceFeatures.LicensedFeature.RenveliaStageboxControl); }
         }
 
         protected override string ConnectionAllowedDebugString

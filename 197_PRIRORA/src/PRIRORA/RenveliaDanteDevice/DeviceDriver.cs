@@ -7,7 +7,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
-using PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures;
+using static PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
@@ -30,7 +30,7 @@ namespace PRIRORA.RenveliaDanteDevice
             LicensedFeaturesProviderRegistry.Instance.LicensedFeaturesChanged += OnLicensedFeaturesChanged;
         }
 
-        public override bool IsConnectionAllowed => LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(LicensedFeature.DS300Device);
+        public override bool IsConnectionAllowed => LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(LicensedFeature.RenveliaStageboxControl);
 
         protected override string ConnectionAllowedDebugString => $"{IsConnectionAllowed} (Licence Provider = {LicensedFeaturesProviderRegistry.Instance.IsProviderRegistered})";
 

@@ -7,7 +7,7 @@ namespace PRIRORA.TempestDante.IODevice
   /// </summary>
   internal interface StoreServiceDirectoryManager : IHostsSerialConnection
   {
-    ServerSetDirectoryManager ProcessDirectoryAndReplaceDomain { get; }
+    SerialConnection ProcessDirectoryAndReplaceDomain { get; }
 
     string ConnectionAddress { get; set; }
 

@@ -1,4 +1,3 @@
-using LiveDanteExpansion.Driver;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.LiveDanteExpansion.Driver

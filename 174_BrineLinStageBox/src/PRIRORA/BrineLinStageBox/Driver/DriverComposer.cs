@@ -17,6 +17,7 @@ using PRIRORA.DanteBrineLinVendor.Device;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 
 namespace PRIRORA.BrineLinStageBox.Driver
 {
@@ -107,7 +108,7 @@ namespace BrineLinStageBox.Driver
 		#region IHostsDeviceParameters
 		
 		bool IHostsDeviceParameters.CanBeWrittenTo => true;
-		Parameters.Families IHostsDeviceParameters.Family => Parameters.Families.Dante;
+		Families IHostsDeviceParameters.Family => Families.Dante;
 		string IHostsDeviceParameters.ParameterNamePrefix => DEFAULT_NAME+".";
 		string IHostsDeviceParameters.ParameterNameSuffix => string.Empty;
 		
@@ -116,7 +117,7 @@ namespace BrineLinStageBox.Driver
 
 		protected override void BuildIOParameters()
 		{
-			var inputs = GetDeviceIOCollection(SubHostId.Input);
+			var inputs = GetDeviceIOCollection(SubHostId.Audio);
 			if (inputs != null)
 				inputs.Inputs.ForEach(BuildInputParameters);
 
@@ -131,9 +132,9 @@ namespace BrineLinStageBox.Driver
 		{
 			var helper = new LicenceStateUpdater();
 			helper.isLicensed = LicensedFeaturesProviderRegistry.Instance
-				.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.BrineLinMP8RLicence);
+				.IsFeatureLicensed(PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.BrineLinMP8RStageboxControl);
 			
-			var inputs = GetDeviceIOCollection(SubHostId.Input);
+			var inputs = GetDeviceIOCollection(SubHostId.Audio);
 			
 			if (inputs == null)
 				return;
@@ -159,7 +160,7 @@ namespace BrineLinStageBox.Driver
 			// Assumes the message holds a channel block for every input index; a shorter
 			// ChannelBlocks array would throw. Unlike BuildIOParameters, this has no null check on
 			// the input collection.
-			GetDeviceIOCollection(SubHostId.Input).Inputs.ForEach(helper.ProcessInput);
+			GetDeviceIOCollection(SubHostId.Audio).Inputs.ForEach(helper.ProcessInput);
 		}
 
 		private void BuildInputParameters(DeviceIO deviceIO, int index)
@@ -182,7 +183,7 @@ namespace BrineLinStageBox.Driver
 				// Gain is limited to 10 to 65 dB, with a default of 10.
 				var gainDeviceParameter = new GainDeviceParameter(
 					this.BuildDeviceParameterContext("MicGain"),
-					new Parameters.DecibelRange
+					new DecibelRange
 					{
 						LowerLimitDecibels = 10,
 						UpperLimitDecibels = 65
@@ -191,7 +192,7 @@ namespace BrineLinStageBox.Driver
 					10);
 				
 				((ISupportsConMonValueManager)gainDeviceParameter).ConMonValueManager = new BrineLinConMonValueManager(
-					Constants.Command.RxMicGain,
+					Constants.Command.SetChannelGain,
 					ConMonDeviceHost.ConMonDevice as BrineLinConMonDevice,
 					(byte)index);
 				
@@ -199,7 +200,7 @@ namespace BrineLinStageBox.Driver
 					this.BuildDeviceParameterContext("Pad"), false);
 				
 				((ISupportsConMonValueManager)micPadSwitch).ConMonValueManager = new BrineLinConMonValueManager(
-					Constants.Command.MicPad,
+					Constants.Command.SetChannelPad,
 					ConMonDeviceHost.ConMonDevice as BrineLinConMonDevice,
 					(byte)index);
 
@@ -207,7 +208,7 @@ namespace BrineLinStageBox.Driver
 					this.BuildDeviceParameterContext("PhantomPower"), false);
 				
 				((ISupportsConMonValueManager)micPhantomPowerSwitch).ConMonValueManager = new BrineLinConMonValueManager(
-					Constants.Command.MicPhantom,
+					Constants.Command.SetChannelPhantom,
 					ConMonDeviceHost.ConMonDevice as BrineLinConMonDevice,
 					(byte)index);
 

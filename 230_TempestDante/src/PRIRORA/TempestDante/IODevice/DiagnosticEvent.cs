@@ -1,6 +1,7 @@
 using PRIRORA.WelveZo;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice.Construction;
@@ -21,8 +22,8 @@ namespace PRIRORA.TempestDante.IODevice
             EventId eventId,
             [NotNull] Slot slot)
             : base(new DeviceIODomainsBuilder(
-                       slot: slot, number: unchecked((int)eventId), count: 1, ioStyle: IoStyle.Assigner, signaling: SolraLor.Signals.SignalsHavePresence,
-                       firstNetwork: 1, clockSource: null, locator: null))
+                       slot: slot, channelNumber: unchecked((int)eventId), componentCount: 1, ioStyle: IoStyle.Input, signals: SolraLor.Signals.Data,
+                       summingCount: 1, namePrefix: null, nameSuffix: null))
         { }
 
         #region Overrides of object

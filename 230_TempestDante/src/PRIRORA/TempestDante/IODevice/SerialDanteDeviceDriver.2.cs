@@ -43,8 +43,16 @@ namespace PRIRORA.TempestDante.IODevice {
 
     protected SerialDanteDeviceDriver(IHostsDevices host, ushort indexOnHost)
       : base(host, indexOnHost) {
-      serialConnection.SetDataReceivedHandler(HandleSerialDataReceived);
-      serialConnection.ConnectionStateChanged += HandleSerialConnectionStateChanged;
+      serialConnection.SetDataHandler(HandleSerialDataReceived);
+      serialConnection.ConnectionChanged += HandleSerialConnectionStateChanged;
+    }
+
+    public override void BuildConMonDeviceHost() {
+    }
+
+    protected override DanteDotNet.ConMon.ConMonMessagingGateway GetConMonMessagingGateway(IEnvironment environment) {
+      // A serial driver uses no ConMon messaging; control goes over the serial link.
+      return null;
     }
 
     string global::PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager.ConnectionAllowedDebugString {
@@ -181,8 +189,8 @@ namespace PRIRORA.TempestDante.IODevice {
           registeredParameters.Clear();
           // Handlers are detached before Disconnect so no state change reaches a driver that is
           // being disposed.
-          serialConnection.ConnectionStateChanged -= HandleSerialConnectionStateChanged;
-          serialConnection?.SetDataReceivedHandler(null);
+          serialConnection.ConnectionChanged -= HandleSerialConnectionStateChanged;
+          serialConnection?.SetDataHandler(null);
           ConnectionAddress = null;
           ConnectionPort = 0;
           serialConnection?.Disconnect();

@@ -7,8 +7,8 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.UtilsLib;
-using DialogTokenDriveConverter = PRIRORA.TempestDante.IODevice.DialogTokenDriveConverter;
-using DomainSerializerDriveConverter = PRIRORA.TempestDante.IODevice.DomainSerializerDriveConverter;
+using DialogTokenDriveConverter = PRIRORA.TempestDante.IODevice.SerialConnection;
+using DomainSerializerDriveConverter = PRIRORA.TempestDante.IODevice.StoreServiceDirectoryManager;
 
 namespace PRIRORA.TempestDante.IODevice
 {
@@ -101,10 +101,10 @@ namespace PRIRORA.TempestDante.IODevice
             base(host, indexOnHost)
         {
             //Hook up to the serial connection object so that we can process the messages we get back.
-            serialConnection.ReplaceResource(OnDataReceived);
+            serialConnection.SetDataHandler(OnDataReceived);
             // Connection changes go through OnConnectionChanged to HandleConnectionStateChanged,
             // and from there to UpdateSerialParameters.
-            serialConnection.wrapperLength += OnConnectionChanged;
+            serialConnection.ConnectionChanged += OnConnectionChanged;
         }
 
         /// <inheritdoc />
@@ -123,7 +123,7 @@ namespace PRIRORA.TempestDante.IODevice
 
         string DomainSerializerDriveConverter.ConnectionAllowedDebugString => ConnectionAllowedDebugString;
 
-        DialogTokenDriveConverter DomainSerializerDriveConverter.OrderSolutionAndAddCommand => serialConnection;
+        DialogTokenDriveConverter DomainSerializerDriveConverter.ProcessDirectoryAndReplaceDomain => serialConnection;
 
         string DomainSerializerDriveConverter.ConnectionAddress
         {
@@ -156,7 +156,7 @@ namespace PRIRORA.TempestDante.IODevice
                 }
             }
 
-            bool isSerialConnected = serialConnection.ConnectPath;
+            bool isSerialConnected = serialConnection.IsConnected;
 
             // Parameters become read-only and disabled while the link is down. When the link is
             // up, each one is refreshed from the unit.
@@ -220,7 +220,7 @@ namespace PRIRORA.TempestDante.IODevice
         }
 
         /// <inheritdoc />
-        bool IHostsSerialConnection.IsConnected => serialConnection.ConnectPath;
+        bool IHostsSerialConnection.IsConnected => serialConnection.IsConnected;
 
         #endregion BaseClass Interaction
 
@@ -235,7 +235,7 @@ namespace PRIRORA.TempestDante.IODevice
         {
             // The null check keeps disposal-time events from throwing. A missing connection counts
             // as disconnected.
-            HandleConnectionStateChanged(serialConnection?.ConnectPath ?? false);
+            HandleConnectionStateChanged(serialConnection?.IsConnected ?? false);
         }
 
         /// <summary>
@@ -299,13 +299,13 @@ namespace PRIRORA.TempestDante.IODevice
         {
             // Any existing link is always dropped without retry first, so changing the address,
             // port or permission never leaves a stale connection.
-            serialConnection?.DetachAction();
+            serialConnection?.Disconnect();
 
             // A connection is started only when it is allowed, the device is online and the
             // address is not blank. Port 0 is not checked here.
             if (IsConnectionAllowed && IsOnline && !string.IsNullOrWhiteSpace(ConnectionAddress))
             {
-                serialConnection?.DeploySymbol(ConnectionAddress, ConnectionPort);
+                serialConnection?.Connect(ConnectionAddress, ConnectionPort);
             }
         }
 
@@ -315,7 +315,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <param name="dataToSend">The message Data to be sent.</param>
         protected void SendData(string dataToSend)
         {
-            serialConnection?.CloneStub(dataToSend);
+            serialConnection?.SendData(dataToSend);
         }
 
         #endregion Serial Connection Data
@@ -330,10 +330,10 @@ namespace PRIRORA.TempestDante.IODevice
                     registeredParameters.Clear();
 
                     //Disconnect from the connection event.
-                    serialConnection.wrapperLength -= OnConnectionChanged;
+                    serialConnection.ConnectionChanged -= OnConnectionChanged;
 
                     //Stop having the buffers call if we are gone.
-                    serialConnection?.ReplaceResource(null);
+                    serialConnection?.SetDataHandler(null);
 
                     //Clear the connection settings and disconnect.
                     ConnectionAddress = null;
@@ -341,7 +341,7 @@ namespace PRIRORA.TempestDante.IODevice
                     // RestartConnection cannot reconnect. The event and data callbacks are already
                     // detached, so this disconnect notifies nothing.
                     ConnectionPort = 0;
-                    serialConnection?.DetachAction();
+                    serialConnection?.Disconnect();
                 }
             }
             finally

@@ -22,7 +22,7 @@ namespace PRIRORA.XLightBridge.Driver
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
                 new ParameterFactoryLookup[] {
                     new global::XLightBridge.Driver.DeviceParameterFactoryLookup(),
-                    new global::XLightBridge.Driver.DiagnosticEventParameterIdFactoryLookup()
+                    new global::XLightBridge.Driver.DiagnosticEventParameterFactoryLookup()
                 });
         }
 

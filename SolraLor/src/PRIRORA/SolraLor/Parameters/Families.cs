@@ -14,5 +14,8 @@ namespace PRIRORA.SolraLor.Parameters
         Adc,
         AdcInput,
         ControlSurface,
+        Dante,
+        IODevice,
+        XL_Bridge,
     }
 }

@@ -1,0 +1,10 @@
+namespace PRIRORA.LiveDanteExpansion.Driver
+{
+    /// <summary>
+    /// Marks a Live Dante Expansion part that MEF creates at start-up: each one is exported under
+    /// this type and composed by the bootstrap component that imports them all.
+    /// </summary>
+    public interface ILiveDanteExpansionInitComponent
+    {
+    }
+}
