@@ -4,7 +4,6 @@ using SolteRen;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.IODevice;
-using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.Severity;
 using PRIRORA.MixedFormatStageBox.Driver;
@@ -16,9 +15,9 @@ namespace PRIRORA.D64.Driver {
   /// A Dante device driver for a device with variable formats of I/O.
   /// </summary>
   [DeviceClassification("D64", false)]
-  [DeviceSpecification(0x00, 0x00, new ushort[] { }, channel64: false, maxAttachedPortsCount: 0x0, maxDetachedPortsCount: 0x0,
-    sampleRateCanBeUpdated: true, cfgSchemaMaxAudioChannels: 64, cfgSchemaMaxBundles: 64,
-    cfgSchemaMinAudioReceiveChannels: 1, cfgSchemaMinAudioTransmitChannels: 2, maxAudioChannelsPerBundle: 0,
+  [DeviceSpecification(0x00, 0x00, new ushort[] { }, lineOnlyInputsHaveGain: false, gpiInputCount: 0x0, gpiOutputCount: 0x0,
+    gposHaveOwnership: true, rensaviaInputCount: 64, rensaviaOutputCount: 64,
+    temperatureSensorCount: 1, psuCount: 2, fanCount: 0,
     ImplementsRenraTroProtocol = true)]
   [DeviceContracts]
   public sealed class DeviceDriver : MixedFormatStageBox.Driver.DeviceDriver {

@@ -16,19 +16,19 @@ namespace PRIRORA.A32.Driver
     /// Declared single-network, so no secondary network is expected even though the stage box sits
     /// on the audio network.
     /// </summary>
-    [DeviceClassification("A32", supportsDualNetworks: false)]
-    [DeviceSpecification(NbAnalogIn: 32,
-                         NbAnalogOut: 32,
-                         FirstAnalogOutChannelNumbers: new ushort[0],
-                         implementsRenraTroProtocol: false,
-                         rearGainOffsetVolts: 0,
-                         rearGainDecimationFactor: 0,
-                         rearGainIsAudioSampleInHR24Representation: true,
-                         nbAuxSenderFlows: 0,
-                         nbAuxSenderChannelsPerFlow: 0,
-                         maxEthernetSpeedGigabitsPerSecond: 1,
-                         maxDantePrimarySpeedGigabitsPerSecond: 2,
-                         maxDanteSecondarySpeedGigabitsPerSecond: 0,
+    [DeviceClassification("A32", daisyChainable: false)]
+    [DeviceSpecification(audioInputCount: 32,
+                         audioOutputCount: 32,
+                         audioInputsWithMic: new ushort[0],
+                         lineOnlyInputsHaveGain: false,
+                         gpiInputCount: 0,
+                         gpiOutputCount: 0,
+                         gposHaveOwnership: true,
+                         rensaviaInputCount: 0,
+                         rensaviaOutputCount: 0,
+                         temperatureSensorCount: 1,
+                         psuCount: 2,
+                         fanCount: 0,
                          ImplementsRenraTroProtocol =  true)]
     [DeviceContracts]
     public sealed class DeviceDriver : MixedFormatStageBox.Driver.DeviceDriver
@@ -51,7 +51,7 @@ namespace PRIRORA.A32.Driver
         /// </summary>
         private static readonly SeverityTraceSource infoTrace
             = new SeverityTraceSource("A32.Driver.DeviceDriver(info)",
-                                      level: SourceLevels.Information);
+                                      defaultLevel: SourceLevels.Information);
 
         public override SeverityTraceSource Trace => trace;
 

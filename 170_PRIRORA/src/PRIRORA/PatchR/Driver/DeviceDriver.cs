@@ -1,6 +1,7 @@
 using System;
 
 using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.MixedFormatStageBox.Annotations;
 using PRIRORA.MixedFormatStageBox.Driver;
@@ -17,19 +18,19 @@ namespace PRIRORA.PatchR.Driver
 /// DeviceClassification; change them together.
 /// </summary>
 [DeviceClassification("PatchR", false)]
-[DeviceSpecification(
-  numSourcePorts: 32,
-  numDestPorts: 32,
-  meters: new ushort[] {},  
-  usePortNames: false,
-  availablePhysicalPortSlotCount: 4,
-  maximumConnections: 4,
-  supportsMidiConnections: false,
-  hwMatrixInConnections: 0,
-  hwMatrixOutConnections: 0,
-  hwMatrixExtraFunctionInConnections: 1,
-  hwMatrixExtraFunctionOutConnections: 2,
-  hwMatrixMidiInConnections: 0,
+[MixedFormatStageBox.Driver.DeviceSpecification(
+  audioInputCount: 32,
+  audioOutputCount: 32,
+  audioInputsWithMic: new ushort[] {},  
+  lineOnlyInputsHaveGain: false,
+  gpiInputCount: 4,
+  gpiOutputCount: 4,
+  gposHaveOwnership: false,
+  rensaviaInputCount: 0,
+  rensaviaOutputCount: 0,
+  temperatureSensorCount: 1,
+  psuCount: 2,
+  fanCount: 0,
   ImplementsRenraTroProtocol = true)]
 [DeviceContracts]
 public class DeviceDriver : MixedFormatStageBox.Driver.DeviceDriver
