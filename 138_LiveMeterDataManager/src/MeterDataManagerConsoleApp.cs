@@ -1,13 +1,13 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.MeterDataManager;
-using PRIRORA.RalneRen.AppInit;
+using PRIRORA.TempestAppInit;
 using PRIRORA.TalbeVik;
 using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.NetworkDatabaseLib;
 
 namespace LiveMeterDataManager
 {
-    class MeterDataManagerConsoleApp : PriroraConsoleApp
+    class MeterDataManagerConsoleApp : TempestConsoleApp
     {
         static MeterDataForwarder meterDataForwarder;
 
@@ -30,9 +30,8 @@ namespace LiveMeterDataManager
             InitParameters.AddParameter<string>("InitTelnetAndSeverity.Prompt", "LiveMeterDataManager");
             InitParameters.AddParameter<int>("InitTelnetAndSeverity.TelnetPort", 2327);
             InitParameters.AddParameter<bool>("InitTelnetAndSeverity.ReadFromConsole", true);
-            InitParameters.AddParameter<DetectionScope>("DetectNetworkAdapters.DetectionScope", DetectionScope.GlobalAndLocal);
-            // Flags are OR-ed, so discovery covers all three component types at once.
-            InitParameters.AddParameter<NetworkComponentType>("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.AssignerMapServer | NetworkComponentType.AssignerServer | NetworkComponentType.EmailButton);
+            InitParameters.AddParameter<DetectionScope>("DetectNetworkAdapters.DetectionScope", DetectionScope.All);
+            InitParameters.AddParameter<NetworkComponentType>("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveMeterDataManager);
             InitParameters.AddParameter<string>("RegisterWithSystemStartSequencer.AppName", "CLive.LiveMeterDataManager");
             InitParameters.AddParameter<bool>("RegisterWithSystemStartSequencer.HasGui", false);
             // 300L << 20 is 300 MiB (314,572,800 bytes); the long literal keeps the shift in
