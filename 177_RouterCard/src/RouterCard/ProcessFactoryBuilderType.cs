@@ -4,7 +4,7 @@ namespace RouterCard
     /// Values are fixed numbers and not contiguous past thirteen, so members must keep their
     /// explicit values when others are added.
     /// </summary>
-    internal enum ProcessFactoryBuilderType
+    internal enum CardControlMemoryAddresses
     {
         parentName = 0,
         lastSyncObject = 1,
@@ -15,15 +15,15 @@ namespace RouterCard
         propStore = 6,
         timerEnabled = 7,
         activeQuery = 8,
-        firstUri = 9,
-        nextLine = 10,
-        categoryCollection = 11,
-        cancelID = 12,
+        Fitted1IOCardPresenceLocation = 9,
+        Fitted1IOCardLocation = 10,
+        Fitted2IOCardPresenceLocation = 11,
+        Fitted2IOCardLocation = 12,
         firstGenerator = 13,
         firstContainer = 20,
-        containerInstance = 30,
+        Fitted1IOCardFirmwareVersionLocation = 30,
         managerInitialized = 95,
-        fontList = 110,
+        Fitted2IOCardFirmwareVersionLocation = 110,
         keywordsCount = 189,
         windowDisposed = 190,
         cancelToken = 510,

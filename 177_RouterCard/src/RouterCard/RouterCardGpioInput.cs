@@ -1,6 +1,7 @@
 using System.Linq;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes.GpioLib;
@@ -32,7 +33,7 @@ namespace RouterCard
         }
 
         public PRIRORA.IODevice.DeviceIO NavigateFunction { get { return m_NavigateFunction; } }
-        public override int Index { get { return ((Domain)NavigateFunction.NetIO).Index; } }
+        public override int Index { get { return NavigateFunction.NetIO.Index; } }
 
 
 
@@ -52,11 +53,11 @@ namespace RouterCard
         {
             return new GpioCollection(m_Parameters
                 .Select(parameter => parameter.FormattedValue
-                    ? Gpio.State.High
-                    : Gpio.State.Low)
+                    ? Gpio.State.Set
+                    : Gpio.State.NotSet)
                 .Select((state, index) => new Gpio(
-                        gpioNumber: index + 1, // GPIO numbers begin at 1
-                        gpioStatus: state))
+                        number: index + 1, // GPIO numbers begin at 1
+                        status: state))
                 .ToList());
         }
 

@@ -28,7 +28,7 @@ namespace RouterCard
         }
 
         public PRIRORA.IODevice.DeviceIO NavigateFunction { get { return m_NavigateFunction; } }
-        public override int Index { get { return ((Domain)NavigateFunction.NetIO).Index; } }
+        public override int Index { get { return NavigateFunction.NetIO.Index; } }
 
         /// <summary>
         /// Pass gpi control values to hardware.
@@ -44,7 +44,7 @@ namespace RouterCard
                 // throwing.
                 if (index >= 0 && index < m_Parameters.Length)
                 {
-                    m_Parameters[index].RequestSet(gpio.Status == Gpio.State.High);
+                    m_Parameters[index].RequestSet(gpio.Status == Gpio.State.Set);
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace RouterCard
         private readonly PRIRORA.IODevice.DeviceIO m_NavigateFunction;
 
         public RouterCardMidiInput(PRIRORA.IODevice.DeviceIO navigateFunction, SeverityTraceSource trace)
-            : base(((Domain)navigateFunction.NetIO).Index, trace)
+            : base(navigateFunction.NetIO.Index, trace)
         {
             m_NavigateFunction = navigateFunction;
         }

@@ -17,7 +17,7 @@ namespace RouterCard
         private int m_DaisyChainIndex;
 
         public RouterCardMidiOutput(PRIRORA.IODevice.DeviceIO navigateFunction, MidiController device, SeverityTraceSource trace)
-            : base(((Domain)navigateFunction.NetIO).Index, trace)
+            : base(navigateFunction.NetIO.Index, trace)
         {
             m_NavigateFunction = navigateFunction;
             m_Device = device;

@@ -216,6 +216,12 @@ namespace PRIRORA.UtilsLib
 		/// <summary>A development switch: behave as if on a console.</summary>
 		public static bool PretendOnAConsole => DevelopmentSettings?.PretendOnAConsole ?? false;
 
+		/// <summary>
+		/// Whether the process talks to the DSP: the development switch where there is a settings file,
+		/// else on a console.
+		/// </summary>
+		public static bool ConnectToDsp => DevelopmentSettings?.ConnectToDsp ?? IsOnAConsole;
+
 		/// <summary>True when the software platform is embedded Windows.</summary>
 		public static bool IsRunningOnWindowsEmbedded => SoftwarePlatform == SoftwarePlatform.WindowsEmbedded;
 

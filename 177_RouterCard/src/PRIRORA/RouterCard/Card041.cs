@@ -130,7 +130,7 @@ namespace PRIRORA.RouterCard
             
             // Start with both flows, so CanWriteToMemory is true. If the header is not recognised
             // below, this default stays in place and rack ID, type and firmware are not read.
-            SignalFlows = SignalFlows.Egress | SignalFlows.Ingress;
+            SignalFlows = SignalFlows.Transmit | SignalFlows.Receive;
 
             // The header ID at address 0 tells whether the card is present and which flows it
             // supports. Zero or an unknown value means not detected.
@@ -265,7 +265,7 @@ namespace PRIRORA.RouterCard
         /// <summary>
         /// Is it possible to transfer data to the kernel memory
         /// </summary>
-        public bool CanWriteToMemory { get { return (SignalFlows.HasFlag(PRIRORA.SolraLor.SignalFlows.Ingress)); } }//CanWriteToMemory
+        public bool CanWriteToMemory { get { return (SignalFlows.HasFlag(PRIRORA.SolraLor.SignalFlows.Receive)); } }//CanWriteToMemory
 
         public PRIRORA.IODevice.Memory.IReadsMemory MemoryReader { get { return HostRouterCard.ReaderWriter; } }
 
@@ -286,9 +286,9 @@ namespace PRIRORA.RouterCard
             switch (headerId)
             {
                 case IngressEgressHeaderId:
-                    return PRIRORA.SolraLor.SignalFlows.Egress | PRIRORA.SolraLor.SignalFlows.Ingress;
+                    return PRIRORA.SolraLor.SignalFlows.Transmit | PRIRORA.SolraLor.SignalFlows.Receive;
                 case EgressHeaderId:
-                    return PRIRORA.SolraLor.SignalFlows.Egress;
+                    return PRIRORA.SolraLor.SignalFlows.Transmit;
                 default:
                     return PRIRORA.SolraLor.SignalFlows.None;
             }//switch
@@ -426,7 +426,7 @@ namespace PRIRORA.RouterCard
         {
             // Off a console, and when no console is being simulated, both hosted cards are
             // reported as fitted without reading memory.
-            if (!PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole && !PRIRORA.TempestUtils.ProcessUtil.PretendOnAConsole)
+            if (!PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole && !PRIRORA.UtilsLib.ProcessUtil.PretendOnAConsole)
             {
                 return true;
             }//End if not running on a console or fake console
@@ -488,7 +488,7 @@ namespace PRIRORA.RouterCard
             {
                 // When not connected to the DSP, memory changes are ignored and reported as not
                 // propagated.
-                if (!PRIRORA.TempestUtils.ProcessUtil.ConnectToDsp)
+                if (!PRIRORA.UtilsLib.ProcessUtil.ConnectToDsp)
                 {
                     return false;
                 }//End if not connected to DSP
@@ -547,7 +547,7 @@ namespace PRIRORA.RouterCard
             }//Finally
         }//HandleMemoryChanged
 
-        private void HandleNameInMemoryUpdated(object sender, PRIRORA.SolraLor.ParameterValueEventArgs<string> e)
+        private void HandleNameInMemoryUpdated(object sender, PRIRORA.SolraLor.Parameters.ParameterValueEventArgs<string> e)
         {
             Name = NameInMemory.Value;
         }

@@ -1,4 +1,5 @@
 using System;
+using RouterCard;
 using PRIRORA.IODevice.Memory;
 using PRIRORA.SolraLor;
 using PRIRORA.IOCard;
@@ -9,7 +10,7 @@ namespace PRIRORA.RouterCard
     /// Walks the card's memory map word by word, decoding fields by offset into the router card,
     /// its GPIO driver, hosted I/O cards and analogue names.
     /// </summary>
-    sealed class ContextScopeBuilderType : IDisposable
+    sealed class MemoryUpdatedHandler : IDisposable
     {
 
         enum ParseResult
@@ -37,10 +38,10 @@ namespace PRIRORA.RouterCard
 
         private Card041 routerCard;
         private MemoryWindow memoryWindow;
-        private ProcessFactoryBuilderType currentMemoryOffset;
+        private CardControlMemoryAddresses currentMemoryOffset;
         private bool isProcessing;
 
-        public ContextScopeBuilderType(Card041 routerCard)
+        public MemoryUpdatedHandler(Card041 routerCard)
         {
             RouterCard = routerCard;
         }
@@ -57,7 +58,7 @@ namespace PRIRORA.RouterCard
             set { memoryWindow = value; }
         }
 
-        private ProcessFactoryBuilderType CurrentMemoryOffset
+        private CardControlMemoryAddresses CurrentMemoryOffset
         {
             get { return currentMemoryOffset; }
             set { currentMemoryOffset = value; }
@@ -81,7 +82,7 @@ namespace PRIRORA.RouterCard
         /// Parses from startOffset to the end of the window; always returns true unless an inactive
         /// card fails to read back its registry.
         /// </summary>
-        public bool ReduceBuilder(MemoryWindow window, ProcessFactoryBuilderType startOffset)
+        public bool DisposeGroup(MemoryWindow window, CardControlMemoryAddresses startOffset)
         {
             try
             {
@@ -93,7 +94,7 @@ namespace PRIRORA.RouterCard
                 // first offset over the returned block.
                 if (!RouterCard.IsActive)
                 {
-                    if (!RouterCard.CloneRegistryAndClearCommand(MemoryWindow))
+                    if (!RouterCard.TryBringOnline(MemoryWindow))
                     {
                         return false;
                     }
@@ -102,7 +103,7 @@ namespace PRIRORA.RouterCard
                     // wrapped around the read-back memory
                     var memoryBlock = MemoryWindow.GetMemory();
                     MemoryWindow = new MemoryWindow(memoryBlock, 0, (uint)memoryBlock.Length);
-                    CurrentMemoryOffset = ProcessFactoryBuilderType.parentName;
+                    CurrentMemoryOffset = CardControlMemoryAddresses.parentName;
                 }
 
                 // Sections must be parsed in this order because each one continues from the offset
@@ -112,13 +113,13 @@ namespace PRIRORA.RouterCard
                     return true;
                 }
 
-                if (ReadCardWords(0, ProcessFactoryBuilderType.managerInitialized, ProcessFactoryBuilderType.fontList) ==
+                if (ReadCardWords(0, CardControlMemoryAddresses.managerInitialized, CardControlMemoryAddresses.Fitted2IOCardFirmwareVersionLocation) ==
                     ParseResult.EndOfData)
                 {
                     return true;
                 }
 
-                if (ReadCardWords(1, ProcessFactoryBuilderType.keywordsCount, ProcessFactoryBuilderType.windowDisposed) ==
+                if (ReadCardWords(1, CardControlMemoryAddresses.keywordsCount, CardControlMemoryAddresses.windowDisposed) ==
                     ParseResult.EndOfData)
                 {
                     return true;
@@ -141,7 +142,7 @@ namespace PRIRORA.RouterCard
                 // State is reset even when parsing throws, so the next call always begins clean.
                 IsProcessing = false;
                 MemoryWindow = null;
-                CurrentMemoryOffset = ProcessFactoryBuilderType.parentName;
+                CurrentMemoryOffset = CardControlMemoryAddresses.parentName;
             }
         }
 
@@ -154,19 +155,19 @@ namespace PRIRORA.RouterCard
                 {
                     switch (CurrentMemoryOffset)
                     {
-                        case ProcessFactoryBuilderType.parentName:
+                        case CardControlMemoryAddresses.parentName:
                             RouterCard.RackType = MemoryWindow.GetCurrent().GetWord();
                             // After reading rack type or ID, control falls into the skip, which
                             // advances one word; reads only peek the current word.
-                            goto case ProcessFactoryBuilderType.nextWrapper;
+                            goto case CardControlMemoryAddresses.nextWrapper;
 
-                        case ProcessFactoryBuilderType.lastSyncObject:
+                        case CardControlMemoryAddresses.lastSyncObject:
                             RouterCard.RackId = MemoryWindow.GetCurrent().GetWord();
-                            goto case ProcessFactoryBuilderType.nextWrapper;
+                            goto case CardControlMemoryAddresses.nextWrapper;
 
-                        case ProcessFactoryBuilderType.nextWrapper:
-                        case ProcessFactoryBuilderType.containerSet:
-                        case ProcessFactoryBuilderType.previousNode:
+                        case CardControlMemoryAddresses.nextWrapper:
+                        case CardControlMemoryAddresses.containerSet:
+                        case CardControlMemoryAddresses.previousNode:
                             if (!SkipWords(1))
                             {
                                 return ParseResult.EndOfData;
@@ -184,14 +185,14 @@ namespace PRIRORA.RouterCard
                 {
                     switch (CurrentMemoryOffset)
                     {
-                        case ProcessFactoryBuilderType.optionsPosition:
+                        case CardControlMemoryAddresses.optionsPosition:
                             if (ReadGpioWord(GetFirstGpioWord) != ParseResult.Continue)
                             {
                                 return ParseResult.EndOfData;
                             }
                             break;
 
-                        case ProcessFactoryBuilderType.propStore:
+                        case CardControlMemoryAddresses.propStore:
                             if (ReadGpioWord(GetSecondGpioWord) != ParseResult.Continue)
                             {
                                 return ParseResult.EndOfData;
@@ -211,18 +212,18 @@ namespace PRIRORA.RouterCard
                     {
                         switch (CurrentMemoryOffset)
                         {
-                            case ProcessFactoryBuilderType.timerEnabled:
+                            case CardControlMemoryAddresses.timerEnabled:
                                 ushort word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got card return status {0}", word);
                                 break;
 
-                            case ProcessFactoryBuilderType.activeQuery:
+                            case CardControlMemoryAddresses.activeQuery:
                                 word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got rack firmware Id {0}", word);
                                 RouterCard.FirmwareVersion = word;
                                 break;
 
-                            case ProcessFactoryBuilderType.firstUri:
+                            case CardControlMemoryAddresses.Fitted1IOCardPresenceLocation:
                                 word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got I/O card 0 status {0}", word);
                                 // A missing hosted card leaves its status and firmware words read
@@ -232,7 +233,7 @@ namespace PRIRORA.RouterCard
                                     driver.IsFitted = word != 0;
                                 break;
 
-                            case ProcessFactoryBuilderType.nextLine:
+                            case CardControlMemoryAddresses.Fitted1IOCardLocation:
                                 word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got I/O card 0 firmware Id {0}", word);
                                 driver = GetCardDriver(0);
@@ -240,7 +241,7 @@ namespace PRIRORA.RouterCard
                                     driver.FirmwareVersion = word;
                                 break;
 
-                            case ProcessFactoryBuilderType.categoryCollection:
+                            case CardControlMemoryAddresses.Fitted2IOCardPresenceLocation:
                                 word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got I/O card 1 status {0}", word);
                                 driver = GetCardDriver(1);
@@ -248,7 +249,7 @@ namespace PRIRORA.RouterCard
                                     driver.IsFitted = word != 0;
                                 break;
 
-                            case ProcessFactoryBuilderType.cancelID:
+                            case CardControlMemoryAddresses.Fitted2IOCardLocation:
                                 word = MemoryWindow.GetCurrent().GetWord();
                                 RouterCard.Trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Got I/O card 1 firmware Id {0}", word);
                                 driver = GetCardDriver(1);
@@ -282,7 +283,7 @@ namespace PRIRORA.RouterCard
                     {
                         return ParseResult.EndOfData;
                     }
-                    CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + incrementCharts;
+                    CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + incrementCharts;
                 }
             }
 
@@ -307,7 +308,7 @@ namespace PRIRORA.RouterCard
                     {
                         return ParseResult.EndOfData;
                     }
-                    CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + 1;
+                    CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + 1;
                     return ParseResult.Continue;
                 }
             }
@@ -325,7 +326,7 @@ namespace PRIRORA.RouterCard
         /// straight to nextSectionOffset.
         /// </summary>
         private ParseResult ReadCardWords(int cardIndex,
-            ProcessFactoryBuilderType lastOffset, ProcessFactoryBuilderType nextSectionOffset)
+            CardControlMemoryAddresses lastOffset, CardControlMemoryAddresses nextSectionOffset)
         {
             var cardDrivers = RouterCard.HostedIOCards;
             var cardDriver = cardDrivers.Length > cardIndex
@@ -360,7 +361,7 @@ namespace PRIRORA.RouterCard
                     return ParseResult.EndOfData;
                 }
 
-                CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + 1;
+                CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + 1;
             }
 
             return ParseResult.Continue;
@@ -389,7 +390,7 @@ namespace PRIRORA.RouterCard
                     }
 
                     CurrentMemoryOffset =
-                        (ProcessFactoryBuilderType) ((int) CurrentMemoryOffset +
+                        (CardControlMemoryAddresses) ((int) CurrentMemoryOffset +
                                                 remainingPropertiesMemoryWords);
                 }
                 else
@@ -402,7 +403,7 @@ namespace PRIRORA.RouterCard
                         return ParseResult.EndOfData;
                     }
 
-                    CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + incrementChats;
+                    CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + incrementChats;
                 }
             }
 
@@ -433,7 +434,7 @@ namespace PRIRORA.RouterCard
                     return ParseResult.EndOfData;
                 }
 
-                CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + incrementChats;
+                CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + incrementChats;
             }
 
             return ParseResult.Continue;
@@ -451,14 +452,14 @@ namespace PRIRORA.RouterCard
                 return false;
             }
 
-            CurrentMemoryOffset = (ProcessFactoryBuilderType)CurrentMemoryOffset + count;
+            CurrentMemoryOffset = (CardControlMemoryAddresses)CurrentMemoryOffset + count;
             return true;
         }
 
         /// <summary>
         /// The finalizer releases nothing, since no references are cleared when not disposing.
         /// </summary>
-        ~ContextScopeBuilderType()
+        ~MemoryUpdatedHandler()
         {
             Dispose(false);
         }
@@ -480,12 +481,12 @@ namespace PRIRORA.RouterCard
 
         private static WordInMemory GetFirstGpioWord(GpiIODriver driver)
         {
-            return driver.RebuildOutline;
+            return driver.OutputsWord;
         }
 
         private static WordInMemory GetSecondGpioWord(GpiIODriver driver)
         {
-            return driver.DetachMethod;
+            return driver.InputsWord;
         }
     }
 }

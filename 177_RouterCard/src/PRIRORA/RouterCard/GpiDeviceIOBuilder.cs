@@ -5,6 +5,7 @@ namespace PRIRORA.RouterCard
     using PRIRORA.IODevice;
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes;
+    using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>
     /// A factory for creating the components for GPI IO.
@@ -25,8 +26,8 @@ namespace PRIRORA.RouterCard
         /// </summary>
         public override Signals ControlSignals
         {
-            // GPI I/O uses the activity strobe, while MIDI uses the data strobe.
-            get { return Signals.ActivityStrobe; }
+            // GPI I/O carries GPIO signals, while MIDI carries MIDI.
+            get { return Signals.Gpio; }
         }
 
         /// <summary>

@@ -17,8 +17,8 @@ namespace PRIRORA.RouterCard
     /// </summary>
     public sealed class GpiIODriver
     {
-        private readonly QueueResolverDriveConverter gpiSource;
-        private readonly MemoryDictionaryDriveConverter gpiDest;
+        private readonly RouterCardGpioInput gpiSource;
+        private readonly RouterCardGpioOutput gpiDest;
 
         public const bool DefaultGpiState = false;
         private readonly DeviceIOCollection deviceIOCollection;
@@ -57,7 +57,7 @@ namespace PRIRORA.RouterCard
 
             // GPI inputs and outputs are optional; each memory word and converter is created only
             // if the collection exposes that side.
-            this.deviceIOCollection = new DeviceIOCollection(subHost, new NodeSiteDriveConverter(environment));
+            this.deviceIOCollection = new DeviceIOCollection(subHost, new GpiDeviceIOBuilder(environment));
             var inputDeviceIO =
                 DeviceIOCollection.Inputs.FirstOrDefault();
             if (inputDeviceIO != null)
@@ -70,7 +70,7 @@ namespace PRIRORA.RouterCard
                     from input in InputsWord.DeviceParameters.Take(6)
                     select (DeviceParameter<bool>)input;
                 // Only the first input device IO is used; any further inputs are ignored.
-                this.gpiSource = new QueueResolverDriveConverter(inputDeviceIO, inputs.ToArray());
+                this.gpiSource = new RouterCardGpioInput(inputDeviceIO, inputs.ToArray());
             }
 
             var outputDeviceIO = DeviceIOCollection.Outputs.FirstOrDefault();
@@ -81,7 +81,7 @@ namespace PRIRORA.RouterCard
                 var outputs =
                     from output in OutputsWord.DeviceParameters.Take(5)
                     select (DeviceParameter<bool>)output;
-                this.gpiDest = new MemoryDictionaryDriveConverter(outputDeviceIO, outputs.ToArray());
+                this.gpiDest = new RouterCardGpioOutput(outputDeviceIO, outputs.ToArray());
             }
         }
 

@@ -9,6 +9,7 @@ namespace PRIRORA.RouterCard
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.Madi;
     using PRIRORA.NetworkTypes;
+    using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.RoutingEngine.Streaming;
 
     /// <summary>

@@ -3,6 +3,7 @@ namespace PRIRORA.RouterCard
     using PRIRORA.IODevice;
     using PRIRORA.SolraLor;
     using PRIRORA.NetworkTypes;
+    using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>
     /// A factory for creating the components for MIDI IO.
@@ -23,8 +24,8 @@ namespace PRIRORA.RouterCard
         /// </summary>
         public override Signals ControlSignals
         {
-            // MIDI I/O uses the data strobe signal.
-            get { return Signals.DataStrobe; }
+            // MIDI I/O carries MIDI signals.
+            get { return Signals.Midi; }
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace PRIRORA.RouterCard.Midi
             // output per card.
             m_DeviceIOCollection = new DeviceIOCollection(
                 subHost,
-                new RouterCardMidiIOBuilder(environment));
+                new MidiDeviceIOBuilder(environment));
 
             m_DaisyChainIndex = daisyChainIndex;
 

@@ -15,11 +15,23 @@ namespace PRIRORA.SolraLor.Domains
         [DataMember(Name = "SummingCount")]
         private uint m_summingCount;
 
+        [DataMember(Name = "DefaultName")]
+        private string m_defaultName;
+
         public Io(Slot slot, ushort index, IoStyle ioStyle, string name, Signals carriedSignals, uint summingCount)
             : base(slot, new Address(slot.Address.HostID, slot.Address.SubHost, slot.Address.Slot, ioStyle, index), name)
         {
             m_carriedSignals = carriedSignals;
             m_summingCount = summingCount;
+            m_defaultName = name;
+        }
+
+        /// <summary>
+        /// The name the I/O was built with, which a cleared name falls back to.
+        /// </summary>
+        public string DefaultName
+        {
+            get { return m_defaultName; }
         }
 
         /// <summary>
