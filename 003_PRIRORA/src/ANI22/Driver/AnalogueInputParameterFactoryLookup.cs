@@ -19,8 +19,8 @@ namespace ANI22.Driver
         {
             {AnalogueInputParameterId.Name, typeof (StringParameterFactory)},
             {AnalogueInputParameterId.Label, typeof (StringParameterFactory)},
-            {AnalogueInputParameterId.Gain, typeof (GainSerialParameterFactory)},
-            {AnalogueInputParameterId.Phantom, typeof (BoolSerialParameterFactory)},
+            {AnalogueInputParameterId.MicGain, typeof (GainSerialParameterFactory)},
+            {AnalogueInputParameterId.PhantomPower, typeof (BoolSerialParameterFactory)},
         };
         /// <summary>
         /// A static map shared by all instances.

@@ -70,5 +70,14 @@ namespace PRIRORA.UtilsLib
         {
             return items.All(predicate);
         }
+
+        /// <summary>
+        /// Asserts that the value satisfies the predicate and returns the value.
+        /// </summary>
+        public static T PriroraAssertAndPassThru<T>(this T value, Func<T, bool> predicate)
+        {
+            Assert(predicate(value));
+            return value;
+        }
     }
 }

@@ -51,6 +51,8 @@ namespace PRIRORA.ANI22.Driver
 
         public override SeverityTraceSource Trace => _trace;
 
+        protected override string ParameterNamePrefix => "ANI22.AudioInput.";
+
         /// <summary>
         /// Asserts the Name parameter exists, since it is required by the lookup's mapping.
         /// </summary>

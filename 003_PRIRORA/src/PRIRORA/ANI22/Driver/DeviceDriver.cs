@@ -7,6 +7,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.RenveliaDanteDevice;
