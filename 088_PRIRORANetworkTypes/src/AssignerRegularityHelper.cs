@@ -49,7 +49,8 @@ namespace PRIRORA.NetworkTypes
         {
             // Throws for a regularity without a known range, as Max does.
             RegularCount(regularity);
-            return 0;
+            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1).
+            return regularity == AssignerRegularity.PerBlacklightCard ? 1 : 0;
         }
 
         /// <summary>
@@ -57,7 +58,7 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static int Max(this AssignerRegularity regularity)
         {
-            return RegularCount(regularity) - 1;
+            return Min(regularity) + RegularCount(regularity) - 1;
         }
 
         /// <summary>
@@ -150,6 +151,10 @@ namespace PRIRORA.NetworkTypes
                 return Constants.Sizes.NumMidiPorts * Constants.Sizes.NumDawChannelsPerMidiPort;
             }
 
+            if (regularity == AssignerRegularity.PerBlacklightCard)
+            {
+                return Constants.Sizes.NumBlacklightPortsPerDspUnit;
+            }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");
         }

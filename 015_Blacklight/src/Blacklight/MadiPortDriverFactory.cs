@@ -18,7 +18,7 @@ namespace Blacklight
         /// Shifts secondary driver indices past the primary range: eight times the low-frequency
         /// assigner maximum is added to each connector index.
         /// </summary>
-        public static readonly int SecondaryIndexOffset = AssignerRegularityHelper.Max(AssignerRegularity.eLowFreq) * 8;
+        public static readonly int SecondaryIndexOffset = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard) * 8;
 
         /// <summary>
         /// Only Main and Backup ranks are accepted; any other rank throws

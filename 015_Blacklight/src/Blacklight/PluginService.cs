@@ -16,7 +16,7 @@ namespace Blacklight
         const Int32 NumberOfDownStreamPortsPerMainPort = 2;
 
         static readonly Int32 blacklightPortsPerMainPort =
-            AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPortCountPerDspUnit);
+            AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
 
         /// <summary>
         /// Even downstream indices map into the first block of main ports, and odd ones into the
@@ -38,7 +38,7 @@ namespace Blacklight
             return retVal;
         }
 
-        public static BlacklightPortDriver MainPort(RedundantDspResourceEventArgs eventArgs)
+        public static BlacklightPortDriver GetBlacklightPortDriver(RedundantDspResourceEventArgs eventArgs)
         {
             PriroraAssert.Assert(eventArgs != null, "eventArgs != null");
 
@@ -46,7 +46,7 @@ namespace Blacklight
                 eventArgs.DspRedundancyRank, MainPortIndex(eventArgs.Index));
         }
 
-        public static Boolean IsSinglePort(
+        public static Boolean IsBlacklightInSplitMode(
             this BlacklightPortDriversManager blacklightPortDriversManager)
         {
             PriroraAssert.Assert(
@@ -58,7 +58,7 @@ namespace Blacklight
         /// The partner shares the same in-range index and DSP core rank but has a different global
         /// index. Returns null when no such port exists.
         /// </summary>
-        public static BlacklightPortDriver RedundantPort(
+        public static BlacklightPortDriver GetBlacklightPortDriverPartner(
             this BlacklightPortDriversManager blacklightPortDriversManager,
             BlacklightPortDriver port)
         {
@@ -81,7 +81,7 @@ namespace Blacklight
         /// port is primary but has no configured type, when redundancy is off, or when there is no
         /// primary partner.
         /// </summary>
-        public static BlacklightDeviceType QueryTarget(
+        public static BlacklightDeviceType GetConfiguredDeviceForBlacklightPort(
             this BlacklightPortDriversManager blacklightPortDriversManager,
             BlacklightPortDriver port)
         {
@@ -94,17 +94,17 @@ namespace Blacklight
 
             if (primaryPort != null)
             {
-                return primaryPort.ConfiguredDeviceType ?? BlacklightDeviceType.Unknown;
+                return primaryPort.ConfiguredDeviceType ?? BlacklightDeviceType.None;
             }
 
-            if (blacklightPortDriversManager.IsSinglePort())
+            if (blacklightPortDriversManager.IsBlacklightInSplitMode())
             {
-                    return BlacklightDeviceType.Unknown;
+                    return BlacklightDeviceType.None;
             }
 
-            var redundantPrimaryPort = blacklightPortDriversManager.RedundantPort(port) as PrimaryBlacklightPortDriver;
+            var redundantPrimaryPort = blacklightPortDriversManager.GetBlacklightPortDriverPartner(port) as PrimaryBlacklightPortDriver;
 
-            return redundantPrimaryPort?.ConfiguredDeviceType ?? BlacklightDeviceType.Unknown;
+            return redundantPrimaryPort?.ConfiguredDeviceType ?? BlacklightDeviceType.None;
         }
     }
 }

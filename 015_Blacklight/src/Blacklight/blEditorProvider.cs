@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 
+using PRIRORA.Blacklight;
 using PRIRORA.BulkIO;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
@@ -31,11 +32,11 @@ namespace Blacklight
             {
                 switch(tdmScheme)
                 {
-                    case TdmScheme.Passive:
+                    case TdmScheme.InterleavedPorts:
                     {
                         return new EditorProvider();
                     }
-                    case TdmScheme.Active:
+                    case TdmScheme.Block:
                     {
                         // A missing sample rate falls back to the default value of its type
                         // instead of failing.
@@ -51,8 +52,8 @@ namespace Blacklight
             {
                 // Without the MADI lock option a Passive scheme has no builder, so callers must
                 // handle null.
-                if(tdmScheme == TdmScheme.Passive) return null;
-                else return new ControlQueue(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());
+                if(tdmScheme == TdmScheme.InterleavedPorts) return null;
+                else return new BlacklightTdmConfiguration(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());
             }
         }
     }

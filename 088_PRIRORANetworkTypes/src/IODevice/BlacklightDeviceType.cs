@@ -13,6 +13,8 @@ namespace PRIRORA.NetworkTypes.IODevice
         HcSrcExternal = 0x06,
         HcSrcInternal = 0x07,
         BlacklightBridge = 0x08,
-        XLightBridge = 0x09
+        XLightBridge = 0x09,
+        BlacklightConcentrator = 0x0A,
+        XLightConcentrator = 0x0B
     }
 }

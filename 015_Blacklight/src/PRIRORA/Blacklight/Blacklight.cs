@@ -16,7 +16,7 @@ namespace PRIRORA.Blacklight
     /// </summary>
     public class BlacklightDeviceDetectionAnnouncer
     {
-        public const BlacklightDeviceType DefaultBlacklightDeviceType = BlacklightDeviceType.Unknown;
+        public const BlacklightDeviceType DefaultBlacklightDeviceType = BlacklightDeviceType.None;
 
         /// <summary>
         /// One device-type slot per port for each redundancy rank, all starting as Unknown. This
@@ -32,7 +32,7 @@ namespace PRIRORA.Blacklight
                         rank => rank,
                         rank => Enumerable
                                     .Repeat(
-                                        BlacklightDeviceType.Unknown,
+                                        BlacklightDeviceType.None,
                                         numberOfBlacklightPorts)
                                     .ToArray());
 
@@ -48,7 +48,7 @@ namespace PRIRORA.Blacklight
         /// Twice the largest per-DSP-unit port count, so ports of both units fit in one array.
         /// </summary>
         static readonly Int32 numberOfBlacklightPorts =
-            AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPortCountPerDspUnit) * 2;
+            AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard) * 2;
 
         /// <summary>
         /// Every call adds another subscription, so calling twice makes the handler run twice per
@@ -261,7 +261,7 @@ namespace PRIRORA.Blacklight
             Int32 blacklightPortIndex,
             UInt32 lowerVer,
             UInt32 upperVer,
-            RedundancyRank dspCoreRedundancyRank = RedundancyRank.Prime,
+            RedundancyRank dspCoreRedundancyRank = RedundancyRank.Main,
             BlacklightDeviceLocation deviceLocation = BlacklightDeviceLocation.External,
             Boolean deviceHasSrc = false)
         {
@@ -280,7 +280,7 @@ namespace PRIRORA.Blacklight
             Int32 blacklightPortIndex, UInt32 lowerVer, UInt32 upperVer)
         {
             return new BlacklightDeviceStatus(
-                blacklightPortIndex, lowerVer, upperVer, RedundancyRank.Prime);
+                blacklightPortIndex, lowerVer, upperVer, RedundancyRank.Main);
         }
 
         public static BlacklightDeviceStatus
@@ -366,17 +366,17 @@ namespace PRIRORA.Blacklight
             {
                 if (LowerVer == 0)
                 {
-                    return BlacklightDeviceType.Unknown;
+                    return BlacklightDeviceType.None;
                 }
 
                 if (UpperVer != 0)
                 {
-                    return BlacklightDeviceType.PureGold;
+                    return BlacklightDeviceType.Twin;
                 }
 
                 if (LowerVer < MinimumDanteVer)
                 {
-                    return BlacklightDeviceType.StandardGold;
+                    return BlacklightDeviceType.Single;
                 }
 
                 return NxDeviceType();
@@ -435,36 +435,36 @@ namespace PRIRORA.Blacklight
             switch (HcType)
             {
                 case HcDeviceType.None:
-                    return BlacklightDeviceType.Unknown;
+                    return BlacklightDeviceType.None;
 
                 case HcDeviceType.ZenleLinBridge:
                     // For Dante bridges, the device location picks between the external and
                     // internal variants.
                     return !Options.Options.IsBroadcastFamily
-                        ? BlacklightDeviceType.Unknown
+                        ? BlacklightDeviceType.None
                         : DeviceLocation == BlacklightDeviceLocation.External
-                            ? BlacklightDeviceType.ZenleLinExternal
-                            : BlacklightDeviceType.ZenleLinInternal;
+                            ? BlacklightDeviceType.HCExternal
+                            : BlacklightDeviceType.HCInternal;
 
                 case HcDeviceType.ZenleLinBridgeSrc:
                     return !Options.Options.IsBroadcastFamily
-                        ? BlacklightDeviceType.Unknown
+                        ? BlacklightDeviceType.None
                         : DeviceLocation == BlacklightDeviceLocation.External
-                            ? BlacklightDeviceType.ZenleLinSrcExternal
-                            : BlacklightDeviceType.ZenleLinSrcInternal;
+                            ? BlacklightDeviceType.HcSrcExternal
+                            : BlacklightDeviceType.HcSrcInternal;
 
 
                 case HcDeviceType.BlacklightBridge:
 
                     return Options.Options.IsLiveFamily
-                        ? BlacklightDeviceType.BlacklightHcInternal
-                        : BlacklightDeviceType.Unknown;
+                        ? BlacklightDeviceType.BlacklightBridge
+                        : BlacklightDeviceType.None;
 
                 case HcDeviceType.XLightBridge:
 
                     return Options.Options.IsLiveFamily
-                        ? BlacklightDeviceType.XLightHcInternal
-                        : BlacklightDeviceType.Unknown;
+                        ? BlacklightDeviceType.XLightBridge
+                        : BlacklightDeviceType.None;
 
                 default:
 

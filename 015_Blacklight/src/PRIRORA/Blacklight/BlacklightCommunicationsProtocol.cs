@@ -35,18 +35,18 @@ namespace PRIRORA.Blacklight
         }
 
         public override Connection BuildConnection(
-            ConnectionID id, RedundancyRank redundancy = RedundancyRank.Prime)
+            ConnectionID id, RedundancyRank redundancy = RedundancyRank.Main)
         {
             // Every connection is built with the Prime rank, whatever rank argument is passed in.
             var retVal = new Connection(
                 id,
                 Classification,
                 SupportedSignals,
-                RedundancyRank.Prime,
+                RedundancyRank.Main,
                 false);
 
             // New connections start as Expected until the network reports otherwise.
-            retVal.NetStatus = NetworkStatus.Expected;
+            retVal.NetStatus = NetworkStatus.Offline;
 
             return retVal;
         }
@@ -62,7 +62,7 @@ namespace PRIRORA.Blacklight
                 case Signals.Audio:
 
                     // Up to 48 kHz, live-family consoles get 256 channels and all others get 512.
-                    if (sampleRateHz <= SampleRateHelper.Rate(SampleRate._48k))
+                    if (sampleRateHz <= SampleRateHelper.Rate(SampleRate.Rate48000))
                     {
                         return Options.Options.IsLiveFamily ? 256 : 512;
                     }
@@ -76,9 +76,9 @@ namespace PRIRORA.Blacklight
 
                     return 0;
 
-                case Signals.TransportControl:
+                case Signals.Control:
                 case Signals.Metering:
-                case Signals.SlotState:
+                case Signals.Data:
 
                     // Control-type signals have no channel limit, so MaxValue is used as
                     // "unbounded".

@@ -6,7 +6,7 @@ using Blacklight;
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -45,7 +45,7 @@ namespace PRIRORA.Blacklight
         internal void SetActiveMadiPorts(BlacklightDeviceType detectedDeviceType)
         {
             // A Bridge at this sample rate uses just the first 4 MADI ports, so the others are disabled.
-            bool isBridgeAtLimitedRate = m_MixerEnvironment.SampleRateStatus.SampleRate == SampleRate.Rate48kHz &&
+            bool isBridgeAtLimitedRate = m_MixerEnvironment.SampleRateStatus.SampleRate == SampleRate.Rate48000 &&
                 detectedDeviceType.IsBridgeDeviceType();
 
             foreach (var madiPort in m_MadiPorts.PrimaryMadiPortDrivers) {
@@ -99,16 +99,16 @@ namespace PRIRORA.Blacklight
             // Normally the TDM scheme for MADI ports is not changed, however in the special case of a
             // legacy BL with a bridge the connections for the bridge devices must be in single rate.
             if (Options.Options.SupportsBlacklightPortModes && m_BlacklightPortStateProvider.BlacklightPortMode.IsBridgeMode()) {
-                return TdmScheme.RENSAVIA3;
+                return TdmScheme.Block;
             }
 
             // License and legacy console consoles are forced to be RENSAVIA3.
             if (!Options.Options.CanLockToMadiOverBlacklight) {
-                return TdmScheme.RENSAVIA3;
+                return TdmScheme.Block;
             }
 
             // RENSAVIA3x4 is used only when neither RENSAVIA3 condition holds.
-            return TdmScheme.RENSAVIA3x4;
+            return TdmScheme.InterleavedPorts;
         }
 
         #endregion

@@ -168,7 +168,7 @@ namespace PRIRORA.Blacklight
         private void ConfigurePortDriversRedundancy(bool redundancyEnabled)
         {
             // Enabled maps to the OneToOne scheme and disabled maps to N_Plus_R.
-            RedundancyScheme scheme = redundancyEnabled ? RedundancyScheme.OneToOne : RedundancyScheme.N_Plus_R;
+            RedundancyScheme scheme = redundancyEnabled ? RedundancyScheme.OddEvenAdjacent : RedundancyScheme.Parallel;
             trace.TraceInformation($"Configure Blacklight ports redundancy | Redundancy enabled: {redundancyEnabled} | Redundancy Scheme: {scheme}.");
 
             foreach (var q in this.AllBlacklightPortDrivers)
@@ -232,7 +232,7 @@ namespace PRIRORA.Blacklight
         {
             // Converts the port number to a zero-based array index. Out-of-range values return
             // null instead of throwing.
-            int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.BlacklightDSP, portNumber);
+            int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBlacklightCard, portNumber);
             lock (portDriversLock)
             {
                 // mainPrimaryPortDrivers is null before the build, so this line throws at that

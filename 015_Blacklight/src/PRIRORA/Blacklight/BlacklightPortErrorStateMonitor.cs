@@ -84,7 +84,7 @@ namespace PRIRORA.Blacklight
         {
             // An Output port is in error when its lock is Active. Any other type is in error when
             // its lock is not Active.
-            this.LockConfiguredErrorState = configuredDeviceType == BlacklightDeviceType.Output ? this.BlacklightPortDriver.LockStatus == PortLock.Active : this.BlacklightPortDriver.LockStatus != PortLock.Active;
+            this.LockConfiguredErrorState = configuredDeviceType == BlacklightDeviceType.None ? this.BlacklightPortDriver.LockStatus == PortLock.Locked : this.BlacklightPortDriver.LockStatus != PortLock.Locked;
         }
 
         public event EventHandler LockErrorStateChanged;

@@ -6,6 +6,7 @@ using Blacklight;
 using PRIRORA.BulkIO;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
 
@@ -24,7 +25,7 @@ namespace PRIRORA.Blacklight
         /// Offset added to a port index to give its backup driver a global index outside the range
         /// used by main ports.
         /// </summary>
-        private static readonly int NumberOfReservedPortsInHardwareRange = AssignerRegularityHelper.Max(AssignerRegularity.HardwareRangeReserved);
+        private static readonly int NumberOfReservedPortsInHardwareRange = BulkIOConstants.MaxMadiPortsPerBlacklightPort;
 
         #endregion
 
@@ -32,9 +33,9 @@ namespace PRIRORA.Blacklight
 
         private readonly IBlacklightEnvironment _global;
 
-        private readonly DriveSettings _registryPort;
+        private readonly DeviceTypeMapping _registryPort;
 
-        private readonly IconToken debug;
+        private readonly BlacklightTdmChannelAssigner debug;
 
         #endregion
 
@@ -47,8 +48,8 @@ namespace PRIRORA.Blacklight
         [ImportingConstructor]
         private BlacklightPortFactory(
             IBlacklightEnvironment nameToken,
-            DriveSettings reasonCount,
-            IconToken syncObjectLength)
+            DeviceTypeMapping reasonCount,
+            BlacklightTdmChannelAssigner syncObjectLength)
         {
             _global = nameToken;
             _registryPort = reasonCount;
@@ -71,10 +72,10 @@ namespace PRIRORA.Blacklight
 
             var blacklightPortDrivers =
                 this.BuildBlacklightPortDrivers(
-                    blacklightPortIndex, blacklightPortNetDomains, RedundancyRank.First)
+                    blacklightPortIndex, blacklightPortNetDomains, RedundancyRank.Main)
                     .ToArray();
             // Only primary drivers are passed to CheckComponent; backup drivers are excluded.
-            debug.CheckComponent(
+            debug.RegisterAssignments(
                 blacklightPortDrivers.OfType<PrimaryBlacklightPortDriver>());
             return blacklightPortDrivers;
         }
@@ -89,7 +90,7 @@ namespace PRIRORA.Blacklight
             PriroraAssert.Assert(blacklightPortNetDomains != null, "blacklightPortNetDomains != null");
 
             return this.BuildBlacklightPortDrivers(
-                blacklightPortIndex, blacklightPortNetDomains, RedundancyRank.Second);
+                blacklightPortIndex, blacklightPortNetDomains, RedundancyRank.Backup);
         }
 
         /// <summary>

@@ -195,8 +195,8 @@ namespace PRIRORA.Blacklight
                 case BlacklightDeviceType.None:
                     OnUpdateSkipped(signalLockEventArgs, "no device is configured", TraceEventType.Information);
                     return false;
-                case BlacklightDeviceType.InternalMadi:
-                case BlacklightDeviceType.InternalRensavia3:
+                case BlacklightDeviceType.HCInternal:
+                case BlacklightDeviceType.HcSrcInternal:
                     {
                         OnUpdateSkipped(signalLockEventArgs, "configured device is Internal", TraceEventType.Information);
                         return false;
@@ -259,8 +259,8 @@ namespace PRIRORA.Blacklight
                 case BlacklightDeviceType.None:
                     this.OnUpdateSkipped(e, "no device is configured", TraceEventType.Information);
                     return false;
-                case BlacklightDeviceType.InternalMadi:
-                case BlacklightDeviceType.InternalRensavia3:
+                case BlacklightDeviceType.HCInternal:
+                case BlacklightDeviceType.HcSrcInternal:
                     {
                         this.OnUpdateSkipped(e, "configured device is Internal", TraceEventType.Information);
                         return false;

@@ -17,8 +17,8 @@ namespace PRIRORA.Blacklight
 
             switch (sampleRate)
             {
-                case SampleRate.Mono96KHzWith512ChannelsPair: return 512;
-                case SampleRate.Stereo48KHzWith256ChannelPair: return 256;
+                case SampleRate.Rate48000: return 512;
+                case SampleRate.Rate96000: return 256;
                 default: return 0;
             }
         }

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 
-using Blacklight;
-
 using PRIRORA.BulkIO;
 using PRIRORA.DspIO;
 using PRIRORA.RoutingEngine.IO;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Blacklight
@@ -55,14 +54,14 @@ namespace PRIRORA.Blacklight
             var m_BlInputsTerminal = m_ConnectionFactory.GetLocalBlacklightTerminal(portDriver);
 
             // The invoker is disposed after both registrations, so it must not outlive this block.
-            using (var slotAssigner = new DriveInvoker(portDriver, m_BlacklightEnvironment)) {
+            using (var slotAssigner = new DriveLayout(portDriver, m_BlacklightEnvironment)) {
                 // Sources (outputs of the DSP)
                 DspAudioSlotAssignmentRegistry.Sources.RegisterIncrementalAssignmentsAtTerminal(
-                    m_BlInputsTerminal, slotAssigner.QuoteXmlFileAndAddCommand, 0u);
+                    m_BlInputsTerminal, slotAssigner.IncreaseProjectAndClearServer, 0u);
 
                 // Destinations (inputs to the DSP)
                 DspAudioSlotAssignmentRegistry.Dests.RegisterIncrementalAssignmentsAtTerminal(
-                    m_BlInputsTerminal, slotAssigner.TogglePageAndAddCommand, 0u);
+                    m_BlInputsTerminal, slotAssigner.ExtractConditionAndClearServer, 0u);
             }
         }
 

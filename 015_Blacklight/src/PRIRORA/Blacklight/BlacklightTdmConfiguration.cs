@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Blacklight;
+using BuilderEditor = Blacklight.BuilderEditor;
 
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;

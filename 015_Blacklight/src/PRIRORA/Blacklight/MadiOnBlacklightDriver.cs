@@ -5,7 +5,7 @@ using Blacklight;
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -26,14 +26,14 @@ namespace PRIRORA.Blacklight
         internal MadiOnBlacklightDriver(int indexInParentContainer, BlacklightPortNetDomains networkType, 
             PrimaryBlacklightPortDriver blacklightPortDriver)
             : base(indexInParentContainer,
-                AssistantEditor.AddCommand(networkType, blacklightPortDriver.DspCoreRedundancyRank),
-                AssistantEditor.SortVector(networkType, blacklightPortDriver.DspCoreRedundancyRank),
+                MadiPortDriverFactory.CreatePrimaryMadiPortDrivers(networkType, blacklightPortDriver.DspCoreRedundancyRank),
+                MadiPortDriverFactory.CreateSecondaryMadiPortDrivers(networkType, blacklightPortDriver.DspCoreRedundancyRank),
                 blacklightPortDriver.DspCoreRedundancyRank)
         {
             BlacklightPort = blacklightPortDriver;
 
             // Set after the base constructor runs, replacing any value the base assigns.
-            Regularity = AssignerRegularity.RedundancyVersion0 | AssignerRegularity.Repetition0 | AssignerRegularity.Revision2;
+            Regularity = AssignerRegularity.PerBlacklightCard;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace PRIRORA.Blacklight
 
             // A detected Bridge in live-to-broadcast compatibility mode fits only even IndexOnHost
             // ports, e.g. 0, 2, 4; odd ones stay unfitted.
-            if (BlacklightPort.DetectedDeviceType == BlacklightDeviceType.Bridge && 
+            if (BlacklightPort.DetectedDeviceType == BlacklightDeviceType.BlacklightBridge && 
                 BlacklightPort.IsInLiveToBroadcastCompatibilityMode && 
                 madiPortDriver.IndexOnHost % 2 != 0) {
 

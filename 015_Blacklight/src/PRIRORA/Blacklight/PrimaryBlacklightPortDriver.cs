@@ -7,6 +7,7 @@ using PRIRORA.BulkIO;
 using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.Blacklight
@@ -39,7 +40,7 @@ namespace PRIRORA.Blacklight
         /// <summary>
         /// Stores the handlers for the Blacklight device types.
         /// </summary>
-        private readonly DriveSettings deviceTypeHandlers;
+        private readonly DeviceTypeMapping deviceTypeHandlers;
 
         /// <summary>
         /// Stores whether the port should operate in Live to Broadcast compatibility mode.
@@ -69,7 +70,7 @@ namespace PRIRORA.Blacklight
         /// <param name="blacklightEnvironment">The port's IO environment object.</param>
         /// <param name="driveSettings">The port's device type handlers.</param>
         /// <param name="redundancyRank">The port's redundancy rank.</param>
-        internal PrimaryBlacklightPortDriver(int portIndex, BlacklightPortNetDomains blacklightPortNetDomains, IBlacklightEnvironment blacklightEnvironment, DriveSettings driveSettings, Redundancy.RedundancyRank redundancyRank)
+        internal PrimaryBlacklightPortDriver(int portIndex, BlacklightPortNetDomains blacklightPortNetDomains, IBlacklightEnvironment blacklightEnvironment, DeviceTypeMapping driveSettings, RedundancyRank redundancyRank)
             : base(portIndex, redundancyRank)
         {
             // Both must be present because the constructor uses them at once and later handler
@@ -242,10 +243,10 @@ namespace PRIRORA.Blacklight
 
                 isInLiveToBroadcastCompatibilityMode = value;
 
-                // Only a 3FSDII detection is re-run when the mode flips, so its handler can
+                // Only an X-Light concentrator detection is re-run when the mode flips, so its handler can
                 // reapply with the new compatibility setting.
-                if (detectedDeviceType == BlacklightDeviceType.ThreeFSDII)
-                    deviceTypeHandlers.AddCommand(BlacklightDeviceType.ThreeFSDII).HandleDetectionOnPort (this);
+                if (detectedDeviceType == BlacklightDeviceType.XLightConcentrator)
+                    deviceTypeHandlers.GetHandler(BlacklightDeviceType.XLightConcentrator).HandleDetectionOnPort (this);
             }
         }
 
@@ -303,7 +304,7 @@ namespace PRIRORA.Blacklight
             {
                 // A null configured type is treated as the enum's default value.
                 var configuredType = ConfiguredDeviceType.GetValueOrDefault();
-                var handler = deviceTypeHandlers.AddCommand(configuredType);
+                var handler = deviceTypeHandlers.GetHandler(configuredType);
                 // No handler means nothing to configure, but the finally block still applies the
                 // sample rate and raises the event.
                 if (handler == null)
@@ -346,7 +347,7 @@ namespace PRIRORA.Blacklight
             IsActive = false;
 
             // if we have detected some device type should set port to be active
-            if (DetectedDeviceType != BlacklightDeviceType.NoDevice)
+            if (DetectedDeviceType != BlacklightDeviceType.None)
                 IsActive = true;
 
             BlacklightPortDriver.InfoTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight device detected at {0} changed to {1}.", SystemName, DetectedDeviceType);
@@ -361,7 +362,7 @@ namespace PRIRORA.Blacklight
             {
                 // An unknown detected type with no handler turns the port back off, which
                 // re-enters this method and applies the no-device handler.
-                var handler = deviceTypeHandlers.AddCommand(DetectedDeviceType);
+                var handler = deviceTypeHandlers.GetHandler(DetectedDeviceType);
                 if (handler == null)
                     IsActive = false;
                 else
@@ -382,12 +383,12 @@ namespace PRIRORA.Blacklight
 
             switch (ConfiguredBlacklightPortMode.BlacklightPortMode)
             {
-                // Active mode keeps 3FSDII when that is what is detected and otherwise configures
-                // 3FSII.
-                case BlacklightPortMode.Active: ConfiguredDeviceType = detectedDeviceType == BlacklightDeviceType.ThreeFSDII ? BlacklightDeviceType.ThreeFSDII : BlacklightDeviceType.ThreeFSII; break;
-                case BlacklightPortMode.MadiOptical: ConfiguredDeviceType = BlacklightDeviceType.MadiOptical; break;
-                case BlacklightPortMode.MadiCoax: ConfiguredDeviceType = BlacklightDeviceType.MadiCoax; break;
-                default: ConfiguredDeviceType = BlacklightDeviceType.NoDevice; break;
+                // Concentrator mode keeps an X-Light concentrator when that is what is detected and
+                // otherwise configures a Blacklight concentrator.
+                case BlacklightPortMode.Concentrator: ConfiguredDeviceType = detectedDeviceType == BlacklightDeviceType.XLightConcentrator ? BlacklightDeviceType.XLightConcentrator : BlacklightDeviceType.BlacklightConcentrator; break;
+                case BlacklightPortMode.BlacklightBridge: ConfiguredDeviceType = BlacklightDeviceType.BlacklightBridge; break;
+                case BlacklightPortMode.XLightBridge: ConfiguredDeviceType = BlacklightDeviceType.XLightBridge; break;
+                default: ConfiguredDeviceType = BlacklightDeviceType.None; break;
             }
         }
 
@@ -398,12 +399,12 @@ namespace PRIRORA.Blacklight
 
         void UseNoDeviceHandler()
         {
-            deviceTypeHandlers.AddCommand(BlacklightDeviceType.NoDevice).HandleDetectionOnPort(this);
+            deviceTypeHandlers.GetHandler(BlacklightDeviceType.None).HandleDetectionOnPort(this);
         }
 
         public override void ConfigureRedundancy(bool redundancyEnabled, RedundancyScheme redundancyScheme)
         {
-            ConfigureRedundancy(redundancyScheme, Redundancy.RedundancyRank.Normal, redundancyEnabled);
+            ConfigureRedundancy(redundancyScheme, RedundancyRank.Main, redundancyEnabled);
         }
 
         void HandleHardwareSwitchChanges(object sender, EventArgs e)
@@ -422,7 +423,7 @@ namespace PRIRORA.Blacklight
             {
                 var blacklightEnvironment = environment;
                 if (blacklightEnvironment == null)
-                    return SampleRate.Unknown; 
+                    return SampleRate.NoSampleRate; 
 
                 var sampleRate = blacklightEnvironment.SampleRateStatus.SampleRate;
                 // With an environment present, a sample rate is expected to be known.
@@ -458,14 +459,14 @@ namespace PRIRORA.Blacklight
 
         void ApplySampleRateConfiguration()
         {
-            using (var imageAttribute = new ImageAttribute(environment, MadiOnBlacklight, ConfiguredBlacklightPortMode, Trace))
+            using (var imageAttribute = new BlacklightMadiConnectionManager(environment, MadiOnBlacklight, ConfiguredBlacklightPortMode, Trace))
             {
                 // The current configuration is cleared before any new format is added, so a null
                 // configured type leaves the port cleared.
-                imageAttribute.ClearIconAndAddCommand(IndexInRange);
+                imageAttribute.RefreshTdmChannelConnectionStates(IndexInRange);
 
                 if (ConfiguredDeviceType.HasValue)
-                    imageAttribute.FormatNetworkAndAddCommand(ConfiguredDeviceType.Value);
+                    imageAttribute.SetActiveMadiPorts(ConfiguredDeviceType.Value);
             }
         }
 

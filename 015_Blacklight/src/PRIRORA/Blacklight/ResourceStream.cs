@@ -16,7 +16,7 @@ namespace PRIRORA.Blacklight
 	{
 		private
 	readonly
-	DeviceScope deviceScope;
+	BlacklightTdmChannelAssigner deviceScope;
 	
 		private
 	readonly
@@ -25,7 +25,7 @@ namespace PRIRORA.Blacklight
 		[ImportingConstructor]
 		public
 		ResourceStream (
-	DeviceScope
+	BlacklightTdmChannelAssigner
 	deviceScope, 
 	BlacklightPortDriversManager
 	portDriversManager, 
@@ -56,8 +56,8 @@ namespace PRIRORA.Blacklight
 		{
 			// Only primary drivers whose DSP core is ranked primary are attached; redundant
 			// partners are left out.
-			this. deviceScope.AttachConnection(this. portDriversManager.AllBlacklightPortDrivers.OfType<PrimaryBlacklightPortDriver>().Where(
-				driver => driver.DspCoreRedundancyRank == RedundancyRank.Primary));
+			this. deviceScope.RegisterAssignments(this. portDriversManager.AllBlacklightPortDrivers.OfType<PrimaryBlacklightPortDriver>().Where(
+				driver => driver.DspCoreRedundancyRank == RedundancyRank.Main));
 		}
 	}
 	

@@ -25,7 +25,7 @@ namespace PRIRORA.Blacklight
         {
             // The rank is always Secondary here, whatever rank the driver was constructed with,
             // and the argument order differs from the public overload.
-            ConfigureRedundancy(redundancyScheme, RedundancyRank.Secondary, redundancyEnabled);
+            ConfigureRedundancy(redundancyScheme, RedundancyRank.Backup, redundancyEnabled);
         }
     }
 }
