@@ -167,7 +167,7 @@ namespace PRIRORA.Blacklight
         /// <param name="redundancyEnabled">if set to <c>true</c> [redundancy enabled].</param>
         private void ConfigurePortDriversRedundancy(bool redundancyEnabled)
         {
-            // Enabled maps to the OneToOne scheme and disabled maps to N_Plus_R.
+            // Enabled maps to the OddEvenAdjacent scheme and disabled maps to Parallel.
             RedundancyScheme scheme = redundancyEnabled ? RedundancyScheme.OddEvenAdjacent : RedundancyScheme.Parallel;
             trace.TraceInformation($"Configure Blacklight ports redundancy | Redundancy enabled: {redundancyEnabled} | Redundancy Scheme: {scheme}.");
 
