@@ -27,7 +27,7 @@ namespace Blacklight
         public static BuilderEditor OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
         {
             // The TDM scheme is only fully checked when locking to MADI over blacklight is
-            // allowed. Without that option, any scheme other than Passive gets a ControlQueue.
+            // allowed. Without that option, any scheme other than InterleavedPorts gets a BlacklightTdmConfiguration.
             if(Options.Options.CanLockToMadiOverBlacklight)
             {
                 switch(tdmScheme)
@@ -43,14 +43,14 @@ namespace Blacklight
                         return new NetworkProvider(sampleRateStatus.SampleRate.GetValueOrDefault());
                     }
                     default:
-                        // Only Passive and Active are accepted on this path. Any other enum value
+                        // Only InterleavedPorts and Block are accepted on this path. Any other enum value
                         // throws.
                         throw new ArgumentException("Unexpected TdmScheme.");
                 }
             }
             else 
             {
-                // Without the MADI lock option a Passive scheme has no builder, so callers must
+                // Without the MADI lock option an InterleavedPorts scheme has no builder, so callers must
                 // handle null.
                 if(tdmScheme == TdmScheme.InterleavedPorts) return null;
                 else return new BlacklightTdmConfiguration(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());

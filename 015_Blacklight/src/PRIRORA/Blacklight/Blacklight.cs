@@ -274,7 +274,7 @@ namespace PRIRORA.Blacklight
         }
 
         /// <summary>
-        /// Live consoles always use the Prime rank, an External location and no SRC.
+        /// Live consoles always use the Main rank, an External location and no SRC.
         /// </summary>
         public static BlacklightDeviceStatus BuildForLive(
             Int32 blacklightPortIndex, UInt32 lowerVer, UInt32 upperVer)
@@ -356,8 +356,8 @@ namespace PRIRORA.Blacklight
 
         /// <summary>
         /// The checks run in a fixed order, and reordering them changes the result. Zero lower
-        /// version means Unknown. Any nonzero upper version means PureGold, whatever the lower one
-        /// is. A lower version below the threshold means StandardGold. Anything else is decided by
+        /// version means None. Any nonzero upper version means Twin, whatever the lower one
+        /// is. A lower version below the threshold means Single. Anything else is decided by
         /// HcType. The result is null only for an HcType not listed there.
         /// </summary>
         public BlacklightDeviceType? DeviceType

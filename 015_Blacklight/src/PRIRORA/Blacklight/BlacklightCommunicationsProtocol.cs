@@ -37,7 +37,7 @@ namespace PRIRORA.Blacklight
         public override Connection BuildConnection(
             ConnectionID id, RedundancyRank redundancy = RedundancyRank.Main)
         {
-            // Every connection is built with the Prime rank, whatever rank argument is passed in.
+            // Every connection is built with the Main rank, whatever rank argument is passed in.
             var retVal = new Connection(
                 id,
                 Classification,
@@ -45,7 +45,7 @@ namespace PRIRORA.Blacklight
                 RedundancyRank.Main,
                 false);
 
-            // New connections start as Expected until the network reports otherwise.
+            // New connections start as Offline until the network reports otherwise.
             retVal.NetStatus = NetworkStatus.Offline;
 
             return retVal;

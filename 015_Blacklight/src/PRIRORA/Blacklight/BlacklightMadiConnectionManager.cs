@@ -102,12 +102,12 @@ namespace PRIRORA.Blacklight
                 return TdmScheme.Block;
             }
 
-            // License and legacy console consoles are forced to be RENSAVIA3.
+            // License and legacy console consoles are forced to the Block scheme.
             if (!Options.Options.CanLockToMadiOverBlacklight) {
                 return TdmScheme.Block;
             }
 
-            // RENSAVIA3x4 is used only when neither RENSAVIA3 condition holds.
+            // InterleavedPorts is used only when neither Block condition holds.
             return TdmScheme.InterleavedPorts;
         }
 

@@ -82,8 +82,8 @@ namespace PRIRORA.Blacklight
 
         public void UpdateLockConfiguredErrorState(BlacklightDeviceType configuredDeviceType)
         {
-            // An Output port is in error when its lock is Active. Any other type is in error when
-            // its lock is not Active.
+            // A port with no device configured is in error when its lock is Locked. Any other type is in
+            // error when its lock is not Locked.
             this.LockConfiguredErrorState = configuredDeviceType == BlacklightDeviceType.None ? this.BlacklightPortDriver.LockStatus == PortLock.Locked : this.BlacklightPortDriver.LockStatus != PortLock.Locked;
         }
 

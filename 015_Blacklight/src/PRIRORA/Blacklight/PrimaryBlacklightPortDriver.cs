@@ -90,7 +90,7 @@ namespace PRIRORA.Blacklight
             portNetDomains = blacklightPortNetDomains;
 
             // The handlers must be stored before UseNoDeviceHandler runs, since it looks up the
-            // NoDevice handler from them.
+            // None handler from them.
             deviceTypeHandlers = driveSettings;
 
             // Starts the port in the no-device state so the MADI ports are inactive until a
