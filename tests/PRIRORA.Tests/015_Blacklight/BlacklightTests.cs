@@ -55,6 +55,22 @@ namespace PRIRORA.Tests.Blacklight
         public IProvidesBlacklightPortMode ConfiguredBlacklightPortMode => Configured;
     }
 
+    /// <summary>The program's settings of the device type configured on each Blacklight port (by port number).</summary>
+    [Export]
+    [Export(typeof(ISpecifiesConfiguredDeviceTypes))]
+    internal sealed class TestConfiguredDeviceTypes : ISpecifiesConfiguredDeviceTypes
+    {
+        public Dictionary<uint, BlacklightDeviceType> DeviceTypeByPortNumber { get; private set; } = new Dictionary<uint, BlacklightDeviceType>();
+
+        public event EventHandler DeviceTypesByPortNumberChanged;
+
+        public void Set(Dictionary<uint, BlacklightDeviceType> deviceTypes)
+        {
+            DeviceTypeByPortNumber = deviceTypes;
+            DeviceTypesByPortNumberChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
     /// <summary>The DSP card's Blacklight status pushes.</summary>
     internal sealed class TestHardwareStatus : IAnnouncesBlacklightHardwareStatusChanges
     {
@@ -85,7 +101,7 @@ namespace PRIRORA.Tests.Blacklight
             var card = BulkIOFixture.DspCard;
             Container = new CompositionContainer(new AggregateCatalog(
                 new AssemblyCatalog(typeof(PrimaryBlacklightPortDriver).Assembly),
-                new TypeCatalog(typeof(TestBlacklightEnvironment))));
+                new TypeCatalog(typeof(TestBlacklightEnvironment), typeof(TestConfiguredDeviceTypes))));
             Container.GetExportedValues<PRIRORA.UtilsLib.Composition.IServerBootstrapComponent>().ToArray();
 
             Connectors = MadiConnector.CreateRange(Enumerable.Range(48, 8), Enumerable.Range(8, 8), Enumerable.Range(8, 8), TestBlacklightEnvironment.Rate, card, card);
@@ -168,6 +184,28 @@ namespace PRIRORA.Tests.Blacklight
                 BlacklightFixture.Modes.Configured.BlacklightPortMode = BlacklightPortMode.None;
             }
             Assert.Equal(BlacklightDeviceType.None, Port.ConfiguredDeviceType);
+        }
+
+        [Fact]
+        public void The_configured_device_types_of_the_settings_reach_the_port_and_a_removed_one_clears_it()
+        {
+            var settings = BlacklightFixture.Container.GetExportedValue<TestConfiguredDeviceTypes>();
+            var applier = BlacklightFixture.Container.GetExportedValue<ConfiguredDeviceTypesApplier>();
+            try
+            {
+                settings.Set(new Dictionary<uint, BlacklightDeviceType> { { 1, BlacklightDeviceType.BlacklightBridge }, { 2, BlacklightDeviceType.Twin } });
+                applier.ApplyConfiguredDeviceTypesToPorts(new[] { Port });
+                Assert.Equal(BlacklightDeviceType.BlacklightBridge, Port.ConfiguredDeviceType);
+                Assert.Equal(new[] { true, true, true, true, false, false, false, false }, Port.MadiOnBlacklight.PrimaryMadiPortDrivers.Select(port => port.IsActive));
+
+                settings.Set(new Dictionary<uint, BlacklightDeviceType> { { 2, BlacklightDeviceType.Twin } });
+                Assert.Equal(BlacklightDeviceType.None, Port.ConfiguredDeviceType);
+                Assert.All(Port.MadiOnBlacklight.PrimaryMadiPortDrivers, port => Assert.True(port.IsActive));
+            }
+            finally
+            {
+                settings.Set(new Dictionary<uint, BlacklightDeviceType>());
+            }
         }
 
         [Fact]
