@@ -16,7 +16,7 @@ namespace PRIRORA.Blacklight
         /// <summary>
         /// The default device type is no device
         /// </summary>
-        public const BlacklightDeviceType DefaultDeviceType = BlacklightDeviceType.None;
+        public const BlacklightDeviceType DefaultDeviceType = BlacklightDeviceType.NoDevice;
 
         /// <summary>
         /// Event invoked whenever a device type has changed
@@ -104,8 +104,8 @@ namespace PRIRORA.Blacklight
                 var deviceTypes = this.DeviceTypesByDspCoreRedundancyRank[rank];
                 for (int index = 0; index < deviceTypes.Length; ++index)
                 {
-                    deviceTypes[index] = BlacklightDeviceType.None;
-                    this.OnDeviceTypeChanged(new BlacklightDeviceTypeEventArgs(rank, index, BlacklightDeviceType.None));
+                    deviceTypes[index] = BlacklightDeviceType.NoDevice;
+                    this.OnDeviceTypeChanged(new BlacklightDeviceTypeEventArgs(rank, index, BlacklightDeviceType.NoDevice));
                 }
             }
         }
