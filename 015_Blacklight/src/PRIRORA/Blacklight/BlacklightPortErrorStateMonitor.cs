@@ -82,9 +82,9 @@ namespace PRIRORA.Blacklight
 
         public void UpdateLockConfiguredErrorState(BlacklightDeviceType configuredDeviceType)
         {
-            // An Output port is in error when its lock is Active. Any other type is in error when
-            // its lock is not Active.
-            this.LockConfiguredErrorState = configuredDeviceType == BlacklightDeviceType.Output ? this.BlacklightPortDriver.LockStatus == PortLock.Active : this.BlacklightPortDriver.LockStatus != PortLock.Active;
+            // A port with no device configured is in error when its lock is Locked. Any other type is in
+            // error when its lock is not Locked.
+            this.LockConfiguredErrorState = configuredDeviceType == BlacklightDeviceType.None ? this.BlacklightPortDriver.LockStatus == PortLock.Locked : this.BlacklightPortDriver.LockStatus != PortLock.Locked;
         }
 
         public event EventHandler LockErrorStateChanged;
