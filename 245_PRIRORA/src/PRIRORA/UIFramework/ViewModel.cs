@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -28,9 +29,21 @@ namespace PRIRORA.UIFramework
 
 		protected virtual Dispatcher Dispatcher => dispatcher;
 
-		protected virtual void OnPropertyChanged(string propertyName)
+		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		/// <summary>
+		/// Runs the action on the thread of this view model's dispatcher: at once when called there,
+		/// else queued to it.
+		/// </summary>
+		protected void UpdateUI(Action action)
+		{
+			if (Dispatcher.CheckAccess())
+				action();
+			else
+				Dispatcher.BeginInvoke(action);
 		}
 
 		protected void AddChildren(params ViewModel[] viewModels)

@@ -19,6 +19,18 @@ namespace PRIRORA.UtilsLib.Reflection
     {
         private static readonly AttributedPropertyCache s_attributedPropertyCache = new AttributedPropertyCache();
 
+        /// <summary>
+        /// The value of the first property of the object's type that carries the attribute; null
+        /// when no property carries it.
+        /// </summary>
+        public static AttributedValue<TPropertyAttribute, TValue> GetPropertyValue<TPropertyAttribute, TValue>(this object toInterrogate)
+            where TPropertyAttribute : System.Attribute
+        {
+            return s_attributedPropertyCache.GetPropertyInfo(toInterrogate.GetType())
+                .Select(propertyInfo => toInterrogate.GetPropertyValue<TPropertyAttribute, TValue>(propertyInfo))
+                .FirstOrDefault(value => value != null);
+        }
+
         public static AttributedValue<TPropertyAttribute, TValue> GetPropertyValue<TPropertyAttribute, TValue>(this object toInterrogate, PropertyInfo propertyInfo)
             where TPropertyAttribute : System.Attribute
         {

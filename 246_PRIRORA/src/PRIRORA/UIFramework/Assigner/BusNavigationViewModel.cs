@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
-using PRIRORA.ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils.Platform;
 

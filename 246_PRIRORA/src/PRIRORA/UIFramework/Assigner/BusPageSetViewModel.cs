@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PRIRORA.AssignerLib;
-using PRIRORA.ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.UIFramework.Assigner
@@ -120,7 +120,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // An invalid output empties the set, but pages are not refreshed until the next value
             // or navigation update.
-            if (e.OutputValid == OutputValidity.Invalid)
+            if (e.OutputValid == OutputValidity.OutputInvalid)
                 numRegulars = 0;
         }
 

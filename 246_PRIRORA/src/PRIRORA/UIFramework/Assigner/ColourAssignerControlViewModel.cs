@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
@@ -56,12 +57,12 @@ namespace PRIRORA.UIFramework.Assigner
         protected override void HandlePrepare(PrepareEventArgs e)
         {
             // Later display values are ignored until a prepare marks the output valid.
-            outputValid = e.OutputValid == OutputValidity.Valid;
+            outputValid = e.OutputValid == OutputValidity.OutputValid;
 
             var enumPrepare = e as EnumPrepareEventArgs<LedColourType>;
 
             if (enumPrepare != null)
-                ValidColours = enumPrepare.ValidEnumEntries;
+                ValidColours = enumPrepare.ValidEnumEntries.ToArray();
             else
                 ValidColours = DefaultValidColours;
         }
@@ -89,7 +90,7 @@ namespace PRIRORA.UIFramework.Assigner
             // Colours are dropped without error if the control has not been attached to an
             // assigner yet.
             if (assignerControl != null)
-                assignerControl.Send(new EnumValueEventArgs<LedColourType>(newColour));
+                assignerControl.Send(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(newColour));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // The control is built in a fresh automatic scope with an empty name, then assigned;
             // if the build leaves HasBuiltControl false, the assignment is silently skipped.
-            viewModel.BuildAssignerControl(new AssignerScope() { Regularity = AssignerRegularity.Automatic }, string.Empty);
+            viewModel.BuildAssignerControl(new AssignerScope() { Regularity = AssignerRegularity.PerAutomatic }, string.Empty);
             AssignControlToFunction(viewModel, directlyAssignedFunctionId);
         }
 

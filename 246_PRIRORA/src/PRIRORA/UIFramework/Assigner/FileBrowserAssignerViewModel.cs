@@ -2,6 +2,7 @@ using PRIRORA.NetworkTypes;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using BrowserPaneType = PRIRORA.UIFramework.FileBrowser.BrowserPaneType;
 
 namespace PRIRORA.UIFramework.Assigner
 {
@@ -17,7 +18,7 @@ namespace PRIRORA.UIFramework.Assigner
         /// </summary>
         public void DescendDirectory(BrowserPaneType browserPane, String newdirPath)
         {
-            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.DescendDirectory, newdirPath) { PaneType = browserPane});
+            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.ChangeDir, newdirPath) { PaneType = (NetworkTypes.BrowserPaneType)browserPane});
         }
 
         /// <summary>
@@ -27,7 +28,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // Going up reuses the descend command with an empty path, which the device treats as
             // moving to the parent directory.
-            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.DescendDirectory, string.Empty) { PaneType = browserPane}); 
+            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.ChangeDir, string.Empty) { PaneType = (NetworkTypes.BrowserPaneType)browserPane}); 
         }
 
         /// <summary>
@@ -38,7 +39,7 @@ namespace PRIRORA.UIFramework.Assigner
             // Only the combined path is sent and the pane is not set, so the device works out the
             // location from the path alone.
             string newDirPath = Path.Combine(parentDir, newDir);
-            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.DirectoryCreate, new List<string>() { newDirPath }));
+            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.NewDir, new List<string>() { newDirPath }));
         }
 
         /// <summary>
@@ -74,27 +75,27 @@ namespace PRIRORA.UIFramework.Assigner
 
         public void SetAttributes(BrowserPaneType browserPane, List<string> sourcePaths, FileAttributes attrs)
         {
-            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.ChangeAttributes, sourcePaths, attrs)); 
+            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.SetAttributes, sourcePaths, attrs)); 
         }
 
         public void SelectDisk(BrowserPaneType browserPane, string diskRoot)
         {
-            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.SelectDisk, diskRoot) { PaneType = browserPane }); 
+            SendAssignerCommand(new FileCmdAssignerArgs(FileCommand.ChangeDisk, diskRoot) { PaneType = (NetworkTypes.BrowserPaneType)browserPane }); 
         }
 
         public void SetSystemTemplatesMode(BrowserPaneType browserPane, bool isTemplatesMode)
         {
-            // Leaving templates mode has no command of its own; a refresh of the pane is sent
+            // Leaving templates mode has no command of its own; the user files mode is sent
             // instead to show the normal listing again.
-            var assignerArgs = (isTemplatesMode ? new FileCmdAssignerArgs(FileCommand.SetSystemTemplatesMode) : new FileCmdAssignerArgs(FileCommand.Refresh));
-            assignerArgs.PaneType = browserPane;
+            var assignerArgs = (isTemplatesMode ? new FileCmdAssignerArgs(FileCommand.SetSystemTemplateFilesMode) : new FileCmdAssignerArgs(FileCommand.SetUserFilesMode));
+            assignerArgs.PaneType = (NetworkTypes.BrowserPaneType)browserPane;
             SendAssignerCommand(assignerArgs); 
         }
 
         public void SetUserTemplatesMode(BrowserPaneType browserPane, bool isTemplatesMode)
         {
-            var assignerArgs = (isTemplatesMode ? new FileCmdAssignerArgs(FileCommand.SetUserTemplatesMode) : new FileCmdAssignerArgs(FileCommand.Refresh));
-            assignerArgs.PaneType = browserPane;
+            var assignerArgs = (isTemplatesMode ? new FileCmdAssignerArgs(FileCommand.SetUserTemplateFilesMode) : new FileCmdAssignerArgs(FileCommand.SetUserFilesMode));
+            assignerArgs.PaneType = (NetworkTypes.BrowserPaneType)browserPane;
             SendAssignerCommand(assignerArgs);
         }
 

@@ -41,7 +41,7 @@ namespace PRIRORA.UIFramework.Assigner
             if (valueEventArgs is IntListValueEventArgs args)
             {
                 // Only list payloads update the display; other argument types are ignored.
-                CurrentValue = args.IntListValue;
+                CurrentValue = args.IntListValueAsList;
             }
         }
 

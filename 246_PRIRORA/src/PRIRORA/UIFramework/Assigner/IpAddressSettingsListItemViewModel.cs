@@ -60,7 +60,7 @@ namespace PRIRORA.UIFramework.Assigner
 
          // Addresses can be edited only in manual mode; other modes show received values
          // read-only.
-         AddressesEditable = Mode == AdapterAddressMode.ManualIP;
+         AddressesEditable = Mode == AdapterAddressMode.Fixed;
 
          ConfigurationErrorStr = args.ConfigurationErrorString;
 

@@ -3,6 +3,7 @@ using System.Net;
 using System.Windows;
 using System.Windows.Input;
 using PRIRORA.UtilsLib;
+using PRIRORA.NetworkUtils;
 
 namespace PRIRORA.UIFramework.Assigner
 {
@@ -134,12 +135,12 @@ namespace PRIRORA.UIFramework.Assigner
 
         public bool DhcpMode
         {
-            get { return Mode == AdapterAddressMode.DHCP; }
+            get { return Mode == AdapterAddressMode.Dhcp; }
         }
 
         public bool FixedMode
         {
-            get { return Mode == AdapterAddressMode.FIXED; }
+            get { return Mode == AdapterAddressMode.Fixed; }
         }
 
         public bool ModeIsChangingToFixed
@@ -321,7 +322,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // Reset to DHCP and zeroed addresses before any settings arrive; mode is set first
             // because SetAddressMode would otherwise overwrite the addresses.
-            SetAddressMode(AdapterAddressMode.DHCP);
+            SetAddressMode(AdapterAddressMode.Dhcp);
             IpAddress = "0.0.0.0";
             SubnetMask = "0.0.0.0";
             GatewayAddress = "0.0.0.0";
@@ -340,7 +341,7 @@ namespace PRIRORA.UIFramework.Assigner
                 SetAddressMode(LastReceivedArgs.Mode);
                 UpdateIpSettings(LastReceivedArgs);
                 // Addresses can be edited only when the adapter reports a fixed address.
-                AddressesEditable = (Mode == AdapterAddressMode.FIXED);
+                AddressesEditable = (Mode == AdapterAddressMode.Fixed);
                 ConfigurationErrorStr = eventArgs.ConfigurationErrorString;
                 // A received display ends any pending send.
                 SettingsChangeInProgress = false;
@@ -411,7 +412,7 @@ namespace PRIRORA.UIFramework.Assigner
                     Mode != LastReceivedArgs.Mode
                 );
 
-            AddressesEditable = (Mode == AdapterAddressMode.FIXED);
+            AddressesEditable = (Mode == AdapterAddressMode.Fixed);
         }
 
         /// <summary>
@@ -424,7 +425,7 @@ namespace PRIRORA.UIFramework.Assigner
 
             // Only a real switch to fixed gets defaults; choosing fixed when already fixed keeps
             // the current addresses.
-            if (mode == AdapterAddressMode.FIXED &&
+            if (mode == AdapterAddressMode.Fixed &&
                 mode != LastReceivedArgs.Mode)
             {
                 IpAddress = "192.168.1.253";
@@ -451,12 +452,12 @@ namespace PRIRORA.UIFramework.Assigner
 
         private void ExecuteSetDhcp(object nameToken)
         {
-            SetAddressMode(AdapterAddressMode.DHCP);
+            SetAddressMode(AdapterAddressMode.Dhcp);
         }
 
         private void ExecuteSetFixed(object nameToken)
         {
-            SetAddressMode(AdapterAddressMode.FIXED);
+            SetAddressMode(AdapterAddressMode.Fixed);
         }
 
         private void ExecuteSendSettings(object nameToken)

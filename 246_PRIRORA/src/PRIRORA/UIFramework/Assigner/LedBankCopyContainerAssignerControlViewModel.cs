@@ -44,9 +44,9 @@ namespace PRIRORA.UIFramework.Assigner
             // Arguments of any other type are ignored and leave the flag and event untouched.
             if (ledArgs != null)
             {
-                // Any status other than Set counts as not set, so the flag is true only for
-                // LedStatus.Set.
-                IsBankContainerSet = ledArgs.LedStatus == LedStatus.Set;
+                // Any status other than On counts as not set, so the flag is true only for
+                // LedStatus.On.
+                IsBankContainerSet = ledArgs.LedStatus == LedStatus.On;
                 // The event fires on every LED message, even when the flag value did not change,
                 // and after the property has already been updated so handlers read the new state.
                 OnBankContainerSet(ledArgs);

@@ -89,7 +89,7 @@ namespace PRIRORA.UIFramework.Assigner
 			// non-mode-specific regularity only inside this block.
 			using (var scope = new AssignerScope
 			{
-				Regularity = PRIRORA.NetworkTypes.AssignerRegularity.NonModeSpecific
+				Regularity = PRIRORA.NetworkTypes.AssignerRegularity.PerConsole
 			})
 			{
 				// Each name is built from the mode, so mode "Solo" gives names such as

@@ -76,7 +76,7 @@ namespace PRIRORA.UIFramework.Assigner
             {
                 // Raises the event on every set, even when the value is unchanged.
                 longPressLegend = value;
-                RaisePropertyChangedEvent("LongPressLegend");
+                OnPropertyChanged("LongPressLegend");
             }
         }
         public string LongHoldLegend
@@ -88,7 +88,7 @@ namespace PRIRORA.UIFramework.Assigner
             set
             {
                 longHoldLegend = value;
-                RaisePropertyChangedEvent("LongHoldLegend");
+                OnPropertyChanged("LongHoldLegend");
             }
         }
 

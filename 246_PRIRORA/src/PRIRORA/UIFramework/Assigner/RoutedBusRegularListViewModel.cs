@@ -33,7 +33,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // When output validity is unknown the list becomes empty, not null, so bound views
             // show no buses.
-            if (e.OutputValid == OutputValidity.Unknown)
+            if (e.OutputValid == OutputValidity.OutputValidUnknown)
             {
                 RoutedBusRegulars = new List<RoutedBusRegular>();
             }

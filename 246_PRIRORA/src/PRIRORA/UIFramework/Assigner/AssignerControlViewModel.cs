@@ -1,0 +1,161 @@
+using System;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.UIFramework.Assigner
+{
+    /// <summary>
+    /// Base of the view models that stand for one assigner control. BuildAssignerControl makes the
+    /// control (an EventAssignerControl, registered with the assigner) under a name in a scope; the
+    /// function assigned to it then prepares and displays through HandlePrepare and HandleDisplay,
+    /// and requests go to the function through EventAssignerControl.Send.
+    /// </summary>
+    public abstract class AssignerControlViewModel : ViewModel, IBuildsAssignerControl
+    {
+        private OutputValidity outputValid;
+        private InputValidity inputValid;
+        private LedColourType mainColour;
+        private string longFunctionLegend = string.Empty;
+
+        /// <summary>The control, or null while none is built.</summary>
+        public EventAssignerControl EventAssignerControl { get; private set; }
+
+        public bool HasBuiltControl
+        {
+            get { return EventAssignerControl != null; }
+        }
+
+        /// <summary>The ID of the built control, or null while none is built.</summary>
+        public ControlId ControlId
+        {
+            get { return EventAssignerControl?.Id; }
+        }
+
+        /// <summary>The output validity of the last prepare.</summary>
+        public OutputValidity OutputValid
+        {
+            get { return outputValid; }
+            protected set
+            {
+                if (value == outputValid)
+                    return;
+                outputValid = value;
+                OnPropertyChanged(nameof(OutputValid));
+                OutputValidChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler OutputValidChanged;
+
+        /// <summary>The input validity of the last prepare.</summary>
+        public InputValidity InputValid
+        {
+            get { return inputValid; }
+            protected set
+            {
+                if (value == inputValid)
+                    return;
+                inputValid = value;
+                OnPropertyChanged(nameof(InputValid));
+            }
+        }
+
+        /// <summary>The colour of the assigned function.</summary>
+        public LedColourType MainColour
+        {
+            get { return mainColour; }
+            protected set
+            {
+                if (value == mainColour)
+                    return;
+                mainColour = value;
+                OnPropertyChanged(nameof(MainColour));
+            }
+        }
+
+        /// <summary>The longest legend of the assigned function.</summary>
+        public string LongFunctionLegend
+        {
+            get { return longFunctionLegend; }
+            protected set
+            {
+                if (value == longFunctionLegend)
+                    return;
+                longFunctionLegend = value;
+                OnPropertyChanged(nameof(LongFunctionLegend));
+            }
+        }
+
+        /// <summary>
+        /// Builds the control named controlName in the scope, in place of any control built before.
+        /// </summary>
+        public bool BuildAssignerControl(AssignerScope assignerScope, string controlName)
+        {
+            DestroyAssignerControl();
+            var control = new EventAssignerControl(assignerScope.GetControlId(controlName));
+            control.PrepareChanged += Control_PrepareChanged;
+            control.DisplayChanged += Control_DisplayChanged;
+            EventAssignerControl = control;
+            return true;
+        }
+
+        /// <summary>
+        /// Builds the control named controlName in the scope.
+        /// </summary>
+        public void ConfigureAndLoadAssignerControl(AssignerScope assignerScope, string controlName)
+        {
+            BuildAssignerControl(assignerScope, controlName);
+        }
+
+        /// <summary>
+        /// Deassigns the built control's function and removes the control from the assigner; false
+        /// when no control is built.
+        /// </summary>
+        public bool DestroyAssignerControl()
+        {
+            var control = EventAssignerControl;
+            if (control == null)
+                return false;
+            control.PrepareChanged -= Control_PrepareChanged;
+            control.DisplayChanged -= Control_DisplayChanged;
+            control.PrepareForDestroy();
+            EventAssignerControl = null;
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the validity, colour and legend of the assigned function.
+        /// </summary>
+        protected virtual void HandlePrepare(PrepareEventArgs prepareEventArgs)
+        {
+            OutputValid = prepareEventArgs.OutputValid;
+            InputValid = prepareEventArgs.InputValid;
+            MainColour = prepareEventArgs.BaseColour;
+            LongFunctionLegend = prepareEventArgs.LongestLegend() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Takes a value of the assigned function.
+        /// </summary>
+        protected virtual void HandleDisplay(ValueEventArgs valueEventArgs)
+        {
+        }
+
+        private void Control_PrepareChanged(object sender, PrepareEventArgs e)
+        {
+            HandlePrepare(e);
+        }
+
+        private void Control_DisplayChanged(object sender, ValueEventArgs e)
+        {
+            HandleDisplay(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                DestroyAssignerControl();
+            base.Dispose(disposing);
+        }
+    }
+}

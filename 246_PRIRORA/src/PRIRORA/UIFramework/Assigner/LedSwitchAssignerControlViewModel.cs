@@ -1,0 +1,33 @@
+using System.Windows.Input;
+using AttachedCommandBehavior;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.UIFramework.Assigner
+{
+    /// <summary>
+    /// A switch with an LED: shows the LED of its function and sends it the switch's events.
+    /// </summary>
+    public class LedSwitchAssignerControlViewModel : LedAssignerControlViewModel
+    {
+        public LedSwitchAssignerControlViewModel()
+        {
+            ActualPrePressCommand = new SimpleCommand { ExecuteDelegate = x => SendSwitchEvent(SwitchValueEventArgs.PrePress) };
+            ActualPressCommand = new SimpleCommand { ExecuteDelegate = x => SendSwitchEvent(SwitchValueEventArgs.Press) };
+            ActualOnCommand = new SimpleCommand { ExecuteDelegate = x => SendSwitchEvent(SwitchValueEventArgs.On) };
+        }
+
+        public ICommand ActualPrePressCommand { get; private set; }
+
+        public ICommand ActualPressCommand { get; private set; }
+
+        public ICommand ActualOnCommand { get; private set; }
+
+        /// <summary>
+        /// Sends the switch event to the function; dropped while no control is built.
+        /// </summary>
+        private void SendSwitchEvent(SwitchValueEventArgs switchEvent)
+        {
+            EventAssignerControl?.Send(switchEvent);
+        }
+    }
+}
