@@ -535,8 +535,8 @@ namespace PRIRORA.TabletBridge
                 {
                     var isTCP = !model.m_sendAsUdp;
                     var eventType = isTCP
-                        ? AsyncServerSocket.EMessageEventType.PropertyUpdateTcp
-                        : AsyncServerSocket.EMessageEventType.PropertyUpdateUdp;
+                        ? AsyncServerSocket.EMessageEventType.EMET_ValueUpdate
+                        : AsyncServerSocket.EMessageEventType.EMET_DataStream;
 
                     lock (model.m_lockObject)
                     {
