@@ -286,5 +286,37 @@ namespace PRIRORA.Tests.UIFramework.Assigner
             Assert.Equal(new object[] { true, false }, table.Rows.Cast<System.Data.DataRow>().Select(r => r["Update"]).ToArray());
             Assert.Equal("second", table.GetComponentAtRow(1));
         }
+
+        [Fact]
+        public void AnEnumValueNameControlListsTheNamesShowsTheValueAndSendsAValidChoice()
+        {
+            var chosen = new List<DelayMode>();
+            var function = new EventEnumAssignerFunction<DelayMode>(Unique("Mode"), AssignerRegularity.PerConsole, 0, 0, DelayMode.DelayInSeconds, chosen.Add);
+            var mode = new GenericEnumValueNameAssignerControlViewModel();
+            mode.BuildAssignerControl(Scope(Unique("Delay")), "Mode");
+            s_assigner.Value.AssignById(mode.ControlId, function.Id);
+
+            function.SendEnumValueToDisplays(DelayMode.DelayInFrames);
+            mode.RequestSetValue(mode.ValidValueNames[0]);
+            mode.RequestSetValue("Not a mode");
+
+            Assert.Equal(Enum.GetValues(typeof(DelayMode)).Length, mode.ValidValueNames.Count);
+            Assert.True(mode.SelectionEnabled);
+            Assert.Equal(EnumValueEventArgs<DelayMode>.GetEnumValueEventArgs(DelayMode.DelayInFrames).EnumValueName, mode.ValueName);
+            Assert.Equal(new[] { DelayMode.DelayInSamples }, chosen.ToArray());
+        }
+
+        [Fact]
+        public void ABusFeedAtTheDestinationsDefaultShowsTheEffectiveFeedPoint()
+        {
+            var feed = new BusFeedPointNameAssignerControlViewModel();
+            feed.BuildAssignerControl(Scope(Unique("Bus")), "Feed");
+            var function = AssignEcho(feed);
+
+            function.SendToDisplays(new BusEffectiveFeedValueEventArgs(BusFeedPoint.UseDestDefault, BusFeedPoint.PreFader, default(BusFeedRelativeToFader)));
+
+            Assert.Equal("Default (Pre Fader)", feed.ValueName);
+            Assert.Equal("Default", feed.LastEnumValueEntryString);
+        }
     }
 }

@@ -7,8 +7,9 @@ namespace PRIRORA.UIFramework.Assigner
     /// <summary>
     /// Base of the view models that stand for one assigner control. BuildAssignerControl makes the
     /// control (an EventAssignerControl, registered with the assigner) under a name in a scope; the
-    /// function assigned to it then prepares and displays through HandlePrepare and HandleDisplay,
-    /// and requests go to the function through EventAssignerControl.Send.
+    /// function assigned to it then prepares (its validity, colour and legend are kept here) and
+    /// displays through HandlePrepare and HandleDisplay, and requests go to the function through
+    /// EventAssignerControl.Send.
     /// </summary>
     public abstract class AssignerControlViewModel : ViewModel, IBuildsAssignerControl
     {
@@ -124,14 +125,11 @@ namespace PRIRORA.UIFramework.Assigner
         }
 
         /// <summary>
-        /// Takes the validity, colour and legend of the assigned function.
+        /// Takes the prepare of the assigned function, once its validity, colour and legend are
+        /// stored.
         /// </summary>
         protected virtual void HandlePrepare(PrepareEventArgs prepareEventArgs)
         {
-            OutputValid = prepareEventArgs.OutputValid;
-            InputValid = prepareEventArgs.InputValid;
-            MainColour = prepareEventArgs.BaseColour;
-            LongFunctionLegend = prepareEventArgs.LongestLegend() ?? string.Empty;
         }
 
         /// <summary>
@@ -143,6 +141,10 @@ namespace PRIRORA.UIFramework.Assigner
 
         private void Control_PrepareChanged(object sender, PrepareEventArgs e)
         {
+            OutputValid = e.OutputValid;
+            InputValid = e.InputValid;
+            MainColour = e.BaseColour;
+            LongFunctionLegend = e.LongestLegend() ?? string.Empty;
             HandlePrepare(e);
         }
 

@@ -73,7 +73,7 @@ namespace PRIRORA.UIFramework.Assigner
             // An invalid output clears the shown value even when the event is not a bus feed
             // prepare.
             if (e.OutputValid !=
-                OutputValidity.OutputIsValid) ValueName = String.Empty;
+                OutputValidity.OutputValid) ValueName = String.Empty;
 
             if (e is BusFeedPrepareEventArgs _busFeedPrepareParameter)
             {
@@ -95,7 +95,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             // Display only updates while the output is valid. Otherwise the previous text stays.
             if (e is BusFeedValueEventArgs _busFeedParameter)
-                if (OutputValid == OutputValidity.OutputIsValid)
+                if (OutputValid == OutputValidity.OutputValid)
                 {
                     // The stored entry keeps the plain description with no effective-point suffix.
                     // Only ValueName gets the suffix.
@@ -106,10 +106,10 @@ namespace PRIRORA.UIFramework.Assigner
                     // The setter is private and raises nothing, so the change is announced here.
                     OnPropertyChanged(nameof(LastEnumValueEntryString));
 
-                    // For Automatic the text reads as the Automatic description followed by the
-                    // effective point's description in brackets.
+                    // For the destination's default the text reads as its description followed by
+                    // the effective point's description in brackets.
                     if (_busFeedParameter.BusFeedValue ==
-                        BusFeedPoint.Automatic)
+                        BusFeedPoint.UseDestDefault)
                         _busFeedPointAsText +=
                             " (" +
                             _busFeedParameter.GetEffectiveFeedPoint(
