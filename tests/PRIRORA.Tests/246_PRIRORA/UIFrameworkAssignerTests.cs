@@ -318,5 +318,21 @@ namespace PRIRORA.Tests.UIFramework.Assigner
             Assert.Equal("Default (Pre Fader)", feed.ValueName);
             Assert.Equal("Default", feed.LastEnumValueEntryString);
         }
+
+        [Fact]
+        public void RoutedBusesChangeOnlyWhenTheListDoes()
+        {
+            var buses = new RoutedBusRegularListViewModel();
+            buses.BuildAssignerControl(Scope(Unique("Routing")), "Buses");
+            var function = AssignEcho(buses);
+            var changes = 0;
+            buses.RoutedBusRegularsChanged += (sender, e) => changes++;
+
+            function.SendToDisplays(new IntListValueEventArgs(new List<int> { 3, 5 }));
+            buses.EventAssignerControl.Display(new IntListValueEventArgs(new List<int> { 3, 5 }));
+
+            Assert.Equal(new[] { 3, 5 }, buses.RoutedBusRegulars.Select(b => b.Regular).ToArray());
+            Assert.Equal(1, changes);
+        }
     }
 }
