@@ -13,18 +13,18 @@ namespace SB_16_12.Driver
   /// Builds the plain analogue channel type. The B driver uses CompensatedAnalogueIOBuilder in its
   /// place. The output type is the same in both.
   /// </summary>
-  internal sealed class AnalogueIOBuilder : AudioDeviceIOBuilder<ConditionLoaderGroupAttribute, TeltanexFactoryGroupAttribute>
+  internal sealed class AnalogueIOBuilder : AudioDeviceIOBuilder<AnalogueInputChannelDriver, AnalogueOutputChannelDriver>
   {
     #region AudioDeviceIOBuilder Members
 
-    protected override IEnumerable<ConditionLoaderGroupAttribute> BuildInputChannels(Slot slot)
+    protected override IEnumerable<AnalogueInputChannelDriver> BuildInputChannels(Slot slot)
     {
-      return ConditionLoaderGroupAttribute.RegisterReferenceAndClearServer(slot, InputCount);
+      return AnalogueInputChannelDriver.Create(slot, InputCount);
     }
 
-    protected override IEnumerable<TeltanexFactoryGroupAttribute> BuildOutputChannels(Slot slot)
+    protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
     {
-      return TeltanexFactoryGroupAttribute.RegisterReferenceAndClearServer(slot, OutputCount);
+      return AnalogueOutputChannelDriver.Create(slot, OutputCount);
     }
 
     #endregion

@@ -57,7 +57,7 @@ namespace SB_16_12.Driver
         private readonly LocalOwnershipEnforcer<AnalogueInputParameterId> ownershipEnforcer;
 
         private AnalogueInputChannelDriver(Slot slot, int number) : base(
-            new AudioChannelDomainsBuilder(slot, number, 1, IoStyle.Primary))
+            new AudioChannelDomainsBuilder(slot, number, 1, IoStyle.Input))
         {
             // The gain parameter and its compensation parameter are handled as one list so that
             // both share a single range configured by MicGain.ConfigureMicGainRange.
@@ -127,7 +127,7 @@ namespace SB_16_12.Driver
             get
             {
                 CompensatedGainDeviceParameter returnValue = GetDeviceParameter
-                <CompensatedGainDeviceParameter>(AnalogueInputParameterId.MicGainCompensation);
+                <CompensatedGainDeviceParameter>(AnalogueInputParameterId.MicGainCompensationPoint);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -140,7 +140,7 @@ namespace SB_16_12.Driver
             get
             {
                 SwitchDeviceParameter returnValue = GetDeviceParameter
-                <SwitchDeviceParameter>(AnalogueInputParameterId.ThresholdActive);
+                <SwitchDeviceParameter>(AnalogueInputParameterId.Pad);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -169,7 +169,7 @@ namespace SB_16_12.Driver
             get
             {
                 CompensatedGainDeviceParameter returnValue = GetDeviceParameter
-                <CompensatedGainDeviceParameter>(AnalogueInputParameterId.LineGainCompensation);
+                <CompensatedGainDeviceParameter>(AnalogueInputParameterId.LineGainCompensationPoint);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -187,7 +187,7 @@ namespace SB_16_12.Driver
                 // Only mic mode picks the mic reset parameter; any other mode value, line mode
                 // included, falls through to the line reset parameter.
                 ResetGainCompensationDeviceParameter returnValue =
-                    (AnalogueInputMode)((DeviceParameter)GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.AnalogInputMode)).Value == AnalogueInputMode.MicMode
+                    (AnalogueInputMode)((DeviceParameter)GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.Mode)).Value == AnalogueInputMode.Mic
                     ? GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.ResetMicGainCompensation)
                     : GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.ResetLineGainCompensation);
 
@@ -215,11 +215,24 @@ namespace SB_16_12.Driver
             lineGainHandler.ConfigureDeviceGainRangeModifiers(null, newOutputChannel);
         }
 
+        /// <summary>
+        /// The channel's overload flags: its signal overload flag and the latched clip flags before
+        /// and after gain compensation.
+        /// </summary>
+        public IEnumerable<BoolDeviceParameter<bool>> OverloadFlagParameters => new BoolDeviceParameter<bool>[]
+        {
+            SignalOverloadFlagParameter,
+            GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.UncompensatedSignalClipFlag),
+            GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.CompensatedSignalClipFlag)
+        };
+
         /// <inheritdoc />
         public override SeverityTraceSource Trace => TraceSource;
 
+        protected override string ParameterNamePrefix => "SB_16_12.AnalogueInput.";
+
         /// <inheritdoc />
-        public override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.RenderModes;
+        public override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.AnalogueInputChannel;
 
         /// <summary>
         /// Explicit implementation: ownership context is reachable only through IOwnable and always

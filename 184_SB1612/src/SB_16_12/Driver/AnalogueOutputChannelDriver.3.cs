@@ -49,7 +49,7 @@ namespace SB_16_12.Driver
         /// IoStyle.Primary.
         /// </summary>
         private AnalogueOutputChannelDriver(Slot slot, int number) : base(
-            new AudioChannelDomainsBuilder(slot, number, 1, IoStyle.Secondary))
+            new AudioChannelDomainsBuilder(slot, number, 1, IoStyle.Output))
         {
         }
 
@@ -83,5 +83,7 @@ namespace SB_16_12.Driver
 
         /// <inheritdoc />
         public override SeverityTraceSource Trace => TraceSource;
+
+        protected override string ParameterNamePrefix => "SB_16_12.AnalogueOutput.";
     }
 }

@@ -25,12 +25,12 @@ namespace SB_16_12.Driver
         /// </summary>
         private static readonly Dictionary<AnalogueOutputParameterId, Type> parameterFactories = new Dictionary<AnalogueOutputParameterId, Type>
         {
-            { AnalogueOutputParameterId.Id, typeof(StringParameterFactory)},
+            { AnalogueOutputParameterId.Name, typeof(StringParameterFactory)},
             { AnalogueOutputParameterId.Label, typeof(StringParameterFactory)},
             { AnalogueOutputParameterId.ResetLabel, typeof(ResetLabelMacroDeviceParameter.Factory)},
             { AnalogueOutputParameterId.Level, typeof(MeterSlotParameterFactory)},
-            { AnalogueOutputParameterId.OverloadFlag, typeof(SignalOverloadFlagParameterFactory)},
-            { AnalogueOutputParameterId.OverloadFlagReset, typeof(SwitchParameterFactory)},
+            { AnalogueOutputParameterId.SignalClipFlag, typeof(SignalOverloadFlagParameterFactory)},
+            { AnalogueOutputParameterId.Mute, typeof(SwitchParameterFactory)},
         };
         protected override Dictionary<AnalogueOutputParameterId, Type> ParameterFactories => parameterFactories;
 

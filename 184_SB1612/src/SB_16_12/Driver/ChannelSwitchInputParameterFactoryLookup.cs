@@ -17,7 +17,7 @@ namespace SB_16_12.Driver
 
         private static readonly Dictionary<ChannelSwitchInputParameterId, Type> parameterFactories = new Dictionary<ChannelSwitchInputParameterId, Type>
         {
-            { ChannelSwitchInputParameterId.SidechainSrc, typeof(SwitchParameterFactory)},
+            { ChannelSwitchInputParameterId.SrcInput, typeof(SwitchParameterFactory)},
         };
 
         protected override Dictionary<ChannelSwitchInputParameterId, Type> ParameterFactories => parameterFactories;

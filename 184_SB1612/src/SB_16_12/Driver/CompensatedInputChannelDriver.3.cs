@@ -69,7 +69,7 @@ namespace SB_16_12.Driver
             unchecked((ushort)(base.RenraTroComponentsChannelNumber + CompensatedChannelsOffset));
 
         private CompensatedInputChannelDriver(Slot slot, int number) : base(
-            new CompensatedAudioChannelDomainsBuilder(slot, number, 1, IoStyle.Primary))
+            new CompensatedAudioChannelDomainsBuilder(slot, number, 1, IoStyle.Input))
         {
             // Mic gain and mic compensation share one range, set by MicGain.ConfigureMicGainRange.
             micGainHandler = new GainAdjustmentHandler(new List<DecibelValueDeviceParameter> { MicGainParameter, MicGainCompensationParameter }, MicGain.ConfigureMicGainRange);
@@ -133,7 +133,7 @@ namespace SB_16_12.Driver
             get
             {
                 CompensatedGainDeviceParameter returnValue = GetDeviceParameter
-                <CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.MicGainCompensation);
+                <CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.MicGainCompensationPoint);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -146,7 +146,7 @@ namespace SB_16_12.Driver
             get
             {
                 SwitchDeviceParameter returnValue = GetDeviceParameter
-                <SwitchDeviceParameter>(CompensatedAnalogueInputParameterId.ThresholdActive);
+                <SwitchDeviceParameter>(CompensatedAnalogueInputParameterId.Pad);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -175,7 +175,7 @@ namespace SB_16_12.Driver
             get
             {
                 CompensatedGainDeviceParameter returnValue = GetDeviceParameter
-                <CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.LineGainCompensation);
+                <CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.LineGainCompensationPoint);
 
                 PriroraAssert.Assert(returnValue != null);
 
@@ -199,9 +199,21 @@ namespace SB_16_12.Driver
         }
 
         /// <inheritdoc />
-        public override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.RenderModes;
+        /// <summary>
+        /// The channel's overload flags: its signal overload flag and the latched compensated clip
+        /// flag.
+        /// </summary>
+        public IEnumerable<PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>> OverloadFlagParameters => new PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>[]
+        {
+            SignalOverloadFlagParameter,
+            GetDeviceParameter<LatchingFlagDeviceParameter>(CompensatedAnalogueInputParameterId.CompensatedSignalClipFlag)
+        };
+
+        public override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.AnalogueInputChannel;
 
         /// <inheritdoc />
         public override SeverityTraceSource Trace => TraceSource;
+
+        protected override string ParameterNamePrefix => "SB_16_12.CompensatedAnalogueInput.";
     }
 }

@@ -19,8 +19,8 @@ namespace SB_16_12.Driver
 
         private static readonly Dictionary<DanteModuleWithSrcParameterId, Type> parameterFactories = new Dictionary<DanteModuleWithSrcParameterId, Type>
         {
-            { DanteModuleWithSrcParameterId.DestinationOwnershipState, typeof(SwitchParameterFactory)},
-            { DanteModuleWithSrcParameterId.SrcOwnershipState, typeof(SwitchParameterFactory)},
+            { DanteModuleWithSrcParameterId.Fitted, typeof(SwitchParameterFactory)},
+            { DanteModuleWithSrcParameterId.SrcEnabled, typeof(SwitchParameterFactory)},
         };
 
         protected override Dictionary<DanteModuleWithSrcParameterId, Type> ParameterFactories => parameterFactories;

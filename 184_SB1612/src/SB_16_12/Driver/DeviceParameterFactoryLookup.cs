@@ -23,18 +23,18 @@ namespace SB_16_12.Driver
         /// </summary>
         private static readonly Dictionary<DeviceParameterId, Type> parameterFactories = new Dictionary<DeviceParameterId, Type>
         {
-            { DeviceParameterId.DanteChannelCount, typeof(IntParameterFactory)},
-            { DeviceParameterId.UsedDanteChannelCount, typeof(LogicalOrParameterFactory)},
-            { DeviceParameterId.UsedDanteChannelFlags, typeof(MultiSwitchStateParameterFactory)},
-            { DeviceParameterId.NetworkDanteChannelCount, typeof(LogicalOrParameterFactory)},
-            { DeviceParameterId.NetworkDanteChannelFlags, typeof(MultiSwitchStateParameterFactory)},
-            { DeviceParameterId.Owner, typeof(OwnerNameDeviceParameter.Factory)},
-            { DeviceParameterId.OwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory)},
-            { DeviceParameterId.OwnAllUnowned, typeof(OwnAllUnownedDomainsDeviceParameter.Factory)},
-            { DeviceParameterId.OwnOrTakeAll, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory)},
-            { DeviceParameterId.ReleaseAll, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory)},
-            { DeviceParameterId.OverTemp, typeof(SwitchParameterFactory)},
-            { DeviceParameterId.ResetDanteDebugEvents, typeof(ResetDeviceMacroDeviceParameter.Factory)},
+            { DeviceParameterId.OperatingLevel, typeof(IntParameterFactory)},
+            { DeviceParameterId.AnySignalClipped, typeof(LogicalOrParameterFactory)},
+            { DeviceParameterId.AttentionClearAll, typeof(MultiSwitchStateParameterFactory)},
+            { DeviceParameterId.AnyAttentionEngaged, typeof(LogicalOrParameterFactory)},
+            { DeviceParameterId.RecalibrateAll, typeof(MultiSwitchStateParameterFactory)},
+            { DeviceParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory)},
+            { DeviceParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory)},
+            { DeviceParameterId.OwnAllUnownedChannels, typeof(OwnAllUnownedDomainsDeviceParameter.Factory)},
+            { DeviceParameterId.OwnOrTakeAllChannels, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory)},
+            { DeviceParameterId.ReleaseAllOwnedChannels, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory)},
+            { DeviceParameterId.DeviceProtect, typeof(SwitchParameterFactory)},
+            { DeviceParameterId.DeviceReset, typeof(ResetDeviceMacroDeviceParameter.Factory)},
         };
 
         protected override Dictionary<DeviceParameterId, Type> ParameterFactories => parameterFactories;

@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.SB_16_12;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
@@ -43,7 +44,7 @@ namespace SB_16_12.Driver
                     // One provider is created per pair, and both mono channels in that pair take
                     // their domains from it; the pair number starts at 1.
                     RensaviaAudioChannelDomainsProvider provider =
-                        new RensaviaAudioChannelDomainsProvider(slot, unchecked((uint)pair), IoStyle.Primary, 1u);
+                        new RensaviaAudioChannelDomainsProvider(slot, unchecked((uint)pair), IoStyle.Input, 1u);
 
                     return RensaviaAudioHelpers.NumbersInPair
                         .Select(monoNumber => new DigitalInputChannelDriver(provider.GetDomainsProvider(monoNumber)));
@@ -108,7 +109,9 @@ namespace SB_16_12.Driver
         /// <inheritdoc />
         public override SeverityTraceSource Trace => TraceSource;
 
+        protected override string ParameterNamePrefix => "SB_16_12.DigitalInput.";
+
         /// <inheritdoc />
-        public sealed override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.Inputs;
+        public sealed override DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.DigitalInputChannel;
     }
 }

@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.SB_16_12;
 using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
@@ -43,7 +44,7 @@ namespace SB_16_12.Driver
             {
                 // All channels in a pair share this one domains provider, which is keyed by the
                 // slot number.
-                var domainsProvider = new RensaviaAudioChannelDomainsProvider(slot, (uint)slotNumber, IoStyle.Dante, 1);
+                var domainsProvider = new RensaviaAudioChannelDomainsProvider(slot, (uint)slotNumber, IoStyle.Output, 1);
                 return RensaviaAudioHelpers.NumbersInPair.Select((channelNumber) => new DigitalOutputChannelDriver(
                         domainsProvider.GetDomainsProvider((int)channelNumber)));
             }
@@ -81,6 +82,8 @@ namespace SB_16_12.Driver
             }
         }
 
-        public override SeverityTraceSource Trace => trace; 
+        public override SeverityTraceSource Trace => trace;
+
+        protected override string ParameterNamePrefix => "SB_16_12.DigitalOutput.";
     }
 }

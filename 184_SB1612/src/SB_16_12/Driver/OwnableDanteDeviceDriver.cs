@@ -87,7 +87,7 @@ namespace SB_16_12.Driver
 
                     // The collection is attached before binding, so the inputs exist when the
                     // ownership state is fetched and applied.
-                    var envelope = BuildAndAttachDeviceIOCollection(SubHostId.Reserved, builder);
+                    var envelope = BuildAndAttachDeviceIOCollection(SubHostId.ChannelSwitch, builder);
 
                     partBuilder.ownershipState = GetOwnershipStateParameter();
 
@@ -111,7 +111,7 @@ namespace SB_16_12.Driver
                 {
                     var partBuilder = new DanteModuleOwnershipBinder();
 
-                    var envelope = BuildAndAttachDeviceIOCollection(SubHostId.Monitoring, builder);
+                    var envelope = BuildAndAttachDeviceIOCollection(SubHostId.DanteModule, builder);
 
                     partBuilder.ownershipState = GetOwnershipStateParameter();
 
@@ -141,7 +141,7 @@ namespace SB_16_12.Driver
         {
             switch (subHostId)
             {
-                case SubHostId.Analogue:
+                case SubHostId.Audio:
                     return "Analogue";
                 default:
                     return base.NameFromSubHostId(subHostId);

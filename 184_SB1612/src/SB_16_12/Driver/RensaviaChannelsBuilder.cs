@@ -9,21 +9,21 @@ namespace SB_16_12.Driver
     /// <summary>
     /// Builder for RENSAVIA input and output channels, each numbered from 1.
     /// </summary>
-    internal sealed class RensaviaChannelsBuilder : AudioDeviceIOBuilder<TemplateScopeActivityQueue, ProjectConverterActivityQueue>
+    internal sealed class RensaviaChannelsBuilder : AudioDeviceIOBuilder<DigitalInputChannelDriver, DigitalOutputChannelDriver>
     {
         public RensaviaChannelsBuilder()
         {
         }
 
-        protected override IEnumerable<TemplateScopeActivityQueue> BuildInputChannels(Slot slot)
+        protected override IEnumerable<DigitalInputChannelDriver> BuildInputChannels(Slot slot)
         {
             // Produces InputCount channels starting at number 1.
-            return TemplateScopeActivityQueue.OpenQueueAndFindStore(slot, 1, InputCount);
+            return DigitalInputChannelDriver.Create(slot, InputCount);
         }
 
-        protected override IEnumerable<ProjectConverterActivityQueue> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-            return ProjectConverterActivityQueue.OpenQueueAndFindStore(slot, 1, OutputCount);
+            return DigitalOutputChannelDriver.CreateChannels(slot, OutputCount);
         }
     }
 }

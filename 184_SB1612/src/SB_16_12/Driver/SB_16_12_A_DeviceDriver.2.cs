@@ -29,7 +29,7 @@ namespace SB_16_12.Driver
         4, 4, 2,
         ImplementsRenraTroProtocol = true)]
     [DeviceClassification("SB 16.12", false)]
-    sealed class SB_16_12_A_DeviceDriver : SB_16_12_DeviceDriverBase<DeviceParameterId>
+    sealed class SB_16_12_A_DeviceDriver : OwnableDanteDeviceDriver<DeviceParameterId>
     {
         static readonly SeverityTraceSource trace = new SeverityTraceSource("SB_16_12.Driver.SB_16_12_A_DeviceDriver");
         static readonly SeverityTraceSource infoTrace = new SeverityTraceSource("SB_16_12.Driver.SB_16_12_A_DeviceDriver(info)", SourceLevels.Information);
@@ -46,7 +46,7 @@ namespace SB_16_12.Driver
         public override SeverityTraceSource Trace => trace;
         public override SeverityTraceSource InfoTrace => infoTrace;
 
-        protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder() => new SB_16_12_A_DeviceIOBuilder();
+        protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder() => new AnalogueIOBuilder();
 
         protected override void HandleRoutingDeviceChanged()
         {
@@ -83,7 +83,7 @@ namespace SB_16_12.Driver
             base.BuildAndRegisterIO(netHost);
             // This is stored in a field because the input-mode handler uses it later to rebuild
             // the reset list.
-            deviceIO = GetDeviceIOCollection(SubHostId.Host0Card);
+            deviceIO = GetDeviceIOCollection(SubHostId.Audio);
             RegisterMutedInputsParameter(deviceIO);
             RegisterMuteSwitches(deviceIO);
             // The mute switches must already be registered by this point. This step also fills the
@@ -92,23 +92,23 @@ namespace SB_16_12.Driver
             RegisterOverloadFlags(deviceIO);
 
             // Ownership control is registered only after all the IO parameters have been bound.
-            DomainOwnershipControl.Register(this, DomainId.Dante);
-            DomainOwnershipControl.Register(this, DomainId.Rensavia);
+            OwnershipParameters.Register(this, DomainId.AnalogueInputChannel);
+            OwnershipParameters.Register(this, DomainId.DigitalInputChannel);
         }
 
-        protected override LocalOwnershipStateDeviceParameter GetLocalOwnershipStateParameter()
-            => GetDeviceParameter<LocalOwnershipStateDeviceParameter>(DeviceParameterId.LocalOwnershipState);
+        protected override LocalOwnershipStateDeviceParameter GetOwnershipStateParameter()
+            => GetDeviceParameter<LocalOwnershipStateDeviceParameter>(DeviceParameterId.LocalOwnership);
 
         public void RegisterMutedInputsParameter(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
 
             // If the parameter is missing or of another type, every input receives null.
-            var returnValue = ParametersById[DeviceParameterId.MutedInputs] as IntDeviceParameter;
+            var returnValue = ParametersById[DeviceParameterId.OperatingLevel] as IntDeviceParameter;
             // The cast throws if any input is not an analogue input driver.
             foreach(var input in collection.Inputs.Cast<AnalogueInputChannelDriver>())
             {
-                input.SetMutedInputsParameter(returnValue);
+                input.ConfigureOutputCompensation(returnValue);
             }
         }
 
@@ -119,11 +119,11 @@ namespace SB_16_12.Driver
             // The same mute-switch array feeds both the state summary and the any-muted summary,
             // so the two always cover the same inputs.
             var returnValue = Enumerables.Flatten(new[] {collection.Inputs.Cast<AnalogueInputChannelDriver>()
-                    .Select((input) => input.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.Mute))
+                    .Select((input) => input.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.Attention))
             }).ToArray<BoolDeviceParameter<bool>>();
 
-            GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.MutedInputState).RegisterSwitchParameters(returnValue);
-            GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnyMutedInput).RegisterSwitchParameters(returnValue);
+            GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.AttentionClearAll).RegisterSwitchParameters(returnValue);
+            GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnyAttentionEngaged).RegisterSwitchParameters(returnValue);
         }
         void SubscribeToInputModes()
         {
@@ -132,7 +132,7 @@ namespace SB_16_12.Driver
             RegisterGainCompensationResets();
 
             foreach (var input in Enumerables.Flatten(new[] {deviceIO.Inputs.Cast<AnalogueInputChannelDriver>()
-                .Select(x => x.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.InputMode))
+                .Select(x => x.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.Mode))
             }).ToArray())
             {
                 input.ValueUpdated += OnInputModeUpdated;
@@ -155,7 +155,7 @@ namespace SB_16_12.Driver
                   .Select((input) => input.ResetGainCompensationParameter)
             }).ToArray();
 
-            var value = GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.GainCompensationResetState);
+            var value = GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.RecalibrateAll);
 
             // Clearing first stops the rebuilt list from stacking on top of the earlier
             // registrations.
@@ -170,7 +170,7 @@ namespace SB_16_12.Driver
             var returnValue = Enumerables.Flatten(new[] {collection.Inputs.Cast<AnalogueInputChannelDriver>().SelectMany((input) => input.OverloadFlagParameters),
                 collection.Outputs.Cast<AnalogueOutputChannelDriver>().Select((output) => output.SignalOverloadFlagParameter) }).ToArray();
 
-            GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnyChannelOverloaded).RegisterSwitchParameters(returnValue.ToArray());
+            GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnySignalClipped).RegisterSwitchParameters(returnValue.ToArray());
         }
         protected override void Dispose(bool disposing)
         {
@@ -190,7 +190,7 @@ namespace SB_16_12.Driver
             }
         }
 
-        internal sealed class Factory : DeviceFactory<SB_16_12_A_DeviceDriver>
+        internal sealed class Factory : DanteDeviceDriverFactory<SB_16_12_A_DeviceDriver>
         {
             internal Factory(SB_16_12_A_DeviceClassification classification)
                 : base(classification) { }

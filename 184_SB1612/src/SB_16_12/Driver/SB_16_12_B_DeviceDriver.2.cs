@@ -30,7 +30,7 @@ namespace SB_16_12.Driver
         0, 0, 0,
         ImplementsRenraTroProtocol = true)]
     [DeviceClassification("SB 16.12 B", false)]
-    sealed class SB_16_12_B_DeviceDriver : SB_16_12_DeviceDriverBase<CompensatedDeviceParameterId>
+    sealed class SB_16_12_B_DeviceDriver : OwnableDanteDeviceDriver<CompensatedDeviceParameterId>
     {
         static readonly SeverityTraceSource trace = new SeverityTraceSource("SB_16_12.Driver.SB_16_12_B_DeviceDriver");
         static readonly SeverityTraceSource infoTrace = new SeverityTraceSource("SB_16_12.Driver.SB_16_12_B_DeviceDriver(info)", SourceLevels.Information);
@@ -43,31 +43,31 @@ namespace SB_16_12.Driver
         public override SeverityTraceSource Trace => trace;
         public override SeverityTraceSource InfoTrace => infoTrace;
 
-        protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder() => new SB_16_12_B_DeviceIOBuilder();
+        protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder() => new CompensatedAnalogueIOBuilder();
 
         protected override void BuildAndRegisterIO(Host netHost)
         {
             base.BuildAndRegisterIO(netHost);
             // This stays a local variable because nothing after the build needs the collection
             // again.
-            var deviceIO = GetDeviceIOCollection(SubHostId.Host0Card);
+            var deviceIO = GetDeviceIOCollection(SubHostId.Audio);
             RegisterMutedInputsParameter(deviceIO);
             RegisterOverloadFlags(deviceIO);
         }
 
-        protected override LocalOwnershipStateDeviceParameter GetLocalOwnershipStateParameter()
-            => GetDeviceParameter<LocalOwnershipStateDeviceParameter>(CompensatedDeviceParameterId.LocalOwnershipState);
+        protected override LocalOwnershipStateDeviceParameter GetOwnershipStateParameter()
+            => GetDeviceParameter<LocalOwnershipStateDeviceParameter>(CompensatedDeviceParameterId.LocalOwnership);
 
         public void RegisterMutedInputsParameter(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
 
             // If the parameter is missing or of another type, null is passed to every input.
-            var returnValue = ParametersById[CompensatedDeviceParameterId.MutedInputs] as IntDeviceParameter;
+            var returnValue = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
             // Inputs here must be compensated input drivers, otherwise the cast throws.
             foreach(var input in collection.Inputs.Cast<CompensatedInputChannelDriver>())
             {
-                input.SetMutedInputsParameter(returnValue);
+                input.ConfigureOutputCompensation(returnValue);
             }
         }
 
@@ -78,13 +78,13 @@ namespace SB_16_12.Driver
             // Only input overload flags are gathered, since this model builds no output channels.
             var enabledInputSwitch = collection.Inputs.Cast<CompensatedInputChannelDriver>().SelectMany((input) => input.OverloadFlagParameters).ToArray();
 
-            var value = GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.AnyChannelOverloaded);
+            var value = GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.AnySignalClipped);
             // This registers once without deregistering first, so it relies on BuildAndRegisterIO
             // running only once per instance.
             value.RegisterSwitchParameters(enabledInputSwitch);
         }
 
-        internal sealed class Factory : DeviceFactory<SB_16_12_B_DeviceDriver>
+        internal sealed class Factory : DanteDeviceDriverFactory<SB_16_12_B_DeviceDriver>
         {
             internal Factory(SB_16_12_B_DeviceClassification classification)
                 : base(classification) { }

@@ -17,18 +17,18 @@ namespace SB_16_12.Driver
   /// Builds compensated analogue inputs with standard outputs. InputCount and OutputCount come from
   /// the builder base.
   /// </summary>
-  internal sealed class CompensatedAnalogueIOBuilder : AudioDeviceIOBuilder<BookmarkDictionaryGroupAttribute, TeltanexFactoryGroupAttribute>
+  internal sealed class CompensatedAnalogueIOBuilder : AudioDeviceIOBuilder<CompensatedInputChannelDriver, AnalogueOutputChannelDriver>
   {
     #region AudioDeviceIOBuilder Members
 
-    protected override IEnumerable<BookmarkDictionaryGroupAttribute> BuildInputChannels(Slot slot)
+    protected override IEnumerable<CompensatedInputChannelDriver> BuildInputChannels(Slot slot)
     {
-      return BookmarkDictionaryGroupAttribute.RegisterReferenceAndClearServer(slot, InputCount);
+      return CompensatedInputChannelDriver.Create(slot, InputCount);
     }
 
-    protected override IEnumerable<TeltanexFactoryGroupAttribute> BuildOutputChannels(Slot slot)
+    protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
     {
-      return TeltanexFactoryGroupAttribute.RegisterReferenceAndClearServer(slot, OutputCount);
+      return AnalogueOutputChannelDriver.Create(slot, OutputCount);
     }
 
     #endregion
@@ -45,12 +45,12 @@ namespace SB_16_12.Driver
     private static readonly Dictionary<CompensatedDeviceParameterId, Type> factories =
       new Dictionary<CompensatedDeviceParameterId, Type>
       {
-        {CompensatedDeviceParameterId.ClearOverloads, typeof(IntParameterFactory)},
-        {CompensatedDeviceParameterId.OverloadFlags, typeof(LogicalOrParameterFactory)},
-        {CompensatedDeviceParameterId.AnalogueOverloads, typeof(LogicalOrParameterFactory)},
-        {CompensatedDeviceParameterId.Owner, typeof(OwnerNameDeviceParameter.Factory)},
-        {CompensatedDeviceParameterId.OwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory)},
-        {CompensatedDeviceParameterId.ChannelCompensation, typeof(SwitchParameterFactory)}
+        {CompensatedDeviceParameterId.OperatingLevel, typeof(IntParameterFactory)},
+        {CompensatedDeviceParameterId.AnySignalClipped, typeof(LogicalOrParameterFactory)},
+        {CompensatedDeviceParameterId.AnyAttentionEngaged, typeof(LogicalOrParameterFactory)},
+        {CompensatedDeviceParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory)},
+        {CompensatedDeviceParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory)},
+        {CompensatedDeviceParameterId.DeviceProtect, typeof(SwitchParameterFactory)}
       };
 
     #endregion
@@ -75,7 +75,7 @@ namespace SB_16_12.Driver
     private static readonly Dictionary<DanteModuleParameterId, Type> factories =
       new Dictionary<DanteModuleParameterId, Type>
       {
-        {DanteModuleParameterId.ResetLabel, typeof(SwitchParameterFactory)},
+        {DanteModuleParameterId.Fitted, typeof(SwitchParameterFactory)},
       };
 
     #endregion

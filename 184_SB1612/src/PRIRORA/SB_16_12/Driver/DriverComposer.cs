@@ -1,5 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
+using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
+using PRIRORA.SB_16_12.Driver.Construction;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.SB_16_12.Driver
@@ -33,14 +35,29 @@ namespace PRIRORA.SB_16_12.Driver
 
         private static void ComposeComponents()
         {
+            // The driver's own parameter factory and the lookups that name the factory of each
+            // parameter id; nothing else registers them.
+            ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
+            ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+                new global::SB_16_12.Driver.DeviceParameterFactoryLookup(),
+                new global::SB_16_12.Driver.CompensatedDeviceParameterFactories(),
+                new global::SB_16_12.Driver.AnalogueInputParameterFactoryLookup(),
+                new global::SB_16_12.Driver.CompensatedAnalogueInputParameterFactoryLookup(),
+                new global::SB_16_12.Driver.AnalogueOutputParameterFactoryLookup(),
+                new global::SB_16_12.Driver.DigitalInputParameterFactories(),
+                new global::SB_16_12.Driver.DigitalOutputParameterFactories(),
+                new global::SB_16_12.Driver.ChannelSwitchInputParameterFactoryLookup(),
+                new global::SB_16_12.Driver.DanteModuleParameterFactories(),
+                new global::SB_16_12.Driver.DanteModuleWithSrcParameterFactoryLookup(),
+                new global::SB_16_12.Driver.DiagnosticEventParameterFactoryLookup());
         }
 
         private static void RegisterDeviceDriverFactories()
         {
             // One factory per device classification, A and B, both registered in a single call.
             GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactories(
-                new global::SB_16_12.Driver.DirectoryCollectionDriveConverter.PaneSiteDriveConverter(new SB_16_12_A_DeviceClassification()),
-                new global::SB_16_12.Driver.BookmarkProviderDriveConverter.NodeTableDriveConverter(new SB_16_12_B_DeviceClassification()));
+                new global::SB_16_12.Driver.SB_16_12_A_DeviceDriver.Factory(new SB_16_12_A_DeviceClassification()),
+                new global::SB_16_12.Driver.SB_16_12_B_DeviceDriver.Factory(new SB_16_12_B_DeviceClassification()));
         }
     }
 }

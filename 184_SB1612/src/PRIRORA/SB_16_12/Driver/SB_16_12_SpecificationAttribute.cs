@@ -1,5 +1,6 @@
 using System;
 using SB_16_12.Driver;
+using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 

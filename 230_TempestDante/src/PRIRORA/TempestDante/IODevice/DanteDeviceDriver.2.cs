@@ -90,6 +90,15 @@ namespace PRIRORA.TempestDante.IODevice
         /// <inheritdoc />
         public virtual string ParameterNamePrefix => string.Empty;
 
+        /// <summary>
+        /// The maker's devices with enumerated parameters are monitored through the RenraTro
+        /// protocol, as <see cref="PriroraDanteDeviceDriver"/> devices are.
+        /// </summary>
+        public override void BuildConMonDeviceHost() => ConMonDeviceHost = new RenraTroDeviceHost(this);
+
+        protected override PRIRORA.DanteDotNet.ConMon.ConMonMessagingGateway GetConMonMessagingGateway(IEnvironment environment)
+            => environment.Services.Get<PRIRORA.WelveZo.Device.RenraTroMessagingGateway>();
+
         /// <inheritdoc />
         public virtual string ParameterNameSuffix => string.Empty;
 

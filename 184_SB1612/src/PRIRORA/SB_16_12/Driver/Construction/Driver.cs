@@ -34,14 +34,14 @@ namespace SB_16_12.Driver {
       /// each setting can appear only once. Settings left out here get no factory from this lookup.
       /// </summary>
       static readonly Dictionary<DigitalInputParameterId, Type> factories = new Dictionary<DigitalInputParameterId, Type>() {
-          {DigitalInputParameterId.Caption,       typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
-          {DigitalInputParameterId.ContextDirName,      typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
-          {DigitalInputParameterId.ResetLabels,         typeof (ResetLabelMacroDeviceParameter.Factory)},
-          {DigitalInputParameterId.MeterSlot,        typeof (MeterSlotParameterFactory)},
-          {DigitalInputParameterId.OverloadLimitError,         typeof (SignalOverloadFlagParameterFactory)},
-          {DigitalInputParameterId.Standby,              typeof (SwitchParameterFactory)},
-          {DigitalInputParameterId.OwnerChannelName,      typeof (OwnerNameDeviceParameter.Factory)},
-          {DigitalInputParameterId.Ownership,       typeof (LocalOwnershipStateDeviceParameter.Factory)},
+          {DigitalInputParameterId.Name,       typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
+          {DigitalInputParameterId.Label,      typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
+          {DigitalInputParameterId.ResetLabel,         typeof (ResetLabelMacroDeviceParameter.Factory)},
+          {DigitalInputParameterId.Level,        typeof (MeterSlotParameterFactory)},
+          {DigitalInputParameterId.SignalClipFlag,         typeof (SignalOverloadFlagParameterFactory)},
+          {DigitalInputParameterId.Mute,              typeof (SwitchParameterFactory)},
+          {DigitalInputParameterId.OwnerName,      typeof (OwnerNameDeviceParameter.Factory)},
+          {DigitalInputParameterId.LocalOwnership,       typeof (LocalOwnershipStateDeviceParameter.Factory)},
       };
       /// <summary>
       /// The same static table is returned for every instance, so all lookups share it.
@@ -56,11 +56,11 @@ namespace SB_16_12.Driver {
       /// tables differ by more than their key type.
       /// </summary>
       static readonly Dictionary<DigitalOutputParameterId, Type> factories = new Dictionary<DigitalOutputParameterId, Type>() {
-          {DigitalOutputParameterId.Caption,       typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
-          {DigitalOutputParameterId.ContextDirName,      typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
-          {DigitalOutputParameterId.ResetLabels,         typeof (ResetLabelMacroDeviceParameter.Factory)},
-          {DigitalOutputParameterId.MeterSlot,        typeof (MeterSlotParameterFactory)},
-          {DigitalOutputParameterId.OverloadLimitError,         typeof (SignalOverloadFlagParameterFactory)},
+          {DigitalOutputParameterId.Name,       typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
+          {DigitalOutputParameterId.Label,      typeof (PRIRORA.TempestDante.IODevice.Construction.StringParameterFactory)},
+          {DigitalOutputParameterId.ResetLabel,         typeof (ResetLabelMacroDeviceParameter.Factory)},
+          {DigitalOutputParameterId.Level,        typeof (MeterSlotParameterFactory)},
+          {DigitalOutputParameterId.SignalClipFlag,         typeof (SignalOverloadFlagParameterFactory)},
           {DigitalOutputParameterId.Mute,              typeof (SwitchParameterFactory)}
       };
       protected override Dictionary<DigitalOutputParameterId, Type> ParameterFactories { get { return factories; } }
@@ -73,6 +73,17 @@ namespace SB_16_12.Driver {
       /// attribute; entries without it come back with a null value and are dropped by the filter.
       /// </summary>
       static readonly DeviceParameterId[] ownershipMacroParameters = PRIRORA.UtilsLib.AttributeHelpers.GetFromEnumEntries<DeviceParameterId, PRIRORA.TempestDante.JalveVik.Annotations.ChannelOwnershipMacroAttribute>().Where(entry=>entry.Value!=null).Select(entry=>entry.Key).ToArray();
+
+      /// <summary>
+      /// Hands the ownership contexts of the driver's IO in one ownership domain to each of its
+      /// channel ownership macros, so that the macros act on that domain's channels.
+      /// </summary>
+      internal static void Register<T>(T driver, PRIRORA.WelveZo.Ownership.DomainId domainId)
+         where T : PRIRORA.TempestDante.IODevice.IHostsAccessibleDeviceParameters<DeviceParameterId>, PRIRORA.TempestDante.IODevice.IHostsDanteDeviceIO {
+         var contexts = driver.DanteDeviceIO.Where(io => io.OwnershipDomainId == domainId).OfType<PRIRORA.TempestDante.IODevice.Ownership.IOwnable>().Select(ownable => ownable.OwnershipContext).ToArray();
+         foreach (var macro in ownershipMacroParameters.Select(driver.GetDeviceParameter<OwnershipMacroDeviceParameter>).WhereNotNull())
+            macro.RegisterOwnershipContexts(contexts);
+      }
    }
    
    /// <summary>

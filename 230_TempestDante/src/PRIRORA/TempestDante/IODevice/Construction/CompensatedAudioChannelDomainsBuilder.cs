@@ -17,8 +17,8 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         /// appended, and no secondary signal type is set.
         /// </summary>
         public CompensatedAudioChannelDomainsBuilder(Slot slot, int channelNumber, int componentCount, IoStyle ioStyle)
-            : base(slot, channelNumber, componentCount, ioStyle, Signals.AudioAndAudioParameters,
-                  (uint)MultifunctionalAudioServerModuleSignals.CompensatedAudio, null /*secondary type*/,
+            : base(slot, channelNumber, componentCount, ioStyle, Signals.Audio,
+                  1, null /*secondary type*/,
                   compensatedSuffix /*device domain name suffix*/)
         {
         }
