@@ -50,13 +50,13 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         ///     0 or more independently manageable device IOs.
         /// </returns>
         /// <remarks>
-        ///     One IO per event is built only for the input IO style; for any other IO style an empty array is returned.
+        ///     One IO per event is built only for the source (input) profile; for any other IO style an empty array is returned.
         /// </remarks>
         public sealed override DeviceIO[] BuildDeviceIO(IoFamilyProfile ioFamilyProfile)
         {
-            // Only the input style gets event IOs; every other style gets an empty array
+            // Only the source (input) profile gets event IOs; every other style gets an empty array
             // rather than null.
-            if (ioFamilyProfile.IoStyle == NetworkTypes.RoutingAssignerArgs.IoStyle.Input)
+            if (ioFamilyProfile.IoStyle == NetworkTypes.RoutingAssignerArgs.IoStyle.Source)
             {
                 Slot slot = ioFamilyProfile.Slot;
                 // One IO is built for each declared EventId value, in the order Enum.GetValues
