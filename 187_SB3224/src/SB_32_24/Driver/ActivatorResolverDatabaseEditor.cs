@@ -32,11 +32,11 @@ namespace SB_32_24.Driver
         /// </summary>
         private static readonly Dictionary<DigitalOutputParameterId, Type> outputID = new Dictionary<DigitalOutputParameterId, Type>()
         {
-            {DigitalOutputParameterId.SecondaryLabel,  typeof(StringParameterFactory)},
-            {DigitalOutputParameterId.PrimaryLabel,  typeof(StringParameterFactory)},
-            {DigitalOutputParameterId.ResetPrimaryAndSecondaryLabels,  typeof(ResetLabelMacroDeviceParameter.Factory)},
-            {DigitalOutputParameterId.MeterSlot,  typeof(MeterSlotParameterFactory)},
-            {DigitalOutputParameterId.SignalOverload,  typeof(SignalOverloadFlagParameterFactory)},
+            {DigitalOutputParameterId.Name,  typeof(StringParameterFactory)},
+            {DigitalOutputParameterId.Label,  typeof(StringParameterFactory)},
+            {DigitalOutputParameterId.ResetLabel,  typeof(ResetLabelMacroDeviceParameter.Factory)},
+            {DigitalOutputParameterId.Level,  typeof(MeterSlotParameterFactory)},
+            {DigitalOutputParameterId.SignalClipFlag,  typeof(SignalOverloadFlagParameterFactory)},
             {DigitalOutputParameterId.Mute,  typeof(SwitchParameterFactory)}
         };
 

@@ -10,7 +10,6 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Redundancy;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 using System.ComponentModel.Composition;
@@ -26,7 +25,7 @@ namespace SB_32_24.Driver
     [SB_32_24_Specification(32, 0, 0, 0, 0, 0, 0, 0, ImplementsRenraTroProtocol = true)]
     [DeviceClassification("SB 32.24 B", false)]
     [DeviceContracts]
-    internal sealed class ActivityServiceDatabaseEditor
+    internal sealed class SB_32_24_B_DeviceDriver
         : StubDatabaseEditor<CompensatedDeviceParameterId>
     {
         /// <summary>
@@ -55,7 +54,7 @@ namespace SB_32_24.Driver
         /// <summary>
         /// All construction work, including ownership enforcement, happens in the base constructor.
         /// </summary>
-        public ActivityServiceDatabaseEditor(IHostsDevices host, ushort indexOnHost)
+        public SB_32_24_B_DeviceDriver(IHostsDevices host, ushort indexOnHost)
             : base(host, indexOnHost)
         {
         }
@@ -72,7 +71,7 @@ namespace SB_32_24.Driver
         protected override void BuildAndRegisterIO(Host netHost)
         {
             base.BuildAndRegisterIO(netHost);
-            DeviceIOCollection analogueIO = base.GetDeviceIOCollection(SubHostId.AnalogueAudio);
+            DeviceIOCollection analogueIO = base.GetDeviceIOCollection(SubHostId.Audio);
             // Connection state binding runs before switch registration so every input is fully
             // wired before its switches feed the logical OR.
             ReduceDatabaseAndExtractControl(analogueIO);
@@ -81,7 +80,7 @@ namespace SB_32_24.Driver
 
         protected override LocalOwnershipStateDeviceParameter GetLocalOwnershipStateParameter()
         {
-            return base.GetDeviceParameter<LocalOwnershipStateDeviceParameter>(CompensatedDeviceParameterId.LocalOwnershipState);
+            return base.GetDeviceParameter<LocalOwnershipStateDeviceParameter>(CompensatedDeviceParameterId.LocalOwnership);
         }
 
         /// <summary>
@@ -91,7 +90,7 @@ namespace SB_32_24.Driver
         public void ReduceDatabaseAndExtractControl(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
-            var connectionState = ParametersById[CompensatedDeviceParameterId.ProcessGroupConnectionState] as IntDeviceParameter;
+            var connectionState = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
             foreach (ToolboxProviderDatabaseEditor input in collection.Inputs.Cast<ToolboxProviderDatabaseEditor>())
             {
                 input.BatchBuildFileAndExtractControl(connectionState);
@@ -105,13 +104,13 @@ namespace SB_32_24.Driver
         public void IncreaseConnectionAndExtractControl(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
-            BoolDeviceParameter<bool>[] switches = collection.Inputs.Cast<ToolboxProviderDatabaseEditor>().SelectMany(input => input.ProcessGroupAndExtractControl).ToArray();
-            GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.EnableProcessGroup).RegisterSwitchParameters(switches);
+            BoolDeviceParameter<bool>[] switches = collection.Inputs.Cast<ToolboxProviderDatabaseEditor>().SelectMany(input => input.OverloadFlagParameters).ToArray();
+            GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.AnySignalClipped).RegisterSwitchParameters(switches);
         }
 
-        internal sealed class DeploymentLoaderDatabaseEditor : GroupLoaderDatabaseEditor<ActivityServiceDatabaseEditor>
+        internal sealed class Factory : GroupLoaderDatabaseEditor<SB_32_24_B_DeviceDriver>
         {
-            internal DeploymentLoaderDatabaseEditor(SB_32_24_B_DeviceClassification classification)
+            internal Factory(SB_32_24_B_DeviceClassification classification)
                 : base(classification)
             {
             }
@@ -121,7 +120,7 @@ namespace SB_32_24.Driver
             /// </summary>
             protected override DeviceDriverBase CreateDevice(IHostsDevices host, ushort indexOnHost)
             {
-                return new ActivityServiceDatabaseEditor(host, indexOnHost);
+                return new SB_32_24_B_DeviceDriver(host, indexOnHost);
             }
         }
     }

@@ -24,7 +24,7 @@ namespace SB_32_24.Driver
                 slot,
                 index,
                 (ushort)1,
-                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Line))
+                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output))
         {
         }
 
@@ -86,5 +86,7 @@ namespace SB_32_24.Driver
 
         /// <inheritdoc/>
         public override SeverityTraceSource Trace => traceSource;
+
+        protected override string ParameterNamePrefix => "SB_32_24.AnalogueOutput.";
     }
 }

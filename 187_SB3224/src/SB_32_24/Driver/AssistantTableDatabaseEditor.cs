@@ -44,12 +44,12 @@ namespace SB_32_24.Driver
         /// </summary>
         private static readonly Dictionary<CompensatedDeviceParameterId, Type> outputID = new Dictionary<CompensatedDeviceParameterId, Type>()
         {
-            {CompensatedDeviceParameterId.SampleRate,  typeof(IntParameterFactory)},
-            {CompensatedDeviceParameterId.OutputMute,  typeof(LogicalOrParameterFactory)},
-            {CompensatedDeviceParameterId.SignalOverload,  typeof(LogicalOrParameterFactory)},
-            {CompensatedDeviceParameterId.Owner,  typeof(OwnerNameDeviceParameter.Factory)},
-            {CompensatedDeviceParameterId.Ownership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
-            {CompensatedDeviceParameterId.OutputMuteAll,  typeof(SwitchParameterFactory)}
+            {CompensatedDeviceParameterId.OperatingLevel,  typeof(IntParameterFactory)},
+            {CompensatedDeviceParameterId.AnySignalClipped,  typeof(LogicalOrParameterFactory)},
+            {CompensatedDeviceParameterId.AnyAttentionEngaged,  typeof(LogicalOrParameterFactory)},
+            {CompensatedDeviceParameterId.OwnerName,  typeof(OwnerNameDeviceParameter.Factory)},
+            {CompensatedDeviceParameterId.LocalOwnership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
+            {CompensatedDeviceParameterId.DeviceProtect,  typeof(SwitchParameterFactory)}
         };
     }
 }

@@ -15,11 +15,11 @@ namespace SB_32_24.Driver
         private static readonly Dictionary<ChannelSwitchInputParameterId, Type> factories = new Dictionary<ChannelSwitchInputParameterId, Type>
         {
             {
-                ChannelSwitchInputParameterId.Input1Switch,
+                ChannelSwitchInputParameterId.Enable,
                 typeof(SwitchParameterFactory)
             },
             {
-                ChannelSwitchInputParameterId.Input2Switch,
+                ChannelSwitchInputParameterId.SrcInput,
                 typeof(SwitchParameterFactory)
             }
         };

@@ -17,7 +17,7 @@ namespace SB_32_24.Driver
         private static readonly Dictionary<AnalogueInputParameterId, Type> factories = new Dictionary<AnalogueInputParameterId, Type>
         {
             {
-                AnalogueInputParameterId.DeviceName,
+                AnalogueInputParameterId.Name,
                 typeof(StringParameterFactory)
             },
             {
@@ -25,7 +25,7 @@ namespace SB_32_24.Driver
                 typeof(StringParameterFactory)
             },
             {
-                AnalogueInputParameterId.ResetLabelMacro,
+                AnalogueInputParameterId.ResetLabel,
                 typeof(ResetLabelMacroDeviceParameter.Factory)
             },
             {
@@ -33,39 +33,39 @@ namespace SB_32_24.Driver
                 typeof(MeterSlotParameterFactory)
             },
             {
-                AnalogueInputParameterId.SignalOverloadFlag,
+                AnalogueInputParameterId.LevelClipFlag,
                 typeof(SignalOverloadFlagParameterFactory)
             },
             {
-                AnalogueInputParameterId.Switch,
+                AnalogueInputParameterId.Mute,
                 typeof(SwitchParameterFactory)
             },
             {
-                AnalogueInputParameterId.AnalogueGainMode,
+                AnalogueInputParameterId.Mode,
                 typeof(AnalogueInputModeDeviceParameter.ParameterFactory)
             },
             {
-                AnalogueInputParameterId.RequestedGain,
+                AnalogueInputParameterId.MicGain,
                 typeof(GainParameterFactory)
             },
             {
-                AnalogueInputParameterId.ActualGain,
+                AnalogueInputParameterId.LineGain,
                 typeof(GainParameterFactory)
             },
             {
-                AnalogueInputParameterId.Phantom48VPower,
+                AnalogueInputParameterId.PhantomPower,
                 typeof(SwitchParameterFactory)
             },
             {
-                AnalogueInputParameterId.LowCutSwitch,
+                AnalogueInputParameterId.Pad,
                 typeof(SwitchParameterFactory)
             },
             {
-                AnalogueInputParameterId.LowCutFrequencyRaw,
+                AnalogueInputParameterId.PadAmount,
                 typeof(IntParameterFactory)
             },
             {
-                AnalogueInputParameterId.PadSwitch,
+                AnalogueInputParameterId.Attention,
                 typeof(SwitchParameterFactory)
             },
             {
@@ -73,39 +73,39 @@ namespace SB_32_24.Driver
                 typeof(OwnerNameDeviceParameter.Factory)
             },
             {
-                AnalogueInputParameterId.LocalOwnershipState,
+                AnalogueInputParameterId.LocalOwnership,
                 typeof(LocalOwnershipStateDeviceParameter.Factory)
             },
             {
-                AnalogueInputParameterId.CompensatedGain,
+                AnalogueInputParameterId.MicGainCompensationPoint,
                 typeof(CompensatedGainParameterFactory)
             },
             {
-                AnalogueInputParameterId.CompensatedTrimGain,
+                AnalogueInputParameterId.MicGainCompensatingTrim,
                 typeof(CompensatingTrimGainParameterFactory)
             },
             {
-                AnalogueInputParameterId.ResetGainCompensation,
+                AnalogueInputParameterId.ResetMicGainCompensation,
                 typeof(PRIRORA.SB_32_24.Driver.Construction.ResetGainCompensationDeviceParameterFactory)
             },
             {
-                AnalogueInputParameterId.ActualCompensatedGain,
+                AnalogueInputParameterId.LineGainCompensationPoint,
                 typeof(CompensatedGainParameterFactory)
             },
             {
-                AnalogueInputParameterId.ActualCompensatedTrimGain,
+                AnalogueInputParameterId.LineGainCompensatingTrim,
                 typeof(CompensatingTrimGainParameterFactory)
             },
             {
-                AnalogueInputParameterId.ResetActualGainCompensation,
+                AnalogueInputParameterId.ResetLineGainCompensation,
                 typeof(PRIRORA.SB_32_24.Driver.Construction.ResetGainCompensationDeviceParameterFactory)
             },
             {
-                AnalogueInputParameterId.CompensatedGainClipping,
+                AnalogueInputParameterId.UncompensatedSignalClipFlag,
                 typeof(LatchingFlagDeviceParameter.Factory)
             },
             {
-                AnalogueInputParameterId.ShadowedGainClipping,
+                AnalogueInputParameterId.CompensatedSignalClipFlag,
                 typeof(LatchingFlagDeviceParameter.Factory)
             }
         };

@@ -35,18 +35,18 @@ namespace SB_32_24.Driver
         /// </summary>
         private static readonly Dictionary<DeviceParameterId, Type> outputID = new Dictionary<DeviceParameterId, Type>()
         {
-            {DeviceParameterId.SampleRate,  typeof(IntParameterFactory)},
-            {DeviceParameterId.SystemSignalOverload,  typeof(LogicalOrParameterFactory)},
-            {DeviceParameterId.Switch,  typeof(MultiSwitchStateParameterFactory)},
-            {DeviceParameterId.OutputMute,  typeof(LogicalOrParameterFactory)},
-            {DeviceParameterId.Switches,  typeof(MultiSwitchStateParameterFactory)},
-            {DeviceParameterId.Owner,  typeof(OwnerNameDeviceParameter.Factory)},
-            {DeviceParameterId.Ownership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
-            {DeviceParameterId.OwnOrTakeAllUnowned,  typeof(OwnAllUnownedDomainsDeviceParameter.Factory)},
-            {DeviceParameterId.OwnAll,  typeof(OwnOrTakeAllDomainsDeviceParameter.Factory)},
-            {DeviceParameterId.ReleaseAllOwned,  typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory)},
-            {DeviceParameterId.RestartAlert,  typeof(ComparisonParameterFactory)},
-            {DeviceParameterId.SwitchAll,  typeof(SwitchParameterFactory)},
+            {DeviceParameterId.OperatingLevel,  typeof(IntParameterFactory)},
+            {DeviceParameterId.AnySignalClipped,  typeof(LogicalOrParameterFactory)},
+            {DeviceParameterId.AttentionClearAll,  typeof(MultiSwitchStateParameterFactory)},
+            {DeviceParameterId.AnyAttentionEngaged,  typeof(LogicalOrParameterFactory)},
+            {DeviceParameterId.RecalibrateAll,  typeof(MultiSwitchStateParameterFactory)},
+            {DeviceParameterId.OwnerName,  typeof(OwnerNameDeviceParameter.Factory)},
+            {DeviceParameterId.LocalOwnership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
+            {DeviceParameterId.OwnAllUnownedChannels,  typeof(OwnAllUnownedDomainsDeviceParameter.Factory)},
+            {DeviceParameterId.OwnOrTakeAllChannels,  typeof(OwnOrTakeAllDomainsDeviceParameter.Factory)},
+            {DeviceParameterId.ReleaseAllOwnedChannels,  typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory)},
+            {DeviceParameterId.ChannelSwitchesEnabled,  typeof(ComparisonParameterFactory)},
+            {DeviceParameterId.DeviceProtect,  typeof(SwitchParameterFactory)},
             {DeviceParameterId.DeviceReset,  typeof(ResetDeviceMacroDeviceParameter.Factory)}
         };
     }

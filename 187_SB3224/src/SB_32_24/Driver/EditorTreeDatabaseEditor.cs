@@ -30,7 +30,7 @@ namespace SB_32_24.Driver
         /// </summary>
         private static readonly Dictionary<DanteModuleParameterId, Type> outputID = new Dictionary<DanteModuleParameterId, Type>()
         {
-            {DanteModuleParameterId.SampleRate,  typeof(SwitchParameterFactory)}
+            {DanteModuleParameterId.Fitted,  typeof(SwitchParameterFactory)}
         };
     }
 }

@@ -38,14 +38,14 @@ namespace SB_32_24.Driver
         /// </summary>
         private static readonly Dictionary<DigitalInputParameterId, Type> outputID = new Dictionary<DigitalInputParameterId, Type>()
         {
-            {DigitalInputParameterId.SecondaryLabel,  typeof(StringParameterFactory)},
-            {DigitalInputParameterId.PrimaryLabel,  typeof(StringParameterFactory)},
-            {DigitalInputParameterId.ResetPrimaryAndSecondaryLabels,  typeof(ResetLabelMacroDeviceParameter.Factory)},
-            {DigitalInputParameterId.MeterSlot,  typeof(MeterSlotParameterFactory)},
-            {DigitalInputParameterId.SignalOverload,  typeof(SignalOverloadFlagParameterFactory)},
+            {DigitalInputParameterId.Name,  typeof(StringParameterFactory)},
+            {DigitalInputParameterId.Label,  typeof(StringParameterFactory)},
+            {DigitalInputParameterId.ResetLabel,  typeof(ResetLabelMacroDeviceParameter.Factory)},
+            {DigitalInputParameterId.Level,  typeof(MeterSlotParameterFactory)},
+            {DigitalInputParameterId.SignalClipFlag,  typeof(SignalOverloadFlagParameterFactory)},
             {DigitalInputParameterId.Mute,  typeof(SwitchParameterFactory)},
-            {DigitalInputParameterId.Owner,  typeof(OwnerNameDeviceParameter.Factory)},
-            {DigitalInputParameterId.Ownership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
+            {DigitalInputParameterId.OwnerName,  typeof(OwnerNameDeviceParameter.Factory)},
+            {DigitalInputParameterId.LocalOwnership,  typeof(LocalOwnershipStateDeviceParameter.Factory)},
         };
     }
 }

@@ -16,11 +16,11 @@ namespace SB_32_24.Driver
         private static readonly Dictionary<DanteModuleWithSrcParameterId, Type> factories = new Dictionary<DanteModuleWithSrcParameterId, Type>
         {
             {
-                DanteModuleWithSrcParameterId.MonoSum,
+                DanteModuleWithSrcParameterId.Fitted,
                 typeof(SwitchParameterFactory)
             },
             {
-                DanteModuleWithSrcParameterId.GeminiEnable,
+                DanteModuleWithSrcParameterId.SrcEnabled,
                 typeof(SwitchParameterFactory)
             }
         };

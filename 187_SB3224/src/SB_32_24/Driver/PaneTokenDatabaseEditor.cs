@@ -17,7 +17,7 @@ namespace SB_32_24.Driver
         private static readonly Dictionary<AnalogueOutputParameterId, Type> factories = new Dictionary<AnalogueOutputParameterId, Type>
         {
             {
-                AnalogueOutputParameterId.DeviceName,
+                AnalogueOutputParameterId.Name,
                 typeof(StringParameterFactory)
             },
             {
@@ -25,7 +25,7 @@ namespace SB_32_24.Driver
                 typeof(StringParameterFactory)
             },
             {
-                AnalogueOutputParameterId.ResetLabelMacro,
+                AnalogueOutputParameterId.ResetLabel,
                 typeof(ResetLabelMacroDeviceParameter.Factory)
             },
             {
@@ -33,11 +33,11 @@ namespace SB_32_24.Driver
                 typeof(MeterSlotParameterFactory)
             },
             {
-                AnalogueOutputParameterId.SignalOverloadFlag,
+                AnalogueOutputParameterId.SignalClipFlag,
                 typeof(SignalOverloadFlagParameterFactory)
             },
             {
-                AnalogueOutputParameterId.Switch,
+                AnalogueOutputParameterId.Mute,
                 typeof(SwitchParameterFactory)
             }
         };

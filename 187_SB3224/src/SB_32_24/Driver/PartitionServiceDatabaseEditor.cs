@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SB_32_24;
+using PRIRORA.SB_32_24.Driver;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 

@@ -4,6 +4,7 @@ namespace SB_32_24.Driver
     using PRIRORA.SB_32_24;
     using PRIRORA.Severity;
     using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
     using PRIRORA.TempestDante.IODevice;
     using PRIRORA.TempestDante.IODevice.Construction;
     using PRIRORA.TempestDante.IODevice.Control;
@@ -74,7 +75,7 @@ namespace SB_32_24.Driver
                                                  // One provider is shared by both channels of a pair,
                                                  // so the two channels get domains from the same pair
                                                  // index.
-                                                 RensaviaAudioChannelDomainsProvider provider = new RensaviaAudioChannelDomainsProvider(slot, (uint)pair, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Mono, 1u);
+                                                 RensaviaAudioChannelDomainsProvider provider = new RensaviaAudioChannelDomainsProvider(slot, (uint)pair, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input, 1u);
                                                  return RensaviaAudioHelpers.NumbersInPair.Select(number => new QueueAttributeDatabaseEditor(provider.GetDomainsProvider(number)));
                                              })
                                             .ToArray();
@@ -120,6 +121,8 @@ namespace SB_32_24.Driver
         public override SeverityTraceSource Trace => traceSource;
 
         /// <inheritdoc/>
-        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.Line;
+        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.DigitalInputChannel;
+
+        protected override string ParameterNamePrefix => "SB_32_24.DigitalInput.";
     }
 }

@@ -6,7 +6,6 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Redundancy;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
@@ -62,7 +61,7 @@ namespace SB_32_24.Driver
                 using (var builder = new ActivityDatabaseEditor() { Count = count })
                 {
                     var binder = new ChannelSwitchOwnershipBinder();
-                    DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.Misc,
+                    DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.ChannelSwitch,
                         builder);
                     // The ownership state comes from the derived class, which must return a built
                     // parameter here. Every input must be a ChannelSwitchInput, or the cast
@@ -99,7 +98,7 @@ namespace SB_32_24.Driver
                 using (var builder = new ComponentSetDatabaseEditor() { Count = count })
                 {
                     var binder = new DanteModuleOwnershipBinder();
-                    DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.Dante,
+                    DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.DanteModule,
                         builder);
                     binder.ownershipState = GetLocalOwnershipStateParameter();
                     (from DanteModule module in collection.Inputs.OfType<DanteModule>()
@@ -146,7 +145,7 @@ namespace SB_32_24.Driver
         /// </summary>
         protected override string NameFromSubHostId(SubHostId subHostId)
         {
-            if (subHostId == SubHostId.AnalogueAudio)
+            if (subHostId == SubHostId.Audio)
             {
                 return "Analogue";
             }

@@ -40,7 +40,7 @@ namespace SB_32_24.Driver
                 slot,
                 index,
                 (ushort)1,
-                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Mono))
+                PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // The plain gain and its compensated counterpart are handed over together so one range
             // configuration keeps both parameters in step.
@@ -49,7 +49,7 @@ namespace SB_32_24.Driver
                 MicGain.ConfigureMicGainRange);
             // Mute is wired as a channel-level range modifier on the mic gain only, with -30
             // passed as its adjustment; the line gain handler gets no such modifier.
-            this.micGainHandler.ConfigureChannelGainRangeModifiers(this.MuteParameter, -30);
+            this.micGainHandler.ConfigureChannelGainRangeModifiers(this.MuteParameter, -30, null);
             // Held as IDisposable so Dispose can release it; it is given this channel, so it must
             // be created after the parameters exist.
             this.micModeHandler = new MicModeAutoReadOnlyHandler<AnalogueInputParameterId>(this);
@@ -133,7 +133,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(AnalogueInputParameterId.Gain);
+                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(AnalogueInputParameterId.MicGain);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -147,7 +147,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(AnalogueInputParameterId.CompensatedGainSelection);
+                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(AnalogueInputParameterId.MicGainCompensationPoint);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -175,7 +175,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(AnalogueInputParameterId.LineIn_dB);
+                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(AnalogueInputParameterId.LineGain);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -189,7 +189,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(AnalogueInputParameterId.CompensatedLineIn_dB);
+                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(AnalogueInputParameterId.LineGainCompensationPoint);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -206,9 +206,9 @@ namespace SB_32_24.Driver
                 // Chooses the reset parameter by the live input mode, so callers must read this
                 // again after a mode change rather than cache it: Mic selects the mic reset, any
                 // other mode selects the line reset.
-                ResetGainCompensationDeviceParameter returnValue = (AnalogueInputMode)this.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.InputMode).Value == AnalogueInputMode.Mic
-                                                            ? this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.MicCompensationReset)
-                                                            : this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.LineCompensationReset);
+                ResetGainCompensationDeviceParameter returnValue = (AnalogueInputMode)this.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.Mode).Value == AnalogueInputMode.Mic
+                                                            ? this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.ResetMicGainCompensation)
+                                                            : this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(AnalogueInputParameterId.ResetLineGainCompensation);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -233,7 +233,7 @@ namespace SB_32_24.Driver
         public override SeverityTraceSource Trace => traceSource;
 
         /// <inheritdoc/>
-        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.Microphone;
+        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.AnalogueInputChannel;
 
         /// <inheritdoc />
         protected override void Dispose(bool disposing)
@@ -253,5 +253,18 @@ namespace SB_32_24.Driver
                 base.Dispose(disposing);
             }
         }
+
+        /// <summary>
+        /// The channel's overload flags: its signal overload flag and the latched clip flags before
+        /// and after gain compensation.
+        /// </summary>
+        public IEnumerable<PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>> OverloadFlagParameters => new PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>[]
+        {
+            SignalOverloadFlagParameter,
+            GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.UncompensatedSignalClipFlag),
+            GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.CompensatedSignalClipFlag)
+        };
+
+        protected override string ParameterNamePrefix => "SB_32_24.AnalogueInput.";
     }
 }

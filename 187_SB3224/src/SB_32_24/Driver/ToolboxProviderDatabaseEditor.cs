@@ -35,7 +35,7 @@ namespace SB_32_24.Driver
         /// <param name="slot">The slot for this channel.</param>
         /// <param name="index">Channel index.</param>
         private ToolboxProviderDatabaseEditor(Slot slot, int index)
-            : base(new CompensatedAudioChannelDomainsBuilder(slot, index, 1, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Mono))
+            : base(new CompensatedAudioChannelDomainsBuilder(slot, index, 1, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // Gain and compensated gain share one handler so their ranges stay aligned.
             this.micGainHandler = new GainAdjustmentHandler(
@@ -43,7 +43,7 @@ namespace SB_32_24.Driver
                 MicGain.ConfigureMicGainRange);
             // Mute modifies the mic gain range only, with the same -30 as the plain analogue
             // input.
-            this.micGainHandler.ConfigureChannelGainRangeModifiers(this.MuteParameter, -30);
+            this.micGainHandler.ConfigureChannelGainRangeModifiers(this.MuteParameter, -30, null);
 
             // The line handler gets no channel-level modifier.
             this.lineGainHandler = new GainAdjustmentHandler(
@@ -126,7 +126,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(CompensatedAnalogueInputParameterId.Gain);
+                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(CompensatedAnalogueInputParameterId.MicGain);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -140,7 +140,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.CompensatedGainSelection);
+                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.MicGainCompensationPoint);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -168,7 +168,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(CompensatedAnalogueInputParameterId.LineIn_dB);
+                GainDeviceParameter returnValue = this.GetDeviceParameter<GainDeviceParameter>(CompensatedAnalogueInputParameterId.LineGain);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -182,7 +182,7 @@ namespace SB_32_24.Driver
         {
             get
             {
-                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.CompensatedLineIn_dB);
+                CompensatedGainDeviceParameter returnValue = this.GetDeviceParameter<CompensatedGainDeviceParameter>(CompensatedAnalogueInputParameterId.LineGainCompensationPoint);
                 PriroraAssert.Assert(returnValue != null);
                 return returnValue;
             }
@@ -203,9 +203,21 @@ namespace SB_32_24.Driver
         }
 
         /// <inheritdoc/>
-        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.Microphone;
+        public override PRIRORA.WelveZo.Ownership.DomainId? OwnershipDomainId => PRIRORA.WelveZo.Ownership.DomainId.AnalogueInputChannel;
 
         /// <inheritdoc/>
         public override SeverityTraceSource Trace => traceSource;
+
+        /// <summary>
+        /// The channel's overload flags: its signal overload flag and the latched compensated clip
+        /// flag.
+        /// </summary>
+        public IEnumerable<PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>> OverloadFlagParameters => new PRIRORA.IODevice.Parameter.BoolDeviceParameter<bool>[]
+        {
+            SignalOverloadFlagParameter,
+            GetDeviceParameter<LatchingFlagDeviceParameter>(CompensatedAnalogueInputParameterId.CompensatedSignalClipFlag)
+        };
+
+        protected override string ParameterNamePrefix => "SB_32_24.CompensatedAnalogueInput.";
     }
 }

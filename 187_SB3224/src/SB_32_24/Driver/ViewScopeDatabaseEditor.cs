@@ -1,6 +1,7 @@
 using PRIRORA.SB_32_24;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Ownership;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 using System.Linq;
@@ -15,6 +16,21 @@ namespace SB_32_24.Driver
         /// computed once per process.
         /// </summary>
         private static readonly DeviceParameterId[] ownershipMacroParameterIds = AttributeHelpers.GetFromEnumEntries<DeviceParameterId, ChannelOwnershipMacroAttribute>().Where(entry => entry.Value != null).Select(entry => entry.Key).ToArray();
+
+        /// <summary>
+        /// Hands the ownership contexts of the driver's IO in one ownership domain to each of its
+        /// channel ownership macros, so that the macros act on that domain's channels.
+        /// </summary>
+        internal static void ExtractControl<TDevice>(TDevice driver, DomainId domainId)
+            where TDevice : IHostsAccessibleDeviceParameters<DeviceParameterId>, IHostsDanteDeviceIO
+        {
+            var matcher = new DomainMatcher<TDevice> { domainId = domainId };
+            var contexts = driver.DanteDeviceIO.Where(matcher.Matches).OfType<IOwnable>().Select(ownable => ownable.OwnershipContext).ToArray();
+            foreach (var macro in ownershipMacroParameterIds.Select(driver.GetDeviceParameter<OwnershipMacroDeviceParameter>).WhereNotNull())
+            {
+                macro.RegisterOwnershipContexts(contexts);
+            }
+        }
 
         private sealed class DomainMatcher<TDevice> where TDevice : IHostsAccessibleDeviceParameters<DeviceParameterId>, IHostsDanteDeviceIO
         {

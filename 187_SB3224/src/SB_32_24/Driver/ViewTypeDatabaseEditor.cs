@@ -16,7 +16,7 @@ namespace SB_32_24.Driver
         private static readonly Dictionary<DiagnosticEventParameterId, Type> factories = new Dictionary<DiagnosticEventParameterId, Type>
         {
             {
-                DiagnosticEventParameterId.NumberOfOccurrences,
+                DiagnosticEventParameterId.Count,
                 typeof(EventCountDeviceParameter.Factory)
             }
         };

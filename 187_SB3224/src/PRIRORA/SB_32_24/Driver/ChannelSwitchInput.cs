@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.Severity;
 using PRIRORA.SolraLor;
@@ -13,6 +14,8 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
+using PRIRORA.TempestDante.JalveVik.Annotations;
 
 namespace PRIRORA.SB_32_24.Driver
 {
@@ -20,7 +23,7 @@ namespace PRIRORA.SB_32_24.Driver
 	/// A mono analogue input whose single switchable parameter enables or disables the channel,
 	/// with snapshots and a local ownership enforcer.
 	/// </summary>
-	public class ChannelSwitchInput : DanteDeviceIO, ISnapshottable<ChannelSwitchInputParameterId>
+	public class ChannelSwitchInput : DanteDeviceIO<ChannelSwitchInputParameterId>
 	{
 		#region Instance Management
 		
@@ -28,7 +31,7 @@ namespace PRIRORA.SB_32_24.Driver
 		/// Public, unlike the channel drivers, so callers make one instance per channel number.
 		/// </summary>
 		public ChannelSwitchInput(Slot slot, int number)
-			: base(new DeviceIODomainsBuilder(slot, number, 1, IoStyle.MonoInput, Signals.Analogue, 1))
+			: base(new DeviceIODomainsBuilder(slot, number, 1, IoStyle.Input, Signals.Audio, 1))
 		{
 		}
 
@@ -38,7 +41,7 @@ namespace PRIRORA.SB_32_24.Driver
 
 		public BoolDeviceParameter<bool> EnabledParameter
 		{
-			 get {return enabledParameter;}
+			 get {return GetDeviceParameter<SwitchDeviceParameter>(ChannelSwitchInputParameterId.Enable);}
 		}
 
 		protected override string ParameterNamePrefix
@@ -46,33 +49,19 @@ namespace PRIRORA.SB_32_24.Driver
 			get {return "SB_32_24.ChannelSwitch.";}
 		}
 
-		public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
-		{
-			return conMonParametersBuilder;
-		}
-
-		#region ISnapshottable Members
-
-		EnumeratedParametersCollection<ChannelSwitchInputParameterId> ISnapshottable<ChannelSwitchInputParameterId>.SnapshotParameters
-		{
-			get {return snapshotParameters;}
-		}
-
 		/// <summary>
-		/// Passes through to the base snapshot logic so it can be reached through the non-generic
-		/// ISnapshottable.
+		/// Puts the parameters marked SubjectToOwnership under the device's local ownership state.
 		/// </summary>
-		Dictionary<object,object> ISnapshottable.TakeSnapshot()
+		public void BuildLocalOwnershipEnforcer(LocalOwnershipStateDeviceParameter ownershipState)
 		{
-			return this.TakeSnapshot();
+			ownershipEnforcer = new LocalOwnershipEnforcer(new OwnershipContext(
+				NetDomains,
+				ownershipState,
+				AttributeHelpers.GetFromEnumEntries<ChannelSwitchInputParameterId, SubjectToOwnershipAttribute>()
+					.Where(entry => entry.Value != null)
+					.Select(entry => GetDeviceParameter<DeviceParameter>(entry.Key))
+					.WhereNotNull()));
 		}
-
-		bool ISnapshottable.ApplySnapshot(Snapshot snapshot)
-		{
-			return this.ApplySnapshot(snapshot);
-		}
-
-		#endregion
 		
 		#endregion
 		
@@ -101,9 +90,6 @@ namespace PRIRORA.SB_32_24.Driver
 		
 		#endregion
 		
-		private IBuildsRenraTroDeviceParameters conMonParametersBuilder;
-		private SwitchDeviceParameter enabledParameter;
-		private EnumeratedParametersCollection<ChannelSwitchInputParameterId> snapshotParameters;
 		
 		/// <summary>
 		/// Releases all resource used by this <see cref="ChannelSwitchInput"/> object.
@@ -119,7 +105,7 @@ namespace PRIRORA.SB_32_24.Driver
 				{
 					// The ownership enforcer is only released on an explicit dispose, not from the
 					// finalizer.
-					ownershipEnforcer.Dispose();
+					ownershipEnforcer?.Dispose();
 				}
 			}
 			finally

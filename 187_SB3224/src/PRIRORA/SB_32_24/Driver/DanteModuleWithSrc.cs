@@ -1,3 +1,8 @@
+using System.Linq;
+using PRIRORA.IODevice.Parameter;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
+using PRIRORA.TempestDante.JalveVik.Annotations;
+using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
@@ -12,7 +17,7 @@ namespace PRIRORA.SB_32_24.Driver
     /// Dante module seen as a single audio input at the given slot and number, with parameters
     /// named under its own prefix.
     /// </summary>
-    public class DanteModuleWithSrc : DanteDeviceIO
+    public class DanteModuleWithSrc : DanteDeviceIO<DanteModuleWithSrcParameterId>
     {
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("SB_32_24.Driver.DanteModuleWithSrc");
@@ -20,7 +25,6 @@ namespace PRIRORA.SB_32_24.Driver
         protected override string ParameterNamePrefix => "SB_32_24.DanteModuleSrc.";
 
         private LocalOwnershipEnforcer ownershipEnforcer;
-        private IBuildsRenraTroDeviceParameters parametersBuilder;
 
         public override SeverityTraceSource Trace => trace;
 
@@ -29,9 +33,18 @@ namespace PRIRORA.SB_32_24.Driver
         {
         }
 
-        public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
+        /// <summary>
+        /// Puts the parameters marked SubjectToOwnership under the device's local ownership state.
+        /// </summary>
+        public void BuildLocalOwnershipEnforcer(LocalOwnershipStateDeviceParameter ownershipState)
         {
-            return parametersBuilder;
+            ownershipEnforcer = new LocalOwnershipEnforcer(new OwnershipContext(
+                NetDomains,
+                ownershipState,
+                AttributeHelpers.GetFromEnumEntries<DanteModuleWithSrcParameterId, SubjectToOwnershipAttribute>()
+                    .Where(entry => entry.Value != null)
+                    .Select(entry => GetDeviceParameter<DeviceParameter>(entry.Key))
+                    .WhereNotNull()));
         }
 
         /// <summary>
@@ -46,7 +59,7 @@ namespace PRIRORA.SB_32_24.Driver
                 {
                     // Reached only when disposing is true, so the enforcer is not touched from a
                     // finalizer.
-                    ownershipEnforcer.Dispose();
+                    ownershipEnforcer?.Dispose();
                 }
             }
             finally

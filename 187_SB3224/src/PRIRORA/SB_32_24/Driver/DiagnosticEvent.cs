@@ -1,6 +1,6 @@
 using PRIRORA.WelveZo;
 using PRIRORA.SolraLor.Domains;
-using DiagnosticEventBase = PRIRORA.TempestDante.IODevice.DiagnosticEvent;
+using DiagnosticEventBase = PRIRORA.TempestDante.IODevice.DiagnosticEvent<PRIRORA.SB_32_24.DiagnosticEventParameterId>;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.SB_32_24.Driver
@@ -11,7 +11,6 @@ namespace PRIRORA.SB_32_24.Driver
     /// </summary>
     public sealed class DiagnosticEvent : DiagnosticEventBase
     {
-        private IBuildsRenraTroDeviceParameters _parametersBuilder;
 
         /// <summary>
         /// Internal, so events are created only inside this driver.
@@ -24,11 +23,6 @@ namespace PRIRORA.SB_32_24.Driver
         protected override string ParameterNamePrefix
         {
             get { return "SB_32_24.DiagnosticEvent."; }
-        }
-
-        public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()
-        {
-            return _parametersBuilder;
         }
     }
 }

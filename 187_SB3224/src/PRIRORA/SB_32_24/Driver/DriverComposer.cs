@@ -1,4 +1,6 @@
+using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
+using PRIRORA.SB_32_24.Driver.Construction;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.SB_32_24.Driver
@@ -38,7 +40,7 @@ namespace PRIRORA.SB_32_24.Driver
             // classification.
             GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactories(new DeviceDriverFactory[]
             {
-                new global::SB_32_24.Driver.SB_32_24_A_DeviceDriver.Factory(new SB_32_24_A_DeviceClassification()),
+                new SB_32_24_A_DeviceDriver.Factory(new SB_32_24_A_DeviceClassification()),
                 new global::SB_32_24.Driver.SB_32_24_B_DeviceDriver.Factory(new SB_32_24_B_DeviceClassification())
             });
         }
@@ -49,6 +51,21 @@ namespace PRIRORA.SB_32_24.Driver
 
         private static void RegisterDeviceTypes()
         {
+            // The driver's own parameter factory and the lookups that name the factory of each
+            // parameter id; nothing else registers them.
+            ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
+            ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+                new global::SB_32_24.Driver.DirectorySerializerDatabaseEditor(),
+                new global::SB_32_24.Driver.AssistantTableDatabaseEditor(),
+                new global::SB_32_24.Driver.DatabaseQueueDatabaseEditor(),
+                new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
+                new global::SB_32_24.Driver.PaneTokenDatabaseEditor(),
+                new global::SB_32_24.Driver.FileManagerDatabaseEditor(),
+                new global::SB_32_24.Driver.ActivatorResolverDatabaseEditor(),
+                new global::SB_32_24.Driver.CommandSettingsDatabaseEditor(),
+                new global::SB_32_24.Driver.EditorTreeDatabaseEditor(),
+                new global::SB_32_24.Driver.OptionsTreeDatabaseEditor(),
+                new global::SB_32_24.Driver.ViewTypeDatabaseEditor());
         }
     }
 }

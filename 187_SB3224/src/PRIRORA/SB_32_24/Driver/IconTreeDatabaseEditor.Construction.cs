@@ -6,8 +6,10 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
+using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
 using PRIRORA.SolraLor.Domains;
 using static System.Linq.Enumerable;
+using Control = PRIRORA.TempestDante.IODevice.Control;
 
 namespace PRIRORA.SB_32_24.Driver
 {
@@ -55,7 +57,7 @@ namespace PRIRORA.SB_32_24.Driver
                  // One domains provider is shared by both channels of a pair; pair numbers start
                  // at 1, so a count of 16 gives pairs 1 to 8.
                  var pairProvider = new RensaviaAudioChannelDomainsProvider(
-                     slot, (uint)pairNumber, RoutingAssignerArgs.IoStyle.Output, 1u);
+                     slot, (uint)pairNumber, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Output, 1u);
                  // Each pair expands into one channel per entry of NumbersInPair, so the total
                  // equals count only when that holds two entries.
                  return RensaviaAudioHelpers.NumbersInPair
@@ -92,7 +94,7 @@ namespace PRIRORA.SB_32_24.Driver
             get
             {
 				var returnValue = GetDeviceParameter<Control.StringDeviceParameter>(
-					DigitalOutputParameterId.NameParameterId);
+					DigitalOutputParameterId.Name);
 				// A missing name parameter is treated as a construction fault rather than returned
 				// as null to callers.
 				PriroraAssert.Assert(returnValue != null);
@@ -109,7 +111,7 @@ namespace PRIRORA.SB_32_24.Driver
             get
             {
 				var returnValue = GetDeviceParameter<Control.StringDeviceParameter>(
-					DigitalOutputParameterId.LabelParameterId);
+					DigitalOutputParameterId.Label);
 				PriroraAssert.Assert(returnValue != null);
 				return returnValue;
 			}
@@ -126,5 +128,7 @@ namespace PRIRORA.SB_32_24.Driver
 				return log;
 			}
 		}
+
+        protected override string ParameterNamePrefix => "SB_32_24.DigitalOutput.";
     }
 }

@@ -17,6 +17,8 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 using PRIRORA.WelveZo;
 using PRIRORA.SB_32_24.Annotations;
+using PRIRORA.SolraLor.Parameters;
+using SB_32_24.Driver;
 
 namespace PRIRORA.SB_32_24.Driver
 {
@@ -25,17 +27,8 @@ namespace PRIRORA.SB_32_24.Driver
 	/// </summary>
 	[DeviceContracts]
 	[DeviceClassification("SB 32.24", false)]
-	[SB_32_24_Specification(
-		audioInputCount: 32,
-		audioOutputCount: 16,
-		rensaviaInputCount: 0,
-		rensaviaOutputCount: 0,
-		analogueInputCount: 8,
-		analogueOutputCount: 8,
-		bgndVisibleAnalogueInputCount: 2,
-		bgndVisibleAnalogueOutputCount: 4,
-		ImplementsRenraTroProtocol = true)]
-	internal sealed class PageTypeDatabaseEditor : StubDatabaseEditor<DeviceParameterId>
+	[SB_32_24_Specification(32, 16, 0, 0, 8, 8, 2, 4, ImplementsRenraTroProtocol = true)]
+	internal sealed class SB_32_24_A_DeviceDriver : StubDatabaseEditor<DeviceParameterId>
     {
         /// <summary>
         /// The audio IO collection.
@@ -53,11 +46,11 @@ namespace PRIRORA.SB_32_24.Driver
         private DeviceSampleRateHandler sampleRateHandler;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="PageTypeDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="SB_32_24_A_DeviceDriver"/> class.
         /// </summary>
         /// <param name="host">The host provider this driver is associated with.</param>
         /// <param name="indexOnHost">The index of the application in the IO model.</param>
-        public PageTypeDatabaseEditor(IHostsDevices host, ushort indexOnHost)
+        public SB_32_24_A_DeviceDriver(IHostsDevices host, ushort indexOnHost)
             : base(host, indexOnHost)
         {
         }
@@ -182,7 +175,7 @@ namespace PRIRORA.SB_32_24.Driver
         {
             var fileParameter =
                 this.GetDeviceParameter<ComparisonDeviceParameter>(
-                    DeviceParameterId.OwnershipDanteTransmitterCompatibilityCheckParameterID);
+                    DeviceParameterId.ChannelSwitchesEnabled);
             if (fileParameter != null)
             {
                 // This reads the routing device through the host, not the cached field, so it
@@ -212,8 +205,8 @@ namespace PRIRORA.SB_32_24.Driver
             this.InitializeSwitchParameters(this.audioIO);
             this.AttachToAnalogueInputModeChanges();
             this.IncreaseConnectionAndExtractControl(this.audioIO);
-            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.EthernetPrimaryDanteNetDomain);
-            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.EthernetSecondaryDanteNetDomain);
+            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.AnalogueInputChannel);
+            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.DigitalInputChannel);
             this.InitializeTxChannelsCountParameter();
             this.AttachChannelSwitchHandlers();
         }
@@ -223,10 +216,9 @@ namespace PRIRORA.SB_32_24.Driver
         /// </summary>
         /// <returns>LocalOwnershipStateDeviceParameter.</returns>
         protected override LocalOwnershipStateDeviceParameter
-            ReduceVectorAndExtractControl()
+            GetLocalOwnershipStateParameter()
         {
-            return GetDeviceParameter<LocalOwnershipStateDeviceParameter>(DeviceParameterId
-                .OwnershipLocalOwnershipStateParameterID);
+            return GetDeviceParameter<LocalOwnershipStateDeviceParameter>(DeviceParameterId.LocalOwnership);
         }
 
         /// <summary>
@@ -239,7 +231,7 @@ namespace PRIRORA.SB_32_24.Driver
             // The as-cast leaves this null if the parameter is absent or of another type, and that
             // null is passed on to every input.
             var buffer =
-                this.ParametersById[DeviceParameterId.AnalogueInputMuteControlParameterID]
+                this.ParametersById[DeviceParameterId.OperatingLevel]
                     as IntDeviceParameter;
             // The cast throws if any input is not of this channel type, so the audio sub-host must
             // hold only these inputs.
@@ -262,12 +254,12 @@ namespace PRIRORA.SB_32_24.Driver
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
                     from TemplateAttributeDatabaseEditor ai in audioIO.Inputs
                     select ai.GetDeviceParameter<SwitchDeviceParameter>(
-                        AnalogueInputParameterId.MuteParameterId))
+                        AnalogueInputParameterId.Attention))
                 .ToArray();
             this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(
-                 DeviceParameterId.PresenceModeParameterID).RegisterSwitchParameters(attachParameters);
+                 DeviceParameterId.AttentionClearAll).RegisterSwitchParameters(attachParameters);
             this.GetDeviceParameter<LogicalOrDeviceParameter>(
-                DeviceParameterId.OwnershipLogicalOrMuteParameterID)
+                DeviceParameterId.AnyAttentionEngaged)
                 .RegisterSwitchParameters(attachParameters);
         }
 
@@ -285,7 +277,7 @@ namespace PRIRORA.SB_32_24.Driver
                 in Enumerables.Flatten<AnalogueInputModeDeviceParameter>(
                     from TemplateAttributeDatabaseEditor argument in this.audioIO.Inputs
                     select argument.GetDeviceParameter<AnalogueInputModeDeviceParameter>(
-                        AnalogueInputParameterId.ModeParameterId))
+                        AnalogueInputParameterId.Mode))
                 .ToArray())
             {
                 aim.ValueUpdated += HandleAnalogueInputModeUpdated;
@@ -315,7 +307,7 @@ namespace PRIRORA.SB_32_24.Driver
 
             MultiSwitchStateDeviceParameter allResetGainCompensationParameter =
                 this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(
-                    DeviceParameterId.OwnershipMultiSwitchMuteStateParameterID);
+                    DeviceParameterId.RecalibrateAll);
             // Deregistering everything first makes each refresh a full replacement, so inputs
             // whose parameter changed with the mode are not registered twice or left stale.
             allResetGainCompensationParameter.DeregisterAllSwitchParameters();
@@ -328,14 +320,14 @@ namespace PRIRORA.SB_32_24.Driver
         private void AttachChannelSwitchHandlers()
         {
             DeviceIOCollection channelSwitchesDeviceIO = this
-                .GetDeviceIOCollection(SubHostId.ChannelSwitches);
+                .GetDeviceIOCollection(SubHostId.ChannelSwitch);
 
             if (channelSwitchesDeviceIO != null)
             {
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
                     from ChannelSwitchInput switchInput in channelSwitchesDeviceIO.Inputs
                     select switchInput.GetDeviceParameter<SwitchDeviceParameter>(
-                        ChannelSwitchInputParameterId.SwitchParameterId))
+                        ChannelSwitchInputParameterId.SrcInput))
                     .ForEach(this.AttachChannelSwitchHandler);
             }
         }
@@ -346,14 +338,14 @@ namespace PRIRORA.SB_32_24.Driver
         private void DetachChannelSwitchHandlers()
         {
             DeviceIOCollection channelSwitchesDeviceIO = this
-                .GetDeviceIOCollection(SubHostId.ChannelSwitches);
+                .GetDeviceIOCollection(SubHostId.ChannelSwitch);
 
             if (channelSwitchesDeviceIO != null)
             {
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
                     from ChannelSwitchInput switchInput in channelSwitchesDeviceIO.Inputs
                     select switchInput.GetDeviceParameter<SwitchDeviceParameter>(
-                        ChannelSwitchInputParameterId.SwitchParameterId))
+                        ChannelSwitchInputParameterId.SrcInput))
                     .ForEach(this.DetachChannelSwitchHandler);
             }
         }
@@ -439,7 +431,7 @@ namespace PRIRORA.SB_32_24.Driver
         {
             var allTxChannelsCountParameter =
                 this.GetDeviceParameter<ComparisonDeviceParameter>(
-                    DeviceParameterId.OwnershipDanteTransmitterCompatibilityCheckParameterID);
+                    DeviceParameterId.ChannelSwitchesEnabled);
             // The check holds only when both values are ints and the first is strictly lower; any
             // non-int value, including one not yet set, makes it false.
             allTxChannelsCountParameter.SetComparisonFunction(
@@ -454,7 +446,7 @@ namespace PRIRORA.SB_32_24.Driver
                 SB_32_24_SpecificationAttribute.GetValue(
                 this, attribute => attribute.RensaviaInputCount);
             // The limit is the audio plus RENSAVIA input count from the specification attribute, here
-            // 32 + 0 = 32 transmit channels.
+            // 32 + 8 = 40 transmit channels.
             allTxChannelsCountParameter.SetObjectTwo(
                 audioChannelsCount + rensaviaChannelsCount);
         }
@@ -470,26 +462,26 @@ namespace PRIRORA.SB_32_24.Driver
             BoolDeviceParameter<bool>[] expandLogicalInputParameters =
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
                     audioIO.Inputs.Cast<TemplateAttributeDatabaseEditor>()
-                        .SelectMany(ai => ai.ProcessGroupAndExtractControl),
+                        .SelectMany(ai => ai.OverloadFlagParameters),
                     from ActivityTableDatabaseEditor ao in audioIO.Outputs
                     select ao.SignalOverloadFlagParameter)
                  .ToArray();
 
             this.GetDeviceParameter<LogicalOrDeviceParameter>(
-                    DeviceParameterId.OwnershipLogicalOrOutputRoutedParameterID)
+                    DeviceParameterId.AnySignalClipped)
                 .RegisterSwitchParameters(expandLogicalInputParameters);
         }
 
         /// <summary>
         /// Factory creating the SB_32_24 device driver.
         /// </summary>
-        internal sealed class ImageTableDatabaseEditor : GroupLoaderDatabaseEditor<PageTypeDatabaseEditor>
+        internal sealed class Factory : GroupLoaderDatabaseEditor<SB_32_24_A_DeviceDriver>
         {
             /// <summary>
-            /// Initializes a new instance of the <see cref="ImageTableDatabaseEditor"/> class.
+            /// Initializes a new instance of the <see cref="Factory"/> class.
             /// </summary>
             /// <param name="classification">Device classification.</param>
-            internal ImageTableDatabaseEditor(
+            internal Factory(
                 SB_32_24_A_DeviceClassification classification)
                 : base(classification)
             {
@@ -503,7 +495,7 @@ namespace PRIRORA.SB_32_24.Driver
             protected override DeviceDriverBase CreateDevice(IHostsDevices host, ushort indexOnHost)
             {
                 // Each call creates a new driver for the given host slot.
-                return new PageTypeDatabaseEditor(host, indexOnHost);
+                return new SB_32_24_A_DeviceDriver(host, indexOnHost);
             }
         }
     }

@@ -1,0 +1,65 @@
+using System.Linq;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.IODevice.Parameter;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.Severity;
+using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Ownership;
+using PRIRORA.TempestDante.IODevice.Ownership.Control;
+using PRIRORA.TempestDante.JalveVik.Annotations;
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.SB_32_24.Driver
+{
+    /// <summary>
+    /// One Dante module of the stage box, reporting whether it is fitted; its parameters marked
+    /// SubjectToOwnership are owned through the device's local ownership state.
+    /// </summary>
+    public class DanteModule : DanteDeviceIO<DanteModuleParameterId>
+    {
+        private static readonly SeverityTraceSource traceSource =
+            new SeverityTraceSource("SB_32_24.Driver.DanteModule");
+
+        private LocalOwnershipEnforcer ownershipEnforcer;
+
+        public DanteModule(Slot slot, int number)
+            : base(new DeviceIODomainsBuilder(slot, number, 1, IoStyle.Input, Signals.Audio, 1))
+        {
+        }
+
+        protected override string ParameterNamePrefix => "SB_32_24.DanteModule.";
+
+        public override SeverityTraceSource Trace => traceSource;
+
+        /// <summary>
+        /// Puts the parameters marked SubjectToOwnership under the device's local ownership state.
+        /// </summary>
+        public void BuildLocalOwnershipEnforcer(LocalOwnershipStateDeviceParameter ownershipState)
+        {
+            ownershipEnforcer = new LocalOwnershipEnforcer(new OwnershipContext(
+                NetDomains,
+                ownershipState,
+                AttributeHelpers.GetFromEnumEntries<DanteModuleParameterId, SubjectToOwnershipAttribute>()
+                    .Where(entry => entry.Value != null)
+                    .Select(entry => GetDeviceParameter<DeviceParameter>(entry.Key))
+                    .WhereNotNull()));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                if (disposing)
+                {
+                    ownershipEnforcer?.Dispose();
+                }
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
+    }
+}
