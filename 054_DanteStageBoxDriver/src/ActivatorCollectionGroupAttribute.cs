@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps device-wide compensated parameters to their factory types. The class is not sealed.

@@ -1,7 +1,7 @@
 using PRIRORA.DanteStageBox;
 using System.ComponentModel.Composition;
 using PRIRORA.TempestDante.IODevice;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Parameter factory map for the compensated device.

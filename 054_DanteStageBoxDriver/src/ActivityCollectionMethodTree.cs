@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class ActivityCollectionMethodTree : ParameterFactoryLookup<DiagnosticEventParameterId>
     {

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Control.AnalogueInputModeDeviceParameter;
 using PRIRORA.TempestDante.IODevice.Ownership.Control.LocalOwnershipStateDeviceParameter;
 using PRIRORA.TempestDante.IODevice.Ownership.Control.OwnerNameDeviceParameter;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     // ReSharper disable once ClassNeverInstantiated.Global
     [Export(typeof(ParameterFactoryLookup))]

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps each analogue input parameter to the factory type that builds it.
@@ -17,39 +17,39 @@ namespace DanteStageBox.Driver
 	{
 		/// <summary>
 		/// Each key can appear only once; a repeated key would throw while the class initialises.
-		/// PadSwitch is built by an int factory, not a switch factory. Compensating trim and fixed
+		/// PadAmount is built by an int factory, not a switch factory. Compensating trim and fixed
 		/// gain use their own compensating factory, and both reset macros share one factory, which
 		/// needs a gain compensation configuration among its behaviours. Both clip flags latch.
 		/// </summary>
 		private static readonly Dictionary<AnalogueInputParameterId,Type> parameterFactories = new Dictionary<AnalogueInputParameterId,Type>
 		{
+			{ AnalogueInputParameterId.Name, typeof(StringParameterFactory) },
 			{ AnalogueInputParameterId.Label, typeof(StringParameterFactory) },
-			{ AnalogueInputParameterId.VocalistName, typeof(StringParameterFactory) },
-			{ AnalogueInputParameterId.ResetLabelMacro, typeof(ResetLabelMacroDeviceParameter.Factory) },
-			{ AnalogueInputParameterId.MeterSlot, typeof(MeterSlotParameterFactory) },
-			{ AnalogueInputParameterId.SignalOverloadFlag, typeof(SignalOverloadFlagParameterFactory) },
-			{ AnalogueInputParameterId.OnSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.AnalogueInputMode, typeof(AnalogueInputModeDeviceParameter.ParameterFactory) },
-			{ AnalogueInputParameterId.FixedGain, typeof(GainParameterFactory) },
-			{ AnalogueInputParameterId.TrimGain, typeof(GainParameterFactory) },
-			{ AnalogueInputParameterId.SoftMuteSwitch, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.ResetLabel, typeof(ResetLabelMacroDeviceParameter.Factory) },
+			{ AnalogueInputParameterId.Level, typeof(MeterSlotParameterFactory) },
+			{ AnalogueInputParameterId.LevelClipFlag, typeof(SignalOverloadFlagParameterFactory) },
+			{ AnalogueInputParameterId.Mute, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.Mode, typeof(AnalogueInputModeDeviceParameter.ParameterFactory) },
+			{ AnalogueInputParameterId.MicGain, typeof(GainParameterFactory) },
+			{ AnalogueInputParameterId.LineGain, typeof(GainParameterFactory) },
 			{ AnalogueInputParameterId.PhantomPower, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.PadSwitch, typeof(IntParameterFactory) },
-			{ AnalogueInputParameterId.FadeInSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.FadeOutSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.SoloSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.MetricsInputSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueInputParameterId.FaderPostFrontSwitch, typeof(SwitchWithMomentaryParameterFactory) },
+			{ AnalogueInputParameterId.Pad, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.PadAmount, typeof(IntParameterFactory) },
+			{ AnalogueInputParameterId.AutoPadEnable, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.LimiterIn, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.LimiterActive, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.Attention, typeof(SwitchParameterFactory) },
+			{ AnalogueInputParameterId.Audition, typeof(SwitchWithMomentaryParameterFactory) },
 			{ AnalogueInputParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory) },
-			{ AnalogueInputParameterId.LocalOwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory) },
-			{ AnalogueInputParameterId.CompensatedTrimGain, typeof(CompensatedGainParameterFactory) },
-            { AnalogueInputParameterId.CompensatingTrimGain, typeof(CompensatingTrimGainParameterFactory) },
-            { AnalogueInputParameterId.ResetGainCompensationMacro, typeof(ResetGainCompensationDeviceParameterFactory) },
-            { AnalogueInputParameterId.CompensatedFixedGain, typeof(CompensatedGainParameterFactory) },
-            { AnalogueInputParameterId.CompensatingFixedGain, typeof(CompensatingTrimGainParameterFactory) },
-			{ AnalogueInputParameterId.ResetAllGainCompensationMacro, typeof(ResetGainCompensationDeviceParameterFactory) },
-            { AnalogueInputParameterId.GroupMeterClipped, typeof(LatchingFlagDeviceParameter.Factory) },
-            { AnalogueInputParameterId.MeterClipped, typeof(LatchingFlagDeviceParameter.Factory) },
+			{ AnalogueInputParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory) },
+			{ AnalogueInputParameterId.MicGainCompensationPoint, typeof(CompensatedGainParameterFactory) },
+            { AnalogueInputParameterId.MicGainCompensatingTrim, typeof(CompensatingTrimGainParameterFactory) },
+            { AnalogueInputParameterId.ResetMicGainCompensation, typeof(ResetGainCompensationDeviceParameterFactory) },
+            { AnalogueInputParameterId.LineGainCompensationPoint, typeof(CompensatedGainParameterFactory) },
+            { AnalogueInputParameterId.LineGainCompensatingTrim, typeof(CompensatingTrimGainParameterFactory) },
+			{ AnalogueInputParameterId.ResetLineGainCompensation, typeof(ResetGainCompensationDeviceParameterFactory) },
+            { AnalogueInputParameterId.UncompensatedSignalClipFlag, typeof(LatchingFlagDeviceParameter.Factory) },
+            { AnalogueInputParameterId.CompensatedSignalClipFlag, typeof(LatchingFlagDeviceParameter.Factory) },
 		};
 
 		/// <summary>

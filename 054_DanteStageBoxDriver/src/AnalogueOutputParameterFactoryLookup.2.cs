@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     // ReSharper disable once ClassNeverInstantiated.Global
     [Export(typeof(ParameterFactoryLookup))]

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps each analogue output parameter to its factory. Outputs have only labels, meter slot,
@@ -16,13 +16,13 @@ namespace DanteStageBox.Driver
 	{
 		private static readonly Dictionary<AnalogueOutputParameterId,Type> parameterFactories = new Dictionary<AnalogueOutputParameterId,Type>
 		{
+			{ AnalogueOutputParameterId.Name, typeof(StringParameterFactory) },
 			{ AnalogueOutputParameterId.Label, typeof(StringParameterFactory) },
-			{ AnalogueOutputParameterId.VocalistName, typeof(StringParameterFactory) },
-			{ AnalogueOutputParameterId.ResetLabelMacro, typeof(ResetLabelMacroDeviceParameter.Factory) },
-			{ AnalogueOutputParameterId.MeterSlot, typeof(MeterSlotParameterFactory) },
-			{ AnalogueOutputParameterId.SignalOverloadFlag, typeof(SignalOverloadFlagParameterFactory) },
-			{ AnalogueOutputParameterId.OnSwitch, typeof(SwitchParameterFactory) },
-			{ AnalogueOutputParameterId.SoftMuteSwitch, typeof(SwitchParameterFactory) },
+			{ AnalogueOutputParameterId.ResetLabel, typeof(ResetLabelMacroDeviceParameter.Factory) },
+			{ AnalogueOutputParameterId.Level, typeof(MeterSlotParameterFactory) },
+			{ AnalogueOutputParameterId.SignalClipFlag, typeof(SignalOverloadFlagParameterFactory) },
+			{ AnalogueOutputParameterId.Attention, typeof(SwitchParameterFactory) },
+			{ AnalogueOutputParameterId.Mute, typeof(SwitchParameterFactory) },
 		};
 
 		/// <summary>

@@ -7,7 +7,7 @@ using DeviceDriverBase = PRIRORA.IODevice.DeviceDriverBase;
 using DevicesHost = PRIRORA.TempestDante.IODevice.DevicesHost;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Will list all stage boxes.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal static class AspectEditorActivityQueue
     {

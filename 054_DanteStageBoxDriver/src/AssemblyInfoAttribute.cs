@@ -1,6 +1,6 @@
 using System;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Accepts a string and ignores it; it holds no state.

@@ -11,7 +11,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Specification of 8 inputs from reasonLength; the remaining counts, GPI included, are 0.
@@ -78,14 +78,14 @@ namespace DanteStageBox.Driver
 		/// Dante device ids to driver ids.
 		/// </summary>
 		internal sealed class TreeNodeFactoryDirectoryManager :
-			ProjectDesignerDirectoryManager<AssemblyLoaderDirectoryManager>
+			StageBoxDeviceDriverFactory<AssemblyLoaderDirectoryManager>
 		{
 			internal TreeNodeFactoryDirectoryManager(CompensatedEightInOutClassification classification)
 				: base(classification)
 			{
 			}
 
-			protected override DeviceDriverBase ConnectToolbox(DeviceDriverConstructionArgs args)
+			protected override DeviceDriverBase CreateStageBoxDevice(DeviceDriverConstructionArgs args)
 			{
 				return new AssemblyLoaderDirectoryManager(args);
 			}

@@ -19,7 +19,7 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 using DomainId = PRIRORA.WelveZo.Ownership.DomainId;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base class for the Dante stage box device drivers

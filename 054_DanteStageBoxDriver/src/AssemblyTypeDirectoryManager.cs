@@ -4,7 +4,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal static class AssistantFactoryDirectoryManager
     {
@@ -12,14 +12,14 @@ namespace DanteStageBox.Driver
         /// Pushes the device-wide auto-pad switch and operating level into every input channel and
         /// each of its gain handlers, so channel gain ranges follow the device settings.
         /// </summary>
-        public static void AttachComponent(this IEnumerable<FunctionSettingsDirectoryManager> channels, IProvidesAnalogueGainConditioning gainConditioning)
+        public static void AttachComponent(this IEnumerable<IGainControl> channels, IProvidesAnalogueGainConditioning gainConditioning)
         {
-            foreach (FunctionSettingsDirectoryManager channel in channels)
+            foreach (IGainControl channel in channels)
             {
                 // The channel receives the auto-pad switch before its handlers are configured with
                 // it.
-                channel.SearchDialogAndReplaceDomain(gainConditioning.AutoPadEnable);
-                foreach (PRIRORA.TempestDante.IODevice.Control.GainAdjustmentHandler gainHandler in channel.CleanDomainAndReplaceDomain)
+                channel.AttachSwitch(gainConditioning.AutoPadEnable);
+                foreach (PRIRORA.TempestDante.IODevice.Control.GainAdjustmentHandler gainHandler in channel.GainAdjustmentHandlers)
                 {
                     gainHandler.ConfigureDeviceGainRangeModifiers(gainConditioning.AutoPadEnable, gainConditioning.OperatingLevel);
                 }
@@ -39,7 +39,7 @@ namespace DanteStageBox.Driver
         /// Sealed so that every input channel of this kind claims ownership through the same
         /// input-configuration domain.
         /// </summary>
-        public sealed override DomainId? OwnershipDomainId => DomainId.AudioInputChannelConfiguration;
+        public sealed override DomainId? OwnershipDomainId => DomainId.AnalogueInputChannel;
     }
 
     internal abstract class AssemblyTypeDirectoryManager : IProvidesAnalogueGainConditioning

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Gain, list and switch-copy members used by the driver; implementers must provide all three.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Stagebox receiver GPIO IODevice driver (processor).

@@ -7,7 +7,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported for MEF, so StageBoxCommands picks it up without registering it explicitly.

@@ -17,7 +17,7 @@ using SwitchValueArgument = PRIRORA.CmdInterp.SwitchValueArgument;
 
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [Export(typeof (PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand))]
     internal sealed class AutoGainCommand : PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand

@@ -1,7 +1,7 @@
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Gain conditioning for devices that have an AutoPad switch but no operating level selector.

@@ -3,7 +3,7 @@ using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Conditioning source offering only the auto-pad switch; reading the operating level throws.

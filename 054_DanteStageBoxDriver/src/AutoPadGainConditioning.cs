@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Gain conditioning that offers only an auto-pad switch and has no operating level.

@@ -6,7 +6,7 @@ using System.Timers;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Moves the gain of every matching input channel on the given devices back and forth between

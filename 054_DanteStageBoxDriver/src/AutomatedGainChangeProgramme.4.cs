@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Sweeps the input gain of every channel on the given drivers back and forth between LowGain

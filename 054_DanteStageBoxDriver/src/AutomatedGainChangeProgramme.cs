@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Sweeps the input gain of the given boxes between LowGain and HighGain on a repeating timer

@@ -6,7 +6,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.UtilsLib;
 using PRIRORA.CmdInterp;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   /// Console command AUTOGAIN, which starts or stops one gain sweep programme across stage boxes.

@@ -3,7 +3,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Parameter factory map for compensated audio input channels.

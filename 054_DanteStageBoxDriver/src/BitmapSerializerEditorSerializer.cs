@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps diagnostic event parameters to their factories; only EventCount is known, so any other

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using System.Linq;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   internal abstract class BookmarkSetMethodTree : TeltanexDesignerMethodTree<PRIRORA.DanteStageBox.CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
   {

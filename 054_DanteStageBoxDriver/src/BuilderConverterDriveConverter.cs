@@ -11,7 +11,7 @@ using PRIRORA.DanteStageBox.Driver.Models;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base for settings that only handle auto-pad; gain and converter members throw

@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using System;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	internal abstract class ClassifiedDeviceDriverFactory<TDevice> : DeviceDriverFactory
 	{

@@ -4,7 +4,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>A diagnostic events builder.</summary>
     internal sealed class ClientLayoutMethodTree : DiagnosticEventsBuilder<DiagnosticEvent>

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using Construction = PRIRORA.DanteStageBox.Driver.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared part exported as the untyped lookup, for the analogue input parameter ids.

@@ -13,7 +13,7 @@ using SolraLor.Domains;
 using TempestDante.IODevice;
 using TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base for audio input channel drivers whose name follows the browsed channel.

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds the box's device I/O. Input channels are numbered from the Dante channel ranges given

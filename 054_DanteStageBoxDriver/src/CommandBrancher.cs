@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported so the console sees the stage box command level.

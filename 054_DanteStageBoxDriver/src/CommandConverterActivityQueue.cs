@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// SetGains casts the gain parameter exposed here to a float parameter.

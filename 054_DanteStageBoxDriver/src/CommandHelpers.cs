@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	[Export(typeof(IDeviceCommand))]
 	internal sealed class StageBoxDeviceCommand : InitComponentImporter<ICommand>, IDeviceCommand

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps each compensated input channel parameter to its factory. The set is close to the
@@ -16,34 +16,34 @@ namespace DanteStageBox.Driver
     internal sealed class CompensatedAudioInputChannelParameterFactoryLookup : ParameterFactoryLookup<CompensatedAudioInputChannelParameterId>
     {
         /// <summary>
-        /// Unlike the analogue input map, PadSwitch here is built by a switch factory and the
-        /// compensating gains by a plain gain factory. There are no gain compensation reset macros,
-        /// and only one clip flag, AdditionalMeterClipped, which latches.
+        /// Unlike the analogue input map, the compensating gains are built by a plain gain factory.
+        /// There are no gain compensation reset macros, and only one clip flag,
+        /// CompensatedSignalClipFlag, which latches.
         /// </summary>
         private static readonly Dictionary<CompensatedAudioInputChannelParameterId, Type> parameterFactories = new Dictionary<CompensatedAudioInputChannelParameterId, Type>
 		{
+			{ CompensatedAudioInputChannelParameterId.Name, typeof(StringParameterFactory) },
 			{ CompensatedAudioInputChannelParameterId.Label, typeof(StringParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.VocalistName, typeof(StringParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.ResetLabelMacro, typeof(ResetLabelMacroDeviceParameter.Factory) },
-			{ CompensatedAudioInputChannelParameterId.MeterSlot, typeof(MeterSlotParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.SignalOverloadFlag, typeof(SignalOverloadFlagParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.OnSwitch, typeof(SwitchParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.AnalogueInputMode, typeof(AnalogueInputModeDeviceParameter.ParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.FixedGain, typeof(GainParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.TrimGain, typeof(GainParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.SoftMuteSwitch, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.ResetLabel, typeof(ResetLabelMacroDeviceParameter.Factory) },
+			{ CompensatedAudioInputChannelParameterId.Level, typeof(MeterSlotParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.LevelClipFlag, typeof(SignalOverloadFlagParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.Mute, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.Mode, typeof(AnalogueInputModeDeviceParameter.ParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.MicGain, typeof(GainParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.LineGain, typeof(GainParameterFactory) },
 			{ CompensatedAudioInputChannelParameterId.PhantomPower, typeof(SwitchParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.PadSwitch, typeof(SwitchParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.FadeInSwitch, typeof(SwitchParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.FadeOutSwitch, typeof(SwitchParameterFactory) },
-			{ CompensatedAudioInputChannelParameterId.SoloSwitch, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.Pad, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.AutoPadEnable, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.LimiterIn, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.LimiterActive, typeof(SwitchParameterFactory) },
+			{ CompensatedAudioInputChannelParameterId.Attention, typeof(SwitchParameterFactory) },
 			{ CompensatedAudioInputChannelParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory) },
-            { CompensatedAudioInputChannelParameterId.LocalOwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory) },
-            { CompensatedAudioInputChannelParameterId.CompensatedTrimGain, typeof(CompensatedGainParameterFactory) },
-            { CompensatedAudioInputChannelParameterId.CompensatingTrimGain, typeof(GainParameterFactory) },
-            { CompensatedAudioInputChannelParameterId.CompensatedFixedGain, typeof(CompensatedGainParameterFactory) },
-            { CompensatedAudioInputChannelParameterId.CompensatingFixedGain, typeof(GainParameterFactory) },
-            { CompensatedAudioInputChannelParameterId.AdditionalMeterClipped, typeof(LatchingFlagDeviceParameter.Factory) },
+            { CompensatedAudioInputChannelParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory) },
+            { CompensatedAudioInputChannelParameterId.MicGainCompensationPoint, typeof(CompensatedGainParameterFactory) },
+            { CompensatedAudioInputChannelParameterId.MicGainCompensatingTrim, typeof(GainParameterFactory) },
+            { CompensatedAudioInputChannelParameterId.LineGainCompensationPoint, typeof(CompensatedGainParameterFactory) },
+            { CompensatedAudioInputChannelParameterId.LineGainCompensatingTrim, typeof(GainParameterFactory) },
+            { CompensatedAudioInputChannelParameterId.CompensatedSignalClipFlag, typeof(LatchingFlagDeviceParameter.Factory) },
         };
 
         /// <summary>

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps the device-level parameters of a compensated device to their factories. The class is
@@ -19,13 +19,13 @@ namespace DanteStageBox.Driver
 		/// is set.
 		/// </summary>
 		private static readonly Dictionary<CompensatedDeviceParameterId,Type> parameterFactories = new Dictionary<CompensatedDeviceParameterId,Type>{
-			{ CompensatedDeviceParameterId.GroupSize, typeof(IntParameterFactory) },
-			{ CompensatedDeviceParameterId.SwitchBypassCompensation, typeof(SwitchParameterFactory) },
-			{ CompensatedDeviceParameterId.GroupMeterClipped, typeof(LogicalOrParameterFactory) },
-			{ CompensatedDeviceParameterId.MeterClipped, typeof(LogicalOrParameterFactory) },
+			{ CompensatedDeviceParameterId.OperatingLevel, typeof(IntParameterFactory) },
+			{ CompensatedDeviceParameterId.AutoPadEnable, typeof(SwitchParameterFactory) },
+			{ CompensatedDeviceParameterId.AnySignalClipped, typeof(LogicalOrParameterFactory) },
+			{ CompensatedDeviceParameterId.AnyAttentionEngaged, typeof(LogicalOrParameterFactory) },
 			{ CompensatedDeviceParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory) },
-			{ CompensatedDeviceParameterId.LocalOwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory) },
-            { CompensatedDeviceParameterId.ResetLabelMacro, typeof(SwitchParameterFactory) },
+			{ CompensatedDeviceParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory) },
+            { CompensatedDeviceParameterId.DeviceProtect, typeof(SwitchParameterFactory) },
         };
 
 		/// <summary>

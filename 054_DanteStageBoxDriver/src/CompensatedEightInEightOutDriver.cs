@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [StageBoxDeviceContracts]
     [StageBoxSpecification(8, 0, 0, 0)]

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// The first specification value ties the model to the firmware pack of eight compensated audio

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// The boolean argument of DeviceClassification is false on all four models.

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// 8 inputs and 8 outputs; the remaining specification fields are zero.

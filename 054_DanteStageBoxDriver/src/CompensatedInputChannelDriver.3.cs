@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Models a receiving channel that offers driver-level input compensation.

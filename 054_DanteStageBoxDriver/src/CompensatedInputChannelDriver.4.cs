@@ -15,7 +15,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante;
 using PRIRORA.NetworkTypes;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Input channel carrying both a raw and a compensated gain, each paired with the

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   /// Driver for the compensated 16-input stage box: sixteen inputs and no outputs, built only

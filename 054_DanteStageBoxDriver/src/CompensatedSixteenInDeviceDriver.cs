@@ -11,7 +11,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.DanteStageBox.Driver.Models;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Driver for the compensated sixteen-input box: sixteen inputs and no outputs, registered
@@ -58,11 +58,11 @@ namespace DanteStageBox.Driver
         }
 
         /// <summary>
-        /// <see cref="ProjectDesignerDirectoryManager{T}"/> creating
+        /// <see cref="StageBoxDeviceDriverFactory{T}"/> creating
         /// <see cref="CompensatedSixteenInDeviceDriver"/>s.
         /// </summary>
         internal sealed class Factory :
-            ProjectDesignerDirectoryManager<CompensatedSixteenInDeviceDriver>
+            StageBoxDeviceDriverFactory<CompensatedSixteenInDeviceDriver>
         {
             internal Factory(CompensatedSixteenInClassification classification)
                 : base(classification)
@@ -73,7 +73,7 @@ namespace DanteStageBox.Driver
             /// Called by the base factory with the construction arguments; each call returns a new
             /// driver.
             /// </summary>
-            protected override PRIRORA.IODevice.DeviceDriverBase ConnectToolbox(DeviceDriverConstructionArgs args)
+            protected override PRIRORA.IODevice.DeviceDriverBase CreateStageBoxDevice(DeviceDriverConstructionArgs args)
             {
                 return new CompensatedSixteenInDeviceDriver(args);
             }

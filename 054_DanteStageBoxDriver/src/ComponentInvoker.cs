@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.DanteStageBox;
 using PRIRORA.DanteStageBox.Driver.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     // ReSharper disable InconsistentNaming
     internal abstract class ComponentInvoker : FileTable

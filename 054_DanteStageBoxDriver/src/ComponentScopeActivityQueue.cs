@@ -7,7 +7,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported through MEF so that the stagebox command level picks it up.

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver;
+namespace PRIRORA.DanteStageBox.Driver;
 
 internal sealed class ConditionSerializerMethodTree : AudioOutputChannel<AnalogueOutputParameterId>
 {

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Device-level base for stage boxes with analogue gain conditioning: it combines the
@@ -48,12 +48,12 @@ namespace DanteStageBox.Driver
 		public override DeviceParameter GetClearAllAttentionDeviceParameter()
 		{
 			return this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(
-				DeviceParameterId.ClearAllAttention);
+				DeviceParameterId.AttentionClearAll);
 		}
 
 		protected override DeviceIOBuilder GetGpiChannelsBuilder()
 		{
-			return new DriveTypeDirectoryManager
+			return new IndexedChannelDeviceIOBuilder
 			{
 				InputCount = DeviceSpecificationAttribute.GetValue<ushort>(
 					this, s => s.GpiInputCount),
@@ -61,11 +61,6 @@ namespace DanteStageBox.Driver
 				OutputCount = DeviceSpecificationAttribute.GetValue<ushort>(
 					this, s => s.GpiOutputCount)
 			};
-		}
-
-		protected override DeviceIOBuilder GetDiagnosticEventsBuilder()
-		{
-			return new DirectoryScopeDirectoryManager();
 		}
 
 		/// <summary>
@@ -76,18 +71,18 @@ namespace DanteStageBox.Driver
 		{
 			base.BuildAndRegisterIO(netHost);
 
-			this.analogueIO = this.GetDeviceIOCollection(SubHostId.Analogue);
+			this.analogueIO = this.GetDeviceIOCollection(SubHostId.Audio);
 
-			// Every analogue input must be a FunctionSettingsDirectoryManager or this cast throws.
+			// Every analogue input must be an IGainControl or this cast throws.
 			AssistantFactoryDirectoryManager.AttachComponent(
-				this.analogueIO.Inputs.Cast<FunctionSettingsDirectoryManager>(), this);
+				this.analogueIO.Inputs.Cast<IGainControl>(), this);
 
 			this.RegisterAttentionParameters();
 			this.RegisterMicModeHandlers();
 			this.PrintTextFileAndReplaceDomain(this.analogueIO);
-			DatabaseFactoryDirectoryManager.SortStore(this);
-			DatabaseFactoryDirectoryManager.DisconnectEditor(this);
-			AddinSiteDirectoryManager.ReplaceDomain(this);
+			OwnershipMacroExtensions.ConnectChannelOwnershipMacros(this);
+			OwnershipMacroExtensions.ConnectGpoOwnershipMacros(this);
+			StageBoxDriverExtensions.RegisterGainCompensationResetters(this);
 		}
 
 		/// <summary>
@@ -99,16 +94,16 @@ namespace DanteStageBox.Driver
 			BoolDeviceParameter<bool>[] attentionParameters =
 				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>()
 				    .Select<DriveHelperDirectoryManager, BoolDeviceParameter<bool>>(
-					    d => d.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.AttentionRequired))
+					    d => d.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.Attention))
 				    .Concat(
 					    this.analogueIO.Outputs.Cast<ResourceSerializerDirectoryManager>()
-					        .Select(o => o.GetDeviceParameter<SwitchDeviceParameter>(AnalogueOutputParameterId.AttentionRequired)))
+					        .Select(o => o.GetDeviceParameter<SwitchDeviceParameter>(AnalogueOutputParameterId.Attention)))
 				    .ToArray();
 			
-			this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.ClearAllAttention)
+			this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.AttentionClearAll)
 				.RegisterSwitchParameters(attentionParameters);
 
-			this.GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AttentionRequired)
+			this.GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnyAttentionEngaged)
 				.RegisterSwitchParameters(attentionParameters);
 		}
 
@@ -122,7 +117,7 @@ namespace DanteStageBox.Driver
 
 			foreach (AnalogueInputModeDeviceParameter changer in
 				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>()
-				    .Select(v => v.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.MicMode))
+				    .Select(v => v.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.Mode))
 				    .ToArray()
 				)
 			{
@@ -141,7 +136,7 @@ namespace DanteStageBox.Driver
 				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>().Select(c => c.IncreaseBuilderAndReplaceDomain).ToArray();
 
 			MultiSwitchStateDeviceParameter s =
-				this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.DeviceOverloadState);
+				this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.RecalibrateAll);
 
 			// All switches are deregistered first, so switching mode replaces the previous mic or
 			// line parameter instead of adding it a second time.
@@ -162,13 +157,13 @@ namespace DanteStageBox.Driver
 					        deviceIO.Outputs.Cast<ResourceSerializerDirectoryManager>().Select(
 						        o => o.SignalOverloadFlagParameter)).ToArray();
 
-			this.GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.DeviceOverloadStateCombiner)
+			this.GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnySignalClipped)
 			    .RegisterSwitchParameters(overloadParameters);
 		}
 
 		protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder()
 		{
-			return new ActionDesignerDirectoryManager();
+			return new AudioChannelDeviceIOBuilder();
 		}
 	}
 }

@@ -2,7 +2,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Represents a transmitting channel that may be conditioned for Dante output.

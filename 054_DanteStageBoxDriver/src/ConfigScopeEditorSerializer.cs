@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds one DiagnosticEvent per event id and slot for the diagnostic events builder.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds both input and output channels for a slot, with counts taken from the base builder.

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps each compensated input channel parameter to the factory type that creates it; a

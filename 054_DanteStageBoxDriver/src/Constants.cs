@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Provide utility functions to configure the drivers.

@@ -17,7 +17,7 @@ using TempestDante.IODevice.Control;
 
 using UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>An audio channel driver for one output channel of a unit.</summary>
     internal sealed class ControlFactory : AudioChannel<AnalogueOutputParameterId>

@@ -28,7 +28,7 @@ using TempestDante.IODevice.Ownership;
 
 using UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base for sender and receiver DanteDeviceDriver.

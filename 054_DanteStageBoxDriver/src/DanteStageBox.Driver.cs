@@ -23,7 +23,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [Export( typeof( ConfigTypeRegistryTree ) )]
     [PartCreationPolicy( CreationPolicy.Shared )]

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class StreamInvokerSymbolSite : DiagnosticEventsBuilder<DiagnosticEvent>
     {

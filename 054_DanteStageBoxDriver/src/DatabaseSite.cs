@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.DanteStageBox.Driver.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base for device driver factories with a fixed classification; the device type reported is

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 // ReSharper disable ArrangeAccessorOwnerBody
 // ReSharper disable PossibleMultipleEnumeration
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class DeploymentActivityQueue : PriroraDanteDeviceDriver, IOwnable
     {

@@ -7,7 +7,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shows all devices (stage box IO and otherwise)

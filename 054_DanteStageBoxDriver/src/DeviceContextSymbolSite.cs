@@ -16,7 +16,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 using Timer = System.Timers.Timer;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal interface AspectTreeSymbolSite
     {

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// T is reported only as DeviceType; it does not constrain the driver that CreateDriver

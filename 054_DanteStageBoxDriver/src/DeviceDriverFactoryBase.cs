@@ -2,7 +2,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class DeviceDriverFactoryBase<TDevice> : DeviceDriverFactory
     {

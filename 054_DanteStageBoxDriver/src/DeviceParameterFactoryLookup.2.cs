@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported as the non-generic ParameterFactoryLookup and shared, so composition holds one

@@ -13,7 +13,7 @@ using OwnOrTakeAllDomainsDeviceParameter =
 using ReleaseAllOwnedDomainsDeviceParameter =
     PRIRORA.TempestDante.IODevice.Ownership.Control.ReleaseAllOwnedDomainsDeviceParameter.Factory;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     // ReSharper disable once ClassNeverInstantiated.Global
     [Export(typeof(ParameterFactoryLookup))]

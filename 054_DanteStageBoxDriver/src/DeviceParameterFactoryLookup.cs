@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps device-level parameters to their factories. The class is not sealed, so a subclass can
@@ -16,29 +16,28 @@ namespace DanteStageBox.Driver
 	internal class DeviceParameterFactoryLookup : ParameterFactoryLookup<DeviceParameterId>
 	{
 		/// <summary>
-		/// GainFalloffInDb, TrimFalloffInDb and FanSpeed are built by the same factories as the
-		/// three ownership macros. Each factory builds what its type says, whatever the parameter
-		/// is named.
+		/// The three GPO ownership macros are built by the same factories as the three channel
+		/// ownership macros. Each factory builds what its type says, whatever the parameter is named.
 		/// </summary>
 		private static readonly Dictionary<DeviceParameterId,Type> parameterFactories = new Dictionary<DeviceParameterId,Type>
 		{
-			{ DeviceParameterId.GroupSize, typeof(IntParameterFactory) },
-			{ DeviceParameterId.SwitchBypassCompensation, typeof(SwitchParameterFactory) },
-			{ DeviceParameterId.GroupMeterClipped, typeof(LogicalOrParameterFactory) },
-			{ DeviceParameterId.ChannelMeterClipped, typeof(MultiSwitchStateParameterFactory) },
-			{ DeviceParameterId.AdChannelMeterIsClipped, typeof(MultiSwitchStateParameterFactory) },
-			{ DeviceParameterId.MeterClipped, typeof(LogicalOrParameterFactory) },
+			{ DeviceParameterId.OperatingLevel, typeof(IntParameterFactory) },
+			{ DeviceParameterId.AutoPadEnable, typeof(SwitchParameterFactory) },
+			{ DeviceParameterId.AnySignalClipped, typeof(LogicalOrParameterFactory) },
+			{ DeviceParameterId.AttentionClearAll, typeof(MultiSwitchStateParameterFactory) },
+			{ DeviceParameterId.ResetAllGainCompensation, typeof(MultiSwitchStateParameterFactory) },
+			{ DeviceParameterId.AnyAttentionEngaged, typeof(LogicalOrParameterFactory) },
 			{ DeviceParameterId.OwnerName, typeof(OwnerNameDeviceParameter.Factory) },
-			{ DeviceParameterId.LocalOwnershipState, typeof(LocalOwnershipStateDeviceParameter.Factory) },
-			{ DeviceParameterId.OwnAllUnownedDomains, typeof(OwnAllUnownedDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.OwnOrTakeAllDomains, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.ReleaseAllOwnedDomains, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.GroupMeterPeak, typeof(MultiSwitchStateParameterFactory) },
-			{ DeviceParameterId.GainFalloffInDb, typeof(OwnAllUnownedDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.TrimFalloffInDb, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.FanSpeed, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory) },
-			{ DeviceParameterId.IdentifySwitch, typeof(SwitchParameterFactory) },
-			{ DeviceParameterId.ResetDeviceMacro, typeof(ResetDeviceMacroDeviceParameter.Factory) },
+			{ DeviceParameterId.LocalOwnership, typeof(LocalOwnershipStateDeviceParameter.Factory) },
+			{ DeviceParameterId.OwnAllUnownedChannels, typeof(OwnAllUnownedDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.OwnOrTakeAllChannels, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.ReleaseAllOwnedChannels, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.RecalibrateAll, typeof(MultiSwitchStateParameterFactory) },
+			{ DeviceParameterId.OwnAllUnownedGpos, typeof(OwnAllUnownedDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.OwnOrTakeAllGpos, typeof(OwnOrTakeAllDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.ReleaseAllOwnedGpos, typeof(ReleaseAllOwnedDomainsDeviceParameter.Factory) },
+			{ DeviceParameterId.DeviceProtect, typeof(SwitchParameterFactory) },
+			{ DeviceParameterId.DeviceReset, typeof(ResetDeviceMacroDeviceParameter.Factory) },
 		};
 
 		/// <summary>

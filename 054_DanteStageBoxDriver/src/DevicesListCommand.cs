@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   [Export(typeof(ICommand))]
   internal class DevicesListCommand

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Maps each diagnostic event parameter to the factory type that builds it; an id with no entry
@@ -14,7 +14,7 @@ namespace DanteStageBox.Driver
 	{
 		private static readonly Dictionary<DiagnosticEventParameterId,Type> parameterFactories = new Dictionary<DiagnosticEventParameterId,Type>
 		{
-			{ DiagnosticEventParameterId.EventCount, typeof(EventCountDeviceParameter.Factory) },
+			{ DiagnosticEventParameterId.Count, typeof(EventCountDeviceParameter.Factory) },
 		};
 
 		/// <summary>

@@ -2,7 +2,7 @@ using System;
 
 using TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base class for IO collections that provide an auto pad enable parameter.

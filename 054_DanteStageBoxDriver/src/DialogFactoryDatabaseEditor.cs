@@ -1,4 +1,4 @@
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     using PRIRORA.DanteStageBox;
     using PRIRORA.DanteStageBox.Driver.Construction;

@@ -10,7 +10,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.DanteStageBox.Driver.Models;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// 

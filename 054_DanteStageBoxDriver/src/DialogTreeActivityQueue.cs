@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 
 // ReSharper disable ArrangeAccessorOwnerBody
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Defines the StageBox general purpose output capabilities.

@@ -9,7 +9,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// </summary>

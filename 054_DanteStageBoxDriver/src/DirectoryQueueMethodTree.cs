@@ -6,7 +6,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver;
+namespace PRIRORA.DanteStageBox.Driver;
 
 /// <summary>
 /// A GPI input channel: it is built with IoStyle.Input and adds only its own trace source.

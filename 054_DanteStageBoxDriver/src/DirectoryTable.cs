@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Command level holding all exported Stage Box commands.

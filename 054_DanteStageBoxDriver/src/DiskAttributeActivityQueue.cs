@@ -20,7 +20,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary> Base for the Dante StageBox models with analogue gain conditioning </summary>
     internal abstract class DiskAttributeActivityQueue : DeploymentActivityQueue

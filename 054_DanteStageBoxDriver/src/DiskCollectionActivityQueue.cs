@@ -23,7 +23,7 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib.Containers;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   ///   Driver for a single slot channel.

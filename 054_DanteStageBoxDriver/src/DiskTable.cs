@@ -9,7 +9,7 @@ using PRIRORA.SolraLor.Domains ;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs ;
 using PRIRORA.Severity ;
 using PRIRORA.TempestDante.IODevice.Construction ;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Device IO implementation for analogue compensated input channels.

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
 using System.Linq;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     static partial class DockingPaneCollectionEditorSerializer
     {

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds the device IO for a slot from the I/O style of its profile, numbering channels from

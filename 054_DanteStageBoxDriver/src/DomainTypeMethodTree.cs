@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>An audio device io builder.</summary>
     internal sealed class DomainTypeMethodTree : DeviceIOBuilder

@@ -6,7 +6,7 @@ using System.Collections.Generic ;
 using System.Linq ;
 using Utils ;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	internal static class DriveDictionary
 	{

@@ -16,13 +16,13 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
-	/// Driver for one analogue input channel: gain and compensated gain, phantom power, phase
-	/// invert, auto-pad read-only handling and local ownership.
+	/// Driver for one analogue input channel: gain and compensated gain, the pad and
+	/// auto-pad switches, auto-pad read-only handling and local ownership.
 	/// </summary>
-	internal sealed class DriveHelperDirectoryManager : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, FunctionSettingsDirectoryManager
+	internal sealed class DriveHelperDirectoryManager : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainControl
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace = 
@@ -48,17 +48,17 @@ namespace DanteStageBox.Driver
 			this.gainAdjustmentHandler = new GainAdjustmentHandler(
 				new List<DecibelValueDeviceParameter>
 				{
-					this.UpdateMemoryAndReplaceDomain,
+					this.Gain,
 					this.CompensatedGainParameter
 				},
 				MicGain.ConfigureMicGainRange);
 
-			// Phantom power and phase invert modify the channel gain range; -20f is the offset
-			// passed with the phantom power switch.
+			// The pad and auto-pad switches modify the channel gain range; -20f is the offset
+			// passed with the pad switch.
 			this.gainAdjustmentHandler.ConfigureChannelGainRangeModifiers(
-				this.PhantomPowerParameter, 
+				this.PadParameter, 
 				-20f,
-				this.PhaseInvertParameter);
+				this.AutoPadParameter);
 
 			this.auditionReadOnlyHandler = 
 				new AuditionAutoReadOnlyHandler<AnalogueInputParameterId>(this);
@@ -127,12 +127,12 @@ namespace DanteStageBox.Driver
 			}
 		}
 
-		public GainDeviceParameter UpdateMemoryAndReplaceDomain
+		public GainDeviceParameter Gain
 		{
 			get
 			{
 				GainDeviceParameter parameter = this.GetDeviceParameter<GainDeviceParameter>(
-					AnalogueInputParameterId.Gain);
+					AnalogueInputParameterId.MicGain);
 
 				PriroraAssert.Assert(parameter != null);
 
@@ -143,7 +143,7 @@ namespace DanteStageBox.Driver
 		/// <summary>
 		/// Yields exactly one handler, the one shared by gain and compensated gain.
 		/// </summary>
-		IEnumerable<GainAdjustmentHandler> FunctionSettingsDirectoryManager.CleanDomainAndReplaceDomain
+		IEnumerable<GainAdjustmentHandler> IGainControl.GainAdjustmentHandlers
 		{
 			get
 			{
@@ -155,7 +155,7 @@ namespace DanteStageBox.Driver
 		/// The device-wide auto-pad switch arrives here after construction, so the auto-pad
 		/// read-only handler has no switch until this is called.
 		/// </summary>
-		void FunctionSettingsDirectoryManager.SearchDialogAndReplaceDomain(SwitchDeviceParameter autoPadParameter)
+		void IGainControl.AttachSwitch(SwitchDeviceParameter autoPadParameter)
 		{
 			this.autoPadReadOnlyHandler.SetAutoPadParameter(autoPadParameter);
 		}
@@ -165,7 +165,7 @@ namespace DanteStageBox.Driver
 			get
 			{
 				CompensatedGainDeviceParameter parameter = this.GetDeviceParameter<CompensatedGainDeviceParameter>(
-					AnalogueInputParameterId.CompensatedGain);
+					AnalogueInputParameterId.MicGainCompensationPoint);
 
 				PriroraAssert.Assert(parameter != null);
 
@@ -173,12 +173,12 @@ namespace DanteStageBox.Driver
 			}
 		}
 
-		private SwitchDeviceParameter PhantomPowerParameter
+		private SwitchDeviceParameter PadParameter
 		{
 			get
 			{
 				SwitchDeviceParameter parameter = this.GetDeviceParameter<SwitchDeviceParameter>(
-					AnalogueInputParameterId.IsPhantomPowerEnabled);
+					AnalogueInputParameterId.Pad);
 
 				PriroraAssert.Assert(parameter != null);
 
@@ -186,12 +186,12 @@ namespace DanteStageBox.Driver
 			}
 		}
 
-		private SwitchDeviceParameter PhaseInvertParameter
+		private SwitchDeviceParameter AutoPadParameter
 		{
 			get
 			{
 				SwitchDeviceParameter parameter = this.GetDeviceParameter<SwitchDeviceParameter>(
-					AnalogueInputParameterId.IsPhaseInverted);
+					AnalogueInputParameterId.AutoPadEnable);
 
 				PriroraAssert.Assert(parameter != null);
 
@@ -211,17 +211,17 @@ namespace DanteStageBox.Driver
 				ResetGainCompensationDeviceParameter parameter;
 
 				if ((AnalogueInputMode)this.GetDeviceParameter<AnalogueInputModeDeviceParameter>(
-					    AnalogueInputParameterId.MicMode).Value == AnalogueInputMode.Mic)
+					    AnalogueInputParameterId.Mode).Value == AnalogueInputMode.Mic)
 				{
 					parameter =
 						this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(
-							AnalogueInputParameterId.ResetGainCompensationMic);
+							AnalogueInputParameterId.ResetMicGainCompensation);
 				}
 				else
 				{
 					parameter =
 						this.GetDeviceParameter<ResetGainCompensationDeviceParameter>(
-							AnalogueInputParameterId.ResetGainCompensationLine);
+							AnalogueInputParameterId.ResetLineGainCompensation);
 				}
 
 				PriroraAssert.Assert(parameter != null);
@@ -229,6 +229,26 @@ namespace DanteStageBox.Driver
 				return parameter;
 			}
 		}
+
+		/// <summary>
+		/// The channel's signal overload flag and its latching clip flags, which the device rolls up
+		/// into its overload parameter (written from that caller; no file held it). A flag the
+		/// device's contract does not offer is left out.
+		/// </summary>
+		public IEnumerable<BoolDeviceParameter<bool>> ReduceFormAndReplaceDomain
+		{
+			get
+			{
+				return new BoolDeviceParameter<bool>[]
+				{
+					this.SignalOverloadFlagParameter,
+					this.GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.UncompensatedSignalClipFlag),
+					this.GetDeviceParameter<LatchingFlagDeviceParameter>(AnalogueInputParameterId.CompensatedSignalClipFlag)
+				}.WhereNotNull();
+			}
+		}
+
+		protected override string ParameterNamePrefix => "DanteStageBox.AnalogueInput.";
 
 		public override SeverityTraceSource Trace
 		{

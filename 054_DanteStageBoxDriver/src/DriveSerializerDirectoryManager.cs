@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib.Platform.Composition;
 
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Gathers the stage box <see cref="PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand"/>s

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	[DeviceClassificationAttribute("8 I/O Dante Stage Box", false)]
 	[StageBoxDeviceContractsAttribute]

@@ -1,6 +1,6 @@
 using PRIRORA.Severity;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal static class DriverTrace
     {

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 
 // ReSharper disable ArrangeAccessorOwnerBody
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Defines the general purpose input capabilities.

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     using PRIRORA.DanteStageBox;
     using PRIRORA.TempestDante.IODevice;

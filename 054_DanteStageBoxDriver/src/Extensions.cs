@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   internal static class Extensions
   {

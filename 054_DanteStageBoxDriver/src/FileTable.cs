@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice ;
 using PRIRORA.TempestDante.IODevice.Construction ;
 using PRIRORA.TempestDante.IODevice.Ownership ;
 using PRIRORA.DanteStageBox.Driver.Construction ;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// IO implementation for the Stagebox.

@@ -6,7 +6,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	#region Annotations
 

@@ -1,7 +1,7 @@
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.WelveZo.Ownership;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	internal abstract partial class FunctionEditorSymbolSite : PRIRORA.TempestDante.IODevice.AudioInputChannel, PRIRORA.TempestDante.IODevice.ITransmittedChannel
 	{

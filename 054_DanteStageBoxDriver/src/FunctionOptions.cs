@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// GPO channel whose parameters are owned locally, so control can be reserved by an owner.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Extension that pushes the device-level AutoPad and operating level controls into every gain

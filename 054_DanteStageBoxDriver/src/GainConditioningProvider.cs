@@ -2,7 +2,7 @@ using System;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Provide common behaviour for device objects that provide access to gain conditioning parameters.

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Provide IO parameter and driver behaviour for a DanteStageBox.

@@ -5,7 +5,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// A driver for a single Gpi Input bit. Assumes three contiguous <see cref="GpioDomainChannel"/> objects that represent the switch states.

@@ -8,7 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Logic input channel. It adds only a trace source to the base IO behaviour.

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported under the same contract as the device and GPI output lookups; each covers its own

@@ -12,7 +12,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Provide IO parameter and driver behaviour for a DanteStageBox.

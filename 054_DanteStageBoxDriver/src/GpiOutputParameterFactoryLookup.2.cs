@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps each GPI output parameter id to the factory type that builds it; ids missing from the

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Members a channel offers to analogue input helpers: gain, the converters that follow the

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Gain contract for input channels; a switch can be attached to link it with the gain.

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.IODevice.Control;
 using System.Collections.Generic;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Contract for an input whose gain can be adjusted and linked to a switch.

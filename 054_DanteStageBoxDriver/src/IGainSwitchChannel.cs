@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice.Control;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// A channel exposing a gain parameter, its adjusters, and a bindable switch.

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver;
+namespace PRIRORA.DanteStageBox.Driver;
 
 internal sealed class IconSetMethodTree :
     PageScopeMethodTree<CompensatedAudioInputChannelParameterId>,

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.DanteStageBox;
 using PRIRORA.DanteStageBox.Driver.Construction;
 
-namespace DanteStageBox.Driver {
+namespace PRIRORA.DanteStageBox.Driver {
   /// <summary>
   /// Provides device construction services and classification / type reporting for
   /// device drivers targeting a particular Dante device type.

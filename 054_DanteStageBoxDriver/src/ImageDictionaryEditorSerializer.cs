@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class ImageDictionaryEditorSerializer : OptionsSettingsEditorSerializer<CompensatedDeviceParameterId>,
         IProvidesAnalogueGainConditioning

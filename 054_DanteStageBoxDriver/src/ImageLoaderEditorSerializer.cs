@@ -14,7 +14,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Add commands to control this DLL through the console.

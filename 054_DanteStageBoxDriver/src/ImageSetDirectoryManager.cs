@@ -10,9 +10,9 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, FunctionSettingsDirectoryManager
+    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainControl
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.CompensatedInputChannelDriver");
 
@@ -22,12 +22,12 @@ namespace DanteStageBox.Driver
         ImageSetDirectoryManager(Slot slot, int channelIndex)
             : base(slot, channelIndex, true)
         {
-            // Mic gain is listed before pad, and the handler combines the two with the mic gain
+            // Mic gain is listed before the compensation point, and the handler combines the two with the mic gain
             // range rule.
-            gainAdjustmentHandler = new GainAdjustmentHandler([UpdateMemoryAndReplaceDomain, PadParameter], PRIRORA.DanteStageBox.MicGain.ConfigureMicGainRange);
-            // Phantom power and impedance modify the channel gain range; -20 is the fixed modifier
+            gainAdjustmentHandler = new GainAdjustmentHandler([Gain, CompensatedGainParameter], PRIRORA.DanteStageBox.MicGain.ConfigureMicGainRange);
+            // The pad and auto-pad switches modify the channel gain range; -20 is the fixed modifier
             // value passed alongside them.
-            gainAdjustmentHandler.ConfigureChannelGainRangeModifiers(MicPhantomParameter, -20, MicImpedanceParameter);
+            gainAdjustmentHandler.ConfigureChannelGainRangeModifiers(PadParameter, -20, AutoPadParameter);
             // The name is refreshed only after the gain handler is set up.
             RefreshName();
         }
@@ -49,7 +49,7 @@ namespace DanteStageBox.Driver
             return returnValue;
         }
 
-        public GainDeviceParameter UpdateMemoryAndReplaceDomain
+        public GainDeviceParameter Gain
         {
             get
             {
@@ -61,15 +61,15 @@ namespace DanteStageBox.Driver
         }
 
         /// <summary>
-        /// Pad is a compensated gain parameter, so changing it can be balanced against mic gain by
-        /// the shared handler.
+        /// The compensation point is a compensated gain parameter, so changing it can be balanced
+        /// against mic gain by the shared handler.
         /// </summary>
-        CompensatedGainDeviceParameter PadParameter
+        CompensatedGainDeviceParameter CompensatedGainParameter
         {
             get
             {
                 CompensatedGainDeviceParameter parameter = GetDeviceParameter<CompensatedGainDeviceParameter>(
-                                        CompensatedAudioInputChannelParameterId.Pad);
+                                        CompensatedAudioInputChannelParameterId.MicGainCompensationPoint);
                 PriroraAssert.Assert(parameter != null);
                 return parameter;
             }
@@ -78,7 +78,7 @@ namespace DanteStageBox.Driver
         /// <summary>
         /// Each channel exposes exactly one gain handler.
         /// </summary>
-        IEnumerable<GainAdjustmentHandler> FunctionSettingsDirectoryManager.CleanDomainAndReplaceDomain
+        IEnumerable<GainAdjustmentHandler> IGainControl.GainAdjustmentHandlers
         {
             get { yield return gainAdjustmentHandler; }
         }
@@ -87,27 +87,27 @@ namespace DanteStageBox.Driver
         /// Left empty: this channel does not act on the auto-pad switch itself; the switch reaches
         /// it only through its gain handler.
         /// </summary>
-        void FunctionSettingsDirectoryManager.SearchDialogAndReplaceDomain(SwitchDeviceParameter autoPadEnable)
+        void IGainControl.AttachSwitch(SwitchDeviceParameter autoPadEnable)
         {
         }
 
-        SwitchDeviceParameter MicPhantomParameter
+        SwitchDeviceParameter PadParameter
         {
             get
             {
                 SwitchDeviceParameter parameter = GetDeviceParameter<SwitchDeviceParameter>(
-                                        CompensatedAudioInputChannelParameterId.MicPhantom);
+                                        CompensatedAudioInputChannelParameterId.Pad);
                 PriroraAssert.Assert(parameter != null);
                 return parameter;
             }
         }
 
-        SwitchDeviceParameter MicImpedanceParameter
+        SwitchDeviceParameter AutoPadParameter
         {
             get
             {
                 SwitchDeviceParameter parameter = GetDeviceParameter<SwitchDeviceParameter>(
-                                        CompensatedAudioInputChannelParameterId.MicImpedance);
+                                        CompensatedAudioInputChannelParameterId.AutoPadEnable);
                 PriroraAssert.Assert(parameter != null);
                 return parameter;
             }
@@ -146,6 +146,25 @@ namespace DanteStageBox.Driver
                 return parameter;
             }
         }
+
+        /// <summary>
+        /// The channel's signal overload flag and its latching clip flag, which the device rolls up
+        /// into its overload parameter (written from that caller; no file held it). A flag the
+        /// device's contract does not offer is left out.
+        /// </summary>
+        public IEnumerable<BoolDeviceParameter<bool>> ReduceFormAndReplaceDomain
+        {
+            get
+            {
+                return new BoolDeviceParameter<bool>[]
+                {
+                    SignalOverloadFlagParameter,
+                    GetDeviceParameter<LatchingFlagDeviceParameter>(CompensatedAudioInputChannelParameterId.CompensatedSignalClipFlag)
+                }.WhereNotNull();
+            }
+        }
+
+        protected override string ParameterNamePrefix => "DanteStageBox.CompensatedAnalogueInput.";
 
         public override SeverityTraceSource Trace => traceSource;
     }

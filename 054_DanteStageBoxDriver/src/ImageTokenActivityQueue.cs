@@ -16,7 +16,7 @@ using PRIRORA.UtilsLib;
 // ReSharper disable ArrangeAccessorOwnerBody
 // ReSharper disable ConvertToAutoPropertyWhenPossible
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Defines the analogue output capabilities of the device.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// An IO builder whose input and output sub devices are numbered from one.
@@ -39,15 +39,15 @@ namespace DanteStageBox.Driver
             // channels 1, 2, 3 and 4.
             switch (ioFamilyProfile.IoStyle)
             {
-			    case IoStyle.NetworkMapped:
+			    case IoStyle.None:
 				    // Network-mapped IO is refused because this builder only makes numbered
 				    // channels.
 				    throw new ArgumentException();
-                case IoStyle.InputChannels:
+                case IoStyle.Input:
                     // With an InputCount of zero the result is an empty array. The count is a
                     // ushort, so there are never more than 65535 channels.
                     return Enumerable.Range(1, InputCount).Select(channel => new RegistryScopeDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
-                case IoStyle.OutputChannels:
+                case IoStyle.Output:
                     // Output channels are numbered the same way as inputs, from one up to
                     // OutputCount.
                     return Enumerable.Range(1, OutputCount).Select(channel => new PackageDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using SolteRen.Browsing;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Base for transmit-side channels whose name tracks the linked network channel.

@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using System;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps GPI input parameters to factories; only the pin state is known, built as a switch.

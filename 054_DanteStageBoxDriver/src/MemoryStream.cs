@@ -23,7 +23,7 @@ using PRIRORA.TempestDante.IODevice.Parameter;
 using PRIRORA.TempestDante.JalveVik;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// One analogue input channel of the stage box, exposing its trim, pad, vintage and

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class MenuHelperMethodTree : ParameterFactoryLookup<AnalogueOutputParameterId>
     {

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Construction ;
 using System ;
 using System.Linq ;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Device IO implementation for analogue output channels.

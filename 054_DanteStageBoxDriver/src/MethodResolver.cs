@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Provides the I/O driver implementation for the 8 I/O stage box with gain compensation.

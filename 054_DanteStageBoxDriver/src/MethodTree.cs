@@ -21,7 +21,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.DanteStageBox.Driver.Diagnostics;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [DeviceClassification("16 In Dante Stage Box (Compensated)", false)]
     [StageBoxDeviceContractsAttribute]

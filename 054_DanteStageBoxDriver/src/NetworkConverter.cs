@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.Parameters;
 using PRIRORA.TempestDante.IODevice.Control;
 using System;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Ties the mic gain parameter's range to a switched -20 dB shift and a mode flag.

@@ -17,7 +17,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Provided a PRIRORACon Microphone Device.

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Driver;
 using SolteRen;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class NetworkLoader : PartitionConverter<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
     {

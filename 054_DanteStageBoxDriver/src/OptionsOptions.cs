@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.DanteStageBox.Annotations;
 using System.Diagnostics;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Driver[NetworkIO Model: 8 analogue inputs]

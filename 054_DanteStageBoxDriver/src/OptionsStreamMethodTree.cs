@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.SolraLor.Domains;

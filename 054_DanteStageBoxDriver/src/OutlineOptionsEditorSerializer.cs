@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary> Constructs all DeviceIO instances required for the parameter tree of this specific device. </summary>
 	sealed class OutlineOptionsEditorSerializer : AudioDeviceIOBuilder<EditorListEditorSerializer, TeltanexTokenEditorSerializer>

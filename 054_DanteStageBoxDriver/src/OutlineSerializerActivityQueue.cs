@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// A factory base that fixes the device classification and reports T0 as the device type;

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class OutlineTable
         : EmulatorScope<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning

@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Provide IO parameter and driver implementation for a single output channel.

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Stagebox analogue audio output channel

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class PackageDirectoryManager : DanteDeviceIO<GpiOutputParameterId>, IOwnable
     {
@@ -17,25 +17,27 @@ namespace DanteStageBox.Driver
         readonly LocalOwnershipEnforcer<GpiOutputParameterId> ownershipEnforcer;
 
         /// <summary>
-        /// Built with the analogue I/O style, unlike the logic input.
+        /// Built with the output I/O style, unlike the logic input.
         /// </summary>
         public PackageDirectoryManager(Slot slot, int channelIndex) :
             base(
                 new GpiChannelDomainsBuilder(
                     slot,
                     channelIndex,
-                    IoStyle.Analogue))
+                    IoStyle.Output))
         {
             // Ownership of this logic output is enforced locally within the output-configuration
             // domain.
             ownershipEnforcer = this.BuildLocalOwnershipEnforcer();
         }
 
+        protected override string ParameterNamePrefix => "DanteStageBox.GpioOutput.";
+
         public override SeverityTraceSource Trace => traceSource;
 
         IOwnershipContext IOwnable.OwnershipContext => ownershipEnforcer.OwnershipContext;
 
-        public override DomainId? OwnershipDomainId => DomainId.GpiOutputConfiguration;
+        public override DomainId? OwnershipDomainId => DomainId.Gpo;
 
         /// <summary>
         /// The enforcer is released only on explicit disposal; the finally block makes sure the

@@ -2,7 +2,7 @@ using PRIRORA.WelveZo.Ownership;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver;
+namespace PRIRORA.DanteStageBox.Driver;
 
 internal abstract partial class PageScopeMethodTree<TParameterId> : AudioInputChannel<TParameterId>, ITransmittedChannel
     where TParameterId : struct

@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Shares ContextQueueConditionSet with the eight I/O model, so the AUTOGAIN and SHOWdevices

@@ -5,7 +5,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds numbered input and output channels from counts that are set before building.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.DanteStageBox;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds the input and output channels for one slot, creating each channel through the

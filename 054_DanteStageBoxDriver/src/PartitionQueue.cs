@@ -11,7 +11,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Eight inputs, matching the channel ranges and the channel-count constant below.

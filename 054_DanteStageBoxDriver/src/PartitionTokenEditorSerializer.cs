@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Sample.Control;
 using System;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps device-wide parameters to their factory types, including the domain ownership macros

@@ -13,7 +13,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Combines per-channel signal-present, overload and gain-conditioning flags into device-wide

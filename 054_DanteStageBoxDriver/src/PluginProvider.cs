@@ -17,7 +17,7 @@ using PRIRORA.UtilsLib;
 
 #endregion
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// A class for accessing the parameters of a Dante stage box device.

@@ -20,7 +20,7 @@ using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Control;
 using TempestDante.IODevice.Ownership;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class PluginScope<TParameterId> : DanteDeviceDriver<TParameterId>, IOwnable where TParameterId : struct
     {

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds device IO for a slot: inputs come from the shared channel ranges, outputs are always

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using System.Linq;
 using PRIRORA.UtilsLib;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Driver Extensions Providing Ownership Capabilities.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using TempestDante.IODevice.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Helper methods for configuring analogue gain conditioning.

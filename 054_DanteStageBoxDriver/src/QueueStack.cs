@@ -5,7 +5,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Builds stage box specific diagnostic events from network descriptions.

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// A device IO builder that builds input channels within the given channel ranges and no output channels.
@@ -36,12 +36,12 @@ namespace DanteStageBox.Driver
 			var slot = ioFamilyProfile.Slot;
 			switch (ioFamilyProfile.IoStyle)
 			{
-				case IoStyle.NetworkMapped:
+				case IoStyle.None:
 					// Network-mapped IO has no meaning for this builder, so it is refused.
 					throw new ArgumentException();
-				case IoStyle.InputChannels:
+				case IoStyle.Input:
 					return ImageSetDirectoryManager.SortToolboxAndReplaceDomain(slot, InputCount, channelRanges).ToArray<DeviceIO>();
-				case IoStyle.OutputChannels:
+				case IoStyle.Output:
 					return new DeviceIO[0];
 				default:
 					// Any IO style not named above is rejected.

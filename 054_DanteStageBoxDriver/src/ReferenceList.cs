@@ -2,7 +2,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// IO implementation for the Stagebox.

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Fixes the classification and device type for a driver kind, so subclasses only build the

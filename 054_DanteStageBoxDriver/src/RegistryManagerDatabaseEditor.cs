@@ -4,7 +4,7 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using System;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver {
+namespace PRIRORA.DanteStageBox.Driver {
   /// <summary>
   /// Parameter Factory wrapper class matching GPI output parameter IDs with parameter factories.
   /// </summary>

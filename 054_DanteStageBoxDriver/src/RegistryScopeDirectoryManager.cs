@@ -7,7 +7,7 @@ using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Logic input with no ownership handling of its own, unlike the logic output.
@@ -17,16 +17,18 @@ namespace DanteStageBox.Driver
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.GpiInput");
 
         /// <summary>
-        /// Built with the digital I/O style.
+        /// Built with the input I/O style.
         /// </summary>
         public RegistryScopeDirectoryManager(Slot slot, int channelIndex) :
             base(
                 new GpiChannelDomainsBuilder(
                     slot,
                     channelIndex,
-                    IoStyle.Digital))
+                    IoStyle.Input))
         {
         }
+
+        protected override string ParameterNamePrefix => "DanteStageBox.GpioInput.";
 
         public override SeverityTraceSource Trace => traceSource;
     }

@@ -7,7 +7,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared part exported as the untyped lookup for GPO settings.

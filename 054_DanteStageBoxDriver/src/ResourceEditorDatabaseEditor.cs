@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.IODevice.Control;
 using System.Collections.Generic;
 
-namespace DanteStageBox.Driver {
+namespace PRIRORA.DanteStageBox.Driver {
 
   /// <summary>
   /// Provides access to the gain and switch parameters of a device.

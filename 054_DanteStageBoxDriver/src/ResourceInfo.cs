@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Provides the driver for an uncompensated analogue input channel of a stage box.

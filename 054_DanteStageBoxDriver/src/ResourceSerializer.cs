@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.IODevice.Parameter;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     static partial class ResourceSerializer
     {

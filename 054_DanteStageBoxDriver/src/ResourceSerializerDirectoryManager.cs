@@ -8,7 +8,7 @@ using PRIRORA.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class ResourceSerializerDirectoryManager : PRIRORA.TempestDante.IODevice.AudioOutputChannel<PRIRORA.DanteStageBox.AnalogueOutputParameterId>
     {
@@ -20,7 +20,7 @@ namespace DanteStageBox.Driver
                     slot,
                     channelIndex,
                     1,
-                    IoStyle.Analogue))
+                    IoStyle.Output))
         {
         }
 
@@ -68,6 +68,8 @@ namespace DanteStageBox.Driver
                 return parameter;
             }
         }
+
+        protected override string ParameterNamePrefix => "DanteStageBox.AnalogueOutput.";
 
         /// <summary>
         /// All output channels share one static trace source.

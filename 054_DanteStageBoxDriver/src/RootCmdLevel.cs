@@ -4,7 +4,7 @@ using PRIRORA.UtilsLib.Composition;
 using PRIRORA.CmdInterp;
 using IDeviceCommand = PRIRORA.TempestDante.IODevice.Diagnostics.IDeviceCommand;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   /// This is the root STAGEbox command level; every exported ICommand is added to it once imports

@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using ICommand = PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Command which runs a programme of automatic gain sweeps across Stage Box devices.

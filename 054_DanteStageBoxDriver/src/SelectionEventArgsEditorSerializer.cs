@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Implementation of <see cref="PRIRORA.NetworkTypes.IODevice.DeviceClassification"/> for SM 16 In with compensation.

@@ -19,7 +19,7 @@ using TempestDante.IODevice.Control;
 
 using UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Implementation of an audio input (receiver) channel driver for the

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.UtilsLib;
 using PRIRORA.SolraLor.Domains;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     abstract class ServerDirectoryManager : PartitionOptionsDirectoryManager<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
     {
@@ -45,9 +45,9 @@ namespace DanteStageBox.Driver
         {
             // Base I/O must be built first, because the input collection read below comes from it.
             base.BuildAndRegisterIO(netHost);
-            DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Input);
-            // Every input must implement FunctionSettingsDirectoryManager, or the cast throws.
-            inputCollection.Inputs.Cast<FunctionSettingsDirectoryManager>().AttachComponent(this);
+            DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Audio);
+            // Every input must implement IGainControl, or the cast throws.
+            inputCollection.Inputs.Cast<IGainControl>().AttachComponent(this);
             PrintTextFileAndReplaceDomain(inputCollection);
         }
 
@@ -62,7 +62,7 @@ namespace DanteStageBox.Driver
             // Connection detected is the logical OR of every gathered switch, so it is true while
             // any input reports a connection.
             GetDeviceParameter<LogicalOrDeviceParameter>(
-                                  CompensatedDeviceParameterId.ConnectionDetected)
+                                  CompensatedDeviceParameterId.AnySignalClipped)
                               .RegisterSwitchParameters(connectionParameters);
         }
 
@@ -72,7 +72,7 @@ namespace DanteStageBox.Driver
         /// </summary>
         protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder()
         {
-            return new SelectionResolverDirectoryManager(DanteChannelRanges);
+            return new RangedInputDeviceIOBuilder(DanteChannelRanges);
         }
     }
 }

@@ -8,7 +8,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using Construction = PRIRORA.DanteStageBox.Driver.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared and exported like the other lookups; this one covers analogue input parameters, keyed

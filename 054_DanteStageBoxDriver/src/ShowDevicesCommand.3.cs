@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.IODevice;
 using DevicesHost = PRIRORA.TempestDante.IODevice.DevicesHost;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Shows people all devices hosted by the driver.

@@ -4,7 +4,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	[Export (typeof(PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand))]
     internal class ShowDevicesCommand : PRIRORA.DanteStageBox.Driver.Diagnostics.ICommand, PRIRORA.DanteDotNet.Diagnostics.ICommand

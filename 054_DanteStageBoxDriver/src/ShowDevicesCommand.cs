@@ -6,7 +6,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [Export(typeof (ICommand))]
     internal class ShowDevicesCommand : ICommand

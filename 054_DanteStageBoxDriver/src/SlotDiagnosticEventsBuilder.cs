@@ -3,7 +3,7 @@ using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Builds one diagnostic event for each event id and slot pair it is given.

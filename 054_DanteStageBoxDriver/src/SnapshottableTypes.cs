@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 
 using PRIRORA.IODevice.Snapshotting;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Defining both a SnapshottableTypesAttribute and a subtype of SnapshottableTypesProvider.

@@ -15,7 +15,7 @@ using TempestDante.IODevice;
 using TempestDante.IODevice.Construction;
 using TempestDante.IODevice.Ownership;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Stagebox GPIO output IODevice driver.

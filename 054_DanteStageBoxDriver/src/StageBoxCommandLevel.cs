@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Exported so the diagnostic interpreter can pick up this command level.

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     This class provides commands in the diagnostics console for the Dante StageBox Driver.

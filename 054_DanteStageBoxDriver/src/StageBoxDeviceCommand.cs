@@ -5,7 +5,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported so the host can add a STAGEbox command level to its device commands.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   abstract class StageBoxDriverFactory<T> : DeviceDriverFactory
   {

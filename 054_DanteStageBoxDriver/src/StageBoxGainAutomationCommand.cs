@@ -7,7 +7,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	[Export(typeof(ICommand))]
 	internal sealed class StageBoxGainAutomationCommand : ICommand

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteStageBox;
 using PRIRORA.IODevice.Snapshotting;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Declares which parameter id types may be snapshotted: device, analogue input, analogue

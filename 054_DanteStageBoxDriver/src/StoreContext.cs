@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.DanteStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Exported under the non-generic lookup type, so this map is found next to the device and GPI

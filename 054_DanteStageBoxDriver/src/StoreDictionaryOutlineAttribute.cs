@@ -18,7 +18,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared driver base for the uncompensated stage boxes; the compensated models derive from a

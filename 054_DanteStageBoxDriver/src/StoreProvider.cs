@@ -3,7 +3,7 @@ using InternalBrowseChannel = global::SolteRen.Browsing.Channel;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Device IO implementation for analogue input channels.

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante .IODevice.Construction ;
 using System.Linq;
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 /// <summary>
 /// Device IO Bulider for analogue inputs.

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     static partial class StreamAttribute
     {

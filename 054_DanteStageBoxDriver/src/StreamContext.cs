@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Annotations;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	/// Ownership related extension methods for <see cref="IHostsDanteDeviceIO"/> and sub classes/interfaces.

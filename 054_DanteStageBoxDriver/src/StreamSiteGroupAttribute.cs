@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds typed input and output channel lists for one slot. The counts come from the base

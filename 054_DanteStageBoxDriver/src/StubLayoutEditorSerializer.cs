@@ -14,7 +14,7 @@ using System;
 using System.Linq;
 using PRIRORA.DanteStageBox.Nodeboss;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds IO with counts set from outside: analogue families get input channels, Dante families

@@ -1,7 +1,7 @@
 using PRIRORA.DanteStageBox;
 using System.Linq;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	internal abstract class StubScopeConditionSet : ServerQueueConditionSet<CompensatedDeviceParameterId>, PRIRORA.DanteStageBox.Driver.IProvidesAnalogueGainConditioning
 	{

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Maps GPI input parameters to their factory types.

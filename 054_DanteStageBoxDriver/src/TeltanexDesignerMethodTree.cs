@@ -3,7 +3,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace DanteStageBox.Driver;
+namespace PRIRORA.DanteStageBox.Driver;
 
 internal abstract class TeltanexDesignerMethodTree<TParameterId> : DanteDeviceDriver<TParameterId>, IOwnable
         where TParameterId : struct

@@ -4,7 +4,7 @@ using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Collects every imported stagebox command into a single command level once MEF satisfies the

@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Implementation of <see cref="PRIRORA.NetworkTypes.IODevice.DeviceClassification"/> for SM 16 In un-compensated.

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Builds source and sink I/O from the counts set through the InputCount and OutputCount

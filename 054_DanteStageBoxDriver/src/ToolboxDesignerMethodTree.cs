@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using ResetGainCompensationDeviceParameterFactory=PRIRORA.DanteStageBox.Driver.Construction.ResetGainCompensationDeviceParameterFactory;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>A toolbox designer method tree.</summary>
     internal sealed class ToolboxDesignerMethodTree : ParameterFactoryLookup<AnalogueInputParameterId>

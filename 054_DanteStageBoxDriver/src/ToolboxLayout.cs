@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class ToolboxLayout : EmulatorScope<DeviceParameterId>, IProvidesAnalogueGainConditioning
     {

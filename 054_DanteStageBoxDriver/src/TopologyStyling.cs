@@ -10,7 +10,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     A Driver for a Dante stage box that has 16 audio inputs and is compensated.

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     [DeviceClassification("8 I/O Dante Stage Box", false)]
     [StageBoxDeviceContracts]

@@ -10,7 +10,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.DanteStageBox.Driver.Models;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Driver for the eight-in/eight-out box, the only model shown with outputs.
@@ -55,11 +55,11 @@ namespace DanteStageBox.Driver
         }
 
         /// <summary>
-        /// <see cref="ProjectDesignerDirectoryManager{T}"/> creating
+        /// <see cref="StageBoxDeviceDriverFactory{T}"/> creating
         /// <see cref="UncompensatedEightInOutDeviceDriver"/>s.
         /// </summary>
         internal sealed class Factory :
-            ProjectDesignerDirectoryManager<UncompensatedEightInOutDeviceDriver>
+            StageBoxDeviceDriverFactory<UncompensatedEightInOutDeviceDriver>
         {
             /// <summary>
             /// Public here, while the sixteen-input factories have internal constructors.
@@ -69,7 +69,7 @@ namespace DanteStageBox.Driver
             {
             }
 
-            protected override PRIRORA.IODevice.DeviceDriverBase ConnectToolbox(DeviceDriverConstructionArgs args)
+            protected override PRIRORA.IODevice.DeviceDriverBase CreateStageBoxDevice(DeviceDriverConstructionArgs args)
             {
                 return new UncompensatedEightInOutDeviceDriver(args);
             }

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   /// Driver for the uncompensated 8 in/8 out stage box, with no gain compensation base class.

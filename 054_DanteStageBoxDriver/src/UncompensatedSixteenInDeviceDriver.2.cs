@@ -10,7 +10,7 @@ using PRIRORA.DanteStageBox.Driver.Construction;
 using PRIRORA.DanteStageBox.Driver.Models;
 
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Driver for the uncompensated sixteen-input box: sixteen inputs and no outputs.
@@ -53,18 +53,18 @@ namespace DanteStageBox.Driver
         }
 
         /// <summary>
-        /// <see cref="ProjectDesignerDirectoryManager{T}"/> creating
+        /// <see cref="StageBoxDeviceDriverFactory{T}"/> creating
         /// <see cref="UncompensatedSixteenInDeviceDriver"/>s.
         /// </summary>
         internal sealed class Factory :
-            ProjectDesignerDirectoryManager<UncompensatedSixteenInDeviceDriver>
+            StageBoxDeviceDriverFactory<UncompensatedSixteenInDeviceDriver>
         {
             internal Factory(UncompensatedSixteenInClassification classification)
                 : base(classification)
             {
             }
 
-            protected override PRIRORA.IODevice.DeviceDriverBase ConnectToolbox(DeviceDriverConstructionArgs args)
+            protected override PRIRORA.IODevice.DeviceDriverBase CreateStageBoxDevice(DeviceDriverConstructionArgs args)
             {
                 return new UncompensatedSixteenInDeviceDriver(args);
             }

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
   /// <summary>
   /// Driver for the uncompensated 16-input stage box: sixteen inputs, no outputs.

@@ -10,7 +10,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using Timer = System.Timers.Timer;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Runs a programme of repeated digital gain sweeps, up and down between a low and a high gain,

@@ -5,7 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.TempestDante;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     ///     Builds a diagnostic event for each device event source.

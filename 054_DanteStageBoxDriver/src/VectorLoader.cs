@@ -19,7 +19,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal sealed class VectorLoader : XmlFileConverter<AnalogueInputParameterId>, IOwnable, PluginLayout
     {

@@ -9,7 +9,7 @@ using PRIRORA.TempestDante.IODevice.Diagnostics;
 
 using PRIRORA.UtilsLib.Platform.Composition;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Root cmd level of the stage box commands.

@@ -15,7 +15,7 @@ using PRIRORA.UtilsLib;
 // ReSharper disable ArrangeAccessorOwnerBody
 // ReSharper disable ConvertToAutoPropertyWhenPossible
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     internal abstract class VectorTokenActivityQueue : DeploymentActivityQueue,
         IProvidesAnalogueGainConditioning

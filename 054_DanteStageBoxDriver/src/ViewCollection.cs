@@ -5,7 +5,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared creation policy means the composition container builds one instance and every

@@ -10,7 +10,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// StageBox - Compensated 8 in/out model

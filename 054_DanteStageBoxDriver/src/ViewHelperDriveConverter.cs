@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using PRIRORA.DanteStageBox.Driver;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// </summary>

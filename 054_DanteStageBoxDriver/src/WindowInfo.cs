@@ -5,7 +5,7 @@ using PRIRORA.DanteStageBox;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
     /// Shared like the other lookups, so there is one instance per container.

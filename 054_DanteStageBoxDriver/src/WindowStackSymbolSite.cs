@@ -15,7 +15,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Snapshotting;
 using PRIRORA.UtilsLib;
 
-namespace DanteStageBox.Driver
+namespace PRIRORA.DanteStageBox.Driver
 {
 	/// <summary>
 	///     Driver for uncompensated input channels

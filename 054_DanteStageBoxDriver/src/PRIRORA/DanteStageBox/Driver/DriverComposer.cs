@@ -1,7 +1,8 @@
-using DanteStageBox;
-using DanteStageBox.Driver;
+using PRIRORA.DanteStageBox;
+using PRIRORA.DanteStageBox.Driver;
 
 using PRIRORA.DanteStageBox.Driver.Models;
+using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.TempestDante.IODevice.Construction;
 
@@ -31,6 +32,17 @@ namespace PRIRORA.DanteStageBox.Driver
 
         static void ConfigureEnumeratedParameterHandling()
         {
+            // Tells the parameter builder which factory builds each parameter of the driver's id
+            // types; nothing else registers these lookups.
+            ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+                new DeviceParameterFactoryLookup(),
+                new CompensatedDeviceParameterFactoryLookup(),
+                new AnalogueInputParameterFactoryLookup(),
+                new CompensatedAudioInputChannelParameterFactoryLookup(),
+                new AnalogueOutputParameterFactoryLookup(),
+                new GpiInputParameterFactoryLookup(),
+                new GpiOutputParameterFactoryLookup(),
+                new DiagnosticEventParameterFactoryLookup());
         }
 
         static void ConfigureData()
@@ -39,13 +51,13 @@ namespace PRIRORA.DanteStageBox.Driver
             // eight in/out, and compensated and uncompensated sixteen in.
             GlobalDanteDeviceDriversFactory.Instance
                 .RegisterDeviceDriverFactories(
-                    new PackageSettingsDriveConverter.DialogHelperDriveConverter(
+                    new UncompensatedEightInOutDeviceDriver.Factory(
                         new UncompensatedEightInOutClassification()),
-                    new BuilderConverterDriveConverter.ClientProviderDriveConverter(
+                    new AssemblyLoaderDirectoryManager.TreeNodeFactoryDirectoryManager(
                         new CompensatedEightInOutClassification()),
-                    new StoreContextDriveConverter.MenuItemResolverDriveConverter(
+                    new UncompensatedSixteenInDeviceDriver.Factory(
                         new UncompensatedSixteenInClassification()),
-                    new DialogLayoutDriveConverter.StoreConverterDriveConverter(
+                    new CompensatedSixteenInDeviceDriver.Factory(
                         new CompensatedSixteenInClassification()));
         }
     }

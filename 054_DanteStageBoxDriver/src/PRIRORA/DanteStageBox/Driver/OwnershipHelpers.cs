@@ -14,10 +14,10 @@ namespace PRIRORA.DanteStageBox.Driver
         /// <summary>
         /// Registers the ownership contexts of the device's IOs in the specified domain with each of the given parameters.
         /// </summary>
-        /// <param name="networkBox"><see cref="StoreDictionaryOutlineAttribute"/> whose IOs supply the ownership contexts.</param>
+        /// <param name="networkBox">The device whose IOs supply the ownership contexts.</param>
         /// <param name="params">Parameters with which the ownership contexts are registered.</param>
         /// <param name="domain">Domain of this ownership control.</param>
-        public static void ConfigureOwnership(this StoreDictionaryOutlineAttribute networkBox, OwnershipMacroDeviceParameter[] @params, DomainId domain = DomainId.Default)
+        public static void ConfigureOwnership(this IHostsDanteDeviceIO networkBox, OwnershipMacroDeviceParameter[] @params, DomainId domain = DomainId.Device)
         {
             // Find all the ownables this control is supposed to care for; make ownership context array from that.
             IOwnershipContext[] contexts = (from sld in networkBox.DanteDeviceIO

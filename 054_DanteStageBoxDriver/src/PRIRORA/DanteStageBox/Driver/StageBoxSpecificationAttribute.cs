@@ -1,4 +1,4 @@
-using PRIRORA.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 // ReSharper disable once CheckNamespace
@@ -19,8 +19,8 @@ namespace PRIRORA.DanteStageBox.Driver
                 audioOutputCount: audioOutputCount,
                 gpiInputCount: gpiInputCount,
                 gpiOutputCount: gpiOutputCount,
-                talkbackInputCount: 0,
-                talkbackOutputCount: 0)
+                rensaviaInputCount: 0,
+                rensaviaOutputCount: 0)
         {
             // Manual descriptor settings
             TemperatureSensorCount = 7;
@@ -29,7 +29,7 @@ namespace PRIRORA.DanteStageBox.Driver
             FanCount = 2;
             PsuCount = 2;
 
-            // Talkback counts are pinned to zero in the base call above; this flag turns on the
+            // RENSAVIA counts are pinned to zero in the base call above; this flag turns on the
             // monitoring-protocol parameter builders.
             ImplementsRenraTroProtocol = true;
         }

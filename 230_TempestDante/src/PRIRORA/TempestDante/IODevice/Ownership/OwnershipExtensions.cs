@@ -27,5 +27,16 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 			return new LocalOwnershipEnforcer<TParameterId>(
 				new OwnershipContext<TParameterId>(deviceIO.NetDomains, deviceIO.GetDeviceParameter<PRIRORA.IODevice.Parameter.DeviceParameter>));
 		}
+
+		/// <summary>
+		/// Builds the enforcer of a device driver's own ownership: its device parameters are looked
+		/// up by id, over no subject domains (the device-level context).
+		/// </summary>
+		public static LocalOwnershipEnforcer<TParameterId> BuildLocalOwnershipEnforcer<TParameterId>(this DanteDeviceDriver<TParameterId> deviceDriver)
+			where TParameterId : struct
+		{
+			return new LocalOwnershipEnforcer<TParameterId>(
+				new OwnershipContext<TParameterId>(Enumerable.Empty<PRIRORA.SolraLor.Domains.Domain>(), deviceDriver.GetDeviceParameter<PRIRORA.IODevice.Parameter.DeviceParameter>));
+		}
 	}
 }
