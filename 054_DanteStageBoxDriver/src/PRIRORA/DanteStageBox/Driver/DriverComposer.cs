@@ -1,5 +1,6 @@
 using PRIRORA.DanteStageBox;
 using PRIRORA.DanteStageBox.Driver;
+using PRIRORA.DanteStageBox.Driver.Construction;
 
 using PRIRORA.DanteStageBox.Driver.Models;
 using PRIRORA.IODevice.Control;
@@ -28,6 +29,9 @@ namespace PRIRORA.DanteStageBox.Driver
 
         static void ConfigureGainCompensationData()
         {
+            // The reset gain compensation parameters of the analogue inputs are built by this
+            // part's own factory, which the parameter builder finds only once it is registered.
+            ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
         }
 
         static void ConfigureEnumeratedParameterHandling()
