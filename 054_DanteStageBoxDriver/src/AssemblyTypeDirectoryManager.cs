@@ -12,13 +12,13 @@ namespace PRIRORA.DanteStageBox.Driver
         /// Pushes the device-wide auto-pad switch and operating level into every input channel and
         /// each of its gain handlers, so channel gain ranges follow the device settings.
         /// </summary>
-        public static void AttachComponent(this IEnumerable<IGainControl> channels, IProvidesAnalogueGainConditioning gainConditioning)
+        public static void AttachComponent(this IEnumerable<IGainChannel> channels, IProvidesAnalogueGainConditioning gainConditioning)
         {
-            foreach (IGainControl channel in channels)
+            foreach (IGainChannel channel in channels)
             {
                 // The channel receives the auto-pad switch before its handlers are configured with
                 // it.
-                channel.AttachSwitch(gainConditioning.AutoPadEnable);
+                channel.RegisterGainSwitch(gainConditioning.AutoPadEnable);
                 foreach (PRIRORA.TempestDante.IODevice.Control.GainAdjustmentHandler gainHandler in channel.GainAdjustmentHandlers)
                 {
                     gainHandler.ConfigureDeviceGainRangeModifiers(gainConditioning.AutoPadEnable, gainConditioning.OperatingLevel);

@@ -73,9 +73,9 @@ namespace PRIRORA.DanteStageBox.Driver
 
 			this.analogueIO = this.GetDeviceIOCollection(SubHostId.Audio);
 
-			// Every analogue input must be an IGainControl or this cast throws.
+			// Every analogue input must be an IGainChannel or this cast throws.
 			AssistantFactoryDirectoryManager.AttachComponent(
-				this.analogueIO.Inputs.Cast<IGainControl>(), this);
+				this.analogueIO.Inputs.Cast<IGainChannel>(), this);
 
 			this.RegisterAttentionParameters();
 			this.RegisterMicModeHandlers();

@@ -22,7 +22,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Driver for one analogue input channel: gain and compensated gain, the pad and
 	/// auto-pad switches, auto-pad read-only handling and local ownership.
 	/// </summary>
-	internal sealed class DriveHelperDirectoryManager : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainControl
+	internal sealed class DriveHelperDirectoryManager : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainChannel
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace = 
@@ -143,7 +143,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// <summary>
 		/// Yields exactly one handler, the one shared by gain and compensated gain.
 		/// </summary>
-		IEnumerable<GainAdjustmentHandler> IGainControl.GainAdjustmentHandlers
+		IEnumerable<GainAdjustmentHandler> IGainChannel.GainAdjustmentHandlers
 		{
 			get
 			{
@@ -155,7 +155,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// The device-wide auto-pad switch arrives here after construction, so the auto-pad
 		/// read-only handler has no switch until this is called.
 		/// </summary>
-		void IGainControl.AttachSwitch(SwitchDeviceParameter autoPadParameter)
+		void IGainChannel.RegisterGainSwitch(SwitchDeviceParameter autoPadParameter)
 		{
 			this.autoPadReadOnlyHandler.SetAutoPadParameter(autoPadParameter);
 		}

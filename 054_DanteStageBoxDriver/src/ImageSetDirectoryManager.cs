@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainControl
+    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainChannel
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.CompensatedInputChannelDriver");
 
@@ -78,7 +78,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// <summary>
         /// Each channel exposes exactly one gain handler.
         /// </summary>
-        IEnumerable<GainAdjustmentHandler> IGainControl.GainAdjustmentHandlers
+        IEnumerable<GainAdjustmentHandler> IGainChannel.GainAdjustmentHandlers
         {
             get { yield return gainAdjustmentHandler; }
         }
@@ -87,7 +87,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// Left empty: this channel does not act on the auto-pad switch itself; the switch reaches
         /// it only through its gain handler.
         /// </summary>
-        void IGainControl.AttachSwitch(SwitchDeviceParameter autoPadEnable)
+        void IGainChannel.RegisterGainSwitch(SwitchDeviceParameter autoPadEnable)
         {
         }
 

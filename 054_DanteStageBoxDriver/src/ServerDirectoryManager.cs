@@ -46,8 +46,8 @@ namespace PRIRORA.DanteStageBox.Driver
             // Base I/O must be built first, because the input collection read below comes from it.
             base.BuildAndRegisterIO(netHost);
             DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Audio);
-            // Every input must implement IGainControl, or the cast throws.
-            inputCollection.Inputs.Cast<IGainControl>().AttachComponent(this);
+            // Every input must implement IGainChannel, or the cast throws.
+            inputCollection.Inputs.Cast<IGainChannel>().AttachComponent(this);
             PrintTextFileAndReplaceDomain(inputCollection);
         }
 

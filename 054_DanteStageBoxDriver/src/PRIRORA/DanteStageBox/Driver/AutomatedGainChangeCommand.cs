@@ -40,10 +40,10 @@ namespace PRIRORA.DanteStageBox.Driver
         { }
 
         /// <summary>
-        /// Get all the <see cref="StoreDictionaryOutlineAttribute"/>s
+        /// Get all the <see cref="ConditionServiceDirectoryManager"/>s
         /// </summary>
-        private IEnumerable<StoreDictionaryOutlineAttribute> Stageboxes =>
-                        DanteDevicesHost.Instance.HostedDevices.OfType<StoreDictionaryOutlineAttribute>();
+        private IEnumerable<ConditionServiceDirectoryManager> Stageboxes =>
+                        DanteDevicesHost.Instance.HostedDevices.OfType<ConditionServiceDirectoryManager>();
 
         public void AddToLevel(CmdLevel level)
         {
@@ -128,7 +128,7 @@ namespace PRIRORA.DanteStageBox.Driver
             Console.WriteLine("Programme stopped.");
         }
 
-        private StoreDictionaryOutlineAttribute[]? GetStageboxesToControl(UserArgumentValues argVals)
+        private ConditionServiceDirectoryManager[]? GetStageboxesToControl(UserArgumentValues argVals)
         {
             if (!argVals.GetValueForArgument(DevicesArg, out string stageboxCsv))
             {
@@ -152,7 +152,7 @@ namespace PRIRORA.DanteStageBox.Driver
             return stageboxNames.Select(FindStagebox).WhereNotNull().ToArray();
         }
 
-        private StoreDictionaryOutlineAttribute? FindStagebox(string deviceName)
+        private ConditionServiceDirectoryManager? FindStagebox(string deviceName)
         {
             // The match is exact and case-sensitive, and the first device wins when names repeat.
             return Stageboxes.FirstOrDefault(sb => sb.Name == deviceName);

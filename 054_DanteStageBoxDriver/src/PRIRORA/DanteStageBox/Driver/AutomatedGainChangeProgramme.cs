@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using JetBrains.Annotations;
 using PRIRORA.DanteStageBox.Driver.Diagnostics;
 using PRIRORA.IODevice;
 using PRIRORA.IODevice.Parameter;
@@ -23,7 +24,7 @@ namespace PRIRORA.DanteStageBox.Driver
     {
         public const uint MillisecondsPerSecond = 1000;
 
-        private readonly StoreDictionaryOutlineAttribute[] stageboxes;
+        private readonly ConditionServiceDirectoryManager[] stageboxes;
 
         private double sweepDurationMs = 10 * 1000; // 10s
 
@@ -32,7 +33,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// <param name="stageboxesToAutomatedGainChange">Collection of devices for
         /// automated gain change.</param>
         public AutomatedGainChangeProgramme(
-            [NotNull] IEnumerable<StoreDictionaryOutlineAttribute> stageboxesToAutomatedGainChange)
+            [NotNull] IEnumerable<ConditionServiceDirectoryManager> stageboxesToAutomatedGainChange)
         {
             PriroraAssert.Assert(stageboxesToAutomatedGainChange != null);
             PriroraAssert.Assert(PriroraAssert.ForAll(stageboxesToAutomatedGainChange, sb => sb != null));
@@ -219,10 +220,10 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void SetGain(float newGain)
         {
-            // Only channels of type DomainProviderOutlineAttribute get the gain; the Cast requires
+            // Only channels of type DriveHelperDirectoryManager get the gain; the Cast requires
             // every such channel to implement IGainChannel, or it throws on that tick.
             foreach (var output in stageboxes.SelectMany(sb => sb.DanteDeviceIO)
-                .OfType<DomainProviderOutlineAttribute>().Cast<IGainChannel>())
+                .OfType<DriveHelperDirectoryManager>().Cast<IGainChannel>())
             {
                 output.Gain.RequestSet(newGain);
             }
