@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal class DeviceParameterFactoryLookup : ParameterFactoryLookup<DeviceParameterId>
     {
@@ -21,11 +21,11 @@ namespace ZenleLin.Driver
         private static readonly Dictionary<DeviceParameterId, Type> Factories =
             new Dictionary<DeviceParameterId, Type>
             {
-                {DeviceParameterId.Enable, typeof (SwitchParameterFactory)},
-                {DeviceParameterId.OwnAllUnowned, typeof (OwnAllUnownedDomainsDeviceParameter.Factory)},
-                {DeviceParameterId.OwnOrTakeAll, typeof (OwnOrTakeAllDomainsDeviceParameter.Factory)},
-                {DeviceParameterId.ReleaseAllOwned, typeof (ReleaseAllOwnedDomainsDeviceParameter.Factory)},
-                {DeviceParameterId.FactoryReset, typeof (ResetDeviceMacroDeviceParameter.Factory)}
+                {DeviceParameterId.GpioFitted, typeof (SwitchParameterFactory)},
+                {DeviceParameterId.OwnAllUnownedGpos, typeof (OwnAllUnownedDomainsDeviceParameter.Factory)},
+                {DeviceParameterId.OwnOrTakeAllGpos, typeof (OwnOrTakeAllDomainsDeviceParameter.Factory)},
+                {DeviceParameterId.ReleaseAllOwnedGpos, typeof (ReleaseAllOwnedDomainsDeviceParameter.Factory)},
+                {DeviceParameterId.DeviceReset, typeof (ResetDeviceMacroDeviceParameter.Factory)}
             };
 
         protected override Dictionary<DeviceParameterId, Type> ParameterFactories

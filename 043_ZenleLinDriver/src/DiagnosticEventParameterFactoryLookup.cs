@@ -4,7 +4,7 @@ using PRIRORA.ZenleLin;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal sealed class DiagnosticEventParameterFactoryLookup : ParameterFactoryLookup<DiagnosticEventParameterId>
     {
@@ -20,7 +20,7 @@ namespace ZenleLin.Driver
             new Dictionary<DiagnosticEventParameterId, Type>
             {
                 {
-                    DiagnosticEventParameterId.EventCount,
+                    DiagnosticEventParameterId.Count,
                     typeof (EventCountDeviceParameter.Factory)
                     }
             };

@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
     /// GPI inputs have no ownership enforcer, unlike GpiOutput.
@@ -25,6 +25,8 @@ namespace ZenleLin.Driver
             : base(new GpiChannelDomainsBuilder(slot, index, IoStyle.Input))
         {
         }
+
+        protected override string ParameterNamePrefix => "ZenleLin.GpioInput.";
 
         private static readonly SeverityTraceSource TraceSource =
             new SeverityTraceSource("ZenleLin.Driver.GpiInput");

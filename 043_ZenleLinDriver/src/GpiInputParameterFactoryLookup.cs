@@ -4,7 +4,7 @@ using PRIRORA.ZenleLin;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal sealed class GpiInputParameterFactoryLookup : ParameterFactoryLookup<GpiInputParameterId>
     {

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal sealed class GpiOutput : DanteDeviceIO<GpiOutputParameterId>, IOwnable
     {
@@ -24,6 +24,8 @@ namespace ZenleLin.Driver
             ownershipEnforcer = this.BuildLocalOwnershipEnforcer();
         }
 
+        protected override string ParameterNamePrefix => "ZenleLin.GpioOutput.";
+
         private static readonly SeverityTraceSource TraceSource =
             new SeverityTraceSource("ZenleLin.Driver.GpiOutput");
 
@@ -34,7 +36,7 @@ namespace ZenleLin.Driver
 
         public override DomainId? OwnershipDomainId
         {
-            get { return DomainId.OwnPlusConditionControl; }
+            get { return DomainId.Gpo; }
         }
 
         IOwnershipContext IOwnable.OwnershipContext

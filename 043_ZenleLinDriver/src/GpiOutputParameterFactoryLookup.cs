@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal sealed class GpiOutputParameterFactoryLookup : ParameterFactoryLookup<GpiOutputParameterId>
     {
@@ -22,7 +22,7 @@ namespace ZenleLin.Driver
             {
                 {GpiOutputParameterId.State, typeof (SwitchParameterFactory)},
                 {GpiOutputParameterId.OwnerName, typeof (OwnerNameDeviceParameter.Factory)},
-                {GpiOutputParameterId.LocalOwnershipState, typeof (LocalOwnershipStateDeviceParameter.Factory)}
+                {GpiOutputParameterId.LocalOwnership, typeof (LocalOwnershipStateDeviceParameter.Factory)}
             };
 
         protected override Dictionary<GpiOutputParameterId, Type> ParameterFactories

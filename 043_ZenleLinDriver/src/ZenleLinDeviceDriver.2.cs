@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
     /// Same layout as the SRC variant but with 512 channels each way instead of 256.

@@ -1,24 +1,26 @@
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using PRIRORA.ZenleLin.Driver.Construction;
     using PRIRORA.WelveZo.Ownership;
     using PRIRORA.IODevice;
+    using PRIRORA.IODevice.Control;
     using PRIRORA.IODevice.Parameter;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
+    using PRIRORA.SolraLor.Parameters;
     using PRIRORA.TempestDante.IODevice;
     using PRIRORA.TempestDante.IODevice.Construction;
     using PRIRORA.TempestDante.IODevice.Control;
     using PRIRORA.TempestDante.IODevice.Ownership;
     using PRIRORA.TempestDante.IODevice.Ownership.Control;
     using PRIRORA.UtilsLib;
+    using PRIRORA.ZenleLin.Driver.Construction;
 
     /// <summary>
     /// Shared driver for both unit models: owns the device parameters, the three ownership macros
-    /// and the switch that connects or disconnects the Loss sub-host.
+    /// and the switch that connects or disconnects the GPI sub-host.
     /// </summary>
     internal abstract class ZenleLinDeviceDriverBase
         : PriroraDanteDeviceDriver, IOwnable
@@ -64,6 +66,25 @@ namespace ZenleLin.Driver
         }
 
         /// <summary>
+        /// Builds the device parameters through the registered factories and picks the ones the
+        /// driver handles by id: the GPIO-fitted switch and the three GPO ownership macros.
+        /// </summary>
+        protected override void BuildDeviceParameters()
+        {
+            var parameters = ParameterRangeBuilder.Instance.BuildParameters<DeviceParameterId>(this);
+            this.deviceParameters = parameters.Values.ToList();
+            this.deviceParameters.WhereNotNull().ConfigureStatePropagationPolicy();
+            this.renraTroParametersBuilder = new RenraTroDeviceParametersBuilder<DeviceParameterId>(parameters);
+
+            this.connectionSwitch = parameters[DeviceParameterId.GpioFitted] as SwitchDeviceParameter;
+            this.firstOwnershipMacro = parameters[DeviceParameterId.OwnAllUnownedGpos] as OwnershipMacroDeviceParameter;
+            this.secondOwnershipMacro = parameters[DeviceParameterId.OwnOrTakeAllGpos] as OwnershipMacroDeviceParameter;
+            this.thirdOwnershipMacro = parameters[DeviceParameterId.ReleaseAllOwnedGpos] as OwnershipMacroDeviceParameter;
+
+            base.BuildDeviceParameters();
+        }
+
+        /// <summary>
         /// The switch is subscribed and the ownership contexts registered before the base step
         /// runs, so both are in place by the time the base reacts to the finished IO.
         /// </summary>
@@ -86,7 +107,7 @@ namespace ZenleLin.Driver
         }
 
         /// <summary>
-        /// Each macro present receives the ownership contexts of every IO in the I2 ownership
+        /// Each macro present receives the ownership contexts of every IO in the GPO ownership
         /// domain; IO that is not IOwnable is left out.
         /// </summary>
         private void RegisterOwnershipContexts()
@@ -97,9 +118,9 @@ namespace ZenleLin.Driver
                 this.secondOwnershipMacro,
                 this.thirdOwnershipMacro,
             }.WhereNotNull().ToArray();
-            // Only IO whose OwnershipDomainId is I2OwnershipDomain contributes, and GpiOutput
-            // reports that domain.
-            var contexts = this.DanteDeviceIO.Where(io => io.OwnershipDomainId == DomainId.I2OwnershipDomain)
+            // Only IO whose OwnershipDomainId is Gpo contributes, and GpiOutput reports that
+            // domain.
+            var contexts = this.DanteDeviceIO.Where(io => io.OwnershipDomainId == DomainId.Gpo)
                 .OfType<IOwnable>()
                 .Select(ownable => ownable.OwnershipContext).ToArray();
             foreach (var macro in macros)
@@ -137,12 +158,12 @@ namespace ZenleLin.Driver
         }
 
         /// <summary>
-        /// Does nothing unless both the switch and the Loss sub-host collection exist.
+        /// Does nothing unless both the switch and the GPI sub-host collection exist.
         /// </summary>
         private void UpdateSubHostConnection()
         {
             var connectionSwitch = this.connectionSwitch;
-            var collection = this.GetDeviceIOCollection(SubHostId.Loss);
+            var collection = this.GetDeviceIOCollection(SubHostId.Gpi);
             if (connectionSwitch != null && collection != null)
             {
                 // A disabled switch leaves the sub-host connected whatever its value; when

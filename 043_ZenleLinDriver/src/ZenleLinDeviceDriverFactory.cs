@@ -1,4 +1,4 @@
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     using System;
     using PRIRORA.ZenleLin.Driver;

@@ -2,7 +2,7 @@ using PRIRORA.ZenleLin.Driver;
 using PRIRORA.WelveZo;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     internal sealed class ZenleLinDiagnosticEventsBuilder : DiagnosticEventsBuilder<DiagnosticEvent>
     {

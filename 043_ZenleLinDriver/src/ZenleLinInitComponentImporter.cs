@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib.Platform.Composition;
 using System.ComponentModel.Composition;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
     /// MEF discovers this importer through the IServerBootstrapComponent export, so removing the

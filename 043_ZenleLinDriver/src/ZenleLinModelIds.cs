@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
     /// 64-bit model identifiers that the plug-in answers for, one per supported model.

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace ZenleLin.Driver
+namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
     /// Half the channel count of the ZenleLin driver, 256 each way, with the same 12 and 12 counts,

@@ -3,6 +3,7 @@ namespace PRIRORA.TempestDante.IODevice
     using PRIRORA.WelveZo;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
+    using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.Severity;
     using PRIRORA.TempestDante.IODevice.Construction;
@@ -15,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice
     public abstract class DiagnosticEvent<TEventParameterId> : DanteDeviceIO<TEventParameterId> where TEventParameterId : struct
     {
         protected DiagnosticEvent(EventId eventId, Slot slot)
-            : base(new DeviceIODomainsBuilder(slot, (int) eventId, 1, IoStyle.DanteRx, Signals.Digital, 1U, null, null))
+            : base(new DeviceIODomainsBuilder(slot, (int) eventId, 1, IoStyle.Input, Signals.Data, 1U, null, null))
         {
         }
 

@@ -5,7 +5,6 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.IODevice.Network;
 using PRIRORA.UtilsLib;
 using PRIRORA.TempestDante.IODevice;
 
@@ -51,13 +50,13 @@ namespace PRIRORA.TempestDante.IODevice.Construction
         ///     0 or more independently manageable device IOs.
         /// </returns>
         /// <remarks>
-        ///     One IO per event is built only for generic audio IO; for any other IO style an empty array is returned.
+        ///     One IO per event is built only for the input profile; for any other IO style an empty array is returned.
         /// </remarks>
         public sealed override DeviceIO[] BuildDeviceIO(IoFamilyProfile ioFamilyProfile)
         {
-            // Only the generic audio style gets event IOs; every other style gets an empty array
-            // rather than null.
-            if (ioFamilyProfile.IoStyle == NetworkTypes.RoutingAssignerArgs.IoStyle.GenericAudio)
+            // Only the input style gets event IOs; every other style gets an empty array rather
+            // than null.
+            if (ioFamilyProfile.IoStyle == NetworkTypes.RoutingAssignerArgs.IoStyle.Input)
             {
                 Slot slot = ioFamilyProfile.Slot;
                 // One IO is built for each declared EventId value, in the order Enum.GetValues
