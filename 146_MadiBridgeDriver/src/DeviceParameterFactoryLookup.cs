@@ -6,7 +6,7 @@ using PRIRORA.MadiBridge;
 using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// DeviceParameterFactoryLookup
@@ -25,12 +25,12 @@ namespace MadiBridge.Driver
         private static readonly Dictionary<DeviceParameterId, Type> parameterFactories
             = new Dictionary<DeviceParameterId, Type>
             {
-                { DeviceParameterId.DeviceOwnerName, typeof( OwnerNameDeviceParameter.Factory ) },
-                { DeviceParameterId.DeviceOwnership, typeof( LocalOwnershipStateDeviceParameter.Factory ) },
-                { DeviceParameterId.DeviceOwnAllUnownedDomains, typeof( OwnAllUnownedDomainsDeviceParameter.Factory ) },
-                { DeviceParameterId.DeviceOwnOrTakeAllDomains, typeof( OwnOrTakeAllDomainsDeviceParameter.Factory ) },
-                { DeviceParameterId.DeviceReleaseAllOwnedDomains, typeof( ReleaseAllOwnedDomainsDeviceParameter.Factory ) },
-                { DeviceParameterId.DeviceResetFactory, typeof( ResetDeviceMacroDeviceParameter.Factory ) },
+                { DeviceParameterId.OwnerName, typeof( OwnerNameDeviceParameter.Factory ) },
+                { DeviceParameterId.LocalOwnership, typeof( LocalOwnershipStateDeviceParameter.Factory ) },
+                { DeviceParameterId.OwnAllUnownedGpos, typeof( OwnAllUnownedDomainsDeviceParameter.Factory ) },
+                { DeviceParameterId.OwnOrTakeAllGpos, typeof( OwnOrTakeAllDomainsDeviceParameter.Factory ) },
+                { DeviceParameterId.ReleaseAllOwnedGpos, typeof( ReleaseAllOwnedDomainsDeviceParameter.Factory ) },
+                { DeviceParameterId.DeviceReset, typeof( ResetDeviceMacroDeviceParameter.Factory ) },
             };
 
         protected override Dictionary<DeviceParameterId, Type> ParameterFactories

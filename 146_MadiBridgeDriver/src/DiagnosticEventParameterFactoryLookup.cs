@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.MadiBridge;
 using PRIRORA.TempestDante.IODevice.Control;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// DiagnosticEventParameterFactoryLookup
@@ -23,7 +23,7 @@ namespace MadiBridge.Driver
         private static readonly Dictionary<DiagnosticEventParameterId, Type> parameterFactories
             = new Dictionary<DiagnosticEventParameterId, Type>
             {
-                { DiagnosticEventParameterId.DiagnosticEventCount, typeof( EventCountDeviceParameter.Factory ) },
+                { DiagnosticEventParameterId.Count, typeof( EventCountDeviceParameter.Factory ) },
             };
 
         protected override Dictionary<DiagnosticEventParameterId, Type> ParameterFactories

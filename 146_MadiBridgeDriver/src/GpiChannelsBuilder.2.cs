@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// Builds the four logic channels per slot, either all inputs or all outputs depending on the

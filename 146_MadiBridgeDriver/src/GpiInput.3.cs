@@ -1,5 +1,3 @@
-using MadiBridge.Driver;
-
 using PRIRORA.MadiBridge;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
@@ -9,7 +7,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 using System;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// GpiInput
@@ -28,6 +26,14 @@ namespace MadiBridge.Driver
         /// <summary>
         /// One trace source is shared by every GpiInput instance, since the field is static.
         /// </summary>
+        protected override string ParameterNamePrefix
+        {
+            get
+            {
+                return "MadiBridge.GpioInput.";
+            }
+        }
+
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource( "MadiBridge.Driver.GpiInput" );
 
         public override SeverityTraceSource Trace

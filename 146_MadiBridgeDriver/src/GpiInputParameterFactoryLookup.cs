@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Control;
 using PRIRORA.MadiBridge;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// GpiInputParameterFactoryLookup
@@ -22,7 +22,7 @@ namespace MadiBridge.Driver
         private static readonly Dictionary<GpiInputParameterId, Type> parameterFactories
             = new Dictionary<GpiInputParameterId, Type>
             {
-                { GpiInputParameterId.GpiState, typeof( SwitchParameterFactory ) },
+                { GpiInputParameterId.State, typeof( SwitchParameterFactory ) },
             };
 
         protected override Dictionary<GpiInputParameterId, Type> ParameterFactories

@@ -1,5 +1,3 @@
-using MadiBridge.Driver;
-
 using PRIRORA.MadiBridge;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.Severity;
@@ -12,7 +10,7 @@ using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 using System;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// GpiOutput
@@ -29,6 +27,14 @@ namespace MadiBridge.Driver
             // The enforcer is made after the base constructor has run, because it is built from
             // this already-initialised device IO.
             ownershipEnforcer = this.BuildLocalOwnershipEnforcer();
+        }
+
+        protected override string ParameterNamePrefix
+        {
+            get
+            {
+                return "MadiBridge.GpioOutput.";
+            }
         }
 
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource( "MadiBridge.Driver.GpiOutput" );
@@ -49,7 +55,7 @@ namespace MadiBridge.Driver
         {
             get
             {
-                return new DomainId?( DomainId.GpoNames );
+                return new DomainId?( DomainId.Gpo );
             }
         }
 

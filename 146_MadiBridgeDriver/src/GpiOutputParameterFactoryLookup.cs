@@ -6,7 +6,7 @@ using PRIRORA.MadiBridge;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// GpiOutputParameterFactoryLookup
@@ -24,9 +24,9 @@ namespace MadiBridge.Driver
         private static readonly Dictionary<GpiOutputParameterId, Type> parameterFactories
             = new Dictionary<GpiOutputParameterId, Type>
             {
-                { GpiOutputParameterId.GpoState, typeof( SwitchParameterFactory ) },
-                { GpiOutputParameterId.GpoOwnerName, typeof( OwnerNameDeviceParameter.Factory ) },
-                { GpiOutputParameterId.GpoOwnership, typeof( LocalOwnershipStateDeviceParameter.Factory ) },
+                { GpiOutputParameterId.State, typeof( SwitchParameterFactory ) },
+                { GpiOutputParameterId.OwnerName, typeof( OwnerNameDeviceParameter.Factory ) },
+                { GpiOutputParameterId.LocalOwnership, typeof( LocalOwnershipStateDeviceParameter.Factory ) },
             };
 
         protected override Dictionary<GpiOutputParameterId, Type> ParameterFactories

@@ -14,11 +14,12 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.Severity;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.UtilsLib;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
 	/// <summary>
 	/// Specification of the unit: 64 and 64 channels, 4 and 4 general-purpose inputs and outputs,
@@ -72,7 +73,7 @@ namespace MadiBridge.Driver
 		}
 
 		/// <summary>
-		/// Links every ownership context in the PRIRORA domain to each ownership macro that is present,
+		/// Links every ownership context in the GPO domain to each ownership macro that is present,
 		/// so a macro acts on all those parts together.
 		/// </summary>
 		private void LinkOwnershipMacroContexts()
@@ -87,9 +88,9 @@ namespace MadiBridge.Driver
 			                        .WhereNotNull()
 			                        .ToArray();
 
-			// Only IO whose ownership domain is PRIRORA and that implements IOwnable contributes. A
+			// Only IO whose ownership domain is Gpo and that implements IOwnable contributes. A
 			// GPI output with no enforcer gives a null context here.
-			IOwnershipContext[] contexts = DanteDeviceIO.Where(io => io.OwnershipDomainId.HasValue && io.OwnershipDomainId.Value == DomainId.Prirora).OfType<IOwnable>().Select(ownable => ownable.OwnershipContext).ToArray();
+			IOwnershipContext[] contexts = DanteDeviceIO.Where(io => io.OwnershipDomainId.HasValue && io.OwnershipDomainId.Value == DomainId.Gpo).OfType<IOwnable>().Select(ownable => ownable.OwnershipContext).ToArray();
 
 			foreach (OwnershipMacroDeviceParameter macro in macros)
 				macro.RegisterOwnershipContexts(contexts);
@@ -103,6 +104,30 @@ namespace MadiBridge.Driver
 		protected override DeviceIOBuilder GetDiagnosticEventsBuilder()
 		{
 			return new MadiBridgeDiagnosticEventsBuilder();
+		}
+
+		/// <summary>
+		/// Builds the device parameters through the registered factories and picks the ones the
+		/// driver handles by id: the local ownership state, which the device-level ownership context
+		/// reads, and the three GPO ownership macros.
+		/// </summary>
+		protected override void BuildDeviceParameters()
+		{
+			enumeratedParameters = ParameterRangeBuilder.Instance.BuildParameters<DeviceParameterId>(this);
+			deviceParameters = enumeratedParameters.Values.ToList();
+			deviceParameters.WhereNotNull().ConfigureStatePropagationPolicy();
+			renraTroParametersBuilder = new RenraTroDeviceParametersBuilder<DeviceParameterId>(enumeratedParameters);
+
+			localOwnershipState = enumeratedParameters[DeviceParameterId.LocalOwnership] as LocalOwnershipStateDeviceParameter;
+			firstOwnershipMacro = enumeratedParameters[DeviceParameterId.OwnAllUnownedGpos] as OwnershipMacroDeviceParameter;
+			secondOwnershipMacro = enumeratedParameters[DeviceParameterId.OwnOrTakeAllGpos] as OwnershipMacroDeviceParameter;
+			thirdOwnershipMacro = enumeratedParameters[DeviceParameterId.ReleaseAllOwnedGpos] as OwnershipMacroDeviceParameter;
+
+			// The device-level context gates the device parameters marked SubjectToOwnership.
+			ownershipEnforcer = new LocalOwnershipEnforcer<DeviceParameterId>(
+				new OwnershipContext<DeviceParameterId>(Enumerable.Empty<PRIRORA.SolraLor.Domains.Domain>(), id => enumeratedParameters[id]));
+
+			base.BuildDeviceParameters();
 		}
 
 		public override IBuildsRenraTroDeviceParameters GetRenraTroDeviceParametersBuilder()

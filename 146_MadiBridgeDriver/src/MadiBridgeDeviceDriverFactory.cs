@@ -6,7 +6,7 @@ using PRIRORA.MadiBridge.Driver;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
 	/// <summary>
 	/// Factory that gives the driver's classification and type and creates one driver for each host

@@ -3,7 +3,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.WelveZo;
 using PRIRORA.MadiBridge.Driver;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
 	/// <summary>
 	/// Builds the diagnostic event that describes the given event ID on the given slot.

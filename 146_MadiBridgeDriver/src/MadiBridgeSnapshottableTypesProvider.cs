@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.MadiBridge;
 
-namespace MadiBridge.Driver
+namespace PRIRORA.MadiBridge.Driver
 {
     /// <summary>
     /// Provides a method that returns a sequence containing the exported types.

@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 using PRIRORA.IODevice;
@@ -10,7 +8,6 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.JalveVik.Ownership;
-using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.WelveZo;
 using PRIRORA.WelveZo.Ownership;
 using PRIRORA.ZenleLin;
@@ -19,47 +16,59 @@ using Xunit;
 namespace PRIRORA.Tests.ZenleLinDriver
 {
     /// <summary>
-    /// The plug-in as the server joins it: its assembly composed by MEF, its drivers built by the
+    /// Builds a Dante driver through the global driver factory, as the program does for a device it
+    /// finds or is told of, and integrates it into the program's environment: the net manager, the
+    /// messaging gateway its ConMon host builds its device with, and the local ConMon client
+    /// (unconnected: the drivers stay offline).
+    /// </summary>
+    internal static class DriverBed
+    {
+        public static PriroraDanteDeviceDriver Integrate(Type driverType, int index)
+        {
+            Assert.NotNull(global::PRIRORA.Tests.TempestDanteIODevice.ParameterFactoryBuilderTests.bootstrap.Value);
+            global::PRIRORA.Tests.DanteDotNet.DanteTestBed.Start();
+            var environment = new global::PRIRORA.Tests.IODevice.TestEnvironment();
+            environment.Services.Register(global::PRIRORA.Tests.WelveZoDevice.DeviceBed.Gateway);
+            environment.Services.Register(new PRIRORA.DanteDotNet.ConMon.Client(
+                new PRIRORA.DanteDotNet.ConMon.ClientConfig("driverbed-client-" + index, PRIRORA.DanteDotNet.ConMon.VendorMessageHandlerCollection.Instance, null),
+                PRIRORA.DanteDotNet.DapiEnvironmentAccessor.Instance.DapiEnvironment, PRIRORA.DanteDotNet.DanteAPI.DanteRuntime));
+
+            var driver = (PriroraDanteDeviceDriver)new DeviceBuilder(DanteDevicesHost.Instance)
+                .GetOrBuildDevice(index, GlobalDanteDeviceDriversFactory.Instance, driverType, DeviceOrigin.Forced);
+            Assert.True(driver.IntegrateIntoEnvironment(environment));
+            return driver;
+        }
+    }
+
+    /// <summary>
+    /// The driver as the server joins it: composed by its DriverComposer, its drivers built by the
     /// global Dante driver factory and integrated into an environment.
     /// </summary>
     public class ZenleLinDriverTests
     {
-        private static readonly Assembly driverAssembly = Assembly.Load("PRIRORA.ZenleLin.Driver");
+        private static readonly Assembly driverAssembly = typeof(global::PRIRORA.ZenleLin.Driver.DriverComposer).Assembly;
 
-        // The init component registers the driver factories and parameter lookups with process-wide
-        // registries, which refuse a second registration; so the plug-in is composed once.
+        // The composer registers the driver factories and parameter lookups with process-wide
+        // registries, which refuse a second registration; so the driver is composed once.
         internal static readonly Lazy<bool> composed = new Lazy<bool>(() =>
         {
-            new CompositionContainer(new AssemblyCatalog(driverAssembly)).ComposeParts(new InitComponentImporter<IServerBootstrapComponent>());
+            global::PRIRORA.ZenleLin.Driver.DriverComposer.ComposeDriver();
             return true;
         });
 
         private static Type DriverType(string name) => driverAssembly.GetType("PRIRORA.ZenleLin.Driver." + name);
 
-        // The program's environment: the net manager, the messaging gateway the drivers' ConMon hosts
-        // build their devices with, and the local ConMon client (unconnected: the drivers are offline).
         private static PriroraDanteDeviceDriver Integrate(string driverName, int index)
         {
-            Assert.NotNull(global::PRIRORA.Tests.TempestDanteIODevice.ParameterFactoryBuilderTests.bootstrap.Value);
             Assert.True(composed.Value);
-            global::PRIRORA.Tests.DanteDotNet.DanteTestBed.Start();
-            var environment = new global::PRIRORA.Tests.IODevice.TestEnvironment();
-            environment.Services.Register(global::PRIRORA.Tests.WelveZoDevice.DeviceBed.Gateway);
-            environment.Services.Register(new PRIRORA.DanteDotNet.ConMon.Client(
-                new PRIRORA.DanteDotNet.ConMon.ClientConfig("zenlelin-client-" + index, PRIRORA.DanteDotNet.ConMon.VendorMessageHandlerCollection.Instance, null),
-                PRIRORA.DanteDotNet.DapiEnvironmentAccessor.Instance.DapiEnvironment, PRIRORA.DanteDotNet.DanteAPI.DanteRuntime));
-
-            var driver = (PriroraDanteDeviceDriver)new DeviceBuilder(DanteDevicesHost.Instance)
-                .GetOrBuildDevice(index, GlobalDanteDeviceDriversFactory.Instance, DriverType(driverName), DeviceOrigin.Forced);
-            Assert.True(driver.IntegrateIntoEnvironment(environment));
-            return driver;
+            return DriverBed.Integrate(DriverType(driverName), index);
         }
 
         private static DanteDeviceIO<GpiOutputParameterId>[] Gpos(PriroraDanteDeviceDriver driver) =>
             driver.GetDeviceIOCollection(SubHostId.Gpi).Outputs.Cast<DanteDeviceIO<GpiOutputParameterId>>().ToArray();
 
         [Fact]
-        public void ComposingThePlugInRegistersTheZenleLinAndTheZenleLinSrcDrivers()
+        public void ComposingTheDriverRegistersTheZenleLinAndTheZenleLinSrcDrivers()
         {
             Assert.True(composed.Value);
             var classifications = GlobalDanteDeviceDriversFactory.Instance.SupportedClassifications;

@@ -1,19 +1,18 @@
-using System.ComponentModel.Composition;
 using PRIRORA.IODevice.Control;
 using PRIRORA.TempestDante.IODevice.Construction;
 
 namespace PRIRORA.ZenleLin.Driver
 {
     /// <summary>
-    /// The init component that composes the ZenleLin drivers: created once by MEF through
-    /// ZenleLinInitComponentImporter, it registers the parameter factory lookups of the ZenleLin
-    /// parameter ids and the factories of both drivers.
+    /// Functions for set up and composition of driver functionality.
     /// </summary>
-    [Export(typeof(IZenleLinInitComponent))]
-    [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class ZenleLinDriverInitComponent : IZenleLinInitComponent
+    public static class DriverComposer
     {
-        public ZenleLinDriverInitComponent()
+        /// <summary>
+        /// Registers the parameter factory lookups of the ZenleLin parameter ids and the factories of
+        /// the ZenleLin and ZenleLin SRC drivers.
+        /// </summary>
+        public static void ComposeDriver()
         {
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
                 new DeviceParameterFactoryLookup(),
