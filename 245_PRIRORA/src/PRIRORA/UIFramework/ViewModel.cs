@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -28,7 +29,7 @@ namespace PRIRORA.UIFramework
 
 		protected virtual Dispatcher Dispatcher => dispatcher;
 
-		protected virtual void OnPropertyChanged(string propertyName)
+		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
@@ -39,6 +40,53 @@ namespace PRIRORA.UIFramework
 			{
 				children.Add(viewModel);
 				AddedChild(viewModel);
+			}
+		}
+
+		/// <summary>Adds one child; false when it is a child already.</summary>
+		protected bool AddChildren(ViewModel viewModel)
+		{
+			if (viewModel == null || children.Contains(viewModel))
+			{
+				return false;
+			}
+
+			children.Add(viewModel);
+			AddedChild(viewModel);
+			return true;
+		}
+
+		protected void AddChildren(IEnumerable<ViewModel> viewModels)
+		{
+			foreach (var viewModel in viewModels)
+			{
+				AddChildren(viewModel);
+			}
+		}
+
+		/// <summary>Removes a child without disposing it; false when it is no child of this one.</summary>
+		protected bool RemoveChild(ViewModel viewModel)
+		{
+			return children.Remove(viewModel);
+		}
+
+		/// <summary>
+		/// Runs the action on the thread that made this view model: at once when called there,
+		/// else through its dispatcher, waiting for it when synchronous.
+		/// </summary>
+		protected void UpdateUI(Action action, bool synchronous)
+		{
+			if (Dispatcher == null || Dispatcher.CheckAccess())
+			{
+				action();
+			}
+			else if (synchronous)
+			{
+				Dispatcher.Invoke(DispatcherPriority.Normal, action);
+			}
+			else
+			{
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
 			}
 		}
 

@@ -49,6 +49,15 @@ namespace PRIRORA.SolraLor
         [DataMember(Name = "Component")]
         private ushort m_component;
 
+        /// <summary>
+        /// The address of the given text form (see <see cref="Parse"/>).
+        /// </summary>
+        public Address(string text)
+            : this()
+        {
+            this = Parse(text);
+        }
+
         public Address(HostID hostId)
             : this(AddressQualification.HostID, hostId, 0, 0, IoStyle.None, 0, 0)
         {

@@ -7,6 +7,7 @@ using PRIRORA.SolraLor.ViewModels.Domains;
 using PRIRORA.SolraLor.ViewModels.Logicals;
 using PRIRORA.SolraLor.ViewModels.Tagging;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib;
 

@@ -17,7 +17,7 @@ namespace PRIRORA.SolraLor.ViewModels
 
             // Splitting happens only for one Union group under a format with components; otherwise
             // all groups become one device.
-            if(formatId.NumComponents > 0 && groups.Count == 1 && groups[0].Signal == Signals.Union)
+            if(formatId.NumComponents > 0 && groups.Count == 1 && groups[0].Signal == Signals.Audio)
             {
                 return ToSplitLogicalDevices(groups , name, formatId);
             }
@@ -28,7 +28,7 @@ namespace PRIRORA.SolraLor.ViewModels
         private static LogicalDevice ToSingleLogicalDevice(this IEnumerable<SignalGroupedDomainsViewModel> groups , string name , FormatId formatId )
         {
             // Only Union groups carry the format; other signals get NoFormatId.
-            return new LogicalDevice(name, groups.Select(group => group.Domains.ToOrderedAddressSet(group.Signal == Signals.Union ? formatId : FormatId.NoFormatId)).ToArray(), default(HostID));
+            return new LogicalDevice(name, groups.Select(group => group.Domains.ToOrderedAddressSet(group.Signal == Signals.Audio ? formatId : FormatId.NoFormatId)).ToArray(), default(HostID));
         }
 
         private static IEnumerable<LogicalDevice> ToSplitLogicalDevices(this IEnumerable<SignalGroupedDomainsViewModel> groups , string name , FormatId formatId )

@@ -149,6 +149,24 @@ namespace PRIRORA.SolraLor.Domains
         public bool IsConnected { get; set; }
 
         /// <summary>
+        /// The number of this domain at its own level of its address (0 for a host).
+        /// </summary>
+        public ushort Index
+        {
+            get { return m_address.QualifiedTo > AddressQualification.HostID ? m_address[m_address.QualifiedTo] : (ushort)0; }
+        }
+
+        /// <summary>
+        /// Raised when this domain takes a new aliasing (<see cref="UpdateAliasingConfiguration"/>).
+        /// </summary>
+        public event EventHandler<AliasingConfigurationEventArgs> AliasingConfigurationChanged;
+
+        /// <summary>
+        /// Raised when this domain's network status changes.
+        /// </summary>
+        public event EventHandler NetStatusChanged;
+
+        /// <summary>
         /// The domains directly under this one, in their order.
         /// </summary>
         public Domain[] SubDomains
@@ -184,7 +202,9 @@ namespace PRIRORA.SolraLor.Domains
             }
 
             m_aliasing = aliasingConfiguration.Alias;
-            OnPropertyChanged(new AliasingConfigurationEventArgs(aliasingConfiguration));
+            var e = new AliasingConfigurationEventArgs(aliasingConfiguration);
+            OnPropertyChanged(e);
+            AliasingConfigurationChanged?.Invoke(this, e);
         }
 
         /// <summary>
@@ -261,6 +281,7 @@ namespace PRIRORA.SolraLor.Domains
         protected override void OnNetStatusChanged()
         {
             OnPropertyChanged(new NetworkStatusEventArgs<Address>(m_address, NetStatus));
+            NetStatusChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnLayersChanged()

@@ -1,5 +1,5 @@
 using System;
-using SolraLor.Remote;
+using PRIRORA.SolraLor.Remote;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.ViewModels.Remotes;
 using PRIRORA.TalbeVik.IO;
@@ -112,7 +112,7 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals {
         private void UpdateAliases() {
             ClearAliases();
 
-            Domain driverDomain = global::SolraLor.ViewModels.SolutionLoaderDriveConverter.BatchBuildEmulator(Imports.Instance, LogicalComponent.Domain);
+            Domain driverDomain = DomainViewModelEntrypoint.GetMainDomain(Imports.Instance, LogicalComponent.Domain);
 
             if (driverDomain == null) {
                 return;
@@ -210,8 +210,8 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals {
         private static bool IsOnRemoteHost(Address aliasedDomain) {
             // Asserts the local host id is set, since comparing against the default id would treat
             // every address as remote.
-            PriroraAssert.Assert(global::SolraLor.ViewModels.DomainTreeDriveConverter.LocalHostId != HostID.Default, "LocalHostIdProvider.LocalHostId is HostID.Default.");
-            return aliasedDomain.HostID != global::SolraLor.ViewModels.DomainTreeDriveConverter.LocalHostId;
+            PriroraAssert.Assert(IoSlotViewModelHost.LocalHostId != HostID.Default, "LocalHostIdProvider.LocalHostId is HostID.Default.");
+            return aliasedDomain.HostID != IoSlotViewModelHost.LocalHostId;
         }
 
         private static bool IsOnRensaviaSubHost(Address aliasedDomain) {

@@ -52,7 +52,7 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals
             // cannot null it out.
             var handler = IsEditingModeEnabledChanged;
             if (handler != null)
-                handler(this, new BoolValueEventArgs(IsEditingModeEnabled));
+                handler(this, BoolValueEventArgs.GetBoolValueEventArgs(IsEditingModeEnabled));
         }
 
 
@@ -78,7 +78,7 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals
         {
             var handler = CurrentlyEditingSignalsChanged;
             if (handler != null)
-                handler(this, new EnumValueEventArgs<Signals>(CurrentlyEditingSignals));
+                handler(this, EnumValueEventArgs<Signals>.GetEnumValueEventArgs(CurrentlyEditingSignals));
         }
 
 

@@ -43,7 +43,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
         /// <returns>A human-readable description of the IoStyle.</returns>
         private static string ConnectProjectAndAddCommand(IoStyle ioStyle)
         {
-            PriroraAssert.Assert(ioStyle != IoStyle.Unspecified);
+            PriroraAssert.Assert(ioStyle != IoStyle.None);
 
             string result;
 

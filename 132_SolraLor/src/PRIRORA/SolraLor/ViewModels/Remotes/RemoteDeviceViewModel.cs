@@ -9,6 +9,7 @@ using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;
 using Classification = PRIRORA.NetworkTypes.IODevice.Classification;
 using Capabilities = PRIRORA.NetworkTypes.IODevice.Capabilities;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.SolraLor.ViewModels.Remotes
 {

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using JetBrains.Annotations;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Remote;
 using PRIRORA.SolraLor.Remote.Domains;
@@ -16,7 +17,6 @@ using PRIRORA.RemotingFramework;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 // ReSharper disable LocalizableElement
 
