@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.ViewModels.Domains;
 using PRIRORA.UIFramework;
@@ -9,7 +8,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.SolraLor.ViewModels.Logicals
 {
     /// <summary>
-    /// A logical device: its slot and its inputs and outputs, complete once every one of them is.
+    /// A logical device: its slot and its inputs and outputs.
     /// </summary>
     public class LogicalDeviceViewModel : ViewModel
     {
@@ -24,10 +23,6 @@ namespace PRIRORA.SolraLor.ViewModels.Logicals
 
         public DomainViewModel Domain { get; }
 
-        public string Name => Domain.Name;
-
         public ReadOnlyObservableCollection<LogicalDeviceIoViewModel> Ios { get; }
-
-        public bool IsComplete => Ios.All(io => io.IsComplete);
     }
 }
