@@ -4,6 +4,7 @@ namespace PRIRORA.TempestDante.IODevice
     using PRIRORA.NetworkTypes;
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
+    using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.Severity;
     using PRIRORA.TempestDante.IODevice.Construction;
