@@ -40,10 +40,7 @@ namespace PRIRORA.UIFramework
 		/// </summary>
 		protected void UpdateUI(Action action)
 		{
-			if (Dispatcher.CheckAccess())
-				action();
-			else
-				Dispatcher.BeginInvoke(action);
+			UpdateUI(action, false);
 		}
 
 		protected void AddChildren(params ViewModel[] viewModels)
