@@ -41,15 +41,24 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
-        /// have a range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
-        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0.
+        /// The first regular of the regularity: 0. Only the DAW control MIDI ports and DAW channels
+        /// have a whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
+        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0;
+        /// the console's functions and its tiles' bays count from regular 0 too, where their end is
+        /// in no file (Max throws for them).
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
-            // Throws for a regularity without a known range, as Max does.
-            RegularCount(regularity);
             return 0;
+        }
+
+        /// <summary>
+        /// The regular at the given position in the regularity's range (Min for 0); the inverse of
+        /// ToIndex.
+        /// </summary>
+        public static int ToRegular(this AssignerRegularity regularity, int index)
+        {
+            return Min(regularity) + index;
         }
 
         /// <summary>

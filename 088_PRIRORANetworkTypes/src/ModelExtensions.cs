@@ -197,6 +197,24 @@ namespace PRIRORA.NetworkTypes
             return false;
         }
 
+        /// <summary>
+        /// The S500 surface models (S500/T80, S500/T25, S500/TE1, S500/TE2).
+        /// </summary>
+        public static bool IsS500(this Model model) =>
+            model == Model.T500 || model == Model.T500_T25 || model == Model.T500_TE1 || model == Model.T500_TE2;
+
+        /// <summary>
+        /// The S300 surface models (S300/T25, S300/T80, S300/TE1, S300/TE2).
+        /// </summary>
+        public static bool IsS300(this Model model) =>
+            model == Model.T300_T25 || model == Model.T300_T80 || model == Model.T300_TE1 || model == Model.T300_TE2;
+
+        /// <summary>
+        /// The TCR models (TCR/T25, TCR/T80, TCR/TE1, TCR/TE2).
+        /// </summary>
+        public static bool IsTcr(this Model model) =>
+            model == Model.TCR_T25 || model == Model.TCR_T80 || model == Model.TCR_TE1 || model == Model.TCR_TE2;
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool TargetsVTE1(this Model model) => model == Model.BroadcastVTE1;
 

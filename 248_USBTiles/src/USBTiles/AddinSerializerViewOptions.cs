@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.ValdaRio;
 using PRIRORA.StatusBarLib;

@@ -16,7 +16,7 @@ namespace PRIRORA.USBTiles
         {
             // The name assigner is always irregular whatever regularity this control was built
             // with, so the bank name comes from the fixed index rather than the current selection.
-            var displayControlAssigner = new EventAssignerControl(name + ".Name", AssignerRegularity.Irregular, regular, index);
+            var displayControlAssigner = new EventAssignerControl(name + ".Name", AssignerRegularity.NotSet, regular, index);
             displayControlAssigner.DisplayChanged += NameDisplayChanged;
             tile.AddControl(displayControlAssigner);
         }

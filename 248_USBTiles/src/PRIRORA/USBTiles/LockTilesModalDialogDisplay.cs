@@ -54,14 +54,14 @@ namespace PRIRORA.USBTiles
                             "Don't know how to handle the dialog type '{0}'",
                             displayData.Type));
                     return;
-                case DialogType.Ignore:
-                case DialogType.YesNo:
-                case DialogType.OkCancel:
+                case DialogType.PasswordChangePrompt:
+                case DialogType.Progress:
+                case DialogType.UserPrompt:
+                case DialogType.PasswordPrompt:
                     // Not handled
                     return;
-                case DialogType.LockTilesWarn:
-                case DialogType.LockTilesConfirm:
-                case DialogType.TileFirmwareUpdate:
+                case DialogType.SurfaceLock:
+                case DialogType.BlockingOperation:
                     break;
             }
 

@@ -8,6 +8,7 @@ using PRIRORA.ValdaRio;
 using PRIRORA.TempestSerialProtocol;
 using PRIRORA.DeviceManagement;
 using PRIRORA.UtilsLib;
+using PRIRORA.NetworkTypes;
 using TileType = PRIRORA.NetworkTypes.TileType;
 
 namespace PRIRORA.USBTiles
@@ -118,7 +119,7 @@ namespace PRIRORA.USBTiles
             {
                 Logger.TraceEvent(TraceEventType.Information, 0, $"Sending firmware checksum for module {moduleIndex}");
                 // An empty checksum message tells the tile to commit the received firmware.
-                msg = TxMessage.Allocate((byte) MessageCode.FirmwareChecksum);
+                msg = TxMessage.Allocate(DeviceManagement.MessageCodes.USB_SAVE_DOWNLOAD_CMD);
                 msg.End();
                 if (!priroraDeviceConnection.Send(msg))
                 {
@@ -167,7 +168,7 @@ namespace PRIRORA.USBTiles
 
             while (remaining > 0)
             {
-                PRIRORA.TempestSerialProtocol.TxMessage msg = TxMessage.Allocate((byte)MessageCode.SerialFirmwareData);
+                PRIRORA.TempestSerialProtocol.TxMessage msg = TxMessage.Allocate(DeviceManagement.MessageCodes.USB_SEND_BLOCK_CMD);
                 var numberToSend = remaining < 128 ? remaining : 128;
                 // Each block holds its offset, its length and up to 128 data bytes; 128 still fits
                 // the byte length cast.

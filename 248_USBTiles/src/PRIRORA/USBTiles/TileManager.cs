@@ -4,6 +4,7 @@ using PRIRORA.DeviceManagement;
 using PRIRORA.DeviceManagement.IO.Faders;
 using PRIRORA.DeviceManagement.IO.Leds;
 using PRIRORA.NetworkTypes;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Hibernation;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
@@ -27,7 +28,7 @@ namespace PRIRORA.USBTiles
     {
         #region Fields
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("TileManager", SourceLevels.Information);
-        private static readonly string s_tileConfigurationFilePath = Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, "TileConfiguration.xml");
+        private static readonly string s_tileConfigurationFilePath = Path.Combine(SystemFilePaths.ConfigFileDir, "TileConfiguration.xml");
         /// <summary>
         /// This lock is static because every manager instance shares the one configuration file
         /// path.
@@ -51,16 +52,16 @@ namespace PRIRORA.USBTiles
             TestFaderAndMetersFunction.CreateSoakModeFaderMoveCountFunction();
 
             // There should only be one of these per console because it is globally scoped
-            AutoEventAssignerControl tileCalibrationPrompt = new AutoEventAssignerControl("TileCalibrationStateCtrl", AssignerRegularity.PerSystem, 0, 0);
+            AutoEventAssignerControl tileCalibrationPrompt = new AutoEventAssignerControl("TileCalibrationStateCtrl", AssignerRegularity.PerConsole, 0, 0);
             Assigner.TheAssigner.AssignById(tileCalibrationPrompt, TileCalibratorStateMsgs.FunctionToAssignTo);
             tileCalibrationPrompt.DisplayChanged += CalibrationStateCtrl_DisplayChanged;
 
-            new global::USBTiles.AddinSerializerViewOptions("CalibrateFaders", AssignerRegularity.PerCalledGroup, 0, 0, this);
-            new PromptTileDetectionAssignerFunction("PromptTileDetection", AssignerRegularity.PerCalledGroup, 0, 0);
+            new global::USBTiles.AddinSerializerViewOptions("CalibrateFaders", AssignerRegularity.PerConsole, 0, 0, this);
+            new PromptTileDetectionAssignerFunction("PromptTileDetection", AssignerRegularity.PerConsole, 0, 0);
 
-            new BrightnessAssignerControl(SetSurfaceIntensity, "SurfaceBrightnessCtrl", AssignerRegularity.PerSystem, 0, 0);
-            new BrightnessAssignerControl(SetScreenIntensity, "SmallScreenBrightnessCtrl", AssignerRegularity.PerSystem, 0, 0);
-            new BacklightColourAssignerControl(SetBacklightColour, "BacklightColourCtrl", AssignerRegularity.PerSystem, 0, 0);
+            new BrightnessAssignerControl(SetSurfaceIntensity, "SurfaceBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0);
+            new BrightnessAssignerControl(SetScreenIntensity, "SmallScreenBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0);
+            new BacklightColourAssignerControl(SetBacklightColour, "BacklightColourCtrl", AssignerRegularity.PerConsole, 0, 0);
 
             new RebuildHardwareConfigFunction(this);
 
@@ -471,7 +472,7 @@ namespace PRIRORA.USBTiles
                     AddMisconfiguredTileData(pendingTileData.DevIdentifier, new MisconfiguredTileData { DevIdentifier = pendingTileData.DevIdentifier, Id = pendingTileData.Id
                     });
                     pendingTileData.Connection.Close();
-                    StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Misconfigured tile detected.", MsgAssignerArgs.StatusMessageDuration.Till2ndMessage));
+                    StatusBar.SendErrorMessage(new ErrorMsgEventArgs("Misconfigured tile detected.", MsgAssignerArgs.StatusMessageDuration.Persistent));
                     return;
                 }
 
@@ -579,7 +580,7 @@ namespace PRIRORA.USBTiles
         {
             private readonly TileManager m_tileManager;
 
-            public RebuildHardwareConfigFunction(TileManager tileManager) : base("GenerateHardwareConfigFile", AssignerRegularity.PerSystem, AssignerRegularityHelper.Min(AssignerRegularity.PerSystem), 0, DisplayAs.OneButton, null, InputValidity.EnumtypeOnly, OutputValidity.LocalOnly, DisplayUnits.Off, LedColourType.Pwm, true)
+            public RebuildHardwareConfigFunction(TileManager tileManager) : base("GenerateHardwareConfigFile", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 AddLegends(new string[] { "Rebuild", "Rebuild Hardware Config" });
                 m_tileManager = tileManager;

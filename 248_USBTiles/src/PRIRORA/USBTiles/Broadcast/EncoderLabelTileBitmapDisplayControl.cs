@@ -88,7 +88,7 @@ namespace PRIRORA.USBTiles.Broadcast
         void IDisplaysLegendOrValue.DisplayPrepareData(PrepareEventArgs prepareArgs)
         {
             // Any invalid prepare blanks the value area before the legend is redrawn.
-            if (prepareArgs.OutputValid != OutputValidity.Valid)
+            if (prepareArgs.OutputValid != OutputValidity.OutputValid)
             {
                 // New Display, let's clear it.
                 DisplayValue(string.Empty);
@@ -124,7 +124,7 @@ namespace PRIRORA.USBTiles.Broadcast
         {
             // Values arriving while the output is invalid are ignored, leaving the area blank from
             // the prepare.
-            if (prepareArgs.OutputValid == OutputValidity.Valid)
+            if (prepareArgs.OutputValid == OutputValidity.OutputValid)
             {
                 DisplayValue(generator.FullDisplayString(valueArgs, prepareArgs));
             }
@@ -143,7 +143,7 @@ namespace PRIRORA.USBTiles.Broadcast
         private void OnLabelPrepareChanged(object sender, PrepareEventArgs args)
         {
             // Remembered so that label values arriving after an invalid prepare are not drawn.
-            m_active = args.OutputValid == OutputValidity.Valid;
+            m_active = args.OutputValid == OutputValidity.OutputValid;
             if (!m_active)
             {
                 // A null list makes DisplayLabel draw an empty string, clearing the label area.

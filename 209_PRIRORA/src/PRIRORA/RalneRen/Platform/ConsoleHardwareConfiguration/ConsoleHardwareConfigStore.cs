@@ -8,7 +8,7 @@ using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.TempestUtils;
 using PRIRORA.UtilsLib;
@@ -41,7 +41,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
                 // Failures are logged rather than thrown because an exception escaping a static
                 // constructor would leave the whole class unusable for the rest of the process. A
                 // directory that already exists is not an error.
-                Directory.CreateDirectory(TalbeVik.SystemFilePaths.ConfigFileDir);
+                Directory.CreateDirectory(SystemFilePaths.ConfigFileDir);
             }
             catch (Exception ex)
             {
@@ -51,7 +51,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
             // The control is kept alive only through its DisplayChanged subscription. Its LED
             // state decides whether the follow-detail tile sits under the Main screen or the
             // Overview screen.
-            AutoEventAssignerControl followDetailScreenCtrl = new AutoEventAssignerControl("ConsoleHardwareConfigStoreFollowDetailScreenCtrl", AssignerRegularity.Panel, 0, 0);
+            AutoEventAssignerControl followDetailScreenCtrl = new AutoEventAssignerControl("ConsoleHardwareConfigStoreFollowDetailScreenCtrl", AssignerRegularity.PerConsole, 0, 0);
             followDetailScreenCtrl.DisplayChanged += OnFollowDetailScreenDisplayChanged;
         }
 
@@ -177,11 +177,11 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
                             // The value assigned is the shared dictionary instance, not a copy.
                             // Later follow-detail changes therefore also change this default
                             // entry.
-                            currentConfig = defaultConfigs[PhysicalModel.LiveSurfaceS500];
+                            currentConfig = defaultConfigs[PhysicalModel.L500L500Plus];
                         }
                         else if (Options.Options.IsBroadcastFamily)
                         {
-                            currentConfig = defaultConfigs[PhysicalModel.SS500];
+                            currentConfig = defaultConfigs[PhysicalModel.T500];
                         }
                     }
                     catch (Exception fallbackEx)
@@ -211,49 +211,49 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
             PhysicalModel physicalModel = 0;
 
             // find the physical model for the model.
-            if (model == Model.SS300 || model == Model.S300PlusEmulator)
+            if (model == Model.L100 || model == Model.L100Plus)
             {
-                physicalModel = PhysicalModel.SS300;
+                physicalModel = PhysicalModel.L100;
             }
-            else if (model == Model.Cambridge || model == Model.CambridgePlusEmulator)
+            else if (model == Model.L200 || model == Model.L200Plus)
             {
-                physicalModel = PhysicalModel.Cambridge;
+                physicalModel = PhysicalModel.L200;
             }
-            else if (model == Model.Cambria)
+            else if (model == Model.L300)
             {
-                physicalModel = PhysicalModel.Cambria;
+                physicalModel = PhysicalModel.L300;
             }
-            else if (model == Model.SS500Plus || model == Model.SS500PlusEmulator)
+            else if (model == Model.L350 || model == Model.L350Plus || model == Model.L350PlusE)
             {
-                physicalModel = PhysicalModel.SS500Plus;
+                physicalModel = PhysicalModel.L350;
             }
-            else if (model == Model.Papyrus)
+            else if (model == Model.L450)
             {
-                physicalModel = PhysicalModel.PapyrusS500;
+                physicalModel = PhysicalModel.L450;
             }
-            else if (model == Model.Sigma || model == Model.SigmaPlusEmulator)
+            else if (model == Model.L500 || model == Model.L500Plus)
             {
-                physicalModel = PhysicalModel.LiveSurfaceS500;
+                physicalModel = PhysicalModel.L500L500Plus;
             }
-            else if (model == Model.SigmaCompactS500 || model == Model.SigmaCompactS500PlusEmulator)
+            else if (model == Model.L550 || model == Model.L550Plus)
             {
-                physicalModel = PhysicalModel.LiveSurfaceCompactS500;
+                physicalModel = PhysicalModel.L550;
             }
-            else if (model == Model.S500SsrMonoEmu)
+            else if (model == Model.L650)
             {
-                physicalModel = PhysicalModel.SsrMono300;
+                physicalModel = PhysicalModel.L650;
             }
             else if (model.IsS500())
             {
-                physicalModel = PhysicalModel.SS500;
+                physicalModel = PhysicalModel.T500;
             }
             else if (model.IsS300())
             {
-                physicalModel = PhysicalModel.S300;
+                physicalModel = PhysicalModel.Ts300;
             }
             else if (model.IsTcr())
             {
-                physicalModel = PhysicalModel.TcrPlus;
+                physicalModel = PhysicalModel.TempestRack;
             }
 
             if (physicalModel != 0)
@@ -281,9 +281,9 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
             {
                 // prepare the final file name and path.
                 string configFilename = "HardwareConfiguration_" + physicalModel + ".xml";
-                // For example, PhysicalModel.SS500 gives "HardwareConfiguration_SS500.xml" in the
+                // For example, PhysicalModel.T500 gives "HardwareConfiguration_T500.xml" in the
                 // config directory.
-                string finalPath = Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, configFilename);
+                string finalPath = Path.Combine(SystemFilePaths.ConfigFileDir, configFilename);
                 // The existence test looks only for this model's file name. A file for a different
                 // model does not count, and it will be deleted below.
                 if (overwriteExistingFile || !File.Exists(finalPath))
@@ -355,7 +355,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
                     var configuration = new ConsoleHardwareConfig(tileConfigs.ToArray(), screenConfigs.ToArray(), followDetailTileId);
 
                     string configFilename = "HardwareConfiguration_" + physicalModel + ".xml";
-                    string finalPath = Path.Combine(TalbeVik.SystemFilePaths.ConfigFileDir, configFilename);
+                    string finalPath = Path.Combine(SystemFilePaths.ConfigFileDir, configFilename);
                     FileSerializableObject<ConsoleHardwareConfig>.SerializeViaXmlSerializer(configuration, finalPath);
 
                     string text = configuration.GetStringOfScreensAndTiles();
@@ -503,7 +503,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 
             try
             {
-                string configurationCollectionName = Path.Combine(usbDrive.Name, TalbeVik.SystemFilePaths.ProductExportRootDirName, "HardwareConfigurations");
+                string configurationCollectionName = Path.Combine(usbDrive.Name, SystemFilePaths.ProductExportRootDirName, "HardwareConfigurations");
 
                 // CreateDirectory also creates the product export root if it is absent.
                 if (!Directory.Exists(configurationCollectionName))
@@ -547,7 +547,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         /// </summary>
         private static IEnumerable<string> GetHardwareConfigFiles()
         {
-            return Directory.GetFiles(TalbeVik.SystemFilePaths.ConfigFileDir, "HardwareConfiguration_*.xml", SearchOption.TopDirectoryOnly);
+            return Directory.GetFiles(SystemFilePaths.ConfigFileDir, "HardwareConfiguration_*.xml", SearchOption.TopDirectoryOnly);
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to find bay regular for tile 0x{0:x4}", tileId);
             }
-            else if (!AssignerRegularityHelper.IsRegularValid(AssignerRegularity.Bank, bayRegular.Value))
+            else if (!AssignerRegularityHelper.IsRegularValid(AssignerRegularity.PerBay, bayRegular.Value))
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "Bay regular {1} for tile 0x{0:x4} is invalid.", tileId,
                                     bayRegular);
@@ -1300,7 +1300,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         /// </summary>
         public const int RemoteTileRow = 3;
 
-        public const PhysicalModel DefaultBroadcastTileConfigPhysicalModel = PhysicalModel.SS500;
+        public const PhysicalModel DefaultBroadcastTileConfigPhysicalModel = PhysicalModel.T500;
 
         /// <summary>
         /// The delegate is copied to a local first, so a handler removed between the null check and
@@ -1324,21 +1324,21 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         private static readonly TileConfig[] ssrMono300Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 0, 4, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 0, 4, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0F04 Control Tile
-            new TileConfig(TileType.GroupsControl, "0F04", 1, 2, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.Lx50Control, "0F04", 1, 2, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
             // 0A04 Master Tile
-            new TileConfig(TileType.Master, "0A04", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L650Master, "0A04", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
             
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         /// <summary>
@@ -1348,141 +1348,141 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         private static readonly TileConfig[] liveSurfaceCompactS500Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 1, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 1, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0204 Master Tile
-            new TileConfig(TileType.Unused_1, "0204", 0, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L500Master, "0204", 0, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0F04 Control Tile
-            new TileConfig(TileType.GroupsControl, "0F04", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.Lx50Control, "0F04", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] liveSurfaceS500Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 1, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 1, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0204 Master Tile
-            new TileConfig(TileType.Unused_1, "0204", 0, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L500Master, "0204", 0, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0304 Control Tile
-            new TileConfig(TileType.Unused_2, "0304", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.LiveControl, "0304", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] papyrusS500Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 0, 4, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 0, 4, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0804 Misc Functions Tile
-            new TileConfig(TileType.MiscFunctions, "0804", 1, 2, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Misc Functions Tile"),
+            new TileConfig(TileType.LiveMiscFuncTile, "0804", 1, 2, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Misc Functions Tile"),
             // 0A04 Master Tile
-            new TileConfig(TileType.RotaryControls, "0A04", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L450Master, "0A04", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] ss500PlusTiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 2, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 2, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0404 Master Tile
-            new TileConfig(TileType.Cambria, "0404", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L300Master, "0404", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0F04 Control Tile
-            new TileConfig(TileType.GroupsControl, "0F04", 1, 3, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.Lx50Control, "0F04", 1, 3, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] cambriaTiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 2, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 2, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0404 Master Tile
-            new TileConfig(TileType.Cambria, "0404", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L300Master, "0404", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0304 Control Tile
-            new TileConfig(TileType.Unused_2, "0304", 1, 3, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.LiveControl, "0304", 1, 3, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] cambridgeTiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 0, 4, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 0, 4, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0604 Master Tile
-            new TileConfig(TileType.Cambridge, "0604", 1, 3, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L200Master, "0604", 1, 3, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         private static readonly TileConfig[] ss300Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 2, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 2, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 2, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 2, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0704 Master Tile
-            new TileConfig(TileType.HollywoodsAndNewYork, "0704", 0, 3, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.L100Master, "0704", 0, 3, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 0104 Remote Fader Tile 1
-            new TileConfig(TileType.Fader, "0104", RemoteTileRow, 1, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Remote Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0104", RemoteTileRow, 1, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Remote Fader Tile 1"),
             // 0105 Remote Fader Tile 2
-            new TileConfig(TileType.Fader, "0105", RemoteTileRow, 5, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Remote Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0105", RemoteTileRow, 5, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Remote Fader Tile 2"),
         };
 
         /// <summary>
@@ -1491,16 +1491,16 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         private static readonly TileConfig[] ss100Tiles =
         {
             // 0100 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.Fader, "0100", 0, 2, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.LiveChannel, "0100", 0, 2, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 0101 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.Fader, "0101", 0, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.LiveChannel, "0101", 0, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 0102 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.Fader, "0102", 1, 3, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.LiveChannel, "0102", 1, 3, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 0504 Master Tile
-            new TileConfig(TileType.Transfer, "0504", 0, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.Unknown, "0504", 0, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
             // 0304 Control Tile
-            new TileConfig(TileType.Unused_2, "0304", 1, 4, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.LiveControl, "0304", 1, 4, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
         };
 
         /// <summary>
@@ -1510,23 +1510,23 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         private static readonly TileConfig[] broadcastTiles =
         {
             // 2014 Fader Tile 1 (bank 1)
-            new TileConfig(TileType.MiniFader, "2014", 1, 4, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 0), "Fader Tile 1"),
+            new TileConfig(TileType.BroadcastChannel, "2014", 1, 4, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 0), "Fader Tile 1"),
             // 2004 Fader Tile 2 (bank 2)
-            new TileConfig(TileType.MiniFader, "2004", 0, 4, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 1), "Fader Tile 2"),
+            new TileConfig(TileType.BroadcastChannel, "2004", 0, 4, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 1), "Fader Tile 2"),
             // 2006 Fader Tile 3 (bank 3)
-            new TileConfig(TileType.MiniFader, "2006", 0, 6, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 2), "Fader Tile 3"),
+            new TileConfig(TileType.BroadcastChannel, "2006", 0, 6, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 2), "Fader Tile 3"),
 
             // 8018 Control Tile
-            new TileConfig(TileType.GroupsPlusGroupOrPanMiniTile, "8018", 1, 8, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Control Tile"),
+            new TileConfig(TileType.BroadcastControl, "8018", 1, 8, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Control Tile"),
             // 6008 Master Tile
-            new TileConfig(TileType.DynamicMiniTile, "6008", 0, 8, AssignerRegularity.Panel, AssignerRegularityHelper.ToRegular(AssignerRegularity.Panel, 0), "Master Tile"),
+            new TileConfig(TileType.BroadcastMaster, "6008", 0, 8, AssignerRegularity.PerConsole, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerConsole, 0), "Master Tile"),
 
             // 2009 Fader Tile 4 (bank 4)
-            new TileConfig(TileType.MiniFader, "2009", 0, 9, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 3), "Fader Tile 4"),
+            new TileConfig(TileType.BroadcastChannel, "2009", 0, 9, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 3), "Fader Tile 4"),
             // 201b Fader Tile 5 (bank 5)
-            new TileConfig(TileType.MiniFader, "201b", 1, 11, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 4), "Fader Tile 5"),
+            new TileConfig(TileType.BroadcastChannel, "201b", 1, 11, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 4), "Fader Tile 5"),
             // 200b Fader Tile 6 (bank 6)
-            new TileConfig(TileType.MiniFader, "200b", 0, 11, AssignerRegularity.Bank, AssignerRegularityHelper.ToRegular(AssignerRegularity.Bank, 5), "Fader Tile 6"),
+            new TileConfig(TileType.BroadcastChannel, "200b", 0, 11, AssignerRegularity.PerBay, AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBay, 5), "Fader Tile 6"),
         };
 
         // SsrMono300 1 Screen
@@ -1601,17 +1601,17 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
         static private readonly Dictionary<PhysicalModel, ConsoleHardwareConfig> defaultConfigs =
             new Dictionary<PhysicalModel, ConsoleHardwareConfig>
             {
-                { PhysicalModel.SS300, new ConsoleHardwareConfig(ss300Tiles, ss300Screens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.Cambridge, new ConsoleHardwareConfig(cambridgeTiles, cambridgeScreens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.Cambria, new ConsoleHardwareConfig(cambriaTiles, cambriaScreens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.SS500Plus, new ConsoleHardwareConfig(ss500PlusTiles, ss500PlusScreens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.PapyrusS500, new ConsoleHardwareConfig(papyrusS500Tiles, papyrusS500Screens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.LiveSurfaceS500, new ConsoleHardwareConfig(liveSurfaceS500Tiles, liveSurfaceS500Screens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.LiveSurfaceCompactS500, new ConsoleHardwareConfig(liveSurfaceCompactS500Tiles, liveSurfaceCompactS500Screens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.SsrMono300, new ConsoleHardwareConfig(ssrMono300Tiles, ssrMono300Screens, PRIRORA.TempestUtils.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
-                { PhysicalModel.SS100, new ConsoleHardwareConfig(ss100Tiles, ss100Screens, 257) },
+                { PhysicalModel.L100, new ConsoleHardwareConfig(ss300Tiles, ss300Screens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L200, new ConsoleHardwareConfig(cambridgeTiles, cambridgeScreens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L300, new ConsoleHardwareConfig(cambriaTiles, cambriaScreens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L350, new ConsoleHardwareConfig(ss500PlusTiles, ss500PlusScreens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L450, new ConsoleHardwareConfig(papyrusS500Tiles, papyrusS500Screens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L500L500Plus, new ConsoleHardwareConfig(liveSurfaceS500Tiles, liveSurfaceS500Screens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L550, new ConsoleHardwareConfig(liveSurfaceCompactS500Tiles, liveSurfaceCompactS500Screens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 256 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.L650, new ConsoleHardwareConfig(ssrMono300Tiles, ssrMono300Screens, PRIRORA.UtilsLib.ProcessUtil.IsOnAConsole ? 257 : OffConsoleFollowDetailTileId) },
+                { PhysicalModel.Unknown, new ConsoleHardwareConfig(ss100Tiles, ss100Screens, 257) },
                 {
-                    PhysicalModel.SS500, new ConsoleHardwareConfig(
+                    PhysicalModel.T500, new ConsoleHardwareConfig(
                         broadcastTiles,
                         broadcastScreens,
                         BroadcastSeriesFollowDetailTileId)
