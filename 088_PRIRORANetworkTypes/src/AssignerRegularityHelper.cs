@@ -53,15 +53,6 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The regular at the given position in the regularity's range (Min for 0); the inverse of
-        /// ToIndex.
-        /// </summary>
-        public static int ToRegular(this AssignerRegularity regularity, int index)
-        {
-            return Min(regularity) + index;
-        }
-
-        /// <summary>
         /// The last regular of the regularity (see Min).
         /// </summary>
         public static int Max(this AssignerRegularity regularity)

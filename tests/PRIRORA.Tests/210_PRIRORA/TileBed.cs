@@ -25,14 +25,40 @@ namespace PRIRORA.Tests.DeviceManagement
     /// </summary>
     internal static class TileBed
     {
-        /// <summary>The device manager a tile is made under: one per process, as in the program.</summary>
-        private sealed class TestDeviceManager : PriroraDeviceManager
+        /// <summary>
+        /// The device manager a tile is made under: one per process, as in the program, where it is
+        /// a console's tile manager (the tile types and their manager come with 249): it makes a tile
+        /// of the type the hardware configuration gives each detected tile id, and none for an id the
+        /// configuration does not know.
+        /// </summary>
+        internal sealed class TestDeviceManager : PRIRORA.USBTiles.TileManager
         {
             public TestDeviceManager() : base(100, false) { }
 
-            protected override void RegisterForDevices() { }
-
             public void Add(PriroraDevice device) => AddDevice(device);
+
+            public readonly List<PriroraDevice> Created = new List<PriroraDevice>();
+
+            public List<PriroraDevice> Tiles => Devices();
+
+            public List<int> MisconfiguredIds => MisconfiguredTiles().Select(m => m.Id).ToList();
+
+            /// <summary>The console's layout is loaded: detected tiles are made at once.</summary>
+            public void MakeDetectedTilesAtOnce() => ShouldGenerateHardwareConfigFile = false;
+
+            protected override PRIRORA.USBTiles.Tile CreateTileFromTileId(int tileId)
+            {
+                TileType tileType = PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration.ConsoleHardwareConfigStore.GetTileTypeFromTileId(tileId);
+                return tileType == TileType.Unknown ? null : new PRIRORA.Tests.USBTiles.ConfiguredTile(tileId, tileType, this);
+            }
+
+            protected override void GenerateHardwareConfigFile(IEnumerable<int> tileIds) { }
+
+            protected override void OnTileCreated(PriroraDevice tile)
+            {
+                base.OnTileCreated(tile);
+                lock (Created) Created.Add(tile);
+            }
         }
 
         private static readonly Lazy<PriroraDeviceManager> s_manager = new Lazy<PriroraDeviceManager>(() =>
@@ -47,6 +73,8 @@ namespace PRIRORA.Tests.DeviceManagement
         }
 
         public static PriroraDeviceManager Manager => s_manager.Value;
+
+        public static TestDeviceManager TileManager => (TestDeviceManager)Manager;
 
         /// <summary>Puts a tile in the manager's device list, as a tile manager does with each tile it makes.</summary>
         public static void Add(PriroraDevice device) => ((TestDeviceManager)Manager).Add(device);
