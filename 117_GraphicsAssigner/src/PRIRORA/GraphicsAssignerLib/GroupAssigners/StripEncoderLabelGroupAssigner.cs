@@ -107,7 +107,7 @@ namespace PRIRORA.GraphicsAssignerLib.GroupAssigners
 					if (ChannelTiles.TryGetValue(followDetailTileId.Value, out tileId))
 					{
 						localFunctionGroupId =
-							new FunctionGroupId(functionGroupName, AssignerRegularity.System, tileId, (int) AssignerInstance.Default);
+							new FunctionGroupId(functionGroupName, AssignerRegularity.PerBay, tileId, 0);
 					}
 				}
 			}
