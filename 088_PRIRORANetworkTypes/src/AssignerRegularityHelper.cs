@@ -41,15 +41,17 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The first regular of the regularity: 0. Only the DAW control MIDI ports and DAW channels
-        /// have a whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
-        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0;
+        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
+        /// and the Blacklight ports have a whole range that the code gives: one regular per MIDI port
+        /// (Constants.Sizes.NumMidiPorts) and one per channel of those ports
+        /// (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and the ports of a DSP unit from 1;
         /// the console's functions and its tiles' bays count from regular 0 too, where their end is
         /// in no file (Max throws for them).
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
-            return 0;
+            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1).
+            return regularity == AssignerRegularity.PerBlacklightCard ? 1 : 0;
         }
 
         /// <summary>
@@ -57,7 +59,7 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static int Max(this AssignerRegularity regularity)
         {
-            return RegularCount(regularity) - 1;
+            return Min(regularity) + RegularCount(regularity) - 1;
         }
 
         /// <summary>
@@ -150,6 +152,10 @@ namespace PRIRORA.NetworkTypes
                 return Constants.Sizes.NumMidiPorts * Constants.Sizes.NumDawChannelsPerMidiPort;
             }
 
+            if (regularity == AssignerRegularity.PerBlacklightCard)
+            {
+                return Constants.Sizes.NumBlacklightPortsPerDspUnit;
+            }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");
         }

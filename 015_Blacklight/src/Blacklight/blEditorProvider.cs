@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 
+using PRIRORA.Blacklight;
 using PRIRORA.BulkIO;
 using System.Collections.Generic;
 using PRIRORA.UtilsLib;
@@ -26,33 +27,33 @@ namespace Blacklight
         public static BuilderEditor OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
         {
             // The TDM scheme is only fully checked when locking to MADI over blacklight is
-            // allowed. Without that option, any scheme other than Passive gets a ControlQueue.
+            // allowed. Without that option, any scheme other than InterleavedPorts gets a BlacklightTdmConfiguration.
             if(Options.Options.CanLockToMadiOverBlacklight)
             {
                 switch(tdmScheme)
                 {
-                    case TdmScheme.Passive:
+                    case TdmScheme.InterleavedPorts:
                     {
                         return new EditorProvider();
                     }
-                    case TdmScheme.Active:
+                    case TdmScheme.Block:
                     {
                         // A missing sample rate falls back to the default value of its type
                         // instead of failing.
                         return new NetworkProvider(sampleRateStatus.SampleRate.GetValueOrDefault());
                     }
                     default:
-                        // Only Passive and Active are accepted on this path. Any other enum value
+                        // Only InterleavedPorts and Block are accepted on this path. Any other enum value
                         // throws.
                         throw new ArgumentException("Unexpected TdmScheme.");
                 }
             }
             else 
             {
-                // Without the MADI lock option a Passive scheme has no builder, so callers must
+                // Without the MADI lock option an InterleavedPorts scheme has no builder, so callers must
                 // handle null.
-                if(tdmScheme == TdmScheme.Passive) return null;
-                else return new ControlQueue(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());
+                if(tdmScheme == TdmScheme.InterleavedPorts) return null;
+                else return new BlacklightTdmConfiguration(netConfigurationIndex, sampleRateStatus.SampleRate.GetValueOrDefault());
             }
         }
     }

@@ -1,7 +1,9 @@
-using DanteStageBox;
-using DanteStageBox.Driver;
+using PRIRORA.DanteStageBox;
+using PRIRORA.DanteStageBox.Driver;
+using PRIRORA.DanteStageBox.Driver.Construction;
 
 using PRIRORA.DanteStageBox.Driver.Models;
+using PRIRORA.IODevice.Control;
 using PRIRORA.IODevice.Snapshotting;
 using PRIRORA.TempestDante.IODevice.Construction;
 
@@ -27,10 +29,24 @@ namespace PRIRORA.DanteStageBox.Driver
 
         static void ConfigureGainCompensationData()
         {
+            // The reset gain compensation parameters of the analogue inputs are built by this
+            // part's own factory, which the parameter builder finds only once it is registered.
+            ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
         }
 
         static void ConfigureEnumeratedParameterHandling()
         {
+            // Tells the parameter builder which factory builds each parameter of the driver's id
+            // types; nothing else registers these lookups.
+            ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
+                new DeviceParameterFactoryLookup(),
+                new CompensatedDeviceParameterFactoryLookup(),
+                new AnalogueInputParameterFactoryLookup(),
+                new CompensatedAudioInputChannelParameterFactoryLookup(),
+                new AnalogueOutputParameterFactoryLookup(),
+                new GpiInputParameterFactoryLookup(),
+                new GpiOutputParameterFactoryLookup(),
+                new DiagnosticEventParameterFactoryLookup());
         }
 
         static void ConfigureData()
@@ -39,13 +55,13 @@ namespace PRIRORA.DanteStageBox.Driver
             // eight in/out, and compensated and uncompensated sixteen in.
             GlobalDanteDeviceDriversFactory.Instance
                 .RegisterDeviceDriverFactories(
-                    new PackageSettingsDriveConverter.DialogHelperDriveConverter(
+                    new UncompensatedEightInOutDeviceDriver.Factory(
                         new UncompensatedEightInOutClassification()),
-                    new BuilderConverterDriveConverter.ClientProviderDriveConverter(
+                    new AssemblyLoaderDirectoryManager.TreeNodeFactoryDirectoryManager(
                         new CompensatedEightInOutClassification()),
-                    new StoreContextDriveConverter.MenuItemResolverDriveConverter(
+                    new UncompensatedSixteenInDeviceDriver.Factory(
                         new UncompensatedSixteenInClassification()),
-                    new DialogLayoutDriveConverter.StoreConverterDriveConverter(
+                    new CompensatedSixteenInDeviceDriver.Factory(
                         new CompensatedSixteenInClassification()));
         }
     }
