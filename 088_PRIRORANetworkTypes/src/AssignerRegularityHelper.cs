@@ -42,13 +42,14 @@ namespace PRIRORA.NetworkTypes
 
         /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
-        /// have a range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
-        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0.
+        /// and the Blacklight ports have a whole range that the code gives: one regular per MIDI port
+        /// (Constants.Sizes.NumMidiPorts) and one per channel of those ports
+        /// (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and the ports of a DSP unit from 1;
+        /// the console's functions and its tiles' bays count from regular 0 too, where their end is
+        /// in no file (Max throws for them).
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
-            // Throws for a regularity without a known range, as Max does.
-            RegularCount(regularity);
             // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1).
             return regularity == AssignerRegularity.PerBlacklightCard ? 1 : 0;
         }
