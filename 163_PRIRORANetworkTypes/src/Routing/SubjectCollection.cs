@@ -70,6 +70,11 @@ namespace PRIRORA.NetworkTypes.Routing
             get { return (RoutingAssignerArgs.Subject[])m_subjects.Clone(); }
         }
         
+        public int Count
+        {
+            get { return m_subjects.Length; }
+        }
+
         public RoutingAssignerArgs.SubjectStyle Style
         {
             get { return m_style; }

@@ -87,13 +87,51 @@ namespace PRIRORA.Tests.RemotingFramework
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public sealed class AudioServerPeerInformation : KeepAliveService, IInformationService
     {
-        public List<ServiceInformation> Services = new List<ServiceInformation>();
+        private static readonly Lazy<AudioServerPeerInformation> s_peer = new Lazy<AudioServerPeerInformation>(Start);
+
+        public readonly List<ServiceInformation> Services = new List<ServiceInformation>();
+
+        /// <summary>
+        /// Offers the services as the audio server's: the one peer of the process lists them, and
+        /// the network database learns them on its next look at the peer.
+        /// </summary>
+        public static void Offer(params ManagedService[] services)
+        {
+            var peer = s_peer.Value;
+            lock (peer.Services)
+            {
+                peer.Services.AddRange(services.Select(service => new ServiceInformation { ServiceTypeName = service.ServiceTypeName, BaseAddresses = service.BaseAddresses }));
+            }
+
+            var database = NetworkDatabaseLib.NetworkDatabase.Instance;
+            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => services.All(service => database.GetAllServicesOfTypeForComponent(service.ServiceTypeName, peer.ComponentType()).Any()), TimeSpan.FromSeconds(40)));
+        }
+
+        private static AudioServerPeerInformation Start()
+        {
+            Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
+            var peer = new AudioServerPeerInformation();
+            var peerHost = new SingletonManagedService<IInformationService>(peer, new Binding[] { DefaultBindings.MakeDefaultTcpBinding() }, null);
+            peerHost.OpenService();
+            peer.Services.Add(new ServiceInformation { ServiceTypeName = typeof(IInformationService).ToString(), BaseAddresses = peerHost.BaseAddresses });
+
+            var database = NetworkDatabaseLib.NetworkDatabase.Instance;
+            database.InjectIInformationEndpoint(peerHost.BaseAddresses.Single(), "audio server peer");
+            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", peer.ComponentType()), TimeSpan.FromSeconds(40)));
+            return peer;
+        }
 
         public int InformationVersion() => 1;
         public string MachineName() => Environment.MachineName;
         public string IpAddress() => "127.0.0.1";
         public string ComponentType() => NetworkConnectionManagerLib.ConnectionUtilities.MyAudioServerType().ToString();
-        public List<ServiceInformation> AvailableServices() => Services;
+        public List<ServiceInformation> AvailableServices()
+        {
+            lock (Services)
+            {
+                return Services.ToList();
+            }
+        }
         public string UserName() => "";
         public string NetworkGroup() => "";
         public int NetworkIndex() => 1;
@@ -212,20 +250,11 @@ namespace PRIRORA.Tests.RemotingFramework
             IDescribesService descriptor = new ServiceDescriptor<BellService, IBellService>();
             descriptor.BuildAndOpenManagedService();
             var bell = OpenedTcpService<IBellService>();
-
-            var peer = new AudioServerPeerInformation();
-            var peerHost = new SingletonManagedService<IInformationService>(peer, new Binding[] { DefaultBindings.MakeDefaultTcpBinding() }, null);
-            peerHost.OpenService();
-            peer.Services.Add(new ServiceInformation { ServiceTypeName = typeof(IInformationService).ToString(), BaseAddresses = peerHost.BaseAddresses });
-            peer.Services.Add(new ServiceInformation { ServiceTypeName = bell.ServiceTypeName, BaseAddresses = bell.BaseAddresses });
-
-            var database = NetworkDatabaseLib.NetworkDatabase.Instance;
-            database.InjectIInformationEndpoint(peerHost.BaseAddresses.Single(), "audio server peer");
-            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", peer.ComponentType()), Timeout));
+            AudioServerPeerInformation.Offer(bell);
             return bell;
         }
 
-        private static ManagedService OpenedTcpService<TContract>()
+        internal static ManagedService OpenedTcpService<TContract>()
         {
             return NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
                 .Single(service => service.ServiceTypeName == typeof(TContract).ToString() && service.ProvidesTcpIpEndpoint());

@@ -17,12 +17,12 @@ namespace Routing.NetworkClient
         /// <param name="name">Name of this function.</param>
         public AutoRoutingConfigFunction(string name)
             : base(name,
-            AssignerRegularity.DownSampling, 0, 0,
-            DisplayAs.Spin,
+            AssignerRegularity.PerConsole, 0, 0,
+            DisplayAs.DisplayAsRoutingConfig,
             null,
-            InputValidity.Valid, OutputValidity.Valid,
-            DisplayUnits.Hex,
-            LedColourType.Bidirectional, true)
+            InputValidity.InputValid, OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet, true)
         {
         }
 

@@ -3,6 +3,8 @@ namespace Routing.NetworkClient
     using Diagnostics = System.Diagnostics;
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
+    using PRIRORA.NetworkTypes.Routing;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using System;
     using PRIRORA.Severity;
     using System.Threading;
@@ -40,9 +42,8 @@ namespace Routing.NetworkClient
         private bool includeRoutingSubjectNameInLegend;
 
         public AutoRoutingTriggerSwitchAssignerFunction(string name) :
-            base(name, AssignerRegularity.DownSampling, 0, 0,
-                 LedStatus.Green, LedStatus.Amber, default(LedStatus?),
-                 LedColourType.Bidirectional, null)
+            base(name, AssignerRegularity.PerConsole, 0, 0,
+                 LedStatus.On, LedStatus.Off, default(LedStatus?))
         {
             // Set before any session starts so the first enabled legend carries the subject name.
             IncludeRoutingSubjectNameInLegend = true;

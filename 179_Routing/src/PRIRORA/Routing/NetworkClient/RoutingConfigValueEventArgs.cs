@@ -13,9 +13,9 @@ namespace PRIRORA.Routing.NetworkClient
         /// </summary>
         public static readonly RoutingConfigValueEventArgs Default = new RoutingConfigValueEventArgs();
 
-        private Routing.Remote.SubjectCollection subjects;
+        private NetworkTypes.Routing.SubjectCollection subjects;
 
-        public Routing.Remote.SubjectCollection Subjects
+        public NetworkTypes.Routing.SubjectCollection Subjects
         {
             get
             {
@@ -38,7 +38,7 @@ namespace PRIRORA.Routing.NetworkClient
             var subjectsObj = this.Subjects;
             if (subjectsObj != null)
             {
-                clone.Subjects = (Routing.Remote.SubjectCollection)subjectsObj.DeepClone();
+                clone.Subjects = (NetworkTypes.Routing.SubjectCollection)subjectsObj.DeepClone();
             }
             return clone;
         }
