@@ -107,6 +107,18 @@ namespace PRIRORA.Tests.RemotingFramework
             Assert.True(DiscoverableNetworkDatabase.WaitFor(() => services.All(service => database.GetAllServicesOfTypeForComponent(service.ServiceTypeName, peer.ComponentType()).Any()), TimeSpan.FromSeconds(40)));
         }
 
+        /// <summary>
+        /// Stops offering the services of the types named.
+        /// </summary>
+        public static void Withdraw(params string[] serviceTypeNames)
+        {
+            var peer = s_peer.Value;
+            lock (peer.Services)
+            {
+                peer.Services.RemoveAll(service => serviceTypeNames.Contains(service.ServiceTypeName));
+            }
+        }
+
         private static AudioServerPeerInformation Start()
         {
             Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());

@@ -53,11 +53,10 @@ namespace PRIRORA.Tests.Routing.NetworkClient
     }
 
     /// <summary>
-    /// The auto-route query service as the routing server offers it, one instance per client
-    /// session: it takes the sessions of the subjects a scenario names and sends their auto-routes
-    /// back through the client's callback.
+    /// The auto-route query service as the routing server offers it: it takes the sessions of the
+    /// subjects a scenario names and sends their auto-routes back through the client's callback.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public sealed class TestAutoRouteQueryService : ServiceWithCallback<IAutoRouteQueryServiceCallback>, IAutoRouteQueryService
     {
         public TestAutoRouteQueryService() : base("TestAutoRouteQueryService", new TraceSource("TestAutoRouteQueryService"))
@@ -89,10 +88,10 @@ namespace PRIRORA.Tests.Routing.NetworkClient
     }
 
     /// <summary>
-    /// The auto-routing service, one instance per client session: it records the session's
-    /// subject and the routes it is asked to make.
+    /// The auto-routing service: it records the subject of the session last started and the routes
+    /// it is asked to make.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public sealed class TestAutoRoutingService : ServiceWithCallback<IRoutingServiceCallback>, IAutoRoutingService
     {
         private AutoRouteScenario m_scenario;
@@ -115,14 +114,37 @@ namespace PRIRORA.Tests.Routing.NetworkClient
     }
 
     /// <summary>
-    /// The auto-route key of a routing context, as a console builds it with AutoRoutingProvider:
+    /// The auto-route key of a routing context, as the program builds it with AutoRoutingProvider:
     /// the context function takes the subject a routing screen chose, the key finds the subject's
     /// auto-routes through the routing server's services (offered here as the audio server's, over
-    /// net.tcp on this machine) and makes them when pressed.
+    /// net.tcp on this machine) and makes them when pressed. The tests share one routing context:
+    /// each duplex connection to the services holds threads for as long as the process runs.
     /// </summary>
     [Collection("Remote services")]
-    public class AutoRoutingTests
+    public class AutoRoutingTests : IClassFixture<AutoRoutingTests.ServicesClosedAtTheEnd>
     {
+        /// <summary>
+        /// Closes the services once the tests are done, so that the context's connections are down
+        /// before later tests move this machine's address: a connection still up asks its service
+        /// to unsubscribe then, and under Mono that call waits out its time-out.
+        /// </summary>
+        public sealed class ServicesClosedAtTheEnd : IDisposable
+        {
+            public void Dispose()
+            {
+                var contracts = new[] { typeof(IAutoRouteQueryService).ToString(), typeof(IAutoRoutingService).ToString() };
+                AudioServerPeerInformation.Withdraw(contracts);
+                foreach (var service in NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList().Where(service => contracts.Contains(service.ServiceTypeName)))
+                {
+                    service.CloseService();
+                }
+            }
+        }
+
+        public AutoRoutingTests(ServicesClosedAtTheEnd services)
+        {
+        }
+
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(40);
         private static readonly string[] NoAutoRoute = { "None", "No auto-route" };
 
@@ -131,9 +153,7 @@ namespace PRIRORA.Tests.Routing.NetworkClient
             public TestAssigner() : base(100, 100) { }
         }
 
-        private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
-
-        private static readonly Lazy<bool> s_services = new Lazy<bool>(() =>
+        private static readonly Lazy<Context> s_context = new Lazy<Context>(() =>
         {
             Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
             IDescribesService query = new ServiceDescriptor<TestAutoRouteQueryService, IAutoRouteQueryService>();
@@ -141,10 +161,18 @@ namespace PRIRORA.Tests.Routing.NetworkClient
             query.BuildAndOpenManagedService();
             routing.BuildAndOpenManagedService();
             AudioServerPeerInformation.Offer(RemoteServiceTests.OpenedTcpService<IAutoRouteQueryService>(), RemoteServiceTests.OpenedTcpService<IAutoRoutingService>());
-            return true;
-        });
 
-        private static int s_next;
+            var context = new Context();
+            var first = new AutoRouteScenario { Name = "First", RouteCount = 1 };
+            // The key drops what arrives before it has connected to the services.
+            Assert.True(DiscoverableNetworkDatabase.WaitFor(() =>
+            {
+                context.Selection.Send(new RoutingConfigValueEventArgs { Subjects = first.Subjects });
+                return first.QuerySessions.TryTake(out _, 1000);
+            }, Timeout));
+            Assert.True(context.KeyShows(new[] { "AuRt", "Auto-route First" }, InputValidity.InputValid));
+            return context;
+        });
 
         /// <summary>
         /// A routing context's key and context function, with a control on each.
@@ -153,39 +181,28 @@ namespace PRIRORA.Tests.Routing.NetworkClient
         {
             public readonly EventAssignerControl Key;
             public readonly EventAssignerControl Selection;
-            public readonly BlockingCollection<PrepareEventArgs> KeyPrepares = new BlockingCollection<PrepareEventArgs>();
-            public readonly BlockingCollection<ValueEventArgs> SelectionDisplays = new BlockingCollection<ValueEventArgs>();
+            private readonly BlockingCollection<PrepareEventArgs> m_keyPrepares = new BlockingCollection<PrepareEventArgs>();
+            private readonly BlockingCollection<ValueEventArgs> m_selectionDisplays = new BlockingCollection<ValueEventArgs>();
 
             public Context()
             {
-                var assigner = s_assigner.Value;
-                var stem = "AutoRoutingTests.Context" + System.Threading.Interlocked.Increment(ref s_next);
+                Assigner assigner;
+                lock (typeof(Assigner))
+                    assigner = Assigner.TheAssigner ?? new TestAssigner();
+                const string stem = "AutoRoutingTests.Context";
                 new AutoRoutingProvider(stem);
                 Key = new EventAssignerControl(stem + ".Key", AssignerRegularity.PerConsole, 0, 0);
                 Selection = new EventAssignerControl(stem + ".Selection", AssignerRegularity.PerConsole, 0, 0);
-                Key.PrepareChanged += (s, e) => KeyPrepares.Add(e);
-                Selection.DisplayChanged += (s, e) => SelectionDisplays.Add(e);
+                Key.PrepareChanged += (s, e) => m_keyPrepares.Add(e);
+                Selection.DisplayChanged += (s, e) => m_selectionDisplays.Add(e);
                 assigner.AssignByName(Key, stem + ".AutoRoute", AssignerRegularity.PerConsole, 0, 0);
                 assigner.AssignByName(Selection, stem + ".AutoRoutingContext", AssignerRegularity.PerConsole, 0, 0);
             }
 
-            /// <summary>
-            /// Sends the selection until the key takes it: the key drops what arrives before it has
-            /// connected to the services.
-            /// </summary>
-            public void Choose(RoutingConfigValueEventArgs selection, Func<bool> taken)
-            {
-                Assert.True(DiscoverableNetworkDatabase.WaitFor(() =>
-                {
-                    Selection.Send(selection);
-                    return taken();
-                }, Timeout));
-            }
-
-            public bool KeyShows(string[] legends, InputValidity validity, TimeSpan timeout)
+            public bool KeyShows(string[] legends, InputValidity validity)
             {
                 var waited = Stopwatch.StartNew();
-                while (waited.Elapsed < timeout && KeyPrepares.TryTake(out var prepare, timeout - waited.Elapsed))
+                while (waited.Elapsed < Timeout && m_keyPrepares.TryTake(out var prepare, Timeout - waited.Elapsed))
                 {
                     if (prepare.InputValid == validity && prepare.Legends != null && prepare.Legends.SequenceEqual(legends))
                     {
@@ -196,79 +213,105 @@ namespace PRIRORA.Tests.Routing.NetworkClient
                 return false;
             }
 
+            /// <summary>
+            /// Chooses the scenario's subject and waits until the key offers its auto-routes under
+            /// the legend given.
+            /// </summary>
+            public RoutingConfigValueEventArgs Choose(AutoRouteScenario scenario, string legend)
+            {
+                var selection = Choose(new RoutingConfigValueEventArgs { Subjects = scenario.Subjects });
+                Assert.True(KeyShows(new[] { "AuRt", legend }, InputValidity.InputValid));
+                return selection;
+            }
+
+            public RoutingConfigValueEventArgs Choose(RoutingConfigValueEventArgs selection)
+            {
+                while (m_keyPrepares.TryTake(out _))
+                {
+                }
+
+                while (m_selectionDisplays.TryTake(out _))
+                {
+                }
+
+                Selection.Send(selection);
+                return selection;
+            }
+
+            public RoutingConfigValueEventArgs Shown()
+            {
+                Assert.True(m_selectionDisplays.TryTake(out var shown, Timeout));
+                return (RoutingConfigValueEventArgs)shown;
+            }
+
             public void Press()
             {
                 Key.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
             }
         }
 
-        private static Context EnabledContext(AutoRouteScenario scenario, RoutingConfigValueEventArgs selection)
-        {
-            Assert.True(s_services.Value);
-            var context = new Context();
-            context.Choose(selection, () => scenario.QuerySessions.TryTake(out _, 1000));
-            Assert.True(context.KeyShows(new[] { "AuRt", "Auto-route Ins Insert A" }, InputValidity.InputValid, Timeout));
-            return context;
-        }
-
         [Fact]
         public void AChosenSubjectsAutoRoutesAreOfferedOnTheKeyUnderItsNameAndMadeWhenItIsPressed()
         {
+            var context = s_context.Value;
             var scenario = new AutoRouteScenario { Name = "Insert Insert A", RouteCount = 2 };
 
-            var selection = new RoutingConfigValueEventArgs { Subjects = scenario.Subjects };
-
-            var context = EnabledContext(scenario, selection);
+            var selection = context.Choose(scenario, "Auto-route Ins Insert A");
             context.Press();
 
             Assert.True(scenario.RoutingSessions.TryTake(out _, Timeout));
             Assert.True(scenario.Made.TryTake(out var made, Timeout));
             Assert.Equal(2, made);
-            Assert.True(context.SelectionDisplays.TryTake(out var shown, Timeout));
-            Assert.NotSame(selection.Subjects, ((RoutingConfigValueEventArgs)shown).Subjects);
-            Assert.Equal(selection.Subjects.ToArray(), ((RoutingConfigValueEventArgs)shown).Subjects.ToArray());
+            var shown = context.Shown();
+            Assert.NotSame(selection.Subjects, shown.Subjects);
+            Assert.Equal(selection.Subjects.ToArray(), shown.Subjects.ToArray());
         }
 
         [Fact]
         public void RefreshedAutoRoutesReplaceTheOfferedOnesAndRemovedOnesLeaveTheKeyWithoutAnAutoRoute()
         {
-            var scenario = new AutoRouteScenario { Name = "Insert Insert A", RouteCount = 2 };
-            var context = EnabledContext(scenario, new RoutingConfigValueEventArgs { Subjects = scenario.Subjects });
+            var context = s_context.Value;
+            var scenario = new AutoRouteScenario { Name = "Refreshed", RouteCount = 2 };
+            context.Choose(scenario, "Auto-route Refreshed");
 
             scenario.QueryCallback.HandleRefreshedResults(new[] { new SubjectAndAutoRoutes(scenario.Subject, scenario.Routes(3)) });
-            Assert.True(context.KeyShows(new[] { "AuRt", "Auto-route Ins Insert A" }, InputValidity.InputValid, Timeout));
+            Assert.True(context.KeyShows(new[] { "AuRt", "Auto-route Refreshed" }, InputValidity.InputValid));
             context.Press();
             Assert.True(scenario.Made.TryTake(out var made, Timeout));
             scenario.QueryCallback.HandleRemovedResults(new[] { new SubjectAndAutoRoutes(scenario.Subject, scenario.Routes(3)) });
 
             Assert.Equal(3, made);
-            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid, Timeout));
+            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid));
         }
 
         [Fact]
         public void AnIncompleteSelectionLeavesTheKeyWithoutAnAutoRoute()
         {
-            var context = new Context();
+            var context = s_context.Value;
+            context.Choose(new AutoRouteScenario { Name = "Complete", RouteCount = 1 }, "Auto-route Complete");
 
-            context.Choose(RoutingConfigValueEventArgs.Default, () => context.KeyShows(NoAutoRoute, InputValidity.InputInvalid, TimeSpan.FromSeconds(1)));
+            context.Choose(RoutingConfigValueEventArgs.Default);
+
+            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid));
         }
 
         [Fact]
         public void ASubjectTheQueryServiceRefusesLeavesTheKeyWithoutAnAutoRoute()
         {
-            Assert.True(s_services.Value);
-            var scenario = new AutoRouteScenario { Name = "Refused", Accept = false };
-            var context = new Context();
+            var context = s_context.Value;
+            context.Choose(new AutoRouteScenario { Name = "Accepted", RouteCount = 1 }, "Auto-route Accepted");
+            var refused = new AutoRouteScenario { Name = "Refused", Accept = false };
 
-            context.Choose(new RoutingConfigValueEventArgs { Subjects = scenario.Subjects }, () => scenario.QuerySessions.TryTake(out _, 1000));
+            context.Choose(new RoutingConfigValueEventArgs { Subjects = refused.Subjects });
 
-            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid, Timeout));
+            Assert.True(refused.QuerySessions.TryTake(out _, Timeout));
+            Assert.True(context.KeyShows(NoAutoRoute, InputValidity.InputInvalid));
         }
 
         [Fact]
         public void TheContextFunctionTakesOnlyRoutingConfigurations()
         {
-            var context = new Context();
+            var context = s_context.Value;
 
             Assert.Throws<ArgumentException>(() => context.Selection.Send(new IntValueEventArgs(1)));
         }
