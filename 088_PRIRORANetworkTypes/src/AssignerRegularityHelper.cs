@@ -14,6 +14,15 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The regularity's label where there is room for a long one; the enum names are already
+        /// whole words, so it is the same as Label.
+        /// </summary>
+        public static string LongLabel(this AssignerRegularity regularity)
+        {
+            return Label(regularity);
+        }
+
+        /// <summary>
         /// The regularity's name as hashed into a function id; a member keeps it while the enum
         /// is renumbered, so ids hash alike across versions.
         /// </summary>
@@ -32,8 +41,9 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The first regular of the regularity. Only the DAW control MIDI ports have a range that
-        /// the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts), from 0.
+        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
+        /// have a range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts),
+        /// and one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0.
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
@@ -50,11 +60,94 @@ namespace PRIRORA.NetworkTypes
             return RegularCount(regularity) - 1;
         }
 
+        /// <summary>
+        /// Every regular of the regularity, from Min to Max.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<int> AllRegulars(this AssignerRegularity regularity)
+        {
+            return System.Linq.Enumerable.Range(Min(regularity), NumRegulars(regularity));
+        }
+
+        /// <summary>
+        /// How many regulars the regularity has.
+        /// </summary>
+        public static int NumRegulars(this AssignerRegularity regularity)
+        {
+            return Max(regularity) - Min(regularity) + 1;
+        }
+
+        /// <summary>
+        /// The position of the regular in the regularity's range (0 for Min).
+        /// </summary>
+        public static int ToIndex(this AssignerRegularity regularity, int regular)
+        {
+            return regular - Min(regularity);
+        }
+
+        /// <summary>
+        /// The regular at the position in the regularity's range (Min for 0), the inverse of ToIndex.
+        /// </summary>
+        public static int ToRegular(this AssignerRegularity regularity, int index)
+        {
+            return index + Min(regularity);
+        }
+
+        /// <summary>
+        /// The dry counterpart of a path regularity (PerAux gives PerDryAux); a regularity with no
+        /// dry form, or one already dry, is returned as it is.
+        /// </summary>
+        public static AssignerRegularity ToDry(this AssignerRegularity regularity)
+        {
+            switch (regularity)
+            {
+                case AssignerRegularity.PerChan: return AssignerRegularity.PerDryChan;
+                case AssignerRegularity.PerAux: return AssignerRegularity.PerDryAux;
+                case AssignerRegularity.PerStem: return AssignerRegularity.PerDryStem;
+                case AssignerRegularity.PerMaster: return AssignerRegularity.PerDryMaster;
+                default: return regularity;
+            }
+        }
+
+        /// <summary>
+        /// The path regularity of a dry one (PerDryAux gives PerAux); any other regularity is
+        /// returned as it is.
+        /// </summary>
+        public static AssignerRegularity FromDry(this AssignerRegularity regularity)
+        {
+            switch (regularity)
+            {
+                case AssignerRegularity.PerDryChan: return AssignerRegularity.PerChan;
+                case AssignerRegularity.PerDryAux: return AssignerRegularity.PerAux;
+                case AssignerRegularity.PerDryStem: return AssignerRegularity.PerStem;
+                case AssignerRegularity.PerDryMaster: return AssignerRegularity.PerMaster;
+                default: return regularity;
+            }
+        }
+
+        /// <summary>
+        /// Whether the regular lies in the regularity's range (see Min); a regularity whose range
+        /// no file gives takes any regular.
+        /// </summary>
+        public static bool IsRegularValid(AssignerRegularity regularity, int regular)
+        {
+            if (regularity != AssignerRegularity.PerDawControlMidiPort && regularity != AssignerRegularity.PerDawChan)
+            {
+                return true;
+            }
+
+            return regular >= regularity.Min() && regular <= regularity.Max();
+        }
+
         private static int RegularCount(AssignerRegularity regularity)
         {
             if (regularity == AssignerRegularity.PerDawControlMidiPort)
             {
                 return Constants.Sizes.NumMidiPorts;
+            }
+
+            if (regularity == AssignerRegularity.PerDawChan)
+            {
+                return Constants.Sizes.NumMidiPorts * Constants.Sizes.NumDawChannelsPerMidiPort;
             }
 
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,

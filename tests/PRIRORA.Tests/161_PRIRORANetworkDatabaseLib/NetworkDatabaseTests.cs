@@ -22,16 +22,18 @@ namespace PRIRORA.Tests.NetworkDatabase
     /// </summary>
     internal static class DiscoverableNetworkDatabase
     {
-        private static readonly Lazy<Uri> s_informationEndpoint = new Lazy<Uri>(() =>
+        private static readonly Lazy<ManagedService> s_informationService = new Lazy<ManagedService>(() =>
         {
             LoopbackHostProvider.Install();
             NetworkDatabaseLib.NetworkDatabase.Instance.MakeDiscoverable();
-            return new Uri(NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
-                .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable)
-                .BaseAddresses.Single());
+            return NetworkServiceManagerLib.NetworkServiceManager.Instance.GetServiceList()
+                .Single(service => service.ServiceTypeName == typeof(IInformationService).ToString() && service.ProvidesTcpIpEndpoint() && service.ServiceAvailable);
         });
 
-        public static Uri InformationEndpoint => s_informationEndpoint.Value;
+        /// <summary>
+        /// The database's information service's address now: it moves when a test changes the host's address.
+        /// </summary>
+        public static Uri InformationEndpoint => new Uri(s_informationService.Value.BaseAddresses.Single());
 
         /// <summary>
         /// Has the database learn this machine's components from its own information endpoint.

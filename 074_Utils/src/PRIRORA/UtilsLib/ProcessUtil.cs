@@ -229,6 +229,18 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool HasEmbeddedNetworkHardware => IsOnAConsole || IsRunningOnWindowsEmbedded;
 
+		/// <summary>
+		/// Whether touch screens get their multi-touch drivers; no file gives a switch that turns
+		/// them off.
+		/// </summary>
+		public static bool EnableMultiTouchDrivers => true;
+
+		/// <summary>
+		/// True on the console's own hardware, whose power supplies and network adapters the SNMP agent
+		/// reports; elsewhere SNMP stays off.
+		/// </summary>
+		public static bool SupportsSnmp => IsOnAConsole;
+
 		/// <summary>The name of this machine.</summary>
 		public static string MachineName => Environment.MachineName;
 
@@ -237,6 +249,9 @@ namespace PRIRORA.UtilsLib
 
 		/// <summary>The operating system's name and version.</summary>
 		public static string OSVersion => Environment.OSVersion.VersionString;
+
+		/// <summary>The word size this process runs with.</summary>
+		public static Architecture Architecture => Environment.Is64BitProcess ? Architecture.Sixtyfour : Architecture.Thirtytwo;
 
 		/// <summary>A path relative to the executable's folder, made absolute.</summary>
 		public static string ExecutableRelativePathToAbsolute(string relativePath) =>

@@ -4,7 +4,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Tracks the parameters of each channel so they can be disconnected with the same collection
@@ -56,6 +56,6 @@ namespace IODevice.GenericControl
 
         private readonly object syncObject = new object();
         private readonly ParameterRangeController parameterRangeController;
-        private readonly Dictionary<DeviceIO, ReadOnlyDistinctCollection<Parameter>> channelParameters = new Dictionary<DeviceIO, ReadOnlyDistinctCollection<Parameter>>();
+        private readonly Dictionary<DeviceIO, ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>> channelParameters = new Dictionary<DeviceIO, ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>>();
     }
 }

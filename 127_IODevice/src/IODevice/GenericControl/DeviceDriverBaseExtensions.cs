@@ -3,7 +3,7 @@ using PRIRORA.IODevice;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.UtilsLib;
 
-namespace IODevice.GenericControl
+namespace PRIRORA.IODevice.GenericControl
 {
     /// <summary>
     /// Extensions methods for types publicly used within this namespace, which are output net parameter related.
@@ -13,11 +13,11 @@ namespace IODevice.GenericControl
         /// <summary>
         /// Extracts NetParameters from a device driver base instance.
         /// </summary>
-        public static ReadOnlyDistinctCollection<Parameter> GetNetParameters(this DeviceDriverBase driver)
+        public static ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter> GetNetParameters(this DeviceDriverBase driver)
         {
             PriroraAssert.Assert(driver != null);
             // Takes each parameter's NetParameter, collected into a read-only distinct collection.
-            return new ReadOnlyDistinctCollection<Parameter>(driver.Parameters.Select(parameter => parameter.NetParameter));
+            return new ReadOnlyDistinctCollection<PRIRORA.SolraLor.Parameters.Parameter>(driver.Parameters.Select(parameter => parameter.NetParameter));
         }
     }
 }

@@ -11,5 +11,11 @@ namespace PRIRORA.SolraLor.Parameters
         Configuration,
         PriroraDante,
         Any,
+        Adc,
+        AdcInput,
+        ControlSurface,
+        Dante,
+        IODevice,
+        XL_Bridge,
     }
 }
