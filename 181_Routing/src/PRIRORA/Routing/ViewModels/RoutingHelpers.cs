@@ -12,9 +12,9 @@ namespace PRIRORA.Routing.ViewModels
 
 			// Keeps characters - 4 leading characters, an ellipsis and the tail from the last
 			// space. With 30 on a 40-character string whose last space is at index 34, this gives
-			// 26 + 1 + 6 characters. The last space must lie past characters - 4, or text repeats
-			// or -1 throws.
-			return input.Length > characters ? input.Substring(0, characters - 4) + "…" + input.Substring(input.LastIndexOf(' ')) : input;
+			// 26 + 1 + 6 characters. Without a space there is no tail.
+			int lastSpace = input.LastIndexOf(' ');
+			return input.Length > characters ? input.Substring(0, characters - 4) + "…" + (lastSpace < 0 ? string.Empty : input.Substring(lastSpace)) : input;
 		}
 
 		public static string EnsureUniqueWithinCollection(string item, ICollection<string> collection)
