@@ -80,7 +80,7 @@ namespace PRIRORA.LiveStageBox
 			BuildBulkIOSubHost(netHost);
 			// 16 inputs and 16 outputs of digital audio, grouped in pairs of 2 for RENSAVIA labelling.
 			m_bulkIOCollection = new DeviceIOCollection(
-				BulkIOSubHost, 16, 16, Signals.DIGITAL_AUDIO, 2, new RensaviaComponentLabeller(), new PairedDeviceIOLabeller());
+				BulkIOSubHost, 16, 16, Signals.Audio, 2, new RensaviaComponentLabeller(), new PairedDeviceIOLabeller());
 
 			AttachIO(m_bulkIOCollection, true);
 			RouterCard041.BuildRensaviaIO(m_bulkIOCollection.Inputs.GetEnumerator(), m_bulkIOCollection.Outputs.GetEnumerator());

@@ -65,7 +65,7 @@ namespace PRIRORA.LiveStageBox
             BuildAndRegisterCardIO(netHost);
 
             // bulk IO
-            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 32, 32, Signals.Analogue);
+            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 32, 32, Signals.Audio);
             AttachIO(m_bulkIOCollection);
             // The collection is attached before the cards take its input and output enumerators to
             // build the analogue IO.

@@ -62,7 +62,7 @@ namespace PRIRORA.LiveStageBox
             BuildAndRegisterCardIO(netHost);
             
             // inputs
-            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 32, 0, Signals.Analogue);
+            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 32, 0, Signals.Audio);
             AttachIO(m_bulkIOCollection);
             // The outputs enumerator is still passed, over an empty collection, because zero
             // outputs were requested.

@@ -62,7 +62,7 @@ namespace PRIRORA.LiveStageBox
             BuildAndRegisterCardIO(netHost);
 
             // bulk IO
-            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 0, 32, Signals.Analogue);
+            m_bulkIOCollection = new DeviceIOCollection(BulkIOSubHost, 0, 32, Signals.Audio);
             AttachIO(m_bulkIOCollection);
             // The inputs enumerator is still passed, over an empty collection, because zero inputs
             // were requested.

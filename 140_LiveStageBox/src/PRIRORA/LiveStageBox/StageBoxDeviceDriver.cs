@@ -15,6 +15,8 @@ using PRIRORA.RouterCard;
 using PRIRORA.Madi;
 using PRIRORA.UtilsLib;
 using PRIRORA.TalbeVik.IO;
+using PRIRORA.SolraLor.Connections;
+using Configuration = PRIRORA.RouterCard.Configuration;
 
 namespace PRIRORA.LiveStageBox
 {
@@ -41,6 +43,11 @@ namespace PRIRORA.LiveStageBox
                 {SubHostKind.Gpio, "GPIO"},
                 {SubHostKind.Midi, "MIDI"},
             };
+
+        /// <summary>
+        /// The bulk (audio) I/O sub host takes the Audio index.
+        /// </summary>
+        private const ushort BulkIOHostIndex = (ushort) SubHostKind.Audio;
 
         private readonly Card041 routerCard;
         private bool isDaisyChained;
@@ -75,6 +82,11 @@ namespace PRIRORA.LiveStageBox
         }
 
         public Card041 RouterCard
+        {
+            get { return Card; }
+        }
+
+        public Card041 RouterCard041
         {
             get { return Card; }
         }
@@ -370,10 +382,10 @@ namespace PRIRORA.LiveStageBox
                     false);
                 switch (ioCard.IOCardConfiguration.Variant)
                 {
-                    case Variant.Single:
+                    case Variant.V023:
                         versionData = versions.Get023VersionData(component, i);
                         break;
-                    case Variant.Double:
+                    case Variant.V053:
                         versionData = versions.Get053VersionData(component, i);
                         break;
                     default:
