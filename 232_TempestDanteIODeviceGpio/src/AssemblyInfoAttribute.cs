@@ -1,6 +1,6 @@
 using System;
 
-namespace TempestDante.IODevice.Gpio
+namespace PRIRORA.TempestDante.IODevice.Gpio
 {
     internal class AssemblyInfoAttribute : Attribute 
     {

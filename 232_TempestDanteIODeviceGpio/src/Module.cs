@@ -19,7 +19,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.Gpio
+namespace PRIRORA.TempestDante.IODevice.Gpio
 {
 	/// <summary>
 	/// Exported through MEF so the device streamer can be discovered without a direct reference.
@@ -108,8 +108,8 @@ namespace TempestDante.IODevice.Gpio
 			// it is false.
 			var gpio = new PRIRORA.NetworkTypes.GpioLib.Gpio(Convert.ToInt16(1),
 				StateParameter.FormattedValue
-					? PRIRORA.NetworkTypes.GpioLib.Gpio.State.GPIO_HIGH
-					: PRIRORA.NetworkTypes.GpioLib.Gpio.State.GPIO_LOW);
+					? PRIRORA.NetworkTypes.GpioLib.Gpio.State.Set
+					: PRIRORA.NetworkTypes.GpioLib.Gpio.State.NotSet);
 
 			return new GpioCollection(gpio);
 		}
@@ -169,7 +169,7 @@ namespace TempestDante.IODevice.Gpio
 				{
 					// StateParameter is null when the device has no SwitchDeviceParameter, and
 					// this call would then throw.
-					StateParameter.RequestSet(state.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.GPIO_HIGH);
+					StateParameter.RequestSet(state.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.Set);
 				}
 			}
 		}
@@ -205,7 +205,7 @@ namespace TempestDante.IODevice.Gpio
 			base.HandleDeviceIntegrated(danteDeviceDriver);
 
 			var deviceIoCollection =
-				danteDeviceDriver.GetDeviceIOCollection(SubHostId.Gpio);
+				danteDeviceDriver.GetDeviceIOCollection(SubHostId.Gpi);
 			// Devices without a GPIO sub-host return null here, and no ports are registered for
 			// them.
 			if (deviceIoCollection != null)

@@ -16,7 +16,7 @@ using System.Reflection;
 // main DLL information.
 [assembly: AssemblyDescription("PRIRORA configuration API")]
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
 	internal class AssemblyInfoAttribute : System.Attribute
 	{

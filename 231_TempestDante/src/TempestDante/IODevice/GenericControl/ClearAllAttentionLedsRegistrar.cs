@@ -4,7 +4,7 @@ using PRIRORA.IODevice;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
 	/// <summary>
 	/// Singleton that registers each integrated Dante device's clear-all-attention function with

@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Maps each ownership state to its legend pair, short form first and long form second.

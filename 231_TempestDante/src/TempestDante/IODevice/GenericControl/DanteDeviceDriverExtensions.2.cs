@@ -1,4 +1,4 @@
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     using System;
     using System.Collections.Generic;

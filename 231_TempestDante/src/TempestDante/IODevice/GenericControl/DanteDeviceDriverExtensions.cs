@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     static class DanteDeviceDriverExtensions
     {

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Monitors Dante audio devices and reports which indices are currently controlled.

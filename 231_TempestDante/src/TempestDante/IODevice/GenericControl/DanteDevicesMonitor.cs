@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
 	/// <summary>
 	/// Monitors a Dante IODevice domain.
@@ -13,7 +13,7 @@ namespace TempestDante.IODevice.GenericControl
 		/// <summary>
 		/// The assigner section in which the monitored devices are hosted.
 		/// </summary>
-		public const AssignerRegularity DEVICES_SECTION = AssignerRegularity.DanteDevices;
+		public const AssignerRegularity DEVICES_SECTION = AssignerRegularity.PerRemoteIODevice;
 
 		#region Construction
 

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Monitors whether the device has been browsed and provides an LED indication.

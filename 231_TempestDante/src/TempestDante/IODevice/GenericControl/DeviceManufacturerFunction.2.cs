@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Shows the manufacturer name from the latest manufacturer/versions status as alphanumeric

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante.IODevice.GenericControl {
+namespace PRIRORA.TempestDante.IODevice.GenericControl {
     internal sealed class DeviceManufacturerFunction : PageStubLoader {
         public DeviceManufacturerFunction(FunctionId functionId)
             : base(functionId, DisplayAs.TextLineValue, Empty) {

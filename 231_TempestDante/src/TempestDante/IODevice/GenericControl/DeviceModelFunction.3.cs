@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice.GenericControl;
 using SolteRen.ConMon;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     sealed class DeviceModelFunction : DeviceVersionsStatusFunction
     {

@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace TempestDante.IODevice.GenericControl {
+namespace PRIRORA.TempestDante.IODevice.GenericControl {
     internal sealed class DockingPaneProviderToolboxSite : ConnectionLoaderToolboxSite {
         private static readonly TextValueEventArgs emptyValue = new TextValueEventArgs(string.Empty);
 

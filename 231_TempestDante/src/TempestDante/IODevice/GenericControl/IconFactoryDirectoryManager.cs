@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using System;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     internal static class IconFactoryDirectoryManager
     {

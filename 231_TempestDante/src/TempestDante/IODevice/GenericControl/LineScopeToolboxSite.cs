@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace TempestDante.IODevice.GenericControl {
+namespace PRIRORA.TempestDante.IODevice.GenericControl {
     internal sealed class LineScopeToolboxSite : DevicesMonitor, IReportsAllocatedIndices {
         public const AssignerRegularity timerMap = AssignerRegularity.TempestDante;
 

@@ -10,7 +10,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.GenericFunctionLib;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     internal sealed class MethodInfoDirectoryManager
                 : DevicesMonitor,

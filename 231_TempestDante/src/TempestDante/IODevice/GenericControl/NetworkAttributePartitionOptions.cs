@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
 	internal class NetworkAttributePartitionOptions
 	{

@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.JalveVik.Ownership;
 using System;
 using Ownership = PRIRORA.TempestDante.JalveVik.Ownership.OwnershipState;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     static class OwnershipStateExtensions
     {

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 using System;
 using System.Windows.Forms;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     abstract class SymbolInfoToolbarProvider: DeviceStatusAssignerFunction
     {

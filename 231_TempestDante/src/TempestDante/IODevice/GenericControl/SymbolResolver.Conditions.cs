@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 using System;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     abstract class  SymbolResolverConditionSet 
                         : DeviceStatusAssignerFunction

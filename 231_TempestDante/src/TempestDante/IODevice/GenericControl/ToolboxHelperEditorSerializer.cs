@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 
 using PRIRORA.DanteDotNet.Routing;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
   internal abstract class ToolboxHelperEditorSerializer 
   : DeviceStatusAssignerFunction

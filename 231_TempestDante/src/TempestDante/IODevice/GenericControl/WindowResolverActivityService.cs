@@ -5,7 +5,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
 	internal static class WindowResolverActivityService
 	{

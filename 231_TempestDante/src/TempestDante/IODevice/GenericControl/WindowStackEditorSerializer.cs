@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace TempestDante.IODevice.GenericControl {
+namespace PRIRORA.TempestDante.IODevice.GenericControl {
     internal sealed class WindowStackEditorSerializer : DevicesMonitor, IReportsAllocatedIndices {
         #region fields
 

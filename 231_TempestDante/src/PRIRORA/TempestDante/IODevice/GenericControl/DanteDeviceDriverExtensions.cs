@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Routing;
 using SolteRen.ConMon;
 using PRIRORA.UtilsLib;
 

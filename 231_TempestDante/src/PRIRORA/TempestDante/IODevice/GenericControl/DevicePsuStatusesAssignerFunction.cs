@@ -12,7 +12,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 	{
 		private static readonly BoolListValueEventArgs defaultValue = new BoolListValueEventArgs();
 
-		public DevicePsuStatusesAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.BoolList, defaultValue)
+		public DevicePsuStatusesAssignerFunction(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsBoolList, defaultValue)
 		{
 		}
 
@@ -24,7 +24,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 
 		private List<SwitchDeviceParameter> GetStatusParameters(DanteDeviceDriver deviceDriver)
 		{
-			var deviceIoCollection = deviceDriver?.GetDeviceIOCollection(SubHostId.None);
+			var deviceIoCollection = deviceDriver?.GetDeviceIOCollection(SubHostId.Psu);
 			if(deviceIoCollection == null)
 				return null;
 			// Takes at most one parameter per input, the first whose name contains "Status";

@@ -74,7 +74,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 			// Cached so derived classes can read the last computed validity without recomputing
 			// it.
 			LastOutputValidityAsBool = CanGenerateOutput;
-			var outputValidity = LastOutputValidityAsBool ? OutputValidity.FullyValid : OutputValidity.Invalid;
+			var outputValidity = LastOutputValidityAsBool ? OutputValidity.OutputValid : OutputValidity.OutputInvalid;
 			SetOutputValidity(outputValidity, true);
 		}
 	}

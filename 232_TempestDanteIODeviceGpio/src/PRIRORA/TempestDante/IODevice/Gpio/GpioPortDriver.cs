@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.GpiIO;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
-using TempestDante.IODevice.Gpio;
+using PRIRORA.TempestDante.IODevice.Gpio;
 
 namespace PRIRORA.TempestDante.IODevice.Gpio
 {
