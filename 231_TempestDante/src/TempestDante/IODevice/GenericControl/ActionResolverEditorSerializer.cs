@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Binary LED that is on only while the bound device has been browsed; it is off with no
     /// device.

@@ -3,7 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal class AspectCollectionToolboxSite : BoolGenericFunction {
         /// <summary>
         /// The three labels are alternative lengths of the same name for displays of different

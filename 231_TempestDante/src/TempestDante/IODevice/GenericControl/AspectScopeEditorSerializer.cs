@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal static class AspectScopeEditorSerializer {
         /// <summary>
         /// Each array holds a short label then a long label; the trailing space pads "Own" to four

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Singleton that hooks each integrated hosted device's clear-all-attention parameter into the

@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib.Composition;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	[Export(typeof(IServerBootstrapComponent))]
 	internal sealed class ConfigEditorActivityService : DevicesMonitor, IReportsAllocatedIndices, IServerBootstrapComponent

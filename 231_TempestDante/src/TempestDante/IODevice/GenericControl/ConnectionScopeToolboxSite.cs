@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal sealed class ConnectionScopeToolboxSite : DeviceStatusAssignerFunction {
         public class NetworkDesignerToolboxSite : IBuildsDeviceControlComponent {
             IDeviceControlComponent IBuildsDeviceControlComponent.Build(AssignerRegularity regularity, int index) {

@@ -4,7 +4,7 @@ using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     abstract class ConnectionSerializerDirectoryManager : DeviceStatusAssignerFunction
     {

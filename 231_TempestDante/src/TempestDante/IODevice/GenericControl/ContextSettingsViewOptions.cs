@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Maps each ownership state to its legend pair, short form first and long form second.

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal sealed class D155D156D157PortMonitor : DevicesMonitor, IReportsAllocatedIndices
 	{

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     static class DanteDeviceDriverExtensions
     {

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Monitors devices of the DanteDeviceManager regularity and raises AllocatedIndicesChanged

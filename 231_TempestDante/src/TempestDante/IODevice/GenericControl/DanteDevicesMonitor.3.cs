@@ -5,7 +5,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Monitors Dante audio devices and reports which indices are currently controlled.

@@ -11,7 +11,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.GenericControl.Snmp;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Retrieves health information from a set of dante devices that are identified by

@@ -6,7 +6,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Singleton that registers each integrated device's clear-all-attention function with the
     /// global clear-attention-LEDs function.

@@ -6,7 +6,7 @@ using PRIRORA.IODevice;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Builds one address string per network connection of the driver, in the order the connections
     /// enumerate, so the list always has one entry per network.

@@ -3,7 +3,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal sealed class DeviceHasBeenBrowsedAssignerFunction : DeviceStatusAssignerFunction
 	{

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Shows whether the current device driver has been browsed as a status light, and turns the

@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     sealed class DeviceHasBeenBrowsedFunction : DeviceStatusAssignerFunction
     {

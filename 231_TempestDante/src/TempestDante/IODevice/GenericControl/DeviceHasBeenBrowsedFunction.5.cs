@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal sealed class DeviceHasBeenBrowsedFunction : DeviceStatusAssignerFunction {
         public DeviceHasBeenBrowsedFunction(FunctionId functionId)
             : base(functionId, DisplayAs.ReadOnlyLed, LedValueEventArgs.Off) {

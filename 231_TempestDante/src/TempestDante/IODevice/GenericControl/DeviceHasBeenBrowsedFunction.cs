@@ -13,7 +13,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
     internal sealed class DeviceHasBeenBrowsedFunction : DeviceStatusAssignerFunction
     {
         public DeviceHasBeenBrowsedFunction(FunctionId id)
-            : base(id, DisplayAs.Unknown, LedValueEventArgs.Off)
+            : base(id, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
         }
 

@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Shows the manufacturer name from the latest manufacturer/versions status as alphanumeric

@@ -2,7 +2,7 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     sealed class DeviceManufacturerFunction : DeviceVersionsStatusFunction
     {

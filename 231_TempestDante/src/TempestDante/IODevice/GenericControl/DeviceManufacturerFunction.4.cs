@@ -1,7 +1,7 @@
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     sealed class DeviceManufacturerFunction : TreeNodeCollectionConditionInfo
     {

@@ -1,4 +1,4 @@
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     using System.ComponentModel.Composition;
 

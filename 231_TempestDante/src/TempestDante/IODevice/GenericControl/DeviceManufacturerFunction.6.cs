@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal sealed class DeviceManufacturerFunction : PageStubLoader {
         public DeviceManufacturerFunction(FunctionId functionId)
             : base(functionId, DisplayAs.TextLineValue, Empty) {

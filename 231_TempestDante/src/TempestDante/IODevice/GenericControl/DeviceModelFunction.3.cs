@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.IODevice.GenericControl;
 using SolteRen.ConMon;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     sealed class DeviceModelFunction : DeviceVersionsStatusFunction
     {

@@ -2,7 +2,7 @@ using PRIRORA.IODevice;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Shows the model name of the assigned device, starting from an empty string.

@@ -4,7 +4,7 @@ using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib.Extensions;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal sealed class DeviceStreamActivityService : FormAttributeActivityService
 	{

@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 using System;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Takes care of finding, and connecting to a <see cref="ClearAllAttentionLedsFunction"/>'s ParameterController on a DanteDevice driver that <em>stores</em> attention leds (instead of on the module itself). <br />
     /// This is used to make sure that the GlobalClearAllAttentionLedsFunction is able to clear attention LEDS stored by a 'controller' rather than the module itself.

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Two maps are kept: healthInfos follows controlled indices and hostedIndices follows
     /// integrated devices. Only indices present in both are published.

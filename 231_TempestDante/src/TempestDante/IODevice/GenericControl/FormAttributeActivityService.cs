@@ -5,7 +5,7 @@ using System;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Base for status functions that depend on the manufacturer versions status of the device's routing device

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib.Composition;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     [Export(typeof (IServerBootstrapComponent))]
     sealed class FullViewDevicesMonitor : DevicesMonitor, IReportsAllocatedIndices, IServerBootstrapComponent

@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using System;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     internal static class IconFactoryDirectoryManager
     {

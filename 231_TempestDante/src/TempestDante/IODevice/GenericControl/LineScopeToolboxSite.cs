@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System;
 using System.Linq;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal sealed class LineScopeToolboxSite : DevicesMonitor, IReportsAllocatedIndices {
         public const AssignerRegularity timerMap = AssignerRegularity.TempestDante;
 

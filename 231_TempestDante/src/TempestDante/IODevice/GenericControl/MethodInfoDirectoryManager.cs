@@ -10,7 +10,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.GenericFunctionLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     internal sealed class MethodInfoDirectoryManager
                 : DevicesMonitor,

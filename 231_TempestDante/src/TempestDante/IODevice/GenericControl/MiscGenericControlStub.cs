@@ -14,7 +14,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib.Composition;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 
     internal static class DanteDeviceDriverExtensions 

@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal class NetworkAttributePartitionOptions
 	{

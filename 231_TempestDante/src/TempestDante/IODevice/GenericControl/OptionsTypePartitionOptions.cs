@@ -7,7 +7,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal sealed class OptionsTypePartitionOptions : DevicesMonitor, IReportsAllocatedIndices
 	{

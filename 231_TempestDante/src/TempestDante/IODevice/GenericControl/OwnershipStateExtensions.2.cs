@@ -2,7 +2,7 @@ using PRIRORA.TempestDante.JalveVik.Ownership;
 using System;
 using Ownership = PRIRORA.TempestDante.JalveVik.Ownership.OwnershipState;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     static class OwnershipStateExtensions
     {

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     /// <summary>
     /// Maps an ownership state to a pair of labels, a short form and a longer form.
     /// </summary>

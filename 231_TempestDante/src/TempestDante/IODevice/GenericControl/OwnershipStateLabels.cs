@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Maps ownership states to label pairs. Each array holds a four-character label and a longer

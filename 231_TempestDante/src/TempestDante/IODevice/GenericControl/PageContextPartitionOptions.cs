@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	/// <summary>
 	/// 	Functional object returning the Device Model

@@ -2,7 +2,7 @@ using SolteRen.ConMon;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal sealed class PaneToolboxSite : ConnectionLoaderToolboxSite {
         private static readonly TextValueEventArgs emptyValue = new TextValueEventArgs(string.Empty);
 

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 using PRIRORA.UtilsLib.Extensions;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal sealed class PluginSerializerActivityService : DeviceStatusAssignerFunction
 	{

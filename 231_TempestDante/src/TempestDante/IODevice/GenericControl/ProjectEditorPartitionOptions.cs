@@ -7,7 +7,7 @@ using PRIRORA.DanteDotNet.Routing;
 using SolteRen.ConMon;
 using PRIRORA.NetworkTypes;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Provides a basis for Output Renamer and Input Renamer

@@ -1,7 +1,7 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using System;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl {
+namespace TempestDante.IODevice.GenericControl {
     internal static class SelectionTreeToolboxSite {
         /// <summary>
         /// This value should be used whenever the Own button is displayed in a ChoiceDisplay on our GUI. <br />

@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 using System;
 using System.Windows.Forms;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     abstract class SymbolInfoToolbarProvider: DeviceStatusAssignerFunction
     {

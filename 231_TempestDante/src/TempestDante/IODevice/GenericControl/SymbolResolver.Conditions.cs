@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 using System;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     abstract class  SymbolResolverConditionSet 
                         : DeviceStatusAssignerFunction

@@ -5,7 +5,7 @@ using PRIRORA.IODevice.Parameter;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.UtilsLib;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
     internal class ToolbarTypeDirectoryManager
     {

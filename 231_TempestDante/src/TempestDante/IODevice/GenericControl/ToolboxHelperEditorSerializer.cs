@@ -7,7 +7,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 
 using PRIRORA.DanteDotNet.Routing;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
   internal abstract class ToolboxHelperEditorSerializer 
   : DeviceStatusAssignerFunction

@@ -5,7 +5,7 @@ using SolteRen.ConMon;
 using PRIRORA.DanteDotNet;
 using PRIRORA.TempestDante.IODevice;
 
-namespace PRIRORA.TempestDante.IODevice.GenericControl
+namespace TempestDante.IODevice.GenericControl
 {
 	internal static class WindowResolverActivityService
 	{

@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SystemHealthMonitor;
 using PRIRORA.TempestDante.IODevice.GenericControl.Construction;
 using PRIRORA.UtilsLib;
-using PRIRORA.TempestDante.IODevice.GenericControl;
+using TempestDante.IODevice.GenericControl;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl
 {

@@ -8,7 +8,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.JalveVik.Ownership;
-using PRIRORA.TempestDante.IODevice.GenericControl;
+using TempestDante.IODevice.GenericControl;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl
 {

@@ -31,7 +31,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
                     : new NoGenericGrouping(this)
             );
             // Starts marked busy/not ready so nothing is shown as valid until a name arrives.
-            GenericAssignerFunction.SetInputValidity(InputValidity.BusyNotReady, true);
+            GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
         }
         #endregion
 

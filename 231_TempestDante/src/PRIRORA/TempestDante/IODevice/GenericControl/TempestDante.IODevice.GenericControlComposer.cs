@@ -3,7 +3,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.TempestDante.IODevice.GenericControl.Construction;
 using PRIRORA.UtilsLib.Platform.Composition;
-using PRIRORA.TempestDante.IODevice.GenericControl;
+using TempestDante.IODevice.GenericControl;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
