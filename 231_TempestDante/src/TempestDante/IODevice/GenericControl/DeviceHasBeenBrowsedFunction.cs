@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.GenericControl;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Monitors whether the device has been browsed and provides an LED indication.
@@ -13,7 +13,7 @@ namespace TempestDante.IODevice.GenericControl
     internal sealed class DeviceHasBeenBrowsedFunction : DeviceStatusAssignerFunction
     {
         public DeviceHasBeenBrowsedFunction(FunctionId id)
-            : base(id, DisplayAs.Unknown, LedValueEventArgs.Off)
+            : base(id, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
         }
 
