@@ -1,6 +1,6 @@
 using System;
 
-using NetworkTypes;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.AudioEngineLib
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using AudioEngine;
-using NetworkTypes;
+using PRIRORA.NetworkTypes;
 
 using Activator = AudioEngine.Activator;
 

@@ -1,4 +1,4 @@
-using NetworkTypes;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.AudioEngineLib
 {

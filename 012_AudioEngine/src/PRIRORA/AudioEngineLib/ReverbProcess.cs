@@ -102,7 +102,7 @@ namespace PRIRORA.AudioEngineLib
 			GetSetMessageCodes erHighDampMsgCodes,
 			GetSetMessageCodes verbLowDampMsgCodes,
 			GetSetMessageCodes verbHighDampMsgCodes,
-			NetworkTypes.ReverbHallERType initErType = ReverbHallERType.ReverbHallRecordingRoom)
+			NetworkTypes.ReverbHallERType initErType = ReverbHallERType.RecordingRoom)
 			: base(connections, verbNum, inputRouteMsgCodes.Set, outputStartSlot)
 		{
 
