@@ -1,5 +1,5 @@
 using System;
-using PRIRORA.NetworkUtils;
+using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RemotingFramework;
 using PRIRORA.UtilsLib;
 

@@ -7,10 +7,10 @@ namespace PRIRORA.TempestDante.ViewModels
     {
         /// <summary>
         /// Evaluated on every read, so the placement follows the assigner's current server
-        /// location; only Vl60 gets a prefix.
+        /// location; only the audio server runs the function here.
         /// </summary>
-        public static AssignerFunctionLocation FunctionsLocation => Assigner.TheAssigner.Location == ServerLocation.Vl60 
-            ? AssignerFunctionLocation.Prefix 
-            : AssignerFunctionLocation.Suffix;
+        public static AssignerFunctionLocation FunctionsLocation => Assigner.TheAssigner.Location == ServerLocation.AudioServer 
+            ? AssignerFunctionLocation.Here 
+            : AssignerFunctionLocation.AudioServer;
     }
 }

@@ -28,14 +28,14 @@ namespace PRIRORA.TempestDante.ViewModels
 
             // The scope is disposed right after the control is built, before the function
             // assignment below.
-            using (var scope = new AssignerScope { Regularity = AssignerRegularity.NA, Regular = 0, Index = 0 })
+            using (var scope = new AssignerScope { Regularity = AssignerRegularity.NotSet, Regular = 0, Index = 0 })
             {
                 RefreshDevices.BuildAssignerControl(scope, "RefreshDanteDevices");
             }
 
-            // Uses Initiator with index 0, unlike the NA scope used to build the control;
+            // Uses PerConsole with index 0, unlike the NotSet scope used to build the control;
             // placement comes from AssignerFunctionsHelper.
-            RefreshDevices.AssignControlToFunction(new NetworkFunctionId("RefreshDanteDevices", AssignerRegularity.Initiator, 0, 0, AssignerFunctionsHelper.FunctionsLocation));
+            RefreshDevices.AssignControlToFunction(new NetworkFunctionId("RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionsHelper.FunctionsLocation));
         }
     }
 }
