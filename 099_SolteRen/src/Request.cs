@@ -63,6 +63,12 @@ namespace SolteRen
         public uint ResponseCount => m_responseCount;
 
         /// <summary>
+        /// True when the request ended because it timed out, by the library or by the cancel of a
+        /// request left too long without a response.
+        /// </summary>
+        public bool TimedOut => m_result == Result.AUD_ERR_TIMEDOUT || m_result == Result.PRIRORA_ERR_CANCELLED_TIMEDOUT;
+
+        /// <summary>
         /// The response count is not reset, so it keeps counting across resubmissions.
         /// </summary>
         public void ResetForResubmission()

@@ -75,13 +75,13 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
             // defaulting to 18.
             var gain = new GainSerialDeviceParameter(this.BuildDeviceParameterContext("MicGain"), $"{Number} AUDIO_GAIN", new DecibelRange() { LowerLimitDecibels = 0d, UpperLimitDecibels = 60d }, 18f);
             parameters.Add(gain);
-            gain.Colour = LedColourType.GreenOrLocalOwnership;
+            gain.Colour = LedColourType.Green;
             gain.IsSnapshottable = true;
 
             // Mute maps true to "on" and false to "off" in the command sent to the receiver.
             var mute = new BoolSerialDeviceParameter(this.BuildDeviceParameterContext("Mute"), $"{Number} AUDIO_MUTE", "on", "off");
             parameters.Add(mute);
-            mute.Colour = LedColourType.MuteOrSignal;
+            mute.Colour = LedColourType.Red;
             mute.IsSnapshottable = true;
 
             rfLevelParam = new IntSerialDeviceParameter(this.BuildDeviceParameterContext("RFPowerLevel"), $"{Number} TX_POWER_LEVEL");

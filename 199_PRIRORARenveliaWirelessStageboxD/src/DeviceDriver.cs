@@ -26,7 +26,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         ///
         /// <value>true if this object is connection allowed, false if not.</value>
         public override bool IsConnectionAllowed => LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(
-                                                        NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DASControl) != false;
+                                                        NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.RenveliaWirelessControl) != false;
 
         /// <summary>Gets the connection address.</summary>
         ///
@@ -141,7 +141,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         /// </summary>
         bool IHostsDeviceParameters.CanBeWrittenTo => true;
 
-        Families IHostsDeviceParameters.Family => Families.DAN;
+        Families IHostsDeviceParameters.Family => Families.Dante;
 
         /// <summary>
         /// Parameter names become this prefix plus the context name, for example

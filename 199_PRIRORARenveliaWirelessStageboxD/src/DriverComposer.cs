@@ -11,8 +11,8 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         {
             // Each factory is paired with its model's classification; a model left out here is
             // never matched to a driver.
-            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactories(new AD4D_DeviceDriver.MethodLayoutDriveConverter(new AD4D_DeviceClassification()),
-                                                                                   new AD4Q_DeviceDriver.ToolboxStreamDriveConverter(new AD4Q_DeviceClassification()),
+            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactories(new AD4D_DeviceDriver.FactoryClass(new AD4D_DeviceClassification()),
+                                                                                   new AD4Q_DeviceDriver.FactoryClass(new AD4Q_DeviceClassification()),
                                                                                    new ULXD4D_DeviceDriver.ContextSetDriveConverter(new ULXD4D_DeviceClassification()),
                                                                                    new ULXD4Q_DeviceDriver.EditorTokenDriveConverter(new ULXD4Q_DeviceClassification()));
         }

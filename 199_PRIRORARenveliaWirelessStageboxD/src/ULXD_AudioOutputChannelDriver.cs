@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RenveliaWirelessStagebox.Driver.Control;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Control;

@@ -154,7 +154,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
                 // channel number becomes the 0-based input index here.
                 if (ok)
                 {
-                    (this.GetDeviceIOCollection(SubHostId.Port1).GetInput((ushort)(audioIndex - 1)) as ULXD_AudioInputChannelDriver)?.UpdateFromMeterData(activeKeywords);
+                    (this.GetDeviceIOCollection(SubHostId.Audio).GetInput((ushort)(audioIndex - 1)) as ULXD_AudioInputChannelDriver)?.UpdateFromMeterData(activeKeywords);
                 }
                 return ok;
             }

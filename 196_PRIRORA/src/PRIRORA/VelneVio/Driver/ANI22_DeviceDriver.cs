@@ -29,11 +29,11 @@ namespace PRIRORA.VelneVio.Driver
         /// Factory that ties the ANI22 classification to this driver type and builds one driver per
         /// host slot.
         /// </summary>
-        internal sealed class PartitionListDriveConverter : DeviceDriverFactory
+        internal sealed class Factory : DeviceDriverFactory
         {
             private readonly DanteDeviceClassification deviceClassification;
 
-            internal PartitionListDriveConverter(ANI22_DeviceClassification _deviceClassification)
+            internal Factory(ANI22_DeviceClassification _deviceClassification)
             {
                 this.deviceClassification = _deviceClassification;
             }

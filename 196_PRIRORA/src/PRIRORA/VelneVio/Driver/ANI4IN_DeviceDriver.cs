@@ -29,11 +29,11 @@ namespace PRIRORA.VelneVio.Driver
         /// Factory that ties the ANI4IN classification to this driver type and builds one driver
         /// per host slot.
         /// </summary>
-        internal sealed class DriveResolverDriveConverter : DeviceDriverFactory
+        internal sealed class Factory : DeviceDriverFactory
         {
             private readonly DanteDeviceClassification deviceClassification;
 
-            internal DriveResolverDriveConverter(ANI4IN_DeviceClassification _deviceClassification)
+            internal Factory(ANI4IN_DeviceClassification _deviceClassification)
             {
                 this.deviceClassification = _deviceClassification;
             }

@@ -29,11 +29,11 @@ namespace PRIRORA.VelneVio.Driver
         /// Factory that ties the ANI4OUT classification to this driver type and builds one driver
         /// per host slot.
         /// </summary>
-        internal sealed class DockingPaneDictionaryDriveConverter : DeviceDriverFactory
+        internal sealed class Factory : DeviceDriverFactory
         {
             private readonly DanteDeviceClassification deviceClassification;
 
-            internal DockingPaneDictionaryDriveConverter(ANI4OUT_DeviceClassification _deviceClassification)
+            internal Factory(ANI4OUT_DeviceClassification _deviceClassification)
             {
                 this.deviceClassification = _deviceClassification;
             }

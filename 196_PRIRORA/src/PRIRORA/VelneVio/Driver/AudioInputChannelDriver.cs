@@ -7,6 +7,7 @@ namespace PRIRORA.VelneVio.Driver
 	using PRIRORA.SolraLor.Domains;
 	using PRIRORA.SolraLor.Parameters;
 	using PRIRORA.NetworkTypes;
+	using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 	using PRIRORA.Severity;
 	using PRIRORA.TempestDante.IODevice;
 	using PRIRORA.TempestDante.IODevice.Construction;
@@ -44,7 +45,7 @@ namespace PRIRORA.VelneVio.Driver
 		/// The serialConnectionHost.
 		/// </param>
 		public AudioInputChannelDriver(Slot slot, int number, IHostsSerialConnection serialConnectionHost)
-			: base(new AudioChannelDomainsBuilder(slot, number, 1, RoutingAssignerArgs.IoStyle.Dante))
+			: base(new AudioChannelDomainsBuilder(slot, number, 1, RoutingAssignerArgs.IoStyle.Input))
 		{
 			this.serialConnectionHost = serialConnectionHost;
 		}
@@ -99,7 +100,7 @@ namespace PRIRORA.VelneVio.Driver
 
 			// Only the Name parameter is made read-only here; the DefaultName parameter stays
 			// writable.
-			nameParameter.UpdateReadOnly(this, isReadOnly: true, updateDefault: true);
+			nameParameter.UpdateReadOnly(this, true, true);
 
 			// The fields are set only after both parameters exist, so the name properties return
 			// null until BuildParameters has run.

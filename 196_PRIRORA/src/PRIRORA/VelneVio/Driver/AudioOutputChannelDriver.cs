@@ -7,6 +7,7 @@ namespace PRIRORA.VelneVio.Driver
 	using PRIRORA.SolraLor.Domains;
 	using PRIRORA.SolraLor.Parameters;
 	using PRIRORA.NetworkTypes;
+	using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 	using PRIRORA.Severity;
 	using PRIRORA.TempestDante.IODevice;
 	using PRIRORA.TempestDante.IODevice.Construction;
@@ -46,7 +47,7 @@ namespace PRIRORA.VelneVio.Driver
         /// The serialConnectionHost.
         /// </param>
         private AudioOutputChannelDriver(Slot slot, int number, IHostsSerialConnection serialConnectionHost)
-			: base(new AudioChannelDomainsBuilder(slot, number, 1, RoutingAssignerArgs.IoStyle.Analogue))
+			: base(new AudioChannelDomainsBuilder(slot, number, 1, RoutingAssignerArgs.IoStyle.Output))
         {
             this.serialConnectionHost = serialConnectionHost;
         }
@@ -96,7 +97,7 @@ namespace PRIRORA.VelneVio.Driver
 
 			// Name is read-only and its default is updated along with it; DefaultName is left
 			// writable.
-			nameParameter.UpdateReadOnly(this, isReadOnly: true, updateDefault: true);
+			nameParameter.UpdateReadOnly(this, true, true);
 
 			// Until BuildParameters runs, both name properties return null.
 			this.defaultNameParameter = defaultNameParameter;

@@ -1,6 +1,8 @@
 using System;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Parameters;
+using Domains = PRIRORA.SolraLor.Domains;
 using PRIRORA.IODevice.Parameter;
 using PRIRORA.RenveliaDanteDevice;
 using PRIRORA.VelneVio.Driver.Construction;

@@ -1,8 +1,4 @@
 using System;
-using Project.Construction;
-using Project.Devices;
-using Project.DeviceControl.IO.Channels;
-using Project.DeviceControl.IO.Channels.AudioMetering;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.TempestDante.IODevice.Construction;
 using LocalChannel = SolteRen.Routing.Channel;

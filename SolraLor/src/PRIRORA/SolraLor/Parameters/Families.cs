@@ -17,5 +17,6 @@ namespace PRIRORA.SolraLor.Parameters
         Dante,
         IODevice,
         XL_Bridge,
+        UserInterfaceParameters,
     }
 }

@@ -3,6 +3,8 @@ namespace PRIRORA.VelneVio.Driver.Construction
     using System.Collections.Generic;
 
     using TempestDante.IODevice;
+    using SolraLor.Domains;
+
     using TempestDante.IODevice.Construction;
 
     /// <summary>

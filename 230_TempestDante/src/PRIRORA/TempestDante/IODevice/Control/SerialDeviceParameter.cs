@@ -40,6 +40,14 @@ namespace PRIRORA.TempestDante.IODevice.Control
             TryRefreshValueFromHost();   
         }
 
+        /// <summary>
+        /// The same registration, for callers that hold the parameter by its own type.
+        /// </summary>
+        public void RegisterSerialConnectionHost(IHostsSerialConnection serialHost)
+        {
+            ((ISerialDeviceParameter)this).RegisterSerialConnectionHost(serialHost);
+        }
+
         #endregion
 
         #region Refresh Methods
