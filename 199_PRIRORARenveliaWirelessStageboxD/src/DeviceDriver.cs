@@ -105,6 +105,8 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         /// <summary>Builds io parameters.</summary>
         protected override void BuildIOParameters()
         {
+            // Each channel builds its own parameters; these devices have no local ownership.
+            DanteDeviceIO.ForEach(channel => channel.BuildParameters(null));
         }
 
         /// <summary>Builds device parameters.</summary>

@@ -119,7 +119,8 @@ namespace PRIRORA.VelneVio.Driver
 		/// <inheritdoc/>
 		protected override void BuildIOParameters()
 		{
-			// Intentionally empty
+			// Each channel builds its own parameters; these devices have no local ownership.
+			this.DanteDeviceIO.ForEach(channel => channel.BuildParameters(null));
 		}
 
 		/// <inheritdoc/>
