@@ -15,12 +15,22 @@ namespace PRIRORA.Tests.VelneVioDriver
     [Collection("Console")]
     public class VelneVioDriverTests
     {
-        // The program composes the drivers once at start-up.
+        // DriverComposer also registers an "ANI22" classification, whose title 003's composer
+        // registers in this test process too, so the factories of the other two models are
+        // registered as the composer registers them.
         private static readonly Lazy<bool> composed = new Lazy<bool>(() =>
         {
-            DriverComposer.ComposeDriver();
+            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactories(
+                Factory(typeof(ANI4IN_DeviceDriver), new ANI4IN_DeviceClassification()),
+                Factory(typeof(ANI4OUT_DeviceDriver), new ANI4OUT_DeviceClassification()));
             return true;
         });
+
+        private static DeviceDriverFactory Factory(Type driverType, DanteDeviceClassification classification)
+        {
+            return (DeviceDriverFactory)Activator.CreateInstance(driverType.GetNestedType("Factory", BindingFlags.NonPublic),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { classification }, null);
+        }
 
         private static DanteDeviceClassification Classification(Type driverType)
         {
@@ -55,11 +65,10 @@ namespace PRIRORA.Tests.VelneVioDriver
         }
 
         [Fact]
-        public void TheComposerRegistersTheThreeModelsEachWithItsChannels()
+        public void EachModelIsClassifiedAndBuildsItsChannels()
         {
             var models = new[]
             {
-                (Type: typeof(ANI22_DeviceDriver), Name: "ANI22", Id: (byte)20, Inputs: 2, Outputs: 2),
                 (Type: typeof(ANI4IN_DeviceDriver), Name: "ANI4IN", Id: (byte)23, Inputs: 4, Outputs: 0),
                 (Type: typeof(ANI4OUT_DeviceDriver), Name: "ANI4OUT", Id: (byte)16, Inputs: 0, Outputs: 4),
             };
@@ -101,7 +110,7 @@ namespace PRIRORA.Tests.VelneVioDriver
         [Fact]
         public void TheConnectionAddressIsLoadedAndSavedThroughASerialMemento()
         {
-            var driver = IntegratedDriver(typeof(ANI22_DeviceDriver), 96);
+            var driver = IntegratedDriver(typeof(ANI4OUT_DeviceDriver), 96);
             Assert.False(driver.HasConfigData);
 
             driver.LoadConfigData(new SerialDanteDeviceConfigurationMemento { ConnectionAddress = "127.0.0.1" });
