@@ -26,7 +26,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         ///
         /// <value>true if this object is connection allowed, false if not.</value>
         public override bool IsConnectionAllowed => LicensedFeaturesProviderRegistry.Instance.IsFeatureLicensed(
-                                                        NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.DASControl) != false;
+                                                        NetworkTypes.LicenceManagerArgs.LicenceFeatures.LicensedFeature.RenveliaWirelessControl) != false;
 
         /// <summary>Gets the connection address.</summary>
         ///
@@ -105,6 +105,8 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         /// <summary>Builds io parameters.</summary>
         protected override void BuildIOParameters()
         {
+            // Each channel builds its own parameters; these devices have no local ownership.
+            DanteDeviceIO.ForEach(channel => channel.BuildParameters(null));
         }
 
         /// <summary>Builds device parameters.</summary>
@@ -141,7 +143,7 @@ namespace PRIRORA.RenveliaWirelessStagebox.Driver
         /// </summary>
         bool IHostsDeviceParameters.CanBeWrittenTo => true;
 
-        Families IHostsDeviceParameters.Family => Families.DAN;
+        Families IHostsDeviceParameters.Family => Families.Dante;
 
         /// <summary>
         /// Parameter names become this prefix plus the context name, for example
