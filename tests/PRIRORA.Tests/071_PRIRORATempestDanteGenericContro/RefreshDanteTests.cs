@@ -25,8 +25,9 @@ namespace PRIRORA.Tests.TempestDanteGenericControl
             public TestAssigner() : base(100, 100) { }
         }
 
-        [Fact]
-        public async Task PressingRefreshDanteBrowsesForDanteServicesOnTheDanteInterfaces()
+        // The function can be registered with the process's one assigner once, so the part is
+        // composed once for every test that presses it (087's view model too).
+        internal static readonly Lazy<Assigner> composed = new Lazy<Assigner>(() =>
         {
             DanteTestBed.Start();
             Assigner assigner;
@@ -34,24 +35,38 @@ namespace PRIRORA.Tests.TempestDanteGenericControl
                 assigner = Assigner.TheAssigner ?? new TestAssigner();
             var container = new CompositionContainer(new AssemblyCatalog(typeof(Composer).Assembly));
             container.ComposeParts(new InitComponentImporter<IServerEarlyBootstrapComponent>());
-            var button = new EventAssignerControl("RefreshDanteTests.Button", AssignerRegularity.PerConsole, 0, 0);
-            assigner.AssignByName(button, "RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0);
+            return assigner;
+        });
+
+        /// <summary>Waits for the next browse the press starts.</summary>
+        internal static async Task<Tuple<int[], string[]>> Browse(Action press)
+        {
             var browsed = new TaskCompletionSource<Tuple<int[], string[]>>();
             Action<int[], string[], int> onBrowsed = (indices, types, flags) => browsed.TrySetResult(Tuple.Create(indices, types));
             ServiceBrowser.Browsed += onBrowsed;
             try
             {
-                button.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
-
+                press();
                 Assert.Same(browsed.Task, await Task.WhenAny(browsed.Task, Task.Delay(30000)));
+                return browsed.Task.Result;
             }
             finally
             {
                 ServiceBrowser.Browsed -= onBrowsed;
             }
+        }
+
+        [Fact]
+        public async Task PressingRefreshDanteBrowsesForDanteServicesOnTheDanteInterfaces()
+        {
+            var assigner = composed.Value;
+            var button = new EventAssignerControl("RefreshDanteTests.Button", AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignByName(button, "RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0);
+            var browsed = await Browse(() => button.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0)));
+
             Assert.True(button.FunctionAssigned);
-            Assert.Contains("_netaudio-arc._udp", browsed.Task.Result.Item2);
-            Assert.Equal(DanteAPI.NetworkInterfaceManager.NetworkInterfaceIndices, browsed.Task.Result.Item1);
+            Assert.Contains("_netaudio-arc._udp", browsed.Item2);
+            Assert.Equal(DanteAPI.NetworkInterfaceManager.NetworkInterfaceIndices, browsed.Item1);
         }
     }
 }

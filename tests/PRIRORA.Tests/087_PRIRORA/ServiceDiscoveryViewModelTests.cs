@@ -1,48 +1,28 @@
-using System;
-using System.Collections.Generic;
-using PRIRORA.AssignerLib;
-using PRIRORA.NetworkTypes;
+using System.Threading.Tasks;
 using PRIRORA.TempestDante.ViewModels;
+using PRIRORA.Tests.TempestDanteGenericControl;
 using Xunit;
 
 namespace PRIRORA.Tests.TempestDante.ViewModels
 {
+    [Collection("Console")]
     public class ServiceDiscoveryViewModelTests
     {
-        private sealed class TestAssigner : LocalAssigner
-        {
-            public TestAssigner() : base(100, 100) { }
-        }
-
-        private sealed class RefreshFunction : AssignerFunction
-        {
-            public readonly List<ValueEventArgs> Inputs = new List<ValueEventArgs>();
-
-            public RefreshFunction()
-                : base("RefreshDanteDevices", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid)
-            {
-            }
-
-            protected override void Input(ValueEventArgs e)
-            {
-                Inputs.Add(e);
-            }
-        }
-
-        private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
-
+        /// <summary>
+        /// The panel's refresh switch is assigned to the "Refresh Dante" function that the program
+        /// composes (071): pressing it browses for Dante services.
+        /// </summary>
         [Fact]
-        public void LoadingBuildsTheRefreshSwitchAndItsPressReachesTheRefreshFunction()
+        public async Task LoadingBuildsTheRefreshSwitchAndItsPressReachesTheRefreshFunction()
         {
-            Assert.NotNull(s_assigner.Value);
-            var function = new RefreshFunction();
+            Assert.NotNull(RefreshDanteTests.composed.Value);
             var viewModel = new ServiceDiscoveryViewModel();
 
             viewModel.Load();
-            viewModel.RefreshDevices.ActualPressCommand.Execute(null);
+            var browsed = await RefreshDanteTests.Browse(() => viewModel.RefreshDevices.ActualPressCommand.Execute(null));
 
             Assert.Equal("RefreshDanteDevices", viewModel.RefreshDevices.ControlId.Name);
-            Assert.NotEmpty(function.Inputs);
+            Assert.Contains("_netaudio-arc._udp", browsed.Item2);
         }
     }
 }
