@@ -29,10 +29,12 @@ namespace PRIRORA.TermMan
         }
 
         /// <summary>
-        /// Does not wait on the semaphore, so it returns whatever slot readIndex points at.
+        /// Waits until a char is ready, and leaves it to Read.
         /// </summary>
         public override int Peek()
         {
+            available.WaitOne();
+            available.Release(1);
             return buffer[readIndex];
         }
         public override int Read()

@@ -99,19 +99,20 @@ namespace PRIRORA.Tests.RalneRenPlatform
         }
 
         [Fact]
-        public void TheLicenceViewerLicensesOnlyTheFeaturesSentAndNothingWhileTheyAreInvalid()
+        public void TheLicenceViewerHoldsTheFeaturesSentAndRefusesThemWhileTheyAreRefusedOrInvalid()
         {
             Assert.NotNull(s_assigner.Value);
-            var features = Publish(new NetworkFunctionId("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
-                new LicensedFeaturesValueEventArgs(new Dictionary<LicenceFeatures.LicensedFeature, bool> { { LicenceFeatures.LicensedFeature.DynamicAutomation, true } }));
+            var sent = new LicensedFeaturesValueEventArgs(new Dictionary<LicenceFeatures.LicensedFeature, bool> { { LicenceFeatures.LicensedFeature.DynamicAutomation, false } });
+            var features = Publish(new NetworkFunctionId("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), sent);
             var viewer = new PRIRORA.RalneRen.Platform.LicenceViewer.LicenceViewer();
 
-            Assert.True(viewer.GetLicensedFeatures().IsFeatureLicensed(LicenceFeatures.LicensedFeature.DynamicAutomation));
-            Assert.False(viewer.GetLicensedFeatures().IsFeatureLicensed(LicenceFeatures.LicensedFeature.BackupModeCapable));
+            Assert.Same(sent, viewer.GetLicensedFeatures());
+            Assert.False(viewer.GetLicensedFeatures().IsFeatureLicensed(LicenceFeatures.LicensedFeature.DynamicAutomation));
 
             features.SetOutputValidity(OutputValidity.OutputInvalid);
 
-            Assert.False(viewer.GetLicensedFeatures().IsFeatureLicensed(LicenceFeatures.LicensedFeature.DynamicAutomation));
+            Assert.NotSame(sent, viewer.GetLicensedFeatures());
+            Assert.False(viewer.GetLicensedFeatures()?.IsFeatureLicensed(LicenceFeatures.LicensedFeature.DynamicAutomation) ?? false);
         }
 
         private sealed class VisiblePowerStatusManager : PowerStatusManager

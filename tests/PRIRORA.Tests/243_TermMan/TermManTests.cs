@@ -157,6 +157,21 @@ namespace PRIRORA.Tests.TermMan
         }
 
         [Fact]
+        public void ALineWhoseLineFeedComesLaterIsReadWhole()
+        {
+            var reader = new WriteableReader();
+            foreach (char c in "ok\r") reader.Push(c);
+
+            Task<string> line = Task.Factory.StartNew(() => reader.ReadLine(), TaskCreationOptions.LongRunning);
+            Thread.Sleep(100);
+            foreach (char c in "\nnext\r\n") reader.Push(c);
+
+            Assert.True(line.Wait(2000));
+            Assert.Equal("ok", line.Result);
+            Assert.Equal("next", reader.ReadLine());
+        }
+
+        [Fact]
         public void AMultiReaderMergesItsSourcesKeepingTheOrderOfEach()
         {
             var console = new WriteableReader();
