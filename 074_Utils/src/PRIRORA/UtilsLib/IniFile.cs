@@ -174,6 +174,7 @@ namespace PRIRORA.UtilsLib
       private bool _connectToDsp;
       private bool _downloadDspCode;
       private bool _allowTaCoAutoConnectAsEngineer;
+      private bool _displayFullScreen;
 
       #region Serializable Properties
 
@@ -205,6 +206,12 @@ namespace PRIRORA.UtilsLib
       {
          get { return _allowTaCoAutoConnectAsEngineer; }
          set { _allowTaCoAutoConnectAsEngineer = value; }
+      }
+
+      public bool DisplayFullScreen
+      {
+         get { return _displayFullScreen; }
+         set { _displayFullScreen = value; }
       }
 
       #endregion

@@ -222,6 +222,12 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool ConnectToDsp => DevelopmentSettings?.ConnectToDsp ?? IsOnAConsole;
 
+		/// <summary>
+		/// Whether the front panel windows fill their screens: the development switch where there is a
+		/// settings file, else on a console.
+		/// </summary>
+		public static bool DisplayFullScreen => DevelopmentSettings?.DisplayFullScreen ?? IsOnAConsole;
+
 		/// <summary>True when the software platform is embedded Windows.</summary>
 		public static bool IsRunningOnWindowsEmbedded => SoftwarePlatform == SoftwarePlatform.WindowsEmbedded;
 

@@ -21,7 +21,7 @@ namespace PRIRORA.GUICommon
 
     using Options;
 
-    using ProcessUtil = PRIRORA.TempestUtils.ProcessUtil;
+    using ProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
     /// <summary>
     /// Implements a window that can be matched to a front panel display
@@ -32,7 +32,7 @@ namespace PRIRORA.GUICommon
         /// TraceSource
         /// </summary>
         private static readonly SeverityTraceSource s_trace =
-            new SeverityTraceSource("FrontPanelWindow", System.Diagnostics.SourceLevels.Warning, !PRIRORA.UtilsLib.Platform.ProcessUtil.IsInDesignMode);
+            new SeverityTraceSource("FrontPanelWindow", System.Diagnostics.SourceLevels.Warning, !PRIRORA.UtilsLib.ProcessUtil.IsInDesignMode);
 
         /// <summary>
         /// DisplayChanged event. Is raised if WM_DISPLAYCHANGE is received on the window
@@ -95,7 +95,7 @@ namespace PRIRORA.GUICommon
             {
                 if (Assigner.TheAssigner != null)
                 {
-                    this.m_AssignerControl = new AutoEventAssignerControl("CallToScreenListenerControl", AssignerRegularity.Momentary);
+                    this.m_AssignerControl = new AutoEventAssignerControl("CallToScreenListenerControl", AssignerRegularity.PerAutomatic);
                     this.m_AssignerControl.DisplayChanged += this.CallToScreenControlDisplayChanged;
                 }
                 else
@@ -234,7 +234,7 @@ namespace PRIRORA.GUICommon
                     // Every attempted move or resize is clamped back to the screen bounds, so the
                     // window can't be dragged or resized off its display while it is full-screen
                     // or on a small display.
-                    if (PRIRORA.TempestUtils.ProcessUtil.DisplayFullScreen ||
+                    if (PRIRORA.UtilsLib.ProcessUtil.DisplayFullScreen ||
                         PRIRORA.NetworkTypes.ScreenIDHelpers.IsSmallDisplay(this.ScreenID))
                     {
                         if (PRIRORA.ScreenConfigurationLib.ScreenConfiguration.Instance.HasScreenType(this.ScreenID))
@@ -281,7 +281,7 @@ namespace PRIRORA.GUICommon
 
             // SetScreenId can get called when the window in XAML is being initialised during InitializeComponent
             // In this case the window doesn't exist and we crash
-            if (System.ComponentModel.DesignerProperties.GetIsInDesignMode(this) || screenId == ScreenID.None)
+            if (System.ComponentModel.DesignerProperties.GetIsInDesignMode(this) || screenId == ScreenID.NotDefined)
             {
                 return;
             }
@@ -386,7 +386,7 @@ namespace PRIRORA.GUICommon
             // constructor, so that is when TheAssigner gets used here.
             if (this.m_AssignerControl != null)
             {
-                Assigner.TheAssigner.AssignByName(this.m_AssignerControl, "Call To Screen Left", AssignerRegularity.Discrete, AssignerRegularityHelper.Min(AssignerRegularity.Discrete), 0, AssignerFunctionLocation.Control);
+                Assigner.TheAssigner.AssignByName(this.m_AssignerControl, "Call To Screen Left", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, AssignerFunctionLocation.Here);
             }
 
             s_trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Window {0} loaded.", this.Title);
@@ -421,7 +421,7 @@ namespace PRIRORA.GUICommon
             var showErrorMessage = true;
 
             // Console (OSV2 SmallScreen window) doesn't need any message
-            if (screenID == ScreenID.Console || !ProcessUtil.IsOnAConsole)
+            if (screenID == ScreenID.Ts300SmallScreen || !ProcessUtil.IsOnAConsole)
             {
                 showErrorMessage = false;
             }
@@ -458,7 +458,7 @@ namespace PRIRORA.GUICommon
 
             switch (id)
             {
-                case ScreenOperation.Deleted:
+                case ScreenOperation.Remove:
                     this.ScreenRemoved(this.ScreenID, screen.DeviceId);
                     // Resizing is enabled again only once no configured screen still carries this
                     // id, so the window stays usable without a display.
@@ -471,11 +471,11 @@ namespace PRIRORA.GUICommon
 
                     break;
 
-                case ScreenOperation.Added:
-                case ScreenOperation.Changed:
+                case ScreenOperation.Add:
+                case ScreenOperation.Change:
                     // Added and Changed both reposition the window; only Added first calls
                     // ScreenAdded.
-                    if (id == ScreenOperation.Added)
+                    if (id == ScreenOperation.Add)
                     {
                         this.ScreenAdded(ScreenID);
                     }

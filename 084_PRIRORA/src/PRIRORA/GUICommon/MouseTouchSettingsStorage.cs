@@ -25,8 +25,8 @@ namespace PRIRORA.GUICommon
         public void CreateAssignerFunctions()
         {
             // Creating the function registers it, which is why the result is not stored: initial
-            // 500, range 100 to 1000, on Continuous regular 0, index 0.
-            new PressHoldDurationRealGenericFunction("PressHoldDuration", 0, AssignerRegularity.Continuous, 0, 500, 100, 1000, new string[] { "PHD", "Press & Hold Duration" });
+            // 500, range 100 to 1000, on PerConsole regular 0, index 0.
+            new PressHoldDurationRealGenericFunction("PressHoldDuration", 0, AssignerRegularity.PerConsole, 0, 500, 100, 1000, new string[] { "PHD", "Press & Hold Duration" });
 
             this.CreateAssignerControls();
         }
@@ -36,9 +36,9 @@ namespace PRIRORA.GUICommon
         /// </summary>
         public void CreateAssignerControls()
         {
-            // The id must match the function created above, PressHoldDuration on Continuous with
+            // The id must match the function created above, PressHoldDuration on PerConsole with
             // regular 0 and index 0, or the viewer will not receive its values.
-            this.m_pressAndHoldControl = new FunctionViewerControl(new NetworkFunctionId("PressHoldDuration", AssignerRegularity.Continuous, 0, 0, AssignerFunctionLocation.Control), null);
+            this.m_pressAndHoldControl = new FunctionViewerControl(new NetworkFunctionId("PressHoldDuration", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null);
             this.m_pressAndHoldControl.ValueChanged += this.PressAndHoldChanged;
         }
 

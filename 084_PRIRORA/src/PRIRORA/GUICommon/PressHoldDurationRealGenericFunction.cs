@@ -29,7 +29,7 @@ namespace PRIRORA.GUICommon
             // creating the object is enough to register the function; no reference needs to be
             // kept.
             this.SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.TextAndValueNoUpdate, legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0), 
+                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsIntReal, legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0), 
                 new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));
         }
