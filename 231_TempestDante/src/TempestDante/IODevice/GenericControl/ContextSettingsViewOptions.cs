@@ -1,6 +1,6 @@
 using PRIRORA.TempestDante.JalveVik.Ownership;
 
-namespace TempestDante.IODevice.GenericControl
+namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
     /// <summary>
     /// Maps each ownership state to its legend pair, short form first and long form second.
@@ -13,20 +13,20 @@ namespace TempestDante.IODevice.GenericControl
         private static readonly string[] DEFAULT = READ_ONLY;
 
         /// <summary>
-        /// ReadOnly and Undefined share the "Own" legends; a value outside the four cases throws
+        /// Unowned and Unknown share the "Own" legends; a value outside the four cases throws
         /// ArgumentOutOfRangeException.
         /// </summary>
         public static string[] SortVector(this OwnershipState ownershipState)
         {
             switch (ownershipState)
             {
-                case OwnershipState.ReadOnly:
+                case OwnershipState.Unowned:
                     return DEFAULT;
-                case OwnershipState.Undefined:
+                case OwnershipState.Unknown:
                     return READ_ONLY;
-                case OwnershipState.ReadWrite:
+                case OwnershipState.OtherHost:
                     return READ_WRITE;
-                case OwnershipState.Clear:
+                case OwnershipState.LocalHost:
                     return CLEAR;
                 default:
                     throw new System.ArgumentOutOfRangeException();

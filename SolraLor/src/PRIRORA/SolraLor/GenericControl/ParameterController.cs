@@ -64,6 +64,15 @@ namespace PRIRORA.SolraLor.GenericControl
         public abstract bool Controls(Parameter parameter);
 
         /// <summary>
+        /// Whether the function may be given input in the mode; any mode, unless a controller
+        /// refuses it.
+        /// </summary>
+        protected virtual bool MayEnterInputProcessingMode(InputProcessingMode inputProcessingMode)
+        {
+            return true;
+        }
+
+        /// <summary>
         /// Starts following the attached parameter; the function then shows its value.
         /// </summary>
         protected abstract void OnAttached(Parameter parameter);

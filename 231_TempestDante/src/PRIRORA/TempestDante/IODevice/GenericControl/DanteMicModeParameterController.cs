@@ -3,6 +3,7 @@ using PRIRORA.WelveZo;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.NetworkTypes;
+using AnalogueInputMode = PRIRORA.WelveZo.AnalogueInputMode;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl
 {

@@ -15,7 +15,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         /// <summary>
         /// The LED is on only for Other; Other and Unknown are passed as the listed state set.
         /// </summary>
-        public LocalOwnershipEnumSwitchFunction(FunctionId enumFunctionId, string switchFunctionName) : base(enumFunctionId, switchFunctionName, new[] { "OwnS", "Ownership Switch" }, new List<OwnershipState>() { OwnershipState.Other, OwnershipState.Unknown }, new Dictionary<OwnershipState, LedValueEventArgs>() { { OwnershipState.Other, LedValueEventArgs.On } }, null, null, null, true, false)
+        public LocalOwnershipEnumSwitchFunction(FunctionId enumFunctionId, string switchFunctionName) : base(enumFunctionId, switchFunctionName, new[] { "OwnS", "Ownership Switch" }, new List<OwnershipState>() { OwnershipState.OtherHost, OwnershipState.Unknown }, new Dictionary<OwnershipState, LedValueEventArgs>() { { OwnershipState.OtherHost, LedValueEventArgs.On } }, AssignerFunctionLocation.Here, null, null, null, true)
         {
         }
 
@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         {
             base.EnumValueChanged(newValue);
             // Legends follow the new value, set after the base handling.
-            base.SwitchAssignerFunction.ReplaceLegends(global::TempestDante.IODevice.GenericControl.ContextSettingsViewOptions.SortVector(newValue));
+            base.SwitchAssignerFunction.ReplaceLegends(ContextSettingsViewOptions.SortVector(newValue));
         }
     }
 }

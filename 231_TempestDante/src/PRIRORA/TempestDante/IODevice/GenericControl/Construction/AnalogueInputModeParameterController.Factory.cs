@@ -5,6 +5,7 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.GenericControl.GenericFunctions;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;
+using AnalogueInputMode = PRIRORA.WelveZo.AnalogueInputMode;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl.Construction
 {
@@ -19,7 +20,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Construction
         protected override ParameterController Build(Args args)
         {
             // Ownership starts as Unowned until the parameter reports a value.
-            var ownership = new EnumParameterControlEnumGenericFunction<JalveVik.Ownership.OwnershipState>(args.FunctionId, new[] { "Own ", "Ownership" }, AutoSection.None, new EnumValueEventArgs<JalveVik.Ownership.OwnershipState>(JalveVik.Ownership.OwnershipState.Unowned));
+            var ownership = new EnumParameterControlEnumGenericFunction<JalveVik.Ownership.OwnershipState>(args.FunctionId, new[] { "Own ", "Ownership" }, AutoSection.NotSet, EnumValueEventArgs<JalveVik.Ownership.OwnershipState>.GetEnumValueEventArgs(JalveVik.Ownership.OwnershipState.Unowned));
             // This is built only for what its constructor does: the returned controller never
             // references it, and it reuses the function id with a ".Switch" suffix.
             new LocalOwnershipEnumSwitchFunction(args.FunctionId, args.FunctionId.Name + ".Switch");
