@@ -66,7 +66,7 @@ namespace Blacklight
             {
                 // Redundancy is forced off with both flags false before the port is deactivated.
                 // This stops a deactivated port from keeping a redundancy pairing.
-                mp.ConfigureRedundancy(RedundancyScheme.Off, false, false);
+                mp.ConfigureRedundancy(RedundancyScheme.None, false, false);
                 mp.IsActive = false;
                 blacklightPortDriver.Trace.TraceEvent(TraceEventType.Verbose, 0, "{0} primary redundancy is now {1}", mp, mp.Redundancy);
             }
@@ -141,7 +141,7 @@ namespace Blacklight
             {
                 // Redundancy is turned off with the optional arguments at their defaults, unlike
                 // the None handler, which passes both flags explicitly as false.
-                mp.ConfigureRedundancy(RedundancyScheme.Off);
+                mp.ConfigureRedundancy(RedundancyScheme.None);
                 mp.IsActive = true;
                 blacklightPortDriver.Trace.TraceEvent(TraceEventType.Verbose, 0, "{0} primary redundancy is now {1}", mp, mp.Redundancy);
             }
@@ -206,9 +206,9 @@ namespace Blacklight
             blacklight.RefreshAllMadiPortIsFittedStates();
             foreach (var mp in blacklight.MadiPorts)
             {
-                // A twin device pairs ports under L2 redundancy with both flags set, and every
+                // A twin device pairs ports under odd/even adjacent redundancy with both flags set, and every
                 // port is left active.
-                mp.ConfigureRedundancy(RedundancyScheme.L2, true, true);
+                mp.ConfigureRedundancy(RedundancyScheme.OddEvenAdjacent, true, true);
                 mp.IsActive = true;
                 blacklightPortDriver.Trace.TraceEvent(TraceEventType.Verbose, 0, "{0} redundancy is now {1}", mp, mp.Redundancy);
             }

@@ -12,6 +12,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.Tests.BulkIO;
 using Xunit;
 
@@ -83,8 +84,9 @@ namespace PRIRORA.Tests.Blacklight
     /// <summary>
     /// Blacklight as the audio engine joins it (live family, 48 kHz), once per process (the port
     /// registries are static): the MEF parts of the assembly on the engine's environment, one
-    /// Blacklight port (index 0) whose eight MADI connectors (48 to 55) sit on the DSP card, the
-    /// port's mode settings and the updates handler fed by the card's status pushes.
+    /// Blacklight port (index 0) whose eight MADI connectors (48 to 55) sit on the DSP card, its MADI
+    /// ports integrated into the engine's network, the port's mode settings and the updates handler
+    /// fed by the card's status pushes.
     /// </summary>
     internal static class BlacklightFixture
     {
@@ -110,6 +112,10 @@ namespace PRIRORA.Tests.Blacklight
             Manager.CreateAllBlacklightPortDrivers(new Dictionary<int, BlacklightPortNetDomains> { { 0, domains } });
             Port = Manager.GetMainDspPrimaryBlacklightPortDriver(1);
             Port.SetBlacklightPortModesProvider(Modes);
+            var subHost = new SubHost((Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId)), 0x15, "Blacklight");
+            NetManager.Instance.Domains.Register(subHost);
+            foreach (var madiPort in Port.MadiOnBlacklight.MadiPorts)
+                madiPort.IntegrateIntoEnvironment(BulkIOFixture.Environment, subHost);
 
             BlacklightDeviceDetectionAnnouncer.Instance.SetHardwareStatusChangeAnnouncer(Hardware);
             new BlacklightPortUpdatesHandler(Manager, BlacklightDeviceDetectionAnnouncer.Instance).StartHandlingUpdates();
@@ -234,6 +240,52 @@ namespace PRIRORA.Tests.Blacklight
             {
                 Port.DetectedDeviceTypeChanged -= counted;
             }
+        }
+
+        private static bool[] IoOnTheNetwork() => Port.MadiOnBlacklight.PrimaryMadiPortDrivers.Cast<MainDspCorePrimaryMadiPortDriver>()
+            .Select(port => NetManager.Instance.Domains.GetDomain(port.MadiPortNetDomains.InputDomains[0].Address) != null
+                && NetManager.Instance.Domains.GetDomain(port.MadiPortNetDomains.OutputDomains[63].Address) != null).ToArray();
+
+        [Fact]
+        public void A_detected_single_device_activates_the_primary_MADI_ports_without_redundancy_and_takes_their_IO_off_the_network()
+        {
+            try
+            {
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(0x7FFF, 0, HcDeviceType.XLightBridge));
+                Assert.Equal(BlacklightDeviceType.Single, Port.DetectedDeviceType);
+                Assert.True(Port.IsActive);
+                Assert.All(Port.MadiOnBlacklight.PrimaryMadiPortDrivers, port => Assert.True(port.IsActive));
+                Assert.All(Port.MadiOnBlacklight.PrimaryMadiPortDrivers, port => Assert.Equal(RedundancyScheme.None, port.Redundancy.Scheme));
+                Assert.All(Port.MadiOnBlacklight.SecondaryMadiPorts, port => Assert.False(port.IsActive));
+                Assert.All(IoOnTheNetwork(), Assert.False);
+            }
+            finally
+            {
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(0, 0, HcDeviceType.None));
+            }
+            Assert.All(Port.MadiOnBlacklight.PrimaryMadiPortDrivers, port => Assert.False(port.IsActive));
+        }
+
+        [Fact]
+        public void A_detected_twin_device_pairs_all_MADI_ports_odd_even_without_their_IO_and_no_device_puts_it_back()
+        {
+            try
+            {
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(5, 1, HcDeviceType.None));
+                Assert.Equal(BlacklightDeviceType.Twin, Port.DetectedDeviceType);
+                Assert.All(Port.MadiOnBlacklight.MadiPorts, port => Assert.True(port.IsActive));
+                Assert.All(Port.MadiOnBlacklight.MadiPorts, port => Assert.Equal(RedundancyScheme.OddEvenAdjacent, port.Redundancy.Scheme));
+                Assert.Equal(new[] { RedundancyRank.Main, RedundancyRank.Backup }, Port.MadiOnBlacklight.PrimaryMadiPortDrivers.Take(2).Select(port => port.Redundancy.Rank).ToArray());
+                Assert.All(IoOnTheNetwork(), Assert.False);
+            }
+            finally
+            {
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(0, 0, HcDeviceType.None));
+            }
+
+            // No device clears the redundancy, which registers the ports' I/O again.
+            Assert.All(Port.MadiOnBlacklight.MadiPorts, port => Assert.False(port.IsActive));
+            Assert.All(IoOnTheNetwork(), Assert.True);
         }
 
         [Theory]

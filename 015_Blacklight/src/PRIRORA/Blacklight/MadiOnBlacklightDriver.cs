@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Blacklight;
 
@@ -57,6 +58,17 @@ namespace PRIRORA.Blacklight
         public sealed override string ShortClassification
         {
             get { return "BLII"; }
+        }
+
+        /// <summary>
+        /// Takes the I/O of this driver's MADI ports off the network (the opposite of its
+        /// registration); a port's redundancy change registers it again.
+        /// </summary>
+        public void MakeIoUnavailable()
+        {
+            foreach (var madiPort in PrimaryMadiPortDrivers.OfType<MainDspCorePrimaryMadiPortDriver>()) {
+                madiPort.MadiPortNetDomains.UnregisterIODomains();
+            }
         }
 
         /// <summary>

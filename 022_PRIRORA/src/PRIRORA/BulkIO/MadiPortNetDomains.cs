@@ -330,7 +330,7 @@ namespace PRIRORA.BulkIO
             BulkIODomainsAreRegistered = true;
         }
 
-        private void UnregisterIODomains()
+        public void UnregisterIODomains()
         {
             // Nothing to remove if the domains were never registered or were already taken off.
             if (!BulkIODomainsAreRegistered)
