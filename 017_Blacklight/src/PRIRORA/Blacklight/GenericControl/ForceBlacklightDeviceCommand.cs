@@ -1,6 +1,7 @@
 #region Using directives
 
 using System;
+using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.CmdInterp;
@@ -19,6 +20,7 @@ namespace PRIRORA.Blacklight.GenericControl
     /// This is a debug command whose handler validates its arguments and then logs the request it
     /// describes.
     /// </summary>
+    [Export(typeof(IBlacklightDiagnostic))]
     internal sealed class ForceBlacklightDeviceCommand : IBlacklightDiagnostic
     {
         #region static fields
@@ -123,8 +125,8 @@ namespace PRIRORA.Blacklight.GenericControl
             // max 5 gives 1, 2, 3, 4, so max itself is excluded.
             get
             {
-                var rangeMin = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight);
-                var rangeMax = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight);
+                var rangeMin = AssignerRegularityHelper.Min(AssignerRegularity.PerBlacklightCard);
+                var rangeMax = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
                 var rangeWidth = rangeMax - rangeMin;
 
                 return Enumerable.Range(rangeMin, rangeWidth);
