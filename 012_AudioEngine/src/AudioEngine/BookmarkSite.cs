@@ -8,15 +8,14 @@ namespace AudioEngine
     using System.Net.Sockets;
     using System.Threading;
 
+    using PRIRORA.AudioEngineLib;
     using PRIRORA.Severity;
     using PRIRORA.NetworkTypes.Redundancy;
     using PRIRORA.NetworkUtils;
     using PRIRORA.UtilsLib;
 
-    using Utils;
-
     /// <summary>Class to manage network connections for AudioEngine.</summary>
-    public class BookmarkSite
+    public class NetworkConnection
     {
         #region Public Events
 
@@ -24,7 +23,7 @@ namespace AudioEngine
         /// This is the same lock-free compare-exchange subscription pattern as on the other event.
         /// It is raised whenever the connection state changes.
         /// </summary>
-        public event EventHandler handlerDisposed
+        public event EventHandler ConnectedChanged
         {
             add
             {
@@ -59,6 +58,9 @@ namespace AudioEngine
 
         /// <summary>The connect timeout in milliseconds.</summary>
         public const int nextPropStore = 2000;
+
+        /// <summary>The TCP port the DSP engine listens on.</summary>
+        public static int DspPort = 50000;
         #endregion
 
         #region Static Fields
@@ -72,11 +74,11 @@ namespace AudioEngine
         /// <summary>Contains the name of the host this connection is used for.</summary>
         private readonly string hostName;
 
-        /// <summary>Holds the primary or failover network rank associated with this BookmarkSite instance.</summary>
+        /// <summary>Holds the primary or failover network rank associated with this NetworkConnection instance.</summary>
         private readonly NetworkRank networkRank;
 
         /// <summary>The control unit we're ultimately used for.</summary>
-        private readonly FormSite controlUnit;
+        private readonly Connection controlUnit;
 
         /// <summary>Contains the IP address of the TCP server.</summary>
         private IPAddress ipAddress;
@@ -94,7 +96,7 @@ namespace AudioEngine
 
         private TcpClient tcpClient;
 
-        private PRIRORA.Severity.FunctionDesignerServerLayout managementTrace;
+        private SeverityTraceSource managementTrace;
 
         /// <summary>Protects multithreaded access to the network IP address and TCP client.</summary>
         private readonly object addressLock = new object();
@@ -118,14 +120,14 @@ namespace AudioEngine
 
         #region Constructors and Destructors
 
-        /// <summary>Initializes a new instance of the <see cref="BookmarkSite"/> class.</summary>
+        /// <summary>Initializes a new instance of the <see cref="NetworkConnection"/> class.</summary>
         /// <param name="controlUnit">The device.</param>
         /// <param name="hostName">Blacklight, Blackstar or Blacklight.</param>
         /// <param name="networkRank">Is the NetworkConnection is on the primary or failover network.</param>
-        public BookmarkSite(FormSite controlUnit, string hostName, NetworkRank networkRank)
+        public NetworkConnection(Connection controlUnit, string hostName, NetworkRank networkRank)
         {
             // The connection starts disconnected. The reconnection thread does nothing until
-            // UpdateDisk supplies an address and signals reconnectRequired.
+            // OpenConnection supplies an address and signals reconnectRequired.
             this.state = NetworkConnectionState.Disconnected;
 
             this.controlUnit = controlUnit;
@@ -140,7 +142,7 @@ namespace AudioEngine
             };
             // All three threads are background threads, so they do not keep the process alive.
             // Each loop also exits once ProcessUtil.ApplicationIsShuttingDown becomes true.
-            ToolbarEventArgsServerLayout.UncheckMethod(transmitter);
+            ThreadManager.Add(transmitter);
             transmitter.Start();
 
             // Start a thread for receiving engine status information.
@@ -149,7 +151,7 @@ namespace AudioEngine
                 IsBackground = true,
                 Name = this.hostName + " Driver Rx Thread"
             };
-            ToolbarEventArgsServerLayout.UncheckMethod(receiver);
+            ThreadManager.Add(receiver);
             receiver.Start();
 
             // Start a thread to reconnect to the host when the IP address or engine changes.
@@ -158,7 +160,7 @@ namespace AudioEngine
                 IsBackground = true,
                 Name = this.hostName + " Driver Network Reconnection Thread"
             };
-            ToolbarEventArgsServerLayout.UncheckMethod(heartbeatThread);
+            ThreadManager.Add(heartbeatThread);
             heartbeatThread.Start();
         }
         #endregion
@@ -177,7 +179,7 @@ namespace AudioEngine
         #region Public Properties
 
         /// <summary>Gets a value indicating whether this network connection is connected.</summary>
-        public bool NavigateDialog
+        public bool Connected
         {
             get
             {
@@ -188,7 +190,7 @@ namespace AudioEngine
         }
 
         /// <summary>Gets a value indicating whether this network connection is in the process of connecting.</summary>
-        public bool CopyEmulator
+        public bool PendingSync
         {
             get
             {
@@ -196,7 +198,7 @@ namespace AudioEngine
             }
         }
 
-        public PRIRORA.Severity.FunctionDesignerServerLayout ManagementTrace
+        public SeverityTraceSource ManagementTrace
         {
             // The getter is private, so only this class writes trace entries through it. Every
             // trace call dereferences it, so it must be set before the connection is used.
@@ -216,8 +218,8 @@ namespace AudioEngine
 
         /// <summary>Connect to the (Blacklight, Blackstar or Blacklight).</summary>
         /// <param name="address">The TCP address for the TCP server.</param>
-        /// <param name="port">The TCP port number for the TCP server.</param>
-        public void UpdateDisk(string address, int port)
+        /// <param name="reconnectAttemptCount">The number of connect attempts made so far.</param>
+        public void OpenConnection(string address, int reconnectAttemptCount)
         {
             lock (this.stateLock)
             {
@@ -226,9 +228,8 @@ namespace AudioEngine
                 this.state = NetworkConnectionState.Disconnected;
             }
 
-            // The port value is stored in the attempt counter, and Connect always dials port 50000
-            // whatever is passed in.
-            this.connectAttempts = port;
+            // The attempt count carries on from the caller's reconnect attempts.
+            this.connectAttempts = reconnectAttemptCount;
 
             lock (this.addressLock)
             {
@@ -236,7 +237,7 @@ namespace AudioEngine
                 // stops further connect attempts until a valid one is given.
                 if (!IPAddress.TryParse(address, out this.ipAddress))
                 {
-                    this.ManagementTrace.GenerateDockingPane(TraceEventType.Error, 0, "NetworkConnection OpenConnection for {0} failed as \"{1}\" isn't a valid IP address.", this.hostName, address);
+                    this.ManagementTrace.TraceEvent(TraceEventType.Error, 0, "NetworkConnection OpenConnection for {0} failed as \"{1}\" isn't a valid IP address.", this.hostName, address);
                 }
             }
 
@@ -250,7 +251,7 @@ namespace AudioEngine
         /// Only the caller that makes the switch logs it and raises the event, so repeated calls
         /// are harmless.
         /// </summary>
-        public void EditDrive()
+        public void HandleConnectionSyncAchieved()
         {
             bool connectionEstablished = false;
 
@@ -265,14 +266,14 @@ namespace AudioEngine
 
             if (connectionEstablished)
             {
-                this.ManagementTrace.GenerateDockingPane(TraceEventType.Information, 1, "NetworkConnection {0} Tx/Rx sync achieved so changed from {1} to {2}.", this.hostName, NetworkConnectionState.PendingSync, this.state);
+                this.ManagementTrace.TraceEvent(TraceEventType.Information, 1, "NetworkConnection {0} Tx/Rx sync achieved so changed from {1} to {2}.", this.hostName, NetworkConnectionState.PendingSync, this.state);
 
                 this.OnConnectionStateChanged();
             }
         }
 
         /// <summary>Closes any open network connection.</summary>
-        public void AttachContext()
+        public void CloseConnection()
         {
             // If no address is set there is no connection to close and the handler is not raised.
             if (this.ipAddress == null)
@@ -283,18 +284,18 @@ namespace AudioEngine
             lock (this.addressLock)
             {
                 // The address is cleared first so the reconnection thread, once woken by
-                // CloseConnection, does not immediately reconnect.
+                // CloseTcpConnection, does not immediately reconnect.
                 this.ipAddress = null;
             }
 
-            this.CloseConnection();
+            this.CloseTcpConnection();
         }
 
         /// <summary>
         /// Close the TCP connection to the external interface.  Can be called from any thread, since it is also
         /// called from the ReceiverThread if it gets an error.
         /// </summary>
-        private void CloseConnection()
+        private void CloseTcpConnection()
         {
             // Lock order is addressLock, then stateLock. This matches Connect, which must keep the
             // same order or the two could deadlock.
@@ -336,7 +337,7 @@ namespace AudioEngine
         /// Gets the local IP address being used for the host interface if the host is connected, or null if the host isn't connected.
         /// </summary>
         /// <returns>Local IP address if connected, or null if not.</returns>
-        public string ExitPlugin()
+        public string MyIpAddress()
         {
             if (this.state == NetworkConnectionState.Disconnected)
             {
@@ -362,7 +363,7 @@ namespace AudioEngine
         /// </summary>
         /// <param name="message">The message object.</param>
         /// <param name="sequenceNumber">Message reference.</param>
-        public void BatchBuildIcon(ImageHelper message, uint sequenceNumber)
+        public void SendMessage(TxMessage message, uint sequenceNumber)
         {
             // Messages sent while disconnected are dropped, not queued. Messages queued during
             // PendingSync wait for the transmitter.
@@ -398,7 +399,7 @@ namespace AudioEngine
 
                 try
                 {
-                    this.ManagementTrace.GenerateDockingPane(TraceEventType.Information, 0, "NetworkConnection Connect attempt {0} to {1} for {2}.", this.connectAttempts, this.ipAddress, this.hostName);
+                    this.ManagementTrace.TraceEvent(TraceEventType.Information, 0, "NetworkConnection Connect attempt {0} to {1} for {2}.", this.connectAttempts, this.ipAddress, this.hostName);
 
                     this.tcpClient = new TcpClient
                     {
@@ -406,9 +407,9 @@ namespace AudioEngine
                         SendTimeout = 5000
                     };
 
-                    // The port is fixed at 50000. The wait is limited to nextPropStore, which is
+                    // The port is DspPort, 50000 unless set. The wait is limited to nextPropStore, which is
                     // 2000 ms, instead of the operating system's connect timeout.
-                    IAsyncResult connectResult = this.tcpClient.BeginConnect(this.ipAddress, 50000, null, null);
+                    IAsyncResult connectResult = this.tcpClient.BeginConnect(this.ipAddress, DspPort, null, null);
                     WaitHandle waitHandle = connectResult.AsyncWaitHandle;
                     try
                     {
@@ -442,19 +443,19 @@ namespace AudioEngine
                     // The reconnect message is queued after PendingSync is set, because
                     // BatchBuildIcon drops messages while Disconnected. It is sent once the state
                     // becomes Connected.
-                    this.controlUnit.DeployWindow();
+                    this.controlUnit.CheckConnectionSyncState();
                     this.SendReconnectMessage();
                 }
                 catch (Exception connectException)
                 {
-                    this.ManagementTrace.GenerateDockingPane(TraceEventType.Error, 0, "NetworkConnection Connect attempt {0} to {1} for {2} failed: {3}", this.connectAttempts, this.ipAddress, this.hostName, connectException.Message);
+                    this.ManagementTrace.TraceEvent(TraceEventType.Error, 0, "NetworkConnection Connect attempt {0} to {1} for {2} failed: {3}", this.connectAttempts, this.ipAddress, this.hostName, connectException.Message);
 
                     lock (this.stateLock)
                     {
                         this.state = NetworkConnectionState.Disconnected;
                     }
 
-                    // tcpClient is cleared on failure so CloseConnection and ExitPlugin see no
+                    // tcpClient is cleared on failure so CloseTcpConnection and MyIpAddress see no
                     // half-open client.
                     this.tcpClient = null;
                 }
@@ -464,7 +465,7 @@ namespace AudioEngine
         /// <summary>Handles sending the reconnect message to Blacklight, Blackstar or Blacklight.</summary>
         private void ReconnectionThread()
         {
-            ToolbarEventArgsServerLayout.UncheckMethod();
+            ThreadManager.Add();
 
             while (!ProcessUtil.ApplicationIsShuttingDown)
             {
@@ -509,11 +510,11 @@ namespace AudioEngine
         /// <summary>Thread for the transmission of (Blacklight, Blackstar or Blacklight) messages.</summary>
         private void TransmitterThread()
         {
-            ToolbarEventArgsServerLayout.UncheckMethod();
+            ThreadManager.Add();
 
             // One buffer and writer are reused for every send on this thread. They are never
             // shared, so they need no locking.
-            byte[] buffer = new byte[PackageProvider.firstKeywords];
+            byte[] buffer = new byte[DspMessageProtocol.ByteSize];
             MemoryStream memoryStream = new MemoryStream(buffer);
             BinaryWriter writer = new BinaryWriter(memoryStream);
             while (!ProcessUtil.ApplicationIsShuttingDown)
@@ -556,7 +557,7 @@ namespace AudioEngine
                                     message = this.transmitQueue.Dequeue();
                                 }
 
-                                ImageHelper txMessage = message.TxMessage;
+                                TxMessage txMessage = message.TxMessage;
                                 uint sequenceNumber = message.SequenceNumber;
                                 // Messages dequeued while the state is not Connected are
                                 // discarded, not re-queued.
@@ -573,12 +574,12 @@ namespace AudioEngine
                                     {
                                         // The original (Blacklight, Blackstar, Blacklight) 1 protocol
                                         case 0:
-                                            PackageProvider.QuoteReference(this.tcpClient, buffer, writer, txMessage);
+                                            DspMessageProtocol.WriteMessage(this.tcpClient, buffer, writer, txMessage);
                                             break;
 
                                         // The original (Blacklight, Blackstar, Blacklight) 2 protocol
                                         case -1:
-                                            PackageProvider.UncheckMethod(this.tcpClient, buffer, writer, txMessage, sequenceNumber);
+                                            DspMessageProtocol.WriteSequencedMessage(this.tcpClient, buffer, writer, txMessage, sequenceNumber);
                                             break;
 
                                         default:
@@ -596,10 +597,10 @@ namespace AudioEngine
                     if (this.state != NetworkConnectionState.Disconnected)
                     {
                         // A send failure while not already disconnected drops the link, and
-                        // CloseConnection then triggers a reconnect.
+                        // CloseTcpConnection then triggers a reconnect.
                         traceSource.TraceEvent(TraceEventType.Error, 0, this.hostName + " TransmitterThread: Unhandled exception: {0}", generalException);
-                        this.ManagementTrace.GenerateDockingPane(TraceEventType.Information, 1, "Network disconnect from " + this.hostName);
-                        this.CloseConnection();
+                        this.ManagementTrace.TraceEvent(TraceEventType.Information, 1, "Network disconnect from " + this.hostName);
+                        this.CloseTcpConnection();
                     }
                 }
             }
@@ -608,7 +609,7 @@ namespace AudioEngine
         /// <summary>Receiving message thread for (Blacklight, Blackstar or Blacklight) messages.</summary>
         private void ReceiverThread()
         {
-            ToolbarEventArgsServerLayout.UncheckMethod();
+            ThreadManager.Add();
 
             while (!ProcessUtil.ApplicationIsShuttingDown)
             {
@@ -630,7 +631,7 @@ namespace AudioEngine
                     }
 
                     // Retrieve a (possibly empty) PathList from the pool.
-                    PathList pathList = PathList.ProcessTextFile(this.controlUnit);
+                    ConnectionConverter pathList = ConnectionConverter.UncheckBitmap(this.controlUnit);
                     int payloadLength;
                     int? sequenceNumber;
 
@@ -645,7 +646,7 @@ namespace AudioEngine
                         // for, so the loop keeps reading until all 8 have arrived.
                         while (currentMessageLength < 8)
                         {
-                            int bytesRead = this.tcpClient.GetStream().Read(pathList.RemoveResource, currentMessageLength, 8 - currentMessageLength);
+                            int bytesRead = this.tcpClient.GetStream().Read(pathList.ShowBitmap, currentMessageLength, 8 - currentMessageLength);
                             // Zero bytes means the peer closed the socket. Throwing leads to the
                             // outer catch, which closes and reconnects.
                             if (bytesRead == 0)
@@ -659,7 +660,7 @@ namespace AudioEngine
                         pathList.MessageSize = currentMessageLength;
 
                         // Figure out the protocol version so we can work out how long the rest of the message is.
-                        protocolVersion = PackageProvider.GenerateDockingPane(pathList, out payloadLength, out sequenceNumber);
+                        protocolVersion = DspMessageProtocol.ReadHeaderStart(pathList, out payloadLength, out sequenceNumber);
 
                         const int MaxMessageSize = 16 * 1024;
                         // The header plus payload is capped at 16 KiB, which protects the fixed
@@ -675,7 +676,7 @@ namespace AudioEngine
                         while (currentMessageLength < payloadLength)
                         {
                             // The body is read into the buffer right after the 8-byte header.
-                            int bytesRead = this.tcpClient.GetStream().Read(pathList.RemoveResource, 8 + currentMessageLength, payloadLength - currentMessageLength);
+                            int bytesRead = this.tcpClient.GetStream().Read(pathList.ShowBitmap, 8 + currentMessageLength, payloadLength - currentMessageLength);
                             if (bytesRead == 0)
                             {
                                 throw new Exception("NetworkStream.Read() returned 0 bytes reading message body.");
@@ -696,7 +697,7 @@ namespace AudioEngine
                     {
                         // The buffer is returned to the pool before rethrowing, so a dropped
                         // connection does not leak pooled lists.
-                        PathList.DeployAspect(pathList);
+                        ConnectionConverter.HideTreeNode(pathList);
                         throw;
                     }
 
@@ -717,7 +718,7 @@ namespace AudioEngine
                     {
                         // Version -1 decodes the command, length and optional sequence number from
                         // the body. A decode that fails sends the buffer back to the pool.
-                        validMessage = PackageProvider.DisableWindow(pathList, payloadLength, out commandNumber, out messageLength, out number);
+                        validMessage = DspMessageProtocol.ReadExtendedHeader(pathList, payloadLength, out commandNumber, out messageLength, out number);
                     }
                     else
                     {
@@ -728,11 +729,11 @@ namespace AudioEngine
                     {
                         // Hand the decoded message to the control unit for processing.
                         pathList.CommandNum = commandNumber;
-                        this.controlUnit.CheckIcon(pathList, number, this.networkRank);
+                        this.controlUnit.HandleReceivedAudioEngPacket(pathList, number, this.networkRank);
                     }
                     else
                     {
-                        PathList.DeployAspect(pathList);
+                        ConnectionConverter.HideTreeNode(pathList);
                     }
                 }
                 catch (Exception generalException)
@@ -745,8 +746,8 @@ namespace AudioEngine
                         // Before closing, the network adapter matching this connection's rank is
                         // checked and reapplied, in case the fault is local.
                         this.CheckAdapterAndRestart();
-                        this.ManagementTrace.GenerateDockingPane(TraceEventType.Information, 1, "Network disconnect from " + this.hostName);
-                        this.CloseConnection();
+                        this.ManagementTrace.TraceEvent(TraceEventType.Information, 1, "Network disconnect from " + this.hostName);
+                        this.CloseTcpConnection();
                     }
                 }
             }
@@ -759,13 +760,13 @@ namespace AudioEngine
             NetAdapterId? netAdapterId = null;
             // Only the primary and failover ranks map to an adapter. Any other rank is logged and
             // skips the adapter restart.
-            if (this.networkRank == NetworkRank.primary)
+            if (this.networkRank == NetworkRank.Primary)
             {
-                netAdapterId = NetAdapterId.Primary;
+                netAdapterId = NetAdapterId.OcpPrimary;
             }
-            else if (this.networkRank == NetworkRank.failover)
+            else if (this.networkRank == NetworkRank.Secondary)
             {
-                netAdapterId = NetAdapterId.Secondary;
+                netAdapterId = NetAdapterId.OcpSecondary;
             }
             else
             {
@@ -782,12 +783,12 @@ namespace AudioEngine
         /// <summary>Sends the reconnect message with the current session id to the Blacklight, Blackstar or Blacklight main engine.</summary>
         private void SendReconnectMessage()
         {
-            ImageHelper message = ImageHelper.PrintStub(2, 128);
+            TxMessage message = TxMessage.Allocate(2, 128);
             int sessionId = this.controlUnit.SessionId;
             // The current session id is sent so the engine can associate this new socket with the
             // existing session. Sequence number 0 is used.
-            message.ExitActivator(sessionId);
-            this.BatchBuildIcon(message, 0);
+            message.AddInt(sessionId);
+            this.SendMessage(message, 0);
         }
 
         #endregion
@@ -805,13 +806,13 @@ namespace AudioEngine
             Connected
         }
 
-        /// <summary><see cref="ImageHelper" /> and it's transmission queue reference number.</summary>
+        /// <summary><see cref="TxMessage" /> and it's transmission queue reference number.</summary>
         private class ServerContext
         {
             /// <summary>
             /// Holds the (Blacklight, Blackstar or Blacklight) <see cref="ImageHelper" />.
             /// </summary>
-            private ImageHelper txMessage;
+            private TxMessage txMessage;
 
             /// <summary>Holds the (Blacklight, Blackstar or Blacklight) message sequence number
             /// that the BK will return along with it's response so that it can
@@ -829,7 +830,7 @@ namespace AudioEngine
             /// <param name="sequenceNumber">
             /// The (Blacklight, Blackstar, Blacklight) message sequence number.
             /// </param>
-            public ServerContext(ImageHelper txMessage, uint sequenceNumber)
+            public ServerContext(TxMessage txMessage, uint sequenceNumber)
             {
                 this.TxMessage = txMessage;
                 this.SequenceNumber = sequenceNumber;
@@ -839,7 +840,7 @@ namespace AudioEngine
             #region Public Properties
 
             /// <summary>Gets the (Blacklight, Blackstar or Blacklight) message.</summary>
-            public ImageHelper TxMessage
+            public TxMessage TxMessage
             {
                 get
                 {

@@ -49,7 +49,7 @@ namespace AudioEngine
          }
       }
 
-      private static readonly MemoryPool<ConnectionConverter> s_msgPool = new MemoryPool<ConnectionConverter>(reserve: true);
+      private static readonly MemoryPool<ConnectionConverter> s_msgPool = new MemoryPool<ConnectionConverter>(true);
       private static int s_countAllocatedMessages;
 
       #endregion Static Fields

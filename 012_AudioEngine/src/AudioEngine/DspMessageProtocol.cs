@@ -51,10 +51,10 @@ namespace AudioEngine
             client.GetStream().Write(message.Buffer, 0, message.Length);
         }
 
-        public static int ReadHeaderStart(DeviceConverter reader, out int length, out int? command)
+        public static int ReadHeaderStart(ConnectionConverter reader, out int length, out int? command)
         {
-            var headerType = reader.SortGroup();
-            length = reader.SortGroup();
+            var headerType = reader.BatchBuildGroup();
+            length = reader.BatchBuildGroup();
 
             // Positive first fields are legacy commands and are reported as LegacyHeader. Zero or
             // negative values come back as they are, with no command, for the caller to handle as
@@ -72,23 +72,23 @@ namespace AudioEngine
             return headerType;
         }
 
-        public static bool ReadExtendedHeader(DeviceConverter reader, int length, out int command, out int payloadLength, out uint? sequenceNumber)
+        public static bool ReadExtendedHeader(ConnectionConverter reader, int length, out int command, out int payloadLength, out uint? sequenceNumber)
         {
             var status = false;
             sequenceNumber = null;
 
             if (length >= MinExtendedHeaderLength)
             {
-                var headerVersion = reader.FreeServer();
-                int headerLength = reader.FreeServer();
-                command = reader.SortGroup();
+                var headerVersion = reader.ReduceProcess();
+                int headerLength = reader.ReduceProcess();
+                command = reader.BatchBuildGroup();
                 var headerSize = BaseHeaderSize;
 
                 // Version 2 and above carries a sequence number, which adds 4 bytes to the
                 // expected header.
                 if (headerVersion >= SequenceHeaderVersion)
                 {
-                    sequenceNumber = reader.UpdateActivity();
+                    sequenceNumber = reader.SaveStub();
                     headerSize += sizeof(int);
                 }
 
@@ -105,7 +105,7 @@ namespace AudioEngine
                         // with longer layouts can still be read.
                         if (headerRemaining > 0)
                         {
-                            reader.LoadQueue(headerRemaining);
+                            reader.RebuildBookmark(headerRemaining);
                         }
 
                         status = true;

@@ -115,7 +115,7 @@ namespace PRIRORA.AudioEngineLib
 
         internal int ProtocolVersionToSend { get; set; }
 
-        public Connection(string displayName, RedundancyRank redundancyRank = RedundancyRank.Primary)
+        public Connection(string displayName, RedundancyRank redundancyRank = RedundancyRank.Main)
         {
             DiagCounters = new DiagnosticCounters(this);
             ProtocolVersionToSend = 0;
@@ -361,7 +361,7 @@ namespace PRIRORA.AudioEngineLib
                     uint seq = _txSequence++; // Sequence numbers count sent messages and can be reset
                     foreach (NetworkConnection conn in _networkConnections.Values)
                     {
-                        conn.SendMessage(txMessage, seq, false);
+                        conn.SendMessage(txMessage, seq);
                         sent = true;
                     }
                 }
@@ -406,7 +406,7 @@ namespace PRIRORA.AudioEngineLib
                                              _lastMessageReceived.CommandNum);
                         // A reply with the wrong code goes back to the pool here; a matching reply
                         // is handed to the caller.
-                        ConnectionConverter.ReturnMessageToPool(_lastMessageReceived);
+                        ConnectionConverter.HideTreeNode(_lastMessageReceived);
                         return null;
                     }
                     Trace.TraceEvent(TraceEventType.Error, 0, DisplayName + "SendMessageWaitReply timed out waiting for message code: " + expectedMsgId);
@@ -423,7 +423,7 @@ namespace PRIRORA.AudioEngineLib
             if (msgCode == DspSessionIdMessageCode) {
                 HandleDspSessionIdMessage(converter, txNetworkRank);
                 // Free the underlying memory buffer as it has been retrieved for checking only; it is not passed on.
-                ConnectionConverter.ReturnMessageToPool(converter);
+                ConnectionConverter.HideTreeNode(converter);
                 return;
             }
             
@@ -511,13 +511,13 @@ namespace PRIRORA.AudioEngineLib
                     {
                         // Handled messages always go back to the pool, even if the handler throws,
                         // so handlers must not keep the converter.
-                        ConnectionConverter.ReturnMessageToPool(converter);
+                        ConnectionConverter.HideTreeNode(converter);
                     }
                 }
             }
             else
             {
-                ConnectionConverter.ReturnMessageToPool(converter);
+                ConnectionConverter.HideTreeNode(converter);
             }
 
             // Received counts every message except session ID messages; ignored counts the dropped
@@ -535,7 +535,7 @@ namespace PRIRORA.AudioEngineLib
 
         private void HandleDspSessionIdMessage(ConnectionConverter converter, NetworkRank txNetworkRank)
         {
-            var sessionId = converter.ReadInt();
+            var sessionId = converter.BatchBuildGroup();
             ManagementTrace.TraceEvent(TraceEventType.Information, 0, "Received DSP session ID 0x{0:X} from {1} engine {2}.",
                 sessionId, DisplayName, txNetworkRank);
             HandleReceivedDspSessionId(sessionId);
@@ -600,7 +600,7 @@ namespace PRIRORA.AudioEngineLib
 
         private void OnConnectionSyncReceived(ConnectionConverter rxMessage)
         {
-            int syncId = rxMessage.ReadInt();
+            int syncId = rxMessage.BatchBuildGroup();
             // Any reply with an ID at or above the current request counts as sync; older replies
             // are ignored.
             if (syncId >= _requiredConnectionSyncId)

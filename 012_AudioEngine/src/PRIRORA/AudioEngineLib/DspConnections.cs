@@ -71,7 +71,7 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
-        internal void AddActivator(int msgId, Connection.ActivatorManager callback)
+        internal void ShowBitmap(int msgId, Connection.ActivatorManager callback)
         {
             foreach (Connection conn in Connections)
             {

@@ -81,7 +81,7 @@ namespace PRIRORA.AudioEngineLib {
 
             if (state)
             {
-                string ipAddrR0 = m_connection.MyIpAddress(NetworkTypes.Redundancy.NetworkRank.R0);
+                string ipAddrR0 = m_connection.MyIpAddress(NetworkTypes.Redundancy.NetworkRank.Primary);
                 bool r0Sent = SendMeterMake(ipAddrR0, c_dspAuxMeterPort);
 
                 string ipAddrR1 = null;
@@ -90,7 +90,7 @@ namespace PRIRORA.AudioEngineLib {
                 // above R0, so the two streams arrive on different local ports.
                 if (Options.Options.SupportsRedundantNetworksForDsp)
                 {
-                    ipAddrR1 = m_connection.MyIpAddress(NetworkTypes.Redundancy.NetworkRank.R1);
+                    ipAddrR1 = m_connection.MyIpAddress(NetworkTypes.Redundancy.NetworkRank.Secondary);
                     r1Sent = SendMeterMake(ipAddrR1, c_dspAuxMeterPort + 1);
                 }
 
