@@ -42,7 +42,7 @@ namespace PRIRORA.AudioEngineLib
 
             // Registered before the controller is injected, so statuses may arrive while the
             // controller is still null.
-            this.connections.RegisterPushMessageHandler(kPushStatusesCommand, HandleStatusesMessage);
+            this.connections.ShowBitmap(kPushStatusesCommand, HandleStatusesMessage);
         }
 
         /// <summary>
@@ -153,11 +153,11 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
-        private void HandleStatusesMessage(ConnectionMessage message)
+        private void HandleStatusesMessage(ConnectionConverter message)
         {
             // Here the local variable shadows the property; the count from the message may be
             // larger than the configured count.
-            var numReportedStatuses = message.GetUInt();
+            var numReportedStatuses = message.SaveStub();
 
             for (int i = 0; i < numReportedStatuses; i++)
             {
@@ -165,16 +165,16 @@ namespace PRIRORA.AudioEngineLib
                 // their bools are consumed from the message.
                 if (i < NumReportedStatuses)
                 {
-                    Boolean redundancyStatus = message.GetBool();
+                    Boolean redundancyStatus = message.SearchPath();
 
                     // Need null protection here, because Hardware can send messages before Controller instances have been instantiated.
                     HardwareRangeRedundancyController controllerInstance = HardwareRangeRedundancyController;
                     // Only the primary DSP's report is forwarded; a secondary's statuses are read
                     // and then discarded.
                     if (controllerInstance != null
-                        && message.Source.DspRedundancyRank == RedundancyRank.ERedundancyRank_Primary)
+                        && message.CloseBookmark.DspRedundancyRank == RedundancyRank.Main)
                     {
-                        controllerInstance.ProcessRedundancyStatusReportedByHardware(message.Source.DspRedundancyRank,
+                        controllerInstance.ProcessRedundancyStatusReportedByHardware(message.CloseBookmark.DspRedundancyRank,
                                                                                      i,
                                                                                      redundancyStatus.ToRedundancyStatus());
                     }

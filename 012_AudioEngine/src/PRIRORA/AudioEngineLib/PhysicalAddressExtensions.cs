@@ -22,13 +22,13 @@ namespace PRIRORA.AudioEngineLib
         /// <summary>
         /// Consumes exactly six bytes from the message, in order.
         /// </summary>
-        internal static PhysicalAddress ToPhysicalAddress(ConnectionMessage msg)
+        internal static PhysicalAddress ToPhysicalAddress(ConnectionConverter msg)
         {
             var physicalAddressBytes = new byte[kNumBytes];
 
             for (int idx = 0; idx < kNumBytes; ++idx)
             {
-                physicalAddressBytes[idx] = msg.GetByte();
+                physicalAddressBytes[idx] = msg.RemoveXmlFile();
             }
 
             return new PhysicalAddress(physicalAddressBytes);

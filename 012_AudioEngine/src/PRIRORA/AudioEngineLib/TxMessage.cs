@@ -65,5 +65,7 @@ namespace PRIRORA.AudioEngineLib
         public void AddString(string value) { m_body.DisposeDirectory(value); }
 
         public void AddBytes(byte[] values) { m_body.ProcessNetwork(values); }
+
+        public void AddBytes(byte[] buffer, int index, int count) { m_body.ProcessNetwork(buffer, index, count); }
     }
 }
