@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using AudioEngine;
+using PRIRORA.AudioEngineLib;
+using PRIRORA.AudioEngineLib.IO;
+using PRIRORA.DspIO;
+using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes.Redundancy;
+using PRIRORA.Severity;
+using Xunit;
+
+namespace PRIRORA.Tests.AudioEngine
+{
+    /// <summary>
+    /// The engine's link to a DSP: a Connection dials a local TCP listener that stands in for the
+    /// DSP (NetworkConnection.DspPort points it at the listener's port), then commands from the
+    /// controls must arrive framed as command, length and body, and messages the DSP sends must
+    /// reach the handler registered for their code.
+    /// </summary>
+    public class ConnectionTests
+    {
+        private sealed class Dsp : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private TcpClient client;
+
+            public Connection Connection { get; }
+            public DspConnections Connections { get; }
+            public NetworkStream Stream { get; private set; }
+
+            public Dsp()
+            {
+                listener.Start();
+                NetworkConnection.DspPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                Connection = new Connection("Test DSP") { ManagementTrace = new SeverityTraceSource("ConnectionTests") };
+                Connections = new DspConnections(Connection);
+            }
+
+            public void Connect()
+            {
+                Connection.Connect(new Dictionary<NetworkRank, string> { { NetworkRank.Primary, "127.0.0.1" } }, 0);
+                Assert.True(Connection.Connected);
+                client = listener.AcceptTcpClient();
+                Stream = client.GetStream();
+                Stream.ReadTimeout = 5000;
+                // The network connection announces the console's session first.
+                int[] header = ReadHeader();
+                Assert.Equal(new[] { 2, 4 }, header);
+                ReadBytes(4);
+                Connection.Publish();
+            }
+
+            public byte[] ReadBytes(int count)
+            {
+                var buffer = new byte[count];
+                int read = 0;
+                while (read < count)
+                {
+                    int n = Stream.Read(buffer, read, count - read);
+                    if (n == 0) throw new EndOfStreamException();
+                    read += n;
+                }
+                return buffer;
+            }
+
+            public int[] ReadHeader()
+            {
+                byte[] bytes = ReadBytes(8);
+                return new[] { BitConverter.ToInt32(bytes, 0), BitConverter.ToInt32(bytes, 4) };
+            }
+
+            public void Dispose()
+            {
+                Connection.Disconnect();
+                client?.Close();
+                listener.Stop();
+            }
+        }
+
+        private static byte[] Frame(int command, byte[] body)
+        {
+            var frame = new MemoryStream();
+            var writer = new BinaryWriter(frame);
+            writer.Write(command);
+            writer.Write(body.Length);
+            writer.Write(body);
+            return frame.ToArray();
+        }
+
+        private static byte[] SequencedFrame(int command, uint sequence, byte[] body)
+        {
+            var frame = new MemoryStream();
+            var writer = new BinaryWriter(frame);
+            writer.Write(-1);
+            writer.Write(12 + body.Length);
+            writer.Write((short)2);
+            writer.Write((short)12);
+            writer.Write(command);
+            writer.Write(sequence);
+            writer.Write(body);
+            return frame.ToArray();
+        }
+
+        private static byte[] SignalStates(params (int block, bool present)[] states)
+        {
+            var body = new MemoryStream();
+            var writer = new BinaryWriter(body);
+            writer.Write(states.Length);
+            foreach (var state in states)
+            {
+                writer.Write(state.block);
+                writer.Write(state.present);
+            }
+            return body.ToArray();
+        }
+
+        [Fact]
+        public void CommandsFromTheControlsReachTheDspFramedWithCommandAndLength()
+        {
+            using (var dsp = new Dsp())
+            {
+                dsp.Connect();
+
+                IControlsSrc src = new DanteBrooklynSrcController(dsp.Connections);
+                src.ApplySrcInStateToHardware(true);
+                Assert.Equal(new[] { 79, 1 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 1 }, dsp.ReadBytes(1));
+
+                // The same state again sends nothing: the next frame is the output's route.
+                src.ApplySrcInStateToHardware(true);
+                Type outputType = typeof(Connection).Assembly.GetType("AudioEngine.DspCoreOutput");
+                var output = (CoreOutput)Activator.CreateInstance(outputType, BindingFlags.NonPublic | BindingFlags.Instance, null,
+                    new object[] { dsp.Connections, 7 }, null);
+                Assert.True(output.ResetInputRoute());
+                Assert.Equal(new[] { 102, 8 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 7, 0, 0, 0, 0, 0, 0, 0 }, dsp.ReadBytes(8));
+
+                var midi = (MidiDataController)Activator.CreateInstance(typeof(MidiDataController),
+                    BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dsp.Connections, 3 }, null);
+                midi.SendData(new byte[] { 0x90, 0x40, 0x7F });
+                Assert.Equal(new[] { 83, 15 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 3, 0, 0, 0, 0, 0, 0, 0, 3, 0, 0, 0, 0x90, 0x40, 0x7F }, dsp.ReadBytes(15));
+            }
+        }
+
+        [Fact]
+        public void MessagesFromTheDspReachTheirHandlerAndRepeatedSequencesAreDropped()
+        {
+            using (var dsp = new Dsp())
+            {
+                var detector = new SignalDetectorRxMessageHandler(dsp.Connections, 4);
+                var changes = new List<(int, bool)>();
+                var lastChange = new AutoResetEvent(false);
+                detector.IsSignalPresentChanged += (block, present) =>
+                {
+                    lock (changes) changes.Add((block, present));
+                    if (block == 3) lastChange.Set();
+                };
+                dsp.Connect();
+
+                byte[] plain = Frame(9508, SignalStates((1, true)));
+                // The copy of sequence 5 (as from the second network) must be dropped, so block 2
+                // stays absent; sequence 6 is handled.
+                byte[] first = SequencedFrame(9508, 5, SignalStates((0, true)));
+                byte[] repeat = SequencedFrame(9508, 5, SignalStates((2, true)));
+                byte[] next = SequencedFrame(9508, 6, SignalStates((3, true)));
+                foreach (byte[] frame in new[] { plain, first, repeat, next })
+                {
+                    dsp.Stream.Write(frame, 0, frame.Length);
+                }
+
+                Assert.True(lastChange.WaitOne(5000));
+                lock (changes)
+                {
+                    Assert.Equal(new List<(int, bool)> { (1, true), (0, true), (3, true) }, changes);
+                }
+                Assert.False(detector.IsSignalPresent(2));
+                Assert.Equal(1, dsp.Connection.DiagCounters.NumRxMessagesIgnored);
+            }
+        }
+    }
+}
