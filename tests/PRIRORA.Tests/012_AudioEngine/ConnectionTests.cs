@@ -145,11 +145,18 @@ namespace PRIRORA.Tests.AudioEngine
                 midi.SendData(new byte[] { 0x90, 0x40, 0x7F });
                 Assert.Equal(new[] { 83, 15 }, dsp.ReadHeader());
                 Assert.Equal(new byte[] { 3, 0, 0, 0, 0, 0, 0, 0, 3, 0, 0, 0, 0x90, 0x40, 0x7F }, dsp.ReadBytes(15));
+
+                // The MADI redundancy states go out as a count and one byte per state; none are set yet.
+                var madi = (MadiPortsRedundancyControl)Activator.CreateInstance(typeof(MadiPortsRedundancyControl),
+                    BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dsp.Connections, 4, 4 }, null);
+                madi.ResendMessages(dsp.Connections);
+                Assert.Equal(new[] { 60, 4 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 0, 0, 0, 0 }, dsp.ReadBytes(4));
             }
         }
 
         [Fact]
-        public void MessagesFromTheDspReachTheirHandlerAndRepeatedSequencesAreDropped()
+        public void MessagesFromTheDspReachTheirHandlersAndRepeatedSequencesAreDropped()
         {
             using (var dsp = new Dsp())
             {
@@ -161,15 +168,24 @@ namespace PRIRORA.Tests.AudioEngine
                     lock (changes) changes.Add((block, present));
                     if (block == 3) lastChange.Set();
                 };
+                var lockHandler = (MadiPortsLockStatusPushHandler)Activator.CreateInstance(typeof(MadiPortsLockStatusPushHandler),
+                    BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dsp.Connections, 2 }, null);
+                var locks = new List<string>();
+                lockHandler.HardwareRangeSignalLockUpdateHandler = new HardwareRangeSignalLockUpdateHandler();
+                lockHandler.HardwareRangeSignalLockUpdateHandler.SignalLockStatusChanged += (sender, args) =>
+                {
+                    lock (locks) locks.Add(args.DspRedundancyRank + " " + args.Index + " " + args.Status);
+                };
                 dsp.Connect();
 
+                byte[] lockStatus = Frame(64, new byte[] { 2, 0, 0, 0, 1, 0 });
                 byte[] plain = Frame(9508, SignalStates((1, true)));
                 // The copy of sequence 5 (as from the second network) must be dropped, so block 2
                 // stays absent; sequence 6 is handled.
                 byte[] first = SequencedFrame(9508, 5, SignalStates((0, true)));
                 byte[] repeat = SequencedFrame(9508, 5, SignalStates((2, true)));
                 byte[] next = SequencedFrame(9508, 6, SignalStates((3, true)));
-                foreach (byte[] frame in new[] { plain, first, repeat, next })
+                foreach (byte[] frame in new[] { lockStatus, plain, first, repeat, next })
                 {
                     dsp.Stream.Write(frame, 0, frame.Length);
                 }
@@ -180,6 +196,10 @@ namespace PRIRORA.Tests.AudioEngine
                     Assert.Equal(new List<(int, bool)> { (1, true), (0, true), (3, true) }, changes);
                 }
                 Assert.False(detector.IsSignalPresent(2));
+                lock (locks)
+                {
+                    Assert.Equal(new List<string> { "Main 0 Locked", "Main 1 Unlocked" }, locks);
+                }
                 Assert.Equal(1, dsp.Connection.DiagCounters.NumRxMessagesIgnored);
             }
         }
