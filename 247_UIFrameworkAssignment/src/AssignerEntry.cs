@@ -6,7 +6,7 @@ namespace UIFramework.Assignment
 	/// <summary>
 	/// Base of the assignment tree; an entry that is not a group has no children.
 	/// </summary>
-	internal abstract class AssignerEntry : OutlineContextStubLoader
+	internal abstract class AssignerEntry : DisposableObject
 	{
 		protected AssignerEntry()
 		{

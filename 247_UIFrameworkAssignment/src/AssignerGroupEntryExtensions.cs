@@ -1,4 +1,4 @@
-using AssignerGroups;
+using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 
 namespace UIFramework.Assignment
@@ -9,12 +9,12 @@ namespace UIFramework.Assignment
         /// Copies the group's children, in order, into the given control tree and menu, recursing
         /// into nested groups.
         /// </summary>
-        public static void Populate(this AssignerGroupEntry group, RegistryTree tree, MenuStream menu)
+        public static void Populate(this AssignerGroupEntry group, ControlGroup tree, FunctionGroup menu)
         {
             foreach (var child in group.Children) child.Add(tree, menu);
         }
 
-        private static void Add(this AssignerEntry entry, RegistryTree tree, MenuStream menu)
+        private static void Add(this AssignerEntry entry, ControlGroup tree, FunctionGroup menu)
 		{
 			// An entry that is neither a command nor a group is skipped silently.
 			var c = entry as AssignerCommandEntry;
@@ -23,22 +23,22 @@ namespace UIFramework.Assignment
             if (chain != null) Add(chain, tree, menu);
 		}
 
-        private static void Add(this AssignerCommandEntry command, RegistryTree tree, MenuStream menu)
+        private static void Add(this AssignerCommandEntry command, ControlGroup tree, FunctionGroup menu)
 		{
-			tree.CheckMenuItem(command.ControlId, AssignerControlLocation.RadioButton);
-			// A command without a function id falls back to AspectProvider.childUrl.
-			menu.FindMenu(command.FunctionId ?? AspectProvider.childUrl);
+			tree.AddControl(command.ControlId);
+			// A command without a function id falls back to GroupBuilder.NoFunctionId.
+			menu.AddFunction(command.FunctionId ?? GroupBuilder.NoFunctionId);
 		}
 
-        private static void Add(this AssignerGroupEntry group, RegistryTree tree, MenuStream menu)
+        private static void Add(this AssignerGroupEntry group, ControlGroup tree, FunctionGroup menu)
 		{
-			var newTree = new RegistryTree(group.ControlGroupId);
-			var newMenu = new MenuStream(group.FunctionGroupId);
+			var newTree = new ControlGroup(group.ControlGroupId);
+			var newMenu = new FunctionGroup(group.FunctionGroupId);
 
 			// The new subtree and submenu are attached before being filled, so children land
 			// inside the nested group.
-			tree.ExtractBuilder(newTree);
-			menu.DetachDrive(newMenu, (string)null);
+			tree.AddControlGroup(newTree);
+			menu.AddFunctionGroup(newMenu, (string)null);
 
 			Populate(group, newTree, newMenu);
 		}

@@ -58,7 +58,7 @@ namespace UIFramework.Assignment
     public static NetworkFunctionId CreateFunctionId(
       [NotNull] this AssignerScope scope,
       string name,
-      AssignerFunctionLocation location = AssignerFunctionLocation.InsideCore )
+      AssignerFunctionLocation location = AssignerFunctionLocation.AudioServer )
     {
       // Unlike the other factories, the name is used as given without the scope prefix, so two
       // scopes sharing regularity, regular and index produce the same function id for the same

@@ -68,7 +68,7 @@ namespace UIFramework.Assignment
 
       // Each leaf adds one control and exactly one function, so the control and function lists
       // stay the same length and aligned by position.
-      controlGroup.AddControl( terminalNode.ControlId, null);
+      controlGroup.AddControl( terminalNode.ControlId );
       // A leaf without a function gets the NoFunctionId placeholder, which keeps that alignment
       // intact.
       functionGroup.AddFunction( terminalNode.FunctionId ?? GroupBuilder.NoFunctionId );
