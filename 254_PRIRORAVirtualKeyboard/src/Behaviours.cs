@@ -20,7 +20,7 @@ namespace PRIRORA.VirtualKeyboard
 			"CharacterSet",
 			typeof(CharacterSet),
 			typeof(Behaviours),
-			new PropertyMetadata(CharacterSet.Full));
+			new PropertyMetadata(CharacterSet.Common));
 
 		public static void SetCharacterSet(DependencyObject element, CharacterSet value)
 		{

@@ -6,7 +6,7 @@ using PRIRORA.Utils.NativeInterop.Win32;
 using System.Windows.Controls;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.Utils;
-using PRIRORA.Options;
+using Options;
 
 namespace PRIRORA.VirtualKeyboard
 {

@@ -15,7 +15,7 @@ namespace PRIRORA.VirtualKeyboard.Data
         public KeyboardWindowViewModel(NetworkFunctionId keyboardInputLanguageFuncId)
         {
             AddChildren(keyboardInputLanguageCulture = new StringAssignerControlViewModel {});
-            KeyboardInputLanguageCulture.BuildAssignerControl(new AssignerScope{Regularity = AssignerRegularity.OncePerActivation}, "KeyboardInputLanguageCulture");
+            KeyboardInputLanguageCulture.BuildAssignerControl(new AssignerScope{Regularity = AssignerRegularity.PerConsole}, "KeyboardInputLanguageCulture");
             KeyboardInputLanguageCulture.AssignControlToFunction(keyboardInputLanguageFuncId);
         }
 

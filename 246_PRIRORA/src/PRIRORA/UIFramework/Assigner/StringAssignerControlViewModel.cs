@@ -1,0 +1,36 @@
+using System;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.UIFramework.Assigner
+{
+    /// <summary>
+    /// A text: shows the string that its function displays.
+    /// </summary>
+    public class StringAssignerControlViewModel : AssignerControlViewModel
+    {
+        private string stringValue = string.Empty;
+
+        public string StringValue
+        {
+            get { return stringValue; }
+            private set
+            {
+                if (value == stringValue)
+                    return;
+                stringValue = value;
+                OnPropertyChanged(nameof(StringValue));
+            }
+        }
+
+        public event EventHandler<TextValueEventArgs> StringDisplayChanged;
+
+        protected override void HandleDisplay(ValueEventArgs valueEventArgs)
+        {
+            if (valueEventArgs is TextValueEventArgs textArgs)
+            {
+                StringValue = textArgs.TxtValue ?? string.Empty;
+                StringDisplayChanged?.Invoke(this, textArgs);
+            }
+        }
+    }
+}
