@@ -46,3 +46,38 @@ namespace PRIRORA.Tests.VirtualKeyboard
         }
     }
 }
+
+namespace PRIRORA.Tests.VirtualKeyboard
+{
+    using PRIRORA.AssignerLib;
+    using PRIRORA.NetworkTypes;
+    using PRIRORA.VirtualKeyboard.Data;
+    using TheAssigner = PRIRORA.AssignerLib.Assigner;
+
+    public class KeyboardWindowViewModelTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        [Fact]
+        public void InputLanguageFollowsItsFunction()
+        {
+            lock (typeof(TheAssigner))
+            {
+                if (TheAssigner.TheAssigner == null)
+                    new TestAssigner();
+            }
+
+            var language = new ReadonlyStringAssignerFunction("KeyboardInputLanguage.254", AssignerRegularity.PerConsole, 0, 0, "en-GB");
+            var viewModel = new KeyboardWindowViewModel(new NetworkFunctionId(language.Id));
+            string shown = null;
+            viewModel.KeyboardInputLanguageCulture.StringDisplayChanged += (s, e) => shown = e.TxtValue;
+
+            Assert.Equal("en-GB", viewModel.KeyboardInputLanguageCulture.StringValue);
+            language.SendValue("de-DE");
+            Assert.Equal("de-DE", shown);
+        }
+    }
+}
