@@ -41,17 +41,20 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels
-        /// and the Blacklight ports have a whole range that the code gives: one regular per MIDI port
-        /// (Constants.Sizes.NumMidiPorts) and one per channel of those ports
-        /// (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and the ports of a DSP unit from 1;
+        /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
+        /// the Blacklight ports and the layers and banks of the channel tiles have a whole range that
+        /// the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and one per channel
+        /// of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and the ports of a
+        /// DSP unit, a tile's layers and a layer's banks from 1;
         /// the console's functions and its tiles' bays count from regular 0 too, where their end is
         /// in no file (Max throws for them).
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
-            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1).
-            return regularity == AssignerRegularity.PerBlacklightCard ? 1 : 0;
+            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
+            // and so are a tile's layers and a layer's banks.
+            return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
+                || regularity == AssignerRegularity.PerBank ? 1 : 0;
         }
 
         /// <summary>
@@ -155,6 +158,16 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerBlacklightCard)
             {
                 return Constants.Sizes.NumBlacklightPortsPerDspUnit;
+            }
+
+            if (regularity == AssignerRegularity.PerLayer)
+            {
+                return Constants.Sizes.NumLayersPerTile;
+            }
+
+            if (regularity == AssignerRegularity.PerBank)
+            {
+                return Constants.Sizes.NumBanksPerLayer;
             }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");

@@ -7,7 +7,7 @@ namespace GraphicsAssigner
     class AssistantQueueDriveConverter : AssignerFunction
     {
         private readonly LayerManager m_layerManager;
-        public AssistantQueueDriveConverter(LayerManager layerManager) : base("LayerPush", AssignerRegularity.mc_None, 0, 0, DisplayAs.Text, null, InputValidity.Required, OutputValidity.Required, DisplayUnits.Count, LedColourType.label, true)
+        public AssistantQueueDriveConverter(LayerManager layerManager) : base("LayerPush", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             m_layerManager = layerManager;
         }

@@ -10,7 +10,7 @@ namespace GraphicsAssigner
     /// BankInfoBlock consisting of assigner function blocks: bank name, bank colour, bank
     /// call, and assign swap bank.
     /// </summary>
-    internal class BankSelectionBlock
+    public class BankControl
     {
         #region Fields
 
@@ -22,7 +22,7 @@ namespace GraphicsAssigner
         private static readonly InverseTileBitmapDisplayValueEventArgs invertedBitmap = new InverseTileBitmapDisplayValueEventArgs(true),
             normalBitmap = new InverseTileBitmapDisplayValueEventArgs(false);
 
-        private static readonly LedValueEventArgs swapAssignedLed = LedValueEventArgs.Create(LedStatus.FastFlash, LedColourType.Red, LedColourType.NoLed);
+        private static readonly LedValueEventArgs swapAssignedLed = LedValueEventArgs.Create(LedStatus.FastFlash, LedColourType.Red, LedColourType.NotSet);
 
         private static readonly LedValueEventArgs ledOff = LedValueEventArgs.Off;
 
@@ -33,24 +33,24 @@ namespace GraphicsAssigner
 
         #region Constructors
 
-        public BankSelectionBlock(LayerSelectionBlock selectionBlock, int regular, int index)
+        public BankControl(LayerSelectionBlock selectionBlock, int regular, int index)
         {
             layerSelectionBlock = selectionBlock;
             blockIndex = index;
 
-            bankColourFunction = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.BankGroupOutput, regular, index);
-            bankNameFunction = new StringDisplayAssignerFunction("BankName", AssignerRegularity.BankGroupOutput, regular, index);
-            bankCallFunction = new PressReleaseFunction("BankCall", AssignerRegularity.BankGroupOutput, regular, index);
+            bankColourFunction = new ReadonlyLedAssignerFunction("BankColor", AssignerRegularity.PerBay, regular, index);
+            bankNameFunction = new StringDisplayAssignerFunction("BankName", AssignerRegularity.PerBay, regular, index);
+            bankCallFunction = new PressReleaseFunction("BankCall", AssignerRegularity.PerBay, regular, index);
             bankCallFunction.AddLegend ("Call");
             bankCallFunction.OnPressed += BankCallPressed;
-            assignSwapBankFunction = new PressReleaseFunction("AssignSwapBank",  AssignerRegularity.BankGroupOutput, regular, index);
+            assignSwapBankFunction = new PressReleaseFunction("AssignSwapBank",  AssignerRegularity.PerBay, regular, index);
             // Plain assignment replaces any earlier handler, whereas the call function uses +=.
             assignSwapBankFunction.OnPressed = AssignSwapBankPressed;
             assignSwapBankFunction.OnReleased = SwapReleased;
 
             // Every block starts disabled: no colour, call or swap display and no call input,
             // until Enable is called.
-            Disable();
+            SetEmpty();
         }
 
         #endregion Constructors
@@ -59,7 +59,7 @@ namespace GraphicsAssigner
         /// Invert or restore the bitmap of the bank name display.
         /// </summary>
         /// <param name="state">True if the bank name display is to be inverted.</param>
-        internal void InvertCallDisplayBitmap(bool state)
+        internal void SetInvertLcdDisplay(bool state)
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "InvertCallDisplayBitmap set state: {0} member state:{1}", state, invertCallDisplay);
             // Sends to the display only when the state changes, so repeated calls with the same
@@ -77,20 +77,20 @@ namespace GraphicsAssigner
         /// The selection mode of our root group means we not allowed to do bank select so
         /// disable this block.
         /// </summary>
-        public void Disable()
+        public void SetEmpty()
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} disabled", blockIndex);
             // Hides the colour and turns its LED off, so the tile does not keep showing the last
             // bank's colour.
-            bankColourFunction.SetOutputValidity(OutputValidity.NoDisplay, true);
+            bankColourFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
             bankColourFunction.SendToDisplays(ledOff);
-            bankCallFunction.SetOutputValidity(OutputValidity.NoDisplay, true);
+            bankCallFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
             // Input becomes internal-only so a call press on a disabled block does not select a
             // bank.
-            bankCallFunction.SetInputValidity(InputValidity.Internal, true);
+            bankCallFunction.SetInputValidity(InputValidity.InputInvalid, true);
             bankNameFunction.SendToDisplays(new TextValueEventArgs(string.Empty));
             assignSwapBankFunction.SetValidity(false);
-        } // Disable()
+        } // SetEmpty()
 
         /// <summary>
         /// Update our functions colour and call with the specified colour and call.  And display our information.
@@ -98,13 +98,13 @@ namespace GraphicsAssigner
         /// <param name="colour">The colour for our bank colour function.</param>
         /// <param name="call">The call for our bank call function.</param>
         /// <param name="disableSwap">True if the assign swap bank function is to be invalid.</param>
-        public void Enable(LedColourType colour, string call, bool disableSwap)
+        public void SetBank(LedColourType colour, string call, bool disableSwap)
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank selection block {0} enabled", blockIndex);
-            bankColourFunction.SetOutputValidity(OutputValidity.External, true);
-            bankColourFunction.SendToDisplays(LedValueEventArgs.Create (LedStatus.StaticOn, colour, LedColourType.NoLed));
-            bankCallFunction.SetOutputValidity(OutputValidity.External, true);
-            bankCallFunction.SetInputValidity(InputValidity.External, true);
+            bankColourFunction.SetOutputValidity(OutputValidity.OutputValid, true);
+            bankColourFunction.SendToDisplays(LedValueEventArgs.Create (LedStatus.On, colour, LedColourType.NotSet));
+            bankCallFunction.SetOutputValidity(OutputValidity.OutputValid, true);
+            bankCallFunction.SetInputValidity(InputValidity.InputValid, true);
             bankNameFunction.SendToDisplays(new TextValueEventArgs(call));
             assignSwapBankFunction.SetValidity (!disableSwap);
         }
@@ -113,7 +113,7 @@ namespace GraphicsAssigner
         /// Display our identification on the bank call tile.
         /// </summary>
         /// <param name="selected">True if our bank is selected.</param>
-        public void SetSelected(bool selected)
+        public void SetCalled(bool selected)
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank call {0} selected set to {1}", blockIndex, selected);
             bankCallFunction.SendToDisplays(selected ? LedValueEventArgs.On : LedValueEventArgs.Off);
@@ -126,7 +126,7 @@ namespace GraphicsAssigner
         private void BankCallPressed()
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank call {0} pressed", blockIndex);
-            layerSelectionBlock.CleanDrive(blockIndex);
+            layerSelectionBlock.CallBank(blockIndex);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace GraphicsAssigner
             trace.TraceEvent(TraceEventType.Verbose, 0, "Bank call {0} assigned to swap bank", blockIndex);
             // The fast-flashing red LED marks this bank as assigned to swap until something else
             // updates that display.
-            layerSelectionBlock.FormatOutline(blockIndex);
+            layerSelectionBlock.SetSwappedLayerBankSelection(blockIndex);
             assignSwapBankFunction.SendToDisplays(swapAssignedLed);
         }
 
@@ -188,5 +188,5 @@ namespace GraphicsAssigner
         private readonly StringDisplayAssignerFunction bankNameFunction;
 
         #endregion Private member variables
-    } // BankSelectionBlock
+    } // BankControl
 } // GraphicsAssigner

@@ -12,7 +12,7 @@ namespace GraphicsAssigner
         /// Input is marked invalid and all input is ignored, so this tile only displays the layer
         /// name.
         /// </summary>
-        public ActivityOptions(int tile):base("LayerCue", AssignerRegularity.GpoBoxMisc, tile, 0, DisplayAs.LayerName, null, InputValidity.Invalid)
+        public ActivityOptions(int tile):base("LayerCue", AssignerRegularity.PerBay, tile, 0, DisplayAs.DisplayAsString, null, InputValidity.InputInvalid)
         {
 
         }
@@ -23,9 +23,9 @@ namespace GraphicsAssigner
 
     }
 
-    public class DialogResolver : AssignerFunction
+    public class AssignBankToTileFunction : AssignerFunction
     {
-        public DialogResolver(int tile) : base("AssignBankToTile", AssignerRegularity.GpoBoxMisc, tile, 0, DisplayAs.BankNameMultiLine, null, InputValidity.Invalid)
+        public AssignBankToTileFunction(int tile) : base("AssignBankToTile", AssignerRegularity.PerBay, tile, 0, DisplayAs.DisplayAsLayerPosition, null, InputValidity.InputInvalid)
         {
 
         }
@@ -35,12 +35,17 @@ namespace GraphicsAssigner
         }
     }
 
-    public class BuilderDesigner : AssignerFunction
+    public class AssignBankToScreenFunction : AssignerFunction
     {
-        public BuilderDesigner(int screen) : base("AssignBankToScreen", AssignerRegularity.TileScreen, 0, screen, DisplayAs.BankNameMultiLine)
+        public AssignBankToScreenFunction(int screen) : base("AssignBankToScreen", AssignerRegularity.PerConsole, 0, screen, DisplayAs.DisplayAsLayerPosition)
         {
-
+            ChannelViewNumber = screen;
         }
+
+        /// <summary>
+        /// The channel view this function shows the bank on.
+        /// </summary>
+        public int ChannelViewNumber { get; private set; }
         protected override void Input(ValueEventArgs e)
         {
             // we want the Layer Name and index from the screen position data so show it:
@@ -52,7 +57,7 @@ namespace GraphicsAssigner
         }
     }
 
-    public class MemoryService : AssignerFunction
+    public class PathSelectToScreenSelectFunction : AssignerFunction
     {
         private readonly AutoEventAssignerControl m_actualTiles;
         private bool m_isBankToScreenActive;
@@ -60,16 +65,16 @@ namespace GraphicsAssigner
         /// Holds the screen argument, and is compared against the originating tile id of a switch.
         /// </summary>
         private readonly int k_tile;
-        private readonly MethodSettings k_storageFormat;
+        private readonly SelectionFunction k_storageFormat;
 
-        public MemoryService(int tile, int screen, MethodSettings configFile) : base("PathSelectToScreenSelect", AssignerRegularity.GpoBoxMisc, tile, 0, DisplayAs.BankNameMultiLine)
+        public PathSelectToScreenSelectFunction(int tile, int screen, SelectionFunction configFile) : base("PathSelectToScreenSelect", AssignerRegularity.PerBay, tile, 0, DisplayAs.DisplayAsLayerPosition)
         {
-            NetworkFunctionId actualTilebankToScreen = new NetworkFunctionId("ActualTileBankToScreen", AssignerRegularity.GpoBoxMisc, tile);
-            m_actualTiles = new AutoEventAssignerControl("ActualTileBankToScreenTileCtrl", AssignerRegularity.NoFunction);
+            NetworkFunctionId actualTilebankToScreen = new NetworkFunctionId("ActualTileBankToScreen", AssignerRegularity.PerBay, tile, 0, AssignerFunctionLocation.Here);
+            m_actualTiles = new AutoEventAssignerControl("ActualTileBankToScreenTileCtrl", AssignerRegularity.PerConsole);
             Assigner.TheAssigner.AssignById(m_actualTiles, actualTilebankToScreen);
 
-            NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.TileScreen, 0, 0, AssignerFunctionLocation.Screen);
-            AutoEventAssignerControl screenFollowSelectMode = new AutoEventAssignerControl("ScreenFollowSelectButtonCtrl", AssignerRegularity.NoFunction);
+            NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AutoEventAssignerControl screenFollowSelectMode = new AutoEventAssignerControl("ScreenFollowSelectButtonCtrl", AssignerRegularity.PerConsole);
             screenFollowSelectMode.DisplayChanged += new EventHandler<ValueEventArgs>(OnFollowSelectMode);
             Assigner.TheAssigner.AssignById(screenFollowSelectMode, screenFollowSelectFunctionId);
 
@@ -94,7 +99,7 @@ namespace GraphicsAssigner
         {
             var tile = e as TileSwitchValueEventArgs;
             // Follows only tile switches, only while follow-select is on and ReduceStore is off.
-            if (null == tile || !m_isBankToScreenActive || k_storageFormat.ReduceStore)
+            if (null == tile || !m_isBankToScreenActive || k_storageFormat.Selected)
             {
                 return;
             }
@@ -108,21 +113,21 @@ namespace GraphicsAssigner
         }
     }
 
-    public class File : AssignerFunction
+    public class ActualTileBankToScreenFunction : AssignerFunction
     {
         private readonly AutoEventAssignerControl m_bankToScreen;
-        private readonly CommandManager m_commandManager;
+        private readonly LayerManager m_commandManager;
         private readonly AutoEventAssignerControl m_screenButtonLight;
 
-        public File(int screen, CommandManager commandManager) : base("ActualTileBankToScreen", AssignerRegularity.GpoBoxMisc, screen, 0, DisplayAs.BankNameMultiLine)
+        public ActualTileBankToScreenFunction(int screen, LayerManager commandManager) : base("ActualTileBankToScreen", AssignerRegularity.PerBay, screen, 0, DisplayAs.DisplayAsLayerPosition)
         {
-            m_bankToScreen = new AutoEventAssignerControl("BankToScreenctrl", AssignerRegularity.NoFunction);
+            m_bankToScreen = new AutoEventAssignerControl("BankToScreenctrl", AssignerRegularity.PerConsole);
             m_bankToScreen.PrepareChanged += new EventHandler<PrepareEventArgs>(OnBankPrepare);
             m_bankToScreen.DisplayChanged += new EventHandler<ValueEventArgs>(OnBankState);
-            Assigner.TheAssigner.AssignByName(m_bankToScreen, "BankToScreen", AssignerRegularity.GpoBoxMisc, screen);
+            Assigner.TheAssigner.AssignByName(m_bankToScreen, "BankToScreen", AssignerRegularity.PerBay, screen, 0, AssignerFunctionLocation.Here);
 
-            NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.TileScreen, 0, 0, AssignerFunctionLocation.Screen);
-            m_screenButtonLight = new AutoEventAssignerControl("ScreenButtonLightCtrl", AssignerRegularity.NoFunction);
+            NetworkFunctionId screenFollowSelectFunctionId = new NetworkFunctionId("ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            m_screenButtonLight = new AutoEventAssignerControl("ScreenButtonLightCtrl", AssignerRegularity.PerConsole);
             m_screenButtonLight.DisplayChanged += new EventHandler<ValueEventArgs>(OnFollowSelectMode);
             Assigner.TheAssigner.AssignById(m_screenButtonLight, screenFollowSelectFunctionId);
 
@@ -155,7 +160,7 @@ namespace GraphicsAssigner
 
             // Runs once per press cycle, on release only, after the bank has already seen the
             // event.
-            m_commandManager.ReduceCondition();
+            m_commandManager.ViewTeltanex();
         }
 
         private void OnFollowSelectMode(object sender, ValueEventArgs e)
@@ -167,7 +172,7 @@ namespace GraphicsAssigner
             }
 
             // Violet shows follow-select on, Green shows it off.
-            SetBaseColour(ev.LedStatus == LedStatus.On ? LedColourType.Violet : LedColourType.Green, true);
+            SetBaseColour(ev.LedStatus == LedStatus.On ? LedColourType.Purple : LedColourType.Green, true);
         }
     }
 }

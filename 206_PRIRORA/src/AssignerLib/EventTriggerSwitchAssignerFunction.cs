@@ -26,6 +26,16 @@ namespace PRIRORA.AssignerLib
 		}
 
 		/// <summary>
+		/// Construct the class with a base colour.
+		/// </summary>
+		/// <param name="baseColour">Controls base colour.</param>
+		public EventTriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, Action triggerAction, LedStatus? pressedLedStatus, LedStatus? releasedLedStatus, LedStatus? initialLedStatus, LedColourType baseColour)
+			: this(name, regularity, regular, index, legends, triggerAction, pressedLedStatus, releasedLedStatus, initialLedStatus)
+		{
+			SetBaseColour(baseColour, false);
+		}
+
+		/// <summary>
 		/// Construct the class.
 		/// </summary>
 		/// <param name="functionId">Assigner function identifier.</param>

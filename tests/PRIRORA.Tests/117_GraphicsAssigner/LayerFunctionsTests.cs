@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
+using GraphicsAssigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Layers;

@@ -8,16 +8,16 @@ namespace PRIRORA.GraphicsAssignerLib {
     private readonly AutoEventAssignerControl bankToScreenControl;
 
     public AssignGuiBankToScreen(int channelViewNumber, LayerManager layerManager) : base(
-      "AssignGuiBankToScreen", AssignerRegularity.ASSIGNERGROUPNAMES, 0, channelViewNumber, DisplayAs.PATH_NAME_VIA_FUNC_NAMES,
-      inputValidity: InputValidity.SPECIFIED_VALUES, outputValidity: OutputValidity.SPECIFIED_VALUES) {
+      "AssignGuiBankToScreen", AssignerRegularity.PerConsole, 0, channelViewNumber, DisplayAs.DisplayAsLayerPosition,
+      inputValid: InputValidity.InputValid, outputValid: OutputValidity.OutputValid) {
       channelView = channelViewNumber;
       manager = layerManager;
       bankToScreenControl = new AutoEventAssignerControl("AssignGuiBankToScreenControl",
-        AssignerRegularity.ASSIGNERFUNCTIONS, 0, 0);
+        AssignerRegularity.PerConsole, 0, 0);
       // Binds the internal control to the driver config's AssignBankToScreen for the same channel
       // view.
-      Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignBankToScreen", AssignerRegularity.ASSIGNERGROUPNAMES, 0,
-        channelViewNumber, AssignerFunctionLocation.DRIVER_CONFIG);
+      Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignBankToScreen", AssignerRegularity.PerConsole, 0,
+        channelViewNumber, AssignerFunctionLocation.Here);
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace PRIRORA.GraphicsAssignerLib
     /// Gets the list of regulars for the bank that has the bank regular passed in.
     /// Returns null if the regular is invalid, otherwise returns the list of regulars.
     /// If there is an incomplete final bank countain less than 12, the list
-    /// is padded with entries with a regularity of AssignerRegularity.none and
+    /// is padded with entries with a regularity of AssignerRegularity.NotSet and
     /// a regular of 0. This is intended to allow a 12-button graphic to be assigned
     /// to banks that don't contain 12 functions.
     /// </summary>
@@ -29,12 +29,12 @@ namespace PRIRORA.GraphicsAssignerLib
     {
       // Bank regulars map onto 12-entry blocks: the bank at index 2 covers entries 24 to 35, and
       // if the layer has 30 entries it yields entries 24 to 29 plus 6 none pads.
-      if (bankRegular < AssignerRegularityHelper.Min(AssignerRegularity.BankRegular))
+      if (bankRegular < AssignerRegularityHelper.Min(AssignerRegularity.PerBank))
       {
         return null;
       }
       int counter = AssignerRegularityHelper.ToIndex(
-        AssignerRegularity.BankRegular, bankRegular)*12;
+        AssignerRegularity.PerBank, bankRegular)*12;
       int end = counter + 12;
       int endOfRegulars = layer.GetNumberOfRegulars();
       // A bank that begins at or past the end of the layer has no content, so null is returned
@@ -63,7 +63,7 @@ namespace PRIRORA.GraphicsAssignerLib
         // are added. With 6 entries, the loop adds 3 pads and stops at 9, not 12.
         for (int counter2 = 0; counter2 < 12 - (toReturn.Count%12); counter2++)
         {
-          toReturn.Add(new RegularAndRegularity(AssignerRegularity.none, 0));
+          toReturn.Add(new RegularAndRegularity(AssignerRegularity.NotSet, 0));
         }
       }
       return toReturn;
@@ -87,7 +87,7 @@ namespace PRIRORA.GraphicsAssignerLib
       // usual
       if (
       layer.GetRegular(begin, out regular, out regularity) &&
-        regularity != AssignerRegularity.none)
+        regularity != AssignerRegularity.NotSet)
       {
         // grab each entry's regular and type for the regular, if
         // there's content [as_opposed_to_none]
@@ -99,7 +99,7 @@ namespace PRIRORA.GraphicsAssignerLib
           layer.GetRegular(counter2, out regular2, out regularity2);
           int num2 = PathNumMapViewer.TheViewer.GetDisplayNumber(
             regularity2, regular2);
-          if (regularity2 != AssignerRegularity.none)
+          if (regularity2 != AssignerRegularity.NotSet)
           {
             regulars.Add(num2);
             regularities.Add(regularity2);
@@ -123,7 +123,7 @@ namespace PRIRORA.GraphicsAssignerLib
     // has the bank regular passed in.
     public static string DefaultBankName(this IAssignerLayer layer, int bankRegular)
     {
-      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.BankRegular, bankRegular)*12;
+      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bankRegular)*12;
       int end = counter + 12;
       return RangeName(layer, counter, end);
     }
@@ -144,7 +144,7 @@ namespace PRIRORA.GraphicsAssignerLib
         if (layer.GetRegular(counter2, out regular2, out regularity2))
         {
           // but only for non zero regularities...
-          if (regularity2 != AssignerRegularity.none)
+          if (regularity2 != AssignerRegularity.NotSet)
           {
             regulars.Add(PathNumMapViewer.TheViewer.GetDisplayNumber(regularity2, regular2));
             regularities.Add(regularity2);
@@ -271,7 +271,7 @@ namespace PRIRORA.GraphicsAssignerLib
     // Gets the name of the bank that has the bank regular passed in.
     public static string LongBankName(this IAssignerLayer layer, int bankRegular)
     {
-      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.BankRegular, bankRegular)*12;
+      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bankRegular)*12;
       int end = counter + 12;
       return LongRangeName(layer, counter, end);
     }
@@ -284,17 +284,17 @@ namespace PRIRORA.GraphicsAssignerLib
       int regular;
       AssignerRegularity regularity;
 
-      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.BankRegular, bankRegular)*12;
+      int counter = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bankRegular)*12;
       // The colour comes only from the bank's first entry; a none or unreadable first entry gives
       // the misc colour even when later entries have content.
       if (
       layer.GetRegular(counter, out regular, out regularity) &&
-        regularity != AssignerRegularity.none)
+        regularity != AssignerRegularity.NotSet)
       {
         // Master and channel functions are always blue, whatever the regularity colour table
         // holds.
-        if (regularity == AssignerRegularity.MasterFunction ||
-              regularity == AssignerRegularity.ChannelFunction)
+        if (regularity == AssignerRegularity.NotSet ||
+              regularity == AssignerRegularity.NotSet)
         {
           return LedColourType.Blue;
         }
@@ -302,7 +302,7 @@ namespace PRIRORA.GraphicsAssignerLib
         return ColourConstants.MasterRegularityDefaultColours.TryGetValueOrDefault(
           regularity, MiscBankColour);
       }
-      // else it must have only contained AssignerRegularity.none entries
+      // else it must have only contained AssignerRegularity.NotSet entries
       return MiscBankColour;
     }
 

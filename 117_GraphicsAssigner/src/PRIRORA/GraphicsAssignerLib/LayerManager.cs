@@ -14,6 +14,7 @@ using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
+using GraphicsAssigner;
 
 namespace PRIRORA.GraphicsAssignerLib
 {
@@ -79,25 +80,25 @@ namespace PRIRORA.GraphicsAssignerLib
 				// as the TileId of factory layers.
 				ID = -1,
 				Name = @"Channels",
-				Regularities = new RegularityPair(AssignerRegularity.ChannelInRegular, AssignerRegularity.ChannelOutRegular).All,
+				Regularities = new RegularityPair(AssignerRegularity.PerChan, AssignerRegularity.PerDryChan).All,
 			},
 			new FactoryNode
 			{
 				ID = -2,
 				Name = @"Stems",
-				Regularities = new RegularityPair(AssignerRegularity.StemInRegular, AssignerRegularity.StemOutRegular).All,
+				Regularities = new RegularityPair(AssignerRegularity.PerStem, AssignerRegularity.PerDryStem).All,
 			},
 			new FactoryNode
 			{
 				ID = -3,
 				Name = @"Auxiliaries",
-				Regularities = new RegularityPair(AssignerRegularity.AuxInRegular, AssignerRegularity.AuxOutRegular).All
+				Regularities = new RegularityPair(AssignerRegularity.PerAux, AssignerRegularity.PerDryAux).All
 			},
 			new FactoryNode
 			{
 				ID = -4,
 				Name = @"Masters",
-				Regularities = new RegularityPair(AssignerRegularity.MasterInRegular, AssignerRegularity.MasterOutRegular).All
+				Regularities = new RegularityPair(AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster).All
 			},
 			new FactoryNode
 			{
@@ -105,7 +106,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				Name = @"VCAs",
 				Regularities = new[]
 				{
-					AssignerRegularity.VcaRegular
+					AssignerRegularity.PerVca
 				}
 			},
 			new FactoryNode
@@ -114,7 +115,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				Name = @"Matrix Channels",
 				Regularities = new[]
 				{
-					AssignerRegularity.MatrixOutputRegular
+					AssignerRegularity.PerMatrixChan
 				}
 			},
 			new FactoryNode
@@ -123,8 +124,8 @@ namespace PRIRORA.GraphicsAssignerLib
 				Name = @"TB/Solo Channels",
 				Regularities = new[]
 				{
-					AssignerRegularity.TbChanRegular,
-					AssignerRegularity.SoloChanRegular
+					AssignerRegularity.PerTalkbackChan,
+					AssignerRegularity.PerSoloChan
 				}
 			}
 		};
@@ -142,7 +143,7 @@ namespace PRIRORA.GraphicsAssignerLib
 						Name = @"DAW",
 						Regularities = new[]
 						{
-							AssignerRegularity.DawRegular
+							AssignerRegularity.PerDawChan
 						}
 					}
 				}
@@ -155,7 +156,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			Name = @"OSC",
 			Regularities = new[]
 			{
-				AssignerRegularity.OscRegular
+				AssignerRegularity.PerOscControlPath
 			}
 		};
 
@@ -296,7 +297,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// </summary>
 		public LayerManager()
 		{
-			m_layers.Add(@"Strips", new HomogeneousLayer(AssignerRegularity.StripStateRegular));
+			m_layers.Add(@"Strips", new HomogeneousLayer(AssignerRegularity.PerStrip));
 			HeterogeneousLayer emptyLayer = new HeterogeneousLayer();
 			// Twelve Empty slots make one full bank.
 			for (int i = 0; i < 12; i++)
@@ -312,40 +313,40 @@ namespace PRIRORA.GraphicsAssignerLib
 			{
 				if ((Flags & LayerManagerFlags.CreateFormattedLayerForChannels) != 0)
 				{
-					AddFormattedLayer(AssignerRegularity.ChannelInRegular);
-					AddFormattedLayer(AssignerRegularity.ChannelOutRegular);
+					AddFormattedLayer(AssignerRegularity.PerChan);
+					AddFormattedLayer(AssignerRegularity.PerDryChan);
 				}
-				AddFormattedLayer(AssignerRegularity.AuxInRegular);
-				AddFormattedLayer(AssignerRegularity.StemInRegular);
-				AddFormattedLayer(AssignerRegularity.MasterInRegular);
+				AddFormattedLayer(AssignerRegularity.PerAux);
+				AddFormattedLayer(AssignerRegularity.PerStem);
+				AddFormattedLayer(AssignerRegularity.PerMaster);
 				if (Options.Options.HasDryPaths)
 				{
-					AddFormattedLayer(AssignerRegularity.AuxOutRegular);
-					AddFormattedLayer(AssignerRegularity.StemOutRegular);
-					AddFormattedLayer(AssignerRegularity.MasterOutRegular);
+					AddFormattedLayer(AssignerRegularity.PerDryAux);
+					AddFormattedLayer(AssignerRegularity.PerDryStem);
+					AddFormattedLayer(AssignerRegularity.PerDryMaster);
 				}
 				if (Options.Options.HasTrackBusPaths)
 				{
-					AddFormattedLayer(AssignerRegularity.TrackBusRegular);
+					AddFormattedLayer(AssignerRegularity.PerTrackBus);
 				}
 				if (Options.Options.HasMixMinusPaths)
 				{
-					AddFormattedLayer(AssignerRegularity.MixMinusRegular);
+					AddFormattedLayer(AssignerRegularity.PerMixMinus);
 				}
 				if (Options.Options.SupportsOscControl)
 				{
-					AddFormattedLayer(AssignerRegularity.OscRegular);
+					AddFormattedLayer(AssignerRegularity.PerOscControlPath);
 				}
-				AddFormattedLayer(AssignerRegularity.VcaRegular);
-				m_layers.Add(@"FormattedPerMuteGroup", new HomogeneousLayer(AssignerRegularity.MuteGroupRegular));
+				AddFormattedLayer(AssignerRegularity.PerVca);
+				m_layers.Add(@"FormattedPerMuteGroup", new HomogeneousLayer(AssignerRegularity.PerMuteGroup));
 			}
 
 			if ((Flags & LayerManagerFlags.CreateTileLayersControl) != 0)
 			{
-				m_tileLayersControl = new AutoEventAssignerControl(@"TileLayersCtrl", AssignerRegularity.ChannelViewSolo);
+				m_tileLayersControl = new AutoEventAssignerControl(@"TileLayersCtrl", AssignerRegularity.PerConsole);
 				m_tileLayersControl.PrepareChanged += OnTileLayersPrepareChanged;
 				m_tileLayersControl.DisplayChanged += OnTileLayersDisplayChanged;
-				Assigner.TheAssigner.AssignByName(m_tileLayersControl, @"LayerPush", AssignerRegularity.InitialiseRegular, 0, 0, AssignerFunctionLocation.StateMachine);
+				Assigner.TheAssigner.AssignByName(m_tileLayersControl, @"LayerPush", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 			}
 
 			if ((Flags & LayerManagerFlags.CreateOverviewLayer) != 0)
@@ -353,9 +354,9 @@ namespace PRIRORA.GraphicsAssignerLib
 				m_overviewLayer = new OverviewLayer(true);
 				if ((Flags & LayerManagerFlags.CreateTileLayers) != 0)
 				{
-					AutoEventAssignerControl commandListener = new AutoEventAssignerControl("LayerManagerShowfileCommandStatusListener", AssignerRegularity.ChannelViewSolo);
+					AutoEventAssignerControl commandListener = new AutoEventAssignerControl("LayerManagerShowfileCommandStatusListener", AssignerRegularity.PerConsole);
 					commandListener.DisplayChanged += OnShowfileCommandStatusChanged;
-					Assigner.TheAssigner.AssignByName(commandListener, @"ShowfileCommandDetails", AssignerRegularity.ChannelState, 0, 0, AssignerFunctionLocation.Execute);
+					Assigner.TheAssigner.AssignByName(commandListener, @"ShowfileCommandDetails", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 					m_overviewLayer.OnLayerChanged += OnOverviewLayerChanged;
 					m_overviewLayer.OnLayerChanged += RefreshQueryLayer;
 					// If the overview is already populated, the handler is run once now so that
@@ -384,26 +385,26 @@ namespace PRIRORA.GraphicsAssignerLib
 			{
 				m_layers.Add(@"Output", new OutputLayer(false));
 
-				m_layers.Add(@"OutputPerVca", new OutputLayerPerRegularity(AssignerRegularity.VcaRegular));
+				m_layers.Add(@"OutputPerVca", new OutputLayerPerRegularity(AssignerRegularity.PerVca));
 				m_layers.Add(@"OutputPerAux", new OutputLayerAllAuxRegularities());
 				m_layers.Add(@"OutputPerMaster", new OutputLayerAllMasterRegularities());
 				m_layers.Add(@"OutputPerStem", new OutputLayerAllStemRegularities());
-				m_layers.Add(@"OutputPerMatrixChan", new OutputLayerPerRegularity(AssignerRegularity.MatrixOutputRegular));
-				m_layers.Add(@"OutputPerSoloChan", new OutputLayerPerRegularity(AssignerRegularity.SoloChanRegular));
+				m_layers.Add(@"OutputPerMatrixChan", new OutputLayerPerRegularity(AssignerRegularity.PerMatrixChan));
+				m_layers.Add(@"OutputPerSoloChan", new OutputLayerPerRegularity(AssignerRegularity.PerSoloChan));
 			}
 
 			if ((Flags & LayerManagerFlags.CreateMatrixLayers) != 0)
 			{
-				for (int no = AssignerRegularityHelper.Min(AssignerRegularity.MatrixRegular); no <= AssignerRegularityHelper.Max(AssignerRegularity.MatrixRegular); ++no)
+				for (int no = AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix); no <= AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix); ++no)
 				{
 					m_layers.Add(@"Matrix" + no.ToString(), new MatrixLayer(no));
 				}
 			}
 
-			m_queryPathLabelControl = new AutoEventAssignerControl(@"QueryPathLabel", AssignerRegularity.PortRegular);
+			m_queryPathLabelControl = new AutoEventAssignerControl(@"QueryPathLabel", AssignerRegularity.PerConsole);
 			m_queryPathLabelControl.DisplayChanged += OnQueryPathLabelChanged;
 
-			m_restrictToOneChannelViewControl = new AutoEventAssignerControl(@"LayerManagerRestrictToSingleChannelViewCtrl", AssignerRegularity.PortRegular);
+			m_restrictToOneChannelViewControl = new AutoEventAssignerControl(@"LayerManagerRestrictToSingleChannelViewCtrl", AssignerRegularity.PerConsole);
 
 
 			// Start off restricted to one channel view.
@@ -455,7 +456,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			int detectedTileId = 0;
 			// The start value is one above the largest bay regular, so any configured channel tile
 			// with a valid regular replaces it. The method returns 0 when no tile is found.
-			int maxBayRegular = AssignerRegularityHelper.Max(AssignerRegularity.BayRegular) + 1;
+			int maxBayRegular = AssignerRegularityHelper.Max(AssignerRegularity.PerBay) + 1;
 
 			foreach (TileConfig tc in configuredChanTiles)
 			{
@@ -493,9 +494,9 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// </summary>
 		private void CreateLayerSelectionBlocks()
 		{
-			m_tileInfoControl = new AutoEventAssignerControl(@"TileInfo_HelperCtrl", AssignerRegularity.ChannelViewSolo);
+			m_tileInfoControl = new AutoEventAssignerControl(@"TileInfo_HelperCtrl", AssignerRegularity.PerConsole);
 			m_tileInfoControl.DisplayChanged += OnTileInfoChanged;
-			Assigner.TheAssigner.AssignByName(m_tileInfoControl, @"Tile Information", AssignerRegularity.PortRegular, 0, 0, AssignerFunctionLocation.JumpTable);
+			Assigner.TheAssigner.AssignByName(m_tileInfoControl, @"Tile Information", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
 			m_configuredChanTiles = new List<Tuple<int, string>>();
 
@@ -592,7 +593,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
 					// Binding the label control triggers OnQueryPathLabelChanged, which renames
 					// any existing query layers.
-					Assigner.TheAssigner.AssignByName(m_queryPathLabelControl, @"PathLabel", regularity, regular, 0, AssignerFunctionLocation.Execute);
+					Assigner.TheAssigner.AssignByName(m_queryPathLabelControl, @"PathLabel", regularity, regular, 0, AssignerFunctionLocation.Here);
 
 					// Convert the query result into a list of LayerMetadata objects.
 					List<LayerMetadata> queryLayers = CreateQueryLayerMetadata(queryResult, copiedTileIdCopy);
@@ -613,7 +614,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				// Invalidate on-screen tile layers
 				foreach (LayerSelectionBlock layerBlock in m_layerSelectionBlockList)
 				{
-					layerBlock.CloneStub(true);
+					layerBlock.UpdateFromLayerLibrary(true);
 					layerBlock.m_swapBlock.SetSwapButtonState(!isValidQuery);
 				}
 			}
@@ -738,7 +739,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					s_bankToScreenFunctions[chanViewNum] = new AssignBankToScreenFunction(chanViewNum);
 					s_guiBankToScreenFunctions[chanViewNum] = new AssignGuiBankToScreen(chanViewNum, this);
 					s_tileIdCalledToScreenFunctions[chanViewNum] = new ReadonlyIntAssignerFunction(@"TileIdCalledToScreen",
-						AssignerRegularity.InitialiseRegular, 0, chanViewNum, s_tileIdOnChannelView[chanViewNum]);
+						AssignerRegularity.PerConsole, 0, chanViewNum, s_tileIdOnChannelView[chanViewNum]);
 				}
 			}
 		}
@@ -756,7 +757,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				return;
 			}
 
-			bool cleanUserLayers = args.CmdType != CommandType.WaitForSelf;
+			bool cleanUserLayers = args.CmdType != CommandType.WaitForConsoleConfig;
 
 			// User layers are cleaned only as the status changes from WaitForSelf to another
 			// command. A repeat of a non-wait command does nothing more.
@@ -794,13 +795,13 @@ namespace PRIRORA.GraphicsAssignerLib
 				CreateLayerSelectionBlocks();
 
 				// Create TileLayerHistory for both source and dest
-				m_tileConfigurationBlockList.Add(m_sourceTileHistory = new TileConfigurationBlock(@"Source.", 1, LayerType.Tile, this, true));
+				m_tileConfigurationBlockList.Add(m_sourceTileHistory = new TileConfigurationBlock(@"Source.", 1, LayerType.System, this, true));
 				m_tileConfigurationBlockList.Add(m_destTileHistory = new TileConfigurationBlock(@"Dest.", 1, LayerType.User, this, true));
 
 				// Popup source history for each screen
 				for (int screenNum = 1; screenNum <= s_maxChannelViews; screenNum++)
 				{
-					m_tileConfigurationBlockList.Add(new TileConfigurationBlock(@"PopupSource" + screenNum.ToString() + @".", screenNum, LayerType.Tile, this, false));
+					m_tileConfigurationBlockList.Add(new TileConfigurationBlock(@"PopupSource" + screenNum.ToString() + @".", screenNum, LayerType.System, this, false));
 				}
 
 				m_layerAssistant = new GraphicsAssigner.AssistantQueueDriveConverter(this);
@@ -809,14 +810,14 @@ namespace PRIRORA.GraphicsAssignerLib
 				// one, the layers are never saved or loaded.
 				if (Singleton<Project>.Instance.Client != null)
 				{
-					Singleton<Project>.Instance.Client.AddProjectItem(this);
+					Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
 					Singleton<Project>.Instance.Client.AddDataContractLz4Serialization(this, new List<Type> { typeof(LayersMemento) }, new LayerManagerDataContractResolver());
 				}
 
 				// create the layer metadata function if needed
 				if ((Flags & LayerManagerFlags.CreateLayerMetadataFunction) == LayerManagerFlags.CreateLayerMetadataFunction)
 				{
-					m_layerMetadataFunction = new LayerMetadataFunction(@"LayerManager.Metadata", AssignerRegularity.ChannelState);
+					m_layerMetadataFunction = new LayerMetadataFunction(@"LayerManager.Metadata", AssignerRegularity.PerConsole, 0, 0);
 				}
 
 				m_restrictToOneChannelViewControl.PrepareChanged += RestrictToOneChannelView_OnPrepareChanged;
@@ -849,7 +850,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		{
 			// When the control's output is not valid, the restriction is dropped. Display changes
 			// are then ignored until a valid prepare arrives.
-			m_restrictOutputValid = e.OutputValid == OutputValidity.Valid;
+			m_restrictOutputValid = e.OutputValid == OutputValidity.OutputValid;
 			if (!m_restrictOutputValid)
 			{
 				SetRestrictToOneChannelView(false);
@@ -914,7 +915,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					{
 						LayerSelectionBlock layersToRemove = m_layerSelectionBlockList.FirstOrDefault(l => l.TileId.Equals(tileIdToRemove));
 
-						layersToRemove?.DeploySymbol();
+						layersToRemove?.DeselectBankToScreenFunction();
 					}
 				}
 				else
@@ -928,7 +929,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					{
 						// Unlocking moves view 1's tile to view 2 only on a split screen. The last
 						// layer position moves with it, and view 1 is sent the Empty layer.
-						if (found && screenType == ScreenType.Split)
+						if (found && screenType == ScreenType.Main)
 						{
 							// the second channel view now needs to be shown
 							// the channel view 1 needs to be cleared
@@ -983,25 +984,25 @@ namespace PRIRORA.GraphicsAssignerLib
 				ConsoleHardwareConfigStore.OrderTileConfigs(ConsoleHardwareConfigStore.GetTileConfigs().Where(tc => tc.TileType.IsChannelTileType())))
 			{
 				// Default user layers for each channel tile
-				foreach (int userLayerRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.QueryRegular))
+				foreach (int userLayerRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLayer))
 				{
 					LayerMetadata userLayer = new LayerMetadata
 					{
 						TileId = tileConfig.Id,
 						LayerRegular = userLayerRegular,
 						LayerType = LayerType.User,
-						LayerColour = LedColourType.Default,
+						LayerColour = LedColourType.NotSet,
 						LayerId = s_userLayerMetadataName + @" " + tileConfig.Id.ToString() + @" " + userLayerRegular.ToString(),
 						LayerName = @"User " + userLayerRegular.ToString(),
 						Banks = new List<BankMetadata>()
 					};
 					SetBayRegular(tileConfig.Regular, userLayer.LayerId);
 
-					foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BankRegular))
+					foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
 					{
 						BankMetadata bank = new BankMetadata
 						{
-							BankColour = LedColourType.Default,
+							BankColour = LedColourType.NotSet,
 							BankName = string.Empty,
 							BankRegular = regular,
 							Regulars = new List<RegularAndRegularity>()
@@ -1104,10 +1105,10 @@ namespace PRIRORA.GraphicsAssignerLib
 				// With more than 12 paths, each change of regularity starts a new bank, so one
 				// bank never holds two regularities. This relies on the SortedList order grouping
 				// each regularity together.
-				AssignerRegularity lastRegularity = AssignerRegularity.Undefined;
+				AssignerRegularity lastRegularity = AssignerRegularity.NotSet;
 				foreach (RegularAndRegularity rr in sortedRegularsAndRegularities.Values)
 				{
-					if (lastRegularity == AssignerRegularity.Undefined)
+					if (lastRegularity == AssignerRegularity.NotSet)
 					{
 						lastRegularity = rr.Regularity;
 					}
@@ -1158,7 +1159,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
 				foreach (LayerSelectionBlock layerBlock in m_layerSelectionBlockList)
 				{
-					layerBlock.CloneStub(true);
+					layerBlock.UpdateFromLayerLibrary(true);
 				}
 			}
 		}
@@ -1193,7 +1194,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				int nextStartingBankIndex = i + 1;
 
 				// Create a metadata object for each regularity and for each bank in that regularity.
-				foreach (int regularity in AssignerRegularityHelper.AllRegulars(AssignerRegularity.QueryRegular))
+				foreach (int regularity in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLayer))
 				{
 					// Create metadata object for the query regular
 					LayerMetadata metadata = new LayerMetadata
@@ -1202,14 +1203,14 @@ namespace PRIRORA.GraphicsAssignerLib
 						LayerId = @"QUERY " + tileId.ToString() + @" " + regularity.ToString(),
 						LayerName = FormatQueryLayerName(regularity, m_queryChannelName),
 						LayerRegular = regularity,
-						LayerColour = LedColourType.Default,
-						LayerType = LayerType.Query,
+						LayerColour = LedColourType.NotSet,
+						LayerType = LayerType.Temporary,
 						Banks = new List<BankMetadata>()
 
 					};
 
 					// Create bank metadata for each bank of the query regularity.
-					foreach (int bankRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BankRegular))
+					foreach (int bankRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
 					{
 						// Combined bank indices 1..noOfBanks come from the input layer, and later
 						// ones come from the output layer. With 2 input banks, combined index 3
@@ -1246,13 +1247,13 @@ namespace PRIRORA.GraphicsAssignerLib
 							BankName = defaultBankName,
 							BankRegular = bankRegular,
 							BankColour = layerToUse.DefaultBankColour(bankIndex),
-							BankOnTile = (regularity == AssignerRegularityHelper.Min(AssignerRegularity.QueryRegular) && bankRegular == AssignerRegularityHelper.Min(AssignerRegularity.BankRegular)), // hardcoded to show banks on tile for Q_Regular at creation,
+							BankOnTile = (regularity == AssignerRegularityHelper.Min(AssignerRegularity.PerLayer) && bankRegular == AssignerRegularityHelper.Min(AssignerRegularity.PerBank)), // hardcoded to show banks on tile for Q_Regular at creation,
 							Regulars = bankContent
 						};
 
 						// if the bank name is empty then check for an empty bank and assign an
 						// appropriate name.
-						if (bank.BankRegular == AssignerRegularityHelper.Min(AssignerRegularity.BankRegular) && string.IsNullOrEmpty(bank.BankName))
+						if (bank.BankRegular == AssignerRegularityHelper.Min(AssignerRegularity.PerBank) && string.IsNullOrEmpty(bank.BankName))
 						{
 							bank.BankName = @"Empty";
 						}
@@ -1306,19 +1307,19 @@ namespace PRIRORA.GraphicsAssignerLib
 				List<LayerMetadata> layers = new List<LayerMetadata>();
 
 				// Create all the Tile layers for this particular factory layer
-				foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.QueryRegular))
+				foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLayer))
 				{
 					LayerMetadata layer = new LayerMetadata
 					{
 						TileId = node.ID,
 						LayerRegular = regular,
-						LayerType = LayerType.Tile,
+						LayerType = LayerType.System,
 						LayerId = s_systemLayerMetadataName + @" " + node.ID + @" " + regular,
 						Banks = new List<BankMetadata>()
 					};
 
 					// Populate each layer with banks
-					foreach (int bankRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BankRegular))
+					foreach (int bankRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
 					{
 						// When the paths are used up, the rest of the banks become 12 Empty slots,
 						// and nothing is read from the list.
@@ -1367,7 +1368,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					HeterogeneousLayer virtLayer = new HeterogeneousLayer(layer);
 
 					// Set the layer and bank *names* based on which ones are filled with programs.
-					layer.LayerColour = virtLayer.DefaultBankColour(AssignerRegularityHelper.Min(AssignerRegularity.BankRegular));
+					layer.LayerColour = virtLayer.DefaultBankColour(AssignerRegularityHelper.Min(AssignerRegularity.PerBank));
 					foreach (BankMetadata bankMetadata in layer.Banks)
 					{
 						bankMetadata.BankName = virtLayer.DefaultBankName(bankMetadata.BankRegular);
@@ -1401,7 +1402,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			// Add these layers to the memory so that we can save them out.
 			lock (m_layerMemoryLock)
 			{
-				m_layerMemory.RemoveAll(layer => layer.LayerType == LayerType.Tile);
+				m_layerMemory.RemoveAll(layer => layer.LayerType == LayerType.System);
 				m_layerMemory.AddRange(systemLayers);
 
 				SaveMemory();
@@ -1550,7 +1551,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// </summary>
 		/// <param name="tileId"></param>
 		/// <returns></returns>
-		internal SwapMetaData QuoteWindow(int tileId)
+		internal SwapMetaData GetSwappedLayerMetaData(int tileId)
 		{
 			SwapMetaData swapMetaDataObj;
 			if (!m_swapMetaDataMap.TryGetValue(tileId, out swapMetaDataObj))
@@ -1569,7 +1570,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// </summary>
 		/// <param name="tileId"></param>
 		/// <returns></returns>
-		internal List<LayerMetadata> ProcessQueue(int tileId)
+		internal List<LayerMetadata> UpdateLayerLibrary(int tileId)
 		{
 			// Query layers are returned for every tile except the tile that started the query,
 			// which keeps its user layers. With no query active, the user layers are returned.
@@ -1638,7 +1639,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			// Update any layer selection blocks that were using this tile.
 			foreach (LayerSelectionBlock layerBlock in m_layerSelectionBlockList.Where(l => l.TileId == channelTileId))
 			{
-				layerBlock.CloneStub(true);
+				layerBlock.UpdateFromLayerLibrary(true);
 			}
 		}
 
@@ -1744,7 +1745,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
 			foreach (LayerSelectionBlock layerBlock in m_layerSelectionBlockList)
 			{
-				layerBlock.CloneStub(true);
+				layerBlock.UpdateFromLayerLibrary(true);
 			}
 
 			// This sets the unsaved flag from informLayerBlocks. Passing false clears it.
@@ -1772,7 +1773,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			}
 
 			// Get the info for the specified tile
-			SwapMetaData swapMetaDataObj = QuoteWindow(tileId);
+			SwapMetaData swapMetaDataObj = GetSwappedLayerMetaData(tileId);
 
 			// If current layer is first swapped layer, then invalidate
 			if ((swapMetaDataObj.SwappedLayerId == layerId && swapMetaDataObj.SwappedBankRegular == bank.BankRegular && bank.IsEmpty) ||
@@ -1910,7 +1911,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				// Does it have the channel view corresponding to the new tile?
 				if (channelViewNum == ChannelViewNumToUseForScreenNumber(layerBlock.ScreenNum))
 				{
-					layerBlock.DeploySymbol();
+					layerBlock.DeselectBankToScreenFunction();
 				}
 			}
 
@@ -2059,7 +2060,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			{
 				// Check colours in case of swap
 				UpdateQueryInversion(layerBlock);
-				layerBlock.CloneStub(false);
+				layerBlock.UpdateFromLayerLibrary(false);
 			}
 		}
 		#endregion
@@ -2089,7 +2090,7 @@ namespace PRIRORA.GraphicsAssignerLib
 							// covers slots 0..11, bank 3 covers slots 24..35. The layer must hold
 							// at least bankNum * 12 regulars, otherwise the index goes out of
 							// range.
-							configuredPaths += (hLayer.Regulars[regNum].Regularity == AssignerRegularity.Undefined) ? 0 : 1;
+							configuredPaths += (hLayer.Regulars[regNum].Regularity == AssignerRegularity.NotSet) ? 0 : 1;
 						}
 						return configuredPaths;
 					}
@@ -2207,7 +2208,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
 					// A tile counts only when all of its user layers, one per QueryRegular, are
 					// empty. A tile with some of its layers filled is never used as a target.
-					if (sameTileLayers.Count == AssignerRegularityHelper.NumRegulars(AssignerRegularity.QueryRegular))
+					if (sameTileLayers.Count == AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerLayer))
 					{
 						return sameTileLayers;
 					}
@@ -2249,15 +2250,15 @@ namespace PRIRORA.GraphicsAssignerLib
 						if (storedMetadataFromPreviousRun != null)
 						{
 							// The memento has it, so put it in.
-							userLayer.CopyUserEditableData(storedMetadataFromPreviousRun, LedColourType.Default);
+							userLayer.CopyUserEditableData(storedMetadataFromPreviousRun, LedColourType.NotSet);
 							mappedLayerMetadatas.Add(storedMetadataFromPreviousRun); // mark it as mapped
 						}
 						else
 						{
 							// this user layer isn't stored in the project file, so clear it out (use the
 							// defaults).
-							userLayer.ResetUserEditableData(LedColourType.Default,
-								LedColourType.Default);
+							userLayer.ResetUserEditableData(LedColourType.NotSet,
+								LedColourType.NotSet);
 						}
 					}
 
@@ -2294,7 +2295,7 @@ namespace PRIRORA.GraphicsAssignerLib
 										similarLayerFromPreviousRun.TileId);
 
 									similarLayerFromPreviousRun.CopyUserEditableData(layerToMap,
-										LedColourType.Default);
+										LedColourType.NotSet);
 								}
 							}
 							// remove the mapped ones from the list.
@@ -2321,7 +2322,7 @@ namespace PRIRORA.GraphicsAssignerLib
 					// Pass SwapMetaData onto the appropriate holder
 					foreach (KeyValuePair<int, SwapMetaData> kvp in storedMetadata.SwapMetaDataDictionary)
 					{
-						SwapMetaData metaDataObj = QuoteWindow(kvp.Key);
+						SwapMetaData metaDataObj = GetSwappedLayerMetaData(kvp.Key);
 						metaDataObj.SetMetadata(kvp.Value);
 					}
 
@@ -2354,7 +2355,7 @@ namespace PRIRORA.GraphicsAssignerLib
 						ChooseLayerOnTile(metadata);
 
 						// Make sure the LayerSelectionBlock is up to date
-						layerBlock.CloneStub(true);
+						layerBlock.UpdateFromLayerLibrary(true);
 
 						// Try to set the default screen buttons
 						if (m_restrictedToOneChannelView)

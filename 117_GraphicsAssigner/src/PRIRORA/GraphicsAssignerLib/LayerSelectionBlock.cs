@@ -9,6 +9,7 @@ using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.Severity;
 using PRIRORA.GraphicsAssignerLib.Swap;
+using GraphicsAssigner;
 
 namespace PRIRORA.GraphicsAssignerLib
 {
@@ -53,16 +54,16 @@ namespace PRIRORA.GraphicsAssignerLib
             m_screenNum = ConsoleHardwareConfigStore.GetScreenGroupFromTileBayAsInt(m_bayRegular);
 
             m_nextLayerSwitchAssigner = new EventTriggerSwitchAssignerFunction(
-                "NextLayer", AssignerRegularity.Multiple, m_bayRegular, 0, new[] { "Next" }, NextLayer,
-                LedStatus.On, LedStatus.Off, null, LedColourType.RgbTriColour);
-            m_prevLayerSwitchAssigner = new EventTriggerSwitchAssignerFunction("PrevLayer", AssignerRegularity.Multiple,
-                m_bayRegular, 0, new[] { "Prev" }, PrevLayer, LedStatus.On, LedStatus.Off, null, LedColourType.RgbTriColour);
+                "NextLayer", AssignerRegularity.PerBay, m_bayRegular, 0, new[] { "Next" }, NextLayer,
+                LedStatus.On, LedStatus.Off, null, LedColourType.NotSet);
+            m_prevLayerSwitchAssigner = new EventTriggerSwitchAssignerFunction("PrevLayer", AssignerRegularity.PerBay,
+                m_bayRegular, 0, new[] { "Prev" }, PrevLayer, LedStatus.On, LedStatus.Off, null, LedColourType.NotSet);
 
             var swappedLayerMetaData = layerManager.GetSwappedLayerMetaData(tileId);
             m_swapBlock = new Swap.SwapSelectionBlock(this, m_bayRegular, ref swappedLayerMetaData);
 
-            m_bankToScreenSelectFunction = new SelectionFunction("BankToScreen", m_bayRegular, AssignerRegularity.Multiple,
-                0, false, false, LedColourType.RgbTriColour, null);
+            m_bankToScreenSelectFunction = new SelectionFunction("BankToScreen", m_bayRegular, AssignerRegularity.PerBay,
+                0, false, false, LedColourType.NotSet, null);
             m_bankToScreenSelectFunction.AddLegend("Screen");
             m_bankToScreenSelectFunction.OnSelect += OnBankToScreenSelect;
 
@@ -73,19 +74,19 @@ namespace PRIRORA.GraphicsAssignerLib
 
             m_layerCueFunction = new LayerCueFunction(m_bayRegular);
 
-            m_layerColorAssigner = new ReadonlyLedAssignerFunction("LayerColor", AssignerRegularity.Multiple, m_bayRegular, 0, LedStatus.Off, null, LedColourType.RgbTriColour);
+            m_layerColorAssigner = new ReadonlyLedAssignerFunction("LayerColor", AssignerRegularity.PerBay, m_bayRegular, 0, LedStatus.Off, null, LedColourType.NotSet);
 
             m_bankControls =
                 AssignerRegularityHelper.AllRegulars(
-                    AssignerRegularity.Normal | AssignerRegularity.InverseNormal | AssignerRegularity.Bay)
+                    AssignerRegularity.PerBank)
                     .Select(i => new GraphicsAssigner.BankControl(this, m_bayRegular, i)).ToArray();
 
             m_assignBankToTileFunction = new AssignBankToTileFunction(m_bayRegular);
 
-            m_selectedLayerBankFunc = new SelectedLayerBankFunction("SelectedLayerBankFunc", AssignerRegularity.Multiple, m_bayRegular, 0);
+            m_selectedLayerBankFunc = new SelectedLayerBankFunction("SelectedLayerBankFunc", AssignerRegularity.PerBay, m_bayRegular, 0);
 
             // the layer selection assign control
-            m_layerBankSelectionCtrl = new AutoEventAssignerControl("LayerSelectionCtrl", AssignerRegularity.Multiple, m_bayRegular, 0);
+            m_layerBankSelectionCtrl = new AutoEventAssignerControl("LayerSelectionCtrl", AssignerRegularity.PerBay, m_bayRegular, 0);
 
             m_layerBankSelectionCtrl.DisplayChanged += OnLayerBankSelectionDisplayChanged;
 
@@ -116,7 +117,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 return;
             }
             // Only non-clean called layers are recorded as the original for a swap.
-            if (m_calledLayer.LayerType != LayerType.Clean)
+            if (m_calledLayer.LayerType != LayerType.Temporary)
             {
                 m_swapBlock.StoreOriginalLayer(layerId, bankRegular);
                 m_layerManager.CleanGroup();
@@ -155,7 +156,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     // Bank position in the layer's lookup is the regular's index times 12, so the
                     // third bank regular (index 2) gives 24; the same formula is used in
                     // UpdateToCurrentLayer and the two must stay in step.
-                    index = AssignerRegularityHelper.ToIndex(AssignerRegularity.Normal | AssignerRegularity.InverseNormal | AssignerRegularity.Bay, m_calledBank.BankRegular) * 12;
+                    index = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, m_calledBank.BankRegular) * 12;
                 }
                 T.TraceEvent(TraceEventType.Information, 0, "BankToScreen: calling layer:{0} bank index: {1}", m_calledLayer.LayerId, index);
                 m_layerManager.AssignBankToScreen(m_bayRegular, new LayerPositionValueEventArgs(m_calledLayer.LayerId, index));
@@ -238,7 +239,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 // Wraps at both ends: stepping +1 from the last layer returns to 0, and -1 from
                 // the first goes to the last. An unknown current layer gives index -1, so Next
                 // lands on 0.
-                int index = RangeWrap.Wrap(GetLayerIndex(selectableLayers) + offset, 0, selectableLayers.Count - 1);
+                int index = RangeHelper.Wrap(GetLayerIndex(selectableLayers) + offset, 0, selectableLayers.Count - 1);
                 m_currentLayer = selectableLayers[index];
                 layerCueEventArgs = CreateCueArgs(selectableLayers, index);
                 T.TraceEvent(TraceEventType.Information, 0, "ChangeCuedLayerByOffset: changing to layer index {0}, name {1}", index, m_currentLayer.LayerName);
@@ -304,7 +305,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     // the previously called layer was clean; m_calledLayer is dereferenced here,
                     // so this relies on a bank already having been called once a tile bank exists
                     // on a later pass.
-                    bool newBankInNewLayerAndOldLayerWasNotClean = allLayer.LayerType != LayerType.Clean || m_calledLayer.LayerType == LayerType.Clean;
+                    bool newBankInNewLayerAndOldLayerWasNotClean = allLayer.LayerType != LayerType.Temporary || m_calledLayer.LayerType == LayerType.Temporary;
                     // Only the previously called bank loses its tile flag here, and only when
                     // releasing is allowed; the sweep below clears any other stray flags
                     // regardless.
@@ -366,7 +367,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 m_nextLayerSwitchAssigner.SetValidity(true);
                 m_prevLayerSwitchAssigner.SetValidity(true);
             }
-            m_layerColorAssigner.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, m_currentLayer.LayerColour, LedColourType.RgbTriColour));
+            m_layerColorAssigner.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, m_currentLayer.LayerColour, LedColourType.NotSet));
             m_layerCueFunction.SendToDisplays(layerCueEventArgs);
         }
 
@@ -380,8 +381,8 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 // Bank controls are indexed by the same regular-to-index mapping used to build
                 // m_bankControls, so each bank regular must fall in that range.
-                GraphicsAssigner.BankControl bankControl = m_bankControls[AssignerRegularityHelper.ToIndex(AssignerRegularity.Normal | AssignerRegularity.InverseNormal | AssignerRegularity.Bay, bank.BankRegular)];
-                bool isClean = m_currentLayer.LayerType == LayerType.Clean;
+                GraphicsAssigner.BankControl bankControl = m_bankControls[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank.BankRegular)];
+                bool isClean = m_currentLayer.LayerType == LayerType.Temporary;
                 if (bank == m_calledBank)
                 {
                     // A clean layer's called bank is shown as called even when empty; in other
@@ -416,7 +417,7 @@ namespace PRIRORA.GraphicsAssignerLib
             }
             // Index times 12 matches OnBankToScreenSelect; for the first bank regular the position
             // is 0, for the second 12.
-            var createLookupTable = new LayerPositionValueEventArgs(m_calledLayer.LayerId, AssignerRegularityHelper.ToIndex(AssignerRegularity.Normal | AssignerRegularity.InverseNormal | AssignerRegularity.Bay, m_calledBank.BankRegular) * 12);
+            var createLookupTable = new LayerPositionValueEventArgs(m_calledLayer.LayerId, AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, m_calledBank.BankRegular) * 12);
             m_assignBankToTileFunction.SendToDisplays(createLookupTable);
             if (m_bankToScreenSelectFunction.Selected) // If BankToScreen is selected, send changes to the display
             {
@@ -519,7 +520,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // All-empty lists show the first name only for a clean layer.
             if (layers.All(l => l.IsEmpty))
             {
-                if (layers[0].LayerType == LayerType.Clean)
+                if (layers[0].LayerType == LayerType.Temporary)
                 {
                     return new LayerCueEventArgs(new List<string> { layers[0].LayerName }, 0);
                 }

@@ -1,15 +1,7 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Types.Graphics;
 using PRIRORA.UtilsLib;
 using System.Linq;
-using ASControl = PRIRORA.NetworkTypes.Types.AudioSessiona.EventRecorder.Control;
-using BBCControl = PRIRORA.NetworkTypes.Types.Broadcasting.BroadcastCoverageControl;
-using DRControl = PRIRORA.NetworkTypes.Types.Dynamics.ControlType;
-using GPControl = PRIRORA.NetworkTypes.Types.GPioManager.ControlType;
-using MixerControl = PRIRORA.NetworkTypes.Types.Mixers.Control;
-using SyncControl = PRIRORA.NetworkTypes.Types.Synchronisation.ControlType;
-using TCAControl = PRIRORA.NetworkTypes.Types.TimeCodeAbstraction.TimeCodeGeneratorControl;
 
 namespace PRIRORA.GraphicsAssignerLib
 {
@@ -27,15 +19,15 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         private static readonly AssignerRegularity[] broadcasting = new AssignerRegularity[]
         {
-            AssignerRegularity.mcr_Mixer,
-            AssignerRegularity.mcr_TimeCodeGenerator,
-            AssignerRegularity.mcr_SyncReference,
-            AssignerRegularity.mcr_IRIS_DRCCTRL,
-            AssignerRegularity.mcr_BroadcastMonitor,
-            AssignerRegularity.mcr_BroadcastMonitorOutput,
-            AssignerRegularity.mcr_TimeCodeAbstraction
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerTrackBus,
+            AssignerRegularity.PerMixMinus,
+            AssignerRegularity.PerVca
         }
-            .Concat(Options.Options.HasDawControl ? new AssignerRegularity[] { AssignerRegularity.mcr_TransportControl } : new AssignerRegularity[0])
+            .Concat(Options.Options.HasDawControl ? new AssignerRegularity[] { AssignerRegularity.PerDawChan } : new AssignerRegularity[0])
             .ToArray();
 
         /// <summary>
@@ -44,21 +36,21 @@ namespace PRIRORA.GraphicsAssignerLib
         /// </summary>
         private static readonly AssignerRegularity[] live = new AssignerRegularity[]
         {
-            AssignerRegularity.mcr_Mixer,
-            AssignerRegularity.mcr_MixerOutput,
-            AssignerRegularity.mcr_TimeCodeGenerator,
-            AssignerRegularity.mcr_BroadcastCoverageControl,
-            AssignerRegularity.mcr_SyncReference,
-            AssignerRegularity.mcr_SyncConvertor,
-            AssignerRegularity.mcr_IRIS_DRCCTRL,
-            AssignerRegularity.mcr_IRIS_DRCCTRL_ProcChain,
-            AssignerRegularity.mcr_TimeCodeAbstraction,
-            AssignerRegularity.mcr_PerMatrixChannels,
-            AssignerRegularity.mcr_TimeCodeAbstractionGenerator,
-            AssignerRegularity.mcr_AudioSessionEventRecorder
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerDryChan,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerDryStem,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerDryAux,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerDryMaster,
+            AssignerRegularity.PerVca,
+            AssignerRegularity.PerMatrixChan,
+            AssignerRegularity.PerTalkbackChan,
+            AssignerRegularity.PerSoloChan
         }
-            .Concat(Options.Options.HasDawControl ? new AssignerRegularity[] { AssignerRegularity.mcr_TransportControl } : new AssignerRegularity[0])
-            .Concat(Options.Options.SupportsOscControl ? new AssignerRegularity[] { AssignerRegularity.mcr_GPOSetup } : new AssignerRegularity[0])
+            .Concat(Options.Options.HasDawControl ? new AssignerRegularity[] { AssignerRegularity.PerDawChan } : new AssignerRegularity[0])
+            .Concat(Options.Options.SupportsOscControl ? new AssignerRegularity[] { AssignerRegularity.PerOscControlPath } : new AssignerRegularity[0])
             .ToArray();
 
         protected override AssignerRegularity[] GetRegularities()

@@ -63,46 +63,46 @@ namespace PRIRORA.GraphicsAssignerLib
             tileNamesFunction = new TileNamesFunction(name + "ChannelTileIDsAndNames");
             selectTileFunction = new TileSelectFunction(this);
 
-            int layerCount = AssignerRegularityHelper.NumRegulars(AssignerRegularity.TileLayer);
+            int layerCount = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerLayer);
             layerColourFunctions = new LayerColourFunction[layerCount];
             layerNameFunctions = new LayerNameFunction[layerCount];
             layerEmptyFunctions = new LayerEmptyFunction[layerCount];
             selectLayerFunctions = new LayerSelectFunction[layerCount];
 
-            foreach (int layer in AssignerRegularityHelper.AllRegulars(AssignerRegularity.TileLayer))
+            foreach (int layer in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerLayer))
             {
-                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.TileLayer, layer);
+                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerLayer, layer);
                 layerColourFunctions[index] = new LayerColourFunction(this, layer);
                 layerNameFunctions[index] = new LayerNameFunction(this, layer);
                 layerEmptyFunctions[index] = new LayerEmptyFunction(this, layer);
                 selectLayerFunctions[index] = new LayerSelectFunction(this, layer);
             }
 
-            selectedLayerFunction = new SelectedItemFunction(name + "SelectedLayer", AssignerRegularity.None, 0, 0, selectLayerFunctions);
+            selectedLayerFunction = new SelectedItemFunction(name + "SelectedLayer", AssignerRegularity.PerConsole, 0, 0, selectLayerFunctions);
 
             string layerTypeName = this.name + "LayerType";
             LayerTypeFunction layerTypeFunction = new LayerTypeFunction(this, layerTypeName, initialLayerType);
             // These switches are not kept in fields. Only their construction, keyed by
             // layerTypeName, is needed.
-            new EnumToSwitch<LayerType>(layerTypeName, AssignerRegularity.None, 0, 0, this.name + "SelectSystemLayerType", new string[] { "Sys", "System Layers" }, LayerType.Sys, null, null, true, false);
-            new EnumToSwitch<LayerType>(layerTypeName, AssignerRegularity.None, 0, 0, this.name + "SelectUserLayerType", new string[] { "User", "User Layers" }, LayerType.User, null, null, true, false);
+            new EnumToSwitch<LayerType>(layerTypeName, AssignerRegularity.PerConsole, 0, 0, this.name + "SelectSystemLayerType", new string[] { "Sys", "System Layers" }, LayerType.System, AssignerFunctionLocation.Here, null, null, true);
+            new EnumToSwitch<LayerType>(layerTypeName, AssignerRegularity.PerConsole, 0, 0, this.name + "SelectUserLayerType", new string[] { "User", "User Layers" }, LayerType.User, AssignerFunctionLocation.Here, null, null, true);
 
-            int bankCount = AssignerRegularityHelper.NumRegulars(AssignerRegularity.TileBank);
+            int bankCount = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBank);
             bankColourFunctions = new BankColourFunction[bankCount];
             bankNameFunctions = new BankNameFunction[bankCount];
             bankEmptyFunctions = new BankEmptyFunction[bankCount];
             selectBankFunctions = new BankSelectFunction[bankCount];
 
-            foreach (int bank in AssignerRegularityHelper.AllRegulars(AssignerRegularity.TileBank))
+            foreach (int bank in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBank))
             {
-                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.TileBank, bank);
+                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank);
                 bankColourFunctions[index] = new BankColourFunction(this, bank);
                 bankNameFunctions[index] = new BankNameFunction(this, bank);
                 bankEmptyFunctions[index] = new BankEmptyFunction(this, bank);
                 selectBankFunctions[index] = new BankSelectFunction(this, bank);
             }
 
-            selectedBankFunction = new SelectedItemFunction(name + "SelectedBank", AssignerRegularity.None, 0, 0, selectBankFunctions);
+            selectedBankFunction = new SelectedItemFunction(name + "SelectedBank", AssignerRegularity.PerConsole, 0, 0, selectBankFunctions);
             sendBankToScreenFunction = new BankSendToScreenFunction(this);
             new BankEditFunction(this);
             new BankArrangeFunction(this);
@@ -147,7 +147,7 @@ namespace PRIRORA.GraphicsAssignerLib
             /// </summary>
             /// <param name="owner">The owner of the function</param>
             public TileSelectFunction(TileConfigurationBlock owner) :
-                base(owner.name + "SelectTile", AssignerRegularity.None, 0, 0, DisplayAs.Channel, null, int.MinValue, int.MaxValue, InputValidity.Input, OutputValidity.Output)
+                base(owner.name + "SelectTile", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsInt, null, int.MinValue, int.MaxValue, InputValidity.InputValid, OutputValidity.OutputValid)
             {
                 this.owner = owner;
             }
@@ -181,11 +181,11 @@ namespace PRIRORA.GraphicsAssignerLib
             /// <param name="name">The UI name token for this function</param>
             /// <param name="layerType">The Current LayerType</param>
             public LayerTypeFunction(TileConfigurationBlock owner, string name, LayerType layerType)
-                : base(new EnumValueEventArgs<LayerType>(layerType), new[] { LayerType.Sys, LayerType.User }, false)
+                : base(EnumValueEventArgs<LayerType>.GetEnumValueEventArgs(layerType), new[] { LayerType.System, LayerType.User }, false)
             {
                 this.owner = owner;
 
-                SetFunctions(new PRIRORA.GenericFunctionLib.EnumGenericAssignerFunction<LayerType>(name, AssignerRegularity.None, 0, 0, new string[] {"Type", "Layer Type"}, this, DisplayAs.LedColour),
+                SetFunctions(new PRIRORA.GenericFunctionLib.EnumGenericAssignerFunction<LayerType>(name, AssignerRegularity.PerConsole, 0, 0, new string[] {"Type", "Layer Type"}, this, DisplayAs.DisplayAsEnum),
                     new PRIRORA.GenericFunctionLib.NoGenericStorage(this),
                     new PRIRORA.GenericFunctionLib.NoGenericGrouping(this));
             }
@@ -207,7 +207,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public LayerColourFunction(TileConfigurationBlock owner, int layer)
-                : base(owner.name + "LayerColour", AssignerRegularity.TileLayer, layer, 0, DisplayAs.LedColour, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "LayerColour", AssignerRegularity.PerLayer, layer, 0, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -242,7 +242,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankColourFunction(TileConfigurationBlock owner, int bank)
-                : base(owner.name + "BankColour", AssignerRegularity.TileBank, bank, 0, DisplayAs.LedColour, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankColour", AssignerRegularity.PerBank, bank, 0, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -276,7 +276,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public LayerNameFunction(TileConfigurationBlock owner, int layer)
-                : base(owner.name + "LayerName", AssignerRegularity.TileLayer, layer, 0, DisplayAs.Text, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "LayerName", AssignerRegularity.PerLayer, layer, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -299,7 +299,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankNameFunction(TileConfigurationBlock owner, int bank)
-                : base(owner.name + "BankName", AssignerRegularity.TileBank, bank, 0, DisplayAs.Text, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankName", AssignerRegularity.PerBank, bank, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -322,7 +322,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public LayerSelectFunction(TileConfigurationBlock owner, int layer)
-                : base(owner.name + "SelectLayer", layer, AssignerRegularity.TileLayer, 0, false, false, LedColourType.Off, null)
+                : base(owner.name + "SelectLayer", layer, AssignerRegularity.PerLayer, 0, false, false, LedColourType.NotSet, null)
             {
                 this.owner = owner;
             }
@@ -344,7 +344,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private class SelectedItemFunction : AssignerFunction
         {
             public SelectedItemFunction(string name, AssignerRegularity regularity, int regular, int subRegular, IEnumerable<SelectionFunction> selectionFunctions)
-                : base(name, regularity, regular, subRegular, DisplayAs.Selection, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(name, regularity, regular, subRegular, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 foreach (SelectionFunction selectionFunction in selectionFunctions)
                 {
@@ -375,7 +375,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankSelectFunction(TileConfigurationBlock owner, int bank)
-                : base(owner.name + "SelectBank", bank, AssignerRegularity.TileBank, 0, false, false, LedColourType.Off, null)
+                : base(owner.name + "SelectBank", bank, AssignerRegularity.PerBank, 0, false, false, LedColourType.NotSet, null)
             {
                 this.owner = owner;
             }
@@ -401,14 +401,14 @@ namespace PRIRORA.GraphicsAssignerLib
             private LayerPositionValueEventArgs screenPosition;
 
             public BankSendToScreenFunction(TileConfigurationBlock owner)
-                : base(owner.name + "SendBankToScreen", AssignerRegularity.None, 0, 0, DisplayAs.Switch, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "SendBankToScreen", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
-                bankToScreenControl = new AutoEventAssignerControl(owner.name + "BankToScreenControl", AssignerRegularity.Gui, 0, 0);
+                bankToScreenControl = new AutoEventAssignerControl(owner.name + "BankToScreenControl", AssignerRegularity.PerConsole, 0, 0);
                 bankToScreenControl.DisplayChanged += new EventHandler<ValueEventArgs>(OnDisplayChanged);
                 // The control is assigned on the GUI location for this block's channel view.
                 // Screen position changes then come back through DisplayChanged.
-                Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignGuiBankToScreen", AssignerRegularity.None, 0, owner.channelViewNum, AssignerFunctionLocation.Gui);
+                Assigner.TheAssigner.AssignByName(bankToScreenControl, "AssignGuiBankToScreen", AssignerRegularity.PerConsole, 0, owner.channelViewNum, AssignerFunctionLocation.Here);
             }
 
             private bool IsSelectedBankEmpty
@@ -445,7 +445,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 SwitchValueEventArgs switchArgs = e as SwitchValueEventArgs;
                 if (switchArgs != null)
                 {
-                    if (switchArgs.SwitchValue == SwitchEventType.Press || switchArgs.SwitchValue == SwitchEventType.Click)
+                    if (switchArgs.SwitchValue == SwitchEventType.Press || switchArgs.SwitchValue == SwitchEventType.Press)
                     {
                         TileConfigurationBlock.Log.TraceEvent(TraceEventType.Verbose, 0, "TileConfigurationBlock with name \"{0}\" and channelview {1} called.", owner.name, owner.channelViewNum);
 
@@ -483,8 +483,8 @@ namespace PRIRORA.GraphicsAssignerLib
                 // switched off, so the user cannot send an empty bank to the screen.
                 if (IsSelectedBankEmpty)
                 {
-                    SetInputValidity(InputValidity.None, true);
-                    SetOutputValidity(OutputValidity.None, true);
+                    SetInputValidity(InputValidity.InputInvalid, true);
+                    SetOutputValidity(OutputValidity.OutputInvalid, true);
                     SendToDisplays(LedValueEventArgs.Off);
                     return;
                 }
@@ -494,14 +494,14 @@ namespace PRIRORA.GraphicsAssignerLib
                 // off.
                 if (screenPosition.LayerName == owner.layers[owner.selectedLayer - 1].LayerId && screenPosition.LayerIndex == (owner.selectedBank - 1) * 12)
                 {
-                    SetInputValidity(InputValidity.Input, true);
-                    SetOutputValidity(OutputValidity.Output, true);
+                    SetInputValidity(InputValidity.InputValid, true);
+                    SetOutputValidity(OutputValidity.OutputValid, true);
                     SendToDisplays(LedValueEventArgs.On);
                     return;
                 }
 
-                SetInputValidity(InputValidity.Input, true);
-                SetOutputValidity(OutputValidity.Output, true);
+                SetInputValidity(InputValidity.InputValid, true);
+                SetOutputValidity(OutputValidity.OutputValid, true);
                 SendToDisplays(LedValueEventArgs.Off);
             }
         }
@@ -514,7 +514,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private TileConfigurationBlock owner;
 
             public BankEditFunction(TileConfigurationBlock owner)
-                : base(owner.name + "BankEdit", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankEdit", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -543,7 +543,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankArrangeFunction(TileConfigurationBlock owner)
-                : base(owner.name + "BankArrange", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankArrange", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -572,7 +572,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankSideDropFunction(TileConfigurationBlock owner)
-                : base(owner.name + "BankSideDrop", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankSideDrop", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -601,7 +601,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public LayerSideDropFunction(TileConfigurationBlock owner)
-                : base(owner.name + "LayerSideDrop", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "LayerSideDrop", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -630,7 +630,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankDeleteFunction(TileConfigurationBlock owner)
-                : base(owner.name + "BankDelete", AssignerRegularity.None, 0, 0, DisplayAs.Delete, null, InputValidity.Input, OutputValidity.None, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankDelete", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankDelete, null, InputValidity.InputValid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -653,7 +653,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public LayerDragDropFunction(TileConfigurationBlock owner)
-                : base(owner.name + "LayerDragDrop", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "LayerDragDrop", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -682,7 +682,7 @@ namespace PRIRORA.GraphicsAssignerLib
             private readonly TileConfigurationBlock owner;
 
             public BankDragDropFunction(TileConfigurationBlock owner)
-                : base(owner.name + "BankDragDrop", AssignerRegularity.None, 0, 0, DisplayAs.DragDrop, null, InputValidity.Input, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankDragDrop", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBankCopy, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.owner = owner;
             }
@@ -709,7 +709,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private class LayerEmptyFunction : AssignerFunction
         {
             public LayerEmptyFunction(TileConfigurationBlock owner, int layer)
-                : base(owner.name + "LayerEmpty", AssignerRegularity.TileLayer, layer, 0, DisplayAs.Empty, null, InputValidity.None, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "LayerEmpty", AssignerRegularity.PerLayer, layer, 0, DisplayAs.DisplayAsBool, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 
@@ -724,7 +724,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private class BankEmptyFunction : AssignerFunction
         {
             public BankEmptyFunction(TileConfigurationBlock owner, int bank)
-                : base(owner.name + "BankEmpty", AssignerRegularity.TileBank, bank, 0, DisplayAs.Empty, null, InputValidity.None, OutputValidity.Output, DisplayUnits.None, LedColourType.Off, true)
+                : base(owner.name + "BankEmpty", AssignerRegularity.PerBank, bank, 0, DisplayAs.DisplayAsBool, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
             }
 
@@ -776,7 +776,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             if (tileId == TileId && layerType == this.layerType && layer == selectedLayer)
             {
-                bankColourFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.TileBank, bank)].SendToDisplays(new EnumValueEventArgs<LedColourType>(colour));
+                bankColourFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank)].SendToDisplays(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(colour));
             }
         }
 
@@ -810,7 +810,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             if (tileId == TileId && layerType == this.layerType && layer == selectedLayer)
             {
-                bankNameFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.TileBank, bank)].SendToDisplays(new TextValueEventArgs(bankName));
+                bankNameFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank)].SendToDisplays(new TextValueEventArgs(bankName));
             }
         }
 
@@ -844,7 +844,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             if (tileId == TileId && layerType == this.layerType)
             {
-                layerColourFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.TileLayer, layer)].SendToDisplays(new EnumValueEventArgs<LedColourType>(colour));
+                layerColourFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerLayer, layer)].SendToDisplays(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(colour));
             }
         }
 
@@ -866,7 +866,7 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             if (tileId == TileId && layerType == this.layerType)
             {
-                layerNameFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.TileLayer, layer)].SendToDisplays(new TextValueEventArgs(layerName));
+                layerNameFunctions[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerLayer, layer)].SendToDisplays(new TextValueEventArgs(layerName));
             }
         }
 
@@ -886,7 +886,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 SelectTile(userTileId);
             }
-            else if (layerType == LayerType.Sys)
+            else if (layerType == LayerType.System)
             {
                 SelectTile(systemTileId);
             }
@@ -917,7 +917,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         {
                             TileId = layerManager.NavigateDialog();
                         }
-                        else if (layerType == LayerType.Sys)
+                        else if (layerType == LayerType.System)
                         {
                             TileId = layerManager.CopyActivity();
                         }
@@ -932,7 +932,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         case LayerType.User:
                             tileNamesFunction.SendTiles(layerManager.GetConfiguredChanTileIdAndNames());
                             break;
-                        case LayerType.Sys:
+                        case LayerType.System:
                             tileNamesFunction.SendTiles(layerManager.GetFactoryTileIdAndNames());
                             break;
                     }
@@ -943,8 +943,8 @@ namespace PRIRORA.GraphicsAssignerLib
 
                     foreach (LayerMetadata layer in layers)
                     {
-                        int i = AssignerRegularityHelper.ToIndex(AssignerRegularity.TileLayer, layer.LayerRegular);
-                        layerColourFunctions[i].SendToDisplays(new EnumValueEventArgs<LedColourType>(layer.LayerColour));
+                        int i = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerLayer, layer.LayerRegular);
+                        layerColourFunctions[i].SendToDisplays(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(layer.LayerColour));
                         layerNameFunctions[i].SendToDisplays(new TextValueEventArgs(layer.LayerName));
                         layerEmptyFunctions[i].SendToDisplays(BoolValueEventArgs.GetBoolValueEventArgs(layer.IsEmpty));
                     }
@@ -957,14 +957,14 @@ namespace PRIRORA.GraphicsAssignerLib
                 // must therefore have been loaded by an earlier full refresh.
                 foreach (LayerMetadata layer in layers)
                 {
-                    int i = AssignerRegularityHelper.ToIndex(AssignerRegularity.TileLayer, layer.LayerRegular);
+                    int i = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerLayer, layer.LayerRegular);
                     if (layer.LayerRegular == selectedLayer)
                     {
                         this.selectLayerFunctions[i].Selected = true;
                         foreach (BankMetadata bank in layer.Banks)
                         {
-                            int j = AssignerRegularityHelper.ToIndex(AssignerRegularity.TileBank, bank.BankRegular);
-                            bankColourFunctions[j].SendToDisplays(new EnumValueEventArgs<LedColourType>(bank.BankColour));
+                            int j = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBank, bank.BankRegular);
+                            bankColourFunctions[j].SendToDisplays(EnumValueEventArgs<LedColourType>.GetEnumValueEventArgs(bank.BankColour));
                             bankNameFunctions[j].SendToDisplays(new TextValueEventArgs(bank.BankName));
                             bankEmptyFunctions[j].SendToDisplays(BoolValueEventArgs.GetBoolValueEventArgs(bank.IsEmpty));
 
@@ -1024,7 +1024,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 userTileId = TileId;
             }
-            else if (layerType == LayerType.Sys)
+            else if (layerType == LayerType.System)
             {
                 systemTileId = TileId;
             }
@@ -1304,7 +1304,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     {
                         if (bank.BankRegular == selectedBank)
                         {
-                            HeterogeneousLayer.TestRegistry(bank.Regulars, index, regulars);
+                            HeterogeneousLayer.OverwriteAt(bank.Regulars, index, regulars);
                             layerManager.FreeAddin(TileId, layer, bank);
                             return;
                         }
@@ -1340,11 +1340,11 @@ namespace PRIRORA.GraphicsAssignerLib
                         // The range 0 to 11 covers all 12 regular positions of a bank, the same
                         // count used for the screen offset.
                         this.ClearRegulars(layer, bank, Enumerable.Range(0, 12).ToList());
-                        bank.BankColour = LedColourType.Empty;
+                        bank.BankColour = LedColourType.NotSet;
                         bank.BankName = string.Empty;
                     }
 
-                    layer.LayerColour = LedColourType.Empty;
+                    layer.LayerColour = LedColourType.NotSet;
                     layer.LayerName = "User " + layer.LayerRegular.ToString();
                     #endregion
                 }
@@ -1355,7 +1355,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         if (container.BankRegulars.IndexOf(bank.BankRegular) >= 0)
                         {
                             this.ClearRegulars(layer, bank, Enumerable.Range(0, 12).ToList());
-                            bank.BankColour = LedColourType.Empty;
+                            bank.BankColour = LedColourType.NotSet;
                             bank.BankName = string.Empty;
                         }
                         else if ((bank.BankRegular == selectedBank) && (pages.Count > 0))
@@ -1374,7 +1374,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private void ClearRegulars(LayerMetadata layer, BankMetadata bank, List<int> indexes)
         {
             // Each cleared bank is stored right away. UpdateAction follows once after all deletes.
-            HeterogeneousLayer.ListXmlFile(bank.Regulars, indexes);
+            HeterogeneousLayer.SetEmpty(bank.Regulars, indexes);
             layerManager.FreeAddin(TileId, layer, bank);
         }
 

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Assigner;
+using static PRIRORA.AssignerLib.Assigner;
 using PRIRORA.Severity;
 
 namespace PRIRORA.GraphicsAssignerLib.Layers
@@ -19,15 +19,15 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         /// The option flags are read once, when the type initialises, so changing them later does
         /// not change these arrays.
         /// </summary>
-        private static readonly AssignerRegularity[] broadcastRegularities = new AssignerRegularity[] { AssignerRegularity.REG_LDI_BB_INPUT } //Location matters here (BB before 75)
-            .Concat(Options.Options.HasDawControl ? new [] { AssignerRegularity.REG_USBDEV_INPUT } : new AssignerRegularity[0]).ToArray();
+        private static readonly AssignerRegularity[] broadcastRegularities = new AssignerRegularity[] { AssignerRegularity.PerChan } //Location matters here (BB before 75)
+            .Concat(Options.Options.HasDawControl ? new [] { AssignerRegularity.PerDawChan } : new AssignerRegularity[0]).ToArray();
         /// <summary>
         /// The optional regularities are appended after the fixed ones, so the fixed entries keep
         /// their positions whatever options are enabled.
         /// </summary>
-        private static readonly AssignerRegularity[] regularities = new AssignerRegularity[] { AssignerRegularity.REG_LDI_BB_INPUT, AssignerRegularity.REG_ENG_INPUT, AssignerRegularity.REG_OSC_INPUT }
-            .Concat(Options.Options.HasDawControl ? new[] { AssignerRegularity.REG_USBDEV_INPUT } : new AssignerRegularity[0])
-            .Concat(Options.Options.SupportsOscControl ? new[] { AssignerRegularity.REG_OSC_INPUT_2 } : new AssignerRegularity[0]).ToArray();
+        private static readonly AssignerRegularity[] regularities = new AssignerRegularity[] { AssignerRegularity.PerChan, AssignerRegularity.PerTalkbackChan, AssignerRegularity.PerToneBus }
+            .Concat(Options.Options.HasDawControl ? new[] { AssignerRegularity.PerDawChan } : new AssignerRegularity[0])
+            .Concat(Options.Options.SupportsOscControl ? new[] { AssignerRegularity.PerOscControlPath } : new AssignerRegularity[0]).ToArray();
 
         public InputLayer( bool padded = false )
             : base(padded)

@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Assigner;
+using static PRIRORA.AssignerLib.Assigner;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.GraphicsAssignerLib.Layers
@@ -14,9 +14,9 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         /// <summary>
         /// The broadcast family adds the VCA and monitor outputs but has no stem outputs.
         /// </summary>
-        private static readonly AssignerRegularity[] broadcastRegularities = new AssignerRegularity[] { AssignerRegularity.REG_MAIN_OUTPUT, AssignerRegularity.REG_REMOTE_MAIN_OUTPUT, AssignerRegularity.REG_ALT_OUTPUT, AssignerRegularity.REG_MON_OUTPUT, AssignerRegularity.REG_REMOTE_ALT_OUTPUT, AssignerRegularity.REG_VCA };
-        private static readonly AssignerRegularity[] regularities = new AssignerRegularity[] { AssignerRegularity.REG_MAIN_OUTPUT, AssignerRegularity.REG_MAIN_OUTPUT_STEM, AssignerRegularity.REG_ALT_OUTPUT, AssignerRegularity.REG_ALT_OUTPUT_STEM,
-                                                                                            AssignerRegularity.REG_REMOTE_MAIN_OUTPUT, AssignerRegularity.REG_REMOTE_MAIN_OUTPUT_STEM, AssignerRegularity.REG_VCA, AssignerRegularity.REG_LIF_OUTPUT_STEM, AssignerRegularity.REG_LIF_OUTPUT_MICAMP };
+        private static readonly AssignerRegularity[] broadcastRegularities = new AssignerRegularity[] { AssignerRegularity.PerStem, AssignerRegularity.PerMaster, AssignerRegularity.PerAux, AssignerRegularity.PerTrackBus, AssignerRegularity.PerMixMinus, AssignerRegularity.PerVca };
+        private static readonly AssignerRegularity[] regularities = new AssignerRegularity[] { AssignerRegularity.PerStem, AssignerRegularity.PerDryStem, AssignerRegularity.PerAux, AssignerRegularity.PerDryAux,
+                                                                                            AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster, AssignerRegularity.PerVca, AssignerRegularity.PerMatrixChan, AssignerRegularity.PerSoloChan };
 
         //! Constructor
         public OutputLayer(bool padded = false)
@@ -49,7 +49,7 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         /// <summary>
         /// This order has the bus entry ahead of its stem entry.
         /// </summary>
-        private static readonly AssignerRegularity[] auxRegularities = new AssignerRegularity[] { AssignerRegularity.REG_ALT_OUTPUT, AssignerRegularity.REG_ALT_OUTPUT_STEM }; // Location matters here (bus before stem)
+        private static readonly AssignerRegularity[] auxRegularities = new AssignerRegularity[] { AssignerRegularity.PerAux, AssignerRegularity.PerDryAux }; // Location matters here (bus before stem)
         /// <summary>
         /// Padding is always on here, because every regularity listed shares one UI configuration.
         /// </summary>
@@ -79,7 +79,7 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         /// <summary>
         /// This order has the bus entry ahead of its stem entry.
         /// </summary>
-        private static readonly AssignerRegularity[] masterRegularities = new AssignerRegularity[] { AssignerRegularity.REG_REMOTE_MAIN_OUTPUT, AssignerRegularity.REG_REMOTE_MAIN_OUTPUT_STEM };		// Location matters here (bus before stem)
+        private static readonly AssignerRegularity[] masterRegularities = new AssignerRegularity[] { AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster };		// Location matters here (bus before stem)
         public OutputLayerAllMasterRegularities()
             : base(true) // All Master regulars will share the same ui config
         {
@@ -105,7 +105,7 @@ namespace PRIRORA.GraphicsAssignerLib.Layers
         /// <summary>
         /// This order has the bus entry ahead of its stem entry.
         /// </summary>
-        private static readonly AssignerRegularity[] stemRegularities = new AssignerRegularity[] { AssignerRegularity.REG_MAIN_OUTPUT, AssignerRegularity.REG_MAIN_OUTPUT_STEM };// Location matters here (bus before stem)
+        private static readonly AssignerRegularity[] stemRegularities = new AssignerRegularity[] { AssignerRegularity.PerStem, AssignerRegularity.PerDryStem };// Location matters here (bus before stem)
         public OutputLayerAllStemRegularities()
             : base(true) // All Stem regulars will share the same ui config
         {

@@ -34,7 +34,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 		
 		public SwapManager()
 		{
-			foreach(var aBay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bay))
+			foreach(var aBay in ConsoleHardwareConfigStore.GetTileConfigs().Where(tile => tile.TileType.IsChannelTileType()).Select(tile => tile.Regular))
 			{
 				var aTileId = ConsoleHardwareConfigStore.GetTileIdFromBayRegular(aBay);
 				// Bays without a tile id get no swap function and no entry in the clone table, so
@@ -45,12 +45,12 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 					continue;
 				}
 
-				toTileFunctionTable[aTileId.Value] = new SwapTileFunction("SwapPressTile", AssignerRegularity.Bay, aBay);
+				toTileFunctionTable[aTileId.Value] = new SwapTileFunction("SwapPressTile", AssignerRegularity.PerBay, aBay, 0);
 				var aSingleChannelTileConsole = ConsoleHardwareConfigStore.IsSingleChannelTileConsole();
 				// Swap press tiles below a screen, and every tile on a single channel tile
 				// console, start disabled.
 				if (IsTileBelowScreen(aTileId.Value) || aSingleChannelTileConsole)
-					toTileFunctionTable[aTileId.Value].SetEnable(FunctionEnableState.Disable);
+					toTileFunctionTable[aTileId.Value].SetEnable(FunctionEnableState.Disabled);
 				if (IsTileBelowScreen(aTileId.Value))
 				{
 					// If several tiles sit below the same screen group, the last one enumerated
@@ -70,8 +70,8 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 
 		public void CreateSwapModeFunctions()
 		{
-			var aSwapModeFunction = new SwapModeFunction("SwapModeFunction", AssignerRegularity.PathAllLocations, 0, 0);
-			var aSwapModeControl = new AutoEventAssignerControl("SwapModeControl", AssignerRegularity.AutoEvent, 0, 0);
+			var aSwapModeFunction = new SwapModeFunction("SwapModeFunction", AssignerRegularity.PerConsole, 0, 0);
+			var aSwapModeControl = new AutoEventAssignerControl("SwapModeControl", AssignerRegularity.PerConsole, 0, 0);
 			aSwapModeControl.DisplayChanged += OnSwapModeChanged;
 			Assigner.TheAssigner.Assign(aSwapModeControl, aSwapModeFunction.GenericAssignerFunction);
 		}
@@ -86,18 +86,18 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 			}
 
 			Trace.TraceEvent(TraceEventType.Information, 0, "SwapMode set to {0}", aSwapMode.EnumValue);
-			foreach(var aBay in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bay))
+			foreach(var aBay in ConsoleHardwareConfigStore.GetTileConfigs().Where(tile => tile.TileType.IsChannelTileType()).Select(tile => tile.Regular))
 			{
 				// Bank swap points the swap point at the tile group, preset swap at the bank
 				// group.
-				var aFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId(Dict, AssignerRegularity.Bay, aBay, 0));
+				var aFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId(Dict, AssignerRegularity.PerBay, aBay, 0));
 				string aToEnd;
 				switch(aSwapMode.EnumValue)
 				{
-					case SwapMode.BankSwap:
+					case SwapMode.Bank:
 						aToEnd = Root;
 						break;
-					case SwapMode.PresetSwap:
+					case SwapMode.Tile:
 						aToEnd = Active;
 						break;
 					default:
@@ -106,7 +106,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 						throw new ArgumentOutOfRangeException();
 				}
 
-				var aToName = new FunctionGroupId(aToEnd, AssignerRegularity.Bay, aBay, 0);
+				var aToName = new FunctionGroupId(aToEnd, AssignerRegularity.PerBay, aBay, 0);
 				aFunctionGroup.Swap(Dest, aToName);
 			}
 		}
@@ -173,7 +173,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 				if(IsTileIdInLeftScreenGroup(keyValuePair.Key) != aIsOnLeftScreen)
 					continue;
 
-				keyValuePair.Value.SetEnable(FunctionEnableState.Enable);
+				keyValuePair.Value.SetEnable(FunctionEnableState.Enabled);
 				ValueEventArgs aValue;
 				// Both the tile under the screen and the pressed tile light up; the other tiles in
 				// that group go off.
@@ -206,7 +206,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 				// with their LEDs off.
 				if(IsTileBelowScreen(toTileFunction.Key))
 				{
-					toTileFunction.Value.SetEnable(FunctionEnableState.Disable);
+					toTileFunction.Value.SetEnable(FunctionEnableState.Disabled);
 				}
 			}
 			RestoreSwapDictionary(aIsOnLeftScreen);

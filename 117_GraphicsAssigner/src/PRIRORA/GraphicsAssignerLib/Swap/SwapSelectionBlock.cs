@@ -24,10 +24,10 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 			m_swapMetaData = swapMetaData;
 
 			swapBank = new EventTriggerSwitchAssignerFunction( "CallSwapBank",
-				AssignerRegularity.SwapBank, bayNumber, 0, new[] { "SWAP" }, ToggleSwap, null, null, LedStatus.Off, LedColourType.RED );
+				AssignerRegularity.PerBay, bayNumber, 0, new[] { "SWAP" }, ToggleSwap, null, null, LedStatus.Off, LedColourType.Red );
 
 			swapAll = new PressReleaseFunction( "CallSwapAllTiles",
-				AssignerRegularity.SwapBank, bayNumber, 0 ) { OnPressed = SwapAll };
+				AssignerRegularity.PerBay, bayNumber, 0 ) { OnPressed = SwapAll };
 
 			// Both functions start invalid and unlit until a swap target is assigned.
 			SetSwapButtonState( false );
@@ -83,9 +83,9 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 		private readonly PressReleaseFunction swapAll;
 
 		private readonly SwapMetaData m_swapMetaData;
-		private static readonly LedValueEventArgs colorBlinking = LedValueEventArgs.Create( LedStatus.Blinking, LedColourType.Yellow, LedColourType.RED );
+		private static readonly LedValueEventArgs colorBlinking = LedValueEventArgs.Create( LedStatus.Flash, LedColourType.Yellow, LedColourType.Red );
 
-		private static readonly LedValueEventArgs colorEnabled = LedValueEventArgs.Create( LedStatus.On, LedColourType.Yellow, LedColourType.RED );
+		private static readonly LedValueEventArgs colorEnabled = LedValueEventArgs.Create( LedStatus.On, LedColourType.Yellow, LedColourType.Red );
 
 		private static readonly LedValueEventArgs colorOff = LedValueEventArgs.Off;
 
@@ -114,7 +114,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 			// stays put.
 			if( !string.IsNullOrEmpty( layerId ) )
 			{
-				LayerSelectionBlock.ViewControl( layerId, bankRegular );
+				LayerSelectionBlock.SetCuedLayerIndex( layerId, bankRegular );
 			}
 		}
 

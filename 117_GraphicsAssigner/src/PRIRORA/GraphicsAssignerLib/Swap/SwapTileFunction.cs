@@ -7,7 +7,7 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 	public class SwapTileFunction : DisableableAssignerFunction
 	{
 		public SwapTileFunction( string name, AssignerRegularity regularity, int regular, int index )
-			: base( name, regularity, regular, index, DisplayAs.Button, LedValueEventArgs.Off, InputValidity.Button, OutputValidity.Button, DisplayUnits.Straight, LedColourType.RED )
+			: base( name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red )
 		{
 		}
 
@@ -25,21 +25,21 @@ namespace PRIRORA.GraphicsAssignerLib.Swap
 				default:
 					return;
 
-				case SwitchEventType.OnDown:
+				case SwitchEventType.Press:
 					// OnDown toggles: it asks to swap when the tile LED is currently off, and to
 					// swap back when lit.
 					swapper = ( (LedValueEventArgs) LastDisplayedValue ).LedStatus == LedStatus.Off;
 					break;
 
-				case SwitchEventType.OnUp:
+				case SwitchEventType.On:
 					swapper = true;
 					break;
 
-				case SwitchEventType.OffUp:
+				case SwitchEventType.Off:
 					swapper = false;
 					break;
 
-				case SwitchEventType.OffDown:
+				case SwitchEventType.Release:
 					return;
 			}
 

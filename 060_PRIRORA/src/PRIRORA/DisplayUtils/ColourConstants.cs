@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.DisplayUtils
+{
+    /// <summary>
+    /// The colour tables of the displays. No file gives a colour to any regularity, so the table of
+    /// default colours of master regularities is empty, and every regularity takes the default that
+    /// its caller asks for.
+    /// </summary>
+    public static class ColourConstants
+    {
+        /// <summary>
+        /// The colour a bank of paths of a master regularity is shown in, keyed by the regularity.
+        /// </summary>
+        public static readonly IDictionary<AssignerRegularity, LedColourType> MasterRegularityDefaultColours =
+            new Dictionary<AssignerRegularity, LedColourType>();
+    }
+}
