@@ -19,15 +19,15 @@ namespace PRIRORA.GraphicsAssignerLib
 
         public BankNameFunction(string layerName, int bank, bool longName)
             : base(layerName + ".BankName",
-                AssignerRegularity.GlobalRegularity,
+                AssignerRegularity.PerConsole,
                 0,
                 bank,
-                DisplayAs.Text,
+                DisplayAs.DisplayAsString,
                 null,
-                InputValidity.InputOnly,
-                OutputValidity.OutputOnly,
-                DisplayUnits.None,
-                LedColourType.OperatorDependent,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
             m_bank = bank;

@@ -18,13 +18,13 @@ namespace PRIRORA.GraphicsAssignerLib
         private readonly AssignerRegularity m_busRegularity;
 
         public BusPagesFunction(string name, AssignerRegularity regularity, int regular, int index, 
-            AssignerRegularity busRegularity, int pageSize, LedColourType funcColour = LedColourType.OperatorDependent)
+            AssignerRegularity busRegularity, int pageSize, LedColourType funcColour = LedColourType.NotSet)
             : base(name, regularity, regular, index,
-                DisplayAs.Integer,
+                DisplayAs.DisplayAsInt,
                 new IntValueEventArgs(0),
-                InputValidity.InputOnly,
-                OutputValidity.OutputOnly,
-                DisplayUnits.None,
+                InputValidity.InputValid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
                 funcColour, true)
         {
             m_busRegularity = busRegularity;

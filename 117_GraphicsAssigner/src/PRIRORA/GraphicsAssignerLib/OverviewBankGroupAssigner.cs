@@ -24,8 +24,8 @@ namespace PRIRORA.GraphicsAssignerLib
             base.Show(preamble + "  ");
         }
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("OverviewBankGroupAssigner");
-        private static readonly FunctionGroupId s_blankFunctionGroupId = new FunctionGroupId("BlankOverviewFunctions", AssignerRegularity.BlankOverviewFunctions, 0, 0);
-        private const AssignerRegularity ControlRegularity = AssignerRegularity.OverviewStrip;
+        private static readonly FunctionGroupId s_blankFunctionGroupId = new FunctionGroupId("BlankOverviewFunctions", AssignerRegularity.PerConsole, 0, 0);
+        private const AssignerRegularity ControlRegularity = AssignerRegularity.PerStrip;
         private static readonly int s_firstControlRegular = 1;
         private static readonly int s_numControls = 12;
         private const int ControlIndex = 0;
@@ -147,7 +147,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     for (int reg = s_firstControlRegular; reg <= s_numControls; reg++, layerIndex++)
                     {
                         ControlGroupId controlGroupId = new ControlGroupId(m_controlGroupName, ControlRegularity, reg, ControlIndex);
-                        if (info.Layer != null && info.Layer.GetRegular(layerIndex, out int index, out AssignerRegularity regularity) && regularity != AssignerRegularity.Undefined)
+                        if (info.Layer != null && info.Layer.GetRegular(layerIndex, out int index, out AssignerRegularity regularity) && regularity != AssignerRegularity.NotSet)
                         {
                             var functionGroupId = new FunctionGroupId(m_functionGroupName, regularity, index, 0);
                             GroupManager.Instance.Assign(controlGroupId, functionGroupId);

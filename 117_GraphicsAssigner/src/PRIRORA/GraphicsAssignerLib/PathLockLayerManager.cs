@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.NetworkTypes;
+using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.GraphicsAssignerLib

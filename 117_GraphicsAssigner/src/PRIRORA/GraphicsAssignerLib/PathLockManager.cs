@@ -31,7 +31,7 @@ namespace PRIRORA.GraphicsAssignerLib
         static readonly SeverityTraceSource trace = new SeverityTraceSource("PathLockManager", SourceLevels.Warning);
         #endregion SeverityTraceSource
 
-        private const AssignerRegularity LockAllRegularity = AssignerRegularity.Path;
+        private const AssignerRegularity LockAllRegularity = AssignerRegularity.PerChan;
         private const int LockAllRegular = 1;
         /// <summary>
         /// Keyed by surface strip; only locked strips have an entry, so an unlocked strip is absent
@@ -47,7 +47,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// The (Unassigned, 0) pair is the only value treated as unlocked; any other regularity or
         /// regular counts as a lock.
         /// </summary>
-        private static readonly RegularityRegularValueEventArgs unlockedValue = new RegularityRegularValueEventArgs(AssignerRegularity.Unassigned, 0);
+        private static readonly RegularityRegularValueEventArgs unlockedValue = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
         private OnPathLock onPathLock;
         public event OnPathLock OnPathLockEvent
@@ -89,15 +89,15 @@ namespace PRIRORA.GraphicsAssignerLib
             LayerManager.OnTileLayerUpdated += TileLayerUpdated;
 
             /// Create the controls
-            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Strip))
+            foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerStrip))
             {
                 var currentLockControl = new EventAssignerControl("PathLockFunctions.PathLockedCtrl",
-                    AssignerRegularity.Strip, regular, 0);
+                    AssignerRegularity.PerStrip, regular, 0);
                 // Hook DisplayChanged before assigning, so the display value sent on assignment is
                 // already caught and stored.
                 currentLockControl.DisplayChanged += LockPathCtrl_DisplayChanged;
                 Assigner.TheAssigner.AssignByName(currentLockControl, "PathLockFunctions.PathLockedFunc",
-                    AssignerRegularity.Strip, regular, 0, AssignerFunctionLocation.NetworkControl);
+                    AssignerRegularity.PerStrip, regular, 0, AssignerFunctionLocation.AudioServer);
 
                 // Add throws on a duplicate key, so AllRegulars must yield each strip once.
                 lockControls.Add(regular, currentLockControl);
@@ -171,8 +171,8 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private bool IsValidStrip(int strip)
         {
-            return strip >= AssignerRegularityHelper.Min(AssignerRegularity.Strip)
-                && strip <= AssignerRegularityHelper.Max(AssignerRegularity.Strip);
+            return strip >= AssignerRegularityHelper.Min(AssignerRegularity.PerStrip)
+                && strip <= AssignerRegularityHelper.Max(AssignerRegularity.PerStrip);
         }
 
         /// Is a surface strip locked to *anything*
@@ -224,8 +224,8 @@ namespace PRIRORA.GraphicsAssignerLib
 
         public bool GetLockedPath(int indexIntoLayer, int bayRegular, out AssignerRegularity lockedPathRegularity, out int lockedPathRegular)
         {
-            if (bayRegular >= AssignerRegularityHelper.Min(AssignerRegularity.Bank1)
-                && bayRegular <= AssignerRegularityHelper.Max(AssignerRegularity.Bank1))
+            if (bayRegular >= AssignerRegularityHelper.Min(AssignerRegularity.PerBay)
+                && bayRegular <= AssignerRegularityHelper.Max(AssignerRegularity.PerBay))
             {
                 // The layer index wraps every 12 screen strips, so index 14 on bay 2 gives screen
                 // strip 2, offset 12, surface strip 15.
@@ -235,7 +235,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
                 if (!IsStripLocked(surfaceStrip))
                 {
-                    lockedPathRegularity = AssignerRegularity.Unassigned;
+                    lockedPathRegularity = AssignerRegularity.NotSet;
                     lockedPathRegular = 0;
 
                     return false;
@@ -253,7 +253,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // Reached when the bay is outside the Bank1 range, with the same unlocked outputs as a
             // free strip.
-            lockedPathRegularity = AssignerRegularity.Unassigned;
+            lockedPathRegularity = AssignerRegularity.NotSet;
             lockedPathRegular = 0;
             return false;
         }
@@ -285,8 +285,8 @@ namespace PRIRORA.GraphicsAssignerLib
                 return;
             }
 
-            if (strip < AssignerRegularityHelper.Min(AssignerRegularity.Strip)
-                || strip > AssignerRegularityHelper.Max(AssignerRegularity.Strip))
+            if (strip < AssignerRegularityHelper.Min(AssignerRegularity.PerStrip)
+                || strip > AssignerRegularityHelper.Max(AssignerRegularity.PerStrip))
             {
                 System.Console.WriteLine("Invalid strip {0}", strip);
                 return;
@@ -317,8 +317,8 @@ namespace PRIRORA.GraphicsAssignerLib
                 return;
             }
 
-            if (strip < AssignerRegularityHelper.Min(AssignerRegularity.Strip)
-                || strip > AssignerRegularityHelper.Max(AssignerRegularity.Strip))
+            if (strip < AssignerRegularityHelper.Min(AssignerRegularity.PerStrip)
+                || strip > AssignerRegularityHelper.Max(AssignerRegularity.PerStrip))
             {
                 System.Console.WriteLine("Invalid strip {0}", strip);
                 return;
@@ -339,18 +339,18 @@ namespace PRIRORA.GraphicsAssignerLib
 
         private void LockAllCmd()
         {
-            foreach (int strip in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Strip))
+            foreach (int strip in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerStrip))
             {
                 // Locks every strip to Path 1, the same pair as LockAllRegularity and
                 // LockAllRegular.
-                LockStripToPath(strip, AssignerRegularity.Path, 1);
+                LockStripToPath(strip, AssignerRegularity.PerChan, 1);
             }
             ListCmd();
         }
 
         private void UnlockAllCmd()
         {
-            foreach (int strip in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Strip))
+            foreach (int strip in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerStrip))
             {
                 UnlockStrip(strip);
             }
@@ -361,11 +361,11 @@ namespace PRIRORA.GraphicsAssignerLib
         {
             // Steps by 5 from the lowest strip, so with a minimum of 1 it locks 1, 6, 11 and so
             // on.
-            for (int strip = AssignerRegularityHelper.Min(AssignerRegularity.Strip);
-                strip <= AssignerRegularityHelper.Max(AssignerRegularity.Strip);
+            for (int strip = AssignerRegularityHelper.Min(AssignerRegularity.PerStrip);
+                strip <= AssignerRegularityHelper.Max(AssignerRegularity.PerStrip);
                 strip += 5)
             {
-                LockStripToPath(strip, AssignerRegularity.Path, 1);
+                LockStripToPath(strip, AssignerRegularity.PerChan, 1);
             }
             ListCmd();
         }
