@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.DisplayUtils
@@ -13,6 +15,16 @@ namespace PRIRORA.DisplayUtils
         public static string FullDisplayName( this PathMainSoloFeedPoint value )
         {
             return value.ToDescription();
+        }
+
+        /// <summary>
+        /// Returns the two character name for the specified solo feed point: the initials of the first two
+        /// words of its display name (Pre Fader: PF, Pre Tone/TB: PT).
+        /// </summary>
+        public static string TwoCharDisplayName( this PathMainSoloFeedPoint value )
+        {
+            var words = value.ToDescription().Split( new[] { ' ', '/' }, StringSplitOptions.RemoveEmptyEntries );
+            return string.Concat( words.Take( 2 ).Select( word => word[0] ) );
         }
 
         /// <summary>

@@ -1895,6 +1895,26 @@ namespace PRIRORA.DeviceManagement
 			}
 		}
 
+		/// <summary>
+		/// Adds n motorised faders numbered from 0: each has its touch input, its position output and
+		/// motor enable, and the controller that joins them.
+		/// </summary>
+		protected void AddFaders(int n)
+		{
+			lock (m_controlLockObj)
+			{
+				for (int faderIndex = 0; faderIndex < n; faderIndex++)
+				{
+					var faderMotorEnable = new FaderMotorEnable(this, faderIndex);
+					var faderPositionOutput = new FaderPositionOutput(this, faderIndex);
+					m_faderMotorEnables.Add(faderMotorEnable);
+					m_faderPositionOutputs.Add(faderPositionOutput);
+					m_faderTouches.Add(new TileInput());
+					m_faderControllers.Add(new FaderController(faderIndex, faderMotorEnable, faderPositionOutput));
+				}
+			}
+		}
+
 		protected void AddAnalogueMeters(int n)
 		{
 			lock (m_controlLockObj)

@@ -33,13 +33,13 @@ namespace PRIRORA.USBTiles
         /// </summary>
         public DualDisplayEncoderPositionAssignerControl(string name, AssignerRegularity regularity, int regular, int index,
             TileInput encoderDelta, RgbLed rgbLed, IDisplaysLegendOrValue bitmapDisplay = null)
-            : base(name, regularity, regular, index, encoderDelta, rgbLed, bitmapDisplay, allowPrepareWithNoLed: false)
+            : base(name, regularity, regular, index, encoderDelta, rgbLed, bitmapDisplay)
         {
         }
 
         public DualDisplayEncoderPositionAssignerControl(string name, AssignerRegularity regularity, int regular, int index,
             TileInput encoderDelta, RgbLed rgbLed, IEnumerable<IDisplaysLegendOrValue> bitmapDisplays)
-            : base(name, regularity, regular, index, encoderDelta, rgbLed, bitmapDisplays, allowPrepareWithNoLed: false)
+            : base(name, regularity, regular, index, encoderDelta, rgbLed, bitmapDisplays)
         {
         }
         #endregion
@@ -47,7 +47,7 @@ namespace PRIRORA.USBTiles
         #region Private Properties
         private bool IgnoreCalls
         {
-            get { return m_ledPrepareEventArgs != null  &&  m_ledPrepareEventArgs.OutputValid == OutputValidity.Valid; }
+            get { return m_ledPrepareEventArgs != null  &&  m_ledPrepareEventArgs.OutputValid == OutputValidity.OutputValid; }
         }
         #endregion
 

@@ -361,7 +361,7 @@ namespace PRIRORA.USBTiles
             {
                 // Only invalid output is handled here: the bar area is blanked. Valid prepare data
                 // is picked up lazily by DisplayValue.
-                if (args.OutputValid != OutputValidity.Valid)
+                if (args.OutputValid != OutputValidity.OutputValid)
                 {
                     var bitmap = BitmapDisplay.Bitmap;
                     if (bitmap != null)
@@ -386,7 +386,7 @@ namespace PRIRORA.USBTiles
                     // The zero mark is reset before the new law is built, so a range that no
                     // longer spans zero draws no stale zero mark.
                     m_zeroPos = null;
-                    m_law = LawBuilder.MakeMeALaw(m_prepareEventArgs);
+                    m_law = LawBuilder.MakeMeALaw(m_prepareEventArgs, 1);
 
                     RealPrepareEventArgs real = m_prepareEventArgs as RealPrepareEventArgs;
                     if (real != null && real.TravelMin <= 0 && real.TravelMax >= 0)
@@ -411,7 +411,7 @@ namespace PRIRORA.USBTiles
                 }
                 // Nothing is drawn until prepare data has arrived and the output is valid, because
                 // the law and the bar type both come from that data.
-                if (bitmap == null || m_prepareEventArgs == null || m_prepareEventArgs.OutputValid != OutputValidity.Valid)
+                if (bitmap == null || m_prepareEventArgs == null || m_prepareEventArgs.OutputValid != OutputValidity.OutputValid)
                 {
                     return;
                 }
@@ -428,36 +428,25 @@ namespace PRIRORA.USBTiles
                         // it.
                         switch (m_prepareEventArgs.DisplayAs) //Draw the type of bargraph requested by the path assigner
                         {
-                            case DisplayAs.Fader:
-                            case DisplayAs.Balance:
-                            case DisplayAs.BalanceDelay:
-                            case DisplayAs.OppositeWidth:
-                            case DisplayAs.OppositeInvertedWidth:
-                            case DisplayAs.Edit:
-                            case DisplayAs.EditModifiable:
-                            case DisplayAs.Chasing:
-                            case DisplayAs.Gain:
-                            case DisplayAs.Trim:
-                            case DisplayAs.Level:
-                            case DisplayAs.SendLevel:
-                            case DisplayAs.Delay:
-                            case DisplayAs.Frequency:
-                            case DisplayAs.Threshold:
-                            case DisplayAs.Ratio:
-                            case DisplayAs.MakeUpGain:
+                            case DisplayAs.DisplayAsGain:
+                            case DisplayAs.DisplayAsAnalogueLevel:
+                            case DisplayAs.DisplayAsDbFS:
+                            case DisplayAs.DisplayAsDelay:
+                            case DisplayAs.DisplayAsFreq:
+                            case DisplayAs.DisplayAsPercentRatio:
                                 // Scaling by width minus one keeps the bar inside the last column.
                                 // A control position of 1.0 on a 100 pixel bar gives a length of
                                 // 99.
                                 int barLength = (int)(controlPosition * (m_stripTileBitmapDisplayControl.ValueBarGraphWidth - 1));
                                 bitmap.DrawGainBar(barLength, m_zeroPos, X, Y, Width, Height);
                                 break;
-                            case DisplayAs.PanLeft:
-                            case DisplayAs.PanRight:
+                            case DisplayAs.DisplayAsPanLeftRight:
+                            case DisplayAs.DisplayAsPanFrontRear:
                                 int panLength = (int)(controlPosition * (m_stripTileBitmapDisplayControl.ValueBarGraphWidth - 1));
                                 bitmap.DrawPannerBar(panLength, m_zeroPos, X, Y, Width, Height);
                                 break;
-                            case DisplayAs.SymmetricWidth:
-                            case DisplayAs.SymmetricWidthFrontRear:
+                            case DisplayAs.DisplayAsPanWidth:
+                            case DisplayAs.DisplayAsPanDepth:
                             {
                                 // Abs is taken before the integer cast and the result is doubled,
                                 // so the bar width is always even and the bar stays centred. With
@@ -471,8 +460,7 @@ namespace PRIRORA.USBTiles
                                 bitmap.DrawPannerWidthBar(width, isInverted, X, Y + 1, Width, Height - 2);
                                 break;
                             }
-                            case DisplayAs.SymmetricWidthCentreZero:
-                            case DisplayAs.SymmetricWidthCentreZeroFrontRear:
+                            case DisplayAs.DisplayAsPanDivergence:
                             {
                                 // One pixel at each side is left out of the usable width, matching
                                 // the Y + 1 and Height - 2 inset used when the bar is drawn.
@@ -569,7 +557,7 @@ namespace PRIRORA.USBTiles
             // The string is cleared on every prepare. When the output is valid, the redraw waits
             // for the display event that brings the new text. When it is not valid, the line is
             // redrawn at once without it.
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -582,7 +570,7 @@ namespace PRIRORA.USBTiles
         private void PathNumber_PrepareChanged(object sender, PrepareEventArgs e)
         {
             m_pathNumber = string.Empty;
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -595,7 +583,7 @@ namespace PRIRORA.USBTiles
         private void PathFormat_PrepareChanged(object sender, PrepareEventArgs e)
         {
             m_pathFormat = string.Empty;
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -611,7 +599,7 @@ namespace PRIRORA.USBTiles
             // be refilled by its display event. Otherwise the blank name is shown straight away.
             m_pathName = string.Empty;
 
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -630,7 +618,7 @@ namespace PRIRORA.USBTiles
         private void SoloBus1_PrepareChanged(object sender, PrepareEventArgs e)
         {
             m_soloBusStrings[0] = string.Empty;
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -643,7 +631,7 @@ namespace PRIRORA.USBTiles
         private void SoloBus2_PrepareChanged(object sender, PrepareEventArgs e)
         {
             m_soloBusStrings[1] = string.Empty;
-            if (e != null && e.OutputValid == OutputValidity.Valid)
+            if (e != null && e.OutputValid == OutputValidity.OutputValid)
             {
                 return;
             }
@@ -657,7 +645,7 @@ namespace PRIRORA.USBTiles
         {
             // Only an invalid output resets the deallocated flag. A valid output keeps it until a
             // display event sets it.
-            if (e != null && e.OutputValid != OutputValidity.Valid)
+            if (e != null && e.OutputValid != OutputValidity.OutputValid)
             {
                 m_dspDeallocated = false;
                 DisplayPathName();
@@ -671,7 +659,7 @@ namespace PRIRORA.USBTiles
         {
             // Only an invalid output resets the recall protection flag. A valid output keeps it
             // until a display event sets it.
-            if (e != null && e.OutputValid != OutputValidity.Valid)
+            if (e != null && e.OutputValid != OutputValidity.OutputValid)
             {
                 m_recallProtected = false;
                 DoDrawLegend();
@@ -700,7 +688,7 @@ namespace PRIRORA.USBTiles
 
             // Stale output blanks the value line before the redraw, so no old value is left
             // visible.
-            if (m_outputValid == OutputValidity.Stale)
+            if (m_outputValid == OutputValidity.OutputInvalid)
             {
                 //Blank the value legend area
                 BitmapDisplay.Bitmap.FillRectangle(TileBitmap.OffBrush, ValueLegendX, ValueLegendY, ValueLegendWidth, ValueLegendHeight);
@@ -743,7 +731,7 @@ namespace PRIRORA.USBTiles
             ChannelNameOptionDisplayValueEventArgs cnodveArgs = e as ChannelNameOptionDisplayValueEventArgs;
             if (cnodveArgs != null)
             {
-                string cnodString = DisplayStrings.ChannelNameOptionPriorityStack.GetChannelNameOptionDerivedString(cnodveArgs);
+                string cnodString = DisplayUtils.DisplayStrings.ChannelNameOptionPriorityStack.GetChannelNameOptionDerivedString(cnodveArgs);
                 if (cnodString != null)
                 {
                     // The format suffix is added after a space only when it is not empty. A null
@@ -880,7 +868,7 @@ namespace PRIRORA.USBTiles
             }
             // Only the values 1 and 2 are valid here, because the string array holds exactly two
             // entries.
-            if (args.EnumValue == PathMainSoloFeedPoint.SoloFeedPointNone)
+            if (args.EnumValue == PathMainSoloFeedPoint.NoFeed)
             {
                 //No feed point is assigned, so clear the solo string.
                 m_soloBusStrings[solo1Solo2 - 1] = string.Empty;

@@ -7,12 +7,11 @@ using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.Utils;
 using PRIRORA.UtilsLib;
-using PRIRORA.Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.DeviceManagement;
 using PRIRORA.DeviceManagement.AssignerControls;
 using PRIRORA.DeviceManagement.IO.Leds;
 using PRIRORA.NetworkTypes;
-using PRIRORA.TalbeVik.Value;
 using Switch = PRIRORA.DeviceManagement.AssignerControls.PressModesAssignerControlCreator.Modes;
 
 namespace PRIRORA.USBTiles.Live
@@ -38,7 +37,7 @@ namespace PRIRORA.USBTiles.Live
         private const int SwitchesCount = 125;
 
         public ChanTile(int tileId, TileManager tileManager, int bayRegular)
-            : base(tileId, TileType.ChannelTile, tileManager, 0.8 /* width */, 1 /*height*/, 0.88
+            : base(tileId, TileType.LiveChannel, tileManager, 0.8 /* width */, 1 /*height*/, 0.88
                 /* Maximum Depth (front of tile to furthest extent of monitor) */)
         {
             // MonoLedWords
@@ -68,14 +67,14 @@ namespace PRIRORA.USBTiles.Live
 
             // Strip regulars are numbered from 1 across the whole console, twelve per bay, so this
             // tile's strips run from bayToken to bayToken + 11. For example, the bay two above
-            // AssignerRegularity.Bay.Min() gets 2 * 12 + 1 = 25, which gives strips 25 to 36.
+            // AssignerRegularity.PerBay.Min() gets 2 * 12 + 1 = 25, which gives strips 25 to 36.
             // FillTileValueEventArgs and AddTestFunctions repeat this formula and must stay in
             // step with it.
-            int bayToken = (bayRegular - AssignerRegularity.Bay.Min()) * NumStrips + 1;
+            int bayToken = (bayRegular - AssignerRegularity.PerBay.Min()) * NumStrips + 1;
             // m_lcdBitmapDisplays[NumStrips] is display 12, the first one after the twelve strip
             // displays. The wrapper below shares it out across the 12 strips by strip index.
             MenuTileBitmapDisplayControl menuTileBitmapDisplayControl =
-                new MenuTileBitmapDisplayControl(this, "ChanTile.Side.Menu.BitmapDisplay", AssignerRegularity.Bay,
+                new MenuTileBitmapDisplayControl(this, "ChanTile.Side.Menu.BitmapDisplay", AssignerRegularity.PerBay,
                     bayRegular, 0, m_lcdBitmapDisplays[NumStrips], true);
             MultiStripMenuTileBitmapDisplayControlWrapper multiStripMenuTileBitmapDisplayControlWrapper =
                 new MultiStripMenuTileBitmapDisplayControlWrapper(NumStrips, menuTileBitmapDisplayControl);
@@ -96,19 +95,19 @@ namespace PRIRORA.USBTiles.Live
                 //Push Switches Adding Top Left FP
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.TopLeftFPSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.TopLeftFPSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 // Push Switch Label
                 IMenuTileBitmapDisplayControl menuTileLcdDisplay =
                     multiStripMenuTileBitmapDisplayControlWrapper.GetStripWrapperControl(index);
                 AddControl(
-                    new FPButtonLabelAssignerControl("ChanTile.Strip.TopLeftFPSwitch.Label", AssignerRegularity.Strip,
+                    new FPButtonLabelAssignerControl("ChanTile.Strip.TopLeftFPSwitch.Label", AssignerRegularity.PerStrip,
                         index + bayToken, 0, menuTileLcdDisplay, FPButtonLabelAssignerControl.Location.TopLeft
                     ));
 
@@ -129,20 +128,20 @@ namespace PRIRORA.USBTiles.Live
                 //Push Switches Adding Bot Left FP
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.BottomLeftFPSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.BottomLeftFPSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 // Push Switch Label
                 IMenuTileBitmapDisplayControl menuTileLcdDisplay =
                     multiStripMenuTileBitmapDisplayControlWrapper.GetStripWrapperControl(index);
                 AddControl(
-                    new FPButtonLabelAssignerControl("ChanTile.Strip.BottomLeftFPSwitch.Label", AssignerRegularity.Strip,
-                        index + bayToken, 0, menuTileLcdDisplay, FPButtonLabelAssignerControl.Location.BotLeft
+                    new FPButtonLabelAssignerControl("ChanTile.Strip.BottomLeftFPSwitch.Label", AssignerRegularity.PerStrip,
+                        index + bayToken, 0, menuTileLcdDisplay, FPButtonLabelAssignerControl.Location.BottomLeft
                     ));
 
                 switchesOffset += 8;
@@ -160,20 +159,20 @@ namespace PRIRORA.USBTiles.Live
                 //Push Switches Adding Bot Right FP
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.BottomRightFPSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.BottomRightFPSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 // Push Switch Label
                 IMenuTileBitmapDisplayControl menuTileLcdDisplay =
                     multiStripMenuTileBitmapDisplayControlWrapper.GetStripWrapperControl(index);
                 AddControl(
-                    new FPButtonLabelAssignerControl("ChanTile.Strip.BottomRightFPSwitch.Label", AssignerRegularity.Strip,
-                        index + bayToken, 0, menuTileLcdDisplay, FPButtonLabelAssignerControl.Location.BotRight
+                    new FPButtonLabelAssignerControl("ChanTile.Strip.BottomRightFPSwitch.Label", AssignerRegularity.PerStrip,
+                        index + bayToken, 0, menuTileLcdDisplay, FPButtonLabelAssignerControl.Location.BottomRight
                     ));
 
                 switchesOffset += 8;
@@ -186,7 +185,7 @@ namespace PRIRORA.USBTiles.Live
                 IMenuTileBitmapDisplayControl menuTileLcdDisplay =
                     multiStripMenuTileBitmapDisplayControlWrapper.GetStripWrapperControl(index);
                 AddControl(
-                    new FPGroupLabelAssignerControl("ChanTile.Strip.FPLabel", AssignerRegularity.Strip,
+                    new FPGroupLabelAssignerControl("ChanTile.Strip.FPLabel", AssignerRegularity.PerStrip,
                         index + bayToken, 0, menuTileLcdDisplay));
             }
 
@@ -200,12 +199,12 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.SelectSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.SelectSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 switchesOffset += 8;
@@ -222,12 +221,12 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.SoloSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.SoloSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 switchesOffset += 8;
@@ -244,12 +243,12 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.QSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.QSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.NonSticky,
+                        Switch.PressHold,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 switchesOffset += 8;
@@ -266,12 +265,12 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.MuteSwitch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.MuteSwitch", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_pushSwitches[switchesOffset], m_rgbLeds[rgbLedsOffset],
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 switchesOffset += 8;
@@ -287,7 +286,7 @@ namespace PRIRORA.USBTiles.Live
             for(int index = 0; index < NumStrips; ++index)
             {
                 stripLcdBitmapDisplayControls[index] =
-                    new LiveStripLcdBitmapDisplayControl(this, "ChanTile.Strip.BitmapDisplay", AssignerRegularity.Strip,
+                    new LiveStripLcdBitmapDisplayControl(this, "ChanTile.Strip.BitmapDisplay", AssignerRegularity.PerStrip,
                         index + bayToken, 0,
                         m_lcdBitmapDisplays[index]);
                 // Each strip display also yields a bargraph displayer. The encoder position
@@ -309,13 +308,13 @@ namespace PRIRORA.USBTiles.Live
                 // encoder LED index advances in the position control below.
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Strip.Encoder.Switch", AssignerRegularity.Strip,
+                        this, "ChanTile.Strip.Encoder.Switch", AssignerRegularity.PerStrip,
                         r + bayToken, 0,
                         m_pushSwitches[switchesOffset++],
                         null /* no LED for this one - used as a bypass Switch */,
-                        Switch.ActOnPress,
+                        Switch.SinglePress,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
 
                 IMenuTileBitmapDisplayControl menuTileLcdDisplay =
@@ -328,7 +327,7 @@ namespace PRIRORA.USBTiles.Live
                 AddControl(
                     encoderPositionAssignerControl =
                         new EncoderPositionAssignerControl(
-                            "ChanTile.Strip.Encoder.Position", AssignerRegularity.Strip,
+                            "ChanTile.Strip.Encoder.Position", AssignerRegularity.PerStrip,
                             r + bayToken, 0,
                             m_encoderDeltas[r], // encoder pulse counter
                             m_rgbLeds[rgbLedsOffset++],
@@ -336,7 +335,7 @@ namespace PRIRORA.USBTiles.Live
                             null, false, false, false, false, 1d));
                 AddControl(
                     new EncoderTouchAssignerControl(
-                        "ChanTile.Strip.Encoder.Touch", AssignerRegularity.Strip,
+                        "ChanTile.Strip.Encoder.Touch", AssignerRegularity.PerStrip,
                         r + bayToken, 0, m_encoderTouches[r],
                         encoderPositionAssignerControl));
             }
@@ -348,11 +347,11 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddControl(
                     new FaderTouchAssignerControl(
-                        "ChanTile.Strip.Fader.Touch", AssignerRegularity.Strip,
+                        "ChanTile.Strip.Fader.Touch", AssignerRegularity.PerStrip,
                         r + bayToken, 0,
                         m_faderTouches[r]));
                 AddControl(
-                    new FaderPositionAssignerControl("ChanTile.Strip.Fader.Position", AssignerRegularity.Strip,
+                    new FaderPositionAssignerControl("ChanTile.Strip.Fader.Position", AssignerRegularity.PerStrip,
                         r + bayToken, 0,
                         m_faderControllers[r],
                         new List<TileLed> { m_rgbLeds[rgbLedsOffset++] },
@@ -367,7 +366,7 @@ namespace PRIRORA.USBTiles.Live
             // Add Strip meters
             for(int index = 0; index < NumStrips; ++index)
             {
-                MeterAssignerControl signalMeter = new SignalMeterAssignerControl("ChanTile.Strip.Meter.Signal", AssignerRegularity.Strip,
+                MeterAssignerControl signalMeter = new SignalMeterAssignerControl("ChanTile.Strip.Meter.Signal", AssignerRegularity.PerStrip,
                     index + bayToken, 0,
                     s_signalMeter,
                     new SegmentedMeterMonoLedWord(s_signalMeter.Segments, false, m_monoLedWords[meterOffset++])
@@ -379,7 +378,7 @@ namespace PRIRORA.USBTiles.Live
             meterOffset += 4;
             for(int index = 0; index < NumStrips; ++index)
             {
-                MeterAssignerControl gateMeter = new GateMeterAssignerControl("ChanTile.Strip.Meter.Gate", AssignerRegularity.Strip,
+                MeterAssignerControl gateMeter = new GateMeterAssignerControl("ChanTile.Strip.Meter.Gate", AssignerRegularity.PerStrip,
                     index + bayToken, 0,
                     s_gateMeter,
                      new SegmentedMeterMonoLedWord(s_gateMeter.Segments, true, m_monoLedWords[meterOffset++])
@@ -390,7 +389,7 @@ namespace PRIRORA.USBTiles.Live
             meterOffset += 4;
             for(int index = 0; index < NumStrips; ++index)
             {
-                MeterAssignerControl compMeter = new CompMeterAssignerControl("ChanTile.Strip.Meter.Comp", AssignerRegularity.Strip,
+                MeterAssignerControl compMeter = new CompMeterAssignerControl("ChanTile.Strip.Meter.Comp", AssignerRegularity.PerStrip,
                     index + bayToken, 0,
                     s_compMeter,
                      new SegmentedMeterMonoLedWord(s_compMeter.Segments, true, m_monoLedWords[meterOffset++])
@@ -411,83 +410,83 @@ namespace PRIRORA.USBTiles.Live
             // -----------------------------------------
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.AssignableModeUpSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.AssignableModeUpSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.NonSticky,
+                    Switch.PressHold,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.SHORT_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.ShortDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.AssignableModeDownSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.AssignableModeDownSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.NonSticky,
+                    Switch.PressHold,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.SHORT_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.ShortDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.MenuSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.MenuSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.ActOnPress,
+                    Switch.SinglePress,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.EnterSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.EnterSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.ActOnPress,
+                    Switch.SinglePress,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.UserSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.UserSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.ActOnPress,
+                    Switch.SinglePress,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.FlipSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.FlipSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.NonSticky,
+                    Switch.PressHold,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.LayerUpSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.LayerUpSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.ActOnPress,
+                    Switch.SinglePress,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.LayerDownSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.LayerDownSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.ActOnPress,
+                    Switch.SinglePress,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.ScreenSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.ScreenSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.NonSticky,
+                    Switch.PressHold,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             AddPressModesAssignerControlCreator(
                 new PressModesAssignerControlCreator(
-                    this, "ChanTile.Side.SwapSwitch", AssignerRegularity.Bay, bayRegular, 0,
+                    this, "ChanTile.Side.SwapSwitch", AssignerRegularity.PerBay, bayRegular, 0,
                     m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                    Switch.NonSticky,
+                    Switch.PressHold,
                     LedAssignerOutputHandler.Flags.None,
-                    PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                    PressModesAssignerControlCreator.DelayTime.MediumDelay,
                     null));
             // The call switches share one name and are told apart by the index 1 to 5, where the
             // single switches pass 0. The bank flags and bank displays below use the same 1 to 5
@@ -496,11 +495,11 @@ namespace PRIRORA.USBTiles.Live
             {
                 AddPressModesAssignerControlCreator(
                     new PressModesAssignerControlCreator(
-                        this, "ChanTile.Side.CallSwitch", AssignerRegularity.Bay, bayRegular, index,
+                        this, "ChanTile.Side.CallSwitch", AssignerRegularity.PerBay, bayRegular, index,
                         m_pushSwitches[switchesOffset++], m_rgbLeds[rgbLedsOffset++],
-                        Switch.NonSticky,
+                        Switch.PressHold,
                         LedAssignerOutputHandler.Flags.None,
-                        PressModesAssignerControlCreator.DelayTime.NO_PRESS_DELAY,
+                        PressModesAssignerControlCreator.DelayTime.MediumDelay,
                         null));
             }
 
@@ -512,25 +511,25 @@ namespace PRIRORA.USBTiles.Live
             // last of the 19 displays allocated above.
             int lcdBitmapDisplaysOffset = 13; /* Skip the strip and menu displays */
             AddControl(new LedAssignerControl
-                ("ChanTile.Side.Menu.Flag", AssignerRegularity.Bay, bayRegular, 0,
+                ("ChanTile.Side.Menu.Flag", AssignerRegularity.PerBay, bayRegular, 0,
                     m_rgbLeds[rgbLedsOffset++], LedAssignerOutputHandler.Flags.None));
             AddControl(new LedAssignerControl
-                ("ChanTile.Side.Layer.Flag", AssignerRegularity.Bay, bayRegular, 0,
+                ("ChanTile.Side.Layer.Flag", AssignerRegularity.PerBay, bayRegular, 0,
                     m_rgbLeds[rgbLedsOffset++], LedAssignerOutputHandler.Flags.None));
             AddControl(
                 new LayerTileBitmapDisplayControl
-                    ("ChanTile.Side.Layer.BitmapDisplay", AssignerRegularity.Bay, bayRegular, 0,
+                    ("ChanTile.Side.Layer.BitmapDisplay", AssignerRegularity.PerBay, bayRegular, 0,
                         m_lcdBitmapDisplays[lcdBitmapDisplaysOffset++]));
 
             // Bank flags and displays
             for(int index = 1; index <= 5; ++index)
             {
                 AddControl(new LedAssignerControl
-                    ("ChanTile.Side.Bank.Flag", AssignerRegularity.Bay, bayRegular, index,
+                    ("ChanTile.Side.Bank.Flag", AssignerRegularity.PerBay, bayRegular, index,
                         m_rgbLeds[rgbLedsOffset++], LedAssignerOutputHandler.Flags.None));
                 AddControl(
                     new BankTileBitmapDisplayControl
-                    (this, "ChanTile.Side.Bank.BitmapDisplay", AssignerRegularity.Bay, bayRegular,
+                    (this, "ChanTile.Side.Bank.BitmapDisplay", AssignerRegularity.PerBay, bayRegular,
                         index, m_lcdBitmapDisplays[lcdBitmapDisplaysOffset++]));
             }
 
@@ -558,7 +557,7 @@ namespace PRIRORA.USBTiles.Live
                 if(barayRegular.HasValue)
                 {
                     ltvea.BayRegular = barayRegular.Value;
-                    int bayIndex = barayRegular.Value - AssignerRegularity.Bay.Min();
+                    int bayIndex = barayRegular.Value - AssignerRegularity.PerBay.Min();
                     ltvea.NumStrips = NumStrips;
                     // StripOffset is the same first strip regular as bayToken in the constructor,
                     // for example 25 for the bay two above the minimum.
@@ -580,7 +579,7 @@ namespace PRIRORA.USBTiles.Live
         /// </summary>
         private void AddTestFunctions(int bayRegular)
         {
-            int baseStripToken = (bayRegular - AssignerRegularity.Bay.Min()) * NumStrips + 1;
+            int baseStripToken = (bayRegular - AssignerRegularity.PerBay.Min()) * NumStrips + 1;
 
             TestMode testMode = Singleton<TestMode>.Instance;
 
@@ -592,28 +591,28 @@ namespace PRIRORA.USBTiles.Live
                 for (int offset = 0; offset < 6; ++offset)
                 {
                     testMode.AddFunction(new TestPushSwitchFunction("ChanTile.TestPushSwitchFunction",
-                        AssignerRegularity.Strip, strip + baseStripToken, offset));
+                        AssignerRegularity.PerStrip, strip + baseStripToken, offset));
                 }
                 testMode.AddFunction(new TestPushSwitchFunctionWithExtraLeds(
                     "ChanTile.TestSelectSwitchFunction",
-                    AssignerRegularity.Strip, strip + baseStripToken, 0, 1));
+                    AssignerRegularity.PerStrip, strip + baseStripToken, 0, 1));
                 testMode.AddFunction(new TestEncoderAndFlagFunction("ChanTile.TestEncoderFunction",
-                    AssignerRegularity.Strip, strip + baseStripToken, 0, true, true));
+                    AssignerRegularity.PerStrip, strip + baseStripToken, 0, true, true));
                 testMode.AddFunction(new TestFaderAndMetersFunction("ChanTile.TestFaderFunction",
-                    AssignerRegularity.Strip, strip + baseStripToken, 0, m_liveStripSections, true));
+                    AssignerRegularity.PerStrip, strip + baseStripToken, 0, m_liveStripSections, true));
             }
 
             // Add chan test functions
             for (int offset = 0; offset < 8; ++offset)
             {
                 testMode.AddFunction(new TestPushSwitchFunction("ChanTile.TestSidePushSwitchFunction",
-                    AssignerRegularity.Bay, bayRegular, offset));
+                    AssignerRegularity.PerBay, bayRegular, offset));
             }
             for (int index = 0; index < 7; ++index)
             {
                 testMode.AddFunction(new TestPushSwitchFunctionWithExtraLeds(
                     "ChanTile.TestSideDisplaySwitchFunction",
-                    AssignerRegularity.Bay, bayRegular, index, 2));
+                    AssignerRegularity.PerBay, bayRegular, index, 2));
             }  
         }
     }

@@ -1,7 +1,7 @@
 using System.Drawing;
 using PRIRORA.NetworkTypes;
 using USBTiles.Live.TileIO.Displays;
-using TileBitmapDisplayFonts = USBTiles.Live.TileBitmapDisplayFonts;
+using TileBitmapDisplayFonts = PRIRORA.USBTiles.TileBitmapDisplayFonts;
 
 namespace PRIRORA.USBTiles.Live
 {
@@ -42,16 +42,16 @@ namespace PRIRORA.USBTiles.Live
 
         protected void DisplayLabelLegend()
         {
-            // In the Special show mode both legends come from m_soloBusStrings, so it needs at
+            // In the ShowSolo show mode both legends come from m_soloBusStrings, so it needs at
             // least two entries.
-            var soloBusMode = m_showMode == PathLabelLcd.Special;
+            var soloBusMode = m_showMode == PathLabelLcd.ShowSolo;
             var leftLegend = soloBusMode ? m_soloBusStrings[0] : $"{m_pathType}{m_pathNumber}";
             var rightLegend = soloBusMode ? m_soloBusStrings[1] : m_pathFormat;
             // Outside Special mode the left field gets 8 extra pixels and the right field starts 8
             // pixels later and is 8 narrower, so the two fields still cover the same total width.
             var extraWidth = soloBusMode ? 0 : 8;
 
-            // The left legend is also inverted for recall-protected paths, but never in Special
+            // The left legend is also inverted for recall-protected paths, but never in ShowSolo
             // mode.
             BitmapDisplay.Bitmap.DrawString(
                 leftLegend, // won't be empty
@@ -93,7 +93,7 @@ namespace PRIRORA.USBTiles.Live
             BitmapDisplay.Bitmap.DrawString(
                 legend,
                 ValueLegendX, ValueLegendY, ValueLegendWidth, ValueLegendHeight,
-                TileBitmapDisplayFonts.FontList.SmallBold, true,
+                TileBitmapDisplayFonts.FontList.Small, true,
                 StringAlignment.Center, StringAlignment.Center,
                 true, legendInverted, false
             );

@@ -118,36 +118,36 @@ namespace PRIRORA.USBTiles.Live
         public static int TileIdToTileTypeId(int tileId) => ((tileId >> 8) & 0x7F);
 
         /// <summary>
-        /// Any id not listed maps to TILE_TYPE_UNKNOWN rather than throwing.
+        /// Any id not listed maps to Unknown rather than throwing.
         /// </summary>
         public static TileType TileTypeIdToTileType(int tileTypeId)
         {
             switch (tileTypeId)
             {
-                case TileTypeIdManager.TILE_TYPE_ID_JOHNNY:
-                    return TileType.TILE_TYPE_JOHNNY;
-                case TileTypeIdManager.TILE_TYPE_ID_4CH:
-                    return TileType.TILE_TYPE_4CH;
-                case TileTypeIdManager.TILE_TYPE_ID_1CH:
-                    return TileType.TILE_TYPE_1CH;
-                case TileTypeIdManager.TILE_TYPE_ID_2CH:
-                    return TileType.TILE_TYPE_2CH;
-                case TileTypeIdManager.TILE_TYPE_ID_1CH_EX:
-                    return TileType.TILE_TYPE_1CH_EX;
-                case TileTypeIdManager.TILE_TYPE_ID_2CH_DUAL_ENCODER:
-                    return TileType.TILE_TYPE_2CH_DUAL_ENCODER;
-                case TileTypeIdManager.TILE_TYPE_ID_1CH_DUAL_ENCODER:
-                    return TileType.TILE_TYPE_1CH_DUAL_ENCODER;
-                case TileTypeIdManager.TILE_TYPE_ID_JONATHAN:
-                    return TileType.TILE_TYPE_JONATHAN;
-                case TileTypeIdManager.TILE_TYPE_ID_3CH_OVERBRIDGE:
-                    return TileType.TILE_TYPE_3CH_OVERBRIDGE;
-                case TileTypeIdManager.TILE_TYPE_ID_4CH_EX:
-                    return TileType.TILE_TYPE_4CH_EX;
-                case TileTypeIdManager.TILE_TYPE_ID_PSU:
-                    return TileType.TILE_TYPE_PSU;
+                case ChanTile.TypeId:
+                    return TileType.LiveChannel;
+                case MasterTile.L500TypeId:
+                    return TileType.L500Master;
+                case ControlTile.TypeId:
+                    return TileType.LiveControl;
+                case MasterTile.L300TypeId:
+                    return TileType.L300Master;
+                case MasterTile.LiveExpanderTypeId:
+                    return TileType.LiveExpander;
+                case MasterTile.L200TypeId:
+                    return TileType.L200Master;
+                case MasterTile.L100TypeId:
+                    return TileType.L100Master;
+                case MasterTile.LiveMiscFuncTypeId:
+                    return TileType.LiveMiscFuncTile;
+                case MasterTile.L450TypeId:
+                    return TileType.L450Master;
+                case MasterTile.L650TypeId:
+                    return TileType.L650Master;
+                case ControlTile.Lx50TypeId:
+                    return TileType.Lx50Control;
                 default:
-                    return TileType.TILE_TYPE_UNKNOWN;
+                    return TileType.Unknown;
             }
         }
         #endregion

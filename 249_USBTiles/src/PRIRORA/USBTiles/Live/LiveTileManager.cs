@@ -4,16 +4,12 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.DeviceManagement;
-using PRIRORA.DeviceManagement.MasterSwitchControls;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
-using PRIRORA.PriroraFwkDataTypes;
 using PRIRORA.TempestUtils;
-using PRIRORA.UsbTiles;
-using PRIRORA.UsbTiles.Data;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.USBTiles.Live
@@ -44,7 +40,7 @@ namespace PRIRORA.USBTiles.Live
             // -1 means no brightness has been received yet, so ApplyLightsIntensity leaves tiles
             // at whatever level they already have.
             LightsIntensity = -1;
-            new BrightnessAssignerControl(SetLightsBrightness, "LightsBrightnessCtrl", AssignerRegularity.Master, 0, 0);
+            new BrightnessAssignerControl(SetLightsBrightness, "LightsBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0);
         }
 
         private int LightsIntensity
@@ -76,39 +72,39 @@ namespace PRIRORA.USBTiles.Live
         {
             var result = tileIds.Select(LiveTile.TileIdToTileTypeId).ToList();
             // The first match wins, so the order of these checks matters. A set containing both
-            // MobileDevice and MasterSlave tiles gives Drone.
-            if (result.Contains((int) TileType.MobileDevice))
+            // expander and L500 master tiles gives LiveExpander.
+            if (result.Contains(MasterTile.LiveExpanderTypeId))
             {
-                return PhysicalModel.Drone;
+                return PhysicalModel.LiveExpander;
             }
-            if (result.Contains((int)TileType.MasterSlave))
+            if (result.Contains(MasterTile.L500TypeId))
             {
-                return result.Contains((int) TileType.MasterPsuDisk) ? PhysicalModel.MasterSlavePsu : PhysicalModel.MasterSlave;
+                return result.Contains(ControlTile.Lx50TypeId) ? PhysicalModel.L550 : PhysicalModel.L500L500Plus;
 
             }
-            if (result.Contains((int) TileType.ServerSwitch))
+            if (result.Contains(MasterTile.L200TypeId))
             {
-                return PhysicalModel.DriverStation;
+                return PhysicalModel.L200;
             }
-            if (result.Contains((int)TileType.AuxiliarySwitch))
+            if (result.Contains(MasterTile.L300TypeId))
             {
-                return result.Contains((int)TileType.MasterPsuDisk) ? PhysicalModel.ControlSystemPsu : PhysicalModel.ControlSystem;
+                return result.Contains(ControlTile.Lx50TypeId) ? PhysicalModel.L350 : PhysicalModel.L300;
                 
             }
 
-            if (result.Contains((int) TileType.FieldPlayTitle))
+            if (result.Contains(MasterTile.L100TypeId))
             {
-                return PhysicalModel.PlayTitle;
+                return PhysicalModel.L100;
             }
 
-            if (result.Contains((int) TileType.MonoIndication))
+            if (result.Contains(MasterTile.L450TypeId))
             {
-                return PhysicalModel.Hub;
+                return PhysicalModel.L450;
             }
 
-            if (result.Contains((int) TileType.AuxiliaryStackSwitch))
+            if (result.Contains(MasterTile.L650TypeId))
             {
-                return PhysicalModel.AuxiliaryStackSwitch;
+                return PhysicalModel.L650;
             }
 
             return PhysicalModel.Unknown;
@@ -146,7 +142,7 @@ namespace PRIRORA.USBTiles.Live
             var tileTypeId = LiveTile.TileIdToTileTypeId(tileId);
             matcher.tileType = LiveTile.TileTypeIdToTileType(tileTypeId);
             // Unknown types are rejected before any configuration lookup.
-            if (matcher.tileType == TileType.Uninitialized)
+            if (matcher.tileType == TileType.Unknown)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "NOT CREATING tile of unknown type with ID 0x{0:x4}.", tileId);
                 return null;
@@ -156,7 +152,7 @@ namespace PRIRORA.USBTiles.Live
             // A configured non-channel tile is refused when a tile of the same group already
             // exists, where control tiles and master tiles each count as one group. Channel tiles
             // are never blocked here.
-            if (configuredTileType != TileType.Uninitialized)
+            if (configuredTileType != TileType.Unknown)
             {
                 if (LiveTiles.Any(matcher.MatchesConfiguredType))
                 {
@@ -323,10 +319,10 @@ namespace PRIRORA.USBTiles.Live
                 for (var i = 0; i < psus.Count(); i++)
                 {
                     // The loop index i is passed as the PSU number, so control i reports PSU i.
-                    Assigner.TheAssigner.AssignByName(psus[i], "PsuPowerStatus", AssignerRegularity.Master, 0, i, AssignerFunctionLocation.Tile);
+                    Assigner.TheAssigner.AssignByName(psus[i], "PsuPowerStatus", AssignerRegularity.PerConsole, 0, i, AssignerFunctionLocation.ControlSurface);
                 }
 
-                nextPsuStatusTile?.GetControlStates(LiveTile.RequestControlStates.ControlsWithoutCurrentValue); // queue up all the initial values
+                nextPsuStatusTile?.GetControlStates(LiveTile.RequestControlStates.Switches); // queue up all the initial values
             }
 
             psuStatusTile = nextPsuStatusTile;

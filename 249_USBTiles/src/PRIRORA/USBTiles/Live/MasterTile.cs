@@ -1,15 +1,10 @@
 #region Using Directives
-using PRIRORA.LayoutCheckerLib;
 using PRIRORA.DeviceManagement;
 using PRIRORA.DeviceManagement.AssignerControls;
-using PRIRORA.DeviceManagement.UsbMethods;
 using PRIRORA.NetworkTypes;
 using System;
 using PRIRORA.DeviceManagement.IO;
 using PRIRORA.DeviceManagement.IO.Faders;
-using PRIRORA.DeviceManagement.IO.Switches;
-using PRIRORA.RecallLib;
-using PRIRORA.RalneRen.Platform.UI;
 using PRIRORA.UtilsLib;
 #endregion // Using Directives
 
@@ -69,7 +64,7 @@ namespace PRIRORA.USBTiles.Live
         public MasterTile(Int32 tileId, TileType tileType, TileManager tileManager)
             : base(tileId, tileType, tileManager, 0.8, 1.0, 0.88)
         {
-            var isMobile = tileType == TileType.Live100Mobile;
+            var isMobile = tileType == TileType.LiveExpander;
 
             if (!isMobile)
             {
@@ -115,7 +110,7 @@ namespace PRIRORA.USBTiles.Live
                 for (var i = 0; i < 2; i++)
                 {
                     var sswName = TileType.ToDescription() + ".Switch.DCOKStatus";
-                    var dcOkSw = new TileSwitchAssignerControl(sswName, AssignerRegularity.Persistent, 0, i, m_pushSwitches[pushSwitchIndex++]);
+                    var dcOkSw = new TileSwitchAssignerControl(sswName, AssignerRegularity.PerConsole, 0, i, m_pushSwitches[pushSwitchIndex++]);
                     AddPsuStatusControl(dcOkSw);
                 }
             }
@@ -134,7 +129,7 @@ namespace PRIRORA.USBTiles.Live
                 // Menu Switches
                 for (Int32 group = nameAvailable; group <= versionInitialized; group++)
                 {
-                    var mutePbac = new PressModesAssignerControlCreator(this, "MasterTile.MenuSwitch", AssignerRegularity.Persistent, 0, group, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
+                    var mutePbac = new PressModesAssignerControlCreator(this, "MasterTile.MenuSwitch", AssignerRegularity.PerConsole, 0, group, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
                     
                     AddPressModesAssignerControlCreator(mutePbac);
                 }
@@ -144,12 +139,12 @@ namespace PRIRORA.USBTiles.Live
                 pushSwitchIndex = rgbLedIndex = versionInitialized;
 
                 // Focus Buttons
-                var focusCallPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.CallSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.Rainbow);
-                var focusSoloPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.SoloSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
-                var focusQPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.QSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.ColumnRadio);
+                var focusCallPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.CallSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.DoubleTap);
+                var focusSoloPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.SoloSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
+                var focusQPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.QSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.PressHold);
                 // Mute takes index 15 without advancing, since the next block resets the indices
                 // anyway.
-                var focusMutePsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.MuteSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.RowRadio);
+                var focusMutePsdc = new PressModesAssignerControlCreator(this, "MasterTile.Focus.MuteSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.SinglePress);
 
                 AddPressModesAssignerControlCreator(focusCallPsdc);
                 AddPressModesAssignerControlCreator(focusSoloPsdc);
@@ -161,7 +156,7 @@ namespace PRIRORA.USBTiles.Live
                 // Talkback 1 and 2 use switches and LEDs 32 and 33.
                 for (Int32 g = nameAvailable; g <= keywordsAvailable; g++)
                 {
-                    var outPbac = new PressModesAssignerControlCreator(this, "MasterTile.Talkback" + g + ".OutSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
+                    var outPbac = new PressModesAssignerControlCreator(this, "MasterTile.Talkback" + g + ".OutSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
                     
                     AddPressModesAssignerControlCreator(outPbac);
                 }
@@ -171,7 +166,7 @@ namespace PRIRORA.USBTiles.Live
                 // Solo 1 and 2 clear switches use indices 16 and 17.
                 for (Int32 g = nameAvailable; g <= keywordsAvailable; g++)
                 {
-                    var clearPbac = new PressModesAssignerControlCreator(this, "MasterTile.Solo" + g + ".ClearSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
+                    var clearPbac = new PressModesAssignerControlCreator(this, "MasterTile.Solo" + g + ".ClearSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
                     
                     AddPressModesAssignerControlCreator(clearPbac);
                 }
@@ -180,7 +175,7 @@ namespace PRIRORA.USBTiles.Live
                 // Groups 1..3 on indices 34, 35 and 36.
                 for (Int32 group = nameAvailable; group <= 3; group++)
                 {
-                    var selectPsc = new PressModesAssignerControlCreator(this, "MasterTile.Solo.OutputSelectSwitch", AssignerRegularity.Persistent, 0, group, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
+                    var selectPsc = new PressModesAssignerControlCreator(this, "MasterTile.Solo.OutputSelectSwitch", AssignerRegularity.PerConsole, 0, group, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
                     
                     AddPressModesAssignerControlCreator(selectPsc);
                 }
@@ -189,24 +184,24 @@ namespace PRIRORA.USBTiles.Live
                 // Solo 1 and 2 select switches use indices 40 and 41.
                 for (Int32 g = nameAvailable; g <= keywordsAvailable; g++)
                 {
-                    var selectPbac = new PressModesAssignerControlCreator(this, "MasterTile.Solo" + g + ".SelectSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
+                    var selectPbac = new PressModesAssignerControlCreator(this, "MasterTile.Solo" + g + ".SelectSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
                     
                     AddPressModesAssignerControlCreator(selectPbac);
                 }
 
                 var mainGroupTuples = new TupleList<String, PressModesAssignerControlCreator.Modes>();
-                mainGroupTuples.Add("MasterTile.Automation.NewSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.PrevSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.AutoSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.HomeSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.StoreSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.UndoSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.GroupSwitch", PressModesAssignerControlCreator.Modes.ColumnRadio);
-                mainGroupTuples.Add("MasterTile.Automation.AbsSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.RelSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.UpSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.DownSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
-                mainGroupTuples.Add("MasterTile.Automation.GoSwitch", PressModesAssignerControlCreator.Modes.RowRadio);
+                mainGroupTuples.Add("MasterTile.Automation.NewSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.PrevSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.AutoSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.HomeSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.StoreSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.UndoSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.GroupSwitch", PressModesAssignerControlCreator.Modes.PressHold);
+                mainGroupTuples.Add("MasterTile.Automation.AbsSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.RelSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.UpSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.DownSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
+                mainGroupTuples.Add("MasterTile.Automation.GoSwitch", PressModesAssignerControlCreator.Modes.SinglePress);
 
                 // Main Group
                 pushSwitchIndex = rgbLedIndex = 18;
@@ -214,17 +209,17 @@ namespace PRIRORA.USBTiles.Live
                 // between switches.
                 foreach(var tuple in mainGroupTuples)
                 {
-                    var psdc = new PressModesAssignerControlCreator(this, tuple.Item1, AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], tuple.Item2);
+                    var psdc = new PressModesAssignerControlCreator(this, tuple.Item1, AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], tuple.Item2);
                     AddPressModesAssignerControlCreator(psdc);
                 }
 
                 // Main
                 pushSwitchIndex = rgbLedIndex = 42;
                 // Call, solo, Q and mute take indices 42..45.
-                var callPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.CallSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.ColumnRadio);
-                var soloPbac = new PressModesAssignerControlCreator(this, "MasterTile.Main.SoloSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.RowRadio);
-                var qPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.QSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.ColumnRadio);
-                var mutePsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.MuteSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.RowRadio);
+                var callPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.CallSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.PressHold);
+                var soloPbac = new PressModesAssignerControlCreator(this, "MasterTile.Main.SoloSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.SinglePress);
+                var qPsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.QSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.PressHold);
+                var mutePsdc = new PressModesAssignerControlCreator(this, "MasterTile.Main.MuteSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.SinglePress);
 
                 AddPressModesAssignerControlCreator(callPsdc);
                 AddPressModesAssignerControlCreator(soloPbac);
@@ -234,7 +229,7 @@ namespace PRIRORA.USBTiles.Live
                 // Mute Mode
                 pushSwitchIndex = rgbLedIndex = 47;
                 // Index 47 lies inside the mute-user run, which skips it after its first switch.
-                var muteModePsdc = new PressModesAssignerControlCreator(this, "MasterTile.MuteUserModeSwitch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.RowRadio);
+                var muteModePsdc = new PressModesAssignerControlCreator(this, "MasterTile.MuteUserModeSwitch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex], m_rgbLeds[rgbLedIndex], PressModesAssignerControlCreator.Modes.SinglePress);
 
                 AddPressModesAssignerControlCreator(muteModePsdc);
 
@@ -252,7 +247,7 @@ namespace PRIRORA.USBTiles.Live
                         rgbLedIndex = 15 * 2;
                     }
 
-                    var mutePbac = new PressModesAssignerControlCreator(this, "MasterTile.MuteUserSwitch", AssignerRegularity.Persistent, 0, g, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.ColumnRadio);
+                    var mutePbac = new PressModesAssignerControlCreator(this, "MasterTile.MuteUserSwitch", AssignerRegularity.PerConsole, 0, g, m_pushSwitches[pushSwitchIndex++], m_rgbLeds[rgbLedIndex++], PressModesAssignerControlCreator.Modes.PressHold);
                     
                     AddPressModesAssignerControlCreator(mutePbac);
 
@@ -276,30 +271,30 @@ namespace PRIRORA.USBTiles.Live
                 foreach (var encoderName in encoderNames)
                 {
                     // Encoder Switches
-                    var encoderSw = new PressModesAssignerControlCreator(this, encoderName + "Switch", AssignerRegularity.Persistent, 0, 0, m_pushSwitches[pushSwitchIndex++], null, PressModesAssignerControlCreator.Modes.RowRadio);
+                    var encoderSw = new PressModesAssignerControlCreator(this, encoderName + "Switch", AssignerRegularity.PerConsole, 0, 0, m_pushSwitches[pushSwitchIndex++], null, PressModesAssignerControlCreator.Modes.SinglePress);
                     AddPressModesAssignerControlCreator(encoderSw);
 
                     // Encoder
-                    var encoder = new EncoderPositionAssignerControl(encoderName + "Position", AssignerRegularity.Persistent, 0, 0, m_encoderDeltas[encoderIndex], null, null, null, false, false, false);
+                    var encoder = new EncoderPositionAssignerControl(encoderName + "Position", AssignerRegularity.PerConsole, 0, 0, m_encoderDeltas[encoderIndex], null, (IDisplaysLegendOrValue)null, null, false, false, false);
                     AddControl(encoder);
 
                     // Encoder Touch
-                    var encoderTouch = new EncoderTouchAssignerControl(encoderName + "Touch", AssignerRegularity.Persistent, 0, 0, m_encoderTouches[encoderIndex], encoder);
+                    var encoderTouch = new EncoderTouchAssignerControl(encoderName + "Touch", AssignerRegularity.PerConsole, 0, 0, m_encoderTouches[encoderIndex], encoder);
                     AddControl(encoderTouch);
                     
                     // Encoder Ring LED
-                    var encoderRingLed = new LedAssignerControl(encoderName + "Flag", AssignerRegularity.Persistent, 0, 0, m_rgbLeds[rgbLedIndex++]);
+                    var encoderRingLed = new LedAssignerControl(encoderName + "Flag", AssignerRegularity.PerConsole, 0, 0, m_rgbLeds[rgbLedIndex++]);
                     AddControl(encoderRingLed);
 
                     encoderIndex++;
                 }
 
                 // Mute Mode LED
-                var muteModeLc = new LedAssignerControl("MasterTile.MuteModeLed", AssignerRegularity.Persistent, 0, 0, m_rgbLeds[rgbLedIndex++]);
+                var muteModeLc = new LedAssignerControl("MasterTile.MuteModeLed", AssignerRegularity.PerConsole, 0, 0, m_rgbLeds[rgbLedIndex++]);
                 AddControl(muteModeLc);
 
                 // User Mode LED
-                var userModeLc = new LedAssignerControl("MasterTile.UserModeLed", AssignerRegularity.Persistent, 0, 0, m_rgbLeds[rgbLedIndex]);
+                var userModeLc = new LedAssignerControl("MasterTile.UserModeLed", AssignerRegularity.PerConsole, 0, 0, m_rgbLeds[rgbLedIndex]);
                 AddControl(userModeLc);
 
                 var players = new String[] { "MasterTile.Focus.", "MasterTile.Main." };
@@ -309,14 +304,14 @@ namespace PRIRORA.USBTiles.Live
                 foreach (var player in players)
                 {
                     // Fader and Fader Touch
-                    var faderTouch = new FaderTouchAssignerControl(player + "Fader.Touch", AssignerRegularity.Persistent, 0, 0, m_faderTouches[faderIndex]);
+                    var faderTouch = new FaderTouchAssignerControl(player + "Fader.Touch", AssignerRegularity.PerConsole, 0, 0, m_faderTouches[faderIndex]);
                     AddControl(faderTouch);
 
-                    var fader = new FaderPositionAssignerControl(player + "Fader.Position", AssignerRegularity.Persistent, 0, 0, m_faderControllers[faderIndex], null, null, null);
+                    var fader = new FaderPositionAssignerControl(player + "Fader.Position", AssignerRegularity.PerConsole, 0, 0, m_faderControllers[faderIndex], null, null, null);
                     AddControl(fader);
 
                     // Signal Meter
-                    var signalMeter = new SignalMeterAssignerControl(player + "Meter.Signal", AssignerRegularity.Persistent, 0, 0, s_signalMeter, new SegmentedMeterMonoLedWord(s_signalMeter.Segments, false, m_monoLedWords[meterIndex++]));
+                    var signalMeter = new SignalMeterAssignerControl(player + "Meter.Signal", AssignerRegularity.PerConsole, 0, 0, s_signalMeter, new SegmentedMeterMonoLedWord(s_signalMeter.Segments, false, m_monoLedWords[meterIndex++]));
                     AddControl(signalMeter);
 
                     faderIndex++;
@@ -328,7 +323,7 @@ namespace PRIRORA.USBTiles.Live
                 for (Int32 index = 0; index < 2; index++)
                 {
                     // Gate Meter
-                    var gateMeter = new GateMeterAssignerControl(players[index] + "Meter.Gate", AssignerRegularity.Persistent, 0, 0, s_gateMeter, new SegmentedMeterMonoLedWord(s_gateMeter.Segments, true, m_monoLedWords[meterIndex++]));
+                    var gateMeter = new GateMeterAssignerControl(players[index] + "Meter.Gate", AssignerRegularity.PerConsole, 0, 0, s_gateMeter, new SegmentedMeterMonoLedWord(s_gateMeter.Segments, true, m_monoLedWords[meterIndex++]));
                     AddControl(gateMeter);
                 }
 
@@ -337,15 +332,15 @@ namespace PRIRORA.USBTiles.Live
                 for (Int32 index = 0; index < 2; index++)
                 {
                     // Comp Meter
-                    var compMeter = new CompMeterAssignerControl(players[index] + "Meter.Comp", AssignerRegularity.Persistent, 0, 0, s_compMeter, new SegmentedMeterMonoLedWord(s_compMeter.Segments, true, m_monoLedWords[meterIndex++]));
+                    var compMeter = new CompMeterAssignerControl(players[index] + "Meter.Comp", AssignerRegularity.PerConsole, 0, 0, s_compMeter, new SegmentedMeterMonoLedWord(s_compMeter.Segments, true, m_monoLedWords[meterIndex++]));
                     AddControl(compMeter);
                 }
 
                 // Automation Bitmap Display Control
-                AddControl(new AutomationTileBitmapDisplayControl("MasterTile.Automation.BitmapDisplay", AssignerRegularity.Persistent, 0, 0, m_lcdBitmapDisplays[0]));
+                AddControl(new AutomationTileBitmapDisplayControl("MasterTile.Automation.BitmapDisplay", AssignerRegularity.PerConsole, 0, 0, m_lcdBitmapDisplays[0]));
 
                 // Automation Led
-                var automationLed = new LedAssignerControl("MasterTile.Automation.Flag", AssignerRegularity.Persistent, 0, 0, m_rgbLeds[63]);
+                var automationLed = new LedAssignerControl("MasterTile.Automation.Flag", AssignerRegularity.PerConsole, 0, 0, m_rgbLeds[63]);
                 AddControl(automationLed);
 
                 // Self-tests are registered only for non-mobile types.
@@ -363,29 +358,29 @@ namespace PRIRORA.USBTiles.Live
             // 50 push-switch test entries, indices 0..49.
             for (int i = 0; i < 5 * 2 * 5; ++i)
             {
-                tm.AddFunction(new TestPushSwitchFunction("MasterTile.TestPushSwitchFunction", AssignerRegularity.Persistent, 0, i));
+                tm.AddFunction(new TestPushSwitchFunction("MasterTile.TestPushSwitchFunction", AssignerRegularity.PerConsole, 0, i));
             }
 
             // Master tests: MuteUser Push Switch
             //Push switches receive RGB Leds as a third led in these functions.
-            tm.AddFunction(new TestPushSwitchFunctionWithExtraLeds("MasterTile.MuteUserTestPushSwitchFunction", AssignerRegularity.Persistent, 0, 0, 2));
+            tm.AddFunction(new TestPushSwitchFunctionWithExtraLeds("MasterTile.MuteUserTestPushSwitchFunction", AssignerRegularity.PerConsole, 0, 0, 2));
 
             // Master tests: Push Switches with Displays
             for (int i = 0; i < 1; ++i)
             {
-                tm.AddFunction(new TestPushSwitchFunctionWithExtraLeds("MasterTile.TestPushSwitchFunctionWithDisplay", AssignerRegularity.Persistent, 0, i, 2));
+                tm.AddFunction(new TestPushSwitchFunctionWithExtraLeds("MasterTile.TestPushSwitchFunctionWithDisplay", AssignerRegularity.PerConsole, 0, i, 2));
             }
 
             // Master tests: Encoders & Flags
             for (int i = 0; i < 2 * 2; ++i)
             {
-                tm.AddFunction(new TestEncoderAndFlagFunction("MasterTile.TestEncoderFunction", AssignerRegularity.Persistent, 0, i, true, true));
+                tm.AddFunction(new TestEncoderAndFlagFunction("MasterTile.TestEncoderFunction", AssignerRegularity.PerConsole, 0, i, true, true));
             }
 
             // Master tests: Faders & Meters
             for (int i = 0; i < 2; ++i)
             {
-                tm.AddFunction(new TestFaderAndMetersFunction("MasterTile.TestFaderFunction", AssignerRegularity.Persistent, 0, i, m_liveStripSections, true));
+                tm.AddFunction(new TestFaderAndMetersFunction("MasterTile.TestFaderFunction", AssignerRegularity.PerConsole, 0, i, m_liveStripSections, true));
             }
 
         }

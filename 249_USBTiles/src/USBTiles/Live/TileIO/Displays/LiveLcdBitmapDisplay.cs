@@ -35,7 +35,7 @@ namespace USBTiles.Live.TileIO.Displays
 			// shows "100%".
 			var displayText = $"{contrast*100/CaptionLength}%";
 			tileBitmap.ClearScreen();
-			tileBitmap.DrawString(displayText, centeredV: true, fontList: TileBitmapDisplayFonts.FontList.Large);
+			tileBitmap.DrawString(displayText, font: TileBitmapDisplayFonts.FontList.Large);
 			if (currentlySelected)
 			{
 				// The 3-pixel pen is centred on the path, so insetting by 1 keeps the frame inside

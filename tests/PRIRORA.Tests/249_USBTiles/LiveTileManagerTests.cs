@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using FTD2XX_NET;
+using PRIRORA.AssignerLib;
+using PRIRORA.DeviceManagement;
+using PRIRORA.NetworkTypes;
+using PRIRORA.RalneRen.Platform.PowerStatus;
+using PRIRORA.Tests.DeviceManagement;
+using PRIRORA.Tests.USBTiles;
+using PRIRORA.USBTiles.Live;
+using PRIRORA.UtilsLib;
+using PRIRORA.ValdaRio;
+using Xunit;
+
+namespace PRIRORA.Tests.USBTilesLive
+{
+    /// <summary>
+    /// The live console's tiles in a domain of their own: a process has one device manager, and other
+    /// parts' tests make theirs (TileBed's) in the test domain. The console starts with no layout loaded
+    /// and finds, over the FTDI stand-in, a channel tile (0x0101), an L300 master (0x0404), a control tile
+    /// (0x0304) and a channel tile no layout holds (0x0109).
+    /// </summary>
+    public sealed class LiveConsole : MarshalByRefObject
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        /// <summary>The console's tile manager; shows the tiles it made and those waiting for a layout.</summary>
+        private sealed class Manager : LiveTileManager
+        {
+            // a restart with no tile remembered: the wait for tiles ends at once
+            public Manager() : base(true) { }
+
+            public List<PriroraDevice> Tiles => Devices();
+
+            public int Pending => PendingDevices().Count;
+
+            public List<int> MisconfiguredIds => MisconfiguredTiles().Select(m => m.Id).ToList();
+        }
+
+        private static readonly Lazy<LiveConsole> s_remote = new Lazy<LiveConsole>(() =>
+        {
+            var domain = AppDomain.CreateDomain("249 live console", null, AppDomain.CurrentDomain.SetupInformation);
+            return (LiveConsole)domain.CreateInstanceAndUnwrap(typeof(LiveConsole).Assembly.FullName, typeof(LiveConsole).FullName);
+        });
+
+        public static LiveConsole Remote => s_remote.Value;
+
+        private readonly Dictionary<string, FtdiDevice> m_buses = new Dictionary<string, FtdiDevice>();
+        private readonly Manager m_manager;
+        private readonly List<int> m_psuGood = new List<int>();
+        private int m_functions;
+
+        /// <summary>Runs in the console's domain: the program's start, as far as the tiles go.</summary>
+        public LiveConsole()
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            ProcessUtil.SetHardwarePlatform(HardwarePlatform.TempestConsole);
+            new TestAssigner();
+            File.Delete(Path.Combine(SystemFilePaths.ConfigFileDir, "TileConfiguration.xml"));
+
+            // the power supplies' status functions, which the tile chosen to report them is assigned to
+            for (int psu = 0; psu < 2; psu++)
+            {
+                int number = psu;
+                var function = new PsuStatusAssignerFunction("PsuPowerStatus", AssignerRegularity.PerConsole, 0, psu, allowSwitchInput: true);
+                function.SetPsuValidity(true);
+                function.OnPsuGood += (s, e) => { lock (m_psuGood) m_psuGood.Add(number); };
+            }
+
+            Attach("TILEMGR-LIVE-CHAN", 0x0101);
+            Attach("TILEMGR-LIVE-MASTER", 0x0404);
+            Attach("TILEMGR-LIVE-CONTROL", 0x0304);
+            Attach("TILEMGR-LIVE-STRAY", 0x0109);
+
+            m_manager = new Manager();
+            PriroraDeviceDetector.SetDetectionInterval(10);
+            PriroraDeviceDetector.SetNumberOfDetectionAttempts(1);
+            PriroraDeviceDetector.RegisterDeviceDetector(new TileManagerTestDetector());
+            m_manager.StartManaging();
+            PriroraDeviceDetector.StartDetection();
+            Assert.True(TileBed.WaitUntil(() => m_manager.Pending == 4));
+            m_manager.WaitForTilesToBeFound();
+        }
+
+        public override object InitializeLifetimeService() => null;
+
+        /// <summary>A tile on the bus that also answers the software version request (code 3).</summary>
+        private void Attach(string serial, int tileId)
+        {
+            var bus = TileBed.Attach(serial, tileId: new[] { (byte)tileId, (byte)(tileId >> 8) });
+            var identification = bus.OnHostWrite;
+            bus.OnHostWrite = written =>
+            {
+                if (written.Length > 1 && written[0] == 0xFF && written[1] == 3)
+                    bus.Send(TileBed.Frame(3, Encoding.ASCII.GetBytes("1.0\0")));
+                else
+                    identification(written);
+            };
+            m_buses[serial] = bus;
+        }
+
+        private List<Tuple<byte, byte[]>> Frames(string serial, byte code) => TileBed.Frames(m_buses[serial]).Where(f => f.Item1 == code).ToList();
+
+        private PriroraDevice Tile(string serial) => m_manager.Tiles.Single(t => t.Serial == serial);
+
+        /// <summary>Each tile made: serial, class and type.</summary>
+        public string[] TilesMade() =>
+            m_manager.Tiles.Select(t => t.Serial + " " + t.GetType().Name + " " + ((PRIRORA.USBTiles.Tile)t).TileType).OrderBy(s => s).ToArray();
+
+        public int[] MisconfiguredIds() => m_manager.MisconfiguredIds.ToArray();
+
+        public string[] LayoutFiles() =>
+            Directory.GetFiles(SystemFilePaths.ConfigFileDir, "HardwareConfiguration_*.xml").Select(Path.GetFileName).ToArray();
+
+        /// <summary>
+        /// Sets a brightness (percent) through the manager's control of that name; gives the body of the
+        /// last message with the code that the tile then got.
+        /// </summary>
+        public byte[] SetBrightness(string controlName, double percent, string serial, byte code)
+        {
+            int sent = Frames(serial, code).Count;
+            var function = new ReadonlyRealAssignerFunction("Brightness.Test" + ++m_functions, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsPercent, percent, 0, 100);
+            Assigner.TheAssigner.AssignByName(controlName, AssignerRegularity.PerConsole, 0, 0, function);
+            TileBed.WaitUntil(() => Frames(serial, code).Count > sent);
+            return Frames(serial, code).Last().Item2;
+        }
+
+        /// <summary>Presses the control tile's first power supply switch (61); gives the supplies reported good.</summary>
+        public int[] PressPowerSwitch()
+        {
+            m_buses["TILEMGR-LIVE-CONTROL"].Send(TileBed.Frame(0x22, 61, 0, 1));
+            TileBed.WaitUntil(() => { lock (m_psuGood) return m_psuGood.Count > 0; });
+            lock (m_psuGood) return m_psuGood.ToArray();
+        }
+
+        /// <summary>
+        /// Assigns a toggle to the channel tile's first strip select switch (strips of bay 1 count from
+        /// 13) and presses switch 3; gives the toggle's state, as a control watching it is shown, before
+        /// and after.
+        /// </summary>
+        public LedStatus PressFirstStripSelect(out LedStatus before)
+        {
+            var toggle = new ToggleSwitchFunction("Select.Test", AssignerRegularity.PerStrip, 13, 0);
+            var watcher = new EventAssignerControl("Select.Watcher", AssignerRegularity.PerStrip, 13, 0);
+            var shown = new List<LedStatus>();
+            watcher.DisplayChanged += (s, e) => { lock (shown) shown.Add(((LedValueEventArgs)e).LedStatus); };
+            Assigner.TheAssigner.AssignById(watcher, toggle.Id);
+            Assigner.TheAssigner.AssignByName("ChanTile.Strip.SelectSwitch", AssignerRegularity.PerStrip, 13, 0, toggle);
+            lock (shown) before = shown.Last();
+            m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x22, 3, 0, 1));
+            m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x22, 3, 0, 0));
+            TileBed.WaitUntil(() => { lock (shown) return shown.Count > 1; });
+            lock (shown) return shown.Last();
+        }
+
+        /// <summary>
+        /// Puts the master tile in configuration mode and turns encoder 0 by the delta (a 6-bit two's
+        /// complement byte); gives the contrast (display, contrast) last sent once it left 128.
+        /// </summary>
+        public byte[] TurnContrastEncoder(byte delta)
+        {
+            var tile = Tile("TILEMGR-LIVE-MASTER");
+            int sent = Frames("TILEMGR-LIVE-MASTER", 45).Count;
+            tile.SetConfigurationMode(true);
+            m_buses["TILEMGR-LIVE-MASTER"].Send(TileBed.Frame(0x24, 0, delta));
+            TileBed.WaitUntil(() => Frames("TILEMGR-LIVE-MASTER", 45).Skip(sent).Any(f => f.Item2[1] != 128));
+            tile.SetConfigurationMode(false);
+            return Frames("TILEMGR-LIVE-MASTER", 45).Last().Item2;
+        }
+    }
+
+    [Collection("ConsoleHardwareConfig")]
+    public class LiveTileManagerTests
+    {
+        private static LiveConsole Console => LiveConsole.Remote;
+
+        [Fact]
+        public void TilesFoundBeforeAnyLayoutGiveTheModelWhoseLayoutIsWrittenAndTheLiveTilesAreMade()
+        {
+            // an L300 master without an Lx50 control tile: the L300's layout
+            Assert.Contains("HardwareConfiguration_L300.xml", Console.LayoutFiles());
+            Assert.Equal(new[]
+            {
+                "TILEMGR-LIVE-CHAN ChanTile LiveChannel",
+                // the layout holds no control tile: the first one found is made all the same
+                "TILEMGR-LIVE-CONTROL ControlTile LiveControl",
+                "TILEMGR-LIVE-MASTER MasterTile L300Master",
+            }, Console.TilesMade());
+            // a channel tile needs its bay from the layout
+            Assert.Equal(new[] { 0x0109 }, Console.MisconfiguredIds());
+        }
+
+        [Fact]
+        public void TheLightsBrightnessDrivesTheStripLightsOfTheTilesThatHaveThem()
+        {
+            // 50 % of 4095, on the control tile's two DACs (0 and 1) and the master's one after its faders (2)
+            Assert.Equal(new byte[] { 1, 0x00, 0x08 }, Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-CONTROL", 0x1E));
+            Assert.Equal(new byte[] { 2, 0x00, 0x08 }, Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-MASTER", 0x1E));
+        }
+
+        [Fact]
+        public void TheSurfaceBrightnessSetsEachTileScaledAndNoDarkerThanItsFloor()
+        {
+            // 50 %: 66 of 132, the button colours scaled red 0.8, green 1, blue 0.88
+            Assert.Equal(new byte[] { 53, 0, 66, 0, 58, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 50, "TILEMGR-LIVE-CHAN", 23));
+
+            // 1 %: 1 of 132, raised to the buttons' floor of 3 and the mono LEDs' of 5
+            Assert.Equal(new byte[] { 2, 0, 3, 0, 3, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 23));
+            Assert.Equal(new byte[] { 5, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 20));
+        }
+
+        [Fact]
+        public void TheControlTileReportsThePowerSuppliesThroughItsStatusSwitches()
+        {
+            Assert.Equal(new[] { 0 }, Console.PressPowerSwitch());
+        }
+
+        [Fact]
+        public void AStripSwitchOfTheChannelTileWorksItsFunctionAndLightsItsLed()
+        {
+            Assert.Equal(LedStatus.On, Console.PressFirstStripSelect(out LedStatus before));
+            Assert.Equal(LedStatus.Off, before);
+        }
+
+        [Fact]
+        public void InConfigurationModeTheFirstEncoderStepsTheSelectedLcdsContrast()
+        {
+            // 62 is -2 as six bits: the master's only LCD goes from 128 to 126 and is sent to the tile
+            Assert.Equal(new byte[] { 0, 126 }, Console.TurnContrastEncoder(62));
+        }
+    }
+}
