@@ -686,7 +686,7 @@ namespace PRIRORA.USBTiles
                 m_lastLegend = string.Empty;
             }
 
-            // Stale output blanks the value line before the redraw, so no old value is left
+            // Invalid output blanks the value line before the redraw, so no old value is left
             // visible.
             if (m_outputValid == OutputValidity.OutputInvalid)
             {

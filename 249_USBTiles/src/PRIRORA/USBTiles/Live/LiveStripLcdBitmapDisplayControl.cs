@@ -47,7 +47,7 @@ namespace PRIRORA.USBTiles.Live
             var soloBusMode = m_showMode == PathLabelLcd.ShowSolo;
             var leftLegend = soloBusMode ? m_soloBusStrings[0] : $"{m_pathType}{m_pathNumber}";
             var rightLegend = soloBusMode ? m_soloBusStrings[1] : m_pathFormat;
-            // Outside Special mode the left field gets 8 extra pixels and the right field starts 8
+            // Outside ShowSolo mode the left field gets 8 extra pixels and the right field starts 8
             // pixels later and is 8 narrower, so the two fields still cover the same total width.
             var extraWidth = soloBusMode ? 0 : 8;
 
