@@ -11,6 +11,7 @@ using PRIRORA.RalneRen.Platform.PowerStatus;
 using PRIRORA.Tests.DeviceManagement;
 using PRIRORA.Tests.USBTiles;
 using PRIRORA.USBTiles.Live;
+using MessageCodes = PRIRORA.TempestSerialProtocol.MessageCodes;
 using PRIRORA.UtilsLib;
 using PRIRORA.ValdaRio;
 using Xunit;
@@ -160,6 +161,20 @@ namespace PRIRORA.Tests.USBTilesLive
         }
 
         /// <summary>
+        /// Shows the first strip's DSP as deallocated (a toggle that is on, assigned to the strip display's
+        /// control); gives the bodies of the pages then sent to LCD 0 (display, page, a byte per column).
+        /// </summary>
+        public byte[][] DeallocateFirstStrip()
+        {
+            int sent = Frames("TILEMGR-LIVE-CHAN", MessageCodes.USB_SET_BITMAP_DISPLAY).Count;
+            var deallocated = new ToggleSwitchFunction("Deallocated.Test", AssignerRegularity.PerStrip, 13, 0, initialState: true);
+            Assigner.TheAssigner.AssignByName("ChanTile.Strip.BitmapDisplay.DSPDeallocated", AssignerRegularity.PerStrip, 13, 0, deallocated);
+            Func<byte[][]> pages = () => Frames("TILEMGR-LIVE-CHAN", MessageCodes.USB_SET_BITMAP_DISPLAY).Skip(sent).Select(f => f.Item2).Where(b => b[0] == 0).ToArray();
+            TileBed.WaitUntil(() => pages().Length > 0);
+            return pages();
+        }
+
+        /// <summary>
         /// Puts the master tile in configuration mode and turns encoder 0 by the delta (a 6-bit two's
         /// complement byte); gives the contrast (display, contrast) last sent once it left 128.
         /// </summary>
@@ -226,6 +241,15 @@ namespace PRIRORA.Tests.USBTilesLive
         {
             Assert.Equal(LedStatus.On, Console.PressFirstStripSelect(out LedStatus before));
             Assert.Equal(LedStatus.Off, before);
+        }
+
+        [Fact]
+        public void AStripLcdShowsItsPathsDspDeallocatedAsTheHatching()
+        {
+            var pages = Console.DeallocateFirstStrip();
+
+            // the hatching is drawn behind the path name, from row 7 down
+            Assert.Contains(pages, page => page[1] == 1 && page.Skip(2).Any(column => column != 0));
         }
 
         [Fact]
