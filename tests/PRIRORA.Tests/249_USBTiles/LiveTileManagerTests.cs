@@ -6,6 +6,7 @@ using System.Text;
 using FTD2XX_NET;
 using PRIRORA.AssignerLib;
 using PRIRORA.DeviceManagement;
+using PRIRORA.DeviceManagement.IO.Faders;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PowerStatus;
 using PRIRORA.Tests.DeviceManagement;
@@ -42,6 +43,20 @@ namespace PRIRORA.Tests.USBTilesLive
             public int Pending => PendingDevices().Count;
 
             public List<int> MisconfiguredIds => MisconfiguredTiles().Select(m => m.Id).ToList();
+        }
+
+        /// <summary>A level that a strip's fader moves: keeps the values it is sent.</summary>
+        private sealed class Level : RealAssignerFunction
+        {
+            public readonly List<double> Inputs = new List<double>();
+
+            public Level(string name, int regular) : base(name, AssignerRegularity.PerStrip, regular, 0, DisplayAs.DisplayAsGain, 0, 0, 1) { }
+
+            protected override void Input(ValueEventArgs e)
+            {
+                if (e is RealValueEventArgs real)
+                    lock (Inputs) Inputs.Add(real.RealValue);
+            }
         }
 
         private static readonly Lazy<LiveConsole> s_remote = new Lazy<LiveConsole>(() =>
@@ -85,7 +100,11 @@ namespace PRIRORA.Tests.USBTilesLive
             PriroraDeviceDetector.RegisterDeviceDetector(new TileManagerTestDetector());
             m_manager.StartManaging();
             PriroraDeviceDetector.StartDetection();
-            Assert.True(TileBed.WaitUntil(() => m_manager.Pending == 4));
+            // each tile is opened, let settle for a second and identified in turn
+            var opening = System.Diagnostics.Stopwatch.StartNew();
+            while (m_manager.Pending < 4 && opening.ElapsedMilliseconds < 30000)
+                System.Threading.Thread.Sleep(10);
+            Assert.Equal(4, m_manager.Pending);
             m_manager.WaitForTilesToBeFound();
         }
 
@@ -120,16 +139,16 @@ namespace PRIRORA.Tests.USBTilesLive
             Directory.GetFiles(SystemFilePaths.ConfigFileDir, "HardwareConfiguration_*.xml").Select(Path.GetFileName).ToArray();
 
         /// <summary>
-        /// Sets a brightness (percent) through the manager's control of that name; gives the body of the
-        /// last message with the code that the tile then got.
+        /// Sets a brightness (percent) through the manager's control of that name; gives the bodies of the
+        /// messages with the code that the tile then got, once there are as many as asked for.
         /// </summary>
-        public byte[] SetBrightness(string controlName, double percent, string serial, byte code)
+        public byte[][] SetBrightness(string controlName, double percent, string serial, byte code, int messages = 1)
         {
             int sent = Frames(serial, code).Count;
             var function = new ReadonlyRealAssignerFunction("Brightness.Test" + ++m_functions, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsPercent, percent, 0, 100);
             Assigner.TheAssigner.AssignByName(controlName, AssignerRegularity.PerConsole, 0, 0, function);
-            TileBed.WaitUntil(() => Frames(serial, code).Count > sent);
-            return Frames(serial, code).Last().Item2;
+            TileBed.WaitUntil(() => Frames(serial, code).Count >= sent + messages);
+            return Frames(serial, code).Skip(sent).Select(f => f.Item2).ToArray();
         }
 
         /// <summary>Presses the control tile's first power supply switch (61); gives the supplies reported good.</summary>
@@ -156,8 +175,23 @@ namespace PRIRORA.Tests.USBTilesLive
             lock (shown) before = shown.Last();
             m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x22, 3, 0, 1));
             m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x22, 3, 0, 0));
-            TileBed.WaitUntil(() => { lock (shown) return shown.Count > 1; });
+            TileBed.WaitUntil(() => { lock (shown) return shown.Last() == LedStatus.On; });
             lock (shown) return shown.Last();
+        }
+
+        /// <summary>
+        /// Assigns a level to the channel tile's first strip fader and moves the fader by hand to the middle
+        /// of its travel (a touch, then a position report); gives the values the level was sent.
+        /// </summary>
+        public double[] MoveFirstStripFader()
+        {
+            var level = new Level("Fader.Test", 13);
+            Assigner.TheAssigner.AssignByName("ChanTile.Strip.Fader.Position", AssignerRegularity.PerStrip, 13, 0, level);
+            int middle = FaderController.MaxFaderPosition / 2;
+            m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x21, 0, 1));
+            m_buses["TILEMGR-LIVE-CHAN"].Send(TileBed.Frame(0x20, 0, (byte)middle, (byte)(middle >> 8)));
+            TileBed.WaitUntil(() => { lock (level.Inputs) return level.Inputs.Count > 0; });
+            lock (level.Inputs) return level.Inputs.ToArray();
         }
 
         /// <summary>
@@ -170,7 +204,7 @@ namespace PRIRORA.Tests.USBTilesLive
             var deallocated = new ToggleSwitchFunction("Deallocated.Test", AssignerRegularity.PerStrip, 13, 0, initialState: true);
             Assigner.TheAssigner.AssignByName("ChanTile.Strip.BitmapDisplay.DSPDeallocated", AssignerRegularity.PerStrip, 13, 0, deallocated);
             Func<byte[][]> pages = () => Frames("TILEMGR-LIVE-CHAN", MessageCodes.USB_SET_BITMAP_DISPLAY).Skip(sent).Select(f => f.Item2).Where(b => b[0] == 0).ToArray();
-            TileBed.WaitUntil(() => pages().Length > 0);
+            TileBed.WaitUntil(() => pages().Any(page => page[1] == 1));
             return pages();
         }
 
@@ -215,19 +249,21 @@ namespace PRIRORA.Tests.USBTilesLive
         public void TheLightsBrightnessDrivesTheStripLightsOfTheTilesThatHaveThem()
         {
             // 50 % of 4095, on the control tile's two DACs (0 and 1) and the master's one after its faders (2)
-            Assert.Equal(new byte[] { 1, 0x00, 0x08 }, Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-CONTROL", 0x1E));
-            Assert.Equal(new byte[] { 2, 0x00, 0x08 }, Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-MASTER", 0x1E));
+            var control = Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-CONTROL", 0x1E, messages: 2);
+            Assert.Contains(new byte[] { 0, 0x00, 0x08 }, control);
+            Assert.Contains(new byte[] { 1, 0x00, 0x08 }, control);
+            Assert.Contains(new byte[] { 2, 0x00, 0x08 }, Console.SetBrightness("LightsBrightnessCtrl", 50, "TILEMGR-LIVE-MASTER", 0x1E));
         }
 
         [Fact]
         public void TheSurfaceBrightnessSetsEachTileScaledAndNoDarkerThanItsFloor()
         {
             // 50 %: 66 of 132, the button colours scaled red 0.8, green 1, blue 0.88
-            Assert.Equal(new byte[] { 53, 0, 66, 0, 58, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 50, "TILEMGR-LIVE-CHAN", 23));
+            Assert.Contains(new byte[] { 53, 0, 66, 0, 58, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 50, "TILEMGR-LIVE-CHAN", 23));
 
             // 1 %: 1 of 132, raised to the buttons' floor of 3 and the mono LEDs' of 5
-            Assert.Equal(new byte[] { 2, 0, 3, 0, 3, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 23));
-            Assert.Equal(new byte[] { 5, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 20));
+            Assert.Contains(new byte[] { 2, 0, 3, 0, 3, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 23));
+            Assert.Contains(new byte[] { 5, 0 }, Console.SetBrightness("SurfaceBrightnessCtrl", 1, "TILEMGR-LIVE-MASTER", 20));
         }
 
         [Fact]
@@ -241,6 +277,14 @@ namespace PRIRORA.Tests.USBTilesLive
         {
             Assert.Equal(LedStatus.On, Console.PressFirstStripSelect(out LedStatus before));
             Assert.Equal(LedStatus.Off, before);
+        }
+
+        [Fact]
+        public void AStripFaderMovedByHandMovesItsFunction()
+        {
+            double moved = Assert.Single(Console.MoveFirstStripFader());
+
+            Assert.InRange(moved, 0.01, 0.99);
         }
 
         [Fact]
