@@ -23,7 +23,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
 
             var domainAddress = domain.Address;
 
-            return domainAddress.IsComponent || (domainAddress.IsIO && domainsManager.GetSubDomains(domainAddress, IoStyle.NONE, default(Signals)).Any());
+            return domainAddress.IsComponent || (domainAddress.IsIO && domainsManager.GetSubDomains(domainAddress, IoStyle.None, default(Signals)).Any());
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
             // counts 4, 0 and 2 give 7. The sum is cut to ushort, so totals above 65535 wrap.
             return (ushort) map.Domains.Aggregate(0, (value, domain) =>
             {
-                var subDomains = domainsManager.GetSubDomains(domain.Address, IoStyle.NONE, default(Signals));
+                var subDomains = domainsManager.GetSubDomains(domain.Address, IoStyle.None, default(Signals));
 
                 return value + (subDomains.Length > 0
                     ? subDomains.Length

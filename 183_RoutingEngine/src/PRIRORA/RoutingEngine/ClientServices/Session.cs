@@ -4,12 +4,13 @@ namespace PRIRORA.RoutingEngine.ClientServices
     using PRIRORA.SolraLor.Domains;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Routing.Remote;
+    using PRIRORA.NetworkTypes.Routing;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using System.Diagnostics;
     using System.Linq;
     using PRIRORA.RoutingEngine.ClientServices.Subjects;
-    using global::RoutingEngine.ClientServices;
 
     /// <summary>
     /// Interface that exposes routing context to services.

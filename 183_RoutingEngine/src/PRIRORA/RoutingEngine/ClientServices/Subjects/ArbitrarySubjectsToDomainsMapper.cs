@@ -3,7 +3,8 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Routing.Remote;
-using PRIRORA.Routing.Remote.Properties;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Subjects
 {

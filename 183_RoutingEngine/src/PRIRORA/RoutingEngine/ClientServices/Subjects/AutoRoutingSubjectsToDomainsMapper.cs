@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.Routing.Remote;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.ClientServices.Subjects;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Subjects

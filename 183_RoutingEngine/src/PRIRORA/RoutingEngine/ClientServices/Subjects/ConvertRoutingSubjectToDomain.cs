@@ -1,4 +1,6 @@
 using PRIRORA.Routing.Remote;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using SolraLorDomain = PRIRORA.SolraLor.Domains.Domain;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Subjects

@@ -64,6 +64,11 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
             get { return domainsManager; }
         }
 
+        public void TraceConstruction()
+        {
+            this.TraceConstructionExtension();
+        }
+
         /// <summary>
         /// Routing subjects are tried first; addressed subjects resolve straight from their
         /// address. Any other subject type yields null.
@@ -91,7 +96,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
         private Domain ConvertRoutingSubject(RoutingSubject subject)
         {
             ConvertRoutingSubjectToDomain converter = GetConverter(subject.Regularity,
-                                                                   ((Subject)subject).IOStyle);
+                                                                   subject.IOStyle);
 
             // No converter for this regularity and I/O style means the subject has no domain;
             // callers get null rather than an exception.
@@ -116,7 +121,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
                     return null;
                 case IoStyle.Source:
                     return sourceConverters.GetConverter(regularity);
-                case IoStyle.Dest:
+                case IoStyle.Destination:
                     return destConverters.GetConverter(regularity);
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -125,7 +130,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
 
         private Domain ConvertAddressedSubject(AddressedSubject subject)
         {
-            return DomainsManager.GetDomain(subject.Address);
+            return DomainsManager.GetDomain(Address.Parse(subject.AddressString));
         }
     }
 }
