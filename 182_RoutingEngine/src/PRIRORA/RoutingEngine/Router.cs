@@ -18,7 +18,7 @@ namespace PRIRORA.RoutingEngine
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public sealed class Router
+    public sealed class Router : IRoutingContext
     {
         private static readonly SeverityTraceSource MyTrace = new SeverityTraceSource("RoutingEngine.Router", SourceLevels.Information);
         private readonly RoutingServer routingServer;
@@ -60,6 +60,29 @@ namespace PRIRORA.RoutingEngine
         public RoutesRefresher RoutesRefresher
         {
             get { return routesRefresher; }
+        }
+
+        NetManager IRoutingContext.NetManager
+        {
+            get { return NetManager.Instance; }
+        }
+
+        RouteStreamer IRoutingContext.StreamManager
+        {
+            get { return RouteStreamer; }
+        }
+
+        /// <summary>
+        /// The router composes no client manager; its clients are in the routing client registry.
+        /// </summary>
+        ClientManager IRoutingContext.ClientManager
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        RouteDatabase IRoutingContext.Routes
+        {
+            get { return RouteDatabase.Instance; }
         }
 
         public override string ToString()

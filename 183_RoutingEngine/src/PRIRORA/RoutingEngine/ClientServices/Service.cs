@@ -4,6 +4,9 @@ namespace PRIRORA.RoutingEngine.ClientServices
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkUtils.Platform;
     using PRIRORA.Routing.Remote;
+    using PRIRORA.NetworkTypes.Routing;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+    using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using System;
@@ -22,7 +25,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// <summary>
         /// Layers that service will listen to by default.
         /// </summary>
-        public const PRIRORA.SolraLor.Layers DefaultLayers = Layers.AppInTagData;
+        public const PRIRORA.SolraLor.Layers DefaultLayers = Layers.Application;
 
         #region Fields
 
@@ -37,9 +40,9 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// Null when no session was ever started or after StopSession; RestartSession relies on
         /// this to refuse a restart.
         /// </summary>
-        private PRIRORA.Routing.Remote.SubjectCollection m_subjects;
+        private SubjectCollection m_subjects;
         private TSession m_currentSession;
-        private PRIRORA.SolraLor.Layers m_layers = Layers.AppInTagData;
+        private PRIRORA.SolraLor.Layers m_layers = Layers.Application;
 
         #endregion // Fields
 
@@ -140,7 +143,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
         {
             // Delegates to the single converter built by composition; if that component was never
             // composed, Instance is null and this throws.
-            return global::RoutingEngine.ClientServices.RoutingSubjectToDomainConverter.Instance.ConvertSubjectToDomain(subject);
+            return PRIRORA.RoutingEngine.ClientServices.Subjects.RoutingSubjectToDomainConverter.Instance.ConvertSubjectToDomain(subject);
         }
 
 
@@ -241,7 +244,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// </summary>
         private void InitNewSession()
         {
-            PRIRORA.Routing.Remote.SubjectCollection subjects = Subjects;
+            SubjectCollection subjects = Subjects;
             if (subjects == null)
             {
                 throw new System.InvalidOperationException("New session can not be initialised because no subjects are specified");

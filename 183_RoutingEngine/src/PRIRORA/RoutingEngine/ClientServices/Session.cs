@@ -6,6 +6,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
     using PRIRORA.Routing.Remote;
     using PRIRORA.NetworkTypes.Routing;
     using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+    using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
     using PRIRORA.Severity;
     using PRIRORA.UtilsLib;
     using System.Diagnostics;
@@ -170,7 +171,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
                     // Check the mappings before anything - if we have no mappings then this is a special session
                     // designed to only listen for any subject. We'll just create a dummy object to act the
                     // part of the single subject.
-                    Subject[] outputSubjects = SubjectDomainMap != null ? SubjectDomainMap.Subjects : new Subject[] { Subject.None };
+                    Subject[] outputSubjects = SubjectDomainMap != null ? SubjectDomainMap.Subjects : new Subject[] { RoutingSubject.None };
                     // A map can exist yet return null subjects; that case gives an empty
                     // collection instead of null.
                     if (outputSubjects == null)
@@ -184,7 +185,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
 
                     // determine whether the subject refers to leaves. if subject refers anywhere a service, we say it does not refer any leaves.
                     bool isLeaf = ReferencesLeaves(Context, SubjectDomainMap, InputSubjects.IOStyle);
-                    return new SubjectCollection(outputSubjects, InputSubjects.IOStyle, InputSubjects.Style, routingStyle, isLeaf, PRIRORA.Routing.Remote.Querying.GroupingMode.Grouped);
+                    return new SubjectCollection(outputSubjects, InputSubjects.IOStyle, InputSubjects.Style, routingStyle);
                 }
             }
         }
@@ -220,7 +221,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
                     continue;
                 }
 
-                Domain[] subDomains = sessionContext.RoutingContext.NetManager.Domains.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.Undefined, Signals.NoSignal);
+                Domain[] subDomains = sessionContext.RoutingContext.NetManager.Domains.GetSubDomains(domain.Address, RoutingAssignerArgs.IoStyle.None, Signals.None);
 
                 // Routed if any one sub domain is routed; a domain with sub domains is never
                 // checked itself.
@@ -250,7 +251,7 @@ namespace PRIRORA.RoutingEngine.ClientServices
             // Domains that do not sum signals need zero routed addresses, so they always count as
             // routed.
             uint count = 0;
-            if (domain is PRIRORA.SolraLor.ISumsSignals sumCounter)
+            if (domain is PRIRORA.SolraLor.Domains.ISumsSignals sumCounter)
             {
                 count = sumCounter.SummingCount;
             }
