@@ -50,8 +50,9 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
-            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1).
-            return regularity == AssignerRegularity.PerBlacklightCard ? 1 : 0;
+            // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
+            // and so are ipMIDI ports (port 1 on the first ipMIDI UDP port).
+            return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerIpMidiPort ? 1 : 0;
         }
 
         /// <summary>
@@ -132,7 +133,8 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static bool IsRegularValid(AssignerRegularity regularity, int regular)
         {
-            if (regularity != AssignerRegularity.PerDawControlMidiPort && regularity != AssignerRegularity.PerDawChan)
+            if (regularity != AssignerRegularity.PerDawControlMidiPort && regularity != AssignerRegularity.PerDawChan &&
+                regularity != AssignerRegularity.PerIpMidiPort)
             {
                 return true;
             }
@@ -155,6 +157,11 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerBlacklightCard)
             {
                 return Constants.Sizes.NumBlacklightPortsPerDspUnit;
+            }
+
+            if (regularity == AssignerRegularity.PerIpMidiPort)
+            {
+                return Constants.Sizes.NumIpMidiPorts;
             }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");

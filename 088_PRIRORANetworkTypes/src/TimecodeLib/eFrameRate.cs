@@ -9,6 +9,11 @@ namespace PRIRORA.NetworkTypes.TimecodeLib
     public enum eFrameRate 
     {
         /// <summary>
+        /// No frame rate known (the ipMIDI timecode port before its first frame)
+        /// </summary>
+        FrameRateUnknown=0,
+
+        /// <summary>
         /// 24fps non drop frame
         /// </summary>
         FPS24=0x0001,

@@ -73,7 +73,7 @@ namespace IpMidi
 			int port;
 			// Get our variables
 			if (!args.GetInt32ValueForArgument(portNumberArg, out port) ||
-				!AssignerRegularityHelper.IsRegularValid(AssignerRegularity.IpMidiPort, port))
+				!AssignerRegularityHelper.IsRegularValid(AssignerRegularity.PerIpMidiPort, port))
 			{
 				Console.WriteLine("Invalid port number.");
 				return;

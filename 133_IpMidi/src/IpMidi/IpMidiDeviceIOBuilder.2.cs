@@ -44,16 +44,16 @@ namespace IpMidi
         /// </summary>
         public override DeviceIO[] BuildDeviceIO(IoFamilyProfile ioFamilyProfile)
         {
-            return ( from k in AssignerRegularityHelper.AllRegulars( AssignerRegularity.IpMidi ) select CreateDeviceIO( ioFamilyProfile, k ) ).ToArray();
+            return ( from k in AssignerRegularityHelper.AllRegulars( AssignerRegularity.PerIpMidiPort ) select CreateDeviceIO( ioFamilyProfile, k ) ).ToArray();
         }
 
         private static DeviceIO CreateDeviceIO(IoFamilyProfile ioFamilyProfile, int index)
         {
             // The index is used as both the device number and its display name.
-            Io f = new Io(ioFamilyProfile.Slot, (ushort)index, ioFamilyProfile.IoStyle, index.ToString(), Signals.Io, IpMidiDeviceIOBuilder.MaxDeviceCount );
+            Io f = new Io(ioFamilyProfile.Slot, (ushort)index, ioFamilyProfile.IoStyle, index.ToString(), Signals.Midi, IpMidiDeviceIOBuilder.MaxDeviceCount );
 
             // Each device has exactly one port, named "1".
-            Component d = new Component( f, IpMidiDeviceIOBuilder.PortsPerDevice, IpMidiDeviceIOBuilder.PortsPerDevice.ToString(), Signals.Io, IpMidiDeviceIOBuilder.MaxDeviceCount );
+            Component d = new Component( f, IpMidiDeviceIOBuilder.PortsPerDevice, IpMidiDeviceIOBuilder.PortsPerDevice.ToString(), Signals.Midi, IpMidiDeviceIOBuilder.MaxDeviceCount );
 
             return new DeviceIO( f, new[] { d } );
         }

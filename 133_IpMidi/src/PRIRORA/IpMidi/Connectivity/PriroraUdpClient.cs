@@ -298,9 +298,9 @@ public class PriroraUdpClient
                                 // Maps the port to an output index relative to a fixed base port;
                                 // results outside the valid range are skipped.
                                 int outputIndex = _ipMidiPort + 1 - 21928;
-                                if (AssignerRegularityHelper.IsRegularValid (AssignerRegularity.OutputIndex, outputIndex))
+                                if (AssignerRegularityHelper.IsRegularValid (AssignerRegularity.PerIpMidiPort, outputIndex))
                                 {
-                                    global::IpMidi.CommandScopeConditionSet.InsertBuilder (outputIndex, receivedBytes);
+                                    global::IpMidi.ByteRecorderCmd.RecordBytes (outputIndex, receivedBytes);
                                 }
 
                                 // Handler exceptions are caught here so one bad packet does not

@@ -246,7 +246,12 @@ namespace PRIRORA.IpMidi.Daw
         Prev,
         Next,
         FaderToZero,
-        Fader
+        Fader,
+        FaderTouched,
+        TouchedLed,
+        FaderTouchedLed,
+        Clip,
+        FaderClip
     }
 }
 

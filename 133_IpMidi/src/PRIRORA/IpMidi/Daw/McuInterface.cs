@@ -19,7 +19,7 @@ namespace PRIRORA.IpMidi.Daw {
 			// Both parts receive this instance, so they must not call back into it before the
 			// constructor has finished.
 			DawProtocolHandler=new HuiProtocolHandler( this );
-			DawControlProtocolConnectionManager=new global::IpMidi.McuInterfaceConnectionManager( this );
+			DawControlProtocolConnectionManager=new global::IpMidi.HuiHeartbeatTransport( this );
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace PRIRORA.IpMidi.Daw {
 		/// controls gets the offset into that bank. It is set even when the result is false, and
 		/// can then be negative or 8 or more.
 		/// </summary>
-		internal static bool IsInBank( int control, DawControlMessage message, out int controls ) {
+		internal static bool TryDecodeNote( int control, DawControlMessage message, out int controls ) {
 			var offset=McuCode( message );
 			controls=(control-offset);
 
@@ -23,10 +23,10 @@ namespace PRIRORA.IpMidi.Daw {
 		/// <summary>
 		/// Returns 0 whatever the arguments.
 		/// </summary>
-		internal static int UnmappedCode( int first, int second ) {
+		internal static int EncodeVpot( int first, int second ) {
 			return 0;
 		}
-		internal static int UnmappedOffset( int first, int second ) {
+		internal static int EncodeJogWheel( int first, int second ) {
 			return 0;
 		}
 

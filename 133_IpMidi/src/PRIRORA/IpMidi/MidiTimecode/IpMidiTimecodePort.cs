@@ -17,7 +17,7 @@ namespace PRIRORA.IpMidi.MidiTimecode
     /// </summary>
     public class IpMidiTimecodePort : ITimecodePort
     {
-        private const MidiPortMode PortMode = MidiPortMode.Input;
+        private const MidiPortMode PortMode = MidiPortMode.Timecode;
         #region Fields
 
         private readonly MtcHandler _mtcHandler;
@@ -41,7 +41,7 @@ namespace PRIRORA.IpMidi.MidiTimecode
         /// </summary>
         public IpMidiTimecodePort()
         {
-            CurrentSource = TimecodeSourceNames.TimecodeInput;
+            CurrentSource = TimecodeSourceNames.External;
             CurrentFrameRate = CFrameRate.DefaultFrameRate;
             _timecodePortManager = Singleton<TimecodePortManager>.Instance;
             _timecodePortUid = _timecodePortManager.RequestNewPortUid();
@@ -126,7 +126,7 @@ namespace PRIRORA.IpMidi.MidiTimecode
             PriroraAssert.Assert(port != null);
             // The port is kept only when it accepts input mode with this handler, so on failure
             // _ipMidiPort stays null.
-            if (port.TryConfigurePort(MidiPortMode.Input, _mtcHandler))
+            if (port.TryConfigurePort(MidiPortMode.Timecode, _mtcHandler))
             {
                 _ipMidiPort = port;
                 return true;
@@ -142,7 +142,7 @@ namespace PRIRORA.IpMidi.MidiTimecode
         {
             if (_ipMidiPort == null)
                 return true;
-            if (_ipMidiPort.TryResetPort(MidiPortMode.Input))
+            if (_ipMidiPort.TryResetPort(MidiPortMode.Timecode))
             {
                 _ipMidiPort = null;
                 return true;
@@ -164,7 +164,7 @@ namespace PRIRORA.IpMidi.MidiTimecode
 
         public TimecodeSourceNames ValidSources
         {
-            get { return TimecodeSourceNames.TimecodeInput; }
+            get { return TimecodeSourceNames.External; }
         }
 
         public TimecodeSourceNames CurrentSource
