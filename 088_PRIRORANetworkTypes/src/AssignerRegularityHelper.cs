@@ -42,19 +42,19 @@ namespace PRIRORA.NetworkTypes
 
         /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
-        /// the Blacklight ports and the layers and banks of the channel tiles have a whole range that
-        /// the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and one per channel
-        /// of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and the ports of a
-        /// DSP unit, a tile's layers and a layer's banks from 1;
+        /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
+        /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and
+        /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
+        /// the ports of a DSP unit, the ipMIDI ports, a tile's layers and a layer's banks from 1;
         /// the console's functions and its tiles' bays count from regular 0 too, where their end is
         /// in no file (Max throws for them).
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
             // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
-            // and so are a tile's layers and a layer's banks.
+            // and so are a tile's layers, a layer's banks and ipMIDI ports (port 1 on the first ipMIDI UDP port).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
-                || regularity == AssignerRegularity.PerBank ? 1 : 0;
+                || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort ? 1 : 0;
         }
 
         /// <summary>
@@ -135,7 +135,8 @@ namespace PRIRORA.NetworkTypes
         /// </summary>
         public static bool IsRegularValid(AssignerRegularity regularity, int regular)
         {
-            if (regularity != AssignerRegularity.PerDawControlMidiPort && regularity != AssignerRegularity.PerDawChan)
+            if (regularity != AssignerRegularity.PerDawControlMidiPort && regularity != AssignerRegularity.PerDawChan &&
+                regularity != AssignerRegularity.PerIpMidiPort)
             {
                 return true;
             }
@@ -168,6 +169,11 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerBank)
             {
                 return Constants.Sizes.NumBanksPerLayer;
+            }
+
+            if (regularity == AssignerRegularity.PerIpMidiPort)
+            {
+                return Constants.Sizes.NumIpMidiPorts;
             }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");
