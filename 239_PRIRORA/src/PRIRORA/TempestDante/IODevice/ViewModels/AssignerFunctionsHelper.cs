@@ -9,9 +9,9 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
         {
             get
             {
-                // Only a Keng server maps to Keng; every other server location, including any
-                // added later, falls back to DcCore.
-                return Assigner.TheAssigner.Location == ServerLocation.Keng ? AssignerFunctionLocation.Keng : AssignerFunctionLocation.DcCore;
+                // Only on the audio server do the functions run here; every other server location,
+                // including any added later, finds them on the audio server.
+                return Assigner.TheAssigner.Location == ServerLocation.AudioServer ? AssignerFunctionLocation.Here : AssignerFunctionLocation.AudioServer;
             }
         }
     }

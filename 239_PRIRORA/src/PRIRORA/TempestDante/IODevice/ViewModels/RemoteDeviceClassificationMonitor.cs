@@ -5,13 +5,13 @@ using PRIRORA.TempestDante.ViewModels;
 namespace PRIRORA.TempestDante.IODevice.ViewModels
 {
     /// <summary>
-    /// Watches device classifications at the monitoring-device regularity, using the shared
+    /// Watches device classifications at the remote IO device regularity, using the shared
     /// functions location.
     /// </summary>
     public class RemoteDeviceClassificationMonitor : IndexedDeviceClassificationsMonitor
     {
         public RemoteDeviceClassificationMonitor()
-            : base(AssignerRegularity.MonitoringDevice, AssignerFunctionsHelper.FunctionsLocation)
+            : base(AssignerRegularity.PerRemoteIODevice, AssignerFunctionsHelper.FunctionsLocation)
         {
 
         }
