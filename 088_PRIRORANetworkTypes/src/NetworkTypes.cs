@@ -178,7 +178,8 @@ namespace PRIRORA.NetworkTypes
         Stadium,
         Cathedral,
         Tight,
-        Ambience
+        Ambience,
+        Original
     }
 
     /// <summary>

@@ -122,7 +122,7 @@ namespace PRIRORA.AudioEngineLib
 			int start = compNum * 3;
 			for ( int i = 0; i < 3; i++ )
 			{
-				retval.Add( new MeterID( MeterSubscriberType.MultiBandComp, ( start + i ) ) );
+				retval.Add( new MeterID( MeterType.MultiBandComp, ( start + i ) ) );
 			}
 			return retval;
 		}
@@ -330,13 +330,13 @@ namespace PRIRORA.AudioEngineLib
 		{
 			switch ( soloSource )
 			{
-				case NetworkTypes.MultiBandCompSoloSource.None:
+				case NetworkTypes.MultiBandCompSoloSource.PreFilter:
 					ScListenBand = -1;	// disable solo monitoring
 					break;
 				case NetworkTypes.MultiBandCompSoloSource.Low:
 					ScListenBand = 0;	// LF band solo
 					break;
-				case NetworkTypes.MultiBandCompSoloSource.Middle:
+				case NetworkTypes.MultiBandCompSoloSource.Mid:
 					ScListenBand = 1;	// MF band solo
 					break;
 				case NetworkTypes.MultiBandCompSoloSource.High:

@@ -5,7 +5,7 @@ namespace AudioEngine
     /// <summary>
     /// Class to implement the  'PackageNeighborhood' protocol.
     /// </summary>
-    internal class PackageManager<T> where T : ProcessBlock, ServerCollection
+    internal class PackageManager<T> where T : ProcessBlock, IRunningState
     {
         private readonly DspConnections _dspConnections;
         private readonly ProcessStore<T> _store;
@@ -53,7 +53,7 @@ namespace AudioEngine
 	                    T p = _store.CheckComponent(index);
 						if (p != null) 
 						{
-							p.FindNetwork = activeHigh;
+							p.IsRunning = activeHigh;
 						}
 					}
             	}

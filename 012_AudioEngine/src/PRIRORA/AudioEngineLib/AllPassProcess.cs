@@ -26,7 +26,7 @@ namespace PRIRORA.AudioEngineLib {
         public override void Init() {
             m_inputRoute = FixedRoutes.SILENCE;
             m_inState = false;
-            m_biquad.DisposeGroup();
+            m_biquad.Reset();
             m_combinedE = 1.0;
         }
 
@@ -126,7 +126,7 @@ namespace PRIRORA.AudioEngineLib {
             TxMessage msg = TxMessage.Allocate(1207, 128);
             msg.AddInt(Num);
             // A null reply means the hardware did not answer, and the check fails.
-            var treeNodeInstance = connection.CloseReference(msg, false);
+            var treeNodeInstance = connection.SendMessageWaitReply(msg, false);
             if (null == treeNodeInstance) {
                 return false;
             }

@@ -10,6 +10,7 @@ namespace PRIRORA.AudioEngineLib
     public sealed class AutoBpmProcess : MeteredProcessBlock, IInOutProcess, IFormattableProcess
     {
         #region Local Attributes
+        private const int cmdAutoBpmBase = 6900;
         private int m_inputRoute;
         private uint m_readGroup;
         private uint m_writeGroup;

@@ -57,7 +57,7 @@ namespace PRIRORA.AudioEngineLib
             m_inputRoute = FixedRoutes.SILENCE;
             m_inState = false;
             foreach (Activator b in BIQUAD)
-                b.DisposeGroup();
+                b.Reset();
             m_entity = 1.0;
         }
 
@@ -157,7 +157,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage getCoeffsQuery = TxMessage.Allocate(GETCOEFFSCode, 128);
             getCoeffsQuery.AddInt(Num);
-            ConnectionConverter getCoeffsTN = connection.CloseReference(getCoeffsQuery, false);
+            ConnectionConverter getCoeffsTN = connection.SendMessageWaitReply(getCoeffsQuery, false);
             // A null reply counts as a failed check.
             if (getCoeffsTN == null)
                 return false;

@@ -25,7 +25,7 @@ namespace PRIRORA.AudioEngineLib
         private bool m_useExternalKey;
 
         public DeEsserProcess(ISendsToConnections connections, int deesserNum)
-            : base(connections, deesserNum, new MeterID((int)MetersInfo.MeterType.DEESSER, deesserNum))
+            : base(connections, deesserNum, new MeterID(MeterType.DeEsser, deesserNum))
         {
             Init();
         }

@@ -85,7 +85,7 @@ namespace PRIRORA.AudioEngineLib
                txMessage.AddDouble(m_Gain[i]);
             }
 
-               connectionsForResend.SendMessage(txMessage, lowPriorityIfPossible: false);
+               connectionsForResend.SendMessage(txMessage, false);
             }
       }
 

@@ -114,7 +114,7 @@ namespace PRIRORA.AudioEngineLib
                }
             }
 
-               connectionsForResend.SendMessage(txMessage, lowPriorityIfPossible: false);
+               connectionsForResend.SendMessage(txMessage, false);
             }
       }
 

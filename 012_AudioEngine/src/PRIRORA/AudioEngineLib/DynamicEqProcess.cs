@@ -266,7 +266,7 @@ namespace PRIRORA.AudioEngineLib
                txMessage.AddInt((int)t.TriggerMode);
             }
 
-               connectionsForResend.SendMessage(txMessage, lowPriorityIfPossible: false);
+               connectionsForResend.SendMessage(txMessage, false);
             }
       }
 
@@ -535,7 +535,7 @@ namespace PRIRORA.AudioEngineLib
             Slope = 1.0f;
             Attack = 0.01f;
             Release = 0.0001f;
-            TriggerMode = DynamicEqTriggerMode.Abs;
+            TriggerMode = DynamicEqTriggerMode.Above;
          }
 
          #endregion

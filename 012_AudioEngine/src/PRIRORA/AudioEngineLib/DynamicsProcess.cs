@@ -45,28 +45,28 @@ namespace PRIRORA.AudioEngineLib
         {
             switch (type)
             {
-                case DynamicsFilterType.Lp12:
+                case DynamicsFilterType.LowPass12:
                     return DynamicsDspFilterType.Lp12;
 
-                case DynamicsFilterType.Lp18:
+                case DynamicsFilterType.LowPass18:
                     return DynamicsDspFilterType.Lp18;
 
-                case DynamicsFilterType.Lp24:
+                case DynamicsFilterType.LowPass24:
                     return DynamicsDspFilterType.Lp24;
 
-                case DynamicsFilterType.Hp12:
+                case DynamicsFilterType.HighPass12:
                     return DynamicsDspFilterType.Hp12;
 
-                case DynamicsFilterType.Hp18:
+                case DynamicsFilterType.HighPass18:
                     return DynamicsDspFilterType.Hp18;
 
-                case DynamicsFilterType.Hp24:
+                case DynamicsFilterType.HighPass24:
                     return DynamicsDspFilterType.Hp24;
 
-                case DynamicsFilterType.Bp:
+                case DynamicsFilterType.BandPass:
                     return DynamicsDspFilterType.Bp;
 
-                case DynamicsFilterType.Bs:
+                case DynamicsFilterType.BandStop:
                     return DynamicsDspFilterType.Bs;
             }
 
@@ -81,28 +81,28 @@ namespace PRIRORA.AudioEngineLib
         {
             switch (type)
             {
-                case DynamicsFilterType.Lp12:
+                case DynamicsFilterType.LowPass12:
                     return DynamicsDspFilterType.LpLr2;
 
-                case DynamicsFilterType.Lp18:
+                case DynamicsFilterType.LowPass18:
                     return DynamicsDspFilterType.LpBw3;
 
-                case DynamicsFilterType.Lp24:
+                case DynamicsFilterType.LowPass24:
                     return DynamicsDspFilterType.LpLr4;
 
-                case DynamicsFilterType.Hp12:
+                case DynamicsFilterType.HighPass12:
                     return DynamicsDspFilterType.HpLr2;
 
-                case DynamicsFilterType.Hp18:
+                case DynamicsFilterType.HighPass18:
                     return DynamicsDspFilterType.HpBw3;
 
-                case DynamicsFilterType.Hp24:
+                case DynamicsFilterType.HighPass24:
                     return DynamicsDspFilterType.HpLr4;
 
-                case DynamicsFilterType.Bp:
+                case DynamicsFilterType.BandPass:
                     return DynamicsDspFilterType.BpCmpltry;
 
-                case DynamicsFilterType.Bs:
+                case DynamicsFilterType.BandStop:
                     return DynamicsDspFilterType.BsCmpltry;
             }
 

@@ -33,7 +33,7 @@ namespace PRIRORA.AudioEngineLib
 			inState = false;
 			foreach (Activator eqCoeffs in biquadCoeffs)
 			{
-				eqCoeffs.DisposeGroup();
+				eqCoeffs.Reset();
 			}
 			// E starts at 1.0, not 0.
 			combinedCoeffsE = 1.0;
@@ -127,7 +127,7 @@ namespace PRIRORA.AudioEngineLib
 		{
 			TxMessage tx = TxMessage.Allocate(607, 32 * 4);
 			tx.AddInt(Num);
-			ConnectionConverter rx = connection.CloseReference(tx, false);
+			ConnectionConverter rx = connection.SendMessageWaitReply(tx, false);
 			if (rx == null)
 			{
 				return false;

@@ -8,7 +8,7 @@ namespace PRIRORA.AudioEngineLib
 	/// <summary>
 	///     A C# Wrapper for the DSP Loudness Meter Process
 	/// </summary>
-	public sealed class LoudnessMeterProcess : MeteredProcessBlock, IInOutProcess, ServerCollection,
+	public sealed class LoudnessMeterProcess : MeteredProcessBlock, IInOutProcess, IRunningState,
 		IGraphableProcessBlock
 	{
 		public const int NumLegs = 6;
@@ -202,7 +202,7 @@ namespace PRIRORA.AudioEngineLib
 
 		#region Client-Server
 
-		bool ServerCollection.FindNetwork
+		bool IRunningState.IsRunning
 		{
 			// Setting the same value again is ignored, so handlers fire only on a real change.
 			set

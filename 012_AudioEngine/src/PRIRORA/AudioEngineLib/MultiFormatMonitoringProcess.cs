@@ -197,7 +197,7 @@ namespace PRIRORA.AudioEngineLib
 				{
 					// Linkwitz-Riley maps to 3 and the enum default maps to 2; every other value
 					// maps to 4.
-					m_lpOrder = value == NetworkTypes.BassManagementFilterOrder.Linkwitz_Riley ? 3u : value == default( NetworkTypes.BassManagementFilterOrder ) ? 2u : 4u;
+					m_lpOrder = value == NetworkTypes.BassManagementFilterOrder.Three ? 3u : value == default( NetworkTypes.BassManagementFilterOrder ) ? 2u : 4u;
 					SendUIntMessage( 6830, m_lpOrder );
 				}
 			}
@@ -208,7 +208,7 @@ namespace PRIRORA.AudioEngineLib
 			{
 				lock ( m_lock )
 				{
-					m_hpOrder = value == NetworkTypes.BassManagementFilterOrder.Linkwitz_Riley ? 3u : value == default( NetworkTypes.BassManagementFilterOrder ) ? 2u : 4u;
+					m_hpOrder = value == NetworkTypes.BassManagementFilterOrder.Three ? 3u : value == default( NetworkTypes.BassManagementFilterOrder ) ? 2u : 4u;
 					SendUIntMessage( 6832, m_hpOrder );
 				}
 			}

@@ -66,8 +66,8 @@ namespace PRIRORA.AudioEngineLib
             m_pseInputRoute = (uint)FixedRoutes.SILENCE;
             m_pseExtKeyInputRoute = (uint)FixedRoutes.SILENCE;
             m_pseThresholdDb = 0.0f;                            // threshold db
-            m_pseTimeConst = PrimarySourceExpanderTimeConstant.TCLong;  // time constants
-            m_pseDetectMode = PrimarySourceExpanderDetectorMode.RmsSignal;    // (0 RMS, 1 PEAK)
+            m_pseTimeConst = PrimarySourceExpanderTimeConstant.Slow;  // time constants
+            m_pseDetectMode = PrimarySourceExpanderDetectorMode.Rms;    // (0 RMS, 1 PEAK)
             m_pseDepthDb = 0.0f;                                // depth db
             m_pseLpfFreqHz = 20000.0f;
             m_pseHpfFreqHz = 20.0f;

@@ -450,7 +450,7 @@ namespace PRIRORA.AudioEngineLib
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
             // A null reply counts as a failed check and writes no FAIL line.
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -486,7 +486,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -544,7 +544,7 @@ namespace PRIRORA.AudioEngineLib
             // second int is compared with i1.
             msg.AddInt(si1);
 
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -578,7 +578,7 @@ namespace PRIRORA.AudioEngineLib
             // int.
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -609,7 +609,7 @@ namespace PRIRORA.AudioEngineLib
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
             // A null reply fails the check before anything is read.
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -658,7 +658,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -704,7 +704,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -736,7 +736,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -773,7 +773,7 @@ namespace PRIRORA.AudioEngineLib
             // si1 is sent and not compared. The two ints after the block number in the reply are
             // compared with i1 and i2.
             msg.AddInt(si1);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -804,7 +804,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -837,7 +837,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -884,7 +884,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -917,7 +917,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -965,7 +965,7 @@ namespace PRIRORA.AudioEngineLib
         {
             TxMessage msg = TxMessage.Allocate(messageCode, 128);
             msg.AddInt(m_num);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -1002,7 +1002,7 @@ namespace PRIRORA.AudioEngineLib
             msg.AddInt(m_num);
             // si1 selects what is read back. The reply's second int is compared with i1.
             msg.AddInt(si1);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -1038,7 +1038,7 @@ namespace PRIRORA.AudioEngineLib
             // si1 is sent but not compared. The block number and i1 are checked before the float
             // elements.
             msg.AddInt(si1);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -1089,7 +1089,7 @@ namespace PRIRORA.AudioEngineLib
             msg.AddInt(m_num);
             // si1 is sent only as part of the query.
             msg.AddInt(si1);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;
@@ -1126,7 +1126,7 @@ namespace PRIRORA.AudioEngineLib
             // si1 is sent but not compared. The reply holds the block number, i1, then
             // array.Length doubles.
             msg.AddInt(si1);
-            ConnectionConverter rcc = connection.CloseReference(msg, false);
+            ConnectionConverter rcc = connection.SendMessageWaitReply(msg, false);
             if (rcc == null)
             {
                 return false;

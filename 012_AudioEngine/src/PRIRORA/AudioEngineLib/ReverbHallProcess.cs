@@ -32,7 +32,7 @@ namespace PRIRORA.AudioEngineLib
                 new GetSetMessageCodes(3931, 3930),
                 new GetSetMessageCodes(3933, 3932),
                 new GetSetMessageCodes(3935, 3934),
-                ReverbHallERType.ERTypeOriginal)
+                ReverbHallERType.Original)
         {
         }
     };
@@ -61,7 +61,7 @@ namespace PRIRORA.AudioEngineLib
                 new GetSetMessageCodes(6131, 6130),
                 new GetSetMessageCodes(6133, 6132),
                 new GetSetMessageCodes(6135, 6134),
-                ReverbHallERType.ERTypeAmbient)
+                ReverbHallERType.Ambience)
         {
         }
     };
@@ -90,7 +90,7 @@ namespace PRIRORA.AudioEngineLib
                 new GetSetMessageCodes(5931, 5930),
                 new GetSetMessageCodes(5933, 5932),
                 new GetSetMessageCodes(5935, 5934),
-                ReverbHallERType.ERTypeCathedral)
+                ReverbHallERType.Cathedral)
         {
         }
     };

@@ -449,7 +449,7 @@ namespace PRIRORA.AudioEngineLib
 				new GetSetMessageCodes(5731, 5730),
 				new GetSetMessageCodes(5733, 5732),
 				new GetSetMessageCodes(5735, 5734),
-				ReverbHallERType.ReverbHallRecordingRoom)
+				ReverbHallERType.RecordingRoom)
 		{
 		}
 	}
@@ -481,7 +481,7 @@ namespace PRIRORA.AudioEngineLib
 				new GetSetMessageCodes(5831, 5830),
 				new GetSetMessageCodes(5833, 5832),
 				new GetSetMessageCodes(5835, 5834),
-				ReverbHallERType.ReverbHallStadium)
+				ReverbHallERType.Stadium)
 		{
 		}
 	}
@@ -513,7 +513,7 @@ namespace PRIRORA.AudioEngineLib
 				new GetSetMessageCodes(6031, 6030),
 				new GetSetMessageCodes(6033, 6032),
 				new GetSetMessageCodes(6035, 6034),
-				ReverbHallERType.ReverbHallTight)
+				ReverbHallERType.Tight)
 		{
 		}
 	}

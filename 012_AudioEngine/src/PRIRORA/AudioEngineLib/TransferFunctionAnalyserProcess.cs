@@ -66,8 +66,8 @@ namespace PRIRORA.AudioEngineLib
         uint    m_RefDelay = 0;                                 // reference leg delay (samples)
         uint    m_TfFifoAveLength = 1;                          // length of TF moving fifo average.
         uint    m_IrFifoAveLength = 1;                          // length of IR moving fifo average.
-        TfAnalyserFftLength m_IrFftLength = TfAnalyserFftLength.Len_4096;
-        TfAnalyserIrDisplayMode m_IrDisplay = TfAnalyserIrDisplayMode.IrExactValue;
+        TfAnalyserFftLength m_IrFftLength = TfAnalyserFftLength.Fft4K;
+        TfAnalyserIrDisplayMode m_IrDisplay = TfAnalyserIrDisplayMode.Linear;
         int m_IrMeterCentreSample = 0;
         float   m_RefMagThreshDb = -80.0f;                      // Reference magnitude threshold (dB)    
         /// <summary>
@@ -156,9 +156,9 @@ namespace PRIRORA.AudioEngineLib
             m_UsePolarAve = false;
             m_RefDelay = 0;
             m_TfFifoAveLength = 1;
-            m_IrFftLength = TfAnalyserFftLength.Len_4096;
+            m_IrFftLength = TfAnalyserFftLength.Fft4K;
             m_IrFifoAveLength = 1;
-            m_IrDisplay = TfAnalyserIrDisplayMode.IrExactValue;
+            m_IrDisplay = TfAnalyserIrDisplayMode.Linear;
             m_IrMeterCentreSample = 0;
             m_RefMagThreshDb = -80.0f;
             m_irSamplesPerMeterValue = 1.0f;
