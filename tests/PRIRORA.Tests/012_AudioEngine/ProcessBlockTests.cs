@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.AudioEngineLib;
+using PRIRORA.NetworkTypes;
+using Xunit;
+
+namespace PRIRORA.Tests.AudioEngine
+{
+    /// <summary>
+    /// The process blocks: the messages a parameter change sends to the DSP connections, and the
+    /// store that hands blocks out.
+    /// </summary>
+    public class ProcessBlockTests
+    {
+        /// <summary>
+        /// Records each message sent as its command number and body.
+        /// </summary>
+        private sealed class RecordingConnections : ISendsToConnections
+        {
+            public readonly List<KeyValuePair<int, byte[]>> Sent = new List<KeyValuePair<int, byte[]>>();
+
+            public void SendMessage(TxMessage txMessage, bool overridePublished = false)
+            {
+                Sent.Add(new KeyValuePair<int, byte[]>(txMessage.CommandNum, txMessage.Buffer.Take(txMessage.Length).ToArray()));
+            }
+        }
+
+        private static byte[] Body(params object[] values)
+        {
+            var bytes = new List<byte>();
+            foreach (object value in values)
+            {
+                if (value is int i) bytes.AddRange(BitConverter.GetBytes(i));
+                else if (value is uint u) bytes.AddRange(BitConverter.GetBytes(u));
+                else if (value is float f) bytes.AddRange(BitConverter.GetBytes(f));
+                else if (value is double d) bytes.AddRange(BitConverter.GetBytes(d));
+                else if (value is bool b) bytes.Add(b ? (byte)1 : (byte)0);
+            }
+            return bytes.ToArray();
+        }
+
+        private static ProcessStore<T> NewStore<T>(ISendsToConnections connections, int num) where T : ProcessBlock
+        {
+            return (ProcessStore<T>)Activator.CreateInstance(typeof(ProcessStore<T>),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { connections, num }, null);
+        }
+
+        [Fact]
+        public void StoreHandsOutTheLowestFreeBlockResetAndResent()
+        {
+            var connections = new RecordingConnections();
+            ProcessStore<EqProcess> store = NewStore<EqProcess>(connections, 2);
+
+            EqProcess first = store.Allocate();
+            first.SetBiquadCoeffs(0, 1, 2, 3, 4, 0);
+            EqProcess second = store.Allocate();
+
+            Assert.Equal(new[] { 0, 1 }, new[] { first.Num, second.Num });
+            Assert.True(first.Used && second.Used);
+            Assert.Null(store.Allocate());
+            Assert.Equal(new[] { 600, 600 }, connections.Sent.Select(m => m.Key));
+
+            // A freed block comes back reset: its coefficients are cleared before it is resent.
+            connections.Sent.Clear();
+            store.Free(first);
+            Assert.False(first.Used);
+            Assert.Same(first, store.Allocate());
+            byte[] resent = connections.Sent.Last().Value;
+            Assert.Equal(Body(0, FixedRoutes.SILENCE, false, 0.0), resent.Take(17).ToArray());
+        }
+
+        [Fact]
+        public void EqCoefficientsGoOutTogetherWhenTheCombinedValueIsSet()
+        {
+            var connections = new RecordingConnections();
+            var eq = new EqProcess(connections, 3);
+
+            eq.SetBiquadCoeffs(1, 0.5, -0.25, 0.125, 2.0, 0);
+            Assert.Empty(connections.Sent);
+            eq.CombinedCoeffsE = 0.75;
+
+            var expected = new List<object> { 3 };
+            for (int i = 0; i < eq.NumBiquads; i++)
+            {
+                expected.AddRange(i == 1 ? new object[] { 0.5, -0.25, 0.125, 2.0 } : new object[] { 0.0, 0.0, 0.0, 0.0 });
+            }
+            expected.Add(0.75);
+            Assert.Equal(606, connections.Sent.Single().Key);
+            Assert.Equal(Body(expected.ToArray()), connections.Sent.Single().Value);
+        }
+
+        [Fact]
+        public void CompressorKeyFollowsTheMainInputUntilTheExternalSidechainIsUsed()
+        {
+            var connections = new RecordingConnections();
+            var comp = new CompProcess(connections, 5);
+
+            comp.SetInputRoute(0, 200);
+            comp.SetInputRoute(1, 300);
+            comp.Threshold = -12.5;
+            Assert.Equal(new[] { 704, 706, 712 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(5, 200), connections.Sent[1].Value);
+            Assert.Equal(Body(5, -12.5f), connections.Sent[2].Value);
+
+            connections.Sent.Clear();
+            comp.UseExternalSidechain(true);
+            comp.SetInputRoute(0, 201);
+            Assert.Equal(new[] { 706, 704 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(5, 300), connections.Sent[0].Value);
+            Assert.Equal(300, comp.GetInputRoute(1));
+            Assert.Equal(FixedRoutes.COMP_KEY_START_SLOT + 5, comp.GetOutputSlot(1));
+        }
+
+        [Fact]
+        public void MonitorSendsEachFoldSettingUnderItsOwnCode()
+        {
+            var connections = new RecordingConnections();
+            var monitor = new StereoMonitoringProcess(connections, 1);
+
+            Assert.Equal((StereoMonitoringLegChoice)2, monitor.MonoFrom);
+            monitor.MonoTo = (StereoMonitoringLegChoice)0;
+            monitor.LeftRightReverse = true;
+
+            Assert.Equal(new[] { 6714, 6716 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(1, 0u), connections.Sent[0].Value);
+            Assert.Equal(Body(1, true), connections.Sent[1].Value);
+        }
+
+        [Fact]
+        public void DownMixerAndLoudnessMeterUseTheirMessageCodes()
+        {
+            var connections = new RecordingConnections();
+            var dmix = new DownMixerProcess(connections, 2);
+            dmix.SetOutputSumGains(1, new[] { 0.5f, 1f });
+            var meter = new LoudnessMeterProcess(connections, 0);
+            meter.Trigger(LoudnessMeterProcess.DspTrigger.Stop);
+            meter.Trigger(LoudnessMeterProcess.DspTrigger.Start);
+
+            Assert.Equal(new[] { 8108, 8413, 8412 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(2, 1, 0.5f, 1f), connections.Sent[0].Value);
+        }
+    }
+}
