@@ -1,12 +1,12 @@
 using System;
 
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Guitar chorus process with LFO, low/mid/high taps, width, bass gain and high-pass coefficient.
     /// </summary>
-    public sealed class GuitarChorusProcess : ProcessScope, MenuStream
+    public sealed class ChorusGuitarProcess : StereoProcessBlock, IInOutProcess
     {
         private bool  inState;
         private double mix;
@@ -21,19 +21,19 @@ namespace AudioEngine
         private double coeffHP;
 
         /// <summary>
-        /// 2106 is the shared route slot for both inputs and 8208 the address base.
+        /// 2106 is the route message code of both inputs; the outputs start at the guitar chorus slot.
         /// </summary>
-        public GuitarChorusProcess(ContextDictionary behaviourHandler, int deviceID)
-            : base(behaviourHandler, deviceID, 2106, 8208)
+        public ChorusGuitarProcess(ISendsToConnections connections, int deviceID)
+            : base(connections, deviceID, 2106, FixedRoutes.CHORUS_GUITAR_START_SLOT)
         {
-            ConnectTeltanex();
+            Init();
 
         }
 
-        public override void ConnectTeltanex()
+        public override void Init()
         {
-            inputRoutes[0] = 0;
-            inputRoutes[1] = 0;
+            m_inputRoute[0] = 0;
+            m_inputRoute[1] = 0;
             // Unlike the bus compressor, the chorus starts bypassed with every coefficient 0.
             inState = false;
             mix = 0.0;
@@ -54,42 +54,41 @@ namespace AudioEngine
         /// Saves one block of 2100. The write order is the stored layout and must match the reader;
         /// mix, depth, width and bass gain are written as double and the rest as float.
         /// </summary>
-        public override void CopyLine()
+        public override void ResendMessages(ISendsToConnections connectionsForResend)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
-                PathDesigner writer = PathDesigner.ShowDockingPane(2100, 8192);
-                writer.HideXmlFile(SplitTreeNode);
-                writer.SelectDevice(containerInstance);
-                writer.SelectDevice(inState);
-                writer.HideXmlFile(inputRoutes[0]);
-                writer.HideXmlFile(inputRoutes[1]);
-                writer.CloseMethod(mix);
-                writer.IncreaseServer((float)lfoDelta);
-                writer.IncreaseServer((float)lfoFMDelta[0]);
-                writer.IncreaseServer((float)lfoFMDelta[1]);
-                writer.IncreaseServer((float)lfoFMDelta[2]);
-                writer.CloseMethod(lfoDepth);
-                writer.IncreaseServer((float)tapsLow[0]);
-                writer.IncreaseServer((float)tapsLow[1]);
-                writer.IncreaseServer((float)tapsLow[2]);
-                writer.IncreaseServer((float)tapsLow[3]);
-                writer.IncreaseServer((float)tapsLow[4]);
-                writer.IncreaseServer((float)tapsMid[0]);
-                writer.IncreaseServer((float)tapsMid[1]);
-                writer.IncreaseServer((float)tapsMid[2]);
-                writer.IncreaseServer((float)tapsMid[3]);
-                writer.IncreaseServer((float)tapsMid[4]);
-                writer.IncreaseServer((float)tapsHigh[0]);
-                writer.IncreaseServer((float)tapsHigh[1]);
-                writer.IncreaseServer((float)tapsHigh[2]);
-                writer.IncreaseServer((float)tapsHigh[3]);
-                writer.IncreaseServer((float)tapsHigh[4]);
-                writer.CloseMethod(width);
-                writer.CloseMethod(bassGain);
-                writer.IncreaseServer((float)coeffHP);
-                writer.SearchPackage();
-                idInstance.DisconnectBookmark(writer, false);
+                TxMessage writer = TxMessage.Allocate(2100, 8192);
+                writer.AddInt(Num);
+                writer.AddBool(m_used);
+                writer.AddBool(inState);
+                writer.AddInt(m_inputRoute[0]);
+                writer.AddInt(m_inputRoute[1]);
+                writer.AddDouble(mix);
+                writer.AddFloat((float)lfoDelta);
+                writer.AddFloat((float)lfoFMDelta[0]);
+                writer.AddFloat((float)lfoFMDelta[1]);
+                writer.AddFloat((float)lfoFMDelta[2]);
+                writer.AddDouble(lfoDepth);
+                writer.AddFloat((float)tapsLow[0]);
+                writer.AddFloat((float)tapsLow[1]);
+                writer.AddFloat((float)tapsLow[2]);
+                writer.AddFloat((float)tapsLow[3]);
+                writer.AddFloat((float)tapsLow[4]);
+                writer.AddFloat((float)tapsMid[0]);
+                writer.AddFloat((float)tapsMid[1]);
+                writer.AddFloat((float)tapsMid[2]);
+                writer.AddFloat((float)tapsMid[3]);
+                writer.AddFloat((float)tapsMid[4]);
+                writer.AddFloat((float)tapsHigh[0]);
+                writer.AddFloat((float)tapsHigh[1]);
+                writer.AddFloat((float)tapsHigh[2]);
+                writer.AddFloat((float)tapsHigh[3]);
+                writer.AddFloat((float)tapsHigh[4]);
+                writer.AddDouble(width);
+                writer.AddDouble(bassGain);
+                writer.AddFloat((float)coeffHP);
+                connectionsForResend.SendMessage(writer, false);
             }
         }
 
@@ -98,26 +97,26 @@ namespace AudioEngine
         /// Names are registered at slot + 1 of each setter slot, for example 0x83C for mix
         /// registers at 0x83D. The &amp;&amp; chain stops at the first failure.
         /// </summary>
-        public override bool FormatPartition()
+        public override bool Check(Connection connection)
         {
             // Both inputs register at 0x83B, which is the route slot 2106 + 1, told apart by route
             // index.
-            bool errorCode = EditQueue(0x83B, "guitar chorus inputL", 0, 0, inputRoutes[0]);
-            errorCode = errorCode && EditQueue(0x83B, "guitar chorus inputR", 1, 1, inputRoutes[1]);
-            errorCode = errorCode && CleanSymbol(0x837, "guitar chorus used", containerInstance);
-            errorCode = errorCode && CleanSymbol(0x839, "guitar chorus inState", inState);
+            bool errorCode = CheckSIntIntInt(connection, 0x83B, "guitar chorus inputL", 0, 0, m_inputRoute[0]);
+            errorCode = errorCode && CheckSIntIntInt(connection, 0x83B, "guitar chorus inputR", 1, 1, m_inputRoute[1]);
+            errorCode = errorCode && CheckBool(connection, 0x837, "guitar chorus used", m_used);
+            errorCode = errorCode && CheckBool(connection, 0x839, "guitar chorus inState", inState);
             // Double-valued parameters register through UncheckDrive, while float ones use
             // OrderMemory.
-            errorCode = errorCode && UncheckDrive(0x83D, "guitar chorus mix", mix);
-            errorCode = errorCode && OrderMemory(0x83F, "guitar chorus lfoDelta", (float)lfoDelta);
-            errorCode = errorCode && UncheckDrive(0x843, "guitar chorus lfoDepth", lfoDepth);
-            errorCode = errorCode && UncheckDrive(0x84B, "guitar chorus width", width);
-            errorCode = errorCode && UncheckDrive(0x84D, "guitar chorus bassGain", bassGain);
-            errorCode = errorCode && OrderMemory(0x84F, "guitar chorus coeffHP", (float)coeffHP);
-            errorCode = errorCode && ChangeForm(0x841, "guitar chorus LFOFMDelta", Array.ConvertAll<double, float>(lfoFMDelta, delegate(double value){ return (float)value; }));
-            errorCode = errorCode && ChangeForm(0x845, "guitar chorus tapsLow", Array.ConvertAll<double, float>(tapsLow, delegate(double value){ return (float)value; }));
-            errorCode = errorCode && ChangeForm(0x847, "guitar chorus tapsMid", Array.ConvertAll<double, float>(tapsMid, delegate(double value){ return (float)value; }));
-            errorCode = errorCode && ChangeForm(0x849, "guitar chorus tapsHigh", Array.ConvertAll<double, float>(tapsHigh, delegate(double value){ return (float)value; }));
+            errorCode = errorCode && CheckDouble(connection, 0x83D, "guitar chorus mix", mix);
+            errorCode = errorCode && CheckFloat(connection, 0x83F, "guitar chorus lfoDelta", (float)lfoDelta);
+            errorCode = errorCode && CheckDouble(connection, 0x843, "guitar chorus lfoDepth", lfoDepth);
+            errorCode = errorCode && CheckDouble(connection, 0x84B, "guitar chorus width", width);
+            errorCode = errorCode && CheckDouble(connection, 0x84D, "guitar chorus bassGain", bassGain);
+            errorCode = errorCode && CheckFloat(connection, 0x84F, "guitar chorus coeffHP", (float)coeffHP);
+            errorCode = errorCode && CheckFloatArray(connection, 0x841, "guitar chorus LFOFMDelta", Array.ConvertAll<double, float>(lfoFMDelta, delegate(double value){ return (float)value; }));
+            errorCode = errorCode && CheckFloatArray(connection, 0x845, "guitar chorus tapsLow", Array.ConvertAll<double, float>(tapsLow, delegate(double value){ return (float)value; }));
+            errorCode = errorCode && CheckFloatArray(connection, 0x847, "guitar chorus tapsMid", Array.ConvertAll<double, float>(tapsMid, delegate(double value){ return (float)value; }));
+            errorCode = errorCode && CheckFloatArray(connection, 0x849, "guitar chorus tapsHigh", Array.ConvertAll<double, float>(tapsHigh, delegate(double value){ return (float)value; }));
 
             return errorCode;
         }
@@ -125,14 +124,14 @@ namespace AudioEngine
         /// <summary>
         ///   Set chorus guitar process on/off.
         /// </summary>
-        public bool QuoteToolbox 
+        public bool InState 
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     inState = value;
-                    HideDisk(0x838, inState);
+                    SendBoolMessage(0x838, inState);
                 }
             }
         }
@@ -140,14 +139,14 @@ namespace AudioEngine
         /// <summary>
         ///   Sets chorus mix.
         /// </summary>
-        public double AddDirectory
+        public double Mix
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     mix = value;
-                    DisconnectDeployment(0x83C, mix);
+                    SendDoubleMessage(0x83C, mix);
                 }
             }
         }
@@ -159,10 +158,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     lfoDelta = value;
-                    LoadPath(0x83E, (float)lfoDelta);
+                    SendFloatMessage(0x83E, (float)lfoDelta);
                 }
             }
         }
@@ -172,14 +171,14 @@ namespace AudioEngine
         /// </summary>
         public void SetLfoFMDelta(double[] values)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
                 if (values.Length == 3)
                 {
                     // The caller's array is kept by reference, so later changes to it alter the
                     // saved state without any push. A null array throws NullReferenceException.
                     lfoFMDelta = values;
-                    ResolveComponent(0x840, Array.ConvertAll<double, float>(lfoFMDelta, delegate(double value){ return (float)value; }));
+                    SendFloatArrayMessage(0x840, Array.ConvertAll<double, float>(lfoFMDelta, delegate(double value){ return (float)value; }));
                 }
                 else
                 {
@@ -198,10 +197,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     lfoDepth = value;
-                    DisconnectDeployment(0x842, lfoDepth);
+                    SendDoubleMessage(0x842, lfoDepth);
                 }
             }
         }
@@ -211,14 +210,14 @@ namespace AudioEngine
         /// </summary>
         public void SetTapsLow(double[] values)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
                 // Exactly five taps; any other length is rejected and leaves the old taps in
                 // place.
                 if (values.Length == 5)
                 {
                     tapsLow = values;
-                    ResolveComponent(0x844, Array.ConvertAll<double, float>(tapsLow, delegate(double value){ return (float)value; }));
+                    SendFloatArrayMessage(0x844, Array.ConvertAll<double, float>(tapsLow, delegate(double value){ return (float)value; }));
                 }
                 else
                 {
@@ -232,12 +231,12 @@ namespace AudioEngine
         /// </summary>
         public void SetTapsMid(double[] values)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
                 if (values.Length == 5)
                 {
                     tapsMid = values;
-                    ResolveComponent(0x846, Array.ConvertAll<double, float>(tapsMid, delegate(double value){ return (float)value; }));
+                    SendFloatArrayMessage(0x846, Array.ConvertAll<double, float>(tapsMid, delegate(double value){ return (float)value; }));
                 }
                 else
                 {
@@ -251,12 +250,12 @@ namespace AudioEngine
         /// </summary>
         public void SetTapsHigh(double[] values)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
                 if (values.Length == 5)
                 {
                     tapsHigh = values;
-                    ResolveComponent(0x848, Array.ConvertAll<double, float>(tapsHigh, delegate(double value){ return (float)value; }));
+                    SendFloatArrayMessage(0x848, Array.ConvertAll<double, float>(tapsHigh, delegate(double value){ return (float)value; }));
                 }
                 else
                 {
@@ -272,12 +271,12 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     width = value;                   
                     // Sent at double precision, unlike the LFO delta and HP coefficient, which are
                     // narrowed to float.
-                    DisconnectDeployment(0x84A, width);
+                    SendDoubleMessage(0x84A, width);
                 }
             }
         }
@@ -289,10 +288,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     bassGain = value;
-                    DisconnectDeployment(0x84C, bassGain);
+                    SendDoubleMessage(0x84C, bassGain);
                 }
             }
         }
@@ -304,10 +303,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     coeffHP = value;
-                    LoadPath(0x84E, (float)coeffHP);
+                    SendFloatMessage(0x84E, (float)coeffHP);
                 }
             }
         }

@@ -1,11 +1,11 @@
-using PRIRORA.AudioEngineLib;
+using AudioEngine;
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Class to implement the  'PackageNeighborhood' protocol.
     /// </summary>
-    internal class PackageManager<T> where T : ProcessBlock, IRunningState
+    internal class ProcessDataReceiver<T> where T : ProcessBlock, IRunningState
     {
         private readonly DspConnections _dspConnections;
         private readonly ProcessStore<T> _store;
@@ -16,7 +16,7 @@ namespace AudioEngine
         /// <param name="store">The store holding the process blocks</param>
         /// <param name="messageCode">The message code to handle</param>
         /// <param name="connections">The DSP connections</param>
-        public PackageManager(ProcessStore<T> store, int messageCode, DspConnections connections)
+        public ProcessDataReceiver(ProcessStore<T> store, int messageCode, DspConnections connections)
         {
             _store = store;
             _dspConnections = connections;

@@ -141,5 +141,21 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(new[] { 8108, 8413, 8412 }, connections.Sent.Select(m => m.Key));
             Assert.Equal(Body(2, 1, 0.5f, 1f), connections.Sent[0].Value);
         }
+
+        [Fact]
+        public void GuitarChorusSendsFiveTapsAndRefusesAnyOtherCount()
+        {
+            var connections = new RecordingConnections();
+            var chorus = new ChorusGuitarProcess(connections, 1);
+
+            chorus.SetTapsLow(new double[] { 1, 2, 3, 4 });
+            Assert.Empty(connections.Sent);
+            chorus.SetTapsLow(new double[] { 1, 2, 3, 4, 5 });
+            chorus.SetInputRoute(1, 77);
+
+            Assert.Equal(new[] { 0x844, 2106 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(1, 1f, 2f, 3f, 4f, 5f), connections.Sent[0].Value);
+            Assert.Equal(FixedRoutes.CHORUS_GUITAR_START_SLOT + 3, chorus.GetOutputSlot(1));
+        }
     }
 }
