@@ -1,19 +1,10 @@
-using Blacklight;
-using PRIRORA.IODevice;
-using PRIRORA.IODevice.Memory;
-using NetworkTypes;
-using Sound;
-using PRIRORA.RalneRen;
-using PRIRORA.TalbeVik;
-using PRIRORA.UtilsLib;
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
 	/// <summary>
 	/// Amp and cabinet simulation block with one input route, seven tone values, post gain,
 	/// in-state and sample rate.
 	/// </summary>
-	public sealed class BookmarkToken : NodeService, MenuItemAttribute, NetworkTable
+	public sealed class AmpCabProcess : MonoProcessBlock, IInOutProcess, ISampleRateAwareProcess
 	{
 		/// <summary>
 		/// Placeholder sample rate kept until a real rate is set, matching the auto gain block.
@@ -26,17 +17,17 @@ namespace AudioEngine
 
 		double timerInitialized;
 
-		public BookmarkToken(BuilderOptions urlList, int cancelInitialized)
-			: base(urlList, cancelInitialized, 4906 /* PropIDs.Instrument_AmpSimp */, MemoryCollection.previousTimer)
+		public AmpCabProcess(ISendsToConnections urlList, int cancelInitialized)
+			: base(urlList, cancelInitialized, 4906 /* PropIDs.Instrument_AmpSimp */, FixedRoutes.AMP_CAB_START_SLOT)
 		{
-			DisposeSymbol();
+			Init();
 		}
 
-		public override void DisposeSymbol()
+		public override void Init()
 		{
 			// The route stays at the default until set from the configuration file, so a reset
 			// leaves it unassigned.
-			userDataInitialized = MemoryCollection.cancelInitialized; // this value is invalid until it's updated from the CONFIGTOOL file
+			m_inputRoute = FixedRoutes.SILENCE; // this value is invalid until it's updated from the CONFIGTOOL file
 			containerCollection = false;
 
 			// Pre amp and post gain reset to 1 and the five tone values to 0.
@@ -53,59 +44,59 @@ namespace AudioEngine
 			timerInitialized = lockCache;
 		}
 
-		public override void HideNetwork(BuilderOptions urlList)
+		public override void ResendMessages(ISendsToConnections urlList)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				// A fixed 128-byte message; the fields written below take well under that, so new
 				// fields fit without changing the size.
-				ConfigQueue e = ConfigQueue.UnregisterEditor(4900, 128);
+				TxMessage e = TxMessage.Allocate(4900, 128);
 
 				// Field order is the message layout the device reads; changing it shifts every
 				// later field.
-				e.DisconnectDialog(SaveDialog);
-				e.QuoteOptions(userDataID);
-				e.QuoteOptions(containerCollection);
+				e.AddInt(Num);
+				e.AddBool(m_used);
+				e.AddBool(containerCollection);
 
-				e.DisconnectDialog(userDataInitialized);
+				e.AddInt(m_inputRoute);
 
-				e.CheckMenuItem(syncObject);
-				e.CheckMenuItem(versionCollection);
-				e.CheckMenuItem(activeFont);
-				e.CheckMenuItem(firstData);
-				e.CheckMenuItem(previousData);
-				e.CheckMenuItem(dataHeader);
-				e.CheckMenuItem(reasonMap);
+				e.AddFloat(syncObject);
+				e.AddFloat(versionCollection);
+				e.AddFloat(activeFont);
+				e.AddFloat(firstData);
+				e.AddFloat(previousData);
+				e.AddFloat(dataHeader);
+				e.AddFloat(reasonMap);
 
-				e.CheckMenuItem(firstNode);
+				e.AddFloat(firstNode);
 
 				// Sample rate goes last in the message here but first in the auto gain message.
-				e.ExtractBuilder(timerInitialized);
+				e.AddDouble(timerInitialized);
 
-				urlList.DeleteToolbox(e, false);
+				urlList.SendMessage(e, false);
 			}
 		}
 
-		public bool FindToolbar
+		public bool InState
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					containerCollection = value;
-					DisposeToolbar(4904 /* PropIDs.Instrument_AmpSimp_InState */, containerCollection);
+					SendBoolMessage(4904 /* PropIDs.Instrument_AmpSimp_InState */, containerCollection);
 				}
 			}
 		}
 
-		double NetworkTable.QuoteConnection
+		double ISampleRateAwareProcess.SampleRate
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					timerInitialized = value;
-					BuildComponent(4924 /* PropIDs.Instrument_AmpSimp_SampleRate */, timerInitialized);
+					SendDoubleMessage(4924 /* PropIDs.Instrument_AmpSimp_SampleRate */, timerInitialized);
 				}
 			}
 		}
@@ -114,99 +105,99 @@ namespace AudioEngine
 		/// Pre amp; each tone setter below stores the value and sends it right away under the lock
 		/// so the model and the device stay in step.
 		/// </summary>
-		public float DeleteMemory
+		public float PreAmp
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					syncObject = value;
-					ReplaceRegistry(4908 /* PropIDs.Instrument_AmpSimp_PreAmp */, syncObject);
+					SendFloatMessage(4908 /* PropIDs.Instrument_AmpSimp_PreAmp */, syncObject);
 				}
 			}
 		}
 
-		public float FreeFunction
+		public float Buzz
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					versionCollection = value;
-					ReplaceRegistry(4910 /* PropIDs.Instrument_AmpSimp_Buzz */, versionCollection);
+					SendFloatMessage(4910 /* PropIDs.Instrument_AmpSimp_Buzz */, versionCollection);
 				}
 			}
 		}
 
-		public float ListAssistant
+		public float Punch
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					activeFont = value;
-					ReplaceRegistry(4912 /* PropIDs.Instrument_AmpSimp_Punch */, activeFont);
+					SendFloatMessage(4912 /* PropIDs.Instrument_AmpSimp_Punch */, activeFont);
 				}
 			}
 		}
 
-		public float ProcessAddin
+		public float Crunch
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					firstData = value;
-					ReplaceRegistry(4914 /* PropIDs.Instrument_AmpSimp_Crunch */, firstData);
+					SendFloatMessage(4914 /* PropIDs.Instrument_AmpSimp_Crunch */, firstData);
 				}
 			}
 		}
 
-		public float ChangeStore
+		public float Drive
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					previousData = value;
-					ReplaceRegistry(4916 /* PropIDs.Instrument_AmpSimp_Drive */, previousData);
+					SendFloatMessage(4916 /* PropIDs.Instrument_AmpSimp_Drive */, previousData);
 				}
 			}
 		}
 
-		public float OpenServer
+		public float Low
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					dataHeader = value;
-					ReplaceRegistry(4918 /* PropIDs.Instrument_AmpSimp_Low */, dataHeader);
+					SendFloatMessage(4918 /* PropIDs.Instrument_AmpSimp_Low */, dataHeader);
 				}
 			}
 		}
 
-		public float CloneMemory
+		public float High
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					reasonMap = value;
-					ReplaceRegistry(4920 /* PropIDs.Instrument_AmpSimp_High */, reasonMap);
+					SendFloatMessage(4920 /* PropIDs.Instrument_AmpSimp_High */, reasonMap);
 				}
 			}
 		}
 
 		// gain
-		public float IncreaseCondition
+		public float PostGain
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					firstNode = value;
-					ReplaceRegistry(4922 /* PropIDs.Instrument_AmpSimp_PostGain */, firstNode);
+					SendFloatMessage(4922 /* PropIDs.Instrument_AmpSimp_PostGain */, firstNode);
 				}
 			}
 		}
@@ -215,24 +206,24 @@ namespace AudioEngine
 		/// Unlike the auto gain export, the first call starts the chain directly and later calls
 		/// are skipped once one fails.
 		/// </summary>
-		public override bool AddView(EditorConverter urlList)
+		public override bool Check(Connection urlList)
 		{
-			bool e = DisableAddin(urlList, 4903 /* PropIDs.Instrument_AmpSimp_Used */, "Amp Cab used", userDataID);
-			e = e && DisableAddin(urlList, 4905 /* PropIDs.Instrument_AmpSimp_InState */, "Amp Cab in state", containerCollection);
-			e = e && CopyFunction(urlList, 4907 /* PropIDs.Instrument_AmpSimp_InputRoute */, "Amp Cab input route", userDataInitialized);
+			bool e = CheckBool(urlList, 4903 /* PropIDs.Instrument_AmpSimp_Used */, "Amp Cab used", m_used);
+			e = e && CheckBool(urlList, 4905 /* PropIDs.Instrument_AmpSimp_InState */, "Amp Cab in state", containerCollection);
+			e = e && CheckInt(urlList, 4907 /* PropIDs.Instrument_AmpSimp_InputRoute */, "Amp Cab input route", m_inputRoute);
 
-			e = e && QuoteStub(urlList, 4909 /* PropIDs.Instrument_AmpSimp_PreAmp */, "Amp Cab pre amp", syncObject);
-			e = e && QuoteStub(urlList, 4911 /* PropIDs.Instrument_AmpSimp_Buzz */, "Amp Cab buzz", versionCollection);
-			e = e && QuoteStub(urlList, 4913 /* PropIDs.Instrument_AmpSimp_Punch */, "Amp Cab punch", activeFont);
-			e = e && QuoteStub(urlList, 4915 /* PropIDs.Instrument_AmpSimp_Crunch */, "Amp Cab crunch", firstData);
-			e = e && QuoteStub(urlList, 4917 /* PropIDs.Instrument_AmpSimp_Drive */, "Amp Cab drive", previousData);
-			e = e && QuoteStub(urlList, 4919 /* PropIDs.Instrument_AmpSimp_Low */, "Amp Cab low", dataHeader);
-			e = e && QuoteStub(urlList, 4921 /* PropIDs.Instrument_AmpSimp_High */, "Amp Cab high", reasonMap);
+			e = e && CheckFloat(urlList, 4909 /* PropIDs.Instrument_AmpSimp_PreAmp */, "Amp Cab pre amp", syncObject);
+			e = e && CheckFloat(urlList, 4911 /* PropIDs.Instrument_AmpSimp_Buzz */, "Amp Cab buzz", versionCollection);
+			e = e && CheckFloat(urlList, 4913 /* PropIDs.Instrument_AmpSimp_Punch */, "Amp Cab punch", activeFont);
+			e = e && CheckFloat(urlList, 4915 /* PropIDs.Instrument_AmpSimp_Crunch */, "Amp Cab crunch", firstData);
+			e = e && CheckFloat(urlList, 4917 /* PropIDs.Instrument_AmpSimp_Drive */, "Amp Cab drive", previousData);
+			e = e && CheckFloat(urlList, 4919 /* PropIDs.Instrument_AmpSimp_Low */, "Amp Cab low", dataHeader);
+			e = e && CheckFloat(urlList, 4921 /* PropIDs.Instrument_AmpSimp_High */, "Amp Cab high", reasonMap);
 
-			e = e && QuoteStub(urlList, 4923 /* PropIDs.Instrument_AmpSimp_PostGain */, "Amp Cab post gain", firstNode);
+			e = e && CheckFloat(urlList, 4923 /* PropIDs.Instrument_AmpSimp_PostGain */, "Amp Cab post gain", firstNode);
 
 			// The sample rate is exported last, after all gain and tone values.
-			e = e && AddAssistant(urlList, 4925 /* PropIDs.Instrument_AmpSimp_SampleRate */, "Amp Cab sample rate", timerInitialized);
+			e = e && CheckDouble(urlList, 4925 /* PropIDs.Instrument_AmpSimp_SampleRate */, "Amp Cab sample rate", timerInitialized);
 
 			return e;
 		}

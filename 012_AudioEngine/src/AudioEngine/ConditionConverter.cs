@@ -1,26 +1,15 @@
 using System.Collections.Generic;
-using Blacklight;
-using PRIRORA.IODevice;
-using PRIRORA.IODevice.Data;
-using PRIRORA.IODevice.Memory;
-using NetworkTypes;
-using OpenHardwareMonitor.Hardware;
-using OpenHardwareMonitor.Hardware.Cpu;
-using Sound;
-using PRIRORA.RalneRen;
-using PRIRORA.TalbeVik;
-using PRIRORA.UtilsLib;
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
 	/// <summary>
 	/// Auto gain block with 16 channels of per-channel input route, input mute, channel mute and
 	/// pre gain, plus shared in-state, sample rate, used channel count and post gain.
 	/// </summary>
-	public class ConditionConverter : ConnectionEditor, MenuItemAttribute, NetworkTable
+	public class AutoGainProcess : MeteredProcessBlock, IInOutProcess, ISampleRateAwareProcess
 	{
 		/// <summary>
-		/// Placeholder sample rate held until a real one arrives; DisposeSymbol resets to it, so a
+		/// Placeholder sample rate held until a real one arrives; Init resets to it, so a
 		/// reset block reports this value until the rate is set again.
 		/// </summary>
 		public const double colorDisposed = 99999.0;
@@ -38,32 +27,32 @@ namespace AudioEngine
 		float[] pathCount;
 		float firstNode;
 
-		public ConditionConverter(BuilderOptions urlList, int cancelInitialized)
+		public AutoGainProcess(ISendsToConnections urlList, int cancelInitialized)
 			: base(urlList, cancelInitialized, DetachStore(cancelInitialized))
 		{
-			// The same constant ID for every instance; InsertToolbar sends route changes under it
+			// The same constant ID for every instance; SetInputRoute sends route changes under it
 			// with the channel index as the second argument.
 			variableCollection = 4208;	// PropIDs.Instrument_CompressorSimp
-			userDataCollection = MemoryCollection.filterHandle;
+			userDataCollection = FixedRoutes.AUTO_GAIN_START_SLOT;
 			userDataInitialized = new int[lastPath];
 			previousPath = new bool[lastPath];
 			uriList = new bool[lastPath];
 			pathCount = new float[lastPath];
 
-			DisposeSymbol();
+			Init();
 		}
 
-		static List<ContextProvider> DetachStore(int urlList)
+		static List<MeterID> DetachStore(int urlList)
 		{
-			List<ContextProvider> e = new List<ContextProvider>();
+			List<MeterID> e = new List<MeterID>();
 			// Each instance takes its own block of 16 consecutive indices, so instance 2 uses 32
 			// through 47 and instances never overlap.
 			int o = urlList * lastPath;
-			for(int p = 0; p < lastPath; p++) { e.Add(new ContextProvider(14, o + p)); }
+			for(int p = 0; p < lastPath; p++) { e.Add(new MeterID(14, o + p)); }
 			return e;
 		}
 
-		public override void DisposeSymbol()
+		public override void Init()
 		{
 			// After a reset all 16 channels count as used.
 			lineLength = lastPath;
@@ -71,7 +60,7 @@ namespace AudioEngine
 
 			timerInitialized = colorDisposed;
 
-			for(int e = 0; e < userDataInitialized.Length; e++) { userDataInitialized[e] = MemoryCollection.cancelInitialized; }
+			for(int e = 0; e < userDataInitialized.Length; e++) { userDataInitialized[e] = FixedRoutes.SILENCE; }
 			for(int o = 0; o < previousPath.Length; o++) { previousPath[o] = false; }
 			for(int p = 0; p < uriList.Length; p++) { uriList[p] = false; }
 			for(int q = 0; q < pathCount.Length; q++) { pathCount[q] = 0.0f; }
@@ -79,51 +68,51 @@ namespace AudioEngine
 			firstNode = 0.0f;
 		}
 
-		public override void HideNetwork(BuilderOptions urlList)
+		public override void ResendMessages(ISendsToConnections urlList)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				// Size is 14 fixed bytes plus the arrays at their element widths plus 8: 14 + 64 +
 				// 16 + 16 + 64 + 8 = 182 for 16 channels.
-				ConfigQueue e = ConfigQueue.UnregisterEditor(4200, 14 + userDataInitialized.Length * 4 + previousPath.Length + uriList.Length + pathCount.Length * 4 + 8);
+				TxMessage e = TxMessage.Allocate(4200, 14 + userDataInitialized.Length * 4 + previousPath.Length + uriList.Length + pathCount.Length * 4 + 8);
 
 				// The write order here is the message layout; reordering these calls or the loops
 				// below changes what the device reads.
-				e.DisconnectDialog(SaveDialog);
-				e.QuoteOptions(userDataID);
-				e.QuoteOptions(containerCollection);
+				e.AddInt(Num);
+				e.AddBool(m_used);
+				e.AddBool(containerCollection);
 
-				e.ExtractBuilder(timerInitialized);
+				e.AddDouble(timerInitialized);
 
-				for(int o = 0; o < userDataInitialized.Length; o++) { e.DisconnectDialog(userDataInitialized[o]); }
-				for(int p = 0; p < previousPath.Length; p++) { e.QuoteOptions(previousPath[p]); }
-				for(int q = 0; q < uriList.Length; q++) { e.QuoteOptions(uriList[q]); }
-				for(int r = 0; r < pathCount.Length; r++) { e.CheckMenuItem(pathCount[r]); }
+				for(int o = 0; o < userDataInitialized.Length; o++) { e.AddInt(userDataInitialized[o]); }
+				for(int p = 0; p < previousPath.Length; p++) { e.AddBool(previousPath[p]); }
+				for(int q = 0; q < uriList.Length; q++) { e.AddBool(uriList[q]); }
+				for(int r = 0; r < pathCount.Length; r++) { e.AddFloat(pathCount[r]); }
 
-				e.CheckMenuItem(firstNode);
+				e.AddFloat(firstNode);
 				// The used channel count comes last in the message even though it comes second in
 				// the exported file.
-				e.DisconnectDialog(lineLength);
+				e.AddInt(lineLength);
 
-				urlList.DeleteToolbox(e, false);
+				urlList.SendMessage(e, false);
 			}
 		}
 
-		public override int AllocateActivator { get { return lastPath; } }
+		public override int NumInputs { get { return lastPath; } }
 
-		public override int CopyVector { get { return lastPath; } }
+		public override int NumOutputs { get { return lastPath; } }
 
 		/// <summary>
 		/// The channel index is not range checked; any value outside 0 to 15 makes the array access
 		/// throw inside the lock.
 		/// </summary>
-		public override void InsertToolbar(int urlList, int cancelInitialized)
+		public override void SetInputRoute(int urlList, int cancelInitialized)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				userDataInitialized[urlList] = cancelInitialized;
 
-				DeployProcess(variableCollection, urlList, userDataInitialized[urlList]);
+				SendIntIntMessage(variableCollection, urlList, userDataInitialized[urlList]);
 			}
 		}
 
@@ -131,10 +120,10 @@ namespace AudioEngine
 		/// Reads under the same lock as the setters so a route is never read while a write is in
 		/// progress.
 		/// </summary>
-		public override int ReplaceActivity(int urlList)
+		public override int GetInputRoute(int urlList)
 		{
 			int e;
-			lock(categoryID)
+			lock(m_lock)
 			{
 				e = userDataInitialized[urlList];
 			}
@@ -144,40 +133,40 @@ namespace AudioEngine
 		/// <summary>
 		/// Channel slots are laid out per instance: base + 16 * instance + channel.
 		/// </summary>
-		public override int SplitContext(int urlList) { return userDataCollection + CopyVector * SaveDialog + urlList; }
+		public override int GetOutputSlot(int urlList) { return userDataCollection + NumOutputs * Num + urlList; }
 
-		public bool FindToolbar
+		public bool InState
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					containerCollection = value;
-					DisposeToolbar(4206 /*PropIDs.Instrument_GainSimp_InState*/, containerCollection);
+					SendBoolMessage(4206 /*PropIDs.Instrument_GainSimp_InState*/, containerCollection);
 				}
 			}
 		}
 
-		double NetworkTable.QuoteConnection
+		double ISampleRateAwareProcess.SampleRate
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					timerInitialized = value;
-					BuildComponent(4214 /*PropIDs.Instrument_GainSimp_SampleRate*/, timerInitialized);
+					SendDoubleMessage(4214 /*PropIDs.Instrument_GainSimp_SampleRate*/, timerInitialized);
 				}
 			}
 		}
 
-		public int FindTemplate
+		public int NumUsedChans
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					lineLength = value;
-					OrderDisk(4204 /*PropIDs.Instrument_GainSimp_NumUsedChans*/, lineLength);
+					SendIntMessage(4204 /*PropIDs.Instrument_GainSimp_NumUsedChans*/, lineLength);
 				}
 			}
 		}
@@ -186,47 +175,47 @@ namespace AudioEngine
 		/// Input mute per channel; the stored value is sent, so the device and the model always
 		/// agree after the call.
 		/// </summary>
-		public void DeployWindow(int urlList, bool cancelInitialized)
+		public void SetChannelInState(int urlList, bool cancelInitialized)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				previousPath[urlList] = cancelInitialized;
 
-				RebuildRegistry(4210 /*PropIDs.Instrument_GainSimp_ChanInMutes*/, urlList, previousPath[urlList]);
+				SendIntBoolMessage(4210 /*PropIDs.Instrument_GainSimp_ChanInMutes*/, urlList, previousPath[urlList]);
 			}
 		}
 
-		public void BatchBuildCondition(int urlList, bool cancelInitialized)
+		public void SetChannelMute(int urlList, bool cancelInitialized)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				uriList[urlList] = cancelInitialized;
 
-				RebuildRegistry(4212 /*PropIDs.Instrument_GainSimp_ChanMutes*/, urlList, uriList[urlList]);
+				SendIntBoolMessage(4212 /*PropIDs.Instrument_GainSimp_ChanMutes*/, urlList, uriList[urlList]);
 			}
 		}
 
 		/// <summary>
 		/// Pre gain per channel; like the other per-channel setters it takes an index 0 to 15.
 		/// </summary>
-		public void ToggleDialog(int urlList, float cancelInitialized)
+		public void SetPreGain(int urlList, float cancelInitialized)
 		{
-			lock(categoryID)
+			lock(m_lock)
 			{
 				pathCount[urlList] = cancelInitialized;
 
-				UncheckDrive(4216, urlList, pathCount[urlList]);
+				SendIntFloatMessage(4216, urlList, pathCount[urlList]);
 			}
 		}
 
-		public float IncreaseCondition
+		public float PostGain
 		{
 			set
 			{
-				lock(categoryID)
+				lock(m_lock)
 				{
 					firstNode = value;
-					ReplaceRegistry(4218 /*PropIDs.Instrument_GainSimp_PostGain*/, firstNode);
+					SendFloatMessage(4218 /*PropIDs.Instrument_GainSimp_PostGain*/, firstNode);
 				}
 			}
 		}
@@ -235,23 +224,23 @@ namespace AudioEngine
 		/// The &amp;&amp; chain stops exporting at the first failure, and the result reports
 		/// whether every value was written.
 		/// </summary>
-		public override bool AddView(EditorConverter urlList)
+		public override bool Check(Connection urlList)
 		{
 			bool e = true;
 			// File IDs are the device IDs plus one, kept as separate numbers in the file.
-			e = e && DisableAddin(urlList, 4203 /*PropIDs.Instrument_GainSimp_Used*/, "Auto Gain used", userDataID);
-			e = e && CopyFunction(urlList, 4205 /*PropIDs.Instrument_GainSimp_NumUsedChans*/, "Auto Gain numUsedChans", lineLength);
-			e = e && DisableAddin(urlList, 4207 /*PropIDs.Instrument_GainSimp_InState*/, "Auto Gain inState", containerCollection);
-			e = e && AddAssistant(urlList, 4215 /*PropIDs.Instrument_GainSimp_SampleRate*/, "Auto Gain sample rate", timerInitialized);
+			e = e && CheckBool(urlList, 4203 /*PropIDs.Instrument_GainSimp_Used*/, "Auto Gain used", m_used);
+			e = e && CheckInt(urlList, 4205 /*PropIDs.Instrument_GainSimp_NumUsedChans*/, "Auto Gain numUsedChans", lineLength);
+			e = e && CheckBool(urlList, 4207 /*PropIDs.Instrument_GainSimp_InState*/, "Auto Gain inState", containerCollection);
+			e = e && CheckDouble(urlList, 4215 /*PropIDs.Instrument_GainSimp_SampleRate*/, "Auto Gain sample rate", timerInitialized);
 
 			// Each channel is written with its index twice, once as the slot and once as the
 			// channel.
-			for(int o = 0; o < userDataInitialized.Length; o++) { e = e && CopyConnection(urlList, 4209 /*PropIDs.Instrument_GainSimp_InputRoute*/, "Auto Gain input route", o, o, userDataInitialized[o]); }
-			for(int p = 0; p < previousPath.Length; p++) { e = e && CopyNode(urlList, 4211 /*PropIDs.Instrument_GainSimp_ChanInMutes*/, "Auto Gain channel inState", p, p, previousPath[p]); }
-			for(int q = 0; q < uriList.Length; q++) { e = e && CopyNode(urlList, 4213 /*PropIDs.Instrument_GainSimp_ChanMutes*/, "Auto Gain channel mute", q, q, uriList[q]); }
-			for(int r = 0; r < pathCount.Length; r++) { e = e && DisconnectAddin(urlList, 4217 /*PropIDs.Instrument_GainSimp_PreGain*/, "Auto Gain pre gain", r, r, pathCount[r]); }
+			for(int o = 0; o < userDataInitialized.Length; o++) { e = e && CheckSIntIntInt(urlList, 4209 /*PropIDs.Instrument_GainSimp_InputRoute*/, "Auto Gain input route", o, o, userDataInitialized[o]); }
+			for(int p = 0; p < previousPath.Length; p++) { e = e && CheckSIntIntBool(urlList, 4211 /*PropIDs.Instrument_GainSimp_ChanInMutes*/, "Auto Gain channel inState", p, p, previousPath[p]); }
+			for(int q = 0; q < uriList.Length; q++) { e = e && CheckSIntIntBool(urlList, 4213 /*PropIDs.Instrument_GainSimp_ChanMutes*/, "Auto Gain channel mute", q, q, uriList[q]); }
+			for(int r = 0; r < pathCount.Length; r++) { e = e && CheckSIntIntFloat(urlList, 4217 /*PropIDs.Instrument_GainSimp_PreGain*/, "Auto Gain pre gain", r, r, pathCount[r]); }
 
-			e = e && QuoteStub(urlList, 4219 /*PropIDs.Instrument_GainSimp_PostGain*/, "Auto Gain post gain", firstNode);
+			e = e && CheckFloat(urlList, 4219 /*PropIDs.Instrument_GainSimp_PostGain*/, "Auto Gain post gain", firstNode);
 			return e;
 		}
 	}

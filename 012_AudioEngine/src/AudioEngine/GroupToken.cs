@@ -150,14 +150,14 @@ namespace AudioEngine
         private readonly FileSite<ImageEditor> _ambientHallReverbs;
         private readonly FileSite<ActivatorDictionary> _plateReverbs;
         private readonly FileSite<AssemblySerializer> _fenledexMeters;
-        private readonly FileSite<ConditionConverter> _autoGains;
+        private readonly FileSite<AutoGainProcess> _autoGains;
         private readonly FileSite<GroupQueue> _drawEqs;
         private readonly FileSite<PathStream> _multiBandComps;
         private readonly FileSite<OutlineHelper> _rackGates;
         private readonly FileSite<TextFileSite> _degenerativeReverbs;
         private readonly FileSite<ComponentEditor> _lissajousPhaseScopes;
         private readonly FileSite<EditorEventArgs> _jellyfishPhaseScopes;
-        private readonly FileSite<BookmarkToken> _ampCabs;
+        private readonly FileSite<AmpCabProcess> _ampCabs;
         private readonly FileSite<AssistantType> _bassAmps;
         private readonly FileSite<ControlStack> _tapeEchos;
         private readonly FileSite<OptionsFactory> _mEqs8;
@@ -398,14 +398,14 @@ namespace AudioEngine
             this._fenledexMeters = new FileSite<AssemblySerializer>(builder, effects.GetMaxNum(EffectsRackType.FenledexMeter, sampleRate));
             // The three auto-gain rack types share one pool, so its size is the sum of their
             // maximum counts.
-            this._autoGains = new FileSite<ConditionConverter>(builder, effects.GetMaxNum(EffectsRackType.AutoGain1, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain2, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain3, sampleRate));
+            this._autoGains = new FileSite<AutoGainProcess>(builder, effects.GetMaxNum(EffectsRackType.AutoGain1, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain2, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain3, sampleRate));
             this._drawEqs = new FileSite<GroupQueue>(builder, effects.GetMaxNum(EffectsRackType.DrawEq, sampleRate));
             this._multiBandComps = new FileSite<PathStream>(builder, effects.GetMaxNum(EffectsRackType.MultiBandComp, sampleRate));
             this._rackGates = new FileSite<OutlineHelper>(builder, effects.GetMaxNum(EffectsRackType.RackGate, sampleRate));
             this._degenerativeReverbs = new FileSite<TextFileSite>(builder, effects.GetMaxNum(EffectsRackType.DegenerativeReverb, sampleRate));
             this._lissajousPhaseScopes = new FileSite<ComponentEditor>(builder, effects.GetMaxNum(EffectsRackType.LissajousPhaseScope, sampleRate));
             this._jellyfishPhaseScopes = new FileSite<EditorEventArgs>(builder, effects.GetMaxNum(EffectsRackType.JellyfishPhaseScope, sampleRate));
-            this._ampCabs = new FileSite<BookmarkToken>(builder, effects.GetMaxNum(EffectsRackType.AmpCab, sampleRate));
+            this._ampCabs = new FileSite<AmpCabProcess>(builder, effects.GetMaxNum(EffectsRackType.AmpCab, sampleRate));
             this._bassAmps = new FileSite<AssistantType>(builder, effects.GetMaxNum(EffectsRackType.BassAmp, sampleRate));
             this._tapeEchos = new FileSite<ControlStack>(builder, effects.GetMaxNum(EffectsRackType.TapeEcho, sampleRate));
             this._mEqs8 = new FileSite<OptionsFactory>(builder, effects.GetMaxNum(EffectsRackType.MEq8, sampleRate));
@@ -956,7 +956,7 @@ namespace AudioEngine
             get { return this._fenledexMeters; }
         }
 
-        public FileSite<ConditionConverter> AutoGains
+        public FileSite<AutoGainProcess> AutoGains
         {
             get { return this._autoGains; }
         }
@@ -991,7 +991,7 @@ namespace AudioEngine
             get { return this._jellyfishPhaseScopes; }
         }
 
-        public FileSite<BookmarkToken> AmpCabs
+        public FileSite<AmpCabProcess> AmpCabs
         {
             get { return this._ampCabs; }
         }

@@ -38,7 +38,7 @@ namespace PRIRORA.AudioEngineLib
             inState = false;
             mix = 0.0;
             lfoDelta = 0.0;
-            // Array lengths are fixed, with 3 FM deltas and 5 taps per band; CopyLine writes
+            // Array lengths are fixed, with 3 FM deltas and 5 taps per band; ResendMessages writes
             // exactly these many elements and the setters reject other lengths.
             lfoFMDelta = new double[3];
             lfoDepth = 0.0;

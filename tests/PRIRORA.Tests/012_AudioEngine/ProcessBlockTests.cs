@@ -157,5 +157,22 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(Body(1, 1f, 2f, 3f, 4f, 5f), connections.Sent[0].Value);
             Assert.Equal(FixedRoutes.CHORUS_GUITAR_START_SLOT + 3, chorus.GetOutputSlot(1));
         }
+
+        [Fact]
+        public void AutoGainAndAmpCabSendTheirControlsUnderTheirCodes()
+        {
+            var connections = new RecordingConnections();
+            var autoGain = new AutoGainProcess(connections, 2);
+            autoGain.SetPreGain(15, 0.5f);
+            autoGain.SetInputRoute(3, 40);
+            var ampCab = new AmpCabProcess(connections, 1);
+            ampCab.Drive = 0.25f;
+
+            Assert.Equal(new[] { 4216, 4208, 4916 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(2, 15, 0.5f), connections.Sent[0].Value);
+            Assert.Equal(Body(2, 3, 40), connections.Sent[1].Value);
+            Assert.Equal(Body(1, 0.25f), connections.Sent[2].Value);
+            Assert.Equal(FixedRoutes.AUTO_GAIN_START_SLOT + 16 * 2 + 3, autoGain.GetOutputSlot(3));
+        }
     }
 }
