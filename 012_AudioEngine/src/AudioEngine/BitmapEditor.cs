@@ -1,14 +1,12 @@
 using System;
-using PRIRORA.Assigner;
 using PRIRORA.NetworkTypes;
-using PRIRORA.UtilsLib;
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Generator module
     /// </summary>
-    public class BitmapEditor : NodeService, DirectoryHelper, MenuItemAttribute
+    public class FunctionGeneratorProcess : MonoProcessBlock, IFunctionGeneratorProcess, IInOutProcess
     {
 
         /// <summary>
@@ -16,11 +14,11 @@ namespace AudioEngine
         /// </summary>
         /// <param name="config">Config</param>
         /// <param name="consumer">Consumer</param>
-        public BitmapEditor(BuilderOptions config, Int32 consumer)
-            : base(config, consumer, 1114, MemoryCollection.parentVersion)
+        public FunctionGeneratorProcess(ISendsToConnections config, Int32 consumer)
+            : base(config, consumer, 1114, FixedRoutes.GENERATOR_START_SLOT)
         {
             // initialise fields
-            DisposeSymbol();
+            Init();
         }
 
         /// <summary>
@@ -46,13 +44,13 @@ namespace AudioEngine
         /// <summary>
         /// Reset all editable fields to their default values as defined by the Blacklight help file
         /// </summary>
-        public override sealed void DisposeSymbol()
+        public override sealed void Init()
         {
             // Unlike the reverb, the route goes into the message as an editable field, after the
             // in state.
-            userDataInitialized = MemoryCollection.cancelInitialized;
+            m_inputRoute = FixedRoutes.SILENCE;
             inState = true;
-            function = GeneratorFunction.off;
+            function = GeneratorFunction.Generate1KTone;
             gain = 0.0f;
             toneFrequency = 1;
         }
@@ -61,38 +59,38 @@ namespace AudioEngine
         /// Send UDP message from editable fields
         /// </summary>
         /// <param name="destination">Destination address of message</param>
-        public override void HideNetwork(BuilderOptions destination)
+        public override void ResendMessages(ISendsToConnections destination)
         {
-            lock (categoryID)
+            lock (m_lock)
             {
                 // load a message with new values
-                ConfigQueue recMessage = ConfigQueue.UnregisterEditor(1100, 128);
+                TxMessage recMessage = TxMessage.Allocate(1100, 128);
 
                 // Write unchanging parameters
-                recMessage.RebuildImage((UInt32)SaveDialog);
-                recMessage.QuoteOptions(userDataID);
+                recMessage.AddUInt((UInt32)Num);
+                recMessage.AddBool(m_used);
 
                 // Write editable parameters
-                recMessage.QuoteOptions(inState);
-                recMessage.RebuildImage((UInt32)userDataInitialized);
+                recMessage.AddBool(inState);
+                recMessage.AddUInt((UInt32)m_inputRoute);
                 // The enum is sent as its unsigned value, so the order of GeneratorFunction
                 // members is part of the message format.
-                recMessage.RebuildImage((UInt32)function);
-                recMessage.CheckMenuItem(gain);
+                recMessage.AddUInt((UInt32)function);
+                recMessage.AddFloat(gain);
                 // The default tone frequency is 1, not 0.
-                recMessage.RebuildImage(toneFrequency);
+                recMessage.AddUInt(toneFrequency);
 
                 // send message to mostcontrol via device module
-                destination.DeleteToolbox(recMessage, false);
+                destination.SendMessage(recMessage, false);
             }
         }
 
-        #region MenuItemAttribute Members
+        #region IInOutProcess Members
 
         /// <summary>
         /// The getter returns the local copy, which only changes through this setter or a reset.
         /// </summary>
-        public Boolean FindToolbar
+        public Boolean InState
         {
             get
             {
@@ -101,23 +99,23 @@ namespace AudioEngine
             }
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     inState = value;
-                    DisposeToolbar(1104, inState);
+                    SendBoolMessage(1104, inState);
                 }
             }
         }
 
         #endregion
 
-        #region GeneratorParameters Members
+        #region IFunctionGeneratorProcess Members
 
         /// <summary>
         /// SetFunction access method
         /// </summary>
         /// <value>Generator function</value>
-        public GeneratorFunction RegisterStub
+        public GeneratorFunction FunctionType
         {
             get
             {
@@ -125,12 +123,12 @@ namespace AudioEngine
             }
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     function = value;
-                    // Like every setter here, the value goes out at once under id 1108; AddView
-                    // reports the same field under 1109.
-                    DisableCommand(1108, (UInt32)function);
+                    // Like every setter here, the value goes out at once under id 1108; Check
+                    // reads the same field back under 1109.
+                    SendUIntMessage(1108, (UInt32)function);
                 }
             }
         }
@@ -138,7 +136,7 @@ namespace AudioEngine
         /// <summary>
         /// Set gain
         /// </summary>
-        public Single UpdateNode
+        public Single Gain
         {
             get
             {
@@ -146,10 +144,10 @@ namespace AudioEngine
             }
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     gain = value;
-                    ReplaceRegistry(1110, gain);
+                    SendFloatMessage(1110, gain);
                 }
             }
         }
@@ -157,7 +155,7 @@ namespace AudioEngine
         /// <summary>
         /// Set tone frequency
         /// </summary>
-        public UInt32 DeleteContext
+        public UInt32 VariableToneFreqHz
         {
             get
             {
@@ -165,36 +163,36 @@ namespace AudioEngine
             }
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     toneFrequency = value;
-                    DisableCommand(1112, toneFrequency);
+                    SendUIntMessage(1112, toneFrequency);
                 }
             }
         }
 
         #endregion
 
-        #region ConfigStub Members
+        #region Check Members
 
         /// <summary>
-        /// Send UDP message to configure the framework
+        /// Read back each field from the DSP and compare it
         /// </summary>
         /// <param name="destination">Message destination address</param>
         /// <returns>Boolean indicating writing config successfully</returns>
-        public override Boolean AddView(EditorConverter destination)
+        public override Boolean Check(Connection destination)
         {
             // load a message with current values
-            Boolean requestSent = DisableAddin(destination, 1103, "Generator used", RegisterIcon);
+            Boolean requestSent = CheckBool(destination, 1103, "Generator used", m_used);
             // A failure clears the result without skipping the remaining writes.
-            requestSent = !DisableAddin(destination, 1105, "Generator inState", inState) ? false : requestSent;
-            requestSent = !QuoteAspect(destination, 1115,
-                                        "Generator input route", (UInt32)userDataInitialized) ? false : requestSent;
-            requestSent = !QuoteAspect(destination, 1109,
+            requestSent = !CheckBool(destination, 1105, "Generator inState", inState) ? false : requestSent;
+            requestSent = !CheckUInt(destination, 1115,
+                                        "Generator input route", (UInt32)m_inputRoute) ? false : requestSent;
+            requestSent = !CheckUInt(destination, 1109,
                                         "Generator function", (UInt32)function) ? false : requestSent;
-            requestSent = !QuoteStub(destination, 1111,
+            requestSent = !CheckFloat(destination, 1111,
                                          "Generator gain", gain) ? false : requestSent;
-            requestSent = !QuoteAspect(destination, 1113,
+            requestSent = !CheckUInt(destination, 1113,
                                         "Generator tone frequency", toneFrequency) ? false : requestSent;
 
             // return boolean indicating all updated

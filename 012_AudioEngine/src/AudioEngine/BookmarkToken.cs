@@ -203,7 +203,7 @@ namespace PRIRORA.AudioEngineLib
 		}
 
 		/// <summary>
-		/// Unlike the auto gain export, the first call starts the chain directly and later calls
+		/// Unlike the auto gain check, the first call starts the chain directly and later calls
 		/// are skipped once one fails.
 		/// </summary>
 		public override bool Check(Connection urlList)
@@ -222,7 +222,7 @@ namespace PRIRORA.AudioEngineLib
 
 			e = e && CheckFloat(urlList, 4923 /* PropIDs.Instrument_AmpSimp_PostGain */, "Amp Cab post gain", firstNode);
 
-			// The sample rate is exported last, after all gain and tone values.
+			// The sample rate is checked last, after all gain and tone values.
 			e = e && CheckDouble(urlList, 4925 /* PropIDs.Instrument_AmpSimp_SampleRate */, "Amp Cab sample rate", timerInitialized);
 
 			return e;

@@ -91,7 +91,7 @@ namespace PRIRORA.AudioEngineLib
 
 				e.AddFloat(firstNode);
 				// The used channel count comes last in the message even though it comes second in
-				// the exported file.
+				// Check.
 				e.AddInt(lineLength);
 
 				urlList.SendMessage(e, false);
@@ -221,13 +221,13 @@ namespace PRIRORA.AudioEngineLib
 		}
 
 		/// <summary>
-		/// The &amp;&amp; chain stops exporting at the first failure, and the result reports
-		/// whether every value was written.
+		/// The &amp;&amp; chain stops checking at the first failure, and the result reports
+		/// whether every value matched.
 		/// </summary>
 		public override bool Check(Connection urlList)
 		{
 			bool e = true;
-			// File IDs are the device IDs plus one, kept as separate numbers in the file.
+			// Read-back IDs are the set IDs plus one.
 			e = e && CheckBool(urlList, 4203 /*PropIDs.Instrument_GainSimp_Used*/, "Auto Gain used", m_used);
 			e = e && CheckInt(urlList, 4205 /*PropIDs.Instrument_GainSimp_NumUsedChans*/, "Auto Gain numUsedChans", lineLength);
 			e = e && CheckBool(urlList, 4207 /*PropIDs.Instrument_GainSimp_InState*/, "Auto Gain inState", containerCollection);

@@ -1,11 +1,13 @@
-namespace AudioEngine
+using AudioEngine;
+
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Vocal chorus effect that keeps a local copy of every setting so it can be sent to the DSP in
-    /// one block and read back for comparison. All fields are guarded by the categoryID monitor in
-    /// the setters and in HideNetwork.
+    /// one block and read back for comparison. All fields are guarded by the m_lock monitor in
+    /// the setters and in ResendMessages.
     /// </summary>
-    public sealed class DiskFactory : ResourceLoader, MenuItemAttribute
+    public sealed class ChorusVocalProcess : StereoProcessBlock, IInOutProcess
     {
         private bool isOn;
         private double mix;
@@ -14,8 +16,8 @@ namespace AudioEngine
         private double width;
         private double wetVol;
         /// <summary>
-        /// Four voice volumes; OpenToolbox only accepts arrays of exactly this length, and
-        /// HideNetwork, ClearPath and DeleteLine index slots 0 to 3 without checking.
+        /// Four voice volumes; SetVoiceVol only accepts arrays of exactly this length, and
+        /// ResendMessages, ClearPath and DeleteLine index slots 0 to 3 without checking.
         /// </summary>
         private double[] currentValues;
 
@@ -27,23 +29,23 @@ namespace AudioEngine
         /// ID that uniquely identifies the DSP
         /// instance that sent this object.
         /// </param>
-        public DiskFactory(BuilderOptions connection, int dspId)
-            : base(connection, dspId, 2006, MemoryCollection.lockSet)
+        public ChorusVocalProcess(ISendsToConnections connection, int dspId)
+            : base(connection, dspId, 2006, FixedRoutes.CHORUS_VOCAL_START_SLOT)
         {
             // Defaults are applied here so the fields and the voice volume array exist before any
-            // setter or HideNetwork can read them.
-            this.DisposeSymbol();
+            // setter or ResendMessages can read them.
+            this.Init();
         }
 
         /// <summary>
         /// Resets the object to its default settings.
         /// </summary>
-        public override void DisposeSymbol()
+        public override void Init()
         {
-            // Both input slots start as cancelInitialized; AddView later expects these same values
+            // Both input slots start as silence; Check later expects these same values
             // back from the DSP for inputs 0 and 1.
-            userDataInitialized[0] = MemoryCollection.cancelInitialized;
-            userDataInitialized[1] = MemoryCollection.cancelInitialized;
+            m_inputRoute[0] = FixedRoutes.SILENCE;
+            m_inputRoute[1] = FixedRoutes.SILENCE;
             // The effect starts switched on, so a freshly reset object reports "on" when read
             // back.
             isOn = true;
@@ -54,7 +56,7 @@ namespace AudioEngine
             this.width = 0.0;
             this.wetVol = 0.0;
             // A new array replaces any caller-supplied one, so after a reset the object no longer
-            // shares an array passed to OpenToolbox.
+            // shares an array passed to SetVoiceVol.
             this.currentValues = new double[4];
         }
 
@@ -62,52 +64,52 @@ namespace AudioEngine
         /// Sends the complete configuration of the vocal chorus object to the DSP.
         /// </summary>
         /// <param name="connection"></param>
-        public override void HideNetwork(BuilderOptions connection)
+        public override void ResendMessages(ISendsToConnections connection)
         {
             // Monitor.Enter with a ref flag sets the flag only once the lock is really taken, so
             // the finally block never calls Exit on a lock it does not hold.
             bool @lock = false;
             try
             {
-                System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                System.Threading.Monitor.Enter(this.m_lock, ref @lock);
 
                 // create config message
-                ConfigQueue configMsg = ConfigQueue.UnregisterEditor(2000, 128);
+                TxMessage configMsg = TxMessage.Allocate(2000, 128);
 
                 // Field order here is the wire layout of config message 2000: record number, the
                 // two input slots, the used flag, the on flag, five floats, then the four voice
                 // volumes. Reordering breaks the DSP's parsing.
-                configMsg.DisconnectDialog(SaveDialog);
-                configMsg.DisconnectDialog(userDataInitialized[0]);
-                configMsg.DisconnectDialog(userDataInitialized[1]);
-                configMsg.QuoteOptions(userDataID);
-                configMsg.QuoteOptions(isOn);
-                // Doubles are narrowed to float for the wire; DeleteLine and AddView compare
+                configMsg.AddInt(Num);
+                configMsg.AddInt(m_inputRoute[0]);
+                configMsg.AddInt(m_inputRoute[1]);
+                configMsg.AddBool(m_used);
+                configMsg.AddBool(isOn);
+                // Doubles are narrowed to float for the wire; DeleteLine and Check compare
                 // against the same float casts so rounding does not cause false mismatches.
-                configMsg.CheckMenuItem((float)mix);
-                configMsg.CheckMenuItem((float)lfoDelta);
-                configMsg.CheckMenuItem((float)lfoDepth);
-                configMsg.CheckMenuItem((float)width);
-                configMsg.CheckMenuItem((float)wetVol);
-                configMsg.CheckMenuItem((float)currentValues[0]);
-                configMsg.CheckMenuItem((float)currentValues[1]);
-                configMsg.CheckMenuItem((float)currentValues[2]);
-                configMsg.CheckMenuItem((float)currentValues[3]);
+                configMsg.AddFloat((float)mix);
+                configMsg.AddFloat((float)lfoDelta);
+                configMsg.AddFloat((float)lfoDepth);
+                configMsg.AddFloat((float)width);
+                configMsg.AddFloat((float)wetVol);
+                configMsg.AddFloat((float)currentValues[0]);
+                configMsg.AddFloat((float)currentValues[1]);
+                configMsg.AddFloat((float)currentValues[2]);
+                configMsg.AddFloat((float)currentValues[3]);
                 // Sent without ignoreIsOn, so nothing goes out while sending is disabled or the
                 // connection is down.
-                connection.DeleteToolbox(configMsg, false);
+                connection.SendMessage(configMsg, false);
             }
             finally
             {
                 if (@lock)
                 {
-                    System.Threading.Monitor.Exit(this.categoryID);
+                    System.Threading.Monitor.Exit(this.m_lock);
                 }
             }
         }
         /// <summary>Take on mode bypass or on mode.</summary>
         /// <value>if true then object is on, otherwise off.</value>
-        public bool FindToolbar
+        public bool InState
         {
             set
             {
@@ -116,20 +118,20 @@ namespace AudioEngine
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
-                    // The field is stored before sending so a later full HideNetwork or AddView
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
+                    // The field is stored before sending so a later full ResendMessages or Check
                     // readback uses the new value even if this send was dropped.
                     isOn = value;
 
                     // Even message codes set a value and the next odd code reads it back in
-                    // AddView (2004 sets on, 2005 reads it).
-                    DisposeToolbar(2004, isOn);
+                    // Check (2004 sets on, 2005 reads it).
+                    SendBoolMessage(2004, isOn);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -137,25 +139,25 @@ namespace AudioEngine
 
         /// <summary>Sets the mix.</summary>
         /// <value>The mix.</value>
-        public double GenerateOutline
+        public double Mix
         {
             set
             {
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                     this.mix = value;
 
-                    // 2008 sets the mix; AddView reads it back with 2009 and compares against the
+                    // 2008 sets the mix; Check reads it back with 2009 and compares against the
                     // same float cast.
-                    ReplaceRegistry(2008, (float)this.mix);
+                    SendFloatMessage(2008, (float)this.mix);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -163,23 +165,23 @@ namespace AudioEngine
 
         /// <summary>Sets the LFO delta.</summary>
         /// <value>The LFO delta.</value>
-        public double RemoveAssistant
+        public double LfoDelta
         {
             set
             {
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                     this.lfoDelta = value;
 
-                    ReplaceRegistry(2010, (float)this.lfoDelta);
+                    SendFloatMessage(2010, (float)this.lfoDelta);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -187,23 +189,23 @@ namespace AudioEngine
 
         /// <summary>Sets the LFO depth.</summary>
         /// <value>The LFO depth.</value>
-        public double ReduceDatabase
+        public double LfoDepth
         {
             set
             {
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                     this.lfoDepth = value;
 
-                    ReplaceRegistry(2012, (float)this.lfoDepth);
+                    SendFloatMessage(2012, (float)this.lfoDepth);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -211,23 +213,23 @@ namespace AudioEngine
 
         /// <summary>Sets the width.</summary>
         /// <value>The width.</value>
-        public double SavePackage
+        public double Width
         {
             set
             {
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                     this.width = value;
 
-                    ReplaceRegistry(2014, (float)this.width);
+                    SendFloatMessage(2014, (float)this.width);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -235,23 +237,23 @@ namespace AudioEngine
 
         /// <summary>Sets the wet volume.</summary>
         /// <value>The wet volume.</value>
-        public double GenerateDevice
+        public double WetVol
         {
             set
             {
                 bool @lock = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                    System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                     this.wetVol = value;
 
-                    ReplaceRegistry(2016, (float)this.wetVol);
+                    SendFloatMessage(2016, (float)this.wetVol);
                 }
                 finally
                 {
                     if (@lock)
                     {
-                        System.Threading.Monitor.Exit(this.categoryID);
+                        System.Threading.Monitor.Exit(this.m_lock);
                     }
                 }
             }
@@ -259,18 +261,18 @@ namespace AudioEngine
 
         /// <summary>Sets an array of voice volumes.</summary>
         /// <param name="voiceVol"></param>
-        public void OpenToolbox(double[] voiceVol)
+        public void SetVoiceVol(double[] voiceVol)
         {
             bool @lock = false;
             try
             {
-                System.Threading.Monitor.Enter(this.categoryID, ref @lock);
+                System.Threading.Monitor.Enter(this.m_lock, ref @lock);
                 // Arrays of any other length are rejected and the stored volumes and DSP state
                 // stay unchanged; a null array throws here instead.
                 if (voiceVol.Length == 4)
                 {
                     // The caller's array is kept, not copied, so later changes the caller makes to
-                    // it show up in HideNetwork and DeleteLine without being sent.
+                    // it show up in ResendMessages and DeleteLine without being sent.
                     this.currentValues = voiceVol;
                     // Called while the lock is still held so the four values sent match what was
                     // stored.
@@ -285,7 +287,7 @@ namespace AudioEngine
             {
                 if (@lock)
                 {
-                    System.Threading.Monitor.Exit(this.categoryID);
+                    System.Threading.Monitor.Exit(this.m_lock);
                 }
             }
         }
@@ -296,30 +298,30 @@ namespace AudioEngine
         private void ClearPath()
         {
             // create config message
-            ConfigQueue configMsg = ConfigQueue.UnregisterEditor(2018, 128);
+            TxMessage configMsg = TxMessage.Allocate(2018, 128);
 
-            configMsg.DisconnectDialog(SaveDialog);
-            configMsg.CheckMenuItem((float)currentValues[0]);
-            configMsg.CheckMenuItem((float)currentValues[1]);
-            configMsg.CheckMenuItem((float)currentValues[2]);
-            configMsg.CheckMenuItem((float)currentValues[3]);
-            parentVersion.DeleteToolbox(configMsg, false);
+            configMsg.AddInt(Num);
+            configMsg.AddFloat((float)currentValues[0]);
+            configMsg.AddFloat((float)currentValues[1]);
+            configMsg.AddFloat((float)currentValues[2]);
+            configMsg.AddFloat((float)currentValues[3]);
+            m_connections.SendMessage(configMsg, false);
         }
         /// <summary>
         /// Used to read back the values of the vocal chorus.
         /// </summary>
         /// <param name="connection"></param>
         /// <returns></returns>
-        internal bool DeleteLine(EditorConverter connection)
+        internal bool DeleteLine(Connection connection)
         {
             // 2019 is the readback request for the voice volumes set by 2018; the reply carries
             // the record number followed by four floats.
-            ConfigQueue configMsg = ConfigQueue.UnregisterEditor(2019, 128);
-            configMsg.DisconnectDialog(SaveDialog);
+            TxMessage configMsg = TxMessage.Allocate(2019, 128);
+            configMsg.AddInt(Num);
 
             // Blocks up to 12 seconds; null means a timeout, a mismatched reply code, or nothing
             // sent because the link was down.
-            OptionsCollection rptMsg = connection.SelectAction(configMsg, false);
+            ConnectionConverter rptMsg = connection.SendMessageWaitReply(configMsg, false);
             if (rptMsg == null)
             {
                 // Send message and receive reply
@@ -327,21 +329,21 @@ namespace AudioEngine
             }
 
             // parse the response packet
-            int recNum = rptMsg.RemoveResource();
+            int recNum = rptMsg.BatchBuildGroup();
             float[] recVoiceVol = new float[4];
 
             for (int voice = 0; voice < 4; voice++)
             {
-                recVoiceVol[voice] = rptMsg.CloseNetwork();
+                recVoiceVol[voice] = rptMsg.NavigateTextFile();
             }
 
             // The reply is handed back once all fields are read; the values already copied out are
             // still used in the check below.
-            OptionsCollection.SplitStub(rptMsg);
+            ConnectionConverter.HideTreeNode(rptMsg);
 
             // Exact float equality works because both sides come from the same double-to-float
             // cast of the stored values.
-            if (recNum != SaveDialog ||
+            if (recNum != Num ||
                  recVoiceVol[0] != (float)currentValues[0] ||
                  recVoiceVol[1] != (float)currentValues[1] ||
                  recVoiceVol[2] != (float)currentValues[2] ||
@@ -349,7 +351,7 @@ namespace AudioEngine
             {
                 System.Console.WriteLine("FAIL: check vocal chorus voice vol: recNum=" +
                                          recNum + ", Num=" +
-                                         SaveDialog +
+                                         Num +
                                          ", recVoiceVol = [" + recVoiceVol[0] +
                                          ", " + recVoiceVol[1] +
                                          ", " + recVoiceVol[2] +
@@ -371,19 +373,19 @@ namespace AudioEngine
         /// </summary>
         /// <param name="connection"></param>
         /// <returns></returns>
-        public override bool AddView(EditorConverter connection)
+        public override bool Check(Connection connection)
         {
             // The && chain stops at the first failed check, so later settings are not read back
             // and only the first mismatch is reported.
-            bool success = CopyConnection(connection, 2007, "vocal chorus inputL", 0, 0, userDataInitialized[0]);
-            success = success && CopyConnection(connection, 2007, "vocal chorus inputR", 1, 1, userDataInitialized[1]);
-            success = success && DisableAddin(connection, 2003, "vocal chorus used", userDataID);
-            success = success && DisableAddin(connection, 2005, "vocal chorus inState", isOn);
-            success = success && QuoteStub(connection, 2009, "vocal chorus mix", (float)mix);
-            success = success && QuoteStub(connection, 2011, "vocal chorus lfoDelta", (float)lfoDelta);
-            success = success && QuoteStub(connection, 2013, "vocal chorus lfoDepth", (float)lfoDepth);
-            success = success && QuoteStub(connection, 2015, "vocal chorus width", (float)width);
-            success = success && QuoteStub(connection, 2017, "vocal chorus wetVol", (float)wetVol);
+            bool success = CheckSIntIntInt(connection, 2007, "vocal chorus inputL", 0, 0, m_inputRoute[0]);
+            success = success && CheckSIntIntInt(connection, 2007, "vocal chorus inputR", 1, 1, m_inputRoute[1]);
+            success = success && CheckBool(connection, 2003, "vocal chorus used", m_used);
+            success = success && CheckBool(connection, 2005, "vocal chorus inState", isOn);
+            success = success && CheckFloat(connection, 2009, "vocal chorus mix", (float)mix);
+            success = success && CheckFloat(connection, 2011, "vocal chorus lfoDelta", (float)lfoDelta);
+            success = success && CheckFloat(connection, 2013, "vocal chorus lfoDepth", (float)lfoDepth);
+            success = success && CheckFloat(connection, 2015, "vocal chorus width", (float)width);
+            success = success && CheckFloat(connection, 2017, "vocal chorus wetVol", (float)wetVol);
             success = success && DeleteLine(connection);
             return success;
         }

@@ -1,11 +1,8 @@
-using Options;
-using Utils.Netdoc;
-
-namespace AudioEngine {
+namespace PRIRORA.AudioEngineLib {
   /// <summary>
   /// Represents the FFT analyser.
   /// </summary>
-  public sealed class DiskHelper : ComponentContext, MenuItemAttribute {
+  public sealed class FftAnalyserProcess : GraphableProcessBlock, IInOutProcess {
     /// <summary>
     /// The size passed to the provider.
     /// </summary>
@@ -42,21 +39,21 @@ namespace AudioEngine {
     private int sessionPosition;
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="DiskHelper" /> class.
+    /// Initializes a new instance of the <see cref="FftAnalyserProcess" /> class.
     /// </summary>
-    public DiskHelper(BuilderOptions urlList, int cancelInitialized) : base(urlList, cancelInitialized, new PartitionStream(11, cancelInitialized, DiskHelper.variableID)) {
-      // The update identifiers are even numbers, and AddView reports under the odd number above
+    public FftAnalyserProcess(ISendsToConnections urlList, int cancelInitialized) : base(urlList, cancelInitialized, new MeterGraphID(11, cancelInitialized, FftAnalyserProcess.variableID)) {
+      // The update identifiers are even numbers, and Check reads back under the odd number above
       // each one, for example 3706 and 3707.
       variableCollection = 3706;
-      userDataCollection = MemoryCollection.propStoreID;
-      DisposeSymbol();
+      userDataCollection = FixedRoutes.FFT_ANALYSER_START_SLOT;
+      Init();
     }
 
     /// <summary>
     /// Resets the settings to their defaults.
     /// </summary>
-    public override void DisposeSymbol() {
-      userDataInitialized = MemoryCollection.cancelInitialized;
+    public override void Init() {
+      userDataInitialized = FixedRoutes.SILENCE;
       containerCollection = false;
       // The offset defaults to 1 and the speed to 0. The input route shares the default used by
       // the other modules.
@@ -68,47 +65,47 @@ namespace AudioEngine {
     /// Sends the settings.
     /// </summary>
     /// <param name="urlList">The target of the message.</param>
-    public override void HideNetwork(BuilderOptions urlList) {
-      lock (categoryID) {
+    public override void ResendMessages(ISendsToConnections urlList) {
+      lock (m_lock) {
         // The fields must go out in this order: route id, used, in state, input route, offset,
         // speed.
-        var message = ConfigQueue.UnregisterEditor(3700, 128);
-        message.DisconnectDialog(SaveDialog);
-        message.QuoteOptions(userDataID);
-        message.QuoteOptions(containerCollection);
-        message.DisconnectDialog(userDataInitialized);
-        message.CheckMenuItem(logCache);
-        message.DisconnectDialog(sessionPosition);
-        urlList.DeleteToolbox(message, false);
+        var message = TxMessage.Allocate(3700, 128);
+        message.AddInt(Num);
+        message.AddBool(m_used);
+        message.AddBool(containerCollection);
+        message.AddInt(userDataInitialized);
+        message.AddFloat(logCache);
+        message.AddInt(sessionPosition);
+        urlList.SendMessage(message, false);
       }
     }
 
     /// <summary>
     /// Gets the number of routes.
     /// </summary>
-    public override int AllocateActivator => 1;
+    public override int NumInputs => 1;
 
     /// <summary>
     /// Gets the value 1.
     /// </summary>
-    public override int CopyVector => 1;
+    public override int NumOutputs => 1;
 
     /// <summary>
     /// Sets the input route.
     /// </summary>
-    public override void InsertToolbar(int urlList, int cancelInitialized) {
-      lock (categoryID) {
+    public override void SetInputRoute(int urlList, int cancelInitialized) {
+      lock (m_lock) {
         // The index argument is ignored because this module has a single route.
         userDataInitialized = cancelInitialized;
-        OrderDisk(variableCollection, userDataInitialized);
+        SendIntMessage(variableCollection, userDataInitialized);
       }
     }
 
     /// <summary>
     /// Gets the input route.
     /// </summary>
-    public override int ReplaceActivity(int urlList) {
-      lock (categoryID) {
+    public override int GetInputRoute(int urlList) {
+      lock (m_lock) {
         return userDataInitialized;
       }
     }
@@ -116,16 +113,16 @@ namespace AudioEngine {
     /// <summary>
     /// Gets the identifier of the input route.
     /// </summary>
-    public override int SplitContext(int urlList) => userDataCollection + SaveDialog;
+    public override int GetOutputSlot(int urlList) => userDataCollection + Num;
 
     /// <summary>
     /// Sets the in state.
     /// </summary>
-    public bool FindToolbar {
+    public bool InState {
       set {
-        lock (categoryID) {
+        lock (m_lock) {
           containerCollection = value;
-          DisposeToolbar(3704, containerCollection);
+          SendBoolMessage(3704, containerCollection);
         }
       }
     }
@@ -133,11 +130,11 @@ namespace AudioEngine {
     /// <summary>
     /// Sets the offset.
     /// </summary>
-    public float JoinPartition {
+    public float Offset {
       set {
-        lock (categoryID) {
+        lock (m_lock) {
           logCache = value;
-          ReplaceRegistry(3708, logCache);
+          SendFloatMessage(3708, logCache);
         }
       }
     }
@@ -145,25 +142,25 @@ namespace AudioEngine {
     /// <summary>
     /// Sets the speed.
     /// </summary>
-    public int DeleteDrive {
+    public int Speed {
       set {
-        lock (categoryID) {
+        lock (m_lock) {
           sessionPosition = value;
-          OrderDisk(3710, sessionPosition);
+          SendIntMessage(3710, sessionPosition);
         }
       }
     }
 
     /// <summary>
-    /// Reports the settings.
+    /// Checks the settings.
     /// </summary>
-    public override bool AddView(EditorConverter urlList) {
-      // The chain stops at the first failed report, so later settings are not reported.
-      bool result = DisableAddin(urlList, 3703, "FFT Analyser used", userDataID);
-      result = result && CopyFunction(urlList, 3707, "FFT Analyser input route", userDataInitialized);
-      result = result && DisableAddin(urlList, 3705, "FFT Analyser inState", containerCollection);
-      result = result && QuoteStub(urlList, 3709, "FFT Offset", logCache);
-      return result && CopyFunction(urlList, 3711, "FFT Speed", sessionPosition);
+    public override bool Check(Connection urlList) {
+      // The chain stops at the first failed check, so later settings are not checked.
+      bool result = CheckBool(urlList, 3703, "FFT Analyser used", m_used);
+      result = result && CheckInt(urlList, 3707, "FFT Analyser input route", userDataInitialized);
+      result = result && CheckBool(urlList, 3705, "FFT Analyser inState", containerCollection);
+      result = result && CheckFloat(urlList, 3709, "FFT Offset", logCache);
+      return result && CheckInt(urlList, 3711, "FFT Speed", sessionPosition);
     }
   }
 }

@@ -128,7 +128,7 @@ namespace AudioEngine
         readonly TeltanexOptions<NetworkStack> lockCache;
         readonly TeltanexOptions<TemplateContext> outputPosition;
         readonly TeltanexOptions<ClientQueue> namesCache;
-        readonly TeltanexOptions<OptionsAttribute> nodeHandle;
+        readonly TeltanexOptions<BassAmpProcess> nodeHandle;
         readonly TeltanexOptions<ActionLayout> currentKeywords;
         readonly TeltanexOptions<TextFileList> filterPosition;
         readonly TeltanexOptions<DomainOptions> queryList;
@@ -1122,7 +1122,7 @@ namespace AudioEngine
                 new TeltanexOptions<ClientQueue>(withOcp,
                     specifiedSpec.GetNumProvidedFx(EffectsRackType.AmpCab));
             nodeHandle =
-                new TeltanexOptions<OptionsAttribute>(withOcp,
+                new TeltanexOptions<BassAmpProcess>(withOcp,
                     specifiedSpec.GetNumProvidedFx(EffectsRackType.BassAmp));
             currentKeywords =
                 new TeltanexOptions<ActionLayout>(withOcp,
@@ -2125,7 +2125,7 @@ namespace AudioEngine
             get { return namesCache; }
         }
 
-        public TeltanexOptions<OptionsAttribute> ResolveEmulator
+        public TeltanexOptions<BassAmpProcess> ResolveEmulator
         {
             get { return nodeHandle; }
         }

@@ -108,7 +108,7 @@ namespace AudioEngine
         private readonly FileSite<FileToken> _autoMixGroups;
         private readonly FileSite<SelectionCollection> _monitorSections;
         private readonly FileSite<PageOptions> _studioMonitors;
-        private readonly FileSite<BitmapEditor> _functionGenerators;
+        private readonly FileSite<FunctionGeneratorProcess> _functionGenerators;
         private readonly FileSite<AssemblyQueue> _functionGeneratorPluses;
         private readonly FileSite<AddinStack> _graphics;
         private readonly FileSite<ProcessToken> _reverbs;
@@ -124,7 +124,7 @@ namespace AudioEngine
         private readonly FileSite<DomainStack> _fourBandDynamicEqs;
         private readonly FileSite<DriveList> _twoBandDynamicEqs;
         private readonly FileSite<ActivityTree> _oneBandDynamicEqs;
-        private readonly FileSite<DiskFactory> _vocalChoruses;
+        private readonly FileSite<ChorusVocalProcess> _vocalChoruses;
         private readonly FileSite<DialogInvoker> _guitarChoruses;
         private readonly FileSite<MenuItem> _stereoChoruses;
         private readonly FileSite<MenuItemSite> _bandSplitChoruses;
@@ -140,7 +140,7 @@ namespace AudioEngine
         private readonly FileSite<EditorScope> _transientShapers;
         private readonly FileSite<TemplateStack> _enhancers;
         private readonly FileSite<StubInvoker> _rtas;
-        private readonly FileSite<DiskHelper> _fftAnalysers;
+        private readonly FileSite<FftAnalyserProcess> _fftAnalysers;
         private readonly FileSite<MethodLoader> _gatedReverbs;
         private readonly FileSite<ClientProvider> _originalHallReverbs;
         private readonly FileSite<ToolboxOptions> _recordingRoomHallReverbs;
@@ -354,7 +354,7 @@ namespace AudioEngine
                 this._allPasses = new FileSite<DriveResolver>(builder, effects.GetMaxNum(EffectsRackType.AllPass, sampleRate));
             }
 
-            this._functionGenerators = new FileSite<BitmapEditor>(builder, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
+            this._functionGenerators = new FileSite<FunctionGeneratorProcess>(builder, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
             this._functionGeneratorPluses = new FileSite<AssemblyQueue>(builder, effects.GetMaxNum(EffectsRackType.FunctionGeneratorPlus, sampleRate));
             this._graphics = new FileSite<AddinStack>(builder, effects.GetMaxNum(EffectsRackType.Graphic, sampleRate));
             this._reverbs = new FileSite<ProcessToken>(builder, effects.GetMaxNum(EffectsRackType.Reverb, sampleRate));
@@ -370,7 +370,7 @@ namespace AudioEngine
             this._fourBandDynamicEqs = new FileSite<DomainStack>(builder, effects.GetMaxNum(EffectsRackType.FourBandDynamicEq, sampleRate));
             this._twoBandDynamicEqs = new FileSite<DriveList>(builder, effects.GetMaxNum(EffectsRackType.TwoBandDynamicEq, sampleRate));
             this._oneBandDynamicEqs = new FileSite<ActivityTree>(builder, effects.GetMaxNum(EffectsRackType.OneBandDynamicEq, sampleRate));
-            this._vocalChoruses = new FileSite<DiskFactory>(builder, effects.GetMaxNum(EffectsRackType.VocalChorus, sampleRate));
+            this._vocalChoruses = new FileSite<ChorusVocalProcess>(builder, effects.GetMaxNum(EffectsRackType.VocalChorus, sampleRate));
             this._guitarChoruses = new FileSite<DialogInvoker>(builder, effects.GetMaxNum(EffectsRackType.GuitarChorus, sampleRate));
             this._stereoChoruses = new FileSite<MenuItem>(builder, effects.GetMaxNum(EffectsRackType.StereoChorus, sampleRate));
             this._bandSplitChoruses = new FileSite<MenuItemSite>(builder, effects.GetMaxNum(EffectsRackType.BandSplitChorus, sampleRate));
@@ -386,7 +386,7 @@ namespace AudioEngine
             this._transientShapers = new FileSite<EditorScope>(builder, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
             this._enhancers = new FileSite<TemplateStack>(builder, effects.GetMaxNum(EffectsRackType.Enhancer, sampleRate));
             this._rtas = new FileSite<StubInvoker>(builder, effects.GetMaxNum(EffectsRackType.Rta, sampleRate));
-            this._fftAnalysers = new FileSite<DiskHelper>(builder, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
+            this._fftAnalysers = new FileSite<FftAnalyserProcess>(builder, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
             this._gatedReverbs = new FileSite<MethodLoader>(builder, effects.GetMaxNum(EffectsRackType.GatedReverb, sampleRate));
             this._originalHallReverbs = new FileSite<ClientProvider>(builder, effects.GetMaxNum(EffectsRackType.OriginalHallReverb, sampleRate));
             this._recordingRoomHallReverbs = new FileSite<ToolboxOptions>(builder, effects.GetMaxNum(EffectsRackType.RecordingRoomHallReverb, sampleRate));
@@ -666,7 +666,7 @@ namespace AudioEngine
             get { return this._syncMonitorController; }
         }
 
-        public FileSite<BitmapEditor> FunctionGenerators
+        public FileSite<FunctionGeneratorProcess> FunctionGenerators
         {
             get { return this._functionGenerators; }
         }
@@ -826,7 +826,7 @@ namespace AudioEngine
             get { return this._oneBandDynamicEqs; }
         }
 
-        public FileSite<DiskFactory> VocalChoruses
+        public FileSite<ChorusVocalProcess> VocalChoruses
         {
             get { return this._vocalChoruses; }
         }
@@ -906,7 +906,7 @@ namespace AudioEngine
             get { return this._rtas; }
         }
 
-        public FileSite<DiskHelper> FftAnalysers
+        public FileSite<FftAnalyserProcess> FftAnalysers
         {
             get { return this._fftAnalysers; }
         }

@@ -51,7 +51,7 @@ namespace PRIRORA.AudioEngineLib
         }
 
         /// <summary>
-        /// Saves one block of 2100. The write order is the stored layout and must match the reader;
+        /// Resends the whole block under 2100. The write order is the layout the DSP reads;
         /// mix, depth, width and bass gain are written as double and the rest as float.
         /// </summary>
         public override void ResendMessages(ISendsToConnections connectionsForResend)
@@ -94,19 +94,19 @@ namespace PRIRORA.AudioEngineLib
 
 
         /// <summary>
-        /// Names are registered at slot + 1 of each setter slot, for example 0x83C for mix
-        /// registers at 0x83D. The &amp;&amp; chain stops at the first failure.
+        /// Values are read back at the setter code + 1, for example 0x83C for mix is read
+        /// back at 0x83D. The &amp;&amp; chain stops at the first failure.
         /// </summary>
         public override bool Check(Connection connection)
         {
-            // Both inputs register at 0x83B, which is the route slot 2106 + 1, told apart by route
+            // Both inputs are read back at 0x83B, which is the route slot 2106 + 1, told apart by route
             // index.
             bool errorCode = CheckSIntIntInt(connection, 0x83B, "guitar chorus inputL", 0, 0, m_inputRoute[0]);
             errorCode = errorCode && CheckSIntIntInt(connection, 0x83B, "guitar chorus inputR", 1, 1, m_inputRoute[1]);
             errorCode = errorCode && CheckBool(connection, 0x837, "guitar chorus used", m_used);
             errorCode = errorCode && CheckBool(connection, 0x839, "guitar chorus inState", inState);
-            // Double-valued parameters register through UncheckDrive, while float ones use
-            // OrderMemory.
+            // Double-valued parameters are checked through CheckDouble, while float ones use
+            // CheckFloat.
             errorCode = errorCode && CheckDouble(connection, 0x83D, "guitar chorus mix", mix);
             errorCode = errorCode && CheckFloat(connection, 0x83F, "guitar chorus lfoDelta", (float)lfoDelta);
             errorCode = errorCode && CheckDouble(connection, 0x843, "guitar chorus lfoDepth", lfoDepth);

@@ -1,17 +1,12 @@
-using VELNOLIA.Toolbox;
-using VELNOLIA.Options;
-using VELNOLIA.DSPCommands;
-using VELNOLIA.Toolbox.IODevices;
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Bass amp voice-filter plugin object
     /// </summary>
-    public sealed class OptionsAttribute : DeviceAttribute, DirectoryContext, ClientOptions
+    public sealed class BassAmpProcess : MonoProcessBlock, IInOutProcess, ISampleRateAwareProcess
     {
         /// <summary>
-        /// This constant is the default sample period that Reset assigns to nextTimer.
+        /// This constant is the default sample period that Init assigns to nextTimer.
         /// </summary>
         private const double query = 99999.0;
 
@@ -25,19 +20,19 @@ namespace AudioEngine
         private float containerAvailable; // POST-GAIN gain = outputVol (0..1)
         private double nextTimer; // timeAdvancedMs
 
-        public OptionsAttribute(ComponentSerializer nextPropStore, int syncObjectCache)
-            : base(nextPropStore, syncObjectCache, 5006, ResourceQueue.@lock)
+        public BassAmpProcess(ISendsToConnections nextPropStore, int syncObjectCache)
+            : base(nextPropStore, syncObjectCache, 5006, FixedRoutes.BASS_AMP_START_SLOT)
         {
-            // The constructor calls Reset so that the setup command starts from the defaults.
-            CheckProject();
+            // The constructor calls Init so that the setup command starts from the defaults.
+            Init();
         } // WorshipBass ()
 
 
-        public override void CheckProject()
+        public override void Init()
         {
-            // timerInstance comes from the base class. It is reset to the shared default input
+            // m_inputRoute comes from the base class. It is reset to the shared default input
             // channel.
-            timerInstance = ResourceQueue.syncObjectCache;
+            m_inputRoute = FixedRoutes.SILENCE;
             idHandle = false;
             dataAvailable = 0.0f;
             captionID = 0.0f;
@@ -48,54 +43,54 @@ namespace AudioEngine
             // All tone gains start at 0, and only the post gain starts at 1.
             containerAvailable = 1.0f;
             nextTimer = query;
-        } // End Reset ()
+        } // End Init ()
 
 
-        public override void AttachAddin(ComponentSerializer nextPropStore)
+        public override void ResendMessages(ISendsToConnections nextPropStore)
         {
             // This lock is shared with all the setters, so no parameter changes while the command
             // is being assembled.
-            lock (filterInitialized)
+            lock (m_lock)
             {
                 // The slot order and value types must stay as written here. Each later slot
                 // depends on the ones before it.
-                ImageHelper activationRequest = ImageHelper.PrintStub(5000, 128);                // 0) Command Set, Normal
-                // Channel IDs here go through ExitActivator as ints. The Auto BPM plugin sends
+                TxMessage activationRequest = TxMessage.Allocate(5000, 128);                // 0) Command Set, Normal
+                // Channel IDs here go through AddInt as ints. The Auto BPM plugin sends
                 // them as uint instead.
-                activationRequest.ExitActivator(ExitDatabase);                                                  // 1) Output Channel ID
-                activationRequest.UncheckMethod(firstName);                                                       // 2) In Use
+                activationRequest.AddInt(Num);                                                  // 1) Output Channel ID
+                activationRequest.AddBool(m_used);                                                       // 2) In Use
                 // The in-state flag is separate from the 'used' flag written just before it. Only
                 // the in-state flag has a setter in this class.
-                activationRequest.UncheckMethod(idHandle);                                                        // 3) In State
-                activationRequest.ExitActivator(timerInstance);                                                 // 4) Input Channel ID, get-or-set value
-                activationRequest.NavigateDialog(dataAvailable);                                             // 5) DRIVE-gain
-                activationRequest.NavigateDialog(captionID);                                             // 6) PRESENCE-gain
-                activationRequest.NavigateDialog(currentNames);                                             // 7) BLEND-gain
-                activationRequest.NavigateDialog(nextQuery);                                             // 8) BASS-gain 
-                activationRequest.NavigateDialog(previousId);                                             // 9) MID-gain
-                activationRequest.NavigateDialog(versionPosition);                                             // 10) TREBLE-gain 
-                activationRequest.NavigateDialog(containerAvailable);                                             // 11) POST-DRIVE-gain 
+                activationRequest.AddBool(idHandle);                                                        // 3) In State
+                activationRequest.AddInt(m_inputRoute);                                                 // 4) Input Channel ID, get-or-set value
+                activationRequest.AddFloat(dataAvailable);                                             // 5) DRIVE-gain
+                activationRequest.AddFloat(captionID);                                             // 6) PRESENCE-gain
+                activationRequest.AddFloat(currentNames);                                             // 7) BLEND-gain
+                activationRequest.AddFloat(nextQuery);                                             // 8) BASS-gain 
+                activationRequest.AddFloat(previousId);                                             // 9) MID-gain
+                activationRequest.AddFloat(versionPosition);                                             // 10) TREBLE-gain 
+                activationRequest.AddFloat(containerAvailable);                                             // 11) POST-DRIVE-gain 
                 // The sample period is the only double in this command. The gains are all floats.
-                activationRequest.UpdateDisk(nextTimer);                                          // 12) Sample rate in milliseconds
+                activationRequest.AddDouble(nextTimer);                                          // 12) Sample rate in milliseconds
 
-                nextPropStore.RemoveResource(activationRequest, false);    // Send command to the DSP
+                nextPropStore.SendMessage(activationRequest, false);    // Send command to the DSP
             } // End lock()
-        } // End Attach ()
+        } // End ResendMessages ()
 
         /// <summary>
         /// Indicates module is in use: On=1, Off=0; get-or-set value.
         /// </summary>
-        public bool FormatForm
+        public bool InState
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     idHandle = value;
 
-                    // The update IDs run 5004, 5008 … 5022, always even. The save IDs in
-                    // SortOptions are each one higher.
-                    OpenToolbox(
+                    // The update IDs run 5004, 5008 … 5022, always even. The read-back IDs in
+                    // Check are each one higher.
+                    SendBoolMessage(
                         // 1st Param
                         5004,
                         // 2nd Param
@@ -103,22 +98,22 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End FormatForm
+        } // End InState
 
 
         /// <summary>
         /// This is an explicit interface implementation, so callers can reach it only through a
-        /// ClientOptions reference.
+        /// ISampleRateAwareProcess reference.
         /// </summary>
-        double ClientOptions.UpdateMethod
+        double ISampleRateAwareProcess.SampleRate
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     nextTimer = value;
 
-                    ClearNetwork(
+                    SendDoubleMessage(
                         // 1st Param
                         5022,
                         // 2nd Param
@@ -126,22 +121,22 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End UpdateMethod
+        } // End SampleRate
 
 
         /// <summary>
         /// Set DRIVE amount (preGain), 0..1.
         /// </summary>
-        public float ReplaceActivity
+        public float Drive
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     // The value is stored as given, without clamping to 0..1.
                     dataAvailable = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5008,
                         // 2nd Param
@@ -149,21 +144,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End ReplaceActivity
+        } // End Drive
 
 
         /// <summary>
         /// Set TOP amount (HiMid), 0..1.
         /// </summary>
-        public float IncreaseAction
+        public float Presence
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     captionID = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5010,
                         // 2nd Param
@@ -171,21 +166,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End IncreaseAction
+        } // End Presence
 
 
         /// <summary>
         /// Set CENTER amount (midrangeAmount), 0..1.
         /// </summary>
-        public float ShowTeltanex
+        public float Blend
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     currentNames = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5012,
                         // 2nd Param
@@ -193,21 +188,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End ShowTeltanex
+        } // End Blend
 
 
         /// <summary>
         /// Set BASS amount (Lowbass), 0..1.
         /// </summary>
-        public float ViewActivator
+        public float Bass
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     nextQuery = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5014,
                         // 2nd Param
@@ -215,21 +210,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End ViewActivator
+        } // End Bass
 
 
         /// <summary>
         /// Set MID amount (Midrange), 0..1.
         /// </summary>
-        public float DeleteImage
+        public float Mid
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     previousId = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5016,
                         // 2nd Param
@@ -237,21 +232,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End DeleteImage
+        } // End Mid
 
 
         /// <summary>
         /// Set TREBLE amount (Midtreble), 0..1.
         /// </summary>
-        public float ChangePane
+        public float Treble
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     versionPosition = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5018,
                         // 2nd Param
@@ -259,21 +254,21 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End ChangePane
+        } // End Treble
 
 
         /// <summary>
         /// Set POST-GAIN amount (outputVol), 0..1.
         /// </summary>
-        public float LoadServer
+        public float PostGain
         {
             set
             {
-                lock (filterInitialized)
+                lock (m_lock)
                 {
                     containerAvailable = value;
 
-                    CheckCondition(
+                    SendFloatMessage(
                         // 1st Param
                         5020,
                         // 2nd Param
@@ -281,28 +276,28 @@ namespace AudioEngine
                     );
                 } // End lock
             } // End set
-        } // End LoadServer
+        } // End PostGain
 
         /// <summary>
-        /// The &amp;&amp; operator short-circuits, so after the first failed save the later
-        /// parameters are not written at all. The return value is true only if every save ran and
+        /// The &amp;&amp; operator short-circuits, so after the first failed check the later
+        /// parameters are not checked at all. The return value is true only if every check ran and
         /// succeeded.
         /// </summary>
-        public override bool SortOptions(FormSite nextPropStore)
+        public override bool Check(Connection nextPropStore)
         {
             bool error = true;
 
-            error = error && JoinLine(
+            error = error && CheckBool(
                 nextPropStore,
                 // 1st Param
                 5003, // setID
                 // 2nd Param
                 "Bass Amp used",
                 // 3rd Param
-                firstName
+                m_used
             );
 
-            error = error && JoinLine(
+            error = error && CheckBool(
                 nextPropStore,
                 // 1st Param
                 5005, // setID
@@ -312,19 +307,19 @@ namespace AudioEngine
                 idHandle
             );
 
-            // The input route is saved as an int through RebuildTemplate, where the Auto BPM
-            // plugin uses DisposeOptions with a uint.
-            error = error && RebuildTemplate(
+            // The input route is checked as an int through CheckInt, where the Auto BPM
+            // block uses a uint.
+            error = error && CheckInt(
                 nextPropStore,
                 // 1st Param
                 5007, // setID
                 // 2nd Param
                 "Bass Amp input route",
                 // 3rd Param
-                timerInstance
+                m_inputRoute
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5009, // setID
@@ -334,7 +329,7 @@ namespace AudioEngine
                 dataAvailable
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5011, // setID
@@ -344,7 +339,7 @@ namespace AudioEngine
                 captionID
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5013, // setID
@@ -354,7 +349,7 @@ namespace AudioEngine
                 currentNames
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5015, // setID
@@ -364,7 +359,7 @@ namespace AudioEngine
                 nextQuery
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5017, // setID
@@ -374,7 +369,7 @@ namespace AudioEngine
                 previousId
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5019, // setID
@@ -384,7 +379,7 @@ namespace AudioEngine
                 versionPosition
             );
 
-            error = error && CopyCommand(
+            error = error && CheckFloat(
                 nextPropStore,
                 // 1st Param
                 5021, // setID
@@ -394,8 +389,8 @@ namespace AudioEngine
                 containerAvailable
             );
 
-            // The sample period is saved as a double, which matches its type in the setup command.
-            error = error && JoinXmlFile(
+            // The sample period is checked as a double, which matches its type in the setup command.
+            error = error && CheckDouble(
                 nextPropStore,
                 // 1st Param
                 5023, // setID
@@ -406,6 +401,6 @@ namespace AudioEngine
             );
 
             return error;
-        } // End SortOptions ()
-    } // End class OptionsAttribute
-} // end namespace AudioEngine
+        } // End Check ()
+    } // End class BassAmpProcess
+} // end namespace PRIRORA.AudioEngineLib

@@ -1,16 +1,12 @@
 using System.Threading;
 
-using PRIRORA;
-using PRIRORA.Severity;
-using PRIRORA.NetworkTypes;
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Enhancer block using the 3500 id range; it has the same locking and packet layout rules as
     /// the de-noiser.
     /// </summary>
-    public class XmlFileType : DeviceAttribute, DirectoryContext
+    public class EnhancerProcess : MonoProcessBlock, IInOutProcess
     {
         // Class that controls the enhancer processes.
 
@@ -18,14 +14,12 @@ namespace AudioEngine
         private bool idHandle;
 
         /// <summary>
-        /// Sent under 3520 and included in the packet, but never written by SortOptions, so it is
-        /// lost when settings are reloaded from file.
+        /// Sent under 3520 and included in the packet, but never read back by Check.
         /// </summary>
         private float outputMap;
 
         /// <summary>
-        /// Sent under 3522 and included in the packet, but not saved to file, the same as
-        /// outputMap.
+        /// Sent under 3522 and included in the packet, but not read back, the same as outputMap.
         /// </summary>
         private float currentOptions;
 
@@ -48,18 +42,18 @@ namespace AudioEngine
         private float propStoreEnabled;
 
         // constructor
-        public XmlFileType(ComponentSerializer nextPropStore, int syncObjectCache)
-            : base(nextPropStore, syncObjectCache, 3506, ResourceQueue.firstSession)
+        public EnhancerProcess(ISendsToConnections nextPropStore, int syncObjectCache)
+            : base(nextPropStore, syncObjectCache, 3506, FixedRoutes.ENHANCER_START_SLOT)
         {
-            CheckProject();
+            Init();
         }
 
         // Function to initialize the process's values to match the c# code
-        public override void CheckProject()
+        public override void Init()
         {
             // A reset returns the input route to the shared default and undoes any route chosen
             // earlier.
-            timerInstance = ResourceQueue.syncObjectCache;
+            m_inputRoute = FixedRoutes.SILENCE;
             idHandle = false;
             // Both unsaved values start at 1.0, while the LF and HF cut offs start at 0.5 and
             // drive and amount start at 0.
@@ -77,34 +71,34 @@ namespace AudioEngine
         /// Sends the whole state in one 3500 packet; every float goes out through NavigateDialog in
         /// a fixed order that the device relies on.
         /// </summary>
-        public override void AttachAddin(ComponentSerializer nextPropStore)
+        public override void ResendMessages(ISendsToConnections nextPropStore)
         {
-            ImageHelper functionConfig;
+            TxMessage functionConfig;
             bool lockObject = false;
             object selectGroupString = default;
             try
             {
-                Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                Monitor.Enter(selectGroupString = m_lock, ref lockObject);
 
-                functionConfig = ImageHelper.PrintStub(3500, 128);
+                functionConfig = TxMessage.Allocate(3500, 128);
 
-                functionConfig.ExitActivator(ExitDatabase);
-                functionConfig.UncheckMethod(firstName);
-                functionConfig.UncheckMethod(idHandle);
-                functionConfig.ExitActivator(timerInstance);
+                functionConfig.AddInt(Num);
+                functionConfig.AddBool(m_used);
+                functionConfig.AddBool(idHandle);
+                functionConfig.AddInt(m_inputRoute);
 
                 // The two unsaved values go first, then LF cut off, LF drive, LF amount, HF cut
                 // off, HF drive, HF amount.
-                functionConfig.NavigateDialog(outputMap);
-                functionConfig.NavigateDialog(currentOptions);
-                functionConfig.NavigateDialog(currentMessage);
-                functionConfig.NavigateDialog(currentUserData);
-                functionConfig.NavigateDialog(firstManager);
-                functionConfig.NavigateDialog(nextVariable);
-                functionConfig.NavigateDialog(timerSet);
-                functionConfig.NavigateDialog(propStoreEnabled);
+                functionConfig.AddFloat(outputMap);
+                functionConfig.AddFloat(currentOptions);
+                functionConfig.AddFloat(currentMessage);
+                functionConfig.AddFloat(currentUserData);
+                functionConfig.AddFloat(firstManager);
+                functionConfig.AddFloat(nextVariable);
+                functionConfig.AddFloat(timerSet);
+                functionConfig.AddFloat(propStoreEnabled);
 
-                nextPropStore.RemoveResource(functionConfig, false);
+                nextPropStore.SendMessage(functionConfig, false);
             }
             finally
             {
@@ -116,7 +110,7 @@ namespace AudioEngine
         }
 
         // Whether or not the process is switched in
-        public bool FormatForm
+        public bool InState
         {
             set // set method is called when the enhancer in-state function is called
             {
@@ -124,9 +118,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     idHandle = value;
-                    OpenToolbox(3504, idHandle);
+                    SendBoolMessage(3504, idHandle);
                 }
                 finally
                 {
@@ -142,7 +136,7 @@ namespace AudioEngine
         /// Stores outputMap and sends it under 3520; the pattern is the same as the commented
         /// setters.
         /// </summary>
-        public float CleanResource
+        public float InGain
         {
             set
             {
@@ -150,11 +144,11 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     outputMap = value;
-                    // Floats go through CheckCondition, while the doubles in other blocks use
-                    // ClearNetwork.
-                    CheckCondition(3520, outputMap);
+                    // Floats go through SendFloatMessage, while the doubles in other blocks use
+                    // SendDoubleMessage.
+                    SendFloatMessage(3520, outputMap);
                 }
                 finally
                 {
@@ -169,7 +163,7 @@ namespace AudioEngine
         /// <summary>
         /// Stores currentOptions and sends it under 3522.
         /// </summary>
-        public float ToggleImage
+        public float OutGain
         {
             set
             {
@@ -177,9 +171,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     currentOptions = value;
-                    CheckCondition(3522, currentOptions);
+                    SendFloatMessage(3522, currentOptions);
                 }
                 finally
                 {
@@ -192,7 +186,7 @@ namespace AudioEngine
         }
 
         // the LF cut off for the LF enhancer
-        public float InsertClient
+        public float LfCutOff
         {
             set // set method is called when the enhancer LF cut off function is called
             {
@@ -200,10 +194,10 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     currentMessage = value;
-                    // LF cut off goes to device id 3508 and is saved under file key 3509.
-                    CheckCondition(3508, currentMessage);
+                    // LF cut off goes to device id 3508 and is read back under 3509.
+                    SendFloatMessage(3508, currentMessage);
                 }
                 finally
                 {
@@ -216,7 +210,7 @@ namespace AudioEngine
         }
 
         // the HF cut off for the HF enhancer
-        public float CleanDrive
+        public float HfCutOff
         {
             set // set method is called when the enhancer HF cut off function is called
             {
@@ -224,9 +218,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     nextVariable = value;
-                    CheckCondition(3510, nextVariable);
+                    SendFloatMessage(3510, nextVariable);
                 }
                 finally
                 {
@@ -239,7 +233,7 @@ namespace AudioEngine
         }
 
         // the LF drive for the LF enhancer
-        public float RegisterToolbar
+        public float LfDrive
         {
             set // set method is called when the enhancer LF drive function is called
             {
@@ -247,9 +241,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     currentUserData = value;
-                    CheckCondition(3512, currentUserData);
+                    SendFloatMessage(3512, currentUserData);
                 }
                 finally
                 {
@@ -262,7 +256,7 @@ namespace AudioEngine
         }
 
         // the HF drive for the HF enhancer
-        public float ExitDirectory
+        public float HfDrive
         {
             set // set method is called when the enhancer HF drive function is called
             {
@@ -270,9 +264,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     timerSet = value;
-                    CheckCondition(3514, timerSet);
+                    SendFloatMessage(3514, timerSet);
                 }
                 finally
                 {
@@ -285,7 +279,7 @@ namespace AudioEngine
         }
 
         // the LF amount for the LF enhancer
-        public float ExitDevice
+        public float LfAmount
         {
             set // set method is called when the enhancer LF amount function is called
             {
@@ -293,9 +287,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     firstManager = value;
-                    CheckCondition(3516, firstManager);
+                    SendFloatMessage(3516, firstManager);
                 }
                 finally
                 {
@@ -308,7 +302,7 @@ namespace AudioEngine
         }
 
         // the HF amount for the HF enhancer
-        public float DisconnectActivity
+        public float HfAmount
         {
             set // set method is called when the enhancer HF amount function is called
             {
@@ -316,9 +310,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     propStoreEnabled = value;
-                    CheckCondition(3518, propStoreEnabled);
+                    SendFloatMessage(3518, propStoreEnabled);
                 }
                 finally
                 {
@@ -330,24 +324,24 @@ namespace AudioEngine
             }
         }
 
-        // Writes all parameters to file
-        public override bool SortOptions(FormSite nextPropStore)
+        // Checks all parameters against the DSP
+        public override bool Check(Connection nextPropStore)
         {
-            // Save all key-values
+            // Check all key-values
             bool pciAsync = true;
-            // The file order differs from the packet order; keys are matched by id, so this order
-            // only changes which write runs first.
-            pciAsync = pciAsync && JoinLine(nextPropStore, 3503, "Enhancer used", firstName);
-            pciAsync = pciAsync && JoinLine(nextPropStore, 3505, "Enhancer inState", idHandle);
-            pciAsync = pciAsync && RebuildTemplate(nextPropStore, 3507, "Enhancer input route", timerInstance);
-            // Float settings are saved with CopyCommand; the de-noiser's doubles use JoinXmlFile
+            // The check order differs from the packet order; values are read back by id, so this
+            // order only changes which check runs first.
+            pciAsync = pciAsync && CheckBool(nextPropStore, 3503, "Enhancer used", m_used);
+            pciAsync = pciAsync && CheckBool(nextPropStore, 3505, "Enhancer inState", idHandle);
+            pciAsync = pciAsync && CheckInt(nextPropStore, 3507, "Enhancer input route", m_inputRoute);
+            // Float settings are checked with CheckFloat; the de-noiser's doubles use CheckDouble
             // instead.
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3509, "Enhancer LF cut off", currentMessage);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3511, "Enhancer HF cut off", nextVariable);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3513, "Enhancer LF drive", currentUserData);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3515, "Enhancer HF drive", timerSet);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3517, "Enhancer LF amount", firstManager);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 3519, "Enhancer HF amount", propStoreEnabled);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3509, "Enhancer LF cut off", currentMessage);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3511, "Enhancer HF cut off", nextVariable);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3513, "Enhancer LF drive", currentUserData);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3515, "Enhancer HF drive", timerSet);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3517, "Enhancer LF amount", firstManager);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 3519, "Enhancer HF amount", propStoreEnabled);
             return pciAsync;
         }
     }

@@ -174,5 +174,29 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(Body(1, 0.25f), connections.Sent[2].Value);
             Assert.Equal(FixedRoutes.AUTO_GAIN_START_SLOT + 16 * 2 + 3, autoGain.GetOutputSlot(3));
         }
+
+        [Fact]
+        public void GeneratorEnhancerBassAmpAnalyserAndVocalChorusSendUnderTheirCodes()
+        {
+            var connections = new RecordingConnections();
+            var generator = new FunctionGeneratorProcess(connections, 0);
+            generator.FunctionType = GeneratorFunction.GeneratePinkNoise;
+            var enhancer = new EnhancerProcess(connections, 1);
+            enhancer.HfDrive = 0.5f;
+            var bassAmp = new BassAmpProcess(connections, 2);
+            bassAmp.Treble = 0.75f;
+            var analyser = new FftAnalyserProcess(connections, 3);
+            analyser.Speed = 4;
+            var vocal = new ChorusVocalProcess(connections, 4);
+            vocal.SetVoiceVol(new double[] { 1, 0.5, 0.25, 0 });
+
+            Assert.Equal(new[] { 1108, 3514, 5018, 3710, 2018 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(0, 3u), connections.Sent[0].Value);
+            Assert.Equal(Body(1, 0.5f), connections.Sent[1].Value);
+            Assert.Equal(Body(2, 0.75f), connections.Sent[2].Value);
+            Assert.Equal(Body(3, 4), connections.Sent[3].Value);
+            Assert.Equal(Body(4, 1f, 0.5f, 0.25f, 0f), connections.Sent[4].Value);
+            Assert.Equal(FixedRoutes.FFT_ANALYSER_START_SLOT + 3, analyser.GetOutputSlot(0));
+        }
     }
 }
