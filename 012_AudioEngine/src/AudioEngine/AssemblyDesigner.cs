@@ -1,16 +1,12 @@
 using System.Threading;
 
-using PRIRORA;
-using PRIRORA.Severity;
-using PRIRORA.NetworkTypes;
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
-    /// Panning flanger in the 2900 id range; it derives from MemoryManager and keeps separate left
-    /// and right input routes in timerInstance[0] and [1].
+    /// Panning flanger in the 2900 id range; it derives from StereoProcessBlock and keeps separate left
+    /// and right input routes in m_inputRoute[0] and [1].
     /// </summary>
-    public sealed class AssemblyDesigner : MemoryManager, DirectoryContext
+    public sealed class FlangerPanningProcess : StereoProcessBlock, IInOutProcess
     {
         // whether or not the process is switched in
         private bool idHandle;
@@ -34,18 +30,18 @@ namespace AudioEngine
         private float lineHeader;
 
         // constructor
-        public AssemblyDesigner(ComponentSerializer nextPropStore, int syncObjectCache)
-            : base(nextPropStore, syncObjectCache, 2906, ResourceQueue.sessionInitialized)
+        public FlangerPanningProcess(ISendsToConnections nextPropStore, int syncObjectCache)
+            : base(nextPropStore, syncObjectCache, 2906, FixedRoutes.FLANGER_PANNING_START_SLOT)
         {
-            CheckProject();
+            Init();
         }
 
         // Function to initialize the process's values to match the c# code
-        public override void CheckProject()
+        public override void Init()
         {
             // Both channels reset to the same default route.
-            timerInstance[0] = ResourceQueue.syncObjectCache;
-            timerInstance[1] = ResourceQueue.syncObjectCache;
+            m_inputRoute[0] = FixedRoutes.SILENCE;
+            m_inputRoute[1] = FixedRoutes.SILENCE;
             idHandle = false;
             lastKeywords = 0;
             syncObjectHandle = 0;
@@ -59,33 +55,33 @@ namespace AudioEngine
         /// Sends one 2900 packet with both routes, then four doubles, then the two float deltas, in
         /// a fixed order.
         /// </summary>
-        public override void AttachAddin(ComponentSerializer nextPropStore)
+        public override void ResendMessages(ISendsToConnections nextPropStore)
         {
-            ImageHelper functionConfig;
+            TxMessage functionConfig;
             bool lockObject = false;
             object selectGroupString = default;
             try
             {
-                Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                Monitor.Enter(selectGroupString = m_lock, ref lockObject);
 
-                functionConfig = ImageHelper.PrintStub(2900, 128);
+                functionConfig = TxMessage.Allocate(2900, 128);
 
-                functionConfig.ExitActivator(ExitDatabase);
-                functionConfig.UncheckMethod(firstName);
-                functionConfig.UncheckMethod(idHandle);
+                functionConfig.AddInt(Num);
+                functionConfig.AddBool(m_used);
+                functionConfig.AddBool(idHandle);
                 // Left route first, then right; the device reads them by position.
-                functionConfig.ExitActivator(timerInstance[0]);
-                functionConfig.ExitActivator(timerInstance[1]);
+                functionConfig.AddInt(m_inputRoute[0]);
+                functionConfig.AddInt(m_inputRoute[1]);
 
-                functionConfig.UpdateDisk(lastKeywords);
-                functionConfig.UpdateDisk(syncObjectHandle);
-                functionConfig.UpdateDisk(userDataPosition);
-                functionConfig.UpdateDisk(cancelHandle);
+                functionConfig.AddDouble(lastKeywords);
+                functionConfig.AddDouble(syncObjectHandle);
+                functionConfig.AddDouble(userDataPosition);
+                functionConfig.AddDouble(cancelHandle);
 
-                functionConfig.NavigateDialog(wrapperInstance);
-                functionConfig.NavigateDialog(lineHeader);
+                functionConfig.AddFloat(wrapperInstance);
+                functionConfig.AddFloat(lineHeader);
 
-                nextPropStore.RemoveResource(functionConfig, false);
+                nextPropStore.SendMessage(functionConfig, false);
             }
             finally
             {
@@ -97,7 +93,7 @@ namespace AudioEngine
         }
 
         // Whether or not the process is switched in
-        public bool FormatForm
+        public bool InState
         {
             set // set method is called when the panning flanger in-state function is called
             {
@@ -105,9 +101,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     idHandle = value;
-                    OpenToolbox(2904, idHandle);
+                    SendBoolMessage(2904, idHandle);
                 }
                 finally
                 {
@@ -120,7 +116,7 @@ namespace AudioEngine
         }
 
         // the amount of mix to overlay
-        public double CloneClient
+        public double Mix
         {
             set // set method is called when the panning flanger mix function is called
             {
@@ -128,9 +124,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     lastKeywords = value;
-                    ClearNetwork(2908, lastKeywords);
+                    SendDoubleMessage(2908, lastKeywords);
                 }
                 finally
                 {
@@ -143,7 +139,7 @@ namespace AudioEngine
         }
 
         // the feedback rate of the flanger loop
-        public double ChangeEditor
+        public double Feedback
         {
             set // set method is called when the panning flanger feedback function is called
             {
@@ -151,9 +147,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     syncObjectHandle = value;
-                    ClearNetwork(2910, syncObjectHandle);
+                    SendDoubleMessage(2910, syncObjectHandle);
                 }
                 finally
                 {
@@ -166,7 +162,7 @@ namespace AudioEngine
         }
 
         // the amount of LFO to sweep with
-        public double GenerateBookmark
+        public double LfoDepth
         {
             set // set method is called when the panning flanger LFODepth function is called
             {
@@ -174,9 +170,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     userDataPosition = value;
-                    ClearNetwork(2914, userDataPosition);
+                    SendDoubleMessage(2914, userDataPosition);
                 }
                 finally
                 {
@@ -189,7 +185,7 @@ namespace AudioEngine
         }
 
         // amount of panning to do
-        public double RemoveSolution
+        public double LfoDepthPanning
         {
             set // set method is called when the panning flanger LFODepthPanning function is called
             {
@@ -197,10 +193,10 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     cancelHandle = value;
-                    // Depth panning is sent under 2918 and saved under 2919.
-                    ClearNetwork(2918, cancelHandle);
+                    // Depth panning is sent under 2918 and read back under 2919.
+                    SendDoubleMessage(2918, cancelHandle);
                 }
                 finally
                 {
@@ -213,7 +209,7 @@ namespace AudioEngine
         }
 
         // the LFO delta of the sweep
-        public float ReduceToolbox
+        public float LfoDelta
         {
             set // set method is called when the panning flanger LFODelta function is called
             {
@@ -221,9 +217,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     wrapperInstance = value;
-                    CheckCondition(2912, wrapperInstance);
+                    SendFloatMessage(2912, wrapperInstance);
                 }
                 finally
                 {
@@ -236,7 +232,7 @@ namespace AudioEngine
         }
 
         // the amount of LFO sweep to pan
-        public float ConnectDomain
+        public float LfoDeltaPanning
         {
             set // set method is called when the panning flanger LFODeltaPanning function is called
             {
@@ -244,9 +240,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     lineHeader = value;
-                    CheckCondition(2916, lineHeader);
+                    SendFloatMessage(2916, lineHeader);
                 }
                 finally
                 {
@@ -258,23 +254,23 @@ namespace AudioEngine
             }
         }
 
-        // Writes all parameters to file
-        public override bool SortOptions(FormSite nextPropStore)
+        // Checks all parameters against the DSP
+        public override bool Check(Connection nextPropStore)
         {
-            // Save all key-values
-            bool pciAsync = BuildFile(nextPropStore, 2907, "panning flanger inputRouteL", 0, 0, timerInstance[0]);
-            pciAsync = pciAsync && BuildFile(nextPropStore, 2907, "panning flanger inputRouteR", 1, 1, timerInstance[1]);
+            // Check all key-values
+            bool pciAsync = CheckSIntIntInt(nextPropStore, 2907, "panning flanger inputRouteL", 0, 0, m_inputRoute[0]);
+            pciAsync = pciAsync && CheckSIntIntInt(nextPropStore, 2907, "panning flanger inputRouteR", 1, 1, m_inputRoute[1]);
 
-            pciAsync = pciAsync && JoinLine(nextPropStore, 2903, "panning flanger used", firstName);
-            pciAsync = pciAsync && JoinLine(nextPropStore, 2905, "panning flanger inState", idHandle);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2909, "panning flanger mix", lastKeywords);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2911, "panning flanger feedback", syncObjectHandle);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2915, "panning flanger LFODepth", userDataPosition);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2919, "panning flanger LFODepthPanning", cancelHandle);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 2913, "panning flanger LFODelta", wrapperInstance);
+            pciAsync = pciAsync && CheckBool(nextPropStore, 2903, "panning flanger used", m_used);
+            pciAsync = pciAsync && CheckBool(nextPropStore, 2905, "panning flanger inState", idHandle);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2909, "panning flanger mix", lastKeywords);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2911, "panning flanger feedback", syncObjectHandle);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2915, "panning flanger LFODepth", userDataPosition);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2919, "panning flanger LFODepthPanning", cancelHandle);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 2913, "panning flanger LFODelta", wrapperInstance);
             // The last write's result is returned directly, which has the same effect as the &&
             // chain.
-            return pciAsync && CopyCommand(nextPropStore, 2917, "panning flanger LFODeltaPanning", lineHeader);
+            return pciAsync && CheckFloat(nextPropStore, 2917, "panning flanger LFODeltaPanning", lineHeader);
         }
     }
 }

@@ -1,14 +1,10 @@
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
-    using PRIRORA.AssignerLib;
-    using PRIRORA.IODeviceLib;
-    using PRIRORA.NetworkTypes;
-    using PRIRORA.UtilsLib;
 
     /// <summary>
     /// This class is reponsible for processing user data, and providing that data to the DSP.
     /// </summary>
-    public class EditorScope : PathLayout, MenuItemAttribute, NetworkTable
+    public class TransientShaperProcess : ProcessBlock, IInOutProcess, ISampleRateAwareProcess
     {
         #region const
         /// <summary>
@@ -63,16 +59,16 @@ namespace AudioEngine
 
         #region ctor
         /// <summary>
-        /// Initialises a new instance of the EditorScope class.
+        /// Initialises a new instance of the TransientShaperProcess class.
         /// </summary>
         /// <param name="parent">Parent wrapper.</param>
         /// <param name="location">Location in network to which to send processing control parameters to DSP.</param>
-        public EditorScope(BuilderOptions parent, int location)
+        public TransientShaperProcess(ISendsToConnections parent, int location)
             : base(parent, location)
         {
             // The constructor resets to the same defaults as a re-initialise, so a new instance
             // and a reset one send the same values.
-            DisposeSymbol();
+            Init();
         }
         #endregion ctor
 
@@ -80,9 +76,9 @@ namespace AudioEngine
         /// <summary>
         /// Initialises this instance.
         /// </summary>
-        public override void DisposeSymbol()
+        public override void Init()
         {
-            inputRoute = MemoryCollection.cancelInitialized;
+            inputRoute = FixedRoutes.SILENCE;
             inState = false;
             // The sample rate starts at the colorDisposed sentinel, not at a real rate, until the
             // interface setter runs.
@@ -99,30 +95,30 @@ namespace AudioEngine
         /// Writes the processing control parameters of this instance to the DSP.
         /// </summary>
         /// <param name="dsp">DSP communication.</param>
-        public override void HideNetwork(BuilderOptions dsp)
+        public override void ResendMessages(ISendsToConnections dsp)
         {
             // processing parameters
-            lock (categoryID)
+            lock (m_lock)
             {
                 // The field order below is the message layout for command 3400. Adding, removing
                 // or reordering a write shifts every field after it.
-                ConfigQueue writer = ConfigQueue.UnregisterEditor(3400, 128);
-                writer.DisconnectDialog(SaveDialog);
-                writer.QuoteOptions(userDataID);
-                writer.QuoteOptions(inState);
+                TxMessage writer = TxMessage.Allocate(3400, 128);
+                writer.AddInt(Num);
+                writer.AddBool(m_used);
+                writer.AddBool(inState);
 
-                writer.DisconnectDialog(inputRoute);
+                writer.AddInt(inputRoute);
 
                 // The sample rate is stored as a double but sent as a 4-byte float, so precision
                 // beyond float is dropped.
-                writer.CheckMenuItem((float)sampleRate);
-                writer.CheckMenuItem(gain);
-                writer.CheckMenuItem(amount);
-                writer.CheckMenuItem(speed);
-                writer.QuoteOptions(invert);
-                writer.CheckMenuItem(outputGain);
+                writer.AddFloat((float)sampleRate);
+                writer.AddFloat(gain);
+                writer.AddFloat(amount);
+                writer.AddFloat(speed);
+                writer.AddBool(invert);
+                writer.AddFloat(outputGain);
 
-                dsp.DeleteToolbox(writer);
+                dsp.SendMessage(writer);
             }
         }
         #endregion methods
@@ -131,7 +127,7 @@ namespace AudioEngine
         /// <summary>
         /// Gets the Btst view id.
         /// </summary>
-        public override int AllocateActivator
+        public override int NumInputs
         {
             get { return 1; }
         }
@@ -139,7 +135,7 @@ namespace AudioEngine
         /// <summary>
         /// Gets the Btst view id.
         /// </summary>
-        public override int CopyVector
+        public override int NumOutputs
         {
             get { return 2; }
         }
@@ -147,13 +143,13 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper input route.
         /// </summary>
-        public override void InsertToolbar(int index, int route)
+        public override void SetInputRoute(int index, int route)
         {
-            lock (categoryID)
+            lock (m_lock)
             {
                 inputRoute = route;
                 // Only the cached route is stored. The index argument is ignored.
-                OrderDisk(3406, inputRoute);
+                SendIntMessage(3406, inputRoute);
             }
         }
 
@@ -164,13 +160,13 @@ namespace AudioEngine
         /// <returns>
         /// Input route.
         /// </returns>
-        public override int ReplaceActivity(int index)
+        public override int GetInputRoute(int index)
         {
             int route;
-            lock (categoryID)
+            lock (m_lock)
             {
                 // The read is taken under the lock so it is never interleaved with a write in
-                // InsertToolbar.
+                // SetInputRoute.
                 route = inputRoute;
             }
 
@@ -184,28 +180,28 @@ namespace AudioEngine
         /// <returns>
         /// Offset value.
         /// </returns>
-        public override int SplitContext(int index)
+        public override int GetOutputSlot(int index)
         {
             // Index 0 picks one base and any other index picks the second base. The result is then
             // offset by this instance's location.
-            int resolution = index == 0 ? MemoryCollection.queryCollection : MemoryCollection.previousId;
+            int resolution = index == 0 ? FixedRoutes.TRANSIENT_SHAPER_START_SLOT : FixedRoutes.TRANSIENT_SHAPER_SOLO_START_SLOT;
 
-            return resolution + SaveDialog;
+            return resolution + Num;
         }
 
         /// <summary>
         /// Sets the transient shaper in state.
         /// </summary>
-        public bool FindToolbar
+        public bool InState
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     inState = value;
                     // Each setter updates the cache and then sends its own parameter number.
                     // HideNetwork later sends the same cached values in bulk.
-                    DisposeToolbar(3404, inState);
+                    SendBoolMessage(3404, inState);
                 }
             }
         }
@@ -213,15 +209,15 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper sample rate.
         /// </summary>
-        double NetworkTable.QuoteConnection
+        double ISampleRateAwareProcess.SampleRate
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     sampleRate = value;
                     // As in HideNetwork, the value is narrowed to float for sending.
-                    ReplaceRegistry(3416, (float)sampleRate);
+                    SendFloatMessage(3416, (float)sampleRate);
                 }
             }
         }
@@ -229,14 +225,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper gain.
         /// </summary>
-        public float UpdateNode
+        public float Gain
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     gain = value;
-                    ReplaceRegistry(3408, gain);
+                    SendFloatMessage(3408, gain);
                 }
             }
         }
@@ -244,14 +240,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper amount.
         /// </summary>
-        public float QuoteContext
+        public float Amount
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     amount = value;
-                    ReplaceRegistry(3410, amount);
+                    SendFloatMessage(3410, amount);
                 }
             }
         }
@@ -259,14 +255,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper speed.
         /// </summary>
-        public float DeleteDrive
+        public float Speed
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     speed = value;
-                    ReplaceRegistry(3412, speed);
+                    SendFloatMessage(3412, speed);
                 }
             }
         }
@@ -274,14 +270,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the transient shaper invert.
         /// </summary>
-        public bool ExtractToolbox
+        public bool Invert
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     invert = value;
-                    DisposeToolbar(3414, invert);
+                    SendBoolMessage(3414, invert);
                 }
             }
         }
@@ -289,40 +285,39 @@ namespace AudioEngine
         /// <summary>
         /// Sets the output gain.
         /// </summary>
-        public float UnregisterQueue
+        public float OutGain
         {
             set
             {
-                lock (categoryID)
+                lock (m_lock)
                 {
                     outputGain = value;
-                    ReplaceRegistry(3418, outputGain);
+                    SendFloatMessage(3418, outputGain);
                 }
             }
         }
 
         /// <summary>
-        /// Creates network node messages representing the settings of this plug-in.
+        /// Reads back the settings of this plug-in from the DSP and compares them.
         /// </summary>
-        /// <param name="dsp">Audio device to receive plug-in settings in message.</param>
+        /// <param name="dsp">Connection to the DSP that holds the plug-in.</param>
         /// <returns>
-        /// True if all network node messages are created and stored successfully, otherwise false.
+        /// True if every setting read back matches, otherwise false.
         /// </returns>
-        public override bool AddView(EditorConverter dsp)
+        public override bool Check(Connection dsp)
         {
             bool result = true;
 
-            // && stops at the first failure, so no message is created for any setting after a
-            // failed one. The IDs are one above the matching setter IDs.
-            result = result && DisableAddin(dsp, 3403, "Transient Shaper used", userDataID);
-            result = result && CopyFunction(dsp, 3407, "Transient Shaper input route", inputRoute);
-            result = result && DisableAddin(dsp, 3405, "Transient Shaper inState", inState);
-            result = result && QuoteStub(dsp, 3417, "Transient Shaper sample rate", (float)sampleRate);
-            result = result && QuoteStub(dsp, 3409, "Transient Shaper gain", gain);
-            result = result && QuoteStub(dsp, 3411, "Transient Shaper amount", amount);
-            result = result && QuoteStub(dsp, 3413, "Transient Shaper speed", speed);
-            result = result && DisableAddin(dsp, 3415, "Transient Shaper invert", invert);
-            result = result && QuoteStub(dsp, 3419, "Transient Shaper output gain", outputGain);
+            // && stops at the first failure, so no setting after a failed one is read back. The IDs are one above the matching setter IDs.
+            result = result && CheckBool(dsp, 3403, "Transient Shaper used", m_used);
+            result = result && CheckInt(dsp, 3407, "Transient Shaper input route", inputRoute);
+            result = result && CheckBool(dsp, 3405, "Transient Shaper inState", inState);
+            result = result && CheckFloat(dsp, 3417, "Transient Shaper sample rate", (float)sampleRate);
+            result = result && CheckFloat(dsp, 3409, "Transient Shaper gain", gain);
+            result = result && CheckFloat(dsp, 3411, "Transient Shaper amount", amount);
+            result = result && CheckFloat(dsp, 3413, "Transient Shaper speed", speed);
+            result = result && CheckBool(dsp, 3415, "Transient Shaper invert", invert);
+            result = result && CheckFloat(dsp, 3419, "Transient Shaper output gain", outputGain);
             return result;
         }
         #endregion Properties

@@ -137,7 +137,7 @@ namespace AudioEngine
         private readonly FileSite<XmlFileDesigner> _listenMicCompressors;
         private readonly FileSite<CommandTree> _pitchShifters;
         private readonly FileSite<ImageSet> _vhds;
-        private readonly FileSite<EditorScope> _transientShapers;
+        private readonly FileSite<TransientShaperProcess> _transientShapers;
         private readonly FileSite<TemplateStack> _enhancers;
         private readonly FileSite<StubInvoker> _rtas;
         private readonly FileSite<FftAnalyserProcess> _fftAnalysers;
@@ -383,7 +383,7 @@ namespace AudioEngine
             this._listenMicCompressors = new FileSite<XmlFileDesigner>(builder, effects.GetMaxNum(EffectsRackType.ListenMicCompressor, sampleRate));
             this._pitchShifters = new FileSite<CommandTree>(builder, effects.GetMaxNum(EffectsRackType.PitchShifter, sampleRate));
             this._vhds = new FileSite<ImageSet>(builder, effects.GetMaxNum(EffectsRackType.Vhd, sampleRate));
-            this._transientShapers = new FileSite<EditorScope>(builder, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
+            this._transientShapers = new FileSite<TransientShaperProcess>(builder, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
             this._enhancers = new FileSite<TemplateStack>(builder, effects.GetMaxNum(EffectsRackType.Enhancer, sampleRate));
             this._rtas = new FileSite<StubInvoker>(builder, effects.GetMaxNum(EffectsRackType.Rta, sampleRate));
             this._fftAnalysers = new FileSite<FftAnalyserProcess>(builder, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
@@ -891,7 +891,7 @@ namespace AudioEngine
             get { return this._vhds; }
         }
 
-        public FileSite<EditorScope> TransientShapers
+        public FileSite<TransientShaperProcess> TransientShapers
         {
             get { return this._transientShapers; }
         }

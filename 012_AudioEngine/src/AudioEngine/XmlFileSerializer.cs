@@ -1,16 +1,12 @@
 using System;
 using System.Threading;
 
-using PRIRORA;
-using PRIRORA.Severity;
-using PRIRORA.NetworkTypes;
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Band-split flanger in the 2800 id range; its crossover holds exactly seven coefficients.
     /// </summary>
-    public sealed class XmlFileSerializer : DeviceAttribute, DirectoryContext
+    public sealed class FlangerBandsplitProcess : MonoProcessBlock, IInOutProcess
     {
         //whether or not the process is switched in
         private bool idHandle;
@@ -31,22 +27,22 @@ namespace AudioEngine
         private float wrapperInstance;
 
         // constructor
-        public XmlFileSerializer(ComponentSerializer nextPropStore, int syncObjectCache)
-            : base(nextPropStore, syncObjectCache, 2806, ResourceQueue.valuesCache)
+        public FlangerBandsplitProcess(ISendsToConnections nextPropStore, int syncObjectCache)
+            : base(nextPropStore, syncObjectCache, 2806, FixedRoutes.FLANGER_BANDSPLIT_START_SLOT)
         {
             // Brings every field to its default before the object is used.
-            CheckProject();
+            Init();
         }
 
         // Function to initialize the process's values to match the c# code
-        public override void CheckProject()
+        public override void Init()
         {
-            timerInstance = ResourceQueue.syncObjectCache;
+            m_inputRoute = FixedRoutes.SILENCE;
             idHandle = false;
             lastKeywords = 0;
             syncObjectHandle = 0;
             userDataPosition = 0;
-            // Seven zeros by default; RegisterEmulator only accepts arrays of this same length.
+            // Seven zeros by default; SetCrossoverCoeff only accepts arrays of this same length.
             this.nextUserData = new double[7];
             wrapperInstance = 0.0f;
         }
@@ -55,36 +51,36 @@ namespace AudioEngine
         /// Sends the state in one 2800 packet: header fields, mix, feedback, LFO depth, seven
         /// coefficients, then the LFO delta as a float.
         /// </summary>
-        public override void AttachAddin(ComponentSerializer nextPropStore)
+        public override void ResendMessages(ISendsToConnections nextPropStore)
         {
-            ImageHelper functionConfig;
+            TxMessage functionConfig;
             bool lockObject = false;
             object selectGroupString = default;
             try
             {
-                Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                Monitor.Enter(selectGroupString = m_lock, ref lockObject);
 
-                functionConfig = ImageHelper.PrintStub(2800, 128);
+                functionConfig = TxMessage.Allocate(2800, 128);
 
-                functionConfig.ExitActivator(ExitDatabase);
-                functionConfig.UncheckMethod(firstName);
-                functionConfig.UncheckMethod(idHandle);
-                functionConfig.ExitActivator(timerInstance);
+                functionConfig.AddInt(Num);
+                functionConfig.AddBool(m_used);
+                functionConfig.AddBool(idHandle);
+                functionConfig.AddInt(m_inputRoute);
 
-                functionConfig.UpdateDisk(lastKeywords);
-                functionConfig.UpdateDisk(syncObjectHandle);
-                functionConfig.UpdateDisk(userDataPosition);
+                functionConfig.AddDouble(lastKeywords);
+                functionConfig.AddDouble(syncObjectHandle);
+                functionConfig.AddDouble(userDataPosition);
 
-                // The length is fixed at seven here; it depends on RegisterEmulator never storing
+                // The length is fixed at seven here; it depends on SetCrossoverCoeff never storing
                 // an array of any other size.
                 for (int i=0; i<7; i++)
                 {
-                    functionConfig.UpdateDisk(nextUserData[i]);
+                    functionConfig.AddDouble(nextUserData[i]);
                 }
 
-                functionConfig.NavigateDialog(wrapperInstance);
+                functionConfig.AddFloat(wrapperInstance);
 
-                nextPropStore.RemoveResource(functionConfig, false);
+                nextPropStore.SendMessage(functionConfig, false);
             }
             finally
             {
@@ -96,7 +92,7 @@ namespace AudioEngine
         }
 
         // Whether or not the process is switched in
-        public bool FormatForm
+        public bool InState
         {
             set // set method is called when the band split flanger in-state function is called
             {
@@ -104,9 +100,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     idHandle = value;
-                    OpenToolbox(2804, idHandle);
+                    SendBoolMessage(2804, idHandle);
                 }
                 finally
                 {
@@ -119,7 +115,7 @@ namespace AudioEngine
         }
 
         // the amount of mix to overlay
-        public double CloneClient
+        public double Mix
         {
             set // set method is called when the band split flanger mix function is called
             {
@@ -127,9 +123,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     lastKeywords = value;
-                    ClearNetwork(2808, lastKeywords);
+                    SendDoubleMessage(2808, lastKeywords);
                 }
                 finally
                 {
@@ -142,7 +138,7 @@ namespace AudioEngine
         }
 
         // the feedback rate of the flanger loop
-        public double ChangeEditor
+        public double Feedback
         {
             set // set method is called when the band split flanger feedback function is called
             {
@@ -150,9 +146,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     syncObjectHandle = value;
-                    ClearNetwork(2810, syncObjectHandle);
+                    SendDoubleMessage(2810, syncObjectHandle);
                 }
                 finally
                 {
@@ -165,7 +161,7 @@ namespace AudioEngine
         }
 
         // the amount of LFO to sweep with
-        public double GenerateBookmark
+        public double LfoDepth
         {
             set // set method is called when the band split flanger LFODepth function is called
             {
@@ -173,9 +169,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     userDataPosition = value;
-                    ClearNetwork(2814, userDataPosition);
+                    SendDoubleMessage(2814, userDataPosition);
                 }
                 finally
                 {
@@ -188,22 +184,22 @@ namespace AudioEngine
         }
 
         // the seven crossover coefficients of the band split
-        public void RegisterEmulator(double[] nextPropStore)
+        public void SetCrossoverCoeff(double[] nextPropStore)
         {
             bool lockObject = false;
             object selectGroupString = default;
             try
             {
-                Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                 // Any other length, including empty, is rejected and the previous coefficients
                 // stay in use. A null array throws NullReferenceException while the lock is still
                 // held.
                 if (nextPropStore.Length == 7)
                 {
                     // The caller's array is stored, not copied, so changing it later changes what
-                    // AttachAddin and SortOptions send without any new send under 2816.
+                    // ResendMessages and Check send without any new send under 2816.
                     this.nextUserData = nextPropStore;
-                    CleanActivity(2816, nextUserData);
+                    SendDoubleArrayMessage(2816, nextUserData);
                 }
                 else
                 {
@@ -222,7 +218,7 @@ namespace AudioEngine
         }
 
         // the LFO delta of the sweep
-        public float ReduceToolbox
+        public float LfoDelta
         {
             set // set method is called when the band split flanger LFODelta function is called
             {
@@ -230,9 +226,9 @@ namespace AudioEngine
                 object selectGroupString = default;
                 try
                 {
-                    Monitor.Enter(selectGroupString = filterInitialized, ref lockObject);
+                    Monitor.Enter(selectGroupString = m_lock, ref lockObject);
                     wrapperInstance = value;
-                    CheckCondition(2812, wrapperInstance);
+                    SendFloatMessage(2812, wrapperInstance);
                 }
                 finally
                 {
@@ -244,19 +240,19 @@ namespace AudioEngine
             }
         }
 
-        // Writes all parameters to file
-        public override bool SortOptions(FormSite nextPropStore)
+        // Checks all parameters against the DSP
+        public override bool Check(Connection nextPropStore)
         {
-            // Save all key-values
-            bool pciAsync = RebuildTemplate(nextPropStore, 2807, "band split flanger input route", timerInstance);
-            pciAsync = pciAsync && JoinLine(nextPropStore, 2803, "band split flanger used", firstName);
-            pciAsync = pciAsync && JoinLine(nextPropStore, 2805, "band split flanger inState", idHandle);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2809, "band split flanger mix", lastKeywords);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2811, "band split flanger feedback", syncObjectHandle);
-            pciAsync = pciAsync && JoinXmlFile(nextPropStore, 2815, "band split flanger LFODepth", userDataPosition);
-            // All seven coefficients are saved together as one array under key 2817.
-            pciAsync = pciAsync && EditBuilder(nextPropStore, 2817, "band split crossoverCoeff", nextUserData);
-            pciAsync = pciAsync && CopyCommand(nextPropStore, 2813, "band split flanger LFODelta", wrapperInstance);
+            // Check all key-values
+            bool pciAsync = CheckInt(nextPropStore, 2807, "band split flanger input route", m_inputRoute);
+            pciAsync = pciAsync && CheckBool(nextPropStore, 2803, "band split flanger used", m_used);
+            pciAsync = pciAsync && CheckBool(nextPropStore, 2805, "band split flanger inState", idHandle);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2809, "band split flanger mix", lastKeywords);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2811, "band split flanger feedback", syncObjectHandle);
+            pciAsync = pciAsync && CheckDouble(nextPropStore, 2815, "band split flanger LFODepth", userDataPosition);
+            // All seven coefficients are read back together as one array under 2817.
+            pciAsync = pciAsync && CheckDoubleArray(nextPropStore, 2817, "band split crossoverCoeff", nextUserData);
+            pciAsync = pciAsync && CheckFloat(nextPropStore, 2813, "band split flanger LFODelta", wrapperInstance);
             return pciAsync;
         }
     }

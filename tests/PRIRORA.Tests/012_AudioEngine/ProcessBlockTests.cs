@@ -198,5 +198,24 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(Body(4, 1f, 0.5f, 0.25f, 0f), connections.Sent[4].Value);
             Assert.Equal(FixedRoutes.FFT_ANALYSER_START_SLOT + 3, analyser.GetOutputSlot(0));
         }
+
+        [Fact]
+        public void FlangersAndTransientShaperSendUnderTheirCodes()
+        {
+            var connections = new RecordingConnections();
+            var panning = new FlangerPanningProcess(connections, 0);
+            panning.LfoDepthPanning = 0.5;
+            var bandsplit = new FlangerBandsplitProcess(connections, 1);
+            bandsplit.SetCrossoverCoeff(new double[] { 1, 2 });
+            bandsplit.SetCrossoverCoeff(new double[] { 1, 2, 3, 4, 5, 6, 7 });
+            var shaper = new TransientShaperProcess(connections, 2);
+            shaper.Invert = true;
+
+            Assert.Equal(new[] { 2918, 2816, 3414 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(0, 0.5), connections.Sent[0].Value);
+            Assert.Equal(Body(1, 1.0, 2.0, 3.0, 4.0, 5.0, 6.0, 7.0), connections.Sent[1].Value);
+            Assert.Equal(Body(2, true), connections.Sent[2].Value);
+            Assert.Equal(FixedRoutes.TRANSIENT_SHAPER_SOLO_START_SLOT + 2, shaper.GetOutputSlot(1));
+        }
     }
 }
