@@ -1,14 +1,10 @@
-using DSP;
-using DSP.SourceProvider;
-
-
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Bus compressor process with ratio, threshold, make up gain, attack/release (normal, fast and slow),
     /// auto release, input gain, mix and a switchable side-chain input.
     /// </summary>
-    public sealed class BusCompressorProcess : QueueResolver, MenuStream, StreamAttribute
+    public sealed class BusCompProcess : MeteredProcessBlock, IInOutProcess, IFormattableProcess
     {
         /// <summary>
         /// Factory default for the ratio offset coefficient; it is sent to the hardware as a float,
@@ -26,7 +22,7 @@ namespace AudioEngine
 
         /// <summary>
         /// Each field below mirrors a hardware parameter. Setters update the field and push it
-        /// under the lock, so CopyLine and FormatPartition always see the last value sent.
+        /// under the lock, so ResendMessages and Check always see the last value sent.
         /// </summary>
         private bool              inState;
         private int               mainInputRoute;
@@ -49,7 +45,7 @@ namespace AudioEngine
 
 
         /// <summary>
-        /// Parameter slots are two apart; FormatPartition registers each name at slot + 1, so the
+        /// Parameter slots are two apart; Check reads each value back at slot + 1, so the
         /// block runs 1712 to 1734 even and 1713 to 1735 odd.
         /// </summary>
         private readonly int ratioOffsetOffset           =   1712; 
@@ -62,7 +58,7 @@ namespace AudioEngine
         private readonly int fastAttackOffset            =   1726; 
         private readonly int fastReleaseOffset           =   1728; 
         /// <summary>
-        /// Mix and input gain slots do not follow the order of CopyLine or the setters; slow
+        /// Mix and input gain slots do not follow the order of ResendMessages or the setters; slow
         /// attack/release sits at 1730, input gain at 1732 and mix at 1734.
         /// </summary>
         private readonly int mixOffset                   =   1734; 
@@ -81,23 +77,23 @@ namespace AudioEngine
         private readonly int mainInputAddress;
         private readonly int sideChainAddress;
 
-        public BusCompressorProcess(ContextDictionary behaviourHandler, int deviceID)
-            : base(behaviourHandler, deviceID, new Vector(4, deviceID))
+        public BusCompProcess(ISendsToConnections behaviourHandler, int deviceID)
+            : base(behaviourHandler, deviceID, new MeterID(4, deviceID))
         {
-            // Input addresses are offset by SplitTreeNode in InsertDomain, so 7760 and 7888 are
-            // bases for device 0.
+            // Output slots are offset by Num in GetOutputSlot; these are the start slots of the
+            // outputs and of the side-chain outputs.
             mainInputRouteOffset = 1706;
-            mainInputAddress = 7760;
-            sideChainAddress = 7888;
-            // Fills all fields with defaults before any push, so the first CopyLine has a full
+            mainInputAddress = FixedRoutes.BUS_COMP_START_SLOT;
+            sideChainAddress = FixedRoutes.BUS_COMP_SC_START_SLOT;
+            // Fills all fields with defaults before any push, so the first ResendMessages has a full
             // state to send.
-            ConnectTeltanex();
+            Init();
         }
 
         /// <summary>
         /// Resets only the cached values; nothing is sent to the hardware here.
         /// </summary>
-        public override void ConnectTeltanex()
+        public override void Init()
         {
             mainInputRoute = 0;
             sideChainRoute = 0;
@@ -105,9 +101,9 @@ namespace AudioEngine
             inState = true;
             inputGain = 1d;
             mix = 0d;
-            // Both side-chain groups default to this instance's own SplitTreeNode.
-            scWriteGroup = (uint)SplitTreeNode;
-            scReadGroup = (uint)SplitTreeNode;
+            // Both side-chain groups default to this instance's own Num.
+            scWriteGroup = (uint)Num;
+            scReadGroup = (uint)Num;
             ratioOffset = BC_RATIOOFFSET_DEFAULT;
             ratioGain = BC_RATIOGAIN_DEFAULT;
             threshold = BC_THRESHOLD_DEFAULT;
@@ -123,50 +119,48 @@ namespace AudioEngine
         }
 
         /// <summary>
-        /// Saves the full state as one block of 1700 with capacity 8192. The write order is the
-        /// stored layout and must match the reader, so fields must not be reordered, added or
-        /// removed on one side only.
+        /// Resends the full state as one block of 1700 with capacity 8192. The write order is the
+        /// layout the DSP reads, so fields must not be reordered, added or removed on one side only.
         /// </summary>
-        public override void CopyLine()
+        public override void ResendMessages(ISendsToConnections connectionsForResend)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
-                PathDesigner writer = PathDesigner.ShowDockingPane(
+                TxMessage writer = TxMessage.Allocate(
                     1700, 8192);
 
-                writer.HideXmlFile(SplitTreeNode);
-                writer.HideXmlFile(mainInputRoute);
+                writer.AddInt(Num);
+                writer.AddInt(mainInputRoute);
                 // Stores the effective side-chain route, which is the main route while the
                 // side-chain is off, not the stored side-chain input.
-                writer.HideXmlFile(GetSideChainRoute());
-                writer.PrintFile(scWriteGroup);
-                writer.PrintFile(scReadGroup);
-                writer.SelectDevice(containerInstance);
-                writer.SelectDevice(inState);
-                // Doubles are narrowed to float; precision beyond float is lost on save.
-                writer.IncreaseServer((float)inputGain);
-                writer.IncreaseServer((float)mix);
-                writer.IncreaseServer((float)ratioOffset);
-                writer.IncreaseServer((float)ratioGain);
-                writer.IncreaseServer((float)threshold);
-                writer.IncreaseServer((float)makeUp);
-                writer.IncreaseServer((float)autoRelease);
-                writer.IncreaseServer((float)attack);
-                writer.IncreaseServer((float)release);
-                writer.IncreaseServer((float)fastAttack);
-                writer.IncreaseServer((float)fastRelease);
-                writer.IncreaseServer((float)slowAttRel);
-                writer.SearchPackage();
-                idInstance.DisconnectBookmark(writer, false);
+                writer.AddInt(GetSideChainRoute());
+                writer.AddUInt(scWriteGroup);
+                writer.AddUInt(scReadGroup);
+                writer.AddBool(m_used);
+                writer.AddBool(inState);
+                // Doubles are narrowed to float; precision beyond float is lost.
+                writer.AddFloat((float)inputGain);
+                writer.AddFloat((float)mix);
+                writer.AddFloat((float)ratioOffset);
+                writer.AddFloat((float)ratioGain);
+                writer.AddFloat((float)threshold);
+                writer.AddFloat((float)makeUp);
+                writer.AddFloat((float)autoRelease);
+                writer.AddFloat((float)attack);
+                writer.AddFloat((float)release);
+                writer.AddFloat((float)fastAttack);
+                writer.AddFloat((float)fastRelease);
+                writer.AddFloat((float)slowAttRel);
+                connectionsForResend.SendMessage(writer, false);
             }
         }
 
-        public override int OrderRegistry
+        public override int NumInputs
         {
             get { return 2; }
         }
 
-        public override int EnableStream
+        public override int NumOutputs
         {
             get { return 2; }
         }
@@ -174,14 +168,14 @@ namespace AudioEngine
         /// <summary>
         /// Input 0 is the main signal, input 1 the side-chain; any other index is ignored.
         /// </summary>
-        public override void HideIcon(int inputIndex, int route)
+        public override void SetInputRoute(int inputIndex, int route)
         {
-            lock (nameHandle)
+            lock (m_lock)
             {
                 if (inputIndex == 0)
                 {
                     mainInputRoute = route;
-                    ResolveView(mainInputRouteOffset, 0, mainInputRoute);
+                    SendIntIntMessage(mainInputRouteOffset, 0, mainInputRoute);
                     // While the side-chain is off its slot follows the main input, so a main-route
                     // change must also be re-sent to route index 1.
                     if (!sideChainEnabled)
@@ -193,7 +187,7 @@ namespace AudioEngine
                 {
                     sideChainRoute = route;
                     // With the side-chain off, a new side-chain route is only cached; it takes
-                    // effect when SideChainEnabled becomes true.
+                    // effect when UseExternalKey becomes true.
                     if (sideChainEnabled)
                     {
                         UpdateSideChainRoute();
@@ -205,11 +199,11 @@ namespace AudioEngine
         /// <summary>
         /// Returns 0 for any index other than 0 or 1.
         /// </summary>
-        public override int OpenWindow(int inputIndex)
+        public override int GetInputRoute(int inputIndex)
         {
             int route = 0;
 
-            lock (nameHandle)
+            lock (m_lock)
             {
                 if (inputIndex == 0)
                 {
@@ -226,12 +220,12 @@ namespace AudioEngine
 
         /// <summary>
         /// Reads no locked state, so it takes no lock. Any index other than 0 gets the side-chain
-        /// address, for example device 3 input 1 gives 7888 + 3 = 7891.
+        /// slot.
         /// </summary>
-        public override int InsertDomain(int inputIndex)
+        public override int GetOutputSlot(int inputIndex)
         {
             int address = inputIndex == 0 ? mainInputAddress : sideChainAddress;
-            return address + SplitTreeNode;
+            return address + Num;
         }
 
         /// <summary>
@@ -248,74 +242,74 @@ namespace AudioEngine
 
         private void UpdateSideChainRoute()
         {
-            ResolveView(mainInputRouteOffset, 1, GetSideChainRoute());
+            SendIntIntMessage(mainInputRouteOffset, 1, GetSideChainRoute());
         }
 
         /// <summary>
-        /// Registers every parameter under a readable name at its slot + 1. The &amp;&amp; chain
-        /// stops at the first failure and returns false, so later names stay unregistered.
+        /// Reads every parameter back at its slot + 1. The &amp;&amp; chain stops at the first
+        /// failure and returns false, so later values are not checked.
         /// </summary>
-        public override bool FormatPartition()
+        public override bool Check(Connection connection)
         {
-            bool errorCode = EditQueue(mainInputRouteOffset + 1, "bus comp mainInputRoute", 0, 0, mainInputRoute);
+            bool errorCode = CheckSIntIntInt(connection, mainInputRouteOffset + 1, "bus comp mainInputRoute", 0, 0, mainInputRoute);
                 // Shares the route slot with the main input; the second pair of arguments selects
                 // route index 1.
-                errorCode = errorCode && EditQueue(mainInputRouteOffset + 1, "bus comp side-chain route", 1, 1, GetSideChainRoute());
-                errorCode = errorCode && ReplaceDomain(scWriteGroupOffset + 1, "bus comp scWriteGroup", (int)scWriteGroup);
-                errorCode = errorCode && ReplaceDomain(scReadGroupOffset + 1, "bus comp scReadGroup", (int)scReadGroup);
-                errorCode = errorCode && CleanSymbol(usedOffset + 1, "bus comp used", containerInstance);
-                errorCode = errorCode && CleanSymbol(inStateOffset + 1, "bus comp inState", inState);
-                errorCode = errorCode && OrderMemory(ratioOffsetOffset + 1, "bus comp ratioOffsetCoeff", (float)ratioOffset);
-                errorCode = errorCode && OrderMemory(ratioGainOffset + 1, "bus comp ratioGainCoeff", (float)ratioGain);
-                errorCode = errorCode && OrderMemory(thresholdOffset + 1, "bus comp thresholdCoeff", (float)threshold);
-                errorCode = errorCode && OrderMemory(makeUpOffset + 1, "bus comp makeUpCoeff", (float)makeUp);
-                errorCode = errorCode && OrderMemory(autoReleaseOffset + 1, "bus comp autoRelease", (float)autoRelease);
-                errorCode = errorCode && OrderMemory(attackOffset + 1, "bus comp attackCoeff", (float)attack);
-                errorCode = errorCode && OrderMemory(releaseOffset + 1, "bus comp releaseCoeff", (float)release);
-                errorCode = errorCode && OrderMemory(fastAttackOffset + 1, "bus comp fastAttack", (float)fastAttack);
-                errorCode = errorCode && OrderMemory(fastReleaseOffset + 1, "bus comp fastRelease", (float)fastRelease);
-                errorCode = errorCode && OrderMemory(mixOffset + 1, "bus comp mix", (float)mix);
-                errorCode = errorCode && OrderMemory(inputGainOffset + 1, "bus comp inputGain", (float)inputGain);
+                errorCode = errorCode && CheckSIntIntInt(connection, mainInputRouteOffset + 1, "bus comp side-chain route", 1, 1, GetSideChainRoute());
+                errorCode = errorCode && CheckInt(connection, scWriteGroupOffset + 1, "bus comp scWriteGroup", (int)scWriteGroup);
+                errorCode = errorCode && CheckInt(connection, scReadGroupOffset + 1, "bus comp scReadGroup", (int)scReadGroup);
+                errorCode = errorCode && CheckBool(connection, usedOffset + 1, "bus comp used", m_used);
+                errorCode = errorCode && CheckBool(connection, inStateOffset + 1, "bus comp inState", inState);
+                errorCode = errorCode && CheckFloat(connection, ratioOffsetOffset + 1, "bus comp ratioOffsetCoeff", (float)ratioOffset);
+                errorCode = errorCode && CheckFloat(connection, ratioGainOffset + 1, "bus comp ratioGainCoeff", (float)ratioGain);
+                errorCode = errorCode && CheckFloat(connection, thresholdOffset + 1, "bus comp thresholdCoeff", (float)threshold);
+                errorCode = errorCode && CheckFloat(connection, makeUpOffset + 1, "bus comp makeUpCoeff", (float)makeUp);
+                errorCode = errorCode && CheckFloat(connection, autoReleaseOffset + 1, "bus comp autoRelease", (float)autoRelease);
+                errorCode = errorCode && CheckFloat(connection, attackOffset + 1, "bus comp attackCoeff", (float)attack);
+                errorCode = errorCode && CheckFloat(connection, releaseOffset + 1, "bus comp releaseCoeff", (float)release);
+                errorCode = errorCode && CheckFloat(connection, fastAttackOffset + 1, "bus comp fastAttack", (float)fastAttack);
+                errorCode = errorCode && CheckFloat(connection, fastReleaseOffset + 1, "bus comp fastRelease", (float)fastRelease);
+                errorCode = errorCode && CheckFloat(connection, mixOffset + 1, "bus comp mix", (float)mix);
+                errorCode = errorCode && CheckFloat(connection, inputGainOffset + 1, "bus comp inputGain", (float)inputGain);
 
-            return errorCode && OrderMemory(slowAttRelOffset + 1, "bus comp slowAttRel", (float)slowAttRel);
+            return errorCode && CheckFloat(connection, slowAttRelOffset + 1, "bus comp slowAttRel", (float)slowAttRel);
         }
 
         
         /// <summary>
         /// Enables or bypasses this process.
         /// </summary>
-        public bool QuoteToolbox
+        public bool InState
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     inState = value;
-                    HideDisk(inStateOffset, inState);
+                    SendBoolMessage(inStateOffset, inState);
                 }
             }
         }
 
-        public uint ScWriteGroup
+        public uint WriteGroup
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     scWriteGroup = value;
-                    ReplaceMemory(scWriteGroupOffset, scWriteGroup);
+                    SendUIntMessage(scWriteGroupOffset, scWriteGroup);
                 }
             }
         }
 
-        public uint ScReadGroup
+        public uint ReadGroup
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     scReadGroup = value;
-                    ReplaceMemory(scReadGroupOffset, scReadGroup);
+                    SendUIntMessage(scReadGroupOffset, scReadGroup);
                 }
             }
         }
@@ -327,10 +321,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     ratioOffset = value;
-                    LoadPath(ratioOffsetOffset, (float)ratioOffset);
+                    SendFloatMessage(ratioOffsetOffset, (float)ratioOffset);
                 }
             }
         }
@@ -339,10 +333,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     ratioGain = value;
-                    LoadPath(ratioGainOffset, (float)ratioGain);
+                    SendFloatMessage(ratioGainOffset, (float)ratioGain);
                 }
             }
         }
@@ -351,10 +345,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     threshold = value;
-                    LoadPath(thresholdOffset, (float)threshold);
+                    SendFloatMessage(thresholdOffset, (float)threshold);
                 }
             }
         }
@@ -363,10 +357,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     makeUp = value;
-                    LoadPath(makeUpOffset, (float)makeUp);
+                    SendFloatMessage(makeUpOffset, (float)makeUp);
                 }
             }
         }
@@ -375,10 +369,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     autoRelease = value;
-                    LoadPath(autoReleaseOffset, (float)autoRelease);
+                    SendFloatMessage(autoReleaseOffset, (float)autoRelease);
                 }
             }
         }
@@ -387,10 +381,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     attack = value;
-                    LoadPath(attackOffset, (float)attack);
+                    SendFloatMessage(attackOffset, (float)attack);
                 }
             }
         }
@@ -399,10 +393,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     release = value;
-                    LoadPath(releaseOffset, (float)release);
+                    SendFloatMessage(releaseOffset, (float)release);
                 }
             }
         }
@@ -411,10 +405,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     fastAttack = value;
-                    LoadPath(fastAttackOffset, (float)fastAttack);
+                    SendFloatMessage(fastAttackOffset, (float)fastAttack);
                 }
             }
         }
@@ -423,22 +417,22 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     fastRelease = value;
-                    LoadPath(fastReleaseOffset, (float)fastRelease);
+                    SendFloatMessage(fastReleaseOffset, (float)fastRelease);
                 }
             }
         }
 
-        public double AddDirectory
+        public double Mix
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     mix = value;
-                    LoadPath(mixOffset, (float)mix);
+                    SendFloatMessage(mixOffset, (float)mix);
                 }
             }
         }
@@ -447,10 +441,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     slowAttRel = value;
-                    LoadPath(slowAttRelOffset, (float)slowAttRel);
+                    SendFloatMessage(slowAttRelOffset, (float)slowAttRel);
                 }
             }
         }
@@ -459,10 +453,10 @@ namespace AudioEngine
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     inputGain = value;
-                    LoadPath(inputGainOffset, (float)inputGain);
+                    SendFloatMessage(inputGainOffset, (float)inputGain);
                 }
             }
         }
@@ -470,11 +464,11 @@ namespace AudioEngine
         /// <summary>
         /// Feeds the side-chain from its own input instead of the main input.
         /// </summary>
-        public bool SideChainEnabled
+        public bool UseExternalKey
         {
             set
             {
-                lock (nameHandle)
+                lock (m_lock)
                 {
                     sideChainEnabled = value;
                     UpdateSideChainRoute();

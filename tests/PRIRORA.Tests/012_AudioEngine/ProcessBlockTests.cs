@@ -217,5 +217,22 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(Body(2, true), connections.Sent[2].Value);
             Assert.Equal(FixedRoutes.TRANSIENT_SHAPER_SOLO_START_SLOT + 2, shaper.GetOutputSlot(1));
         }
+
+        [Fact]
+        public void BusCompressorSideChainFollowsTheMainInputUntilTheExternalKeyIsUsed()
+        {
+            var connections = new RecordingConnections();
+            var busComp = new BusCompProcess(connections, 1);
+
+            busComp.SetInputRoute(0, 50);
+            busComp.SetInputRoute(1, 60);
+            busComp.UseExternalKey = true;
+
+            Assert.Equal(new[] { 1706, 1706, 1706 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(1, 0, 50), connections.Sent[0].Value);
+            Assert.Equal(Body(1, 1, 50), connections.Sent[1].Value);
+            Assert.Equal(Body(1, 1, 60), connections.Sent[2].Value);
+            Assert.Equal(FixedRoutes.BUS_COMP_SC_START_SLOT + 1, busComp.GetOutputSlot(1));
+        }
     }
 }
