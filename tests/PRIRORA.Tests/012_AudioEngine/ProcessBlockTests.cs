@@ -200,7 +200,7 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
-        public void FlangersAndTransientShaperSendUnderTheirCodes()
+        public void FlangersTransientShaperAndDeNoiserSendUnderTheirCodes()
         {
             var connections = new RecordingConnections();
             var panning = new FlangerPanningProcess(connections, 0);
@@ -210,8 +210,11 @@ namespace PRIRORA.Tests.AudioEngine
             bandsplit.SetCrossoverCoeff(new double[] { 1, 2, 3, 4, 5, 6, 7 });
             var shaper = new TransientShaperProcess(connections, 2);
             shaper.Invert = true;
+            var deNoiser = new DeNoiserProcess(connections, 3);
+            deNoiser.SetGain(5, 0.5);
 
-            Assert.Equal(new[] { 2918, 2816, 3414 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(new[] { 2918, 2816, 3414, 2414 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(3, 5, 0.5), connections.Sent[3].Value);
             Assert.Equal(Body(0, 0.5), connections.Sent[0].Value);
             Assert.Equal(Body(1, 1.0, 2.0, 3.0, 4.0, 5.0, 6.0, 7.0), connections.Sent[1].Value);
             Assert.Equal(Body(2, true), connections.Sent[2].Value);
