@@ -108,7 +108,7 @@ namespace AudioEngine
         private readonly FileSite<FileToken> _autoMixGroups;
         private readonly FileSite<SelectionCollection> _monitorSections;
         private readonly FileSite<PageOptions> _studioMonitors;
-        private readonly FileSite<BitmapEditor> _functionGenerators;
+        private readonly FileSite<FunctionGeneratorProcess> _functionGenerators;
         private readonly FileSite<AssemblyQueue> _functionGeneratorPluses;
         private readonly FileSite<AddinStack> _graphics;
         private readonly FileSite<ProcessToken> _reverbs;
@@ -124,7 +124,7 @@ namespace AudioEngine
         private readonly FileSite<DomainStack> _fourBandDynamicEqs;
         private readonly FileSite<DriveList> _twoBandDynamicEqs;
         private readonly FileSite<ActivityTree> _oneBandDynamicEqs;
-        private readonly FileSite<DiskFactory> _vocalChoruses;
+        private readonly FileSite<ChorusVocalProcess> _vocalChoruses;
         private readonly FileSite<DialogInvoker> _guitarChoruses;
         private readonly FileSite<MenuItem> _stereoChoruses;
         private readonly FileSite<MenuItemSite> _bandSplitChoruses;
@@ -137,10 +137,10 @@ namespace AudioEngine
         private readonly FileSite<XmlFileDesigner> _listenMicCompressors;
         private readonly FileSite<CommandTree> _pitchShifters;
         private readonly FileSite<ImageSet> _vhds;
-        private readonly FileSite<EditorScope> _transientShapers;
+        private readonly FileSite<TransientShaperProcess> _transientShapers;
         private readonly FileSite<TemplateStack> _enhancers;
         private readonly FileSite<StubInvoker> _rtas;
-        private readonly FileSite<DiskHelper> _fftAnalysers;
+        private readonly FileSite<FftAnalyserProcess> _fftAnalysers;
         private readonly FileSite<MethodLoader> _gatedReverbs;
         private readonly FileSite<ClientProvider> _originalHallReverbs;
         private readonly FileSite<ToolboxOptions> _recordingRoomHallReverbs;
@@ -150,14 +150,14 @@ namespace AudioEngine
         private readonly FileSite<ImageEditor> _ambientHallReverbs;
         private readonly FileSite<ActivatorDictionary> _plateReverbs;
         private readonly FileSite<AssemblySerializer> _fenledexMeters;
-        private readonly FileSite<ConditionConverter> _autoGains;
+        private readonly FileSite<AutoGainProcess> _autoGains;
         private readonly FileSite<GroupQueue> _drawEqs;
         private readonly FileSite<PathStream> _multiBandComps;
         private readonly FileSite<OutlineHelper> _rackGates;
         private readonly FileSite<TextFileSite> _degenerativeReverbs;
         private readonly FileSite<ComponentEditor> _lissajousPhaseScopes;
         private readonly FileSite<EditorEventArgs> _jellyfishPhaseScopes;
-        private readonly FileSite<BookmarkToken> _ampCabs;
+        private readonly FileSite<AmpCabProcess> _ampCabs;
         private readonly FileSite<AssistantType> _bassAmps;
         private readonly FileSite<ControlStack> _tapeEchos;
         private readonly FileSite<OptionsFactory> _mEqs8;
@@ -354,7 +354,7 @@ namespace AudioEngine
                 this._allPasses = new FileSite<DriveResolver>(builder, effects.GetMaxNum(EffectsRackType.AllPass, sampleRate));
             }
 
-            this._functionGenerators = new FileSite<BitmapEditor>(builder, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
+            this._functionGenerators = new FileSite<FunctionGeneratorProcess>(builder, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
             this._functionGeneratorPluses = new FileSite<AssemblyQueue>(builder, effects.GetMaxNum(EffectsRackType.FunctionGeneratorPlus, sampleRate));
             this._graphics = new FileSite<AddinStack>(builder, effects.GetMaxNum(EffectsRackType.Graphic, sampleRate));
             this._reverbs = new FileSite<ProcessToken>(builder, effects.GetMaxNum(EffectsRackType.Reverb, sampleRate));
@@ -370,7 +370,7 @@ namespace AudioEngine
             this._fourBandDynamicEqs = new FileSite<DomainStack>(builder, effects.GetMaxNum(EffectsRackType.FourBandDynamicEq, sampleRate));
             this._twoBandDynamicEqs = new FileSite<DriveList>(builder, effects.GetMaxNum(EffectsRackType.TwoBandDynamicEq, sampleRate));
             this._oneBandDynamicEqs = new FileSite<ActivityTree>(builder, effects.GetMaxNum(EffectsRackType.OneBandDynamicEq, sampleRate));
-            this._vocalChoruses = new FileSite<DiskFactory>(builder, effects.GetMaxNum(EffectsRackType.VocalChorus, sampleRate));
+            this._vocalChoruses = new FileSite<ChorusVocalProcess>(builder, effects.GetMaxNum(EffectsRackType.VocalChorus, sampleRate));
             this._guitarChoruses = new FileSite<DialogInvoker>(builder, effects.GetMaxNum(EffectsRackType.GuitarChorus, sampleRate));
             this._stereoChoruses = new FileSite<MenuItem>(builder, effects.GetMaxNum(EffectsRackType.StereoChorus, sampleRate));
             this._bandSplitChoruses = new FileSite<MenuItemSite>(builder, effects.GetMaxNum(EffectsRackType.BandSplitChorus, sampleRate));
@@ -383,10 +383,10 @@ namespace AudioEngine
             this._listenMicCompressors = new FileSite<XmlFileDesigner>(builder, effects.GetMaxNum(EffectsRackType.ListenMicCompressor, sampleRate));
             this._pitchShifters = new FileSite<CommandTree>(builder, effects.GetMaxNum(EffectsRackType.PitchShifter, sampleRate));
             this._vhds = new FileSite<ImageSet>(builder, effects.GetMaxNum(EffectsRackType.Vhd, sampleRate));
-            this._transientShapers = new FileSite<EditorScope>(builder, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
+            this._transientShapers = new FileSite<TransientShaperProcess>(builder, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
             this._enhancers = new FileSite<TemplateStack>(builder, effects.GetMaxNum(EffectsRackType.Enhancer, sampleRate));
             this._rtas = new FileSite<StubInvoker>(builder, effects.GetMaxNum(EffectsRackType.Rta, sampleRate));
-            this._fftAnalysers = new FileSite<DiskHelper>(builder, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
+            this._fftAnalysers = new FileSite<FftAnalyserProcess>(builder, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
             this._gatedReverbs = new FileSite<MethodLoader>(builder, effects.GetMaxNum(EffectsRackType.GatedReverb, sampleRate));
             this._originalHallReverbs = new FileSite<ClientProvider>(builder, effects.GetMaxNum(EffectsRackType.OriginalHallReverb, sampleRate));
             this._recordingRoomHallReverbs = new FileSite<ToolboxOptions>(builder, effects.GetMaxNum(EffectsRackType.RecordingRoomHallReverb, sampleRate));
@@ -398,14 +398,14 @@ namespace AudioEngine
             this._fenledexMeters = new FileSite<AssemblySerializer>(builder, effects.GetMaxNum(EffectsRackType.FenledexMeter, sampleRate));
             // The three auto-gain rack types share one pool, so its size is the sum of their
             // maximum counts.
-            this._autoGains = new FileSite<ConditionConverter>(builder, effects.GetMaxNum(EffectsRackType.AutoGain1, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain2, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain3, sampleRate));
+            this._autoGains = new FileSite<AutoGainProcess>(builder, effects.GetMaxNum(EffectsRackType.AutoGain1, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain2, sampleRate) + effects.GetMaxNum(EffectsRackType.AutoGain3, sampleRate));
             this._drawEqs = new FileSite<GroupQueue>(builder, effects.GetMaxNum(EffectsRackType.DrawEq, sampleRate));
             this._multiBandComps = new FileSite<PathStream>(builder, effects.GetMaxNum(EffectsRackType.MultiBandComp, sampleRate));
             this._rackGates = new FileSite<OutlineHelper>(builder, effects.GetMaxNum(EffectsRackType.RackGate, sampleRate));
             this._degenerativeReverbs = new FileSite<TextFileSite>(builder, effects.GetMaxNum(EffectsRackType.DegenerativeReverb, sampleRate));
             this._lissajousPhaseScopes = new FileSite<ComponentEditor>(builder, effects.GetMaxNum(EffectsRackType.LissajousPhaseScope, sampleRate));
             this._jellyfishPhaseScopes = new FileSite<EditorEventArgs>(builder, effects.GetMaxNum(EffectsRackType.JellyfishPhaseScope, sampleRate));
-            this._ampCabs = new FileSite<BookmarkToken>(builder, effects.GetMaxNum(EffectsRackType.AmpCab, sampleRate));
+            this._ampCabs = new FileSite<AmpCabProcess>(builder, effects.GetMaxNum(EffectsRackType.AmpCab, sampleRate));
             this._bassAmps = new FileSite<AssistantType>(builder, effects.GetMaxNum(EffectsRackType.BassAmp, sampleRate));
             this._tapeEchos = new FileSite<ControlStack>(builder, effects.GetMaxNum(EffectsRackType.TapeEcho, sampleRate));
             this._mEqs8 = new FileSite<OptionsFactory>(builder, effects.GetMaxNum(EffectsRackType.MEq8, sampleRate));
@@ -666,7 +666,7 @@ namespace AudioEngine
             get { return this._syncMonitorController; }
         }
 
-        public FileSite<BitmapEditor> FunctionGenerators
+        public FileSite<FunctionGeneratorProcess> FunctionGenerators
         {
             get { return this._functionGenerators; }
         }
@@ -826,7 +826,7 @@ namespace AudioEngine
             get { return this._oneBandDynamicEqs; }
         }
 
-        public FileSite<DiskFactory> VocalChoruses
+        public FileSite<ChorusVocalProcess> VocalChoruses
         {
             get { return this._vocalChoruses; }
         }
@@ -891,7 +891,7 @@ namespace AudioEngine
             get { return this._vhds; }
         }
 
-        public FileSite<EditorScope> TransientShapers
+        public FileSite<TransientShaperProcess> TransientShapers
         {
             get { return this._transientShapers; }
         }
@@ -906,7 +906,7 @@ namespace AudioEngine
             get { return this._rtas; }
         }
 
-        public FileSite<DiskHelper> FftAnalysers
+        public FileSite<FftAnalyserProcess> FftAnalysers
         {
             get { return this._fftAnalysers; }
         }
@@ -956,7 +956,7 @@ namespace AudioEngine
             get { return this._fenledexMeters; }
         }
 
-        public FileSite<ConditionConverter> AutoGains
+        public FileSite<AutoGainProcess> AutoGains
         {
             get { return this._autoGains; }
         }
@@ -991,7 +991,7 @@ namespace AudioEngine
             get { return this._jellyfishPhaseScopes; }
         }
 
-        public FileSite<BookmarkToken> AmpCabs
+        public FileSite<AmpCabProcess> AmpCabs
         {
             get { return this._ampCabs; }
         }
