@@ -16,7 +16,7 @@ using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Service;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.OfflineSetup.Service
+namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Service
 {
     /// <summary>
     /// One instance serves every client and calls may run concurrently, so per-call state must not

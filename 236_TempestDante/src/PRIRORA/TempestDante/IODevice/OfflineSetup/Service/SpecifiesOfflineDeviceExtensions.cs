@@ -14,11 +14,11 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Service
         {
             return new OfflineDevice(
                 uid:offlineDeviceSpecifier.Uid, 
-                dclass:GetClassification(offlineDeviceSpecifier),
-                caps:GetCapabilities(offlineDeviceSpecifier),
-	            hostid:GetHostId(offlineDeviceSpecifier),
-                isNetworked:offlineDeviceSpecifier.IsNetworked,
-                isUsed:offlineDeviceSpecifier.WasEverNetworked);
+                classification:GetClassification(offlineDeviceSpecifier),
+                capabilities:GetCapabilities(offlineDeviceSpecifier),
+	            deviceHostId:GetHostId(offlineDeviceSpecifier),
+                isLinked:offlineDeviceSpecifier.IsNetworked,
+                hasEverLinked:offlineDeviceSpecifier.WasEverNetworked);
         }
 
         private static Classification GetClassification(ISpecifiesOfflineDevice offlineDeviceSpecifier)
