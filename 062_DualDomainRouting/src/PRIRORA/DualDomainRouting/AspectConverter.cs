@@ -1,15 +1,15 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor;
-using PRIRORA.RoutingEngine.Streams;
-using PRIRORA.UtilsLib.Composition;
+using PRIRORA.RoutingEngine.Streaming;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DualDomainRouting
 {
-	internal sealed class AspectConverter : EphemeralObject
+	internal sealed class StreamConfiguration : DisposableObject
 	{
 		#region Constructors
 
-		public AspectConverter (HostID hostID, TerminalSpecifier tdmTerminal, TerminalSpecifier danteTerminal)
+		public StreamConfiguration (HostID hostID, TerminalSpecifier tdmTerminal, TerminalSpecifier danteTerminal)
 		{
 			_hostID = hostID;
 			_tdmTerminal = tdmTerminal;
@@ -20,9 +20,9 @@ namespace PRIRORA.DualDomainRouting
 
 		#region Private Methods
 
-		private ThroughStream CreateTdmToDanteStream() => new ThroughStream (_hostID, Signals.Audio, _tdmTerminal, _danteTerminal);
+		public ThroughStream CreateTdmToDanteStream() => new ThroughStream (_hostID, Signals.Audio, _tdmTerminal, _danteTerminal);
 
-		private ThroughStream CreateDanteToTdmStream() => new ThroughStream (_hostID, Signals.Audio, _danteTerminal, _tdmTerminal);
+		public ThroughStream CreateDanteToTdmStream() => new ThroughStream (_hostID, Signals.Audio, _danteTerminal, _tdmTerminal);
 
 		#endregion
 
@@ -40,7 +40,7 @@ namespace PRIRORA.DualDomainRouting
 
 		#endregion
 
-		#region EphemeralObject
+		#region DisposableObject
 
 		protected override void Dispose (bool disposing)
 		{

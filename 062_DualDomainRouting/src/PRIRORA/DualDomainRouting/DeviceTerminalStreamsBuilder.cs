@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.IODevice;
-using PRIRORA.IODevice.Interfaces;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
@@ -45,13 +44,13 @@ namespace PRIRORA.DualDomainRouting
 			var hostSampleRate = GetEnvironmentSampleRate( deviceEnvironment );
 			// The number of routing channels depends on the sample rate, so streams built at one
 			// rate do not fit another and must be rebuilt.
-			var numberOfRoutingChannels = protocols.TdmProtocol.GetChannelCount( (int) hostSampleRate.Rate(), Signals.FlowSignals );
+			var numberOfRoutingChannels = protocols.TdmProtocol.GetChannelCount( (int) hostSampleRate.Rate(), Signals.Audio );
 			LogChannelConfigurationInfo( numberOfRoutingChannels, hostSampleRate );
 
 			// Inputs and outputs use their own channel ranges and construction methods but share
 			// the same channel count and terminals.
-			IEnumerable< ThroughStream > listenersAndRecords = BuildTerminalStreams( deviceEnvironment, numberOfRoutingChannels, protocols, deviceConfiguration.DualDomainChannelsInputConfiguration, streaming => streaming.SortConfigAndAddCommand() );
-			IEnumerable< ThroughStream > transmittersAndPlayers = BuildTerminalStreams( deviceEnvironment, numberOfRoutingChannels, protocols, deviceConfiguration.DualDomainChannelsOutputConfiguration, streaming => streaming.AttachTeltanexAndAddCommand() );
+			IEnumerable< ThroughStream > listenersAndRecords = BuildTerminalStreams( deviceEnvironment, numberOfRoutingChannels, protocols, deviceConfiguration.DualDomainChannelsInputConfiguration, streaming => streaming.CreateDanteToTdmStream() );
+			IEnumerable< ThroughStream > transmittersAndPlayers = BuildTerminalStreams( deviceEnvironment, numberOfRoutingChannels, protocols, deviceConfiguration.DualDomainChannelsOutputConfiguration, streaming => streaming.CreateTdmToDanteStream() );
 			Stream[] originStreams = BuildOriginStreams();
 			IEnumerable< ThroughStream > finalApplicationStreams = new IEnumerable< ThroughStream >[] { listenersAndRecords, transmittersAndPlayers }.Flatten();
 			// ToArray runs the deferred queries once, so the null check and the caller see the
@@ -97,14 +96,14 @@ namespace PRIRORA.DualDomainRouting
             // Only the device's source IOs that carry flow signals become origins.
             IEnumerable< DanteDeviceIO > danteIOOrigins = from io in danteDeviceDriver.DanteDeviceIO
 				where ((Domain) io.NetIO).Address.IsSource
-				where io.NetIO.CarriedSignals.HasBitFlag( Signals.FlowSignals )
+				where io.NetIO.CarriedSignals.HasBitFlag( Signals.Audio )
 				select io;
 
 			// Origins take the input channels that lie outside the input range, as chosen by
 			// SelectVirtualTieLinesChannels.
 			IEnumerable< DanteDeviceIO > danteIOOriginsForDualDomainRouting = danteIOOrigins.SelectVirtualTieLinesChannels( deviceConfiguration.DualDomainChannelsInputConfiguration );
 
-			return StaticOriginStreamsBuilder.BuildOriginStreamsForChannelRange( danteDeviceDriver, danteIOOriginsForDualDomainRouting, Signals.FlowSignals );
+			return StaticOriginStreamsBuilder.BuildOriginStreamsForChannelRange( danteDeviceDriver, danteIOOriginsForDualDomainRouting, Signals.Audio );
 		}
 
 		private void LogChannelConfigurationInfo( int routingChannelRange, SampleRate hostSampleRate )
@@ -127,7 +126,7 @@ namespace PRIRORA.DualDomainRouting
 
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource( typeof( DeviceTerminalStreamsBuilder ).Name, SourceLevels.Information );
 		
-		private const Signals RoutingSignals = Signals.FlowSignals;
+		private const Signals RoutingSignals = Signals.Audio;
         private readonly ISpecifiesDualDomainDevice deviceConfiguration;
 		private readonly DanteDeviceDriver danteDeviceDriver;
 		private readonly Terminal tdmTerminal;

@@ -1,6 +1,5 @@
 namespace PRIRORA.DualDomainRouting
 {
-    using global::DualDomainRouting;
     using SolraLor.Domains;
     using PRIRORA.UtilsLib;
     using TempestDante.IODevice;

@@ -3,7 +3,6 @@ namespace PRIRORA.DualDomainRouting
     using System.Linq;
     using System.Diagnostics;
     using System.Diagnostics.CodeAnalysis;
-    using global::DualDomainRouting;
     using SolraLor.Domains;
     using PRIRORA.BulkIO;
     using PRIRORA.Severity;

@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
-using static PRIRORA.CmdInterp.CmdFlags;
 
 namespace PRIRORA.DualDomainRouting.Diagnostics
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.DualDomainRouting.Reporting
 {
