@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using PRIRORA.DualDomainRouting;
+using PRIRORA.DualDomainRouting.Reporting;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Connections;
+using PRIRORA.SolraLor.Domains;
+using Xunit;
+using static PRIRORA.Tests.RoutingEngine.RoutingFixture;
+using RoutingFixture = PRIRORA.Tests.RoutingEngine.RoutingFixture;
+
+namespace PRIRORA.Tests.DualDomainRouting
+{
+    public class DualDomainChannelsTests
+    {
+        private sealed class Channels : ISpecifiesDualDomainChannelsConfiguration
+        {
+            public Channels(ushort offset, ushort count)
+            {
+                StartingChannelOffset = offset;
+                ChannelCount = count;
+            }
+
+            public ushort ChannelCount { get; }
+            public ushort StartingChannelOffset { get; }
+        }
+
+        /// <summary>
+        /// A device's channels split between dual-domain routing (the configured range) and
+        /// virtual tie lines (the channels before an offset range, or after a range at the start).
+        /// </summary>
+        [Fact]
+        public void ChannelsSplitBetweenDualDomainRoutingAndVirtualTieLines()
+        {
+            var channels = Enumerable.Range(1, 16).ToArray();
+
+            var offsetRange = new Channels(4, 8);
+            Assert.Equal(Enumerable.Range(5, 8), channels.SelectDualDomainRoutingChannels(offsetRange));
+            Assert.Equal(Enumerable.Range(1, 4), channels.SelectVirtualTieLinesChannels(offsetRange));
+
+            var rangeAtStart = new Channels(0, 10);
+            Assert.Equal(Enumerable.Range(1, 10), channels.SelectDualDomainRoutingChannels(rangeAtStart));
+            Assert.Equal(Enumerable.Range(11, 6), channels.SelectVirtualTieLinesChannels(rangeAtStart));
+
+            // A range past the end gives the channels there are.
+            Assert.Equal(Enumerable.Range(13, 4), channels.SelectDualDomainRoutingChannels(new Channels(12, 8)));
+        }
+    }
+
+    /// <summary>
+    /// Routes made by the routing engine between the console's domain and another host's: a route
+    /// with one end on a host is dual-domain with respect to it, and one that ends on a device is
+    /// not reported as crossing that device.
+    /// </summary>
+    [Collection("Routing engine")]
+    public class DualDomainRoutesTests
+    {
+        private sealed class DeviceHostId : IProvidesHostId
+        {
+            public HostID HostId { get; set; }
+            public event EventHandler HostIdChanged;
+        }
+
+        [Fact]
+        public void ARouteToAnotherHostIsDualDomainButNotAcrossTheDeviceItEndsOn()
+        {
+            var device = new Host(new HostID(0x1862), "DualDomainBox");
+            var deviceOut = new Component(new Io(new Slot(new SubHost(device, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(device);
+            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 6), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
+            RoutingFixture.Router.RouteStreamer.RegisterStreamingNode(Nodes.BuildNode(device));
+            var reporter = new DeviceDualDomainRoutesReporter(new DeviceHostId { HostId = device.Address.HostID });
+            var changes = 0;
+            reporter.RoutesChanged += (sender, e) => changes++;
+
+            Assert.Equal(new[] { Result.Ok }, Make(Playback, deviceOut));
+            var route = Find(Playback, deviceOut);
+
+            Assert.True(route.IsDualDomain(DeskId));
+            Assert.True(route.IsDualDomain(device.Address.HostID));
+            Assert.False(route.IsDualDomain(BackBox.Address.HostID));
+            Assert.Equal(SignalFlows.Transmit, route.GetSignalFlowWithRespectToHost(DeskId));
+            Assert.False(route.IsDualDomainAcrossDevice(device.Address.HostID));
+            Assert.DoesNotContain(route, reporter.Routes);
+            Assert.Equal(0, changes);
+        }
+    }
+}
