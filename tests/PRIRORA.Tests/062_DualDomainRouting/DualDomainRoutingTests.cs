@@ -1,7 +1,11 @@
 using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using PRIRORA.DualDomainRouting;
 using PRIRORA.DualDomainRouting.Reporting;
+using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
@@ -85,6 +89,58 @@ namespace PRIRORA.Tests.DualDomainRouting
             Assert.False(route.IsDualDomainAcrossDevice(device.Address.HostID));
             Assert.DoesNotContain(route, reporter.Routes);
             Assert.Equal(0, changes);
+        }
+    }
+
+    /// <summary>
+    /// The program's start composes the dual-domain routing parts; when the TDM sample rate of this
+    /// host changes from one rate to another, the routes between this host's domain and another's
+    /// are dropped first (none on the first rate this host takes).
+    /// </summary>
+    [Collection("Routing engine")]
+    public class HostTdmSampleRateChangeTests
+    {
+        private sealed class HostSampleRate : SampleRateStatus
+        {
+            public void Set(SampleRate rate)
+            {
+                SampleRate = rate;
+            }
+        }
+
+        /// <summary>This host's environment, which ConsoleIO (not in the build) exports in the program.</summary>
+        [Export(typeof(ISpecifiesLocalHostEnvironment))]
+        private sealed class LocalHostEnvironment : ISpecifiesLocalHostEnvironment
+        {
+            public static readonly HostSampleRate Rate = new HostSampleRate();
+            public HostID LocalHostId => NetManager.Instance.LocalId;
+            public SampleRateStatus SampleRateStatus => Rate;
+        }
+
+        [Fact]
+        public void DualDomainRoutesAreDroppedBeforeTheTdmSampleRateChanges()
+        {
+            var catalog = new AggregateCatalog(
+                new AssemblyCatalog(typeof(AggregatedDualDomainRoutesReporter).Assembly),
+                new TypeCatalog(typeof(LocalHostEnvironment)));
+            var container = new CompositionContainer(catalog);
+            container.ComposeExportedValue(RoutingFixture.Router);
+            container.GetExportedValues<PRIRORA.UtilsLib.Platform.Composition.IServerBootstrapComponent>().ToArray();
+
+            var device = new Host(new HostID(0x1863), "DualDomainBox2");
+            var deviceOut = new Component(new Io(new Slot(new SubHost(device, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(device);
+            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(NetManager.Instance.LocalId, 6), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
+            RoutingFixture.Router.RouteStreamer.RegisterStreamingNode(Nodes.BuildNode(device));
+
+            Assert.Equal(new[] { Result.Ok }, Make(HereIn2, deviceOut));
+            Assert.Contains(Find(HereIn2, deviceOut), container.GetExportedValue<AggregatedDualDomainRoutesReporter>().Routes);
+
+            LocalHostEnvironment.Rate.Set(SampleRate.Rate48000);
+            Assert.NotNull(Find(HereIn2, deviceOut));
+
+            LocalHostEnvironment.Rate.Set(SampleRate.Rate96000);
+            Assert.Null(Find(HereIn2, deviceOut));
         }
     }
 }
