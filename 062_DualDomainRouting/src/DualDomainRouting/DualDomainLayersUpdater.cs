@@ -6,7 +6,7 @@ namespace DualDomainRouting
 	/// </summary>
 	internal sealed class DualDomainLayersUpdater : PRIRORA.UtilsLib.DisposableObject
 	{
-		private static readonly string DanteAudioSubHostName = PRIRORA.TempestDante.IODevice.SubHostId.DanteAudio.ToString();
+		private static readonly string DanteAudioSubHostName = PRIRORA.TempestDante.IODevice.SubHostId.Audio.ToString();
 
 		private readonly PRIRORA.SolraLor.Domains.SubHost danteSubHost;
 
@@ -53,22 +53,22 @@ namespace DualDomainRouting
 		{
 			// Marks channels of both directions using an empty channel configuration. Connected
 			// states are not recomputed here.
-			this.AddVirtualTieLinesChannels(EmptyDualDomainChannelsConfiguration.Instance, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.SourceIntegratedOut);
-			this.AddVirtualTieLinesChannels(EmptyDualDomainChannelsConfiguration.Instance, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.DestinationIntegratedIn);
+			this.AddVirtualTieLinesChannels(EmptyDualDomainChannelsConfiguration.Instance, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
+			this.AddVirtualTieLinesChannels(EmptyDualDomainChannelsConfiguration.Instance, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
 		}
 
 		private void AddVirtualTieLinesChannels(PRIRORA.DualDomainRouting.ISpecifiesDualDomainDevice device)
 		{
 			PRIRORA.UtilsLib.PriroraAssert.Assert(device != null);
-			AddVirtualTieLinesChannels(device.DualDomainChannelsInputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.DestinationIntegratedIn);
-			AddVirtualTieLinesChannels(device.DualDomainChannelsOutputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.SourceIntegratedOut);
+			AddVirtualTieLinesChannels(device.DualDomainChannelsInputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
+			AddVirtualTieLinesChannels(device.DualDomainChannelsOutputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 		}
 
 		private void RemoveDualDomainRoutingChannels(PRIRORA.DualDomainRouting.ISpecifiesDualDomainDevice device)
 		{
 			PRIRORA.UtilsLib.PriroraAssert.Assert(device != null);
-			RemoveDualDomainRoutingChannels(device.DualDomainChannelsInputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.DestinationIntegratedIn);
-			RemoveDualDomainRoutingChannels(device.DualDomainChannelsOutputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.SourceIntegratedOut);
+			RemoveDualDomainRoutingChannels(device.DualDomainChannelsInputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Destination);
+			RemoveDualDomainRoutingChannels(device.DualDomainChannelsOutputConfiguration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Source);
 		}
 
 		private void AddVirtualTieLinesChannels(PRIRORA.DualDomainRouting.ISpecifiesDualDomainChannelsConfiguration configuration, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle ioStyle)

@@ -23,13 +23,13 @@ namespace DualDomainRouting
 		public static bool IsInVirtualTieLinesLayer(this PRIRORA.SolraLor.Domains.Domain domain)
 		{
 			PRIRORA.UtilsLib.PriroraAssert.Assert(domain != null, "domain != null");
-			return PRIRORA.SolraLor.LayersExtensions.HasBitFlag(domain.Layers, PRIRORA.SolraLor.Layers.VirtualTieLines);
+			return PRIRORA.SolraLor.FlagsExtensions.HasBitFlag(domain.Layers, PRIRORA.SolraLor.Layers.VirtualTieLines);
 		}
 
 		public static bool IsNotInVirtualTieLinesLayer(this PRIRORA.SolraLor.Domains.Domain domain)
 		{
 			PRIRORA.UtilsLib.PriroraAssert.Assert(domain != null, "domain != null");
-			return !PRIRORA.SolraLor.LayersExtensions.HasBitFlag(domain.Layers, PRIRORA.SolraLor.Layers.VirtualTieLines);
+			return !PRIRORA.SolraLor.FlagsExtensions.HasBitFlag(domain.Layers, PRIRORA.SolraLor.Layers.VirtualTieLines);
 		}
 
 		/// <summary>

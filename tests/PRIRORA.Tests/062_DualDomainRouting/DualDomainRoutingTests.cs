@@ -51,6 +51,36 @@ namespace PRIRORA.Tests.DualDomainRouting
             // A range past the end gives the channels there are.
             Assert.Equal(Enumerable.Range(13, 4), channels.SelectDualDomainRoutingChannels(new Channels(12, 8)));
         }
+
+        private sealed class Device : ISpecifiesDualDomainDevice
+        {
+            public string DeviceName => "Box";
+            public int TdmPortNumber => 1;
+            public ISpecifiesDualDomainChannelsConfiguration DualDomainChannelsInputConfiguration { get; set; }
+            public ISpecifiesDualDomainChannelsConfiguration DualDomainChannelsOutputConfiguration { get; set; }
+        }
+
+        /// <summary>
+        /// Applying a device's configuration to its host domain puts the Dante audio channels outside
+        /// the dual-domain ranges on the virtual tie lines layer (and the slot is connected through
+        /// them); the channels inside leave it.
+        /// </summary>
+        [Fact]
+        public void ApplyingAConfigurationPutsTheChannelsOutsideTheRangesOnTheVirtualTieLinesLayer()
+        {
+            var host = new Host(new HostID(0x1864), "Box");
+            var slot = new Slot(new SubHost(host, 1, PRIRORA.TempestDante.IODevice.SubHostId.Audio.ToString()), 1, "1");
+            var rx = Enumerable.Range(1, 4).Select(i => new Io(slot, (ushort)i, IoStyle.Destination, "Rx" + i, Signals.Audio, 1)).ToArray();
+            var tx = Enumerable.Range(5, 4).Select(i => new Io(slot, (ushort)i, IoStyle.Source, "Tx" + i, Signals.Audio, 1)).ToArray();
+            foreach (var io in rx.Concat(tx))
+                io.Layers |= Layers.VirtualTieLines;
+
+            host.ApplyDualDomainChannelsConfiguration(new Device { DualDomainChannelsInputConfiguration = new Channels(0, 2), DualDomainChannelsOutputConfiguration = new Channels(1, 3) });
+
+            Assert.Equal(new[] { false, false, true, true }, rx.Select(io => io.Layers.HasFlag(Layers.VirtualTieLines)));
+            Assert.Equal(new[] { true, false, false, false }, tx.Select(io => io.Layers.HasFlag(Layers.VirtualTieLines)));
+            Assert.True(slot.IsConnected);
+        }
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 namespace PRIRORA.DualDomainRouting
 {
+    using global::DualDomainRouting;
     using SolraLor.Domains;
     using PRIRORA.UtilsLib;
     using TempestDante.IODevice;
@@ -25,9 +26,9 @@ namespace PRIRORA.DualDomainRouting
             PriroraAssert.Assert(danteDeviceDriver != null);
             PriroraAssert.Assert(dualDomainChannelsConfiguration != null);
 
-            using (var bitmapSiteDriveConverter = new BitmapSiteDriveConverter(danteDeviceDriver.NetHost))
+            using (var bitmapSiteDriveConverter = new DualDomainLayersUpdater(danteDeviceDriver.NetHost))
             {
-                bitmapSiteDriveConverter.OpenEditorAndAddCommand(dualDomainChannelsConfiguration);
+                bitmapSiteDriveConverter.ApplyDualDomainConfiguration(dualDomainChannelsConfiguration);
             }
         }
 
@@ -45,9 +46,9 @@ namespace PRIRORA.DualDomainRouting
             PriroraAssert.Assert(danteDeviceHostDomain != null);
             PriroraAssert.Assert(dualDomainChannelsConfiguration != null);
 
-            using (var bitmapSiteDriveConverter = new BitmapSiteDriveConverter(danteDeviceHostDomain))
+            using (var bitmapSiteDriveConverter = new DualDomainLayersUpdater(danteDeviceHostDomain))
             {
-                bitmapSiteDriveConverter.OpenEditorAndAddCommand(dualDomainChannelsConfiguration);
+                bitmapSiteDriveConverter.ApplyDualDomainConfiguration(dualDomainChannelsConfiguration);
             }
         }
 
@@ -61,9 +62,9 @@ namespace PRIRORA.DualDomainRouting
             // as when applying one.
             PriroraAssert.Assert(danteDeviceDriver != null);
 
-            using (var bitmapSiteDriveConverter = new BitmapSiteDriveConverter(danteDeviceDriver.NetHost))
+            using (var bitmapSiteDriveConverter = new DualDomainLayersUpdater(danteDeviceDriver.NetHost))
             {
-                bitmapSiteDriveConverter.EnableActionAndAddCommand();
+                bitmapSiteDriveConverter.ResetToVirtualTieLines();
             }
         }
     }

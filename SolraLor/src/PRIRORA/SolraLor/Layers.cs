@@ -15,5 +15,6 @@ namespace PRIRORA.SolraLor
         Logical = 1 << 2,
         Application = 1 << 3,
         DualDomainRouting = 1 << 4,
+        VirtualTieLines = 1 << 5,
     }
 }
