@@ -20,7 +20,7 @@ namespace DualDomainRouting
             // The DualDomain layer bit marks a domain as a virtual tie line. Other layer bits are
             // kept.
             PriroraAssert.Assert(domain != null, "domain != null");
-            domain.Layers |= Layers.DualDomain;
+            domain.Layers |= Layers.VirtualTieLines;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace DualDomainRouting
             // A dual domain channel is the absence of the DualDomain bit, so clearing that bit is
             // all this does.
             PriroraAssert.Assert(domain != null, "domain != null");
-            domain.Layers &= ~Layers.DualDomain;
+            domain.Layers &= ~Layers.VirtualTieLines;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace DualDomainRouting
             PriroraAssert.Assert(domain != null, "domain != null");
             // This test and IsDualDomainChannel are exact opposites. Every domain is exactly one
             // of the two.
-            return domain.Layers.HasBitFlag(Layers.DualDomain);
+            return domain.Layers.HasBitFlag(Layers.VirtualTieLines);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace DualDomainRouting
         public static bool IsDualDomainChannel(this Domain domain)
         {
             PriroraAssert.Assert(domain != null, "domain != null");
-            return !domain.Layers.HasBitFlag(Layers.DualDomain);
+            return !domain.Layers.HasBitFlag(Layers.VirtualTieLines);
         }
 
         /// <summary>

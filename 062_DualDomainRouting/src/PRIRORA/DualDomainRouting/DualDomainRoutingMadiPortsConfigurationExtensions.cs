@@ -3,6 +3,7 @@ namespace PRIRORA.DualDomainRouting
     using System.Linq;
     using System.Diagnostics;
     using System.Diagnostics.CodeAnalysis;
+    using global::DualDomainRouting;
     using SolraLor.Domains;
     using PRIRORA.BulkIO;
     using PRIRORA.Severity;
