@@ -1,0 +1,176 @@
+using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using PRIRORA.DualDomainRouting;
+using PRIRORA.DualDomainRouting.Reporting;
+using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Connections;
+using PRIRORA.SolraLor.Domains;
+using Xunit;
+using static PRIRORA.Tests.RoutingEngine.RoutingFixture;
+using RoutingFixture = PRIRORA.Tests.RoutingEngine.RoutingFixture;
+
+namespace PRIRORA.Tests.DualDomainRouting
+{
+    public class DualDomainChannelsTests
+    {
+        private sealed class Channels : ISpecifiesDualDomainChannelsConfiguration
+        {
+            public Channels(ushort offset, ushort count)
+            {
+                StartingChannelOffset = offset;
+                ChannelCount = count;
+            }
+
+            public ushort ChannelCount { get; }
+            public ushort StartingChannelOffset { get; }
+        }
+
+        /// <summary>
+        /// A device's channels split between dual-domain routing (the configured range) and
+        /// virtual tie lines (the channels before an offset range, or after a range at the start).
+        /// </summary>
+        [Fact]
+        public void ChannelsSplitBetweenDualDomainRoutingAndVirtualTieLines()
+        {
+            var channels = Enumerable.Range(1, 16).ToArray();
+
+            var offsetRange = new Channels(4, 8);
+            Assert.Equal(Enumerable.Range(5, 8), channels.SelectDualDomainRoutingChannels(offsetRange));
+            Assert.Equal(Enumerable.Range(1, 4), channels.SelectVirtualTieLinesChannels(offsetRange));
+
+            var rangeAtStart = new Channels(0, 10);
+            Assert.Equal(Enumerable.Range(1, 10), channels.SelectDualDomainRoutingChannels(rangeAtStart));
+            Assert.Equal(Enumerable.Range(11, 6), channels.SelectVirtualTieLinesChannels(rangeAtStart));
+
+            // A range past the end gives the channels there are.
+            Assert.Equal(Enumerable.Range(13, 4), channels.SelectDualDomainRoutingChannels(new Channels(12, 8)));
+        }
+
+        private sealed class Device : ISpecifiesDualDomainDevice
+        {
+            public string DeviceName => "Box";
+            public int TdmPortNumber => 1;
+            public ISpecifiesDualDomainChannelsConfiguration DualDomainChannelsInputConfiguration { get; set; }
+            public ISpecifiesDualDomainChannelsConfiguration DualDomainChannelsOutputConfiguration { get; set; }
+        }
+
+        /// <summary>
+        /// Applying a device's configuration to its host domain puts the Dante audio channels outside
+        /// the dual-domain ranges on the virtual tie lines layer (and the slot is connected through
+        /// them); the channels inside leave it.
+        /// </summary>
+        [Fact]
+        public void ApplyingAConfigurationPutsTheChannelsOutsideTheRangesOnTheVirtualTieLinesLayer()
+        {
+            var host = new Host(new HostID(0x1864), "Box");
+            var slot = new Slot(new SubHost(host, 1, PRIRORA.TempestDante.IODevice.SubHostId.Audio.ToString()), 1, "1");
+            var rx = Enumerable.Range(1, 4).Select(i => new Io(slot, (ushort)i, IoStyle.Destination, "Rx" + i, Signals.Audio, 1)).ToArray();
+            var tx = Enumerable.Range(5, 4).Select(i => new Io(slot, (ushort)i, IoStyle.Source, "Tx" + i, Signals.Audio, 1)).ToArray();
+            foreach (var io in rx.Concat(tx))
+                io.Layers |= Layers.VirtualTieLines;
+
+            host.ApplyDualDomainChannelsConfiguration(new Device { DualDomainChannelsInputConfiguration = new Channels(0, 2), DualDomainChannelsOutputConfiguration = new Channels(1, 3) });
+
+            Assert.Equal(new[] { false, false, true, true }, rx.Select(io => io.Layers.HasFlag(Layers.VirtualTieLines)));
+            Assert.Equal(new[] { true, false, false, false }, tx.Select(io => io.Layers.HasFlag(Layers.VirtualTieLines)));
+            Assert.True(slot.IsConnected);
+        }
+    }
+
+    /// <summary>
+    /// Routes made by the routing engine between the console's domain and another host's: a route
+    /// with one end on a host is dual-domain with respect to it, and one that ends on a device is
+    /// not reported as crossing that device.
+    /// </summary>
+    [Collection("Routing engine")]
+    public class DualDomainRoutesTests
+    {
+        private sealed class DeviceHostId : IProvidesHostId
+        {
+            public HostID HostId { get; set; }
+            public event EventHandler HostIdChanged;
+        }
+
+        [Fact]
+        public void ARouteToAnotherHostIsDualDomainButNotAcrossTheDeviceItEndsOn()
+        {
+            var device = new Host(new HostID(0x1862), "DualDomainBox");
+            var deviceOut = new Component(new Io(new Slot(new SubHost(device, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(device);
+            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 6), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
+            RoutingFixture.Router.RouteStreamer.RegisterStreamingNode(Nodes.BuildNode(device));
+            var reporter = new DeviceDualDomainRoutesReporter(new DeviceHostId { HostId = device.Address.HostID });
+            var changes = 0;
+            reporter.RoutesChanged += (sender, e) => changes++;
+
+            Assert.Equal(new[] { Result.Ok }, Make(Playback, deviceOut));
+            var route = Find(Playback, deviceOut);
+
+            Assert.True(route.IsDualDomain(DeskId));
+            Assert.True(route.IsDualDomain(device.Address.HostID));
+            Assert.False(route.IsDualDomain(BackBox.Address.HostID));
+            Assert.Equal(SignalFlows.Transmit, route.GetSignalFlowWithRespectToHost(DeskId));
+            Assert.False(route.IsDualDomainAcrossDevice(device.Address.HostID));
+            Assert.DoesNotContain(route, reporter.Routes);
+            Assert.Equal(0, changes);
+        }
+    }
+
+    /// <summary>
+    /// The program's start composes the dual-domain routing parts; when the TDM sample rate of this
+    /// host changes from one rate to another, the routes between this host's domain and another's
+    /// are dropped first (none on the first rate this host takes).
+    /// </summary>
+    [Collection("Routing engine")]
+    public class HostTdmSampleRateChangeTests
+    {
+        private sealed class HostSampleRate : SampleRateStatus
+        {
+            public void Set(SampleRate rate)
+            {
+                SampleRate = rate;
+            }
+        }
+
+        /// <summary>This host's environment, which ConsoleIO (not in the build) exports in the program.</summary>
+        [Export(typeof(ISpecifiesLocalHostEnvironment))]
+        private sealed class LocalHostEnvironment : ISpecifiesLocalHostEnvironment
+        {
+            public static readonly HostSampleRate Rate = new HostSampleRate();
+            public HostID LocalHostId => NetManager.Instance.LocalId;
+            public SampleRateStatus SampleRateStatus => Rate;
+        }
+
+        [Fact]
+        public void DualDomainRoutesAreDroppedBeforeTheTdmSampleRateChanges()
+        {
+            var catalog = new AggregateCatalog(
+                new AssemblyCatalog(typeof(AggregatedDualDomainRoutesReporter).Assembly),
+                new TypeCatalog(typeof(LocalHostEnvironment)));
+            var container = new CompositionContainer(catalog);
+            container.ComposeExportedValue(RoutingFixture.Router);
+            container.GetExportedValues<PRIRORA.UtilsLib.Platform.Composition.IServerBootstrapComponent>().ToArray();
+
+            var device = new Host(new HostID(0x1863), "DualDomainBox2");
+            var deviceOut = new Component(new Io(new Slot(new SubHost(device, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(device);
+            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(NetManager.Instance.LocalId, 6), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
+            RoutingFixture.Router.RouteStreamer.RegisterStreamingNode(Nodes.BuildNode(device));
+
+            Assert.Equal(new[] { Result.Ok }, Make(HereIn2, deviceOut));
+            Assert.Contains(Find(HereIn2, deviceOut), container.GetExportedValue<AggregatedDualDomainRoutesReporter>().Routes);
+
+            LocalHostEnvironment.Rate.Set(SampleRate.Rate48000);
+            Assert.NotNull(Find(HereIn2, deviceOut));
+
+            LocalHostEnvironment.Rate.Set(SampleRate.Rate96000);
+            Assert.Null(Find(HereIn2, deviceOut));
+        }
+    }
+}
