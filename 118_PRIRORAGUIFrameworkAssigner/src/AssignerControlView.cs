@@ -3,9 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using PRIRORA.CommonResources;
-using PRIRORA.CommonResources.ResourceManagement;
-using PRIRORA.GUIUtils.Core;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using System.CodeDom.Compiler;
@@ -29,7 +26,7 @@ namespace PRIRORA.GUIFramework.Assigner
 
         public static readonly DependencyProperty InputValidProperty =
             DependencyProperty.Register("InputValid", typeof (InputValidity),
-                typeof (AssignerControlView), new UIPropertyMetadata(InputValidity.NotValid, InputValidChangedCallback));
+                typeof (AssignerControlView), new UIPropertyMetadata(InputValidity.InputInvalid, InputValidChangedCallback));
 
         /// <summary>
         /// Bind this state InputValid.  This is to set the correct modes depending on whether the mouse is over the head for a encoder type pot.
@@ -56,7 +53,7 @@ namespace PRIRORA.GUIFramework.Assigner
         public static readonly DependencyProperty OutputValidProperty =
             DependencyProperty.Register("OutputValid", typeof (OutputValidity),
                 typeof (AssignerControlView),
-                new UIPropertyMetadata(OutputValidity.NotValid, OutputValidChangedCallback));
+                new UIPropertyMetadata(OutputValidity.OutputInvalid, OutputValidChangedCallback));
 
         /// <summary>
         /// Bind this state OutputValid.  This is to set the correct display lighting on whether the mouse is over the head for a encoder type pot.
@@ -78,7 +75,7 @@ namespace PRIRORA.GUIFramework.Assigner
         }
         public static readonly DependencyProperty DisplayAsProperty = DependencyProperty.Register("DisplayAs",
             typeof (DisplayAs), typeof (AssignerControlView),
-            new UIPropertyMetadata(DisplayAs.None, DisplayAsChangedCallback));
+            new UIPropertyMetadata(DisplayAs.DisplayAsNothing, DisplayAsChangedCallback));
         /// <summary>
         /// Value to display on main display if wanted.
         /// </summary>
@@ -99,7 +96,7 @@ namespace PRIRORA.GUIFramework.Assigner
         }
 
         public static readonly DependencyProperty MainColourProperty = DependencyProperty.Register("MainColour",
-            typeof (LedColourType), typeof (AssignerControlView), new UIPropertyMetadata(LedColourType.BluePrintBlue));
+            typeof (LedColourType), typeof (AssignerControlView), new UIPropertyMetadata(LedColourType.Blue));
         public LedColourType MainColour
         {
             get { return (LedColourType) GetValue(MainColourProperty); }
@@ -150,7 +147,7 @@ namespace PRIRORA.GUIFramework.Assigner
 
         public static readonly DependencyProperty CtrlRegularityProperty =
             Scope.CtrlRegularityProperty.AddOwner(typeof (AssignerControlView),
-                new FrameworkPropertyMetadata(AssignerRegularity.Unused, FrameworkPropertyMetadataOptions.Inherits));
+                new FrameworkPropertyMetadata(AssignerRegularity.NotSet, FrameworkPropertyMetadataOptions.Inherits));
 
         /// <summary>
         /// Binds to parent CtrlRegularity.
@@ -261,9 +258,9 @@ namespace PRIRORA.GUIFramework.Assigner
             if (vm == null)
                 return;
             
-            // A control with no CtrlName is built as Unused with no prefix, so the inherited
+            // A control with no CtrlName is built as NotSet with no prefix, so the inherited
             // regularity and prefixes are ignored for it.
-            AssignerRegularity regularity = (CtrlName == String.Empty) ? AssignerRegularity.Unused : CtrlRegularity;
+            AssignerRegularity regularity = (CtrlName == String.Empty) ? AssignerRegularity.NotSet : CtrlRegularity;
             // The name prefix is CtrlPrefix followed directly by CtrlPrefix2, with no separator
             // between them.
             String prefix = (CtrlName == String.Empty) ? String.Empty : CtrlPrefix + CtrlPrefix2;
@@ -275,7 +272,7 @@ namespace PRIRORA.GUIFramework.Assigner
         }
 
         /// <summary>
-        /// Links the built control to the function named in FuncName, always as a Unique function
+        /// Links the built control to the function named in FuncName, always as a PerConsole function
         /// with zero regular and index. Does nothing if the control was not built or FuncName is
         /// empty.
         /// </summary>
@@ -288,7 +285,7 @@ namespace PRIRORA.GUIFramework.Assigner
             }
             if (!String.IsNullOrEmpty(FuncName))
             {
-                vm.AssignControlToFunction(new NetworkFunctionId(FuncName, AssignerRegularity.Unique, 0, 0, FuncLocation));
+                vm.AssignControlToFunction(new NetworkFunctionId(FuncName, AssignerRegularity.PerConsole, 0, 0, FuncLocation));
             }
         }
 

@@ -50,7 +50,7 @@ namespace PRIRORA.GUIFramework.Assigner
 		public static readonly DependencyProperty CtrlRegularityProperty = DependencyProperty.RegisterAttached("CtrlRegularity",
 																								  typeof(AssignerRegularity),
 																								  typeof(FrameworkElement),
-																								  new FrameworkPropertyMetadata(AssignerRegularity.NONE,
+																								  new FrameworkPropertyMetadata(AssignerRegularity.NotSet,
 																								                                FrameworkPropertyMetadataOptions.Inherits));
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace PRIRORA.GUIFramework.Assigner
 		}
 
 		/// <summary>
-		/// Yields AssignerRegularity.NONE when neither the element nor any ancestor sets a
+		/// Yields AssignerRegularity.NotSet when neither the element nor any ancestor sets a
 		/// regularity.
 		/// </summary>
 		public static AssignerRegularity GetCtrlRegularity(FrameworkElement element)

@@ -70,6 +70,15 @@ namespace PRIRORA.Severity
         public bool NotToConsoleOnDevsSystems { get; private set; }
 
         /// <summary>
+        /// A trace source named after the type that traces through it.
+        /// </summary>
+        /// <param name="register">Whether to register with the <see cref="SeveritySetter"/>.</param>
+        public static SeverityTraceSource RebuildNode<T>(bool register)
+        {
+            return new SeverityTraceSource(typeof(T).Name, register);
+        }
+
+        /// <summary>
         /// The trace source for code that has none of its own.
         /// </summary>
         public static SeverityTraceSource GetDefaultTrace()

@@ -101,11 +101,11 @@ namespace PRIRORA.UIFramework.Assigner
         }
 
         /// <summary>
-        /// Builds the control named controlName in the scope.
+        /// Builds the control named controlName in the scope; false when it is not built.
         /// </summary>
-        public void ConfigureAndLoadAssignerControl(AssignerScope assignerScope, string controlName)
+        public bool ConfigureAndLoadAssignerControl(AssignerScope assignerScope, string controlName)
         {
-            BuildAssignerControl(assignerScope, controlName);
+            return BuildAssignerControl(assignerScope, controlName);
         }
 
         /// <summary>
