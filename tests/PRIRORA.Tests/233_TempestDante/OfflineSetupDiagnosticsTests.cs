@@ -74,7 +74,13 @@ namespace PRIRORA.Tests.TempestDanteOfflineSetupDiagnostics
 
         public bool ReassignConfiguration(ushort configUid, DanteDeviceDriver danteDeviceDriver) => false;
 
-        public bool DeassignConfiguration(ushort configUid) => false;
+        public readonly List<ushort> Deassigned = new List<ushort>();
+
+        public bool DeassignConfiguration(ushort configUid)
+        {
+            Deassigned.Add(configUid);
+            return Configurations.Any(c => c.Uid == configUid);
+        }
 
         public bool DeleteConfiguration(ushort configUid) => Configurations.RemoveAll(c => c.Uid == configUid) > 0;
 
@@ -166,6 +172,29 @@ namespace PRIRORA.Tests.TempestDanteOfflineSetupDiagnostics
             Assert.DoesNotContain(OfflineSetupBed.Setup.Configurations, c => c.Uid == 41);
             Assert.Contains("Deleted device configuration with UID 41.", output);
             Assert.Contains("Failed to delete any device configuration with UID 41.", output);
+        }
+
+        [Fact]
+        public void DeassignUnmakesTheAssignmentAtTheUid()
+        {
+            OfflineSetupBed.Setup.Configurations.Add(new TestConfiguration(51, new Classification("H233.Deassigned"), true));
+
+            var output = OfflineSetupBed.Type("TDIO.OfflineSetup.DEASSIGN 51", "TDIO.OfflineSetup.DEASSIGN 52");
+
+            Assert.Equal(new ushort[] { 51, 52 }, OfflineSetupBed.Setup.Deassigned);
+            Assert.Contains("Unmade assignment at 51.", output);
+            Assert.Contains("Failed to unmake any assignment with UID 52.", output);
+        }
+
+        [Fact]
+        public void ReassignStopsAtADeviceNameThatNoDriverHas()
+        {
+            OfflineSetupBed.Setup.Configurations.Add(new TestConfiguration(61, new Classification("H233.Reassigned"), false));
+
+            var output = OfflineSetupBed.Type("TDIO.OfflineSetup.REASSIGN H233-NoSuchDevice 61");
+
+            Assert.Contains("Failed to resolve \"H233-NoSuchDevice\" to a Dante device driver.", output);
+            Assert.DoesNotContain("Configured device", output);
         }
     }
 }
