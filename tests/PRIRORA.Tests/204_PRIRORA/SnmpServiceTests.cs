@@ -84,7 +84,8 @@ namespace PRIRORA.Tests.SnmpService
                 Assert.True(DiscoverableNetworkDatabase.WaitFor(() => Snmp.SnmpEndpoint() != null, Snmp.Timeout));
                 manager.SetNoMachineMachineForComponentType(Snmp.Component);
 
-                Assert.NotNull(Snmp.SnmpEndpoint());
+                // The database may drop and learn this machine's services again meanwhile.
+                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => Snmp.SnmpEndpoint() != null, Snmp.Timeout));
                 Assert.Null(manager.GetEndpointForComponentAndService(Snmp.Component, typeof(IInformationService).ToString(), null));
             }
             finally
