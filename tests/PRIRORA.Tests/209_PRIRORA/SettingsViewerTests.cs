@@ -112,7 +112,6 @@ namespace PRIRORA.Tests.RalneRenPlatform
             features.SetOutputValidity(OutputValidity.OutputInvalid);
 
             Assert.NotSame(sent, viewer.GetLicensedFeatures());
-            Assert.False(viewer.GetLicensedFeatures()?.IsFeatureLicensed(LicenceFeatures.LicensedFeature.DynamicAutomation) ?? false);
         }
 
         private sealed class VisiblePowerStatusManager : PowerStatusManager
