@@ -47,14 +47,17 @@ namespace PRIRORA.NetworkTypes
         /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
         /// the ports of a DSP unit, the ipMIDI ports, a tile's layers and a layer's banks from 1;
         /// the console's functions and its tiles' bays count from regular 0 too, where their end is
-        /// in no file (Max throws for them).
+        /// in no file (Max throws for them), and the surface's strips from 1, twelve a bay, so their
+        /// end waits on the bays' end.
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
             // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
             // and so are a tile's layers, a layer's banks and ipMIDI ports (port 1 on the first ipMIDI UDP port).
+            // The surface's strips are numbered from 1 too, twelve a bay (the channel tile's strip regulars).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
-                || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort ? 1 : 0;
+                || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
+                || regularity == AssignerRegularity.PerStrip ? 1 : 0;
         }
 
         /// <summary>
@@ -174,6 +177,13 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerIpMidiPort)
             {
                 return Constants.Sizes.NumIpMidiPorts;
+            }
+
+            if (regularity == AssignerRegularity.PerStrip)
+            {
+                // A channel tile's bay holds its strips (bay index * 12 + 1 to + 12), so the strips
+                // end where the bays do; no file gives that end, and RegularCount(PerBay) throws.
+                return RegularCount(AssignerRegularity.PerBay) * Constants.Sizes.NumStripsPerLiveTile;
             }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");
