@@ -3,7 +3,6 @@ using System.Drawing;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Drawing;
 using static PRIRORA.USBTiles.TileBitmapDisplayFonts;
 
 namespace PRIRORA.USBTiles
@@ -22,12 +21,12 @@ namespace PRIRORA.USBTiles
         int logicalControllerIndex = i + 1;
 
         EventAssignerControl eventAssignerControl = 
-          new EventAssignerControl (name + ".Name", AssignerRegularity.LogicalController, regular, logicalControllerIndex);
+          new EventAssignerControl (name + ".Name", AssignerRegularity.PerBank, regular, logicalControllerIndex);
         eventAssignerControl.DisplayChanged += OnNameChanged;
         tile.AddControl (eventAssignerControl);
 
         eventAssignerControl = 
-          new EventAssignerControl (name + ".Selected", AssignerRegularity.LogicalController, regular, logicalControllerIndex);
+          new EventAssignerControl (name + ".Selected", AssignerRegularity.PerBank, regular, logicalControllerIndex);
         eventAssignerControl.DisplayChanged += OnSelectedChanged;
         tile.AddControl (eventAssignerControl);
       }
@@ -73,7 +72,7 @@ namespace PRIRORA.USBTiles
         // unselected, white fill.
         bool selected = activeStatuses[row];
         string name           = names[row];
-        FontList fontType     = selected ? FontList.BankLabelSelected : FontList.BankLabel;
+        FontList fontType     = selected ? FontList.MediumBold : FontList.Medium;
         // Selected rows are inverted: black fill, with the selected font drawn on it.
         Brush fillBrush       = selected ? Brushes.Black : Brushes.White;
 
