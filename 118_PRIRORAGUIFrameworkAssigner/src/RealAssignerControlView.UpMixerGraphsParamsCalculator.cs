@@ -116,7 +116,7 @@ namespace PRIRORA.GUIFramework.Assigner
 					// input 5, maximum 10, height 100 and thickness 5, the offset is 5*95/10 =
 					// 47.5.
 					var offset = (_biasViewModel.InputValid ==
-					              InputValidity.Valid
+					              InputValidity.InputValid
 						? _biasViewModel.Value.InputValue : 0.5)*(_offsetMinValue - barRadius)/maxValue;
 
 					// Clamping keeps the bar inside 0 to height minus thickness.
@@ -152,7 +152,7 @@ namespace PRIRORA.GUIFramework.Assigner
 
 				// An invalid output uses 10, which gives the narrowest bar, equal to the bar
 				// thickness.
-				var val = _divergenceViewModel.OutputValid == OutputValidity.Valid
+				var val = _divergenceViewModel.OutputValid == OutputValidity.OutputValid
 					? Math.Abs(_divergenceViewModel.Value.ControlPosition)
 					: VALID_PARAM;
 

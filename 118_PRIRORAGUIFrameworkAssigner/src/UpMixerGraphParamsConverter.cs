@@ -1,4 +1,5 @@
 using System;
+using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.GUIFramework.Assigner
@@ -67,7 +68,7 @@ namespace PRIRORA.GUIFramework.Assigner
                 // This also prevents a division by zero below.
                 if (Math.Abs(panDisplayParams.Height - height) > alpha && max != minDim)
                 {
-                    var value = panVm.InputValid == InputValidity.Valid ? panVm.Value.InputValue : 0.5;
+                    var value = panVm.InputValid == InputValidity.InputValid ? panVm.Value.InputValue : 0.5;
                     // For example, with height 100, tlW 5, max 10 and value 5, the offset is 5 ×
                     // 95 / 10 = 47.5.
                     var yOffset = value * (height - tlW) / max;
@@ -93,12 +94,12 @@ namespace PRIRORA.GUIFramework.Assigner
 
 
                 // Invalid output makes divergence 0, so the marker spans the full width.
-                var divergence = defaultWidth - (dimensionsVm.OutputValid != OutputValidity.Valid ? defaultWidth : Math.Abs(dimensionsVm.Value.ControlPosition));
+                var divergence = defaultWidth - (dimensionsVm.OutputValid != OutputValidity.OutputValid ? defaultWidth : Math.Abs(dimensionsVm.Value.ControlPosition));
                 panDisplayParams.Inverted = false;
                 // This reduces to |ControlPosition| × (width − tlW) / 10 + tlW. For example, with
                 // width 200, tlW 5 and position 5, the width is 5 × 195 / 10 + 5 = 102.5.
                 panDisplayParams.Width = Math.Abs(defaultWidth - divergence) * (width - tlW) / defaultWidth + tlW;
-                panDisplayParams.HorizontalLimit = dimensionsVm.InputValid == InputValidity.Valid
+                panDisplayParams.HorizontalLimit = dimensionsVm.InputValid == InputValidity.InputValid
                     ? (panDisplayParams.Width - tlW) / 2
                     : 0;
                 if (Math.Abs(panDisplayParams.Width - width) > alpha && defaultWidth != minDim)

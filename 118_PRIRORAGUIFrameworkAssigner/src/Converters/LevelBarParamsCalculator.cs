@@ -94,8 +94,8 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
         /// </summary>
         private void Recalculate()
         {
-            var inputValid = InputValidity.Unknown;
-            var outputValid = OutputValidity.Unknown;
+            var inputValid = InputValidity.InputValidUnknown;
+            var outputValid = OutputValidity.OutputValidUnknown;
             double barWidthProportion = 0;
             double zeroPosition = 0;
             var barIsAtZero = false;
@@ -110,7 +110,7 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
 
                 // When output is not valid, the bar values stay at 0, false and null, while the
                 // validity states are still reported.
-                if (outputValid == OutputValidity.Valid)
+                if (outputValid == OutputValidity.OutputValid)
                 {
                     barWidthProportion = CalculatePositionProportion(viewModel.Value);
                     zeroPosition = CalculateZeroProportion(viewModel.Value);

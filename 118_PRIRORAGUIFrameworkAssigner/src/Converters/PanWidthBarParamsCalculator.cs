@@ -1,3 +1,4 @@
+using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using System;
 using NetworkTypes = PRIRORA.NetworkTypes;
@@ -84,7 +85,7 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
         private void CoreRecalcParams()
         {
             // Default values:
-            NetworkTypes.OutputValidity panOutputValid = NetworkTypes.OutputValidity.Invalid;
+            NetworkTypes.OutputValidity panOutputValid = NetworkTypes.OutputValidity.OutputInvalid;
             // When the pan is invalid or missing, the values are centred with no width. For
             // example, the position is 0.5 with a width proportion of 0.
             double panPosition = 0.5;
@@ -97,14 +98,14 @@ namespace PRIRORA.GUIFramework.Assigner.Converters
             {
                 panOutputValid = _panVm.OutputValid;
                 //panner position value based on display min/max on graph
-                if (panOutputValid == NetworkTypes.OutputValidity.Valid)
+                if (panOutputValid == NetworkTypes.OutputValidity.OutputValid)
                 {
                     panPosition = GetValueFromControlPosition(_panVm.Value);
                     panAtCentre = IsAtCentre(_panVm.Value);
 
                     // The width is used only when the pan is valid too. A valid width with an
                     // invalid pan still gives a proportion of 0.
-                    panActive = _widthVm != null && _widthVm.OutputValid == NetworkTypes.OutputValidity.Valid;
+                    panActive = _widthVm != null && _widthVm.OutputValid == NetworkTypes.OutputValidity.OutputValid;
                     if (panActive)
                     {
                         widthProportion = GetWidthFromControlPosition(_widthVm.Value);

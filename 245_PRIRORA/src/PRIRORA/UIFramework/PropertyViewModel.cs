@@ -24,14 +24,14 @@ namespace PRIRORA.UIFramework
         protected PropertyViewModel()
         {
             SetToDefault = CommandHelper.DoNothingCommand;
-            // This sets the starting input validity to Show, because no setter exists yet.
+            // This sets the starting input validity to InputInvalid (show only), because no setter exists yet.
             RefreshProperties();
         }
 
         /// <summary>
         /// The callback used to make a change to the property 'value' - in fact, this is what makes any 'sending' 
         /// actually happen - typically a call to the BindingData-object of the model. Subclasses will setup this themselves.
-        /// The local input validity will be set to "Set" if this is provided.
+        /// The local input validity will be set to InputValid if this is provided.
         /// </summary>
         public Action<TValue> RequestSetValue
         {
@@ -78,7 +78,7 @@ namespace PRIRORA.UIFramework
                 // check and the call.
                 Action<TValue> newValueSetter = RequestSetValue;
                 //only set if we are writable, so that internal set-requests doesn't trigger data-bindings
-                if(newValueSetter != null && InputValidity == InputValidity.Set)
+                if(newValueSetter != null && InputValidity == InputValidity.InputValid)
                 {
                     // The stored value is not changed here; it changes only when Display is
                     // called, typically after the request has been applied.
@@ -143,7 +143,7 @@ namespace PRIRORA.UIFramework
         {
             // Input is writable only while a setter exists; Value and SetToDefault both depend on
             // this.
-            LocalInputValidity = (RequestSetValue != null ? InputValidity.Set : InputValidity.Show);
+            LocalInputValidity = (RequestSetValue != null ? InputValidity.InputValid : InputValidity.InputInvalid);
             Func<TValue> getDefault = GetDefaultValue;
             if(getDefault == null)
                 SetToDefault = CommandHelper.DoNothingCommand;
@@ -153,8 +153,8 @@ namespace PRIRORA.UIFramework
                 // even if GetDefaultValue is later replaced, until RefreshProperties runs again.
                 SetToDefault = new AttachedCommandBehavior.SimpleCommand
                 {
-                    CanExecuteDelegate = parameter => (InputValidity == InputValidity.Set),
-                    ExecuteDelegate = parameter => (Value = getDefault())
+                    CanExecuteDelegate = parameter => (InputValidity == InputValidity.InputValid),
+                    ExecuteDelegate = parameter => Value = getDefault()
                 };
             }
         }

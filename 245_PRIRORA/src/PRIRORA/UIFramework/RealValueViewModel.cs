@@ -5,8 +5,8 @@ using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Input;
 using AttachedCommandBehavior;
+using PRIRORA.GUIUtils;
 using PRIRORA.GUIUtils.HelperClasses;
-using PRIRORA.GUIUtils.ModelData;
 using PRIRORA.GUIUtils.Validation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -641,7 +641,7 @@ namespace PRIRORA.UIFramework
 		{
 			// Input is refused while this model or any ancestor is Invalid. The touch-sense
 			// callback is not sent in that case either.
-			if ( InputValidity != InputValidity.Invalid )
+			if ( InputValidity != InputValidity.InputInvalid )
 			{
 				// Resets the delta accumulator so each touch starts counting from 0.
 				_absoluteControlPosition = 0.0;

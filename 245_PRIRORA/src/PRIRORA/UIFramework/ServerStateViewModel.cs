@@ -9,9 +9,9 @@ namespace PRIRORA.UIFramework
 	/// </summary>
 	public abstract class ServerStateViewModel : ViewModel
 	{
-		private InputValidity _localInputValidity = InputValidity.Valid;
-		private InputValidity _parentInputValidity = InputValidity.Valid;
-		private InputValidity _inputValidity = InputValidity.Valid;
+		private InputValidity _localInputValidity = InputValidity.InputValid;
+		private InputValidity _parentInputValidity = InputValidity.InputValid;
+		private InputValidity _inputValidity = InputValidity.InputValid;
 
 		protected ServerStateViewModel()
 		{
@@ -79,10 +79,10 @@ namespace PRIRORA.UIFramework
 
 		private void UpdateValidityState()
 		{
-			InputValidity = (_localInputValidity == InputValidity.Valid)
-						 && (_parentInputValidity == InputValidity.Valid)
-						  ? InputValidity.Valid
-						  : InputValidity.Invalid;
+			InputValidity = (_localInputValidity == InputValidity.InputValid)
+						 && (_parentInputValidity == InputValidity.InputValid)
+						  ? InputValidity.InputValid
+						  : InputValidity.InputInvalid;
 		}
 
 		/// <summary>

@@ -42,11 +42,11 @@ namespace PRIRORA.UIFramework.Assigner
                     return;
                 outputValid = value;
                 OnPropertyChanged(nameof(OutputValid));
-                OutputValidChanged?.Invoke(this, EventArgs.Empty);
+                OutputValidityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler OutputValidChanged;
+        public event EventHandler OutputValidityChanged;
 
         /// <summary>The input validity of the last prepare.</summary>
         public InputValidity InputValid
@@ -58,8 +58,11 @@ namespace PRIRORA.UIFramework.Assigner
                     return;
                 inputValid = value;
                 OnPropertyChanged(nameof(InputValid));
+                InputValidityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        public event EventHandler InputValidityChanged;
 
         /// <summary>The colour of the assigned function.</summary>
         public LedColourType MainColour
@@ -71,8 +74,11 @@ namespace PRIRORA.UIFramework.Assigner
                     return;
                 mainColour = value;
                 OnPropertyChanged(nameof(MainColour));
+                MainColourChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        public event EventHandler MainColourChanged;
 
         /// <summary>The longest legend of the assigned function.</summary>
         public string LongFunctionLegend

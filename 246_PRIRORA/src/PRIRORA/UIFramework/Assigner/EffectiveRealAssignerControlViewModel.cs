@@ -76,7 +76,7 @@ namespace PRIRORA.UIFramework.Assigner {
 
 			// The difference flag is kept only while output is valid from the server; any other
 			// validity clears it.
-			if (e.OutputValid != OutputValidity.ValidFromServer) {
+			if (e.OutputValid != OutputValidity.OutputValid) {
 				EffectiveValueDiffers = false;
 			}
 
@@ -86,7 +86,7 @@ namespace PRIRORA.UIFramework.Assigner {
 				ApplyRealPrepareData(EffectiveValue, realE, PreferredLaw);
 			}
 
-			((ServerStateViewModel)EffectiveValue).LocalInputValidity = InputValidity.ValueOnly;
+			((ServerStateViewModel)EffectiveValue).LocalInputValidity = InputValidity.InputInvalid;
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace PRIRORA.UIFramework.Assigner {
 			base.HandleDisplay(e);
 			// Without server-valid output the effective value and difference flag are left as they
 			// were.
-			if (OutputValid != OutputValidity.ValidFromServer) {
+			if (OutputValid != OutputValidity.OutputValid) {
 				return;
 			}
 			double? effectiveValue;

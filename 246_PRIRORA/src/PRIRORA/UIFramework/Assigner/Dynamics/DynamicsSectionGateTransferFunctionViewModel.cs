@@ -139,15 +139,15 @@ namespace PRIRORA.UIFramework.Assigner.Dynamics
         protected void UpdateGraphOutputValidity()
         {
             GraphOutputValidity = thresholdVm != null &&
-                                      thresholdVm.OutputValid == OutputValidity.Valid ||
+                                      thresholdVm.OutputValid == OutputValidity.OutputValid ||
                                   kneeVm != null &&
-                                      kneeVm.OutputValid == OutputValidity.Valid ||
+                                      kneeVm.OutputValid == OutputValidity.OutputValid ||
                                   depthVm != null &&
-                                      depthVm.OutputValid == OutputValidity.Valid ||
+                                      depthVm.OutputValid == OutputValidity.OutputValid ||
                                   ratioVm != null &&
-                                      ratioVm.OutputValid == OutputValidity.Valid
-                ? OutputValidity.Valid
-                : OutputValidity.Invalid;
+                                      ratioVm.OutputValid == OutputValidity.OutputValid
+                ? OutputValidity.OutputValid
+                : OutputValidity.OutputInvalid;
         }
 
         /// <summary>
@@ -202,17 +202,17 @@ namespace PRIRORA.UIFramework.Assigner.Dynamics
         {
             // Each handler passes only its own named argument, so the calculator gets one changed
             // value per event.
-            GateGraphCalculator.SetValues(thresholdDb: ThresholdRealVm.Value.InputValue);
+            GateGraphCalculator.SetValues(threshold: ThresholdRealVm.Value.InputValue);
         }
 
         private void OnKneeChanged(object sender, EventArgs e)
         {
-            GateGraphCalculator.SetValues(kneeDb: KneeRealVm.Value.InputValue);
+            GateGraphCalculator.SetValues(knee: KneeRealVm.Value.InputValue);
         }
 
         private void OnDepthChanged(object sender, EventArgs e)
         {
-            GateGraphCalculator.SetValues(depthDb: DepthRealVm.Value.InputValue);
+            GateGraphCalculator.SetValues(range: DepthRealVm.Value.InputValue);
         }
 
         private void OnRatioChanged(object sender, EventArgs e)
@@ -220,7 +220,7 @@ namespace PRIRORA.UIFramework.Assigner.Dynamics
             UpdateEffectiveRatio();
             // The calculator gets the raw ratio together with the invert flag, not the mirrored
             // EffectiveRatio.
-            GateGraphCalculator.SetValues(ratio: RatioRealVm.Value.InputValue);
+            GateGraphCalculator.SetValues(slope: RatioRealVm.Value.InputValue);
         }
 
         private void OnInvertModeChanged(object sender, EventArgs e)
