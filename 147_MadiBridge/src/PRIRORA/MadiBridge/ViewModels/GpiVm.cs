@@ -4,7 +4,6 @@ using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;
-using PRIRORA.UIFramework.Commands;
 
 namespace PRIRORA.MadiBridge.ViewModels
 {

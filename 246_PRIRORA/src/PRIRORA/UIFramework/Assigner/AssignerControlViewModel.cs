@@ -42,11 +42,11 @@ namespace PRIRORA.UIFramework.Assigner
                     return;
                 outputValid = value;
                 OnPropertyChanged(nameof(OutputValid));
-                OutputValidChanged?.Invoke(this, EventArgs.Empty);
+                OutputValidityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler OutputValidChanged;
+        public event EventHandler OutputValidityChanged;
 
         /// <summary>The input validity of the last prepare.</summary>
         public InputValidity InputValid
