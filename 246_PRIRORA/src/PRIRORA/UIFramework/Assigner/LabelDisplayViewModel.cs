@@ -61,7 +61,8 @@ namespace PRIRORA.UIFramework.Assigner
         {
             if (lastValue == null)
                 return;
-            Value = DisplayStringGenerator.FullDisplayString(lastValue, lastPrepare, maxLabelLength) ?? string.Empty;
+            // The limit holds for the text with or without units.
+            Value = DisplayStringGenerator.BuildValueDisplayString(lastValue, lastPrepare, maxLabelLength, maxLabelLength).ToString() ?? string.Empty;
         }
     }
 }
