@@ -2,9 +2,9 @@ namespace PRIRORA.UIFramework.Assigner
 {
     /// <summary>
     /// A labelled LED (a route button with its name): the LED view model it is given and a label,
-    /// built together in one scope.
+    /// built together in one scope. The label is its child, destroyed when its container unloads.
     /// </summary>
-    public class LabelLedViewModel : ViewModel
+    public class LabelLedViewModel : ContainerViewModel
     {
         public LabelLedViewModel(IHasBoolLedStateAndMainColour led)
         {
