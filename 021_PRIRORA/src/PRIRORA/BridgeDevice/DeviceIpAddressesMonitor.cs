@@ -28,7 +28,7 @@ namespace PRIRORA.BridgeDevice
             configuredDeviceDetector.DeviceConfigurationChanged += FindToolbox;
             // Handlers are attached before the dictionary is built, so an event raised during
             // construction would find it null.
-            windowCollection = new DeviceFunctionsDictionaryBuilder<DeviceIpAddressesAssignerFunction>(name, AssignerRegularity.Always).BuildFunctions(ReduceProcess);
+            windowCollection = new DeviceFunctionsDictionaryBuilder<DeviceIpAddressesAssignerFunction>(name, AssignerRegularity.PerBlacklightCard).BuildFunctions(ReduceProcess);
         }
 
         private DeviceIpAddressesAssignerFunction ReduceProcess(FunctionId nameToken)

@@ -18,7 +18,7 @@ namespace PRIRORA.BridgeDevice
     {
         private string generatorList;
 
-        private const AssignerRegularity managerList = AssignerRegularity.Always;
+        private const AssignerRegularity managerList = AssignerRegularity.PerBlacklightCard;
 
         private readonly Dictionary<int, DevicePsuStatusesAssignerFunction> windowCollection;
 

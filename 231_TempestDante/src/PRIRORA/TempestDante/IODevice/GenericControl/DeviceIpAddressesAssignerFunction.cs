@@ -15,12 +15,12 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		/// <param name="functionId">The IPAS function id for this assigner function.</param>
 		public DeviceIpAddressesAssignerFunction(FunctionId functionId)
 			: base(functionId,
-			       DisplayAs.Text,
+			       DisplayAs.DisplayAsStringList,
 			       null,
-			       InputValidity.Invalid,
-			       OutputValidity.ValidEmpty,
-			       DisplayUnits.None,
-			       LedColourType.Default,
+			       InputValidity.InputInvalid,
+			       OutputValidity.OutputValid,
+			       DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet,
 			       true)
 		{
 		}
@@ -71,8 +71,9 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 
 		private void HandleControllerChange()
 		{
-			// With no device the output is valid but empty rather than invalid.
-			SetOutputValidity(Device != null ? OutputValidity.Valid : OutputValidity.ValidEmpty, true);
+			// With no device the output is valid but empty rather than invalid (this version's
+			// OutputValidity has no valid-empty value: both are OutputValid).
+			SetOutputValidity(OutputValidity.OutputValid, true);
 		}
 
 		private void Refresh()
