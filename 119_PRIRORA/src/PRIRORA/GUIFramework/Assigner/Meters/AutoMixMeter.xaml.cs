@@ -1,4 +1,3 @@
-using Common;
 using PRIRORA.DisplayUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UIFramework.Assigner;

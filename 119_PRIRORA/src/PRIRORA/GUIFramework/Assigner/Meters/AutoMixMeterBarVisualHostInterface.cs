@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters.MeterVisuals;
-using PRIRORA.GUIFramework.Assigner.VisualCreators;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
@@ -31,7 +30,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         private IHandlesMeterBarUpdates meterBarUpdateHandler;
         private double meterWidth;
         private double currentFill;
-        private MeterDisplayType meterDisplayType = MeterDisplayType.PeakHoldRms;
+        private MeterDisplayType meterDisplayType = MeterDisplayType.PathAutoMix;
 
         // Needs to be created before any MetersVisualCreator singleton functions are called by static constructor of derived classes
         static AutoMixMeterBarVisualHostInterface()

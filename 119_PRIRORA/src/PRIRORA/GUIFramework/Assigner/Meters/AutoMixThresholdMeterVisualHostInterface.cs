@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.GUIFramework.Assigner.Meters.MeterVisuals;
-using PRIRORA.GUIFramework.Assigner.VisualCreators;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;

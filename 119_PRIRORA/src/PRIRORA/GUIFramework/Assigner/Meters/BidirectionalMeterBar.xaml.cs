@@ -102,7 +102,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             if (s_refreshTimer == null)
             {
                 s_refreshTimer = new DispatcherTimer(DispatcherPriority.Send);
-                s_refreshTimer.Interval = TimeSpan.FromMilliseconds(MeterSettings.METER_UPDATE_MS);
+                s_refreshTimer.Interval = TimeSpan.FromMilliseconds(MeterSettings.MeterUpdateMs);
                 s_refreshTimer.IsEnabled = true;
             }
         }
@@ -119,7 +119,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             UpdateMeterDisplay();
         }
 
-        private double displayType = (double)MeterDisplayType.METER_PEAK;
+        private double displayType = (double)MeterDisplayType.BiDirectional;
         private double meterDbValue = 0;
         /// <summary>
         /// Of all entries, keeps the dB value with the largest magnitude and its sign. Raw values

@@ -35,7 +35,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 
 
         public static readonly DependencyProperty DisplayTypeProperty =
-            DependencyProperty.Register("DisplayType", typeof(MeterDisplayType), typeof(CompressorMeterBar), new PropertyMetadata(MeterDisplayType.HalfPeakHold, OnDisplayTypeChanged));
+            DependencyProperty.Register("DisplayType", typeof(MeterDisplayType), typeof(CompressorMeterBar), new PropertyMetadata(MeterDisplayType.CompressorSmall, OnDisplayTypeChanged));
 
         #endregion
 

@@ -21,7 +21,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         /// <summary>
         /// Defines which direction relative to '0' that decibel scale goes (positive values)
         /// </summary>
-        MeterDisplayType m_displayType = MeterDisplayType.DB_POS_DISPLAY_DIRECTION;
+        MeterDisplayType m_displayType = MeterDisplayType.Fenledex;
 
         private const double INIT_DISPLAY_FENLEDEX_DB_VAL = 0;
         private const double INIT_DISPLAY_FS_DB_VAL = -120;
@@ -181,8 +181,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
             mb.m_fsMode = mb.FsMode;
             // Full-scale readings are at or below 0 dB, so the scale runs negative with a floor of
             // -120; FENLEDEX readings run positive from a floor of 0.
-            mb.m_displayType = mb.m_fsMode ? MeterDisplayType.DB_NEG_DISPLAY_DIRECTION :
-                MeterDisplayType.DB_POS_DISPLAY_DIRECTION;
+            mb.m_displayType = mb.m_fsMode ? MeterDisplayType.FenledexFs :
+                MeterDisplayType.Fenledex;
             mb.m_floorDB = mb.m_fsMode ? INIT_DISPLAY_FS_DB_VAL : INIT_DISPLAY_FENLEDEX_DB_VAL;
             // Only the floor changes here; the shown level keeps its old value until the next tick
             // recomputes it against the new floor.

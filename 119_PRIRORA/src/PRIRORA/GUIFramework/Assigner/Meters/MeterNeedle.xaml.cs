@@ -9,6 +9,7 @@ using PRIRORA.DisplayUtils.Meters;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.NetworkTypes.Enums.Displays;
+using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
 
 namespace PRIRORA.GUIFramework.Assigner.Meters
@@ -51,7 +52,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         {
             InitializeComponent();
 
-            m_signalLevel = new MeteredValue() { ConversionMethod = MeteredValue.SlotValueConversionMethod.Signal };
+            m_signalLevel = new MeteredValue() { ConversionMethod = MeteredValue.SlotValueConversionMethod.LinearToDb };
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             IsVisibleChanged += OnIsVisibleChanged;

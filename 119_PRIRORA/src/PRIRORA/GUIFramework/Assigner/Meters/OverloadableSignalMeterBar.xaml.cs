@@ -20,7 +20,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         /// <summary>
         /// display type used for all scale calculations of this meter bar
         /// </summary>
-        private const MeterDisplayType DisplayType = MeterDisplayType.InDbs;
+        private const MeterDisplayType DisplayType = MeterDisplayType.SignalOverloadable;
 
         /// <summary>
         /// dB value shown when no signal is present

@@ -45,7 +45,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 
 		public static readonly DependencyProperty LevelMarkerColourProperty =
 			DependencyProperty.Register("LevelMarkerColour", typeof(LedColourType), typeof(PhaseMeter),
-				new PropertyMetadata(LedColourType.Off));
+				new PropertyMetadata(LedColourType.NotSet));
 
 		public static readonly DependencyProperty LevelProportionProperty =
 			DependencyProperty.Register("LevelProportion", typeof(double), typeof(PhaseMeter),
@@ -159,7 +159,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 			// Exact zero is reachable because small readings were snapped to 0 on the tick.
 			if (m_displayVal.Equals(0))
 			{
-				LevelMarkerColour = LedColourType.Off;
+				LevelMarkerColour = LedColourType.NotSet;
 				return;
 			}
 

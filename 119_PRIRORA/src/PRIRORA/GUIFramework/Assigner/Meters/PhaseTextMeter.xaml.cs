@@ -50,7 +50,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 
 		public static readonly DependencyProperty MeterReadingColourProperty =
 			DependencyProperty.Register("MeterReadingColour", typeof(LedColourType), typeof(PhaseTextMeter),
-				new PropertyMetadata(LedColourType.Off));
+				new PropertyMetadata(LedColourType.NotSet));
 
 		public static readonly DependencyProperty PositiveColourProperty =
 			DependencyProperty.Register("PositiveColour", typeof(LedColourType), typeof(PhaseTextMeter),
@@ -133,7 +133,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 
 			if (m_displayVal.Equals(0))
 			{
-				MeterReadingColour = LedColourType.Off;
+				MeterReadingColour = LedColourType.NotSet;
 				return;
 			}
 

@@ -10,7 +10,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 {
 	public class ProgressMeterBar : MeterBarControl
 	{
-		protected const MeterDisplayType DisplayType = MeterDisplayType.Progress;
+		protected const MeterDisplayType DisplayType = MeterDisplayType.BlitsProgressBar;
 		private const double DefaultDisplayMilliseconds = 0.0;
 
 		/// <summary>

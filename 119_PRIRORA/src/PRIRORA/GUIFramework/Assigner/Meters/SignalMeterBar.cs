@@ -255,7 +255,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         {
             // Short matches the false default of LargeScale, whose change callback does not run
             // for the default value.
-            m_signalLevel.SetMeterDisplayType(MeterDisplayType.Short);
+            m_signalLevel.SetMeterDisplayType(MeterDisplayType.SignalSmall);
 
             this.InitializeComponent();
         }
@@ -378,7 +378,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         /// </summary>
         private void OnMeterScaleChanged()
         {
-            m_signalLevel.SetMeterDisplayType(LargeScale ? MeterDisplayType.Long : MeterDisplayType.Short);
+            m_signalLevel.SetMeterDisplayType(LargeScale ? MeterDisplayType.SignalLarge : MeterDisplayType.SignalSmall);
             UpdateSignalMeterFill();
         }
 

@@ -40,8 +40,8 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         {
             PriroraAssert.Assert(signal != null);
 
-            // Starts as PeakClassic until a display type is set.
-            this.updater = new SignalMeterBarUpdater(MeterDisplayType.PeakClassic);
+            // Starts as SignalSmall until a display type is set.
+            this.updater = new SignalMeterBarUpdater(MeterDisplayType.SignalSmall);
             this.renderers = new SignalMeterRenderObjectSupplier();
 
             // The updater and the renderer supplier must exist before this call, because the

@@ -65,7 +65,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
         }
 
         public TextMeter()
-                : this(new MeteredValue() { NullValue = -140, ConversionMethod = MeteredValue.SlotValueConversionMethod.Proportional, CombinationMethod = MeteredValue.MultiSlotCombinationMethod.Maximum }) { }
+                : this(new MeteredValue() { NullValue = -140, ConversionMethod = MeteredValue.SlotValueConversionMethod.None, CombinationMethod = MeteredValue.MultiSlotCombinationMethod.Max }) { }
 
         public Thickness MeterBorderThickness
         {

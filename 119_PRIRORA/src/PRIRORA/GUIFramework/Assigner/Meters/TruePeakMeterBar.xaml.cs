@@ -5,6 +5,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
 using PRIRORA.MeterSlotsLib;
+using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform;
 using PRIRORA.UtilsLib.Ranges;
 
@@ -18,7 +19,7 @@ namespace PRIRORA.GUIFramework.Assigner.Meters
 		/// <summary>
 		/// The type of scale that is displayed.
 		/// </summary>
-		private const MeterDisplayType ScaleType = MeterDisplayType.TruePeakDecibelsFullScale;
+		private const MeterDisplayType ScaleType = MeterDisplayType.TruePeak;
 
 		//--
 		// DependencyProperty names

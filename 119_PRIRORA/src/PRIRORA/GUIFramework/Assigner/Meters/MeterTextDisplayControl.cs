@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace PRIRORA.GUIFramework.Assigner.Meters
+{
+    public class MeterTextDisplayControl : UserControl
+    {
+    }
+}
