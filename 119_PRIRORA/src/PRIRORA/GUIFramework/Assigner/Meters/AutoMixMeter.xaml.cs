@@ -1,3 +1,4 @@
+using Common;
 using PRIRORA.DisplayUtils;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.UIFramework.Assigner;

@@ -1,4 +1,9 @@
+using CxTableIniFile;
+using PRIRORA.Controls.Platform;
+using PRIRORA.GUIFramework.Assigner.MeterAssigner;
 using PRIRORA.GUIFramework.Assigner.Meters;
+using PRIRORA.GUIFramework.Assigner.Meters.Modal;
+using PRIRORA.GUIFramework.Common;
 using PRIRORA.WpfCustomControls;
 using System;
 using System.Windows;

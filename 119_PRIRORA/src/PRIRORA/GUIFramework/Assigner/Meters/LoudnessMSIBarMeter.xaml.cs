@@ -1,5 +1,7 @@
 using static PRIRORA.DisplayUtils.MeterFormatConverter;
+using PRIRORA.GUIFramework.Assigner.Meters.GUIUtils;
 using PRIRORA.MeterSlotsLib;
+using PRIRORA.MeterSlotsLib.AssignerMeterAppl;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.WpfCustomControls;
