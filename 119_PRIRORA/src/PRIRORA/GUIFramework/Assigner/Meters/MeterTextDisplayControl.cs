@@ -1,8 +1,0 @@
-using System.Windows.Controls;
-
-namespace PRIRORA.GUIFramework.Assigner.Meters
-{
-    public class MeterTextDisplayControl : UserControl
-    {
-    }
-}
