@@ -203,5 +203,46 @@ namespace PRIRORA.Tests.AudioEngine
                 Assert.Equal(1, dsp.Connection.DiagCounters.NumRxMessagesIgnored);
             }
         }
+        [Fact]
+        public void DspCpuTemperaturesReachTheHardwareMonitorBySensorIndex()
+        {
+            using (var dsp = new Dsp())
+            {
+                var handler = (DspHardwareMonitorMessageHandler)Activator.CreateInstance(typeof(DspHardwareMonitorMessageHandler),
+                    BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dsp.Connection }, null);
+                Dictionary<int, float> temps = null;
+                var received = new AutoResetEvent(false);
+                handler.DspCpuTempsRecvd += (sender, args) =>
+                {
+                    temps = args.IntFloatDictionaryValue;
+                    received.Set();
+                };
+                dsp.Connect();
+
+                // The SFP status (66), four threshold sets and one module's current, maximum and
+                // minimum readings, is read through before the temperatures (40) arrive.
+                var sfp = new MemoryStream();
+                var sfpWriter = new BinaryWriter(sfp);
+                for (int i = 0; i < 16; i++) sfpWriter.Write(1f);
+                sfpWriter.Write(1);
+                for (int i = 0; i < 3; i++)
+                {
+                    sfpWriter.Write(false);
+                    for (int j = 0; j < 4; j++) sfpWriter.Write(2f);
+                }
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                writer.Write(2);
+                writer.Write(41.5f);
+                writer.Write(77f);
+                foreach (byte[] frame in new[] { Frame(66, sfp.ToArray()), Frame(40, body.ToArray()) })
+                {
+                    dsp.Stream.Write(frame, 0, frame.Length);
+                }
+
+                Assert.True(received.WaitOne(5000));
+                Assert.Equal(new Dictionary<int, float> { { 0, 41.5f }, { 1, 77f } }, temps);
+            }
+        }
     }
 }

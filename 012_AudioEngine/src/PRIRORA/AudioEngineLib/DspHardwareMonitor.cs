@@ -21,13 +21,13 @@ namespace PRIRORA.AudioEngineLib
             string dspName = connection.DisplayName;
             NotificationStrings dashNotificationStrings = new NotificationStrings()
             {
-                {NotificationSeverity.Healthy, dspName + " temperature is normal"},
+                {NotificationSeverity.Normal, dspName + " temperature is normal"},
                 {NotificationSeverity.Warning, dspName + " temperature is high"},
-                {NotificationSeverity.Alarm, dspName + " temperature is very high"}
+                {NotificationSeverity.Error, dspName + " temperature is very high"}
             };
             StatusMessageNotifier statusMsg = new StatusMessageNotifier(
                 new List<NotificationFilter> {
-                    new FrameNotificationFilter(FrameOperation.FrameMean),
+                    new FrameNotificationFilter(FrameOperation.Mean),
                     new HysteresisNotificationFilter(0.2f),
                     new QuietingNotificationFilter(180),
                 }, dashNotificationStrings);
@@ -35,7 +35,7 @@ namespace PRIRORA.AudioEngineLib
 
             LogHardwareHealthNotifier logMessage = new LogHardwareHealthNotifier(
                 new List<NotificationFilter> {
-                    new FrameNotificationFilter(FrameOperation.FrameMean),
+                    new FrameNotificationFilter(FrameOperation.Mean),
                     new HysteresisNotificationFilter(0.2f),
                     new QuietingNotificationFilter(60),
                 }, dashNotificationStrings);

@@ -17,8 +17,8 @@ namespace PRIRORA.AudioEngineLib
         #region Internal Constructors
         internal DspHardwareMonitorMessageHandler(Connection connection)
         {
-            connection.ReplaceVector(RxCmd.DspCpuTempsRecvd, OnDspCpuTempsMessage);
-            connection.ReplaceVector(RxCmd.SfpStatus, OnSfpStatusMessage);
+            connection.AddActivator(RxCmd.DspCpuTempsRecvd, OnDspCpuTempsMessage);
+            connection.AddActivator(RxCmd.SfpStatus, OnSfpStatusMessage);
         }
         #endregion Internal Constructors
 
@@ -34,10 +34,10 @@ namespace PRIRORA.AudioEngineLib
                 thresholds[thresholdIndex].LowWarning = payload.NavigateTextFile();
             }
             int tempCount = payload.BatchBuildGroup();
-            FunctionOptions[] currentSfpData = new FunctionOptions[tempCount];
+            ResourceLoader[] currentSfpData = new ResourceLoader[tempCount];
             for (int tempIndex = 0; tempIndex < tempCount; tempIndex++)
             {
-                currentSfpData[tempIndex] = new FunctionOptions
+                currentSfpData[tempIndex] = new ResourceLoader
                 {
                     SfpPresent = !payload.SearchPath(),
                     Vcc = payload.NavigateTextFile(),
@@ -47,10 +47,10 @@ namespace PRIRORA.AudioEngineLib
                 };
             }
 
-            FunctionOptions[] maxSfpData = new FunctionOptions[tempCount];
+            ResourceLoader[] maxSfpData = new ResourceLoader[tempCount];
             for (int tempIndex = 0; tempIndex < tempCount; tempIndex++)
             {
-                maxSfpData[tempIndex] = new FunctionOptions
+                maxSfpData[tempIndex] = new ResourceLoader
                 {
                     SfpPresent = !payload.SearchPath(),
                     Vcc = payload.NavigateTextFile(),
@@ -60,10 +60,10 @@ namespace PRIRORA.AudioEngineLib
                 };
             }
 
-            FunctionOptions[] minSfpData = new FunctionOptions[tempCount];
+            ResourceLoader[] minSfpData = new ResourceLoader[tempCount];
             for (int tempIndex = 0; tempIndex < tempCount; tempIndex++)
             {
-                minSfpData[tempIndex] = new FunctionOptions
+                minSfpData[tempIndex] = new ResourceLoader
                 {
                     SfpPresent = !payload.SearchPath(),
                     Vcc = payload.NavigateTextFile(),

@@ -11,7 +11,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         /// The LED index is one-based: pair driver index 0 shows at function index 1.
         /// </summary>
         public AssistantConverter(AssignerRegularity regularity, int instance, RedundantMadiPortPairDriver pairDriver, string namePrefix = "")
-            : base(string.Concat(namePrefix, "CardRedundantPairStatus"), regularity, instance, pairDriver.Index + 1, DisplayAs.Led, LedValueEventArgs.Off)
+            : base(string.Concat(namePrefix, "CardRedundantPairStatus"), regularity, instance, pairDriver.Index + 1, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
             portPair = pairDriver;
             // The handler keeps this function alive as long as the pair driver lives, since

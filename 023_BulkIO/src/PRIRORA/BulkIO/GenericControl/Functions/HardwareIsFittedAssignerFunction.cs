@@ -25,7 +25,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         /// <param name="functionId">The id of this function.</param>
         /// <param name="hardware">The hardware object.</param>
         public HardwareIsFittedAssignerFunction(FunctionId functionId, HardwareObject hardware)
-            : base(functionId, DisplayAs.Led, ledState(hardware))
+            : base(functionId, DisplayAs.DisplayAsSwitch, ledState(hardware))
         {
             this.hardware = hardware;
 

@@ -28,7 +28,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         /// </param>
         public RedundancyAssignerFunction(FunctionId functionId, IHasRedundancy redundantComponent)
             : base(functionId,
-                DisplayAs.Text,
+                DisplayAs.DisplayAsString,
                 null)
         {
             // Assigned before subscribing and the first send, because the handler and

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 
 namespace PRIRORA.BulkIO.GenericControl.Functions
 {
