@@ -45,6 +45,8 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
 
             public SeverityTraceSource Trace { get; } = new SeverityTraceSource("SubjectConversionTests");
 
+            public Layers RoutingLayers => Layers.Application;
+
             public Domain ConvertSubjectToDomain(Subject subject) => Convert(subject);
         }
 

@@ -44,6 +44,25 @@ namespace PRIRORA.Routing.Remote
         }
 
         /// <summary>
+        /// Follows a result down while it nests exactly one result, and gives the last one: the
+        /// same result for one that nests none or several.
+        /// </summary>
+        public static RoutingQueryResult GetMostNestedFromLinearTree(this RoutingQueryResult result)
+        {
+            if (result == null)
+            {
+                return null;
+            }
+
+            while (result.Nested != null && result.Nested.Count == 1)
+            {
+                result = result.Nested[0];
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// Lazy: results are parsed on enumeration, and those without a usable address are dropped.
         /// </summary>
         public static IEnumerable<SolraLorAddress> GetAddresses(this IEnumerable<RoutingQueryResult> routingQueryResults)

@@ -29,6 +29,11 @@ namespace PRIRORA.RoutingEngine.ClientServices
         /// <value>The trace.</value>
         SeverityTraceSource Trace { get; }
 
+        /// <summary>
+        /// Gets the routing layers the service listens to.
+        /// </summary>
+        PRIRORA.SolraLor.Layers RoutingLayers { get; }
+
         PRIRORA.SolraLor.Domains.Domain ConvertSubjectToDomain(Subject subject);
     }
 

@@ -20,7 +20,7 @@ namespace PRIRORA.SolraLor.Domains
     [KnownType(typeof(Slot))]
     [KnownType(typeof(Io))]
     [KnownType(typeof(Component))]
-    public abstract class Domain : NetEntity, INetDecoratable, INameable
+    public abstract class Domain : NetEntity, INetDecoratable, INameable, IAddressed
     {
         /// <summary>
         /// The aliasing of a domain that stands for itself.

@@ -9,7 +9,7 @@ namespace PRIRORA.SolraLor.Domains
     /// A node of the network: the top of a tree of domains, addressed by its <see cref="HostID"/>.
     /// </summary>
     [DataContract(Name = "Host")]
-    public sealed class Host : Domain
+    public sealed class Host : Domain, Groups.IGroupable
     {
         [DataMember(Name = "GroupingID")]
         private GroupingID m_groupingId = GroupingID.None;

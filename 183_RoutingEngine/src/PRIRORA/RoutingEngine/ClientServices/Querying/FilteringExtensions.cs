@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying;
 
@@ -13,7 +15,7 @@ public static class FilteringExtensions
         {
             RoutingAssignerArgs.IoStyle ioStyle = domain.Address.IOStyle;
             // The first domain's style becomes the reference; any later style that differs makes
-            // the result NotDefined.
+            // the result None.
             if (hashSet.Count == 0)
             {
                 hashSet.Add(ioStyle);
@@ -21,16 +23,34 @@ public static class FilteringExtensions
 
             if (!hashSet.Contains(ioStyle))
             {
-                return RoutingAssignerArgs.IoStyle.NotDefined;
+                return RoutingAssignerArgs.IoStyle.None;
             }
         }
 
-        // An empty input or any style other than Io falls through to Slot.
-        if (!hashSet.Contains(RoutingAssignerArgs.IoStyle.Io))
+        // An empty input has no style.
+        return hashSet.FirstOrDefault();
+    }
+
+    /// <summary>
+    /// Whether the domain stands in the domains manager, under its own address or as the domain
+    /// it is aliasing.
+    /// </summary>
+    public static bool FilterAliasedIn(this Domain domain, DomainsManager domains)
+    {
+        if (domain == null)
         {
-            return RoutingAssignerArgs.IoStyle.Slot;
+            return false;
         }
 
-        return RoutingAssignerArgs.IoStyle.Io;
+        return domains.GetDomain(domain.Address) != null
+               || (domain.Aliasing != Domain.NoAlias && domains.GetDomain(domain.Aliasing) != null);
+    }
+
+    /// <summary>
+    /// The domains that stand in the domains manager.
+    /// </summary>
+    public static IEnumerable<Domain> FilterAliasedIn(this IEnumerable<Domain> subjectDomains, DomainsManager domains)
+    {
+        return subjectDomains.Where(domain => domain.FilterAliasedIn(domains));
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
 {
@@ -9,6 +9,20 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     /// </summary>
     public interface IProvidesResultsCache : IEnumerable<RoutingQueryResult>
     {
+        /// <summary>
+        /// Updates the query results that a newly made route passes through.
+        /// </summary>
+        /// <param name="route">The <see cref="Route"/> that was made.</param>
+        /// <returns>The <see cref="RoutingQueryResult"/>s that are updated.</returns>
+        IEnumerable<RoutingQueryResult> UpdateRoutedDomains(Route route);
+
+        /// <summary>
+        /// Updates the query results that an unmade route passed through.
+        /// </summary>
+        /// <param name="route">The <see cref="Route"/> that was unmade.</param>
+        /// <returns>The <see cref="RoutingQueryResult"/>s that are updated.</returns>
+        IEnumerable<RoutingQueryResult> UpdateUnroutedDomains(Route route);
+
         /// <summary>
         /// Updates the query results when a route is known to have the subject with the given name.
         /// </summary>

@@ -5,14 +5,14 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Querying;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying;
 
 public class ManualRoutablesQuery : Query
 {
-	public ManualRoutablesQuery(QuerySubjects subjects, PRIRORA.RoutingEngine.ClientServices.Querying.Router router)
+	public ManualRoutablesQuery(QuerySubjects subjects, IRoutingContext router)
 		: base(subjects, router)
 	{
 	}
@@ -21,8 +21,9 @@ public class ManualRoutablesQuery : Query
 	{
 		List<RoutingQueryResult> list = new List<RoutingQueryResult>();
 		// An explicit address scope bypasses all filters and grouping: every address that resolves
-		// to a domain is returned as is.
-		if (!ReferenceEquals(Filters.AddressingScope, AddressingScope.Any))
+		// to a domain is returned as is. A scope of no addresses (Any, also as a client sends it)
+		// or none set leaves the query unscoped.
+		if (Filters.AddressingScope != null && Filters.AddressingScope.Addresses != null)
 		{
 			Address[] addresses = Filters.AddressingScope.Addresses;
 			for (int i = 0; i < addresses.Length; i++)
@@ -30,15 +31,15 @@ public class ManualRoutablesQuery : Query
 				Domain domain = NetManager.Instance.Domains.GetDomain(addresses[i]);
 				if (domain != null)
 				{
-					RoutingQueryResult routingQueryResult = LineLayoutDriveConverter.CheckComponent(domain, new List<RoutingQueryResult>());
-					DiskTypeDriveConverter.AddCommand(routingQueryResult, domain, base.Subjects);
+					RoutingQueryResult routingQueryResult = QueryResultBuilder.BuildDomainResult(domain, new List<RoutingQueryResult>());
+					QueryResultBuilder.ApplySubjectRouting(routingQueryResult, domain, base.Subjects, base.Router);
 					list.Add(routingQueryResult);
 				}
 			}
 		}
 		else
 		{
-			foreach (object item in ReferenceManagerDriveConverter.CheckComponent(base.Router, GroupingMode, Filters))
+			foreach (object item in base.Router.GetDomainsOrGroups(GroupingMode, Filters))
 			{
 				RoutingQueryResult routingQueryResult2 = BuildResult(item);
 				if (routingQueryResult2 != null)
@@ -77,16 +78,14 @@ public class ManualRoutablesQuery : Query
 		// shown online and complete.
 		return new RoutingQueryResult
 		{
-			Address = Address.FullyMasked,
+			AddressString = Address.FullyMasked.ToString(),
 			DisplayName = domainGroup.Name,
-			IoStyle = RoutingAssignerArgs.IoStyle.NotDefined,
+			IoStyle = IoStyle.None,
 			IsOnline = true,
-			IsCollapsible = !LineLayoutDriveConverter.nameToken,
+			IsCollapsible = !QueryResultBuilder.SuppressCollapsing,
 			IsHidden = false,
-			ArrangementOfNested = IODevice.Arrangement.Explicit,
-			Nested = nestedResults,
-			IsComplete = true,
-			IsRestricted = false
+			Arrangement = NetworkTypes.IODevice.Arrangement.Unspecified,
+			Nested = nestedResults
 		};
 	}
 
@@ -102,7 +101,7 @@ public class ManualRoutablesQuery : Query
 		}
 		// The sample rate is passed as a delegate, so it is only looked up if this filter needs
 		// it.
-		if (!base.Filters.FilterByAudioSampleRate(() => NetManager.Instance.GetGoverningAudioSampleRate(domain)))
+		if (!base.Filters.IsSampleRateCompatible(() => NetManager.Instance.GetCommonAudioSampleRate(new[] { domain })))
 		{
 			return null;
 		}
@@ -115,7 +114,7 @@ public class ManualRoutablesQuery : Query
 		{
 			return null;
 		}
-		if (!base.Filters.FilterByAdditionalQueryFilters(domain))
+		if (!base.Filters.FilterByTags(domain))
 		{
 			return null;
 		}
@@ -138,8 +137,8 @@ public class ManualRoutablesQuery : Query
 				return null;
 			}
 		}
-		RoutingQueryResult result = LineLayoutDriveConverter.CheckComponent(domain, list);
-		DiskTypeDriveConverter.AddCommand(result, domain, base.Subjects);
+		RoutingQueryResult result = QueryResultBuilder.BuildDomainResult(domain, list);
+		QueryResultBuilder.ApplySubjectRouting(result, domain, base.Subjects, base.Router);
 		return result;
 	}
 }

@@ -1,6 +1,6 @@
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.UtilsLib;
 using System;
@@ -20,7 +20,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// </summary>
         /// <param name="subjects">The subject or subjects to query for.</param>
         /// <param name="router">The router instance to be leveraged.</param>
-        protected Query(QuerySubjects subjects, Router router)
+        protected Query(QuerySubjects subjects, IRoutingContext router)
         {
             // Subjects must be present because the filters are built from them in the next steps.
             // The router, by contrast, may be null.
@@ -29,7 +29,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             Subjects = subjects;
             // The filters are created once, from the subjects given here, and are not rebuilt if
             // Subjects is replaced later.
-            queryFilters = new QueryFilters(Subjects);
+            queryFilters = new QueryFilters(Subjects.IOStyle, Subjects.AudioSampleRate);
             Router = router;
         }
         #endregion Constructors
@@ -39,7 +39,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         private QuerySubjects querySubjects;
         private readonly QueryFilters queryFilters;
         private GroupingMode groupingMode;
-        private Router router;
+        private IRoutingContext router;
         #endregion Fields
 
         #region Properties
@@ -66,7 +66,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// <summary>
         /// Gets the router being leveraged by this query.
         /// </summary>
-        protected internal Router Router { get { return router; } private set { router = value; } }
+        protected internal IRoutingContext Router { get { return router; } private set { router = value; } }
 
         /// <summary>
         /// Gets the DomainsManager of the owning router instance.

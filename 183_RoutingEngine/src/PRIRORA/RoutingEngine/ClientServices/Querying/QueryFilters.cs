@@ -4,6 +4,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     using System.Linq;
 
     using SolraLor;
+    using SolraLor.Domains;
 
     using NetworkTypes;
     using NetworkTypes.RoutingAssignerArgs;
@@ -37,8 +38,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
         public QueryFilters(IoStyle ioStyle, SampleRate subjectsSampleRate)
         {
-            // A filter must describe some IO style; NoIO is rejected.
-            PriroraAssert.Assert(ioStyle != IoStyle.NoIO);
+            // A filter must describe some IO style; None is rejected.
+            PriroraAssert.Assert(ioStyle != IoStyle.None);
 
             this.ioStyle = ioStyle;
             this.subjectsSampleRate = subjectsSampleRate;
@@ -149,7 +150,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// </summary>
         public bool FilterByLayer(NetEntity netEntity)
         {
-            return netEntity.Layers.HasAnyFlag(this.LayerFilter);
+            return (netEntity.Layers & this.LayerFilter) != 0;
         }
 
         /// <summary>
@@ -161,7 +162,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         }
 
         /// <summary>
-        /// A null carrier, or a filter of NoCarrier, accepts everything; otherwise the carrier must
+        /// A null carrier, or a filter of None, accepts everything; otherwise the carrier must
         /// carry the queried signal flags.
         /// </summary>
         public bool FilterBySignalCompatibility(ICarriesSignals signalCarrier)
@@ -172,7 +173,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             }
 
             var querySignals = this.CarriedSignals;
-            if (querySignals == Signals.NoCarrier)
+            if (querySignals == Signals.None)
             {
                 return true;
             }
@@ -194,7 +195,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             }
 
             // Only audio queries with a known subject rate are checked; all other cases pass.
-            if (this.CarriedSignals != Signals.AudioSignal || this.SubjectsSampleRate == SampleRate.None)
+            if (this.CarriedSignals != Signals.Audio || this.SubjectsSampleRate == SampleRate.NoSampleRate)
             {
                 return true;
             }
@@ -203,7 +204,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
             // A source with no sample rate is treated as compatible; only a known, different rate
             // fails.
-            if (sampleRate != SampleRate.None && sampleRate != this.SubjectsSampleRate)
+            if (sampleRate != SampleRate.NoSampleRate && sampleRate != this.SubjectsSampleRate)
             {
                 return false;
             }

@@ -7,6 +7,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     using SolraLor;
 
     using NetworkTypes;
+    using NetworkTypes.Routing;
+    using NetworkTypes.RoutingAssignerArgs;
 
     using NetworkUtils.Platform;
 
@@ -18,8 +20,6 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     using Severity;
 
     using Sessions;
-
-    using Utils.Threading;
 
     /// <summary>
     ///     Base class for session-based query services.
@@ -144,8 +144,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         {
             // Reads subjects and caches once so the announcement and the built results refer to
             // the same snapshot.
-            var subjects = session.ProcessImageAndPublishLine;
-            var subjectsAndResults = BuildInitialResults(subjects, session.ExtractVectorAndPublishLine);
+            var subjects = session.MappedSubjects;
+            var subjectsAndResults = BuildInitialResults(subjects, session.Tree);
 
             // A null result means there was nothing to publish, so no initial announcement is
             // sent.
@@ -155,7 +155,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             }
         }
 
-        private static SubjectAndQueryResults[] BuildInitialResults(SubjectCollection subjects, global::RoutingEngine.ClientServices.SubjectResultsCacheMap resultsCaches)
+        private static SubjectAndQueryResults[] BuildInitialResults(SubjectCollection subjects, QueryTree resultsCaches)
         {
             // A subject with no cache is still reported, with empty results and cache Id 0.
             Func<Subject, SubjectAndQueryResults> toSubjectAndQueryResults = subject =>
@@ -171,7 +171,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
             // Query-style subject lists get one record per subject, even for subjects with no
             // cache.
-            if (subjects.Count > 0 && subjects.Style == SubjectStyle.Query)
+            if (subjects.Count > 0 && subjects.Style == SubjectStyle.Selection)
             {
                 return subjects.Select(toSubjectAndQueryResults).ToArray();
             }
@@ -186,7 +186,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             }
 
             // A null key is replaced by a fresh subject with the collection's IO style.
-            var subject1 = childResult.Key ?? new Subject(subjects.IOStyle);
+            var subject1 = childResult.Key ?? new RoutingSubject(AssignerRegularity.NotSet, 0, RoutingPoint.Invalid, subjects.IOStyle);
 
             return new[] { new SubjectAndQueryResults(subject1, results1.ToArray(), results1.Id) };
         }

@@ -38,7 +38,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         private QuerySubjects(Domain[] subjectDomains, IoStyle ioStyle)
         {
             PriroraAssert.Assert(subjectDomains != null);
-            PriroraAssert.Assert(ioStyle != IoStyle.Undefined);
+            PriroraAssert.Assert(ioStyle != IoStyle.None);
 
             Domains = subjectDomains;
             this.ioStyle = ioStyle;
@@ -56,7 +56,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             return new QuerySubjects(new[] { realDomain }, realDomain.Address.IOStyle)
             {
                 AudioSampleRate = routingContext.NetManager
-                    .GetGoverningAudioSampleRate(realDomain)
+                    .GetCommonAudioSampleRate(new[] { realDomain })
             };
         }
 
@@ -77,7 +77,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
                 .WhereNotNull().ToArray();
             var ioStyle = redirectedSubjectDomains.ExtractCommonIoStyle();
 
-            if (ioStyle == IoStyle.Undefined)
+            if (ioStyle == IoStyle.None)
                 return null;
 
             return new QuerySubjects(redirectedSubjectDomains, ioStyle)
@@ -98,7 +98,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// <param name="ioStyle">I/O style of the empty subject.</param>
         public static QuerySubjects GetEmpty(IoStyle ioStyle)
         {
-            PriroraAssert.Assert(ioStyle != IoStyle.Undefined);
+            PriroraAssert.Assert(ioStyle != IoStyle.None);
 
             return new QuerySubjects(Array.Empty<Domain>(), ioStyle);
         }

@@ -4,7 +4,8 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Groups;
 using PRIRORA.SolraLor.Tagging;
-using PRIRORA.Routing.Remote.Querying;
+using PRIRORA.SolraLor.Querying;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
@@ -34,7 +35,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             }
 
             /// <summary>
-            /// Separate mode returns a flat array of domains; Combined mode returns the local
+            /// Physical mode returns a flat array of domains; Logical mode returns the local
             /// domain followed by tag groups. Any other mode value throws
             /// ArgumentOutOfRangeException.
             /// </summary>
@@ -45,10 +46,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
                   switch (groupingMode)
                   {
-                        case GroupingMode.Separate:
+                        case GroupingMode.Physical:
                               return routingContext.GetAllDomains(filters);
 
-                        case GroupingMode.Combined:
+                        case GroupingMode.Logical:
                               return routingContext.GetLocalDomainAndTagGroups(filters);
 
                         default:
@@ -127,7 +128,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
                         .Where(tag => tag.IsTopLevel)
                         .Select(tag => tag.Name)
                         .Select(tagName => new DomainGroup(tagName, logicalDeviceDomains
-                              .Where(domain => domain.HasTag(tagName))));
+                              .Where(domain => domain.HasTags(new[] { tagName }))));
 
                   foreach (var tagGroup in tagGroups)
                   {

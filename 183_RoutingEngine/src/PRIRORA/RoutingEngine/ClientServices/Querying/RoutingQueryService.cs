@@ -1,10 +1,12 @@
 using System.ComponentModel.Composition;
 using System.ServiceModel;
 using PRIRORA.SolraLor;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RemotingFramework;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RoutingEngine.ClientServices.Querying.Sessions;
+using PRIRORA.RoutingEngine.ClientServices.Subjects;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
 {
@@ -62,7 +64,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             {
                   // This reads the static settings, so it relies on the Descriptor having been
                   // composed before any session is built.
-                  return new ManualRoutingQuerySession(this, style.ToRoutableType(this), networkSettings.GroupNamesSpecifier);
+                  return new ManualRoutingQuerySession(this, style.CreateMapper(this), networkSettings.GroupNamesSpecifier);
             }
 
             private static NetworkSettings networkSettings;

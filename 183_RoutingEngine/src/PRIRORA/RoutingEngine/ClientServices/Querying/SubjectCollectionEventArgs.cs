@@ -1,5 +1,6 @@
 using System;
 
+using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.Routing.Remote;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying

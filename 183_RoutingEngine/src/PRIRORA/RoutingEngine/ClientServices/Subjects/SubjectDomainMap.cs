@@ -30,6 +30,16 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
             get { return pairs.Select(pair => pair.Value).ToArray(); }
         }
 
+        public List<Subject> SubjectsList
+        {
+            get { return pairs.Select(pair => pair.Key).ToList(); }
+        }
+
+        public List<Domain> DomainsList
+        {
+            get { return pairs.Select(pair => pair.Value).ToList(); }
+        }
+
         /// <summary>
         /// Returns null for a subject that is not in the map.
         /// </summary>

@@ -1,7 +1,5 @@
 using System;
-using PRIRORA.SolraLor;
-using PRIRORA.Routing.Remote;
-using PRIRORA.Routing.Remote.Properties;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Subjects
 {
@@ -19,13 +17,13 @@ namespace PRIRORA.RoutingEngine.ClientServices.Subjects
             // from an unknown value.
             switch (style)
             {
-                case SubjectStyle.None:
+                case SubjectStyle.NotSet:
                     throw new InvalidOperationException("Style of routing must be specified.");
-                case SubjectStyle.Subject:
-                    return new SingleSubjectToDomainsMapper(sessionContext);
+                case SubjectStyle.Single:
                 case SubjectStyle.Range:
-                    return new SubjectRangeToDomainsMapper(sessionContext);
-                case SubjectStyle.Many:
+                case SubjectStyle.Selection:
+                    // The single-subject and range mappers are in no file: each subject of a
+                    // single, a range or a selection converts on its own.
                     return new ArbitrarySubjectsToDomainsMapper(sessionContext);
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -48,7 +48,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 			result.Filters.TagFilters = TagFilters;
 			// Signals is copied only when it differs from the default value, so a session with no
 			// carried signals leaves the query's own CarriedSignals setting untouched.
-			if (Signals != default(CarriedSignals))
+			if (Signals != default(PRIRORA.SolraLor.Signals))
 			{
 				result.Filters.CarriedSignals = Signals;
 			}

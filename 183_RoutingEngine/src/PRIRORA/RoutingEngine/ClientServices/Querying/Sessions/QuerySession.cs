@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Routing;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RoutingEngine.ClientServices.Subjects;
@@ -72,7 +74,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
         {
             get
             {
-                var inputSubject = new Subject(InputSubjects.IOStyle);
+                var inputSubject = new RoutingSubject(AssignerRegularity.NotSet, 0, RoutingPoint.Invalid, InputSubjects.IOStyle);
                 // can be null.
                 if (SubjectDomainMap == null)
                 {
@@ -84,7 +86,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                     List<Subject> subjectList = SubjectDomainMap.SubjectsList;
                     var domainList = SubjectDomainMap.DomainsList;
 
-                    if (InputSubjects.Style == SubjectStyle.Collection)
+                    if (InputSubjects.Style == SubjectStyle.Selection)
                     {
                         var requestSubjects = new Dictionary<Subject, QuerySubjects>();
                         // DomainsList must hold at least as many entries as SubjectsList.
@@ -94,7 +96,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                             // When the builder returns null, the subject still gets an entry, with
                             // an empty input of its IOStyle.
                             var querySubjects = QuerySubjects.BuildFromDomain(domainList[i], Context.RoutingContext) ??
-                                                QuerySubjects.GetEmpty(subject.IOStyle);
+                                                QuerySubjects.GetEmpty(InputSubjects.IOStyle);
                             // Dictionary.Add throws if SubjectsList holds the same subject twice.
                             requestSubjects.Add(subject, querySubjects);
                         }
@@ -103,7 +105,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 
                     var firstSubject = subjectList[0];
                     var firstQuerySubjects = QuerySubjects.BuildFromDomains(domainList, Context.RoutingContext) ??
-                                             QuerySubjects.GetEmpty(firstSubject.IOStyle);
+                                             QuerySubjects.GetEmpty(InputSubjects.IOStyle);
                     return new Dictionary<Subject, QuerySubjects> { { firstSubject, firstQuerySubjects } };
                 }
 
@@ -122,7 +124,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             {
                 lock (m_dataLock)
                 {
-                    if (!IsActive)
+                    if (!CanGetData)
                         return null;
 
                     if (m_queryTree == null)
@@ -233,7 +235,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             QueryTree oldTree, newTree;
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return false;
 
                 // The old tree is taken under the lock and the delta is sent after it is released,
@@ -351,7 +353,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             SubjectAndQueryResults[] actualRefreshed;
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return false;
 
                 actualRefreshed = m_queryTree == null
@@ -374,7 +376,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             SubjectAndQueryResults[] actualRemoved;
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return false;
 
                 // Removals go through the same RefreshCaches call as refreshes. Nothing is
@@ -396,7 +398,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 
         private void NotifyRefreshedIsSessionBusy(bool isBusy)
         {
-            OnRefreshedIsSessionBusy(new BoolValueEventArgs(isBusy));
+            OnRefreshedIsSessionBusy(BoolValueEventArgs.GetBoolValueEventArgs(isBusy));
         }
 
         protected bool RouteIsPertinent(Route route)
@@ -415,7 +417,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             var updated = new List<SubjectAndQueryResults>();
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return;
                 if (m_queryTree == null)
                     return;
@@ -454,7 +456,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             var updated = new List<SubjectAndQueryResults>();
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return;
                 if (m_queryTree == null)
                     return;
@@ -489,7 +491,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             SubjectAndQueryResults[] refreshedResults;
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return;
 
                 // This sequence is lazy. Any() and the subclass both filter routes again.
@@ -499,10 +501,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 
                 // Subjects are resolved again only when the first input subject has Domain style
                 // and some pertinent route uses an address of a subject's domain.
-                if (InputSubjects.Count > 0 && InputSubjects.First().IOStyle == RoutingAssignerArgs.IoStyle.Domain &&
+                if (InputSubjects.Count > 0 && InputSubjects.First() is AddressedSubject &&
                     pertinentRoutes.Any(RouteIncludesSubject))
                 {
-                    newSubjects = ResolvedSubjects;
+                    newSubjects = MappedSubjects;
                     refreshAlias = true;
                 }
 
@@ -531,7 +533,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
             SubjectAndQueryResults[] refreshedResults;
             lock (m_dataLock)
             {
-                if (!IsActive)
+                if (!CanGetData)
                     return;
 
                 IEnumerable<Route> pertinentRoutes = routes.Where(RouteIsPertinent);
@@ -541,9 +543,9 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                 // Unlike routes made, this does not check whether the route touches the subjects:
                 // any Domain-style input re-resolves them.
                 if (InputSubjects.Any() &&
-                    InputSubjects.First().IOStyle == RoutingAssignerArgs.IoStyle.Domain)
+                    InputSubjects.First() is AddressedSubject)
                 {
-                    newSubjects = ResolvedSubjects;
+                    newSubjects = MappedSubjects;
                     refreshAlias = true;
                 }
 
@@ -592,7 +594,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                 if (domain == null)
                     continue;
                 foreach (Domain subDomain in Context.RoutingContext.NetManager.Domains.GetSubDomains(domain.Address,
-                                                                                                     RoutingAssignerArgs.IoStyle.All,
+                                                                                                     IoStyle.Any,
                                                                                                      Signals.None))
                 {
                     Address[] subDomainAddresses = Context.RoutingContext.Routes.GetRoutedAddresses(subDomain.Address);
