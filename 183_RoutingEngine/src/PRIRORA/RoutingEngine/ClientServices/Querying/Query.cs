@@ -29,7 +29,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             Subjects = subjects;
             // The filters are created once, from the subjects given here, and are not rebuilt if
             // Subjects is replaced later.
-            queryFilters = new QueryFilters(Subjects.IOStyle, Subjects.AudioSampleRate);
+            queryFilters = new QueryFilters(RoutableIoStyle(Subjects.IOStyle), Subjects.AudioSampleRate);
             Router = router;
         }
         #endregion Constructors
@@ -73,6 +73,15 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// </summary>
         protected static DomainsManager DomainsManager { get { return NetManager.Instance.Domains; } }
         #endregion Properties
+
+        /// <summary>
+        /// The I/O style of the domains that subjects of the given style are routed with: sources
+        /// with destinations and the other way round; subjects of both styles with either.
+        /// </summary>
+        private static IoStyle RoutableIoStyle(IoStyle subjectsIoStyle)
+        {
+            return subjectsIoStyle == IoStyle.Any ? IoStyle.Any : IoStyle.Any & ~subjectsIoStyle;
+        }
 
         #region Public Methods
 
