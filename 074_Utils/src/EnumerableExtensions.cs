@@ -65,6 +65,27 @@ namespace PRIRORA.UtilsLib
             }
         }
 
+        /// <summary>
+        /// The leaves under the items, depth first: an item without children is a leaf itself.
+        /// </summary>
+        public static IEnumerable<T> GetMostNestedChildren<T>(this IEnumerable<T> items, System.Func<T, IEnumerable<T>> getChildren)
+        {
+            foreach (T item in items)
+            {
+                IEnumerable<T> children = getChildren(item);
+                if (children == null || !children.Any())
+                {
+                    yield return item;
+                    continue;
+                }
+
+                foreach (T leaf in children.GetMostNestedChildren(getChildren))
+                {
+                    yield return leaf;
+                }
+            }
+        }
+
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class
         {
             return

@@ -28,8 +28,9 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
     /// subject converter and the service's descriptor), the service runs per client session over
     /// net.tcp on this machine with the router of the routing engine as its context, and a client
     /// starts a session on a subject and receives the domains it can be routed with through its
-    /// callback. The network is a grouped host "QueryRack" with one input and two outputs on the
-    /// application layer, the input routed to the first output.
+    /// callback, and of the routes made while the session runs. The network is a grouped host
+    /// "QueryRack" with one input and three outputs on the application layer, the input routed to
+    /// the first output.
     /// </summary>
     [Collection("Routing engine")]
     public class RoutingQueryServiceTests
@@ -37,10 +38,11 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         private sealed class Callback : IQueryServiceCallback
         {
             public readonly BlockingCollection<SubjectAndQueryResults[]> Results = new BlockingCollection<SubjectAndQueryResults[]>();
+            public readonly BlockingCollection<SubjectAndQueryResults[]> Refreshed = new BlockingCollection<SubjectAndQueryResults[]>();
 
             public void ProcessMessage(MsgEventArgs message) { }
             public void HandleQueryResults(SubjectCollection subjects, SubjectAndQueryResults[] queryResults) => Results.Add(queryResults);
-            public void HandleRefreshedResults(SubjectAndQueryResults[] refreshedResults) { }
+            public void HandleRefreshedResults(SubjectAndQueryResults[] refreshedResults) => Refreshed.Add(refreshedResults);
             public void HandleRemovedResults(SubjectAndQueryResults[] removedResults) { }
             public void HandleRefreshedSubjects(SubjectCollection subjects) { }
             public void HandleIsSessionBusyChanged(bool isSessionBusy) { }
@@ -51,57 +53,55 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             return results.SelectMany(result => new[] { result }.Concat(Flatten(result.Nested)));
         }
 
-        [Fact]
-        public void ASessionOnAnInputAnswersThroughTheCallbackWithTheOutputsItCanBeAndIsRoutedTo()
+        /// <summary>The rack, routed as the summary says, and the part composed, once per process.</summary>
+        private sealed class Rack
         {
-            var router = RoutingFixture.Router;
-            var rack = new Host(new HostID(0x1831), "QueryRack");
-            var local = new SubHost(rack, 1, "Local");
-            var slot = new Slot(local, 1, "1");
-            var inputs = new Io(slot, 1, IoStyle.Source, "Inputs", Signals.Audio, 1);
-            var outputs = new Io(slot, 2, IoStyle.Destination, "Outputs", Signals.Audio, 1);
-            var input = new Component(inputs, 1, "In", Signals.Audio, 1);
-            var routed = new Component(outputs, 1, "Main", Signals.Audio, 1);
-            var free = new Component(outputs, 2, "Aux", Signals.Audio, 1);
-            foreach (var domain in new Domain[] { rack, local, slot, inputs, outputs, input, routed, free })
+            public Component Input, Routed, Free, Spare;
+
+            public Rack()
             {
-                domain.Layers = Layers.Application;
+                var router = RoutingFixture.Router;
+                var rack = new Host(new HostID(0x1831), "QueryRack");
+                var local = new SubHost(rack, 1, "Local");
+                var slot = new Slot(local, 1, "1");
+                var inputs = new Io(slot, 1, IoStyle.Source, "Inputs", Signals.Audio, 1);
+                var outputs = new Io(slot, 2, IoStyle.Destination, "Outputs", Signals.Audio, 1);
+                Input = new Component(inputs, 1, "In", Signals.Audio, 1);
+                Routed = new Component(outputs, 1, "Main", Signals.Audio, 1);
+                Free = new Component(outputs, 2, "Aux", Signals.Audio, 1);
+                Spare = new Component(outputs, 3, "Spare", Signals.Audio, 1);
+                foreach (var domain in new Domain[] { rack, local, slot, inputs, outputs, Input, Routed, Free, Spare })
+                {
+                    domain.Layers = Layers.Application;
+                }
+                NetManager.Instance.Domains.Register(rack);
+                NetManager.Instance.Domains.AssignToGroup(rack.Address, new GroupingID("Query"));
+                router.RouteStreamer.RegisterStreamingNode(RoutingFixture.Nodes.BuildNode(rack));
+                Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(Input, Routed));
+
+                var container = new CompositionContainer(new AssemblyCatalog(typeof(RoutingQueryService).Assembly));
+                container.ComposeExportedValue(NetManager.Instance.Domains);
+                container.GetExportedValues<IServerBootstrapComponent>().ToArray();
+                container.GetExportedValues<IDescribesService>().ToArray();
             }
-            NetManager.Instance.Domains.Register(rack);
-            NetManager.Instance.Domains.AssignToGroup(rack.Address, new GroupingID("Query"));
-            router.RouteStreamer.RegisterStreamingNode(RoutingFixture.Nodes.BuildNode(rack));
-            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(input, routed));
+        }
 
-            var container = new CompositionContainer(new AssemblyCatalog(typeof(RoutingQueryService).Assembly));
-            container.ComposeExportedValue(NetManager.Instance.Domains);
-            container.GetExportedValues<IServerBootstrapComponent>().ToArray();
-            container.GetExportedValues<IDescribesService>().ToArray();
+        private static readonly Lazy<Rack> s_rack = new Lazy<Rack>(() => new Rack());
 
+        /// <summary>Hosts the service for one client session over net.tcp on this machine.</summary>
+        private static void WithSession<TService, TContract>(Action<TContract, Callback> use) where TContract : class, IQueryService
+        {
             var address = new Uri($"net.tcp://127.0.0.1:{KeepAliveServiceTests.FreePort()}/");
-            var host = new ServiceHost(typeof(RoutingQueryService), address);
-            host.AddServiceEndpoint(typeof(IRoutingQueryService), DefaultBindings.MakeDefaultTcpBinding(), address);
+            var host = new ServiceHost(typeof(TService), address);
+            host.AddServiceEndpoint(typeof(TContract), DefaultBindings.MakeDefaultTcpBinding(), address);
             host.Open();
             try
             {
                 var callback = new Callback();
-                var factory = new DuplexChannelFactory<IRoutingQueryService>(new InstanceContext(callback), DefaultBindings.MakeDefaultTcpBinding(), new EndpointAddress(address));
+                var factory = new DuplexChannelFactory<TContract>(new InstanceContext(callback), DefaultBindings.MakeDefaultTcpBinding(), new EndpointAddress(address));
                 var client = factory.CreateChannel();
-                var subject = new AddressedSubject(input.Address.ToString());
-
                 client.SubscribeCallback();
-                Assert.Equal(input.Address, client.GetSubjectDomainAddress(subject));
-                Assert.True(client.StartSession(new SubjectCollection(new Subject[] { subject }, IoStyle.Source, SubjectStyle.Selection)));
-
-                Assert.True(callback.Results.TryTake(out var results, TimeSpan.FromSeconds(30)));
-                var answer = Assert.Single(results);
-                Assert.Equal(subject, answer.Subject);
-                var found = Flatten(answer.QueryResults).Where(result => result.AddressString.StartsWith(rack.Address.ToString())).ToArray();
-                var main = Assert.Single(found, result => result.AddressString == routed.Address.ToString());
-                var aux = Assert.Single(found, result => result.AddressString == free.Address.ToString());
-                Assert.True(main.SubjectIsRoutable && main.SubjectIsRouted);
-                Assert.True(aux.SubjectIsRoutable && !aux.SubjectIsRouted);
-                Assert.DoesNotContain(found, result => result.AddressString == input.Address.ToString());
-
+                use(client, callback);
                 client.StopSession();
                 factory.Close();
             }
@@ -109,6 +109,69 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
             {
                 host.Close();
             }
+        }
+
+        private static SubjectCollection Session(Component component, IoStyle ioStyle)
+        {
+            return new SubjectCollection(new Subject[] { new AddressedSubject(component.Address.ToString()) }, ioStyle, SubjectStyle.Selection);
+        }
+
+        private static RoutingQueryResult Find(IEnumerable<SubjectAndQueryResults> results, Component component)
+        {
+            return Flatten(results.SelectMany(result => result.QueryResults)).SingleOrDefault(result => result.AddressString == component.Address.ToString());
+        }
+
+        [Fact]
+        public void ASessionOnAnInputAnswersThroughTheCallbackWithTheOutputsItCanBeAndIsRoutedTo()
+        {
+            var rack = s_rack.Value;
+            WithSession<RoutingQueryService, IRoutingQueryService>((client, callback) =>
+            {
+                Assert.Equal(rack.Input.Address, client.GetSubjectDomainAddress(new AddressedSubject(rack.Input.Address.ToString())));
+                Assert.True(client.StartSession(Session(rack.Input, IoStyle.Source)));
+
+                Assert.True(callback.Results.TryTake(out var results, TimeSpan.FromSeconds(30)));
+                var answer = Assert.Single(results);
+                Assert.Equal(new AddressedSubject(rack.Input.Address.ToString()), answer.Subject);
+                var main = Find(results, rack.Routed);
+                var aux = Find(results, rack.Free);
+                Assert.True(main.SubjectIsRoutable && main.SubjectIsRouted);
+                Assert.True(aux.SubjectIsRoutable && !aux.SubjectIsRouted);
+                Assert.Null(Find(results, rack.Input));
+            });
+        }
+
+        [Fact]
+        public void ARouteMadeDuringTheSessionRefreshesTheResultItPassesThrough()
+        {
+            var rack = s_rack.Value;
+            WithSession<RoutingQueryService, IRoutingQueryService>((client, callback) =>
+            {
+                Assert.True(client.StartSession(Session(rack.Input, IoStyle.Source)));
+                Assert.True(callback.Results.TryTake(out _, TimeSpan.FromSeconds(30)));
+
+                Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(rack.Input, rack.Spare));
+
+                // The refreshed results are those the route passes through, each with what it nests.
+                Assert.True(callback.Refreshed.TryTake(out var refreshed, TimeSpan.FromSeconds(30)));
+                var passed = refreshed.SelectMany(result => result.QueryResults).ToArray();
+                Assert.True(Assert.Single(passed, result => result.AddressString == rack.Spare.Address.ToString()).SubjectIsRouted);
+                Assert.DoesNotContain(passed, result => result.AddressString == rack.Free.Address.ToString());
+            });
+        }
+
+        [Fact]
+        public void ARoutesSessionOnAnOutputAnswersWithTheInputRoutedToIt()
+        {
+            var rack = s_rack.Value;
+            WithSession<RoutesQueryService, IRoutesQueryService>((client, callback) =>
+            {
+                Assert.True(client.StartSession(Session(rack.Routed, IoStyle.Destination)));
+
+                Assert.True(callback.Results.TryTake(out var results, TimeSpan.FromSeconds(30)));
+                Assert.True(Find(results, rack.Input).SubjectIsRouted);
+                Assert.Null(Find(results, rack.Free));
+            });
         }
     }
 }

@@ -32,7 +32,7 @@ public class ManualRoutablesQuery : Query
 				if (domain != null)
 				{
 					RoutingQueryResult routingQueryResult = QueryResultBuilder.BuildDomainResult(domain, new List<RoutingQueryResult>());
-					QueryResultBuilder.ApplySubjectRouting(routingQueryResult, domain, base.Subjects, base.Router);
+					QueryResultBuilder.ApplySubjectRouting(routingQueryResult, domain, base.Subjects);
 					list.Add(routingQueryResult);
 				}
 			}
@@ -138,7 +138,7 @@ public class ManualRoutablesQuery : Query
 			}
 		}
 		RoutingQueryResult result = QueryResultBuilder.BuildDomainResult(domain, list);
-		QueryResultBuilder.ApplySubjectRouting(result, domain, base.Subjects, base.Router);
+		QueryResultBuilder.ApplySubjectRouting(result, domain, base.Subjects);
 		return result;
 	}
 }

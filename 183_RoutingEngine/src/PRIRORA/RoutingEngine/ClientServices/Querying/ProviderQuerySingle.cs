@@ -92,7 +92,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
                     continue;
                 }
 
-                QueryResultBuilder.ApplySubjectRouting(result, domain, query.Subjects, query.Router);
+                QueryResultBuilder.ApplySubjectRouting(result, domain, query.Subjects);
                 updated.Add(result);
             }
 

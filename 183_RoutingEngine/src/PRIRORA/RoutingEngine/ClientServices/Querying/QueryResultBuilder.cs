@@ -9,7 +9,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     /// <summary>
     /// Builds the result a query gives for a domain and marks it against the query's subjects:
     /// whether it can be routed with them, is routed with them, and is routed at all. The
-    /// routing state is read from the routing context's route database.
+    /// routing state is read from the route database.
     /// </summary>
     internal static class QueryResultBuilder
     {
@@ -38,10 +38,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
         /// style (a destination for source subjects and the other way round); it is routed with
         /// them when one of the subjects' domains, or a domain inside one, is routed to it.
         /// </summary>
-        public static void ApplySubjectRouting(RoutingQueryResult result, Domain domain, QuerySubjects subjects, IRoutingContext routingContext)
+        public static void ApplySubjectRouting(RoutingQueryResult result, Domain domain, QuerySubjects subjects)
         {
             Address address = domain.Address;
-            Address[] routedAddresses = routingContext.Routes.GetRoutedAddresses(address) ?? new Address[0];
+            Address[] routedAddresses = RouteDatabase.Instance.GetRoutedAddresses(address) ?? new Address[0];
 
             result.AnyIsRouted = routedAddresses.Length > 0;
             result.SubjectIsRoutable = (address.IsIO || address.IsComponent)

@@ -6,11 +6,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
     using PRIRORA.SolraLor;
     using PRIRORA.SolraLor.Domains;
-    using PRIRORA.SolraLor.Querying;
     using PRIRORA.UtilsLib;
-    using PRIRORA.Routing.Remote.Querying;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+    using PRIRORA.Routing.Remote;
     using PRIRORA.RoutingEngine;
-    using global::RoutingEngine.ClientServices;
 
     /// <summary>
     /// Answers a route query as a tree of results that follows the domain nesting, with host
@@ -18,7 +17,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     /// </summary>
     public class RoutesQuery : Query
     {
-        public RoutesQuery(QuerySubjects subjects, Router router) : base(subjects, router)
+        public RoutesQuery(QuerySubjects subjects, IRoutingContext router) : base(subjects, router)
         {
 
             PriroraAssert.Assert(subjects != null, "subjects is null");
@@ -34,12 +33,12 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             var addressText = address.ToString();
             // Matching by address text means a domain reached through several subjects gets only
             // one result, and its routing info is computed only once.
-            RoutingQueryResult result = CollectionSearchExtensions.FindFirst(siblings, existing => string.Equals(addressText, existing.Address.ToString()));
+            RoutingQueryResult result = siblings.FirstOrDefault(existing => string.Equals(addressText, existing.AddressString));
 
             if (result == null)
             {
-                result = RoutingQueryResultFactory.Create(domain, new List<RoutingQueryResult>());
-                result.AddRoutingInfo(domain, subjects);
+                result = QueryResultBuilder.BuildDomainResult(domain, new List<RoutingQueryResult>());
+                QueryResultBuilder.ApplySubjectRouting(result, domain, subjects);
                 siblings.Add(result);
             }
 
@@ -58,7 +57,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             List<RoutingQueryResult> results = new List<RoutingQueryResult>();
             // Subjects are walked in a fixed order, so the order of siblings in the tree stays
             // stable between runs.
-            IEnumerable<Address> orderedSubjects = QuerySubjectsExtensions.GetOrderedAddresses(Subjects);
+            IEnumerable<Address> orderedSubjects = Subjects.GetOrderedAddresses();
 
             foreach (Address address in orderedSubjects)
             {
@@ -88,7 +87,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
             Address[] result = new Address[allnodes.Count];
             for (int i = 0; i < allnodes.Count; i++)
             {
-                result[i] = allnodes[i].Address;
+                result[i] = allnodes[i].GetAddress();
             }
 
             return result;

@@ -5,6 +5,8 @@ using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RemotingFramework;
 using PRIRORA.RoutingEngine.ClientServices.Querying.Sessions;
+using PRIRORA.RoutingEngine.ClientServices.Subjects;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
@@ -25,8 +27,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
         protected override RoutesQuerySession BuildSession(SubjectStyle style)
         {
-            var context = style.GetRoutingContext(this);
-            return new RoutesQuerySession(this, context);
+            var subjectsMapper = style.CreateMapper(this);
+            return new RoutesQuerySession(this, subjectsMapper);
         }
 
         [Export(typeof(IDescribesService))]

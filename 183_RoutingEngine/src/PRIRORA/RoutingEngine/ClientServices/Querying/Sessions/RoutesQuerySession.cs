@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Routing.Remote;
 using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.RoutingEngine.ClientServices.Subjects;
@@ -101,7 +102,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
                             previousResult =>
                                 route.UsesAddress(
                                     previousResult.GetMostNestedFromLinearTree()
-                                                  .Address));
+                                                  .GetAddress()));
                     if (nestedPreviousResult != null)
                     {
                         resultCollection.Add(
