@@ -142,6 +142,22 @@ namespace PRIRORA.Tests.RoutingEngine.ClientServices
         }
 
         [Fact]
+        public void AnAddressingScopeSetBeforeTheSessionLimitsItsResultsToTheScopedDomains()
+        {
+            var rack = s_rack.Value;
+            WithSession<RoutingQueryService, IRoutingQueryService>((client, callback) =>
+            {
+                client.SetAddressingScope(AddressingScope.Build(new[] { rack.Free.Address }));
+                Assert.True(client.StartSession(Session(rack.Input, IoStyle.Source)));
+
+                Assert.True(callback.Results.TryTake(out var results, TimeSpan.FromSeconds(30)));
+                var only = Assert.Single(Assert.Single(results).QueryResults);
+                Assert.Equal(rack.Free.Address.ToString(), only.AddressString);
+                Assert.True(only.SubjectIsRoutable);
+            });
+        }
+
+        [Fact]
         public void ARouteMadeDuringTheSessionRefreshesTheResultItPassesThrough()
         {
             var rack = s_rack.Value;
