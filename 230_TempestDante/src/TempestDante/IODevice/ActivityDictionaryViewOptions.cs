@@ -85,7 +85,7 @@ namespace PRIRORA.TempestDante.IODevice
 
             // The browsed properties are applied to the driver before metering is refreshed,
             // because MeteringHelper returns false until the driver reports it has been browsed.
-            deviceDriver.DetachPartitionAndAddCommand(browsedDeviceProperties);
+            deviceDriver.ApplyBrowsedPropertiesEarly(browsedDeviceProperties);
 
             using (var helper = new MeteringHelper(deviceDriver, m_environment))
             {
@@ -172,7 +172,7 @@ namespace PRIRORA.TempestDante.IODevice
                 {
                     m_environment.ConMonClient.DeviceChannelSubscriber.Subscribe(
                         new SolteRen.ConMon.SubscriptionRequest(
-                            SolteRen.ConMon.ChannelType.ReceivingChannel,
+                            SolteRen.ConMon.ChannelType.Status,
                             m_deviceDriver.Name));
                 }
             }
@@ -240,7 +240,7 @@ namespace PRIRORA.TempestDante.IODevice
                 // A connection failure is only traced and is not reported back to the caller.
                 if (
                     !PRIRORA.TempestDante.Metering.MeteringServer.Instance.ConnectClient(
-                        new DialogQueueDriveConverter(m_deviceDriver, danteDeviceId, m_deviceDriver.DanteChannelRanges)))
+                        new DirectoryInfoActivityQueue(m_deviceDriver, danteDeviceId, m_deviceDriver.DanteChannelRanges)))
                 {
                     ms_traceSource.TraceEvent(
                         TraceEventType.Error,

@@ -118,7 +118,7 @@ namespace PRIRORA.TempestDante.IODevice
                     // The subscription is identified by device name, so it has to be done while
                     // the driver name is still readable.
                     resources.ConMonClient.DeviceChannelSubscriber.Unsubscribe(
-                        new SolteRen.ConMon.SubscriptionRequest(SolteRen.ConMon.ChannelType.Device,
+                        new SolteRen.ConMon.SubscriptionRequest(SolteRen.ConMon.ChannelType.Status,
                             deviceDriver.Name));
                 }
             }

@@ -17,7 +17,7 @@ namespace PRIRORA.TempestDante.IODevice
         }
 
         /// <summary>
-        /// Wildcard request on the vendor channel in both directions, so messages from every device
+        /// Wildcard request on the vendor channel in the receive direction, so messages from every device
         /// are received, not one.
         /// </summary>
         private static void RequestMonitoringMessages(Client client)
@@ -25,9 +25,9 @@ namespace PRIRORA.TempestDante.IODevice
             PriroraAssert.Assert(client != null);
 
             client.ChannelRegistrar.RequestReceiveMonitoringMessages(new SolteRen.ConMon.MonitoringMessageRequest(
-                            SolteRen.ConMon.ChannelType.PriroraControlProtocolVendorChannel,
-                            SolteRen.ConMon.ChannelDirection.SendReceive,
-                            wildcard: true));
+                            SolteRen.ConMon.ChannelType.VendorBroadcast,
+                            SolteRen.ConMon.ChannelDirection.RX,
+                            true));
         }
 
         // Explicitly include environment configuration parameters.
@@ -35,7 +35,7 @@ namespace PRIRORA.TempestDante.IODevice
         {
             PriroraAssert.Assert(client != null);
 
-            client.GlobalChannelSubscriber.GlobalSubscribe(new SolteRen.ConMon.GlobalSubscriptionRequest(SolteRen.ConMon.ChannelType.PriroraControlProtocolVendorChannel));
+            client.GlobalChannelSubscriber.GlobalSubscribe(new SolteRen.ConMon.GlobalSubscriptionRequest(SolteRen.ConMon.ChannelType.VendorBroadcast));
         }
 
         /// <summary>

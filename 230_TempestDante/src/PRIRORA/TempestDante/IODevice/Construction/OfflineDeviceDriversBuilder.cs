@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using SolteRen.Browsing;
 using PRIRORA.DanteDotNet.Browsing;
-using PRIRORA.DanteDotNet.DanteAPI;
+using PRIRORA.DanteDotNet;
 
 namespace PRIRORA.TempestDante.IODevice.Construction
 {
@@ -16,10 +16,11 @@ namespace PRIRORA.TempestDante.IODevice.Construction
     /// A device driver builder that can compose device drivers based upon their settings and IO devices
     /// </summary>
     [Export]
+    [Export(typeof(IBuildsDeviceDriversFromSettings))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public sealed class OfflineDeviceDriversBuilder
+    public sealed class OfflineDeviceDriversBuilder : IBuildsDeviceDriversFromSettings
     {
-        private const DeviceOrigin DeviceOrigin = DeviceOrigin.OfflineDevice;
+        private const DeviceOrigin DeviceOrigin = DeviceOrigin.Loaded;
 
         private static readonly System.Diagnostics.TraceSource Trace =
             new SeverityTraceSource("TempestDante.IODevice.Construction.OfflineDeviceDriversBuilder");
@@ -104,7 +105,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             using (var deviceBuilder = new DeviceBuilder(DanteDevicesHost.Instance))
             {
                 deviceDriver =
-                    deviceBuilder.GetOrBuildDevice(hostingIndex, GlobalDanteDeviceDriversFactory.Instance, deviceType, DeviceOrigin.OfflineDevice) as DanteDeviceDriver;
+                    deviceBuilder.GetOrBuildDevice(hostingIndex, GlobalDanteDeviceDriversFactory.Instance, deviceType, DeviceOrigin) as DanteDeviceDriver;
             }
             if (deviceDriver == null)
             {
@@ -133,7 +134,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             var networkDevice = DeviceExtensions.GetDevice(deviceDriver.Name);
             if (networkDevice != null)
             {
-                deviceDriver.NodeNetworkStatus = Browser.GetNetworkNodeNetworkStatus(networkDevice);
+                deviceDriver.NodeNetworkStatus = DanteAPI.Browser.GetNetworkNodeNetworkStatus(networkDevice);
             }
 
             // The allowed flag is looked up by the settings name, not the driver name.

@@ -53,7 +53,7 @@ namespace PRIRORA.TempestDante.IODevice.Destruction
 
         private void RemoveFromHost(DanteDeviceDriver deviceDriver)
         {
-            DanteDevicesHost.Instance.HostedDevices.Remove(deviceDriver, DeviceCollection.RemovalPolicy.DisposeDevice);
+            DanteDevicesHost.Instance.HostedDevices.Remove(deviceDriver, DeviceCollection.RemovalPolicy.Force);
         }
     }
 }

@@ -12,7 +12,7 @@ using PRIRORA.TempestDante.IODevice.Destruction;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using PRIRORA.UtilsLib;
 
-namespace TempestDante.IODevice.OfflineSetup.Implementation
+namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 {
     /// <summary>
     /// Manages the configuration of <see cref="DanteDeviceDriver"/> objects.

@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// <summary>
         /// Backing component which provides new Offline Device settings.
         /// </summary>
-        private readonly OptionsResolverViewOptions m_optionsResolver;
+        private readonly IConfiguresOfflineDevices m_optionsResolver;
 
         #endregion
 
@@ -35,7 +35,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         /// <param name="optionsResolver">The component providing the offline device configurations.</param>
         [ImportingConstructor]
-        private OfflineDeviceSettingsExporter(OptionsResolverViewOptions optionsResolver)
+        private OfflineDeviceSettingsExporter(IConfiguresOfflineDevices optionsResolver)
         {
             m_optionsResolver = optionsResolver;
             // Subscribing ties this shared exporter to the resolver for the life of the process.

@@ -44,9 +44,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     [Export(typeof(IOfflineSetupInitComponent))]
     internal sealed class StoreEditorPartitionOptions:IOfflineSetupInitComponent
     {
-        private const DeviceOrigin OFFLINE_ORIGIN = DeviceOrigin.Offline;
+        private const DeviceOrigin OFFLINE_ORIGIN = DeviceOrigin.Loaded;
 
-        private const DeviceOrigin ONLINE_ORIGIN = DeviceOrigin.Online;
+        private const DeviceOrigin ONLINE_ORIGIN = DeviceOrigin.Detected;
 
         private readonly DomainsManager domainsManager;
 
@@ -243,7 +243,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// Transferred routes do not replace existing ones on failure and copy the mode of the
         /// existing routes.
         /// </summary>
-        private static readonly RoutingBehaviour BEHAVIOUR = new RoutingBehaviour(FailurePolicy.NoReplace, ReplaceMode.SameAsExisting, false);
+        private static readonly RoutingBehaviour BEHAVIOUR = new RoutingBehaviour(FailurePolicy.Abort, ReplaceMode.None, false);
         private readonly Router router;
         private readonly LocalClientRoutesUnmaker routesUnmaker;
         private readonly IHandlesAssignmentConflicts conflictHandler;
@@ -314,9 +314,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                     var results = this.router.RoutingServer.MakeRoutes(routesSpecifier);
                     // Only the first failing result of each specifier goes to the conflict
                     // handler; without a handler failures are ignored.
-                    if (results.Any(result => result != Result.Success) && this.conflictHandler != null)
+                    if (results.Any(result => result != Result.Ok) && this.conflictHandler != null)
                     {
-                        this.conflictHandler.HandleFailureToTransferRoute(routesSpecifier, results.First(result => result != Result.Success), newDevice);
+                        this.conflictHandler.HandleFailureToTransferRoute(routesSpecifier, results.First(result => result != Result.Ok), newDevice);
                     }
                 }
             }
@@ -442,7 +442,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             this.deviceLink = new DeviceLink(device);
             // The constructor throws if the device cannot be linked, so an instance is never built
             // without a link.
-            if (!this.deviceLink.ConnectNode(device))
+            if (!this.deviceLink.QuoteActivity(device))
             {
                 throw new ArgumentException("Device can not be linked", "device");
             }
@@ -546,7 +546,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
                 isBrowsed = this.linkedDevice.HasBeenBrowsed;
                 this.linkedDevice.HasBeenBrowsedChanged += this.OnHasBeenBrowsedChanged;
-                this.deviceLink.DisposeFunction(this.linkedDevice);
+                this.deviceLink.DisposeGroup(this.linkedDevice);
             }
             else
             {
@@ -565,7 +565,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public bool ChangeCommand(DanteDeviceDriver device, bool? wasEverNetworked = null)
         {
-            if (this.LinkedDevice.Equals(device) || !this.deviceLink.ConnectNode(device))
+            if (this.LinkedDevice.Equals(device) || !this.deviceLink.QuoteActivity(device))
             {
                 return false;
             }
