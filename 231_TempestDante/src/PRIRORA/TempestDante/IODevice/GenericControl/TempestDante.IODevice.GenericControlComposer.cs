@@ -3,7 +3,6 @@ using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.IODevice.GenericControl;
 using PRIRORA.TempestDante.IODevice.GenericControl.Construction;
 using PRIRORA.UtilsLib.Platform.Composition;
-using TempestDante.IODevice.GenericControl;
 
 namespace PRIRORA.TempestDante.IODevice.GenericControl
 {
@@ -19,7 +18,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			// The monitor is created only for its constructor's side effects, which start index
 			// tracking; no reference to it is kept.
-			new D155D156D157PortMonitor();
+			new DanteDevicesMonitor();
 			RegisterDeviceControlComponentFactories();
 			RegisterParameterControllerFactories();
 		}
@@ -32,16 +31,11 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         	new LedColourParameterControllerFactory()
         ); }
 		/// <summary>
-		/// These factories build the browsed LED, IP address, manufacturer, model and sample-rate
-		/// components.
+		/// This factory builds the browsed LED component.
 		/// </summary>
 		private void RegisterDeviceControlComponentFactories()
 		{ DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(
-		    new HasBeenBrowsedIndicator.Factory(),
-            new DeviceIpAddressesAssignerFunction.Factory(),
-			new ManufacturerNameDisplay.Factory(),
-			new ModelNameDisplay.Factory(),
-            new DeviceSampleRateAssignerFunction.Factory()
+		    new DeviceHasBeenBrowsedFunction.Builder()
 		); }
     }
 }

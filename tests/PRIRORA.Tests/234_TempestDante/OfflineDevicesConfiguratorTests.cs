@@ -1,0 +1,133 @@
+using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using PRIRORA.CmdInterp;
+using PRIRORA.IODevice;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.SolraLor;
+using PRIRORA.TempestDante.IODevice;
+using PRIRORA.TempestDante.IODevice.Construction;
+using PRIRORA.TempestDante.IODevice.Diagnostics;
+using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
+using PRIRORA.Tests.CmdInterp;
+using PRIRORA.Tests.TempestDanteIODevice;
+using PRIRORA.UtilsLib;
+using Xunit;
+
+namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
+{
+    /// <summary>A Dante unit whose driver names its classification, as the units' drivers do.</summary>
+    [DeviceClassification("H234.OfflineUnit", false)]
+    internal sealed class OfflineTestUnitDriver : TestUnitDriver
+    {
+        public OfflineTestUnitDriver(IHostsDevices host, ushort indexOnHost) : base(host, indexOnHost) { }
+    }
+
+    /// <summary>
+    /// The offline setup as the program composes it: 230's and 234's parts (and 233's commands) in one
+    /// MEF container with the device environment, the ConMon client handed to the exported receivers as
+    /// the program's client owner does. The offline driver builder is one per process, so the tests share
+    /// this one container.
+    /// </summary>
+    internal static class RealOfflineSetupBed
+    {
+        public static readonly DanteDeviceClassification Classification = new TestUnitClassification("H234.OfflineUnit");
+
+        private sealed class DeviceEnvironment : IEnvironment
+        {
+            public DeviceEnvironment()
+            {
+                Services.Register(NetManager.Instance);
+            }
+
+            public Container Services { get; } = new Container();
+        }
+
+        private static readonly Lazy<CompositionContainer> container = new Lazy<CompositionContainer>(() =>
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            GlobalDanteDeviceDriversFactory.Instance.RegisterDeviceDriverFactory(
+                new TestUnitDriverFactory<OfflineTestUnitDriver>(Classification, (h, i) => new OfflineTestUnitDriver(h, i)));
+            DanteDevicesHost.Instance.RegisterSupportedClassification(Classification);
+
+            var catalog = new AggregateCatalog(
+                new AssemblyCatalog(typeof(DanteDevicesHost).Assembly),
+                new AssemblyCatalog(typeof(IConfiguresOfflineDevices).Assembly),
+                new AssemblyCatalog(typeof(PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics.IOfflineSetupCommand).Assembly));
+            var result = new CompositionContainer(catalog);
+            result.ComposeExportedValue<IEnvironment>(new DeviceEnvironment());
+
+            // The client owner hands its ConMon client to every exported receiver.
+            var clientEnvironment = new PRIRORA.Tests.DanteDrivers.DanteDriverEnvironment();
+            var receiverType = typeof(DanteDevicesHost).Assembly.GetType("PRIRORA.TempestDante.IODevice.DockingPaneSetDriveConverter", true);
+            foreach (var receiver in result.GetExports(receiverType, null, null))
+            {
+                receiverType.GetMethod("ReplacePage").Invoke(receiver.Value, new object[] { clientEnvironment.Client });
+            }
+
+            var level = new CmdLevel("TDOS", "The Dante I/O device commands on the offline setup under test.");
+            foreach (IDeviceCommand command in result.GetExportedValues<IDeviceCommand>())
+            {
+                level.AddCmd(command.BuildCmd());
+            }
+
+            Singleton<Interp>.Instance.AddCmd(level);
+            return result;
+        });
+
+        public static IConfiguresOfflineDevices Setup => container.Value.GetExportedValue<IConfiguresOfflineDevices>();
+
+        public static string Type(params string[] lines)
+        {
+            _ = container.Value;
+            return InterpTests.RunLines(interp => interp.CmdInterpLoop(), lines);
+        }
+    }
+
+    [Collection("Console")]
+    public class OfflineDevicesConfiguratorTests
+    {
+        [Fact]
+        public void ACreatedConfigurationBuildsAnIntegratedOfflineDriverThatItsDeletionPurges()
+        {
+            var setup = RealOfflineSetupBed.Setup;
+
+            var configuration = setup.CreateConfiguration(RealOfflineSetupBed.Classification, new Capabilities(false, 2, 2));
+
+            var driver = configuration.LinkedDevice;
+            Assert.IsType<OfflineTestUnitDriver>(driver);
+            Assert.True(driver.IsIntegrated);
+            Assert.Contains(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
+            Assert.Same(configuration, setup.GetOfflineDeviceConfiguration(driver));
+            Assert.StartsWith("H234.OfflineUnit-", driver.Name);
+
+            Assert.True(setup.DeleteConfiguration(configuration.Uid));
+
+            Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
+            Assert.Null(setup.GetOfflineDeviceConfiguration(configuration.Uid));
+            Assert.False(setup.DeleteConfiguration(configuration.Uid));
+        }
+
+        [Fact]
+        public void TheOfflineSetupCommandsPrepareOnTheProgramsSetupAndPurgeRemovesTheOfflineDriver()
+        {
+            var setup = RealOfflineSetupBed.Setup;
+
+            var output = RealOfflineSetupBed.Type("TDOS.OfflineSetup.PREPare h234.offlineunit");
+
+            var configuration = setup.AllOfflineDeviceConfigurations.Last();
+            var driver = configuration.LinkedDevice;
+            Assert.Contains("Prepared new offline device configuration", output);
+            Assert.Equal("H234.OfflineUnit", configuration.DeviceLink.Contract.DeviceClassification.Name);
+
+            var name = driver.Name;
+            var purged = RealOfflineSetupBed.Type("TDOS.Purge " + name);
+
+            Assert.Contains("Purged " + name + ".", purged);
+            Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
+            // The configurator follows the host: the purged driver's configuration is unlinked.
+            Assert.Null(setup.GetOfflineDeviceConfiguration(driver));
+        }
+    }
+}
