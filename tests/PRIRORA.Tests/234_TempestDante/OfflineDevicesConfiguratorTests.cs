@@ -10,6 +10,9 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
+using PRIRORA.RemotingFramework;
+using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
+using PRIRORA.TempestDante.IODevice.OfflineSetup.Service;
 using PRIRORA.Tests.CmdInterp;
 using PRIRORA.Tests.TempestDanteIODevice;
 using PRIRORA.UtilsLib;
@@ -54,7 +57,8 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
             var catalog = new AggregateCatalog(
                 new AssemblyCatalog(typeof(DanteDevicesHost).Assembly),
                 new AssemblyCatalog(typeof(IConfiguresOfflineDevices).Assembly),
-                new AssemblyCatalog(typeof(PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics.IOfflineSetupCommand).Assembly));
+                new AssemblyCatalog(typeof(PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics.IOfflineSetupCommand).Assembly),
+                new AssemblyCatalog(typeof(SpecifiesOfflineDeviceExtensions).Assembly));
             var result = new CompositionContainer(catalog);
             result.ComposeExportedValue<IEnvironment>(new DeviceEnvironment());
 
@@ -77,6 +81,9 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
         });
 
         public static IConfiguresOfflineDevices Setup => container.Value.GetExportedValue<IConfiguresOfflineDevices>();
+
+        public static IOfflineSetupService Service => (IOfflineSetupService)container.Value.GetExportedValues<IDescribesService>()
+            .Single(d => d.ServiceContractType == typeof(IOfflineSetupService)).CreateInstanceOfService();
 
         public static string Type(params string[] lines)
         {
@@ -128,6 +135,20 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
             Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
             // The configurator follows the host: the purged driver's configuration is unlinked.
             Assert.Null(setup.GetOfflineDeviceConfiguration(driver));
+        }
+
+        [Fact]
+        public void TheOfflineSetupServiceCreatesAndDeletesOfflineDevicesOnTheProgramsSetup()
+        {
+            var service = RealOfflineSetupBed.Service;
+
+            var created = service.CreateUnassignedOfflineDevice("H234.OfflineUnit");
+
+            var driver = RealOfflineSetupBed.Setup.GetOfflineDeviceConfiguration(created.Uid).LinkedDevice;
+            Assert.Contains(service.GetOfflineDevices(), device => device.Uid == created.Uid);
+            Assert.True(service.DeleteOfflineDevice(created.Uid));
+            Assert.DoesNotContain(service.GetOfflineDevices(), device => device.Uid == created.Uid);
+            Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
         }
     }
 }
