@@ -54,7 +54,7 @@ namespace PRIRORA.Tests.GenericDanteDevice
         {
             var driver = CreateDriver(62);
             var settings = new DanteDeviceSettings { Capabilities = new Capabilities(false, 6, 4) };
-            // The program's offline device builder (left out of 230) hands a device its saved
+            // The program's offline device builder (230's OfflineDeviceDriversBuilder) hands a device its saved
             // settings this way before it is integrated.
             typeof(DanteDeviceDriver).GetMethod("ApplyPreIntegrationSettings", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(driver, new object[] { settings });

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Threading;
 using PRIRORA.AssignerLib;
@@ -17,7 +15,6 @@ using PRIRORA.TempestDante.IODevice.GenericControl.Construction;
 using PRIRORA.TempestDante.IODevice.Ownership;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.Tests.TempestDanteIODevice;
-using PRIRORA.UtilsLib.Platform.Composition;
 using Xunit;
 using AnalogueInputMode = PRIRORA.WelveZo.AnalogueInputMode;
 
@@ -43,13 +40,6 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGenericControl
 
         private static int s_next;
 
-        /// <summary>
-        /// The part's early bootstrap component, composed from its assembly as the program's
-        /// bootstrapper composes it: it registers the parameter controller factories.
-        /// </summary>
-        internal static readonly Lazy<IServerEarlyBootstrapComponent[]> Composed = new Lazy<IServerEarlyBootstrapComponent[]>(() =>
-            new CompositionContainer(new AssemblyCatalog(typeof(Composer).Assembly)).GetExportedValues<IServerEarlyBootstrapComponent>().ToArray());
-
         private static EventAssignerControl Control(GenericFunction function)
         {
             var control = new EventAssignerControl("ParameterControllerTests." + Interlocked.Increment(ref s_next), AssignerRegularity.PerConsole, 0, 0);
@@ -68,7 +58,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGenericControl
         public void The_input_mode_of_a_device_is_shown_as_an_enum_and_set_from_the_surface()
         {
             TheAssigner();
-            _ = Composed.Value;
+            Profiler.Instance.RegisterParameterControllerFactories(new AnalogueInputModeParameterControllerFactory());
             var mode = InputMode("ParameterControllerTests.Mode");
             var range = new ParameterRangeController(new FunctionIdFactory(AssignerRegularity.PerRemoteIODevice, 231, 1));
 
@@ -107,7 +97,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGenericControl
         public void A_device_owner_name_parameter_is_shown_on_its_text_function()
         {
             TheAssigner();
-            _ = Composed.Value;
+            Profiler.Instance.RegisterParameterControllerFactories(new OwnerNameParameterFactory());
             var setter = new NameSetter();
             var owner = new OwnerNameParameter("ParameterControllerTests.Owner", setter);
             var range = new ParameterRangeController(new FunctionIdFactory(AssignerRegularity.PerRemoteIODevice, 231, 3));
@@ -124,7 +114,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGenericControl
         public void The_ownership_switch_offers_to_take_a_device_another_host_owns()
         {
             TheAssigner();
-            _ = Composed.Value;
+            Profiler.Instance.RegisterParameterControllerFactories(new LocalOwnershipStateParameterControllerFactory());
             var setter = new OwnershipSetter();
             var ownership = new EnumParameter<OwnershipState>("ParameterControllerTests.Ownership", setter);
             var range = new ParameterRangeController(new FunctionIdFactory(AssignerRegularity.PerRemoteIODevice, 231, 4));

@@ -82,6 +82,8 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
 
         public static IConfiguresOfflineDevices Setup => container.Value.GetExportedValue<IConfiguresOfflineDevices>();
 
+        public static T Get<T>() => container.Value.GetExportedValue<T>();
+
         public static IOfflineSetupService Service => (IOfflineSetupService)container.Value.GetExportedValues<IDescribesService>()
             .Single(d => d.ServiceContractType == typeof(IOfflineSetupService)).CreateInstanceOfService();
 
@@ -149,6 +151,23 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
             Assert.True(service.DeleteOfflineDevice(created.Uid));
             Assert.DoesNotContain(service.GetOfflineDevices(), device => device.Uid == created.Uid);
             Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
+        }
+
+        [Fact]
+        public void ExportedSettingsAppliedAgainRebuildTheOfflineDeviceUnderItsName()
+        {
+            var setup = RealOfflineSetupBed.Setup;
+            var exporter = RealOfflineSetupBed.Get<OfflineDeviceSettingsExporter>();
+            var configuration = setup.CreateConfiguration(RealOfflineSetupBed.Classification, new Capabilities(false, 2, 2));
+            var name = configuration.LinkedDevice.Name;
+            var saved = new OfflineDeviceSettingsCollection(exporter.Settings.Where(settings => settings.LinkedDeviceSettings.Name == name));
+            Assert.True(setup.DeleteConfiguration(configuration.Uid));
+
+            RealOfflineSetupBed.Get<IAppliesOfflineDevicesSettings>().ApplySettings(saved);
+
+            var restored = setup.AllOfflineDeviceConfigurations.Single(c => c.LinkedDevice != null && c.LinkedDevice.Name == name);
+            Assert.Contains(restored.LinkedDevice, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());
+            Assert.True(setup.DeleteConfiguration(restored.Uid));
         }
     }
 }

@@ -18,8 +18,8 @@ using Xunit;
 namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupService
 {
     /// <summary>
-    /// The configurations the program's MEF container hands the service's descriptor (234's
-    /// configurators stay out of the build): none stored, deletion answered from a set of uids.
+    /// Configurations handed to the service's descriptor through MEF in place of 234's configurator
+    /// (234's tests use the real one): none stored, deletion answered from a set of uids.
     /// </summary>
     public sealed class HandedConfigurations : IConfiguresOfflineDevices
     {
