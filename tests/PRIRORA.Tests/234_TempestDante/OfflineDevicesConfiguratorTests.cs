@@ -8,7 +8,6 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
-using PRIRORA.TempestDante.IODevice.Diagnostics;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation;
 using PRIRORA.RemotingFramework;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
@@ -70,10 +69,11 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
                 receiverType.GetMethod("ReplacePage").Invoke(receiver.Value, new object[] { clientEnvironment.Client });
             }
 
-            var level = new CmdLevel("TDOS", "The Dante I/O device commands on the offline setup under test.");
-            foreach (IDeviceCommand command in result.GetExportedValues<IDeviceCommand>())
+            // 230's IODevice level joins the DANTE level as 041 adds each exported command.
+            var level = new CmdLevel("TDOS", "The Dante commands on the offline setup under test.");
+            foreach (var command in result.GetExportedValues<PRIRORA.DanteDotNet.Diagnostics.ICommand>())
             {
-                level.AddCmd(command.BuildCmd());
+                command.AddToLevel(level);
             }
 
             Singleton<Interp>.Instance.AddCmd(level);
@@ -123,7 +123,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
         {
             var setup = RealOfflineSetupBed.Setup;
 
-            var output = RealOfflineSetupBed.Type("TDOS.OfflineSetup.PREPare h234.offlineunit");
+            var output = RealOfflineSetupBed.Type("TDOS.IODevice.OfflineSetup.PREPare h234.offlineunit");
 
             var configuration = setup.AllOfflineDeviceConfigurations.Last();
             var driver = configuration.LinkedDevice;
@@ -131,7 +131,7 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupImplementation
             Assert.Equal("H234.OfflineUnit", configuration.DeviceLink.Contract.DeviceClassification.Name);
 
             var name = driver.Name;
-            var purged = RealOfflineSetupBed.Type("TDOS.Purge " + name);
+            var purged = RealOfflineSetupBed.Type("TDOS.IODevice.Purge " + name);
 
             Assert.Contains("Purged " + name + ".", purged);
             Assert.DoesNotContain(driver, DanteDevicesHost.Instance.HostedDevices.OfType<DanteDeviceDriver>());

@@ -25,7 +25,7 @@ namespace PRIRORA.TempestDante.IODevice.Diagnostics
     private DeviceDiagnosticsLevels(DiagnosticsCommands diagnosticsCommands)
     {
       this.diagnosticsCommands = diagnosticsCommands;
-      DeviceCollection hostedDevices = PRIRORA.TempestDante.IODevice.DevicesHost.Instance.HostedDevices;
+      DeviceCollection hostedDevices = PRIRORA.TempestDante.IODevice.DanteDevicesHost.Instance.HostedDevices;
       hostedDevices.HostedDeviceIntegrated += new EventHandler<DeviceEventArgs>(this.OnHostedDeviceIntegrated);
       hostedDevices.RemovedDevice += new EventHandler<DeviceEventArgs>(this.OnDeviceRemoved);
     }

@@ -1,7 +1,6 @@
 using PRIRORA.CmdInterp;
 using PRIRORA.DanteDotNet.Diagnostics;
 using PRIRORA.UtilsLib.Composition;
-using PRIRORA.UtilsLib.Services;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
