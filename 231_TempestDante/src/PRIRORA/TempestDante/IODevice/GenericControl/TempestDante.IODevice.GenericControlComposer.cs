@@ -19,7 +19,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		{
 			// The monitor is created only for its constructor's side effects, which start index
 			// tracking; no reference to it is kept.
-			new D155D156D157PortMonitor();
+			new DanteDevicesMonitor();
 			RegisterDeviceControlComponentFactories();
 			RegisterParameterControllerFactories();
 		}
@@ -37,7 +37,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		/// </summary>
 		private void RegisterDeviceControlComponentFactories()
 		{ DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(
-		    new HasBeenBrowsedIndicator.Factory(),
+		    new DeviceHasBeenBrowsedFunction.Builder(),
             new DeviceIpAddressesAssignerFunction.Factory(),
 			new ManufacturerNameDisplay.Factory(),
 			new ModelNameDisplay.Factory(),
