@@ -1,4 +1,5 @@
 using PRIRORA.TempestDante.IODevice.ViewModels;
+using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;
 

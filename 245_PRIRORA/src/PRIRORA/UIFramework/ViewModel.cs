@@ -52,6 +52,15 @@ namespace PRIRORA.UIFramework
 			}
 		}
 
+		/// <summary>
+		/// Adds children held through interfaces of theirs (the device GUI parts' ownership and gain
+		/// view models); each is a view model.
+		/// </summary>
+		protected void AddChildren(params object[] viewModels)
+		{
+			AddChildren(Array.ConvertAll(viewModels, viewModel => (ViewModel)viewModel));
+		}
+
 		/// <summary>Adds one child; false when it is a child already.</summary>
 		protected bool AddChildren(ViewModel viewModel)
 		{

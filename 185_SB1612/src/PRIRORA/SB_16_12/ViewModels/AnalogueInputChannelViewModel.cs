@@ -108,12 +108,12 @@ namespace PRIRORA.SB_16_12.ViewModels
         {
             // Matching is by the mode's name string, so ValueName must hold exactly MicIn or
             // LineIn for a section to be chosen.
-            if (MicLineSelect.ValueName.Equals(AnalogueInputMode.MicIn.ToString()))
+            if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Mic.ToString()))
             {
                 return MicViewModel;
             }
 
-            if (MicLineSelect.ValueName.Equals(AnalogueInputMode.LineIn.ToString()))
+            if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Line.ToString()))
             {
                 return LineViewModel;
             }

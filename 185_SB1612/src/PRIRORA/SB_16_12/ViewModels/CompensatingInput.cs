@@ -1,6 +1,4 @@
-using PRIRORA.NetworkTypes.Ethernet;
 using PRIRORA.TempestDante.IODevice.ViewModels;
-using PRIRORA.TempestDante.IODevice.ViewModels.ChannelControlViewModels.AnalogueInput;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;

@@ -162,9 +162,9 @@ namespace PRIRORA.SB_32_24.ViewModels
 		{
 			// The selected gain follows the mode's value name, compared with the enum member names
 			// as text; renaming an AnalogueInputMode member breaks the match.
-			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.MicLevel.ToString()))
+			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Mic.ToString()))
 				return MicViewModel;
-			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.LineLevel.ToString()))
+			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Line.ToString()))
 				return LineViewModel;
 			// Any other value name, such as one not yet received from the device, selects neither
 			// gain, so the three gain properties below return null.
