@@ -69,21 +69,21 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			AddChildren(Outputs.Cast<ViewModel>());
 		}
 
-		[TeltanexServiceDriveConverter("AnySignalClipped")]
+		[AssignableStageBoxDeviceControl("AnySignalClipped")]
 		public LedAssignerControlViewModel AnySignalClipped
 		{
 			get => _anySignalClipped;
 			private set => _anySignalClipped = value;
 		}
 
-		[TeltanexServiceDriveConverter("ClearAllAttentions", "AttentionClearAll")]
+		[AssignableStageBoxDeviceControl("ClearAllAttentions", "AttentionClearAll")]
 		public LedSwitchAssignerControlViewModel ClearAllChannelAttentions
 		{
 			get => _clearAllChannelAttentions;
 			private set => _clearAllChannelAttentions = value;
 		}
 
-		[TeltanexServiceDriveConverter("AnyAttentionEngaged")]
+		[AssignableStageBoxDeviceControl("AnyAttentionEngaged")]
 		public LedAssignerControlViewModel AnyAttentionEngaged
 		{
 			get => _anyAttentionEngaged;

@@ -69,7 +69,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			}
 		}
 
-		[CommandTypeDriveConverter("AnySignalClipped")]
+		[AssignableDeviceControl("AnySignalClipped")]
 		public LedAssignerControlViewModel AnySignalClipped
 		{
 			get => _anySignalClipped;
@@ -81,7 +81,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 		/// </summary>
 		public LedSwitchAssignerControlViewModel ClearAllChannelAttentions => null;
 
-		[CommandTypeDriveConverter("AnyAttentionEngaged")]
+		[AssignableDeviceControl("AnyAttentionEngaged")]
 		public LedAssignerControlViewModel AnyAttentionEngaged
 		{
 			get => _anyAttentionEngaged;

@@ -26,14 +26,14 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			);
 		}
 
-		[CommandTypeDriveConverter("OwnerName")]
+		[AssignableDeviceControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName
 		{
 			get => _ownerName;
 			private set => _ownerName = value;
 		}
 
-		[CommandTypeDriveConverter("LocalOwnership")]
+		[AssignableDeviceControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership
 		{
 			get => _localOwnership;
@@ -43,7 +43,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 		/// <summary>
 		/// The second name links this switch to the LocalOwnership attribute.
 		/// </summary>
-		[CommandTypeDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch
 		{
 			get => _localOwnershipSwitch;

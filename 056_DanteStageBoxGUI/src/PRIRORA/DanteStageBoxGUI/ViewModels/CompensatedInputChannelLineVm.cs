@@ -27,7 +27,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			);
 		}
 
-		[ReferenceSetDriveConverter("GainLabel", "LineGain")]
+		[AssignableCompensatedAnalogueInputControl("GainLabel", "LineGain")]
 		public ValueDisplayStringViewModel GainLabel
 		{
 			get => _gainLabel;

@@ -42,7 +42,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			private set => _gain = value;
 		}
 
-		[ReferenceSetDriveConverter("GainLabel", "MicGain")]
+		[AssignableCompensatedAnalogueInputControl("GainLabel", "MicGain")]
 		public ValueDisplayStringViewModel GainLabel
 		{
 			get => _gainLabel;
@@ -53,21 +53,21 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 		/// LimiterIn is a switch the user can turn on or off. LimiterActive is a read-only LED that
 		/// shows the limiter engaging.
 		/// </summary>
-		[ReferenceSetDriveConverter("LimiterIn")]
+		[AssignableCompensatedAnalogueInputControl("LimiterIn")]
 		public LedSwitchAssignerControlViewModel LimiterIn
 		{
 			get => _limiterIn;
 			private set => _limiterIn = value;
 		}
 
-		[ReferenceSetDriveConverter("LimiterActive")]
+		[AssignableCompensatedAnalogueInputControl("LimiterActive")]
 		public LedAssignerControlViewModel LimiterActive
 		{
 			get => _limiterActive;
 			private set => _limiterActive = value;
 		}
 
-		[ReferenceSetDriveConverter("PhantomPower")]
+		[AssignableCompensatedAnalogueInputControl("PhantomPower")]
 		public LedSwitchAssignerControlViewModel PhantomPower
 		{
 			get => _phantomPower;

@@ -9,7 +9,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 {
 	/// <summary>
 	/// Ownership of a single input channel. It has the same members as the device version but is
-	/// bound through ReferenceSetDriveConverter instead of CommandTypeDriveConverter.
+	/// bound through AssignableCompensatedAnalogueInputControl instead of AssignableDeviceControl.
 	/// </summary>
 	public sealed class CompensatedInputChannelOwnershipViewModel : ContainerViewModel, IOwnership, INotifyPropertyChanged
 	{
@@ -26,14 +26,14 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 			);
 		}
 
-		[ReferenceSetDriveConverter("OwnerName")]
+		[AssignableCompensatedAnalogueInputControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName
 		{
 			get => _ownerName;
 			private set => _ownerName = value;
 		}
 
-		[ReferenceSetDriveConverter("LocalOwnership")]
+		[AssignableCompensatedAnalogueInputControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership
 		{
 			get => _localOwnership;
@@ -44,7 +44,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 		/// The second name links this switch to the LocalOwnership attribute, matching the device
 		/// version.
 		/// </summary>
-		[ReferenceSetDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableCompensatedAnalogueInputControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch
 		{
 			get => _localOwnershipSwitch;

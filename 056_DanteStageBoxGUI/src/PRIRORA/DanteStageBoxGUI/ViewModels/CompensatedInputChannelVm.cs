@@ -29,15 +29,15 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
                 Name = new ValueDisplayStringViewModel(),
                 ResetName = new LedSwitchAssignerControlViewModel(),
                 Attention = new LedSwitchAssignerControlViewModel(),
-                Ownership = new CompensatedInputChannelOwnershipViewModel(),
+                (Ownership = new CompensatedInputChannelOwnershipViewModel()) as CompensatedInputChannelOwnershipViewModel,
                 PadEnable = new LedSwitchAssignerControlViewModel(),
                 MicLineSelect = new GenericEnumValueNameAssignerControlViewModel(),
                 Mute = new LedSwitchAssignerControlViewModel(),
                 SignalLevel = new MeterViewModel(),
                 SignalLevelClipFlag = new LedSwitchAssignerControlViewModel(),
                 CompensatedSignalClipFlag = new LedSwitchAssignerControlViewModel(),
-                LineViewModel = new CompensatedInputChannelLineVm(this),
-                MicViewModel=new CompensatedInputChannelMicVm(this)
+                (LineViewModel = new CompensatedInputChannelLineVm(this)) as CompensatedInputChannelLineVm,
+                (MicViewModel=new CompensatedInputChannelMicVm(this)) as CompensatedInputChannelMicVm
             );
 
             // The subscription is attached only after MicLineSelect exists, and nothing shown ever
@@ -53,19 +53,19 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         [ScopeIndexSpecifierProperty]
         public int ChannelNumber { get; set; }
 
-        [ReferenceSetDriveConverter("DefaultName")]
+        [AssignableCompensatedAnalogueInputControl("DefaultName")]
         public LabelDisplayViewModel DefaultName { get; private set; }
 
         /// <summary>
         /// The name of the channel. Editable through the device, originally set by the 'DefaultName'
         /// </summary>
-        [ReferenceSetDriveConverter("Name")]
+        [AssignableCompensatedAnalogueInputControl("Name")]
         public ValueDisplayStringViewModel Name { get; private set; }
 
         /// <summary>
         /// A command to reset the name of the channel to that assigned by the DefaultName field
         /// </summary>
-        [ReferenceSetDriveConverter("ResetName")]
+        [AssignableCompensatedAnalogueInputControl("ResetName")]
         public LedSwitchAssignerControlViewModel ResetName { get; private set; }
 
         /// <summary>
@@ -77,37 +77,37 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         /// <summary>
         ///     An indication that the device Attention has been called
         /// </summary>
-        [ReferenceSetDriveConverter("Attention")]
+        [AssignableCompensatedAnalogueInputControl("Attention")]
         public LedSwitchAssignerControlViewModel Attention { get; private set; }
 
         /// <summary>
         ///     Pad enables a drop of the input gain
         /// </summary>
-        [ReferenceSetDriveConverter("Pad")]
+        [AssignableCompensatedAnalogueInputControl("Pad")]
         public LedSwitchAssignerControlViewModel PadEnable { get; private set; }
 
         /// <summary>
         /// Determins how the gain value on the device will be interpreted
         /// </summary>
-        [ReferenceSetDriveConverter("Mode")]
+        [AssignableCompensatedAnalogueInputControl("Mode")]
         public EnumValueNameAssignerControlViewModel MicLineSelect { get; private set; }
 
         /// <summary>
         /// Mutes the input
         /// </summary>
-        [ReferenceSetDriveConverter("Mute")]
+        [AssignableCompensatedAnalogueInputControl("Mute")]
         public LedSwitchAssignerControlViewModel Mute { get; private set; }
 
         /// <summary>
         ///     The value of the signal level meter.
         /// </summary>
-       [ReferenceSetDriveConverter("SignalLevel","Level")]
+       [AssignableCompensatedAnalogueInputControl("SignalLevel","Level")]
         public MeterViewModel SignalLevel { get; private set; }
 
         /// <summary>
         ///     A flag indicating whether the signal exceeds the max value the channel expects
         /// </summary>
-        [ReferenceSetDriveConverter("SignalLevelClipFlag","LevelClipFlag")]
+        [AssignableCompensatedAnalogueInputControl("SignalLevelClipFlag","LevelClipFlag")]
         public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         /// </summary>
         public LedSwitchAssignerControlViewModel UncompensatedSignalClipFlag => null;
 
-        [ReferenceSetDriveConverter("CompensatedSignalClipFlag", "CompensatedSignalClipFlag")]
+        [AssignableCompensatedAnalogueInputControl("CompensatedSignalClipFlag", "CompensatedSignalClipFlag")]
         public LedSwitchAssignerControlViewModel CompensatedSignalClipFlag { get; private set; }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         [AssignableControl("Select")]
         public LedSwitchAssignerControlViewModel SelectViewModel { get; private set; }
 
-        [ReferenceSetDriveConverter("Value", "LineGain")]
+        [AssignableCompensatedAnalogueInputControl("Value", "LineGain")]
         public RealAssignerControlViewModel RealValueViewModel { get; private set; }
 
         /// <summary>
@@ -40,9 +40,9 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 
         public IHasCompensationSignalClipFlags SignalClipFlags { get; private set; }
 
-        [ReferenceSetDriveConverter("LineGainCompensationPoint")]
+        [AssignableCompensatedAnalogueInputControl("LineGainCompensationPoint")]
         public RealAssignerControlViewModel CompensationGainPoint { get; private set; }
-        [ReferenceSetDriveConverter("LineGainCompensatingTrim")]
+        [AssignableCompensatedAnalogueInputControl("LineGainCompensatingTrim")]
         public LabelDisplayViewModel CompensatingTrim { get; private set; }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         [AssignableControl("Select")]
         public LedSwitchAssignerControlViewModel SelectViewModel { get; private set; }
 
-        [ReferenceSetDriveConverter("Value","MicGain")]
+        [AssignableCompensatedAnalogueInputControl("Value","MicGain")]
         public RealAssignerControlViewModel RealValueViewModel { get; private set; }
         /// <summary>
         /// Gives the compensation point as the secondary value.
@@ -38,9 +38,9 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         public RealAssignerControlViewModel SecondaryRealValueViewModel => CompensationGainPoint;
         public IHasCompensationSignalClipFlags SignalClipFlags { get; private set; }
 
-        [ReferenceSetDriveConverter("MicGainCompensationPoint")]
+        [AssignableCompensatedAnalogueInputControl("MicGainCompensationPoint")]
         public RealAssignerControlViewModel CompensationGainPoint { get; private set; }
-        [ReferenceSetDriveConverter("MicGainCompensatingTrim")]
+        [AssignableCompensatedAnalogueInputControl("MicGainCompensatingTrim")]
         public LabelDisplayViewModel CompensatingTrim { get; private set; }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         /// <summary>
         /// Sent as a command-type value instead of a reference set.
         /// </summary>
-        [CommandTypeDriveConverter("OperatingLevelValue", "OperatingLevel")]
+        [AssignableDeviceControl("OperatingLevelValue", "OperatingLevel")]
         public RealAsIntAssignerControlViewModel Value { get; private set; }
 
         private readonly ReadOnlyObservableCollection<int> _valuesView;

@@ -44,7 +44,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         [AssignableComponent(nameof(OperatingLevel))]
         public IOperatingLevel OperatingLevel { get; private set; }
 
-        [CommandTypeDriveConverter(nameof(AutoPadEnable))]
+        [AssignableDeviceControl(nameof(AutoPadEnable))]
         public LedSwitchAssignerControlViewModel AutoPadEnable { get; private set; }
 
         [AssignableComponent(nameof(Ownership))]

@@ -33,38 +33,38 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
                 this.ReleaseAllOwnedGpos = new LedSwitchAssignerControlViewModel());
         }
 
-        [TeltanexServiceDriveConverter("OwnerName")]
+        [AssignableStageBoxDeviceControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [TeltanexServiceDriveConverter("LocalOwnership")]
+        [AssignableStageBoxDeviceControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// Bound under two names, so assignments made under either one reach this switch.
         /// </summary>
-        [TeltanexServiceDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [AssignableStageBoxDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
         /// <summary>
         /// "Own all unowned" claims only free items, while "own or take" also claims items held by
         /// others.
         /// </summary>
-        [TeltanexServiceDriveConverter("OwnAllUnownedChannels")]
+        [AssignableStageBoxDeviceControl("OwnAllUnownedChannels")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedChannels { get; private set; }
 
-        [TeltanexServiceDriveConverter("OwnOrTakeAllChannels")]
+        [AssignableStageBoxDeviceControl("OwnOrTakeAllChannels")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllChannels { get; private set; }
 
-        [TeltanexServiceDriveConverter("ReleaseAllOwnedChannels")]
+        [AssignableStageBoxDeviceControl("ReleaseAllOwnedChannels")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedChannels { get; private set; }
 
-        [TeltanexServiceDriveConverter("OwnAllUnownedGpos")]
+        [AssignableStageBoxDeviceControl("OwnAllUnownedGpos")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedGpos { get; private set; }
 
-        [TeltanexServiceDriveConverter("OwnOrTakeAllGpos")]
+        [AssignableStageBoxDeviceControl("OwnOrTakeAllGpos")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllGpos { get; private set; }
 
-        [TeltanexServiceDriveConverter("ReleaseAllOwnedGpos")]
+        [AssignableStageBoxDeviceControl("ReleaseAllOwnedGpos")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedGpos { get; private set; }
     }
 }

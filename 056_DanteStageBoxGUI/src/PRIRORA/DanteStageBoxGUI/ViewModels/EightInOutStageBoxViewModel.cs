@@ -14,7 +14,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
     /// </summary>
     [DeviceClassification("8 I/O Dante Stage Box", false)]
     [ScopeNamePrefix("NetIoStageBoxEightInOut.")]
-    [ScopeRegularity(AssignerRegularity.NetIoStageBoxEightInOut)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public sealed class EightInOutStageBoxViewModel : StageBoxVm
     {
         /// <summary>

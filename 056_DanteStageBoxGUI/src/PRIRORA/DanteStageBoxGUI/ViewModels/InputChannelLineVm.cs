@@ -24,7 +24,7 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
                 (Gain = new LineGainValueViewModel(signalClipFlags)) as LineGainValueViewModel);
         }
 
-        [DriveDesignerDriveConverter("GainLabel", "LineGain")]
+        [AssignableAnalogueInputControl("GainLabel", "LineGain")]
         public ValueDisplayStringViewModel GainLabel { get; private set; }
 
         [AssignableComponent("Gain")]

@@ -31,22 +31,22 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         [AssignableComponent("Gain")]
         public ISelectableRealValue Gain { get; private set; }
 
-        [DriveDesignerDriveConverter("GainLabel", "MicGain")]
+        [AssignableAnalogueInputControl("GainLabel", "MicGain")]
         public ValueDisplayStringViewModel GainLabel { get; private set; }
 
-        [DriveDesignerDriveConverter("LimiterIn")]
+        [AssignableAnalogueInputControl("LimiterIn")]
         public LedSwitchAssignerControlViewModel LimiterIn { get; private set; }
 
-        [DriveDesignerDriveConverter("LimiterActive")]
+        [AssignableAnalogueInputControl("LimiterActive")]
         public LedAssignerControlViewModel LimiterActive { get; private set; }
 
-        [DriveDesignerDriveConverter("PhantomPower")]
+        [AssignableAnalogueInputControl("PhantomPower")]
         public LedSwitchAssignerControlViewModel PhantomPower { get; private set; }
 
         /// <summary>
         /// The second name binds audition as a momentary switch.
         /// </summary>
-        [DriveDesignerDriveConverter("Audition", "Audition.Momentary")]
+        [AssignableAnalogueInputControl("Audition", "Audition.Momentary")]
         public LedSwitchAssignerControlViewModel Audition { get; private set; }
     }
 }

@@ -25,16 +25,16 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
                 LocalOwnershipSwitch = new LedSwitchAssignerControlViewModel());
         }
 
-        [DriveDesignerDriveConverter("OwnerName")]
+        [AssignableAnalogueInputControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [DriveDesignerDriveConverter("LocalOwnership")]
+        [AssignableAnalogueInputControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// The switch binds under "LocalOwnership.Switch", beside the enum state it toggles.
         /// </summary>
-        [DriveDesignerDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [AssignableAnalogueInputControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
     }
 }

@@ -58,40 +58,40 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
             set { channelNumber = value; }
         }
 
-        [DriveDesignerDriveConverter("DefaultName")]
+        [AssignableAnalogueInputControl("DefaultName")]
         public LabelDisplayViewModel DefaultName { get; private set; }
 
-        [DriveDesignerDriveConverter("Name")]
+        [AssignableAnalogueInputControl("Name")]
         public ValueDisplayStringViewModel Name { get; private set; }
 
-        [DriveDesignerDriveConverter("ResetName")]
+        [AssignableAnalogueInputControl("ResetName")]
         public LedSwitchAssignerControlViewModel ResetName { get; private set; }
 
         [AssignableComponent("Ownership")]
         public IOwnership Ownership { get; private set; }
 
-        [DriveDesignerDriveConverter("Attention")]
+        [AssignableAnalogueInputControl("Attention")]
         public LedSwitchAssignerControlViewModel Attention { get; private set; }
 
-        [DriveDesignerDriveConverter("Pad")]
+        [AssignableAnalogueInputControl("Pad")]
         public LedSwitchAssignerControlViewModel PadEnable { get; private set; }
 
-        [DriveDesignerDriveConverter("Mode")]
+        [AssignableAnalogueInputControl("Mode")]
         public EnumValueNameAssignerControlViewModel MicLineSelect { get; private set; }
 
-        [DriveDesignerDriveConverter("Mute")]
+        [AssignableAnalogueInputControl("Mute")]
         public LedSwitchAssignerControlViewModel Mute { get; private set; }
 
-        [DriveDesignerDriveConverter("SignalLevel", "Level")]
+        [AssignableAnalogueInputControl("SignalLevel", "Level")]
         public MeterViewModel SignalLevel { get; private set; }
 
-        [DriveDesignerDriveConverter("LevelClipFlag")]
+        [AssignableAnalogueInputControl("LevelClipFlag")]
         public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
 
-        [DriveDesignerDriveConverter("UncompensatedSignalClipFlag")]
+        [AssignableAnalogueInputControl("UncompensatedSignalClipFlag")]
         public LedSwitchAssignerControlViewModel UncompensatedSignalClipFlag { get; private set; }
 
-        [DriveDesignerDriveConverter("CompensatedSignalClipFlag")]
+        [AssignableAnalogueInputControl("CompensatedSignalClipFlag")]
         public LedSwitchAssignerControlViewModel CompensatedSignalClipFlag { get; private set; }
 
         /// <summary>

@@ -40,27 +40,27 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
         /// </summary>
         public RealAssignerControlViewModel SecondaryRealValueViewModel => CompensationGainPoint;
 
-        [DriveDesignerDriveConverter("Value", "LineGain")]
+        [AssignableAnalogueInputControl("Value", "LineGain")]
         public RealAssignerControlViewModel RealValueViewModel { get; private set; }
 
         public IHasCompensationSignalClipFlags SignalClipFlags { get; private set; }
 
-        [DriveDesignerDriveConverter("NudgeDecrement", "LineGainCompensationPoint.NudgeDecrement")]
+        [AssignableAnalogueInputControl("NudgeDecrement", "LineGainCompensationPoint.NudgeDecrement")]
         public LedSwitchAssignerControlViewModel NudgeDecrement { get; private set; }
 
-        [DriveDesignerDriveConverter("NudgeIncrement", "LineGainCompensationPoint.NudgeIncrement")]
+        [AssignableAnalogueInputControl("NudgeIncrement", "LineGainCompensationPoint.NudgeIncrement")]
         public LedSwitchAssignerControlViewModel NudgeIncrement { get; private set; }
 
-        [DriveDesignerDriveConverter("TrimLedStatus", "LineGainCompensatingTrim.LedStatus")]
+        [AssignableAnalogueInputControl("TrimLedStatus", "LineGainCompensatingTrim.LedStatus")]
         public LedAssignerControlViewModel TrimLedStatus { get; private set; }
 
-        [DriveDesignerDriveConverter("LineGainCompensationPoint")]
+        [AssignableAnalogueInputControl("LineGainCompensationPoint")]
         public RealAssignerControlViewModel CompensationGainPoint { get; private set; }
 
-        [DriveDesignerDriveConverter("ResetLineGainCompensation")]
+        [AssignableAnalogueInputControl("ResetLineGainCompensation")]
         public LedSwitchAssignerControlViewModel CompensationGainReCal { get; private set; }
 
-        [DriveDesignerDriveConverter("LineGainCompensatingTrim")]
+        [AssignableAnalogueInputControl("LineGainCompensatingTrim")]
         public LabelDisplayViewModel CompensatingTrim { get; private set; }
 
         /// <summary>

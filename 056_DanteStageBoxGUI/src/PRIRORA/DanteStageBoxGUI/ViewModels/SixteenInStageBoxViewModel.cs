@@ -5,7 +5,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 
 namespace PRIRORA.DanteStageBoxGUI.ViewModels
 {
-    [ScopeRegularity(AssignerRegularity.Dante | AssignerRegularity.EmRec | AssignerRegularity.Channels | AssignerRegularity.Cloud)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [DeviceClassification("16 In Dante Stage Box", false)]
     [UIFramework.Assigner.Annotations.ScopeNamePrefix("NetIoStageBoxSixteenIn.")]
     public sealed class SixteenInStageBoxViewModel : StageBoxVm

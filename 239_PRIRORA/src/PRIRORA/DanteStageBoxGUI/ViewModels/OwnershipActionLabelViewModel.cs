@@ -26,20 +26,20 @@ namespace PRIRORA.DanteStageBoxGUI.ViewModels
 
         private static string GetButtonPromptText(OwnershipState ownershipState)
         {
-            // None maps to an empty label; any state not listed here throws rather than showing
+            // Unknown maps to an empty label; any state not listed here throws rather than showing
             // stale text.
             switch (ownershipState)
             {
-                case OwnershipState.None:
+                case OwnershipState.Unknown:
                     return String.Empty;
 
-                case OwnershipState.ClaimOwnership:
+                case OwnershipState.Unowned:
                     return "Own";
 
-                case OwnershipState.ForceOwnership:
+                case OwnershipState.OtherHost:
                     return "Take";
 
-                case OwnershipState.ReleaseOwnership:
+                case OwnershipState.LocalHost:
                     return "Release";
 
                 default:

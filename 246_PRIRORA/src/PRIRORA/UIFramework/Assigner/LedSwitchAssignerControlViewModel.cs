@@ -23,6 +23,14 @@ namespace PRIRORA.UIFramework.Assigner
         public ICommand ActualOnCommand { get; private set; }
 
         /// <summary>
+        /// Switches the function off (the clear of a lit clip flag).
+        /// </summary>
+        public void SendOff()
+        {
+            SendSwitchEvent(SwitchValueEventArgs.Off);
+        }
+
+        /// <summary>
         /// Sends the switch event to the function; dropped while no control is built.
         /// </summary>
         private void SendSwitchEvent(SwitchValueEventArgs switchEvent)
