@@ -5,6 +5,8 @@ using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.DanteStageBoxGUI.ViewModels;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;
@@ -31,6 +33,12 @@ namespace PRIRORA.Tests.DanteStageBoxGUI.ViewModels
             protected override void Input(ValueEventArgs e)
             {
             }
+        }
+
+        /// <summary>A device on the stage boxes' base with no controls of its own (theirs need WPF).</summary>
+        [DeviceClassification("Test Box")]
+        private sealed class TestDevice : DanteDeviceViewModel
+        {
         }
 
         private static TheAssigner Assigner()
@@ -84,6 +92,29 @@ namespace PRIRORA.Tests.DanteStageBoxGUI.ViewModels
 
             Assert.Equal("DanteStageBox.Device.LocalOwnership", control.FunctionName);
             Assert.Equal(new[] { string.Empty, "Own", "Take", "Release" }, offered.ToArray());
+        }
+
+        [Fact]
+        public void ADeviceIsValidWhileItsFunctionDisplaysAName()
+        {
+            var assigner = Assigner();
+            var device = new TestDevice();
+            var function = new EchoFunction("DanteStageBox.Test.DeviceName." + Guid.NewGuid());
+            device.Name.BuildAssignerControl(Device(), "Name");
+            assigner.AssignById(device.Name.ControlId, function.Id);
+            var changes = 0;
+            device.IsValidChanged += (sender, e) => changes++;
+            device.Load();
+
+            function.SendToDisplays(new TextValueEventArgs("A1"));
+            var named = device.IsValid;
+            var displayName = device.DisplayName;
+            function.SendToDisplays(new TextValueEventArgs(string.Empty));
+
+            Assert.True(named);
+            Assert.Equal("Net I/O Test Box - A1", displayName);
+            Assert.False(device.IsValid);
+            Assert.Equal(2, changes);
         }
     }
 }
