@@ -11,7 +11,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 namespace PRIRORA.GPIO32.ViewModels
 {
 	[ScopeNamePrefix("NetIoGPIO32.")]
-	[ScopeRegularity(AssignerRegularity.Testing)]
+	[ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
 	[DeviceClassification("GPIO32", false)]
 	public class GPIO32_ViewModel : MixedFormatStageBoxViewModel, IOwnable, INotifyPropertyChanged, IHasPsus, IHasGpio
 	{
@@ -31,7 +31,11 @@ namespace PRIRORA.GPIO32.ViewModels
 
 			// Ownership and GPIO are assigned inside the call, so both properties are set before
 			// this constructor returns.
-			AddChildren(Ownership = new DeviceOwnershipWithGposViewModel(), Gpio = new GpioViewModel(inputCount, outputCount, true));
+			var ownership = new DeviceOwnershipWithGposViewModel();
+			var gpio = new GpioViewModel(inputCount, outputCount, true);
+			Ownership = ownership;
+			Gpio = gpio;
+			AddChildren(ownership, gpio);
 		}
 
 		/// <summary>

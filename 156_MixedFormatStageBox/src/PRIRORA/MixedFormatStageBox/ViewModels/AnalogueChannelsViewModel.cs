@@ -6,7 +6,7 @@ using MixedFormatStageBox.ViewModels;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Annotations;
-using PRIRORA.UtilsLib.Collections;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.MixedFormatStageBox.ViewModels
 {
@@ -29,7 +29,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
             // lineOnlyInputsHaveGain, and the plain model is the fallback. For example, with 4
             // inputs, mic list {1,3} and line gain on, inputs 1 and 3 get mic models and 2 and 4
             // get line-gain models.
-            inputCollection.AddRange(Enumerable.Range(1, analogueInputCount).Select(channelNumber =>
+            inputCollection.AddRange(Enumerable.Range(1, analogueInputCount).Select<int, IChannelVm>(channelNumber =>
             {
                 // Numbers in the mic list above analogueInputCount, or zero, match no channel and
                 // are ignored. Duplicates have no further effect.
@@ -76,7 +76,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 
         #region external
 
-        [VectorStreamDriveConverter(nameof(AnySignalClipped))]
+        [AssignableDeviceControl(nameof(AnySignalClipped))]
         public LedAssignerControlViewModel AnySignalClipped => anySignalClipped;
 
         [AssignableComponent("Inputs")]

@@ -25,7 +25,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Bound to the LineGain group value rather than to project settings as mic gain is.
         /// </summary>
-        [GroupHelperDriveConverter("Value", "LineGain")]
+        [AssignableAnalogueInputWithLineControl("Value", "LineGain")]
         public RealAssignerControlViewModel RealValueViewModel { get; private set; }
     }
 }

@@ -24,7 +24,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// The label shares the LineGain group with the gain value, so both resolve to the same
         /// setting.
         /// </summary>
-        [GroupHelperDriveConverter("GainLabel", "LineGain")]
+        [AssignableAnalogueInputWithLineControl("GainLabel", "LineGain")]
         public ValueDisplayStringViewModel GainLabel { get; private set; }
         [AssignableComponent("Gain")]
         public ISelectableRealValue Gain { get; private set; }

@@ -22,17 +22,17 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		/// All three members drive from group settings under these names. The switch maps to
 		/// LocalOwnership.Switch.
 		/// </summary>
-		[GroupHelperDriveConverter("OwnerName")]
+		[AssignableAnalogueInputWithLineControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName { get; private set; }
 		/// <summary>
 		/// Controls and displays the local ownership.
 		/// </summary>
-		[GroupHelperDriveConverter("LocalOwnership")]
+		[AssignableAnalogueInputWithLineControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 		/// <summary>
 		/// Controls the turning on or off of local ownership.
 		/// </summary>
-		[GroupHelperDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableAnalogueInputWithLineControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
 	    #endregion

@@ -25,25 +25,25 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// </summary>
         [ScopeIndexSpecifierProperty]
         public int ChannelNumber { get; set; }
-        [GroupHelperDriveConverter("DefaultName")]
+        [AssignableAnalogueInputWithLineControl("DefaultName")]
         public LabelDisplayViewModel DefaultName { get; private set; }
-        [GroupHelperDriveConverter("Name")]
+        [AssignableAnalogueInputWithLineControl("Name")]
         public ValueDisplayStringViewModel Name { get; private set; }
-        [GroupHelperDriveConverter("ResetName")]
+        [AssignableAnalogueInputWithLineControl("ResetName")]
         public LedSwitchAssignerControlViewModel ResetName { get; private set; }
         [AssignableComponent("Ownership")]
         public IOwnership Ownership { get; private set; }
-        [GroupHelperDriveConverter("Mute")]
+        [AssignableAnalogueInputWithLineControl("Mute")]
         public LedSwitchAssignerControlViewModel Mute { get; private set; }
-        [GroupHelperDriveConverter("SignalLevel", "Level")]
+        [AssignableAnalogueInputWithLineControl("SignalLevel", "Level")]
         public MeterViewModel SignalLevel { get; private set; }
-        [GroupHelperDriveConverter("SignalLevelClipFlag", "LevelClipFlag")]
+        [AssignableAnalogueInputWithLineControl("SignalLevelClipFlag", "LevelClipFlag")]
         public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
         /// <summary>
         /// Drives the SignalClipFlag setting. The property name differs from the setting name on
         /// purpose: it is the uncompensated flag.
         /// </summary>
-        [GroupHelperDriveConverter("SignalClipFlag", "UncompensatedSignalClipFlag")]
+        [AssignableAnalogueInputWithLineControl("SignalClipFlag", "UncompensatedSignalClipFlag")]
         public LedSwitchAssignerControlViewModel UncompensatedSignalClipFlag { get; private set; }
         [AssignableComponent("Line")]
         public IChannelGainVm LineViewModel { get; private set; }

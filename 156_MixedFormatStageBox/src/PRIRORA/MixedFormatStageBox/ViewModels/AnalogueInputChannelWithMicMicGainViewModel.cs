@@ -24,7 +24,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// Bound through project settings under MicGain, unlike line gain, which uses group
         /// settings.
         /// </summary>
-        [ProjectSettingsDriveConverter("Value", "MicGain")]
+        [AssignableAnalogueInputWithMicControl("Value", "MicGain")]
         public RealAssignerControlViewModel RealValueViewModel { get; private set; }
     }
 }

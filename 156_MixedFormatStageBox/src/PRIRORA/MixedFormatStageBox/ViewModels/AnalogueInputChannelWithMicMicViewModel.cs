@@ -22,9 +22,9 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// The label uses the same MicGain setting as the gain value.
         /// </summary>
-        [ProjectSettingsDriveConverter("GainLabel", "MicGain")]
+        [AssignableAnalogueInputWithMicControl("GainLabel", "MicGain")]
         public ValueDisplayStringViewModel GainLabel { get; private set; }
-        [ProjectSettingsDriveConverter(nameof(PhantomPower))]
+        [AssignableAnalogueInputWithMicControl(nameof(PhantomPower))]
         public LedSwitchAssignerControlViewModel PhantomPower { get; private set; }
     }
 }

@@ -21,17 +21,17 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		/// <summary>
 		/// All three members drive from project settings. The switch maps to LocalOwnership.Switch.
 		/// </summary>
-		[ProjectSettingsDriveConverter("OwnerName")]
+		[AssignableAnalogueInputWithMicControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName { get; private set; }
 		/// <summary>
 		/// Controls and displays the local ownership.
 		/// </summary>
-		[ProjectSettingsDriveConverter("LocalOwnership")]
+		[AssignableAnalogueInputWithMicControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 		/// <summary>
 		/// Controls the turning on or off of local ownership.
 		/// </summary>
-		[ProjectSettingsDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableAnalogueInputWithMicControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
 	    #endregion

@@ -56,34 +56,34 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		[ScopeIndexSpecifierProperty]
 		public int ChannelNumber { get; set; }
 
-		[ProjectSettingsDriveConverter("DefaultName")]
+		[AssignableAnalogueInputWithMicControl("DefaultName")]
 		public LabelDisplayViewModel DefaultName { get; private set; }
 
-		[ProjectSettingsDriveConverter("Name")]
+		[AssignableAnalogueInputWithMicControl("Name")]
 		public ValueDisplayStringViewModel Name { get; private set; }
 
-		[ProjectSettingsDriveConverter("ResetName")]
+		[AssignableAnalogueInputWithMicControl("ResetName")]
 		public LedSwitchAssignerControlViewModel ResetName { get; private set; }
 
 		[AssignableComponent("Ownership")]
 		public IOwnership Ownership { get; private set; }
 
-		[ProjectSettingsDriveConverter("Pad")]
+		[AssignableAnalogueInputWithMicControl("Pad")]
 		public LedSwitchAssignerControlViewModel PadEnable { get; private set; }
 
-		[ProjectSettingsDriveConverter("Mode")]
+		[AssignableAnalogueInputWithMicControl("Mode")]
 		public EnumValueNameAssignerControlViewModel MicLineSelect { get; private set; }
 
-		[ProjectSettingsDriveConverter("Mute")]
+		[AssignableAnalogueInputWithMicControl("Mute")]
 		public LedSwitchAssignerControlViewModel Mute { get; private set; }
 
-		[ProjectSettingsDriveConverter("SignalLevel", "Level")]
+		[AssignableAnalogueInputWithMicControl("SignalLevel", "Level")]
 		public MeterViewModel SignalLevel { get; private set; }
 
-		[ProjectSettingsDriveConverter("SignalLevelClipFlag", "LevelClipFlag")]
+		[AssignableAnalogueInputWithMicControl("SignalLevelClipFlag", "LevelClipFlag")]
 		public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
 
-		[ProjectSettingsDriveConverter("SignalClipFlag", "UncompensatedSignalClipFlag")]
+		[AssignableAnalogueInputWithMicControl("SignalClipFlag", "UncompensatedSignalClipFlag")]
 		public LedSwitchAssignerControlViewModel UncompensatedSignalClipFlag { get; private set; }
 
 		[AssignableComponent("Mic")]
@@ -98,8 +98,8 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		IChannelGainVm GetCurrentChannelGainVm()
 		{
 			// The mode is matched by the enum member's name, so renaming
-			// AnalogueInputMode.Microphone or Line changes which gain view model is picked.
-			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Microphone.ToString()))
+			// AnalogueInputMode.Mic or Line changes which gain view model is picked.
+			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Mic.ToString()))
 				return MicViewModel;
 			if (MicLineSelect.ValueName.Equals(AnalogueInputMode.Line.ToString()))
 				return LineViewModel;

@@ -20,16 +20,16 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 				LocalOwnershipSwitch = new LedSwitchAssignerControlViewModel());
 		}
 
-		[CommandTableDriveConverter("OwnerName")]
+		[AssignableAnalogueInputControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName { get; private set; }
 
-		[CommandTableDriveConverter("LocalOwnership")]
+		[AssignableAnalogueInputControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
 		/// <summary>
 		/// Bound under a second name as well, the switch member of LocalOwnership.
 		/// </summary>
-		[CommandTableDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableAnalogueInputControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 	}
 }

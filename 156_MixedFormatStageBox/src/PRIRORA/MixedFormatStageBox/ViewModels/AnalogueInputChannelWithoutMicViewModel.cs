@@ -30,32 +30,32 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		[ScopeIndexSpecifierProperty]
 		public int ChannelNumber { get; set; }
 
-		[CommandTableDriveConverter("DefaultName")]
+		[AssignableAnalogueInputControl("DefaultName")]
 		public LabelDisplayViewModel DefaultName { get; private set; }
 
-		[CommandTableDriveConverter("Name")]
+		[AssignableAnalogueInputControl("Name")]
 		public ValueDisplayStringViewModel Name { get; private set; }
 
-		[CommandTableDriveConverter("ResetName")]
+		[AssignableAnalogueInputControl("ResetName")]
 		public LedSwitchAssignerControlViewModel ResetName { get; private set; }
 
 		[AssignableComponent("Ownership")]
 		public IOwnership Ownership { get; private set; }
 
-		[CommandTableDriveConverter("Mute")]
+		[AssignableAnalogueInputControl("Mute")]
 		public LedSwitchAssignerControlViewModel Mute { get; private set; }
 
-		[CommandTableDriveConverter("SignalLevel", "Level")]
+		[AssignableAnalogueInputControl("SignalLevel", "Level")]
 		public MeterViewModel SignalLevel { get; private set; }
 
-		[CommandTableDriveConverter("SignalLevelClipFlag", "LevelClipFlag")]
+		[AssignableAnalogueInputControl("SignalLevelClipFlag", "LevelClipFlag")]
 		public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
 
 		/// <summary>
 		/// The device-side name "SignalClipFlag" is bound here as the uncompensated clip flag, not
 		/// as the level clip flag.
 		/// </summary>
-		[CommandTableDriveConverter("SignalClipFlag", "UncompensatedSignalClipFlag")]
+		[AssignableAnalogueInputControl("SignalClipFlag", "UncompensatedSignalClipFlag")]
 		public LedSwitchAssignerControlViewModel UncompensatedSignalClipFlag { get; private set; }
 
 		/// <summary>

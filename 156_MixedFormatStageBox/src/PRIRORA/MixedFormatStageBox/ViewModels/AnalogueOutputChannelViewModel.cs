@@ -32,26 +32,26 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 		/// Members of this class are bound through the selection manager, unlike the input
 		/// channels.
 		/// </summary>
-		[SelectionManagerDriveConverter("DefaultName")]
+		[AssignableAnalogueOutputControl("DefaultName")]
 		public LabelDisplayViewModel DefaultName { get; private set; }
 
-		[SelectionManagerDriveConverter("Name")]
+		[AssignableAnalogueOutputControl("Name")]
 		public ValueDisplayStringViewModel Name { get; private set; }
 
-		[SelectionManagerDriveConverter("ResetName")]
+		[AssignableAnalogueOutputControl("ResetName")]
 		public LedSwitchAssignerControlViewModel ResetName { get; private set; }
 
-		[SelectionManagerDriveConverter("SignalLevel", "Level")]
+		[AssignableAnalogueOutputControl("SignalLevel", "Level")]
 		public MeterViewModel SignalLevel { get; private set; }
 
 		/// <summary>
 		/// On outputs the level clip flag is also reachable as "SignalClipFlag", a name that inputs
 		/// use for the uncompensated flag.
 		/// </summary>
-		[SelectionManagerDriveConverter("SignalLevelClipFlag", "SignalClipFlag")]
+		[AssignableAnalogueOutputControl("SignalLevelClipFlag", "SignalClipFlag")]
 		public LedSwitchAssignerControlViewModel SignalLevelClipFlag { get; private set; }
 
-		[SelectionManagerDriveConverter("Mute")]
+		[AssignableAnalogueOutputControl("Mute")]
 		public LedSwitchAssignerControlViewModel Mute { get; private set; }
 	}
 }

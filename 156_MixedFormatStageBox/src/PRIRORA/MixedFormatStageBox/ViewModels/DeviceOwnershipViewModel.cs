@@ -20,16 +20,16 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 				LocalOwnershipSwitch = new LedSwitchAssignerControlViewModel());
 		}
 
-		[VectorStreamDriveConverter("OwnerName")]
+		[AssignableDeviceControl("OwnerName")]
 		public LabelDisplayViewModel OwnerName { get; private set; }
 
-		[VectorStreamDriveConverter("LocalOwnership")]
+		[AssignableDeviceControl("LocalOwnership")]
 		public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
 		/// <summary>
 		/// Bound under a second name as well, the switch member of LocalOwnership.
 		/// </summary>
-		[VectorStreamDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+		[AssignableDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
 		public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 	}
 }

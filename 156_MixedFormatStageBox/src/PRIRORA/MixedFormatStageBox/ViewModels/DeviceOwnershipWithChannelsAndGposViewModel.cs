@@ -15,35 +15,35 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
     /// </summary>
     public sealed class DeviceOwnershipWithChannelsAndGposViewModel : ContainerViewModel, IOwnership, IHasOwnershipChannels, IHasOwnershipGpos
     {
-        [UsedImplicitly, VectorStreamDriveConverter("OwnerName")]
+        [UsedImplicitly, AssignableDeviceControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnership")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// The second name "LocalOwnership.Switch" binds this switch under a dotted path beneath
         /// LocalOwnership, so renaming either property means updating both strings.
         /// </summary>
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnAllUnownedChannels")]
+        [UsedImplicitly, AssignableDeviceControl("OwnAllUnownedChannels")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedChannels { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnOrTakeAllChannels")]
+        [UsedImplicitly, AssignableDeviceControl("OwnOrTakeAllChannels")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllChannels { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("ReleaseAllOwnedChannels")]
+        [UsedImplicitly, AssignableDeviceControl("ReleaseAllOwnedChannels")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedChannels { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnAllUnownedGpos")]
+        [UsedImplicitly, AssignableDeviceControl("OwnAllUnownedGpos")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedGpos { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnOrTakeAllGpos")]
+        [UsedImplicitly, AssignableDeviceControl("OwnOrTakeAllGpos")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllGpos { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("ReleaseAllOwnedGpos")]
+        [UsedImplicitly, AssignableDeviceControl("ReleaseAllOwnedGpos")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedGpos { get; private set; }
 
         /// <summary>

@@ -14,26 +14,26 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
     /// </summary>
     public sealed class DeviceOwnershipWithChannelsViewModel : ContainerViewModel, IOwnership, IHasOwnershipChannels
     {
-        [UsedImplicitly, VectorStreamDriveConverter("OwnerName")]
+        [UsedImplicitly, AssignableDeviceControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnership")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// Bound both as "LocalOwnershipSwitch" and under the "LocalOwnership.Switch" path; keep
         /// the two names in step with the LocalOwnership property.
         /// </summary>
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnAllUnownedChannels")]
+        [UsedImplicitly, AssignableDeviceControl("OwnAllUnownedChannels")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedChannels { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnOrTakeAllChannels")]
+        [UsedImplicitly, AssignableDeviceControl("OwnOrTakeAllChannels")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllChannels { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("ReleaseAllOwnedChannels")]
+        [UsedImplicitly, AssignableDeviceControl("ReleaseAllOwnedChannels")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedChannels { get; private set; }
 
         public DeviceOwnershipWithChannelsViewModel()

@@ -15,26 +15,26 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
     /// </summary>
     public sealed class DeviceOwnershipWithGposViewModel : ContainerViewModel, IOwnership, IHasOwnershipGpos
     {
-        [UsedImplicitly, VectorStreamDriveConverter("OwnerName")]
+        [UsedImplicitly, AssignableDeviceControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnership")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// Bound both as "LocalOwnershipSwitch" and under the "LocalOwnership.Switch" path; keep
         /// the two names in step with the LocalOwnership property.
         /// </summary>
-        [UsedImplicitly, VectorStreamDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [UsedImplicitly, AssignableDeviceControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnAllUnownedGpos")]
+        [UsedImplicitly, AssignableDeviceControl("OwnAllUnownedGpos")]
         public LedSwitchAssignerControlViewModel OwnAllUnownedGpos { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("OwnOrTakeAllGpos")]
+        [UsedImplicitly, AssignableDeviceControl("OwnOrTakeAllGpos")]
         public LedSwitchAssignerControlViewModel OwnOrTakeAllGpos { get; private set; }
 
-        [UsedImplicitly, VectorStreamDriveConverter("ReleaseAllOwnedGpos")]
+        [UsedImplicitly, AssignableDeviceControl("ReleaseAllOwnedGpos")]
         public LedSwitchAssignerControlViewModel ReleaseAllOwnedGpos { get; private set; }
 
         public DeviceOwnershipWithGposViewModel()

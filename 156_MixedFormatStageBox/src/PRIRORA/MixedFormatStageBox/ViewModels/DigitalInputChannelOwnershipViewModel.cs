@@ -11,21 +11,21 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
 {
     /// <summary>
     /// Ownership screen model for a single digital input channel. Unlike the device models, it
-    /// binds through PageProviderDriveConverter and has no bulk switches.
+    /// binds through AssignableDigitalInputControl and has no bulk switches.
     /// </summary>
     public sealed class DigitalInputChannelOwnershipViewModel : ContainerViewModel, IOwnership
     {
-        [UsedImplicitly, PageProviderDriveConverter("OwnerName")]
+        [UsedImplicitly, AssignableDigitalInputControl("OwnerName")]
         public LabelDisplayViewModel OwnerName { get; private set; }
 
-        [UsedImplicitly, PageProviderDriveConverter("LocalOwnership")]
+        [UsedImplicitly, AssignableDigitalInputControl("LocalOwnership")]
         public EnumAssignerControlViewModel<OwnershipState> LocalOwnership { get; private set; }
 
         /// <summary>
         /// Bound both as "LocalOwnershipSwitch" and under the "LocalOwnership.Switch" path, so
         /// renaming LocalOwnership means updating this string too.
         /// </summary>
-        [UsedImplicitly, PageProviderDriveConverter("LocalOwnershipSwitch", "LocalOwnership.Switch")]
+        [UsedImplicitly, AssignableDigitalInputControl("LocalOwnershipSwitch", "LocalOwnership.Switch")]
         public LedSwitchAssignerControlViewModel LocalOwnershipSwitch { get; private set; }
 
         public DigitalInputChannelOwnershipViewModel()

@@ -34,7 +34,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
             set => index = value;
         }
 
-        [MemoryTreeDriveConverter("SrcInput")]
+        [AssignableDigitalInputPairControl("SrcInput")]
         public LedSwitchAssignerControlViewModel SrcInput
         {
             get => srcInput;

@@ -51,7 +51,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Port Label
         /// </summary>
-        [PageProviderDriveConverter("DefaultName")]
+        [AssignableDigitalInputControl("DefaultName")]
         public LabelDisplayViewModel DefaultName
         {
             get => defaultName;
@@ -61,7 +61,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Port Name
         /// </summary>
-        [PageProviderDriveConverter("Name")]
+        [AssignableDigitalInputControl("Name")]
         public ValueDisplayStringViewModel Name
         {
             get => name;
@@ -71,7 +71,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Reset Channel Name to Label
         /// </summary>
-        [PageProviderDriveConverter("ResetName")]
+        [AssignableDigitalInputControl("ResetName")]
         public LedSwitchAssignerControlViewModel ResetName
         {
             get => resetName;
@@ -91,7 +91,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Port Mute
         /// </summary>
-        [PageProviderDriveConverter("Mute")]
+        [AssignableDigitalInputControl("Mute")]
         public LedSwitchAssignerControlViewModel Mute
         {
             get => mute;
@@ -101,7 +101,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// The second argument maps this meter to the name "Level" rather than the property name.
         /// </summary>
-        [PageProviderDriveConverter("SignalLevel", "Level")]
+        [AssignableDigitalInputControl("SignalLevel", "Level")]
         public MeterViewModel SignalLevel
         {
             get => signalLevel;
@@ -111,7 +111,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Maps to "SignalClipFlag", which differs from the property name.
         /// </summary>
-        [PageProviderDriveConverter("SignalLevelClipFlag", "SignalClipFlag")]
+        [AssignableDigitalInputControl("SignalLevelClipFlag", "SignalClipFlag")]
         public LedSwitchAssignerControlViewModel SignalLevelClipFlag
         {
             get => signalLevelClipFlag;

@@ -45,7 +45,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Port Label
         /// </summary>
-        [WindowEditorDriveConverter("DefaultName")]
+        [AssignableDigitalOutputControl("DefaultName")]
         public LabelDisplayViewModel DefaultName
         {
             get => defaultName;
@@ -55,7 +55,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Port Name
         /// </summary>
-        [WindowEditorDriveConverter("Name")]
+        [AssignableDigitalOutputControl("Name")]
         public ValueDisplayStringViewModel Name
         {
             get => name;
@@ -65,7 +65,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Reset Channel Name to Label
         /// </summary>
-        [WindowEditorDriveConverter("ResetName")]
+        [AssignableDigitalOutputControl("ResetName")]
         public LedSwitchAssignerControlViewModel ResetName
         {
             get => resetName;
@@ -79,7 +79,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Digital Channel Mute
         /// </summary>
-        [WindowEditorDriveConverter("Mute")]
+        [AssignableDigitalOutputControl("Mute")]
         public LedSwitchAssignerControlViewModel Mute
         {
             get => mute;
@@ -89,7 +89,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Mapped under the name "Level", as on the input channel.
         /// </summary>
-        [WindowEditorDriveConverter("SignalLevel", "Level")]
+        [AssignableDigitalOutputControl("SignalLevel", "Level")]
         public MeterViewModel SignalLevel
         {
             get => signalLevel;
@@ -99,7 +99,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         /// <summary>
         /// Mapped under "SignalClipFlag" rather than the property name.
         /// </summary>
-        [WindowEditorDriveConverter("SignalLevelClipFlag", "SignalClipFlag")]
+        [AssignableDigitalOutputControl("SignalLevelClipFlag", "SignalClipFlag")]
         public LedSwitchAssignerControlViewModel SignalLevelClipFlag
         {
             get => signalLevelClipFlag;

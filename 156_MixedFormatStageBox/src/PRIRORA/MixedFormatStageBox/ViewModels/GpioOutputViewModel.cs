@@ -9,7 +9,7 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
     ///  Defines the <see cref="GpioOutputViewModel" />
     /// </summary>
     [ScopeNamePrefix("Output.")]
-    public class GpioOutputViewModel : ContainerViewModel, IGpoVm
+    public class GpioOutputViewModel : ContainerViewModel, IGpoVm, IOwnable
     {
         /// <summary>
         /// Readonly and created in the constructor, so Ownership always returns the same instance.

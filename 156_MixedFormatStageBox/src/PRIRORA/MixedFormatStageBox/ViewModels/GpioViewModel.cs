@@ -19,8 +19,10 @@ namespace PRIRORA.MixedFormatStageBox.ViewModels
         {
             // Lock starts unlit and Fitted starts lit, so the card reads as fitted and unlocked
             // until the device reports otherwise.
+            var gpioAll = new GpioRangeViewModel(gpioInputCount, gpioOutputCount, gpioOutputsHaveOwnership, gpioLabeller);
+            GpioAll = gpioAll;
             AddChildren(
-                GpioAll = new GpioRangeViewModel(gpioInputCount, gpioOutputCount, gpioOutputsHaveOwnership, gpioLabeller),
+                gpioAll,
                 Lock = new LedSwitchAssignerControlViewModel { BoolLedState = false },
                 Fitted = new LedSwitchAssignerControlViewModel { BoolLedState = true }
             );

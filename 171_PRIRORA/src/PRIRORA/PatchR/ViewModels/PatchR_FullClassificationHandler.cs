@@ -20,7 +20,7 @@ namespace PRIRORA.PatchR.ViewModels
     }
 
     [DeviceClassification("PatchR", false)]
-    [ScopeRegularity(AssignerRegularity.SegmentIdEven | AssignerRegularity.ProductIdEven | AssignerRegularity.DeviceIdEven)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("PatchR.")]
     public class PatchR_FullViewModel 
         : MixedFormatStageBoxViewModel, IHasPsus, IHasOperatingLevel, IHasChannels, IHasRensaviaChannels, IHasGpio

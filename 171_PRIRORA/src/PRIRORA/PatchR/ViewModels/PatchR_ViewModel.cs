@@ -9,7 +9,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 namespace PRIRORA.PatchR.ViewModels
 {
     [DeviceClassification("PatchR", false)]
-    [ScopeRegularity(AssignerRegularity.SegmentIdEven | AssignerRegularity.ProductIdEven | AssignerRegularity.DeviceIdEven)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("PatchR.")]
     public class PatchR_ViewModel
         : MixedFormatStageBoxViewModel, IHasPsus, IHasOperatingLevel, IHasGpio

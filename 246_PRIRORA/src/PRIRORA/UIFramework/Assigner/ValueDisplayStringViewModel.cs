@@ -1,3 +1,4 @@
+using System;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.UIFramework.Assigner
@@ -22,8 +23,14 @@ namespace PRIRORA.UIFramework.Assigner
                     return;
                 inputText = value;
                 OnPropertyChanged(nameof(InputText));
+                InputTextChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        /// <summary>
+        /// Raised after <see cref="InputText"/> changes.
+        /// </summary>
+        public event EventHandler InputTextChanged;
 
         /// <summary>
         /// Sends the text in the field to the function as its new value.

@@ -14,7 +14,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
 {
     public abstract class DanteDeviceViewModel : ContainerViewModel, IHasIpAddresses
     {
-        protected const AssignerRegularity Regularity = AssignerRegularity.MonitoringDevice;
+        protected const AssignerRegularity Regularity = AssignerRegularity.PerRemoteIODevice;
 
         #region Fields
 
@@ -197,7 +197,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
             {
                 // Read from the DeviceClassificationAttribute on the concrete type; a type without
                 // the attribute yields null, and then UserFriendlyClassification throws when read.
-                return this.GetValueFromAttribute<DeviceClassificationAttribute, Classification>(attribute => attribute.Classification, null);
+                return AttributeHelpers.GetValueFromAttribute<DeviceClassificationAttribute, Classification>(this, attribute => attribute.Classification, null);
             }
         }
 

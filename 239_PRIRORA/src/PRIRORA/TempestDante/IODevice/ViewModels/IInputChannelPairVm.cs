@@ -1,0 +1,9 @@
+namespace PRIRORA.TempestDante.IODevice.ViewModels
+{
+  /// <summary>
+  /// A pair of input channels of a device.
+  /// </summary>
+  public interface IInputChannelPairVm : IChannelPairVm
+  {
+  }
+}
