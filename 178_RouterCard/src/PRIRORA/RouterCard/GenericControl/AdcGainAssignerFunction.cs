@@ -15,6 +15,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
+using GainParameter = PRIRORA.IOCard.Adc.GainParameter;
 
 namespace PRIRORA.RouterCard.GenericControl
 {
@@ -60,7 +61,7 @@ namespace PRIRORA.RouterCard.GenericControl
     /// </summary>
     /// <param name="functionId"></param>
     public AdcGainAssignerFunction(FunctionId functionId)
-      : base(functionId, DisplayAs.Bar, valueModel, InputValidity.Enabled, OutputValidity.Enabled, DisplayUnits.Decibels, LedColourType.Default, true)
+      : base(functionId, DisplayAs.DisplayAsGain, valueModel, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
     {
       // Set up the fixed titles
       AddLegends(legends);
@@ -217,13 +218,13 @@ namespace PRIRORA.RouterCard.GenericControl
         CardInput input = AdcInput;
 
         if (input == null)
-          return InputValidity.Disabled;
+          return InputValidity.InputInvalid;
 
         // Can we rx?
         if (!input.GainParameter.CanSetValueInHost)
-          return InputValidity.Disabled;
+          return InputValidity.InputInvalid;
 
-        return InputValidity.Enabled;
+        return InputValidity.InputValid;
       }
     }
 
@@ -237,9 +238,9 @@ namespace PRIRORA.RouterCard.GenericControl
         // Output stays enabled whenever an input is attached, even if setting it from the host is
         // not allowed.
         if (AdcInput == null)
-          return OutputValidity.Disabled;
+          return OutputValidity.OutputInvalid;
 
-        return OutputValidity.Enabled;
+        return OutputValidity.OutputValid;
       }
     }
 

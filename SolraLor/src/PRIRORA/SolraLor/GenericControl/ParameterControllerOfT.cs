@@ -8,7 +8,7 @@ namespace PRIRORA.SolraLor.GenericControl
     /// the parameter is shown on the function, and each value applied to the function is requested
     /// on the parameter while the controller has control.
     /// </summary>
-    public class ParameterController<T> : ParameterController
+    public class ParameterController<T> : ParameterController, IControlsParameter<T>
     {
         private readonly IParameterControllerFunction<T> m_function;
 
