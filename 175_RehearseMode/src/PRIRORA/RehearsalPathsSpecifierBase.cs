@@ -3,6 +3,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using System;
 using System.Collections.Generic;
+using RehearseMode;
 
 namespace PRIRORA
 {

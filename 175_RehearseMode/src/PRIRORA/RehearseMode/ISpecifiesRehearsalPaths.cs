@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RehearseMode;
 
 namespace PRIRORA.RehearseMode
 {

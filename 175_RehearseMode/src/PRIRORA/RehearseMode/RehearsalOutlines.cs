@@ -5,6 +5,7 @@ using System.Linq;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using RehearseMode;
 
 namespace PRIRORA.RehearseMode
 {

@@ -16,5 +16,7 @@ namespace PRIRORA.SolraLor
         Application = 1 << 3,
         DualDomainRouting = 1 << 4,
         VirtualTieLines = 1 << 5,
+        Io = 1 << 6,
+        Dsp = 1 << 7,
     }
 }
