@@ -41,8 +41,26 @@ namespace PRIRORA.Tests.NetworkDatabase
         public static bool KnowsThisMachine()
         {
             var database = NetworkDatabaseLib.NetworkDatabase.Instance;
-            database.InjectIInformationEndpoint(InformationEndpoint.ToString(), "test");
-            return WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", database.ComponentType.ToString()), TimeSpan.FromSeconds(40));
+            return Learns(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", database.ComponentType.ToString()));
+        }
+
+        /// <summary>
+        /// Waits until the database has learnt what the condition asks, injecting this machine's information endpoint
+        /// (and the peers' given) again on every look: an injected endpoint that fails drops every injected endpoint of
+        /// its host, as after a test has moved the host's services.
+        /// </summary>
+        public static bool Learns(Func<bool> condition, params Uri[] peers)
+        {
+            var database = NetworkDatabaseLib.NetworkDatabase.Instance;
+            return WaitFor(() =>
+            {
+                foreach (var endpoint in peers.Concat(new[] { InformationEndpoint }))
+                {
+                    database.InjectIInformationEndpoint(endpoint.ToString(), "test");
+                }
+
+                return condition();
+            }, TimeSpan.FromSeconds(60));
         }
 
         /// <summary>

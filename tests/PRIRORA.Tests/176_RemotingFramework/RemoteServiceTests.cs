@@ -91,6 +91,8 @@ namespace PRIRORA.Tests.RemotingFramework
 
         public readonly List<ServiceInformation> Services = new List<ServiceInformation>();
 
+        private Uri m_endpoint;
+
         /// <summary>
         /// Offers the services as the audio server's: the one peer of the process lists them, and
         /// the network database learns them on its next look at the peer.
@@ -104,7 +106,7 @@ namespace PRIRORA.Tests.RemotingFramework
             }
 
             var database = NetworkDatabaseLib.NetworkDatabase.Instance;
-            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => services.All(service => database.GetAllServicesOfTypeForComponent(service.ServiceTypeName, peer.ComponentType()).Any()), TimeSpan.FromSeconds(40)));
+            Assert.True(DiscoverableNetworkDatabase.Learns(() => services.All(service => database.GetAllServicesOfTypeForComponent(service.ServiceTypeName, peer.ComponentType()).Any()), peer.m_endpoint));
         }
 
         /// <summary>
@@ -127,9 +129,9 @@ namespace PRIRORA.Tests.RemotingFramework
             peerHost.OpenService();
             peer.Services.Add(new ServiceInformation { ServiceTypeName = typeof(IInformationService).ToString(), BaseAddresses = peerHost.BaseAddresses });
 
+            peer.m_endpoint = new Uri(peerHost.BaseAddresses.Single());
             var database = NetworkDatabaseLib.NetworkDatabase.Instance;
-            database.InjectIInformationEndpoint(peerHost.BaseAddresses.Single(), "audio server peer");
-            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", peer.ComponentType()), TimeSpan.FromSeconds(40)));
+            Assert.True(DiscoverableNetworkDatabase.Learns(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", peer.ComponentType()), peer.m_endpoint));
             return peer;
         }
 

@@ -26,7 +26,7 @@ namespace PRIRORA.Tests.SnmpService
             LoopbackHostProvider.Install();
             new SnmpServiceManager();
             Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
-            Assert.True(DiscoverableNetworkDatabase.WaitFor(() => SnmpEndpoint() != null, Timeout));
+            Assert.True(DiscoverableNetworkDatabase.Learns(() => SnmpEndpoint() != null));
 
             var client = new SnmpServiceClientManager(Component);
             client.RegisterRemoteDataSource(SysHealthInfoType.Member2CpuTemperature, () =>
@@ -81,11 +81,11 @@ namespace PRIRORA.Tests.SnmpService
             {
                 // Other tests of the collection move this machine's services, so the database learns them again.
                 Assert.True(DiscoverableNetworkDatabase.KnowsThisMachine());
-                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => Snmp.SnmpEndpoint() != null, Snmp.Timeout));
+                Assert.True(DiscoverableNetworkDatabase.Learns(() => Snmp.SnmpEndpoint() != null));
                 manager.SetNoMachineMachineForComponentType(Snmp.Component);
 
                 // The database may drop and learn this machine's services again meanwhile.
-                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => Snmp.SnmpEndpoint() != null, Snmp.Timeout));
+                Assert.True(DiscoverableNetworkDatabase.Learns(() => Snmp.SnmpEndpoint() != null));
                 Assert.Null(manager.GetEndpointForComponentAndService(Snmp.Component, typeof(IInformationService).ToString(), null));
             }
             finally
