@@ -1,4 +1,4 @@
-using PRIRORA.SolraLor.Remote.Clients;
+using PRIRORA.SolraLor.NetworkUIClient;
 using PRIRORA.RemotingFramework;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.Remote;
 using PRIRORA.TempestDante.IODevice.OfflineSetup.ViewModels;
