@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using PRIRORA.TempestDante.ViewModels;
 using PRIRORA.IODevice.ClientControl;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.UIFramework.Assignment;
+using UIFramework.Assignment;
 
 
 namespace PRIRORA.TempestDante.IODevice.ViewModels

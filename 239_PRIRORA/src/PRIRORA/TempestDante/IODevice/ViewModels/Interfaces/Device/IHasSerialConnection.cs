@@ -1,4 +1,4 @@
-using PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures;
+using static PRIRORA.NetworkTypes.LicenceManagerArgs.LicenceFeatures;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.TempestDante.IODevice.ViewModels.Interfaces.Device
