@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.IODevice.ClientControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice.ViewModels;
-using PRIRORA.UIFramework.Assigner.Annotations;
+using PRIRORA.XLightBridge.ViewModels;
 using Xunit;
 
 namespace PRIRORA.Tests.TempestDante.IODevice.ViewModels
@@ -75,35 +74,8 @@ namespace PRIRORA.Tests.TempestDante.IODevice.ViewModels
         }
 
         /// <summary>
-        /// A device as the device parts declare theirs: the registry's scope from its annotations, its PSUs a
-        /// component collection, each PSU's index its number.
-        /// </summary>
-        [DeviceClassification("IODeviceViewModelsTests.LoadedDevice", false)]
-        [ScopeNamePrefix("NetIoTest.")]
-        [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
-        private sealed class LoadedDevice : DanteDeviceViewModel
-        {
-            public LoadedDevice()
-            {
-                Psus = BuildCollection(2, number => new PsuViewModel { Number = number });
-                AddChildren(Psus);
-            }
-
-            [ScopeRegularSpecifierProperty]
-            public int Regular => Index + 1;
-
-            [AssignableComponent("PSUs")]
-            public ReadOnlyObservableCollection<PsuViewModel> Psus { get; }
-        }
-
-        private sealed class LoadedDeviceHandler : DanteDeviceClassificationsHandler
-        {
-            protected override DanteDeviceViewModel BuildDanteDeviceViewModel() => new LoadedDevice();
-        }
-
-        /// <summary>
-        /// A device handed to its classification's handler is built, its annotated controls (its own and its
-        /// components') built in the device's scope and assigned to the device's functions at its regular: the
+        /// A device handed to its classification's handler (here an XL Bridge) is built, its annotated controls (its
+        /// own and its PSUs') built in the device's scope and assigned to the device's functions at its regular: the
         /// online LED to "DeviceIsOnline", each PSU's status LED to "Tempest.Psu.Status" at the PSU's number. Then it
         /// is listed; cleared, it leaves the list.
         /// </summary>
@@ -117,14 +89,14 @@ namespace PRIRORA.Tests.TempestDante.IODevice.ViewModels
             var online = new ServerFunction(new FunctionId("DeviceIsOnline", AssignerRegularity.PerRemoteIODevice, 8, 0), LedValueEventArgs.Off);
             var secondPsu = new ServerFunction(new FunctionId("Tempest.Psu.Status", AssignerRegularity.PerRemoteIODevice, 8, 2), LedValueEventArgs.Off);
 
-            Assert.True(new LoadedDeviceHandler().HandleClassificationAtIndex(new Classification("IODeviceViewModelsTests.LoadedDevice"), 7));
-            var device = Assert.IsType<LoadedDevice>(Assert.Single(registry.GetDeviceViewModelsCopy(), listed => listed.Index == 7));
+            Assert.True(new XLightBridgeClassificationHandler().HandleClassificationAtIndex(new Classification("XL Bridge"), 7));
+            var device = Assert.IsType<XLightBridgeViewModel>(Assert.Single(registry.GetDeviceViewModelsCopy(), listed => listed.Index == 7));
             online.SendToDisplays(LedValueEventArgs.On);
             secondPsu.SendToDisplays(LedValueEventArgs.On);
 
             Assert.True(device.IsOnline.BoolLedState);
             Assert.Equal(new[] { false, true }, device.Psus.Select(psu => psu.Status.BoolLedState));
-            new LoadedDeviceHandler().ClearDeviceAtIndex(7);
+            new XLightBridgeClassificationHandler().ClearDeviceAtIndex(7);
             Assert.DoesNotContain(registry.GetDeviceViewModelsCopy(), listed => listed.Index == 7);
         }
     }

@@ -11,9 +11,7 @@ namespace PRIRORA.BlacklightIIBridge.ViewModels
 {
     [DeviceClassification("BLII Bridge", false)]
     [ScopeNamePrefix("NetIoBLIIBridge.")]
-    [ScopeRegularity(AssignerRegularity.Output |
-        AssignerRegularity.MonitorIn |
-        AssignerRegularity.AuxIn)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class BLIIBridgeViewModel : DanteDeviceViewModel, IHasPsus
     {
         private readonly ReadOnlyObservableCollection<PsuViewModel> psus;

@@ -8,7 +8,7 @@ namespace PRIRORA.ZenleLin.ViewModels
     /// The name prefix keeps SRC control names apart from the other model, which shares the same
     /// base and children.
     /// </summary>
-    [ScopeRegularity(AssignerRegularity.AssignRegularity | AssignerRegularity.AssignIndex | AssignerRegularity.AssignInstance | AssignerRegularity.NameInstance | AssignerRegularity.NameMessages)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [DeviceClassification("ZenleLin SRC", false)]
     [ScopeNamePrefix("NetIoZenleLinSRC.")]
     public sealed class ZenleLinSrcViewModel : ZenleLinBaseViewModel

@@ -8,7 +8,7 @@ namespace PRIRORA.ZenleLin.ViewModels
     /// Same regularity flags as the SRC model; only the prefix and the classification string differ
     /// between the two.
     /// </summary>
-    [ScopeRegularity(AssignerRegularity.AssignRegularity | AssignerRegularity.AssignIndex | AssignerRegularity.AssignInstance | AssignerRegularity.NameInstance | AssignerRegularity.NameMessages)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoZenleLin.")]
     [DeviceClassification("ZenleLin", false)]
     public sealed class ZenleLinViewModel : ZenleLinBaseViewModel

@@ -9,7 +9,7 @@ namespace PRIRORA.GenericDanteDevice.ViewModels
     /// The device appears in channel, source, expander and embedded audio routing, with names
     /// starting "NetIoGeneric.".
     /// </summary>
-    [ScopeRegularity(AssignerRegularity.Channels | AssignerRegularity.Sources | AssignerRegularity.Expander | AssignerRegularity.EmbeddedAudio)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoGeneric.")]
     [DeviceClassification("Generic", false)]
     public class GenericDanteDeviceViewModel:DanteDeviceViewModel

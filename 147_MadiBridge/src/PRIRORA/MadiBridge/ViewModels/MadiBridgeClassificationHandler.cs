@@ -1,5 +1,4 @@
 using PRIRORA.MadiBridge;
-using PRIRORA.NetworkTypes.Annotations.ProductSupport;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.UIFramework.Assigner;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using MadiBridge.ViewModels;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Annotations.ProductSupport;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces;
@@ -29,7 +28,7 @@ namespace PRIRORA.MadiBridge.ViewModels
 	/// </remarks>
 	[ ScopeNamePrefix( @"NetIoMadiBridge." )]
 	[ DeviceClassification( "MADI Bridge", false ) ]
-	[ ScopeRegularity( AssignerRegularity.RegularIndex )]
+	[ ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
 	public sealed class MadiBridgeViewModel : DanteDeviceViewModel, IOwnable, IHasGpio, IHasPsus, IResettable
 	{
 		/// <summary>

@@ -14,7 +14,7 @@ namespace PRIRORA.SB_32_24.ViewModels
     /// </summary>
     [ScopeNamePrefix("NetIoSB3224A.")]
     [DeviceClassification("SB 32.24", false)]
-    [ScopeRegularity(AssignerRegularity.AllIndexesBasedOne)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class SB_32_24_A_ViewModel : SB_32_24_ViewModel, IOwnable, IHasChannels, IHasRensaviaChannels, IHasChannelSwitches,
         IHasOperatingLevel, IHasDanteModules, IHasSrcOnSecondDanteModule,
         IHasRecalibrateAll, IResettable

@@ -12,7 +12,7 @@ namespace PRIRORA.SB_32_24.ViewModels
     /// </summary>
     [DeviceClassification("SB 32.24 B", false)]
     [ScopeNamePrefix("NetIoSB3224B.")]
-    [ScopeRegularity(AssignerRegularity.AllIndexesBasedOne)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     public class SB_32_24_B_ViewModel : SB_32_24_ViewModel, IOwnable, IHasChannels, IHasOperatingLevel
     {
         public SB_32_24_B_ViewModel() : this(32)

@@ -10,7 +10,7 @@ using PRIRORA.UIFramework.Assigner.Annotations;
 namespace PRIRORA.XLightBridge.ViewModels
 {
     [DeviceClassification("XL Bridge")]
-    [ScopeRegularity(AssignerRegularity.Force | AssignerRegularity.Enable | AssignerRegularity.Volume | AssignerRegularity.Mute | AssignerRegularity.Connection)]
+    [ScopeRegularity(AssignerRegularity.PerRemoteIODevice)]
     [ScopeNamePrefix("NetIoXLBridge.")]
     public class XLightBridgeViewModel : DanteDeviceViewModel, IHasPsus
     {
