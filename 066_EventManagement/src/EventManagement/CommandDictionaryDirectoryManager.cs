@@ -4,8 +4,8 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.Severity;
 
-using PRIRORA.EventManagement.EventModuleHost;
-using PRIRORA.EventManagement.EventSourceHost;
+using static PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventSourceHost;
 
 
 namespace EventManagement

@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.NetworkTypes.EventManagement.Display;
 using PRIRORA.Severity;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using ProtoBuf;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.IOActionManagement;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.OutputActionLib;

@@ -1,4 +1,4 @@
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.ConsoleIO;
 using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes;

@@ -1,6 +1,6 @@
 using ProtoBuf;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.UtilsLib;

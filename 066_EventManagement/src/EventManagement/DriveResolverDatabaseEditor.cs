@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik.OutputActionLib;

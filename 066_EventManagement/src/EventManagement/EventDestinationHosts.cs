@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.ConsoleIO;
 using PRIRORA.ConsoleIOInterface;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.GpiIO;
 using PRIRORA.GpiIOInterface;
 using PRIRORA.MidiIO;

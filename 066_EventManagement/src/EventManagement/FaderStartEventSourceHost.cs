@@ -2,7 +2,7 @@ using ProtoBuf;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.EventManagement.Hosts.AudioServerInterfaces;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;

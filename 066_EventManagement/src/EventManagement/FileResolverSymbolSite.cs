@@ -4,7 +4,7 @@ using System.Diagnostics;
 using ProtoBuf;
 using PRIRORA.AssignerLib;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.Severity;

@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 using ProtoBuf;

@@ -4,7 +4,7 @@ using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.EventManagement;
 using PRIRORA.EventManagement.Display;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.EventManagement.Display;

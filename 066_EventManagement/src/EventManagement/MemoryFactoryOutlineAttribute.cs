@@ -1,5 +1,5 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using System.Collections.Generic;

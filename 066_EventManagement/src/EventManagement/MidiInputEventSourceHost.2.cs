@@ -2,7 +2,7 @@ using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.ConsoleIO.Communication;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.EventManagement.Display;

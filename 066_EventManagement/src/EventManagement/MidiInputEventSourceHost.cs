@@ -5,7 +5,7 @@ using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.MidiIO;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.EventManagement.Display;
 using PRIRORA.NetworkTypes.Events;

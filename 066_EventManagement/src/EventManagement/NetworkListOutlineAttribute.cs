@@ -1,5 +1,5 @@
 using PRIRORA.ConsoleIO;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

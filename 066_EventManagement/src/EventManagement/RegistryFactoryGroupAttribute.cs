@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.ConsoleIO;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes;

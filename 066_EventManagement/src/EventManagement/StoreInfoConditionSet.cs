@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.ConsoleIO;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.MidiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.EventManagement.Display;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.Severity;

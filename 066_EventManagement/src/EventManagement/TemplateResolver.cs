@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using ProtoBuf;
 using PRIRORA.ConsoleIO;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.EventManagement;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.EventManagement.Display;
 using PRIRORA.NetworkTypes.Events;

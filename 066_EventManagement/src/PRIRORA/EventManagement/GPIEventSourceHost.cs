@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.NetworkTypes.EventManagement.Display;
 using PRIRORA.NetworkTypes.GpioLib;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.ConsoleIO;
 using PRIRORA.RoutingEngine.IO;
 

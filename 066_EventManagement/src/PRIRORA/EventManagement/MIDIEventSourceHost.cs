@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.NetworkTypes.MidiLib;
 using PRIRORA.NetworkTypes.EventManagement.Display;
-using PRIRORA.EventManagement.EventModuleHost;
+using static PRIRORA.EventManagement.EventModuleHost;
 using PRIRORA.ConsoleIO;
 using PRIRORA.RoutingEngine.IO;
 
