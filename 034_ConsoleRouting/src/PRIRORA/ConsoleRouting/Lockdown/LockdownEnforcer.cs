@@ -39,7 +39,7 @@ namespace PRIRORA.ConsoleRouting.Lockdown
             // letting it time out.
             StatusBar.SendMessage(
                 new WarningMsgEventArgs(buildInhibitedWarningText,
-                MsgAssignerArgs.StatusMessageDuration.StickyStatusMessage));
+                NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent));
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace PRIRORA.ConsoleRouting.Lockdown
         protected string GetStringForDisplay(Address address)
         {
             // Includes console names so the warning identifies the device to the operator.
-            return address.ToDecoratedString(DecoratedStringFlags.ShowConsoleNames);
+            return address.ToDecoratedString(DecoratedStringFlags.Default);
         }
     }
 }

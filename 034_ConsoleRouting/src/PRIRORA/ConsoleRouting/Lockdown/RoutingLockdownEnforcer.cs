@@ -32,7 +32,7 @@ namespace PRIRORA.ConsoleRouting.Lockdown
             // warning is shown.
             if (!GetLockedDownAddress(route, out var whichAddressIsLocked))
             {
-                var decoratedRoute = route.ToDecoratedString(SolraLor.DecoratedStringFlags.HideTreeNames);
+                var decoratedRoute = route.ToDecoratedString(SolraLor.DecoratedStringFlags.IdOnly);
                 Log.TraceEvent(TraceEventType.Error, 0, 
                                $"{nameof(IInhibitsRouting.HandleInhibitedRoute)}({decoratedRoute}) inhibited, but neither source nor destination is subject to lock-down.");
 
