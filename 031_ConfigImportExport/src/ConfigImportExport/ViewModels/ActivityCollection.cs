@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using System.Linq;
 
  
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Base class for the table row/column objects

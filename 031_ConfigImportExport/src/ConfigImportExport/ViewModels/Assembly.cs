@@ -6,7 +6,7 @@ using PRIRORA.ConfigImportExport;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     internal class Assembly
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
 	class AssemblyInfoAttribute: Attribute
 	{

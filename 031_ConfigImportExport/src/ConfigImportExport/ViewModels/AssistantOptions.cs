@@ -4,7 +4,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
   public class AssistantOptions
   {

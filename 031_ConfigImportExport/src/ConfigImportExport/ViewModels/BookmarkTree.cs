@@ -5,7 +5,7 @@ using PRIRORA.ConfigImportExport;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Matches one channel format, given as one expected suffix per leg.

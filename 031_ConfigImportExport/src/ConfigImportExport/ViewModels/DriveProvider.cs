@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Encapsulates information about a multiple legged path name

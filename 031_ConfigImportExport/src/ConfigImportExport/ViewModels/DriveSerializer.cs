@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Class to match multi-leg path names against a format and a list of suffixes

@@ -12,7 +12,7 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using InputRouteInfo = PRIRORA.NetworkTypes.PathExportData.InputRouteInfo;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Fills device name and patch point of exported input route legs from one routing query,

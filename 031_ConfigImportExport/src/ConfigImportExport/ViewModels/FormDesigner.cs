@@ -6,7 +6,7 @@ using PRIRORA.Routing.Remote.Querying;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
   public class FormDesigner
   {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
   public class ImageOptions
   {

@@ -1,4 +1,4 @@
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     #region using...
     using System.Collections.Generic;

@@ -9,7 +9,7 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.FileBrowser;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Wraps the dual-pane file browser as an assigner control and holds the rule used to validate

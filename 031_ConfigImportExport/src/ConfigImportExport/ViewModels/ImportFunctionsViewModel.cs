@@ -10,7 +10,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// ViewModel for setting up import behavior for path config import.

@@ -12,7 +12,7 @@ using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UIFramework;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Handles selection and display of the import target.

@@ -1,6 +1,6 @@
 using PRIRORA.ConfigImportExport;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     #region using...
 

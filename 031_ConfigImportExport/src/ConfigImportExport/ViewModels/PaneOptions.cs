@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Dictionary of leg names in each of the multi leg files.  It searches for the leg names in the full path names.

@@ -1,4 +1,4 @@
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     using System;
     using System.Collections.Generic;

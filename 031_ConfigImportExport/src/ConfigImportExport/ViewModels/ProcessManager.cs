@@ -7,7 +7,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System;
 
-namespace ConfigImportExport.ViewModels {
+namespace PRIRORA.ConfigImportExport.ViewModels {
     /// <summary>
     /// Matches the legs of a multi-leg path against a sequence of lines.
     /// Each leg is designated by a literal suffix which occurs at the end of the leg name,

@@ -15,7 +15,7 @@ using System.Collections;
 using Imports = PRIRORA.SolraLor.ViewModels.Imports;
 using InputRouteInfo = PRIRORA.NetworkTypes.PathExportData.InputRouteInfo;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Turns one subject's flattened routing path into a device name and patch point for each input

@@ -1,4 +1,4 @@
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// One field value of a row, with the width used to display it.

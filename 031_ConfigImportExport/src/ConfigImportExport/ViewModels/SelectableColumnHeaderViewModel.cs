@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 using PRIRORA.UIFramework;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// Represents a selectable column with an index into collection of RowFieldData.

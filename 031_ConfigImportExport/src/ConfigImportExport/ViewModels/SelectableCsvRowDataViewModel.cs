@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using PRIRORA.UtilsLib;
 
-namespace ConfigImportExport.ViewModels
+namespace PRIRORA.ConfigImportExport.ViewModels
 {
     /// <summary>
     /// View model context object for a single row of CSV data.
