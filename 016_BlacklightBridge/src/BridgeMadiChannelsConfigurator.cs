@@ -105,7 +105,7 @@ namespace Blacklight.Bridge
             }
 
             // Find Bridge deviceConfiguration
-            var bridgeConfig = _ConfiguredBridgeDeviceDetector.GetConfigurationAtTdmPortNumber(AssignerRegularityHelper.ToRegular(AssignerRegularity.TdmPortNumber, port.IndexInRange));
+            var bridgeConfig = _ConfiguredBridgeDeviceDetector.GetConfigurationAtTdmPortNumber(AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, port.IndexInRange));
 
             // The configuration lookup may return null when no Bridge is configured at that TDM
             // port; HideTreeNode then does nothing.
@@ -132,15 +132,15 @@ namespace Blacklight.Bridge
         {
             switch (ConsoleSampleRateStatus.Instance.SampleRate)
             {
-                case SampleRate.Load44:
+                case SampleRate.Rate48000:
                     // At this rate only the first 256 channels are kept; shorter input is returned
                     // whole.
                     return madiIOs.Take(256).ToArray();
-                case SampleRate.Load96:
+                case SampleRate.Rate96000:
                     // With a channel count per connection of n, block i keeps channels 2n*i to
                     // 2n*i+n-1, so every other block of n is dropped. For n = 32 that keeps 0-31,
                     // 64-95, ... up to 448-479.
-                    var mask = SampleRate.Load96.MadiConnectionChannelCount();
+                    var mask = SampleRate.Rate96000.MadiConnectionChannelCount();
                     var toReturn = new List<Domain>();
                     // Eight connections are read; slices past the end of the array come back
                     // empty.

@@ -18,14 +18,14 @@ namespace BlacklightIIBridge.DualDomain
             this.portNumber = portNumber;
 
             // Each port gets its own function ID, keyed by its ribbon panel regular.
-            PRIRORA.NetworkTypes.FunctionId functionId = new PRIRORA.NetworkTypes.FunctionId("BlacklightIIBridgeDeviceName", PRIRORA.NetworkTypes.AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference, portNumber, 0);
+            PRIRORA.NetworkTypes.FunctionId functionId = new PRIRORA.NetworkTypes.FunctionId("BlacklightIIBridgeDeviceName", PRIRORA.NetworkTypes.AssignerRegularity.PerBlacklightCard, portNumber, 0);
 
             SetFunctions(new PRIRORA.GenericFunctionLib.TextGenericAssignerFunction(functionId, devicePropertiesBlacklightBridgeDeviceName, this),
                 new PRIRORA.GenericFunctionLib.NoGenericStorage(this),
                 new PRIRORA.GenericFunctionLib.NoGenericGrouping(this));
 
             // Under Talberen, input is disabled because names come from TalberenUtils.
-            if (PRIRORA.RalneRen.Platform.IO.TalberenUtils.EnvironmentIsTalberen) GenericAssignerFunction.SetInputValidity(PRIRORA.NetworkTypes.InputValidity.Disabled, true);
+            if (PRIRORA.RalneRen.Platform.IO.TalberenUtils.EnvironmentIsTalberen) GenericAssignerFunction.SetInputValidity(PRIRORA.NetworkTypes.InputValidity.InputInvalid, true);
         }
 
         protected override void UpdateHardware()

@@ -80,7 +80,7 @@ namespace PRIRORA.Blacklight.Bridge
             PriroraAssert.Assert(madiPortDriver != null);
 
             // No redundancy.
-            madiPortDriver.ConfigureRedundancy(RedundancyScheme.NoRedundancy, true);
+            madiPortDriver.ConfigureRedundancy(RedundancyScheme.None, true);
 
             // The label comes from the concrete handler, so each bridge type marks its ports
             // differently.

@@ -24,7 +24,7 @@ namespace PRIRORA.Blacklight.Bridge
         /// </summary>
         public override BlacklightDeviceType HandledDeviceType
         {
-            get { return BlacklightDeviceType.XlightBridge; }
+            get { return BlacklightDeviceType.XLightBridge; }
         }
     }
 }

@@ -11,12 +11,12 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
     {
         public BlacklightBridgeAutoAssociation(ConnectedDeviceDetectionMonitor connectedDeviceDetectionMonitor)
         {
-            int blacklightRibbonPanelStandardDatabaseRowType = AssignerRegularityHelper.NumRegulars(AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference);
+            int blacklightRibbonPanelStandardDatabaseRowType = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBlacklightCard);
             // The associator is not kept in a field; it stays alive only through its event
             // subscriptions. The lambda maps the port index to its regular before setting the
             // name.
             new DualDomainDeviceAutoAssociator(blacklightRibbonPanelStandardDatabaseRowType, connectedDeviceDetectionMonitor,
-                (m_blacklightPortIndex, macAddress) => BlacklightBridgeDeviceNameProvider.SetDeviceName(AssignerRegularityHelper.ToRegular(AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference, m_blacklightPortIndex), macAddress)).SubscribeToEventNotifications();
+                (m_blacklightPortIndex, macAddress) => BlacklightBridgeDeviceNameProvider.SetDeviceName(AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, m_blacklightPortIndex), macAddress)).SubscribeToEventNotifications();
         }
     }
 }

@@ -20,7 +20,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
         {
             MPortToBlBridgeNameMap = new Dictionary<int, BlacklightBridgeDeviceNameFunction>();
 
-            foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference))
+            foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 MPortToBlBridgeNameMap[port] = new BlacklightBridgeDeviceNameFunction(port);
 
@@ -46,7 +46,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
             // Unknown ports are ignored. An equal name is skipped so no change event fires.
             if (MPortToBlBridgeNameMap.TryGetValue(portNumber, out mappedProperty) && !mappedProperty.CurrentTextValue.TxtValue.Equals(name))
             {
-                mappedProperty.SetValue(new TextValueEventArgs(name), false, FunctionNewValueOrigin.NotSpecified);
+                mappedProperty.SetValue(new TextValueEventArgs(name), false, FunctionNewValueOrigin.Unknown);
             }
         }
 

@@ -57,7 +57,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
 
         private void UpdateHostId()
         {
-            Address t_Address = m_DomainsManager.Resolve(new DomainName(BlacklightBridgeDeviceNameProvider.GetDeviceName(portNumber)), PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.NoInputOutput);
+            Address t_Address = m_DomainsManager.Resolve(new DomainName(BlacklightBridgeDeviceNameProvider.GetDeviceName(portNumber)), PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.None);
             // A FullyMasked address means the name did not resolve; the host ID falls back to
             // Default.
             HostId = t_Address != Address.FullyMasked ? t_Address.HostID : HostID.Default;

@@ -40,7 +40,7 @@ namespace PRIRORA.Blacklight.Bridge.AutoAdjustment
         {
             // Every Quad port is pre-seeded with null, meaning no routes are waiting to be remade.
             dualDomainRoutesForConfigChange = new Dictionary<int, AddressedRoutesSpecifier>();
-            foreach (var blacklightPort in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Quad))
+            foreach (var blacklightPort in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 dualDomainRoutesForConfigChange.Add(blacklightPort, null);
             }

@@ -10,6 +10,7 @@ using PRIRORA.DualDomainRouting;
 using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
@@ -130,19 +131,19 @@ namespace PRIRORA.Blacklight.Bridge.Config
         /// </summary>
         private void CreateModeSubscribers()
         {
-            foreach (var port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Quad))
+            foreach (var port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 PriroraAssert.Assert(!modeSubscribers.ContainsKey(port));
                 // The port is captured per iteration, so each lambda reports its own port to
                 // DsModeChanged.
                 modeSubscribers[port] = new AutoEventAssignerControl(
-                    $"Configured{nameof(BlacklightPortMode)}Ctrl", AssignerRegularity.Quad, port, 0);
+                    $"Configured{nameof(BlacklightPortMode)}Ctrl", AssignerRegularity.PerBlacklightCard, port, 0);
                 modeSubscribers[port].DisplayChanged += (sender, args) => DsModeChanged(args, port);
 
                 Assigner.TheAssigner.AssignByName(modeSubscribers[port],
                                                   "Configured" + nameof(BlacklightPortMode),
-                                                  AssignerRegularity.Quad, port, 0,
-                                                  AssignerFunctionLocation.Mixer);
+                                                  AssignerRegularity.PerBlacklightCard, port, 0,
+                                                  AssignerFunctionLocation.AudioServer);
             }
         }
 
@@ -152,12 +153,12 @@ namespace PRIRORA.Blacklight.Bridge.Config
         /// </summary>
         private void CreateVtlCountConfigurations()
         {
-            foreach (var blkPortNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Quad))
+            foreach (var blkPortNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 CreateBlacklightBridgeDualDomainChannelsConfiguration(blkPortNumber,
-                                                                      SignalFlows.Input);
+                                                                      SignalFlows.Receive);
                 CreateBlacklightBridgeDualDomainChannelsConfiguration(blkPortNumber,
-                                                                      SignalFlows.Output);
+                                                                      SignalFlows.Transmit);
             }
         }
 
@@ -200,8 +201,8 @@ namespace PRIRORA.Blacklight.Bridge.Config
         {
             // The flows are crossed on purpose: the Output channel configuration is used as the
             // device input, and the Input one as the device output.
-            var sfIn = SignalFlows.Output;
-            var sfOut = SignalFlows.Input;
+            var sfIn = SignalFlows.Transmit;
+            var sfOut = SignalFlows.Receive;
             var inputDualDomainChannels =
                 channelsConfigs.TryGetItem(blkPortNumber, sfIn);
             var outputDualDomainChannels =
@@ -237,7 +238,7 @@ namespace PRIRORA.Blacklight.Bridge.Config
         /// </summary>
         private void CreateDeviceConfigurations()
         {
-            foreach (var port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Quad))
+            foreach (var port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 var port1 = port;
                 var deviceName = GetDeviceName(port1);

@@ -6,7 +6,7 @@ using PRIRORA.DualDomainRouting.Reporting;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.TempestDante.IODevice;
-using PRIRORA.TempestDante.IODevice.XLight.Driver;
+
 using PRIRORA.UtilsLib;
 using PRIRORA.XLightBridge.Driver;
 
@@ -59,7 +59,7 @@ namespace PRIRORA.Blacklight.Bridge.Config
                 // port key.
                 NotifyListenersOfConfigChange(
                     DualDomainDevicesProvider.GetConfigurationAtTdmPortNumber(
-                        AssignerRegularityHelper.ToRegular(AssignerRegularity.Quad, blacklightPortDriver.IndexInRange)));
+                        AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, blacklightPortDriver.IndexInRange)));
             }
             else
             {

@@ -1,7 +1,5 @@
 using System.ComponentModel.Composition;
-using PRIRORA.DualDomainRouting.AutoAssociation;
 using PRIRORA.DualDomainRouting.Reporting;
-using PRIRORA.DualDomainRouting.ResourceInspection;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
 
@@ -20,7 +18,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
         {
             portNumberToReportersMap = new Dictionary<int, BlacklightBridgeDeviceDualDomainRoutesReporter>();
 
-            foreach (int aPort in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference))
+            foreach (int aPort in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
 
                     // Creating the reporters forces the host ID provider singleton to be built.
