@@ -26,7 +26,7 @@ namespace LiveDanteExpansion.DualDomain
             // On TALBEREN the assigner input is marked as Variable.
             if (TalberenUtils.EnvironmentIsTalberen)
             {
-                GenericAssignerFunction.SetInputValidity(InputValidity.Variable, true);
+                GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             }
         }
 
@@ -40,7 +40,7 @@ namespace LiveDanteExpansion.DualDomain
         private static readonly FunctionId DeviceNameFunctionId =
             new FunctionId(
                 "NetworkDeviceName",
-                AssignerRegularity.LiveDanteExpansion,
+                AssignerRegularity.PerNetworkIOCard,
                 1,
                 0);
 

@@ -13,7 +13,7 @@ namespace PRIRORA.LiveDanteExpansion.DualDomain
                 1,
                 ldeConnectedDeviceDetectionMonitor,
                 (portNumber, name) => LiveDanteExpansionDeviceNameProvider.SetDeviceName(
-                                                                AssignerRegularity.LiveDanteExpansion.ToRegular(
+                                                                AssignerRegularity.PerNetworkIOCard.ToRegular(
                                                                     portNumber
                                                                     ), name)).SubscribeToEventNotifications();
         }

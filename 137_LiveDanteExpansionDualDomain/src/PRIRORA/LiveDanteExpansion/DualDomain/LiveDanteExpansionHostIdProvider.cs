@@ -69,7 +69,7 @@ namespace PRIRORA.LiveDanteExpansion.DualDomain
 
         private void UpdateHostId()
         {
-            var resolvedHostIdAddress = domainsManager.Resolve(new DomainName(LiveDanteExpansionDeviceNameProvider.DeviceName), RoutingAssignerArgs.IoStyle.Undefined);
+            var resolvedHostIdAddress = domainsManager.Resolve(new DomainName(LiveDanteExpansionDeviceNameProvider.DeviceName), IoStyle.None);
             // Address.FullyMasked maps to HostID.Default; any other address gives its own HostID.
             HostId = resolvedHostIdAddress != Address.FullyMasked ? resolvedHostIdAddress.HostID : HostID.Default;
         }
