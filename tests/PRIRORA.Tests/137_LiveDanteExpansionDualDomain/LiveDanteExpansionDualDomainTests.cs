@@ -73,6 +73,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
         [Fact]
         public void TheConfigurationFollowsTheVtlCountAndConfigureSetsIt()
         {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
             DanteExpansionMadiResourcesBuilder.RegisterBuilderFunc(() => new ExpansionMadiResources());
             var container = new CompositionContainer(new AggregateCatalog(
@@ -84,15 +85,14 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             Singleton<Interp>.Instance.AddCmd(container.GetExportedValue<IDeviceCommand>().BuildCmd());
 
             var output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "LiveDanteExpansion.CONFigure");
-            Console.Error.WriteLine(output);
-            Assert.Contains("64", output);
+            Assert.Matches(@"TALBEREN LDE\s*\|64\s*\|0\s*\|", output);
 
             TieLineCount.Set(16);
             output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "LiveDanteExpansion.CONFigure");
-            Assert.Matches(@"48\s+\|?\s*16", output);
+            Assert.Matches(@"\|48\s*\|16\s*\|", output);
 
             output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "LiveDanteExpansion.CONFigure 70");
-            Assert.Matches(@"\b0\s+\|?\s*0\b", output);
+            Assert.Matches(@"\|0\s*\|0\s*\|", output);
         }
     }
 }
