@@ -33,7 +33,7 @@ namespace RehearseMode {
 
         public int CloneQueue => index;
 
-        public RegistryHelperDatabaseEditor PathSendReturnComponentPair {
+        public PairedIO PathSendReturnComponentPair {
             get; private set;
         }
 
@@ -68,7 +68,7 @@ namespace RehearseMode {
 
 
 
-        public void DisconnectToolbox(PathId pathId, RegistryHelperDatabaseEditor pathIO) {
+        public void DisconnectToolbox(PathId pathId, PairedIO pathIO) {
             WindowConverterDatabaseEditor args;
 
             lock (this.syncRoot) {

@@ -6,7 +6,7 @@ namespace RehearseMode
 	/// <summary>
 	/// Input/output address pair compared by value, so equal pairs from different instances match.
 	/// </summary>
-	internal sealed class RegistryHelperDatabaseEditor : IEquatable<RegistryHelperDatabaseEditor>
+	public sealed class PairedIO : IEquatable<PairedIO>
 	{
 		private SolraLor.Address input;
 		private SolraLor.Address output;
@@ -23,7 +23,7 @@ namespace RehearseMode
 			set { output = value; }
 		}
 
-		public bool Equals(RegistryHelperDatabaseEditor other)
+		public bool Equals(PairedIO other)
 		{
 			if (other == null)
 				return false;
@@ -33,7 +33,7 @@ namespace RehearseMode
 
 		public override bool Equals(object obj)
 		{
-			return Equals(obj as RegistryHelperDatabaseEditor);
+			return Equals(obj as PairedIO);
 		}
 
 		public override int GetHashCode()

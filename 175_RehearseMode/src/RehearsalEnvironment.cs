@@ -98,11 +98,11 @@ namespace RehearseMode
             // The path is recorded before its IOs are assigned. A path that runs out of resources
             // partway still counts as added.
             AddPath(path);
-            RegistryHelperDatabaseEditor[] pathIOs = DatabaseServiceDatabaseEditor.InsertXmlFile(slot);
+            PairedIO[] pathIOs = DatabaseServiceDatabaseEditor.InsertXmlFile(slot);
             // A slot without complete record send/return components uses no resources.
             if (pathIOs == null)
             { return true; }
-            foreach (RegistryHelperDatabaseEditor pathIO in pathIOs)
+            foreach (PairedIO pathIO in pathIOs)
             {
                 // Each send/return pair takes exactly one resource. For example, 3 pairs with only
                 // 2 resources left assigns 2 and returns false.
@@ -139,7 +139,7 @@ namespace RehearseMode
     internal static class IconFactoryDatabaseEditor
     {
         internal const int outputID = 1;
-        public static RegistryHelperDatabaseEditor ExtractControl(this IProvidesRecorderIO recorder, ushort channel)
+        public static PairedIO ExtractControl(this IProvidesRecorderIO recorder, ushort channel)
         {
             Domain input = recorder.GetInput(channel);
             // A pair is produced only when the channel has both an input and an output. Otherwise
@@ -149,13 +149,13 @@ namespace RehearseMode
             Domain output = recorder.GetOutput(channel);
             if (output == null)
             { return null; }
-            return new RegistryHelperDatabaseEditor { Input = input.Address, Output = output.Address };
+            return new PairedIO { Input = input.Address, Output = output.Address };
         }
-        public static IEnumerable<RegistryHelperDatabaseEditor> EnableQueue(this IProvidesRecorderIO recorder)
-        { return recorder.Inputs.Zip(recorder.Outputs, delegate(Domain input, Domain output) { return new RegistryHelperDatabaseEditor { Input = input.Address, Output = output.Address }; }); }
+        public static IEnumerable<PairedIO> EnableQueue(this IProvidesRecorderIO recorder)
+        { return recorder.Inputs.Zip(recorder.Outputs, delegate(Domain input, Domain output) { return new PairedIO { Input = input.Address, Output = output.Address }; }); }
         public static void InsertXmlFile(this IProvidesRecorderIO recorder, IRegistersAffinities affinities)
         {
-            foreach (RegistryHelperDatabaseEditor pathIO in EnableQueue(recorder))
+            foreach (PairedIO pathIO in EnableQueue(recorder))
             {
                 affinities.Register(pathIO.Input, pathIO.Output);
                 // Both the top-level pair and its nested hardware child at index outputID are
@@ -173,7 +173,7 @@ namespace RehearseMode
         /// Returns null when the slot lacks a record send, a record return, or components under
         /// either one.
         /// </summary>
-        public static RegistryHelperDatabaseEditor[] InsertXmlFile(this Slot slot)
+        public static PairedIO[] InsertXmlFile(this Slot slot)
         {
             Io send;
             Io returnIO;
@@ -208,7 +208,7 @@ namespace RehearseMode
             }
             return true;
         }
-        private static RegistryHelperDatabaseEditor[] PairComponents(Io send, Io returnIO)
+        private static PairedIO[] PairComponents(Io send, Io returnIO)
         {
             Address[] sendAddresses = SubDomainsOf(send).Select(delegate(Domain domain) { return domain.Address; }).ToArray();
             if (sendAddresses.Length == 0)
@@ -222,7 +222,7 @@ namespace RehearseMode
             { throw new InvalidOperationException(String.Format("Mismatched component counts: {0} in send whereas {1} in return.", sendAddresses.Length, returnAddresses.Length)); }
             // Send addresses become outputs and return addresses become inputs, because the
             // recorder receives from the send and feeds the return.
-            return sendAddresses.Zip(returnAddresses, delegate(Address sendAddress, Address returnAddress) { return new RegistryHelperDatabaseEditor { Output = sendAddress, Input = returnAddress }; }).ToArray();
+            return sendAddresses.Zip(returnAddresses, delegate(Address sendAddress, Address returnAddress) { return new PairedIO { Output = sendAddress, Input = returnAddress }; }).ToArray();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace RehearseMode {
 
 
         public SelectionHelperDatabaseEditor(
-               RegistryHelperDatabaseEditor first, RegistryHelperDatabaseEditor second
+               PairedIO first, PairedIO second
         ) {
             // Index i of sources pairs with index i of destinations: route 0 runs from second's
             // output to first's output, route 1 from first's input to second's input.

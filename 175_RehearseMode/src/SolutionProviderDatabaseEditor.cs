@@ -119,7 +119,7 @@ namespace RehearseMode
                 terminal.ProcessDrive(switchValue);
 		}
 
-		private void Connect(int index, RegistryHelperDatabaseEditor path)
+		private void Connect(int index, PairedIO path)
 		{
 			// A terminal with no path, or an index with no connection, is skipped rather than
 			// treated as an error.
@@ -132,7 +132,7 @@ namespace RehearseMode
 				helper.BatchBuildMemory();
 		}
 
-		private void Disconnect(int index, RegistryHelperDatabaseEditor path)
+		private void Disconnect(int index, PairedIO path)
 		{
 			if (path == null) return;
 
@@ -143,7 +143,7 @@ namespace RehearseMode
 				helper.JoinCondition();
 		}
 
-		private RegistryHelperDatabaseEditor GetConnection(int index)
+		private PairedIO GetConnection(int index)
 		{
 			var context = recorderIO;
 			if (context == null)

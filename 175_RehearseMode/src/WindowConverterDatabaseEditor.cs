@@ -7,10 +7,10 @@ namespace RehearseMode
     /// </summary>
     internal sealed class WindowConverterDatabaseEditor : EventArgs
     {
-        private RegistryHelperDatabaseEditor oldPathIO;
-        private RegistryHelperDatabaseEditor newPathIO;
+        private PairedIO oldPathIO;
+        private PairedIO newPathIO;
         public WindowConverterDatabaseEditor() { }
-        public RegistryHelperDatabaseEditor OldPathIO { get { return oldPathIO; } set { oldPathIO = value; } }
-        public RegistryHelperDatabaseEditor NewPathIO { get { return newPathIO; } set { newPathIO = value; } }
+        public PairedIO OldPathIO { get { return oldPathIO; } set { oldPathIO = value; } }
+        public PairedIO NewPathIO { get { return newPathIO; } set { newPathIO = value; } }
     }
 }

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+
+using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor.Domains;
+
+namespace PRIRORA.RehearseMode
+{
+    /// <summary>
+    /// One recorder taking part in rehearse mode: its name, its user-facing number (0 means unnumbered),
+    /// whether rehearse mode is engaged on it, the channel block it records and the inputs and outputs its
+    /// host provides. Every recorder built and not yet disposed is listed in <see cref="Recorders"/>. No
+    /// file of the first commit holds this class; it is written from its callers, with the members they
+    /// use.
+    /// </summary>
+    public sealed class Recorder : IDisposable
+    {
+        private static readonly List<Recorder> recorders = new List<Recorder>();
+
+        private readonly IProvidesRecorderIO recorderIO;
+        private readonly object syncRoot = new object();
+        private string name = string.Empty;
+        private int recorderNumber;
+        private bool rehearseModeEngaged;
+        private int channelBlockId;
+        private bool disposed;
+
+        /// <summary>
+        /// Builds recorders for the hosts that provide recorder I/O; the rehearse-mode engine exports it
+        /// to the device drivers of the recorders.
+        /// </summary>
+        [Export]
+        [PartCreationPolicy(CreationPolicy.Shared)]
+        public sealed class Factory
+        {
+            public Recorder BuildRecorder(IProvidesRecorderIO recorderIO)
+            {
+                return new Recorder(recorderIO);
+            }
+        }
+
+        private Recorder(IProvidesRecorderIO recorderIO)
+        {
+            if (recorderIO == null)
+                throw new ArgumentNullException("recorderIO");
+            this.recorderIO = recorderIO;
+            lock (recorders)
+            {
+                recorders.Add(this);
+            }
+            var handler = RecorderCreated;
+            if (handler != null)
+                handler(null, new RecorderEventArgs(this));
+        }
+
+        /// <summary>
+        /// A copy of the recorders built and not yet disposed, in the order they were built.
+        /// </summary>
+        public static Recorder[] Recorders
+        {
+            get
+            {
+                lock (recorders)
+                {
+                    return recorders.ToArray();
+                }
+            }
+        }
+
+        public static event EventHandler<RecorderEventArgs> RecorderCreated;
+        public static event EventHandler<RecorderEventArgs> RecorderRemoved;
+
+        public string Name
+        {
+            get { return name; }
+            set
+            {
+                var newName = value ?? string.Empty;
+                lock (syncRoot)
+                {
+                    if (name == newName)
+                        return;
+                    name = newName;
+                }
+                var handler = NameChanged;
+                if (handler != null)
+                    handler(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler NameChanged;
+
+        public int RecorderNumber
+        {
+            get { return recorderNumber; }
+            set
+            {
+                lock (syncRoot)
+                {
+                    if (recorderNumber == value)
+                        return;
+                    recorderNumber = value;
+                }
+                var handler = RecorderNumberChanged;
+                if (handler != null)
+                    handler(this, new IntValueEventArgs(value));
+            }
+        }
+
+        public event EventHandler<IntValueEventArgs> RecorderNumberChanged;
+
+        public bool RehearseModeEngaged
+        {
+            get { return rehearseModeEngaged; }
+            set
+            {
+                lock (syncRoot)
+                {
+                    if (rehearseModeEngaged == value)
+                        return;
+                    rehearseModeEngaged = value;
+                }
+                var handler = RehearseModeEngagedChanged;
+                if (handler != null)
+                    handler(this, BoolValueEventArgs.GetBoolValueEventArgs(value));
+            }
+        }
+
+        public event EventHandler<BoolValueEventArgs> RehearseModeEngagedChanged;
+
+        /// <summary>
+        /// The channel block the recorder records; 0 means none.
+        /// </summary>
+        public int ChannelBlockId
+        {
+            get { return channelBlockId; }
+            set
+            {
+                lock (syncRoot)
+                {
+                    if (channelBlockId == value)
+                        return;
+                    channelBlockId = value;
+                }
+                var handler = ChannelBlockIdChanged;
+                if (handler != null)
+                    handler(this, new IntValueEventArgs(value));
+            }
+        }
+
+        public event EventHandler<IntValueEventArgs> ChannelBlockIdChanged;
+
+        public IEnumerable<Domain> Inputs
+        {
+            get { return recorderIO.Inputs; }
+        }
+
+        public IEnumerable<Domain> Outputs
+        {
+            get { return recorderIO.Outputs; }
+        }
+
+        public Domain GetInput(ushort zeroBasedIndex)
+        {
+            return recorderIO.GetInput(zeroBasedIndex);
+        }
+
+        public Domain GetOutput(ushort zeroBasedIndex)
+        {
+            return recorderIO.GetOutput(zeroBasedIndex);
+        }
+
+        /// <summary>
+        /// Takes the recorder out of <see cref="Recorders"/>; the recorder I/O stays with its owner.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (recorders)
+            {
+                if (disposed)
+                    return;
+                disposed = true;
+                recorders.Remove(this);
+            }
+            var handler = RecorderRemoved;
+            if (handler != null)
+                handler(null, new RecorderEventArgs(this));
+        }
+
+        public override string ToString()
+        {
+            return RecorderNumber == 0 ? Name : string.Format("{0} ({1})", Name, RecorderNumber);
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Reflection;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.RehearseMode;
+using PRIRORA.SolraLor.Domains;
+using Xunit;
+
+namespace PRIRORA.Tests.LiveRecorder
+{
+    /// <summary>
+    /// The live recorder's controller as its device driver joins it: the rehearse-mode engine's exported
+    /// recorder factory builds a recorder on the device's recorder I/O, the settings the device was given
+    /// reach the recorder, and changes made on the recorder come back to the device as settings deltas.
+    /// </summary>
+    public class RecorderControllerTests
+    {
+        /// <summary>The recorder I/O of a device with no channels (the device's own I/O collection needs a live host).</summary>
+        private sealed class NoChannelsIO : IProvidesRecorderIO
+        {
+            public SubHost AudioSubHost => null;
+            public IEnumerable<Domain> Inputs => Enumerable.Empty<Domain>();
+            public IEnumerable<Domain> Outputs => Enumerable.Empty<Domain>();
+            public Domain GetInput(ushort zeroBasedIndex) => null;
+            public Domain GetOutput(ushort zeroBasedIndex) => null;
+            public void Dispose() { }
+        }
+
+        private static readonly Assembly LiveRecorderAssembly = Assembly.Load("LiveRecorder");
+
+        private readonly List<LiveRecorderSettings> reported = new List<LiveRecorderSettings>();
+
+        private void Report(LiveRecorderSettings settings) => reported.Add(settings);
+
+        private object NewController()
+        {
+            Type handlerType = LiveRecorderAssembly.GetType("PRIRORA.LiveRecorder.LiveRecorderSettingsChangedHandler");
+            Type controllerType = LiveRecorderAssembly.GetType("PRIRORA.LiveRecorder.RecorderController");
+            var handler = Delegate.CreateDelegate(handlerType, this, nameof(Report));
+            return Activator.CreateInstance(controllerType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { handler }, null);
+        }
+
+        private static object Call(object controller, string method, params object[] args)
+            => controller.GetType().GetMethod(method).Invoke(controller, args);
+
+        private static Recorder.Factory ExportedFactory()
+        {
+            using (var container = new CompositionContainer(new TypeCatalog(typeof(Recorder.Factory))))
+                return container.GetExportedValue<Recorder.Factory>();
+        }
+
+        [Fact]
+        public void An_attached_recorder_takes_the_pending_settings_and_reports_its_changes()
+        {
+            var controller = NewController();
+            Assert.False((bool)Call(controller, "ApplySettings", new LiveRecorderSettings { RecorderNumber = 3, RehearseModeEngaged = true }));
+            Call(controller, "SetRecorderName", "Stage left");
+
+            var before = Recorder.Recorders;
+            Call(controller, "AttachRecorder", ExportedFactory(), new NoChannelsIO());
+            var recorder = Recorder.Recorders.Except(before).Single();
+
+            Assert.Equal("Stage left", recorder.Name);
+            Assert.Equal(3, recorder.RecorderNumber);
+            Assert.True(recorder.RehearseModeEngaged);
+            var full = Assert.Single(reported);
+            Assert.Equal(3, full.RecorderNumber);
+            Assert.True(full.RehearseModeEngaged);
+
+            recorder.RehearseModeEngaged = false;
+            var delta = reported.Last();
+            Assert.Equal(false, delta.RehearseModeEngaged);
+            Assert.Null(delta.RecorderNumber);
+
+            Assert.True((bool)Call(controller, "ApplySettings", new LiveRecorderSettings { RecorderNumber = 5 }));
+            Assert.Equal(5, recorder.RecorderNumber);
+            Assert.Equal(5, reported.Last().RecorderNumber);
+
+            ((IDisposable)controller).Dispose();
+            Assert.DoesNotContain(recorder, Recorder.Recorders);
+            Assert.Null(Call(controller, "GetCurrentSettings"));
+        }
+    }
+}
