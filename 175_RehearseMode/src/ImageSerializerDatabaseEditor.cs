@@ -39,7 +39,7 @@ namespace RehearseMode {
 
         public const string outputID = "RecordReturnIn";
 
-        public event EventHandler<WindowConverterDatabaseEditor> querySet;
+        public event EventHandler<PathIOChangeEventArgs> querySet;
 
         private readonly object syncRoot = new object();
 
@@ -69,7 +69,7 @@ namespace RehearseMode {
 
 
         public void DisconnectToolbox(PathId pathId, PairedIO pathIO) {
-            WindowConverterDatabaseEditor args;
+            PathIOChangeEventArgs args;
 
             lock (this.syncRoot) {
                 // An equal pair returns early without updating pathId or raising the event.
@@ -81,7 +81,7 @@ namespace RehearseMode {
 
                 // Old and new pairs are captured under the lock so the event reports a consistent
                 // change.
-                args = new WindowConverterDatabaseEditor {
+                args = new PathIOChangeEventArgs {
                        OldPathIO = this.PathSendReturnComponentPair,
                        NewPathIO = pathIO
                 };
@@ -114,7 +114,7 @@ namespace RehearseMode {
 
 
 
-        private void RaisePathChanged(WindowConverterDatabaseEditor args) {
+        private void RaisePathChanged(PathIOChangeEventArgs args) {
             // Copied to a local so an unsubscribe between the check and the call cannot cause a
             // null invoke.
             var handler = this.querySet;

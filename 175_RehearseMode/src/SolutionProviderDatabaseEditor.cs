@@ -152,7 +152,7 @@ namespace RehearseMode
 			return IconFactoryDatabaseEditor.ExtractControl(context, (ushort)index);
 		}
 
-		private void OnPathChanged(object sender, WindowConverterDatabaseEditor e)
+		private void OnPathChanged(object sender, PathIOChangeEventArgs e)
 		{
             // Checked outside the lock so events arriving after Dispose return early; the lookup
             // below still guards against terminals removed meanwhile.

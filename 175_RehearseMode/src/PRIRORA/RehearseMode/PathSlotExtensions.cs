@@ -4,6 +4,7 @@ using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.UtilsLib;
+using RehearseMode;
 
 namespace PRIRORA.RehearseMode
 {
