@@ -13,7 +13,8 @@ namespace PRIRORA.Tests.LiveRecorder
     /// <summary>
     /// The live recorder's controller as its device driver joins it: the rehearse-mode engine's exported
     /// recorder factory builds a recorder on the device's recorder I/O, the settings the device was given
-    /// reach the recorder, and changes made on the recorder come back to the device as settings deltas.
+    /// reach the recorder, and changes made on the recorder come back to the device as settings deltas; a
+    /// recorder host of the network version holds one recorder under its host id.
     /// </summary>
     public class RecorderControllerTests
     {
@@ -81,6 +82,27 @@ namespace PRIRORA.Tests.LiveRecorder
             ((IDisposable)controller).Dispose();
             Assert.DoesNotContain(recorder, Recorder.Recorders);
             Assert.Null(Call(controller, "GetCurrentSettings"));
+        }
+
+        [Fact]
+        public void A_recorder_host_builds_one_recorder_under_its_host_id_and_drops_it_when_disabled()
+        {
+            var hostId = new RecorderHostId(PRIRORA.NetworkTypes.AssignerRegularity.NotSet, 2, 1);
+            Type managerType = LiveRecorderAssembly.GetType("LiveRecorder.RecorderManager");
+            var manager = Activator.CreateInstance(managerType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { hostId }, null);
+            Call(manager, "SetName", "Playback");
+            Call(manager, "SetIO", new NoChannelsIO());
+            var recorder = (Recorder)managerType.GetProperty("Recorder").GetValue(manager);
+
+            Assert.Same(hostId, recorder.RecorderHostId);
+            Assert.Equal("Playback", recorder.Name);
+            Assert.Contains(recorder, Recorder.Recorders);
+            Call(manager, "SetIO", new NoChannelsIO());
+            Assert.Same(recorder, managerType.GetProperty("Recorder").GetValue(manager));
+
+            Call(manager, "Disable");
+            Assert.Null(managerType.GetProperty("Recorder").GetValue(manager));
+            Assert.DoesNotContain(recorder, Recorder.Recorders);
         }
     }
 }

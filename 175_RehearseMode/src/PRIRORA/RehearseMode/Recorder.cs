@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.SolraLor.Domains;
 
 namespace PRIRORA.RehearseMode
@@ -36,15 +37,22 @@ namespace PRIRORA.RehearseMode
         {
             public Recorder BuildRecorder(IProvidesRecorderIO recorderIO)
             {
-                return new Recorder(recorderIO);
+                return new Recorder(recorderIO, RecorderHostId.None);
             }
         }
 
-        private Recorder(IProvidesRecorderIO recorderIO)
+        /// <summary>
+        /// A recorder reached under the given host id (<see cref="PRIRORA.NetworkTypes.IODevice.RecorderHostId.None"/>
+        /// for one that the factory builds).
+        /// </summary>
+        public Recorder(IProvidesRecorderIO recorderIO, RecorderHostId recorderHostId)
         {
             if (recorderIO == null)
                 throw new ArgumentNullException("recorderIO");
+            if (recorderHostId == null)
+                throw new ArgumentNullException("recorderHostId");
             this.recorderIO = recorderIO;
+            RecorderHostId = recorderHostId;
             lock (recorders)
             {
                 recorders.Add(this);
@@ -90,6 +98,8 @@ namespace PRIRORA.RehearseMode
         }
 
         public event EventHandler NameChanged;
+
+        public RecorderHostId RecorderHostId { get; }
 
         public int RecorderNumber
         {
