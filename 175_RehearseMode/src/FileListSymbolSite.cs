@@ -8,7 +8,7 @@ namespace RehearseMode
     /// <summary>
     /// Client base whose routing members are not supported
     /// </summary>
-    abstract class FileListSymbolSite : PRIRORA.RehearseMode.Client
+    abstract class FileListSymbolSite : PRIRORA.RehearseMode.RehearseModeClient
     {
         #region Protected constructors
         /// <summary>

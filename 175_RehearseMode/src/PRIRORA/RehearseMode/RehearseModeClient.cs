@@ -53,13 +53,13 @@ namespace PRIRORA.RehearseMode
         /// </returns>
         public static ushort ConvertSampleRateToChannelCount(SampleRate sampleRate)
         {
-            // Standard gives 64 channels and Fast gives 32. Any other rate gives 0, which leaves
+            // 48 kHz gives 64 channels and 96 kHz gives 32. Any other rate gives 0, which leaves
             // every channel block with no slots.
             switch (sampleRate)
             {
-                case SampleRate.Standard:
+                case SampleRate.Rate48000:
                     return 64;
-                case SampleRate.Fast:
+                case SampleRate.Rate96000:
                     return 32;
                 default:
                     return 0;
