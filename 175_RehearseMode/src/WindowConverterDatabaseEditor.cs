@@ -5,12 +5,12 @@ namespace RehearseMode
     /// <summary>
     /// Carries the pair before and after a path change. Either side may be null.
     /// </summary>
-    internal sealed class WindowConverterDatabaseEditor : EventArgs
+    internal sealed class PathIOChangeEventArgs : EventArgs
     {
-        private RegistryHelperDatabaseEditor oldPathIO;
-        private RegistryHelperDatabaseEditor newPathIO;
-        public WindowConverterDatabaseEditor() { }
-        public RegistryHelperDatabaseEditor OldPathIO { get { return oldPathIO; } set { oldPathIO = value; } }
-        public RegistryHelperDatabaseEditor NewPathIO { get { return newPathIO; } set { newPathIO = value; } }
+        private PairedIO oldPathIO;
+        private PairedIO newPathIO;
+        public PathIOChangeEventArgs() { }
+        public PairedIO OldPathIO { get { return oldPathIO; } set { oldPathIO = value; } }
+        public PairedIO NewPathIO { get { return newPathIO; } set { newPathIO = value; } }
     }
 }
