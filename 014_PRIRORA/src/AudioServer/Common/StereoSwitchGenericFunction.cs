@@ -21,7 +21,7 @@ namespace AudioServer.Common
 
             // No grouping is used, so stereo state never follows other paths.
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index, StandardLegends.StereoLegends, this),
-                new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.GO), new NoGenericGrouping(this));
+                new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Formatting), new NoGenericGrouping(this));
         }
 
         protected override void UpdateHardware()

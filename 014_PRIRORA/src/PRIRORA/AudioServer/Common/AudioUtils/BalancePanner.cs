@@ -102,11 +102,11 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
 
                     // Only Low and Normal components get row flags. Components of any other type
                     // keep every row flag false.
-                    if (srcComponent.ComponentType == FormatComponentType.Low)
+                    if (srcComponent.ComponentType == FormatComponentType.Sub)
                     {
                         fmtInfo.FormatContainsSub = true;
                     }
-                    else if (srcComponent.ComponentType == FormatComponentType.Normal)
+                    else if (srcComponent.ComponentType == FormatComponentType.Xyz)
                     {
                         // Count the number of components on same row
                         var compCount = 1;
@@ -116,7 +116,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
 
                         foreach (var destFmtComponent in fmt.FormatComponents)
                         {
-                            if (destFmtComponent.ComponentType == FormatComponentType.Normal)
+                            if (destFmtComponent.ComponentType == FormatComponentType.Xyz)
                             {
                                 // Equal ZPos and YPos means the same row. Equal ZPos with a
                                 // different YPos means another row in depth.
@@ -251,7 +251,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         // The LFE gain only has an effect when a Normal source with no sub in its
                         // format is being sent to a sub destination.
                         result = (!sourceCompInfo.FormatInfo.FormatContainsSub
-                                    && (destComponent.ComponentType == FormatComponentType.Low));
+                                    && (destComponent.ComponentType == FormatComponentType.Sub));
                         break;
                     case PanParameter.Balance:
                         // Balance control can be used if the destination component is on a row with > 1
@@ -285,17 +285,17 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 var sourceCompInfo = GetComponentInfo(sourceComponent);
                 var destFormatType = destComponent.ComponentType;
                 // A sub feeds a sub at unity gain, and Balance is not applied to it.
-                if((sourceCompType == FormatComponentType.Low) && (destFormatType == FormatComponentType.Low))
+                if((sourceCompType == FormatComponentType.Sub) && (destFormatType == FormatComponentType.Sub))
                 {
                     gain = 1;
                 }
-                else if(sourceCompType == FormatComponentType.Normal)
+                else if(sourceCompType == FormatComponentType.Xyz)
                 {
-                    if (destFormatType == FormatComponentType.Normal)
+                    if (destFormatType == FormatComponentType.Xyz)
                     {
                         gain = 1;
                     }
-                    else if (destFormatType == FormatComponentType.Low)
+                    else if (destFormatType == FormatComponentType.Sub)
                     {
                         // When the source format has its own sub, Normal sources never also feed
                         // the sub destination.
@@ -344,7 +344,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
             // so it counts as a centre with no width.
             switch (destComponent.ComponentType)
             {
-                case FormatComponentType.Low:
+                case FormatComponentType.Sub:
                     dimCompare = StandardFormats.MonoFormat.FormatComponents[0];
                     break;
                 default:

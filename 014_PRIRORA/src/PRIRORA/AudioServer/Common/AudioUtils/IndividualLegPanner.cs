@@ -126,19 +126,19 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         // Only a source at exactly X -1, 0 or 1 matches one of the three leg
                         // parameters.
                         result = (
-                            (sourceComponent.ComponentType == FormatComponentType.Normal) &&
+                            (sourceComponent.ComponentType == FormatComponentType.Xyz) &&
                             (sourceComponent.XPos == -1) &&
                             destCompInfo.LeftRightActive);
                         break;
                     case PanParameter.CentreLegLeftRight:
                         result = (
-                            (sourceComponent.ComponentType == FormatComponentType.Normal) &&
+                            (sourceComponent.ComponentType == FormatComponentType.Xyz) &&
                             (sourceComponent.XPos == 0) &&
                             destCompInfo.LeftRightActive);
                         break;
                     case PanParameter.RightLegLeftRight:
                         result = (
-                            (sourceComponent.ComponentType == FormatComponentType.Normal) &&
+                            (sourceComponent.ComponentType == FormatComponentType.Xyz) &&
                             (sourceComponent.XPos == 1) &&
                             destCompInfo.LeftRightActive);
                         break;
@@ -146,7 +146,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                     case PanParameter.LfeGain:
                         result = (
                             !sourceCompInfo.FormatInfo.FormatContainsSub &&
-                            (destComponent.ComponentType == FormatComponentType.Low));
+                            (destComponent.ComponentType == FormatComponentType.Sub));
                         break;
                 }
             }
@@ -173,13 +173,13 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 var destCompType = destComponent.ComponentType;
                 var sourceCompInfo = GetComponentInfo(sourceComponent);
 
-                if (sourceCompType == FormatComponentType.Normal)
+                if (sourceCompType == FormatComponentType.Xyz)
                 {
-                    if ((destCompType == FormatComponentType.Normal))
+                    if ((destCompType == FormatComponentType.Xyz))
                     {
                         gain = 1;
                     }
-                    else if (destCompType == FormatComponentType.Low)
+                    else if (destCompType == FormatComponentType.Sub)
                     {
                         if (sourceCompInfo.FormatInfo.FormatContainsSub)
                         {
@@ -236,7 +236,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         gain *= CalculateFolddownTrim(sourceComponent, destComponent);
                     }
                 }
-                else if (sourceCompType == FormatComponentType.Low && destCompType == FormatComponentType.Low)
+                else if (sourceCompType == FormatComponentType.Sub && destCompType == FormatComponentType.Sub)
                 {
                     // A sub feeds a sub at unity, with no leg position and no trims applied.
                     gain = 1;

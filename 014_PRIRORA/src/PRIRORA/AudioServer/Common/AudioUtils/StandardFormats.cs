@@ -16,18 +16,18 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
     /// Built once in the static constructor and never reassigned, so every caller shares the same
     /// instance.
     /// </summary>
-    static readonly NetTypes.Format monoFormat;
+    static readonly Format monoFormat;
 
     /// <summary>
     /// Standard Mono format.
     /// </summary>
-    public static NetTypes.Format MonoFormat { get { return monoFormat; } }
-    static readonly NetTypes.Format stereoFormat;
+    public static Format MonoFormat { get { return monoFormat; } }
+    static readonly Format stereoFormat;
 
     /// <summary>
     /// Standard 2.0 format.
     /// </summary>
-    public static NetTypes.Format StereoFormat { get { return stereoFormat; } }
+    public static Format StereoFormat { get { return stereoFormat; } }
 
     /// <summary>
     /// Builds every fixed format in order of speaker count. Judging by the component names, the
@@ -39,67 +39,67 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
     {
       // One list is reused for every format. It must be cleared before each new set of components,
       // or a format would inherit the speakers of the one before it.
-      List<NetTypes.FormatComponent> list = new List<NetTypes.FormatComponent>();
-      const NetTypes.FormatComponentType Main = NetTypes.FormatComponentType.Main;
-      const NetTypes.FormatComponentType LFE = NetTypes.FormatComponentType.LFE;
+      List<FormatComponent> list = new List<FormatComponent>();
+      const NetTypes.FormatComponentType Main = NetTypes.FormatComponentType.Xyz;
+      const NetTypes.FormatComponentType LFE = NetTypes.FormatComponentType.Sub;
 
       // mono not defined in PRIRORA card set so use M and Mono
-      list.Add(new NetTypes.FormatComponent("Mono", "M", "Mono", Main, 0, 0, 0));
+      list.Add(new FormatComponent("Mono", "M", "Mono", Main, 0, 0, 0));
       // Mono and Stereo are the only formats kept in fields. The results of the other MakeFormat
       // calls are not stored here.
-      monoFormat = NetTypes.Format.MakeFormat("Mono", "Mono", "M", list);
+      monoFormat = Format.MakeFormat("Mono", "Mono", "M", list);
             list.Clear();
 
-      list.Add(new NetTypes.FormatComponent("Stereo Left", "L", "Left", Main,
+      list.Add(new FormatComponent("Stereo Left", "L", "Left", Main,
         -1, 0, 0));
-      list.Add(new NetTypes.FormatComponent("Stereo Right", "R", "Right", Main,
+      list.Add(new FormatComponent("Stereo Right", "R", "Right", Main,
         1, 0, 0));
-      stereoFormat = NetTypes.Format.MakeFormat("Stereo", "Stereo", "ST",
+      stereoFormat = Format.MakeFormat("Stereo", "Stereo", "ST",
         list);
       list.Clear();
 
-      list.Add(new NetTypes.FormatComponent("LCR Left", "L", "Left", Main, -1, 0,
+      list.Add(new FormatComponent("LCR Left", "L", "Left", Main, -1, 0,
         0));
-      list.Add(new NetTypes.FormatComponent("LCR Centre", "C", "Centre", Main,
+      list.Add(new FormatComponent("LCR Centre", "C", "Centre", Main,
         0, 0,
         0));
-      list.Add(new NetTypes.FormatComponent("LCR Right", "R", "Right", Main, 1
+      list.Add(new FormatComponent("LCR Right", "R", "Right", Main, 1
         , 0, 0));
       // The return value is dropped. LCR is reached only through whatever MakeFormat itself does
       // with it, not through a property of this class.
-      NetTypes.Format.MakeFormat("LCR", "LCR", "LCR", list);
+      Format.MakeFormat("LCR", "LCR", "LCR", list);
       list.Clear();
 
-      list.Add(new NetTypes.FormatComponent("4.0 Left", "L", "Left", Main, -1,
+      list.Add(new FormatComponent("4.0 Left", "L", "Left", Main, -1,
         0, 0));
-      list.Add(new NetTypes.FormatComponent("4.0 Right", "R", "Right", Main,
+      list.Add(new FormatComponent("4.0 Right", "R", "Right", Main,
         1, 0,
         0));
-      list.Add(new NetTypes.FormatComponent("4.0 LeftSurround", "Ls",
+      list.Add(new FormatComponent("4.0 LeftSurround", "Ls",
         "Left Surround", Main, -1, 1, 0));
-      list.Add(new NetTypes.FormatComponent("4.0 RightSurround", "Rs",
+      list.Add(new FormatComponent("4.0 RightSurround", "Rs",
         "Right Surround", Main, 1, 1, 0));
-      NetTypes.Format.MakeFormat("4.0", "4.0", "4.0", list);
+      Format.MakeFormat("4.0", "4.0", "4.0", list);
       // the 5.1 dtd style format
       list.Clear();
 
-      list.Add(new NetTypes.FormatComponent("5.1 Left", "L", "Left", Main, -1,
+      list.Add(new FormatComponent("5.1 Left", "L", "Left", Main, -1,
         0, 0));
-      list.Add(new NetTypes.FormatComponent("5.1 Right", "R", "Right", Main,
+      list.Add(new FormatComponent("5.1 Right", "R", "Right", Main,
         1, 0,
         0));
-      list.Add(new NetTypes.FormatComponent("5.1 Centre", "C", "Centre", Main,
+      list.Add(new FormatComponent("5.1 Centre", "C", "Centre", Main,
         0, 0,
         0));
       // LFE is the only component built with the LFE type. Its position is 0, 0, 0, the same as
       // Centre, so the type is what tells the two apart.
-      list.Add(new NetTypes.FormatComponent("5.1 LFE", "LF", "LFE", LFE, 0,
+      list.Add(new FormatComponent("5.1 LFE", "LF", "LFE", LFE, 0,
         0, 0));
-      list.Add(new NetTypes.FormatComponent("5.1 LeftSurround", "Ls",
+      list.Add(new FormatComponent("5.1 LeftSurround", "Ls",
         "Left Surround", Main, -1, 1, 0));
-      list.Add(new NetTypes.FormatComponent("5.1 RightSurround", "Rs",
+      list.Add(new FormatComponent("5.1 RightSurround", "Rs",
         "Right Surround", Main, 1, 1, 0));
-      NetTypes.Format.MakeFormat("5.1", "5.1", "5.1", list);
+      Format.MakeFormat("5.1", "5.1", "5.1", list);
 
       // 7.1 needs side speakers. The side pair sits at depth 0.5, between the front (0) and rear
       // (1) pairs.
@@ -108,26 +108,26 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
         // 7.1 as pro toolsformat
         list.Clear();
 
-        list.Add(new NetTypes.FormatComponent("7.1 Left", "L", "Left", Main, -1,
+        list.Add(new FormatComponent("7.1 Left", "L", "Left", Main, -1,
           0, 0));
-        list.Add(new NetTypes.FormatComponent("7.1 Right", "R", "Right", Main,
+        list.Add(new FormatComponent("7.1 Right", "R", "Right", Main,
           1, 0,
           0));
-        list.Add(new NetTypes.FormatComponent("7.1 Centre", "C", "Centre", Main,
+        list.Add(new FormatComponent("7.1 Centre", "C", "Centre", Main,
           0, 0, 0));
-        list.Add(new NetTypes.FormatComponent("7.1 LFE", "LF", "LFE", LFE, 0,
+        list.Add(new FormatComponent("7.1 LFE", "LF", "LFE", LFE, 0,
           0, 0));
         // With side speakers the 5.1 surrounds become two pairs: Lss/Rss at depth 0.5 and Lrs/Rrs
         // at depth 1.
-        list.Add(new NetTypes.FormatComponent("7.1 LeftSideSurround", "Lss",
+        list.Add(new FormatComponent("7.1 LeftSideSurround", "Lss",
           "Left Side Surround", Main, -1, 0.5, 0));
-        list.Add(new NetTypes.FormatComponent("7.1 RightSideSurround", "Rss",
+        list.Add(new FormatComponent("7.1 RightSideSurround", "Rss",
           "Right Side Surround", Main, 1, 0.5, 0));
-        list.Add(new NetTypes.FormatComponent("7.1 LeftRearSurround", "Lrs",
+        list.Add(new FormatComponent("7.1 LeftRearSurround", "Lrs",
           "Left Rear Surround", Main, -1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("7.1 RightRearSurround", "Rrs",
+        list.Add(new FormatComponent("7.1 RightRearSurround", "Rrs",
           "Right Rear Surround", Main, 1, 1, 0));
-        NetTypes.Format.MakeFormat("7.1", "7.1", "7.1", list);
+        Format.MakeFormat("7.1", "7.1", "7.1", list);
       }
 
       // All top-speaker formats are built under this check. The 7.1.x and 9.1.x formats also need
@@ -136,261 +136,261 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
       {
         // 5.1.2
         list.Clear();
-        list.Add(new NetTypes.FormatComponent("5.1.2 Left", "L", "Left", Main, -1,
+        list.Add(new FormatComponent("5.1.2 Left", "L", "Left", Main, -1,
           0, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.2 Right", "R", "Right", Main,
+        list.Add(new FormatComponent("5.1.2 Right", "R", "Right", Main,
           1, 0,
           0));
-        list.Add(new NetTypes.FormatComponent("5.1.2 Centre", "C", "Centre", Main,
+        list.Add(new FormatComponent("5.1.2 Centre", "C", "Centre", Main,
           0, 0,
           0));
-        list.Add(new NetTypes.FormatComponent("5.1.2 LFE", "LF", "LFE", LFE, 0,
+        list.Add(new FormatComponent("5.1.2 LFE", "LF", "LFE", LFE, 0,
           0, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.2 LeftSurround", "Ls",
+        list.Add(new FormatComponent("5.1.2 LeftSurround", "Ls",
           "Left Surround", Main, -1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.2 RightSurround", "Rs",
+        list.Add(new FormatComponent("5.1.2 RightSurround", "Rs",
           "Right Surround", Main, 1, 1, 0));
         // The 5.1.2 top pair sits at mid depth 0.5. The 5.1.4 formats instead use front (0) and
         // rear (1) top pairs.
-        list.Add(new NetTypes.FormatComponent("5.1.2 LeftTopSurround", "Lts",
+        list.Add(new FormatComponent("5.1.2 LeftTopSurround", "Lts",
           "Left Top Surround", Main, -1, 0.5, 1));
-        list.Add(new NetTypes.FormatComponent("5.1.2 RightTopSurround", "Rts",
+        list.Add(new FormatComponent("5.1.2 RightTopSurround", "Rts",
           "Right Top Surround", Main, 1, 0.5, 1));     
-        NetTypes.Format.MakeFormat("5.1.2", "5.1.2", "5.1.2", list);
+        Format.MakeFormat("5.1.2", "5.1.2", "5.1.2", list);
 
         // 5.1.4
         list.Clear();
 
-        list.Add(new NetTypes.FormatComponent("5.1.4 Left", "L", "Left", Main, -1,
+        list.Add(new FormatComponent("5.1.4 Left", "L", "Left", Main, -1,
           0, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 Right", "R", "Right", Main,
+        list.Add(new FormatComponent("5.1.4 Right", "R", "Right", Main,
           1, 0,
           0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 Centre", "C", "Centre", Main,
+        list.Add(new FormatComponent("5.1.4 Centre", "C", "Centre", Main,
           0, 0,
           0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 LFE", "LF", "LFE", LFE, 0,
+        list.Add(new FormatComponent("5.1.4 LFE", "LF", "LFE", LFE, 0,
           0, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 LeftSurround", "Ls",
+        list.Add(new FormatComponent("5.1.4 LeftSurround", "Ls",
           "Left Surround", Main, -1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 RightSurround", "Rs",
+        list.Add(new FormatComponent("5.1.4 RightSurround", "Rs",
           "Right Surround", Main, 1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("5.1.4 LeftTopFront", "Ltf",
+        list.Add(new FormatComponent("5.1.4 LeftTopFront", "Ltf",
           "Left Top Front", Main, -1, 0, 1));
-        list.Add(new NetTypes.FormatComponent("5.1.4 RightTopFront", "Rtf",
+        list.Add(new FormatComponent("5.1.4 RightTopFront", "Rtf",
           "Right Top Front", Main, 1, 0, 1));
-        list.Add(new NetTypes.FormatComponent("5.1.4 LeftTopRear", "Ltr",
+        list.Add(new FormatComponent("5.1.4 LeftTopRear", "Ltr",
           "Left Top Rear", Main, -1, 1, 1));
-        list.Add(new NetTypes.FormatComponent("5.1.4 RightTopRear", "Rtr",
+        list.Add(new FormatComponent("5.1.4 RightTopRear", "Rtr",
           "Right Top Rear", Main, 1, 1, 1));
-        NetTypes.Format.MakeFormat("5.1.4", "5.1.4", "5.1.4", list);
+        Format.MakeFormat("5.1.4", "5.1.4", "5.1.4", list);
 
         // 7.1.2 and 7.1.4 are built only when both top and side speakers are supported.
         if (Options.Options.SupportsSideSpeakers)
         {
           // 7.1.2
           list.Clear();
-          list.Add(new NetTypes.FormatComponent("7.1.2 Left", "L", "Left", Main, -1,
+          list.Add(new FormatComponent("7.1.2 Left", "L", "Left", Main, -1,
             0, 0));
-          list.Add(new NetTypes.FormatComponent("7.1.2 Right", "R", "Right", Main,
+          list.Add(new FormatComponent("7.1.2 Right", "R", "Right", Main,
             1, 0,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.2 Centre", "C", "Centre", Main,
+          list.Add(new FormatComponent("7.1.2 Centre", "C", "Centre", Main,
             0, 0,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.2 LFE", "LF", "LFE", LFE, 0,
+          list.Add(new FormatComponent("7.1.2 LFE", "LF", "LFE", LFE, 0,
             0, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.2 LeftSideSurround", "Lss", "Left Side Surround", Main, -1,
             0.5, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.2 RightSideSurround", "Rss", "Right Side Surround", Main, 1,
             0.5, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.2 LeftRearSurround", "Lrs", "Left Rear Surround", Main, -1, 1,
             0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.2 RightRearSurround", "Rrs", "Right Rear Surround", Main, 1, 1,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.2 LeftTopSurround", "Lts",
+          list.Add(new FormatComponent("7.1.2 LeftTopSurround", "Lts",
             "Left Top Surround", Main, -1, 0.5, 1));
-          list.Add(new NetTypes.FormatComponent("7.1.2 RightTopSurround", "Rts",
+          list.Add(new FormatComponent("7.1.2 RightTopSurround", "Rts",
             "Right Top Surround", Main, 1, 0.5, 1));
-          NetTypes.Format.MakeFormat("7.1.2", "7.1.2", "7.1.2", list);
+          Format.MakeFormat("7.1.2", "7.1.2", "7.1.2", list);
 
           // 7.1.4
           list.Clear();
-          list.Add(new NetTypes.FormatComponent("7.1.4 Left", "L", "Left", Main, -1,
+          list.Add(new FormatComponent("7.1.4 Left", "L", "Left", Main, -1,
             0, 0));
-          list.Add(new NetTypes.FormatComponent("7.1.4 Right", "R", "Right", Main,
+          list.Add(new FormatComponent("7.1.4 Right", "R", "Right", Main,
             1, 0,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.4 Centre", "C", "Centre", Main,
+          list.Add(new FormatComponent("7.1.4 Centre", "C", "Centre", Main,
             0, 0,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.4 LFE", "LF", "LFE", LFE, 0,
+          list.Add(new FormatComponent("7.1.4 LFE", "LF", "LFE", LFE, 0,
             0, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.4 LeftSideSurround", "Lss", "Left Side Surround", Main, -1,
             0.5, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.4 RightSideSurround", "Rss", "Right Side Surround", Main, 1,
             0.5, 0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.4 LeftRearSurround", "Lrs", "Left Rear Surround", Main, -1, 1,
             0));
-          list.Add(new NetTypes.FormatComponent(
+          list.Add(new FormatComponent(
             "7.1.4 RightRearSurround", "Rrs", "Right Rear Surround", Main, 1, 1,
             0));
-          list.Add(new NetTypes.FormatComponent("7.1.4 LeftTopFront", "Ltf",
+          list.Add(new FormatComponent("7.1.4 LeftTopFront", "Ltf",
             "Left Top Front", Main, -1, 0, 1));
-          list.Add(new NetTypes.FormatComponent("7.1.4 RightTopFront", "Rtf",
+          list.Add(new FormatComponent("7.1.4 RightTopFront", "Rtf",
             "Right Top Front", Main, 1, 0, 1));
-          list.Add(new NetTypes.FormatComponent("7.1.4 LeftTopRear", "Ltr",
+          list.Add(new FormatComponent("7.1.4 LeftTopRear", "Ltr",
             "Left Top Rear", Main, -1, 1, 1));
-          list.Add(new NetTypes.FormatComponent("7.1.4 RightTopRear", "Rtr",
+          list.Add(new FormatComponent("7.1.4 RightTopRear", "Rtr",
             "Right Top Rear", Main, 1, 1, 1));
-          NetTypes.Format.MakeFormat("7.1.4", "7.1.4", "7.1.4", list);
+          Format.MakeFormat("7.1.4", "7.1.4", "7.1.4", list);
 
           // The 9.1.x formats need top, side and wide speakers all enabled.
           if (Options.Options.SupportsWideSpeakers)
           {
             // 9.1.2
             list.Clear();
-            list.Add(new NetTypes.FormatComponent("9.1.2 Left", "L", "Left", Main, -1,
+            list.Add(new FormatComponent("9.1.2 Left", "L", "Left", Main, -1,
               0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.2 Right", "R", "Right", Main,
+            list.Add(new FormatComponent("9.1.2 Right", "R", "Right", Main,
               1, 0,
               0));
-            list.Add(new NetTypes.FormatComponent("9.1.2 Centre", "C", "Centre", Main,
+            list.Add(new FormatComponent("9.1.2 Centre", "C", "Centre", Main,
               0, 0,
               0));
-            list.Add(new NetTypes.FormatComponent("9.1.2 LFE", "LF", "LFE", LFE, 0,
+            list.Add(new FormatComponent("9.1.2 LFE", "LF", "LFE", LFE, 0,
               0, 0));
             // Wide speakers sit at depth 0.16, between the front pair (0) and the side pair (0.5).
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 LeftWide", "Lw", "Left Wide", Main, -1, 0.16,
               0));
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 RightWide", "Rw", "Right Wide", Main, 1, 0.16,
               0));
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 LeftSideSurround", "Lss", "Left Side Surround", Main, -1,
               0.5, 0));
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 RightSideSurround", "Rss", "Right Side Surround", Main, 1,
               0.5, 0));
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 LeftRearSurround", "Lrs", "Left Rear Surround", Main, -1, 1,
               0));
-            list.Add(new NetTypes.FormatComponent(
+            list.Add(new FormatComponent(
               "9.1.2 RightRearSurround", "Rrs", "Right Rear Surround", Main, 1, 1,
               0));
-            list.Add(new NetTypes.FormatComponent("9.1.2 LeftTopSurround", "Lts",
+            list.Add(new FormatComponent("9.1.2 LeftTopSurround", "Lts",
               "Left Top Surround", Main, -1, 0.5, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.2 RightTopSurround", "Rts",
+            list.Add(new FormatComponent("9.1.2 RightTopSurround", "Rts",
               "Right Top Surround", Main, 1, 0.5, 1));
-            NetTypes.Format.MakeFormat("9.1.2", "9.1.2", "9.1.2", list);
+            Format.MakeFormat("9.1.2", "9.1.2", "9.1.2", list);
 
             // 9.1.4
             list.Clear();
 
-            list.Add(new NetTypes.FormatComponent("9.1.4 Left", "L", "Left", Main,
+            list.Add(new FormatComponent("9.1.4 Left", "L", "Left", Main,
               -1, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 Right", "R", "Right", Main,
+            list.Add(new FormatComponent("9.1.4 Right", "R", "Right", Main,
               1, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 Centre", "C", "Centre",
+            list.Add(new FormatComponent("9.1.4 Centre", "C", "Centre",
               Main, 0, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LFE", "LF", "LFE", LFE, 0,
+            list.Add(new FormatComponent("9.1.4 LFE", "LF", "LFE", LFE, 0,
               0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LeftWide", "Lw",
+            list.Add(new FormatComponent("9.1.4 LeftWide", "Lw",
               "Left Wide", Main, -1, 0.16, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 RightWide", "Rw",
+            list.Add(new FormatComponent("9.1.4 RightWide", "Rw",
               "Right Wide", Main, 1, 0.16, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LeftSideSurround", "Lss",
+            list.Add(new FormatComponent("9.1.4 LeftSideSurround", "Lss",
               "Left Side Surround", Main, -1, 0.5, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 RightSideSurround", "Rss",
+            list.Add(new FormatComponent("9.1.4 RightSideSurround", "Rss",
               "Right Side Surround", Main, 1, 0.5, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LeftRearSurround", "Lrs",
+            list.Add(new FormatComponent("9.1.4 LeftRearSurround", "Lrs",
               "Left Rear Surround", Main, -1, 1, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 RightRearSurround", "Rrs",
+            list.Add(new FormatComponent("9.1.4 RightRearSurround", "Rrs",
               "Right Rear Surround", Main, 1, 1, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LeftTopFront", "Ltf",
+            list.Add(new FormatComponent("9.1.4 LeftTopFront", "Ltf",
               "Left Top Front", Main, -1, 0, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.4 RightTopFront", "Rtf",
+            list.Add(new FormatComponent("9.1.4 RightTopFront", "Rtf",
               "Right Top Front", Main, 1, 0, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.4 LeftTopRear", "Ltr",
+            list.Add(new FormatComponent("9.1.4 LeftTopRear", "Ltr",
               "Left Top Rear", Main, -1, 1, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.4 RightTopRear", "Rtr",
+            list.Add(new FormatComponent("9.1.4 RightTopRear", "Rtr",
               "Right Top Rear", Main, 1, 1, 1));
-            NetTypes.Format.MakeFormat("9.1.4", "9.1.4", "9.1.4", list);
+            Format.MakeFormat("9.1.4", "9.1.4", "9.1.4", list);
 
             // 9.1.6
             list.Clear();
 
-            list.Add(new NetTypes.FormatComponent("9.1.6 Left", "L", "Left", Main,
+            list.Add(new FormatComponent("9.1.6 Left", "L", "Left", Main,
               -1, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 Right", "R", "Right", Main,
+            list.Add(new FormatComponent("9.1.6 Right", "R", "Right", Main,
               1, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 Centre", "C", "Centre",
+            list.Add(new FormatComponent("9.1.6 Centre", "C", "Centre",
               Main, 0, 0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LFE", "LF", "LFE", LFE, 0,
+            list.Add(new FormatComponent("9.1.6 LFE", "LF", "LFE", LFE, 0,
               0, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftWide", "Lw",
+            list.Add(new FormatComponent("9.1.6 LeftWide", "Lw",
               "Left Wide", Main, -1, 0.16, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightWide", "Rw",
+            list.Add(new FormatComponent("9.1.6 RightWide", "Rw",
               "Right Wide", Main, 1, 0.16, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftSideSurround", "Lss",
+            list.Add(new FormatComponent("9.1.6 LeftSideSurround", "Lss",
               "Left Side Surround", Main, -1, 0.5, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightSideSurround", "Rss",
+            list.Add(new FormatComponent("9.1.6 RightSideSurround", "Rss",
               "Right Side Surround", Main, 1, 0.5, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftRearSurround", "Lrs",
+            list.Add(new FormatComponent("9.1.6 LeftRearSurround", "Lrs",
               "Left Rear Surround", Main, -1, 1, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightRearSurround", "Rrs",
+            list.Add(new FormatComponent("9.1.6 RightRearSurround", "Rrs",
               "Right Rear Surround", Main, 1, 1, 0));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftTopFront", "Ltf",
+            list.Add(new FormatComponent("9.1.6 LeftTopFront", "Ltf",
               "Left Top Front", Main, -1, 0, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightTopFront", "Rtf",
+            list.Add(new FormatComponent("9.1.6 RightTopFront", "Rtf",
               "Right Top Front", Main, 1, 0, 1));
             // 9.1.6 adds a middle top pair at depth 0.5 between the top front and top rear pairs,
             // giving six top speakers.
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftTopMiddle", "Ltm",
+            list.Add(new FormatComponent("9.1.6 LeftTopMiddle", "Ltm",
               "Left Top Middle", Main, -1, 0.5, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightTopMiddle", "Rtm",
+            list.Add(new FormatComponent("9.1.6 RightTopMiddle", "Rtm",
               "Right Top Middle", Main, 1, 0.5, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.6 LeftTopRear", "Ltr",
+            list.Add(new FormatComponent("9.1.6 LeftTopRear", "Ltr",
               "Left Top Rear", Main, -1, 1, 1));
-            list.Add(new NetTypes.FormatComponent("9.1.6 RightTopRear", "Rtr",
+            list.Add(new FormatComponent("9.1.6 RightTopRear", "Rtr",
               "Right Top Rear", Main, 1, 1, 1));
-            NetTypes.Format.MakeFormat("9.1.6", "9.1.6", "9.1.6", list);
+            Format.MakeFormat("9.1.6", "9.1.6", "9.1.6", list);
           }
         }
 
         // 4.0.4
         list.Clear();
-        list.Add(new NetTypes.FormatComponent("4.0.4 Left", "L", "Left", Main,
+        list.Add(new FormatComponent("4.0.4 Left", "L", "Left", Main,
           -1, 0, 0));
-        list.Add(new NetTypes.FormatComponent("4.0.4 Right", "R", "Right", Main,
+        list.Add(new FormatComponent("4.0.4 Right", "R", "Right", Main,
           1, 0, 0));
-        list.Add(new NetTypes.FormatComponent("4.0.4 LeftSurround", "Ls",
+        list.Add(new FormatComponent("4.0.4 LeftSurround", "Ls",
           "Left Surround",
           Main, -1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("4.0.4 RightSurround", "Rs",
+        list.Add(new FormatComponent("4.0.4 RightSurround", "Rs",
           "Right Surround",
           Main, 1, 1, 0));
-        list.Add(new NetTypes.FormatComponent("4.0.4 LeftTopFront", "Ltf",
+        list.Add(new FormatComponent("4.0.4 LeftTopFront", "Ltf",
           "Left Top Front",
           Main, -1, 0, 1));
-        list.Add(new NetTypes.FormatComponent("4.0.4 RightTopFront", "Rtf",
+        list.Add(new FormatComponent("4.0.4 RightTopFront", "Rtf",
           "Right Top Front",
           Main, 1, 0, 1));
-        list.Add(new NetTypes.FormatComponent("4.0.4 LeftTopRear", "Ltr",
+        list.Add(new FormatComponent("4.0.4 LeftTopRear", "Ltr",
           "Left Top Rear",
           Main, -1, 1, 1));
-        list.Add(new NetTypes.FormatComponent("4.0.4 RightTopRear", "Rtr",
+        list.Add(new FormatComponent("4.0.4 RightTopRear", "Rtr",
           "Right Top Rear",
           Main, 1, 1, 1));
-        NetTypes.Format.MakeFormat("4.0.4", "4.0.4", "4.0.4", list);
+        Format.MakeFormat("4.0.4", "4.0.4", "4.0.4", list);
       }
     }
   }

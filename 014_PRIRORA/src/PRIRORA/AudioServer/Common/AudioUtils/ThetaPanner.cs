@@ -122,22 +122,22 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
             switch (panParameter)
             {
                 case PanParameter.ThetaAngle:
-                    return (sourceComponent.ComponentType == FormatComponentType.SpeakerComponent) &&
+                    return (sourceComponent.ComponentType == FormatComponentType.Xyz) &&
                            destAddin.AngleActive;
                 case PanParameter.ThetaSpread:
-                    return sourceComponent.ComponentType == FormatComponentType.SpeakerComponent &&
+                    return sourceComponent.ComponentType == FormatComponentType.Xyz &&
                            destAddin.AngleActive &&
                            !sourceAddin.FormatInfo.FormatIsWide;
                 case PanParameter.ThetaWidth:
                     return sourceAddin.AngleActive && destAddin.AngleActive;
                 case PanParameter.BottomTop:
-                    return (sourceComponent.ComponentType == FormatComponentType.SpeakerComponent) &&
+                    return (sourceComponent.ComponentType == FormatComponentType.Xyz) &&
                            destAddin.BottomTopActive;
                 case PanParameter.Height:
                     return sourceAddin.BottomTopActive && destAddin.BottomTopActive;
                 case PanParameter.LfeGain:
                     return (!sourceAddin.FormatInfo.FormatContainsSub) &&
-                           (destComponent.ComponentType == FormatComponentType.SubwooferComponent);
+                           (destComponent.ComponentType == FormatComponentType.Sub);
                 default:
                     return false;
             }
@@ -212,7 +212,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                                              AddinSettings destSettings,
                                              double? dimensionalIntendedAngle)
         {
-            if (destComponent.ComponentType != FormatComponentType.SpeakerComponent)
+            if (destComponent.ComponentType != FormatComponentType.Xyz)
             {
                 Trace.TraceEvent(TraceEventType.Error, 0,
                                  "CalculateGainForAngle called with non-xyz destComponent {0}",
@@ -248,7 +248,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 double spreadGainSumSquared = 0;
                 foreach (FormatComponent otherDestComponent in destComponent.ParentFormat.FormatComponents)
                 {
-                    if ((otherDestComponent.ComponentType == FormatComponentType.SpeakerComponent) &&
+                    if ((otherDestComponent.ComponentType == FormatComponentType.Xyz) &&
                         (otherDestComponent.ZPos == destComponent.ZPos))
                     {
                         AddinSettings otherDestSettings = GetCachedComponentInfo(otherDestComponent);
@@ -323,7 +323,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                                                              double? dimensionalIntendedAngle = null)
         {
             // mono actually uses the FL speaker gains
-            FormatComponent destComponentToUse = (destComponent.ComponentType == FormatComponentType.SubwooferComponent) ?
+            FormatComponent destComponentToUse = (destComponent.ComponentType == FormatComponentType.Sub) ?
                 StandardFormats.MonoFormat.FormatComponents[0] : destComponent;
             AddinSettings destSettingsToUse = GetCachedComponentInfo(destComponentToUse);
 
@@ -426,11 +426,11 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 FormatComponentType sourceComponentType = sourceComponent.ComponentType;
                 FormatComponentType destComponentType = destComponent.ComponentType;
                 AddinSettings sourceSettings = GetCachedComponentInfo(sourceComponent);
-                if (sourceComponentType == FormatComponentType.SpeakerComponent)
+                if (sourceComponentType == FormatComponentType.Xyz)
                 {
-                    if (destComponentType == FormatComponentType.SpeakerComponent)
+                    if (destComponentType == FormatComponentType.Xyz)
                         gain = 1;
-                    else if (destComponentType == FormatComponentType.SubwooferComponent)
+                    else if (destComponentType == FormatComponentType.Sub)
                     {
                         // LFE is derived from speakers only when the source has no subwoofer of
                         // its own. Otherwise the source's own subwoofer feeds it directly.
@@ -464,8 +464,8 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                             gain *= ApplyAngularParamsAndCalculatePanGain(sourceComponent, sourceSettings, destComponent);
                     }
                 }
-                else if ((sourceComponentType == FormatComponentType.SubwooferComponent) &&
-                         (destComponentType == FormatComponentType.SubwooferComponent))
+                else if ((sourceComponentType == FormatComponentType.Sub) &&
+                         (destComponentType == FormatComponentType.Sub))
                     gain = 1;
                 else
                     gain = 0;
@@ -521,9 +521,9 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                     // includes the component itself.
                     fcgs.MaxAngleInZPlane = fcgs.MinAngleInZPlane = fcAngle;
 
-                    if (formatComponent.ComponentType == FormatComponentType.SubwooferComponent)
+                    if (formatComponent.ComponentType == FormatComponentType.Sub)
                         formatSettings.FormatContainsSub = true;
-                    else if (formatComponent.ComponentType == FormatComponentType.SpeakerComponent)
+                    else if (formatComponent.ComponentType == FormatComponentType.Xyz)
                     {
                         int speakersInPlane = 1;
                         bool frontRearThetaActive = false;
@@ -534,7 +534,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         foreach (FormatComponent otherDestComponent in format.FormatComponents)
                         {
                             if ((otherDestComponent != formatComponent) &&
-                                (otherDestComponent.ComponentType == FormatComponentType.SpeakerComponent))
+                                (otherDestComponent.ComponentType == FormatComponentType.Xyz))
                             {
                                 double otherAngle = ViewControl(otherDestComponent.XPos, otherDestComponent.YPos);
 

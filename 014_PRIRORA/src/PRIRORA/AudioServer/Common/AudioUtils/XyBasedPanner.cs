@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Extensions;
+using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Common.AudioUtils
@@ -92,11 +92,11 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                     };
                     // A subwoofer gets every positional flag false and no neighbours; it only
                     // marks the format as containing a sub.
-                    if (keyword.ComponentType == FormatComponentType.Subwoofer)
+                    if (keyword.ComponentType == FormatComponentType.Sub)
                     {
                         format_info.FormatContainsSub = true;
                     }
-                    else if (keyword.ComponentType == FormatComponentType.XyzLoudspeaker)
+                    else if (keyword.ComponentType == FormatComponentType.Xyz)
                     {
                         // Counts this speaker plus every other speaker on the same Y and Z row.
                         // For example, L, C and R at the same depth and height give 3, which makes
@@ -109,7 +109,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         bool non_horizontal = false;
                         foreach (FormatComponent other_keyword in format.FormatComponents)
                         {
-                            if (other_keyword != keyword && other_keyword.ComponentType == FormatComponentType.XyzLoudspeaker)
+                            if (other_keyword != keyword && other_keyword.ComponentType == FormatComponentType.Xyz)
                             {
                                 // Only speakers in the same row count as left or right neighbours.
                                 // LeftX ends up as the nearest X below this speaker and RightX as

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using PRIRORA.Utils.Extensions;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Ranges;
 
@@ -180,7 +180,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
             if (changed)
             {
                 // Cached gains depend on all of these values, so any change must invalidate them.
-                InvalidateAllGains(calledFromPreset: false);
+                InvalidateAllGains(invalidateSources: false);
             }
 
             return changed;
@@ -202,7 +202,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         // Positional controls apply only to loudspeaker sources, when the
                         // destination has neighbours on that axis, and when the pair is not cut
                         // off by the LFE-only feed.
-                        ret = sourceComponent.ComponentType == FormatComponentType.XyzLoudspeaker && destInfo.LeftRightActive && !CloseReference(sourceInfo, destInfo);
+                        ret = sourceComponent.ComponentType == FormatComponentType.Xyz && destInfo.LeftRightActive && !CloseReference(sourceInfo, destInfo);
                         break;
 
                     case PanParameter.Width:
@@ -212,7 +212,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         break;
 
                     case PanParameter.FrontRear:
-                        ret = sourceComponent.ComponentType == FormatComponentType.XyzLoudspeaker && destInfo.FrontRearActive && !CloseReference(sourceInfo, destInfo);
+                        ret = sourceComponent.ComponentType == FormatComponentType.Xyz && destInfo.FrontRearActive && !CloseReference(sourceInfo, destInfo);
                         break;
 
                     case PanParameter.Depth:
@@ -220,7 +220,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         break;
 
                     case PanParameter.BottomTop:
-                        ret = sourceComponent.ComponentType == FormatComponentType.XyzLoudspeaker && destInfo.BottomTopActive && !CloseReference(sourceInfo, destInfo);
+                        ret = sourceComponent.ComponentType == FormatComponentType.Xyz && destInfo.BottomTopActive && !CloseReference(sourceInfo, destInfo);
                         break;
 
                     case PanParameter.Height:
@@ -228,22 +228,22 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         break;
 
                     case PanParameter.Divergence:
-                        ret = sourceComponent.ComponentType == FormatComponentType.XyzLoudspeaker && destInfo.DivergenceActive && !CloseReference(sourceInfo, destInfo);
+                        ret = sourceComponent.ComponentType == FormatComponentType.Xyz && destInfo.DivergenceActive && !CloseReference(sourceInfo, destInfo);
                         break;
 
                     case PanParameter.FrontRearDivergence:
-                        ret = sourceComponent.ComponentType == FormatComponentType.XyzLoudspeaker && destInfo.FrontRearDivergenceActive && !CloseReference(sourceInfo, destInfo);
+                        ret = sourceComponent.ComponentType == FormatComponentType.Xyz && destInfo.FrontRearDivergenceActive && !CloseReference(sourceInfo, destInfo);
                         break;
 
                     case PanParameter.LfeGain:
                         // The LFE gain is used only when a source layout with no sub feeds a sub.
-                        ret = !sourceInfo.FormatInfo.FormatContainsSub && destComponent.ComponentType == FormatComponentType.Subwoofer;
+                        ret = !sourceInfo.FormatInfo.FormatContainsSub && destComponent.ComponentType == FormatComponentType.Sub;
                         break;
 
                     case PanParameter.FeedLfeOnly:
                         // The LFE-only option matters only for a sub-less source that goes to a
                         // layout with a sub, and only on that layout's non-sub speakers.
-                        ret = !sourceInfo.FormatInfo.FormatContainsSub && destComponent.ComponentType != FormatComponentType.Subwoofer && destInfo.FormatInfo.FormatContainsSub;
+                        ret = !sourceInfo.FormatInfo.FormatContainsSub && destComponent.ComponentType != FormatComponentType.Sub && destInfo.FormatInfo.FormatContainsSub;
                         break;
                 }
             }
@@ -266,15 +266,15 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 FormatComponentType destType = destComponent.ComponentType;
                 ComponentInfo sourceInfo = GetComponentInfo(sourceComponent);
 
-                if (sourceType == FormatComponentType.XyzLoudspeaker)
+                if (sourceType == FormatComponentType.Xyz)
                 {
-                    if (destType == FormatComponentType.XyzLoudspeaker)
+                    if (destType == FormatComponentType.Xyz)
                     {
                         ComponentInfo destInfo = GetComponentInfo(destComponent);
 
                         ret = CloseReference(sourceInfo, destInfo) ? 0 : 1;
                     }
-                    else if (destType == FormatComponentType.Subwoofer)
+                    else if (destType == FormatComponentType.Sub)
                     {
                         // A sub-less source feeds the sub at m_lfeGainFactorValue (default 0). A
                         // source layout that has its own sub sends nothing from its loudspeakers
@@ -309,7 +309,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         }
                     }
                 }
-                else if (sourceType == FormatComponentType.Subwoofer && destType == FormatComponentType.Subwoofer)
+                else if (sourceType == FormatComponentType.Sub && destType == FormatComponentType.Sub)
                 {
                     // Sub maps to sub at unity gain; no panning or trims are applied.
                     ret = 1;
@@ -402,7 +402,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
         /// <param name="virtualSourceYPosition">if specified, hypothetical position for the source</param>    
         private double CalculateGainForPosition(double x, double y, double z, FormatComponent component, FormatComponent destComponent, double virtualSourceYPosition)
         {
-            if (destComponent.ComponentType != FormatComponentType.XyzLoudspeaker)
+            if (destComponent.ComponentType != FormatComponentType.Xyz)
             {
                 s_tracer.TraceEvent(TraceEventType.Error, 0, "CalculateGainForPosition called with non-xyz destComponent {0}", destComponent);
                 // A non-loudspeaker destination contributes no gain here.
@@ -526,7 +526,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
 
             // A sub destination is positioned by the first component of the mono format, so it
             // gets a loudspeaker position instead of the error path in CalculateGainForPosition.
-            return CalculateGainForPosition(lrPan, rrPan, tbPan, component, destComponent.ComponentType != FormatComponentType.Subwoofer ? destComponent : StandardFormats.MonoFormat.FormatComponents[0], virtual_source_y_pos);
+            return CalculateGainForPosition(lrPan, rrPan, tbPan, component, destComponent.ComponentType != FormatComponentType.Sub ? destComponent : StandardFormats.MonoFormat.FormatComponents[0], virtual_source_y_pos);
         }
         #endregion
     }

@@ -40,7 +40,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
 
             // Combo control/storage
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index, s_legends, this),
-                         new ShowfileStorageGenericStorage(this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 

@@ -13,8 +13,8 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
         public BoolOptionFunction(string functionName, AssignerRegularity regularity, int regular, int index, string[] legends,
                              BoolValueEventArgs initValue, GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.Unknown,
                              GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Unknown,
-                             FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Unknown,
-                             AutoSection snapshotStorageAutoSection = AutoSection.Unknown)
+                             FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
+                             AutoSection snapshotStorageAutoSection = NetworkTypes.AutoSection.NotSet)
             : base(functionName, regularity, regular, index, legends, initValue, storageClass, GenericFunctionGroupingClass.Option,
                    projectItemType, mementoFileStorageCategory, snapshotStorageAutoSection)
         {

@@ -33,7 +33,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
 
             // Combo control/storage
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index, new [] {"Srvo", "Servo", "Servo Mode"}, this),
-                         new ShowfileStorageGenericStorage(this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 

@@ -29,7 +29,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
         /// storage.
         /// </summary>
         public GroupLockoutFunction(string name, AssignerRegularity regularity, int regular, int index,
-                                    string[] legends, GenericStorageProjectItemType genericStorageProjectItemType = GenericStorageProjectItemType.NotInProject)
+                                    string[] legends, GenericStorageProjectItemType genericStorageProjectItemType = GenericStorageProjectItemType.Misc)
             : base(s_initVal, false)
         {
             // Start with stored value unchanged

@@ -8,7 +8,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib {
     /// </summary>
     public class MiscCentreSectionProcessingBlock : ProcessingBlock {
         public MiscCentreSectionProcessingBlock(AssignerRegularity regularity, int regular,
-            LedColourType blockColour = LedColourType.None)
+            LedColourType blockColour = LedColourType.NotSet)
             : base(regularity, regular, default(AutoSection), blockColour, true, false) { }
     }
 }

@@ -20,7 +20,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
         /// <summary>
         /// There is one centre section, so its regularity and regular are fixed to these constants.
         /// </summary>
-        private const AssignerRegularity SingleCentreSectionRegularity = AssignerRegularity.CentreSectionUnique;
+        private const AssignerRegularity SingleCentreSectionRegularity = AssignerRegularity.PerConsole;
         private const int SingleCentreSectionRegular = 0;
 
 

@@ -29,7 +29,7 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
 
             // Combo control/storage
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index, new [] { "Null", "AutoNull", "Group Auto-Null" }, this),
-                         new ShowfileStorageGenericStorage(this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.DawControlAssigner;
-using PRIRORA.DawControlAssigner.DawAssignerFunctions;
+using PRIRORA.DawControl.Assigner;
+using PRIRORA.DawControl.Assigner.DawAssignerFunctions;
 using PRIRORA.NetworkTypes;
 
 

@@ -1,6 +1,6 @@
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Ranges;

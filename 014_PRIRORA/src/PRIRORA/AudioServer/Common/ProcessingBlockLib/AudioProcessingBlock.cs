@@ -4,7 +4,7 @@ using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.RalneRen.Processing;
+using PRIRORA.AudioEngineLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
@@ -19,7 +19,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
     {
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("AudioProcessingBlock");
         protected ProcessingBlockInFunction m_inFunction;
-        protected AudioProcessingBlock(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType blockColour = LedColourType.Default, bool standaloneBlock = false, bool dontGroupLfe = false) : base(regularity, regular, autoSection, blockColour, standaloneBlock, dontGroupLfe){}
+        protected AudioProcessingBlock(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType blockColour = LedColourType.NotSet, bool standaloneBlock = false, bool dontGroupLfe = false) : base(regularity, regular, autoSection, blockColour, standaloneBlock, dontGroupLfe){}
         public abstract bool DspAllocated();
         public virtual IEnumerable<ProcessingBlockInFunction> GetInFunctions()
         {

@@ -24,7 +24,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, legends, this),
 				GenericFunctionResources.MakeGenericStorage(
 					storageClass, this, regularity,
-					GenericStorageProjectItemType.Unattributed, FileStorageCategory.Unattributed, parentBlock.AutoSection),
+					GenericStorageProjectItemType.Unattributed, FileStorageCategory.Misc, parentBlock.AutoSection),
 				new LinkToMasterSlaveGenericGrouping(this));
 		}
 	}

@@ -11,12 +11,12 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
     /// Holds a bus's default feed point. On each change it notifies every BusFeedPointFunction
     /// registered through AddFeedPointFunction.
     /// </summary>
-    public class BusDefaultFeedPointFunction : EnumGenericFunction<BusFeedPoint>, SelectionFactory
+    public class BusDefaultFeedPointFunction : EnumGenericFunction<BusFeedPoint>, IFeedPointFunction
     {
         private readonly List<BusFeedPointFunction> _busFeedPointFunctions = new List<BusFeedPointFunction>();
         private readonly IReadOnlyList<BusFeedPoint> _validFeedPoints;
 
-        public BusDefaultFeedPointFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, BusFeedPoint initFeedPoint, IReadOnlyList<BusFeedPoint> validFeedPoints, AutoSection autoSection) : base(new EnumValueEventArgs<BusFeedPoint>(initFeedPoint))
+        public BusDefaultFeedPointFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, BusFeedPoint initFeedPoint, IReadOnlyList<BusFeedPoint> validFeedPoints, AutoSection autoSection) : base(EnumValueEventArgs<BusFeedPoint>.GetEnumValueEventArgs(initFeedPoint))
         {
             PriroraAssert.Assert(validFeedPoints != null);
             this._validFeedPoints = validFeedPoints;
@@ -29,7 +29,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             if (!Options.Options.IsControlRoomCoreFamily) {
                 gs = new SnapshotStorageGenericStorage(this, autoSection);
             } else {
-                gs = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.PathSettingDefaults);
+                gs = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.BusRouting);
             }
 
             SetFunctions(valueIndLS,

@@ -14,7 +14,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 	/// <summary>
 	/// Function for setting a path to a particular <see cref="BusFeedPoint"/>.
 	/// </summary>
-	public abstract class BusFeedPointFunction : EnumGenericFunction<BusFeedPoint>, AspectScope, SelectionFactory, IHasReplaceableGenericGrouping
+	public abstract class BusFeedPointFunction : EnumGenericFunction<BusFeedPoint>, ISourceFeedPointFunction, IFeedPointFunction, IHasReplaceableGenericGrouping
 	{
 		/// <summary>
 		/// Shared by this class and the assigner function, so both write to the same trace source.
@@ -29,7 +29,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		protected readonly IHasConfigurableFeed m_parentHasConfigurableFeed;
 
 		/// <summary>
-		/// Used to get the default feed point for when this function is set to 'Default' (<see cref="BusFeedPoint.Default"/>).
+		/// Used to get the default feed point for when this function is set to 'Default' (<see cref="BusFeedPoint.UseDestDefault"/>).
 		/// </summary>
 		public BusDefaultFeedPointFunction DefaultFeedPointFunction => m_defaultFeedPointFunction;
 
@@ -41,7 +41,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		/// <summary>
 		/// Feed point this function was initialised with.
 		/// </summary>
-		public BusFeedPoint InitFeedPoint => (InitValue as EnumValueEventArgs<BusFeedPoint>)?.EnumValue ?? BusFeedPoint.Source;
+		public BusFeedPoint InitFeedPoint => (InitValue as EnumValueEventArgs<BusFeedPoint>)?.EnumValue ?? BusFeedPoint.PostTrim;
 
 		/// <summary>
 		/// Called when we're requested to provide all processing block specific 'feed details' that should be tacked onto the
@@ -50,7 +50,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		/// May be null.
 		/// </summary>
 		/// <returns></returns>
-		PRIRORA.NetworkTypes.BusFeedRelativeToFader AspectScope.GetFeedRelativeToFader() { return GetFeedRelativeToFader(); }
+		PRIRORA.NetworkTypes.BusFeedRelativeToFader ISourceFeedPointFunction.GetFeedRelativeToFader() { return GetFeedRelativeToFader(); }
 
 		public abstract BusFeedRelativeToFader GetFeedRelativeToFader();
 
@@ -71,7 +71,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		{
 			// The Format purpose returns the format-locked grouping; every other purpose links to
 			// the master.
-			if (purpose == GenericGroupingPurpose.Format)
+			if (purpose == GenericGroupingPurpose.FormatLocked)
 			{
 				return FormatLockableGroupingBuilder.BuildFormatLockedGrouping(this);
 			}
@@ -84,7 +84,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
 		/// <param name="parentHasConfigurableFeed">The parent we use to determine if our destination feed points are valid.</param>
 		protected BusFeedPointFunction(string name, AssignerRegularity regularity, int regular, int index, BusFeedPoint initFeedPoint, IHasConfigurableFeed parentHasConfigurableFeed):
-			base(new EnumValueEventArgs<BusFeedPoint>(initFeedPoint))
+			base(EnumValueEventArgs<BusFeedPoint>.GetEnumValueEventArgs(initFeedPoint))
 		{
 			// Assigned before the assigner function is built, because that constructor reads
 			// ValidFeedPoints through this object.
@@ -99,11 +99,11 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			}
 			else
 			{
-				storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Unattributed);
+				storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Misc);
 			}
 			// Built with the Standard purpose, so the function starts out as a slave that follows
 			// the format lock master.
-			SetFunctions(assignerFunction, storage, ((IHasReplaceableGenericGrouping)this).BuildGenericGrouping(GenericGroupingPurpose.Standard));
+			SetFunctions(assignerFunction, storage, ((IHasReplaceableGenericGrouping)this).BuildGenericGrouping(GenericGroupingPurpose.Normal));
 		}
 
 		/// <summary>
@@ -143,7 +143,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
 			// Outputs only depend on the default while this is set to Default, so other values
 			// need no refresh.
-			if (CurrentEnumValue.EnumValue == BusFeedPoint.Default)
+			if (CurrentEnumValue.EnumValue == BusFeedPoint.UseDestDefault)
 			{
 				RefreshOutputs();
 			}
@@ -164,7 +164,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			// Order of precedence: override, then the explicit value, then the default function's
 			// value (when set to Default), then Source. For example, with no override, Default
 			// selected and no default function, the result is Source.
-			return m_busFeedPointOverride ?? (currFeedPoint != BusFeedPoint.Default ? currFeedPoint : m_defaultFeedPointFunction?.CurrentEnumValue.EnumValue) ?? BusFeedPoint.Source;
+			return m_busFeedPointOverride ?? (currFeedPoint != BusFeedPoint.UseDestDefault ? currFeedPoint : m_defaultFeedPointFunction?.CurrentEnumValue.EnumValue) ?? BusFeedPoint.PostTrim;
 		}
 
 		/// <summary>
@@ -174,7 +174,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		{
 			// An active override hides the default, so a change to the default cannot alter the
 			// effective point.
-			if (CurrentEnumValue.EnumValue == BusFeedPoint.Default && !m_busFeedPointOverride.HasValue)
+			if (CurrentEnumValue.EnumValue == BusFeedPoint.UseDestDefault && !m_busFeedPointOverride.HasValue)
 			{
 				RefreshOutputs();
 			}

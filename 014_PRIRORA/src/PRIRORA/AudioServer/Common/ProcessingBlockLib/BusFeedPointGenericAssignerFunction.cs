@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         private readonly IFeedPointFunction m_feedPointFunction;
 
         public BusFeedPointGenericAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, GenericFunction feedFunc)
-            : base(name, regularity, regular, index, DisplayAs.MultistateCycle, legends, feedFunc)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsBusFeedPoint, legends, feedFunc)
         {
             PriroraAssert.Assert(feedFunc != null);
             // The cast is not checked; a feed function that is not an IFeedPointFunction fails on
@@ -24,7 +24,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             m_feedPointFunction = feedFunc as IFeedPointFunction;
 
             // Feed function only allows synth input if there is more than one valid feed point
-            SetInputValidity(m_feedPointFunction.ValidFeedPoints.Count > 1 ? InputValidity.Control : InputValidity.None, true);
+            SetInputValidity(m_feedPointFunction.ValidFeedPoints.Count > 1 ? InputValidity.InputValid : InputValidity.InputInvalid, true);
         }
 
         public override ValueEventArgs AssignerAction(ValueEventArgs currentDisplayValue, ValueEventArgs currentUngroupedValue, ValueEventArgs linkedRawInputVal, out bool ignoreAction)
@@ -75,7 +75,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             if (m_feedPointFunction is ISourceFeedPointFunction sourceFunction)
             {
                 // With no default feed point function, Fader is used as the default.
-                BusFeedPoint defaultBusPoint = sourceFunction.DefaultFeedPointFunction == null ? BusFeedPoint.Fader : sourceFunction.DefaultFeedPointFunction.CurrentEnumValue.EnumValue;
+                BusFeedPoint defaultBusPoint = sourceFunction.DefaultFeedPointFunction == null ? BusFeedPoint.PreFader : sourceFunction.DefaultFeedPointFunction.CurrentEnumValue.EnumValue;
                 BusFeedRelativeToFader relativeToFader = sourceFunction.GetFeedRelativeToFader();
 
                 retVal = BusEffectiveFeedValueEventArgs.GetSharedValueEventArgs(thisFeedArgs.EnumValue, defaultBusPoint, relativeToFader);

@@ -22,7 +22,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         protected ConsecutiveBlockRegularityFormatManager RegularityFormatManager { get; private set; }
 
         protected ConsecutiveBlockPathFormatProcessingBlock(AssignerRegularity regularity, int regular, bool defaultToStereo, bool formatsStartOnOddPaths, bool restrictToMaxStereo)
-            : base(regularity, regular, AutoSection.PerPath)
+            : base(regularity, regular, AutoSection.Format)
         {
             // Managers are only built once the regularity exists in the path builder, so both stay
             // null until that callback runs.

@@ -73,7 +73,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             // stored and restored as one value.
             m_regularityFormatsFunction = new ConsecutiveBlockRegularityFormatsFunction(
                 "Formats" + regularity,
-                AssignerRegularity.Single,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new FormatIdListValueEventArgs(initializer),

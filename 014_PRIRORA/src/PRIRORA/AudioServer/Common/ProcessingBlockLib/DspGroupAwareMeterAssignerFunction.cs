@@ -11,7 +11,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
     public class DspGroupAwareMeterAssignerFunction : GroupAwareMeterAssignerFunction
     {
         private static readonly SeverityTraceSource trace = new SeverityTraceSource(nameof(DspGroupAwareMeterAssignerFunction), SourceLevels.Information);
-        public DspGroupAwareMeterAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, ProcessingBlock parentProcessingBlock, MeterFormatBehaviour? formatBehaviour, int blockMeterIndex = 0, DisplayAs displayAs = DisplayAs.Input)
+        public DspGroupAwareMeterAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, ProcessingBlock parentProcessingBlock, MeterFormatBehaviour? formatBehaviour, int blockMeterIndex = 0, DisplayAs displayAs = DisplayAs.DisplayAsMeter)
             : base(name, regularity, regular, index, parentProcessingBlock, formatBehaviour, blockMeterIndex, displayAs)
         {
             // A block without IProvidesDspMeters is only logged here. Construction still succeeds,

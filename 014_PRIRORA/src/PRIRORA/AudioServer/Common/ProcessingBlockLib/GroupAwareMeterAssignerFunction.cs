@@ -48,8 +48,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// <param name="blockMeterIndex">This is the index into the meters exposed by a block, eg bad me or a DSP. Each block or DSP has it's own indexes.</param>
         protected GroupAwareMeterAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             ProcessingBlock processingBlock, MeterFormatBehaviour? formatBehaviour = null, int blockMeterIndex = 0,
-            DisplayAs displayAs = DisplayAs.Input) : base(name, regularity, regular, index, displayAs,
-            AssignableFunction.NoValueEventArgs, InputValidity.Allowed, OutputValidity.Allowed, DisplayUnits.No, LedColourType.NotSet)
+            DisplayAs displayAs = DisplayAs.DisplayAsMeter) : base(name, regularity, regular, index, displayAs,
+            AssignableFunction.NoValueEventArgs, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             // The prepare paths read GroupingAwareFunction, so the block must already have one.
             PriroraAssert.Assert(processingBlock?.GroupingAwareFunction != null,
@@ -73,7 +73,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
 
             // Meters are display-only, so input is refused.
-            SetInputValidity(InputValidity.NotAllowed, true);
+            SetInputValidity(InputValidity.InputInvalid, true);
             formattingReporter = new ProcessingBlockFormattingReporter(processingBlock);
             // Any formatting change rebuilds the source list and re-prepares.
             formattingReporter.FormattingChanged += OnFormattingChanged;

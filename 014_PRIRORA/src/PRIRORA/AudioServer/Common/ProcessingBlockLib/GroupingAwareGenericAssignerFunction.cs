@@ -12,13 +12,13 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         public GroupingAwareGenericAssignerFunction(string name)
             : base(
                 name,
-                AssignerRegularity.Single,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.Unspecified,
+                DisplayAs.DisplayAsUnknown,
                 new[] { string.Empty },
                 null,
-                DisplayUnits.None)
+                DisplayUnits.DisplayUnitsUnknown)
         {
         }
 

@@ -13,7 +13,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 	/// </summary>
 	public class LockedFormatSimplePathFormatProcessingBlock : ProcessingBlock, IAppliesPathFormat
 	{
-		public LockedFormatSimplePathFormatProcessingBlock(SimpleFormattedPath simpleFormattedPath, Format format) : base(simpleFormattedPath.Regularity, simpleFormattedPath.Regular, AutoSection.NoSection, LedColourType.RENSAVIA)
+		public LockedFormatSimplePathFormatProcessingBlock(SimpleFormattedPath simpleFormattedPath, Format format) : base(simpleFormattedPath.Regularity, simpleFormattedPath.Regular, NetworkTypes.AutoSection.NotSet, LedColourType.NotSet)
 		{
 			parentPath = simpleFormattedPath;
 			

@@ -20,7 +20,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 	{
 
 		protected OddEvenPairPathFormatProcessingBlock(AssignerRegularity regularity, int regular):
-			base(regularity, regular, AutoSection.NoSection, LedColourType.RENSAVIA)
+			base(regularity, regular, NetworkTypes.AutoSection.NotSet, LedColourType.NotSet)
 		{
 			// The format manager exists only after the regularity is created. Until then,
 			// ApplyLatestFormat traces an error and does nothing.

@@ -20,7 +20,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var assignerFunction = new KnobGenericAssignerFunction(name,
                                                                    regularity, regular, index,
-                                                                   DisplayAs.PanBalance,
+                                                                   DisplayAs.DisplayAsBalance,
                                                                    legends,
                                                                    RealGenericFunction: this);
 
@@ -33,7 +33,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction,

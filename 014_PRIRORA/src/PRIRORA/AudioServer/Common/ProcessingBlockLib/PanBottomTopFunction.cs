@@ -10,7 +10,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         private static readonly RealValueEventArgs s_initVal = RealValueEventArgs.GetRealValueEventArgs(0);
 
         public PanBottomTopFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection)
-            : base(name, regularity, regular, index, StandardLegends.PanBottomTopLegends, panSection, s_initVal, 0, 1, DisplayAs.PanBottomTop, PanParameter.BottomTop, PanParameter.Height)
+            : base(name, regularity, regular, index, StandardLegends.PanBottomTopLegends, panSection, s_initVal, 0, 1, DisplayAs.DisplayAsPanBottomTop, PanParameter.BottomTop, PanParameter.Height)
         {
         }
     }

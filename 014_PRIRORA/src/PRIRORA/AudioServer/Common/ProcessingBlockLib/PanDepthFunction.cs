@@ -16,7 +16,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// </summary>
         public PanDepthFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection, bool autoAdjustToMax = false)
             : base(name, regularity, regular, index, StandardLegends.PanDepthLegends, panSection, autoAdjustToMax ? s_targetMaxVal : s_initVal, 0, 100,
-                             DisplayAs.PanDepth, PanParameter.Depth, PanParameter.FrontRear, XyPanner.LimitDepth, autoAdjustToMax)
+                             DisplayAs.DisplayAsPanDepth, PanParameter.Depth, PanParameter.FrontRear, XyPanner.LimitDepth, autoAdjustToMax)
         {
         }
     }

@@ -19,7 +19,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var assignerFunction = new KnobGenericAssignerFunction(name,
                                                                    regularity, regular, index,
-                                                                   DisplayAs.PanDivergence,
+                                                                   DisplayAs.DisplayAsPanDivergence,
                                                                    divergencePanParameter == PanParameter.FrontRearDivergence
                                                                        ? StandardLegends.PanFrontRearDivergenceLegends
                                                                        : StandardLegends.PanDivergenceLegends,
@@ -34,7 +34,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction,

@@ -10,7 +10,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         private static readonly RealValueEventArgs s_initVal = RealValueEventArgs.GetRealValueEventArgs(0);
 
         public PanFrontRearFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection)
-            : base(name, regularity, regular, index, StandardLegends.PanFrontRearLegends, panSection, s_initVal, 0, 1, DisplayAs.PanFrontRear, PanParameter.FrontRear, PanParameter.Depth, topDownVerticalTravel: true)
+            : base(name, regularity, regular, index, StandardLegends.PanFrontRearLegends, panSection, s_initVal, 0, 1, DisplayAs.DisplayAsPanFrontRear, PanParameter.FrontRear, PanParameter.Depth, topDownVerticalTravel: true)
         {
         }
     }

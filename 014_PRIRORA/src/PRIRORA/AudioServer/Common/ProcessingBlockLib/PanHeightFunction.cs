@@ -12,7 +12,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
         public PanHeightFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection, bool autoAdjustToMax = false)
             : base(name, regularity, regular, index, StandardLegends.PanHeightLegends, panSection, autoAdjustToMax ? s_targetMaxVal : s_initVal, 0, 100,
-                             DisplayAs.PanHeight, PanParameter.Height, PanParameter.BottomTop, XyPanner.LimitHeight, autoAdjustToMax)
+                             DisplayAs.DisplayAsPanHeight, PanParameter.Height, PanParameter.BottomTop, XyPanner.LimitHeight, autoAdjustToMax)
         {
         }
     }

@@ -10,7 +10,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         private static readonly RealValueEventArgs s_initVal = RealValueEventArgs.GetRealValueEventArgs(0);
 
         public PanLeftRightFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection)
-            : base(name, regularity, regular, index, StandardLegends.PanLeftRightLegends, panSection, s_initVal, -1, 1, DisplayAs.PanLeftRight, PanParameter.LeftRight, PanParameter.Width)
+            : base(name, regularity, regular, index, StandardLegends.PanLeftRightLegends, panSection, s_initVal, -1, 1, DisplayAs.DisplayAsPanLeftRight, PanParameter.LeftRight, PanParameter.Width)
         {
         }
     }

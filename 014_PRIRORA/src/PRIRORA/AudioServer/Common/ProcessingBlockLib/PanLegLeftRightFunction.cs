@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.NetworkLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -17,7 +16,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                                        PanParameter panParameter, RealValueEventArgs initValue, IReadOnlyList<string> legends)
             : base(panSection, panParameter, initValue, -1, 1, double.NaN, double.NaN)
         {
-            var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.PanLeftRight,
+            var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPanLeftRight,
                                                                  legends, RealGenericFunction: this);
             GenericStorage storage;
             // Control room core family builds use audit suite file storage; others use offset
@@ -28,7 +27,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction,

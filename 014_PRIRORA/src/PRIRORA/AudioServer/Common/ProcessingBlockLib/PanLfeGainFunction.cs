@@ -1,5 +1,4 @@
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.NetworkLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -19,7 +18,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         public PanLfeGainFunction(string name, AssignerRegularity regularity, int regular, int index, PanSection panSection)
             : base(panSection, PanParameter.LfeGain, s_initVal, -10000, 10, -85, double.NaN)
         {
-            var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.PanLfeGain, StandardLegends.PanLfeLegends,
+            var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.PanLfeLegends,
                                                                    RealGenericFunction: this);
 
             GenericStorage storage;
@@ -29,12 +28,12 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction, 
                         storage, 
-                        ((IHasReplaceableGenericGrouping)this).BuildGenericGrouping(GenericGroupingPurpose.Tool));
+                        ((IHasReplaceableGenericGrouping)this).BuildGenericGrouping(GenericGroupingPurpose.Normal));
         }
         /// <summary>
         /// Swapping the grouping later calls this again with a different purpose, so both branches
@@ -42,7 +41,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// </summary>
         GenericGrouping IHasReplaceableGenericGrouping.BuildGenericGrouping(GenericGroupingPurpose groupingPurpose)
         {
-            if (groupingPurpose == GenericGroupingPurpose.UseWhenAppliedToManyFunctions)
+            if (groupingPurpose == GenericGroupingPurpose.FormatLocked)
             {
                 return FormatLockableGroupingBuilder.BuildFormatLockedGrouping(this);
             }

@@ -56,7 +56,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction,
@@ -112,7 +112,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         #region Validity
         void IAppliesValidity.ApplyExternalValidity(bool valid)
         {
-            ((IAppliesValidity)this).ApplyExternalValidity(valid ? InputValidity.Valid : InputValidity.Invalid,
+            ((IAppliesValidity)this).ApplyExternalValidity(valid ? InputValidity.InputValid : InputValidity.InputInvalid,
                                                            valid ? OutputValidity.Valid : OutputValidity.Invalid);
         }
 
@@ -120,7 +120,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             // A fixed function always marks its input invalid, whatever the caller asks for, so no
             // one can edit it; output validity still passes through.
-            GenericAssignerFunction.SetValidity(m_hasFixedValue ? InputValidity.Invalid : inputValidity, outputValidity);
+            GenericAssignerFunction.SetValidity(m_hasFixedValue ? InputValidity.InputInvalid : inputValidity, outputValidity);
         }
         #endregion
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.AudioServer.Common.NetworkLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using Options;
@@ -26,7 +25,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             m_limitableFunctionPanParameter = limitableFunctionPanParameter;
 
             var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, displayAs,
-                legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.Time, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, topDownVerticalTravel);
+                legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, topDownVerticalTravel);
 
             GenericStorage storage;
             if (!Options.Options.IsControlRoomCoreFamily)
@@ -35,7 +34,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.AuditSuite);
+                storage = new MementoFileStorageGenericStorage(this, regularity, FileStorageCategory.Panning);
             }
 
             SetFunctions(assignerFunction,

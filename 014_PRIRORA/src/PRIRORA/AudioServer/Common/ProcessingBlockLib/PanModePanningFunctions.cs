@@ -64,7 +64,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var knobAssignerFunction = new
                 GenericFunctionLib.KnobGenericAssignerFunction(name, regularity, regular, index,
-                    NetworkTypes.DisplayAs.KnobThetaPanAngle,
+                    NetworkTypes.DisplayAs.DisplayAsAngle,
                     DisplayUtils.StandardLegends.ThetaPanAngleLegends, this, false);
 
             // Outside the control room core family the value is stored in snapshots with an offset
@@ -143,7 +143,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var knobAssignerFunction = new
                 GenericFunctionLib.KnobGenericAssignerFunction(name, regularity, regular, index,
-                    NetworkTypes.DisplayAs.KnobThetaPanSpread,
+                    NetworkTypes.DisplayAs.DisplayAsThetaPanSpread,
                     DisplayUtils.StandardLegends.ThetaPanSpreadLegends, this);
 
             if (!Options.Options.IsControlRoomCoreFamily)
@@ -188,7 +188,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var knobAssignerFunction = new
                 GenericFunctionLib.KnobGenericAssignerFunction(name, regularity, regular, index,
-                    NetworkTypes.DisplayAs.KnobThetaPanWidth,
+                    NetworkTypes.DisplayAs.DisplayAsThetaPanWidth,
                     DisplayUtils.StandardLegends.ThetaPanWidthLegends, this);
 
             if (!Options.Options.IsControlRoomCoreFamily)
@@ -210,7 +210,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                 m_sourceIncludesRearAssignerFunction = new AssignerLib.ReadonlyLedAssignerFunction(
                     sourceIncludesRearFunctionName, regularity, regular, index,
                     NetworkTypes.LedValueEventArgs.Off, s_sourceIncludesRearFunctionLegends,
-                    NetworkTypes.LedColourType.StateDependent);
+                    NetworkTypes.LedColourType.NotSet);
             }
         }
 
@@ -280,7 +280,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             : base(name, regularity, regular,
                 index, DisplayUtils.StandardLegends.PanWidthLegends, panSection,
                 autoAdjustToMax ? s_targetMaxVal : s_initVal, -100, 100,
-                NetworkTypes.DisplayAs.KnobWidth,
+                NetworkTypes.DisplayAs.DisplayAsPanWidth,
                 AudioUtils.PanParameter.Width, AudioUtils.PanParameter.LeftRight,
                 AudioUtils.XyPanner.LimitWidth, autoAdjustToMax)
         {

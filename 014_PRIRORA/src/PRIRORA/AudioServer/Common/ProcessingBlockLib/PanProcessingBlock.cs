@@ -2,7 +2,6 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 {
     using GenericFunctionLib;
 
-    using Animation;
 
     using AudioUtils;
 
@@ -22,7 +21,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
         public PanProcessingBlock(AssignerRegularity regularity, int regular, AutoSection autoSection,
             bool createXyPanner, bool createThetaPanner = false, bool createBalancePanner = false, bool createIndividualLegPanner = false)
-            : base(regularity, regular, autoSection, LedColourType.PanBlockColour, false, false)
+            : base(regularity, regular, autoSection, LedColourType.NotSet, false, false)
         {
             panSection = new PanSection(regularity, regular, this, "", 0, null, null, createXyPanner, createThetaPanner, createIndividualLegPanner, createBalancePanner, true, Options.Options.SupportsTopSpeakers, true, Options.Options.SupportsSideSpeakers, false);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using AudioServer.Common;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -14,56 +13,56 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 {
 	public class PanSection {
 		private class ThetaPanFunctions{
-			private AssemblyCollection panThetaModeFunction;
-			private PaneList panThetaAngleFunction;
-			private ViewScope panThetaSpreadFunction;
-			private DockingPaneOptions panThetaWidthFunction;public ThetaPanFunctions(){
+			private PanThetaModeFunction panThetaModeFunction;
+			private PanThetaAngleFunction panThetaAngleFunction;
+			private PanThetaSpreadFunction panThetaSpreadFunction;
+			private PanThetaWidthFunction panThetaWidthFunction;public ThetaPanFunctions(){
 			}
-			public AssemblyCollection PanThetaModeFunction{
+			public PanThetaModeFunction PanThetaModeFunction{
 				get { return panThetaModeFunction; }
 				set { panThetaModeFunction = value; }
 			}
 
-			public PaneList PanThetaAngleFunction{
+			public PanThetaAngleFunction PanThetaAngleFunction{
 				get { return panThetaAngleFunction; }
 				set { panThetaAngleFunction = value; }
 			}
 
-			public ViewScope PanThetaSpreadFunction{
+			public PanThetaSpreadFunction PanThetaSpreadFunction{
 				get { return panThetaSpreadFunction; }
 				set { panThetaSpreadFunction = value; }
 			}
 
-			public DockingPaneOptions PanThetaWidthFunction{
+			public PanThetaWidthFunction PanThetaWidthFunction{
 				get { return panThetaWidthFunction; }
 				set { panThetaWidthFunction = value; }
 			}
 		}
 	
 		private class IndividualLegPanFunctions{
-			private QueueStream panLeftLegLeftRightPanFunction;
-			private QueueStream panCentreLegLeftRightPanFunction;
-			private QueueStream panRightLegLeftRightPanFunction;public IndividualLegPanFunctions(){
-			}public QueueStream PanLeftLegLeftRightPanFunction{
+			private PanLegLeftRightFunction panLeftLegLeftRightPanFunction;
+			private PanLegLeftRightFunction panCentreLegLeftRightPanFunction;
+			private PanLegLeftRightFunction panRightLegLeftRightPanFunction;public IndividualLegPanFunctions(){
+			}public PanLegLeftRightFunction PanLeftLegLeftRightPanFunction{
 				get { return panLeftLegLeftRightPanFunction; }
 				set { panLeftLegLeftRightPanFunction = value; }
 			}
 
-			public QueueStream PanCentreLegLeftRightPanFunction{
+			public PanLegLeftRightFunction PanCentreLegLeftRightPanFunction{
 				get { return panCentreLegLeftRightPanFunction; }
 				set { panCentreLegLeftRightPanFunction = value; }
 			}
 
-			public QueueStream PanRightLegLeftRightPanFunction{
+			public PanLegLeftRightFunction PanRightLegLeftRightPanFunction{
 				get { return panRightLegLeftRightPanFunction; }
 				set { panRightLegLeftRightPanFunction = value; }
 			}
 		}
 	
 		private class BalancePanFunctions{
-			private WindowSettings panBalanceFunction;public BalancePanFunctions(){
+			private PanBalanceFunction panBalanceFunction;public BalancePanFunctions(){
 			}
-			public WindowSettings PanBalanceFunction{
+			public PanBalanceFunction PanBalanceFunction{
 				get { return panBalanceFunction; }
 				set { panBalanceFunction = value; }
 			}
@@ -320,7 +319,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			}
 		}
 
-		public const FileStorageCategory PanMementoStorageCategory = FileStorageCategory.Pan;
+		public const FileStorageCategory PanMementoStorageCategory = FileStorageCategory.Panning;
 		private static readonly SeverityTraceSource trace = new SeverityTraceSource(nameof(PanSection));
 		/// <summary>
 		/// This is built once from the enum so that copying can walk every parameter, including
@@ -328,16 +327,16 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		/// </summary>
 		private static readonly PanParameter[] allPanParameters = Enum.GetValues(typeof(PanParameter)).OfType<PanParameter>().ToArray();
 		private readonly ProcessingBlock parentBlock;
-		private readonly FunctionToken panLeftRightFunction;
-		private readonly DomainResolver panWidthFunction;
-		private readonly FormEditor panFrontRearFunction;
-		private readonly AspectAttribute panDepthFunction;
-		private readonly OutlineType panBottomTopFunction;
-		private readonly StubOptions panHeightFunction;
-		private readonly ConfigSettings panDivergenceFunction;
-		private readonly ConfigSettings panFrontRearDivergenceFunction;
-		private readonly TeltanexScope panLfeGainFunction;
-		private readonly StubHelper feedLfeOnlyFunction;
+		private readonly PanLeftRightFunction panLeftRightFunction;
+		private readonly PanWidthFunction panWidthFunction;
+		private readonly PanFrontRearFunction panFrontRearFunction;
+		private readonly PanDepthFunction panDepthFunction;
+		private readonly PanBottomTopFunction panBottomTopFunction;
+		private readonly PanHeightFunction panHeightFunction;
+		private readonly PanDivergenceFunction panDivergenceFunction;
+		private readonly PanDivergenceFunction panFrontRearDivergenceFunction;
+		private readonly PanLfeGainFunction panLfeGainFunction;
+		private readonly PanFeedLfeOnlyFunction feedLfeOnlyFunction;
 		private readonly ThetaPanFunctions thetaPanFunctions;
 		private readonly IndividualLegPanFunctions individualLegPanFunctions;
 		private readonly BalancePanFunctions balancePanFunctions;
@@ -382,52 +381,52 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			if (!dontCreateAnyPanFunctions){
 				//Common pan regulars
 				if (createXyPanner){
-					this.parentBlock.StoreFunction(this.panWidthFunction = new DomainResolver(namePrefix + "PanWidth", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
-					this.parentBlock.StoreFunction(this.panLeftRightFunction = new FunctionToken(namePrefix + "PanLeftRight", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.panWidthFunction = new PanWidthFunction(namePrefix + "PanWidth", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
+					this.parentBlock.StoreFunction(this.panLeftRightFunction = new PanLeftRightFunction(namePrefix + "PanLeftRight", regularity, regular, index, this), baseColour);
 					if (createFrontRearPanFunctions){
-						this.parentBlock.StoreFunction(this.panDepthFunction = new AspectAttribute(namePrefix + "PanDepth", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
-						this.parentBlock.StoreFunction(this.panFrontRearFunction = new FormEditor(namePrefix + "PanFrontRear", regularity, regular, index, this), baseColour);
+						this.parentBlock.StoreFunction(this.panDepthFunction = new PanDepthFunction(namePrefix + "PanDepth", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
+						this.parentBlock.StoreFunction(this.panFrontRearFunction = new PanFrontRearFunction(namePrefix + "PanFrontRear", regularity, regular, index, this), baseColour);
 					}					
 				}
 				// The vertical controls do not depend on the XY panner, so they can exist for a
 				// theta-only section.
 				if (createVerticalPanFunctions){
-					this.parentBlock.StoreFunction(this.panHeightFunction = new StubOptions(namePrefix + "PanHeight", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
-					this.parentBlock.StoreFunction(this.panBottomTopFunction = new OutlineType(namePrefix + "PanBottomTop", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.panHeightFunction = new PanHeightFunction(namePrefix + "PanHeight", regularity, regular, index, this, useAutoWidthDepthHeight), baseColour);
+					this.parentBlock.StoreFunction(this.panBottomTopFunction = new PanBottomTopFunction(namePrefix + "PanBottomTop", regularity, regular, index, this), baseColour);
 				}
 				if (createXyPanner){
-					this.parentBlock.StoreFunction(this.panDivergenceFunction = new ConfigSettings(namePrefix + "PanDivergence", regularity, regular, index, this, PanParameter.Divergence), baseColour);
+					this.parentBlock.StoreFunction(this.panDivergenceFunction = new PanDivergenceFunction(namePrefix + "PanDivergence", regularity, regular, index, this, PanParameter.Divergence), baseColour);
 				}
 				if (createSidePanFunctions){
-					this.parentBlock.StoreFunction(this.panFrontRearDivergenceFunction = new ConfigSettings(namePrefix + "PanFrontRearDivergence", regularity, regular, index, this, PanParameter.FrontRearDivergence), baseColour);
+					this.parentBlock.StoreFunction(this.panFrontRearDivergenceFunction = new PanDivergenceFunction(namePrefix + "PanFrontRearDivergence", regularity, regular, index, this, PanParameter.FrontRearDivergence), baseColour);
 				}
 				// LFE gain is only needed by the XY and theta panners, so it is created only for
 				// them.
 				if (createXyPanner | createThetaPanner){
-					this.parentBlock.StoreFunction(this.panLfeGainFunction = new TeltanexScope(namePrefix + "PanLFEGain", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.panLfeGainFunction = new PanLfeGainFunction(namePrefix + "PanLFEGain", regularity, regular, index, this), baseColour);
 				}
 				if (createFeedLfeOnlyFunction){
-					this.parentBlock.StoreFunction(this.feedLfeOnlyFunction = new StubHelper(namePrefix + "PanFeedLfeOnly", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.feedLfeOnlyFunction = new PanFeedLfeOnlyFunction(namePrefix + "PanFeedLfeOnly", regularity, regular, index, this), baseColour);
 				}
 				//Theta pan
 				if (createThetaPanner){
 					this.thetaPanFunctions = new ThetaPanFunctions();
-					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaModeFunction = new AssemblyCollection(namePrefix + "PanThetaMode", regularity, regular, index, this), baseColour);
-					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaAngleFunction = new PaneList(namePrefix + "PanThetaAngle", regularity, regular, index, this), baseColour);
-					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaSpreadFunction = new ViewScope(namePrefix + "PanThetaSpread", regularity, regular, index, this), baseColour);
-					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaWidthFunction = new DockingPaneOptions(namePrefix + "PanThetaWidth", regularity, regular, index, this, namePrefix + "PanThetaWidthSourceIncludesRear"), baseColour);
+					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaModeFunction = new PanThetaModeFunction(namePrefix + "PanThetaMode", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaAngleFunction = new PanThetaAngleFunction(namePrefix + "PanThetaAngle", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaSpreadFunction = new PanThetaSpreadFunction(namePrefix + "PanThetaSpread", regularity, regular, index, this), baseColour);
+					this.parentBlock.StoreFunction(this.thetaPanFunctions.PanThetaWidthFunction = new PanThetaWidthFunction(namePrefix + "PanThetaWidth", regularity, regular, index, this, namePrefix + "PanThetaWidthSourceIncludesRear"), baseColour);
 				}
 				//Individual Leg pan
 				if (createIndividualLegPanner){
 					this.individualLegPanFunctions = new IndividualLegPanFunctions();
-					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanLeftLegLeftRightPanFunction = new QueueStream(namePrefix + "PanLeftLegLeftRight", regularity, regular, index, this, PanParameter.LeftLegLeftRight, leftValueArgs, StandardLegends.LeftLegPanLeftRightLegends), baseColour);
-					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanCentreLegLeftRightPanFunction = new QueueStream(namePrefix + "PanCentreLegLeftRight", regularity, regular, index, this, PanParameter.CentreLegLeftRight, centreValueArgs, StandardLegends.PanLeftRightLegends), baseColour);
-					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanRightLegLeftRightPanFunction = new QueueStream(namePrefix + "PanRightLegLeftRight", regularity, regular, index, this, PanParameter.RightLegLeftRight, rightValueArgs, StandardLegends.RightLegPanLeftRightLegends), baseColour);
+					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanLeftLegLeftRightPanFunction = new PanLegLeftRightFunction(namePrefix + "PanLeftLegLeftRight", regularity, regular, index, this, PanParameter.LeftLegLeftRight, leftValueArgs, StandardLegends.LeftLegPanLeftRightLegends), baseColour);
+					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanCentreLegLeftRightPanFunction = new PanLegLeftRightFunction(namePrefix + "PanCentreLegLeftRight", regularity, regular, index, this, PanParameter.CentreLegLeftRight, centreValueArgs, StandardLegends.PanLeftRightLegends), baseColour);
+					this.parentBlock.StoreFunction(this.individualLegPanFunctions.PanRightLegLeftRightPanFunction = new PanLegLeftRightFunction(namePrefix + "PanRightLegLeftRight", regularity, regular, index, this, PanParameter.RightLegLeftRight, rightValueArgs, StandardLegends.RightLegPanLeftRightLegends), baseColour);
 				}
 				//Balance
 				if (createBalancePanner){
 					this.balancePanFunctions = new BalancePanFunctions();
-					this.parentBlock.StoreFunction(this.balancePanFunctions.PanBalanceFunction = new WindowSettings(namePrefix + "PanBalance", regularity, regular, index, this, PanParameter.Balance, centreValueArgs, StandardLegends.BalanceLegends), baseColour);
+					this.parentBlock.StoreFunction(this.balancePanFunctions.PanBalanceFunction = new PanBalanceFunction(namePrefix + "PanBalance", regularity, regular, index, this, PanParameter.Balance, centreValueArgs, StandardLegends.BalanceLegends), baseColour);
 				}
 			}
 			// The mode at construction is cached so that UpdateThetaPanMode only acts on a real
@@ -443,14 +442,14 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			}
 		}
 
-		private AssemblyCollection PanThetaModeFunction => this.thetaPanFunctions?.PanThetaModeFunction;
-		private PaneList PanThetaAngleFunction => this.thetaPanFunctions?.PanThetaAngleFunction;
-		private ViewScope PanThetaSpreadFunction => this.thetaPanFunctions?.PanThetaSpreadFunction;
-		private DockingPaneOptions PanThetaWidthFunction => this.thetaPanFunctions?.PanThetaWidthFunction;
-		private QueueStream PanLeftLegLeftRightFunction => this.individualLegPanFunctions?.PanLeftLegLeftRightPanFunction;
-		private QueueStream PanCentreLegLeftRightFunction => this.individualLegPanFunctions?.PanCentreLegLeftRightPanFunction;
-		private QueueStream PanRightLegLeftRightFunction => this.individualLegPanFunctions?.PanRightLegLeftRightPanFunction;
-		private WindowSettings PanBalanceFunction => this.balancePanFunctions?.PanBalanceFunction;
+		private PanThetaModeFunction PanThetaModeFunction => this.thetaPanFunctions?.PanThetaModeFunction;
+		private PanThetaAngleFunction PanThetaAngleFunction => this.thetaPanFunctions?.PanThetaAngleFunction;
+		private PanThetaSpreadFunction PanThetaSpreadFunction => this.thetaPanFunctions?.PanThetaSpreadFunction;
+		private PanThetaWidthFunction PanThetaWidthFunction => this.thetaPanFunctions?.PanThetaWidthFunction;
+		private PanLegLeftRightFunction PanLeftLegLeftRightFunction => this.individualLegPanFunctions?.PanLeftLegLeftRightPanFunction;
+		private PanLegLeftRightFunction PanCentreLegLeftRightFunction => this.individualLegPanFunctions?.PanCentreLegLeftRightPanFunction;
+		private PanLegLeftRightFunction PanRightLegLeftRightFunction => this.individualLegPanFunctions?.PanRightLegLeftRightPanFunction;
+		private PanBalanceFunction PanBalanceFunction => this.balancePanFunctions?.PanBalanceFunction;
 		
 		public IEnumerable<GenericFunction> AllGenericFunctions => this.panningFunctions.Values.Select(panningFunction => panningFunction.AsGenericFunction);
 		public ProcessingBlock ProcessingBlock => parentBlock;
@@ -642,7 +641,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			// This does nothing unless both a theta panner and the theta width control exist.
 			ThetaPanner thetaPanner = this.panGains?.ThetaPanner;
 			if (thetaPanner != null){
-				DockingPaneOptions panThetaWidthFunc = this.thetaPanFunctions?.PanThetaWidthFunction;
+				PanThetaWidthFunction panThetaWidthFunc = this.thetaPanFunctions?.PanThetaWidthFunction;
 				if (panThetaWidthFunc != null){
 					bool sourceIncludesRear = thetaPanner.SourceFrontRearAware();
 					// The control is told whether the source has rear components, which decides

@@ -8,7 +8,7 @@ using PRIRORA.AudioServer.Common.PathLib;
 using PRIRORA.AudioServer.Common.Snapshots;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib.Ranges;
 
@@ -199,7 +199,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             FormatComponent formatComponent = FormatComponent;
             // Suspension applies only to an LFE component. A null component or any other type
             // lifts it.
-            bool suspendAsSlave = m_dontGroupLfe && formatComponent != null  && formatComponent.ComponentType == FormatComponentType.FormatComponentType_Lfe;
+            bool suspendAsSlave = m_dontGroupLfe && formatComponent != null  && formatComponent.ComponentType == FormatComponentType.Sub;
 
             foreach (GenericFunction genericFunction in AllGenericFunctions)
             {
@@ -221,7 +221,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             // untouched.
             LedColourType colour = baseColour ?? m_blockColour;
             
-            if (colour != LedColourType.Off)
+            if (colour != LedColourType.NotSet)
             {
                 newGenericFunction.GenericAssignerFunction.SetBaseColour(colour, true);
             }
@@ -260,7 +260,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
             LedColourType colour = baseColour ?? m_blockColour;
 
-            if (colour != LedColourType.Off)
+            if (colour != LedColourType.NotSet)
             {
                 newAssignerFunction.SetBaseColour(colour, true);
             }

@@ -23,8 +23,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// </summary>
         private static readonly ValueEventArgs initialValue = new ValueEventArgs();
 
-        private static readonly TemplateResolver assignerFunction =
-            new TemplateResolver("StaticProcessingBlockGroupingAware");
+        private static readonly GroupingAwareGenericAssignerFunction assignerFunction =
+            new GroupingAwareGenericAssignerFunction("StaticProcessingBlockGroupingAware");
 
         private readonly AssistantEventArgs grouping;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.AudioServer.Common.AudioUtils;
-using PRIRORA.MeterSlots;
+using PRIRORA.MeterSlotsLib;
 
 
 namespace PRIRORA.AudioServer.Common.ProcessingBlockLib

@@ -29,8 +29,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             int index,
             FormatIdValueEventArgs initValue,
             IControlsPathFormat parentBlock)
-            : base(name, regularity, regular, index, DisplayAs.Menu, initValue, InputValidity.Restricted,
-                OutputValidity.Restricted, DisplayUnits.None)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsFormat, initValue, InputValidity.InputValid,
+                OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
         {
             AddLegends(StandardLegends.FormatLegends);
 
@@ -132,26 +132,26 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                 // multicomponent enabled by the previous path, so this function will be called even for an unallocated path
                 if (Regular == AssignerRegularityHelper.Min(Regularity))
                 {
-                    inputValidity = InputValidity.Restricted;
-                    outputValidity = OutputValidity.Restricted;
+                    inputValidity = InputValidity.InputValid;
+                    outputValidity = OutputValidity.OutputValid;
                     s_trace.TraceEvent(TraceEventType.Error,
                         $"UpdateFunctionValidity asked to report null format for first Path in regularity {Regularity}.");
                 }
                 else
                 {
-                    inputValidity = InputValidity.ReadOnly;
-                    outputValidity = OutputValidity.ReadOnly;
+                    inputValidity = InputValidity.InputInvalid;
+                    outputValidity = OutputValidity.OutputInvalid;
                 }
             }
             else if (m_formatsStartOnOddPath && Regular % 2 == 0)
             {
-                inputValidity = InputValidity.ReadOnly;
-                outputValidity = OutputValidity.Restricted;
+                inputValidity = InputValidity.InputInvalid;
+                outputValidity = OutputValidity.OutputValid;
             }
             else
             {
-                inputValidity = InputValidity.Restricted;
-                outputValidity = OutputValidity.Restricted;
+                inputValidity = InputValidity.InputValid;
+                outputValidity = OutputValidity.OutputValid;
             }
 
             m_formatAssignerFunction.SetValidity(inputValidity, outputValidity);

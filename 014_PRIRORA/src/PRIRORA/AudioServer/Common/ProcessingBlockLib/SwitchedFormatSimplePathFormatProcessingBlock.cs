@@ -18,7 +18,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 		/// This block shares its Regularity and Regular with the path, and the stereo function's
 		/// assigner uses that same address.
 		/// </summary>
-		public SwitchedFormatSimplePathFormatProcessingBlock(SimpleFormattedPath simpleFormattedPath, bool defaultToStereo) : base(simpleFormattedPath.Regularity, simpleFormattedPath.Regular, AutoSection.NoSection, LedColourType.RENSAVIA)
+		public SwitchedFormatSimplePathFormatProcessingBlock(SimpleFormattedPath simpleFormattedPath, bool defaultToStereo) : base(simpleFormattedPath.Regularity, simpleFormattedPath.Regular, NetworkTypes.AutoSection.NotSet, LedColourType.NotSet)
 		{
 			parentPath = simpleFormattedPath;
 

@@ -23,7 +23,7 @@ namespace PRIRORA.AudioServer.Common.SiblingFormattedPath
         {
             // The grouping is swapped before the master is attached, so the link is made on the
             // LFE-sync grouping.
-            otherBlock.ReplaceGenericGrouping(GenericGroupingPurpose.LocalLfeSync);
+            otherBlock.ReplaceGenericGrouping(GenericGroupingPurpose.FormatLocked);
             otherBlock.SetGroupingMaster(firstBlock);
         }
 
@@ -32,7 +32,7 @@ namespace PRIRORA.AudioServer.Common.SiblingFormattedPath
             // The master is detached first. Otherwise ReplaceGenericGrouping would carry it over
             // into the standard grouping.
             otherBlock.RemoveGroupingMaster(firstBlock);
-            otherBlock.ReplaceGenericGrouping(GenericGroupingPurpose.Standard);
+            otherBlock.ReplaceGenericGrouping(GenericGroupingPurpose.Normal);
         }
 
         #endregion

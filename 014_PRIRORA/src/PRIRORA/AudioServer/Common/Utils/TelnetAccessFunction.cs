@@ -25,8 +25,8 @@ namespace PRIRORA.AudioServer.Common.Utils
             private bool? m_telnetEnabled;
 
             public TelnetAccessToggleActiveFunction() :
-                base("TelnetAccess", PRIRORA.NetworkTypes.AssignerRegularity.Bus, PRIRORA.NetworkTypes.AssignerRegularityHelper.Min(PRIRORA.NetworkTypes.AssignerRegularity.Bus), 0,
-                    PRIRORA.NetworkTypes.DisplayAs.Toggle, null, PRIRORA.NetworkTypes.InputValidity.Control, PRIRORA.NetworkTypes.OutputValidity.Any, PRIRORA.NetworkTypes.DisplayUnits.None, PRIRORA.NetworkTypes.LedColourType.Default)
+                base("TelnetAccess", PRIRORA.NetworkTypes.AssignerRegularity.PerConsole, PRIRORA.NetworkTypes.AssignerRegularityHelper.Min(PRIRORA.NetworkTypes.AssignerRegularity.PerConsole), 0,
+                    PRIRORA.NetworkTypes.DisplayAs.DisplayAsSwitch, null, PRIRORA.NetworkTypes.InputValidity.InputValid, PRIRORA.NetworkTypes.OutputValidity.OutputValid, PRIRORA.NetworkTypes.DisplayUnits.DisplayUnitsUnknown, PRIRORA.NetworkTypes.LedColourType.NotSet)
             {
                 AddLegends(new string[] {"Enable Telnet"});
                 TelnetEnabled = PRIRORA.TalbeVik.Initialisation.TelnetAndSeverityInit.TelnetEnabledFromFile;

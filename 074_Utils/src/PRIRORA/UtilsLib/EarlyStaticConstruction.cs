@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace PRIRORA.UtilsLib
+{
+    /// <summary>
+    /// Base of the classes whose static state must be built at a known point of a program's start
+    /// rather than on first use: <see cref="ConstructThem"/> runs the static constructor of every
+    /// non-generic class derived from this one in the loaded assemblies.
+    /// </summary>
+    public abstract class EarlyStaticConstruction
+    {
+        public static void ConstructThem()
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray();
+                }
+                foreach (Type type in types.Where(t => typeof(EarlyStaticConstruction).IsAssignableFrom(t) && !t.ContainsGenericParameters))
+                {
+                    RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                }
+            }
+        }
+    }
+}
