@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes.EventLib;
 using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.RoutingEngine;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Processing;
 
 namespace PRIRORA.AudioServer

@@ -5,7 +5,7 @@ using PRIRORA.AudioServer.CueAutomation;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Collections;
 
 namespace PRIRORA.AudioServer.Automation

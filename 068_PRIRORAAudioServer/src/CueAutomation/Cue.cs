@@ -17,7 +17,7 @@ using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.RoutingEngine.IO;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.InputActionLib;
 using PRIRORA.Utils.Prirora.OutputActionLib;
 

@@ -16,7 +16,7 @@ using PRIRORA.IOActionManagement;
 using PRIRORA.StatusBarLib;
 using System.Diagnostics;
 using System.IO;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.Utils.Prirora.Console.Processing;

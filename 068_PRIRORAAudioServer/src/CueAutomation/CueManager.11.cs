@@ -8,7 +8,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.StatusBarLib;
 using PRIRORA.IOActionManagement;

@@ -5,7 +5,7 @@ using System.Threading;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.Owner;

@@ -20,7 +20,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Encoding;
 using PRIRORA.Utils.Prirora.Console.KmmZone;
 using PRIRORA.Utils.Prirora.Console.LargeFormat;

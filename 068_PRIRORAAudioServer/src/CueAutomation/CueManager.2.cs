@@ -18,7 +18,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Console.SnaggingFilters;
 

@@ -10,7 +10,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.LargeFormat.SettingsViewer;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.NetworkTypes.TimecodeLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.ProjectLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Processing;
 
 namespace PRIRORA.AudioServer.CueAutomation

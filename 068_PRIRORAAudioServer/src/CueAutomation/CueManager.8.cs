@@ -11,7 +11,7 @@ using PRIRORA.NetworkTypes.InputActionLib;
 using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Display;
 using PRIRORA.Utils.Prirora.InputActionLib;

@@ -14,7 +14,7 @@ using PRIRORA.NetworkTypes.OutputActionLib;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora;
 using PRIRORA.Utils.Prirora.Console;
 using PRIRORA.Utils.Prirora.Console.LargeFormat.SettingsViewer;

@@ -8,10 +8,10 @@ using PRIRORA.NetworkTypes;
 using Processing = PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Display;
 using Utils.Prirora.Console.LargeFormat;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using Prirora = PRIRORA.Utils.Prirora.Console;
 using System;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.AudioServer.Snapshots;
 
 

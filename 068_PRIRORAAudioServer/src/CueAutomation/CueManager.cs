@@ -26,7 +26,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Display;
 

@@ -12,7 +12,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MetaMatrix;
 using PRIRORA.ProjectLib;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.KmmZone;
 using PRIRORA.Utils.Prirora.Console.Processing;
 using PRIRORA.Utils.Prirora.Console.LargeFormat;

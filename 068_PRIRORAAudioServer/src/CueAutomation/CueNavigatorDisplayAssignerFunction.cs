@@ -3,7 +3,7 @@ using PRIRORA.AudioServer.Remote;
 using PRIRORA.AssignerLib;
 using PRIRORA.CommandInterpreterLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.LargeFormat;
 using PRIRORA.Utils.Prirora.Display;
 

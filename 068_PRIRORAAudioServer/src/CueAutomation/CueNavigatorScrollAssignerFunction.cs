@@ -7,7 +7,7 @@ using PRIRORA.Utils.Prirora.Console.LargeFormat.Gui;
 using PRIRORA.Assigner;
 using PRIRORA.AudioServer.Remote.Gui;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {

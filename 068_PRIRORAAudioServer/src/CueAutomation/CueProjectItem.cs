@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AudioServer.CueAutomation;

@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {

@@ -9,7 +9,7 @@ namespace PRIRORA.AudioServer.CueAutomation
   {
     /// <inheritdoc />
     public InputActionsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-      : base(name, regularity, regular, index, DisplayAs.InputActions)
+      : base(name, regularity, regular, index, DisplayAs.DisplayAsInputActions)
     {
     }
 

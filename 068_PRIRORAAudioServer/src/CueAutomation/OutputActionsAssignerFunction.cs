@@ -9,7 +9,7 @@ namespace PRIRORA.AudioServer.CueAutomation
   {
     /// <inheritdoc />
     public OutputActionsAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-      : base(name, regularity, regular, index, DisplayAs.OutputActions)
+      : base(name, regularity, regular, index, DisplayAs.DisplayAsOutputActions)
     {
     }
 

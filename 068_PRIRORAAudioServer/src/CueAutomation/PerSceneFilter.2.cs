@@ -8,7 +8,7 @@ using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
 
 namespace PRIRORA.AudioServer.CueAutomation

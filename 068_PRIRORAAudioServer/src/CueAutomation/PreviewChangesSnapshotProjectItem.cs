@@ -5,7 +5,7 @@ using PRIRORA.ProjectLib.Interfaces;
 using PRIRORA.Severity;
 using System;
 using System.Diagnostics;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {

@@ -8,9 +8,9 @@ using PRIRORA.AudioServer.PathLib;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.Utils.Prirora.Display;
 using PRIRORA.AudioServer.Common.PathLib;
 

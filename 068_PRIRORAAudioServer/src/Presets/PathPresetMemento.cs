@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 using PRIRORA.AudioServer.Snapshots;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Presets
 {

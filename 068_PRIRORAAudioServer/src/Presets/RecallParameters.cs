@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Presets
 {

@@ -8,7 +8,7 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.AudioServer.PathLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Presets
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Presets
 {

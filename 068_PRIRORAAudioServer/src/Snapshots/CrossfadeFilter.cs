@@ -10,7 +10,7 @@ using ProtoBuf;
 using System.Runtime.Serialization;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Snapshots
 {

@@ -28,7 +28,7 @@ namespace PRIRORA.AudioServer.Snapshots
                                                        AssignerRegularity regularity,
                                                        int regular,
                                                        int index ) :
-            base(name, regularity, regular, index, DisplayAs.CrossfadeFilter)
+            base(name, regularity, regular, index, DisplayAs.DisplayAsCrossfadeFilter)
         {
         }
         #endregion

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Snapshots
 {

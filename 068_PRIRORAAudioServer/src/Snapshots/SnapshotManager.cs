@@ -17,7 +17,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Snapshots
 {

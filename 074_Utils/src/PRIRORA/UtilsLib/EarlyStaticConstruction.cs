@@ -25,9 +25,23 @@ namespace PRIRORA.UtilsLib
                 {
                     types = e.Types.Where(t => t != null).ToArray();
                 }
-                foreach (Type type in types.Where(t => typeof(EarlyStaticConstruction).IsAssignableFrom(t) && !t.ContainsGenericParameters))
+                foreach (Type type in types)
                 {
-                    RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                    bool derived;
+                    try
+                    {
+                        derived = type.IsSubclassOf(typeof(EarlyStaticConstruction)) && !type.ContainsGenericParameters;
+                    }
+                    catch (TypeLoadException)
+                    {
+                        // A type whose base cannot be loaded here (e.g. a WPF view model under Mono)
+                        // is not one of ours.
+                        continue;
+                    }
+                    if (derived)
+                    {
+                        RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                    }
                 }
             }
         }

@@ -35,9 +35,9 @@ namespace PRIRORA.AudioServer.Common.Utils
             protected override void Input(PRIRORA.NetworkTypes.ValueEventArgs e)
             {
                 if (e is PRIRORA.NetworkTypes.SwitchValueEventArgs switchval
-                    && switchval.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Toggle)
+                    && switchval.SwitchValue == PRIRORA.NetworkTypes.SwitchEventType.Press)
                 {
-                    // Only a Toggle switch event flips the state; other switch events and value
+                    // Only a press switch event flips the state; other switch events and value
                     // types are ignored.
                     TelnetEnabled = !TelnetEnabled;
                 }
