@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using AudioServer.Common.Settings.Osc;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.OSC;

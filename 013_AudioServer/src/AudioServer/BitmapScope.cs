@@ -1,4 +1,3 @@
-using PRIRORA.AudioEngine;
 
 namespace AudioServer
 {

@@ -1,5 +1,4 @@
 using PRIRORA.AssignerLib;
-using PRIRORA.TalbeVikLib;
 
 namespace AudioServer
 {

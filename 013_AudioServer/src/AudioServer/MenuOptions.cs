@@ -4,7 +4,6 @@ using System.Diagnostics;
 using PRIRORA.NetworkTypes.OSC;
 using PRIRORA.OscControl;
 using PRIRORA.OscControl.Assigner;
-using PRIRORA.OscControl.Uci;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using PRIRORA.AudioServer.OscControl;

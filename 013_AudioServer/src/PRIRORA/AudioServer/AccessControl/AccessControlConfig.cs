@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using PRIRORA.CommonLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.AccessControlArgs;
 using PRIRORA.StatusBarLib;

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using PRIRORA.TalbeVik.Xml.Serialization;
 using PRIRORA.TalbeVik;
 using System.IO;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.Data.Core;
-using PRIRORA.AudioEngine.Presets;
-using PRIRORA.TalbeVik.Common;
 using System.Diagnostics.CodeAnalysis;
 
 namespace PRIRORA.AudioServer.Presets

@@ -100,26 +100,26 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                 case BiquadMode.ConstQParametric:
                 case BiquadMode.KlarkTeknikParametric:
                     // A zero dB boost or cut is handled directly, with no refit.
-                    if (parms.Gain.Equals(0.0)) { return BiquadCoeffCalculator.CheckComponent(); }
+                    if (parms.Gain.Equals(0.0)) { return BiquadCoeffCalculator.CalcFlatCoeffs(); }
                     gain0 = 1.0;
                     centreGain = ProcessingBlockUtils.DBToGain(parms.Gain);
                     coeffs = parms.BiquadMode == BiquadMode.Parametric
-                        ? BiquadCoeffCalculator.DisposeGroup(parms, ReferenceSampleRate)
+                        ? BiquadCoeffCalculator.CalcParametricCoeffs(parms, ReferenceSampleRate)
                         : parms.BiquadMode == BiquadMode.ConstQParametric
-                            ? BiquadCoeffCalculator.CopyCondition(parms, ReferenceSampleRate)
-                            : BiquadCoeffCalculator.FormatStream(parms, ReferenceSampleRate);
+                            ? BiquadCoeffCalculator.CalcConstQParametricCoeffs(parms, ReferenceSampleRate)
+                            : BiquadCoeffCalculator.CalcKlarkTeknikParametricCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 case BiquadMode.Notch:
                     gain0 = 1.0;
                     centreGain = 0.0;
-                    coeffs = BiquadCoeffCalculator.QuoteActivity(parms, ReferenceSampleRate);
+                    coeffs = BiquadCoeffCalculator.CalcNotchCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 case BiquadMode.SecondOrderBandStop:
                     gain0 = 1.0;
                     centreGain = 0.0;
-                    coeffs = BiquadCoeffCalculator.InsertEmulator(parms, ReferenceSampleRate);
+                    coeffs = BiquadCoeffCalculator.CalcSecondOrderBandStopCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 case BiquadMode.SecondOrderBandPass:
@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                     // notch and band stop cases.
                     gain0 = 0.0;
                     centreGain = 1.0;
-                    coeffs = BiquadCoeffCalculator.UpdateStub(parms, ReferenceSampleRate);
+                    coeffs = BiquadCoeffCalculator.CalcSecondOrderBandPassCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 default:
@@ -171,11 +171,11 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
             switch (parms.BiquadMode)
             {
                 case BiquadMode.FirstOrderLpf:
-                    coeffs = BiquadCoeffCalculator.BatchBuildEmulator(parms, ReferenceSampleRate);
+                    coeffs = BiquadCoeffCalculator.CalcFirstOrderLpfCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 case BiquadMode.FirstOrderHpf:
-                    coeffs = BiquadCoeffCalculator.DisposeStream(parms, ReferenceSampleRate);
+                    coeffs = BiquadCoeffCalculator.CalcFirstOrderHpfCoeffs(parms, ReferenceSampleRate);
                     break;
 
                 default:
