@@ -1,5 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkUtils;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.OscControl
