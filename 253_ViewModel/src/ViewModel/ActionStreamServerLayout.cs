@@ -6,7 +6,7 @@ using System.Linq;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.MenuLists;
 

@@ -3,7 +3,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework;
 using PRIRORA.UIConfig;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.ViewModel.PathAssignmentMenu;

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using MiscAssignerArgs = PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.Severity;
 using PRIRORA.ViewModel;

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
 
 namespace ViewModel {

@@ -138,12 +138,12 @@ namespace ViewModel
                     // Maps a visible mute-group display number to its regular number. The indexer
                     // throws KeyNotFoundException if a visible number has no mapping.
                     Dictionary<int, int> bl =
-                            PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayToRegular(
+                            PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayToRegular(
                                     AssignerRegularity.MuteGroup);
 
                     foreach (
                             int bn in
-                                    PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(
+                                    PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(
                                             AssignerRegularity.MuteGroup))
                     {
                         int bo = bl[bn];

@@ -4,7 +4,7 @@ using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;

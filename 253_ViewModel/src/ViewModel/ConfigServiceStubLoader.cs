@@ -7,7 +7,7 @@ using PRIRORA.Severity;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.RalneRen;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 

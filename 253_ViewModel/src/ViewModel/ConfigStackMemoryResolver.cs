@@ -7,7 +7,7 @@ using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.Auxes;

@@ -5,7 +5,7 @@ using System.Globalization;
 
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIFramework;
 using PRIRORA.UIConfig;
 using PRIRORA.ViewModel;

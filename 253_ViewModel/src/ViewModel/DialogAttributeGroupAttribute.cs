@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.MenuLists;
 

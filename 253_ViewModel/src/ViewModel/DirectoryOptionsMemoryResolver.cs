@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.MenuLists;

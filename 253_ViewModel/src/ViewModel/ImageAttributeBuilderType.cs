@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
 using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFunctionMenuItem;
 using PRIRORA.ViewModel;
@@ -200,7 +200,7 @@ namespace ViewModel
         /// <summary>
         /// Returns the root node for the entire soft key menu structure
         /// </summary>
-        public PRIRORA.ViewModel.MenuLists.MenuListNode DeleteAssembly()
+        public PRIRORA.UIFramework.MenuListNode DeleteAssembly()
         {
             var node = SortCondition("Path Functions");
             // Rebuilt on every call, replacing the node that UpdatePathLabel writes into; the
@@ -291,7 +291,7 @@ namespace ViewModel
         /// <summary>
         /// Returns the node in the function menu corresponding to user-assignable soft key functions.
         /// </summary>
-        public PRIRORA.ViewModel.MenuLists.MenuListNode EnableMemory()
+        public PRIRORA.UIFramework.MenuListNode EnableMemory()
         {
             // Live-family consoles title this menu "Path Select"; the others reuse "Path
             // Functions".

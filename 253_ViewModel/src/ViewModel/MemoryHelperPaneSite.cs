@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.SoftKeys;
 using PRIRORA.UtilsLib;

@@ -9,7 +9,7 @@ namespace ViewModel
 
 	using PRIRORA.Assigner;
 	using PRIRORA.DisplayUtils;
-	using PRIRORA.RalneRen.PathNumberMapViewer;
+	using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 	using PRIRORA.UIConfig;
 	using PRIRORA.ViewModel.MenuLists;
 	using PRIRORA.UIFramework;

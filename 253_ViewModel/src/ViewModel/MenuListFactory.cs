@@ -8,11 +8,11 @@ namespace ViewModel
         /// <summary>
         /// One shared node instance, so callers may compare against it by reference.
         /// </summary>
-        public static readonly PRIRORA.ViewModel.MenuLists.MenuListNode None = new PRIRORA.ViewModel.MenuLists.MenuListNode( "None" );
+        public static readonly PRIRORA.UIFramework.MenuListNode None = new PRIRORA.UIFramework.MenuListNode( "None" );
 
-        public static PRIRORA.ViewModel.MenuLists.MenuListNode Create( string name )
+        public static PRIRORA.UIFramework.MenuListNode Create( string name )
         {
-            return new PRIRORA.ViewModel.MenuLists.MenuListNode(name);
+            return new PRIRORA.UIFramework.MenuListNode(name);
         }
     }
 }

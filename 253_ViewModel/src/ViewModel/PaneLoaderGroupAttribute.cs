@@ -1,7 +1,7 @@
 using Options;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.ViewModel;

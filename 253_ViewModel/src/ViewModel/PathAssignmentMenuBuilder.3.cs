@@ -10,7 +10,7 @@ using PRIRORA.UIConfig;
 using PRIRORA.UIFramework;
 using PRIRORA.UtilsLib;
 using PRIRORA.DisplayUtils;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.MenuLists;
 using PRIRORA.ViewModel.PathAssignmentMenu;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
 
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 using PRIRORA.UIFramework;
 

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel;

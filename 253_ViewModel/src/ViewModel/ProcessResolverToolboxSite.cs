@@ -41,7 +41,7 @@ namespace ViewModel
 		/// </summary>
 		static ProcessResolverToolboxSite()
 		{
-			var arrayOrList = !PRIRORA.Options.Options.HasDryPaths
+			var arrayOrList = !global::Options.Options.HasDryPaths
 				? new List<AssignerRegularity>
 				{
 					AssignerRegularity.RouteInputToNothingAssigner,
@@ -61,13 +61,13 @@ namespace ViewModel
 					AssignerRegularity.RouteFromAssignerToMasterDry
 				};
 
-			if (PRIRORA.Options.Options.HasMatrices) arrayOrList.Add(AssignerRegularity.RouteInputToMatrix);
-			if (PRIRORA.Options.Options.HasTalkbackPaths) arrayOrList.Add(AssignerRegularity.RouteLocalTalkbackToTalkback);
-			if (PRIRORA.Options.Options.HasSoloBussesAndChans) arrayOrList.Add(AssignerRegularity.RouteSolo);
+			if (global::Options.Options.HasMatrices) arrayOrList.Add(AssignerRegularity.RouteInputToMatrix);
+			if (global::Options.Options.HasTalkbackPaths) arrayOrList.Add(AssignerRegularity.RouteLocalTalkbackToTalkback);
+			if (global::Options.Options.HasSoloBussesAndChans) arrayOrList.Add(AssignerRegularity.RouteSolo);
 
-			if (PRIRORA.Options.Options.HasTrackBusPaths) arrayOrList.Add(AssignerRegularity.RouteInputToTrackBus);
+			if (global::Options.Options.HasTrackBusPaths) arrayOrList.Add(AssignerRegularity.RouteInputToTrackBus);
 
-			if (PRIRORA.Options.Options.HasMixMinusPaths) arrayOrList.Add(AssignerRegularity.RouteInputToMixMinus);
+			if (global::Options.Options.HasMixMinusPaths) arrayOrList.Add(AssignerRegularity.RouteInputToMixMinus);
 
 			// Added unconditionally and always last.
 			arrayOrList.Add(AssignerRegularity.RouteInputToHybridAssigner);
@@ -460,7 +460,7 @@ namespace ViewModel
 
 					// Dry routing variants only exist when the console has dry paths. This matches
 					// the option check in the static constructor.
-					if (PRIRORA.Options.Options.HasDryPaths)
+					if (global::Options.Options.HasDryPaths)
 					{
 						var after = ListCommand(AssignerRegularity.RouteFromAssignerToMasterDry,
 							"Dry Master Route In", currentKeywords, firstUserData, getFullText);
@@ -477,7 +477,7 @@ namespace ViewModel
 
 					if (current.HasSubMenu) soundSource3.AddChild(current);
 
-					if (PRIRORA.Options.Options.HasDryPaths)
+					if (global::Options.Options.HasDryPaths)
 					{
 						var after = ListCommand(AssignerRegularity.RouteFromAssignerToStemDry,
 							"Dry Stem Route In", currentKeywords, firstUserData, getFullText);
@@ -494,7 +494,7 @@ namespace ViewModel
 
 					if (current.HasSubMenu) soundSource3.AddChild(current);
 
-					if (PRIRORA.Options.Options.HasDryPaths)
+					if (global::Options.Options.HasDryPaths)
 					{
 						var after = ListCommand(AssignerRegularity.RouteFromAssignerToAuxDry, "Dry Aux Route In",
 							currentKeywords, firstUserData, getFullText);

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.UIConfig;
 using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.MenuLists;

@@ -181,7 +181,7 @@ namespace ViewModel
 
 
             var menuNode = ReferenceTypeServerLayout.QuoteReference(AssignerRegularityHelper.LongLabel(regularity));
-            var MapViewer = PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer;
+            var MapViewer = PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer;
 
             // Get pairs of (display, regular)
             var displayToRegular = MapViewer.GetDisplayToRegular(regularity);

@@ -10,7 +10,7 @@ namespace ViewModel
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.MiscAssignerArgs;
     using PRIRORA.Severity;
-    using PRIRORA.RalneRen.PathNumberMapViewer;
+    using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
     using PRIRORA.UIConfig;
     using PRIRORA.UIFramework;
     using PRIRORA.UtilsLib;

@@ -1,7 +1,7 @@
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIConfig;
 using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.MenuLists;

@@ -17,7 +17,7 @@ namespace PRIRORA.Tests.UIFramework
 
         private sealed class Section : ServerStateViewModel
         {
-            public Section(ViewModel child)
+            public Section(global::PRIRORA.UIFramework.ViewModel child)
             {
                 AddChildren(child);
             }

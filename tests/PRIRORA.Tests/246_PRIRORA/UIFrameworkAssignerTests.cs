@@ -37,7 +37,7 @@ namespace PRIRORA.Tests.UIFramework.Assigner
 
         private sealed class Container : ContainerViewModel
         {
-            public Container(params ViewModel[] children)
+            public Container(params global::PRIRORA.UIFramework.ViewModel[] children)
             {
                 AddChildren(children);
             }

@@ -360,7 +360,7 @@ namespace PRIRORA.ViewModel
             this.sourceNameValidity = e;
             // A valid prepare event does nothing more here. The name is only set later by a
             // display event, so a stale name stays cleared until a new one arrives.
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 this.sourceName = null;
                 this.RefreshSelection();
@@ -375,7 +375,7 @@ namespace PRIRORA.ViewModel
         private void OnSourceNameDisplayChanged(object sender, ValueEventArgs e)
         {
             // Check that the source name is valid.
-            if (this.sourceNameValidity.OutputValid != OutputValidity.Valid)
+            if (this.sourceNameValidity.OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -412,7 +412,7 @@ namespace PRIRORA.ViewModel
             // handler, and on anything other than Valid it drops the bus name so Selection becomes
             // empty.
             this.destinationNameValidity = e;
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 // Nullify the stored name.
                 this.destinationName = null;
@@ -430,7 +430,7 @@ namespace PRIRORA.ViewModel
         private void OnDestinationNameDisplayChanged(object sender, ValueEventArgs e)
         {
             // Check that the destination name was valid.
-            if (this.destinationNameValidity.OutputValid != OutputValidity.Valid)
+            if (this.destinationNameValidity.OutputValid != OutputValidity.OutputValid)
             {
                 return;
             }
@@ -465,7 +465,7 @@ namespace PRIRORA.ViewModel
             // Losing feed validity clears only the feed point. Selection can still show "source >
             // bus" while both names are valid.
             this.feedNameValidity = e;
-            if (e.OutputValid != OutputValidity.Valid)
+            if (e.OutputValid != OutputValidity.OutputValid)
             {
                 this.feedPointValue = null;
 
@@ -484,7 +484,7 @@ namespace PRIRORA.ViewModel
             // Any payload that is not a BusEffectiveFeedValueEventArgs becomes null here. That
             // drops the feed point from the Selection string instead of keeping a stale one, and
             // nothing is logged, unlike the two name handlers.
-            if (this.feedNameValidity.OutputValid == OutputValidity.Valid)
+            if (this.feedNameValidity.OutputValid == OutputValidity.OutputValid)
             {
                 this.feedPointValue = e as BusEffectiveFeedValueEventArgs;
 

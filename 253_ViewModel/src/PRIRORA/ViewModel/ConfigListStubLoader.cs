@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.ViewModel.MenuLists;
 
 namespace PRIRORA.ViewModel

@@ -5,7 +5,7 @@ using System.Windows;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;

@@ -5,9 +5,9 @@ using System.Globalization;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.MiscAssignerArgs;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.ViewModel.MenuLists;
 
 namespace PRIRORA.ViewModel

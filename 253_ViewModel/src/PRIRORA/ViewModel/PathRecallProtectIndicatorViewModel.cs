@@ -196,7 +196,7 @@ namespace PRIRORA.ViewModel
         {
             bool resolution;
             return recallProtectFilter != null &&
-                OutputValid == OutputValidity.Valid &&
+                OutputValid == OutputValidity.OutputValid &&
                 recallProtectFilter.TryGetValue(section, out resolution) && resolution;
         }
     }

@@ -22,6 +22,12 @@ namespace PRIRORA.UIFramework.Assigner
 
         public ICommand ActualOnCommand { get; private set; }
 
+        /// <summary>Sends a press to the function, as the press command does (253's channel details and strips call it).</summary>
+        public void SendPress()
+        {
+            SendSwitchEvent(SwitchValueEventArgs.Press);
+        }
+
         /// <summary>
         /// Switches the function off (the clear of a lit clip flag).
         /// </summary>

@@ -5,7 +5,7 @@ namespace PRIRORA.UIFramework.Assigner
     /// real value shown with it. The value's control is named after the parameter, the switch's
     /// "Select" and the parameter's name.
     /// </summary>
-    public class SelectableRealAssignerControlData : ContainerViewModel, ISelectableRealValue
+    public class SelectableRealAssignerControlData : ContainerViewModel, ISelectableRealValue, IBuildsAssignerControl
     {
         public SelectableRealAssignerControlData(bool mapOnApplied = true, RealAssignerControlViewModel secondaryRealValueViewModel = null)
         {
@@ -36,6 +36,22 @@ namespace PRIRORA.UIFramework.Assigner
             bool valueBuilt = RealValueViewModel.ConfigureAndLoadAssignerControl(assignerScope, parameterName);
             bool selectBuilt = SelectViewModel.ConfigureAndLoadAssignerControl(assignerScope, "Select" + parameterName);
             return valueBuilt && selectBuilt;
+        }
+
+        /// <summary>
+        /// As a builder in a scope's control list (the effects panels): the value and its switch,
+        /// named as ConfigureAndLoadAssignerControls names them.
+        /// </summary>
+        public bool BuildAssignerControl(AssignerScope assignerScope, string controlName)
+        {
+            return ConfigureAndLoadAssignerControls(assignerScope, controlName);
+        }
+
+        public bool DestroyAssignerControl()
+        {
+            bool valueDestroyed = RealValueViewModel.DestroyAssignerControl();
+            bool selectDestroyed = SelectViewModel.DestroyAssignerControl();
+            return valueDestroyed && selectDestroyed;
         }
     }
 }

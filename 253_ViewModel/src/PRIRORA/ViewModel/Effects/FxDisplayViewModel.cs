@@ -88,7 +88,7 @@ namespace PRIRORA.ViewModel.Effects
                 RackEffect rackAndBlocks = value;
                 // A real effect with zero blocks is logged and sent as one block, so the slot
                 // never receives an effect with no blocks.
-                if (rackAndBlocks.RackType != EffectsRackType.NoEffect && rackAndBlocks.NumBlocks == 0)
+                if (rackAndBlocks.RackType != EffectsRackType.NoType && rackAndBlocks.NumBlocks == 0)
                 {
                     TraceSource.TraceEvent(TraceEventType.Error, 0, "FxDisplayViewModel: request to set type {0} with 0 blocks", rackAndBlocks.RackType);
                     rackAndBlocks.NumBlocks = 1;
@@ -174,7 +174,7 @@ namespace PRIRORA.ViewModel.Effects
         {
             // When output is not valid the display resets to an empty slot. Regularity, slave
             // labels and DSP usage keep their last values.
-            if (this.OutputValid != OutputValidity.Valid)
+            if (this.OutputValid != OutputValidity.OutputValid)
             {
                 this.ReportChangedRackType(new RackEffect());
                 this.FxDisplayText = m_FxEmpty;
@@ -189,7 +189,7 @@ namespace PRIRORA.ViewModel.Effects
             if (rackEffectContentValueEventArgs != null)
             {
                 // NoEffect shows as an empty string instead of its display name.
-                var fxDisplayText = rackEffectContentValueEventArgs.EffectsRackType == EffectsRackType.NoEffect
+                var fxDisplayText = rackEffectContentValueEventArgs.EffectsRackType == EffectsRackType.NoType
                                         ? string.Empty : rackEffectContentValueEventArgs.EffectsRackType.FullDisplayName();
                 var rackType = new RackEffect
                                    {
@@ -202,7 +202,7 @@ namespace PRIRORA.ViewModel.Effects
 
                 // Content that arrives while output is not valid is discarded, so HandlePrepare's
                 // reset stays in place.
-                if (this.OutputValid == OutputValidity.Valid)
+                if (this.OutputValid == OutputValidity.OutputValid)
                 {
                     // Type and text are set before the slave list, so RackSlavesAndLabelsChanged
                     // listeners see the new type.

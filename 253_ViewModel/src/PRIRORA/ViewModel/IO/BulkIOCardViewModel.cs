@@ -159,7 +159,7 @@ namespace PRIRORA.ViewModel.IO
 		{
 			var cardNameAssigner = Name;
 
-			return (cardNameAssigner != null) && (cardNameAssigner.OutputValid == OutputValidity.Valid)
+			return (cardNameAssigner != null) && (cardNameAssigner.OutputValid == OutputValidity.OutputValid)
 				? cardNameAssigner.Value
 				: null;
 		}

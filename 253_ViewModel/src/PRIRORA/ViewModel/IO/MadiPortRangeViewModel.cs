@@ -179,7 +179,7 @@ namespace PRIRORA.ViewModel.IO
             LabelDisplayViewModel label = Name;
 
             // An invalid or missing label gives null, so it is left out of the display name.
-            if (label?.OutputValid != OutputValidity.Valid)
+            if (label?.OutputValid != OutputValidity.OutputValid)
                 return null;
 
             return label.Value;

@@ -1,3 +1,4 @@
+using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.AssignerLib;

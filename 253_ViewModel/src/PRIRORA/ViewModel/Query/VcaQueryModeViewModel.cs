@@ -58,7 +58,7 @@ namespace PRIRORA.ViewModel.Query
 
         ///<summary>Updates <see cref="OutputIsValid"/> from the last recorded output validity</summary>
         void UpdateOutputIsValid() =>
-            OutputIsValid = m_outputValidity == OutputValidity.Valid;
+            OutputIsValid = m_outputValidity == OutputValidity.OutputValid;
 
         ///<summary>Sends the requested switch state to the control.</summary>
         ///<param name="value">True to switch on, false to switch off</param>

@@ -2,7 +2,7 @@ namespace PRIRORA.ViewModel.Routing
 {
 	using System;
 	using PRIRORA.NetworkTypes;
-	using PRIRORA.RalneRen.PathNumberMapViewer;
+	using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 	using PRIRORA.UIFramework;
 
 	/// <summary>

@@ -79,7 +79,7 @@ namespace PRIRORA.ViewModel.SwitchFollowing
         {
             // Output counts as valid only when the last announcement said Valid and the press and
             // follow names differ.
-            OutputIsValid = _lastOutputValidity == OutputValidity.Valid && PressAndFollowCombinationIsValid;
+            OutputIsValid = _lastOutputValidity == OutputValidity.OutputValid && PressAndFollowCombinationIsValid;
         }
 
         private void SetState(bool state)

@@ -1,3 +1,4 @@
+using PRIRORA.UtilsLib;
 using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;

@@ -83,8 +83,8 @@ namespace PRIRORA.ViewModel.Effects.AutoMix
         {
             switch (effectType)
             {
-                case EffectsRackType.AutoMixerSACEightBand: return 8;
-                case EffectsRackType.AutoMixerSACTwelveBand: return 12;
+                case EffectsRackType.AutoGain8: return 8;
+                case EffectsRackType.AutoGain12: return 12;
                 default: return 4;
             }
         }

@@ -7,7 +7,7 @@ namespace PRIRORA.ViewModel.Effects.AutoMix
     /// </summary>
     public class EightBandAutoMixViewModel : AutoMixViewModel
     {
-        public EightBandAutoMixViewModel() : base(EffectsRackType.AutoMixerSACEightBand)
+        public EightBandAutoMixViewModel() : base(EffectsRackType.AutoGain8)
         {
         }
     }

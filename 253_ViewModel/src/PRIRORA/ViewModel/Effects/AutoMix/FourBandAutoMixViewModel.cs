@@ -7,7 +7,7 @@ namespace PRIRORA.ViewModel.Effects.AutoMix
     /// </summary>
     public class FourBandAutoMixViewModel : AutoMixViewModel
     {
-        public FourBandAutoMixViewModel() : base(EffectsRackType.AutoMixerSACFourBand)
+        public FourBandAutoMixViewModel() : base(EffectsRackType.AutoGain4)
         {
         }
     }

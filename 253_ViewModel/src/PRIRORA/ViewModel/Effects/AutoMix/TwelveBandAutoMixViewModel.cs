@@ -11,7 +11,7 @@ namespace PRIRORA.ViewModel.Effects.AutoMix
         /// </summary>
         public const int BandGroupSize = 8;
 
-        public TwelveBandAutoMixViewModel() : base(EffectsRackType.AutoMixerSACTwelveBand)
+        public TwelveBandAutoMixViewModel() : base(EffectsRackType.AutoGain12)
         {
         }
 

@@ -28,7 +28,7 @@ namespace PRIRORA.ViewModel.Effects.Dynamics
         }
 
         // EffectsRack type is used in the naming of OSC addresses for this effect.
-        public EffectsRackType EffectType { get { return EffectsRackType.DCStereo; } }
+        public EffectsRackType EffectType { get { return EffectsRackType.ListenMicComp; } }
 
         #region Front End UI Data
         /// <summary>

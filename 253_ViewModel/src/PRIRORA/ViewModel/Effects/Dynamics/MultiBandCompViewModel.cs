@@ -16,7 +16,7 @@ namespace PRIRORA.ViewModel.Effects.Dynamics
 
         public EffectsRackType EffectType
         {
-            get { return EffectsRackType.MultibandComp; }
+            get { return EffectsRackType.MultiBandComp; }
         }
         /// <summary>
         /// The setter raises change notification on every assignment, even when the value is the

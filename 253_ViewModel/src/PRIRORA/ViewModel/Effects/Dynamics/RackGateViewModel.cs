@@ -15,7 +15,7 @@ namespace PRIRORA.ViewModel.Effects.Dynamics
         /// </summary>
         public EffectsRackType EffectType
         {
-            get { return EffectsRackType.Gate; }
+            get { return EffectsRackType.RackGate; }
         }
 
         public LedSwitchAssignerControlViewModel RmsMode { get; private set; }

@@ -26,7 +26,7 @@ namespace PRIRORA.ViewModel.Effects.Modulation
         {
             get
             {
-                return EffectsRackType.FlangerBandSplit;
+                return EffectsRackType.FlangerBandsplit;
             }
         }
 

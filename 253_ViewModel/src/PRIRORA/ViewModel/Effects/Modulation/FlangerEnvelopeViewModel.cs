@@ -25,7 +25,7 @@ namespace PRIRORA.ViewModel.Effects.Modulation
         /// <summary>
         /// Fixed to Flanger; the panning variant reports Flanger2 instead.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.Flanger;
+        public EffectsRackType EffectType => EffectsRackType.FlangerEnvelope;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
 

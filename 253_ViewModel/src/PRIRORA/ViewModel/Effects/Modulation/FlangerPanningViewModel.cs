@@ -27,7 +27,7 @@ namespace PRIRORA.ViewModel.Effects.Modulation
         /// Reports Flanger2, which tells this layout apart from the envelope flanger that uses
         /// Flanger.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.Flanger2;
+        public EffectsRackType EffectType => EffectsRackType.FlangerPanning;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
 

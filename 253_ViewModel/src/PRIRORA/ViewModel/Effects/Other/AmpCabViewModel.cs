@@ -28,7 +28,7 @@ namespace PRIRORA.ViewModel.Effects.Other
         /// <summary>
         /// Reports GuitarAmp as the rack type.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.GuitarAmp;
+        public EffectsRackType EffectType => EffectsRackType.AmpCab;
 
         public SelectableRealAssignerControlData PreGain { get; private set; }
 

@@ -24,7 +24,7 @@ namespace PRIRORA.ViewModel.Effects.Other
                 InputMeter = new MeterViewModel());
         }
 
-        public EffectsRackType EffectType => EffectsRackType.Vhd;
+        public EffectsRackType EffectType => EffectsRackType.VHD;
 
         public SelectableRealAssignerControlData Input { get; private set; }
         public LedSwitchAssignerControlViewModel Clip { get; private set; }

@@ -32,7 +32,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
         /// <summary>
         ///     The type of effects rack this is.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.StereoMonitor;
+        public EffectsRackType EffectType => EffectsRackType.StereoMonitoring;
 
         /// <summary>
         ///     Represents the input invert left and right in a boolean domain for UI control configuration.

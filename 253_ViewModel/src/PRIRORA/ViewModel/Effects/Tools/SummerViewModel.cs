@@ -24,7 +24,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
         /// <summary>
         ///     The type of effects rack this is.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.Tools_Summer;
+        public EffectsRackType EffectType => EffectsRackType.Summer;
 
         /// <summary>
         ///     Enable solo for this device.

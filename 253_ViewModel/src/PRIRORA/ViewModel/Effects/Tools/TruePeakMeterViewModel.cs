@@ -146,7 +146,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
         /// <summary>
         ///     The type of effects rack this is.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.Tools_TruePeakMeter;
+        public EffectsRackType EffectType => EffectsRackType.TruePeakMeter;
 
         /// <summary>
         /// The image file name to use for the banner.
@@ -251,7 +251,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
         {
             // Counts signal meters whose output is Valid, from 0 to NumMeters; for example, two
             // valid meters on a stereo source give 2.
-            NumActiveMeterBars = meterViewModels.Count(viewModel => viewModel.OutputValid == OutputValidity.Valid);
+            NumActiveMeterBars = meterViewModels.Count(viewModel => viewModel.OutputValid == OutputValidity.OutputValid);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace PRIRORA.ViewModel.Effects.Delay.TapeEchoDelay
         /// <summary>
         /// This fixes the rack type the model represents and does not depend on the loaded scope.
         /// </summary>
-        public EffectsRackType EffectType { get { return EffectsRackType.TapeEchoDelay; } }
+        public EffectsRackType EffectType { get { return EffectsRackType.TapeEcho; } }
 
         public BPMViewModel BPM { get; private set; }
 
