@@ -40,7 +40,7 @@ namespace PRIRORA.ViewModel.Effects.Tools
                             });
         }
 
-        public EffectsRackType EffectType { get { return EffectsRackType.FunctionGenerator; } }
+        public EffectsRackType EffectType { get { return EffectsRackType.FuncGen; } }
 
         public LedSwitchAssignerControlViewModel OneKTone { get { return oneKTone; } private set { oneKTone = value; } }
         public LedSwitchAssignerControlViewModel Oscillator { get { return oscillator; } private set { oscillator = value; } }
