@@ -46,7 +46,7 @@ namespace PatchRouting
                 Console.WriteLine("Importing from default file path");
                 // The default is Patching.csv under the config file directory, for example
                 // ConfigFileDir "C:\cfg" gives "C:\cfg\Patching.csv".
-                filePath = PRIRORA.TalbeVik.SystemFilePaths.ConfigFileDir + @"\Patching.csv";
+                filePath = PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir + @"\Patching.csv";
             }
             new PatchRoutingImporter().ConnectEmulator(filePath);
         }

@@ -9,6 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.PatchRouting;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {

@@ -8,6 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.SolraLor;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
+using PRIRORA.NetworkTypes;
 
 namespace PatchRouting
     {
@@ -45,7 +46,7 @@ namespace PatchRouting
         /// Searched in this order, so a device with Dante inputs on both sub-hosts takes DanteIn as
         /// its default sub-host.
         /// </summary>
-        private readonly SubHostId[] supportedSubHosts = { SubHostId.DanteIn, SubHostId.DanteOut };
+        private readonly SubHostId[] supportedSubHosts = { SubHostId.Audio, SubHostId.Audio };
 
         /// <summary>
         /// Matched exactly against the classification name; a device whose classification is in
@@ -99,9 +100,9 @@ namespace PatchRouting
         /// </summary>
         /// <param name="host">Host of the device driver.</param>
         /// <returns>Device drivers on the host.</returns>
-        private IEnumerable<DanteDeviceDriver> FindDriversByHost(UInt16 host)
+        private IEnumerable<DanteDeviceDriver> FindDriversByHost(HostID host)
             {
-            return DeviceDriverLookup.Instance.AllDevices.Where(driver => driver.NetHost.Address.Host == host);
+            return DeviceDriverLookup.Instance.AllDevices.Where(driver => driver.NetHost.Address.HostID == host);
             }
         #endregion Find Device Driver by host
 
@@ -170,7 +171,7 @@ namespace PatchRouting
 
             // Only the host part of the address is matched, and the first driver on that host
             // wins.
-            DanteDeviceDriver driver = FindDriversByHost(srcAddress.Host).FirstOrDefault();
+            DanteDeviceDriver driver = FindDriversByHost(srcAddress.HostID).FirstOrDefault();
             if (driver == null)
                 {
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "No Device Driver found (Address: \"{0}\")", srcAddress);

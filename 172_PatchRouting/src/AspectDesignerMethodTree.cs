@@ -196,7 +196,7 @@ namespace PatchRouting
 
         private void CreateDataDir()
         {
-            PRIRORA.TalbeVik.SystemFilePaths.CheckCreateDataDir(PRIRORA.TempestUtils.SystemFilePaths.PatchingImportExportDir, null, null, null);
+            PRIRORA.UtilsLib.SystemFilePaths.CheckCreateDataDir(PRIRORA.TempestUtils.SystemFilePaths.PatchingImportExportDir, null, null, null);
         }
 
         private string EnsureCsvExtension(string path)

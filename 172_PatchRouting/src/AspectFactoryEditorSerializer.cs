@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes.PatchRoutingArgs;
 using PRIRORA.PatchRouting;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting {
     /// <summary>

@@ -11,6 +11,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.StatusBarLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PatchRouting
 {

@@ -10,6 +10,7 @@ using PRIRORA.ConsoleIO;
 using PRIRORA.NetworkTypes;
 
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {
@@ -30,11 +31,11 @@ namespace PatchRouting
         /// </summary>
         public static IEnumerable<Domain> SortVector()
         {
-            return NetManager.Instance.Domains.GetSubDomains(reasonCount, RoutingAssignerArgs.IoStyle.All, Signals.Both)
-                .Concat(NetManager.Instance.Domains.GetSubDomains(syncObjectLength, RoutingAssignerArgs.IoStyle.All, Signals.Both))
+            return NetManager.Instance.Domains.GetSubDomains(reasonCount, RoutingAssignerArgs.IoStyle.Any, Signals.None)
+                .Concat(NetManager.Instance.Domains.GetSubDomains(syncObjectLength, RoutingAssignerArgs.IoStyle.Any, Signals.None))
                 .Select(domain => ((Slot)domain).SubDomains.FirstOrDefault(subDomain => subDomain.Address.IsDestination))
                 .WhereNotNull()
-                .Where(domain => ((Io)domain).Address.IoIndexZeroBased == 1)
+                .Where(domain => ((Io)domain).Address.IO == 1)
                 .SelectMany(domain => ((Io)domain)?.SubDomains)
                 .WhereNotNull();
         }

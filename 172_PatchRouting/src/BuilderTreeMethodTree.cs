@@ -1,5 +1,5 @@
 using PRIRORA.TalbeVik.Platform.FileSystem;
-using UtilsLib;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

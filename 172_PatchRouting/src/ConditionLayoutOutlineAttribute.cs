@@ -25,7 +25,7 @@ namespace PatchRouting
 		/// Failures are ignored and existing routes are never replaced, so each clashing
 		/// destination must be unmade first in ShowNetwork.
 		/// </summary>
-		private static readonly RoutingBehaviour RouteBehaviour = new RoutingBehaviour(FailurePolicy.Ignore, ReplaceMode.None, false);
+		private static readonly RoutingBehaviour RouteBehaviour = new RoutingBehaviour(FailurePolicy.PersistData, ReplaceMode.None, false);
 
 		/// <summary>
 		/// Create a routes to the destinations that already have source routes.

@@ -3,6 +3,7 @@ using System;
 using PRIRORA.TalbeVik;
 using PRIRORA.CmdInterp;
 using PRIRORA.PatchRouting;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

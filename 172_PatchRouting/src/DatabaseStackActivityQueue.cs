@@ -6,6 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {

@@ -9,6 +9,7 @@ using PRIRORA.PatchRouting;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {
@@ -105,16 +106,16 @@ namespace PatchRouting
 
             // The address counts as dual port only when its sub-host equals the one mapped from
             // InputA.
-            var isDualPort = SubHostIdAssignerRegularityExtensions.ToSubHostId(AssignerRegularity.InputA, out var routingSubHostId) && routingSubHostId.Equals(subHostId);
+            var isDualPort = SubHostIdAssignerRegularityExtensions.ToSubHostId(AssignerRegularity.PerDryChan, out var routingSubHostId) && routingSubHostId.Equals(subHostId);
 
             // Channel coming from dual Port (inputA)
-            var channel = PathNumMapViewer.TheViewer.GetDisplayNumber(isDualPort ? AssignerRegularity.InputA : AssignerRegularity.InputB, address.Slot);
+            var channel = PathNumMapViewer.TheViewer.GetDisplayNumber(isDualPort ? AssignerRegularity.PerDryChan : AssignerRegularity.PerChan, address.Slot);
             
             var destChannelNumber = FormatChannelNumber(channel, isDualPort);
             // The leg column stays empty for IOs with one sub-domain or none, so single-leg
             // channels export no leg.
             var destChannelLeg = io?.SubDomains == null || io.SubDomains.Count() <= 1 ? string.Empty : address.Component.ToString();
-            var destChannelName = GetChannelName(io, subHost, channel, isDualPort ? AssignerRegularity.InputA : AssignerRegularity.InputB);
+            var destChannelName = GetChannelName(io, subHost, channel, isDualPort ? AssignerRegularity.PerDryChan : AssignerRegularity.PerChan);
 
             return new DriveStackDriveConverter(destChannelNumber, destChannelLeg, destChannelName);
         }
@@ -146,7 +147,7 @@ namespace PatchRouting
             }
 
             // Convert channel to slot
-            var channelSlot = PathNumMapViewer.TheViewer.GetRegular(dual ? AssignerRegularity.InputA : AssignerRegularity.InputB, channel);
+            var channelSlot = PathNumMapViewer.TheViewer.GetRegular(dual ? AssignerRegularity.PerDryChan : AssignerRegularity.PerChan, channel);
 
             // Find Slot by channel
             var slot = subHost.SubDomains.FirstOrDefault((i) => i.Address.Slot == channelSlot) as Slot;

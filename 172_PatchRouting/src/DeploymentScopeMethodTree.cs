@@ -3,6 +3,7 @@ using PatchRouting;
 using System;
 using System.Linq;
 using PRIRORA.TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

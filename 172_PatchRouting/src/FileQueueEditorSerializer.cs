@@ -9,6 +9,7 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
 using PRIRORA.StatusBarLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 /// <summary>
 /// Translates between stored patch entries and live routes: one destination translator plus a list

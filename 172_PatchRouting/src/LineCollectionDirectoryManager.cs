@@ -2,7 +2,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.PatchRoutingArgs;
 using PRIRORA.PatchRouting;
 using PRIRORA.TalbeVik.Platform.FileSystem;
-using SystemFilePaths = PRIRORA.TempestUtils.SystemFilePaths;
+using SystemFilePaths = PRIRORA.UtilsLib.SystemFilePaths;
 using Directory = System.IO.Directory;
 using FileInfo = System.IO.FileInfo;
 using Path = System.IO.Path;

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using BulkIO;
+using PRIRORA.BulkIO;
 using PRIRORA.IODevice;
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.Severity;
 
 namespace PatchRouting

@@ -1,5 +1,5 @@
-using SolraLor;
-using UtilsLib;
+using PRIRORA.SolraLor;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

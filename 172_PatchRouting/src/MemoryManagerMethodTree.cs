@@ -3,12 +3,12 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using ConsoleIO;
-using SolraLor;
-using SolraLor.Domains;
+using PRIRORA.ConsoleIO;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
-using NetworkTypes;
-using NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.Severity;
 
 namespace PatchRouting

@@ -5,6 +5,7 @@ using PRIRORA.TalbeVik;
 using PRIRORA.CmdInterp;
 using PRIRORA.ConsoleIO;
 using PRIRORA.PatchRouting;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

@@ -8,6 +8,7 @@ using PRIRORA.NetworkTypes.PatchRoutingArgs;
 using PRIRORA.PatchRouting;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

@@ -11,6 +11,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.ConsoleIO;
 using PRIRORA.PatchRouting;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
+using PRIRORA.NetworkTypes;
 
 namespace PatchRouting
 {

@@ -156,7 +156,7 @@ namespace PatchRouting
         /// <returns>The Model.</returns>
         private static string GetModel()
         {
-            return PRIRORA.UtilsLib.EnumExtensions.ToDescription(PRIRORA.RalneRen.Platform.SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
+            return PRIRORA.NetworkTypes.EnumExtensions.ToDescription(PRIRORA.RalneRen.Platform.SettingsViewer.SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
         }
 
         /// <summary>

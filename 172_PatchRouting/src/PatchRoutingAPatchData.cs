@@ -10,6 +10,7 @@ namespace PatchRouting {
   using PRIRORA.TalbeVik;
   using PRIRORA.UtilsLib;
   using SettingsViewer = PRIRORA.RalneRen.Platform.SettingsViewer.SystemCapabilitiesViewer;
+  using PRIRORA.NetworkTypes;
 
   /// <summary>
   /// Provides the header section of the patch data files.

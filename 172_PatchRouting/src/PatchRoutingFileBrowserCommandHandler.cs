@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes.PatchRoutingArgs;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.PatchRouting;
 using System.Collections.Generic;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

@@ -29,7 +29,7 @@ namespace PatchRouting
         /// Failures on one route do not stop the others, and new routes replace any existing
         /// routes.
         /// </summary>
-        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.Continue,
+        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.PersistData,
                                                                                 ReplaceMode.ReplaceExisting, true);
         #endregion
 

@@ -21,7 +21,7 @@ namespace PatchRouting
         /// <summary>
         /// Failures are ignored and existing routing is always replaced when routes are made.
         /// </summary>
-        private static readonly RoutingBehaviour RouteBehaviour = new RoutingBehaviour(FailurePolicy.IgnoreFailure, ReplaceMode.AlwaysReplaceRouting, false);
+        private static readonly RoutingBehaviour RouteBehaviour = new RoutingBehaviour(FailurePolicy.PersistData, ReplaceMode.AlwaysReplaceRouting, false);
 
         public void ApplyRoutes(List<RouteSpecification> routes)
         {

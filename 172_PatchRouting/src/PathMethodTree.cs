@@ -2,6 +2,7 @@ using PRIRORA.CmdInterp;
 using PatchRouting;
 using System;
 using PRIRORA.TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {

@@ -14,7 +14,7 @@ namespace PatchRouting
     {
         private const string Local = "Local";
 
-        private readonly SubHostID[] _subHosts = { SubHostID.EthernetA, SubHostID.EthernetB };
+        private readonly SubHostID[] _subHosts = { SubHostID.Dante, SubHostID.Blacklight };
 
         private static readonly SeverityTraceSource Logger = new SeverityTraceSource("ConsoleChannelSourceTranslator");
 

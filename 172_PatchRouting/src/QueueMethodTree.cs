@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using SolraLor;
+using PRIRORA.SolraLor;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 
@@ -20,7 +20,7 @@ namespace PatchRouting
         /// Be assertive, but abort instead of overwriting existing clashing routes.
         /// </summary>
         private static readonly RoutingBehaviour AbortOnClashBehaviour =
-            new RoutingBehaviour(FailurePolicy.AbortOnAnyFailure, alterAffectedRoutes: false, force: false);
+            new RoutingBehaviour(FailurePolicy.Abort, alterAffectedRoutes: false, force: false);
 
         /// <summary>
         ///     Updates the <see cref="RoutingEngine.Router" /> to connect/disconnect routes according to patch

@@ -3,6 +3,7 @@ using System;
 using PRIRORA.CmdInterp;
 using PRIRORA.PatchRouting;
 using PRIRORA.TalbeVik;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
     {

@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PatchRouting
 {

@@ -4,6 +4,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
 using EventArgs = System.EventArgs;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 namespace PatchRouting
 {
     /// <summary>

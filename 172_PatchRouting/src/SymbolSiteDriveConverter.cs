@@ -7,6 +7,7 @@ using PRIRORA.NetworkTypes.PatchRoutingArgs;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.TempestUtils;
 using PRIRORA.PatchRouting;
+using PRIRORA.UtilsLib;
 
 namespace PatchRouting
 {
@@ -23,8 +24,8 @@ namespace PatchRouting
             UserTopLevelDir = SystemFilePaths.PatchingImportExportDir;
             // User and system roots point to the same directory.
             SystemTopLevelDir = UserTopLevelDir;
-            ChangeDisk(BrowserPaneType.Left, FileSystemFuncs.DiskMgr.UserDataDriveName);
-            ChangeDisk(BrowserPaneType.Right, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
 
             // Configure the rest of the GUI loadables
             m_guiData = new PatchRoutingFileNavigatorAssignerArgs
@@ -52,7 +53,7 @@ namespace PatchRouting
             {
                 switch (patchRoutingEvArgs.PatchRoutingCmd)
                 {
-                    case PatchRoutingCommand.Import:
+                    case PatchRoutingCommand.Load:
                         // The file name from the display is joined to the left pane's current
                         // directory, so imports always come from that pane.
                         string itemPath = $"{m_leftBrowseDirInfo.CurPos.FullName}\\{patchRoutingEvArgs.PathArgument}";
@@ -63,13 +64,13 @@ namespace PatchRouting
                         m_currentPatchName = GetUiPath(itemPath);
                         break;
 
-                    case PatchRoutingCommand.Export:
+                    case PatchRoutingCommand.Save:
                         // Export uses the argument as given, with only the .csv extension added,
                         // not joined to the browser directory.
                         new PatchRoutingExporter().DisposeGroup(AppendCsvExtension(patchRoutingEvArgs.PathArgument));
                         break;
 
-                    case PatchRoutingCommand.ExportAndImport:
+                    case PatchRoutingCommand.SaveAs:
                         // Unlike Export, this path is rooted in the left pane's directory and then
                         // becomes the current patch.
                         string patchName = AppendCsvExtension($"{m_leftBrowseDirInfo.CurPos.FullName}\\{patchRoutingEvArgs.PathArgument}");
@@ -78,7 +79,7 @@ namespace PatchRouting
                         m_currentPatchName = GetUiPath(patchName);
                         break;
 
-                    case PatchRoutingCommand.LoadEmulatorInfo:
+                    case PatchRoutingCommand.SetNotes:
                         break;
                 }
                 // Runs for every patch command, including LoadEmulatorInfo, which otherwise does

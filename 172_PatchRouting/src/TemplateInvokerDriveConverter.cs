@@ -23,7 +23,7 @@ namespace PatchRouting
         /// Failed routes are ignored and new routes are added without replacing others; existing
         /// clashes are removed by hand beforehand.
         /// </summary>
-        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.Ignore, ReplaceMode.AddNew, true);
+        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.PersistData, ReplaceMode.None, true);
 
         #region Make routes
 

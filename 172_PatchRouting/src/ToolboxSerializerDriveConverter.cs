@@ -23,9 +23,9 @@ namespace PatchRouting
         /// Constructs a patch routing assigner function.
         /// </summary>
         public ToolboxSerializerDriveConverter(string name, AssignerRegularity regularity, int channel, 
-            int subChannel, ValueEventArgs initialValue = null, InputValidity inputValidity = InputValidity.Basic, OutputValidity outputValidity = OutputValidity.Basic,
-            DisplayUnits displayUnits = DisplayUnits.Display1, LedColourType ledColour = LedColourType.White, bool enabled = true)
-            : base(name, regularity, channel, subChannel, DisplayAs.FileBrowserDisplay, initialValue, 
+            int subChannel, ValueEventArgs initialValue = null, InputValidity inputValidity = DefaultInputValidity, OutputValidity outputValidity = DefaultOutputValidity,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown, LedColourType ledColour = LedColourType.White, bool enabled = true)
+            : base(name, regularity, channel, subChannel, DisplayAs.DisplayAsRoutingConfig, initialValue, 
                 inputValidity, outputValidity, displayUnits, ledColour, enabled)
         {
             // The browser gets this function as its display handler, so its output goes back
@@ -69,10 +69,10 @@ namespace PatchRouting
             // Listens for showfile command details on the staging regularity, so the browser can
             // react to showfile commands.
             AutoEventAssignerControl commandAssignersStatusListener =
-                new AutoEventAssignerControl("PatchRoutingShowfileCommandStatusListener", AssignerRegularity.CursorMode);
+                new AutoEventAssignerControl("PatchRoutingShowfileCommandStatusListener", AssignerRegularity.PerConsole);
             commandAssignersStatusListener.DisplayChanged += OnShowfileCommandChanged;
             Assigner.TheAssigner.AssignByName(commandAssignersStatusListener, "ShowfileCommandDetails",
-                AssignerRegularity.ChannelAssignStaging);
+                AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace PatchRouting
         private void OnShowfileCommandChanged(object sender, EventArgs e)
         {
             if (e is CommandDetailsValueEventArgs commandArgs
-             && commandArgs.CmdType == CommandType.Delete)
+             && commandArgs.CmdType == CommandType.Clear)
             {
                 browser.DisposeStore();
             }

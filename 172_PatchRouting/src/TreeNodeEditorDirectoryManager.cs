@@ -4,6 +4,7 @@ namespace PatchRouting {
   using PRIRORA.AssignerLib;
   using PRIRORA.NetworkTypes;
   using PRIRORA.TalbeVik.Platform.FileSystem;
+  using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
   /// <summary>
   /// Implements an onscreen file browser.

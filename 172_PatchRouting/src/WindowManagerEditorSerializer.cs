@@ -15,7 +15,7 @@ namespace PatchRouting
     class WindowManagerEditorSerializer
     {
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("PatchRoutingRouter", SourceLevels.Warning);
-        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.IgnoreRoute, ReplaceMode.RemoveExisting, false);
+        private static readonly RoutingBehaviour routingBehaviour = new RoutingBehaviour(FailurePolicy.PersistData, ReplaceMode.RemoveExisting, false);
 
         /// <summary>
         /// Per destination: a fully masked source only removes the existing route, and a route

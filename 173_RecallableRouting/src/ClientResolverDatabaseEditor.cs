@@ -2,13 +2,12 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using PRIRORA.ConsoleIO;
-using PRIRORA.ConsoleIO.Domains;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RecallableRouting;
 using PRIRORA.Severity;
-using PRIRORA.RalneRen.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 namespace RecallableRouting
 {

@@ -1,6 +1,6 @@
 namespace RecallableRouting
 {
-    using PRIRORA.RalneRen.SettingsViewer;
+    using PRIRORA.RalneRen.Platform.SettingsViewer;
     using PRIRORA.UtilsLib;
 
     using System;

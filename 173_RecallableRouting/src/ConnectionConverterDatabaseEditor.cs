@@ -1,6 +1,5 @@
 using System.Linq;
 using PRIRORA.ConsoleIO;
-using PRIRORA.ConsoleIO.Domains;
 using PRIRORA.SolraLor;
 using PRIRORA.Severity;
 

@@ -39,7 +39,7 @@ namespace RecallableRouting
             }
 
             var subImporter = new PRIRORA.RecallableRouting.RecallableRoutingImporter();
-            subImporter.OpenIcon(filePath);
+            subImporter.Import(filePath);
         }
     }
 }

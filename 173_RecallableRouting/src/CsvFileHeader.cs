@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using PRIRORA.SolraLor.Metadata;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RalneRen.SettingsViewer;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.UtilsLib;
 
 namespace RecallableRouting

@@ -4,6 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace RecallableRouting
 {
@@ -16,8 +17,8 @@ namespace RecallableRouting
         private readonly ToolbarListConditionSet fileBrowser;
 
         public FileBrowserFunction(string name, AssignerRegularity regularity, int group, int index, ValueEventArgs initialValue = null,
-                                                InputValidity inputValidity = InputValidity.Locked, OutputValidity outputValidity = OutputValidity.Locked, DisplayUnits units = DisplayUnits.None, LedColourType ledColour = LedColourType.Off, bool assignable = true)
-                : base(name, regularity, group, index, DisplayAs.FileBrowser, initialValue, inputValidity, outputValidity, units, ledColour, assignable)
+                                                InputValidity inputValidity = DefaultInputValidity, OutputValidity outputValidity = DefaultOutputValidity, DisplayUnits units = DisplayUnits.DisplayUnitsUnknown, LedColourType ledColour = LedColourType.NotSet, bool assignable = true)
+                : base(name, regularity, group, index, DisplayAs.DisplayAsRoutingConfig, initialValue, inputValidity, outputValidity, units, ledColour, assignable)
         {
             // The browser must exist before refreshing and listening, since both use it.
             fileBrowser = new ToolbarListConditionSet(this, new DisplayNameMaker(), true);
@@ -46,9 +47,9 @@ namespace RecallableRouting
         /// </summary>
         private void ListenForShowfileCommands()
         {
-            var assignedTo = new AutoEventAssignerControl( "RecallableRoutingShowfileCommandStatusListener", AssignerRegularity.CommandPropertyValue );
+            var assignedTo = new AutoEventAssignerControl( "RecallableRoutingShowfileCommandStatusListener", AssignerRegularity.PerConsole );
             assignedTo.DisplayChanged += OnCommandDetailsChanged;
-            Assigner.TheAssigner.AssignByName( assignedTo, "ShowfileCommandDetails", AssignerRegularity.Status, 0, 0, AssignerFunctionLocation.OnG4NetProcess );
+            Assigner.TheAssigner.AssignByName( assignedTo, "ShowfileCommandDetails", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here );
         }
 
         /// <summary>
@@ -57,7 +58,7 @@ namespace RecallableRouting
         /// </summary>
         private void OnCommandDetailsChanged(object sender, EventArgs e)
         {
-            if ( e is CommandDetailsValueEventArgs && ((CommandDetailsValueEventArgs)e).CmdType == CommandType.WriteOp )
+            if ( e is CommandDetailsValueEventArgs && ((CommandDetailsValueEventArgs)e).CmdType == CommandType.UserLoad )
             {
                 fileBrowser.DisableClient();
             }

@@ -21,16 +21,16 @@ namespace RecallableRouting
 	/// </summary>
 	internal static class MemoryEventArgsConditionSet
 	{
-		private static readonly Dictionary<Version, BookmarkSiteConditionSet> converters;
+		private static readonly Dictionary<Version, RouteDataReaderWriter> converters;
 		static MemoryEventArgsConditionSet()
 		{
-			converters = new Dictionary<Version, BookmarkSiteConditionSet>();
-			converters.Add(SymbolInvokerConditionSet.CurrentVersion, new BookmarkSiteConditionSet());
+			converters = new Dictionary<Version, RouteDataReaderWriter>();
+			converters.Add(PatchFileFormat.CurrentVersion, new RouteDataReaderWriter());
 		}
 
-		internal static BookmarkSiteConditionSet PublishAssistant(Version version)
+		internal static RouteDataReaderWriter PublishAssistant(Version version)
 		{
-			BookmarkSiteConditionSet converter;
+			RouteDataReaderWriter converter;
 			if (MemoryEventArgsConditionSet.converters.TryGetValue(version, out converter))
 			{
 				return converter;

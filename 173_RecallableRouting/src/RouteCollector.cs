@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Metadata;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RecallableRouting;
 using PRIRORA.UtilsLib;

@@ -38,7 +38,7 @@ namespace RecallableRouting
             }
 
             var subExporter = new PRIRORA.RecallableRouting.RecallableRoutingExporter();
-            subExporter.GenerateToolbar(filePath);
+            subExporter.Export(filePath);
         }
     }
 }

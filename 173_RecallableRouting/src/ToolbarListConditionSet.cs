@@ -31,8 +31,8 @@ namespace RecallableRouting
         {
             UserTopLevelDir = SystemFilePaths.PatchingImportExportDir;
             SystemTopLevelDir = UserTopLevelDir;
-            ChangeDisk(BrowserPaneType.Left, FileSystemFuncs.DiskMgr.UserDataDriveName);
-            ChangeDisk(BrowserPaneType.Right, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+            ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
 
             m_guiData = new RecallableRoutingFileNavigatorAssignerArgs {BrowserIsEnabled = m_browserUiEnabled};
             MdReader = new MemoryTokenConditionSet();
@@ -55,30 +55,30 @@ namespace RecallableRouting
                 {
                     switch (rtValEvArgs.RecallableRoutingCmd)
                     {
-                        case RecallableRoutingCommand.Import:
+                        case RecallableRoutingCommand.Load:
                             {
                                 // Import and ExportAs join the name to the left pane's current
                                 // folder, then reject anything that resolves outside the browse
                                 // limit.
                                 string fullPath = GetPathWithinBrowseLimit(m_leftBrowseDirInfo.CurPos.FullName + "\\" + rtValEvArgs.PathArgument);
                                 RecallableRoutingImporter pkgImporter = new RecallableRoutingImporter();
-                                pkgImporter.OpenIcon(fullPath);
+                                pkgImporter.Import(fullPath);
                                 m_currentPatch = GetDisplayPath(fullPath);
                                 break;
                             }
-                        case RecallableRoutingCommand.Export:
+                        case RecallableRoutingCommand.Save:
                             {
                                 RecallableRoutingExporter pkgExporter = new RecallableRoutingExporter();
                                 // Export takes the argument as given, without the current folder,
                                 // and leaves the current patch name unchanged.
-                                pkgExporter.GenerateToolbar(GetPathWithinBrowseLimit(EnsureCsvExtension(rtValEvArgs.PathArgument)));
+                                pkgExporter.Export(GetPathWithinBrowseLimit(EnsureCsvExtension(rtValEvArgs.PathArgument)));
                                 break;
                             }
-                        case RecallableRoutingCommand.ExportAs:
+                        case RecallableRoutingCommand.SaveAs:
                             {
                                 string exportPath = GetPathWithinBrowseLimit(EnsureCsvExtension(m_leftBrowseDirInfo.CurPos.FullName + "\\" + rtValEvArgs.PathArgument));
                                 RecallableRoutingExporter pkgExporter = new RecallableRoutingExporter();
-                                pkgExporter.GenerateToolbar(exportPath);
+                                pkgExporter.Export(exportPath);
                                 m_currentPatch = GetDisplayPath(exportPath);
                                 break;
                             }
@@ -157,7 +157,7 @@ namespace RecallableRouting
         private string GetPathWithinBrowseLimit(string path)
         {
             string fullPath = Path.GetFullPath(path);
-            string limit = Path.GetFullPath(m_leftBrowseDirInfo.Limit);
+            string limit = Path.GetFullPath(m_leftBrowseDirInfo.Limit.FullName);
             // The trailing separator stops a sibling such as "Patches2" matching a limit "Patches"
             // by prefix.
             if (!limit.EndsWith("\\"))

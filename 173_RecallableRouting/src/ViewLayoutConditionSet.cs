@@ -142,7 +142,7 @@ namespace RecallableRouting
             AssignerRegularity portParity = carriersAndMirroring ? AssignerRegularity.COUPLING : AssignerRegularity.INTRA;
             // Converts the raw slot into the number shown to users for that regularity. The
             // inverse, GetRegular, is used when resolving an ID, so the two must stay paired.
-            int nestedNum = PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayNumber(portParity, (int)address.Slot);
+            int nestedNum = PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayNumber(portParity, (int)address.Slot);
             string toolbar = this.FormatChannelId(nestedNum, carriersAndMirroring);
             // The component index is written into the ID only for channels with several
             // subdomains. DeployCommand treats an empty index as leg 1, so single-leg channels
@@ -177,7 +177,7 @@ namespace RecallableRouting
 
             // Maps the displayed number back to the raw slot number for the same regularity that
             // AttachDialog used to produce it.
-            search.ChannelNum = PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetRegular(carriersAndMirroring ? AssignerRegularity.COUPLING : AssignerRegularity.INTRA, channelNum);
+            search.ChannelNum = PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetRegular(carriersAndMirroring ? AssignerRegularity.COUPLING : AssignerRegularity.INTRA, channelNum);
 
             // Get the Port Domain
             var portDom = subHost.SubDomains.FirstOrDefault(search.IsChannelSlot) as Slot;

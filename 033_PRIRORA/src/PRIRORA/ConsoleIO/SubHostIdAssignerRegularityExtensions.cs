@@ -20,119 +20,119 @@ namespace PRIRORA.ConsoleIO
             new Dictionary<AssignerRegularity, SubHostID>
                 {
                     {
-                        AssignerRegularity.DspRegChannelPath,
+                        AssignerRegularity.PerChan,
                         SubHostID.Channel
                     },
                     {
-                        AssignerRegularity.DirectOutChannelPath,
+                        AssignerRegularity.PerDryChan,
                         SubHostID.DryChannel
                     },
                     {
-                        AssignerRegularity.DspRegAuxPath,
+                        AssignerRegularity.PerAux,
                         SubHostID.Aux
                     },
                     {
-                        AssignerRegularity.AuxDirectOutPath,
+                        AssignerRegularity.PerDryAux,
                         SubHostID.DryAux
                     },
                     {
-                        AssignerRegularity.DspRegStemPath,
+                        AssignerRegularity.PerStem,
                         SubHostID.Stem
                     },
                     {
-                        AssignerRegularity.StemDirectOutPath,
+                        AssignerRegularity.PerDryStem,
                         SubHostID.DryStem
                     },
                     {
-                        AssignerRegularity.DspRegMasterPath,
+                        AssignerRegularity.PerMaster,
                         SubHostID.Master
                     },
                     {
-                        AssignerRegularity.MasterDirectOutPath,
+                        AssignerRegularity.PerDryMaster,
                         SubHostID.DryMaster
                     },
                     {
-                        AssignerRegularity.DspEffectsRacksPath,
+                        AssignerRegularity.PerRack,
                         SubHostID.EffectsRack
                     },
                     {
-                        AssignerRegularity.VcaPath,
+                        AssignerRegularity.PerVca,
                         SubHostID.Vca
                     },
                     {
-                        AssignerRegularity.TalkbackPath,
+                        AssignerRegularity.PerTalkbackChan,
                         SubHostID.Talkback
                     },
                     {
-                        AssignerRegularity.SIChannel,
+                        AssignerRegularity.PerSoloChan,
                         SubHostID.SoloChannel
                     },
                     {
-                        AssignerRegularity.MatrixChannel,
+                        AssignerRegularity.PerMatrixChan,
                         SubHostID.MatrixChannel
                     },
                     {
-                        AssignerRegularity.MatrixGeneral,
+                        AssignerRegularity.PerMatrix,
                         SubHostID.Matrix
                     },
                     {
-                        AssignerRegularity.Scene,
+                        AssignerRegularity.PerAutomationCue,
                         SubHostID.Scene
                     },
                     {
-                        AssignerRegularity.OpticalPatchPanels,
+                        AssignerRegularity.PerMadiCard,
                         SubHostID.Madi
                     },
                     {
-                        AssignerRegularity.VirtualTieLines,
+                        AssignerRegularity.PerBlacklightCard,
                         SubHostID.Blacklight
                     },
                     {
-                        AssignerRegularity.EffectsLoops,
+                        AssignerRegularity.PerEffectsLoop,
                         SubHostID.EffectsLoop
                     },
                     {
-                        AssignerRegularity.MasterBusArray,
+                        AssignerRegularity.PerNetworkIOCard,
                         SubHostID.Dante
                     },
                     {
-                        AssignerRegularity.TrackBus,
+                        AssignerRegularity.PerTrackBus,
                         SubHostID.TrackBus
                     },
                     {
-                        AssignerRegularity.MixMinus,
+                        AssignerRegularity.PerMixMinus,
                         SubHostID.MixMinus
                     },
                     {
-                        AssignerRegularity.AflBus,
+                        AssignerRegularity.PerAflBus,
                         SubHostID.AflBus
                     },
                     {
-                        AssignerRegularity.PflBus,
+                        AssignerRegularity.PerPflBus,
                         SubHostID.PflBus
                     },
                     {
-                        AssignerRegularity.ToneBus,
+                        AssignerRegularity.PerToneBus,
                         SubHostID.ToneBus
                     },
                     {
-                        AssignerRegularity.IdentBus,
+                        AssignerRegularity.PerIdentBus,
                         SubHostID.IdentBus
                     },
                     {
-                        AssignerRegularity.StudioMonitor,
+                        AssignerRegularity.PerStudioMonitor,
                         SubHostID.StudioMonitor
                     },
                     {
-                        AssignerRegularity.MonitorSection,
+                        AssignerRegularity.PerMonitorSection,
                         SubHostID.MonitorSection
                     },
                     {
-                        AssignerRegularity.EventManager,
+                        AssignerRegularity.PerEvent,
                         SubHostID.Event
                     },
                     {
-                        AssignerRegularity.SignalSwitcher,
+                        AssignerRegularity.PerSignalSwitcher,
                         SubHostID.SignalSwitcher
                     }
                 };

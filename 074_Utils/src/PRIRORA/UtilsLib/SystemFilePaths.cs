@@ -409,6 +409,7 @@ namespace PRIRORA.UtilsLib
         public static string SystemProjectsDir => Path.Combine(ProductApplicationDataDir, "SystemShowfiles");
         public static string UserProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Showfiles");
         public static string UserTemplateProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Templates");
+        public static string PatchingImportExportDir => Path.Combine(ProductPerUserVisibleDataDir, "Patching");
         public const string ProjectExtension = ".show";
         public static bool ProjectExtensionValid(string fileName)
             => string.Equals(Path.GetExtension(fileName), ProjectExtension, StringComparison.OrdinalIgnoreCase);

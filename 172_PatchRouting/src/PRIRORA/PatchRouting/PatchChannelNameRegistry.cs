@@ -10,8 +10,8 @@ namespace PRIRORA.PatchRouting
     /// </summary>
     public class PatchChannelNameRegistry
     {
-        private const AssignerRegularity PrimaryPatchRegularity = AssignerRegularity.FormatCondition;
-        private const AssignerRegularity SecondaryPatchRegularity = AssignerRegularity.SharedElement;
+        private const AssignerRegularity PrimaryPatchRegularity = AssignerRegularity.PerChan;
+        private const AssignerRegularity SecondaryPatchRegularity = AssignerRegularity.PerDryChan;
 
         /// <summary>
         /// Lazy creation uses the public parameterless constructor, so Instance is built on first

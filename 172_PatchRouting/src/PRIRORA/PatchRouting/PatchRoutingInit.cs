@@ -13,7 +13,7 @@ namespace PRIRORA.PatchRouting
         public PatchRoutingInit()
         {
             new ToolboxSerializerDriveConverter("PatchRoutingFileBrowserFunction",
-                AssignerRegularity.ChannelAssignStaging, 0, 0);
+                AssignerRegularity.PerConsole, 0, 0);
         }
     }
 }

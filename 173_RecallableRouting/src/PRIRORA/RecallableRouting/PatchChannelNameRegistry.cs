@@ -14,14 +14,14 @@ namespace PRIRORA.RecallableRouting
         private readonly Dictionary<int, string> ciiInputNames = new Dictionary<int, string>();
         private readonly Dictionary<int, string> companionInputNames = new Dictionary<int, string>();
 
-        private const AssignerRegularity CiiRegularity = AssignerRegularity.CiiInput;
-        private const AssignerRegularity CompanionRegularity = AssignerRegularity.CompanionInput;
+        private const AssignerRegularity CiiRegularity = AssignerRegularity.PerChan;
+        private const AssignerRegularity CompanionRegularity = AssignerRegularity.PerDryChan;
 
         private static readonly Lazy<PatchChannelNameRegistry> instance = new Lazy<PatchChannelNameRegistry>();
 
         public static PatchChannelNameRegistry Instance => instance.Value;
 
-        public bool IsValidPatchRegularity( AssignerRegularity regularity ) { return regularity.Equals( AssignerRegularity.CiiInput ) || regularity.Equals( AssignerRegularity.CompanionInput ); }
+        public bool IsValidPatchRegularity( AssignerRegularity regularity ) { return regularity.Equals( AssignerRegularity.PerChan ) || regularity.Equals( AssignerRegularity.PerDryChan ); }
 
         /// <summary>
         /// Returns null for any other regularity or an unknown channel.
@@ -55,11 +55,11 @@ namespace PRIRORA.RecallableRouting
         }
 
         private Dictionary<int, string> GetRegistry( AssignerRegularity regularity ) {
-            if ( regularity.Equals( AssignerRegularity.CiiInput ) )
+            if ( regularity.Equals( AssignerRegularity.PerChan ) )
             {
                 return ciiInputNames;
             }
-            else if ( regularity.Equals( AssignerRegularity.CompanionInput ) )
+            else if ( regularity.Equals( AssignerRegularity.PerDryChan ) )
             {
                 return companionInputNames;
             }

@@ -3,12 +3,12 @@ using System.Diagnostics;
 using RecallableRouting;
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Metadata;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.StatusBarLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PRIRORA.RecallableRouting
 {

@@ -8,6 +8,7 @@ using PRIRORA.RalneRen;
 using PRIRORA.TalbeVik.FileSystem;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
 namespace PRIRORA.RecallableRouting
 {

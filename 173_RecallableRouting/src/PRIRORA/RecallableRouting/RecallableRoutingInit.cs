@@ -13,7 +13,7 @@ namespace PRIRORA.RecallableRouting
         /// </summary>
         public RecallableRoutingInit()
         {
-            new FileBrowserFunction( "RecallableRoutingFileBrowserFunction", AssignerRegularity.Status, 0, 0 );
+            new FileBrowserFunction( "RecallableRoutingFileBrowserFunction", AssignerRegularity.PerConsole, 0, 0 );
         }
     }
 }
