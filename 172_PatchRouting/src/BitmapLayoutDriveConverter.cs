@@ -50,7 +50,7 @@ namespace PatchRouting
         /// </summary>
         public static bool DisposeGroup(SubHostID subHostId)
         {
-            return subHostId.Equals(reasonCount.SubHost) || subHostId.Equals(syncObjectLength.SubHost);
+            return subHostId.Equals((SubHostID)reasonCount.SubHost) || subHostId.Equals((SubHostID)syncObjectLength.SubHost);
         }
     }
 }

@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using PRIRORA.AssignerLib;
+using PRIRORA.CmdInterp;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
+using PRIRORA.RoutingEngine;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.Tests.RoutingEngine;
+using PRIRORA.UtilsLib;
+using Xunit;
+using Path = System.IO.Path;
+using IoStyle = PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle;
+
+namespace PRIRORA.Tests.PatchRouting
+{
+    /// <summary>
+    /// The patch file commands as the program adds them (PatchRouting's diagnostics level), on the
+    /// routing engine of the routing tests with console channel 1 (sub host Channel, input A) on
+    /// this node's own host, patched from one of the host's own inputs.
+    /// </summary>
+    public class PatchRoutingTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private static readonly Component ChannelInput;
+
+        static PatchRoutingTests()
+        {
+            RoutingFixture.Router.ToString();
+            // The bulk I/O device manager, which the program composes, is asked for the sources of
+            // bulk I/O devices.
+            PRIRORA.Tests.BulkIO.BulkIOFixture.Devices.ToString();
+            var here = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
+            var channels = new SubHost(here, 3, "Channels");
+            var inputA = new Io(new Slot(channels, 1, "1"), 1, IoStyle.Destination, "Input A", Signals.Audio, 1);
+            ChannelInput = new Component(inputA, 1, "1", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(channels);
+            // The program creates the console model and path number viewers at start-up; the information
+            // block reads the one, the channel translation the other.
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            new SystemCapabilitiesViewer();
+            new PathNumMapViewer();
+            PRIRORA.PatchRouting.Diagnostics.Init.Build();
+        }
+
+        private static string Run(string line)
+        {
+            var output = new StringWriter();
+            var oldIn = Console.In;
+            var oldOut = Console.Out;
+            try
+            {
+                Console.SetIn(new StringReader(line + "\n"));
+                Console.SetOut(output);
+                Singleton<Interp>.Instance.CmdInterpLoop();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+            return output.ToString();
+        }
+
+        private static string TempCsv()
+        {
+            return Path.Combine(Path.GetTempPath(), "PatchRouting" + Guid.NewGuid().ToString("N") + ".csv");
+        }
+
+        [Fact]
+        public void ExportWritesTheInformationBlockThenOneRowPerChannelInputWithItsPatchedSource()
+        {
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn1, ChannelInput));
+            string path = TempCsv();
+            try
+            {
+                string output = Run("PatchRouting.EXPort " + path);
+
+                string[] lines = File.ReadAllLines(path);
+                Assert.Equal("[Information]", lines[0]);
+                Assert.Contains("DataVersion=V1.0", lines);
+                int data = Array.IndexOf(lines, "[PatchData]");
+                Assert.True(data > 1);
+                Assert.Equal(string.Empty, lines[data - 1]);
+                Assert.Equal("Ch #,Ch Leg,Ch Name,Input A Device,Input A Route,Device Type", lines[data + 1]);
+                Assert.True(lines.Length > data + 2, output);
+                Assert.Equal("1,,,,,Local", lines[data + 2]);
+            }
+            finally
+            {
+                File.Delete(path);
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn1.Address, ChannelInput.Address, "test");
+            }
+        }
+
+        [Fact]
+        public void ImportOfAFileOfAnotherVersionChangesNoRoute()
+        {
+            Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn2, ChannelInput));
+            string path = TempCsv();
+            try
+            {
+                File.WriteAllLines(path, new[]
+                {
+                    "[Information]", "DataVersion=V2.0", string.Empty, "[PatchData]",
+                    "Ch #,Ch Leg,Ch Name,Input A Device,Input A Route,Device Type", "1,,,none,none,Local",
+                });
+                Run("PatchRouting.IMPort " + path);
+
+                Assert.NotNull(RouteDatabase.Instance.GetRoute(RoutingFixture.HereIn2.Address, ChannelInput.Address));
+            }
+            finally
+            {
+                File.Delete(path);
+                Router.Instance.RoutingServer.UnmakeRoutes(RoutingFixture.HereIn2.Address, ChannelInput.Address, "test");
+            }
+        }
+    }
+}
