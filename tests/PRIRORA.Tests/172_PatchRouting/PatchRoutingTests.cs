@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
+using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.RoutingEngine;
@@ -74,9 +75,10 @@ namespace PRIRORA.Tests.PatchRouting
         }
 
         [Fact]
-        public void ExportWritesTheInformationBlockThenOneRowPerChannelInputWithItsPatchedSource()
+        public void ExportWritesTheInformationBlockThenOneRowPerChannelInputWithItsNameAndPatchedSource()
         {
             Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(RoutingFixture.HereIn1, ChannelInput));
+            PRIRORA.PatchRouting.PatchChannelNameRegistry.Instance.AddOrUpdateDisplayNameForChannel(1, AssignerRegularity.PerChan, "Kick");
             string path = TempCsv();
             try
             {
@@ -90,7 +92,7 @@ namespace PRIRORA.Tests.PatchRouting
                 Assert.Equal(string.Empty, lines[data - 1]);
                 Assert.Equal("Ch #,Ch Leg,Ch Name,Input A Device,Input A Route,Device Type", lines[data + 1]);
                 Assert.True(lines.Length > data + 2, output);
-                Assert.Equal("1,,,,,Local", lines[data + 2]);
+                Assert.Equal("1,,Kick,,,Local", lines[data + 2]);
             }
             finally
             {
