@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
@@ -42,12 +43,35 @@ namespace PRIRORA.Tests.PatchRouting
             var inputA = new Io(new Slot(channels, 1, "1"), 1, IoStyle.Destination, "Input A", Signals.Audio, 1);
             ChannelInput = new Component(inputA, 1, "1", Signals.Audio, 1);
             NetManager.Instance.Domains.Register(channels);
-            // The program creates the console model and path number viewers at start-up; the information
-            // block reads the one, the channel translation the other.
             lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
-            new SystemCapabilitiesViewer();
-            new PathNumMapViewer();
             PRIRORA.PatchRouting.Diagnostics.Init.Build();
+        }
+
+        /// <summary>
+        /// The program creates the console model and path number viewers at start-up (each may be
+        /// made once); the information block reads the one, the channel translation the other. Made
+        /// for the command when no test has made them, and let go after it.
+        /// </summary>
+        private static string RunWithStartupViewers(string line)
+        {
+            const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+            FieldInfo model = typeof(SystemCapabilitiesViewer).GetField("sm_TheSettingsViewer", Static);
+            FieldInfo numbers = typeof(PathNumMapViewer).GetField("s_theViewer", Static);
+            object oldModel = model.GetValue(null);
+            object oldNumbers = numbers.GetValue(null);
+            if (oldModel == null)
+                new SystemCapabilitiesViewer();
+            if (oldNumbers == null)
+                new PathNumMapViewer();
+            try
+            {
+                return Run(line);
+            }
+            finally
+            {
+                model.SetValue(null, oldModel);
+                numbers.SetValue(null, oldNumbers);
+            }
         }
 
         private static string Run(string line)
@@ -82,7 +106,7 @@ namespace PRIRORA.Tests.PatchRouting
             string path = TempCsv();
             try
             {
-                string output = Run("PatchRouting.EXPort " + path);
+                string output = RunWithStartupViewers("PatchRouting.EXPort " + path);
 
                 string[] lines = File.ReadAllLines(path);
                 Assert.Equal("[Information]", lines[0]);
