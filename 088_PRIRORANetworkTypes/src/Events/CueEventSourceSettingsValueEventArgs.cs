@@ -41,6 +41,13 @@ namespace PRIRORA.NetworkTypes.Events {
             m_outputActionIndex = outputActionIndex;
         }
 
+        public CueEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                     int cueUniqueId, int outputActionIndex, bool sourceStatusIsIgnored ) :
+            base( eventRoutingId, sourceRoutingId, isEnabled, state, PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Unknown, sourceStatusIsIgnored ) {
+            m_cueUniqueId = cueUniqueId;
+            m_outputActionIndex = outputActionIndex;
+        }
+
         public CueEventSourceSettingsValueEventArgs() {}
     }
 }

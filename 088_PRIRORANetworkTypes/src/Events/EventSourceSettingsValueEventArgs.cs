@@ -44,7 +44,19 @@ namespace PRIRORA.NetworkTypes.Events {
         [ProtoMember( 3 )]
         bool m_switchFollowsEventTally;
 
+        [DataMember]
+        [ProtoMember( 1 )]
+        bool m_sourceStatusIsIgnored;
+
+        [DataMember]
+        [ProtoMember( 2 )]
+        bool m_sourceIsEventTally;
+
         public bool SwitchFollowsEventTally => m_switchFollowsEventTally;
+
+        public bool SourceStatusIsIgnored => m_sourceStatusIsIgnored;
+
+        public bool SourceIsEventTally => m_sourceIsEventTally;
 
         #endregion Properties
 
@@ -58,6 +70,19 @@ namespace PRIRORA.NetworkTypes.Events {
                   sourceRoutingId,
                   state,
                   creationType ) {
+            m_switchFollowsEventTally = switchFollowsEventTally;
+        }
+
+        protected EventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                     ModuleCreationType creationType = ModuleCreationType.Unknown, bool sourceStatusIsIgnored = false,
+                                                     bool sourceIsEventTally = false, bool switchFollowsEventTally = false ) :
+            base( eventRoutingId,
+                  sourceRoutingId,
+                  isEnabled,
+                  state,
+                  creationType ) {
+            m_sourceStatusIsIgnored = sourceStatusIsIgnored;
+            m_sourceIsEventTally = sourceIsEventTally;
             m_switchFollowsEventTally = switchFollowsEventTally;
         }
 

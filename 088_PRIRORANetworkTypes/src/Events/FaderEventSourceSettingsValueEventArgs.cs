@@ -81,6 +81,20 @@ namespace PRIRORA.NetworkTypes.Events {
             m_triggerGainAbove = triggerGainAbove;
         }
 
+        public FaderEventSourceSettingsValueEventArgs( int eventRoutingId, int moduleRoutingId, bool isEnabled, bool state,
+                                                       AssignerRegularity regularity, int regular, bool ignoreRegular,
+                                                       int faderIndex, bool ignoreMute, double triggerGainValue,
+                                                       bool triggerGainAbove, bool sourceStatusIsIgnored ) :
+            base( eventRoutingId, moduleRoutingId, isEnabled, state, PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Unknown, sourceStatusIsIgnored ) {
+            m_regularity = regularity;
+            m_regular = regular;
+            m_ignoreRegular = ignoreRegular;
+            m_faderIndex = faderIndex;
+            m_ignoreMute = ignoreMute;
+            m_triggerGainValue = triggerGainValue;
+            m_triggerGainAbove = triggerGainAbove;
+        }
+
         public FaderEventSourceSettingsValueEventArgs() {}
     }
 }

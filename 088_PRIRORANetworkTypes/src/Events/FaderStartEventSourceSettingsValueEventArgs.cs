@@ -53,6 +53,16 @@ namespace PRIRORA.NetworkTypes.Events {
             m_ignoreMute = ignoreMute;
         }
 
+        public FaderStartEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                            AssignerRegularity regularity, int regular, int faderIndex,
+                                                            bool ignoreMute, bool sourceStatusIsIgnored ) :
+            base( eventRoutingId, sourceRoutingId, isEnabled, state, PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Unknown, sourceStatusIsIgnored ) {
+            m_regularity = regularity;
+            m_regular = regular;
+            m_faderIndex = faderIndex;
+            m_ignoreMute = ignoreMute;
+        }
+
         public FaderStartEventSourceSettingsValueEventArgs() {}
     }
 }

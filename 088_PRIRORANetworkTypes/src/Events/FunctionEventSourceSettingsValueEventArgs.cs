@@ -77,6 +77,22 @@ namespace PRIRORA.NetworkTypes.Events {
             m_ignoreRegular = ignoreRegular;
         }
 
+        public FunctionEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                          NetworkFunctionId functionId, string displayName,
+                                                          bool ignoreRegular, bool sourceStatusIsIgnored, bool sourceIsEventTally ) :
+            base( eventRoutingId, sourceRoutingId, isEnabled, state, PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Unknown, sourceStatusIsIgnored, sourceIsEventTally ) {
+            if( functionId != null ) {
+                m_name = functionId.Name;
+                m_regularity = functionId.Regularity;
+                m_regular = functionId.Regular;
+                m_index = functionId.Index;
+                m_location = functionId.Location;
+            }
+
+            m_displayName = displayName;
+            m_ignoreRegular = ignoreRegular;
+        }
+
         public FunctionEventSourceSettingsValueEventArgs() {}
     }
 }

@@ -890,6 +890,9 @@ namespace PRIRORA.NetworkTypes.Events
         [DataMember]
         [ProtoMember( 4 )]
         private bool m_state;
+        [DataMember]
+        [ProtoMember( 5 )]
+        private bool m_isEnabled;
         /// <summary>
         /// This is an instance property rather than a static one, so each settings subtype can
         /// report its own class name through a base reference.
@@ -930,6 +933,24 @@ namespace PRIRORA.NetworkTypes.Events
             {
                 return m_state;
             }
+        }
+
+        public bool IsEnabled
+        {
+            get
+            {
+                return m_isEnabled;
+            }
+        }
+
+        protected EventModuleSettingsValueEventArgs(int eventRoutingId,
+                                  int moduleRoutingId,
+                                  bool isEnabled,
+                                  bool state,
+                                  ModuleCreationType creationType)
+        : this(eventRoutingId, moduleRoutingId, state, creationType)
+        {
+            m_isEnabled = isEnabled;
         }
 
         /// <summary>
