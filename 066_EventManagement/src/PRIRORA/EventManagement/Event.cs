@@ -89,7 +89,7 @@ namespace PRIRORA.EventManagement
         /// <summary>
         /// The trigger type for this event.
         /// </summary>
-        EventTriggerType triggerType = EventTriggerType.Or;
+        EventTriggerType triggerType = EventTriggerType.Any;
 
         /// <summary>
         /// The state changed delegate.
@@ -429,7 +429,7 @@ namespace PRIRORA.EventManagement
                 Type = type;
                 switch (type)
                 {
-                    case EventType.Destination:
+                    case EventType.AutomationInput:
                         destinationsToRemove.AddRange(
                             RemoveEventDestinations(GetEventDestinationsCopy().Select(p => p.UniqueId).ToArray()));
                         // The cast picks the params overload with a single null element, which
@@ -437,37 +437,37 @@ namespace PRIRORA.EventManagement
                         var newEventDestination = NewEventDestination((EventDestination)null).FirstOrDefault();
                         if (newEventDestination != null)
                         {
-                            newEventDestination.Type = EventDestinationType.Air;
+                            newEventDestination.Type = EventDestinationType.AutomationInput;
                             destinationsToSend.Add(newEventDestination);
                         }
                         break;
-                    case EventType.Protocol:
+                    case EventType.AutomationOutput:
                         eventSourcesToRemove.AddRange(
                             RemoveEventSources(GetEventSourcesCopy().Select(p => p.UniqueId).ToArray()));
                         var newEventSourceTallyIn = ConstructEventSourceList((EventSource)null).FirstOrDefault();
                         if (newEventSourceTallyIn != null)
                         {
-                            newEventSourceTallyIn.Type = EventSourceType.ProtocolTrigger;
+                            newEventSourceTallyIn.Type = EventSourceType.AutomationOutput;
                             eventSourcesToSend.Add(newEventSourceTallyIn);
                         }
                         break;
-                    case EventType.ProtocolTally:
+                    case EventType.UserKey:
                         eventSourcesToRemove.AddRange(
                             RemoveEventSources(GetEventSourcesCopy().Select(p => p.UniqueId).ToArray()));
                         var newEventSourceProtocol = ConstructEventSourceList((EventSource)null).FirstOrDefault();
                         if (newEventSourceProtocol != null)
                         {
-                            newEventSourceProtocol.Type = EventSourceType.ProtocolTally;
+                            newEventSourceProtocol.Type = EventSourceType.UserKey;
                             eventSourcesToSend.Add(newEventSourceProtocol);
                         }
                         break;
-                    case EventType.Mixed:
+                    case EventType.ConsoleFunction:
                         destinationsToRemove.AddRange(
                             RemoveEventDestinations(GetEventDestinationsCopy().Select(p => p.UniqueId).ToArray()));
                         var newEventDestinationMixed = NewEventDestination((EventDestination)null).FirstOrDefault();
                         if (newEventDestinationMixed != null)
                         {
-                            newEventDestinationMixed.Type = EventDestinationType.Mixed;
+                            newEventDestinationMixed.Type = EventDestinationType.Function;
                             destinationsToSend.Add(newEventDestinationMixed);
                         }
                         break;
@@ -1019,7 +1019,7 @@ namespace PRIRORA.EventManagement
         private bool IsTallySourceIdNotAProtocolType()
         {
             // True when the type is neither Protocol nor ProtocolTally.
-            return Type != EventType.Protocol && Type != EventType.ProtocolTally;
+            return Type != EventType.AutomationOutput && Type != EventType.UserKey;
         }
 
         private int GetFreeEventSourceRoutingId()
@@ -1183,11 +1183,11 @@ namespace PRIRORA.EventManagement
             var selectedSource = manager.SelectedEventSource;
             var selectedType = selectedSource != null ? selectedSource.Type : default(EventSourceType);
             var types = new List<EventSourceType>(Enum.GetValues(typeof(EventSourceType)).Cast<EventSourceType>());
-            if (!isSelected || selectedType != EventSourceType.ProtocolTally)
+            if (!isSelected || selectedType != EventSourceType.UserKey)
             {
-                if (FindEventSourceByType(EventSourceType.ProtocolTally) != null)
+                if (FindEventSourceByType(EventSourceType.UserKey) != null)
                 {
-                    types.Remove(EventSourceType.ProtocolTally);
+                    types.Remove(EventSourceType.UserKey);
                 }
             }
             // Internal, Legacy and Reserved are never offered as choices.
@@ -1316,7 +1316,7 @@ namespace PRIRORA.EventManagement
         private bool IsTallyInNotAProtocolType()
         {
             // True when the type is neither Destination nor Mixed.
-            return Type != EventType.Destination && Type != EventType.Mixed;
+            return Type != EventType.AutomationInput && Type != EventType.ConsoleFunction;
         }
 
         private int GetFreeEventDestinationRoutingId()
@@ -1473,16 +1473,16 @@ namespace PRIRORA.EventManagement
                 bool newState = false;
                 switch (TriggerType)
                 {
-                    case EventTriggerType.Single:
+                    case EventTriggerType.Active:
                         if (args != null)
                         {
                             newState = args.BoolValue;
                         }
                         break;
-                    case EventTriggerType.And:
+                    case EventTriggerType.All:
                         newState = cachedSourceState.Values.All(p => p);
                         break;
-                    case EventTriggerType.Or:
+                    case EventTriggerType.Any:
                         newState = cachedSourceState.Values.Any(p => p);
                         break;
                 }

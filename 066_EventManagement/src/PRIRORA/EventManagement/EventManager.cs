@@ -35,7 +35,7 @@ namespace PRIRORA.EventManagement
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("EventManager",
         SourceLevels.Information);
 
-        private static readonly IconStackDriveConverter commands = new IconStackDriveConverter("EventManager", "Commands relating to the EventManagement namespace.");
+        private static readonly CmdLevel commands = new CmdLevel("EventManager", "Commands relating to the EventManagement namespace.");
         private static readonly SeverityTraceSource projectTrace = new SeverityTraceSource("EventManager.Project");
 
         private readonly ReaderWriterLockSlim eventListLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
@@ -144,13 +144,13 @@ namespace PRIRORA.EventManagement
 
             CreateFunctions();
 
-            ClearReference();
+            BeginSourceStatusChange();
 
             NewEventList();
 
             // The constructor closes its batch with suppressUpdate false. The display thread is
             // not running yet, so this signal is only picked up once StartThreads runs.
-            EditBuilder(false); 
+            EndSourceStatusChange(false); 
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace PRIRORA.EventManagement
         {
             using (eventListLock.Write("InsertEvent"))
             {
-                ClearReference();
+                BeginSourceStatusChange();
                 try
                 {
                     // When the list is empty the new event goes in at index 0 and becomes the
@@ -407,15 +407,15 @@ namespace PRIRORA.EventManagement
                 finally
                 {
                     // The update is suppressed here because ReduceImage is also called nested
-                    // inside JoinView; the outer EditBuilder, or the constructor, handles the
+                    // inside JoinView; the outer EndSourceStatusChange, or the constructor, handles the
                     // flush.
-                    EditBuilder(false);
+                    EndSourceStatusChange(false);
                     SetUnsavedData();
                 }
             }
         }
 
-        internal int PublishView(int? requestedId = null)
+        internal int GetUniqueIdForEvent(int? requestedId = null)
         {
             using (eventListLock.Read("CreateEventUniqueId"))
             {
@@ -481,7 +481,7 @@ namespace PRIRORA.EventManagement
             }
         }
 
-        internal int SearchEmulator(int? requestedId = null)
+        internal int GetRoutingIdForEvent(int? requestedId = null)
         {
             int routingId = DefaultIndex;
 
@@ -676,7 +676,7 @@ namespace PRIRORA.EventManagement
 
             using (eventListLock.Write("SelectEvent"))
             {
-                ClearReference();
+                BeginSourceStatusChange();
                 try
                 {
                     int? eventIndex = AllocateImage(eventUniqueId);
@@ -696,7 +696,7 @@ namespace PRIRORA.EventManagement
                 }
                 finally
                 {
-                    EditBuilder();
+                    EndSourceStatusChange();
                 }
             }
         }
@@ -705,7 +705,7 @@ namespace PRIRORA.EventManagement
         {
             using (eventListLock.Write("DeleteEvent"))
             {
-                ClearReference();
+                BeginSourceStatusChange();
                 try
                 {
                     int? eventIndex = AllocateImage(eventUniqueId);
@@ -751,7 +751,7 @@ namespace PRIRORA.EventManagement
                 }
                 finally
                 {
-                    EditBuilder();
+                    EndSourceStatusChange();
                     SetUnsavedData();
                 }
             }
@@ -761,7 +761,7 @@ namespace PRIRORA.EventManagement
         {
             using (eventListLock.Write("DuplicateEvent"))
             {
-                ClearReference();
+                BeginSourceStatusChange();
                 try
                 {
                     int? index = AllocateImage(eventUniqueId);
@@ -803,7 +803,7 @@ namespace PRIRORA.EventManagement
                 }
                 finally
                 {
-                    EditBuilder();
+                    EndSourceStatusChange();
                     SetUnsavedData();
                 }
             }
@@ -811,7 +811,7 @@ namespace PRIRORA.EventManagement
 
         internal void ReplaceCommand(int eventUniqueId, string name)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 int? index = AllocateImage(eventUniqueId);
@@ -844,13 +844,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void ResolveWindow(int eventUniqueId, bool enabled)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 int? index = AllocateImage(eventUniqueId);
@@ -871,13 +871,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void ToggleQueue(int eventUniqueId, EventType eventType)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 int? index = AllocateImage(eventUniqueId);
@@ -909,13 +909,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void BuildSolution(int eventUniqueId, EventTriggerType triggerType)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 int? index = AllocateImage(eventUniqueId);
@@ -936,13 +936,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void ResolveProcess(int eventUniqueId, int tallySourceId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 int? index = AllocateImage(eventUniqueId);
@@ -990,7 +990,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
@@ -998,7 +998,7 @@ namespace PRIRORA.EventManagement
         {
             EventSource returnSource = null;
 
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1025,7 +1025,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
 
@@ -1034,7 +1034,7 @@ namespace PRIRORA.EventManagement
 
         internal void NavigateWindow(int eventUniqueId, int sourceUniqueId, EventSourceType sourceType)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1079,13 +1079,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void NavigateForm(int eventUniqueId, int sourceUniqueId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1132,14 +1132,14 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
         }
 
         public void ConfigureEventSource(int eventUniqueId, int sourceUniqueId, ConfigureEventSourceValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1185,14 +1185,14 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
         }
 
         internal void RemoveAction(int eventUniqueId, int sourceUniqueId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1218,13 +1218,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void CopyStore(int eventUniqueId, int sourceUniqueId, bool test)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1246,7 +1246,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
@@ -1254,7 +1254,7 @@ namespace PRIRORA.EventManagement
         {
             EventDestination returnDest = null;
 
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1282,7 +1282,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
 
@@ -1291,7 +1291,7 @@ namespace PRIRORA.EventManagement
 
         internal void BatchBuildStore(int eventUniqueId, int destinationUniqueId, EventDestinationType destinationType)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1331,13 +1331,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void EditDatabase(int eventUniqueId, int destinationUniqueId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1372,14 +1372,14 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
         }
 
         public void ConfigureEventDestination(int eventUniqueId, int destinationUniqueId, ConfigureEventDestinationValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1419,14 +1419,14 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
                 SetUnsavedData();
             }
         }
 
         internal void RegisterSolution(int eventUniqueId, int destinationUniqueId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1450,13 +1450,13 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
         internal void JoinAddin(int eventUniqueId, int destinationUniqueId, bool test)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 Event evt = FindEventByUniqueId(eventUniqueId);
@@ -1479,7 +1479,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
         }
 
@@ -1650,7 +1650,7 @@ namespace PRIRORA.EventManagement
             }
         }
 
-        internal ReadonlyLedAssignerFunction CloneAssistant(int eventId)  // Event state
+        internal ReadonlyLedAssignerFunction GetLedAssignerForEvent(int eventId)  // Event state
         {
             ReadonlyLedAssignerFunction returnFunction;
             lock (eventStateFunctionsLock)
@@ -1678,7 +1678,7 @@ namespace PRIRORA.EventManagement
             return returnFunction;
         }
 
-        internal EventTallyStateAssignerFunction SortDockingPane(int eventId)  // Event tally state
+        internal EventTallyStateAssignerFunction GetEventTallyLedAssignerForEvent(int eventId)  // Event tally state
         {
             EventTallyStateAssignerFunction returnFunction;
             lock (eventTallyStateFunctionsLock)
@@ -2103,7 +2103,7 @@ namespace PRIRORA.EventManagement
             {
                 // Store the requested updates
                 pendingUpdates.UnionWith(itemsToUpdate);
-                // The updatesPending flag lets EditBuilder know whether closing the outermost
+                // The updatesPending flag lets EndSourceStatusChange know whether closing the outermost
                 // batch must wake the display thread; without it, a batch that requested nothing
                 // would still trigger a pass.
                 updatesPending = true;
@@ -2233,7 +2233,7 @@ namespace PRIRORA.EventManagement
 
         public void ConfigureEventCueActionFromFunction(AssignerFunction assignerFunction, EventCueActionValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             var requiredUpdates = new List<ItemsToUpdate>();
 
             if (assignerFunction == cueInputActionsFunction)
@@ -2244,12 +2244,12 @@ namespace PRIRORA.EventManagement
 
             RequestDisplayUpdate(requiredUpdates.ToArray());
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigureEventFaderStartFromFunction(AssignerFunction assignerFunction, EventModulePathValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             List<ItemsToUpdate> requiredUpdates = new List<ItemsToUpdate>();
 
             Event evt = FindEventByUniqueId(args.EventUniqueId);
@@ -2274,24 +2274,24 @@ namespace PRIRORA.EventManagement
 
             RequestDisplayUpdate(requiredUpdates.ToArray());
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigureEventFaderStartsFromFunction(AssignerFunction assignerFunction, EventModulePathListValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
 
             foreach (EventModulePathValueEventArgs path in args.ModulePathList)
             {
                 ConfigureEventFaderStartFromFunction(assignerFunction, path);
             }
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigureEventAfvFromFunction(AssignerFunction assignerFunction, EventModulePathValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             List<ItemsToUpdate> requiredUpdates = new List<ItemsToUpdate>();
 
             Event evt = FindEventByUniqueId(args.EventUniqueId);
@@ -2316,24 +2316,24 @@ namespace PRIRORA.EventManagement
 
             RequestDisplayUpdate(requiredUpdates.ToArray());
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigureEventAfvsFromFunction(AssignerFunction assignerFunction, EventModulePathListValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
 
             foreach (EventModulePathValueEventArgs path in args.ModulePathList)
             {
                 ConfigureEventAfvFromFunction(assignerFunction, path);
             }
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigurePathEventFromFunction(AssignerFunction assignerFunction, EventModulePathValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
             List<ItemsToUpdate> requiredUpdates = new List<ItemsToUpdate>();
 
             Event evt = FindEventByUniqueId(args.EventUniqueId);
@@ -2359,24 +2359,24 @@ namespace PRIRORA.EventManagement
 
             RequestDisplayUpdate(requiredUpdates.ToArray());
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void ConfigurePathEventsFromFunction(AssignerFunction assignerFunction, EventModulePathListValueEventArgs args)
         {
-            ClearReference();
+            BeginSourceStatusChange();
 
             foreach (EventModulePathValueEventArgs path in args.ModulePathList)
             {
                 ConfigurePathEventFromFunction(assignerFunction, path);
             }
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         public void RequestUpdateSelectedModule(int eventRoutingId, int moduleRoutingId)
         {
-            ClearReference();
+            BeginSourceStatusChange();
 
             Event evt = FindEventByRoutingId(eventRoutingId);
             if (evt != null && evt.UniqueId == SelectedEvent.UniqueId)
@@ -2400,7 +2400,7 @@ namespace PRIRORA.EventManagement
                     RequestDisplayUpdate(ItemsToUpdate.PathControls);
             }
 
-            EditBuilder();
+            EndSourceStatusChange();
         }
 
         string IProjectItem.Name()
@@ -2525,7 +2525,7 @@ namespace PRIRORA.EventManagement
             long loadStart = Environment.TickCount;
             long loadEnd = Environment.TickCount;
 
-            ClearReference();
+            BeginSourceStatusChange();
             // isLoading is set before the write lock is taken, so WaitForLoadCompletion blocks
             // while the load is waiting for the lock as well as while it runs.
             isLoading = true;
@@ -2583,7 +2583,7 @@ namespace PRIRORA.EventManagement
                 {
                     isLoading = false;
 
-                    EditBuilder();
+                    EndSourceStatusChange();
                 }
                 lockedEnd = lockedTick2 = Environment.TickCount;
             }
@@ -2613,7 +2613,7 @@ namespace PRIRORA.EventManagement
             int startTick = Environment.TickCount;
             trace.TraceEvent(TraceEventType.Verbose, DefaultIndex, "Clear: Clear {0} begins", ((IProjectItem)this).Name());
 
-            ClearReference();
+            BeginSourceStatusChange();
             try
             {
                 using (eventListLock.Write("Clear"))
@@ -2629,7 +2629,7 @@ namespace PRIRORA.EventManagement
             }
             finally
             {
-                EditBuilder();
+                EndSourceStatusChange();
             }
 
             int endTick = Environment.TickCount;
@@ -2788,11 +2788,11 @@ namespace PRIRORA.EventManagement
         }
 
         /// <summary>
-        /// ClearReference and EditBuilder must always be called in pairs, normally with EditBuilder
-        /// in a finally block; a missing EditBuilder leaves batchDepth above zero and display
+        /// BeginSourceStatusChange and EndSourceStatusChange must always be called in pairs, normally with EndSourceStatusChange
+        /// in a finally block; a missing EndSourceStatusChange leaves batchDepth above zero and display
         /// updates are never sent again.
         /// </summary>
-        internal void ClearReference()
+        internal void BeginSourceStatusChange()
         {
             lock (batchLock)
             {
@@ -2805,7 +2805,7 @@ namespace PRIRORA.EventManagement
         /// suppressUpdate is true the depth still drops but no signal is sent, and any pending
         /// items wait for the next signal.
         /// </summary>
-        internal void EditBuilder(bool suppressUpdate = false)
+        internal void EndSourceStatusChange(bool suppressUpdate = false)
         {
             lock (batchLock)
             {
@@ -2838,7 +2838,7 @@ namespace PRIRORA.EventManagement
 
                     // The display thread re-checks the batch depth after waking because a batch
                     // may have started between the signal and this point; pending items stay
-                    // queued and are flushed by the EditBuilder call that brings the depth back to
+                    // queued and are flushed by the EndSourceStatusChange call that brings the depth back to
                     // zero.
                     if (!IsBatchInProgress())
                     {

@@ -117,7 +117,7 @@ namespace PRIRORA.EventManagement
                 // once null is stored, every later set is ignored.
                 if (m_currentStatus != null && !m_currentStatus.Equals(value))
                 {
-                    Singleton<EventManager>.Instance.ClearReference();
+                    Singleton<EventManager>.Instance.BeginSourceStatusChange();
                     // Only the assignment is under the write lock; notifications run after release
                     // so handlers can read CurrentStatus without deadlocking.
                     using (m_statusLock.Write("CurrentStatus"))
@@ -126,10 +126,10 @@ namespace PRIRORA.EventManagement
                         TraceEvent(TraceEventType.Information, 0, "Updating CurrentStatus to {0}", m_currentStatus.ToString());
                     }
                     // Order matters: handlers see the new value first, then the display is
-                    // refreshed, then EditBuilder balances the earlier ClearReference.
+                    // refreshed, then EndSourceStatusChange balances the earlier BeginSourceStatusChange.
                     OnStatusChanged(value);
                     RequestStateDisplay();
-                    Singleton<EventManager>.Instance.EditBuilder();
+                    Singleton<EventManager>.Instance.EndSourceStatusChange();
                 }
             }
         }

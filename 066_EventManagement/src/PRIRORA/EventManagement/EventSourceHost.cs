@@ -286,9 +286,9 @@ namespace PRIRORA.EventManagement
                 {
                     if (m_statusChangedSignal.WaitOne(StatusThreadWaitMilliseconds))
                     {
-                        // ClearReference and EditBuilder bracket the notification, as in the
+                        // BeginSourceStatusChange and EndSourceStatusChange bracket the notification, as in the
                         // status setter.
-                        Singleton<EventManager>.Instance.ClearReference();
+                        Singleton<EventManager>.Instance.BeginSourceStatusChange();
                         base.OnStatusChanged(CurrentStatus);
                         // A pulse status is reset to false after notification so the next pulse is
                         // again a change.
@@ -296,7 +296,7 @@ namespace PRIRORA.EventManagement
                         {
                             SetCurrentStatus(BoolValueEventArgs.False);
                         }
-                        Singleton<EventManager>.Instance.EditBuilder();
+                        Singleton<EventManager>.Instance.EndSourceStatusChange();
                         if (m_isThrottled)
                         {
                             // While throttled each notification holds the thread 250 ms, limiting
