@@ -574,7 +574,7 @@ namespace PRIRORA.EventManagement
             {
                 // Removal happens before any slot lookup, so a missing domain is not treated as an
                 // error in this case.
-                global::EventManagement.EventSlotPublisher.RemoveSlot(this);
+                global::EventManagement.EventDomainNameUpdater.Unregister(this);
                 return;
             }
             Slot slot = GetEventSlot();
@@ -583,7 +583,7 @@ namespace PRIRORA.EventManagement
                 PriroraAssert.Assert(false, $"Event Slot Domain for Event {RoutingId} was null.");
                 return;
             }
-            global::EventManagement.EventSlotPublisher.PublishSlot(this, slot);
+            global::EventManagement.EventDomainNameUpdater.Register(this, slot);
             // The name is set on the slot after publishing, so it may be published first under an
             // old name.
             slot.Name = Name;
