@@ -7,6 +7,7 @@ using PRIRORA.CmdInterp;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
+using PRIRORA.Tests.RalneRenPlatform;
 using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
@@ -49,18 +50,16 @@ namespace PRIRORA.Tests.PatchRouting
 
         /// <summary>
         /// The program creates the console model and path number viewers at start-up (each may be
-        /// made once); the information block reads the one, the channel translation the other. Made
-        /// for the command when no test has made them, and let go after it.
+        /// made once); the information block reads the one, the channel translation the other. The
+        /// model viewer is the one the tests share; the number viewer is made for the command when no
+        /// test has made it, and let go after it.
         /// </summary>
         private static string RunWithStartupViewers(string line)
         {
             const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-            FieldInfo model = typeof(SystemCapabilitiesViewer).GetField("sm_TheSettingsViewer", Static);
             FieldInfo numbers = typeof(PathNumMapViewer).GetField("s_theViewer", Static);
-            object oldModel = model.GetValue(null);
             object oldNumbers = numbers.GetValue(null);
-            if (oldModel == null)
-                new SystemCapabilitiesViewer();
+            Assert.NotNull(ConsoleModelViewer.Made);
             if (oldNumbers == null)
                 new PathNumMapViewer();
             try
@@ -69,7 +68,6 @@ namespace PRIRORA.Tests.PatchRouting
             }
             finally
             {
-                model.SetValue(null, oldModel);
                 numbers.SetValue(null, oldNumbers);
             }
         }

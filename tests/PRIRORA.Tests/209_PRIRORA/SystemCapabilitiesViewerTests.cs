@@ -6,22 +6,35 @@ using Xunit;
 
 namespace PRIRORA.Tests.RalneRenPlatform
 {
-    public class SystemCapabilitiesViewerTests
+    /// <summary>
+    /// The console model viewer that the program makes once at start-up (a second one would add its control to the
+    /// assigner again), made once for every test that needs it, on a console model setting of L500.
+    /// </summary>
+    internal static class ConsoleModelViewer
     {
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
         }
 
-        [Fact]
-        public void TheSharedViewerReadsTheConsoleModelSetting()
+        private static readonly Lazy<SystemCapabilitiesViewer> s_viewer = new Lazy<SystemCapabilitiesViewer>(() =>
         {
             lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
             new TextAssignerFunction("ConsoleModel", AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<Model>.GetEnumValueEventArgs(Model.L500));
 
             new SystemCapabilitiesViewer();
+            return SystemCapabilitiesViewer.TheCapabilitiesViewer;
+        });
 
-            Assert.Equal(Model.L500, SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue());
+        public static SystemCapabilitiesViewer Made => s_viewer.Value;
+    }
+
+    public class SystemCapabilitiesViewerTests
+    {
+        [Fact]
+        public void TheSharedViewerReadsTheConsoleModelSetting()
+        {
+            Assert.Equal(Model.L500, ConsoleModelViewer.Made.CurrentModel.GetValue());
         }
     }
 }
