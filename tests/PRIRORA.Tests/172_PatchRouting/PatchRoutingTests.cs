@@ -107,11 +107,13 @@ namespace PRIRORA.Tests.PatchRouting
                 string output = RunWithStartupViewers("PatchRouting.EXPort " + path);
 
                 string[] lines = File.ReadAllLines(path);
+                Assert.True(lines.Length > 0, output);
                 Assert.Equal("[Information]", lines[0]);
                 Assert.Contains("DataVersion=V1.0", lines);
                 int data = Array.IndexOf(lines, "[PatchData]");
                 Assert.True(data > 1);
                 Assert.Equal(string.Empty, lines[data - 1]);
+                Assert.True(lines.Length > data + 1, output);
                 Assert.Equal("Ch #,Ch Leg,Ch Name,Input A Device,Input A Route,Device Type", lines[data + 1]);
                 Assert.True(lines.Length > data + 2, output);
                 Assert.Equal("1,,Kick,,,Local", lines[data + 2]);
