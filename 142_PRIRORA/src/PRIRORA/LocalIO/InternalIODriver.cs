@@ -30,8 +30,8 @@ namespace PRIRORA.LocalIO
         private readonly IProvidesInteropMode m_interopModeProvider;
         private readonly IoCommandLevel        m_propertyStore;
         private readonly RouterCardHost[]      m_routerCardHosts;
-        private readonly global::LocalIO.VectorEditorDriveConverter            m_internalDeviceInputOutputs;
-        private readonly global::LocalIO.FunctionDesignerDriveConverter           m_internalDeviceInputOutputsIndependentOfCards;
+        private readonly MonoCardIOCollection            m_internalDeviceInputOutputs;
+        private readonly RensaviaCardIOCollection           m_internalDeviceInputOutputsIndependentOfCards;
 
         public static readonly SeverityTraceSource Trace = new SeverityTraceSource("LocalIO.InternalIODriver");
         /// <summary>
@@ -84,8 +84,8 @@ namespace PRIRORA.LocalIO
             var madiSubsystem =
                 new global::LocalIO.MadiSubsystem(deviceEnvironment);
             m_routerCardHosts = madiSubsystem.CreateRouterCardHosts();
-            m_internalDeviceInputOutputs = new global::LocalIO.VectorEditorDriveConverter(SubHostLookup.Instance.GetSubHost(SubHostID.Upper));
-            m_internalDeviceInputOutputsIndependentOfCards = new global::LocalIO.FunctionDesignerDriveConverter(SubHostLookup.Instance.GetSubHost(SubHostID.Lower));
+            m_internalDeviceInputOutputs = new MonoCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Upper));
+            m_internalDeviceInputOutputsIndependentOfCards = new RensaviaCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Lower));
             domainsManager.Register(DeviceIOCollections.SelectMany(o => o.NetDomains).ToArray());
             BuildIO();
             foreach(RouterCardHost routerCardHost in m_routerCardHosts)
@@ -174,8 +174,8 @@ namespace PRIRORA.LocalIO
 
         public void RefreshIONames(bool includePrefix)
         {
-            m_internalDeviceInputOutputs.InsertControl(includePrefix);
-            m_internalDeviceInputOutputsIndependentOfCards.InsertControl(includePrefix);
+            m_internalDeviceInputOutputs.ApplyNames(includePrefix);
+            m_internalDeviceInputOutputsIndependentOfCards.ApplyNames(includePrefix);
         }
 
         /// <summary>
