@@ -14,7 +14,7 @@ namespace EventManagement
 
         public BitmapStreamDriveConverter(string name, AssignerRegularity regularity, int regular,
             int index, EventManager eventManager)
-            : base(name, regularity, regular, index, DisplayAs.EventDestinationDisplay,
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsEventDestination,
                 eventManager)
         {
         }

@@ -35,7 +35,7 @@ namespace EventManagement
         public ControlEditorDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource)
             : base(eventRoutingId, parentRoutingId, traceSource)
         {
-            action = UserKeyAction.ActivateMomentary;
+            action = UserKeyAction.Latching;
         }
 
         /// <summary>
@@ -71,8 +71,8 @@ namespace EventManagement
 
                     // Validity is set before Triggered is subscribed, so the key is marked
                     // connected before presses are handled.
-                    assignerFunction.SetInputValidity(InputValidity.NotConnected, true);
-                    assignerFunction.SetOutputValidity(OutputValidity.NotConnected, true);
+                    assignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
+                    assignerFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
 
                     assignerFunction.Triggered += OnTriggered;
                 }
@@ -140,8 +140,8 @@ namespace EventManagement
             {
                 // Outputs and inputs are disabled and the legends reset before unsubscribing and
                 // dropping the reference, so the key is left blank for its next user.
-                assignerFunction.SetOutputValidity(OutputValidity.Disabled, true);
-                assignerFunction.SetInputValidity(InputValidity.Disabled, true);
+                assignerFunction.SetOutputValidity(OutputValidity.OutputInvalid, true);
+                assignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
                 assignerFunction.ResetLegends();
                 assignerFunction.Triggered -= OnTriggered;
 
@@ -174,15 +174,15 @@ namespace EventManagement
 
             // None and Toggle are dropped before any state is read, so they never change the
             // status or the press timestamp.
-            if (switchArgs.SwitchValue == SwitchEventType.None ||
-                switchArgs.SwitchValue == SwitchEventType.Toggle)
+            if (switchArgs.SwitchValue == SwitchEventType.NotSet ||
+                switchArgs.SwitchValue == SwitchEventType.PrePress)
             {
                 // ignore these events - only press and release are handled.
                 return;
             }
 
             // a hardware press or a softkey press counts as a press, every other value as a release.
-            var isPress = (switchArgs.SwitchValue == SwitchEventType.HardwarePress || switchArgs.SwitchValue == SwitchEventType.SoftkeyPress);
+            var isPress = (switchArgs.SwitchValue == SwitchEventType.Press || switchArgs.SwitchValue == SwitchEventType.On);
 
             // a release is a long hold of the user key switch if press duration is greater than mouse pressHoldDuration
             bool isLongHold = !isPress && System.Diagnostics.Stopwatch.GetTimestamp() - pressTimestamp > Stopwatch.Frequency * MouseTouchSettings.PressHoldDuration / 1000.0;
@@ -201,7 +201,7 @@ namespace EventManagement
 
             // Momentary toggles the status on each press and ignores releases. Press, release,
             // press gives true, true, false.
-            if (action == UserKeyAction.ActivateMomentary)
+            if (action == UserKeyAction.Latching)
             {
                 // toggle on every press
                 if (isPress)
@@ -209,12 +209,12 @@ namespace EventManagement
                     stateValue = !stateValue;
                 }
             }
-            else if (action == UserKeyAction.ActivateHoldAlternate && !isPress && !isLongHold)
+            else if (action == UserKeyAction.MomentaryOnHold && !isPress && !isLongHold)
             {
                 // a short press toggles the state it had before the press
                 stateValue = !previousState;
             }
-            else if (action == UserKeyAction.ActivateHoldMomentary && !isPress && isLongHold)
+            else if (action == UserKeyAction.LatchOnHold && !isPress && isLongHold)
             {
                 // a long hold toggles the state it had before the press
                 stateValue = !previousState;

@@ -22,11 +22,11 @@ namespace EventManagement
         #region Constructors
 
         public ControlTableDriveConverter(string name, AssignerRegularity regularity, int index, int regular,
-            DisplayAs displayType = DisplayAs.Toggle,ValueEventArgs controlDefaultValue = null,
-            InputValidity inputValidity = InputValidity.BoolInputOnly,
-            OutputValidity outputValidity = OutputValidity.BoolOutputOnly,
-            DisplayUnits displayUnits = DisplayUnits.OnOff,
-            LedColourType initialLedColour = LedColourType.Default,
+            DisplayAs displayType = DisplayAs.DisplayAsSwitch,ValueEventArgs controlDefaultValue = null,
+            InputValidity inputValidity = InputValidity.InputValid,
+            OutputValidity outputValidity = OutputValidity.OutputValid,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
+            LedColourType initialLedColour = LedColourType.NotSet,
             bool needToPersist = true)
             :
             this(new FunctionId(name, regularity, index, regular),
@@ -36,12 +36,12 @@ namespace EventManagement
         {
         }
 
-        public ControlTableDriveConverter(FunctionId netFunId, DisplayAs displayType = DisplayAs.Toggle,
+        public ControlTableDriveConverter(FunctionId netFunId, DisplayAs displayType = DisplayAs.DisplayAsSwitch,
             ValueEventArgs controlDefaultValue = null,
-            InputValidity inputValidity = InputValidity.BoolInputOnly,
-            OutputValidity outputValidity = OutputValidity.BoolOutputOnly,
-            DisplayUnits displayUnits = DisplayUnits.OnOff,
-            LedColourType initialLedColour = LedColourType.Default,
+            InputValidity inputValidity = InputValidity.InputValid,
+            OutputValidity outputValidity = OutputValidity.OutputValid,
+            DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
+            LedColourType initialLedColour = LedColourType.NotSet,
             bool needToPersist = true)
             : base(netFunId, displayType, controlDefaultValue, inputValidity,
             outputValidity, displayUnits, initialLedColour, needToPersist)
@@ -75,7 +75,7 @@ namespace EventManagement
 
         public void ReportError(string errorStr)
         {
-            AllSendMessage(new ErrorMsgEventArgs(errorStr, MsgAssignerArgs.StatusMessageDuration.Long));
+            AllSendMessage(new ErrorMsgEventArgs(errorStr, PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
         }
 
         #endregion
@@ -87,11 +87,11 @@ namespace EventManagement
 
         private void RegisterShowfileCommandListener()
         {
-            var listener = new AutoEventAssignerControl("EventManagerShowfileCommandStatusListener", AssignerRegularity.EventManagerCommand, 0, 0);
+            var listener = new AutoEventAssignerControl("EventManagerShowfileCommandStatusListener", AssignerRegularity.PerEvent, 0, 0);
             listener.DisplayChanged += OnShowfileCommandDisplayChanged;
             // The listener is bound by name to the global showfile command details, so every
             // showfile command, whatever its type, reaches the handler below.
-            Assigner.TheAssigner.AssignByName(listener, "ShowfileCommandDetails", AssignerRegularity.Global, 0, 0, AssignerFunctionLocation.System);
+            Assigner.TheAssigner.AssignByName(listener, "ShowfileCommandDetails", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
         private void OnShowfileCommandDisplayChanged(object sender, EventArgs args)
@@ -99,7 +99,7 @@ namespace EventManagement
             var details = args as CommandDetailsValueEventArgs;
             // Only a completed load refreshes the listing; other command types and args of another
             // kind are ignored.
-            if (details != null && details.CmdType == CommandType.Load)
+            if (details != null && details.CmdType == CommandType.UserLoad)
             {
                 m_FPB.UpdateBrowser();
             }
@@ -148,8 +148,8 @@ namespace EventManagement
                 // User and system roots are the same directory, so both panes browse one
                 // import/export location.
                 SystemTopLevelDir = UserTopLevelDir;
-                ChangeDisk(BrowserPaneType.Lhs, FileSystemFuncs.DiskMgr.UserDataDriveName);
-                ChangeDisk(BrowserPaneType.Rhs, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                ChangeDisk(BrowserPaneType.LeftPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
+                ChangeDisk(BrowserPaneType.RightPane, FileSystemFuncs.DiskMgr.UserDataDriveName);
                 m_guiData = new FileNavigatorAssignerArgs();
                 m_guiData.BrowserIsEnabled = true;
                 MdReader = new EventMetadataReader();

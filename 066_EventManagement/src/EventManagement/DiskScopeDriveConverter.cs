@@ -6,8 +6,6 @@ using ProtoBuf;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.ConsoleIO;
-using PRIRORA.Custom;
-using PRIRORA.Custom.Controls;
 using PRIRORA.EventManagement;
 using PRIRORA.GpiIO;
 using PRIRORA.MidiIO;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ProtoBuf;
 using PRIRORA.AssignerLib;
-using PRIRORA.Custom;
 using PRIRORA.EventManagement;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
@@ -49,8 +48,8 @@ namespace EventManagement
 				// Nothing is assigned unless the function has both a regularity and a location.
 				// The source then stays idle.
 				if ((functionId != null) &&
-					(functionId.Regularity != AssignerRegularity.None) &&
-					(functionId.Location != AssignerFunctionLocation.None))
+					(functionId.Regularity != AssignerRegularity.NotSet) &&
+					(functionId.Location != AssignerFunctionLocation.Unknown))
 				{
 					int regular = functionId.Regular;
 
@@ -68,7 +67,7 @@ namespace EventManagement
 								functionId.Location)
 							: functionId;
 						var aa = new EventAssignerControl(new ControlId(CTypeName + rgl.ToString(),
-							AssignerRegularity.Regular, m_eventRoutingId, m_parentRoutingId));
+							AssignerRegularity.PerEvent, m_eventRoutingId, m_parentRoutingId));
 						aa.DisplayChanged += OnDisplayChanged;
 						Assigner.TheAssigner.AssignById(aa, fid);
 						assignerControls.Add(aa);
@@ -101,7 +100,7 @@ namespace EventManagement
 			var led = e as LedValueEventArgs;
 			var cid = sender as AssignableControl;
 
-			var value   = ((led != null) && (led.LedStatus != LedStatus.Standby));
+			var value   = ((led != null) && (led.LedStatus != LedStatus.Off));
 
 			if (cid != null)
 			{
@@ -202,10 +201,10 @@ namespace EventManagement
 				// A null functionId is stored as a null name with None/0 fields. ChangeMenu then
 				// returns null again, so an unconfigured source round-trips.
 				name						= functionId?.Name;
-				regularity				= functionId?.Regularity ?? AssignerRegularity.None;
+				regularity				= functionId?.Regularity ?? AssignerRegularity.NotSet;
 				regular				= functionId?.Regular ?? 0;
 				index					= functionId?.Index ?? 0;
-				location				= functionId?.Location ?? AssignerFunctionLocation.None;
+				location				= functionId?.Location ?? AssignerFunctionLocation.Unknown;
 				this.displayName			= displayName;
 				this.ignoreRegular	= ignoreRegular;
 			}

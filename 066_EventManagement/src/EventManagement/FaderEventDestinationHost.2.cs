@@ -13,7 +13,7 @@ namespace EventManagement
     /// <summary>
     ///  Event Destination Host that sets fader gain
     /// </summary>
-    internal class FaderEventDestinationHost : EventDestinationHost
+    internal class TreeNodeEditorDriveConverter : EventDestinationHost
     {
         #region Constants
 
@@ -54,10 +54,10 @@ namespace EventManagement
 
         #region Constructors
 
-        public FaderEventDestinationHost(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource)
+        public TreeNodeEditorDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource)
             : base(eventRoutingId, parentRoutingId, traceSource)
         {
-            m_option = FaderDestinationOption.Relative;
+            m_option = FaderDestinationOption.FollowOn;
         }
         #endregion
 
@@ -77,7 +77,7 @@ namespace EventManagement
             {
                 // Regulars below the regularity minimum are skipped, so an unset regular of 0 may
                 // assign nothing.
-                if (m_regularity != AssignerRegularity.Zero &&
+                if (m_regularity != AssignerRegularity.NotSet &&
                     i >= AssignerRegularityHelper.Min(m_regularity))
                 {
                     // Index 0 maps to "FaderGain" and index n to "FaderGain" plus n+1, e.g. index
@@ -86,10 +86,10 @@ namespace EventManagement
                                                    m_regularity,
                                                    i,
                                                    0,
-                                                   AssignerFunctionLocation.All);
+                                                   AssignerFunctionLocation.AudioServer);
 
                     var control =
-                        new EventAssignerControl(new ControlId(TypeName + i.ToString(), AssignerRegularity.Event,
+                        new EventAssignerControl(new ControlId(TypeName + i.ToString(), AssignerRegularity.PerEvent,
                                                                m_eventRoutingId, m_parentRoutingId));
                     Assigner.TheAssigner.AssignById(control, id);
 
@@ -135,7 +135,7 @@ namespace EventManagement
 
         public override void ConfigureFromMemento(EventModuleHostMemento memento, Event owner, bool isFromFileImport)
         {
-            var mem = memento as FaderEventDestinationHostMemento;
+            var mem = memento as CommandSettingsDriveConverter;
             if (mem != null)
             {
                 m_regularity = mem.Regularity;
@@ -169,7 +169,7 @@ namespace EventManagement
 
         public override EventModuleHostMemento CreateMemento()
         {
-            return new FaderEventDestinationHostMemento(m_eventRoutingId, m_parentRoutingId, m_regularity, m_regular,
+            return new CommandSettingsDriveConverter(m_eventRoutingId, m_parentRoutingId, m_regularity, m_regular,
                                                  m_ignoreRegular, m_faderIndex, m_gainValue, m_option);
         }
 
@@ -187,7 +187,7 @@ namespace EventManagement
         /// Proto field numbers 1 to 6 fix the saved layout and must not be reused or renumbered.
         /// </summary>
         [ProtoContract]
-        public class FaderEventDestinationHostMemento : EventDestinationHostMemento
+        public class CommandSettingsDriveConverter : EventDestinationHostMemento
         {
             [ProtoMember(1)]
             private readonly AssignerRegularity m_regularity;
@@ -206,11 +206,11 @@ namespace EventManagement
             [ProtoMember(6)]
             private readonly FaderDestinationOption m_option;
 
-            public FaderEventDestinationHostMemento()
+            public CommandSettingsDriveConverter()
             {
             }
 
-            public FaderEventDestinationHostMemento(int eventRoutingId, int parentRoutingId, AssignerRegularity regularity, int regular,
+            public CommandSettingsDriveConverter(int eventRoutingId, int parentRoutingId, AssignerRegularity regularity, int regular,
                                              bool ignoreRegular, int faderIndex, double gainValue, FaderDestinationOption option)
                 : base(eventRoutingId, parentRoutingId)
             {

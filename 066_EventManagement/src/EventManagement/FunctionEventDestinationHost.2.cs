@@ -13,7 +13,7 @@ namespace EventManagement
     /// <summary>
     ///  Event Destination Host for Function Assignments
     /// </summary>
-    internal class FunctionEventDestinationHost : EventDestinationHost
+    internal class PluginFactoryDriveConverter : EventDestinationHost
     {
         #region Constants
 
@@ -47,9 +47,9 @@ namespace EventManagement
 
         #region Constructors
 
-        public FunctionEventDestinationHost(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource) : base(eventRoutingId, parentRoutingId, traceSource)
+        public PluginFactoryDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource) : base(eventRoutingId, parentRoutingId, traceSource)
         {
-            m_option = FunctionDestinationOption.Toggle;
+            m_option = FunctionDestinationOption.FollowOn;
         }
         #endregion
 
@@ -64,8 +64,8 @@ namespace EventManagement
             // A missing function, or one with Zero regularity or location, leaves the host with no
             // controls, so Fire sends nothing.
             if (m_functionId != null &&
-                ((FunctionId)m_functionId).Regularity != AssignerRegularity.Zero &&
-                m_functionId.Location != AssignerFunctionLocation.Zero)
+                ((FunctionId)m_functionId).Regularity != AssignerRegularity.NotSet &&
+                m_functionId.Location != AssignerFunctionLocation.Unknown)
             {
                 int first = ((FunctionId)m_functionId).Regular;
                 IEnumerable<int> regular = m_ignoreRegular ? AssignerRegularityHelper.AllRegulars(((FunctionId)m_functionId).Regularity) : new[] { first };
@@ -83,7 +83,7 @@ namespace EventManagement
 
                     var control =
                         new EventAssignerControl(new ControlId(TypeName + i.ToString(),
-                                                               AssignerRegularity.Event,
+                                                               AssignerRegularity.PerEvent,
                                                                m_eventRoutingId,
                                                                m_parentRoutingId));
 
@@ -112,35 +112,35 @@ namespace EventManagement
             if (argsBool != null)
             {
                 bool boolValue = argsBool.BoolValue;
-                // Toggle and InverseToggle act on both edges; PressRelease, On and Off act only
+                // FollowOn and FollowOff act on both edges; Toggle, TurnOn and TurnOff act only
                 // when the status turns on.
                 switch (m_option)
                 {
-                    case FunctionDestinationOption.Toggle:
+                    case FunctionDestinationOption.FollowOn:
                         Toggle(boolValue);
                         break;
 
-                    // Inverse toggle switches off when the event turns on and on when it turns
+                    // FollowOff switches off when the event turns on and on when it turns
                     // off.
-                    case FunctionDestinationOption.InverseToggle:
+                    case FunctionDestinationOption.FollowOff:
                         Toggle(!boolValue);
                         break;
 
-                    case FunctionDestinationOption.PressRelease:
+                    case FunctionDestinationOption.Toggle:
                         if (boolValue)
                         {
                             PressAndRelease();
                         }
                         break;
 
-                    case FunctionDestinationOption.On:
+                    case FunctionDestinationOption.TurnOn:
                         if (boolValue)
                         {
                             SwitchOn();
                         }
                         break;
 
-                    case FunctionDestinationOption.Off:
+                    case FunctionDestinationOption.TurnOff:
                         if (boolValue)
                         {
                             SwitchOff();
@@ -154,7 +154,7 @@ namespace EventManagement
 
         public override void ConfigureFromMemento(EventModuleHostMemento memento, Event owner, bool isFromFileImport)
         {
-            var mem = memento as FunctionEventDestinationHostMemento;
+            var mem = memento as GroupStackDriveConverter;
             if (mem != null)
             {
                 m_functionId = mem.FunctionId;
@@ -182,7 +182,7 @@ namespace EventManagement
 
         public override EventModuleHostMemento CreateMemento()
         {
-            return new FunctionEventDestinationHostMemento(m_eventRoutingId, m_parentRoutingId, m_functionId, m_displayName,
+            return new GroupStackDriveConverter(m_eventRoutingId, m_parentRoutingId, m_functionId, m_displayName,
                                              m_option, m_ignoreRegular);
         }
 
@@ -238,14 +238,14 @@ namespace EventManagement
         #region Updates
 
         /// <summary>
-        /// Data saved at version 1.1 or older with no option set is given PressRelease, so those
+        /// Data saved at version 1.1 or older with no option set is given Toggle, so those
         /// events keep pressing the function.
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && m_option == FunctionDestinationOption.None)
+            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && m_option == FunctionDestinationOption.Unknown)
             {
-                m_option = FunctionDestinationOption.PressRelease;
+                m_option = FunctionDestinationOption.Toggle;
             }
         }
 
@@ -255,7 +255,7 @@ namespace EventManagement
         /// The function id is stored as its parts, fields 1 to 5; the property rebuilds it on read.
         /// </summary>
         [ProtoContract]
-        public class FunctionEventDestinationHostMemento : EventDestinationHostMemento
+        public class GroupStackDriveConverter : EventDestinationHostMemento
         {
             [ProtoMember(1)]
             private readonly string m_name;
@@ -281,21 +281,21 @@ namespace EventManagement
             [ProtoMember(8)]
             private readonly bool m_ignoreRegular;
 
-            public FunctionEventDestinationHostMemento()
+            public GroupStackDriveConverter()
             {
             }
 
-            public FunctionEventDestinationHostMemento(int eventRoutingId, int parentRoutingId, NetworkFunctionId functionId, string displayName,
+            public GroupStackDriveConverter(int eventRoutingId, int parentRoutingId, NetworkFunctionId functionId, string displayName,
                                          FunctionDestinationOption option, bool ignoreRegular)
                 : base(eventRoutingId, parentRoutingId)
             {
                 // A null function id is saved as a null name with Zero regularity and location,
                 // and reads back as null.
                 m_name = functionId == null ? null : ((FunctionId)functionId).Name;
-                m_regularity = functionId == null ? AssignerRegularity.Zero : ((FunctionId)functionId).Regularity;
+                m_regularity = functionId == null ? AssignerRegularity.NotSet : ((FunctionId)functionId).Regularity;
                 m_regular = functionId == null ? 0 : ((FunctionId)functionId).Regular;
                 m_index = functionId == null ? 0 : ((FunctionId)functionId).Index;
-                m_location = functionId == null ? AssignerFunctionLocation.Zero : functionId.Location;
+                m_location = functionId == null ? AssignerFunctionLocation.Unknown : functionId.Location;
                 m_displayName = displayName;
                 m_option = option;
                 m_ignoreRegular = ignoreRegular;

@@ -19,7 +19,7 @@ namespace EventManagement
     /// <summary>
     /// Event destination exemplar for a GPO.
     /// </summary>
-    internal class GpiOutputEventDestinationHost : EventDestinationHost
+    internal class VectorLayoutDriveConverter : EventDestinationHost
     {
         #region Members
         /// <summary>
@@ -38,9 +38,9 @@ namespace EventManagement
         #endregion
         #region Ctors
 
-        public GpiOutputEventDestinationHost(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource) : base(eventRoutingId, parentRoutingId, traceSource)
+        public VectorLayoutDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource traceSource) : base(eventRoutingId, parentRoutingId, traceSource)
         {
-            action = GpiOutputAction.LevelEnable;
+            action = GpiOutputAction.Momentary;
             inverted = false;
         }
         #endregion
@@ -99,15 +99,15 @@ namespace EventManagement
 
         protected override void Fire(EventArgs forceStatusArgs = null)
         {
-            // Off means nothing to send; any mode or status that leaves it Off produces no output.
-            Gpo.State adjustedState = Gpo.State.Off;
+            // Unknown means nothing to send; any mode or status that leaves it Unknown produces no output.
+            Gpo.State adjustedState = Gpo.State.Unknown;
             if ((forceStatusArgs ?? CurrentStatus) is BoolValueEventArgs bv)
             {
                 bool newState = bv.BoolValue;
 
                 switch (action)
                 {
-                    case GpiOutputAction.PulseOnOff:
+                    case GpiOutputAction.Pulse:
                         if (newState)
                         {
                             // PulseOnOff fires only on a true status; the pulse direction follows
@@ -115,35 +115,35 @@ namespace EventManagement
                             adjustedState = this.inverted ? Gpo.State.PulseOn : Gpo.State.PulseOff;
                         }
                         break;
-                    case GpiOutputAction.LevelEnable:
+                    case GpiOutputAction.Momentary:
                         // Level mode: not inverted, true gives Disable and false gives Enable;
                         // inverted swaps this.
-                        adjustedState = (!this.inverted ^ newState) ? Gpo.State.Enable : Gpo.State.Disable;
+                        adjustedState = (!this.inverted ^ newState) ? Gpo.State.On : Gpo.State.Off;
                         break;
-                    case GpiOutputAction.PulseEnable:
+                    case GpiOutputAction.Latching:
                         // Acts only when status differs from inverted, so true triggers normally
                         // and false triggers when inverted.
                         if (this.inverted != newState)
                         {
                             // Each trigger flips the line relative to the last output: Enable if
                             // last left disabled, otherwise Disable.
-                            adjustedState = outputDisabled ? Gpo.State.Enable : Gpo.State.Disable;
+                            adjustedState = outputDisabled ? Gpo.State.On : Gpo.State.Off;
                         }
                         break;
-                    case GpiOutputAction.OnPulseOff:
-                    case GpiOutputAction.PreReleasePulsePress:
+                    case GpiOutputAction.TurnOff:
+                    case GpiOutputAction.TurnOn:
                         if (this.inverted != newState)
                         {
                             // Disable for OnPulseOff not inverted or PreReleasePulsePress
                             // inverted; Enable for the other two cases.
-                            adjustedState = (action == GpiOutputAction.OnPulseOff && !this.inverted) || (action == GpiOutputAction.PreReleasePulsePress && this.inverted) ?
-                                Gpo.State.Disable :
-                                Gpo.State.Enable;
+                            adjustedState = (action == GpiOutputAction.TurnOff && !this.inverted) || (action == GpiOutputAction.TurnOn && this.inverted) ?
+                                Gpo.State.Off :
+                                Gpo.State.On;
                         }
                         break;
                 }
             }
-            if (adjustedState != Gpo.State.Off)
+            if (adjustedState != Gpo.State.Unknown)
             {
                 TraceEvent(TraceEventType.Information, 0, "Generating GPO Output");
 
@@ -151,13 +151,13 @@ namespace EventManagement
                 { new Gpo(1, adjustedState) }));
 
                 // PulseOn is counted as leaving the line disabled alongside Disable.
-                outputDisabled = adjustedState == Gpo.State.Disable || adjustedState == Gpo.State.PulseOn;
+                outputDisabled = adjustedState == Gpo.State.Off || adjustedState == Gpo.State.PulseOn;
             }
         }
 
         public override void ConfigureFromMemento(EventModuleHost.EventModuleHostMemento memento, Event owner, bool isFromFileImport)
         {
-            if (memento is GpiOutputEventDestinationHostMemento settings)
+            if (memento is SelectionStreamDriveConverter settings)
             {
                 this.action = settings.Action;
                 this.inverted = settings.Inverted;
@@ -177,7 +177,7 @@ namespace EventManagement
 
         public override EventModuleHost.EventModuleHostMemento CreateMemento()
         {
-            return new GpiOutputEventDestinationHostMemento(m_eventRoutingId, m_parentRoutingId, this.action, this.inverted);
+            return new SelectionStreamDriveConverter(m_eventRoutingId, m_parentRoutingId, this.action, this.inverted);
         }
 
         public override EventModuleSettingsValueEventArgs CollateEventArgs()
@@ -194,22 +194,22 @@ namespace EventManagement
                 // action to the current action plus inverted flag.
                 if (this.action == GpiOutputAction.Unknown)
                 {
-                    this.action = GpiOutputAction.LevelEnable;
+                    this.action = GpiOutputAction.Momentary;
                     this.inverted = false;
                 }
-                else if (this.action == GpiOutputAction.PulseEnable)
+                else if (this.action == GpiOutputAction.Latching)
                 {
-                    this.action = GpiOutputAction.LevelEnable;
+                    this.action = GpiOutputAction.Momentary;
                     this.inverted = true;
                 }
-                else if (this.action == GpiOutputAction.LevelEnable)
+                else if (this.action == GpiOutputAction.Momentary)
                 {
-                    this.action = GpiOutputAction.PulseOnOff;
+                    this.action = GpiOutputAction.Pulse;
                     this.inverted = false;
                 }
-                else if (this.action == GpiOutputAction.PulseOnOff)
+                else if (this.action == GpiOutputAction.Pulse)
                 {
-                    this.action = GpiOutputAction.PulseOnOff;
+                    this.action = GpiOutputAction.Pulse;
                     this.inverted = true;
                 }
             }
@@ -221,7 +221,7 @@ namespace EventManagement
         /// Memento for object settings.
         /// </summary>
         [ProtoContract]
-        public class GpiOutputEventDestinationHostMemento : EventDestinationHostMemento
+        public class SelectionStreamDriveConverter : EventDestinationHostMemento
         {
             /// <summary>
             /// Protobuf field numbers identify saved data; renumbering breaks reading existing
@@ -233,11 +233,11 @@ namespace EventManagement
             readonly bool inverted;
 
             // Default ctor is required by ProtoBuf.
-            public GpiOutputEventDestinationHostMemento() : base()
+            public SelectionStreamDriveConverter() : base()
             {
             }
 
-            public GpiOutputEventDestinationHostMemento(int eventRoutingId, int parentRoutingId, GpiOutputAction action, bool inverted) : base(eventRoutingId, parentRoutingId)
+            public SelectionStreamDriveConverter(int eventRoutingId, int parentRoutingId, GpiOutputAction action, bool inverted) : base(eventRoutingId, parentRoutingId)
             {
                 this.action = action;
                 this.inverted = inverted;

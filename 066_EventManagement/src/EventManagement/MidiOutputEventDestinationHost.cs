@@ -148,7 +148,7 @@ namespace EventManagement
             {
                 m_message = midiHostMemento.Message;
                 m_sendToAllChannels = midiHostMemento.SendToAllChannels;
-                CreationType = PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Deserialized;
+                CreationType = PRIRORA.NetworkTypes.EventManagement.Display.ModuleCreationType.Memento;
             }
         }
 

@@ -93,9 +93,9 @@ namespace EventManagement
                 foreach (int i in new[] { loopMax })
                 {
 
-                    var netFunctionId = new NetworkFunctionId("AFVFire", m_regularity, i, 0, AssignerFunctionLocation.System);
+                    var netFunctionId = new NetworkFunctionId("AFVFire", m_regularity, i, 0, AssignerFunctionLocation.AudioServer);
 
-                    var control = new EventAssignerControl(new ControlId(TraceableTypeName + i, AssignerRegularity.EventManagerCommand, m_eventRoutingId, m_parentRoutingId));
+                    var control = new EventAssignerControl(new ControlId(TraceableTypeName + i, AssignerRegularity.PerEvent, m_eventRoutingId, m_parentRoutingId));
 
                     Assigner.TheAssigner.AssignById(control, netFunctionId);
                     m_controls.Add(netFunctionId, control);

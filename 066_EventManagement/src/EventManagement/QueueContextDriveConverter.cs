@@ -7,7 +7,7 @@ namespace EventManagement
     class QueueContextDriveConverter : EventManagerAssignerFunction
     {
         public QueueContextDriveConverter(string name, AssignerRegularity regularity, int index, int regular, EventManager eventManager)
-            :base(name, regularity, index, regular, DisplayAs.EventManagementOrUserControl, eventManager)
+            :base(name, regularity, index, regular, DisplayAs.DisplayAsEventSource, eventManager)
         {
         }
 

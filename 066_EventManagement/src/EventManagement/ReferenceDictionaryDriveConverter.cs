@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using PRIRORA.ConsoleIO;
-using PRIRORA.Custom;
 using PRIRORA.EventManagement;
 using PRIRORA.GpiIO;
 using PRIRORA.NetworkTypes;
@@ -13,6 +12,7 @@ using PRIRORA.UtilsLib;
 using ProtoBuf;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.TalbeVik.InputActionLib;
+using GpiInputAction = PRIRORA.NetworkTypes.Events.GpiInputAction;
 
 /*
  * Event Source extension for Gpio
@@ -34,7 +34,7 @@ namespace EventManagement
 		public ReferenceDictionaryDriveConverter(int eventId, int moduleId, SeverityTraceSource syncObject)
 			: base(eventId, moduleId, syncObject)
 		{
-			gpiInputAction = GpiInputAction.Transition;
+			gpiInputAction = GpiInputAction.Latching;
 			inverted = false;
 		}
 		
@@ -54,7 +54,7 @@ namespace EventManagement
 			
 			// The signal destination is created per Build and registered under this event's
 			// routing id. Destroy must deregister a range with the same key before dropping it.
-			signalDest = new GpiSignalDest(m_parentRoutingId); // only possible ever because we're not using a port
+			signalDest = new GpiSignalDest(m_parentRoutingId, 1); // only possible ever because we're not using a port
 
 			signalDest.DetectedActivity += OnDetectedActivity;
 
@@ -94,7 +94,7 @@ namespace EventManagement
 				if ((gpi != null) && (gpi.Status != Gpi.State.Unknown))
 				{
 					// Source signal
-					bool on = (inverted ? (gpi.Status == Gpi.State.OffCloseToGround) : (gpi.Status == Gpi.State.OnOpenToGround));
+					bool on = (inverted ? (gpi.Status == Gpi.State.FallingEdge) : (gpi.Status == Gpi.State.RisingEdge));
 
 					// Hold is true when the input is released more than PressHoldDuration ms after
 					// the last recorded change. For example, with a frequency of 10,000,000
@@ -106,17 +106,17 @@ namespace EventManagement
 
 					// In Transition mode, only the "on" edge toggles the status, so each press
 					// flips it once.
-					if (gpiInputAction == GpiInputAction.Transition)
+					if (gpiInputAction == GpiInputAction.Latching)
 					{
 						// Flip, i.e. Transition only events on source on->off.
 						if (on) status = !status;
 					}
-					else if ((gpiInputAction == GpiInputAction.Hold) && !on && !hold)
+					else if ((gpiInputAction == GpiInputAction.MomentaryOnHold) && !on && !hold)
 					{
 						// Toggle for Hold events when source released within the hold window
 						status = !previousStatus;
 					}
-					else if ((gpiInputAction == GpiInputAction.HoldClose) && !on && hold)
+					else if ((gpiInputAction == GpiInputAction.LatchOnHold) && !on && hold)
 					{
 						// Toggle for HoldClose events when source released after the hold window
 						status = !previousStatus;
@@ -128,7 +128,7 @@ namespace EventManagement
 						// time are saved so the Hold modes' later release can measure the window
 						// and toggle from them.
 						previousStatus = status;
-						status = gpi.Status == Gpi.State.OnOpenToGround;
+						status = gpi.Status == Gpi.State.RisingEdge;
 						if (inverted) status = !status;
 
 						lastChangeTimestamp = Stopwatch.GetTimestamp();
@@ -141,7 +141,7 @@ namespace EventManagement
 
 		public override void InvokeTest(bool on)
 		{
-			GpiInputEventArgs args = new GpiInputEventArgs(new GpiCollection(new Gpi(1, on ? Gpi.State.OnOpenToGround : Gpi.State.OffCloseToGround)));
+			GpiInputEventArgs args = new GpiInputEventArgs(new GpiCollection(new Gpi(1, on ? Gpi.State.RisingEdge : Gpi.State.FallingEdge)));
 			// The test goes through the same handler with GPI 1 as a real input, so the mode and
 			// inversion rules apply.
 			OnDetectedActivity(signalDest, args);
@@ -193,11 +193,11 @@ namespace EventManagement
 			{
 				if (gpiInputAction == GpiInputAction.Unknown)
 				{
-					gpiInputAction = GpiInputAction.Transition;
+					gpiInputAction = GpiInputAction.Latching;
 				}
-				else if (gpiInputAction == GpiInputAction.Transition)
+				else if (gpiInputAction == GpiInputAction.Latching)
 				{
-					gpiInputAction = GpiInputAction.Follow;
+					gpiInputAction = GpiInputAction.Momentary;
 				}
 			}
 		}

@@ -260,6 +260,15 @@ namespace EventManagement
             SetCurrentStatus(BoolValueEventArgs.False);
         }
 
+        /// <summary>
+        /// MIDI reset: cancels a pending pulse and clears the status, as an all-stop message does.
+        /// </summary>
+        internal void JoinPartition()
+        {
+            DisposePulseTimer();
+            SetCurrentStatus(BoolValueEventArgs.False);
+        }
+
         public override void InvokeTest(bool on)
         {
             // For "off", this builds the opposite command on the trigger's channel and note. For a
@@ -341,7 +350,7 @@ namespace EventManagement
                 respondToAllChannels = midiMemento.ReplaceConnection;
                 pulseFire = midiMemento.RegisterXmlFile;
                 // Restoring from a memento always marks the module as user created.
-                CreationType = ModuleCreationType.UserCreated;
+                CreationType = ModuleCreationType.User;
                 
                 // A settings change drops any pending end of pulse. The current status is left as
                 // it was.
@@ -373,7 +382,7 @@ namespace EventManagement
         {
             // Unspecified keeps the existing creation type. Any other value replaces it before the
             // settings are applied.
-            if (creationType != ModuleCreationType.Unspecified)
+            if (creationType != ModuleCreationType.Unknown)
             {
                 CreationType = creationType;
             }

@@ -19,7 +19,7 @@ namespace EventManagement
 
         public SelectionResolverDriveConverter(string name, AssignerRegularity regularity, int regular,
             int index, EventManager eventManager)
-            : base(name, regularity, regular, index, DisplayAs.EventDisplay, eventManager)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsEvent, eventManager)
         {
         }
     }

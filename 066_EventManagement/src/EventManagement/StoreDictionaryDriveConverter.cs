@@ -12,7 +12,7 @@ namespace EventManagement
         #region Constructors
 
         public StoreDictionaryDriveConverter(string name, AssignerRegularity type, int index, int index1, EventManager eventManager)
-            : base(name, type, index, index1, DisplayAs.PBLedMomentary, eventManager)
+            : base(name, type, index, index1, DisplayAs.DisplayAsEventUserKeyList, eventManager)
         { }
 
         #endregion

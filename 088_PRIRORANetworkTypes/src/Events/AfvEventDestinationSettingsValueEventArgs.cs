@@ -44,6 +44,13 @@ namespace PRIRORA.NetworkTypes.Events
       this.m_inverted = inverted;
     }
 
+    public AfvEventDestinationSettingsValueEventArgs(int eventRoutingId, int destinationRoutingId, bool isEnabled, bool state, AssignerRegularity regularity, int regular, bool inverted) : base(eventRoutingId, destinationRoutingId, isEnabled, state, ModuleCreationType.Unknown)
+    {
+      this.m_regularity = regularity;
+      this.m_regular = regular;
+      this.m_inverted = inverted;
+    }
+
     public AfvEventDestinationSettingsValueEventArgs() : base() { }
   }
 }

@@ -35,6 +35,12 @@ namespace PRIRORA.NetworkTypes.Events
       this.m_inputActionIndex = inputActionIndex;
     }
 
+    public CueEventDestinationSettingsValueEventArgs(int eventRoutingId, int destinationRoutingId, bool isEnabled, bool state, int cueUniqueId, int inputActionIndex) : base(eventRoutingId, destinationRoutingId, isEnabled, state, ModuleCreationType.Unknown)
+    {
+      this.m_cueUniqueId = cueUniqueId;
+      this.m_inputActionIndex = inputActionIndex;
+    }
+
     public CueEventDestinationSettingsValueEventArgs() : base() { }
   }
 }

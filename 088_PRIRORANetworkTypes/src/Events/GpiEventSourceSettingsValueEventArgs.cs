@@ -35,6 +35,19 @@ namespace PRIRORA.NetworkTypes.Events {
             m_inverted = inverted;
         }
 
+        public GpiEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                     GpiInputAction action, bool inverted,
+                                                     bool sourceStatusIsIgnored, bool sourceIsEventTally ) :
+            base( eventRoutingId,
+                  sourceRoutingId,
+                  isEnabled,
+                  state,
+                  sourceStatusIsIgnored: sourceStatusIsIgnored,
+                  sourceIsEventTally: sourceIsEventTally ) {
+            m_action = action;
+            m_inverted = inverted;
+        }
+
         public GpiEventSourceSettingsValueEventArgs() {}
     }
 }

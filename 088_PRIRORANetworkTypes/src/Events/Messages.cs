@@ -51,6 +51,11 @@ namespace PRIRORA.NetworkTypes.Events
         {
         }
 
+        protected EventDestinationSettingsValueEventArgs( int eventRoutingId, int destinationRoutingId, bool isEnabled, bool state, ModuleCreationType creationType = ModuleCreationType.Unknown )
+        : base( eventRoutingId, destinationRoutingId, isEnabled, state, creationType )
+        {
+        }
+
         // For serialization
         protected EventDestinationSettingsValueEventArgs() : base()
         {
@@ -146,6 +151,26 @@ namespace PRIRORA.NetworkTypes.Events
                                   double gainValue,
                                   FaderDestinationOption option )
         : base( eventRoutingId, moduleRoutingId, state )
+        {
+            m_regularity = regularity;
+            m_regular = regular;
+            m_ignoreRegular = ignoreRegular;
+            m_faderIndex = faderIndex;
+            m_gainValue = gainValue;
+            m_option = option;
+        }
+
+        public FaderEventDestinationSettingsValueEventArgs( int eventRoutingId,
+                                  int moduleRoutingId,
+                                  bool isEnabled,
+                                  bool state,
+                                  AssignerRegularity regularity,
+                                  int regular,
+                                  bool ignoreRegular,
+                                  int faderIndex,
+                                  double gainValue,
+                                  FaderDestinationOption option )
+        : base( eventRoutingId, moduleRoutingId, isEnabled, state )
         {
             m_regularity = regularity;
             m_regular = regular;
@@ -259,6 +284,29 @@ namespace PRIRORA.NetworkTypes.Events
             m_option = option;
             m_ignoreRegular = ignoreRegular;
         }
+
+        public FunctionEventDestinationSettingsValueEventArgs( int eventRoutingId,
+                                       int destinationRoutingId,
+                                       bool isEnabled,
+                                       bool state,
+                                       NetworkFunctionId functionId,
+                                       string displayName,
+                                       FunctionDestinationOption option,
+                                       bool ignoreRegular )
+        : base( eventRoutingId, destinationRoutingId, isEnabled, state )
+        {
+            if ( functionId != null )
+            {
+                m_name = functionId.Name;
+                m_regularity = functionId.Regularity;
+                m_regular = functionId.Regular;
+                m_index = functionId.Index;
+                m_location = functionId.Location;
+            }
+            m_displayName = displayName;
+            m_option = option;
+            m_ignoreRegular = ignoreRegular;
+        }
         // For serialization
         public FunctionEventDestinationSettingsValueEventArgs() : base()
         {
@@ -306,6 +354,18 @@ namespace PRIRORA.NetworkTypes.Events
                                   GpiOutputAction action,
                                   bool inverted )
         : base( eventRoutingId, destinationRoutingId, state )
+        {
+            m_action = action;
+            m_inverted = inverted;
+        }
+
+        public GpiEventDestinationSettingsValueEventArgs( int eventRoutingId,
+                                  int destinationRoutingId,
+                                  bool isEnabled,
+                                  bool state,
+                                  GpiOutputAction action,
+                                  bool inverted )
+        : base( eventRoutingId, destinationRoutingId, isEnabled, state )
         {
             m_action = action;
             m_inverted = inverted;
@@ -359,6 +419,19 @@ namespace PRIRORA.NetworkTypes.Events
                                     bool sendToAllChannels,
                                     ModuleCreationType creationType = ModuleCreationType.Unknown )
         : base( eventRoutingId, destinationRoutingId, state, creationType )
+        {
+            m_message = message;
+            m_sendToAllChannels = sendToAllChannels;
+        }
+
+        public MidiEventDestinationSettingsValueEventArgs( int eventRoutingId,
+                                    int destinationRoutingId,
+                                    bool isEnabled,
+                                    bool state,
+                                    MidiMessage message,
+                                    bool sendToAllChannels,
+                                    ModuleCreationType creationType = ModuleCreationType.Unknown )
+        : base( eventRoutingId, destinationRoutingId, isEnabled, state, creationType )
         {
             m_message = message;
             m_sendToAllChannels = sendToAllChannels;

@@ -50,6 +50,22 @@ namespace PRIRORA.NetworkTypes.Events {
             m_pulseFire = pulseFire;
         }
 
+        public MidiEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                      MidiMessage message, bool respondToAllChannels, bool pulseFire,
+                                                      bool sourceStatusIsIgnored, bool sourceIsEventTally,
+                                                      ModuleCreationType creationType ) :
+            base( eventRoutingId,
+                  sourceRoutingId,
+                  isEnabled,
+                  state,
+                  creationType,
+                  sourceStatusIsIgnored,
+                  sourceIsEventTally ) {
+            m_message = message;
+            m_respondToAllChannels = respondToAllChannels;
+            m_pulseFire = pulseFire;
+        }
+
         public MidiEventSourceSettingsValueEventArgs() {}
     }
 }

@@ -121,6 +121,14 @@ namespace PRIRORA.NetworkTypes.Events {
             m_action = action;
         }
 
+        public PathControlEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state, List<PathControlPathAssignment> pathAssignments, UserKeyAction action,
+                                                             bool sourceStatusIsIgnored, bool switchFollowsEventTally ) : base( eventRoutingId, sourceRoutingId, isEnabled, state,
+                                                                                                       sourceStatusIsIgnored: sourceStatusIsIgnored,
+                                                                                                       switchFollowsEventTally: switchFollowsEventTally ) {
+            m_pathControlPathAssignments = pathAssignments;
+            m_action = action;
+        }
+
         /// <summary>
         /// Starts with an empty list so a message that carries no assignments still reads as empty
         /// rather than null.

@@ -29,6 +29,16 @@ namespace PRIRORA.NetworkTypes.Events {
             m_action = action;
         }
 
+        public UserKeyEventSourceSettingsValueEventArgs( int eventRoutingId, int sourceRoutingId, bool isEnabled, bool state,
+                                                         UserKeyAction action, bool sourceStatusIsIgnored, bool switchFollowsEventTally ) : base( eventRoutingId,
+                                                                                                     sourceRoutingId,
+                                                                                                     isEnabled,
+                                                                                                     state,
+                                                                                                     sourceStatusIsIgnored: sourceStatusIsIgnored,
+                                                                                                     switchFollowsEventTally: switchFollowsEventTally ) {
+            m_action = action;
+        }
+
         public UserKeyEventSourceSettingsValueEventArgs() {}
     }
 }

@@ -344,7 +344,7 @@ namespace PRIRORA.EventManagement
         /// </summary>
         private void OnTallyStateChange(bool isOn)
         {
-            tallyStateChanged?.Invoke(this, new BoolValueEventArgs(isOn));
+            tallyStateChanged?.Invoke(this, BoolValueEventArgs.GetBoolValueEventArgs(isOn));
             // With no tally source set, the tally just mirrors the event state, and only
             // subscribers are told.
             if (EventTallySourceId != Int32.MinValue)
@@ -523,11 +523,11 @@ namespace PRIRORA.EventManagement
                     newDest.ConfigureFromEventDestination(dest, this);
                 }
             }
-            SortEventName(ModuleCreationType.Copied);
+            SortEventName(ModuleCreationType.Duplication);
         }
 
         /// <summary>
-        /// Marks the hosts of TallyIn sources and TallyOut destinations with the given creation
+        /// Marks the hosts of MIDI input sources and MIDI output destinations with the given creation
         /// type.
         /// </summary>
         private void SortEventName(ModuleCreationType type)
@@ -537,8 +537,8 @@ namespace PRIRORA.EventManagement
             lock (setLock)
             {
                 // ToList forces the lazy filter to run while the lock is held.
-                sources = FindEventSourcesByType(EventSourceType.TallyIn).ToList();
-                destinations = FindEventDestinationsByType(EventDestinationType.TallyOut).ToList();
+                sources = FindEventSourcesByType(EventSourceType.MidiInput).ToList();
+                destinations = FindEventDestinationsByType(EventDestinationType.MidiOutput).ToList();
             }
             foreach (EventSource source in sources)
             {
@@ -615,7 +615,7 @@ namespace PRIRORA.EventManagement
                 }
                 foreach (var destination in destinations)
                 {
-                    destination.SetStatus(new BoolValueEventArgs(on));
+                    destination.SetStatus(BoolValueEventArgs.GetBoolValueEventArgs(on));
                 }
             }
 
@@ -683,11 +683,11 @@ namespace PRIRORA.EventManagement
             {
                 foreach (var eventSource in eventSources)
                 {
-                    info.Sources.Add(eventSource.CollateEventSourceValueEventArgs(ModuleCreationType.Auto));
+                    info.Sources.Add(eventSource.CollateEventSourceValueEventArgs(ModuleCreationType.Unknown));
                 }
                 foreach (var destination in destinations)
                 {
-                    info.Destinations.Add(destination.CollateEventDestinationValueEventArgs(ModuleCreationType.Auto));
+                    info.Destinations.Add(destination.CollateEventDestinationValueEventArgs(ModuleCreationType.Unknown));
                 }
             }
             return info;
@@ -717,14 +717,14 @@ namespace PRIRORA.EventManagement
                     host.UpdateData(oldMajorVersion, oldMinorVersion);
                 }
             }
-            // First we need to get any TCP Display event destinations that need to be removed
+            // First we need to get any user key tally event destinations that need to be removed
             var displayEventDestinationIds = new List<int>();
             foreach (var eventDestination in sendDestinations)
             {
-                // Projects saved with version 2.2 or earlier have their TcpDisplay destinations
+                // Projects saved with version 2.2 or earlier have their user key tally destinations
                 // removed rather than upgraded; for example 2.2 drops them and 2.3 keeps them.
                 if ((oldMajorVersion < 2 || (oldMajorVersion == 2 && oldMinorVersion <= 2)) &&
-                    eventDestination.Type == EventDestinationType.TcpDisplay)
+                    eventDestination.Type == EventDestinationType.UserKeyTally)
                 {
                     displayEventDestinationIds.Add(eventDestination.UniqueId);
                     continue;
@@ -1190,10 +1190,8 @@ namespace PRIRORA.EventManagement
                     types.Remove(EventSourceType.UserKey);
                 }
             }
-            // Internal, Legacy and Reserved are never offered as choices.
-            types.Remove(EventSourceType.Internal);
-            types.Remove(EventSourceType.Legacy);
-            types.Remove(EventSourceType.Reserved);
+            // None is never offered as a choice.
+            types.Remove(EventSourceType.None);
             return types;
         }
 
@@ -1440,14 +1438,14 @@ namespace PRIRORA.EventManagement
         }
 
         /// <summary>
-        /// TcpDisplay and Internal are never offered as destination choices.
+        /// UserKeyTally (no longer used) and None are never offered as destination choices.
         /// </summary>
         private List<EventDestinationType> GetEventDestinationType()
         {
             var types = new List<EventDestinationType>(
                 Enum.GetValues(typeof(EventDestinationType)).Cast<EventDestinationType>());
-            types.Remove(EventDestinationType.TcpDisplay);
-            types.Remove(EventDestinationType.Internal);
+            types.Remove(EventDestinationType.UserKeyTally);
+            types.Remove(EventDestinationType.None);
             return types;
         }
 

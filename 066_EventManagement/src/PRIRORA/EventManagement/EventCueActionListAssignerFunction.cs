@@ -11,7 +11,7 @@ namespace PRIRORA.EventManagement
     {
         public EventCueActionListAssignerFunction(string name, AssignerRegularity regularity, int regular,
             int index, EventManager eventManager)
-            : base(name, regularity, regular, index, DisplayAs.EventCueActionListDisplay, eventManager)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsEventCueActionList, eventManager)
         { }
 
         protected override void Input(ValueEventArgs e)

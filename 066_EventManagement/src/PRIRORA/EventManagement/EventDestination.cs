@@ -52,22 +52,22 @@ namespace PRIRORA.EventManagement
         {
             switch (Type)
             {
-                case EventDestinationType.VectorLayout:
+                case EventDestinationType.GpiOutput:
                     Host = new global::EventManagement.VectorLayoutDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventDestinationType.PartitionQueue:
-                    Host = new global::EventManagement.PartitionQueueDriveConverter(EventRoutingId, RoutingId, TraceSource);
+                case EventDestinationType.MidiOutput:
+                    Host = new global::EventManagement.MidiOutputEventDestinationHost(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventDestinationType.SelectionScope:
+                case EventDestinationType.AutomationInput:
                     Host = new global::EventManagement.SelectionScopeDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventDestinationType.PluginFactory:
+                case EventDestinationType.Function:
                     Host = new global::EventManagement.PluginFactoryDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventDestinationType.OutlineInfo:
+                case EventDestinationType.AudioFollowVideo:
                     Host = new global::EventManagement.OutlineInfoDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventDestinationType.TreeNodeEditor:
+                case EventDestinationType.Fader:
                     Host = new global::EventManagement.TreeNodeEditorDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
                 default:
@@ -116,13 +116,13 @@ namespace PRIRORA.EventManagement
         }
 
         public EventDestinationValueEventArgs
-            CollateEventDestinationValueEventArgs(ModuleCreationType creationType = ModuleCreationType.Create)
+            CollateEventDestinationValueEventArgs(ModuleCreationType creationType = ModuleCreationType.User)
         {
             var EventDestinationSettings = Host;
             EventModuleSettingsValueEventArgs settingsCollated = null;
-            // The default Create leaves the Host's current CreationType untouched; any other value
+            // The default User leaves the Host's current CreationType untouched; any other value
             // is written onto the Host before collating.
-            if (EventDestinationSettings != null && creationType != ModuleCreationType.Create)
+            if (EventDestinationSettings != null && creationType != ModuleCreationType.User)
             {
                 EventDestinationSettings.CreationType = creationType;
             }
@@ -130,7 +130,7 @@ namespace PRIRORA.EventManagement
             settingsCollated = EventDestinationSettings != null ? EventDestinationSettings.CollateEventArgs() : null;
             // Settings that are not EventDestinationSettingsValueEventArgs, or a missing Host,
             // yield args with null settings.
-            return new EventDestinationValueEventArgs(UniqueId, Type,
+            return new EventDestinationValueEventArgs(UniqueId, Type, IsEnabled,
                 settingsCollated as EventDestinationSettingsValueEventArgs);
         }
 
@@ -176,7 +176,7 @@ namespace PRIRORA.EventManagement
                 this.routingId = routingId;
                 this.isEnabled = isEnabled;
                 this.type = type;
-                hostMemento = host != null ? host.CreateMemento() : null as EventDestinationHost.EventDestinationHostMemento;
+                hostMemento = host != null ? (EventDestinationHost.EventDestinationHostMemento)host.CreateMemento() : null;
             }
 
             public int UniqueId

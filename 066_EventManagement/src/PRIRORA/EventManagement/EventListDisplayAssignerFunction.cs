@@ -15,7 +15,7 @@ namespace PRIRORA.EventManagement
 
         public EventListDisplayAssignerFunction(string name, AssignerRegularity regularity, int regular,
             int index, EventManager eventManager)
-            : base(name, regularity, regular, index, DisplayAs.EventListDisplay, eventManager)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsEventList, eventManager)
         { }
     }
 }

@@ -17,7 +17,6 @@ using PRIRORA.NetworkTypes.Events;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.EventManagement.Functions;
 using PRIRORA.EventManagement.Hosts.AudioServerInterfaces;
-using PRIRORA.EventManagement.Modules;
 using PRIRORA.EventManagement.Hosts;
 using PRIRORA.EventManagement.Hosts.SourceHosts;
 
@@ -135,7 +134,7 @@ namespace PRIRORA.EventManagement
         {
             Client client = Singleton<Project>.Instance.Client;
             client.CommandModeChanged += OnCommandModeChanged;
-            client.AddProjectItem(this, MementoSerializationScheme.ProtoBuf);
+            client.AddProjectItem(this, MementoSerializationScheme.ProtocolBuffers);
             client.AddProtoBufSerialization(this, CreateTypeModel());
             client.AddDataContractLz4Serialization(this, new List<Type> { typeof(EventManagerMemento) });
             client.RegisterItemSerializationSchemeCallback(this, GetSerializationScheme);
@@ -721,9 +720,9 @@ namespace PRIRORA.EventManagement
                             requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
 
                         Event evt = eventList[eventIndex.Value];
-                        if (evt.FindEventSourceByType(EventSourceType.Cue) != null)
+                        if (evt.FindEventSourceByType(EventSourceType.AutomationOutput) != null)
                             requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
-                        if (evt.FindEventDestinationByType(EventDestinationType.Cue) != null)
+                        if (evt.FindEventDestinationByType(EventDestinationType.AutomationInput) != null)
                             requiredUpdates.Add(ItemsToUpdate.CueInputActions);
                         if (evt.FindEventSourceByType(EventSourceType.UserKey) != null)
                             requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -784,9 +783,9 @@ namespace PRIRORA.EventManagement
                         List<ItemsToUpdate> requiredUpdates = new List<ItemsToUpdate>();
 
                         //Check for Cue Actions, AFVs and User keys
-                        if (newEvent.FindEventSourceByType(EventSourceType.Cue) != null)
+                        if (newEvent.FindEventSourceByType(EventSourceType.AutomationOutput) != null)
                             requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
-                        if (newEvent.FindEventDestinationByType(EventDestinationType.Cue) != null)
+                        if (newEvent.FindEventDestinationByType(EventDestinationType.AutomationInput) != null)
                             requiredUpdates.Add(ItemsToUpdate.CueInputActions);
                         if (newEvent.FindEventSourceByType(EventSourceType.UserKey) != null)
                             requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -894,9 +893,9 @@ namespace PRIRORA.EventManagement
                         requiredUpdates.Add(ItemsToUpdate.SelectedEventSource);
                         requiredUpdates.Add(ItemsToUpdate.SelectedEventDestination);
                     }
-                    if (oldType == EventType.Cue || eventType == EventType.Cue)
+                    if (oldType == EventType.AutomationInput || eventType == EventType.AutomationInput)
                         requiredUpdates.Add(ItemsToUpdate.CueInputActions);
-                    if (oldType == EventType.State || eventType == EventType.State)
+                    if (oldType == EventType.AutomationOutput || eventType == EventType.AutomationOutput)
                         requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
                     if (oldType == EventType.UserKey || eventType == EventType.UserKey)
                         requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -1005,7 +1004,7 @@ namespace PRIRORA.EventManagement
 
                 if (evt != null)
                 {
-                    returnSource = evt.HideTreeNode();
+                    returnSource = evt.CreateEventSource();
                     if (eventUniqueId == SelectedEvent.UniqueId)
                         SelectedEventSourceIndex = evt.EventSourceCount() - 1;
 
@@ -1056,7 +1055,7 @@ namespace PRIRORA.EventManagement
                             if (SelectedEventSourceIndex == sourceIndex)
                                 requiredUpdates.Add(ItemsToUpdate.SelectedEventSource);
                         }
-                        if (oldSrcType == EventSourceType.Cue || sourceType == EventSourceType.Cue)
+                        if (oldSrcType == EventSourceType.AutomationOutput || sourceType == EventSourceType.AutomationOutput)
                             requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
                         if (oldSrcType == EventSourceType.UserKey || sourceType == EventSourceType.UserKey)
                             requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -1101,7 +1100,7 @@ namespace PRIRORA.EventManagement
                     if (evt.EventTallySourceId == sourceUniqueId)
                         evt.EventTallySourceId = int.MinValue;
 
-                    evt.RemoveResource(sourceUniqueId);
+                    evt.RemoveEventSource(sourceUniqueId);
 
                     int newSourceCount = evt.EventSourceCount();
                     // After a removal the selection is pulled back to the last remaining source.
@@ -1115,7 +1114,7 @@ namespace PRIRORA.EventManagement
                         requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
                         requiredUpdates.Add(ItemsToUpdate.SelectedEventSource);
                     }
-                    if (oldSrcType == EventSourceType.Cue)
+                    if (oldSrcType == EventSourceType.AutomationOutput)
                         requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
                     if (oldSrcType == EventSourceType.UserKey)
                         requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -1165,7 +1164,7 @@ namespace PRIRORA.EventManagement
                             if (connectChanged)
                                 requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
                         }
-                        if (src.Type == EventSourceType.Cue)
+                        if (src.Type == EventSourceType.AutomationOutput)
                             requiredUpdates.Add(ItemsToUpdate.CueOutputActions);
                         if (src.Type == EventSourceType.UserKey)
                             requiredUpdates.Add(ItemsToUpdate.UserKeys);
@@ -1261,7 +1260,7 @@ namespace PRIRORA.EventManagement
 
                 if (evt != null)
                 {
-                    returnDest = evt.FindToolbox();
+                    returnDest = evt.AddEventDestination();
 
                     if (eventUniqueId == SelectedEvent.UniqueId)
                         SelectedEventDestinationIndex = evt.EventDestinationCount() - 1;
@@ -1313,7 +1312,7 @@ namespace PRIRORA.EventManagement
                             if (SelectedEventDestinationIndex == destIndex)
                                 requiredUpdates.Add(ItemsToUpdate.SelectedEventDestination);
                         }
-                        if (oldDestType == EventDestinationType.Cue || destinationType == EventDestinationType.Cue)
+                        if (oldDestType == EventDestinationType.AutomationInput || destinationType == EventDestinationType.AutomationInput)
                             requiredUpdates.Add(ItemsToUpdate.CueInputActions);
                         if (oldDestType == EventDestinationType.AudioFollowVideo || destinationType == EventDestinationType.AudioFollowVideo)
                             requiredUpdates.Add(ItemsToUpdate.AudioFollowVideos);
@@ -1347,7 +1346,7 @@ namespace PRIRORA.EventManagement
                     int? destIndex = evt.FindEventDestinationIndexByUniqueId(destinationUniqueId);
                     EventDestinationType oldDestType = destIndex.HasValue ? evt.GetEventDestinationAtIndex(destIndex.Value).Type : EventDestinationType.None;
 
-                    evt.ListXmlFile(destinationUniqueId);
+                    evt.RemoveEventDestination(destinationUniqueId);
 
                     int newDestCount = evt.EventDestinationCount();
                     if (eventUniqueId == SelectedEvent.UniqueId && SelectedEventDestinationIndex >= newDestCount)
@@ -1359,7 +1358,7 @@ namespace PRIRORA.EventManagement
                         requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
                         requiredUpdates.Add(ItemsToUpdate.SelectedEventDestination);
                     }
-                    if (oldDestType == EventDestinationType.Cue)
+                    if (oldDestType == EventDestinationType.AutomationInput)
                         requiredUpdates.Add(ItemsToUpdate.CueInputActions);
                     if (oldDestType == EventDestinationType.AudioFollowVideo)
                         requiredUpdates.Add(ItemsToUpdate.AudioFollowVideos);
@@ -1403,7 +1402,7 @@ namespace PRIRORA.EventManagement
                             if (connectChanged)
                                 requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
                         }
-                        if (dest.Type == EventDestinationType.Cue)
+                        if (dest.Type == EventDestinationType.AutomationInput)
                             requiredUpdates.Add(ItemsToUpdate.CueInputActions);
                         if (dest.Type == EventDestinationType.AudioFollowVideo)
                             requiredUpdates.Add(ItemsToUpdate.AudioFollowVideos);
@@ -1486,76 +1485,76 @@ namespace PRIRORA.EventManagement
         private void CreateFunctions()
         {
             functions.Add(newEventFunction = new EventTriggerSwitchAssignerFunction("EventManagerNew",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "New", "New Event" },
-                                                    OnNewEvent, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "New", "New Event" },
+                                                    OnNewEvent, null, null, LedStatus.Off));
 
             functions.Add(duplicateEventFunction = new EventTriggerSwitchAssignerFunction("EventManagerDuplicate",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Duplicate", "Duplicate Event" },
-                                                    OnDuplicateEvent, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Duplicate", "Duplicate Event" },
+                                                    OnDuplicateEvent, null, null, LedStatus.Off));
 
             functions.Add(deleteEventFunction = new EventTriggerSwitchAssignerFunction("EventManagerDelete",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Delete", "Delete Event" },
-                                                    OnDeleteEvent, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Delete", "Delete Event" },
+                                                    OnDeleteEvent, null, null, LedStatus.Off));
 
             functions.Add(addSourceFunction = new EventTriggerSwitchAssignerFunction("EventManagerAddSource",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Add", "Add Source" },
-                                                    OnAddSource, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Add", "Add Source" },
+                                                    OnAddSource, null, null, LedStatus.Off));
 
             functions.Add(addDestinationFunction = new EventTriggerSwitchAssignerFunction("EventManagerAddDestination",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Add", "Add Destination" },
-                                                    OnAddDestination, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Add", "Add Destination" },
+                                                    OnAddDestination, null, null, LedStatus.Off));
 
             functions.Add(removeSourceFunction = new EventTriggerSwitchAssignerFunction("EventManagerRemoveSource",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Remove", "Remove Source" },
-                                                    OnRemoveSource, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Remove", "Remove Source" },
+                                                    OnRemoveSource, null, null, LedStatus.Off));
 
             functions.Add(removeDestinationFunction = new EventTriggerSwitchAssignerFunction("EventManagerRemoveDestination",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Remove", "Remove Destination" },
-                                                    OnRemoveDestination, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Remove", "Remove Destination" },
+                                                    OnRemoveDestination, null, null, LedStatus.Off));
 
             functions.Add(new EventTriggerSwitchAssignerFunction("MidiReset",
-                                                    AssignerRegularity.Global, DefaultIndex, DefaultIndex, new[] { "Reset", "MIDI Reset" },
-                                                    OnMidiReset, null, null, LedStatus.Switch1));
+                                                    AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, new[] { "Reset", "MIDI Reset" },
+                                                    OnMidiReset, null, null, LedStatus.Off));
 
             functions.Add(eventListFunction = new EventListDisplayAssignerFunction("EventManagerList",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(eventStateListFunction = new EventStateListDisplayAssignerFunction("EventManagerStateList",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this)
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this)
             );
 
             functions.Add(selectedEventFunction = new SelectionResolverDriveConverter("EventManagerSelected",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(selectedEventSourceFunction = new QueueContextDriveConverter("EventManagerSelectedSource",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(selectedEventDestinationFunction = new BitmapStreamDriveConverter("EventManagerSelectedDestination",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(cueInputActionsFunction = new EventCueActionListAssignerFunction("EventManagerCueInputActions",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(cueOutputActionsFunction = new EventCueActionListAssignerFunction("EventManagerCueOutputActions",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this));
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this));
 
             functions.Add(userKeysFunction = new StoreDictionaryDriveConverter("EventManagerUserKeys",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this) );
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this) );
 
             functions.Add(faderStartOpensFunction = new EventModulePathListAssignerFunction("EventManagerFaderStartOpens",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this, OnFaderStartOpensValue) );
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this, OnFaderStartOpensValue) );
 
             functions.Add(faderStartClosesFunction = new EventModulePathListAssignerFunction("EventManagerFaderStartCloses",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this, OnFaderStartClosesValue) );
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this, OnFaderStartClosesValue) );
 
             functions.Add(afvsFunction = new EventModulePathListAssignerFunction("EventManagerAFVs",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this, OnAfvsValue) );
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this, OnAfvsValue) );
 
             functions.Add(pathControlsFunction = new EventModulePathListAssignerFunction("EventManagerPathControls",
-                                                AssignerRegularity.Global, DefaultIndex, DefaultIndex, this, OnPathControlsValue) );
+                                                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, this, OnPathControlsValue) );
 
             functions.Add(new ControlTableDriveConverter("EventManagerFileBrowser",
-                AssignerRegularity.Global, DefaultIndex, DefaultIndex, DisplayAs.ToggleButton, null, InputValidity.Ok, OutputValidity.Ok, DisplayUnits.None, default(LedColourType), true)
+                AssignerRegularity.PerConsole, DefaultIndex, DefaultIndex, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, default(LedColourType), true)
             );
         }
 
@@ -1641,7 +1640,7 @@ namespace PRIRORA.EventManagement
                 // An existing entry keeps the index it was first created with; a later call with a
                 // different index does not replace it.
                 if (!dict.ContainsKey(eventId))
-                    dict[eventId] = new EventTriggerAssignerFunction(functionName, AssignerRegularity.Local, eventId, index);
+                    dict[eventId] = new EventTriggerAssignerFunction(functionName, AssignerRegularity.PerEvent, eventId, index);
 
                 if (trace.Switch.ShouldTrace(TraceEventType.Verbose))
                     DumpEventTriggerFunctions();   // Dump the Event Trigger Functions dictionary to the log.
@@ -1656,7 +1655,7 @@ namespace PRIRORA.EventManagement
             lock (eventStateFunctionsLock)
             {
                 if (!eventStateFunctions.TryGetValue(eventId, out returnFunction))
-                    eventStateFunctions[eventId] = new ReadonlyLedAssignerFunction("EventState", AssignerRegularity.Local, eventId);
+                    eventStateFunctions[eventId] = new ReadonlyLedAssignerFunction("EventState", AssignerRegularity.PerEvent, eventId, DefaultIndex);
 
                 returnFunction = eventStateFunctions[eventId];
             }
@@ -1671,7 +1670,7 @@ namespace PRIRORA.EventManagement
             {
                 key = new Tuple<int, int>(eventId, sourceId);
                 if (!eventSourceStateFunctions.TryGetValue(key, out returnFunction))
-                    eventSourceStateFunctions[key] = new ReadonlyLedAssignerFunction("EventSourceState", AssignerRegularity.Local, eventId, sourceId);
+                    eventSourceStateFunctions[key] = new ReadonlyLedAssignerFunction("EventSourceState", AssignerRegularity.PerEvent, eventId, sourceId);
 
                 returnFunction = eventSourceStateFunctions[key];
             }
@@ -1684,7 +1683,7 @@ namespace PRIRORA.EventManagement
             lock (eventTallyStateFunctionsLock)
             {
                 if (!eventTallyStateFunctions.TryGetValue(eventId, out returnFunction))
-                    eventTallyStateFunctions[eventId] = new EventTallyStateAssignerFunction("EventTallyState", AssignerRegularity.Local, eventId);
+                    eventTallyStateFunctions[eventId] = new EventTallyStateAssignerFunction("EventTallyState", AssignerRegularity.PerEvent, eventId, DefaultIndex);
 
                 if (trace.Switch.ShouldTrace(TraceEventType.Verbose))
                     DumpEventTallyStateFunctions();   // Dump the Event Tally State Functions dictionary to the log.
@@ -1727,7 +1726,7 @@ namespace PRIRORA.EventManagement
             if (OrderView >= MaxEvents)
             {
                 newEventFunction.SendMessage(new WarningMsgEventArgs(EventListFullMessage,
-                    MsgAssignerArgs.StatusMessageDuration.Short));
+                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
                 return;
             }
 
@@ -1742,13 +1741,13 @@ namespace PRIRORA.EventManagement
             if (OrderView >= MaxEvents)
             {
                 duplicateEventFunction.SendMessage(new WarningMsgEventArgs(EventListFullMessage,
-                    MsgAssignerArgs.StatusMessageDuration.Short));
+                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
                 return;
             }
             if (OrderView <= 0)
             {
                 duplicateEventFunction.SendMessage(new WarningMsgEventArgs(EventListEmptyMessage,
-                    MsgAssignerArgs.StatusMessageDuration.Short));
+                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
                 return;
             }
 
@@ -1763,7 +1762,7 @@ namespace PRIRORA.EventManagement
             if (OrderView <= 0)
             {
                 deleteEventFunction.SendMessage(new WarningMsgEventArgs(EventListEmptyMessage,
-                    MsgAssignerArgs.StatusMessageDuration.Short));
+                    NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
                 return;
             }
 
@@ -1797,11 +1796,11 @@ namespace PRIRORA.EventManagement
 
         private void OnMidiReset()
         {
-            var midiEvents = FindEventsWithModulesOfType(EventSourceType.Midi).ToArray();
+            var midiEvents = FindEventsWithModulesOfType(EventSourceType.MidiInput).ToArray();
             if (!midiEvents.Any())
                 return;
 
-            foreach (var midiSource in midiEvents.SelectMany(evt => evt.FindEventSourcesByType(EventSourceType.Midi)))
+            foreach (var midiSource in midiEvents.SelectMany(evt => evt.FindEventSourcesByType(EventSourceType.MidiInput)))
             {
                 if (midiSource.Host is ResourceInfoDriveConverter midiHost)
                     midiHost.JoinPartition();
@@ -1810,13 +1809,13 @@ namespace PRIRORA.EventManagement
 
         private void UpdateFunctionValidity()
         {
-            newEventFunction.SetInputValidity(OrderView < MaxEvents ? InputValidity.Ok : InputValidity.Bad);
-            duplicateEventFunction.SetInputValidity(SelectedEvent != null && OrderView < MaxEvents ? InputValidity.Ok : InputValidity.Bad);
-            deleteEventFunction.SetInputValidity(SelectedEvent != null ? InputValidity.Ok : InputValidity.Bad);
-            addSourceFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.CanAddEventSource() ? InputValidity.Ok : InputValidity.Bad);
-            addDestinationFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.CanAddEventDestination() ? InputValidity.Ok : InputValidity.Bad);
-            removeSourceFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.EventSourceCount() > 0 ? InputValidity.Ok : InputValidity.Bad);
-            removeDestinationFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.EventDestinationCount() > 0 ? InputValidity.Ok : InputValidity.Bad);
+            newEventFunction.SetInputValidity(OrderView < MaxEvents ? InputValidity.InputValid : InputValidity.InputInvalid);
+            duplicateEventFunction.SetInputValidity(SelectedEvent != null && OrderView < MaxEvents ? InputValidity.InputValid : InputValidity.InputInvalid);
+            deleteEventFunction.SetInputValidity(SelectedEvent != null ? InputValidity.InputValid : InputValidity.InputInvalid);
+            addSourceFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.CanAddEventSource() ? InputValidity.InputValid : InputValidity.InputInvalid);
+            addDestinationFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.CanAddEventDestination() ? InputValidity.InputValid : InputValidity.InputInvalid);
+            removeSourceFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.EventSourceCount() > 0 ? InputValidity.InputValid : InputValidity.InputInvalid);
+            removeDestinationFunction.SetInputValidity(SelectedEvent != null && SelectedEvent.EventDestinationCount() > 0 ? InputValidity.InputValid : InputValidity.InputInvalid);
         }
 
         private void UpdateEventList()
@@ -1870,7 +1869,7 @@ namespace PRIRORA.EventManagement
                 return;
             }
 
-            selectedEventFunction.SendToDisplays(new BoolValueEventArgs(false));
+            selectedEventFunction.SendToDisplays(BoolValueEventArgs.False);
         }
 
         private void UpdateSelectedEventSource()
@@ -1886,7 +1885,7 @@ namespace PRIRORA.EventManagement
                 return;
             }
 
-            selectedEventSourceFunction.SendToDisplays(new BoolValueEventArgs(false));
+            selectedEventSourceFunction.SendToDisplays(BoolValueEventArgs.False);
         }
 
         private void UpdateSelectedEventDestination()
@@ -1902,7 +1901,7 @@ namespace PRIRORA.EventManagement
                 return;
             }
 
-            selectedEventDestinationFunction.SendToDisplays(new BoolValueEventArgs(false));
+            selectedEventDestinationFunction.SendToDisplays(BoolValueEventArgs.False);
         }
 
         private void UpdateCueInputActionsList()
@@ -1912,13 +1911,13 @@ namespace PRIRORA.EventManagement
 
             using (eventListLock.Read("UpdateCueInputActionsList"))
             {
-                var cueEvents = FindEventsWithModulesOfType(EventDestinationType.Cue);
+                var cueEvents = FindEventsWithModulesOfType(EventDestinationType.AutomationInput);
                 foreach (Event evt in cueEvents)
                 {
-                    foreach (EventDestination destination in evt.FindEventDestinationsByType(EventDestinationType.Cue))
+                    foreach (EventDestination destination in evt.FindEventDestinationsByType(EventDestinationType.AutomationInput))
                     {
                         if (destination?.Host is SelectionScopeDriveConverter cueHost)
-                            args.Add(new EventCueActionValueEventArgs(evt.UniqueId, destination.UniqueId, cueHost.ShowForm, cueHost.UpdateXmlFile));
+                            args.Add(new EventCueActionValueEventArgs(evt.UniqueId, destination.UniqueId, cueHost.CueUniqueId, cueHost.CueInputActionIndex));
                     }
                 }
             }
@@ -1934,10 +1933,10 @@ namespace PRIRORA.EventManagement
 
             using (eventListLock.Read("UpdateCueOutputActionsList"))
             {
-                var cueEvents = FindEventsWithModulesOfType(EventSourceType.Cue);
+                var cueEvents = FindEventsWithModulesOfType(EventSourceType.AutomationOutput);
                 foreach (Event evt in cueEvents)
                 {
-                    foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.Cue))
+                    foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.AutomationOutput))
                     {
                         if (source?.Host is DiskScopeDriveConverter cueHost)
                             args.Add(new EventCueActionValueEventArgs(evt.UniqueId, source.UniqueId, cueHost.ShowForm, cueHost.UpdateXmlFile));
@@ -1983,7 +1982,7 @@ namespace PRIRORA.EventManagement
                     foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.FaderStartOpen))
                     {
                         if (source.Host is PaneDriveConverter assignmentHost)
-                            opens.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.AllocateDevice, assignmentHost.BatchBuildTeltanex));
+                            opens.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.Regularity, assignmentHost.Regular));
                     }
                 }
 
@@ -1992,7 +1991,7 @@ namespace PRIRORA.EventManagement
                     foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.FaderStartClose))
                     {
                         if (source.Host is PaneDriveConverter assignmentHost)
-                            closes.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.AllocateDevice, assignmentHost.BatchBuildTeltanex));
+                            closes.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.Regularity, assignmentHost.Regular));
                     }
                 }
             }
@@ -2016,7 +2015,7 @@ namespace PRIRORA.EventManagement
                     foreach (EventDestination destination in evt.FindEventDestinationsByType(EventDestinationType.AudioFollowVideo))
                     {
                         if (destination.Host is OutlineInfoDriveConverter assignmentHost)
-                            visuals.Add(new EventModulePathValueEventArgs(evt.UniqueId, destination.UniqueId, assignmentHost.AllocateDevice, assignmentHost.BatchBuildTeltanex));
+                            visuals.Add(new EventModulePathValueEventArgs(evt.UniqueId, destination.UniqueId, assignmentHost.Regularity, assignmentHost.Index));
                     }
                 }
             }
@@ -2171,19 +2170,19 @@ namespace PRIRORA.EventManagement
         {
             var requiredUpdates = new List<ItemsToUpdate>();
 
-            var cueEvents = FindEventsWithModulesOfType(EventDestinationType.Cue);
+            var cueEvents = FindEventsWithModulesOfType(EventDestinationType.AutomationInput);
             foreach (Event evt in cueEvents)
             {
-                foreach (EventDestination destination in evt.FindEventDestinationsByType(EventDestinationType.Cue))
+                foreach (EventDestination destination in evt.FindEventDestinationsByType(EventDestinationType.AutomationInput))
                 {
                     if (destination?.Host is SelectionScopeDriveConverter cueHost)
                     {
                         // Only one cue module may hold a given cue and action. Assigning it to the
                         // target module clears it, as (0,0), from any other module that had it.
                         if (evt.UniqueId == args.EventUniqueId && destination.UniqueId == args.EventModuleUniqueId)
-                            cueHost.CloseTemplate(args.CueUniqueId, args.ActionIndex);
-                        else if (cueHost.ShowForm == args.CueUniqueId && cueHost.UpdateXmlFile == args.ActionIndex)
-                            cueHost.CloseTemplate(0, 0);
+                            cueHost.SetCue(args.CueUniqueId, args.ActionIndex);
+                        else if (cueHost.CueUniqueId == args.CueUniqueId && cueHost.CueInputActionIndex == args.ActionIndex)
+                            cueHost.SetCue(0, 0);
 
                         if (evt.UniqueId == SelectedEvent.UniqueId)
                         {
@@ -2204,10 +2203,10 @@ namespace PRIRORA.EventManagement
         {
             var requiredUpdates = new List<ItemsToUpdate>();
 
-            var cueEvents = FindEventsWithModulesOfType(EventSourceType.Cue);
+            var cueEvents = FindEventsWithModulesOfType(EventSourceType.AutomationOutput);
             foreach (Event evt in cueEvents)
             {
-                foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.Cue))
+                foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.AutomationOutput))
                 {
                     if (source?.Host is DiskScopeDriveConverter cueHost)
                     {
@@ -2258,7 +2257,7 @@ namespace PRIRORA.EventManagement
             {
                 if (source.Host is PaneDriveConverter assignmentHost)
                 {
-                    assignmentHost.CloseTemplate(args.PathRegularity, args.PathRegular);
+                    assignmentHost.SetMixingModulesForFunction(args.PathRegularity, args.PathRegular);
                     if (args.EventUniqueId == SelectedEvent.UniqueId)
                     {
                         requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
@@ -2300,7 +2299,7 @@ namespace PRIRORA.EventManagement
             {
                 if (dest.Host is OutlineInfoDriveConverter assignmentHost)
                 {
-                    assignmentHost.CloseTemplate(args.PathRegularity, args.PathRegular);
+                    assignmentHost.SetFunction(args.PathRegularity, args.PathRegular);
                     if (args.EventUniqueId == SelectedEvent.UniqueId)
                     {
                         requiredUpdates.Add(ItemsToUpdate.SelectedEvent);
@@ -2567,7 +2566,7 @@ namespace PRIRORA.EventManagement
                     {
                         projectTrace.TraceEvent(TraceEventType.Error, DefaultIndex, "Failed to load event manager project data.");
                         StatusBar.SendMessage(new ErrorMsgEventArgs("Failed to load event manager project data.",
-                            MsgAssignerArgs.StatusMessageDuration.Short));
+                            NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Short));
                     }
 
                     // UpdateAllDisplays is called directly, not queued, so the displays refresh
@@ -2738,12 +2737,12 @@ namespace PRIRORA.EventManagement
 
         private MementoSerializationScheme GetSerializationScheme(int version)
         {
-            return MementoSerializationScheme.ProtoBuf;
+            return MementoSerializationScheme.ProtocolBuffers;
         }
 
         private void OnCommandModeChanged(object sender, CommandModeChangedEventArgs args)
         {
-            if (args.NewMode == CommandMode.Scene)
+            if (args.NewMode == CommandMode.BusyLoadingOrClearing)
             {
                 // Scene mode entries are counted. Module updates resume only when the count
                 // returns to zero after switching from Scene to Cue.
@@ -2751,7 +2750,7 @@ namespace PRIRORA.EventManagement
                 return;
             }
 
-            if (args.OldMode == CommandMode.Scene && args.NewMode == CommandMode.Cue)
+            if (args.OldMode == CommandMode.BusyLoadingOrClearing && args.NewMode == CommandMode.Idle)
             {
                 sceneModeCount--;
 

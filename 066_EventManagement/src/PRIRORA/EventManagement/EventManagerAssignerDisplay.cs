@@ -8,7 +8,7 @@ namespace PRIRORA.EventManagement
     class EventManagerAssignerDisplay : EventManagerAssignerFunction
     {
         public EventManagerAssignerDisplay(string controlId, AssignerRegularity regularity, int regular, int category, EventManager eventManager)
-            : base(controlId, regularity, regular, category, DisplayAs.Meter, eventManager)
+            : base(controlId, regularity, regular, category, DisplayAs.DisplayAsMeter, eventManager)
         {
         }
 

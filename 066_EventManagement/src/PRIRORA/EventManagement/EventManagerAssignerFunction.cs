@@ -15,11 +15,18 @@ namespace PRIRORA.EventManagement
 
         protected EventManagerAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             DisplayAs display, EventManager eventManager)
-            : base(name, regularity, regular, index, display, null, InputValidity.Slot, OutputValidity.Slot,
-                DisplayUnits.Newline, LedColourType.Null, true)
+            : base(name, regularity, regular, index, display, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             // Subclasses forward their panel input to this manager.
             m_eventManager = eventManager;
+        }
+
+        /// <summary>
+        /// Display-only panel functions take no input; the others override this.
+        /// </summary>
+        protected override void Input(ValueEventArgs e)
+        {
         }
     }
 

@@ -69,9 +69,9 @@ namespace PRIRORA.EventManagement
 
         protected virtual void OnStatusChanged(object sender, EventArgs args)
         {
-            // LED shows StatusOne only when a host exists and reports true; with no host it shows
-            // StatusZero.
-            m_readonlyLedAssigner.SendLedStatusToDisplays(Host != null && Host.CurrentStatusBool ? LedStatus.StatusOne : LedStatus.StatusZero);
+            // LED shows On only when a host exists and reports true; with no host it shows
+            // Off.
+            m_readonlyLedAssigner.SendLedStatusToDisplays(Host != null && Host.CurrentStatusBool ? LedStatus.On : LedStatus.Off);
             StatusChanged?.Invoke(this, args);
         }
 
@@ -110,32 +110,32 @@ namespace PRIRORA.EventManagement
 
             switch (Type)
             {
-                case EventSourceType.Timecode:
+                case EventSourceType.GpiInput:
                     Host = new ReferenceDictionaryDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.Telnet:
+                case EventSourceType.MidiInput:
                     Host = new ResourceInfoDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.GPI:
+                case EventSourceType.AutomationOutput:
                     Host = new DiskScopeDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.MIDINote:
+                case EventSourceType.Function:
                     Host = new DriveDictionaryDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.SMPTEMidi:
+                case EventSourceType.UserKey:
                     Host = new ControlEditorDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.FaderStart:
-                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource);
+                case EventSourceType.FaderStartOpen:
+                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Open);
                     break;
-                case EventSourceType.FaderStop:
+                case EventSourceType.FaderStartClose:
                     // FaderStop shares the fader-start host, differing only by the Stop action.
-                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Stop);
+                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Close);
                     break;
                 case EventSourceType.PathControl:
                     Host = new Hosts.SourceHosts.PathControlEventSourceHost(EventRoutingId, RoutingId, TraceSource);
                     break;
-                case EventSourceType.Disconnect:
+                case EventSourceType.Fader:
                     Host = new DiskOptionsDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
                 // Unknown types leave no host, so the source then does nothing and IsRoutable is
@@ -170,7 +170,7 @@ namespace PRIRORA.EventManagement
                 // Setting Host to null prepares the old host for deletion; the LED is then forced
                 // off.
                 Host = null;
-                m_readonlyLedAssigner?.SendLedStatusToDisplays(LedStatus.StatusZero);
+                m_readonlyLedAssigner?.SendLedStatusToDisplays(LedStatus.Off);
             }
         }
 
@@ -209,19 +209,19 @@ namespace PRIRORA.EventManagement
 
         #region EventSourceValueEventArgs
 
-        public EventSourceValueEventArgs CollateEventSourceValueEventArgs(ModuleCreationType creationType = ModuleCreationType.Create)
+        public EventSourceValueEventArgs CollateEventSourceValueEventArgs(ModuleCreationType creationType = ModuleCreationType.User)
         {
             EventModuleHost host = Host;
             EventModuleSettingsValueEventArgs settings = null;
-            // Create is the default and leaves the host's CreationType untouched.
-            if (host != null && creationType != ModuleCreationType.Create)
+            // User is the default and leaves the host's CreationType untouched.
+            if (host != null && creationType != ModuleCreationType.User)
             {
                 host.CreationType = creationType;
             }
             settings = host?.CollateEventArgs();
             // Settings are null when there is no host or when the host's settings are not for a
             // source.
-            return new EventSourceValueEventArgs(UniqueId, Type, EventSourceCanBeTally,
+            return new EventSourceValueEventArgs(UniqueId, Type, IsEnabled, (host as EventSourceHost)?.SourceStatusIsIgnored ?? false, EventSourceCanBeTally,
                 settings as EventSourceSettingsValueEventArgs);
         }
 
@@ -250,10 +250,10 @@ namespace PRIRORA.EventManagement
             {
                 switch (Type)
                 {
-                    // Only timecode, Telnet and MIDI note sources can act as a tally.
-                    case EventSourceType.Timecode:
-                    case EventSourceType.Telnet:
-                    case EventSourceType.MIDINote:
+                    // Only GPI input, MIDI input and function sources can act as a tally.
+                    case EventSourceType.GpiInput:
+                    case EventSourceType.MidiInput:
+                    case EventSourceType.Function:
                         return true;
                     default:
                         return false;

@@ -30,9 +30,9 @@ namespace PRIRORA.EventManagement
         [ProtoBuf.ProtoInclude(102, typeof(global::EventManagement.ReferenceDictionaryDriveConverter.MenuItemEventArgsDriveConverter))]
         [ProtoBuf.ProtoInclude(103, typeof(global::EventManagement.ResourceInfoDriveConverter.ActivatorSettingsDriveConverter))]
         [ProtoBuf.ProtoInclude(104, typeof(global::EventManagement.ControlEditorDriveConverter.PageTokenDriveConverter))]
-        [ProtoBuf.ProtoInclude(105, typeof(global::EventManagement.PaneDriveConverter.SolutionFactoryDriveConverter))]
+        [ProtoBuf.ProtoInclude(105, typeof(PaneDriveConverter.SolutionFactoryDriveConverter))]
         [ProtoBuf.ProtoInclude(106, typeof(PRIRORA.EventManagement.Hosts.SourceHosts.PathControlEventSourceHost.PathControlEventSourceHostMemento))]
-        [ProtoBuf.ProtoInclude(107, typeof(global::EventManagement.DiskOptionsDriveConverter.ActivityResolverDriveConverter))]
+        [ProtoBuf.ProtoInclude(107, typeof(DiskOptionsDriveConverter.ActivityResolverDriveConverter))]
         public abstract class EventSourceHostMemento : EventModuleHostMemento
         {
             /// <summary>
@@ -150,7 +150,7 @@ namespace PRIRORA.EventManagement
 
         protected virtual void OnSourceStatusIgnoredChanged()
         {
-            SourceStatusIgnoredChanged?.Invoke(this, new BoolValueEventArgs(m_sourceStatusIsIgnored));
+            SourceStatusIgnoredChanged?.Invoke(this, BoolValueEventArgs.GetBoolValueEventArgs(m_sourceStatusIsIgnored));
         }
 
         public bool SourceIsEventTally

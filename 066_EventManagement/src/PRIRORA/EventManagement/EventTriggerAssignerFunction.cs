@@ -12,8 +12,8 @@ namespace PRIRORA.EventManagement
         #region Constructors
 
         public EventTriggerAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.Led, LedValueEventArgs.Off,
-                InputValidity.AnyInput, OutputValidity.AnyOutput, DisplayUnits.OnOff, LedColourType.Default, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off,
+                InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             ResetLegends();
         }

@@ -15,7 +15,7 @@ namespace PRIRORA.EventManagement
     /// Watches the gain and mute of each fader that has an in-use path, and reports true while at
     /// least one fader meets the trigger condition.
     /// </summary>
-    class FaderEventSourceHost : EventSourceHost
+    class DiskOptionsDriveConverter : EventSourceHost
     {
         #region Ctor
 
@@ -50,12 +50,12 @@ namespace PRIRORA.EventManagement
         private readonly List<int> _isTriggered = new List<int>();
         private readonly Object _lockIsTriggered = new Object();
 
-        public FaderEventSourceHost(int eventNumber, int srcNumber, SeverityTraceSource ts)
+        public DiskOptionsDriveConverter(int eventNumber, int srcNumber, SeverityTraceSource ts)
             : base(eventNumber, srcNumber, ts)
         {
         }
         
-        public FaderEventSourceHost(int eventNumber, int srcNumber, SeverityTraceSource ts, double triggerGainValue, bool triggerGainAbove) : this(eventNumber, srcNumber, ts)
+        public DiskOptionsDriveConverter(int eventNumber, int srcNumber, SeverityTraceSource ts, double triggerGainValue, bool triggerGainAbove) : this(eventNumber, srcNumber, ts)
         {
             _triggerGainValue = triggerGainValue;
             _triggerGainAbove = triggerGainAbove;
@@ -88,7 +88,7 @@ namespace PRIRORA.EventManagement
         /// </summary>
         private bool GetPath(AssignerRegularity regularity, int regular, out IEventManagerAccessiblePath path)
         {
-            if (CurrentRegularity == AssignerRegularity.None)
+            if (CurrentRegularity == AssignerRegularity.NotSet)
             {
                 path = null;
             }
@@ -148,17 +148,17 @@ namespace PRIRORA.EventManagement
                 if (GetPath(CurrentRegularity, regular, out p))
                 {
                     // Regulars below the regularity's minimum are skipped.
-                    if (CurrentRegularity != AssignerRegularity.None && regular >= CurrentRegularity.Min())
+                    if (CurrentRegularity != AssignerRegularity.NotSet && regular >= CurrentRegularity.Min())
                     {
                         // A nonzero OutputID picks a numbered function, one higher than its value.
                         // For example, OutputID 1 gives "FaderGain2", while 0 gives plain
                         // "FaderGain".
                         NetworkFunctionId functionId = new NetworkFunctionId("FaderGain" + (OutputID != 0 ? (OutputID + 1).ToString() : ""),
-                            CurrentRegularity, regular, 0, AssignerFunctionLocation.Server);
+                            CurrentRegularity, regular, 0, AssignerFunctionLocation.AudioServer);
 
                         // Create the control and store it.
                         var assignerControl = new EventAssignerControl(new ControlId(SyncObject + regular,
-                            AssignerRegularity.Event, m_eventRoutingId, m_parentRoutingId));
+                            AssignerRegularity.PerEvent, m_eventRoutingId, m_parentRoutingId));
                         Gains.Add(regular, assignerControl);
                         // Setup events
                         assignerControl.PrepareChanged += DisableImage;
@@ -169,11 +169,11 @@ namespace PRIRORA.EventManagement
 
                         // Create the function info for the mute for this gain.
                         var muteFunctionId = new NetworkFunctionId("FaderMute" + (OutputID != 0 ? (OutputID + 1).ToString() : ""),
-                            CurrentRegularity, regular, 0, AssignerFunctionLocation.Server);
+                            CurrentRegularity, regular, 0, AssignerFunctionLocation.AudioServer);
 
                         // Get a control for it.
                         var muteControl = new EventAssignerControl(new ControlId(SyncObjectMute + regular,
-                            AssignerRegularity.Event, m_eventRoutingId, m_parentRoutingId));
+                            AssignerRegularity.PerEvent, m_eventRoutingId, m_parentRoutingId));
 
                         // Setup events
                         Mutes.Add(regular, muteControl);
@@ -192,7 +192,7 @@ namespace PRIRORA.EventManagement
             {
                 // When nothing could be assigned, the source resets to None and 0, so later calls
                 // to GetPath return false right away.
-                CurrentRegularity = AssignerRegularity.None;
+                CurrentRegularity = AssignerRegularity.NotSet;
                 CurrentRegular = 0;
             }
         }
@@ -296,15 +296,15 @@ namespace PRIRORA.EventManagement
             // when it shows One. Any other arguments are read as unmuted.
             if (switchEventArgs != null)
             {
-                if (switchEventArgs.SwitchValue == SwitchEventType.SwitchMomentaryDown ||
-                    switchEventArgs.SwitchValue == SwitchEventType.SwitchOn)
+                if (switchEventArgs.SwitchValue == SwitchEventType.Press ||
+                    switchEventArgs.SwitchValue == SwitchEventType.On)
                 {
                     muted = true;
                 }
             }
             else if (ledValueEventArgs != null)
             {
-                if (ledValueEventArgs.LedStatus == LedStatus.One)
+                if (ledValueEventArgs.LedStatus == LedStatus.On)
                 {
                     muted = true;
                 }
@@ -382,7 +382,7 @@ namespace PRIRORA.EventManagement
         public override void ConfigureFromMemento(EventModuleHostMemento memento, Event owner, bool isFromFileImport)
         {
             base.ConfigureFromMemento(memento, owner, isFromFileImport);
-            FaderEventSourceHostMemento faderEvent = memento as FaderEventSourceHostMemento;
+            ActivityResolverDriveConverter faderEvent = memento as ActivityResolverDriveConverter;
             if (faderEvent != null)
             {
                 OutputID = faderEvent.OutputID;
@@ -412,7 +412,7 @@ namespace PRIRORA.EventManagement
 
         public override EventModuleHostMemento CreateMemento()
         {
-            return new FaderEventSourceHostMemento(m_eventRoutingId, m_parentRoutingId, Regularity, Regular,
+            return new ActivityResolverDriveConverter(m_eventRoutingId, m_parentRoutingId, Regularity, Regular,
                 RegularitiesSet, OutputID, IgnoreMute, _triggerGainValue, _triggerGainAbove, SourceStatusIsIgnored);
         }
 
@@ -429,7 +429,7 @@ namespace PRIRORA.EventManagement
         #endregion
 
         [ProtoBuf.ProtoContract]
-        public class FaderEventSourceHostMemento : EventSourceHostMemento
+        public class ActivityResolverDriveConverter : EventSourceHostMemento
         {
             [ProtoBuf.ProtoMember(1)]
             private readonly AssignerRegularity _regularity;
@@ -447,14 +447,14 @@ namespace PRIRORA.EventManagement
             private readonly bool _triggerGainAbove;
 
             //For use of ProtoBuf only.
-            public FaderEventSourceHostMemento()
+            public ActivityResolverDriveConverter()
             { }
 
             /// <summary>
             /// The parameter names differ from the stored fields: mixingModuleFilter becomes the
             /// regularity, faderFilter becomes RegularitiesSet, and muteFilter becomes IgnoreMute.
             /// </summary>
-            public FaderEventSourceHostMemento(int eventRoutingId, int parentRoutingId, AssignerRegularity mixingModuleFilter, int regular
+            public ActivityResolverDriveConverter(int eventRoutingId, int parentRoutingId, AssignerRegularity mixingModuleFilter, int regular
                 , bool faderFilter, int faderIndex, bool muteFilter, double triggerGainValue, bool triggerGainAbove, bool sourceStatusIgnored)
                 : base(eventRoutingId, parentRoutingId, sourceStatusIgnored, false, false)
             {
@@ -552,15 +552,15 @@ namespace PRIRORA.EventManagement
     /// A fader event with a fixed trigger at -50. The Decrease action triggers at or above -50, and
     /// any other action triggers below it.
     /// </summary>
-    class FaderStartEventSourceHost : FaderEventSourceHost
+    class PaneDriveConverter : DiskOptionsDriveConverter
     {
         #region Ctor
 
         protected FaderStartAction FaderStartAction;
 
-        public FaderStartEventSourceHost(int eventRoutingId, int parentRoutingId, SeverityTraceSource severity,
+        public PaneDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource severity,
             FaderStartAction fsa)
-            : base(eventRoutingId, parentRoutingId, severity, -50, fsa == FaderStartAction.Decrease)
+            : base(eventRoutingId, parentRoutingId, severity, -50, fsa == FaderStartAction.Close)
         {
             FaderStartAction = fsa;
         }
@@ -586,14 +586,14 @@ namespace PRIRORA.EventManagement
             {
                 // Trigger settings from the memento or the args are always replaced here with the
                 // fixed -50 and the direction set by the action.
-                ConfigureRegularityRegular(regularity, number, -50, FaderStartAction == FaderStartAction.Decrease);
+                ConfigureRegularityRegular(regularity, number, -50, FaderStartAction == FaderStartAction.Close);
             }
         }
 
         public override void ConfigureFromMemento(EventModuleHostMemento memento, Event owner, bool isFromFileImport)
         {
             base.ConfigureFromMemento(memento, owner, isFromFileImport);
-            FaderStartEventSourceHostMemento fsStart = memento as FaderStartEventSourceHostMemento;
+            SolutionFactoryDriveConverter fsStart = memento as SolutionFactoryDriveConverter;
             if (fsStart != null)
             {
                 OutputID = fsStart.OutputID;
@@ -616,7 +616,7 @@ namespace PRIRORA.EventManagement
 
         public override EventModuleHostMemento CreateMemento()
         {
-            return new FaderStartEventSourceHostMemento(m_eventRoutingId, m_parentRoutingId, Regularity, Regular
+            return new SolutionFactoryDriveConverter(m_eventRoutingId, m_parentRoutingId, Regularity, Regular
                 , OutputID, IgnoreMute, SourceStatusIsIgnored);
         }
 
@@ -639,13 +639,13 @@ namespace PRIRORA.EventManagement
         {
             return new FaderStartEventSourceSettingsValueEventArgs
                 (m_eventRoutingId, m_parentRoutingId, IsEnabled, CurrentStatusBool
-                , AssignerRegularity.None, 0, 0, IgnoreMute, SourceStatusIsIgnored);
+                , AssignerRegularity.NotSet, 0, 0, IgnoreMute, SourceStatusIsIgnored);
         }
 
         #endregion
 
         [ProtoBuf.ProtoContract]
-        public class FaderStartEventSourceHostMemento : EventSourceHostMemento
+        public class SolutionFactoryDriveConverter : EventSourceHostMemento
         {
             [ProtoBuf.ProtoMember(1)]
             private readonly AssignerRegularity _regularity;
@@ -657,10 +657,10 @@ namespace PRIRORA.EventManagement
             private readonly bool _ignoreMute;
 
             //For use of ProtoBuf only.
-            public FaderStartEventSourceHostMemento()
+            public SolutionFactoryDriveConverter()
             { }
 
-            public FaderStartEventSourceHostMemento(int eventRoutingId, int parentRoutingId, AssignerRegularity mixingModuleFilter, int regular
+            public SolutionFactoryDriveConverter(int eventRoutingId, int parentRoutingId, AssignerRegularity mixingModuleFilter, int regular
                 , int faderIndex, bool muteFilter, bool sourceStatusIgnored)
                 : base(eventRoutingId, parentRoutingId, sourceStatusIgnored, false, false)
             {

@@ -410,6 +410,7 @@ namespace PRIRORA.UtilsLib
         public static string UserProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Showfiles");
         public static string UserTemplateProjectsDir => Path.Combine(ProductPerUserVisibleDataDir, "Templates");
         public static string PatchingImportExportDir => Path.Combine(ProductPerUserVisibleDataDir, "Patching");
+        public static string EventManagerImportExportDir => Path.Combine(ProductPerUserVisibleDataDir, "Events");
         public const string ProjectExtension = ".show";
         public static bool ProjectExtensionValid(string fileName)
             => string.Equals(Path.GetExtension(fileName), ProjectExtension, StringComparison.OrdinalIgnoreCase);

@@ -14,7 +14,7 @@ namespace PRIRORA.EventManagement.Functions
 
         public EventModulePathListAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             EventManager eventManager, Action<ValueEventArgs> triggerAction)
-            : base(name, regularity, regular, index, DisplayAs.ParameterValue, eventManager)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsPathList, eventManager)
         {
             eventAction = triggerAction;
         }

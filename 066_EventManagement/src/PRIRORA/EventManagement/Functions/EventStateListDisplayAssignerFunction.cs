@@ -10,7 +10,7 @@ namespace PRIRORA.EventManagement.Functions
     {
         public EventStateListDisplayAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             EventManager eventManager)
-            : base(name, regularity, regular, index, DisplayAs.ParameterValue, eventManager)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsPathList, eventManager)
         {
 
         }

@@ -37,7 +37,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
             : base(eventRoutingId, sourceRoutingId, traceSource)
         {
             controlIds = new Dictionary<PathControlPathAssignment, ControlId>();
-            Action = UserKeyAction.Toggle;
+            Action = UserKeyAction.Latching;
         }
 
         protected override string DebugTracableTypeName => "PathControlEventSourceHost";
@@ -64,7 +64,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
         /// </summary>
         private bool PathForPathControlPathAssignment(AssignerRegularity type, int index, out IEventManagerAccessiblePath path)
         {
-            if (type != AssignerRegularity.None)
+            if (type != AssignerRegularity.NotSet)
             {
                 path = Singleton<EventManager>.Instance.PathAccessor.GetPath(type, index);
                 if (path == null)
@@ -146,8 +146,8 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                     EventOnNameChanged(attachedEvent, null);
                     attachedEvent.EventTallyStateChanged += EventOnEventTallyStateChanged;
 
-                    eventTriggerAssignerFunction.SetInputValidity(InputValidity.InputIsRequired, true);
-                    eventTriggerAssignerFunction.SetOutputValidity(OutputValidity.MayDriveInput, true);
+                    eventTriggerAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+                    eventTriggerAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
 
                     // Check if there is already a ControlID for the Path Control assignment
                     if (!controlIds.ContainsKey(pathId))
@@ -168,7 +168,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
             {
                 // A None regularity means no path was chosen, so it is traced as information
                 // rather than as an error.
-                TraceEvent(type == AssignerRegularity.None ? TraceEventType.Information : TraceEventType.Error, 0, string.Format("Not Attaching to event for '{0}' '{1}' Control Index '{2}' as Path not valid.", type, index, controlIndex));
+                TraceEvent(type == AssignerRegularity.NotSet ? TraceEventType.Information : TraceEventType.Error, 0, string.Format("Not Attaching to event for '{0}' '{1}' Control Index '{2}' as Path not valid.", type, index, controlIndex));
             }
         }
 
@@ -208,8 +208,8 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 && switchValueEventArgs.SwitchValue != SwitchEventType.Press
                 && switchValueEventArgs.SwitchValue != SwitchEventType.Release)
             {
-                bool dis = switchValueEventArgs.SwitchValue == SwitchEventType.Dispress
-                           || switchValueEventArgs.SwitchValue == SwitchEventType.DispressImmediate;
+                bool dis = switchValueEventArgs.SwitchValue == SwitchEventType.On
+                           || switchValueEventArgs.SwitchValue == SwitchEventType.PrePress;
                 // A hold means the switch was released longer after the last state change than the
                 // configured press-hold time. For example, with a hold time of 500 and a frequency
                 // of 10,000,000 ticks, the threshold is 5,000,000 ticks.
@@ -220,21 +220,21 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 bool allowSet = false;
                 if (CurrentStatus is BoolValueEventArgs b)
                     allowSet = b.BoolValue;
-                if (Action == UserKeyAction.Toggle)
+                if (Action == UserKeyAction.Latching)
                 {
                     if (dis)
                     {
                         allowSet = !allowSet;
                     }
                 }
-                else if (Action == UserKeyAction.SetToStateOfFirstPressOnEveryHoldBooleanEvent
+                else if (Action == UserKeyAction.MomentaryOnHold
                          && !dis && !hold)
                 {
                     // A short press restores the opposite of the state that was saved on the last
                     // press-down.
                     allowSet = !lastReleaseStateDown;
                 }
-                else if (Action == UserKeyAction.SetToStateOfFirstPressOnReleaseAfterHoldBooleanEvent
+                else if (Action == UserKeyAction.LatchOnHold
                          && !dis && hold)
                 {
                     allowSet = !lastReleaseStateDown;
@@ -301,8 +301,8 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
             // This resets the validity and legends even while other controls are still attached.
             if (eventTriggerAssignerFunction != null)
             {
-                eventTriggerAssignerFunction.SetOutputValidity(OutputValidity.OutputIsValid, true);
-                eventTriggerAssignerFunction.SetInputValidity(InputValidity.InputIsValid, true);
+                eventTriggerAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
+                eventTriggerAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 eventTriggerAssignerFunction.ResetLegends();
             }
 
@@ -329,7 +329,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 }
 
                 // A None assignment replaces the first existing binding, which clears the button.
-                if (pathControlPathAssignment.Regularity == AssignerRegularity.None && (PathControlPathAssignments.Count > 0))
+                if (pathControlPathAssignment.Regularity == AssignerRegularity.NotSet && (PathControlPathAssignments.Count > 0))
                 {
                     DetachPathControlEvent(PathControlPathAssignments[0]);
                 }
@@ -395,7 +395,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 m_eventRoutingId, m_parentRoutingId,
                 IsEnabled,
                 CurrentStatusBool, new List<PathControlPathAssignment>(),
-                UserKeyAction.Toggle,
+                UserKeyAction.Latching,
                 SourceStatusIsIgnored,
                 SwitchFollowsEventTally);
         }
@@ -440,7 +440,7 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 UserKeyAction action,
                 bool sourceStatusIsIgnored,
                 bool switchFollowsEventTally)
-                : base(eventRoutingId, moduleRoutingId, sourceStatusIsIgnored, sourceStatusInverted: false, switchFollowsEventTally: switchFollowsEventTally)
+                : base(eventRoutingId, moduleRoutingId, sourceStatusIsIgnored, sourceIsEventTally: false, switchFollowsEventTally: switchFollowsEventTally)
             {
                 this.pathAssignments = pathAssignments;
                 this.action = action;
