@@ -25,7 +25,7 @@ namespace LocalIO.GenericControl
         private static IEnumerable<AdcParametersControlSlot> CreateSlots(int cardNumber)
         {
             // Slot numbers run from 1 to 16.
-            return Enumerable.Range(1, 16).Select(slotNumber => new AdcParametersControlSlot(PRIRORA.NetworkTypes.AssignerRegularity.Curated, cardNumber, 0, slotNumber));
+            return Enumerable.Range(1, 16).Select(slotNumber => new AdcParametersControlSlot(PRIRORA.NetworkTypes.AssignerRegularity.PerInternalIO, cardNumber, 0, slotNumber));
         }
     }
 }

@@ -9,7 +9,6 @@ using PRIRORA.IOCard;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.LocalIO;
 using PRIRORA.RouterCard.GenericControl;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.RouterCard;
@@ -27,10 +26,10 @@ namespace LocalIO.GenericControl
 		public ChangeRouterCardIoSettingsAssignerFunction(int cardNumber, Card041 routerCard) :
             base(
 				"IOSettingsChange",
-				AssignerRegularity.Curated,
+				AssignerRegularity.PerInternalIO,
 				cardNumber,
                 0,
-				DisplayAs.GenericFunction, null, InputValidity.Generic, OutputValidity.Generic, DisplayUnits.None, LedColourType.Default, true)
+				DisplayAs.DisplayAsIODeviceSettings, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			this.routerCard = routerCard;
             // Subscribes once per input and output at construction; handlers are never removed, so
@@ -69,13 +68,13 @@ namespace LocalIO.GenericControl
                     // the exception is rethrown to the caller.
                     if (!routerCard.TryApplyIOSettings(settingsArgs.SettingsIndex, settingsArgs.Settings))
                     {
-                        SendMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", MsgAssignerArgs.StatusMessageDuration.Fast));
+                        SendMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed to apply settings to device");
                     }
                 }
                 catch (Exception exception)
                 {
-                    SendMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", MsgAssignerArgs.StatusMessageDuration.Fast));
+                    SendMessage(new ErrorMsgEventArgs("Failed to apply settings to device.", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                     trace.TraceEvent(TraceEventType.Error, 0, "Failed to apply settings to device with {0}", exception);
                     throw;
                 }

@@ -14,7 +14,7 @@ namespace LocalIO.GenericControl
         public ClearAttentionLedsControl(PRIRORA.RouterCard.Card041 routerCard, int cardNumber)
         {
             this.routerCard = routerCard;
-            this.controller = new ClearAttentionLedsParameterController("ClearAttentionLeds", PRIRORA.NetworkTypes.AssignerRegularity.Curated, cardNumber, 0);
+            this.controller = new ClearAttentionLedsParameterController("ClearAttentionLeds", PRIRORA.NetworkTypes.AssignerRegularity.PerInternalIO, cardNumber, 0);
 
             // Must run after the controller is created, since it attaches the Controller property.
             AttachParameter();
@@ -34,7 +34,7 @@ namespace LocalIO.GenericControl
             // registration below still happens.
             if (parameter != null)
             {
-                parameter.Attach(this.Controller, PRIRORA.SolraLor.Permissions.ControlLevel.Advanced);
+                parameter.Attach((IMapsToParameter)this.Controller, PRIRORA.SolraLor.Permissions.ControlLevel.Control);
             }
         }
 

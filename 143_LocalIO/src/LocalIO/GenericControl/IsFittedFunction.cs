@@ -11,7 +11,7 @@ namespace LocalIO.GenericControl
     /// </summary>
     internal sealed class IsFittedFunction : OutputOnlyAssignerFunction
     {
-        public IsFittedFunction(int cardNumber, CardDriver cardDriver) : base("IsFitted", AssignerRegularity.Mediocre, cardNumber, 0, DisplayAs.FourStateLed, null)
+        public IsFittedFunction(int cardNumber, CardDriver cardDriver) : base("IsFitted", AssignerRegularity.PerInternalIO, cardNumber, 0, DisplayAs.DisplayAsSwitch, null)
         {
             this.cardDriver = cardDriver;
             // Only on a console, real or pretended, is the driver's state tracked. Elsewhere the

@@ -24,10 +24,10 @@ namespace LocalIO.GenericControl
 		public RouterCardIOSettingsAssignerFunction(int cardNumber, Card041 routerCard) :
 			base(
 				"IOSettings",
-				AssignerRegularity.Curated,
+				AssignerRegularity.PerInternalIO,
 				cardNumber,
 				0,
-				DisplayAs.GenericFunction, null, InputValidity.Generic, OutputValidity.Generic, DisplayUnits.None, LedColourType.Default, true)
+				DisplayAs.DisplayAsIODeviceSettings, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			this.routerCard = routerCard;
 
