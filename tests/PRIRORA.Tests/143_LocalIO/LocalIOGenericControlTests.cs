@@ -7,6 +7,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.IOCard;
 using PRIRORA.IOCard.Adc;
 using PRIRORA.IODevice;
+using PRIRORA.IODevice.GenericControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
@@ -177,6 +178,26 @@ namespace PRIRORA.Tests.LocalIOGenericControl
                 double offset = adc.GainOffsetParameter.FormattedValue;
                 Assert.Equal(adc.GainParameter.UpperLimitDecibels + offset, prepared.Last().ScaledMax);
                 Assert.Equal(adc.GainParameter.LowerLimitDecibels + offset, prepared.Last().ScaledMin);
+            }
+        }
+
+        [Fact]
+        public void Clearing_all_attention_LEDs_clears_the_attention_of_the_cards_ADC_inputs()
+        {
+            using (var host = OnlineRack())
+            {
+                var card = host.RouterCard;
+                card.AttentionClearAll.BuildNetParameter();
+                Make("ClearAttentionLedsControl", card, 37);
+                Assert.True(card.TryApplyIOSettings(0, new AdcSettings { Attention = true }));
+                Assert.True(card.TryApplyIOSettings(1, new AdcSettings { Attention = true }));
+                Assert.Equal(0x0003, host.Word(30 + 35));
+
+                var control = new EventAssignerControl("LocalIOGenericControlTests.ClearAll", AssignerRegularity.PerConsole, 0, 0);
+                TheAssigner().AssignById(control, GlobalClearAllAttentionLedsFunction.Instance.Id);
+                control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+
+                Assert.Equal(0, host.Word(30 + 35));
             }
         }
     }
