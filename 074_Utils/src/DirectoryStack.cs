@@ -96,14 +96,14 @@ namespace PRIRORA.UtilsLib
         /// Pre-order depth-first walk: each node is yielded before its children. Null nodes are
         /// yielded but not expanded, and a null child list is treated as empty.
         /// </summary>
-        public static IEnumerable<T> SearchMenuItem<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> getChildren) where T : class
+        public static IEnumerable<T> DeepTraverseParentToChild<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> getChildren) where T : class
         {
             if (source == null) yield break;
             foreach (var value in source)
             {
                 yield return value;
                 if (value != null)
-                    foreach (var child in SearchMenuItem(getChildren(value), getChildren))
+                    foreach (var child in DeepTraverseParentToChild(getChildren(value), getChildren))
                         yield return child;
             }
         }
@@ -111,13 +111,13 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// Post-order variant: children come before their parent, so leaves appear first.
         /// </summary>
-        public static IEnumerable<T> HideActivity<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> getChildren) where T : class
+        public static IEnumerable<T> DeepTraverseChildToParent<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> getChildren) where T : class
         {
             if (source == null) yield break;
             foreach (var value in source)
             {
                 if (value != null)
-                    foreach (var child in HideActivity(getChildren(value), getChildren))
+                    foreach (var child in DeepTraverseChildToParent(getChildren(value), getChildren))
                         yield return child;
                 yield return value;
             }

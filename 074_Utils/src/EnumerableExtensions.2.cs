@@ -63,5 +63,13 @@ namespace PRIRORA.UtilsLib
                 }
             }
         }
+
+        /// <summary>
+        /// True for a null sequence and for one without items.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
     }
 }

@@ -4,6 +4,8 @@ namespace PRIRORA.Routing.ViewModels
     using System.Linq;
     using Remote;
     using Remote.Querying;
+    using PRIRORA.NetworkTypes.Routing;
+    using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
     /// <summary>
     /// Keeps a flat set of every query result across all subjects, rebuilt in BuildResults and kept

@@ -1,0 +1,91 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.UIFramework;
+
+namespace PRIRORA.Routing.ViewModels
+{
+	/// <summary>
+	/// A node of a query's results tree. A chain of nested results that collapse into one another
+	/// (<see cref="RoutingQueryResult.Collapse" />) is one node, ordered from the least nested to the
+	/// most nested; the node's children are built from the most nested result's children and it
+	/// enumerates them.
+	/// </summary>
+	public class RoutingQueryResultViewModel : ViewModel, IEnumerable<RoutingQueryResultViewModel>
+	{
+		private readonly RoutingQueryResult[] queryResults;
+
+		private readonly bool parentIsHidden;
+
+		private bool isSelected;
+
+		/// <summary>
+		/// Builds the node and its whole subtree; with collapse off each result is a node of its own.
+		/// </summary>
+		public RoutingQueryResultViewModel(RoutingQueryResult queryResult, bool collapse = true)
+			: this(queryResult, collapse, false)
+		{
+		}
+
+		private RoutingQueryResultViewModel(RoutingQueryResult queryResult, bool collapse, bool parentIsHidden)
+		{
+			this.parentIsHidden = parentIsHidden;
+			queryResults = collapse ? RoutingQueryResult.Collapse(queryResult).ToArray() : new[] { queryResult };
+
+			// A most nested result without a list of children leaves the node without child domains.
+			var nested = MostNestedWrappedQueryResult.Nested;
+			ChildDomains = nested != null ? nested.Select(child => new RoutingQueryResultViewModel(child, collapse, IsHidden)).ToList() : null;
+		}
+
+		public RoutingQueryResult MostNestedWrappedQueryResult
+		{
+			get { return queryResults[queryResults.Length - 1]; }
+		}
+
+		public List<RoutingQueryResultViewModel> ChildDomains { get; private set; }
+
+		/// <summary>
+		/// Hidden when the parent node is hidden or any of the wrapped results is.
+		/// </summary>
+		public bool IsHidden
+		{
+			get { return parentIsHidden || queryResults.Any(queryResult => queryResult.IsHidden); }
+		}
+
+		public bool IsSelected
+		{
+			get { return isSelected; }
+			set
+			{
+				if (isSelected == value) return;
+				isSelected = value;
+				OnPropertyChanged("IsSelected");
+			}
+		}
+
+		/// <summary>
+		/// True when one of the wrapped results has the address of the given result.
+		/// </summary>
+		internal bool Wraps(RoutingQueryResult queryResult)
+		{
+			return queryResults.Any(wrapped => wrapped.AddressString == queryResult.AddressString);
+		}
+
+		public IEnumerator<RoutingQueryResultViewModel> GetEnumerator()
+		{
+			var childDomains = ChildDomains;
+			return childDomains != null ? childDomains.GetEnumerator() : Enumerable.Empty<RoutingQueryResultViewModel>().GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+
+		public override string ToString()
+		{
+			return queryResults[0].ToString();
+		}
+	}
+}
