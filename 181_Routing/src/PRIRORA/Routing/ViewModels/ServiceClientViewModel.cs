@@ -30,6 +30,14 @@ namespace PRIRORA.Routing.ViewModels
 		}
 
 		/// <summary>
+		/// True once connected to the service.
+		/// </summary>
+		protected bool ServiceIsReady
+		{
+			get { return serviceAccessor != null; }
+		}
+
+		/// <summary>
 		/// The presenter is put to use; a presenter that connects on loading does so here.
 		/// </summary>
 		public virtual void Load()
