@@ -41,6 +41,18 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// Whether the regularity is a master one: a path regularity that has a DSP-side regularity
+        /// beside it (PerChan and PerDspChan, PerAux and PerDspAux, ...), whose blocks are its
+        /// slaves.
+        /// </summary>
+        public static bool IsMasterRegularity(this AssignerRegularity regularity)
+        {
+            var name = regularity.ToString();
+            return name.StartsWith("Per") && !name.StartsWith("PerDsp")
+                && System.Enum.IsDefined(typeof(AssignerRegularity), "PerDsp" + name.Substring(3));
+        }
+
+        /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
         /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and

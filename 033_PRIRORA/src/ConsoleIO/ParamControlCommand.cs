@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.CmdInterp;
-using PRIRORA.ConsoleIO.Control.DspAudioParameterControllersLookup;
+using static PRIRORA.ConsoleIO.Control.DspAudioParameterControllersLookup;
 using PRIRORA.DspIO;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.NetworkTypes;

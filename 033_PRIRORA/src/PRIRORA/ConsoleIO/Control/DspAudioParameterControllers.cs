@@ -8,7 +8,6 @@ using PRIRORA.DspIO;
 using PRIRORA.Severity;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
-using PRIRORA.DspIO.Parameters;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.GenericControl;
 using PRIRORA.SolraLor.GenericControl.GenericFunctions;
@@ -170,10 +169,10 @@ namespace PRIRORA.ConsoleIO.Control
 
         public IoParametersFamilyAssignerFunction(FunctionId functionId)
             : 
-            base(functionId, DisplayAs.Hex32, null)
+            base(functionId, DisplayAs.DisplayAsEnum, null)
         {
             ReplaceLegends(s_legends, true);
-            SetOutputValidity(OutputValidity.Clip);
+            SetOutputValidity(OutputValidity.OutputValid);
             
             if (IsMaster)
             {
@@ -205,7 +204,7 @@ namespace PRIRORA.ConsoleIO.Control
 
         private bool IsActive
         {
-            get { return OutputValid == OutputValidity.Clip; }
+            get { return OutputValid == OutputValidity.OutputValid; }
         }
 
         #endregion
@@ -304,7 +303,7 @@ namespace PRIRORA.ConsoleIO.Control
             Families result = DetermineValueFromMasterState();
             // Set ourself
             LastDisplayedState = result;
-            this.SendToDisplays(new EnumValueEventArgs<Families>(result));
+            this.SendToDisplays(EnumValueEventArgs<Families>.GetEnumValueEventArgs(result));
         }
 
         /// <summary>
@@ -347,7 +346,7 @@ namespace PRIRORA.ConsoleIO.Control
         private void SetDisplayedState(Families value)
         {
             LastDisplayedState = value;
-            this.SendToDisplays(new EnumValueEventArgs<Families>(value));
+            this.SendToDisplays(EnumValueEventArgs<Families>.GetEnumValueEventArgs(value));
             // Each slave update makes every master recompute from all of its slaves at once.
             UpdateMasters();
         }
@@ -389,7 +388,7 @@ namespace PRIRORA.ConsoleIO.Control
             private readonly bool m_isSlave;
         
             public LatchedSignalClipFlagFunction(FunctionId functionId) :
-                base(functionId, s_legends, AutoSection.None, false)
+                base(functionId, s_legends, AutoSection.NotSet, false)
             {
                 m_isSlave = (GenericAssignerFunction.Id.Regularity.IsSlaveRegularity());
             }
@@ -486,7 +485,7 @@ namespace PRIRORA.ConsoleIO.Control
             private void HandleValueChanged()
             {
                 bool active = IsActive();
-                base.GenericAssignerFunction.ForceDisplay(new BoolValueEventArgs(active));
+                base.GenericAssignerFunction.ForceDisplay(BoolValueEventArgs.GetBoolValueEventArgs(active));
             }
 
             private bool IsActive()
@@ -618,7 +617,7 @@ namespace PRIRORA.ConsoleIO.Control
             {
                 // No storage and no grouping: the pad amount is neither kept in snapshots nor
                 // shared between grouped channels.
-                SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.Integer, s_legends, this),
+                SetFunctions(new KnobGenericAssignerFunction(functionId, DisplayAs.DisplayAsInt, s_legends, this),
                     new NoGenericStorage(this),
                     new NoGenericGrouping(this));
             }

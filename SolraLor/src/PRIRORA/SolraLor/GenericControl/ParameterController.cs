@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor.Parameters;
@@ -55,6 +57,80 @@ namespace PRIRORA.SolraLor.GenericControl
                 {
                     return m_parameter != null && m_controlLevel >= ControlLevel.Limited;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The key of the parameter the controller maps to, given by the factory that makes it.
+        /// </summary>
+        public ParameterMappingKey MappingKey { get; set; }
+
+        /// <summary>
+        /// Whether the function shows the parameter: one is attached with a control level other
+        /// than none.
+        /// </summary>
+        public bool OutputEnabled
+        {
+            get
+            {
+                lock (m_syncRoot)
+                {
+                    return m_parameter != null && m_controlLevel != ControlLevel.None;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether, attached with control to a parameter that holds no value yet, the controller
+        /// requests the function's value on it (the function recalls the state). Controllers of
+        /// values that come from the device say no.
+        /// </summary>
+        protected virtual bool AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// Whether a slave of one grouping master requests on its parameter the values applied to
+        /// its function. Controllers of values that come from the device say no.
+        /// </summary>
+        protected virtual bool AppliesParameterValuesViaGroupingMasterWhenMonoSlave
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// The function's grouping masters, or none when its grouping is not a master/slave one.
+        /// </summary>
+        protected System.Collections.Generic.IReadOnlyList<GenericFunction> GroupingMasterFunctions
+        {
+            get
+            {
+                var grouping = GenericFunction.GenericGrouping as MasterSlaveGenericGrouping;
+                return grouping == null ? new GenericFunction[0] : grouping.GetMasterFunctions();
+            }
+        }
+
+        /// <summary>
+        /// The function's grouping slaves, or none when its grouping is not a master/slave one.
+        /// </summary>
+        protected System.Collections.Generic.IReadOnlyList<GenericFunction> GroupingSlaveFunctions
+        {
+            get
+            {
+                var grouping = GenericFunction.GenericGrouping as MasterSlaveGenericGrouping;
+                return grouping == null ? new GenericFunction[0] : grouping.GetSlaveFunctions();
+            }
+        }
+
+        /// <summary>
+        /// Calls the action for the controller function of each of the function's grouping masters.
+        /// </summary>
+        public void ForAllGroupingMasterFunctions(Action<IParameterControllerFunction> action)
+        {
+            foreach (var master in GroupingMasterFunctions.OfType<IParameterControllerFunction>())
+            {
+                action(master);
             }
         }
 

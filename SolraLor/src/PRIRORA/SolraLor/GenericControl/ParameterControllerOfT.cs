@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.SolraLor.Parameters;
 
 namespace PRIRORA.SolraLor.GenericControl
@@ -34,6 +35,22 @@ namespace PRIRORA.SolraLor.GenericControl
             {
                 m_function.SetValue(value);
             }
+            else if (AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller && HasControl)
+            {
+                typedParameter.RequestSet(m_function.CurrentValue);
+            }
+        }
+
+        /// <summary>
+        /// The controller functions of the function's grouping slaves; noSlavesHaveExpectedValue
+        /// tells whether none of them holds this function's value.
+        /// </summary>
+        public IEnumerable<IParameterControllerFunction> GetSlaveParameterControllerFunctions(out bool noSlavesHaveExpectedValue)
+        {
+            var slaves = GroupingSlaveFunctions.OfType<IParameterControllerFunction<T>>().ToArray();
+            var expected = m_function.CurrentValue;
+            noSlavesHaveExpectedValue = !slaves.Any(slave => EqualityComparer<T>.Default.Equals(slave.CurrentValue, expected));
+            return slaves;
         }
 
         protected override void OnDetached(Parameter parameter)
@@ -50,6 +67,11 @@ namespace PRIRORA.SolraLor.GenericControl
         {
             var parameter = Parameter as Parameter<T>;
             if (parameter == null || !HasControl)
+            {
+                return;
+            }
+
+            if (!AppliesParameterValuesViaGroupingMasterWhenMonoSlave && GroupingMasterFunctions.Count == 1)
             {
                 return;
             }

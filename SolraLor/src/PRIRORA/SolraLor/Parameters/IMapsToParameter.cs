@@ -15,6 +15,11 @@ namespace PRIRORA.SolraLor.Parameters
         Parameter Parameter { get; }
 
         /// <summary>
+        /// The key of the parameter this maps to, or null when none was given.
+        /// </summary>
+        ParameterMappingKey MappingKey { get; }
+
+        /// <summary>
         /// Called by <see cref="Parameter.Attach"/>: maps to the parameter with the control level
         /// given, in place of any parameter mapped before.
         /// </summary>
