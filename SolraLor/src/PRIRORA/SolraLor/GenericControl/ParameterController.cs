@@ -81,9 +81,9 @@ namespace PRIRORA.SolraLor.GenericControl
         }
 
         /// <summary>
-        /// Whether, attached with control to a parameter that holds no value yet, the controller
-        /// requests the function's value on it (the function recalls the state). Controllers of
-        /// values that come from the device say no.
+        /// Whether, attached with control, a controller whose function recalls its value from the
+        /// snapshots requests that value on the parameter (the function holds the primary state).
+        /// Controllers of values that come from the device say no.
         /// </summary>
         protected virtual bool AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller
         {

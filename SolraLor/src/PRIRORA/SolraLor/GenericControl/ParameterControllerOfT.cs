@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor.Parameters;
 
 namespace PRIRORA.SolraLor.GenericControl
@@ -30,14 +31,17 @@ namespace PRIRORA.SolraLor.GenericControl
             var typedParameter = (Parameter<T>)parameter;
             typedParameter.ValueUpdated += OnParameterValueUpdated;
 
+            // A function whose value is recalled from the snapshots holds the primary state: with
+            // control, the parameter is set to it; otherwise the function shows the parameter.
             T value;
-            if (typedParameter.GetValue(out value))
-            {
-                m_function.SetValue(value);
-            }
-            else if (AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller && HasControl)
+            if (AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller && HasControl
+                && GenericFunction.GenericStorage is SnapshotStorageGenericStorage)
             {
                 typedParameter.RequestSet(m_function.CurrentValue);
+            }
+            else if (typedParameter.GetValue(out value))
+            {
+                m_function.SetValue(value);
             }
         }
 
