@@ -47,7 +47,7 @@ namespace	PRIRORA.ConsoleIO
             var	batcher	=	new	Batcher<Address>(	"RoutedDomainNamesServer"	,	log	,	NotifyHandlers	,	1000	)	;
 
             // Handle domain changes.
-            domainsManager.DomainNameChanged	+=	(	sender,	e	)	=>	batcher.AddData(	e.Id	)	;
+            domainsManager.DomainNameChanged	+=	(	sender,	e	)	=>	batcher.Add(	e.Id	)	;
         }
 
         /// <summary>
