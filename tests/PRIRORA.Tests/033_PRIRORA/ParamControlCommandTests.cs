@@ -207,21 +207,6 @@ namespace PRIRORA.Tests.ConsoleIO
         }
 
         [Fact]
-        public void A_snapshot_stored_controller_sets_the_parameter_on_attachment_where_an_unstored_one_shows_it()
-        {
-            EnsureAssigner();
-            var lockSetter = new Setter { FormattedValue = true };
-            new BoolParameter("lock", lockSetter).Attach(new LockParameterController(new FunctionId(Unique("Lock"), AssignerRegularity.PerConsole, 0, 0), AutoSection.NotSet), ControlLevel.Control);
-            Assert.Equal(new[] { false }, lockSetter.Requests);
-
-            var muteSetter = new Setter { FormattedValue = true };
-            var mute = Mute("Attach");
-            new BoolParameter("mute", muteSetter).Attach(mute, ControlLevel.Control);
-            Assert.Empty(muteSetter.Requests);
-            Assert.True(((PRIRORA.GenericFunctionLib.BoolGenericFunction)mute.GenericFunction).CurrentBoolValue.BoolValue);
-        }
-
-        [Fact]
         public void The_lookup_finds_no_provider_for_an_address_no_DSP_dest_holds()
         {
             var lookup = new DspAudioParameterControllersLookup();

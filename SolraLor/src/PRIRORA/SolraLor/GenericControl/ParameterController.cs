@@ -83,11 +83,12 @@ namespace PRIRORA.SolraLor.GenericControl
         /// <summary>
         /// Whether, attached with control, a controller whose function recalls its value from the
         /// snapshots requests that value on the parameter (the function holds the primary state).
-        /// Controllers of values that come from the device say no.
+        /// By default the parameter's value is shown instead, as the device holds the state;
+        /// controllers of values that come from the device say no as well.
         /// </summary>
         protected virtual bool AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller
         {
-            get { return true; }
+            get { return false; }
         }
 
         /// <summary>
