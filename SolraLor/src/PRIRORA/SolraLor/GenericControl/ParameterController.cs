@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor.Parameters;
@@ -55,6 +57,81 @@ namespace PRIRORA.SolraLor.GenericControl
                 {
                     return m_parameter != null && m_controlLevel >= ControlLevel.Limited;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The key of the parameter the controller maps to, given by the factory that makes it.
+        /// </summary>
+        public ParameterMappingKey MappingKey { get; set; }
+
+        /// <summary>
+        /// Whether the function shows the parameter: one is attached with a control level other
+        /// than none.
+        /// </summary>
+        public bool OutputEnabled
+        {
+            get
+            {
+                lock (m_syncRoot)
+                {
+                    return m_parameter != null && m_controlLevel != ControlLevel.None;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether, attached with control, a controller whose function recalls its value from the
+        /// snapshots requests that value on the parameter (the function holds the primary state).
+        /// By default the parameter's value is shown instead, as the device holds the state;
+        /// controllers of values that come from the device say no as well.
+        /// </summary>
+        protected virtual bool AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// Whether a slave of one grouping master requests on its parameter the values applied to
+        /// its function. Controllers of values that come from the device say no.
+        /// </summary>
+        protected virtual bool AppliesParameterValuesViaGroupingMasterWhenMonoSlave
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// The function's grouping masters, or none when its grouping is not a master/slave one.
+        /// </summary>
+        protected System.Collections.Generic.IReadOnlyList<GenericFunction> GroupingMasterFunctions
+        {
+            get
+            {
+                var grouping = GenericFunction.GenericGrouping as MasterSlaveGenericGrouping;
+                return grouping == null ? new GenericFunction[0] : grouping.GetMasterFunctions();
+            }
+        }
+
+        /// <summary>
+        /// The function's grouping slaves, or none when its grouping is not a master/slave one.
+        /// </summary>
+        protected System.Collections.Generic.IReadOnlyList<GenericFunction> GroupingSlaveFunctions
+        {
+            get
+            {
+                var grouping = GenericFunction.GenericGrouping as MasterSlaveGenericGrouping;
+                return grouping == null ? new GenericFunction[0] : grouping.GetSlaveFunctions();
+            }
+        }
+
+        /// <summary>
+        /// Calls the action for the controller function of each of the function's grouping masters.
+        /// </summary>
+        public void ForAllGroupingMasterFunctions(Action<IParameterControllerFunction> action)
+        {
+            foreach (var master in GroupingMasterFunctions.OfType<IParameterControllerFunction>())
+            {
+                action(master);
             }
         }
 

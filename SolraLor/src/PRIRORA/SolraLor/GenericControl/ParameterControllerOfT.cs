@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.SolraLor.Parameters;
 
 namespace PRIRORA.SolraLor.GenericControl
@@ -29,11 +31,30 @@ namespace PRIRORA.SolraLor.GenericControl
             var typedParameter = (Parameter<T>)parameter;
             typedParameter.ValueUpdated += OnParameterValueUpdated;
 
+            // A function whose value is recalled from the snapshots holds the primary state: with
+            // control, the parameter is set to it; otherwise the function shows the parameter.
             T value;
-            if (typedParameter.GetValue(out value))
+            if (AppliesValueToParameterUponAttachmentAsPrimaryStateRecaller && HasControl
+                && GenericFunction.GenericStorage is SnapshotStorageGenericStorage)
+            {
+                typedParameter.RequestSet(m_function.CurrentValue);
+            }
+            else if (typedParameter.GetValue(out value))
             {
                 m_function.SetValue(value);
             }
+        }
+
+        /// <summary>
+        /// The controller functions of the function's grouping slaves; noSlavesHaveExpectedValue
+        /// tells whether none of them holds this function's value.
+        /// </summary>
+        public IEnumerable<IParameterControllerFunction> GetSlaveParameterControllerFunctions(out bool noSlavesHaveExpectedValue)
+        {
+            var slaves = GroupingSlaveFunctions.OfType<IParameterControllerFunction<T>>().ToArray();
+            var expected = m_function.CurrentValue;
+            noSlavesHaveExpectedValue = !slaves.Any(slave => EqualityComparer<T>.Default.Equals(slave.CurrentValue, expected));
+            return slaves;
         }
 
         protected override void OnDetached(Parameter parameter)
@@ -50,6 +71,11 @@ namespace PRIRORA.SolraLor.GenericControl
         {
             var parameter = Parameter as Parameter<T>;
             if (parameter == null || !HasControl)
+            {
+                return;
+            }
+
+            if (!AppliesParameterValuesViaGroupingMasterWhenMonoSlave && GroupingMasterFunctions.Count == 1)
             {
                 return;
             }
