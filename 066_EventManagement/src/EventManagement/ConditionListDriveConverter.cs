@@ -12,7 +12,6 @@ using PRIRORA.SolraLor.Querying;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.ClientServices.Querying;
 using PRIRORA.RoutingEngine.ClientServices.Routing;
-using PRIRORA.RoutingEngine.Routing;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.MidiIO;
 
@@ -119,7 +118,7 @@ namespace EventManagement
         {
             return
                 new RoutesQuery(
-                    QuerySubjects.BuildFromDomains( new[] { domain }),
+                    QuerySubjects.BuildFromDomains( new[] { domain }, ActiveRouter ),
                     ActiveRouter
                 )
                 .RunAndGetAddresses();
@@ -132,7 +131,7 @@ namespace EventManagement
         private static System.Collections.Generic.IEnumerable<SolraLorDomain> GetMidiDestinationDomains( Event ev )
         {
             return
-                ev.FindEventDestinationsByType( EventDestinationType.Midi )
+                ev.FindEventDestinationsByType( EventDestinationType.MidiOutput )
                     .Select( destination => destination.Host.GetRoutable() )
                     .Cast<IMidiSource>()
                     .Select( midiSource => ( (IO.RoutableIORegistry<IMidiSource, IMidiDest>)MidiIoRegistry.Instance ).Sources.GetDomain( midiSource ) )
@@ -146,7 +145,7 @@ namespace EventManagement
         private static System.Collections.Generic.IEnumerable<SolraLorDomain> GetMidiSourceDomains( Event ev )
         {
             return
-                ev.FindEventSourcesByType( EventSourceType.Midi )
+                ev.FindEventSourcesByType( EventSourceType.MidiInput )
                     .Select( source => source.Host.GetRoutable() )
                     .Cast<IMidiDest>()
                     .Select( midiDest => ( (IO.RoutableIORegistry<IMidiSource, IMidiDest>)MidiIoRegistry.Instance ).Dests.GetDomain( midiDest ) )
@@ -170,7 +169,7 @@ namespace EventManagement
             new AddressRouter( sources, ActiveRouter )
                 .MakeRoutes( targets, ConditionListDriveConverter.routingBehaviour )
                 .Any(
-                    result => result != Result.UnknownError
+                    result => result != Result.GeneralError
                 )
             ;
         }

@@ -19,9 +19,12 @@ namespace PRIRORA.SolraLor.Domains
 
         private readonly IRedirectsDomains m_redirector;
 
+        private readonly AffinityRegistry m_affinityRegistry;
+
         public DomainsManager()
         {
             m_redirector = new DomainRedirector(this);
+            m_affinityRegistry = new AffinityRegistry(this);
         }
 
         public event EventHandler<RegistrationEventArgs<Address>> DomainRegistered;
@@ -60,6 +63,11 @@ namespace PRIRORA.SolraLor.Domains
         public IRedirectsDomains Redirector
         {
             get { return m_redirector; }
+        }
+
+        public AffinityRegistry AffinityRegistry
+        {
+            get { return m_affinityRegistry; }
         }
 
         /// <summary>

@@ -14,8 +14,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
     using PRIRORA.RemotingFramework;
 
-    using Routing.Remote;
-    using Routing.Remote.Querying;
+    using PRIRORA.Routing.Remote;
+    using PRIRORA.Routing.Remote.Querying;
 
     using Severity;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using PRIRORA.RoutingEngine.ClientServices;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
@@ -25,10 +26,10 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
             PriroraAssert.Assert(router != null, "router != null");
 
             _router = router;
-            _addresses = addresses.DisposeGroup();
+            _addresses = addresses.ToArray();
             if (_addresses.Length == 0)
                 throw new ArgumentException("At least one Address is required", "addresses");
-            _ioStyle = _addresses.SortVector().IOStyle;
+            _ioStyle = _addresses.First().IOStyle;
 
 #if DEBUG
             VerifySingleIoStyle();
@@ -137,9 +138,9 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
 
                 Address domainAddress = GetRedirectedAddress(address, out string decoratedDomain);
                 Route[] routesWithinDomain =
-                    RouteDatabase.Instance.GetRoutesWithinDomain(domainAddress, IoStyle.None).DisposeGroup();
+                    RouteDatabase.Instance.GetRoutesWithinDomain(domainAddress, IoStyle.None);
                 s_traceSource.TraceEvent(TraceEventType.Verbose, 0, "UnmakeRoutes: got routes: {0}",
-                    routesWithinDomain.OrderResource() ? routesWithinDomain.AsString(false, true, " ") : "NONE");
+                    routesWithinDomain.Any() ? routesWithinDomain.AsString(false, true, " ") : "NONE");
 
                 Func<IEnumerable<Address>> routingAddressesGetter;
                 Func<Address, Result[]> unmakeRoute;

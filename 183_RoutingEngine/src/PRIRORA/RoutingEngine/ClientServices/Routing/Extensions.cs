@@ -5,8 +5,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Extensions;
-using PRIRORA.UtilsLib.Time;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Routing
 {
@@ -28,9 +27,9 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
         {
             PriroraAssert.Assert(routeDatabase != null, "GetRoutedAddressesWithinDomain: routeDatabase is null");
 
-            // An Unknown style cannot say which end of a route is the other side, so this returns
+            // A None style cannot say which end of a route is the other side, so this returns
             // an empty array instead of guessing.
-            if (subjectAddress.IOStyle == RoutingAssignerArgs.IoStyle.Unknown)
+            if (subjectAddress.IOStyle == RoutingAssignerArgs.IoStyle.None)
             {
                 PriroraAssert.Assert(false, "Invalid subject IOStyle.");
                 return new Address[0];
@@ -40,7 +39,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
 
             // Routes are fetched for both directions; the subject's own style then picks which end
             // of each route is kept.
-            var routes = routeDatabase.GetRoutesWithinDomain(subjectAddress, RoutingAssignerArgs.IoStyle.Unknown);
+            var routes = routeDatabase.GetRoutesWithinDomain(subjectAddress, RoutingAssignerArgs.IoStyle.None);
             foreach (var route in routes)
             {
                 // For an Input the other side is the route's destination; for any other style it
@@ -70,7 +69,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
         /// <summary>
         /// Given an address, find the domain that it resides in and return the domain's aliasing if it has one, otherwise the original address.
         /// </summary>
-        public static Address GetAddressForRouting(Address address)
+        public static Address GetAddressForRouting(this Address address)
         {
             var domain = NetManager.Instance.Domains.GetDomain(address);
             // An address with no domain maps to Address.FullyMasked, which ValidateAddresses in
@@ -80,7 +79,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Routing
                 return Address.FullyMasked;
             }
             var aliasing = domain.Aliasing;
-            return global::RoutingEngine.ClientServices.ReferenceManagerDriveConverter.DisposeStream(aliasing != Domain.NoAlias ? aliasing : address);
+            return aliasing != Domain.NoAlias ? aliasing : address;
         }
 
         /// <param name="domainsManager"> The domain manager to query. </param>
