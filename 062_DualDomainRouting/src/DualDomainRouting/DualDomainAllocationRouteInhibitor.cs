@@ -44,11 +44,11 @@ namespace DualDomainRouting
             string sourceDomainName = route.Source.Address.ToDecoratedString().Format(GetStatusBarFormatFlags());
             string destinationDomainName = route.Destination.Address.ToDecoratedString().Format(GetStatusBarFormatFlags());
 
-            // ShowUnlessCleared keeps this warning on screen until it is cleared. One message is
+            // Persistent keeps this warning on screen until it is cleared. One message is
             // sent for each blocked route, because this class sends no summary at cleanup.
             StatusBar.SendMessage(new WarningMsgEventArgs(
                 "VTL route not made because the resource is not allocated for VTL: " + sourceDomainName + " to " + destinationDomainName + ".",
-                MsgAssignerArgs.StatusMessageDuration.ShowUnlessCleared));
+                PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent));
         }
 
         public void HandleCleanup()

@@ -30,7 +30,7 @@ namespace DualDomainRouting
         {
             _aggregatedDualDomainRoutesReporter = aggregatedDualDomainRoutesReporter;
             _aggregatedResourcesUsageReporter = aggregatedDualDomainResourcesUsageReporter;
-            _localHostId = LocalHostProviderManager.Instance.LocalHostProvider.LocalHost.Address.HostID;
+            _localHostId = Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.Address.HostID;
         }
 
         public void HandlePrepare()
@@ -87,7 +87,7 @@ namespace DualDomainRouting
 
             StatusBar.SendMessage(new WarningMsgEventArgs(
                 "Route not made: " + sourceDomainName + " to " + destinationDomainName + ".",
-                MsgAssignerArgs.StatusMessageDuration.LongDuration));
+                PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
         }
 
         /// <summary>
@@ -111,13 +111,13 @@ namespace DualDomainRouting
             {
                 StatusBar.SendMessage(new WarningMsgEventArgs(
                 "No routes have been made: Insufficient Dante dual-domain " + _activeSignalFlows.DirectionAsString() + ".",
-                MsgAssignerArgs.StatusMessageDuration.ShowUnlessCleared));
+                PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent));
                 return;
             }
 
             StatusBar.SendMessage(new WarningMsgEventArgs(
                 "Some routes have not been made: Insufficient Dante dual-domain " + _activeSignalFlows.DirectionAsString() + ".",
-                MsgAssignerArgs.StatusMessageDuration.ShowUnlessCleared));
+                PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Persistent));
         }
 
         private static StatusBarFormatFlags GetStatusBarFormatFlags()

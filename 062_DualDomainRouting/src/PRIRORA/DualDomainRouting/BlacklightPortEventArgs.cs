@@ -14,7 +14,7 @@ namespace PRIRORA.DualDomainRouting
 		{
 			// Only port numbers listed among the Blacklight port regulars are accepted; any other
 			// value trips the assertion.
-			PriroraAssert.Assert(AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlacklightPorts).Contains(portNumber));
+			PriroraAssert.Assert(AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard).Contains(portNumber));
 			this.portNumber = portNumber;
 		}
 

@@ -44,7 +44,7 @@ namespace PRIRORA.DualDomainRouting
 
             DualDomainRoutesDropper.Tracer.TraceEvent(TraceEventType.Start, 0, "Starting to drop " + friendlyRouteCountAndCaller);
             foreach (var route in routes)
-                this.routingServer.DropRoute(route, "DropAllDualDomainRoutes");
+                this.routingServer.DropRoutes(new[] { route }, "DropAllDualDomainRoutes");
 
             DualDomainRoutesDropper.Tracer.TraceEvent(TraceEventType.Stop, 0, "Finished dropping " + friendlyRouteCountAndCaller);
         }

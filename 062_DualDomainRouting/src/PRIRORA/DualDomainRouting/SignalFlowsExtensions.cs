@@ -12,15 +12,15 @@ namespace PRIRORA.DualDomainRouting
         {
             switch (signalFlows)
             {
-                case SignalFlows.Output:
+                case SignalFlows.Tx:
                     return "outputs";
-                case SignalFlows.Input:
+                case SignalFlows.Rx:
                     return "inputs";
-                // None, or a combined flag value, throws here. Callers must pass only Output or
-                // Input.
+                // None, or a combined flag value, throws here. Callers must pass only Tx or
+                // Rx.
                 default:
                 {
-                    throw new ArgumentOutOfRangeException("Only " + SignalFlows.Output.ToString() + " and " + SignalFlows.Input.ToString() + " currently handled, received " + signalFlows.ToString() + " instead.");
+                    throw new ArgumentOutOfRangeException("Only " + SignalFlows.Tx.ToString() + " and " + SignalFlows.Rx.ToString() + " currently handled, received " + signalFlows.ToString() + " instead.");
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace PRIRORA.DualDomainRouting.Diagnostics
 
         public static void Print(ResourcesUsage resourcesUsage)
         {
-            // Always prints four rows, since every usage holds all Dante directions.
+            // Always prints two rows, since every usage holds all Dante directions.
             Console.WriteLine(tabulator.Tabulate(resourcesUsage.BandwidthUsageByDanteDirection));
         }
     }

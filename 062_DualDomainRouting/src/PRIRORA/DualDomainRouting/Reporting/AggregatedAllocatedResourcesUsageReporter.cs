@@ -93,7 +93,7 @@ namespace PRIRORA.DualDomainRouting.Reporting
         {
             // Every reporter is summed again on each change, not adjusted by a difference. The
             // total therefore stays exact whichever reporter raised the event.
-            Usage = ResourcesUsage.Add(_resourcesUsageReporters.Select(r => r.Usage));
+            Usage = ResourcesUsage.Combine(_resourcesUsageReporters.Select(r => r.Usage));
         }
 
         private void OnUsageChanged()

@@ -81,12 +81,12 @@ namespace PRIRORA.DualDomainRouting.Reporting
             var dualDomainRoutes = _aggregatedDualDomainRoutesReporter.Routes;
             var allocatedResourcesUsage = _aggregatedAllocatedResourcesUsageReporter.Usage;
 
-            var incomingBandwidthUsage = GetBandwidthUsageFor(SignalFlows.In, dualDomainRoutes, allocatedResourcesUsage);
-            var outgoingBandwidthUsage = GetBandwidthUsageFor(SignalFlows.Out, dualDomainRoutes, allocatedResourcesUsage);
+            var incomingBandwidthUsage = GetBandwidthUsageFor(SignalFlows.Rx, dualDomainRoutes, allocatedResourcesUsage);
+            var outgoingBandwidthUsage = GetBandwidthUsageFor(SignalFlows.Tx, dualDomainRoutes, allocatedResourcesUsage);
             return new ResourcesUsage(new Dictionary<SignalFlows, BandwidthUsage>
             {
-                {SignalFlows.In, incomingBandwidthUsage},
-                {SignalFlows.Out, outgoingBandwidthUsage}
+                {SignalFlows.Rx, incomingBandwidthUsage},
+                {SignalFlows.Tx, outgoingBandwidthUsage}
             });
         }
 
@@ -105,7 +105,7 @@ namespace PRIRORA.DualDomainRouting.Reporting
             var currentUsage = groupedRoutes.TryGetValueOrDefault(signalFlow, 0u);
             // Requires the allocated usage to hold an entry for this direction; the indexer throws
             // if it does not.
-            var maximumBandwidth = resourcesUsage.BandwidthUsageBySignalFlow[signalFlow].MaximumBandwidth;
+            var maximumBandwidth = resourcesUsage.BandwidthUsageByDanteDirection[signalFlow].MaximumBandwidth;
             return new BandwidthUsage(currentUsage, maximumBandwidth);
         }
         #endregion

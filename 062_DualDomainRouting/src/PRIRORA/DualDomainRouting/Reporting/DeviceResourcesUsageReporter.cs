@@ -75,16 +75,16 @@ namespace PRIRORA.DualDomainRouting.Reporting
         {
             var streamingNode = Singleton<RouteStreamer>.Instance.LookupNode(_deviceDualDomainRoutesReporter.DeviceHostId);
             // With no streaming node yet, both directions report 0 in use against
-            // MaximumBandwidth, so callers always get an In and an Out entry.
-            Usage = streamingNode == null ? new ResourcesUsage(GetZeroUsage()) : new ResourcesUsage(streamingNode.GetBandwidthUsage(DanteCommunicationsProtocol.Instance));
+            // MaximumBandwidth, so callers always get an Rx and a Tx entry.
+            Usage = streamingNode == null ? new ResourcesUsage(GetZeroUsage()) : new ResourcesUsage(streamingNode.GetBandwidthUsages(DanteCommunicationsProtocol.Instance));
         }
 
         private Dictionary<SignalFlows, BandwidthUsage> GetZeroUsage()
         {
             return new Dictionary<SignalFlows, BandwidthUsage>
             {
-                {SignalFlows.In, new BandwidthUsage(0, MaximumBandwidth)},
-                {SignalFlows.Out, new BandwidthUsage(0, MaximumBandwidth)}
+                {SignalFlows.Rx, new BandwidthUsage(0, MaximumBandwidth)},
+                {SignalFlows.Tx, new BandwidthUsage(0, MaximumBandwidth)}
             };
         }
 

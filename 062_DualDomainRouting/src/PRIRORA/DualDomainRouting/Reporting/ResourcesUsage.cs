@@ -12,15 +12,13 @@ namespace PRIRORA.DualDomainRouting.Reporting
     public sealed class ResourcesUsage : IEquatable<ResourcesUsage>
     {
         /// <summary>
-        /// Only these four directions are reported; every instance carries an entry for each, so
-        /// printed tables always show four rows.
+        /// Only these two directions are reported; every instance carries an entry for each, so
+        /// printed tables always show two rows.
         /// </summary>
         private static readonly HashSet<SignalFlows> danteDirections = new HashSet<SignalFlows>(new[]
         {
-            SignalFlows.DanteDspToTdm,
-            SignalFlows.DanteDspToLocalDante,
-            SignalFlows.TdmToDanteDsp,
-            SignalFlows.LocalDanteToDanteDsp,
+            SignalFlows.Rx,
+            SignalFlows.Tx,
         });
 
         /// <summary>
@@ -71,11 +69,11 @@ namespace PRIRORA.DualDomainRouting.Reporting
         {
             PriroraAssert.Assert(usages != null, "resourcesUsages is null");
             // Flattens every usage's pairs, groups them by direction and folds each group into one
-            // value; an empty input still yields all four directions at default.
+            // value; an empty input still yields both directions at default.
             return new ResourcesUsage(usages
                 .SelectMany(usage => usage.BandwidthUsageByDanteDirection)
                 .GroupBy(pair => pair.Key)
-                .ToDictionary(group => group.Key, group => group.Select(pair => pair.Value).CheckComponent()));
+                .ToDictionary(group => group.Key, group => group.Select(pair => pair.Value).GetTotalBandwidthUsage()));
         }
 
         /// <inheritdoc/>
@@ -93,7 +91,7 @@ namespace PRIRORA.DualDomainRouting.Reporting
                 return true;
             }
 
-            // Checks only the other instance's keys against this one's; both always hold the four
+            // Checks only the other instance's keys against this one's; both always hold the two
             // Dante directions, so the key sets match unless a caller supplied extra keys.
             return other.bandwidthUsageByDanteDirection.All(HasEqualUsage);
         }

@@ -59,7 +59,7 @@ namespace PRIRORA.DualDomainRouting.RouteInhibition
             var domain = DomainsManagerInstance.GetDomain(domainAddress);
             // The domain must exist. Otherwise the Layers access below throws.
             PriroraAssert.Assert(domain != null, "domain is null");
-            return domain.Layers.HasBitFlag(Layers.Operator);
+            return domain.Layers.HasBitFlag(Layers.VirtualTieLines);
         }
     }
 }
