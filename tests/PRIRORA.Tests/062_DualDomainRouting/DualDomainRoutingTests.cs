@@ -123,14 +123,12 @@ namespace PRIRORA.Tests.DualDomainRouting
     }
 
     /// <summary>
-    /// The program's start composes the dual-domain routing parts; when the TDM sample rate of this
-    /// host changes from one rate to another, the routes between this host's domain and another's
-    /// are dropped first (none on the first rate this host takes).
+    /// The part as the program's start composes it (once: its bootstrap components register the
+    /// DualDomainRouting command level on the interpreter), with the routing fixture's router.
     /// </summary>
-    [Collection("Routing engine")]
-    public class HostTdmSampleRateChangeTests
+    internal static class DualDomainPart
     {
-        private sealed class HostSampleRate : SampleRateStatus
+        internal sealed class HostSampleRate : SampleRateStatus
         {
             public void Set(SampleRate rate)
             {
@@ -138,39 +136,150 @@ namespace PRIRORA.Tests.DualDomainRouting
             }
         }
 
-        /// <summary>This host's environment, which ConsoleIO (not in the build) exports in the program.</summary>
+        /// <summary>This host's environment, which ConsoleIO exports in the program.</summary>
         [Export(typeof(ISpecifiesLocalHostEnvironment))]
         private sealed class LocalHostEnvironment : ISpecifiesLocalHostEnvironment
         {
-            public static readonly HostSampleRate Rate = new HostSampleRate();
             public HostID LocalHostId => NetManager.Instance.LocalId;
             public SampleRateStatus SampleRateStatus => Rate;
         }
 
-        [Fact]
-        public void DualDomainRoutesAreDroppedBeforeTheTdmSampleRateChanges()
+        public static readonly HostSampleRate Rate = new HostSampleRate();
+
+        public static readonly CompositionContainer Container = Compose();
+
+        private static CompositionContainer Compose()
         {
             var catalog = new AggregateCatalog(
                 new AssemblyCatalog(typeof(AggregatedDualDomainRoutesReporter).Assembly),
                 new TypeCatalog(typeof(LocalHostEnvironment)));
             var container = new CompositionContainer(catalog);
             container.ComposeExportedValue(RoutingFixture.Router);
+            container.ComposeExportedValue(RoutingFixture.Router.RoutingServer);
             container.GetExportedValues<PRIRORA.UtilsLib.Platform.Composition.IServerBootstrapComponent>().ToArray();
+            return container;
+        }
 
-            var device = new Host(new HostID(0x1863), "DualDomainBox2");
+        /// <summary>A device host on the fixture's link from this host, with one output.</summary>
+        public static Component AddDevice(ushort hostId, string name, short terminal)
+        {
+            var device = new Host(new HostID(hostId), name);
             var deviceOut = new Component(new Io(new Slot(new SubHost(device, 1, "Local"), 1, "1"), 1, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
             NetManager.Instance.Domains.Register(device);
-            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(NetManager.Instance.LocalId, 6), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
+            NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(NetManager.Instance.LocalId, terminal), new Terminal(device.Address.HostID, 1), SignalFlows.Transmit)));
             RoutingFixture.Router.RouteStreamer.RegisterStreamingNode(Nodes.BuildNode(device));
+            return deviceOut;
+        }
+    }
+
+    /// <summary>
+    /// When the TDM sample rate of this host changes from one rate to another, the routes between
+    /// this host's domain and another's are dropped first (none on the first rate this host takes).
+    /// </summary>
+    [Collection("Routing engine")]
+    public class HostTdmSampleRateChangeTests
+    {
+        [Fact]
+        public void DualDomainRoutesAreDroppedBeforeTheTdmSampleRateChanges()
+        {
+            var container = DualDomainPart.Container;
+            var deviceOut = DualDomainPart.AddDevice(0x1863, "DualDomainBox2", 6);
 
             Assert.Equal(new[] { Result.Ok }, Make(HereIn2, deviceOut));
             Assert.Contains(Find(HereIn2, deviceOut), container.GetExportedValue<AggregatedDualDomainRoutesReporter>().Routes);
 
-            LocalHostEnvironment.Rate.Set(SampleRate.Rate48000);
+            DualDomainPart.Rate.Set(SampleRate.Rate48000);
             Assert.NotNull(Find(HereIn2, deviceOut));
 
-            LocalHostEnvironment.Rate.Set(SampleRate.Rate96000);
+            DualDomainPart.Rate.Set(SampleRate.Rate96000);
             Assert.Null(Find(HereIn2, deviceOut));
+        }
+    }
+
+    /// <summary>
+    /// The dual-domain routes of this host: dropped all at once, held back by the bandwidth route
+    /// inhibitor where the direction has no headroom, and their resources usage printed by the
+    /// RESources command.
+    /// </summary>
+    [Collection("Routing engine")]
+    public class DualDomainResourcesTests
+    {
+        private static readonly Component DeviceOut = DualDomainPart.AddDevice(0x1865, "DualDomainBox3", 7);
+
+        private static DualDomainRoutesDropper Dropper => DualDomainPart.Container.GetExportedValue<DualDomainRoutesDropper>();
+
+        [Fact]
+        public void TheDropperDropsEveryDualDomainRouteOfThisHostAndSaysSoFirst()
+        {
+            Assert.Equal(new[] { Result.Ok }, Make(HereIn1, DeviceOut));
+            var route = Find(HereIn1, DeviceOut);
+            DroppedRoutesEventArgs dropping = null;
+            EventHandler<DroppedRoutesEventArgs> handler = (sender, e) => dropping = e;
+            Dropper.DroppingRoutes += handler;
+            try
+            {
+                Dropper.DropAllDualDomainRoutes("test");
+            }
+            finally
+            {
+                Dropper.DroppingRoutes -= handler;
+            }
+
+            Assert.Null(Find(HereIn1, DeviceOut));
+            Assert.NotNull(dropping);
+            Assert.Contains(route, dropping.Routes);
+            Assert.Empty(DualDomainPart.Container.GetExportedValue<AggregatedDualDomainRoutesReporter>().Routes);
+        }
+
+        /// <summary>
+        /// With no device reporting allocated bandwidth, a new dual-domain route of this host has
+        /// no headroom in its direction and is held back.
+        /// </summary>
+        [Fact]
+        public void TheBandwidthInhibitorHoldsBackADualDomainRouteWithoutHeadroom()
+        {
+            Dropper.DropAllDualDomainRoutes("test");
+            Assert.Equal(new[] { Result.Ok }, Make(HereIn2, DeviceOut));
+            var route = Find(HereIn2, DeviceOut);
+            Dropper.DropAllDualDomainRoutes("test");
+            var inhibitor = DualDomainPart.Container.GetExportedValues<IInhibitsRouting>().Single(i => i.GetType().Name == "DualDomainBandwidthRouteInhibitor");
+
+            inhibitor.HandlePrepare();
+            Assert.True(inhibitor.IsRouteInhibited(route));
+            Assert.Equal(SignalFlows.Tx, route.GetSignalFlowWithRespectToHost(NetManager.Instance.LocalId));
+            inhibitor.HandleCleanup();
+        }
+
+        [Fact]
+        public void TheResourcesCommandPrintsTheProjectedAndAllocatedUsageOfBothDirections()
+        {
+            DualDomainPart.Container.GetExportedValue<AggregatedAllocatedResourcesUsageReporter>();
+            var oldIn = Console.In;
+            var oldOut = Console.Out;
+            var output = new System.IO.StringWriter();
+            try
+            {
+                Console.SetIn(new System.IO.StringReader("DualDomainRouting.RESources\n"));
+                Console.SetOut(output);
+                PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.Interp>.Instance.CmdInterpLoop();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+
+            var text = output.ToString();
+            Assert.Contains("Projected resources:", text);
+            Assert.Contains("Allocated resources:", text);
+            Assert.Contains("headroom", text, StringComparison.OrdinalIgnoreCase);
+            Assert.Equal(2, text.Split('\n').Count(line => Names(line, SignalFlows.Tx)));
+            Assert.Equal(2, text.Split('\n').Count(line => Names(line, SignalFlows.Rx)));
+        }
+
+        private static bool Names(string line, SignalFlows direction)
+        {
+            return line.Contains(direction.ToString()) || line.Contains(direction.ToString().ToUpperInvariant());
         }
     }
 }
