@@ -250,6 +250,43 @@ namespace PRIRORA.Tests.DualDomainRouting
             inhibitor.HandleCleanup();
         }
 
+        /// <summary>
+        /// A checker of one device's sub host, in the manner of the audio server's virtual tie lines
+        /// checkers: an end there is allocated for dual-domain routing unless it is on the virtual
+        /// tie lines layer (the operator's).
+        /// </summary>
+        private sealed class SubHostChecker : PRIRORA.DualDomainRouting.RouteInhibition.DualDomainAllocationChecker
+        {
+            private readonly Address subHost;
+
+            public SubHostChecker(Address subHost)
+            {
+                this.subHost = subHost;
+                AddAddressChecker(this);
+            }
+
+            protected override bool TryCheckAddress(Address address, out bool isAddressAllocatedForDualDomain)
+            {
+                isAddressAllocatedForDualDomain = subHost.Nests(address) && !IsDomainInOperatorLayer(address);
+                return subHost.Nests(address);
+            }
+        }
+
+        [Fact]
+        public void TheAllocationInhibitorHoldsBackARouteToAChannelAllocatedForDualDomainRouting()
+        {
+            var channel = DualDomainPart.AddDevice(0x1866, "DualDomainBox4", 8);
+            new SubHostChecker(new Address(new HostID(0x1866), 1));
+            Assert.Equal(new[] { Result.Ok }, Make(HereIn1, channel));
+            var route = Find(HereIn1, channel);
+            Dropper.DropAllDualDomainRoutes("test");
+            var inhibitor = DualDomainPart.Container.GetExportedValues<IInhibitsRouting>().Single(i => i.GetType().Name == "DualDomainAllocationRouteInhibitor");
+
+            Assert.True(inhibitor.IsRouteInhibited(route));
+            channel.Layers |= Layers.VirtualTieLines;
+            Assert.False(inhibitor.IsRouteInhibited(route));
+        }
+
         [Fact]
         public void TheResourcesCommandPrintsTheProjectedAndAllocatedUsageOfBothDirections()
         {
