@@ -6,6 +6,7 @@ using LiveRecorder;
 using PRIRORA.BulkIO;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.LiveRecorder;
 using PRIRORA.Madi;
@@ -98,7 +99,8 @@ namespace PRIRORA.LiveRecorder
 
 			//  Bulk IO
 			base.BuildAndRegisterIO (host);
-			BulkIOSubHost = new SubHost (host, DEV_SUBHOST, BulkIOName) { Layers = Layers.Audio };
+			// The audio IO sits on SolraLor's IO layer (the enum holds no Audio layer).
+			BulkIOSubHost = new SubHost (host, DEV_SUBHOST, BulkIOName) { Layers = Layers.Io };
 
 			// Inputs and outputs are both sized to the connector's connected IO count, so the
 			// collection is square.
@@ -145,7 +147,7 @@ namespace PRIRORA.LiveRecorder
 
 			foreach (Address ioAddress in ipAdr)
 			{
-				router.UnmakeAllRoutesWithinDomain (ioAddress, "UnmakeAllRoutesAtHost");
+				router.UnmakeAllRoutesWithinDomain (ioAddress, caller: "UnmakeAllRoutesAtHost");
 			}
 
 			base.RedirectBulkIOToHostIO (environment);

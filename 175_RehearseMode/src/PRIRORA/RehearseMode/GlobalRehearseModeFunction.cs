@@ -14,7 +14,7 @@ namespace PRIRORA.RehearseMode
 			: base(BoolValueEventArgs.False, false)
 		{
 			// The Storage and Grouping don't matter.
-			SetFunctions(mySwitchFunction = new SwitchGenericAssignerFunction("GlobalRehearseMode", AssignerRegularity.GlobalSwitch, 0,
+			SetFunctions(mySwitchFunction = new SwitchGenericAssignerFunction("GlobalRehearseMode", AssignerRegularity.PerConsole, 0,
 				0, new[] { "GRM ", "Global Rehearse Mode" }, this), new NoGenericStorage(this), new NoGenericGrouping(this));
 
 			// Sets validity before any recorder event arrives, so the switch starts invalid when
@@ -24,12 +24,15 @@ namespace PRIRORA.RehearseMode
 			// Ensure we respond when recorders arrive and depart.
 			global::RehearseMode.ProjectTypeSymbolSite.parentLock += OnRecorderAdded;
 			global::RehearseMode.ProjectTypeSymbolSite.optionsCache += OnRecorderRemoved;
+
+			// From here on, values set through the assigner reach the recorders.
+			fireAssignerInUpdateHardware = true;
 		}
 		private readonly SwitchGenericAssignerFunction mySwitchFunction;
 		/// <summary>
 		/// Cleared while the switch value is rearmed from recorder state, so UpdateHardware does
-		/// not push that value back to every recorder. Its default is false until the first rearm
-		/// sets it true.
+		/// not push that value back to every recorder. It is false while the function is built,
+		/// so the initial value is not pushed either.
 		/// </summary>
 		private bool fireAssignerInUpdateHardware;
 
@@ -128,7 +131,7 @@ namespace PRIRORA.RehearseMode
 			// Recorders numbered zero do not count, so a list of only unnumbered recorders leaves
 			// the switch invalid.
 			var anyPresent = global::RehearseMode.ProjectTypeSymbolSite.DisposeFunction.Any(R => R.RecorderNumber != 0);
-			mySwitchFunction.SetInputValidity(anyPresent ? InputValidity.Valid : InputValidity.Invalid, true);
+			mySwitchFunction.SetInputValidity(anyPresent ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			return anyPresent;
 		}
 
@@ -141,7 +144,7 @@ namespace PRIRORA.RehearseMode
 			// The switch is set from the recorders here; without clearing the flag, UpdateHardware
 			// would write this value back to all recorders and could override ones that differ.
 			fireAssignerInUpdateHardware = false;
-			SetValue(new BoolValueEventArgs(value), false, FunctionNewValueOrigin.Import);
+			SetValue(BoolValueEventArgs.GetBoolValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
 			fireAssignerInUpdateHardware = true;
 		}
 

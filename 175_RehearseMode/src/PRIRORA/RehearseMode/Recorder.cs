@@ -11,13 +11,14 @@ namespace PRIRORA.RehearseMode
     /// <summary>
     /// One recorder taking part in rehearse mode: its name, its user-facing number (0 means unnumbered),
     /// whether rehearse mode is engaged on it, the channel block it records and the inputs and outputs its
-    /// host provides. Every recorder built and not yet disposed is listed in <see cref="Recorders"/>. No
-    /// file of the first commit holds this class; it is written from its callers, with the members they
-    /// use.
+    /// host provides. Every recorder built and not yet disposed is registered in the recorder registry
+    /// (<see cref="global::RehearseMode.ProjectTypeSymbolSite"/>), which the rehearse-mode functions
+    /// watch, and listed in <see cref="Recorders"/>. No file of the first commit holds this class; it is
+    /// written from its callers, with the members they use.
     /// </summary>
     public sealed class Recorder : IDisposable
     {
-        private static readonly List<Recorder> recorders = new List<Recorder>();
+        private static readonly global::RehearseMode.ProjectTypeSymbolSite registry = new global::RehearseMode.ProjectTypeSymbolSite();
 
         private readonly IProvidesRecorderIO recorderIO;
         private readonly object syncRoot = new object();
@@ -53,13 +54,7 @@ namespace PRIRORA.RehearseMode
                 throw new ArgumentNullException("recorderHostId");
             this.recorderIO = recorderIO;
             RecorderHostId = recorderHostId;
-            lock (recorders)
-            {
-                recorders.Add(this);
-            }
-            var handler = RecorderCreated;
-            if (handler != null)
-                handler(null, new RecorderEventArgs(this));
+            registry.ChangeCommand(this);
         }
 
         /// <summary>
@@ -67,17 +62,8 @@ namespace PRIRORA.RehearseMode
         /// </summary>
         public static Recorder[] Recorders
         {
-            get
-            {
-                lock (recorders)
-                {
-                    return recorders.ToArray();
-                }
-            }
+            get { return global::RehearseMode.ProjectTypeSymbolSite.DisposeFunction; }
         }
-
-        public static event EventHandler<RecorderEventArgs> RecorderCreated;
-        public static event EventHandler<RecorderEventArgs> RecorderRemoved;
 
         public string Name
         {
@@ -182,20 +168,17 @@ namespace PRIRORA.RehearseMode
         }
 
         /// <summary>
-        /// Takes the recorder out of <see cref="Recorders"/>; the recorder I/O stays with its owner.
+        /// Takes the recorder out of the registry; the recorder I/O stays with its owner.
         /// </summary>
         public void Dispose()
         {
-            lock (recorders)
+            lock (syncRoot)
             {
                 if (disposed)
                     return;
                 disposed = true;
-                recorders.Remove(this);
             }
-            var handler = RecorderRemoved;
-            if (handler != null)
-                handler(null, new RecorderEventArgs(this));
+            registry.UncheckAssembly(this);
         }
 
         public override string ToString()
