@@ -55,6 +55,9 @@ namespace PRIRORA.RehearseMode
             this.recorderIO = recorderIO;
             RecorderHostId = recorderHostId;
             registry.ChangeCommand(this);
+            var handler = RecorderCreated;
+            if (handler != null)
+                handler(null, new RecorderEventArgs(this));
         }
 
         /// <summary>
@@ -64,6 +67,9 @@ namespace PRIRORA.RehearseMode
         {
             get { return global::RehearseMode.ProjectTypeSymbolSite.DisposeFunction; }
         }
+
+        public static event EventHandler<RecorderEventArgs> RecorderCreated;
+        public static event EventHandler<RecorderEventArgs> RecorderRemoved;
 
         public string Name
         {
@@ -179,6 +185,9 @@ namespace PRIRORA.RehearseMode
                 disposed = true;
             }
             registry.UncheckAssembly(this);
+            var handler = RecorderRemoved;
+            if (handler != null)
+                handler(null, new RecorderEventArgs(this));
         }
 
         public override string ToString()
