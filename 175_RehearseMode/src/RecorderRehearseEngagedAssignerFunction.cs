@@ -1,7 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RehearseMode;
-using PRIRORA.RehearseMode.RemoteClientSupport;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -85,8 +84,8 @@ namespace RehearseMode
         /// Recorder number associated with this instance.
         /// </param>
         public RecorderRehearseEngagedAssignerFunction(int recorderNumber)
-            : base(CreateFunctionId(recorderNumber), DisplayAs.Legend, LedValueEventArgs.Off,
-            InputValidity.Optional, OutputValidity.Optional, DisplayUnits.Countable, LedColourType.None)
+            : base(CreateFunctionId(recorderNumber), DisplayAs.DisplayAsString, LedValueEventArgs.Off,
+            InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             // The lookup is driven by the recorder-list change event, so until that event fires
             // the slot has no recorder and the legend is only the number.
@@ -98,7 +97,7 @@ namespace RehearseMode
         {
             // The recorder number is the instance index of the id, which is where RecorderNumber
             // reads it back from.
-            return new FunctionId(FunctionName, AssignerRegularity.WholeSystem, 0, recorderNumber);
+            return new FunctionId(FunctionName, AssignerRegularity.PerConsole, 0, recorderNumber);
         }
 
         /// <summary>
@@ -161,7 +160,7 @@ namespace RehearseMode
             {
                 // Push toggles the state, while On and Off set it outright, so repeated On signals
                 // leave it engaged.
-                case SwitchEventType.Push:
+                case SwitchEventType.Press:
                     ToggleRehearseMode();
                     break;
                 case SwitchEventType.On:
@@ -170,8 +169,8 @@ namespace RehearseMode
                 case SwitchEventType.Off:
                     SetRehearseModeEngaged(false);
                     break;
-                // Analog values have no meaning for an on/off state and are dropped.
-                case SwitchEventType.Analog:
+                // Events that carry no switch state have no meaning for an on/off state and are dropped.
+                case SwitchEventType.NotSet:
                     break;
             }
         }

@@ -11,11 +11,12 @@ using Xunit;
 namespace PRIRORA.Tests.RehearseMode
 {
     /// <summary>
-    /// The global rehearse mode switch as the console's assigner reaches it: pressed, it engages or
+    /// The rehearse mode switches as the console's assigner reaches them: the global one, pressed, engages or
     /// disengages rehearse mode on every numbered recorder the recorder registry holds; it follows the
-    /// recorders' own states, and takes no input while no recorder is numbered.
+    /// recorders' own states, and takes no input while no recorder is numbered. A recorder slot's switch does
+    /// the same for the recorder of its number.
     /// </summary>
-    public class GlobalRehearseModeFunctionTests
+    public class RehearseModeSwitchesTests
     {
         private sealed class TestAssigner : LocalAssigner
         {
@@ -79,6 +80,42 @@ namespace PRIRORA.Tests.RehearseMode
                 first.Dispose();
                 second.Dispose();
                 unnumbered.Dispose();
+            }
+        }
+
+        [Fact]
+        public void A_recorder_slot_switch_engages_the_recorder_of_its_number_and_is_dead_without_one()
+        {
+            _ = Function;
+            var type = typeof(Recorder).Assembly.GetType("RehearseMode.RecorderRehearseEngagedAssignerFunction");
+            var slot = (AssignableFunction)Activator.CreateInstance(type, 46);
+            var control = new EventAssignerControl("RecorderSlotRehearseTestControl", AssignerRegularity.PerConsole, 0, 0);
+            Assigner.TheAssigner.AssignById(control, slot.Id);
+            Action<SwitchEventType> send = value => control.Send(new SwitchValueEventArgs(value, 0));
+
+            var other = NewRecorder(47);
+            var recorder = NewRecorder(46);
+            try
+            {
+                Assert.Same(recorder, type.GetProperty("AssociatedRecorder").GetValue(slot));
+                send(SwitchEventType.Press);
+                Assert.True(recorder.RehearseModeEngaged);
+                Assert.False(other.RehearseModeEngaged);
+                send(SwitchEventType.On);
+                Assert.True(recorder.RehearseModeEngaged);
+                send(SwitchEventType.Press);
+                Assert.False(recorder.RehearseModeEngaged);
+
+                // Renumbered away, the recorder is no longer the slot's: presses reach nothing.
+                recorder.RecorderNumber = 48;
+                Assert.Null(type.GetProperty("AssociatedRecorder").GetValue(slot));
+                send(SwitchEventType.On);
+                Assert.False(recorder.RehearseModeEngaged);
+            }
+            finally
+            {
+                recorder.Dispose();
+                other.Dispose();
             }
         }
 
