@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using PRIRORA.IODevice;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RehearseMode;
 using PRIRORA.UtilsLib.Platform.Composition;
@@ -23,6 +24,14 @@ namespace PRIRORA.Tests.LiveRecorder
                 new AssemblyCatalog(typeof(PRIRORA.LiveRecorder.DeviceDriver).Assembly),
                 new TypeCatalog(typeof(Recorder.Factory))));
             container.GetExportedValues<IServerBootstrapComponent>().ToArray();
+        }
+
+        [Fact]
+        public void The_registered_factory_builds_only_live_recorders()
+        {
+            var factory = DeviceFactoryRegistry.Instance.Factories.Single(f => f.SupportedClassifications.Values.Contains(typeof(PRIRORA.LiveRecorder.DeviceDriver)));
+            Assert.Equal(LiveRecorderSettings.LiveRecorderClassificationName, factory.SupportedClassifications.Single().Key.Name);
+            Assert.Throws<System.NotSupportedException>(() => factory.CreateDeviceDriver(typeof(PRIRORA.Madi.GenericMadiAudioDeviceDriver), null, 0));
         }
 
         [Fact]
@@ -51,12 +60,12 @@ namespace PRIRORA.Tests.LiveRecorder
                 device.Name = "Truck";
                 Assert.Equal("Truck", recorder.Name);
 
-                Devices.ClearAllDevices(port.GlobalIndex, PRIRORA.IODevice.DeviceCollection.RemovalPolicy.Force);
+                Devices.ClearAllDevices(port.GlobalIndex, DeviceCollection.RemovalPolicy.Force);
                 Assert.DoesNotContain(recorder, Recorder.Recorders);
             }
             finally
             {
-                Devices.ClearAllDevices(port.GlobalIndex, PRIRORA.IODevice.DeviceCollection.RemovalPolicy.Force);
+                Devices.ClearAllDevices(port.GlobalIndex, DeviceCollection.RemovalPolicy.Force);
             }
         }
     }
