@@ -20,9 +20,9 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             PriroraAssert.Assert(validFeedPoints != null);
             this._validFeedPoints = validFeedPoints;
-            // Note: PathTable is given this function and the same name, regularity, regular and
+            // Note: the assigner function is given this function and the same name, regularity, regular and
             // index.
-            PathTable valueIndLS = new PathTable(name, regularity, regular, index, legends, this);
+            BusFeedPointGenericAssignerFunction valueIndLS = new BusFeedPointGenericAssignerFunction(name, regularity, regular, index, legends, this);
             GenericStorage gs;
             // Control-room-core builds keep the default in memento file storage under path setting
             // defaults rather than in snapshots, so snapshot recall does not change it there.

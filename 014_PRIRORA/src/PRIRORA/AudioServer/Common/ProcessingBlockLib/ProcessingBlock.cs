@@ -290,7 +290,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
         protected void AddExcludingResetFunction(string resetFunctionName, IEnumerable<GenericFunction> excludedFunctions)
         {
-            StoreResetFunction(new ProcessingBlockResetGenericFunction(resetFunctionName, m_type, m_number, 0, this, excludedFunctions));
+            StoreResetFunction(new ExcludingProcessingBlockResetGenericFunction(resetFunctionName, m_type, m_number, 0, this, excludedFunctions));
         }
         
         protected void AddGroupAwareFunction()
@@ -415,7 +415,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// Each ISnapshottable member forwards to every function storage that is itself
         /// snapshottable, in storage order.
         /// </summary>
-        void ISnapshottable.ClearCurrentMemento()
+        public void ClearCurrentMemento()
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -426,7 +426,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.ClearEditMemento()
+        public void ClearEditMemento()
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -437,7 +437,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.StoreInSnapshot(ISnapshot snapshot, StoreMode storeMode, ISnapshotFilter snapshotFilter)
+        public void StoreInSnapshot(ISnapshot snapshot, StoreMode storeMode, ISnapshotFilter snapshotFilter)
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -448,7 +448,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.PrepareForFire(int autoPreviewToken)
+        public void PrepareForFire(int autoPreviewToken)
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -459,7 +459,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.Fire()
+        public void Fire()
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -470,13 +470,13 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.FirePercentage(double percentage)
+        public void FirePercentage(double percentage)
         {
             // Percentage firing is not supported for a whole block and always throws.
             throw new NotSupportedException();
         }
 
-        void ISnapshottable.FireToCrossfade(ISnapshotCrossfadeCollection crossfadeCollection, SnapshotFilterArgs snapshotFilterArgs)
+        public void FireToCrossfade(ISnapshotCrossfadeCollection crossfadeCollection, SnapshotFilterArgs snapshotFilterArgs)
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -487,7 +487,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.FireEditMemento()
+        public void FireEditMemento()
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -501,7 +501,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         /// <summary>
         /// The flag is shared across all storages, so any one of them may set it.
         /// </summary>
-        void ISnapshottable.PendingChanges(ref bool pendingChanges, ISnapshotFilter snapshotFilter, PendingChangesMode pendingChangesMode)
+        public void PendingChanges(ref bool pendingChanges, ISnapshotFilter snapshotFilter, PendingChangesMode pendingChangesMode)
         {
             foreach (GenericFunction genericFunction in m_functions)
             {
@@ -512,7 +512,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
         }
 
-        void ISnapshottable.SetFilter(ISnapshotFilter snapshotFilter, FilterSetMode filterSetMode, SnapshotFilterArgs snapshotFilterArgs)
+        public void SetFilter(ISnapshotFilter snapshotFilter, FilterSetMode filterSetMode, SnapshotFilterArgs snapshotFilterArgs)
         {
             foreach (GenericFunction genericFunction in m_functions)
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -58,7 +59,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
             // When no legends are given, the standard In legends are used.
             SetFunctions(new SwitchGenericAssignerFunction(name,
-                                                            regularity, regular, index, legends ?? StandardLegends.InLegends, this),
+                                                            regularity, regular, index, (legends ?? StandardLegends.InLegends).ToArray(), this),
                         new SnapshotStorageGenericStorage(
                                this, audioProcessingBlock.AutoSection),
                         grouping);
