@@ -2,7 +2,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.DisplayUtils;
 using PRIRORA.AudioServer.Common.Settings;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 
 namespace AudioServer

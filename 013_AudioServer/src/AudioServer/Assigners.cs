@@ -1,6 +1,5 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.RalneRen;
