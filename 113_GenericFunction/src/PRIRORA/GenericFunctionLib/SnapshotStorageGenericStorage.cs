@@ -42,7 +42,6 @@ namespace PRIRORA.GenericFunctionLib
         private ISnapshotFilter storeFilter;
         private ISnapshotFilter recallFilter;
         private SnapshotFilterArgs filterArgs;
-        private int preparedThreadId;
 
         public SnapshotStorageGenericStorage(GenericFunction genericFunction, AutoSection autoSection, bool? dynamicallyAutomateValue = null)
         {
@@ -76,9 +75,8 @@ namespace PRIRORA.GenericFunctionLib
         {
             get
             {
-                int threadId = Thread.CurrentThread.ManagedThreadId;
                 int? playbackThreadId = s_storageAutomator?.PlaybackThreadId;
-                return (m_somethingToFire && preparedThreadId == threadId) || (playbackThreadId != null && playbackThreadId == threadId);
+                return playbackThreadId != null && playbackThreadId == Thread.CurrentThread.ManagedThreadId;
             }
         }
 
@@ -303,9 +301,12 @@ namespace PRIRORA.GenericFunctionLib
             }
         }
 
+        /// <summary>
+        /// Only the recall filter decides; values fired are played into the function directly, so
+        /// the thread needs no marking.
+        /// </summary>
         public void PrepareForFire(int threadId)
         {
-            preparedThreadId = threadId;
             m_somethingToFire = recallFilter == null || recallFilter.Recall(Regular, Regularity, m_autoSection);
         }
 
