@@ -30,7 +30,7 @@ namespace ChannelView.ViewModels.Common.ChannelStrips
 		{
 			// The LED shows on only when output validity is Full and the last LED value is On;
 			// before either input has arrived, the null-conditional makes this false.
-			BoolValue = (_prepareEventArgs?.OutputValid == OutputValidity.Full &&
+			BoolValue = (_prepareEventArgs?.OutputValid == OutputValidity.OutputValid &&
 				     _ledValue?.LedStatus == LedStatus.On);
 		}
 		#endregion

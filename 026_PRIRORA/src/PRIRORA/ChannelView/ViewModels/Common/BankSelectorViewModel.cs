@@ -199,7 +199,7 @@ namespace PRIRORA.ChannelView.ViewModels.Common
 
 			// Top-level controls are built by their plain names; the panels below are numbered
 			// from 1 with a prefix, and each panel's Regular is incremented after it loads.
-			using (var builder = new AssignerScope() { Regularity = AssignerRegularity.Container | AssignerRegularity.View, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Container | AssignerRegularity.View) })
+			using (var builder = new AssignerScope() { Regularity = AssignerRegularity.PerSurface, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerSurface) })
 				builder.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
 				{
 					[PresetLayers] = "BankSelectorPresetLayers",
@@ -209,9 +209,9 @@ namespace PRIRORA.ChannelView.ViewModels.Common
 					[BankSelectorSendBankToScreen] = "BankSelectorSendBankToScreen",
 					[CurrentScreenBank] = "CurrentScreenBank",
 				});
-			using (var builder = new AssignerScope() { NamePrefix = "BankSelectLayerPanel.", Regularity = AssignerRegularity.Container | AssignerRegularity.CommandAndIndication, Regular = 1 })
+			using (var builder = new AssignerScope() { NamePrefix = "BankSelectLayerPanel.", Regularity = AssignerRegularity.PerLayer, Regular = 1 })
 				LayerPanel.ForEach(vm => { vm.LoadInScope(builder); ++builder.Regular; });
-			using (var builder = new AssignerScope() { NamePrefix = "BankSelectBankPanel.", Regularity = AssignerRegularity.View | AssignerRegularity.CommandAndIndication, Regular = 1 })
+			using (var builder = new AssignerScope() { NamePrefix = "BankSelectBankPanel.", Regularity = AssignerRegularity.PerBank, Regular = 1 })
 				BankPanel.ForEach(vm => { vm.LoadInScope(builder); ++builder.Regular; });
 		}
 		#endregion

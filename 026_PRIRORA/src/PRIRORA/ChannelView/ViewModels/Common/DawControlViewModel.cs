@@ -23,12 +23,12 @@ public class DawControlViewModel : ContainerViewModel
 
         // One popout per regular of the Daw regularity; ToDictionary throws if that list holds a
         // duplicate number.
-        dawPopoutViewModels = AssignerRegularityHelper.AllRegulars(AssignerRegularity.Daw).ToDictionary(regular => regular, regular => new DawPopoutViewModel(regular));
+        dawPopoutViewModels = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort).ToDictionary(regular => regular, regular => new DawPopoutViewModel(regular));
         dawPopoutViewModels.Values.ForEach(AddPopoutAsChild);
 
         // Starts on the lowest-numbered page, which must be one of the regulars built above or the
         // indexer throws.
-        SelectedDawViewModel = dawPopoutViewModels[AssignerRegularityHelper.Min(AssignerRegularity.Daw)];
+        SelectedDawViewModel = dawPopoutViewModels[AssignerRegularityHelper.Min(AssignerRegularity.PerDawControlMidiPort)];
     }
 
     public Dictionary<int, DawPopoutViewModel> DawPopoutViewModels => dawPopoutViewModels;

@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel.Helpers;
 
 namespace PRIRORA.ChannelView.ViewModels.Common;
 
@@ -13,7 +14,7 @@ namespace PRIRORA.ChannelView.ViewModels.Common;
 /// </summary>
 public class DawPopoutViewModel : ContainerViewModel, ILoadsInAssignerScope
 {
-    private const AssignerRegularity DAW_REGULARITY = AssignerRegularity.Daw;
+    private const AssignerRegularity DAW_REGULARITY = AssignerRegularity.PerDawControlMidiPort;
 
     private const string NAME_PREFIX = "Daw.";
 

@@ -15,7 +15,7 @@ namespace PRIRORA.ChannelView.ViewModels.Common.UserKeys
     {
         private const string scopePrefix = "ChannelViewUserButton.";
 
-        private const AssignerRegularity userKeyRegularity = AssignerRegularity.UserKeyButton;
+        private const AssignerRegularity userKeyRegularity = AssignerRegularity.PerSoftKey;
 
         private const int userKeyRegular = 0;
 
@@ -28,7 +28,7 @@ namespace PRIRORA.ChannelView.ViewModels.Common.UserKeys
         {
             // One button per user key slot, so the array length follows the slot count; zero slots
             // gives an empty array and nothing is loaded.
-            UserKeyButtons = new SoftKeyLedSwitchAndLabelAssignerControlViewModel[SoftKeyGroupIdUtils.SoftKeySlotIndices[SoftKeyGroupId.UserKey].Count];
+            UserKeyButtons = new SoftKeyLedSwitchAndLabelAssignerControlViewModel[SoftKeyGroupIdUtils.SoftKeySlotIndices[SoftKeyGroupId.ChannelViewUserKeys].Count];
             for (int i = 0; i < UserKeyButtons.Length; i++)
                 UserKeyButtons[i] = new SoftKeyLedSwitchAndLabelAssignerControlViewModel();
             // Buttons are registered as children once here; replacing the array through the setter
@@ -61,7 +61,7 @@ namespace PRIRORA.ChannelView.ViewModels.Common.UserKeys
             // inside this block.
             using (AssignerScope newScope = assignerScope.Extend(scopePrefix))
             {
-                newScope.Regularity = AssignerRegularity.UserKeyButton;
+                newScope.Regularity = AssignerRegularity.PerSoftKey;
                 newScope.Regular = userKeyRegular;
                 for (int index = 1; index <= UserKeyButtons.Length; index++)
                 {
