@@ -5,7 +5,7 @@ namespace PRIRORA.Effects.ViewModels
     /// <summary>
     /// Empty View Model to represent none of the Effects Rack Types
     /// </summary>
-    public class NoEffectsRackTypeViewModel : ViewModel
+    public class NoEffectsRackTypeViewModel : UIFramework.ViewModel
     {
     }
 }

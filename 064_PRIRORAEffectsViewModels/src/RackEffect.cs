@@ -39,7 +39,7 @@ namespace PRIRORA.Effects.ViewModels
                 rackType = value;
                 // Setting the type to NONE clears blocks, channel mode and format, but numLegs
                 // keeps the value from the last ChannelMode set.
-                if (rackType == EffectsRackType.NONE)
+                if (rackType == EffectsRackType.NoType)
                 {
                     numBlocks = 0;
                     channelMode = 0;

@@ -16,17 +16,17 @@ namespace PRIRORA.Effects.ViewModels.Dynamics
 
         public DynamicEqSmallScreenViewModel(int numberOfBands = 4)
         {
-            EffectType = EffectsRackType.PlugIn1QuadDynamicEq;
+            EffectType = EffectsRackType.DynamicEQ;
 
             // Only 1 and 2 change the effect type; any other value, including 3, 0 or a negative,
             // keeps the four-band type while NumberOfBands still stores the value as given.
             if (numberOfBands == 1)
             {
-                EffectType = EffectsRackType.PlugIn1DynamicEqBand1;
+                EffectType = EffectsRackType.DynamicEQ1;
             }
             if (numberOfBands == 2)
             {
-                EffectType = EffectsRackType.PlugIn1QuadDynamicEqBand2;
+                EffectType = EffectsRackType.DynamicEQ2;
             }
 
             // Goes through the property setter, so PropertyChanged is raised during construction

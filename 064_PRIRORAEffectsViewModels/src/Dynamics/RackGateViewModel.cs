@@ -55,7 +55,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics
         /// <summary>
         /// Fixed rack type that identifies this screen as the gate effect.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.Gate;
+        public EffectsRackType EffectType => EffectsRackType.RackGate;
 
         public LedSwitchAssignerControlViewModel RmsMode => rmsMode;
 

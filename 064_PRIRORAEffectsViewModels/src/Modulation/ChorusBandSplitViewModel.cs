@@ -56,7 +56,7 @@ namespace PRIRORA.Effects.ViewModels.Modulation
         /// <summary>
         /// Identifies this model's effect as ChorusBS on the effects rack.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.ChorusBS;
+        public EffectsRackType EffectType => EffectsRackType.ChorusBandSplit;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
         public SelectableRealAssignerControlData ModDepthLow { get; private set; }

@@ -51,7 +51,7 @@ namespace PRIRORA.Effects.ViewModels.Modulation
         /// <summary>
         /// Identifies this model's effect as ChorusG on the effects rack.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.ChorusG;
+        public EffectsRackType EffectType => EffectsRackType.ChorusGuitar;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
         public SelectableRealAssignerControlData ModRate { get; private set; }

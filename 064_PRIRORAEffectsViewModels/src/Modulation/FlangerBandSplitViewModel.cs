@@ -42,7 +42,7 @@ namespace PRIRORA.Effects.ViewModels.Modulation
         /// <summary>
         /// Identifies this model's effect as FlangerBS on the effects rack.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.FlangerBS;
+        public EffectsRackType EffectType => EffectsRackType.FlangerBandsplit;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
         public SelectableRealAssignerControlData ModRate { get; private set; }

@@ -49,7 +49,7 @@ namespace PRIRORA.Effects.ViewModels.Other
         /// <summary>
         /// Identifies this view model as the cabinet rack effect.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.zeZCab;
+        public EffectsRackType EffectType => EffectsRackType.AmpCab;
 
         public SelectableRealAssignerControlData PreGain { get; private set; }
 

@@ -34,7 +34,7 @@ namespace PRIRORA.Effects.ViewModels.Other
             // Bands are added as children ahead of the master controls, so they come first when
             // the children are loaded.
             AddChildren(Bands
-                            .Concat<ViewModel>(new ViewModel[] {
+                            .Concat<UIFramework.ViewModel>(new UIFramework.ViewModel[] {
                                                                    SubGain = new RealAssignerControlViewModel(),
                                                                    SubGainLabel = new LabelDisplayViewModel(),
                                                                    LfBoost = new RealAssignerControlViewModel(),
@@ -43,7 +43,7 @@ namespace PRIRORA.Effects.ViewModels.Other
             );
         }
 
-        public EffectsRackType EffectType => EffectsRackType.SUB_SYNTH;
+        public EffectsRackType EffectType => EffectsRackType.SubSynth;
 
         public Band[] Bands
         {
@@ -122,7 +122,7 @@ namespace PRIRORA.Effects.ViewModels.Other
             {
                 _band = band;
 
-                AddChildren(new ViewModel[]
+                AddChildren(new UIFramework.ViewModel[]
                                 {
                                     In = new LedSwitchAssignerControlViewModel(),
                                     Reset = new LedSwitchAssignerControlViewModel(),

@@ -39,7 +39,7 @@ namespace PRIRORA.Effects.ViewModels.Other
 
             // Children are added one at a time in order: bands, then band selects, then the master
             // and frequency page controls.
-            foreach(var viewModel in Bands.Concat<ViewModel>(FreqPageBandSelect).Concat<ViewModel>(new ViewModel[] {
+            foreach(var viewModel in Bands.Concat<UIFramework.ViewModel>(FreqPageBandSelect).Concat<UIFramework.ViewModel>(new UIFramework.ViewModel[] {
                                                                                                             SubGain = new SelectableRealAssignerControlData(),
                                                                                                             LfBoost = new SelectableRealAssignerControlData(),
                                                                                                             FreqPageView = new LedSwitchAssignerControlViewModel(),
@@ -52,7 +52,7 @@ namespace PRIRORA.Effects.ViewModels.Other
             }
         }
 
-        public EffectsRackType EffectType => EffectsRackType.SUB_SYNTH;
+        public EffectsRackType EffectType => EffectsRackType.SubSynth;
 
         public Band[] Bands
         {
@@ -163,7 +163,7 @@ namespace PRIRORA.Effects.ViewModels.Other
 
                 // Reset and In must be assigned before the MultiSwitch line, because that line
                 // reads both properties; moving it earlier would pass nulls.
-                AddChildren(new ViewModel[]
+                AddChildren(new UIFramework.ViewModel[]
                                 {
                                     Reset = new LedSwitchAssignerControlViewModel(),
                                     In = new LedSwitchAssignerControlViewModel(),

@@ -57,7 +57,7 @@ namespace PRIRORA.Effects.ViewModels.Other
         /// Identifies this model in the effects rack. The compact variant does not expose this
         /// property.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.EFFECT_TYPE_VHD;
+        public EffectsRackType EffectType => EffectsRackType.VHD;
 
         public SelectableRealAssignerControlData Input
         {

@@ -41,7 +41,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
         /// <summary>
         /// Fixed per class; identifies this view model as the gated reverb rack entry.
         /// </summary>
-        public EffectsRackType EffectType { get { return EffectsRackType.Verb_Gated ; } }
+        public EffectsRackType EffectType { get { return EffectsRackType.ReverbGated ; } }
         public SelectableRealAssignerControlData Mix { get ; private set ; }
         public SelectableRealAssignerControlData Size { get ; private set ; }
         public SelectableRealAssignerControlData Diffusion { get ; private set ; }

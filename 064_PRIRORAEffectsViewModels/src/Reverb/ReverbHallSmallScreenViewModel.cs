@@ -22,7 +22,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
             VerbType = verbType;
 
             // add our children :
-            AddChildren(new ViewModel[]
+            AddChildren(new UIFramework.ViewModel[]
             {
                 Mix                   = new RealAssignerControlViewModel(),
                 PreDelay              = new RealAssignerControlViewModel(),

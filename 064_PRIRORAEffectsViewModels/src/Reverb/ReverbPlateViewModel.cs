@@ -50,7 +50,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
         /// This view model is always tied to EffectsRackTypeEffect4, unlike the hall model, which
         /// takes its rack type from the caller.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.EffectsRackTypeEffect4;
+        public EffectsRackType EffectType => EffectsRackType.ReverbPlate;
 
         public SelectableRealAssignerControlData Mix { get; private set; }
         public SelectableRealAssignerControlData VerbMix { get; private set; }

@@ -46,7 +46,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
         /// </summary>
         public EffectsRackType EffectType
         {
-            get { return EffectsRackType.FenledexMeter; }
+            get { return EffectsRackType.FENLEDEXMeter; }
         }
 
         public LedSwitchAssignerControlViewModel Uncalibrated { get; private set; }

@@ -27,7 +27,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 		{
 			// This type always reports the one-mic test signal generator, whatever the owner does
 			// with it.
-			get { return EffectsRackType.OneMicTestSignalGenerator; }
+			get { return EffectsRackType.BlitsGenerator; }
 		}
 
 		/// <summary>

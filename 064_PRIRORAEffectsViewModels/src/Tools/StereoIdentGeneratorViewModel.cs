@@ -13,7 +13,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 	{
 		public StereoIdentGeneratorViewModel()
 		{
-			AddChildren(new ViewModel[]
+			AddChildren(new UIFramework.ViewModel[]
 			{
 				Glits = new LedSwitchAssignerControlViewModel(),
 				Ebu = new LedSwitchAssignerControlViewModel(),

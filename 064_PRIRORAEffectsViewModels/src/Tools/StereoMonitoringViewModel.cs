@@ -14,7 +14,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 
 		public StereoMonitoringViewModel()
 		{
-			AddChildren(new ViewModel[]
+			AddChildren(new UIFramework.ViewModel[]
 			{
 				InvertLeft = new LedSwitchAssignerControlViewModel(),
 				MonoState = new LedSwitchAssignerControlViewModel(),

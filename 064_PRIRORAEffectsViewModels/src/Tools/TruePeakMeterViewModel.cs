@@ -18,7 +18,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 		public TruePeakMeterViewModel(bool makeLabelViewModels = false, bool makeValueDisplayStringViewModels = false, string bannerImageFileName = "")
 		{
 			BannerImageFileName = bannerImageFileName;
-			AddChildren(new ViewModel[]
+			AddChildren(new UIFramework.ViewModel[]
 			{
 				ReleaseReal = new RealAssignerControlViewModel(),
 				TargetReal = new RealAssignerControlViewModel(),
@@ -28,11 +28,11 @@ namespace PRIRORA.Effects.ViewModels.Tools
 			// properties stay null and LoadInScope skips binding them.
 			if (makeLabelViewModels)
 			{
-				AddChildren(new ViewModel[]{ ReleaseLabel = new LabelDisplayViewModel(), TargetLabel = new LabelDisplayViewModel()});
+				AddChildren(new UIFramework.ViewModel[]{ ReleaseLabel = new LabelDisplayViewModel(), TargetLabel = new LabelDisplayViewModel()});
 			}
 			if (makeValueDisplayStringViewModels)
 			{
-				AddChildren(new ViewModel[]{ ReleaseValueDisplayString = new ValueDisplayStringViewModel(), TargetValueDisplayString = new ValueDisplayStringViewModel()});
+				AddChildren(new UIFramework.ViewModel[]{ ReleaseValueDisplayString = new ValueDisplayStringViewModel(), TargetValueDisplayString = new ValueDisplayStringViewModel()});
 			}
 			// Both meter arrays must exist before CreateMeterBars, which indexes into both.
 			signalMeters = CreateMeters();
@@ -171,7 +171,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 		/// </summary>
 		private void UpdateNumActiveMeterBars()
 		{
-			NumActiveMeterBars = signalMeters.Count(meter => meter.OutputValid == OutputValidity.Valid);
+			NumActiveMeterBars = signalMeters.Count(meter => meter.OutputValid == OutputValidity.OutputValid);
 		}
 
 		private void OnMeterOutputValidityChanged(object sender, EventArgs e)

@@ -32,7 +32,7 @@ namespace PRIRORA.Effects.ViewModels.Tools
 			DummyAlwaysTrueSwitch.BoolLedState = true;
 		}
 		
-		public EffectsRackType EffectType => EffectsRackType.Upmixer;
+		public EffectsRackType EffectType => EffectsRackType.UpMixer;
 
 		
 		

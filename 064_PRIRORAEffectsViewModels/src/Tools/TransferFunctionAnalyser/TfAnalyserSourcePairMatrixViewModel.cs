@@ -296,7 +296,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.TransferFunctionAnalyser
 	/// One cell of the grid; executing its command forwards the (row, column) pair up to the matrix
 	/// as a reference/measurement pick.
 	/// </summary>
-	public class TfAnalyserSourcePairSelectionViewModel: ViewModel
+	public class TfAnalyserSourcePairSelectionViewModel: UIFramework.ViewModel
 	{
 		private readonly TfAnalyserSourcePairRowViewModel _rowViewModel;
 		private readonly int _index;
