@@ -91,7 +91,7 @@ namespace PRIRORA.Effects.ViewModels.Dynamics
         /// </summary>
         public EffectsRackType EffectType
         {
-            get { return EffectsRackType.Expander; }
+            get { return EffectsRackType.PrimarySourceExpander; }
         }
 
         public LedSwitchAssignerControlViewModel InState

@@ -1,4 +1,5 @@
 using System;
+using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.UIFramework.Assigner
@@ -9,7 +10,11 @@ namespace PRIRORA.UIFramework.Assigner
     /// </summary>
     public class ValueDisplayStringViewModel : AssignerControlViewModel
     {
+        /// <summary>No control is registered, so the generator keeps no state to dispose.</summary>
+        private static readonly ValueDisplayStringGenerator DisplayStringGenerator = new ValueDisplayStringGenerator(null);
+
         private string inputText = string.Empty;
+        private PrepareEventArgs lastPrepare;
 
         /// <summary>
         /// The text in the field: the function's displayed text until the user types over it.
@@ -33,6 +38,11 @@ namespace PRIRORA.UIFramework.Assigner
         public event EventHandler InputTextChanged;
 
         /// <summary>
+        /// Whether the text of a displayed value (other than a text) carries its units; true unless set.
+        /// </summary>
+        public bool InputTextIncludesUnits { get; set; } = true;
+
+        /// <summary>
         /// Sends the text in the field to the function as its new value.
         /// </summary>
         public void SubmitInput()
@@ -42,10 +52,21 @@ namespace PRIRORA.UIFramework.Assigner
             EventAssignerControl.Send(new TextValueEventArgs(InputText ?? string.Empty));
         }
 
+        protected override void HandlePrepare(PrepareEventArgs prepareEventArgs)
+        {
+            lastPrepare = prepareEventArgs;
+        }
+
         protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             if (valueEventArgs is TextValueEventArgs textArgs)
                 InputText = textArgs.TxtValue ?? string.Empty;
+            else
+            {
+                // A value shown for input: as the function's prepare formats it, with or without its units.
+                var text = DisplayStringGenerator.BuildValueDisplayString(valueEventArgs, lastPrepare, displaySuitableForInputDesired: true);
+                InputText = (InputTextIncludesUnits ? text.ToString() : text.Value) ?? string.Empty;
+            }
         }
     }
 }
