@@ -1,21 +1,16 @@
 using PRIRORA.DisplayUtils;
-using PRIRORA.EffectsParamDisplay;
-using PRIRORA.EquipmentCfgSerializer;
 using PRIRORA.NetworkTypes;
-using PRIRORA.RoutingSelectorViewModels;
-using PRIRORA.PresentationFramework;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using System.Xml.Serialization;
-using PRIRORA.NamedParameters;
 
 namespace PRIRORA.Effects.ViewModels.Delay
 {
 	/// <summary>
 	/// Wraps a single display string so the delay's tempo can be assigned as one control.
 	/// </summary>
-	public class BPMViewModel : ViewModel, IBuildsAssignerControl
+	public class BPMViewModel : UIFramework.ViewModel, IBuildsAssignerControl
 	{
 		public BPMViewModel()
 		{

@@ -3,6 +3,7 @@ namespace PRIRORA.Effects.ViewModels.Delay.SimpleDelay
     using System.Collections.Generic;
 
     using UIFramework.Assigner;
+    using PRIRORA.ViewModel;
 
     using Effect = NetworkTypes.EffectsRackType;
 

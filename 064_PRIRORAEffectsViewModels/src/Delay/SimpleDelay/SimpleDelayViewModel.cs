@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 
 #endregion // Using Directives
 

@@ -3,6 +3,7 @@ namespace PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay
     using System.Collections.Generic;
 
     using UIFramework.Assigner;
+    using PRIRORA.ViewModel;
 
     /// <summary>
     /// Small-display model for the tape-echo delay: tempo controls are built as assigner controls,

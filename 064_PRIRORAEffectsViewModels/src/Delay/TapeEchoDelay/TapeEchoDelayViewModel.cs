@@ -5,6 +5,7 @@ namespace PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay
     using NetworkTypes;
 
     using UIFramework.Assigner;
+    using PRIRORA.ViewModel;
 
     /// <summary>
     /// Full-display model for the tape-echo delay, where every control, including the sound
@@ -38,7 +39,7 @@ namespace PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay
         {
             get
             {
-                return EffectsRackType.TapeEchoDelay;
+                return EffectsRackType.TapeEcho;
             }
         }
 
