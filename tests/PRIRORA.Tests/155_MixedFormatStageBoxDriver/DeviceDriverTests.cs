@@ -22,9 +22,17 @@ namespace PRIRORA.Tests.MixedFormatStageBoxDriver
 
             var driver = new DeviceBuilder(DanteDevicesHost.Instance)
                 .GetOrBuildDevice<Gpio32DeviceDriver>(GlobalDanteDeviceDriversFactory.Instance, 13, DeviceOrigin.Forced);
-
-            Assert.NotNull(((IOwnable)driver).OwnershipContext.LocalOwnershipStateParameter);
-            Assert.NotNull(driver.TakeSnapshotOfDeviceParameters());
+            try
+            {
+                Assert.NotNull(((IOwnable)driver).OwnershipContext.LocalOwnershipStateParameter);
+                Assert.NotNull(driver.TakeSnapshotOfDeviceParameters());
+            }
+            finally
+            {
+                // The forced driver is hosted but never integrated (it has no network host); other
+                // tests read the host's drivers' network hosts.
+                DanteDevicesHost.Instance.HostedDevices.Remove(driver, DeviceCollection.RemovalPolicy.Force);
+            }
         }
 
         [Fact]
