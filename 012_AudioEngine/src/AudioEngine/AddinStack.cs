@@ -1,12 +1,11 @@
 using System;
-using PRIRORA.Assigner;
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Graphic EQ Module
     /// </summary>
-    public sealed class AddinStack : PathCollection
+    public sealed class GraphicProcess : CrossfadingEqFxProcess
     {
 
         /// <summary>
@@ -14,11 +13,11 @@ namespace AudioEngine
         /// </summary>
         /// <param name="config">Config</param>
         /// <param name="consumer">Consumer</param>
-        public AddinStack(BuilderOptions config, Int32 consumer)
-            : base(config, consumer, 32, MemoryCollection.rootWindow, 1300, 1303, 1305, 1304, 1307, 1306, 1309, 1308, "Graphic EQs")
+        public GraphicProcess(ISendsToConnections config, Int32 consumer)
+            : base(config, consumer, 32, FixedRoutes.GRAPHIC_EQ_START_SLOT, 1300, 1303, 1305, 1304, 1307, 1306, 1309, 1308, "Graphic EQs")
         {
             // initialise fields
-            DisposeSymbol();
+            Init();
         }
 
     }

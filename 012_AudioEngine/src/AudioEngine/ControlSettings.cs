@@ -111,7 +111,7 @@ namespace AudioEngine
         private readonly CommandEventArgs<PluginManager> sessionMask;
         private readonly CommandEventArgs<AddinCollection> closeDialog;
         private readonly CommandEventArgs<DriveConverter> lastStack;
-        private readonly CommandEventArgs<ViewInfo> activeProject;
+        private readonly CommandEventArgs<FlangerEnvelopeProcess> activeProject;
         private readonly CommandEventArgs<OutlineFactory> userDataClient;
         private readonly CommandEventArgs<MenuItemStream> portionPath;
         private readonly CommandEventArgs<BookmarkManager> historyAction;
@@ -240,7 +240,7 @@ namespace AudioEngine
             sessionMask = new CommandEventArgs<PluginManager>(mb, dspContract.GetNumProvidedFx(EffectsRackType.Phaser));
             closeDialog = new CommandEventArgs<AddinCollection>(mb, dspContract.GetNumProvidedFx(EffectsRackType.ClassicPhaser));
             lastStack = new CommandEventArgs<DriveConverter>(mb, dspContract.GetNumProvidedFx(EffectsRackType.ClassicFlanger));
-            activeProject = new CommandEventArgs<ViewInfo>(mb, dspContract.GetNumProvidedFx(EffectsRackType.EnvelopeFlanger));
+            activeProject = new CommandEventArgs<FlangerEnvelopeProcess>(mb, dspContract.GetNumProvidedFx(EffectsRackType.EnvelopeFlanger));
             userDataClient = new CommandEventArgs<OutlineFactory>(mb, dspContract.GetNumProvidedFx(EffectsRackType.BandSplitFlanger));
             portionPath = new CommandEventArgs<MenuItemStream>(mb, dspContract.GetNumProvidedFx(EffectsRackType.Flanger));
             historyAction = new CommandEventArgs<BookmarkManager>(mb, dspContract.GetNumProvidedFx(EffectsRackType.ListenMicCompressor));
@@ -1702,7 +1702,7 @@ namespace AudioEngine
                 return lastStack;
             }
         }
-        public CommandEventArgs<ViewInfo> RemoveProject
+        public CommandEventArgs<FlangerEnvelopeProcess> RemoveProject
         {
             get
             {

@@ -79,7 +79,7 @@ namespace AudioEngine
         readonly TeltanexOptions<ComponentScope> containerInstance;
         readonly TeltanexOptions<AssemblyType> childSession;
         readonly TeltanexOptions<StubEventArgs> windowHandle;
-        readonly TeltanexOptions<StreamQueue> @lock;
+        readonly TeltanexOptions<FunctionGeneratorPlusProcess> @lock;
         readonly TeltanexOptions<GroupHelper> sessionHeader;
         readonly TeltanexOptions<EmulatorSet> parentCategory;
         readonly TeltanexOptions<GroupEventArgs> variableInitialized;
@@ -972,7 +972,7 @@ namespace AudioEngine
                 new TeltanexOptions<StubEventArgs>(withOcp,
                     specifiedSpec.GetNumProvidedFx(EffectsRackType.FunctionGenerator));
             @lock =
-                new TeltanexOptions<StreamQueue>(withOcp,
+                new TeltanexOptions<FunctionGeneratorPlusProcess>(withOcp,
                     specifiedSpec.GetNumProvidedFx(EffectsRackType.FunctionGeneratorPlus));
             sessionHeader =
                 new TeltanexOptions<GroupHelper>(withOcp,
@@ -1800,7 +1800,7 @@ namespace AudioEngine
             get { return windowHandle; }
         }
 
-        public TeltanexOptions<StreamQueue> PublishLine
+        public TeltanexOptions<FunctionGeneratorPlusProcess> PublishLine
         {
             get { return @lock; }
         }

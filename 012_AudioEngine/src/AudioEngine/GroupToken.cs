@@ -110,7 +110,7 @@ namespace AudioEngine
         private readonly FileSite<PageOptions> _studioMonitors;
         private readonly FileSite<FunctionGeneratorProcess> _functionGenerators;
         private readonly FileSite<AssemblyQueue> _functionGeneratorPluses;
-        private readonly FileSite<AddinStack> _graphics;
+        private readonly FileSite<GraphicProcess> _graphics;
         private readonly FileSite<ProcessToken> _reverbs;
         private readonly FileSite<AssistantManager> _deEssers;
         private readonly FileSite<DeviceTree> _parametricEqs10;
@@ -356,7 +356,7 @@ namespace AudioEngine
 
             this._functionGenerators = new FileSite<FunctionGeneratorProcess>(builder, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
             this._functionGeneratorPluses = new FileSite<AssemblyQueue>(builder, effects.GetMaxNum(EffectsRackType.FunctionGeneratorPlus, sampleRate));
-            this._graphics = new FileSite<AddinStack>(builder, effects.GetMaxNum(EffectsRackType.Graphic, sampleRate));
+            this._graphics = new FileSite<GraphicProcess>(builder, effects.GetMaxNum(EffectsRackType.Graphic, sampleRate));
             this._reverbs = new FileSite<ProcessToken>(builder, effects.GetMaxNum(EffectsRackType.Reverb, sampleRate));
             this._deEssers = new FileSite<AssistantManager>(builder, effects.GetMaxNum(EffectsRackType.DeEsser, sampleRate));
             this._parametricEqs10 = new FileSite<DeviceTree>(builder, effects.GetMaxNum(EffectsRackType.ParametricEq10, sampleRate));
@@ -756,7 +756,7 @@ namespace AudioEngine
             get { return this._studioMonitors; }
         }
 
-        public FileSite<AddinStack> Graphics
+        public FileSite<GraphicProcess> Graphics
         {
             get { return this._graphics; }
         }

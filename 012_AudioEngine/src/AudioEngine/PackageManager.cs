@@ -48,7 +48,7 @@ namespace PRIRORA.AudioEngineLib
 					// Indexes at or above the block count are skipped; an index from a uint above
 					// int.MaxValue becomes negative, passes this test and makes CheckComponent
 					// throw.
-					if (index < _store.CleanAspect ())
+					if (index < _store.GetCount ())
 					{
 	                    T p = _store.CheckComponent(index);
 						if (p != null) 

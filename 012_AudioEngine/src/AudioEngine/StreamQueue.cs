@@ -1,18 +1,13 @@
 #region Using Directives
 
-using AudioEngine;
-
 using PRIRORA.NetworkTypes;
-using PRIRORA.Assigner;
-
-using PRIRORA.UtilsLib;
 
 #endregion // Using Directives
 
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
-	public class StreamQueue : DeviceAttribute, ServerInfo, DirectoryContext
+	public class FunctionGeneratorPlusProcess : MonoProcessBlock, IFunctionGeneratorProcess, IInOutProcess
 	{
 		#region Class Data
 
@@ -39,87 +34,87 @@ namespace AudioEngine
 
 		#region Constructors
 
-		public StreamQueue( ComponentSerializer XmlNode, int deviceHeader )
-			: base( XmlNode, deviceHeader, 7706, ResourceQueue.wrapperDisposed )
+		public FunctionGeneratorPlusProcess( ISendsToConnections XmlNode, int deviceHeader )
+			: base( XmlNode, deviceHeader, 7706, FixedRoutes.GENERATOR_PLUS_START_SLOT )
 		{
-			CheckProject();
+			Init();
 		}
 
 		/// <summary>
-		/// Maps the generator function onto the device type code: OFF and PINK both give
-		/// activeManager, WHITE gives nextPropStore, and every other value gives syncObjectCache.
+		/// Maps the generator function onto the device type code: the 1 kHz and the variable
+		/// tone both give activeManager, white noise gives nextPropStore, and every other value gives syncObjectCache.
 		/// </summary>
 		EditorType CheckPane( PRIRORA.NetworkTypes.GeneratorFunction value )
 		{
-			if ( value == PRIRORA.NetworkTypes.GeneratorFunction.OFF || value == PRIRORA.NetworkTypes.GeneratorFunction.PINK )
+			if ( value == PRIRORA.NetworkTypes.GeneratorFunction.Generate1KTone || value == PRIRORA.NetworkTypes.GeneratorFunction.GenerateVariableTone )
 				return EditorType.activeManager;
-			return (value == PRIRORA.NetworkTypes.GeneratorFunction.WHITE) ? EditorType.nextPropStore : EditorType.syncObjectCache;
+			return (value == PRIRORA.NetworkTypes.GeneratorFunction.GenerateWhiteNoise) ? EditorType.nextPropStore : EditorType.syncObjectCache;
 		}
 
 		/// <summary>
 		/// By default the generator is off, with tone 1, band pass centre 1000, width 2 and the
 		/// band pass off.
 		/// </summary>
-		public sealed override void CheckProject()
+		public sealed override void Init()
 		{
 			idHandle = false;
-			timerInstance = ResourceQueue.syncObjectCache;
+			m_inputRoute = FixedRoutes.SILENCE;
 			userDataInitialized = 0.0f;
-			captionMap = PRIRORA.NetworkTypes.GeneratorFunction.OFF;
+			captionMap = PRIRORA.NetworkTypes.GeneratorFunction.Generate1KTone;
 			currentCategory = 1;
 			windowCollection = (float)1000.0;
 			firstPropStore = (float)2.0;
 			optionsID = false;
 		}
 
-		public override void AttachAddin( ComponentSerializer XmlNode )
+		public override void ResendMessages( ISendsToConnections XmlNode )
 		{
 			bool _lock = false;
 			try
 			{
-				System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+				System.Threading.Monitor.Enter( m_lock, ref _lock );
 
 				// Generator block 7700; this field order is the wire layout, and the function is
 				// sent as the mapped type code, not the raw enum.
-				ImageHelper pcf = ImageHelper.PrintStub( 7700, 128 );
+				TxMessage pcf = TxMessage.Allocate( 7700, 128 );
 
-				pcf.InsertSymbol( (uint)ExitDatabase );
+				pcf.AddUInt( (uint)Num );
 
 				// Used
-				pcf.UncheckMethod( firstName );
+				pcf.AddBool( m_used );
 
 				// inState
-				pcf.UncheckMethod( idHandle );
+				pcf.AddBool( idHandle );
 
 				// Input Route
-				pcf.InsertSymbol( (uint)timerInstance );
+				pcf.AddUInt( (uint)m_inputRoute );
 
 				// Function Type
-				pcf.InsertSymbol( (uint)CheckPane( captionMap ) );
+				pcf.AddUInt( (uint)CheckPane( captionMap ) );
 
 				// Gain
-				pcf.NavigateDialog( userDataInitialized );
+				pcf.AddFloat( userDataInitialized );
 
 				// Actual Tone Frequency
-				pcf.InsertSymbol( currentCategory );
+				pcf.AddUInt( currentCategory );
 
 				// Band Pass Centre Frequency
-				pcf.NavigateDialog( windowCollection );
+				pcf.AddFloat( windowCollection );
 
 				// Band Pass Width
-				pcf.NavigateDialog( firstPropStore );
+				pcf.AddFloat( firstPropStore );
 
 				// Band Pass inState
-				pcf.UncheckMethod( optionsID );
+				pcf.AddBool( optionsID );
 
 				// Save...
-				XmlNode.RemoveResource( pcf, false );
+				XmlNode.SendMessage( pcf, false );
 			}
 			finally
 			{
 				if ( _lock )
 				{
-					System.Threading.Monitor.Exit( filterInitialized );
+					System.Threading.Monitor.Exit( m_lock );
 				}
 			}
 		}
@@ -128,14 +123,14 @@ namespace AudioEngine
 		// The block will determine if tone needs to be written, etc.
 		private void ClearProcess()
 		{
-			// A tone frequency is sent only for OFF or PINK: OFF always sends 1000 and PINK sends
+			// A tone frequency is sent only for the two tones: the 1 kHz tone always sends 1000 and the variable tone sends
 			// currentCategory. Any other function leaves pathCache as it was and sends nothing.
-			if ( captionMap == PRIRORA.NetworkTypes.GeneratorFunction.OFF || captionMap == PRIRORA.NetworkTypes.GeneratorFunction.PINK )
+			if ( captionMap == PRIRORA.NetworkTypes.GeneratorFunction.Generate1KTone || captionMap == PRIRORA.NetworkTypes.GeneratorFunction.GenerateVariableTone )
 			{
-				// For example, OFF sends 7712 with 1000, while PINK with a tone of 440 sends 7712
+				// For example, the 1 kHz tone sends 7712 with 1000, while the variable tone of 440 sends 7712
 				// with 440.
-				pathCache = (captionMap == PRIRORA.NetworkTypes.GeneratorFunction.OFF) ? 1000u : currentCategory;
-				NavigatePlugin( 7712, pathCache );
+				pathCache = (captionMap == PRIRORA.NetworkTypes.GeneratorFunction.Generate1KTone) ? 1000u : currentCategory;
+				SendUIntMessage( 7712, pathCache );
 			}
 		}
 
@@ -144,7 +139,7 @@ namespace AudioEngine
 
 		#region Data Access
 
-		public bool FormatForm
+		public bool InState
 		{
 			get { return idHandle; }
 			set
@@ -152,21 +147,21 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					idHandle = value;
-					OpenToolbox( 7704, idHandle );
+					SendBoolMessage( 7704, idHandle );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
 		}
 
-		public PRIRORA.NetworkTypes.GeneratorFunction HideLine
+		public PRIRORA.NetworkTypes.GeneratorFunction FunctionType
 		{
 			get { return captionMap; }
 			set
@@ -174,24 +169,24 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					captionMap = value;
 					// The tone frequency goes out before the type under 7710, so it is already in
 					// place by the time the device receives the new type.
 					ClearProcess();
-					NavigatePlugin( 7710, (uint)CheckPane( captionMap ) );
+					SendUIntMessage( 7710, (uint)CheckPane( captionMap ) );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
 		}
 
-		public float IncreaseTeltanex
+		public float Gain
 		{
 			get { return userDataInitialized; }
 			set
@@ -199,21 +194,21 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					userDataInitialized = value;
-					CheckCondition( 7708, userDataInitialized );
+					SendFloatMessage( 7708, userDataInitialized );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
 		}
 
-		public uint OpenControl
+		public uint VariableToneFreqHz
 		{
 			get { return currentCategory; }
 			set
@@ -221,9 +216,9 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					currentCategory = value;
-					// Only the tone parameter is updated; if the function is not OFF or PINK,
+					// Only the tone parameter is updated; if the function is not one of the tones,
 					// nothing is sent to the device.
 					ClearProcess();
 				}
@@ -231,7 +226,7 @@ namespace AudioEngine
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
@@ -242,7 +237,7 @@ namespace AudioEngine
 
 		#region Properties
 
-		public float TestOptions
+		public float BandPassCentreFreqHz
 		{
 			get { return windowCollection; }
 			set
@@ -250,21 +245,21 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					windowCollection = value;
-					CheckCondition( 7714, windowCollection );
+					SendFloatMessage( 7714, windowCollection );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
 		}
 
-		public float InsertResource
+		public float BandPassWidthOct
 		{
 			get { return firstPropStore; }
 			set
@@ -272,21 +267,21 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					firstPropStore = value;
-					CheckCondition( 7716, firstPropStore );
+					SendFloatMessage( 7716, firstPropStore );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
 		}
 
-		public bool ReduceDialog
+		public bool BandPassInState
 		{
 			get { return optionsID; }
 			set
@@ -294,15 +289,15 @@ namespace AudioEngine
 				bool _lock = false;
 				try
 				{
-					System.Threading.Monitor.Enter( filterInitialized, ref _lock );
+					System.Threading.Monitor.Enter( m_lock, ref _lock );
 					optionsID = value;
-					OpenToolbox( 7718, optionsID );
+					SendBoolMessage( 7718, optionsID );
 				}
 				finally
 				{
 					if ( _lock )
 					{
-						System.Threading.Monitor.Exit( filterInitialized );
+						System.Threading.Monitor.Exit( m_lock );
 					}
 				}
 			}
@@ -313,19 +308,19 @@ namespace AudioEngine
 
 		#region Load/Save
 
-		public override bool SortOptions( FormSite XmlNode )
+		public override bool Check( Connection XmlNode )
 		{
-			bool ok = JoinLine( XmlNode, 7703, "Generator+ used", DisconnectDevice );
-			ok = (JoinLine( XmlNode, 7705, "Generator+ inState", idHandle ) && ok);
-			ok = (DisposeOptions( XmlNode, 7707, "Generator+ input route", (uint)timerInstance ) && ok);
-			ok = (DisposeOptions( XmlNode, 7711, "Generator+ function type", (uint)CheckPane( captionMap ) ) && ok);
-			ok = (CopyCommand( XmlNode, 7709, "Generator+ gain", userDataInitialized ) && ok);
+			bool ok = CheckBool( XmlNode, 7703, "Generator+ used", m_used );
+			ok = (CheckBool( XmlNode, 7705, "Generator+ inState", idHandle ) && ok);
+			ok = (CheckUInt( XmlNode, 7707, "Generator+ input route", (uint)m_inputRoute ) && ok);
+			ok = (CheckUInt( XmlNode, 7711, "Generator+ function type", (uint)CheckPane( captionMap ) ) && ok);
+			ok = (CheckFloat( XmlNode, 7709, "Generator+ gain", userDataInitialized ) && ok);
 			// Saves pathCache, which is the last frequency sent, not currentCategory. It stays 0
 			// until ClearProcess has run.
-			ok = (DisposeOptions( XmlNode, 7713, "Generator+ actual tone frequency", pathCache ) && ok);
-			ok = (CopyCommand( XmlNode, 7715, "Generator+ band pass centre freq", windowCollection ) && ok);
-			ok = (CopyCommand( XmlNode, 7717, "Generator+ band pass width", firstPropStore ) && ok);
-			ok = (JoinLine( XmlNode, 7719, "Generator+ band pass inState", optionsID ) && ok);
+			ok = (CheckUInt( XmlNode, 7713, "Generator+ actual tone frequency", pathCache ) && ok);
+			ok = (CheckFloat( XmlNode, 7715, "Generator+ band pass centre freq", windowCollection ) && ok);
+			ok = (CheckFloat( XmlNode, 7717, "Generator+ band pass width", firstPropStore ) && ok);
+			ok = (CheckBool( XmlNode, 7719, "Generator+ band pass inState", optionsID ) && ok);
 			return ok;
 		}
 

@@ -1,16 +1,12 @@
 using System;
-using Parameter;
-using PRIRORA.Assigner;
-using PRIRORA.PriroraAdministration;
-using PRIRORA.PriroraCommunication;
 
-namespace AudioEngine
+namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Envelope flanger effect.  Mix, LFO depth, threshold, feedback and sensitivity
     /// are provided, in additon to input route and on/off control.  
     /// </summary>
-    public sealed class ViewInfo : DeviceAttribute, ToolboxDesigner
+    public sealed class FlangerEnvelopeProcess : MonoProcessBlock, IInOutProcess
     {
         private bool cancelCount;
 
@@ -33,18 +29,18 @@ namespace AudioEngine
         /// </summary>
         /// <param name="reader">An PriroraCommunication object for this object.</param>
         /// <param name="devNum">Number of the PriroraCommunication device this flanger resides in.</param>
-        public ViewInfo(XmlFileFactory reader, Int32 devNum)
-            : base(reader, devNum, 2706, 8688)
+        public FlangerEnvelopeProcess(ISendsToConnections reader, Int32 devNum)
+            : base(reader, devNum, 2706, FixedRoutes.FLANGER_ENVELOPE_START_SLOT)
         {
-            QuoteServer();
+            Init();
         }
 
         /// <summary>
         /// Sets the flanger to its initial state with the use flag false, which bypasses it.
         /// </summary>
-        public override void QuoteServer()
+        public override void Init()
         {
-            propStoreSet = 0;
+            m_inputRoute = FixedRoutes.SILENCE;
             cancelCount = false;
             filterID = 0.0;
             windowDisposed = 0;
@@ -58,26 +54,25 @@ namespace AudioEngine
         /// <summary>
         /// Update the Prirora parameters associated with this flanger to match the object properties.
         /// </summary>
-        public override void IncreaseSelection()
+        public override void ResendMessages(ISendsToConnections connectionsForResend)
         {
-            lock (uriCache)
+            lock (m_lock)
             {
                 // Message order is device, port, use flag, input route, the five double controls,
                 // then the two float coefficients. The device reads the fields in this order.
-                PageProvider mock = PageProvider.ReplaceDeployment(2700, 8192);
-                mock.ExtractPackage(ExtractTeltanex);
-                mock.DeployAspect(pathCache);
-                mock.DeployAspect(cancelCount);
-                mock.ExtractPackage(propStoreSet);
-                mock.SplitProject(filterID);
-                mock.SplitProject(windowDisposed);
-                mock.SplitProject(previousWindow);
-                mock.SplitProject(fontPosition);
-                mock.SplitProject(cancelCache);
-                mock.SearchMenu(versionEnabled);
-                mock.SearchMenu(sessionPosition);
-                mock.CloseEmulator();
-                sessionCache.QuoteDeployment(mock, false);
+                TxMessage mock = TxMessage.Allocate(2700, 8192);
+                mock.AddInt(Num);
+                mock.AddBool(m_used);
+                mock.AddBool(cancelCount);
+                mock.AddInt(m_inputRoute);
+                mock.AddDouble(filterID);
+                mock.AddDouble(windowDisposed);
+                mock.AddDouble(previousWindow);
+                mock.AddDouble(fontPosition);
+                mock.AddDouble(cancelCache);
+                mock.AddFloat(versionEnabled);
+                mock.AddFloat(sessionPosition);
+                connectionsForResend.SendMessage(mock, false);
             }
         }
 
@@ -85,17 +80,17 @@ namespace AudioEngine
         /// Sets the use flag state.
         /// Use = false bypasses the flanger.
         /// </summary>
-        public bool ListNetwork
+        public bool InState
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     cancelCount = value;
                     // Every setter stores the value under the lock and writes only its own
-                    // parameter. Each written id is one below the id that InsertDeployment reads
+                    // parameter. Each written id is one below the id that Check reads
                     // it back from.
-                    OrderTextFile(2704, cancelCount);
+                    SendBoolMessage(2704, cancelCount);
                 }
             }
         }
@@ -104,14 +99,14 @@ namespace AudioEngine
         /// Sets the flanger mix ratio.  
         /// Mix=0.0 is full dry, and Mix=1.0 is full wet.
         /// </summary>
-        public double RegisterMenu
+        public double Mix
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     filterID = value;
-                    IncreaseControl(2708, filterID);
+                    SendDoubleMessage(2708, filterID);
                 }
             }
         }
@@ -119,14 +114,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the flanger LFO depth 
         /// </summary>
-        public double BatchBuildDeployment
+        public double LfoDepth
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     windowDisposed = value;
-                    IncreaseControl(2710, windowDisposed);
+                    SendDoubleMessage(2710, windowDisposed);
                 }
             }
         }
@@ -134,14 +129,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the flanger threshold.
         /// </summary>
-        public double UnregisterDialog
+        public double Threshold
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     previousWindow = value;
-                    IncreaseControl(2714, previousWindow);
+                    SendDoubleMessage(2714, previousWindow);
                 }
             }
         }
@@ -149,14 +144,14 @@ namespace AudioEngine
         /// <summary>
         /// Sets the flanger feedback.
         /// </summary>
-        public double ExtractWindow
+        public double Feedback
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     fontPosition = value;
-                    IncreaseControl(2712, fontPosition);
+                    SendDoubleMessage(2712, fontPosition);
                 }
             }
         }
@@ -165,38 +160,38 @@ namespace AudioEngine
         /// <summary>
         /// Sets the flanger sensitivity.
         /// </summary>
-        public double FreeOutline
+        public double Sensitivity
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     cancelCache = value;
-                    IncreaseControl(2720, cancelCache);
+                    SendDoubleMessage(2720, cancelCache);
                 }
             }
         }
 
-        public float OrderServer
+        public float VolDetectHpCoeff
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     versionEnabled = value;
-                    CloseTeltanex(2718, versionEnabled);
+                    SendFloatMessage(2718, versionEnabled);
                 }
             }
         }
 
-        public float FormatOptions
+        public float VolDetectCoeff
         {
             set
             {
-                lock (uriCache)
+                lock (m_lock)
                 {
                     sessionPosition = value;
-                    CloseTeltanex(2716, sessionPosition);
+                    SendFloatMessage(2716, sessionPosition);
                 }
             }
         }
@@ -204,22 +199,22 @@ namespace AudioEngine
         /// Verify that PriroraCommunication object values represent the current state of the device.
         /// </summary>
         /// <returns>True means everything checks, false means something doesn't</returns>
-        public override bool InsertDeployment()
+        public override bool Check(Connection connection)
         {
             // Each read-back id is one above the id the matching setter writes. The checks
             // short-circuit on the first failure.
-            bool retVal = CopyPath(2707, "envelope flanger input route", propStoreSet);
-            retVal = retVal && OpenPackage(2703, "envelope flanger used", pathCache);
-            retVal = retVal && OpenPackage(2705, "envelope flanger inState", cancelCount);
-            retVal = retVal && CleanAspect(2709, "envelope flanger mix", filterID);
-            retVal = retVal && CleanAspect(2711, "envelope flanger LFODepth", windowDisposed);
-            retVal = retVal && CleanAspect(2715, "envelope flanger threshold", previousWindow);
-            retVal = retVal && CleanAspect(2713, "envelope flanger feedback", fontPosition);
-            retVal = retVal && CleanAspect(2721, "envelope flanger sensitivity", cancelCache);
+            bool retVal = CheckInt(connection, 2707, "envelope flanger input route", m_inputRoute);
+            retVal = retVal && CheckBool(connection, 2703, "envelope flanger used", m_used);
+            retVal = retVal && CheckBool(connection, 2705, "envelope flanger inState", cancelCount);
+            retVal = retVal && CheckDouble(connection, 2709, "envelope flanger mix", filterID);
+            retVal = retVal && CheckDouble(connection, 2711, "envelope flanger LFODepth", windowDisposed);
+            retVal = retVal && CheckDouble(connection, 2715, "envelope flanger threshold", previousWindow);
+            retVal = retVal && CheckDouble(connection, 2713, "envelope flanger feedback", fontPosition);
+            retVal = retVal && CheckDouble(connection, 2721, "envelope flanger sensitivity", cancelCache);
             // The float fields use the float comparison and the doubles use the double one,
             // matching how each was sent.
-            retVal = retVal && GenerateMethod(2719, "envelope flanger volDetectHpCoeff", versionEnabled);
-            return retVal && GenerateMethod(2717, "envelope flanger volDetectCoeff", sessionPosition);
+            retVal = retVal && CheckFloat(connection, 2719, "envelope flanger volDetectHpCoeff", versionEnabled);
+            return retVal && CheckFloat(connection, 2717, "envelope flanger volDetectCoeff", sessionPosition);
         }
     }
 }

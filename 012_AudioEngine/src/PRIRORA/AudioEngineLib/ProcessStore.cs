@@ -33,7 +33,7 @@ namespace PRIRORA.AudioEngineLib
         internal ProcessStore(ISendsToConnections connections, int num)
         {
             // Kept for Allocate and Free, which resend a block's state over these connections;
-            // SortVector takes its own connections instead.
+            // ResendMessages takes its own connections instead.
             _connections = connections;
             _processes = new List<T>( num );
 
@@ -61,8 +61,8 @@ namespace PRIRORA.AudioEngineLib
         /// <returns>the process block at the index</returns>
         internal T CheckComponent(int num) 
         { 
-            // No bounds check: an index below zero or at least CleanAspect() throws
-            // ArgumentOutOfRangeException, so callers compare against CleanAspect() first.
+            // No bounds check: an index below zero or at least GetCount() throws
+            // ArgumentOutOfRangeException, so callers compare against GetCount() first.
             return _processes[num]; 
         }
 
@@ -70,7 +70,7 @@ namespace PRIRORA.AudioEngineLib
         /// Determines the number of Process control blocks, includes used and unused
         /// </summary>
         /// <returns>The total number of used and unused process blocks</returns>
-        internal int CleanAspect() 
+        internal int GetCount() 
         { 
             return _processes.Count; 
         }
@@ -126,7 +126,7 @@ namespace PRIRORA.AudioEngineLib
         ///<summary>
         /// Called by derived classes
         /// </summary>
-        internal void SortVector(ISendsToConnections connections)
+        internal void ResendMessages(ISendsToConnections connections)
         {
             for(int i = 0; i < _processes.Count; i++)
             {
@@ -146,7 +146,7 @@ namespace PRIRORA.AudioEngineLib
 		/// </summary>
 		/// <param name="directive">the connection, whose state changed</param>
 		/// <returns>True if all was OK</returns>
-		internal bool DisposeGroup(Connection directive) 
+		internal bool Check(Connection directive) 
         { 
             bool retval = true;
 
