@@ -21,6 +21,14 @@ namespace PRIRORA.AudioEngineLib
 
         public const int NumLegs = 2;
 
+        /// <summary>
+        /// The block's codes run from this base to base + 7, the get of the used flag at base + 1.
+        /// The DSP command tables beside this file (e.g. src/AudioEngine/StoreSerializer.cs) hold
+        /// one run of exactly that shape, 9400 to 9407, just below the signal detector's 9500 run,
+        /// as the BBC PPM's output slots lie just below the signal detector's.
+        /// </summary>
+        private const int cmdBbcPpmBase = 9400;
+
         private readonly int[] m_inputRoute = new int[NumLegs];
         private double m_M3;
         private bool m_S20;
