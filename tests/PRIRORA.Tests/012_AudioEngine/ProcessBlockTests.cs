@@ -237,5 +237,61 @@ namespace PRIRORA.Tests.AudioEngine
             Assert.Equal(Body(1, 1, 60), connections.Sent[2].Value);
             Assert.Equal(FixedRoutes.BUS_COMP_SC_START_SLOT + 1, busComp.GetOutputSlot(1));
         }
+
+        [Fact]
+        public void GeneratorPlusSendsTheToneFrequencyOnlyForTheTones()
+        {
+            var connections = new RecordingConnections();
+            var generator = new FunctionGeneratorPlusProcess(connections, 2);
+
+            // The 1 kHz tone always sends 1000, whatever the variable tone frequency.
+            generator.VariableToneFreqHz = 440;
+            generator.FunctionType = GeneratorFunction.GenerateWhiteNoise;
+            generator.VariableToneFreqHz = 500;
+            generator.FunctionType = GeneratorFunction.GenerateVariableTone;
+
+            Assert.Equal(new[] { 7712, 7710, 7712, 7710 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(2, 1000u), connections.Sent[0].Value);
+            Assert.Equal(Body(2, 0u), connections.Sent[1].Value);
+            Assert.Equal(Body(2, 500u), connections.Sent[2].Value);
+            Assert.Equal(Body(2, 2u), connections.Sent[3].Value);
+        }
+
+        [Fact]
+        public void GraphicEqEnvelopeFlangerAndBbcPpmSendUnderTheirCodes()
+        {
+            var connections = new RecordingConnections();
+            var graphic = new GraphicProcess(connections, 1);
+            graphic.ResendMessages(connections);
+            var flanger = new FlangerEnvelopeProcess(connections, 3);
+            flanger.Threshold = -20.0;
+            flanger.VolDetectCoeff = 0.25f;
+            var ppm = new BbcPpmProcess(connections, 4);
+            ppm.SetInputRoute(1, 77);
+
+            Assert.Equal(new[] { 1300, 2714, 2716, 9402 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(Body(1), connections.Sent[0].Value.Take(4).ToArray());
+            Assert.Equal(Body(3, -20.0), connections.Sent[1].Value);
+            Assert.Equal(Body(3, 0.25f), connections.Sent[2].Value);
+            Assert.Equal(Body(4, 1, 77), connections.Sent[3].Value);
+            Assert.Equal(FixedRoutes.BBC_PPM_START_SLOT + 9, ppm.GetOutputSlot(1));
+        }
+
+        [Fact]
+        public void SummerFromItsStoreKeepsItsRoutesAndTakesItsSoloSlotFromItsOwnRange()
+        {
+            var connections = new RecordingConnections();
+            ProcessStore<SummerProcess> store = NewStore<SummerProcess>(connections, 2);
+
+            store.Allocate();
+            SummerProcess summer = store.Allocate();
+            summer.SetInputRoute(1, 42);
+
+            Assert.Equal(1, summer.Num);
+            Assert.Equal(new[] { FixedRoutes.SILENCE, 42 }, new[] { summer.GetInputRoute(0), summer.GetInputRoute(1) });
+            Assert.Equal(FixedRoutes.SUMMER_START_SLOT + 1, summer.GetOutputSlot(0));
+            Assert.Equal(FixedRoutes.SUMMER_SOLO_START_SLOT + 1, summer.GetOutputSlot(1));
+            Assert.Empty(connections.Sent);
+        }
     }
 }
