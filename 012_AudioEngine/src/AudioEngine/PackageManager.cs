@@ -46,11 +46,11 @@ namespace PRIRORA.AudioEngineLib
             	    int index = (int)message.SaveStub();
                 	bool activeHigh = message.SearchPath();
 					// Indexes at or above the block count are skipped; an index from a uint above
-					// int.MaxValue becomes negative, passes this test and makes CheckComponent
+					// int.MaxValue becomes negative, passes this test and makes Get
 					// throw.
 					if (index < _store.GetCount ())
 					{
-	                    T p = _store.CheckComponent(index);
+	                    T p = _store.Get(index);
 						if (p != null) 
 						{
 							p.IsRunning = activeHigh;

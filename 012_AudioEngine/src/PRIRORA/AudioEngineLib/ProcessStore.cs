@@ -38,7 +38,7 @@ namespace PRIRORA.AudioEngineLib
             _processes = new List<T>( num );
 
             // Block i is built with i as its number, so a block's number always equals its index
-            // in the list and CheckComponent(n) returns block n.
+            // in the list and Get(n) returns block n.
             for (int i=0; i < num; i++)
             {
                 // construct a processblock (of type T) passing in connections and i as ctor args, 
@@ -59,7 +59,7 @@ namespace PRIRORA.AudioEngineLib
         /// </summary>
         /// <param name="num">the index of the required process block</param>
         /// <returns>the process block at the index</returns>
-        internal T CheckComponent(int num) 
+        internal T Get(int num) 
         { 
             // No bounds check: an index below zero or at least GetCount() throws
             // ArgumentOutOfRangeException, so callers compare against GetCount() first.
