@@ -20,7 +20,7 @@ namespace ControlSurface
         /// </summary>
         private static readonly Dictionary<PhysicalModel, int> AssignerFunctionGroups = new Dictionary<PhysicalModel, int>
         {
-            {PhysicalModel.Live, 1}
+            {PhysicalModel.L100, 1}
         };
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace ControlSurface
             // B".
             string message = $"PSU {(char)('A' + psuAssignerFunction.Index)} Good.";
 
-            StatusBar.SendMessage(new MsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Regular));
+            StatusBar.SendMessage(new MsgEventArgs(message, PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             s_trace.TraceEvent(TraceEventType.Information, 0, message);
         }
 
@@ -77,7 +77,7 @@ namespace ControlSurface
             // trace.
             string message = $"PSU {(char)('A' + psuAssignerFunction.Index)} Failure!";
 
-            StatusBar.SendMessage(new ErrorMsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Regular));
+            StatusBar.SendMessage(new ErrorMsgEventArgs(message, PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard));
             s_trace.TraceEvent(TraceEventType.Error, 0, message);
         }
     }

@@ -1,7 +1,6 @@
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.FrontPanel.Shared;
-using PRIRORA.FrontPanel.Shared.TileManagement;
 using PRIRORA.MeterDataReceiverLib;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.ModalDialogLib;
@@ -95,7 +94,7 @@ namespace ControlSurface
             {
                 InitParameters.AddParameter("Assigner.DontWaitForTheseAssignerClients", new List<ServerLocation>
                                                                                         {
-                                                                                            ServerLocation.ConsolePanel
+                                                                                            ServerLocation.PreviewServer
                                                                                         });
             }
 
@@ -103,9 +102,9 @@ namespace ControlSurface
             InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", 2328);
             InitParameters.AddParameter("InitTelnetAndSeverity.ReadFromConsole", true);
 
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.SingleDefaultGateway);
+            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.LanOnly);
             InitParameters.AddParameter("DisplaySystemInformation.Required", true);
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.ControlSurfaceLive);
+            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveControlSurface);
 
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", "CLive.ControlSurface");
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.HasGui", false);
@@ -133,18 +132,18 @@ namespace ControlSurface
 
             initSection.AddLast(CreateInitElement("Set Endpoint Master", delegate
             {
-                NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.Network,
-                                                                    NetworkComponentType.FrontPanel);
+                NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveAudioServer,
+                                                                    NetworkComponentType.LiveFrontPanel);
             }));
 
             initSection.AddLast(CreateInitElement("Set Surface ID Master", delegate
             {
-                NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.FrontPanel);
+                NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.LiveFrontPanel);
             }));
 
             initSection.AddLast(CreateInitElement("Meter Data Receiver", delegate
             {
-                Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.ControlSurfaceLive);
+                Singleton<MeterDataReceiver>.Instance.Init(MeterDataChannel.ControlSurface);
             }));
 
             initSection.AddLast(CreateInitElement("Assigner", delegate
@@ -156,18 +155,18 @@ namespace ControlSurface
             
             initSection.AddLast(CreateInitElement("Status Bar", delegate
             {
-                Singleton<StatusBar>.Instance.Initialise($"ControlSurface Status Bar", AssignerRegularity.Singleton, 0);
+                Singleton<StatusBar>.Instance.Initialise($"ControlSurface Status Bar", AssignerRegularity.PerConsole, 0);
             }));
 
             initSection.AddLast(CreateInitElement("RalneRen", delegate
             {
-                RalneRenInit.Init(RalneRenInitFlags.IsWindowsService | RalneRenInitFlags.InitDataCache |
-                                   RalneRenInitFlags.CancelResourcesWhenOffline | RalneRenInitFlags.HasAssignerServer);
+                RalneRenInit.Init(RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.CapabilitiesViewer | RalneRenInitFlags.PathNumMapViewer |
+                                   RalneRenInitFlags.PhysicalModelViewer | RalneRenInitFlags.HardwareConfigurationStoreMaster | RalneRenInitFlags.ConnectivityModeViewer);
             }));
 
             initSection.AddLast(CreateInitElement("Surface Lock Modal Dialog Client", delegate
             {
-                DialogClient.CreateClient(ComponentType.ControlSurfaceLive, new TileSurfaceLockModalDialog());
+                DialogClient.CreateClient(ComponentType.ControlSurface, new LockTilesModalDialogDisplay());
             }));
 
             initSection.AddLast(CreateInitElement("Meter Settings Controls", parameters =>
@@ -222,7 +221,7 @@ namespace ControlSurface
             {
                 // The constructor stores the instance in a static field, so the object is kept
                 // although nothing here holds it.
-                new StreamConverter(NetworkComponentType.Network);
+                new StreamConverter(NetworkComponentType.LiveAudioServer);
             }));
             
             initSection.AddLast(CreateInitElement("Sync Card Discovery", delegate
@@ -232,7 +231,7 @@ namespace ControlSurface
 
             initSection.AddLast(CreateInitElement("Sync Card Client", delegate
                                                                       {
-                                                                          new SyncCardClientManager(Singleton<SyncCardManager>.Instance, NetworkComponentType.Network);
+                                                                          new SyncCardClientManager(Singleton<SyncCardManager>.Instance, NetworkComponentType.LiveAudioServer);
                                                                       }));
 
             // Reports progress for this section; 60 is passed to the reporter as given.

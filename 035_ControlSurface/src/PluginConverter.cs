@@ -19,7 +19,6 @@ using PRIRORA.SyncCard;
 using PRIRORA.SyncCardClient;
 using PRIRORA.SyncCardInterface;
 using PRIRORA.SystemHealthMonitor;
-using PRIRORA.SystemHealthMonitor.DataCache;
 using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.PowerStatus;
 using PRIRORA.ValdaRio;
@@ -48,14 +47,14 @@ namespace ControlSurface
         /// Initializes a new instance of the <see cref="PluginConverter"/> class
         /// </summary>
         public PluginConverter()
-            : base(ServerLocation.ControlSurface, ComponentType.ControlSurfaceLive,
+            : base(ServerLocation.ControlSurface, ComponentType.ControlSurface,
                    Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
-                   AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new AssignerLatencyManager(AssignerLatencyMode.ProcessingOverhead) : null, true, false, true,
+                   AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.Normal) : null, true, false, true,
                    new[]
                    {
-                       new ClientCreationInfo {ServerLocation = ServerLocation.Network, ServerNetworkComponentType = NetworkComponentType.Network},
-                       new ClientCreationInfo {ServerLocation = ServerLocation.ConsolePanel, ServerNetworkComponentType = NetworkComponentType.ConsolePanel},
-                       new ClientCreationInfo {ServerLocation = ServerLocation.FrontPanel, ServerNetworkComponentType = NetworkComponentType.FrontPanel}
+                       new ClientCreationInfo {ServerLocation = ServerLocation.AudioServer, ServerNetworkComponentType = NetworkComponentType.LiveAudioServer},
+                       new ClientCreationInfo {ServerLocation = ServerLocation.PreviewServer, ServerNetworkComponentType = NetworkComponentType.LiveAudioServer},
+                       new ClientCreationInfo {ServerLocation = ServerLocation.FrontPanel, ServerNetworkComponentType = NetworkComponentType.LiveFrontPanel}
                    })
         {
             // The size manager is built after the base constructor, so it can read this assigner's

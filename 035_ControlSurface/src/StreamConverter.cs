@@ -3,7 +3,6 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.SnmpService;
 using PRIRORA.SystemHealthMonitor;
-using PRIRORA.SystemHealthMonitor.DataCache;
 using PRIRORA.UtilsLib;
 using System.Diagnostics;
 
@@ -43,12 +42,12 @@ namespace ControlSurface
             _healthDataSource = this;
 
             // Both sources share one name and differ only in the fourth argument, 0 and 1.
-            _psu0HealthDataSource = new PsuDataSource(@"PsuPowerStatus", AssignerRegularity.Singleton, 0, 0, AssignerFunctionLocation.SysHealthSource);
-            _psu1HealthDataSource = new PsuDataSource(@"PsuPowerStatus", AssignerRegularity.Singleton, 0, 1, AssignerFunctionLocation.SysHealthSource);
+            _psu0HealthDataSource = new PsuDataSource(@"PsuPowerStatus", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface);
+            _psu1HealthDataSource = new PsuDataSource(@"PsuPowerStatus", AssignerRegularity.PerConsole, 0, 1, AssignerFunctionLocation.ControlSurface);
 
-            // Power health is read from the PSU 0 source, board temperature from the PSU 1 source.
-            RegisterRemoteDataSource(SysHealthInfoType.Power, PsuSysHealthSource);
-            RegisterRemoteDataSource(SysHealthInfoType.BoardTemperature, Psu1SysHealthSource);
+            // PSU A health is read from the PSU 0 source, PSU B health from the PSU 1 source.
+            RegisterRemoteDataSource(SysHealthInfoType.MainFppPsuAStatus, PsuSysHealthSource);
+            RegisterRemoteDataSource(SysHealthInfoType.MainFppPsuBStatus, Psu1SysHealthSource);
         }
 
         /// <summary>

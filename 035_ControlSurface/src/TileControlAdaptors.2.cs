@@ -59,8 +59,8 @@ namespace ControlSurface
             {
                 // Two label adaptors per strip, one for the strip panel and one for the fader
                 // panel, each keyed by the strip index.
-                new FunctionPanelLabelAdaptor("ChanTileStripFP.", AssignerRegularity.Plural, currentStrip);
-                new FunctionPanelLabelAdaptor("ChanTileStripFaderFP.", AssignerRegularity.Plural, currentStrip);
+                new FunctionPanelLabelAdaptor("ChanTileStripFP.", AssignerRegularity.PerStrip, currentStrip);
+                new FunctionPanelLabelAdaptor("ChanTileStripFaderFP.", AssignerRegularity.PerStrip, currentStrip);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ControlSurface
         /// </summary>
         private static void BuildContextAdaptor()
         {
-            new FunctionPanelLabelAdaptor("ControlTile.Context.", AssignerRegularity.Singleton, 0);
+            new FunctionPanelLabelAdaptor("ControlTile.Context.", AssignerRegularity.PerConsole, 0);
         }
     }
 }

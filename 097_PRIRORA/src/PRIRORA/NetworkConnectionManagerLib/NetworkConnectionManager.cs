@@ -37,6 +37,13 @@ namespace PRIRORA.NetworkConnectionManagerLib
         private ConnectivityMode? m_connectivityMode;
         private int? m_connectionIndex;
 
+        /// <summary>
+        /// The component whose choice of machine a component type follows (its endpoint master), and
+        /// the component this surface's ID comes from.
+        /// </summary>
+        private readonly Dictionary<NetworkComponentType, NetworkComponentType> m_endpointMasters = new Dictionary<NetworkComponentType, NetworkComponentType>();
+        private NetworkComponentType? m_surfaceIdMaster;
+
         public static NetworkConnectionManager Instance => s_lazy.Value;
 
         public event EventHandler SurfaceIdChanged;
@@ -92,6 +99,26 @@ namespace PRIRORA.NetworkConnectionManagerLib
 
             s_trace.TraceEvent(TraceEventType.Information, 0, "{0} may now be on any machine", componentType);
             ComponentEndpointChanged?.Invoke(this, new ComponentEndpointChangedEventArgs(componentType));
+        }
+
+        public void SetEndpointMaster(NetworkComponentType componentType, NetworkComponentType endpointMaster)
+        {
+            lock (m_machineForComponent)
+            {
+                m_endpointMasters[componentType] = endpointMaster;
+            }
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "The machine of {0} is chosen by {1}", componentType, endpointMaster);
+        }
+
+        public void SetSurfaceIdMaster(NetworkComponentType surfaceIdMaster)
+        {
+            lock (m_machineForComponent)
+            {
+                m_surfaceIdMaster = surfaceIdMaster;
+            }
+
+            s_trace.TraceEvent(TraceEventType.Information, 0, "The surface ID comes from {0}", surfaceIdMaster);
         }
 
         public SurfaceId? GetSurfaceId()

@@ -28,6 +28,8 @@ namespace PRIRORA.RalneRen.Platform
 
         private static bool m_bUseFileVerification;
 
+        private readonly ControlSoftwareVersionListFunction versionListFunction;
+
         static ControlSoftwareUpdater()
         {
             s_trace = new SeverityTraceSource("ControlSoftwareUpdater", System.Diagnostics.SourceLevels.Information);
@@ -53,8 +55,13 @@ namespace PRIRORA.RalneRen.Platform
         internal ControlSoftwareUpdater()
         {
             new ControlSoftwareUpdateFunction();
-            new ControlSoftwareVersionListFunction();
+            versionListFunction = new ControlSoftwareVersionListFunction();
             RegisterCommands();
+        }
+
+        internal void SetVersionDataName(string versionDataName)
+        {
+            versionListFunction.SetVersionDataName(versionDataName);
         }
 
         private void RegisterCommands()

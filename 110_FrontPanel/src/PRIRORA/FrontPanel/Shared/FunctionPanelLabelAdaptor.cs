@@ -21,26 +21,26 @@ namespace PRIRORA.FrontPanel.Shared
     {
         public FunctionPanelLabelAdaptor(string functionAndControlNamePrefix, AssignerRegularity regularity, int regular)
         {
-            _titleDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TitleNameSuffix, regularity, regular);
-            _topLeftSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TopLeftSwitchNameSuffix, regularity, regular);
-            _topLeftLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TopLeftLabelNameSuffix, regularity, regular);
-            _encoderDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderNameSuffix, regularity, regular);
-            _encoderPressDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderPressNameSuffix, regularity, regular);
-            _encoderLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderLabelNameSuffix, regularity, regular);
+            _titleDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TitleNameSuffix, regularity, regular, 0);
+            _topLeftSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TopLeftSwitchNameSuffix, regularity, regular, 0);
+            _topLeftLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + TopLeftLabelNameSuffix, regularity, regular, 0);
+            _encoderDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderNameSuffix, regularity, regular, 0);
+            _encoderPressDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderPressNameSuffix, regularity, regular, 0);
+            _encoderLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderLabelNameSuffix, regularity, regular, 0);
             // The encoder-press label control and backstop control exist only when their options
             // are on; otherwise those fields stay null.
             if (Options.Options.HasFunctionPanelGroupEncoderPressLabels)
             {
-                _encoderPressLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderPressLabelNameSuffix, regularity, regular);
+                _encoderPressLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + EncoderPressLabelNameSuffix, regularity, regular, 0);
             }
             if (Options.Options.HasBackstopPfl)
             {
-                _backstopDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + FaderBackstopNameSuffix, regularity, regular);
+                _backstopDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + FaderBackstopNameSuffix, regularity, regular, 0);
             }
-            _bottomLeftSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomLeftSwitchNameSuffix, regularity, regular);
-            _bottomLeftLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomLeftLabelNameSuffix, regularity, regular);
-            _bottomRightSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomRightSwitchNameSuffix, regularity, regular);
-            _bottomRightLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomRightLabelNameSuffix, regularity, regular);
+            _bottomLeftSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomLeftSwitchNameSuffix, regularity, regular, 0);
+            _bottomLeftLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomLeftLabelNameSuffix, regularity, regular, 0);
+            _bottomRightSwitchDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomRightSwitchNameSuffix, regularity, regular, 0);
+            _bottomRightLabelDisplayControl = new EventAssignerControl(functionAndControlNamePrefix + BottomRightLabelNameSuffix, regularity, regular, 0);
 
             // The title takes its text from the title control and shows the encoder value briefly
             // when it is edited or touched.
@@ -200,7 +200,7 @@ namespace PRIRORA.FrontPanel.Shared
             }
 
             public LabelDisplayFunction(string drivenDisplayFunctionName, AssignerRegularity regularity, int regular, int index, EventAssignerControl drivenDisplayControl, EventAssignerControl driverControl)
-                : base(drivenDisplayFunctionName, regularity, regular, index, DisplayAs.Text, new StringListValueEventArgs(), InputValidity.None, OutputValidity.Valid, DisplayUnits.None, LedColourType.Auto, true)
+                : base(drivenDisplayFunctionName, regularity, regular, index, DisplayAs.DisplayAsStringList, new StringListValueEventArgs(), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 AddLegends(Labels);
 
@@ -218,7 +218,7 @@ namespace PRIRORA.FrontPanel.Shared
             /// <summary>
             /// A single shared instance is sent whenever there is nothing to show.
             /// </summary>
-            private static readonly FunctionLabelStringListValueEventArgs NoLabels = new FunctionLabelStringListValueEventArgs(InputValidity.Valid, null);
+            private static readonly FunctionLabelStringListValueEventArgs NoLabels = new FunctionLabelStringListValueEventArgs(InputValidity.InputValid, null);
             private static readonly string[] Labels = new[] { "FPLabel" };
 
             /// <summary>
@@ -231,12 +231,12 @@ namespace PRIRORA.FrontPanel.Shared
                 var value = _value;
                 var labelPrepare = _labelsPrepare;
                 if (outputPrepare != null && 
-                    outputPrepare.OutputValid == OutputValidity.Valid)
+                    outputPrepare.OutputValid == OutputValidity.OutputValid)
                 {
                     SetBaseColour(outputPrepare.BaseColour, true);
 
                     // With no driver prepare yet, the label is treated as valid input.
-                    var labelInput = labelPrepare?.InputValid ?? InputValidity.Valid;
+                    var labelInput = labelPrepare?.InputValid ?? InputValidity.InputValid;
                     // A valid output with no value yet sends nothing, so the display keeps its
                     // previous content.
                     if (value != null)
@@ -281,7 +281,7 @@ namespace PRIRORA.FrontPanel.Shared
                     }
                     else
                     {
-                        SetBaseColour(LedColourType.Off, true);
+                        SetBaseColour(LedColourType.NotSet, true);
                         SendToDisplays(NoLabels);
                     }
                 }
@@ -307,7 +307,7 @@ namespace PRIRORA.FrontPanel.Shared
                 _outputPrepare = e;
                 // Dropping the stored value stops an old value from showing again once the output
                 // becomes valid with no new value sent.
-                if (e.OutputValid != OutputValidity.Valid)
+                if (e.OutputValid != OutputValidity.OutputValid)
                 {
                     _value = null;
                 }
@@ -332,12 +332,12 @@ namespace PRIRORA.FrontPanel.Shared
                     driverControl.Id.Regularity, 
                     driverControl.Id.Regular, 
                     driverControl.Id.Index, 
-                    DisplayAs.TextWithMono,
+                    DisplayAs.DisplayAsString,
                     new TextValueEventArgs(string.Empty), 
-                    InputValidity.None, 
-                    OutputValidity.Valid, 
-                    DisplayUnits.None, 
-                    LedColourType.Auto, 
+                    InputValidity.InputInvalid, 
+                    OutputValidity.OutputValid, 
+                    DisplayUnits.DisplayUnitsUnknown, 
+                    LedColourType.NotSet, 
                     true)
             {
                 NetworkConnectionManagerLib.NetworkConnectionManager.Instance.SurfaceIdChanged += OnSurfaceIdChanged;
@@ -381,7 +381,7 @@ namespace PRIRORA.FrontPanel.Shared
                 var prepareEventArgs = _outputPrepare;
                 var valueEventArgs = _value;
                 // An invalid output or a missing value clears the title to an empty string.
-                if (prepareEventArgs != null && prepareEventArgs.OutputValid == OutputValidity.Valid && valueEventArgs != null)
+                if (prepareEventArgs != null && prepareEventArgs.OutputValid == OutputValidity.OutputValid && valueEventArgs != null)
                 {
                     var displayText = _driverDisplayString.BuildValueDisplayString(valueEventArgs, prepareEventArgs);
                     var vds = displayText as NameValueDisplayText;
@@ -410,7 +410,7 @@ namespace PRIRORA.FrontPanel.Shared
                 var showMonitor = false;
                 if (value != null && 
                     outputPrepare != null &&
-                    outputPrepare.OutputValid == OutputValidity.Valid)
+                    outputPrepare.OutputValid == OutputValidity.OutputValid)
                 {
                     var touchers = outputPrepare.TouchedBy;
                     // The monitored value is shown while this surface is touching it, on any edit,
@@ -457,7 +457,7 @@ namespace PRIRORA.FrontPanel.Shared
                 SetBaseColour(e.BaseColour, true);
                 // An invalid output clears the value and the title at once; a valid prepare waits
                 // for the next display value before redrawing.
-                if (e.OutputValid != OutputValidity.Valid)
+                if (e.OutputValid != OutputValidity.OutputValid)
                 {
                     _value = null;
                     DriveMiniDisplays();
@@ -528,12 +528,12 @@ namespace PRIRORA.FrontPanel.Shared
                     driverControl.Id.Regularity, 
                     driverControl.Id.Regular, 
                     driverControl.Id.Index, 
-                    DisplayAs.Touch, 
+                    DisplayAs.DisplayAsSwitch, 
                     null, 
-                    InputValidity.Valid, 
-                    OutputValidity.None, 
-                    DisplayUnits.None, 
-                    LedColourType.Auto, 
+                    InputValidity.InputValid, 
+                    OutputValidity.OutputInvalid, 
+                    DisplayUnits.DisplayUnitsUnknown, 
+                    LedColourType.NotSet, 
                     true)
             {
             }

@@ -17,7 +17,7 @@ namespace PRIRORA.RalneRen.Platform
         /// Set only when the ControlSoftwareUpdater flag was passed to Init. Until then it stays
         /// null, and the version data name setter below only logs an error.
         /// </summary>
-        private static global::PRIRORA.RalneRen.Platform.DockingPaneCollectionDriveConverter controlSoftwareUpdater;
+        private static global::PRIRORA.RalneRen.Platform.ControlSoftwareUpdater controlSoftwareUpdater;
         private static SeverityTraceSource mth = new SeverityTraceSource("RalneRenInit", System.Diagnostics.SourceLevels.Information);
 
         public static void Init(RalneRenInitFlags initOptions)
@@ -46,7 +46,7 @@ namespace PRIRORA.RalneRen.Platform
             }
             if (initOptions.HasFlag(RalneRenInitFlags.ControlSoftwareUpdater))
             {
-                controlSoftwareUpdater = new global::PRIRORA.RalneRen.Platform.DockingPaneCollectionDriveConverter();
+                controlSoftwareUpdater = new global::PRIRORA.RalneRen.Platform.ControlSoftwareUpdater();
             }
 
 
@@ -54,19 +54,19 @@ namespace PRIRORA.RalneRen.Platform
             // runs.
             if (initOptions.HasFlag(RalneRenInitFlags.HardwareConfigurationStoreMaster))
             {
-                ConsoleHardwareConfigStore.ShowBitmap(true);
+                ConsoleHardwareConfigStore.Initialise(true);
             }
 
             else if (initOptions.HasFlag(RalneRenInitFlags.HardwareConfigurationStoreSlave))
             {
-                ConsoleHardwareConfigStore.ShowBitmap(false);
+                ConsoleHardwareConfigStore.Initialise(false);
             }
             
             if (initOptions.HasFlag(RalneRenInitFlags.ConnectivityModeViewer))
             {
                 new ConnectivityModeSettingViewer();
                 new ConnectionActiveSettingViewer();
-                new AppNetworkModeSettingsViewer(NetworkTypes.AssignerFunctionLocation.MultiApp);
+                new AppNetworkModeSettingsViewer(NetworkTypes.AssignerFunctionLocation.Here);
             }
 
             if(initOptions.HasFlag(RalneRenInitFlags.ConsoleNameConfiguration))
@@ -95,7 +95,7 @@ namespace PRIRORA.RalneRen.Platform
         {
             if (controlSoftwareUpdater != null)
             {
-                controlSoftwareUpdater.ReplacePage(name);
+                controlSoftwareUpdater.SetVersionDataName(name);
             }
             else
             {

@@ -36,7 +36,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleName
             TextValueEventArgs currentConfiguration = new(CurrentMachineName);
             // The assigner is seeded with the current machine name, so it starts from the live
             // value rather than a stored one.
-            consoleNameAssigner = new ConsoleNameAssignerFunction("ConsoleNameSetting", AssignerRegularity.Update, 0, 0, DisplayAs.Plain, currentConfiguration);
+            consoleNameAssigner = new ConsoleNameAssignerFunction("ConsoleNameSetting", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, currentConfiguration);
             consoleNameAssigner.ConsoleNameChanged += OnConsoleNameChanged;
 
             AddCommands();

@@ -24,15 +24,11 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
 		{
 			var funcId = new NetworkFunctionId(
 				"AppNetworkMode",
-				AssignerRegularity.System,
+				AssignerRegularity.PerConsole,
 				0, 0, funcLocation);
 
-			var defaultValue = new AppNetworkModeValueEventArgs
-			{
-				Mode = AppNetworkMode.Test
-			};
-
-			appModeData = new AppNetworkModeViewerControl(funcId, defaultValue);
+			// No test mode in this version: the mode is unknown until the function sends it.
+			appModeData = new AppNetworkModeViewerControl(funcId, null);
 			theSettingsViewer = this;
 		}
 

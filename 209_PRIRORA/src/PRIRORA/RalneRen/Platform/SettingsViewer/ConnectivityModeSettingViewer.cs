@@ -10,7 +10,7 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
 {
     /// <summary>
     /// Holds the single shared viewer for the locally editable ConnectivityMode setting, which
-    /// starts as ConnectivityMode.None.
+    /// has no value until the function sends one.
     /// </summary>
     public class ConnectivityModeSettingViewer
     {
@@ -23,9 +23,9 @@ namespace PRIRORA.RalneRen.Platform.SettingsViewer
             // end of the constructor.
             PriroraAssert.Assert(sm_TheSettingsViewer == null);
 
-            var assignerFunctionNumber1 = new NetworkFunctionId("ConnectivityMode", AssignerRegularity.Configuration, 0, 0, AssignerFunctionLocation.LocallyEditable);
+            var assignerFunctionNumber1 = new NetworkFunctionId("ConnectivityMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-            m_FunctionViewerControl = new EnumSettingViewer<ConnectivityMode>(assignerFunctionNumber1, new EnumValueEventArgs<ConnectivityMode>(ConnectivityMode.None));
+            m_FunctionViewerControl = new EnumSettingViewer<ConnectivityMode>(assignerFunctionNumber1, null);
             sm_TheSettingsViewer = this;
         }
 
