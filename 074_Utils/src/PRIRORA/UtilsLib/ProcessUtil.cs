@@ -248,6 +248,12 @@ namespace PRIRORA.UtilsLib
 		public static bool EnableMultiTouchDrivers => true;
 
 		/// <summary>
+		/// Whether views handle touch events themselves: the multi-touch drivers' touches are not
+		/// turned into mouse events, so with the drivers on a touch reaches only its touch handlers.
+		/// </summary>
+		public static bool ShouldHandleTouchEvents => EnableMultiTouchDrivers;
+
+		/// <summary>
 		/// True on the console's own hardware, whose power supplies and network adapters the SNMP agent
 		/// reports; elsewhere SNMP stays off.
 		/// </summary>

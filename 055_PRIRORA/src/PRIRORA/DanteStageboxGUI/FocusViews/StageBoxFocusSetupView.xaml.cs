@@ -4,7 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.ViewModels;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 using PRIRORA.WpfCustomControls;
 
 namespace PRIRORA.DanteStageboxGUI.FocusViews
@@ -60,7 +60,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews
 			{
 				// The menu is closed first, even when touch handling is off, so a touch never
 				// leaves it hanging open.
-				var cm = m.FindVisualParent<ContextMenu>();
+				var cm = GuiNavigation.FindParent<ContextMenu>(m);
 				if (cm != null) cm.IsOpen = false;
 
 				// When touch events are not to be handled, the Click handler alone picks the rate,

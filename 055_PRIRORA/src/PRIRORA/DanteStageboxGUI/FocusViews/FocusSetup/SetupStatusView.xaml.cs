@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using PRIRORA.NetworkTypes;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.TempestDante.IODevice.ViewModels.Interfaces.Device;
@@ -77,7 +77,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.FocusSetup
         IsSerialControlLicensed = true;
       }
 
-        IsAllowedListLicensed = (settingsViewer != null) && settingsViewer.GetLicensedFeatures().IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.CanUseAllowedList);
+        IsAllowedListLicensed = (settingsViewer != null) && settingsViewer.GetLicensedFeatures().IsFeatureLicensed(LicenceManagerArgs.LicenceFeatures.LicensedFeature.AllowedDevicesList);
     }
 
     private void SubscribeToLicenceChanges()

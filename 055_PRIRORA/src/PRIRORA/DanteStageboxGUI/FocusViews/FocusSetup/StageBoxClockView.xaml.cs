@@ -16,7 +16,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.FocusSetup
   {
     #region Dependency Properties
 
-    public static readonly DependencyProperty ConsoleSampleRateProperty = DependencyProperty.Register("ConsoleSampleRate", typeof(SampleRate), typeof(StageBoxClockView), new PropertyMetadata(SampleRate.SR_48));
+    public static readonly DependencyProperty ConsoleSampleRateProperty = DependencyProperty.Register("ConsoleSampleRate", typeof(SampleRate), typeof(StageBoxClockView), new PropertyMetadata(SampleRate.Rate48000));
 
     public SampleRate ConsoleSampleRate
     {
@@ -58,18 +58,18 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.FocusSetup
       synchronizationContext = SynchronizationContext.Current;
 
       // Without a system sample rate no control is created and ConsoleSampleRate stays at its
-      // default, SR_48.
+      // default, Rate48000.
       if (Options.Options.HasSystemSampleRate)
       {
         if (!DesignerProperties.GetIsInDesignMode(this) && clockSpeedControl == null)
         {
-          clockSpeedControl = new AutoEventAssignerControl("StageBoxClockView_ConsoleSampleRateControl", AssignerRegularity.Cyclic, 0, 0);
+          clockSpeedControl = new AutoEventAssignerControl("StageBoxClockView_ConsoleSampleRateControl", AssignerRegularity.PerAutomatic, 0, 0);
         }
 
         if (clockSpeedControl != null)
         {
           clockSpeedControl.DisplayChanged += ConsoleSampleRateControl_DisplayChanged;
-          Assigner.TheAssigner.AssignByName(clockSpeedControl, "SampleRate", AssignerRegularity.Display, 0, 0, AssignerFunctionLocation.Local);
+          Assigner.TheAssigner.AssignByName(clockSpeedControl, "SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
       }
     }
