@@ -129,7 +129,7 @@ namespace PRIRORA.BrariTor
             "InputValid",
             typeof(InputValidity),
             typeof(PackageLayoutActivityQueue),
-            new FrameworkPropertyMetadata(InputValidity.Active, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(InputValidity.InputValid, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         #endregion
 
         #region OutputValid
@@ -146,7 +146,7 @@ namespace PRIRORA.BrariTor
             "OutputValid",
             typeof(OutputValidity),
             typeof(PackageLayoutActivityQueue),
-            new FrameworkPropertyMetadata(OutputValidity.Active, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(OutputValidity.OutputValid, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         #endregion
 
         #region MinValue
@@ -525,7 +525,7 @@ namespace PRIRORA.BrariTor
 
         private void m_container_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -541,7 +541,7 @@ namespace PRIRORA.BrariTor
 
         private void m_container_ManipulationStarting(object sender, ManipulationStartingEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -577,7 +577,7 @@ namespace PRIRORA.BrariTor
 
         private void m_container_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -594,7 +594,7 @@ namespace PRIRORA.BrariTor
 
         private void m_container_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -661,7 +661,7 @@ namespace PRIRORA.BrariTor
 
         protected bool BeginMouseDrag(MouseButtonEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return false;
             }
@@ -695,7 +695,7 @@ namespace PRIRORA.BrariTor
 
         protected void DoMouseMove(object sender, MouseEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -728,7 +728,7 @@ namespace PRIRORA.BrariTor
         }
         protected void EndMouseDrag(MouseButtonEventArgs e)
         {
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -785,7 +785,7 @@ namespace PRIRORA.BrariTor
                 return false;
             }
 
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return false;
             }
@@ -819,7 +819,7 @@ namespace PRIRORA.BrariTor
                 return;
             }
 
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 return;
             }
@@ -849,7 +849,7 @@ namespace PRIRORA.BrariTor
                 return;
             }
 
-            if (InputValid != InputValidity.Active)
+            if (InputValid != InputValidity.InputValid)
             {
                 // Even with input disabled, a touch lift clears IsPressed so the handle does not
                 // stay pressed.

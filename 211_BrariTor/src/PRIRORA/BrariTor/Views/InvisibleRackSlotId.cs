@@ -2,6 +2,7 @@ using System.Windows;
 using PRIRORA.Effects.ViewModels;
 using PRIRORA.GUIFramework.Assigner;
 using PRIRORA.NetworkTypes;
+using PRIRORA.ViewModel.Effects;
 
 namespace PRIRORA.BrariTor.Views
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using PRIRORA.GUIFramework.Assigner;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel;
 
 namespace PRIRORA.BrariTor.Views
