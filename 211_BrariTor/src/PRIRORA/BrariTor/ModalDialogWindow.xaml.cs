@@ -85,17 +85,17 @@ namespace PRIRORA.BrariTor
             {
                 // Hidden rather than Collapsed keeps the progress row's height, so the dialog is
                 // the same size with or without a bar.
-                m_progressBar.Visibility = (data.Type == DialogType.PROGRESS_BAR || data.Type == DialogType.PROGRESS_RING)
+                m_progressBar.Visibility = (data.Type == DialogType.Progress || data.Type == DialogType.BlockingOperation)
                                                ? Visibility.Visible
                                                : Visibility.Hidden;
-                // PROGRESS_RING shows the endless animation; PROGRESS_BAR shows Value out of
+                // BlockingOperation shows the endless animation; Progress shows Value out of
                 // 0..100.
-                m_progressBar.IsIndeterminate = data.Type == DialogType.PROGRESS_RING;
-                if (data.Type == DialogType.PROMPT_USER)
+                m_progressBar.IsIndeterminate = data.Type == DialogType.BlockingOperation;
+                if (data.Type == DialogType.UserPrompt)
                 {
                     switch (data.ButtonType)
                     {
-                        case UserPromptButtonType.OK:
+                        case UserPromptButtonType.Ok:
                             m_okButton.Visibility = Visibility.Visible;
                             break;
                         case UserPromptButtonType.Cancel:
@@ -198,22 +198,22 @@ namespace PRIRORA.BrariTor
         /// </summary>
         private void m_okButton_Click(object sender, RoutedEventArgs e)
         {
-            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.OK, ""));
+            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.Ok, ""));
         }
 
         private void m_noButton_Click(object sender, RoutedEventArgs e)
         {
-            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.NO, ""));
+            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.No, ""));
         }
 
         private void m_yesButton_Click(object sender, RoutedEventArgs e)
         {
-            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.YES, ""));
+            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.Yes, ""));
         }
 
         private void m_cancelButton_Click(object sender, RoutedEventArgs e)
         {
-            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.CANCEL, ""));
+            ExtractToolbar(new ResponseData(m_dialogData.DataId, ResponseType.Cancel, ""));
         }
     }
 }

@@ -233,7 +233,7 @@ namespace PRIRORA.BrariTor.CustomControls
 		{
 			try
 			{
-				Utils.ControlProviderPaneSite.CloseConfig("SurfaceLockWindow.ResetBackgroundButton");
+				UtilsLib.ThreadManager.AddAndSetDebugName("SurfaceLockWindow.ResetBackgroundButton");
 				((DispatcherTimer)sender).Tick -= ResetBackgroundButton;
 				((DispatcherTimer)sender).Stop();
 
@@ -245,7 +245,7 @@ namespace PRIRORA.BrariTor.CustomControls
 			}
 			finally
 			{
-				Utils.ControlProviderPaneSite.DisableNode();
+				UtilsLib.ThreadManager.ClearDebugName();
 			}
 		}
 
@@ -257,7 +257,7 @@ namespace PRIRORA.BrariTor.CustomControls
 		{
 			try
 			{
-				Utils.ControlProviderPaneSite.CloseConfig("SurfaceLockWindow.ResetKetButtons");
+				UtilsLib.ThreadManager.AddAndSetDebugName("SurfaceLockWindow.ResetKetButtons");
 				((DispatcherTimer)sender).Tick -= ResetKeyButtons;
 				((DispatcherTimer)sender).Stop();
 
@@ -270,7 +270,7 @@ namespace PRIRORA.BrariTor.CustomControls
 			}
 			finally
 			{
-				Utils.ControlProviderPaneSite.DisableNode();
+				UtilsLib.ThreadManager.ClearDebugName();
 			}
 		}
 
