@@ -9,7 +9,6 @@ using Options;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Commands;
 
 namespace PRIRORA.ViewModel
 {
@@ -78,7 +77,7 @@ namespace PRIRORA.ViewModel
 
 				else if (value is bool)
 				{
-					this.EventAssignerControl.Send(new BoolValueEventArgs((bool)value));
+					this.EventAssignerControl.Send(BoolValueEventArgs.GetBoolValueEventArgs((bool)value));
 				}
 
                 else if (value is Double)
@@ -88,12 +87,12 @@ namespace PRIRORA.ViewModel
 
 				else if (value is PathMainSoloFeedPoint)
 				{
-					this.EventAssignerControl.Send(new EnumValueEventArgs<PathMainSoloFeedPoint>((PathMainSoloFeedPoint)value));
+					this.EventAssignerControl.Send(EnumValueEventArgs<PathMainSoloFeedPoint>.GetEnumValueEventArgs((PathMainSoloFeedPoint)value));
 				}
 
 				else if (value is SoloBusToFeed)
 				{
-					this.EventAssignerControl.Send(new EnumValueEventArgs<SoloBusToFeed>((SoloBusToFeed)value));
+					this.EventAssignerControl.Send(EnumValueEventArgs<SoloBusToFeed>.GetEnumValueEventArgs((SoloBusToFeed)value));
 				}
 
 				else if (value is SwitchEventType)
@@ -134,17 +133,17 @@ namespace PRIRORA.ViewModel
 
                 else if (value is PhaseScopeMeterType)
                 {
-                    this.EventAssignerControl.Send(new EnumValueEventArgs<PhaseScopeMeterType>((PhaseScopeMeterType)value));
+                    this.EventAssignerControl.Send(EnumValueEventArgs<PhaseScopeMeterType>.GetEnumValueEventArgs((PhaseScopeMeterType)value));
                 }
 
                 else if (value is PhaseScopePeakHoldTime)
                 {
-                    this.EventAssignerControl.Send(new EnumValueEventArgs<PhaseScopePeakHoldTime>((PhaseScopePeakHoldTime)value));
+                    this.EventAssignerControl.Send(EnumValueEventArgs<PhaseScopePeakHoldTime>.GetEnumValueEventArgs((PhaseScopePeakHoldTime)value));
                 }
 
                 else if (value is PhaseScopeLeqIntegration)
                 {
-                    this.EventAssignerControl.Send(new EnumValueEventArgs<PhaseScopeLeqIntegration>((PhaseScopeLeqIntegration)value));
+                    this.EventAssignerControl.Send(EnumValueEventArgs<PhaseScopeLeqIntegration>.GetEnumValueEventArgs((PhaseScopeLeqIntegration)value));
                 }
 
                 else if (value is String)
@@ -234,9 +233,9 @@ namespace PRIRORA.ViewModel
             }
 			else if (e is LedValueEventArgs)
 			{
-				// Every status other than Opened shows as true. For example, Opened gives false,
+				// Every status other than Off shows as true. For example, Off gives false,
 				// and any other status gives true.
-				bool newLedValue = ((LedValueEventArgs)e).LedStatus != LedStatus.Opened;
+				bool newLedValue = ((LedValueEventArgs)e).LedStatus != LedStatus.Off;
 
 				if (!newLedValue.Equals( this.optionsSetAndcontainerSet))
 				{

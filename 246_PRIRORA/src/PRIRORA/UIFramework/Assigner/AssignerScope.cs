@@ -7,7 +7,7 @@ namespace PRIRORA.UIFramework.Assigner
     /// Where assigner controls are built: the regularity, regular and index of their control IDs and
     /// the prefix that goes before their names. Extending a scope makes a copy with a longer prefix.
     /// </summary>
-    public class AssignerScope : IDisposable
+    public class AssignerScope : IDisposable, ICloneable
     {
         public AssignerScope()
         {
@@ -36,6 +36,14 @@ namespace PRIRORA.UIFramework.Assigner
         public AssignerScope Extend(string namePrefixExtension)
         {
             return new AssignerScope(this) { NamePrefix = NamePrefix + namePrefixExtension };
+        }
+
+        /// <summary>
+        /// A copy of this scope, which can be changed without changing this one.
+        /// </summary>
+        public object Clone()
+        {
+            return new AssignerScope(this);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
         {
             // Null until both Prepare and an LED value have arrived; a lifted == against a null
             // operand yields false, so the tally stays hidden until both are present.
-            var v = m_initArgs?.OutputValid == OutputValidity.VALID && m_currentValue?.LedStatus == LedStatus.On;
+            var v = m_initArgs?.OutputValid == OutputValidity.OutputValid && m_currentValue?.LedStatus == LedStatus.On;
 
             // Raise only on an actual change, so repeated identical updates fire no event.
             if (v != IsVisible)

@@ -41,7 +41,7 @@ namespace ChannelView.ViewModels.Live.Common
 
             // DryItems is always created, even when hasDryItems is false; only its event
             // subscription and its control binding depend on the flag.
-            AddChildren(new ViewModel[]
+            AddChildren(new PRIRORA.UIFramework.ViewModel[]
             {
                 items = new RegularityIntListViewModel(),
                 dryItems = new RegularityIntListViewModel(),
@@ -164,7 +164,7 @@ namespace ChannelView.ViewModels.Live.Common
             List<int> nums;
             // Regulars with no display number come back as -1 and are dropped, so regulars 3 and 7
             // with only 3 mapped to display number 12 give [12].
-            if (mapToPathNums && items.IntListRegularity != AssignerRegularity.None)
+            if (mapToPathNums && items.IntListRegularity != AssignerRegularity.NotSet)
             {
                 pathNumMapViewer = PathNumMapViewer.TheViewer;
                 nums = items.IntListDisplayList.Select(objectNumber => pathNumMapViewer.GetDisplayNumber(items.IntListRegularity, objectNumber)).Where(pathNum => pathNum != -1).ToList();

@@ -19,7 +19,7 @@ namespace ChannelView.ViewModels.Live.Common
         public AssignedPathRegularsWithTitleViewModel(string title, bool hasDryItems)
         {
             Title = title;
-            AddChildren(new ViewModel[]
+            AddChildren(new PRIRORA.UIFramework.ViewModel[]
             {
                 channelView = new AssignedPathRegularsViewModel(hasDryItems, false, false)
             });

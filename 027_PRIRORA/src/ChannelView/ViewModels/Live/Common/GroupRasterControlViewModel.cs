@@ -9,7 +9,7 @@ namespace ChannelView.ViewModels.Live.Common
 
     using PRIRORA.NetworkTypes;
 
-    using PRIRORA.RalneRen.PathNumberMapViewer;
+    using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
     using PRIRORA.Severity;
 

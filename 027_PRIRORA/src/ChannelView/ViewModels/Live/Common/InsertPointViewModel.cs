@@ -24,7 +24,7 @@ namespace ChannelView.ViewModels.Live.Common
         {
             this.routing = routing;
             this.name = name;
-            AddChildren(new ViewModel[]
+            AddChildren(new PRIRORA.UIFramework.ViewModel[]
             {
                 InRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.statusBrightRed),
                 OutRouteStatus = new StringListAsLedAssignerControlViewModel(LedColourType.statusBrightRed),

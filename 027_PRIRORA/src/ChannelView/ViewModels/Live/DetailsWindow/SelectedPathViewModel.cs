@@ -12,7 +12,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
     {
         public SelectedPathViewModel()
         {
-            AddChildren(new ViewModel[]
+            AddChildren(new PRIRORA.UIFramework.ViewModel[]
             {
                 SelectedPath = new PRIRORA.ViewModel.MasterSelectedPathViewModel(),
                 PrevPath = new LedSwitchAssignerControlViewModel(),

@@ -27,7 +27,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
         {
             // One popout per AllInputsShortcut regular, keyed by that regular, so duplicate
             // regulars would make ToDictionary throw.
-            dataInitialized = AssignerRegularityHelper.AllRegulars(AssignerRegularity.AllInputsShortcut)
+            dataInitialized = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort)
                 .ToDictionary(nameToken => nameToken, nameToken => new DawPopoutViewModel(nameToken));
 
             DawPopoutViewModels.Values.ForEach(ExitSymbolAndAddCommand);
@@ -36,7 +36,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
 
             // Assigning the selection here also sets ActiveSelectedControlText, so the label is
             // filled before first display; AllInputsShortcut must be non-empty or Min throws.
-            SelectedDawViewModel = DawPopoutViewModels[AssignerRegularity.AllInputsShortcut.Min()];
+            SelectedDawViewModel = DawPopoutViewModels[AssignerRegularity.PerDawControlMidiPort.Min()];
         }
 
         public Dictionary<int, DawPopoutViewModel> DawPopoutViewModels

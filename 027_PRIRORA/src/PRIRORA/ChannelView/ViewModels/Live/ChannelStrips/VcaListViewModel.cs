@@ -34,7 +34,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             // Children are added in this order, and each field is assigned inline so it is set
             // before AddChildren runs. The second constructor argument is true for Channel, Stem,
             // Aux and Master and false for Talkback and Matrix Channel.
-            AddChildren(new ViewModel[]
+            AddChildren(new UIFramework.ViewModel[]
             {
                 mVcaListVisibilityViewModel = new LedSwitchAssignerControlViewModel(),
                 mToggleExpansionViewModel = new LedSwitchAssignerControlViewModel(),

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Channel;
-using PRIRORA.ViewModel.Mc2ViewModels;
 
 namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
 {

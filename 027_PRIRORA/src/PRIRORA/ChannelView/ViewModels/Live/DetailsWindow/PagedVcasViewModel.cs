@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 
 namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
 {

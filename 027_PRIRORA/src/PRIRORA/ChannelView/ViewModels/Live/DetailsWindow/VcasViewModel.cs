@@ -19,7 +19,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow
         public VcasViewModel()
         {
             // With no count given, there is one view for each VCA the assigner allows.
-            m_VcasPerPage = AssignerRegularityHelper.Max(AssignerRegularity.Vcas);
+            m_VcasPerPage = AssignerRegularityHelper.Max(AssignerRegularity.PerVca);
             RegisterLedSelectedNotificationAndAddChildren();
         }
 

@@ -44,11 +44,11 @@ namespace PRIRORA.ChannelView.ViewModels.Live.DetailsWindow.ExternalControl
         showRightControls = value;
         if (value)
         {
-          PanSection.DetachWindowAndAddCommand();
+          PanSection.RouteRightToTrimAndMetering();
         }
         else
         {
-          PanSection.PublishEditorAndAddCommand();
+          PanSection.RouteLeftToTrimAndMetering();
         }
         OnPropertyChanged(nameof(ShowRightControls));
       }
