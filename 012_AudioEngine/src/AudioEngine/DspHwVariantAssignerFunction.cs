@@ -3,14 +3,14 @@ using PRIRORA.AssignerLib;
 
 namespace AudioEngine
 {
-    class DspHwVariantAssignerFunction : AssignerFunction
+    class DspHardwareVariantFunction : AssignerFunction
     {        
         #region Private Fields
-        private static readonly EnumValueEventArgs<DspHardwareVariant> currentFilter = new EnumValueEventArgs<DspHardwareVariant>(DspHardwareVariant.Undefined);
+        private static readonly EnumValueEventArgs<DspHardwareVariant> currentFilter = EnumValueEventArgs<DspHardwareVariant>.GetEnumValueEventArgs(DspHardwareVariant.Unknown);
         #endregion Private Fields
 
         #region Public Constructors
-        public DspHwVariantAssignerFunction(string namePrefix) : base(namePrefix + "DspHwVariant",  AssignerRegularity.Manual, NullInput.No, NullOutput.Yes, DisplayAs.e_Manager, currentFilter, InputValidity.Valid, OutputValidity.Always, DisplayUnits.None, LedColourType.Default, true)
+        public DspHardwareVariantFunction(string namePrefix) : base(namePrefix + "DspHwVariant",  AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsEnum, currentFilter, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
         #endregion Public Constructors

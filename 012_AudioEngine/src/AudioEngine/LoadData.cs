@@ -8,12 +8,12 @@ using PRIRORA.Severity;
 
 namespace AudioEngine
 {
-    class DspLoadData
+    class DspLoadMonitor
     {
-        private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("DspLoadData");
+        private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("DspLoadMonitor");
         private readonly DspConnections m_dspConnections;
 
-        public DspLoadData(DspConnections dspConnections)
+        public DspLoadMonitor(DspConnections dspConnections)
         {
             m_dspConnections = dspConnections;
             m_dspConnections.ShowBitmap(RxCmd.AlgoLoadInfo, OnDmaErrors);
@@ -37,7 +37,7 @@ namespace AudioEngine
         public LoadData GetLoadData(Connection connection = null)
         {
             TxMessage message = TxMessage.Allocate(TxCmd.GetLoadData, 128);
-            ConnectionConverter payload = (connection ?? m_dspConnections.ActiveConnection).CloseReference(message, true);
+            ConnectionConverter payload = (connection ?? m_dspConnections.ActiveConnection).SendMessageWaitReply(message, true);
             if (payload == null)
                 return null;
 
@@ -128,9 +128,9 @@ namespace AudioEngine
 
     class LoadDataAssignerFunction : AssignerFunction
     {
-        private readonly DspLoadData m_dspLoadData;
-        public LoadDataAssignerFunction(DspLoadData dspLoadData)
-            : base("DSPLoadData", AssignerRegularity.Manual, NullInput.No, NullOutput.Yes, DisplayAs.e_DSPLoadData, null, InputValidity.Always, OutputValidity.Always, DisplayUnits.None, LedColourType.Default, true)
+        private readonly DspLoadMonitor m_dspLoadData;
+        public LoadDataAssignerFunction(DspLoadMonitor dspLoadData)
+            : base("DSPLoadData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsNothing, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             m_dspLoadData = dspLoadData;
             SendLoadData();
@@ -141,10 +141,10 @@ namespace AudioEngine
         {
             switch (((LoadDataValueEventArgs)e).LoadDataRequest)
             {
-                case LoadDataRequest.Clear:
+                case LoadDataRequest.Reset:
                     m_dspLoadData.ClearLoadData();
                     break;
-                case LoadDataRequest.Refresh:
+                case LoadDataRequest.SendData:
                     SendLoadData();
                     break;
             }
@@ -153,7 +153,7 @@ namespace AudioEngine
         public void SendLoadData()
         {
             LoadData loadData = m_dspLoadData.GetLoadData();
-            SendToDisplays(new LoadDataValueEventArgs(loadData, LoadDataRequest.Data));
+            SendToDisplays(new LoadDataValueEventArgs(loadData, LoadDataRequest.None));
         }
     }
 }

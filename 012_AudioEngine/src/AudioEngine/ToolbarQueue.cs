@@ -21,36 +21,36 @@ namespace AudioEngine
         public const int parentData = 10;
 
         /// <summary>
-        /// The keywords and reasonInstance sources are deliberately crossed: keywords maps to slot
-        /// 6 and reasonInstance to slot 7. Index 9 has no entry, so lookups for it fail.
+        /// The DSP numbers Blacklight 6 and OCP 7, the other way round from the enum's order. Index
+        /// 9 has no entry, so lookups for it fail.
         /// </summary>
         private static readonly Dictionary<SyncSource, int> syncSourceToIndex =
                     new Dictionary<SyncSource, int>
                     {
-                        { SyncSource.nameToken, nameToken },
-                        { SyncSource.reasonCount, reasonCount },
-                        { SyncSource.syncObjectLength, syncObjectLength },
-                        { SyncSource.activeKeywords, activeKeywords },
-                        { SyncSource.activeNames, activeNames },
-                        { SyncSource.colorEnabled, colorEnabled },
-                        { SyncSource.keywords, reasonInstance },
-                        { SyncSource.firstId, firstId },
-                        { SyncSource.reasonInstance, keywords },
-                        { SyncSource.parentData, parentData },
+                        { SyncSource.Internal, nameToken },
+                        { SyncSource.Word, reasonCount },
+                        { SyncSource.Rensavia, syncObjectLength },
+                        { SyncSource.VideoPal, activeKeywords },
+                        { SyncSource.VideoNtsc, activeNames },
+                        { SyncSource.Madi, colorEnabled },
+                        { SyncSource.Blacklight, reasonInstance },
+                        { SyncSource.Dante, firstId },
+                        { SyncSource.Ocp, keywords },
+                        { SyncSource.Video, parentData },
                     };
         private static readonly Dictionary<int, SyncSource> indexToSyncSource =
             new Dictionary<int, SyncSource>
             {
-                    { nameToken, SyncSource.nameToken },
-                    { reasonCount, SyncSource.reasonCount },
-                    { syncObjectLength, SyncSource.syncObjectLength },
-                    { activeKeywords, SyncSource.activeKeywords },
-                    { activeNames, SyncSource.activeNames },
-                    { colorEnabled, SyncSource.colorEnabled },
-                    { reasonInstance, SyncSource.keywords },
-                    { firstId, SyncSource.firstId },
-                    { keywords, SyncSource.reasonInstance },
-                    { parentData, SyncSource.parentData },
+                    { nameToken, SyncSource.Internal },
+                    { reasonCount, SyncSource.Word },
+                    { syncObjectLength, SyncSource.Rensavia },
+                    { activeKeywords, SyncSource.VideoPal },
+                    { activeNames, SyncSource.VideoNtsc },
+                    { colorEnabled, SyncSource.Madi },
+                    { reasonInstance, SyncSource.Blacklight },
+                    { firstId, SyncSource.Dante },
+                    { keywords, SyncSource.Ocp },
+                    { parentData, SyncSource.Video },
             };
 
         /// <summary>

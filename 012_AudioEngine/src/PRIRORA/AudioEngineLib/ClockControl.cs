@@ -60,11 +60,11 @@ namespace PRIRORA.AudioEngineLib
         private const           int     kVideoFormat625i             = 3;
         private const           int     kVideoFormat525i             = 4;
 
-        private readonly RequestedClockData      clockDataPrimary;
-        private readonly RequestedClockData      clockDataSecondary;
+        private readonly ClockSettings      clockDataPrimary;
+        private readonly ClockSettings      clockDataSecondary;
         private readonly DspConnections connections;
-        private readonly ActualClockData primaryClockStore;
-        private readonly ActualClockData secondaryClockStore;
+        private readonly RegistryManager primaryClockStore;
+        private readonly RegistryManager secondaryClockStore;
         /// <summary>
         /// Records per clock level whether the user chose MADI over Blacklight, which is sent to
         /// the DSP as Blacklight with a sub-input.
@@ -81,8 +81,8 @@ namespace PRIRORA.AudioEngineLib
         private readonly Object m_controllerLock = new Object();
         private readonly Dictionary<RedundancyRank, List<IClockSelectListener>> clockSelectListeners = new Dictionary<RedundancyRank, List<IClockSelectListener>>
         {
-            {RedundancyRank.ERedundancyRank_Primary, new List<IClockSelectListener>()},
-            {RedundancyRank.ERedundancyRank_Secondary, new List<IClockSelectListener>()}
+            {RedundancyRank.Main, new List<IClockSelectListener>()},
+            {RedundancyRank.Backup, new List<IClockSelectListener>()}
         };
 
         #region Constructors and Destructors
@@ -92,7 +92,7 @@ namespace PRIRORA.AudioEngineLib
         {
             this.connections = connections;
 
-            this.connections.RegisterPushMessageHandler(kPushCurrentClockConfigurationCommand,
+            this.connections.ShowBitmap(kPushCurrentClockConfigurationCommand,
                 HandlerPushCurrentClockConfiguration);
 
             currentSampleRateProvider.CurrentSampleRateChanged += OnCurrentSampleRateChanged;
@@ -101,10 +101,10 @@ namespace PRIRORA.AudioEngineLib
             SampleRate = SampleRateHelper.Rate(currentSampleRateProvider.CurrentSampleRate);
 
             // initialise the cached values here
-            clockDataPrimary = new RequestedClockData();
-            clockDataSecondary = new RequestedClockData();
-            primaryClockStore = new ActualClockData(RedundancyRank.ERedundancyRank_Primary);
-            secondaryClockStore = new ActualClockData(RedundancyRank.ERedundancyRank_Secondary);
+            clockDataPrimary = new ClockSettings();
+            clockDataSecondary = new ClockSettings();
+            primaryClockStore = new RegistryManager(RedundancyRank.Main);
+            secondaryClockStore = new RegistryManager(RedundancyRank.Backup);
             lockManager = new Dictionary<ClockLevel, bool>();
             // Every clock level starts with the MADI-over-Blacklight flag cleared.
             var values = Enum.GetValues(typeof(ClockLevel));
@@ -149,7 +149,7 @@ namespace PRIRORA.AudioEngineLib
 
         public void Reclock()
         {
-            SendClockSelect(ClockLevel.ClockLevel_Primary, connections);
+            SendClockSelect(ClockLevel.Main, connections);
         }
 
         /// <summary>
@@ -159,15 +159,15 @@ namespace PRIRORA.AudioEngineLib
         public void SendClockSelect(ClockLevel clockLevel, ISendsToConnections connectionsToSend)
         {
             TxMessage message;
-            RequestedClockData clockData;
+            ClockSettings clockData;
 
             switch (clockLevel)
             {
-                case ClockLevel.ClockLevel_Primary:
+                case ClockLevel.Main:
                     message = TxMessage.Allocate(kSetClockConfigurationPrimaryCommand, kMessageSize);
                     clockData = clockDataPrimary;
                     break;
-                case ClockLevel.ClockLevel_Secondary:
+                case ClockLevel.Fallback:
                     message = TxMessage.Allocate(kSetClockConfigurationSecondaryCommand, kMessageSize);
                     clockData = clockDataSecondary;
                     break;
@@ -245,13 +245,13 @@ namespace PRIRORA.AudioEngineLib
         {
             lock (m_lock)
             {
-                RequestedClockData clockData;
+                ClockSettings clockData;
                 switch (clockLevel)
                 {
-                    case ClockLevel.ClockLevel_Primary:
+                    case ClockLevel.Main:
                         clockData = clockDataPrimary;
                         break;
-                    case ClockLevel.ClockLevel_Secondary:
+                    case ClockLevel.Fallback:
                         clockData = clockDataSecondary;
                         break;
                     default:
@@ -301,22 +301,22 @@ namespace PRIRORA.AudioEngineLib
             {
                 // Must be recorded before the remap below, because the DSP only ever receives
                 // Blacklight.
-                lockManager[clockLevel] = syncSource == SyncSource.SOURCE_MADI_OVER_BLACKLIGHT;
+                lockManager[clockLevel] = syncSource == SyncSource.MadiOnBlacklight;
             }
 
             if (syncSource.HasValue)
             {
                 SyncSource source = syncSource.Value;
 
-                if (source.Equals(SyncSource.SOURCE_MADI_OVER_BLACKLIGHT))
+                if (source.Equals(SyncSource.MadiOnBlacklight))
                 {
-                    syncSource = SyncSource.SOURCE_BLACKLIGHT;
+                    syncSource = SyncSource.Blacklight;
                 }
 
                 Int32 dspValue;
                 // If mapping fails, the source stays unchanged but the other fields are still
                 // applied and sent.
-                if (SyncSourceMapping.MapFromSyncToDsp(syncSource.Value, out dspValue))
+                if (ToolbarQueue.InsertEmulator(syncSource.Value, out dspValue))
                 {
                     clockSource = dspValue;
                 }
@@ -349,23 +349,23 @@ namespace PRIRORA.AudioEngineLib
             lock (m_lock)
             {
                 // We only send our fields if they have been populated.
-                if (clockDataPrimary.IsPopulated)
+                if (clockDataPrimary.HasClockSource)
                 {
                     // do not resend settings for sources not available on this hardware
-                    if ((clockDataPrimary.ClockSource != kDspSourceMadi || clockDataPrimary.SupportsMadi) &&
-                        (clockDataPrimary.ClockSource != kDspSourceBlacklight || clockDataPrimary.SupportsBlacklight) &&
-                        (clockDataPrimary.ClockSource != kDspSourceOcp || clockDataPrimary.SupportsOcp) &&
-                        (clockDataPrimary.ClockSource != kDspSourceVideoFormat || clockDataPrimary.SupportsVideoFormat))
-                        SendClockSelect(ClockLevel.ClockLevel_Primary, connectionsForResend);
+                    if ((clockDataPrimary.ClockSource != kDspSourceMadi || clockDataPrimary.HasClockMadiInput) &&
+                        (clockDataPrimary.ClockSource != kDspSourceBlacklight || clockDataPrimary.HasClockBlacklightInput) &&
+                        (clockDataPrimary.ClockSource != kDspSourceOcp || clockDataPrimary.HasClockOcpInput) &&
+                        (clockDataPrimary.ClockSource != kDspSourceVideoFormat || clockDataPrimary.HasClockVideoFormat))
+                        SendClockSelect(ClockLevel.Main, connectionsForResend);
                 }
-                if (clockDataSecondary.IsPopulated)
+                if (clockDataSecondary.HasClockSource)
                 {
                     // do not resend settings for sources not available on this hardware
-                    if ((clockDataSecondary.ClockSource != kDspSourceMadi || clockDataSecondary.SupportsMadi) &&
-                        (clockDataSecondary.ClockSource != kDspSourceBlacklight || clockDataSecondary.SupportsBlacklight) &&
-                        (clockDataSecondary.ClockSource != kDspSourceOcp || clockDataSecondary.SupportsOcp) &&
-                        (clockDataSecondary.ClockSource != kDspSourceVideoFormat || clockDataSecondary.SupportsVideoFormat))
-                        SendClockSelect(ClockLevel.ClockLevel_Secondary, connectionsForResend);
+                    if ((clockDataSecondary.ClockSource != kDspSourceMadi || clockDataSecondary.HasClockMadiInput) &&
+                        (clockDataSecondary.ClockSource != kDspSourceBlacklight || clockDataSecondary.HasClockBlacklightInput) &&
+                        (clockDataSecondary.ClockSource != kDspSourceOcp || clockDataSecondary.HasClockOcpInput) &&
+                        (clockDataSecondary.ClockSource != kDspSourceVideoFormat || clockDataSecondary.HasClockVideoFormat))
+                        SendClockSelect(ClockLevel.Fallback, connectionsForResend);
                 }
                 // The -1 default means no rate has been set; it is never sent.
                 if (SampleRate != kDefaultSampleRate)
@@ -481,34 +481,34 @@ namespace PRIRORA.AudioEngineLib
                     foreach (IClockSelectListener listener in clockSelectListeners[rank])
                     {
                         listener.PushedClockSelectHandler(new ClockSelectData(maybeClockSource.Value,
-                            madiInput, ocpInput, blacklightInput, madiOnBlacklightInput, videoInput, SyncSource.SOURCE_MADI_OVER_BLACKLIGHT));
+                            madiInput, ocpInput, blacklightInput, madiOnBlacklightInput, videoInput, SyncSource.MadiOnBlacklight));
                     }
                 }
             }
         }
 
-        private void HandlerPushCurrentClockConfiguration(ConnectionMessage msg)
+        private void HandlerPushCurrentClockConfiguration(ConnectionConverter msg)
         {
-            var actualSampleRate = msg.GetDouble();
+            var actualSampleRate = msg.DisableIcon();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Actual Sample Rate: {0}", actualSampleRate);
 
             // These requested values must be read so the fields that follow are parsed correctly,
             // even though nothing uses them.
-            var validRequestedClockSource = msg.GetInt();
+            var validRequestedClockSource = msg.BatchBuildGroup();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Required Clock Source: {0}", validRequestedClockSource);
-            var validRequestedClockInput = msg.GetInt();
+            var validRequestedClockInput = msg.BatchBuildGroup();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Required Clock Input: {0}", validRequestedClockInput);
-            var validRequestedClockSubInput = msg.GetUInt();
+            var validRequestedClockSubInput = msg.SaveStub();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Required Clock Subinput: {0}", validRequestedClockSubInput);
 
-            var actualClockSource = msg.GetInt();
+            var actualClockSource = msg.BatchBuildGroup();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Actual Clock Source: {0}", actualClockSource);
-            var actualClockInput = msg.GetInt();
+            var actualClockInput = msg.BatchBuildGroup();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Actual Clock Input: {0}", actualClockInput);
-            var actualClockSubInput = msg.GetUInt();
+            var actualClockSubInput = msg.SaveStub();
             kSeverityTraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "rx Actual Clock Subinput: {0}", actualClockSubInput);
 
-            var block = GetClockStore(msg.Source.DspRedundancyRank);
+            var block = GetClockStore(msg.CloseBookmark.DspRedundancyRank);
 
             // Listeners are told only when the rate actually changes; comparing to a null stored
             // value always counts as a change.
@@ -530,10 +530,10 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
-        private ActualClockData GetClockStore(RedundancyRank rank)
+        private RegistryManager GetClockStore(RedundancyRank rank)
         {
             // Any rank other than secondary uses the primary store.
-            if (rank == RedundancyRank.ERedundancyRank_Secondary)
+            if (rank == RedundancyRank.Backup)
             {
                 return secondaryClockStore;
             }

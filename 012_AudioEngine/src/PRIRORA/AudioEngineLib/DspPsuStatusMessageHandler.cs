@@ -18,7 +18,7 @@ namespace PRIRORA.AudioEngineLib
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("DspPsuStatusMessageHandler", SourceLevels.Information);
         private readonly Dictionary<RedundancyRank, Dictionary<RedundancyRank, bool>> m_dspPsuStatus;
                 
-        public static readonly RedundancyRank[] PsuRedundancyRanks = { RedundancyRank.Primary, RedundancyRank.Secondary };
+        public static readonly RedundancyRank[] PsuRedundancyRanks = { RedundancyRank.Main, RedundancyRank.Backup };
         #endregion Private Fields
 
         #region Public Constructors
@@ -53,10 +53,10 @@ namespace PRIRORA.AudioEngineLib
             bool primaryPsuState = payload.SearchPath();
             bool secondaryPsuState = payload.SearchPath();
 
-            HandlePmbusStatusMessage(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Primary, primaryPsuState);
-            HandlePmbusStatusMessage(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Secondary, secondaryPsuState);
-            s_trace.TraceEvent(TraceEventType.Information, 0,  m_logMessageStart + TraceMessageBuilder(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Primary, primaryPsuState));
-            s_trace.TraceEvent(TraceEventType.Information, 0,  m_logMessageStart + TraceMessageBuilder(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Secondary, secondaryPsuState));
+            HandlePmbusStatusMessage(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Main, primaryPsuState);
+            HandlePmbusStatusMessage(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Backup, secondaryPsuState);
+            s_trace.TraceEvent(TraceEventType.Information, 0,  m_logMessageStart + TraceMessageBuilder(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Main, primaryPsuState));
+            s_trace.TraceEvent(TraceEventType.Information, 0,  m_logMessageStart + TraceMessageBuilder(payload.CloseBookmark.DspRedundancyRank, RedundancyRank.Backup, secondaryPsuState));
         }
 
         private void HandlePmbusStatusMessage(RedundancyRank dspRank, RedundancyRank psuRank, bool psuState)
