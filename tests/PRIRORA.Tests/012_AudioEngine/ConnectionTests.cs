@@ -24,7 +24,7 @@ namespace PRIRORA.Tests.AudioEngine
     /// </summary>
     public class ConnectionTests
     {
-        private sealed class Dsp : IDisposable
+        internal sealed class Dsp : IDisposable
         {
             private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             private TcpClient client;
@@ -82,7 +82,7 @@ namespace PRIRORA.Tests.AudioEngine
             }
         }
 
-        private static byte[] Frame(int command, byte[] body)
+        internal static byte[] Frame(int command, byte[] body)
         {
             var frame = new MemoryStream();
             var writer = new BinaryWriter(frame);

@@ -72,7 +72,7 @@ namespace PRIRORA.AudioEngineLib.IO
         /// </summary>
         private void HandleRedundancyChangeFromHardwareMessage(ConnectionConverter receivedMessage)
         {
-            var numDspCoreRedundancyControls = AssignerRegularityHelper.Max(AssignerRegularity.PortRegular) * 2;
+            var numDspCoreRedundancyControls = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard) * 2;
 
             for (var i = 0; i < numDspCoreRedundancyControls; i++)
             {
@@ -92,7 +92,7 @@ namespace PRIRORA.AudioEngineLib.IO
         public PrimarySecondaryPortIndicesPair GetPrimarySecondaryPortIndicesPair(int index)
         {
             var halfNumDspCoreRedundancyControls =
-                AssignerRegularityHelper.Max(AssignerRegularity.PortRegular);
+                AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
 
             return index < halfNumDspCoreRedundancyControls
                 ? new PrimarySecondaryPortIndicesPair

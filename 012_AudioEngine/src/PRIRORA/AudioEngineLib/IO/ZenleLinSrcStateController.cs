@@ -40,7 +40,7 @@ namespace PRIRORA.AudioEngineLib.IO
         {
             PriroraAssert.Assert(connections != null, "connectionsForResend != null");
 
-            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PortRegular))
+            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 var message = TxMessage.Allocate(86, 128);
 

@@ -34,7 +34,7 @@ namespace PRIRORA.AudioEngineLib.IO
         {
             PriroraAssert.Assert(connectionsForResend != null, "connectionsForResend != null");
 
-            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PortRegular))
+            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 var message = TxMessage.Allocate(87, 128);
 

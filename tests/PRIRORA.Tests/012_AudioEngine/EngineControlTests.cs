@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using PRIRORA.AssignerLib;
+using PRIRORA.AudioEngineLib;
+using PRIRORA.AudioEngineLib.IO;
+using PRIRORA.IODevice;
+using PRIRORA.AudioEngineLib.Misc;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.Redundancy;
+using Xunit;
+using Dsp = PRIRORA.Tests.AudioEngine.ConnectionTests.Dsp;
+
+namespace PRIRORA.Tests.AudioEngine
+{
+    /// <summary>
+    /// The controls and handlers the engine creates for each DSP, against the TCP stand-in for the
+    /// DSP: the redundancy state, the PSU status, the clock select and sample rate, and the load
+    /// data.
+    /// </summary>
+    public class EngineControlTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private sealed class SampleRateProvider : ISystemSampleRateProvider
+        {
+            public SampleRate CurrentSampleRate => SampleRate.Rate48000;
+            public event EventHandler CurrentSampleRateChanged { add { } remove { } }
+        }
+
+        private sealed class ClockListener : ClockControl.IClockSelectListener
+        {
+            public readonly List<ClockSelectData> Pushed = new List<ClockSelectData>();
+            public readonly AutoResetEvent Received = new AutoResetEvent(false);
+
+            public void PushedClockSelectHandler(ClockSelectData pushedClockSelectData)
+            {
+                lock (Pushed) Pushed.Add(pushedClockSelectData);
+                Received.Set();
+            }
+        }
+
+        private static T Create<T>(params object[] args)
+        {
+            return (T)Activator.CreateInstance(typeof(T), BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
+        }
+
+        private static int[] ReadInts(Dsp dsp, int count)
+        {
+            byte[] bytes = dsp.ReadBytes(count * 4);
+            var ints = new int[count];
+            for (int i = 0; i < count; i++) ints[i] = BitConverter.ToInt32(bytes, i * 4);
+            return ints;
+        }
+
+        [Fact]
+        public void RedundancyControlSendsTheActiveOrDormantState()
+        {
+            using (var dsp = new Dsp())
+            {
+                dsp.Connect();
+                var control = Create<DspRedundancyControl>(dsp.Connection);
+
+                control.SetDspActiveState(true);
+                Assert.Equal(new[] { TxCmd.RedundancyState, 1 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 1 }, dsp.ReadBytes(1));
+
+                control.SetDspActiveState(false);
+                control.ResendMessages();
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal(new[] { TxCmd.RedundancyState, 1 }, dsp.ReadHeader());
+                    Assert.Equal(new byte[] { 0 }, dsp.ReadBytes(1));
+                }
+            }
+        }
+
+        [Fact]
+        public void PsuStatusAnnouncesOnlyThePowerSuppliesThatChanged()
+        {
+            using (var dsp = new Dsp())
+            {
+                var handler = new DspPsuStatusMessageHandler(dsp.Connections);
+                var changes = new List<string>();
+                var received = new AutoResetEvent(false);
+                handler.DspPsuStatusChanged += (sender, args) =>
+                {
+                    lock (changes) changes.Add(DspPsuStatusMessageHandler.TraceMessageBuilder(args.DspPsuStatus));
+                    received.Set();
+                };
+                dsp.Connect();
+
+                // Both supplies start off: the first message turns the backup on, the second
+                // repeats it and turns the main one on.
+                foreach (byte[] frame in new[] { ConnectionTests.Frame(RxCmd.PmbusStatus, new byte[] { 0, 1 }),
+                    ConnectionTests.Frame(RxCmd.PmbusStatus, new byte[] { 1, 1 }) })
+                {
+                    dsp.Stream.Write(frame, 0, frame.Length);
+                }
+
+                Assert.True(received.WaitOne(5000));
+                Assert.True(received.WaitOne(5000));
+                lock (changes)
+                {
+                    Assert.Equal(new List<string> { "Main Dsp, Backup Psu: True", "Main Dsp, Main Psu: True" }, changes);
+                }
+            }
+        }
+
+        [Fact]
+        public void ClockSelectGoesOutInTheDspNumberingAndPushedClockComesBack()
+        {
+            using (var dsp = new Dsp())
+            {
+                var clock = Create<ClockControl>(dsp.Connections, new SampleRateProvider());
+                var listener = new ClockListener();
+                clock.AddClockSelectListener(listener, RedundancyRank.Main);
+                dsp.Connect();
+
+                // OCP is 7 to the DSP; MADI over Blacklight goes out as Blacklight (6) with the
+                // MADI port as its sub-input, on the fallback level's command.
+                clock.SetClockSelect(ClockLevel.Main, SyncSource.Ocp, zeroBasedOcpInput: 2);
+                Assert.Equal(new[] { 52, 12 }, dsp.ReadHeader());
+                Assert.Equal(new[] { 7, 2, -1 }, ReadInts(dsp, 3));
+                clock.SetClockSelect(ClockLevel.Fallback, SyncSource.MadiOnBlacklight, zeroBasedBlacklightInput: 1,
+                    zeroBasedMadiOnBlacklightInput: 5);
+                Assert.Equal(new[] { 92, 12 }, dsp.ReadHeader());
+                Assert.Equal(new[] { 6, 1, 5 }, ReadInts(dsp, 3));
+
+                // The DSP pushes its actual clock: 48 kHz locked to OCP input 3.
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                writer.Write(48000.0);
+                writer.Write(7);
+                writer.Write(2);
+                writer.Write(uint.MaxValue);
+                writer.Write(7);
+                writer.Write(3);
+                writer.Write(uint.MaxValue);
+                byte[] frame = ConnectionTests.Frame(54, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(listener.Received.WaitOne(5000));
+                lock (listener.Pushed)
+                {
+                    ClockSelectData pushed = Assert.Single(listener.Pushed);
+                    Assert.Equal(SyncSource.Ocp, pushed.ActualClockSource);
+                    Assert.Equal(3, pushed.ActualClockOcpInput);
+                    Assert.Equal(0, pushed.ActualClockMadiInput);
+                }
+            }
+        }
+
+        [Fact]
+        public void LoadMonitorClearsAndReadsTheDspLoadData()
+        {
+            using (var dsp = new Dsp())
+            {
+                // The monitor's assigner function registers with the console's assigner.
+                lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+                Type monitorType = typeof(Connection).Assembly.GetType("AudioEngine.DspLoadMonitor");
+                object monitor = Activator.CreateInstance(monitorType, dsp.Connections);
+                dsp.Connect();
+
+                monitorType.GetMethod("ClearLoadData").Invoke(monitor, new object[] { dsp.Connection });
+                Assert.Equal(new[] { TxCmd.ClearLoadData, 0 }, dsp.ReadHeader());
+
+                Task<object> read = Task.Run(() => monitorType.GetMethod("GetLoadData").Invoke(monitor, new object[] { dsp.Connection }));
+                Assert.Equal(new[] { TxCmd.GetLoadData, 0 }, dsp.ReadHeader());
+                // Errors and counts, no computes, then one thread's times.
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                writer.Write(2u);
+                writer.Write(9u);
+                writer.Write(1000ul);
+                writer.Write(4u);
+                writer.Write(uint.MaxValue);
+                writer.Write(1u);
+                foreach (float time in new[] { 0.5f, 0.75f, 1.5f, 2f }) writer.Write(time);
+                byte[] frame = ConnectionTests.Frame(TxCmd.GetLoadData, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(read.Wait(10000));
+                var loadData = (LoadData)read.Result;
+                Assert.Equal(2u, loadData.DmaErrors);
+                Assert.Equal(9u, loadData.TotalDmaErrors);
+                Assert.Equal(1000ul, loadData.SampleCount);
+                Assert.Equal(4u, loadData.RebalanceCount);
+                Assert.Empty(loadData.Computes);
+                Assert.Equal(2f, Assert.Single(loadData.Threads).AllMaxTime);
+            }
+        }
+
+        [Fact]
+        public void ZenleLinControllersSendEachBlacklightPortItsSrcAndSyncState()
+        {
+            using (var dsp = new Dsp())
+            {
+                dsp.Connect();
+                int ports = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
+
+                // Both send on creation: every port's converter off, and every port synced to
+                // Blacklight, node IDs counted from 0.
+                new ZenleLinSrcStateController(dsp.Connections);
+                new ZenleLinSyncStateController(dsp.Connections);
+                for (int port = 0; port < ports; port++)
+                {
+                    Assert.Equal(new[] { 86, 12 }, dsp.ReadHeader());
+                    Assert.Equal(new[] { port, 1, 2 }, ReadInts(dsp, 3));
+                }
+                for (int port = 0; port < ports; port++)
+                {
+                    Assert.Equal(new[] { 87, 12 }, dsp.ReadHeader());
+                    Assert.Equal(new[] { port, 1, 1 }, ReadInts(dsp, 3));
+                }
+            }
+        }
+
+        [Fact]
+        public void BlacklightRedundancyIsSentOnlyOnceAStateWasApplied()
+        {
+            using (var dsp = new Dsp())
+            {
+                dsp.Connect();
+                var control = new BlacklightPortsRedundancyControl(dsp.Connections, 1, 4);
+
+                // Nothing to resend yet: the first frame is the applied state.
+                control.ResendMessages(dsp.Connections);
+                ((IAppliesRedundancyToHardware)control).ApplyRedundantStatesToHardware(new[] { true });
+                Assert.Equal(new[] { 33, 1 }, dsp.ReadHeader());
+                Assert.Equal(new byte[] { 1 }, dsp.ReadBytes(1));
+            }
+        }
+    }
+}
