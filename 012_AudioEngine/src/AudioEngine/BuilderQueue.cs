@@ -11,7 +11,7 @@ namespace AudioEngine
     /// <summary>
     /// Blacklight class which determines when the Blacklight device have loaded and provides MAC addresses
     /// </summary>
-    internal class BuilderQueue : IAnnouncesConnectedDeviceChanged
+    internal class LiveDanteExpansionMonitor : IAnnouncesConnectedDeviceChanged
     {
         /// <summary>
         /// Always reports the MAC address against device index 0, so only one module is
@@ -31,12 +31,12 @@ namespace AudioEngine
         /// <summary>
         /// Constructor. Initialise Push Handler method variables
         /// </summary>
-        public BuilderQueue(DspConnections connections)
+        public LiveDanteExpansionMonitor(DspConnections connections)
         {
             // Registration happens in the constructor, so messages can arrive as soon as
             // construction finishes, possibly before any ConnectedDeviceChanged subscriber is
             // attached.
-            connections.OrderConfig(
+            connections.ShowBitmap(
                 MacAddressMessageId, OnMacAddress);
         }
 
@@ -44,14 +44,14 @@ namespace AudioEngine
         /// Method to receive the Brooklyn module's MAC address
         /// </summary>
         /// <param name="subject">A byte stream containing the MAC address</param>
-        private void OnMacAddress(AspectToken subject)
+        private void OnMacAddress(ConnectionConverter subject)
         {
             // Each message raises the event, even when the address is the same as the last one
             // received.
-            var macAddress = subject.ConnectToolbox();
+            var macAddress = PhysicalAddressExtensions.ToPhysicalAddress(subject);
 
             Log.TraceEvent(TraceEventType.Information, 0,
-                $"Received MAC Address: {macAddress.ReplaceDomain()} for Brooklyn module.");
+                $"Received MAC Address: {macAddress.ToNetStr()} for Brooklyn module.");
             RaiseConnectedDeviceChanged(macAddress);
         }
 

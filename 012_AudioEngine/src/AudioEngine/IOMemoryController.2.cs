@@ -48,7 +48,7 @@ namespace AudioEngine
 	/// Registers a handler for pushed IO memory only when a live DSP is in use; otherwise pushes
 	/// are never handled.
 	/// </summary>
-	internal class IOMemoryPushManager
+	internal class IOMemoryMessageHandler
 	{
 		private const int ioMemoryPushMessageCode = 77;
 		private const int pushBufferLength = 2048;
@@ -58,14 +58,14 @@ namespace AudioEngine
 		private readonly DspConnections connections;
 		private readonly uint[] pushBuffer;
 
-		public IOMemoryPushManager(DspConnections connections, IOMemoryController[] instances)
+		public IOMemoryMessageHandler(DspConnections connections, IOMemoryController[] instances)
 		{
 			this.connections = connections;
 			controllers = instances;
 			pushBuffer = new uint[pushBufferLength];
 			if (Options.Options.UsesLiveDsp)
 			{
-				this.connections.SaveEditor(ioMemoryPushMessageCode, HandlePushMessage);
+				this.connections.ShowBitmap(ioMemoryPushMessageCode, HandlePushMessage);
 			}
 		}
 
@@ -73,15 +73,15 @@ namespace AudioEngine
 		/// Handles a message containing an IO memory response to a device.
 		/// </summary>
 		/// <param name = "message">The received message.</param>
-		private void HandlePushMessage(PluginSettings message)
+		private void HandlePushMessage(ConnectionConverter message)
 		{
 			// Pushes from a connection other than the active one are ignored.
-			if (connections.MessageSourceIsActiveConnection(message.NavigateForm))
+			if (connections.MessageSourceIsActiveConnection(message.CloseBookmark))
 			{
-				int memoryNum = message.SplitPackage();
-				int messageNum = message.SplitPackage();
-				int address = message.SplitPackage();
-				int length = message.SplitPackage();
+				int memoryNum = message.BatchBuildGroup();
+				int messageNum = message.BatchBuildGroup();
+				int address = message.BatchBuildGroup();
+				int length = message.BatchBuildGroup();
 
 				// Bad indices throw rather than being logged, unlike the MIDI push handler.
 				if (memoryNum < 0 || memoryNum >= controllers.Length)
@@ -102,7 +102,7 @@ namespace AudioEngine
 
 				// The shared buffer is reused for every push, so the handler is not reentrant and
 				// controllers must copy what they keep.
-				message.OrderDevice(length, pushBuffer);
+				message.ViewBuilder(length, pushBuffer);
 
 
 				ioMemoryController.UpdateMemory(messageNum, address, length, pushBuffer);

@@ -11,7 +11,7 @@ namespace AudioEngine
     /// Receives MIDI bytes pushed from the DSP and passes them to the controller for that
     /// connector.
     /// </summary>
-    internal class MidiDataPushHandler
+    internal class MidiFromMadiHandler
     {
         private const    int                            kPushDataCommand = 84;
         private const    int                            kMaxPacketLength = 256;
@@ -21,7 +21,7 @@ namespace AudioEngine
         private readonly DspConnections                 connections;
         private readonly byte[]                         packetBuffer;
 
-        public MidiDataPushHandler(DspConnections connections, MidiDataController[] midiDataControllers)
+        public MidiFromMadiHandler(DspConnections connections, MidiDataController[] midiDataControllers)
         {
             // Out-of-range reports are logged through this throttler so a flood of bad messages
             // cannot flood the trace.
@@ -30,18 +30,18 @@ namespace AudioEngine
             this.midiDataControllers = midiDataControllers;
             packetBuffer             = new byte[kMaxPacketLength];
 
-            this.connections.RegisterPushMessageHandler(kPushDataCommand, HandlePushMessage);
+            this.connections.ShowBitmap(kPushDataCommand, HandlePushMessage);
         }
 
         private static readonly SeverityTraceSource kSeverityTraceSource = new SeverityTraceSource("MidiDataPushHandler");
 
-        private void HandlePushMessage(ConnectionMessage message)
+        private void HandlePushMessage(ConnectionConverter message)
         {
-            if (connections.MessageSourceIsActiveConnection(message.Source))
+            if (connections.MessageSourceIsActiveConnection(message.CloseBookmark))
             {
-                int connectorNum    = message.GetInt();
-                int daisyChainIndex = message.GetInt();
-                int dataLength      = message.GetInt();
+                int connectorNum    = message.BatchBuildGroup();
+                int daisyChainIndex = message.BatchBuildGroup();
+                int dataLength      = message.BatchBuildGroup();
 
                 // A bad connector number is logged and dropped rather than thrown, so one
                 // malformed packet does not break the handler.
@@ -67,7 +67,7 @@ namespace AudioEngine
                     return;
                 }
 
-                message.ReadBytes(dataLength, packetBuffer);
+                message.ListXmlFile(dataLength, packetBuffer);
 
                 MidiDataController midiDataController = midiDataControllers[connectorNum];
                 PriroraAssert.Assert(midiDataController != null, "midiDataController != null");

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,6 +10,9 @@ using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioEngineLib.IO;
 using PRIRORA.IODevice;
+using PRIRORA.IODevice.Memory;
+using PRIRORA.NetworkTypes.IODevice;
+using PRIRORA.TalbeVik.IO;
 using PRIRORA.AudioEngineLib.Misc;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
@@ -44,6 +49,23 @@ namespace PRIRORA.Tests.AudioEngine
                 lock (Pushed) Pushed.Add(pushedClockSelectData);
                 Received.Set();
             }
+        }
+
+        private sealed class MemoryListener : MemoryController.IListener
+        {
+            public readonly AutoResetEvent Changed = new AutoResetEvent(false);
+
+            public void MemoryChangeHandler(int daisyChainIndex, int address, int count, uint[] changedMemory)
+            {
+                // Setting the listener reports each chain's whole memory first; the push is a part.
+                if (count < MemoryController.MemorySize) Changed.Set();
+            }
+        }
+
+        private static object CreateEngineType(string name, params object[] args)
+        {
+            Type type = typeof(Connection).Assembly.GetType("AudioEngine." + name);
+            return Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
         }
 
         private static T Create<T>(params object[] args)
@@ -235,6 +257,101 @@ namespace PRIRORA.Tests.AudioEngine
                 ((IAppliesRedundancyToHardware)control).ApplyRedundantStatesToHardware(new[] { true });
                 Assert.Equal(new[] { 33, 1 }, dsp.ReadHeader());
                 Assert.Equal(new byte[] { 1 }, dsp.ReadBytes(1));
+            }
+        }
+
+        [Fact]
+        public void IoMemoryIsWrittenToTheDspAndPushedMemoryIsStored()
+        {
+            using (var dsp = new Dsp())
+            {
+                var controllers = Array.CreateInstance(typeof(Connection).Assembly.GetType("AudioEngine.IOMemoryController"), 2);
+                for (int i = 0; i < 2; i++) controllers.SetValue(CreateEngineType("IOMemoryController", dsp.Connections, i), i);
+                CreateEngineType("IOMemoryMessageHandler", dsp.Connections, controllers);
+                var controller = (MemoryController)controllers.GetValue(1);
+                var listener = new MemoryListener();
+                controller.SetListener(listener);
+                dsp.Connect();
+
+                // Memory, daisy chain, address and word count, then the words.
+                controller.SetMemory(1, 10, new ushort[] { 0x1234, 0xABCD });
+                Assert.Equal(new[] { 76, 20 }, dsp.ReadHeader());
+                Assert.Equal(new[] { 1, 1, 10, 2 }, ReadInts(dsp, 4));
+                Assert.Equal(new byte[] { 0x34, 0x12, 0xCD, 0xAB }, dsp.ReadBytes(4));
+
+                // The DSP pushes two words read back from chain 0 of the second memory.
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                foreach (int value in new[] { 1, 0, 20, 2 }) writer.Write(value);
+                writer.Write(7u);
+                writer.Write(9u);
+                byte[] frame = ConnectionTests.Frame(77, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(listener.Changed.WaitOne(5000));
+                Assert.Equal(new uint[] { 0, 7, 9, 0 }, controller.GetMemory(0, 19, 4));
+            }
+        }
+
+        [Fact]
+        public void MidiFromMadiReachesTheControllerOfItsConnector()
+        {
+            using (var dsp = new Dsp())
+            {
+                var controllers = new MidiDataController[2];
+                for (int i = 0; i < 2; i++) controllers[i] = Create<MidiDataController>(dsp.Connections, i);
+                CreateEngineType("MidiFromMadiHandler", dsp.Connections, controllers);
+                byte[] received = null;
+                int daisyChain = -1;
+                var arrived = new AutoResetEvent(false);
+                controllers[1].ReceivedData += (sender, args) =>
+                {
+                    received = args.Data.Take(args.Length).ToArray();
+                    daisyChain = args.DaisyChainIndex;
+                    arrived.Set();
+                };
+                dsp.Connect();
+
+                // A connector past the last controller is dropped; the next message is delivered.
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                foreach (int value in new[] { 5, 0, 1 }) writer.Write(value);
+                writer.Write((byte)0xF8);
+                foreach (int value in new[] { 1, 2, 3 }) writer.Write(value);
+                writer.Write(new byte[] { 0x90, 0x40, 0x7F });
+                byte[] bytes = body.ToArray();
+                byte[] dropped = ConnectionTests.Frame(84, bytes.Take(13).ToArray());
+                byte[] delivered = ConnectionTests.Frame(84, bytes.Skip(13).ToArray());
+                dsp.Stream.Write(dropped, 0, dropped.Length);
+                dsp.Stream.Write(delivered, 0, delivered.Length);
+
+                Assert.True(arrived.WaitOne(5000));
+                Assert.Equal(2, daisyChain);
+                Assert.Equal(new byte[] { 0x90, 0x40, 0x7F }, received);
+            }
+        }
+
+        [Fact]
+        public void DanteExpansionMacAddressIsAnnouncedAsTheConnectedDevice()
+        {
+            using (var dsp = new Dsp())
+            {
+                var monitor = (IAnnouncesConnectedDeviceChanged)CreateEngineType("LiveDanteExpansionMonitor", dsp.Connections);
+                ConnectedDeviceEventArgs device = null;
+                var announced = new AutoResetEvent(false);
+                monitor.ConnectedDeviceChanged += (sender, args) =>
+                {
+                    device = args;
+                    announced.Set();
+                };
+                dsp.Connect();
+
+                byte[] frame = ConnectionTests.Frame(89, new byte[] { 0x00, 0x1D, 0xC1, 0x02, 0x03, 0x04 });
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(announced.WaitOne(5000));
+                Assert.Equal(0, device.ConnectionIndex);
+                Assert.Equal(PhysicalAddress.Parse("00-1D-C1-02-03-04"), device.MacAddress);
             }
         }
     }

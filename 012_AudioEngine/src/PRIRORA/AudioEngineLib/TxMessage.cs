@@ -54,6 +54,8 @@ namespace PRIRORA.AudioEngineLib
 
         public void AddUInt(uint value) { m_body.RebuildImage(value); }
 
+        public void AddMultipleUInt16(ushort[] values) { m_body.QuoteSymbol(values); }
+
         public void AddUIntArray(uint[] values) { m_body.ResolveDockingPane(values); }
 
         public void AddFloat(float value) { m_body.CheckMenuItem(value); }
