@@ -6,11 +6,11 @@ namespace AudioEngine
     /// Keeps the latest tempo estimates reported by the device and notifies subscribers after each
     /// update.
     /// </summary>
-    public class DriveDesigner
+    public class AutoBpmDataPushReceiver
     {
         private const int _AutoBPM_SPEED_READ_ID = 6929;
 
-        private readonly OptionsSerializer urlList;
+        private readonly PRIRORA.AudioEngineLib.DspConnections urlList;
 
         /// <summary>
         /// Returns 0 when the buffer is null, otherwise the buffer length.
@@ -26,30 +26,29 @@ namespace AudioEngine
         }
 
         private readonly float[] cancelInitialized;
-        public event Action<DriveDesigner> parentVersion;
+        public event Action<AutoBpmDataPushReceiver> DataReceived;
 
-        public DriveDesigner(OptionsSerializer urlList, int cancelInitialized)
+        public AutoBpmDataPushReceiver(PRIRORA.AudioEngineLib.DspConnections urlList, int cancelInitialized)
         {
             // The buffer size is fixed here; later updates never grow it.
             this.cancelInitialized = new float[cancelInitialized];
             this.urlList = urlList;
-            this.urlList.RemoveResource(_AutoBPM_SPEED_READ_ID, new EditorConverter.EmulatorList(UnregisterEditor));
+            this.urlList.ShowBitmap(_AutoBPM_SPEED_READ_ID, UnregisterEditor);
         }
 
-        private void UnregisterEditor(OptionsCollection urlList)
+        private void UnregisterEditor(ConnectionConverter urlList)
         {
-            // Reports are applied only when FormatDomain accepts the DeleteToolbox value of the
-            // incoming data.
-            if (this.urlList.FormatDomain(urlList.DeleteToolbox))
+            // Reports are applied only when they come from the active DSP connection.
+            if (this.urlList.MessageSourceIsActiveConnection(urlList.CloseBookmark))
             {
-                uint num = urlList.TestMethod();
+                uint num = urlList.SaveStub();
                 // The copy stops at the shorter of the reported count and the buffer, so extra
                 // values are not read.
                 for (var i = 0; i < num && i < cancelInitialized.Length; ++i)
-                    cancelInitialized[i] = urlList.CloseNetwork();
+                    cancelInitialized[i] = urlList.NavigateTextFile();
                 // The handler is copied first so an unsubscribe on another thread cannot null it
                 // between the check and the call.
-                var action = parentVersion;
+                var action = DataReceived;
                 if (action != null)
                     action(this);
             }
@@ -58,7 +57,7 @@ namespace AudioEngine
         /// <summary>
         /// No bounds check; an index outside 0..JoinAspect-1 throws IndexOutOfRangeException.
         /// </summary>
-        public float InsertPane(int urlList)
+        public float GetValue(int urlList)
         {
             return cancelInitialized[urlList];
         }

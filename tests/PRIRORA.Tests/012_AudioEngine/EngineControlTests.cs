@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using AudioEngine;
 using PRIRORA.AssignerLib;
 using PRIRORA.AudioEngineLib;
 using PRIRORA.AudioEngineLib.IO;
@@ -110,11 +111,11 @@ namespace PRIRORA.Tests.AudioEngine
             {
                 var handler = new DspPsuStatusMessageHandler(dsp.Connections);
                 var changes = new List<string>();
-                var received = new AutoResetEvent(false);
+                var received = new SemaphoreSlim(0);
                 handler.DspPsuStatusChanged += (sender, args) =>
                 {
                     lock (changes) changes.Add(DspPsuStatusMessageHandler.TraceMessageBuilder(args.DspPsuStatus));
-                    received.Set();
+                    received.Release();
                 };
                 dsp.Connect();
 
@@ -126,8 +127,8 @@ namespace PRIRORA.Tests.AudioEngine
                     dsp.Stream.Write(frame, 0, frame.Length);
                 }
 
-                Assert.True(received.WaitOne(5000));
-                Assert.True(received.WaitOne(5000));
+                Assert.True(received.Wait(5000));
+                Assert.True(received.Wait(5000));
                 lock (changes)
                 {
                     Assert.Equal(new List<string> { "Main Dsp, Backup Psu: True", "Main Dsp, Main Psu: True" }, changes);
@@ -352,6 +353,30 @@ namespace PRIRORA.Tests.AudioEngine
                 Assert.True(announced.WaitOne(5000));
                 Assert.Equal(0, device.ConnectionIndex);
                 Assert.Equal(PhysicalAddress.Parse("00-1D-C1-02-03-04"), device.MacAddress);
+            }
+        }
+
+        [Fact]
+        public void AutoBpmTemposOfTheActiveDspAreStoredAndAnnounced()
+        {
+            using (var dsp = new Dsp())
+            {
+                var receiver = new AutoBpmDataPushReceiver(dsp.Connections, 2);
+                var received = new AutoResetEvent(false);
+                receiver.DataReceived += sender => received.Set();
+                dsp.Connect();
+
+                // Three tempos for a store of two: the third is not read.
+                var body = new MemoryStream();
+                var writer = new BinaryWriter(body);
+                writer.Write(3u);
+                foreach (float tempo in new[] { 120f, 98.5f, 60f }) writer.Write(tempo);
+                byte[] frame = ConnectionTests.Frame(6929, body.ToArray());
+                dsp.Stream.Write(frame, 0, frame.Length);
+
+                Assert.True(received.WaitOne(5000));
+                Assert.Equal(120f, receiver.GetValue(0));
+                Assert.Equal(98.5f, receiver.GetValue(1));
             }
         }
     }

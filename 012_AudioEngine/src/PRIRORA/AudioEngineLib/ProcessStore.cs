@@ -33,12 +33,12 @@ namespace PRIRORA.AudioEngineLib
         internal ProcessStore(ISendsToConnections connections, int num)
         {
             // Kept for Allocate and Free, which resend a block's state over these connections;
-            // SortVector takes its own connections instead.
+            // ResendMessages takes its own connections instead.
             _connections = connections;
             _processes = new List<T>( num );
 
             // Block i is built with i as its number, so a block's number always equals its index
-            // in the list and CheckComponent(n) returns block n.
+            // in the list and Get(n) returns block n.
             for (int i=0; i < num; i++)
             {
                 // construct a processblock (of type T) passing in connections and i as ctor args, 
@@ -59,10 +59,10 @@ namespace PRIRORA.AudioEngineLib
         /// </summary>
         /// <param name="num">the index of the required process block</param>
         /// <returns>the process block at the index</returns>
-        internal T CheckComponent(int num) 
+        internal T Get(int num) 
         { 
-            // No bounds check: an index below zero or at least CleanAspect() throws
-            // ArgumentOutOfRangeException, so callers compare against CleanAspect() first.
+            // No bounds check: an index below zero or at least GetCount() throws
+            // ArgumentOutOfRangeException, so callers compare against GetCount() first.
             return _processes[num]; 
         }
 
@@ -70,7 +70,7 @@ namespace PRIRORA.AudioEngineLib
         /// Determines the number of Process control blocks, includes used and unused
         /// </summary>
         /// <returns>The total number of used and unused process blocks</returns>
-        internal int CleanAspect() 
+        internal int GetCount() 
         { 
             return _processes.Count; 
         }
@@ -126,7 +126,7 @@ namespace PRIRORA.AudioEngineLib
         ///<summary>
         /// Called by derived classes
         /// </summary>
-        internal void SortVector(ISendsToConnections connections)
+        internal void ResendMessages(ISendsToConnections connections)
         {
             for(int i = 0; i < _processes.Count; i++)
             {
@@ -146,7 +146,7 @@ namespace PRIRORA.AudioEngineLib
 		/// </summary>
 		/// <param name="directive">the connection, whose state changed</param>
 		/// <returns>True if all was OK</returns>
-		internal bool DisposeGroup(Connection directive) 
+		internal bool Check(Connection directive) 
         { 
             bool retval = true;
 
