@@ -19,13 +19,13 @@ namespace PRIRORA.DanteBulkIO.Reporting
         {
             // The array length comes from the regular count, and each slot uses ToIndex, so the
             // two must agree or the store goes out of bounds.
-            this.reporters = new BlacklightBridgeVtlRoutesReporter[AssignerRegularityHelper.NumRegulars(AssignerRegularity.DanteSlots)];
-            foreach (int danteRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.DanteSlots))
+            this.reporters = new BlacklightBridgeVtlRoutesReporter[AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerBlacklightCard)];
+            foreach (int danteRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 // The same index selects the address set from the provider and the reporter slot,
                 // which keeps each reporter paired with its regular's addresses.
-                int regularityIndex = AssignerRegularityHelper.ToIndex(AssignerRegularity.DanteSlots, danteRegular);
-                this.reporters[AssignerRegularityHelper.ToIndex(AssignerRegularity.DanteSlots, danteRegular)] =
+                int regularityIndex = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBlacklightCard, danteRegular);
+                this.reporters[AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBlacklightCard, danteRegular)] =
                     new BlacklightBridgeVtlRoutesReporter(blacklightBridgeVtlsAddressesProvider[regularityIndex]);
             }
         }

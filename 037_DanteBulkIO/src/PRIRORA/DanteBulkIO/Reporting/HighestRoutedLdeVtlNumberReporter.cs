@@ -56,7 +56,7 @@ namespace PRIRORA.DanteBulkIO.Reporting
             }
 
             // Gives the zero-based index, so one routed line at index 0 reports 0, not 1.
-            return addresses.Select(address => address.IoIndexZeroBased).Max();
+            return addresses.Select(address => address.IO).Max();
         }
 
         private void LdeVtlRoutesChangedHandler(object sender, EventArgs eventArgs)
