@@ -1,8 +1,7 @@
 using PRIRORA.ChannelView.Controls.Common;
-using PRIRORA.MelleNor.Controls.Live.PRIRORADataGridExtension.Helpers;
 using System.Windows;
 using System.Windows.Controls;
-using MelleNor.ViewModels.Live;
+using PRIRORA.MelleNor.ViewModels.Live;
 
 namespace PRIRORA.MelleNor.Controls.Live
 {
