@@ -177,8 +177,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // Builds the top-level selector controls against layout-regular assigners.
             using (var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Layout,
-                Regular = AssignerRegularityHelper.Min(AssignerRegularity.Layout)
+                Regularity = AssignerRegularity.PerSurface,
+                Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerSurface)
             })
             {
                 scope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
@@ -197,7 +197,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             using (var layerPanelSearcher = new AssignerScope
                                             {
                                                 NamePrefix = "BankSelectLayerPanel.",
-                                                Regularity = AssignerRegularity.FunctionId,
+                                                Regularity = AssignerRegularity.PerLayer,
                                                 Regular = 1
                                             })
             {
@@ -215,7 +215,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             using (var panelSearcher = new AssignerScope
             {
                 NamePrefix = "BankSelectBankPanel.",
-                Regularity = AssignerRegularity.DeviceId,
+                Regularity = AssignerRegularity.PerBank,
                 Regular = 1
             })
             {
@@ -256,8 +256,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             }
             else
             {
-                if (m_lastModifiedLayer != CurrentScreenBank.LayerName ||
-                    m_lastModifiedIndex != CurrentScreenBank.LayerIndex)
+                if (m_lastModifiedLayer != CurrentScreenBank.LayerMetadata ||
+                    m_lastModifiedIndex != CurrentScreenBank.BankIndex)
                 {
                     ClearBanks();
                 }
@@ -265,8 +265,8 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
 
             // Recorded on every event, including the self-initiated one, so the next external
             // report compares against the latest screen bank.
-            m_lastModifiedLayer = CurrentScreenBank.LayerName;
-            m_lastModifiedIndex = CurrentScreenBank.LayerIndex;
+            m_lastModifiedLayer = CurrentScreenBank.LayerMetadata;
+            m_lastModifiedIndex = CurrentScreenBank.BankIndex;
         }
 
     }

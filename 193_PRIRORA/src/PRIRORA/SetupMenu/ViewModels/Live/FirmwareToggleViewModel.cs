@@ -54,7 +54,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // The switch is built in the scope first, then assigned to its network function; the
             // function is loaded on demand rather than with the page.
             Extensions.BuildAssignerControls(assignerScope, assignerMapQueue);
-            ToggleFirmware.AssignControlToFunction(new NetworkFunctionId("ToggleInternal023CardFirmware", AssignerRegularity.LoadedOnDemand, 0, 0, AssignerFunctionLocation.RoutedToMainFunctionProvider));
+            ToggleFirmware.AssignControlToFunction(new NetworkFunctionId("ToggleInternal023CardFirmware", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
     /// </summary>
     public class ScreenPageMenuViewModel : ContainerViewModel
     {
-        private const AssignerRegularity DefaultRegularity = AssignerRegularity.Regular;
+        private const AssignerRegularity DefaultRegularity = AssignerRegularity.PerConsole;
 
         private LedSwitchAssignerControlViewModel selectChannelView;
         public LedSwitchAssignerControlViewModel SelectChannelView { get { return selectChannelView; } private set { selectChannelView = value; } }
@@ -109,7 +109,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // "SelectScreenPageMenuRootItem" and the options selector
             // "ScreenPageSetupOptionsItemCtrl", which differ from the property names.
             Extensions.BuildAssignerControls(
-                                             new AssignerScope { Regularity = AssignerRegularity.Regular, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Regular) },
+                                             new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) },
                                              new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>
                                                  {
                                                      { SelectChannelView, "SelectChannelView" },
@@ -136,7 +136,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // The press-and-hold buttons bind with an irregular scope, fixed at Regular 1 and
             // Index 0, so they are not built in the regular group above.
             Extensions.BuildAssignerControls(
-                                             new AssignerScope { Regularity = AssignerRegularity.Irregular, Regular = 1, Index = 0 },
+                                             new AssignerScope { Regularity = AssignerRegularity.NotSet, Regular = 1, Index = 0 },
                                              new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>
                                                  {
                                                      { SystemButtonPressHoldButton, "SystemButtonPressHoldButton" },

@@ -13,7 +13,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.ExternalControl
     /// and CurrentSelection.
     /// </summary>
     public sealed class OscParameterViewModel
-        : ViewModel
+        : UIFramework.ViewModel
         , ISelectsColour
     {
         private static readonly ReadOnlyObservableCollection<LedColourType> s_validColourNames;
@@ -58,7 +58,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.ExternalControl
         /// </summary>
         static OscParameterViewModel()
         {
-            s_invalidColours = new HashSet<LedColourType>() { LedColourType.None, LedColourType.MAX_ENTRIES };
+            s_invalidColours = new HashSet<LedColourType>() { LedColourType.NotSet };
             ObservableCollection<LedColourType> validColours = new ObservableCollection<LedColourType>();
             foreach (LedColourType colour in Enum.GetValues(typeof(LedColourType)))
             {

@@ -99,7 +99,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.FunctionPanel
             // disposed at the end of the using block, so every control is built inside it.
             using (var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Surface,
+                Regularity = AssignerRegularity.PerSurface,
                 Regular = 1,
                 Index = 0
             })

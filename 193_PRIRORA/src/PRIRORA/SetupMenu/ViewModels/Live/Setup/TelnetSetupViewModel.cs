@@ -43,10 +43,10 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.Setup
             TelnetAccess.AssignControlToFunction(
                 new NetworkFunctionId(
                     "TelnetAccess",
-                    AssignerRegularity.Slot,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
-                    AssignerFunctionLocation.ControlPanel));
+                    AssignerFunctionLocation.FrontPanel));
         }
     }
 }
