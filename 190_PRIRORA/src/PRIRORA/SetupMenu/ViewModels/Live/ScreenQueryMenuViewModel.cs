@@ -76,7 +76,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // opens.
             using (var navigationScope = new AssignerScope
             {
-                Regularity = PRIRORA.NetworkTypes.AssignerRegularity.Opposed,
+                Regularity = PRIRORA.NetworkTypes.AssignerRegularity.PerConsole,
                 Regular = 1
             })
             {
@@ -89,7 +89,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             }
             using (var controlsScope = new AssignerScope
             {
-                Regularity = PRIRORA.NetworkTypes.AssignerRegularity.Regular,
+                Regularity = PRIRORA.NetworkTypes.AssignerRegularity.PerConsole,
                 Regular = 0,
                 Index = 0,
                 NamePrefix = "ScreenQueryControls."

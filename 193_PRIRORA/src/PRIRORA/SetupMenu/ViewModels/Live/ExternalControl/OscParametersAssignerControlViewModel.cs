@@ -152,7 +152,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.ExternalControl
         /// <summary>
         /// True when the rows differ from the last hardware state. With no baseline, any rows count
         /// as pending, and an empty collection counts as nothing pending. Rows are compared by
-        /// position against ParameterData in its received order.
+        /// position against ParameterData in the Id order the rows are built in.
         /// </summary>
         private bool CheckForChangesPending()
         {
@@ -166,10 +166,11 @@ namespace PRIRORA.SetupMenu.ViewModels.Live.ExternalControl
                 return true;
             }
 
+            var parameterData = currentEventArgs.ParameterData.OrderBy(p => p.Id).ToArray();
             for (int i = 0; i < parameterSettings.Count; i++)
             {
                 var viewModel = ParameterSettings[i];
-                var parameter = currentEventArgs.ParameterData[i];
+                var parameter = parameterData[i];
 
                 if (!viewModel.Label.Equals(parameter.Label))
                 {
