@@ -8,7 +8,6 @@ using PRIRORA.SetupMenu.ViewModels.Live;
 using PRIRORA.SetupMenu.ViewModels.Live.DawControl;
 using PRIRORA.SetupMenu.ViewModels.Live.ExternalControl;
 using PRIRORA.SetupMenu.ViewModels.Live.FunctionPanel;
-using PRIRORA.SetupMenu.ViewModels.Live.Setup;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.ViewModels.Remotes;
@@ -22,7 +21,7 @@ namespace PRIRORA.Tests.SetupMenu.ViewModels.Live
 {
     /// <summary>
     /// The live setup menu's view models (193) on functions of the local assigner: the screen page
-    /// menu, the bank selector, the tile, telnet, firmware, DAW protocol and Dante resource
+    /// menu, the bank selector, the tile, firmware, DAW protocol and Dante resource
     /// settings, the function panel legend and the OSC parameter editor.
     /// </summary>
     public class SetupMenuViewModelsTests
@@ -172,20 +171,6 @@ namespace PRIRORA.Tests.SetupMenu.ViewModels.Live
             Assert.Equal(prefix + "KeypadLockModeCtrl", tiles.KeypadLockStatus.ControlId.Name);
             Assert.True(tiles.FocusLockStatus.BoolLedState);
             Assert.Equal(1, Presses(focusLock));
-        }
-
-        [Fact]
-        public void TheTelnetSwitchWorksTheConsolesTelnetAccessFunction()
-        {
-            var telnet = new TelnetSetupViewModel();
-            var access = new EchoFunction("TelnetAccess");
-            telnet.LoadInScope(Scope(Unique("Telnet")));
-
-            access.SendToDisplays(LedStatus.On.ToLedValueEventArgs());
-            telnet.TelnetAccess.SendPress();
-
-            Assert.True(telnet.TelnetAccess.BoolLedState);
-            Assert.Equal(1, Presses(access));
         }
 
         [Fact]
