@@ -28,6 +28,9 @@ namespace PRIRORA.Tests.AudioServerCommon
         public void PressingTheTelnetSwitchTogglesItsLed()
         {
             Assert.NotNull(s_assigner.Value);
+            // The function reads the telnet file from the config folder, which needs a platform.
+            if (PRIRORA.UtilsLib.ProcessUtil.SoftwarePlatform == PRIRORA.UtilsLib.SoftwarePlatform.Unset)
+                PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
             Assert.NotNull(TelnetAccessFunction.Instance);
             var shown = new List<LedStatus>();
             var control = new EventAssignerControl("AudioServerCommonTests.Telnet", AssignerRegularity.PerConsole, 0, 0);
