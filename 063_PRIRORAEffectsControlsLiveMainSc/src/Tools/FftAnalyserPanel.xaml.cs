@@ -1,4 +1,3 @@
-using PRIRORA.Effects.Controls.Live.Controls;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
