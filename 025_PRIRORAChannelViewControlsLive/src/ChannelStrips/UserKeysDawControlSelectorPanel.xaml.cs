@@ -7,6 +7,7 @@ using PRIRORA.ChannelView.ViewModels.Common.UserKeys;
 using PRIRORA.ChannelView.ViewModels.Live.ChannelStrips;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 {

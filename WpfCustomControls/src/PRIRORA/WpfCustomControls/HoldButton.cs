@@ -7,12 +7,16 @@ namespace PRIRORA.WpfCustomControls
     /// <summary>
     /// A button that tells a press held down from a short one: released after being held for the
     /// press-and-hold duration of the mouse/touch settings it raises HoldReleased in place of
-    /// Click; a shorter press clicks as any button.
+    /// Click; a shorter press raises PressReleased and clicks as any button.
     /// </summary>
     public class HoldButton : PriroraButton
     {
         public static readonly RoutedEvent HoldReleasedEvent =
             EventManager.RegisterRoutedEvent(nameof(HoldReleased), RoutingStrategy.Bubble,
+                                             typeof(RoutedEventHandler), typeof(HoldButton));
+
+        public static readonly RoutedEvent PressReleasedEvent =
+            EventManager.RegisterRoutedEvent(nameof(PressReleased), RoutingStrategy.Bubble,
                                              typeof(RoutedEventHandler), typeof(HoldButton));
 
         private DateTime m_pressedAt;
@@ -21,6 +25,12 @@ namespace PRIRORA.WpfCustomControls
         {
             add { AddHandler(HoldReleasedEvent, value); }
             remove { RemoveHandler(HoldReleasedEvent, value); }
+        }
+
+        public event RoutedEventHandler PressReleased
+        {
+            add { AddHandler(PressReleasedEvent, value); }
+            remove { RemoveHandler(PressReleasedEvent, value); }
         }
 
         protected override void OnIsPressedChanged(DependencyPropertyChangedEventArgs e)
@@ -41,6 +51,7 @@ namespace PRIRORA.WpfCustomControls
                 return;
             }
 
+            RaiseEvent(new RoutedEventArgs(PressReleasedEvent, this));
             base.OnClick();
         }
     }
