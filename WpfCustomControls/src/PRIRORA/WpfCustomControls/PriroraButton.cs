@@ -11,12 +11,20 @@ namespace PRIRORA.WpfCustomControls
     {
         public static readonly DependencyProperty CheckedProperty =
             DependencyProperty.Register(nameof(Checked), typeof(bool), typeof(PriroraButton),
-                                        new FrameworkPropertyMetadata(false));
+                                        new FrameworkPropertyMetadata(false,
+                                            (d, e) => ((PriroraButton)d).OnCheckedChanged(e)));
 
         public bool Checked
         {
             get { return (bool)GetValue(CheckedProperty); }
             set { SetValue(CheckedProperty, value); }
+        }
+
+        /// <summary>
+        /// Called on each change of Checked; derived buttons open or close what the state shows.
+        /// </summary>
+        protected virtual void OnCheckedChanged(DependencyPropertyChangedEventArgs args)
+        {
         }
     }
 }
