@@ -4,8 +4,6 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using System.Windows.Input;
-using PRIRORA.ViewModel.Session;
-using PRIRORA.ViewModel.WindowProfiles;
 using PRIRORA.ViewModel.Helper;
 
 

@@ -1,5 +1,4 @@
 using PRIRORA.Utils;
-using PRIRORA.AssignerUI;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.UIFramework.Assigner;

@@ -4,7 +4,6 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Settings;
 
 namespace PRIRORA.ViewModel.IO.Device
 {

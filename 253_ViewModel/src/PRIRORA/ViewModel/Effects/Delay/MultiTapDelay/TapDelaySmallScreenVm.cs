@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.DataModel.Symbols;
 
 namespace PRIRORA.ViewModel.Effects.Delay.MultiTapDelay
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.SmallScreenEditor;
 
 namespace PRIRORA.ViewModel.Effects.Delay.PingPongDelay
 {

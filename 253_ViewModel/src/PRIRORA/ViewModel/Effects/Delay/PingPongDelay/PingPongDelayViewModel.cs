@@ -2,7 +2,6 @@ using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 using System.Collections.Generic;
-using PRIRORA.UIFramework.Assigner.SmallScreenEditor;
 
 namespace PRIRORA.ViewModel.Effects.Delay.PingPongDelay
 {
