@@ -19,12 +19,12 @@ namespace PRIRORA.ViewModel.Effects
             set
             {
                 rackType = value;
-                // Choosing eNone clears the block count, channel mode and format. Assigning them
+                // Choosing NoType clears the block count, channel mode and format. Assigning them
                 // afterwards can set them again.
-                if (rackType == EffectsRackType.eNone)
+                if (rackType == EffectsRackType.NoType)
                 {
                     numBlocks = 0;
-                    channelMode = ChannelModes.eNone;
+                    channelMode = ChannelModes.None;
                     formatId = null;
                 }
             }

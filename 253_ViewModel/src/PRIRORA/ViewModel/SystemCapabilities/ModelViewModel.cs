@@ -79,9 +79,9 @@ namespace PRIRORA.ViewModel.SystemCapabilities
 
                 if(modelSetting == null)
                 {
-                    // Design mode, or no viewer at all, reads as Model.Undefined rather than
+                    // Design mode, or no viewer at all, reads as Model.Unknown rather than
                     // throwing.
-                    return Model.Undefined;
+                    return Model.Unknown;
                 }
 
                 return modelSetting.GetValue();

@@ -76,8 +76,8 @@ namespace PRIRORA.ViewModel.SystemCapabilities
 
                 if (setting == null)
                 {
-                    // Design mode, or a missing viewer, reads as PhysicalModel.Undefined.
-                    return PhysicalModel.Undefined;
+                    // Design mode, or a missing viewer, reads as PhysicalModel.Unknown.
+                    return PhysicalModel.Unknown;
                 }
 
                 return setting.GetValue();

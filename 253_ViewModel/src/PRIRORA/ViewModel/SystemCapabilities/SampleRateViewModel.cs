@@ -79,8 +79,8 @@ namespace PRIRORA.ViewModel.SystemCapabilities
                 EnumSettingViewer<SampleRate> sampleRateSetting = SettingViewer;
                 if(sampleRateSetting == null)
                 {
-                    // With no viewer, as in the designer, the rate reads as SampleRate.Undefined.
-                    return SampleRate.Undefined;
+                    // With no viewer, as in the designer, the rate reads as SampleRate.NoSampleRate.
+                    return SampleRate.NoSampleRate;
                 }
 
                 return sampleRateSetting.GetValue();
