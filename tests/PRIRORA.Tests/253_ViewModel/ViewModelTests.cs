@@ -3,16 +3,21 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.DisplayUtils;
 using PRIRORA.ViewModel.ChannelCopy;
 using PRIRORA.ViewModel.Delay;
+using PRIRORA.ViewModel.Effects;
+using PRIRORA.ViewModel.Effects.Delay;
 using Xunit;
 using TheAssigner = PRIRORA.AssignerLib.Assigner;
+using DanteDomainsViewModel = PRIRORA.ViewModel.DanteDomainsViewModel;
 
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
     /// 253's view models that run without WPF: the channel and bus feed copy requests, sent
-    /// through the local assigner, and the delay mode switch.
+    /// through the local assigner, the delay mode switch, the delays' BPM display, the Dante domain
+    /// request and an effects rack slot's content.
     /// </summary>
     public class ViewModelTests
     {
@@ -100,6 +105,47 @@ namespace PRIRORA.Tests.ViewModel
             Assert.True(modes.ValidEnumSelected);
             Assert.Equal(DelayMode.DelayInMilliseconds, fromFrames);
             Assert.Equal(new[] { false, false, true }, modes.Buttons.Select(b => b.State).ToArray());
+        }
+
+        [Fact]
+        public void TheDelaysBpmDisplayShowsTheTempoWithoutItsUnits()
+        {
+            var bpm = new BPMViewModel();
+            bpm.ConnectToServer(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = Unique("Delay") }, "BPM");
+            var tempo = new ReadonlyRealAssignerFunction(Unique("Tempo"), AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsBpm, 120, 20, 300);
+
+            s_assigner.Value.AssignById(bpm.BPM.ControlId, tempo.Id);
+
+            Assert.Equal("120.00", bpm.BPM.InputText);
+        }
+
+        [Fact]
+        public void RequestingADanteDomainSendsItsNameThroughTheSelectedDomainControl()
+        {
+            var domains = new DanteDomainsViewModel();
+            domains.RequestSetSelectedDomain("Before");
+            domains.LoadInScope(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = Unique("Dante") });
+            var function = new CopyFunction(Unique("SelectedDomain"));
+            s_assigner.Value.AssignById(domains.SelectedDomain.ControlId, function.Id);
+
+            domains.RequestSetSelectedDomain("Studio B");
+
+            Assert.Equal("Studio B", ((TextValueEventArgs)function.Inputs.Single()).TxtValue);
+        }
+
+        [Fact]
+        public void ChoosingNoEffectClearsTheSlotsBlocksChannelModeAndFormat()
+        {
+            var slot = new RackEffect { RackType = EffectsRackType.Reverb, NumBlocks = 2, ChannelMode = ChannelModes.FourNought, FormatId = new FormatId("4.0", 4) };
+            var legsPerBlock = slot.GetNumLegsPerBlock();
+
+            slot.RackType = EffectsRackType.NoType;
+
+            Assert.Equal(2, legsPerBlock);
+            Assert.Equal(0, slot.NumBlocks);
+            Assert.Equal(ChannelModes.None, slot.ChannelMode);
+            Assert.Null(slot.FormatId);
+            Assert.Equal(0, slot.GetNumLegsPerBlock());
         }
     }
 }

@@ -24,6 +24,14 @@ namespace PRIRORA.UIFramework.Assigner
 
         public event EventHandler<TextValueEventArgs> StringDisplayChanged;
 
+        /// <summary>
+        /// Sends the string to the function as its new value; nothing before the control is built.
+        /// </summary>
+        public void Send(string value)
+        {
+            EventAssignerControl?.Send(new TextValueEventArgs(value ?? string.Empty));
+        }
+
         protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             if (valueEventArgs is TextValueEventArgs textArgs)

@@ -22,7 +22,7 @@ namespace PRIRORA.ViewModel.Helpers
         /// make Add throw.
         /// </summary>
         public static Dictionary<IBuildsAssignerControl, string> BuildVMsAndControlsDictionary(
-            List<Expression<Func<IBuildsAssignerControl>>> assignerControlsViewModels,
+            this List<Expression<Func<IBuildsAssignerControl>>> assignerControlsViewModels,
             string suffix = "")
         {
             var vmsAndControls = new Dictionary<IBuildsAssignerControl, string>();

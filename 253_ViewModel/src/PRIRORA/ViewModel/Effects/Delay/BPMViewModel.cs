@@ -31,6 +31,14 @@ namespace PRIRORA.ViewModel.Effects.Delay
             return BPM.BuildAssignerControl(assignerScope, controlName);
         }
 
+        /// <summary>
+        /// The delay panels bind the BPM display under this name: it builds as BuildAssignerControl.
+        /// </summary>
+        public bool ConnectToServer(AssignerScope assignerScope, string controlName)
+        {
+            return BuildAssignerControl(assignerScope, controlName);
+        }
+
         public bool DestroyAssignerControl()
         {
             // Returns false without throwing when BPM has been set to null.

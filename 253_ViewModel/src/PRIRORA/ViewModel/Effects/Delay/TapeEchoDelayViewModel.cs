@@ -1,8 +1,6 @@
 using PRIRORA.UIFramework;
-using PRIRORA.UIFramework.Animators;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.CmdInterp;
-using PRIRORA.Utils.ExtensionMethods;
 
 namespace PRIRORA.ViewModel.Effects.Delay
 {

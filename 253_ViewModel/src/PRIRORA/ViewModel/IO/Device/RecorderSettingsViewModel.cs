@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Routing.ViewModels.RecorderRouting;
 using PRIRORA.UIFramework;
-using PRIRORA.UtilsLib.Collections;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ViewModel.IO.Device
 {

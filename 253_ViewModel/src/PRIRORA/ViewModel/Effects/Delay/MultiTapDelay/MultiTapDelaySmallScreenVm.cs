@@ -14,7 +14,7 @@ namespace PRIRORA.ViewModel.Effects.Delay.MultiTapDelay
     public class MultiTapDelaySmallScreenVm : ContainerViewModel, ILoadsInAssignerScope
     {
         /// <summary>
-        /// The effect type must be MultiTap2, MultiTap4 or MultiTap6; any other value makes the
+        /// The effect type must be Multi2TapDelay, Multi4TapDelay or MultiTapDelay; any other value makes the
         /// constructor throw an ArgumentException.
         /// </summary>
         public MultiTapDelaySmallScreenVm(EffectsRackType effectType, bool valueAndUnitsTextStyledTogether = true)
@@ -150,16 +150,16 @@ namespace PRIRORA.ViewModel.Effects.Delay.MultiTapDelay
         /// <returns>The number of taps.</returns>
         private int EffectTypeToNumTaps(EffectsRackType effectType)
         {
-            // Maps each supported rack type to its tap count, for example MultiTap4 gives 4.
+            // Maps each supported rack type to its tap count, for example Multi4TapDelay gives 4.
             switch (effectType)
             {
-                case EffectsRackType.MultiTap2:
+                case EffectsRackType.Multi2TapDelay:
                 return 2;
 
-                case EffectsRackType.MultiTap4:
+                case EffectsRackType.Multi4TapDelay:
                 return 4;
 
-                case EffectsRackType.MultiTap6:
+                case EffectsRackType.MultiTapDelay:
                 return 6;
 
                 // Any other rack type is rejected here, so the view cannot be built for it.
