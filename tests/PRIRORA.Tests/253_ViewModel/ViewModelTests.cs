@@ -8,6 +8,7 @@ using PRIRORA.ViewModel.ChannelCopy;
 using PRIRORA.ViewModel.Delay;
 using PRIRORA.ViewModel.Effects;
 using PRIRORA.ViewModel.Effects.Delay;
+using PRIRORA.ViewModel.LayerManager;
 using Xunit;
 using TheAssigner = PRIRORA.AssignerLib.Assigner;
 using DanteDomainsViewModel = PRIRORA.ViewModel.DanteDomainsViewModel;
@@ -17,7 +18,7 @@ namespace PRIRORA.Tests.ViewModel
     /// <summary>
     /// 253's view models that run without WPF: the channel and bus feed copy requests, sent
     /// through the local assigner, the delay mode switch, the delays' BPM display, the Dante domain
-    /// request and an effects rack slot's content.
+    /// request, an effects rack slot's content and a layer manager bank's selection.
     /// </summary>
     public class ViewModelTests
     {
@@ -146,6 +147,26 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Equal(ChannelModes.None, slot.ChannelMode);
             Assert.Null(slot.FormatId);
             Assert.Equal(0, slot.GetNumLegsPerBlock());
+        }
+
+        [Fact]
+        public void ABankEntryBuildsUnderItsCategoryAndTellsWhenItsSelectionGoesOff()
+        {
+            var bank = new LayerBankBaseViewModel(2, LayerManagerUtils.CollectionType.Bank);
+            bank.LoadInScope(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = Unique("Layers") });
+            var function = new ToggleSwitchFunction(Unique("BankSelected"), AssignerRegularity.PerConsole, 2, 0);
+            s_assigner.Value.AssignById(bank.Selected.ControlId, function.Id);
+            var released = 0;
+            bank.LayerBankNoLongerSelected += (sender, e) => released++;
+
+            bank.Selected.ActualPressCommand.Execute(null);
+            var releasedWhenSelected = released;
+            bank.Selected.ActualPressCommand.Execute(null);
+
+            Assert.EndsWith("Bank.Selected", bank.Selected.ControlId.Name);
+            Assert.Equal(2, bank.Selected.ControlId.Regular);
+            Assert.Equal(0, releasedWhenSelected);
+            Assert.Equal(1, released);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace PRIRORA.ViewModel.LayerManager
         /// </summary>
         public static Dictionary<CollectionType, AssignerRegularity> CollectionRegularityByType = new Dictionary<CollectionType, AssignerRegularity>
         {
-            { CollectionType.Layer, AssignerRegularity.LayerManagerLayer}, { CollectionType.Bank, AssignerRegularity.LayerManagerBank}
+            { CollectionType.Layer, AssignerRegularity.PerLayer}, { CollectionType.Bank, AssignerRegularity.PerBank}
         };
     }
 }
