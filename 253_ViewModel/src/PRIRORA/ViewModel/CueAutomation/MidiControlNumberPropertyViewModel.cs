@@ -28,7 +28,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         /// <summary>
         /// One static rule instance is shared by every instance of this view model.
         /// </summary>
-        public MidiControlNumberPropertyViewModel() : base(CharacterSet.Full, new[] { ValidationRule })
+        public MidiControlNumberPropertyViewModel() : base(CharacterSet.Common, new[] { ValidationRule })
         {
             // initialise the default value
             this.StoreDefaultValue(0);
