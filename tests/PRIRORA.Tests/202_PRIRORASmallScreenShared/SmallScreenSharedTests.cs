@@ -5,6 +5,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel.Channel;
 using Xunit;
 using TheAssigner = PRIRORA.AssignerLib.Assigner;
 
@@ -32,10 +33,16 @@ namespace PRIRORA.Tests.SmallScreenShared
 
             public void Light(bool on) => SendToDisplays(on ? LedValueEventArgs.On : LedValueEventArgs.Off);
 
+            public readonly List<int> Ints = new List<int>();
+
+            public void SendText(string text) => SendToDisplays(new TextValueEventArgs(text));
+
             protected override void Input(ValueEventArgs e)
             {
                 if (e is SwitchValueEventArgs sw && sw.SwitchValue == SwitchEventType.Press)
                     Presses++;
+                if (e is IntValueEventArgs value)
+                    Ints.Add(value.IntValue);
             }
         }
 
@@ -80,6 +87,36 @@ namespace PRIRORA.Tests.SmallScreenShared
             functions[2].Light(true);
             labels.SendFilterButtonPressFor(3);
             Assert.Equal(new[] { 2, 1, 1 }, functions.Select(f => f.Presses));
+        }
+    
+
+        [Fact]
+        public void The_vca_and_mute_group_panel_loads_its_numbered_lines_and_paging_under_its_prefix_in_its_regularity()
+        {
+            var assigner = s_assigner.Value;
+            var prefix = Unique("Panel");
+            var panel = new VcaMgVm(AssignerRegularity.PerLayer, 8) { OptionalInstancePrefix = prefix };
+            panel.Load();
+            var fifth = panel.Vcas[4];
+            var name = new FilterFunction(Unique("Name"));
+            assigner.AssignById(fifth.Name.ControlId, name.Id);
+            var paging = new FilterFunction(Unique("Paging"));
+            assigner.AssignById(panel.VcasPaging.ControlId, paging.Id);
+
+            name.SendText("Drums");
+            panel.VcasPaging.RequestSetValue(2);
+
+            Assert.Equal(8, panel.Vcas.Count);
+            Assert.Equal(Enumerable.Range(1, 8), panel.MuteGroups.Select(group => group.Select.ControlId.Index));
+            Assert.Equal(prefix + "SsVcaMg.VCADetails.Name", fifth.Name.ControlId.Name);
+            Assert.Equal(5, fifth.Name.ControlId.Index);
+            Assert.Equal(AssignerRegularity.PerLayer, fifth.Name.ControlId.Regularity);
+            Assert.Equal(1, fifth.Name.ControlId.Regular);
+            Assert.Equal(prefix + "SsVcaMg.MGDetails.ButtonLabel", panel.MuteGroups[7].Label.ControlId.Name);
+            Assert.Equal(prefix + "SsVcaMg.VCADetails.Paging", panel.VcasPaging.ControlId.Name);
+            Assert.Equal(prefix + "SsVcaMg.MGDetails.Paging", panel.MuteGroupsPaging.ControlId.Name);
+            Assert.Equal("Drums", fifth.Name.Value);
+            Assert.Equal(2, paging.Ints.Single());
         }
     }
 }

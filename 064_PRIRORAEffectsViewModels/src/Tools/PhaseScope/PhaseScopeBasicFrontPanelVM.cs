@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.MeterSlotsLib;
+using PRIRORA.ViewModel;
 using PRIRORA.NetworkTypes.Enums;
 
 namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
@@ -56,7 +57,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
 
             // Gives the reference marker a scale law on the same display type, with the range 0 to
             // 10.
-            ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.ScopeBarbreit,  0, 10));
+            ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.PhaseScopeSignal,  0, 10));
         }
 
         #region Properties

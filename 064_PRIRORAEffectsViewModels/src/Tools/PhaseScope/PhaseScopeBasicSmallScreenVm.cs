@@ -5,6 +5,7 @@ using PRIRORA.TalbeVik.Laws;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.MeterSlotsLib;
+using PRIRORA.ViewModel;
 
 namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
 {
@@ -34,7 +35,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
 
 			// Scale the reference marker with a legacy meter law over 0 to 10 rather than whatever
 			// law the control would pick for itself.
-			ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.Legacy, 0, 10));
+			ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.PhaseScopeSignal, 0, 10));
 		}
 
 		public RealAssignerControlViewModel ReferenceMarker { get; private set; }

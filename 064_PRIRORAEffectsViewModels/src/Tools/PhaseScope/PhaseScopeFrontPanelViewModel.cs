@@ -23,11 +23,11 @@ namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
 
 			// Only the Lissajous and jellyfish rack types get a graph; for any other type both
 			// graph properties stay null.
-			if(EffectType == EffectsRackType.PhaseScopeSVFLissajous)
+			if(EffectType == EffectsRackType.LissajousPhaseScope)
 			{
 				AddChildren(LissaGraph = new LissajousGraphViewModel());
 			}
-			if(EffectType == EffectsRackType.PhaseScopeSVFJellyfish)
+			if(EffectType == EffectsRackType.JellyfishPhaseScope)
 			{
 				AddChildren(JellyfishGraph = new JellyfishGraphViewModel());
 			}
@@ -67,7 +67,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
 
 		    // Same type test as in the constructor, so only a graph that was created is loaded;
 		    // loading the other one would pass a null child.
-		    if(EffectType == EffectsRackType.PhaseScopeSVFJellyfish)
+		    if(EffectType == EffectsRackType.JellyfishPhaseScope)
 		    {
 		    	assignerScope.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
                 {
@@ -75,7 +75,7 @@ namespace PRIRORA.Effects.ViewModels.Tools.PhaseScope
                 });
 		    }
 
-		    if(EffectType == EffectsRackType.PhaseScopeSVFLissajous)
+		    if(EffectType == EffectsRackType.LissajousPhaseScope)
 		    {
 		    	assignerScope.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.UIFramework.Assigner
 {
@@ -11,6 +12,11 @@ namespace PRIRORA.UIFramework.Assigner
     public class SelectablePanelViewModel : ContainerViewModel
     {
         private Dictionary<string, LedSwitchAssignerControlViewModel> selectableViewControls = new Dictionary<string, LedSwitchAssignerControlViewModel>();
+
+        /// <summary>
+        /// The regularity of the panel's own scope, which the panels set from their constructor.
+        /// </summary>
+        protected AssignerRegularity m_rootRegularity;
 
         public Dictionary<string, LedSwitchAssignerControlViewModel> SelectableViewControls
         {
