@@ -34,7 +34,7 @@ namespace MetersDisplay
             };
             DoubleClickCommand = new AttachedCommandBehavior.SimpleCommand {ExecuteDelegate = OnDoubleClick};
             // For non-master strips the auto-expand LED drives Expanded directly.
-            MeterAutoExpand.BoolStateChanged += OnMeterAutoExpandStateChanged;
+            MeterAutoExpand.BoolLedStateChanged += OnMeterAutoExpandStateChanged;
         }
 
         public MeterViewModel TheSignalMeter => signalMeter;
