@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using LiveAudioServer;
+using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.IODevice;
+using Xunit;
+
+namespace PRIRORA.Tests.LiveAudioServer
+{
+    public class LiveAudioServerTests
+    {
+        /// <summary>
+        /// Route names are shortened flag by flag: dots to spaces, "(Compensated)" to "(Comp)", and a
+        /// trailing " M" dropped; a flag that is not set leaves its part of the name alone.
+        /// </summary>
+        [Fact]
+        public void RouteNamesAreAbbreviatedByTheFlagsGiven()
+        {
+            var all = ContextLayoutMethodTree.childWrapper | ContextLayoutMethodTree.previousLine | ContextLayoutMethodTree.logCollection;
+            Assert.Equal("Ch 1 (Comp)", "Ch.1 (Compensated) M".Abbreviate(all));
+            Assert.Equal("Ch.1 (Comp) M", "Ch.1 (Compensated) M".Abbreviate(ContextLayoutMethodTree.previousLine));
+        }
+
+        /// <summary>
+        /// A Live Recorder's settings become Generic MADI settings; applying them hands the recorder
+        /// number and rehearse state to the legacy applier, and only when both values are present.
+        /// </summary>
+        [Fact]
+        public void LiveRecorderSettingsConvertToGenericMadiAndApplyOnlyWhenComplete()
+        {
+            var applied = new List<string>();
+            IConvertsDeviceSettings converter = new ActivityTokenActivityQueue((number, rehearse, regularity, regular, index) =>
+                applied.Add(number + " " + rehearse + " " + regular + " " + index));
+
+            var converted = converter.ConvertDeviceSettings(new LiveRecorderSettings { RecorderNumber = 3, RehearseModeEngaged = true });
+            Assert.IsType<GenericMadiDeviceSettings>(converted);
+            Assert.Equal("Generic MADI", converted.Classification.Name);
+
+            converter.ApplyDeviceSettings(new LiveRecorderSettings { RecorderNumber = 3 }, default(AssignerRegularity), 1, 2);
+            Assert.Empty(applied);
+            converter.ApplyDeviceSettings(new LiveRecorderSettings { RecorderNumber = 3, RehearseModeEngaged = true }, default(AssignerRegularity), 1, 2);
+            Assert.Equal(new[] { "3 True 1 2" }, applied);
+        }
+    }
+}
