@@ -6,10 +6,10 @@ namespace LiveAudioServer;
 /// Combinable flags; zero stands for no flag set.
 /// </summary>
 [Flags]
-public enum ContextLayoutMethodTree
+public enum NameOptions
 {
     outputCollection = 0,
-    childWrapper = 1,
-    previousLine = 2,
-    logCollection = 4,
+    HideDotsInNames = 1,
+    HideLatencyCompensationInfo = 2,
+    HideDanteDeviceMarker = 4,
 }

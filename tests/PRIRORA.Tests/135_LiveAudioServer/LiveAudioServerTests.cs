@@ -13,11 +13,11 @@ namespace PRIRORA.Tests.LiveAudioServer
         /// trailing " M" dropped; a flag that is not set leaves its part of the name alone.
         /// </summary>
         [Fact]
-        public void RouteNamesAreAbbreviatedByTheFlagsGiven()
+        public void RouteNamesAreShortenedByTheNameOptionsGiven()
         {
-            var all = ContextLayoutMethodTree.childWrapper | ContextLayoutMethodTree.previousLine | ContextLayoutMethodTree.logCollection;
-            Assert.Equal("Ch 1 (Comp)", "Ch.1 (Compensated) M".Abbreviate(all));
-            Assert.Equal("Ch.1 (Comp) M", "Ch.1 (Compensated) M".Abbreviate(ContextLayoutMethodTree.previousLine));
+            var all = NameOptions.HideDotsInNames | NameOptions.HideLatencyCompensationInfo | NameOptions.HideDanteDeviceMarker;
+            Assert.Equal("Ch 1 (Comp)", "Ch.1 (Compensated) M".ApplyNameOptions(all));
+            Assert.Equal("Ch.1 (Comp) M", "Ch.1 (Compensated) M".ApplyNameOptions(NameOptions.HideLatencyCompensationInfo));
         }
 
         /// <summary>
