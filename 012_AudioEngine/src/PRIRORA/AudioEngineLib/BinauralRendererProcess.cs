@@ -2,57 +2,15 @@ namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// Binaural renderer: twelve legs, the largest of its three rack types (4, 8 and 12), which share one store.
-    /// No file shows this block's DSP message codes, so it sends the DSP nothing: it keeps its
-    /// input routes, ResendMessages has no message to send and Check no
-    /// value to read back.
+    /// No file shows its DSP message codes: see UncodedProcessBlock.
     /// </summary>
-    public sealed class BinauralRendererProcess : ProcessBlock
+    public sealed class BinauralRendererProcess : UncodedProcessBlock
     {
-        private const int NumLegsIn = 12;
-
-        private readonly int[] m_inputRoute = new int[NumLegsIn];
-
         public BinauralRendererProcess(ISendsToConnections connections, int num)
-            : base(connections, num)
+            : base(connections, num, 12)
         {
-            Init();
         }
-
-        public override int NumInputs => NumLegsIn;
 
         public override int NumOutputs => 12;
-
-        public override void Init()
-        {
-            for (int i = 0; i < NumLegsIn; i++)
-            {
-                m_inputRoute[i] = FixedRoutes.SILENCE;
-            }
-        }
-
-        public override void ResendMessages(ISendsToConnections connectionsForResend)
-        {
-        }
-
-        public override bool Check(Connection connection)
-        {
-            return true;
-        }
-
-        public override void SetInputRoute(int input, int route)
-        {
-            lock (m_lock)
-            {
-                m_inputRoute[input] = route;
-            }
-        }
-
-        public override int GetInputRoute(int input)
-        {
-            lock (m_lock)
-            {
-                return m_inputRoute[input];
-            }
-        }
     }
 }

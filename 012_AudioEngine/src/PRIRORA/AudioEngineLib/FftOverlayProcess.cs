@@ -2,57 +2,15 @@ namespace PRIRORA.AudioEngineLib
 {
     /// <summary>
     /// FFT overlay analyser on a stereo pair; it has no outputs.
-    /// No file shows this block's DSP message codes, so it sends the DSP nothing: it keeps its
-    /// input routes, ResendMessages has no message to send and Check no
-    /// value to read back.
+    /// No file shows its DSP message codes: see UncodedProcessBlock.
     /// </summary>
-    public sealed class FftOverlayProcess : ProcessBlock
+    public sealed class FftOverlayProcess : UncodedProcessBlock
     {
-        private const int NumLegsIn = 2;
-
-        private readonly int[] m_inputRoute = new int[NumLegsIn];
-
         public FftOverlayProcess(ISendsToConnections connections, int num)
-            : base(connections, num)
+            : base(connections, num, 2)
         {
-            Init();
         }
-
-        public override int NumInputs => NumLegsIn;
 
         public override int NumOutputs => 0;
-
-        public override void Init()
-        {
-            for (int i = 0; i < NumLegsIn; i++)
-            {
-                m_inputRoute[i] = FixedRoutes.SILENCE;
-            }
-        }
-
-        public override void ResendMessages(ISendsToConnections connectionsForResend)
-        {
-        }
-
-        public override bool Check(Connection connection)
-        {
-            return true;
-        }
-
-        public override void SetInputRoute(int input, int route)
-        {
-            lock (m_lock)
-            {
-                m_inputRoute[input] = route;
-            }
-        }
-
-        public override int GetInputRoute(int input)
-        {
-            lock (m_lock)
-            {
-                return m_inputRoute[input];
-            }
-        }
     }
 }
