@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Data;
@@ -19,6 +20,20 @@ namespace PRIRORA.Tests.SmallScreen
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
+        }
+
+        private sealed class TextFunction : AssignerFunction
+        {
+            public TextFunction(string name)
+                : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid)
+            {
+            }
+
+            public void SendText(string text) => SendToDisplays(new TextValueEventArgs(text));
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
         }
 
         private static readonly Lazy<TheAssigner> s_assigner = new Lazy<TheAssigner>(() => { lock (typeof(TheAssigner)) return TheAssigner.TheAssigner ?? new TestAssigner(); });
@@ -58,6 +73,29 @@ namespace PRIRORA.Tests.SmallScreen
             Assert.Equal(prefix + "UserButton.Switch", buttons.UserButtons[0].ControlId.Name);
             Assert.Equal(1, buttons.UserButtons[0].ControlId.Index);
             Assert.Equal(10, buttons.UserButtons[9].ControlId.Index);
+        }
+
+        [Fact]
+        public void The_vca_and_mute_group_panel_binds_its_vcas_and_groups_at_regular_one_of_its_root_regularity()
+        {
+            var assigner = s_assigner.Value;
+            var panel = new SSVcaMgVm();
+            panel.Load();
+            var fifth = panel.VcasVm.Vcas[4];
+            var name = new TextFunction(Unique("Name"));
+            assigner.AssignById(fifth.Name.ControlId, name.Id);
+
+            name.SendText("Drums");
+
+            Assert.Equal(36, panel.VcasVm.Vcas.Count);
+            Assert.Equal("VCADetails.Name", fifth.Name.ControlId.Name);
+            Assert.Equal(5, fifth.Name.ControlId.Index);
+            Assert.Equal(1, fifth.Name.ControlId.Regular);
+            Assert.Equal(AssignerRegularity.NotSet, fifth.Name.ControlId.Regularity);
+            Assert.Equal("VcaBayPaging", panel.VcasVm.VcaPaging.ControlId.Name);
+            Assert.Equal(Enumerable.Range(1, 10), panel.MuteGroupVm.MuteGroups.Select(group => group.Select.ControlId.Index));
+            Assert.Equal(1, panel.MuteGroupVm.MuteGroups[0].Select.ControlId.Regular);
+            Assert.Equal("Drums", fifth.Name.Value);
         }
     }
 }

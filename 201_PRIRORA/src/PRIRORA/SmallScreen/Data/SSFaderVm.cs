@@ -1,6 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 using System.Collections.Generic;
 using System.Linq;
 
