@@ -1,5 +1,11 @@
 using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Reflection;
 using LiveAudioServer;
+using PRIRORA.DanteBulkIO;
+using PRIRORA.SolraLor;
+using PRIRORA.SolraLor.Domains;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using Xunit;
@@ -39,6 +45,41 @@ namespace PRIRORA.Tests.LiveAudioServer
             Assert.Empty(applied);
             converter.ApplyDeviceSettings(new LiveRecorderSettings { RecorderNumber = 3, RehearseModeEngaged = true }, default(AssignerRegularity), 1, 2);
             Assert.Equal(new[] { "3 True 1 2" }, applied);
+        }
+
+        private sealed class TestLocalHost : IProvidesLocalHost
+        {
+            public Host LocalHost { get; set; }
+        }
+
+        /// <summary>
+        /// The part exported for the Dante virtual tie lines gives the registered local host's id
+        /// with port 22 (the engine's control port). When no local host is registered the test
+        /// registers one and takes it away again.
+        /// </summary>
+        [Fact]
+        public void TheDanteVirtualTieLinesAddressIsTheLocalHostAtTheEngineControlPort()
+        {
+            var manager = Singleton<LocalHostProviderManager>.Instance;
+            var registered = manager.LocalHostProvider;
+            if (registered == null)
+                manager.RegisterLocalHostProvider(new TestLocalHost { LocalHost = new Host(new HostID(0x135), "Here") });
+            try
+            {
+                var provider = typeof(NameOptions).Assembly.GetType("LiveAudioServer.DanteVirtualTieLinesAddressProvider");
+                using (var container = new CompositionContainer(new TypeCatalog(provider)))
+                {
+                    var address = container.GetExportedValue<IProvidesDanteVirtualTieLinesAddress>().DanteVirtualTieLinesAddress;
+
+                    Assert.Equal(manager.LocalHostProvider.LocalHost.Address.HostID, address.HostID);
+                    Assert.Equal(22, address.SubHost);
+                }
+            }
+            finally
+            {
+                if (registered == null)
+                    typeof(LocalHostProviderManager).GetField("localHostProvider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, null);
+            }
         }
     }
 }
