@@ -369,4 +369,29 @@ namespace PRIRORA.Tests.Diagnostics
             });
         }
     }
+
+    [Collection("Console")]
+    public class DispatcherProfilingCommandsTests
+    {
+        static DispatcherProfilingCommandsTests()
+        {
+            var thread = new Thread(() =>
+            {
+                using (var profiler = new DispatcherProfiler(Dispatcher.CurrentDispatcher))
+                    PRIRORA.Diagnostics.DispatcherWork.Commands.DispatcherProfilingCommands.Build(profiler);
+            });
+            thread.Start();
+            thread.Join();
+        }
+
+        [Fact]
+        public void TheDispatcherLevel_ReportsAndResetsItsProfiler()
+        {
+            var output = Console59.Type("DISPatcher.STatus", "DISPatcher.Reset", "DISPatcher.AUTOreset sometimes");
+
+            Assert.Contains("Dispatcher profiling has never run.", output);
+            Assert.Contains("Reset Dispatcher profiling.", output);
+            Assert.Contains("Invalid mode \"sometimes\"", output);
+        }
+    }
 }

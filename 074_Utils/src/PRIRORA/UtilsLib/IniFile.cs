@@ -175,6 +175,7 @@ namespace PRIRORA.UtilsLib
       private bool _downloadDspCode;
       private bool _allowTaCoAutoConnectAsEngineer;
       private bool _displayFullScreen;
+      private bool _convertMouseEventsToTouch;
 
       #region Serializable Properties
 
@@ -212,6 +213,12 @@ namespace PRIRORA.UtilsLib
       {
          get { return _displayFullScreen; }
          set { _displayFullScreen = value; }
+      }
+
+      public bool ConvertMouseEventsToTouch
+      {
+         get { return _convertMouseEventsToTouch; }
+         set { _convertMouseEventsToTouch = value; }
       }
 
       #endregion

@@ -228,6 +228,9 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static bool DisplayFullScreen => DevelopmentSettings?.DisplayFullScreen ?? IsOnAConsole;
 
+		/// <summary>A development switch: the mouse on the main window acts as a touch.</summary>
+		public static bool ConvertMouseEventsToTouch => DevelopmentSettings?.ConvertMouseEventsToTouch ?? false;
+
 		/// <summary>True when the software platform is embedded Windows.</summary>
 		public static bool IsRunningOnWindowsEmbedded => SoftwarePlatform == SoftwarePlatform.WindowsEmbedded;
 

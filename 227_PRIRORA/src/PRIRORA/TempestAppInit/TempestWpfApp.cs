@@ -9,8 +9,8 @@ namespace PRIRORA.TempestAppInit
 	using PRIRORA.MultiTouchDrivers;
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.StatusBarLib;
-	using Diagnostics.Platform.DispatcherWork;
-	using Diagnostics.Platform.DispatcherWork.Commands;
+	using Diagnostics.DispatcherWork;
+	using Diagnostics.DispatcherWork.Commands;
 	using PRIRORA.TempestUtils;
 	using PRIRORA.GUIUtils.DispatcherUtils;
 	using PRIRORA.RalneRen.Platform;
@@ -161,7 +161,7 @@ namespace PRIRORA.TempestAppInit
 
 			// createOwnInitThread lets this section run off the dispatcher thread, so long network
 			// waits do not block the UI thread.
-			var groupsMiscInit = new InitSection( "TempestWpfApp.NonDispatcherInit", createOwnInitThread: true );
+			var groupsMiscInit = new InitSection( "TempestWpfApp.NonDispatcherInit", onSeparateThread: true );
 
 			var groupBeginInit = new InitSection( "TempestWpfApp.NonDispatcherInit.Begin" );
 			groupBeginInit.AddLast( CreateInitElement( "StartCmdInterp", StartCmdInterp ) );
@@ -214,7 +214,7 @@ namespace PRIRORA.TempestAppInit
 			// only be touched from their owning thread.
 			groupsMiscInit3.AddLast( CreateInitElement( "ShowAppWindow", ShowAppWindowOnDispatcher ) );
 
-			if ( TempestUtils.ProcessUtil.ConvertMouseEventsToTouch )
+			if ( UtilsLib.ProcessUtil.ConvertMouseEventsToTouch )
 			{
 				groupsMiscInit3.AddLast( CreateInitElement( "Turn on mouse to touch debugging", TurnOnMouseToTouch ) );
 			}

@@ -208,7 +208,7 @@ namespace PRIRORA.RalneRen.AppInit
             // Blocking section that runs the work which must stay off the dispatcher. It is placed
             // between DispatcherInit.Begin and DispatcherInit.Main, so the dispatcher-side
             // sections sit on either side of it in the top-level order.
-            var dispatcherNotRoot = new TalbeVik.InitSection("PriroraWpfApp.NonDispatcherInit", isInitBlocking: true);
+            var dispatcherNotRoot = new TalbeVik.InitSection("PriroraWpfApp.NonDispatcherInit", onSeparateThread: true);
 
             var wpfAppNonDispatcherBeginSection = new TalbeVik.InitSection("PriroraWpfApp.NonDispatcherInit.Begin");
             wpfAppNonDispatcherBeginSection.AddLast(CreateInitElement("StartCmdInterp", StartCmdInterp));
@@ -329,8 +329,8 @@ namespace PRIRORA.RalneRen.AppInit
         private void StartDispatcherProfiling(TalbeVik.InitParameters activeSession)
         {
             // Ensure that the Dispatcher profiling commands are added.
-            PRIRORA.Diagnostics.Platform.DispatcherWork.Commands.DispatcherProfilingCommands.Build(
-                new PRIRORA.Diagnostics.Platform.DispatcherWork.DispatcherProfiler());
+            PRIRORA.Diagnostics.DispatcherWork.Commands.DispatcherProfilingCommands.Build(
+                new PRIRORA.Diagnostics.DispatcherWork.DispatcherProfiler());
             
         }
 
@@ -343,7 +343,7 @@ namespace PRIRORA.RalneRen.AppInit
             // The flags parameter is required. Without it, InitRalneRen throws and the startup
             // catch handler rethrows, so a derived class must supply the parameter.
             if (!activeSession.TryGetParameter("InitRalneRen.RalneRenInitFlags",
-                out RalneRenInitFlags ralneRenInitFlags))
+                out Platform.RalneRenInitFlags ralneRenInitFlags))
             {
                 throw new ArgumentException($"Could not get parameter: {"InitRalneRen.RalneRenInitFlags"}");
             }

@@ -13,18 +13,16 @@ public static class DispatcherProfilingCommands
     public static void Build(DispatcherProfiler profiler)
     {
       var dispatcherLevel = new PRIRORA.CmdInterp.CmdLevel("DISPatcher", "Dispatcher profiling commands");
-      dispatcherLevel.AddCmd(new ResetCommandContext(profiler).Cmd)
-                     .AddCmd(new StatisticsCommandsContext(profiler).Cmd)
-                     .AddCmd(new CallOutStatisticsCommandContext(profiler).Cmd)
-                     .AddCmd(new DispatcherInfoCommandContext(profiler).Cmd)
-                     .AddCmd(new TimersCommandContext(profiler).ViewReference)
-                     .AddCmd(new OperationsCommandContext(profiler).Cmd)
-                     .AddCmd(new OperationStatisticsCommandContext(profiler).Cmd)
-                     .AddCmd(new QueuedSnapshotCommandsContext(profiler).Cmd)
+      dispatcherLevel.AddCmd(new StartCmdGroup(profiler).Cmd)
+                     .AddCmd(new StopCmdGroup(profiler).Cmd)
+                     .AddCmd(new StatusCmdGroup(profiler).Cmd)
+                     .AddCmd(new ResetCmdGroup(profiler).Cmd)
+                     .AddCmd(new MethodsCmdGroup(profiler).Cmd)
+                     .AddCmd(new MonitorCmdGroup(profiler).Cmd)
+                     .AddCmd(new CallsCommand(profiler).Cmd)
+                     .AddCmd(new LaggyCommand(profiler).Cmd)
                      .AddCmd(new AutoResetCommandContext(profiler.AutoResetter).Cmd)
                      ;
-      // Constructed only for its side effects; the instance is not kept.
-      new CommandMonitor(dispatcherLevel, profiler.Dispatcher, 0);
       Singleton<PRIRORA.CmdInterp.Interp>.Instance.AddCmd(dispatcherLevel);
     }
 }
