@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using PRIRORA.LiveTabletBridge.MVVM;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge
 {

@@ -19,7 +19,7 @@ using PRIRORA.TempestAppInit;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora;
 using PRIRORA.Utils.Prirora.Console.LargeFormat;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.ConsoleConfig;
 
 namespace PRIRORA.LiveTabletBridge

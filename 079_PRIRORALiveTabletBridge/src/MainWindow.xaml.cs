@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils.Prirora.Display;
 using PRIRORA.Utils.Prirora.Gui.HelperClasses;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

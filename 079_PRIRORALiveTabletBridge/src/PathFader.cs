@@ -3,7 +3,7 @@ using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.Utils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.TabletBridge;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge
 {

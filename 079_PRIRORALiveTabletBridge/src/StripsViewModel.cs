@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge
 {

@@ -1,5 +1,5 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
 using static PRIRORA.LiveTabletBridge.MVVM.ScreenQueryionControl;

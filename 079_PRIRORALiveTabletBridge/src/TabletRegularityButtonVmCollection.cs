@@ -7,7 +7,7 @@ using PRIRORA.LiveTabletBridge.MVVM;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.AssignerLayering;
 
 namespace PRIRORA.LiveTabletBridge

@@ -14,7 +14,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.StatusBarLib;
 using PRIRORA.TabletBridge;
 using PRIRORA.UIConfig;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig
 {

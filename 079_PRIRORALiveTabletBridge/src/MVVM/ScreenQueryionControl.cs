@@ -5,7 +5,7 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
 {

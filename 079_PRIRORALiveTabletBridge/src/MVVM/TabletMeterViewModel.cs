@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Ranges;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
 {

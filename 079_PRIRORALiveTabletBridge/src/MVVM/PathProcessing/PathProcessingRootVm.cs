@@ -8,7 +8,7 @@ using PRIRORA.LiveTabletBridge.AssignerConfig;
 using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

@@ -4,7 +4,7 @@ using PRIRORA.Effects.ViewModels.Other;
 using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Delay;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

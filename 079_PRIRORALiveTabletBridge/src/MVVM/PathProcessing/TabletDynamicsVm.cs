@@ -2,7 +2,7 @@ using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

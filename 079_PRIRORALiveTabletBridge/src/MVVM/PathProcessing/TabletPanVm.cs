@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

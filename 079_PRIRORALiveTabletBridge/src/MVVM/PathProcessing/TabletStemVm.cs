@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow;
 using PRIRORA.Utils;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
 {

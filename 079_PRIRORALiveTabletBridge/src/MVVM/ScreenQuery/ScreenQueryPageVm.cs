@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Utils;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.ScreenQuery;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery

@@ -1,4 +1,4 @@
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

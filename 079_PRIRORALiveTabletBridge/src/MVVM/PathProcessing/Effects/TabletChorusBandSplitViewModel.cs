@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.Effects.ViewModels.Modulation;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.Effects.ViewModels.EQ;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

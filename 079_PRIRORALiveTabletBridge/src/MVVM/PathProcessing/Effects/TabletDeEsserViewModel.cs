@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRORA.Effects.ViewModels.Dynamics;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -1,7 +1,7 @@
 using PRIRORA.Effects.ViewModels.Tools;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

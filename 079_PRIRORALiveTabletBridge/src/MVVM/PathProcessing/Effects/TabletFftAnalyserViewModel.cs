@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRORA.Effects.ViewModels.Tools;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

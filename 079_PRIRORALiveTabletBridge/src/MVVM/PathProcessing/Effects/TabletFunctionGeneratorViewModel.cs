@@ -1,5 +1,5 @@
 using PRIRORA.Effects.ViewModels.Tools;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -10,7 +10,7 @@ using PRIRORA.ProjectLib.Tempest;
 using PRIRORA.Severity;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -22,7 +22,7 @@ using PRIRORA.UI_Framework.UI.Touch;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {

@@ -7,7 +7,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes.Helpers;
 using PRIRORA.Utils.Prirora;
 

@@ -1,4 +1,4 @@
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Dynamics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;

@@ -1,4 +1,4 @@
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Reverb;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Reverb;
 using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
 

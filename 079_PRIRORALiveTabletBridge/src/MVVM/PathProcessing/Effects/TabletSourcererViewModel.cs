@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Dynamics;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes.Helpers;

@@ -1,5 +1,5 @@
 using System;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Tools;
 using PRIRORA.Utils;
 using PRIRORA.Utils.Prirora;

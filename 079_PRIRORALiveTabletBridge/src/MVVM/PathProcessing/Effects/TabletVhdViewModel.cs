@@ -1,6 +1,6 @@
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -1,6 +1,6 @@
 using PRIRORA.Effects.ViewModels.Modulation;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.Channel;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Master

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PRIRORA.ChannelView.ViewModels.Live.LowerViewPages.Stem;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
+using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem
 {
