@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PRIRORA.ChannelView.ViewModels.Live.LowerViewPages.Stem;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes;
