@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using PRIRORA.ChannelView.ViewModels.Live.LowerViewPages.Stem;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.ViewModel.Common;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem
