@@ -40,8 +40,10 @@ namespace PRIRORA.Tests.ControlSurface
                         var end = DateTime.UtcNow.AddSeconds(60);
                         for (; ; )
                         {
-                            Assert.False(process.HasExited, "The program ended: " + output);
-                            Assert.True(DateTime.UtcNow < end, "No answer from the program: " + output);
+                            string seen;
+                            lock (output) seen = output.ToString();
+                            Assert.False(process.HasExited, "The program ended: " + seen);
+                            Assert.True(DateTime.UtcNow < end, "No answer from the program: " + seen);
                             process.StandardInput.WriteLine(commandsAndAnswers[i]);
                             Thread.Sleep(2000);
                             lock (output)
