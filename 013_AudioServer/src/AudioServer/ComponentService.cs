@@ -8,11 +8,11 @@ namespace AudioServer
 	/// </summary>
 	internal class ComponentService : BoolGenericFunction
 	{
-		private readonly MethodList valuesToken;
+		private readonly RackGate valuesToken;
 		private static readonly string[] nextUri = new[] { "Duck" };
 		private static readonly BoolValueEventArgs logEnabled = BoolValueEventArgs.False;
 
-		public ComponentService(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodList activeNames)
+		public ComponentService(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(logEnabled, false)
 		{
 			valuesToken = activeNames;
@@ -31,7 +31,7 @@ namespace AudioServer
 		{
 			// Only the owner is called, so the switch state must be read from this function by
 			// that call.
-			valuesToken.BatchBuildDomain();
+			valuesToken.UpdateDuckMode();
 		}
 	}
 }

@@ -13,10 +13,10 @@ namespace AudioServer
 	/// </summary>
 	internal class ContextDictionary : RealGenericFunction
 	{
-		private MethodList valuesToken;
+		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(0d);
 
-		public ContextDictionary(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public ContextDictionary(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						0d,
 						1000d,
@@ -43,10 +43,10 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateHoldFunction: Update Hardware called with value {0}", CurrentRealValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateHoldFunction: Update Hardware called with value {0}", CurrentRealValue);
 			// Because the value is not passed, the owner reads it back from this function when
 			// this call runs.
-			valuesToken.AttachConnection();
+			valuesToken.UpdateHold();
 		}
 	}
 }

@@ -12,10 +12,10 @@ namespace AudioServer
 	/// </summary>
 	internal class ControlContext : RealGenericFunction
 	{
-		private MethodList valuesToken;
+		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(1d);
 
-		public ControlContext(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public ControlContext(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						0.03,
 						100d)
@@ -42,10 +42,10 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateAttackFunction: Update Hardware called with value {0}", CurrentRealValue);
-			// Every value change re-sends through the owning MethodList; no value is passed, so
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateAttackFunction: Update Hardware called with value {0}", CurrentRealValue);
+			// Every value change re-sends through the owning RackGate; no value is passed, so
 			// the owner must read it back.
-			valuesToken.DeleteGroup();
+			valuesToken.UpdateAttack();
 		}
 	}
 

@@ -10,10 +10,10 @@ namespace AudioServer
 	/// </summary>
 	internal class DialogFactory : BoolGenericFunction
 	{
-		private readonly MethodList activeColor;
+		private readonly RackGate activeColor;
 		private static readonly BoolValueEventArgs windowCount = BoolValueEventArgs.False;
 
-		public DialogFactory(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodList activeNames)
+		public DialogFactory(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(windowCount, false)
 		{
 			// The owner is assigned only after SetFunctions, so an UpdateHardware raised during
@@ -36,9 +36,9 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateExternalSidechainFunction: Update Hardware called with value {0}", CurrentBoolValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateExternalSidechainFunction: Update Hardware called with value {0}", CurrentBoolValue);
 			// Runs on every state change, including snapshot recall and group updates.
-			activeColor.JoinReference();
+			activeColor.UpdateExternalSidechain();
 		}
 	}
 }

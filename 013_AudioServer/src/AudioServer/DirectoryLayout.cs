@@ -11,10 +11,10 @@ namespace AudioServer
 	/// </summary>
 	internal class DirectoryLayout : RealGenericFunction
 	{
-		private MethodList valuesToken;
+		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(20d);
 
-		public DirectoryLayout(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public DirectoryLayout(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						20d,
 						20000d)
@@ -42,9 +42,9 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateHpfFreqFunction: Update Hardware called with value {0}", CurrentRealValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateHpfFreqFunction: Update Hardware called with value {0}", CurrentRealValue);
 			// Runs once per value change after the range check.
-			valuesToken.ShowView();
+			valuesToken.UpdateHpfFreq();
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using PRIRORA.AudioServer.Common;
 using PRIRORA.NetworkTypes;
 using System;
-using static PRIRORA.AudioServer.Common.AudioUtils;
+using PRIRORA.AudioServer.Common.AudioUtils;
 
 namespace AudioServer;
 

@@ -10,7 +10,7 @@ namespace AudioServer
 	/// </summary>
 	internal class TeltanexInvoker : EnumGenericFunction<RackGateLevelMode>
 	{
-		private MethodList valuesToken;
+		private RackGate valuesToken;
 		private static readonly EnumValueEventArgs<RackGateLevelMode> currentReason = new EnumValueEventArgs<RackGateLevelMode>(RackGateLevelMode.Expand);
 		/// <summary>
 		/// These legends run from shortest to longest, so the assigner can choose one that fits the
@@ -23,7 +23,7 @@ namespace AudioServer
 			"Level Mode",
 		};
 
-		public TeltanexInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public TeltanexInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(currentReason, null, false)
 		{
 			// valuesToken is only set afterwards, so an UpdateHardware fired from within
@@ -47,9 +47,9 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateLevelModeFunction: Update Hardware called with value {0}", CurrentEnumValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateLevelModeFunction: Update Hardware called with value {0}", CurrentEnumValue);
 			// Runs on every mode change and on snapshot recall.
-			valuesToken.CleanAddin();
+			valuesToken.UpdateLevelMode();
 		}
 	}
 }

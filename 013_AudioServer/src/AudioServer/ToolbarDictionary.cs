@@ -29,14 +29,14 @@ namespace AudioServer
 			// matching push method below.
 			base.StoreFunction( thresholdFn = new IconDesigner( "PSEThresh", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc2 );
 			base.StoreFunction( timeConstFn = new AssemblyStack( "PSETimeConst", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( detectModeFn = new QueueResolver( "PSEDetectMode", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc4 );
-			base.StoreFunction( depthFn = new NodeSite( "PSEDepth", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc3 );
-			base.StoreFunction( lpfFreqFn = new CommandCollection( "PSELpfFreq", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( hpfFreqFn = new Addin( "PSEHpfFreq", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( duckOnFn = new ActivityEditor( "PSEDuckOn", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( duckGainFn = new MemoryDictionary( "PSEDuckGain", nameToken, reasonCount, 0, this ) );
+			base.StoreFunction( detectModeFn = new DuckingDetectorModeFunction( "PSEDetectMode", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc4 );
+			base.StoreFunction( depthFn = new DuckingSecondaryDepthFunction( "PSEDepth", nameToken, reasonCount, 0, this ), LedColourType.NamedFxProc3 );
+			base.StoreFunction( lpfFreqFn = new DuckingLowPassFrequencyFunction( "PSELpfFreq", nameToken, reasonCount, 0, this ) );
+			base.StoreFunction( hpfFreqFn = new DuckingHighPassFrequencyFunction( "PSEHpfFreq", nameToken, reasonCount, 0, this ) );
+			base.StoreFunction( duckOnFn = new DuckingOnFunction( "PSEDuckOn", nameToken, reasonCount, 0, this ) );
+			base.StoreFunction( duckGainFn = new DuckingDepthFunction( "PSEDuckGain", nameToken, reasonCount, 0, this ) );
 			base.StoreFunction( useExtKeyFn = new NetworkStack( "PSEUseExtKey", nameToken, reasonCount, 0, this ) );
-			base.StoreFunction( extKeyDelayFn = new SelectionContext( "PSEExtKeyDly", nameToken, reasonCount, 0, this ) );
+			base.StoreFunction( extKeyDelayFn = new DuckingProcessDelayFunction( "PSEExtKeyDly", nameToken, reasonCount, 0, this ) );
 
 			expanderSolo = new ClientDesigner( this, "PSEExpScSolo", expanderSoloLegends, PrimarySourceExpanderProcess.ExpanderSidechainOutputIndex );
 			duckerSolo = new ClientDesigner( this, "PSEDuckScSolo", duckerSoloLegends, PrimarySourceExpanderProcess.DuckerSidechainOutputIndex );
@@ -348,14 +348,14 @@ namespace AudioServer
 		private readonly ClientDesigner duckerSolo;
 		private readonly IconDesigner thresholdFn;
 		private readonly AssemblyStack timeConstFn;
-		private readonly QueueResolver detectModeFn;
-		private readonly NodeSite depthFn;
-		private readonly CommandCollection lpfFreqFn;
-		private readonly Addin hpfFreqFn;
-		private readonly ActivityEditor duckOnFn;
-		private readonly MemoryDictionary duckGainFn;
+		private readonly DuckingDetectorModeFunction detectModeFn;
+		private readonly DuckingSecondaryDepthFunction depthFn;
+		private readonly DuckingLowPassFrequencyFunction lpfFreqFn;
+		private readonly DuckingHighPassFrequencyFunction hpfFreqFn;
+		private readonly DuckingOnFunction duckOnFn;
+		private readonly DuckingDepthFunction duckGainFn;
 		private readonly NetworkStack useExtKeyFn;
-		private readonly SelectionContext extKeyDelayFn;
+		private readonly DuckingProcessDelayFunction extKeyDelayFn;
 		private readonly List<GroupAwareMeterAssignerFunction> meterFunctions;
 
 		/// <summary>

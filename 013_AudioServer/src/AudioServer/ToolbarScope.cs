@@ -10,10 +10,10 @@ namespace AudioServer
 	/// </summary>
 	internal class ToolbarScope : BoolGenericFunction
 	{
-		private readonly MethodList valuesToken;
+		private readonly RackGate valuesToken;
 		private static readonly BoolValueEventArgs optionsToken = BoolValueEventArgs.False;
 
-		public ToolbarScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public ToolbarScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken, false)
 		{
 			valuesToken = activeNames;
@@ -36,9 +36,9 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateFiltersInFunction: Update Hardware called with value {0}", CurrentBoolValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateFiltersInFunction: Update Hardware called with value {0}", CurrentBoolValue);
 			// Pushes the current switch state through the owner; each toggle calls this once.
-			valuesToken.PublishTreeNode();
+			valuesToken.UpdateFiltersIn();
 		}
 	}
 }

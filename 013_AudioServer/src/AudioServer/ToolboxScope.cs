@@ -11,10 +11,10 @@ namespace AudioServer
 	/// </summary>
 	internal class ToolboxScope : RealGenericFunction
 	{
-		private MethodList valuesToken;
+		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(20000d);
 
-		public ToolboxScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, MethodList activeNames)
+		public ToolboxScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						20d,
 						20000d)
@@ -41,9 +41,9 @@ namespace AudioServer
 
 		protected override void UpdateHardware()
 		{
-			MethodList.sessionPosition.TraceEvent(TraceEventType.Verbose, 0, "RackGateLpfFreqFunction: Update Hardware called with value {0}", CurrentRealValue);
+			RackGate.Tracer.TraceEvent(TraceEventType.Verbose, 0, "RackGateLpfFreqFunction: Update Hardware called with value {0}", CurrentRealValue);
 			// Runs on every value change; the owner must read CurrentRealValue itself.
-			valuesToken.ToggleView();
+			valuesToken.UpdateLpfFreq();
 		}
 	}
 }
