@@ -1,5 +1,6 @@
 using FrontPanel.Shared;
 using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Shared.SwitchFollowing;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using System;
@@ -34,11 +35,11 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
 
         private readonly OutlineTableDriveConverter insertB;
 
-        private readonly RegistrySerializerDriveConverter enableFunction;
+        private readonly AnalyserEnableFunction enableFunction;
 
         private bool isEnabled;
 
-        private readonly OptionsManagerDriveConverter followSelectedFunction;
+        private readonly AnalyserFollowSelectedFunction followSelectedFunction;
 
         private bool followSelected;
 
@@ -67,11 +68,11 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             selectedFxSlot = -1;
             selectedPathRegularity = AssignerRegularity.Undefined;
             selectedPathRegular = -1;
-            enableFunction = new RegistrySerializerDriveConverter("FftOverlayEnable", AssignerRegularity.GenericEffect, 0, 0, this);
+            enableFunction = new AnalyserEnableFunction("FftOverlayEnable", AssignerRegularity.GenericEffect, 0, 0, this);
             // The initial enable and follow states are read once here; after that they change only
             // through the Update methods.
             isEnabled = enableFunction.CurrentBoolValue.BoolValue;
-            followSelectedFunction = new OptionsManagerDriveConverter("FftOverlayFollowSelectedOn", AssignerRegularity.GenericEffect, 0, 0, this);
+            followSelectedFunction = new AnalyserFollowSelectedFunction("FftOverlayFollowSelectedOn", AssignerRegularity.GenericEffect, 0, 0, this);
             followSelected = followSelectedFunction.CurrentBoolValue.BoolValue;
             Assigner.TheAssigner.AssignByName(selectControllerControl, "FftOverlaySelectController", AssignerRegularity.EncoderKnob, 0, 0, AssignerFunctionLocation.Outputs);
             AutoEventAssignerControl autoEventAssignerControl = new AutoEventAssignerControl("FftOverlay.SelectedPathListener", AssignerRegularity.PushButton, 0, 0);

@@ -31,7 +31,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                     index,
                     legends ?? new[] { "Back" },
                     this,
-                    Text
+                    DisplayAs.DisplayAsString
                 ),
                 new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));
@@ -71,8 +71,8 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         {
             if (parameters.GetEnumValueForArgument("value", out BacklightColour colour))
             {
-                SetValue(new EnumValueEventArgs<BacklightColour>(colour), false,
-                    FunctionNewValueOrigin.Programmed);
+                SetValue(EnumValueEventArgs<BacklightColour>.GetEnumValueEventArgs(colour), false,
+                    FunctionNewValueOrigin.Unknown);
                 // The new colour is stored now but only reaches all controls after a reboot.
                 Console.WriteLine(@"Reboot to apply new setting to all controls.");
             }

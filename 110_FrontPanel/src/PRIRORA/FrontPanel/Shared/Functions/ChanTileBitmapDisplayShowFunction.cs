@@ -27,9 +27,9 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                     index,
                     legends ?? new[] {"Show", "Show Mode"},
                     this,
-                    DisplayAs.Text
+                    DisplayAs.DisplayAsString
                 ),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ConsoleSurfaceProjectItem),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

@@ -23,7 +23,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                 new SwitchGenericAssignerFunction(name, regularity, regular, index, new[] {"RecP", "Recall Protect"}, this),
                 new ClearOnlyShowfileStorageGenericStorage(
                     this,
-                    GenericStorageProjectItemType.ConsoleSurfaceProjectItem),
+                    GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
 
             // Blue base colour marks this switch apart from other switches.

@@ -14,7 +14,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             : base(initValue, 0, 100, double.NaN, double.NaN,false)
         {
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.ContinuousRotaryNonInverted,
+                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPercent,
                     legends ?? defaultLegends, this),
                 new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));

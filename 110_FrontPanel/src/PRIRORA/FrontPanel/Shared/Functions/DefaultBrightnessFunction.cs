@@ -14,9 +14,9 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             : base(initValue, 0, 100, double.NaN, double.NaN,false)
         {
             SetFunctions(
-                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.ContinuousRotaryNonInverted,
+                new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPercent,
                     legends ?? defaultLegends, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             SetFunctions(
                 new SwitchGenericAssignerFunction(functionName, regularity, regular, index,
                     legends ?? new[] {"Dis", "DisNav", "Disable Navigation"}, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

@@ -15,7 +15,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular, index,
                     new[] {"DPFL", "DisPFL", "Disable Tile PFL Switches"}, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

@@ -21,12 +21,12 @@ namespace PRIRORA.FrontPanel.Shared.Functions
 
         public FaderPathCallAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
             NetworkFunctionId assignedPathFunctionId)
-            : base(name, regularity, regular, index, DisplayAs.Toggle)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch)
         {
             // Shared system-wide selected path; sending to faderSelectedPath changes the
             // selection, and its display reports the current one back.
-            var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.RotaryFadersHigh,
-                0, 0, AssignerFunctionLocation.System);
+            var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole,
+                0, 0, AssignerFunctionLocation.Here);
 
             faderSelectedPath = new EventAssignerControl(name + ".SelectedPath", regularity, regular, index);
             faderSelectedPath.DisplayChanged += FaderSelectedPathDisplayChanged;

@@ -19,7 +19,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         private readonly string rootCaption;
 
         public FaderSetupAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string functionName)
-            : base(name, regularity, regular, index, DisplayAs.Toggle,LedValueEventArgs.Off)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch,LedValueEventArgs.Off)
         {
             clickControl = new OnCallPressControl(this, name + ".OnCallPress", regularity, regular, index);
 

@@ -24,18 +24,18 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         {
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular, index, new[] {"Lock", "Fader Lock"}, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
             GenericAssignerFunction.SetBaseColour(LedColourType.Red);
 
-            var selectedPath = new AutoEventAssignerControl("Automatic", AssignerRegularity.RotaryFadersLow, 0, 0);
+            var selectedPath = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             selectedPath.DisplayChanged += AssignedPathDisplayChanged;
             Assigner.TheAssigner.AssignById(selectedPath, assignedPathFunctionId);
             
-            var showQueryControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.RotaryFadersLow, 0, 0);
+            var showQueryControl = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             showQueryControl.DisplayChanged += ShowQueryOnFadersChanged;
             Assigner.TheAssigner.AssignByName(showQueryControl, "ShowQueryOnFocusFader",
-                AssignerRegularity.RotaryFadersHigh, 0, 0, AssignerFunctionLocation.System);
+                AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             queryEvents.OnQueryEvent += OnQueryEventHandler;
             queryEvents.OnUnQueryEvent += OnUnQueryEventHandler;
@@ -80,7 +80,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             if (!args.IsQueryUpdate)
             {
                 lockStateBeforeQuery = CurrentBoolValue.BoolValue;
-                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.OwnerSwitchLogic);
+                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
             }
         }
 
@@ -100,7 +100,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                 return;
             }
 
-            SetValue(lockStateBeforeQuery ? BoolValueEventArgs.True : BoolValueEventArgs.False, false, FunctionNewValueOrigin.OwnerSwitchLogic);
+            SetValue(lockStateBeforeQuery ? BoolValueEventArgs.True : BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
         }
 
         private bool IsPathAssigned(RegularityRegularValueEventArgs regularityRegular)
@@ -131,7 +131,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             else
             {
                 GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid);
-                SetValue(defaultValue, false, FunctionNewValueOrigin.OwnerSwitchLogic);
+                SetValue(defaultValue, false, FunctionNewValueOrigin.Unknown);
                 GenericAssignerFunction.SetOutputValidity(OutputValidity.OutputInvalid);
             }
         }

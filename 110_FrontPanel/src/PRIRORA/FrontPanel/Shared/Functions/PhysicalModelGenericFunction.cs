@@ -15,7 +15,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
     {
         public PhysicalModel CurPhysicalModel { get { return CurrentEnumValue.EnumValue; }
             // Setting this goes through SetValue, so storage and display are updated as well.
-            set { SetValue(new EnumValueEventArgs<PhysicalModel>(value)); }
+            set { SetValue(EnumValueEventArgs<PhysicalModel>.GetEnumValueEventArgs(value)); }
         }
 
         public PhysicalModelGenericFunction(string name, AssignerRegularity regularity, int regular, int index,
@@ -25,7 +25,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             ConsoleStorageGenericStorage storage;
             SetFunctions(
                 new EnumGenericAssignerFunction<PhysicalModel>(name, regularity, regular, index,
-                    new[] {"PMdl", "PhysModel"}, this, DisplayAs.SlotToPosition),
+                    new[] {"PMdl", "PhysModel"}, this, DisplayAs.DisplayAsEnum),
                 storage = new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));
             // Loading is forced here so the stored model takes the place of initValue straight

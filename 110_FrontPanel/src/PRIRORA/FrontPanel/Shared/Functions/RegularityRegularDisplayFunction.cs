@@ -11,7 +11,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
     {
         public RegularityRegularDisplayFunction(string name, AssignerRegularity regularity, int regular, int index,
             ValueEventArgs initialValue=null)
-            : base(name, regularity, regular, index, DisplayAs.BargraphRegular,
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsRegularityAndRegular,
                 new RegularityRegularValueEventArgs(regularity, regular))
         {
         }

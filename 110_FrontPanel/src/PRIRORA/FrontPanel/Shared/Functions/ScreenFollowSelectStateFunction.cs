@@ -14,7 +14,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular, index,
                     new[] {"ScrF", "ScrFlw", "Screen Follow"}, this),
-                new ShowfileStorageGenericStorage(this),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;

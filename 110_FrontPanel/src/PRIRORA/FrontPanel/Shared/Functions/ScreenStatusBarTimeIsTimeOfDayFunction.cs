@@ -20,7 +20,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             SetFunctions(
                 new SwitchGenericAssignerFunction(
                     "StatusBarTimeIsTimeOfDay" + screenId,
-                    AssignerRegularity.Screen,
+                    AssignerRegularity.PerScreen,
                     0,
                     0,
                     new[] { "TIME" },

@@ -20,7 +20,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             SetFunctions(
                 new SwitchGenericAssignerFunction(
                     "StatusBarTimeIsTimeOfDay",
-                    AssignerRegularity.Controller,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
                     new[] { "TIME" },
@@ -31,13 +31,13 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             // All three groups are looked up once here. The group manager must already hold them
             // when this function is built.
             m_statusGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(
-                new FunctionGroupId("StatusFunctions", AssignerRegularity.Controller, 0, 0));
+                new FunctionGroupId("StatusFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             m_timeCodeGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(
-                new FunctionGroupId("StatusBarTimeCodeFunctions", AssignerRegularity.Controller, 0, 0));
+                new FunctionGroupId("StatusBarTimeCodeFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             m_timeOfDayGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(
-                new FunctionGroupId("StatusBarTimeOfDayFunctions", AssignerRegularity.Controller, 0, 0));
+                new FunctionGroupId("StatusBarTimeOfDayFunctions", AssignerRegularity.PerConsole, 0, 0));
         }
 
         #endregion

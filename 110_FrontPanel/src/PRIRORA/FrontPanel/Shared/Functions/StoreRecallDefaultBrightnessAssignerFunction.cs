@@ -35,7 +35,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             int regular,
             int index,
             string reportStore = null)
-            : base(name, regularity, regular, index, DisplayAs.DefaultBrightness)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch)
         {
             m_storeControl = new StoreControl(name + "StoreCtrl", regularity, regular, index);
             m_recallControl = new RecallControl(this, name + "RecallCtrl", regularity, regular, index);

@@ -30,9 +30,9 @@ namespace PRIRORA.FrontPanel.Shared.Functions
             // The test-mode singleton is initialised before subscribing, so the storage function
             // it listens to exists.
             Singleton<TileTestMode>.Instance.Init();
-            var onTestModeChangedEvent = new EventAssignerControl("TileConfigStateTestModeCtrl", AssignerRegularity.Controller, 0, 0);
+            var onTestModeChangedEvent = new EventAssignerControl("TileConfigStateTestModeCtrl", AssignerRegularity.PerConsole, 0, 0);
             onTestModeChangedEvent.DisplayChanged += OnTestModeChanged;
-            Assigner.TheAssigner.AssignByName(onTestModeChangedEvent, "TileTestMode", regularity, regular, 0, AssignerFunctionLocation.Storage);
+            Assigner.TheAssigner.AssignByName(onTestModeChangedEvent, "TileTestMode", regularity, regular, 0, AssignerFunctionLocation.Here);
         }
         #endregion
         
@@ -46,16 +46,16 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                 return;
             }
 
-            if (testMode.EnumValue != TileTestModeType.None)
+            if (testMode.EnumValue != TileTestModeType.Off)
             {
                 // The value is cleared first, while input is still valid, and only then is input
                 // locked.
-                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.FromHardware);
-                GenericAssignerFunction.SetInputValidity(InputValidity.OuputOnly, true);
+                SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
+                GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
             }
             else
             {
-                GenericAssignerFunction.SetInputValidity(InputValidity.Valid, true);
+                GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
             }
         }
         #endregion

@@ -18,15 +18,15 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         public TimeOfDayFunction() :
             base(
             "TimeOfDay",
-            AssignerRegularity.Continuous,
+            AssignerRegularity.PerConsole,
             0,
             0,
-            DisplayAs.Text,
+            DisplayAs.DisplayAsString,
             new TextValueEventArgs(""), //initvalue
-            InputValidity.Any,
-            OutputValidity.Text,
-            DisplayUnits.None,
-            LedColourType.None,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsUnknown,
+            LedColourType.NotSet,
             true
             )
         {

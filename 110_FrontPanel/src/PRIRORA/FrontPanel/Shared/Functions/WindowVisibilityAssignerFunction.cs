@@ -17,7 +17,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         /// <summary>
         /// The initial LED state is taken from the window's visibility at construction.
         /// </summary>
-        public WindowVisibilityAssignerFunction(Window window, FunctionId id) : base(id, DisplayAs.DefaultBrightness, GetLedValue(window))
+        public WindowVisibilityAssignerFunction(Window window, FunctionId id) : base(id, DisplayAs.DisplayAsSwitch, GetLedValue(window))
         {
             m_window = window;
             m_window.IsVisibleChanged += OnIsVisibleChanged;
@@ -40,15 +40,15 @@ namespace PRIRORA.FrontPanel.Shared.Functions
 
             if (switchValue != null)
             {
-                if (switchValue.SwitchValue == SwitchEventType.Show)
+                if (switchValue.SwitchValue == SwitchEventType.On)
                 {
                     m_window.Show();
                 }
-                else if (switchValue.SwitchValue == SwitchEventType.Hide)
+                else if (switchValue.SwitchValue == SwitchEventType.Off)
                 {
                     m_window.Hide();
                 }
-                else if (switchValue.SwitchValue == SwitchEventType.Toggle)
+                else if (switchValue.SwitchValue == SwitchEventType.Press)
                 {
                     // Toggle decides by current visibility, never by the last command sent.
                     if (m_window.IsVisible)
