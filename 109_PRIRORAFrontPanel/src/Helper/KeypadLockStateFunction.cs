@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.Helper
             // Show-file storage and no grouping; the strings are the names this switch is known
             // by.
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index, new []{"Lock", "Lkuser", "Lock User Keys"}, this),
-                new ShowfileStorageGenericStorage(this), new NoGenericGrouping(this));
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
 
         /// <summary>

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Shared.Functions;
 using PRIRORA.FrontPanel.Shared.Query;
+using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
 using Xunit;
 
@@ -39,6 +42,89 @@ namespace PRIRORA.Tests.FrontPanelShared
             Assert.True(function.LocallyOnWithoutGrouping);
             control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
             Assert.False(function.LocallyOnWithoutGrouping);
+        }
+
+        /// <summary>The query events the program's query manager raises.</summary>
+        private sealed class TestQueryEvents : IHandlesQueryEvents
+        {
+            public event OnQuery OnQueryEvent;
+            public event OnQueryResult OnQueryResultEvent { add { } remove { } }
+            public event OnUnQuery OnUnQueryEvent;
+
+            public void Query(bool isUpdate, bool fromMasterTile) =>
+                OnQueryEvent?.Invoke(new OnQueryInfo(null, null, isUpdate, default(QueryMode), default(ShowMode), null, fromMasterTile));
+
+            public void UnQuery() => OnUnQueryEvent?.Invoke();
+        }
+
+        private static readonly object s_storageLock = new object();
+
+        /// <summary>
+        /// The console-wide "show query on focus fader" switch the lock listens to, pressed on once
+        /// (the program's own function of that name is made by the program's start).
+        /// </summary>
+        private static readonly Lazy<QueryStateFunction> s_showQueryOnFocusFader = new Lazy<QueryStateFunction>(() =>
+        {
+            var function = new QueryStateFunction("ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0);
+            Press(function.GenericAssignerFunction);
+            return function;
+        });
+
+        private static EventAssignerControl Press(object function)
+        {
+            var control = new EventAssignerControl(Unique("Press"), AssignerRegularity.PerConsole, 0, 0);
+            s_assigner.Value.AssignById(control, ((AssignableFunction)function).Id);
+            control.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            return control;
+        }
+
+        /// <summary>A locked focus fader lock on a selected channel path, with a query source.</summary>
+        private static FocusFaderLockStateFunction LockedFaderLock(TestQueryEvents queries)
+        {
+            lock (s_storageLock)
+            {
+                // The program registers the showfile storage items with its project client at start.
+                if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
+                {
+                    var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+                    client.SetAllowedLoadOrderedProjectItemNames(new List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
+                    new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
+                }
+            }
+            Assert.True(s_showQueryOnFocusFader.Value.LocallyOnWithoutGrouping);
+            string pathName = Unique("SelectedPath");
+            new RegularityRegularDisplayFunction(pathName, AssignerRegularity.PerChan, 3, 0);
+            var faderLock = new FocusFaderLockStateFunction(Unique("FaderLock"), AssignerRegularity.PerConsole, 0, 0,
+                new NetworkFunctionId(pathName, AssignerRegularity.PerChan, 3, 0, AssignerFunctionLocation.Here), queries);
+            Press(faderLock.GenericAssignerFunction);
+            Assert.True(faderLock.CurrentBoolValue.BoolValue);
+            return faderLock;
+        }
+
+        [Fact]
+        public void TheFocusFaderLockIsDroppedWhileAQueryShowsOnTheFaderAndPutBackAfter()
+        {
+            var queries = new TestQueryEvents();
+            var faderLock = LockedFaderLock(queries);
+
+            queries.Query(false, false);
+            Assert.False(faderLock.CurrentBoolValue.BoolValue);
+            // An update of the running query must not save the dropped state as the one to restore.
+            queries.Query(true, false);
+            queries.UnQuery();
+            Assert.True(faderLock.CurrentBoolValue.BoolValue);
+        }
+
+        [Fact]
+        public void AQueryFromTheMasterTileLeavesTheFocusFaderLockAlone()
+        {
+            var queries = new TestQueryEvents();
+            var faderLock = LockedFaderLock(queries);
+
+            queries.Query(false, true);
+            Assert.True(faderLock.CurrentBoolValue.BoolValue);
+            queries.UnQuery();
+            Assert.True(faderLock.CurrentBoolValue.BoolValue);
         }
     }
 }
