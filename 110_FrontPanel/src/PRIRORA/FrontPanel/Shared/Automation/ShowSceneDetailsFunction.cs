@@ -20,9 +20,9 @@ namespace PRIRORA.FrontPanel.Shared.Automation
 			: base( defaultValue, false )
 		{
 			// Three labels for the switch, running from short to long; the value is stored in the
-			// show file with no project item type.
+			// show file under the miscellaneous project item.
 			SetFunctions( new SwitchGenericAssignerFunction( name, regularity, regular, index, new[] { "ShDt", "ShDtls", "Show Details" }, this ),
-				new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.None ),
+				new ShowfileStorageGenericStorage( this, GenericStorageProjectItemType.Misc ),
 				new NoGenericGrouping( this ) );
 		}
 

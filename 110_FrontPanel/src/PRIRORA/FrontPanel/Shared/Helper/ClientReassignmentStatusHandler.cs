@@ -47,7 +47,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
                     DialogType.Progress,
                     "Starting Connection",
                     "Please Wait...",
-                    NetworkDisplayScope.ThisDisplay,
+                    NetworkDisplayScope.LocalMachine,
                     RequestData.SetupMenuAppComponents());
                 // The returned id is kept so the next status change can hide this exact dialog.
                 this.currentReassignmentDialogId = this.modalDialogManager.ShowDialog(requestData);

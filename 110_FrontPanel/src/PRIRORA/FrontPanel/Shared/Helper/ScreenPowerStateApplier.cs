@@ -89,7 +89,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
 
                     if (screenSettings.SupportsVCPPowerStates)
                     {
-                        PowerState powerState = shouldStandby ? screenSettings.StandbyPowerState : PowerState.Normal;
+                        PowerState powerState = shouldStandby ? screenSettings.StandbyPowerState : PowerState.On;
 
                         // A failed power change is logged, and that screen is not counted as in
                         // standby.

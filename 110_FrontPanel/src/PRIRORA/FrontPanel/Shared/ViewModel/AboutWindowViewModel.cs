@@ -12,7 +12,7 @@ namespace PRIRORA.FrontPanel.Shared.ViewModel
 		{
 			// The control only sends the press; the export itself is the function bound to it in
 			// LoadInScope.
-			exportLicenceZip = new EventAssignerControl("ExportLicenceZipCtrl", AssignerRegularity.Menu, 0, 0);
+			exportLicenceZip = new EventAssignerControl("ExportLicenceZipCtrl", AssignerRegularity.PerConsole, 0, 0);
 		}
 
 		public void ExportLicenceTextsZip()
@@ -25,8 +25,8 @@ namespace PRIRORA.FrontPanel.Shared.ViewModel
 			// Binds the control to the local licence-export function, so a press does nothing
 			// until this scope has loaded.
 			Assigner.TheAssigner.AssignById(exportLicenceZip.Id,
-				new NetworkFunctionId("ExportOpenSourceLicenceZip", AssignerRegularity.Menu, 0, 0,
-					AssignerFunctionLocation.Local));
+				new NetworkFunctionId("ExportOpenSourceLicenceZip", AssignerRegularity.PerConsole, 0, 0,
+					AssignerFunctionLocation.Here));
 		}
 	}
 }
