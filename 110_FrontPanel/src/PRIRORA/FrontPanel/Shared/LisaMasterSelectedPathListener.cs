@@ -12,7 +12,7 @@ namespace PRIRORA.FrontPanel.Shared
         /// Local, non-persisted function that the path selector sends to.
         /// </summary>
         private static readonly FunctionId selectedPathFunctionId =
-            new NetworkFunctionId("LisaSelectedPath", AssignerRegularity.PanelLocalInfoSource, 0, 0, AssignerFunctionLocation.NoPersistence);
+            new NetworkFunctionId("LisaSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
         private readonly EventAssignerControl masterSelectedPathControl;
         private readonly SendOnlyAssignerControl pathSelectorControl;
@@ -21,11 +21,11 @@ namespace PRIRORA.FrontPanel.Shared
         {
             // Send-only, so this control only pushes values into the selected-path function and
             // takes none back.
-            pathSelectorControl = new SendOnlyAssignerControl(new ControlId("LisaPathSelector", AssignerRegularity.DawControlsGroup, 0, 0));
+            pathSelectorControl = new SendOnlyAssignerControl(new ControlId("LisaPathSelector", AssignerRegularity.PerConsole, 0, 0));
 
-            masterSelectedPathControl = new EventAssignerControl("LisaMasterSelectedPathListener", AssignerRegularity.DawControlsGroup, 0, 0);
+            masterSelectedPathControl = new EventAssignerControl("LisaMasterSelectedPathListener", AssignerRegularity.PerConsole, 0, 0);
             masterSelectedPathControl.DisplayChanged += OnMasterSelectedPathChanged;
-            AssignerLib.Assigner.TheAssigner.AssignById(masterSelectedPathControl, new FunctionId("MasterSelectedPath", AssignerRegularity.DawControlsGroup, 0, 0));
+            AssignerLib.Assigner.TheAssigner.AssignById(masterSelectedPathControl, new FunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0));
             AssignerLib.Assigner.TheAssigner.AssignById(pathSelectorControl, selectedPathFunctionId);
         }
 

@@ -9,15 +9,15 @@ namespace PRIRORA.FrontPanel.Shared
     /// </summary>
     public class OverviewZoomModeFunction : BoolGenericFunction
     {
-        private static readonly BoolValueEventArgs defaultValue = new BoolValueEventArgs(false);
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
         private static readonly string[] functionNames = { "OvZm", "Overview screen zoom mode" };
 
         public OverviewZoomModeFunction() : base(defaultValue, false)
         {
             SetFunctions(new SwitchGenericAssignerFunction("OverviewZoomModeFunction",
-                AssignerRegularity.DawControlsGroup, 0, 0,
+                AssignerRegularity.PerConsole, 0, 0,
                 functionNames, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.OverviewScreenAttributes),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

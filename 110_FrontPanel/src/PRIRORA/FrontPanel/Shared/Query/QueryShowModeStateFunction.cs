@@ -11,12 +11,12 @@ namespace PRIRORA.FrontPanel.Shared.Query
     {
         private readonly string[] fontHeader = new[] { "QSMd", "Qry Shw", "Query Show Mode" };
 
-        public QueryShowModeStateFunction(string name, AssignerRegularity regularity, int regular, int index) : base(new EnumValueEventArgs<ShowMode>(), null, false)
+        public QueryShowModeStateFunction(string name, AssignerRegularity regularity, int regular, int index) : base(EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(default(ShowMode)), null, false)
         {
             SetFunctions(new EnumGenericAssignerFunction<ShowMode>(name, regularity, regular, index,
 
                     fontHeader
-                    , this, DisplayAs.ListIcon), new NoGenericStorage(this),
+                    , this, DisplayAs.DisplayAsEnum), new NoGenericStorage(this),
                                  new NoGenericGrouping(this));
         }
 
