@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.WpfCustomControls
 {
@@ -18,6 +19,19 @@ namespace PRIRORA.WpfCustomControls
         {
             get { return (bool)GetValue(CheckedProperty); }
             set { SetValue(CheckedProperty, value); }
+        }
+
+        public static readonly DependencyProperty MainColourProperty =
+            DependencyProperty.Register(nameof(MainColour), typeof(LedColourType), typeof(PriroraButton),
+                                        new FrameworkPropertyMetadata(LedColourType.NotSet));
+
+        /// <summary>
+        /// The LED colour the button's style lights it with.
+        /// </summary>
+        public LedColourType MainColour
+        {
+            get { return (LedColourType)GetValue(MainColourProperty); }
+            set { SetValue(MainColourProperty, value); }
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace PRIRORA.BrariTor.Views
         }
 
         /// <summary>
-        /// Off, the default, means no forcing: the inner button keeps its own colour.
+        /// NotSet, the default, means no forcing: the inner button keeps its own colour.
         /// </summary>
         public static readonly DependencyProperty ForcedColourProperty =
             DependencyProperty.Register("ForcedColour", typeof(LedColourType), typeof(DarkButton),
@@ -54,14 +54,14 @@ namespace PRIRORA.BrariTor.Views
         }
 
         /// <summary>
-        /// Does nothing until the template part is found. Setting Off afterwards leaves the last
+        /// Does nothing until the template part is found. Setting NotSet afterwards leaves the last
         /// forced colour on the button.
         /// </summary>
         private static void CopyCondition(DarkButton darkButton)
         {
             PriroraButton button = darkButton._priroraButton;
             LedColourType forcedColour = darkButton.ForcedColour;
-            if (button != null && forcedColour != LedColourType.Off)
+            if (button != null && forcedColour != LedColourType.NotSet)
                 button.MainColour = forcedColour;
         }
 
