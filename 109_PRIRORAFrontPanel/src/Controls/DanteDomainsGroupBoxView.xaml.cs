@@ -4,6 +4,7 @@ using System.Windows.Input;
 using PRIRORA.ViewModel;
 using PRIRORA.WpfCustomControls;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.FrontPanel.Controls
 {

@@ -15,6 +15,10 @@ namespace PRIRORA.WpfCustomControls
                                         new FrameworkPropertyMetadata(false,
                                             (d, e) => ((PriroraButton)d).OnCheckedChanged(e)));
 
+        public static readonly RoutedEvent CheckedChangedEvent =
+            EventManager.RegisterRoutedEvent(nameof(CheckedChanged), RoutingStrategy.Bubble,
+                                             typeof(RoutedEventHandler), typeof(PriroraButton));
+
         public bool Checked
         {
             get { return (bool)GetValue(CheckedProperty); }
@@ -35,10 +39,21 @@ namespace PRIRORA.WpfCustomControls
         }
 
         /// <summary>
+        /// Raised on each change of Checked; its handlers open or close what the state shows.
+        /// </summary>
+        public event RoutedEventHandler CheckedChanged
+        {
+            add { AddHandler(CheckedChangedEvent, value); }
+            remove { RemoveHandler(CheckedChangedEvent, value); }
+        }
+
+        /// <summary>
         /// Called on each change of Checked; derived buttons open or close what the state shows.
+        /// The base raises CheckedChanged.
         /// </summary>
         protected virtual void OnCheckedChanged(DependencyPropertyChangedEventArgs args)
         {
+            RaiseEvent(new RoutedEventArgs(CheckedChangedEvent, this));
         }
     }
 }
