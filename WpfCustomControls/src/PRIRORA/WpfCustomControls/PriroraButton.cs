@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.WpfCustomControls
 {
@@ -14,17 +15,45 @@ namespace PRIRORA.WpfCustomControls
                                         new FrameworkPropertyMetadata(false,
                                             (d, e) => ((PriroraButton)d).OnCheckedChanged(e)));
 
+        public static readonly RoutedEvent CheckedChangedEvent =
+            EventManager.RegisterRoutedEvent(nameof(CheckedChanged), RoutingStrategy.Bubble,
+                                             typeof(RoutedEventHandler), typeof(PriroraButton));
+
         public bool Checked
         {
             get { return (bool)GetValue(CheckedProperty); }
             set { SetValue(CheckedProperty, value); }
         }
 
+        public static readonly DependencyProperty MainColourProperty =
+            DependencyProperty.Register(nameof(MainColour), typeof(LedColourType), typeof(PriroraButton),
+                                        new FrameworkPropertyMetadata(LedColourType.NotSet));
+
+        /// <summary>
+        /// The LED colour the button's style lights it with.
+        /// </summary>
+        public LedColourType MainColour
+        {
+            get { return (LedColourType)GetValue(MainColourProperty); }
+            set { SetValue(MainColourProperty, value); }
+        }
+
+        /// <summary>
+        /// Raised on each change of Checked; its handlers open or close what the state shows.
+        /// </summary>
+        public event RoutedEventHandler CheckedChanged
+        {
+            add { AddHandler(CheckedChangedEvent, value); }
+            remove { RemoveHandler(CheckedChangedEvent, value); }
+        }
+
         /// <summary>
         /// Called on each change of Checked; derived buttons open or close what the state shows.
+        /// The base raises CheckedChanged.
         /// </summary>
         protected virtual void OnCheckedChanged(DependencyPropertyChangedEventArgs args)
         {
+            RaiseEvent(new RoutedEventArgs(CheckedChangedEvent, this));
         }
     }
 }
