@@ -9,7 +9,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 using ValueEventArgs = PRIRORA.NetworkTypes.ValueEventArgs;
-using TempestProcessUtil = PRIRORA.TempestUtils.ProcessUtil;
+using TempestProcessUtil = PRIRORA.UtilsLib.ProcessUtil;
 
 namespace AudioEngine
 {
@@ -347,9 +347,9 @@ namespace AudioEngine
 
             public VersionDataFunction(Connection connection)
                 : base(
-                    connection.DspRedundancyRank + "DspSoftwareVersionData", AssignerRegularity.Private, 0, 0,
-                    DisplayAs.VersionList, null, InputValidity.SsrPosInt, OutputValidity.ScalingInt,
-                    DisplayUnits.UnitsInteger, LedColourType.Standard, true)
+                    connection.DspRedundancyRank + "DspSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0,
+                    DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid,
+                    DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 this.connection = connection;
             }

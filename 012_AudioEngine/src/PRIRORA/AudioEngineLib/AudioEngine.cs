@@ -1,4 +1,5 @@
 using System;
+using AudioEngine;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -310,7 +311,7 @@ namespace PRIRORA.AudioEngineLib
         /// both the lock-status handler and the redundancy handler.
         /// </summary>
         private readonly int m_numBlacklightPorts =
-            PRIRORA.NetworkTypes.AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) * 2;
+            PRIRORA.NetworkTypes.AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard) * 2;
 
         private readonly List<IGrantsDspConnectionPermission> m_localProcessingConnectionPermissionGranter
             = new List<IGrantsDspConnectionPermission>();
@@ -708,7 +709,7 @@ namespace PRIRORA.AudioEngineLib
         /// </summary>
         private static DspContract GetDspContract(Model nameToken)
         {
-            return PRIRORA.TempestUtils.ProcessUtil.ConnectToDsp ? ConsoleDspContracts.GetDspContract(nameToken)
+            return PRIRORA.UtilsLib.ProcessUtil.ConnectToDsp ? ConsoleDspContracts.GetDspContract(nameToken)
                 : ConsoleDspContracts.MaxNumbersDspContract;
         }
 
@@ -924,7 +925,7 @@ namespace PRIRORA.AudioEngineLib
             AudioEngineConnectionManager conManager = GetConnectionManagerFromArgs(args);
             if (conManager != null)
             {
-                conManager.DspSoftwareUpdater.SaveMonitorImage();
+                conManager.DspSoftwareUpdater.UpdateMonitor();
             }
         }
 
@@ -934,8 +935,8 @@ namespace PRIRORA.AudioEngineLib
             if (conManager != null)
             {
                 // Downloads using the variant that was recorded at handshake. Before any handshake
-                // that value is Undefined.
-                conManager.DspSoftwareUpdater.DownloadDspSoftware(conManager.DspHardwareVariant);
+                // that value is Unknown.
+                conManager.DspSoftwareUpdater.UpdateApp(conManager.DspHardwareVariant);
             }
         }
 
@@ -951,7 +952,7 @@ namespace PRIRORA.AudioEngineLib
         private void EnumerateBlastersCmd()
         {
             Dictionary<string, List<string>> cables;
-            if (UsbBlaster.TryEnumerateCables(out cables))
+            if (ProjectProvider.CleanAspect(out cables))
             {
                 foreach (var cable in cables)
                 {
@@ -975,7 +976,7 @@ namespace PRIRORA.AudioEngineLib
             if (connection != null && args.GetBoolValueForArgument("card 0 enabled", out card0Enabled)
                 && args.GetBoolValueForArgument("card 1 enabled", out card1Enabled))
             {
-                UsbBlaster.SetInternalBlacklightBlastersEnabled(connection, card0Enabled, card1Enabled);
+                ProjectProvider.QuoteActivity(connection, card0Enabled, card1Enabled);
             }
         }
 
@@ -986,7 +987,7 @@ namespace PRIRORA.AudioEngineLib
             if (connection != null && args.GetBoolValueForArgument("card 0 enabled", out card0Enabled)
                 && args.GetBoolValueForArgument("card 1 enabled", out card1Enabled))
             {
-                UsbBlaster.SetExternalBlacklightBlastersEnabled(connection, card0Enabled, card1Enabled);
+                ProjectProvider.DisposeStream(connection, card0Enabled, card1Enabled);
             }
         }
 
@@ -996,7 +997,7 @@ namespace PRIRORA.AudioEngineLib
             bool enabled;
             if (connection != null && args.GetBoolValueForArgument("enabled", out enabled))
             {
-                UsbBlaster.SetSoundCardBlasterEnabled(connection, enabled);
+                ProjectProvider.DisposeGroup(connection, enabled);
             }
         }
 
@@ -1154,7 +1155,7 @@ namespace PRIRORA.AudioEngineLib
             int first = Singleton<Interp>.Instance.GetInt();
             int second = Singleton<Interp>.Instance.GetInt();
             int third = Singleton<Interp>.Instance.GetInt();
-            m_clockControl.SetClockSelect(ClockLevel.Primary, first, second, third, null, null, null);
+            m_clockControl.SetClockSelect(ClockLevel.Main, (SyncSource)first, second, third, null, null, null);
         }
 
         private void SetFallbackClockCmd()
@@ -1162,7 +1163,7 @@ namespace PRIRORA.AudioEngineLib
             int first = Singleton<Interp>.Instance.GetInt();
             int second = Singleton<Interp>.Instance.GetInt();
             int third = Singleton<Interp>.Instance.GetInt();
-            m_clockControl.SetClockSelect(ClockLevel.Fallback, first, second, third, null, null, null);
+            m_clockControl.SetClockSelect(ClockLevel.Fallback, (SyncSource)first, second, third, null, null, null);
         }
 
         private void AddTestCommands(CmdLevel level)
@@ -1201,7 +1202,7 @@ namespace PRIRORA.AudioEngineLib
             Connection connection = GetConnectionFromArgs(args);
             if (connection != null)
             {
-                m_loadMonitor.ResetLoadData(connection);
+                m_loadMonitor.ClearLoadData(connection);
             }
         }
 
@@ -1440,7 +1441,7 @@ namespace PRIRORA.AudioEngineLib
         /// </summary>
         public void StartReconnectionThreads()
         {
-            if (m_connectToDsp && PRIRORA.TempestUtils.ProcessUtil.ConnectToDsp)
+            if (m_connectToDsp && PRIRORA.UtilsLib.ProcessUtil.ConnectToDsp)
             {
                 foreach (var conManager in m_audioEngineConnectionManagers.Values)
                 {

@@ -1,4 +1,5 @@
 using System;
+using AudioEngine;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -57,10 +58,10 @@ namespace PRIRORA.AudioEngineLib
                 m_softwareUpdater = new DspSoftwareUpdater(m_connection, monitorFile, hwVarToAppFile);
                 // Handlers are registered before any connection exists, so replies that arrive
                 // during the first handshake are already routed here.
-                m_connection.RegisterMessageHandler(SoftwareBlockCompleteMessageId,
-                    new Connection.RxMessageHandler(OnSendSoftwareBlockComplete));
-                m_connection.RegisterMessageHandler(DisconnectingForNewConnectionMessageId,
-                    new Connection.RxMessageHandler(DisonnectingForNewConnectionMessageHandler));
+                m_connection.AddActivator(SoftwareBlockCompleteMessageId,
+                    new Connection.ActivatorManager(OnSendSoftwareBlockComplete));
+                m_connection.AddActivator(DisconnectingForNewConnectionMessageId,
+                    new Connection.ActivatorManager(DisonnectingForNewConnectionMessageHandler));
 
                 string rankName = m_connection.DspRedundancyRank.ToString();
                 // Only the 020 sound card has a software exporter. When neither sound card flag is
@@ -77,9 +78,9 @@ namespace PRIRORA.AudioEngineLib
                 }
 
                 m_dspHardwareVariantFunction = new DspHardwareVariantFunction(rankName);
-                // Undefined until a handshake succeeds. FlagAsDisconnected sets it back to
-                // Undefined.
-                DspHardwareVariant = NetworkTypes.DspHardwareVariant.Undefined;
+                // Unknown until a handshake succeeds. FlagAsDisconnected sets it back to
+                // Unknown.
+                DspHardwareVariant = NetworkTypes.DspHardwareVariant.Unknown;
 
                 if (Options.Options.HasD124Cards)
                 {
@@ -104,7 +105,7 @@ namespace PRIRORA.AudioEngineLib
 
             /// <summary>
             /// The variant is kept only as the last value shown on the displays. Anything that is
-            /// not an enum event reads back as Undefined.
+            /// not an enum event reads back as Unknown.
             /// </summary>
             internal PRIRORA.NetworkTypes.DspHardwareVariant DspHardwareVariant
             {
@@ -114,7 +115,7 @@ namespace PRIRORA.AudioEngineLib
                         EnumValueEventArgs<PRIRORA.NetworkTypes.DspHardwareVariant>;
                     if (currentValueEventArgs != null)
                         return currentValueEventArgs.EnumValue;
-                    return NetworkTypes.DspHardwareVariant.Undefined;
+                    return NetworkTypes.DspHardwareVariant.Unknown;
                 }
 
                 private set
@@ -128,7 +129,7 @@ namespace PRIRORA.AudioEngineLib
 
             public string DspSoftwareVersion
             {
-                get { return m_softwareUpdater.GetCurrentVersionCached(); }
+                get { return m_softwareUpdater.GetCurrentVersion(); }
             }
 
             public bool Connected => m_connection.Connected;
@@ -393,10 +394,10 @@ namespace PRIRORA.AudioEngineLib
                                 // the displays never show a rejected DSP's variant.
                                 DspHardwareVariant = (PRIRORA.NetworkTypes.DspHardwareVariant) dspHardwareVariantNum;
 
-                                m_softwareUpdater.SetCurrentVersionCached(dspEngineVersion, DspHardwareVariant);
+                                m_softwareUpdater.SetCurrentVersion(dspEngineVersion, DspHardwareVariant);
                                 DspSoftwareBuildDate = dspEngineBuildDate;
                                 var soundCardHwVariant = (DspSoundCardHardwareVariant) (int) soundCardHardwareVariant;
-                                m_soundCardFirmwareUpdater.SetCurrentVersionCached(soundCardHwVariant, soundCardFirmwareVersion);
+                                m_soundCardFirmwareUpdater.IncreaseProject(soundCardHwVariant, soundCardFirmwareVersion);
                                 m_brooklynSoftwareExporter?.SetCurrentVersionCached(soundCardHwVariant);
 
                                 m_managementTrace.TraceEvent(TraceEventType.Information, 0,
@@ -413,10 +414,10 @@ namespace PRIRORA.AudioEngineLib
                                 // An out-of-date engine is updated before it is published, so no
                                 // state is sent to old software. The connection is then dropped so
                                 // that the rebooted engine handshakes again.
-                                if (!m_softwareUpdater.IsDspEngineUpToDate(DspHardwareVariant)
-                                    && PRIRORA.TempestUtils.ProcessUtil.DownloadDspCode)
+                                if (!m_softwareUpdater.IsUpToDate(DspHardwareVariant)
+                                    && PRIRORA.UtilsLib.ProcessUtil.DownloadDspCode)
                                 {
-                                    m_softwareUpdater.DownloadDspSoftware(DspHardwareVariant);
+                                    m_softwareUpdater.UpdateApp(DspHardwareVariant);
 
                                     // To complete the DSP Engine download we wait for the ACK from the DSP prompted by the loading of the
                                     // file, then disconnect so that the new version is picked up on reconnection.
@@ -492,10 +493,10 @@ namespace PRIRORA.AudioEngineLib
             /// A non-zero error means the update failed and no reboot is sent. On success the DSP
             /// is rebooted to load the new software. Either way the waiting thread is released.
             /// </summary>
-            void OnSendSoftwareBlockComplete(RxMessage msg)
+            void OnSendSoftwareBlockComplete(ConnectionConverter msg)
             {
-                var error = msg.GetInt();
-                var info = msg.GetString();
+                var error = msg.BatchBuildGroup();
+                var info = msg.LoadTextFile();
                 if (error != 0)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0,
@@ -514,12 +515,12 @@ namespace PRIRORA.AudioEngineLib
             /// address. An unknown reason is reported as Unknown, and empty addresses are reported
             /// as null.
             /// </summary>
-            private void DisonnectingForNewConnectionMessageHandler(RxMessage msg)
+            private void DisonnectingForNewConnectionMessageHandler(ConnectionConverter msg)
             {
                 var reasonEnum =
-                    (DisconnectingForNewConnectionReason) msg.GetInt();
-                var triggerDspIpAddr = msg.GetString();
-                var new_AS_IpAddr = msg.GetString();
+                    (DisconnectingForNewConnectionReason) msg.BatchBuildGroup();
+                var triggerDspIpAddr = msg.LoadTextFile();
+                var new_AS_IpAddr = msg.LoadTextFile();
 
                 if (!Enum.IsDefined(typeof(DisconnectingForNewConnectionReason), reasonEnum))
                 {
@@ -556,10 +557,10 @@ namespace PRIRORA.AudioEngineLib
             /// </summary>
             private void FlagAsDisconnected()
             {
-                m_softwareUpdater.ClearCurrentVersionCached();
-                m_soundCardFirmwareUpdater.ClearCurrentVersionCached();
+                m_softwareUpdater.OnConnectionLost();
+                m_soundCardFirmwareUpdater.ListMemory();
                 m_brooklynSoftwareExporter?.ClearCurrentVersionCached();
-                DspHardwareVariant = NetworkTypes.DspHardwareVariant.Undefined;
+                DspHardwareVariant = NetworkTypes.DspHardwareVariant.Unknown;
                 OnConnectedStateChanged();
                 m_owner.OnDspDisconnected();
             }
@@ -576,19 +577,17 @@ namespace PRIRORA.AudioEngineLib
             {
                 var success = false;
                 TxMessage request = TxMessage.Allocate(HandshakeMessageId, 128);
-                // The expected version sent is the one for this console's DSP family. Undefined is
-                // sent when neither family flag is set.
-                request.AddString(m_softwareUpdater.GetExpectedVersion(
-                    Options.Options.UsesLiveDsp ? NetworkTypes.DspHardwareVariant.Live
-                    : Options.Options.UsesBroadcastDsp ? NetworkTypes.DspHardwareVariant.Broadcast
-                    : NetworkTypes.DspHardwareVariant.Undefined));
+                // The expected version sent is the one of the app file for the DSP's hardware
+                // variant (the processor kind the app files are keyed by): empty while the variant
+                // is Unknown, before the first handshake.
+                request.AddString(m_softwareUpdater.GetRequiredVersion(DspHardwareVariant));
                 request.AddInt(1);
                 request.AddInt(-1);
 
-                RxMessage reply = null;
+                ConnectionConverter reply = null;
                 try
                 {
-                    reply = m_connection.SendAndWaitForReply(request, true);
+                    reply = m_connection.SendMessageWaitReply(request, true);
                     if (reply == null)
                     {
                         return null;
@@ -641,7 +640,7 @@ namespace PRIRORA.AudioEngineLib
                 {
                     if (reply != null)
                     {
-                        RxMessage.Release(reply);
+                        ConnectionConverter.HideTreeNode(reply);
                     }
                 }
 

@@ -223,6 +223,18 @@ namespace PRIRORA.UtilsLib
 		public static bool ConnectToDsp => DevelopmentSettings?.ConnectToDsp ?? IsOnAConsole;
 
 		/// <summary>
+		/// Whether an out-of-date DSP is sent new software: the development switch where there is a
+		/// settings file, else on a console.
+		/// </summary>
+		public static bool DownloadDspCode => DevelopmentSettings?.DownloadDspCode ?? IsOnAConsole;
+
+		/// <summary>
+		/// Whether the update files shipped beside the program are read: on a console, where they are
+		/// installed.
+		/// </summary>
+		public static bool AccessUpdateFiles => IsOnAConsole;
+
+		/// <summary>
 		/// Whether the front panel windows fill their screens: the development switch where there is a
 		/// settings file, else on a console.
 		/// </summary>
