@@ -471,7 +471,7 @@ namespace PRIRORA.AudioEngineLib
             m_autoMixGroups = new ProcessStore<AutoMixGroupProcess>(sender, fixedProcessing.GetNum(FixedProcessingType.AutoMixGroup, sampleRate));
             m_monitorSections = new ProcessStore<MonitorSectionProcess>(sender, fixedProcessing.GetNum(FixedProcessingType.MonitorSection, sampleRate));
             m_studioMonitors = new ProcessStore<StudioMonitorProcess>(sender, fixedProcessing.GetNum(FixedProcessingType.StudioMonitor, sampleRate));
-            m_fftOverlays = new ProcessStore<FftOverlayProcess>(sender, fixedProcessing.GetNum(FixedProcessingType.FftOverlay, sampleRate));
+            m_fftOverlays = new ProcessStore<FftOverlayProcess>(sender, fixedProcessing.GetNum(FixedProcessingType.FFTOverlay, sampleRate));
             // AllPass is fixed processing on Live DSPs but an effects-rack type on Broadcast DSPs.
             // If neither flag is set, m_allpasses stays null, and Check and ResendMessages would
             // then throw.
@@ -483,22 +483,22 @@ namespace PRIRORA.AudioEngineLib
             {
                 m_allpasses = new ProcessStore<AllPassProcess>(sender, effects.GetMaxNum(EffectsRackType.AllPass, sampleRate));
             }
-            m_functionGenerators = new ProcessStore<FunctionGeneratorProcess>(sender, effects.GetMaxNum(EffectsRackType.FunctionGenerator, sampleRate));
-            m_functionGeneratorPluses = new ProcessStore<FunctionGeneratorPlusProcess>(sender, effects.GetMaxNum(EffectsRackType.FunctionGeneratorPlus, sampleRate));
-            m_graphics = new ProcessStore<GraphicProcess>(sender, effects.GetMaxNum(EffectsRackType.Graphic, sampleRate));
+            m_functionGenerators = new ProcessStore<FunctionGeneratorProcess>(sender, effects.GetMaxNum(EffectsRackType.FuncGen, sampleRate));
+            m_functionGeneratorPluses = new ProcessStore<FunctionGeneratorPlusProcess>(sender, effects.GetMaxNum(EffectsRackType.FuncGenPlus, sampleRate));
+            m_graphics = new ProcessStore<GraphicProcess>(sender, effects.GetMaxNum(EffectsRackType.GraphicEQ, sampleRate));
             m_reverbs = new ProcessStore<ReverbProcess>(sender, effects.GetMaxNum(EffectsRackType.Reverb, sampleRate));
             m_deessers = new ProcessStore<DeEsserProcess>(sender, effects.GetMaxNum(EffectsRackType.DeEsser, sampleRate));
-            m_pareqs = new ProcessStore<Parametric10EqProcess>(sender, effects.GetMaxNum(EffectsRackType.Parametric10Eq, sampleRate));
-            m_parhem = new ProcessStore<Parametric6EqProcess>(sender, effects.GetMaxNum(EffectsRackType.Parametric6Eq, sampleRate));
+            m_pareqs = new ProcessStore<Parametric10EqProcess>(sender, effects.GetMaxNum(EffectsRackType.ParametricEQ, sampleRate));
+            m_parhem = new ProcessStore<Parametric6EqProcess>(sender, effects.GetMaxNum(EffectsRackType.Parametric6EQ, sampleRate));
             m_buscomps = new ProcessStore<BusCompProcess>(sender, effects.GetMaxNum(EffectsRackType.BusComp, sampleRate));
             m_shortsimpledelays = new ProcessStore<ShortSimpleDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.ShortSimpleDelay, sampleRate));
-            m_longsimpledelays = new ProcessStore<LongSimpleDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.LongSimpleDelay, sampleRate));
-            m_multi6tapdelays = new ProcessStore<Multi6TapDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.Multi6TapDelay, sampleRate));
+            m_longsimpledelays = new ProcessStore<LongSimpleDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.SimpleDelay, sampleRate));
+            m_multi6tapdelays = new ProcessStore<Multi6TapDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.MultiTapDelay, sampleRate));
             m_multi4tapdelays = new ProcessStore<Multi4TapDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.Multi4TapDelay, sampleRate));
             m_multi2tapdelays = new ProcessStore<Multi2TapDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.Multi2TapDelay, sampleRate));
-            m_dynamiceq4s = new ProcessStore<DynamicEq4Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEq4, sampleRate));
-            m_dynamiceq2s = new ProcessStore<DynamicEq2Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEq2, sampleRate));
-            m_dyquad1s = new ProcessStore<DynamicEq1Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEq1, sampleRate));
+            m_dynamiceq4s = new ProcessStore<DynamicEq4Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEQ, sampleRate));
+            m_dynamiceq2s = new ProcessStore<DynamicEq2Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEQ2, sampleRate));
+            m_dyquad1s = new ProcessStore<DynamicEq1Process>(sender, effects.GetMaxNum(EffectsRackType.DynamicEQ1, sampleRate));
             m_chorusesvocal = new ProcessStore<ChorusVocalProcess>(sender, effects.GetMaxNum(EffectsRackType.ChorusVocal, sampleRate));
             m_chorusesguitar = new ProcessStore<ChorusGuitarProcess>(sender, effects.GetMaxNum(EffectsRackType.ChorusGuitar, sampleRate));
             m_chorusesstereo = new ProcessStore<ChorusStereoProcess>(sender, effects.GetMaxNum(EffectsRackType.ChorusStereo, sampleRate));
@@ -511,27 +511,27 @@ namespace PRIRORA.AudioEngineLib
             m_flangerspanning = new ProcessStore<FlangerPanningProcess>(sender, effects.GetMaxNum(EffectsRackType.FlangerPanning, sampleRate));
             m_listenmiccomps = new ProcessStore<ListenMicCompProcess>(sender, effects.GetMaxNum(EffectsRackType.ListenMicComp, sampleRate));
             m_pitchshifters = new ProcessStore<PitchShifterProcess>(sender, effects.GetMaxNum(EffectsRackType.PitchShifter, sampleRate));
-            m_vhds = new ProcessStore<VhdProcess>(sender, effects.GetMaxNum(EffectsRackType.Vhd, sampleRate));
+            m_vhds = new ProcessStore<VhdProcess>(sender, effects.GetMaxNum(EffectsRackType.VHD, sampleRate));
             m_transientshapers = new ProcessStore<TransientShaperProcess>(sender, effects.GetMaxNum(EffectsRackType.TransientShaper, sampleRate));
             m_enhancers = new ProcessStore<EnhancerProcess>(sender, effects.GetMaxNum(EffectsRackType.Enhancer, sampleRate));
-            m_rtas = new ProcessStore<RtaProcess>(sender, effects.GetMaxNum(EffectsRackType.Rta, sampleRate));
-            m_fftanalysers = new ProcessStore<FftAnalyserProcess>(sender, effects.GetMaxNum(EffectsRackType.FftAnalyser, sampleRate));
+            m_rtas = new ProcessStore<RtaProcess>(sender, effects.GetMaxNum(EffectsRackType.RTA, sampleRate));
+            m_fftanalysers = new ProcessStore<FftAnalyserProcess>(sender, effects.GetMaxNum(EffectsRackType.FFTAnalyser, sampleRate));
             m_reverbsgated = new ProcessStore<ReverbGatedProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbGated, sampleRate));
-            m_reverbshalloriginal = new ProcessStore<ReverbHallOriginalProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallOriginal, sampleRate));
+            m_reverbshalloriginal = new ProcessStore<ReverbHallOriginalProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHall, sampleRate));
             m_reverbshallrecordingroom = new ProcessStore<ReverbHallRecordingRoomProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallRecordingRoom, sampleRate));
             m_reverbshallstadium = new ProcessStore<ReverbHallStadiumProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallStadium, sampleRate));
             m_reverbshallcathedral = new ProcessStore<ReverbHallCathedralProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallCathedral, sampleRate));
             m_reverbshalltight = new ProcessStore<ReverbHallTightProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallTight, sampleRate));
             m_reverbshallambient = new ProcessStore<ReverbHallAmbientProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbHallAmbient, sampleRate));
             m_reverbsplate = new ProcessStore<ReverbPlateProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbPlate, sampleRate));
-            m_splmeters = new ProcessStore<FenledexMeterProcess>(sender, effects.GetMaxNum(EffectsRackType.FenledexMeter, sampleRate));
+            m_splmeters = new ProcessStore<FenledexMeterProcess>(sender, effects.GetMaxNum(EffectsRackType.FENLEDEXMeter, sampleRate));
             // Three rack variants share one store. The capacity is the sum of their maxima, e.g. 4
             // + 2 + 2 = 8 instances.
             m_autogains = new ProcessStore<AutoGainProcess>(sender,
-                effects.GetMaxNum(EffectsRackType.AutoGain, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.AutoGain2, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.AutoGain3, sampleRate));
-            m_draweqs = new ProcessStore<DrawEQProcess>(sender, effects.GetMaxNum(EffectsRackType.DrawEq, sampleRate));
+                effects.GetMaxNum(EffectsRackType.AutoGain4, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.AutoGain8, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.AutoGain12, sampleRate));
+            m_draweqs = new ProcessStore<DrawEQProcess>(sender, effects.GetMaxNum(EffectsRackType.DrawEQ, sampleRate));
             m_multibandcomps = new ProcessStore<MultiBandCompProcess>(sender, effects.GetMaxNum(EffectsRackType.MultiBandComp, sampleRate));
             m_rackgates = new ProcessStore<RackGateProcess>(sender, effects.GetMaxNum(EffectsRackType.RackGate, sampleRate));
             m_reverbsdegen = new ProcessStore<ReverbDegenProcess>(sender, effects.GetMaxNum(EffectsRackType.ReverbDegen, sampleRate));
@@ -540,9 +540,9 @@ namespace PRIRORA.AudioEngineLib
             m_ampcabs = new ProcessStore<AmpCabProcess>(sender, effects.GetMaxNum(EffectsRackType.AmpCab, sampleRate));
             m_bassamps = new ProcessStore<BassAmpProcess>(sender, effects.GetMaxNum(EffectsRackType.BassAmp, sampleRate));
             m_tapeechos = new ProcessStore<TapeEchoProcess>(sender, effects.GetMaxNum(EffectsRackType.TapeEcho, sampleRate));
-            m_meq8s = new ProcessStore<MEq8Process>(sender, effects.GetMaxNum(EffectsRackType.MEq8, sampleRate));
-            m_meq16s = new ProcessStore<MEq16Process>(sender, effects.GetMaxNum(EffectsRackType.MEq16, sampleRate));
-            m_meq24s = new ProcessStore<MEq24Process>(sender, effects.GetMaxNum(EffectsRackType.MEq24, sampleRate));
+            m_meq8s = new ProcessStore<MEq8Process>(sender, effects.GetMaxNum(EffectsRackType.MEQ8, sampleRate));
+            m_meq16s = new ProcessStore<MEq16Process>(sender, effects.GetMaxNum(EffectsRackType.MEQ16, sampleRate));
+            m_meq24s = new ProcessStore<MEq24Process>(sender, effects.GetMaxNum(EffectsRackType.MEQ24, sampleRate));
             m_pingpongdelays = new ProcessStore<PingPongDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.PingPongDelay, sampleRate));
             m_stereomonitorings = new ProcessStore<StereoMonitoringProcess>(sender, effects.GetMaxNum(EffectsRackType.StereoMonitoring, sampleRate));
             m_multiformatmonitorings = new ProcessStore<MultiFormatMonitoringProcess>(sender, effects.GetMaxNum(EffectsRackType.MultiFormatMonitoring, sampleRate));
@@ -553,8 +553,8 @@ namespace PRIRORA.AudioEngineLib
             // Both down-mixer rack variants are served from this one store, so its size is the sum
             // of their counts.
             m_downmixers = new ProcessStore<DownMixerProcess>(sender,
-                effects.GetMaxNum(EffectsRackType.DownMixer, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.DownMixer2, sampleRate));
+                effects.GetMaxNum(EffectsRackType.DownMixerMono, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.DownMixerStereo, sampleRate));
             m_itsybitsy = new ProcessStore<ShortBasicDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.ShortBasicDelay, sampleRate));
             m_biggerbasic = new ProcessStore<LongBasicDelayProcess>(sender, effects.GetMaxNum(EffectsRackType.LongBasicDelay, sampleRate));
             m_loudnessmeters = new ProcessStore<LoudnessMeterProcess>(sender, effects.GetMaxNum(EffectsRackType.LoudnessMeter, sampleRate));
@@ -565,20 +565,20 @@ namespace PRIRORA.AudioEngineLib
             m_ambisonicsdecoders = new ProcessStore<AmbisonicsDecoderProcess>(sender, effects.GetMaxNum(EffectsRackType.AmbisonicsDecoder, sampleRate));
             m_ambisonicsdecoders2 = new ProcessStore<AmbisonicsDecoder2Process>(sender, effects.GetMaxNum(EffectsRackType.AmbisonicsDecoder2, sampleRate));
             m_autopans = new ProcessStore<AutoPanProcess>(sender, effects.GetMaxNum(EffectsRackType.AutoPan, sampleRate));
-            m_tfanalysers = new ProcessStore<TfAnalyserProcess>(sender, effects.GetMaxNum(EffectsRackType.TfAnalyser, sampleRate));
+            m_tfanalysers = new ProcessStore<TfAnalyserProcess>(sender, effects.GetMaxNum(EffectsRackType.TransferFunctionAnalyser, sampleRate));
             m_ambisonicstranscoders = new ProcessStore<AmbisonicsTranscoderProcess>(sender, effects.GetMaxNum(EffectsRackType.AmbisonicsTranscoder, sampleRate));
             m_signaldetectors = new ProcessStore<SignalDetectorProcess>(sender, effects.GetMaxNum(EffectsRackType.SignalDetector, sampleRate));
             m_bbcppms = new ProcessStore<BbcPpmProcess>(sender, effects.GetMaxNum(EffectsRackType.BbcPpm, sampleRate));
             // The three binaural renderer variants share one store whose size is the sum of their
             // maxima.
             m_binaurs = new ProcessStore<BinauralRendererProcess>(sender,
-                effects.GetMaxNum(EffectsRackType.BinauralRenderer, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.BinauralRenderer2, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.BinauralRenderer3, sampleRate));
+                effects.GetMaxNum(EffectsRackType.BinauralRendererSmall, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.BinauralRendererMedium, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.BinauralRendererLarge, sampleRate));
             // Both matrix mixer variants share one store whose size is the sum of their maxima.
             m_matrixmixers = new ProcessStore<MatrixMixerProcess>(sender,
-                effects.GetMaxNum(EffectsRackType.MatrixMixer, sampleRate)
-                + effects.GetMaxNum(EffectsRackType.MatrixMixer2, sampleRate));
+                effects.GetMaxNum(EffectsRackType.MatrixMixerSmall, sampleRate)
+                + effects.GetMaxNum(EffectsRackType.MatrixMixerLarge, sampleRate));
             m_blitzers = new ProcessStore<BlitzerProcess>(sender, effects.GetMaxNum(EffectsRackType.Blitzer, sampleRate));
             m_primsourcexps = new ProcessStore<PrimarySourceExpanderProcess>(sender, effects.GetMaxNum(EffectsRackType.PrimarySourceExpander, sampleRate));
             m_ltrtdownmixers = new ProcessStore<LtRtDownMixerProcess>(sender, effects.GetMaxNum(EffectsRackType.LtRtDownMixer, sampleRate));
@@ -621,7 +621,7 @@ namespace PRIRORA.AudioEngineLib
             {
                 ActiveDspRank = activeRedundancyRank;
 
-                if (!m_connections.ActivateConnection(activeRedundancyRank))
+                if (!m_connections.SetActiveRedundancyRank(activeRedundancyRank))
                 {
                     success = false;
                     s_trace.TraceEvent(TraceEventType.Error, 0, "SetActiveDsp: Failed to activate connection for {0} DSP.", activeRedundancyRank);
@@ -1533,7 +1533,7 @@ namespace PRIRORA.AudioEngineLib
             m_clockControl.ResendMessages(sender);
             m_madiPortsRedundancyControl?.ResendMessages(sender);
             m_blacklightPortsRedundancyControl?.ResendMessages(sender);
-            m_coreOutputs.ForEach(output => output.ResendMessages(sender));
+            m_coreOutputs.ForEach(output => output.ResendInputRoute(sender));
             m_danteBrooklynSrcController?.ResendMessages(sender);
             m_zenleLinSyncStateController?.ResendMessages(sender);
             m_zenleLinSrcStateController?.ResendMessages(sender);

@@ -121,7 +121,7 @@ namespace PRIRORA.AudioEngineLib
                 private set
                 {
                     m_dspHardwareVariantFunction.SendToDisplays(
-                        new PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DspHardwareVariant>(value));
+                        PRIRORA.NetworkTypes.EnumValueEventArgs<PRIRORA.NetworkTypes.DspHardwareVariant>.GetEnumValueEventArgs(value));
                 }
             }
 
@@ -593,28 +593,28 @@ namespace PRIRORA.AudioEngineLib
                         return null;
                     }
 
-                    int testKey = reply.GetInt();
+                    int testKey = reply.BatchBuildGroup();
                     s_trace.TraceEvent(TraceEventType.Information, 0, "Got handshake message with ID {0}", testKey);
                     // Version 1 replies carry an extra string after the version, which is read and
                     // discarded. The sound card variant is optional in version 1 and defaults to 0
                     // when absent.
                     if (testKey == HandshakeTestKeyV1)
                     {
-                        dspEngineVersion = reply.GetString();
-                        reply.GetString();
-                        dspEngineBuildDate = reply.GetString();
-                        soundCardFirmwareVersion = reply.GetUInt();
-                        dspHardwareVariantNum = reply.GetInt();
-                        soundCardHardwareVariant = reply.BytesRemaining > 0 ? reply.GetUInt() : 0u;
+                        dspEngineVersion = reply.LoadTextFile();
+                        reply.LoadTextFile();
+                        dspEngineBuildDate = reply.LoadTextFile();
+                        soundCardFirmwareVersion = reply.SaveStub();
+                        dspHardwareVariantNum = reply.BatchBuildGroup();
+                        soundCardHardwareVariant = reply.RemoveResource > 0 ? reply.SaveStub() : 0u;
                         success = true;
                     }
                     else if (testKey == HandshakeTestKeyV2)
                     {
-                        dspEngineVersion = reply.GetString();
-                        dspEngineBuildDate = reply.GetString();
-                        soundCardFirmwareVersion = reply.GetUInt();
-                        dspHardwareVariantNum = reply.GetInt();
-                        soundCardHardwareVariant = reply.GetUInt();
+                        dspEngineVersion = reply.LoadTextFile();
+                        dspEngineBuildDate = reply.LoadTextFile();
+                        soundCardFirmwareVersion = reply.SaveStub();
+                        dspHardwareVariantNum = reply.BatchBuildGroup();
+                        soundCardHardwareVariant = reply.SaveStub();
                         success = true;
                     }
                     else
@@ -626,14 +626,14 @@ namespace PRIRORA.AudioEngineLib
                     // Extra fields come after the fixed ones. The first int is their count, and
                     // the first extra field is the protocol version.
                     var numExtraFields = 0;
-                    if (reply.BytesRemaining > 0)
+                    if (reply.RemoveResource > 0)
                     {
-                        numExtraFields = reply.GetInt();
+                        numExtraFields = reply.BatchBuildGroup();
                     }
                     protocolVersion = 0;
                     if (numExtraFields >= 1)
                     {
-                        protocolVersion = reply.GetInt();
+                        protocolVersion = reply.BatchBuildGroup();
                     }
                 }
                 finally

@@ -21,8 +21,8 @@ namespace PRIRORA.AudioEngineLib
         private void ReloadDspSoftware(RedundancyRank dspRank)
         {
             AudioEngine.AudioEngineConnectionManager connectionManager = AudioEngine.Instance.GetPerConnectionManager(dspRank);
-            DspHardwareVariant hardwareVariant = connectionManager.IncreaseProject;
-            connectionManager.DspSoftwareUpdater.IncreaseProject(hardwareVariant);
+            DspHardwareVariant hardwareVariant = connectionManager.DspHardwareVariant;
+            connectionManager.DspSoftwareUpdater.UpdateApp(hardwareVariant);
         }
         #endregion Public Constructors
 
