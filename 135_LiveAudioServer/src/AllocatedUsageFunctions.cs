@@ -19,7 +19,7 @@ namespace LiveAudioServer
 			private System.Nullable<uint> lastSentValue;
 
 			public AllocatedUsageFunction(PRIRORA.DualDomainRouting.Reporting.AggregatedAllocatedResourcesUsageReporter usageReporter, PRIRORA.SolraLor.SignalFlows direction)
-				: base("AllocatedUsage", direction, PRIRORA.NetworkTypes.DisplayAs.DialNeedlePercent, usageReporter)
+				: base("AllocatedUsage", direction, PRIRORA.NetworkTypes.DisplayAs.DisplayAsInt, usageReporter)
 			{
 				Initialise();
 			}

@@ -40,17 +40,20 @@ namespace LiveAudioServer
 			PriroraAssert.Assert(direction != SignalFlows.None);
 			// For example, "ProjectedHeadroom" on Tx gives
 			// "DualDomainRoutingReporting.DanteTx.ProjectedHeadroom".
-			return new FunctionId($"DualDomainRoutingReporting.Dante{direction}.{name}", AssignerRegularity.SemiPermanent);
+			// SignalFlows names each direction several ways (Tx, Transmit, Source), so the id takes
+			// the short name the clients look up.
+			string directionName = direction == SignalFlows.Tx ? "Tx" : "Rx";
+			return new FunctionId($"DualDomainRoutingReporting.Dante{directionName}.{name}", AssignerRegularity.PerConsole);
 		}
 
 		protected void Initialise()
 		{
-			// Validity starts as Unknown and is passed downstream before the first value is sent.
-			SetOutputValidity(OutputValidity.Unknown, passDownstream: true);
+			// Validity is set valid and passed downstream before the first value is sent.
+			SetOutputValidity(OutputValidity.OutputValid, true);
 			UpdateValue();
 		}
 
-		protected string DirectionName => ServerEditorMemoryResolver.ProcessIcon(direction);
+		protected string DirectionName => PRIRORA.DualDomainRouting.SignalFlowsExtensions.DirectionAsString(direction);
 
 		protected BandwidthUsage DirectionUsage => usageReporter.Usage.BandwidthUsageByDanteDirection[direction];
 

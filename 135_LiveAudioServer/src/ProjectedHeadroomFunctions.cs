@@ -18,7 +18,7 @@ namespace LiveAudioServer
 			private System.Nullable<uint> lastSentValue;
 
 			public ProjectedHeadroomFunction(PRIRORA.DualDomainRouting.Reporting.IReportsDualDomainResourcesUsage usageReporter, PRIRORA.SolraLor.SignalFlows direction)
-				: base("ProjectedHeadroom", direction, PRIRORA.NetworkTypes.DisplayAs.DialNeedlePercent, usageReporter)
+				: base("ProjectedHeadroom", direction, PRIRORA.NetworkTypes.DisplayAs.DisplayAsInt, usageReporter)
 			{
 				Initialise();
 			}
@@ -39,7 +39,7 @@ namespace LiveAudioServer
 				// so it is not repeated and does not fire with nothing routed.
 				if (headroom == 0 && usage.ChannelsInUse != 0)
 				{
-					PRIRORA.StatusBarLib.StatusBar.SendMessage(new PRIRORA.NetworkTypes.WarningMsgEventArgs($"All Dante dual-domain {DirectionName} have now been used.", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.ErrorDurationMs, default(System.Guid)));
+					PRIRORA.StatusBarLib.StatusBar.SendMessage(new PRIRORA.NetworkTypes.WarningMsgEventArgs($"All Dante dual-domain {DirectionName} have now been used.", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Standard, default(System.Guid)));
 				}
 			}
 		}

@@ -16,7 +16,7 @@ namespace LiveAudioServer
 			private System.Nullable<uint> lastSentValue;
 
 			public ProjectedUsageFunction(PRIRORA.DualDomainRouting.Reporting.AggregatedProjectedResourcesUsageReporter usageReporter, PRIRORA.SolraLor.SignalFlows direction)
-				: base("ProjectedUsage", direction, PRIRORA.NetworkTypes.DisplayAs.DialNeedlePercent, usageReporter)
+				: base("ProjectedUsage", direction, PRIRORA.NetworkTypes.DisplayAs.DisplayAsInt, usageReporter)
 			{
 				Initialise();
 			}

@@ -10,5 +10,9 @@ namespace LiveAudioServer
 	[Export(typeof(IServerBootstrapComponent))]
 	internal sealed class ServerInitComponentsLoader : InitComponentImporter<DatabaseSiteMemoryResolver>, IServerBootstrapComponent
 	{
+		public void TraceConstruction()
+		{
+			this.TraceConstructionExtension();
+		}
 	}
 }
