@@ -372,7 +372,9 @@ namespace PRIRORA.GenericFunctionLib
             Auto,
             Factor,
             Offset,
-            Locked
+            Locked,
+            // The name this version's knobs use for an unlinked value: each takes the input as it is.
+            Independent = Locked
         }
 
         /// <summary>

@@ -34,6 +34,17 @@ namespace PRIRORA.TalbeVik
       InitEnd(initData);
     }
 
+    /// <summary>
+    /// Times the step on the given timer; with no timer the step just runs.
+    /// </summary>
+    public static void Init(InitTimer initTimer, string name, Action action)
+    {
+      if (initTimer != null)
+        initTimer.Init(name, action);
+      else
+        action();
+    }
+
     public InitData InitStart(string name)
     {
       // Raised before the step runs, so a step started inside another is shown one level deeper.

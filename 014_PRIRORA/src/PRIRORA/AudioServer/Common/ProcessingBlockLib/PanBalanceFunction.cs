@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -21,8 +22,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             var assignerFunction = new KnobGenericAssignerFunction(name,
                                                                    regularity, regular, index,
                                                                    DisplayAs.DisplayAsBalance,
-                                                                   legends,
-                                                                   RealGenericFunction: this);
+                                                                   legends.ToArray(),
+                                                                   genFunc: this);
 
             GenericStorage storage;
             // Control room core family builds keep the value in an audit suite file; all others

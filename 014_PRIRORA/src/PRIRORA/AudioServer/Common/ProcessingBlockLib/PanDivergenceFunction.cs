@@ -23,7 +23,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                                                                    divergencePanParameter == PanParameter.FrontRearDivergence
                                                                        ? StandardLegends.PanFrontRearDivergenceLegends
                                                                        : StandardLegends.PanDivergenceLegends,
-                                                                   RealGenericFunction: this);
+                                                                   genFunc: this);
 
             GenericStorage storage;
             // Control room core family builds use audit suite file storage; others use offset

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
@@ -17,7 +18,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             : base(panSection, panParameter, initValue, -1, 1, double.NaN, double.NaN)
         {
             var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsPanLeftRight,
-                                                                 legends, RealGenericFunction: this);
+                                                                 legends.ToArray(), genFunc: this);
             GenericStorage storage;
             // Control room core family builds use audit suite file storage; others use offset
             // snapshot storage.

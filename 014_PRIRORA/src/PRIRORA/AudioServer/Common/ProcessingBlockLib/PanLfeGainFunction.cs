@@ -19,7 +19,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             : base(panSection, PanParameter.LfeGain, s_initVal, -10000, 10, -85, double.NaN)
         {
             var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, DisplayAs.DisplayAsGain, StandardLegends.PanLfeLegends,
-                                                                   RealGenericFunction: this);
+                                                                   genFunc: this);
 
             GenericStorage storage;
             if (!Options.Options.IsControlRoomCoreFamily)

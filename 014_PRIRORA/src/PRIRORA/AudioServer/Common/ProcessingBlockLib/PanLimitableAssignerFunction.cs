@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
@@ -13,7 +14,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
         public PanLimitableAssignerFunction(string name, AssignerRegularity regularity, int regular, 
             int index, DisplayAs displayAs, IReadOnlyList<string> legends, PanLimitableFunction panLimitableFunction) 
-            : base(name, regularity, regular, index, displayAs, legends, panLimitableFunction)
+            : base(name, regularity, regular, index, displayAs, legends.ToArray(), panLimitableFunction)
         {
             this.m_panLimitableFunction = panLimitableFunction;
         }

@@ -113,7 +113,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         void IAppliesValidity.ApplyExternalValidity(bool valid)
         {
             ((IAppliesValidity)this).ApplyExternalValidity(valid ? InputValidity.InputValid : InputValidity.InputInvalid,
-                                                           valid ? OutputValidity.Valid : OutputValidity.Invalid);
+                                                           valid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid);
         }
 
         void IAppliesValidity.ApplyExternalValidity(InputValidity? inputValidity, OutputValidity? outputValidity)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -25,7 +26,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             m_limitableFunctionPanParameter = limitableFunctionPanParameter;
 
             var assignerFunction = new KnobGenericAssignerFunction(name, regularity, regular, index, displayAs,
-                legends, this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, topDownVerticalTravel);
+                legends.ToArray(), this, false, ScaleType.Linear, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Independent, false, topDownVerticalTravel);
 
             GenericStorage storage;
             if (!Options.Options.IsControlRoomCoreFamily)

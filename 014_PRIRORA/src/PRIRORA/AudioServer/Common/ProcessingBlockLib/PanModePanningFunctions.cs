@@ -80,7 +80,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             else
             {
                 SetFunctions(knobAssignerFunction,
-                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity),
+                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity, NetworkTypes.FileStorageCategory.Panning),
                     new GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
             }
         }
@@ -119,7 +119,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             else
             {
                 SetFunctions(switchAssignerFunction,
-                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity),
+                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity, NetworkTypes.FileStorageCategory.Panning),
                     new GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
             }
         }
@@ -156,7 +156,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             else
             {
                 SetFunctions(knobAssignerFunction,
-                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity),
+                    new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity, NetworkTypes.FileStorageCategory.Panning),
                     new GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
             }
         }
@@ -200,7 +200,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                SetFunctions(knobAssignerFunction, new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity),
+                SetFunctions(knobAssignerFunction, new GenericFunctionLib.MementoFileStorageGenericStorage(this, regularity, NetworkTypes.FileStorageCategory.Panning),
                     new GenericFunctionLib.LinkToMasterSlaveGenericGrouping(this));
             }
 

@@ -34,7 +34,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             }
             else
             {
-                AddExcludingResetFunction("PanReset", panThetaFunction);
+                AddExcludingResetFunction("PanReset", new[] { panThetaFunction });
             }
         }
 

@@ -178,7 +178,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 						}
 						case PanParameter.FrontRear:{
 							if (panSection.panFrontRearFunction != null){
-								xyPanParameterChanged = xyPanner?.SetPanParameters(frontRear: panSection.panFrontRearFunction.CurrentRealValue.RealValue) ?? false;
+								xyPanParameterChanged = xyPanner?.SetPanParameters(frontRearPan: panSection.panFrontRearFunction.CurrentRealValue.RealValue) ?? false;
 							}
 							break;
 						}
@@ -191,9 +191,9 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 						case PanParameter.BottomTop:{
 							if (panSection.panBottomTopFunction != null){
 								double bottomTop = panSection.panBottomTopFunction.CurrentRealValue.RealValue;
-								xyPanParameterChanged = xyPanner?.SetPanParameters(bottomTop: bottomTop) ?? false;
-								// On the theta panner, bottom/top drives the tiltASW parameter.
-								thetaPanParameterChanged = thetaPanner?.SetPanParameters(tiltASW: bottomTop) ?? false;
+								xyPanParameterChanged = xyPanner?.SetPanParameters(bottomTopPan: bottomTop) ?? false;
+								// On the theta panner, bottom/top drives its bottom/top pan parameter.
+								thetaPanParameterChanged = thetaPanner?.SetPanParameters(bottomTopPan: bottomTop) ?? false;
 							}
 							break;
 						}
@@ -201,8 +201,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 							if (panSection.panHeightFunction != null){
 								double height = panSection.panHeightFunction.CurrentRealValue.RealValue;
 								xyPanParameterChanged = xyPanner?.SetPanParameters(height: height) ?? false;
-								// On the theta panner, height drives the tiltEW parameter.
-								thetaPanParameterChanged = thetaPanner?.SetPanParameters(tiltEW: height) ?? false;
+								// On the theta panner, height drives its height parameter.
+								thetaPanParameterChanged = thetaPanner?.SetPanParameters(height: height) ?? false;
 							}
 							break;
 						}
@@ -223,10 +223,10 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 								// The control holds the LFE level in dB; the panners take a linear
 								// gain, so it is converted once here and shared by all four.
 								double newLfeGain = ProcessingBlockUtils.DBToGain(panSection.panLfeGainFunction.CurrentRealValue.RealValue);
-								xyPanParameterChanged = xyPanner?.SetPanParameters(lfeGain: newLfeGain) ?? false;
-								thetaPanParameterChanged = thetaPanner?.SetPanParameters(lfeGain: newLfeGain) ?? false;
-								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(lfeGain: newLfeGain) ?? false;
-								balancePanParameterChanged = balancePanner?.SetPanParameters(lfeGain: newLfeGain) ?? false;
+								xyPanParameterChanged = xyPanner?.SetPanParameters(lfeGainFactor: newLfeGain) ?? false;
+								thetaPanParameterChanged = thetaPanner?.SetPanParameters(lfeGainFactor: newLfeGain) ?? false;
+								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(lfeGainFactor: newLfeGain) ?? false;
+								balancePanParameterChanged = balancePanner?.SetPanParameters(lfeGainFactor: newLfeGain) ?? false;
 							}
 							break;
 						}
@@ -244,7 +244,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 						}
 						case PanParameter.ThetaAngle:{
 							if (panSection.PanThetaAngleFunction != null){
-								thetaPanParameterChanged = thetaPanner?.SetPanParameters(clockWiseAngle: panSection.PanThetaAngleFunction.CurrentRealValue.RealValue) ?? false;
+								thetaPanParameterChanged = thetaPanner?.SetPanParameters(angle: panSection.PanThetaAngleFunction.CurrentRealValue.RealValue) ?? false;
 							}
 							break;
 						}
@@ -262,19 +262,19 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 						}
 						case PanParameter.LeftLegLeftRight:{
 							if (panSection.PanLeftLegLeftRightFunction != null){
-								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(leftRightLeft: panSection.PanLeftLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
+								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(leftLegLeftRight: panSection.PanLeftLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
 							}
 							break;
 						}
 						case PanParameter.CentreLegLeftRight:{
 							if (panSection.PanCentreLegLeftRightFunction != null){
-								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(leftRightCentre: panSection.PanCentreLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
+								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(centreLegLeftRight: panSection.PanCentreLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
 							}
 							break;
 						}
 						case PanParameter.RightLegLeftRight:{
 							if (panSection.PanRightLegLeftRightFunction != null){
-								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(leftRightRight: panSection.PanRightLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
+								individualLegPanParameterChanged = individualLegPanner?.SetPanParameters(rightLegLeftRight: panSection.PanRightLegLeftRightFunction.CurrentRealValue.RealValue) ?? false;
 							}
 							break;
 						}
@@ -646,7 +646,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 					bool sourceIncludesRear = thetaPanner.SourceFrontRearAware();
 					// The control is told whether the source has rear components, which decides
 					// how the theta width is shown.
-					panThetaWidthFunc.ListLine(sourceIncludesRear);
+					panThetaWidthFunc.UpdateSourceIncludesRearAssignerFunction(sourceIncludesRear);
 				}
 			}
 		}
