@@ -59,7 +59,7 @@ namespace PRIRORA.AudioServer.Common.SiblingFormattedPath
                 m_FormatSource = firstPath;
             }
 
-            Path.SiblingFormattingInfo.NavigateQueue(format, legNumber);
+            Path.SiblingFormattingInfo.Mutate(format, legNumber);
 
             // Manage the creation, deleting or modification of any function group
             // that has a dependency on the current or previous formatting state
@@ -78,7 +78,7 @@ namespace PRIRORA.AudioServer.Common.SiblingFormattedPath
 
         public void NotifyFormatInfoChanged(FormatChangeType formatChangeOrigin)
         {
-            Path.SiblingFormattingInfo.SortBuilder(formatChangeOrigin);
+            Path.SiblingFormattingInfo.NotifyFormatInfoChanged(formatChangeOrigin);
         }
 
         /// <summary>
