@@ -289,8 +289,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             // Copies under the lock so a concurrent rebuild cannot swap the list mid-copy.
             lock (sourceInfoLock)
             {
-                prepareEventArgs.SourceInfoList.Clear();
-                prepareEventArgs.SourceInfoList.AddRange(sourceInfos);
+                prepareEventArgs.SourceInfoList = new List<MeterPrepareEventArgs.SourceInfo>(sourceInfos);
             }
 
             prepareEventArgs.MeterOverloadDisplayMode = overloadDisplayMode;
