@@ -4,6 +4,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 	using PRIRORA.NetworkTypes;
 	using PRIRORA.Severity;
 	using PRIRORA.TempestUtils;
+	using PRIRORA.UtilsLib;
 
 	using System;
 	using System.Collections.Generic;
@@ -22,9 +23,9 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 			this._modelStore = modelStore;
 			// The helper control is registered with the assigner so that tile list updates reach
 			// AssignerControl_DisplayChanged.
-			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.Secondary, 0, 0);
+			AutoEventAssignerControl control = new AutoEventAssignerControl("TileInfo_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			control.DisplayChanged += new EventHandler<ValueEventArgs>(this.AssignerControl_DisplayChanged);
-			Assigner.TheAssigner.AssignByName(control, "Tile Information", AssignerRegularity.Primary, 0, 0, AssignerFunctionLocation.Left);
+			Assigner.TheAssigner.AssignByName(control, "Tile Information", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 		}
 
 		public void ConsoleStorageGenericStorage_InitialisedFromFile()
@@ -38,12 +39,12 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		private void UpdatePhysicalModel()
 		{
 			PhysicalModel currentModel = this._modelStore.CurPhysicalModel;
-			// Off a console, and unless a console is being pretended, the model is always A110
-			// whatever tiles were reported.
-			PhysicalModel newModel = (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole) ? ConvertTileListToPhysicalModel(this._tileListValue) : PhysicalModel.A110;
-			// NotSpecified never overwrites the stored model, so a missing or unrecognised tile
+			// Off a console, and unless a console is being pretended, the model is always the PC
+			// model whatever tiles were reported.
+			PhysicalModel newModel = (ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole) ? ConvertTileListToPhysicalModel(this._tileListValue) : PhysicalModel.TempestPC;
+			// Unknown never overwrites the stored model, so a missing or unrecognised tile
 			// list keeps the last known model.
-			if (newModel != currentModel && newModel != PhysicalModel.NotSpecified)
+			if (newModel != currentModel && newModel != PhysicalModel.Unknown)
 			{
 				_trace.TraceEvent(TraceEventType.Information, 0, "PhysicalModelConfiguration: setting physical model to '{0}'.", newModel);
 				this._modelStore.CurPhysicalModel = newModel;
@@ -53,7 +54,7 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		private void AssignerControl_DisplayChanged(object sender, ValueEventArgs e)
 		{
 			// If e is not tile-list data, the cached list is cleared to null, and the next update
-			// then yields NotSpecified.
+			// then yields Unknown.
 			this._tileListValue = e as TileListValueEventArgs;
 			if (this._useEvent)
 			{
@@ -65,62 +66,42 @@ namespace PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration
 		{
 			if (tileListValue == null)
 			{
-				return PhysicalModel.NotSpecified;
+				return PhysicalModel.Unknown;
 			}
-			PhysicalModel physicalModel = PhysicalModel.NotSpecified;
-			// Order matters: the first matching tile type wins. For example, a list with both Eq64
-			// and MgTile maps to A160 or A160HC, never A165G. Inserting a check earlier changes
-			// the result for consoles that have several of these tiles.
+			PhysicalModel physicalModel = PhysicalModel.Unknown;
+			// Order matters: the first matching master tile wins. For example, a list with both an
+			// expander and an L500 master tile maps to LiveExpander. Inserting a check earlier
+			// changes the result for consoles that have several of these tiles.
 			List<TileType> tileTypes = tileListValue.TileList.Select(tile => tile.TileType).ToList();
-			if (tileTypes.Contains(TileType.Eq384))
+			if (tileTypes.Contains(TileType.LiveExpander))
 			{
-				// The FaderController64 tile chooses the HC variant only for the Eq384 and Eq64
+				physicalModel = PhysicalModel.LiveExpander;
+			}
+			else if (tileTypes.Contains(TileType.L500Master))
+			{
+				// The Lx50 control tile chooses the x50 variant only for the L500 and L300
 				// families.
-				physicalModel = (tileTypes.Contains(TileType.FaderController64) ? PhysicalModel.A180HC : PhysicalModel.A180);
+				physicalModel = (tileTypes.Contains(TileType.Lx50Control) ? PhysicalModel.L550 : PhysicalModel.L500L500Plus);
 			}
-			else if (tileTypes.Contains(TileType.Eq64))
+			else if (tileTypes.Contains(TileType.L200Master))
 			{
-				physicalModel = (tileTypes.Contains(TileType.FaderController64) ? PhysicalModel.A160HC : PhysicalModel.A160);
+				physicalModel = PhysicalModel.L200;
 			}
-			else if (tileTypes.Contains(TileType.Eq))
+			else if (tileTypes.Contains(TileType.L300Master))
 			{
-				physicalModel = PhysicalModel.LargeScribbleStrip;
+				physicalModel = (tileTypes.Contains(TileType.Lx50Control) ? PhysicalModel.L350 : PhysicalModel.L300);
 			}
-			else if (tileTypes.Contains(TileType.MgTile))
+			else if (tileTypes.Contains(TileType.L100Master))
 			{
-				physicalModel = PhysicalModel.A165G;
+				physicalModel = PhysicalModel.L100;
 			}
-			else if (tileTypes.Contains(TileType.MonitorModuleAMSimplicity) || tileTypes.Contains(TileType.MonitorModuleGseries))
+			else if (tileTypes.Contains(TileType.L450Master))
 			{
-				physicalModel = PhysicalModel.A165GC;
+				physicalModel = PhysicalModel.L450;
 			}
-			else if (tileTypes.Contains(TileType.DynamicsPipelineV2))
+			else if (tileTypes.Contains(TileType.L650Master))
 			{
-				physicalModel = PhysicalModel.A165;
-			}
-			else if (tileTypes.Contains(TileType.MgTileXl))
-			{
-				physicalModel = PhysicalModel.A165GC;
-			}
-			else if (tileTypes.Contains(TileType.ViSmTile))
-			{
-				physicalModel = PhysicalModel.A165;
-			}
-			else if (tileTypes.Contains(TileType.EqualiserV2))
-			{
-				physicalModel = PhysicalModel.A120GC;
-			}
-			else if (tileTypes.Contains(TileType.Equaliser))
-			{
-				physicalModel = PhysicalModel.A120E;
-			}
-			else if (tileTypes.Contains(TileType.CoreSection))
-			{
-				physicalModel = PhysicalModel.Matrix1;
-			}
-			else if (tileTypes.Contains(TileType.MfEqTile))
-			{
-				physicalModel = PhysicalModel.W400FM;
+				physicalModel = PhysicalModel.L650;
 			}
 			return physicalModel;
 		}
