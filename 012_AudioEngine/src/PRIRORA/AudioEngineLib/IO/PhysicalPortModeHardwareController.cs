@@ -103,17 +103,8 @@ namespace PRIRORA.AudioEngineLib.IO
 
         private static bool TryGetPortType(PhysicalPortMode physicalPortMode, out PortType portType)
         {
-            if (physicalPortMode == PhysicalPortMode.MadiBnc)
-            {
-                portType = PortType.Bnc;
-                return true;
-            }
-
-            if (physicalPortMode == PhysicalPortMode.MadiOptical)
-            {
-                portType = PortType.Optical;
-                return true;
-            }
+            // This version's PhysicalPortMode names no MADI BNC or optical mode (only Blacklight
+            // and X-Light), so no mode maps to a port type.
 
             // The out value is only a placeholder when the method returns false and must not be
             // sent.
