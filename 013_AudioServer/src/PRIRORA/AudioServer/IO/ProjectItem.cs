@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.ComponentModel.Composition;
-using PRIRORA.AudioServer.ScreenIO;
-using PRIRORA.AudioServer.SystemCapabilities;
-using PRIRORA.AudioServer.ScreenIO.AudioServerMementos;
 using PRIRORA.BulkIO.GenericControl;
 using PRIRORA.SolraLor;
-using PRIRORA.ModalDialog;
-using PRIRORA.ModalDialog.ModalStatus;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.ProjectLib;
@@ -17,9 +12,6 @@ using PRIRORA.TempestDante;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils.Serialization;
-using PRIRORA.BulkIO.HdaCaptureControl;
-using PRIRORA.BulkIO.PortAssignmentControl;
  
 namespace PRIRORA.AudioServer.IO
 {
