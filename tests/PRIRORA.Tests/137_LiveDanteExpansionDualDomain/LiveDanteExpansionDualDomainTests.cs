@@ -63,6 +63,9 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
         private sealed class ExpansionMadiResources : IProvidesDanteExpansionMadiResources
         {
             public IEnumerable<MadiConnector> GetMadiConnectors(int rangeIndex = 0) => BulkIOFixture.Connectors.Skip(4);
+            public MadiIoRange MadiIoRange => null;
+            public IControlsSrc SrcController => null;
+            public SampleRateStatus GetDanteSampleRateStatus(int index) => null;
         }
 
         /// <summary>

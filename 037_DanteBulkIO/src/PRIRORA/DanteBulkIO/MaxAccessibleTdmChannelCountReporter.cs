@@ -17,7 +17,7 @@ namespace PRIRORA.DanteBulkIO
 		/// <summary>
 		/// This is a hard spec value to be assumed for the SoftFrame sample-rate of the "minimum wants" path.
 		/// </summary>
-		private const SampleRate HardSpec_MinimumWantsSoftFrameSampleRate = SampleRate.Freq48k;
+		private const SampleRate HardSpec_MinimumWantsSoftFrameSampleRate = SampleRate.Rate48000;
 
 		/// <summary>The maximum accessible TDM channel count most recently computed and stored by this reporter.</summary>
 		private ushort maxAccessibleTdmChannels;
@@ -73,7 +73,7 @@ namespace PRIRORA.DanteBulkIO
             {
 				// An unknown soft-frame rate counts as 48 kHz, so the result is never below 48 kHz
 				// on this path.
-				var danteSrcStateSampleRate = this.danteSoftFrameSampleRateStatus.SampleRate ?? SampleRate.Freq48k;
+				var danteSrcStateSampleRate = this.danteSoftFrameSampleRateStatus.SampleRate ?? SampleRate.Rate48000;
 				// The higher of the two rates limits the channel count. For example, a 48 kHz
 				// primary with a 96 kHz soft frame gives 96 kHz.
 				var limitingSampleRate = SampleRateHelper.ConvertToSampleRate(

@@ -1,16 +1,10 @@
-using System.Collections.Generic;
-
 namespace PRIRORA.BulkIO.GenericControl
 {
     /// <summary>
-    /// The MADI resources of the Live Dante Expansion: the MADI connectors it is patched to (made by the
-    /// builder function that DanteExpansionMadiResourcesBuilder is given).
+    /// The MADI resources of the Live Dante Expansion (made by the builder function that
+    /// DanteExpansionMadiResourcesBuilder is given): the dual-domain MADI resources of its one port range.
     /// </summary>
-    public interface IProvidesDanteExpansionMadiResources
+    public interface IProvidesDanteExpansionMadiResources : IProvidesDualDomainMadiResources
     {
-        /// <summary>
-        /// rangeIndex defaults to 0, the first range.
-        /// </summary>
-        IEnumerable<MadiConnector> GetMadiConnectors(int rangeIndex = 0);
     }
 }
