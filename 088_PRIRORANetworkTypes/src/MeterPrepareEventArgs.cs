@@ -19,12 +19,12 @@ namespace PRIRORA.NetworkTypes
     {
         [DataMember]
         [ProtoMember(1)]
-        private IReadOnlyList<SourceInfo> m_sourceInfoList = new List<SourceInfo>();
+        private List<SourceInfo> m_sourceInfoList = new List<SourceInfo>();
 
         /// <summary>
-        /// The setter accepts any IReadOnlyList, and the list is stored as given, not copied.
+        /// The list is stored as given, not copied.
         /// </summary>
-        public IReadOnlyList<SourceInfo> SourceInfoList
+        public List<SourceInfo> SourceInfoList
         {
             get { return m_sourceInfoList; }
             set { m_sourceInfoList = value; }

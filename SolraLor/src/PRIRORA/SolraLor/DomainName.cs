@@ -58,6 +58,25 @@ namespace PRIRORA.SolraLor
             get { return Split(m_text); }
         }
 
+        /// <summary>
+        /// The deepest field the name holds (one field per part, from the host down);
+        /// <see cref="DomainField.None"/> for the blank name.
+        /// </summary>
+        public DomainField QualifiedTo
+        {
+            get { return (DomainField)Math.Min(Parts.Length, (int)DomainField.Component); }
+        }
+
+        /// <summary>
+        /// The text of one field of the name; empty for a field the name does not hold.
+        /// </summary>
+        public string GetDomainFieldAsString(DomainField field)
+        {
+            string[] parts = Parts;
+            int index = (int)field - 1;
+            return field <= QualifiedTo && index >= 0 ? parts[index] : string.Empty;
+        }
+
         private static string[] Split(string text)
         {
             return text.Length == 0 ? new string[0] : text.Split(Separator);

@@ -18,5 +18,6 @@ namespace PRIRORA.SolraLor
         Timecode = 1 << 5,
         Metering = 1 << 6,
         Data = 1 << 7,
+        All = Audio | Midi | Gpio | Control | Video | Timecode | Metering | Data,
     }
 }

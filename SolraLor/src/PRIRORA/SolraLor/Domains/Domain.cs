@@ -137,6 +137,19 @@ namespace PRIRORA.SolraLor.Domains
             get { return m_aliasing; }
         }
 
+        /// <summary>
+        /// The address of the registered domain that stands for this one (whose
+        /// <see cref="Aliasing"/> is this domain), or <see cref="NoAlias"/>.
+        /// </summary>
+        public Address AliasedBy
+        {
+            get
+            {
+                DomainsManager manager = Manager;
+                return manager == null ? NoAlias : manager.GetAliasedBy(m_address);
+            }
+        }
+
         public Arrangement Arrangement
         {
             get { return m_arrangement; }

@@ -124,6 +124,15 @@ namespace PRIRORA.SolraLor.Domains
             }
         }
 
+        internal Address GetAliasedBy(Address address)
+        {
+            lock (m_lock)
+            {
+                Domain alias = m_domains.Values.FirstOrDefault(domain => domain.Aliasing == address);
+                return alias == null ? Domain.NoAlias : alias.Address;
+            }
+        }
+
         /// <summary>
         /// Registers each domain with the domains under it that are not yet registered. A domain
         /// is refused when its address is fully masked or taken, or when it is not a host and its

@@ -20,6 +20,7 @@ namespace PRIRORA.SolraLor.Domains
         public Host(HostID hostId, string name)
             : base(null, new Address(hostId), name)
         {
+            Classification = PRIRORA.NetworkTypes.IODevice.Classification.None;
         }
 
         /// <summary>

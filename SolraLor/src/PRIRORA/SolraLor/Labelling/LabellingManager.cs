@@ -47,6 +47,34 @@ namespace PRIRORA.SolraLor.Labelling
         }
 
         /// <summary>
+        /// False when the system already holds a label of the id.
+        /// </summary>
+        public bool TryRegisterLabel(LabellingSystemId systemId, Label label)
+        {
+            return m_labellingDatabase.GetOrCreate(systemId).TryRegisterLabel(label);
+        }
+
+        /// <summary>
+        /// False when the system holds no label of the id.
+        /// </summary>
+        public bool TryGetLabel(LabellingSystemId systemId, ushort labelId, out Label label)
+        {
+            label = null;
+            LabellingSystem labellingSystem;
+            return m_labellingDatabase.TryGetLabellingSystem(systemId, out labellingSystem) && labellingSystem.TryGetLabel(labelId, out label);
+        }
+
+        /// <summary>
+        /// False when the address has no label in the system.
+        /// </summary>
+        public bool TryGetLabelAssociationByAddress(LabellingSystemId systemId, Address address, out LabelAssociation association)
+        {
+            association = null;
+            LabellingSystem labellingSystem;
+            return m_labellingDatabase.TryGetLabellingSystem(systemId, out labellingSystem) && labellingSystem.TryGetAssociation(address, out association);
+        }
+
+        /// <summary>
         /// False when the address has no label in the system.
         /// </summary>
         public bool TryUpdateLabelAssociation(LabellingSystemId systemId, LabelAssociation association)

@@ -10,6 +10,8 @@ namespace PRIRORA.SolraLor.Labelling
     {
         private readonly Dictionary<Address, LabelAssociation> m_associations = new Dictionary<Address, LabelAssociation>();
 
+        private readonly Dictionary<ushort, Label> m_labels = new Dictionary<ushort, Label>();
+
         public LabellingSystem(LabellingSystemId id)
         {
             Id = id;
@@ -39,6 +41,36 @@ namespace PRIRORA.SolraLor.Labelling
 
                 m_associations.Add(association.Address, association);
                 return true;
+            }
+        }
+
+        internal bool TryGetAssociation(Address address, out LabelAssociation association)
+        {
+            lock (m_associations)
+            {
+                return m_associations.TryGetValue(address, out association);
+            }
+        }
+
+        internal bool TryRegisterLabel(Label label)
+        {
+            lock (m_labels)
+            {
+                if (m_labels.ContainsKey(label.Id))
+                {
+                    return false;
+                }
+
+                m_labels.Add(label.Id, label);
+                return true;
+            }
+        }
+
+        internal bool TryGetLabel(ushort labelId, out Label label)
+        {
+            lock (m_labels)
+            {
+                return m_labels.TryGetValue(labelId, out label);
             }
         }
 

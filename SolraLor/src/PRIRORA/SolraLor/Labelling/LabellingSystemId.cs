@@ -9,5 +9,10 @@ namespace PRIRORA.SolraLor.Labelling
         /// Labels put on domains through the labelling service.
         /// </summary>
         Domain,
+
+        /// <summary>
+        /// Labels put on the physical I/O (a logical device's label is inherited by what it holds).
+        /// </summary>
+        PhysicalIO,
     }
 }

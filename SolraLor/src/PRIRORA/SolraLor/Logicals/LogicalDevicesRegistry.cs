@@ -35,6 +35,14 @@ namespace PRIRORA.SolraLor.Logicals
             m_localHostId = localHostId;
         }
 
+        /// <summary>
+        /// The registry of the node's network manager.
+        /// </summary>
+        public static LogicalDevicesRegistry Instance
+        {
+            get { return NetManager.Instance.LogicalDevicesRegistry; }
+        }
+
         public event EventHandler<RegistrationEventArgs<Address>> LogicalDeviceRegistered;
 
         public event EventHandler<RegistrationEventArgs<Address>> LogicalDeviceDeregistered;
@@ -126,6 +134,17 @@ namespace PRIRORA.SolraLor.Logicals
 
             LogicalDeviceRegistered?.Invoke(this, new RegistrationEventArgs<Address>(slot.Address));
             return slot;
+        }
+
+        /// <summary>
+        /// The slot of the registered logical device that holds the address, or null.
+        /// </summary>
+        public Slot GetLogicalDeviceContainingAddress(Address address)
+        {
+            lock (m_lock)
+            {
+                return m_logicals.FirstOrDefault(logical => logical.Address.EqualsOrNests(address));
+            }
         }
 
         /// <summary>
