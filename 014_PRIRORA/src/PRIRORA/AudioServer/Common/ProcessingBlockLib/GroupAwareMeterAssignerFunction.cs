@@ -289,7 +289,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             // Copies under the lock so a concurrent rebuild cannot swap the list mid-copy.
             lock (sourceInfoLock)
             {
-                prepareEventArgs.SourceInfoList = new List<MeterPrepareEventArgs.SourceInfo>(sourceInfos);
+                prepareEventArgs.SourceInfoList.Clear();
+                prepareEventArgs.SourceInfoList.AddRange(sourceInfos);
             }
 
             prepareEventArgs.MeterOverloadDisplayMode = overloadDisplayMode;
