@@ -31,7 +31,7 @@ namespace PRIRORA.AudioServer.AudioUtilsLib
         public static void DspConnectionHandler(object sender, ServerCommandDataEventArgs e)
         {
             SeverityTraceSourceDsp.TraceEvent(TraceEventType.Verbose, 0, "DspConnectionHandler notified of Project cmd {0} {1}", e.Data.CmdType, e.Data.State);
-            if (e.Data.CmdType == CommandType.Console_type && e.Data.State == CommandState.Completed)
+            if (e.Data.CmdType == CommandType.WaitForConsoleConfig && e.Data.State == CommandState.CommandFinished)
             {
                 // Unsubscribes first so later console commands never start reconnection threads a
                 // second time.
