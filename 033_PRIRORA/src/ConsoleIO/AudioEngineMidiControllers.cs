@@ -16,7 +16,7 @@ namespace ConsoleIO
 
         MidiController IHasMidiControllers.GetMidiController(int ctrlRef)
         {
-            return AudioEngine.Instance.GetMidiController(ctrlRef);
+            return PRIRORA.AudioEngineLib.AudioEngine.Instance.GetMidiController(ctrlRef);
         }
     }
 }

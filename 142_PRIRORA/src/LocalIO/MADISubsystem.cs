@@ -20,7 +20,7 @@ namespace LocalIO
 
         public MadiSubsystem(IEnvironment deviceEnvironment)
             : base(AudioEngine.InternalMadiConnectorIndices, AudioEngine.InternalLockStatusIndices,
-                   AudioEngine.InternalRedundancyStatusIndices, ConsoleSampleRateStatus.Instance, TdmScheme.Local)
+                   AudioEngine.InternalRedundancyStatusIndices, ConsoleSampleRateStatus.Instance, TdmScheme.InterleavedPorts)
         {
             m_deviceEnvironment = deviceEnvironment;
         }

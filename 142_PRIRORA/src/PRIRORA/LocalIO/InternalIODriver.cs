@@ -67,7 +67,7 @@ namespace PRIRORA.LocalIO
             CmdLevel ioCmdLevel = m_propertyStore.CmdLevel;
             var internalSubMenu = new CmdLevel("INTernal", "Commands relating to internal I/O.");
             ioCmdLevel.AddCmd(internalSubMenu);
-            Extensions.AddCommands(this, internalSubMenu);
+            IODevice.Diagnostics.Extensions.AddCommands(this, internalSubMenu);
         }
 
         /// <summary>
@@ -84,8 +84,8 @@ namespace PRIRORA.LocalIO
             var madiSubsystem =
                 new global::LocalIO.MadiSubsystem(deviceEnvironment);
             m_routerCardHosts = madiSubsystem.CreateRouterCardHosts();
-            m_internalDeviceInputOutputs = new MonoCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Upper));
-            m_internalDeviceInputOutputsIndependentOfCards = new RensaviaCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Lower));
+            m_internalDeviceInputOutputs = new MonoCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Analogue));
+            m_internalDeviceInputOutputsIndependentOfCards = new RensaviaCardIOCollection(SubHostLookup.Instance.GetSubHost(SubHostID.Rensavia));
             domainsManager.Register(DeviceIOCollections.SelectMany(o => o.NetDomains).ToArray());
             BuildIO();
             foreach(RouterCardHost routerCardHost in m_routerCardHosts)

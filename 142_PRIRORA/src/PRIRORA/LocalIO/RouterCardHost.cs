@@ -83,7 +83,7 @@ namespace PRIRORA.LocalIO
                  (
                     new[]
                     {
-                        new PRIRORA.IOCard.Configuration(Variant.IoCard585Adc)
+                        new PRIRORA.IOCard.Configuration(Variant.V023)
                         {
                             NumAdcs      = 16,
                             NumRensaviaInputs = 8,

@@ -17,12 +17,12 @@ namespace PRIRORA.BulkIO.GenericControl
 
         CoreInput[] IHasIndexedIO.GetIndexedInputs(int startIndex, int count)
         {
-            return AudioEngine.Instance.GetIndexedInputs(startIndex, count);
+            return AudioEngineLib.AudioEngine.Instance.GetIndexedInputs(startIndex, count);
         }
 
         CoreOutput[] IHasIndexedIO.GetIndexedOutputs(int startIndex, int count)
         {
-            return AudioEngine.Instance.GetIndexedOutputs(startIndex, count);
+            return AudioEngineLib.AudioEngine.Instance.GetIndexedOutputs(startIndex, count);
         }
     }
 }

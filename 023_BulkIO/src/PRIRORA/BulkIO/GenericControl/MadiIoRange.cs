@@ -48,7 +48,7 @@ namespace PRIRORA.BulkIO.GenericControl
             IEnumerable<int> lockStatusIndices,
             IEnumerable<int> redundancyStatusIndices,
             SampleRateStatus sampleRateStatus,
-            TdmScheme tdmScheme = TdmScheme.None)
+            TdmScheme tdmScheme = TdmScheme.InterleavedPorts)
         {
             // Lock and redundancy index lists are not asserted here; they are passed as they are
             // to MadiConnector.CreateRange.

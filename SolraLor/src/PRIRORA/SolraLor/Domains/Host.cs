@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes;
@@ -66,6 +68,19 @@ namespace PRIRORA.SolraLor.Domains
         {
             get { return m_audioSampleRate; }
             set { m_audioSampleRate = value; }
+        }
+
+        /// <summary>
+        /// Puts the host's sub hosts in the order the reordering gives (they are handed to it keyed by
+        /// their index, and taken back in the returned dictionary's order).
+        /// </summary>
+        public void ReOrderSubHosts(Func<Dictionary<int, SubHost>, Dictionary<int, SubHost>> reorder)
+        {
+            Dictionary<int, SubHost> subHosts = SubDomains.OfType<SubHost>().ToDictionary(subHost => (int)subHost.Index, subHost => subHost);
+            foreach (SubHost subHost in reorder(subHosts).Values)
+            {
+                AddSubDomain(subHost);
+            }
         }
 
         /// <summary>
