@@ -9,10 +9,10 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
     /// </summary>
     public sealed class DomainNamesAssignerFunction : DisableableAssignerFunction {
         public DomainNamesAssignerFunction(FunctionId functionId)
-            : base(functionId, DisplayAs.MultilineTextView, new StringListValueEventArgs(), InputValidity.None, OutputValidity.None, DisplayUnits.None, LedColourType.LedOff) {
-            // Input becomes valid only on green activation; the empty Input override means input
-            // has no effect.
-            SetInputValidity(InputValidity.ActivateOnGreen, true);
+            : base(functionId, DisplayAs.DisplayAsStringList, new StringListValueEventArgs(), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet) {
+            // Input is marked invalid: the function only feeds displays, and the empty Input
+            // override means input has no effect.
+            SetInputValidity(InputValidity.InputInvalid, true);
         }
 
         public DomainNamesAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)

@@ -9,10 +9,10 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
     /// </summary>
     public sealed class IoPhysicalDeviceNameAssignerFunction : DisableableAssignerFunction {
         public IoPhysicalDeviceNameAssignerFunction(FunctionId functionId)
-            : base(functionId, DisplayAs.MultilineTextView, new DomainNamesValueEventArgs(), InputValidity.None, OutputValidity.None, DisplayUnits.None, LedColourType.LedOff) {
-            // Input becomes valid only on green activation; the empty Input override means input
-            // has no effect.
-            SetInputValidity(InputValidity.ActivateOnGreen, true);
+            : base(functionId, DisplayAs.DisplayAsStringList, new DomainNamesValueEventArgs(), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet) {
+            // Input is marked invalid: the function only feeds displays, and the empty Input
+            // override means input has no effect.
+            SetInputValidity(InputValidity.InputInvalid, true);
         }
 
         public IoPhysicalDeviceNameAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)

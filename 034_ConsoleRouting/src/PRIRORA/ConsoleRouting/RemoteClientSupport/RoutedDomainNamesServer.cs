@@ -10,6 +10,7 @@ using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
 using Options;
 using PRIRORA.Severity;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.ConsoleRouting.RemoteClientSupport
 {

@@ -11,12 +11,12 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
     {
         public RoutedHostsOfflineStatusAssignerFunction(FunctionId functionId)
             : base(functionId,
-                   DisplayAs.Custom, new BoolListValueEventArgs(), InputValidity.UnnaturalOnly
-                   , OutputValidity.UnnaturalOnly, DisplayUnits.Bytes
-                   , LedColourType.Solid)
+                   DisplayAs.DisplayAsBoolList, new BoolListValueEventArgs(), InputValidity.InputValid
+                   , OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown
+                   , LedColourType.NotSet)
         {
             // ReSharper disable once ArrangeThisQualifier
-            SetInputValidity(InputValidity.Unnatural,
+            SetInputValidity(InputValidity.InputInvalid,
                              true);
         }
 

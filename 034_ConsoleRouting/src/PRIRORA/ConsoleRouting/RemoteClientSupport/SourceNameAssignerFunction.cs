@@ -6,6 +6,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.IO;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace PRIRORA.ConsoleRouting.RemoteClientSupport
 {
@@ -21,16 +22,16 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
         /// <summary>
         /// Starts by showing "No Route" until the first route change arrives.
         /// </summary>
-        public SourceNameAssignerFunction(string functionName, AssignerRegularity regularity, int regular, int index, IDspDest routingDest, int destLeg) : base(functionName, regularity, regular, index, DisplayAs.DisplayMax, new TextValueEventArgs(NoRouteText), InputValidity.Static, OutputValidity.Static, DisplayUnits.Disabled, LedColourType.DisplayOff)
+        public SourceNameAssignerFunction(string functionName, AssignerRegularity regularity, int regular, int index, IDspDest routingDest, int destLeg) : base(functionName, regularity, regular, index, DisplayAs.DisplayAsString, new TextValueEventArgs(NoRouteText), InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
-            SetInputValidity(InputValidity.ChannelFader, true);
+            SetInputValidity(InputValidity.InputInvalid, true);
 
             Address destAddress =
                 DeviceEnvironment.Instance.Services.Get<DspIoRegistry>().Dests.GetAddress(routingDest);
 
             // Routes are matched against the nested address for the given leg, not the whole
             // destination.
-            routedDestAddress = destAddress.CreateNested((ushort)destLeg, RoutingAssignerArgs.IoStyle.Unknown);
+            routedDestAddress = destAddress.CreateNested((ushort)destLeg, RoutingAssignerArgs.IoStyle.None);
 
             DeviceEnvironment.Instance
                 .Services
