@@ -12,7 +12,7 @@ namespace PRIRORA.Tests.BlacklightBridge
     [Collection("Console")]
     public class BlacklightBridgeConfigurationTests
     {
-        private sealed class TieLineCount : IProvidesBlacklightBridgeVirtualTieLineCount
+        internal sealed class TieLineCount : IProvidesBlacklightBridgeVirtualTieLineCount
         {
             private ushort count;
 
@@ -39,7 +39,7 @@ namespace PRIRORA.Tests.BlacklightBridge
 
         /// <summary>The virtual tie line counts of the bridge ports, which the audio server program exports.</summary>
         [Export(typeof(IProvidesBlacklightBridgeVirtualTieLineCountManager))]
-        private sealed class TieLineCounts : IProvidesBlacklightBridgeVirtualTieLineCountManager
+        internal sealed class TieLineCounts : IProvidesBlacklightBridgeVirtualTieLineCountManager
         {
             public static readonly Dictionary<Tuple<int, SignalFlows>, TieLineCount> Counts = new Dictionary<Tuple<int, SignalFlows>, TieLineCount>();
 
@@ -61,11 +61,7 @@ namespace PRIRORA.Tests.BlacklightBridge
         [Fact]
         public void EachPortsBridgeIsConfiguredFromItsTieLineCounts()
         {
-            _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
-            var container = new CompositionContainer(new AggregateCatalog(
-                new AssemblyCatalog(typeof(BlacklightBridgeConfigurationManager).Assembly),
-                new TypeCatalog(typeof(TieLineCounts))));
-            var manager = container.GetExportedValue<BlacklightBridgeConfigurationManager>();
+            var manager = BridgeParts.Container.Value.GetExportedValue<BlacklightBridgeConfigurationManager>();
             var changes = 0;
             manager.ConfigurationChanged += (sender, e) => changes++;
 

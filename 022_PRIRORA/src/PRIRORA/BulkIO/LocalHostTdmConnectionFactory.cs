@@ -37,5 +37,16 @@ namespace PRIRORA.BulkIO
         /// Gets the local host's terminal of a TDM port for the given direction.
         /// </summary>
         public abstract Terminal GetLocalTerminal(short localTdmPortIndex, SignalFlows signalFlow);
+
+        /// <summary>
+        /// Builds the connections between a local TDM port and a remote device's terminal: one from
+        /// the port's transmit terminal to the device and one from the device to its receive terminal.
+        /// </summary>
+        public Connection[] BuildConnections(short localTdmPortIndex, Terminal remoteTerminal)
+        {
+            var toRemote = new ConnectionID(GetLocalTerminal(localTdmPortIndex, SignalFlows.Transmit), remoteTerminal, SignalFlows.Transmit);
+            var fromRemote = new ConnectionID(remoteTerminal, GetLocalTerminal(localTdmPortIndex, SignalFlows.Receive), SignalFlows.Transmit);
+            return new[] { communicationsProtocol.BuildConnection(toRemote), communicationsProtocol.BuildConnection(fromRemote) };
+        }
     }
 }

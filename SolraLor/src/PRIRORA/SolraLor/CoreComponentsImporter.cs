@@ -1,3 +1,4 @@
+using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.SolraLor.Validation;
 
@@ -24,6 +25,14 @@ namespace PRIRORA.SolraLor
         public static DomainsManager DomainsManager
         {
             get { return NetManager.Instance.Domains; }
+        }
+
+        /// <summary>
+        /// The node's connections manager (its <see cref="NetManager"/>'s).
+        /// </summary>
+        public static ConnectionsManager ConnectionsManager
+        {
+            get { return NetManager.Instance.Connections; }
         }
     }
 }

@@ -87,6 +87,14 @@ namespace PRIRORA.SolraLor.Connections
             get { return m_isVirtual; }
         }
 
+        /// <summary>
+        /// The connection's two terminals, A then B.
+        /// </summary>
+        public Terminal[] GetTerminals()
+        {
+            return new[] { TerminalA, TerminalB };
+        }
+
         public override string ToString()
         {
             return m_classification + " " + Id;
