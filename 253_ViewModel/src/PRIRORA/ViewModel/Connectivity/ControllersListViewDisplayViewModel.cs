@@ -37,7 +37,7 @@ namespace PRIRORA.ViewModel.Connectivity
             set
             {
                 _ControllersDisplayList = value;
-                RebuildFunction("ControllersDisplayList");
+                OnPropertyChanged("ControllersDisplayList");
             }
         }
 
@@ -76,7 +76,7 @@ namespace PRIRORA.ViewModel.Connectivity
                     Name = client.EndpointMachineName,
                     Endpoint = client.EndPointIpAddress,
                     Status = client.ClientStatus,
-                    Mode = client.ClientStatus.ClientStatusDescription(),
+                    Mode = ClientConnectionDataHelper.ClientStatusDescription(client.ClientStatus),
                     Port = "",
                     ConnInfo = client,
                 });

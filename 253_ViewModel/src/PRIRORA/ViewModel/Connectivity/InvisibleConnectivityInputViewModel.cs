@@ -29,7 +29,7 @@ namespace PRIRORA.ViewModel.Connectivity
                 if (Equals(value, inputValue))
                     return;
                 inputValue = value;
-                RebuildFunction(nameof(InputValue));
+                OnPropertyChanged(nameof(InputValue));
             }
         }
         public ICommand InputCommand

@@ -115,7 +115,7 @@ namespace PRIRORA.ViewModel.SoftKeys
                 _displayString = value;
                 // Each setter stores the value and then raises a change for that property name so
                 // bound display elements refresh; the name must match the property.
-                RebuildFunction("DisplayString");
+                OnPropertyChanged("DisplayString");
             }
         }
 
@@ -134,7 +134,7 @@ namespace PRIRORA.ViewModel.SoftKeys
             private set
             {
                 _hasSubMenu = value;
-                RebuildFunction("HasSubMenu");
+                OnPropertyChanged("HasSubMenu");
             }
         }
 
@@ -151,7 +151,7 @@ namespace PRIRORA.ViewModel.SoftKeys
             set
             {
                 _isEnabled = value;
-                RebuildFunction("IsEnabled");
+                OnPropertyChanged("IsEnabled");
             }
         }
 
@@ -168,7 +168,7 @@ namespace PRIRORA.ViewModel.SoftKeys
             set
             {
                 _isSelected = value;
-                RebuildFunction("IsSelected");
+                OnPropertyChanged("IsSelected");
             }
         }
     }
