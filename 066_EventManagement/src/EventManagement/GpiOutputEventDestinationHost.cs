@@ -74,7 +74,7 @@ namespace EventManagement
             // Fire.
             selriFen = new GpiSelriFen(m_parentRoutingId, 1);
 
-            LocalTriggerIORegistry.Instance.RegisterRange(new TriggerSlotIORange(SubHostID.UserGpo, m_eventRoutingId)
+            LocalTriggerIORegistry.Instance.RegisterRange(new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId)
             {
                 Sources = new[] { selriFen }
             });
@@ -86,7 +86,7 @@ namespace EventManagement
             {
                 // Deregisters with a range built the same way as in Build, carrying the same
                 // source instance.
-                LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.UserGpo, m_eventRoutingId)
+                LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId)
                 {
                     Sources = new[] { selriFen }
                 });

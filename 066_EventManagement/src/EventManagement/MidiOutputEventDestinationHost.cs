@@ -104,7 +104,7 @@ namespace EventManagement
             // The selrifen is keyed by this destination's routing id, while the registered
             // range is keyed by the Event's routing id.
             m_selriFen = new MidiSelriFen(m_parentRoutingId);
-            var item = new PRIRORA.ConsoleIO.TriggerSlotIORange(PRIRORA.ConsoleIO.SubHostID.SlotTalliesById, m_eventRoutingId)
+            var item = new PRIRORA.ConsoleIO.TriggerSlotIORange(PRIRORA.ConsoleIO.SubHostID.Event, m_eventRoutingId)
             {
                 Sources = new[] { m_selriFen }
             };
@@ -118,7 +118,7 @@ namespace EventManagement
             {
                 // Deregistration passes a new range built with the same sub-host, Event id and
                 // source as the one registered in Build.
-                PRIRORA.ConsoleIO.LocalTriggerIORegistry.Instance.DeregisterRange(new PRIRORA.ConsoleIO.TriggerSlotIORange(PRIRORA.ConsoleIO.SubHostID.SlotTalliesById, m_eventRoutingId)
+                PRIRORA.ConsoleIO.LocalTriggerIORegistry.Instance.DeregisterRange(new PRIRORA.ConsoleIO.TriggerSlotIORange(PRIRORA.ConsoleIO.SubHostID.Event, m_eventRoutingId)
                 {
                     Sources = new[] { m_selriFen }
                 });

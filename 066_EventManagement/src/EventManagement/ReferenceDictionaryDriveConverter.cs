@@ -59,8 +59,8 @@ namespace EventManagement
 			signalDest.DetectedActivity += OnDetectedActivity;
 
 			var si = LocalTriggerIORegistry.Instance;
-			TriggerSlotIORange range = new TriggerSlotIORange(SubHostID.INPUT_EVENT, m_eventRoutingId);	// Route to the input source
-			range.Dests = new IGpiSignalDest[] { signalDest };
+			TriggerSlotIORange range = new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId);	// Route to the input source
+			range.Dests = new IGpiDest[] { signalDest };
 			si.RegisterRange(range);
 		}
 
@@ -69,8 +69,8 @@ namespace EventManagement
 			if (signalDest != null)
 			{
 				var si = LocalTriggerIORegistry.Instance;
-				TriggerSlotIORange range = new TriggerSlotIORange(SubHostID.INPUT_EVENT, m_eventRoutingId);	// Route to the input source
-				range.Dests = new IGpiSignalDest[] { signalDest };
+				TriggerSlotIORange range = new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId);	// Route to the input source
+				range.Dests = new IGpiDest[] { signalDest };
 				si.DeregisterRange(range);
 				
 				signalDest.DetectedActivity -= OnDetectedActivity;

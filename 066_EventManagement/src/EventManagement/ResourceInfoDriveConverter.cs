@@ -83,7 +83,7 @@ namespace EventManagement
 
             // register trigger triggers for this event source host with the LocalTriggerIORegistry.
             LocalTriggerIORegistry.Instance.RegisterRange(
-                new TriggerSlotIORange(SubHostID.EventSourceBase, m_eventRoutingId) { Dests = new MidiSignalDest[] { midiDest } });
+                new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId) { Dests = new MidiSignalDest[] { midiDest } });
         }
         /// <summary>
         /// Destroy members of composite objects.  This implementation destroys the MIDI input trigger.
@@ -96,7 +96,7 @@ namespace EventManagement
             {
                 // denegister trigger triggers for this event source host with the LocalTriggerIORegistry.
                 LocalTriggerIORegistry.Instance.DeregisterRange(
-                    new TriggerSlotIORange(SubHostID.EventSourceBase, m_eventRoutingId) { Dests = new MidiSignalDest[] { midiDest } });
+                    new TriggerSlotIORange(SubHostID.Event, m_eventRoutingId) { Dests = new MidiSignalDest[] { midiDest } });
 
                 midiDest.DetectedMessage -= OnMidiMessageDetected;
             }

@@ -48,7 +48,7 @@ namespace PRIRORA.ConsoleIO
         {
           PriroraAssert.Assert(netDecoratable != null, "netDecoratable is null.");
   
-          return netDecoratable.ToDecoratedString(DecoratedStringFlags.ShowPath);
+          return netDecoratable.ToDecoratedString(DecoratedStringFlags.Default);
         }
 
         #region Build and register
@@ -110,7 +110,7 @@ namespace PRIRORA.ConsoleIO
           // Only the first range registered there sets the slot's name.
           if (currSlot == null)
           {
-            currSlot = new Slot(subHost, slotIndex, slotIORange.SlotName, Arrangement.Send);
+            currSlot = new Slot(subHost, slotIndex, slotIORange.SlotName, Arrangement.Unspecified);
             DomainsManager.Register(currSlot);
           }
 
@@ -179,11 +179,11 @@ namespace PRIRORA.ConsoleIO
           Domain[] oldDomains;
           try
           {
-            oldDomains = DomainsManager.DeregisterNestedDomains(ioDomain.Address);
+            oldDomains = DomainsManager.Deregister(DomainsManager.GetSubDomains(ioDomain.Address).Select(domain => domain.Address).ToArray()).ToArray();
             if (oldDomains.Length > 0)
             {
               // Old components are disposed only after they are out of the manager.
-              oldDomains.DisposeAll();
+              oldDomains.OfType<IDisposable>().DisposeAll();
             }
           }
           catch (ArgumentException ex)
@@ -266,9 +266,9 @@ namespace PRIRORA.ConsoleIO
               .ToArray();
 
             var rejectedIODomains = DomainsManager.Deregister(aspectsToRemove);
-            if (rejectedIODomains.Count > 0)
+            if (rejectedIODomains.Any())
             {
-              rejectedIODomains.DisposeAll();
+              rejectedIODomains.OfType<IDisposable>().DisposeAll();
             }
           }
 

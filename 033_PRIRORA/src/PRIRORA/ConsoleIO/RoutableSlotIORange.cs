@@ -14,7 +14,7 @@ namespace PRIRORA.ConsoleIO
     /// <typeparam name="TSource">The type of source IO points to build.</typeparam>
     /// <typeparam name="TDest">The type of destination IO points to build.</typeparam>
     // ReSharper disable once UnusedTypeParameter
-    public class RoutableSlotIORange<TSource, TDest> : RoutableIORange<TSource, TDest>, global::ConsoleIO.FileCollection
+    public class RoutableSlotIORange<TSource, TDest> : RoutableIORange<TSource, TDest>, global::ConsoleIO.ISubHostSlot
         where TSource : IRoutable
         where TDest : IRoutable
     {

@@ -14,8 +14,8 @@ namespace PRIRORA.ConsoleIO
         {
             get
             {
-                // Flags combine: a slot holding both MIDI and GPI endpoints reports Message |
-                // Level; with no known endpoint it stays None.
+                // Flags combine: a slot holding both MIDI and GPI endpoints reports Midi |
+                // Gpio; with no known endpoint it stays None.
                 Signals forAny = Signals.None;
 
                 IEnumerable<ITriggerSelriFen> sourceRange = this.Sources;
@@ -26,11 +26,11 @@ namespace PRIRORA.ConsoleIO
                     ITriggerSelriFen[] sources = sourceRange.ToArray();
                     if (sources.Any(s => s is IMidiSource))
                     {
-                        forAny |= Signals.Message;
+                        forAny |= Signals.Midi;
                     }
                     if (sources.Any(s => s is PRIRORA.GpiIO.IGpiSource))
                     {
-                        forAny |= Signals.Level;
+                        forAny |= Signals.Gpio;
                     }
                 }
 
@@ -40,11 +40,11 @@ namespace PRIRORA.ConsoleIO
                     ITriggerSignalDest[] dests = destRange.ToArray();
                     if (dests.Any(d => d is IMidiDest))
                     {
-                        forAny |= Signals.Message;
+                        forAny |= Signals.Midi;
                     }
                     if (dests.Any(d => d is PRIRORA.GpiIO.IGpiDest))
                     {
-                        forAny |= Signals.Level;
+                        forAny |= Signals.Gpio;
                     }
                 }
 

@@ -1,10 +1,16 @@
+using System.Collections.Generic;
+using PRIRORA.SolraLor.Domains;
+
 namespace PRIRORA.SolraLor
 {
     /// <summary>
-    /// A format for the labels of domains, offered by a routing context; its callers only pass
-    /// it on.
+    /// A format for the labels of domains, offered by a routing context: the labels of an I/O's
+    /// components, and the tag that names the format on the I/O.
     /// </summary>
     public interface ILabelsFormat
     {
+        IEnumerable<string> ComponentLabels { get; }
+
+        void TagIoWithFormatName(Io io);
     }
 }
