@@ -25,6 +25,8 @@ namespace PRIRORA.Tests.ConsoleRouting
         private sealed class Labeller : ILabelsFormat
         {
             public string[] ComponentLabels { get; set; }
+
+            public void TagIoWithFormatName(PRIRORA.SolraLor.Domains.Io io) { }
         }
 
         private sealed class Legs : IHasLegs
