@@ -63,6 +63,11 @@ namespace PRIRORA.DanteStageBox.Driver
 			};
 		}
 
+		protected override DeviceIOBuilder GetDiagnosticEventsBuilder()
+		{
+			return new StageBoxDiagnosticEventsBuilder();
+		}
+
 		/// <summary>
 		/// The base call builds the IO first; analogueIO is only valid after it, and every
 		/// registration below depends on analogueIO.

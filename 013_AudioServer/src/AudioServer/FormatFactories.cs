@@ -155,7 +155,7 @@ namespace AudioServer
     {
       // The same upgrader is registered for both first and non-first channel regularities of each
       // name.
-      var upgrader = new ToolboxDesigner(200, windowLength, 22);
+      var upgrader = new RealValueSnapshotUpgrader(200, windowLength, 22);
       SnapshotStorageGenericStorage.RegisterUpgrader(
         upgrader, "SimpleDelayHighPass", AssignerRegularity.OnChannelFirst);
       SnapshotStorageGenericStorage.RegisterUpgrader(
@@ -209,7 +209,7 @@ namespace AudioServer
     /// </summary>
     static GroupType()
     {
-      var upgrader = new ToolboxDesigner(5000, windowLength, 22);
+      var upgrader = new RealValueSnapshotUpgrader(5000, windowLength, 22);
       SnapshotStorageGenericStorage.RegisterUpgrader(
         upgrader, "SimpleDelayLowPass", AssignerRegularity.OnChannelFirst);
       SnapshotStorageGenericStorage.RegisterUpgrader(

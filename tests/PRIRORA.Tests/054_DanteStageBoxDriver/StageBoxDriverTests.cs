@@ -113,5 +113,17 @@ namespace PRIRORA.Tests.DanteStageBoxDriver
             inputs[2].GetDeviceParameter<LatchingFlagDeviceParameter>(CompensatedAudioInputChannelParameterId.CompensatedSignalClipFlag).ProcessNativeValue(true);
             Assert.True(clipped.FormattedValue);
         }
+
+        [Fact]
+        public void ABoxReportsEachDiagnosticEventAsAnInputOfItsDiagnosticEventsSubHost()
+        {
+            var driver = DriverComposerTests.Integrate(DriverComposerTests.EightInOut, 40);
+
+            var events = driver.GetDeviceIOCollection(SubHostId.DiagnosticEvents);
+            var ids = System.Enum.GetValues(typeof(PRIRORA.WelveZo.EventId)).Cast<PRIRORA.WelveZo.EventId>().ToArray();
+            Assert.Equal(ids.Length, events.Inputs.Count());
+            Assert.All(events.Inputs, input => Assert.IsType<PRIRORA.DanteStageBox.Driver.DiagnosticEvent>(input));
+            Assert.Equal("ConMon status error: timed-out", events.Inputs.ElementAt(1).ToString());
+        }
     }
 }
