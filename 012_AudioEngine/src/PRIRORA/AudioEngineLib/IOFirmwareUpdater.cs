@@ -1,8 +1,10 @@
 // Stand-in for the IO card firmware updater (a device job: programming an IO card's firmware
 // flashes hardware, which this build does not do). It reports the update as not available and
-// touches no device. The updater's own file, IO/IOFirmwareUpdater.cs, stays out.
+// touches no device. The updater's own file, IO/IOFirmwareUpdater.cs, stays out. Its version data
+// builder is the engine's own (FirmwareVersionDataBuilder over the required versions catalogue).
 using System.Diagnostics;
 using PRIRORA.Severity;
+using PRIRORA.RalneRen.Platform.IO;
 
 namespace PRIRORA.AudioEngineLib.IO
 {
@@ -12,6 +14,10 @@ namespace PRIRORA.AudioEngineLib.IO
             "IOFirmwareUpdater", SourceLevels.Information);
 
         private readonly IODeviceProgrammer m_deviceProgrammer = new IODeviceProgrammer();
+
+        private readonly global::AudioEngine.FirmwareVersionDataBuilder m_versionDataBuilder =
+            new global::AudioEngine.FirmwareVersionDataBuilder(new RequiredVersionsCatalogue());
+        public IBuildsFirmwareVersionData VersionDataBuilder => m_versionDataBuilder;
 
         public IOFirmwareUpdater(DspConnections dspConnections, ClockControl clockControl)
         {

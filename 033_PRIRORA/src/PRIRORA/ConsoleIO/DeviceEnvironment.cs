@@ -20,6 +20,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.RalneRen.Platform;
 using PRIRORA.RalneRen.Platform.IO;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
+using IBuildsFirmwareVersionData = PRIRORA.RalneRen.Platform.IO.IBuildsFirmwareVersionData;
 
 namespace PRIRORA.ConsoleIO
 {
@@ -63,10 +64,10 @@ namespace PRIRORA.ConsoleIO
 				building.Register<ILooksUpLocalHostTdmTerminals>(bulkAddressLookup);
 				// All registrations are made on a local container and published only after every
 				// one succeeds, so Services never exposes a half-built container.
-				building.Register<IHasMidiControllers>(new global::ConsoleIO.ToolbarEditor());
+				building.Register<IHasMidiControllers>(new global::ConsoleIO.AudioEngineMidiControllers());
 				building.Register<IProvidesOperatingLevel>(new OperatingLevelProvider());
 
-				IOFirmwareUpdater firmwareUpdater = AudioEngine.Instance.IoFirmwareUpdater;
+				IOFirmwareUpdater firmwareUpdater = AudioEngineLib.AudioEngine.Instance.IoFirmwareUpdater;
 				// The firmware updater is optional, so IBuildsFirmwareVersionData is registered
 				// only when one exists.
 				if (firmwareUpdater != null)

@@ -67,23 +67,23 @@ namespace PRIRORA.ConsoleIO
       s_batcher = new Batcher<Address>(
         "DspRouteNamesUpdateBatcher", s_traceSource, RefreshHandlers, 1000);
 
-      domainsManager.DomainNameChanged += (sender, e) => s_batcher.AddData(e.Id);
+      domainsManager.DomainNameChanged += (sender, e) => s_batcher.Add(e.Id);
       // Label association events only feed the batcher when labelling integration is enabled;
       // otherwise only domain name changes trigger a refresh.
       if (Options.Options.HasLabellingSystemIntegration)
       {
         LabellingManager.Instance.LabelAssociationRegistered += (sender, e) =>
-                                                                s_batcher.AddData(e.LabelAssociation.Address);
+                                                                s_batcher.Add(e.LabelAssociation.Address);
 
         LabellingManager.Instance.LabelAssociationChanged += (sender, e) =>
-                                                             s_batcher.AddData(e.LabelAssociation.Address);
+                                                             s_batcher.Add(e.LabelAssociation.Address);
 
         // The deregistered event carries the address directly as its item, not a label
         // association.
-        LabellingManager.Instance.LabelAssociationDeregistered += (sender, e) => s_batcher.AddData(e.Item);
+        LabellingManager.Instance.LabelAssociationDeregistered += (sender, e) => s_batcher.Add(e.Item);
 
         LabellingManager.Instance.LabelWithAssociationChanged += (sender, e) =>
-                                                                 s_batcher.AddData(e.LabelAssociation.Address);
+                                                                 s_batcher.Add(e.LabelAssociation.Address);
       }
     }
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Options;
 using PRIRORA.Severity;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioEngineLib.IO
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace PRIRORA.SolraLor.Labelling
 {
@@ -27,6 +28,11 @@ namespace PRIRORA.SolraLor.Labelling
 
         public event EventHandler<RegistrationEventArgs<Address>> LabelAssociationDeregistered;
 
+        /// <summary>
+        /// Raised once per association of a label that changes, for the domains that show it.
+        /// </summary>
+        public event EventHandler<LabelAssociationEventArgs> LabelWithAssociationChanged;
+
         public LabellingDatabase LabellingDatabase
         {
             get { return m_labellingDatabase; }
@@ -51,7 +57,19 @@ namespace PRIRORA.SolraLor.Labelling
         /// </summary>
         public bool TryRegisterLabel(LabellingSystemId systemId, Label label)
         {
-            return m_labellingDatabase.GetOrCreate(systemId).TryRegisterLabel(label);
+            LabellingSystem labellingSystem = m_labellingDatabase.GetOrCreate(systemId);
+            if (!labellingSystem.TryRegisterLabel(label))
+            {
+                return false;
+            }
+
+            // The domains already associated with the label's id now show its text.
+            foreach (LabelAssociation association in labellingSystem.AllLabelAssociations.Where(a => a.LabelId == label.Id))
+            {
+                LabelWithAssociationChanged?.Invoke(this, new LabelAssociationEventArgs(association));
+            }
+
+            return true;
         }
 
         /// <summary>
