@@ -70,6 +70,26 @@ namespace PRIRORA.Tests.ConsoleRouting
             public IEnumerable<RoutedDomainNamesServer> Slaves => Enumerable.Empty<RoutedDomainNamesServer>();
         }
 
+        private sealed class Block : RoutedOfflineStatusServer.IRoutedOfflineStatusProcessingBlock
+        {
+            public readonly List<RoutedOfflineStatusServer> SlaveServers = new List<RoutedOfflineStatusServer>();
+            public readonly string Name;
+
+            public Block(string name)
+            {
+                Name = name;
+            }
+
+            public IEnumerable<RoutedOfflineStatusServer> Slaves => SlaveServers;
+
+            public FunctionId BuildFunctionId(string functionName)
+            {
+                return new FunctionId(functionName + "." + Name, AssignerRegularity.PerConsole, 0, 0);
+            }
+
+            public string DebugMessage() => Name;
+        }
+
         /// <summary>A source and a destination I/O on a sub host of the routing fixture's desk.</summary>
         private sealed class Ends : IDisposable
         {
@@ -197,6 +217,28 @@ namespace PRIRORA.Tests.ConsoleRouting
 
                 RoutingFixture.Router.RoutingServer.UnmakeRoutes(ends.Source.Address, ends.Dest.Address, "test");
                 Assert.Equal("No Route", ((TextValueEventArgs)function.LastDisplayedValue).TxtValue);
+            }
+        }
+
+        [Fact]
+        public void The_offline_status_server_shows_the_routed_hosts_status_on_the_master_and_on_the_slave_of_its_leg()
+        {
+            using (var ends = new Ends(0x3E5, "EJ Input 5"))
+            {
+                var points = new[] { NamedRoutePoint.BuildFromRoutable(ends.DspDest) };
+                var masterBlock = new Block("034EJ.Master");
+                var slaveBlock = new Block("034EJ.Slave");
+                masterBlock.SlaveServers.Add(new RoutedOfflineStatusServer(slaveBlock, points));
+                new RoutedOfflineStatusServer(masterBlock, points).RegisterRoutingDest(ends.DspDest);
+
+                Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(ends.Source, ends.Dest));
+
+                foreach (Block block in new[] { masterBlock, slaveBlock })
+                {
+                    AssignableFunction function = ((IAssignerInternals)Assigner.TheAssigner).FindFunctionLocally(
+                        block.BuildFunctionId("EJ Input 5 Routed Offline Status"));
+                    Assert.Equal(new[] { false }, ((BoolListValueEventArgs)function.LastDisplayedValue).BoolListValue);
+                }
             }
         }
 
