@@ -243,6 +243,22 @@ namespace PRIRORA.Tests.ConsoleRouting
         }
 
         [Fact]
+        public void The_source_name_labeller_tells_of_the_source_routed_into_its_dest_and_of_its_unrouting()
+        {
+            using (var ends = new Ends(0x3E6, "EJ Input 6"))
+            {
+                var labeller = new RoutedSourceNameLabeller(ends.DspDest);
+                var names = new List<string>();
+                labeller.RoutedSourceNameChanged += (sender, e) => names.Add(labeller.GetRoutedSourceName());
+
+                Assert.Equal(new[] { Result.Ok }, RoutingFixture.Make(ends.Source, ends.Dest));
+                RoutingFixture.Router.RoutingServer.UnmakeRoutes(ends.Source.Address, ends.Dest.Address, "test");
+
+                Assert.Equal(new[] { "Desk Rack 998 1 Vocal", string.Empty }, names);
+            }
+        }
+
+        [Fact]
         public void A_dest_the_server_has_no_name_function_for_is_refused()
         {
             using (var ends = new Ends(0x3E3, "EJ Input 3"))
