@@ -23,7 +23,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
     {
         /// <summary>The LDE virtual tie line count, which the audio server's LDE VTL count function exports.</summary>
         [Export(typeof(IProvidesLiveDanteExpansionVirtualTieLineCount))]
-        private sealed class TieLineCount : IProvidesLiveDanteExpansionVirtualTieLineCount
+        internal sealed class TieLineCount : IProvidesLiveDanteExpansionVirtualTieLineCount
         {
             public static ushort Value;
             public static event EventHandler Changed;
@@ -53,7 +53,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
 
         /// <summary>This host's environment, which ConsoleIO exports in the program.</summary>
         [Export(typeof(ISpecifiesLocalHostEnvironment))]
-        private sealed class LocalHostEnvironment : ISpecifiesLocalHostEnvironment
+        internal sealed class LocalHostEnvironment : ISpecifiesLocalHostEnvironment
         {
             public PRIRORA.SolraLor.HostID LocalHostId => PRIRORA.SolraLor.NetManager.Instance.LocalId;
             public SampleRateStatus SampleRateStatus { get; } = new HostSampleRate();
@@ -68,6 +68,13 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             public SampleRateStatus GetDanteSampleRateStatus(int index) => null;
         }
 
+        /// <summary>The audio engine's registration of the LDE's MADI resources, once per process.</summary>
+        internal static readonly Lazy<bool> MadiResources = new Lazy<bool>(() =>
+        {
+            DanteExpansionMadiResourcesBuilder.RegisterBuilderFunc(() => new ExpansionMadiResources());
+            return true;
+        });
+
         /// <summary>
         /// The part composed as the program composes it: the LDE's static streams provider serves its
         /// classification, and the LDE command level's CONFigure prints the configuration the VTL count
@@ -78,7 +85,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
         {
             ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
-            DanteExpansionMadiResourcesBuilder.RegisterBuilderFunc(() => new ExpansionMadiResources());
+            _ = MadiResources.Value;
             var container = new CompositionContainer(new AggregateCatalog(
                 new AssemblyCatalog(typeof(LdeProtocols).Assembly),
                 new TypeCatalog(typeof(TieLineCount), typeof(LocalHostEnvironment))));
