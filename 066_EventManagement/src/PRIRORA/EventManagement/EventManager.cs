@@ -533,6 +533,8 @@ namespace PRIRORA.EventManagement
         private void RegisterCommands()
         {
             commands.AddCmd(new Cmd("DebugTriggerFunctions", "Display all trigger functions created", DumpEventTriggerFunctions));
+            commands.AddCmd(new MemoryFactoryDriveConverter().CheckComponent());
+            commands.AddCmd(new TreeNodeProviderDriveConverter().SortVector());
 
             PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.Interp>.Instance.AddCmd(commands);
         }
