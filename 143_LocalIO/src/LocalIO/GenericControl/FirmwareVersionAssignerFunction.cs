@@ -13,7 +13,7 @@ namespace LocalIO.GenericControl
     sealed class FirmwareVersionAssignerFunction : OutputOnlyAssignerFunction
     {
         public FirmwareVersionAssignerFunction(int cardNumber, CardDriver cardDriver)
-            : base("Firmware", AssignerRegularity.Curated, cardNumber, 0, DisplayAs.MultiLevelList, null)
+            : base("Firmware", AssignerRegularity.PerInternalIO, cardNumber, 0, DisplayAs.DisplayAsVersionData, null)
         {
             this.cardDriver = cardDriver;
 			this.cardNumber = cardNumber;

@@ -56,7 +56,7 @@ namespace LocalIO.GenericControl
 
             // These objects are not stored; they are kept alive by the event subscriptions and
             // registrations made in their constructors.
-            new IsFittedAssignerFunction(cardNumber, cardDriver);
+            new IsFittedFunction(cardNumber, cardDriver);
             new FirmwareVersionAssignerFunction(cardNumber, cardDriver);
             new AdcParametersControlSlots(cardDriver, cardNumber);
             new RouterCardIOSettingsAssignerFunction(cardNumber, routerCard);

@@ -24,7 +24,7 @@ namespace LocalIO.GenericControl
         FunctionId RoutedDomainNamesServer.IContext.BuildFunctionId(string name, int index)
         {
 			// Function ids use the card number given at construction and the index passed in.
-			return new FunctionId(name, AssignerRegularity.Curated, this.cardNumber, index);
+			return new FunctionId(name, AssignerRegularity.PerInternalIO, this.cardNumber, index);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace LocalIO.GenericControl
         private readonly Card041 routerCard;
 
         public RouterCardDacGainFunction(Card041 routerCard, int cardNumber)
-            : base("DacGain", AssignerRegularity.Curated, cardNumber, 0)
+            : base("DacGain", AssignerRegularity.PerInternalIO, cardNumber, 0)
         {
 			this.routerCard = routerCard;
         }

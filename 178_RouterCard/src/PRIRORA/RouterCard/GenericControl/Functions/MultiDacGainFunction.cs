@@ -22,10 +22,10 @@ namespace PRIRORA.RouterCard.GenericControl.Functions
                                             functionIndex);
 
             SetFunctions(new KnobGenericAssignerFunction(functionId,
-                                                         DisplayAs.Gain,
+                                                         DisplayAs.DisplayAsGain,
                                                          GainPath,
                                                          this),
-                         new ShowfileStorageGenericStorage(this),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
 
             // Set up MinMax with the PriroraSettings
