@@ -50,6 +50,32 @@ namespace PRIRORA.Tests.LocalIOGenericControl
             return value;
         }
 
+        internal static readonly FieldInfo ViewerField = typeof(SystemSettingsViewer).GetField("sm_TheSettingsViewer", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>
+        /// The program registers the showfile storage items with its project client and makes its settings
+        /// viewer (on the assigner) at start; returns the viewer before, which the caller puts back.
+        /// </summary>
+        internal static object ProgramSettings()
+        {
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null) new TestAssignerForBootstrap();
+            }
+            if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
+            {
+                var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+                client.SetAllowedLoadOrderedProjectItemNames(new List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
+                new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
+            }
+            object viewerBefore = ViewerField.GetValue(null);
+            if (viewerBefore == null) ViewerField.SetValue(null, Viewer.Value);
+            return viewerBefore;
+        }
+
+        /// <summary>The settings viewer, made once: its controls stay with the assigner.</summary>
+        private static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() => new SystemSettingsViewer());
+
         private static DeviceIOCollection Collection(string typeName, ushort subHost) =>
             (DeviceIOCollection)Activator.CreateInstance(typeof(Constants).Assembly.GetType("PRIRORA.LocalIO." + typeName),
                 new SubHost(new Host(new HostID(0x143038), "Console"), subHost, typeName));
@@ -60,21 +86,7 @@ namespace PRIRORA.Tests.LocalIOGenericControl
         [Fact]
         public void Composing_the_bootstrap_makes_each_router_cards_functions_and_route_names_under_its_card_number()
         {
-            lock (typeof(Assigner))
-            {
-                if (Assigner.TheAssigner == null) new TestAssignerForBootstrap();
-            }
-            // The program registers the showfile storage items with its project client and makes its
-            // settings viewer at start.
-            if (PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary.TheItemDictionary == null)
-            {
-                var client = new PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
-                client.SetAllowedLoadOrderedProjectItemNames(new List<string> { PRIRORA.GenericFunctionLib.GenericStorageProjectItemType.Misc.ToString() });
-                new PRIRORA.GenericFunctionLib.GenericStorageProjectItemDictionary(client);
-            }
-            FieldInfo viewerField = typeof(SystemSettingsViewer).GetField("sm_TheSettingsViewer", BindingFlags.NonPublic | BindingFlags.Static);
-            object viewerBefore = viewerField.GetValue(null);
-            if (viewerBefore == null) new SystemSettingsViewer();
+            object viewerBefore = ProgramSettings();
 
             // The device environment holds the DSP signal router, which the route names follow.
             RoutingFixture.Router.RouteStreamer.ToString();
@@ -146,7 +158,7 @@ namespace PRIRORA.Tests.LocalIOGenericControl
                         handlers.RemoveAll(handler => !handlersBefore.Contains(handler));
                     }
                     environmentField.SetValue(null, environmentBefore);
-                    viewerField.SetValue(null, viewerBefore);
+                    ViewerField.SetValue(null, viewerBefore);
                 }
             }
         }

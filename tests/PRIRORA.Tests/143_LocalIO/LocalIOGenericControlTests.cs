@@ -162,6 +162,30 @@ namespace PRIRORA.Tests.LocalIOGenericControl
         }
 
         [Fact]
+        public void The_DAC_gain_control_sets_every_DAC_of_the_card_to_its_gain()
+        {
+            object viewerBefore = InternalIOBootstrapTests.ProgramSettings();
+            try
+            {
+                using (var host = OnlineRack())
+                {
+                    Make("RouterCardDacGainFunction", host.RouterCard, 40);
+                    var control = Control("DacGain", 40, new List<ValueEventArgs>());
+                    Assert.NotEmpty(host.RouterCard.Dacs());
+                    Assert.All(host.RouterCard.Dacs(), dac => Assert.NotEqual(-6.0, dac.Settings.Gain));
+
+                    control.Send(new RealValueEventArgs(-6.0));
+
+                    Assert.All(host.RouterCard.Dacs(), dac => Assert.Equal(-6.0, dac.Settings.Gain));
+                }
+            }
+            finally
+            {
+                InternalIOBootstrapTests.ViewerField.SetValue(null, viewerBefore);
+            }
+        }
+
+        [Fact]
         public void The_cards_ADC_inputs_are_put_on_the_gain_slots_of_its_number_in_order()
         {
             using (var host = OnlineRack())
