@@ -40,17 +40,17 @@ namespace PRIRORA.Tests.DanteBulkIO
         {
             RoutingFixture.Router.ToString();
             var here = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
-            var lde = new SubHost(here, (ushort)SubHostIdExtensions.LdeVirtualTieLinesSubHostID, "LDE VTLs");
+            var lde = RoutingFixture.LocalSubHost(here, (ushort)SubHostIdExtensions.LdeVirtualTieLinesSubHostID, "LDE VTLs");
             var ldeSlot = new Slot(lde, 1, "1");
             LdeVtl2 = new Component(new Io(ldeSlot, 2, IoStyle.Destination, "VTL 2", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
             LdeVtl5 = new Component(new Io(ldeSlot, 5, IoStyle.Destination, "VTL 5", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
-            NetManager.Instance.Domains.Register(lde);
-            var bridge = new SubHost(here, (ushort)SubHostID.Blacklight, "Bridge VTLs");
+            NetManager.Instance.Domains.Register(ldeSlot);
+            var bridge = RoutingFixture.LocalSubHost(here, (ushort)SubHostID.Blacklight, "Bridge VTLs");
             BridgeSlot1 = new Slot(bridge, 1, "1");
             BridgeSlot2 = new Slot(bridge, 2, "2");
             BridgeVtl = new Component(new Io(BridgeSlot1, 1, IoStyle.Destination, "VTLs", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
             new Component(new Io(BridgeSlot2, 1, IoStyle.Destination, "VTLs", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
-            NetManager.Instance.Domains.Register(bridge);
+            NetManager.Instance.Domains.Register(BridgeSlot1, BridgeSlot2);
         }
 
         [Fact]

@@ -73,8 +73,18 @@ namespace PRIRORA.Tests.LocalIOGenericControl
             return viewerBefore;
         }
 
-        /// <summary>The settings viewer, made once: its controls stay with the assigner.</summary>
-        private static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() => new SystemSettingsViewer());
+        /// <summary>
+        /// The settings viewer with the one setting the DAC gain reads, the operating level, made once:
+        /// its control stays with the assigner (the whole viewer would also make the licence viewer,
+        /// which 209's test makes).
+        /// </summary>
+        private static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() =>
+        {
+            var viewer = (SystemSettingsViewer)FormatterServices.GetUninitializedObject(typeof(SystemSettingsViewer));
+            typeof(SystemSettingsViewer).GetField("m_OperatingLevelSettingViewer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer,
+                new RealSettingViewer(new NetworkFunctionId("OperatingLevel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null));
+            return viewer;
+        });
 
         private static DeviceIOCollection Collection(string typeName, ushort subHost) =>
             (DeviceIOCollection)Activator.CreateInstance(typeof(Constants).Assembly.GetType("PRIRORA.LocalIO." + typeName),

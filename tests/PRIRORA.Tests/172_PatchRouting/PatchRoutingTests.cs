@@ -40,10 +40,10 @@ namespace PRIRORA.Tests.PatchRouting
             // bulk I/O devices.
             PRIRORA.Tests.BulkIO.BulkIOFixture.Devices.ToString();
             var here = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
-            var channels = new SubHost(here, 3, "Channels");
-            var inputA = new Io(new Slot(channels, 1, "1"), 1, IoStyle.Destination, "Input A", Signals.Audio, 1);
+            var slot = new Slot(RoutingFixture.LocalSubHost(here, 3, "Channels"), 1, "1");
+            var inputA = new Io(slot, 1, IoStyle.Destination, "Input A", Signals.Audio, 1);
             ChannelInput = new Component(inputA, 1, "1", Signals.Audio, 1);
-            NetManager.Instance.Domains.Register(channels);
+            NetManager.Instance.Domains.Register(slot);
             lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
             PRIRORA.PatchRouting.Diagnostics.Init.Build();
         }

@@ -1,4 +1,5 @@
 using System.ComponentModel.Composition.Hosting;
+using System.Linq;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.RoutingEngine.Streaming;
@@ -55,6 +56,22 @@ namespace PRIRORA.Tests.RoutingEngine
         public static Component BackIn { get; private set; }
         public static Component BackOut { get; private set; }
         public static Component HereIn1 { get; private set; }
+
+        /// <summary>
+        /// The local host's sub host of this index, registered: the one already there (the program's
+        /// sub host lookup registers every sub host of the product once it is first asked) or a new one.
+        /// A test's slots go under it and are registered themselves.
+        /// </summary>
+        public static SubHost LocalSubHost(Host here, ushort index, string name)
+        {
+            SubHost subHost = NetManager.Instance.Domains.GetSubDomains(here.Address).OfType<SubHost>().FirstOrDefault(registered => registered.Index == index);
+            if (subHost == null)
+            {
+                subHost = new SubHost(here, index, name);
+                NetManager.Instance.Domains.Register(subHost);
+            }
+            return subHost;
+        }
         public static Component HereIn2 { get; private set; }
         public static Component HereOut { get; private set; }
         public static readonly TestLink Link = new TestLink();
@@ -122,13 +139,12 @@ namespace PRIRORA.Tests.RoutingEngine
             BackOut = new Component(new Io(backSlot, 2, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "Out", Signals.Audio, 1);
             NetManager.Instance.Domains.Register(BackBox);
             var here = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
-            var hereLocal = new SubHost(here, 1, "Local");
-            var hereSlot = new Slot(hereLocal, 1, "1");
+            var hereSlot = new Slot(LocalSubHost(here, 1, "Local"), 1, "1");
             var hereInputs = new Io(hereSlot, 1, IoStyle.Source, "Inputs", Signals.Audio, 1);
             HereIn1 = new Component(hereInputs, 1, "1", Signals.Audio, 1);
             HereIn2 = new Component(hereInputs, 2, "2", Signals.Audio, 1);
             HereOut = new Component(new Io(hereSlot, 2, IoStyle.Destination, "Outputs", Signals.Audio, 1), 1, "1", Signals.Audio, 1);
-            NetManager.Instance.Domains.Register(hereLocal);
+            NetManager.Instance.Domains.Register(hereSlot);
             Singleton<LocalHostProviderManager>.Instance.RegisterLocalHostProvider(new LocalHostProvider(here));
             NetManager.Instance.Connections.Register(Link.BuildConnection(new ConnectionID(new Terminal(DeskId, 2), new Terminal(SideBox.Address.HostID, 1), SignalFlows.Transmit)));
             Allocators = container.GetExportedValue<StreamingResourceAllocatorRegistry>();
