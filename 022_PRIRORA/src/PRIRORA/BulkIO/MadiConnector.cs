@@ -135,7 +135,7 @@ namespace PRIRORA.BulkIO
                 // ConnectedIOCount entries are connected to consecutive slots from the starting
                 // index and every remaining entry is disconnected; with 56 connected out of 64,
                 // entries 56 to 63 are disconnected.
-                foreach (var coreIo in EnumeratorExtensions.Take(e, this.ConnectedIOCount))
+                foreach (var coreIo in e.Take(this.ConnectedIOCount))
                 {
                     coreIo.Connect(tdmIndex++);
                 }

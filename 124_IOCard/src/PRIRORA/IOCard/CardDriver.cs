@@ -222,7 +222,7 @@ namespace PRIRORA.IOCard
             // Take reads from a shared enumerator, so the build order of ADCs, DACs and RENSAVIA pairs
             // decides which device IOs each receives; its result is passed where an array is
             // expected, so it must be materialised once and reused.
-            var adcDeviceInputs = EnumeratorExtensions.Take(deviceInputEnumerator, this.IOCardConfiguration.NumAdcs);
+            var adcDeviceInputs = deviceInputEnumerator.Take(this.IOCardConfiguration.NumAdcs);
             AddDeviceInputs(adcDeviceInputs);
             var ioNames = this.CardHost.MakeAdcNames(this, adcDeviceInputs.Select(x => x.NetIO));
             this.Adcs = CardInput.RegisterNew(this, adcDeviceInputs, ioNames);
@@ -243,7 +243,7 @@ namespace PRIRORA.IOCard
 
         internal void BuildDacs(IEnumerator<DeviceIO> deviceOutputEnumerator)
         {
-            var dacDeviceInputs = EnumeratorExtensions.Take(deviceOutputEnumerator, this.IOCardConfiguration.NumDacs);
+            var dacDeviceInputs = deviceOutputEnumerator.Take(this.IOCardConfiguration.NumDacs);
             AddDeviceOutputs(dacDeviceInputs);
             var ioNames = this.CardHost.MakeDacNames(this, dacDeviceInputs.Select(x => x.NetIO));
             this.Dacs = Dac.RegisterNew(this, dacDeviceInputs, ioNames);
@@ -253,14 +253,14 @@ namespace PRIRORA.IOCard
         {
             // RENSAVIA channels are handled in pairs, so 16 RENSAVIA inputs take 8 device IOs; an odd count
             // drops the last channel.
-            var deviceInputs = EnumeratorExtensions.Take(deviceInputEnumerator, this.IOCardConfiguration.NumRensaviaInputs / 2);
+            var deviceInputs = deviceInputEnumerator.Take(this.IOCardConfiguration.NumRensaviaInputs / 2);
             AddDeviceInputs(deviceInputs);
             this.RensaviaInputPairs = RensaviaInputPair.RegisterNew(this, deviceInputs);
         }
 
         internal void BuildRensaviaOutputPairs(IEnumerator<DeviceIO> deviceOutputEnumerator)
         {
-            var deviceOutputs = EnumeratorExtensions.Take(deviceOutputEnumerator, this.IOCardConfiguration.NumRensaviaOutputs / 2);
+            var deviceOutputs = deviceOutputEnumerator.Take(this.IOCardConfiguration.NumRensaviaOutputs / 2);
             AddDeviceOutputs(deviceOutputs);
             this.RensaviaOutputPairs = RensaviaOutputPair.RegisterNew(this, deviceOutputs);
         }

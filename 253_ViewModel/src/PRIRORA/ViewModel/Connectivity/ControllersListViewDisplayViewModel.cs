@@ -76,7 +76,7 @@ namespace PRIRORA.ViewModel.Connectivity
                     Name = client.EndpointMachineName,
                     Endpoint = client.EndPointIpAddress,
                     Status = client.ClientStatus,
-                    Mode = ClientConnectionDataHelper.ClientStatusDescription(client.ClientStatus),
+                    Mode = client.ClientStatus.ClientStatusDescription(),
                     Port = "",
                     ConnInfo = client,
                 });
