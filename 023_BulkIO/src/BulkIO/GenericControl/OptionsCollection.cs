@@ -29,12 +29,12 @@ namespace BulkIO.GenericControl
                    regularityOfParentAssigner,
                    parentRankIndex,
                    portIndex,
-                   DisplayAs.DeviceClassification,
+                   DisplayAs.DisplayAsIODeviceSettings,
                    null,
-                   InputValidity.Invalid,
-                   OutputValidity.Valid,
-                   DisplayUnits.None,
-                   LedColourType.Unlit,
+                   InputValidity.InputValid,
+                   OutputValidity.OutputValid,
+                   DisplayUnits.DisplayUnitsUnknown,
+                   LedColourType.NotSet,
                    true)
         {
             obstacle_host = portIdentity;

@@ -128,7 +128,7 @@ namespace PRIRORA.BulkIO.GenericControl
             // MainDspCorePrimaryMadiPortDriver are passed on; others are filtered out by type.
             this.importedControllersConfigurator.Configure(
                 this.MadiPortRangeControllers.SelectMany(rangeController => rangeController.PrimaryMadiPortControllers)
-                    .Select(portController => portController.QuoteAspectAndAddCommand).OfType<MainDspCorePrimaryMadiPortDriver>()
+                    .Select(portController => portController.PortDriver).OfType<MainDspCorePrimaryMadiPortDriver>()
                     .ToArray());
         }
 

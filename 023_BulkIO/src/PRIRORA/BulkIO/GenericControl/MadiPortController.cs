@@ -210,7 +210,7 @@ namespace PRIRORA.BulkIO.GenericControl
         /// </summary>
         public void EnableStatusReporting()
         {
-            this.SetOutputValidity(OutputValidity.Periodic);
+            this.SetOutputValidity(OutputValidity.OutputValid);
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace PRIRORA.BulkIO.GenericControl
         /// </summary>
         public void DisableStatusReporting()
         {
-            this.SetOutputValidity(OutputValidity.Stopped);
+            this.SetOutputValidity(OutputValidity.OutputInvalid);
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace PRIRORA.BulkIO.GenericControl
         /// Clears all devices from this port. 
         /// </summary>
         /// <param name="removalPolicy">Synchronisation policy</param>
-        public void ClearAllDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Atomic)
+        public void ClearAllDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Try)
         {
             // Unlike ClearSnapshotableData, this only clears primary ports and uses the caller's
             // removal policy, which defaults to Atomic.
@@ -359,7 +359,7 @@ namespace PRIRORA.BulkIO.GenericControl
             if (this.deviceManager != null)
             {
                 // Removal is Immediate here, not the Atomic default of ClearAllDevices.
-                this.deviceManager.ClearAllDevices(this.madiPortDriver.GlobalIndex, DeviceCollection.RemovalPolicy.Immediate);
+                this.deviceManager.ClearAllDevices(this.madiPortDriver.GlobalIndex, DeviceCollection.RemovalPolicy.Force);
             }
 
             // Clearing also disables redundancy, so a cleared port starts without a redundancy

@@ -108,7 +108,7 @@ namespace PRIRORA.BulkIO.GenericControl
             foreach (var item in this.MadiPortRangeDriver.RedundantMadiPortPairs)
             {
                 // The DiskProvider instances register in their constructors and are not kept.
-                new DiskProvider(regularity, index, item, hardwareNamePrefix);
+                new AssistantConverter(regularity, index, item, hardwareNamePrefix);
             }
 
             foreach (var madiPortController in this.AllMadiPortControllers)

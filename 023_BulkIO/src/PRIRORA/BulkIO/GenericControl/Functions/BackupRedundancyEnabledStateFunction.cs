@@ -115,7 +115,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
             // sync this function to the main function's value
             BoolValueEventArgs value = mainFunction.CurrentBoolValue.BoolValue ? BoolValueEventArgs.True : BoolValueEventArgs.False;
             // This sets the backup's value from the main with an InternalSync origin.
-            this.SetValue(value, false, FunctionNewValueOrigin.InternalSync);
+            this.SetValue(value, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
             if (mainFunction != null)
             {
                 // The main function is updated with an InternalSync origin and false.
-                mainFunction.SetValue(CurrentBoolValue, false, FunctionNewValueOrigin.InternalSync);
+                mainFunction.SetValue(CurrentBoolValue, false, FunctionNewValueOrigin.Unknown);
             }
         }
 

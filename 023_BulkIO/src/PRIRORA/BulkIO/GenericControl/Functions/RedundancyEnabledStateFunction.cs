@@ -45,13 +45,13 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
                 // Input is valid only while forcing; otherwise the assigner input is marked
                 // invalid.
-                var new_validity = forcing_redundancy_on ? InputValidity.Valid : InputValidity.Invalid;
+                var new_validity = forcing_redundancy_on ? InputValidity.InputValid : InputValidity.InputInvalid;
                 GenericAssignerFunction.SetInputValidity(new_validity, true);
 
                 var new_value = forcing_redundancy_on ? BoolValueEventArgs.True : BoolValueEventArgs.False;
                 // Forcing on also drives the logical value to True, and forcing off drives it to
                 // False.
-                SetValue(new_value, false, FunctionNewValueOrigin.CalculatedValue);
+                SetValue(new_value, false, FunctionNewValueOrigin.Unknown);
             }
         }
 
@@ -72,7 +72,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
             redundant_component = redundantComponent;
 
             SetFunctions(new ProcessType(functionId, this),
-                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.OverridableValue),
+                         new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                          new NoGenericGrouping(this));
 
             // The field is assigned above so the handler can read it if the event fires during

@@ -5,6 +5,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.BulkIO.GenericControl.Functions
 {
@@ -54,8 +55,8 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         /// </param>
         public SampleRateAssignerFunction(FunctionId functionId, IHasSampleRate sampleRateComponent)
             : base(functionId,
-                   DisplayAs.SampleRate,
-                   new EnumValueEventArgs<SampleRate>(sampleRateComponent.SampleRate))
+                   DisplayAs.DisplayAsEnum,
+                   EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(sampleRateComponent.SampleRate))
         {
             m_sampleRateComponent = sampleRateComponent;
             sampleRateComponent.SampleRateChanged += HandleSampleRateChanged;
@@ -88,7 +89,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
             var driver_sample_rate = m_sampleRateComponent.SampleRate;
             // An unknown driver rate cannot be compared, so no warning is raised.
-            if (driver_sample_rate == SampleRate.Unknown)
+            if (driver_sample_rate == SampleRate.NoSampleRate)
             {
                 return;
             }
@@ -113,7 +114,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         {
             // The display is updated before the mismatch check, so it shows the new rate even when
             // the warning is skipped.
-            SendToDisplays(new EnumValueEventArgs<SampleRate>(e.SampleRate));
+            SendToDisplays(EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(e.SampleRate));
             PotentialMismatch();
         }
 

@@ -33,7 +33,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
         /// <param name="functionId"></param>
         /// <param name="signalLockComponent"></param>
         public SignalLockAssignerFunction(FunctionId functionId, IHasSignalLock signalLockComponent)
-            : base(functionId, DisplayAs.Text, LedValueEventArgs.Off)
+            : base(functionId, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
             // Unlike the other functions the component is not stored; only the event and the
             // initial status are used.
@@ -47,7 +47,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
         private static ValueEventArgs LockStatusLedValue(PortLock port_lock)
         {
-            return LedValueEventArgs.Create(LedTypeOf(port_lock), LedColourType.RedAndGreen, LedColourType.Unlit);
+            return LedValueEventArgs.Create(LedTypeOf(port_lock), LedColourType.NotSet, LedColourType.NotSet);
         }
 
         private static LedStatus LedTypeOf(PortLock port_lock)
@@ -56,11 +56,11 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
             {
                 case PortLock.Unknown:
                     // Unknown and Off both show unlit; only Locked lights, and it lights green.
-                    return LedStatus.Unlit;
-                case PortLock.Off:
-                    return LedStatus.Unlit;
+                    return LedStatus.Off;
+                case PortLock.Unlocked:
+                    return LedStatus.Off;
                 case PortLock.Locked:
-                    return LedStatus.Green;
+                    return LedStatus.On;
                 default:
                     // Any other lock status throws, so a new PortLock value must be added here.
                     throw new ArgumentOutOfRangeException("signalLock");
