@@ -57,7 +57,7 @@ namespace PRIRORA.NetworkTypes
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
         /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and
         /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
-        /// the ports of a DSP unit, the ipMIDI ports, a tile's layers and a layer's banks from 1;
+        /// the ports of a DSP unit, the ipMIDI ports, the MADI buffer cards, a tile's layers and a layer's banks from 1;
         /// the console's functions and its tiles' bays count from regular 0 too, where their end is
         /// in no file (Max throws for them), and the surface's strips from 1, twelve a bay, so their
         /// end waits on the bays' end.
@@ -66,10 +66,11 @@ namespace PRIRORA.NetworkTypes
         {
             // Blacklight ports are numbered from 1 (a port's index on its DSP unit's backplane is 0 or 1),
             // and so are a tile's layers, a layer's banks and ipMIDI ports (port 1 on the first ipMIDI UDP port).
-            // The surface's strips are numbered from 1 too, twelve a bay (the channel tile's strip regulars).
+            // The surface's strips are numbered from 1 too, twelve a bay (the channel tile's strip regulars),
+            // and the local MADI buffer cards (a card's index plus one, as their functions are addressed).
             return regularity == AssignerRegularity.PerBlacklightCard || regularity == AssignerRegularity.PerLayer
                 || regularity == AssignerRegularity.PerBank || regularity == AssignerRegularity.PerIpMidiPort
-                || regularity == AssignerRegularity.PerStrip ? 1 : 0;
+                || regularity == AssignerRegularity.PerStrip || regularity == AssignerRegularity.PerMadiCard ? 1 : 0;
         }
 
         /// <summary>
@@ -189,6 +190,11 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerIpMidiPort)
             {
                 return Constants.Sizes.NumIpMidiPorts;
+            }
+
+            if (regularity == AssignerRegularity.PerMadiCard)
+            {
+                return Constants.Sizes.NumMadiBufferCards;
             }
 
             if (regularity == AssignerRegularity.PerStrip)

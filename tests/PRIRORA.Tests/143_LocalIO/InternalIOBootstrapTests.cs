@@ -74,15 +74,17 @@ namespace PRIRORA.Tests.LocalIOGenericControl
         }
 
         /// <summary>
-        /// The settings viewer with the one setting the DAC gain reads, the operating level, made once:
-        /// its control stays with the assigner (the whole viewer would also make the licence viewer,
-        /// which 209's test makes).
+        /// The settings viewer with the settings the functions read, the operating level (the DAC gain) and
+        /// the sample rate (the MADI ports' sample rate), made once: their controls stay with the assigner
+        /// (the whole viewer would also make the licence viewer, which 209's test makes).
         /// </summary>
         private static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() =>
         {
             var viewer = (SystemSettingsViewer)FormatterServices.GetUninitializedObject(typeof(SystemSettingsViewer));
             typeof(SystemSettingsViewer).GetField("m_OperatingLevelSettingViewer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer,
                 new RealSettingViewer(new NetworkFunctionId("OperatingLevel", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here), null));
+            typeof(SystemSettingsViewer).GetField("m_DanteSampleRateSettingViewer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer,
+                new SampleRateSettingViewer(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)));
             return viewer;
         });
 

@@ -24,7 +24,7 @@ namespace PRIRORA.Madi.GenericControl
 
         [ImportingConstructor]
         public GlobalMadiBufferCardsController(DeviceManager deviceManager)
-            : base(new MadiIoRange(AudioEngine.LocalMadiConnectorIndices, AudioEngine.LocalMadiConnectorIndices, AudioEngine.LocalMadiConnectorIndices, ConsoleSampleRateStatus.Instance, TdmScheme.Split), SubHostLookup.Instance)
+            : base(new MadiIoRange(AudioEngineLib.AudioEngine.LocalMadiConnectorIndices, AudioEngineLib.AudioEngine.LocalMadiConnectorIndices, AudioEngineLib.AudioEngine.LocalMadiConnectorIndices, ConsoleSampleRateStatus.Instance, TdmScheme.InterleavedPorts), SubHostLookup.Instance)
         {
             _deviceManager = deviceManager;
         }
@@ -44,7 +44,7 @@ namespace PRIRORA.Madi.GenericControl
         }
         public override IEnumerable<string> GlobalPortNames => NumericalPortNames;
 
-        protected override AssignerRegularity Regularity => AssignerRegularity.Custom1;
+        protected override AssignerRegularity Regularity => AssignerRegularity.PerMadiCard;
         /// <summary>
         /// Each card exposes four MADI ports, so the 26 cards give 104 ports in all.
         /// </summary>
