@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using PRIRORA.LocalIO;
+using PRIRORA.Madi.GenericControl;
 using PRIRORA.Madi.GenericControl;
 using PRIRORA.UtilsLib.Platform.Composition;
 

@@ -46,7 +46,7 @@ namespace LiveAudioServer
 
         private bool ShouldForceRedundancy()
         {
-            return sampleRate == SampleRate.SR96;
+            return sampleRate == SampleRate.Rate96000;
         }
 
         public BulkIOFamilyController Controller

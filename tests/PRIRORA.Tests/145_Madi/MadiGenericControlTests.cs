@@ -37,12 +37,15 @@ namespace PRIRORA.Tests.MadiGenericControl
             public void ConfigureImportedControllers(IEnumerable<MainDspCorePrimaryMadiPortDriver> ports) => Ports.AddRange(ports);
         }
 
-        private static readonly Lazy<CompositionContainer> Composed = new Lazy<CompositionContainer>(() =>
+        /// <summary>The card's MADI range rate (its constructor's range reads the console's).</summary>
+        internal static readonly TestSampleRateStatus CardRate = new TestSampleRateStatus();
+
+        internal static readonly Lazy<CompositionContainer> Composed = new Lazy<CompositionContainer>(() =>
         {
             object viewerBefore = InternalIOBootstrapTests.ProgramSettings();
             try
             {
-                var rate = new TestSampleRateStatus();
+                var rate = CardRate;
                 rate.Set(SampleRate.Rate48000);
                 var range = (MadiIoRange)FormatterServices.GetUninitializedObject(typeof(MadiIoRange));
                 Set(range, typeof(MadiIoRange), "sampleRateStatus", rate);
@@ -51,6 +54,8 @@ namespace PRIRORA.Tests.MadiGenericControl
                 Set(controller, typeof(BulkIOFamilyController), "madiIoRange", range);
                 Set(controller, typeof(BulkIOFamilyController), "subHostLookup", SubHostLookup.Instance);
                 Set(controller, typeof(GlobalMadiBufferCardsController), "_deviceManager", BulkIOFixture.Devices);
+                MethodInfo rateChanged = typeof(BulkIOFamilyController).GetMethod("HandleRangeSampleRateChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+                rate.SampleRateChanged += (sender, e) => rateChanged.Invoke(controller, new[] { sender, e });
 
                 var container = new CompositionContainer(new TypeCatalog(
                     typeof(BulkIOFamilyController).GetNestedType("ImportedControllersConfigurator", BindingFlags.NonPublic),
