@@ -124,7 +124,7 @@ namespace PRIRORA.BulkIO.GenericControl
 
         private void ConfigureImportedControllers ()
         {
-            // Only port controllers whose QuoteAspectAndAddCommand is a
+            // Only port controllers whose PortDriver is a
             // MainDspCorePrimaryMadiPortDriver are passed on; others are filtered out by type.
             this.importedControllersConfigurator.Configure(
                 this.MadiPortRangeControllers.SelectMany(rangeController => rangeController.PrimaryMadiPortControllers)

@@ -302,7 +302,7 @@ namespace PRIRORA.BulkIO.GenericControl
         public void ClearAllDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Try)
         {
             // Unlike ClearSnapshotableData, this only clears primary ports and uses the caller's
-            // removal policy, which defaults to Atomic.
+            // removal policy, which defaults to Try.
             if (this.madiPortDriver is PrimaryMadiPortDriver primary && this.deviceManager != null)
             {
                 this.deviceManager.ClearAllDevices(primary.GlobalIndex, removalPolicy);
@@ -358,7 +358,7 @@ namespace PRIRORA.BulkIO.GenericControl
             // remove device hardware
             if (this.deviceManager != null)
             {
-                // Removal is Immediate here, not the Atomic default of ClearAllDevices.
+                // Removal is Force here, not the Try default of ClearAllDevices.
                 this.deviceManager.ClearAllDevices(this.madiPortDriver.GlobalIndex, DeviceCollection.RemovalPolicy.Force);
             }
 

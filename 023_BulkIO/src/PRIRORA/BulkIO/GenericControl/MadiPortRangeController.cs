@@ -107,7 +107,7 @@ namespace PRIRORA.BulkIO.GenericControl
 
             foreach (var item in this.MadiPortRangeDriver.RedundantMadiPortPairs)
             {
-                // The DiskProvider instances register in their constructors and are not kept.
+                // The AssistantConverter instances register in their constructors and are not kept.
                 new AssistantConverter(regularity, index, item, hardwareNamePrefix);
             }
 

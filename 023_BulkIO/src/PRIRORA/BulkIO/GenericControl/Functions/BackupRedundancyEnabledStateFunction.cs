@@ -114,7 +114,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
             // sync this function to the main function's value
             BoolValueEventArgs value = mainFunction.CurrentBoolValue.BoolValue ? BoolValueEventArgs.True : BoolValueEventArgs.False;
-            // This sets the backup's value from the main with an InternalSync origin.
+            // This sets the backup's value from the main with no particular origin.
             this.SetValue(value, false, FunctionNewValueOrigin.Unknown);
         }
 
@@ -127,7 +127,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
             if (mainFunction != null)
             {
-                // The main function is updated with an InternalSync origin and false.
+                // The main function is updated with no particular origin and false.
                 mainFunction.SetValue(CurrentBoolValue, false, FunctionNewValueOrigin.Unknown);
             }
         }

@@ -55,7 +55,7 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
             switch (port_lock)
             {
                 case PortLock.Unknown:
-                    // Unknown and Off both show unlit; only Locked lights, and it lights green.
+                    // Unknown and Unlocked both show off; only Locked lights.
                     return LedStatus.Off;
                 case PortLock.Unlocked:
                     return LedStatus.Off;
