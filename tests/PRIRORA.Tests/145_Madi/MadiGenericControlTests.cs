@@ -109,6 +109,30 @@ namespace PRIRORA.Tests.MadiGenericControl
         }
 
         [Fact]
+        public void A_change_of_a_card_marks_the_shows_MADI_data_changed_once_read_until_reset()
+        {
+            var controller = Composed.Value.GetExportedValue<GlobalMadiBufferCardsController>();
+            MadiPortRangeDriver card = controller.MadiPortRangeControllers[0].MadiPortRangeDriver;
+            Assert.False(controller.DataChanged);
+
+            card.Name = "Stage";
+            try
+            {
+                Assert.False(controller.DataChanged);
+                Assert.Equal("Stage", Assert.Single(controller.CurrentSnapshot).Name);
+                Assert.True(controller.DataChanged);
+                controller.ResetDataChanged();
+                Assert.False(controller.DataChanged);
+            }
+            finally
+            {
+                card.Name = "A";
+                Assert.Single(controller.CurrentSnapshot);
+                controller.ResetDataChanged();
+            }
+        }
+
+        [Fact]
         public void The_MADI_sync_sources_are_the_fitted_primary_ports_of_the_cards()
         {
             var availability = Assert.Single(Composed.Value.GetExportedValues<IProvidesSyncSourceAvailability>());
