@@ -210,7 +210,7 @@ namespace PRIRORA.BulkIO.GenericControl
         /// </summary>
         public void EnableStatusReporting()
         {
-            this.SetOutputValidity(OutputValidity.Periodic);
+            this.SetOutputValidity(OutputValidity.OutputValid);
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace PRIRORA.BulkIO.GenericControl
         /// </summary>
         public void DisableStatusReporting()
         {
-            this.SetOutputValidity(OutputValidity.Stopped);
+            this.SetOutputValidity(OutputValidity.OutputInvalid);
         }
 
         /// <summary>
@@ -299,10 +299,10 @@ namespace PRIRORA.BulkIO.GenericControl
         /// Clears all devices from this port. 
         /// </summary>
         /// <param name="removalPolicy">Synchronisation policy</param>
-        public void ClearAllDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Atomic)
+        public void ClearAllDevices(DeviceCollection.RemovalPolicy removalPolicy = DeviceCollection.RemovalPolicy.Try)
         {
             // Unlike ClearSnapshotableData, this only clears primary ports and uses the caller's
-            // removal policy, which defaults to Atomic.
+            // removal policy, which defaults to Try.
             if (this.madiPortDriver is PrimaryMadiPortDriver primary && this.deviceManager != null)
             {
                 this.deviceManager.ClearAllDevices(primary.GlobalIndex, removalPolicy);
@@ -358,8 +358,8 @@ namespace PRIRORA.BulkIO.GenericControl
             // remove device hardware
             if (this.deviceManager != null)
             {
-                // Removal is Immediate here, not the Atomic default of ClearAllDevices.
-                this.deviceManager.ClearAllDevices(this.madiPortDriver.GlobalIndex, DeviceCollection.RemovalPolicy.Immediate);
+                // Removal is Force here, not the Try default of ClearAllDevices.
+                this.deviceManager.ClearAllDevices(this.madiPortDriver.GlobalIndex, DeviceCollection.RemovalPolicy.Force);
             }
 
             // Clearing also disables redundancy, so a cleared port starts without a redundancy

@@ -107,8 +107,8 @@ namespace PRIRORA.BulkIO.GenericControl
 
             foreach (var item in this.MadiPortRangeDriver.RedundantMadiPortPairs)
             {
-                // The DiskProvider instances register in their constructors and are not kept.
-                new DiskProvider(regularity, index, item, hardwareNamePrefix);
+                // The AssistantConverter instances register in their constructors and are not kept.
+                new AssistantConverter(regularity, index, item, hardwareNamePrefix);
             }
 
             foreach (var madiPortController in this.AllMadiPortControllers)

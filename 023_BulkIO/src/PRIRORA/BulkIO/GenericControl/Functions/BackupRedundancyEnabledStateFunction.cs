@@ -114,8 +114,8 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
             // sync this function to the main function's value
             BoolValueEventArgs value = mainFunction.CurrentBoolValue.BoolValue ? BoolValueEventArgs.True : BoolValueEventArgs.False;
-            // This sets the backup's value from the main with an InternalSync origin.
-            this.SetValue(value, false, FunctionNewValueOrigin.InternalSync);
+            // This sets the backup's value from the main with no particular origin.
+            this.SetValue(value, false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>
@@ -127,8 +127,8 @@ namespace PRIRORA.BulkIO.GenericControl.Functions
 
             if (mainFunction != null)
             {
-                // The main function is updated with an InternalSync origin and false.
-                mainFunction.SetValue(CurrentBoolValue, false, FunctionNewValueOrigin.InternalSync);
+                // The main function is updated with no particular origin and false.
+                mainFunction.SetValue(CurrentBoolValue, false, FunctionNewValueOrigin.Unknown);
             }
         }
 
