@@ -38,7 +38,7 @@ namespace Blacklight.Bridge
 
             // Registers this object as the configuration handler so it receives the changing and
             // changed calls below.
-            bridgeConfiguration.ToggleDirectory(this);
+            bridgeConfiguration.ConnectConfigurator(this);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Blacklight.Bridge
         public void HandleConfigurationChanging(ISpecifiesDualDomainDevice config)
         {
             // Runs before the change is applied, using the TDM port of the incoming configuration.
-            remaker.SearchPath(config.TdmPortNumber);
+            remaker.HandleBlacklightPortModeChanged(config.TdmPortNumber);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Blacklight.Bridge
             queue.ApplyDualDomainConfigToDanteDriver(config);
 
             // Last step, after every other part has applied the new configuration.
-            remaker.RemoveXmlFile(config);
+            remaker.RemakeCachedDualDomainRoutes(config);
         }
     }
 }

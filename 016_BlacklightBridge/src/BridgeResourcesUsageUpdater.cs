@@ -77,7 +77,7 @@ namespace Blacklight.Bridge
             }
             
             // Get affected port.
-            var affectedPort = _portDriversManager.AllPrimaryBlacklightPortDrivers.FirstOrDefault(port => port.IndexInRange == AssignerRegularityHelper.ToIndex(AssignerRegularity.TdmPortNumber, args.PortNumber));
+            var affectedPort = _portDriversManager.AllPrimaryBlacklightPortDrivers.FirstOrDefault(port => port.IndexInRange == AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBlacklightCard, args.PortNumber));
             // A mode change for a port with no primary driver updates nothing.
             if (affectedPort != null)
             {

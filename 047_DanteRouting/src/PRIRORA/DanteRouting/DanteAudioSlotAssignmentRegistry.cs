@@ -1,5 +1,8 @@
 namespace PRIRORA.DanteRouting;
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.IO;
@@ -40,6 +43,18 @@ public static class DanteAudioSlotAssignmentRegistry
         }
 
         /// <summary>
+        /// Raised with the sources each assignment registers, at their addresses in <see cref="DanteIoRegistry"/>.
+        /// </summary>
+        public event EventHandler<RegistrationEventArgs<AddressedRoutables<IDanteAudioSource>>> ItemsRegistered;
+
+        /// <inheritdoc />
+        protected override void OnAssigned(ICollection<IDanteAudioSource> assigned)
+        {
+            this.ItemsRegistered?.Invoke(this, new RegistrationEventArgs<AddressedRoutables<IDanteAudioSource>>(new AddressedRoutables<IDanteAudioSource>(
+                assigned.Select(source => new AddressedRoutable<IDanteAudioSource>(source, DanteIoRegistry.Instance.Sources.GetAddress(source))).ToArray())));
+        }
+
+        /// <summary>
         /// Gets the audio source.
         /// </summary>
         /// <param name="iStreamsOut">The <see cref="IStreamsOut"/> instance</param>
@@ -64,6 +79,18 @@ public static class DanteAudioSlotAssignmentRegistry
     {
         internal DestToTerminalSlotAssignmentRegistry()
         {
+        }
+
+        /// <summary>
+        /// Raised with the dests each assignment registers, at their addresses in <see cref="DanteIoRegistry"/>.
+        /// </summary>
+        public event EventHandler<RegistrationEventArgs<AddressedRoutables<IDanteAudioDest>>> ItemsRegistered;
+
+        /// <inheritdoc />
+        protected override void OnAssigned(ICollection<IDanteAudioDest> assigned)
+        {
+            this.ItemsRegistered?.Invoke(this, new RegistrationEventArgs<AddressedRoutables<IDanteAudioDest>>(new AddressedRoutables<IDanteAudioDest>(
+                assigned.Select(dest => new AddressedRoutable<IDanteAudioDest>(dest, DanteIoRegistry.Instance.Dests.GetAddress(dest))).ToArray())));
         }
 
         /// <summary>

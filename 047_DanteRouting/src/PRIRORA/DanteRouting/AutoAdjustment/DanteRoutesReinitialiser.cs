@@ -61,11 +61,11 @@ namespace PRIRORA.DanteRouting.AutoAdjustment
 			{
 				// Only the first two addresses decide the shared qualification level; the range is
 				// then taken over the next field below it.
-				DomainField commonField = Address.LowestCommonQualification(addresses[0], addresses[1]);
+				AddressQualification commonField = Address.LowestCommonQualification(addresses[0], addresses[1]);
 
-				if (commonField != DomainField.None && commonField < DomainField.Database)
+				if (commonField != AddressQualification.FullyMasked && commonField < AddressQualification.Component)
 				{
-					DomainField nextField = commonField + 1;
+					AddressQualification nextField = commonField + 1;
 
 					// If any address has the next field at ushort.MaxValue, which treats it as
 					// unset, a range would be misleading, so only the first address is shown.

@@ -32,6 +32,8 @@ namespace PRIRORA.SolraLor.Connections
 
                 m_assignments.Add(terminalSlot, assignment);
             }
+
+            OnAssigned(new[] { assignment });
         }
 
         /// <summary>
@@ -51,6 +53,15 @@ namespace PRIRORA.SolraLor.Connections
                     m_assignments.Add(assignment.Key, assignment.Value);
                 }
             }
+
+            OnAssigned(assignments.Values);
+        }
+
+        /// <summary>
+        /// Told of what each Assign has just assigned, outside the lock.
+        /// </summary>
+        protected virtual void OnAssigned(ICollection<T> assigned)
+        {
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
         {
             // A driver for another port is ignored. This compares the driver's range index,
             // converted to a regular, with this reporter's port.
-            if (AssignerRegularityHelper.ToRegular(AssignerRegularity.BlacklightRibbonPanelStandardDatabaseRowReference, portDriver.IndexInRange) == PortNumber)
+            if (AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, portDriver.IndexInRange) == PortNumber)
             {
                 this.portDriver = portDriver;
                 // The driver is stored first so the Usage setter sees its current mode during the

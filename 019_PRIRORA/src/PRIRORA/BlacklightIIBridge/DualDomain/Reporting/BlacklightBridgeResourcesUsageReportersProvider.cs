@@ -60,7 +60,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 		{
 			// The driver's index is converted to the regular port number, because that is the
 			// dictionary key.
-			var port = AssignerRegularityHelper.ToRegular(AssignerRegularity.BlackLight, portDriver.IndexInRange);
+			var port = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, portDriver.IndexInRange);
 			if (_usageReporterByPort.TryGetValue(port, out var usageReporter))
 			{
 				usageReporter.UpdateUsage(portDriver);

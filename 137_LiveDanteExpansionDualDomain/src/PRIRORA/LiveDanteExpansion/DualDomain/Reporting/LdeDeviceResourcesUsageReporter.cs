@@ -54,9 +54,9 @@ namespace PRIRORA.LiveDanteExpansion.DualDomain.Reporting
                 // other rate reports 0.
                 switch (sampleRate)
                 {
-                    case SampleRate.Rate48K:
+                    case SampleRate.Rate48000:
                         return 64;
-                    case SampleRate.Rate96K:
+                    case SampleRate.Rate96000:
                         return 32;
                     default:
                         return 0;
