@@ -6,7 +6,6 @@ using PRIRORA.TempestDante.IODevice.Ownership.Control;
 using PRIRORA.TempestDante.JalveVik.Ownership;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Composition;
-using PRIRORA.UtilsLib.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -91,29 +90,29 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 
     private string Describe(Address address)
     {
-      return address.ToDecoratedString(NetManager.Instance, DecoratedStringFlags.Terse);
+      return address.ToDecoratedString(NetManager.Instance, DecoratedStringFlags.Short);
     }
 
     /// <summary>
-    /// The first local controller moves Unknown or Available to Remote.
+    /// The first local controller moves Unknown or Unowned to LocalHost.
     /// </summary>
     private void OnFirstLocalControllerAttaching(Address address)
     {
-      this.SetLocalOwnershipState(address, OwnershipState.Remote, new OwnershipState[2]
+      this.SetLocalOwnershipState(address, OwnershipState.LocalHost, new OwnershipState[2]
       {
         OwnershipState.Unknown,
-        OwnershipState.Available
+        OwnershipState.Unowned
       });
     }
 
     /// <summary>
-    /// The last detach returns to Unknown only from Remote.
+    /// The last detach releases ownership (Unowned, which reads back as Unknown) only from LocalHost.
     /// </summary>
     private void OnLastLocalControllerDetaching(Address address)
     {
-      this.SetLocalOwnershipState(address, OwnershipState.Unknown, new OwnershipState[1]
+      this.SetLocalOwnershipState(address, OwnershipState.Unowned, new OwnershipState[1]
       {
-        OwnershipState.Remote
+        OwnershipState.LocalHost
       });
     }
 
