@@ -5,7 +5,7 @@ namespace PRIRORA.SolraLor.Parameters
     /// <summary>
     /// Holds the program's reporter of local controller attachment (the last one registered), so that
     /// those who listen to it need not be made after it: until one is registered it is null, and
-    /// registering one raises <see cref="ProviderRegistered"/>.
+    /// registering one (not null) raises <see cref="ProviderRegistered"/>.
     /// </summary>
     public static class ReportsLocalControllerAttachmentProvider
     {
@@ -18,7 +18,7 @@ namespace PRIRORA.SolraLor.Parameters
             {
                 s_reportsLocalControllerAttachment = value;
                 var handler = ProviderRegistered;
-                if (handler != null)
+                if (value != null && handler != null)
                 {
                     handler(null, EventArgs.Empty);
                 }
