@@ -35,19 +35,19 @@ namespace PRIRORA.Tests.TempestDanteIODevice
     {
         private static readonly Owner OtherHost = new Owner(new OwnerId(0x2301UL), new OwnerName("OtherDesk"), 0);
 
-        private sealed class Lookup : ILooksUpOwnershipContext
+        internal sealed class Lookup : ILooksUpOwnershipContext
         {
             public readonly Dictionary<Address, IOwnershipContext> Contexts = new Dictionary<Address, IOwnershipContext>();
 
             public IOwnershipContext GetOwnershipContext(Address address) => Contexts.TryGetValue(address, out var context) ? context : null;
         }
 
-        private sealed class Inhibitor : IInhibitsAutomaticLocalOwnership
+        internal sealed class Inhibitor : IInhibitsAutomaticLocalOwnership
         {
             public bool InhibitsAutomaticOwnership(Address address, OwnershipState desiredState) => desiredState == OwnershipState.LocalHost;
         }
 
-        private sealed class TestDest : IDspDest
+        internal sealed class TestDest : IDspDest
         {
             public int Index => 1;
             public RoutingPoint RoutingPoint => RoutingPoint.Destination;
@@ -59,7 +59,7 @@ namespace PRIRORA.Tests.TempestDanteIODevice
             public bool ClearInputRoute(int leg = 0) => true;
         }
 
-        private sealed class Controller : IMapsToParameter
+        internal sealed class Controller : IMapsToParameter
         {
             public Controller(string key)
             {
@@ -79,7 +79,7 @@ namespace PRIRORA.Tests.TempestDanteIODevice
             public void UnmapFromParameter(Parameter parameter) => Parameter = null;
         }
 
-        private sealed class Provider : IProvidesParameterControl
+        internal sealed class Provider : IProvidesParameterControl
         {
             public readonly Controller Gain = new Controller("Gain");
 
@@ -88,7 +88,7 @@ namespace PRIRORA.Tests.TempestDanteIODevice
             public Dictionary<int, IEnumerable<IMapsToParameter>> AllControllersAndMonitors => null;
         }
 
-        private sealed class Setter : Parameter<bool>.ISetsValue
+        internal sealed class Setter : Parameter<bool>.ISetsValue
         {
             public bool FormattedValue { get; set; }
             public bool RequestSet(bool value) => true;
@@ -99,7 +99,7 @@ namespace PRIRORA.Tests.TempestDanteIODevice
         /// A Dante channel (with its ownership state) and two DSP dests with parameter control on a sub host of
         /// the routing fixture's desk, taken out again, with the attachment reporter put back.
         /// </summary>
-        private sealed class Rig : IDisposable
+        internal sealed class Rig : IDisposable
         {
             private readonly IReportsLocalControllerAttachment reporterBefore = ReportsLocalControllerAttachmentProvider.ReportsLocalControllerAttachment;
             private readonly SubHost subHost;

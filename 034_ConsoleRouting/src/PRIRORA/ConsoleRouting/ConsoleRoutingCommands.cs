@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition;
 using PRIRORA.CmdInterp;
+using PRIRORA.RoutingEngine;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
 using PRIRORA.UtilsLib.Platform.Composition;
@@ -12,6 +13,10 @@ namespace PRIRORA.ConsoleRouting
     [Export(typeof(IServerBootstrapComponent))]
     internal sealed class ConsoleRoutingCommands : ServerBootstrapComponent
     {
+        // The parameter control of routes: the routing client is made with the bootstrap.
+        [Import(AllowDefault = true)]
+        private IRoutingClient routingClient;
+
         private ConsoleRoutingCommands()
         {
             // The level groups the console routing commands; LOCKDOWN is its only member.

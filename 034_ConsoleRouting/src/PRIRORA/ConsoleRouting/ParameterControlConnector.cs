@@ -33,7 +33,7 @@ namespace PRIRORA.ConsoleRouting
             // except Found is only traced, so a route without controllers still succeeds.
             var result = ControlConnection.Attach(route.Destination.Address, route.Source);
 
-            if (result != ParameterControlResult.Found)
+            if (result != ParameterControlResult.Ok)
             {
                 TraceSource.TraceEvent(TraceEventType.Information, 0, "Attempt to attach controllers at \"{0}\" to parameters at \"{1}\" returned {2}.", route.Destination.Address, route.Source.Address,
                                        result);
@@ -43,7 +43,7 @@ namespace PRIRORA.ConsoleRouting
             // not stop it.
             result = ControlConnection.Attach(route.Source.Address, route.Destination);
 
-            if (result != ParameterControlResult.Found)
+            if (result != ParameterControlResult.Ok)
             {
                 TraceSource.TraceEvent(TraceEventType.Information, 0, "Attempt to attach controllers at \"{0}\" to parameters at \"{1}\" returned {2}.", route.Source.Address, route.Destination.Address,
                                        result);

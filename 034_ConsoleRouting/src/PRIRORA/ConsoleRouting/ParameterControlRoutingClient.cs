@@ -11,6 +11,7 @@ using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
 using PRIRORA.UtilsLib;
+using Result = PRIRORA.RoutingEngine.Result;
 
 namespace PRIRORA.ConsoleRouting
 {
@@ -94,7 +95,7 @@ namespace PRIRORA.ConsoleRouting
         {
             var s = DescribeRoute(failedRoute);
 
-            StatusBar.SendMessage(new WarningMsgEventArgs($"Failed to make {s}: {failureResult.ToDescription()}.", MsgAssignerArgs.StatusMessageDuration.Long));
+            StatusBar.SendMessage(new WarningMsgEventArgs($"Failed to make {s}: {failureResult.ToDescription()}.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
         }
 
         #endregion

@@ -118,6 +118,7 @@ namespace PRIRORA.SolraLor.Domains
                     parameter.Domain = this;
                 }
             }
+            Manager?.RaiseDomainParametersChanged(new ParametersEventArgs<Address>(m_address));
         }
 
         public void ClearParameters()
@@ -127,6 +128,7 @@ namespace PRIRORA.SolraLor.Domains
                 m_parameters.ForEach(parameter => parameter.Domain = null);
                 m_parameters.Clear();
             }
+            Manager?.RaiseDomainParametersChanged(new ParametersEventArgs<Address>(m_address));
         }
 
         /// <summary>

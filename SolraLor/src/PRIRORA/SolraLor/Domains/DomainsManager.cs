@@ -60,6 +60,11 @@ namespace PRIRORA.SolraLor.Domains
 
         public event EventHandler<LayersEventArgs<Address>> DomainLayersChanged;
 
+        /// <summary>
+        /// Raised when parameters are associated with a domain or cleared from it.
+        /// </summary>
+        public event EventHandler<ParametersEventArgs<Address>> DomainParametersChanged;
+
         public IRedirectsDomains Redirector
         {
             get { return m_redirector; }
@@ -418,6 +423,11 @@ namespace PRIRORA.SolraLor.Domains
         internal void RaiseDomainLayersChanged(LayersEventArgs<Address> e)
         {
             DomainLayersChanged?.Invoke(this, e);
+        }
+
+        internal void RaiseDomainParametersChanged(ParametersEventArgs<Address> e)
+        {
+            DomainParametersChanged?.Invoke(this, e);
         }
     }
 }
