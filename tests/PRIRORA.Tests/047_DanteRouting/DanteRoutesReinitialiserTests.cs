@@ -3,12 +3,14 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.DanteRouting;
 using PRIRORA.DanteRouting.AutoAdjustment;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine;
+using PRIRORA.RoutingEngine.IO;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.TempestDante.IODevice;
@@ -49,6 +51,31 @@ namespace PRIRORA.Tests.DanteRouting
 
         public static Registrar Routables => (Registrar)container.Value.GetExportedValue<IRegistersRoutablesAgainstChannelDrivers>();
 
+        /// <summary>
+        /// Takes the Dante subscription tracker (made by another test's Dante routing, if any) off the Dante
+        /// registry's dests, as it follows each dest's receive channel, which <see cref="Dest"/> has not; returns
+        /// what puts it back.
+        /// </summary>
+        public static Action DetachSubscriptionTracker()
+        {
+            var tracker = typeof(DanteRoutesReinitialiser).Assembly.GetType("PRIRORA.DanteRouting.DanteSubscriptionTracker", true);
+            var lazy = tracker.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (!(bool)lazy.GetType().GetProperty("IsValueCreated").GetValue(lazy)) return () => { };
+            var instance = lazy.GetType().GetProperty("Value").GetValue(lazy);
+            var dests = DanteIoRegistry.Instance.Dests;
+            var registered = (EventHandler<PRIRORA.SolraLor.RegistrationEventArgs<AddressedRoutables<IDanteAudioDest>>>)Delegate.CreateDelegate(
+                typeof(EventHandler<PRIRORA.SolraLor.RegistrationEventArgs<AddressedRoutables<IDanteAudioDest>>>), instance, "OnDestsRegistered");
+            var deregistered = (EventHandler<PRIRORA.SolraLor.RegistrationEventArgs<AddressedRoutable<IDanteAudioDest>>>)Delegate.CreateDelegate(
+                typeof(EventHandler<PRIRORA.SolraLor.RegistrationEventArgs<AddressedRoutable<IDanteAudioDest>>>), instance, "OnDestDeregistered");
+            dests.ItemsRegistered -= registered;
+            dests.ItemDeregistered -= deregistered;
+            return () =>
+            {
+                dests.ItemsRegistered += registered;
+                dests.ItemDeregistered += deregistered;
+            };
+        }
+
         /// <summary>A Dante dest (the routables are built on a device's receive channels).</summary>
         internal sealed class Dest : IDanteAudioDest
         {
@@ -73,6 +100,7 @@ namespace PRIRORA.Tests.DanteRouting
             _ = ReinitialiserBed.Reinitialiser;
             var dest = new ReinitialiserBed.Dest();
             var terminal = new Terminal(Wedge.Address.HostID, 9);
+            var reattach = ReinitialiserBed.DetachSubscriptionTracker();
             Assert.True(DanteIoRegistry.Instance.Dests.Register(dest, Wedge));
             Assert.Equal(new[] { Result.Ok }, Make(Talkback, Wedge));
             var route = Find(Talkback, Wedge);
@@ -97,6 +125,7 @@ namespace PRIRORA.Tests.DanteRouting
                 DanteAudioSlotAssignmentRegistry.Dests.DeregisterAllAssignmentsAtTerminal(terminal);
                 DanteIoRegistry.Instance.Dests.Deregister(dest);
                 PRIRORA.Tests.RoutingEngine.RoutingFixture.Router.RoutingServer.DropRoutes(new[] { route }, "test");
+                reattach();
             }
         }
     }

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.ReflectionModel;
 using System.Linq;
-using System.Runtime.Serialization;
 using PRIRORA.DanteRouting.AutoAdjustment;
 using PRIRORA.LiveDanteExpansion.Driver;
 using PRIRORA.LiveDanteExpansion.DualDomain;
@@ -31,10 +30,12 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
             _ = LiveDanteExpansionDualDomainTests.MadiResources.Value;
             object viewerBefore = PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.GetValue(null);
-            var viewer = (SystemSettingsViewer)FormatterServices.GetUninitializedObject(typeof(SystemSettingsViewer));
-            var sampleRate = new SampleRateSettingViewer(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
-            typeof(SystemSettingsViewer).GetField("m_DanteSampleRateSettingViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(viewer, sampleRate);
+            // The program's one settings viewer (its sample rate control is on the assigner once), at 48 kHz.
+            var viewer = PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.Viewer.Value;
+            var sampleRate = (SampleRateSettingViewer)typeof(SystemSettingsViewer).GetField("m_DanteSampleRateSettingViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(viewer);
             PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.SetValue(null, viewer);
+            sampleRate.Prepare(new PrepareEventArgs { OutputValid = OutputValidity.OutputValid });
+            sampleRate.Display(EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate48000));
             try
             {
                 var initComponent = AttributedModelServices.GetContractName(typeof(ILiveDanteExpansionInitComponent));
@@ -59,6 +60,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             }
             finally
             {
+                sampleRate.Display(EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate48000));
                 PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.SetValue(null, viewerBefore);
             }
         }

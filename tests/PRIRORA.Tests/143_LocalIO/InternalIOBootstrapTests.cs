@@ -78,7 +78,7 @@ namespace PRIRORA.Tests.LocalIOGenericControl
         /// the sample rate (the MADI ports' sample rate), made once: their controls stay with the assigner
         /// (the whole viewer would also make the licence viewer, which 209's test makes).
         /// </summary>
-        private static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() =>
+        internal static readonly Lazy<SystemSettingsViewer> Viewer = new Lazy<SystemSettingsViewer>(() =>
         {
             var viewer = (SystemSettingsViewer)FormatterServices.GetUninitializedObject(typeof(SystemSettingsViewer));
             typeof(SystemSettingsViewer).GetField("m_OperatingLevelSettingViewer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer,
