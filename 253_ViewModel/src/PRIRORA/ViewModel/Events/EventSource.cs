@@ -94,7 +94,7 @@ namespace PRIRORA.ViewModel.Events
 					// The scope keys the controls by event routing id and module routing id,
 					// matching the NetworkFunctionId assigned below.
 					using (AssignerScope variable = new AssignerScope {
-						Regularity = AssignerRegularity.EventSource,
+						Regularity = AssignerRegularity.PerEvent,
 						Regular = Settings.EventRoutingId,
 						Index = Settings.ModuleRoutingId
 					})
@@ -105,7 +105,7 @@ namespace PRIRORA.ViewModel.Events
 						});
 					}
 					TraceEvent(TraceEventType.Verbose, 0, "Assigning State Control ({0})", m_assignerControlSuffix);
-					TheAssigner.AssignById(EventSourceState.ControlId, new NetworkFunctionId("EventSourceState", AssignerRegularity.EventSource, Settings.EventRoutingId, Settings.ModuleRoutingId, AssignerFunctionLocation.Provider));
+					AssignerLib.Assigner.TheAssigner.AssignById(EventSourceState.ControlId, new NetworkFunctionId("EventSourceState", AssignerRegularity.PerEvent, Settings.EventRoutingId, Settings.ModuleRoutingId, AssignerFunctionLocation.AudioServer));
 					m_stateControlBuilt = true;
 				}
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Events;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner;
