@@ -23,7 +23,7 @@ namespace LiveAudioServer
 	{
 		private static readonly TraceSource TraceSource = new SeverityTraceSource("LiveAudioServer.IO.DanteExpansion.DanteExpansionVirtualTieLineCountIntGenericFunction", SourceLevels.Information);
 		private static readonly string[] DanteValueReasons = {"LDEC", "LDE VTL count", "Live Dante Expansion Virtual Tie Lines count"};
-		private static readonly FunctionId VirtualTieLinesFunctionId = new FunctionId("VirtualTieLinesCount", AssignerRegularity.LiveDanteExpansion, 1);
+		private static readonly FunctionId VirtualTieLinesFunctionId = new FunctionId("VirtualTieLinesCount", AssignerRegularity.PerNetworkIOCard, 1);
 		private const ushort MinNumberOfVirtualTieLines = 0;
 		private readonly LdeMaxPermittedVtlsReporter _ldeMaxPermittedVtlsReporter;
 		private uint _minUnscaled;
@@ -46,7 +46,7 @@ namespace LiveAudioServer
 
 			this._maxUnscaled = ldeMaxPermittedVtlsReporter.MaximumVtls;
 
-			this.SetFunctions(new KnobGenericAssignerFunction(VirtualTieLinesFunctionId, DisplayAs.Unity, DanteValueReasons, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.EngineMode), new NoGenericGrouping(this));
+			this.SetFunctions(new KnobGenericAssignerFunction(VirtualTieLinesFunctionId, DisplayAs.DisplayAsInt, DanteValueReasons, this), new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
 
 			ldeMaxPermittedVtlsReporter.MaximumVtlsChanged += this.OnMaximumVtlsChanged;
 			this._highestRoutedLdeVtlNumReporter.NumberOfHighestRoutedLdeVtlChanged += this.OnHighestRoutedVtlChanged;
@@ -121,7 +121,7 @@ namespace LiveAudioServer
 			// Is clamped to min/max, we set the active value accordingly to emphasise this.
 			if (this._clampToMaximum)
 				this.SetValue(new RealValueEventArgs((double) base.MaxScaledValue), false);
-			base.GenericAssignerFunction.SetInputValidity(this._clampToMaximum ? InputValidity.Invalid : InputValidity.Valid);
+			base.GenericAssignerFunction.SetInputValidity(this._clampToMaximum ? InputValidity.InputInvalid : InputValidity.InputValid);
 			return true;
 		}
 

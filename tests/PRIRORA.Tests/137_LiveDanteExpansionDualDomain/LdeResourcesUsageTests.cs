@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.ReflectionModel;
 using System.Linq;
-using System.Runtime.Serialization;
 using PRIRORA.DanteRouting.AutoAdjustment;
 using PRIRORA.LiveDanteExpansion.Driver;
 using PRIRORA.LiveDanteExpansion.DualDomain;
@@ -30,11 +29,9 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
             _ = PRIRORA.Tests.BlacklightIIBridgeDualDomain.BlacklightIIBridgeDualDomainTests.SharedAssigner.Value;
             _ = LiveDanteExpansionDualDomainTests.MadiResources.Value;
-            object viewerBefore = PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.GetValue(null);
-            var viewer = (SystemSettingsViewer)FormatterServices.GetUninitializedObject(typeof(SystemSettingsViewer));
-            var sampleRate = new SampleRateSettingViewer(new NetworkFunctionId("SampleRate", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
-            typeof(SystemSettingsViewer).GetField("m_DanteSampleRateSettingViewer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(viewer, sampleRate);
-            PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.SetValue(null, viewer);
+            // The program's settings viewer, made once per process (its sample rate control is the assigner's).
+            object viewerBefore = PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ProgramSettings();
+            var sampleRate = SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate;
             try
             {
                 var initComponent = AttributedModelServices.GetContractName(typeof(ILiveDanteExpansionInitComponent));
@@ -59,6 +56,7 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             }
             finally
             {
+                sampleRate.Display(EnumValueEventArgs<SampleRate>.GetEnumValueEventArgs(SampleRate.Rate48000));
                 PRIRORA.Tests.LocalIOGenericControl.InternalIOBootstrapTests.ViewerField.SetValue(null, viewerBefore);
             }
         }

@@ -59,13 +59,13 @@ namespace PRIRORA.Tests.LiveDanteExpansionDualDomain
             public SampleRateStatus SampleRateStatus { get; } = new HostSampleRate();
         }
 
-        /// <summary>The MADI connectors the LDE is patched to, which the audio engine registers.</summary>
+        /// <summary>The MADI connectors the LDE is patched to and its Dante rate (48 kHz), which the audio engine registers.</summary>
         private sealed class ExpansionMadiResources : IProvidesDanteExpansionMadiResources
         {
             public IEnumerable<MadiConnector> GetMadiConnectors(int rangeIndex = 0) => BulkIOFixture.Connectors.Skip(4);
             public MadiIoRange MadiIoRange => null;
             public IControlsSrc SrcController => null;
-            public SampleRateStatus GetDanteSampleRateStatus(int index) => null;
+            public SampleRateStatus GetDanteSampleRateStatus(int index) => new HostSampleRate();
         }
 
         /// <summary>The audio engine's registration of the LDE's MADI resources, once per process.</summary>
