@@ -112,8 +112,8 @@ namespace PRIRORA.Tests.Blacklight
             Manager.CreateAllBlacklightPortDrivers(new Dictionary<int, BlacklightPortNetDomains> { { 0, domains } });
             Port = Manager.GetMainDspPrimaryBlacklightPortDriver(1);
             Port.SetBlacklightPortModesProvider(Modes);
-            var subHost = new SubHost((Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId)), 0x15, "Blacklight");
-            NetManager.Instance.Domains.Register(subHost);
+            // The local host's Blacklight sub host: the one the program's sub host lookup registered, if asked already.
+            var subHost = PRIRORA.Tests.RoutingEngine.RoutingFixture.LocalSubHost((Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId)), 0x15, "Blacklight");
             foreach (var madiPort in Port.MadiOnBlacklight.MadiPorts)
                 madiPort.IntegrateIntoEnvironment(BulkIOFixture.Environment, subHost);
 

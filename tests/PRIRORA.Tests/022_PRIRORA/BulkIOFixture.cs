@@ -152,8 +152,8 @@ namespace PRIRORA.Tests.BulkIO
             Range = new GenericMadiPortRangeDriver("Stage", 0, Connectors.Take(2), AssignerRegularity.PerMadiCard, "MADI");
             BufferCard = new MadiBufferCardDriver(1, Connectors.Skip(2));
             var local = (Host)NetManager.Instance.Domains.GetDomain(new Address(NetManager.Instance.LocalId));
-            var subHost = new SubHost(local, 0x22, "BulkIO");
-            NetManager.Instance.Domains.Register(subHost);
+            // The local host's sub host of that index: the one the program's sub host lookup registered, if asked already.
+            var subHost = PRIRORA.Tests.RoutingEngine.RoutingFixture.LocalSubHost(local, 0x22, "BulkIO");
             foreach (var port in Range.MadiPorts.Concat(BufferCard.MadiPorts))
                 port.IntegrateIntoEnvironment(Environment, subHost);
             var index = 0;
