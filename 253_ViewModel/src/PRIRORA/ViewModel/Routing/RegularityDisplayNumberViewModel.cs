@@ -30,8 +30,8 @@ namespace PRIRORA.ViewModel.Routing
 			{
 				lock (_syncObject)
 				{
-					// None marks unset arguments; any other regularity counts as valid.
-					return this.Regularity != AssignerRegularity.None;
+					// NotSet marks unset arguments; any other regularity counts as valid.
+					return this.Regularity != AssignerRegularity.NotSet;
 				}
 			}
 		}
@@ -51,7 +51,7 @@ namespace PRIRORA.ViewModel.Routing
 				}
 
 				_regularity = value;
-				TestDisk("Regularity");
+				OnPropertyChanged("Regularity");
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace PRIRORA.ViewModel.Routing
 				}
 
 				_displayNumber = value;
-				TestDisk("DisplayNumber");
+				OnPropertyChanged("DisplayNumber");
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace PRIRORA.ViewModel.Routing
 				}
 
 				_index = value;
-				TestDisk("Index");
+				OnPropertyChanged("Index");
 			}
 		}
 
