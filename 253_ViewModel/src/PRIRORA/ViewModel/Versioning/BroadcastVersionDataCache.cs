@@ -1,7 +1,7 @@
 using PRIRORA.UtilsLib;
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.GUIUtils.HelperClasses;
+using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner.Versioning;
@@ -90,7 +90,7 @@ namespace PRIRORA.ViewModel.Versioning
             // shown for it.
             if (ProcessUtil.IsRunningOnWindowsEmbedded)
             {
-                string version = TempestUtils.ProcessUtil.WindowsEmbeddedVersion(s_log).ToString();
+                string version = ProcessUtil.WindowsEmbeddedVersion(s_log).ToString();
                 // Current and latest version are given the same value, so the operating system
                 // always reads as up to date and the update flag is false.
                 var data = new VersionData("Operating System",

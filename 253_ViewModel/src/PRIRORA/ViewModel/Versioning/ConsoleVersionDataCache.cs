@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.GUIUtils.HelperClasses;
+using PRIRORA.GUIUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner.Versioning;

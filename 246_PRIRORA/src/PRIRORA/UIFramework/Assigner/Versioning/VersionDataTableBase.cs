@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Data;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.UIFramework.Assigner.Versioning
 {
@@ -19,6 +20,26 @@ namespace PRIRORA.UIFramework.Assigner.Versioning
         protected const string DaisyChainIndexColumn = "DaisyChainIndex";
         protected const string CardColumn = "Card";
         protected const string ComponentColumn = "Component";
+
+        /// <summary>
+        /// Adds a row for a version of a component given as the table's component type, as a
+        /// version cache that knows only this base adds it; the update flag is set only when the
+        /// version asks for an update and the caller allows it.
+        /// </summary>
+        public void AddRow(object component, VersionData versionData, bool updateAllowed = true)
+        {
+            DataRow newRow = NewRow();
+            newRow[NameColumn] = versionData.Name;
+            newRow[CurrentColumn] = versionData.CurrentVersion;
+            newRow[RequiredColumn] = versionData.RequiredVersion;
+            newRow[StatusColumn] = versionData.Status;
+            newRow[UpdateColumn] = versionData.UpdateRequired && updateAllowed;
+            newRow[ConnectorColumn] = versionData.Connector;
+            newRow[DaisyChainIndexColumn] = versionData.DaisyChainIndex;
+            newRow[CardColumn] = versionData.Card;
+            newRow[ComponentColumn] = component;
+            Rows.Add(newRow);
+        }
 
         protected DataRow GetRowAtIndex(int rowIndex)
         {
