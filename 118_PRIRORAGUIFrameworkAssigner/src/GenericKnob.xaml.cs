@@ -1,5 +1,4 @@
 using System.Windows;
-using PRIRORA.CommonResources;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 

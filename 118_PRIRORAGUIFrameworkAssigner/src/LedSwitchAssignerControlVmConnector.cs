@@ -50,7 +50,7 @@ namespace PRIRORA.GUIFramework.Assigner
         {
             // Sends only when input is valid; otherwise the press is dropped silently.
             if (dataContext != null &&
-                    dataContext.InputValid == InputValidity.Valid)
+                    dataContext.InputValid == InputValidity.InputValid)
             {
                 // The whole press and release is sent through the view model's SendPress, not
                 // through SendPrePress plus SendRelease.
@@ -64,7 +64,7 @@ namespace PRIRORA.GUIFramework.Assigner
         public void SendPress()
         {
             if (dataContext != null &&
-                    dataContext.InputValid == InputValidity.Valid)
+                    dataContext.InputValid == InputValidity.InputValid)
             {
                 // Only the press half is sent here; SendRelease must follow to complete it.
                 dataContext.SendPrePress();
@@ -77,7 +77,7 @@ namespace PRIRORA.GUIFramework.Assigner
         public void SendRelease()
         {
             if (dataContext != null &&
-                    dataContext.InputValid == InputValidity.Valid)
+                    dataContext.InputValid == InputValidity.InputValid)
             {
                 dataContext.SendRelease();
             }
@@ -91,8 +91,8 @@ namespace PRIRORA.GUIFramework.Assigner
         private void OnOutputValidityChanged(object sender, EventArgs e)
         {
             // Runs only while subscribed, so dataContext is not null here. The switch is enabled
-            // only for OutputValidity.Valid; every other value disables it.
-            ledSwitch.IsEnabled = dataContext.OutputValid == OutputValidity.Valid;
+            // only for OutputValidity.OutputValid; every other value disables it.
+            ledSwitch.IsEnabled = dataContext.OutputValid == OutputValidity.OutputValid;
         }
 
         /// <summary>

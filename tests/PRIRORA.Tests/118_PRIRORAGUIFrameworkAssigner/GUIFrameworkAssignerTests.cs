@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
@@ -14,6 +16,21 @@ namespace PRIRORA.Tests.GUIFramework.Assigner
         private sealed class TestAssigner : LocalAssigner
         {
             public TestAssigner() : base(100, 100) { }
+        }
+
+        /// <summary>A switch function that records what its control sends.</summary>
+        private sealed class RecordingFunction : AssignerFunction
+        {
+            public readonly List<ValueEventArgs> Inputs = new List<ValueEventArgs>();
+
+            public RecordingFunction(string name)
+                : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null,
+                       InputValidity.InputValid, OutputValidity.OutputValid, addFunction: true) { }
+
+            protected override void Input(ValueEventArgs e)
+            {
+                Inputs.Add(e);
+            }
         }
 
         public GUIFrameworkAssignerTests()
@@ -40,6 +57,25 @@ namespace PRIRORA.Tests.GUIFramework.Assigner
             field.SubmitInput();
 
             Assert.Equal("Vox", received);
+        }
+
+        /// <summary>
+        /// The LED switch connector (and the function panels) send a press in halves: the pre-press
+        /// when the switch goes down, the release when it comes up.
+        /// </summary>
+        [Fact]
+        public void ALedSwitchSendsAPressInHalvesToItsFunction()
+        {
+            var function = new RecordingFunction("Select.118");
+            var button = new LedSwitchAssignerControlViewModel();
+
+            button.BuildAssignerControl(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = "Strip.118." }, "Select");
+            Assert.True(button.AssignControlToFunction(new NetworkFunctionId(function.Id)));
+            button.SendPrePress();
+            button.SendRelease();
+
+            Assert.Equal(new[] { SwitchEventType.PrePress, SwitchEventType.Release },
+                         function.Inputs.OfType<SwitchValueEventArgs>().Select(s => s.SwitchValue).ToArray());
         }
     }
 }

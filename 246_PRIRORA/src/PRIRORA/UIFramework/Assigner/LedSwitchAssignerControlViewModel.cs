@@ -28,6 +28,18 @@ namespace PRIRORA.UIFramework.Assigner
             SendSwitchEvent(SwitchValueEventArgs.Press);
         }
 
+        /// <summary>Sends the first half of a press (118's LED switch connector; SendRelease ends it).</summary>
+        public void SendPrePress()
+        {
+            SendSwitchEvent(SwitchValueEventArgs.PrePress);
+        }
+
+        /// <summary>Sends the release that ends a press begun by SendPrePress.</summary>
+        public void SendRelease()
+        {
+            SendSwitchEvent(SwitchValueEventArgs.Release);
+        }
+
         /// <summary>
         /// Switches the function off (the clear of a lit clip flag).
         /// </summary>
