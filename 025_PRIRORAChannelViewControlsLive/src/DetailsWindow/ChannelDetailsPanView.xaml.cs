@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using PRIRORA.Severity;
-using PRIRORA.ViewModel.Live;
 
 namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 {

@@ -2,7 +2,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using JetBrains.Annotations;
 using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow.ExternalControl;
-using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow.Channel.ExternalControl
 {
