@@ -12,7 +12,7 @@ namespace AudioServer {
         private readonly SystemModelGenericFunction systemModelFunction;
 
         public PageLoader(string name, AssignerRegularity regularity, int instance, int page, SystemModelGenericFunction systemModelFunction)
-            : base(name, regularity, instance, page, displayNames, systemModelFunction, DisplayAs.EnumText)
+            : base(name, regularity, instance, page, displayNames, systemModelFunction, DisplayAs.DisplayAsEnum)
         {
             this.systemModelFunction = systemModelFunction;
         }

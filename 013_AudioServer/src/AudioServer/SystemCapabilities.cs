@@ -48,25 +48,25 @@ namespace AudioServer
 
 			// The instances are not stored; they live on through their subscription to
 			// ModelChanged on systemModel.
-			new XmlFile(new FunctionId("SelectT80", AssignerRegularity.Always, 0, 0), new[] { "T80" }, systemModel,
+			new XmlFile(new FunctionId("SelectT80", AssignerRegularity.PerConsole, 0, 0), new[] { "T80" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.TargetsT80())), normalSimilar);
 
-			new XmlFile(new FunctionId("SelectT25", AssignerRegularity.Always, 0, 0), new[] { "T25" }, systemModel,
+			new XmlFile(new FunctionId("SelectT25", AssignerRegularity.PerConsole, 0, 0), new[] { "T25" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.TargetsT25())), normalSimilar);
 
-			new XmlFile(new FunctionId("SelectTE1", AssignerRegularity.Always, 0, 0), new[] { "TE1" }, systemModel,
+			new XmlFile(new FunctionId("SelectTE1", AssignerRegularity.PerConsole, 0, 0), new[] { "TE1" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.TargetsTE1())), normalSimilar);
 
-			new XmlFile(new FunctionId("SelectTE2", AssignerRegularity.Always, 0, 0), new[] { "TE2" }, systemModel,
+			new XmlFile(new FunctionId("SelectTE2", AssignerRegularity.PerConsole, 0, 0), new[] { "TE2" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.TargetsTE2())), normalSimilar);
 
-			new XmlFile(new FunctionId("SelectS500", AssignerRegularity.Always, 0, 0), new[] { "S500" }, systemModel,
+			new XmlFile(new FunctionId("SelectS500", AssignerRegularity.PerConsole, 0, 0), new[] { "S500" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.IsS500())), coverAudible);
 
-			new XmlFile(new FunctionId("SelectS300", AssignerRegularity.Always, 0, 0), new[] { "S300" }, systemModel,
+			new XmlFile(new FunctionId("SelectS300", AssignerRegularity.PerConsole, 0, 0), new[] { "S300" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.IsS300())), coverAudible);
 
-			new XmlFile(new FunctionId("SelectTCR", AssignerRegularity.Always, 0, 0), new[] { "TCR" }, systemModel,
+			new XmlFile(new FunctionId("SelectTCR", AssignerRegularity.PerConsole, 0, 0), new[] { "TCR" }, systemModel,
 				new HashSet<Model>(CheckComponent.Where(model => model.IsTcr())), coverAudible);
 		}
 
@@ -183,8 +183,8 @@ namespace AudioServer
 		public void ExitEmulator()
 		{
 			var validity = DockingPaneEditor.CleanAspect(this.systemModel.CurrentModel, this.availableNow, this.indexMap)
-				? PRIRORA.NetworkTypes.InputValidity.Valid
-				: PRIRORA.NetworkTypes.InputValidity.Disabled;
+				? PRIRORA.NetworkTypes.InputValidity.InputValid
+				: PRIRORA.NetworkTypes.InputValidity.InputInvalid;
 			this.SetInputValidity(validity, true);
 		}
 

@@ -35,6 +35,20 @@ namespace PRIRORA.IpMidi
         public IpMidiTimecodePort IpMidiTimecodePort { get; }
 
         /// <summary>
+        /// The rule the port users check a mode against (null until the server's ipMIDI start step).
+        /// </summary>
+        public IInhibitsIpMidiPortMode MidiPortModeInhibitor { get; private set; }
+
+        /// <summary>
+        /// The server's ipMIDI start step: the ports are made with the manager; this gives them the
+        /// server's port mode rule.
+        /// </summary>
+        public void CreateIpMidiPorts(IInhibitsIpMidiPortMode portModeInhibitor)
+        {
+            MidiPortModeInhibitor = portModeInhibitor;
+        }
+
+        /// <summary>
         /// Null for a number that is no ipMIDI port.
         /// </summary>
         public IpMidiPort GetIpMidiPort(int portNumber)

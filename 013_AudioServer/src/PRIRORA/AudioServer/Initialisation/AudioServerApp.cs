@@ -8,20 +8,15 @@ namespace PRIRORA.AudioServer.Initialisation {
   using PRIRORA.TalbeVik.Platform;
 
   using PRIRORA.AudioServer;
-  using PRIRORA.AudioServer.Base;
   using PRIRORA.AudioServer.Automation;
   using PRIRORA.AudioServer.CentreSectionLib;
   using PRIRORA.AudioServer.IpMidi;
   using PRIRORA.AudioServer.ProductionAutomation;
-  using PRIRORA.AudioServer.QuickLoad;
-  using PRIRORA.AudioServer.QuickLinks;
   using PRIRORA.AudioServer.Utils;
   using PRIRORA.AudioServer.SystemHealth;
   using PRIRORA.AudioServer.OscControl;
   using PRIRORA.AudioServer.IO;
-  using PRIRORA.AudioServer.IO.SolraLorLink;
   using PRIRORA.AudioServer.SystemCapabilities;
-  using PRIRORA.AudioServer.ClockConfiguration;
   using PRIRORA.AudioServer.Common;
   using PRIRORA.AudioServer.DawControl;
 
@@ -36,7 +31,6 @@ namespace PRIRORA.AudioServer.Initialisation {
 
   using PRIRORA.AudioEngine;
 
-  using PRIRORA.AudioServer.Console;
 
   using PRIRORA.RalneRen.Platform;
   using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
@@ -45,7 +39,6 @@ namespace PRIRORA.AudioServer.Initialisation {
 
   using PRIRORA.PatchRouting.Model;
 
-  using PRIRORA.AudioServer.SystemHealthMonitor;
 
   using PRIRORA.SolraLor;
 
@@ -149,7 +142,7 @@ namespace PRIRORA.AudioServer.Initialisation {
       initSection.AddLast(CreateInitElement("Status Bar"
                                                  , new InitElementImpl(nameToken => Singleton<PRIRORA.StatusBarLib.StatusBar>.Instance.Initialise(
                                                     "AudioServer Status Bar"
-                                                    , AssignerRegularity.Global
+                                                    , AssignerRegularity.PerConsole
                                                     , 0
                                                 ))));
       initSection.AddLast(CreateInitElement("Interop"

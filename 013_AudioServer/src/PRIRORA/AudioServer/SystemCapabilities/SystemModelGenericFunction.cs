@@ -5,20 +5,14 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using PRIRORA.AssignerLib;
-using PRIRORA.AudioServer.AudioEngine;
-using PRIRORA.BulkIOLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ProjectSettingsHandling;
+using LicenceManagerArgs = PRIRORA.NetworkTypes.LicenceManagerArgs;
 using PRIRORA.UtilsLib;
 using Options;
-using PRIRORA.NetworkTypes.AudioServer;
-using PRIRORA.NetworkTypes.AudioServer.System;
 using PRIRORA.Severity;
 using PRIRORA.TempestAppInit;
 using PRIRORA.TempestDante;
-using PRIRORA.TempestDante.Monitoring;
-using PRIRORA.TempestDante.SetUp;
 using PRIRORA.TempestUtils;
 
 namespace PRIRORA.AudioServer.SystemCapabilities
@@ -60,10 +54,10 @@ namespace PRIRORA.AudioServer.SystemCapabilities
 
             // Licence features reach this function through an automatic control assigned to the
             // server's LicensedFeatures function; each update is cached and reported.
-            var automaticModelUpdate = new AutoEventAssignerControl("Automatic", AssignerRegularity.Remote, 0, 0);
+            var automaticModelUpdate = new AutoEventAssignerControl("Automatic", AssignerRegularity.PerAutomatic, 0, 0);
             automaticModelUpdate.DisplayChanged += AutometAssignerUpdate;
             Assigner.TheAssigner.AssignById(automaticModelUpdate,
-                new NetworkFunctionId("LicensedFeatures", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Server));
+                new NetworkFunctionId("LicensedFeatures", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here));
         
             ((FileStorageGenericStorage) storage).ForceLoad();
             // Subscribed after ForceLoad, so the model loaded here is checked against licences
@@ -115,7 +109,7 @@ namespace PRIRORA.AudioServer.SystemCapabilities
                     trace.TraceEvent(TraceEventType.Information, 0, string.Format("Saving up/downgraded model {0}", CurrentEnumValue.EnumValue));
                     // Writes the up/downgraded model back so the next start loads it without
                     // changing it again.
-                    SetValue(CurrentEnumValue, false, FunctionNewValueOrigin.FileStorageRestored);
+                    SetValue(CurrentEnumValue, false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }
@@ -234,10 +228,10 @@ namespace PRIRORA.AudioServer.SystemCapabilities
 
         // Allowed licence changes
         private static readonly LicensableModelDetail[] licensableModelDetails = {
-            new LicensableModelDetail(Model.B20, Model.B11, LicenceManagerArgs.LicenceFeatures.LicensedFeature.Up20Model),
-            new LicensableModelDetail(Model.B21, Model.B4, LicenceManagerArgs.LicenceFeatures.LicensedFeature.Up21Model),
-            new LicensableModelDetail(Model.B22, Model.B13, LicenceManagerArgs.LicenceFeatures.LicensedFeature.Up22Model),
-            new LicensableModelDetail(Model.B23, Model.B12, LicenceManagerArgs.LicenceFeatures.LicensedFeature.Up23Model)
+            new LicensableModelDetail(Model.L100Plus, Model.L100, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L100PlusCapacity),
+            new LicensableModelDetail(Model.L200Plus, Model.L200, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L200PlusCapacity),
+            new LicensableModelDetail(Model.L350Plus, Model.L350, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L350PlusCapacity),
+            new LicensableModelDetail(Model.L550Plus, Model.L550, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L550PlusCapacity)
         };
 
         /// <summary>
@@ -245,8 +239,8 @@ namespace PRIRORA.AudioServer.SystemCapabilities
         /// families other than Live and Broadcast.
         /// </summary>
         private static readonly EnumValueEventArgs<Model> defaultModelValue =
-        new EnumValueEventArgs<Model>(
-            Options.Options.IsLiveFamily ? Model.B12 : Options.Options.IsBroadcastFamily ? Model.B5 : Model.Unknown
+        EnumValueEventArgs<Model>.GetEnumValueEventArgs(
+            Options.Options.IsLiveFamily ? Model.L550 : Options.Options.IsBroadcastFamily ? Model.T500 : Model.Unknown
         );
 
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("SystemModelGenericFunction", SourceLevels.Information);
@@ -297,7 +291,7 @@ namespace PRIRORA.AudioServer.SystemCapabilities
             if (overrideModel == originalModel) {
                 return requestedValue;
             }
-            return new EnumValueEventArgs<Model>(overrideModel);
+            return EnumValueEventArgs<Model>.GetEnumValueEventArgs(overrideModel);
         }        
 
         /// <summary>

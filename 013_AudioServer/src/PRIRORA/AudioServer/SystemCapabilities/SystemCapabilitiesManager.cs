@@ -1,0 +1,17 @@
+using PRIRORA.UtilsLib;
+
+namespace PRIRORA.AudioServer.SystemCapabilities
+{
+    /// <summary>
+    /// The system's capabilities, set up by the server's first start step before any later step
+    /// reads them: the system model and the switches that change it.
+    /// </summary>
+    public class SystemCapabilitiesManager
+    {
+        private SystemCapabilitiesManager()
+        {
+            // The model switches live on through their subscription to the model's ModelChanged.
+            new global::AudioServer.DockingPaneEditor(Singleton<SystemModel>.Instance);
+        }
+    }
+}
