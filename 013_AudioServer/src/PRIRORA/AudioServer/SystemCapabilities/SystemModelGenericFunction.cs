@@ -231,7 +231,8 @@ namespace PRIRORA.AudioServer.SystemCapabilities
             new LicensableModelDetail(Model.L100Plus, Model.L100, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L100PlusCapacity),
             new LicensableModelDetail(Model.L200Plus, Model.L200, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L200PlusCapacity),
             new LicensableModelDetail(Model.L350Plus, Model.L350, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L350PlusCapacity),
-            new LicensableModelDetail(Model.L550Plus, Model.L550, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L550PlusCapacity)
+            new LicensableModelDetail(Model.L550Plus, Model.L550, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L550PlusCapacity),
+            new LicensableModelDetail(Model.L350PlusE, Model.L350, LicenceManagerArgs.LicenceFeatures.LicensedFeature.L350PlusECapacity)
         };
 
         /// <summary>
