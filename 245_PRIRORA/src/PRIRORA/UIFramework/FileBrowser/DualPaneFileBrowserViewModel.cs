@@ -253,7 +253,7 @@ namespace PRIRORA.UIFramework.FileBrowser
             var deleteItemPaths = LeftFileBrowser.CurrentCheckedItems.Select(si => si.Path).ToList();
             if (deleteItemPaths.Any())
             {
-                cmdHandler.Delete(BrowserPaneType.LeftBrowser, deleteItemPaths);
+                cmdHandler.Delete(BrowserPaneType.LeftPane, deleteItemPaths);
             }
             else
             {
@@ -273,8 +273,8 @@ namespace PRIRORA.UIFramework.FileBrowser
             if (fileSources.Any() && dir != null)
             {
                 cmdHandler.CopyOrMove(
-                    BrowserPaneType.LeftBrowser,
-                    BrowserPaneType.RightBrowser,
+                    BrowserPaneType.LeftPane,
+                    BrowserPaneType.RightPane,
                     fileSources,
                     dir,
                     deleteSrcFiles);
@@ -309,7 +309,7 @@ namespace PRIRORA.UIFramework.FileBrowser
             if (renameFileMembers == 1)
             {
                 var renameFile = LeftFileBrowser.CurrentCheckedItems.First();
-                cmdHandler.Rename(BrowserPaneType.LeftBrowser, renameFile.ParentPath,renameFile.Name,
+                cmdHandler.Rename(BrowserPaneType.LeftPane, renameFile.ParentPath,renameFile.Name,
                     RenameStr.Trim() + renameFile.FileExtension);
             }
         }
@@ -324,7 +324,7 @@ namespace PRIRORA.UIFramework.FileBrowser
                 // subtracted when that item is read-only and added otherwise. The same value is
                 // then sent for every checked path.
                 var attrs = selectedItem.Attributes + (selectedItem.IsReadOnly ? -1 : 1);
-                cmdHandler.SetAttributes(BrowserPaneType.LeftBrowser,
+                cmdHandler.SetAttributes(BrowserPaneType.LeftPane,
                     LeftFileBrowser.CurrentCheckedItems.Select(si => si.Path).ToList(), attrs);
             }
         }
@@ -333,7 +333,7 @@ namespace PRIRORA.UIFramework.FileBrowser
         {
             // A new folder is created in the current folder of whichever pane raised the request,
             // using that pane's name field.
-            if (paneType == BrowserPaneType.LeftBrowser)
+            if (paneType == BrowserPaneType.LeftPane)
             {
                 cmdHandler.MakeDirectory(paneType, LeftFileBrowser.CurrentDirectoryNode.Path, LeftFileBrowser.NewDirectoryName);
             }
@@ -388,9 +388,9 @@ namespace PRIRORA.UIFramework.FileBrowser
             string leftPanelCfgKey, bool rightPanelSortingPersisted, string rightPanelCfgKey)
         {
             AddChildren(
-                LeftFileBrowser = new FileBrowserViewModel(BrowserPaneType.LeftBrowser,
+                LeftFileBrowser = new FileBrowserViewModel(BrowserPaneType.LeftPane,
                                                            leftPanelSortingPersisted, leftPanelCfgKey),
-                RightFileBrowser = new FileBrowserViewModel(BrowserPaneType.RightBrowser,
+                RightFileBrowser = new FileBrowserViewModel(BrowserPaneType.RightPane,
                                                             rightPanelSortingPersisted, rightPanelCfgKey));
             // The node filter is applied to the left pane only.
             if (filter != null)
@@ -398,11 +398,11 @@ namespace PRIRORA.UIFramework.FileBrowser
                 LeftFileBrowser.SetNodeFilter(filter);
             }
             AddChildren(
-                Rename = new FileOperationViewModel(FileOperation.Rename, BrowserPaneType.LeftBrowser, "Rename"),
-                Copy = new FileOperationViewModel(FileOperation.Copy, BrowserPaneType.LeftBrowser, "Copy"),
-                Move = new FileOperationViewModel(FileOperation.Move, BrowserPaneType.LeftBrowser, "Move"),
-                Delete = new FileOperationViewModel(FileOperation.Delete, BrowserPaneType.LeftBrowser, "Delete"),
-                ToggleReadOnly = new FileOperationViewModel(FileOperation.ToggleReadOnly, BrowserPaneType.LeftBrowser,
+                Rename = new FileOperationViewModel(FileOperation.Rename, BrowserPaneType.LeftPane, "Rename"),
+                Copy = new FileOperationViewModel(FileOperation.Copy, BrowserPaneType.LeftPane, "Copy"),
+                Move = new FileOperationViewModel(FileOperation.Move, BrowserPaneType.LeftPane, "Move"),
+                Delete = new FileOperationViewModel(FileOperation.Delete, BrowserPaneType.LeftPane, "Delete"),
+                ToggleReadOnly = new FileOperationViewModel(FileOperation.ToggleReadOnly, BrowserPaneType.LeftPane,
                                                             "Read Only"));
             RegisterHandlers();
             InitializeCommands();

@@ -4,14 +4,13 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PRIRORA.GUIUtils.FSWatch;
+using PRIRORA.GUIUtils;
 using PRIRORA.GUIUtils.HelperClasses;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.TalbeVik;
 using PRIRORA.UIFramework.Sorter.FileBrowser;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Files;
 
 namespace PRIRORA.UIFramework.FileBrowser
 {

@@ -139,7 +139,7 @@ namespace PRIRORA.UIFramework.FileBrowser
                 this.SetActiveLoadMode(on ? LoadTemplatesMode.LoadSystemTemplates : LoadTemplatesMode.None);
                 // System and user load modes both drive the primary pane, while manage mode drives
                 // the secondary pane.
-                this.m_cmdHandler.SetSystemTemplatesMode(BrowserPaneType.Primary, on);
+                this.m_cmdHandler.SetSystemTemplatesMode(BrowserPaneType.LeftPane, on);
             }
             // Availability is recomputed after every switch because each mode's availability
             // depends on whether the others are active.
@@ -156,7 +156,7 @@ namespace PRIRORA.UIFramework.FileBrowser
                 // Switching off sets None even if a different load mode was active, though the
                 // toggle commands only switch off the mode that is on.
                 this.SetActiveLoadMode(on ? LoadTemplatesMode.LoadUserTemplates : LoadTemplatesMode.None);
-                this.m_cmdHandler.SetUserTemplatesMode(BrowserPaneType.Primary, on);
+                this.m_cmdHandler.SetUserTemplatesMode(BrowserPaneType.LeftPane, on);
             }
             this.UpdateModesAvailability();
         }
@@ -173,7 +173,7 @@ namespace PRIRORA.UIFramework.FileBrowser
                 // Set before telling the command handler, so ManageTemplatesModeActiveChanged
                 // listeners run before the secondary pane changes.
                 this.ManageUserTemplatesModeActive = on;
-                this.m_cmdHandler.SetUserTemplatesMode(BrowserPaneType.Secondary, on);
+                this.m_cmdHandler.SetUserTemplatesMode(BrowserPaneType.RightPane, on);
             }
             this.UpdateModesAvailability();
         }

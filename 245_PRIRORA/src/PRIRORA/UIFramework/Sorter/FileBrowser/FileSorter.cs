@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using PRIRORA.UIFramework.FileBrowser;
 using PRIRORA.UtilsLib;
+using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 
 namespace PRIRORA.UIFramework.Sorter.FileBrowser

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using PRIRORA.NetworkTypes;
+
+namespace PRIRORA.UIFramework.FileBrowser
+{
+    /// <summary>
+    /// Turns what the file browser function sends into what the panes show.
+    /// </summary>
+    public static class DisplayConversion
+    {
+        private const string NewFolderName = "New Folder";
+
+        /// <summary>
+        /// One selectable disk per drive; the drive that holds the browsed folder is selected.
+        /// </summary>
+        public static List<SelectableDiskInfoViewModel> GetSelectableDisks(IEnumerable<DriveItem> drives,
+            DirItem browseDir)
+        {
+            return drives.Select(drive => new SelectableDiskInfoViewModel(drive.SystemName)
+                                          {
+                                              Selected = (browseDir != null) && string.Equals(drive.SystemName,
+                                                             browseDir.ItemRoot, StringComparison.OrdinalIgnoreCase)
+                                          }).ToList();
+        }
+
+        /// <summary>
+        /// "New Folder", or the first of "New Folder 1", "New Folder 2", ... that no item of the
+        /// folder is named (names compared without case, as the file system does).
+        /// </summary>
+        public static string GetNextUniqueFolderName(IEnumerable<FileSystemNodeViewModel> dirContents)
+        {
+            var names = new HashSet<string>((dirContents ?? Enumerable.Empty<FileSystemNodeViewModel>())
+                .Select(node => node.Name).Where(name => name != null), StringComparer.OrdinalIgnoreCase);
+            var folderName = NewFolderName;
+            for (var i = 1; names.Contains(folderName); i++)
+            {
+                folderName = NewFolderName + " " + i.ToString(CultureInfo.InvariantCulture);
+            }
+
+            return folderName;
+        }
+    }
+}
