@@ -104,5 +104,27 @@ namespace PRIRORA.Tests.UIFramework.FileBrowser
                 root.Delete(true);
             }
         }
+
+        [Fact]
+        public void ThePresetFilterKeepsFoldersAndThePresetsOfItsSection()
+        {
+            DirItem Item(string name, FileAttributes attributes, FileMetadata metadata) =>
+                new DirItem { ItemName = name, ItemFullPath = Path.Combine("P", name), Attributes = attributes, ItemMetaData = metadata };
+            var nodes = new FsNodeViewModelCreator().MakeFsNodeVms(new[]
+            {
+                Item("Shows", FileAttributes.Directory, new FileMetadata()),
+                Item("Comp", FileAttributes.Normal, new PathPresetFileMetadata { SavedPresetUISection = PresetUISection.Compressor }),
+                Item("Gate", FileAttributes.Normal, new PathPresetFileMetadata { SavedPresetUISection = PresetUISection.Gate }),
+                Item("Notes", FileAttributes.Normal, new FileMetadata())
+            });
+            var filter = new PRIRORA.UIFramework.PresetsBrowser.SectionAndRegularityFilter();
+            var changes = 0;
+            filter.FilterParametersChanged += (sender, e) => changes++;
+
+            filter.SetSectionFilter(PresetUISection.Compressor);
+
+            Assert.Equal(new[] { "Shows", "Comp" }, filter.GetFilteredNodes(nodes).Select(node => node.Name).ToArray());
+            Assert.Equal(1, changes);
+        }
     }
 }

@@ -4,6 +4,7 @@ using PRIRORA.UIFramework.FileBrowser;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.PresetAssignerArgs;
 
 namespace PRIRORA.UIFramework.PresetsBrowser
 {
