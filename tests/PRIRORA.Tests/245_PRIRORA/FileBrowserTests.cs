@@ -126,5 +126,25 @@ namespace PRIRORA.Tests.UIFramework.FileBrowser
             Assert.Equal(new[] { "Shows", "Comp" }, filter.GetFilteredNodes(nodes).Select(node => node.Name).ToArray());
             Assert.Equal(1, changes);
         }
+
+        [Fact]
+        public void ThePanesSorterPutsFoldersFirstInNaturalOrderAndTheSameChoiceAgainReversesIt()
+        {
+            DirItem Item(string name, FileAttributes attributes) =>
+                new DirItem { ItemName = name, UIName = name, ItemFullPath = Path.Combine("P", name), Attributes = attributes, ItemMetaData = new FileMetadata() };
+            var nodes = new FsNodeViewModelCreator().MakeFsNodeVms(new[]
+            {
+                Item("Show 10", FileAttributes.Normal), Item("Show 9", FileAttributes.Normal), Item("Old", FileAttributes.Directory)
+            });
+            // The sorter's settings file lives in the platform's per-user folder.
+            PRIRORA.UtilsLib.ProcessUtil.SetSoftwarePlatform(PRIRORA.UtilsLib.SoftwarePlatform.Linux);
+            var sorter = new PRIRORA.UIFramework.Sorter.FileBrowser.FileSorter();
+            string[] Sorted() => sorter.GetSortedNodes(nodes).Select(node => node.Name).ToArray();
+
+            Assert.Equal(new[] { "Old", "Show 9", "Show 10" }, Sorted());
+            sorter.ApplySorting(PRIRORA.UIFramework.Sorter.FileBrowser.FileBrowserSortParameters.Alphanumeric);
+            Assert.Equal(new[] { "Old", "Show 10", "Show 9" }, Sorted());
+            Assert.True(sorter.IsReverseSort);
+        }
     }
 }

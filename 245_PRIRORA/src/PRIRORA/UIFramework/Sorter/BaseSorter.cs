@@ -13,7 +13,7 @@ namespace PRIRORA.UIFramework.Sorter
 	{
 		private SortOrder sortOrder;
 		private TEnum[] allowedSortParameters;
-		private NaturalSortComparer naturalSortComparer;
+		private NaturalSortComparer naturalSortComparer = NaturalSortComparer.Ascending;
 		private TEnum currentSortParam;
 		private TEnum sortParam;
 		private EventHandler sorterParametersChanged;
