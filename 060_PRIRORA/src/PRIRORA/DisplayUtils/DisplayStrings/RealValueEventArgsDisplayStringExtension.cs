@@ -271,12 +271,12 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
             return DecimalDisplayString(percentValue, "%");
         }
 
-        public static ValueDisplayText AngleDisplayString(double degreesValue)
+        public static ValueDisplayText AngleDisplayString(this double degreesValue)
         {
             return DecimalDisplayString(degreesValue, "°");
         }
 
-        public static ValueDisplayText GainDisplayString(double gainValue)
+        public static ValueDisplayText GainDisplayString(this double gainValue)
         {
             return DecimalDisplayString(gainValue, "dB");
         }
