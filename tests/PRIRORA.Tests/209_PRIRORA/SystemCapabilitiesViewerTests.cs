@@ -1,14 +1,17 @@
 using System;
 using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.SystemCapabilities;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.SettingsViewer;
+using PRIRORA.UtilsLib;
 using Xunit;
 
 namespace PRIRORA.Tests.RalneRenPlatform
 {
     /// <summary>
     /// The console model viewer that the program makes once at start-up (a second one would add its control to the
-    /// assigner again), made once for every test that needs it, on a console model setting of L500.
+    /// assigner again), made once for every test that needs it, on the console model setting that the audio server's
+    /// system model keeps (its one "ConsoleModel" function, shared with the 013 tests).
     /// </summary>
     internal static class ConsoleModelViewer
     {
@@ -19,8 +22,11 @@ namespace PRIRORA.Tests.RalneRenPlatform
 
         private static readonly Lazy<SystemCapabilitiesViewer> s_viewer = new Lazy<SystemCapabilitiesViewer>(() =>
         {
+            // The model is kept in the console settings file, under the platform's config folder.
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
-            new TextAssignerFunction("ConsoleModel", AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<Model>.GetEnumValueEventArgs(Model.L500));
+            _ = Singleton<SystemCapabilitiesManager>.Instance;
+            _ = Singleton<SystemModel>.Instance;
 
             new SystemCapabilitiesViewer();
             return SystemCapabilitiesViewer.TheCapabilitiesViewer;
@@ -34,7 +40,8 @@ namespace PRIRORA.Tests.RalneRenPlatform
         [Fact]
         public void TheSharedViewerReadsTheConsoleModelSetting()
         {
-            Assert.Equal(Model.L500, ConsoleModelViewer.Made.CurrentModel.GetValue());
+            var viewer = ConsoleModelViewer.Made;
+            Assert.Equal(Singleton<SystemModel>.Instance.CurrentModel, viewer.CurrentModel.GetValue());
         }
     }
 }
