@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using PRIRORA.AssignerLib;
+using PRIRORA.FrontPanel.Shared;
+using PRIRORA.FrontPanel.Shared.AssignerConfig;
 using PRIRORA.FrontPanel.Shared.Functions;
 using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib.Query;
@@ -125,6 +127,25 @@ namespace PRIRORA.Tests.FrontPanelShared
             Assert.True(faderLock.CurrentBoolValue.BoolValue);
             queries.UnQuery();
             Assert.True(faderLock.CurrentBoolValue.BoolValue);
+        }
+
+        [Fact]
+        public void TheScreenStripLabelAdaptorsPassEachOfTheTwelveStripsSwitchesThrough()
+        {
+            // The program builds the screen strips' adaptors once, at its start.
+            new ScreenStripFunctionPanelLabelAdaptors().BuildGroups();
+            Assert.Equal(12, ScreenStripFunctionPanelLabelAdaptors.AdaptorsCount);
+
+            // What the strip 5 panel's top left switch control is given, its adaptor's function drives.
+            var target = new QueryStateFunction(Unique("Strip5Target"), AssignerRegularity.PerConsole, 0, 0);
+            s_assigner.Value.AssignById(
+                new ControlId(ScreenStripFunctionPanelLabelAdaptors.ScreenStripPrefix + FunctionPanelLabelAdaptor.TopLeftSwitchNameSuffix, AssignerRegularity.PerStrip, 5, 0),
+                ((AssignableFunction)target.GenericAssignerFunction).Id);
+            var press = new EventAssignerControl(Unique("Press"), AssignerRegularity.PerConsole, 0, 0);
+            s_assigner.Value.AssignById(press, ScreenStripFunctionPanelLabelAdaptors.GetLabelAdapter(5).TopLeftSwitchFunctionId);
+            press.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+
+            Assert.True(target.LocallyOnWithoutGrouping);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace PRIRORA.FrontPanel.Shared.AssignerConfig
 			// Strip indices are 1-based, giving 12 adaptors keyed 1 to 12.
 			for( int i = 1; i <= 12; ++i )
 			{
-				functionPanelLabelAdaptors.Add( i, new FunctionPanelLabelAdaptor( ScreenStripPrefix, AssignerRegularity.Regular, i ) );
+				functionPanelLabelAdaptors.Add( i, new FunctionPanelLabelAdaptor( ScreenStripPrefix, AssignerRegularity.PerStrip, i ) );
 			}
 		}
 	}
