@@ -1,4 +1,3 @@
-using PRIRORA.SmallScreen.Shared.Data.Navigation;
 using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 
