@@ -22,7 +22,7 @@ namespace PRIRORA.Effects.ViewModels.Other
         /// <summary>
         /// Identifies this view model as the all-pass rack effect.
         /// </summary>
-        public EffectsRackType EffectType => EffectsRackType.zeAllPassFilter;
+        public EffectsRackType EffectType => EffectsRackType.AllPass;
 
         public SelectableRealAssignerControlData Frequency { get; private set; }
 

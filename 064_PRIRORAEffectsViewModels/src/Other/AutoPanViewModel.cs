@@ -1,6 +1,7 @@
 using PRIRORA.Effects.ViewModels.Delay;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using PRIRORA.ViewModel;
 
 namespace PRIRORA.Effects.ViewModels.Other;
 

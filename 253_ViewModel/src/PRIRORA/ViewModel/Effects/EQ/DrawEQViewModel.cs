@@ -38,7 +38,7 @@ namespace PRIRORA.ViewModel.Effects.EQ
                         dspUsage = new DspUsageViewModel());
         }
 
-        public EffectsRackType EffectType { get { return EffectsRackType.SharcEQ; } }
+        public EffectsRackType EffectType { get { return EffectsRackType.DrawEQ; } }
 
         private static IEnumerable<BandViewModel> CreateBands()
         {
