@@ -3,7 +3,12 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
+using System.Reflection;
+using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.Routing.NetworkClient;
 using PRIRORA.ViewModel.Formats;
+using PRIRORA.ViewModel.Routing;
 using PRIRORA.ViewModel.Versioning;
 using Xunit;
 using TheAssigner = PRIRORA.AssignerLib.Assigner;
@@ -11,8 +16,9 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's version list control (the versions the terminal reports) and the format list
-    /// control, each shown through its assigned function on the local assigner.
+    /// 253's version list control (the versions the terminal reports), the format list control
+    /// and the routing screen's context control, each through its assigned function on the local
+    /// assigner.
     /// </summary>
     public class VersionAndFormatListTests
     {
@@ -23,6 +29,8 @@ namespace PRIRORA.Tests.ViewModel
 
         private sealed class ListFunction : AssignerFunction
         {
+            public readonly List<ValueEventArgs> Inputs = new List<ValueEventArgs>();
+
             public ListFunction(string name)
                 : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid)
             {
@@ -30,6 +38,7 @@ namespace PRIRORA.Tests.ViewModel
 
             protected override void Input(ValueEventArgs e)
             {
+                Inputs.Add(e);
             }
         }
 
@@ -44,11 +53,12 @@ namespace PRIRORA.Tests.ViewModel
 
         private static string Unique(string name) => name + ".253vf." + System.Threading.Interlocked.Increment(ref s_next) + ".";
 
-        private static void Build(AssignerControlViewModel viewModel, string controlName)
+        private static ListFunction Build(AssignerControlViewModel viewModel, string controlName)
         {
             viewModel.BuildAssignerControl(new AssignerScope { Regularity = AssignerRegularity.PerConsole, NamePrefix = Unique("Lists") }, controlName);
             var function = new ListFunction(Unique("ListFunction"));
             s_assigner.Value.AssignById(viewModel.ControlId, function.Id);
+            return function;
         }
 
         [Fact]
@@ -83,6 +93,33 @@ namespace PRIRORA.Tests.ViewModel
 
             Assert.Equal(new[] { stereo, mono }, list.FormatListDisplayList.ToArray());
             Assert.Equal(new[] { stereo.FormatId, mono.FormatId }, list.FormatIdListDisplayList.ToArray());
+        }
+
+        [Fact]
+        public void TheRoutingContextSendsTheSelectedSubjectOnlyOnceItsRoutingPointIsValid()
+        {
+            // A viewer of this test's own (this build's options map no regularity), put back after.
+            FieldInfo theViewer = typeof(PathNumMapViewer).GetField("s_theViewer", BindingFlags.NonPublic | BindingFlags.Static);
+            object old = theViewer.GetValue(null);
+            theViewer.SetValue(null, null);
+            try
+            {
+                new PathNumMapViewer();
+                var context = new RoutingContextAssignerControlViewModel();
+                var function = Build(context, "RoutingContext");
+
+                context.SetContext(new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 3), 0);
+                Assert.Same(RoutingConfigValueEventArgs.Default, function.Inputs.Last());
+
+                context.RoutingPoint = new IoRoutingPoint { RoutingPoint = RoutingPoint.Source, IoStyle = IoStyle.Source };
+                var subject = (RoutingSubject)((RoutingConfigValueEventArgs)function.Inputs.Last()).Subjects.Single();
+                Assert.Equal(AssignerRegularity.PerChan, subject.Regularity);
+                Assert.Equal(3, subject.DisplayNumber);
+            }
+            finally
+            {
+                theViewer.SetValue(null, old);
+            }
         }
     }
 }
