@@ -2,6 +2,7 @@ using System.ComponentModel.Composition;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Platform.Environment;
 
 namespace PRIRORA.ConsoleIO
 {

@@ -39,7 +39,7 @@ namespace PRIRORA.ViewModel.Formats
                 }
 
                 _formatIdListDisplayList = value;
-                OnPropertyChanged("FormatIdListDisplayList");
+                TestDisk("FormatIdListDisplayList");
             }
         }
 
@@ -58,7 +58,7 @@ namespace PRIRORA.ViewModel.Formats
                 }
 
                 _formatListDisplayList = value;
-                OnPropertyChanged("FormatListDisplayList");
+                TestDisk("FormatListDisplayList");
             }
         }
 
@@ -73,13 +73,13 @@ namespace PRIRORA.ViewModel.Formats
         /// <summary>
         /// Handles an incomming value event for the control.
         /// </summary>
-        protected override void HandleDisplay(ValueEventArgs e)
+        protected override void HandleDisplay(object sender, ValueEventArgs e)
         {
             FormatInfoListValueEventArgs formatInfoListValueEventArgs = e as FormatInfoListValueEventArgs;
 
             if (formatInfoListValueEventArgs != null)
             {
-                this.FormatListDisplayList = formatInfoListValueEventArgs.FormatInfos.ToList();
+                this.FormatListDisplayList = formatInfoListValueEventArgs.FormatInfos;
                 // Reads FormatInfos again after the assignment above; a null list would throw
                 // here.
                 this.FormatIdListDisplayList = formatInfoListValueEventArgs.FormatInfos.Select(t => t.FormatId).ToList();

@@ -3,7 +3,6 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DualDomainRouting.Reporting;
 using PRIRORA.BulkIO.GenericControl;
-using PRIRORA.RoutingEngine.IO;
 
 namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 {
@@ -23,17 +22,17 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 			
 			// Output and Input reporters are built for every regular Blacklight port, so both
 			// directions exist for any such port.
-			foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
+			foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlackLight))
 			{
 				AddReporter(
 					port,
-					SignalFlows.Transmit,
+					SignalFlows.Output,
 					madiResourcesProvider,
 					dualDomainResourcesUsageReporter
 				);
 				AddReporter(
 					port,
-					SignalFlows.Receive,
+					SignalFlows.Input,
 					madiResourcesProvider,
 					dualDomainResourcesUsageReporter
 				);

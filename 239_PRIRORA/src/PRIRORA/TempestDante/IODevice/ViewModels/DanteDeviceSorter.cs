@@ -6,7 +6,6 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
-using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.TempestDante.IODevice.ViewModels
 {
@@ -79,7 +78,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
       else
       {
         SortParam = param;
-        SortOrder = SortOrder.Ascending;
+        SortOrder = SortOrder.AscendingOrder;
       }
 
       OnPropertyChanged(nameof(IsReverseSort));
@@ -125,9 +124,9 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
 
         case DanteDeviceSortParameter.IpAddress:
           sortedNodes = devices
-            .OrderBy(device => device.IpAddresses.StringList == null ?
+            .OrderBy(device => device.IpAddresses.StringListDisplayList == null ?
                                  string.Empty :
-                                 device.IpAddresses.StringList.DefaultIfEmpty(string.Empty).First(),
+                                 device.IpAddresses.StringListDisplayList.DefaultIfEmpty(string.Empty).First(),
                      NaturalSortComparer)
             .ToList();
           break;
@@ -140,7 +139,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
     {
       // These defaults apply when no saved value exists for this key.
       SortParam = DanteDeviceSortParameter.Alphanumeric;
-      SortOrder = SortOrder.Ascending;
+      SortOrder = SortOrder.AscendingOrder;
 
       if (windowInitialized)
       {
