@@ -32,15 +32,15 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 		private void ScrollLeftButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			// Scrolls by one unit. With no ScrollViewer the offset falls back to 0.
-			double newOffset = DiskList.ScrollViewer?.ContentHorizontalOffset - 1 ?? 0;
-			DiskList.ScrollViewer.ScrollToHorizontalOffset(newOffset);
+			double newOffset = DiskList.GetScrollViewer()?.ContentHorizontalOffset - 1 ?? 0;
+			DiskList.GetScrollViewer().ScrollToHorizontalOffset(newOffset);
 			UpdateButtonVisibility(newOffset);
 		}
 
 		private void ScrollRightButton_OnClick(object sender, RoutedEventArgs e)
 		{
-			double newOffset = DiskList.ScrollViewer?.ContentHorizontalOffset + 1 ?? 0;
-			DiskList.ScrollViewer.ScrollToHorizontalOffset(newOffset);
+			double newOffset = DiskList.GetScrollViewer()?.ContentHorizontalOffset + 1 ?? 0;
+			DiskList.GetScrollViewer().ScrollToHorizontalOffset(newOffset);
 			UpdateButtonVisibility(newOffset);
 		}
 
@@ -53,9 +53,9 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 			}
 
 			// Refresh the layout first so ScrollableWidth reflects the current items.
-			DiskList.ScrollViewer?.UpdateLayout();
-			double? actualOffset = toOffset ?? DiskList.ScrollViewer?.ContentHorizontalOffset;
-			double? scrollableWidth = DiskList.ScrollViewer?.ScrollableWidth;
+			DiskList.GetScrollViewer()?.UpdateLayout();
+			double? actualOffset = toOffset ?? DiskList.GetScrollViewer()?.ContentHorizontalOffset;
+			double? scrollableWidth = DiskList.GetScrollViewer()?.ScrollableWidth;
 
 			// Lifted comparisons with null give false, so Right stays disabled without a
 			// ScrollViewer.

@@ -2,10 +2,8 @@ using System;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.SolraLor.Domains;
-using PRIRORA.SolraLor.Families;
 using PRIRORA.SolraLor.Labelling;
 using PRIRORA.SolraLor.Parameters;
-using PRIRORA.SolraLor.Routers;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
 using PRIRORA.RoutingEngine;

@@ -35,7 +35,7 @@ namespace PRIRORA.ConsoleIO
     public FxLoopMadiPortRangeDriver(
       string name, int index, IEnumerable<MadiConnector> madiConnectors, AssignerRegularity regularity,
       string shortClassification)
-      : base(index, CreatePortDrivers(madiConnectors), RedundancyRank.Primary)
+      : base(index, CreatePortDrivers(madiConnectors), RedundancyRank.Main)
     {
       PriroraAssert.Assert(name != null, "name != null");
       PriroraAssert.Assert(madiConnectors != null, "madiConnectors != null");

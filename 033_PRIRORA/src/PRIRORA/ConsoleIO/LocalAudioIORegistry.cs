@@ -6,9 +6,9 @@ using PRIRORA.DspIO;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.RoutingEngine.IO;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.ExtensionMethods;
 
 namespace PRIRORA.ConsoleIO
 {
@@ -52,7 +52,7 @@ namespace PRIRORA.ConsoleIO
 			// skipped rather than treated as errors.
 			RoutableIoDomainsFactory<IDspSource, IDspDest> domains =
 				BuildAndRegisterDomains<IDspSource, IDspDest>(
-					audioSlotIORange, Signals.ANALOG_AUDIO,
+					audioSlotIORange, Signals.Audio,
 					1u);
 
 			// Build source I/O and destination I/O.
@@ -195,7 +195,7 @@ namespace PRIRORA.ConsoleIO
 
 			switch (legsConfigChange.ChangeStyle)
 			{
-			case LegsConfigChangeStyle.ReBuild:
+			case LegsConfigChangeStyle.Rebuilt:
 				if (!RebuildIODomain(io, legsConfigChange.Count, dspSource.FormatLabeller))
 				{
 					Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to rebuild \"{0}\".", io);
@@ -203,7 +203,7 @@ namespace PRIRORA.ConsoleIO
 
 				break;
 
-			case LegsConfigChangeStyle.Adjust:
+			case LegsConfigChangeStyle.Resized:
 				if (!AdjustNumberOfComponentDomains(io, legsConfigChange.Count, dspSource.FormatLabeller))
 				{
 					Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to resize \"{0}\".", io);
@@ -243,7 +243,7 @@ namespace PRIRORA.ConsoleIO
 
 			switch (legsConfigChange.ChangeStyle)
 			{
-			case LegsConfigChangeStyle.ReBuild:
+			case LegsConfigChangeStyle.Rebuilt:
 				var legs = legsConfigChange.Count;
 				if (!RebuildIODomain(io, legs, dspDest.FormatLabeller))
 				{
@@ -261,7 +261,7 @@ namespace PRIRORA.ConsoleIO
 
 				break;
 
-			case LegsConfigChangeStyle.Adjust:
+			case LegsConfigChangeStyle.Resized:
 				if (!AdjustNumberOfComponentDomains(io, legsConfigChange.Count, dspDest.FormatLabeller))
 				{
 					Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Failed to resize \"{0}\".", io);

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using PRIRORA.IODevice;
 using PRIRORA.SolraLor;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.Platform.Environment;
 
 namespace PRIRORA.ConsoleIO
 {

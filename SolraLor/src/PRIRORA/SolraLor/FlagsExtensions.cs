@@ -20,6 +20,11 @@ namespace PRIRORA.SolraLor
             return (signals & signal) == signal;
         }
 
+        public static bool HasBitFlag(this SignalFlows signalFlows, SignalFlows signalFlow)
+        {
+            return (signalFlows & signalFlow) == signalFlow;
+        }
+
         public static Signals IntersectionWith(this Signals signals, Signals other)
         {
             return signals & other;

@@ -2,7 +2,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
     using System.Collections.Generic;
     using PRIRORA.Effects.ViewModels.Other;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// Bass amp panel with a text display added for each parameter on top of the base controls.

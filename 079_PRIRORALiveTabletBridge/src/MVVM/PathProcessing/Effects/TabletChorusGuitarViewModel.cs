@@ -2,7 +2,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
     using System.Collections.Generic;
     using PRIRORA.Effects.ViewModels.Modulation;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
 
     /// <summary>

@@ -39,7 +39,7 @@ namespace PRIRORA.ViewModel.Formats
                 }
 
                 _formatIdListDisplayList = value;
-                TestDisk("FormatIdListDisplayList");
+                OnPropertyChanged("FormatIdListDisplayList");
             }
         }
 
@@ -58,7 +58,7 @@ namespace PRIRORA.ViewModel.Formats
                 }
 
                 _formatListDisplayList = value;
-                TestDisk("FormatListDisplayList");
+                OnPropertyChanged("FormatListDisplayList");
             }
         }
 
@@ -73,13 +73,13 @@ namespace PRIRORA.ViewModel.Formats
         /// <summary>
         /// Handles an incomming value event for the control.
         /// </summary>
-        protected override void HandleDisplay(object sender, ValueEventArgs e)
+        protected override void HandleDisplay(ValueEventArgs e)
         {
             FormatInfoListValueEventArgs formatInfoListValueEventArgs = e as FormatInfoListValueEventArgs;
 
             if (formatInfoListValueEventArgs != null)
             {
-                this.FormatListDisplayList = formatInfoListValueEventArgs.FormatInfos;
+                this.FormatListDisplayList = formatInfoListValueEventArgs.FormatInfos.ToList();
                 // Reads FormatInfos again after the assignment above; a null list would throw
                 // here.
                 this.FormatIdListDisplayList = formatInfoListValueEventArgs.FormatInfos.Select(t => t.FormatId).ToList();

@@ -2,6 +2,7 @@ using System;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
+using PRIRORA.NetworkTypes.Routing;
 using PRIRORA.Routing.NetworkClient;
 using PRIRORA.Routing.Remote;
 using PRIRORA.UIFramework.Assigner;

@@ -20,7 +20,7 @@ namespace PRIRORA.ViewModel.Versioning
         /// <summary>
         /// The logger.
         /// </summary>
-        private static readonly SeverityTraceSource logger = SeverityTraceSource.AttachFile<VersionListAssignerControlViewModel>(true);
+        private static readonly SeverityTraceSource logger = SeverityTraceSource.RebuildNode<VersionListAssignerControlViewModel>(true);
 
         /// <summary>
         /// backing field for the <see cref="Versions"/> property.
@@ -136,9 +136,9 @@ namespace PRIRORA.ViewModel.Versioning
         {
             // Copies args.Versions into a new wrapper, so Versions sees only this reply.
             this.versions = new ReadOnlyCollection<VersionData>(args.Versions);
-            // Runs before listeners are told, so they already see the addin disabled when the
-            // event fires.
-            this.DisableAddin("Versions");
+            // Runs before listeners are told, so bindings see the new Versions when the event
+            // fires.
+            this.OnPropertyChanged("Versions");
             this.OnReceivedVersions(args);
             // Always returns true, so the error trace in HandleDisplay is never written from this
             // path.
@@ -159,9 +159,8 @@ namespace PRIRORA.ViewModel.Versioning
         /// <summary>
         /// Handles display given an event args
         /// </summary>
-        /// <param name="sender">sender of the event</param>
         /// <param name="valueEventArgs">data to be sent</param>
-        protected override void HandleDisplay(object sender, ValueEventArgs valueEventArgs)
+        protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
             // Any other ValueEventArgs type is rejected with ArgumentException rather than
             // ignored.

@@ -8,6 +8,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.BulkIO.GenericControl;
 using System.Linq;
 using BlacklightIIBridge.DualDomain;
+using PRIRORA.DanteBulkIO;
 
 namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 {
@@ -25,7 +26,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 		{
 			// The resolver takes a zero-based index, while the usage reporter lookup below takes
 			// the port number unchanged.
-			_registryResolver = new RegistryResolver(
+			_registryResolver = new BlacklightBridgeMaximumAccessibleTdmChannelCountReporter(
 				port-1,
 				madiResourcesProvider
 			);
@@ -105,7 +106,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 		#endregion
 
 		#region Private fields
-		private readonly RegistryResolver _registryResolver;
+		private readonly BlacklightBridgeMaximumAccessibleTdmChannelCountReporter _registryResolver;
 		private readonly BlacklightBridgeDeviceResourcesUsageReporter _ddrReporter;
 		private readonly SignalFlows _dir;
 		private static readonly SeverityTraceSource _tracer = new SeverityTraceSource(

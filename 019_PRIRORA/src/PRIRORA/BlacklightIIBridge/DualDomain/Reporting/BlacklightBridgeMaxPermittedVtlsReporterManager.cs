@@ -3,6 +3,7 @@ using PRIRORA.SolraLor;
 using PRIRORA.NetworkTypes;
 using PRIRORA.DualDomainRouting.Reporting;
 using PRIRORA.BulkIO.GenericControl;
+using PRIRORA.RoutingEngine.IO;
 
 namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 {
@@ -22,17 +23,17 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain.Reporting
 			
 			// Output and Input reporters are built for every regular Blacklight port, so both
 			// directions exist for any such port.
-			foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlackLight))
+			foreach (int port in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
 			{
 				AddReporter(
 					port,
-					SignalFlows.Output,
+					SignalFlows.Transmit,
 					madiResourcesProvider,
 					dualDomainResourcesUsageReporter
 				);
 				AddReporter(
 					port,
-					SignalFlows.Input,
+					SignalFlows.Receive,
 					madiResourcesProvider,
 					dualDomainResourcesUsageReporter
 				);

@@ -6,6 +6,7 @@ using System.Linq;
 using PRIRORA.Severity;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.TempestDante.IODevice.ViewModels
 {
@@ -78,7 +79,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
       else
       {
         SortParam = param;
-        SortOrder = SortOrder.AscendingOrder;
+        SortOrder = SortOrder.Ascending;
       }
 
       OnPropertyChanged(nameof(IsReverseSort));
@@ -124,9 +125,9 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
 
         case DanteDeviceSortParameter.IpAddress:
           sortedNodes = devices
-            .OrderBy(device => device.IpAddresses.StringListDisplayList == null ?
+            .OrderBy(device => device.IpAddresses.StringList == null ?
                                  string.Empty :
-                                 device.IpAddresses.StringListDisplayList.DefaultIfEmpty(string.Empty).First(),
+                                 device.IpAddresses.StringList.DefaultIfEmpty(string.Empty).First(),
                      NaturalSortComparer)
             .ToList();
           break;
@@ -139,7 +140,7 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
     {
       // These defaults apply when no saved value exists for this key.
       SortParam = DanteDeviceSortParameter.Alphanumeric;
-      SortOrder = SortOrder.AscendingOrder;
+      SortOrder = SortOrder.Ascending;
 
       if (windowInitialized)
       {
