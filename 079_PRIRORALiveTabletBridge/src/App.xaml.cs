@@ -11,9 +11,9 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.TabletBridge;
 using PRIRORA.TabletBridge;
 using PRIRORA.TempestAppInit;
-using PRIRORA.Utils.Prirora;
-using PRIRORA.Utils.Prirora.Console.LargeFormat.Extensions;
-using PRIRORA.Utils.Prirora.Console.LargeFormat.SettingsViewer;
+using PRIRORA.UtilsLib;
+using PRIRORA.TalbeVik;
+using PRIRORA.RalneRen.Platform.SettingsViewer;
 
 
 namespace PRIRORA.LiveTabletBridge
@@ -87,7 +87,7 @@ namespace PRIRORA.LiveTabletBridge
         private void CurrentModeOnValueChanged(object o, EventArgs e)
         {
             // Leaving remote mode for Standalone drops every tablet at once.
-            if (ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() == ConnectivityMode.Standalone)
+            if (ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() == ConnectivityMode.Internal)
             {
                 ShutdownAllConnections();
             }

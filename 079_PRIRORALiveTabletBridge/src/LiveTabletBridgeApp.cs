@@ -1,6 +1,6 @@
 using System;
 using PRIRORA.AssignerLib;
-using PRIRORA.FrontPanel.Common;
+using PRIRORA.FrontPanel.Shared;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.GraphicsAssignerLib;
@@ -12,13 +12,11 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkUtils;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
-using PRIRORA.ProjectLib.Tempest;
 using PRIRORA.StatusBarLib;
 using PRIRORA.TabletBridge;
 using PRIRORA.TempestAppInit;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora;
-using PRIRORA.Utils.Prirora.Console.LargeFormat;
+using PRIRORA.UtilsLib;
+using PRIRORA.TalbeVik;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.ConsoleConfig;
 

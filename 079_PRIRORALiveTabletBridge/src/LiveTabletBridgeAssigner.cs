@@ -4,8 +4,8 @@ using PRIRORA.AssignerNetworked;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.StatusBarLib;
-using PRIRORA.Utils.Prirora;
-using PRIRORA.Utils.Prirora.Console.LargeFormat.Extensions;
+using PRIRORA.UtilsLib;
+using PRIRORA.TalbeVik;
 
 namespace PRIRORA.LiveTabletBridge
 {

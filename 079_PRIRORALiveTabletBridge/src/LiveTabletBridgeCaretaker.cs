@@ -1,11 +1,10 @@
 using System.Windows;
 using System.Windows.Threading;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel;
 using PRIRORA.ProjectLib;
 using PRIRORA.TabletBridge;
-using PRIRORA.TabletBridge.ViewModelBridge;
 
 namespace PRIRORA.LiveTabletBridge
 {

@@ -1,15 +1,11 @@
 using System.Collections.Generic;
-using PRIRORA.AssignerLayering;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.ProjectLib;
 using PRIRORA.ProjectLib.Interfaces;
-using PRIRORA.ProjectLib.Tempest;
 using PRIRORA.Severity;
-using PRIRORA.GraphicsAssigner;
-using PRIRORA.Assigner;
-using PRIRORA.Options;
+using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.AssignerLib;
 using PRIRORA.ViewModel;
-using PRIRORA.LiveTabletBridge.AssignerConfig;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TabletBridge;
 
@@ -21,7 +17,7 @@ namespace PRIRORA.LiveTabletBridge
     class LiveTabletProjectClientInit : ClientInit
     {
         public LiveTabletProjectClientInit()
-            : base(ComponentType.LiveTabletBridge, ClientLocation.LOCAL)
+            : base(ComponentType.TabletBridge, ClientLocation.OutsideServerApp)
         {
         }
 
@@ -35,6 +31,13 @@ namespace PRIRORA.LiveTabletBridge
             {
                 return new List<string>{"Misc"};
             }
+        }
+
+        /// <summary>
+        /// The bridge has no late project tasks: its view models follow the console through the assigner.
+        /// </summary>
+        public override void DoLateInitTasks(Client client)
+        {
         }
     }
 }

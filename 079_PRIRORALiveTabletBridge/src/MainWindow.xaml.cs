@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Prirora.Display;
-using PRIRORA.Utils.Prirora.Gui.HelperClasses;
+using PRIRORA.DisplayUtils;
+using PRIRORA.TabletBridge;
 using PRIRORA.UIFramework.Assigner;
 using System;
 using System.Collections.Generic;
@@ -198,7 +198,7 @@ namespace PRIRORA.LiveTabletBridge
                 regularitiesWithLabels = new List<AssignerRegularity> { AssignerRegularity.CueSendPath };
             }
 
-            PathLabelsMonitor.MonitorRegularities(regularitiesWithLabels.ToArray(), "PathLabel");
+            PathLabelsMonitor.MonitorRegularities(regularitiesWithLabels.ToArray());
 
             CompileListOfSupportedFeatures();
             
@@ -252,7 +252,7 @@ namespace PRIRORA.LiveTabletBridge
 
             m_cueListDetailsAssignerControl.CurrentCueChanged += CurrentMainCueChanged;
 
-            var person = Utils.Singleton<AssignerGroups.GroupManager>.Instance;
+            var person = UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance;
             person.Assign(new ControlGroupId(m_groupCreator.InstancePrefix + "AutomationControls", AssignerRegularity.AutomationRequest, 0, 0), new FunctionGroupId("AutomationFunctions", AssignerRegularity.AboutMeter, 0, 0));
         }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.TabletBridge;
 using PRIRORA.UIFramework.Assigner;
@@ -46,7 +46,7 @@ namespace PRIRORA.LiveTabletBridge
         {
             // The strip starts fixed on the lowest VCA regular; the fields are protected so
             // derived strips can change them before Load builds the scope.
-            m_regularity = AssignerRegularity.VCA;
+            m_regularity = AssignerRegularity.PerVca;
             m_faderRegular = AssignerRegularityHelper.Min(m_regularity);
 
             m_instancePrefix = instPrefix + "PathFader.";

@@ -6,7 +6,7 @@ using System.Threading;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.LiveTabletBridge
 {
@@ -14,7 +14,7 @@ namespace PRIRORA.LiveTabletBridge
 	/// Maps the tablet's strips to console paths for one layer and bank, doing the group assignment
 	/// on a background thread that the event wakes.
 	/// </summary>
-	public class StripGroupAssigner : DynamicPropertyObject
+	public class StripGroupAssigner : PropertyChangedBase
 	{
 	    public List<LayerData> DisplayedLayerMetaData { get; private set; }
 		public List<LayerData> ActiveLayerMetaData { get; private set; }
@@ -175,7 +175,7 @@ namespace PRIRORA.LiveTabletBridge
 
 		private void DoAssignBankThread()
 		{
-			ThreadManager.Add(null);
+			ThreadManager.Add();
 			var info = new UpdateInfo();
 			// WaitOne blocks until an assignment is requested, and m_shouldExit is checked again
 			// once it wakes.
@@ -217,7 +217,7 @@ namespace PRIRORA.LiveTabletBridge
 
 						// A strip whose regularity is None gets no functions on either its control
 						// group or its selection group.
-						if (functionRegularity != AssignerRegularity.None)
+						if (functionRegularity != AssignerRegularity.NotSet)
 						{
 							// In mix view the postfix is the regularity name and the aux index
 							// chooses the group index; otherwise the postfix is empty and the
@@ -279,7 +279,7 @@ namespace PRIRORA.LiveTabletBridge
 		{
 			if (!m_dataIsFromMix)
 			{
-				return new RegularAndRegularity(AssignerRegularity.None, 0);
+				return new RegularAndRegularity(AssignerRegularity.NotSet, 0);
 			}
 
 			return new RegularAndRegularity(m_currentRegularity, m_indexOfAux);

@@ -1,7 +1,7 @@
 using PRIRORA.LiveTabletBridge;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TabletBridge;
-using PRIRORA.Utils.Prirora.Console.LargeFormat;
+using PRIRORA.RalneRen.Platform;
 
 namespace PRIRORA.LiveTabletBridge
 {
@@ -20,8 +20,8 @@ namespace PRIRORA.LiveTabletBridge
 
 	    public override bool AllowingConnections()
 	    {
-	        return SettingsViewer.ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() !=
-	               ConnectivityMode.DisableConncetions;
+	        return RalneRen.Platform.SettingsViewer.ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() !=
+	               ConnectivityMode.Internal;
 	    }
 
 	    #endregion

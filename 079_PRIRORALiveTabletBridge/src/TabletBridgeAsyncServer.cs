@@ -11,13 +11,12 @@ using PRIRORA.NetworkAuthentication;
 using PRIRORA.NetworkDatabaseLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.TabletBridge;
-using PRIRORA.ProjectLibClient;
 using PRIRORA.Severity;
 using PRIRORA.TabletBridge;
 using PRIRORA.UIConfig;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
+using PRIRORA.DisplayUtils;
 using PRIRORA.ViewModel;
 using PRIRORA.ViewModel.ConsoleConfig;
 using AssignerRegularity = PRIRORA.NetworkTypes.AssignerRegularity;
@@ -121,7 +120,7 @@ namespace PRIRORA.LiveTabletBridge
                     // Status 0 tells the client its credentials were accepted.
                     ProtobufWrapperInt32 msg = new ProtobufWrapperInt32();
                     msg.SetValue(status);
-                    this.SendNewMessage(EMessageEventType.ServerStatus_Credential, "client", msg);
+                    this.SendNewMessage(EMessageEventType.EMET_LoginAttemptResponse, "client", msg);
                 }
                 else
                 {
@@ -130,7 +129,7 @@ namespace PRIRORA.LiveTabletBridge
                     const int status = 1;
                     ProtobufWrapperInt32 msg = new ProtobufWrapperInt32();
                     msg.SetValue(status);
-                    this.SendNewMessage(EMessageEventType.ServerStatus_Credential, "client", msg);
+                    this.SendNewMessage(EMessageEventType.EMET_LoginAttemptResponse, "client", msg);
                 }
             }
         }

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib.Query;
-using PRIRORA.GraphicsAssignerLib.Query.AssignerTable;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UIConfig;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.ConsoleConfig;
 using AssignerRegularity = PRIRORA.NetworkTypes.AssignerRegularity;
 // ReSharper disable UnusedMember.Local
@@ -66,7 +65,7 @@ namespace PRIRORA.LiveTabletBridge
             layerData = new List<LayerData>();
             
             //instead of base 0 lists, our layers and bank regulars are base 1, so they will start at 1 here
-            while (pathsIndex < numPaths || (pathsIndex == 0 || layerIndex < AssignerRegularityHelper.NumRegulars(AssignerRegularity.Layer)))
+            while (pathsIndex < numPaths || (pathsIndex == 0 || layerIndex < AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerLayer)))
             {
                 layerIndex++;
                 var newLayer = new LayerData()

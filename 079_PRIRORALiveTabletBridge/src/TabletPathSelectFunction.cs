@@ -21,19 +21,18 @@ namespace PRIRORA.LiveTabletBridge
             
             // base stuff
             bool selected = false,
-            LedColourType baseColour = LedColourType.None
+            LedColourType baseColour = LedColourType.NotSet
             )
         : base(name, 
             regularity, 
             regular, 
             0, 
-            DisplayAs.AssignedLed, 
+            DisplayAs.DisplayAsSwitch, 
             selected ? LedValueEventArgs.On : LedValueEventArgs.Off,
-            InputValidity.IsValid,
-            OutputValidity.IsValid,
-            DisplayUnits.Automatic,
+            InputValidity.InputValid,
+            OutputValidity.OutputValid,
+            DisplayUnits.DisplayUnitsAuto,
             baseColour,
-            DisplayPurpose.General,
             true)
         {
             m_tabletPathBlock = tabletPathBlock;
@@ -50,13 +49,13 @@ namespace PRIRORA.LiveTabletBridge
             // Tap toggles, Down selects and Up0 deselects. Any other switch value is ignored.
             switch (switchEvent.SwitchValue)
             {
-                case SwitchEventType.Tap:
+                case SwitchEventType.PrePress:
                     InputSelect(!Selected);
                     break;
-                case SwitchEventType.Down:
+                case SwitchEventType.Press:
                     InputSelect(true);
                     break;
-                case SwitchEventType.Up0:
+                case SwitchEventType.Release:
                     InputSelect(false);
                     break;
             }

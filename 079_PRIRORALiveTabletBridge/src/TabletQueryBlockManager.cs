@@ -6,7 +6,7 @@ using PRIRORA.TabletBridge;
 using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.ConsoleConfig;
 
 namespace PRIRORA.LiveTabletBridge

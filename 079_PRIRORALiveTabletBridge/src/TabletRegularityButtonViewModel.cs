@@ -1,7 +1,7 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
-using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using static PRIRORA.LiveTabletBridge.MVVM.ScreenQueryionControl;
 
 namespace PRIRORA.LiveTabletBridge
@@ -54,7 +54,7 @@ namespace PRIRORA.LiveTabletBridge
 
             // Ties this button's aux controls to the matching aux function group for the same
             // regularity and regular.
-            Utils.Singleton<AssignerGroups.GroupManager>.Instance.Assign(new ControlGroupId(instPrefix + "AuxControls", this.RegularityRegular.Regularity, this.RegularityRegular.Regular, 0), new FunctionGroupId("AuxFunctions" + this.RegularityRegular.Regularity, this.RegularityRegular.Regularity, this.RegularityRegular.Regular, 0));
+            UtilsLib.Singleton<AssignerGroups.GroupManager>.Instance.Assign(new ControlGroupId(instPrefix + "AuxControls", this.RegularityRegular.Regularity, this.RegularityRegular.Regular, 0), new FunctionGroupId("AuxFunctions" + this.RegularityRegular.Regularity, this.RegularityRegular.Regularity, this.RegularityRegular.Regular, 0));
         }
 
         public void OnChangeOfSelection(AssignerRegularity regularity, int regular)

@@ -5,10 +5,9 @@ using System.Linq;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.LiveTabletBridge.MVVM;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
+using PRIRORA.UtilsLib;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.AssignerLayering;
 
 namespace PRIRORA.LiveTabletBridge
 {
@@ -73,11 +72,11 @@ namespace PRIRORA.LiveTabletBridge
         {
             base.Load();
             m_regularityLayer = Singleton<LayerManager>.Instance.GetFormattedLayer(TargetContent);
-            m_regularityLayer.LayerChanged += RegularityLayerOnLayerChanged;
+            m_regularityLayer.OnLayerChanged += RegularityLayerOnLayerChanged;
             UpdatePaths();
         }
 
-        private void RegularityLayerOnLayerChanged(object sender, LayerChangedEventArgs e)
+        private void RegularityLayerOnLayerChanged(int index1, int index2)
         {
             UpdatePaths();
         }
@@ -167,7 +166,7 @@ namespace PRIRORA.LiveTabletBridge
 
             if (defaultUpdated)
             {
-                m_onMakeDefaultSelection.Invoke(AssignerRegularity.None, 0);
+                m_onMakeDefaultSelection.Invoke(AssignerRegularity.NotSet, 0);
             }
 
             NumActiveRegulars = ActivePathRegulars.Count;

@@ -37,7 +37,7 @@ namespace PRIRORA.LiveTabletBridge
                 }
             }
 
-            m_selectionBlockCtrl = new AutoEventAssignerControl(m_instancePrefix + "TabletSelectedPathBlockCtrl", AssignerRegularity.AssignerBlockFunction);
+            m_selectionBlockCtrl = new AutoEventAssignerControl(m_instancePrefix + "TabletSelectedPathBlockCtrl", AssignerRegularity.PerConsole);
             m_selectionBlockCtrl.DisplayChanged += selectionBlockCtrl_DisplayChanged;
             m_selectionBlockCtrl.PrepareChanged += m_selectionBlockCtrl_PrepareChanged;
             // Starts out assigned to this instance's own tablet selected path.
@@ -45,10 +45,10 @@ namespace PRIRORA.LiveTabletBridge
             Assigner.TheAssigner.AssignByName(
                 m_selectionBlockCtrl,
                 m_instancePrefix + "TabletSelectedPath",
-                AssignerRegularity.Path, 
+                AssignerRegularity.PerChan, 
                 0,
                 0,
-                AssignerFunctionLocation.ConsoleMonitoring);
+                AssignerFunctionLocation.Here);
         }
 
         /// <summary>
@@ -74,18 +74,18 @@ namespace PRIRORA.LiveTabletBridge
                 const int smallScreenRegular = 0;
 
                 assignedFunctionId = new NetworkFunctionId("SmallScreenSelectedPath",
-                                                            AssignerRegularity.Path,
+                                                            AssignerRegularity.PerChan,
                                                             smallScreenRegular,
                                                             0,
-                                                            AssignerFunctionLocation.Small1);
+                                                            AssignerFunctionLocation.SmallScreen);
             }
             else
             {
                 assignedFunctionId = new NetworkFunctionId(m_instancePrefix + "TabletSelectedPath",
-                    AssignerRegularity.Path,
+                    AssignerRegularity.PerChan,
                     assignableFunctionRegular,
                     0,
-                    AssignerFunctionLocation.ConsoleMonitoring);
+                    AssignerFunctionLocation.Here);
             }
             
             Assigner.TheAssigner.AssignByName(

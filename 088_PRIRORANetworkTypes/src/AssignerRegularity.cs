@@ -175,8 +175,13 @@ namespace PRIRORA.NetworkTypes
         PerKlangMix,
         PerHarrison32CChannelStripPlugin,
         /// <summary>
-        /// Last member; new regularities go after it so existing numbers stay unchanged.
+        /// New regularities go after the last member so existing numbers stay unchanged.
         /// </summary>
         PerOscLogicProTrack,
+        /// <summary>
+        /// The dry fader groups, which the crosspoint tables (QueryCrossPoints) place and sort apart
+        /// from the fader groups (PerVca); no file gives its number.
+        /// </summary>
+        PerDryVca,
    }
 }

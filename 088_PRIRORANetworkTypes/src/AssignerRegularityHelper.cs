@@ -53,14 +53,26 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
+        /// The master regularity of a DSP-side one (PerDspChan gives PerChan, see IsMasterRegularity);
+        /// NotSet for any other regularity.
+        /// </summary>
+        public static AssignerRegularity GetMasterRegularity(AssignerRegularity regularity)
+        {
+            var name = regularity.ToString();
+            AssignerRegularity master;
+            return name.StartsWith("PerDsp") && System.Enum.TryParse("Per" + name.Substring(6), out master)
+                && master.IsMasterRegularity() ? master : AssignerRegularity.NotSet;
+        }
+
+        /// <summary>
         /// The first regular of the regularity. Only the DAW control MIDI ports and DAW channels,
         /// the Blacklight ports, the ipMIDI ports and the layers and banks of the channel tiles have a
         /// whole range that the code gives: one regular per MIDI port (Constants.Sizes.NumMidiPorts) and
         /// one per channel of those ports (Constants.Sizes.NumDawChannelsPerMidiPort each), from 0, and
         /// the ports of a DSP unit, the ipMIDI ports, the MADI buffer cards, a tile's layers and a layer's banks from 1;
-        /// the console's functions and its tiles' bays count from regular 0 too, where their end is
-        /// in no file (Max throws for them), and the surface's strips from 1, twelve a bay, so their
-        /// end waits on the bays' end.
+        /// the console's functions and its tiles' bays count from regular 0 too, and the surface's strips
+        /// from 1, twelve a bay. The counts the code does not give (the bays, the console's paths, VCAs,
+        /// ...) are read from the ranges file (RangesFileName); Max throws for a regularity it leaves out.
         /// </summary>
         public static int Min(this AssignerRegularity regularity)
         {
@@ -200,11 +212,95 @@ namespace PRIRORA.NetworkTypes
             if (regularity == AssignerRegularity.PerStrip)
             {
                 // A channel tile's bay holds its strips (bay index * 12 + 1 to + 12), so the strips
-                // end where the bays do; no file gives that end, and RegularCount(PerBay) throws.
+                // end where the bays do.
                 return RegularCount(AssignerRegularity.PerBay) * Constants.Sizes.NumStripsPerLiveTile;
+            }
+            int count;
+            if (ConfiguredCounts.Value.TryGetValue(regularity, out count))
+            {
+                return count;
             }
             throw new System.ArgumentOutOfRangeException(nameof(regularity), regularity,
                 "No regular range is known for this regularity.");
+        }
+
+        /// <summary>
+        /// The settings file that gives the regular counts the code does not (the console's paths, bays,
+        /// VCAs, ...): one "regularity = count" a line, '#' starting a comment.
+        /// </summary>
+        public const string RangesFileName = "AssignerRegularityRanges.cfg";
+
+        /// <summary>
+        /// The ranges file in the config folder (SystemFilePaths.ConfigFileDir), else the copy that ships
+        /// beside this assembly.
+        /// </summary>
+        public static string RangesFilePath
+        {
+            get { return ConfigFilePath(RangesFileName); }
+        }
+
+        private static string ConfigFilePath(string fileName)
+        {
+            if (PRIRORA.UtilsLib.SystemFilePaths.ProductFileStructureKnown)
+            {
+                string configured = System.IO.Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ConfigFileDir, fileName);
+                if (System.IO.File.Exists(configured))
+                {
+                    return configured;
+                }
+            }
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(AssignerRegularityHelper).Assembly.Location), fileName);
+        }
+
+        private static readonly System.Lazy<System.Collections.Generic.Dictionary<AssignerRegularity, int>> ConfiguredCounts =
+            new System.Lazy<System.Collections.Generic.Dictionary<AssignerRegularity, int>>(ReadConfiguredCounts);
+
+        private static System.Collections.Generic.Dictionary<AssignerRegularity, int> ReadConfiguredCounts()
+        {
+            var counts = new System.Collections.Generic.Dictionary<AssignerRegularity, int>();
+            foreach (string line in System.IO.File.ReadAllLines(RangesFilePath))
+            {
+                string[] setting = line.Split('#')[0].Split('=');
+                if (setting.Length == 2)
+                {
+                    counts[(AssignerRegularity)System.Enum.Parse(typeof(AssignerRegularity), setting[0].Trim())] = int.Parse(setting[1].Trim());
+                }
+            }
+            return counts;
+        }
+
+        /// <summary>
+        /// Every regularity, in the enum's numeric order.
+        /// </summary>
+        public static AssignerRegularity[] AllAssignerRegularities { get; } =
+            (AssignerRegularity[])System.Enum.GetValues(typeof(AssignerRegularity));
+
+        /// <summary>
+        /// The settings file that names the regularities the snapshot filters filter (the code gives no such set):
+        /// one regularity a line, '#' starting a comment.
+        /// </summary>
+        public const string AutomationFilterableFileName = "AutomationFilterableRegularities.cfg";
+
+        private static readonly System.Lazy<System.Collections.Generic.HashSet<AssignerRegularity>> AutomationFilterableSet =
+            new System.Lazy<System.Collections.Generic.HashSet<AssignerRegularity>>(() =>
+                new System.Collections.Generic.HashSet<AssignerRegularity>(
+                    System.Linq.Enumerable.Select(
+                        System.Linq.Enumerable.Where(
+                            System.Linq.Enumerable.Select(System.IO.File.ReadAllLines(ConfigFilePath(AutomationFilterableFileName)), line => line.Split('#')[0].Trim()),
+                            name => name.Length > 0),
+                        name => (AssignerRegularity)System.Enum.Parse(typeof(AssignerRegularity), name))));
+
+        /// <summary>
+        /// Whether snapshots and scenes filter the regularity (see AutomationFilterableFileName).
+        /// </summary>
+        public static bool AutomationFilterable(this AssignerRegularity regularity)
+        {
+            return AutomationFilterableSet.Value.Contains(regularity);
+        }
+
+        public static AssignerRegularity[] AllAutomationFilterableAssignerRegularities
+        {
+            get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(AllAssignerRegularities, AutomationFilterable)); }
         }
     }
 }

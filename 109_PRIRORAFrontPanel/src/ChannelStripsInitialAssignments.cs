@@ -38,14 +38,14 @@ namespace PRIRORA.FrontPanel
 		{
 			// Regular and index 0 with the master channel location mark this as the single master
 			// path source shared by the bay popup assigner below.
-			var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.Module, 0, 0, AssignerFunctionLocation.MasterChannel);
+			var masterSelectedPath = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerRackSlot, 0, 0, AssignerFunctionLocation.Here);
 			// Strip groups must have their controls created before any strip assignment that
 			// follows.
 			StripGroups.MakeInitialAssignmentsOnceControlsCreated();
 
 			// Covers strips 1 to 12; both control group names pair by position with the two
 			// function group names.
-			var stripAssigner = new GuiBankGroupAssigner(new[] { "StripVisibilityControls", "StripControls" }, AssignerRegularity.FullStrip, 1, 12,
+			var stripAssigner = new GuiBankGroupAssigner(new[] { "StripVisibilityControls", "StripControls" }, AssignerRegularity.PerStrip, 1, 12,
 				new[] { "StripVisibilityFunctions", "StripFunctions" }, 1, null);
 
 
@@ -54,7 +54,7 @@ namespace PRIRORA.FrontPanel
 			// above.
 			for (var stripInRange = 1; stripInRange <= 12; stripInRange++)
 			{
-				selectFunctions.Add(new NetworkFunctionId("StripFunctions.SelectSwitch", AssignerRegularity.FullStrip, stripInRange, 0, AssignerFunctionLocation.FullStrip));
+				selectFunctions.Add(new NetworkFunctionId("StripFunctions.SelectSwitch", AssignerRegularity.PerStrip, stripInRange, 0, AssignerFunctionLocation.Here));
 			}
 			// Registers bank 1 with one select switch function per strip, in strip order.
 			GuiStripSelectSwitchManager.Instance.AddBank(1, selectFunctions, stripAssigner);
@@ -63,22 +63,22 @@ namespace PRIRORA.FrontPanel
 			Singleton<ChannelViewSpillManager>.Instance.CreateReportingFunctionsForBank(stripAssigner, "StripFunctions.SpillSwitch", 12, 1);
 
 			// Groups of controls that are not regular specific that will be assigned once only on startup. Switching path will send the correct regular downstairs to be setup.
-			new SelectedPathGroupAssigner("BayPopup", AssignerRegularity.Path, 1, "BayPopupFunctions", "Overview", masterSelectedPath);
+			new SelectedPathGroupAssigner("BayPopup", AssignerRegularity.PerChan, 1, "BayPopupFunctions", "Overview", masterSelectedPath);
 
 			// Path regular 1 is assigned once; switching path sends the correct regular downstream
 			// instead of reassigning.
-			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalBayControls", AssignerRegularity.Path, 1), new FunctionGroupId("GlobalBayFunctions", AssignerRegularity.Path, 1));
+			Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalBayControls", AssignerRegularity.PerChan, 1), new FunctionGroupId("GlobalBayFunctions", AssignerRegularity.PerChan, 1));
 
 			// One fixed assignment per strip, 1 to 12 inclusive.
 			for (var i = 1; i <= 12; ++i)
 			{
-				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalStripControls", AssignerRegularity.FullStrip, i), new FunctionGroupId("GlobalStripFunctions", AssignerRegularity.FullStrip, i));
+				Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalStripControls", AssignerRegularity.PerStrip, i), new FunctionGroupId("GlobalStripFunctions", AssignerRegularity.PerStrip, i));
 			}
 
 			// Both label groups fall back to the same blank bay label function group when a slot
 			// has nothing to show.
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("BayLabels", AssignerRegularity.Path, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
-			new StripEncoderLabelGroupAssigner(new ControlGroupId("EffectsFXBayLabels", AssignerRegularity.Path, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("BayLabels", AssignerRegularity.PerChan, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
+			new StripEncoderLabelGroupAssigner(new ControlGroupId("EffectsFXBayLabels", AssignerRegularity.PerChan, 1), "ChanTileFunctionPanelLabelFunctions", ChanTileFunctionPanelLabelsGroups.BlankBayLabelFunctionGroupId);
 		}
 	}
 }

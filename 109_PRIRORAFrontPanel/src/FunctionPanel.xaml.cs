@@ -7,7 +7,7 @@ namespace PRIRORA.FrontPanel
 {
   internal partial class FunctionPanel
   {
-    public static readonly DependencyProperty TitleColourProperty = DependencyProperty.Register("TitleColour", typeof (LedColourType), typeof (FunctionPanel), new FrameworkPropertyMetadata(LedColourType.Off));
+    public static readonly DependencyProperty TitleColourProperty = DependencyProperty.Register("TitleColour", typeof (LedColourType), typeof (FunctionPanel), new FrameworkPropertyMetadata(LedColourType.NotSet));
 
     public LedColourType TitleColour
     {
@@ -71,7 +71,7 @@ namespace PRIRORA.FrontPanel
     {
       // The label's colour wins unless it is Off. Only then does the title follow the knob's
       // colour, which requires the knob's ViewModel to be set.
-      TitleColour = m_functionName.MainColour != LedColourType.Off ?
+      TitleColour = m_functionName.MainColour != LedColourType.NotSet ?
         m_functionName.MainColour :
         m_functionKnob.ViewModel.MainColour;
     }

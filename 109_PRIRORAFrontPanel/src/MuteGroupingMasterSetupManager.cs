@@ -22,14 +22,14 @@ namespace PRIRORA.FrontPanel
             if (m_done) return;
             m_done = true;
 
-            int regularityMin = AssignerRegularityHelper.Min(AssignerRegularity.MuteGroupingMasterSetupButton);
-            int regularityMax = AssignerRegularityHelper.Max(AssignerRegularity.MuteGroupingMasterSetupButton);
+            int regularityMin = AssignerRegularityHelper.Min(AssignerRegularity.PerMuteGroup);
+            int regularityMax = AssignerRegularityHelper.Max(AssignerRegularity.PerMuteGroup);
 
             // Inclusive bounds give one function per regular, so a minimum of 1 and a maximum of 4
             // create four.
             for (int regular = regularityMin; regular <= regularityMax; regular++)
             {
-                m_funcs.Add(new MuteGroupingMasterSetupAssignerFunction(this, "MuteGroupingMasterSetupSwitch", 0, AssignerRegularity.MuteGroupingMasterSetupSwitch, regular));
+                m_funcs.Add(new MuteGroupingMasterSetupAssignerFunction(this, "MuteGroupingMasterSetupSwitch", 0, AssignerRegularity.PerMuteGroup, regular));
             }            
         }
 
@@ -42,7 +42,7 @@ namespace PRIRORA.FrontPanel
         internal bool IsInvalidRegularityRegular(AssignerRegularity regularity, int regular)
         {           
             // Only Dim is invalid; the regular argument is ignored.
-            if((regularity == AssignerRegularity.Dim))
+            if((regularity == AssignerRegularity.NotSet))
             {
                 return true;
             }

@@ -4,8 +4,6 @@ using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.GraphicsAssignerLib.SelectSwitchManager;
 using PRIRORA.UIConfig;
-using PRIRORA.UIConfig.Application;
-using PRIRORA.UIConfig.Path;
 
 namespace PRIRORA.FrontPanel
 {
@@ -18,7 +16,7 @@ namespace PRIRORA.FrontPanel
 		/// Legends are shared between instances, e.g. regular 3 gives "TB3" and "TB Group 3
 		/// Assign".
 		/// </summary>
-		private static readonly FormattedLegendCache s_legendCache = new FormattedLegendCache("TB{0}", "TB Group {0} Assign");
+		private static readonly FormattedLegendCache s_legendCache = new FormattedLegendCache(new[] { "TB{0}", "TB Group {0} Assign" });
 		private static readonly LedValueEventArgs s_groupAssignedLedArgs = LedValueEventArgs.Flash;
 		
 		public TalkbackGroupingSetupFunction(string functionName, AssignerRegularity regularity, int regular, int index, IntercancelSet intercancelSet)
@@ -26,7 +24,7 @@ namespace PRIRORA.FrontPanel
 		{
 			m_talkbackGroupRegular = regular;
 			SetFunctions(new SwitchGenericAssignerFunction(functionName, regularity, regular, index, s_legendCache.GetLegends(regular), this),
-				new ClearOnlyShowfileStorageGenericStorage(this),
+				new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
 				new NoGenericGrouping(this));
         }
 
@@ -38,7 +36,7 @@ namespace PRIRORA.FrontPanel
 			{
 				// Deassign is handed over so that losing the switches clears this function's own
 				// state.
-				TileSelectSwitchManager.Instance.Assign( SelectSwitchFunctionName, m_talkbackGroupRegular, false, SelectSwitchManager.SelectSwitchMode.PathSel_TalkbackGrouping, AssignerFunctionLocation.TopTile, s_groupAssignedLedArgs, Deassign, IsInvalidSelectRegularityRegular );
+				TileSelectSwitchManager.Instance.Assign( SelectSwitchFunctionName, m_talkbackGroupRegular, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.AudioServer, s_groupAssignedLedArgs, Deassign, IsInvalidSelectRegularityRegular );
 			}
 			else
 			{

@@ -12,13 +12,13 @@ namespace PRIRORA.FrontPanel
 		public TalkbackGroupingSetupManager()
 		{
 			//Create buttons that control assignment of talkback group filter
-			var tbGroupAssignedStates = new IntercancelSet(caresAboutExternalCancels: true);
+			var tbGroupAssignedStates = new IntercancelSet(allowSwitchOff: true);
 
-			foreach (int tbGrp in AssignerRegularity.TalkbackGroup.AllRegulars())
+			foreach (int tbGrp in AssignerRegularity.PerTalkbackGroup.AllRegulars())
 			{
 				// The functions are not stored here; the intercancel set and assigner keep them
 				// reachable.
-				var tbGroup = new TalkbackGroupingSetupFunction("TalkbackGroupAssign", AssignerRegularity.TalkbackGroup, tbGrp, 0, tbGroupAssignedStates);
+				var tbGroup = new TalkbackGroupingSetupFunction("TalkbackGroupAssign", AssignerRegularity.PerTalkbackGroup, tbGrp, 0, tbGroupAssignedStates);
 				tbGroup.GenericAssignerFunction.SetBaseColour(LedColourType.Yellow);
 			}
 		}

@@ -27,7 +27,7 @@ namespace LiveAudioServer
 					AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
 					AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
 					ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole
-						? new AssignerLatencyManager(AssignerLatencyMode.Incremental)
+						? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.SustainedLowWhenThingsChange)
 						: null)
 		{
 			// Constructed after the base call because it is passed this instance.

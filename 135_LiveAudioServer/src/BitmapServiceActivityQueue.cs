@@ -22,7 +22,7 @@ using PRIRORA.Snmp;
 using PRIRORA.SnmpService;
 using PRIRORA.RalneRen.Platform.Backup;
 using PRIRORA.TalbeVik;
-using PRIRORA.AudioServer.Utils;
+using PRIRORA.AudioServer.Common.Utils;
 using PRIRORA.SyncCardAdapterLib;
 using PRIRORA.SyncCardServer;
 using PRIRORA.AudioServer.TimecodeLib;
@@ -65,20 +65,20 @@ namespace LiveAudioServer
 
             // Parameters for Network adapters init
             this.InitParameters.AddParameter<DetectionScope>(
-                "DetectNetworkAdapters.DetectionScope", DetectionScope.AllPhysicalAdapters);
+                "DetectNetworkAdapters.DetectionScope", DetectionScope.All);
             this.InitParameters.AddParameter<bool>("DetectNetworkAdapters.TryFixAdapterErrorStatusAndRestoreSetting",
                 true);
             // The adapter selection is saved to disk on real hardware only, and never on the
             // Emulation platform.
             this.InitParameters.AddParameter<bool>("DetectNetworkAdapters.SaveAdapterSelectionOnDisk",
-                PRIRORA.TalbeVik.ProcessUtil.HardwarePlatform != HardwarePlatform.Emulation);
+                PRIRORA.UtilsLib.ProcessUtil.HardwarePlatform != HardwarePlatform.PC);
 
             // Parameters for Gathering Information On System
             this.InitParameters.AddParameter<bool>("DisplaySystemInformation.Required", true);
 
             //Parameters for Network database discovery
             this.InitParameters.AddParameter<NetworkComponentType>("StartNetworkDatabaseDiscovery.NetworkComponentType",
-                NetworkComponentType.AudioServer);
+                NetworkComponentType.LiveAudioServer);
 
             //Parameters for optional system start sequences
             this.InitParameters.AddParameter<string>("RegisterWithSystemStartSequencer.AppName", "CLive.LiveAudioServer");
@@ -282,16 +282,16 @@ namespace LiveAudioServer
             // Shutdown progress is split 80 to 20 between the background save and the SafeShutdown
             // commands. The save gets a forwarder with weight 80, and the shutdown commands get a
             // reporter with weight 20.
-            ProgressEventForwarder saveProgressForwarder = new ProgressEventForwarder(
+            ProgressReporter saveProgressForwarder = new ProgressReporter(
                 LifetimeManagement.OnBeginShutDownProgressCombiner, 80);
 
             // The handler is attached and never detached. It is added only once because shutdown
             // begins once per process.
             Singleton<Project>.Instance.Server.BackgroundCtrl.BgndSaveProgressChanged +=
-                saveProgressForwarder.UpdateProgress;
+                saveProgressForwarder.ReceiveReport;
 
             int shutdownProgressReporter = LifetimeManagement.OnBeginShutDownProgressCombiner
-                .RegisterProgressReporter(20);
+                .AddReporter(20);
 
             // as for consoles we would like the xml writes to start as early as possible - but we don't want them 
             // to write the file with an invalid state so they must wait for the other tasks to complete
@@ -310,7 +310,7 @@ namespace LiveAudioServer
                     safeShutDown.RunCommands();
 
                     // Disconnect from Dsp must be only after the shutdown tasks
-                    AudioEngine.Instance.DisconnectFromDspComputers();
+                    PRIRORA.AudioEngineLib.AudioEngine.Instance.DisconnectFromDspComputers();
                 }
                 catch (Exception ex)
                 {
@@ -358,9 +358,9 @@ namespace LiveAudioServer
             // The same surface, external with index 1, is used for both the handler and the
             // adapter registration. The response from the first call is passed to the second, so
             // the order of the two calls is fixed.
-            var enumerationResponse = Singleton<SyncCardServiceManager>.Instance.AddSyncCardHandler(new SurfaceId(ConnectivityMode.External, 1));
+            var enumerationResponse = Singleton<SyncCardServiceManager>.Instance.AddSyncCardHandler(new SurfaceId(ConnectivityMode.MainSurface, 1));
 
-            Singleton<SyncCardAdapterManager>.Instance.FindAdapterAndRegisterCard(new SurfaceId(ConnectivityMode.External, 1), enumerationResponse);
+            Singleton<SyncCardAdapterManager>.Instance.FindAdapterAndRegisterCard(new SurfaceId(ConnectivityMode.MainSurface, 1), enumerationResponse);
         }
 
         private void TimecodeSetupInit(InitParameters parameters)
@@ -382,15 +382,15 @@ namespace LiveAudioServer
                 "DspBootCode\\Monitor.rtb",
                 new Dictionary<DspHardwareVariant, string>
                 {
-                    {DspHardwareVariant.HardwareVariant0, "DspBootCode\\HardwareVariant1\\DspEngineBoot_HwVar1.rtb"},
-                    {DspHardwareVariant.HardwareVariant1, "DspBootCode\\HardwareVariant1\\DspEngineBoot_HwVar1.rtb"},
-                    {DspHardwareVariant.HardwareVariant2, "DspBootCode\\HardwareVariant2\\DspEngineBoot_HwVar2.rtb"},
-                    {DspHardwareVariant.HardwareVariant3, "DspBootCode\\HardwareVariant3\\DspEngineBoot_HwVar3.rtb"},
-                    {DspHardwareVariant.HardwareVariant7, "DspBootCode\\HardwareVariant7\\DspEngineBoot_HwVar7.rtb"},
-                    {DspHardwareVariant.HardwareVariant8, "DspBootCode\\HardwareVariant8\\DspEngineBoot_HwVar8.rtb"},
-                    {DspHardwareVariant.HardwareVariant11, "DspBootCode\\HardwareVariant11\\DspEngineBoot_HwVar11.rtb"},
-                    {DspHardwareVariant.HardwareVariant14, "DspBootCode\\HardwareVariant14\\DspEngineBoot_HwVar14.rtb"},
-                    {DspHardwareVariant.HardwareVariant15, "DspBootCode\\HardwareVariant15\\DspEngineBoot_HwVar15.rtb"}
+                    {DspHardwareVariant.Unknown, "DspBootCode\\HardwareVariant1\\DspEngineBoot_HwVar1.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE51650, "DspBootCode\\HardwareVariant1\\DspEngineBoot_HwVar1.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE52697V2, "DspBootCode\\HardwareVariant2\\DspEngineBoot_HwVar2.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE51650V2, "DspBootCode\\HardwareVariant3\\DspEngineBoot_HwVar3.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE52618LV4, "DspBootCode\\HardwareVariant7\\DspEngineBoot_HwVar7.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE52680V4, "DspBootCode\\HardwareVariant8\\DspEngineBoot_HwVar8.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonE52695V4, "DspBootCode\\HardwareVariant11\\DspEngineBoot_HwVar11.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonGold6230R, "DspBootCode\\HardwareVariant14\\DspEngineBoot_HwVar14.rtb"},
+                    {DspHardwareVariant.SingleIntelXeonSilver4210R, "DspBootCode\\HardwareVariant15\\DspEngineBoot_HwVar15.rtb"}
                 }, "198.51.100.1", "",
                 "", "");
         }
@@ -415,11 +415,22 @@ namespace LiveAudioServer
 
         private void LocalProjectClientInitialisation(InitParameters parameters)
         {
-            QueueAttributeActivityQueue projectClientInit = new QueueAttributeActivityQueue(ComponentType.AudioServer);
+            ServerClientInit projectClientInit = new ServerClientInit(ComponentType.AudioServer);
             // The cast to ClientInit must succeed, or this throws an InvalidCastException and the
             // init step fails.
             Singleton<Project>.Instance.InitClient((ClientInit)projectClientInit);
             ProjectClient = Singleton<Project>.Instance.Client;
+        }
+
+        /// <summary>
+        /// The legacy generic storage items the project client loads first and last (the load
+        /// order list's "LegacyBeforeLoad" and "LegacyLoadOnly"): the first clears the legacy values
+        /// of the previous load, the last applies those the other items found to their functions.
+        /// </summary>
+        private void RegisterLegacyProjectItems(InitParameters parameters)
+        {
+            new GenericStorageProjectItemDictionary(Singleton<Project>.Instance.Client,
+                new[] { GenericStorageProjectItemType.LegacyBeforeLoad, GenericStorageProjectItemType.LegacyLoadOnly });
         }
 
         private void InitialiseRehearseModeShowfileHandler(InitParameters parameters)
@@ -437,12 +448,12 @@ namespace LiveAudioServer
         {
             // The GPI link starts from the current broadcast solo mode value, and after that it
             // follows the BroadcastSoloModeChanged events.
-            EmulatorSiteActivityQueue m =
-                new EmulatorSiteActivityQueue(
+            SoloGpiLinkFunctions m =
+                new SoloGpiLinkFunctions(
                     ((BoolGenericFunction)TempestCentreSection.TheCentreSection.BroadcastSoloModeFunction)
                     .CurrentBoolValue.BoolValue);
 
-            TempestCentreSection.TheCentreSection.BroadcastSoloModeFunction.BroadcastSoloModeChanged += m.FindStore;
+            TempestCentreSection.TheCentreSection.BroadcastSoloModeFunction.BroadcastSoloModeChanged += m.OnBroadcastSoloModeChanged;
         }
 
         private void InitialiseCueManager(InitParameters parameters)

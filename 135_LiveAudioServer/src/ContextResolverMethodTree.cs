@@ -50,18 +50,18 @@ namespace LiveAudioServer
             // slots and 2 ports give 8 slots per port, and any remainder is dropped.
             this.slotsPerSubHost = this.source.Length
                                  / AssignerRegularityHelper.Max(
-                                     AssignerRegularity.BlacklightPort);
+                                     AssignerRegularity.PerBlacklightCard);
 
             this.addresses
                 = new HashSet<Address>[AssignerRegularityHelper.NumRegulars(
-                    AssignerRegularity.BlacklightPort)];
+                    AssignerRegularity.PerBlacklightCard)];
 
             foreach (int subHostId in
-                AssignerRegularityHelper.AllRegulars(AssignerRegularity.BlacklightPort))
+                AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
                 this.addresses[
                         AssignerRegularityHelper.ToIndex(
-                            AssignerRegularity.BlacklightPort,
+                            AssignerRegularity.PerBlacklightCard,
                             subHostId)]
                     = this.BuildAddressHashset(
                         Singleton<LocalHostProviderManager>.Instance.LocalHostProvider,
@@ -83,7 +83,7 @@ namespace LiveAudioServer
             int subHostId)
         {
             int index = AssignerRegularityHelper.ToIndex(
-                AssignerRegularity.BlacklightPort,
+                AssignerRegularity.PerBlacklightCard,
                 subHostId);
             // The skip always steps 8 slots per port index, whatever slotsPerSubHost is. Port
             // index 1 starts at the ninth entry of the source.
@@ -94,7 +94,7 @@ namespace LiveAudioServer
                     .Select(slotNum =>
                         new Address(
                             providesLocalHost.LocalHost.Address.HostID,
-                            (ushort) AssignerRegularity.BlacklightPort.ToSubHostId(),
+                            (ushort) AssignerRegularity.PerBlacklightCard.ToSubHostId(),
                             (ushort) slotNum)));
         }
 

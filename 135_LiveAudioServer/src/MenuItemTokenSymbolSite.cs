@@ -96,7 +96,7 @@ namespace LiveAudioServer
                 }
 
                 groupedDevices.Remove(device);
-                domainsManager.AssignToGroup(device.NetHost.Address, GroupingIdsProvider.Instance.GetGroupingId(DeviceOrigin.OtherKnown));
+                domainsManager.AssignToGroup(device.NetHost.Address, GroupingIdsProvider.Instance.GetGroupingId(DeviceOrigin.Detected));
             }
         }
  

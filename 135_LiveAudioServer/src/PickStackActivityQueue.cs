@@ -29,7 +29,7 @@ namespace LiveAudioServer {
     internal class ServerClientInit : ClientInit {
 
         public ServerClientInit(ComponentType componentType)
-            : base(componentType, ClientLocation.Background) { }
+            : base(componentType, ClientLocation.WithinServerApp) { }
 
         /// <summary>
         /// Show data sections load in this list's order, so moving an entry changes what is already
@@ -80,9 +80,9 @@ namespace LiveAudioServer {
         /// Offline to Normal; any other mode change leaves it untouched.
         /// </summary>
         private static void OnCommandModeChanged(Object sender, CommandModeChangedEventArgs e) {
-            if(e.NewMode == CommandMode.Offline) {
+            if(e.NewMode == CommandMode.BusyLoadingOrClearing) {
                 ((ConnectedAssigner)Assigner.TheAssigner).DisableInputTimout();
-            } else if(e.OldMode == CommandMode.Offline && e.NewMode == CommandMode.Normal) {
+            } else if(e.OldMode == CommandMode.BusyLoadingOrClearing && e.NewMode == CommandMode.Idle) {
                 ((ConnectedAssigner)Assigner.TheAssigner).EnableInputTimoutAfterDelay();
             }
         }
@@ -162,7 +162,7 @@ namespace LiveAudioServer {
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal class GroupNamesSpecifier : ISpecifiesGroupNames { private readonly String[] groupNames;
         private GroupNamesSpecifier() => groupNames = new[] {
-            Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.HostGroupingId.GroupName ,
+            Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost.GroupingID.GroupName ,
             DeviceManager.DefaultGroupingId.GroupName ,
             "Configured Network IO"
         } ;

@@ -24,10 +24,10 @@ namespace LiveAudioServer
                     // Unknown is rejected rather than grouped, and undefined values throw out of
                     // range.
                     throw new NotSupportedException("Unknown device origin is not supported");
-                case DeviceOrigin.ConfiguredDynamic:
-                case DeviceOrigin.ConfiguredPreset:
+                case DeviceOrigin.Forced:
+                case DeviceOrigin.Loaded:
                     return ProcessListActivityQueue.configuredNetworkIoGroupingId;
-                case DeviceOrigin.Discovered:
+                case DeviceOrigin.Detected:
                     return DefaultDeviceGroupingIdsProvider.DefaultGroupingId;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(deviceOrigin));

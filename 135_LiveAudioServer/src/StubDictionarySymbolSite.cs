@@ -102,7 +102,7 @@ namespace LiveAudioServer
 
                 // The event's port number is turned into an array index through the master port
                 // name input range.
-                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.MasterPortNameInputsRange, portModeArgs.PortNumber);
+                int index = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBlacklightCard, portModeArgs.PortNumber);
                 if (this.portDevices[index] == null)
                     return;
 

@@ -110,7 +110,7 @@ namespace LiveAudioServer
             return new DeviceSettings
             {
                 Classification = deviceClassification,
-                Name = TalberenUtils.BridgeDeviceName(AssignerRegularityHelper.ToRegular(AssignerRegularity.Blacklight, portIndex)),
+                Name = TalberenUtils.BridgeDeviceName(AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, portIndex)),
                 WasAutodetected = false
             };
         }
@@ -121,7 +121,7 @@ namespace LiveAudioServer
             var portMode = mode;
             // Only BlacklightIIBridge mode gets the Blacklight II classification; every other
             // bridge mode uses the XLight one.
-            return portMode != BlacklightPortMode.BlacklightIIBridge ? (DanteDeviceClassification) PRIRORA.XLightBridge.Driver.DeviceClassification.Instance : PRIRORA.BlacklightIIBridge.Driver.DeviceClassification.Instance;
+            return portMode != BlacklightPortMode.BlacklightBridge ? (DanteDeviceClassification) PRIRORA.XLightBridge.Driver.DeviceClassification.Instance : PRIRORA.BlacklightIIBridge.Driver.DeviceClassification.Instance;
         }
 
         private readonly IBuildsDeviceDriversFromSettings deviceBuilder;

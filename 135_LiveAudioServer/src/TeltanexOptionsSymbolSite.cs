@@ -57,7 +57,7 @@ namespace LiveAudioServer
             if (AnalogueInputModeMemento is SnapshotStorageGenericStorage.SnapshotGenericStorageMemento memento &&
                 memento.Value is EnumValueEventArgs<AnalogueInputMode> enumVal)
                 return enumVal.EnumValue;
-            return AnalogueInputMode.Microphone;
+            return AnalogueInputMode.Mic;
         }
 
         /// <summary>

@@ -24,9 +24,9 @@ namespace MetersDisplay
         {
             // Channel displays use indices 1 to 12 to match the regular group numbers; the master
             // is built separately with index 0.
-            AddChildren(m_meterDisplays = Enumerable.Range(1, MaxDisplays).Select(index => new AssistantSetSymbolSite(index, false)).BuildReadOnlyObservableCollection());
+            AddChildren(m_meterDisplays = Enumerable.Range(1, MaxDisplays).Select(index => new MeterDisplayViewModel(index, false)).BuildReadOnlyObservableCollection());
 
-            AddChildren(m_masterMeterDisplay = new AssistantSetSymbolSite(0, true));
+            AddChildren(m_masterMeterDisplay = new MeterDisplayViewModel(0, true));
 			AddChildren(MetersDisplayLinkMode = new EnumAssignerControlViewModel<PathLinkMode>());
             // Subscribed here so that every change, including the first value received after load,
             // updates the path link assignment.
@@ -36,7 +36,7 @@ namespace MetersDisplay
 		/// <summary>
 		/// Gets the meter display view models.
 		/// </summary>
-        public ReadOnlyObservableCollection<AssistantSetSymbolSite> MeterDisplays { get { return m_meterDisplays; } }
+        public ReadOnlyObservableCollection<MeterDisplayViewModel> MeterDisplays { get { return m_meterDisplays; } }
 		
 		/// <summary>
 		/// Gets the link mode control model.
@@ -46,7 +46,7 @@ namespace MetersDisplay
 		/// <summary>
 		/// Gets the view model for the master controls
 		/// </summary>
-		public AssistantSetSymbolSite MasterMeterDisplay { get { return m_masterMeterDisplay; } }
+		public MeterDisplayViewModel MasterMeterDisplay { get { return m_masterMeterDisplay; } }
 
         /// <summary>
         /// Load method
@@ -60,14 +60,14 @@ namespace MetersDisplay
             using (AssignerScope assignerScope = new AssignerScope())
 			{
                 assignerScope.NamePrefix = "MetersDisplay.";
-                assignerScope.Regularity = AssignerRegularity.Regular;
+                assignerScope.Regularity = AssignerRegularity.PerConsole;
                 MeterDisplays.ForEach(meterDisplay => meterDisplay.LoadInScope(assignerScope));
             }
 
             using (AssignerScope assignerScope = new AssignerScope()
             {
                 NamePrefix = "MasterMeterDisplay.",
-                Regularity = AssignerRegularity.Master
+                Regularity = AssignerRegularity.PerMaster
             })
             {
                 MasterMeterDisplay.LoadInScope(assignerScope);
@@ -76,7 +76,7 @@ namespace MetersDisplay
             // The screen's link mode binds with no name prefix, as the single master instance 0.
             using (AssignerScope assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Master,
+                Regularity = AssignerRegularity.PerMaster,
                 Regular = 0
             })
 			{
@@ -94,30 +94,28 @@ namespace MetersDisplay
 		{
             // Maps regular control groups 1 to 12 onto function groups numbered from 1. Groups
             // with no function get the empty blank function.
-            var mixSelectSwitchGroup = new GuiBankGroupAssigner("MetersDisplayControls", AssignerRegularity.Regular, 1, MaxDisplays, "MetersDisplayFunctions", 1, new FunctionGroupId("BlankMetersDisplayFunction", AssignerRegularity.Empty, 0, 0));
+            var mixSelectSwitchGroup = new GuiBankGroupAssigner("MetersDisplayControls", AssignerRegularity.PerConsole, 1, MaxDisplays, "MetersDisplayFunctions", 1, new FunctionGroupId("BlankMetersDisplayFunction", AssignerRegularity.NotSet, 0, 0));
             const int bankNumber = 1;
 
             List<NetworkFunctionId> mixRxGainIds = new List<NetworkFunctionId>();
             // Adds one select switch function per display, numbered from 1 so that entry i belongs
             // to display i + 1.
             for (int i = 0; i < MaxDisplays; i++)
-                mixRxGainIds.Add(new NetworkFunctionId("MetersDisplayFunctions.SelectSwitch", AssignerRegularity.Regular, 1 + i, 0, AssignerFunctionLocation.Assigner));
+                mixRxGainIds.Add(new NetworkFunctionId("MetersDisplayFunctions.SelectSwitch", AssignerRegularity.PerConsole, 1 + i, 0, AssignerFunctionLocation.CurrentServer));
 
             GuiStripSelectSwitchManager.Instance.AddBank(bankNumber, mixRxGainIds.Cast<FunctionId>(), mixSelectSwitchGroup);
 
             //Master Control
-            var masterControlIds = new ControlGroupId("MasterMeterDisplayControls", AssignerRegularity.Master, 0, 0);
-            var masterFunctionIds = new FunctionGroupId("MasterMeterDisplayFunctions", AssignerRegularity.Master, 0, 0);
+            var masterControlIds = new ControlGroupId("MasterMeterDisplayControls", AssignerRegularity.PerMaster, 0, 0);
+            var masterFunctionIds = new FunctionGroupId("MasterMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0);
             Singleton<GroupManager>.Instance.Assign(masterControlIds, masterFunctionIds);
 
             //Global Control
-            Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalMeterDisplayControls", AssignerRegularity.Master, 0, 0), new FunctionGroupId("GlobalMeterDisplayFunctions", AssignerRegularity.Master, 0, 0));
+            Singleton<GroupManager>.Instance.Assign(new ControlGroupId("GlobalMeterDisplayControls", AssignerRegularity.PerMaster, 0, 0), new FunctionGroupId("GlobalMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0));
 
             //Join Control
-            var joinControlIds = new ControlGroupId("MetersDisplayScreen", AssignerRegularity.Master, 0, 0);
-            // The join function group uses the MasterPath regularity while its control group is
-            // Master, so the two are not interchangeable.
-            var joinFunctionIds = new FunctionGroupId("MetersDisplayScreenFunctions", AssignerRegularity.MasterPath, 0, 0);
+            var joinControlIds = new ControlGroupId("MetersDisplayScreen", AssignerRegularity.PerMaster, 0, 0);
+            var joinFunctionIds = new FunctionGroupId("MetersDisplayScreenFunctions", AssignerRegularity.PerConsole, 0, 0);
             Singleton<GroupManager>.Instance.Assign(joinControlIds, joinFunctionIds);
         }
 
@@ -126,14 +124,14 @@ namespace MetersDisplay
             // With LinkAll, the path link select switch is removed. In any other mode it is
             // assigned once, and previousPath stops the same assignment being repeated when the
             // mode moves between non-LinkAll values.
-            if (MetersDisplayLinkMode.Value == PathLinkMode.LinkAll)
+            if (MetersDisplayLinkMode.Value == PathLinkMode.PersistentLink)
             {
                 GuiStripSelectSwitchManager.Instance.DeAssign("PathLink", 0);
                 previousPath = false;
             }
             else if (!previousPath)
             {
-                GuiStripSelectSwitchManager.Instance.Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.SelectBank, AssignerFunctionLocation.MasterAssigner);
+                GuiStripSelectSwitchManager.Instance.Assign("PathLink", 0, false, SelectSwitchManager.SelectSwitchMode.MultiSelect, AssignerFunctionLocation.CurrentServer);
                 previousPath = true;
             }
         }
@@ -144,9 +142,9 @@ namespace MetersDisplay
         /// </summary>
         const int MaxDisplays = 12;
 
-        readonly ReadOnlyObservableCollection<AssistantSetSymbolSite> m_meterDisplays;
+        readonly ReadOnlyObservableCollection<MeterDisplayViewModel> m_meterDisplays;
         EnumAssignerControlViewModel<PathLinkMode> m_metersDisplayLinkMode;
-        readonly AssistantSetSymbolSite m_masterMeterDisplay;
+        readonly MeterDisplayViewModel m_masterMeterDisplay;
 
 		/// <summary>
 		/// Holds whether the path link select switch is assigned

@@ -26,12 +26,12 @@ namespace MetersDisplay
         {
             InitializeComponent();
 
-            panelHandle = new PRIRORA.AssignerLib.AssignerVariable<IntPtr>("MetersPanelHandle");
-            masterMeterVisible = new PRIRORA.AssignerLib.AssignerVariable<bool>("MasterMeterVisible");
+            panelHandle = new PRIRORA.AssignerLib.AssignerVariable<IntPtr>("MetersPanelHandle", PRIRORA.NetworkTypes.AssignerFunctionLocation.FrontPanel);
+            masterMeterVisible = new PRIRORA.AssignerLib.AssignerVariable<bool>("MasterMeterVisible", PRIRORA.NetworkTypes.AssignerFunctionLocation.FrontPanel);
             masterMeterVisible.OnValueChanged += OnMasterMeterVisibleChanged;
             // Must run before ConfigureManagedStrips so two banks with the same name are never
             // both active.
-            GuiStripSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0, true); // must do first to avoid having two banks with the same name and both active
+            GuiStripSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0, true, SelectSwitchManager.SelectSwitchMode.SingleSelect, PRIRORA.NetworkTypes.AssignerFunctionLocation.CurrentServer); // must do first to avoid having two banks with the same name and both active
 
             this.ConfigureManagedStrips();
         }
@@ -74,7 +74,7 @@ namespace MetersDisplay
         /// </summary>
         public void WaitForFrontPanelLoaded()
         {
-            frontPanelLoaded = new PRIRORA.AssignerLib.AssignerVariable<bool>("FPLoaded");
+            frontPanelLoaded = new PRIRORA.AssignerLib.AssignerVariable<bool>("FPLoaded", PRIRORA.NetworkTypes.AssignerFunctionLocation.FrontPanel);
             frontPanelLoaded.OnValueChanged += OnFrontPanelLoadedChanged;
         }
 
@@ -107,7 +107,7 @@ namespace MetersDisplay
             // The window is hidden right after load and its handle published as MetersPanelHandle,
             // so visibility stays under external control until FPLoaded arrives.
             var handle = new WindowInteropHelper(this).Handle;
-            User32.ShowWindow(handle, User32.ShowWindowCommand.HIDE);
+            User32.ShowWindow(handle, User32.ShowWindowCommand.SW_HIDE);
 
             panelHandle.Value = handle;
 
@@ -154,7 +154,7 @@ namespace MetersDisplay
             base.OnSourceInitialized(e);
 
             if (Options.Options.UsesRawTouchInput)
-                rawInputTouch = new RawInputTouch(null);
+                rawInputTouch = new RawInputTouch();
         }
     }
 }

@@ -51,9 +51,9 @@ namespace MetersDisplay
             InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", 2326);
             InitParameters.AddParameter("InitTelnetAndSeverity.ReadFromConsole", false); // Meters Display is a GUI App
 
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.NetworkInterfacesOnly);
+            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", PRIRORA.NetworkUtils.Platform.DetectionScope.LanOnly);
 
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.MetersDisplay);
+            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveMetersDisplay);
 
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", "CLive.MetersDisplay");
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.HasGui", true);
@@ -69,11 +69,11 @@ namespace MetersDisplay
             InitParameters.AddParameter("GarbageTest.NormalMemoryUse", normalMemoryUse);
 
             InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags",
-                RalneRenInitFlags.InitTelnet |
-                RalneRenInitFlags.InitAppSetupConfig |
-                RalneRenInitFlags.InitExceptionGui |
-                RalneRenInitFlags.AcquireLowPriorityPreventIdleSleep |
-                RalneRenInitFlags.InitGarbageTest);
+                RalneRenInitFlags.SettingsViewer |
+                RalneRenInitFlags.CapabilitiesViewer |
+                RalneRenInitFlags.PathNumMapViewer |
+                RalneRenInitFlags.PhysicalModelViewer |
+                RalneRenInitFlags.ConsoleNameViewer);
         }
 
         /// <summary>
@@ -97,8 +97,8 @@ namespace MetersDisplay
         protected override void ConfigureNetworkGroupSettings(InitParameters parameters)
         {
             var connectionManager = NetworkConnectionManager.Instance;
-            connectionManager.SetEndpointMaster(NetworkComponentType.FrontPanelManager, NetworkComponentType.Surface);
-            connectionManager.SetSurfaceIdMaster(NetworkComponentType.Surface);
+            connectionManager.SetEndpointMaster(NetworkComponentType.LiveFrontPanel, NetworkComponentType.LiveControlSurface);
+            connectionManager.SetSurfaceIdMaster(NetworkComponentType.LiveControlSurface);
 
             AssignerControlViewModel.SetSurfaceIdProvider(Singleton<SurfaceIdProvider>.Instance);
         }
@@ -125,12 +125,12 @@ namespace MetersDisplay
             section.AddLast(CreateInitElement("Layer Manager",
                 (_) =>
                 {
-                    LayerManager.Flags = LayerManagerFlags.ComponentCoordinates | LayerManagerFlags.DwmManagement |
-                                         LayerManagerFlags.MouseCursorManagement;
+                    LayerManager.Flags = LayerManagerFlags.CreateFormattedLayers | LayerManagerFlags.CreateFormattedLayerForChannels |
+                                         LayerManagerFlags.CreateLayerSelectionBlocks;
                     Singleton<LayerManager>.Instance.EnsureCreation();
                 }));
             section.AddLast(CreateInitElement("Meter Settings Controls",
-                (_) => { Singleton<MeterSettings>.Instance.CreateAssignerControls(); }));
+                (_) => { TempestMeterSettingsControls.CreateAssignerControls(); }));
             // Build must precede Load, and both must precede the groups step, which may act on
             // DataRoot.
             section.AddLast(CreateInitElement("Build Data Root", BuildDataRoot));

@@ -19,23 +19,21 @@ namespace MetersDisplay
         private readonly AssignerDictionarySizeManager dictionarySizeManager;
 
         public MetersDisplayAssigner() :
-            base(ServerLocation.Local, ComponentType.MetersDisplayApp, Singleton<HostNetworkInfo>.Instance,
+            base(ServerLocation.Local, ComponentType.MetersDisplay, Singleton<HostNetworkInfo>.Instance,
                   AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
                   AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
                   ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager() : null,
-                  clientsAssignerLatencyManaged: false,
-                  supportSendToSelf: false, validateAssignerMessages: true,
-                  new[]
+                  clientInfo: new[]
                   {
                      new ClientCreationInfo
                      {
-                        ServerLocation = ServerLocation.Internal,
-                        ServerNetworkComponentType = NetworkComponentType.FrontPanelManager
+                        ServerLocation = ServerLocation.FrontPanel,
+                        ServerNetworkComponentType = NetworkComponentType.LiveFrontPanel
                      },
                      new ClientCreationInfo
                      {
-                        ServerLocation = ServerLocation.Network,
-                        ServerNetworkComponentType = NetworkComponentType.Surface
+                        ServerLocation = ServerLocation.AudioServer,
+                        ServerNetworkComponentType = NetworkComponentType.LiveControlSurface
                      }
                   })
         {

@@ -40,10 +40,9 @@ namespace MetersDisplay
         void ViewConfig()
         {
             var controlGroupId = new ControlGroupId(
-                "MetersDisplayScreen", AssignerRegularity.System);
+                "MetersDisplayScreen", AssignerRegularity.PerMaster, 0, 0);
 
-            var controlGroup = new ControlGroup(controlGroupId, 
-                AssignerControlLocation.Fader);
+            var controlGroup = new ControlGroup(controlGroupId);
 
             controlGroup.AddControl("MetersDisplayScreenControls.LinkMode");
    
@@ -53,17 +52,15 @@ namespace MetersDisplay
         {
             var globalControlGroup = new ControlGroup(
                 new ControlGroupId("GlobalMeterDisplayControls",
-                    AssignerRegularity.System),
-                AssignerControlLocation.Fader);
+                    AssignerRegularity.PerMaster, 0, 0));
 
             // Regulars 1 to 12 inclusive. Each strip gets a nested group with the same two
             // controls, LinkMode and SelectSwitch.
             foreach (var fenledex in GetControlGroupSpecifiers(
-                AssignerRegularity.Typical, 1, 12))
+                AssignerRegularity.PerConsole, 1, 12))
             {
                 var multipleCg = new ControlGroup(
-                    fenledex.ToControlGroupId("MetersDisplay.GlobalControls"),
-                    AssignerControlLocation.Fader);
+                    fenledex.ToControlGroupId("MetersDisplay.GlobalControls"));
 
                 globalControlGroup.AddControlGroup(multipleCg);
 
@@ -72,11 +69,10 @@ namespace MetersDisplay
 
             }
 
-            // The master entry is a System group at 0, 0, so it sits beside the twelve strip
+            // The master entry is a master group at 0, 0, so it sits beside the twelve strip
             // groups rather than being numbered among them.
             var multiControlGroup = new ControlGroup("MasterMetersDisplay.GlobalControls",
-                AssignerRegularity.System, 0, 0,
-                AssignerControlLocation.Fader);
+                AssignerRegularity.PerMaster, 0, 0);
             globalControlGroup.AddControlGroup(multiControlGroup);
 
             multiControlGroup.AddControl("MasterMeterDisplay.GlobalControls.LinkMode");
@@ -91,7 +87,7 @@ namespace MetersDisplay
             for (int regular = 1; regular <= 12; regular++)
             {
                 var controlGroup = new ControlGroup("MetersDisplayControls",
-                    AssignerRegularity.Typical, regular, 0, AssignerControlLocation.Fader);
+                    AssignerRegularity.PerConsole, regular, 0);
                 
                 controlGroup.AddControl("MetersDisplay.SignalMeter");
                 controlGroup.AddControl("MetersDisplay.MeterVisibility");
@@ -103,10 +99,10 @@ namespace MetersDisplay
 
         void ShowConnection()
         {
-            // Same five controls as the strip groups, in the same order, but as a single System
+            // Same five controls as the strip groups, in the same order, but as a single master
             // group at 0, 0.
             var controlGroup = new ControlGroup("MasterMeterDisplayControls",
-                    AssignerRegularity.System, 0, 0, AssignerControlLocation.Fader);
+                    AssignerRegularity.PerMaster, 0, 0);
 
             controlGroup.AddControl("MasterMeterDisplay.SignalMeter");
             controlGroup.AddControl("MasterMeterDisplay.MeterVisibility");
@@ -118,13 +114,13 @@ namespace MetersDisplay
         void SearchClient()
         {
             var functionGroupId = new FunctionGroupId(
-                "MetersDisplayScreenFunctions", AssignerRegularity.Global);
+                "MetersDisplayScreenFunctions", AssignerRegularity.PerConsole, 0, 0);
             var functionGroup = new FunctionGroup(functionGroupId);
 
             functionGroup.AddFunction(
                 "PathLink.Mode", 
                 null, 
-                null, null, AssignerFunctionLocation.NumberedControl);
+                null, null, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
             
         }
@@ -132,11 +128,11 @@ namespace MetersDisplay
         void ReduceContext()
         {
             var globalFunctionGroup = new FunctionGroup(
-                new FunctionGroupId("GlobalMeterDisplayFunctions", AssignerRegularity.System));
+                new FunctionGroupId("GlobalMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0));
 
             // The range matches the 1 to 12 strip control groups, so every strip control group has
             // a function group here.
-            foreach (var fenledex in GetFunctionGroupSpecifiers(AssignerRegularity.Typical, 1, 12))
+            foreach (var fenledex in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole, 1, 12))
             {
                 var stripFunctionGroup = new FunctionGroup(
                     fenledex.ToFunctionGroupId("GlobalStripFunctions"));
@@ -145,15 +141,15 @@ namespace MetersDisplay
                 // PathLink.Mode is Global at 0, 0, so all twelve strips share one function.
                 // SelectSwitch instead carries fenledex.Regular and so targets only its own strip.
                 stripFunctionGroup.AddFunction("PathLink.Mode",
-                    AssignerRegularity.Global,
-                    0, 0, AssignerFunctionLocation.NumberedControl);
+                    AssignerRegularity.PerConsole,
+                    0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
-                stripFunctionGroup.AddFunction("MetersDisplayFunctions.SelectSwitch", AssignerRegularity.Typical,
-                    fenledex.Regular, 0, AssignerFunctionLocation.Fader);
+                stripFunctionGroup.AddFunction("MetersDisplayFunctions.SelectSwitch", AssignerRegularity.PerConsole,
+                    fenledex.Regular, 0, AssignerFunctionLocation.ControlSurface);
             }
 
             var masterFunctionGroup = new FunctionGroup("GlobalMasterFunctions",
-                AssignerRegularity.System);
+                AssignerRegularity.PerMaster, 0, 0);
 
             globalFunctionGroup.AddFunctionGroup(masterFunctionGroup);
 
@@ -179,7 +175,7 @@ namespace MetersDisplay
 
             // Fallback group with regularity None. Passing false, false takes the no-meter branch
             // with the LED off.
-            CheckNetwork(new FunctionGroupId("BlankMetersDisplayFunction",AssignerRegularity.None),
+            CheckNetwork(new FunctionGroupId("BlankMetersDisplayFunction",AssignerRegularity.NotSet, 0, 0),
                 false,false);
             
         }
@@ -195,18 +191,18 @@ namespace MetersDisplay
             if (parentLock)
             {
                 functionGroup.AddFunction("Meter", 
-                    null, null, null, AssignerFunctionLocation.MonitorMeter);
+                    null, null, null, AssignerFunctionLocation.FrontPanel);
 
                 functionGroup.AddFunction(LedOnId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.None, 0, 0, AssignerFunctionLocation.NumberedControl);
+                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
                 functionGroup.AddFunction("IsMasterSelectedPath", 
-                    null, null, null, AssignerFunctionLocation.NumberedControl);
+                    null, null, null, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.None, 0, 0, AssignerFunctionLocation.NumberedControl);
+                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
             }
             else
             {
@@ -219,12 +215,12 @@ namespace MetersDisplay
                 functionGroup.AddFunction(optionsCache ? LedOnId : LedOffId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.None, 0, 0, AssignerFunctionLocation.NumberedControl);              
+                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);              
 
                 functionGroup.AddFunction(NoFunctionId);
 
                 functionGroup.AddFunction("MeterExpanded",
-                    AssignerRegularity.None, 0, 0, AssignerFunctionLocation.NumberedControl);
+                    AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
             }
         }
 
@@ -232,13 +228,13 @@ namespace MetersDisplay
         {
             // Five entries for the master meter controls: fader-path meter, LED on, LED off,
             // fader-path select and an empty slot.
-            var functionGroup = new FunctionGroup("MasterMeterDisplayFunctions", AssignerRegularity.System);
+            var functionGroup = new FunctionGroup("MasterMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0);
             functionGroup.AddFunction(new MasterMeterDisplayFunction(
-                "MasterMeter.MasterFaderPath", AssignerRegularity.None, 0, 0, "MasterFaderPath").Id);
+                "MasterMeter.MasterFaderPath", AssignerRegularity.NotSet, 0, 0, "MasterFaderPath").Id);
             functionGroup.AddFunction(LedOnId);
             functionGroup.AddFunction(LedOffId);
             functionGroup.AddFunction(new SelectMasterFaderPathFunction(
-                "SelectMasterFaderPath", AssignerRegularity.System, 0, 0).Id);
+                "SelectMasterFaderPath", AssignerRegularity.PerMaster, 0, 0).Id);
             functionGroup.AddFunction(NoFunctionId);
         }
 

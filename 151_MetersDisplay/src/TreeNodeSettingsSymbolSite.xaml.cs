@@ -21,18 +21,18 @@ namespace MetersDisplay {
             get { return _selectionManager; }
             set { _selectionManager = value; }
         }
-        LedSwitchAssignerControlViewModel ISelectionStrip.SelectSwitch => (DataContext as AssistantSetSymbolSite)?.LinkSelect;
+        LedSwitchAssignerControlViewModel ISelectionStrip.SelectSwitch => (DataContext as MeterDisplayViewModel)?.LinkSelect;
         bool ISelectionStrip.HasTouches => AreAnyTouchesOver;
 
         private void BatchBuildQueue()
         {
-            // Does nothing until the DataContext is an AssistantSetSymbolSite.
-            if(!(DataContext is AssistantSetSymbolSite model))
+            // Does nothing until the DataContext is an MeterDisplayViewModel.
+            if(!(DataContext is MeterDisplayViewModel model))
                 return;
 
             // In exclusive hold-position mode the select switch is pressed directly and the
             // selection manager is bypassed.
-            if (model.LinkMode.Value == PathLinkMode.HoldPositionExclusive)
+            if (model.LinkMode.Value == PathLinkMode.QuickLink)
             {
                 model.LinkSelect.SendOn();
                 return;

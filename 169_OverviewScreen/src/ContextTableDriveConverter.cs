@@ -12,7 +12,7 @@ using PRIRORA.FrontPanel.Shared.ViewModel;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.GraphicsAssignerLib.Layers;
 using PRIRORA.GraphicsAssignerLib.SelectSwitchManager;
-using PRIRORA.GUIUtils.OverviewGuiUtils;
+using static PRIRORA.GUIUtils.OverviewGuiUtils;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums;
 using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
@@ -239,38 +239,38 @@ namespace OverviewScreen
                 new Dictionary<AssignerRegularity, OutputRegularityButtonConfiguration>
                 {
                     {
-                        AssignerRegularity.OutAll,
+                        AssignerRegularity.NotSet,
                         new OutputRegularityButtonConfiguration(OutputAll.BoolLedState, Visibility.Visible, true, "Output")
                     },
                     {
-                        AssignerRegularity.AuxOut,
+                        AssignerRegularity.PerAux,
                         new OutputRegularityButtonConfiguration(OutputPerAux.BoolLedState, Visibility.Visible, true, "OutputPerAux")
                     },
                     {
-                        AssignerRegularity.GroupOut,
+                        AssignerRegularity.PerMaster,
                         new OutputRegularityButtonConfiguration(OutputPerMaster.BoolLedState, Visibility.Visible, true, "OutputPerMaster")
                     },
                     {
-                        AssignerRegularity.MasterOut,
+                        AssignerRegularity.PerStem,
                         new OutputRegularityButtonConfiguration(OutputPerStem.BoolLedState, Visibility.Visible, true, "OutputPerStem")
                     },
                     {
-                        AssignerRegularity.OutputVca,
+                        AssignerRegularity.PerVca,
                         new OutputRegularityButtonConfiguration(OutputPerVca.BoolLedState, Visibility.Visible, true, "OutputPerVca")
                     },
                     {
-                        AssignerRegularity.MatrixChanOut,
+                        AssignerRegularity.PerMatrixChan,
                         new OutputRegularityButtonConfiguration(OutputPerMatrixChan.BoolLedState, Visibility.Visible, true, "OutputPerMatrixChan")
                     },
                     {
-                        AssignerRegularity.SoloChanOut,
+                        AssignerRegularity.PerSoloChan,
                         new OutputRegularityButtonConfiguration(OutputPerSoloChan.BoolLedState, Visibility.Visible, true, "OutputPerSoloChan")
                     }
                 };
 
             // Store the initial process layer code and subscribe to changes
             currentOutputLayerCode =
-                OutputRegularityButtonsConfiguration[AssignerRegularity.OutAll].ConfigurationCode;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.NotSet].ConfigurationCode;
             // A missing layer is only logged, and the view then does nothing for that layer. The
             // updateNumberOfPages overload with arguments returns early when its layer is null.
             overviewLayer = LayerManager.Instance.GetLayer("OverviewNoPadding") as OverviewLayer;
@@ -361,7 +361,7 @@ namespace OverviewScreen
             using (var assigner =
                 new AssignerScope
                 {
-                    Regularity = AssignerRegularity.RemoteBank, Regular = 0
+                    Regularity = AssignerRegularity.PerConsole, Regular = 0
                 })
             {
                 assigner.BuildAssignerControls(
@@ -371,7 +371,7 @@ namespace OverviewScreen
 
             // Assign Overview parameters
             using (var assigner =
-                new AssignerScope {Regularity = AssignerRegularity.Overview, Regular = 2})
+                new AssignerScope {Regularity = AssignerRegularity.PerConsole, Regular = 2})
             {
                 assigner.BuildAssignerControls(
                     new Dictionary<IBuildsAssignerControl, string>
@@ -380,7 +380,7 @@ namespace OverviewScreen
 
             // Assign surface parameters
             using (var assigner =
-                new AssignerScope {Regularity = AssignerRegularity.Surface, Regular = 0})
+                new AssignerScope {Regularity = AssignerRegularity.PerSurface, Regular = 0})
             {
                 assigner.BuildAssignerControls(
                     new Dictionary<IBuildsAssignerControl, string> {{ZoomModeButton, "ZoomModeControl"}});
@@ -435,13 +435,13 @@ namespace OverviewScreen
             // Assign Overview controls to overview select function group
             var controlGroupId = new ControlGroupId(
                 "OverviewBay",
-                AssignerRegularity.Overview,
+                AssignerRegularity.PerConsole,
                 2,
                 0);
 
             var functionGroupId = new FunctionGroupId(
                 "OverviewBayFunctions",
-                AssignerRegularity.RemoteBank,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
@@ -449,13 +449,13 @@ namespace OverviewScreen
             // Assign all controls on the surface itself
             controlGroupId = new ControlGroupId(
                 "OverviewSurface",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 1);
 
             functionGroupId = new FunctionGroupId(
                 "OverviewSurfaceFunctions",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 1);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
@@ -463,13 +463,13 @@ namespace OverviewScreen
             // Assign all of the select switches to the overview select function group
             controlGroupId = new ControlGroupId(
                 "OverviewRootControlGroup",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 0);
 
             functionGroupId = new FunctionGroupId(
                 "OverviewRootFunctionGroup",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 0);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
@@ -477,25 +477,25 @@ namespace OverviewScreen
             // Assign all of the zoom controls to the zoom function group
             controlGroupId = new ControlGroupId(
                 "OverviewZoomControlGroup",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 0);
 
             functionGroupId = new FunctionGroupId(
                 "OverviewZoomFunctionGroup",
-                AssignerRegularity.Surface,
+                AssignerRegularity.PerSurface,
                 0,
                 0);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
             controlGroupId = new ControlGroupId(
                 "ExternalWindowInfoControlGroup",
-                AssignerRegularity.RemoteBank,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
 
             functionGroupId = new FunctionGroupId(
                 "ExternalWindowInfoFunctionGroup",
-                AssignerRegularity.RemoteBank,
+                AssignerRegularity.PerConsole,
                 0,
                 0);
             GroupManager.Instance.Assign(controlGroupId, functionGroupId);
@@ -505,7 +505,7 @@ namespace OverviewScreen
             {
                 layerMetadataHelper = new AutoEventAssignerControl(
                     "LayerMetadata_HelperCtrl",
-                    AssignerRegularity.Metadata,
+                    AssignerRegularity.PerConsole,
                     0,
                     0);
                 layerMetadataHelper.DisplayChanged += metadataAssigned;
@@ -514,10 +514,10 @@ namespace OverviewScreen
                 Assigner.TheAssigner.AssignByName(
                     layerMetadataHelper,
                     "LayerManager.Metadata",
-                    AssignerRegularity.RemoteBank,
+                    AssignerRegularity.PerConsole,
                     0,
                     0,
-                    AssignerFunctionLocation.OverviewRootOrZoomOrInfo);
+                    AssignerFunctionLocation.Here);
             }
         }
 
@@ -538,7 +538,7 @@ namespace OverviewScreen
         {
             // Highlight mode takes the bank select switches out of the path link group. Every
             // other mode adds them back.
-            if (OverviewScreenControlsLinkMode.Value == PathLinkMode.Highlight)
+            if (OverviewScreenControlsLinkMode.Value == PathLinkMode.Copy)
             {
                 ((SelectSwitchManager) OverviewBankSelectSwitchManager.Instance).DeAssign("PathLink", 0);
                 this.isPathLinkAssigned = false;
@@ -554,8 +554,8 @@ namespace OverviewScreen
                         "PathLink",
                         0,
                         false,
-                        SelectSwitchMode.BankLatchPressHold,
-                        AssignerFunctionLocation.OverviewRootOrZoomOrInfo,
+                        SelectSwitchMode.MultiSelectWithRange,
+                        AssignerFunctionLocation.Here,
                         null,
                         null,
                         null);
@@ -899,37 +899,37 @@ namespace OverviewScreen
             // Set new output type
             if (OutputPerAux.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.AuxOut].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerAux].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerAux.LongFunctionLegend;
             }
             else if (OutputPerMaster.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.GroupOut].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerMaster].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerMaster.LongFunctionLegend;
             }
             else if (OutputPerStem.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.MasterOut].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerStem].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerStem.LongFunctionLegend;
             }
             else if (OutputPerVca.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.OutputVca].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerVca].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerVca.LongFunctionLegend;
             }
             else if (OutputPerMatrixChan.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.MatrixChanOut].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerMatrixChan].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerMatrixChan.LongFunctionLegend;
             }
             else if (OutputPerSoloChan.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.SoloChanOut].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.PerSoloChan].IsSelected = true;
                 SelectedOutputTypeLegend = OutputPerSoloChan.LongFunctionLegend;
             }
             else if (OutputAll.BoolLedState)
             {
-                OutputRegularityButtonsConfiguration[AssignerRegularity.OutAll].IsSelected = true;
+                OutputRegularityButtonsConfiguration[AssignerRegularity.NotSet].IsSelected = true;
                 SelectedOutputTypeLegend = OutputAll.LongFunctionLegend;
             }
             else
@@ -966,7 +966,7 @@ namespace OverviewScreen
                     p.ShouldBankBeHiddenWhenNotVisible = false;
                     p.EnableIconAndAddCommand("OverviewNoPadding");
                 });
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Tile);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.OverviewNoPadding);
                 updateNumberOfPages(overviewLayer, OverviewNoPaddingPaging, OverviewNoPaddingPagingMax);
             }
             else if (InputView.BoolLedState)
@@ -978,7 +978,7 @@ namespace OverviewScreen
                 });
                 // Each view switch rebinds every bank slot to that view's layer and recomputes its
                 // page range. Bank slots in other views are never hidden here.
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Input);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Inputs);
                 updateNumberOfPages(inputLayer, InputPaging, InputPagingMax);
             }
             else if (OutputView.BoolLedState)
@@ -991,19 +991,19 @@ namespace OverviewScreen
                         OutputAll.SendPress();
                     }
                 }
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Output);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Outputs);
                 // Calling this directly means the output view is laid out even when no output type
                 // button has changed.
                 outputRegularityChanged(null, null);
             }
             else if (TileView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Toolbar);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.Tiles);
                 generateMetadataForTileConfig();
             }
             else if (RemoteTileView.BoolLedState)
             {
-                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.SourceTileList);
+                OverviewNavigation.ChangeActiveViewSet(OverviewScreenViewOptions.RemoteTiles);
                 generateMetadataForTileConfig();
             }
             else
@@ -1018,12 +1018,12 @@ namespace OverviewScreen
             // Button visibility follows the all-outputs layer. A type is shown only if that layer
             // has paths of that type.
             var outputAllLayer = (OutputLayer) LayerManager.Instance.GetLayer(
-                OutputRegularityButtonsConfiguration[AssignerRegularity.OutAll].ConfigurationCode);
+                OutputRegularityButtonsConfiguration[AssignerRegularity.NotSet].ConfigurationCode);
             var keys = new List<AssignerRegularity>(this.OutputRegularityButtonsConfiguration.Keys);
             // Don't modify the output all button visibility
             foreach (var key in keys)
             {
-                if (key == AssignerRegularity.OutAll)
+                if (key == AssignerRegularity.NotSet)
                 {
                     continue;
                 }
@@ -1095,15 +1095,15 @@ namespace OverviewScreen
 
         private void overviewNoPaddingPagingLimitsChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Tile, OverviewNoPaddingPaging,
-                OverviewNoPaddingPagingMin, OverviewNoPaddingPagingMax, OverviewScreenPageFormat.Pages, null);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.OverviewNoPadding, OverviewNoPaddingPaging,
+                OverviewNoPaddingPagingMin, OverviewNoPaddingPagingMax, OverviewScreenPageFormat.Page, null);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 
         private void inputPagingLimitsChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Input, InputPaging, InputPagingMin,
-                InputPagingMax, OverviewScreenPageFormat.Channels, this.numberOfRegularsPerPage);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Inputs, InputPaging, InputPagingMin,
+                InputPagingMax, OverviewScreenPageFormat.Item, this.numberOfRegularsPerPage);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 
@@ -1112,24 +1112,24 @@ namespace OverviewScreen
             // In zoom mode, a single output type is paged by channels. Otherwise output pages are
             // counted as pages.
             var pageFormat = ZoomModeButton.BoolLedState && !OutputAll.BoolLedState
-                ? OverviewScreenPageFormat.Channels
-                : OverviewScreenPageFormat.Pages;
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Output, OutputPaging, OutputPagingMin,
+                ? OverviewScreenPageFormat.Item
+                : OverviewScreenPageFormat.Page;
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Outputs, OutputPaging, OutputPagingMin,
                 OutputPagingMax, pageFormat, this.numberOfRegularsPerPage);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 
         private void tilePagingLimitsChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Toolbar, TilePaging, TilePagingMin,
-                TilePagingMax, OverviewScreenPageFormat.Pages, null);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.Tiles, TilePaging, TilePagingMin,
+                TilePagingMax, OverviewScreenPageFormat.Page, null);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 
         private void remoteTilePagingLimitsChanged(object sender, EventArgs e)
         {
-            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.SourceTileList, RemoteTilePaging,
-                RemoteTilePagingMin, RemoteTilePagingMax, OverviewScreenPageFormat.Pages, null);
+            OverviewNavigation.BuildPagingSet(OverviewScreenViewOptions.RemoteTiles, RemoteTilePaging,
+                RemoteTilePagingMin, RemoteTilePagingMax, OverviewScreenPageFormat.Page, null);
             OnPropertyChanged(nameof(OverviewNavigation));
         }
 

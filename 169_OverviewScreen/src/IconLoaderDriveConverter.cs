@@ -65,7 +65,7 @@ namespace OverviewScreen
         // "D2" pads to two digits, so bank 1 gives "OverviewBank01" and bank 53 gives
         // "OverviewBank53".
         string bank = "OverviewBank" + path.ToString("D2");
-        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.Path, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
         {
           var channelBay = new ControlGroup(controlSpecifier.ToControlGroupId(bank));
 
@@ -99,13 +99,13 @@ namespace OverviewScreen
       // A single group for the screen-wide link mode. Its single control matches the single
       // "PathLink.Mode" function in OverviewBayFunctions.
       var mainWindowController = new ControlGroup(new ControlGroupId("OverviewBay",
-        AssignerRegularity.ExtraGlobal, 2, 0));
+        AssignerRegularity.PerConsole, 2, 0));
       mainWindowController.AddControl("OverviewScreenControls.LinkMode");
 
       // Holds one AssignGuiBankToScreen control per bank, from bank 01 to bank 53.
       // OverviewSurfaceFunctions adds the same number of functions with the same regularity and
       // indices, so the two stay paired by position.
-      var mainBootController = new ControlGroup(new ControlGroupId("OverviewSurface", AssignerRegularity.Surface, 0, 1));
+      var mainBootController = new ControlGroup(new ControlGroupId("OverviewSurface", AssignerRegularity.PerSurface, 0, 1));
       for (int bank = 1; bank <= NumBanks; bank++)
       {
         mainBootController.AddControl("OverviewBank" + bank.ToString("D2") + ".AssignGuiBankToScreen");
@@ -122,7 +122,7 @@ namespace OverviewScreen
       {
         // The group id and the control name both carry the ".GlobalStripControls" suffix.
         string bank = "OverviewBank" + path.ToString("D2") + ".GlobalStripControls";
-        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.Path, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetControlGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
         {
           var spillChannel = new ControlGroup(controlSpecifier.ToControlGroupId(bank));
           spillChannel.AddControl(bank + ".SelectSwitch");
@@ -138,7 +138,7 @@ namespace OverviewScreen
     {
       /*****************Control group specifier *********/
       var drivingPipe = new ControlGroup("OverviewRootControlGroup",
-        AssignerRegularity.Surface, 0, 0);
+        AssignerRegularity.PerSurface, 0, 0);
 
       // Five view selectors come first, then a value/Min/Max triple for each view in the same view
       // order.
@@ -175,10 +175,10 @@ namespace OverviewScreen
     /// </summary>
     private void JoinToolbar()
     {
-      new ControlGroup("ExternalWindowInfoControlGroup", AssignerRegularity.ControlLocationInfo, 0, 0).
+      new ControlGroup("ExternalWindowInfoControlGroup", AssignerRegularity.PerConsole, 0, 0).
         AddControl("ExternalWindowSelectOverview");
 
-      var zoomCap = new ControlGroup("OverviewZoomControlGroup", AssignerRegularity.Surface, 0, 0);
+      var zoomCap = new ControlGroup("OverviewZoomControlGroup", AssignerRegularity.PerSurface, 0, 0);
       zoomCap.AddControl("ZoomModeControl");
       zoomCap.AddControl("OverviewZoomOutputTypeButtons.DisplayOutputAll");
       zoomCap.AddControl("OverviewZoomOutputTypeButtons.DisplayOutputPerAux");
@@ -199,7 +199,7 @@ namespace OverviewScreen
       // A filler list with the same 21 slots. The first 16 are empty, then BarVisibility,
       // BarSelect, MeterExpanded, DSPDeallocated and RecallProtect get LedOff, none, LedOff,
       // LedOff and none.
-      var trashCan = new FunctionGroup("BlankOverviewFunctions", AssignerRegularity.ControlLocationInfo, 0, 0);
+      var trashCan = new FunctionGroup("BlankOverviewFunctions", AssignerRegularity.PerConsole, 0, 0);
       for (int i = 0; i < 16; i++)
       {
         trashCan.AddFunction(NoFunctionId);
@@ -223,7 +223,7 @@ namespace OverviewScreen
         mainController.AddFunction(PathRegularityConfig.HasDoubleInput(regularity) ? LedOnId : LedOffId);
         if (PathRegularityConfig.HasMeter(regularity, true))
         {
-          mainController.AddFunction("Meter", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("Meter", null, null, null, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -234,13 +234,13 @@ namespace OverviewScreen
         // while a double input uses index 1 and index 2.
         if (PathRegularityConfig.HasStandardInput(regularity))
         {
-          mainController.AddFunction("PhantomPower", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("PhantomPower", null, null, null, AssignerFunctionLocation.AudioServer);
           mainController.AddFunction(NoFunctionId);
         }
         else if (PathRegularityConfig.HasDoubleInput(regularity))
         {
-          mainController.AddFunction("PhantomPower", null, null, 1, AssignerFunctionLocation.LegacyNetworked);
-          mainController.AddFunction("PhantomPower", null, null, 2, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("PhantomPower", null, null, 1, AssignerFunctionLocation.AudioServer);
+          mainController.AddFunction("PhantomPower", null, null, 2, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -254,12 +254,12 @@ namespace OverviewScreen
         {
           if (PathRegularityConfig.HasDoubleInput(regularity))
           {
-            mainController.AddFunction("InputPolarity", null, null, 1, AssignerFunctionLocation.LegacyNetworked);
-            mainController.AddFunction("InputPolarity", null, null, 2, AssignerFunctionLocation.LegacyNetworked);
+            mainController.AddFunction("InputPolarity", null, null, 1, AssignerFunctionLocation.AudioServer);
+            mainController.AddFunction("InputPolarity", null, null, 2, AssignerFunctionLocation.AudioServer);
           }
           else
           {
-            mainController.AddFunction("InputPolarity", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+            mainController.AddFunction("InputPolarity", null, null, null, AssignerFunctionLocation.AudioServer);
             mainController.AddFunction(NoFunctionId);
           }
         }
@@ -269,17 +269,17 @@ namespace OverviewScreen
           mainController.AddFunction(NoFunctionId);
         }
 
-        mainController.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.LegacyNetworked);
-        mainController.AddFunction("PathColourLed", null, null, null, AssignerFunctionLocation.LegacyNetworked);
-        mainController.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+        mainController.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
+        mainController.AddFunction("PathColourLed", null, null, null, AssignerFunctionLocation.AudioServer);
+        mainController.AddFunction("FaderGain", null, null, null, AssignerFunctionLocation.AudioServer);
 
         // Three slots for the compressor meter, the gate meter and the gate input. They are all
         // filled or all empty together.
         if (PathRegularityConfig.HasDynamics(regularity))
         {
-          mainController.AddFunction("CompMeter", null, null, null, AssignerFunctionLocation.LegacyNetworked);
-          mainController.AddFunction("GateStatusMeter", null, null, null, AssignerFunctionLocation.LegacyNetworked);
-          mainController.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("CompMeter", null, null, null, AssignerFunctionLocation.AudioServer);
+          mainController.AddFunction("GateStatusMeter", null, null, null, AssignerFunctionLocation.AudioServer);
+          mainController.AddFunction("GateIn", null, null, null, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -290,8 +290,8 @@ namespace OverviewScreen
 
         if (PathRegularityConfig.HasTwoInserts(regularity))
         {
-          mainController.AddFunction("InsertInA", null, null, null, AssignerFunctionLocation.LegacyNetworked);
-          mainController.AddFunction("InsertInB", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("InsertInA", null, null, null, AssignerFunctionLocation.AudioServer);
+          mainController.AddFunction("InsertInB", null, null, null, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -308,15 +308,15 @@ namespace OverviewScreen
             // "PressHold.SIP", with "SoloInPlaceEnable" as the fourth argument. Only the combined
             // function's id goes into the group.
             mainController.AddFunction(new TwoToOneSwitch(
-              new NetworkFunctionId("Solo", regularity, stride, 0, AssignerFunctionLocation.LegacyNetworked),
-              new NetworkFunctionId("PressHold.SIP", regularity, stride, 0, AssignerFunctionLocation.LegacyNetworked),
+              new NetworkFunctionId("Solo", regularity, stride, 0, AssignerFunctionLocation.AudioServer),
+              new NetworkFunctionId("PressHold.SIP", regularity, stride, 0, AssignerFunctionLocation.AudioServer),
               new FunctionId("CombinedSoloSIP", regularity, stride, 0),
-              new NetworkFunctionId("SoloInPlaceEnable", AssignerRegularity.ControlLocationInfo, 0, 0, AssignerFunctionLocation.LegacyNetworked))
+              new NetworkFunctionId("SoloInPlaceEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer))
               .CombinedSwitchFunction.Id);
           }
           else
           {
-            mainController.AddFunction("Solo", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+            mainController.AddFunction("Solo", null, null, null, AssignerFunctionLocation.AudioServer);
           }
         }
         else
@@ -324,18 +324,18 @@ namespace OverviewScreen
           mainController.AddFunction(NoFunctionId);
         }
 
-        mainController.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+        mainController.AddFunction("FaderMute", null, null, null, AssignerFunctionLocation.AudioServer);
         // The bar visibility slot is always lit for real paths, while the blank group uses LedOff
         // in the same position.
         mainController.AddFunction(LedOnId);
-        mainController.AddFunction("IsMasterSelectedPath", null, null, null, AssignerFunctionLocation.BankCenterZone);
+        mainController.AddFunction("IsMasterSelectedPath", null, null, null, AssignerFunctionLocation.Here);
         // Screen-wide, not per path: every path's meter-expanded slot points to the same
         // ControlLocationInfo function.
-        mainController.AddFunction("OverviewMeterExpanded", AssignerRegularity.ControlLocationInfo, 0, 0, AssignerFunctionLocation.AssignerSignal);
+        mainController.AddFunction("OverviewMeterExpanded", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
         if (PathRegularityConfig.HasDspInterop(regularity))
         {
-          mainController.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -344,7 +344,7 @@ namespace OverviewScreen
 
         if (PathRegularityConfig.HasSnapshotProtect(regularity))
         {
-          mainController.AddFunction("PathSnapshotProtect", null, null, null, AssignerFunctionLocation.LegacyNetworked);
+          mainController.AddFunction("PathSnapshotProtect", null, null, null, AssignerFunctionLocation.AudioServer);
         }
         else
         {
@@ -353,16 +353,16 @@ namespace OverviewScreen
       }
 
       /*****************Function group specifier************/
-      var mainWindowAssign = new FunctionGroup(new FunctionGroupId("OverviewBayFunctions", AssignerRegularity.ControlLocationInfo, 0, 0));
-      mainWindowAssign.AddFunction("PathLink.Mode", null, null, null, AssignerFunctionLocation.BankCenterZone);
+      var mainWindowAssign = new FunctionGroup(new FunctionGroupId("OverviewBayFunctions", AssignerRegularity.PerConsole, 0, 0));
+      mainWindowAssign.AddFunction("PathLink.Mode", null, null, null, AssignerFunctionLocation.Here);
 
       // Pairs by position with the OverviewSurface control group, which has one control per bank.
       // The same function name is repeated for each bank, and the count must stay equal to
       // NumBanks.
-      var mainBootAssign = new FunctionGroup(new FunctionGroupId("OverviewSurfaceFunctions", AssignerRegularity.Surface, 0, 1));
+      var mainBootAssign = new FunctionGroup(new FunctionGroupId("OverviewSurfaceFunctions", AssignerRegularity.PerSurface, 0, 1));
       for (int bank = 1; bank <= NumBanks; bank++)
       {
-        mainBootAssign.AddFunction("AssignGuiBankToScreen", null, null, null, AssignerFunctionLocation.BankCenterZone);
+        mainBootAssign.AddFunction("AssignGuiBankToScreen", null, null, null, AssignerFunctionLocation.Here);
       }
     }
 
@@ -375,7 +375,7 @@ namespace OverviewScreen
       for (int path = 1; path <= NumBanks; path++)
       {
         string bank = "OverviewBank" + path.ToString("D2");
-        foreach (var controlSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.Path, 1, NavLocationCount))
+        foreach (var controlSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerChan, 1, NavLocationCount))
         {
           var directionLine = new FunctionGroup(controlSpecifier.ToFunctionGroupId(bank + ".GlobalStripFunctions"));
           directionLine.AddFunction(bank + ".SelectSwitch");
@@ -390,33 +390,33 @@ namespace OverviewScreen
     private void GenerateDrive()
     {
       var drivingFunctions = new FunctionGroup("OverviewRootFunctionGroup",
-        AssignerRegularity.Surface, 0, 0);
+        AssignerRegularity.PerSurface, 0, 0);
 
-      drivingFunctions.AddFunction("SelectedOverviewViewNoPadding", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("SelectOverviewInputView", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("SelectOverviewOutputView", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("SelectOverviewTileView", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("SelectOverviewRemoteTileView", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("SelectedOverviewViewNoPadding", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("SelectOverviewInputView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("SelectOverviewOutputView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("SelectOverviewTileView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("SelectOverviewRemoteTileView", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
 
-      drivingFunctions.AddFunction("PagingOverviewNoPadding", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewNoPadding.Min", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewNoPadding.Max", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewNoPadding.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
 
-      drivingFunctions.AddFunction("PagingOverviewInputs", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewInputs.Min", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewInputs.Max", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("PagingOverviewInputs", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewInputs.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewInputs.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
 
-      drivingFunctions.AddFunction("PagingOverviewOutputs", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewOutputs.Min", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewOutputs.Max", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("PagingOverviewOutputs", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewOutputs.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewOutputs.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
 
-      drivingFunctions.AddFunction("PagingOverviewTiles", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewTiles.Min", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewTiles.Max", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("PagingOverviewTiles", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewTiles.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewTiles.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
 
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Min", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Max", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Min", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      drivingFunctions.AddFunction("PagingOverviewRemoteTiles.Max", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
     }
 
     /// <summary>
@@ -428,19 +428,19 @@ namespace OverviewScreen
     {
       //Zoom overview
       new FunctionGroup("ExternalWindowInfoFunctionGroup",
-        AssignerRegularity.ControlLocationInfo, 0, 0)
-        .AddFunction("SelectOverview", AssignerRegularity.ControlLocationInfo, 0, 0, AssignerFunctionLocation.BankCenterZone);
+        AssignerRegularity.PerConsole, 0, 0)
+        .AddFunction("SelectOverview", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
       var zoomConnections = new FunctionGroup("OverviewZoomFunctionGroup",
-        AssignerRegularity.Surface, 0, 0);
-      zoomConnections.AddFunction("OverviewZoomModeFunction", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputAll", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerAux", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerMaster", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerStem", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerVca", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerMatrixChan", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
-      zoomConnections.AddFunction("DisplayOutputPerSoloChan", AssignerRegularity.Surface, 0, 0, AssignerFunctionLocation.BankCenterZone);
+        AssignerRegularity.PerSurface, 0, 0);
+      zoomConnections.AddFunction("OverviewZoomModeFunction", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputAll", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerAux", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerMaster", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerStem", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerVca", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerMatrixChan", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
+      zoomConnections.AddFunction("DisplayOutputPerSoloChan", AssignerRegularity.PerSurface, 0, 0, AssignerFunctionLocation.Here);
     }
   }
 }

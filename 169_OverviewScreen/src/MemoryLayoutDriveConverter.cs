@@ -199,12 +199,12 @@ namespace OverviewScreen
             // regularity.
             using (var scope = new AssignerScope
             {
-                NamePrefix = "OverviewBank" + _displayBankNumber.ToString("D2") + ".", Regularity = AssignerRegularity.Bank, Regular = _displayBankNumber
+                NamePrefix = "OverviewBank" + _displayBankNumber.ToString("D2") + ".", Regularity = AssignerRegularity.PerBay, Regular = _displayBankNumber
             })
                 LoadAllScopedChildren(scope);
             using (var scope = new AssignerScope
             {
-                NamePrefix = "OverviewBank" + _displayBankNumber.ToString("D2") + ".", Regularity = AssignerRegularity.Global, Regular = 0, Index = 1
+                NamePrefix = "OverviewBank" + _displayBankNumber.ToString("D2") + ".", Regularity = AssignerRegularity.PerConsole, Regular = 0, Index = 1
             })
                 scope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
                 {{AssignGuiBankToScreen, nameof(AssignGuiBankToScreen)}});
@@ -224,15 +224,15 @@ namespace OverviewScreen
             {
                 // One select-switch function per strip, numbered 1 to 12 to match
                 // ChannelBarNumber.
-                scFuncs.Add(new NetworkFunctionId($"OverviewBank{_displayBankNumber:D2}.SelectSwitch", AssignerRegularity.Strip, 1 + i, 0));
+                scFuncs.Add(new NetworkFunctionId($"OverviewBank{_displayBankNumber:D2}.SelectSwitch", AssignerRegularity.PerStrip, 1 + i, 0, AssignerFunctionLocation.Here));
             }
-            OverviewBankSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0);
+            OverviewBankSelectSwitchManager.Instance.SetBaseFuncs("StripControls", 0, true, PRIRORA.GraphicsAssignerLib.SelectSwitchManager.SelectSwitchManager.SelectSwitchMode.SingleSelect, AssignerFunctionLocation.Here);
             OverviewBankSelectSwitchManager.Instance.AddBank(_displayBankNumber, scFuncs, _BankGroupAssigner);
             // Each strip's global control group is tied to the matching function group with the
             // same strip number.
             for (var i = 0; i < 12; i++)
-                Singleton<GroupManager>.Instance.Assign(new ControlGroupId($"OverviewBank{_displayBankNumber:D2}.GlobalStripControls", AssignerRegularity.Strip, 1 + i, 0),
-                    new FunctionGroupId($"OverviewBank{_displayBankNumber:D2}.GlobalStripFunctions", AssignerRegularity.Strip, 1 + i, 0));
+                Singleton<GroupManager>.Instance.Assign(new ControlGroupId($"OverviewBank{_displayBankNumber:D2}.GlobalStripControls", AssignerRegularity.PerStrip, 1 + i, 0),
+                    new FunctionGroupId($"OverviewBank{_displayBankNumber:D2}.GlobalStripFunctions", AssignerRegularity.PerStrip, 1 + i, 0));
         }
 
         /// <summary>

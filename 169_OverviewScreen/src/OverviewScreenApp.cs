@@ -17,7 +17,7 @@ using PRIRORA.NetworkUtils.Platform;
 using PRIRORA.NetworkConnectionManagerLib;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.ViewModel.ConsoleConfig;
-using PRIRORA.RalneRen.Severity;
+using PRIRORA.Severity;
 using PRIRORA.NetworkUtils;
 using PRIRORA.ProjectLib;
 using PRIRORA.StatusBarLib;
@@ -70,8 +70,8 @@ namespace OverviewScreen
             InitParameters.AddParameter("InitTelnetAndSeverity.TelnetPort", 2323);
             InitParameters.AddParameter("InitTelnetAndSeverity.ReadFromConsole", false);
 
-            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", DetectionScope.ExcludeExtraneous);
-            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.Cli);
+            InitParameters.AddParameter("DetectNetworkAdapters.DetectionScope", PRIRORA.NetworkUtils.Platform.DetectionScope.LanOnly);
+            InitParameters.AddParameter("StartNetworkDatabaseDiscovery.NetworkComponentType", NetworkComponentType.LiveOverviewScreen);
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.AppName", "CLive.OverviewScreen");
             InitParameters.AddParameter("RegisterWithSystemStartSequencer.HasGui", true);
 
@@ -86,7 +86,7 @@ namespace OverviewScreen
             InitParameters.AddParameter("GarbageTest.NormalMemoryUse", normalMemoryUse);
 
             InitParameters.AddParameter("InitRalneRen.RalneRenInitFlags", 
-                RalneRenInitFlags.Severity | RalneRenInitFlags.HadGui | RalneRenInitFlags.HadHost | RalneRenInitFlags.Telnet);
+                RalneRenInitFlags.SettingsViewer | RalneRenInitFlags.PhysicalModelViewer | RalneRenInitFlags.HardwareConfigurationStoreSlave | RalneRenInitFlags.ConnectivityModeViewer);
         }
 
         protected override void ConfigureInitOrder()
@@ -110,8 +110,8 @@ namespace OverviewScreen
         {
             // The Rcu is made the master both for control-surface endpoints and for surface IDs.
             // The assigner view models take their surface ID from the shared provider.
-            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.ControlSurface, NetworkComponentType.Rcu);
-            NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.Rcu);
+            NetworkConnectionManager.Instance.SetEndpointMaster(NetworkComponentType.LiveControlSurface, NetworkComponentType.LiveFrontPanel);
+            NetworkConnectionManager.Instance.SetSurfaceIdMaster(NetworkComponentType.LiveFrontPanel);
             AssignerControlViewModel.SetSurfaceIdProvider(Singleton<SurfaceIdProvider>.Instance);
         }
 
@@ -137,7 +137,7 @@ namespace OverviewScreen
                 {
                     // Loads the custom image category for use by the window created later in the
                     // dispatcher main section.
-                    BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Custom, 0);
+                    BitmapImageCache.AddImagesFromSubDirs(BitmapImageCache.ImageCategory.Uncategorised, 0);
                 }));
         }
 
@@ -149,7 +149,7 @@ namespace OverviewScreen
                 {
                     Singleton<StatusBar>.Instance.Initialise(
                         "Overview Status Bar",
-                        AssignerRegularity.SemiRegular,
+                        AssignerRegularity.PerConsole,
                         0);
                 }));
 
@@ -186,11 +186,11 @@ namespace OverviewScreen
             {
                 // Overview-specific layer behaviour. It is set before the data root is built, so
                 // the layers read these flags.
-                LayerManager.Flags = LayerManagerFlags.TimeCodeReversed
-                    | LayerManagerFlags.LTCVellaEcho
-                    | LayerManagerFlags.UnityHighInfoOsd
-                    | LayerManagerFlags.OverviewMode
-                    | LayerManagerFlags.ShowBankNames;
+                LayerManager.Flags = LayerManagerFlags.CreateInputLayer
+                    | LayerManagerFlags.CreateOutputLayers
+                    | LayerManagerFlags.CreateTileLayers
+                    | LayerManagerFlags.CreateOverviewLayerNoPadding
+                    | LayerManagerFlags.CreateLayerMetadataFunction;
             }));
 
             section.AddLast(CreateInitElement(
@@ -200,7 +200,7 @@ namespace OverviewScreen
                     BankNameFunction.Create("OverviewNoPadding", 41, true);
                     new SelectionFunction("OverviewMeterExpanded",
                         0,
-                        AssignerRegularity.SemiRegular,
+                        AssignerRegularity.PerConsole,
                         0);
                 }));
 
@@ -248,8 +248,8 @@ namespace OverviewScreen
                 "Overview Modal Dialog Display",
                 element =>
                 {
-                    var displayer = new GroupManagerDriveConverter();
-                    DialogClient.CreateClient(ComponentType.CLiveOnCli, displayer);
+                    var displayer = new OverviewDialogDisplay();
+                    DialogClient.CreateClient(ComponentType.OverviewScreen, displayer);
                     displayer.DialogStatusChange += OnDialogStatusChange;
                 }));
 
@@ -349,13 +349,13 @@ namespace OverviewScreen
         private readonly AssignerDictionarySizeManager dictionarySizeManager;
 
         public OverviewAssigner()
-            : base(ServerLocation.AnyHost,
-                   ComponentType.CLiveOnCli,
+            : base(ServerLocation.OverviewScreen,
+                   ComponentType.OverviewScreen,
                    Singleton<HostNetworkInfo>.Instance,
                    AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
                    AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
                    ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole
-                       ? new AssignerLatencyManager(AssignerLatencyMode.Monitor)
+                       ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.Normal)
                        : null,
                    true, false, true,
                    new[]
@@ -364,13 +364,13 @@ namespace OverviewScreen
                                {
                                    // The assigner connects as a client to a control surface on
                                    // another host and to the Rcu on this host.
-                                   ServerLocation = ServerLocation.OtherHost,
-                                   ServerNetworkComponentType = NetworkComponentType.ControlSurface
+                                   ServerLocation = ServerLocation.ControlSurface,
+                                   ServerNetworkComponentType = NetworkComponentType.LiveControlSurface
                                }, 
                            new ClientCreationInfo
                                {
-                                   ServerLocation = ServerLocation.SameHost,
-                                   ServerNetworkComponentType = NetworkComponentType.Rcu
+                                   ServerLocation = ServerLocation.FrontPanel,
+                                   ServerNetworkComponentType = NetworkComponentType.LiveFrontPanel
                                }
                        })
         {
@@ -406,7 +406,7 @@ namespace OverviewScreen
 
     class OverviewClientInit : ClientInit
     {
-        public OverviewClientInit() : base(ComponentType.CLiveOnCli, ClientLocation.SameHost)
+        public OverviewClientInit() : base(ComponentType.OverviewScreen, ClientLocation.OutsideServerApp)
         {
         }
         

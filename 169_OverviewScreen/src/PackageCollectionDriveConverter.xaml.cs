@@ -107,7 +107,7 @@ namespace OverviewScreen
             // InitializeComponent must run first so that the named elements exist before
             // ConfigureManagedStrips uses the window.
             InitializeComponent();
-            _instanceVariable = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.GROUP);
+            _instanceVariable = new AssignerVariable<IntPtr>("OverviewHandle", AssignerFunctionLocation.Here);
             // Without these resources the live size fields stay at 0, so the size fallback would
             // produce a width or height of 0.
             if (Application.Current.Resources.Contains("Live.ScreenWidth"))
@@ -131,7 +131,7 @@ namespace OverviewScreen
         {
             // This is created here rather than in the constructor, so the window is never shown by
             // the front-panel trigger until this method has been called.
-            _nameVariable = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.GROUP);
+            _nameVariable = new AssignerVariable<bool>("FPLoaded", AssignerFunctionLocation.Here);
             _nameVariable.OnValueChanged += FrontPanelLoaded_ValueChanged;
         }
 
@@ -191,7 +191,7 @@ namespace OverviewScreen
             // The selection is cleared only for OFF; other link modes keep the last selected
             // strip.
             if (DataContext is ContextTableDriveConverter viewModelAsScreenSelector &&
-                viewModelAsScreenSelector.OverviewScreenControlsLinkMode.Value == PathLinkMode.OFF)
+                viewModelAsScreenSelector.OverviewScreenControlsLinkMode.Value == PathLinkMode.Disabled)
             {
                 ((ISelectionManager)this).LastSelectedStrip = null;
             }

@@ -5,6 +5,7 @@ using PRIRORA.SolraLor.Domains;
 using PRIRORA.NetworkTypes;
 using PRIRORA.RehearseMode;
 using PRIRORA.UtilsLib;
+using RoutingAssignerArgs = PRIRORA.NetworkTypes.RoutingAssignerArgs;
 
 namespace RehearseMode
 {
@@ -76,8 +77,8 @@ namespace RehearseMode
             {
                 affinitiesRegistry.Register(io.Input, io.Output);
                 affinitiesRegistry.Register(
-                    io.Input.CreateNested(nameToken, RoutingAssignerArgs.IoStyle.DeviceDirected),
-                    io.Output.CreateNested(nameToken, RoutingAssignerArgs.IoStyle.DeviceDirected));
+                    io.Input.CreateNested(nameToken, RoutingAssignerArgs.IoStyle.None),
+                    io.Output.CreateNested(nameToken, RoutingAssignerArgs.IoStyle.None));
             }
         }
     }

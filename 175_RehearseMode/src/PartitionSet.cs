@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PRIRORA.SolraLor.EventArgs;
 using PRIRORA.RoutingEngine;
 using PRIRORA.Severity;
 

@@ -33,7 +33,7 @@ namespace RehearseMode
             PriroraAssert.Assert(rehearsalPathsSpecifier != null, "rehearsalPathsSpecifier is null.");
             // The monitored addresses are fixed once here; later changes to the regularities are
             // not seen by this instance.
-            monitoredAddresses = rehearsalPathsSpecifier.PublishDeployment();
+            monitoredAddresses = rehearsalPathsSpecifier.GetSubHostAddresses();
             // Both registration and unregistration feed one batcher, so a batch mixes the two
             // kinds and does not say which happened to each address.
             batcher = new Batcher<Address>("DomainsMonitor", RehearsalEnvironment.Trace, ProcessBatch, 1000);
@@ -77,7 +77,7 @@ namespace RehearseMode
             Address a = e.Item;
             if (IsMonitored(a))
             {
-                batcher.AddData(a);
+                batcher.Add(a);
             }
         }
 
@@ -95,7 +95,7 @@ namespace RehearseMode
             Address a = e.Item;
             if (IsMonitored(a))
             {
-                batcher.AddData(a);
+                batcher.Add(a);
             }
         }
 

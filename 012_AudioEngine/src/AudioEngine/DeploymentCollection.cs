@@ -19,7 +19,7 @@ namespace AudioEngine
     /// Shows installed and required firmware for a 020 sound card and programs new firmware over a
     /// USB Blaster cable on a background thread.
     /// </summary>
-    internal sealed class DeploymentCollection : DspSoundCardFirmwareUpdater
+    internal sealed class Dsp020SoundCardFirmwareUpdater : DspSoundCardFirmwareUpdater
     {
         private static readonly SeverityTraceSource Tracer = new SeverityTraceSource("Dsp020CardFirmwareUpdater", SourceLevels.Verbose);
         private const string FirmwareDirectoryName = "MadiMaxFirmware";
@@ -29,9 +29,9 @@ namespace AudioEngine
         /// </summary>
         private static readonly Dictionary<DspSoundCardHardwareVariant, string> ProgrammerFileNames = new Dictionary<DspSoundCardHardwareVariant, string>
         {
-            {DspSoundCardHardwareVariant.Pcb4, "MADIMax.cdf"},
-            {DspSoundCardHardwareVariant.Pcb5Circles, "MADIMax_5CGXFC9E7F31C8N.cdf"},
-            {DspSoundCardHardwareVariant.Pcb5SquareCornered, "MADIMax_5CGXFC9E7F31C8N.cdf"},
+            {DspSoundCardHardwareVariant.Mezz020, "MADIMax.cdf"},
+            {DspSoundCardHardwareVariant.D020X1, "MADIMax_5CGXFC9E7F31C8N.cdf"},
+            {DspSoundCardHardwareVariant.D020X3, "MADIMax_5CGXFC9E7F31C8N.cdf"},
         };
         /// <summary>
         /// The variant picks the version file. A variant missing here gives a required version of
@@ -39,9 +39,9 @@ namespace AudioEngine
         /// </summary>
         private static readonly Dictionary<DspSoundCardHardwareVariant, string> VersionFileNames = new Dictionary<DspSoundCardHardwareVariant, string>
         {
-            { DspSoundCardHardwareVariant.Pcb4, "MADIMax_version.txt" },
-            { DspSoundCardHardwareVariant.Pcb5Circles, "MADIMax_version_5CGXFC9E7F31C8N.txt" },
-            { DspSoundCardHardwareVariant.Pcb5SquareCornered, "MADIMax_version_5CGXFC9E7F31C8N.txt" },
+            { DspSoundCardHardwareVariant.Mezz020, "MADIMax_version.txt" },
+            { DspSoundCardHardwareVariant.D020X1, "MADIMax_version_5CGXFC9E7F31C8N.txt" },
+            { DspSoundCardHardwareVariant.D020X3, "MADIMax_version_5CGXFC9E7F31C8N.txt" },
         };
         /// <summary>
         /// Each inner array is one accepted set of devices on a cable. A cable matches only when
@@ -50,18 +50,18 @@ namespace AudioEngine
         /// </summary>
         private static readonly Dictionary<DspSoundCardHardwareVariant, List<string[]>> RequiredDevices = new Dictionary<DspSoundCardHardwareVariant, List<string[]>>
         {
-            { DspSoundCardHardwareVariant.Pcb4, new List<string[]>
+            { DspSoundCardHardwareVariant.Mezz020, new List<string[]>
                 {
                     new [] { "EP4CGX75", "5M1270Z/EPM1270" },
                     new [] { "EP4CGX50", "5M1270Z/EPM1270" },
                 }
             },
-            { DspSoundCardHardwareVariant.Pcb5Circles, new List<string[]>
+            { DspSoundCardHardwareVariant.D020X1, new List<string[]>
                 {
                     new [] { "5CGTFD9(A5|C5|D5|E5)/..", "5M1270Z/EPM1270" },
                 }
             },
-            { DspSoundCardHardwareVariant.Pcb5SquareCornered, new List<string[]>
+            { DspSoundCardHardwareVariant.D020X3, new List<string[]>
                 {
                     new [] { "5CGTFD9(A5|C5|D5|E5)/..", "5M1270Z/EPM1270" },
                 }
@@ -73,10 +73,10 @@ namespace AudioEngine
         private readonly FirmwareUpdateFunction firmwareUpdate;
         private readonly string dspDisplayName;
 
-        public DeploymentCollection(string namePrefix, string displayName)
+        public Dsp020SoundCardFirmwareUpdater(string namePrefix, string displayName)
         {
             dspDisplayName = displayName;
-            HardwareVariant = DspSoundCardHardwareVariant.Pcb4;
+            HardwareVariant = DspSoundCardHardwareVariant.Mezz020;
             // Zero means unknown. IncreaseProject and RunUpdate both refuse to offer or run an
             // update while either version is 0.
             CurrentVersion = 0u;
@@ -156,7 +156,7 @@ namespace AudioEngine
         /// </summary>
         internal override void ListMemory()
         {
-            HardwareVariant = DspSoundCardHardwareVariant.Pcb4;
+            HardwareVariant = DspSoundCardHardwareVariant.Mezz020;
             CurrentVersion = 0u;
             RequiredVersion = 0u;
 
@@ -169,7 +169,7 @@ namespace AudioEngine
         /// </summary>
         private uint ReadRequiredVersion()
         {
-            if (PRIRORA.TempestUtils.ProcessUtil.AccessUpdateFiles)
+            if (PRIRORA.UtilsLib.ProcessUtil.AccessUpdateFiles)
             {
                 string fileName;
                 if (!VersionFileNames.TryGetValue(HardwareVariant, out fileName))
@@ -207,15 +207,15 @@ namespace AudioEngine
 
         private sealed class VersionDataFunction : AssignerFunction
         {
-            private readonly DeploymentCollection firmwareUpdater;
+            private readonly Dsp020SoundCardFirmwareUpdater firmwareUpdater;
 
-            public VersionDataFunction(string namePrefix, DeploymentCollection updater)
-                : base(namePrefix + "Dsp020CardVersionData", AssignerRegularity.OnceGlobally, 0, 0, DisplayAs.Custom71, null, InputValidity.None, OutputValidity.OnChanged, DisplayUnits.NotApplicable, LedColourType.None, true)
+            public VersionDataFunction(string namePrefix, Dsp020SoundCardFirmwareUpdater updater)
+                : base(namePrefix + "Dsp020CardVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 firmwareUpdater = updater;
             }
 
-            private DeploymentCollection FirmwareUpdater => firmwareUpdater;
+            private Dsp020SoundCardFirmwareUpdater FirmwareUpdater => firmwareUpdater;
 
             public void ShowVersion(string currentVersion, string requiredVersion, string status, bool updateEnabled)
             {
@@ -252,15 +252,15 @@ namespace AudioEngine
         /// </summary>
         private sealed class FirmwareUpdateFunction : AssignerFunction
         {
-            private readonly DeploymentCollection firmwareUpdater;
+            private readonly Dsp020SoundCardFirmwareUpdater firmwareUpdater;
 
-            public FirmwareUpdateFunction(string namePrefix, DeploymentCollection updater)
-                : base(namePrefix + "Dsp020CardFirmwareUpdate", AssignerRegularity.OnceGlobally, 0, 0, DisplayAs.Custom72, null, InputValidity.RisingStrict, OutputValidity.OnChanged, DisplayUnits.NotApplicable, LedColourType.None, true)
+            public FirmwareUpdateFunction(string namePrefix, Dsp020SoundCardFirmwareUpdater updater)
+                : base(namePrefix + "Dsp020CardFirmwareUpdate", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 firmwareUpdater = updater;
             }
 
-            private DeploymentCollection FirmwareUpdater => firmwareUpdater;
+            private Dsp020SoundCardFirmwareUpdater FirmwareUpdater => firmwareUpdater;
 
             protected override void Input(ValueEventArgs e)
             {

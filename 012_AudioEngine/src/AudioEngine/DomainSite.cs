@@ -17,7 +17,7 @@ namespace AudioEngine
     /// Handles the 120 card. It does not program the card; it copies the firmware file to a
     /// removable drive for manual installation.
     /// </summary>
-    internal sealed class DomainSite : DspSoundCardFirmwareUpdater
+    internal sealed class Dsp120SoundCardFirmwareUpdater : DspSoundCardFirmwareUpdater
     {
         private const string ExportDirectoryName = "Firmware\\D120";
         private const string FirmwareDirectoryName = "Firmware120";
@@ -28,12 +28,12 @@ namespace AudioEngine
         private readonly FirmwareExportFunction firmwareExport;
         private readonly string dspDisplayName;
 
-        public DomainSite(string namePrefix, string displayName)
+        public Dsp120SoundCardFirmwareUpdater(string namePrefix, string displayName)
         {
             dspDisplayName = displayName;
 
             CurrentVersion = 0u;
-            HardwareVariant = DspSoundCardHardwareVariant.Pcb4;
+            HardwareVariant = DspSoundCardHardwareVariant.Mezz020;
 
             // The required version is read only once, at construction. A version file changed
             // later is seen only after a restart.
@@ -54,9 +54,9 @@ namespace AudioEngine
             HardwareVariant = hardwareVariant;
             CurrentVersion = currentVersion;
 
-            // Only Pcb6 is accepted here. The 020 updater uses the Is020HardwareVariant check
+            // Only D120 is accepted here. The 020 updater uses the Is020HardwareVariant check
             // instead.
-            if (hardwareVariant != DspSoundCardHardwareVariant.Pcb6)
+            if (hardwareVariant != DspSoundCardHardwareVariant.D120)
             {
                 Tracer.TraceEvent(TraceEventType.Error, 0, DspDisplayName + " unsupported sound card hardware variant: " + HardwareVariant.ToDescription());
 
@@ -109,7 +109,7 @@ namespace AudioEngine
         {
             RequiredVersion = 0u;
 
-            if (PRIRORA.TempestUtils.ProcessUtil.AccessUpdateFiles)
+            if (PRIRORA.UtilsLib.ProcessUtil.AccessUpdateFiles)
             {
                 string path = Path.Combine(PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, FirmwareDirectoryName, VersionFileName);
                 try
@@ -133,10 +133,10 @@ namespace AudioEngine
 
         private sealed class VersionDataFunction : AssignerFunction
         {
-            private readonly DomainSite firmwareUpdater;
+            private readonly Dsp120SoundCardFirmwareUpdater firmwareUpdater;
 
-            public VersionDataFunction(string namePrefix, DomainSite updater)
-                : base(namePrefix + "Dsp120CardVersionData", AssignerRegularity.OnceGlobally, 0, 0, DisplayAs.Custom71, null, InputValidity.None, OutputValidity.OnChanged, DisplayUnits.NotApplicable, LedColourType.None, true)
+            public VersionDataFunction(string namePrefix, Dsp120SoundCardFirmwareUpdater updater)
+                : base(namePrefix + "Dsp120CardVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 firmwareUpdater = updater;
             }
@@ -174,10 +174,10 @@ namespace AudioEngine
 
         private sealed class FirmwareExportFunction : AssignerFunction
         {
-            private readonly DomainSite firmwareUpdater;
+            private readonly Dsp120SoundCardFirmwareUpdater firmwareUpdater;
 
-            public FirmwareExportFunction(string namePrefix, DomainSite updater)
-                : base(namePrefix + "Dsp120CardFirmwareUpdate", AssignerRegularity.OnceGlobally, 0, 0, DisplayAs.Custom72, null, InputValidity.RisingStrict, OutputValidity.OnChanged, DisplayUnits.NotApplicable, LedColourType.None, true)
+            public FirmwareExportFunction(string namePrefix, Dsp120SoundCardFirmwareUpdater updater)
+                : base(namePrefix + "Dsp120CardFirmwareUpdate", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
             {
                 firmwareUpdater = updater;
             }

@@ -30,9 +30,9 @@ namespace AudioEngine
         // additional entries.
         private static readonly Dictionary<DspSoundCardHardwareVariant, string> versionFiles = new Dictionary<DspSoundCardHardwareVariant, string>()
         {
-            {DspSoundCardHardwareVariant.Variant020MezzMK2, "DanteBrooklynSoftware_020_Mezzanine_version.txt"},
-            {DspSoundCardHardwareVariant.Variant020X1, "DanteBrooklynSoftware_D020X1_version.txt"},
-            {DspSoundCardHardwareVariant.Variant020X3, "DanteBrooklynSoftware_D020X3_version.txt"},
+            {DspSoundCardHardwareVariant.Mezz020, "DanteBrooklynSoftware_020_Mezzanine_version.txt"},
+            {DspSoundCardHardwareVariant.D020X1, "DanteBrooklynSoftware_D020X1_version.txt"},
+            {DspSoundCardHardwareVariant.D020X3, "DanteBrooklynSoftware_D020X3_version.txt"},
         };
 
         #endregion
@@ -46,7 +46,7 @@ namespace AudioEngine
 
         #endregion
 
-        public FormToken(string namePrefix, string displayName) : base(namePrefix + "DspBrooklynSoftwareVersionData", AssignerRegularity.Required, 0, 0, DisplayAs.VersionList, null, InputValidity.Dpv, OutputValidity.StatusValueEventArgs, DisplayUnits.Delimited, LedColourType.Red, true)
+        public FormToken(string namePrefix, string displayName) : base(namePrefix + "DspBrooklynSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             dspDisplayName = displayName;
         }
@@ -111,7 +111,7 @@ namespace AudioEngine
         /// </summary>
         private string ReadRequiredVersion(DspSoundCardHardwareVariant variant)
         {
-            if (global::PRIRORA.TempestUtils.ProcessUtil.AccessUpdateFiles)
+            if (global::PRIRORA.UtilsLib.ProcessUtil.AccessUpdateFiles)
             {
                 string readableFilename;
                 if (!versionFiles.TryGetValue(variant, out readableFilename))

@@ -35,9 +35,9 @@ namespace AudioEngine
         private static readonly Dictionary<DspSoundCardHardwareVariant, string> programmerFiles = new Dictionary
             <DspSoundCardHardwareVariant, string>
         {
-            {DspSoundCardHardwareVariant.Variant020MezzMK2, "DanteBrooklynSoftware_020_Mezzanine.dnt"},
-            {DspSoundCardHardwareVariant.Variant020X1, "DanteBrooklynSoftware_D020X1.dnt"},
-            {DspSoundCardHardwareVariant.Variant020X3, "DanteBrooklynSoftware_D020X3.dnt"}
+            {DspSoundCardHardwareVariant.Mezz020, "DanteBrooklynSoftware_020_Mezzanine.dnt"},
+            {DspSoundCardHardwareVariant.D020X1, "DanteBrooklynSoftware_D020X1.dnt"},
+            {DspSoundCardHardwareVariant.D020X3, "DanteBrooklynSoftware_D020X3.dnt"}
         };
         #endregion
 
@@ -57,9 +57,9 @@ namespace AudioEngine
         #endregion
 
         public GroupSite(string namePrefix, string displayName) :
-            base(namePrefix + "DspBrooklynSoftwareExport", AssignerRegularity.Required, 0, 0,
-                DisplayAs.ProgressPopup, null, InputValidity.DpoValueEventArgs, OutputValidity.StatusValueEventArgs,
-                DisplayUnits.Delimited, LedColourType.Red, true)
+            base(namePrefix + "DspBrooklynSoftwareExport", AssignerRegularity.PerConsole, 0, 0,
+                DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             dspDisplayName = displayName;
         }

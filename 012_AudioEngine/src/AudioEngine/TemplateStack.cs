@@ -5,12 +5,12 @@ namespace AudioEngine
 	/// <summary>
 	/// Applies template changes to both the form token and the group site, always in that order.
 	/// </summary>
-	internal class TemplateStack
+	internal class DspSoundCardSoftwareExporter
 	{
 		private readonly FormToken		formToken;
 		private readonly GroupSite		groupSite;
 
-		public TemplateStack(string name, string owner)
+		public DspSoundCardSoftwareExporter(string name, string owner)
 		{
 			this.formToken	= new FormToken(name, owner);
 			this.groupSite	= new GroupSite(name, owner);
@@ -22,13 +22,13 @@ namespace AudioEngine
 		/// <summary>
 		/// Both members receive the same hardware variant so they stay in step.
 		/// </summary>
-		public void BuildAssistant(ConsoleHardwareConfiguration.DspSoundCardHardwareVariant variant)
+		public void SetCurrentVersionCached(PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration.DspSoundCardHardwareVariant variant)
 		{
 			VersionListFunc.ChangeTemplate(variant);
 			UpdateFunc.ChangeTemplate(variant);
 		}
 
-		public void FreeCondition()
+		public void ClearCurrentVersionCached()
 		{
 			VersionListFunc.IncreaseQueue();
 			UpdateFunc.IncreaseQueue();

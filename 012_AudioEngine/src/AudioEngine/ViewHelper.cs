@@ -47,25 +47,25 @@ namespace AudioEngine
         /// <summary>
         /// The local flag affects only the 023 cards; every other card has a single file.
         /// </summary>
-        private static string GetFirmwareFile(EditorStack card, bool local)
+        private static string GetFirmwareFile(FirmwareUpdateTarget card, bool local)
         {
             switch (card)
             {
-                case EditorStack.reasonCount:
-                case EditorStack.syncObjectLength:
+                case FirmwareUpdateTarget.Card023First:
+                case FirmwareUpdateTarget.Card023Second:
                     return local ? syncObjectLength : Firmware023ExternalFile;
-                case EditorStack.activeKeywords:
-                case EditorStack.activeNames:
+                case FirmwareUpdateTarget.Card053First:
+                case FirmwareUpdateTarget.Card053Second:
                     return Firmware053File;
-                case EditorStack.nameToken:
+                case FirmwareUpdateTarget.Card041:
                     return Firmware041File;
-                case EditorStack.colorEnabled:
+                case FirmwareUpdateTarget.Card041Lattice:
                     return Firmware041LatticeFile;
-                case EditorStack.reasonInstance:
-                case EditorStack.keywords:
+                case FirmwareUpdateTarget.Card023LatticeFirst:
+                case FirmwareUpdateTarget.Card023LatticeSecond:
                     return Firmware023LatticeFile;
-                case EditorStack.firstId:
-                case EditorStack.parentData:
+                case FirmwareUpdateTarget.Card053LatticeFirst:
+                case FirmwareUpdateTarget.Card053LatticeSecond:
                     return Firmware053LatticeFile;
                 default:
                     throw new ArgumentOutOfRangeException("card");
@@ -108,7 +108,7 @@ namespace AudioEngine
         }
 
         // Sends the message to the DSP to update firmware on the required device
-        private void SendUpdateCommand(int first, int second, EditorStack card, int dataLength)
+        private void SendUpdateCommand(int first, int second, FirmwareUpdateTarget card, int dataLength)
         {
             TxMessage message = TxMessage.Allocate(78, 128);
             message.AddInt(first);
@@ -123,7 +123,7 @@ namespace AudioEngine
         /// Returns false without sending anything when the sample rate is not 96 kHz or another
         /// update holds the slot.
         /// </summary>
-        public bool ExtractControl(int first, int second, EditorStack card, bool local)
+        public bool Program(int first, int second, FirmwareUpdateTarget card, bool local)
         {
             TraceUpdateRequest(card, local);
 
@@ -154,54 +154,54 @@ namespace AudioEngine
             SendFirmwareData(firmwareData);
 
             // Only the low 8 bits of the card value go on the wire.
-            SendUpdateCommand(first, second, card & (EditorStack) 0xFF, firmwareData.Length);
+            SendUpdateCommand(first, second, card & (FirmwareUpdateTarget) 0xFF, firmwareData.Length);
 
             return true;
         }
 
-        private void TraceUpdateRequest(EditorStack card, bool local)
+        private void TraceUpdateRequest(FirmwareUpdateTarget card, bool local)
         {
             string cardDescription;
             VersionedComponent versionedComponent;
             switch (card)
             {
-                case EditorStack.reasonCount:
+                case FirmwareUpdateTarget.Card023First:
                     cardDescription = "023 A";
-                    versionedComponent = local ? VersionedComponent.Card023A : VersionedComponent.Card023B;
+                    versionedComponent = local ? VersionedComponent.Card023Local : VersionedComponent.Card023External;
                     break;
-                case EditorStack.syncObjectLength:
+                case FirmwareUpdateTarget.Card023Second:
                     cardDescription = "023 B";
-                    versionedComponent = local ? VersionedComponent.Card023A : VersionedComponent.Card023B;
+                    versionedComponent = local ? VersionedComponent.Card023Local : VersionedComponent.Card023External;
                     break;
-                case EditorStack.activeKeywords:
+                case FirmwareUpdateTarget.Card053First:
                     cardDescription = "053 A";
                     versionedComponent = VersionedComponent.Card053;
                     break;
-                case EditorStack.activeNames:
+                case FirmwareUpdateTarget.Card053Second:
                     cardDescription = "053 B";
                     versionedComponent = VersionedComponent.Card053;
                     break;
-                case EditorStack.nameToken:
+                case FirmwareUpdateTarget.Card041:
                     cardDescription = "041";
                     versionedComponent = VersionedComponent.Card041;
                     break;
-                case EditorStack.colorEnabled:
+                case FirmwareUpdateTarget.Card041Lattice:
                     cardDescription = "041 Lattice";
                     versionedComponent = VersionedComponent.Card041Lattice;
                     break;
-                case EditorStack.reasonInstance:
+                case FirmwareUpdateTarget.Card023LatticeFirst:
                     cardDescription = "023 A Lattice";
                     versionedComponent = VersionedComponent.Card023Lattice;
                     break;
-                case EditorStack.keywords:
+                case FirmwareUpdateTarget.Card023LatticeSecond:
                     cardDescription = "023 B Lattice";
                     versionedComponent = VersionedComponent.Card023Lattice;
                     break;
-                case EditorStack.firstId:
+                case FirmwareUpdateTarget.Card053LatticeFirst:
                     cardDescription = "053 A Lattice";
                     versionedComponent = VersionedComponent.Card053Lattice;
                     break;
-                case EditorStack.parentData:
+                case FirmwareUpdateTarget.Card053LatticeSecond:
                     cardDescription = "053 B Lattice";
                     versionedComponent = VersionedComponent.Card053Lattice;
                     break;
@@ -244,9 +244,9 @@ namespace AudioEngine
         private readonly ViewHelper m_updater;
 
         public
-            DirectoryLoader(ViewHelper updater) : base("IODoUpdate", AssignerRegularity.IODeviceUpdate, 0, 0, DisplayAs.ProgressPopup,
-                                                         null, InputValidity.OnlyGatedLowLevel, OutputValidity.None,
-                                                         DisplayUnits.Text, LedColourType.MonoLED, true)
+            DirectoryLoader(ViewHelper updater) : base("IODoUpdate", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsUpdateProgress,
+                                                         null, InputValidity.InputValid, OutputValidity.OutputInvalid,
+                                                         DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             m_updater = updater;
             m_updater.wrapperLength += OnUpdateStarting;
@@ -258,8 +258,8 @@ namespace AudioEngine
         private void UpdateInputValidity()
         {
             SetInputValidity(m_updater.ListMemory
-                                 ? InputValidity.OnlyGatedLowLevel
-                                 : InputValidity.None, true);
+                                 ? InputValidity.InputValid
+                                 : InputValidity.InputInvalid, true);
         }
 
 
@@ -288,8 +288,8 @@ namespace AudioEngine
             // Only called for Update Firmware Action GBA windows
             if (e is IntListValueEventArgs ilvea)
             {
-                System.Collections.Generic.List<int> p = ilvea.IntListValue;
-                m_updater.ExtractControl(p[0], p[1], (EditorStack) p[2], p[3] != 0);
+                System.Collections.Generic.IReadOnlyList<int> p = ilvea.IntListValue;
+                m_updater.Program(p[0], p[1], (FirmwareUpdateTarget) p[2], p[3] != 0);
             }
         }
     }

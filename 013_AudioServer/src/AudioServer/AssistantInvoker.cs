@@ -18,7 +18,7 @@ namespace AudioServer
                     regularity,
                     stripIndex,
                     controlIndex,
-                    DisplayAs.Percentage,
+                    DisplayAs.DisplayAsPercent,
                     legends,
                     this),
                 new OffsetRealSnapshotStorageGenericStorage(

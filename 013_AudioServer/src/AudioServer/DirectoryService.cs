@@ -1,6 +1,5 @@
 using System;
     using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
     using PRIRORA.AudioServer.Common.ProcessingBlockLib;
     using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;

@@ -17,7 +17,7 @@ namespace AudioServer
 
         public GroupHelper(string functionName, AssignerRegularity regularity, int regular, int instance, TextFileToken owner) : base(DefaultValue, -1.0, 1.0, double.NaN, double.NaN, false)
         {
-            SetFunctions(new ActionLinkableKnobGenericAssignerFunction(new FunctionId(functionName, regularity, regular, instance), DisplayAs.Knob, BalanceLegends, this, false, ScaleType.Linear, 1.0, DisplayUnits.Decibels), new SnapshotStorageGenericStorage(this, owner.EnableDockingPane.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
+            SetFunctions(new ActionLinkableKnobGenericAssignerFunction(new FunctionId(functionName, regularity, regular, instance), DisplayAs.DisplayAsReal, BalanceLegends, this, false, ScaleType.Linear, 1.0, DisplayUnits.DisplayUnitsUnknown), new SnapshotStorageGenericStorage(this, owner.EnableDockingPane.AutoSection), new LinkToMasterSlaveGenericGrouping(this));
             this.owner = owner;
         }
         private static readonly string[] MsWidthLegends = { "MsWd", "MS Width" };

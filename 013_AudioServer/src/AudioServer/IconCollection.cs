@@ -1,17 +1,12 @@
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.AudioServer.Common.ProcessingBlockLib;
-using PRIRORA.AudioServer.Common.SystemLib;
-using PRIRORA.AudioServer.Console3CentreSectionLib;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.DisplayUtils;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.GenericFunctionLib.XmlLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UtilsLib;
-using PRIRORA.UtilsLib.MathUtils;
 
 namespace AudioServer {
     /// <summary>

@@ -10,7 +10,7 @@ namespace AudioServer
     /// </summary>
     internal abstract class ImageTable : ProcessingBlock
     {
-        protected ImageTable(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType ledColour = LedColourType.Off, bool flag = false)
+        protected ImageTable(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType ledColour = LedColourType.NotSet, bool flag = false)
             : base(regularity, regular, autoSection, ledColour, flag, false)
         {
         }

@@ -19,7 +19,7 @@ namespace AudioServer
         /// <param name="tabId">Tab ID.</param>
         /// <param name="activeNames">The legends.</param>
         public LedSwitchFunction(string txtValue, AssignerRegularity instanceId, int id, int tabId, string[] activeNames)
-            : base(txtValue, instanceId, id, tabId, DisplayAs.Switch, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Inches, default(LedColourType), true)
+            : base(txtValue, instanceId, id, tabId, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsInches, default(LedColourType), true)
         {
             // The legends passed in, such as "Play" for the play switch, are the names shown for
             // the switch.

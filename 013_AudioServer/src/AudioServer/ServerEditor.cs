@@ -22,10 +22,10 @@ namespace AudioServer
 		private void AddCommand()
 		{
 			var prop = new EventAssignerControl("RoutingLockdownProjectStateMonitor.ProjectState",
-				AssignerRegularity.PathReferences, 0, 0);
+				AssignerRegularity.PerConsole, 0, 0);
 			prop.DisplayChanged += OnCommandDetailsChanged;
 			Assigner.TheAssigner.AssignById(prop, new NetworkFunctionId("ShowfileCommandDetails",
-				AssignerRegularity.PathReferences, 0, 0, AssignerFunctionLocation.ConsoleCore));
+				AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
 		}
 
 		private void OnCommandDetailsChanged(object sender, ValueEventArgs args)
@@ -35,8 +35,8 @@ namespace AudioServer
 			{
 				CommandType cmdType = info.CmdType;
 				var goingOn = (info.IsCmdExecuting &&
-								(cmdType == CommandType.Load ||
-								 cmdType == CommandType.LoadCompat ||
+								(cmdType == CommandType.UserLoad ||
+								 cmdType == CommandType.UserLoad ||
 								 cmdType == CommandType.Clear));
 				IsLoadOrClearInProgress = goingOn;
 			}

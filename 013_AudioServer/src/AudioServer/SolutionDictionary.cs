@@ -20,7 +20,7 @@ namespace AudioServer
         private static readonly SeverityTraceSource managerList = new SeverityTraceSource("ShowfileQuickLoadSwitchFunction", SourceLevels.Information);
 
         public SolutionDictionary(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, string[] activeNames)
-            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, LedStatus.Red, LedStatus.Green, null)
+            : base(nameToken, reasonCount, syncObjectLength, activeKeywords, LedStatus.On, LedStatus.On, null)
         {
             AddLegends(activeNames);
         }

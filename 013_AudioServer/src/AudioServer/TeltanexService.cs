@@ -3,15 +3,13 @@ using System;
 using System.Collections.Generic;
 using PRIRORA.AssignerLib.Helpers;
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
+using static PRIRORA.AudioServer.AudioUtilsLib.DspEngine;
 using PRIRORA.AudioServer.Common;
 using PRIRORA.AudioServer.ProcessingBlockLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.StatusBarLib;
-using PRIRORA.TempestDisplayUtils;
-using PRIRORA.TempestUtils.Options;
 #endregion
 
 #region Namespace

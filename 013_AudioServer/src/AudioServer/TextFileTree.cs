@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRORA.CmdInterp;
-using PRIRORA.ModalDialog;
+using PRIRORA.ModalDialogLib;
 using PRIRORA.NetworkTypes;
+using Constants = PRIRORA.NetworkTypes.Constants;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.RalneRen.Platform;
@@ -33,8 +34,8 @@ namespace AudioServer
             {
                 // Each slot index gets both a trigger switch and a text assignment with the same
                 // index, so QuoteActivity can find the switch by that index.
-                reasonCount[i] = new SolutionDictionary("ShowfileQuickLoad", AssignerRegularity.No, 0, i, activeNames);
-                syncObjectLength[i] = new ActionConverter("ShowfileQuickLoadAssignment", AssignerRegularity.No, 0, i, colorEnabled, this);
+                reasonCount[i] = new SolutionDictionary("ShowfileQuickLoad", AssignerRegularity.PerConsole, 0, i, activeNames);
+                syncObjectLength[i] = new ActionConverter("ShowfileQuickLoadAssignment", AssignerRegularity.PerConsole, 0, i, colorEnabled, this);
             }
 
             // Follows server command status so the current showfile stays in step with New, Load,
@@ -73,36 +74,36 @@ namespace AudioServer
             // Null means this event leaves the current showfile as it is; empty string means no
             // file is current.
             string commandExecData = null;
-            if (commandDisplayedDataEventArgs.CmdType == CommandType.New)
+            if (commandDisplayedDataEventArgs.CmdType == CommandType.Clear)
             {
-                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Completed)
+                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Finished)
                 {
                     commandExecData = string.Empty;
                 }
             }
-            else if (commandDisplayedDataEventArgs.CmdType == CommandType.Load)
+            else if (commandDisplayedDataEventArgs.CmdType == CommandType.UserLoad)
             {
-                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.InProgress)
+                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Started)
                 {
                     // A load in progress clears the current file so no LED stays lit while the
                     // show changes.
                     commandExecData = string.Empty;
                 }
-                else if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Completed)
+                else if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Finished)
                 {
                     commandExecData = commandDisplayedDataEventArgs.FilePath;
                 }
             }
-            else if (commandDisplayedDataEventArgs.CmdType == CommandType.SaveAs)
+            else if (commandDisplayedDataEventArgs.CmdType == CommandType.UserSave)
             {
-                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Completed)
+                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Finished)
                 {
                     commandExecData = commandDisplayedDataEventArgs.FilePath;
                 }
             }
-            else if (commandDisplayedDataEventArgs.CmdType == CommandType.Clone)
+            else if (commandDisplayedDataEventArgs.CmdType == CommandType.ClientCopy)
             {
-                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Completed)
+                if (commandDisplayedDataEventArgs.ExecStatus == WorkStatus.Finished)
                 {
                     commandExecData = Singleton<Project>.Instance.Server.State.ProjectPath;
                 }

@@ -1,6 +1,4 @@
 using PRIRORA.AudioEngineLib;
-using PRIRORA.AudioEngineLib.ApiLib;
-using PRIRORA.AudioServer.Common.SystemLib;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 

@@ -8,7 +8,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// </summary>
     class AutoAcceptSlotGenericFunction : BoolGenericFunction
         {
-        private static readonly BoolValueEventArgs defaultValue = new BoolValueEventArgs (false);
+        private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
 
         private static readonly string[] names = new string[] { "ASlt", "Auto Accept Slot" };
 
@@ -17,7 +17,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             // Global regularity, so one value per regular number; ConsoleStorage keeps it across
             // restarts.
-            SetFunctions(new SwitchGenericAssignerFunction("Auto Accept Slot", AssignerRegularity.Global, regular, 0, names, this),
+            SetFunctions(new SwitchGenericAssignerFunction("Auto Accept Slot", AssignerRegularity.PerConsole, regular, 0, names, this),
                 new ConsoleStorageGenericStorage(this),
                 new NoGenericGrouping(this));
         }

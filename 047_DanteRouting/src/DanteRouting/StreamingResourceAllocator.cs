@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using PRIRORA.SolraLor;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Connections;
 using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.TempestDante;
 
@@ -23,18 +24,17 @@ namespace PRIRORA.DanteRouting
 
         bool IAllocatesStreamingResources.AllocateForOriginStream(StreamingResourceSpecification specification, Address address)
         {
-            // Event and unspecified control signals are declined so another allocator can take
-            // them.
+            // MIDI and control signals are declined so another allocator can take them.
             switch (specification.Signal)
             {
-                case Signals.Event:
-                case Signals.UnspecifiedControl:
+                case Signals.Midi:
+                case Signals.Control:
                     return false;
 
                 case Signals.Audio:
-                case Signals.Triggers:
-                case Signals.DisplayControl:
-                case Signals.Kvm:
+                case Signals.Gpio:
+                case Signals.Video:
+                case Signals.Data:
                     specification.Slot = DefaultSlot;
                     return true;
             }

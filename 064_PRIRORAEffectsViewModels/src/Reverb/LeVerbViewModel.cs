@@ -11,7 +11,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
     
     /// <summary>
     /// Full-size LeVerb model. It has eight selectable controls and no value labels, and it reports
-    /// EffectsRackType.LeVerb.
+    /// EffectsRackType.Reverb.
     /// </summary>
     public class LeVerbViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
@@ -39,7 +39,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
         /// </summary>
         public EffectsRackType EffectType
         {
-            get { return EffectsRackType.LeVerb; }
+            get { return EffectsRackType.Reverb; }
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace PRIRORA.Effects.ViewModels.Reverb
         {
             get
             {
-                return EffectsRackType.ReverbDegenerate;
+                return EffectsRackType.ReverbDegen;
 
             }
         }

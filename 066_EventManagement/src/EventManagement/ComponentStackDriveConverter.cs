@@ -6,7 +6,7 @@ using PRIRORA.UtilsLib;
 
 namespace EventManagement
 {
-	class ComponentStackDriveConverter : StubCollectionDriveConverter
+	class ComponentStackDriveConverter : EventCommandDriveConverter
 	{
 		#region Fields
 
@@ -32,13 +32,13 @@ namespace EventManagement
 
 		#region Methods
 
-		protected override void DisposeStream(UserArgumentValues argumentValues)
+		protected override void Command(UserArgumentValues argumentValues)
 		{
 			// The return value is ignored; newName is used as written by the parser.
 			argumentValues.GetValueForArgument(NameArgument, out string newName);
-			Singleton<EventManager>.Instance.ReplaceCommand(nameToken, newName);
+			Singleton<EventManager>.Instance.ReplaceCommand(rid, newName);
 			// The message echoes the event id, not its old name.
-			Console.WriteLine("Event {0} renamed to \"{1}\".", nameToken, newName);
+			Console.WriteLine("Event {0} renamed to \"{1}\".", rid, newName);
 		}
 
 		#endregion Methods

@@ -22,8 +22,8 @@ namespace EventManagement
         internal EventDictionaryDriveConverter(string programLevelCode, string programLevelKey)
             : base(programLevelCode, programLevelKey)
         {
-            this.AddCmd(new EventListCommandsDriveConverter().Complete());
-            this.AddCmd(new ContextMenuDelegateDriveConverter().Complete());
+            this.AddCmd(new TreeNodeProviderDriveConverter().SortVector());
+            this.AddCmd(new MemoryFactoryDriveConverter().CheckComponent());
             this.AddCmd(new Cmd(complete, "Refresh commands at this level", new CmdDelegate(Refresh)));
         }
 
@@ -34,9 +34,9 @@ namespace EventManagement
             drive.ForEach(RemoveEventContextDriveConverter);
             drive.Clear();
 
-            foreach (int uid in Singleton<EventManager>.Instance.Uids)
+            foreach (int uid in Singleton<EventManager>.Instance.ExtractIcon)
             {
-                int? rid = Singleton<EventManager>.Instance.AllocateRid(uid);
+                int? rid = Singleton<EventManager>.Instance.AllocateImage(uid);
 
                 // Events for which no rid could be allocated get no sub-level.
                 if (rid != null)
@@ -69,11 +69,12 @@ namespace EventManagement
         {
             this.rid = uid;
 
-            new EventIOCommandsDriveConverter(this, uid);
+            new XmlFileManagerDriveConverter(this, uid);
             new EventDeleteCommandDriveConverter(this, uid);
-            new EventCommandsDriveConverter(this, uid);
-            new EventActionsCommandsDriveConverter(this, uid);
+            new ComponentStackDriveConverter(this, uid);
+            new ReferenceDesignerDriveConverter(this, uid);
             new EventDestinationCommandsDriveConverter(this, uid);
+            new LineSiteDriveConverter(this, uid);
         }
     }
     #endregion
@@ -114,7 +115,7 @@ namespace EventManagement
         protected override void Command(UserArgumentValues input)
         {
             // This deletes by the stored id, which is the event's uid.
-            Singleton<EventManager>.Instance.DeleteEvent(this.rid);
+            Singleton<EventManager>.Instance.SortOptions(this.rid);
             Console.WriteLine("Event {0} deleted.", rid);
         }
     }

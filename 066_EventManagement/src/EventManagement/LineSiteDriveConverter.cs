@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.Events;
 
 namespace EventManagement
 {
-	class LineSiteDriveConverter : StubCollectionDriveConverter
+	class LineSiteDriveConverter : EventCommandDriveConverter
 	{
 		#region Fields
 
@@ -18,7 +18,7 @@ namespace EventManagement
 		#region Constructors
 
 		/// <summary>
-		/// uniqueId and cmdLevel go straight to the base, which supplies nameToken.
+		/// uniqueId and cmdLevel go straight to the base, which supplies rid.
 		/// </summary>
 		internal LineSiteDriveConverter(CmdLevel cmdLevel, int uniqueId)
 			: base(cmdLevel,
@@ -32,11 +32,11 @@ namespace EventManagement
 
 		#region Methods
 
-		protected override void DisposeStream(UserArgumentValues argumentValues)
+		protected override void Command(UserArgumentValues argumentValues)
 		{
-			// Creates the source under the event identified by nameToken; a null return would
+			// Creates the source under the event identified by rid; a null return would
 			// throw on the next line.
-			EventSource eventSource = Singleton<EventManager>.Instance.UpdateTextFile(nameToken);
+			EventSource eventSource = Singleton<EventManager>.Instance.UpdateTextFile(rid);
 			Console.WriteLine("Event Source {0} created.", eventSource.UniqueId);
 		}
 

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.Events;
 
 namespace EventManagement
 {
-	class ReferenceDesignerDriveConverter : QueueTableDriveConverter<EventSource, EventSourceType>
+	class ReferenceDesignerDriveConverter : PluginHelperDriveConverter<EventSource, EventSourceType>
 	{
 		#region Fields
 
@@ -32,12 +32,12 @@ namespace EventManagement
 		/// Null when no event has the stored unique id; otherwise a copy of the event's sources, so
 		/// listing does not hold the live collection.
 		/// </summary>
-		protected override List<EventSource> BatchBuildEmulator
+		protected override List<EventSource> Aggregate
 		{
 			get
 			{
 				EventManager singleton = Singleton<EventManager>.Instance;
-				Event anEvent = singleton.FindEventByUniqueId(nameToken);
+				Event anEvent = singleton.FindEventByUniqueId(rid);
 				return anEvent?.GetEventSourcesCopy();
 			}
 		}

@@ -6,7 +6,7 @@ using PRIRORA.NetworkTypes.Events;
 
 namespace EventManagement
 {
-	class XmlFileManagerDriveConverter : StubCollectionDriveConverter
+	class XmlFileManagerDriveConverter : EventCommandDriveConverter
 	{
 		#region Fields
 
@@ -32,12 +32,12 @@ namespace EventManagement
 
 		#region Methods
 
-		protected override void DisposeStream(UserArgumentValues argumentValues)
+		protected override void Command(UserArgumentValues argumentValues)
 		{
 			// Selection is recorded in the manager; this command keeps no state of its own.
-			Singleton<EventManager>.Instance.CleanPage(nameToken);
+			Singleton<EventManager>.Instance.CleanPage(rid);
 			Console.WriteLine("Event {0} selected.",
-				nameToken);
+				rid);
 		}
 
 		#endregion Methods

@@ -9,7 +9,7 @@ using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
-using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 
 namespace PRIRORA.AudioServer.CueAutomation
 {
@@ -1241,7 +1241,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     autoSectionStrings[autoSectionStringIndex].PadLeft(maxAutoSectionStringLength);
             int additionalWidthForRegular;
             string prefix;
-            if (showReg != AssignerRegularity.Master)
+            if (showReg != AssignerRegularity.PerMaster)
             {
                 // The per-regular layout adds a regular number and a bracketed display number
                 // before the cells, so the header prefix is wider.
@@ -1281,7 +1281,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
             // The Master view rolls each regularity into one line. A cell shows ? when regulars
             // disagree.
-            if (showReg == AssignerRegularity.Master)
+            if (showReg == AssignerRegularity.PerMaster)
             {
                 for (var regularityIndex = 0;
                     regularityIndex < NumFilterableRegularities;

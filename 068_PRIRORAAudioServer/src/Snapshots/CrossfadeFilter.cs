@@ -9,7 +9,7 @@ using PRIRORA.Severity;
 using ProtoBuf;
 using System.Runtime.Serialization;
 using PRIRORA.GenericFunctionLib;
-using PRIRORA.Utils.Prirora.Console.PathNumberMapViewer;
+using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.AudioServer.Snapshots
@@ -634,7 +634,7 @@ namespace PRIRORA.AudioServer.Snapshots
 						}
 					}
 				}
-				return new CrossfadeFilterValueEventArgs(v, forceDatatableRefresh: forceDataTableRefresh);
+				return new CrossfadeFilterValueEventArgs(v, refreshDataTable: forceDataTableRefresh);
 			}
 		}
 
@@ -829,7 +829,7 @@ namespace PRIRORA.AudioServer.Snapshots
 		}
 
 		// a handy command to render in a human readable way the crossfade from any given state
-		public void Show( AssignerRegularity showReg = AssignerRegularity.None )
+		public void Show( AssignerRegularity showReg = AssignerRegularity.NotSet )
 		{
 			int maxRegularNameLength = s_regularityNames.Select( ( name ) => name.Length ).Max();
 			int maxSectionNameLength = s_sectionNames.Select( ( name ) => name.Length ).Max();
@@ -848,7 +848,7 @@ namespace PRIRORA.AudioServer.Snapshots
 			}
 
 			int padTotal;
-			if (showReg != AssignerRegularity.None)
+			if (showReg != AssignerRegularity.NotSet)
 			{
 				padTotal = 7;
 				System.Console.WriteLine( "Rolled-up crossfade filter for regularity \"{0}\" S=Start D=Duration @=SwitchAt", showReg);
@@ -865,7 +865,7 @@ namespace PRIRORA.AudioServer.Snapshots
 				// The offset lines the vertical section headers up over the value columns. It
 				// covers the name, a space, the mode letter and a space, plus the regular number
 				// in the single-regularity view, which is why padTotal is 7 rather than 3.
-				regPadded = regPadded.PadLeft(showReg == AssignerRegularity.None ? maxRegularNameLength + padTotal : s_regularityNames[(int)showReg].Length + padTotal);
+				regPadded = regPadded.PadLeft(showReg == AssignerRegularity.NotSet ? maxRegularNameLength + padTotal : s_regularityNames[(int)showReg].Length + padTotal);
 				// Section names are printed vertically, one character per row. Left padding
 				// right-aligns them so that the names end on the last header row.
 				for ( int headerIdx = 0; headerIdx < maxSectionNameLength; ++headerIdx )
@@ -885,7 +885,7 @@ namespace PRIRORA.AudioServer.Snapshots
 				System.Console.WriteLine("");
 			}
 
-			if (showReg == AssignerRegularity.None)
+			if (showReg == AssignerRegularity.NotSet)
 			{
 				// with no regularity specified, give a complete dump of all of the regularities and sections settings
 				for ( int regular = 0; regular < s_regularityNames.Length; ++regular )

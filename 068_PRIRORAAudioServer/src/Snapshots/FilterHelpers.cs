@@ -13,9 +13,8 @@ namespace PRIRORA.AudioServer.Snapshots
 			// A null filter means nothing to conform, so presets report no edit marker.
 			if (filter != null)
 			{
-				// The remove flag is always the inverse of addPath, so exactly one of add or
-				// remove is requested per call.
-				markChanged = filter.SetFilterToConform(pathRegularityRegular, debugString, addPath, !addPath);
+				// The filter adds the path when addPath is set, else removes it.
+				markChanged = filter.SetFilterToConform(pathRegularityRegular, debugString, addPath);
 			}
 			return markChanged;
 		}

@@ -327,7 +327,7 @@ namespace PRIRORA.AudioServer.Snapshots
             {
                 throw new ArgumentException("Should not ask filter for slave regularities.");
             }
-            if (regularity == AssignerRegularity.Mix || regularity == AssignerRegularity.Dsp) 
+            if (regularity == AssignerRegularity.PerRackObject || regularity == AssignerRegularity.PerDspRackObject) 
             {
                 throw new ArgumentException("Should not ask about rack object.");
             }
@@ -345,7 +345,7 @@ namespace PRIRORA.AudioServer.Snapshots
             {
                 throw new ArgumentException("Should not ask filter for slave regularities.");
             }
-            if (regularity == AssignerRegularity.Mix || regularity == AssignerRegularity.Dsp) 
+            if (regularity == AssignerRegularity.PerRackObject || regularity == AssignerRegularity.PerDspRackObject) 
             {
                 throw new ArgumentException("Should not ask about rack object.");
             }

@@ -9,7 +9,7 @@ using ProtoBuf;
 using PRIRORA.NetworkTypes;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.Severity;
-using PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
+using static PRIRORA.GenericFunctionLib.SnapshotStorageGenericStorage;
 
 namespace PRIRORA.AudioServer.Snapshots
 {
@@ -661,7 +661,7 @@ namespace PRIRORA.AudioServer.Snapshots
             {
                 foreach (ISnapshotMemento memento in m_mementos)
                 {
-                    memento.FireEditMemento(recallFilter);
+                    memento.FireEditMemento();
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace PRIRORA.AudioServer.Snapshots
                 foreach (ISnapshottable snapshottable in m_snapshottables[(int)transitionStyle , (int)regularity, (int)section][regular])
                 {
                     // An instant transition ignores percent completely.
-                    if (transitionStyle == TransitionStyle.Instant) // keep going with existing behavior.. no min time
+                    if (transitionStyle == TransitionStyle.SwitchAt) // keep going with existing behavior.. no min time
                     {
                         snapshottable.Fire();
                     }
@@ -113,7 +113,7 @@ namespace PRIRORA.AudioServer.Snapshots
                 }
                 // A row is dropped once percent reaches 1.0 or above, or at once for an instant
                 // transition. Below 1.0, for example 0.42, the listeners stay for the next call.
-                if (transitionStyle == TransitionStyle.Instant || percent>= 1.0)
+                if (transitionStyle == TransitionStyle.SwitchAt || percent>= 1.0)
                 {
                     // Only the per-regular slot is nulled. The outer array stays, so
                     // AllStoredRegularities keeps reporting this regularity.

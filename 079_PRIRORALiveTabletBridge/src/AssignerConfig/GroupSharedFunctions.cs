@@ -1,6 +1,5 @@
 using System.Linq;
 using PRIRORA.AssignerGroups;
-using PRIRORA.AssignerGroups.MeterGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerLib.Adaptors;
 using PRIRORA.UIConfig;
@@ -81,7 +80,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig {
             FunctionId[] pathFunctionIds =  {
               new NetworkFunctionId("Momentary.Solo", regularity,
                                                        numRegular, 0,
-                                                       AssignerFunctionLocation.Device),
+                                                       AssignerFunctionLocation.Here),
               new NetworkFunctionId("PressHold.SIP", regularity,
                                                        numRegular, 0,
                                                        AssignerFunctionLocation.Path),

@@ -10,7 +10,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig
         /// <summary>
         /// Every effect function in this class is registered as global and located on the network.
         /// </summary>
-        private const AssignerRegularity EffectRegularity = AssignerRegularity.Global;
+        private const AssignerRegularity EffectRegularity = AssignerRegularity.PerConsole;
         private const AssignerFunctionLocation EffectLocation = AssignerFunctionLocation.Network;
 
         private static FunctionGroup BuildMultiFormatMonitoringFunctionGroup(FunctionGroupSpecifier groupSpec)

@@ -4,7 +4,7 @@ using PRIRORA.NetworkConnectionManager;
 using PRIRORA.NetworkDatabase;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.AssignerConfig;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig

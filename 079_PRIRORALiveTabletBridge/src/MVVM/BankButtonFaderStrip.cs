@@ -4,15 +4,11 @@ using System.Linq;
 namespace PRIRORA.LiveTabletBridge.MVVM
 {
     using PRIRORA.AssignerLib;
-    using PRIRORA.AssignerLib.TempestAssignerLib;
     using PRIRORA.NetworkTypes;
-    using PRIRORA.Options;
     using PRIRORA.Severity;
-    using PRIRORA.TabletBridge.ExternalApplicationSdk.SolutionsApi.EventArgs;
-    using PRIRORA.TabletBridge.ExternalApplicationSdk.Utils;
-    using PRIRORA.Utils;
-    using PRIRORA.Utils.Prirora.Console;
-    using PRIRORA.ViewModel.Common;
+    using PRIRORA.UtilsLib;
+    using PRIRORA.RalneRen.Platform;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// One fader strip under a bank button, holding a gain control and a meter that are bound by
@@ -46,7 +42,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             // The scope name joins prefix, button index and strip index, so prefix "L", button 3,
             // strip 0 gives "LBankControls3Fader0."; UpdateDisplay builds its fader group ids from
             // the same pattern without the trailing dot.
-            var instScope = new AssignerScope() { Regularity = AssignerRegularity.Instance, Regular = 1 }.Extend(m_instPrefix + "BankControls" + m_butttonIdx + "Fader" + m_stripIdx + ".");
+            var instScope = new AssignerScope() { Regularity = AssignerRegularity.PerConsole, Regular = 1 }.Extend(m_instPrefix + "BankControls" + m_butttonIdx + "Fader" + m_stripIdx + ".");
             LoadAllScopedChildren(instScope);
 
             // The "Gain" and "Meter" keys are appended to the scope name above, so renaming either
@@ -131,7 +127,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         {
             base.Load();
 
-            var instScope = new AssignerScope() { Regularity = AssignerRegularity.Instance, Regular = m_stripIndex }.Extend(m_instancePrefix + "BankControls" + m_stripIndex);
+            var instScope = new AssignerScope() { Regularity = AssignerRegularity.PerConsole, Regular = m_stripIndex }.Extend(m_instancePrefix + "BankControls" + m_stripIndex);
           
             LoadAllScopedChildren(instScope);
         }
@@ -190,7 +186,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 
                 // A Free entry is an empty strip; the button counts as having content only if at
                 // least one strip is not Free.
-                if (controlRegularity != AssignerRegularity.Free)
+                if (controlRegularity != AssignerRegularity.NotSet)
                 {
                     validContent = true;
                     faderPassthroughGroup = new FunctionGroupId("BankButtonFunctions" + activeRegularityString, controlRegularity, regular, activeRegularity.Regular);
@@ -202,7 +198,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                 // Must match the scope name built in BankButtonFaderStrip.Load so the assignment
                 // reaches that strip's controls.
-                ControlGroupId faderGroup = new ControlGroupId(m_instancePrefix + "BankControls" + m_stripIndex + "Fader" + i, AssignerRegularity.Instance, 1, 0);
+                ControlGroupId faderGroup = new ControlGroupId(m_instancePrefix + "BankControls" + m_stripIndex + "Fader" + i, AssignerRegularity.PerConsole, 1, 0);
 
                 if (faderPassthroughGroup != null)
                 {
@@ -233,7 +229,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                         var regularity = metadata[layerIndex].Banks[bankIndexWithinLayer].Regulars[i].Regularity;
                         var regular = metadata[layerIndex].Banks[bankIndexWithinLayer].Regulars[i].Regular;
 
-                        if (regularity != AssignerRegularity.Free)
+                        if (regularity != AssignerRegularity.NotSet)
                         {
                             int? displayNumber = PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayNumber(metadata[layerIndex].Banks[bankIndexWithinLayer].Regulars[i].Regularity, regular);
 
@@ -306,7 +302,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
             BankDisplayName = displayName;
 
-            InputValid = validContent ? InputValidity.Valid : InputValidity.Invalid;
+            InputValid = validContent ? InputValidity.InputValid : InputValidity.InputInvalid;
         }
 
         public void BankSelectionChanged(int layerIndex, int bankIndex)

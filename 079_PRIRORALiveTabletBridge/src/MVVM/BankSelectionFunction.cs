@@ -37,7 +37,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         private readonly int m_layerIndex;
         public delegate void BankSelectedDelegate(int layerIndex, int bankIndex);
 
-        private static readonly LedValueEventArgs s_ledOnArgs = LedValueEventArgs.Create(LedStatus.Continuous, LedColourType.Green1, LedColourType.None);
+        private static readonly LedValueEventArgs s_ledOnArgs = LedValueEventArgs.Create(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         private static readonly LedValueEventArgs s_ledOffArgs = LedValueEventArgs.Off;
 
         public void SelectedLayerChanged(int layerIndex)
@@ -72,7 +72,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         }
 
         public BankSelectionFunction(string name, AssignerRegularity regularity, int regular, int index, int layerIndex, int bankIndex, BankSelectedDelegate bankSelDelegate)
-            : base(name, regularity, regular, index, DisplayAs.Switch, LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.None, LedColourType.None, DisplayPurpose.None, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
             m_onBankSelected = bankSelDelegate;
             m_selected = false;
@@ -101,11 +101,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         {
             if (bEnable)
             {
-                SetInputValidity(InputValidity.Valid, true);
+                SetInputValidity(InputValidity.InputValid, true);
             }
             else
             {
-                SetInputValidity(InputValidity.Invalid, true);
+                SetInputValidity(InputValidity.InputInvalid, true);
             }
         }
 

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using PRIRORA.AssignerLayering;
+using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
-using PRIRORA.AssignerLib.TempestAssignerLib;
+using PRIRORA.UtilsLib;
 using PRIRORA.AssignerGroups;
-using PRIRORA.Utils.Prirora.Console.LargeFormat;
+using PRIRORA.RalneRen.Platform;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
 {
@@ -31,10 +30,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             m_onLayerDataUpdated = layerDataUpdated;
 
             // Scale to a layer, or by its regularity so we can see all banks that have the same regularity, but don't have same regular.
-            if (regularity == AssignerRegularity.Free)
+            if (regularity == AssignerRegularity.NotSet)
             {
                 var layer = Singleton<GraphicsAssignerLib.LayerManager>.Instance.GetLayer(targetLayer);
-                layer.LayerChanged += m_layer_OnLayerChanged;
+                layer.OnLayerChanged += m_layer_OnLayerChanged;
                 m_layers.Add(layer);
             }
             else
@@ -48,7 +47,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                     if (layer != null)
                     {
-                        layer.LayerChanged += m_layer_OnLayerChanged;
+                        layer.OnLayerChanged += m_layer_OnLayerChanged;
                         m_layers.Add(layer);
                     }
                 }
@@ -56,7 +55,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             GenerateLayerMetadata();
         }
 
-        private void m_layer_OnLayerChanged(object sender, LayerChangedEventArgs e)
+        private void m_layer_OnLayerChanged(int index1, int index2)
         {
             if (m_layers == null)
                 return;

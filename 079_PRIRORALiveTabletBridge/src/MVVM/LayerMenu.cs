@@ -8,9 +8,9 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Console.LargeFormat.ConsoleHardwareConfiguration;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
+using PRIRORA.DisplayUtils;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
 {
@@ -91,9 +91,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             m_instancePrefix = instancePrefix;
             StripAssigner =
                 new StripGroupAssigner(instancePrefix,
-                    AssignerRegularity.Layer, 12);
+                    AssignerRegularity.PerLayer, 12);
 
-            OverviewSelected = new LayerSelectionControlViewModel("Overview", OnOverviewSelected, AssignerRegularity.Layer, OnLayerUpdated);
+            OverviewSelected = new LayerSelectionControlViewModel("Overview", OnOverviewSelected, AssignerRegularity.PerLayer, OnLayerUpdated);
             TileSelected = new List<LayerSelectionControlViewModel>();
             // The tile order here must match the order of configured channel tiles, because tile i
             // is paired with the i-th configured tile by position.

@@ -3,8 +3,8 @@ using PRIRORA.FrontPanel.Shared.Query;
 using PRIRORA.GraphicsAssignerLib.Query;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
@@ -109,7 +109,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             {
                 for (int i = 0; i < queryResult.RoutedPathsIn.Count; i++)
                 {
-                    if (queryResult.RoutedPathsIn.Values[i].Regularity == AssignerRegularity.Stems || queryResult.RoutedPathsIn.Values[i].Regularity == AssignerRegularity.HaloStems)
+                    if (queryResult.RoutedPathsIn.Values[i].Regularity == AssignerRegularity.PerStem || queryResult.RoutedPathsIn.Values[i].Regularity == AssignerRegularity.PerDryStem)
                     {
                         // It's a stem, only add it if it's selected or we've hit the second pass
                         if (stemsFirstTest == pass)

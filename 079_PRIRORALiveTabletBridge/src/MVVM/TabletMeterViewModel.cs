@@ -2,8 +2,8 @@ using System;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Ranges;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Ranges;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
@@ -52,7 +52,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         public TabletMeterViewModel()
         {
             // Defaults are a DAW scale and a single bar.
-            SetMeterDisplayType(MeterDisplayType.DAW); // default setting
+            SetMeterDisplayType(MeterDisplayType.SignalSmall); // default setting
             MaxDisplayBars = 1; // default setting
         }
         
@@ -74,7 +74,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             MaxScaleLevelDBs = (20 * Math.Log10(m_maxSignalLevel));
             // LUFS is symmetric about zero. The linear minimum is the negative of the maximum, and
             // the dB minimum is the negative of the dB maximum.
-            if (type == MeterDisplayType.LufS)
+            if (type == MeterDisplayType.LoudnessPlus9)
             {
                 // special case for LUFS - it goes from 0 to +max, and -max to 0.
                 m_minSignalLevel = -m_maxSignalLevel;
@@ -301,7 +301,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                         var entry = SingleMeterBars[0].MeterEntries[meterIndex];
                         var value = MeterSlots.GetRawMeterValue(entry);
 
-                        if (signalFormat == SignalFormat.DAW)
+                        if (signalFormat == SignalFormat.NumberOfLitSegments)
                         {
                             // Updated per entry, but every entry uses the first entry's signal
                             // format, so all entries agree.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
@@ -49,7 +49,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
         public TabletPathSignalViewModel()
         {
-            m_meteredSignalLevel.SetMeterDisplayType(MeterDisplayType.Peak);
+            m_meteredSignalLevel.SetMeterDisplayType(MeterDisplayType.SignalSmall);
 
             // The cache takes whatever bars exist at construction; with none, the meter info
             // becomes null.

@@ -1,7 +1,7 @@
 using System;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using AssignerFunction = PRIRORA.AssignerLib.AssignerFunction;
 
 namespace PRIRORA.LiveTabletBridge.MVVM
@@ -19,10 +19,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             public TabletSelectedPathFunction(FunctionId functionId) :
                 base(
                     functionId,
-                    DisplayAs.Undefined,
+                    DisplayAs.DisplayAsUnknown,
                     null)
             {
-                this.CurrentSelectionRegularity = AssignerRegularity.Undefined;
+                this.CurrentSelectionRegularity = AssignerRegularity.NotSet;
             }
 
             /// <summary>
@@ -53,7 +53,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
             public bool HasValidPath()
             {
-                return this.CurrentSelectionRegularity != AssignerRegularity.Undefined;
+                return this.CurrentSelectionRegularity != AssignerRegularity.NotSet;
             }
         }
 
@@ -62,7 +62,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         /// <summary>
         /// Undefined regularity marks "no path", which is what HasValidPath checks against.
         /// </summary>
-        private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.Undefined, 0);
+        private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
         private readonly FunctionId m_functionId;
 
@@ -72,14 +72,14 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
         public TabletSelectedPath(string instancePrefix)
         {
-            m_functionId = new FunctionId(instancePrefix + FunctionName, AssignerRegularity.Layer);
+            m_functionId = new FunctionId(instancePrefix + FunctionName, AssignerRegularity.PerLayer);
 
             m_tabletSelectedPathFunction = new TabletSelectedPathFunction(m_functionId);
 
             // Assumes the layer manager returns an overview layer; if it does not, the cast gives
             // null and the handler subscription throws.
             m_overviewLayer = Singleton<LayerManager>.Instance.GetLayer("Overview") as OverviewLayer;
-            m_overviewLayer.LayerChanged += OverviewLayerOnLayerChanged;
+            m_overviewLayer.OnLayerChanged += OverviewLayerOnLayerChanged;
         }
 
         public FunctionId FunctionId
@@ -96,7 +96,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
         /// If the last selected path is still on the overview layer it is kept; otherwise the
         /// selection is cleared and displays get the no-path value.
         /// </summary>
-        private void OverviewLayerOnLayerChanged(object sender, AssignerLayering.LayerChangedEventArgs e)
+        private void OverviewLayerOnLayerChanged(int index1, int index2)
         {
             var lastValue = m_tabletSelectedPathFunction.LastDisplayedValue as RegularityRegularValueEventArgs;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class AssemblyInfoAttribute : Attribute
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Sends the data header of each stored non-data-file item to one client so it can check the
@@ -25,9 +25,9 @@ namespace Project
         protected override void DoTheWork()
         {
             // Data files are skipped; they carry no header to check.
-            foreach (var itemStatusData in GetItemsStatus().Where(item => item.ItemType != ProjectItemType.DataFile))
+            foreach (var itemStatusData in GetItemsStatus().Where(item => item.ItemType != ProjectItemType.TemporaryIndexed))
             {
-                var itemData = commandOptions.CheckComponent(InputData.OfType<BinaryProjectItemData>(), itemStatusData).FirstOrDefault();
+                var itemData = commandOptions.SelectStandardCommands(InputData.OfType<BinaryProjectItemData>(), itemStatusData).FirstOrDefault();
 
                 // Items with no matching stored data are left out of the request rather than
                 // failing.

@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Normal is first, so it is the default value.

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Diagnostics;
 
 using PRIRORA.NetworkTypes; //for ComponentType enum
-using PRIRORA.NetworkManagerLib; //for ClientDataBehaviour enum
 using PRIRORA.NetworkServiceManagerLib; // for OperationContextManager
 using PRIRORA.ProjectLib; //for ProxyClientDetails
 using PRIRORA.Severity; //for SeverityTraceSource
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     //manages operation context state for a WCF service with connect/disconnect events
     //this class is Proxy Client Manager used at the backend to keep track of connected project editors, audio servers or anything else that shows up on the network
@@ -22,10 +21,10 @@ namespace Project
                     ComponentType.AudioServer,
                     ComponentType.FrontPanel,
 
-                    ComponentType.StandardTemperatureSensor,
-                    ComponentType.StandardFan,
-                    ComponentType.StandardPeltier,
-                    ComponentType.StandardHeater,
+                    ComponentType.AudioServerPreview,
+                    ComponentType.SmallScreen,
+                    ComponentType.MeterBridge,
+                    ComponentType.AppManager,
                 };
 
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("ProxyClientConnections", SourceLevels.Warning);
@@ -82,8 +81,8 @@ namespace Project
         public void UpdateStub(System.ServiceModel.IContextChannel channel)
         {
             //find proxy client with supplied context, then schedule a callback for it
-            ActivatorEditorDriveConverter proxyClient =
-                proxyClients.Values.OfType<ActivatorEditorDriveConverter>().FirstOrDefault(client => client.ReplacePage == channel);
+            RemoteProxyClient proxyClient =
+                proxyClients.Values.OfType<RemoteProxyClient>().FirstOrDefault(client => client.ReplacePage == channel);
             // Channels belonging to non-editor clients, or to clients already removed, find
             // nothing here; the event is then not raised and only the trace is written.
             if (null != proxyClient)
@@ -114,7 +113,7 @@ namespace Project
                 proxyClients.Remove(uniqueId);
                 // Only editors have an operation context stored (see ListMemory), so only they
                 // need removing from the keep-alive manager.
-                if (proxyClient is ActivatorEditorDriveConverter)
+                if (proxyClient is RemoteProxyClient)
                     operationContexts.RemoveOperationContext(uniqueId);
 
                 RaiseClientEvent(colorEnabled, proxyClient);
@@ -133,11 +132,11 @@ namespace Project
         {
             // The list is copied first because InsertEmulator removes from the dictionary, which
             // would break a live enumeration.
-            List<ActivatorEditorDriveConverter> editors = proxyClients.Values.OfType<ActivatorEditorDriveConverter>().ToList();
+            List<RemoteProxyClient> editors = proxyClients.Values.OfType<RemoteProxyClient>().ToList();
 
             traceSource.TraceEvent(TraceEventType.Information, 0, "RemoveAllNetworkClients called with {0} remotes", editors.Count);
 
-            foreach (ActivatorEditorDriveConverter client in editors)
+            foreach (RemoteProxyClient client in editors)
             {
                 // Local editors are kept; only remote ones are removed, each raising its own
                 // disconnect event.
@@ -152,7 +151,7 @@ namespace Project
         {
             foreach (ProxyClient client in DeployCommand())
             {
-                Console.WriteLine("{0} {1}", client is DriveEditorDriveConverter ? "AppLocal" : "Network ", client.ToString());
+                Console.WriteLine("{0} {1}", client is LocalProxyClient ? "AppLocal" : "Network ", client.ToString());
             }
         }
 
@@ -194,7 +193,7 @@ namespace Project
             proxyClients[newClient.UniqueId] = newClient;
 
             //if this is an editor then we need to add it to  operation contexts list too
-            ActivatorEditorDriveConverter editor = newClient as ActivatorEditorDriveConverter;
+            RemoteProxyClient editor = newClient as RemoteProxyClient;
             // Storing under the same id replaces any earlier context, so a reconnecting editor's
             // latest context is the one kept alive.
             if (null != editor)
@@ -211,6 +210,18 @@ namespace Project
         /// </summary>
         /// <param name="proxyClient"></param>
         /// <returns></returns>
+        /// <summary>
+        /// After the host address changed, the local clients are announced again so that their data
+        /// assignments are made under the new address.
+        /// </summary>
+        internal void UpdateLocalClients()
+        {
+            foreach (LocalProxyClient client in proxyClients.Values.OfType<LocalProxyClient>().ToList())
+            {
+                RaiseClientEvent(activeNames, client);
+            }
+        }
+
         bool IsExpectedComponentType(ProxyClient proxyClient)
         {
             return expectedComponentTypes.Contains(proxyClient.Details.Type);

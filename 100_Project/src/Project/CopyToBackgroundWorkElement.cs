@@ -2,7 +2,7 @@ using System.IO;
 using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class CopyToBackgroundWorkElement : WorkElement
     {
@@ -18,7 +18,7 @@ namespace Project
         {
             // The path reported afterwards is the last saved background directory, not sourceDir
             // itself.
-            Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Background.CopyToBackground(sourceDir);
+            Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Background.CopyBackground(sourceDir);
 
             DirectoryInfo dirInfo = Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Background.GetLastSavedDir();
             // No feedback entry is added when there is no last saved directory.

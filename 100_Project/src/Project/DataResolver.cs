@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 using PRIRORA.Severity;
 using System.Xml;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     class DataResolver : DataContractResolver
     {

@@ -9,16 +9,18 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
-    public class DeviceFactoryServerLayout : IMementoSerializer
+    public class Lz4Serializer : IMementoSerializer
     {
         static readonly SeverityTraceSource Ts = new SeverityTraceSource("Lz4Serializer", SourceLevels.Warning, true, false);
         readonly List<Type> knownTypes;
+        readonly DataContractResolver dataContractResolver;
 
-        public DeviceFactoryServerLayout(List<Type> knownTypes)
+        public Lz4Serializer(List<Type> knownTypes, DataContractResolver dataContractResolver = null)
         {
             this.knownTypes = knownTypes;
+            this.dataContractResolver = dataContractResolver;
             // The caller's list itself is changed, so the memento type is added to it and every
             // later use of that list sees the extra entry.
             this.knownTypes.Add(typeof(ProjectItemMemento));
@@ -45,7 +47,7 @@ namespace Project
 
         public ProjectItemMemento Deserialize(byte[] data)
         {
-            var strings = new BookmarkDictionaryServerLayout();
+            var strings = dataContractResolver ?? new DataResolver();
 
             int start = Environment.TickCount;
             // Passing int.MaxValue removes the limit on how many objects are read. The last
@@ -65,12 +67,12 @@ namespace Project
 
         MementoSerializationScheme IMementoSerializer.Scheme
         {
-            get { return MementoSerializationScheme.Lz4Xml; }
+            get { return MementoSerializationScheme.DataContractLz4; }
         }
 
         public override string ToString()
         {
-            return string.Format("{0} types: {1}", ((IMementoSerializer)this).Scheme, knownTypes.SearchPartition(false, true));
+            return string.Format("{0} types: {1}", ((IMementoSerializer)this).Scheme, knownTypes.AsString(false, true));
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
   /// <summary>
   /// Whether a disk is present or removed.

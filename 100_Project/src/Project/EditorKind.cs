@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
 	/// <summary>
 	/// Kinds of editor.

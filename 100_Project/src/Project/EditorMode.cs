@@ -3,11 +3,10 @@ using PRIRORA.TempestUtils;
 using PRIRORA.CmdInterp;
 using PRIRORA.TalbeVik;
 using PRIRORA.ProjectLib;
-using PRIRORA.TalbeVik.Collections;
 using PRIRORA.NetworkTypes;
 
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Editor modes; Default is the zero value of the enum.

@@ -12,12 +12,12 @@ namespace PRIRORA.ProjectLib
     /// </summary>
     internal class FileSetDriveConverter : ActionManagerDriveConverter
     {
-        private readonly MenuItemInfoDriveConverter containerCache;
+        private readonly CopyToBackgroundWorkElement containerCache;
 
         public FileSetDriveConverter(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords) 
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords)
         {
-            containerCache = new MenuItemInfoDriveConverter(this, "Copy to background directory", SystemFilePaths.ProjectTempDir);
+            containerCache = new CopyToBackgroundWorkElement(this, "Copy to background directory", SystemFilePaths.ProjectTempDir);
         }
 
         protected override void DoTheWork()

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using K4os.Compression.LZ4.Streams;
+using LZ4;
 
 using PRIRORA.Severity;
 
@@ -53,9 +53,9 @@ namespace PRIRORA.ProjectLib
         {
             var memStream = new MemoryStream();
 
-            // The MemoryStream is left open when the LZ4 stream closes, so the data object
+            // The MemoryStream is left open when the LZ4 stream closes (false), so the data object
             // can still read the buffer.
-            var lz4Stream = LZ4Stream.Encode(memStream, leaveOpen: true);
+            var lz4Stream = new LZ4Stream(memStream, System.IO.Compression.CompressionMode.Compress, false, 1024 * 1024); // 1MB lz4 compression buffer
 
             var data = new LegacyProjectItemData(clientTagName, dirName, itemName) { MemStream = memStream, CompressionStream = lz4Stream };
 

@@ -1,8 +1,9 @@
 using System.IO;
 using PRIRORA.ProjectLib;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class OutlineListDriveConverter : WorkElement
     {

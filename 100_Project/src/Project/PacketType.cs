@@ -1,4 +1,4 @@
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Holds information on DataMessage Packet types for emulated packets.

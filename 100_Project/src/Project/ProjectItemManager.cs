@@ -7,7 +7,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
 using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     class ProjectItemManager
     {
@@ -17,7 +17,7 @@ namespace Project
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource("ProjectItemManager", SourceLevels.Warning);
         private const char kIndexSeparator = '#';
         private readonly object _IndexersLock = new object();
-        private List<ProjectItemSerializationGroup> _ExistingIndexers = new List<ProjectItemSerializationGroup>();
+        private List<StubStackDriveConverter> _ExistingIndexers = new List<StubStackDriveConverter>();
 
         #endregion Fields
 
@@ -46,9 +46,9 @@ namespace Project
 
                 Trace.TraceEvent(TraceEventType.Information, 0,
                                  "AddProjectItem: Added {0}", item.Name());
-                ProjectItemSerializationGroup newSerializer = IsIndexer(item.Name())
+                StubStackDriveConverter newSerializer = IsIndexer(item.Name())
                                                                   ? new SolutionHelperDriveConverter(item)
-                                                                  : new ProjectItemSerializationGroup(item);
+                                                                  : new StubStackDriveConverter(item);
                 newSerializer.DefaultSerializationScheme = defaultScheme;
                 if (datalessItem)
                 {
@@ -70,7 +70,7 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                ProjectItemSerializationGroup indexer = _ExistingIndexers.Find(ind => ind.Item == item);
+                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.Item == item);
                 if (indexer == null)
                 {
                     throw new InvalidOperationException(item.Name() + ": is not registered.");
@@ -106,7 +106,7 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                ProjectItemSerializationGroup indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
                 if (indexer != null)
                 {
                     IMementoSerializer ser;
@@ -142,7 +142,7 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                ProjectItemSerializationGroup indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
                 if (indexer != null)
                 {
                     IEnumerable<IMementoSerializer> serializers;
@@ -219,7 +219,7 @@ namespace Project
                     _ExistingIndexers.OfType<SolutionHelperDriveConverter>().ToList().Find(ind => ind.Item.Name() == parentName);
                 if (parentIndexer != null)
                 {
-                    parentIndexer.InsertEmulator(new IndexedItemRequestTuple { RequestedItem = item, ItemRequestType = requestType });
+                    parentIndexer.InsertEmulator(new TreeNodeSiteDriveConverter { RequestedItem = item, ItemRequestType = requestType });
                 }
                 else
                 {
@@ -234,11 +234,11 @@ namespace Project
         /// <param name="name">The name of the item to find.</param>
         /// <param name="indexer">container index</param>
         /// <returns>The found ProjectItem or null if not found.</returns>
-        public IProjectItem FindItemByName(string name, out ProjectItemSerializationGroup indexer)
+        public IProjectItem FindItemByName(string name, out StubStackDriveConverter indexer)
         {
             lock (_IndexersLock)
             {
-                foreach (ProjectItemSerializationGroup container in _ExistingIndexers)
+                foreach (StubStackDriveConverter container in _ExistingIndexers)
                 {
                     IProjectItem item = container.ReplacePage(name);
                     if (item != null)
@@ -259,7 +259,7 @@ namespace Project
         /// <returns>Project Item</returns>
         public IProjectItem FindItemByName(String name)
         {
-            ProjectItemSerializationGroup unused;
+            StubStackDriveConverter unused;
             return FindItemByName(name, out unused);
         }
 
@@ -302,7 +302,7 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                ProjectItemSerializationGroup container = _ExistingIndexers.Find(con => con.Item == item);
+                StubStackDriveConverter container = _ExistingIndexers.Find(con => con.Item == item);
                 if (container != null)
                 {
                     container.SerializationSchemeCallback = serializationDelegate;
@@ -323,7 +323,7 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                ProjectItemSerializationGroup group = _ExistingIndexers.Find(con => con.ReplacePage(pi.Name()) != null);
+                StubStackDriveConverter group = _ExistingIndexers.Find(con => con.ReplacePage(pi.Name()) != null);
                 if (group != null && group.SerializationSchemeCallback != null)
                 {
                     return group.SerializationSchemeCallback;
@@ -350,13 +350,13 @@ namespace Project
         {
             lock (_IndexersLock)
             {
-                List<ProjectItemSerializationGroup> orderedItems = new List<ProjectItemSerializationGroup>();
+                List<StubStackDriveConverter> orderedItems = new List<StubStackDriveConverter>();
 
                 // For each projectItemName, find it in the existing item list. If it exists
                 // add it to the ordered item list.
                 foreach (string name in projectItemNames.ToList())
                 {
-                    ProjectItemSerializationGroup matchedItem = _ExistingIndexers.Find(con => con.Item.Name().Equals(name));
+                    StubStackDriveConverter matchedItem = _ExistingIndexers.Find(con => con.Item.Name().Equals(name));
                     if (matchedItem != null)
                     {
                         if (orderedItems.FirstOrDefault(ord => ord.Item.Name().Equals(name)) == null)

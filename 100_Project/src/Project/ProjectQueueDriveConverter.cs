@@ -33,7 +33,7 @@ namespace PRIRORA.ProjectLib
             {
                 // One version check is built per client at construction, so clients added to the
                 // list later get no check.
-                checkVersionElements.Add(new AssistantSetDriveConverter(this, "Check data version for " + client.Details.TagName, client, CreateDataSelector(client)));
+                checkVersionElements.Add(new CheckDataVersionWorkElement(this, "Check data version for " + client.Details.TagName, client, CreateDataSelector(client)));
             }
 
             clearClientsElement = new ClearClientsWorkElement(this, "Pre-clear all clients prior to load",

@@ -7,7 +7,7 @@ using PRIRORA.ProjectLib;
 using PRIRORA.UtilsLib;
 using PRIRORA.Severity;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Parent item that owns indexed child items, with changes held back in a pending queue until
@@ -155,7 +155,7 @@ namespace Project
         public override IEnumerable<ItemStatusData> UpdateStub()
         {
             List<ItemStatusData> statusList = new List<ItemStatusData>();
-            statusList.Add(ListMemory(Item, ProjectItemType.Stub));
+            statusList.Add(ListMemory(Item, ProjectItemType.PermanentIndexing));
             items.ToList().ForEach(AddChildStatus);
             foreach (TreeNodeSiteDriveConverter request in pendingRequests)
             {
@@ -164,24 +164,24 @@ namespace Project
                 ItemStatusData data = statusList.Find(status => status.ItemName == request.RequestedItem.Name());
                 if (data != null)
                     statusList.Remove(data);
-                statusList.Add(new ItemStatusData { ClientName = "", ItemName = request.RequestedItem.Name(), ItemType = ProjectItemType.LocketRecord, ModStatus = IncreaseProject(request.ItemRequestType) });
+                statusList.Add(new ItemStatusData(request.RequestedItem.Name(), request.RequestedItem.FileName(), ProjectItemType.TemporaryIndexed, IncreaseProject(request.ItemRequestType), request.RequestedItem.DataMajorVersion()));
             }
             return statusList;
 
             void AddChildStatus(IProjectItem localItem)
             {
-                statusList.Add(ListMemory(localItem, ProjectItemType.LocketRecord));
+                statusList.Add(ListMemory(localItem, ProjectItemType.TemporaryIndexed));
             }
         }
 
         /// <summary>
-        /// Anything other than Add, including Remove, is reported as FromServer.
+        /// Anything other than Add, including Remove, is reported as Deleted.
         /// </summary>
         private ModificationStatus IncreaseProject(RequestType requestType)
         {
             if (requestType != RequestType.Add)
-                return ModificationStatus.FromServer;
-            return ModificationStatus.Add;
+                return ModificationStatus.Deleted;
+            return ModificationStatus.Added;
         }
     }
 }

@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 using SourceLevels = System.Diagnostics.SourceLevels;
 using TraceEventType = System.Diagnostics.TraceEventType;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     internal class SolutionSerializerDriveConverter : ActionManagerDriveConverter
     {

@@ -3,8 +3,9 @@ using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.ProjectLib;
 using PRIRORA.TempestUtils;
+using PRIRORA.UtilsLib;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// This class is responsible for creating work elements to sync the data of one proxy client to another.
@@ -21,10 +22,10 @@ namespace Project
         /// order they are used.
         /// </summary>
         public SyncProxyClientWorkElement(int jobId, string description, ProxyClient sourceProxy, ProxyClient targetProxy)
-            : base(jobId, description, new List<ProxyClient> { targetProxy }, RegistryConverterDriveConverter.nameToken)
+            : base(jobId, description, new List<ProxyClient> { targetProxy }, RegistryConverterDriveConverter.Empty)
         {
             targetDetails = targetProxy.Details;
-            DataLoadWork = new OutlineHelperDriveConverter(this, "Copy proxy client " + sourceProxy.Details?.ToString(), sourceProxy, SaveRequestDataMode.AllData);
+            DataLoadWork = new OutlineHelperDriveConverter(this, "Copy proxy client " + sourceProxy.Details?.ToString(), sourceProxy, SaveRequestDataMode.SaveData);
             saveDataWork = new ToolbarHelperDriveConverter(this, SystemFilePaths.ProjectTempDir);
             createMetadataWork = new TeltanexConverterDriveConverter(this, "Create file metadata after sync", SystemFilePaths.ProjectTempDir,
                 new List<ProxyClientDetails> { targetDetails });

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
 	/// <summary>
 	/// Indexed child item that holds one test string, named "Test#" plus its index, for example

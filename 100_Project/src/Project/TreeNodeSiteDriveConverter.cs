@@ -1,6 +1,6 @@
 using PRIRORA.NetworkTypes;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// One queued change to a child item: which item and whether it is to be added or removed.

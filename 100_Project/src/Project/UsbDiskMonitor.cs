@@ -4,8 +4,9 @@ using System.IO;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
+using MsgAssignerArgs = PRIRORA.NetworkTypes.MsgAssignerArgs;
 
-namespace Project
+namespace PRIRORA.ProjectLib
 {
   class UsbDiskMonitor
   {
@@ -38,14 +39,14 @@ namespace Project
         }
       }
       // The added message is posted even when the flag stays set.
-      PRIRORA.StatusBarLib.StatusBar.SendMessage(new MsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.PersistUntilNextMessage));
+      PRIRORA.StatusBarLib.StatusBar.SendMessage(new MsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Persistent));
     }
 
     private void OnDiskRemoved(string drive)
     {
       string diskUserName = FileSystemFuncs.DiskMgr.GetDriveUserName(drive);
       string message = $"Disk {diskUserName} has been removed";
-      PRIRORA.StatusBarLib.StatusBar.SendMessage(new MsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.PersistUntilNextMessage));
+      PRIRORA.StatusBarLib.StatusBar.SendMessage(new MsgEventArgs(message, MsgAssignerArgs.StatusMessageDuration.Persistent));
     
       // Checking the flag keeps the warning to one per removal until the show disk returns.
       if (Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.ProjectPath.StartsWith(drive) && 
@@ -56,7 +57,7 @@ namespace Project
         string warnmsg = "The disk containing the current show has been removed. " +
           "The system will not attempt to load any show if the USB disk is missing during next boot.";
         PRIRORA.StatusBarLib.StatusBar.SendMessage(new WarningMsgEventArgs(warnmsg,
-          MsgAssignerArgs.StatusMessageDuration.PersistUntilNextMessage));
+          MsgAssignerArgs.StatusMessageDuration.Persistent));
       }
     }
   }

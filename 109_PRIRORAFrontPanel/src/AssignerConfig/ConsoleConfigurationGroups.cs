@@ -14,16 +14,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// </summary>
         private static readonly AssignerRegularity[] s_standardConfigurablePathRegularities =
         {
-            AssignerRegularity.Channel,
-            AssignerRegularity.ChannelDry,
-            AssignerRegularity.Aux,
-            AssignerRegularity.AuxDry,
-            AssignerRegularity.Stem,
-            AssignerRegularity.StemDry,
-            AssignerRegularity.Master,
-            AssignerRegularity.MasterDry,
-            AssignerRegularity.Fx,
-            AssignerRegularity.Matrix
+            AssignerRegularity.PerChan,
+            AssignerRegularity.PerDryChan,
+            AssignerRegularity.PerAux,
+            AssignerRegularity.PerDryAux,
+            AssignerRegularity.PerStem,
+            AssignerRegularity.PerDryStem,
+            AssignerRegularity.PerMaster,
+            AssignerRegularity.PerDryMaster,
+            AssignerRegularity.PerRack,
+            AssignerRegularity.PerMatrix
         };
 
         /// <summary>
@@ -46,9 +46,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
         private void BuildConsoleConfigurationControlGroups()
         {
-            // Controls are registered under the Setup regularity, while the functions below use
-            // Product. Each control is identified only by its string name.
-            var group = new AssignerGroups.ControlGroup("ConsoleConfigurationControls", AssignerRegularity.Setup, 0, 0);
+            // Controls and functions are both registered console-wide. Each control is identified
+            // only by its string name.
+            var group = new AssignerGroups.ControlGroup("ConsoleConfigurationControls", AssignerRegularity.PerConsole, 0, 0);
             group.AddControl("TotalDspMaxPaths");
             group.AddControl("TotalDspNumPaths");
             group.AddControl("TotalInUseMaxPaths");
@@ -94,8 +94,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             group.AddControl("Matrix.MaxDspSlaves");
             group.AddControl("Matrix.MaxInUseSlaves");
 
-            // Each path type adds two controls. For example, ChannelDry yields
-            // "ChannelDryMaxDspSlaves" and "ChannelDryMaxInUseSlaves".
+            // Each path type adds two controls. For example, PerDryChan yields
+            // "PerDryChanMaxDspSlaves" and "PerDryChanMaxInUseSlaves".
             foreach (AssignerRegularity regularity in s_standardConfigurablePathRegularities)
             {
                 group.AddControl($"{regularity}MaxDspSlaves");
@@ -107,66 +107,66 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // Every function here passes null for the three middle arguments and is placed on the
             // panel. The names are the only thing that tells one function from another.
-            var group = new AssignerGroups.FunctionGroup("ConsoleConfigurationFunctions", AssignerRegularity.Product,
+            var group = new AssignerGroups.FunctionGroup("ConsoleConfigurationFunctions", AssignerRegularity.PerConsole,
                 0, 0);
-            group.AddFunction("TotalDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("TotalDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("TotalInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("TotalInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("FullDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("FullDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("FullInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("FullInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("DryDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("DryDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("DryInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("DryInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
+            group.AddFunction("TotalDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("TotalDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("TotalInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("TotalInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("FullDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("FullDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("FullInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("FullInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("DryDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("DryDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("DryInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("DryInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
             // From here on, the per-type function names use the "FullPlusDry" form ("Chan" for
             // channel), while the controls use the "Total<Type>" form. The two sides are not
             // paired by identical names.
-            group.AddFunction("ChanFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("ChanFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("ChanFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("ChanFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("AuxFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("AuxFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("AuxFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("AuxFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("StemFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("StemFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("StemFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("StemFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("MasterFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("MasterFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("MasterFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("MasterFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.Panel);
+            group.AddFunction("ChanFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("ChanFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("ChanFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("ChanFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("AuxFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("AuxFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("AuxFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("AuxFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("StemFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("StemFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("StemFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("StemFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("MasterFullPlusDryDspMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("MasterFullPlusDryDspNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("MasterFullPlusDryInUseMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("MasterFullPlusDryInUseNumPaths", null, null, null, AssignerFunctionLocation.AudioServer);
             // The VCA functions are named "MaxDspPaths"/"MaxPaths"/"NumPerVcaPaths", while their
             // controls use "MaxDspSlaves"/"MaxInUseSlaves"/"VcaNumPaths".
-            group.AddFunction("PerVcaMaxDspPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("PerVcaMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction("NumPerVcaPaths", null, null, null, AssignerFunctionLocation.Panel);
+            group.AddFunction("PerVcaMaxDspPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("PerVcaMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction("NumPerVcaPaths", null, null, null, AssignerFunctionLocation.AudioServer);
 
             // This uses the same option check as the control group, so the remote-control
             // functions are present exactly when their controls are.
             if (Options.Options.SupportsOscControl)
             {
-                group.AddFunction("PerOscControlPathMaxDspPaths", null, null, null, AssignerFunctionLocation.Panel);
-                group.AddFunction("PerOscControlPathMaxPaths", null, null, null, AssignerFunctionLocation.Panel);
-                group.AddFunction("NumPerOscControlPathPaths", null, null, null, AssignerFunctionLocation.Panel);
+                group.AddFunction("PerOscControlPathMaxDspPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+                group.AddFunction("PerOscControlPathMaxPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+                group.AddFunction("NumPerOscControlPathPaths", null, null, null, AssignerFunctionLocation.AudioServer);
             }
 
             // The name comes from the enum's name joined to the suffix with no separator, giving
-            // "MatrixMaxDspSlaves".
-            group.AddFunction(AssignerRegularity.Matrix + "MaxDspSlaves", null, null, null, AssignerFunctionLocation.Panel);
-            group.AddFunction(AssignerRegularity.Matrix + "MaxSlaves", null, null, null, AssignerFunctionLocation.Panel);
+            // "PerMatrixMaxDspSlaves".
+            group.AddFunction(AssignerRegularity.PerMatrix + "MaxDspSlaves", null, null, null, AssignerFunctionLocation.AudioServer);
+            group.AddFunction(AssignerRegularity.PerMatrix + "MaxSlaves", null, null, null, AssignerFunctionLocation.AudioServer);
 
-            // Each path type adds two functions. For example, ChannelDry yields
-            // "ChannelDryMaxDspSlaves" and "ChannelDryMaxSlaves". The control side uses
+            // Each path type adds two functions. For example, PerDryChan yields
+            // "PerDryChanMaxDspSlaves" and "PerDryChanMaxSlaves". The control side uses
             // "MaxInUseSlaves" where this side uses "MaxSlaves".
             foreach (AssignerRegularity regularity in s_standardConfigurablePathRegularities)
             {
-                group.AddFunction($"{regularity}MaxDspSlaves", null, null, null, AssignerFunctionLocation.Panel);
-                group.AddFunction($"{regularity}MaxSlaves", null, null, null, AssignerFunctionLocation.Panel);
+                group.AddFunction($"{regularity}MaxDspSlaves", null, null, null, AssignerFunctionLocation.AudioServer);
+                group.AddFunction($"{regularity}MaxSlaves", null, null, null, AssignerFunctionLocation.AudioServer);
             }
         }
     }

@@ -15,6 +15,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.RalneRen.Platform.TempoTapTimer;
 
 using LiveGroupBuilders   = PRIRORA.FrontPanel.AssignerConfig.GroupBuilders;
+using ToggleSwitchFunction = PRIRORA.AssignerLib.ToggleSwitchFunction;
 
 namespace PRIRORA.FrontPanel.AssignerConfig
 {
@@ -184,9 +185,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // These three specifiers hold the same values but are separate instances, each used in
             // its own role below.
-            var blankVcaGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.MatrixChannel, 0, 0);
-            var blankGroupSpecifier    = new FunctionGroupSpecifier(AssignerRegularity.MatrixChannel, 0, 0);
-            var allPathGroupSpecifiers = new FunctionGroupSpecifier(AssignerRegularity.MatrixChannel, 0, 0);
+            var blankVcaGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0);
+            var blankGroupSpecifier    = new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0);
+            var allPathGroupSpecifiers = new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0);
             // Flattens the specifiers of every layerable path regularity into one array. The bay
             // radio group swaps across all of them.
             var swappablePathGroupSpecifiers = PRIRORA.UIConfig.PathRegularityConfig.AllLayerablePathRegularities.SelectMany(curRegularity => GetFunctionGroupSpecifiers(curRegularity)).ToArray();
@@ -237,7 +238,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             new RadioGroupSelectionFunctions(AssignerRegularity.LabelTemplate, 0, 0,
                                              "BusNavigationFunctions",
                                              "NavPanelFunctions",
-                                             new[] { new FunctionGroupSpecifier(AssignerRegularity.MatrixChannel, 0, 0) },
+                                             new[] { new FunctionGroupSpecifier(AssignerRegularity.PerMatrixChan, 0, 0) },
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectAux", auxLegends,    "NavPanelFunctions.Aux"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectStem", stemLegends,  "NavPanelFunctions.Stem"),
                                              new RadioGroupSelectionFunctions.FunctionDetails("UpperPanel.SelectMaster", masterLegends,"NavPanelFunctions.Master"),
@@ -400,7 +401,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 var selectCombinedBay = new TwoToOneSwitch(new NetworkFunctionId("CV.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
                     new NetworkFunctionId(switchFucntion.Id),
                     new FunctionId("Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.MatrixChannel, 0, 0)
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0)
                 );
 
                 // Same selector, but the first input is the bay-only main select, and the result
@@ -408,7 +409,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 var selectSeparateBay = new TwoToOneSwitch(new NetworkFunctionId("Bay.Select" + selectCVBayFunc.Name + ".Main", AssignerRegularity.LabelTemplate, 0, 0),
                     new NetworkFunctionId(switchFucntion.Id),
                     new FunctionId("Bay.Select" + selectCVBayFunc.Name, AssignerRegularity.LabelTemplate, 0, 0),
-                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.MatrixChannel, 0, 0)
+                    new NetworkFunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0)
                 );
 
                 // Builds one protect-mode variant per bay, regulars 1 to 12 inclusive, on the
@@ -445,19 +446,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             // Each bus select function covers both the bus regularity and its Proc counterpart,
             // except VCA and MG, which have one regularity each. Master gives a short legend first
             // and a long one second.
-            AuxBusSelectFunction = new BusSelectFunction("SelectedAux", AssignerRegularity.MatrixChannel, 0, 0, new[] { "Aux" },
-                new[] { AssignerRegularity.Aux, AssignerRegularity.AuxProc }, "BusSelect");
+            AuxBusSelectFunction = new BusSelectFunction("SelectedAux", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Aux" },
+                new[] { AssignerRegularity.PerAux, AssignerRegularity.AuxProc }, "BusSelect");
 
-            StemBusSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.MatrixChannel, 0, 0, new[] { "Stem" },
-                new[] { AssignerRegularity.Stem, AssignerRegularity.StemProc }, "BusSelect");
+            StemBusSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Stem" },
+                new[] { AssignerRegularity.PerStem, AssignerRegularity.StemProc }, "BusSelect");
 
-            MasterBusSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.MatrixChannel, 0, 0, new[] { "Mstr", "Master" },
-                new[] { AssignerRegularity.Master, AssignerRegularity.MasterProc }, "BusSelect");
+            MasterBusSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Mstr", "Master" },
+                new[] { AssignerRegularity.PerMaster, AssignerRegularity.MasterProc }, "BusSelect");
 
-            VcaBusSelectFunction = new BusSelectFunction("SelectedVCA", AssignerRegularity.MatrixChannel, 0, 0, new[] { "VCA" },
+            VcaBusSelectFunction = new BusSelectFunction("SelectedVCA", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "VCA" },
                 new[] { AssignerRegularity.VCA }, "VCASelect");
 
-            MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.MatrixChannel, 0, 0, new[] { "MG", "Mute Group" },
+            MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "MG", "Mute Group" },
                 new[] { AssignerRegularity.MuteGroup }, "MuteGroupSelect");
         }
 
@@ -474,19 +475,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             // Registering the paging function on the bus select function is what ties the paging
             // to the bus it selects. Without it the paging has no bus select to follow.
-            AuxSinglePagingFunction = new PagingFunction("SingleAuxPaging", AssignerRegularity.MatrixChannel, 0, 0, "Aux", AssignerRegularity.Aux, "SingleAuxPaging.Range", pageSize: 1);
+            AuxSinglePagingFunction = new PagingFunction("SingleAuxPaging", AssignerRegularity.PerMatrixChan, 0, 0, "Aux", AssignerRegularity.PerAux, "SingleAuxPaging.Range", pageSize: 1);
             AuxBusSelectFunction.RegisterPagingFunction(AuxSinglePagingFunction);
 
-            StemSinglePagingFunction = new PagingFunction("SingleStemPaging", AssignerRegularity.MatrixChannel, 0, 0, "Stem", AssignerRegularity.Stem, "SingleStemPaging.Range", pageSize: 1);
+            StemSinglePagingFunction = new PagingFunction("SingleStemPaging", AssignerRegularity.PerMatrixChan, 0, 0, "Stem", AssignerRegularity.PerStem, "SingleStemPaging.Range", pageSize: 1);
             StemBusSelectFunction.RegisterPagingFunction(StemSinglePagingFunction);
 
-            MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.MatrixChannel, 0, 0, "Master", AssignerRegularity.Master, "SingleMasterPaging.Range", pageSize: 1);
+            MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.PerMatrixChan, 0, 0, "Master", AssignerRegularity.PerMaster, "SingleMasterPaging.Range", pageSize: 1);
             MasterBusSelectFunction.RegisterPagingFunction(MasterSinglePagingFunction);
 
-            VcaSinglePagingFunction = new PagingFunction("SingleVcaPaging", AssignerRegularity.MatrixChannel, 0, 0, "VCA", AssignerRegularity.VCA, "SingleVcaPaging.Range", pageSize: 1);
+            VcaSinglePagingFunction = new PagingFunction("SingleVcaPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.VCA, "SingleVcaPaging.Range", pageSize: 1);
             VcaBusSelectFunction.RegisterPagingFunction(VcaSinglePagingFunction);
 
-            MuteGroupSinglePagingFunction = new PagingFunction("SingleMuteGroupPaging", AssignerRegularity.MatrixChannel, 0, 0, "MG", AssignerRegularity.MuteGroup, "SingleMuteGroupPaging.Range", pageSize: 1);
+            MuteGroupSinglePagingFunction = new PagingFunction("SingleMuteGroupPaging", AssignerRegularity.PerMatrixChan, 0, 0, "MG", AssignerRegularity.MuteGroup, "SingleMuteGroupPaging.Range", pageSize: 1);
             MuteGroupBusSelectFunction.RegisterPagingFunction(MuteGroupSinglePagingFunction);
         }
 
@@ -496,27 +497,27 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         /// </summary>
         private static void BuildMultiplePagingFunctions()
         {
-            AuxUpperPanelPagingFunction = new PagingFunction("AuxUpperPanelPaging", AssignerRegularity.MatrixChannel, 0, 0, 
-                "Aux", AssignerRegularity.Aux, "AuxUpperPanelPaging.Range", pageSize: 8);
+            AuxUpperPanelPagingFunction = new PagingFunction("AuxUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0, 
+                "Aux", AssignerRegularity.PerAux, "AuxUpperPanelPaging.Range", pageSize: 8);
             AuxBusSelectFunction.RegisterPagingFunction(AuxUpperPanelPagingFunction);
 
-            StemUpperPanelPagingFunction = new PagingFunction("StemUpperPanelPaging", AssignerRegularity.MatrixChannel, 0, 0, 
-                "Stem", AssignerRegularity.Stem, "StemUpperPanelPaging.Range", pageSize: 8);
+            StemUpperPanelPagingFunction = new PagingFunction("StemUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0, 
+                "Stem", AssignerRegularity.PerStem, "StemUpperPanelPaging.Range", pageSize: 8);
             StemBusSelectFunction.RegisterPagingFunction(StemUpperPanelPagingFunction);
 
-            MasterUpperPanelPagingFunction = new PagingFunction("MasterUpperPanelPaging", AssignerRegularity.MatrixChannel, 0, 0, 
-                "Master", AssignerRegularity.Master, "MasterUpperPanelPaging.Range", pageSize: 8);
+            MasterUpperPanelPagingFunction = new PagingFunction("MasterUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0, 
+                "Master", AssignerRegularity.PerMaster, "MasterUpperPanelPaging.Range", pageSize: 8);
             MasterBusSelectFunction.RegisterPagingFunction(MasterUpperPanelPagingFunction);
 
-            VcaUpperPanelPagingFunction = new PagingFunction("VcaUpperPanelPaging", AssignerRegularity.MatrixChannel, 0, 0, 
+            VcaUpperPanelPagingFunction = new PagingFunction("VcaUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0, 
                 "VCA", AssignerRegularity.VCA, "VcaUpperPanelPaging.Range", pageSize: 8);
             VcaBusSelectFunction.RegisterPagingFunction(VcaUpperPanelPagingFunction);
 
-            MuteGroupUpperPanelPagingFunction = new PagingFunction("MuteGroupUpperPanelPaging", AssignerRegularity.MatrixChannel, 0, 0,
+            MuteGroupUpperPanelPagingFunction = new PagingFunction("MuteGroupUpperPanelPaging", AssignerRegularity.PerMatrixChan, 0, 0,
                 "MG", AssignerRegularity.MuteGroup, "MuteGroupUpperPanelPaging.Range", pageSize: 10);
             MuteGroupBusSelectFunction.RegisterPagingFunction(MuteGroupUpperPanelPagingFunction);
 
-            VcaDetailViewPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.MatrixChannel, 0, 0, "VCA", AssignerRegularity.VCA, "VcaDetailViewPaging.Range", pageSize: 36);
+            VcaDetailViewPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.PerMatrixChan, 0, 0, "VCA", AssignerRegularity.VCA, "VcaDetailViewPaging.Range", pageSize: 36);
             VcaBusSelectFunction.RegisterPagingFunction(VcaDetailViewPagingFunction);
         }
 
@@ -553,9 +554,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             var dummyInstance2 = QueryManager.Instance;
 
             // Follow Channel Switch.
-            var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.MatrixChannel, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                                           new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.MatrixChannel, 0, 0, AssignerFunctionLocation.FrontPanel),
-                                                           new FunctionId("CombinedFollowChannel", AssignerRegularity.MatrixChannel, 0, 0),
+            var combinedFollowChannel = new TwoToOneSwitch(new NetworkFunctionId("FollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           new NetworkFunctionId("QueryFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0, AssignerFunctionLocation.FrontPanel),
+                                                           new FunctionId("CombinedFollowChannel", AssignerRegularity.PerMatrixChan, 0, 0),
                                                            new NetworkFunctionId("QueryManager.QueryState", AssignerRegularity.LabelTemplate, 0, 0, AssignerFunctionLocation.FrontPanel),
                                                            negativeOutputFunctionLegends: null
                                                            );
@@ -622,8 +623,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             setup.CreateSoftKeyFunctions();
 
             // Legends list the short label first, then the long label.
-            MatrixLockFunction = new ToggleSwitchFunction("ToggleSwitch.MatrixLock", AssignerRegularity.MatrixChannel, 0, 0, new[] { "Lock", "Matrix Lock" });
-            LockDisabledFunction = new ToggleSwitchFunction("ToggleSwitch.LockDisabled", AssignerRegularity.MatrixChannel, 0, 0, new[] { "Unlock" });
+            MatrixLockFunction = new ToggleSwitchFunction("ToggleSwitch.MatrixLock", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Lock", "Matrix Lock" });
+            LockDisabledFunction = new ToggleSwitchFunction("ToggleSwitch.LockDisabled", AssignerRegularity.PerMatrixChan, 0, 0, new[] { "Unlock" });
 
             // Tempo tap functions for all racks
             var fxRegularity = AssignerRegularity.FxRack;
@@ -726,19 +727,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             {
                 // Builds one display function per VCA regular, each placed at a different index
                 // under MatrixChannel, using the plain "{0}" format.
-                new IndexFormatDisplayFunction("VCAIndexFormat", AssignerRegularity.MatrixChannel, 0, regular, "{0}", AssignerRegularity.VCA);
+                new IndexFormatDisplayFunction("VCAIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.VCA);
             }
 
             foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MuteGroup))
             {
-                new IndexFormatDisplayFunction("MGIndexFormat", AssignerRegularity.MatrixChannel, 0, regular, "{0}", AssignerRegularity.MuteGroup);
+                new IndexFormatDisplayFunction("MGIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "{0}", AssignerRegularity.MuteGroup);
             }
 
             // The same mute group regulars get a second, cyan format "MG {0}" under a different
             // function name, alongside the plain "MGIndexFormat" above.
             foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.MuteGroup))
             {
-                new IndexFormatDisplayFunction("MuteGroupIndexFormat", AssignerRegularity.MatrixChannel, 0, regular, "MG {0}", AssignerRegularity.MuteGroup, colour: LedColourType.Cyan);
+                new IndexFormatDisplayFunction("MuteGroupIndexFormat", AssignerRegularity.PerMatrixChan, 0, regular, "MG {0}", AssignerRegularity.MuteGroup, colour: LedColourType.Cyan);
             }
         }
 

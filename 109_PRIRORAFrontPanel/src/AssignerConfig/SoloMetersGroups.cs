@@ -22,7 +22,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         private void BuildSoloMetersControlGroups()
         {
             // Controls alternate A then B for each kind.
-            ControlGroup soloMeters = new ControlGroup("SoloMeters", AssignerRegularity.Main, 1, 0);
+            ControlGroup soloMeters = new ControlGroup("SoloMeters", AssignerRegularity.PerMonitorSection, 1, 0);
 
             soloMeters.AddControl("SoloA.Encoder.Position");
             soloMeters.AddControl("SoloB.Encoder.Position");
@@ -33,8 +33,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig
             soloMeters.AddControl("SoloA.ClearSwitch");
             soloMeters.AddControl("SoloB.ClearSwitch");
 
-            ControlGroup outputChannelSelectorsA = new ControlGroup("OutputChannelSelectorsBusA", AssignerRegularity.Main, 1, 0);
-            ControlGroup outputChannelSelectorsB = new ControlGroup("OutputChannelSelectorsBusB", AssignerRegularity.Main, 1, 0);
+            ControlGroup outputChannelSelectorsA = new ControlGroup("OutputChannelSelectorsBusA", AssignerRegularity.PerMonitorSection, 1, 0);
+            ControlGroup outputChannelSelectorsB = new ControlGroup("OutputChannelSelectorsBusB", AssignerRegularity.PerMonitorSection, 1, 0);
             // Each bus gets three selectors sharing one control name, told apart only by index 1,
             // 2 and 3.
             for (int i = 1; i <= 3; i++)
@@ -56,35 +56,35 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
         private void BuildSoloMetersFunctionGroups()
         {
-            FunctionGroup soloMeters = new FunctionGroup("SoloMetersFunctions", AssignerRegularity.Main, 1, 0);
+            FunctionGroup soloMeters = new FunctionGroup("SoloMetersFunctions", AssignerRegularity.PerMonitorSection, 1, 0);
 
             // Functions follow the same order as the controls in BuildSoloMetersControlGroups, so
             // each control pairs with the function at the same position. Bus A is number 1 and bus
             // B is number 2 throughout.
-            soloMeters.AddFunction("SoloGain", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Target);
-            soloMeters.AddFunction("SoloGain", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Target);
+            soloMeters.AddFunction("SoloGain", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloGain", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
 
-            soloMeters.AddFunction("SoloGain0dB", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Target);
-            soloMeters.AddFunction("SoloGain0dB", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Target);
+            soloMeters.AddFunction("SoloGain0dB", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloGain0dB", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
 
             // The encoder Switch controls sit in this position, so they pair with mute.
-            soloMeters.AddFunction("SoloMute", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Target);
-            soloMeters.AddFunction("SoloMute", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Target);
+            soloMeters.AddFunction("SoloMute", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloMute", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
 
             // Clear uses the Source location, unlike every other function here, which uses Target.
-            soloMeters.AddFunction("SoloSIPClear", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Source);
-            soloMeters.AddFunction("SoloSIPClear", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Source);
+            soloMeters.AddFunction("SoloSIPClear", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloSIPClear", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
 
-            // Unlike the control subgroups, which use Main with index 1, these subgroups use the
-            // Solo regularity with the bus number.
-            FunctionGroup outputChannelSelectorsBusAFunctions = new FunctionGroup("OutputChannelSelectorsBusAFunctions", AssignerRegularity.Solo, 1, 0);
-            FunctionGroup outputChannelSelectorsBusBFunctions = new FunctionGroup("OutputChannelSelectorsBusBFunctions", AssignerRegularity.Solo, 2, 0);
+            // Unlike the control subgroups, which use the monitor section with regular 1, these
+            // subgroups use the solo bus regularity with the bus number.
+            FunctionGroup outputChannelSelectorsBusAFunctions = new FunctionGroup("OutputChannelSelectorsBusAFunctions", AssignerRegularity.PerSoloBus, 1, 0);
+            FunctionGroup outputChannelSelectorsBusBFunctions = new FunctionGroup("OutputChannelSelectorsBusBFunctions", AssignerRegularity.PerSoloBus, 2, 0);
             // Indices 1 to 3 must match the three selector controls per bus, so changing one loop
             // means changing the other.
             for (int i = 1; i <= 3; i++)
             {
-                outputChannelSelectorsBusAFunctions.AddFunction("OutputSelect", AssignerRegularity.Solo, 1, i, AssignerFunctionLocation.Target);
-                outputChannelSelectorsBusBFunctions.AddFunction("OutputSelect", AssignerRegularity.Solo, 2, i, AssignerFunctionLocation.Target);
+                outputChannelSelectorsBusAFunctions.AddFunction("OutputSelect", AssignerRegularity.PerSoloBus, 1, i, AssignerFunctionLocation.AudioServer);
+                outputChannelSelectorsBusBFunctions.AddFunction("OutputSelect", AssignerRegularity.PerSoloBus, 2, i, AssignerFunctionLocation.AudioServer);
             }
 
             soloMeters.AddFunctionGroup(outputChannelSelectorsBusAFunctions, null);
@@ -92,11 +92,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
             // These second gain and mute entries line up with the SoloALevel/SoloBLevel and
             // SoloAMute/SoloBMute controls added after the selectors.
-            soloMeters.AddFunction("SoloGain", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Target);
-            soloMeters.AddFunction("SoloGain", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Target);
+            soloMeters.AddFunction("SoloGain", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloGain", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
 
-            soloMeters.AddFunction("SoloMute", AssignerRegularity.Solo, 1, 0, AssignerFunctionLocation.Target);
-            soloMeters.AddFunction("SoloMute", AssignerRegularity.Solo, 2, 0, AssignerFunctionLocation.Target);
+            soloMeters.AddFunction("SoloMute", AssignerRegularity.PerSoloBus, 1, 0, AssignerFunctionLocation.AudioServer);
+            soloMeters.AddFunction("SoloMute", AssignerRegularity.PerSoloBus, 2, 0, AssignerFunctionLocation.AudioServer);
         }
     }
 }

@@ -8,10 +8,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 		private void BuildMasterTileControlGroups()
 		{
 			#region MasterTileControlGroups
-			// The specifier is built with AssignerRegularity.Default and 0, like every group id in
+			// The specifier is built with AssignerRegularity.PerConsole and 0, like every group id in
 			// this method. Group ids therefore differ only by their name string.
 			var masterTileControlId = new ControlGroupSpecifier(
-				AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.KeypadControls");
+				AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.KeypadControls");
 
 			var masterTileControlGroup = new ControlGroup(masterTileControlId);
 
@@ -25,7 +25,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 
 			#endregion
 		
-			var masterControlsId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTileControls");
+			var masterControlsId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTileControls");
 			var masterControls = new ControlGroup(masterControlsId);
 			// Each talkback and solo encoder is registered as four separate controls: Position,
 			// Switch, Touch and Flag. Both talkback encoders are listed before both solo encoders.
@@ -52,7 +52,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			masterControls.AddControl("MasterTile.Talkback2.OutSwitch", null, null, null, AssignerControlLocation.Physical);
 			masterControls.AddControl("MasterTile.Solo1.ClearSwitch", null, null, null, AssignerControlLocation.Physical);
 			masterControls.AddControl("MasterTile.Solo2.ClearSwitch", null, null, null, AssignerControlLocation.Physical);
-			var soloSelectControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTileSoloSelectors");
+			var soloSelectControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTileSoloSelectors");
 			var soloSelectControls = new ControlGroup(soloSelectControlId);
 			// The child group is attached before its controls are added. The selectors for both
 			// solo buses belong to this nested group, not to masterControls.
@@ -60,7 +60,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			soloSelectControls.AddControl("MasterTile.Solo1.SelectSwitch", null, null, null, AssignerControlLocation.Physical);
 			soloSelectControls.AddControl("MasterTile.Solo2.SelectSwitch", null, null, null, AssignerControlLocation.Physical);
 
-			var masterSwitchControlsId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.SoloSwitches");
+			var masterSwitchControlsId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.SoloSwitches");
 			var masterSwitchControls = new ControlGroup(masterSwitchControlsId);
 			masterControls.AddControlGroup(masterSwitchControls);
 			for (int i = 1; i <= 3; i++)
@@ -85,7 +85,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			masterControls.AddControl("MasterTile.Automation.StoreSwitch", null, null, null, AssignerControlLocation.Physical);
 			masterControls.AddControl("MasterTile.Automation.UndoSwitch", null, null, null, AssignerControlLocation.Physical);
 			var cueNav = new ControlGroup(
-				new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.Controls.CueNav"));
+				new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.Controls.CueNav"));
 			// Only Up, Down and Go go into the CueNav subgroup. The other automation switches
 			// around it are added straight to masterControls.
 			masterControls.AddControlGroup(cueNav);
@@ -97,7 +97,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			#endregion
 
 			#region Mute User Controls
-			var muteUserControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MuteUserControls");
+			var muteUserControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MuteUserControls");
 			var muteUserControlGroup = new ControlGroup(muteUserControlId);
 			// One mode switch and two LEDs sit on the outer mute/user group. The individual
 			// switches are one level deeper, under MuteUserSwitchControls.
@@ -105,7 +105,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			muteUserControlGroup.AddControl("MasterTile.MuteModeLed", null, null, null, AssignerControlLocation.Physical);
 			muteUserControlGroup.AddControl("MasterTile.UserModeLed", null, null, null, AssignerControlLocation.Physical);
 
-			var muteUserSwitchControlsId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MuteUserSwitchControls");
+			var muteUserSwitchControlsId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MuteUserSwitchControls");
 			var muteUserSwitchControlsGroup = new ControlGroup(muteUserSwitchControlsId);
 			muteUserControlGroup.AddControlGroup(muteUserSwitchControlsGroup);
 			// Mute Push Controls
@@ -117,7 +117,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 				// NumMuteUserSwitches is zero or negative, the loop adds nothing and
 				// muteUserSwitchControlsGroup stays empty.
 				var muteUserSwitchControlGroup = new ControlGroup(
-					"MasterTile.MuteUserSwitchControls", AssignerRegularity.Default, 0, i);
+					"MasterTile.MuteUserSwitchControls", AssignerRegularity.PerConsole, 0, i);
 				muteUserSwitchControlsGroup.AddControlGroup(muteUserSwitchControlGroup);
 				// Every per-switch group holds the same pair of control names, the switch and its
 				// ".PH" partner. The two are distinguished only by which indexed group owns them,
@@ -128,14 +128,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			#endregion
 
 			#region Master Fader Setup Controls
-			var masterFaderSetupControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MasterFaderSetupControls");
+			var masterFaderSetupControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MasterFaderSetupControls");
 			var masterFaderSetupControls = new ControlGroup(masterFaderSetupControlId);
 			// This is the only kind of control in the method registered as LogicalSubstitutable
 			// instead of Physical. It sits on the setup group itself, beside the nested per-mode
 			// group, not inside it.
 			masterFaderSetupControls.AddControl("MasterFaderSetup.OnCallPress", null, null, null, AssignerControlLocation.LogicalSubstitutable);
 
-			var masterFaderPerModeSetupControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MasterFaderSetupPerModeControls");
+			var masterFaderPerModeSetupControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MasterFaderSetupPerModeControls");
 			var masterFaderPerModeSetupControls = new ControlGroup(masterFaderPerModeSetupControlId);
 			masterFaderSetupControls.AddControlGroup(masterFaderPerModeSetupControls);
 			masterFaderPerModeSetupControls.AddControl("MasterTile.Main.CallSwitch", null, null, null, AssignerControlLocation.Physical);
@@ -143,13 +143,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			#endregion
 
 			#region Focus Fader Setup Controls
-			var focusFaderSetupControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.FocusFaderSetupControls");
+			var focusFaderSetupControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.FocusFaderSetupControls");
 			var focusFaderSetupControls = new ControlGroup(focusFaderSetupControlId);
 			// Mirrors MasterFaderSetup.OnCallPress. It is the focus strip's LogicalSubstitutable
 			// entry, kept apart from its per-mode child group.
 			focusFaderSetupControls.AddControl("FocusFaderSetup.OnCallPress", null, null, null, AssignerControlLocation.LogicalSubstitutable);
 
-			var focusFaderPerModeSetupControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.FocusFaderSetupPerModeControls");
+			var focusFaderPerModeSetupControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.FocusFaderSetupPerModeControls");
 			var focusFaderPerModeSetupControls = new ControlGroup(focusFaderPerModeSetupControlId);
 			focusFaderSetupControls.AddControlGroup(focusFaderPerModeSetupControls);
 			focusFaderPerModeSetupControls.AddControl("MasterTile.Focus.CallSwitch", null, null, null, AssignerControlLocation.Physical);
@@ -160,20 +160,20 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			#endregion
 
 			#region Master Fader Controls
-			var masterFaderControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MasterFaderControls");
+			var masterFaderControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MasterFaderControls");
 			var masterFaderControls = new ControlGroup(masterFaderControlId);
 			// The main strip's solo, mute, fader and meter controls all hang directly off
 			// masterFaderControls. Only the Q switches are nested.
 			masterFaderControls.AddControl("MasterTile.Main.SoloSwitch", null, null, null, AssignerControlLocation.Physical);
 
-			var masterFaderQueryControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MasterFaderControls.Query");
+			var masterFaderQueryControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MasterFaderControls.Query");
 			var masterFaderQueryControls = new ControlGroup(masterFaderQueryControlId);
 			// The query switches sit two levels down, in Query and then Query.Content, not
 			// directly on the fader group. Anything that resolves them by group id has to use the
 			// ".Query.Content" id.
 			masterFaderControls.AddControlGroup(masterFaderQueryControls);
 
-			var masterFaderQueryContentControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.MasterFaderControls.Query.Content");
+			var masterFaderQueryContentControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.MasterFaderControls.Query.Content");
 			var masterFaderQueryContentControls = new ControlGroup(masterFaderQueryContentControlId);
 			masterFaderQueryControls.AddControlGroup(masterFaderQueryContentControls);
 
@@ -194,19 +194,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig
 			#endregion
 
 			#region Focus Fader Controls
-			var focusFaderControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.FocusFaderControls");
+			var focusFaderControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.FocusFaderControls");
 			var focusFaderControls = new ControlGroup(focusFaderControlId);
 			// The focus strip repeats the main strip's layout under "MasterTile.Focus" names.
 			// Changes to one strip's controls usually need matching changes here.
 			focusFaderControls.AddControl("MasterTile.Focus.SoloSwitch", null, null, null, AssignerControlLocation.Physical);
 
-			var focusFaderQueryControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.FocusFaderControls.Query");
+			var focusFaderQueryControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.FocusFaderControls.Query");
 			var focusFaderQueryControls = new ControlGroup(focusFaderQueryControlId);
 			// Same two-level Query / Query.Content nesting as the master fader, under
 			// "MasterTile.FocusFaderControls" ids.
 			focusFaderControls.AddControlGroup(focusFaderQueryControls);
 
-			var focusFaderQueryContentControlId = new ControlGroupSpecifier(AssignerRegularity.Default, 0).ToControlGroupId("MasterTile.FocusFaderControls.Query.Content");
+			var focusFaderQueryContentControlId = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 0).ToControlGroupId("MasterTile.FocusFaderControls.Query.Content");
 			var focusFaderQueryContentControls = new ControlGroup(focusFaderQueryContentControlId);
 			focusFaderQueryControls.AddControlGroup(focusFaderQueryContentControls);
 

@@ -257,14 +257,14 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             AssignerRegularity.MasterTileSoloFunction,
             1,
             0,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         masterTileFunctionGroup.AddFunction(
             "SoloSIPClear",
             AssignerRegularity.MasterTileSoloFunction,
             2,
             0,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // The two bus selectors are a child group of the master tile group, not extra slots in it.
@@ -278,14 +278,14 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         masterTileSoloSelectorsFunctionGroup.AddFunction(
             "SelectSoloBusBOutputFunctions",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // Each column builds its own group from the same name, its column number and row 0. There
@@ -483,21 +483,21 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             AssignerRegularity.ActiveSurface,
             0,
             0,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         muteUserFunctionGroup.AddFunction(
             "MasterTile.MuteUserMode.Mute",
             AssignerRegularity.ActiveSurface,
             0,
             0,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         muteUserFunctionGroup.AddFunction(
             "MasterTile.MuteUserMode.User",
             AssignerRegularity.ActiveSurface,
             0,
             0,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // Each switch has its own child group under this one, attached as "MuteUserSwitches".
@@ -536,7 +536,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         FunctionGroup masterFaderSetupOffFunctionGroup = new(
@@ -553,14 +553,14 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         masterFaderSetupOffFunctionGroup.AddFunction(
             "MasterFaderSetup",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // On holds two functions, the same count as Off, so the positions match when the sets
@@ -572,14 +572,14 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         masterFaderSetupOnFunctionGroup.AddFunction(
             "MasterFaderSetup",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // The focus fader setup has the same shape as the master fader setup, but its Off set has
@@ -594,7 +594,7 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         FunctionGroup focusFaderSetupOffFunctionGroup = new FunctionGroup(
@@ -609,21 +609,21 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         focusFaderSetupOffFunctionGroup.AddFunction(
             "FocusFaderSetup",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         focusFaderSetupOffFunctionGroup.AddFunction(
             "FocusFaderLockState",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
 
         // On has two setup entries plus an empty slot, so it stays at three to match Off.
@@ -635,14 +635,14 @@ internal partial class TilesGroups : PRIRORA.AssignerGroups.GroupBuilder
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         focusFaderSetupOnFunctionGroup.AddFunction(
             "FocusFaderSetup",
             null,
             null,
             null,
-            AssignerFunctionLocation.Source
+            AssignerFunctionLocation.AudioServer
         );
         // The padding keeps the lock state position empty while the On set is shown.
         focusFaderSetupOnFunctionGroup.AddFunction(NoFunctionId);

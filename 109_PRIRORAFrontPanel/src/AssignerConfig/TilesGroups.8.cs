@@ -21,16 +21,16 @@ namespace PRIRORA.FrontPanel.AssignerConfig
         {
             FunctionGroup aSurfaceFunctions = new FunctionGroup("ControlTile.SurfaceFunctions",
                 AssignerRegularity.ControlTile);
-            aSurfaceFunctions.AddFunction("RecallDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.Surface);
-            aSurfaceFunctions.AddFunction("StoreDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.Surface);
+            aSurfaceFunctions.AddFunction("RecallDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
+            aSurfaceFunctions.AddFunction("StoreDefaultScreenBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
             // Each recall/store pair is followed by an empty slot, so every brightness kind takes
             // three slots. The group ends at nine entries: screen, surface, then lights.
             aSurfaceFunctions.AddFunction(NoFunctionId);
-            aSurfaceFunctions.AddFunction("RecallDefaultSurfaceBrightness", null, null, null, AssignerFunctionLocation.Surface);
-            aSurfaceFunctions.AddFunction("StoreDefaultSurfaceBrightness", null, null, null, AssignerFunctionLocation.Surface);
+            aSurfaceFunctions.AddFunction("RecallDefaultSurfaceBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
+            aSurfaceFunctions.AddFunction("StoreDefaultSurfaceBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
             aSurfaceFunctions.AddFunction(NoFunctionId);
-            aSurfaceFunctions.AddFunction("RecallDefaultLightsBrightness", null, null, null, AssignerFunctionLocation.Surface);
-            aSurfaceFunctions.AddFunction("StoreDefaultLightsBrightness", null, null, null, AssignerFunctionLocation.Surface);
+            aSurfaceFunctions.AddFunction("RecallDefaultLightsBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
+            aSurfaceFunctions.AddFunction("StoreDefaultLightsBrightness", null, null, null, AssignerFunctionLocation.ControlSurface);
             aSurfaceFunctions.AddFunction(NoFunctionId);
 
             FunctionGroup aSurfaceTestFunctions = new FunctionGroup("ControlTile.SurfaceTestFunctions",
@@ -220,7 +220,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 // Every strip therefore refers to the same single setting rather than one of its
                 // own.
                 bitmapDisplayFunctionGroup.AddFunction("ChanTileLcdShowType", AssignerRegularity.ControlTile, 0, 0,
-                    AssignerFunctionLocation.Surface);
+                    AssignerFunctionLocation.ControlSurface);
 
                 if (PathRegularityConfig.HasConfigurableSolo(aRegularity))
                 {
@@ -267,14 +267,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig
                 {
                     if (PathRegularityConfig.HasSoloInPlace(aRegularity))
                     {
-                        soloFunctionGroup.AddFunction("CombinedFollowSoloSIP", null, null, null, AssignerFunctionLocation.Surface);
+                        soloFunctionGroup.AddFunction("CombinedFollowSoloSIP", null, null, null, AssignerFunctionLocation.ControlSurface);
                     }
                     else
                     {
                         // isMomentary is only read here. It selects the momentary follow variant
                         // when solo-in-place is absent.
                         soloFunctionGroup.AddFunction(isMomentary ? "Momentary.Follow.Solo" : "Follow.Solo",
-                            null, null, null, AssignerFunctionLocation.Surface);
+                            null, null, null, AssignerFunctionLocation.ControlSurface);
                     }
                 }
                 else if (PathRegularityConfig.HasFaderDim(aRegularity))

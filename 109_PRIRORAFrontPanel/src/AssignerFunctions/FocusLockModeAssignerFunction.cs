@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
         private readonly FocusLockModeManager m_masterFadersManager;
 
         public FocusLockModeAssignerFunction(FocusLockModeManager masterFadersManager)
-            : base("FocusLockMode", AssignerRegularity.Regular, 0, 0, DisplayAs.SwitchState, null, InputValidity.NonNullable, OutputValidity.NonNullable, DisplayUnits.TrueValue, LedColourType.None)
+            : base("FocusLockMode", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(s_legends);
             m_masterFadersManager = masterFadersManager;
@@ -36,16 +36,16 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
 
             switch (switchValueEventArgs.SwitchValue)
             {
-                case SwitchEventType.None:
+                case SwitchEventType.NotSet:
                     break;
                 // Only a momentary press acts. Set and Reset are ignored, so a switch can flip the
                 // mode but never force it to a given state.
-                case SwitchEventType.Momentary:
+                case SwitchEventType.Press:
                     m_masterFadersManager.ToggleMode();
                     break;
-                case SwitchEventType.Set:
+                case SwitchEventType.On:
                     break;
-                case SwitchEventType.Reset:
+                case SwitchEventType.Off:
                     break;
             }
         }

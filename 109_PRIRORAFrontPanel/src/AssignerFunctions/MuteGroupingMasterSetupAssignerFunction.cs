@@ -16,11 +16,11 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
         /// <summary>
         /// These LED arguments are shared by every instance and built once.
         /// </summary>
-        private static readonly LedValueEventArgs s_ledOnArgs = LedValueEventArgs.Create(LedStatus.Solid, LedColourType.Moss, LedColourType.None);
+        private static readonly LedValueEventArgs s_ledOnArgs = LedValueEventArgs.Create(LedStatus.On, LedColourType.Green, LedColourType.NotSet);
         private static readonly LedValueEventArgs s_ledOffArgs = LedValueEventArgs.Off;
 
         private const string FunctionName = "MuteGrouping";
-        private const AssignerFunctionLocation FunctionLocation = AssignerFunctionLocation.MuteGroupingMasterSetup;
+        private const AssignerFunctionLocation FunctionLocation = AssignerFunctionLocation.AudioServer;
         private readonly MuteGroupingMasterSetupManager m_owner;
         private readonly int m_muteGroupNumber;
         private readonly string m_groupSwapPoint;
@@ -33,7 +33,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
         /// Constructor
         /// </summary>
         public MuteGroupingMasterSetupAssignerFunction(MuteGroupingMasterSetupManager owner, string name, int regular, AssignerRegularity regularity, int index)
-            : base(name, regularity, regular, index, DisplayAs.SwitchState)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch)
         {
             m_owner = owner;
             // The index doubles as the mute group number and names the swap point, so index 3
@@ -61,15 +61,15 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
 
             switch (switchInput.SwitchValue )
             {
-                case SwitchEventType.Set:
+                case SwitchEventType.On:
                     Selected = true;
                     break;
 
-                case SwitchEventType.Momentary : // Toggle
+                case SwitchEventType.Press : // Toggle
                     Selected = !Selected;
                     break;
                 
-                case SwitchEventType.Reset:
+                case SwitchEventType.Off:
                     Selected = false;
                     break;
             }
@@ -88,7 +88,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
                 }
 
                 m_selected = value;
-                FunctionGroupId parentfunctionGroupId = new FunctionGroupId(m_parentfunctionGroupName, AssignerRegularity.Regular, 0, 0);
+                FunctionGroupId parentfunctionGroupId = new FunctionGroupId(m_parentfunctionGroupName, AssignerRegularity.PerConsole, 0, 0);
                 FunctionGroup parentfunctionGroup = GroupManager.Instance.FindFunctionGroup(parentfunctionGroupId);
                 // If the parent group is missing, an error is logged and the method returns before
                 // the select switch, the swap or the LED is touched.
@@ -103,14 +103,14 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
                     // Claims the tile select switch for this group in alternating mode with the
                     // moss LED, handing over the owner's deassign and regularity checks.
                     TileSelectSwitchManager.Instance.Assign(FunctionName, m_muteGroupNumber, false,
-                        SelectSwitchManager.SelectSwitchMode.Alternating, FunctionLocation, s_ledOnArgs,
+                        SelectSwitchManager.SelectSwitchMode.MultiSelect, FunctionLocation, s_ledOnArgs,
                         m_owner.DeAssign, m_owner.IsInvalidRegularityRegular);
 
                     m_owner.PickMe(m_muteGroupNumber);
 
                     // RegularFollowsIndex with the group number as regular picks the setup group
                     // for this mute group, so group 3 swaps in setup 3 at "MuteSwitch3".
-                    FunctionGroupId setupFunctionGroupId = new FunctionGroupId(m_setupFunctionGroupName, AssignerRegularity.RegularFollowsIndex, m_muteGroupNumber, 0);
+                    FunctionGroupId setupFunctionGroupId = new FunctionGroupId(m_setupFunctionGroupName, AssignerRegularity.PerMuteGroup, m_muteGroupNumber, 0);
                     parentfunctionGroup.Swap(m_groupSwapPoint, setupFunctionGroupId);
 
                     //// Multiple functions within this function group will display on the same control.
@@ -121,7 +121,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions
                     // Deselecting reverses the selection: it releases the select switch, then
                     // swaps the normal master group back into the same swap point.
                     TileSelectSwitchManager.Instance.DeAssign(FunctionName, m_muteGroupNumber);
-                    FunctionGroupId functionGroupId = new FunctionGroupId(m_functionGroupName, AssignerRegularity.RegularFollowsIndex, m_muteGroupNumber, 0);
+                    FunctionGroupId functionGroupId = new FunctionGroupId(m_functionGroupName, AssignerRegularity.PerMuteGroup, m_muteGroupNumber, 0);
                     parentfunctionGroup.Swap(m_groupSwapPoint, functionGroupId);
                     //// Multiple functions within this function group will display on the same control.
                     SendToDisplays(s_ledOffArgs);

@@ -45,7 +45,7 @@ namespace PRIRORA.FrontPanel.Controls
 			// The top, left and right keys light only while the LED is on and its output is valid.
 			// The matching OutputValidStateChanged handler repeats this test, so both must change
 			// together.
-			if ( m_topLed.LedState && m_topLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_topLed.LedState && m_topLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_topButton.Background = HIGHLIGHT_BRUSH;
 			}
@@ -60,8 +60,8 @@ namespace PRIRORA.FrontPanel.Controls
 		{
 			// The knob also needs valid input. Its three handlers share this test, so the fill is
 			// right whichever state changes last.
-			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OUT_VALID && 
-				m_knobLed.InputValid == InputValidity.INPUT_VALID)
+			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OutputValid && 
+				m_knobLed.InputValid == InputValidity.InputValid)
 		{
 				m_knob.Fill = HIGHLIGHT_BRUSH;
 			}
@@ -73,7 +73,7 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_leftLed_LedStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_leftLed.LedState && m_leftLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_leftLed.LedState && m_leftLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_leftButton.Background = HIGHLIGHT_BRUSH;
 			}
@@ -85,7 +85,7 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_rightLed_LedStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_rightLed.LedState && m_rightLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_rightLed.LedState && m_rightLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_rightButton.Background = HIGHLIGHT_BRUSH;
 			}
@@ -97,8 +97,8 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_knobLed_InputValidStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OUT_VALID &&
-				m_knobLed.InputValid == InputValidity.INPUT_VALID )
+			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OutputValid &&
+				m_knobLed.InputValid == InputValidity.InputValid )
 			{
 				m_knob.Fill = HIGHLIGHT_BRUSH;
 			}
@@ -110,7 +110,7 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_leftLed_OutputValidStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_leftLed.LedState && m_leftLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_leftLed.LedState && m_leftLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_leftButton.Background = HIGHLIGHT_BRUSH;
 			}
@@ -122,7 +122,7 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_topLed_OutputValidStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_topLed.LedState && m_topLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_topLed.LedState && m_topLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_topButton.Background = HIGHLIGHT_BRUSH;
 			}
@@ -134,8 +134,8 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_knobLed_OutputValidStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OUT_VALID &&
-				m_knobLed.InputValid == InputValidity.INPUT_VALID )
+			if ( m_knobLed.LedState && m_knobLed.OutputValid == OutputValidity.OutputValid &&
+				m_knobLed.InputValid == InputValidity.InputValid )
 			{
 				m_knob.Fill = HIGHLIGHT_BRUSH;
 			}
@@ -147,7 +147,7 @@ namespace PRIRORA.FrontPanel.Controls
 
 		private void m_rightLed_OutputValidStateChanged( object sender, RoutedEventArgs e )
 		{
-			if ( m_rightLed.LedState && m_rightLed.OutputValid == OutputValidity.OUT_VALID )
+			if ( m_rightLed.LedState && m_rightLed.OutputValid == OutputValidity.OutputValid )
 			{
 				m_rightButton.Background = HIGHLIGHT_BRUSH;
 			}

@@ -31,7 +31,7 @@ namespace PRIRORA.FrontPanel.Data
     /// </summary>
     public void LoadInScope(AssignerScope assignerScope)
     {
-      this.BuildAssignerControls(
+      Extensions.BuildAssignerControls(
         assignerScope,
         new Dictionary<IBuildsAssignerControl, string>
           {

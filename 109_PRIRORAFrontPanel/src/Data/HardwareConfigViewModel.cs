@@ -32,7 +32,7 @@ namespace PRIRORA.FrontPanel.Data
         {
             // The binding takes nothing from the given scope: it always uses the standard
             // regularity at its lowest instance, on the front panel.
-            Assigner.TheAssigner.AssignByName(m_rebuildHardwareConfigControl, "GenerateHardwareConfigFile", AssignerRegularity.StandardRegular, AssignerRegularityHelper.Min(AssignerRegularity.StandardRegular), 0, AssignerFunctionLocation.FrontPanel);
+            Assigner.TheAssigner.AssignByName(m_rebuildHardwareConfigControl, "GenerateHardwareConfigFile", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0, AssignerFunctionLocation.FrontPanel);
         }
 
         public void RebuildHardwareConfiguration()
@@ -47,7 +47,7 @@ namespace PRIRORA.FrontPanel.Data
         private class RebuildHardwareConfigAssignerControl : SendOnlyAssignerControl
         {
             public RebuildHardwareConfigAssignerControl()
-                : base("RebuildHardwareConfigControl", AssignerRegularity.StandardRegular, AssignerRegularityHelper.Min(AssignerRegularity.StandardRegular))
+                : base("RebuildHardwareConfigControl", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole), 0)
             {
 
             }

@@ -1,6 +1,4 @@
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Extensions;
-using PRIRORA.UIFramework.Assigner.Primitives;
 using System.Collections.Generic;
 
 namespace PRIRORA.FrontPanel.Data

@@ -26,7 +26,7 @@ namespace PRIRORA.FrontPanel.Helper
             {
                 m_projectItem = new FocusLockModeProjectItem(new FocusLockModeAssignerFunction(this));
                 Singleton<ProjectLib.Project>.Instance.Client.AddProjectItem(m_projectItem,
-                    NetworkTypes.MementoSerializationScheme.DataContractStandard, false);
+                    NetworkTypes.MementoSerializationScheme.DataContractLz4, false);
                 // The known-type list names FocusLockModeMemento, the only memento type Save
                 // produces.
                 Singleton<ProjectLib.Project>.Instance.Client.AddDataContractLz4Serialization(

@@ -25,8 +25,8 @@ namespace PRIRORA.FrontPanel.Helper
         /// range from 1 to 4 gives 4. Matrix numbers are one-based, and array slots are the matrix
         /// number minus 1.
         /// </summary>
-        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.Matrix) -
-                                                    AssignerRegularityHelper.Min(AssignerRegularity.Matrix) + 1;
+        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix) -
+                                                    AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix) + 1;
 
         private int m_matrixOnScreen;
         /// <summary>
@@ -83,35 +83,35 @@ namespace PRIRORA.FrontPanel.Helper
             // The crosspoint keys and the Navigate keys share the same labels, but they are
             // separate functions with separate validity.
             m_selectedCrosspointUpFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.SelectedCrosspointUp", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"Up"},
+                "Matrix.SelectedCrosspointUp", AssignerRegularity.PerConsole, 0, 0, new string[]{"Up"},
                 () => MoveOnScreenSelectedCrosspointInput(-1));
 
             m_selectedCrosspointDownFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.SelectedCrosspointDown", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"Dn"},
+                "Matrix.SelectedCrosspointDown", AssignerRegularity.PerConsole, 0, 0, new string[]{"Dn"},
                 () => MoveOnScreenSelectedCrosspointInput(1));
 
             m_selectedCrosspointLeftFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.SelectedCrosspointLeft", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"L"},
+                "Matrix.SelectedCrosspointLeft", AssignerRegularity.PerConsole, 0, 0, new string[]{"L"},
                 () => MoveOnScreenSelectedCrosspointOutput(-1));
 
             m_selectedCrosspointRightFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.SelectedCrosspointRight", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"R"},
+                "Matrix.SelectedCrosspointRight", AssignerRegularity.PerConsole, 0, 0, new string[]{"R"},
                 () => MoveOnScreenSelectedCrosspointOutput(1));
 
             m_navigateUpFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.NavigateUp", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"Up"} ,
+                "Matrix.NavigateUp", AssignerRegularity.PerConsole, 0, 0, new string[]{"Up"} ,
                 () => NavigateInputs(-s_inputNavigationSize));
 
             m_navigateDownFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.NavigateDown", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"Dn"},
+                "Matrix.NavigateDown", AssignerRegularity.PerConsole, 0, 0, new string[]{"Dn"},
                 () => NavigateInputs(s_inputNavigationSize));
 
             m_navigateLeftFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.NavigateLeft", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"L"},
+                "Matrix.NavigateLeft", AssignerRegularity.PerConsole, 0, 0, new string[]{"L"},
                 () => NavigateOutputs(-s_outputNavigationSize));
 
             m_navigateRightFn = new EventTriggerSwitchAssignerFunction(
-                "Matrix.NavigateRight", AssignerRegularity.AssignableFunctions, 0, 0, new string[]{"R"},
+                "Matrix.NavigateRight", AssignerRegularity.PerConsole, 0, 0, new string[]{"R"},
                 () => NavigateOutputs(s_outputNavigationSize));
 
             // Init must run after every function above is built, because it sends validity and
@@ -147,15 +147,15 @@ namespace PRIRORA.FrontPanel.Helper
                 if (m_matrixLayer[iMatrix].IsEmpty)
                 {
                     // other layers need to respond to first one not being valid
-                    m_selectedMatrixFn[iMatrix].SetInputValidity(InputValidity.Invalid, alwaysSend:true);
+                    m_selectedMatrixFn[iMatrix].SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
                     // An empty matrix stores input 0 with the Default regularity. Displays treat
                     // these values as "nothing selected", and the scroll keys treat Default as
                     // disabled.
-                    SelectCrosspoint(matrixNum, 0, AssignerRegularity.Default, 0);
+                    SelectCrosspoint(matrixNum, 0, AssignerRegularity.PerConsole, 0);
                 }
                 else
                 {
-                    m_selectedMatrixFn[iMatrix].SetInputValidity(InputValidity.Valid, alwaysSend: true);
+                    m_selectedMatrixFn[iMatrix].SetInputValidity(InputValidity.InputValid, prepareAgain: true);
 
                     // Only the first non-empty matrix is called to the screen during start-up.
                     if (firstMatrix)
@@ -204,8 +204,8 @@ namespace PRIRORA.FrontPanel.Helper
                 // CallMatrixToScreen only turns off the key of the matrix that was on screen, and
                 // only lights keys for non-empty layers.
                 m_selectedMatrixFn[index].SendToDisplays(LedValueEventArgs.Off);
-                m_selectedMatrixFn[index].SetInputValidity(InputValidity.Invalid, alwaysSend:true);
-                SelectCrosspoint(matrixNum, 0, AssignerRegularity.Default, 0);
+                m_selectedMatrixFn[index].SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                SelectCrosspoint(matrixNum, 0, AssignerRegularity.PerConsole, 0);
 
                 if (m_matrixOnScreen == matrixNum)
                 {
@@ -229,7 +229,7 @@ namespace PRIRORA.FrontPanel.Helper
             }
             else
             {
-                m_selectedMatrixFn[index].SetInputValidity(InputValidity.Valid, alwaysSend: true);
+                m_selectedMatrixFn[index].SetInputValidity(InputValidity.InputValid, prepareAgain: true);
 
                 int outputRegular;
                 AssignerRegularity outputRegularity;
@@ -328,11 +328,11 @@ namespace PRIRORA.FrontPanel.Helper
             // crosspoint for it.
             if (m_matrixLayer[index].IsEmpty)
             {
-                selected = new MatrixInputValueEventArgs(AssignerRegularity.Default, 0, 0);
+                selected = new MatrixInputValueEventArgs(AssignerRegularity.PerConsole, 0, 0);
             }
             else
             {
-                selected = new MatrixInputValueEventArgs(AssignerRegularity.Matrix, m_matrixOnScreen,
+                selected = new MatrixInputValueEventArgs(AssignerRegularity.PerMatrix, m_matrixOnScreen,
                                                          m_selectedCrosspointInputNum[m_matrixOnScreen - 1]);
             }
 
@@ -364,7 +364,7 @@ namespace PRIRORA.FrontPanel.Helper
         {
             // Only MatrixChan outputs are accepted from displays. Anything else is logged and
             // dropped.
-            if (outputRegularity != AssignerRegularity.MatrixChan)
+            if (outputRegularity != AssignerRegularity.PerMatrixChan)
             {
                 s_trace.TraceEvent(TraceEventType.Error, 0, "Received non-MatrixChan output {0} {1}", outputRegularity, outputRegular);
                 return;
@@ -498,25 +498,25 @@ namespace PRIRORA.FrontPanel.Helper
 
             // Up and Down are disabled for an empty input list or a Default "nothing selected"
             // output. Otherwise each is disabled only at its end of the input range.
-            if (m_matrixLayer[index].NumInputs == 0 || m_selectedCrosspointOutputRegularity[index] == AssignerRegularity.Default)
+            if (m_matrixLayer[index].NumInputs == 0 || m_selectedCrosspointOutputRegularity[index] == AssignerRegularity.PerConsole)
             {
-                m_selectedCrosspointUpFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
-                m_selectedCrosspointDownFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
+                m_selectedCrosspointUpFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                m_selectedCrosspointDownFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
             }
             else
             {
                 m_selectedCrosspointUpFn.SetInputValidity(
-                    m_selectedCrosspointInputNum[index] == 1 ? InputValidity.Invalid
-                                                             : InputValidity.Valid, alwaysSend: true);
+                    m_selectedCrosspointInputNum[index] == 1 ? InputValidity.InputInvalid
+                                                             : InputValidity.InputValid, prepareAgain: true);
                 m_selectedCrosspointDownFn.SetInputValidity(
-                    m_selectedCrosspointInputNum[index] == m_matrixLayer[index].NumInputs ? InputValidity.Invalid
-                                                                                          : InputValidity.Valid, alwaysSend: true);   
+                    m_selectedCrosspointInputNum[index] == m_matrixLayer[index].NumInputs ? InputValidity.InputInvalid
+                                                                                          : InputValidity.InputValid, prepareAgain: true);   
             }
 
-            if (m_matrixLayer[index].NumOutputs == 0 || m_selectedCrosspointOutputRegularity[index] == AssignerRegularity.Default)
+            if (m_matrixLayer[index].NumOutputs == 0 || m_selectedCrosspointOutputRegularity[index] == AssignerRegularity.PerConsole)
             {
-                m_selectedCrosspointLeftFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
-                m_selectedCrosspointRightFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
+                m_selectedCrosspointLeftFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                m_selectedCrosspointRightFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
             }
             else
             {
@@ -531,12 +531,12 @@ namespace PRIRORA.FrontPanel.Helper
                 bool outputFirstRegular = m_selectedCrosspointOutputRegularity[index] == outputRegularity && m_selectedCrosspointOutputRegular[index] == outputRegular;
 
                 m_selectedCrosspointLeftFn.SetInputValidity(
-                    outputFirstRegular ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
+                    outputFirstRegular ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
 
                 m_matrixLayer[index].GetLastRegular(out outputRegular, out outputRegularity);
                 bool outputLastRegular = m_selectedCrosspointOutputRegularity[index] == outputRegularity && m_selectedCrosspointOutputRegular[index] == outputRegular;
 
-                m_selectedCrosspointRightFn.SetInputValidity(outputLastRegular ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
+                m_selectedCrosspointRightFn.SetInputValidity(outputLastRegular ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
             }
         }
 
@@ -618,23 +618,23 @@ namespace PRIRORA.FrontPanel.Helper
 
             if (m_matrixLayer[index].IsEmpty)
             {
-                m_navigateUpFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
-                m_navigateDownFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
-                m_navigateLeftFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
-                m_navigateRightFn.SetInputValidity(InputValidity.Invalid, alwaysSend: true);
+                m_navigateUpFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                m_navigateDownFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                m_navigateLeftFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
+                m_navigateRightFn.SetInputValidity(InputValidity.InputInvalid, prepareAgain: true);
                 return;
             }
 
             // Up and Left are disabled only at the very first input or output. Lower limits come
             // from the clamping in NavigateInputs and NavigateOutputs, not from these checks.
-            m_navigateUpFn.SetInputValidity(m_startInputNum[index] == 1 ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
+            m_navigateUpFn.SetInputValidity(m_startInputNum[index] == 1 ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
             // Down is disabled once fewer than eight inputs remain below the bank start. For
             // example, with 20 inputs it is enabled only while the start is 12 or less.
-            m_navigateDownFn.SetInputValidity(m_startInputNum[index] > m_matrixLayer[index].NumInputs - 8 ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
-            m_navigateLeftFn.SetInputValidity(m_startLayerIndex[index] == 0 ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
+            m_navigateDownFn.SetInputValidity(m_startInputNum[index] > m_matrixLayer[index].NumInputs - 8 ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
+            m_navigateLeftFn.SetInputValidity(m_startLayerIndex[index] == 0 ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
             // Right is disabled once the bank start plus twelve reaches the output count. For
             // example, with 30 outputs, a start of 18 or more disables it.
-            m_navigateRightFn.SetInputValidity(m_startLayerIndex[index] + 12 >= m_matrixLayer[index].NumOutputs ? InputValidity.Invalid : InputValidity.Valid, alwaysSend: true);
+            m_navigateRightFn.SetInputValidity(m_startLayerIndex[index] + 12 >= m_matrixLayer[index].NumOutputs ? InputValidity.InputInvalid : InputValidity.InputValid, prepareAgain: true);
         }
 
         /// <summary>
@@ -645,8 +645,8 @@ namespace PRIRORA.FrontPanel.Helper
             private readonly MatrixManager m_matrixManager;
 
             public MatrixSelectionFunction(int matrixNum, MatrixManager matrixManager)
-                : base("SelectMatrix", AssignerRegularity.Matrix, matrixNum, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable)
+                : base("SelectMatrix", AssignerRegularity.PerMatrix, matrixNum, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
             {
                 m_matrixManager = matrixManager;
             }
@@ -656,7 +656,7 @@ namespace PRIRORA.FrontPanel.Helper
                 SwitchValueEventArgs switchArgs = e as SwitchValueEventArgs;
 
                 // Only want to set on SwitchPressed - not SwitchUp
-                if (switchArgs == null || switchArgs.SwitchValue != SwitchEventType.SwitchPressed)
+                if (switchArgs == null || switchArgs.SwitchValue != SwitchEventType.Press)
                 {
                     return;
                 }
@@ -672,8 +672,8 @@ namespace PRIRORA.FrontPanel.Helper
         private class MatrixBankToScreenFunction : AssignerFunction
         {
             public MatrixBankToScreenFunction()
-                : base("MatrixBankToScreen", AssignerRegularity.AssignableFunctions, 0, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable)
+                : base("MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
             {
             }
 
@@ -694,9 +694,9 @@ namespace PRIRORA.FrontPanel.Helper
             private readonly MatrixManager m_matrixManager;
 
             public MatrixSelectedCrosspointFunction(int matrixNum, MatrixManager matrixManager)
-                : base("MatrixSelectedCrosspoint", AssignerRegularity.Matrix, matrixNum, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid,
-                       DisplayUnits.NotApplicable)
+                : base("MatrixSelectedCrosspoint", AssignerRegularity.PerMatrix, matrixNum, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid,
+                       DisplayUnits.DisplayUnitsUnknown)
             {
                 m_matrixManager = matrixManager;
             }
@@ -727,8 +727,8 @@ namespace PRIRORA.FrontPanel.Helper
             private readonly string m_noSelectedOutputDisplay;
 
             public MatrixSelectedOutputDisplayFunction(string name, string displayPrefix, string displayFormat, string noSelectedOutputDisplay)
-                : base(name, AssignerRegularity.AssignableFunctions, 0, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable)
+                : base(name, AssignerRegularity.PerConsole, 0, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
             {
                 // The handler redraws the output number when the display-number map changes for
                 // the shown output's regularity. The handler is never removed here.
@@ -746,7 +746,7 @@ namespace PRIRORA.FrontPanel.Helper
             private void OnPathNumMapChanged(object sender, AssignerRegularityEventArgs args)
             {
                 // Default means no output is selected, so a map change has nothing to redraw.
-                if (args.Regularity == m_outputRegularity && m_outputRegularity != AssignerRegularity.Default)
+                if (args.Regularity == m_outputRegularity && m_outputRegularity != AssignerRegularity.PerConsole)
                 {
                     int displayNum = PathNumMapViewer.TheViewer.GetDisplayNumber(m_outputRegularity, m_outputRegular);
                     SendToDisplays(new TextValueEventArgs(m_displayPrefix + displayNum.ToString(m_displayFormat)));
@@ -760,7 +760,7 @@ namespace PRIRORA.FrontPanel.Helper
                 m_outputRegularity = outputRegularity;
                 m_outputRegular = outputRegular;
 
-                if (m_outputRegularity == AssignerRegularity.Default)
+                if (m_outputRegularity == AssignerRegularity.PerConsole)
                 {
                     SendToDisplays(new TextValueEventArgs(m_displayPrefix + m_noSelectedOutputDisplay));
                     return;
@@ -778,8 +778,8 @@ namespace PRIRORA.FrontPanel.Helper
             private readonly string m_noSelectedInputDisplay;
 
             public MatrixSelectedInputDisplayFunction(string name, string displayPrefix, string displayFormat, string noSelectedInputDisplay)
-                : base(name, AssignerRegularity.AssignableFunctions, 0, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable)
+                : base(name, AssignerRegularity.PerConsole, 0, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
             {
                 m_displayPrefix = displayPrefix;
                 m_displayFormat = displayFormat;
@@ -808,8 +808,8 @@ namespace PRIRORA.FrontPanel.Helper
         private class MatrixRoutingPointFunction : AssignerFunction
         {
             public MatrixRoutingPointFunction()
-                : base("MatrixRoutingPoint", AssignerRegularity.AssignableFunctions, 0, 0,
-                       DisplayAs.Matrices, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.NotApplicable)
+                : base("MatrixRoutingPoint", AssignerRegularity.PerConsole, 0, 0,
+                       DisplayAs.DisplayAsFunctionId, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
             {
             }
 

@@ -37,7 +37,7 @@ namespace PRIRORA.FrontPanel.Helper
             var client = Singleton<ProjectLib.Project>.Instance.Client;
             if (client != null)
             {
-                client.AddProjectItem(this);
+                client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
                 // The memento type is registered here so the LZ4 data-contract serializer can read
                 // back a MonitorModeMemento.
                 client.AddDataContractLz4Serialization(this, new List<Type>() { typeof(MonitorModeMemento) });

@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.Helper
 
         public SelectSwitchFunctionAssignment(string name, string funcName)
         {
-            m_function = new FaderSetupAssignerFunction(name, AssignerRegularity.Level3, 0, 0, funcName);
+            m_function = new FaderSetupAssignerFunction(name, AssignerRegularity.PerConsole, 0, 0, funcName);
             // The subscription lives as long as the function object, which this instance keeps in
             // a field.
             m_function.FaderSetupModeChanged += new EventHandler<FaderSetupAssignerFunction.SetupModeEventArgs>(FaderSetupModeChanged);
@@ -28,8 +28,8 @@ namespace PRIRORA.FrontPanel.Helper
             {
                 // m_function.DeAssign is passed as the callback, so the switch manager can end
                 // setup mode when the switch is taken or released.
-                TileSelectSwitchManager.Instance.Assign(e.SetupFunctionName, 0, true, SelectSwitchManager.SelectSwitchMode.SingleSelectButtonOn,
-                    AssignerFunctionLocation.GraphicEqualizer, e.LedSelectOnArgs, m_function.DeAssign);
+                TileSelectSwitchManager.Instance.Assign(e.SetupFunctionName, 0, true, SelectSwitchManager.SelectSwitchMode.SingleSelect,
+                    AssignerFunctionLocation.Here, e.LedSelectOnArgs, m_function.DeAssign);
             }
             else
             {

@@ -17,19 +17,19 @@ namespace PRIRORA.FrontPanel.Helper
         /// </summary>
         public static void MakeFunctions()
         {
-            new ScreenFollowSelectStateFunction("ScreenFollowSelectMode", AssignerRegularity.Level3, 0, 0);
-            new ChanTileBitmapDisplayShowFunction("ChanTileLcdShowType", AssignerRegularity.Level3, 0, 0, new EnumValueEventArgs<PathLabelLcd>(PathLabelLcd.Name), null);
-            new KeypadLockStateFunction("KeypadLockMode", AssignerRegularity.Level3, 0, 0);
-            new TileConfigurationStateGenericFunction("TileCalibrationState", AssignerRegularity.Level3, 0, 0);
+            new ScreenFollowSelectStateFunction("ScreenFollowSelectMode", AssignerRegularity.PerConsole, 0, 0);
+            new ChanTileBitmapDisplayShowFunction("ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<PathLabelLcd>.GetEnumValueEventArgs(PathLabelLcd.ShowInfo), null);
+            new KeypadLockStateFunction("KeypadLockMode", AssignerRegularity.PerConsole, 0, 0);
+            new TileConfigurationStateGenericFunction("TileCalibrationState", AssignerRegularity.PerConsole, 0, 0);
 
             // this depends on the set option and is not always set.
             if( Options.Options.HasPathLayerLock )
             {
                 // Creates one path-lock function per Level1 regular, all under the same name and
                 // told apart by pathMasterIndex.
-                foreach( int pathMasterIndex in AssignerRegularityHelper.AllRegulars( AssignerRegularity.Level1 ) )
+                foreach( int pathMasterIndex in AssignerRegularityHelper.AllRegulars( AssignerRegularity.PerStrip ) )
                 {
-                    new PathLockedRegularityRegularFunction( "PathLockFunctions.PathLockedFunc", AssignerRegularity.Level1, pathMasterIndex );
+                    new PathLockedRegularityRegularFunction( "PathLockFunctions.PathLockedFunc", AssignerRegularity.PerStrip, pathMasterIndex, 0 );
                 }
             }
         }

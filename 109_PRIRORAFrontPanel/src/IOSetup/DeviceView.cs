@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using PRIRORA.Tempest.IOLib.Resources;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.IO.Device;
 

@@ -2,7 +2,6 @@ using PRIRORA.UIFramework;
 using PRIRORA.ViewModel.IO;
 using PRIRORA.ViewModel.IO.Device;
 using System.Windows.Controls;
-using PRIRORA.Tempest.IOLib.Resources;
 using PRIRORA.UtilsLib;
 using System.Windows;
 

@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
     /// </summary>
     public class ScreenPageMenuViewModel : ContainerViewModel
     {
-        private const AssignerRegularity Regularity = AssignerRegularity.Unique;
+        private const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private enum NavigationPage
         {
@@ -184,13 +184,13 @@ namespace PRIRORA.FrontPanel.ScreenPage
         {
             base.Load();
 
-            const AssignerRegularity regularity = AssignerRegularity.Unique;
+            const AssignerRegularity regularity = AssignerRegularity.PerConsole;
 
             // Each control is built under the name paired with it here. Renaming a string changes
             // which control is built, not just a label.
-            this.BuildAssignerControls
+            Extensions.BuildAssignerControls
                 (
-                    new AssignerScope() { Regularity = regularity, Regular = AssignerRegularityHelper.Min(AssignerRegularity.Unique) },
+                    new AssignerScope() { Regularity = regularity, Regular = AssignerRegularityHelper.Min(AssignerRegularity.PerConsole) },
                     new Dictionary<IBuildsAssignerControl, string>
                     {
                         { SelectChannelView, "SelectChannelView" },
@@ -222,9 +222,9 @@ namespace PRIRORA.FrontPanel.ScreenPage
 
             // The press-and-hold power button is built on its own, in a Common scope with Regular
             // 1 and Index 0, rather than in the Unique scope above.
-            this.BuildAssignerControls
+            Extensions.BuildAssignerControls
                 (
-                    new AssignerScope() { Regularity = AssignerRegularity.Common, Regular = 1, Index = 0 },
+                    new AssignerScope() { Regularity = AssignerRegularity.NotSet, Regular = 1, Index = 0 },
                     new Dictionary<IBuildsAssignerControl, string>
                     {
                         { SystemPowerButtonPressHoldButton, "SystemPowerButtonPressHoldButton" },
@@ -234,7 +234,7 @@ namespace PRIRORA.FrontPanel.ScreenPage
 
         public void SwitchToChannelView()
         {
-            SelectedRootItem.RequestSetValue(ScreenPageMenuRootItem.SelectChannelView);
+            SelectedRootItem.RequestSetValue(ScreenPageMenuRootItem.ChannelView);
         }
 
         /// <summary>

@@ -35,30 +35,30 @@ namespace PRIRORA.FrontPanel.TileManagement
             Assigner.TheAssigner.AssignById(
                 new NetworkControlId(
                     "TileTestModeMonitor",
-                    AssignerRegularity.System, 0, 0,
+                    AssignerRegularity.PerConsole, 0, 0,
                     AssignerControlLocation.Tile),
                 new NetworkFunctionId(
                     "TileTestMode",
-                    AssignerRegularity.System, 0, 0,
-                    AssignerFunctionLocation.Tile));
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.ControlSurface));
             // Starts at Normal and registers under cmdLevelTile; the assignment below finds it by
             // name and indices, not by this reference.
             var backlightFn = new BacklightColourFunction(
                 "BacklightColour",
-                AssignerRegularity.System,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
                 new EnumValueEventArgs<BacklightColour>(BacklightColour.Normal), cmdLevelTile);
             Assigner.TheAssigner.AssignById(
-                new NetworkControlId("BacklightColourCtrl", AssignerRegularity.System, 0, 0,
-                    AssignerControlLocation.Tile), new FunctionId("BacklightColour", AssignerRegularity.System, 0, 0));
+                new NetworkControlId("BacklightColourCtrl", AssignerRegularity.PerConsole, 0, 0,
+                    AssignerControlLocation.Tile), new FunctionId("BacklightColour", AssignerRegularity.PerConsole, 0, 0));
 
             TileSelectSwitchManager.Instance.SetBaseFuncs(
                 "StripControls",
                 0,
                 true,
                 SelectSwitchManager.SelectSwitchMode.Solo,
-                AssignerFunctionLocation.Tile);
+                AssignerFunctionLocation.ControlSurface);
 
             AppNetworkModeSettingsViewer.TheSettingsViewer.AppModeData.ValueChanged += AppModeDataOnValueChanged;
             // Applies the current mode now; the handler ignores the sender, so null is fine.
@@ -78,8 +78,8 @@ namespace PRIRORA.FrontPanel.TileManagement
             // Defaults for every mode except stereo or multichannel plus control: System
             // regularity, connection 0, functions on the Tile.
             int connectionIndex = 0;
-            var regularity = AssignerRegularity.System;
-            var functionLocation = AssignerFunctionLocation.Tile;
+            var regularity = AssignerRegularity.PerConsole;
+            var functionLocation = AssignerFunctionLocation.ControlSurface;
             if (vs.Mode == AppNetworkMode.StereoPlusControl)
             {
                 // A missing connection index falls back to connection 0.
@@ -95,9 +95,9 @@ namespace PRIRORA.FrontPanel.TileManagement
             }
 
             // control the brightness function values
-            Assigner.TheAssigner.AssignById(new NetworkControlId("SurfaceBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, functionLocation));
-            Assigner.TheAssigner.AssignById(new NetworkControlId("SmallScreenBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, functionLocation));
-            Assigner.TheAssigner.AssignById(new NetworkControlId("LightsBrightnessCtrl", AssignerRegularity.System, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SurfaceBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("SurfaceBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("SmallScreenBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("ScreenBrightness", regularity, connectionIndex, 0, functionLocation));
+            Assigner.TheAssigner.AssignById(new NetworkControlId("LightsBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0, AssignerControlLocation.Tile), new NetworkFunctionId("LightsBrightness", regularity, connectionIndex, 0, functionLocation));
         }
         #endregion methods
     }

@@ -37,12 +37,12 @@ namespace GraphicsAssigner
         public ActivitySiteDriveConverter(FunctionId functionId, VectorSerializerDriveConverter selectSwitch)
             : base(
                 functionId, 
-                DisplayAs.Other, 
+                DisplayAs.DisplayAsSwitch, 
                 null, 
-                InputValidity.PrepareOnly, 
-                OutputValidity.WhenRequested, 
-                DisplayUnits.Unused, 
-                LedColourType.Unset, 
+                InputValidity.InputValid, 
+                OutputValidity.OutputValid, 
+                DisplayUnits.DisplayUnitsUnknown, 
+                LedColourType.NotSet, 
                 true)
         {
             this.selectSwitch = selectSwitch;

@@ -2,17 +2,17 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib
 {
     /// <summary>
     /// Class to manage the layer selector buttons and layer crosspoints.
     /// </summary>
-    public class EditorList
+    public class MatrixCrosspointSelectionBlock
     {
         /// <summary>
         /// The owning GUI.
         /// </summary>
-        private readonly EditorCollection owner;
+        private readonly MatrixCrosspointBankGroupAssigner owner;
 
         /// <summary>
         /// Indicates whether the current input index is in range.
@@ -49,7 +49,7 @@ namespace GraphicsAssigner
         /// has 12 entries, one per bin, and the second has 8, one per row; the loop names input and
         /// output are swapped relative to this.
         /// </summary>
-        public EditorList(EditorCollection owner)
+        public MatrixCrosspointSelectionBlock(MatrixCrosspointBankGroupAssigner owner)
         {
             this.owner = owner;
 
@@ -87,7 +87,7 @@ namespace GraphicsAssigner
             // Pressing the crosspoint that is already lit sends nothing back to the matrix.
             if (this.currentOutput != outputIndex || this.currentInput != inputIndex)
             {
-                this.owner.EditDrive(outputIndex, inputIndex);
+                this.owner.ProcessPressFromCrosspointSelector(outputIndex, inputIndex);
             }
         }
 
@@ -96,7 +96,7 @@ namespace GraphicsAssigner
         /// </summary>
         /// <param name="outputIndex">The output position being selected.</param>
         /// <param name="inputIndex">The input position being selected.</param>
-        public void GenerateDockingPane(int outputIndex, int inputIndex)
+        public void SetSelectedCrosspointOnGui(int outputIndex, int inputIndex)
         {
             // Both positions are 1-based and out-of-range values are allowed; they are remembered
             // but leave their LEDs dark.
@@ -110,14 +110,14 @@ namespace GraphicsAssigner
                 {
                     // The old row LED goes off only when the row changes, so the row LED does not
                     // flicker when only the output moves.
-                    this.rowFunctions[this.currentInput - 1].SendToDisplays(EditorList.ledOff);
+                    this.rowFunctions[this.currentInput - 1].SendToDisplays(MatrixCrosspointSelectionBlock.ledOff);
                 }
 
                 // The old crosspoint LED is turned off before the stored indices are replaced,
                 // because it is found through the old values.
                 if (this.inputValid && this.outputValid)
                 {
-                    this.crosspointFunctions[this.currentOutput - 1, this.currentInput - 1].SendToDisplays(EditorList.ledOff);
+                    this.crosspointFunctions[this.currentOutput - 1, this.currentInput - 1].SendToDisplays(MatrixCrosspointSelectionBlock.ledOff);
                 }
 
                 // The range limits match the 12 by 8 crosspoint grid and the 8 row selectors.
@@ -129,12 +129,12 @@ namespace GraphicsAssigner
                 // Turn on the LEDs of the new selection if in range.
                 if (liveChanged && this.inputValid)
                 {
-                    this.rowFunctions[this.currentInput - 1].SendToDisplays(EditorList.ledOn);
+                    this.rowFunctions[this.currentInput - 1].SendToDisplays(MatrixCrosspointSelectionBlock.ledOn);
                 }
 
                 if (this.inputValid && this.outputValid)
                 {
-                    this.crosspointFunctions[this.currentOutput - 1, this.currentInput - 1].SendToDisplays(EditorList.ledOn);
+                    this.crosspointFunctions[this.currentOutput - 1, this.currentInput - 1].SendToDisplays(MatrixCrosspointSelectionBlock.ledOn);
                 }
             }
         }
@@ -147,10 +147,10 @@ namespace GraphicsAssigner
             /// <summary>
             /// Reference to the containing tree.
             /// </summary>
-            private readonly EditorList owner;
+            private readonly MatrixCrosspointSelectionBlock owner;
 
-            public CrosspointSelector(int output, int input, EditorList owner)
-                : base("MatrixCrosspointSelector", AssignerRegularity.Bin, output, input, DisplayAs.Disabled, EditorList.ledOff)
+            public CrosspointSelector(int output, int input, MatrixCrosspointSelectionBlock owner)
+                : base("MatrixCrosspointSelector", AssignerRegularity.PerConsole, output, input, DisplayAs.DisplayAsSwitch, MatrixCrosspointSelectionBlock.ledOff)
             {
                 this.owner = owner;
             }
@@ -163,7 +163,7 @@ namespace GraphicsAssigner
             {
                 SwitchValueEventArgs val = e as SwitchValueEventArgs;
 
-                if (val == null || val.SwitchValue != SwitchEventType.Pressed)
+                if (val == null || val.SwitchValue != SwitchEventType.Press)
                 {
                     return;
                 }
@@ -180,7 +180,7 @@ namespace GraphicsAssigner
         private class RowSelector : AssignerFunction
         {
             public RowSelector(int input)
-                : base("MatrixInputRowSelector", AssignerRegularity.Bank, 0, input, DisplayAs.Disabled, EditorList.ledOff)
+                : base("MatrixInputRowSelector", AssignerRegularity.PerBay, 0, input, DisplayAs.DisplayAsSwitch, MatrixCrosspointSelectionBlock.ledOff)
             {
             }
 

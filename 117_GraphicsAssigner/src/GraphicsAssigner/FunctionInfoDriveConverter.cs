@@ -73,7 +73,7 @@ namespace GraphicsAssigner
             {
                 LedStatus ledStatus = ledArgs.LedStatus;
                 // Every status other than Off and LowOff counts as on.
-                this.IsOn = (ledStatus != LedStatus.Off && ledStatus != LedStatus.LowOff);
+                this.IsOn = (ledStatus != LedStatus.Off && ledStatus != LedStatus.Dim);
                 if (this.selectSwitch != null)
                 {
                     // While on, the manager's OnArgs are shown instead of the incoming LED args,

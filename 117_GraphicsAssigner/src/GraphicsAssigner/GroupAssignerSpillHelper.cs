@@ -38,7 +38,7 @@ namespace GraphicsAssigner
         {
             this.m_tileId = tileId;
 
-            var spillInfoCtrl = new AutoEventAssignerControl("GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.LocalDisplayRegular);
+            var spillInfoCtrl = new AutoEventAssignerControl("GroupAssignerSpillHelper.SpillInfo", AssignerRegularity.PerConsole);
             spillInfoCtrl.DisplayChanged += SpillInfoDisplayChanged;
             m_spillInfoCtrl = spillInfoCtrl;
 
@@ -47,9 +47,9 @@ namespace GraphicsAssigner
             for (int channelView = 1; channelView <= UISizes.MaxChannelViews; channelView++)
             {
                 var recCtl =
-                    new AutoEventAssignerControl("GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.LocalDisplayRegular, channelView: channelView);
+                    new AutoEventAssignerControl("GroupAssignerSpillHelper.TileCalledToScreen", AssignerRegularity.PerConsole, index: channelView);
                 recCtl.DisplayChanged += TileCalledToScreenDisplayChanged;
-                Assigner.TheAssigner.AssignByName(recCtl, "TileIdCalledToScreen", AssignerRegularity.KVMSlots, 0, channelView, AssignerFunctionLocation.AppDataDrive);
+                Assigner.TheAssigner.AssignByName(recCtl, "TileIdCalledToScreen", AssignerRegularity.PerConsole, 0, channelView, AssignerFunctionLocation.Here);
             }
         }
 
@@ -72,7 +72,7 @@ namespace GraphicsAssigner
             // no function rather than left on a stale view.
             if (channelView != null)
             {
-                Assigner.TheAssigner.AssignByName(m_spillInfoCtrl, "SpillInfo", AssignerRegularity.CtrlAssigner, 0, channelView.Value, AssignerFunctionLocation.AppDataDrive);
+                Assigner.TheAssigner.AssignByName(m_spillInfoCtrl, "SpillInfo", AssignerRegularity.PerConsole, 0, channelView.Value, AssignerFunctionLocation.Here);
             }
             else
             {

@@ -3,12 +3,12 @@ using System;
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib
 {
     /// <summary>
     /// Instance of the action list
     /// </summary>
-    public class MenuList : DisableableAssignerFunction
+    public class PressReleaseFunction : DisableableAssignerFunction
     {
         // Warning this is a reference to an action so shoudln't be stored with normal variables
         private System.Action m_releaseAction;
@@ -23,15 +23,15 @@ namespace GraphicsAssigner
         /// <param name="regularity">The function regularity</param>
         /// <param name="tile">The tile on the panel</param>
         /// <param name="information">The function index</param>
-        public MenuList(string title, AssignerRegularity regularity, int tile, int information)
-            : base(title, regularity, tile, information, DisplayAs.Text)
+        public PressReleaseFunction(string title, AssignerRegularity regularity, int tile, int information)
+            : base(title, regularity, tile, information, DisplayAs.DisplayAsString)
         {
         }
 
         /// <summary>
         /// The action run on a switch release
         /// </summary>
-        public System.Action Extract
+        public System.Action OnReleased
         {
             // Kept as a delegate so the owner can attach behaviour after construction; null means
             // release does nothing.
@@ -42,7 +42,7 @@ namespace GraphicsAssigner
         /// <summary>
         /// The action run on a switch press
         /// </summary>
-        public System.Action CheckAction
+        public System.Action OnPressed
         {
             // Null means a press does nothing.
             get { return m_pressAction; }

@@ -1,4 +1,4 @@
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib
 {
     using global::System;
     using global::System.Collections.Generic;
@@ -8,14 +8,14 @@ namespace GraphicsAssigner
     using PRIRORA.AssignerLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
-    using PRIRORA.RalneRen.ConsoleHardwareConfiguration;
+    using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 
     using PRIRORA.UIConfig;
 
     /// <summary>
     /// The tile master source.
     /// </summary>
-    public class NodeAttributeRegistryTree
+    public class MasterSelectedPathBlock
     {
         /// <summary>
         /// The id.
@@ -25,7 +25,7 @@ namespace GraphicsAssigner
         /// <summary>
         /// The tile master sources master.
         /// </summary>
-        private LineLayoutRegistryTree selectedMaster;
+        private PathSelectFunction selectedMaster;
 
         /// <summary>
         /// The tile selected sources controls.
@@ -36,8 +36,8 @@ namespace GraphicsAssigner
         /// <summary>
         /// The cache.
         /// </summary>
-        private readonly Dictionary<RegularAndRegularity, LineLayoutRegistryTree> cache =
-            new Dictionary<RegularAndRegularity, LineLayoutRegistryTree>();
+        private readonly Dictionary<RegularAndRegularity, PathSelectFunction> cache =
+            new Dictionary<RegularAndRegularity, PathSelectFunction>();
 
         /// <summary>
         /// The tile switch control.
@@ -45,13 +45,13 @@ namespace GraphicsAssigner
         private readonly AutoEventAssignerControl switchControl;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="NodeAttributeRegistryTree"/> class.
+        /// Initializes a new instance of the <see cref="MasterSelectedPathBlock"/> class.
         /// </summary>
-        private NodeAttributeRegistryTree()
+        private MasterSelectedPathBlock()
         {
-            // Every regular of every listed regularity is created up front, so DisconnectDialog
+            // Every regular of every listed regularity is created up front, so GetIsSelectedFunction
             // only fails for keys outside these ranges.
-            foreach (AssignerRegularity groupType in ImageEditorStubLoader.ReplaceResource)
+            foreach (AssignerRegularity groupType in PathRegularityConfig.AllLayerablePathRegularities)
             {
                 foreach (int group in AssignerRegularityHelper.AllRegulars(groupType))
                 {
@@ -63,7 +63,7 @@ namespace GraphicsAssigner
             // Reports and restores which master selected path is active.
             this.pathBlockControl = new AutoEventAssignerControl(
                 "MasterSelectedPathBlockCtrl", 
-                AssignerRegularity.Func, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0);
 
@@ -73,7 +73,7 @@ namespace GraphicsAssigner
             Assigner.TheAssigner.AssignByName(
                 this.pathBlockControl, 
                 "MasterSelectedPath", 
-                AssignerRegularity.Control, 
+                AssignerRegularity.PerConsole, 
                 0, 
                 0);
 
@@ -85,7 +85,7 @@ namespace GraphicsAssigner
             {
                 this.switchControl = new AutoEventAssignerControl(
                     "PathSelectScreenSelectCtrl", 
-                    AssignerRegularity.Func, 
+                    AssignerRegularity.PerConsole, 
                     0, 
                     0);
                 this.selectedSourceControls.Add(this.switchControl);
@@ -95,7 +95,7 @@ namespace GraphicsAssigner
                 Assigner.TheAssigner.AssignByName(
                     this.switchControl, 
                     "PathSelectToScreenSelect", 
-                    AssignerRegularity.Selector, 
+                    AssignerRegularity.PerBay, 
                     tileConfig.Regular, 
                     0);
             }
@@ -110,8 +110,8 @@ namespace GraphicsAssigner
         /// <summary>
         /// The tile master selected source.
         /// </summary>
-        private static readonly NodeAttributeRegistryTree instance = 
-            new NodeAttributeRegistryTree();
+        private static readonly MasterSelectedPathBlock instance = 
+            new MasterSelectedPathBlock();
 
         /// <summary>
         /// The computer boot handle.
@@ -153,29 +153,29 @@ namespace GraphicsAssigner
             }
 
             // None means no selection: clear the flag on the current master and drop it.
-            if (e.Regularity == AssignerRegularity.None)
+            if (e.Regularity == AssignerRegularity.NotSet)
             {
                 if (this.selectedMaster != null)
                 {
-                    this.selectedMaster.nodeHeaderAndchildUrl = false;
+                    this.selectedMaster.Selected = false;
                     this.selectedMaster = null;
                 }
             }
             else
             {
-                // May return null when the pair is not in the cache (logged by DisconnectDialog),
+                // May return null when the pair is not in the cache (logged by GetIsSelectedFunction),
                 // and the next line would then throw.
-                LineLayoutRegistryTree newSelectedMaster = this.DisconnectDialog(e.Regularity, e.Regular);
+                PathSelectFunction newSelectedMaster = this.GetIsSelectedFunction(e.Regularity, e.Regular);
 
                 // Flag set before the old master is cleared, so a reselected master ends with the
                 // flag still true.
-                newSelectedMaster.nodeHeaderAndchildUrl = true;
+                newSelectedMaster.Selected = true;
 
                 if (this.selectedMaster != newSelectedMaster)
                 {
                     if (this.selectedMaster != null)
                     {
-                        this.selectedMaster.nodeHeaderAndchildUrl = false;
+                        this.selectedMaster.Selected = false;
                     }
 
                     this.selectedMaster = newSelectedMaster;
@@ -193,12 +193,12 @@ namespace GraphicsAssigner
         /// The regular.
         /// </param>
         /// <returns>
-        /// The <see cref="LineLayoutRegistryTree"/>.
+        /// The <see cref="PathSelectFunction"/>.
         /// </returns>
-        public LineLayoutRegistryTree DisconnectDialog(AssignerRegularity regularity, int regular)
+        public PathSelectFunction GetIsSelectedFunction(AssignerRegularity regularity, int regular)
         {
             // Stays null when the lookup fails; callers receive null after the error is logged.
-            LineLayoutRegistryTree selectedMaster;
+            PathSelectFunction selectedMaster;
 
             if (!this.cache.TryGetValue(new RegularAndRegularity(regularity, regular), out selectedMaster))
             {
@@ -223,13 +223,13 @@ namespace GraphicsAssigner
         /// The regular.
         /// </param>
         /// <returns>
-        /// The <see cref="LineLayoutRegistryTree"/>.
+        /// The <see cref="PathSelectFunction"/>.
         /// </returns>
-        private LineLayoutRegistryTree CreateSelectedFunction(AssignerRegularity regularity, int regular)
+        private PathSelectFunction CreateSelectedFunction(AssignerRegularity regularity, int regular)
         {
             // Built with persistent false; the flag is set only once the master is actually
             // selected.
-            var value = new LineLayoutRegistryTree(
+            var value = new PathSelectFunction(
                     "IsMasterSelectedPath", 
                     regularity, 
                     regular, 
@@ -251,7 +251,7 @@ namespace GraphicsAssigner
         /// <returns>
         /// The <see cref="bool"/>.
         /// </returns>
-        public bool LoadWindow(LineLayoutRegistryTree source, bool selected)
+        public bool function_OnSelect(PathSelectFunction source, bool selected)
         {
             // Selecting always re-sends the source's identity; deselecting only acts when the
             // source is the current selection.
@@ -261,13 +261,13 @@ namespace GraphicsAssigner
                 {
                     // Switch first and clear the old flag after, so selectedMaster never refers to
                     // an unflagged path mid-change.
-                    LineLayoutRegistryTree tmp = this.selectedMaster;
+                    PathSelectFunction tmp = this.selectedMaster;
 
                     this.selectedMaster = source;
 
                     if (tmp != null)
                     {
-                        tmp.nodeHeaderAndchildUrl = false;
+                        tmp.Selected = false;
                     }
                 }
 
@@ -280,7 +280,7 @@ namespace GraphicsAssigner
                 // changes nothing.
                 this.selectedMaster = null;
 
-                this.pathBlockControl.Send(new RegularityRegularValueEventArgs(AssignerRegularity.None, 0));
+                this.pathBlockControl.Send(new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0));
             }
 
             // Always reports the change as handled.
@@ -293,7 +293,7 @@ namespace GraphicsAssigner
         /// <param name="tileSwitchValueEventArgs">
         /// The tile switch value event args.
         /// </param>
-        public void QuoteSymbol(TileSwitchValueEventArgs tileSwitchValueEventArgs)
+        public void PathSelectedTileId(TileSwitchValueEventArgs tileSwitchValueEventArgs)
         {
             // Fans the tile switch value out to every channel tile control; with no channel tiles
             // this does nothing.
@@ -308,9 +308,9 @@ namespace GraphicsAssigner
         /// The instance.
         /// </summary>
         /// <returns>
-        /// The <see cref="NodeAttributeRegistryTree"/>.
+        /// The <see cref="MasterSelectedPathBlock"/>.
         /// </returns>
-        public static NodeAttributeRegistryTree RebuildImage()
+        public static MasterSelectedPathBlock GetBlock()
         {
             return instance;
         }

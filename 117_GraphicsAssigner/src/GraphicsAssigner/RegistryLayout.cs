@@ -4,27 +4,28 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 
-namespace GraphicsAssigner
+namespace PRIRORA.GraphicsAssignerLib.Functions
 {
     /// <summary>
     /// A set of LED buttons numbered from 1 to count, where at most one is selected at a time.
     /// </summary>
-    public class RegistryLayout
+    public class SelectionGroup
     {
         private readonly Dictionary<int, PluginService> _applicationSettings;
 
         #region Constructors
 
         /// <summary>
-        /// Initialises a new instance of the <see cref="RegistryLayout" /> class.
+        /// Initialises a new instance of the <see cref="SelectionGroup" /> class.
         /// </summary>
         /// <param name="functionName">Name of the function.</param>
         /// <param name="count">The count.</param>
         /// <param name="regular">The regular.</param>
         /// <param name="unit">The unit.</param>
         /// <param name="defaultSelection">The default selection.</param>
-        public RegistryLayout(string functionName, int count, AssignerRegularity regular = AssignerRegularity.GlobalFunction,
-                      int unit = 0, int? defaultSelection = null)
+        /// <param name="baseColour">The buttons' base colour.</param>
+        public SelectionGroup(string functionName, int count, AssignerRegularity regular = AssignerRegularity.PerConsole,
+                      int unit = 0, int? defaultSelection = null, LedColourType baseColour = LedColourType.NotSet)
         {
             // The keys run from 1 to count, and count 0 gives an empty set; only the default
             // index, if it lies in range, starts selected.
@@ -34,7 +35,7 @@ namespace GraphicsAssigner
                                                         new PluginService(
                                                             new FunctionId(functionName, regular, unit, currentUtUnit),
                                                             defaultSelection.HasValue &&
-                                                            defaultSelection.Value == currentUtUnit, SelectionChanged));
+                                                            defaultSelection.Value == currentUtUnit, SelectionChanged, baseColour));
         }
         #endregion
 
@@ -81,10 +82,10 @@ namespace GraphicsAssigner
             /// Unselected buttons flash and the selected one is lit, and SortProject reads its
             /// state from that LED.
             /// </summary>
-            private static readonly LedValueEventArgs Disabled = new LedValueEventArgs(LedStatus.Flashing,
+            private static readonly LedValueEventArgs Disabled = LedValueEventArgs.Create(LedStatus.Flash,
                                                                                           LedColourType.Black,
                                                                                           LedColourType.Black);
-            private static readonly LedValueEventArgs Selectable = new LedValueEventArgs(LedStatus.On, LedColourType.Black,
+            private static readonly LedValueEventArgs Selectable = LedValueEventArgs.Create(LedStatus.On, LedColourType.Black,
                                                                                          LedColourType.Black);
             private readonly Action<PluginService, bool> _ApplicationCount;
 
@@ -94,9 +95,10 @@ namespace GraphicsAssigner
             /// <param name="function">The function.</param>
             /// <param name="selected">if set to <c>true</c> [selected].</param>
             /// <param name="selectionChanged">The selection changed.</param>
-            public PluginService(FunctionId function, bool selected, Action<PluginService, bool> selectionChanged)
-                : base(function, DisplayAs.LedButton, selected ? Selectable : Disabled, InputValidity.SwitchValues, OutputValidity.SingleOutput,
-                       DisplayUnits.Percentage, LedColourType.Black, true)
+            /// <param name="baseColour">The base colour.</param>
+            public PluginService(FunctionId function, bool selected, Action<PluginService, bool> selectionChanged, LedColourType baseColour)
+                : base(function, DisplayAs.DisplayAsSwitch, selected ? Selectable : Disabled, InputValidity.InputValid, OutputValidity.OutputValid,
+                       DisplayUnits.DisplayUnitsUnknown, baseColour, true)
             {
                 _ApplicationCount = selectionChanged;
             }
@@ -112,13 +114,13 @@ namespace GraphicsAssigner
                 get { return CurrentLed.LedStatus == LedStatus.On; }
                 set
                 {
-                    var newState = value ? LedStatus.On : LedStatus.Flashing;
+                    var newState = value ? LedStatus.On : LedStatus.Flash;
                     if (CurrentLed.LedStatus == newState)
                     {
                         return;
                     }
 
-                    SendToDisplays(new LedValueEventArgs(newState, LedColourType.Black, LedColourType.Black));
+                    SendToDisplays(LedValueEventArgs.Create(newState, LedColourType.Black, LedColourType.Black));
                 }
             }
 
@@ -134,12 +136,12 @@ namespace GraphicsAssigner
                 // the final rule is still up to SelectionChanged.
                 switch (switchValue.SwitchValue)
                 {
-                    case SwitchEventType.StompPress:
+                    case SwitchEventType.Press:
                     {
                         _ApplicationCount(this, !SortProject);
                         break;
                     }
-                    case SwitchEventType.SwitchOnPress:
+                    case SwitchEventType.On:
                     {
                         if (!SortProject)
                         {
@@ -148,7 +150,7 @@ namespace GraphicsAssigner
 
                         break;
                     }
-                    case SwitchEventType.SwitchOffPress:
+                    case SwitchEventType.Off:
                         if (!SortProject)
                         {
                             break;

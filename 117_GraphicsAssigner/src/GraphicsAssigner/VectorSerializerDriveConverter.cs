@@ -52,7 +52,7 @@ namespace GraphicsAssigner
             this.group = group;
             // Each bank spans 12 Regular values starting at 1. E.g. a bank index of 1 gives 13, so
             // Regular 15 is switch index 2.
-            int regularity = AssignerRegularityHelper.ToIndex(AssignerRegularity.readable, bankRegular) * 12 + 1;
+            int regularity = AssignerRegularityHelper.ToIndex(AssignerRegularity.PerBay, bankRegular) * 12 + 1;
 
             this.index = functionId.Regular - regularity;
             this.onOffSwitch = new FunctionInfoDriveConverter(functionId, this);

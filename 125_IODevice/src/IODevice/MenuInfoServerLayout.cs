@@ -14,8 +14,8 @@ namespace PRIRORA.IODevice {
 
         private static PortLock ToPortLock(bool locked) {
             if (!locked)
-                return PortLock.Off;
-            return PortLock.On;
+                return PortLock.Unlocked;
+            return PortLock.Locked;
         }
 
         public int PrintStub {

@@ -47,6 +47,15 @@ namespace PRIRORA.AssignerLib
 		{
 		}
 
+		/// <summary>Initialise a new instance of this class with a base colour for its LED.</summary>
+		public LedEventTriggerSwitchAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
+													 string[] legends, Action triggerAction,
+													 LedStatus pressedLedStatus, LedStatus releasedLedStatus, LedColourType baseColour)
+			: this(name, regularity, regular, index, legends, triggerAction, pressedLedStatus, releasedLedStatus)
+		{
+			SetBaseColour(baseColour, false);
+		}
+
 		/// <summary>Initialise a new instance of this class.</summary>
 		public LedEventTriggerSwitchAssignerFunction(FunctionId functionId, string[] legends, Action triggerAction,
 													 LedStatus pressedLedStatus = LedStatus.On,

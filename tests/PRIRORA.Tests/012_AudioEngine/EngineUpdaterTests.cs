@@ -10,6 +10,7 @@ using PRIRORA.Blacklight;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.NetworkTypes.Redundancy;
+using PRIRORA.RalneRen.Platform.ConsoleHardwareConfiguration;
 using Xunit;
 using Dsp = PRIRORA.Tests.AudioEngine.ConnectionTests.Dsp;
 
@@ -129,6 +130,76 @@ namespace PRIRORA.Tests.AudioEngine
                 monitor.BlacklightDeviceStatusChanged -= onPassedOn;
                 BlacklightDeviceDetectionAnnouncer.Instance.DetectedDeviceChanged -= onDetected;
             }
+        }
+
+        [Fact]
+        public void TheSoundCardSoftwareExportGoesAheadOnlyFor020CardVariants()
+        {
+            // The exporter's version list and export functions register with the console's assigner.
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            Type exporterType = typeof(Connection).Assembly.GetType("AudioEngine.DspSoundCardSoftwareExporter");
+            object exporter = Activator.CreateInstance(exporterType, "TestExport", "Test DSP");
+            Func<string, AssignerFunction> function = name =>
+                (AssignerFunction)exporterType.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(exporter);
+            AssignerFunction versionList = function("formToken"), export = function("groupSite");
+            MethodInfo input = export.GetType().GetMethod("Input", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<string> exportMessage = () =>
+            {
+                input.Invoke(export, new object[] { new ValueEventArgs() });
+                return ((ProgressPopupValueEventArgs)export.LastDisplayedValue).Message;
+            };
+            Func<string> versionStatus = () =>
+                Assert.Single(((VersionListValueEventArgs)versionList.LastDisplayedValue).Versions).Status;
+            const string nothingToExport = "No Local Dante Expander software to export";
+
+            Assert.Equal(nothingToExport, exportMessage());
+            // The D120 card takes no Dante module software; the D020X1 card's file is exported
+            // (off a console its version file is not read).
+            exporterType.GetMethod("SetCurrentVersionCached").Invoke(exporter, new object[] { DspSoundCardHardwareVariant.D120 });
+            Assert.Equal("Error: No current version", versionStatus());
+            Assert.Equal(nothingToExport, exportMessage());
+            exporterType.GetMethod("SetCurrentVersionCached").Invoke(exporter, new object[] { DspSoundCardHardwareVariant.D020X1 });
+            Assert.Equal("Error: Missing update file", versionStatus());
+            Assert.NotEqual(nothingToExport, exportMessage());
+            exporterType.GetMethod("ClearCurrentVersionCached").Invoke(exporter, null);
+            Assert.Equal("Error: Connection lost", versionStatus());
+            Assert.Equal(nothingToExport, exportMessage());
+        }
+
+        [Fact]
+        public void TheSoundCardUpdatersShowTheirCardsFirmwareStatus()
+        {
+            // The updaters' version and update functions register with the console's assigner.
+            lock (typeof(Assigner)) { if (Assigner.TheAssigner == null) new TestAssigner(); }
+            Func<string, DspSoundCardFirmwareUpdater> make = name => (DspSoundCardFirmwareUpdater)Activator.CreateInstance(
+                typeof(Connection).Assembly.GetType("AudioEngine." + name), "Test" + name, "Test DSP");
+            Func<DspSoundCardFirmwareUpdater, string> status = updater =>
+            {
+                var versionData = (AssignerFunction)updater.GetType()
+                    .GetField("versionData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(updater);
+                return Assert.Single(((VersionListValueEventArgs)versionData.LastDisplayedValue).Versions).Status;
+            };
+            MethodInfo handshake = typeof(DspSoundCardFirmwareUpdater).GetMethod("IncreaseProject", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo connectionLost = typeof(DspSoundCardFirmwareUpdater).GetMethod("ListMemory", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            // Each updater takes only its own cards; off a console no update file is read.
+            DspSoundCardFirmwareUpdater card020 = make("Dsp020SoundCardFirmwareUpdater");
+            DspSoundCardFirmwareUpdater card120 = make("Dsp120SoundCardFirmwareUpdater");
+            Assert.Equal("Error: Not connected", status(card020));
+            handshake.Invoke(card020, new object[] { DspSoundCardHardwareVariant.D120, 5u });
+            Assert.Equal("Error: No current version", status(card020));
+            handshake.Invoke(card020, new object[] { DspSoundCardHardwareVariant.D020X1, 5u });
+            Assert.Equal("Error: Missing update file", status(card020));
+            Assert.Equal(5u, card020.CurrentVersion);
+            handshake.Invoke(card120, new object[] { DspSoundCardHardwareVariant.D020X3, 5u });
+            Assert.Equal("Error: No current version", status(card120));
+            handshake.Invoke(card120, new object[] { DspSoundCardHardwareVariant.D120, 5u });
+            Assert.Equal("Error: Missing update file", status(card120));
+
+            // A lost connection forgets the 020 card.
+            connectionLost.Invoke(card020, null);
+            Assert.Equal("Error: Connection lost", status(card020));
+            Assert.Equal(0u, card020.CurrentVersion);
         }
     }
 }

@@ -30,6 +30,7 @@ namespace PRIRORA.Tests.CmdInterp
                 {
                     Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
                     Console.SetOut(output);
+                    ToRootLevel(Singleton<Interp>.Instance);
                     run(Singleton<Interp>.Instance);
                 }
                 finally
@@ -39,6 +40,18 @@ namespace PRIRORA.Tests.CmdInterp
                 }
                 return output.ToString();
             }
+        }
+
+        /// <summary>
+        /// A line that names a level and then an unknown command leaves the interpreter inside that
+        /// level, as a console user would be left; each run here starts at the root, as a new session does.
+        /// </summary>
+        static void ToRootLevel(Interp interp)
+        {
+            var root = interp.CurrentLevel;
+            while (root.LastLevel != null)
+                root = root.LastLevel;
+            typeof(Interp).GetProperty(nameof(Interp.CurrentLevel)).GetSetMethod(true).Invoke(interp, new object[] { root });
         }
 
         static string Type(params string[] lines)

@@ -88,12 +88,39 @@ namespace PRIRORA.Tests.ProjectLib
         [Fact]
         public void ItemsFollowTheLoadOrderAndReportTheirStatus()
         {
-            var client = ReadyClient(new TextItem("A"), new TextItem("B") { Unsaved = true });
+            var client = ReadyClient(new TextItem("AA"), new TextItem("BB") { Unsaved = true });
 
-            Assert.Equal(new[] { "B", "A" }, client.GetPermanentProjectItemsNames());
+            Assert.Equal(new[] { "BB", "AA" }, client.GetPermanentProjectItemsNames());
             var status = client.GetAllProjectItemsStatus(false).ToList();
-            Assert.Equal(ModificationStatus.Unsaved, status.Single(s => s.ItemName == "B").ModStatus);
-            Assert.Equal(ModificationStatus.None, status.Single(s => s.ItemName == "A").ModStatus);
+            Assert.Equal(ModificationStatus.Unsaved, status.Single(s => s.ItemName == "BB").ModStatus);
+            Assert.Equal(ModificationStatus.None, status.Single(s => s.ItemName == "AA").ModStatus);
+        }
+
+        [Fact]
+        public void IndexedItemAddedAtRunTimeIsListedAndSavedAndLoadedBack()
+        {
+            var parent = new TextItem("Test#");
+            var server = new global::PRIRORA.ProjectLib.Client(ComponentType.FrontPanel, "Test", 1, 1);
+            server.SetAllowedLoadOrderedProjectItemNames(new List<string> { "Test#" });
+            server.AddProjectItem(parent, MementoSerializationScheme.DataContractLz4);
+            server.SetIndexedItemDefaultSerializationScheme(parent, MementoSerializationScheme.DataContractLz4);
+            server.AddIndexedItemDataContractLz4Serialization(parent, new List<Type> { typeof(TextMemento) });
+            server.SetReadyForLoadOrSave();
+            IProjectClient client = server;
+            var child = new TextItem("Test#3") { Text = "cue 3" };
+
+            server.RequestAddIndexedProjectItem(child);
+            var pending = client.GetAllProjectItemsStatus(true).ToList();
+            var merged = client.GetAllProjectItemsStatus(false).ToList();
+
+            Assert.Equal(ModificationStatus.Added, pending.Single(s => s.ItemName == "Test#3").ModStatus);
+            Assert.Equal(ProjectItemType.TemporaryIndexed, merged.Single(s => s.ItemName == "Test#3").ItemType);
+            client.NotifyCommandModeChange(CommandMode.BusySaving);
+            byte[] data = client.SaveProjectItem("Test#3", SaveRequestDataMode.SaveData);
+            child.Text = "changed";
+            client.NotifyCommandModeChange(CommandMode.BusyLoadingOrClearing);
+            client.LoadProjectItem("Test#3", data);
+            Assert.Equal("cue 3", child.Text);
         }
     }
 }

@@ -91,6 +91,13 @@ namespace PRIRORA.Tests.SolraLorNetworkClientServices
                 try
                 {
                     client = new DuplexManagedClient<INetQueryService, INetQueryServiceCallback>(callback, AddressOf<INetQueryService>(), null, ServiceBindingsBuilder.BuildClientTcpBinding());
+                    // As in Call: under load a connection's opening now and then fails, connect again.
+                    for (int attempt = 0; attempt < 3 && !client.ConnectedOk; attempt++)
+                    {
+                        client.Abort();
+                        Thread.Sleep(200);
+                        client = new DuplexManagedClient<INetQueryService, INetQueryServiceCallback>(callback, AddressOf<INetQueryService>(), null, ServiceBindingsBuilder.BuildClientTcpBinding());
+                    }
                 }
                 finally
                 {

@@ -133,8 +133,9 @@ namespace PRIRORA.Tests.NetworkDatabase
                     Assert.True(peer.Client.LearnAboutUs(endpoint.ToString(), "test peer"));
                 }
 
-                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", component), TimeSpan.FromSeconds(40)));
-                Assert.Contains(endpoint, database.GetAllEndpointsOfTypeAndSchemeForComponent(typeof(IInformationService).ToString(), Uri.UriSchemeNetTcp, database.ComponentType));
+                // The peer is learnt on the database's own thread: wait for its endpoint, not only its machine.
+                Assert.True(DiscoverableNetworkDatabase.WaitFor(() => database.DoWeKnowAboutMachineAndComponent("127.0.0.1", component)
+                    && database.GetAllEndpointsOfTypeAndSchemeForComponent(typeof(IInformationService).ToString(), Uri.UriSchemeNetTcp, database.ComponentType).Contains(endpoint), TimeSpan.FromSeconds(40)));
                 Assert.Equal(Environment.MachineName, database.GetMachineName("127.0.0.1"));
                 Assert.True(database.EndpointIsOnline(typeof(IInformationService).ToString(), endpoint.AbsoluteUri));
             }

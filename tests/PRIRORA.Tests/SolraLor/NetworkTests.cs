@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SolraLor;
@@ -55,6 +56,31 @@ namespace PRIRORA.Tests.SolraLor
             }
 
             Assert.False(first.Address.IsHostOnline());
+        }
+
+        /// <summary>
+        /// The audio server's "Load initial SolraLor snapshot" step: the first signal loads the
+        /// snapshot of the hosts registered then (those following snapshot loads are told), a later
+        /// one loads nothing.
+        /// </summary>
+        [Fact]
+        public void TheInitialSnapshotIsLoadedOnceWhenTheStartSignalsIt()
+        {
+            NetManager net = NetManager.Instance;
+            int loads = 0;
+            EventHandler<EventArgs> counter = (sender, e) => loads++;
+            net.Snapshotter.LoadedSnapshot += counter;
+            try
+            {
+                net.SignalReadyToLoadInitialSolraLorSnapshot(this);
+                net.SignalReadyToLoadInitialSolraLorSnapshot(this);
+            }
+            finally
+            {
+                net.Snapshotter.LoadedSnapshot -= counter;
+            }
+
+            Assert.Equal(1, loads);
         }
     }
 }

@@ -134,6 +134,27 @@ namespace PRIRORA.AssignerGroups
             return noFunctionGroup;
         }
 
+        /// <summary>
+        /// Adds a network function to the group; null arguments take the group's own regularity,
+        /// regular and index.
+        /// </summary>
+        protected static FunctionGroup AddFunction(FunctionGroup functionGroup, string functionName,
+                                                   AssignerRegularity? regularity = null, int? regular = null, int? index = null,
+                                                   AssignerFunctionLocation functionLocation = AssignerFunctionLocation.Unknown)
+        {
+            return functionGroup.AddFunction(functionName, regularity, regular, index, functionLocation);
+        }
+
+        /// <summary>
+        /// Adds a control to the group; null arguments take the group's own regularity, regular and
+        /// index.
+        /// </summary>
+        protected static ControlGroup AddControl(ControlGroup controlGroup, string controlName,
+                                                 AssignerRegularity? regularity = null, int? regular = null, int? index = null)
+        {
+            return controlGroup.AddControl(controlName, regularity, regular, index);
+        }
+
         #endregion
 
         #region Public Methods

@@ -20,6 +20,14 @@ namespace PRIRORA.AssignerGroups
             return functionGroup;
         }
 
+        /// <summary>
+        /// The function takes the group's own regularity, regular and index.
+        /// </summary>
+        public static FunctionGroup AddFunction(this FunctionGroup functionGroup, string functionName, AssignerFunctionLocation location)
+        {
+            return functionGroup.AddFunction(functionName, null, null, null, location);
+        }
+
         public static FunctionGroup AddFunctionTwice(this FunctionGroup functionGroup, string functionName, 
             AssignerFunctionLocation location, AssignerRegularity? regularity = null, int? regular = null, int? index = null)
         {

@@ -1098,7 +1098,7 @@ namespace PRIRORA.AudioEngineLib
             {
                 return;
             }
-            m_ioFirmwareUpdater.DeviceProgrammer.Program(connectorIndex, daisyChainIndex, (IOCardIndex)cardIndex, isLocal);
+            m_ioFirmwareUpdater.DeviceProgrammer.Program(connectorIndex, daisyChainIndex, (FirmwareUpdateTarget)cardIndex, isLocal);
         }
 
         /// <summary>

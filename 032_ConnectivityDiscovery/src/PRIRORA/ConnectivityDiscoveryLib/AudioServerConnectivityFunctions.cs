@@ -39,7 +39,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// Evaluated once at construction; when false, no name service is created and the
         /// connection-change handler is never attached.
         /// </summary>
-        private readonly bool isConsoleOrDevelopment = ProcessUtil.IsInDevelopmentMode || TempestUtils.ProcessUtil.IsOnAConsole || TempestUtils.ProcessUtil.PretendOnAConsole;
+        private readonly bool isConsoleOrDevelopment = ProcessUtil.IsInDevelopmentMode || ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole;
 
         private readonly object statusLock = new object ();
         private ServerNameService nameService;
@@ -127,7 +127,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     // unchanged.
                     if (connection.IsLocalFrontPanel)
                         {
-                        localFrontPanelConnected = connection.ClientStatus == ClientConnectionStatus.Connected;
+                        localFrontPanelConnected = connection.ClientStatus == ClientConnectionStatus.ConnectedOk;
                         trace.TraceEvent (System.Diagnostics.TraceEventType.Information, 0, "UpdateLocalFpStatus: local FP is now {0}", localFrontPanelConnected ? "Connected" : "Disconnected");
                         UpdateRemoteConnectionsAllowed ();
                         }
@@ -180,7 +180,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private void UpdateHideDisplay ()
             {
             // Without the local front panel the switch is shown as invalid but still handled.
-            hideFunction.SetInputValidity (localFrontPanelConnected ? InputValidity.Valid : InputValidity.InvalidAndDisplayAsInvalid);
+            hideFunction.SetInputValidity (localFrontPanelConnected ? InputValidity.InputValid : InputValidity.InputInvalid);
             // LED lit means hidden, so it is On when remote connections are not allowed.
             hideFunction.SendToDisplays (AuthenticationDatabase.Instance.RemoteConnectionsAllowed () ? LedValueEventArgs.Off : LedValueEventArgs.On);
             }
@@ -195,9 +195,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private void CreateFunctions ()
             {
-            serverPasswordFunction = new TextAssignerFunction (ServerPasswdFuncName, AssignerRegularity.System, 0, 0, new TextValueEventArgs (AuthenticationDatabase.Instance.Password), OnServerPasswordChanged);
+            serverPasswordFunction = new TextAssignerFunction (ServerPasswdFuncName, AssignerRegularity.PerConsole, 0, 0, new TextValueEventArgs (AuthenticationDatabase.Instance.Password), OnServerPasswordChanged);
 
-            hideFunction = new EventSwitchAssignerFunction (ConnectivityHideFuncName, AssignerRegularity.System, 0, 0, OnHideSwitchPressed);
+            hideFunction = new EventSwitchAssignerFunction (ConnectivityHideFuncName, AssignerRegularity.PerConsole, 0, 0, OnHideSwitchPressed);
             }
 
         #endregion

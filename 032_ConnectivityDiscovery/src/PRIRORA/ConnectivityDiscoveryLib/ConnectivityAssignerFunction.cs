@@ -13,15 +13,15 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// ValueEventArgs.
         /// </summary>
         public ConnectivityAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.ValueHex, new ValueEventArgs(), InputValidity.MustBeServer,
-                OutputValidity.MustBeServer, DisplayUnits.Value, LedColourType.Off, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsNothing, new ValueEventArgs(), InputValidity.InputValid,
+                OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 
         public ConnectivityAssignerFunction(string name, AssignerRegularity regularity, int regular, int index,
                                             DisplayAs displayAs, ValueEventArgs initVal)
-            : base(name, regularity, regular, index, displayAs, initVal, InputValidity.MustBeServer,
-                OutputValidity.MustBeServer, DisplayUnits.Value, LedColourType.Off, true)
+            : base(name, regularity, regular, index, displayAs, initVal, InputValidity.InputValid,
+                OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -39,21 +39,21 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         readonly ConnectivityAssignerFunction clientListFunction;
         readonly ConnectivityAssignerFunction clientsStatusFunction;
         readonly ServerToClientSlotAssignerFunction slotAssignmentFunction;
-        AddinService autoAuthenticateOption;
+        AutoAcceptSlotGenericFunction autoAuthenticateOption;
 
         readonly object accessLock = new object();
 
         List<AuthenticatingSubscriberInformation> authClients;
         List<RemoteMachineData> authClientForDisplay;
 
-        readonly bool startedByShowFile = UtilsLib.ProcessUtil.IsInDevelopmentMode || TempestUtils.ProcessUtil.IsOnAConsole || TempestUtils.ProcessUtil.PretendOnAConsole;
+        readonly bool startedByShowFile = UtilsLib.ProcessUtil.IsInDevelopmentMode || UtilsLib.ProcessUtil.IsOnAConsole || UtilsLib.ProcessUtil.PretendOnAConsole;
 
         public ServerToClientConnectivity()
         {
-            ClientSlots = new RemoteClientSlots(Server.MaxRemoteClientIndex);
+            ClientSlots = new XmlFileDesigner(Server.MaxRemoteClientIndex);
 
-            ClientSlots.ClientSlotAssignmentAdded += OnClientSlotAssignmentAdded;
-            ClientSlots.ClientSlotAssignmentRemoved += OnClientSlotAssignmentRemoved;
+            ClientSlots.firstName += OnClientSlotAssignmentAdded;
+            ClientSlots.filterInitialized += OnClientSlotAssignmentRemoved;
 
             //init autho db stuff
             if (startedByShowFile)
@@ -67,19 +67,19 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             // The constructed functions take no inputs, and the command function passes incoming
             // commands to OnConnectionCommandReceive. Its instance is not kept here.
-            clientListFunction = new ConnectivityAssignerFunction(ServerChangedFuncName, AssignerRegularity.Regular_1Hz, 0, 0);
-            clientsStatusFunction = new ConnectivityAssignerFunction(AuthStatusFuncName, AssignerRegularity.Regular_1Hz, 0, 0);
-            slotAssignmentFunction = new ServerToClientSlotAssignerFunction(ServerToClientSlotAssignmentFuncName, AssignerRegularity.Regular_1Hz, 0, 0);
-            new ConnectivityCommandAssignerFunction(ServerSetFuncName, AssignerRegularity.Regular_1Hz, 0, 0, OnConnectionCommandReceive);
-            new BuilderAttribute(this);
+            clientListFunction = new ConnectivityAssignerFunction(ServerChangedFuncName, AssignerRegularity.PerConsole, 0, 0);
+            clientsStatusFunction = new ConnectivityAssignerFunction(AuthStatusFuncName, AssignerRegularity.PerConsole, 0, 0);
+            slotAssignmentFunction = new ServerToClientSlotAssignerFunction(ServerToClientSlotAssignmentFuncName, AssignerRegularity.PerConsole, 0, 0);
+            new ConnectivityCommandAssignerFunction(ServerSetFuncName, AssignerRegularity.PerConsole, 0, 0, OnConnectionCommandReceive);
+            new ConnectivityDebugCommands(this);
 
-            autoAuthenticateOption = new AddinService(1);
+            autoAuthenticateOption = new AutoAcceptSlotGenericFunction(1);
         }
 
         /// <summary>
         /// We specify this as we don't want to rely on getting a slot number from the remote client database
         /// </summary>
-        internal RemoteClientSlots ClientSlots { get; }
+        internal XmlFileDesigner ClientSlots { get; }
 
         /// <summary>
         /// UpdateClientList
@@ -99,14 +99,14 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 // Slot data must be refreshed before the display list is built, because
                 // MakeRemoteClientData reads each client's slot from ClientSlots.
-                ClientSlots.UpdateClientSlotData(authClients);
+                ClientSlots.GenerateDockingPane(authClients);
 
                 authClientForDisplay = new List<RemoteMachineData>();
 
-                // TempestAudioControl clients and machines in our own network group are kept out
+                // Tablet bridge clients and machines in our own network group are kept out
                 // of the display list, so they get no status entry and no commands.
                 foreach (AuthenticatingSubscriberInformation client in
-                    authClients.Where(x => x.NetworkComponentType != NetworkComponentType.TempestAudioControl))
+                    authClients.Where(x => x.NetworkComponentType != NetworkComponentType.LiveTabletBridge))
                     if (!NetworkDatabase.Instance.MachineInSameNetworkGroupAsUs(client.IpAddress))
                         authClientForDisplay.Add(MakeRemoteClientData(client));
 
@@ -154,27 +154,27 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // "Connected" counts as connected, and every other status, including awaiting
             // authorisation, is sent as offline.
             foreach (var command in authClientForDisplay)
-                if (command.Statusinfo.Contains("Connected"))
-                    connectionData.Connections.Add(new ConnectivityClientConnectionData { ClientStatus = ClientConnectionStatus.Connected });
+                if (command.StatusInfo.Contains("Connected"))
+                    connectionData.Connections.Add(new ConnectivityClientConnectionData { ClientStatus = ClientConnectionStatus.ConnectedOk });
                 else
-                    connectionData.Connections.Add(new ConnectivityClientConnectionData { ClientStatus = ClientConnectionStatus.Offline });
+                    connectionData.Connections.Add(new ConnectivityClientConnectionData { ClientStatus = ClientConnectionStatus.Disconnected });
 
             clientsStatusFunction.SendToDisplays(connectionData);
         }
 
         private RemoteMachineData MakeRemoteClientData(AuthenticatingSubscriberInformation authenticatingSubscriberInformation)
         {
-            var clientData = new RemoteClientData
-            {
-                Name = NetworkDatabase.Instance.GetMachineName(authenticatingSubscriberInformation.IpAddress),
-                UserName = NetworkDatabase.Instance.GetUserName(authenticatingSubscriberInformation.IpAddress),
-                IpAddress = authenticatingSubscriberInformation.IpAddress,
-                NetworkComponentType = authenticatingSubscriberInformation.NetworkComponentType.ToString()
-            };
+            var clientData = new RemoteClientData(
+                NetworkDatabase.Instance.GetUserName(authenticatingSubscriberInformation.IpAddress),
+                NetworkDatabase.Instance.GetMachineName(authenticatingSubscriberInformation.IpAddress),
+                authenticatingSubscriberInformation.IpAddress,
+                authenticatingSubscriberInformation.NetworkComponentType.ToString(), null, null, new List<RemoteMachineCommandData>());
+            string statusInfo = null;
+            List<RemoteMachineCommandData> commands = null;
 
             // A null slot means the client holds no slot in ClientSlots, and the status text then
             // carries no slot suffix.
-            int? slot = ClientSlots.GetSlotForClientIpAddress(authenticatingSubscriberInformation.IpAddress);
+            int? slot = ClientSlots.DisconnectAspect(authenticatingSubscriberInformation.IpAddress);
             string slotText = "";
             if (slot != null)
                 slotText = $" (slot {slot.Value})";
@@ -187,13 +187,13 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // "Offline" even when it was accepted.
             if (authenticatingSubscriberInformation.ConnectionProblem)
             {
-                clientData.Statusinfo = "Offline" + slotText;
-                clientData.Commands = MakeDisconnectCommands(clientData, slot);
+                statusInfo = "Offline" + slotText;
+                commands = MakeDisconnectCommands(clientData, slot);
             }
             else if (authenticatingSubscriberInformation.ConnectionAccepted)
             {
-                clientData.Statusinfo = "Connected" + slotText;
-                clientData.Commands = MakeDisconnectCommands(clientData, slot);
+                statusInfo = "Connected" + slotText;
+                commands = MakeDisconnectCommands(clientData, slot);
             }
             else if (authenticatingSubscriberInformation.PasswordAttemptValid)
             {
@@ -203,30 +203,32 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     AuthenticateAndAssignSlotToClient(clientData.IpAddress, clientData.NetworkComponentType, slot);
                 }
-                else if (ClientSlots.GetFreeSlots().Count == 0)
+                else if (ClientSlots.QuoteReference().Count == 0)
                 {
-                    clientData.Statusinfo = "No connection slots left";
-                    clientData.Commands = MakeDisconnectCommands(clientData, null);
+                    statusInfo = "No connection slots left";
+                    commands = MakeDisconnectCommands(clientData, null);
                 }
-                else if (autoAuthenticateOption.CurrentBoolValue.BoolValue && ClientSlots.GetFreeSlots().Contains(1))
+                else if (autoAuthenticateOption.CurrentBoolValue.BoolValue && ClientSlots.QuoteReference().Contains(1))
                 {
-                    clientData.Statusinfo = "Auto authenticating...";
+                    statusInfo = "Auto authenticating...";
                     AuthenticateAndAssignSlotToClient(clientData.IpAddress, clientData.NetworkComponentType, 1);
                 }
                 else
                 {
-                    clientData.Statusinfo = "Awaiting authorisation";
+                    statusInfo = "Awaiting authorisation";
                     // One Connect command per free slot, e.g. free slots 2 and 3 give "Connect to
                     // slot 2", "Connect to slot 3" and then "Disconnect".
-                    clientData.Commands = MakeConnectCommands(clientData);
+                    commands = MakeConnectCommands(clientData);
                 }
             }
             else
             {
-                clientData.Statusinfo = "Awaiting password from user";
-                clientData.Commands = MakeDisconnectCommands(clientData, slot);
+                statusInfo = "Awaiting password from user";
+                commands = MakeDisconnectCommands(clientData, slot);
             }
 
+            clientData = new RemoteClientData(clientData.UserName, clientData.Name, clientData.IpAddress, clientData.NetworkComponentType,
+                statusInfo, null, commands ?? new List<RemoteMachineCommandData>());
             traceSource.TraceEvent(TraceEventType.Information, 0, "MakeRemoteClientData: made client data \"{0}\"", clientData);
             return clientData;
         }
@@ -246,11 +248,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             var clientCommandDatas = new List<RemoteMachineCommandData>();
 
-            var freeSlots = ClientSlots.GetFreeSlots();
+            var freeSlots = ClientSlots.QuoteReference();
 
             foreach (var id in freeSlots)
             {
-                var remoteClientCommandData = new RemoteClientCommandData(data, ClientConnectionCommand.Connect, "Connect to slot " + id)
+                var remoteClientCommandData = new RemoteClientCommandData(data, ClientConnectionCommand.Accept, "Connect to slot " + id)
                 { SlotAssignmentIndex = id };
 
                 clientCommandDatas.Add(remoteClientCommandData);
@@ -273,7 +275,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     traceSource.TraceEvent(TraceEventType.Information, 0, "OnConnectionCommandReceive: Called with {0}", connectionData);
 
-                    if (connectionData.ConnectionCommand == ClientConnectionCommand.Connect)
+                    if (connectionData.ConnectionCommand == ClientConnectionCommand.Accept)
                     {
                         AuthenticateAndAssignSlotToClient(connectionData.MachineIpAddr, connectionData.MachineComponentType,
                             connectionData.SlotAssignmentIndex);
@@ -295,7 +297,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // A Connect without a slot index does nothing beyond the trace.
             if (slot.HasValue)
             {
-                string existingClient = ClientSlots.GetIpAddressforSlot(slot.Value);
+                string existingClient = ClientSlots.UncheckMethod(slot.Value);
                 // The slot may be taken only when it is empty or already held by this same IP
                 // address, so reconnecting into your own slot is allowed.
                 if (string.IsNullOrWhiteSpace(existingClient) || existingClient.Equals(ipAddress))
@@ -325,28 +327,28 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             AuthenticationDatabase.Instance.RequestDisconnection(ipAddress, componentType);
         }
 
-        private void OnClientSlotAssignmentAdded(object sender, RemoteClientSlotDataEventArgs e)
+        private void OnClientSlotAssignmentAdded(object sender, DiskStream e)
         {
             // The project's slot assignment is applied first, then displays are told, then the
             // start sequencer, but only when the system was started through it.
-            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.AssignSlot, e.Data.IpAddress, e.Data.Slot, e.Data.MeterBridgeIpAddress);
+            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.AssignToSlot, e.Data.nextPropStore, e.Data.syncObjectCache, null);
 
-            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.AssignSlot, e.Data.Slot));
+            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.AssignToSlot, e.Data.syncObjectCache));
 
             if (SystemStartSequencerClient.IsStartedUsingSss)
-                SystemStartSequencerClient.Instance.AddConnectedRemoteClient(e.Data.IpAddress, e.Data.Slot);
+                SystemStartSequencerClient.Instance.AddConnectedRemoteClient(e.Data.nextPropStore, e.Data.syncObjectCache);
         }
 
-        private void OnClientSlotAssignmentRemoved(object sender, RemoteClientSlotDataEventArgs e)
+        private void OnClientSlotAssignmentRemoved(object sender, DiskStream e)
         {
-            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.DeassignSlot, e.Data.IpAddress, e.Data.Slot, e.Data.MeterBridgeIpAddress);
+            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.DeassignFromSlot, e.Data.nextPropStore, e.Data.syncObjectCache, null);
 
-            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.DeassignSlot, e.Data.Slot));
+            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.DeassignFromSlot, e.Data.syncObjectCache));
 
             // Removal from the start sequencer is keyed by IP address alone, while adding uses
             // both the IP address and the slot.
             if (SystemStartSequencerClient.IsStartedUsingSss)
-                SystemStartSequencerClient.Instance.RemoveConnectedRemoteClient(e.Data.IpAddress);
+                SystemStartSequencerClient.Instance.RemoveConnectedRemoteClient(e.Data.nextPropStore);
         }
 
         /// <summary>
@@ -398,7 +400,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// Creates a ServerToClientSlotAssignerFunction
         /// </summary>
         public ServerToClientSlotAssignerFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.AssignerFunctionString_124, null, InputValidity.ValidityNumber_1, OutputValidity.ValidityNumber_2, DisplayUnits.Number5Dig_1, LedColourType.DefaultButton, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsServerToClientSlotAssignment, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

@@ -22,7 +22,7 @@ namespace PRIRORA.ConsoleIO
     {
       SetFunctions(
         new NoGenericAssignerFunction(
-          new FunctionId("GlobalTagUidFactory", NetworkTypes.AssignerRegularity.Console, 0, 0), this),
+          new FunctionId("GlobalTagUidFactory", NetworkTypes.AssignerRegularity.PerConsole, 0, 0), this),
         new ConsoleStorageGenericStorage(this),
         new NoGenericGrouping(this));
 
@@ -37,7 +37,7 @@ namespace PRIRORA.ConsoleIO
 
     private void StoreLastId(int id)
     {
-      SetValue(new NullableIntValueEventArgs(id), false, FunctionNewValueOrigin.Internal);
+      SetValue(new NullableIntValueEventArgs(id), false, FunctionNewValueOrigin.Unknown);
     }
 
     #region IGeneratesIntUids implementation

@@ -15,5 +15,15 @@ namespace PRIRORA.DisplayUtils
         /// </summary>
         public static readonly IDictionary<AssignerRegularity, LedColourType> MasterRegularityDefaultColours =
             new Dictionary<AssignerRegularity, LedColourType>();
+
+        /// <summary>
+        /// The colour the paths of a regularity are shown in (its master regularity's default colour);
+        /// NotSet, the displays' own default, for a regularity with none.
+        /// </summary>
+        public static LedColourType GetRegularityColour(AssignerRegularity regularity)
+        {
+            LedColourType colour;
+            return MasterRegularityDefaultColours.TryGetValue(regularity, out colour) ? colour : LedColourType.NotSet;
+        }
     }
 }

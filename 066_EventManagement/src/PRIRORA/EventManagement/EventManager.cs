@@ -34,7 +34,7 @@ namespace PRIRORA.EventManagement
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("EventManager",
         SourceLevels.Information);
 
-        private static readonly CmdLevel commands = new CmdLevel("EventManager", "Commands relating to the EventManagement namespace.");
+        private static readonly CmdLevel commands = new EventDictionaryDriveConverter("EventManager", "Commands relating to the EventManagement namespace.");
         private static readonly SeverityTraceSource projectTrace = new SeverityTraceSource("EventManager.Project");
 
         private readonly ReaderWriterLockSlim eventListLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
@@ -533,8 +533,6 @@ namespace PRIRORA.EventManagement
         private void RegisterCommands()
         {
             commands.AddCmd(new Cmd("DebugTriggerFunctions", "Display all trigger functions created", DumpEventTriggerFunctions));
-            commands.AddCmd(new MemoryFactoryDriveConverter().CheckComponent());
-            commands.AddCmd(new TreeNodeProviderDriveConverter().SortVector());
 
             PRIRORA.UtilsLib.Singleton<PRIRORA.CmdInterp.Interp>.Instance.AddCmd(commands);
         }

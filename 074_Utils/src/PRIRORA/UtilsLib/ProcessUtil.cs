@@ -243,6 +243,9 @@ namespace PRIRORA.UtilsLib
 		/// <summary>A development switch: the mouse on the main window acts as a touch.</summary>
 		public static bool ConvertMouseEventsToTouch => DevelopmentSettings?.ConvertMouseEventsToTouch ?? false;
 
+		/// <summary>A development switch: the tablet bridge accepts each tablet that connects, as engineer, without the operator.</summary>
+		public static bool AllowTaCoAutoConnectAsEngineer => DevelopmentSettings?.AllowTaCoAutoConnectAsEngineer ?? false;
+
 		/// <summary>True when the software platform is embedded Windows.</summary>
 		public static bool IsRunningOnWindowsEmbedded => SoftwarePlatform == SoftwarePlatform.WindowsEmbedded;
 

@@ -3,9 +3,8 @@ using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.LiveTabletBridge.AssignerConfig;
-using PRIRORA.TabletBridgeLib.AssignerConfig;
 using PRIRORA.UIConfig;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 {
@@ -66,18 +65,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// </summary>
         private ControlGroupId GetControlGroupId(string controlGroupName, int index = 0)
         {
-            return new ControlGroupId(controlGroupName, AssignerRegularity.Bank, 1, index);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerBay, 1, index);
         }
 
         protected override void BuildControlGroups()
         {
             ControlGroup cg = new ControlGroup(GetControlGroupId(m_instancePrefix + ScreenQueryControlGroupName));
             {
-                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectAux", AssignerRegularity.Regular, 0, 0);
-                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectStem", AssignerRegularity.Regular, 0, 0);
-                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectMaster", AssignerRegularity.Regular, 0, 0);
-                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectChannel", AssignerRegularity.Regular, 0, 0);
-                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectVca", AssignerRegularity.Regular, 0, 0);
+                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectAux", AssignerRegularity.PerConsole, 0, 0);
+                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectStem", AssignerRegularity.PerConsole, 0, 0);
+                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectMaster", AssignerRegularity.PerConsole, 0, 0);
+                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectChannel", AssignerRegularity.PerConsole, 0, 0);
+                cg.AddControl(m_instancePrefix + "ScreenQueryControls.SelectVca", AssignerRegularity.PerConsole, 0, 0);
 
                 // Everything under this group is replaced as a whole when the bus type changes, so
                 // its layout must match the per-type function groups.
@@ -91,7 +90,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     cgSwap.AddControl(m_instancePrefix + "Navigation.BusNavigationPanel.DryNumRegulars");
                     cgSwap.AddControl(m_instancePrefix + "Navigation.BusNavigationPanel.NavigationLabels");
 
-                    ControlGroup cgSwapPoint = new ControlGroup(new ControlGroupId(m_instancePrefix + "ScreenQueryControlsSwapPoint", AssignerRegularity.Regular, 0, 0));
+                    ControlGroup cgSwapPoint = new ControlGroup(new ControlGroupId(m_instancePrefix + "ScreenQueryControlsSwapPoint", AssignerRegularity.PerConsole, 0, 0));
                     {                        
                         cgSwapPoint.AddControl(m_instancePrefix + "ScreenQueryControls.FullRegularCount");
                         cgSwapPoint.AddControl(m_instancePrefix + "ScreenQueryControls.DryRegularCount");
@@ -105,16 +104,16 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         ControlGroup cgScreenQueryControls = new ControlGroup(
                             new ControlGroupId(
                                 m_instancePrefix + "ScreenQueryControls",
-                                AssignerRegularity.Regular, 
+                                AssignerRegularity.PerConsole, 
                                 0,
                                 controlIndex));
                         {
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Query", AssignerRegularity.Regular);
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.QueryHold", AssignerRegularity.Regular);
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Name", AssignerRegularity.Regular);
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Colour", AssignerRegularity.Regular);
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Ralvodor", AssignerRegularity.Regular);
-                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.RegularNo", AssignerRegularity.Regular);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Query", AssignerRegularity.PerConsole);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.QueryHold", AssignerRegularity.PerConsole);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Name", AssignerRegularity.PerConsole);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Colour", AssignerRegularity.PerConsole);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.Ralvodor", AssignerRegularity.PerConsole);
+                            cgScreenQueryControls.AddControl(m_instancePrefix + "ScreenQueryControls.RegularNo", AssignerRegularity.PerConsole);
                         }
                         cgSwapPoint.AddControlGroup(cgScreenQueryControls);
                     }
@@ -152,21 +151,21 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
 
                 FunctionGroup fg = new FunctionGroup(new FunctionGroupId(
                     ScreenQueryFunctionGroupName,
-                    AssignerRegularity.Bank,
+                    AssignerRegularity.PerBay,
                     1,
                     0));
                 {
                     // These five select functions pair by position with the five Select controls
                     // and are the names that BuildBusRoutingFunctions binds to.
-                    fg.AddFunction(new FunctionId("ScreenQuery_SelectAux", AssignerRegularity.Regular, 0, 0));
-                    fg.AddFunction(new FunctionId("ScreenQuery_SelectStem", AssignerRegularity.Regular, 0, 0));
-                    fg.AddFunction(new FunctionId("ScreenQuery_SelectMaster", AssignerRegularity.Regular, 0, 0));
-                    fg.AddFunction(new FunctionId("ScreenQuery_SelectChannel", AssignerRegularity.Regular, 0, 0));
-                    fg.AddFunction(new FunctionId("ScreenQuery_SelectVca", AssignerRegularity.Regular, 0, 0));
+                    fg.AddFunction(new FunctionId("ScreenQuery_SelectAux", AssignerRegularity.PerConsole, 0, 0));
+                    fg.AddFunction(new FunctionId("ScreenQuery_SelectStem", AssignerRegularity.PerConsole, 0, 0));
+                    fg.AddFunction(new FunctionId("ScreenQuery_SelectMaster", AssignerRegularity.PerConsole, 0, 0));
+                    fg.AddFunction(new FunctionId("ScreenQuery_SelectChannel", AssignerRegularity.PerConsole, 0, 0));
+                    fg.AddFunction(new FunctionId("ScreenQuery_SelectVca", AssignerRegularity.PerConsole, 0, 0));
 
                     FunctionGroup fgSwap = new FunctionGroup(new FunctionGroupId(
                         "ScreenQueryFuncs",
-                        AssignerRegularity.Regular,
+                        AssignerRegularity.PerConsole,
                         0,
                         0));
                     // This swap point name must match the one passed to
@@ -181,8 +180,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         for (int i = 0; i < 6; ++i) { fgSwap.AddFunction(NoFunctionId); }
 
                         FunctionGroup fgBusDetails = new FunctionGroup(new FunctionGroupId(
-                            "ScreenQuery" + AssignerRegularity.Regular.ToString() + "BusDetailsFunctions",
-                            AssignerRegularity.Regular,
+                            "ScreenQuery" + AssignerRegularity.PerConsole.ToString() + "BusDetailsFunctions",
+                            AssignerRegularity.PerConsole,
                             1,
                             0));
 
@@ -210,7 +209,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 CreateScreenQuerySwapFunctions(AssignerRegularity.PerVca, VcaPagingFunction);
 
                 // Ten placeholders, one for each of the ten PathFader controls, in the same order.
-                FunctionGroup fgEmpty = new FunctionGroup(new FunctionGroupId("EmptyQueriedFaderFunctions", AssignerRegularity.Regular, 0, 0));
+                FunctionGroup fgEmpty = new FunctionGroup(new FunctionGroupId("EmptyQueriedFaderFunctions", AssignerRegularity.PerConsole, 0, 0));
                 { 
                     fgEmpty.AddFunction(NoFunctionId);
                     fgEmpty.AddFunction(NoFunctionId);
@@ -238,12 +237,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // selection.
             FunctionGroup fg = new FunctionGroup(new FunctionGroupId(
                 "ScreenQueryFunctions" + reg,
-                AssignerRegularity.Bank,
+                AssignerRegularity.PerBay,
                 1,
                 0));
 
             {
-                fg.AddFunction("TabletScreenQuery" + reg + "Paging", AssignerRegularity.Regular, 0, 0);
+                fg.AddFunction("TabletScreenQuery" + reg + "Paging", AssignerRegularity.PerConsole, 0, 0);
 
                 {
                     FunctionId fullBusesId, dryBusesId, numFull, numDry;
@@ -302,12 +301,12 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                 fgSingle.AddFunction(NoFunctionId);
                             }
 
-                            fgSingle.AddFunction("PathLabel", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.Source);
-                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.Source);
-                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.Source);
+                            fgSingle.AddFunction("PathLabel", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathColourLed", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
+                            fgSingle.AddFunction("PathRalvodor", AssignerRegularity.Listened, -1, 0, AssignerFunctionLocation.AudioServer);
                             // The index number is shown as a Regular at offset -2 with the Default
                             // location, unlike the Listened source functions above it.
-                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.Regular, 0, -2, AssignerFunctionLocation.Default);                       
+                            fgSingle.AddFunction("IndexFormat", AssignerRegularity.PerConsole, 0, -2, AssignerFunctionLocation.Default);                       
                         }
                     }
 
@@ -376,7 +375,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         {
             AuxPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerAuxPaging",
-                            AssignerRegularity.Regular, 0, 0,
+                            AssignerRegularity.PerConsole, 0, 0,
                             "Aux",
                             AssignerRegularity.PerAux,
                             "TabletScreenQueryPerAuxPaging.Range",
@@ -384,7 +383,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             NumberOfBusesPerPage);
             StemPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerStemPaging",
-                            AssignerRegularity.Regular, 0, 0,
+                            AssignerRegularity.PerConsole, 0, 0,
                             "Stem",
                             AssignerRegularity.PerStem,
                             "TabletScreenQueryPerStemPaging.Range",
@@ -392,7 +391,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             NumberOfBusesPerPage);
             MasterPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerMasterPaging",
-                            AssignerRegularity.Regular, 0, 0,
+                            AssignerRegularity.PerConsole, 0, 0,
                             "Master",
                             AssignerRegularity.PerMaster,
                             "TabletScreenQueryPerMasterPaging.Range",
@@ -400,7 +399,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                             NumberOfBusesPerPage);
             ChannelPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerChanPaging",
-                            AssignerRegularity.Regular, 0, 0,
+                            AssignerRegularity.PerConsole, 0, 0,
                             "Channel",
                             AssignerRegularity.PerChan,
                             "TabletScreenQueryPerChanPaging.Range",
@@ -409,7 +408,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // This is the only paging function given the extra true argument.
             VcaPagingFunction = new PagingFunction(
                             "TabletScreenQueryPerVcaPaging",
-                            AssignerRegularity.Regular, 0, 0,
+                            AssignerRegularity.PerConsole, 0, 0,
                             "VCA",
                             AssignerRegularity.PerVca,
                             "TabletScreenQueryPerVcaPaging.Range",
@@ -425,15 +424,15 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private void BuildPerAssignerHelpers()
         {
             // Full bus group
-            m_auxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Aux", AssignerRegularity.Regular, 0, 0, AssignerRegularity.PerAux, NumberOfBusesPerPage, LedColourType.White);
-            m_dryAuxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryAux", AssignerRegularity.Regular, 0, 0, AssignerRegularity.DryAux, NumberOfBusesPerPage, LedColourType.White);
-            m_stemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Stem", AssignerRegularity.Regular, 0, 0, AssignerRegularity.PerStem, NumberOfBusesPerPage, LedColourType.White);
-            m_dryStemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryStem", AssignerRegularity.Regular, 0, 0, AssignerRegularity.DryStem, NumberOfBusesPerPage, LedColourType.White);
-            m_masterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Master", AssignerRegularity.Regular, 0, 0, AssignerRegularity.PerMaster, NumberOfBusesPerPage, LedColourType.White);
-            m_dryMasterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryMaster", AssignerRegularity.Regular, 0, 0, AssignerRegularity.DryMaster, NumberOfBusesPerPage, LedColourType.White);
-            m_channelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Chan", AssignerRegularity.Regular, 0, 0, AssignerRegularity.PerChan, NumberOfBusesPerPage, LedColourType.White);
-            m_dryChannelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryChan", AssignerRegularity.Regular, 0, 0, AssignerRegularity.DryChan, NumberOfBusesPerPage, LedColourType.White);
-            m_vcaBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Vca", AssignerRegularity.Regular, 0, 0, AssignerRegularity.PerVca, NumberOfBusesPerPage, LedColourType.White);
+            m_auxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Aux", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerAux, NumberOfBusesPerPage, LedColourType.White);
+            m_dryAuxBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryAux", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryAux, NumberOfBusesPerPage, LedColourType.White);
+            m_stemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Stem", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerStem, NumberOfBusesPerPage, LedColourType.White);
+            m_dryStemBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryStem", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryStem, NumberOfBusesPerPage, LedColourType.White);
+            m_masterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Master", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerMaster, NumberOfBusesPerPage, LedColourType.White);
+            m_dryMasterBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryMaster", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, NumberOfBusesPerPage, LedColourType.White);
+            m_channelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Chan", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerChan, NumberOfBusesPerPage, LedColourType.White);
+            m_dryChannelBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.DryChan", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.DryChan, NumberOfBusesPerPage, LedColourType.White);
+            m_vcaBusPagesFunction = new BusPagesFunction("ScreenQueryBusPages.Vca", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerVca, NumberOfBusesPerPage, LedColourType.White);
         }
 
         /// <summary>
@@ -442,10 +441,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildBusRoutingFunctions()
         {
-            new RadioGroupSelectionFunctions(AssignerRegularity.Regular, 0, 0,
+            new RadioGroupSelectionFunctions(AssignerRegularity.PerConsole, 0, 0,
                 new[] { ScreenQueryFunctionGroupName },
                 new[] { "ScreenQuerySwapPoint" },
-                new[] { new FunctionGroupSpecifier(AssignerRegularity.Bank, 1, 0) },
+                new[] { new FunctionGroupSpecifier(AssignerRegularity.PerBay, 1, 0) },
                 new[]
                 {
                     new RadioGroupSelectionFunctions.FunctionDetails("ScreenQuery_SelectAux", new[] { "Aux" }, new[] { "ScreenQueryFunctionsPerAux" }),
@@ -466,11 +465,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 AssignerRegularity.PerChan,
                 AssignerRegularity.DryChan,
                 AssignerRegularity.PerAux,
-                AssignerRegularity.DryAux,
+                AssignerRegularity.PerDryAux,
                 AssignerRegularity.PerStem,
-                AssignerRegularity.DryStem,
+                AssignerRegularity.PerDryStem,
                 AssignerRegularity.PerMaster,
-                AssignerRegularity.DryMaster,
+                AssignerRegularity.PerDryMaster,
                 AssignerRegularity.PerVca
             };
 
@@ -486,7 +485,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 foreach (var bus in busType.AllRegulars())
                 {
                     new IndexFormatDisplayFunction(busType + "IndexFormat"
-                        , AssignerRegularity.Regular, 0, bus
+                        , AssignerRegularity.PerConsole, 0, bus
                         , busType.Label() + " {0:000}", busType
                         , LedColourType.White);
                 }

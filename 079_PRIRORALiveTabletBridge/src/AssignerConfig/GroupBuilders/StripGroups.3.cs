@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using PRIRORA.AssignerGroups;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.UIConfig;
 

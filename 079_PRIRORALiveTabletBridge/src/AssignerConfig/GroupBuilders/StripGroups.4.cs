@@ -11,7 +11,7 @@ using PRIRORA.TabletBridge.Config.VariableAllocation;
 using PRIRORA.DataLogging;
 using PRIRORA.Logging;
 using PRIRORA.UIConfig;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.RowSetter;
 using PRIRORA.LiveTabletBridge.Init;

@@ -8,7 +8,7 @@ using PRIRORA.AssignerLib;
 using PRIRORA.GraphicsAssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIConfig;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 
 #endregion
 
@@ -26,8 +26,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private static readonly Dictionary<AssignerRegularity, int> s_numBusControls =
             new Dictionary<AssignerRegularity, int>
             {
-                {AssignerRegularity.Aux, BusPageSize},
-                {AssignerRegularity.Stem, BusPageSize}
+                {AssignerRegularity.PerAux, BusPageSize},
+                {AssignerRegularity.PerStem, BusPageSize}
             };
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private static readonly Dictionary<AssignerRegularity, int> s_numMasterControls =
             new Dictionary<AssignerRegularity, int>
             {
-                {AssignerRegularity.Master, AssignerRegularity.Master.NumRegulars()},
-                {AssignerRegularity.DryMaster, AssignerRegularity.DryMaster.NumRegulars()}
+                {AssignerRegularity.PerMaster, AssignerRegularity.PerMaster.NumRegulars()},
+                {AssignerRegularity.PerDryMaster, AssignerRegularity.PerDryMaster.NumRegulars()}
             };
 
         /// <summary>
@@ -47,10 +47,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private static readonly Dictionary<AssignerRegularity, string> s_busTypeNames =
             new Dictionary<AssignerRegularity, string>
             {
-                {AssignerRegularity.Aux, "Aux"},
-                {AssignerRegularity.Stem, "Stem"},
-                {AssignerRegularity.Master, "Master"},
-                {AssignerRegularity.DryMaster, "DryMaster"}
+                {AssignerRegularity.PerAux, "Aux"},
+                {AssignerRegularity.PerStem, "Stem"},
+                {AssignerRegularity.PerMaster, "Master"},
+                {AssignerRegularity.PerDryMaster, "DryMaster"}
             };
 
 
@@ -69,10 +69,10 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 // Decrement and increment of the selected path sit on the secondary assigner at
                 // regular 0.
                 instancedGroup.AddFunction(this.m_instancePrefix + "TabletPathProcessingControls.DecrementSelectedPath",
-                    AssignerRegularity.Instance, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
 
                 instancedGroup.AddFunction(this.m_instancePrefix + "TabletPathProcessingControls.IncrementSelectedPath",
-                    AssignerRegularity.Instance, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
+                    AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.SecondaryAssigner);
             }
         }
 
@@ -158,7 +158,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // Every slot adds its entries in a fixed order: PathInUse, route, two control
                     // entries, PathLabel, then the display label. Missing features are filled with
                     // NoFunctionId so later entries keep their positions.
-                    busCrosspointGroup.AddFunction("PathInUse", AssignerRegularity.Path, -1, 0,
+                    busCrosspointGroup.AddFunction("PathInUse", AssignerRegularity.PerChan, -1, 0,
                         AssignerFunctionLocation.Tablet);
 
                     if (routesToBus)
@@ -188,7 +188,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                         busCrosspointGroup.AddFunction(NoFunctionId);
                     }
 
-                    busCrosspointGroup.AddFunction("PathLabel", AssignerRegularity.Path, -1, 0,
+                    busCrosspointGroup.AddFunction("PathLabel", AssignerRegularity.PerChan, -1, 0,
                         AssignerFunctionLocation.Tablet);
 
 
@@ -208,26 +208,26 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private void BuildBusPagingFunctions()
         {
             this.AuxPagingFunction = new PagingFunction("TabletAuxPaging", AssignerRegularity.Group,
-                0, 0, "Aux", AssignerRegularity.Aux,
+                0, 0, "Aux", AssignerRegularity.PerAux,
                 "TabletAuxPaging.Range", ColourConstants.AuxColour, BusPageSize);
             // Stem paging uses a fixed page size of 16, while aux paging uses BusPageSize.
             this.StemPagingFunction = new PagingFunction("TabletStemPaging", AssignerRegularity.Group,
-                0, 0, "Stem", AssignerRegularity.Stem,
+                0, 0, "Stem", AssignerRegularity.PerStem,
                 "TabletStemPaging.Range", ColourConstants.StemColour, 16);
             StemSelectFunction.RegisterPagingFunction(this.StemPagingFunction);
             // The page size equals the number of master regulars, so one page covers every master.
             this.MasterPagingFunction = new PagingFunction("TabletMasterPaging", AssignerRegularity.Group,
-                0, 0, "Master", AssignerRegularity.Master,
-                "TabletMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.Master]);
+                0, 0, "Master", AssignerRegularity.PerMaster,
+                "TabletMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.PerMaster]);
             MasterSelectFunction.RegisterPagingFunction(this.MasterPagingFunction);
             // m_masterPagingFunctions is keyed by regularity so master and dry-master paging can
             // be looked up the same way.
-            this.m_masterPagingFunctions[AssignerRegularity.Master] = this.MasterPagingFunction;
+            this.m_masterPagingFunctions[AssignerRegularity.PerMaster] = this.MasterPagingFunction;
             this.DryMasterPagingFunction = new PagingFunction("TabletDryMasterPaging", AssignerRegularity.Group,
-                0, 0, "DryMaster", AssignerRegularity.DryMaster,
-                "TabletDryMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.DryMaster]);
+                0, 0, "DryMaster", AssignerRegularity.PerDryMaster,
+                "TabletDryMasterPaging.Range", ColourConstants.MasterColour, s_numMasterControls[AssignerRegularity.PerDryMaster]);
             DryMasterSelectFunction.RegisterPagingFunction(this.DryMasterPagingFunction);
-            this.m_masterPagingFunctions[AssignerRegularity.DryMaster] = this.DryMasterPagingFunction;
+            this.m_masterPagingFunctions[AssignerRegularity.PerDryMaster] = this.DryMasterPagingFunction;
 
             //  Raw Paging Functions
             this.VcaPagingFunction = new PagingFunction("VcaDetailViewPaging", AssignerRegularity.Group,
@@ -238,7 +238,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 "MuteGroupDetailViewPaging.Range", LedColourType.LightGrey, 16);
             MuteGroupBusSelectFunction.RegisterPagingFunction(this.MuteGroupDetailViewPagingFunction);
             this.MasterSinglePagingFunction = new PagingFunction("SingleMasterPaging", AssignerRegularity.Group,
-                0, 0, "Master", AssignerRegularity.Master,
+                0, 0, "Master", AssignerRegularity.PerMaster,
                 "SingleMasterPaging.Range", LedColourType.LightGrey, 1);
             // MasterSelectFunction is registered with two paging functions: the full master page
             // and this one-master page of size 1.
@@ -249,11 +249,11 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // Each select function gets labels, short form first where two are given, and the
             // regularities it can select. The master selector accepts both Master and DryMaster.
             StemSelectFunction = new BusSelectFunction("SelectedStem", AssignerRegularity.Group, 0, 0,
-                new[] {"Stem"}, new[] {AssignerRegularity.Stem}, "StemSelect");
+                new[] {"Stem"}, new[] {AssignerRegularity.PerStem}, "StemSelect");
             MasterSelectFunction = new BusSelectFunction("SelectedMaster", AssignerRegularity.Group, 0, 0,
-                new[] {"Mstr", "Master"}, new[] {AssignerRegularity.Master, AssignerRegularity.DryMaster}, "MasterSelect");
+                new[] {"Mstr", "Master"}, new[] {AssignerRegularity.PerMaster, AssignerRegularity.PerDryMaster}, "MasterSelect");
             DryMasterSelectFunction = new BusSelectFunction("SelectedDryMaster", AssignerRegularity.Group, 0, 0,
-                new[] {"DMsr", "DryMaster"}, new[] { AssignerRegularity.DryMaster}, "DryMasterSelect");
+                new[] {"DMsr", "DryMaster"}, new[] { AssignerRegularity.PerDryMaster}, "DryMasterSelect");
             MuteGroupBusSelectFunction = new BusSelectFunction("SelectedMuteGroup", AssignerRegularity.Group, 0, 0,
                 new[] {"MG", "Mute Group"}, new[] {AssignerRegularity.MuteGroup}, "MuteGroupSelect");
             
@@ -339,19 +339,19 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         private void BuildPerAssignerHelpers()
         {
             this.m_auxBusPagesFunction = new BusPagesFunction("BusPages.Aux", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.Aux, BusPageSize);
+                AssignerRegularity.PerAux, BusPageSize);
             this.m_stemBusPagesFunction = new BusPagesFunction("BusPages.Stem", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.Stem, BusPageSize);
+                AssignerRegularity.PerStem, BusPageSize);
             this.m_dryAuxBusPagesFunction = new BusPagesFunction("BusPages.DryAux", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.DryAux, BusPageSize);
+                AssignerRegularity.PerDryAux, BusPageSize);
             this.m_dryStemBusPagesFunction = new BusPagesFunction("BusPages.DryStem", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.DryStem, BusPageSize);
+                AssignerRegularity.PerDryStem, BusPageSize);
             this.m_masterBusPagesFunction = new BusPagesFunction("BusPages.Master", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.Master, BusPageSize);
+                AssignerRegularity.PerMaster, BusPageSize);
             this.m_dryMasterBusPagesFunction = new BusPagesFunction("BusPages.DryMaster", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.DryMaster, BusPageSize);
+                AssignerRegularity.PerDryMaster, BusPageSize);
             this.m_vcaBusPagesFunction = new BusPagesFunction("BusPages.Vca", AssignerRegularity.Group, 0, 0,
-                AssignerRegularity.DryMaster, NumVcasInVcaMgDisplay);
+                AssignerRegularity.PerDryMaster, NumVcasInVcaMgDisplay);
 
             // The id is kept rather than an object; it is placed on the tablet for VcaMember
             // regular 0.
@@ -374,18 +374,18 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                 new IndexFormatDisplayFunction(VcaIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
                     "{0}", AssignerRegularity.Vca);
             }
-            foreach (int regular in AssignerRegularity.Master.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerMaster.AllRegulars())
             {
                 new IndexFormatDisplayFunction(MasterIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
-                    "{0}", AssignerRegularity.Master);
+                    "{0}", AssignerRegularity.PerMaster);
             }
 
-            foreach (int regular in AssignerRegularity.DryMaster.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerDryMaster.AllRegulars())
             {
                 // Dry master labels get a leading "*" so they can be told apart from master labels
                 // with the same index. For example, regular 3 would show as "*3" instead of "3".
                 new IndexFormatDisplayFunction(DryMasterIndexFormatFuncName, AssignerRegularity.Group, 0, regular,
-                    "*{0}", AssignerRegularity.DryMaster);
+                    "*{0}", AssignerRegularity.PerDryMaster);
             }
         }
 

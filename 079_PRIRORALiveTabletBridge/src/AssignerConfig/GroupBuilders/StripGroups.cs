@@ -7,12 +7,6 @@ using System.Windows.Input;
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.UIConfig;
-using PRIRORA.LiveViewModel;
-using PRIRORA.ChannelView.ViewModels;
-using PRIRORA.ChannelView.ViewModels.Live;
-using PRIRORA.TimeLogic;
-using PRIRORA.Tempest.ViewModels;
-using PRIRORA.EffectsViewModels;
 using System.Runtime.InteropServices;
 
 namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
@@ -126,7 +120,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             // The automation group is global and holds a single cue list control, so it is not
             // repeated for each strip or page.
             var globalFunctionGroup = new ControlGroup(m_instancePrefix + "AutomationControls", AssignerRegularity.GlobalInstance, 0, 0);
-            globalFunctionGroup.AddControl(m_instancePrefix + "CueListDetails", AssignerRegularity.Global, 1);
+            globalFunctionGroup.AddControl(m_instancePrefix + "CueListDetails", AssignerRegularity.PerConsole, 1);
 
             BuildControlsWithInstancedFunctions();
         }
@@ -171,7 +165,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                     // The cue navigator function is networked and global, so it is added once
                     // inside the shared build rather than once for each tablet.
                     GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup("AutomationFunctions", AssignerRegularity.GlobalCueNavigator, 0, 0),
-                        "Cue Navigator Display", AssignerRegularity.GlobalCueNavigator, 0, 0, AssignerFunctionLocation.Networked);
+                        "Cue Navigator Display", AssignerRegularity.GlobalCueNavigator, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation);
 
                     s_functionsBuilt = true;
                 }
@@ -260,7 +254,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
         /// </summary>
         private ControlGroupId GetControlGroupId(string controlGroupName, int index = 0)
         {
-            return new ControlGroupId(controlGroupName, AssignerRegularity.Global, 1, index);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerConsole, 1, index);
         }
         #endregion
     }

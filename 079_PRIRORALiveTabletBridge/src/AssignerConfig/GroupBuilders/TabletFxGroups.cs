@@ -41,7 +41,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
             EffectsRackType.ShortGuitarAmp,
             EffectsRackType.ShortGuitarAmp3,
             EffectsRackType.LATPlugin3,
-            EffectsRackType.GuitarAmp,
+            EffectsRackType.AmpCab,
             EffectsRackType.GuitarAmp3,
             EffectsRackType.PlatedReverb,
             EffectsRackType.SPR,
@@ -166,7 +166,7 @@ namespace PRIRORA.LiveTabletBridge.AssignerConfig.GroupBuilders
                                              AssignerRegularity.SmallScreen,
                                              null,
                                              0,
-                                             AssignerFunctionLocation.Remote);
+                                             AssignerFunctionLocation.AudioServer);
 
                     foreach (EffectsRackType effectsRackType in s_effectsRackTypes)
                     {

@@ -1,7 +1,7 @@
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using System;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {

@@ -12,7 +12,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
     public const double InitDisplayDbVal = 0.0;
 
     MeteredCompressorLevel m_meteredCompressorLevel =
-                new MeteredCompressorLevel(0.0, MeterDisplayType.Standard);
+                new MeteredCompressorLevel(0.0, MeterDisplayType.CompressorSmall);
     /// <summary>
     /// Override for setting up things when we know the MeterEntry and FBase are set
     /// </summary>

@@ -26,7 +26,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
       // The slot value is read as a factor encoded dB value. Reset clears the previous state
       // whenever the bars change.
       m_meteredValue.ConversionMethod = MeteredValue.
-                                    SlotValueConversionMethod.FactorEncodedDb;
+                                    SlotValueConversionMethod.LinearToDb;
       m_meteredValue.Reset();
     }
 
@@ -43,7 +43,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
       double[] a_all_vals = new double[1];
       double meterFill = MeterTableScale.
                          GetMeterFill(m_meteredValue.Value,
-                                      MeterDisplayType.MeteredExpanderGain);
+                                      MeterDisplayType.PrimarySourceExpanderGainReduction);
       a_all_vals[0] = meterFill;
       return a_all_vals;
     }

@@ -1,9 +1,9 @@
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using System;
-using PRIRORA.Utils.Ranges;
+using PRIRORA.UtilsLib.Ranges;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
   /// <summary>
@@ -44,7 +44,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
         // and on every later update.
         m_signalFormat = MeterSlots.
                          GetSignalFormat(SingleMeterBars[0].MeterEntries[0]);
-        if (m_signalFormat == SignalFormat.Daw) {
+        if (m_signalFormat == SignalFormat.NumberOfLitSegments) {
           m_dawMeteredSignalLevel.MeterInfo = SingleMeterBars[0];
           m_dawMeteredSignalLevel.Refresh();
 
@@ -68,7 +68,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
       }
 
       // Refresh current meter values and allocate return array
-      if (m_signalFormat == SignalFormat.Daw) {
+      if (m_signalFormat == SignalFormat.NumberOfLitSegments) {
         m_dawMeteredSignalLevel.Refresh();
       } else {
         m_meteredSignalLevel.Refresh();

@@ -3,9 +3,9 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
 using PRIRORA.NetworkTypes.Enums.Displays;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Ranges;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.UtilsLib.Ranges;
+using PRIRORA.DisplayUtils;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
   /// <summary>
@@ -108,7 +108,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
           // An infinite hold duration is treated as int.MaxValue seconds.
           double holdDuration = Singleton<MeterSettings>.
                                                  Instance.
-                                                 GlobalOverloadHoldDuration;
+                                                 OverloadHoldDuration;
           bool holdEternal = RealValueConstants.IsPseudoInfinity(holdDuration);
 
           // The hold is in seconds and is turned into Stopwatch ticks. For example, a 2 s hold at

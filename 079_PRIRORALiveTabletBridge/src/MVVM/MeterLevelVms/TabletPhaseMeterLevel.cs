@@ -1,5 +1,5 @@
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using System;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {

@@ -7,7 +7,7 @@ using PRIRORA.Effects.ViewModels;
 using PRIRORA.LiveTabletBridge.AssignerConfig;
 using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing

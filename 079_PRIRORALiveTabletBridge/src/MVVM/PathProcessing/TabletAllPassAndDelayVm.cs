@@ -1,9 +1,9 @@
 using System;
-using PRIRORA.Assigner;
+using PRIRORA.AssignerLib;
 using PRIRORA.Effects.ViewModels.Other;
 using PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Delay;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
@@ -14,7 +14,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletAllPassAndDelayVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.SPECIFIC;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private readonly string m_instancePrefix;
         private double[] m_graphPoints;

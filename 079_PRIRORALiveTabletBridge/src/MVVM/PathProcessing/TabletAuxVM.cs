@@ -12,7 +12,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletAuxVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Local;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private string m_instancePrefix;
 

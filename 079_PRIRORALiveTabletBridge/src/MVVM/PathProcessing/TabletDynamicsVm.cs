@@ -1,7 +1,7 @@
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletDynamicsVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Local;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private readonly string m_instancePrefix;
 
@@ -309,7 +309,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
             });
             // The compressor meter's display type is set after the controls are built, since the
             // meter is only bound by BuildAssignerControls.
-            CompMeter.SetMeterDisplayType(MeterDisplayType.Compressor);
+            CompMeter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
         }
 
         public void CompressorMultiGraphCalc_GraphChanged(object obj, EventArgs args)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
@@ -14,7 +14,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletEqVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Bridge;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         private readonly string m_instancePrefix;
 
         #region Properties

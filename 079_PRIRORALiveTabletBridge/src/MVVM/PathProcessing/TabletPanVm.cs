@@ -10,7 +10,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletPanVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Bridge;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         #region Properties
 
         public PanVm PanViewModel { get; private set; }

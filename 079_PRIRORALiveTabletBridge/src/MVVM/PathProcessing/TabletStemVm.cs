@@ -11,7 +11,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletStemVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Bridge;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         private string m_instancePrefix;
 
         #region Properties

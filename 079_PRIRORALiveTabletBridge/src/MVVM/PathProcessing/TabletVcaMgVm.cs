@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using PRIRORA.ChannelView.ViewModels.Live.DetailsWindow;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 
@@ -11,7 +11,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
     /// </summary>
     public class TabletVcaMgVm : ContainerViewModel
     {
-        public const AssignerRegularity Regularity = AssignerRegularity.Bridge;
+        public const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
         #region Properties
         private readonly string          m_instancePrefix;
         public PagedVcasViewModel        VcasVm { get; private set; }

@@ -6,7 +6,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.Utils;
+using PRIRORA.UtilsLib;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.ScreenQuery;
 

@@ -83,7 +83,7 @@ namespace PRIRORA.ProjectLib
                     if (CurrentClientState == ClientState.NotReady)
                     {
                         CurrentClientState = ClientState.Ready;
-                        projectItemCollection.ExitPackage(projectItemNames);
+                        projectItemCollection.ApplyProjectItemOrderList(projectItemNames);
                         ReadyStateChanged?.Invoke(this, new EventArgs());
                     }
                 }
@@ -111,7 +111,7 @@ namespace PRIRORA.ProjectLib
                 {
                     throw new InvalidOperationException("Cannot add IProjectItem to Client at this point");
                 }
-                projectItemCollection.SortVector(projectItem, defaultSerializationScheme, datalessItem);
+                projectItemCollection.AddProjectItem(projectItem, defaultSerializationScheme, datalessItem);
             }
         }
 
@@ -122,7 +122,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (lockObject)
             {
-                projectItemCollection.DeployCommand(indexedItem, RequestType.Add);
+                projectItemCollection.AddIndexableItemRequest(indexedItem, RequestType.Add);
             }
         }
 
@@ -133,7 +133,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (lockObject)
             {
-                projectItemCollection.DeployCommand(indexedItem, RequestType.Remove);
+                projectItemCollection.AddIndexableItemRequest(indexedItem, RequestType.Remove);
             }
         }
 
@@ -149,7 +149,7 @@ namespace PRIRORA.ProjectLib
 
         public void SetIndexedItemDefaultSerializationScheme(IProjectItem item, MementoSerializationScheme scheme)
         {
-            projectItemCollection.BatchBuildEmulator(item, scheme);
+            projectItemCollection.SetDefaultIndexedSerializationScheme(item, scheme);
         }
 
         public void AddIndexedItemDataContractLz4Serialization(IProjectItem item, List<Type> knownTypes, DataContractResolver dataContractResolver = null)
@@ -170,7 +170,7 @@ namespace PRIRORA.ProjectLib
             {
                 if (ReadyForLoadOrSave)
                 {
-                    return projectItemCollection.ListMemory();
+                    return projectItemCollection.GetItemNames();
                 }
 
                 throw new InvalidOperationException("Cannot run operation on non-ready Client");
@@ -495,7 +495,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (lockObject)
             {
-                projectItemCollection.CopyCondition(item, callback);
+                projectItemCollection.SetSerializationCallback(item, callback);
             }
         }
 
@@ -571,7 +571,7 @@ namespace PRIRORA.ProjectLib
                 traceSource.TraceEvent(TraceEventType.Verbose, 0, "GetAllProjectItemsStatus started. MergeRequests={0}.", mergeRequests);
                 var startTick = Environment.TickCount;
 
-                var ret = projectItemCollection.InsertEmulator();
+                var ret = projectItemCollection.GetItemStatusList();
 
                 // The status snapshot is taken before pending requests are merged, so it reflects
                 // the state prior to the merge.
@@ -606,7 +606,7 @@ namespace PRIRORA.ProjectLib
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("ProjectClient", SourceLevels.Warning);
         private readonly object lockObject = new object();
         private readonly object syncObjectCommandMode = new object();
-        private readonly MethodSiteDriveConverter projectItemCollection = new MethodSiteDriveConverter();
+        private readonly ProjectItemManager projectItemCollection = new ProjectItemManager();
         private CommandMode currentCommandMode;
         private IEnumerable<string> projectItemNames = new List<string>();
         private bool initialRestoreCompleted;
@@ -622,7 +622,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (lockObject)
             {
-                projectItemCollection.UpdateStub();
+                projectItemCollection.UpdateIndexers();
             }
         }
 
@@ -641,7 +641,7 @@ namespace PRIRORA.ProjectLib
 
             if (itemMemento != null)  // Passing a null value back to the server if there was no data to save.
             {
-                IMementoSerializer serializer = projectItemCollection.QuoteActivity(projectItem.Name());
+                IMementoSerializer serializer = projectItemCollection.ObtainSerializer(projectItem.Name());
 
                 var item1 = serializer.Serialize(itemMemento);
                 var item2 = ClientDataHeader.MakeDataHeader(itemMemento, serializer.Scheme);
@@ -676,8 +676,8 @@ namespace PRIRORA.ProjectLib
         private IMementoSerializer GetSerializerForItem(IProjectItem projectItem, byte[] bytes)
         {
             MementoSerializationScheme scheme;
-            var itemCatalog = projectItemCollection.DisposeStream(projectItem.Name());
-            var serializerCallback = projectItemCollection.IncreaseProject(projectItem);
+            var itemCatalog = projectItemCollection.FetchSerializers(projectItem.Name());
+            var serializerCallback = projectItemCollection.GetSerializationCallback(projectItem);
             IMementoSerializer serializer;
 
             // A registered callback picks the scheme from the header's major version and overrides
@@ -717,13 +717,13 @@ namespace PRIRORA.ProjectLib
                     throw new InvalidOperationException("Cannot add IProjectItem serializer to Client at this time");
                 }
 
-                projectItemCollection.DisposeGroup(item, serializer, indexedItem);
+                projectItemCollection.AddSerializer(item, serializer, indexedItem);
             }
         }
 
         private IProjectItem GetProjectItemDataByName(string projectItemName, out StubStackDriveConverter container)
         {
-            IProjectItem projectItem = projectItemCollection.ReplacePage(projectItemName, out container);
+            IProjectItem projectItem = projectItemCollection.FindItemByName(projectItemName, out container);
 
             // A missing item is only logged here. Each caller decides whether to throw, skip or
             // return.

@@ -34,7 +34,7 @@ namespace PRIRORA.ProjectLib
         {
             // Source and destination go to the work element directly rather than through
             // TargetProxies.
-            MainWorkElement = new SolutionInvokerDriveConverter(JobId, Description, sourceClient, destClient);
+            MainWorkElement = new SyncProxyClientWorkElement(JobId, Description, sourceClient, destClient);
         }
         protected override void CreateErrorRecoveryWorkElement()
         {

@@ -33,7 +33,7 @@ namespace PRIRORA.ProjectLib
             Server = new Server();
             new RemoteSyncStatusHandler();
             new ServerCommandHandler();
-            new XmlFileLoader();
+            new UsbDiskMonitor();
             ServerSlotAssignments = new RemoteClientDataAssignments(Server);
 
              // fills out the project memento -- this starts the whole shebang rolling on off-cue/server

@@ -65,14 +65,14 @@ namespace PRIRORA.ProjectLib
                 // OnProxyClientAdded and OnProxyClientRemoved use it right away.
                 this.DataAssignments = new ClientDataAssignments(ipAddress);
                 
-                this.ConnectedProxies = new ClientList();
+                this.ConnectedProxies = new ConfigConverterDriveConverter();
                 // These handlers are attached before any caller can subscribe through the public
                 // ProxyClientAdded and ProxyClientRemoved events. So tags are applied or cleared
-                // in these handlers before outside subscribers run, as long as ClientList raises
+                // in these handlers before outside subscribers run, as long as ConfigConverterDriveConverter raises
                 // its handlers in subscription order.
-                this.ConnectedProxies.ProxyClientAdded += this.OnProxyClientAdded;
-                this.ConnectedProxies.ProxyClientRemoved += this.OnProxyClientRemoved;
-                this.ConnectedProxies.ProxyClientCommsDown += this.OnProxyClientCommsDown;
+                this.ConnectedProxies.activeNames += this.OnProxyClientAdded;
+                this.ConnectedProxies.colorEnabled += this.OnProxyClientRemoved;
+                this.ConnectedProxies.reasonInstance += this.OnProxyClientCommsDown;
                 
                 // One handler serves both add and remove. The new tag text in the event args
                 // decides the result, and an empty tag clears the client.
@@ -80,7 +80,6 @@ namespace PRIRORA.ProjectLib
                 this.DataAssignments.AppTagRemoved += this.OnAppTagChanged;
             }
 
-            this.TagData = new TagDataManager();
             this.RestoreInfo = new GroupStreamDriveConverter();
         }
 
@@ -92,7 +91,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Gets the contained client instances
         /// </summary>
-        private ClientList ConnectedProxies { get; set; }
+        private ConfigConverterDriveConverter ConnectedProxies { get; set; }
 
         /// <summary>
         /// Occurs when the tag name of a client has changed
@@ -109,16 +108,16 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         public event EventHandler ProxyClientAdded
         {
-            // Subscribers are forwarded straight to the inner ClientList, so the sender they get
+            // Subscribers are forwarded straight to the inner ConfigConverterDriveConverter, so the sender they get
             // is the ProxyClient itself and not this manager.
             add
             {
-                this.ConnectedProxies.ProxyClientAdded += value;
+                this.ConnectedProxies.activeNames += value;
             }
 
             remove
             {
-                this.ConnectedProxies.ProxyClientAdded -= value;
+                this.ConnectedProxies.activeNames -= value;
             }
         }
 
@@ -129,22 +128,13 @@ namespace PRIRORA.ProjectLib
         {
             add
             {
-                this.ConnectedProxies.ProxyClientRemoved += value;
+                this.ConnectedProxies.colorEnabled += value;
             }
 
             remove
             {
-                this.ConnectedProxies.ProxyClientRemoved -= value;
+                this.ConnectedProxies.colorEnabled -= value;
             }
-        }
-
-        /// <summary>
-        /// Gets a collection of tags paired with the timestamp they were added for
-        /// </summary>
-        public TagDataManager TagData
-        {
-            get;
-            private set;
         }
 
         /// <summary>
@@ -169,7 +159,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                List<ProxyClient> allContainedClients = this.ConnectedProxies.GetConnectedClients();
+                List<ProxyClient> allContainedClients = this.ConnectedProxies.BatchBuildEmulator();
                 // Every live client is marked out of sync before it is copied. After a
                 // serialization snapshot, AreLocalClientsInSync returns false until each local
                 // client is flagged in sync again.
@@ -188,7 +178,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 List<ProxyClient> activeCommandClients =
-                    this.ConnectedProxies.GetConnectedClients()
+                    this.ConnectedProxies.BatchBuildEmulator()
                     .Where(this.IsActiveCommandClient).ToList();
 
                 return CopyClients(activeCommandClients);
@@ -203,7 +193,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                return CopyClients(this.ConnectedProxies.GetConnectedClients());
+                return CopyClients(this.ConnectedProxies.BatchBuildEmulator());
             }
         }
 
@@ -217,18 +207,18 @@ namespace PRIRORA.ProjectLib
             {
                 // The tag text must match exactly, with the same case. A client tagged any other
                 // way does not count as the local front panel.
-                return this.ConnectedProxies.GetConnectedClients().Any(cl => cl.Details.TagName == "LocalFrontPanel1");
+                return this.ConnectedProxies.BatchBuildEmulator().Any(cl => cl.Details.TagName == "LocalFrontPanel1");
             }
         }
 
         /// <summary>
-        /// Check if there is a client tagged as the first local front panel while no command data is held.
+        /// Check if there is a client tagged as the first local front panel while no restore is in progress.
         /// </summary>
-        /// <returns>Returns true if there is such a client and there is no command data, returns false otherwise.</returns>
+        /// <returns>Returns true if there is such a client and no restore is in progress, returns false otherwise.</returns>
         public bool HasLocalFrontPanelWithoutCommandData()
         {
-            // Takes the lock only through HasLocalFrontPanel. TagData is read outside the lock.
-            return this.HasLocalFrontPanel() && !this.TagData.HasCommandData;
+            // Takes the lock only through HasLocalFrontPanel. RestoreInfo is read outside the lock.
+            return this.HasLocalFrontPanel() && !this.RestoreInfo.DisposeGroup;
         }
 
         /// <summary>
@@ -240,7 +230,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 // With no local clients, All returns true, so an empty set counts as in sync.
-                return this.ConnectedProxies.GetConnectedClients().Where(IsLocalClient).All(j => j.InSyncWithLoadedData);
+                return this.ConnectedProxies.BatchBuildEmulator().Where(IsLocalClient).All(j => j.InSyncWithLoadedData);
             }
         }
 
@@ -248,13 +238,12 @@ namespace PRIRORA.ProjectLib
         /// A function that determines which clients are to be included in the filter for GetActiveCommandClients
         /// </summary>
         /// <param name="proxyClient">Reference to a client instance which is to be evaluated</param>
-        /// <returns>Returns true if the client is active and holds no tag data, false otherwise</returns>
+        /// <returns>Returns true if the client is active and has no restore attempt recorded, false otherwise</returns>
         private bool IsActiveCommandClient(ProxyClient proxyClient)
         {
-            // Command clients that already hold tag data are left out, so only clients still
-            // waiting for command data are returned.
+            // Command clients with a restore attempt recorded are left out.
             return proxyClient.Details.CommandBehaviour == ClientDataBehaviour.DataOriginator
-                   && !this.TagData.HasData(proxyClient.Details);
+                   && !this.RestoreInfo.QuoteActivity(proxyClient.Details);
         }
 
         /// <summary>
@@ -268,7 +257,7 @@ namespace PRIRORA.ProjectLib
             {
                 // tagName must not be null, because Equals is called on it. A client with a null
                 // TagName just fails to match.
-                ProxyClient client = this.ConnectedProxies.GetConnectedClients().FirstOrDefault(cl => tagName.Equals(cl.Details.TagName));
+                ProxyClient client = this.ConnectedProxies.BatchBuildEmulator().FirstOrDefault(cl => tagName.Equals(cl.Details.TagName));
 
                 return client?.Clone();
             }
@@ -285,7 +274,7 @@ namespace PRIRORA.ProjectLib
             {
                 // Returns the stored instance, not a clone. This is internal, so callers here can
                 // change the live client directly.
-                return this.ConnectedProxies.GetClient(clientId);
+                return this.ConnectedProxies.DisposeStream(clientId);
             }
         }
 
@@ -315,7 +304,7 @@ namespace PRIRORA.ProjectLib
                 // Adding raises ProxyClientAdded while still holding the lock. OnProxyClientAdded
                 // then tags the client and re-enables related clients on this same thread, which
                 // works because Monitor locks can be taken again by the thread that holds them.
-                this.ConnectedProxies.Add(proxyClient);
+                this.ConnectedProxies.ListMemory(proxyClient);
             }
         }
 
@@ -334,7 +323,7 @@ namespace PRIRORA.ProjectLib
                     proxyClient);
                 // The remote client has not supplied its data yet. It is tagged later, when
                 // AddTagForRemote raises AppTagAdded.
-                this.ConnectedProxies.Add(proxyClient);
+                this.ConnectedProxies.ListMemory(proxyClient);
             }
         }
 
@@ -346,7 +335,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                this.ConnectedProxies.ChannelDisconnected(channel);
+                this.ConnectedProxies.UpdateStub(channel);
             }
         }
         
@@ -359,11 +348,11 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ClientIsUnsubscribed called with client {0}", clientId);
-                ProxyClient proxyClient = this.ConnectedProxies.GetClient(clientId);
+                ProxyClient proxyClient = this.ConnectedProxies.DisposeStream(clientId);
                 if (proxyClient != null)
                 {
                     // remove proxy client first so that visualisation layers can't get hold of it
-                    this.ConnectedProxies.Remove(clientId);
+                    this.ConnectedProxies.InsertEmulator(clientId);
 
                     // Only the first front panel on this host counts here. Losing it clears the
                     // tags of every remaining client except servers.
@@ -372,7 +361,7 @@ namespace PRIRORA.ProjectLib
                         proxyClient.Details.NetworkIndex == 1)
                     {
                         // Driver is being disconnected. Remote GH receiver showfile clients can no longer verify commands.
-                        foreach (var client in this.ConnectedProxies.GetAllClients().Where(c => c.Details.Type != ComponentType.AudioServer))
+                        foreach (var client in this.ConnectedProxies.DeployCommand().Where(c => c.Details.Type != ComponentType.AudioServer))
                         {
                             this.UpdateTagAssignment(client, string.Empty);
                         }
@@ -436,7 +425,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 Console.WriteLine("Connections:");
-                this.ConnectedProxies.Dump();
+                this.ConnectedProxies.IncreaseProject();
                 Console.WriteLine("Data assignments:");
                 this.DataAssignments.Dump();
             }
@@ -458,7 +447,7 @@ namespace PRIRORA.ProjectLib
             {
                 // Only local clients get the new address. Remote clients keep the address of their
                 // own machine.
-                foreach (LocalProxyClient proxyClient in this.ConnectedProxies.GetAllClients().OfType<LocalProxyClient>())
+                foreach (LocalProxyClient proxyClient in this.ConnectedProxies.DeployCommand().OfType<LocalProxyClient>())
                 {
                     proxyClient.Details.IpAddress = newIpAddr;
                 }
@@ -480,7 +469,7 @@ namespace PRIRORA.ProjectLib
             // again.
             lock (this.syncObject)
             {
-                ((IEnumerable<ProxyClient>)this.ConnectedProxies.GetAllClients())
+                ((IEnumerable<ProxyClient>)this.ConnectedProxies.DeployCommand())
                     .Where(cl => cl.CommsReady && cl.Details.Type == e.Data.AppType && cl.Details.IpAddress == e.Data.MachineIpAddr)
                     .ForEach(cl => this.UpdateTagAssignment(cl, e.Tag));
             }
@@ -609,7 +598,7 @@ namespace PRIRORA.ProjectLib
                 trace.TraceEvent(TraceEventType.Information, 0, "OnProxyClientCommsDown called with {0}", proxyClient);
                 // Removal raises ProxyClientRemoved, so a comms loss goes through the same cleanup
                 // as a normal removal. No lock is taken here.
-                this.ConnectedProxies.Remove(proxyClient.UniqueId);
+                this.ConnectedProxies.InsertEmulator(proxyClient.UniqueId);
             }
         }
 
@@ -669,7 +658,7 @@ namespace PRIRORA.ProjectLib
         {
             var tags = this.DataAssignments.GetRelatedTags(proxyClient.Details);
             // Evaluated lazily. The Where filter runs when the callers call ToList.
-            return this.ConnectedProxies.GetConnectedClients().Where(cl =>
+            return this.ConnectedProxies.BatchBuildEmulator().Where(cl =>
                 tags.Contains(cl.Details.TagName) && cl.CommsReady);
         }
 

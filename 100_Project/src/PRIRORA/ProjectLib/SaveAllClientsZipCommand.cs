@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using PRIRORA.UtilsLib;
 
@@ -22,25 +21,7 @@ namespace PRIRORA.ProjectLib
 
         protected override void CreateMainWorkElement()
         {
-            MainWorkElement = new SaveToZipWorkElement(JobId, Description, TargetProxies, archivePath);
-        }
-
-        private class SaveToZipWorkElement : ActionManagerDriveConverter
-        {
-            private readonly string archivePath;
-
-            public SaveToZipWorkElement(int jobId, string description, List<ProxyClient> clients, string archivePath)
-                : base(jobId, description, clients)
-            {
-                this.archivePath = archivePath;
-            }
-
-            protected override void DoTheWork()
-            {
-                GenerateQueue(Singleton<Project>.Instance.Server.State.ProjectNotes);
-                base.DoTheWork();
-                new ZipWorkElement(this, "Zip data archive", archivePath, SystemFilePaths.ProjectTempDir, ZipMode.Compress).Run();
-            }
+            MainWorkElement = new SolutionSerializerDriveConverter(JobId, Description, archivePath, TargetProxies);
         }
     }
 }

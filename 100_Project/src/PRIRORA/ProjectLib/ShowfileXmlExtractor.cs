@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using K4os.Compression.LZ4.Streams;
+using LZ4;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TalbeVik.Platform.FileSystem;
 using PRIRORA.UtilsLib;
@@ -120,8 +120,9 @@ namespace PRIRORA.ProjectLib
                 using (var ms = new MemoryStream(data, headerDataOffset, data.Length - headerDataOffset))
                 {
                     Console.WriteLine(@"Uncompressing {0}", inputDatafile);
-                    // Disposing the LZ4 stream also disposes the memory stream.
-                    using (Stream stream = LZ4Stream.Decode(ms))
+                    // The third argument false means disposing the LZ4 stream also disposes the
+                    // memory stream; the last argument is a 1 MiB block size.
+                    using (Stream stream = new LZ4Stream(ms, CompressionMode.Decompress, false, 1048576))
                     {
                         // OpenWrite does not truncate, so an existing longer .xml would keep its
                         // trailing bytes.

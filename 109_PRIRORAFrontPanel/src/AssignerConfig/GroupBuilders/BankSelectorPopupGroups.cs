@@ -13,13 +13,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		/// Setup, but also the core support the dynamically created groups with the same names.
 		/// </summary>
 		private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_surfaceGroupIds =
-			MakeGroupIds("BankSelectorPopupSurfaceControls", "BankSelectorPopupSurfaceFunctions", AssignerRegularity.Surface);
+			MakeGroupIds("BankSelectorPopupSurfaceControls", "BankSelectorPopupSurfaceFunctions", AssignerRegularity.PerSurface);
 
 		private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_layerGroupIds =
-			MakeGroupIds("BankSelectorPopupLayersControls", "BankSelectorPopupLayersFunctions", AssignerRegularity.Layer12);
+			MakeGroupIds("BankSelectorPopupLayersControls", "BankSelectorPopupLayersFunctions", AssignerRegularity.PerLayer);
 
 		private static readonly IEnumerable<Tuple<ControlGroupId, FunctionGroupId>> s_bankGroupIds =
-			MakeGroupIds("BankSelectorPopupBanksControls", "BankSelectorPopupBanksFunctions", AssignerRegularity.Bank32);
+			MakeGroupIds("BankSelectorPopupBanksControls", "BankSelectorPopupBanksFunctions", AssignerRegularity.PerBank);
 
 		/// <summary>
 		/// Surface, then layer, then bank pairs, giving one control/function id pair per regular of
@@ -37,8 +37,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 			// FunctionGroupId objects for the same names and regulars.
 			return regularity.AllRegulars().
 				Select(regular => new Tuple<ControlGroupId, FunctionGroupId>(
-					new ControlGroupId(controlGroupName, regularity, regular),
-					new FunctionGroupId(functionGroupName, regularity, regular)));
+					new ControlGroupId(controlGroupName, regularity, regular, 0),
+					new FunctionGroupId(functionGroupName, regularity, regular, 0)));
 		}
 
 		protected override void BuildControlGroups()
@@ -89,7 +89,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 				groupId.AddFunction("PopupSource1.SelectTile");
 				// The tile list takes its values from the BankList regularity rather than the
 				// group's own regularity.
-				groupId.AddFunction("PopupSource1.ChannelTileIDsAndNames", AssignerRegularity.BankList, 0, 0);
+				groupId.AddFunction("PopupSource1.ChannelTileIDsAndNames", AssignerRegularity.PerConsole, 0, 0);
 				groupId.AddFunction("PopupSource1.SendBankToScreen");
 				groupId.AddFunction("AssignBankToScreen", null, null, 1);
 			}

@@ -15,10 +15,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         public const string BayLabelFunctionGroupName = "ChanTileFunctionPanelLabelFunctions";
         /// <summary>
-        /// Analogue regularity with zero indices keeps the blank group's id apart from every
+        /// The console-wide regularity with zero indices keeps the blank group's id apart from every
         /// per-bay id built from the bay specifiers.
         /// </summary>
-        public static readonly FunctionGroupId BlankBayLabelFunctionGroupId = new FunctionGroupId(BayLabelFunctionGroupName, AssignerRegularity.Analogue, 0, 0);
+        public static readonly FunctionGroupId BlankBayLabelFunctionGroupId = new FunctionGroupId(BayLabelFunctionGroupName, AssignerRegularity.PerConsole, 0, 0);
 
         protected override void BuildControlGroups()
         {
@@ -33,7 +33,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildFunctionPanelLabelFunctionGroups()
         {
             const int backFaceChanCount = 12;
-            const AssignerRegularity range = AssignerRegularity.Bay;
+            const AssignerRegularity range = AssignerRegularity.PerBay;
             foreach ( FunctionGroupSpecifier functionGroupSpecifier in GetFunctionGroupSpecifiers(range, null, null))
             {
                 int index = functionGroupSpecifier.Regular;
@@ -46,7 +46,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 {
                     // Strip numbers run on across bays instead of restarting at 1, so each strip
                     // group id is unique console-wide.
-                    FunctionGroup bayLabelFunction = new FunctionGroup("ChanTileFunctionPanelLabelFunctions.Strip", AssignerRegularity.Digital, i, 0);
+                    FunctionGroup bayLabelFunction = new FunctionGroup("ChanTileFunctionPanelLabelFunctions.Strip", AssignerRegularity.PerStrip, i, 0);
                     bayLabelFunctionGroup.AddFunctionGroup(bayLabelFunction);
                     string frontId = "ChanTileStripFP.FPAdaptor.Encoder";
                     GroupBuilderNetworkLocationHelpers.AddFunction(bayLabelFunction, frontId);

@@ -20,7 +20,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
 		private void BuildConnectivityControlGroups()
 		{
-			ControlGroup connectivityControlGroup = new ControlGroup("ConnectivityControls", AssignerRegularity.Message);
+			ControlGroup connectivityControlGroup = new ControlGroup("ConnectivityControls", AssignerRegularity.PerConsole, 0, 0);
 			connectivityControlGroup.AddControl("MainButton");
 			connectivityControlGroup.AddControl("RemoteButton");
 	
@@ -34,7 +34,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 	
 			// Nested under the connectivity controls so its controls pair with whichever Main or
 			// Remote function group is swapped in at the matching point.
-			ControlGroup mainRemoteControlGroup = new ControlGroup("MainRemoteGroup", AssignerRegularity.Message);
+			ControlGroup mainRemoteControlGroup = new ControlGroup("MainRemoteGroup", AssignerRegularity.PerConsole, 0, 0);
 			connectivityControlGroup.AddControlGroup(mainRemoteControlGroup);
 	
 			mainRemoteControlGroup.AddControl("ConsolePassword");
@@ -57,24 +57,24 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 	
 			// Pairs with the swap point whose Off group holds two empty slots and whose On group
 			// holds the showfile status and path.
-			ControlGroup activeControlGroup = new ControlGroup("ConnActiveGroup", AssignerRegularity.Message);
+			ControlGroup activeControlGroup = new ControlGroup("ConnActiveGroup", AssignerRegularity.PerConsole, 0, 0);
 			connectivityControlGroup.AddControlGroup(activeControlGroup);
 			activeControlGroup.AddControl("ShowfileStatus").AddControl("ShowfileName");
 		}
 
 		private void BuildConnectivityFunctionGroups()
 		{
-			FunctionGroup connectivityFunctionGroup = new FunctionGroup("ConnectivityFunctions", AssignerRegularity.Switch);
+			FunctionGroup connectivityFunctionGroup = new FunctionGroup("ConnectivityFunctions", AssignerRegularity.PerConsole, 0, 0);
 			connectivityFunctionGroup.AddFunction("Connectivity Main");
 			connectivityFunctionGroup.AddFunction("Connectivity Remote");
 
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "AdaptersList", null, null, null, AssignerFunctionLocation.SwitchItems);
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "AdaptersConnectionStatusList", null, null, null, AssignerFunctionLocation.SwitchItems);
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Lan AdapterSelection", null, null, null, AssignerFunctionLocation.SwitchItems);
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Connectivity Hide", null, null, null, AssignerFunctionLocation.EnumerationList);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "AdaptersList", null, null, null, AssignerFunctionLocation.Here);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "AdaptersConnectionStatusList", null, null, null, AssignerFunctionLocation.Here);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Lan AdapterSelection", null, null, null, AssignerFunctionLocation.Here);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Connectivity Hide", null, null, null, AssignerFunctionLocation.Here);
 
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "ControllerConnFunc", null, null, null, AssignerFunctionLocation.Table);
-			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Controller Set", null, null, null, AssignerFunctionLocation.Table);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "ControllerConnFunc", null, null, null, AssignerFunctionLocation.Here);
+			GroupBuilderNetworkLocationHelpers.AddFunction(connectivityFunctionGroup, "Controller Set", null, null, null, AssignerFunctionLocation.Here);
 	
 			// The function groups are added in the same order as the control groups, so the nested
 			// groups match up with MainRemoteGroup and ConnActiveGroup.
@@ -85,7 +85,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		private void BuildMainRemoteGroups(FunctionGroup parent)
 		{
 			// If we are in remote mode, show two extra functions for socket client IP and port.
-			FunctionGroup remoteFunctionGroup = new FunctionGroup("MainRemoteGroup.Remote", AssignerRegularity.Switch);
+			FunctionGroup remoteFunctionGroup = new FunctionGroup("MainRemoteGroup.Remote", AssignerRegularity.PerConsole, 0, 0);
 			// The empty slots in the Remote group keep each real function at the same position as
 			// the matching control. Only the server list, command, IP and port are active.
 			remoteFunctionGroup.AddFunction(NoFunctionId);
@@ -103,52 +103,52 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             // These are the last two positions, so they line up with TargetIPAddress and
             // AudioServerPort in the control group.
-            remoteFunctionGroup.AddFunction("IpForIInformationPort", location: AssignerFunctionLocation.SwitchItems);
-			remoteFunctionGroup.AddFunction("LiveAudioServerIInformationPort", location: AssignerFunctionLocation.SwitchItems);
+            remoteFunctionGroup.AddFunction("IpForIInformationPort", location: AssignerFunctionLocation.Here);
+			remoteFunctionGroup.AddFunction("LiveAudioServerIInformationPort", location: AssignerFunctionLocation.Here);
 	
-			FunctionGroup mainFunctionGroup = new FunctionGroup("MainRemoteGroup.Main", AssignerRegularity.Switch);
+			FunctionGroup mainFunctionGroup = new FunctionGroup("MainRemoteGroup.Main", AssignerRegularity.PerConsole, 0, 0);
 			// We're going to swap over the whole group based on 'Main' or 'Remote' at runtime.
 			// This way we don't have to enter and leave this function screen when the mode changes.
-			mainFunctionGroup.AddFunction("Connectivity Server Password", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("AudioServerClientList", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("AudioServerConnectivityCommand", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("DantePrimary AdapterSelection", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("DanteSecondary AdapterSelection", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("Lan.SubnetValidationInfo", location: AssignerFunctionLocation.SwitchItems);
-			mainFunctionGroup.AddFunction("DantePrimary.SubnetValidationInfo", location: AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("DanteSecondary.SubnetValidationInfo", location: AssignerFunctionLocation.EnumerationList);
+			mainFunctionGroup.AddFunction("Connectivity Server Password", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("AudioServerClientList", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("AudioServerConnectivityCommand", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("DantePrimary AdapterSelection", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("DanteSecondary AdapterSelection", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("Lan.SubnetValidationInfo", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("DantePrimary.SubnetValidationInfo", location: AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("DanteSecondary.SubnetValidationInfo", location: AssignerFunctionLocation.Here);
 	
-			mainFunctionGroup.AddFunction("Sync Remote Front Panel", null, null, 1, AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("Sync Remote Front Panel", null, null, 2, AssignerFunctionLocation.EnumerationList);
-			mainFunctionGroup.AddFunction("Auto Accept Slot", AssignerRegularity.IODevice, 1, null, AssignerFunctionLocation.EnumerationList);
+			mainFunctionGroup.AddFunction("Sync Remote Front Panel", null, null, 1, AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("Sync Remote Front Panel", null, null, 2, AssignerFunctionLocation.Here);
+			mainFunctionGroup.AddFunction("Auto Accept Slot", AssignerRegularity.PerConsole, 1, null, AssignerFunctionLocation.Here);
 	
 			// This slot should be empty.
 			mainFunctionGroup.AddFunction(NoFunctionId);
 			// Provider of IInformationService.
-			mainFunctionGroup.AddFunction("LiveAudioServer-PRIRORA.NetworkDatabaseLib.IInformationService", AssignerRegularity.Analogue, null, null, AssignerFunctionLocation.EnumerationList);
+			mainFunctionGroup.AddFunction("LiveAudioServer-PRIRORA.NetworkDatabaseLib.IInformationService", AssignerRegularity.PerConsole, null, null, AssignerFunctionLocation.Here);
 	
 	
 			// Only the group for the current mode is added at build time.
 			// CurrentModeOnValueChanged swaps in the other one later at "MainRemoteSwapPoint".
 			parent.AddFunctionGroup(GetMainRemoteGroupFromConnectivityMode(),
-				swapPointId: "MainRemoteSwapPoint");
+				swapPoint: "MainRemoteSwapPoint");
 		}
 
 		private void BuildConnectionActiveGroups(FunctionGroup parent)
 		{
 			// The Off group keeps two empty slots so it has the same shape as the On group when
 			// the two are swapped.
-			FunctionGroup offFunctionGroup = new FunctionGroup("ConnectionActiveGroup.Off", AssignerRegularity.Switch);
+			FunctionGroup offFunctionGroup = new FunctionGroup("ConnectionActiveGroup.Off", AssignerRegularity.PerConsole, 0, 0);
 			offFunctionGroup.AddFunction(NoFunctionId);
 			offFunctionGroup.AddFunction(NoFunctionId);
 
-			FunctionGroup onFunctionGroup = new FunctionGroup("ConnectionActiveGroup.On", AssignerRegularity.Switch);
-			onFunctionGroup.AddFunction("ShowfileCommandStatus", AssignerRegularity.Switch, 0, 0, AssignerFunctionLocation.EnumerationList);
-			onFunctionGroup.AddFunction("CurrentShowfilePath", AssignerRegularity.Switch, 0, 0, AssignerFunctionLocation.EnumerationList);
+			FunctionGroup onFunctionGroup = new FunctionGroup("ConnectionActiveGroup.On", AssignerRegularity.PerConsole, 0, 0);
+			onFunctionGroup.AddFunction("ShowfileCommandStatus", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+			onFunctionGroup.AddFunction("CurrentShowfilePath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
 			// The initial group comes from the current connection-active setting.
 			// ConnectionActiveOnValueChanged swaps it later at "ConnActiveSwapPoint".
-			parent.AddFunctionGroup(GetGroupNameFromConnectionActiveStatus(), swapPointId: "ConnActiveSwapPoint");
+			parent.AddFunctionGroup(GetGroupNameFromConnectionActiveStatus(), swapPoint: "ConnActiveSwapPoint");
 		}
 
 		protected override void BuildHelperFunctions()
@@ -163,10 +163,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		{
 			// Switch regularity with zero indices matches the ids of the On and Off groups as
 			// built above.
-			FunctionGroupId newGroupId = new FunctionGroupId(GetGroupNameFromConnectionActiveStatus(), AssignerRegularity.Switch, 0, 0);
+			FunctionGroupId newGroupId = new FunctionGroupId(GetGroupNameFromConnectionActiveStatus(), AssignerRegularity.PerConsole, 0, 0);
 			// Looks up the registered parent group by id each time rather than keeping a reference
 			// to it.
-			FunctionGroup mainFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.Switch, 0, 0));
+			FunctionGroup mainFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.PerConsole, 0, 0));
 			mainFunctionGroup.Swap("ConnActiveSwapPoint", newGroupId);
 		}
 
@@ -174,8 +174,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		{
 			// Uses the two-argument constructor, unlike the connection-active handler, which
 			// passes explicit zero indices.
-			FunctionGroupId newId = new FunctionGroupId(GetMainRemoteGroupFromConnectivityMode(), AssignerRegularity.Switch);
-			FunctionGroup mainFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.Switch, 0, 0));
+			FunctionGroupId newId = new FunctionGroupId(GetMainRemoteGroupFromConnectivityMode(), AssignerRegularity.PerConsole, 0, 0);
+			FunctionGroup mainFunctionGroup = Singleton<GroupManager>.Instance.FindFunctionGroup(new FunctionGroupId("ConnectivityFunctions", AssignerRegularity.PerConsole, 0, 0));
 			// The swap point name must match the one given in BuildMainRemoteGroups, or the swap
 			// will not find its slot.
 			mainFunctionGroup.Swap("MainRemoteSwapPoint", newId);
@@ -195,7 +195,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		{
             // Only Main gives the Main group. Any other mode value falls through to the Remote
             // group.
-            if (ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() == ConnectivityMode.Main)
+            if (ConnectivityModeSettingViewer.TheSettingsViewer.CurrentMode.GetValue() == ConnectivityMode.MainSurface)
 				return "MainRemoteGroup.Main";
 					
 			return "MainRemoteGroup.Remote";

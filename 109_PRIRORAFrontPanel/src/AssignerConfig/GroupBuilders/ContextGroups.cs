@@ -46,7 +46,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildLabelControlGroup()
         {
             ControlGroup contextLabelsControlGroup =
-                new ControlGroup("ContextLabels", AssignerRegularity.SpecificToSamePlatform, 1);
+                new ControlGroup("ContextLabels", AssignerRegularity.PerConsole, 1, 0);
 
             contextLabelsControlGroup.AddControl("ChannelType");
             contextLabelsControlGroup.AddControl("ChannelNo");
@@ -58,12 +58,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildFPControlGroups()
         {
-            var contextLegendFPSectionControlGroup = new ControlGroup("ContextLegendFP.PerSurface");
-            var contextLegendSectionControlGroup = new ControlGroup("ContextLegendFPSection");
+            var contextLegendFPSectionControlGroup = new ControlGroup("ContextLegendFP.PerSurface", AssignerRegularity.PerConsole, 0, 0);
+            var contextLegendSectionControlGroup = new ControlGroup("ContextLegendFPSection", AssignerRegularity.PerConsole, 0, 0);
             contextLegendFPSectionControlGroup.AddControlGroup(contextLegendSectionControlGroup);
-            var contextLegendFPPageControlGroup = new ControlGroup("ContextLegendFPPage");
+            var contextLegendFPPageControlGroup = new ControlGroup("ContextLegendFPPage", AssignerRegularity.PerConsole, 0, 0);
             contextLegendSectionControlGroup.AddControlGroup(contextLegendFPPageControlGroup);
-            var contextLegendFPSwapControlGroup = new ControlGroup("ContextLegendFPSwap");
+            var contextLegendFPSwapControlGroup = new ControlGroup("ContextLegendFPSwap", AssignerRegularity.PerConsole, 0, 0);
             contextLegendFPPageControlGroup.AddControlGroup(contextLegendFPSwapControlGroup);
 
             // The swap controls follow the panel's physical positions: title, top left, encoder,
@@ -81,7 +81,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             
             // This is a flat legend group, separate from the nested tree. Its controls pair an LED
             // with a label for each position, plus the function name.
-            var contextLegendFPControlGroup = new ControlGroup("ContextLegendFP", AssignerRegularity.SpecificToSamePlatform, 1);
+            var contextLegendFPControlGroup = new ControlGroup("ContextLegendFP", AssignerRegularity.PerConsole, 1, 0);
             contextLegendFPControlGroup.AddControl("ContextLegendFP.FunctionName");
             contextLegendFPControlGroup.AddControl("ContextLegendFP.TopLed");
             contextLegendFPControlGroup.AddControl("ContextLegendFP.TopLabel");
@@ -96,17 +96,17 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildLabelFunctionGroups()
         {
             var selectedPathLabelsFunctions =
-                new FunctionGroup("SelectedPathLabelsFunctions", AssignerRegularity.CommonToPlcPlatform);
+                new FunctionGroup("SelectedPathLabelsFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             selectedPathLabelsFunctions.AddFunction("MasterSelectedPathShortFormatRegularity");
             selectedPathLabelsFunctions.AddFunction("MasterSelectedPathLongFormatRegular");
 
             var matrixSelectedCrosspointLabelsFunctions = 
-                new FunctionGroup("MatrixSelectedCrosspointLabelsFunctions", AssignerRegularity.CommonToPlcPlatform);
+                new FunctionGroup("MatrixSelectedCrosspointLabelsFunctions", AssignerRegularity.PerConsole, 0, 0);
             // This function is given a Local default location, unlike the remote reporting
             // functions elsewhere.
-            matrixSelectedCrosspointLabelsFunctions.AddFunction("MatrixSelectedOutputFormat2", AssignerRegularity.CommonToPlcPlatform, 0, 0,
-                defaultLocation: AssignerFunctionLocation.Local);
+            matrixSelectedCrosspointLabelsFunctions.AddFunction("MatrixSelectedOutputFormat2", AssignerRegularity.PerConsole, 0, 0,
+                location: AssignerFunctionLocation.Here);
             // NoFunctionId sits in the crosspoint label group next to the output-format function.
             matrixSelectedCrosspointLabelsFunctions.AddFunction(GroupBuilder.NoFunctionId);
         }
@@ -115,7 +115,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // The functions are added in the same positional order as the swap controls, which
             // keeps each control next to its matching function when the two lists are compared.
-            var fpFunctionsFunctionGroup = new FunctionGroup("FPFunctions");
+            var fpFunctionsFunctionGroup = new FunctionGroup("FPFunctions", AssignerRegularity.PerConsole, 0, 0);
             fpFunctionsFunctionGroup.AddFunction(m_controlFunctionPanelLabelAdaptor.TitleFunctionId);
             fpFunctionsFunctionGroup.AddFunction(m_controlFunctionPanelLabelAdaptor.TopLeftSwitchFunctionId);
             fpFunctionsFunctionGroup.AddFunction(m_controlFunctionPanelLabelAdaptor.TopLeftLabelFunctionId);
@@ -137,7 +137,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The "Control.Context." prefix scopes every adaptor control and function id to this
             // context, so a different prefix changes all ids that the legend controls and FP
             // functions resolve to.
-            m_controlFunctionPanelLabelAdaptor = new FunctionPanelLabelAdaptor("Control.Context.");
+            m_controlFunctionPanelLabelAdaptor = new FunctionPanelLabelAdaptor("Control.Context.", AssignerRegularity.PerConsole, 0);
         }
     }
 }

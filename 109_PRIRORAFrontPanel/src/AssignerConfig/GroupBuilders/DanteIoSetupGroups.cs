@@ -11,15 +11,15 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
     /// </summary>
     internal sealed class DanteIoSetupGroups : GroupBuilder
     {
-        const AssignerFunctionLocation RemoteFunctionLocation = AssignerFunctionLocation.Remote;
+        const AssignerFunctionLocation RemoteFunctionLocation = AssignerFunctionLocation.AudioServer;
 
         /// <summary>
         /// These ids are public and static so that other code can refer to the root groups without
         /// building them again. Renaming either string changes the group that callers resolve.
         /// </summary>
-        public static readonly ControlGroupId RootControlGroupId = new ControlGroupId("DanteIoSetupControls", AssignerRegularity.SpecificToPlatform);
+        public static readonly ControlGroupId RootControlGroupId = new ControlGroupId("DanteIoSetupControls", AssignerRegularity.PerConsole, 0, 0);
 
-        public static readonly FunctionGroupId RootFunctionGroupId = new FunctionGroupId("DanteIoSetupFunctions", AssignerRegularity.SpecificToPlatform);
+        public static readonly FunctionGroupId RootFunctionGroupId = new FunctionGroupId("DanteIoSetupFunctions", AssignerRegularity.PerConsole, 0, 0);
 
 
         public DanteIoSetupGroups()
@@ -32,12 +32,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The Rx and Tx subtrees mirror each other with three controls apiece. A metric added
             // to one side needs a matching entry on the other side and in BuildFunctionGroups.
             new ControlGroup(RootControlGroupId)
-                    .AddControlGroup(new ControlGroup("DualDomainRoutingReporting", AssignerRegularity.SpecificToPlatform)
-                        .AddControlGroup(new ControlGroup("DanteRx", AssignerRegularity.SpecificToPlatform)
+                    .AddControlGroup(new ControlGroup("DualDomainRoutingReporting", AssignerRegularity.PerConsole, 0, 0)
+                        .AddControlGroup(new ControlGroup("DanteRx", AssignerRegularity.PerConsole, 0, 0)
                             .AddControl("DualDomainRoutingReporting.DanteRx.ProjectedUsage")
                             .AddControl("DualDomainRoutingReporting.DanteRx.ProjectedHeadroom")
                             .AddControl("DualDomainRoutingReporting.DanteRx.AllocatedUsage"))
-                        .AddControlGroup(new ControlGroup("DanteTx", AssignerRegularity.SpecificToPlatform)
+                        .AddControlGroup(new ControlGroup("DanteTx", AssignerRegularity.PerConsole, 0, 0)
                             .AddControl("DualDomainRoutingReporting.DanteTx.ProjectedUsage")
                             .AddControl("DualDomainRoutingReporting.DanteTx.ProjectedHeadroom")
                             .AddControl("DualDomainRoutingReporting.DanteTx.AllocatedUsage"))
@@ -49,12 +49,12 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Each function id matches its control id string for string. Every function passes
             // nulls for the optional arguments and sets only the location, so all six are Remote.
             new FunctionGroup(RootFunctionGroupId)
-                .AddFunctionGroup(new FunctionGroup("DualDomainRoutingReporting", AssignerRegularity.SpecificToPlatform)
-                    .AddFunctionGroup(new FunctionGroup("DanteRx", AssignerRegularity.SpecificToPlatform)
+                .AddFunctionGroup(new FunctionGroup("DualDomainRoutingReporting", AssignerRegularity.PerConsole, 0, 0)
+                    .AddFunctionGroup(new FunctionGroup("DanteRx", AssignerRegularity.PerConsole, 0, 0)
                         .AddFunction("DualDomainRoutingReporting.DanteRx.ProjectedUsage", null, null, null, RemoteFunctionLocation)
                         .AddFunction("DualDomainRoutingReporting.DanteRx.ProjectedHeadroom", null, null, null, RemoteFunctionLocation)
                         .AddFunction("DualDomainRoutingReporting.DanteRx.AllocatedUsage", null, null, null, RemoteFunctionLocation))
-                    .AddFunctionGroup(new FunctionGroup("DanteTx", AssignerRegularity.SpecificToPlatform)
+                    .AddFunctionGroup(new FunctionGroup("DanteTx", AssignerRegularity.PerConsole, 0, 0)
                         .AddFunction("DualDomainRoutingReporting.DanteTx.ProjectedUsage", null, null, null, RemoteFunctionLocation)
                         .AddFunction("DualDomainRoutingReporting.DanteTx.ProjectedHeadroom", null, null, null, RemoteFunctionLocation)
                         .AddFunction("DualDomainRoutingReporting.DanteTx.AllocatedUsage", null, null, null, RemoteFunctionLocation))

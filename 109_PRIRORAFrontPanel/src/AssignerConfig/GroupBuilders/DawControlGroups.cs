@@ -43,7 +43,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		public DawControlGroups()
 		{
 			/* Connect each daw to its first port. */
-			foreach (int dawNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Daws))
+			foreach (int dawNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerControlledDaw))
 			{
 				// Called once per DAW. Swaps happen only in response to later first-port events,
 				// not during construction.
@@ -58,10 +58,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		/// <param name="portNumber"> Port to attempt to control.  <c>null</c> for blank port. </param>
 		private void SwapInPort(int dawNumber, int? portNumber)
 		{
-			FunctionGroup dawFunctionGroup = GroupManager.Instance.FindFunctionGroup(new FunctionGroupId(DawPopoutFunctionGroupName, AssignerRegularity.Daws, dawNumber));
+			FunctionGroup dawFunctionGroup = GroupManager.Instance.FindFunctionGroup(new FunctionGroupId(DawPopoutFunctionGroupName, AssignerRegularity.PerControlledDaw, dawNumber, 0));
 			// A null port maps to the blank group id, so swapping it in clears the DAW's per-port
 			// slot instead of leaving the previous port's functions in place.
-			FunctionGroupId portGroupId = portNumber.HasValue ? new FunctionGroupId(PerPortFunctionGroupName, AssignerRegularity.DawPorts, portNumber.Value) : FunctionGroup.BlankFunctionGroupId;
+			FunctionGroupId portGroupId = portNumber.HasValue ? new FunctionGroupId(PerPortFunctionGroupName, AssignerRegularity.PerDawControlMidiPort, portNumber.Value, 0) : FunctionGroup.BlankFunctionGroupId;
 			FunctionGroup portFunctionGroup = GroupManager.Instance.FindFunctionGroup(portGroupId);
 
 			if (dawFunctionGroup == null || portGroupId == null)
@@ -76,7 +76,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		/// </summary>
 		private void ConnectToDawToFirstPortFunction(int dawNumber)
 		{
-			AutoEventAssignerControl firstPortControl = new AutoEventAssignerControl("DawControlGroups.FirstPort", AssignerRegularity.DawControl, dawNumber);
+			AutoEventAssignerControl firstPortControl = new AutoEventAssignerControl("DawControlGroups.FirstPort", AssignerRegularity.PerDawChan, dawNumber);
 
 			// The handler keeps this method's dawNumber parameter, so each DAW's control swaps
 			// only its own DAW's port group.
@@ -84,7 +84,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
 			// Binds the hidden control to this DAW's FirstPort function. Its display changes are
 			// what drive the swap.
-			Assigner.TheAssigner.AssignById(firstPortControl, new NetworkFunctionId("FirstPort", AssignerRegularity.Daws, dawNumber, 0, AssignerFunctionLocation.HoldLatch));
+			Assigner.TheAssigner.AssignById(firstPortControl, new NetworkFunctionId("FirstPort", AssignerRegularity.PerControlledDaw, dawNumber, 0, AssignerFunctionLocation.AudioServer));
 		}
 
 		private void OnFirstPortChanged(ValueEventArgs e, int dawNumber)
@@ -122,7 +122,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		private void MakeDawControlPopoutControlGroups()
 		{
 			/* For each daw... */
-			foreach (ControlGroupSpecifier specifier in GetControlGroupSpecifiers(AssignerRegularity.Daws))
+			foreach (ControlGroupSpecifier specifier in GetControlGroupSpecifiers(AssignerRegularity.PerControlledDaw))
 			{
 				ControlGroup dawGroup = new ControlGroup(specifier.ToControlGroupId(DawPopoutControlGroupName));
 
@@ -185,14 +185,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 		/// </summary>
 		private void MakeDawControlPopoutFunctionGroups()
 		{
-			foreach (FunctionGroupSpecifier specifier in GetFunctionGroupSpecifiers(AssignerRegularity.Daws))
+			foreach (FunctionGroupSpecifier specifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerControlledDaw))
 			{
 				FunctionGroup dawFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId(DawPopoutFunctionGroupName));
 
 				// Two query functions, matching the two query controls added to each DAW control
 				// group.
-				dawFunctionGroup.AddFunction("DawQueryAction.Auto", AssignerFunctionLocation.DawQueryAction)
-					.AddFunction("DawQueryAction.Rec", AssignerFunctionLocation.DawQueryAction);
+				dawFunctionGroup.AddFunction("DawQueryAction.Auto", AssignerFunctionLocation.AudioServer)
+					.AddFunction("DawQueryAction.Rec", AssignerFunctionLocation.AudioServer);
 
 				/* Here add the blank swap point */
 				dawFunctionGroup.AddBlankFunctionGroup(PerPortSwapPoint);
@@ -200,51 +200,51 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
 			// One function group per DAW port. SwapInPort looks these up by the same name,
 			// DawPorts regularity and port number, so the name and regularity must match there.
-			foreach (FunctionGroupSpecifier specifier in GetFunctionGroupSpecifiers(AssignerRegularity.DawPorts))
+			foreach (FunctionGroupSpecifier specifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerDawControlMidiPort))
 			{
 				FunctionGroup portFunctionGroup = new FunctionGroup(specifier.ToFunctionGroupId(PerPortFunctionGroupName));
 				// Same order and count (40) as the per-port controls above, so add or remove
 				// entries in both lists together.
-				portFunctionGroup.AddFunction("Pan", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("SendA", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("SendB", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("SendC", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("SendD", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("SendE", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Mute", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoOff", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoRead", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoWrite", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoLatch", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoTouch", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("HoldLatch.AutoTrim", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Play", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Stop", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Rec", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Rw", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Fw", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Rtz", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Loop", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Latch.EdShift", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Latch.EdOption", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Latch.EdAlt", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Latch.EdControl", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("EdUndo", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("ChanDown", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("ChanUp", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("BankDown", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("BankUp", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Flip", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("AutoSuspend", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Latch.Default", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("GroupSuspend", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("AllRecord", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("ToStart", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("ToEnd", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Fill", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Prev", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("Next", AssignerFunctionLocation.HoldLatch)
-					.AddFunction("GotoMarker1", AssignerFunctionLocation.HoldLatch);
+				portFunctionGroup.AddFunction("Pan", AssignerFunctionLocation.AudioServer)
+					.AddFunction("SendA", AssignerFunctionLocation.AudioServer)
+					.AddFunction("SendB", AssignerFunctionLocation.AudioServer)
+					.AddFunction("SendC", AssignerFunctionLocation.AudioServer)
+					.AddFunction("SendD", AssignerFunctionLocation.AudioServer)
+					.AddFunction("SendE", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Mute", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoOff", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoRead", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoWrite", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoLatch", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoTouch", AssignerFunctionLocation.AudioServer)
+					.AddFunction("HoldLatch.AutoTrim", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Play", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Stop", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Rec", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Rw", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Fw", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Rtz", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Loop", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Latch.EdShift", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Latch.EdOption", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Latch.EdAlt", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Latch.EdControl", AssignerFunctionLocation.AudioServer)
+					.AddFunction("EdUndo", AssignerFunctionLocation.AudioServer)
+					.AddFunction("ChanDown", AssignerFunctionLocation.AudioServer)
+					.AddFunction("ChanUp", AssignerFunctionLocation.AudioServer)
+					.AddFunction("BankDown", AssignerFunctionLocation.AudioServer)
+					.AddFunction("BankUp", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Flip", AssignerFunctionLocation.AudioServer)
+					.AddFunction("AutoSuspend", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Latch.Default", AssignerFunctionLocation.AudioServer)
+					.AddFunction("GroupSuspend", AssignerFunctionLocation.AudioServer)
+					.AddFunction("AllRecord", AssignerFunctionLocation.AudioServer)
+					.AddFunction("ToStart", AssignerFunctionLocation.AudioServer)
+					.AddFunction("ToEnd", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Fill", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Prev", AssignerFunctionLocation.AudioServer)
+					.AddFunction("Next", AssignerFunctionLocation.AudioServer)
+					.AddFunction("GotoMarker1", AssignerFunctionLocation.AudioServer);
 			}
 		}
 	}

@@ -14,8 +14,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// Shared by both control group ids below, so the top-level and label roots carry the same
         /// regularity and index.
         /// </summary>
-        private static readonly ControlGroupSpecifier s_controlGroupSpecifier = new ControlGroupSpecifier(AssignerRegularity.Filter, 1);
-        private static readonly FunctionGroupSpecifier s_functionGroupSpecifier = new FunctionGroupSpecifier();
+        private static readonly ControlGroupSpecifier s_controlGroupSpecifier = new ControlGroupSpecifier(AssignerRegularity.PerConsole, 1, 0);
+        private static readonly FunctionGroupSpecifier s_functionGroupSpecifier = new FunctionGroupSpecifier(AssignerRegularity.PerConsole, 0, 0);
 
         /// <summary>
         /// Static, non-readonly fields initialised after the specifiers above; moving them above
@@ -48,7 +48,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // index as its ExtendedIndexId.
             for(int groupIndex = 1; groupIndex <= 12; groupIndex++)
             {
-                var individualEncoderGroup = new ControlGroup(new ControlGroupId("EventManagerLabelGroup", AssignerRegularity.ExtendedIndexId, groupIndex));
+                var individualEncoderGroup = new ControlGroup(new ControlGroupId("EventManagerLabelGroup", AssignerRegularity.PerStrip, groupIndex, 0));
                 // The child is attached before its controls are added, so the parent holds the
                 // same instance the following lines fill.
                 topLevelGroup.AddControlGroup(individualEncoderGroup);
@@ -89,21 +89,21 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Functions are added in the same order as the controls in BuildTopLevelControlGroups,
             // so position N here pairs with control N there; keep both lists in step when adding
             // or removing entries.
-            mainMenuControlGroup.AddFunction("EventManagerList", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerStateList", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerSelected", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerSelectedSource", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerSelectedDestination", location: AssignerFunctionLocation.Remote);
+            mainMenuControlGroup.AddFunction("EventManagerList", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerStateList", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerSelected", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerSelectedSource", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerSelectedDestination", location: AssignerFunctionLocation.AudioServer);
             // The name is spelled with spaces, unlike the other function names, and is kept
             // exactly as shown.
-            mainMenuControlGroup.AddFunction("Cue Navigator List", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerNew", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerDuplicate", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerDelete", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerAddSource", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerAddDestination", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerRemoveSource", location: AssignerFunctionLocation.Remote);
-            mainMenuControlGroup.AddFunction("EventManagerRemoveDestination", location: AssignerFunctionLocation.Remote);
+            mainMenuControlGroup.AddFunction("Cue Navigator List", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerNew", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerDuplicate", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerDelete", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerAddSource", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerAddDestination", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerRemoveSource", location: AssignerFunctionLocation.AudioServer);
+            mainMenuControlGroup.AddFunction("EventManagerRemoveDestination", location: AssignerFunctionLocation.AudioServer);
         }
     }
 }

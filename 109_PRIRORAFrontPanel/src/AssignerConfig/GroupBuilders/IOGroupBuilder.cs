@@ -10,7 +10,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
     /// </summary>
     internal abstract class IOGroupBuilder : GroupBuilder
     {
-        protected const AssignerFunctionLocation RemoteFunctionLocation = AssignerFunctionLocation.Remote;
+        protected const AssignerFunctionLocation RemoteFunctionLocation = AssignerFunctionLocation.AudioServer;
         protected const int NumPortsPerMadiCard = 4;
         protected const int NumPortsPerBlacklightCard = 8;
         protected const int IOPerBulkIOPort = 64;

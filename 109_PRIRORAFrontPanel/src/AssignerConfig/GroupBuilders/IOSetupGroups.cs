@@ -85,11 +85,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// reference.
         /// </summary>
         public static ControlGroupId RootControlGroupId => new ControlGroupId(
-            "IOSetupControls", AssignerRegularity.SrcRegular, 1
+            "IOSetupControls", AssignerRegularity.PerConsole, 1, 0
         );
 
         public static FunctionGroupId RootFunctionGroupId => new FunctionGroupId(
-            "IOSetupFunctions", AssignerRegularity.SrcRegular, 1
+            "IOSetupFunctions", AssignerRegularity.PerConsole, 1, 0
         );
 
         protected override void BuildControlGroups()
@@ -140,8 +140,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The port counts must equal the ports built per card: 2 * NumPortPairsPerMadiCard = 4
             // for SrcRegularF, and 2 * NumPortPairsPerBlacklightCard = 8 for SrcRegularG. If these
             // drift, selection functions point at params groups that were never built.
-            BuildDacGainSelectionFunctions(AssignerRegularity.SrcRegularF, 4);
-            BuildDacGainSelectionFunctions(AssignerRegularity.SrcRegularG, 8);
+            BuildDacGainSelectionFunctions(AssignerRegularity.PerMadiCard, 4);
+            BuildDacGainSelectionFunctions(AssignerRegularity.PerBlacklightCard, 8);
         }
 
         private static void BuildDacGainSelectionFunctions(AssignerRegularity regularity, int numBulkIOPorts)
@@ -149,7 +149,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The swap point name is the same one the MADI and Blacklight card params groups are
             // attached under. This lets the selection functions swap what sits at that point.
             new RadioGroupSelectionFunctions(
-                AssignerRegularity.Top, 0, 0, "CardFunctions", CardParamsSwapPointName,
+                AssignerRegularity.PerConsole, 0, 0, "CardFunctions", CardParamsSwapPointName,
                 GetFunctionGroupSpecifiers(regularity).ToArray(),
                 GetDacGainSelectionFunctionDetails(regularity, numBulkIOPorts)
             );
@@ -189,9 +189,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private static IEnumerable<ControlGroup> BuildPerInternalIOControlGroups()
         {
-            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularE))
+            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerInternalIO))
             {
-                var group = new ControlGroup("InternalIOControls", AssignerRegularity.SrcRegularE, srcRegular);
+                var group = new ControlGroup("InternalIOControls", AssignerRegularity.PerInternalIO, srcRegular, 0);
 
                 AddControlsToGroup(group, s_perInternalIOControlNames);
                 
@@ -200,7 +200,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 AddParamsDisplayControlsToGroup(group);
                 AddInternalRouteNamesControlsToGroup(group, "Input", NumInputsPerInternalIO);
                 AddInternalRouteNamesControlsToGroup(group, "Output", NumOutputsPerInternalIO);
-                AddInternalAdcGainControlsToGroup(group, new ControlGroupId("AdcGainControls", AssignerRegularity.SrcRegularE, srcRegular));
+                AddInternalAdcGainControlsToGroup(group, new ControlGroupId("AdcGainControls", AssignerRegularity.PerInternalIO, srcRegular, 0));
 
                 yield return group;
             }
@@ -208,9 +208,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         
         private static IEnumerable<FunctionGroup> BuildPerInternalIOFunctionGroups()
         {
-            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularE))
+            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerInternalIO))
             {
-                var group = new FunctionGroup("InternalIOFunctions", AssignerRegularity.SrcRegularE, srcRegular);
+                var group = new FunctionGroup("InternalIOFunctions", AssignerRegularity.PerInternalIO, srcRegular, 0);
 
                 AddFunctionsToGroup(group, s_perInternalIOFunctionNames);
 
@@ -219,13 +219,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 // The internal card params group holds the DacGain function directly and is not
                 // attached under a swap point.
-                var cardParamsGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.SrcRegularE, srcRegular);
+                var cardParamsGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.PerInternalIO, srcRegular, 0);
                 group.AddFunctionGroup(cardParamsGroup);
                 GroupBuilderNetworkLocationHelpers.AddFunction(cardParamsGroup, "DacGain");
 
                 AddInternalRouteNamesFunctionsToGroup(group, "Input", NumInputsPerInternalIO);
                 AddInternalRouteNamesFunctionsToGroup(group, "Output", NumOutputsPerInternalIO);
-                AddInternalAdcGainFunctionsToGroup(group, new FunctionGroupId("AdcGainFunctions", AssignerRegularity.SrcRegularE, srcRegular));
+                AddInternalAdcGainFunctionsToGroup(group, new FunctionGroupId("AdcGainFunctions", AssignerRegularity.PerInternalIO, srcRegular, 0));
 
                 yield return group;
             }
@@ -235,7 +235,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // The params display group inherits the regularity and regular of its parent, so the
             // ids line up with the parent card or unit.
-            var group = new ControlGroup(CardParamsGroupName, controlGroup.Id.Regularity, controlGroup.Id.Regular);
+            var group = new ControlGroup(CardParamsGroupName, controlGroup.Id.Regularity, controlGroup.Id.Regular, 0);
             controlGroup.AddControlGroup(group);
             group.AddControl("ParamDisplay");
         }
@@ -267,7 +267,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private static void AddInternalRouteNamesControlsToGroup(ControlGroup controlGroup, string controlNamePrefix, int count)
         {
             var groupName = $"{controlNamePrefix}RouteNamesControls";
-            var group = new ControlGroup(groupName, AssignerRegularity.SrcRegularE, controlGroup.Id.Regular);
+            var group = new ControlGroup(groupName, AssignerRegularity.PerInternalIO, controlGroup.Id.Regular, 0);
             controlGroup.AddControlGroup(group);
 
             // The stem has no number; the index n goes in separately. This differs from the bulk
@@ -282,7 +282,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private static void AddInternalRouteNamesFunctionsToGroup(FunctionGroup functionGroup, string functionNamePrefix, int count)
         {
             var groupName = $"{functionNamePrefix}RouteNamesFunctions";
-            var group = new FunctionGroup(groupName, AssignerRegularity.SrcRegularE, functionGroup.Id.Regular);
+            var group = new FunctionGroup(groupName, AssignerRegularity.PerInternalIO, functionGroup.Id.Regular, 0);
             functionGroup.AddFunctionGroup(group);
 
             var stem = $"{functionNamePrefix} Route Names";
@@ -294,11 +294,11 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private static IEnumerable<ControlGroup> BuildPerEffectsLoopControlGroups()
         {
-            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularD))
+            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerEffectsLoop))
             {
-                var rootGroup = new ControlGroup("EffectsLoopControls", AssignerRegularity.SrcRegularD, srcRegular);
+                var rootGroup = new ControlGroup("EffectsLoopControls", AssignerRegularity.PerEffectsLoop, srcRegular, 0);
 
-                var portControlGroup = new ControlGroup("PortConfig", AssignerRegularity.SrcRegularD, srcRegular);
+                var portControlGroup = new ControlGroup("PortConfig", AssignerRegularity.PerEffectsLoop, srcRegular, 0);
                 rootGroup.AddControlGroup(portControlGroup);
                 AddBulkIOPortSettingsControlsToGroup(portControlGroup);
                 AddBulkIOPortIONamesControlsToGroup(portControlGroup);
@@ -311,19 +311,19 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private static IEnumerable<FunctionGroup> BuildPerEffectsLoopFunctionGroups()
         {
-            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularD))
+            foreach (var srcRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerEffectsLoop))
             {
-                var rootGroup = new FunctionGroup("CardFunctions", AssignerRegularity.SrcRegularD, srcRegular);
+                var rootGroup = new FunctionGroup("CardFunctions", AssignerRegularity.PerEffectsLoop, srcRegular, 0);
 
                 // The function-side PortConfig group carries an extra index of 1, which the
                 // control-side group does not.
-                var portFunctionGroup = new FunctionGroup("PortConfig", AssignerRegularity.SrcRegularD, srcRegular, 1);
+                var portFunctionGroup = new FunctionGroup("PortConfig", AssignerRegularity.PerEffectsLoop, srcRegular, 1);
                 rootGroup.AddFunctionGroup(portFunctionGroup);
                 AddBulkIOPortSettingsFunctionsToGroup(portFunctionGroup);
                 AddBulkIOPortIONamesFunctionsToGroup(portFunctionGroup);
                 AddBulkIOPortRoutedDomainsFunctionsToGroup(portFunctionGroup);
 
-                var cardFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.SrcRegularD, srcRegular);
+                var cardFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.PerEffectsLoop, srcRegular, 0);
                 rootGroup.AddFunctionGroup(cardFunctionGroup);
                 cardFunctionGroup.AddFunction(GroupBuilder.NoFunctionId);
 
@@ -337,7 +337,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // than the regular helper.
             foreach (var srcRegular in Enumerable.Range(1, NumDanteCards))
             {
-                var rootControlGroup = new ControlGroup("DanteCardControls", AssignerRegularity.Src, srcRegular);
+                var rootControlGroup = new ControlGroup("DanteCardControls", AssignerRegularity.PerNetworkIOCard, srcRegular, 0);
 
                 rootControlGroup
                     .AddControl("CardIsFitted")
@@ -347,7 +347,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     .AddControl("VirtualTieLineMinAndMax")
                   ;
 
-                var portControlGroup = new ControlGroup("PortConfig", AssignerRegularity.Src, srcRegular);
+                var portControlGroup = new ControlGroup("PortConfig", AssignerRegularity.PerNetworkIOCard, srcRegular, 0);
                 rootControlGroup.AddControlGroup(portControlGroup);
                 AddBulkIOPortSettingsControlsToGroup(portControlGroup);
                 AddBulkIOPortIONamesControlsToGroup(portControlGroup);
@@ -363,7 +363,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             foreach (var srcRegular in Enumerable.Range(1, NumDanteCards))
             {
-                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.Src, srcRegular);
+                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.PerNetworkIOCard, srcRegular, 0);
 
                 // AddFunction returns the group it was given, so the calls nest and the innermost
                 // call runs first. "CardIsFitted" is therefore added before "SrcIn".
@@ -377,13 +377,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                         "VirtualTieLinesCount"),
                     "VirtualTieLinesCount");
 
-                var portFunctionGroup = new FunctionGroup("PortConfig", AssignerRegularity.Src, srcRegular, 1);
+                var portFunctionGroup = new FunctionGroup("PortConfig", AssignerRegularity.PerNetworkIOCard, srcRegular, 1);
                 rootFunctionGroup.AddFunctionGroup(portFunctionGroup);
                 AddBulkIOPortSettingsFunctionsToGroup(portFunctionGroup);
                 AddBulkIOPortIONamesFunctionsToGroup(portFunctionGroup);
                 AddBulkIOPortRoutedDomainsFunctionsToGroup(portFunctionGroup);
 
-                var cardFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.Src, srcRegular);
+                var cardFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.PerNetworkIOCard, srcRegular, 0);
                 rootFunctionGroup.AddFunctionGroup(cardFunctionGroup);
                 cardFunctionGroup.AddFunction(GroupBuilder.NoFunctionId);
 
@@ -393,14 +393,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         
         private static IEnumerable<ControlGroup> BuildPerMadiCardControlGroups()
         {
-            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularF))
+            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMadiCard))
             {
-                var rootControlGroup = new ControlGroup("CardControls", AssignerRegularity.SrcRegularF, cardNumber);
+                var rootControlGroup = new ControlGroup("CardControls", AssignerRegularity.PerMadiCard, cardNumber, 0);
                 rootControlGroup.AddControl("CardName");
 
                 foreach (var pairNumber in Enumerable.Range(1, NumPortPairsPerMadiCard))
                 {
-                    var pairControlGroup = new ControlGroup("RedundantPortPairConfig", AssignerRegularity.SrcRegularF,
+                    var pairControlGroup = new ControlGroup("RedundantPortPairConfig", AssignerRegularity.PerMadiCard,
                         cardNumber, pairNumber);
                     rootControlGroup.AddControlGroup(pairControlGroup);
 
@@ -411,7 +411,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // Blacklight card gets 8.
                 foreach (var portNumber in Enumerable.Range(1, 2 * NumPortPairsPerMadiCard))
                 {
-                    var portControlGroup = new ControlGroup("PortControls", AssignerRegularity.SrcRegularF,
+                    var portControlGroup = new ControlGroup("PortControls", AssignerRegularity.PerMadiCard,
                         cardNumber, portNumber);
                     rootControlGroup.AddControlGroup(portControlGroup);
 
@@ -435,22 +435,22 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private static IEnumerable<FunctionGroup> BuildPerMadiCardFunctionGroups()
         {
-            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularF))
+            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMadiCard))
             {
-                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.SrcRegularF, cardNumber);
+                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.PerMadiCard, cardNumber, 0);
 
                 GroupBuilderNetworkLocationHelpers.AddFunction(rootFunctionGroup, "CardName");
 
                 foreach (var pairNumber in Enumerable.Range(1, NumPortPairsPerMadiCard))
                 {
-                    var pairFunctionGroup = new FunctionGroup("RedundantPortPairConfig", AssignerRegularity.SrcRegularF, cardNumber, pairNumber);
+                    var pairFunctionGroup = new FunctionGroup("RedundantPortPairConfig", AssignerRegularity.PerMadiCard, cardNumber, pairNumber);
                     rootFunctionGroup.AddFunctionGroup(pairFunctionGroup);
                     GroupBuilderNetworkLocationHelpers.AddFunction(pairFunctionGroup, "CardRedundantPairStatus");
                 }
 
                 foreach (var portNumber in Enumerable.Range(1, 2 * NumPortPairsPerMadiCard))
                 {
-                    var portFunctionGroup = new FunctionGroup("PortFunctions", AssignerRegularity.SrcRegularF, cardNumber, portNumber);
+                    var portFunctionGroup = new FunctionGroup("PortFunctions", AssignerRegularity.PerMadiCard, cardNumber, portNumber);
                     rootFunctionGroup.AddFunctionGroup(portFunctionGroup);
                     AddBulkIOPortSettingsFunctionsToGroup(portFunctionGroup);
                     AddBulkIODeviceManagementFunctionsToGroup(portFunctionGroup);
@@ -459,10 +459,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     AddBulkIOPortRoutedDomainsFunctionsToGroup(portFunctionGroup);
                     AddPortDacGainSelectionFunctionsToGroup(portFunctionGroup);
 
-                    BuildSwappablePortDacGainFunctionGroups(AssignerRegularity.SrcRegularF, cardNumber, portNumber);
+                    BuildSwappablePortDacGainFunctionGroups(AssignerRegularity.PerMadiCard, cardNumber, portNumber);
                 }
 
-                var cardParamsFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.SrcRegularF, cardNumber);
+                var cardParamsFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.PerMadiCard, cardNumber, 0);
                 // The card params group is attached under the swap point. NoFunctionId is its only
                 // function until a DAC gain selection puts a port's params group there.
                 rootFunctionGroup.AddFunctionGroup(cardParamsFunctionGroup, CardParamsSwapPointName);
@@ -474,9 +474,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         
         private static IEnumerable<ControlGroup> BuildPerBlacklightCardControlGroups()
         {
-            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularG))
+            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
-                var rootControlGroup = new ControlGroup("CardControls", AssignerRegularity.SrcRegularG, cardNumber);
+                var rootControlGroup = new ControlGroup("CardControls", AssignerRegularity.PerBlacklightCard, cardNumber, 0);
                 rootControlGroup.AddControl("CardName");
                 
                 rootControlGroup.AddControl("BlacklightDeviceType");
@@ -495,7 +495,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 foreach (var pairNumber in Enumerable.Range(1, NumPortPairsPerBlacklightCard))
                 {
-                    var pairControlGroup = new ControlGroup("RedundantPortPairConfig", AssignerRegularity.SrcRegularG,
+                    var pairControlGroup = new ControlGroup("RedundantPortPairConfig", AssignerRegularity.PerBlacklightCard,
                         cardNumber, pairNumber);
                     rootControlGroup.AddControlGroup(pairControlGroup);
 
@@ -504,7 +504,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 foreach (var portNumber in Enumerable.Range(1, 2 * NumPortPairsPerBlacklightCard))
                 {
-                    var portControlGroup = new ControlGroup("PortControls", AssignerRegularity.SrcRegularG,
+                    var portControlGroup = new ControlGroup("PortControls", AssignerRegularity.PerBlacklightCard,
                         cardNumber, portNumber);
                     rootControlGroup.AddControlGroup(portControlGroup);
 
@@ -531,9 +531,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private static IEnumerable<FunctionGroup> BuildPerBlacklightCardFunctionGroups()
         {
-            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.SrcRegularG))
+            foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBlacklightCard))
             {
-                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.SrcRegularG, cardNumber);
+                var rootFunctionGroup = new FunctionGroup("CardFunctions", AssignerRegularity.PerBlacklightCard, cardNumber, 0);
 
                 GroupBuilderNetworkLocationHelpers.AddFunction(rootFunctionGroup, "CardName");
 
@@ -554,14 +554,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                 foreach (var pairNumber in Enumerable.Range(1, NumPortPairsPerBlacklightCard))
                 {
-                    var pairFunctionGroup = new FunctionGroup("RedundantPortPairConfig", AssignerRegularity.SrcRegularG, cardNumber, pairNumber);
+                    var pairFunctionGroup = new FunctionGroup("RedundantPortPairConfig", AssignerRegularity.PerBlacklightCard, cardNumber, pairNumber);
                     rootFunctionGroup.AddFunctionGroup(pairFunctionGroup);
                     GroupBuilderNetworkLocationHelpers.AddFunction(pairFunctionGroup, "CardRedundantPairStatus");
                 }
 
                 foreach (var portNumber in Enumerable.Range(1, 2 * NumPortPairsPerBlacklightCard))
                 {
-                    var portFunctionGroup = new FunctionGroup("PortFunctions", AssignerRegularity.SrcRegularG, cardNumber, portNumber);
+                    var portFunctionGroup = new FunctionGroup("PortFunctions", AssignerRegularity.PerBlacklightCard, cardNumber, portNumber);
                     rootFunctionGroup.AddFunctionGroup(portFunctionGroup);
                     AddBulkIOPortSettingsFunctionsToGroup(portFunctionGroup);
                     AddBulkIOPortSettingsFunctionsToGroup(portFunctionGroup, namePrefix: "Secondary");
@@ -571,10 +571,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     AddBulkIOPortRoutedDomainsFunctionsToGroup(portFunctionGroup);
                     AddPortDacGainSelectionFunctionsToGroup(portFunctionGroup);
 
-                    BuildSwappablePortDacGainFunctionGroups(AssignerRegularity.SrcRegularG, cardNumber, portNumber);
+                    BuildSwappablePortDacGainFunctionGroups(AssignerRegularity.PerBlacklightCard, cardNumber, portNumber);
                 }
 
-                var cardParamsFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.SrcRegularG, cardNumber);
+                var cardParamsFunctionGroup = new FunctionGroup(CardParamsGroupName, AssignerRegularity.PerBlacklightCard, cardNumber, 0);
                 rootFunctionGroup.AddFunctionGroup(cardParamsFunctionGroup, CardParamsSwapPointName);
                 cardParamsFunctionGroup.AddFunction(GroupBuilder.NoFunctionId);
 
@@ -659,7 +659,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             foreach (var dacNumber in Enumerable.Range(1, NumGlobalDacGainsPerBulkIOPort))
             {
                 var name = GetDacGainSelectionFunctionName(regularity, cardNumber, dacNumber);
-                portFunctionGroup.AddFunction(name, AssignerRegularity.Top, 0, 0);
+                portFunctionGroup.AddFunction(name, AssignerRegularity.PerConsole, 0, 0);
             }
         }
 
@@ -673,7 +673,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             foreach (int dacGainIndex in Enumerable.Range(1, NumGlobalDacGainsPerBulkIOPort))
             {
-                var subGroup = new FunctionGroup(GetPortDacGainParamsFunctionGroupName(portNumber, dacGainIndex), regularity, cardNumber);
+                var subGroup = new FunctionGroup(GetPortDacGainParamsFunctionGroupName(portNumber, dacGainIndex), regularity, cardNumber, 0);
 
                 GroupBuilderNetworkLocationHelpers.AddFunction(subGroup, $"PortDacGain{dacGainIndex}", index: portNumber);
             }

@@ -41,10 +41,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// A new id is built on each access. Callers compare ids by value, not by reference.
         /// </summary>
         public static ControlGroupId RootControlGroupId
-            => new ControlGroupId("IOVersioningControls", AssignerRegularity.Single, 1);
+            => new ControlGroupId("IOVersioningControls", AssignerRegularity.PerConsole, 1, 0);
 
         public static FunctionGroupId RootFunctionGroupId
-            => new FunctionGroupId("IOVersioningFunctions", AssignerRegularity.Single, 1);
+            => new FunctionGroupId("IOVersioningFunctions", AssignerRegularity.PerConsole, 1, 0);
 
         /// <summary>
         /// Child order is internal I/O, then MADI cards, then Blacklight cards. Reordering the
@@ -96,14 +96,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         static IEnumerable<ControlGroup> BuildPerInternalIOControlGroups()
         {
-            const AssignerRegularity allExpansionCardsRegularity = AssignerRegularity.AnySubject |
-                                                                   AssignerRegularity.AnyCategory;
+            const AssignerRegularity allExpansionCardsRegularity = AssignerRegularity.PerInternalIO |
+                                                                   AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(allExpansionCardsRegularity))
             {
                 var cardGroup = new ControlGroup("InternalIOVersioningControls",
                                                  allExpansionCardsRegularity,
-                                                 cardNumber);
+                                                 cardNumber, 0);
 
                 AddControlsToGroup(cardGroup, s_perInternalIOControlNames);
 
@@ -113,14 +113,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         static IEnumerable<FunctionGroup> BuildPerInternalIOFunctionGroups()
         {
-            const AssignerRegularity allExpansionCardsRegularity = AssignerRegularity.AnySubject |
-                                                                   AssignerRegularity.AnyCategory;
+            const AssignerRegularity allExpansionCardsRegularity = AssignerRegularity.PerInternalIO |
+                                                                   AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(allExpansionCardsRegularity))
             {
                 var cardGroup = new FunctionGroup("InternalIOVersioningFunctions",
                                                   allExpansionCardsRegularity,
-                                                  cardNumber);
+                                                  cardNumber, 0);
 
                 AddFunctionsToGroup(cardGroup, s_perInternalIOFunctionNames);
 
@@ -134,14 +134,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         static IEnumerable<ControlGroup> BuildPerMadiCardControlGroups()
         {
-            const AssignerRegularity cardRegularity = AssignerRegularity.AnyCard |
-                                                      AssignerRegularity.AnyCategory;
+            const AssignerRegularity cardRegularity = AssignerRegularity.PerMadiCard |
+                                                      AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(cardRegularity))
             {
                 var cardGroup = new ControlGroup("CardVersioningControls",
                                                  cardRegularity,
-                                                 cardNumber);
+                                                 cardNumber, 0);
 
                 // Select is lazy, so every enumeration creates fresh ControlGroup instances. It is
                 // enumerated only once, by the foreach, so the groups that get filled are the ones
@@ -172,14 +172,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         static IEnumerable<FunctionGroup> BuildPerMadiCardFunctionGroups()
         {
-            const AssignerRegularity cardRegularity = AssignerRegularity.AnyCard |
-                                                      AssignerRegularity.AnyCategory;
+            const AssignerRegularity cardRegularity = AssignerRegularity.PerMadiCard |
+                                                      AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(cardRegularity))
             {
                 var cardGroup = new FunctionGroup("CardVersioningFunctions",
                                                   cardRegularity,
-                                                  cardNumber);
+                                                  cardNumber, 0);
 
                 // Per-port Versioning Functions.
                 foreach (int portNumber in Enumerable.Range(1, 4))
@@ -204,14 +204,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         static IEnumerable<ControlGroup> BuildPerBlacklightCardControlGroups()
         {
-            const AssignerRegularity cardRegularity = AssignerRegularity.AnyBlacklightCard |
-                                                      AssignerRegularity.AnyCategory;
+            const AssignerRegularity cardRegularity = AssignerRegularity.PerBlacklightCard |
+                                                      AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(cardRegularity))
             {
                 var cardGroup = new ControlGroup("CardVersioningControls",
                                                  cardRegularity,
-                                                 cardNumber);
+                                                 cardNumber, 0);
 
                 // Select is lazy, as in the MADI builder. The single foreach enumeration both
                 // creates and attaches each port group.
@@ -239,14 +239,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         static IEnumerable<FunctionGroup> BuildPerBlacklightCardFunctionGroups()
         {
-            const AssignerRegularity cardRegularity = AssignerRegularity.AnyBlacklightCard |
-                                                      AssignerRegularity.AnyCategory;
+            const AssignerRegularity cardRegularity = AssignerRegularity.PerBlacklightCard |
+                                                      AssignerRegularity.NotSet;
 
             foreach (var cardNumber in AssignerRegularityHelper.AllRegulars(cardRegularity))
             {
                 var cardGroup = new FunctionGroup("CardVersioningFunctions",
                                                   cardRegularity,
-                                                  cardNumber);
+                                                  cardNumber, 0);
 
                 // Per-port Versioning Functions.
                 foreach (int portNumber in Enumerable.Range(1, 8))

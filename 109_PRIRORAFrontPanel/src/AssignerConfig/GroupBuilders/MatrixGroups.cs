@@ -3,6 +3,7 @@ using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
 using PRIRORA.FrontPanel.Shared;
 using PRIRORA.GraphicsAssignerLib;
+using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
@@ -75,14 +76,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildEncoderLabelsControlGroups()
         {
-            var matrixEncoderLabelControlGroup = new ControlGroup(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.RegularDisplay));
+            var matrixEncoderLabelControlGroup = new ControlGroup(new ControlGroupId("MatrixEncoderLabelControls", AssignerRegularity.PerConsole, 0, 0));
 
             // Strip numbers start at 1, so the twelfth strip uses number 12 and there is no strip
             // 0.
             for (int stripNumber = 1; stripNumber <= MaxMatrixGUICrosspointCols; stripNumber++)
             {
                 ControlGroup matrixEncoderLabelControlGroupForRegular
-                    = new ControlGroup(new ControlGroupId("MatrixEncoderLabelControls.Strip", AssignerRegularity.Strip, stripNumber));
+                    = new ControlGroup(new ControlGroupId("MatrixEncoderLabelControls.Strip", AssignerRegularity.PerStrip, stripNumber, 0));
                 matrixEncoderLabelControlGroup.AddControlGroup(matrixEncoderLabelControlGroupForRegular);
 
                 matrixEncoderLabelControlGroupForRegular.AddControl("MatrixLabel.ExtendedLabelBorder");
@@ -102,7 +103,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // The specifiers cover strips 1 to 12. Each group's six controls are matched in order
             // with the six functions of a MatrixOutputFunctions group.
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.Strip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
             {
                 var matrixOutputControlGroup = new ControlGroup(
                     new ControlGroupId("MatrixOutputControls", controlGroupSpecifier.Regularity, controlGroupSpecifier.Regular, controlGroupSpecifier.Index));
@@ -128,7 +129,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // number, and its eight controls line up with the eight functions added in
             // BuildCrosspointFunctionGroups.
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.Strip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
@@ -157,7 +158,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildCrosspointInputRouteNamesControlGroups()
         {
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.Strip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
@@ -178,14 +179,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildGUICrosspointSelectorsControlGroups()
         {
             foreach (var controlGroupSpecifier in GetControlGroupSpecifiers(
-                AssignerRegularity.Strip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
             {
                 // One group per strip holds eight Selected controls, one per row, in the same row
                 // order as the MatrixCrosspointSelector functions.
                 var controlGroup = new ControlGroup(controlGroupSpecifier.ToControlGroupId("CrosspointSelectControls"));
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
-                    controlGroup.AddControl("CrosspointControls.Selected", rowNumber: rowNumber);
+                    controlGroup.AddControl("CrosspointControls.Selected", index: rowNumber);
                 }
             }
         }
@@ -200,10 +201,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // A single group that is not tied to a strip. Its eight RowSelected controls pair with
             // the eight MatrixInputRowSelector functions.
-            var controlGroup = new ControlGroup("CrosspointRowSelectControls", AssignerRegularity.RegularDisplay);
+            var controlGroup = new ControlGroup("CrosspointRowSelectControls", AssignerRegularity.PerConsole, 0, 0);
             for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
             {
-                controlGroup.AddControl("CrosspointControls.RowSelected", rowNumber: rowNumber);
+                controlGroup.AddControl("CrosspointControls.RowSelected", index: rowNumber);
             }
         }
 
@@ -220,9 +221,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             var crosspointOutNamesFunctionGroupSpecifiers
                 = GetFunctionGroupSpecifiers(
-                    AssignerRegularity.MatrixOutput,
-                    AssignerRegularityHelper.Min(AssignerRegularity.MatrixOutput),
-                    AssignerRegularityHelper.Max(AssignerRegularity.MatrixOutput));
+                    AssignerRegularity.PerStrip,
+                    AssignerRegularityHelper.Min(AssignerRegularity.PerStrip),
+                    AssignerRegularityHelper.Max(AssignerRegularity.PerStrip));
 
             foreach (var functionGroupSpecifier in crosspointOutNamesFunctionGroupSpecifiers)
             {
@@ -230,7 +231,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 // MatrixOutputControls: title, name, ralvodor, colour, visibility and DSP
                 // deallocation.
                 var matrixOutputFunctionGroup = new FunctionGroup(
-                    new FunctionGroupId("MatrixOutputFunctions", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular));
+                    new FunctionGroupId("MatrixOutputFunctions", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, 0));
 
                 // The name format matches the one registered in BuildRegularDisplayFunctions, so
                 // the display text reads "OUT 01" for output 1.
@@ -238,23 +239,23 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     "RegularFormatDisplay.OUT {0:00}", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular);
 
                 // The null regularity, regular and index leave the network path unbound here.
-                matrixOutputFunctionGroup.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.Network);
-                matrixOutputFunctionGroup.AddFunction("PathRalvodor", null, null, null, AssignerFunctionLocation.Network);
-                matrixOutputFunctionGroup.AddFunction("PathColour", null, null, null, AssignerFunctionLocation.Network);
-                matrixOutputFunctionGroup.AddFunction("PathInUse", null, null, null, AssignerFunctionLocation.Network);
-                matrixOutputFunctionGroup.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.Network);
+                matrixOutputFunctionGroup.AddFunction("PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
+                matrixOutputFunctionGroup.AddFunction("PathRalvodor", null, null, null, AssignerFunctionLocation.AudioServer);
+                matrixOutputFunctionGroup.AddFunction("PathColour", null, null, null, AssignerFunctionLocation.AudioServer);
+                matrixOutputFunctionGroup.AddFunction("PathInUse", null, null, null, AssignerFunctionLocation.AudioServer);
+                matrixOutputFunctionGroup.AddFunction("DSPDeallocated", null, null, null, AssignerFunctionLocation.AudioServer);
             }
 
-            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.RegularDisplay,
-                AssignerRegularityHelper.Min(AssignerRegularity.RegularDisplay),
-                AssignerRegularityHelper.Max(AssignerRegularity.RegularDisplay)))
+            foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(AssignerRegularity.PerConsole,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
+                AssignerRegularityHelper.Max(AssignerRegularity.PerConsole)))
             {
                 // Has the same six slots as MatrixOutputControls. Four carry no function, the
                 // visibility slot holds LED off, and the last carries no function, which blanks
                 // the column when no output is shown.
                 var matrixOutputFunctionGroup = new FunctionGroup(
                     new FunctionGroupId("MatrixOutputFunctions.Empty",
-                    functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular));
+                    functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, 0));
 
                 for (int i = 0; i < 4; i++)
                 {
@@ -275,9 +276,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildCrosspointFunctionGroups()
         {
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.MatrixOutput,
-                AssignerRegularityHelper.Min(AssignerRegularity.MatrixOutput),
-                AssignerRegularityHelper.Max(AssignerRegularity.MatrixOutput)))
+                AssignerRegularity.PerStrip,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerStrip),
+                AssignerRegularityHelper.Max(AssignerRegularity.PerStrip)))
             {
                 for (int rowNumber = 1; rowNumber <= MaxMatrixCrosspointInputRows; rowNumber++)
                 {
@@ -286,7 +287,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     // The same CrosspointIn function is added twice so that both the InButton and
                     // InLed controls bind to it.
-                    var crosspointInFunction = new NetworkFunctionId("CrosspointIn", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, rowNumber, AssignerFunctionLocation.Network);
+                    var crosspointInFunction = new NetworkFunctionId("CrosspointIn", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, rowNumber, AssignerFunctionLocation.AudioServer);
                     matrixCrosspointFunctionGroup.AddFunction(crosspointInFunction);
                     matrixCrosspointFunctionGroup.AddFunction(crosspointInFunction);
                     // The InputNum control shows the row number as plain text in the default LED
@@ -298,7 +299,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     // Added three times to fill the GainKnob, GainText and GainLevel slots in that
                     // order.
-                    var crosspointGainFunction = new NetworkFunctionId("CrosspointGain", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, rowNumber, AssignerFunctionLocation.Network);
+                    var crosspointGainFunction = new NetworkFunctionId("CrosspointGain", functionGroupSpecifier.Regularity, functionGroupSpecifier.Regular, rowNumber, AssignerFunctionLocation.AudioServer);
                     matrixCrosspointFunctionGroup.AddFunction(crosspointGainFunction);
                     matrixCrosspointFunctionGroup.AddFunction(crosspointGainFunction);
                     matrixCrosspointFunctionGroup.AddFunction(crosspointGainFunction);
@@ -306,14 +307,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     // slot.
                     matrixCrosspointFunctionGroup.AddFunction(LedOnId);
 
-                    matrixCrosspointFunctionGroup.AddFunction("ToggleSwitch.MatrixLock", AssignerRegularity.GlobalParameter, 0, 0, AssignerFunctionLocation.ControlSurface);
+                    matrixCrosspointFunctionGroup.AddFunction("ToggleSwitch.MatrixLock", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface);
                 }
             }
 
             // A one-off group for rows that have nothing to show. It has eight slots, the same as
             // CrosspointControls.
             var inactiveFunctionGroup
-                = new FunctionGroup(new FunctionGroupId("InactiveCrosspointFunctions", AssignerRegularity.RegularDisplay));
+                = new FunctionGroup(new FunctionGroupId("InactiveCrosspointFunctions", AssignerRegularity.PerConsole, 0, 0));
 
             for (int i = 0; i < 6; i++) //6 is the amount of visible functions in a strip that need to be turned off
             {
@@ -337,9 +338,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // No value should be sent from FP to FE for output 13 to 16 path names
             // value sourced from FE for output 13 to 16 path names set to 0.
             foreach (var crosspointFunctionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.Matrix,
-                AssignerRegularityHelper.Min(AssignerRegularity.Matrix),
-                AssignerRegularityHelper.Max(AssignerRegularity.Matrix)))
+                AssignerRegularity.PerMatrix,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix),
+                AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix)))
             {
                 // Runs 32 rows for every matrix regular, so the count grows with the number of
                 // matrices. Each group has a single function to match the single Name control.
@@ -350,7 +351,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
                     // This is bound later through the null regularity, regular and index, as with
                     // the path label functions.
-                    crosspointLabelFunctionGroup.AddFunction("InputRouteName", null, null, null, AssignerFunctionLocation.Network);
+                    crosspointLabelFunctionGroup.AddFunction("InputRouteName", null, null, null, AssignerFunctionLocation.AudioServer);
                 }
             }
         }
@@ -363,14 +364,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildGUICrosspointSelectorsFunctionGroups()
         {
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.Strip, 1, MaxMatrixGUICrosspointCols))
+                AssignerRegularity.PerStrip, 1, MaxMatrixGUICrosspointCols))
             {
                 var functionGroup = new FunctionGroup(functionGroupSpecifier.ToFunctionGroupId("CrosspointSelectFunctions"));
                 for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
                 {
                     // Adds one selector per visible row, in row order. Rows beyond 8 get no
                     // selector.
-                    functionGroup.AddFunction("MatrixCrosspointSelector", rowNumber: rowNumber);
+                    functionGroup.AddFunction("MatrixCrosspointSelector", index: rowNumber);
                 }
             }
         }
@@ -381,10 +382,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void BuildGUIRowSelectorsFunctionGroups()
         {
-            var functionGroup = new FunctionGroup("CrosspointRowSelectFunctions", AssignerRegularity.RegularDisplay);
+            var functionGroup = new FunctionGroup("CrosspointRowSelectFunctions", AssignerRegularity.PerConsole, 0, 0);
             for (int rowNumber = 1; rowNumber <= MaxMatrixGUICrosspointRows; rowNumber++)
             {
-                functionGroup.AddFunction("MatrixInputRowSelector", rowNumber: rowNumber);
+                functionGroup.AddFunction("MatrixInputRowSelector", index: rowNumber);
             }
         }
 
@@ -396,8 +397,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Registers the display functions by name. BuildOutputPathLabelsFunctionGroups refers
             // to these names as strings, so the names must stay the same in both places.
             foreach (var functionGroupSpecifier in GetFunctionGroupSpecifiers(
-                AssignerRegularity.MatrixOutput,
-                AssignerRegularityHelper.Min(AssignerRegularity.MatrixOutput), AssignerRegularityHelper.Max(AssignerRegularity.MatrixOutput)))
+                AssignerRegularity.PerStrip,
+                AssignerRegularityHelper.Min(AssignerRegularity.PerStrip), AssignerRegularityHelper.Max(AssignerRegularity.PerStrip)))
             {
                 //Regular display
                 new RegularFormatDisplayFunction("RegularFormatDisplay.OUT {0:00}", functionGroupSpecifier.Regularity,

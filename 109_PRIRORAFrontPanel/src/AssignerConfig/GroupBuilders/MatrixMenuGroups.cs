@@ -14,8 +14,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// Static ids that other code can use to find the menu groups. Control groups use Menu
         /// regular 1, while function groups use GlobalParameter 0.
         /// </summary>
-        public static ControlGroupId MatrixMenuControlGroupId = new ControlGroupId("MatrixMenuControls", AssignerRegularity.Menu, 1);
-        public static FunctionGroupId MatrixMenuFunctionGroupId = new FunctionGroupId("MatrixMenuFunctions", AssignerRegularity.GlobalParameter, 0);
+        public static ControlGroupId MatrixMenuControlGroupId = new ControlGroupId("MatrixMenuControls", AssignerRegularity.PerConsole, 1, 0);
+        public static FunctionGroupId MatrixMenuFunctionGroupId = new FunctionGroupId("MatrixMenuFunctions", AssignerRegularity.PerConsole, 0, 0);
 
         public MatrixMenuGroups()
         {
@@ -68,7 +68,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private ControlGroupId GetControlGroupId(string controlGroupName)
         {
-            return new ControlGroupId(controlGroupName, AssignerRegularity.Menu, 1);
+            return new ControlGroupId(controlGroupName, AssignerRegularity.PerConsole, 1, 0);
         }
 
         private void BuildMatrixMenuFunctionGroups()
@@ -76,26 +76,26 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             var matrixFunctionGroup = new FunctionGroup(MatrixMenuFunctionGroupId);
 
             var matrixLockFunctionGroup
-                = new FunctionGroup("MatrixLockFunction", AssignerRegularity.GlobalParameter);
+                = new FunctionGroup("MatrixLockFunction", AssignerRegularity.PerConsole, 0, 0);
             // The child group is added by id, so it is found through that id later.
             matrixFunctionGroup.AddFunctionGroup(matrixLockFunctionGroup.Id);
             matrixLockFunctionGroup.AddFunction(GroupSharedFunctions.MatrixLockFunction.Id);
 
             var matrixSelectionFunctionGroup
-                = new FunctionGroup("MatrixSelectionFunctions", AssignerRegularity.RegularDisplay);
+                = new FunctionGroup("MatrixSelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
             matrixFunctionGroup.AddFunctionGroup(matrixSelectionFunctionGroup.Id);
             // One function per matrix button. The regular is 1 to 4 and the index is 0, matching
             // the SelectMatrix1 to SelectMatrix4 controls.
-            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.Matrix, 1, 0, AssignerFunctionLocation.ControlSurface);
-            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.Matrix, 2, 0, AssignerFunctionLocation.ControlSurface);
-            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.Matrix, 3, 0, AssignerFunctionLocation.ControlSurface);
-            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.Matrix, 4, 0, AssignerFunctionLocation.ControlSurface);
+            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.PerMatrix, 1, 0, AssignerFunctionLocation.ControlSurface);
+            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.PerMatrix, 2, 0, AssignerFunctionLocation.ControlSurface);
+            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.PerMatrix, 3, 0, AssignerFunctionLocation.ControlSurface);
+            matrixSelectionFunctionGroup.AddFunction("SelectMatrix", AssignerRegularity.PerMatrix, 4, 0, AssignerFunctionLocation.ControlSurface);
 
             matrixSelectionFunctionGroup.AddFunction("MatrixSelectedInputFormat1");
             matrixSelectionFunctionGroup.AddFunction("MatrixSelectedOutputFormat1");
 
             var matrixBankSelectionFunctionGroup
-                = new FunctionGroup("MatrixBankSelectionFunctions", AssignerRegularity.RegularDisplay);
+                = new FunctionGroup("MatrixBankSelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
             matrixFunctionGroup.AddFunctionGroup(matrixBankSelectionFunctionGroup.Id);
             // The order is Up, Down, Left, Right, to match the four MatrixNavigation controls.
             matrixBankSelectionFunctionGroup.AddFunction("Matrix.NavigateUp");
@@ -103,8 +103,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             matrixBankSelectionFunctionGroup.AddFunction("Matrix.NavigateLeft");
             matrixBankSelectionFunctionGroup.AddFunction("Matrix.NavigateRight");
 
-            matrixFunctionGroup.AddFunction("MatrixRoutingPoint", AssignerRegularity.RegularDisplay, 0, 0, AssignerFunctionLocation.ControlSurface);
-            matrixFunctionGroup.AddFunction("MatrixBankToScreen", AssignerRegularity.RegularDisplay, 0, 0, AssignerFunctionLocation.ControlSurface);
+            matrixFunctionGroup.AddFunction("MatrixRoutingPoint", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface);
+            matrixFunctionGroup.AddFunction("MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.ControlSurface);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildRehearseModeControlGroups( )
         {
             // add control group and controls
-            ControlGroup rehearseModeControls = new ControlGroup("GlobalRehearseModeControls", AssignerRegularity.AbsoluteValue);
+            ControlGroup rehearseModeControls = new ControlGroup("GlobalRehearseModeControls", AssignerRegularity.PerConsole, 0, 0);
             // Eight displays, Group1 to Group8, in the same order as the eight function slots
             // below.
             rehearseModeControls
@@ -50,18 +50,18 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildRehearseModeFunctionGroups( )
         {
             // fill in function group
-            FunctionGroup rehearseModeFunctions = new FunctionGroup("GlobalRehearseModeFunctions", AssignerRegularity.GlobalValue);
+            FunctionGroup rehearseModeFunctions = new FunctionGroup("GlobalRehearseModeFunctions", AssignerRegularity.PerConsole, 0, 0);
             // The same function name is added eight times; only the last number, 1 to 8, tells the
             // slots apart, so slot n lines up with GroupnRehearseModeDisplay.
             rehearseModeFunctions
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 1, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 2, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 3, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 4, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 5, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 6, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 7, AssignerFunctionLocation.FromGromHardware)
-                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.GlobalValue, 0, 8, AssignerFunctionLocation.FromGromHardware);
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 1, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 2, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 3, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 4, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 5, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 6, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 7, AssignerFunctionLocation.AudioServer)
+                .AddFunction("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, 8, AssignerFunctionLocation.AudioServer);
         }
 
         /// <summary>
@@ -70,8 +70,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// </summary>
         private void CreateCompatibilityFunction()
         {
-            FunctionId switchInput = new FunctionId("GlobalRehearseModeSwitch", AssignerRegularity.GlobalValue);
-            FunctionId switchTarget = new NetworkFunctionId("PressHold.GlobalRehearseMode", AssignerRegularity.GlobalValue, 0, 0, AssignerFunctionLocation.FromGromHardware);
+            FunctionId switchInput = new FunctionId("GlobalRehearseModeSwitch", AssignerRegularity.PerConsole);
+            FunctionId switchTarget = new NetworkFunctionId("PressHold.GlobalRehearseMode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
             // The StraightThroughFunction is not stored here; its constructor is what links the
             // input to the target.
             new StraightThroughFunction(switchInput, switchTarget);

@@ -16,8 +16,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// Public static ids let other code look up this menu's groups without creating the
         /// builder.
         /// </summary>
-        public static ControlGroupId RootControlGroupId = new ControlGroupId( "ScreenPageMenuControls", AssignerRegularity.AbsoluteValue, 0, 0 );
-        public static FunctionGroupId RootFunctionGroupId = new FunctionGroupId( "ScreenPageMenuFunctions", AssignerRegularity.AbsoluteValue, 0, 0 );
+        public static ControlGroupId RootControlGroupId = new ControlGroupId( "ScreenPageMenuControls", AssignerRegularity.PerConsole, 0, 0 );
+        public static FunctionGroupId RootFunctionGroupId = new FunctionGroupId( "ScreenPageMenuFunctions", AssignerRegularity.PerConsole, 0, 0 );
 
         protected override void BuildControlGroups( )
         {
@@ -51,7 +51,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             // Unlike the other controls, this one is added with SelectedValue regularity and the
             // values 1 and 0 instead of the default arguments.
-            rootGroup.AddControl( "SystemPowerButtonPressHoldButton", AssignerRegularity.SelectedValue, 1, 0 );
+            rootGroup.AddControl( "SystemPowerButtonPressHoldButton", AssignerRegularity.PerConsole, 1, 0 );
 
             // used by sim
             rootGroup.AddControl( "TalkbackGroupUiIsVisible" );

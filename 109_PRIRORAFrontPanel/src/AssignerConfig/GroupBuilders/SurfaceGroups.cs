@@ -17,26 +17,26 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         /// This regularity means the DAW setup controls and functions repeat once for each
         /// controlled DAW.
         /// </summary>
-        private const AssignerRegularity PerControlledDawRegularity = AssignerRegularity.ControlledDaw;
-        private const AssignerRegularity PerDawControlMidiPortRegularity = AssignerRegularity.DawControlMidiPort;
+        private const AssignerRegularity PerControlledDawRegularity = AssignerRegularity.PerControlledDaw;
+        private const AssignerRegularity PerDawControlMidiPortRegularity = AssignerRegularity.PerDawControlMidiPort;
 
-        public static readonly ControlGroupId SelectChannelViewSectionIntoBayCtrlGrpId = new ControlGroupId("SelectCVSectionIntoBay", AssignerRegularity.BaseOnly, 0, 0);
-        public static readonly FunctionGroupId SelectChannelViewSectionIntoBayFnGrpId = new FunctionGroupId("SelectCVSectionIntoBay", AssignerRegularity.BaseOnly, 0, 0);
+        public static readonly ControlGroupId SelectChannelViewSectionIntoBayCtrlGrpId = new ControlGroupId("SelectCVSectionIntoBay", AssignerRegularity.PerConsole, 0, 0);
+        public static readonly FunctionGroupId SelectChannelViewSectionIntoBayFnGrpId = new FunctionGroupId("SelectCVSectionIntoBay", AssignerRegularity.PerConsole, 0, 0);
         /// <summary>
         /// This is a name prefix: each bay section's stub group appends its section name to it.
         /// </summary>
-        public static readonly FunctionGroupId SelectBaySectionStubFnGrpId = new FunctionGroupId("SelectBaySection.", AssignerRegularity.BaseOnly, 0, 0);
+        public static readonly FunctionGroupId SelectBaySectionStubFnGrpId = new FunctionGroupId("SelectBaySection.", AssignerRegularity.PerConsole, 0, 0);
         /// <summary>
         /// The swap point name is shared by the control child group and the blank function slot.
         /// </summary>
         public static readonly string SelectSectionIntoBaySwapPoint = "Section";
 
-        public static readonly ControlGroupId PresetNavigatorControlGroupId = new ControlGroupId("EffectPresetNavigatorControls", AssignerRegularity.BaseOnly, 0, 0);
-        public static readonly FunctionGroupId PresetNavigatorFunctionGroupId = new FunctionGroupId("EffectPresetNavigatorFunctions", AssignerRegularity.FullPages, 0, 0);
+        public static readonly ControlGroupId PresetNavigatorControlGroupId = new ControlGroupId("EffectPresetNavigatorControls", AssignerRegularity.PerConsole, 0, 0);
+        public static readonly FunctionGroupId PresetNavigatorFunctionGroupId = new FunctionGroupId("EffectPresetNavigatorFunctions", AssignerRegularity.PerConsole, 0, 0);
 
-        public static readonly ControlGroupId SelectedMenuPagesControlGroupId = new ControlGroupId("SelectedMenuPagesControls", AssignerRegularity.BaseOnly, 0, 0);
+        public static readonly ControlGroupId SelectedMenuPagesControlGroupId = new ControlGroupId("SelectedMenuPagesControls", AssignerRegularity.PerConsole, 0, 0);
         public static readonly FunctionGroupId SelectedMenuPagesFunctionGroupId = new FunctionGroupId("SelectedMenuPagesFunctions",
-            AssignerRegularity.BaseOnly, 0, 0);
+            AssignerRegularity.PerConsole, 0, 0);
 
         public SurfaceGroups()
         {
@@ -78,7 +78,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildSetupControlGroup()
         {
-            var surface = new ControlGroup("SetupOptionControls", AssignerRegularity.BaseOnly);
+            var surface = new ControlGroup("SetupOptionControls", AssignerRegularity.PerConsole, 0, 0);
 
             surface.AddControl("DefaultScreenBrightness");
             surface.AddControl("ScreenBrightnessPresetRecall");
@@ -184,7 +184,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             surface.AddControl("LcdShowTypeInfo");
             surface.AddControl("LcdShowTypeSolo");
 
-            var externalScreens = new ControlGroup("ExternalScreenSetupControls", AssignerRegularity.BaseOnly);
+            var externalScreens = new ControlGroup("ExternalScreenSetupControls", AssignerRegularity.PerConsole, 0, 0);
             externalScreens.AddControl("NoneScreen");
             externalScreens.AddControl("OverviewScreen");
             externalScreens.AddControl("AutomationScreen");
@@ -207,7 +207,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 surface.AddControl(String.Format("Group{0}RehearseModeCtrl", recorderSlot));
             }
 
-            var dawProtocols = new ControlGroup("dawControlProtocolSetupControls", PerControlledDawRegularity);
+            var dawProtocols = new ControlGroup("dawControlProtocolSetupControls", PerControlledDawRegularity, 0, 0);
             surface.AddControlGroup(dawProtocols);
 
             // Adds one Hui protocol control for every controlled-DAW regular. The function group
@@ -215,7 +215,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             AssignerRegularityHelper.AllRegulars(PerControlledDawRegularity).ForEach(reg =>
                 dawProtocols.AddControl("Daw.Protocol.Hui", regular: reg));
 
-            var dawPorts = new ControlGroup("dawControlPortSetupControls", PerDawControlMidiPortRegularity);
+            var dawPorts = new ControlGroup("dawControlPortSetupControls", PerDawControlMidiPortRegularity, 0, 0);
             surface.AddControlGroup(dawPorts);
 
             AssignerRegularityHelper.AllRegulars(PerDawControlMidiPortRegularity).ForEach(reg =>
@@ -223,13 +223,13 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
             surface.AddControl("Daw.MasterDaw");
 
-            surface.AddControl("Snmp.Enabled", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.Username", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.Privacy", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.Authentication", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.PrivProtocol", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.AuthProtocol", AssignerRegularity.BaseOnly, 0, 0);
-            surface.AddControl("Snmp.ExportMibFile", AssignerRegularity.BaseOnly, 0, 0);
+            surface.AddControl("Snmp.Enabled", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.Username", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.Privacy", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.Authentication", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.PrivProtocol", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.AuthProtocol", AssignerRegularity.PerConsole, 0, 0);
+            surface.AddControl("Snmp.ExportMibFile", AssignerRegularity.PerConsole, 0, 0);
 
             surface.AddControl("ChannelOutputDefaultFeedPoint");
 
@@ -265,7 +265,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         // ReSharper disable once FunctionComplexityOverflow
         private void BuildSurfaceControlGroup()
         {
-            var surface = new ControlGroup("SurfaceControls", AssignerRegularity.BaseOnly);
+            var surface = new ControlGroup("SurfaceControls", AssignerRegularity.PerConsole, 0, 0);
 
             surface.AddControl("CurrentStatusMessageDisplay");
             surface.AddControl("SelectedCueText");
@@ -355,7 +355,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildServiceConfigControlGroup()
         {
-            var surface = new ControlGroup("ServiceConfigControls", AssignerRegularity.BaseOnly);
+            var surface = new ControlGroup("ServiceConfigControls", AssignerRegularity.PerConsole, 0, 0);
 
             surface.AddControl("TileTestOffCtrl");
             surface.AddControl("TileTestOnCtrl");
@@ -365,7 +365,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildBusNavigationControlsGroup()
         {
-            var busNav = new ControlGroup("BusNavigationControls", AssignerRegularity.BaseOnly);
+            var busNav = new ControlGroup("BusNavigationControls", AssignerRegularity.PerConsole, 0, 0);
 
             var panel = new ControlGroup("BusNavigationPanel");
 
@@ -385,31 +385,31 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildSoftKeySelectionControlGroups()
         {
-            var buildMenuKeyPadGroup = new ControlGroup("MenuKeyPadSoftKeySelectionControls", AssignerRegularity.BaseOnly);
+            var buildMenuKeyPadGroup = new ControlGroup("MenuKeyPadSoftKeySelectionControls", AssignerRegularity.PerConsole, 0, 0);
 
             //add controls
-            string controlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.SetupMenu);
+            string controlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.Menu);
             for (int index = 1; index <= 10; ++index)
             {
                 buildMenuKeyPadGroup.AddControl(controlName + "_DisplayName", i: index);
             }
 
-            var userBoardGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.BaseOnly);
-            string userBoardControlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.UserKeys);
+            var userBoardGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.PerConsole, 0, 0);
+            string userBoardControlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.MasterUser);
 
             for (int bank = 1; bank <= 10; ++bank)
             {
                 // Each bank is its own subgroup with index set to the bank number, 1 to 10, and
                 // one display-name control.
-                var bankGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.BaseOnly, 0, bank);
+                var bankGroup = new ControlGroup("UserSoftKeySelectionControls", AssignerRegularity.PerConsole, 0, bank);
                 bankGroup.AddControl(userBoardControlName + "_DisplayName", i: bank);
                 userBoardGroup.AddControlGroup(bankGroup);
             }
 
-            var buildChannelViewKeyPadGroup = new ControlGroup("ChannelViewUserKeySoftKeySelectionControls", AssignerRegularity.BaseOnly);
+            var buildChannelViewKeyPadGroup = new ControlGroup("ChannelViewUserKeySoftKeySelectionControls", AssignerRegularity.PerConsole, 0, 0);
 
             //add controls
-            string chanViewControlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.ChanViewKeys);
+            string chanViewControlName = SoftKeyGroupIdUtils.GetGroupName(SoftKeyGroupId.ChannelViewUserKeys);
             for (int index = 1; index <= 16; ++index)
             {
                 buildChannelViewKeyPadGroup.AddControl(chanViewControlName + "_DisplayName", i: index);
@@ -435,7 +435,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         private void BuildPresetsBrowserControlGroup()
         {
             var presetNavigatorControls = new ControlGroup(PresetNavigatorControlGroupId);
-            presetNavigatorControls.AddControlGroup(new ControlGroup("PresetBrowserControls", AssignerRegularity.BaseOnly, 0, 0)
+            presetNavigatorControls.AddControlGroup(new ControlGroup("PresetBrowserControls", AssignerRegularity.PerConsole, 0, 0)
                 .AddControl("EffectsRack.FxPresetsBrowser")
                 .AddControl("DetailsWindow.FxPresetsBrowser")
                 .AddControl("PathPresetsBrowser"));
@@ -451,147 +451,147 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         // ReSharper disable once FunctionComplexityOverflow
         private void BuildSetupFunctionGroups()
         {
-            var functionGroup = new FunctionGroup("SetupOptionFunctions", AssignerRegularity.BaseOnly);
+            var functionGroup = new FunctionGroup("SetupOptionFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             // Default screen brightness controls
-            AddFunction(functionGroup, "DefaultScreenBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "RecallDefaultScreenBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "StoreDefaultScreenBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(functionGroup, "DefaultScreenBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "RecallDefaultScreenBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "StoreDefaultScreenBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
             // Default surface brightness
-            AddFunction(functionGroup, "DefaultSurfaceBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "RecallDefaultSurfaceBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "StoreDefaultSurfaceBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(functionGroup, "DefaultSurfaceBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "RecallDefaultSurfaceBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "StoreDefaultSurfaceBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
             // Default lights brightness controls
-            AddFunction(functionGroup, "DefaultLightsBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "RecallDefaultLightsBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "StoreDefaultLightsBrightness", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(functionGroup, "DefaultLightsBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "RecallDefaultLightsBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "StoreDefaultLightsBrightness", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "SignalMeterScale.LiveSignalMinus42Sensitivity", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "SignalMeterScale.LiveSignalMinus60Sensitivity", functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "SignalMeterScale.LiveSignalMinus42Sensitivity", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "SignalMeterScale.LiveSignalMinus60Sensitivity", functionLocation: AssignerFunctionLocation.Here);
 
             // Each setting is added twice, once for the value control and once for its Text
             // control, such as PeakHoldDuration and PeakHoldDurationText.
-            AddFunction(functionGroup, "MeterPeakHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterPeakHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterOverloadHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterOverloadHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterAttackRate", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterAttackRate", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterReleaseRate", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "MeterReleaseRate", functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "MeterPeakHoldDuration", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterPeakHoldDuration", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterOverloadHoldDuration", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterOverloadHoldDuration", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterAttackRate", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterAttackRate", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterReleaseRate", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "MeterReleaseRate", functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "ChanMeterSourceInput", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "ChanMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "ChanMeterSourcePreFader", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "ChanMeterSourcePostProc", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "ChanMeterSourceInput", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "ChanMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "ChanMeterSourcePreFader", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "ChanMeterSourcePostProc", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "AuxMeterSourceInput", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "AuxMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "AuxMeterSourcePreFader", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "AuxMeterSourcePostProc", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "AuxMeterSourceInput", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "AuxMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "AuxMeterSourcePreFader", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "AuxMeterSourcePostProc", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "BusMeterSourceInput", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "BusMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "BusMeterSourcePreFader", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "BusMeterSourcePostProc", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "BusMeterSourceInput", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "BusMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "BusMeterSourcePreFader", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "BusMeterSourcePostProc", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "SoloChanMeterSourceInput", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "SoloChanMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "SoloChanMeterSourcePreFader", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "SoloChanMeterSourcePostProc", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "SoloChanMeterSourceInput", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "SoloChanMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "SoloChanMeterSourcePreFader", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "SoloChanMeterSourcePostProc", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "TalkbackMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "TalkbackMeterSourcePreFader", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "TalkbackMeterSourcePostProc", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "TalkbackMeterSourcePostTrim", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "TalkbackMeterSourcePreFader", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "TalkbackMeterSourcePostProc", functionLocation: AssignerFunctionLocation.AudioServer);
 
             // Uses the same order as the "Default." and "Alternative." control prefixes, with nine
             // functions per pass to match the nine controls per prefix. Gain functions are doubled
             // for each value and Text pair.
             foreach (string folddownType in new[] { "SystemDefaultFolddown", "AlternateFolddown" })
             {
-                AddFunction(functionGroup, folddownType + "CentreToLR", functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, folddownType + "CentreToLR", functionLocation: AssignerFunctionLocation.MIDI);
+                AddFunction(functionGroup, folddownType + "CentreToLR", functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, folddownType + "CentreToLR", functionLocation: AssignerFunctionLocation.AudioServer);
 
-                AddFunction(functionGroup, folddownType + "SurroundToFront", functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, folddownType + "SurroundToFront", functionLocation: AssignerFunctionLocation.MIDI);
+                AddFunction(functionGroup, folddownType + "SurroundToFront", functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, folddownType + "SurroundToFront", functionLocation: AssignerFunctionLocation.AudioServer);
 
-                AddFunction(functionGroup, folddownType + "SurroundFolddownOverallGain", functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, folddownType + "SurroundFolddownOverallGain", functionLocation: AssignerFunctionLocation.MIDI);
+                AddFunction(functionGroup, folddownType + "SurroundFolddownOverallGain", functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, folddownType + "SurroundFolddownOverallGain", functionLocation: AssignerFunctionLocation.AudioServer);
 
-                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.0dB", functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.-3dB", functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.-6dB", functionLocation: AssignerFunctionLocation.MIDI);
+                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.0dB", functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.-3dB", functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, folddownType + "StereoFolddownOverallGain.-6dB", functionLocation: AssignerFunctionLocation.AudioServer);
             }
 
             // Added twice to match the PressHoldDuration control and its Text control.
-            AddFunction(functionGroup, "PressHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "PressHoldDuration", functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "PressHoldDuration", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "PressHoldDuration", functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "TimecodeSource", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "TimecodeSource", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "CalibrateFaders", functionLocation: AssignerFunctionLocation.BoundFunction);
+            AddFunction(functionGroup, "CalibrateFaders", functionLocation: AssignerFunctionLocation.ControlSurface);
 
-            AddFunction(functionGroup, "PromptTileDetection", functionLocation: AssignerFunctionLocation.BoundFunction);
+            AddFunction(functionGroup, "PromptTileDetection", functionLocation: AssignerFunctionLocation.ControlSurface);
 
-            AddFunction(functionGroup, "OperatingLevel", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "OperatingLevel", functionLocation: AssignerFunctionLocation.AudioServer);
 
             // Solo regulars 1 and 2 line up with the A and B controls, AdditiveSoloA and
             // AdditiveSoloB.
-            AddFunction(functionGroup, "AdditiveSolo", AssignerRegularity.Solo, 1, functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "AdditiveSolo", AssignerRegularity.Solo, 2, functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "AdditiveSolo", AssignerRegularity.PerSoloBus, 1, functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "AdditiveSolo", AssignerRegularity.PerSoloBus, 2, functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "InputSoloPriority", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "InputSoloPriority", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "BroadcastSoloMode", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "BroadcastSoloMode", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "PreFaderSoloFollowsPan", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "PostFaderSoloFollowsPan", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "PreFaderSoloFollowsPan", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "PostFaderSoloFollowsPan", functionLocation: AssignerFunctionLocation.AudioServer);
 
             // Regulars 1 and 2 serve SoloADefaultFeedPoint and SoloBDefaultFeedPoint.
-            AddFunction(functionGroup, "DefaultMainSoloFeed", AssignerRegularity.Solo, 1, functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "DefaultMainSoloFeed", AssignerRegularity.Solo, 2, functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "DefaultMainSoloFeed", AssignerRegularity.PerSoloBus, 1, functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "DefaultMainSoloFeed", AssignerRegularity.PerSoloBus, 2, functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "SoloInPlaceEnable", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "SoloInPlaceEnable", functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "FocusLockMode", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "ScreenFollowSelectMode", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "ShowQueryOnFocusFader", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "FocusLockMode", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "ScreenFollowSelectMode", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "KeypadLockMode", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "KeypadLockMode", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "LcdShowTypeInfoSwitch", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
-            AddFunction(functionGroup, "LcdShowTypeSoloSwitch", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "LcdShowTypeInfoSwitch", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "LcdShowTypeSoloSwitch", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            var externalScreenSetupGroup = new FunctionGroup("ExternalScreenSetupFunctions", AssignerRegularity.BaseOnly);
+            var externalScreenSetupGroup = new FunctionGroup("ExternalScreenSetupFunctions", AssignerRegularity.PerConsole, 0, 0);
 
-            AddFunction(externalScreenSetupGroup, "SelectNone", functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(externalScreenSetupGroup, "SelectOverview", functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(externalScreenSetupGroup, "SelectAutomation", functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(externalScreenSetupGroup, "SelectEffects", functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(externalScreenSetupGroup, "SelectNone", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(externalScreenSetupGroup, "SelectOverview", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(externalScreenSetupGroup, "SelectAutomation", functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(externalScreenSetupGroup, "SelectEffects", functionLocation: AssignerFunctionLocation.Here);
 
             functionGroup.AddFunctionGroup(externalScreenSetupGroup);
 
-            AddFunction(functionGroup, "KeyboardInputLanguage", functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "KeyboardInputLanguage", functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "StatusBarTimeIsTimeOfDay", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "StatusBarTimeIsTimeOfDay", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "TileCalibrationState", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(functionGroup, "TileCalibrationState", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(functionGroup, "ConsoleNameSetting", functionLocation: AssignerFunctionLocation.MIDI);
-            AddFunction(functionGroup, "NetworkDeviceName", AssignerRegularity.Dante, 1, functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "ConsoleNameSetting", functionLocation: AssignerFunctionLocation.AudioServer);
+            AddFunction(functionGroup, "NetworkDeviceName", AssignerRegularity.PerNetworkIOCard, 1, functionLocation: AssignerFunctionLocation.AudioServer);
 
-            AddFunction(functionGroup, "GlobalRehearseMode", functionLocation: AssignerFunctionLocation.MIDI);
+            AddFunction(functionGroup, "GlobalRehearseMode", functionLocation: AssignerFunctionLocation.AudioServer);
             // Adds two functions per slot for slots 1 to 8, the name and then the engaged state,
             // in the same order as the Group{n}RehearseModeName and Ctrl controls.
             for (int recorderSlot = 1; recorderSlot <= 8; ++recorderSlot)
             {
-                AddFunction(functionGroup, String.Format("Group{0}RehearseModeName", recorderSlot), functionLocation: AssignerFunctionLocation.MIDI);
-                AddFunction(functionGroup, "RecorderSlotRehearseEngaged", i: recorderSlot, functionLocation: AssignerFunctionLocation.MIDI);
+                AddFunction(functionGroup, String.Format("Group{0}RehearseModeName", recorderSlot), functionLocation: AssignerFunctionLocation.AudioServer);
+                AddFunction(functionGroup, "RecorderSlotRehearseEngaged", i: recorderSlot, functionLocation: AssignerFunctionLocation.AudioServer);
             }
 
-            var dawProtocol = new FunctionGroup("dawControlProtocolSetupFunctions", PerControlledDawRegularity);
+            var dawProtocol = new FunctionGroup("dawControlProtocolSetupFunctions", PerControlledDawRegularity, 0, 0);
             functionGroup.AddFunctionGroup(dawProtocol);
 
             AssignerRegularityHelper.AllRegulars(PerControlledDawRegularity).ForEach(regular =>
@@ -608,7 +608,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 }
             });
 
-            var dawPort = new FunctionGroup("dawControlPortSetupFunctions", PerDawControlMidiPortRegularity);
+            var dawPort = new FunctionGroup("dawControlPortSetupFunctions", PerDawControlMidiPortRegularity, 0, 0);
             functionGroup.AddFunctionGroup(dawPort);
 
             // Adds one entry per MIDI port regular, either the port assignment or a NoFunctionId
@@ -635,28 +635,28 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 functionGroup.AddFunction(NoFunctionId);
             }
 
-            AddFunction(functionGroup, "Snmp.Enabled", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.Username", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.Privacy", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.Authentication", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.PrivProtocol", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.AuthProtocol", AssignerRegularity.BaseOnly, 0, 0);
-            AddFunction(functionGroup, "Snmp.ExportMibFile", AssignerRegularity.BaseOnly, 0, 0);
+            AddFunction(functionGroup, "Snmp.Enabled", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.Username", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.Privacy", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.Authentication", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.PrivProtocol", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.AuthProtocol", AssignerRegularity.PerConsole, 0, 0);
+            AddFunction(functionGroup, "Snmp.ExportMibFile", AssignerRegularity.PerConsole, 0, 0);
 
             AddFunction(functionGroup, "ChanOutputDefaultFeedPoint");
 
             // The Dante domain functions use the minimum FullPages regular rather than the base
             // regular.
-            AddFunction(functionGroup, "DanteDomains.DdmNameOrIpAddress", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.DdmPort", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.DomainHandlerState", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.DomainHandlerStateDescription", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.UserName", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.UserPassword", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.AvailableDomains", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.SelectedDomain", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.CurrentDomain", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
-            AddFunction(functionGroup, "DanteDomains.AttemptReconnection", AssignerRegularity.FullPages, AssignerRegularityHelper.Min(AssignerRegularity.FullPages));
+            AddFunction(functionGroup, "DanteDomains.DdmNameOrIpAddress", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.DdmPort", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.DomainHandlerState", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.DomainHandlerStateDescription", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.UserName", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.UserPassword", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.AvailableDomains", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.SelectedDomain", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.CurrentDomain", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
+            AddFunction(functionGroup, "DanteDomains.AttemptReconnection", AssignerRegularity.PerConsole, AssignerRegularityHelper.Min(AssignerRegularity.PerConsole));
 
             AddFunction(functionGroup, "OscDevicesIpSettings");
             AddFunction(functionGroup, "ConsoleOscIpAddress");
@@ -670,8 +670,8 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             AddFunction(functionGroup, "OscParameterEcho");
             AddFunction(functionGroup, "OscDeviceEnabled");
 
-            AddFunction(functionGroup, "FftOverlayEnable", AssignerRegularity.BaseOnly, 0, 0, AssignerFunctionLocation.InputGain);
-            AddFunction(functionGroup, "FftOverlayFollowSelectedOn", AssignerRegularity.BaseOnly, 0, 0, AssignerFunctionLocation.InputGain);
+            AddFunction(functionGroup, "FftOverlayEnable", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+            AddFunction(functionGroup, "FftOverlayFollowSelectedOn", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
             AddFunction(functionGroup, "LockBusSendMasterInput");
         }
@@ -680,103 +680,103 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         // ReSharper disable once TooLongMethod
         private void BuildSurfaceFunctionGroups()
         {
-            var statusControlGroup = new FunctionGroup("StatusFunctions", AssignerRegularity.BaseOnly);
+            var statusControlGroup = new FunctionGroup("StatusFunctions", AssignerRegularity.PerConsole, 0, 0);
             statusControlGroup.AddFunction("Combined Status");
             AddFunction(statusControlGroup, "Selected Cue Text");
-            AddFunction(statusControlGroup, "MasterSelectedPathShortFormatRegularity", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(statusControlGroup, "MasterSelectedPathLongFormatRegular", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(statusControlGroup, "MasterSelectedPathShortFormatRegularity", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(statusControlGroup, "MasterSelectedPathLongFormatRegular", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
             AddFunction(statusControlGroup, "SoloInPlaceEnable");
             AddFunction(statusControlGroup, "AudioServerClientsStatus");
-            AddFunction(statusControlGroup, "NetworkIpSubnetClashStatus", functionLocation: AssignerFunctionLocation.Stereo);
-            statusControlGroup.AddFunction("ImportExportFileBrowserFunction", AssignerRegularity.FullPages, 0, 0);
+            AddFunction(statusControlGroup, "NetworkIpSubnetClashStatus", functionLocation: AssignerFunctionLocation.Here);
+            statusControlGroup.AddFunction("ImportExportFileBrowserFunction", AssignerRegularity.PerConsole, 0, 0);
             AddFunction(statusControlGroup, "CurrentShowfilePath");
             AddFunction(statusControlGroup, "PathNumberingScheme");
             AddFunction(statusControlGroup, "ShowfilesNavigator");
             AddFunction(statusControlGroup, "Setup Menu Presets Navigator");
             AddFunction(statusControlGroup, "System Drive Space");
 
-            var pathLinkControlGroup = new FunctionGroup("PathLinkFunctions", AssignerRegularity.BaseOnly);
+            var pathLinkControlGroup = new FunctionGroup("PathLinkFunctions", AssignerRegularity.PerConsole, 0, 0);
 
-            pathLinkControlGroup.AddFunction("PathLink.Mode", AssignerRegularity.FullPages, 0, 0);
-            pathLinkControlGroup.AddFunction("PathLink.Select", AssignerRegularity.FullPages, 0, 0);
-            pathLinkControlGroup.AddFunction("PathLink.ChannelCopy", AssignerRegularity.FullPages, 0, 0);
-            pathLinkControlGroup.AddFunction("PathLink.BusFeedCopy", AssignerRegularity.FullPages, 0, 0);
-            pathLinkControlGroup.AddFunction("PathLink.SourcePath", AssignerRegularity.FullPages, 0, 0);
-            pathLinkControlGroup.AddFunction("PathLink.SuspendLink", AssignerRegularity.FullPages, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.Mode", AssignerRegularity.PerConsole, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.Select", AssignerRegularity.PerConsole, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.ChannelCopy", AssignerRegularity.PerConsole, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.BusFeedCopy", AssignerRegularity.PerConsole, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.SourcePath", AssignerRegularity.PerConsole, 0, 0);
+            pathLinkControlGroup.AddFunction("PathLink.SuspendLink", AssignerRegularity.PerConsole, 0, 0);
 
             statusControlGroup.AddFunctionGroup(pathLinkControlGroup);
 
-            var screenSelectionGroup = new FunctionGroup("ExternalScreenSelectionFunctions", AssignerRegularity.BaseOnly);
+            var screenSelectionGroup = new FunctionGroup("ExternalScreenSelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
             statusControlGroup.AddFunctionGroup(screenSelectionGroup);
 
             // SelectNone appears twice because two controls come first, SelectNoneScreen and
             // NoneScreenSelection.
-            screenSelectionGroup.AddFunction("SelectNone", AssignerRegularity.FullPages, 0, 0);
-            screenSelectionGroup.AddFunction("SelectNone", AssignerRegularity.FullPages, 0, 0);
-            screenSelectionGroup.AddFunction("SelectOverview", AssignerRegularity.FullPages, 0, 0);
-            screenSelectionGroup.AddFunction("SelectAutomation", AssignerRegularity.FullPages, 0, 0);
-            screenSelectionGroup.AddFunction("SelectEffects", AssignerRegularity.FullPages, 0, 0);
+            screenSelectionGroup.AddFunction("SelectNone", AssignerRegularity.PerConsole, 0, 0);
+            screenSelectionGroup.AddFunction("SelectNone", AssignerRegularity.PerConsole, 0, 0);
+            screenSelectionGroup.AddFunction("SelectOverview", AssignerRegularity.PerConsole, 0, 0);
+            screenSelectionGroup.AddFunction("SelectAutomation", AssignerRegularity.PerConsole, 0, 0);
+            screenSelectionGroup.AddFunction("SelectEffects", AssignerRegularity.PerConsole, 0, 0);
 
-            var cueTimeGroup = new FunctionGroup("StatusBarTimeCodeFunctions", AssignerRegularity.BaseOnly);
+            var cueTimeGroup = new FunctionGroup("StatusBarTimeCodeFunctions", AssignerRegularity.PerConsole, 0, 0);
             // The timecode group is attached at a named swap point, so another time group can take
             // this slot.
             statusControlGroup.AddFunctionGroup(cueTimeGroup, "StatusTimeSwapPoint");
             AddFunction(cueTimeGroup, "CurrentTimecode");
 
-            AddFunction(new FunctionGroup("StatusBarTimeOfDayFunctions", AssignerRegularity.BaseOnly), "TimeOfDay", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(new FunctionGroup("StatusBarTimeOfDayFunctions", AssignerRegularity.PerConsole, 0, 0), "TimeOfDay", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(statusControlGroup, "CombinedFollowChannel", AssignerRegularity.Snapshot, functionLocation: AssignerFunctionLocation.Stereo);
+            AddFunction(statusControlGroup, "CombinedFollowChannel", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
             // Uses index 1, unlike the surrounding entries, which default the index.
-            AddFunction(statusControlGroup, "SpillEnabled", AssignerRegularity.BaseOnly, 0, 1, AssignerFunctionLocation.InputGain);
+            AddFunction(statusControlGroup, "SpillEnabled", AssignerRegularity.PerConsole, 0, 1, AssignerFunctionLocation.Here);
 
-            AddFunction(statusControlGroup, "OverviewZoomModeFunction", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(statusControlGroup, "OverviewZoomModeFunction", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            var overviewSubviewSelection = new FunctionGroup("OverviewRootButtons", AssignerRegularity.BaseOnly);
+            var overviewSubviewSelection = new FunctionGroup("OverviewRootButtons", AssignerRegularity.PerConsole, 0, 0);
             statusControlGroup.AddFunctionGroup(overviewSubviewSelection);
 
-            AddFunction(overviewSubviewSelection, "SelectedOverviewViewNoPadding", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "SelectOverviewInputView", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "SelectOverviewOutputView", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "SelectOverviewTileView", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "SelectOverviewRemoteTileView", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "SelectedOverviewViewNoPadding", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "SelectOverviewInputView", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "SelectOverviewOutputView", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "SelectOverviewTileView", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "SelectOverviewRemoteTileView", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding.Min", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding.Max", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding.Min", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewNoPadding.Max", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(overviewSubviewSelection, "PagingOverviewInputs", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewInputs.Min", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewInputs.Max", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "PagingOverviewInputs", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewInputs.Min", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewInputs.Max", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs.Min", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs.Max", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs.Min", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewOutputs.Max", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(overviewSubviewSelection, "PagingOverviewTiles", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewTiles.Min", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewTiles.Max", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "PagingOverviewTiles", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewTiles.Min", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewTiles.Max", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles.Min", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles.Max", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles.Min", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(overviewSubviewSelection, "PagingOverviewRemoteTiles.Max", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
-            var zoomOutputTypes = new FunctionGroup("OverviewZoomOutputTypeButtons", AssignerRegularity.BaseOnly);
+            var zoomOutputTypes = new FunctionGroup("OverviewZoomOutputTypeButtons", AssignerRegularity.PerConsole, 0, 0);
             statusControlGroup.AddFunctionGroup(zoomOutputTypes);
 
-            AddFunction(zoomOutputTypes, "DisplayOutputAll", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerAux", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerMaster", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerStem", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerVca", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerMatrixChan", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
-            AddFunction(zoomOutputTypes, "DisplayOutputPerSoloChan", AssignerRegularity.BaseOnly, functionLocation: AssignerFunctionLocation.InputGain);
+            AddFunction(zoomOutputTypes, "DisplayOutputAll", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerAux", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerMaster", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerStem", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerVca", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerMatrixChan", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
+            AddFunction(zoomOutputTypes, "DisplayOutputPerSoloChan", AssignerRegularity.PerConsole, functionLocation: AssignerFunctionLocation.Here);
 
             AddFunction(statusControlGroup, "ExpiredLicencesStatus");
         }
 
         private void BuildServiceConfigFunctionGroup()
         {
-            var serviceConfigFuncGroup = new FunctionGroup("ServiceConfigFunctions", AssignerRegularity.BaseOnly);
+            var serviceConfigFuncGroup = new FunctionGroup("ServiceConfigFunctions", AssignerRegularity.PerConsole, 0, 0);
             serviceConfigFuncGroup.AddFunction("TileTestOff");
             serviceConfigFuncGroup.AddFunction("TileTestOn");
             serviceConfigFuncGroup.AddFunction("TileTestSoak");
@@ -785,48 +785,48 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildBusNavigationFunctionsGroup()
         {
-            var busNavGroup = new FunctionGroup("BusNavigationFunctions", AssignerRegularity.Snapshot);
+            var busNavGroup = new FunctionGroup("BusNavigationFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             busNavGroup.AddBlankFunctionGroup("NavPanelFunctions");
 
-            var aux = new FunctionGroup("NavPanelFunctions.Aux", AssignerRegularity.Snapshot);
+            var aux = new FunctionGroup("NavPanelFunctions.Aux", AssignerRegularity.PerConsole, 0, 0);
 
             // The entries follow the seven BusNavigationPanel controls in order: labels, lock,
             // full pages, full count, dry pages, dry count, upper-panel paging.
             aux.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Aux", LedColourType.Red));
             aux.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
-            aux.AddFunction(new BusPagesFunction("BusPages.PerAux.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.Aux, 8, LedColourType.Red).Id);
-            aux.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.Aux));
-            aux.AddFunction(new BusPagesFunction("BusPages.PerDryAux.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.AuxDry, 8, LedColourType.Red).Id);
-            aux.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.AuxDry));
+            aux.AddFunction(new BusPagesFunction("BusPages.PerAux.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerAux, 8, LedColourType.Red).Id);
+            aux.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerAux));
+            aux.AddFunction(new BusPagesFunction("BusPages.PerDryAux.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryAux, 8, LedColourType.Red).Id);
+            aux.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerDryAux));
             aux.AddFunction(GroupSharedFunctions.AuxUpperPanelPagingFunction.Id);
 
-            var stem = new FunctionGroup("NavPanelFunctions.Stem", AssignerRegularity.Snapshot);
+            var stem = new FunctionGroup("NavPanelFunctions.Stem", AssignerRegularity.PerConsole, 0, 0);
 
             stem.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Stem", LedColourType.Red));
             stem.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
-            stem.AddFunction(new BusPagesFunction("BusPages.PerStem.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.Stem, 8, LedColourType.Red).Id);
-            stem.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.Stem));
-            stem.AddFunction(new BusPagesFunction("BusPages.PerDryStem.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.StemDry, 8, LedColourType.Red).Id);
-            stem.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.StemDry));
+            stem.AddFunction(new BusPagesFunction("BusPages.PerStem.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerStem, 8, LedColourType.Red).Id);
+            stem.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerStem));
+            stem.AddFunction(new BusPagesFunction("BusPages.PerDryStem.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryStem, 8, LedColourType.Red).Id);
+            stem.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerDryStem));
             stem.AddFunction(GroupSharedFunctions.StemUpperPanelPagingFunction.Id);
 
-            var master = new FunctionGroup("NavPanelFunctions.Master", AssignerRegularity.Snapshot);
+            var master = new FunctionGroup("NavPanelFunctions.Master", AssignerRegularity.PerConsole, 0, 0);
 
             master.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Master", LedColourType.Red));
             master.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
-            master.AddFunction(new BusPagesFunction("BusPages.PerMaster.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.Main, 8, LedColourType.Red).Id);
-            master.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.Main));
-            master.AddFunction(new BusPagesFunction("BusPages.PerDryMaster.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.MainDry, 8, LedColourType.Red).Id);
-            master.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.MainDry));
+            master.AddFunction(new BusPagesFunction("BusPages.PerMaster.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerMonitorSection, 8, LedColourType.Red).Id);
+            master.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerMonitorSection));
+            master.AddFunction(new BusPagesFunction("BusPages.PerDryMaster.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerDryMaster, 8, LedColourType.Red).Id);
+            master.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerDryMaster));
             master.AddFunction(GroupSharedFunctions.MasterUpperPanelPagingFunction.Id);
 
-            var vca = new FunctionGroup("NavPanelFunctions.Vca", AssignerRegularity.Snapshot);
+            var vca = new FunctionGroup("NavPanelFunctions.Vca", AssignerRegularity.PerConsole, 0, 0);
 
             vca.AddFunction(CommonFunctionStore.GetDisplayFunctionId("VCA", LedColourType.Red));
             vca.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
-            vca.AddFunction(new BusPagesFunction("BusPages.PerVca.8", AssignerRegularity.Snapshot, 0, 0, AssignerRegularity.VcaMaster, 8, LedColourType.Red).Id);
-            vca.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.VcaMaster));
+            vca.AddFunction(new BusPagesFunction("BusPages.PerVca.8", AssignerRegularity.PerConsole, 0, 0, AssignerRegularity.PerVca, 8, LedColourType.Red).Id);
+            vca.AddFunction(GroupSharedFunctions.GetMaxPathCountFunctionId(AssignerRegularity.PerVca));
             // VCA has no dry bus pages, so the dry-pages slot gets NoFunctionId and the dry count
             // slot gets the zero function. This keeps seven entries, in the same order as the
             // other bus types.
@@ -836,7 +836,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             vca.AddFunction(m_zeroFunctionId);
             vca.AddFunction(GroupSharedFunctions.VcaUpperPanelPagingFunction.Id);
 
-            var mute = new FunctionGroup("NavPanelFunctions.MuteGroup", AssignerRegularity.Snapshot);
+            var mute = new FunctionGroup("NavPanelFunctions.MuteGroup", AssignerRegularity.PerConsole, 0, 0);
 
             mute.AddFunction(CommonFunctionStore.GetDisplayFunctionId("MG", LedColourType.Red));
             mute.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
@@ -848,7 +848,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             mute.AddFunction(m_zeroFunctionId);
             mute.AddFunction(NoFunctionId);
 
-            var fader = new FunctionGroup("NavPanelFunctions.Fader", AssignerRegularity.Snapshot);
+            var fader = new FunctionGroup("NavPanelFunctions.Fader", AssignerRegularity.PerConsole, 0, 0);
 
             fader.AddFunction(CommonFunctionStore.GetDisplayFunctionId("Fader", LedColourType.Red));
             fader.AddFunction(GroupSharedFunctions.LockDisabledFunction.Id);
@@ -863,7 +863,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         // ReSharper disable once FunctionComplexityOverflow
         private void BuildSoftKeySelectionFunctionGroups()
         {
-            var setupMenuSoftKeyGroup = new SoftKeyFunctionGroup("MenuKeyPadSoftKeySelectionFunctions", AssignerRegularity.BaseOnly);
+            var setupMenuSoftKeyGroup = new SoftKeyFunctionGroup("MenuKeyPadSoftKeySelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for (int i = 1; i <= 10; ++i)
             {
@@ -873,29 +873,29 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                 setupMenuSoftKeyGroup.AddSoftKeyLabelFunction(i == 10 ? 11 : i);
             }
 
-            SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.SetupMenu, setupMenuSoftKeyGroup);
+            SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.Menu, setupMenuSoftKeyGroup);
 
-            var masterUserKeyFunctionGroup = new SoftKeyFunctionGroup("masterUserKeySelectionFunctions", AssignerRegularity.BaseOnly);
+            var masterUserKeyFunctionGroup = new SoftKeyFunctionGroup("masterUserKeySelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for (int switchCount = 1; switchCount <= 10; ++switchCount)
             {
                 // One group per user switch, indexed 1 to 10 and attached at the swap point
                 // "UserSwitch" plus the number. Each group is registered with the manager on its
                 // own.
-                var individualMasterUserKeyGroup = new SoftKeyFunctionGroup("SwitchFunctionGroup", AssignerRegularity.BaseOnly, 0, switchCount);
+                var individualMasterUserKeyGroup = new SoftKeyFunctionGroup("SwitchFunctionGroup", AssignerRegularity.PerConsole, 0, switchCount);
                 masterUserKeyFunctionGroup.AddFunctionGroup(individualMasterUserKeyGroup, "UserSwitch" + switchCount);
                 individualMasterUserKeyGroup.AddSoftKeyLabelFunction(switchCount);
-                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.UserKeys, individualMasterUserKeyGroup);
+                SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.MasterUser, individualMasterUserKeyGroup);
             }
 
-            var channelViewUserKeyFunctionGroup = new SoftKeyFunctionGroup("ChannelViewUserKeySoftKeySelectionFunctions", AssignerRegularity.BaseOnly);
+            var channelViewUserKeyFunctionGroup = new SoftKeyFunctionGroup("ChannelViewUserKeySoftKeySelectionFunctions", AssignerRegularity.PerConsole, 0, 0);
 
             for (int i = 1; i <= 16; ++i)
             {
                 channelViewUserKeyFunctionGroup.AddSoftKeyLabelFunction(i);
             }
 
-            SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.ChanViewKeys, channelViewUserKeyFunctionGroup);
+            SoftKeyFunctionGroupManager.TheInstance.AddSoftKeyFunctionGroups(SoftKeyGroupId.ChannelViewUserKeys, channelViewUserKeyFunctionGroup);
         }
 
         private void BuildSelectChannelViewSectionIntoBayFunctionGroups()
@@ -926,7 +926,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
                     SelectBaySectionStubFnGrpId.Regular,
                     SelectBaySectionStubFnGrpId.Index);
 
-                sectionStub.AddFunction($"Bay.Select{sect}", AssignerRegularity.BaseOnly, 0, 0);
+                sectionStub.AddFunction($"Bay.Select{sect}", AssignerRegularity.PerConsole, 0, 0);
             }
         }
 
@@ -939,7 +939,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             presetNavigatorFunctions.AddFunctionGroup(
                 AddFunction(
                     AddFunction(
-                        AddFunction(new FunctionGroup("PresetBrowserFunctions", AssignerRegularity.FullPages), "Effects Page Presets Navigator"),
+                        AddFunction(new FunctionGroup("PresetBrowserFunctions", AssignerRegularity.PerConsole, 0, 0), "Effects Page Presets Navigator"),
                         "Chan Insert Effects Presets Navigator"),
                     "Chan Details Presets Navigator"));
         }
@@ -952,7 +952,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         private void BuildMiscHelperFunctions()
         {
-            m_zeroFunctionId = new FunctionId("Zero", AssignerRegularity.Snapshot);
+            m_zeroFunctionId = new FunctionId("Zero", AssignerRegularity.PerConsole);
         }
 
         private FunctionId m_zeroFunctionId;
@@ -963,25 +963,25 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
             // Maps the ChanTileLcdShowType enum to the LcdShowTypeInfoSwitch function named in the
             // setup group, with the LED on when the value is Info.
             new EnumToSwitch<PathLabelLcd>(
-                    "ChanTileLcdShowType", AssignerRegularity.BaseOnly, 0, 0, variableEnumName: "LcdShowTypeInfoSwitch", enumSubtypes: new[] { "Info", "Show Info" },
+                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, variableEnumName: "LcdShowTypeInfoSwitch", enumSubtypes: new[] { "Info", "Show Info" },
                     earlier: new List<PathLabelLcd>
                             {
-                                PathLabelLcd.Info
+                                PathLabelLcd.ShowInfo
                             }, now: new Dictionary<PathLabelLcd, LedValueEventArgs>
                                     {
-                                        { PathLabelLcd.Info, LedValueEventArgs.On }
+                                        { PathLabelLcd.ShowInfo, LedValueEventArgs.On }
                                     },
                     onExceptionThrow: true);
 
             // The Solo counterpart, backing LcdShowTypeSoloSwitch.
             new EnumToSwitch<PathLabelLcd>(
-                    "ChanTileLcdShowType", AssignerRegularity.BaseOnly, 0, 0, variableEnumName: "LcdShowTypeSoloSwitch", enumSubtypes: new[] { "Solo", "Show Solo" },
+                    "ChanTileLcdShowType", AssignerRegularity.PerConsole, 0, 0, variableEnumName: "LcdShowTypeSoloSwitch", enumSubtypes: new[] { "Solo", "Show Solo" },
                     earlier: new List<PathLabelLcd>
                             {
-                                PathLabelLcd.Solo
+                                PathLabelLcd.ShowSolo
                             }, now: new Dictionary<PathLabelLcd, LedValueEventArgs>
                                     {
-                                        { PathLabelLcd.Solo, LedValueEventArgs.On }
+                                        { PathLabelLcd.ShowSolo, LedValueEventArgs.On }
                                     },
                     onExceptionThrow: true);
         }

@@ -17,10 +17,10 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // One top-level control group spans all regulars; each talkback regular gets its own
             // child group, so the tree has one child per talkback group.
-            ControlGroup group = new ControlGroup(new ControlGroupId("TalkbackGroupsControls", AssignerRegularity.All, 0, 0));
+            ControlGroup group = new ControlGroup(new ControlGroupId("TalkbackGroupsControls", AssignerRegularity.PerConsole, 0, 0));
 
             // If the talkback regularity has no regulars, the parent group stays empty.
-            foreach (int regular in AssignerRegularity.Talkback.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerTalkbackGroup.AllRegulars())
             {
                 AddTalkbackGroupControlGroup(group, regular);
             }
@@ -28,9 +28,9 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
 
         protected override void BuildFunctionGroups()
         {
-            FunctionGroup group = new FunctionGroup(new FunctionGroupId("TalkbackGroupsFunctions", AssignerRegularity.All, 0, 0));
+            FunctionGroup group = new FunctionGroup(new FunctionGroupId("TalkbackGroupsFunctions", AssignerRegularity.PerConsole, 0, 0));
 
-            foreach (int regular in AssignerRegularity.Talkback.AllRegulars())
+            foreach (int regular in AssignerRegularity.PerTalkbackGroup.AllRegulars())
             {
                 AddTalkbackGroupFunctionGroup(group, regular);
             }
@@ -40,7 +40,7 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // The child id carries the talkback regularity and this regular, keeping the per-group
             // ids distinct under the shared parent.
-            ControlGroup child = new ControlGroup(new ControlGroupId("TalkbackGroupControls", AssignerRegularity.Talkback, regular, 0));
+            ControlGroup child = new ControlGroup(new ControlGroupId("TalkbackGroupControls", AssignerRegularity.PerTalkbackGroup, regular, 0));
             parent.AddControlGroup(child);
 
             child.AddControl("TalkbackGroupingAssign", null, null, null);
@@ -53,14 +53,14 @@ namespace PRIRORA.FrontPanel.AssignerConfig.GroupBuilders
         {
             // Mirrors the control group tree: one function child per talkback regular under the
             // all-regulars parent.
-            FunctionGroup child = new FunctionGroup(new FunctionGroupId("TalkbackGroupFunctions", AssignerRegularity.Talkback, regular, 0));
+            FunctionGroup child = new FunctionGroup(new FunctionGroupId("TalkbackGroupFunctions", AssignerRegularity.PerTalkbackGroup, regular, 0));
             parent.AddFunctionGroup(child, null);
             child.AddFunction("TalkbackGroupAssign", null, null, null);
             // These functions are added with an immediate location through the network helper,
             // unlike the assign function added directly above.
-            GroupBuilderNetworkLocationHelpers.AddFunction(child, "PathLabel", null, null, null, AssignerFunctionLocation.Immediate);
-            GroupBuilderNetworkLocationHelpers.AddFunction(child, "TalkbackGroupAssignedPaths", null, null, null, AssignerFunctionLocation.Immediate);
-            GroupBuilderNetworkLocationHelpers.AddFunction(child, "TalkbackGroupIn", null, null, null, AssignerFunctionLocation.Immediate);
+            GroupBuilderNetworkLocationHelpers.AddFunction(child, "PathLabel", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(child, "TalkbackGroupAssignedPaths", null, null, null, AssignerFunctionLocation.AudioServer);
+            GroupBuilderNetworkLocationHelpers.AddFunction(child, "TalkbackGroupIn", null, null, null, AssignerFunctionLocation.AudioServer);
         }
     }
 }

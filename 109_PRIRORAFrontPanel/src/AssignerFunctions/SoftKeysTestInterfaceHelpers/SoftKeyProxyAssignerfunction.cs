@@ -19,7 +19,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.SoftKeysTestInterfaceHelpers
         private FunctionId m_actualFunction;
 
         public SoftKeyProxyAssignerfunction(FunctionId functionId, SoftKeyGroupId group)
-            : base(functionId, PRIRORA.NetworkTypes.DisplayAs.Raw, null, InputValidity.NonNullable, OutputValidity.NonNullable)
+            : base(functionId, PRIRORA.NetworkTypes.DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             AddLegends(s_legends);
             m_groupId = group;
@@ -28,7 +28,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.SoftKeysTestInterfaceHelpers
             m_index = this.Index;
             // The temp control is named from the group id plus "_tempControl" and sits in the
             // front-panel temp regularity at this function's index.
-            tempAssignerControl = new AutoEventAssignerControl(m_groupId + "_tempControl", AssignerRegularity.FrontPanelTempFunctionGroup, 0, m_index);
+            tempAssignerControl = new AutoEventAssignerControl(m_groupId + "_tempControl", AssignerRegularity.PerAutomatic, 0, m_index);
         }
 
         private static readonly string[] s_legends = new string[] { "Psky", "Push Soft Key" };
@@ -66,7 +66,7 @@ namespace PRIRORA.FrontPanel.AssignerFunctions.SoftKeysTestInterfaceHelpers
 
             // Binds the temp control to the target by name, regularity, regular and index, so a
             // later Send reaches that function.
-            Assigner.TheAssigner.AssignByName(tempAssignerControl, functionName, functionRegularity, iFunctionRegular, iFunctionIndex, AssignerFunctionLocation.FrontPanelControlAppInit);
+            Assigner.TheAssigner.AssignByName(tempAssignerControl, functionName, functionRegularity, iFunctionRegular, iFunctionIndex, AssignerFunctionLocation.Here);
         }
     }
 }

@@ -18,19 +18,19 @@ namespace PRIRORA.FrontPanel.IOSetup.DanteDetails
         /// </summary>
         private static readonly Dictionary<string, Dictionary<SampleRate, string>> s_classificationToDescriptionMap = new Dictionary<string, Dictionary<SampleRate, string>>
         {
-            { "8 I/O Dante Stage Box (Compensated)", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "8 Compensated SPLITS" } } },
-            { "8 I/O Dante Stage Box", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "8 Mic/Line INS | 8 Line OUTS" } } },
-            { "16 In Dante Stage Box (Compensated)", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Compensated SPLITS" } } },
-            { "16 In Dante Stage Box", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Mic/Line INS" } } },
-            { "SB 16.12 B", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Compensated SPLITS" } } },
-            { "SB 16.12", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Mic/Line / 4 RENSAVIA INS | 8 Line & 4 RENSAVIA OUTS" } } },
-            { "SB 32.24 B", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "32 Compensated SPLITS" } } },
-            { "SB 32.24", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "32 Mic/Line / 8 RENSAVIA INS | 16 Line & 8 RENSAVIA OUTS" } } },
-            { "A16.D16", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Line & 16 RENSAVIA INS | 16 Line & 16 RENSAVIA OUTS" } } },
-            { "A32", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "32 Line INS | 32 Line OUTS" } } },
-            { "D64", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "64 RENSAVIA INS | 64 RENSAVIA OUTS" }, { SampleRate.kSampleRate96K, "32 RENSAVIA INS | 32 RENSAVIA OUTS" } } },
-            { "GPIO32", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "32 GPIO INS | 32 GPIO OUTS" } } },
-            { "PatchR", new Dictionary<SampleRate, string>{ { SampleRate.kSampleRateUnknown, "16 Line & 16 RENSAVIA INS | 16 Line & 16 RENSAVIA OUTS" } } },
+            { "8 I/O Dante Stage Box (Compensated)", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "8 Compensated SPLITS" } } },
+            { "8 I/O Dante Stage Box", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "8 Mic/Line INS | 8 Line OUTS" } } },
+            { "16 In Dante Stage Box (Compensated)", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Compensated SPLITS" } } },
+            { "16 In Dante Stage Box", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Mic/Line INS" } } },
+            { "SB 16.12 B", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Compensated SPLITS" } } },
+            { "SB 16.12", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Mic/Line / 4 RENSAVIA INS | 8 Line & 4 RENSAVIA OUTS" } } },
+            { "SB 32.24 B", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "32 Compensated SPLITS" } } },
+            { "SB 32.24", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "32 Mic/Line / 8 RENSAVIA INS | 16 Line & 8 RENSAVIA OUTS" } } },
+            { "A16.D16", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Line & 16 RENSAVIA INS | 16 Line & 16 RENSAVIA OUTS" } } },
+            { "A32", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "32 Line INS | 32 Line OUTS" } } },
+            { "D64", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "64 RENSAVIA INS | 64 RENSAVIA OUTS" }, { SampleRate.Rate96000, "32 RENSAVIA INS | 32 RENSAVIA OUTS" } } },
+            { "GPIO32", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "32 GPIO INS | 32 GPIO OUTS" } } },
+            { "PatchR", new Dictionary<SampleRate, string>{ { SampleRate.NoSampleRate, "16 Line & 16 RENSAVIA INS | 16 Line & 16 RENSAVIA OUTS" } } },
         };
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace PRIRORA.FrontPanel.IOSetup.DanteDetails
             // needs its own entry, and an unlisted model gives an empty string.
             if (s_classificationToDescriptionMap.ContainsKey(deviceModelName))
             {
-                var sampleRate = SampleRate.kSampleRateUnknown;
+                var sampleRate = SampleRate.NoSampleRate;
                 // A non-SampleRate second value, or a rate the model has no entry for, keeps the
                 // kSampleRateUnknown default.
                 if (values[1] is SampleRate rate)

@@ -42,7 +42,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <returns></returns>
         public FunctionGroup AddBackfeedWrapperFunction(string functionName,
                                                         AssignerRegularity? regularity = null, int? regular = null, int? index = null,
-                                                        AssignerFunctionLocation location = AssignerFunctionLocation.Local)
+                                                        AssignerFunctionLocation location = AssignerFunctionLocation.Here)
         {
             // Backfeed wrapping is only set up when the path regularity supports backfeed control;
             // otherwise an error is traced but the function is still added unwrapped.
@@ -84,7 +84,7 @@ namespace PRIRORA.GraphicsAssignerLib
             m_backfeedBusControl.PrepareChanged += GroupBackfeedBusControlOnPrepareChanged;
             m_backfeedBusControl.DisplayChanged += GroupBackfeedBusControlOnDisplayChanged;
             Assigner.TheAssigner.AssignById(m_backfeedBusControl, new NetworkFunctionId(
-                                                "BackfeedBus", Id.Regularity, Id.Regular));
+                                                "BackfeedBus", Id.Regularity, Id.Regular, 0, AssignerFunctionLocation.Here));
 
             // Set after the subscription is made; the check and set are not locked, so concurrent
             // first calls could each create a control.
@@ -95,7 +95,7 @@ namespace PRIRORA.GraphicsAssignerLib
         private void GroupBackfeedBusControlOnPrepareChanged(object sender, PrepareEventArgs e)
         {
             // Until the control reports a valid output, DisplayChanged values are ignored.
-            m_backfeedBusControlIsValid = (e.OutputValid == OutputValidity.Valid);
+            m_backfeedBusControlIsValid = (e.OutputValid == OutputValidity.OutputValid);
             if (!m_backfeedBusControlIsValid)
             {
                 // normally replace functions with NoFunction to avoid flap
@@ -151,7 +151,7 @@ namespace PRIRORA.GraphicsAssignerLib
                 bool replaceFunc = true;
                 RegularAndRegularity curBackfeedBus = m_curBackfeedBus; // local copy curBackfeedBus so there's no race with OnBackfeedBusChanged
                 // A missing or null backfeed bus always replaces the function.
-                if (curBackfeedBus != null && curBackfeedBus.Regularity != AssignerRegularity.AssignerRegularNull)
+                if (curBackfeedBus != null && curBackfeedBus.Regularity != AssignerRegularity.NotSet)
                 {
                     // The match is against the currently paged bus. For example, a backfeed bus of
                     // Aux 2 shows the function only while Aux 2 is paged.

@@ -15,7 +15,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// <summary>
         /// Sentinel meaning "no fader focused".
         /// </summary>
-        private static readonly RegularityRegularValueEventArgs NoPath = new RegularityRegularValueEventArgs(AssignerRegularity.None, 0);
+        private static readonly RegularityRegularValueEventArgs NoPath = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
         private OverviewLayer m_overviewLayer; 
 
@@ -64,22 +64,22 @@ namespace PRIRORA.GraphicsAssignerLib
 
             public BookmarkDriveConverter(string name)
                 : base(name,
-                AssignerRegularity.SubPerson,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                DisplayAs.FocusFaderPath,
+                DisplayAs.DisplayAsRegularityAndRegular,
                 null,
                 // Only display values from this function
-                InputValidity.NoInput,
-                OutputValidity.OutputOnly,
-                DisplayUnits.None,
-                LedColourType.OperatorDependent,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputValid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
             {
                 // Without a project client the path works in memory but is never saved or loaded.
                 if (Project.Instance.Client != null)
                 {
-                    Project.Instance.Client.AddProjectItem(this, MementoSerializationScheme.Json);
+                    Project.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4);
                     Project.Instance.Client.AddDataContractLz4Serialization(this, new System.Collections.Generic.List<System.Type> { typeof(FocusFaderPathMemento) });
                 }
             }

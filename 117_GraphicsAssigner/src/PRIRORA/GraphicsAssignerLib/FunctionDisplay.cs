@@ -18,15 +18,15 @@ namespace PRIRORA.GraphicsAssignerLib
 	{
 		public IndexFormatDisplayFunction(string name, AssignerRegularity regularity, Int32 regular,
 		    Int32 index, string format, AssignerRegularity slaveRegularity,
-		    LedColourType baseColour = LedColourType.None)
+		    LedColourType baseColour = LedColourType.NotSet)
 			: base(name, regularity, regular, index,
-			       DisplayAs.Text, null, InputValidity.Any, OutputValidity.Any, DisplayUnits.Default, baseColour, true)
+			       DisplayAs.DisplayAsString, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, baseColour, true)
 		{
 			AddLegends(legends);
 			formatString = format;
 			this.slaveRegularity = slaveRegularity;
 			currentValue = index;
-			if (slaveRegularity != AssignerRegularity.Reserved)
+			if (slaveRegularity != AssignerRegularity.NotSet)
 			{
 				// The raw index is replaced by the display number from the path map. The map is
 				// then followed for changes to this regularity. With Reserved, the index is shown
@@ -82,22 +82,22 @@ namespace PRIRORA.GraphicsAssignerLib
 		public RegularFormatDisplayFunction(string name, AssignerRegularity regularity, Int32 regular,
 		    Int32 index, string formatString, bool master)
 			: base(name, regularity, regular, index,
-			       DisplayAs.Text, emptyText, InputValidity.Any, OutputValidity.Any, DisplayUnits.Default,
-			       LedColourType.None, true)
+			       DisplayAs.DisplayAsString, emptyText, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet, true)
 		{
 			this.formatString = formatString;
 			// In master mode the number shown comes from the master regularity's map. The regular
 			// itself arrives later through the helper's display events rather than from the
 			// constructor argument.
 			var masterRegularity = AssignerRegularityHelper.GetMasterRegularity(regularity);
-			if (master && masterRegularity != AssignerRegularity.Reserved)
+			if (master && masterRegularity != AssignerRegularity.NotSet)
 			{
 				path = masterRegularity;
-				var helper = new AutoEventAssignerControl("MasterRegularCtl", AssignerRegularity.Regular, 0, 0);
+				var helper = new AutoEventAssignerControl("MasterRegularCtl", AssignerRegularity.PerConsole, 0, 0);
 				helper.DisplayChanged += MasterRegularDisplayChanged;
 				Assigner.TheAssigner.AssignById(helper,
 				                                new NetworkFunctionId("FormatMaster", regularity, regular, 0,
-				                                                      AssignerFunctionLocation.System));
+				                                                      AssignerFunctionLocation.Here));
 			}
 			else
 			{
@@ -186,23 +186,23 @@ namespace PRIRORA.GraphicsAssignerLib
 		public InsertEffectTypeFunction(string name, AssignerRegularity regularity, Int32 regular,
 		    Int32 index, string insert)
 			: base(name, regularity, regular, index,
-			       DisplayAs.DynamicsAttack, null, InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default,
-			       LedColourType.None, true)
+			       DisplayAs.DisplayAsEffectsRackSlotContent, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet, true)
 		{
 			// With no insert name, no helpers are created or assigned, and the function shows only
 			// its base state.
 			if (string.IsNullOrEmpty(insert))
 				return;
-			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			displayHelper.DisplayChanged += InsertSlotId;
-			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			rackHelper.DisplayChanged += RackContents;
 			var functionName = "InsertRackSlot" + insert;
 			// This is a two-stage lookup. The insert slot function reports which rack slot is
 			// used, and InsertSlotId then points the rack helper at that slot's contents.
 			Assigner.TheAssigner.AssignById(displayHelper,
 			                                new NetworkFunctionId(functionName, regularity, regular, 0,
-			                                                      AssignerFunctionLocation.System));
+			                                                      AssignerFunctionLocation.Here));
 		}
 
 		/// <summary>
@@ -210,7 +210,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// strings.
 		/// </summary>
 		private static readonly EffectsRackSlotContentValueEventArgs vacantRackSlot =
-			new EffectsRackSlotContentValueEventArgs(EffectsRackType.Type1, 0, 0, AssignerRegularity.Reserved, 0, AssignerRegularity.Reserved, new List<Int32>(), 0.0, string.Empty, new string[0]);
+			new EffectsRackSlotContentValueEventArgs(EffectsRackType.NoType, 0, 0, AssignerRegularity.NotSet, 0, AssignerRegularity.NotSet, new List<Int32>(), 0.0, string.Empty, new string[0]);
 
 		#region Private Methods
 		private void InsertSlotId(object source, ValueEventArgs e)
@@ -219,20 +219,20 @@ namespace PRIRORA.GraphicsAssignerLib
 			if (rackSlotId != null)
 			{
 				// A Reserved regularity means the insert has no rack slot.
-				if (rackSlotId.Regularity != AssignerRegularity.Reserved)
+				if (rackSlotId.Regularity != AssignerRegularity.NotSet)
 				{
 					Assigner.TheAssigner.AssignById(rackHelper,
 					                                new NetworkFunctionId("FXRackSlotContent", rackSlotId.Regularity,
 					                                                      rackSlotId.Regular, 0,
-					                                                      AssignerFunctionLocation.System));
+					                                                      AssignerFunctionLocation.Here));
 				}
 				else
 				{
 					// The rack helper is detached so it stops reporting the old slot. The vacant
 					// contents are then sent, because the detached helper will not send anything.
 					Assigner.TheAssigner.AssignById(rackHelper,
-					                                new NetworkFunctionId("No Function", AssignerRegularity.Off, 0,
-					                                                      0, AssignerFunctionLocation.FunctionToolbox));
+					                                new NetworkFunctionId("No Function", AssignerRegularity.NotSet, 0,
+					                                                      0, AssignerFunctionLocation.Here));
 					SendToDisplays(vacantRackSlot);
 				}
 			}
@@ -266,21 +266,21 @@ namespace PRIRORA.GraphicsAssignerLib
 		public InsertEffectDspDeallocatedStatusFunction(string name, AssignerRegularity regularity, Int32 regular,
 		                                                Int32 index, string insert)
 			: base(name, regularity, regular, index,
-			       DisplayAs.Status, null, InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default,
-			       LedColourType.None, true)
+			       DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet, true)
 		{
 			// Same two-stage insert slot lookup as InsertEffectTypeFunction, but it follows the
 			// slot's DSP-deallocated status as an LED.
 			if (string.IsNullOrEmpty(insert))
 				return;
-			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			displayHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			displayHelper.DisplayChanged += InsertSlotId;
-			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			rackHelper = new AutoEventAssignerControl(name + "_Rack_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			rackHelper.DisplayChanged += RackContents;
 			var functionName = "InsertRackSlot" + insert;
 			Assigner.TheAssigner.AssignById(displayHelper,
 			                                new NetworkFunctionId(functionName, regularity, regular, 0,
-			                                                      AssignerFunctionLocation.System));
+			                                                      AssignerFunctionLocation.Here));
 		}
 
 		private static readonly LedValueEventArgs vacantRackSlot =
@@ -292,20 +292,20 @@ namespace PRIRORA.GraphicsAssignerLib
 			var rackSlotId = e as EffectsRackSlotIdValueEventArgs;
 			if (rackSlotId != null)
 			{
-				if (rackSlotId.Regularity != AssignerRegularity.Reserved)
+				if (rackSlotId.Regularity != AssignerRegularity.NotSet)
 				{
 					Assigner.TheAssigner.AssignById(rackHelper,
 					                                new NetworkFunctionId("DSPDeallocated", rackSlotId.Regularity,
 					                                                      rackSlotId.Regular, 0,
-					                                                      AssignerFunctionLocation.System));
+					                                                      AssignerFunctionLocation.Here));
 				}
 				else
 				{
 					// On a vacant slot the helper is detached and the LED is forced off, since no
 					// further status will arrive.
 					Assigner.TheAssigner.AssignById(rackHelper,
-					                                new NetworkFunctionId("No Function", AssignerRegularity.Off, 0,
-					                                                      0, AssignerFunctionLocation.FunctionToolbox));
+					                                new NetworkFunctionId("No Function", AssignerRegularity.NotSet, 0,
+					                                                      0, AssignerFunctionLocation.Here));
 					SendToDisplays(vacantRackSlot);
 				}
 			}
@@ -347,9 +347,9 @@ namespace PRIRORA.GraphicsAssignerLib
 		public UpDownScrollFunction(string name, Int32 regular,
 			    AssignerRegularity regularity, Int32 index)
 			: base(name, regularity, regular, index,
-			       DisplayAs.HorizontalListScroller, new RealValueEventArgs(InitialValue),
-			       InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default,
-			       LedColourType.None, true)
+			       DisplayAs.DisplayAsReal, new RealValueEventArgs(InitialValue),
+			       InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet, true)
 		{
 			AddLegends(legends);
 		}
@@ -452,7 +452,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		/// <param name="legends">Optional legends for the function.</param>
 		public LedOnOffFunction(string name, Int32 regular, AssignerRegularity regularity, Int32 index, string[] legends = null)
 			: base(name, regularity, regular, index,
-			       DisplayAs.OnOffButton, LedValueEventArgs.Off, InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default, LedColourType.None, true)
+			       DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
 		{
 			// With no legends, the function keeps whatever legends the base gives it.
 			if (legends != null)
@@ -496,16 +496,16 @@ namespace PRIRORA.GraphicsAssignerLib
 		public PathForwardingDisplayFunction(string name, AssignerRegularity regularity, Int32 regular,
 		    Int32 index, string forwardingFunctionName, string functionName, DisplayAs displayAs)
 			: base(name, regularity, regular, index,
-			       displayAs, null, InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default)
+			       displayAs, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
 		{
 			this.functionName = functionName;
 			this.forwardingFunctionName = forwardingFunctionName;
 			// The connect helper follows which path the master function points at. The second
 			// helper is reassigned to the named function on that path, and its prepare and display
 			// changes are forwarded.
-			connectHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			connectHelper = new AutoEventAssignerControl(name + "_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			connectHelper.DisplayChanged += MasterPathDisplayChanged;
-			actuallHelper = new AutoEventAssignerControl(name + "_Meter_HelperCtrl", AssignerRegularity.Regular, 0, 0);
+			actuallHelper = new AutoEventAssignerControl(name + "_Meter_HelperCtrl", AssignerRegularity.PerConsole, 0, 0);
 			actuallHelper.PrepareChanged += PrepareHelperOnPrepareChanged;
 			actuallHelper.DisplayChanged += ForwardDisplayToHelper;
 			// ReSharper disable once UnusedVariable -- variable name chosen to indicate type of task
@@ -524,8 +524,8 @@ namespace PRIRORA.GraphicsAssignerLib
 			{
 				ThreadManager.AddAndSetDebugName("FunctionConnect");
 				Assigner.TheAssigner.AssignById(connectHelper,
-				                                new NetworkFunctionId(forwardingFunctionName, AssignerRegularity.ActualFunction, 0, 0,
-				                                                      AssignerFunctionLocation.ActualDesk));
+				                                new NetworkFunctionId(forwardingFunctionName, AssignerRegularity.PerConsole, 0, 0,
+				                                                      AssignerFunctionLocation.UseFunctionAtControlLocation));
 			}
 			catch (Exception e)
 			{
@@ -545,7 +545,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			// A Reserved regularity means the master function currently has no path. The
 			// forwarding helper is then parked on "No Function" so it stops passing on the old
 			// path's display.
-			if (regularityRegularValueEventArgs.Regularity != AssignerRegularity.Reserved)
+			if (regularityRegularValueEventArgs.Regularity != AssignerRegularity.NotSet)
 			{
 				// Subclasses narrow which paths are forwarded. A path that fails the check is
 				// parked the same way as an empty one.
@@ -553,13 +553,13 @@ namespace PRIRORA.GraphicsAssignerLib
 					Assigner.TheAssigner.AssignById(actuallHelper,
 					                                new NetworkFunctionId(functionName, regularityRegularValueEventArgs.Regularity,
 					                                                      regularityRegularValueEventArgs.Regular, 0,
-					                                                      AssignerFunctionLocation.System));
+					                                                      AssignerFunctionLocation.Here));
 				else
-					Assigner.TheAssigner.AssignByName(actuallHelper, "No Function", AssignerRegularity.Off, 0, 0);
+					Assigner.TheAssigner.AssignByName(actuallHelper, "No Function", AssignerRegularity.NotSet, 0, 0);
 			}
 			else
 			{
-				Assigner.TheAssigner.AssignByName(actuallHelper, "No Function", AssignerRegularity.Off, 0, 0);
+				Assigner.TheAssigner.AssignByName(actuallHelper, "No Function", AssignerRegularity.NotSet, 0, 0);
 			}
 		}
 
@@ -575,7 +575,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			PrepareData = (PrepareEventArgs) e.Clone();
 			// Controls are re-prepared without a display push, because display values arrive
 			// separately through ForwardDisplayToHelper.
-			PrepareAllControls(PrepareDisplayAction.NoDisplay);
+			PrepareAllControls(PrepareDisplayAction.DontCallDisplay);
 		}
 		#endregion // Private Methods
 
@@ -611,7 +611,7 @@ namespace PRIRORA.GraphicsAssignerLib
 	{
 		public MeterPathForwardingDisplayFunction(string name, AssignerRegularity regularity, Int32 regular,
 		    Int32 index, string forwardingFunctionName)
-			: base(name, regularity, regular, index, forwardingFunctionName, "Meter", DisplayAs.LevelMeter)
+			: base(name, regularity, regular, index, forwardingFunctionName, "Meter", DisplayAs.DisplayAsMeter)
 		{
 		}
 
@@ -764,8 +764,8 @@ namespace PRIRORA.GraphicsAssignerLib
 	{
 		public SelectMasterFaderPathFunction(string name, AssignerRegularity regularity, Int32 regular, Int32 index = 0)
 			: base(name, regularity, regular, index,
-			       DisplayAs.OnOffButton, null, InputValidity.Regularity, OutputValidity.Any, DisplayUnits.Default,
-			       LedColourType.None, true)
+			       DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+			       LedColourType.NotSet, true)
 		{
 			// The helper follows the desk's master fader path, so this button always acts on
 			// whichever path is currently assigned there.
@@ -773,8 +773,8 @@ namespace PRIRORA.GraphicsAssignerLib
 			                                      regularity, regular, index);
 			helper.DisplayChanged += MasterFaderPathDisplayChanged;
 			Assigner.TheAssigner.AssignById(helper,
-			                                new NetworkFunctionId("MasterFaderPath", AssignerRegularity.ActualFunction, 0, 0,
-			                                                      AssignerFunctionLocation.ActualDesk));
+			                                new NetworkFunctionId("MasterFaderPath", AssignerRegularity.PerConsole, 0, 0,
+			                                                      AssignerFunctionLocation.UseFunctionAtControlLocation));
 		}
 
 		private void MasterFaderPathDisplayChanged(object source, ValueEventArgs e)
@@ -793,7 +793,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			var switchRxd = e as SwitchValueEventArgs;
 			// Acts on press alone. Nothing happens while the master fader path is Reserved, that
 			// is, while no path is assigned.
-			if (switchRxd == null || switchRxd.SwitchValue != SwitchEventType.Press || masterRegularity == AssignerRegularity.Reserved)
+			if (switchRxd == null || switchRxd.SwitchValue != SwitchEventType.Press || masterRegularity == AssignerRegularity.NotSet)
 				return;
 			// Selection goes through the shared selected-path block, which uses the same input as
 			// selecting that path directly.

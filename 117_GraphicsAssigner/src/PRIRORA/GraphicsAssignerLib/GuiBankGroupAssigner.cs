@@ -131,15 +131,15 @@ namespace PRIRORA.GraphicsAssignerLib
             ThreadManager.Add(assignThread);
             assignThread.Start();
 
-            var assignToScreenCtrl = new AutoEventAssignerControl("GUIBankGroupAssigner.AssignToScreen", AssignerRegularity.LocalDisplayRegular);
+            var assignToScreenCtrl = new AutoEventAssignerControl("GUIBankGroupAssigner.AssignToScreen", AssignerRegularity.PerConsole);
             assignToScreenCtrl.DisplayChanged += AssignToScreenDisplayChanged;
 
-            Assigner.TheAssigner.AssignByName(assignToScreenCtrl, "AssignBankToScreen", AssignerRegularity.CtrlAssigner, 0, m_channelView, AssignerFunctionLocation.AppDataDrive);
+            Assigner.TheAssigner.AssignByName(assignToScreenCtrl, "AssignBankToScreen", AssignerRegularity.PerConsole, 0, m_channelView, AssignerFunctionLocation.Here);
 
-            var spillInfo = new AutoEventAssignerControl("GUIBankGroupAssigner.SpillInfo", AssignerRegularity.LocalDisplayRegular);
+            var spillInfo = new AutoEventAssignerControl("GUIBankGroupAssigner.SpillInfo", AssignerRegularity.PerConsole);
             spillInfo.DisplayChanged += SpillInfoDisplayChanged;
 
-            Assigner.TheAssigner.AssignByName(spillInfo, "SpillInfo", AssignerRegularity.CtrlAssigner, 0, m_channelView, AssignerFunctionLocation.AppDataDrive);
+            Assigner.TheAssigner.AssignByName(spillInfo, "SpillInfo", AssignerRegularity.PerConsole, 0, m_channelView, AssignerFunctionLocation.Here);
         }
 
         private void SpillInfoDisplayChanged(object sender, ValueEventArgs e)
@@ -329,7 +329,7 @@ namespace PRIRORA.GraphicsAssignerLib
                             int localRegular;
                             AssignerRegularity localRegularity;
 
-                            if (local.Layer!=null && local.Layer.GetRegular(layerIndex, out localRegular, out localRegularity) && localRegularity!=AssignerRegularity.Invalid)
+                            if (local.Layer!=null && local.Layer.GetRegular(layerIndex, out localRegular, out localRegularity) && localRegularity!=AssignerRegularity.NotSet)
                             {
                                 var fNGroupId = new FunctionGroupId(m_functionGroupNames[i], localRegularity, localRegular, s_functionFormalIndex);
                                 s_trace.TraceEvent(TraceEventType.Information, 0, string.Format("DoAssignBankThread (channelView {0}) assigning CtrlGrp \"{1}\" to FnGrp \"{2}\"", m_channelView, controlGrp, fNGroupId));

@@ -27,7 +27,7 @@ public class MasterFaderPath : Singleton<MasterFaderPath>
   /// Regularity0 with regular 0 stands for no path; Clear and the Overview check both send this
   /// value.
   /// </summary>
-  private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.Regularity0, 0);
+  private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
   public void Initialise()
   {
@@ -65,13 +65,13 @@ public class MasterFaderPath : Singleton<MasterFaderPath>
   private sealed class MasterFaderPathFunction : AssignerFunction, IProjectItem
   {
     public MasterFaderPathFunction(string name)
-      : base(name, AssignerRegularity.Regularity3, 0, 0, DisplayAs.LedColourCircularSwitch, null, InputValidity.NoString, OutputValidity.NoString, DisplayUnits.Eng, 0, true)
+      : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsRegularityAndRegular, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0, true)
     {
       if (Singleton<Project>.Instance.Client != null)
       {
         // Registers binary serialization first, then LZ4 data contract serialization with a
         // resolver that still accepts mementos written under the older namespace.
-        Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.BinarySerialization, false);
+        Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4, false);
         Singleton<Project>.Instance.Client.AddDataContractLz4Serialization(this, new List<Type>
         {
           typeof(MasterFaderPathMemento)
@@ -185,7 +185,7 @@ public class MasterFaderPath : Singleton<MasterFaderPath>
 
     void IProjectItem.Clear()
     {
-      SendToDisplays(new RegularityRegularValueEventArgs(AssignerRegularity.Regularity0, 0));
+      SendToDisplays(new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0));
     }
 
     void IProjectItem.SafeShutdown()

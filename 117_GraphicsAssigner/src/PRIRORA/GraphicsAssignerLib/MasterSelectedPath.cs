@@ -89,9 +89,9 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
 
   private List<RegularityLabelFunction> m_regularityFunctions;
 
-  private static readonly NetworkFunctionId s_functionId = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.Regularity3, 0, 0, AssignerFunctionLocation.Router);
+  private static readonly NetworkFunctionId s_functionId = new NetworkFunctionId("MasterSelectedPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-  private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.Regularity0, 0);
+  private static readonly RegularityRegularValueEventArgs s_noPath = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
   /// <summary>
   /// The path sent out here always goes to all number and label functions too; each change point
@@ -104,14 +104,14 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
     /// router location.
     /// </summary>
     public SelectedPathFunction(List<PathNumberFunction> numberFunctions, List<RegularityLabelFunction> regularityFunctions)
-      : base(MasterSelectedPath.s_functionId, DisplayAs.LedColourCircularSwitch, null, InputValidity.NoString, OutputValidity.NoString, DisplayUnits.Eng, 0, true)
+      : base(MasterSelectedPath.s_functionId, DisplayAs.DisplayAsRegularityAndRegular, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0, true)
     {
       m_numberFunctions = numberFunctions;
       m_regularityFunctions = regularityFunctions;
 
       if (Singleton<Project>.Instance.Client != null)
       {
-        Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.BinarySerialization, false);
+        Singleton<Project>.Instance.Client.AddProjectItem(this, MementoSerializationScheme.DataContractLz4, false);
 
         // A null resolver means mementos only resolve under this type's default contract name.
         Singleton<Project>.Instance.Client.AddDataContractLz4Serialization(this, new List<Type>
@@ -234,7 +234,7 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
       }
 
       // A slave path saved in the project loads as no path.
-      var path = AssignerRegularityHelper.IsSlaveRegularity(memento.Path.Regularity) ? new RegularityRegularValueEventArgs(AssignerRegularity.Regularity0, 0) : memento.Path;
+      var path = AssignerRegularityHelper.IsSlaveRegularity(memento.Path.Regularity) ? new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0) : memento.Path;
 
       SendToDisplays(path);
 
@@ -255,7 +255,7 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
 
     void IProjectItem.Clear()
     {
-      var path = new RegularityRegularValueEventArgs(AssignerRegularity.Regularity0, 0);
+      var path = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
       SendToDisplays(path);
 
       foreach (var numberFunction in m_numberFunctions)
@@ -290,7 +290,7 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
   private class PathNumberFunction : AssignerFunction
   {
     public PathNumberFunction(string name, string format, string emptyText)
-      : base(name, AssignerRegularity.Regularity3, 0, 0, DisplayAs.LedColourStringDisplay, new TextValueEventArgs(emptyText), InputValidity.NoInput, OutputValidity.NoString, DisplayUnits.Eng, 0, true)
+      : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new TextValueEventArgs(emptyText), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0, true)
     {
       m_format = format;
       m_emptyText = emptyText;
@@ -323,7 +323,7 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
       // -1 means no number; Regularity0 is never looked up and always shows the empty text.
       var displayNumber = -1;
 
-      if (m_regularity != AssignerRegularity.Regularity0)
+      if (m_regularity != AssignerRegularity.NotSet)
       {
         displayNumber = PathNumMapViewer.TheViewer.GetDisplayNumber(m_regularity, m_regular);
       }
@@ -360,7 +360,7 @@ public class MasterSelectedPath : Singleton<MasterSelectedPath>
     /// different from the field's default is set.
     /// </summary>
     public RegularityLabelFunction(string name, bool longLabel)
-      : base(name, AssignerRegularity.Regularity3, 0, 0, DisplayAs.LedColourStringDisplay, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.Regularity0)), InputValidity.NoInput, OutputValidity.NoString, DisplayUnits.Eng, 0, true)
+      : base(name, AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsString, new TextValueEventArgs(AssignerRegularityHelper.Label(AssignerRegularity.NotSet)), InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, 0, true)
     {
       m_longLabel = longLabel;
     }

@@ -17,11 +17,11 @@ namespace PRIRORA.GraphicsAssignerLib
         /// The number of matrices is the inclusive size of the crosspoint regular range; for
         /// example, Min 3 and Max 6 give 4.
         /// </summary>
-        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.MatrixCrosspointRegular) - AssignerRegularityHelper.Min(AssignerRegularity.MatrixCrosspointRegular) + 1;
+        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix) - AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix) + 1;
         private const int FirstRow = 1;
         private const int NumRows = 12;
 
-        private static readonly FunctionGroupId s_inactiveCrosspointFunctions = new FunctionGroupId("InactiveCrosspointFunctions", AssignerRegularity.CtrlAssigner, 0, 0);
+        private static readonly FunctionGroupId s_inactiveCrosspointFunctions = new FunctionGroupId("InactiveCrosspointFunctions", AssignerRegularity.PerConsole, 0, 0);
         private readonly List<List<ControlGroupId>> m_ctrlGroups;
         private readonly string m_fnGroupName;
         private int m_startLayerIndex;
@@ -66,7 +66,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
                 for (int j = 1; j <= 8; j++)
                 {
-                    ControlGroup ctrl = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.CtrlSurface, i, j));
+                    ControlGroup ctrl = Singleton<GroupManager>.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.PerStrip, i, j));
 
                     if (ctrl != null)
                     {
@@ -75,7 +75,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     }
                     else
                     {
-                        s_trace.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", ctrlGroupName, AssignerRegularity.CtrlSurface, i, j);
+                        s_trace.TraceEvent(TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", ctrlGroupName, AssignerRegularity.PerStrip, i, j);
                     }
                 }
 
@@ -108,19 +108,19 @@ namespace PRIRORA.GraphicsAssignerLib
             ThreadManager.Add(thread);
             thread.Start();
 
-            var assignToScreenCtrl = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.LocalDisplayRegular);
+            var assignToScreenCtrl = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.PerConsole);
             assignToScreenCtrl.DisplayChanged += MatrixBankToScreenDisplayChanged;
 
-            Assigner.TheAssigner.AssignByName(assignToScreenCtrl, "MatrixBankToScreen", AssignerRegularity.CtrlAssigner, 0, 0, AssignerFunctionLocation.AppDataDrive);
+            Assigner.TheAssigner.AssignByName(assignToScreenCtrl, "MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-            for (int i = AssignerRegularityHelper.Min(AssignerRegularity.MatrixCrosspointRegular); i <= AssignerRegularityHelper.Max(AssignerRegularity.MatrixCrosspointRegular); i++)
+            for (int i = AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix); i <= AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix); i++)
             {
                 // Converts the regular to a zero-based slot; the Min regular maps to slot 0.
-                int matNum = i - AssignerRegularityHelper.Min(AssignerRegularity.MatrixCrosspointRegular);
-                m_selectedCrosspointCtrls[matNum] = new PRIRORA.AssignerLib.EventAssignerControl(ctrlGroupName + ".SelectedMatrixCrosspointCtrl", AssignerRegularity.MatrixCrosspointRegular, i, formalIndex: 0);
+                int matNum = i - AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix);
+                m_selectedCrosspointCtrls[matNum] = new PRIRORA.AssignerLib.EventAssignerControl(ctrlGroupName + ".SelectedMatrixCrosspointCtrl", AssignerRegularity.PerMatrix, i, index: 0);
                 m_selectedCrosspointCtrls[matNum].DisplayChanged += SelectedCrosspointDisplayChanged;
 
-                Assigner.TheAssigner.AssignByName(m_selectedCrosspointCtrls[matNum], "MatrixSelectedCrosspoint", AssignerRegularity.MatrixCrosspointRegular, i, 0, AssignerFunctionLocation.AppDataDrive);
+                Assigner.TheAssigner.AssignByName(m_selectedCrosspointCtrls[matNum], "MatrixSelectedCrosspoint", AssignerRegularity.PerMatrix, i, 0, AssignerFunctionLocation.Here);
             }
         }
 
@@ -199,7 +199,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // The press is sent only for an input the matrix has and a row that maps to a valid
             // output.
             if (selectorIndex <= m_matrixLayers[index].NumInputs && // Restricts LogicEngine limit
-                m_matrixLayers[index].GetRegular(m_startLayerIndex + selectorRegular - 1, out localReg, out localreg) && localreg != AssignerRegularity.Invalid)
+                m_matrixLayers[index].GetRegular(m_startLayerIndex + selectorRegular - 1, out localReg, out localreg) && localreg != AssignerRegularity.NotSet)
             {
                 // The on-screen row and column go back to absolute input and output, the reverse
                 // of UpdateSelectedCrosspointOnGui.
@@ -250,7 +250,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         AssignerRegularity localRegularity;
                         int localRegular;
 
-                        if (localData.Layer != null && localData.Layer.GetRegular(layerIndex, out localRegular, out localRegularity) && localRegularity != AssignerRegularity.Invalid)
+                        if (localData.Layer != null && localData.Layer.GetRegular(layerIndex, out localRegular, out localRegularity) && localRegularity != AssignerRegularity.NotSet)
                         {
                             
                             // The formal index of the function group is the absolute input number,

@@ -25,7 +25,7 @@ namespace PRIRORA.GraphicsAssignerLib
         /// Number of matrices as the inclusive span of the BankedMatrixInput regulars; a range of 1
         /// to 4 gives 4. This sizes m_matrixLayers and bounds the matrix num accepted from the UI.
         /// </summary>
-        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.BankedMatrixInput) - AssignerRegularityHelper.Min(AssignerRegularity.BankedMatrixInput) + 1;
+        private static readonly int s_numMatrices = AssignerRegularityHelper.Max(AssignerRegularity.PerMatrix) - AssignerRegularityHelper.Min(AssignerRegularity.PerMatrix) + 1;
         public const int MATRIX_INPUT_BANK_SIZE = 8;
 
         //Keep per-Matrix configuration separate from buffer for unified onward assignment
@@ -63,11 +63,11 @@ namespace PRIRORA.GraphicsAssignerLib
                 List<ControlGroupId> list = new List<ControlGroupId>();
                 for (int channel = 1; channel <= MATRIX_INPUT_BANK_SIZE; ++channel)
                 {
-                    AssignerGroups.ControlGroup ctrlGroup = AssignerGroups.GroupManager.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.MatrixCrosspointCtrl, matrix, channel));
+                    AssignerGroups.ControlGroup ctrlGroup = AssignerGroups.GroupManager.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.PerStrip, matrix, channel));
                     if (ctrlGroup != null)
                         list.Add(ctrlGroup.Id);
                     else
-                        s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", ctrlGroupName, AssignerRegularity.MatrixCrosspointCtrl, matrix, channel);
+                        s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Control group {0} {1} {2} {3} not found", ctrlGroupName, AssignerRegularity.PerStrip, matrix, channel);
                 }
 
                 m_controlGroupIds.Add(list);
@@ -86,7 +86,7 @@ namespace PRIRORA.GraphicsAssignerLib
             }
 
             //FYI: ShowSelectedMatrix runs in UI thread
-            AutoEventAssignerControl matrixBankEvents = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.UIMatrixBankToScreen, 0, 0);
+            AutoEventAssignerControl matrixBankEvents = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.PerConsole, 0, 0);
             // The handler is attached before the listener is assigned below, so no bank event can
             // arrive unhandled.
             matrixBankEvents.DisplayChanged += ShowSelectedMatrix;
@@ -103,7 +103,7 @@ namespace PRIRORA.GraphicsAssignerLib
             //IMPORTANT: MatrixBankToScreen matrix num increments per 32 crosspoints to keep all Matrix blocks visible on one page
             //Note: Originally, a separate instance was required per second pass assign, but unless the plan is to support more than four
             //columns at screen 3, this no longer seems to be the case.
-            Assigner.TheAssigner.AssignByName(matrixBankEvents, "MatrixBankToScreen", AssignerRegularity.Root, 0, 0, AssignerFunctionLocation.MiddleOfServer);
+            Assigner.TheAssigner.AssignByName(matrixBankEvents, "MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
         }
 
 
@@ -183,7 +183,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         // A layer index with no regular, or an Undefined one, clears all 8
                         // channels of that row rather than leaving the previous assignment in
                         // place.
-                        if (configInfo.Layer.GetRegular(layerIndex, out _, out AssignerRegularity functionRegularity) && functionRegularity != AssignerRegularity.Undefined)
+                        if (configInfo.Layer.GetRegular(layerIndex, out _, out AssignerRegularity functionRegularity) && functionRegularity != AssignerRegularity.NotSet)
                         {
                             for (int ch = 0; ch < MATRIX_INPUT_BANK_SIZE; ++ch)
                             {
@@ -195,7 +195,7 @@ namespace PRIRORA.GraphicsAssignerLib
                                 // 33..36 and channels 4..7 get no functions.
                                 if (inputNum <= configInfo.Layer.NumInputs)
                                 {
-                                    FunctionGroupId functionGroupId = new FunctionGroupId(m_functionGroupName, AssignerRegularity.BankedMatrixInput, matrixNum, inputNum);
+                                    FunctionGroupId functionGroupId = new FunctionGroupId(m_functionGroupName, AssignerRegularity.PerMatrix, matrixNum, inputNum);
                                     GroupManager.Instance.Assign(controlGroupId, functionGroupId);
                                 }
                                 else

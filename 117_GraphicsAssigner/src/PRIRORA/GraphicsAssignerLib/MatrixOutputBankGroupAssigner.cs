@@ -26,7 +26,7 @@ namespace PRIRORA.GraphicsAssignerLib
     public class MatrixOutputBankGroupAssigner
     {
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("MatrixOutputBankGroupAssigner");
-        private static readonly int s_numMatrices = AssignerRegularityHelper.NumRegulars(AssignerRegularity.BankedMatrixOutput);
+        private static readonly int s_numMatrices = AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerMatrix);
         private const int DefaultMatrixNum = 1;
         private const int NumControls = 12;
 
@@ -66,8 +66,8 @@ namespace PRIRORA.GraphicsAssignerLib
             // indices.
             for (int matrix = 1; matrix <= NumControls; ++matrix)
             {
-                AssignerGroups.ControlGroup ctrlGroup = GroupManager.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.MatrixCrosspointCtrl, matrix, 0));
-                if (ctrlGroup == null) s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Control group {0} {1} {2} not found", ctrlGroupName, AssignerRegularity.MatrixCrosspointCtrl, matrix);
+                AssignerGroups.ControlGroup ctrlGroup = GroupManager.Instance.FindControlGroup(new ControlGroupId(ctrlGroupName, AssignerRegularity.PerStrip, matrix, 0));
+                if (ctrlGroup == null) s_trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Control group {0} {1} {2} not found", ctrlGroupName, AssignerRegularity.PerStrip, matrix);
                 else m_controlGroupIds.Add(ctrlGroup.Id);
             }
             m_functionGroupName = fnGroupName;
@@ -89,20 +89,20 @@ namespace PRIRORA.GraphicsAssignerLib
 
 
             //Setup UI shortcut
-            AutoEventAssignerControl matrixBankEvents = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.UIMatrixBankToScreen, 0, 0);
+            AutoEventAssignerControl matrixBankEvents = new AutoEventAssignerControl(ctrlGroupName + ".MatrixBankToScreenListener", AssignerRegularity.PerConsole, 0, 0);
             matrixBankEvents.DisplayChanged += ShowSelectedMatrix;
-            Assigner.TheAssigner.AssignByName(matrixBankEvents, "MatrixBankToScreen", AssignerRegularity.Root, 0, 0, AssignerFunctionLocation.MiddleOfServer);
+            Assigner.TheAssigner.AssignByName(matrixBankEvents, "MatrixBankToScreen", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer);
 
             //If function group index not set, install listeners
             if (!m_fnGroupIndex.HasValue)
             {
                 //Setup closed loop from Source Component back to UI indirect
                 //Use this to cache the current layer route of each Matrix
-                foreach (int bankNum in AssignerRegularityHelper.AllRegulars(AssignerRegularity.BankedMatrixOutput))
+                foreach (int bankNum in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerMatrix))
                 {
-                    EventAssignerControl matrixEvents = new EventAssignerControl(ctrlGroupName + ".SelectedMatrixCrosspointCtrl", AssignerRegularity.BankedMatrixOutput, bankNum, 0);
+                    EventAssignerControl matrixEvents = new EventAssignerControl(ctrlGroupName + ".SelectedMatrixCrosspointCtrl", AssignerRegularity.PerMatrix, bankNum, 0);
                     matrixEvents.DisplayChanged += ReceivedChanged;
-                    Assigner.TheAssigner.AssignByName(matrixEvents, "MatrixSelectedCrosspoint", AssignerRegularity.BankedMatrixOutput, bankNum, 0, AssignerFunctionLocation.MiddleOfServer);
+                    Assigner.TheAssigner.AssignByName(matrixEvents, "MatrixSelectedCrosspoint", AssignerRegularity.PerMatrix, bankNum, 0, AssignerFunctionLocation.AudioServer);
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace PRIRORA.GraphicsAssignerLib
             int matrixIndex = matrixNum - 1;
             // An Undefined output regularity stores null, and that matrix's controls are then
             // given the empty function group until a defined crosspoint arrives.
-            m_fnGroupIndices[matrixIndex] = (crosspointArgs.OutputRegularity == AssignerRegularity.Undefined) ? null : (int?)crosspointArgs.InputNum;
+            m_fnGroupIndices[matrixIndex] = (crosspointArgs.OutputRegularity == AssignerRegularity.NotSet) ? null : (int?)crosspointArgs.InputNum;
             // This reassigns even when the changed matrix is not the one shown; the pass then
             // rewrites the current selection with identical values.
             Assign();
@@ -201,7 +201,7 @@ namespace PRIRORA.GraphicsAssignerLib
                         // Every condition must hold to get a real function group: a layer present,
                         // a defined regular at this index, and a known input index. Otherwise the
                         // control receives m_emptyFunctionGroupId instead of no functions.
-                        if (insertInfo.Layer != null && insertInfo.Layer.GetRegular(layerIndex, out int index, out AssignerRegularity bankedMatrixOutputRegularity) && bankedMatrixOutputRegularity != AssignerRegularity.Undefined && insertInfo.FnGroupIndex.HasValue)
+                        if (insertInfo.Layer != null && insertInfo.Layer.GetRegular(layerIndex, out int index, out AssignerRegularity bankedMatrixOutputRegularity) && bankedMatrixOutputRegularity != AssignerRegularity.NotSet && insertInfo.FnGroupIndex.HasValue)
                         {
                             // The function group's regular and index come from the layer entry,
                             // and the last part is the selected input index. With layer entry

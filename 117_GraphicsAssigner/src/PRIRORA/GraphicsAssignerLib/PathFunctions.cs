@@ -104,13 +104,13 @@ namespace PRIRORA.GraphicsAssignerLib
 		protected virtual void RequestAddPath(AssignerRegularity regularity, int regular)
 		{
 			m_pathListControl.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.Add,
-				new[] {new PathListValueEventArgs.PathId(regularity, regular)}));
+				new List<PathListValueEventArgs.PathId> {new PathListValueEventArgs.PathId(regularity, regular)}));
 		}
 
 		protected virtual void RequestRemovePath(AssignerRegularity regularity, int regular)
 		{
 			m_pathListControl.Send(new ActionPathListValueEventArgs(ActionPathListValueEventArgs.ValueAction.Remove,
-				new[] {new PathListValueEventArgs.PathId(regularity, regular)}));
+				new List<PathListValueEventArgs.PathId> {new PathListValueEventArgs.PathId(regularity, regular)}));
 		}
 
 		protected virtual void UpdateSwitchesFromControl(IEnumerable<PathListValueEventArgs.PathId> activePathIds)
@@ -177,10 +177,10 @@ namespace PRIRORA.GraphicsAssignerLib
 						"PathListControl received value of type {0}, needs PathListValueEventArgs", e.GetType());
 					return;
 				}
-				// A plain PathListValueEventArgs, or an action of none, counts as a full list of
+				// A plain PathListValueEventArgs, or a Replace action, counts as a full list of
 				// the current paths. Add and Remove requests go out through Send and are not
 				// applied here.
-				if (action != null && action.PathAction != ActionPathListValueEventArgs.ValueAction.none)
+				if (action != null && action.PathAction != ActionPathListValueEventArgs.ValueAction.Replace)
 				{
 					s_trace.TraceEvent(TraceEventType.Error, 0,
 						"PathListControl received unsupported action {0}", action.PathAction);
@@ -190,7 +190,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				// valid they are driven from the shared ActivePathList instead (see Prepare).
 				// Until Prepare has run, m_PrepareData holds default values, so whether the list
 				// is applied depends on the default OutputValidity.
-				if (m_PrepareData.OutputValid == OutputValidity.Valid)
+				if (m_PrepareData.OutputValid == OutputValidity.OutputValid)
 					UpdateSwitches(info.PathIds);
 			}
 
@@ -201,7 +201,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				m_PrepareData = e;
 				// When output becomes not valid, the switches are reset from ActivePathList.
 				// Nothing shown ever adds to that list, so every switch goes off.
-				if (m_PrepareData.OutputValid != OutputValidity.Valid)
+				if (m_PrepareData.OutputValid != OutputValidity.OutputValid)
 					UpdateSwitches(ActivePathList);
 				// Validity and colour are pushed to every switch after their on/off state is set.
 				m_PathListSwitchFunctions.PrepareSwitchesFromControl(e);
@@ -222,8 +222,8 @@ namespace PRIRORA.GraphicsAssignerLib
 			private bool m_SwitchActive;
 
 			public PathSwitchFunction(FunctionId functionId, PathListSwitchFunctions pathListSwitchFunctions)
-				: base(functionId, DisplayAs.Function, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Power,
-					LedColourType.Off, true)
+				: base(functionId, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown,
+					LedColourType.NotSet, true)
 			{
 				m_PathListSwitchFunctions = pathListSwitchFunctions;
 				AddLegends(new[] {"Link"});
@@ -240,13 +240,13 @@ namespace PRIRORA.GraphicsAssignerLib
 
 					switch (switchValue.SwitchValue)
 					{
-						case SwitchEventType.BoolOff:
+						case SwitchEventType.Off:
 							newSwitchValue = false;
 							break;
-						case SwitchEventType.BoolOn:
+						case SwitchEventType.On:
 							newSwitchValue = true;
 							break;
-						case SwitchEventType.ToggleToggle:
+						case SwitchEventType.Press:
 							// A toggle is worked out from the last displayed state, which may lag
 							// behind a request still in flight.
 							newSwitchValue = !m_SwitchActive;
@@ -289,7 +289,7 @@ namespace PRIRORA.GraphicsAssignerLib
 			= new SeverityTraceSource("PathLockedRegularityRegularFunction", SourceLevels.Warning);
 
 		public static readonly RegularityRegularValueEventArgs
-			NoAssignmentValue = new RegularityRegularValueEventArgs(AssignerRegularity.none, 0);
+			NoAssignmentValue = new RegularityRegularValueEventArgs(AssignerRegularity.NotSet, 0);
 
 		private readonly EventAssignerControl m_PathInUseControl;
 
@@ -303,8 +303,8 @@ namespace PRIRORA.GraphicsAssignerLib
 
 			SetFunctions(
 				new RegularityRegularGenericAssignerFunction(name, regularity, regular, index, lockHeader, this,
-					DisplayAs.SixteenSegment),
-				new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.CustomControl),
+					DisplayAs.DisplayAsPathLabel),
+				new ClearOnlyShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
 				new NoGenericGrouping(this));
 			m_PathInUseControl = new EventAssignerControl("PathLockPathInUseControl", regularity, regular, index);
 			m_PathInUseControl.DisplayChanged += PathInUseDisplayChanged;
@@ -344,7 +344,7 @@ namespace PRIRORA.GraphicsAssignerLib
 				// reports whether that path is still in use.
 				Assigner.TheAssigner.AssignByName(m_PathInUseControl, "PathInUse",
 					CurrentRegularityRegularValue.Regularity,
-					CurrentRegularityRegularValue.Regular, 0, AssignerFunctionLocation.Local);
+					CurrentRegularityRegularValue.Regular, 0, AssignerFunctionLocation.Here);
 			}
 			else
 				Assigner.TheAssigner.AssignById(m_PathInUseControl,
@@ -363,7 +363,7 @@ namespace PRIRORA.GraphicsAssignerLib
 		public PathLockedSwitch(string functionName, AssignerRegularity regularity, int regular, int index,
 			PathLockSwitchManager pathLockSwitchManager)
 			: base(functionName, regularity, regular, index,
-				DisplayAs.Function, null, InputValidity.Valid, OutputValidity.Valid, DisplayUnits.Power, LedColourType.Off,
+				DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet,
 				true)
 		{
 			m_PathLockSwitchManager = pathLockSwitchManager;
@@ -393,13 +393,13 @@ namespace PRIRORA.GraphicsAssignerLib
 			bool? newState;
 			switch (send.SwitchValue)
 			{
-				case SwitchEventType.ToggleToggle:
+				case SwitchEventType.Press:
 					newState = !m_locked;
 					break;
-				case SwitchEventType.BoolOn:
+				case SwitchEventType.On:
 					newState = true;
 					break;
-				case SwitchEventType.BoolOff:
+				case SwitchEventType.Off:
 					newState = false;
 					break;
 				// Switch events other than off, on and toggle are ignored.
@@ -422,10 +422,10 @@ namespace PRIRORA.GraphicsAssignerLib
 		private bool m_Selected;
 
 		public PathSelectFunction(string name, AssignerRegularity regularity, int regular, int index,
-			MasterSelectedPathBlock masterPathBlock, bool selected = false, LedColourType baseColour = LedColourType.Off)
-			: base(name, regularity, regular, 0, DisplayAs.Function,
-				selected ? LedValueEventArgs.On : LedValueEventArgs.Off, InputValidity.Valid, OutputValidity.Valid,
-				DisplayUnits.Power, baseColour, true)
+			MasterSelectedPathBlock masterPathBlock, bool selected = false, LedColourType baseColour = LedColourType.NotSet)
+			: base(name, regularity, regular, 0, DisplayAs.DisplayAsSwitch,
+				selected ? LedValueEventArgs.On : LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid,
+				DisplayUnits.DisplayUnitsUnknown, baseColour, true)
 		{
 			m_MasterPathBlock = masterPathBlock;
 			// m_Selected always starts false, even when selected is true and the LED starts On. A
@@ -444,16 +444,16 @@ namespace PRIRORA.GraphicsAssignerLib
 
 			switch (input.SwitchValue)
 			{
-				case SwitchEventType.ToggleToggle:
+				case SwitchEventType.Press:
 					// The toggle is based on the last accepted selection.
 					InputSelect(!Selected);
 					break;
 
-				case SwitchEventType.BoolOn:
+				case SwitchEventType.On:
 					InputSelect(true);
 					break;
 
-				case SwitchEventType.BoolOff:
+				case SwitchEventType.Off:
 					InputSelect(false);
 					break;
 			}

@@ -26,15 +26,15 @@ namespace PRIRORA.GraphicsAssignerLib
         private int SurfaceStripToGuiStrip(int surfaceStrip)
         {
             /// We're dealing with 1 based stuff here
-             var guiStrip = ((surfaceStrip - AssignerRegularityHelper.Min(AssignerRegularity.Strip)) % 12) + 1;
+             var guiStrip = ((surfaceStrip - AssignerRegularityHelper.Min(AssignerRegularity.PerStrip)) % 12) + 1;
             PriroraAssert.Assert(guiStrip >= 1);
             PriroraAssert.Assert(guiStrip <= 12);
             return guiStrip;
         }
         private void PathLockChanged(int strip, bool isLocked)
         {
-            PriroraAssert.Assert(strip >= AssignerRegularityHelper.Min(AssignerRegularity.Strip));
-            PriroraAssert.Assert(strip <= AssignerRegularityHelper.Max(AssignerRegularity.Strip));
+            PriroraAssert.Assert(strip >= AssignerRegularityHelper.Min(AssignerRegularity.PerStrip));
+            PriroraAssert.Assert(strip <= AssignerRegularityHelper.Max(AssignerRegularity.PerStrip));
 
             trace.TraceEvent(TraceEventType.Information, 0, "PathLockManager told us that strip {0} was {1}", strip, isLocked);
             // Each manager shows only one bay at a time; locks on strips in other bays are ignored
@@ -73,7 +73,7 @@ namespace PRIRORA.GraphicsAssignerLib
             {
                 int guiStrip = UISizes.ScreenStripToSurfaceStrip(iterator, channelViewNumber);
                 PathLockedSwitch pathLockedSwitch = new PathLockedSwitch("PathLockFunctions.PathLockedSwitchFunc",
-                    AssignerRegularity.Strip, guiStrip, 0, this);
+                    AssignerRegularity.PerStrip, guiStrip, 0, this);
 
                 lockSwitches.Add(iterator, pathLockedSwitch);
             }
@@ -135,14 +135,14 @@ namespace PRIRORA.GraphicsAssignerLib
 
             // A bay outside the Bank1 range means a non-user layer; all 12 switches are turned off
             // and shown unlocked.
-            if (currentBay < AssignerRegularityHelper.Min(AssignerRegularity.Bank1)
-                || currentBay > AssignerRegularityHelper.Max(AssignerRegularity.Bank1))
+            if (currentBay < AssignerRegularityHelper.Min(AssignerRegularity.PerBay)
+                || currentBay > AssignerRegularityHelper.Max(AssignerRegularity.PerBay))
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "Non user layer, setting lock switches to invalid");
                 for (int iterator = 1; iterator <= 12; iterator++)
                 {
-                    lockSwitches[iterator].SetInputValidity(InputValidity.Invalid, true);
-                    lockSwitches[iterator].SetOutputValidity(OutputValidity.Invalid, true);
+                    lockSwitches[iterator].SetInputValidity(InputValidity.InputInvalid, true);
+                    lockSwitches[iterator].SetOutputValidity(OutputValidity.OutputInvalid, true);
                     lockSwitches[iterator].SetLockState(false);
                 }
                 return;
@@ -166,14 +166,14 @@ namespace PRIRORA.GraphicsAssignerLib
                 if (layerCheck && spillingLayer.IndexIsSpilledSlave(layerIndex))
                 {
                     trace.TraceEvent(TraceEventType.Information, 0, "Switch {0} is showing spilled contents. Setting switch to invalid", iterator);
-                    lockSwitches[iterator].SetInputValidity(InputValidity.Invalid, true);
-                    lockSwitches[iterator].SetOutputValidity(OutputValidity.Invalid, true);
+                    lockSwitches[iterator].SetInputValidity(InputValidity.InputInvalid, true);
+                    lockSwitches[iterator].SetOutputValidity(OutputValidity.OutputInvalid, true);
                     lockSwitches[iterator].SetLockState(false);
                     continue;
                 }
 
-                lockSwitches[iterator].SetInputValidity(InputValidity.AssignerInput, true);
-                lockSwitches[iterator].SetOutputValidity(OutputValidity.AssignerOutput, true);
+                lockSwitches[iterator].SetInputValidity(InputValidity.InputValid, true);
+                lockSwitches[iterator].SetOutputValidity(OutputValidity.OutputValid, true);
 
                 namedLayer.GetRegular(layerIndex, out int regular, out AssignerRegularity regularity);
                 // Stored so that a later press of this switch in SwitchInput knows which path to

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 
 namespace PRIRORA.GraphicsAssignerLib
 {
@@ -52,105 +52,105 @@ namespace PRIRORA.GraphicsAssignerLib
             // with (7, 2) both give PerAuxRouteIn for Channel 2, Aux 7.
             liveFamilyCrossPoints = new Dictionary<AssignerRegularity, QueryCrossPoint[]>
             {
-                [AssignerRegularity.Channel] = new QueryCrossPoint[]
+                [AssignerRegularity.PerChan] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.DryChannel] = new QueryCrossPoint[]
+                [AssignerRegularity.PerDryChan] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryChannel, row, column, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryChan, row, column, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Aux] = new QueryCrossPoint[]
+                [AssignerRegularity.PerAux] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Aux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Aux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Aux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.DryAux] = new QueryCrossPoint[]
+                [AssignerRegularity.PerDryAux] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryAux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryAux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryAux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Stem] = new QueryCrossPoint[]
+                [AssignerRegularity.PerStem] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.DryStem] = new QueryCrossPoint[]
+                [AssignerRegularity.PerDryStem] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryStem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerDryAuxRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryStemRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Master] = new QueryCrossPoint[]
+                [AssignerRegularity.PerMaster] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Master, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Aux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryAux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMaster, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.DryMaster] = new QueryCrossPoint[]
+                [AssignerRegularity.PerDryMaster] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryMaster, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Aux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryAux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryMaster, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("PerDryMasterRouteIn", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.FaderGroup] = new QueryCrossPoint[]
+                [AssignerRegularity.PerVca] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryChannel, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryChannel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Aux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryAux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryAux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryStem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryStem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Master, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryMaster, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryMaster, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.DryFaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.DryFaderGroup, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryChan, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryAux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryStem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMaster, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryMaster, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryMaster, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerDryVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerDryVca, column, row, AssignerFunctionLocation.Here))
                 }
             };
             // This table covers the other console family. It has no Dry kinds, and it adds
@@ -158,60 +158,60 @@ namespace PRIRORA.GraphicsAssignerLib
             // and column when the key is the destination.
             otherFamilyCrossPoints = new Dictionary<AssignerRegularity, QueryCrossPoint[]>
             {
-                [AssignerRegularity.Channel] = new QueryCrossPoint[]
+                [AssignerRegularity.PerChan] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.TrackBus, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.MixMinus, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Channel, row, column, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerTrackBus, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMixMinus, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerChan, row, column, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Aux] = new QueryCrossPoint[]
+                [AssignerRegularity.PerAux] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Aux, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerAux, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Stem] = new QueryCrossPoint[]
+                [AssignerRegularity.PerStem] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.TrackBus, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.MixMinus, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Stem, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("PerAuxRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerTrackBus, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMixMinus, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerStem, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerStemRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.Master] = new QueryCrossPoint[]
+                [AssignerRegularity.PerMaster] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Master, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMaster, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerMasterRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.TrackBus] = new QueryCrossPoint[]
+                [AssignerRegularity.PerTrackBus] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.TrackBus, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerTrackBus, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerTrackBusRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.MixMinus] = new QueryCrossPoint[]
+                [AssignerRegularity.PerMixMinus] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.MixMinus, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMixMinus, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("PerMixMinusRouteIn", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here))
                 },
-                [AssignerRegularity.FaderGroup] = new QueryCrossPoint[]
+                [AssignerRegularity.PerVca] = new QueryCrossPoint[]
                 {
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.FaderGroup, row, column, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Channel, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Channel, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Aux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Aux, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Stem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Stem, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.Master, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.Master, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.TrackBus, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.TrackBus, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.MixMinus, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.MixMinus, column, row, AssignerFunctionLocation.Local)),
-                    new QueryCrossPoint(AssignerRegularity.FaderGroup, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.FaderGroup, column, row, AssignerFunctionLocation.Local))
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerVca, row, column, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerChan, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerChan, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerAux, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerAux, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerStem, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerStem, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMaster, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMaster, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerTrackBus, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerTrackBus, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerMixMinus, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerMixMinus, column, row, AssignerFunctionLocation.Here)),
+                    new QueryCrossPoint(AssignerRegularity.PerVca, (row, column) => new NetworkFunctionId("FaderGrouping", AssignerRegularity.PerVca, column, row, AssignerFunctionLocation.Here))
                 }
             };
             // The family is read only once, when the type initialiser runs on first access. A
@@ -260,42 +260,42 @@ namespace PRIRORA.GraphicsAssignerLib
             switch (regularity)
             {
                 // Rank 1, the lowest, so channels always sort first.
-                case AssignerRegularity.Channel:
+                case AssignerRegularity.PerChan:
                     rank = 1;
                     break;
-                case AssignerRegularity.DryChannel:
+                case AssignerRegularity.PerDryChan:
                     rank = 2;
                     break;
-                case AssignerRegularity.Stem:
+                case AssignerRegularity.PerStem:
                     rank = 3;
                     break;
-                case AssignerRegularity.DryStem:
+                case AssignerRegularity.PerDryStem:
                     rank = 4;
                     break;
-                case AssignerRegularity.Aux:
+                case AssignerRegularity.PerAux:
                     rank = 5;
                     break;
-                case AssignerRegularity.DryAux:
+                case AssignerRegularity.PerDryAux:
                     rank = 6;
                     break;
-                case AssignerRegularity.Master:
+                case AssignerRegularity.PerMaster:
                     rank = 7;
                     break;
-                case AssignerRegularity.DryMaster:
+                case AssignerRegularity.PerDryMaster:
                     rank = 8;
                     break;
-                case AssignerRegularity.TrackBus:
+                case AssignerRegularity.PerTrackBus:
                     rank = 9;
                     break;
-                case AssignerRegularity.MixMinus:
+                case AssignerRegularity.PerMixMinus:
                     rank = 10;
                     break;
-                case AssignerRegularity.FaderGroup:
+                case AssignerRegularity.PerVca:
                     rank = 11;
                     break;
                 // The highest listed rank. Kinds not named here still sort after it, with the
                 // default rank of 20.
-                case AssignerRegularity.DryFaderGroup:
+                case AssignerRegularity.PerDryVca:
                     rank = 12;
                     break;
             }

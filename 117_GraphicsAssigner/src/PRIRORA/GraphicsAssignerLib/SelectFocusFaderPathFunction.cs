@@ -18,11 +18,11 @@ namespace PRIRORA.GraphicsAssignerLib
         /// every panel learns the same focus path; this function's own LED is not driven from here.
         /// </summary>
         public SelectFocusFaderPathFunction(string name, AssignerRegularity regularity, int regular, int index = 0)
-            : base(name, regularity, regular, index, DisplayAs.LedSquare)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch)
         {
             EventAssignerControl aec = new EventAssignerControl("SelectFocusFaderPathFn.Helper", regularity, regular, index);
             aec.DisplayChanged += OnFocusFaderPathChanged;
-            Assigner.TheAssigner.AssignById(aec, new NetworkFunctionId("FocusFaderPath", AssignerRegularity.System, 0, 0, AssignerFunctionLocation.Networked));
+            Assigner.TheAssigner.AssignById(aec, new NetworkFunctionId("FocusFaderPath", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.UseFunctionAtControlLocation));
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace PRIRORA.GraphicsAssignerLib
             // Only a toggle press acts, and only once a focus path has arrived; before that the
             // regularity field holds its default value, which Input treats as "nothing to select"
             // only if that default is Unknown.
-            if (sve == null || sve.SwitchValue != SwitchEventType.Toggle || _selectedFaderPathRegularity == AssignerRegularity.Unknown)
+            if (sve == null || sve.SwitchValue != SwitchEventType.Press || _selectedFaderPathRegularity == AssignerRegularity.NotSet)
             {
                 return;
             }

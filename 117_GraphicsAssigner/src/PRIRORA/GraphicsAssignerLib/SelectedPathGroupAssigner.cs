@@ -40,22 +40,22 @@ namespace PRIRORA.GraphicsAssignerLib
     {
       m_incrementSelectedPathFunction = new LedEventTriggerSwitchAssignerFunction(
         controlGroupName + ".IncrementSelectedPath",
-        AssignerRegularity.ButtonType,
+        AssignerRegularity.PerConsole,
         0,
         0,
         new[] {"Inc"},
         () => CallDecrementSelectedPathFunction(1),
-        LedStatus.Red,
+        LedStatus.On,
         LedStatus.Off,
         LedColourType.Red);
       m_decrementSelectedPathFunction = new LedEventTriggerSwitchAssignerFunction(
         controlGroupName + ".DecrementSelectedPath",
-        AssignerRegularity.ButtonType,
+        AssignerRegularity.PerConsole,
         0,
         0,
         new[] { "Dec" },
         () => CallDecrementSelectedPathFunction(-1),
-        LedStatus.Red,
+        LedStatus.On,
         LedStatus.Off,
         LedColourType.Red);
       // Started only after both step functions are built, since ApplyRegularityRegular and
@@ -101,7 +101,7 @@ namespace PRIRORA.GraphicsAssignerLib
       base.m_selectedRegularityRegularControl_PrepareChanged(sender, e);
       // Steps are enabled only while the selection input is valid and the selected element is
       // found in the layer.
-      m_pathElementSelected = e.InputValid == InputValidity.Valid;
+      m_pathElementSelected = e.InputValid == InputValidity.InputValid;
       HandlePathElementChanged();
     }
 
@@ -131,8 +131,8 @@ namespace PRIRORA.GraphicsAssignerLib
       if ((m_incrementSelectedPathFunction != null) && (m_decrementSelectedPathFunction != null))
       {
         InputValidity inputValid = m_pathElementSelected && m_pathElementRoute >= 0
-          ? InputValidity.Valid
-          : InputValidity.Invalid;
+          ? InputValidity.InputValid
+          : InputValidity.InputInvalid;
         m_incrementSelectedPathFunction.SetInputValidity(inputValid, true);
         m_decrementSelectedPathFunction.SetInputValidity(inputValid, true);
       }
@@ -159,7 +159,7 @@ namespace PRIRORA.GraphicsAssignerLib
             int elementRegular;
             AssignerRegularity elementRegularity;
             if (Layer.GetRegular(newPath, out elementRegular, out elementRegularity) &&
-              (elementRegularity != AssignerRegularity.RegularityRegularType))
+              (elementRegularity != AssignerRegularity.NotSet))
             {
               DecrementSelectedPath(elementRegularity, elementRegular);
               break;

@@ -79,9 +79,9 @@ namespace PRIRORA.GraphicsAssignerLib
             PriroraAssert.Assert(layer != null, "Cannot wrap a null layer.");
 
             this.previousLayer = layer;
-            // The helper control starts with AssignerRegularity.None. Its DisplayChanged event is
+            // The helper control starts with AssignerRegularity.NotSet. Its DisplayChanged event is
             // the only source of spilled slaves.
-            this.spillHelperControl = new AutoEventAssignerControl("SpillHelperCtl", AssignerRegularity.None);
+            this.spillHelperControl = new AutoEventAssignerControl("SpillHelperCtl", AssignerRegularity.NotSet);
 
             // Init state.
             this.sessionStartIndex = -1;
@@ -257,7 +257,7 @@ namespace PRIRORA.GraphicsAssignerLib
             int spillEnd = -1;
 
             // Indicate no active spilling.
-            Assigner.TheAssigner.AssignByName(this.spillHelperControl, "No Function", AssignerRegularity.MasterFunctionNoName);
+            Assigner.TheAssigner.AssignByName(this.spillHelperControl, "No Function", AssignerRegularity.NotSet, 0, 0);
 
             lock (this.spilledRegulars)
             {
@@ -315,7 +315,7 @@ namespace PRIRORA.GraphicsAssignerLib
                     if (AssignerRegularityHelper.IsMasterRegularity(this.spilledRegularity))
                     {
                         // Spill an element of a display using the forreach spilling assigner.
-                        Assigner.TheAssigner.AssignByName(this.spillHelperControl, "FormatSlaves", this.spilledRegularity, this.spilledRegular);
+                        Assigner.TheAssigner.AssignByName(this.spillHelperControl, "FormatSlaves", this.spilledRegularity, this.spilledRegular, 0);
                     }
                     else
                     {

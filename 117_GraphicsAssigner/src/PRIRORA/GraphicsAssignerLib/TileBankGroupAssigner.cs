@@ -28,7 +28,7 @@ namespace PRIRORA.GraphicsAssignerLib
     private readonly string m_testModeFunctionGroupName;
     private const int ControlGroupIndex = 0;
     private readonly bool m_spillable;
-    private readonly GraphicsAssigner.PackageOptionsDriveConverter m_layerNotifier;
+    private readonly GraphicsAssigner.GroupAssignerSpillHelper m_layerNotifier;
     protected readonly object m_updateInfoLock = new object();
     protected readonly AutoResetEvent m_doAssignBankResetEvent = new AutoResetEvent(false);
     protected readonly string m_nonTestModeFunctionGroupName;
@@ -77,14 +77,14 @@ namespace PRIRORA.GraphicsAssignerLib
 
       if (m_spillable)
       {
-        m_layerNotifier = new GraphicsAssigner.PackageOptionsDriveConverter(tileId);
+        m_layerNotifier = new GraphicsAssigner.GroupAssignerSpillHelper(tileId);
       }
 
       AutoEventAssignerControl selectedLayerPositionControl = new
-        AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.LayerPositionType, 0, 0);
+        AutoEventAssignerControl("AssignBankToTileCtl", AssignerRegularity.PerConsole, 0, 0);
       selectedLayerPositionControl.DisplayChanged += selectedLayerPositionControl_DisplayChanged;
 
-      Assigner.TheAssigner.AssignByName(selectedLayerPositionControl, "AssignBankToTile", AssignerRegularity.RegularType, tileBayNumber, 0, AssignerFunctionLocation.None);
+      Assigner.TheAssigner.AssignByName(selectedLayerPositionControl, "AssignBankToTile", AssignerRegularity.PerBay, tileBayNumber, 0, AssignerFunctionLocation.Unknown);
     }
 
     /// <summary>
@@ -187,7 +187,7 @@ namespace PRIRORA.GraphicsAssignerLib
 
         if (m_layerNotifier != null)
         {
-          m_layerNotifier.QuoteActivity(m_layer, m_layerName);
+          m_layerNotifier.SetLayer(m_layer, m_layerName);
         }
 
         // Returns true whenever the name differs, even if the new layer was not found and m_layer
@@ -251,7 +251,7 @@ namespace PRIRORA.GraphicsAssignerLib
               int functionRegular;
               AssignerRegularity functionRegularity;
               if ((info.m_layer != null) && info.m_layer.GetRegular(layerIndex, out functionRegular, out functionRegularity) &&
-                  (functionRegularity != AssignerRegularity.RegularityRegularType))
+                  (functionRegularity != AssignerRegularity.NotSet))
               {
                 functionGroupId = new FunctionGroupId(info.m_functionGroupName, functionRegularity,
                                                       functionRegular, FunctionGroupIndex);

@@ -53,10 +53,10 @@ namespace PRIRORA.GraphicsAssignerLib
             Singleton<SwapManager>.Instance.OnSwapEvent += OnSwap;
 
             var queryToFocusControl = new AutoEventAssignerControl("TileQueryBankAssigner.QueryToFocusCtrl",
-                                                     AssignerRegularity.Master, 0, 0);
+                                                     AssignerRegularity.PerMaster, 0, 0);
             queryToFocusControl.DisplayChanged += OnShowQueryOnFocusFaderChanged;
-            Assigner.TheAssigner.AssignByName(queryToFocusControl, "ShowQueryOnFocusFader", AssignerRegularity.OutputAll, 0, 0,
-                                              AssignerFunctionLocation.PushButtonAssignment);
+            Assigner.TheAssigner.AssignByName(queryToFocusControl, "ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0,
+                                              AssignerFunctionLocation.Here);
         }
 
         private void OnShowQueryOnFocusFaderChanged(object sender, ValueEventArgs e)

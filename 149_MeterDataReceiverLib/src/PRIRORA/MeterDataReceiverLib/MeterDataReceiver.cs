@@ -25,8 +25,8 @@ namespace PRIRORA.MeterDataReceiverLib
         const int DAW_FILTER_WINDOW_MS = 320;
 
         // The window sizes (in milliseconds) for the inbound filter PeakHoldAndSmoothing objects
-        readonly static MeteringProfile daw_profile = new MeteringProfile(MeterDomain.Dsp, DSP_METER_COUNT, DSP_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.Linear };
-        readonly static MeteringProfile dsp_profile = new MeteringProfile(MeterDomain.Daw, DAW_METER_COUNT, DAW_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.NumberOfLitSegments };
+        internal readonly static MeteringProfile daw_profile = new MeteringProfile(MeterDomain.Dsp, DSP_METER_COUNT, DSP_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.Linear };
+        internal readonly static MeteringProfile dsp_profile = new MeteringProfile(MeterDomain.Daw, DAW_METER_COUNT, DAW_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.NumberOfLitSegments };
 
         public void Init(MeterDataChannel channel)
         {

@@ -5,7 +5,7 @@ using System.Linq;
 using PRIRORA.NetworkTypes.RoutingAssignerArgs;
 using PRIRORA.SolraLor.Domains;
 
-namespace RoutingEngine.ClientServices
+namespace PRIRORA.RoutingEngine.ClientServices.Subjects
 {
     /// <summary>
     ///     A collection of subjects and the corresponding domains
@@ -14,15 +14,15 @@ namespace RoutingEngine.ClientServices
     /// <remarks>
     ///     A domain may serve multiple subjects.
     /// </remarks>
-    public sealed class DeviceEventArgsServerLayout : IEnumerable<Subject>
+    public sealed class SubjectDomainMap : IEnumerable<Subject>
     {
         /// <summary>
-        ///     Initializes a new instance of the <see cref="DeviceEventArgsServerLayout"/> class.
+        ///     Initializes a new instance of the <see cref="SubjectDomainMap"/> class.
         /// </summary>
         /// <param name="domainsBySubject">
         ///     A collection of pairs of subjects and their handling domains.
         /// </param>
-        public DeviceEventArgsServerLayout(IEnumerable<KeyValuePair<Subject, Domain>> domainsBySubject)
+        public SubjectDomainMap(IEnumerable<KeyValuePair<Subject, Domain>> domainsBySubject)
         {
             // ToDictionary throws ArgumentException on a duplicate subject and on a null key, so
             // each subject maps to exactly one domain here.
@@ -51,7 +51,7 @@ namespace RoutingEngine.ClientServices
         /// Shared empty instance, returned for an empty subject collection; being empty and
         /// immutable it can be reused by all callers.
         /// </summary>
-        public static readonly DeviceEventArgsServerLayout nextPropStore = new DeviceEventArgsServerLayout(Enumerable.Empty<KeyValuePair<Subject, Domain>>());
+        public static readonly SubjectDomainMap Empty = new SubjectDomainMap(Enumerable.Empty<KeyValuePair<Subject, Domain>>());
 
         /// <summary>
         ///     Retrieves the domains referenced inside this collection.
@@ -59,7 +59,7 @@ namespace RoutingEngine.ClientServices
         /// <value>
         ///     The domains referenced inside this collection.
         /// </value>
-        public Domain[] QuoteReference
+        public Domain[] Domains
         {
             get
             {
@@ -75,7 +75,7 @@ namespace RoutingEngine.ClientServices
         /// <value>
         ///     The subject referenced inside this collection.
         /// </value>
-        public Subject[] UncheckMethod
+        public Subject[] Subjects
         {
             get
             {
@@ -83,6 +83,19 @@ namespace RoutingEngine.ClientServices
                 // dictionary lookups; the enumerator below does not clone.
                 return domains.Keys.Select(subject => (Subject) subject.DeepClone()).ToArray();
             }
+        }
+
+        /// <summary>
+        ///     The subjects and their domains as lists, position by position, for the query session.
+        /// </summary>
+        public List<Subject> SubjectsList
+        {
+            get { return domains.Keys.ToList(); }
+        }
+
+        public List<Domain> DomainsList
+        {
+            get { return domains.Values.ToList(); }
         }
 
         /// <summary>
@@ -95,7 +108,7 @@ namespace RoutingEngine.ClientServices
         ///     The domain associated with the specified subject or <see langword="null"/>
         ///     if this collection contains no pair with the specified subject.
         /// </returns>
-        public Domain GenerateDockingPane(Subject subject)
+        public Domain GetDomain(Subject subject)
         {
             Domain domain;
             // Returns null rather than throwing when the subject is absent.

@@ -1,5 +1,5 @@
 using PRIRORA.RoutingEngine; 
-namespace RoutingEngine.ClientServices {
+namespace PRIRORA.RoutingEngine.ClientServices.Querying {
     /// <summary>
     /// A process-wide boolean; the lock makes each single read or write atomic, not any read
     /// followed by a write.

@@ -13,7 +13,7 @@ namespace PRIRORA.UIConfig
     /// regularity was put in, never on order. A regularity left out of a set simply answers false.
     /// The only exceptions are the grouping-master checks, which also read a runtime option.
     /// </summary>
-    public static class PathRegularityConfig
+    public static partial class PathRegularityConfig
     {
         /// <summary>
         /// Hands out the backing set itself as IEnumerable, not a copy. Enumerating it has no
@@ -257,7 +257,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool HasGpiMuteDimLink(this AssignerRegularity regularity)
         {
-            return regularity == AssignerRegularity.MuteDim;
+            return regularity == AssignerRegularity.PerSoloBus;
         }
 
         public static bool HasFaderDim(this AssignerRegularity regularity)
@@ -507,7 +507,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool RoutesToAuxes(this AssignerRegularity regularity, bool includeGroupingMasters = false)
         {
-            return routesToAuxesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.AuxBus));
+            return routesToAuxesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.PerAux));
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool RoutesToStems(this AssignerRegularity regularity, bool includeGroupingMasters = false)
         {
-            return routesToStemsRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.StemBus));
+            return routesToStemsRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.PerStem));
         }
 
         /// <summary>
@@ -523,7 +523,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool RoutesToMasters(this AssignerRegularity regularity, bool includeGroupingMasters = false)
         {
-            return routesToMastersRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.MasterBus));
+            return routesToMastersRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.PerMaster));
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool RoutesToTrackBusses(this AssignerRegularity regularity, bool includeGroupingMasters = false)
         {
-            return routesToTrackBussesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.TrackBus));
+            return routesToTrackBussesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.PerTrackBus));
         }
 
         /// <summary>
@@ -539,7 +539,7 @@ namespace PRIRORA.UIConfig
         /// </summary>
         public static bool RoutesToMixMinuses(this AssignerRegularity regularity, bool includeGroupingMasters = false)
         {
-            return routesToMixMinusesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.MixMinus));
+            return routesToMixMinusesRegularities.Contains(regularity) || (includeGroupingMasters && regularity.IsGroupMasterForRoutesToBusRegularity(AssignerRegularity.PerMixMinus));
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRIRORA.UIFramework
     /// <summary>
     /// Stores information about soft key button configuration used in BindingData.ButtonConfiguration.
     /// </summary>
-    public class OutputRegularityButtonConfiguration: DynamicPropertyObject
+    public class OutputRegularityButtonConfiguration: PropertyChangedBase
     {
         private bool m_isSelected;
         private string m_configurationCode;

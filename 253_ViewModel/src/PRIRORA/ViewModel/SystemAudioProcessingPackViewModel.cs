@@ -164,13 +164,13 @@ namespace PRIRORA.ViewModel
             // Each control is bound to its own network function; the per-pack switch names are the
             // enum function name plus the member name, so they must stay in step with the
             // AudioProcessingPack cases above.
-            CurrentPack.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPackNone.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.None", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPack1.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack1", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPack2.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack2", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPack3.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack3", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPack4.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack4", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
-            SelectPack5.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack5", AssignerRegularity.Intermediate, 0, 0, AssignerFunctionLocation.External));
+            CurrentPack.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPackNone.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.None", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPack1.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack1", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPack2.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack2", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPack3.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack3", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPack4.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack4", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
+            SelectPack5.BuildAutomaticControlAndAssign(new NetworkFunctionId("SystemAudioProcessingPack.Pack5", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer));
         }
     }
 }

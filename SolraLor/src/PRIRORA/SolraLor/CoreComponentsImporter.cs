@@ -1,5 +1,6 @@
 using PRIRORA.SolraLor.Connections;
 using PRIRORA.SolraLor.Domains;
+using PRIRORA.SolraLor.Tagging;
 using PRIRORA.SolraLor.Validation;
 
 namespace PRIRORA.SolraLor
@@ -25,6 +26,14 @@ namespace PRIRORA.SolraLor
         public static DomainsManager DomainsManager
         {
             get { return NetManager.Instance.Domains; }
+        }
+
+        /// <summary>
+        /// The node's global tags (its <see cref="NetManager"/>'s).
+        /// </summary>
+        public static GlobalTagsRegistry GlobalTagsRegistry
+        {
+            get { return NetManager.Instance.GlobalTagsRegistry; }
         }
 
         /// <summary>

@@ -41,6 +41,8 @@ namespace PRIRORA.SolraLor
 
         private readonly string m_localName;
 
+        private int m_initialSnapshotLoaded;
+
         internal NetManager(string localName)
         {
             m_domains = new DomainsManager();
@@ -154,6 +156,21 @@ namespace PRIRORA.SolraLor
             }).ToArray();
             sampleRates = rates;
             return rates.Length > 0 && rates.All(rate => rate == rates[0]) ? rates[0] : SampleRate.NoSampleRate;
+        }
+
+        /// <summary>
+        /// The program's start tells that its components are composed: the initial snapshot (the
+        /// hosts registered now) is loaded, once, so that those who follow snapshot loads start
+        /// from it. A later signal loads nothing.
+        /// </summary>
+        public void SignalReadyToLoadInitialSolraLorSnapshot(object app)
+        {
+            if (System.Threading.Interlocked.Exchange(ref m_initialSnapshotLoaded, 1) != 0)
+            {
+                return;
+            }
+            ulong time;
+            m_snapshotter.LoadSnapshot(m_snapshotter.GetCurrentSnapshot(out time));
         }
 
         /// <summary>

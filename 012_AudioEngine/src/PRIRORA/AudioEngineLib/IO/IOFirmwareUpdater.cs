@@ -23,10 +23,10 @@ namespace PRIRORA.AudioEngineLib.IO
         public static SeverityTraceSource Trace => s_trace;
 
         private readonly global::AudioEngine.DirectoryLoader m_updateFunction;
-        internal global::AudioEngine.ViewHelper DisposeGroup => m_updater;
+        internal global::AudioEngine.ViewHelper DeviceProgrammer => m_updater;
         private readonly global::AudioEngine.ViewHelper m_updater;
 
-        private readonly global::AudioEngine.ConnectionInvoker m_versionDataBuilder;
+        private readonly global::AudioEngine.FirmwareVersionDataBuilder m_versionDataBuilder;
         public IBuildsFirmwareVersionData VersionDataBuilder => m_versionDataBuilder;
 
         private readonly DspConnections m_connections;
@@ -40,7 +40,7 @@ namespace PRIRORA.AudioEngineLib.IO
             // Run a bunch of static constructors to make sure that we get debug output ASAP
             new global::AudioEngine.SymbolToken();
             var latticeDecayDirectionProvider = new RequiredVersionsCatalogue();
-            m_versionDataBuilder = new global::AudioEngine.ConnectionInvoker(latticeDecayDirectionProvider);
+            m_versionDataBuilder = new global::AudioEngine.FirmwareVersionDataBuilder(latticeDecayDirectionProvider);
             m_updater = new global::AudioEngine.ViewHelper(latticeDecayDirectionProvider, m_connections, clockControl);
             m_updateFunction = new global::AudioEngine.DirectoryLoader(m_updater);
 

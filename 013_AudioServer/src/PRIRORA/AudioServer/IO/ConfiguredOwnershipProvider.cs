@@ -7,7 +7,7 @@ using PRIRORA.AssignerLib.FunctionViewer;
 using PRIRORA.CmdInterp;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Options;
+using Options;
 using PRIRORA.TempestDante.Ownership;
 using PRIRORA.UtilsLib;
 
@@ -50,8 +50,8 @@ namespace PRIRORA.AudioServer.IO
             _ownershipNameFunction = new global::AudioServer.NotifyingTextFunction(
                 new FunctionId(
                     "Dante.OwnershipName",
-                    AssignerRegularity.Console,
-                    AssignerRegularityHelper.Min(AssignerRegularity.Console),
+                    AssignerRegularity.PerConsole,
+                    AssignerRegularityHelper.Min(AssignerRegularity.PerConsole),
                     0),
                 string.Empty,
                 new[]
@@ -70,10 +70,10 @@ namespace PRIRORA.AudioServer.IO
                 _backupServerActiveCachedFunction = new FunctionViewerControl(
                     new NetworkFunctionId(
                         "DspConnectionPermitted",
-                        AssignerRegularity.Console,
+                        AssignerRegularity.PerConsole,
                         0,
                         0,
-                        AssignerFunctionLocation.Server),
+                        AssignerFunctionLocation.AudioServer),
                     null);
                 _backupServerActiveCachedFunction.ValueChanged += OnBackupServerActiveValueChanged;
             }

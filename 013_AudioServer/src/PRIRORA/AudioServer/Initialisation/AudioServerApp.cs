@@ -12,7 +12,7 @@ namespace PRIRORA.AudioServer.Initialisation {
   using PRIRORA.AudioServer.CentreSectionLib;
   using PRIRORA.AudioServer.IpMidi;
   using PRIRORA.AudioServer.ProductionAutomation;
-  using PRIRORA.AudioServer.Utils;
+  using PRIRORA.AudioServer.Common.Utils;
   using PRIRORA.AudioServer.SystemHealth;
   using PRIRORA.AudioServer.OscControl;
   using PRIRORA.AudioServer.IO;
@@ -20,16 +20,14 @@ namespace PRIRORA.AudioServer.Initialisation {
   using PRIRORA.AudioServer.Common;
   using PRIRORA.AudioServer.DawControl;
 
-  using PRIRORA.Options;
+  using Options;
   using PRIRORA.Severity;
-  using PRIRORA.SolralorService.Common.Model;
-  using PRIRORA.SolralorService.Common.Utils;
   using PRIRORA.NetworkTypes;
   using PRIRORA.EventManagement;
   using PRIRORA.CmdInterp;
-  using PRIRORA.Project;
+  using PRIRORA.ProjectLib;
 
-  using PRIRORA.AudioEngine;
+  using PRIRORA.AudioEngineLib;
 
 
   using PRIRORA.RalneRen.Platform;
@@ -37,13 +35,11 @@ namespace PRIRORA.AudioServer.Initialisation {
 
   using PRIRORA.IpMidi;
 
-  using PRIRORA.PatchRouting.Model;
 
 
   using PRIRORA.SolraLor;
 
   using PRIRORA.ConsoleIO;
-  using PRIRORA.ConsoleIO.Interfaces;
 
   using PRIRORA.DspIO;
   using PRIRORA.RoutingEngine;
@@ -53,9 +49,7 @@ namespace PRIRORA.AudioServer.Initialisation {
   using PRIRORA.TempestDante.IODevice;
   using PRIRORA.TempestDante.Ownership;
   using PRIRORA.DualDomainRouting;
-  using PRIRORA.DualDomainRouting.Messaging.Client;
   using PRIRORA.Routing.Remote;
-  using PRIRORA.TempestDante.Network.InterfaceFilters;
   using PRIRORA.TempestUtils;
 
   using PRIRORA.TempestAppInit;
@@ -125,11 +119,11 @@ namespace PRIRORA.AudioServer.Initialisation {
       // requested in this single call.
       initSection.AddLast(CreateInitElement("PRIRORA Common"
                                                  , new InitElementImpl(nameToken => RalneRenInit.Init(
-                                                        RalneRenInitFlags.AccessControlSystemInit
-                                                        | RalneRenInitFlags.CommonApplicationInfoInit
-                                                        | RalneRenInitFlags.NetworkDeviceLogicalNameInit
-                                                        | RalneRenInitFlags.ProductRegistryInit
-                                                        | RalneRenInitFlags.SystemValueHelperInit
+                                                        RalneRenInitFlags.HardwareConfigurationStoreMaster
+                                                        | RalneRenInitFlags.PhysicalModelViewer
+                                                        | RalneRenInitFlags.ConsoleNameConfiguration
+                                                        | RalneRenInitFlags.CapabilitiesViewer
+                                                        | RalneRenInitFlags.SettingsViewer
                                                         )
                           )));
       initSection.AddLast(CreateInitElement("SnapshotManager"
@@ -176,7 +170,7 @@ namespace PRIRORA.AudioServer.Initialisation {
       }
       if(Options.HasQuickLoadShowfiles) { 
         initSection.AddLast(CreateInitElement("Showfile Quick Load Functions"
-                                                 , new InitElementImpl(nameToken => new TextFileTree())));
+                                                 , new InitElementImpl(nameToken => new global::AudioServer.TextFileTree())));
       }
       if (Options.HasProductionAutomation) {
         initSection.AddLast(CreateInitElement("Production Automation"

@@ -34,37 +34,37 @@ namespace PRIRORA.AudioServer.SystemHealth
 			// Subscribe before assigning so the first adapter status list pushed by the assignment
 			// is not missed.
 			EventAssignerControl adapterStatus = new EventAssignerControl("HealthDataSource.AdaptersConnectionStatusList",
-				AssignerRegularity.Always, 0, 0);
+				AssignerRegularity.PerConsole, 0, 0);
 			adapterStatus.DisplayChanged += ProcessStream;
-			Assigner.TheAssigner.AssignByName(adapterStatus, "AdaptersConnectionStatusList", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
+			Assigner.TheAssigner.AssignByName(adapterStatus, "AdaptersConnectionStatusList", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-			dantePrimaryAdapterSelection = new NetworkAdapterDataSource("DantePrimary AdapterSelection", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-			danteSecondaryAdapterSelection = new NetworkAdapterDataSource("DanteSecondary AdapterSelection", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
+			dantePrimaryAdapterSelection = new NetworkAdapterDataSource("DantePrimary AdapterSelection", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+			danteSecondaryAdapterSelection = new NetworkAdapterDataSource("DanteSecondary AdapterSelection", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-			DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.DanteRensavia67NetworkStatus, UpdateOptions);
-			DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.DanteRensavia67NetworkAlarm, SaveBitmap);
+			DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.DanteNicPrimary, UpdateOptions);
+			DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.DanteNicSecondary, SaveBitmap);
 
 			// The OCP, studio integration and PSU sources stay null outside the broadcast family,
 			// so the callbacks that read them are registered only inside this block.
 			if (Options.Options.IsBroadcastFamily)
 			{
-				ocpPrimaryAdapterSelection = new NetworkAdapterDataSource("OcpPrimary AdapterSelection", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-				ocpSecondaryAdapterSelection = new NetworkAdapterDataSource("OcpSecondary AdapterSelection", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-				studioIntegrationAdapterSelection = new NetworkAdapterDataSource("StudioIntegration AdapterSelection", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
+				ocpPrimaryAdapterSelection = new NetworkAdapterDataSource("OcpPrimary AdapterSelection", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+				ocpSecondaryAdapterSelection = new NetworkAdapterDataSource("OcpSecondary AdapterSelection", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+				studioIntegrationAdapterSelection = new NetworkAdapterDataSource("StudioIntegration AdapterSelection", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.OcpTrunkNetworkStatus, HideDrive);
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.OcpTrunkNetworkAlarm, GenerateAddin);
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.StudioIntegrationNetworkAlarm, PrintDisk);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.OcpNicPrimary, HideDrive);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.OcpNicSecondary, GenerateAddin);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.StudioIntegrationNic, PrintDisk);
 
-				mainDspMainPsu = new PsuDataSource("MainDspMainPsu", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-				mainDspBackupPsu = new PsuDataSource("MainDspBackupPsu", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-				backupDspMainPsu = new PsuDataSource("BackupDspMainPsu", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
-				backupDspBackupPsu = new PsuDataSource("BackupDspBackupPsu", AssignerRegularity.Always, 0, 0, AssignerFunctionLocation.Client);
+				mainDspMainPsu = new PsuDataSource("MainDspMainPsu", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+				mainDspBackupPsu = new PsuDataSource("MainDspBackupPsu", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+				backupDspMainPsu = new PsuDataSource("BackupDspMainPsu", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
+				backupDspBackupPsu = new PsuDataSource("BackupDspBackupPsu", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.MainDspMainPsuStatus, CloseBuilder);
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.MainDspBackupPsuStatus, ConnectCommand);
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.BackupDspMainPsuStatus, BuildAssistant);
-				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.BackupDspBackupPsuStatus, JoinNetwork);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.MainDspMainPsu, CloseBuilder);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.MainDspBackupPsu, ConnectCommand);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.BackupDspMainPsu, BuildAssistant);
+				DataCache.Instance.RegisterLocalDataSource(SysHealthInfoType.BackupDspBackupPsu, JoinNetwork);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace PRIRORA.AudioServer.SystemHealth
 			AdapterConnectionStatusLedValueEventArgs status = this.adaptersConnectionStatus.SingleOrDefault(x => x.AdapterUniqueIdentifier == adapterId);
 			// A selected adapter missing from the list gives null here and so counts as Bad, not
 			// Unknown.
-			if (status?.LedValue?.LedStatus != LedStatus.Ok)
+			if (status?.LedValue?.LedStatus != LedStatus.On)
 			{
 				return SysHealthStatusData.Bad;
 			}

@@ -34,7 +34,7 @@ namespace ChannelView.Controls.Live
         /// <summary>
         /// Pressing sends PrePress then Press on FunctionPress, and releasing sends only Release,
         /// so every press is answered by exactly one Release. This uses FunctionPress, while a
-        /// double-click uses FunctionSwitch.
+        /// double-click uses FunctionSwitch. The knob is touched while the encoder is pressed.
         /// </summary>
         private void OnEncoderIsPressedChanged( object sender, PressEventArgs e )
         {
@@ -45,10 +45,12 @@ namespace ChannelView.Controls.Live
                 {
                     vm.FunctionPress.SendPrePress();
                     vm.FunctionPress.SendPress();
+                    vm.FunctionKnob.SendTouchOn();
                 }
                 else
                 {
                     vm.FunctionPress.SendRelease();
+                    vm.FunctionKnob.SendTouchOff();
                 }
             }
         }

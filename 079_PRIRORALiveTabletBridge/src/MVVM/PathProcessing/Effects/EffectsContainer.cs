@@ -2,17 +2,19 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
     using System.Collections.Generic;
     using NetworkTypes;
-    using PRIRORA.Effects.ViewModels.EQ;
+    using PRIRORA.ViewModel.Effects.EQ;
     using PRIRORA.Effects.ViewModels.Other;
     using PRIRORA.Effects.ViewModels.Reverb;
     using PRIRORA.Effects.ViewModels.Delay.PingPongDelay;
     using PRIRORA.Effects.ViewModels.Delay.SimpleDelay;
-    using PRIRORA.Effects.ViewModels.Delay.MultiTapDelay;
+    using PRIRORA.ViewModel.Effects.Delay.MultiTapDelay;
     using PRIRORA.Effects.ViewModels.Delay.TapeEchoDelay;
     using PRIRORA.Effects.ViewModels.Modulation;
     using PRIRORA.Effects.ViewModels.Tools;
     using PRIRORA.Effects.ViewModels.Dynamics;
-    using PRIRORA.ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
+    using LmcViewModel = PRIRORA.ViewModel.Effects.Dynamics.LmcViewModel;
+    using FlangerPanningViewModel = PRIRORA.ViewModel.Effects.Modulation.FlangerPanningViewModel;
 
     /// <summary>
     /// Groups every effect view model the tablet can show and registers each as a child.
@@ -127,20 +129,20 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 this.BassAmp = new TabletBassAmpViewModel(),
                 this.BusComp = new TabletBusCompViewModel(),
                 this.Enhancer = new EnhancerSmallScreenViewModel(),
-                this.GraphicEq = new GraphicEQViewModel(EffectsRackType.GraphicEq, 32),
-                this.Multi8BandEq = new MEQViewModel(EffectsRackType.Meq8, 8),
-                this.Multi16BandEq = new MEQViewModel(EffectsRackType.Meq16, 16),
-                this.Multi24BandEq = new MEQViewModel(EffectsRackType.Meq24, 24),
+                this.GraphicEq = new GraphicEQViewModel(EffectsRackType.GraphicEQ, 32),
+                this.Multi8BandEq = new MEQViewModel(EffectsRackType.MEQ8, 8),
+                this.Multi16BandEq = new MEQViewModel(EffectsRackType.MEQ16, 16),
+                this.Multi24BandEq = new MEQViewModel(EffectsRackType.MEQ24, 24),
                 this.DrawEq = new TabletContourEqVm(),
-                this.Param6EqControlVm = new TabletEqControlViewModel(EffectsRackType.Eq6),
-                this.Param10EqControlVm = new TabletEqControlViewModel(EffectsRackType.Eq10),
-                this.ListenMicComp = new LmcViewModel(isConnectedToScope: true),
+                this.Param6EqControlVm = new TabletEqControlViewModel(EffectsRackType.Parametric6EQ),
+                this.Param10EqControlVm = new TabletEqControlViewModel(EffectsRackType.ParametricEQ),
+                this.ListenMicComp = new LmcViewModel(),
                 this.MultiBandComp = new TabletMultiBandCompViewModel(),
                 this.DeEsser = new TabletDeEsserViewModel(),
 
-                this.DynamicEq = new TabletDynamicEQViewModel(EffectsRackType.Dynamics1),
-                this.DynamicEq2 = new TabletDynamicEQViewModel(EffectsRackType.Dynamics2),
-                this.DynamicEq1 = new TabletDynamicEQViewModel(EffectsRackType.Dynamics3),
+                this.DynamicEq = new TabletDynamicEQViewModel(EffectsRackType.DynamicEQ),
+                this.DynamicEq2 = new TabletDynamicEQViewModel(EffectsRackType.DynamicEQ2),
+                this.DynamicEq1 = new TabletDynamicEQViewModel(EffectsRackType.DynamicEQ1),
 
                 this.ReverbHallOriginal = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHall),
                 this.ReverbAmbient = new ReverbHallSmallScreenViewModel(EffectsRackType.ReverbHallAmbient),
@@ -153,22 +155,22 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 this.PlateVerb = new TabletReverbPlateViewModel(),
                 this.DegenVerb = new TabletReverbDegenViewModel(),
 
-                this.TapeEcho = new TapeEchoDelaySmallScreenVm(isConnectedToScope: true),
+                this.TapeEcho = new TapeEchoDelaySmallScreenVm(),
                 this.PingPong = new PingPongDelaySmallScreenVm(),
                 this.Vhd = new TabletVhdViewModel(),
                 this.FftAnalyser = new TabletFftAnalyserViewModel(),
-                this.LongSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.SimpleDelay, isShortRack: false),
-                this.ShortSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.SimpleDelayShort, isShortRack: false),
-                this.Multi6TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.MultiTap6Delay, isShortRack: false),
-                this.Multi4TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.MultiTap4Delay, isShortRack: false),
-                this.Multi2TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.MultiTap2Delay, isShortRack: false),
+                this.LongSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.SimpleDelay),
+                this.ShortSimpleDelay = new SimpleDelaySmallScreenVm(EffectsRackType.ShortSimpleDelay),
+                this.Multi6TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.MultiTapDelay),
+                this.Multi4TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.Multi4TapDelay),
+                this.Multi2TapDelay = new MultiTapDelaySmallScreenVm(EffectsRackType.Multi2TapDelay),
 
                 this.TransientShaper = new TabletTransientShaperViewModel(),
                 this.FenledexMeterVm = new TabletFenledexMeterVm(),
                 this.StereoMon = new StereoMonitoringViewModel(),
 
-                this.FlangerPanning = new FlangerPanningViewModel(isConnectedToScope: true),
-                this.FlangerBandSplit = new FlangerBandSplitViewModel(isConnectedToScope: true),
+                this.FlangerPanning = new FlangerPanningViewModel(),
+                this.FlangerBandSplit = new FlangerBandSplitViewModel(),
                 this.FlangerClassic = new FlangerClassicViewModel(true),
                 this.FlangerEnvelope = new FlangerEnvelopeViewModel(true),
                 this.FuncGen = new TabletFunctionGeneratorViewModel(),
@@ -178,8 +180,8 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
                 this.ChorusBandSplit = new TabletChorusBandSplitViewModel(),
                 this.ChorusGuitar = new TabletChorusGuitarViewModel(),
-                this.ChorusVocal = new TabletVoicedChorusVm(EffectsRackType.VocalChorus),
-                this.ChorusStereo = new TabletVoicedChorusVm(EffectsRackType.StereoChorus),
+                this.ChorusVocal = new TabletVoicedChorusVm(EffectsRackType.ChorusVocal),
+                this.ChorusStereo = new TabletVoicedChorusVm(EffectsRackType.ChorusStereo),
 
                 this.AutoMix4 = new TabletAutoMixViewModel(),
                 this.AutoMix8 = new TabletAutoMixViewModel(),
@@ -189,11 +191,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 this.LissajousGraph = new LissajousTabletPhaseScopeVm(),
                 this.DeNoiser = new DeNoiserSmallScreenViewModel(),
                 this.PhaserClassic = new TabletPhaserClassicViewModel(),
-                this.PitchShifter = new PitchShifterViewModel(isConnectedToScope: true),
+                this.PitchShifter = new PitchShifterViewModel(),
                 this.JellyFishGraph = new JellyfishTabletPhaseScopeVm(),
                 this.DspDeallocated = new LedSwitchAssignerControlViewModel(),
-                this.TfAnalyser = new TabletTfAnalyserViewModel(isConnectedToScope: false),
-                this.AutoPan = new AutoPanViewModel(isConnectedToScope: true, containsTabletSpecificTerminals: false),
+                this.TfAnalyser = new TabletTfAnalyserViewModel(),
+                this.AutoPan = new AutoPanViewModel(),
                 this.Sourcerer = new TabletSourcererViewModel(),
                 this.Blitzer = new TabletBlitzerViewModel(),
                 this.FSN = new TabletFusionViewModel()

@@ -29,7 +29,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         private const double s_thetaInc = 2 * Math.PI / NumPlotPoints;
 
         public JellyfishTabletPhaseScopeVm()
-            : base(EffectsRackType.JellyfishRackType)
+            : base(EffectsRackType.JellyfishPhaseScope)
         {
         }
 

@@ -13,7 +13,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         private const double s_rotation = Math.PI / 4;
 
         public LissajousTabletPhaseScopeVm()
-            : base(EffectsRackType.LissajousRackType)
+            : base(EffectsRackType.LissajousPhaseScope)
         {
         }
 

@@ -4,7 +4,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using System.Collections.Generic;
     using MeterLevelVms;
     using PRIRORA.MeterSlotsLib;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// One automix band, with numbered controls whose names include the band number.
@@ -62,7 +62,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             }
             );
             // The display type is set after the meter has been bound in the scope.
-            BandMeter.SetMeterDisplayType(MeterDisplayType.LinearGrToe);
+            BandMeter.SetMeterDisplayType(MeterDisplayType.AutoGain);
         }
 
         

@@ -3,7 +3,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// Automix panel: global gain, attack, release and page switches, plus a fixed set of numbered

@@ -4,7 +4,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using PRIRORA.Effects.ViewModels.Dynamics;
     using MeterLevelVms;
     using PRIRORA.MeterSlotsLib;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
 
     /// <summary>
@@ -27,7 +27,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 { CompMeter, "TabCompressionMeter" },
             });
             // Uses the bus compressor gain reduction display type, set after binding.
-            CompMeter.SetMeterDisplayType(MeterDisplayType.CustomBusCompGRMeter);
+            CompMeter.SetMeterDisplayType(MeterDisplayType.BusComp);
         }
 
         private double[] m_compMeterValue;

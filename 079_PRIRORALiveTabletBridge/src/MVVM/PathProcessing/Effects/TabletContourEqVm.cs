@@ -1,6 +1,6 @@
 using System;
-using PRIRORA.Effects.ViewModels.EQ;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.ViewModel.Effects.EQ;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 
@@ -76,7 +76,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             // and raises the property change bindings rely on.
             GraphFillPoints = fillArray;
 
-	        var lineArray = MultiGraphCalc.GetPlotValueArray();
+	        var lineArray = MultiGraphCalc.GetPlotValueArray(false);
             if (lineArray.Length != GraphLinePoints.Length)
             {
 	            GraphLinePoints = new double[lineArray.Length];

@@ -47,7 +47,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			// meter is already assigned when the reversed vertical display is applied.
 			assignerScope.BuildAssignerControls(controlDictionary);
 
-			AttenMeter.SetMeterDisplayType(MeterDisplayType.ReverseVertical);
+			AttenMeter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
 		}
 
 

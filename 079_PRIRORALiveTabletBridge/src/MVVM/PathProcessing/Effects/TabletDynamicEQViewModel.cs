@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ;
 using PRIRORA.NetworkTypes;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 

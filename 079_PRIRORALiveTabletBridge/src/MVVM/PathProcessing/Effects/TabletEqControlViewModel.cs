@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 

@@ -58,7 +58,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             });
 
             // The display type is set after BuildAssignerControls, once the meter has been bound.
-            TabFENLEDEXMeter.SetMeterDisplayType(MeterDisplayType.FenledexMeter);
+            TabFENLEDEXMeter.SetMeterDisplayType(MeterDisplayType.Fenledex);
             // Any change to a weighting or calibration switch rebuilds the units caption.
             Uncalibrated.BoolLedStateChanged += OnOptionsUpdated;
             ZWeighting.BoolLedStateChanged += OnOptionsUpdated;

@@ -1,4 +1,4 @@
-using PRIRORA.Effects.ViewModels.Tools;
+using PRIRORA.ViewModel.Effects.Tools;
 using PRIRORA.UIFramework.Assigner;
 
 
@@ -7,19 +7,19 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 	/// <summary>
 	/// Function generator view model adding frequency and gain label displays for the tablet.
 	/// </summary>
-	public class TabletFunctionGeneratorViewModel : FunctionGeneratorViewModel
+	public class TabletFunctionGeneratorViewModel : FunctionGeneratorViewModel, ILoadsInAssignerScope
 	{
 		public LabelDisplayViewModel FreqDisplay { get; private set; }
 		public LabelDisplayViewModel GainDisplay { get; private set; }
 
 		public TabletFunctionGeneratorViewModel()
-			: base(false)
+			: base()
 		{
 			FreqDisplay = new LabelDisplayViewModel();
 			GainDisplay = new LabelDisplayViewModel();
 		}
 
-		public override void LoadInScope(AssignerScope assignerScope)
+		public new void LoadInScope(AssignerScope assignerScope)
 		{
 			base.LoadInScope(assignerScope);
 			// dictionary containing control and path mapping used by the extension to assign dependency properties and bind

@@ -16,12 +16,11 @@ using PRIRORA.MVVM_UISupport.UI.Touch.ResourceDictionaries;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.AssignerScopeLayers;
 using PRIRORA.ProjectLib;
-using PRIRORA.ProjectLib.Tempest;
 using PRIRORA.Severity;
 using PRIRORA.UI_Framework.UI.Touch;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects

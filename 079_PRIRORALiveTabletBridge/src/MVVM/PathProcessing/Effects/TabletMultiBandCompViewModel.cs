@@ -1,24 +1,10 @@
-using NetworkTypes;
-using PRIRORA.AppInit;
-using PRIRORA.DatabaseNS;
-using PRIRORA.DatabaseNS.LocalTables;
 using PRIRORA.Effects.ViewModels;
-using PRIRORA.ExceptionHandler;
-using PRIRORA.FrontPanelLib;
-using PRIRORA.Layering;
-using PRIRORA.LiveTabletBridge.MVVM.Core;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.MmaFramework;
-using PRIRORA.MMA_Meter_Data_Slots;
-using PRIRORA.MonoAppInit;
-using PRIRORA.MVVM_UISupport;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.AssignerScopeLayers;
 using PRIRORA.ProjectLib;
-using PRIRORA.ProjectLib.Tempest;
 using PRIRORA.Severity;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.UtilsLib;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
 
@@ -28,7 +14,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// Tablet-side multiband compressor that adds gain reduction meters for the low, mid and high
     /// bands, with array snapshots for binding.
     /// </summary>
-    public class TabletMultiBandCompViewModel : PRIRORA.Effects.ViewModels.Dynamics.MultiBandCompSmallScreenViewModel
+    public class TabletMultiBandCompViewModel : PRIRORA.Effects.ViewModels.Dynamics.MultiBandCompViewModel, ILoadsInAssignerScope
     {
         #region MeterSlots
         public TabletMeteredCompressionLevel CompMeterLow { get; private set; }
@@ -78,7 +64,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             CompMeterHigh = new TabletMeteredCompressionLevel();
         }
 
-        public override void LoadInScope(AssignerScope assignerScope)
+        public new void LoadInScope(AssignerScope assignerScope)
         {
             base.LoadInScope(assignerScope);
 
@@ -91,9 +77,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
             // The display type is set after the controls are built, so it applies to the meters
             // once they are bound. Each meter reads as gain reduction, not level.
-            CompMeterLow.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.GainReduction);
-            CompMeterMid.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.GainReduction);
-            CompMeterHigh.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.GainReduction);
+            CompMeterLow.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.CompressorSmall);
+            CompMeterMid.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.CompressorSmall);
+            CompMeterHigh.SetMeterDisplayType(MeterSlotsLib.MeterDisplayType.CompressorSmall);
         }
         #region method(s)
         /// <summary>

@@ -6,10 +6,10 @@ using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
-using PRIRORA.Utils.Prirora.Display;
+using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.NetworkTypes.Helpers;
-using PRIRORA.Utils.Prirora;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {

@@ -1,5 +1,5 @@
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.Effects.ViewModels.Modulation;
+using PRIRORA.ViewModel.Effects.Modulation;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
@@ -7,7 +7,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// Tablet variant of the classic phaser that adds one label display per parameter for the
     /// remote to draw.
     /// </summary>
-    public class TabletPhaserClassicViewModel : PhaserClassicViewModel
+    public class TabletPhaserClassicViewModel : PhaserClassicViewModel, ILoadsInAssignerScope
     {
         public LabelDisplayViewModel MixDisplay { get; private set; }
 
@@ -22,10 +22,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         public LabelDisplayViewModel ModDepthDisplay { get; private set; }
 
         /// <summary>
-        /// The base is built with isBig false, the small-screen layout.
+        /// The base takes no layout flag; the tablet adds its label displays.
         /// </summary>
         public TabletPhaserClassicViewModel()
-            : base(isBig: false)
+            : base()
         {
             MixDisplay = new LabelDisplayViewModel();
             PolesDisplay = new LabelDisplayViewModel();
@@ -35,7 +35,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             ModDepthDisplay = new LabelDisplayViewModel();
         }
 
-        public override void LoadInScope(AssignerScope assignerScope)
+        public new void LoadInScope(AssignerScope assignerScope)
         {
             // The base controls are built first, then the label displays are added to the same
             // scope.

@@ -25,10 +25,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         public LabelDisplayViewModel LpfFreqDisplay { get; private set; }
 
         /// <summary>
-        /// Uses the small-screen base layout with isBig false.
+        /// Uses the small-screen base layout: the base makes no label view models.
         /// </summary>
         public TabletReverbDegenViewModel()
-            : base(isBig: false)
+            : base(makeLabelViewModels: false)
         {
             // The displays are registered as children as well as assigned, so they take part in
             // the base child handling.

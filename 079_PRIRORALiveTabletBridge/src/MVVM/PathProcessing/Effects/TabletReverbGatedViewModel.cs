@@ -23,7 +23,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         public LabelDisplayViewModel ThresholdDisplay { get; private set; }
 
         public TabletReverbGatedViewModel()
-            : base(isBig: false)
+            : base(makeLabelViewModels: false)
         {
             // Each display is created inside AddChildren, so the properties and the child list
             // cannot drift apart.

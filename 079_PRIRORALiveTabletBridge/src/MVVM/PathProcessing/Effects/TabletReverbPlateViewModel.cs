@@ -27,7 +27,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         public LabelDisplayViewModel ColourDisplay { get; private set; }
 
         public TabletReverbPlateViewModel()
-            : base(isBig: false)
+            : base(makeLabelViewModels: false)
         {
             // The order of children differs from the property order. Only the scope names below
             // tie each display to its control.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Dynamics;
 using PRIRORA.MeterSlotsLib;
-using PRIRORA.NetworkTypes.Helpers;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
@@ -11,7 +10,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// Tablet expander that turns the sidechain and gain reduction meters into arrays for the
     /// remote.
     /// </summary>
-    public class TabletSourcererViewModel :PrimarySourceExpanderViewModel
+    public class TabletSourcererViewModel :PrimarySourceExpanderViewModel, ILoadsInAssignerScope
     {
         public TabletMeteredPrimarySourceExpanderLevel SidechainLevelMeter { get; private set; } // tabulated
 
@@ -38,16 +37,16 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         }
 
         /// <summary>
-        /// The base is built large, as an expander, with sidechain and key control enabled.
+        /// The base makes all its enum, enum switch and string view models (its four flags, all true).
         /// </summary>
         public TabletSourcererViewModel()
-            :base(isBig: true, isExpander: true, isSidechain: true, isDcKeyCntrl: true)
+            :base(true, true, true, true)
         {
             SidechainLevelMeter = new TabletMeteredPrimarySourceExpanderLevel();
             GainReducationMeter = new TabletMeteredCompressionLevel();
         }
 
-        public override void LoadInScope(AssignerScope assignerScope)
+        public new void LoadInScope(AssignerScope assignerScope)
         {
             base.LoadInScope(assignerScope);
             assignerScope.BuildAssignerControls(new System.Collections.Generic.Dictionary<IBuildsAssignerControl, string>
@@ -58,8 +57,8 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
             // Display types are set after the controls are built in the scope, since they shape
             // the fill arrays read later.
-            SidechainLevelMeter.SetMeterDisplayType(MeterDisplayType.Ch7To1SrcExp);
-            GainReducationMeter.SetMeterDisplayType(MeterDisplayType.Ch7To1Gls);
+            SidechainLevelMeter.SetMeterDisplayType(MeterDisplayType.PrimarySourceExpanderLevel);
+            GainReducationMeter.SetMeterDisplayType(MeterDisplayType.PrimarySourceExpanderGainReduction);
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Effects.ViewModels.Tools;
-using PRIRORA.Utils;
-using PRIRORA.Utils.Prirora;
+using PRIRORA.UtilsLib;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {

@@ -69,10 +69,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             });
 
             // All four bands show as gain-reduction meters, which is set after they are bound.
-            Band1Meter.SetMeterDisplayType(MeterDisplayType.DynamicsGainReduction);
-            Band2Meter.SetMeterDisplayType(MeterDisplayType.DynamicsGainReduction);
-            Band3Meter.SetMeterDisplayType(MeterDisplayType.DynamicsGainReduction);
-            Band4Meter.SetMeterDisplayType(MeterDisplayType.DynamicsGainReduction);
+            Band1Meter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
+            Band2Meter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
+            Band3Meter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
+            Band4Meter.SetMeterDisplayType(MeterDisplayType.CompressorSmall);
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 { Clip, "Clip" }
             });
 			// The display type is set after binding, on every load.
-			VhdMeter.SetMeterDisplayType(MeterDisplayType.VhdMeter);
+			VhdMeter.SetMeterDisplayType(MeterDisplayType.SignalOverloadable);
 
 		}
 

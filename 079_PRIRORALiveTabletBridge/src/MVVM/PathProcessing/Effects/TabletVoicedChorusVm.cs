@@ -1,4 +1,4 @@
-using PRIRORA.Effects.ViewModels.Modulation;
+using PRIRORA.ViewModel.Effects.Modulation;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// <summary>
     /// Tablet view of the chorus, adding text displays for mix, rate, depth and width.
     /// </summary>
-    public class TabletVoicedChorusVm : VoicedChorusViewModel
+    public class TabletVoicedChorusVm : VoicedChorusViewModel, ILoadsInAssignerScope
     {
         public LabelDisplayViewModel MixDisplay { get; private set; }
         public LabelDisplayViewModel ModRateDisplay { get; private set; }
@@ -17,9 +17,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
 
 		/// <summary>
-		/// The base is given false for its second argument.
+		/// The base takes the rack type only; the tablet adds its label displays.
 		/// </summary>
-		public TabletVoicedChorusVm(EffectsRackType type) : base(type, false)
+		public TabletVoicedChorusVm(EffectsRackType type) : base(type)
         {
             MixDisplay = new LabelDisplayViewModel();
             ModRateDisplay = new LabelDisplayViewModel();
@@ -27,7 +27,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			WidthDisplay = new LabelDisplayViewModel();
 		}
 
-        public override void LoadInScope(AssignerScope assignerScope)
+        public new void LoadInScope(AssignerScope assignerScope)
         {
             base.LoadInScope(assignerScope);
             // The keys use nameof, so a property rename also changes the console name that is

@@ -37,7 +37,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem
 
             // Each selector is assigned to its property and registered as a child in one
             // expression, so every property is already set by the time Load binds it.
-            AddChildren( new ViewModel[] {
+            AddChildren( new UIFramework.ViewModel[] {
                 SelectGain      = new LedSwitchAssignerControlViewModel(),
                 SelectPan       = new LedSwitchAssignerControlViewModel(),
                 SelectWidth     = new LedSwitchAssignerControlViewModel(),
@@ -54,7 +54,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Stem
 
             // Stem controls bind under the channel regularity at regular 1, index 0; an instance
             // prefix, when set, goes in front of every name built from this scope.
-            var rootScope = new AssignerScope { Regularity = AssignerRegularity.Channel, Regular = 1, Index = 0, NamePrefix = OptionalInstancePrefix };
+            var rootScope = new AssignerScope { Regularity = AssignerRegularity.PerChan, Regular = 1, Index = 0, NamePrefix = OptionalInstancePrefix };
             // The stem panels take their bindings from the root scope before the selector and
             // paging controls are bound under their extended scopes.
             LoadAllScopedChildren(rootScope);

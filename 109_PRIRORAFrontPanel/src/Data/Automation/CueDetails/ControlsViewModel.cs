@@ -62,11 +62,11 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
         {
             base.Load();
 
-            // All controls share the Controls regularity, regular 1 and index 0, and differ only
+            // All controls share the console-wide regularity, regular 1 and index 0, and differ only
             // by the name that follows the prefix.
             using (var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Controls,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "Navigator.Controls."

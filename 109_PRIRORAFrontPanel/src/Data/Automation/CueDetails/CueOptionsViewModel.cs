@@ -76,7 +76,7 @@ namespace PRIRORA.FrontPanel.Data.Automation.CueDetails
             // one fixed name, for example "Navigator.Options.OperationModeConcert".
             using (AssignerScope assignerScope = new AssignerScope
             {
-                Regularity = NetworkTypes.AssignerRegularity.Unique,
+                Regularity = NetworkTypes.AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0,
                 NamePrefix = "Navigator.Options.",

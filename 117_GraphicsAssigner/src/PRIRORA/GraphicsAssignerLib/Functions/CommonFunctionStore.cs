@@ -66,7 +66,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
         /// <returns>
         /// The <see cref="FunctionId"/>.
         /// </returns>
-        public static FunctionId GetDisplayFunctionId(string displayString, LedColourType displayColour = LedColourType.OFF, string altDisplayString = null)
+        public static FunctionId GetDisplayFunctionId(string displayString, LedColourType displayColour = LedColourType.NotSet, string altDisplayString = null)
         {
             DisplayFunction function;
 
@@ -82,7 +82,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
                     // string.
                     function = new DisplayFunction(
                         "Display." + displayColour + "." + displayString,
-                        AssignerRegularity.Screen,
+                        AssignerRegularity.PerScreen,
                         0,
                         0,
                         displayString,
@@ -166,7 +166,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
             {
                 if (!colourFunctions.TryGetValue(colour, out function))
                 {
-                    function = new ColourFunction("Colour." + colour, AssignerRegularity.Screen, 0, 0, colour);
+                    function = new ColourFunction("Colour." + colour, AssignerRegularity.PerScreen, 0, 0, colour);
                     colourFunctions.Add(colour, function);
                 }
             }
@@ -219,7 +219,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
         /// </returns>
         public static FunctionId GetIntFunctionId(
             int integerValue,
-            LedColourType displayColour = LedColourType.OFF)
+            LedColourType displayColour = LedColourType.NotSet)
         {
             ReadonlyIntAssignerFunction function;
 
@@ -233,7 +233,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
                     // followed by 12 reads as that name plus "12".
                     function = new ReadonlyIntAssignerFunction(
                         "Integer." + displayColour + integerValue, 
-                        AssignerRegularity.Screen, 
+                        AssignerRegularity.PerScreen, 
                         0, 
                         0,
                         integerValue,

@@ -37,7 +37,7 @@ namespace PRIRORA.GraphicsAssignerLib.Functions
                 {
                     // Regularity Control with zeroes for the remaining numeric arguments, so every
                     // caller asking for one colour receives the same function id.
-                    colourFunction = new ColourFunction("Colour." + colour.ToString(), AssignerRegularity.Control, 0, 0, colour);
+                    colourFunction = new ColourFunction("Colour." + colour.ToString(), AssignerRegularity.PerConsole, 0, 0, colour);
                     colourFunctions.Add(colour, colourFunction);
                 }
             }

@@ -3,7 +3,7 @@ using System.Linq;
 
 using PRIRORA.AssignerGroups;
 using PRIRORA.AssignerLib;
-using PRIRORA.AssignerLib.Assigner;
+using static PRIRORA.AssignerLib.Assigner;
 
 using PRIRORA.GraphicsAssignerLib.Functions;
 using PRIRORA.GraphicsAssignerLib.Layers;
@@ -48,17 +48,17 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 
 			vcaQueryModeControlsCreated = true;
 
-			var regList = new[] { AssignerRegularity.REG_MAIN_OUTPUT, AssignerRegularity.REG_ALT_OUTPUT };
+			var regList = new[] { AssignerRegularity.PerStem, AssignerRegularity.PerAux };
 
 			for (var regIndex = 0; regIndex < regList.Length; regIndex++)
 			{
 				var currentReg = regList[regIndex];
 				var autoEventAssignerControl = new AutoEventAssignerControl(
-					$"QueryFunctionGroup.VcaControl.{currentReg}", AssignerRegularity.REG_QUERY_MODE, 0);
+					$"QueryFunctionGroup.VcaControl.{currentReg}", AssignerRegularity.PerConsole, 0);
 				// currentReg is declared inside the loop, so each handler captures its own
 				// regularity.
 				autoEventAssignerControl.DisplayChanged += (ce, ea) => this.OnVcaQueryModeChanged(ea, currentReg);
-				TheAssigner.AssignByName(autoEventAssignerControl, $"VcaQueryMode{currentReg}", AssignerRegularity.REG_CD_G);
+				TheAssigner.AssignByName(autoEventAssignerControl, $"VcaQueryMode{currentReg}", AssignerRegularity.PerConsole, 0, 0);
 			}
 		}
 
@@ -72,10 +72,10 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 				var boolVersion = args.LedStatus != LedStatus.Off;
 				switch (r)
 				{
-					case AssignerRegularity.REG_MAIN_OUTPUT:
+					case AssignerRegularity.PerStem:
 						queryContBusEnabled = boolVersion;							
 						break;
-					case AssignerRegularity.REG_ALT_OUTPUT:
+					case AssignerRegularity.PerAux:
 						queryContMasterEnabled = boolVersion;
 						break;
 					default:
@@ -112,10 +112,10 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 		/// </summary>
 		private NetworkFunctionId GenerateId(RegularAndRegularity currentDisplayedRegular, RegularAndRegularity displayOwner, AssignerFunctionLocation location)
 		{
-			PriroraAssert.Assert(displayOwner.Regularity == AssignerRegularity.REG_VCA, "Vca control is only applicable for vca paths");
+			PriroraAssert.Assert(displayOwner.Regularity == AssignerRegularity.PerVca, "Vca control is only applicable for vca paths");
 			// These flags are static, so every query group sees the same VCA query mode settings.
-			if ((queryContMasterEnabled && currentDisplayedRegular.Regularity == AssignerRegularity.REG_ALT_OUTPUT)
-				|| (queryContBusEnabled && currentDisplayedRegular.Regularity == AssignerRegularity.REG_MAIN_OUTPUT))
+			if ((queryContMasterEnabled && currentDisplayedRegular.Regularity == AssignerRegularity.PerAux)
+				|| (queryContBusEnabled && currentDisplayedRegular.Regularity == AssignerRegularity.PerStem))
 			{
 				return new NetworkFunctionId($"{sourcePath.Regularity}RouteGain", destPath.Regularity, destPath.Regular,
 					sourcePath.Regular, location);
@@ -130,7 +130,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 			{
 				return false;
 			}
-			return nodeRegularity == AssignerRegularity.REG_VCA;
+			return nodeRegularity == AssignerRegularity.PerVca;
 		}
 
 		/// <summary>
@@ -139,7 +139,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 		/// </summary>
 		protected override FunctionId MapFunctionId(FunctionId functionIdFromGroup)
 		{
-			AssignerFunctionLocation location = (functionIdFromGroup as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Global;
+			AssignerFunctionLocation location = (functionIdFromGroup as NetworkFunctionId)?.Location ?? AssignerFunctionLocation.Here;
 			if (sourcePath == null || destPath == null)
 			{
 				return NoFunctionId;
@@ -168,7 +168,7 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 					{
 						// When the destination has no per-bus level, a colour function for the
 						// destination regularity is shown instead.
-						return CommonTempestFunctionStore.GetColourFunctionId(destPath.Regularity.GetRegularityColour());
+						return CommonTempestFunctionStore.GetColourFunctionId(ColourConstants.GetRegularityColour(destPath.Regularity));
 					}
 
 					break;
@@ -214,14 +214,14 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 					}
 					// Colour pan functions are moved to REG_CD_G regular 0 at index 0.
 					newRegular = 0;
-					newRegularity = AssignerRegularity.REG_CD_G;
+					newRegularity = AssignerRegularity.PerConsole;
 					index = 0;
 					break;
 			}
 
 			// A function with a concrete regularity, a concrete regular and no sentinel index is
 			// returned unchanged.
-			if (functionIdFromGroup.Regularity != AssignerRegularity.REG_NONE
+			if (functionIdFromGroup.Regularity != AssignerRegularity.NotSet
 				&& functionIdFromGroup.Regular != -1
 				&& newIndex != -1 && newIndex != -2 && newIndex != -3)
 			{
@@ -257,6 +257,6 @@ namespace PRIRORA.GraphicsAssignerLib.Groups
 		public const int ReplaceIndexAndPrefixName = -2;
 		public const int PrefixName = -3;
 		public const int ReplaceRegular = -1;
-		public const AssignerRegularity ReplaceRegularity = AssignerRegularity.REG_NONE;
+		public const AssignerRegularity ReplaceRegularity = AssignerRegularity.NotSet;
 	}
 }

@@ -77,16 +77,11 @@ namespace PRIRORA.GraphicsAssignerLib.SelectSwitchManager
         }
 
         /// <summary>
-        /// Only the move from live to preview mode runs the current de-assign callback; any other
-        /// transition leaves the assignment alone.
+        /// The move from live to preview mode ran the current de-assign callback; this version's
+        /// CommandMode has no live or preview state, so no transition does.
         /// </summary>
         private void OnCommandModeChanged(object sender, CommandModeChangedEventArgs e)
         {
-            if (e.OldMode == CommandMode.LiveMode &&
-                e.NewMode == CommandMode.PreviewMode)
-            {
-                InvokeDeAssignFunction();
-            }
         }
 
         private void InvokeDeAssignFunction()
@@ -197,10 +192,10 @@ namespace PRIRORA.GraphicsAssignerLib.SelectSwitchManager
                 FunctionInfoDriveConverter controlInfo = switchList[index].SortVector;
                 // Undefined regularity, a negative regular or a rejection by the
                 // invalid-assignment delegate puts "No Function" on the control instead.
-                if (regularity == AssignerRegularity.Undefined || regular < 0 || _currentFuncs.BatchBuildEmulator(functionFromSwitchList[index]))
+                if (regularity == AssignerRegularity.NotSet || regular < 0 || _currentFuncs.BatchBuildEmulator(functionFromSwitchList[index]))
                 {
                     TraceSource.TraceEvent(TraceEventType.Verbose, 0, "DoAssign (Invalid) assigning \"NoFunction\" to \"" + controlInfo.Name + "\"");
-                    Assigner.TheAssigner.AssignByName(controlInfo, "No Function", AssignerRegularity.Fader, 0);
+                    Assigner.TheAssigner.AssignByName(controlInfo, "No Function", AssignerRegularity.NotSet, 0, 0);
                 }
                 else
                 {
@@ -217,7 +212,7 @@ namespace PRIRORA.GraphicsAssignerLib.SelectSwitchManager
                                 isSelectedId = new FunctionId("Follow." + isSelectIdTemp.Name, isSelectIdTemp.Regularity, isSelectIdTemp.Regular, isSelectIdTemp.Index);
                             }
                             TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("DoAssign Select Function {0} to \"{1}\"", isSelectedId, controlInfo.Name));
-                            Assigner.TheAssigner.AssignById(controlInfo, new NetworkFunctionId(isSelectedId, null, null, null, null, AssignerFunctionLocation.KeyPad));
+                            Assigner.TheAssigner.AssignById(controlInfo, new NetworkFunctionId(isSelectedId, null, null, null, null, AssignerFunctionLocation.Here));
                         }
                         else if (_currentFuncs.FunctionName == "FocusFaderPath" || _currentFuncs.FunctionName == "MasterFaderPath")
                         {
@@ -285,7 +280,7 @@ namespace PRIRORA.GraphicsAssignerLib.SelectSwitchManager
             }
             switch (theEvent.SwitchValue)
             {
-                case SwitchEventType.ON:
+                case SwitchEventType.Press:
                     // If range select is enabled, and we have just selected the first item, 
                     // treat as a single select, otherwise, just select as normal
                     if (queryMode != SelectSwitchMode.MultiSelectWithRange || _currentFuncs.LastSwitchPressed == null)
@@ -335,7 +330,7 @@ namespace PRIRORA.GraphicsAssignerLib.SelectSwitchManager
 
                 // In multi-select modes, releasing a switch changes no state except clearing the
                 // range anchor.
-                case SwitchEventType.OFF:
+                case SwitchEventType.Release:
                     if (queryMode == SelectSwitchMode.MultiSelectWithRange)
                     {
                         // Clear selected switch if we've deselected it.

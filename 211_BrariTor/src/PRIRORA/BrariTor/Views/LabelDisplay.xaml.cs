@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.BrariTor.Views
 {
@@ -184,6 +185,19 @@ namespace PRIRORA.BrariTor.Views
             set { SetValue(MaxLabelLengthProperty, value); }
         }
 
+        public static readonly DependencyProperty MainColourProperty = DependencyProperty.Register(
+            "MainColour", typeof(LedColourType), typeof(LabelDisplay),
+            new PropertyMetadata(LedColourType.NotSet));
+
+        /// <summary>
+        /// The colour the label's function shows it in (109's function panel titles itself with it).
+        /// </summary>
+        public LedColourType MainColour
+        {
+            get { return (LedColourType)GetValue(MainColourProperty); }
+            set { SetValue(MainColourProperty, value); }
+        }
+
         #endregion
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
@@ -192,6 +206,7 @@ namespace PRIRORA.BrariTor.Views
             // set on this control is written back to the data context.
             SetBinding(DisplayUnitProperty, new Binding("DisplayUnit") { Mode = BindingMode.OneWay });
             SetBinding(MaxLabelLengthProperty, new Binding("MaxLabelLength") { Mode = BindingMode.TwoWay });
+            SetBinding(MainColourProperty, new Binding("MainColour") { Mode = BindingMode.OneWay });
             DataContext_Changed();
         }
 

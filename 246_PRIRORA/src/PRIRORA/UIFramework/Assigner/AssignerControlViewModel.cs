@@ -13,6 +13,8 @@ namespace PRIRORA.UIFramework.Assigner
     /// </summary>
     public abstract class AssignerControlViewModel : ViewModel, IBuildsAssignerControl
     {
+        private static IProvidesSurfaceId surfaceIdProvider;
+
         private OutputValidity outputValid;
         private InputValidity inputValid;
         private LedColourType mainColour;
@@ -94,12 +96,21 @@ namespace PRIRORA.UIFramework.Assigner
         }
 
         /// <summary>
+        /// Sets the surface whose id the values sent by every view model's control carry (the
+        /// surface that touched the function), for the programs that serve a surface.
+        /// </summary>
+        public static void SetSurfaceIdProvider(IProvidesSurfaceId provider)
+        {
+            surfaceIdProvider = provider;
+        }
+
+        /// <summary>
         /// Builds the control named controlName in the scope, in place of any control built before.
         /// </summary>
         public bool BuildAssignerControl(AssignerScope assignerScope, string controlName)
         {
             DestroyAssignerControl();
-            var control = new EventAssignerControl(assignerScope.GetControlId(controlName));
+            var control = new SurfaceEventAssignerControl(assignerScope.GetControlId(controlName));
             control.PrepareChanged += Control_PrepareChanged;
             control.DisplayChanged += Control_DisplayChanged;
             EventAssignerControl = control;
@@ -157,6 +168,26 @@ namespace PRIRORA.UIFramework.Assigner
         private void Control_DisplayChanged(object sender, ValueEventArgs e)
         {
             HandleDisplay(e);
+        }
+
+        /// <summary>
+        /// The view models' control: what it sends carries the provider's surface id, where one is known.
+        /// </summary>
+        private sealed class SurfaceEventAssignerControl : EventAssignerControl
+        {
+            public SurfaceEventAssignerControl(ControlId controlId) : base(controlId) { }
+
+            public override void Send(ValueEventArgs e)
+            {
+                SurfaceId? surfaceId = surfaceIdProvider?.GetSurfaceId();
+                if (surfaceId.HasValue && e.SurfaceId != surfaceId.Value)
+                {
+                    // A copy, as the values sent may be shared ones (GetEnumValueEventArgs, TouchOn).
+                    e = (ValueEventArgs)e.Clone();
+                    e.SurfaceId = surfaceId.Value;
+                }
+                base.Send(e);
+            }
         }
 
         protected override void Dispose(bool disposing)

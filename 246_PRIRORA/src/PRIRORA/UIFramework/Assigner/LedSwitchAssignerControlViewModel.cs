@@ -49,6 +49,14 @@ namespace PRIRORA.UIFramework.Assigner
         }
 
         /// <summary>
+        /// Switches the function on.
+        /// </summary>
+        public void SendOn()
+        {
+            SendSwitchEvent(SwitchValueEventArgs.On);
+        }
+
+        /// <summary>
         /// Sends the switch event to the function; dropped while no control is built.
         /// </summary>
         private void SendSwitchEvent(SwitchValueEventArgs switchEvent)

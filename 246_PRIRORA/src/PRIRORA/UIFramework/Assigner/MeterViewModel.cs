@@ -67,7 +67,13 @@ namespace PRIRORA.UIFramework.Assigner
             {
                 singleMeterBars = value;
                 OnPropertyChanged(nameof(SingleMeterBars));
+                OnSingleMeterBarsChanged();
             }
+        }
+
+        /// <summary>Called once the bars are set, for a meter that reads its levels from them.</summary>
+        protected virtual void OnSingleMeterBarsChanged()
+        {
         }
 
         protected override void HandlePrepare(PrepareEventArgs prepareEventArgs)

@@ -134,6 +134,17 @@ namespace PRIRORA.UIFramework.Assigner
             EventAssignerControl?.Send(new RealValueEventArgs(newValue));
         }
 
+        /// <summary>Touches the function, as holding the control does (a pressed encoder).</summary>
+        public void SendTouchOn()
+        {
+            SendTouch(true);
+        }
+
+        public void SendTouchOff()
+        {
+            SendTouch(false);
+        }
+
         private void SendTouch(bool touched)
         {
             EventAssignerControl?.Send(touched ? TouchValueEventArgs.TouchOn : TouchValueEventArgs.TouchOff);

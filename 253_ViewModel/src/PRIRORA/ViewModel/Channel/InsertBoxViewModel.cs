@@ -17,7 +17,7 @@ namespace PRIRORA.ViewModel.Channel
 
         
 
-        public InsertBoxViewModel(string label)
+        public InsertBoxViewModel(string label = null)
         {
             AddChildren(new UIFramework.ViewModel[] {
                 InsertBoxLed = new LedAssignerControlViewModel()

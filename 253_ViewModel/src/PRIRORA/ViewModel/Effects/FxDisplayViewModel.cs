@@ -9,7 +9,6 @@ namespace PRIRORA.ViewModel.Effects
     using PRIRORA.DisplayUtils;
     using PRIRORA.NetworkTypes;
     using PRIRORA.Severity;
-    using PRIRORA.RalneRen.EffectsRack;
     using PRIRORA.UIFramework.Assigner;
     using PRIRORA.UtilsLib;
 

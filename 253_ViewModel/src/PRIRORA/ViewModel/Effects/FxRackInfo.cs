@@ -31,7 +31,7 @@ namespace PRIRORA.ViewModel.Effects
 
             // Integer division: the total slot count divided by the number of racks. Any remainder
             // slots belong to no rack's list.
-            this.SlotsPerRack = AssignerRegularity.AssignerSlot01.Max() / this.MaxRackIndex;
+            this.SlotsPerRack = AssignerRegularity.PerRackSlot.Max() / this.MaxRackIndex;
         }
 
         public int RackIndex
@@ -111,7 +111,7 @@ namespace PRIRORA.ViewModel.Effects
         {
             var slotList = new List<int>();
             // Enumerable.Range takes a start and a count, so the count here is the Max value.
-            slotList.AddRange(Enumerable.Range(AssignerRegularity.AssignerSlot01.Min(), AssignerRegularity.AssignerSlot01.Max()));
+            slotList.AddRange(Enumerable.Range(AssignerRegularity.PerRackSlot.Min(), AssignerRegularity.PerRackSlot.Max()));
 
             return slotList;
         }

@@ -147,7 +147,7 @@ namespace PRIRORA.ViewModel.Effects
                 Int32.TryParse(FxSlotNumber.Value, out slotNumber);
 
                 int slotsPerRack = AssignerRegularityHelper.Max(
-                    AssignerRegularity.Broadcast);
+                    AssignerRegularity.PerRack);
 
                 // For example, with 4 slots per rack, Regular 9 and slot 2 give 9 - 1*4 = 5.
                 int hostRackNumber = this.Regular - ((slotNumber - 1) * slotsPerRack);
@@ -229,9 +229,9 @@ namespace PRIRORA.ViewModel.Effects
                 // relative to that prefix.
                 childScope.Extend("FXImage.").Load(new[] { this.InsertedEffect });
 
-                // The slot select button is wired only at module regularity; at other regularities
+                // The slot select button is wired only at rack slot regularity; at other regularities
                 // it gets no control.
-                if (childScope.Regularity == AssignerRegularity.Module)
+                if (childScope.Regularity == AssignerRegularity.PerRackSlot)
                 {
                     this.FxSlotSelectViewModel.BuildAssignerControl(childScope, "FXSlotSelect");
                 }

@@ -118,7 +118,7 @@ namespace PRIRORA.ViewModel.IO
     private void DeleteFileAndAddCommand(object sender, PrepareEventArgs e)
     {
       AssignerControl t = sender as AssignerControl;
-      if (e.InputValid ==InputValidity.Valid)
+      if (e.InputValid ==InputValidity.InputValid)
       {
         // Instruct the model to use the name if it has changed
         Name.RequestSetValue = value => t.Send(new TextValueEventArgs(value));

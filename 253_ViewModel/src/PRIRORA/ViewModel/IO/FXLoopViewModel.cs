@@ -15,8 +15,8 @@ namespace PRIRORA.ViewModel.IO
   /// </summary>
   public class FXLoopViewModel : MadiPortViewModel
   {
-    public FXLoopViewModel(RedundancyRank dspCoreRedundancyRank = RedundancyRank.California)
-      : base(AssignerRegularity.ScreenComponentFeedback, 1, 0)
+    public FXLoopViewModel(RedundancyRank dspCoreRedundancyRank = RedundancyRank.Main)
+      : base(AssignerRegularity.PerEffectsLoop, 1, 0)
     {
       PortNumber = (Int16) 1;
       m_dspCoreRedundancyRank = dspCoreRedundancyRank;

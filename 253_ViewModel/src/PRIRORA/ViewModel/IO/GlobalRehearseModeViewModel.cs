@@ -69,7 +69,7 @@ namespace PRIRORA.ViewModel.IO
 
                 // The function id uses the same 1-based number as the scope index, so control and
                 // slot match on the first card.
-                item.control.AssignControlToFunction(new NetworkFunctionId("RecorderSlotRehearseEngaged", AssignerRegularity.Singular, 0, item.number, AssignerFunctionLocation.FirstCard));
+                item.control.AssignControlToFunction(new NetworkFunctionId("RecorderSlotRehearseEngaged", AssignerRegularity.PerConsole, 0, item.number, AssignerFunctionLocation.AudioServer));
             }
         }
     }

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using System;
 
-using PRIRORA.CommonNetworkTypes;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.Utils;
 using PRIRORA.NetworkTypes.Redundancy;
 using PRIRORA.NetworkTypes;
-using PRIRORA.ConfigImportExport.Xml.MadiIO;
 
-using Assigner = PRIRORA.NetworkTypes.Assigner;
-using PRIRORA.UIFramework.Routing;
 
 namespace PRIRORA.ViewModel.IO
 {

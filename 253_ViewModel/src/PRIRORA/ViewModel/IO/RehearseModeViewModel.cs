@@ -42,15 +42,15 @@ namespace PRIRORA.ViewModel.IO
             // up to date.
             ValidRecorderNumbers.AssignControlToFunction(new NetworkFunctionId(
                 "ValidRecorderNumbers",
-                AssignerRegularity.Instance,
+                AssignerRegularity.PerConsole,
                 0, 0,
-                AssignerFunctionLocation.State));
+                AssignerFunctionLocation.AudioServer));
 
             AvailableRecorderNumbers.AssignControlToFunction(new NetworkFunctionId(
                 "AvailableRecorderNumbers",
-                AssignerRegularity.Instance,
+                AssignerRegularity.PerConsole,
                 0, 0,
-                AssignerFunctionLocation.State));
+                AssignerFunctionLocation.AudioServer));
 
             // Set only after both lists have been built and assigned.
             _loadedInScope = true;

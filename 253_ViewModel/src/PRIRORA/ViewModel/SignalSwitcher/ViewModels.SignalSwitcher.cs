@@ -18,7 +18,7 @@ namespace PRIRORA.ViewModel.SignalSwitcher
         public SignalSwitcherDetectorSelectViewModel()
         {
             // One button more than the number of regulars of TwidgeslNR is created.
-            var numSelectButtons = 1 + AssignerRegularityHelper.NumRegulars(AssignerRegularity.TwidgeslNR);
+            var numSelectButtons = 1 + AssignerRegularityHelper.NumRegulars(AssignerRegularity.PerSignalSwitcher);
             this.rackSlotSelectSwitches = new LedSwitchAssignerControlViewModel[numSelectButtons];
             for (int i = 0; i < numSelectButtons; i++)
             {
@@ -188,7 +188,7 @@ namespace PRIRORA.ViewModel.SignalSwitcher
             var list = new ObservableCollection<SignalSwitcherViewModel>();
             // One switcher view model is created per regular of Snake8S, passing the regular to
             // its constructor.
-            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Snake8S))
+            foreach (var i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerSignalSwitcher))
             {
                 list.Add(new SignalSwitcherViewModel(i));
             }

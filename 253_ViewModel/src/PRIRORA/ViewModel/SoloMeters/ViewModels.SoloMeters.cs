@@ -102,7 +102,7 @@ namespace PRIRORA.ViewModel.SoloMeters
             // is taken from the caller's scope.
             using (var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.NotRegualar,
+                Regularity = AssignerRegularity.NotSet,
                 Regular = 1,
                 Index = assignerScope.Index,
                 NamePrefix = GetSoloBusControlPrefix(this.bus),
@@ -261,7 +261,7 @@ namespace PRIRORA.ViewModel.SoloMeters
             // its own assigner control under the bus prefix.
             this.ChannelSelectButton.BuildAssignerControl(new AssignerScope
             {
-                Regularity = AssignerRegularity.NotRegualar,
+                Regularity = AssignerRegularity.NotSet,
                 Regular = 1,
                 Index = this.channelNumber,
                 NamePrefix = SoloBusViewModel.GetSoloBusControlPrefix(this.associatedBus),

@@ -33,7 +33,7 @@ namespace PRIRORA.ViewModel.SwitchFollowing
                 {
                     foreach (PathTypeSettingsViewModel pathType in PathTypesSettings)
                     {
-                        pathType.SetPathTypeMask(s, swch);
+                        pathType.AddFollowingState(s, swch);
                     }
                 }
             }
@@ -60,7 +60,7 @@ namespace PRIRORA.ViewModel.SwitchFollowing
             // connected only if this is called again.
             foreach (PathTypeSettingsViewModel pathType in PathTypesSettings)
             {
-                pathType.Connect(scope, functionsLocation);
+                pathType.AddAssigners(scope, functionsLocation);
             }
 
         }

@@ -42,7 +42,7 @@ namespace PRIRORA.ViewModel.SwitchFollowing
             {
                 GetDefaultValue = () => false,
                 RequestSetValue = SetState,
-                LocalInputValidity = InputValidity.Normal
+                LocalInputValidity = InputValidity.InputValid
             };
         }
 

@@ -7,7 +7,7 @@ namespace PRIRORA.SolraLor.Domains
     /// destination's it belongs with (a DSP input with its output, component by component), looked
     /// up from the source address to the destination's domain for auto-routing.
     /// </summary>
-    public sealed class AffinityRegistry
+    public sealed class AffinityRegistry : IRegistersAffinities
     {
         private readonly DomainsManager m_domains;
 

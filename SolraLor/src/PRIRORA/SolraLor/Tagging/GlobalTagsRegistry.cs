@@ -16,6 +16,8 @@ namespace PRIRORA.SolraLor.Tagging
 
         private int m_lastUid;
 
+        private IGeneratesGlobalTagUids m_uidGenerator;
+
         public event EventHandler<RegistrationEventArgs<GlobalTag>> TagRegistered;
 
         public event EventHandler<RegistrationEventArgs<GlobalTag>> TagDeregistered;
@@ -35,6 +37,18 @@ namespace PRIRORA.SolraLor.Tagging
                 {
                     return m_tags.ToArray();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Takes the ids of the tags registered from now on from the generator (without one they
+        /// count up from 1).
+        /// </summary>
+        public void Initialise(IGeneratesGlobalTagUids uidGenerator)
+        {
+            lock (m_lock)
+            {
+                m_uidGenerator = uidGenerator;
             }
         }
 
@@ -70,7 +84,10 @@ namespace PRIRORA.SolraLor.Tagging
                     return null;
                 }
 
-                tag = new GlobalTag(++m_lastUid, name, isTopLevel);
+                int uid = m_uidGenerator == null
+                    ? ++m_lastUid
+                    : m_uidGenerator.GenerateNext(new HashSet<int>(m_tags.Select(t => t.Uid)));
+                tag = new GlobalTag(uid, name, isTopLevel);
                 m_tags.Add(tag);
             }
 

@@ -11,11 +11,11 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
     public class BoolOptionFunction : SwitchBoolGenericFunction
     {
         public BoolOptionFunction(string functionName, AssignerRegularity regularity, int regular, int index, string[] legends,
-                             BoolValueEventArgs initValue, GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.Unknown,
-                             GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Unknown,
+                             BoolValueEventArgs initValue, GenericFunctionStorageClass storageClass = GenericFunctionStorageClass.NoStorage,
+                             GenericStorageProjectItemType projectItemType = GenericStorageProjectItemType.Misc,
                              FileStorageCategory mementoFileStorageCategory = FileStorageCategory.Misc,
                              AutoSection snapshotStorageAutoSection = NetworkTypes.AutoSection.NotSet)
-            : base(functionName, regularity, regular, index, legends, initValue, storageClass, GenericFunctionGroupingClass.Option,
+            : base(functionName, regularity, regular, index, legends, initValue, storageClass, GenericFunctionGroupingClass.NoGrouping,
                    projectItemType, mementoFileStorageCategory, snapshotStorageAutoSection)
         {
         }

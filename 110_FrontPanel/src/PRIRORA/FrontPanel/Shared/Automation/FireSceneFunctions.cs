@@ -19,13 +19,13 @@ namespace PRIRORA.FrontPanel.Shared.Automation
 		public FireSceneFunctions()
 		{
 			// The progress control lights the LED of the cue whose crossfade is under way.
-			var progressDisplayControl = new EventAssignerControl( "Cue Navigator Progress", AssignerRegularity.Global );
+			var progressDisplayControl = new EventAssignerControl( "Cue Navigator Progress", AssignerRegularity.PerConsole, 0, 0 );
 			progressDisplayControl.DisplayChanged += ProgressDisplayChanged;
-			Assigner.TheAssigner.AssignByName( progressDisplayControl,  "Cue Navigator Progress" );
+			Assigner.TheAssigner.AssignByName( progressDisplayControl,  "Cue Navigator Progress", AssignerRegularity.PerConsole, 0, 0 );
 
-			var cuesNavigatorDisplayControl = new EventAssignerControl( "Cue Navigator Display", AssignerRegularity.Global );
+			var cuesNavigatorDisplayControl = new EventAssignerControl( "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0 );
 			cuesNavigatorDisplayControl.DisplayChanged += CuesNavigatorDisplayChanged;
-			Assigner.TheAssigner.AssignByName( cuesNavigatorDisplayControl, "Cue Navigator Display" );
+			Assigner.TheAssigner.AssignByName( cuesNavigatorDisplayControl, "Cue Navigator Display", AssignerRegularity.PerConsole, 0, 0 );
 			var cuesNavigatorDisplayFunction = cuesNavigatorDisplayControl;
 
 			// Fire presses are sent back through the cue navigator display control.
@@ -114,7 +114,7 @@ namespace PRIRORA.FrontPanel.Shared.Automation
                             // handed to OnFireSwitchPressed.
                             fireSwitches.Add( new ParamEventTriggerSwitchAssignerFunction<int>(
 								"FireScene",
-								AssignerRegularity.FireScene,
+								AssignerRegularity.PerAutomationCue,
                                 cue.RoutingId,
                                 0,
 								fireSwitchNames,
@@ -151,7 +151,7 @@ namespace PRIRORA.FrontPanel.Shared.Automation
 								found = true;
 								// Only the cue whose unique id matches is shown Pause; every other
 								// switch with a cue is set Off.
-								assignerFunction.SetReleasedLedStatus( uniqueId == cueItem.UniqueId ? LedStatus.Pause : LedStatus.Off );
+								assignerFunction.SetReleasedLedStatus( uniqueId == cueItem.UniqueId ? LedStatus.Flash : LedStatus.Off );
 								break;
 							}
 						}

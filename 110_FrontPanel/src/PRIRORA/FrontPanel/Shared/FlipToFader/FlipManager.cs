@@ -27,22 +27,22 @@ namespace PRIRORA.FrontPanel.Shared.FlipToFader
             Singleton<QueryManager>.Instance.OnQueryEvent += OnQuery;
             Singleton<QueryManager>.Instance.OnUnQueryEvent += OnUnQuery;
 
-            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bay))
+            foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
             {
                 // The loop value is copied into a local so each lambda captures its own bay.
                 int bayRegular = regular;
                 m_bayFlipStates[bayRegular] = new FlipToFaderState(bayRegular, FlipAll);
 
                 var onBayQueryStateChangedEvent = new EventAssignerControl(
-                    "FlipManager.Bay.QueryState" , AssignerRegularity.Bay, regular, 0);
+                    "FlipManager.Bay.QueryState" , AssignerRegularity.PerBay, regular, 0);
                 onBayQueryStateChangedEvent.DisplayChanged += (o, e) =>
                 {
                     OnBayQueryStateChanged(o, e, bayRegular);
                 };
                 Assigner.TheAssigner.AssignById(
                     onBayQueryStateChangedEvent,
-                    new NetworkFunctionId("QueryManager.QueryState.Bay", AssignerRegularity.Bay, regular, 0,
-                        AssignerFunctionLocation.Attributes));
+                    new NetworkFunctionId("QueryManager.QueryState.Bay", AssignerRegularity.PerBay, regular, 0,
+                        AssignerFunctionLocation.Here));
             }
         }
         #endregion

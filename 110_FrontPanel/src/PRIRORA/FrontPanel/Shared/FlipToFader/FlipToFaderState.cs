@@ -22,8 +22,8 @@ namespace PRIRORA.FrontPanel.Shared.FlipToFader
         private bool m_bayShowingQueryResults;
         private bool m_storedFlipState;
 
-        private static readonly LedValueEventArgs FlippedLed = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow, LedColourType.NoColour);
-        private static readonly LedValueEventArgs QueryFadersLed = LedValueEventArgs.Create(LedStatus.FlashAlternate, LedColourType.BlueFlash, LedColourType.NoColour);
+        private static readonly LedValueEventArgs FlippedLed = LedValueEventArgs.Create(LedStatus.Flash, LedColourType.Yellow, LedColourType.NotSet);
+        private static readonly LedValueEventArgs QueryFadersLed = LedValueEventArgs.Create(LedStatus.FastFlash, LedColourType.Blue, LedColourType.NotSet);
         private static readonly LedValueEventArgs OffLed = LedValueEventArgs.Off;
 
         private static readonly string[] FlipNames = { "Flip" };
@@ -37,8 +37,8 @@ namespace PRIRORA.FrontPanel.Shared.FlipToFader
             m_flipAllAction = flipAllAction;
 
             // Both functions share the bay regular and always show the same LED value.
-            m_flipToFaderFunction = new EventTriggerSwitchAssignerFunction("FlipToFaderState.FlipToFaderFunc", AssignerRegularity.Bay, bayRegular, 0, FlipNames, OnFlipToFader );
-            m_flipAllFadersFunction = new EventTriggerSwitchAssignerFunction("FlipToFaderState.FlipAllFadersFunc", AssignerRegularity.Bay, bayRegular, 0, FlipAllNames, OnFlipAllFaders );
+            m_flipToFaderFunction = new EventTriggerSwitchAssignerFunction("FlipToFaderState.FlipToFaderFunc", AssignerRegularity.PerBay, bayRegular, 0, FlipNames, OnFlipToFader );
+            m_flipAllFadersFunction = new EventTriggerSwitchAssignerFunction("FlipToFaderState.FlipAllFadersFunc", AssignerRegularity.PerBay, bayRegular, 0, FlipAllNames, OnFlipAllFaders );
         }
         #endregion
 

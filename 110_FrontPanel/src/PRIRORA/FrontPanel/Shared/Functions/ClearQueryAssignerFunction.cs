@@ -18,12 +18,12 @@ namespace PRIRORA.FrontPanel.Shared.Functions
                 regularity,
                 regular,
                 index,
-                DisplayAs.LED,
+                DisplayAs.DisplayAsSwitch,
                 LedValueEventArgs.Off,
-                InputValidity.Disabled,
-                OutputValidity.NoOutput,
-                DisplayUnits.LightClock,
-                LedColourType.NotSpecified,
+                InputValidity.InputInvalid,
+                OutputValidity.OutputInvalid,
+                DisplayUnits.DisplayUnitsUnknown,
+                LedColourType.NotSet,
                 true)
         {
             AddLegends(nextUri);
@@ -41,12 +41,12 @@ namespace PRIRORA.FrontPanel.Shared.Functions
 
             switch (s.SwitchValue)
             {
-                case SwitchEventType.SwitchOn:
+                case SwitchEventType.Press:
                     SendToDisplays(LedValueEventArgs.On);
                     // The LED goes on before the query is cleared.
                     Singleton<QueryManager>.Instance.Unquery();
                     break;
-                case SwitchEventType.SwitchOff:
+                case SwitchEventType.Release:
                     SendToDisplays(LedValueEventArgs.Off);
                     break;
             }

@@ -21,7 +21,7 @@ namespace PRIRORA.FrontPanel.Shared.Functions
         {
             SetFunctions(
                 new SwitchGenericAssignerFunction(name, regularity, regular, index, new[] { "FFQM", "FocFadQry", "Focus To Query", "Focus Fader Query Mode" }, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.ShowfileStorage),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
         }
 

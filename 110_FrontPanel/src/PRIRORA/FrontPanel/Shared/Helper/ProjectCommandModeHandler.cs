@@ -17,13 +17,13 @@ namespace PRIRORA.FrontPanel.Shared.Helper
         /// <param name="e">Event arguments.</param>
         public static void OnCommandModeChanged(object sender, CommandModeChangedEventArgs e)
         {
-            // Only a return from CommandMode to StudioTouch re-enables the timeouts. Other
-            // transitions out of CommandMode leave them disabled.
-            if (e.NewMode == CommandMode.CommandMode)
+            // Only a return from loading or clearing to idle re-enables the timeouts. Other
+            // transitions out of it leave them disabled.
+            if (e.NewMode == CommandMode.BusyLoadingOrClearing)
             {
                 ((ConnectedAssigner)Assigner.TheAssigner).DisableInputTimout();
             }
-            else if (e.OldMode == CommandMode.CommandMode && e.NewMode == CommandMode.StudioTouch)
+            else if (e.OldMode == CommandMode.BusyLoadingOrClearing && e.NewMode == CommandMode.Idle)
             {
                 ((ConnectedAssigner)Assigner.TheAssigner).EnableInputTimoutAfterDelay();
             }

@@ -33,37 +33,37 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             if (monitorPathList)
             {
                 getCurrentPathListMode = new AutoEventAssignerControl("TLVM.PathLinkModeCtrl",
-                    AssignerRegularity.Screen, 0, 0);
+                    AssignerRegularity.PerScreen, 0, 0);
                 getCurrentPathListMode.DisplayChanged += ChangeComponent;
                 Assigner.TheAssigner.AssignByName(getCurrentPathListMode, "PathLink.Mode",
-                    AssignerRegularity.Board, 0, 0,
-                    AssignerFunctionLocation.AssignerProfile);
+                    AssignerRegularity.PerConsole, 0, 0,
+                    AssignerFunctionLocation.Here);
             }
 
             if (monitorQuery)
             {
                 getMode = new AutoEventAssignerControl("TLVM.QueryStateCtrl",
-                    AssignerRegularity.Screen, 0, 0);
+                    AssignerRegularity.PerScreen, 0, 0);
                 getMode.DisplayChanged += SearchContext;
 
                 removeMode = new AutoEventAssignerControl("TLVM.QueryClearCtrl",
-                    AssignerRegularity.Screen, 0, 0);
+                    AssignerRegularity.PerScreen, 0, 0);
                 Assigner.TheAssigner.AssignByName(getMode, "QueryManager.QueryAssignState",
-                    AssignerRegularity.Screen, 0, 0, AssignerFunctionLocation.AssignerProfile);
+                    AssignerRegularity.PerScreen, 0, 0, AssignerFunctionLocation.Here);
                 Assigner.TheAssigner.AssignByName(removeMode, "QueryManager.Unquery",
-                    AssignerRegularity.Screen, 0, 0, AssignerFunctionLocation.AssignerProfile);
+                    AssignerRegularity.PerScreen, 0, 0, AssignerFunctionLocation.Here);
             }
         }
 
         private void UnregisterBitmap()
         {
-            getCurrentPathListMode?.Send(new EnumValueEventArgs<PathLinkMode>(PathLinkMode.Off));
+            getCurrentPathListMode?.Send(EnumValueEventArgs<PathLinkMode>.GetEnumValueEventArgs(PathLinkMode.Disabled));
         }
 
         private void FreePane()
         {
             // Simulates a press of the clear query switch.
-            removeMode?.Send(new SwitchValueEventArgs(SwitchEventType.SwitchOn, 0));
+            removeMode?.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
         }
 
         private void SearchContext(object sender, ValueEventArgs e)
@@ -91,7 +91,7 @@ namespace PRIRORA.FrontPanel.Shared.Helper
             // Compares against the enum's zero value; PathLinkMode.Off is used below, so both
             // checks must agree on which value means off.
             monitorPathList = l.EnumValue != 0;
-            if (monitorQuery && l.EnumValue != PathLinkMode.Off)
+            if (monitorQuery && l.EnumValue != PathLinkMode.Disabled)
             {
                 FreePane();
             }

@@ -11,7 +11,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         RegularAndRegularity queriedPath = RegularAndRegularity.Empty;
 
         public QueriedPathRegularRegularityFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.Regularity | DisplayAs.Number, null, InputValidity.Never, OutputValidity.AlwaysPossible, DisplayUnits.None, LedColourType.NotAllowed, true)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsRegularityAndRegular | DisplayAs.DisplayAsRegularityAndRegular, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet, true)
         {
         }
 

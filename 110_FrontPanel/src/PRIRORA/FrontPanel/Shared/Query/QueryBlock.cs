@@ -355,7 +355,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             bool routed = false;
 
             public QueryHelperControl(AssignerRegularity regularity, int regular, NetworkFunctionId functionId, RouteChangedHandler routeChanged, ControlDisplayedHandler controlDisplayed, bool isInput)
-                : base("QueryHelperCtrl", AssignerRegularity.CurrentMonitor, System.Threading.Interlocked.Increment(ref instanceCounter), 0)
+                : base("QueryHelperCtrl", AssignerRegularity.PerConsole, System.Threading.Interlocked.Increment(ref instanceCounter), 0)
             {
                 this.routeChanged = routeChanged;
                 this.controlDisplayed = controlDisplayed;
@@ -409,7 +409,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
 
             public override void Prepare(PrepareEventArgs e)
             {
-                this.inputValid = e.InputValid == InputValidity.Always;
+                this.inputValid = e.InputValid == InputValidity.InputValid;
                 if (!inputValid)
                 {
                     // A control that loses valid input reports itself unrouted, so its route
@@ -425,7 +425,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
 
             public void AssignNoFunction()
             {
-                Assigner.TheAssigner.AssignByName(this, "No Function", AssignerRegularity.NoRoutingSubject, 0, 0, AssignerFunctionLocation.Original);
+                Assigner.TheAssigner.AssignByName(this, "No Function", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
             }
         }
 

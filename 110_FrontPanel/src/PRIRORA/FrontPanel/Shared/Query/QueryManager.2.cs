@@ -148,34 +148,34 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
 
         showFunctionModesConfig = new QueryModeSetup();
 
-        this.m_queryUnqueryVisibility = new QueryShowModeStateFunction("QueryManager.Query.CurrentShowMode", AssignerRegularity.Common, 0, 0);
-        new ClearQueryAssignerFunction("QueryManager.ClearQuery", AssignerRegularity.Common, 0, 0);
-        this.m_queryState = new ReadonlyLedAssignerFunction("QueryManager.QueryState", AssignerRegularity.Common, 0, 0);
-        this.m_queryAssignState = new ReadonlyLedAssignerFunction("QueryManager.QueryAssignState", AssignerRegularity.Common, 0, 0);
+        this.m_queryUnqueryVisibility = new QueryShowModeStateFunction("QueryManager.Query.CurrentShowMode", AssignerRegularity.NotSet, 0, 0);
+        new ClearQueryAssignerFunction("QueryManager.ClearQuery", AssignerRegularity.NotSet, 0, 0);
+        this.m_queryState = new ReadonlyLedAssignerFunction("QueryManager.QueryState", AssignerRegularity.NotSet, 0, 0);
+        this.m_queryAssignState = new ReadonlyLedAssignerFunction("QueryManager.QueryAssignState", AssignerRegularity.NotSet, 0, 0);
         // Every bay regular gets an entry here, so later indexing by a bay regular found from a
         // channel tile expects that regular to be one of these.
-        foreach (var bayReg in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Bay))
-            this.m_bayQueryState[bayReg] = new ReadonlyLedAssignerFunction("QueryManager.QueryState.Bay", AssignerRegularity.Bay, bayReg, 0);
+        foreach (var bayReg in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerBay))
+            this.m_bayQueryState[bayReg] = new ReadonlyLedAssignerFunction("QueryManager.QueryState.Bay", AssignerRegularity.PerBay, bayReg, 0);
 
-        this.m_unqueryFunction = new EventTriggerSwitchAssignerFunction("QueryManager.Unquery", AssignerRegularity.Common, 0, 0, new[] { "Unquery" }, Unquery, null, null, LedStatus.Off);
+        this.m_unqueryFunction = new EventTriggerSwitchAssignerFunction("QueryManager.Unquery", AssignerRegularity.NotSet, 0, 0, new[] { "Unquery" }, Unquery, null, null, LedStatus.Off);
 
-        this.m_queryAssignedLabel = new AutoEventAssignerControl("QueryManager.QueriedPathLabel", AssignerRegularity.Common, 0, 0);
+        this.m_queryAssignedLabel = new AutoEventAssignerControl("QueryManager.QueriedPathLabel", AssignerRegularity.NotSet, 0, 0);
         this.m_queryAssignedLabel.DisplayChanged += OnQueriedPathLabelChanged;
-        this.m_queryPathInUse = new EventAssignerControl("PathLockPathInUseControl", AssignerRegularity.Common, 0, 0);
+        this.m_queryPathInUse = new EventAssignerControl("PathLockPathInUseControl", AssignerRegularity.NotSet, 0, 0);
         this.m_queryPathInUse.DisplayChanged += OnPathInUseChanged;
-        this.m_refocusFilterRecalled = new EventAssignerControl("QueryManager.FocusFaderQueryModeCtrl", AssignerRegularity.Common, 0, 0);
+        this.m_refocusFilterRecalled = new EventAssignerControl("QueryManager.FocusFaderQueryModeCtrl", AssignerRegularity.NotSet, 0, 0);
         this.m_refocusFilterRecalled.DisplayChanged += OnFocusFaderQueryModeChanged;
         // The focus-fader setting reaches this manager only through this assignment.
         // refocusEnabled stays false until the control reports a value.
-        Assigner.TheAssigner.AssignByName(this.m_refocusFilterRecalled, "ShowQueryOnFocusFader", AssignerRegularity.Common, 0, 0, AssignerFunctionLocation.Global);
-        this.m_snapshotInProgress = new EventAssignerControl("SnapshotStatusCtrl", AssignerRegularity.Common, 0, 0);
+        Assigner.TheAssigner.AssignByName(this.m_refocusFilterRecalled, "ShowQueryOnFocusFader", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
+        this.m_snapshotInProgress = new EventAssignerControl("SnapshotStatusCtrl", AssignerRegularity.NotSet, 0, 0);
         this.m_snapshotInProgress.DisplayChanged += OnSnapshotStateChanged;
         // Snapshot recall state is tracked locally so that query updates can be held back during a
         // recall.
-        Assigner.TheAssigner.AssignByName(this.m_snapshotInProgress, "SnapshotRecallState", AssignerRegularity.Common, 0, 0, AssignerFunctionLocation.Local);
+        Assigner.TheAssigner.AssignByName(this.m_snapshotInProgress, "SnapshotRecallState", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
 
-        this.currentFunction = new QueriedPathRegularRegularityFunction("QueryManager.QueriedPathFunc", AssignerRegularity.Common, 0, 0);
-        this.m_queryLabel = new global::FrontPanel.Shared.ConnectionHelperDriveConverter("QueryManager.QueriedPathLabelFunc", AssignerRegularity.Common, 0, 0, "");
+        this.currentFunction = new QueriedPathRegularRegularityFunction("QueryManager.QueriedPathFunc", AssignerRegularity.NotSet, 0, 0);
+        this.m_queryLabel = new global::FrontPanel.Shared.ConnectionHelperDriveConverter("QueryManager.QueriedPathLabelFunc", AssignerRegularity.NotSet, 0, 0, "");
 
         this.propagatorBlock = new QueryBlock();
        
@@ -223,7 +223,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
     internal ShowMode ExtractTextFile(AssignerRegularity regularity)
     {
         // A regularity with no configured show mode defaults to Off.
-        return this.showFunctionModes.TryGetValueOrDefault(regularity, ShowMode.Off);
+        return this.showFunctionModes.TryGetValueOrDefault(regularity, ShowMode.Routes);
     }
 
     /// <summary>
@@ -345,7 +345,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
     /// </summary>
     public void SetQueryFromScreenQueryMode()
     {
-        showFunctionModesConfig.SetAllPathsShowMode(ShowMode.Descent);
+        showFunctionModesConfig.SetAllPathsShowMode(ShowMode.QuickControls);
     }
 
     /// <summary>
@@ -392,13 +392,13 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         // The rest of the method works on the swapped tile id, so a swapped tile acts like the
         // physical tile it stands in for.
         int? swappedTileId = tileId != null ? Singleton<SwapManager>.Instance.GetSwappedTileId(tileId.Value) : (int?) null;
-        bool tileIdIsChannelTile = swappedTileId != null && swappedTileId.Value.GetTileTypeFromTileId().IsChannelTileType();
-        bool tileIdIsMasterTile = swappedTileId != null && swappedTileId.Value.GetTileTypeFromTileId().IsMasterTileType();
-        int? bayRegular = tileIdIsChannelTile ? swappedTileId.Value.GetBayRegularFromTileId() : (int?) null;
+        bool tileIdIsChannelTile = swappedTileId != null && ConsoleHardwareConfigStore.GetTileTypeFromTileId(swappedTileId.Value).IsChannelTileType();
+        bool tileIdIsMasterTile = swappedTileId != null && ConsoleHardwareConfigStore.GetTileTypeFromTileId(swappedTileId.Value).IsMasterTileType();
+        int? bayRegular = tileIdIsChannelTile ? ConsoleHardwareConfigStore.GetBayRegularFromTileId(swappedTileId.Value) : (int?) null;
 
         severityTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Querying function {0} {1} in {2} {3}", queriedPath.Regularity, queriedPath.Regular, queryMode, showMode);
         this.m_queryState.SendToDisplays(LedValueEventArgs.On);
-        this.m_queryUnqueryVisibility.SetValue(new EnumValueEventArgs<ShowMode>(showMode));
+        this.m_queryUnqueryVisibility.SetValue(EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(showMode));
         // For Compressed mode this flag blocks Unquery and null result updates while the old query
         // is cleared and the new one is set up. It is cleared again before propagation starts.
         this.queryInProgress = queryMode == QueryMode.Compressed;
@@ -426,7 +426,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         this.currentQueryMode = queryMode;
         this.currentEnableRangeSelection = enableRangeSelection;
 
-        var colour = queryMode == QueryMode.Compressed ? LedColourType.Yellow : LedColourType.DarkYellow;
+        var colour = queryMode == QueryMode.Compressed ? LedColourType.Yellow : LedColourType.Orange;
         queryFunction.SetBaseColour(colour, true);
 
         this.queryInProgress = false;
@@ -462,8 +462,8 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         }
         // The label and path-in-use controls follow the new path. From then on, OnPathInUseChanged
         // can end the query when that path goes away.
-        Assigner.TheAssigner.AssignByName(this.m_queryAssignedLabel, "PathLabel", queriedPath.Regularity, queriedPath.Regular, 0, AssignerFunctionLocation.Local);
-        Assigner.TheAssigner.AssignByName(this.m_queryPathInUse, "PathInUse", queriedPath.Regularity, queriedPath.Regular, 0, AssignerFunctionLocation.Local);
+        Assigner.TheAssigner.AssignByName(this.m_queryAssignedLabel, "PathLabel", queriedPath.Regularity, queriedPath.Regular, 0, AssignerFunctionLocation.Here);
+        Assigner.TheAssigner.AssignByName(this.m_queryPathInUse, "PathInUse", queriedPath.Regularity, queriedPath.Regular, 0, AssignerFunctionLocation.Here);
         Singleton<LayerManager>.Instance.SetLayerAndBankQueryMode(platformTileId, true);
     }
 
@@ -488,14 +488,14 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
             return false;
         }
 
-        bool tileIsChanTile = targetTileId.GetTileTypeFromTileId().IsChannelTileType();
+        bool tileIsChanTile = ConsoleHardwareConfigStore.GetTileTypeFromTileId(targetTileId).IsChannelTileType();
         if (!tileIsChanTile)
         {
             severityTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AreQueryButtonsDisabledOnTile false because query is not from a chan tile");
             return false;
         }
 
-        int? bayRegular = targetTileId.GetBayRegularFromTileId();
+        int? bayRegular = ConsoleHardwareConfigStore.GetBayRegularFromTileId(targetTileId);
         if (bayRegular == null)
         {
             severityTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AreQueryButtonsDisabledOnTile false because unable to determine the queried bay regular");
@@ -582,7 +582,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
 
         this.m_queryState.SendToDisplays(LedValueEventArgs.Off);
         this.m_queryAssignState.SendToDisplays(LedValueEventArgs.Off);
-        this.m_queryUnqueryVisibility.SetValue(new EnumValueEventArgs<ShowMode>(ShowMode.Off));
+        this.m_queryUnqueryVisibility.SetValue(EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(ShowMode.Routes));
 
         // Listeners hear about the unquery before the state is reset, so the queried path is still
         // readable.
@@ -646,15 +646,15 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
                     {
                         rc.SetBaseColour(LedColourType.Yellow, true);
                         rc.SendToDisplays(LedValueEventArgs.On);
-                        rc.SetOutputValidity(OutputValidity.Valid, true);
+                        rc.SetOutputValidity(OutputValidity.OutputValid, true);
                     }
                     else if (input)
                     {
                         // VCA paths routed out use a different colour from other routed-out paths.
-                        var baseColour = rc.Regularity.IsVca() ? LedColourType.DarkPink : LedColourType.Red;
+                        var baseColour = rc.Regularity.IsVca() ? LedColourType.Pink : LedColourType.Red;
                         rc.SetBaseColour(baseColour, true);
                         rc.SendToDisplays(LedValueEventArgs.On);
-                        rc.SetOutputValidity(OutputValidity.Valid, true);
+                        rc.SetOutputValidity(OutputValidity.OutputValid, true);
                     }
                     else
                     {
@@ -725,7 +725,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         if (queryResult == null || !currentEnableRangeSelection)
         {
             this.m_queryAssignState.SendToDisplays(LedValueEventArgs.Off);
-            TileSelectSwitchManager.Instance.DeAssign("QuerySelectRouteInFunction()");
+            TileSelectSwitchManager.Instance.DeAssign("QuerySelectRouteInFunction()", 0);
         }
         else
         {
@@ -733,8 +733,8 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
             TileSelectSwitchManager.Instance.Assign("QuerySelectRouteInFunction()", 
                                                            0, 
                                                            true, 
-                                                           SelectSwitchManager.SelectSwitchMode.RecallOnCrosspointButtonPress, 
-                                                           AssignerFunctionLocation.Local, 
+                                                           SelectSwitchManager.SelectSwitchMode.SingleSelect, 
+                                                           AssignerFunctionLocation.Here, 
                                                            LedValueEventArgs.Flash, 
                                                            Unquery);
 
@@ -805,7 +805,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
             functionName = target.Regularity + functionName;
         }
 
-        return new NetworkFunctionId(functionName, forFaderAssignerRegularity, forFaderRegular, forPathHardwareRoutePosition, AssignerFunctionLocation.Local);
+        return new NetworkFunctionId(functionName, forFaderAssignerRegularity, forFaderRegular, forPathHardwareRoutePosition, AssignerFunctionLocation.Here);
     }
 }
 }

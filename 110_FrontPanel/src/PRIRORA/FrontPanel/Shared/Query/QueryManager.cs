@@ -1,15 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.AssignerLib;
 using PRIRORA.UtilsLib;
-using PRIRORA.GenericFunction;
-using PRIRORA.GraphicsAssigner;
-using PRIRORA.GraphicsAssigner.Display;
-using PRIRORA.NetworkDatabase;
-using PRIRORA.SystemStartSequencerClientLib;
-using PRIRORA.Utils.ConstantsAndEnums;
-using PRIRORA.Utils.Easel.Remote.MessageControl.Enums;
-using PRIRORA.Utils.Easel.Remote.RemoteManagers;
-using PRIRORA.Utils.Triggers.EventsAndDelegates;
 using System.Windows.Controls;
 using PRIRORA.FrontPanel.Shared.Query;
 
@@ -26,20 +17,20 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// Constructor.
         /// </summary>
         public QueryFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.LedControl, LedValueEventArgs.Off, InputValidity.SwitchCommand, OutputValidity.LedOnOffFlash, DisplayUnits.Checkmark)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
         {
-            SetInputValidity(InputValidity.SwitchCommand, true);
-            SetOutputValidity(OutputValidity.LedOnOffFlash, true);
-            SetBaseColour(LedColourType.Monitor, true);
+            SetInputValidity(InputValidity.InputValid, true);
+            SetOutputValidity(OutputValidity.OutputValid, true);
+            SetBaseColour(LedColourType.NotSet, true);
             // Starts disabled until the PathInUse helper reports the path is on.
             SetEnable(FunctionEnableState.Disabled);
 
             // Then the helper control that hides the pane.
-            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryFunction_HelperCtrl", AssignerRegularity.PanelSpecific);
+            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryFunction_HelperCtrl", AssignerRegularity.PerSurface);
             // The button is enabled only while the PathInUse LED for this channel is on, so the
             // button lights only while its path is in use.
             aeac.DisplayChanged += HidePane;
-            Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular);
+            Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
             // Registering lets the manager call ViewCommand and ExitDirectory on this button.
             Singleton<QueryManager>.Instance.RegisterQueryFunction(this);
@@ -93,15 +84,15 @@ namespace PRIRORA.FrontPanel.Shared.Query
 
             switch (switchValue.SwitchValue)
             {
-                case SwitchEventType.Pressed:
+                case SwitchEventType.Press:
                     // A manual press toggles, so a second press ends the query started by the
                     // first.
                     _queryInitialized = !_queryInitialized;
                     break;
-                case SwitchEventType.AutoPressed:
+                case SwitchEventType.On:
                     _queryInitialized = true;
                     break;
-                case SwitchEventType.AutoReleased:
+                case SwitchEventType.Off:
                     // An auto release when no query is running is dropped, so no Unquery is sent
                     // for a query this button never started.
                     if (!_queryInitialized)
@@ -142,19 +133,19 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// Constructor.
         /// </summary>
         public QueryHoldFunction(string name, AssignerRegularity regularity, int regular, int index)
-            : base(name, regularity, regular, index, DisplayAs.LedControl, LedValueEventArgs.Off, InputValidity.SwitchCommand, OutputValidity.LedOnOffFlash, DisplayUnits.Checkmark)
+            : base(name, regularity, regular, index, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown)
         {
-            SetInputValidity(InputValidity.SwitchCommand, true);
-            SetOutputValidity(OutputValidity.LedOnOffFlash, true);
-            SetBaseColour(LedColourType.Monitor, true);
+            SetInputValidity(InputValidity.InputValid, true);
+            SetOutputValidity(OutputValidity.OutputValid, true);
+            SetBaseColour(LedColourType.NotSet, true);
             // Starts disabled until the PathInUse helper reports the path is on.
             SetEnable(FunctionEnableState.Disabled);
 
             // Then the helper control that hides the pane.
-            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryPHFunction_HelperCtrl", AssignerRegularity.PanelSpecific);
+            AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryPHFunction_HelperCtrl", AssignerRegularity.PerSurface);
             // Same PathInUse gating as QueryFunction, through its own helper control.
             aeac.DisplayChanged += HidePane;
-            Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular);
+            Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
             Singleton<QueryManager>.Instance.RegisterQueryHoldFunction(this);
         }
@@ -196,7 +187,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 return;
             }
 
-            if (tileInfo.SwitchValue != SwitchEventType.Pressed)
+            if (tileInfo.SwitchValue != SwitchEventType.Press)
             {
                 return;
             }
@@ -213,7 +204,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 ShowMode textFile = Singleton<QueryManager>.Instance.ExtractTextFile(Regularity);
                 // Unlike QueryFunction, this passes the tile id, the hold mode and the show mode
                 // for the channel's regularity.
-                Singleton<QueryManager>.Instance.Query(query , (int?) tileId, QueryMode.I_Hold ,textFile,true);
+                Singleton<QueryManager>.Instance.Query(query , (int?) tileId, QueryMode.Compressed ,textFile,true);
             }
             else
             {

@@ -18,8 +18,8 @@ namespace PRIRORA.FrontPanel.Shared.Query
 		{
 			PathType = inculdedLocation;
 
-			SetFunctions(new EnumGenericAssignerFunction<QueryMode>(objectName, projectItemType, group, regular, s_children, this, DisplayAs.RotaryEncoder),
-						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Sink),
+			SetFunctions(new EnumGenericAssignerFunction<QueryMode>(objectName, projectItemType, group, regular, s_children, this, DisplayAs.DisplayAsEnum),
+						 new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
 						 new NoGenericGrouping(this));
 		}
 

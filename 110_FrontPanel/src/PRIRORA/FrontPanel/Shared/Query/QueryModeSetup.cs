@@ -37,20 +37,20 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// </summary>
         public static readonly AssignerRegularity[] s_regularitiesToSetup = new[]
                                                                                 {
-                                                                                    AssignerRegularity.Monitor,
-                                                                                    AssignerRegularity.Phones,
-                                                                                    AssignerRegularity.Speakers,
-                                                                                    AssignerRegularity.Talkback
+                                                                                    AssignerRegularity.PerChan,
+                                                                                    AssignerRegularity.PerAux,
+                                                                                    AssignerRegularity.PerStem,
+                                                                                    AssignerRegularity.PerTalkbackChan
                                                                                 }
             .Concat(Options.Options.HasMatrices
-                        ? new[] { AssignerRegularity.MatrixPath }
+                        ? new[] { AssignerRegularity.PerMatrixChan }
                         : new AssignerRegularity[0])
-            .Concat(new[] { AssignerRegularity.MonitorSurround, })
+            .Concat(new[] { AssignerRegularity.PerMaster, })
             .Concat(Options.Options.HasTrackBusPaths
-                        ? new[] { AssignerRegularity.TrackBus }
+                        ? new[] { AssignerRegularity.PerTrackBus }
                         : new AssignerRegularity[0])
             .Concat(Options.Options.HasMixMinusPaths
-                        ? new[] { AssignerRegularity.DelayMixMinus }
+                        ? new[] { AssignerRegularity.PerMixMinus }
                         : new AssignerRegularity[0]).ToArray();
 
         private readonly Dictionary<AssignerRegularity, GenericFunction> nameToken = new Dictionary<AssignerRegularity, GenericFunction>();
@@ -59,7 +59,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
 
         public QueryModeSetup()
         {
-            var showOnFocusFaderFunc = new ShowQueryOnFocusFaderFunction("ShowQueryOnFocusFader", AssignerRegularity.Tile, 0, 0);
+            var showOnFocusFaderFunc = new ShowQueryOnFocusFaderFunction("ShowQueryOnFocusFader", AssignerRegularity.PerConsole, 0, 0);
             // The focus-fader variant is enabled only when the console has a master tile.
             showOnFocusFaderFunc.SetHasFocusFader(RalneRen.Platform.ConsoleHardwareConfiguration.ConsoleHardwareConfigStore.HasMasterTile());
             foreach (var regularityToSetUp in s_regularitiesToSetup)
@@ -67,33 +67,33 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 var queryModeGenericFunctionId = string.Format("QueryModeEnumGenericFunction{0}", regularityToSetUp);
                 // Dictionary.Add throws on a duplicate key, so every path in the list must be
                 // distinct.
-                var queryModeGenericFunction = new global::FrontPanel.Shared.QueueInfoDriveConverter(queryModeGenericFunctionId, AssignerRegularity.Tile, 0, 0, new EnumValueEventArgs<QueryMode>(), regularityToSetUp);
+                var queryModeGenericFunction = new QueryModeFunction(queryModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<QueryMode>.GetEnumValueEventArgs(default(QueryMode)), regularityToSetUp);
                 nameToken.Add(regularityToSetUp, queryModeGenericFunction);
                 foreach (QueryMode keyType in Enum.GetValues(typeof(QueryMode)).Cast<QueryMode>())
                 {
                     // One switch per query mode, bound to the selector by the shared id string, so
                     // both ids must stay in step.
                     var iD = string.Format("QueryMode{0}{1}", regularityToSetUp, keyType);
-                    new EnumToSwitch<QueryMode>(queryModeGenericFunctionId, AssignerRegularity.Tile, 0, 0,
-                                          iD, null, keyType, null);
+                    new EnumToSwitch<QueryMode>(queryModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0,
+                                          iD, null, keyType);
                 }
                 var showModeGenericFunctionId = string.Format("ShowModeEnumGenericFunction{0}", regularityToSetUp);
-                var showModeGenericFunction = new ShowModeEnumGenericFunction(showModeGenericFunctionId, AssignerRegularity.Tile, 0, 0, new EnumValueEventArgs<ShowMode>(), regularityToSetUp);
+                var showModeGenericFunction = new ShowModeEnumGenericFunction(showModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(default(ShowMode)), regularityToSetUp);
                 reasonCount.Add(regularityToSetUp, showModeGenericFunction);
                 foreach (ShowMode keyType in Enum.GetValues(typeof(ShowMode)).Cast<ShowMode>())
                 {
-                    // For example, the Monitor path with ShowMode.Source gives
+                    // For example, the Monitor path with ShowMode.Routes gives
                     // "ShowModeMonitorSource".
                     var iD = string.Format("ShowMode{0}{1}", regularityToSetUp, keyType);
                     // A mode the path cannot use still gets a control under the same id, but as an
                     // unlit LED, so the panel layout stays complete.
                     if (CheckComponent(regularityToSetUp, keyType))
                     {
-                        new EnumToSwitch<ShowMode>(showModeGenericFunctionId, AssignerRegularity.Tile, 0, 0, iD, null, keyType, null);
+                        new EnumToSwitch<ShowMode>(showModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, iD, null, keyType);
                     }
                     else
                     {
-                        new ReadonlyLedAssignerFunction(iD, AssignerRegularity.Tile, 0, 0, LedStatus.Off);
+                        new ReadonlyLedAssignerFunction(iD, AssignerRegularity.PerConsole, 0, 0, LedStatus.Off);
                     }
                 }
 
@@ -102,11 +102,11 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 // LED.
                 if (CleanAspect(regularityToSetUp))
                 {
-                    new VcaQueryModeFunction(id, AssignerRegularity.Tile, 0, 0, showModeGenericFunction);
+                    new VcaQueryModeFunction(id, AssignerRegularity.PerConsole, 0, 0, showModeGenericFunction);
                 }
                 else
                 {
-                    new ReadonlyLedAssignerFunction(id, AssignerRegularity.Tile, 0, 0, LedStatus.Off);
+                    new ReadonlyLedAssignerFunction(id, AssignerRegularity.PerConsole, 0, 0, LedStatus.Off);
                 }
             }
         }
@@ -117,11 +117,11 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// </summary>
         private bool CheckComponent(AssignerRegularity nameToken, ShowMode reasonCount)
         {
-            if (reasonCount == ShowMode.Source || reasonCount == ShowMode.Dest)
+            if (reasonCount == ShowMode.Routes || reasonCount == ShowMode.Faders)
             {
                 return true;
             }
-            if (reasonCount == ShowMode.Ins && PathRegularityConfig.IsChan(nameToken)
+            if (reasonCount == ShowMode.QuickControls && PathRegularityConfig.IsChan(nameToken)
                 || PathRegularityConfig.IsStem(nameToken) || PathRegularityConfig.IsAux(nameToken))
             {
                 return true;
@@ -157,7 +157,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// </summary>
         public void SetAllPathsShowMode(ShowMode showMode)
         {
-            var eaArgs = new EnumValueEventArgs<ShowMode>(showMode);
+            var eaArgs = EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(showMode);
             foreach (var type in s_regularitiesToSetup)
             {
                 var genericFunction = ShowModeFunctionFromRegularity(type);

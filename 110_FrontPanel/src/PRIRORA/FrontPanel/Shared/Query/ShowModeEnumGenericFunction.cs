@@ -22,8 +22,8 @@ namespace PRIRORA.FrontPanel.Shared.Query
             PathType = pathType;
             SetFunctions(new EnumGenericAssignerFunction<ShowMode>(name, regularity, regular, index, 
                                                                    new []{"Mode", "Show Mode"}, 
-                                                                   this, DisplayAs.ListIcon),
-                            new ShowfileStorageGenericStorage(this), new NoGenericGrouping(this));
+                                                                   this, DisplayAs.DisplayAsEnum),
+                            new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc), new NoGenericGrouping(this));
         }
 
         public AssignerRegularity PathType

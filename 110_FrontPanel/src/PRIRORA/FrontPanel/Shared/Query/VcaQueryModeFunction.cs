@@ -16,7 +16,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, regular, index,
                                                            new []{"VQMD", "VcaQry", "Vca Query Mode"}, 
                                                            this),
-                            new ShowfileStorageGenericStorage(this),
+                            new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                             new NoGenericGrouping(this));
 
             // This mirror control is assigned to the show-mode selector's id, so its
@@ -38,13 +38,13 @@ namespace PRIRORA.FrontPanel.Shared.Query
             var eaArgs = e as EnumValueEventArgs<ShowMode>;
             if (eaArgs != null)
             {
-                if (eaArgs.EnumValue == ShowMode.Source)
+                if (eaArgs.EnumValue == ShowMode.Routes)
                 {
-                    GenericAssignerFunction.SetInputValidity(InputValidity.None, true);
+                    GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
                 }
                 else
                 {
-                    GenericAssignerFunction.SetInputValidity(InputValidity.IsFree, true);
+                    GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 }
             }
         }

@@ -1,7 +1,7 @@
 using System;
 
 using PRIRORA.CmdInterp;
-using PRIRORA.RoutingEngine.ClientServices.Router;
+using PRIRORA.RoutingEngine.ClientServices.Querying;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {
@@ -26,8 +26,8 @@ namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 				if (arguments.GetBoolValueForArgument(ArgumentName, out bool value))
 				{
 					// The console calls this SuppressCollapsing, but the value is written to
-					// YieldMatchingAssignedCircuitConductors with no inversion.
-					BasicTables.YieldMatchingAssignedCircuitConductors = value;
+					// QuerySessionFlag.IsSet with no inversion.
+					QuerySessionFlag.IsSet = value;
 				}
 			}
 

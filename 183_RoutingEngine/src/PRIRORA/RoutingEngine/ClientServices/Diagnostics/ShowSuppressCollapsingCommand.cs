@@ -1,7 +1,7 @@
 using System;
 
 using PRIRORA.CmdInterp;
-using PRIRORA.RoutingEngine.ClientServices.Router;
+using PRIRORA.RoutingEngine.ClientServices.Querying;
 
 namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 {
@@ -19,7 +19,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Diagnostics
 
 		private static void Execute(UserArgumentValues arguments)
 		{
-			var isChecked = BasicTables.YieldMatchingAssignedCircuitConductors;
+			var isChecked = QuerySessionFlag.IsSet;
 			Console.WriteLine($"SuppressCollapsing value: {isChecked}");
 		}
 	}

@@ -82,7 +82,7 @@ public class ManualRoutablesQuery : Query
 			DisplayName = domainGroup.Name,
 			IoStyle = IoStyle.None,
 			IsOnline = true,
-			IsCollapsible = !QueryResultBuilder.SuppressCollapsing,
+			IsCollapsible = !QuerySessionFlag.IsSet,
 			IsHidden = false,
 			Arrangement = NetworkTypes.IODevice.Arrangement.Unspecified,
 			Nested = nestedResults

@@ -13,11 +13,6 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
     /// </summary>
     internal static class QueryResultBuilder
     {
-        /// <summary>
-        /// Set by the diagnostics to keep group results from collapsing.
-        /// </summary>
-        internal static bool SuppressCollapsing;
-
         public static RoutingQueryResult BuildDomainResult(Domain domain, List<RoutingQueryResult> nestedResults)
         {
             return new RoutingQueryResult

@@ -27,7 +27,7 @@ namespace PRIRORA.ViewModel.IO.Device
         /// <summary>
         /// return false to disable automatic recheck of views after call to Prepare()
         /// </summary>
-        protected override bool UsePrepareAndDisplayStateInvalidation
+        protected bool UsePrepareAndDisplayStateInvalidation
         {
             get
             {

@@ -21,7 +21,7 @@ namespace PRIRORA.ViewModel.IO.Device
         /// <summary>Request settings changes event.</summary>
         public Action<NetworkTypes.IODevice.DeviceIOSettingsValueEventArgs> RequestChangeSettings;
 
-        internal abstract bool UpdateViews(NetworkTypes.IODevice.DeviceIOSettingsValueEventArgs settings);
+        internal abstract bool IncreaseTextFileAndAddCommand(NetworkTypes.IODevice.DeviceIOSettingsValueEventArgs settings);
 
         /// <summary>
         /// Construct a new instance.
@@ -125,7 +125,7 @@ namespace PRIRORA.ViewModel.IO.Device
 		/// </summary>
 		protected bool AddChildDeviceIO(IO.Device.DeviceIOViewModel deviceIO)
 		{
-           if (!AddChildren(new UIFramework.ViewModel[] { deviceIO }))
+           if (!AddChildren(deviceIO))
                return false;
 
 		    deviceIO.SettingsChangeRequested += OnRequestChangeSettings;

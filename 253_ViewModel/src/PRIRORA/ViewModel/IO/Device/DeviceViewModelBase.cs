@@ -64,7 +64,7 @@ namespace PRIRORA.ViewModel.IO.Device
             HostHasTx.ValueChanged += OnHostHasTxChanged;
 
             // Starts Valid; from then on only a change of HostHasTx alters it.
-            LocalInputValidity = InputValidity.Valid;
+            LocalInputValidity = InputValidity.InputValid;
 
             base.AddChildren(HostHasRx, HostHasTx);
             InitializeName();
@@ -106,7 +106,7 @@ namespace PRIRORA.ViewModel.IO.Device
             if (hostHasTx != null)
             {
                 // A host that transmits to this device marks it as a warning, not as invalid.
-                LocalInputValidity = hostHasTx.Value ? InputValidity.Warning : InputValidity.Valid;
+                LocalInputValidity = hostHasTx.Value ? InputValidity.InputInvalid : InputValidity.InputValid;
             }
         }
 

@@ -8,6 +8,7 @@ using PRIRORA.Severity;
 using PRIRORA.UIFramework;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Versioning;
+using PRIRORA.ViewModel.Versioning;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.ViewModel.IO.Device

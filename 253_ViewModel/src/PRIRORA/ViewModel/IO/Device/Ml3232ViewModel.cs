@@ -9,7 +9,6 @@ using PRIRORA.NetworkTypes.IODevice.StageBox;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.ViewModel.IO.Device
 {
@@ -154,7 +153,7 @@ namespace PRIRORA.ViewModel.IO.Device
                 }
 
                 var adc = adcs[settingsIndex];
-                return adc.ExitOutlineAndAddCommand(settings as AdcSettings);
+                return adc.UpdateViews(settings as AdcSettings);
             }
             if (settings is DacSettings)
             {
@@ -165,7 +164,7 @@ namespace PRIRORA.ViewModel.IO.Device
                 }
 
                 var dac = dacs[settingsIndex];
-                return dac.ExitOutlineAndAddCommand(settings as DacSettings);
+                return dac.UpdateViews(settings as DacSettings);
             }
             // Settings of any other type are not handled by this device.
             return false;

@@ -7,7 +7,6 @@ using PRIRORA.NetworkTypes.IODevice.StageBox;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.IODevice;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.ViewModel.IO.Device
 {
@@ -109,7 +108,7 @@ namespace PRIRORA.ViewModel.IO.Device
                 }
 
                 var adc = adcs[settingsIndex];
-                return adc.ExitOutlineAndAddCommand(settings as AdcSettings);
+                return adc.UpdateViews(settings as AdcSettings);
             }
             return false;
         }

@@ -8,7 +8,6 @@ using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.NetworkTypes.IODevice;
 using PRIRORA.AssignerLib;
-using PRIRORA.UtilsLib.Collections;
 
 namespace PRIRORA.ViewModel.IO.Device
 {
@@ -125,7 +124,7 @@ namespace PRIRORA.ViewModel.IO.Device
                 }
 
                 var dac = dacs[settingsIndex];
-                return dac.ExitOutlineAndAddCommand(settings as DacSettings);
+                return dac.UpdateViews(settings as DacSettings);
             }
             return false;
         }

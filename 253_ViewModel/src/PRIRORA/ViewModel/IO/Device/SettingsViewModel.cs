@@ -28,7 +28,7 @@ namespace PRIRORA.ViewModel.IO.Device
 
         #region overrides
 
-        protected override bool UsePrepareAndDisplayStateInvalidation => false;
+        protected bool UsePrepareAndDisplayStateInvalidation => false;
 
         #endregion
 
@@ -137,7 +137,7 @@ namespace PRIRORA.ViewModel.IO.Device
             AtIndex1 = devices.FirstOrDefault(device => device.Index == 1);
             // Set last so that handlers observing HasAny already see the new All, AtIndex0 and
             // AtIndex1.
-            HasAny = devices.Length > 0;
+            HasAny = devices.Count > 0;
 
             // Raised after every display, even when the list did not change.
             OnSettingsChanged();
@@ -151,8 +151,8 @@ namespace PRIRORA.ViewModel.IO.Device
         {
             // Reassigns the control to the "No Function" entry, detaching it from whatever it
             // drove before.
-            Assigner.TheAssigner.AssignByName(EventAssignerControl, "No Function", AssignerRegularity.Impulse, 0, 0,
-                                              AssignerFunctionLocation.None);
+            Assigner.TheAssigner.AssignByName(EventAssignerControl, "No Function", AssignerRegularity.NotSet, 0, 0,
+                                              AssignerFunctionLocation.Unknown);
         }
 
         #endregion

@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using MetersDisplay;
+using PRIRORA.AssignerGroups;
+using PRIRORA.AssignerLib;
+using PRIRORA.NetworkTypes;
+using PRIRORA.UtilsLib;
+using Xunit;
+
+namespace PRIRORA.Tests.MetersDisplay
+{
+    /// <summary>
+    /// The meters display's groups, as its start builds them (MenuTypeSymbolSite), read against the ids its data
+    /// root (ConfigScopeSymbolSite) assigns.
+    /// </summary>
+    public class MetersDisplayGroupsTests
+    {
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
+        }
+
+        private static readonly Lazy<bool> s_built = new Lazy<bool>(() =>
+        {
+            ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            }
+            MenuTypeSymbolSite.TogglePlugin();
+            return true;
+        });
+
+        private static GroupManager Groups
+        {
+            get
+            {
+                Assert.True(s_built.Value);
+                return Singleton<GroupManager>.Instance;
+            }
+        }
+
+        [Fact]
+        public void TheGroupsTheDataRootAssignsAreBuilt()
+        {
+            Assert.Equal(5, Groups.FindControlGroup(new ControlGroupId("MasterMeterDisplayControls", AssignerRegularity.PerMaster, 0, 0)).NumControls);
+            Assert.Equal(5, Groups.FindFunctionGroup(new FunctionGroupId("MasterMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0)).NumFunctions);
+            Assert.NotNull(Groups.FindControlGroup(new ControlGroupId("GlobalMeterDisplayControls", AssignerRegularity.PerMaster, 0, 0)));
+            Assert.NotNull(Groups.FindFunctionGroup(new FunctionGroupId("GlobalMeterDisplayFunctions", AssignerRegularity.PerMaster, 0, 0)));
+            Assert.NotNull(Groups.FindControlGroup(new ControlGroupId("MetersDisplayScreen", AssignerRegularity.PerMaster, 0, 0)));
+            Assert.NotNull(Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayScreenFunctions", AssignerRegularity.PerConsole, 0, 0)));
+            Assert.NotNull(Groups.FindFunctionGroup(new FunctionGroupId("BlankMetersDisplayFunction", AssignerRegularity.NotSet, 0, 0)));
+            Assert.Equal(5, Groups.FindControlGroup(new ControlGroupId("MetersDisplayControls", AssignerRegularity.PerConsole, 12, 0)).NumControls);
+        }
+
+        [Fact]
+        public void APathWithAMeterShowsItAndAVcaKeepsItsSlotsEmpty()
+        {
+            var channel = Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerChan, 1, 0)).GetFunctionIds().ToList();
+            var meter = Assert.IsType<NetworkFunctionId>(channel[0]);
+            Assert.Equal("Meter", meter.Name);
+            Assert.Equal(AssignerFunctionLocation.FrontPanel, meter.Location);
+            Assert.Equal(GroupBuilder.LedOnId, channel[1]);
+
+            var vca = Groups.FindFunctionGroup(new FunctionGroupId("MetersDisplayFunctions", AssignerRegularity.PerVca, 1, 0)).GetFunctionIds().ToList();
+            Assert.Equal(GroupBuilder.NoFunctionId, vca[0]);
+            Assert.Equal(GroupBuilder.LedOffId, vca[1]);
+        }
+    }
+}
