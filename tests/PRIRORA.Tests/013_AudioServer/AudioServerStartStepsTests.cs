@@ -130,6 +130,12 @@ namespace PRIRORA.Tests.AudioServer
         public void TheOwnershipNameSetOnTheDeskReachesTheOwnershipProvider()
         {
             var name = new FunctionId("Dante.OwnershipName", AssignerRegularity.PerConsole, 0, 0);
+            // The start composes the bootstrap components (the DANTE diagnostics level among them)
+            // before it makes the ownership provider, whose command goes under that level.
+            PRIRORA.Tests.DanteDotNetDiagnostics.DiagnosticsTestBed.Start();
+            // As the program's start sets it before the storage that the name function keeps.
+            if (ProcessUtil.SoftwarePlatform == SoftwarePlatform.Unset)
+                ProcessUtil.SetSoftwarePlatform(SoftwarePlatform.Linux);
             WithoutFunction(name, () =>
             {
                 var ownership = new ConfiguredOwnershipProvider();
