@@ -9,7 +9,7 @@ namespace PRIRORA.FrontPanel.Helper
     class FrontPanelProjectClientInit : ClientInit
     {
         public FrontPanelProjectClientInit()
-            : base(ComponentType.FrontPanel, ClientLocation.Local)
+            : base(ComponentType.FrontPanel, ClientLocation.OutsideServerApp)
         { }
 
         /// <summary>
