@@ -1,6 +1,5 @@
 namespace PRIRORA.FrontPanel.Shared
 {
-   using PRIRORA.Assigner;
    using PRIRORA.AssignerLib;
    using PRIRORA.DisplayUtils.DisplayStrings;
    using PRIRORA.GenericFunctionLib;
@@ -75,12 +74,12 @@ namespace PRIRORA.FrontPanel.Shared
       /// <summary>
       /// Default privacy protocol value, also set once a value has been transferred.
       /// </summary>
-      private const SnmpPrivacyProtocol SnmpPrivacyProtocolIfNotRensavia = SnmpPrivacyProtocol.RENSAVIA192;
+      private const SnmpPrivacyProtocol SnmpPrivacyProtocolIfNotRensavia = SnmpPrivacyProtocol.Rensavia192;
 
       /// <summary>
       /// Default authentication protocol value, also set once a value has been transferred.
       /// </summary>
-      private const SnmpAuthenticationProtocol SnmpAuthenticationProtocolIfNotSha256 = SnmpAuthenticationProtocol.SHA256;
+      private const SnmpAuthenticationProtocol SnmpAuthenticationProtocolIfNotSha256 = SnmpAuthenticationProtocol.Sha;
 
       /// <summary>
       /// Initializes a new instance of the <see cref="SnmpCredentialsTransfer"/> class.
@@ -89,12 +88,12 @@ namespace PRIRORA.FrontPanel.Shared
       {
          // The functions are created and force-loaded before the transfer controls exist and
          // before the PrepareChanged handlers are hooked.
-         this.snmpEnableFunction = new SnmpEnableFunction("Snmp.Enabled", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpUsernameFunction = new SnmpTextGenericFunction("Snmp.Username", AssignerRegularity.PanelGeneric, 0, 0, string.Empty, new[] { "User", "SNMP Username" });
-         this.snmpPrivacyFunction = new SnmpTextGenericFunction("Snmp.Privacy", AssignerRegularity.PanelGeneric, 0, 0, string.Empty, new[] { "Priv", "SNMP Privacy" });
-         this.snmpAuthenticationFunction = new SnmpTextGenericFunction("Snmp.Authentication", AssignerRegularity.PanelGeneric, 0, 0, string.Empty, new[] { "Auth", "SNMP Authentication" });
-         this.snmpPrivProtocolFunction = new SnmpPrivProtocolGenericFunction("Snmp.PrivProtocol", AssignerRegularity.PanelGeneric, 0, 0, SnmpPrivacyProtocolIfNotRensavia, new[] { "PrvP", "SNMP Privacy Protocol" });
-         this.snmpAuthProtocolFunction = new SnmpAuthProtocolGenericFunction("Snmp.AuthProtocol", AssignerRegularity.PanelGeneric, 0, 0, SnmpAuthenticationProtocolIfNotSha256, new[] { "AutP", "SNMP Authentication Protocol" });
+         this.snmpEnableFunction = new SnmpEnableFunction("Snmp.Enabled", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpUsernameFunction = new SnmpTextGenericFunction("Snmp.Username", AssignerRegularity.PerConsole, 0, 0, string.Empty, new[] { "User", "SNMP Username" });
+         this.snmpPrivacyFunction = new SnmpTextGenericFunction("Snmp.Privacy", AssignerRegularity.PerConsole, 0, 0, string.Empty, new[] { "Priv", "SNMP Privacy" });
+         this.snmpAuthenticationFunction = new SnmpTextGenericFunction("Snmp.Authentication", AssignerRegularity.PerConsole, 0, 0, string.Empty, new[] { "Auth", "SNMP Authentication" });
+         this.snmpPrivProtocolFunction = new SnmpPrivProtocolGenericFunction("Snmp.PrivProtocol", AssignerRegularity.PerConsole, 0, 0, SnmpPrivacyProtocolIfNotRensavia, new[] { "PrvP", "SNMP Privacy Protocol" });
+         this.snmpAuthProtocolFunction = new SnmpAuthProtocolGenericFunction("Snmp.AuthProtocol", AssignerRegularity.PerConsole, 0, 0, SnmpAuthenticationProtocolIfNotSha256, new[] { "AutP", "SNMP Authentication Protocol" });
 
          this.snmpEnableFunction.ForceLoad();
          this.snmpUsernameFunction.ForceLoad();
@@ -103,12 +102,12 @@ namespace PRIRORA.FrontPanel.Shared
          this.snmpPrivProtocolFunction.ForceLoad();
          this.snmpAuthProtocolFunction.ForceLoad();
 
-         this.snmpTransferEnableControl = new EventAssignerControl("Snmp.Transfer.Enabled", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpTransferUsernameControl = new EventAssignerControl("Snmp.Transfer.Username", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpTransferPrivacyControl = new EventAssignerControl("Snmp.Transfer.Privacy", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpTransferAuthenticationControl = new EventAssignerControl("Snmp.Transfer.Authentication", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpTransferPrivacyProtocolControl = new EventAssignerControl("Snmp.Transfer.PrivProtocol", AssignerRegularity.PanelGeneric, 0, 0);
-         this.snmpTransferAuthProtocolControl = new EventAssignerControl("Snmp.Transfer.AuthProtocol", AssignerRegularity.PanelGeneric, 0, 0);
+         this.snmpTransferEnableControl = new EventAssignerControl("Snmp.Transfer.Enabled", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpTransferUsernameControl = new EventAssignerControl("Snmp.Transfer.Username", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpTransferPrivacyControl = new EventAssignerControl("Snmp.Transfer.Privacy", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpTransferAuthenticationControl = new EventAssignerControl("Snmp.Transfer.Authentication", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpTransferPrivacyProtocolControl = new EventAssignerControl("Snmp.Transfer.PrivProtocol", AssignerRegularity.PerConsole, 0, 0);
+         this.snmpTransferAuthProtocolControl = new EventAssignerControl("Snmp.Transfer.AuthProtocol", AssignerRegularity.PerConsole, 0, 0);
 
          this.snmpTransferEnableControl.PrepareChanged += this.EnableFunctionPrepareChange;
          this.snmpTransferUsernameControl.PrepareChanged += this.UsernameFunctionPrepareChange;
@@ -138,7 +137,7 @@ namespace PRIRORA.FrontPanel.Shared
 
             // The false argument and the AssignerFunction origin mark this reset as an internal
             // write rather than a user change.
-            this.snmpEnableFunction.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.AssignerFunction);
+            this.snmpEnableFunction.SetValue(BoolValueEventArgs.False, false, FunctionNewValueOrigin.Unknown);
          }
       }
 
@@ -160,7 +159,7 @@ namespace PRIRORA.FrontPanel.Shared
          {
             this.snmpTransferUsernameControl.Send(new TextValueEventArgs(this.snmpUsernameFunction.CurrentTextValue));
 
-            this.snmpUsernameFunction.SetValue(new TextValueEventArgs(string.Empty), false, FunctionNewValueOrigin.AssignerFunction);
+            this.snmpUsernameFunction.SetValue(new TextValueEventArgs(string.Empty), false, FunctionNewValueOrigin.Unknown);
          }
       }
 
@@ -195,10 +194,10 @@ namespace PRIRORA.FrontPanel.Shared
 
          // RENSAVIA192 is the resting value, so choosing it is never forwarded; any other protocol is
          // sent once and then reset to RENSAVIA192.
-         if (privacyProtocol != SnmpPrivacyProtocol.RENSAVIA192)
+         if (privacyProtocol != SnmpPrivacyProtocol.Rensavia192)
          {
-            this.snmpTransferPrivacyProtocolControl.Send(new EnumValueEventArgs<SnmpPrivacyProtocol>(privacyProtocol));
-            this.snmpPrivProtocolFunction.SetValue(new EnumValueEventArgs<SnmpPrivacyProtocol>(SnmpPrivacyProtocol.RENSAVIA192), false, FunctionNewValueOrigin.AssignerFunction);
+            this.snmpTransferPrivacyProtocolControl.Send(EnumValueEventArgs<SnmpPrivacyProtocol>.GetEnumValueEventArgs(privacyProtocol));
+            this.snmpPrivProtocolFunction.SetValue(EnumValueEventArgs<SnmpPrivacyProtocol>.GetEnumValueEventArgs(SnmpPrivacyProtocol.Rensavia192), false, FunctionNewValueOrigin.Unknown);
          }
       }
 
@@ -218,10 +217,10 @@ namespace PRIRORA.FrontPanel.Shared
 
          // SHA256 works the same way: it is never sent, and any other choice is sent once and then
          // reset to SHA256.
-         if (authenticationProtocol != SnmpAuthenticationProtocol.SHA256)
+         if (authenticationProtocol != SnmpAuthenticationProtocol.Sha)
          {
-            this.snmpTransferAuthProtocolControl.Send(new EnumValueEventArgs<SnmpAuthenticationProtocol>(authenticationProtocol));
-            this.snmpAuthProtocolFunction.SetValue(new EnumValueEventArgs<SnmpAuthenticationProtocol>(SnmpAuthenticationProtocol.SHA256), false, FunctionNewValueOrigin.AssignerFunction);
+            this.snmpTransferAuthProtocolControl.Send(EnumValueEventArgs<SnmpAuthenticationProtocol>.GetEnumValueEventArgs(authenticationProtocol));
+            this.snmpAuthProtocolFunction.SetValue(EnumValueEventArgs<SnmpAuthenticationProtocol>.GetEnumValueEventArgs(SnmpAuthenticationProtocol.Sha), false, FunctionNewValueOrigin.Unknown);
          }
       }
 
@@ -258,7 +257,7 @@ namespace PRIRORA.FrontPanel.Shared
             snmpTransferControl.Send(valueEventarg);
             // The value is cleared only after a successful send, so an unparsable entry remains
             // for the next prepare event.
-            snmpTextGenericFunction.SetValue(new TextValueEventArgs(), false, FunctionNewValueOrigin.AssignerFunction);
+            snmpTextGenericFunction.SetValue(new TextValueEventArgs(), false, FunctionNewValueOrigin.Unknown);
          }
       }
    }
