@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -28,6 +29,29 @@ namespace PRIRORA.MeterDataReceiverLib
         internal readonly static MeteringProfile daw_profile = new MeteringProfile(MeterDomain.Dsp, DSP_METER_COUNT, DSP_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.Linear };
         internal readonly static MeteringProfile dsp_profile = new MeteringProfile(MeterDomain.Daw, DAW_METER_COUNT, DAW_FILTER_WINDOW_MS, 1) { SignalFormat = SignalFormat.NumberOfLitSegments };
 
+        /// <summary>
+        /// Initialises the receiver on the channel and registers the program's metering profiles:
+        /// the receiver's own DSP and DAW profiles are registered by Init(channel), any other
+        /// profile here, each kept for GetMeterValuesCache.
+        /// </summary>
+        public void Init(MeterDataChannel channel, IEnumerable<MeteringProfile> meteringProfiles)
+        {
+            foreach (var meteringProfile in meteringProfiles)
+            {
+                if (meteringProfile != daw_profile && meteringProfile != dsp_profile)
+                {
+                    m_meterValuesCaches[meteringProfile.DomainId] = MeterSlots.RegisterMetering(meteringProfile);
+                }
+            }
+            Init(channel);
+        }
+
+        /// <summary>The cache registered for the domain, or null when none was.</summary>
+        public MeterValuesCache GetMeterValuesCache(MeterDomain meterDomain)
+        {
+            return m_meterValuesCaches.TryGetValue(meterDomain, out var meterValuesCache) ? meterValuesCache : null;
+        }
+
         public void Init(MeterDataChannel channel)
         {
             container = channel;
@@ -39,6 +63,8 @@ namespace PRIRORA.MeterDataReceiverLib
                 // Get shared Meter Value Collections
                 m_dspMeterValues = MeterSlots.RegisterMetering(daw_profile);
                 m_accessBankMeterValues = MeterSlots.RegisterMetering(dsp_profile);
+                m_meterValuesCaches[daw_profile.DomainId] = m_dspMeterValues;
+                m_meterValuesCaches[dsp_profile.DomainId] = m_accessBankMeterValues;
 
                 // A cache is reset if no data of its kind arrives within 500 ms.
                 _dspWatchdog = new MeterDataReceiverWatchdog(Watchdog_TIMEOUT_MS, m_dspMeterValues, "DSP");
@@ -271,6 +297,7 @@ namespace PRIRORA.MeterDataReceiverLib
         IPEndPoint m_remoteEndPoint;
         MeterValuesCache m_dspMeterValues;
         MeterValuesCache m_accessBankMeterValues;
+        readonly Dictionary<MeterDomain, MeterValuesCache> m_meterValuesCaches = new Dictionary<MeterDomain, MeterValuesCache>();
         MeterDataDistributorServiceClient m_meterDataClient;
         MeterDataChannel container;
 
