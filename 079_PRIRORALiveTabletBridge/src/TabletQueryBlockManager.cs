@@ -75,10 +75,10 @@ namespace PRIRORA.LiveTabletBridge
             Assigner.TheAssigner.AssignByName(
                 m_configInProgressAssignerControl,
                 "Console Config In Progress",
-                AssignerRegularity.ConsoleFunction,
+                AssignerRegularity.PerConsole,
                 0,
                 0,
-                AssignerFunctionLocation.ConsoleHw);
+                AssignerFunctionLocation.AudioServer);
         }
 
         private void OnConsoleConfigStatusChanged(object sender, ConsoleConfigInProgressAssignerControl.ConsoleConfigInProgressEventArgs consoleConfigInProgressEventArgs)
