@@ -79,14 +79,14 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
             AddChildren(Vcas = new LedSwitchAssignerControlViewModel());
             // The second page set differs from the first only by its third argument; both use the
             // same 36/12 arguments.
-            Navigation = new BusNavigationViewModel(new []{new BusPageSetViewModel(36, 12), new BusPageSetViewModel(36, 12, true) }, 10000);
+            Navigation = new BusNavigationViewModel(new []{new BusPageSetViewModel(36, 12, false), new BusPageSetViewModel(36, 12, true) }, 10000);
             NumFullRegulars = new IntAssignerControlViewModel(0);
             NumDryRegulars = new IntAssignerControlViewModel(0);
             // The queried-path control is created and assigned here rather than in Load, so
             // QueriedPathChanged can fire before Load runs.
-            m_queriedPathControl = new EventAssignerControl(instPrefix + "QueryManager.QueriedPath", AssignerRegularity.GENERAL, 0, 0);
+            m_queriedPathControl = new EventAssignerControl(instPrefix + "QueryManager.QueriedPath", AssignerRegularity.NotSet, 0, 0);
             m_queriedPathControl.DisplayChanged += QueriedPathChanged;
-            Assigner.TheAssigner.AssignByName(m_queriedPathControl, "QueryManager.QueriedPathFunc", AssignerRegularity.GENERAL, 0, 0, AssignerFunctionLocation.MNGD);
+            Assigner.TheAssigner.AssignByName(m_queriedPathControl, "QueryManager.QueriedPathFunc", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.FrontPanel);
             
             PathFader = new PathFader(instPrefix + "Queried");
             AddChildren(PathFader);
@@ -100,7 +100,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
             base.Load();
             new AssignerScope
             {
-                Regularity = AssignerRegularity.SPECIFIC,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 1,
             }.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
             {
@@ -110,7 +110,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
             // resolves to, for example, instPrefix + "ScreenQueryControls.FullRegularCount".
             var scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.EVERY,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 0,
                 Index = 0,
                 NamePrefix = m_instPrefix + "ScreenQueryControls."
@@ -133,13 +133,13 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
             // one used for the selectors above.
             scope = new AssignerScope
             {
-                Regularity = AssignerRegularity.EVERY,
+                Regularity = AssignerRegularity.PerConsole,
                 Regular = 0,
                 Index = 0,
                 NamePrefix = m_instPrefix + "ScreenQueryControlsSwapPoint.ScreenQueryControls."
             };
             LoadAllScopedChildren(scope);
-            Singleton<GroupManager>.Instance.Assign(new ControlGroupId(m_instPrefix + "TabletScreenQueryControls", AssignerRegularity.SPECIFIC, 1, 0), new FunctionGroupId("TabletScreenQueryFunctions", AssignerRegularity.SPECIFIC, 1, 0));
+            Singleton<GroupManager>.Instance.Assign(new ControlGroupId(m_instPrefix + "TabletScreenQueryControls", AssignerRegularity.PerConsole, 1, 0), new FunctionGroupId("TabletScreenQueryFunctions", AssignerRegularity.PerConsole, 1, 0));
         }
         
 
@@ -162,7 +162,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
             var eventArgs = e as RegularityRegularValueEventArgs;
             if (eventArgs == null)
                 return;
-            var controlGroupId = new ControlGroupId(m_instPrefix + "QueriedPathFader", AssignerRegularity.SPECIFIC, 1, 0);
+            var controlGroupId = new ControlGroupId(m_instPrefix + "QueriedPathFader", AssignerRegularity.PerConsole, 1, 0);
             // A default regularity means no path is queried, so the fader falls through to the
             // empty function group instead of a path.
             if (eventArgs.Regularity != default(AssignerRegularity))
@@ -170,7 +170,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.ScreenQuery
                 Singleton<GroupManager>.Instance.Assign(controlGroupId, new FunctionGroupId("PathFaderControlFunctions", eventArgs.Regularity, eventArgs.Regular, 0));
                 return;
             }
-            Singleton<GroupManager>.Instance.Assign(controlGroupId, new FunctionGroupId("EmptyQueriedFaderFunctions", AssignerRegularity.EVERY, 0, 0));
+            Singleton<GroupManager>.Instance.Assign(controlGroupId, new FunctionGroupId("EmptyQueriedFaderFunctions", AssignerRegularity.PerConsole, 0, 0));
         }
     }
 }
