@@ -25,7 +25,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
         public BankButtonFaderStrip(string instPrefix, int buttonIndex, int stripIdx)
         {
-            AddChildren(new ViewModel[]
+            AddChildren(new UIFramework.ViewModel[]
             {
                 FaderGain = new RealAssignerControlViewModel(),
                 Meter = new TabletPathSignalViewModel()
@@ -99,7 +99,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             m_stripIndex = stripIdx;
             m_instancePrefix = instPrefix;
 
-            AddChildren(new ViewModel[] { BankButton = new LedSwitchAssignerControlViewModel() });
+            AddChildren(new UIFramework.ViewModel[] { BankButton = new LedSwitchAssignerControlViewModel() });
 
             FaderStrips = new List<BankButtonFaderStrip>();
 
@@ -111,15 +111,15 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 // The button index counts banks across layers at five per layer, one-based: layer
                 // 1, bank 2 gives 8.
                 FaderStrips.Add(new BankButtonFaderStrip(m_instancePrefix, (layerIndex * 5) + bankIndex + 1, i));
-                AddChildren(new ViewModel[] { FaderStrips.Last() }); ;
+                AddChildren(new UIFramework.ViewModel[] { FaderStrips.Last() }); ;
             }
 
-            var instScope = new AssignerScope() { Regularity = AssignerRegularity.BankControl, Regular = m_stripIndex };
+            var instScope = new AssignerScope() { Regularity = AssignerRegularity.PerBay, Regular = m_stripIndex };
             BankButton.BuildAssignerControl(instScope, m_instancePrefix + "BankControl" + m_stripIndex + ".BankButton");
 
             // Pressing the bank button drives this function through the assigner link made on the
             // next line.
-            m_bankFunc = new BankSelectionFunction(m_instancePrefix + "bankfunc" + m_stripIndex, AssignerRegularity.BankButtonFunctions, m_stripIndex, 0, layerIndex, bankIndex, bankSelDelegate);
+            m_bankFunc = new BankSelectionFunction(m_instancePrefix + "bankfunc" + m_stripIndex, AssignerRegularity.PerBay, m_stripIndex, 0, layerIndex, bankIndex, bankSelDelegate);
             Assigner.TheAssigner.AssignById(BankButton.ControlId, m_bankFunc.Id);       
         }
 
@@ -231,7 +231,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                         if (regularity != AssignerRegularity.NotSet)
                         {
-                            int? displayNumber = PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayNumber(metadata[layerIndex].Banks[bankIndexWithinLayer].Regulars[i].Regularity, regular);
+                            int? displayNumber = RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayNumber(metadata[layerIndex].Banks[bankIndexWithinLayer].Regulars[i].Regularity, regular);
 
                             // Numbers are grouped by regularity so each kind gets its own label,
                             // such as "X 1-3, 5", with groups joined by ", ".
@@ -326,7 +326,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
         public void ActivateThis()
         {
-            BankButton.SendPressRelease();
+            BankButton.SendPress(); BankButton.SendRelease();
         }
 
         #endregion Public Methods

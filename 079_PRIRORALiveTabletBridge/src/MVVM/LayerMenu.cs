@@ -97,11 +97,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             TileSelected = new List<LayerSelectionControlViewModel>();
             // The tile order here must match the order of configured channel tiles, because tile i
             // is paired with the i-th configured tile by position.
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 256 ", OnTileSelected));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 257 ", OnTileSelected));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 258 ", OnTileSelected));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 260 ", OnTileSelected));
-            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 261 ", OnTileSelected));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 256 ", OnTileSelected, AssignerRegularity.NotSet, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 257 ", OnTileSelected, AssignerRegularity.NotSet, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 258 ", OnTileSelected, AssignerRegularity.NotSet, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 260 ", OnTileSelected, AssignerRegularity.NotSet, null));
+            TileSelected.Add(new LayerSelectionControlViewModel(LayerManager.s_userLayerMetadataName + " 261 ", OnTileSelected, AssignerRegularity.NotSet, null));
             foreach (LayerSelectionControlViewModel item in TileSelected)
             {
                 AddChildren(item);
@@ -115,7 +115,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 m_refreshTimer = new System.Windows.Threading.DispatcherTimer(
                     System.Windows.Threading.DispatcherPriority.Background,
                     System.Windows.Application.Current.Dispatcher)
-                { Interval = new TimeSpan(0,0,0,0,MeterSettings.MeterUpdateMs), IsEnabled = true };
+                { Interval = new TimeSpan(0,0,0,0,(int)MeterSettings.MeterUpdateMs), IsEnabled = true };
                 m_refreshTimer.Tick += s_refreshTimer_Tick;
             }
         }
@@ -149,7 +149,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             base.Load();
             var assignerScope = new AssignerScope
             {
-                Regularity = AssignerRegularity.Strips,
+                Regularity = AssignerRegularity.PerStrip,
                 Regular = 1
             };
             for (int i = 0; i < TileSelected.Count; i++)
@@ -374,9 +374,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM
                 // Created once; later loads reuse the same helper so the handler is not attached
                 // twice.
                 m_layerMetadataControl = new AutoEventAssignerControl("LayerMetadata_HelperCtrl",
-                    AssignerRegularity.HTP, 0, 0);
+                    AssignerRegularity.PerConsole, 0, 0);
                 m_layerMetadataControl.DisplayChanged += LayerMetadata_OnDisplayChanged;
-                Assigner.TheAssigner.AssignByName(m_layerMetadataControl, "LayerManager.Metadata", AssignerRegularity.Channels);
+                Assigner.TheAssigner.AssignByName(m_layerMetadataControl, "LayerManager.Metadata", AssignerRegularity.PerConsole, 0, 0);
             }
         }
 
