@@ -55,8 +55,11 @@ namespace PRIRORA.ViewModel
                 this.m_nodeInfoList = value;
                 this.UpdateLabel();
                 this.OnPropertyChanged("NodeInfoList");
+                this.NodeInfoListChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        public event EventHandler NodeInfoListChanged;
 
         private void UpdateLabel()
         {

@@ -3,7 +3,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     using System;
     using System.Linq;
     using NetworkTypes;
-    using ViewModel.Common;
+    using PRIRORA.UIFramework.Assigner;
 
     /// <summary>
     /// Builds the phase scope plot from the angled knob nodes of the graph, interpolating each
@@ -48,7 +48,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             // Only knob nodes with a finite angle are kept, sorted by angle, because the plot loop
             // below relies on ascending angles.
             m_displayNodeInfo = JellyfishGraph.NodeInfoList
-                .Where(node => node.ComponentType == FormatComponentType.Knob
+                .Where(node => node.ComponentType == FormatComponentType.Xyz
                     && !double.IsNaN(node.DisplayAngle)
                     && !double.IsInfinity(node.DisplayAngle))
                 .OrderBy(node => node.DisplayAngle).ToArray();

@@ -1,23 +1,6 @@
-using LiveTabletBridge.ViewModel.Effects.ViewModels.Basic;
-using NetworkTypes;
-using PRIRORA.AppInit;
-using PRIRORA.DatabaseNS;
-using PRIRORA.DatabaseNS.LocalTables;
-using PRIRORA.Effects.ViewModels.Meters;
-using PRIRORA.FrontPanelLib;
-using PRIRORA.FrontPanelLib.MVVM.TouchControlVms;
-using PRIRORA.Layering;
-using PRIRORA.LiveTabletBridge.MVVM.Base;
-using PRIRORA.MmaFramework;
-using PRIRORA.MMA_Meter_Data_Slots;
-using PRIRORA.MonoAppInit;
-using PRIRORA.MVVM_UISupport;
-using PRIRORA.MVVM_UISupport.UI.Touch.ResourceDictionaries;
 using PRIRORA.NetworkTypes;
-using PRIRORA.NetworkTypes.AssignerScopeLayers;
 using PRIRORA.ProjectLib;
 using PRIRORA.Severity;
-using PRIRORA.UI_Framework.UI.Touch;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UtilsLib;
 using PRIRORA.DisplayUtils;
@@ -30,7 +13,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
     /// ValueAsInt writes the value back to OutputValue, converted to the type OutputValue already
     /// holds.
     /// </summary>
-    public class TabletInputViewModel : PRIRORA.UIFramework.Assigner.InputViewModel
+    public class TabletInputViewModel : PRIRORA.ViewModel.InputViewModel
     {
         private int m_valueAsInt;
         public int ValueAsInt

@@ -1,20 +1,19 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using PRIRORA.Effects.ViewModels.Tools.PhaseScope;
+using PRIRORA.ViewModel.Effects.Tools.PhaseScope;
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Enums.Displays;
 using PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms;
 using PRIRORA.DisplayUtils;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.NetworkTypes.Helpers;
 using PRIRORA.UtilsLib;
 
 namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 {
     // a common base class for Phase Scope VM
-    public abstract class TabletPhaseScopeViewModel : PhaseScopeSmallScreenViewModel
+    public abstract class TabletPhaseScopeViewModel : PhaseScopeSmallScreenViewModel, ILoadsInAssignerScope
     {
         private double[] m_phaseScopeValues; public double[] PhaseScopeValues
         {
@@ -84,7 +83,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         {
             PhaseMeter = new TabletPhaseMeterLevel();
             ChannelMeter = new TabletMeteredSignalFillLevelVm();
-            ChannelMeter.SetMeterDisplayType(MeterDisplayType.FillNonSquareHardDtMeter);
+            ChannelMeter.SetMeterDisplayType(MeterDisplayType.PhaseScopeSignal);
             // for tablet 
             TabletMeterTypeVm = new TabletInputViewModel();
             TabletPeakHoldTimeVm = new TabletInputViewModel();
@@ -94,7 +93,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             LeqMeterDisplay = new TabletMeteredSignaldBLevel();
         }
 
-        public override void LoadInScope(AssignerScope assignerScope)
+        public new virtual void LoadInScope(AssignerScope assignerScope)
         {
             base.LoadInScope(assignerScope);
             assignerScope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
@@ -110,7 +109,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             });
             // The phase meter display type is set only after the assigner controls are built in
             // the scope.
-            PhaseMeter.SetMeterDisplayType(MeterDisplayType.FillNonSquareHardDtMeter);
+            PhaseMeter.SetMeterDisplayType(MeterDisplayType.PhaseScopeSignal);
         }
 
         // [FullScreen] Update
@@ -174,7 +173,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                     // convert value to meter fill proportion
                     valueList[ii] = MeterTableScale.GetMeterFill(
                             valueInDbfs,
-                            MeterDisplayType.FillNonSquareHardDtMeter,
+                            MeterDisplayType.PhaseScopeSignal,
                             null);
                 }
                 ChannelMeterValues = valueList;

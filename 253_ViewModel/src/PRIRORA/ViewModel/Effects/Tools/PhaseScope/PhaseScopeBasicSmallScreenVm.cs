@@ -1,7 +1,6 @@
 using PRIRORA.MeterSlotsLib;
 using PRIRORA.NetworkTypes;
 using PRIRORA.UIFramework.Assigner;
-using PRIRORA.UIFramework.Assigner.Meter.ParentChild;
 using System.Collections.Generic;
 
 namespace PRIRORA.ViewModel.Effects.Tools.PhaseScope
@@ -96,7 +95,7 @@ namespace PRIRORA.ViewModel.Effects.Tools.PhaseScope
             );
             // The marker uses the same 0.0 to 10.0 base-10 logarithmic law as the front panel, so
             // the two layouts read alike.
-            ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.Logarithmic10, 0.0, 10.0));
+            ReferenceMarker.SetPreferredLaw(new MeterScaleLaw(MeterDisplayType.PhaseScopeSignal, 0.0, 10.0));
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace PRIRORA.ViewModel.Effects.Tools.PhaseScope
 
             // The phase invert switches and the zoom bar are bound only for the Lissajous rack.
             // For other rack types they exist but are left unbound.
-            if (FxRackType == EffectsRackType.Lissajous)
+            if (FxRackType == EffectsRackType.LissajousPhaseScope)
             {
                 assignerScope.BuildAssignerControls(new Dictionary<IBuildsAssignerControl, string>
                 {
@@ -127,7 +127,7 @@ namespace PRIRORA.ViewModel.Effects.Tools.PhaseScope
 
             // The Jellyfish graph gets no controls of its own at this level, only its child scope.
             // Any rack type other than Lissajous or Jellyfish loads the basic panel alone.
-            if (FxRackType == EffectsRackType.Jellyfish)
+            if (FxRackType == EffectsRackType.JellyfishPhaseScope)
             {
                 assignerScope.ExtendAndLoad(new Dictionary<string, ILoadsInAssignerScope>
                 {
