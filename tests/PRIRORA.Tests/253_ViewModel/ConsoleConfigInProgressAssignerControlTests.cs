@@ -23,6 +23,10 @@ namespace PRIRORA.Tests.ViewModel
             }
 
             public void Show(LedValueEventArgs led) => SendToDisplays(led);
+
+            protected override void Input(ValueEventArgs e)
+            {
+            }
         }
 
         private static readonly Lazy<Assigner> s_assigner = new Lazy<Assigner>(() => { lock (typeof(Assigner)) return Assigner.TheAssigner ?? new TestAssigner(); });
