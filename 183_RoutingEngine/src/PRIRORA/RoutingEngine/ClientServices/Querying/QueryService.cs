@@ -1,3 +1,4 @@
+using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.MethodContextRegistryTree;
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
 {
     using System;
@@ -216,14 +217,14 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
         private void HandleRefreshedResults(object sender, SubjectsAndQueryResultsEventArgs e)
         {
-            this.MakeAnnouncement(s => s.HandleRefreshedResults(e.SubjectsAndQueryResults));
+            this.MakeAnnouncement(s => s.HandleRefreshedResults(e.TestStream));
         }
 
         private void HandleRemovedResults(object sender, SubjectsAndQueryResultsEventArgs e)
         {
             // The outer e is the event args; e1 is the client callback, so the names must not be
             // swapped.
-            this.MakeAnnouncement(e1 => e1.HandleRemovedResults(e.SubjectsAndQueryResults));
+            this.MakeAnnouncement(e1 => e1.HandleRemovedResults(e.TestStream));
         }
 
         private void HandleRefreshedSubjects(object sender, SubjectCollectionEventArgs e)

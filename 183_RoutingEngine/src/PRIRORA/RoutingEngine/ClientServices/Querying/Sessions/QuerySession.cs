@@ -1,3 +1,4 @@
+using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.MethodContextRegistryTree;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
