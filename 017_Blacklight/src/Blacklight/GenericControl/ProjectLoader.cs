@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using PRIRORA.CmdInterp;
 using PRIRORA.CmdInterp.OutputFormatting;
+using PRIRORA.Blacklight.GenericControl;
 using PRIRORA.IODevice;
 using PRIRORA.UtilsLib;
 using static PRIRORA.Blacklight.GenericControl.BlacklightPortModeHelper;
@@ -16,17 +17,17 @@ namespace Blacklight.GenericControl {
         /// Shared column layout for every instance. Each getter casts the port object to
         /// HardwareObject or Card, so a port of another type throws when the table is built.
         /// </summary>
-        private static readonly Tabulator<ContextSet> projectSelector = 
-            new Tabulator<ContextSet>(
-                new ColumnDefinition<ContextSet>("Name", blp => blp.DisconnectServerAndAddCommand.SystemName),
-                new ColumnDefinition<ContextSet>("Is Fitted", blp => ((HardwareObject)blp.DisconnectServerAndAddCommand).IsFitted),
-                new ColumnDefinition<ContextSet>("Lock Status", blp => blp.DisconnectServerAndAddCommand.LockStatus),
-                new ColumnDefinition<ContextSet>("Is Active", blp => ((Card)blp.DisconnectServerAndAddCommand).IsActive));
+        private static readonly Tabulator<BlacklightPortController> projectSelector = 
+            new Tabulator<BlacklightPortController>(
+                new ColumnDefinition<BlacklightPortController>("Name", blp => blp.BlacklightPortDriver.SystemName),
+                new ColumnDefinition<BlacklightPortController>("Is Fitted", blp => ((HardwareObject)blp.BlacklightPortDriver).IsFitted),
+                new ColumnDefinition<BlacklightPortController>("Lock Status", blp => blp.BlacklightPortDriver.LockStatus),
+                new ColumnDefinition<BlacklightPortController>("Is Active", blp => ((Card)blp.BlacklightPortDriver).IsActive));
 
-        private readonly ContextSet[] cards;
+        private readonly BlacklightPortController[] cards;
         ///<param name="parentCmdLevel"> command-level for configuration clients.</param>
         ///<param name="cards">collection of Cards to support command interface methods for.</param>
-        public ProjectLoader(CmdLevel parentCmdLevel, IEnumerable<ContextSet> cards) {
+        public ProjectLoader(CmdLevel parentCmdLevel, IEnumerable<BlacklightPortController> cards) {
             PriroraAssert.Assert(parentCmdLevel != null, "parentCmdLevel != null");
             // Takes a snapshot of the cards here, so cards added to the source collection later
             // are not listed.

@@ -32,10 +32,10 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 if (!Options.Options.CanLockToMadiOverBlacklight)
                 {
-                    return BulkIO.TdmScheme.Pair;
+                    return BulkIO.TdmScheme.InterleavedPorts;
                 }
 
-                return BulkIO.TdmScheme.Clean;
+                return BulkIO.TdmScheme.Block;
             }
         }
 

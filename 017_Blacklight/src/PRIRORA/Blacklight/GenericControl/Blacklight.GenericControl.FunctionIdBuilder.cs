@@ -64,7 +64,7 @@ namespace PRIRORA.Blacklight.GenericControl
         public FunctionId BuildFunctionId(string functionName)
         {
             PriroraAssert.Assert(functionName != null, "functionName != null");
-            return new FunctionId(this.NamePrefix + functionName, AssignerRegularity.BlacklightPort, this.Regular,
+            return new FunctionId(this.NamePrefix + functionName, AssignerRegularity.PerBlacklightCard, this.Regular,
                                   this.Index);
         }
     }

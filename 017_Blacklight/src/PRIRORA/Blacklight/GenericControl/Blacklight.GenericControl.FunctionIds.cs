@@ -48,19 +48,19 @@ namespace PRIRORA.Blacklight.GenericControl
             this.physicalPortModeFunction =
                     new PhysicalPortModeFunction(
                         functionIdBuilder.BuildFunctionId(BlacklightPortFunctionsBuilder.physicalPortMode),
-                        PhysicalPortModeFunction.Legends, new EnumValueEventArgs<PhysicalPortMode>(initialValue),
+                        PhysicalPortModeFunction.Legends, EnumValueEventArgs<PhysicalPortMode>.GetEnumValueEventArgs(initialValue),
                         PhysicalPortModeFunction.ValidModes);
             // Requested mode always starts Off, whatever the physical mode.
             this.requestedBlacklightPortModeFunction = 
-                BlacklightPortFunctionsBuilder.BuildBlacklightPortModeFunction(functionIdBuilder, BlacklightPortFunctionsBuilder.requestedBlacklightPortMode, BlacklightPortModeFunction.RequestedLegends, new EnumValueEventArgs<BlacklightPortMode>(BlacklightPortMode.Off), BlacklightPortModeFunction.ValidRequestedModes, false);
+                BlacklightPortFunctionsBuilder.BuildBlacklightPortModeFunction(functionIdBuilder, BlacklightPortFunctionsBuilder.requestedBlacklightPortMode, BlacklightPortModeFunction.RequestedLegends, EnumValueEventArgs<BlacklightPortMode>.GetEnumValueEventArgs(BlacklightPortMode.None), BlacklightPortModeFunction.ValidRequestedModes, false);
 
             // The configured mode follows the physical mode: Line starts as LineDigital, any other
             // value starts as Mic.
-            var configuredPortModeInitialValue = initialValue == NetworkTypes.IODevice.PhysicalPortMode.Line
-                                                     ? BlacklightPortMode.LineDigital
-                                                     : BlacklightPortMode.Mic;
+            var configuredPortModeInitialValue = initialValue == NetworkTypes.IODevice.PhysicalPortMode.XLight
+                                                     ? BlacklightPortMode.XLightBridge
+                                                     : BlacklightPortMode.Concentrator;
             this.configuredBlacklightPortModeFunction =
-                BlacklightPortFunctionsBuilder.BuildBlacklightPortModeFunction(functionIdBuilder, BlacklightPortFunctionsBuilder.configuredBlacklightPortMode, BlacklightPortModeFunction.ConfiguredLegends, new EnumValueEventArgs<BlacklightPortMode>(configuredPortModeInitialValue), BlacklightPortModeFunction.ValidConfiguredModes, true);
+                BlacklightPortFunctionsBuilder.BuildBlacklightPortModeFunction(functionIdBuilder, BlacklightPortFunctionsBuilder.configuredBlacklightPortMode, BlacklightPortModeFunction.ConfiguredLegends, EnumValueEventArgs<BlacklightPortMode>.GetEnumValueEventArgs(configuredPortModeInitialValue), BlacklightPortModeFunction.ValidConfiguredModes, true);
 
             new ModeIsInConflictFunction(functionIdBuilder.BuildFunctionId(BlacklightPortFunctionsBuilder.modeIsInConflict), blacklightPortDriver);
         }

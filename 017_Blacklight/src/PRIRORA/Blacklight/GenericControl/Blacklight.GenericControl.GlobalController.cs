@@ -24,7 +24,7 @@ namespace PRIRORA.Blacklight.GenericControl
     {
         private readonly BlacklightPortDriversManager portDriversManager;
         private readonly BlacklightIOProvider ioProvider;
-        private readonly ContextSet[] contextSets;
+        private readonly BlacklightPortController[] contextSets;
         private readonly ConfiguredDeviceTypesApplier deviceTypesApplier;
         private readonly IoCommandLevel ioCommandLevel;
 
@@ -53,7 +53,7 @@ namespace PRIRORA.Blacklight.GenericControl
 
         public static event EventHandler<EventArgs> FinishGlobalBlacklightControllerInit;
 
-        private static ContextSet[] CreateContextSets(IEnumerable<BlacklightPortDriver> portDrivers,
+        private static BlacklightPortController[] CreateContextSets(IEnumerable<BlacklightPortDriver> portDrivers,
                                                       DeviceManager deviceManager)
         {
             // ToArray makes each context set once; a lazy sequence would build new sets and
@@ -61,7 +61,7 @@ namespace PRIRORA.Blacklight.GenericControl
             return portDrivers.Select(CreateForDriver)
                               .ToArray();
 
-            ContextSet CreateForDriver(BlacklightPortDriver blacklightPortDriver)
+            BlacklightPortController CreateForDriver(BlacklightPortDriver blacklightPortDriver)
                 => GlobalBlacklightController.CreateContextSet(blacklightPortDriver, deviceManager);
         }
 
@@ -69,13 +69,13 @@ namespace PRIRORA.Blacklight.GenericControl
         /// Sets the driver's sample-rate provider before wrapping it; primary ports get a device
         /// service and secondary ports a form provider.
         /// </summary>
-        private static ContextSet CreateContextSet(BlacklightPortDriver portDriver, DeviceManager deviceManager)
+        private static BlacklightPortController CreateContextSet(BlacklightPortDriver portDriver, DeviceManager deviceManager)
         {
             PriroraAssert.Assert(portDriver != null);
             PriroraAssert.Assert(deviceManager != null);
             // Converted the same way as GetDanteSampleRateStatus, so both read the same DSP
             // status.
-            var dspIndex = AssignerRegularityHelper.ToRegular(AssignerRegularity.BlacklightPort, portDriver.IndexInRange);
+            var dspIndex = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, portDriver.IndexInRange);
             if (portDriver is PrimaryBlacklightPortDriver primaryBlacklightPortDriver)
             {
                 primaryBlacklightPortDriver.PeripheralSampleRateProvider =
@@ -83,7 +83,7 @@ namespace PRIRORA.Blacklight.GenericControl
                                                                                      .GetActiveDspBlacklightDeviceDanteSampleRateStatus(dspIndex),
                                                               "Primary Blacklight Port");
 
-                return new DeviceService(primaryBlacklightPortDriver, deviceManager);
+                return new PrimaryBlacklightPortController(primaryBlacklightPortDriver, deviceManager);
             }
 
             if (portDriver is SecondaryBlacklightPortDriver secondaryBlacklightPortDriver)
@@ -91,7 +91,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 secondaryBlacklightPortDriver.PeripheralSampleRateProvider = new IODevice.SampleRateStatusProvider(
                         AudioEngineLib.AudioEngine.Instance.GetActiveDspBlacklightDeviceDanteSampleRateStatus(
                                 dspIndex), "Secondary Blacklight Port");
-                return new FormProvider(secondaryBlacklightPortDriver);
+                return new SecondaryBlacklightPortController(secondaryBlacklightPortDriver);
             }
 
             // Only primary and secondary drivers are expected; any other type stops startup.
@@ -102,9 +102,9 @@ namespace PRIRORA.Blacklight.GenericControl
         /// Port indices run from 0 up to one less than the assigner maximum for this regularity.
         /// </summary>
         private static IEnumerable<int> PortIndices
-            => Enumerable.Range(0, AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort));
+            => Enumerable.Range(0, AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard));
 
-        internal IEnumerable<ContextSet> ExitStreamAndAddCommand
+        internal IEnumerable<BlacklightPortController> BlacklightPortControllers
         {
             get
             {
@@ -132,10 +132,10 @@ namespace PRIRORA.Blacklight.GenericControl
             base.InitControl();
 
             new GlobalRedundancyEnabledStateFunction(new FunctionId("GlobalRedundancyEnabledState",
-                                                                    AssignerRegularity.MasterAssignerOutputs, 0, 0),
+                                                                    AssignerRegularity.PerConsole, 0, 0),
                                                      this.portDriversManager, true);
 
-            foreach (var contextSet in this.ExitStreamAndAddCommand)
+            foreach (var contextSet in this.BlacklightPortControllers)
             {
                 contextSet.InitControl();
             }
@@ -150,8 +150,8 @@ namespace PRIRORA.Blacklight.GenericControl
             GlobalBlacklightController.RaiseFinishGlobalBlacklightControllerInit();
 
             this.deviceTypesApplier.ApplyConfiguredDeviceTypesToPorts(
-                this.ExitStreamAndAddCommand
-                    .Select(contextSet => contextSet.DisconnectServerAndAddCommand as PrimaryBlacklightPortDriver)
+                this.BlacklightPortControllers
+                    .Select(contextSet => contextSet.BlacklightPortDriver as PrimaryBlacklightPortDriver)
                     .WhereNotNull());
         }
 
@@ -164,7 +164,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 this.InitPortModeCommands();
             }
 
-            new ProjectLoader(this.ioCommandLevel.CmdLevel, this.ExitStreamAndAddCommand);
+            new global::Blacklight.GenericControl.ProjectLoader(this.ioCommandLevel.CmdLevel, this.BlacklightPortControllers);
         }
 
         private void InitPortModeCommands()
@@ -177,12 +177,12 @@ namespace PRIRORA.Blacklight.GenericControl
             var physicalPortModeLevel = new CmdLevel("PhysicalPortMode", "Commands relating to the PhysicalPortMode.");
             parentLevel.AddCmd(physicalPortModeLevel);
 
-            new ServerLayout(blacklightPortModeLevel);
-            new ProcessEditor(blacklightPortModeLevel, this.ExitStreamAndAddCommand);
-            new PaneToken(blacklightPortModeLevel, this.ExitStreamAndAddCommand);
-            new PartitionCollection(physicalPortModeLevel);
-            new NetworkInfo(physicalPortModeLevel, this.ExitStreamAndAddCommand);
-            new FormAttribute(physicalPortModeLevel, this.ExitStreamAndAddCommand);
+            new ListBlacklightPortModesCommand(blacklightPortModeLevel);
+            new ListConfiguredBlacklightPortModesCommand(blacklightPortModeLevel, this.BlacklightPortControllers);
+            new SetConfiguredBlacklightPortModeCommand(blacklightPortModeLevel, this.BlacklightPortControllers);
+            new ListPhysicalPortModesCommand(physicalPortModeLevel);
+            new ListConfiguredPhysicalPortModesCommand(physicalPortModeLevel, this.BlacklightPortControllers);
+            new SetConfiguredPhysicalPortModeCommand(physicalPortModeLevel, this.BlacklightPortControllers);
         }
     }
 }

@@ -12,8 +12,8 @@ namespace PRIRORA.Blacklight.GenericControl
         {
             return new[]
                    {
-                           PhysicalPortMode.Mic,
-                           PhysicalPortMode.Line
+                           PhysicalPortMode.Blacklight,
+                           PhysicalPortMode.XLight
                    };
         }
 
@@ -32,7 +32,7 @@ namespace PRIRORA.Blacklight.GenericControl
 
         public static string DisplayValidConfiguredBlacklightPortModes()
         {
-            return string.Join(", ", ValidConfiguredBlacklightPortModes());
+            return string.Join(", ", NetworkTypes.IODevice.BlacklightPortModeHelper.ValidConfiguredModes());
         }
     }
 }

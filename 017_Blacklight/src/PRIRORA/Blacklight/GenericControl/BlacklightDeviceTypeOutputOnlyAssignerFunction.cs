@@ -15,7 +15,7 @@ namespace PRIRORA.Blacklight.GenericControl
         private readonly PrimaryBlacklightPortDriver _blacklightPortDriver;
 
         public BlacklightDeviceTypeOutputOnlyAssignerFunction(FunctionId functionId, PrimaryBlacklightPortDriver blacklightPortDriver)
-            : base(functionId, DisplayAs.Device)
+            : base(functionId, DisplayAs.DisplayAsEnum)
         {
             PriroraAssert.Assert(functionId != null, "functionId != null");
             PriroraAssert.Assert(blacklightPortDriver != null, "blacklightPortDriver != null");

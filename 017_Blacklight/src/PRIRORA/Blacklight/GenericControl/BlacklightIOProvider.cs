@@ -36,7 +36,7 @@ namespace PRIRORA.Blacklight.GenericControl
         {
             // The port index is turned into the assigner's regular form before the engine is asked
             // for that DSP's Dante sample-rate status.
-            var dspIndex = AssignerRegularityHelper.ToRegular(AssignerRegularity.BlacklightPort, blacklightPortIndex);
+            var dspIndex = AssignerRegularityHelper.ToRegular(AssignerRegularity.PerBlacklightCard, blacklightPortIndex);
             return AudioEngine.Instance.GetActiveDspBlacklightDeviceDanteSampleRateStatus(dspIndex);
         }
     }

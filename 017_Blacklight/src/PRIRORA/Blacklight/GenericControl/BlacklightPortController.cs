@@ -1,6 +1,6 @@
 namespace PRIRORA.Blacklight.GenericControl
 {
-    using Assigner;
+    using AssignerLib;
     using Blacklight.GenericControl.Reporting;
     using BulkIO.GenericControl.Functions;
     using PRIRORA.IODevice;
@@ -124,7 +124,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 FunctionIdBuilder.BuildFunctionId("PortName"),
 
                 // hardware name assigner uses Card
-                card: m_BlacklightPortDriver);
+                hardwareObject: m_BlacklightPortDriver);
             // Name and fitted state are published in every product family.
             new HardwareIsFittedAssignerFunction(
                 FunctionIdBuilder.BuildFunctionId("PortIsFitted"),
@@ -136,11 +136,11 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 new SignalLockAssignerFunction(
                     FunctionIdBuilder.BuildFunctionId("BlacklightPortSignalLock"),
-                    signalLockProvider: m_BlacklightPortDriver);
+                    signalLockComponent: m_BlacklightPortDriver);
 
                 new RedundancyAssignerFunction(
                     FunctionIdBuilder.BuildFunctionId("BlacklightPortRedundancy"),
-                    redundancyProvider: m_BlacklightPortDriver);
+                    redundantComponent: m_BlacklightPortDriver);
             }
 
             // The redundancy reporter is created in every family, even though the redundancy

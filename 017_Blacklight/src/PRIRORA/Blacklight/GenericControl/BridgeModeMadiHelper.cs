@@ -118,7 +118,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 if (madiPortController.RedundancyEnabledStateFunction.CurrentBoolValue.BoolValue)
                 {
                     madiPortController.RedundancyEnabledStateFunction.SetValue(
-                        new BoolValueEventArgs(false), false, FunctionNewValueOrigin.InternalProcess);
+                        BoolValueEventArgs.GetBoolValueEventArgs(false), false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }
@@ -135,8 +135,8 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 m_DeviceManager.ClearDevice(
                     madiPortIndex,
-                    deviceFlags: 0,
-                    onCleared: DeviceCollection.RemovalPolicy.RemoveIfLast);
+                    indexOnHost: 0,
+                    policy: DeviceCollection.RemovalPolicy.Try);
             }
         }
 

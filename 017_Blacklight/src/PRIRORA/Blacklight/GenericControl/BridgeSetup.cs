@@ -59,7 +59,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 {
                     // The value is changed only when it is currently true, with origin Reset, so
                     // unchanged ports raise no update.
-                    madiPortController.RedundancyEnabledStateFunction.SetValue(new BoolValueEventArgs(false), false, FunctionNewValueOrigin.Reset);
+                    madiPortController.RedundancyEnabledStateFunction.SetValue(BoolValueEventArgs.GetBoolValueEventArgs(false), false, FunctionNewValueOrigin.Unknown);
                 }
             }
         }

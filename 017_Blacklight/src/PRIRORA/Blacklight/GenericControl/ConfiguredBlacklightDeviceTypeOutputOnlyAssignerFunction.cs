@@ -15,7 +15,7 @@ namespace PRIRORA.Blacklight.GenericControl
         private readonly PrimaryBlacklightPortDriver _blacklightPortDriver;
 
         public ConfiguredBlacklightDeviceTypeOutputOnlyAssignerFunction(FunctionId functionId, PrimaryBlacklightPortDriver blacklightPortDriver)
-            : base(functionId, DisplayAs.Device)
+            : base(functionId, DisplayAs.DisplayAsEnum)
         {
             PriroraAssert.Assert(functionId != null, "functionId != null");
             PriroraAssert.Assert(blacklightPortDriver != null, "blacklightPortDriver != null");
@@ -37,15 +37,15 @@ namespace PRIRORA.Blacklight.GenericControl
             BlacklightDeviceType? blacklightDeviceType = _blacklightPortDriver.ConfiguredDeviceType;
             // A null type and Unknown are treated the same way. Both leave the displays showing an
             // invalid output rather than a stale number.
-            if (blacklightDeviceType.HasValue && blacklightDeviceType != BlacklightDeviceType.Unknown)
+            if (blacklightDeviceType.HasValue && blacklightDeviceType != BlacklightDeviceType.None)
             {
-                SetOutputValidity(OutputValidity.Valid, true);
+                SetOutputValidity(OutputValidity.OutputValid, true);
                 SendToDisplays(new IntValueEventArgs((int)blacklightDeviceType));
             }
             else
             {
                 // No value is sent here. Displays keep the last value but are told it is invalid.
-                SetOutputValidity(OutputValidity.Invalid, true);
+                SetOutputValidity(OutputValidity.OutputInvalid, true);
             }
         }
     }

@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl
 {
     using System;
 
-    using Assigner;
+    using AssignerLib;
     using PRIRORA.IODevice;
     using SolraLor.GenericControl;
     using NetworkTypes;
@@ -46,7 +46,7 @@ namespace PRIRORA.Blacklight.GenericControl
             PrimaryBlacklightPortDriver blacklightPortDriver)
             : base(
                   functionId,
-                  DisplayAs.Enum)
+                  DisplayAs.DisplayAsEnum, null)
         {
             // Both arguments are required, since the subscription and the first output read the
             // driver.
@@ -104,7 +104,7 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 // valid device type
                 SetOutputValidity(
-                    OutputValidity.Valid);
+                    OutputValidity.OutputValid);
                 SendToDisplays(
                     new IntValueEventArgs(
                         (int)blacklightDeviceType.Value));
@@ -113,7 +113,7 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 // no device type
                 SetOutputValidity(
-                    OutputValidity.NoBlacklightDevice);
+                    OutputValidity.OutputInvalid);
             }
         }
 

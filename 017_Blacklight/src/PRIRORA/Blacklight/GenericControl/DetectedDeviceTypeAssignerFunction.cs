@@ -2,7 +2,7 @@ namespace PRIRORA.Blacklight.GenericControl
 {
     using System;
 
-    using Assigner;
+    using AssignerLib;
     using PRIRORA.IODevice;
     using SolraLor.GenericControl;
     using NetworkTypes;
@@ -44,7 +44,7 @@ namespace PRIRORA.Blacklight.GenericControl
             PrimaryBlacklightPortDriver blacklightPortDriver)
             : base(
                   functionId,
-                  DisplayAs.Enum)
+                  DisplayAs.DisplayAsEnum, null)
         {
             // Both arguments are required, since the subscription and the first output read the
             // driver.

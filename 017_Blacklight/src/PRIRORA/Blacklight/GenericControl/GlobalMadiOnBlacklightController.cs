@@ -52,7 +52,7 @@ namespace PRIRORA.Blacklight.GenericControl
 
         protected override AssignerRegularity Regularity
         {
-            get { return AssignerRegularity.Blacklight; }
+            get { return AssignerRegularity.PerBlacklightCard; }
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace PRIRORA.Blacklight.GenericControl
             // Zip stops at the shorter sequence, so a driver beyond the number of range names is
             // dropped and keeps no name.
             madiPortRangeDrivers.AddRange(
-                GetPortDriverEnumerable(RedundancyRank.Primary)
+                GetPortDriverEnumerable(RedundancyRank.Main)
                     .Select(primaryblacklightPortDriver => primaryblacklightPortDriver.MadiOnBlacklight)
                     .Zip(RangeNames, (madiOnBlacklightDriver, name) =>
                       {
@@ -80,7 +80,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 // Secondary drivers take the same names as the primary ones, so a name appears
                 // once per core.
                 madiPortRangeDrivers.AddRange(
-                    GetPortDriverEnumerable(RedundancyRank.Secondary)
+                    GetPortDriverEnumerable(RedundancyRank.Backup)
                         .Select(primaryBlacklightPortDriver => primaryBlacklightPortDriver.MadiOnBlacklight)
                         .Zip(RangeNames, (madiOnBlacklightDriver, name) =>
                           {
@@ -98,7 +98,7 @@ namespace PRIRORA.Blacklight.GenericControl
             base.FinishInit();
             // Runs after the base initialisation has finished, and only primary-rank drivers are
             // notified.
-            foreach (PrimaryBlacklightPortDriver primaryBlacklightPortDriver in GetPortDriverEnumerable(RedundancyRank.Primary))
+            foreach (PrimaryBlacklightPortDriver primaryBlacklightPortDriver in GetPortDriverEnumerable(RedundancyRank.Main))
             {
                 primaryBlacklightPortDriver.HandleFinishInitComplete();
             }
@@ -114,7 +114,7 @@ namespace PRIRORA.Blacklight.GenericControl
         {
             // Controllers come from the DeviceService entries of the Blacklight controller, not
             // from the drivers passed in; their order is the order of BlacklightPortControllers.
-            return m_blacklightController.BlacklightPortControllers.OfType<DeviceService>().Select(deviceService => deviceService.MadiOnBlacklightController).ToArray();
+            return m_blacklightController.BlacklightPortControllers.OfType<PrimaryBlacklightPortController>().Select(deviceService => deviceService.MadiOnBlacklightController).ToArray();
         }
     }
 }

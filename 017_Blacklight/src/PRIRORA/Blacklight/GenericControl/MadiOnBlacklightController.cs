@@ -18,21 +18,21 @@ namespace PRIRORA.Blacklight.GenericControl
         {
             switch (blacklightDeviceType)
             {
-                case BlacklightDeviceType.SearchGroup:
+                case BlacklightDeviceType.None:
                     SearchGroupAndAddCommand();
                     break;
 
-                case BlacklightDeviceType.ToggleDrive:
+                case BlacklightDeviceType.Single:
                     ToggleDriveAndAddCommand();
                     break;
 
-                case BlacklightDeviceType.CopyDrive:
+                case BlacklightDeviceType.Twin:
                     CopyDriveAndAddCommand();
                     break;
 
-                case BlacklightDeviceType.SnRegister:
+                case BlacklightDeviceType.HCInternal:
                 // Both register types share one handler.
-                case BlacklightDeviceType.TrackRegister:
+                case BlacklightDeviceType.HcSrcInternal:
                     RegisterViewAndAddCommand();
                     break;
 

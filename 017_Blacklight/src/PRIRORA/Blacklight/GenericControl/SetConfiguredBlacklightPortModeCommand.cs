@@ -116,8 +116,8 @@ namespace PRIRORA.Blacklight.GenericControl
 
             // The mode is checked against the modes valid right now, because the enum may contain
             // entries the helper rejects.
-            if (BlacklightPortModeHelper
-                    .ValidConfiguredBlacklightPortModes()
+            if (NetworkTypes.IODevice.BlacklightPortModeHelper
+                    .ValidConfiguredModes()
                     .Contains(blacklightPortMode) == false)
             {
                 Console.WriteLine(

@@ -8,7 +8,6 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.IODevice;
-    using PRIRORA.NetworkTypes.PlatformServices.Persistence;
     using PRIRORA.Severity;
 
     #region Documentation
@@ -50,8 +49,8 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         /// Lists of modes allowed for the requested and configured instances, built once when the
         /// type is first used.
         /// </summary>
-        public static readonly BlacklightPortMode[] ValidRequestedModes = BlacklightPortModeHelper.ValidRequestedBlacklightPortModes();
-        public static readonly BlacklightPortMode[] ValidConfiguredModes = BlacklightPortModeHelper.ValidConfiguredBlacklightPortModes();
+        public static readonly BlacklightPortMode[] ValidRequestedModes = BlacklightPortModeHelper.ValidRequestedModes();
+        public static readonly BlacklightPortMode[] ValidConfiguredModes = BlacklightPortModeHelper.ValidConfiguredModes();
         /// <summary>
         /// Short and long legends for the requested-mode instance; the configured instance uses its
         /// own pair.
@@ -90,7 +89,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
             get => CurrentEnumValue.EnumValue;
             // Setting the value goes through the normal pipeline with origin LinkedInput, so
             // listeners get BlacklightPortModeChanged only after UpdateHardware runs.
-            set => SetValue(new EnumValueEventArgs<BlacklightPortMode>(value), false, FunctionNewValueOrigin.LinkedInput);
+            set => SetValue(EnumValueEventArgs<BlacklightPortMode>.GetEnumValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>Updates the rendering of the function to reflect the current parameter values.</summary>
@@ -138,7 +137,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
             /// </user_guide>
             #endregion // Documentation
             return requiresStorage
-                ? (GenericStorage)new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.NameToken)
+                ? (GenericStorage)new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc)
                 : new NoGenericStorage(this);
         }
 
@@ -164,7 +163,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
                     functionId.Index,
                     legends,
                     function,
-                    DisplayAs.ComboBox)
+                    DisplayAs.DisplayAsEnum)
             {
             }
 

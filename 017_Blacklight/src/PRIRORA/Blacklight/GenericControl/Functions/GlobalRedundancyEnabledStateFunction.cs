@@ -59,9 +59,9 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
             FunctionId functionId,
             ICanRequestSetRedundancyEnabledState configurableRedundancyEnabledStateComponent,
             bool initValue)
-            : base(functionId, DisplayAs.Toggle, null, InputValidity.Bool, OutputValidity.Bool, DisplayUnits.State
+            : base(functionId, DisplayAs.DisplayAsSwitch, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown
 
-            , LedColourType.NoControl
+            , LedColourType.NotSet
             , true
             )
         {
@@ -102,7 +102,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         private void ApplyRedundancyEnabled(bool enabled)
         {
             this.m_configurableRedundancyEnabledStateComponent.RequestSetRedundancyEnabled(enabled);
-            this.SendToDisplays(new BoolValueEventArgs(enabled));
+            this.SendToDisplays(BoolValueEventArgs.GetBoolValueEventArgs(enabled));
         }
     }
 }

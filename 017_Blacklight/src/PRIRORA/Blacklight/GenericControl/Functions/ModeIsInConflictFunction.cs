@@ -5,7 +5,6 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.IODevice;
-    using PRIRORA.NetworkTypes.PlatformServices.Persistence;
     using PRIRORA.UtilsLib;
 
     #region Documentation
@@ -115,12 +114,12 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
                 if (this.PreviousBlacklightPortMode != BlacklightPortMode.None)
                 {
                     // A mode stored for the Blacklight connector is never LegacyXLight.
-                    PriroraAssert.Assert(this.PreviousBlacklightPortMode != BlacklightPortMode.LegacyXLight);
+                    PriroraAssert.Assert(this.PreviousBlacklightPortMode != BlacklightPortMode.XLightBridge);
 
                     this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = this.PreviousBlacklightPortMode;
                 }
                 else
-                    this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = BlacklightPortMode.BlacklightSoftware;
+                    this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = BlacklightPortMode.Concentrator;
 
                 return;
             }
@@ -130,11 +129,11 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
                 if (this.PreviousXLightPortMode != BlacklightPortMode.None)
                 {
                     PriroraAssert.Assert(
-                        !(this.PreviousXLightPortMode == BlacklightPortMode.BlacklightSoftware || this.PreviousXLightPortMode == BlacklightPortMode.PrivateValueForUseByLCV21));
+                        !(this.PreviousXLightPortMode == BlacklightPortMode.Concentrator || this.PreviousXLightPortMode == BlacklightPortMode.BlacklightBridge));
                     this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = this.PreviousXLightPortMode;
                 }
                 else
-                    this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = BlacklightPortMode.LegacyXLight;
+                    this.m_blacklightPortDriver.RequestedBlacklightPortMode.BlacklightPortMode = BlacklightPortMode.XLightBridge;
 
                 return;
             }
@@ -163,7 +162,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
             }
 
             // Runs after any copy, so the flag reflects the final Requested and Configured pair.
-            this.SetValue(new BoolValueEventArgs(this.ModeMismatch()), false);
+            this.SetValue(BoolValueEventArgs.GetBoolValueEventArgs(this.ModeMismatch()), false);
         }
 
         /// <summary>Invoked when the configured blacklight port mode changes.</summary>
@@ -172,7 +171,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         private void ConfiguredBlacklightPortModeChanged(object sender, EventArgs e)
         {
             // Updated before the previous-mode memory, which does not affect the mismatch test.
-            this.SetValue(new BoolValueEventArgs(this.ModeMismatch()), false);
+            this.SetValue(BoolValueEventArgs.GetBoolValueEventArgs(this.ModeMismatch()), false);
             var blacklightPortModeEventArgs = e as BlacklightPortModeEventArgs;
             PriroraAssert.Assert(blacklightPortModeEventArgs != null);
             var newMode = blacklightPortModeEventArgs.EnumValue;
@@ -192,7 +191,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
 
         private void DetectedDeviceTypeChanged(object sender, EventArgs e)
         {
-            this.SetValue(new BoolValueEventArgs(this.ModeMismatch()), false);
+            this.SetValue(BoolValueEventArgs.GetBoolValueEventArgs(this.ModeMismatch()), false);
         }
 
         /// <summary>Determines whether the desired mode differs from the detected mode.</summary>

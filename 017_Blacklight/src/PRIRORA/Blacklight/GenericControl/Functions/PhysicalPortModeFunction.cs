@@ -9,7 +9,6 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
     using PRIRORA.NetworkTypes.IODevice;
-    using PRIRORA.NetworkTypes.PlatformServices.Persistence;
     using PRIRORA.Severity;
     using PRIRORA.RalneRen.Platform.SettingsViewer;
 
@@ -134,10 +133,10 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         private static readonly HashSet<Model> s_modelsThatBlacklightonePortCanBePhysicalPortMode =
             new HashSet<Model>
             {
-                Model.AV25_XLRL,
-                Model.AV25_PRO_XLRL,
-                Model.DL251,
-                Model.DL252,
+                Model.L100,
+                Model.L100Plus,
+                Model.L200,
+                Model.L200Plus,
             };
 
         /// <summary>
@@ -147,18 +146,18 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         private static readonly HashSet<Model> s_modelsThatPhysicalPortModeCanBeSetOn =
             new HashSet<Model>
             {
-                Model.MADI64_XLRL,
-                Model.MADI128,
-                Model.RENSAVIA8_DANTE,
-                Model.DL96_MADI,
-                Model.DL193,
-                Model.MADI64_XLMADI,
+                Model.L300,
+                Model.L500,
+                Model.L350,
+                Model.L550,
+                Model.L450,
+                Model.L650,
             };
 
         /// <summary>
         /// Allowed values and legends shared by all instances.
         /// </summary>
-        public static readonly PhysicalPortMode[] ValidModes = BlacklightPortModeHelper.ValidPhysicalPortModes();
+        public static readonly PhysicalPortMode[] ValidModes = GenericControl.BlacklightPortModeHelper.ValidPhysicalPortModes();
         public static readonly string[] Legends = { "PPM", "PhysicalPortMode" };
 
         /// <summary>
@@ -195,7 +194,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         {
             this.SetFunctions(
                 new PhysicalAssignment(functionId, legends, this),
-                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.NameToken),
+                new ShowfileStorageGenericStorage(this, GenericStorageProjectItemType.Misc),
                 new NoGenericGrouping(this));
 
             // Must come after SetFunctions, because GenericAssignerFunction is assigned there.
@@ -206,7 +205,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
         public PhysicalPortMode PhysicalPortMode
         {
             get => this.CurrentEnumValue.EnumValue;
-            set => this.SetValue(new EnumValueEventArgs<PhysicalPortMode>(value), false, FunctionNewValueOrigin.LinkedInput);
+            set => this.SetValue(EnumValueEventArgs<PhysicalPortMode>.GetEnumValueEventArgs(value), false, FunctionNewValueOrigin.Unknown);
         }
 
         /// <summary>Gets the initialize value.</summary>
@@ -271,7 +270,7 @@ namespace PRIRORA.Blacklight.GenericControl.Functions
                     functionId.Index,
                     legends,
                     function,
-                    DisplayAs.ComboBox)
+                    DisplayAs.DisplayAsEnum)
             {
             }
 

@@ -23,7 +23,7 @@ namespace PRIRORA.Blacklight.GenericControl.Reporting
 
             // Only ports on the requested core rank are subscribed; ToList fixes the set when
             // construction happens.
-            IEnumerable<ContextSet> blacklightPorts = blacklightController.BlacklightPortControllers.Where(delegate(ContextSet port) { return port.BlacklightPortDriver.DspCoreRedundancyRank == dspCoreRedundancyRank; }).ToList();
+            IEnumerable<BlacklightPortController> blacklightPorts = blacklightController.BlacklightPortControllers.Where(delegate(BlacklightPortController port) { return port.BlacklightPortDriver.DspCoreRedundancyRank == dspCoreRedundancyRank; }).ToList();
 
             foreach (var contextSet in blacklightPorts)
             {
