@@ -16,10 +16,10 @@ namespace PRIRORA.AssignerGroups
         /// </summary>
         protected override void PrintResource()
         {
-            if (idMap)
+            if (m_Assigned)
             {
-                var childFound = activeCancel.Any(IsLedOn);
-                SendToDisplays(childFound?namesList:firstOptions);
+                var childFound = m_InputDevices.Any(IsLedOn);
+                SendToDisplays(childFound?GroupTrue:GroupFalse);
             }
         }
 
@@ -32,12 +32,12 @@ namespace PRIRORA.AssignerGroups
             if (ce != null)
             {
                 // switch is pressed or released - simply forward input to the first contained function
-                if (activeCancel.Length > 0)
-                    activeCancel[0].CheckPlugin(ce);
+                if (m_InputDevices.Length > 0)
+                    m_InputDevices[0].CheckPlugin(ce);
             }
             else
             {
-                childHandler.TraceEvent(TraceEventType.Error, 0, "Received invalid input of type {0}", e.GetType());
+                s_trace.TraceEvent(TraceEventType.Error, 0, "Received invalid input of type {0}", e.GetType());
             }
         }
 

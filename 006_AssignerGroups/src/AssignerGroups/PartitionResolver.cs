@@ -19,8 +19,8 @@ namespace PRIRORA.AssignerGroups
         /// Both LED states are shared static instances, so they must not be changed by anything
         /// that receives them.
         /// </summary>
-        protected static readonly LedValueEventArgs GroupFalse = new LedValueEventArgs(LedStatus.Off);
-        protected static readonly LedValueEventArgs GroupTrue = new LedValueEventArgs(LedStatus.On);
+        protected static readonly LedValueEventArgs GroupFalse = LedValueEventArgs.Off;
+        protected static readonly LedValueEventArgs GroupTrue = LedValueEventArgs.On;
         protected readonly EmulatorFactory[] m_InputDevices;
         protected bool m_Assigned;
 
@@ -29,7 +29,7 @@ namespace PRIRORA.AssignerGroups
         /// are fixed for the life of the object.
         /// </summary>
         protected PartitionResolver(string xultVersion, AssignerRegularity from, int key, int date, string[] pixelHandler, NetworkFunctionId[] assignerFunctionIds)
-            : base(xultVersion, from, key, date, DisplayAs.Led, GroupFalse, InputValidity.Unavailable, OutputValidity.Unavailable, DisplayUnits.Unspecified, LedColourType.DarkGreen, true)
+            : base(xultVersion, from, key, date, DisplayAs.DisplayAsSwitch, GroupFalse, InputValidity.InputInvalid, OutputValidity.OutputInvalid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
             AddLegends(pixelHandler);
 
@@ -42,7 +42,7 @@ namespace PRIRORA.AssignerGroups
             {
                 NetworkFunctionId afid = assignerFunctionIds[i];
                 m_InputDevices[i] = new EmulatorFactory(afid, this);
-                Assigner.TheAssigner.AssignById(m_InputDevices[i].Id, AssignerControlLocation.Internal, afid, afid.Location);
+                Assigner.TheAssigner.AssignById(m_InputDevices[i].Id, AssignerControlLocation.Here, afid, afid.Location);
             }
 
             // Set only after every input is assigned. Callbacks that arrive during the assignments
@@ -64,11 +64,11 @@ namespace PRIRORA.AssignerGroups
         {
             if (m_Assigned)
             {
-                bool bInputValidity = m_InputDevices.All(function => function.PrepareData != null && function.PrepareData.InputValid == InputValidity.Available);
-                bool bOutputValidity = m_InputDevices.All(function => function.PrepareData != null && function.PrepareData.OutputValid == OutputValidity.Available);
+                bool bInputValidity = m_InputDevices.All(function => function.PrepareData != null && function.PrepareData.InputValid == InputValidity.InputValid);
+                bool bOutputValidity = m_InputDevices.All(function => function.PrepareData != null && function.PrepareData.OutputValid == OutputValidity.OutputValid);
 
-                SetInputValidity(bInputValidity ? InputValidity.Available : InputValidity.Unavailable, true);
-                SetOutputValidity(bOutputValidity ? OutputValidity.Available : OutputValidity.Unavailable, true);
+                SetInputValidity(bInputValidity ? InputValidity.InputValid : InputValidity.InputInvalid, true);
+                SetOutputValidity(bOutputValidity ? OutputValidity.OutputValid : OutputValidity.OutputInvalid, true);
             }
         }
 
