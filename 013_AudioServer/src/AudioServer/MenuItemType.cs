@@ -156,7 +156,7 @@ namespace AudioServer
                 System.Threading.Thread.Sleep(10);
         }
 
-        public void BuildActivator(Snapshot snapToFire, Snapshot snapToInject, FireMode fireMode, ServerOptions 
+        public void BuildActivator(Snapshot snapToFire, Snapshot snapToInject, FireMode fireMode, CueFireStats 
             stats, Action<bool> fireCompletes, CrossfadeFilter crossfadeFilter = null, ISnapshotFilter changesMergeFilter = null, 
             Snapshot changesSnap = null, System.Threading.ThreadPriority priority = System.Threading.ThreadPriority.Normal)
         {
@@ -248,7 +248,7 @@ namespace AudioServer
                 // so none are left in the snapshot on either side.
                 snapshot.AllClearEditMemento();
                 snapshot.AllInjectForEdit();
-                snapshot.FormatStream();
+                snapshot.AllFireEditMemento();
                 snapshot.AllClearEditMemento();
             }
         }
@@ -270,7 +270,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.StoreInSnapshot(snapshot, StoreMode.All, filter);
+                    snapshottable.StoreInSnapshot(snapshot, StoreMode.StoreNewAll, filter);
                 }
             }
         }
@@ -281,7 +281,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.StoreInSnapshot(snapshot, StoreMode.AutosectionAndFormat, filter);
+                    snapshottable.StoreInSnapshot(snapshot, StoreMode.StoreNew, filter);
                 }
             }
         }
@@ -292,7 +292,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.StoreInSnapshot(snapshot, StoreMode.Format, filter);
+                    snapshottable.StoreInSnapshot(snapshot, StoreMode.StoreNew, filter);
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace AudioServer
             foreach (AutoSection section in sections)
             {
                 if (regular != null)
-                    filter.CloseTemplate(regular.Value, regularity, section, true);
+                    filter.SetRegularRegularitySectionStore(regular.Value, regularity, section, true);
                 else
                     filter.SetRegularitySectionStore(regularity, section, true);
             }
@@ -329,7 +329,7 @@ namespace AudioServer
             if (sm_bts.Switch.ShouldTrace(TraceEventType.Verbose))
             {
                 sm_bts.TraceEvent(TraceEventType.Verbose, 0, "TakeNewPartialSnapshot: Mementos in partial snapshot:");
-                snapshot.InsertControl("");
+                snapshot.ShowMementos("");
             }
 
             return snapshot;
@@ -341,7 +341,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.StoreInSnapshot(snapshot, StoreMode.AutosectionAndSystem, filter);
+                    snapshottable.StoreInSnapshot(snapshot, StoreMode.StoreNew, filter);
                 }
             }
         }
@@ -352,7 +352,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.StoreInSnapshot(snapshot, StoreMode.FormatAndSystem, filter);
+                    snapshottable.StoreInSnapshot(snapshot, StoreMode.StoreNew, filter);
                 }
             }
         }
@@ -365,7 +365,7 @@ namespace AudioServer
                 // MergeInChanges merges the mementos inside the filter; any other merge type
                 // merges those outside it.
                 changes.AllMergeChanges(target, filter,
-                    mergeType == MergeType.MergeInChanges ? StoreMode.MemsInFilter : StoreMode.MemsOutFilter);
+                    mergeType == MergeType.MergeAbsolute ? StoreMode.StoreModifyAbs : StoreMode.StoreModifyRel);
                 target.AllClearEditMemento();
             }
         }
@@ -375,7 +375,7 @@ namespace AudioServer
         /// </summary>
         public void BatchBuildMethod(Snapshot target, ISnapshotFilter filter, Snapshot changes)
         {
-            changes.AllMergeChanges(target, filter, StoreMode.FormatAndAutosectionAndSytem);
+            changes.AllMergeChanges(target, filter, StoreMode.StoreNew);
         }
 
         public bool RebuildVector(ISnapshotFilter filter)
@@ -386,7 +386,7 @@ namespace AudioServer
             {
                 foreach (ISnapshottable snapshottable in m_snapshottableList)
                 {
-                    snapshottable.PendingChanges(ref e, filter, PendingChangesMode.Filter);
+                    snapshottable.PendingChanges(ref e, filter, PendingChangesMode.FromCurrentSnapshot);
 
                     // Stops at the first object that reports pending changes, so later objects are
                     // not queried.
@@ -438,7 +438,7 @@ namespace AudioServer
                     // Firing is cleared here without taking the lock, and the completion callback
                     // is not invoked for a fire that threw. Progress is left at its last value.
                     m_fireState.Firing = false;
-                    StatusBar.SendMessage(new ErrorMsgEventArgs("Error firing Cue.", MsgAssignerArgs.StatusMessageDuration.Long));
+                    StatusBar.SendMessage(new ErrorMsgEventArgs("Error firing Cue.", PRIRORA.NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
                     sm_bts.TraceEvent(TraceEventType.Error, 0, "Exception during Snapshot fire: {0}", e);
 
                     // Carry on unless asked not to
@@ -597,7 +597,7 @@ namespace AudioServer
             if (sm_bts.Switch.ShouldTrace(TraceEventType.Information))
             {
                 sm_bts.TraceEvent(TraceEventType.Information, 0, "SNAP LOOKS LIKE THIS:");
-                snapToUse.InsertControl("    ");
+                snapToUse.ShowMementos("    ");
                 sm_bts.TraceEvent(TraceEventType.Information, 0, "SNAP LOOKS LIKE THIS END:");
             }
 
@@ -624,7 +624,7 @@ namespace AudioServer
 
             m_fireState.Stats.FireWorkStarts = Environment.TickCount;
 
-            if (fireMode == FireMode.All)
+            if (fireMode == FireMode.InstantFire)
             {
                 sm_bts.TraceEvent(TraceEventType.Information, 0, "ALL FIRE");
                 DoAllFire();
@@ -653,7 +653,7 @@ namespace AudioServer
             {
                 sm_bts.TraceEvent(TraceEventType.Information, 0, "CLEAR FOR MERGED SNAP");
                 // Because some don't get overwritten (in particular the nudgables) need to clear the current/edit assuming ListMemory restores this!
-                snapToUse.ListMemory();
+                snapToUse.AllClearSnapshottablesCurrentMemento();
 
                 lock (m_fireState)
                 {
@@ -682,7 +682,7 @@ namespace AudioServer
             sm_bts.TraceEvent(TraceEventType.Information, 0, "############# DO FIRE COMPLETE ###############");
         }
 
-        private void FillCrossfadeCollection(PathQueue collection)
+        private void FillCrossfadeCollection(SnapshotCrossfadeCollection collection)
         {
             using (m_snapshottableListRWL.Read())
             {
@@ -702,7 +702,7 @@ namespace AudioServer
             lock (m_fireState)
                 m_fireState.Progress = 0;
 
-            PathQueue   collection = new PathQueue();
+            SnapshotCrossfadeCollection   collection = new SnapshotCrossfadeCollection();
 
             // Collect all of the ISnapshottables into the crossfade collection.
             FillCrossfadeCollection(collection);
@@ -737,7 +737,7 @@ namespace AudioServer
             // they come in at the right time.
             ulong latencyStart = EnvironmentEx.TickCount64;
 
-            AssignerRegularity[] everything = collection.QuoteActivity();
+            AssignerRegularity[] everything = collection.AllStoredRegularities();
             while (true)
             {
                 // Find the indexes we'll use
@@ -763,20 +763,20 @@ namespace AudioServer
                                 // Normal-fade paths do not glide. Each one is fired once at 0.0 as
                                 // soon as its switch time has passed, and that frame is flagged as
                                 // having fired a non-percentage change.
-                                if (collection.SortVector(regularity, regular, section, TransitionStyle.NormalFade) > 0)
+                                if (collection.NumSnapShottables(regularity, regular, section, TransitionStyle.SwitchAt) > 0)
                                 {
                                     int switchAtMsec = cff.GetSwitchAtMilliseconds(regularity, regular, section);
                                     // Fire immediately because switchover has happened!
                                     if (switchAtMsec <= timeElapsed)
                                     {
-                                        collection.FireAll(regularity, regular, section, TransitionStyle.NormalFade, 0.0);
+                                        collection.FireAll(regularity, regular, section, TransitionStyle.SwitchAt, 0.0);
 
                                         havePercentageThatIsNot0to100Percent = true;
                                     }
                                 }
 
                                 // Check that this path has some to fire
-                                if (collection.SortVector(regularity, regular, section, TransitionStyle.Transition) > 0)
+                                if (collection.NumSnapShottables(regularity, regular, section, TransitionStyle.PercentageFade) > 0)
                                 {
                                     // How long should it take?
                                     int   startTime = cff.GetStartTimeMilliseconds(regularity, regular, section);
@@ -807,7 +807,7 @@ namespace AudioServer
                                         }
 
                                         // Fire the path at the new percentage
-                                        collection.FireAll(regularity, regular, section, TransitionStyle.Transition, percentage);
+                                        collection.FireAll(regularity, regular, section, TransitionStyle.PercentageFade, percentage);
                                     }
                                     // else, still awaiting start time for this path(nudgable)
                                 }
@@ -881,10 +881,10 @@ namespace AudioServer
             sm_bts.TraceEvent(TraceEventType.Information, 0, "DoCrossfadeFire: Desired glide time was {0} latency was {1} actual glide time was {2} total time was {3}", turfToClear, latencyStart - tickCount, actualGlideTime, endTick - tickCount);
 
             // At this point there should be nothing left in the stream...
-            if (collection.DisposeGroup() > 0)
+            if (collection.NumSnapshottables() > 0)
             {
                 sm_bts.TraceEvent(TraceEventType.Error, 0, "DoCrossfadeFire: ISnapshottables left in crossfade collection after crossfade fire!");
-                collection.DisposeStream();
+                collection.Show();
             }
         }
 
@@ -980,7 +980,7 @@ namespace AudioServer
             source.AllReconnectToThis(destRegular, destRegularity, true);
 
             System.Console.WriteLine("Snapshot contains {0} mementos:", source.NumMementos);
-            source.InsertControl("");
+            source.ShowMementos("");
 
             // Formatting the retargeted snapshot is what applies the copy.
             FreeDevice(source);
@@ -1006,7 +1006,7 @@ namespace AudioServer
             private readonly AutoResetEvent m_waitForFire;
             private bool            m_firing;
             private double          m_progress;
-            private ServerOptions   m_stats;
+            private CueFireStats   m_stats;
             private Action<bool>    m_fireCompletes;
             private ThreadPriority  m_priority;
 
@@ -1080,7 +1080,7 @@ namespace AudioServer
                 set { m_progress = value; }
             }
 
-            public ServerOptions Stats
+            public CueFireStats Stats
             {
                 get { return m_stats; }
                 set { m_stats = value; }

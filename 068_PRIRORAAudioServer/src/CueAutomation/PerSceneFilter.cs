@@ -676,7 +676,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// <summary>
         /// Updates listeners and the cache only when the write changed something.
         /// </summary>
-        internal void SetRegularRegularitySectionStore(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? store)
+        public void SetRegularRegularitySectionStore(int regular, AssignerRegularity regularity, AutoSection autoSection, bool? store)
         {
             if (SilentSetRegularRegularitySection(FilterPage.Store, regular, regularity, autoSection, store))
                 UpdateOnFilterChanged();

@@ -509,7 +509,7 @@ namespace PRIRORA.AudioServer.Snapshots
         }
 
         // Call ClearSnapshottablesCurrentMemento on each memento.
-        internal void AllClearSnapshottablesCurrentMemento()
+        public void AllClearSnapshottablesCurrentMemento()
         {
             lock (m_snapLock)
             {

@@ -10,7 +10,7 @@ using System.Linq;
 namespace PRIRORA.AudioServer.Snapshots
 {
     // When recalling a crossfade to a shot, this keeps track of the mementos to fire per regularity & crossfade
-    internal class SnapshotCrossfadeCollection : ISnapshotCrossfadeCollection
+    public class SnapshotCrossfadeCollection : ISnapshotCrossfadeCollection
     {
         //[<TransitionStyle>][<regularity>][<section>][<regular>]
         // Mapping of which mementos are interested in a given regularity & section & transitionstyle
