@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.Initialisation {
                                                         )
                           )));
       initSection.AddLast(CreateInitElement("SnapshotManager"
-                                                 , new InitElementImpl(nameToken => { _ = Singleton<MenuItemType>.Instance; })));
+                                                 , new InitElementImpl(nameToken => { _ = Singleton<global::AudioServer.MenuItemType>.Instance; })));
       if (Options.SupportsDynamicAutomation) {
         initSection.AddLast(CreateInitElement("Dynamic Automation"
                                                  , new InitElementImpl(nameToken => new AutomationSystem())));
