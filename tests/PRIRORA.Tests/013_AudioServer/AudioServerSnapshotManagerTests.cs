@@ -32,8 +32,8 @@ namespace PRIRORA.Tests.AudioServer
         {
             public Switch(string name) : base(BoolValueEventArgs.GetBoolValueEventArgs(false))
             {
-                SetFunctions(new SwitchGenericAssignerFunction(name, AssignerRegularity.PerConsole, 0, 0, new[] { "Sw" }, this),
-                             new SnapshotStorageGenericStorage(this, AutoSection.Mute),
+                SetFunctions(new SwitchGenericAssignerFunction(name, AssignerRegularity.PerChan, 1, 0, new[] { "Sw" }, this),
+                             new SnapshotStorageGenericStorage(this, AutoSection.Fader),
                              new NoGenericGrouping(this));
             }
 
