@@ -22,13 +22,13 @@ namespace PRIRORA.SmallScreen.Shared
             if (AppDisplayShowing() && IsNotMinimised())
                 switch (displayData.Type)
                 {
-                    case DialogType.ModalFlashingBorderBackground:
-                        // Flashing-border dialogs get a surface lock window that can lock the
-                        // surface and does not stay visible.
-                        window = new SurfaceLockWindow(displayData, canLockSurface: true, staysVisible: false);
+                    case DialogType.SurfaceLock:
+                        // Surface lock dialogs get the small surface lock window, with its logo
+                        // and buttons.
+                        window = new SurfaceLockWindow(displayData, true, false);
                         break;
-                    case DialogType.Invisible:
-                    case DialogType.IndeterminateStatus:
+                    case DialogType.PasswordChangePrompt:
+                    case DialogType.PasswordPrompt:
                         window = new HeadlessModalDialog(m_app.MainWindow);
                         break;
                     default:

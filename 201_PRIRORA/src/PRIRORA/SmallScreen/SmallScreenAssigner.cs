@@ -8,7 +8,6 @@ using PRIRORA.UtilsLib;
 using PRIRORA.NetworkUtils;
 using PRIRORA.AssignerNetworked;
 using PRIRORA.TalbeVik;
-using ProcessUtil = PRIRORA.TempestUtils.ProcessUtil;
 
 namespace PRIRORA.SmallScreen
 {
@@ -21,20 +20,20 @@ namespace PRIRORA.SmallScreen
         /// elsewhere null is passed. The three clients connect to the console's control service,
         /// the database and the assigner groups.
         /// </summary>
-        public SmallScreenAssigner():base(ServerLocation.FrontPanelComputer,
-            ComponentType.FrontPanelComputer, Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
+        public SmallScreenAssigner():base(ServerLocation.SmallScreen,
+            ComponentType.SmallScreen, Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
             AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(),
-            ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new AssignerLatencyManager() : null,
-            enableMeters:true,
-            showCommandStatusForSuccess:false,
-            displayCommAlertDialogOnCommFailure:true,
-            clientCreationInfo:new []{
-                new ClientCreationInfo{ServerLocation = ServerLocation.Tempest, // Allows us to talk to zen
-                    ServerNetworkComponentType = NetworkComponentType.UiToZenScreenAssigner},
-                new ClientCreationInfo{ServerLocation =  ServerLocation.Database, 
-                    ServerNetworkComponentType = NetworkComponentType.DatabaseTempest},
-                new ClientCreationInfo{ServerLocation =  ServerLocation.AssignerGroups, 
-                    ServerNetworkComponentType = NetworkComponentType.AssignerGroups}
+            ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager() : null,
+            startServer:true,
+            serverHasTcpEndpoint:false,
+            createSyncContextForServer:true,
+            clientInfo:new []{
+                new ClientCreationInfo{ServerLocation = ServerLocation.ControlSurface, // Allows us to talk to zen
+                    ServerNetworkComponentType = NetworkComponentType.LiveControlSurface},
+                new ClientCreationInfo{ServerLocation =  ServerLocation.AudioServer, 
+                    ServerNetworkComponentType = NetworkComponentType.LiveAudioServer},
+                new ClientCreationInfo{ServerLocation =  ServerLocation.FrontPanel, 
+                    ServerNetworkComponentType = NetworkComponentType.LiveFrontPanel}
         })
         {
             // Built after the base constructor has run, because it takes this assigner as its

@@ -1,7 +1,6 @@
 using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.UIFramework;
-using PRIRORA.UIFramework.ChannelPaths;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.ViewModel.CueAutomation;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using PRIRORA.NetworkTypes;
 using PRIRORA.SmallScreen.Shared.Data.PathDetails;
 using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Dynamics;
+using System.Collections.Generic;
 using PRIRORA.ViewModel;
 
 namespace PRIRORA.SmallScreen.Data

@@ -20,7 +20,7 @@ namespace PRIRORA.SmallScreen.Data
             // The switch count is the highest value of the regularity, so values 1 to Max map to
             // switches 0 to Max - 1. If the regularity's maximum changes, the array size changes
             // with it.
-            m_muteGroupMaxCount = AssignerRegularity.MuteGroupRecallValueVer30.Max();
+            m_muteGroupMaxCount = AssignerRegularity.PerMuteGroup.Max();
 
             SelectableViewControls = new Dictionary<string, LedSwitchAssignerControlViewModel>() { { "MuteGroupsViewSelected", PanelSelect = new LedSwitchAssignerControlViewModel() } };
 

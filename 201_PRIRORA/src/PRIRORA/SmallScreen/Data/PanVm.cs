@@ -11,7 +11,7 @@ namespace PRIRORA.SmallScreen.Data
         /// Hides the base Regularity so this panel's own scope loads at AndSmaller; code reading
         /// the base constant still sees the base value.
         /// </summary>
-        public new const AssignerRegularity Regularity = AssignerRegularity.AndSmaller;
+        public new const AssignerRegularity Regularity = AssignerRegularity.PerConsole;
 
         private readonly LedSwitchAssignerControlViewModel panSelectViewModel;
         private PannerViewModel pannerViewModel;

@@ -55,7 +55,7 @@ namespace PRIRORA.SmallScreen.Data
             // Index 0.
             using (var scope = new AssignerScope
             {
-                Regularity = NetworkTypes.AssignerRegularity.Dhains,
+                Regularity = NetworkTypes.AssignerRegularity.PerConsole,
                 Regular = 1,
                 Index = 0
             })
